@@ -364,17 +364,17 @@ namespace Ixvazo
 		/// </summary>
 		public void SetMdnMessageId(string value)
 		{
-			if (StringHelper.Ht(value))
+			if (StringHelper.IsEmptyOrNull(value))
 			{
 				return;
 			}
 			if (value.StartsWith("<", StringComparison.Ordinal))
 			{
-				value = StringHelper.DO(value, 1);
+				value = StringHelper.SubstringStartingAt(value, 1);
 			}
 			if (value.EndsWith(">", StringComparison.Ordinal))
 			{
-				value = StringHelper.kD(value, 0, value.Length - 1);
+				value = StringHelper.SubstringBetween(value, 0, value.Length - 1);
 			}
 			// Example: "@Partner A" first becomes "_Partner_A" because '@' is also replaced.
 			// Dropping the first character then gives prefix + "@Partner_A".
@@ -405,8 +405,8 @@ namespace Ixvazo
 				}
 				try
 				{
-					string prefix = StringHelper.K();
-					mdnMessageId = prefix + "@" + StringHelper.DO(value, 1);
+					string prefix = StringHelper.NewGuidString();
+					mdnMessageId = prefix + "@" + StringHelper.SubstringStartingAt(value, 1);
 					return;
 				}
 				catch (Exception)
@@ -671,8 +671,8 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			string text = StringHelper.wx(receivedMic) + ", ";
-			switch (StringHelper.C(receivedMic).Length)
+			string text = StringHelper.GetLatin1String(receivedMic) + ", ";
+			switch (StringHelper.DecodeBase64(receivedMic).Length)
 			{
 			case 16:
 				text += "md5";
@@ -695,7 +695,7 @@ namespace Ixvazo
 			default:
 			{
 				string text2 = GetMicAlgorithm();
-				text = ((!StringHelper.DU(text2, "sha1") && !StringHelper.DU(text2, "md5") && !StringHelper.DU(text2, "sha-256") && !StringHelper.DU(text2, "sha-384") && !StringHelper.DU(text2, "sha-512") && !StringHelper.DU(text2, "sha-224")) ? (text + "sha1") : (text + text2.ToLower(System.Globalization.CultureInfo.InvariantCulture)));
+				text = ((!StringHelper.EqualsIgnoringCase(text2, "sha1") && !StringHelper.EqualsIgnoringCase(text2, "md5") && !StringHelper.EqualsIgnoringCase(text2, "sha-256") && !StringHelper.EqualsIgnoringCase(text2, "sha-384") && !StringHelper.EqualsIgnoringCase(text2, "sha-512") && !StringHelper.EqualsIgnoringCase(text2, "sha-224")) ? (text + "sha1") : (text + text2.ToLower(System.Globalization.CultureInfo.InvariantCulture)));
 				break;
 			}
 			}
@@ -837,7 +837,7 @@ namespace Ixvazo
 
 		public void SetRequestRange(byte[] data, int offset, int length)
 		{
-			SetRequestBytes(StringHelper.a(data, offset, length));
+			SetRequestBytes(StringHelper.CopyBytes(data, offset, length));
 		}
 
 		public void SetRequestBytes(byte[] data)
@@ -961,11 +961,11 @@ namespace Ixvazo
 		/// </summary>
 		public virtual bool WriteTransactionField(TextBuffer2 buffer, string field)
 		{
-			if (StringHelper.DU(field, "AS2From"))
+			if (StringHelper.EqualsIgnoringCase(field, "AS2From"))
 			{
 				buffer.AppendText(SenderId);
 			}
-			else if (StringHelper.DU(field, "MessageId"))
+			else if (StringHelper.EqualsIgnoringCase(field, "MessageId"))
 			{
 				string text = MessageId;
 				// An empty Message-Id is encoded as "NULL", so all such messages share one name.
@@ -986,7 +986,7 @@ namespace Ixvazo
 					{
 						num2--;
 					}
-					text = StringHelper.kD(text, num, num2);
+					text = StringHelper.SubstringBetween(text, num, num2);
 					EncodedMessageId = ((!hashLogNames) ? ProfileStore.GetLength(text) : As2Sender.HashMessageId(text));
 				}
 				// Braces are added around the encoded id by default. The duplicate marker name is
@@ -1002,7 +1002,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				if (!StringHelper.DU(field, "CustomData"))
+				if (!StringHelper.EqualsIgnoringCase(field, "CustomData"))
 				{
 					return false;
 				}
@@ -1786,9 +1786,9 @@ namespace Ixvazo
 											{
 												if (option.IsValueless())
 												{
-													return StringHelper.wq(receivedMic);
+													return StringHelper.GetAsciiString(receivedMic);
 												}
-												receivedMic = StringHelper.wZ(option.GetValue());
+												receivedMic = StringHelper.GetAsciiBytes(option.GetValue());
 											}
 											else if (option.IsNamed("SignerCACert"))
 											{
@@ -1801,7 +1801,7 @@ namespace Ixvazo
 												// value replaces the whole list with that one entry.
 												if (text2.StartsWith("+", StringComparison.Ordinal))
 												{
-													signerCaCerts.Add(StringHelper.DO(text2, 1));
+													signerCaCerts.Add(StringHelper.SubstringStartingAt(text2, 1));
 												}
 												else
 												{
@@ -2064,11 +2064,11 @@ namespace Ixvazo
 		/// </summary>
 		public void ForwardBlob(byte[] certBytes, string subject, string issuer, string status, bool[] accept)
 		{
-			if (sslAcceptServerCert != null && StringHelper.Da(certBytes, sslAcceptServerCert.GetPublicBytes()))
+			if (sslAcceptServerCert != null && StringHelper.BytesEqual(certBytes, sslAcceptServerCert.GetPublicBytes()))
 			{
 				accept[0] = true;
 			}
-			if (!accept[0] && sslAcceptServerCertType1 != null && StringHelper.Da(certBytes, sslAcceptServerCertType1.GetPublicBytes()))
+			if (!accept[0] && sslAcceptServerCertType1 != null && StringHelper.BytesEqual(certBytes, sslAcceptServerCertType1.GetPublicBytes()))
 			{
 				accept[0] = true;
 			}
@@ -2115,7 +2115,7 @@ namespace Ixvazo
 					}
 					httpClient.ApplyConfig("RecordToFile=" + ApplyConfig("RecordToFile"));
 					// Credentials are sent only when a user name is set.
-					if (asyncUser != null && !StringHelper.DU(asyncUser, ""))
+					if (asyncUser != null && !StringHelper.EqualsIgnoringCase(asyncUser, ""))
 					{
 						httpClient.SetAuthScheme(authScheme);
 						httpClient.SetUserName(asyncUser);
@@ -2147,7 +2147,7 @@ namespace Ixvazo
 					// Percent-encoded URLs are decoded before posting.
 					if (url.Contains("%"))
 					{
-						url = StringHelper.H(3, url);
+						url = StringHelper.DecodeTextByCode(3, url);
 					}
 					httpClient.ParseIntLenient(url);
 					return;
@@ -2172,7 +2172,7 @@ namespace Ixvazo
 				}
 				try
 				{
-					string text3 = StringHelper.DO(url, 7);
+					string text3 = StringHelper.SubstringStartingAt(url, 7);
 					MailSender mailSender = new MailSender(null, this);
 					mailSender.SetRemoteHost(smtpServer);
 					mailSender.SetSender(smtpFrom);
@@ -2223,7 +2223,7 @@ namespace Ixvazo
 					num3 = num5;
 				}
 			}
-			return StringHelper.kD(text, num2, num3);
+			return StringHelper.SubstringBetween(text, num2, num3);
 		}
 
 		private void SendRestartResponse(long length)
@@ -2419,13 +2419,13 @@ namespace Ixvazo
 					// AlternateCharsetNames is a ';'-separated list of "name:alias" entries. With
 					// "iso-8859-1:latin1" and a detected "ISO-8859-1", the alias "latin1" is
 					// stored.
-					if (!StringHelper.Ht(alternateCharsetNames) && !StringHelper.Ht(signatureInfo.GetCharset()))
+					if (!StringHelper.IsEmptyOrNull(alternateCharsetNames) && !StringHelper.IsEmptyOrNull(signatureInfo.GetCharset()))
 					{
 						string text2 = alternateCharsetNames.ToLower(System.Globalization.CultureInfo.InvariantCulture);
 						string text3 = signatureInfo.GetCharset().ToLower(System.Globalization.CultureInfo.InvariantCulture);
 						if (text2.Contains(text3))
 						{
-							string[] array = StringHelper.Z(text2, ";", true);
+							string[] array = StringHelper.Tokenize(text2, ";", true);
 							foreach (string text4 in array)
 							{
 								if (text4.StartsWith(text3 + ":", StringComparison.Ordinal))
@@ -2702,7 +2702,7 @@ namespace Ixvazo
 					bool afterLineBreak = false;
 					while (true)
 					{
-						int num = requestStream.os();
+						int num = requestStream.ReadByte();
 						// Gives up on end of stream or after about 5000 header bytes without a
 						// blank line.
 						if (num == -1 || buffer.GetLength() > 5000)
@@ -2714,7 +2714,7 @@ namespace Ixvazo
 						// line, ends the header block.
 						if (num == 13)
 						{
-							num = requestStream.os();
+							num = requestStream.ReadByte();
 							buffer.AppendByte(num);
 							if (num == 10)
 							{
@@ -2738,7 +2738,7 @@ namespace Ixvazo
 			}
 			// Headers set directly may skip parsing, so a missing Message-Id triggers a parse
 			// here.
-			if (StringHelper.Ht(MessageId))
+			if (StringHelper.IsEmptyOrNull(MessageId))
 			{
 				ParseHeaders();
 			}
@@ -2757,7 +2757,7 @@ namespace Ixvazo
 				{
 					num3++;
 				}
-				return StringHelper.kD(name, 0, num) + StringHelper.DO(name, num2 + num3);
+				return StringHelper.SubstringBetween(name, 0, num) + StringHelper.SubstringStartingAt(name, num2 + num3);
 			}
 			return name;
 		}
@@ -2766,14 +2766,14 @@ namespace Ixvazo
 		{
 			string text = "";
 			string text2 = "";
-			if (StringHelper.Ht(name))
+			if (StringHelper.IsEmptyOrNull(name))
 			{
 				name = defaultName;
 			}
 			name = GetBaseFileName(name);
 			// A name made only of dots and spaces, such as ". .", falls back to the default so a
 			// bare directory path is never returned.
-			if (StringHelper.Ht(name) || name.Trim('.', ' ').Length == 0)
+			if (StringHelper.IsEmptyOrNull(name) || name.Trim('.', ' ').Length == 0)
 			{
 				name = defaultName;
 			}
@@ -2782,8 +2782,8 @@ namespace Ixvazo
 			int num = name.IndexOf(".", 1, StringComparison.Ordinal);
 			if (num > -1)
 			{
-				text = System.IO.Path.Combine(directory, StringHelper.kD(name, 0, num));
-				text2 = StringHelper.DO(name, num);
+				text = System.IO.Path.Combine(directory, StringHelper.SubstringBetween(name, 0, num));
+				text2 = StringHelper.SubstringStartingAt(name, num);
 			}
 			else
 			{
@@ -2855,13 +2855,13 @@ namespace Ixvazo
 			if (requirePss && !"RSASSA-PSS".Equals(SenderSignatureScheme))
 			{
 				processingErrorFlags |= 64;
-				string message3 = "RSASSA-PSS signature scheme was expected, and an " + (StringHelper.Ht(SenderSignatureScheme) ? "unsigned" : (SenderSignatureScheme + " scheme")) + " message was received.";
+				string message3 = "RSASSA-PSS signature scheme was expected, and an " + (StringHelper.IsEmptyOrNull(SenderSignatureScheme) ? "unsigned" : (SenderSignatureScheme + " scheme")) + " message was received.";
 				throw new PgpException(773, message3);
 			}
 			if (requireOaep && !"RSAES-OAEP".Equals(encryptionPaddingScheme))
 			{
 				processingErrorFlags |= 64;
-				string message4 = "RSAES-OAEP encryption padding scheme was expected, and an " + (StringHelper.Ht(encryptionPaddingScheme) ? "unencrypted" : (encryptionPaddingScheme + " scheme")) + " message was received.";
+				string message4 = "RSAES-OAEP encryption padding scheme was expected, and an " + (StringHelper.IsEmptyOrNull(encryptionPaddingScheme) ? "unencrypted" : (encryptionPaddingScheme + " scheme")) + " message was received.";
 				throw new PgpException(773, message4);
 			}
 			// With no incoming directory, payloads stay where decoding put them.
@@ -2934,7 +2934,7 @@ namespace Ixvazo
 			}
 			// In test-case mode, certificates are not taken from the profile, and any TLS server
 			// certificate is accepted.
-			if (!StringHelper.Ht(inSituRequestDir))
+			if (!StringHelper.IsEmptyOrNull(inSituRequestDir))
 			{
 				acceptAnyServerCert = true;
 			}
@@ -3019,11 +3019,11 @@ namespace Ixvazo
 			string text = As2Sender.UnquoteHeaderValue(GetHeader("Etag"));
 			if (text.StartsWith("<", StringComparison.Ordinal))
 			{
-				text = StringHelper.DO(text, 1);
+				text = StringHelper.SubstringStartingAt(text, 1);
 			}
 			if (text.EndsWith(">", StringComparison.Ordinal))
 			{
-				text = StringHelper.kD(text, 0, text.Length - 1);
+				text = StringHelper.SubstringBetween(text, 0, text.Length - 1);
 			}
 			return text;
 		}
@@ -3042,7 +3042,7 @@ namespace Ixvazo
 			}
 			SenderSignatureScheme = "";
 			bool flag = false;
-			if (!StringHelper.Ht(RequestFile))
+			if (!StringHelper.IsEmptyOrNull(RequestFile))
 			{
 				try
 				{
@@ -3064,7 +3064,7 @@ namespace Ixvazo
 			// A restartable post applies only to live requests that carry an ETag while a restart
 			// directory is set. The body is appended to a file named after the sanitised ETag, and
 			// that file then becomes the request.
-			if (StringHelper.Ht(RequestFile) && restartDirectory.Length > 0 && HasHeader("etag"))
+			if (StringHelper.IsEmptyOrNull(RequestFile) && restartDirectory.Length > 0 && HasHeader("etag"))
 			{
 				string text2 = GetETag();
 				string text3 = GetHeader("Content-Range");
@@ -3076,9 +3076,9 @@ namespace Ixvazo
 					int num2 = text3.IndexOf("bytes", StringComparison.Ordinal) + "bytes".Length;
 					int num3 = text3.LastIndexOf("-", StringComparison.Ordinal);
 					int num4 = text3.IndexOf("/", StringComparison.Ordinal);
-					num = StringHelper.wC(StringHelper.kD(text3, num2, num3).Trim());
-					StringHelper.wC(StringHelper.kD(text3, num3 + 1, num4).Trim());
-					StringHelper.wC(StringHelper.DO(text3, num4 + 1).Trim());
+					num = StringHelper.ParseInt64(StringHelper.SubstringBetween(text3, num2, num3).Trim());
+					StringHelper.ParseInt64(StringHelper.SubstringBetween(text3, num3 + 1, num4).Trim());
+					StringHelper.ParseInt64(StringHelper.SubstringStartingAt(text3, num4 + 1).Trim());
 				}
 				FilePath restartFile = new FilePath(System.IO.Path.Combine(restartDirectory, SanitizeName(text2, false)));
 				FileAccessor fileAccessor = null;
@@ -3111,7 +3111,7 @@ namespace Ixvazo
 					}
 					int count = 0;
 					byte[] array = new byte[SecurityProvider.FlagWide];
-					while ((count = requestStream.bv(array, 0, array.Length)) > 0)
+					while ((count = requestStream.Read(array, 0, array.Length)) > 0)
 					{
 						fileAccessor.WriteRange(array, 0, count);
 					}
@@ -3190,7 +3190,7 @@ namespace Ixvazo
 				}
 				// Only pkcs7-signature receipts can be produced. Setting bit 0x10 in
 				// ErrorProcessingFlags records the problem without aborting parsing.
-				if (!StringHelper.Ht(SignatureProtocol) && SignatureProtocol.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("pkcs7-signature", StringComparison.Ordinal) == -1)
+				if (!StringHelper.IsEmptyOrNull(SignatureProtocol) && SignatureProtocol.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("pkcs7-signature", StringComparison.Ordinal) == -1)
 				{
 					processingErrorFlags |= 16;
 					if ((errorProcessingFlags & 0x10) == 0)
@@ -3201,7 +3201,7 @@ namespace Ixvazo
 				}
 				// The request passes if any known algorithm name appears anywhere in the list. For
 				// example "optional, sha-256, sha1" passes, while "optional, sha3-256" fails.
-				if (!StringHelper.Ht(MicAlgorithm) && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha1", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-1", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("md5", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-256", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha256", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-384", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha384", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-512", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha512", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-224", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha224", StringComparison.Ordinal) == -1)
+				if (!StringHelper.IsEmptyOrNull(MicAlgorithm) && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha1", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-1", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("md5", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-256", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha256", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-384", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha384", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-512", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha512", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-224", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha224", StringComparison.Ordinal) == -1)
 				{
 					processingErrorFlags |= 32;
 					if ((errorProcessingFlags & 0x20) == 0)
@@ -3268,7 +3268,7 @@ namespace Ixvazo
 							FilePath mimeFile = new FilePath(fileName + ".mime");
 							DictionaryHelper.MoveFile(sourceFile, mimeFile);
 							fileName = mimeFile.FullPathOrGiven();
-							requestContext.SetBody(StringHelper.wZ(fileName));
+							requestContext.SetBody(StringHelper.GetAsciiBytes(fileName));
 							requestContext.ParseFile();
 						}
 						else
@@ -3330,7 +3330,7 @@ namespace Ixvazo
 							lock (fileLock)
 							{
 								FilePath decodedFile = new FilePath(fileName);
-								if (!StringHelper.Ht(fileName))
+								if (!StringHelper.IsEmptyOrNull(fileName))
 								{
 									string text12 = StripDuplicateSuffix(decodedFile.FileName());
 									FilePath incomingFile = new FilePath(GetUniqueFileName(incomingDirectory, text12, "edi.data"));
@@ -3341,7 +3341,7 @@ namespace Ixvazo
 						}
 						// The payload name comes from the Content-Disposition filename parameter
 						// of the final headers.
-						fileName = GetDispositionFileName(ByteEncoding.DecodeWords(StringHelper.D(text, "content-disposition")));
+						fileName = GetDispositionFileName(ByteEncoding.DecodeWords(StringHelper.CombinePath(text, "content-disposition")));
 						payloadFileName = fileName;
 					}
 				}
@@ -3411,13 +3411,13 @@ namespace Ixvazo
 			try
 			{
 				string text = GetLogDirectory().Trim();
-				if (!StringHelper.Ht(detectDuplicatesFolder))
+				if (!StringHelper.IsEmptyOrNull(detectDuplicatesFolder))
 				{
 					text = detectDuplicatesFolder;
 				}
 				if (text.EndsWith("\\", StringComparison.Ordinal) || text.EndsWith("/", StringComparison.Ordinal))
 				{
-					text = StringHelper.kD(text, 0, text.Length - 1);
+					text = StringHelper.SubstringBetween(text, 0, text.Length - 1);
 				}
 				TextBuffer2 pathBuffer = new TextBuffer2();
 				pathBuffer.AppendText(text + FilePath.SeparatorString);
@@ -3432,7 +3432,7 @@ namespace Ixvazo
 							input = new FileInputStream(markerFile);
 							byte[] array = new byte[256];
 							ByteBuffer2 buffer = new ByteBuffer2();
-							for (int num = input.bv(array, 0, array.Length); num > 0; num = input.bv(array, 0, array.Length))
+							for (int num = input.Read(array, 0, array.Length); num > 0; num = input.Read(array, 0, array.Length))
 							{
 								buffer.AppendBetween(array, 0, num);
 							}
@@ -3510,7 +3510,7 @@ namespace Ixvazo
 			int num = disposition.IndexOf(";", StringComparison.Ordinal);
 			if (num > 0)
 			{
-				disposition = StringHelper.DO(disposition, num + 1);
+				disposition = StringHelper.SubstringStartingAt(disposition, num + 1);
 			}
 			return MimeParameter.GetParameterValue(MimeParameter.ParseParameters(disposition), "filename");
 		}
@@ -3531,7 +3531,7 @@ namespace Ixvazo
 				MimePartStream partStream = new MimePartStream((decodeTempDirectory.Length > 0) ? decodeTempDirectory : incomingDirectory, GetRequestHeaderText(), false, payloadLog, signatureInfo.GetOutputStream(), (IBlockWriter)this);
 				HashingWriter hashingWriter = null;
 				string text = GetMicAlgorithm();
-				if (StringHelper.Ht(text))
+				if (StringHelper.IsEmptyOrNull(text))
 				{
 					text = "sha1";
 				}
@@ -3551,7 +3551,7 @@ namespace Ixvazo
 					string text2 = "Cannot calculate MIC: " + PgpException.GetExceptionMessage(ex);
 					throw new PgpException(ex, 751, text2);
 				}
-				receivedMic = StringHelper.a(hashingWriter.GetHash(), false);
+				receivedMic = StringHelper.ToBase64Bytes(hashingWriter.GetHash(), false);
 				fileName = partStream.GetUniquePath();
 				payloadFileName = fileName;
 				signatureInfo.SetData(partStream.GetResultBytes());
@@ -3605,7 +3605,7 @@ namespace Ixvazo
 				string text = "Cannot calculate MIC: " + PgpException.GetExceptionMessage(ex);
 				throw new PgpException(ex, 751, text);
 			}
-			receivedMic = StringHelper.a(hashingWriter.GetHash(), false);
+			receivedMic = StringHelper.ToBase64Bytes(hashingWriter.GetHash(), false);
 			return partStream.GetResultBytes();
 		}
 
@@ -3626,7 +3626,7 @@ namespace Ixvazo
 				MimeAttachment part = (MimeAttachment)parts.Get(i);
 				if (part.GetMediaType().IndexOf("application/ediint-cert-exchange+xml", StringComparison.Ordinal) >= 0)
 				{
-					num = certExchange.ParseMessage(StringHelper.wq(part.GetData()));
+					num = certExchange.ParseMessage(StringHelper.GetAsciiString(part.GetData()));
 					break;
 				}
 			}
@@ -3911,7 +3911,7 @@ namespace Ixvazo
 			long num = processingErrorFlags & ~errorReportingFlags;
 			// A warning alone still reports "processed", with the warning text attached as a
 			// modifier.
-			if (num == 0 && StringHelper.Ht(mdnWarning))
+			if (num == 0 && StringHelper.IsEmptyOrNull(mdnWarning))
 			{
 				return text + "processed";
 			}
@@ -3977,7 +3977,7 @@ namespace Ixvazo
 				return "";
 			}
 			string text = GetReceivedContentMic();
-			if (!StringHelper.Ht(text))
+			if (!StringHelper.IsEmptyOrNull(text))
 			{
 				return "Received-Content-MIC: " + text;
 			}
@@ -4026,7 +4026,7 @@ namespace Ixvazo
 			}
 			if (!AppendMdnField("Disposition", buffer, array))
 			{
-				buffer.AppendText("Disposition: " + (StringHelper.Ht(mdnDisposition) ? BuildDisposition() : mdnDisposition) + "\r\n");
+				buffer.AppendText("Disposition: " + (StringHelper.IsEmptyOrNull(mdnDisposition) ? BuildDisposition() : mdnDisposition) + "\r\n");
 			}
 			if (!AppendMdnField("Received-Content-MIC", buffer, array))
 			{
@@ -4077,7 +4077,7 @@ namespace Ixvazo
 		{
 			if (fields != null && fields.StartsWith("@", StringComparison.Ordinal))
 			{
-				fields = StringHelper.DO(fields, 1);
+				fields = StringHelper.SubstringStartingAt(fields, 1);
 			}
 			else
 			{
@@ -4099,8 +4099,8 @@ namespace Ixvazo
 			}
 			MimeDocument document = new MimeDocument(null, SyncLock);
 			document.SetDontFoldHeaders(true);
-			document.GetParts().AddItem(new MimePart2("Content-Type: text/plain", StringHelper.wR(text)));
-			document.GetParts().AddItem(new MimePart2("Content-Type: message/disposition-notification", StringHelper.wR(fields)));
+			document.GetParts().AddItem(new MimePart2("Content-Type: text/plain", StringHelper.GetLatin1Bytes(text)));
+			document.GetParts().AddItem(new MimePart2("Content-Type: message/disposition-notification", StringHelper.GetLatin1Bytes(fields)));
 			// A fixed boundary keeps the receipt body stable. The content type below must name the
 			// same boundary the document reports.
 			document.SetBoundary("MDNBoundary");
@@ -4110,7 +4110,7 @@ namespace Ixvazo
 			byte[] array = SecurityProvider.EmptyBytes;
 			// Signing happens only when the protocol asks for it and a signing certificate exists.
 			// The case with no certificate is rejected after the receipt object is built.
-			if (StringHelper.DU(receiptProtocol, "pkcs7-signature") && (certificate != null || certificateType1 != null))
+			if (StringHelper.EqualsIgnoringCase(receiptProtocol, "pkcs7-signature") && (certificate != null || certificateType1 != null))
 			{
 				SmimeMessage smime = new SmimeMessage(null, SyncLock);
 				if (useCryptoApi)
@@ -4163,12 +4163,12 @@ namespace Ixvazo
 			string referenceId = "";
 			if (receivedMic != null && receivedMic.Length != 0)
 			{
-				referenceId = StringHelper.wx(receivedMic);
+				referenceId = StringHelper.GetLatin1String(receivedMic);
 			}
 			OutgoingReceipt = new DispositionReceipt(As2Sender.UnfoldHeader(headers), array, fields, text, referenceId);
 			// The receipt is already stored when this throws, so callers can still read the
 			// unsigned receipt.
-			if (StringHelper.DU(GetReceiptProtocol(), "pkcs7-signature") && certificate == null && certificateType1 == null)
+			if (StringHelper.EqualsIgnoringCase(GetReceiptProtocol(), "pkcs7-signature") && certificate == null && certificateType1 == null)
 			{
 				string text3 = "The control has been configured to create a signed receipt, but a cert was not specified, or was not found.";
 				throw new PgpException(741, text3);
@@ -4281,7 +4281,7 @@ namespace Ixvazo
 
 		private void WriteTextFile(string path, string text)
 		{
-			WriteBytesFile(path, StringHelper.wR(text));
+			WriteBytesFile(path, StringHelper.GetLatin1Bytes(text));
 		}
 
 		private void WriteBytesFile(string path, byte[] data)
@@ -4315,7 +4315,7 @@ namespace Ixvazo
 			// The ".uld" file starts with the request headers and a blank line, and the body is
 			// copied in as it is read.
 			System.IO.FileStream fileStream = new System.IO.FileStream(stagingDirectory + instructions.TransportUpload.ResponseId + ".uld", System.IO.FileMode.Create);
-			byte[] array = StringHelper.wR(GetRequestHeaderText());
+			byte[] array = StringHelper.GetLatin1Bytes(GetRequestHeaderText());
 			fileStream.Write(array, 0, array.Length);
 			fileStream.Write(SecurityProvider.CrLfBytes, 0, 2);
 			requestStream = new TeeStream(requestStream, (ByteStream2)(System.IO.Stream)fileStream, closeSource);
@@ -4501,7 +4501,7 @@ namespace Ixvazo
 				if (instructions.TransportUpload != null && (instructions.TransportUpload.Requirement != RequirementFormatConstants.WhenFailedRequirement || error != null))
 				{
 					System.IO.FileStream fileStream = new System.IO.FileStream(stagingDirectory + instructions.TransportUpload.ResponseId + ".uld", System.IO.FileMode.Create);
-					byte[] array = StringHelper.wR(OutgoingReceipt.GetContent() + "\r\n");
+					byte[] array = StringHelper.GetLatin1Bytes(OutgoingReceipt.GetContent() + "\r\n");
 					fileStream.Write(array, 0, array.Length);
 					array = OutgoingReceipt.GetData();
 					fileStream.Write(array, 0, array.Length);

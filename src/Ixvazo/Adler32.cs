@@ -8,11 +8,11 @@ namespace Ixvazo
 		private const uint Modulus = 65521;
 		// The largest count of bytes that can be summed before the 32-bit sums may overflow.
 		private const int MaxRun = 5552;
-		private uint a = 1;
-		private uint b = 0;
+		private uint sumA = 1;
+		private uint sumB = 0;
 
 		/// <summary>Adds length bytes of buffer, from offset.</summary>
-		internal void bk(byte[] buffer, int offset, int length)
+		internal void Update(byte[] buffer, int offset, int length)
 		{
 			while (length > 0)
 			{
@@ -20,18 +20,18 @@ namespace Ixvazo
 				length -= run;
 				while (run-- > 0)
 				{
-					a += buffer[offset++];
-					b += a;
+					sumA += buffer[offset++];
+					sumB += sumA;
 				}
-				a %= Modulus;
-				b %= Modulus;
+				sumA %= Modulus;
+				sumB %= Modulus;
 			}
 		}
 
 		/// <summary>The checksum as four bytes, most significant first.</summary>
-		internal byte[] hc()
+		internal byte[] GetChecksumBytes()
 		{
-			uint value = (b << 16) | a;
+			uint value = (sumB << 16) | sumA;
 			return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };
 		}
 	}

@@ -12,7 +12,7 @@ namespace Ixvazo {
 		/// <summary>
 		/// The salt; kept for the next derivation when the salt is fixed.
 		/// </summary>
-		internal byte[] u;
+		internal byte[] salt;
 		private bool fixedSalt;
 		private byte[] aesKey;
 		private byte[] hmacKey;
@@ -21,34 +21,34 @@ namespace Ixvazo {
 		/// <summary>
 		/// True reuses the salt in u (given, or made by the first derivation) for every entry.
 		/// </summary>
-		public void r(bool fixedSalt) {
+		public void SetFixedSalt(bool fixedSalt) {
 			this.fixedSalt = fixedSalt;
 		}
 
-		public void r(byte[] password, int strength) {
+		public void DeriveKeys(byte[] password, int strength) {
 			int keyLength = 8 * (strength + 1);
-			if (u == null || !fixedSalt) {
-				u = RandomNumberGenerator.GetBytes(keyLength / 2);
+			if (salt == null || !fixedSalt) {
+				salt = RandomNumberGenerator.GetBytes(keyLength / 2);
 			}
-			byte[] derived = Rfc2898DeriveBytes.Pbkdf2(password, u, 1000, HashAlgorithmName.SHA1, 2 * keyLength + 2);
+			byte[] derived = Rfc2898DeriveBytes.Pbkdf2(password, salt, 1000, HashAlgorithmName.SHA1, 2 * keyLength + 2);
 			aesKey = derived.AsSpan(0, keyLength).ToArray();
 			hmacKey = derived.AsSpan(keyLength, keyLength).ToArray();
 			verifier = derived.AsSpan(2 * keyLength, 2).ToArray();
 		}
 
-		public byte[] a() {
-			return u;
+		public byte[] GetSalt() {
+			return salt;
 		}
 
-		public byte[] H() {
+		public byte[] GetAesKey() {
 			return aesKey;
 		}
 
-		public byte[] F() {
+		public byte[] GetHmacKey() {
 			return hmacKey;
 		}
 
-		public byte[] r() {
+		public byte[] GetPasswordVerifier() {
 			return verifier;
 		}
 	}

@@ -1321,7 +1321,7 @@ namespace Ixvazo
           SendFrame(BuildFlowFrame(incomingSession, incomingLink));
           // Only when the peer's product is RabbitMQ does the open wait for the peer's answering
           // flow frame. With other peers, the open returns right after sending the flow frame.
-          if (!StringHelper.DU(peerProduct, "RabbitMQ")) break;
+          if (!StringHelper.EqualsIgnoringCase(peerProduct, "RabbitMQ")) break;
           while (!this.flowReceived) {
             this.PauseBriefly();
           }
@@ -2013,7 +2013,7 @@ namespace Ixvazo
       // For non-binary bodies, the content type check runs only once, before the first chunk is
       // read (offset 0).
       if (delivery.GetEncodedOffset() == 0 && delivery.GetBodyType() != AmqpConnection.MESSAGE_VALUE_BINARY) {
-        if (!StringHelper.Ht(delivery.GetCorrelationIdString()) || !StringHelper.Ht(delivery.GetContentType())) {
+        if (!StringHelper.IsEmptyOrNull(delivery.GetCorrelationIdString()) || !StringHelper.IsEmptyOrNull(delivery.GetContentType())) {
           this.WriteTokenCode(202, "Warning: ContentType and ContentEncoding are ignored when message's ValueType is mvtBinary (16).");
         }
       }
@@ -2284,7 +2284,7 @@ namespace Ixvazo
     }
 
     private string GenerateMessageId() {
-      return StringHelper.K();
+      return StringHelper.NewGuidString();
     }
 
     /// <summary>
@@ -2297,10 +2297,10 @@ namespace Ixvazo
       saslInit.SetMechanism(authScheme == 1 ? "ANONYMOUS" : "PLAIN");
       saslInit.SetHostName(this.GetRemoteHost());
       if (authScheme == 1) {
-        saslInit.SetInitialResponse(StringHelper.Hv("ANONYMOUS"));
+        saslInit.SetInitialResponse(StringHelper.EncodeUtf8("ANONYMOUS"));
       } else {
         string str = new PlainAuthHeaderBuilder().BuildHeader(user, password, authorizationIdentity);
-        saslInit.SetInitialResponse(StringHelper.Hv(str));
+        saslInit.SetInitialResponse(StringHelper.EncodeUtf8(str));
       }
       Frame t = new Frame();
       t.SetFrameType(1);
@@ -2394,7 +2394,7 @@ namespace Ixvazo
       // A nonzero durability goes on only one terminus, which one depends on the source address
       // check.
       if (link.GetTransferFlags() != 0) {
-        if (!StringHelper.Ht(link.GetSourceAddress())) {
+        if (!StringHelper.IsEmptyOrNull(link.GetSourceAddress())) {
           source.SetHandle(link.GetTransferFlags());
         } else {
           target.SetHandle(link.GetTransferFlags());
@@ -2439,7 +2439,7 @@ namespace Ixvazo
       transfer.SetHandle(link.GetLastSentId());
       // The delivery tag comes from the link's delivery count as a 4-wide value, so tags change
       // per message.
-      transfer.SetDeliveryTag(StringHelper.DZ(link.GetDeliveryCount(), 4));
+      transfer.SetDeliveryTag(StringHelper.ToBigEndianBytes(link.GetDeliveryCount(), 4));
       transfer.SetSettled(link.GetDeliveryMode() == 1);
       transfer.SetReceiverSettleMode(link.GetSettleMode());
       fh.SetBody(transfer);

@@ -450,7 +450,7 @@ namespace Ixvazo
 		
 		public int OfferedCapabilities() {
 			if (typeCode == TypeUshort) {
-				return StringHelper.m(content, 0, 2) & 0xffff;
+				return StringHelper.ReadIntBigEndian(content, 0, 2) & 0xffff;
 			}
 			throw new PgpException(604, "Cannot convert to ushort.");
 		}
@@ -472,7 +472,7 @@ namespace Ixvazo
 				return content[0] & 0xff;
 			}
 			if (typeCode == TypeUint) {
-				return StringHelper.m(content, 0, 4) & 0xffffffffL;
+				return StringHelper.ReadIntBigEndian(content, 0, 4) & 0xffffffffL;
 			}
 			throw new PgpException(604, "Cannot convert to uint.");
 		}
@@ -493,7 +493,7 @@ namespace Ixvazo
 				return (content[0] & 0xff);
 			}
 			if (typeCode == TypeUlong) {
-				return StringHelper.X(content, 0, 8);
+				return StringHelper.ReadLongBigEndian(content, 0, 8);
 			}
 			throw new PgpException(604, "Cannot converter to ulong.");
 		}
@@ -523,7 +523,7 @@ namespace Ixvazo
 		
 		public short GetShort() {
 			if (typeCode == TypeShort) {
-				return (short) (StringHelper.m(content, 0, 2));
+				return (short) (StringHelper.ReadIntBigEndian(content, 0, 2));
 			}
 			throw new PgpException(604, "Cannot convert to short.");
 		}
@@ -543,7 +543,7 @@ namespace Ixvazo
 				return (sbyte) content[0];
 			}
 			if (typeCode == TypeInt) {
-				return StringHelper.m(content, 0, 4);
+				return StringHelper.ReadIntBigEndian(content, 0, 4);
 			}
 			throw new PgpException(604, "Cannot convert to int.");
 		}
@@ -561,7 +561,7 @@ namespace Ixvazo
 				return (sbyte) content[0];
 			}
 			if (typeCode == TypeLong) {
-				return StringHelper.X(content, 0, 8);
+				return StringHelper.ReadLongBigEndian(content, 0, 8);
 			}
 			throw new PgpException(604, "Cannot convert to long.");
 		}
@@ -641,7 +641,7 @@ namespace Ixvazo
 		
 		public string GetUuid() {
 			if (typeCode == TypeUuid) {
-				return StringHelper.wy(content);
+				return StringHelper.ToLowerHex(content);
 			}
 			throw new PgpException(604, "Cannot convert to UUID.");
 		}
@@ -671,7 +671,7 @@ namespace Ixvazo
 		
 		public string GetString() {
 			if (typeCode == TypeString8 || typeCode == TypeString32) {
-				return StringHelper.wa(content);
+				return StringHelper.GetUtf8String(content);
 			}
 			throw new PgpException(604, "Cannot convert to string.");
 		}
@@ -686,7 +686,7 @@ namespace Ixvazo
 		
 		public string GetSymbol() {
 			if (typeCode == TypeSymbol8 || typeCode == TypeSymbol32) {
-				return StringHelper.wa(content);
+				return StringHelper.GetUtf8String(content);
 			}
 			throw new PgpException(604, "Cannot convert to symbol.");
 		}
@@ -770,7 +770,7 @@ namespace Ixvazo
 		
 		public long GetTimestamp() {
 			if (typeCode == TypeTimestamp) {
-				return StringHelper.X(content, 0, 8);
+				return StringHelper.ReadLongBigEndian(content, 0, 8);
 			}
 			throw new PgpException(604, "Cannot convert to timestamp.");
 		}
@@ -1067,7 +1067,7 @@ namespace Ixvazo
 			}
 			// Hyphens are dropped so that only the hex digits are converted to the sixteen content
 			// bytes.
-			return new AmqpValue(TypeUuid, StringHelper.wS(stringBuilder.ToText()));
+			return new AmqpValue(TypeUuid, StringHelper.DecodeHex(stringBuilder.ToText()));
 		}
 
 
@@ -1102,7 +1102,7 @@ namespace Ixvazo
 /// </returns>
 		
 		public static AmqpValue CreateString(string c) {
-			var bytes = StringHelper.Hv(c);
+			var bytes = StringHelper.EncodeUtf8(c);
 			// The choice is made on the encoded byte length, not the character count, because that
 			// length is what the prefix records.
 			if (bytes.Length < 0xff) {
@@ -1125,9 +1125,9 @@ namespace Ixvazo
 		public static AmqpValue CreateSymbol(string c) {
 			// This compares character count rather than encoded byte count.
 			if (c.Length < 0xff) {
-				return new AmqpValue(TypeSymbol8, StringHelper.wZ(c));
+				return new AmqpValue(TypeSymbol8, StringHelper.GetAsciiBytes(c));
 			}
-			return new AmqpValue(TypeSymbol32, StringHelper.wZ(c));
+			return new AmqpValue(TypeSymbol32, StringHelper.GetAsciiBytes(c));
 		}
 
 
@@ -1156,7 +1156,7 @@ namespace Ixvazo
 			// The array code is chosen from the element count alone.
 			tempValue.SetType(c.Length > 0xff ? TypeArray32 : TypeArray8);
 			for (var i = 0; i < c.Length; i++) {
-				tempValue.SetElement(new AmqpValue(symboluLen, StringHelper.wZ(c[i])), i);
+				tempValue.SetElement(new AmqpValue(symboluLen, StringHelper.GetAsciiBytes(c[i])), i);
 			}
 			return tempValue;
 		}
@@ -1640,7 +1640,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 				case 132:
 				case 148:
 					i[0] = 2;
-					return StringHelper.wy(GetDecimal());
+					return StringHelper.ToLowerHex(GetDecimal());
 				case 115:
 					i[0] = 2;
 					return GetChar() + "";
@@ -1653,7 +1653,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 				case 160:
 				case 176:
 					i[0] = 2;
-					return StringHelper.wy(GetBinary());
+					return StringHelper.ToLowerHex(GetBinary());
 				case 163:
 				case 179:
 					i[0] = 2;
@@ -1714,10 +1714,10 @@ public static AmqpValue CreateMap(Hashtable c) {
 			// A value with no descriptor and a named type is wrapped in its own object. When a
 			// descriptor is present, the enclosing object opened by ToJson holds the type and
 			// value fields instead.
-			if (descriptor == null && !StringHelper.Ht(typeInfo)) {
+			if (descriptor == null && !StringHelper.IsEmptyOrNull(typeInfo)) {
 				c.WriteStartObject();
 			}
-			if (StringHelper.Ht(typeInfo)) {
+			if (StringHelper.IsEmptyOrNull(typeInfo)) {
 				if (descriptor == null) {
 					// A bare null, boolean or string value with the type name omitted is written
 					// as a plain JSON token.
@@ -1729,7 +1729,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 				c.WritePropertyWithValue("type", typeInfo, 2);
 				c.WritePropertyWithValue("value", s, k[0]);
 			}
-			if (descriptor == null && !StringHelper.Ht(typeInfo)) {
+			if (descriptor == null && !StringHelper.IsEmptyOrNull(typeInfo)) {
 				c.WriteEndObject();
 			}
 		}
@@ -1835,20 +1835,20 @@ public static AmqpValue CreateMap(Hashtable c) {
 					var valuestr = Unquote(c.GetErrorMessage());
 					if (NameUbyte.Equals(typestr)) {
 						typeCode = TypeUbyte;
-						content = new[]{(byte) (StringHelper.wB(valuestr) & 0xff)};
+						content = new[]{(byte) (StringHelper.ParseInt32(valuestr) & 0xff)};
 					} else if ("byte".Equals(typestr)) {
 						typeCode = 0x51;
 						// Masking with 0xff keeps all eight bits, so a negative byte keeps its
 						// bit pattern, for example -1 becomes 0xff.
-						content = new[]{(byte) (StringHelper.wB(valuestr) & 0xff)};
+						content = new[]{(byte) (StringHelper.ParseInt32(valuestr) & 0xff)};
 					} else if ("ushort".Equals(typestr)) {
 						typeCode = TypeUshort;
-						content = ToBytes(StringHelper.wB(valuestr) & 0xffff, 2);
+						content = ToBytes(StringHelper.ParseInt32(valuestr) & 0xffff, 2);
 					} else if ("short".Equals(typestr)) {
 						typeCode = TypeShort;
 						// Masking with 0xffff keeps all sixteen bits in the same way, for example -2
 						// becomes 0xfffe.
-						content = ToBytes(StringHelper.wB(valuestr) & 0xffff, 2);
+						content = ToBytes(StringHelper.ParseInt32(valuestr) & 0xffff, 2);
 					} else if ("uint".Equals(typestr)) {
 						var tl = long.Parse(valuestr);
 						CopyFrom(SetAvailable(tl));
@@ -1867,10 +1867,10 @@ public static AmqpValue CreateMap(Hashtable c) {
 						typeCode = TypeTimestamp;
 						content = ToBytes(tl, 8);
 					} else if ("binary".Equals(typestr)) {
-						content = StringHelper.wS(valuestr);
+						content = StringHelper.DecodeHex(valuestr);
 						typeCode = content.Length < 0xff ? 0xa0 : TypeBinary32;
 					} else if ("symbol".Equals(typestr)) {
-						content = StringHelper.wZ(valuestr);
+						content = StringHelper.GetAsciiBytes(valuestr);
 						typeCode = content.Length < 0xff ? 0xa3 : TypeSymbol32;
 					} else if ("null".Equals(typestr)) {
 						content = null;
@@ -1879,7 +1879,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 						content = null;
 						typeCode = valuestr.Equals("true") ? TypeTrue : TypeFalse;
 					} else if ("string".Equals(typestr)) {
-						content = StringHelper.Hv(valuestr);
+						content = StringHelper.EncodeUtf8(valuestr);
 						typeCode = content.Length < 0xff ? TypeString8 : TypeString32;
 					} else if (NameFloat.Equals(typestr)) {
 						var tf = float.Parse(valuestr, CultureInfo.InvariantCulture);
@@ -1890,7 +1890,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 						content = DoubleToBytes(td);
 						typeCode = TypeDouble;
 					} else if ("decimal".Equals(typestr)) {
-						content = StringHelper.wS(valuestr);
+						content = StringHelper.DecodeHex(valuestr);
 						// For any other length typeCode is left unchanged while content is already
 						// replaced.
 						if (content.Length == 4) {
@@ -1908,7 +1908,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 						content = CharToBytes(valuestr[0]);
 						typeCode = 0x73;
 					} else if (NameUuid.Equals(typestr)) {
-						content = StringHelper.wS(valuestr);
+						content = StringHelper.DecodeHex(valuestr);
 						typeCode = TypeUuid;
 					} else {
 						throw new PgpException(202, "Unsupported json type.");
@@ -1929,7 +1929,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 				} else if (tpe == 4) {
 					typeCode = c.GetErrorMessage().Equals("true") ? TypeTrue : TypeFalse;
 				} else if (tpe == 2) {
-					content = StringHelper.Hv(Unquote(c.GetErrorMessage()));
+					content = StringHelper.EncodeUtf8(Unquote(c.GetErrorMessage()));
 					typeCode = content.Length < 0xff ? TypeString8 : TypeString32;
 				} else {
 					throw new PgpException(202, "Unsupported json type.");
@@ -1998,7 +1998,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 			}
 			var bsi = c.IndexOf('\\', beg);
 			if (bsi < 0) {
-				return StringHelper.kD(c, beg, end);
+				return StringHelper.SubstringBetween(c, beg, end);
 			}
 
 			var sb = new TextBuffer2();
@@ -2006,7 +2006,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 		    // escape that was consumed.
 		    for (; bsi >= 0; bsi = c.IndexOf('\\', beg)) {
 		        if (beg < bsi) {
-		            sb.AppendText(StringHelper.kD(c, beg, bsi));
+		            sb.AppendText(StringHelper.SubstringBetween(c, beg, bsi));
 		        }
 		        bsi++; /* skip the backslash */
 		        beg = bsi + 1;
@@ -2040,9 +2040,9 @@ public static AmqpValue CreateMap(Hashtable c) {
 		            case 'u':
 		                if (bsi + 4 < end) {
 		                    var bs = new byte[2];
-		                    bs[0] = (byte) (int.Parse(StringHelper.kD(c, bsi + 1, bsi + 3),
+		                    bs[0] = (byte) (int.Parse(StringHelper.SubstringBetween(c, bsi + 1, bsi + 3),
 		                                      NumberStyles.HexNumber) & 0xff);
-		                    bs[1] = (byte) (int.Parse(StringHelper.kD(c, bsi + 3, bsi + 5),
+		                    bs[1] = (byte) (int.Parse(StringHelper.SubstringBetween(c, bsi + 3, bsi + 5),
 		                                      NumberStyles.HexNumber) & 0xff);
 		                    sb.AppendChar((char) (((bs[0] & 0xff) << 8) | (bs[1] & 0xff)));
 		                    beg += 4;
@@ -2054,7 +2054,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 		        sb.AppendChar(ch);
 		    }
 			if (beg < end) {
-			    sb.AppendText(StringHelper.kD(c, beg, end));
+			    sb.AppendText(StringHelper.SubstringBetween(c, beg, end));
 			}
 			return sb.GetString();
 		}
@@ -2474,7 +2474,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 /// Return the buffer value;
 /// </returns>
 		private static byte[] ToBytes(long c, int i) {
-			return StringHelper.DZ(c, i);
+			return StringHelper.ToBigEndianBytes(c, i);
 		}
 
 
@@ -2544,7 +2544,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 				throw new PgpException(202, "The byte array cannot be converted to float.");
 			}
 			// The bytes are reversed on a copy, so the stored content keeps its big-endian order.
-			var bytes = StringHelper.N(c);
+			var bytes = StringHelper.CopyArray(c);
 			if (System.BitConverter.IsLittleEndian) {
 			    System.Array.Reverse(bytes);
 			}
@@ -2565,7 +2565,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 			if (c == null || c.Length != 8) {
 			    throw new PgpException(202, "The byte array cannot be converted to float.");
 			}
-			var tds = StringHelper.N(c);
+			var tds = StringHelper.CopyArray(c);
 			if (System.BitConverter.IsLittleEndian) {
 			    System.Array.Reverse(tds);
 			}

@@ -398,7 +398,7 @@ namespace Ixvazo
 					needsExtract[i] = true;
 					if (((TarEntry2) entries.Get(i)).GetDataStream() != null)
 						totalSize +=
-						        ((TarEntry2) entries.Get(i)).GetDataStream().l.Length;
+						        ((TarEntry2) entries.Get(i)).GetDataStream().BaseStream.Length;
 					else
 						totalSize += ((TarEntry2) entries.Get(i)).GetSize();
 				}

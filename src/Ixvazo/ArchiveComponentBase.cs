@@ -463,7 +463,7 @@ namespace Ixvazo
 					num3 = t.op();
 				}
 				int num4 = BufferSize2;
-				while ((num = t.bv(array2, 0, num4)) > 0)
+				while ((num = t.Read(array2, 0, num4)) > 0)
 				{
 					// Once an abort is requested, the loop keeps reading but discards the data, so
 					// the source is consumed to its end.
@@ -754,7 +754,7 @@ namespace Ixvazo
 			int num = f.LastIndexOf(':');
 			if (num != -1)
 			{
-				f = StringHelper.DO(f, num + 1);
+				f = StringHelper.SubstringStartingAt(f, num + 1);
 			}
 			return f.Replace(PathSeparator, ForwardSlash);
 		}
@@ -765,7 +765,7 @@ namespace Ixvazo
 			// A separator at index 0 keeps the root. For example, "/x" gives "/".
 			if (num == 0)
 			{
-				return StringHelper.kD(f, 0, 1);
+				return StringHelper.SubstringBetween(f, 0, 1);
 			}
 			if (num == -1)
 			{
@@ -774,9 +774,9 @@ namespace Ixvazo
 			// A drive root keeps its separator. For example, "C:\x" gives "C:\" rather than "C:".
 			if (num > 1 && f[num - 1] == ':')
 			{
-				return StringHelper.kD(f, 0, num + 1);
+				return StringHelper.SubstringBetween(f, 0, num + 1);
 			}
-			return StringHelper.kD(f, 0, num);
+			return StringHelper.SubstringBetween(f, 0, num);
 		}
 
 		protected internal string UnescapeBrackets(string f)
@@ -791,7 +791,7 @@ namespace Ixvazo
 			{
 				return f;
 			}
-			return StringHelper.DO(f, num + 1);
+			return StringHelper.SubstringStartingAt(f, num + 1);
 		}
 
 		protected internal int LastSeparatorIndex(string f)

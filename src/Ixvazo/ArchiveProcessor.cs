@@ -358,7 +358,7 @@ namespace Ixvazo
 				int num;
 				// An abort stops the loop at the next buffer boundary. Bytes already handed to the
 				// compressor are still flushed by B below.
-				while ((num = lF.bv(arrayOfByte, 0, BufferSize2)) > 0 && !abortRequested)
+				while ((num = lF.Read(arrayOfByte, 0, BufferSize2)) > 0 && !abortRequested)
 				{
 					bytesProcessed += num;
 					if (!streamEnabled)
@@ -444,7 +444,7 @@ namespace Ixvazo
 				RaiseOperationStarting(entryIndex, arrayOfBoolean = new bool[1]);
 				// If the start handler changed the name, the output name is rebuilt from the new
 				// value.
-				if (!StringHelper.DU(archivePath, text3))
+				if (!StringHelper.EqualsIgnoringCase(archivePath, text3))
 				{
 					text2 = BuildOutputName();
 				}
@@ -601,7 +601,7 @@ namespace Ixvazo
 				if (text3.ToLower(System.Globalization.CultureInfo.InvariantCulture).EndsWith(".bz2", StringComparison.Ordinal))
 				{
 					// Strips ".bz2" case-insensitively. For example, "data.BZ2" becomes "data".
-					text3 = StringHelper.kD(text3, 0, text3.Length - 4);
+					text3 = StringHelper.SubstringBetween(text3, 0, text3.Length - 4);
 				}
 				// Later entries get a number prefix so they do not overwrite earlier ones. For
 				// example, entry 2 of "a.bz2" becomes "2_a".

@@ -284,7 +284,7 @@ namespace Ixvazo
                     PackedStreamInfo info = new PackedStreamInfo();
                     info.Offset = offset;
                     info.Size = packSizes.Get(packIndex);
-                    info.Crc = packCrcs.U(packIndex);
+                    info.Crc = packCrcs.Get(packIndex);
                     offset += info.Size;
                     this.PackStreams.AddItem(info);
                 }
@@ -292,13 +292,13 @@ namespace Ixvazo
                 for (int folderIndex = 0; folderIndex < this.Folders.GetCount(); folderIndex++)
                 {
                     Folder folder = this.Folders.Get(folderIndex);
-                    folder.NumUnpackStreams = numUnpackStreams.U(folderIndex);
+                    folder.NumUnpackStreams = numUnpackStreams.Get(folderIndex);
                     folder.Streams = new StreamList();
-                    for (int streamIndex = 0; streamIndex < folder.PackedStreams.a(); streamIndex++)
+                    for (int streamIndex = 0; streamIndex < folder.PackedStreams.GetCount(); streamIndex++)
                     {
                         folder.Streams.AddItem(this.PackStreams.Get(packStreamIndex + streamIndex));
                     }
-                    packStreamIndex += folder.PackedStreams.a();
+                    packStreamIndex += folder.PackedStreams.GetCount();
                 }
                 id = this.ReadId();
             }
@@ -313,11 +313,11 @@ namespace Ixvazo
             }
             if (!packSizes.IsEmpty())
             {
-                skippedIds.H(6);
+                skippedIds.Add(6);
             }
             if (!digests.D())
             {
-                skippedIds.H(10);
+                skippedIds.Add(10);
             }
             this.ReadFilesInfo(this.FileItems, skippedIds, unpackSizes, digests, digestsDefined, externals);
             int fileIndex = 0;
@@ -332,7 +332,7 @@ namespace Ixvazo
                     entry.IsCached = folder.IsAesEncrypted();
                     if (entry.IsPending())
                     {
-                        folder.FileIndices.H(fileIndex);
+                        folder.FileIndices.Add(fileIndex);
                         found++;
                         fileIndex++;
                     }
@@ -375,7 +375,7 @@ namespace Ixvazo
                 FileEntryState entry = new FileEntryState();
                 files.Add(entry);
             }
-            skippedIds.H(9);
+            skippedIds.Add(9);
             BoolList emptyStreams = new BoolList();
             Ixvazo.ArchiveReader.FillBoolList(emptyStreams, fileCount, false);
             BoolList emptyFiles = new BoolList();
@@ -505,7 +505,7 @@ namespace Ixvazo
                 }
                 else if (addToList)
                 {
-                    skippedIds.H(propertyId);
+                    skippedIds.Add(propertyId);
                 }
             }
             int sizeIndex = 0;
@@ -517,7 +517,7 @@ namespace Ixvazo
                 {
                     entry.IsDeleted = false;
                     entry.Size = unpackSizes.Get(sizeIndex);
-                    entry.Attributes = digests.U(sizeIndex);
+                    entry.Attributes = digests.Get(sizeIndex);
                     entry.IsLocked = digestsDefined.Get(sizeIndex);
                     sizeIndex++;
                 }
@@ -569,7 +569,7 @@ namespace Ixvazo
         }
         private void ReadSubStreamsInfo(FolderList folders, IntList numUnpackStreams, UInt64List unpackSizes, BoolList digestsDefined, IntList digests)
         {
-            numUnpackStreams.H();
+            numUnpackStreams.Reset();
             int id;
             while (true)
             {
@@ -578,7 +578,7 @@ namespace Ixvazo
                 {
                     for (int folderIndex = 0; folderIndex < folders.GetCount(); folderIndex++)
                     {
-                        numUnpackStreams.H(this.ReadNumberAsInt());
+                        numUnpackStreams.Add(this.ReadNumberAsInt());
                     }
                 }
                 else
@@ -594,12 +594,12 @@ namespace Ixvazo
             {
                 for (int folderIndex = 0; folderIndex < folders.GetCount(); folderIndex++)
                 {
-                    numUnpackStreams.H(1);
+                    numUnpackStreams.Add(1);
                 }
             }
-            for (int folderIndex = 0; folderIndex < numUnpackStreams.a(); folderIndex++)
+            for (int folderIndex = 0; folderIndex < numUnpackStreams.GetCount(); folderIndex++)
             {
-                int streamCount = numUnpackStreams.U(folderIndex);
+                int streamCount = numUnpackStreams.Get(folderIndex);
                 if (streamCount != 0)
                 {
                     long sum = 0L;
@@ -623,7 +623,7 @@ namespace Ixvazo
             int totalStreamCount = 0;
             for (int folderIndex = 0; folderIndex < folders.GetCount(); folderIndex++)
             {
-                int streamCount = numUnpackStreams.U(folderIndex);
+                int streamCount = numUnpackStreams.Get(folderIndex);
                 if (streamCount != 1 || !folders.Get(folderIndex).HasCrc)
                 {
                     missingDigestCount += streamCount;
@@ -640,19 +640,19 @@ namespace Ixvazo
                     int digestIndex = 0;
                     for (int folderIndex = 0; folderIndex < folders.GetCount(); folderIndex++)
                     {
-                        int streamCount = numUnpackStreams.U(folderIndex);
+                        int streamCount = numUnpackStreams.Get(folderIndex);
                         Folder folder = folders.Get(folderIndex);
                         if (streamCount == 1 && folder.HasCrc)
                         {
                             digestsDefined.Add(true);
-                            digests.H(folder.Crc);
+                            digests.Add(folder.Crc);
                         }
                         else
                         {
                             for (int streamIndex = 0; streamIndex < streamCount; streamIndex++)
                             {
                                 digestsDefined.Add(definedList.Get(digestIndex));
-                                digests.H(digestList.U(digestIndex));
+                                digests.Add(digestList.Get(digestIndex));
                                 digestIndex++;
                             }
                         }
@@ -673,10 +673,10 @@ namespace Ixvazo
                 return;
             }
             Ixvazo.ArchiveReader.FillBoolList(digestsDefined, totalStreamCount, false);
-            digests.H();
+            digests.Reset();
             for (int index = 0; index < totalStreamCount; index++)
             {
-                digests.H(0);
+                digests.Add(0);
             }
         }
         private long ReadPackInfo(long dataOffset, UInt64List packSizes, BoolList packCrcsDefined, IntList packCrcs)
@@ -708,10 +708,10 @@ namespace Ixvazo
             if (packCrcsDefined.IsEmpty())
             {
                 Ixvazo.ArchiveReader.FillBoolList(packCrcsDefined, packCount, false);
-                packCrcs.H();
+                packCrcs.Reset();
                 for (int index = 0; index < packCount; index++)
                 {
-                    packCrcs.H(0);
+                    packCrcs.Add(0);
                 }
             }
             return dataOffset;
@@ -719,7 +719,7 @@ namespace Ixvazo
         private void ReadHashDigests(int count, BoolList defined, IntList digests)
         {
             this.ReadBoolVectorOrAll(count, defined);
-            digests.H();
+            digests.Reset();
             for (int index = 0; index < count; index++)
             {
                 int digest = 0;
@@ -727,7 +727,7 @@ namespace Ixvazo
                 {
                     digest = this.ReadUInt32();
                 }
-                digests.H(digest);
+                digests.Add(digest);
             }
         }
         private void ReadUnpackInfo(ExternalDataList externals, FolderList folders)
@@ -768,7 +768,7 @@ namespace Ixvazo
                     {
                         Folder folder = folders.Get(index);
                         folder.HasCrc = crcDefined.Get(index);
-                        folder.Crc = crcs.U(index);
+                        folder.Crc = crcs.Get(index);
                     }
                 }
                 else
@@ -796,7 +796,7 @@ namespace Ixvazo
                 PackedStreamInfo info = new PackedStreamInfo();
                 info.Offset = offset;
                 info.Size = packSizes.Get(packIndex);
-                info.Crc = packCrcs.U(packIndex);
+                info.Crc = packCrcs.Get(packIndex);
                 offset += info.Size;
                 packStreams.AddItem(info);
             }
@@ -890,18 +890,18 @@ namespace Ixvazo
                 this.ThrowFormatInvalid();
             }
             int packedCount = totalInStreams - bindPairCount;
-            folder.PackedStreams.H();
+            folder.PackedStreams.Reset();
             if (packedCount == 1)
             {
                 for (int index = 0; index < totalInStreams; index++)
                 {
                     if (folder.FindBindPairByInIndex(index) < 0)
                     {
-                        folder.PackedStreams.H(index);
+                        folder.PackedStreams.Add(index);
                         break;
                     }
                 }
-                if (folder.PackedStreams.a() != 1)
+                if (folder.PackedStreams.GetCount() != 1)
                 {
                     this.ThrowFormatInvalid();
                     return;
@@ -911,7 +911,7 @@ namespace Ixvazo
             {
                 for (int index = 0; index < packedCount; index++)
                 {
-                    folder.PackedStreams.H(this.ReadNumberAsInt());
+                    folder.PackedStreams.Add(this.ReadNumberAsInt());
                 }
             }
         }

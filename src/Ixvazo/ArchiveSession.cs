@@ -22,9 +22,9 @@ namespace Ixvazo
             {
                 Folder folder = this.reader.Folders.Get(folderIndex);
                 bool selected = false;
-                for (int index = 0; index < folder.FileIndices.a(); index++)
+                for (int index = 0; index < folder.FileIndices.GetCount(); index++)
                 {
-                    if (sink.IsSelected(folder.FileIndices.U(index)))
+                    if (sink.IsSelected(folder.FileIndices.Get(index)))
                     {
                         selected = true;
                         break;

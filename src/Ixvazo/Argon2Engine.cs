@@ -59,17 +59,17 @@ namespace Ixvazo
         
         public void SetVariantFromName(string name)
         {
-            if (StringHelper.DU(name, "Argon2d"))
+            if (StringHelper.EqualsIgnoringCase(name, "Argon2d"))
             {
                 variant = 0;
                 return;
             }
-            if (StringHelper.DU(name, "Argon2i"))
+            if (StringHelper.EqualsIgnoringCase(name, "Argon2i"))
             {
                 variant = 1;
                 return;
             }
-            if (StringHelper.DU(name, "Argon2id"))
+            if (StringHelper.EqualsIgnoringCase(name, "Argon2id"))
             {
                 variant = 2;
             }

@@ -196,7 +196,7 @@ namespace Ixvazo
 			this.Reset();
 			string str = PgpCryptoHelper.GetProductInfo();
 			// The Version header is added only when product info is present.
-			if (!StringHelper.Ht(str))
+			if (!StringHelper.IsEmptyOrNull(str))
 			{
 				headerKeys.PushString("Version");
 				headerValues.PushString(str);
@@ -390,7 +390,7 @@ namespace Ixvazo
 				// If no newline is left, the last line runs to the end of the buffer. The
 				// following sEnd++ then pushes sEnd past N, which ends the loop.
 				sEnd = sEnd < 0 ? armored.ByteCount() : sEnd;
-				sLine.SetContent(StringHelper.kD(s, sBegin, sEnd));
+				sLine.SetContent(StringHelper.SubstringBetween(s, sBegin, sEnd));
 				PgpCryptoHelper.TrimLineEndings(sLine);
 				mLine.ClearContent();
 				FilterLine(sLine, mLine);
@@ -525,7 +525,7 @@ namespace Ixvazo
 			byte[] firstByte = new byte[1];
 			try
 			{
-				int r = source.bv(firstByte, 0, 1);
+				int r = source.Read(firstByte, 0, 1);
 				if (!allowEmpty && r < 1)
 				{
 					throw new PgpException(141, PgpCryptoHelper.GetErrorDescription(141));
@@ -827,7 +827,7 @@ namespace Ixvazo
 				{
 					// In pass-through mode at most 101 bytes are read per refill, even though
 					// dataBuffer holds 0x180000.
-					dataLength = source.bv(dataBuffer, 0, 101);
+					dataLength = source.Read(dataBuffer, 0, 101);
 					if (dataLength < 0)
 					{
 						dataLength = 0;
@@ -969,7 +969,7 @@ namespace Ixvazo
 				lineBufferLength = 0x180000;
 				try
 				{
-					lineBufferLength = source.bv(lineBuffer, 0, lineBufferLength);
+					lineBufferLength = source.Read(lineBuffer, 0, lineBufferLength);
 					NotifyProgress(lineBufferLength);
 				}
 				catch (System.IO.IOException e)
@@ -1324,7 +1324,7 @@ namespace Ixvazo
 			if (dataLength > 0)
 			{
 				crc = Crc24(dataBuffer, dataLength, crc);
-				pending.AddBytes(StringHelper.w(dataBuffer, 0, dataLength, false));
+				pending.AddBytes(StringHelper.EncodeBase64(dataBuffer, 0, dataLength, false));
 				dataLength = 0;
 				int n = 0, length = pending.ByteCount();
 				byte[] chunk = pending.ToByteArray();

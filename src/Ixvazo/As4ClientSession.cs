@@ -48,7 +48,7 @@ namespace Ixvazo
       // PrepareLogging runs before the URL check, so any work it does happens even when the send is then
       // refused for a missing URL.
       PrepareLogging();
-      if (StringHelper.Ht(((HttpRequestClient)this).GetRequestUrl()))
+      if (StringHelper.IsEmptyOrNull(((HttpRequestClient)this).GetRequestUrl()))
       {
         Log(0, "URL is required.");
         throw new PgpException(1211, "URL is required.");
@@ -186,7 +186,7 @@ namespace Ixvazo
         {
             // An empty PostToFile means the request goes over HTTP; any other value names the file
             // that receives it.
-            return !StringHelper.Ht(postToFile);
+            return !StringHelper.IsEmptyOrNull(postToFile);
         }
         private void PostRequest(SoapSecurityMessage soapMsg)
         {
@@ -247,7 +247,7 @@ namespace Ixvazo
                 string msg = "Unable to post request: " + PgpException.GetExceptionMessage(ex);
                 Log(0, msg);
                 Log(0, ((HttpRequestClient)this).GetResponseHeaders());
-                Log(0, StringHelper.wa(((HttpRequestClient)this).GetResponseBytes()));
+                Log(0, StringHelper.GetUtf8String(((HttpRequestClient)this).GetResponseBytes()));
                 throw new PgpException(1212, msg);
             }
             finally
@@ -332,7 +332,7 @@ namespace Ixvazo
           xFile = new FileInputStream(responseFile);
           // Headers are read from the top of the file only when none were set beforehand; they end
           // at the first empty line, which leaves the stream at the start of the body.
-          if (StringHelper.Ht(responseHeaders))
+          if (StringHelper.IsEmptyOrNull(responseHeaders))
           {
             responseHeaders = "";
             do

@@ -52,7 +52,7 @@ namespace Ixvazo
 
       // parsedStream records whether the request comes from RequestFile rather than from the HTTP context.
       parsedStream = false;
-      if (!StringHelper.Ht(requestFile))
+      if (!StringHelper.IsEmptyOrNull(requestFile))
       {
         try
         {
@@ -429,7 +429,7 @@ namespace Ixvazo
     {
       // A response file takes precedence over responseToString; with neither set there is nowhere
       // to write the response.
-      if (!StringHelper.Ht(responseFile))
+      if (!StringHelper.IsEmptyOrNull(responseFile))
       {
         ByteBuffer2 HTTPSoapMsg = new ByteBuffer2();
         try
@@ -449,7 +449,7 @@ namespace Ixvazo
         try
         {
           httpClient.CopyTo(HTTPSoapMsg);
-          responseBody = StringHelper.wx(HTTPSoapMsg.CopyContents());
+          responseBody = StringHelper.GetLatin1String(HTTPSoapMsg.CopyContents());
         }
         catch (Exception ex)
         {
@@ -464,14 +464,14 @@ namespace Ixvazo
 
     protected internal void StartTimeoutClock()
     {
-      bool fOut = !StringHelper.Ht(responseFile);
+      bool fOut = !StringHelper.IsEmptyOrNull(responseFile);
       string response = "200 OK";
 
       if (fOut)
       {
         // The plain acknowledgement body is "200 OK", six bytes, so the Content-Length header
         // below reads 6.
-        Hl7Utilities.WriteWithContentLength("", StringHelper.wR(response), responseFile);
+        Hl7Utilities.WriteWithContentLength("", StringHelper.GetLatin1Bytes(response), responseFile);
       }
       else if (responseToString)
       {

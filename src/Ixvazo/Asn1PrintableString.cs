@@ -17,11 +17,11 @@ namespace Ixvazo
         }
         public override void WriteTo(BerCodec codec)
         {
-            codec.WriteTaggedBytes(StringHelper.wR(text), expectedTag);
+            codec.WriteTaggedBytes(StringHelper.GetLatin1Bytes(text), expectedTag);
         }
         protected internal override void OnDecoded()
         {
-            text = StringHelper.wx(content);
+            text = StringHelper.GetLatin1String(content);
         }
     }
 }

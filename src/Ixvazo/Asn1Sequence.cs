@@ -103,7 +103,7 @@ namespace Ixvazo
             }
             if (headerParsed && contentLength >= 0 && contentLength <= data.Length - offset)
             {
-                content = StringHelper.a(data, offset, contentLength);
+                content = StringHelper.CopyBytes(data, offset, contentLength);
                 offset += contentLength;
                 complete = true;
             }

@@ -58,7 +58,7 @@ namespace Ixvazo
             {
                 // Two-digit years below 50 mean 20xx and the rest mean 19xx, so "49" gives 2049
                 // and "50" gives 1950.
-                if (int.Parse(StringHelper.kD(time, 0, 2)) < 50)
+                if (int.Parse(StringHelper.SubstringBetween(time, 0, 2)) < 50)
                 {
                     normalized = "20" + time;
                 }
@@ -82,15 +82,15 @@ namespace Ixvazo
             {
                 return normalized;
             }
-            return StringHelper.DK(normalized, new char[] { 'Z' });
+            return StringHelper.TrimTrailing(normalized, new char[] { 'Z' });
         }
         public override void WriteTo(BerCodec codec)
         {
-            codec.WriteTaggedBytes(StringHelper.wR(time), expectedTag);
+            codec.WriteTaggedBytes(StringHelper.GetLatin1Bytes(time), expectedTag);
         }
         protected internal override void OnDecoded()
         {
-            time = StringHelper.wx(content);
+            time = StringHelper.GetLatin1String(content);
             expectedTag = tag;
         }
     }

@@ -122,8 +122,8 @@ namespace Ixvazo {
 		{
 			XmlNode current = Element;
             System.String attName = "";
-            attName = StringHelper.DO(field, field.IndexOf('@') + 1);
-            field = StringHelper.kD(field, 0, field.IndexOf('@'));
+            attName = StringHelper.SubstringStartingAt(field, field.IndexOf('@') + 1);
+            field = StringHelper.SubstringBetween(field, 0, field.IndexOf('@'));
             current = current.FindChild(field);
 			if (current == null || FindAttribute(current.attributes, attName) == null)
 			{
@@ -134,7 +134,7 @@ namespace Ixvazo {
 
         public System.String ReadPath(System.String field)
 		{
-			var keys = StringHelper.Dx(field, "/");
+			var keys = StringHelper.SplitBySeparator(field, "/");
 			XmlNode current = Element;
             System.String attName = "";
             
@@ -143,8 +143,8 @@ namespace Ixvazo {
 				var key = keys[li];
                 if (key.IndexOf('@') > 0)
 				{
-                    attName = StringHelper.DO(key, key.IndexOf('@') + 1);
-                    key = StringHelper.kD(key, 0, key.IndexOf('@'));
+                    attName = StringHelper.SubstringStartingAt(key, key.IndexOf('@') + 1);
+                    key = StringHelper.SubstringBetween(key, 0, key.IndexOf('@'));
 				}
                 current = current.FindChild(key);
                 if (current == null)
@@ -506,8 +506,8 @@ namespace Ixvazo {
 		{
 			XmlNode current = Element;
             System.String attName = "";
-            attName = StringHelper.DO(key, key.IndexOf('@') + 1);
-            key = StringHelper.kD(key, 0, key.IndexOf('@'));
+            attName = StringHelper.SubstringStartingAt(key, key.IndexOf('@') + 1);
+            key = StringHelper.SubstringBetween(key, 0, key.IndexOf('@'));
 
             if (removeIfEmpty)
             {
@@ -545,7 +545,7 @@ namespace Ixvazo {
                 return;
             }
 			
-			var keys = StringHelper.Dx(key, "/");
+			var keys = StringHelper.SplitBySeparator(key, "/");
 			XmlNode current = Element;
             System.String attName = "";
 
@@ -554,8 +554,8 @@ namespace Ixvazo {
 				var key2 = keys[li];
                 if (key2.IndexOf('@') > 0)
 				{
-                    attName = StringHelper.DO(key2, key2.IndexOf('@') + 1);
-                    key2 = StringHelper.kD(key2, 0, key2.IndexOf('@'));
+                    attName = StringHelper.SubstringStartingAt(key2, key2.IndexOf('@') + 1);
+                    key2 = StringHelper.SubstringBetween(key2, 0, key2.IndexOf('@'));
 				}
                 if (current.FindChild(key2) != null)
 				{
@@ -599,7 +599,7 @@ namespace Ixvazo {
 		private void  remove(System.String key)
 		{
 			// splits the passed-in key
-			var keys = StringHelper.Dx(key, "/");
+			var keys = StringHelper.SplitBySeparator(key, "/");
 			XmlNode current = Element;
             System.String attName = "";
 
@@ -608,8 +608,8 @@ namespace Ixvazo {
 				var key2 = keys[li];
                 if (key2.IndexOf('@') > 0)
 				{
-                    attName = StringHelper.DO(key2, key2.IndexOf('@') + 1);
-                    key2 = StringHelper.kD(key2, 0, key2.IndexOf('@'));
+                    attName = StringHelper.SubstringStartingAt(key2, key2.IndexOf('@') + 1);
+                    key2 = StringHelper.SubstringBetween(key2, 0, key2.IndexOf('@'));
 				}
                 if (current.FindChild(key2) != null)
 				{
@@ -859,15 +859,15 @@ namespace Ixvazo {
 
 		private int getTypeFromString(System.String str)
 		{
-			if (StringHelper.DU(str, "html"))
+			if (StringHelper.EqualsIgnoringCase(str, "html"))
 			{
 				return 1;
 			}
-			if (StringHelper.DU(str, "xhtml"))
+			if (StringHelper.EqualsIgnoringCase(str, "xhtml"))
 			{
 				return 2;
 			}
-			if (StringHelper.DU(str, "application/xml"))
+			if (StringHelper.EqualsIgnoringCase(str, "application/xml"))
 			{
 				return 3;
 			}
@@ -1051,7 +1051,7 @@ namespace Ixvazo {
 			int commentEnd = input.IndexOf(')');
 			if (commentStart > - 1 && commentEnd > commentStart)
 			{
-				input = StringHelper.kD(input, 0, commentStart) + StringHelper.DO(input, commentEnd + 1);
+				input = StringHelper.SubstringBetween(input, 0, commentStart) + StringHelper.SubstringStartingAt(input, commentEnd + 1);
 			}
 
             var date = ParseDate(input);
@@ -1349,8 +1349,8 @@ namespace Ixvazo {
         public static System.String CreateIdOfLength(SecurityProvider caller, int idSize)
         {
             long tempLong = SystemUtils.GetUnixTimeMillis() + caller.GetHashCode() + new object().GetHashCode();
-            var tempBytes = StringHelper.wZ(caller.GetHashCode().ToString() + tempLong.ToString());
-            return StringHelper.wq(StringHelper.U(8, StringHelper.U(idSize, tempBytes)));
+            var tempBytes = StringHelper.GetAsciiBytes(caller.GetHashCode().ToString() + tempLong.ToString());
+            return StringHelper.GetAsciiString(StringHelper.EncodeByCode(8, StringHelper.EncodeByCode(idSize, tempBytes)));
         }
 
         /// <summary> Appends the domain part of the e-mail address ("@" and what follows)
@@ -1368,11 +1368,11 @@ namespace Ixvazo {
                     var ending = email.IndexOf('>', beginning);
                     if (ending > beginning)
                     {
-                        email = StringHelper.kD(email, beginning, ending);
+                        email = StringHelper.SubstringBetween(email, beginning, ending);
                     }
                     else
                     {
-                        email = StringHelper.DO(email, beginning);
+                        email = StringHelper.SubstringStartingAt(email, beginning);
                     }
                 }
             }
@@ -1383,7 +1383,7 @@ namespace Ixvazo {
                 var at = email.IndexOf('@');
                 if (at > 0)
                 {
-                    email = StringHelper.DO(email, at);
+                    email = StringHelper.SubstringStartingAt(email, at);
                 }
                 else
                 {

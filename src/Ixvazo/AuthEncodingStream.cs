@@ -137,10 +137,10 @@ namespace Ixvazo
 		public void SetDecoded(byte[] data) { decoded = data ?? new byte[0]; }
 		public void SetInput(byte[] data) { SetDecoded(data); }
 		public void LoadPlain(byte[] data) { SetDecoded(data); }
-		public void SetDecoded(byte[] data, int offset, int length) { SetDecoded(StringHelper.a(data, offset, length)); }
+		public void SetDecoded(byte[] data, int offset, int length) { SetDecoded(StringHelper.CopyBytes(data, offset, length)); }
 		public void SetEncoded(byte[] data) { encoded = data ?? new byte[0]; }
 		public void LoadEncoded(byte[] data) { SetEncoded(data); }
-		public void SetEncoded(byte[] data, int offset, int length) { SetEncoded(StringHelper.a(data, offset, length)); }
+		public void SetEncoded(byte[] data, int offset, int length) { SetEncoded(StringHelper.CopyBytes(data, offset, length)); }
 		public byte[] GetDecodedBytes() { return decoded; }
 		public byte[] GetDecoded() { return GetDecodedBytes(); }
 		public byte[] GetEncodedBytes() { return encoded; }

@@ -1097,7 +1097,7 @@ namespace Ixvazo
 				{
 					// The value is parsed as a long and then truncated to 32 bits. More than
 					// MaxArcCount arcs overflow the fixed array.
-					result[count++] = (int)(long.Parse(StringHelper.kD(text, start, end)));
+					result[count++] = (int)(long.Parse(StringHelper.SubstringBetween(text, start, end)));
 				}
 			}
 			int[] arcs = new int[count];
@@ -1426,7 +1426,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				WriteTaggedBytes(IpAddressCodec.K(IpAddressCodec.U(address)), tag);
+				WriteTaggedBytes(IpAddressCodec.GetAddressBytes(IpAddressCodec.Resolve(address)), tag);
 			}
 			catch (IpAddressException)
 			{
@@ -1471,7 +1471,7 @@ namespace Ixvazo
 				subidentifier = (uint)(i == 1 ? 40 * arcs[0] + arcs[i++] : arcs[i++]);
 				if ((0 <= subidentifier) && (subidentifier < 127))
 				{
-					osEncoder.kG((long)subidentifier);
+					osEncoder.WriteByte((long)subidentifier);
 				}
 				else
 				{
@@ -1499,9 +1499,9 @@ namespace Ixvazo
 						}
 						// Every group except the last carries the continuation bit. For example,
 						// 840 gives 86 48.
-						osEncoder.kG((long)(((subidentifier & mask) >> shift) | 0x80));
+						osEncoder.WriteByte((long)(((subidentifier & mask) >> shift) | 0x80));
 					}
-					osEncoder.kG((long)(subidentifier & mask));
+					osEncoder.WriteByte((long)(subidentifier & mask));
 				}
 			}
 			byte[] contents = osEncoder.ToArray();
@@ -1841,7 +1841,7 @@ namespace Ixvazo
 					// Each child gets its own copy of its whole encoding, tag included. The
 					// parent's array is not shared.
 					BerCodec child = new BerCodec(
-						StringHelper.a(data, tagPosition[0], end[0] - tagPosition[0])
+						StringHelper.CopyBytes(data, tagPosition[0], end[0] - tagPosition[0])
 					);
 					child.tagByte = tag[0];
 					children.Add(child);

@@ -163,7 +163,7 @@ namespace Ixvazo
             for (int i = (((0))); i < wordCount; i++)
             {
                 CryptoUtilities.FillRandomBytesFrom(generator, buffer);
-                number.Words[i] = (uint)StringHelper.HB(buffer);
+                number.Words[i] = (uint)StringHelper.ReadLongBigEndian(buffer);
             }
             number.WordCount = wordCount;
             number.IsPositive = (((true)));

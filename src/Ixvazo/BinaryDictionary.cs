@@ -12,13 +12,13 @@ namespace Ixvazo
 		/// <summary>
 		/// Adding a key that is already present throws, because Hashtable.Add rejects duplicates.
 		/// </summary>
-		internal void H(string key, byte[] value)
+		internal void Add(string key, byte[] value)
 		{
 			table.Add(key, value);
 		}
 
 		/// <summary>Returns null for a missing key.</summary>
-		internal byte[] H(string key)
+		internal byte[] Get(string key)
 		{
 			if (table.ContainsKey(key))
 			{

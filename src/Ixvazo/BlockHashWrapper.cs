@@ -40,7 +40,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Returns an independent copy carrying the data hashed so far.
 		/// </summary>
-		public object w()
+		public object Clone()
 		{
 			return new BlockHashWrapper(hash.Clone());
 		}

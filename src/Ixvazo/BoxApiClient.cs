@@ -1198,7 +1198,7 @@ namespace Ixvazo {
 			// Chunked uploads need a base64 digest. Simple uploads take the raw result, converted
 			// as text for Content-MD5.
 			if (encodeBase64) {
-				result.SetContent(StringHelper.wq(StringHelper.a(formWriter.GetFinalResult(), false)));
+				result.SetContent(StringHelper.GetAsciiString(StringHelper.ToBase64Bytes(formWriter.GetFinalResult(), false)));
 			}
 			else  {
 				result.SetContent(formWriter.GetFinalResult());

@@ -65,23 +65,23 @@ namespace Ixvazo {
 		public void SetStreamName(string name) {
 			// Marks work only on a seekable target without a chunk sink; otherwise the call does
 			// nothing.
-			if (target != null && chunkSink == null && target.l.CanSeek) {
+			if (target != null && chunkSink == null && target.BaseStream.CanSeek) {
 				WriteStreamBuffer((byte[])null, 0, 0);
 
 				markNames.Add(name);
-				markPositions.Add(target.l.Position);
+				markPositions.Add(target.BaseStream.Position);
 			}
 		}
 
 		public bool HasStreamName(string name) {
-			if ((chunkSink != null) || (target == null) || !target.l.CanSeek) return false;
+			if ((chunkSink != null) || (target == null) || !target.BaseStream.CanSeek) return false;
 			
 			WriteStreamBuffer((byte[])null, 0, 0);
-			position = target.l.Position;
+			position = target.BaseStream.Position;
 			
 			for (int i=markNames.GetCount()-1; i >=0 ; i--) {
 				if (((string)markNames.Get(i)).Equals(name)) {
-					target.l.Seek((long)markPositions.Get(i), SeekOrigin.Begin);
+					target.BaseStream.Seek((long)markPositions.Get(i), SeekOrigin.Begin);
 					return true;
 				}
 			}
@@ -90,17 +90,17 @@ namespace Ixvazo {
 		}
 
 		public void FlushStream() {
-			if ((chunkSink != null) || (target == null) || !target.l.CanSeek) return;
+			if ((chunkSink != null) || (target == null) || !target.BaseStream.CanSeek) return;
 			
 			WriteStreamBuffer((byte[])null, 0, 0);
-			target.l.Seek(position, SeekOrigin.Begin);
+			target.BaseStream.Seek(position, SeekOrigin.Begin);
 		}
 
 		/// <summary>
 		/// Returns true when seeking back is impossible, so the writer uses data descriptors.
 		/// </summary>
 		public bool IsStreamOpen() {
-			if ((chunkSink == null) && (target != null) && target.l.CanSeek) return false;
+			if ((chunkSink == null) && (target != null) && target.BaseStream.CanSeek) return false;
 			return true;
 		}
 	}

@@ -135,7 +135,7 @@ internal class ByteBuffer4
         }
         else
         {
-            this.SetData(StringHelper.a(data, offset, length));
+            this.SetData(StringHelper.CopyBytes(data, offset, length));
         }
     }
 
@@ -241,7 +241,7 @@ internal class ByteBuffer4
  * */
     public byte[] ExtractBytes(int offset, int length)
     {
-        return StringHelper.a(Data, offset, length);
+        return StringHelper.CopyBytes(Data, offset, length);
     }
 
     /**
@@ -344,7 +344,7 @@ internal class ByteBuffer4
         if (Length == Data.Length)
             return this.Data;
         else
-            return StringHelper.a(Data, 0, Length);
+            return StringHelper.CopyBytes(Data, 0, Length);
     }
 
     /**
@@ -361,7 +361,7 @@ internal class ByteBuffer4
 
     public byte[] CopyFrom(int offset)
     {
-        return StringHelper.a(Data, offset, Length - offset);
+        return StringHelper.CopyBytes(Data, offset, Length - offset);
     }
 
     protected internal void EnsureCapacity(int count)
@@ -431,7 +431,7 @@ internal class ByteBuffer4
 
     public void AppendCString(string text)
     {
-        byte[] bytes = StringHelper.wR(text);
+        byte[] bytes = StringHelper.GetLatin1Bytes(text);
         int end = 0;
         // Stops at the first zero byte, so text with an embedded zero is cut there.
         while (end < bytes.Length && bytes[end] != 0)
@@ -505,20 +505,20 @@ internal class ByteBuffer4
 
     public void AppendEncoded(string text, int offset, int length)
     {
-        byte[] bytes = StringHelper.wR(StringHelper.kD(text, offset, length));
+        byte[] bytes = StringHelper.GetLatin1Bytes(StringHelper.SubstringBetween(text, offset, length));
         AppendPrefixed(bytes);
     }
 
     /** @brief Appends a length-prefixed string in the given encoding to the buffer */
     public void AppendNamedString(string text, string encoding)
     {
-        AppendPrefixed(StringHelper.Dt(text, encoding));
+        AppendPrefixed(StringHelper.GetCharsetBytes(text, encoding));
     }
 
     /** @brief Appends a length-prefixed UTF8 encoded string to the buffer */
     public void AppendString(string text)
     {
-        AppendPrefixed(StringHelper.wR(text));
+        AppendPrefixed(StringHelper.GetLatin1Bytes(text));
     }
 
     public virtual void AppendPrefixed(byte[] data)
@@ -609,7 +609,7 @@ internal class ByteBuffer4
             string message = "Could not find null terminator for string.";
             throw new PgpException(0, message);
         }
-        string text = StringHelper.kT(this.Data, this.Position, end - this.Position);
+        string text = StringHelper.GetUtf8String(this.Data, this.Position, end - this.Position);
         // Skips the terminator byte.
         this.Position = end + 1;
         return text;
@@ -656,12 +656,12 @@ internal class ByteBuffer4
 
     public string ReadEncoded(string encoding)
     {
-        return StringHelper.Di(this.ReadLengthPrefixed(), encoding);
+        return StringHelper.GetCharsetString(this.ReadLengthPrefixed(), encoding);
     }
 
     public string ReadString()
     {
-        return StringHelper.wx(this.ReadLengthPrefixed());
+        return StringHelper.GetLatin1String(this.ReadLengthPrefixed());
     }
 
     public virtual byte[] ReadLengthPrefixed()

@@ -55,7 +55,7 @@ namespace Ixvazo
 
 		public override int qk(byte[] b)
 		{
-			return bv(b, 0, b.Length);
+			return Read(b, 0, b.Length);
 		}
 
 		public override int Read(byte[] b, int c, int d)
@@ -64,7 +64,7 @@ namespace Ixvazo
 			int num2 = -1;
 			for (; num < d; num++)
 			{
-				num2 = os();
+				num2 = ReadByte();
 				if (num2 == -1)
 				{
 					break;

@@ -41,7 +41,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    pem = StringHelper.wq(ReadFileBytes2(pem));
+                    pem = StringHelper.GetAsciiString(ReadFileBytes2(pem));
                 }
                 catch (Exception ex)
                 {
@@ -57,7 +57,7 @@ namespace Ixvazo
             }
             if (pkcs10Bin == null)
             {
-                pkcs10Bin = StringHelper.wZ(pem);
+                pkcs10Bin = StringHelper.GetAsciiBytes(pem);
             }
             req = new CertificateRequestAsn();
             try
@@ -74,7 +74,7 @@ namespace Ixvazo
                 byte[] certReqInfo = tmp.ReadBytesAt(0);
                 tmp = new BerCodec(certReqInfo);
                 tmp.SkipElements(1);
-                X509CsrCri = StringHelper.a(certReqInfo, 0, tmp.GetOffset());
+                X509CsrCri = StringHelper.CopyBytes(certReqInfo, 0, tmp.GetOffset());
                 if (!CryptoUtilities.VerifyData(GetPublicKeyParameters(req.RequestInfo.SubjectPublicKeyInfo), CryptoUtilities.TrimLeadingZero(req.Signature.content),
                   X509CsrCri, GetHashAlgorithmName(req.SignatureAlgorithm.Algorithm.Value)))
                 {
@@ -87,9 +87,9 @@ namespace Ixvazo
             }
 
             // do parse.
-            csr = new CertificateManager2(StringHelper.wZ(PublicKeyPem(req.RequestInfo.SubjectPublicKeyInfo)));
+            csr = new CertificateManager2(StringHelper.GetAsciiBytes(PublicKeyPem(req.RequestInfo.SubjectPublicKeyInfo)));
             csr.GetCertificate().SetSecure(true);
-            csr.GetCertificate().SetSessionId(req.RequestInfo.Version.x.ToString() ?? "");
+            csr.GetCertificate().SetSessionId(req.RequestInfo.Version.Value.ToString() ?? "");
             csr.GetCertificate().SetLanguage(GetSignatureAlgorithmName(req.SignatureAlgorithm.Algorithm.Value));
             csr.GetCertificate().SetResource(ToDistinguishedName(req.RequestInfo.Subject.Rdns));
             csr.GetCertificate().SetAuthMechanism(FormatDistinguishedName(req.RequestInfo.Subject.Rdns, true));
@@ -113,7 +113,7 @@ namespace Ixvazo
                     FormatHex(req.Signature.content, "         ", ":", false, AesBlockSize, "\n");
                 info[0] =
                   tmp.Replace("{0}", csr.GetSignatureAlgorithm())
-                    .Replace("{1}", StringHelper.Hw(req.RequestInfo.Version.x))
+                    .Replace("{1}", StringHelper.ToInvariantString(req.RequestInfo.Version.Value))
                     .Replace("{2}", csr.GetSubjectNameText())
                     .Replace("{3}", csr.GetKeyAlgorithmName() + " (" + req.RequestInfo.SubjectPublicKeyInfo.Algorithm.Algorithm.Value + ")")
                     .Replace("{4}", csr.GetVersion().ToString() ?? "")
@@ -201,7 +201,7 @@ namespace Ixvazo
                     sb.Append(row + "Exponent: ");
                     sb.Append(new BigIntegerValue(1,
                         ((RsaPublicKey)key.PublicKey).PublicExponent.content).ToInt32().ToString() + " (0x");
-                    sb.Append(StringHelper.Hw(new BigIntegerValue(1,
+                    sb.Append(StringHelper.ToInvariantString(new BigIntegerValue(1,
                         ((RsaPublicKey)key.PublicKey).PublicExponent.content).ToInt32()));
                     sb.Append(")\n");
                 }
@@ -392,13 +392,13 @@ namespace Ixvazo
                 parameters.Q = (pub.Prime2 == null ? null : pub.Prime2.ToSignedBytes());
                 parameters.InverseQ = (pub.Coefficient == null ? null : pub.Coefficient.ToSignedBytes());
 
-                if (StringHelper.Ht(password))
+                if (StringHelper.IsEmptyOrNull(password))
                 {
                     return RsaPrivateKeyPem(parameters);
                 }
                 else
                 {
-                    return StringHelper.wq(EncryptPemBlock(StringHelper.DD(StringHelper.wZ(RsaPrivateKeyPem(parameters)),
+                    return StringHelper.GetAsciiString(EncryptPemBlock(StringHelper.DecodePem(StringHelper.GetAsciiBytes(RsaPrivateKeyPem(parameters)),
                       "RSA PRIVATE KEY"), "RSA PRIVATE KEY", password));
                 }
             }
@@ -412,13 +412,13 @@ namespace Ixvazo
                 parameters.X = (pub.PrivateValue == null ? null : pub.PrivateValue.ToSignedBytes());
                 parameters.Y = (pub.PublicValue == null ? null : pub.PublicValue.ToSignedBytes());
 
-                if (StringHelper.Ht(password))
+                if (StringHelper.IsEmptyOrNull(password))
                 {
                     return DsaPrivateKeyPem(parameters);
                 }
                 else
                 {
-                    return StringHelper.wq(EncryptPemBlock(StringHelper.DD(StringHelper.wZ(DsaPrivateKeyPem(parameters)),
+                    return StringHelper.GetAsciiString(EncryptPemBlock(StringHelper.DecodePem(StringHelper.GetAsciiBytes(DsaPrivateKeyPem(parameters)),
                       "DSA PRIVATE KEY"), "DSA PRIVATE KEY", password));
                 }
             }
@@ -430,15 +430,15 @@ namespace Ixvazo
 
         public static string ExportPkcs8Pem(string pem, string password)
         {
-            byte[] privateKey = StringHelper.DD(StringHelper.wZ(pem), "PRIVATE KEY");
+            byte[] privateKey = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "PRIVATE KEY");
 
-            if (StringHelper.Ht(password))
+            if (StringHelper.IsEmptyOrNull(password))
             {
-                return StringHelper.wq(StringHelper.Dl(privateKey, "PRIVATE KEY"));
+                return StringHelper.GetAsciiString(StringHelper.EncodeArmored(privateKey, "PRIVATE KEY"));
             }
             else
             {
-                return StringHelper.wq(StringHelper.Dl(
+                return StringHelper.GetAsciiString(StringHelper.EncodeArmored(
                   EncryptPkcs8Key(password, privateKey), "ENCRYPTED PRIVATE KEY"));
             }
         }
@@ -456,7 +456,7 @@ namespace Ixvazo
                 CryptoUtilities.NormalizeDsaParameters(ref privateKey.DsaParameters);
             }
 
-            byte[] pkcs8 = StringHelper.DD(StringHelper.wZ(
+            byte[] pkcs8 = StringHelper.DecodePem(StringHelper.GetAsciiBytes(
                 ExportPkcs8Unencrypted(privateKey)), "PUBLIC KEY");
             key.DecodeComplete(pkcs8);
 
@@ -465,7 +465,7 @@ namespace Ixvazo
 
         public static void SetPublicKeyPem(KeyContainer privateKey, SubjectPublicKeyInfo key)
         {
-            string publicKey = StringHelper.wx(StringHelper.Dl(key.GetEncoded(), "PUBLIC KEY"));
+            string publicKey = StringHelper.GetLatin1String(StringHelper.EncodeArmored(key.GetEncoded(), "PUBLIC KEY"));
             LoadPemKey(privateKey, publicKey);
         }
 
@@ -741,7 +741,7 @@ namespace Ixvazo
                 km.Initialize();
                 CryptoUtilities.SetHmacKey(km, HashComputer.ComputeHash2("SHA1", stringMacKey.ToByteArray()));
                 km.TransformFinalBlock(macSource.ToArray(), 0, macSource.GetLength());
-                mac = StringHelper.wy(CryptoUtilities.GetHashValue(km));
+                mac = StringHelper.ToLowerHex(CryptoUtilities.GetHashValue(km));
             }
             catch (CryptoException2 ex)
             {
@@ -759,18 +759,18 @@ namespace Ixvazo
                     byte[] iv = new byte[AesBlockSize];
                     byte[] plain = privateBlob.ToArray();
 
-                    if (StringHelper.DU(encryptionType, "aes256-cbc"))
+                    if (StringHelper.EqualsIgnoringCase(encryptionType, "aes256-cbc"))
                     {
                         SymmetricAlgorithm aes = CryptoUtilities.CreateSymmetricAlgorithm("aes");
 
                         // passphrase hashing.
                         ByteBuffer4 s1 = new ByteBuffer4();
                         s1.AppendInt32(0);
-                        s1.AppendBytes(StringHelper.wR(psWord));
+                        s1.AppendBytes(StringHelper.GetLatin1Bytes(psWord));
                         byte[] buf1 = HashComputer.ComputeHash2("SHA1", s1.ToArray());
                         s1.Reset();
                         s1.AppendInt32(1);
-                        s1.AppendBytes(StringHelper.wR(psWord));
+                        s1.AppendBytes(StringHelper.GetLatin1Bytes(psWord));
                         byte[] buf2 = HashComputer.ComputeHash2("SHA1", s1.ToArray());
 
                         // key and iv.
@@ -820,18 +820,18 @@ namespace Ixvazo
             privB64.SetLineLength(64);
             privB64.EncodeData();
 
-            string pubText = StringHelper.wx(pubB64.GetEncodedBytes());
+            string pubText = StringHelper.GetLatin1String(pubB64.GetEncodedBytes());
             if (pubText.EndsWith("\r\n", StringComparison.Ordinal))
             {
-                pubText = StringHelper.kD(pubText, 0, pubText.Length - 2);
+                pubText = StringHelper.SubstringBetween(pubText, 0, pubText.Length - 2);
             }
-            string privText = StringHelper.wx(privB64.GetEncodedBytes());
+            string privText = StringHelper.GetLatin1String(privB64.GetEncodedBytes());
             if (privText.EndsWith("\r\n", StringComparison.Ordinal))
             {
-                privText = StringHelper.kD(privText, 0, privText.Length - 2);
+                privText = StringHelper.SubstringBetween(privText, 0, privText.Length - 2);
             }
 
-            return StringHelper.wZ(
+            return StringHelper.GetAsciiBytes(
                 "PuTTY-User-Key-File-2: " + keyType + "\r\n"
                 + "Encryption: " + encryptionType + "\r\n"
                 + "Comment: " + comment + "\r\n"
@@ -851,25 +851,25 @@ namespace Ixvazo
             {
                 jwk.Add("\"kty\":\"RSA\"");
 
-                jwk.Add(",\"n\":\"" + StringHelper.wv(
+                jwk.Add(",\"n\":\"" + StringHelper.ToBase64Url(
                   TrimLeadingZero(k.RsaParameters.Modulus)) + "\""); // n
-                jwk.Add(",\"e\":\"" + StringHelper.wv(
+                jwk.Add(",\"e\":\"" + StringHelper.ToBase64Url(
                   TrimLeadingZero(k.RsaParameters.Exponent)) + "\""); // e
 
                 if (includePri)
                 {
                     k.RsaParameters = k.ExportRsaPrivate();
-                    jwk.Add(",\"d\":\"" + StringHelper.wv(
+                    jwk.Add(",\"d\":\"" + StringHelper.ToBase64Url(
                       TrimLeadingZero(k.RsaParameters.D)) + "\""); // d
-                    jwk.Add(",\"p\":\"" + StringHelper.wv(
+                    jwk.Add(",\"p\":\"" + StringHelper.ToBase64Url(
                       TrimLeadingZero(k.RsaParameters.P)) + "\""); // p
-                    jwk.Add(",\"q\":\"" + StringHelper.wv(
+                    jwk.Add(",\"q\":\"" + StringHelper.ToBase64Url(
                       TrimLeadingZero(k.RsaParameters.Q)) + "\""); // q
-                    jwk.Add(",\"dp\":\"" + StringHelper.wv(
+                    jwk.Add(",\"dp\":\"" + StringHelper.ToBase64Url(
                       TrimLeadingZero(k.RsaParameters.DP)) + "\""); // dp
-                    jwk.Add(",\"dq\":\"" + StringHelper.wv(
+                    jwk.Add(",\"dq\":\"" + StringHelper.ToBase64Url(
                       TrimLeadingZero(k.RsaParameters.DQ)) + "\""); // dq
-                    jwk.Add(",\"qi\":\"" + StringHelper.wv(
+                    jwk.Add(",\"qi\":\"" + StringHelper.ToBase64Url(
                       TrimLeadingZero(k.RsaParameters.InverseQ)) + "\""); // qi
                 }
             }
@@ -900,12 +900,12 @@ namespace Ixvazo
 
                 byte[] x = CertificateKey.FitToSize(k.EcParameters.publicX, k.EcParameters.GetCoordinateSize());
                 byte[] y = CertificateKey.FitToSize(k.EcParameters.publicY, k.EcParameters.GetCoordinateSize());
-                jwk.Add(",\"x\":\"" + StringHelper.wv(x) + "\"");
-                jwk.Add(",\"y\":\"" + StringHelper.wv(y) + "\"");
+                jwk.Add(",\"x\":\"" + StringHelper.ToBase64Url(x) + "\"");
+                jwk.Add(",\"y\":\"" + StringHelper.ToBase64Url(y) + "\"");
                 byte[] d = CertificateKey.FitToSize(k.EcParameters.privateScalar, k.EcParameters.GetCoordinateSize());
                 if (includePri)
                 {
-                    jwk.Add(",\"d\":\"" + StringHelper.wv(d) + "\"");
+                    jwk.Add(",\"d\":\"" + StringHelper.ToBase64Url(d) + "\"");
                 }
             }
             else if (k.KeyType == KeyTypeEdDsa)
@@ -932,10 +932,10 @@ namespace Ixvazo
                     throw new PgpException(283, "Unsupported algorithm.");
                 }
 
-                jwk.Add(",\"x\":\"" + StringHelper.wv(k.EdParameters.rawPublicKey) + "\"");
+                jwk.Add(",\"x\":\"" + StringHelper.ToBase64Url(k.EdParameters.rawPublicKey) + "\"");
                 if (includePri)
                 {
-                    jwk.Add(",\"d\":\"" + StringHelper.wv(k.EdParameters.rawPrivateKey) + "\"");
+                    jwk.Add(",\"d\":\"" + StringHelper.ToBase64Url(k.EdParameters.rawPrivateKey) + "\"");
                 }
             }
             else
@@ -952,8 +952,8 @@ namespace Ixvazo
                     string stringPropName = ((string)elems.Current);
                     if (stringPropName.StartsWith("JWK_", StringComparison.Ordinal))
                     {
-                        int propType = (int)StringHelper.wC(StringHelper.kD(stringPropName, 4, 5));
-                        stringPropName = StringHelper.DO(stringPropName, 6);
+                        int propType = (int)StringHelper.ParseInt64(StringHelper.SubstringBetween(stringPropName, 4, 5));
+                        stringPropName = StringHelper.SubstringStartingAt(stringPropName, 6);
                         if (!("kty".Equals(stringPropName)) &&
                           !(k.KeyType == KeyTypeRsa &&
                             ("n".Equals(stringPropName) ||
@@ -1090,14 +1090,14 @@ namespace Ixvazo
                 }
             }
 
-            if (StringHelper.Ht(password))
+            if (StringHelper.IsEmptyOrNull(password))
             {
                 return pkcs8;
             }
             else
             {
-                byte[] pkcs8format = StringHelper.DD(StringHelper.wZ(pkcs8), "PRIVATE KEY");
-                return StringHelper.wq(StringHelper.Dl(EncryptPkcs8Key(
+                byte[] pkcs8format = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pkcs8), "PRIVATE KEY");
+                return StringHelper.GetAsciiString(StringHelper.EncodeArmored(EncryptPkcs8Key(
                     password, pkcs8format), "ENCRYPTED PRIVATE KEY"));
             }
         }
@@ -1145,13 +1145,13 @@ namespace Ixvazo
             {
                 // RSA
                 RSAParameters rs = privateKey.ExportRsaPrivate();
-                if (StringHelper.Ht(password))
+                if (StringHelper.IsEmptyOrNull(password))
                 {
                     return RsaPrivateKeyPem(rs);
                 }
                 else
                 {
-                    return StringHelper.wq(EncryptPemBlock(StringHelper.DD(StringHelper.wZ(RsaPrivateKeyPem(
+                    return StringHelper.GetAsciiString(EncryptPemBlock(StringHelper.DecodePem(StringHelper.GetAsciiBytes(RsaPrivateKeyPem(
                         rs)), "RSA PRIVATE KEY"),
                             "RSA PRIVATE KEY", password));
                 }
@@ -1160,13 +1160,13 @@ namespace Ixvazo
             {
                 // DSA
                 DSAParameters parameters = privateKey.ExportDsaPrivate();
-                if (StringHelper.Ht(password))
+                if (StringHelper.IsEmptyOrNull(password))
                 {
                     return DsaPrivateKeyPem(parameters);
                 }
                 else
                 {
-                    return StringHelper.wq(EncryptPemBlock(StringHelper.DD(StringHelper.wZ(DsaPrivateKeyPem(
+                    return StringHelper.GetAsciiString(EncryptPemBlock(StringHelper.DecodePem(StringHelper.GetAsciiBytes(DsaPrivateKeyPem(
                         parameters)), "DSA PRIVATE KEY"),
                             "DSA PRIVATE KEY", password));
                 }
@@ -1254,7 +1254,7 @@ namespace Ixvazo
 
             if (isTag)
             {
-                return StringHelper.wq(StringHelper.D(dataBody.ToArray(),
+                return StringHelper.GetAsciiString(StringHelper.EncodeArmored(dataBody.ToArray(),
                   "SSH2 PUBLIC KEY", 4, width, comment));
             }
             else
@@ -1295,7 +1295,7 @@ namespace Ixvazo
                     }
                 }
                 string sshKey = prefix +
-                  StringHelper.wx(StringHelper.a(dataBody.ToArray())).Replace("\r\n", "");
+                  StringHelper.GetLatin1String(StringHelper.EncodeBase64(dataBody.ToArray())).Replace("\r\n", "");
                 if (comment.Length > 0)
                 {
                     sshKey = sshKey + " " + comment;
@@ -1404,14 +1404,14 @@ namespace Ixvazo
 
             sshPemBody.WriteInt32At(4, sshPemBody.GetLength());
 
-            return StringHelper.wq(StringHelper.D(sshPemBody.ToArray(), "SSH2 ENCRYPTED PRIVATE KEY",
+            return StringHelper.GetAsciiString(StringHelper.EncodeArmored(sshPemBody.ToArray(), "SSH2 ENCRYPTED PRIVATE KEY",
               4, width, header));
         }
 
         public static string ExportOpenSshPrivateKey(KeyContainer privKey, string comment, string password)
         {
-            return StringHelper.wq(
-                StringHelper.Dl(
+            return StringHelper.GetAsciiString(
+                StringHelper.EncodeArmored(
                     PrivateKeyStore.EncodeOpenSsh(
                         CreateKeyObject(privKey, ""), comment, password), "OPENSSH PRIVATE KEY"));
         }

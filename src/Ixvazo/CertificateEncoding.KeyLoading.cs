@@ -138,7 +138,7 @@ namespace Ixvazo
 			// Only version-3 PPK files with aes256-cbc derive a key with Argon2; for every other
 			// case derivedKey stays null and DecryptPkcs8Block receives the password and
 			// encryption name instead.
-			if (headers.ContainsKey("PuTTY-User-Key-File-3") && StringHelper.DU(encryption, "aes256-cbc"))
+			if (headers.ContainsKey("PuTTY-User-Key-File-3") && StringHelper.EqualsIgnoringCase(encryption, "aes256-cbc"))
 			{
 				try
 				{
@@ -150,8 +150,8 @@ namespace Ixvazo
 					// Salt, memory, passes and parallelism all come from file headers; a missing
 					// or non-numeric header makes int.Parse or the helper throw, which is reported
 					// as a decrypt failure.
-					argon2.SetSalt(StringHelper.wS((string)DictionaryHelper.GetValue(headers, "Argon2-Salt")));
-					byte[] passwordBytes = StringHelper.wR(password);
+					argon2.SetSalt(StringHelper.DecodeHex((string)DictionaryHelper.GetValue(headers, "Argon2-Salt")));
+					byte[] passwordBytes = StringHelper.GetLatin1Bytes(password);
 					derivedKey = argon2.DeriveKey(passwordBytes, 0, passwordBytes.Length);
 				}
 				catch (Exception)
@@ -163,8 +163,8 @@ namespace Ixvazo
 			}
 			// The private section is decrypted before the public section is even read, so a wrong
 			// password can only surface later as a read failure in the algorithm branch.
-			privateReader = new ByteBuffer4(DecryptPkcs8Block(EnsureLeadingZero(StringHelper.wR(privateBlob)), derivedKey, password, encryption));
-			publicReader = new ByteBuffer4(EnsureLeadingZero(StringHelper.wR(publicBlob)));
+			privateReader = new ByteBuffer4(DecryptPkcs8Block(EnsureLeadingZero(StringHelper.GetLatin1Bytes(privateBlob)), derivedKey, password, encryption));
+			publicReader = new ByteBuffer4(EnsureLeadingZero(StringHelper.GetLatin1Bytes(publicBlob)));
 			string algorithm = string.Empty;
 			try
 			{
@@ -175,7 +175,7 @@ namespace Ixvazo
 				string message = "Cannot open certificate store: Unknown key structure. Please verify that the PEM data is correctly encoded.";
 				throw new PgpException(ex, 271, message);
 			}
-			if (StringHelper.DU(algorithm, "ssh-rsa"))
+			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-rsa"))
 			{
 				key.KeyType = 1;
 				try
@@ -195,7 +195,7 @@ namespace Ixvazo
 					throw new PgpException(280, DecryptFailureMessage);
 				}
 			}
-			if (StringHelper.DU(algorithm, "ssh-dss"))
+			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-dss"))
 			{
 				key.KeyType = 2;
 				try
@@ -212,7 +212,7 @@ namespace Ixvazo
 					throw new PgpException(280, DecryptFailureMessage);
 				}
 			}
-			if (StringHelper.DU(algorithm, "ssh-ed25519") || StringHelper.DU(algorithm, "ssh-ed448"))
+			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed25519") || StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed448"))
 			{
 				key.KeyType = 4;
 				try
@@ -221,7 +221,7 @@ namespace Ixvazo
 					byte[] publicData = publicReader.ReadLengthPrefixed();
 					// wv 3 marks Ed25519 and 4 marks Ed448, the same values the JWK and OpenSSH
 					// loaders use.
-					key.EdParameters.curveId = (StringHelper.DU(algorithm, "ssh-ed25519") ? 3 : 4);
+					key.EdParameters.curveId = (StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed25519") ? 3 : 4);
 					key.EdParameters.rawPublicKey = publicData;
 					key.EdParameters.rawPrivateKey = privateData;
 					return;
@@ -231,7 +231,7 @@ namespace Ixvazo
 					throw new PgpException(280, DecryptFailureMessage);
 				}
 			}
-			if (StringHelper.DU(algorithm, "ecdsa-sha2-nistp256") || StringHelper.DU(algorithm, "ecdsa-sha2-nistp384") || StringHelper.DU(algorithm, "ecdsa-sha2-nistp521"))
+			if (StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp256") || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp384") || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp521"))
 			{
 				key.KeyType = 3;
 				try
@@ -322,15 +322,15 @@ namespace Ixvazo
 					}
 					else if ("x".Equals(name))
 					{
-						key.EcParameters.publicX = StringHelper.ww(value);
+						key.EcParameters.publicX = StringHelper.FromBase64Url(value);
 					}
 					else if ("y".Equals(name))
 					{
-						key.EcParameters.publicY = StringHelper.ww(value);
+						key.EcParameters.publicY = StringHelper.FromBase64Url(value);
 					}
 					else if ("d".Equals(name))
 					{
-						key.EcParameters.privateScalar = StringHelper.ww(value);
+						key.EcParameters.privateScalar = StringHelper.FromBase64Url(value);
 					}
 				}
 				if (key.KeyType == 1)
@@ -338,7 +338,7 @@ namespace Ixvazo
 					// For RSA every member value, including kty itself, is run through
 					// StringHelper.ww before its name is checked; only the listed names are
 					// stored.
-					byte[] decoded = StringHelper.ww(value);
+					byte[] decoded = StringHelper.FromBase64Url(value);
 					if ("n".Equals(name))
 					{
 						key.RsaParameters.Modulus = decoded;
@@ -399,11 +399,11 @@ namespace Ixvazo
 					}
 					else if ("x".Equals(name))
 					{
-						key.EdParameters.rawPublicKey = StringHelper.ww(value);
+						key.EdParameters.rawPublicKey = StringHelper.FromBase64Url(value);
 					}
 					else if ("d".Equals(name))
 					{
-						key.EdParameters.rawPrivateKey = StringHelper.ww(value);
+						key.EdParameters.rawPrivateKey = StringHelper.FromBase64Url(value);
 					}
 				}
 				// Every member, recognized or not, is also copied into Properties under a key
@@ -674,14 +674,14 @@ namespace Ixvazo
 				spaceIndex = line.IndexOf(' ', blobStart);
 				// Anything after the second space is kept as the key's "Comment" property when it
 				// is not blank.
-				if (spaceIndex > 0 && StringHelper.kD(line, spaceIndex + 1, line.Length).Trim().Length > 0)
+				if (spaceIndex > 0 && StringHelper.SubstringBetween(line, spaceIndex + 1, line.Length).Trim().Length > 0)
 				{
-					DictionaryHelper.SetValue(key.Properties, "Comment", StringHelper.kD(line, spaceIndex + 1, line.Length).Trim());
+					DictionaryHelper.SetValue(key.Properties, "Comment", StringHelper.SubstringBetween(line, spaceIndex + 1, line.Length).Trim());
 				}
 				// Without a comment the blob runs to the end of the line; with one, it stops at
 				// the second space.
-				line = StringHelper.kD(line, blobStart, (spaceIndex > 0) ? spaceIndex : line.Length);
-				LoadSshPublicKeyBlob(key, StringHelper.wZ(line));
+				line = StringHelper.SubstringBetween(line, blobStart, (spaceIndex > 0) ? spaceIndex : line.Length);
+				LoadSshPublicKeyBlob(key, StringHelper.GetAsciiBytes(line));
 				return;
 			}
 			string message = "Cannot open certificate store: Unrecognized SSH public key algorithm.";
@@ -702,7 +702,7 @@ namespace Ixvazo
 				string message = "Cannot open certificate store: Unknown key structure. Please verify that the PEM data is correctly encoded.";
 				throw new PgpException(innerException, 271, message);
 			}
-			if (StringHelper.DU(algorithm, "ssh-rsa"))
+			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-rsa"))
 			{
 				try
 				{
@@ -717,7 +717,7 @@ namespace Ixvazo
 					throw new PgpException(280, message);
 				}
 			}
-			if (StringHelper.DU(algorithm, "ssh-dss"))
+			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-dss"))
 			{
 				try
 				{
@@ -751,7 +751,7 @@ namespace Ixvazo
 			}
 			// Only Ed25519 is accepted in a public blob; ssh-ed448 passes the line check in
 			// LoadSshPublicKeyLine but ends in the unrecognized-algorithm error here.
-			if (StringHelper.DU(algorithm, "ssh-ed25519"))
+			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed25519"))
 			{
 				key.KeyType = 4;
 				key.EdParameters.curveId = 3;
@@ -771,7 +771,7 @@ namespace Ixvazo
 				byte[] iv = new byte[AesBlockSize];
 				int rounds = 0;
 				ByteBuffer4 reader = new ByteBuffer4(data);
-				if (!StringHelper.DU(reader.ReadCString(), "openssh-key-v1"))
+				if (!StringHelper.EqualsIgnoringCase(reader.ReadCString(), "openssh-key-v1"))
 				{
 					throw new PgpException("Error decoding MAGIC.");
 				}
@@ -779,7 +779,7 @@ namespace Ixvazo
 				string kdfName = reader.ReadString();
 				// With no KDF the options string is read and skipped; with bcrypt the options are
 				// a length, a salt and a round count.
-				if (StringHelper.DU(kdfName, "none"))
+				if (StringHelper.EqualsIgnoringCase(kdfName, "none"))
 				{
 					reader.ReadString();
 				}
@@ -797,12 +797,12 @@ namespace Ixvazo
 				// salt and rounds were read, which are empty and zero when the KDF is "none".
 				PrivateKeyStore.DeriveBcryptKeys(password, kdfName, salt, rounds, cipherKey, iv);
 				string publicType = reader.ReadString();
-				if (StringHelper.DU(publicType, "ssh-rsa"))
+				if (StringHelper.EqualsIgnoringCase(publicType, "ssh-rsa"))
 				{
 					reader.ReadLengthPrefixed();
 					reader.ReadLengthPrefixed();
 				}
-				else if (StringHelper.DU(publicType, "ssh-dss"))
+				else if (StringHelper.EqualsIgnoringCase(publicType, "ssh-dss"))
 				{
 					reader.ReadLengthPrefixed();
 					reader.ReadLengthPrefixed();
@@ -814,14 +814,14 @@ namespace Ixvazo
 					reader.ReadString();
 					reader.ReadLengthPrefixed();
 				}
-				else if (StringHelper.DU(publicType, "ssh-ed25519") || StringHelper.DU(publicType, "ssh-ed448"))
+				else if (StringHelper.EqualsIgnoringCase(publicType, "ssh-ed25519") || StringHelper.EqualsIgnoringCase(publicType, "ssh-ed448"))
 				{
 					reader.ReadLengthPrefixed();
 				}
 				// privateLength is read even when the data is not encrypted, because it sits in
 				// the stream ahead of the private section.
 				int privateLength = reader.ReadInt32();
-				if (StringHelper.DU(kdfName, "bcrypt"))
+				if (StringHelper.EqualsIgnoringCase(kdfName, "bcrypt"))
 				{
 					SymmetricAlgorithm aes = null;
 					if (!cipherName.StartsWith("aes", StringComparison.Ordinal))
@@ -860,7 +860,7 @@ namespace Ixvazo
 				reader.ReadInt32();
 				reader.ReadInt32();
 				string privateType = reader.ReadString();
-				if (StringHelper.DU(privateType, "ssh-rsa"))
+				if (StringHelper.EqualsIgnoringCase(privateType, "ssh-rsa"))
 				{
 					key.KeyType = 1;
 					// OpenSSH private sections store RSA as n, e, d, iqmp, p, q; DP and DQ are not
@@ -873,7 +873,7 @@ namespace Ixvazo
 					key.RsaParameters.Q = reader.ReadLengthPrefixed();
 					return;
 				}
-				if (StringHelper.DU(privateType, "ssh-dss"))
+				if (StringHelper.EqualsIgnoringCase(privateType, "ssh-dss"))
 				{
 					key.KeyType = 2;
 					key.DsaParameters.P = reader.ReadLengthPrefixed();
@@ -891,7 +891,7 @@ namespace Ixvazo
 					key.EcParameters.privateScalar = CertificateKey.FitToSize(reader.ReadLengthPrefixed(), key.EcParameters.GetCoordinateSize());
 					return;
 				}
-				if (StringHelper.DU(privateType, "ssh-ed25519"))
+				if (StringHelper.EqualsIgnoringCase(privateType, "ssh-ed25519"))
 				{
 					byte[] publicData = reader.ReadLengthPrefixed();
 					byte[] privateData = reader.ReadLengthPrefixed();
@@ -907,7 +907,7 @@ namespace Ixvazo
 					DictionaryHelper.SetValue(key.Properties, "comment", comment);
 					return;
 				}
-				if (StringHelper.DU(privateType, "ssh-ed448"))
+				if (StringHelper.EqualsIgnoringCase(privateType, "ssh-ed448"))
 				{
 					byte[] publicData2 = reader.ReadLengthPrefixed();
 					byte[] privateData2 = reader.ReadLengthPrefixed();
@@ -943,17 +943,17 @@ namespace Ixvazo
 			bool isSubjectPublicKeyInfo = false;
 			if (pem.Contains("RSA PUBLIC"))
 			{
-				der = StringHelper.DD(StringHelper.wZ(pem), "RSA PUBLIC KEY");
+				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "RSA PUBLIC KEY");
 				key.KeyType = 1;
 			}
 			else if (pem.Contains("DSA PUBLIC"))
 			{
-				der = StringHelper.DD(StringHelper.wZ(pem), "DSA PUBLIC KEY");
+				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "DSA PUBLIC KEY");
 				key.KeyType = 2;
 			}
 			else if (pem.Contains("EC PUBLIC"))
 			{
-				der = StringHelper.DD(StringHelper.wZ(pem), "EC PUBLIC KEY");
+				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "EC PUBLIC KEY");
 				key.KeyType = 3;
 			}
 			else
@@ -963,7 +963,7 @@ namespace Ixvazo
 					throw new PgpException(271, "Unknown key format.");
 				}
 				isSubjectPublicKeyInfo = true;
-				der = StringHelper.DD(StringHelper.wZ(pem), "PUBLIC KEY");
+				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "PUBLIC KEY");
 				// In the bare "PUBLIC KEY" case, the key type is chosen from the algorithm OID
 				// inside the SubjectPublicKeyInfo.
 				string oid = ReadCurveOid(der);
@@ -1077,7 +1077,7 @@ namespace Ixvazo
 			}
 			// Errors are gathered into a string and rethrown once with code 280, so messages from
 			// the inner exceptions keep their text.
-			if (!StringHelper.Ht(error))
+			if (!StringHelper.IsEmptyOrNull(error))
 			{
 				throw new PgpException(280, "Error decoding key: " + error);
 			}
@@ -1089,17 +1089,17 @@ namespace Ixvazo
 			bool isPkcs8 = false;
 			if (pem.Contains("RSA PRIVATE"))
 			{
-				der = StringHelper.DD(StringHelper.wZ(pem), "RSA PRIVATE KEY");
+				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "RSA PRIVATE KEY");
 				key.KeyType = 1;
 			}
 			else if (pem.Contains("DSA PRIVATE"))
 			{
-				der = StringHelper.DD(StringHelper.wZ(pem), "DSA PRIVATE KEY");
+				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "DSA PRIVATE KEY");
 				key.KeyType = 2;
 			}
 			else if (pem.Contains("EC PRIVATE"))
 			{
-				der = StringHelper.DD(StringHelper.wZ(pem), "EC PRIVATE KEY");
+				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "EC PRIVATE KEY");
 				key.KeyType = 3;
 			}
 			else
@@ -1109,7 +1109,7 @@ namespace Ixvazo
 					throw new PgpException(271, "Unknown key format.");
 				}
 				isPkcs8 = true;
-				der = StringHelper.DD(StringHelper.wZ(pem), "PRIVATE KEY");
+				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "PRIVATE KEY");
 				string oid = ReadAlgorithmOid(der);
 				if (oid.Equals("1.2.840.113549.1.1.1"))
 				{

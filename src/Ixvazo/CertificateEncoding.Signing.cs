@@ -29,15 +29,15 @@ namespace Ixvazo
             byte[] salt = CryptoUtilities.GenerateRandomBytes(8);
             CryptoUtilities.FillRandomBytes(salt);
             encryptionInfo.Identifier.content = salt;
-            encryptionInfo.Payload.x = 2000;
+            encryptionInfo.Payload.Value = 2000;
             ShroudedKeyBag keyBag = new ShroudedKeyBag();
             keyBag.Algorithm.Algorithm.Value = "1.2.840.113549.1.12.1.3";
             keyBag.Algorithm.Parameters = encryptionInfo;
-            keyBag.Parameters.content = EncryptPkcs12Data(privateKeyInfo.GetEncoded(), "1.2.840.113549.1.12.1.3", encryptionInfo.Identifier.content, encryptionInfo.Payload.x, password);
+            keyBag.Parameters.content = EncryptPkcs12Data(privateKeyInfo.GetEncoded(), "1.2.840.113549.1.12.1.3", encryptionInfo.Identifier.content, encryptionInfo.Payload.Value, password);
             PkcsAttribute localKeyId = new PkcsAttribute();
             localKeyId.AttributeType.Value = "1.2.840.113549.1.9.21";
             Asn1OctetString keyId = new Asn1OctetString();
-            keyId.content = StringHelper.Hd(16777216);
+            keyId.content = StringHelper.ToBigEndian32(16777216);
             localKeyId.Values.AddChild(keyId);
             PkcsAttribute friendlyName = new PkcsAttribute();
             friendlyName.AttributeType.Value = "1.2.840.113549.1.9.20";
@@ -52,7 +52,7 @@ namespace Ixvazo
 
             var nameValue = new Asn1Sequence();
             nameValue.SetExpectedTag(30);
-            nameValue.content = StringHelper.Dt(text, "UTF-16BE");
+            nameValue.content = StringHelper.GetCharsetBytes(text, "UTF-16BE");
             friendlyName.Values.AddChild(nameValue);
             ContentInfo3 keySafeBag = new ContentInfo3();
             keySafeBag.ContentTypeId.Value = "1.2.840.113549.1.12.10.1.2";
@@ -93,18 +93,18 @@ namespace Ixvazo
             // create encryptedData
             CryptoUtilities.FillRandomBytes(salt);
             encryptionInfo.Identifier.content = salt;
-            encryptedCerts.Version.x = 0;
+            encryptedCerts.Version.Value = 0;
             encryptedCerts.Key.ContentType.Value = "1.2.840.113549.1.7.1";
             encryptedCerts.Key.EncryptionAlgorithm.Parameters = encryptionInfo;
             if (SecurityProvider.FipsCompliantEnabled)
             {
                 encryptedCerts.Key.EncryptionAlgorithm.Algorithm.Value = "1.2.840.113549.1.12.1.3";
-                encryptedCerts.Key.EncryptedData.content = EncryptPkcs12Data(certContents.GetEncoded(), "1.2.840.113549.1.12.1.3", encryptionInfo.Identifier.content, encryptionInfo.Payload.x, password);
+                encryptedCerts.Key.EncryptedData.content = EncryptPkcs12Data(certContents.GetEncoded(), "1.2.840.113549.1.12.1.3", encryptionInfo.Identifier.content, encryptionInfo.Payload.Value, password);
             }
             else
             {
                 encryptedCerts.Key.EncryptionAlgorithm.Algorithm.Value = "1.2.840.113549.1.12.1.6";
-                encryptedCerts.Key.EncryptedData.content = EncryptPkcs12Data(certContents.GetEncoded(), "1.2.840.113549.1.12.1.6", encryptionInfo.Identifier.content, encryptionInfo.Payload.x, password);
+                encryptedCerts.Key.EncryptedData.content = EncryptPkcs12Data(certContents.GetEncoded(), "1.2.840.113549.1.12.1.6", encryptionInfo.Identifier.content, encryptionInfo.Payload.Value, password);
             }
 
             ContentInfo certContentInfo = new ContentInfo();
@@ -128,7 +128,7 @@ namespace Ixvazo
             ////////////////////////////////////////////////////////////////
             ///////////////// final pfx
             EncryptedContentWithParams pfx = new EncryptedContentWithParams();
-            pfx.Version.x = 3;
+            pfx.Version.Value = 3;
             pfx.ContentType.ContentType.Value = "1.2.840.113549.1.7.1";
             pfx.ContentType.Body.Value = new Asn1OctetString(authenticatedSafe.GetEncoded());
             pfx.Parameters = macData;
@@ -180,12 +180,12 @@ namespace Ixvazo
 
 			// ordinary common cert
 			VersionNumber version = new VersionNumber();
-			version.x = 2;
+			version.Value = 2;
 			SignedCertificateBody certificate = new SignedCertificateBody();
 			certificate.TbsCertificate.Version.Value = version;
 
 			int[] timeTag;
-            certificate.TbsCertificate.SerialNumber.content = new BigIntegerValue(1, StringHelper.Hd(serialNumber)).ToSignedBytes();
+            certificate.TbsCertificate.SerialNumber.content = new BigIntegerValue(1, StringHelper.ToBigEndian32(serialNumber)).ToSignedBytes();
 
 			if (issuer == null)
 			{
@@ -254,8 +254,8 @@ namespace Ixvazo
 					certificate.SignatureAlgorithm.Algorithm.Value = signatureOid;
 					var rawSignature = CryptoUtilities.SignData((DSAParameters)ToDsaParametersObject(issuer), certificate.TbsCertificate.GetEncoded(), "SHA1");
 					IntegerPair pair = new IntegerPair();
-					pair.First.content = ZeroPadIfHighBit(StringHelper.a(rawSignature, 0, IvBlockBytes));
-					pair.Second.content = ZeroPadIfHighBit(StringHelper.a(rawSignature, IvBlockBytes, IvBlockBytes));
+					pair.First.content = ZeroPadIfHighBit(StringHelper.CopyBytes(rawSignature, 0, IvBlockBytes));
+					pair.Second.content = ZeroPadIfHighBit(StringHelper.CopyBytes(rawSignature, IvBlockBytes, IvBlockBytes));
 
 					signature = pair.GetEncoded();
 				}
@@ -278,8 +278,8 @@ namespace Ixvazo
 				certificate.SignatureAlgorithm.Algorithm.Value = signatureOid;
 				var rawSignature = CryptoUtilities.SignData(subject.ExportDsaPrivate(), certificate.TbsCertificate.GetEncoded(), "SHA1");
 				IntegerPair pair = new IntegerPair();
-				pair.First.content = ZeroPadIfHighBit(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
-				pair.Second.content = ZeroPadIfHighBit(StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
+				pair.First.content = ZeroPadIfHighBit(StringHelper.CopyBytes(rawSignature, 0, rawSignature.Length / 2));
+				pair.Second.content = ZeroPadIfHighBit(StringHelper.CopyBytes(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
 				signature = pair.GetEncoded();
 			}
 			else if (subject.IsEc())
@@ -287,8 +287,8 @@ namespace Ixvazo
 				certificate.SignatureAlgorithm.Algorithm.Value = signatureOid;
 				var rawSignature = CryptoUtilities.SignData(subject.ExportEcPrivate(), certificate.TbsCertificate.GetEncoded(), GetEcdsaHashNameFromOid(signatureOid));
 				IntegerPair ecdsaSignature = new IntegerPair();
-				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
-				ecdsaSignature.Second.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
+				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.CopyBytes(rawSignature, 0, rawSignature.Length / 2));
+				ecdsaSignature.Second.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.CopyBytes(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
 				signature = ecdsaSignature.GetEncoded();
 			}
 			else if (subject.IsEd())
@@ -307,7 +307,7 @@ namespace Ixvazo
 		public static CertificateRequestAsn CreateCertificateRequest(KeyContainer keyPair, string distinguishedName, string hashAlgorithm, ObjectList attributes)
 		{
 			var request = new CertificateRequestAsn();
-			request.RequestInfo.Version.x = 0;
+			request.RequestInfo.Version.Value = 0;
 			request.RequestInfo.Subject.Rdns = ParseDistinguishedName(distinguishedName);
 			request.RequestInfo.SubjectPublicKeyInfo = ToPublicKey(keyPair);
 			request.SignatureAlgorithm.Algorithm.Value = GetSignatureOid(hashAlgorithm);
@@ -343,16 +343,16 @@ namespace Ixvazo
 			{
 				rawSignature = CryptoUtilities.SignData(keyPair.DsaParameters, request.RequestInfo.GetEncoded(), "SHA1");
 				var pair = new IntegerPair();
-				pair.First.content = StringHelper.a(rawSignature, 0, rawSignature.Length / 2);
-				pair.Second.content = StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2);
+				pair.First.content = StringHelper.CopyBytes(rawSignature, 0, rawSignature.Length / 2);
+				pair.Second.content = StringHelper.CopyBytes(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2);
 				signature = pair.GetEncoded();
 			}
 			else if (keyPair.IsEc())
 			{
 				rawSignature = CryptoUtilities.SignData(keyPair.EcParameters, request.RequestInfo.GetEncoded(), GetEcdsaHashNameFromOid(request.SignatureAlgorithm.Algorithm.Value));
 				var ecdsaSignature = new IntegerPair();
-				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, 0, rawSignature.Length / 2));
-				ecdsaSignature.Second.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.a(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
+				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.CopyBytes(rawSignature, 0, rawSignature.Length / 2));
+				ecdsaSignature.Second.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.CopyBytes(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
 				signature = ecdsaSignature.GetEncoded();
 			}
 			else if (keyPair.IsEd())
@@ -368,7 +368,7 @@ namespace Ixvazo
 
         public static string SignCertificateRequest(byte[] csr, int serialNumber, int startDays, int validDays, CertificateManager2 issuer, string hashAlgorithm)
         {
-            string text = StringHelper.wq(csr);
+            string text = StringHelper.GetAsciiString(csr);
             var der = ReadPemPayload(text, "NEW CERTIFICATE REQUEST");
             if (der == null)
             {
@@ -394,7 +394,7 @@ namespace Ixvazo
             var extensions = ToExtensionList(ParseCertificateExtensions(request.RequestInfo.Attributes));
             try
             {
-                return StringHelper.wq(StringHelper.Dl(CreateCertificate(keyPair, subject, serialNumber, startDays, validDays, issuer, extensions, hashAlgorithm).GetEncoded(), "CERTIFICATE"));
+                return StringHelper.GetAsciiString(StringHelper.EncodeArmored(CreateCertificate(keyPair, subject, serialNumber, startDays, validDays, issuer, extensions, hashAlgorithm).GetEncoded(), "CERTIFICATE"));
             }
             catch (Exception ex2)
             {
@@ -770,9 +770,9 @@ namespace Ixvazo
                     }
 
                     value = ReadDnToken(buffer);
-                    if (name.ToUpper(CultureInfo.InvariantCulture).StartsWith("OID.", StringComparison.Ordinal) && IsDottedNumericOid(StringHelper.DO(name, 4)))
+                    if (name.ToUpper(CultureInfo.InvariantCulture).StartsWith("OID.", StringComparison.Ordinal) && IsDottedNumericOid(StringHelper.SubstringStartingAt(name, 4)))
                     {
-                        name = StringHelper.DO(name, 4);
+                        name = StringHelper.SubstringStartingAt(name, 4);
                     }
 
                     if (IsDottedNumericOid(name) && DistinguishedNameOids.ContainsKey(name))
@@ -817,10 +817,10 @@ namespace Ixvazo
 
                     if (((string)values.Get(i)).StartsWith("#", StringComparison.Ordinal))
                     {
-                        var hexValue = StringHelper.DO((string)values.Get(i), 1);
+                        var hexValue = StringHelper.SubstringStartingAt((string)values.Get(i), 1);
                         var element = new Asn1Sequence();
                         element.SetCheckTag(false);
-                        element.DecodeComplete(StringHelper.wS(hexValue));
+                        element.DecodeComplete(StringHelper.DecodeHex(hexValue));
                         hexValue = FormatAttributeValue(element);
                         values.Set(hexValue, i);
                     }
@@ -834,7 +834,7 @@ namespace Ixvazo
                         string rightName = (string)names.Get(k);
                         var leftValue = (string)values.Get(k - 1);
                         var rightValue = (string)values.Get(k);
-                        if (StringHelper.DG(leftName, rightName) > 0 || (StringHelper.DG(leftName, rightName) == 0 && StringHelper.DG(leftValue, rightValue) > 0))
+                        if (StringHelper.CompareOrdinal(leftName, rightName) > 0 || (StringHelper.CompareOrdinal(leftName, rightName) == 0 && StringHelper.CompareOrdinal(leftValue, rightValue) > 0))
                         {
                             names.Set(rightName, k - 1);
                             values.Set(rightValue, k - 1);

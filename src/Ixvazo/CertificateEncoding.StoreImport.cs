@@ -36,7 +36,7 @@ namespace Ixvazo
             // After adding 4, one dash of a five-dash run can still remain. The check below
             // consumes it so that it does not end up in the body.
             headerEnd = headerEnd + 4;
-            string label = StringHelper.kD(text, 0, headerEnd).Replace('-', ' ').Replace('\t', ' ').Replace("BEGIN", "").Trim();
+            string label = StringHelper.SubstringBetween(text, 0, headerEnd).Replace('-', ' ').Replace('\t', ' ').Replace("BEGIN", "").Trim();
             // The begin and end labels are compared after dropping dashes, tabs and the BEGIN/END
             // word, so "-----BEGIN CERTIFICATE-----" and "-----END CERTIFICATE-----" both reduce
             // to "CERTIFICATE".
@@ -46,7 +46,7 @@ namespace Ixvazo
             // Line breaks are put back after the header and before the footer. This turns a
             // one-line block such as "-----BEGIN X-----AAAA-----END X-----" into the multi-line
             // form that ParsePemBlocks reads.
-            result.AppendText(StringHelper.kD(text, 0, headerEnd)).AppendText("\r\n");
+            result.AppendText(StringHelper.SubstringBetween(text, 0, headerEnd)).AppendText("\r\n");
             int footerStart = text.IndexOf("----", headerEnd, StringComparison.Ordinal);
             if (footerStart < 0)
             {
@@ -54,8 +54,8 @@ namespace Ixvazo
                 return "";
             }
 
-            result.AppendText(StringHelper.kD(text, headerEnd, footerStart)).AppendText("\r\n");
-            string footer = StringHelper.DO(text, footerStart);
+            result.AppendText(StringHelper.SubstringBetween(text, headerEnd, footerStart)).AppendText("\r\n");
+            string footer = StringHelper.SubstringStartingAt(text, footerStart);
             if (!footer.EndsWith("----", StringComparison.Ordinal))
             {
                 // error
@@ -140,10 +140,10 @@ namespace Ixvazo
                             {
                                 if (beginLine.EndsWith(dashes, StringComparison.Ordinal))
                                 {
-                                    beginLine = StringHelper.kD(beginLine, dashes.Length, beginLine.Length - dashes.Length).Trim();
+                                    beginLine = StringHelper.SubstringBetween(beginLine, dashes.Length, beginLine.Length - dashes.Length).Trim();
                                     if (beginLine.StartsWith("BEGIN ", StringComparison.Ordinal))
                                     {
-                                        tag = StringHelper.DO(beginLine, "BEGIN ".Length).Trim();
+                                        tag = StringHelper.SubstringStartingAt(beginLine, "BEGIN ".Length).Trim();
                                         state = 2;
                                         break;
                                     }
@@ -233,13 +233,13 @@ namespace Ixvazo
                                 break;
                             }
 
-                            payload = StringHelper.E(buffer.ToString());
+                            payload = StringHelper.Base64Decode(buffer.ToString());
 
                             // should be footer
                             string endLine = line[0];
                             if (endLine.StartsWith(dashes, StringComparison.Ordinal) && endLine.EndsWith(dashes, StringComparison.Ordinal))
                             {
-                                endLine = StringHelper.kD(endLine, dashes.Length, endLine.Length - dashes.Length).Trim();
+                                endLine = StringHelper.SubstringBetween(endLine, dashes.Length, endLine.Length - dashes.Length).Trim();
 
                                 // The END label must repeat the BEGIN tag exactly; a mismatch is
                                 // an error.
@@ -453,7 +453,7 @@ namespace Ixvazo
             // In case of short input data, we treat them as probable file names
             if (data.Length < 1024)
             {
-                string fileName = StringHelper.wa(data);
+                string fileName = StringHelper.GetUtf8String(data);
                 if (new FilePath(fileName).PathExists())
                 {
                     if (log != null)
@@ -472,7 +472,7 @@ namespace Ixvazo
                 }
             }
 
-            string text = StringHelper.wq(data);
+            string text = StringHelper.GetAsciiString(data);
             ObjectList xmlCertificates = new ObjectList();
             ObjectList xmlKeys = new ObjectList();
             ObjectList tags = new ObjectList();
@@ -526,7 +526,7 @@ namespace Ixvazo
 
                         StoreEntry2 entry = new StoreEntry2();
                         entry.CertificateEntry = certificate;
-                        entry.RawBytes = StringHelper.Dl(payload, "CERTIFICATE");
+                        entry.RawBytes = StringHelper.EncodeArmored(payload, "CERTIFICATE");
                         store.AddEntry(entry);
 
                         lastCertificate = certificate;
@@ -541,7 +541,7 @@ namespace Ixvazo
 
                         StoreEntry2 entry = new StoreEntry2();
                         entry.Key = key;
-                        entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                        entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                         store.AddEntry(entry);
                     }
                     else if (tag.Equals("SSH2 PUBLIC KEY"))
@@ -554,7 +554,7 @@ namespace Ixvazo
 
                         StoreEntry2 entry = new StoreEntry2();
                         entry.Key = key;
-                        entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                        entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                         store.AddEntry(entry);
                     }
                     else if (tag.Equals("OPENSSH PRIVATE KEY"))
@@ -567,7 +567,7 @@ namespace Ixvazo
 
                         StoreEntry2 entry = new StoreEntry2();
                         entry.Key = key;
-                        entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                        entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                         store.AddEntry(entry);
                     }
                     else if (tag.Equals("ENCRYPTED PRIVATE KEY") || tag.Equals("PRIVATE KEY"))
@@ -580,13 +580,13 @@ namespace Ixvazo
 
                         StoreEntry2 entry = new StoreEntry2();
                         entry.Key = key;
-                        entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                        entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                         store.AddEntry(entry);
                         lastPrivateKey = key;
                     }
                     else if (tag.Equals("PUBLIC KEY"))
                     {
-                        LoadPublicPem(key, StringHelper.wq(StringHelper.Dl(payload, "PUBLIC KEY")));
+                        LoadPublicPem(key, StringHelper.GetAsciiString(StringHelper.EncodeArmored(payload, "PUBLIC KEY")));
                         if (format != null)
                         {
                             format[0] = (isInline) ? 7 : 6;
@@ -594,7 +594,7 @@ namespace Ixvazo
 
                         StoreEntry2 entry = new StoreEntry2();
                         entry.Key = key;
-                        entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                        entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                         store.AddEntry(entry);
                     }
                     else
@@ -605,9 +605,9 @@ namespace Ixvazo
                         // second gives the IV for the encrypted traditional key blocks below.
                         if (header != null && DictionaryHelper.GetValue(header, "DEK-Info") != null)
                         {
-                            string[] dekInfo = StringHelper.Z((string)(DictionaryHelper.GetValue(header, "DEK-Info")), ",", true);
+                            string[] dekInfo = StringHelper.Tokenize((string)(DictionaryHelper.GetValue(header, "DEK-Info")), ",", true);
                             cipherName = dekInfo[0];
-                            iv = StringHelper.w(8, StringHelper.wR(dekInfo[1]));
+                            iv = StringHelper.DecodeByCode(8, StringHelper.GetLatin1Bytes(dekInfo[1]));
                         }
 
                         if (tag.Equals("RSA PRIVATE KEY"))
@@ -621,7 +621,7 @@ namespace Ixvazo
 
                             StoreEntry2 entry = new StoreEntry2();
                             entry.Key = key;
-                            entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                            entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                             store.AddEntry(entry);
                             lastPrivateKey = key;
                         }
@@ -636,7 +636,7 @@ namespace Ixvazo
 
                             StoreEntry2 entry = new StoreEntry2();
                             entry.Key = key;
-                            entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                            entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                             store.AddEntry(entry);
                             lastPrivateKey = key;
                         }
@@ -651,13 +651,13 @@ namespace Ixvazo
 
                             StoreEntry2 entry = new StoreEntry2();
                             entry.Key = key;
-                            entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                            entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                             store.AddEntry(entry);
                             lastPrivateKey = key;
                         }
                         else if (tag.Equals("RSA PUBLIC KEY"))
                         {
-                            LoadPublicPem(key, StringHelper.wq(StringHelper.Dl(payload, "RSA PUBLIC KEY")));
+                            LoadPublicPem(key, StringHelper.GetAsciiString(StringHelper.EncodeArmored(payload, "RSA PUBLIC KEY")));
                             if (format != null)
                             {
                                 format[0] = (isInline) ? 7 : 6;
@@ -665,12 +665,12 @@ namespace Ixvazo
 
                             StoreEntry2 entry = new StoreEntry2();
                             entry.Key = key;
-                            entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                            entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                             store.AddEntry(entry);
                         }
                         else if (tag.Equals("DSA PUBLIC KEY"))
                         {
-                            LoadPublicPem(key, StringHelper.wq(StringHelper.Dl(payload, "DSA PUBLIC KEY")));
+                            LoadPublicPem(key, StringHelper.GetAsciiString(StringHelper.EncodeArmored(payload, "DSA PUBLIC KEY")));
                             if (format != null)
                             {
                                 format[0] = (isInline) ? 7 : 6;
@@ -678,12 +678,12 @@ namespace Ixvazo
 
                             StoreEntry2 entry = new StoreEntry2();
                             entry.Key = key;
-                            entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                            entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                             store.AddEntry(entry);
                         }
                         else if (tag.Equals("EC PUBLIC KEY"))
                         {
-                            LoadPublicPem(key, StringHelper.wq(StringHelper.Dl(payload, "EC PUBLIC KEY")));
+                            LoadPublicPem(key, StringHelper.GetAsciiString(StringHelper.EncodeArmored(payload, "EC PUBLIC KEY")));
                             if (format != null)
                             {
                                 format[0] = (isInline) ? 7 : 6;
@@ -691,7 +691,7 @@ namespace Ixvazo
 
                             StoreEntry2 entry = new StoreEntry2();
                             entry.Key = key;
-                            entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                            entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                             store.AddEntry(entry);
                         }
                         else if (tag.Equals("SECURITY KEY"))
@@ -738,7 +738,7 @@ namespace Ixvazo
             // see the binary form.
             if (CertificateEncoding.IsBase64Text(text))
             {
-                data = StringHelper.E(text);
+                data = StringHelper.Base64Decode(text);
             }
 
             if (BerCodec.IsCompleteEncodingChecked(data, true))
@@ -797,7 +797,7 @@ namespace Ixvazo
 
                     StoreEntry2 entry = new StoreEntry2();
                     entry.CertificateEntry = certificate;
-                    entry.RawBytes = StringHelper.Dl(data, "CERTIFICATE");
+                    entry.RawBytes = StringHelper.EncodeArmored(data, "CERTIFICATE");
                     store.AddEntry(entry);
                     if (log != null)
                     {
@@ -886,7 +886,7 @@ namespace Ixvazo
                 {
                     StoreEntry2 entry = new StoreEntry2();
                     entry.CertificateEntry = (CertificateWrapper)(xmlCertificates.Get(j));
-                    entry.RawBytes = StringHelper.Dl(entry.CertificateEntry.ToBytes(), "CERTIFICATE");
+                    entry.RawBytes = StringHelper.EncodeArmored(entry.CertificateEntry.ToBytes(), "CERTIFICATE");
                     store.AddEntry(entry);
                 }
 
@@ -895,7 +895,7 @@ namespace Ixvazo
                 {
                     StoreEntry2 entry = new StoreEntry2();
                     entry.Key = (KeyContainer)(xmlKeys.Get(k));
-                    entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(entry.Key));
+                    entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(entry.Key));
                     store.AddEntry(entry);
                 }
 
@@ -925,7 +925,7 @@ namespace Ixvazo
 
                 StoreEntry2 entry = new StoreEntry2();
                 entry.Key = key;
-                entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                 store.AddEntry(entry);
                 if (log != null)
                 {
@@ -965,7 +965,7 @@ namespace Ixvazo
 
                 StoreEntry2 entry = new StoreEntry2();
                 entry.Key = key;
-                entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                 store.AddEntry(entry);
                 if (log != null)
                 {
@@ -993,7 +993,7 @@ namespace Ixvazo
 
                 StoreEntry2 entry = new StoreEntry2();
                 entry.Key = key;
-                entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                 store.AddEntry(entry);
                 if (log != null)
                 {
@@ -1022,7 +1022,7 @@ namespace Ixvazo
 
                 StoreEntry2 entry = new StoreEntry2();
                 entry.Key = key;
-                entry.RawBytes = StringHelper.wZ(CertificateEncoding.ExportPkcs8(key));
+                entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
                 store.AddEntry(entry);
                 if (log != null)
                 {
@@ -1230,14 +1230,14 @@ namespace Ixvazo
                 // part, because the split needs next > start.
                 if (next > start)
                 {
-                    parts.PushString(StringHelper.kD(text, start, next));
+                    parts.PushString(StringHelper.SubstringBetween(text, start, next));
                     start = next;
                 }
                 else if (next < 0)
                 {
                     if (start >= 0)
                     {
-                        parts.PushString(StringHelper.DO(text, start));
+                        parts.PushString(StringHelper.SubstringStartingAt(text, start));
                     }
 
                     break;
@@ -1343,7 +1343,7 @@ namespace Ixvazo
 
                 if (result == TlsUtilities.ReservedZero)
                 {
-                    if (!StringHelper.Ht(trustedCertificates))
+                    if (!StringHelper.IsEmptyOrNull(trustedCertificates))
                     {
                         // Listing of individual certificate objects in a text file.
                         string[] trusted = CertificateEncoding.SplitCertificates(trustedCertificates);
@@ -1376,7 +1376,7 @@ namespace Ixvazo
                                 CheckCrlSignatureAndRevocation(new CertificateManager2(9, (string)(chain.Get(k)), "", "*"), k, target, chain, trustedCertificates);
                             }
 
-                            if (!StringHelper.Ht(trustedCertificates))
+                            if (!StringHelper.IsEmptyOrNull(trustedCertificates))
                             {
                                 string[] trustedParts = CertificateEncoding.SplitCertificates(trustedCertificates);
                                 for (int m = 1; m < trustedParts.Length; m++)
@@ -1404,7 +1404,7 @@ namespace Ixvazo
 
             if (result == TlsUtilities.ReservedZero)
             {
-                if (!StringHelper.Ht(serverName))
+                if (!StringHelper.IsEmptyOrNull(serverName))
                 {
                     // The name passes when it matches either the subject common name or a subject
                     // alternative name. A mismatch also yields 275.
@@ -1417,68 +1417,68 @@ namespace Ixvazo
             }
 
             // An empty allow-list, or a certificate with no signature algorithm, skips this check.
-            if (!StringHelper.Ht(allowedAlgorithms) && certificate != null && certificate.GetSignatureAlgorithm() != null)
+            if (!StringHelper.IsEmptyOrNull(allowedAlgorithms) && certificate != null && certificate.GetSignatureAlgorithm() != null)
             {
                 string algorithm = certificate.GetSignatureAlgorithm().Trim();
 
                 bool allowed = true;
-                if (StringHelper.DU(algorithm, "sha1RSA"))
+                if (StringHelper.EqualsIgnoringCase(algorithm, "sha1RSA"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha1", "rsa");
                 }
-                else if (StringHelper.DU(algorithm, "DATA_STRUCTURE"))
+                else if (StringHelper.EqualsIgnoringCase(algorithm, "DATA_STRUCTURE"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha1", "dsa");
                 }
-                else if (StringHelper.DU(algorithm, "dsa-with-sha256"))
+                else if (StringHelper.EqualsIgnoringCase(algorithm, "dsa-with-sha256"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha256", "dsa");
                 }
-                else if (StringHelper.DU(algorithm, "RSA_MD5"))
+                else if (StringHelper.EqualsIgnoringCase(algorithm, "RSA_MD5"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "md5", "rsa");
                 }
-                else if (StringHelper.DU(algorithm, "RSA_MD5RSA"))
+                else if (StringHelper.EqualsIgnoringCase(algorithm, "RSA_MD5RSA"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "md5", "rsa");
                 }
-                else if (StringHelper.DU(algorithm, "RSA_SHA1RSA"))
+                else if (StringHelper.EqualsIgnoringCase(algorithm, "RSA_SHA1RSA"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha1", "rsa");
                 }
-                else if (StringHelper.DU(algorithm, "RSA_SHA256RSA"))
+                else if (StringHelper.EqualsIgnoringCase(algorithm, "RSA_SHA256RSA"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha256", "rsa");
                 }
-                else if (StringHelper.DU(algorithm, "RSA_SHA384RSA"))
+                else if (StringHelper.EqualsIgnoringCase(algorithm, "RSA_SHA384RSA"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha384", "rsa");
                 }
-                else if (StringHelper.DU(algorithm, "RSA_SHA512RSA"))
+                else if (StringHelper.EqualsIgnoringCase(algorithm, "RSA_SHA512RSA"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha512", "rsa");
                 }
-                else if (StringHelper.DU(algorithm, "RSA_SHA224RSA"))
+                else if (StringHelper.EqualsIgnoringCase(algorithm, "RSA_SHA224RSA"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha224", "rsa");
                 }
-                else if (StringHelper.DU(algorithm, "ECDSA_SHA1"))
+                else if (StringHelper.EqualsIgnoringCase(algorithm, "ECDSA_SHA1"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha1", "ecdsa");
                 }
-                else if (StringHelper.DU(algorithm, "ECDSA_SHA224"))
+                else if (StringHelper.EqualsIgnoringCase(algorithm, "ECDSA_SHA224"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha224", "ecdsa");
                 }
-                else if (StringHelper.DU(algorithm, "ECDSA_SHA256"))
+                else if (StringHelper.EqualsIgnoringCase(algorithm, "ECDSA_SHA256"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha256", "ecdsa");
                 }
-                else if (StringHelper.DU(algorithm, "ECDSA_SHA384"))
+                else if (StringHelper.EqualsIgnoringCase(algorithm, "ECDSA_SHA384"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha384", "ecdsa");
                 }
-                else if (StringHelper.DU(algorithm, "ECDSA_SHA512"))
+                else if (StringHelper.EqualsIgnoringCase(algorithm, "ECDSA_SHA512"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha512", "ecdsa");
                 }

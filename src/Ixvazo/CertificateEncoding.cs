@@ -140,7 +140,7 @@ namespace Ixvazo {
 			// UTCTime has a two-digit year. Values below 50 are taken as 20xx; for example
 			// "491231235959Z" becomes "20491231235959Z". Values of 50 and above go to ParseDate
 			// unchanged.
-			if (StringHelper.wB (StringHelper.kD (value, 0, 2)) < 50)
+			if (StringHelper.ParseInt32 (StringHelper.SubstringBetween (value, 0, 2)) < 50)
 				value = "20" + value;
 			return SyndicationDate.ParseDate (value);
 		}
@@ -154,7 +154,7 @@ namespace Ixvazo {
 			// check. This keeps the surrounding quotes themselves from counting as special
 			// characters.
 			if (quoted)
-				value = StringHelper.kD (value, 1, value.Length - 1);
+				value = StringHelper.SubstringBetween (value, 1, value.Length - 1);
 			return value.Contains (",") || value.Contains ("+") || value.Contains ("=") || value.Contains ("#") || value.Contains ("<") || value.Contains (">") || value.Contains ("\"") || value.StartsWith (" ", StringComparison.Ordinal) || value.EndsWith (" ", StringComparison.Ordinal);
 		}
 
@@ -208,14 +208,14 @@ namespace Ixvazo {
 						// character; otherwise the quotes are kept as part of the value. Escaped
 						// \" inside the value is turned back into a plain quote.
 						if (text.StartsWith ("\"", StringComparison.Ordinal) && text.EndsWith ("\"", StringComparison.Ordinal) && NeedsQuoting (text, true)) {
-							text = StringHelper.kD (text, 1, text.Length - 1);
+							text = StringHelper.SubstringBetween (text, 1, text.Length - 1);
 							if (text.Contains ("\\\""))
 								text = text.Replace ("\\\"", "\"");
 						}
 						// Tag 12 (UTF8String) takes one byte conversion, and every other string
 						// type takes the other. The tag must therefore be decided before the
 						// content is encoded.
-						attribute.AttributeValue.content = attribute.AttributeValue.expectedTag == HeaderLengthOffset ? StringHelper.Hv (text) : StringHelper.wZ (text);
+						attribute.AttributeValue.content = attribute.AttributeValue.expectedTag == HeaderLengthOffset ? StringHelper.EncodeUtf8 (text) : StringHelper.GetAsciiBytes (text);
 						RelativeDistinguishedName rdn = new RelativeDistinguishedName ();
 						rdn.AddChild (attribute);
 						result.AddChild (rdn);
@@ -261,7 +261,7 @@ namespace Ixvazo {
 					// With hexUnknown set, an attribute whose OID is not in the table is written
 					// as "#" followed by the hex of its whole encoding, not as decoded text.
 					if (!known & hexUnknown)
-						text = "#" + StringHelper.wy (attribute.AttributeValue.Encode ().Bytes);
+						text = "#" + StringHelper.ToLowerHex (attribute.AttributeValue.Encode ().Bytes);
 					else
 						text = FormatAttributeValue (attribute.AttributeValue);
 					// A value containing a comma is quoted so it parses back as one attribute,
@@ -278,10 +278,10 @@ namespace Ixvazo {
 		private static string FormatAttributeValue (Asn1Sequence value) {
 			// Tag 30 is BMPString, which is stored as UTF-16 big-endian.
 			if (value.expectedTag == 30)
-				return StringHelper.Di (value.content, "UTF-16BE");
+				return StringHelper.GetCharsetString (value.content, "UTF-16BE");
 			else if (value.expectedTag == HeaderLengthOffset)
-				return StringHelper.wa (value.content);
-			return StringHelper.wx (value.content);
+				return StringHelper.GetUtf8String (value.content);
+			return StringHelper.GetLatin1String (value.content);
 		}
 
 		private static string FindOidForName (string name) {
@@ -289,7 +289,7 @@ namespace Ixvazo {
 			while (keys.MoveNext ()) {
 				string oid = (string)keys.Current;
 				string shortName = (string)DictionaryHelper.GetValue (DistinguishedNameOids, oid);
-				if (StringHelper.DU (name, shortName))
+				if (StringHelper.EqualsIgnoringCase (name, shortName))
 					return oid;
 			}
 			return name;
@@ -617,7 +617,7 @@ namespace Ixvazo {
 			if (data == null || data.Length == 0)
 				return;
 			builder.AppendText ("<" + name + ">");
-			builder.AppendText (StringHelper.wq (StringHelper.a (data, false)));
+			builder.AppendText (StringHelper.GetAsciiString (StringHelper.ToBase64Bytes (data, false)));
 			builder.AppendText ("</" + name + ">");
 		}
 
@@ -645,7 +645,7 @@ namespace Ixvazo {
 			read = 0;
 			total = 0;
 			try {
-				while ((read = stream.bv (data, total, data.Length - total)) > 0 && total < data.Length)
+				while ((read = stream.Read (data, total, data.Length - total)) > 0 && total < data.Length)
 					total += read;
 			} catch (IOException) {
 				throw new PgpException (305, "Could not read file contents (" + path + ").");
@@ -673,21 +673,21 @@ namespace Ixvazo {
 				hash = CryptoUtilities.CreateHashAlgorithm (algorithm).ComputeHash (data);
 			} catch (Exception) {
 			}
-			return StringHelper.wx (StringHelper.F (8, hash, 0, hash.Length));
+			return StringHelper.GetLatin1String (StringHelper.EncodeByCode (8, hash, 0, hash.Length));
 		}
 
 		protected internal static byte[] NormalizePrivateKeyBytes (byte[] data) {
-			MatchResult match = PemRegex.Match (StringHelper.wq (data));
-			if (!match.U ())
+			MatchResult match = PemRegex.Match (StringHelper.GetAsciiString (data));
+			if (!match.HasMatch ())
 				return data;
 			// Group 9 is the base64 body of a PEM block. Data that does not match the pattern is
 			// returned unchanged.
-			return EnsureLeadingZero (StringHelper.wZ (match.D (9)));
+			return EnsureLeadingZero (StringHelper.GetAsciiBytes (match.GetGroup (9)));
 		}
 
 		public static byte[] EnsureLeadingZero (byte[] data) {
-			if (!StringHelper.wK (data))
-				data = StringHelper.w (1, data);
+			if (!StringHelper.IsBinary (data))
+				data = StringHelper.DecodeByCode (1, data);
 			return data;
 		}
 
@@ -697,7 +697,7 @@ namespace Ixvazo {
 
 		public static byte[] DecryptWithAlgorithm (byte[] data, string password, string algorithm, byte[] salt, bool deriveIv, string hashName, int iterations, byte[] explicitIv) {
 			// A null algorithm, or "none", returns the data untouched.
-			if (algorithm != null && !StringHelper.DU (algorithm, "none")) {
+			if (algorithm != null && !StringHelper.EqualsIgnoringCase (algorithm, "none")) {
 				SymmetricAlgorithm cipher = null;
 				byte[] key = null;
 				byte[] derivedIv = null;
@@ -712,16 +712,16 @@ namespace Ixvazo {
 					keyLength = 24;
 					if (algorithm.Equals ("DES-EDE3-CBC"))
 						padding = PaddingMode.PKCS7;
-				} else if (StringHelper.DU (algorithm, "AES-128-CBC")) {
+				} else if (StringHelper.EqualsIgnoringCase (algorithm, "AES-128-CBC")) {
 					cipherName = "aes";
 					keyLength = AesBlockSize;
 					padding = PaddingMode.PKCS7;
-				} else if (StringHelper.DU (algorithm, "AES-256-CBC")) {
+				} else if (StringHelper.EqualsIgnoringCase (algorithm, "AES-256-CBC")) {
 					cipherName = "aes";
 					keyLength = 32;
 					padding = PaddingMode.PKCS7;
-				} else if (StringHelper.DU (algorithm, "DES-CBC") || StringHelper.DU (algorithm, "RC2-CBC")) {
-					cipherName = StringHelper.DU (algorithm, "DES-CBC") ? "des" : "rc2";
+				} else if (StringHelper.EqualsIgnoringCase (algorithm, "DES-CBC") || StringHelper.EqualsIgnoringCase (algorithm, "RC2-CBC")) {
+					cipherName = StringHelper.EqualsIgnoringCase (algorithm, "DES-CBC") ? "des" : "rc2";
 					keyLength = AesBlockSize;
 					padding = PaddingMode.PKCS7;
 					splitKey = true;
@@ -743,15 +743,15 @@ namespace Ixvazo {
 					byte[] saltBytes = salt;
 					// A hash name containing "hmac" selects the PBKDF2-style derivation with the
 					// full salt. Every other name uses PBKDF1, which is refused in FIPS mode.
-					if (!StringHelper.Ht (hashName) && hashName.Contains ("hmac"))
-						key = CryptoUtilities.DeriveKeyCore (iterations, hashName, StringHelper.wR (password), saltBytes, key.Length);
+					if (!StringHelper.IsEmptyOrNull (hashName) && hashName.Contains ("hmac"))
+						key = CryptoUtilities.DeriveKeyCore (iterations, hashName, StringHelper.GetLatin1Bytes (password), saltBytes, key.Length);
 					else {
 						if (SecurityProvider.FipsCompliantEnabled)
 							throw new PgpException (271, "PBKDF1 is not supported in FIPS approved mode");
 						// PBKDF1 uses at most 8 salt bytes. For example, a 16-byte AES DEK-Info IV
 						// is used in full as the IV but only its first 8 bytes as the salt.
 						if (salt != null && salt.Length > 8)
-							saltBytes = StringHelper.a (salt, 0, 8);
+							saltBytes = StringHelper.CopyBytes (salt, 0, 8);
 						Pbkdf1Deriver deriver = new Pbkdf1Deriver ();
 						if (hashName != null)
 							deriver.SetHashName (hashName);
@@ -765,8 +765,8 @@ namespace Ixvazo {
 					if (explicitIv != null && explicitIv.Length != 0)
 						iv = explicitIv;
 					if (splitKey) {
-						iv = StringHelper.a (key, 8, 8);
-						key = StringHelper.a (key, 0, 8);
+						iv = StringHelper.CopyBytes (key, 8, 8);
+						key = StringHelper.CopyBytes (key, 0, 8);
 					}
 					lock (LockObject) {
 						data = cipher.CreateDecryptor (key, iv).TransformFinalBlock (data, 0, data.Length);
@@ -793,13 +793,13 @@ namespace Ixvazo {
 			string cipherName = "";
 			int keyLength = 0;
 			// A null or empty algorithm falls back to 3DES with a 24-byte key.
-			if (StringHelper.Ht (algorithm) || algorithm.Equals ("DES-EDE3-CBC") || algorithm.Equals ("3des-cbc") || algorithm.Equals ("DES-EDE3-CFB")) {
+			if (StringHelper.IsEmptyOrNull (algorithm) || algorithm.Equals ("DES-EDE3-CBC") || algorithm.Equals ("3des-cbc") || algorithm.Equals ("DES-EDE3-CFB")) {
 				cipherName = "3des";
 				keyLength = 24;
-			} else if (StringHelper.DU (algorithm, "AES-128-CBC")) {
+			} else if (StringHelper.EqualsIgnoringCase (algorithm, "AES-128-CBC")) {
 				cipherName = "aes";
 				keyLength = AesBlockSize;
-			} else if (StringHelper.DU (algorithm, "AES-256-CBC")) {
+			} else if (StringHelper.EqualsIgnoringCase (algorithm, "AES-256-CBC")) {
 				cipherName = "aes";
 				keyLength = 32;
 			} else {
@@ -824,7 +824,7 @@ namespace Ixvazo {
 				// The salt is cut to 8 bytes for the key derivation, but the untrimmed salt is
 				// still used as the IV below.
 				if (salt != null && salt.Length > 8)
-					deriver.SetSalt (StringHelper.a (salt, 0, 8));
+					deriver.SetSalt (StringHelper.CopyBytes (salt, 0, 8));
 				else
 					deriver.SetSalt (salt);
 				deriver.DeriveSplit (iterations, key, null, deriveIv);
@@ -844,9 +844,9 @@ namespace Ixvazo {
 			// as hex in DEK-Info so that decryption can recover both.
 			byte[] salt = CryptoUtilities.GenerateRandomBytes (8);
 			byte[] encrypted = EncryptWithAlgorithm (data, password, salt);
-			string header = "Proc-Type: 4,ENCRYPTED\r\nDEK-Info: DES-EDE3-CBC," + StringHelper.wq (StringHelper.P (8, salt, true)) + "\r\n\r\n";
+			string header = "Proc-Type: 4,ENCRYPTED\r\nDEK-Info: DES-EDE3-CBC," + StringHelper.GetAsciiString (StringHelper.EncodeByCode (8, salt, true)) + "\r\n\r\n";
 			// Output lines are 64 characters wide.
-			return StringHelper.D (encrypted, label, 5, 64, header);
+			return StringHelper.EncodeArmored (encrypted, label, 5, 64, header);
 		}
 
 		/// <summary>
@@ -855,7 +855,7 @@ namespace Ixvazo {
 		/// must be at least 48 bytes long.
 		/// </summary>
 		public static byte[] DecryptPkcs8Block (byte[] data, byte[] keyMaterial, string password, string algorithm) {
-			if (algorithm != null && !StringHelper.DU (algorithm, "none")) {
+			if (algorithm != null && !StringHelper.EqualsIgnoringCase (algorithm, "none")) {
 				algorithm = algorithm.ToLower (CultureInfo.InvariantCulture);
 				SymmetricAlgorithm cipher = null;
 				if (algorithm.Equals ("aes256-cbc")) {
@@ -873,7 +873,7 @@ namespace Ixvazo {
 							SystemUtils.CopyElements (keyMaterial, 0, key, 0, 32);
 							SystemUtils.CopyElements (keyMaterial, 32, iv, 0, AesBlockSize);
 						} else {
-							byte[] passwordBytes = StringHelper.wR (password);
+							byte[] passwordBytes = StringHelper.GetLatin1Bytes (password);
 							HashAlgorithm sha = CryptoUtilities.CreateHashAlgorithm ("SHA1");
 							// Key = SHA-1(00 00 00 00 || password), first 20 bytes, followed by
 							// SHA-1(00 00 00 01 || password), first 12 bytes, giving 20 + 12 = 32
@@ -910,7 +910,7 @@ namespace Ixvazo {
 		/// </summary>
 		private static PrivateKeyInfo BuildRsaAlgorithmId (RSAParameters parameters) {
 			RsaPrivateKey rsaKey = new RsaPrivateKey ();
-			rsaKey.Version.x = 0;
+			rsaKey.Version.Value = 0;
 			rsaKey.Modulus.content = ZeroPadIfHighBit (parameters.Modulus);
 			rsaKey.PublicExponent.content = ZeroPadIfHighBit (parameters.Exponent);
 			rsaKey.PrivateExponent.content = ZeroPadIfHighBit (parameters.D);
@@ -922,7 +922,7 @@ namespace Ixvazo {
 			// No otherPrimeInfos header is written, so the encoding is a two-prime RSAPrivateKey.
 			rsaKey.OtherPrimeInfos.includeHeader = false;
 			PrivateKeyInfo info = new PrivateKeyInfo ();
-			info.Version.x = 0;
+			info.Version.Value = 0;
 			info.PrivateKeyAlgorithm.Algorithm.objectId = "1.2.840.113549.1.1.1";
 			info.PrivateKey.content = rsaKey.GetEncoded ();
 			info.Attributes.includeHeader = true;
@@ -938,7 +938,7 @@ namespace Ixvazo {
 			IntegerValue privateValue = new IntegerValue ();
 			privateValue.content = ZeroPadIfHighBit (parameters.X);
 			PrivateKeyInfo info = new PrivateKeyInfo ();
-			info.Version.x = 0;
+			info.Version.Value = 0;
 			// The DSA private key is only the INTEGER x. The domain parameters travel in the
 			// algorithm identifier.
 			info.PrivateKeyAlgorithm.Algorithm.objectId = "1.2.840.10040.4.1";
@@ -950,7 +950,7 @@ namespace Ixvazo {
 
 		private static PrivateKeyInfo BuildEcAlgorithmId (CertificateKey key) {
 			PrivateKeyInfo info = new PrivateKeyInfo ();
-			info.Version.x = 0;
+			info.Version.Value = 0;
 			// In this branch, the private value is wrapped in an OCTET STRING and the algorithm
 			// OID carries no parameters.
 			if (key.IsEdDsaCurve ()) {
@@ -963,7 +963,7 @@ namespace Ixvazo {
 				// When a public key is present it is written as context tag 129 after the other
 				// fields, and the version becomes 1 to mark the extra field.
 				if (key.HasPublicValue ()) {
-					info.Version.x = 1;
+					info.Version.Value = 1;
 					BerCodec publicWriter = new BerCodec ();
 					publicWriter.WriteBytesWithTag (key.rawPublicKey, 129);
 					info.trailingBytes = publicWriter.GetEncodedBytes ();
@@ -995,7 +995,7 @@ namespace Ixvazo {
 		public static byte[] CreateKeyBytes (string subject, int serial, string password, int startOffset, int duration, CertificateManager2 issuer, SessionSettings settings, ObjectList extensions, int keyLength, string options, string algorithm) {
 			// With no algorithm given, the issuer's key type decides first, then the settings
 			// realm. RSA is the default when neither matches.
-			if (StringHelper.Ht (algorithm)) {
+			if (StringHelper.IsEmptyOrNull (algorithm)) {
 				algorithm = "RSA";
 				if (issuer != null && issuer.GetKeyAlgorithmName ().Equals ("X957_DSA"))
 					algorithm = "DSA";

@@ -165,14 +165,14 @@ internal sealed class CertificateExchange {
 	 */
 	public void SetTrustItemContent(string contentId, byte[] data, string password) {
 		if (contentId.StartsWith("<", StringComparison.Ordinal)) {
-			contentId = StringHelper.DO(contentId, 1);
+			contentId = StringHelper.SubstringStartingAt(contentId, 1);
 		}
 		if (contentId.EndsWith(">", StringComparison.Ordinal)) {
-			contentId = StringHelper.kD(contentId, 0, contentId.Length-1);
+			contentId = StringHelper.SubstringBetween(contentId, 0, contentId.Length-1);
 		}
 		for (int index = 0; index < trustItems.GetCount(); index++) {
 			CertificateTrustInfo item = (CertificateTrustInfo)trustItems.Get(index);
-			if (StringHelper.DU(contentId, item.GetCertificateContentId())) {
+			if (StringHelper.EqualsIgnoringCase(contentId, item.GetCertificateContentId())) {
 				item.SelectCertificateFromP7b(data, password);
 				return;
 			}
@@ -195,7 +195,7 @@ internal sealed class CertificateExchange {
 			int count = parser.GetNodeIndex();
 			for (int index = 0; index < count; index++) {
 				XmlNode node = (XmlNode)parser.GetChildNodes().Get(index);
-				if (StringHelper.DU(node.GetLocalName(), "TrustRequest")) {
+				if (StringHelper.EqualsIgnoringCase(node.GetLocalName(), "TrustRequest")) {
 					String fragment = parser.GetRange(node.line, node.column);
 					trustItems.Add(new CertificateTrustInfo(false));
 					((CertificateTrustInfo)trustItems.Get(trustItems.GetCount() - 1)).ParseTrustRequest(fragment);
@@ -220,7 +220,7 @@ internal sealed class CertificateExchange {
 			int count = parser.GetNodeIndex();
 			for (int index = 0; index < count; index++) {
 				XmlNode node = (XmlNode)parser.GetChildNodes().Get(index);
-				if (StringHelper.DU(node.GetLocalName(), "TrustResponse")) {
+				if (StringHelper.EqualsIgnoringCase(node.GetLocalName(), "TrustResponse")) {
 					String fragment = parser.GetRange(node.line, node.column);
 					trustItems.Add(new CertificateTrustInfo(false));
 					((CertificateTrustInfo)trustItems.Get(trustItems.GetCount() - 1)).ParseTrustResponse(fragment);
@@ -247,7 +247,7 @@ internal sealed class CertificateExchange {
 	 * Creates a new request ID.
 	 */
 	public static string CreateRequestId() {
-		return StringHelper.K();
+		return StringHelper.NewGuidString();
 	}
 
 	/* Request ID */

@@ -73,7 +73,7 @@ namespace Ixvazo {
         
         private string csp = "Microsoft Base Cryptographic Provider v1.0";
         
-        private byte[] storeData = StringHelper.wR("MY");
+        private byte[] storeData = StringHelper.GetLatin1Bytes("MY");
         
         private byte[] exportedCert = SecurityProvider.EmptyBytes;
         
@@ -116,7 +116,7 @@ namespace Ixvazo {
         }
         
         private string DecodeText(byte[] data) {
-            return StringHelper.wx(StringHelper.U(8, data));
+            return StringHelper.GetLatin1String(StringHelper.EncodeByCode(8, data));
         }
         
         internal ObjectList GetCertificateChain() {
@@ -155,7 +155,7 @@ namespace Ixvazo {
         /// the caller's array are not read from here.
         /// </summary>
         internal void SetCertificateData(byte[] data, int offset, int length) {
-            this.storeData = StringHelper.a(data, offset, length);
+            this.storeData = StringHelper.CopyBytes(data, offset, length);
         }
         
         internal byte[] GetCertificateBytes() {
@@ -222,7 +222,7 @@ namespace Ixvazo {
             if ((value == null)) {
                 value = "";
             }
-            this.serialSeed = StringHelper.Q(8, value);
+            this.serialSeed = StringHelper.EncodeTextByCode(8, value);
         }
         
         internal void ParseLong(string value) {
@@ -274,7 +274,7 @@ namespace Ixvazo {
         /// exactly as stored.
         /// </summary>
         internal string GetCertificateOutputFormat() {
-            if (StringHelper.DU(this.certificateOutputFormat, "OpenSSHPublicKey")) {
+            if (StringHelper.EqualsIgnoringCase(this.certificateOutputFormat, "OpenSSHPublicKey")) {
                 return "OpenSSH";
             }
             return this.certificateOutputFormat;
@@ -416,7 +416,7 @@ namespace Ixvazo {
                     // instead of encoding an empty bit string.
                     if ((property.GetIntValue() != 0)) {
                         usage = new Asn1BitString() {
-                            content = StringHelper.m(property.GetIntValue(), 2)}.GetEncoded();
+                            content = StringHelper.ToBigEndian(property.GetIntValue(), 2)}.GetEncoded();
                     }
                     this.SetCustomExtension("2.5.29.15", usage);
                 }
@@ -441,7 +441,7 @@ namespace Ixvazo {
                     // certificate branch above passes the raw usage text.
                     if ((property.GetIntValue() != 0)) {
                         usage = new Asn1BitString() {
-                            content = StringHelper.m(property.GetIntValue(), 2)}.GetEncoded();
+                            content = StringHelper.ToBigEndian(property.GetIntValue(), 2)}.GetEncoded();
                     }
                     this.SetCustomExtension("2.5.29.15", usage);
                 }
@@ -467,7 +467,7 @@ namespace Ixvazo {
                 else {
                     // An empty value becomes null, which removes the pending extension rather than
                     // storing an empty encoding.
-                    byte[] altNames = (StringHelper.Ht(property.GetValue()) ? null : CertificateEncoding.ParseSubjectAltNames(property.GetValue()).GetEncoded());
+                    byte[] altNames = (StringHelper.IsEmptyOrNull(property.GetValue()) ? null : CertificateEncoding.ParseSubjectAltNames(property.GetValue()).GetEncoded());
                     this.SetCustomExtension("2.5.29.17", altNames);
                 }
             }
@@ -486,7 +486,7 @@ namespace Ixvazo {
                     }
                 }
                 else {
-                    byte[] keyUsage = (StringHelper.Ht(property.GetValue()) ? null : CertificateEncoding.ParseKeyUsage(property.GetValue()));
+                    byte[] keyUsage = (StringHelper.IsEmptyOrNull(property.GetValue()) ? null : CertificateEncoding.ParseKeyUsage(property.GetValue()));
                     this.SetCustomExtension("2.5.29.37", keyUsage);
                 }
             }
@@ -496,10 +496,10 @@ namespace Ixvazo {
             else if (property.IsNamed("ExportedCert")) {
                 // The exported bytes are converted first when StringHelper.wK reports them, so the
                 // result is readable text whether or not the export was encoded.
-                return StringHelper.wq(((StringHelper.wK(this.exportedCert) ? StringHelper.U(8, this.exportedCert) : this.exportedCert)));
+                return StringHelper.GetAsciiString(((StringHelper.IsBinary(this.exportedCert) ? StringHelper.EncodeByCode(8, this.exportedCert) : this.exportedCert)));
             }
             else if ((property.IsNamed("SavedCert") && property.IsValueless())) {
-                return StringHelper.wq(((StringHelper.wK(this.exportedCert) ? StringHelper.U(8, this.exportedCert) : this.exportedCert)));
+                return StringHelper.GetAsciiString(((StringHelper.IsBinary(this.exportedCert) ? StringHelper.EncodeByCode(8, this.exportedCert) : this.exportedCert)));
             }
             else if (property.IsNamed("JWKAlgorithm")) {
                 if (property.IsValueless()) {
@@ -658,11 +658,11 @@ namespace Ixvazo {
                 }
                 RecordedData extension = ((RecordedData)(this.customExtensions.Get(property.GetIndex())));
                 if (property.IsValueless()) {
-                    return StringHelper.wy(extension.GetData());
+                    return StringHelper.ToLowerHex(extension.GetData());
                 }
                 // The value is given as text and turned into bytes by StringHelper.wS; reads use
                 // the matching StringHelper.wy.
-                extension.SetData(StringHelper.wS(property.GetRawValue()));
+                extension.SetData(StringHelper.DecodeHex(property.GetRawValue()));
             }
             else if ((property.IsNamed("X509Algorithm") && property.IsValueless())) {
                 if ((this.certificate != null)) {
@@ -695,7 +695,7 @@ namespace Ixvazo {
             }
             string format = this.GetCertificateOutputFormat();
             Hashtable options = new Hashtable();
-            if (StringHelper.DU("JWK", format)) {
+            if (StringHelper.EqualsIgnoringCase("JWK", format)) {
                 DictionaryHelper.SetValue(options, ((object)("CertAttrs")), ((object)(this.certificate.GetAttributes())));
             }
             if ((this.certComment.Length > 0)) {
@@ -704,7 +704,7 @@ namespace Ixvazo {
             try {
                 // P7B returns the certificate chain blob directly, without going through
                 // ExportKey.
-                if (StringHelper.DU("P7B", format)) {
+                if (StringHelper.EqualsIgnoringCase("P7B", format)) {
                     this.exportedCert = this.certificate.GetChainBlob();
                 }
                 else {
@@ -721,7 +721,7 @@ namespace Ixvazo {
                 throw ex;
             }
             // An empty file name means the caller only wants the bytes in exportedCert.
-            if (StringHelper.Ht(fileName)) {
+            if (StringHelper.IsEmptyOrNull(fileName)) {
                 return;
             }
             FileOutputStream stream = null;
@@ -787,12 +787,12 @@ namespace Ixvazo {
                     }
                     else {
                         if ((this.storeType == 2)) {
-                            FileOutputStream stream = new FileOutputStream(StringHelper.wa(this.storeData));
+                            FileOutputStream stream = new FileOutputStream(StringHelper.GetUtf8String(this.storeData));
                             stream.kG(created);
                             stream.ou();
                         }
                         else {
-                            this.storeData = StringHelper.N(created);
+                            this.storeData = StringHelper.CopyArray(created);
                         }
                     }
                 }
@@ -859,10 +859,10 @@ namespace Ixvazo {
         internal void ImportCertificate(string data, string certPassword, string subject) {
             // The password is always masked in the log; the data and subject are logged as given.
             this.LogInfo("Parsing the input certificate. (data: " + data + ", password: " + MaskSecret(certPassword) + ", subject: " + subject + ")");
-            this.LogCertificateData(StringHelper.Hv(data), "Input certificate");
+            this.LogCertificateData(StringHelper.EncodeUtf8(data), "Input certificate");
             CertificateStore2 source = new CertificateStore2();
             try {
-                source.LoadWithPassword(StringHelper.Hv(data), certPassword);
+                source.LoadWithPassword(StringHelper.EncodeUtf8(data), certPassword);
                 source.SelectBySubject(subject);
             }
             finally {
@@ -1023,12 +1023,12 @@ namespace Ixvazo {
             // the key is requested and the format is PFX or PKCS12; every other case goes to the
             // generic encoder.
             if ((source.HasPkcs12Entry() && includeKey) 
-                        && (StringHelper.DU("PFX", format) || StringHelper.DU("PKCS12", format))) {
+                        && (StringHelper.EqualsIgnoringCase("PFX", format) || StringHelper.EqualsIgnoringCase("PKCS12", format))) {
                 this.exportedCert = this.ExportPfx(exportPassword);
             }
             else {
                 Hashtable options = new Hashtable();
-                if (StringHelper.DU("JWK", format)) {
+                if (StringHelper.EqualsIgnoringCase("JWK", format)) {
                     if (this.jwkExportX5c) {
                         CertificateManager2[] chain = this.certificate.GetChainFromStore();
                         // x5c is built by hand as a JSON array of quoted encoded certificates,
@@ -1040,7 +1040,7 @@ namespace Ixvazo {
                                 if ((i > 0)) {
                                     x5c = (x5c + ", ");
                                 }
-                                string encoded = StringHelper.wq(StringHelper.a(chain[i].GetRawCertBytes(), false));
+                                string encoded = StringHelper.GetAsciiString(StringHelper.ToBase64Bytes(chain[i].GetRawCertBytes(), false));
                                 x5c = (x5c + ("\"" + (encoded + "\"")));
                             }
                             x5c = (x5c + "]");
@@ -1064,7 +1064,7 @@ namespace Ixvazo {
                     this.LogInfo(("\n\tComment: " + this.certComment));
                     DictionaryHelper.SetValue(options, ((object)("Comment")), ((object)(this.certComment)));
                 }
-                if ((StringHelper.DU("PFX", format) || StringHelper.DU("PKCS12", format))) {
+                if ((StringHelper.EqualsIgnoringCase("PFX", format) || StringHelper.EqualsIgnoringCase("PKCS12", format))) {
                     DictionaryHelper.SetValue(options, ((object)("FakeCertSubject")), ((object)(this.certificate.GetSubjectNameText())));
                 }
                 this.exportedCert = CertificateEncoding.ExportKey(source, format, includeKey, exportPassword, options);
@@ -1074,24 +1074,24 @@ namespace Ixvazo {
             // Only P7B and PFX/PKCS12 are re-encoded; any other format is kept as the encoder
             // produced it.
             if (this.encodeExportedCert) {
-                if (((StringHelper.DU(format, "P7B") 
-                            || (StringHelper.DU(format, "PKCS12") 
-                            || StringHelper.DU(format, "PFX"))))) {
+                if (((StringHelper.EqualsIgnoringCase(format, "P7B") 
+                            || (StringHelper.EqualsIgnoringCase(format, "PKCS12") 
+                            || StringHelper.EqualsIgnoringCase(format, "PFX"))))) {
                     this.LogInfo("Encoding the exported certificate data in Base64 format.");
                 }
-                if (StringHelper.DU(format, "P7B")) {
+                if (StringHelper.EqualsIgnoringCase(format, "P7B")) {
                     // P7B output is wrapped with the "PKCS7" label; PFX output is converted with
                     // StringHelper.a.
-                    this.exportedCert = StringHelper.Dl(this.exportedCert, "PKCS7");
+                    this.exportedCert = StringHelper.EncodeArmored(this.exportedCert, "PKCS7");
                 }
                 else {
-                    if ((StringHelper.DU(format, "PFX") || StringHelper.DU(format, "PKCS12"))) {
-                        this.exportedCert = StringHelper.a(this.exportedCert);
+                    if ((StringHelper.EqualsIgnoringCase(format, "PFX") || StringHelper.EqualsIgnoringCase(format, "PKCS12"))) {
+                        this.exportedCert = StringHelper.EncodeBase64(this.exportedCert);
                     }
                 }
             }
             try {
-                if ((!StringHelper.Ht(fileName))) {
+                if ((!StringHelper.IsEmptyOrNull(fileName))) {
                     this.LogInfo(("Writing exported certificate data to file: " + (fileName + ".")));
                     File.WriteAllBytes(fileName, this.exportedCert);
                 }
@@ -1109,7 +1109,7 @@ namespace Ixvazo {
         internal void GenerateKey(string keyName) {
             this.keyStore.Reset();
             try {
-                string algorithm = StringHelper.Ht(this.publicKeyAlgorithm) ? "RSA" : this.publicKeyAlgorithm;
+                string algorithm = StringHelper.IsEmptyOrNull(this.publicKeyAlgorithm) ? "RSA" : this.publicKeyAlgorithm;
                 // A CSP name containing "DSS" forces DSA whatever algorithm is set; an empty
                 // algorithm falls back to RSA.
                 KeyContainer key = CertificateEncoding.CreateKeyFromAlgorithm((this.csp.Contains("DSS") ? "DSA" : algorithm), this.keyLength);
@@ -1152,7 +1152,7 @@ namespace Ixvazo {
                     }
                     extensions.WriteBuffer(entry);
                 }
-                if ((!StringHelper.Ht(this.requestSubjectAltNames))) {
+                if ((!StringHelper.IsEmptyOrNull(this.requestSubjectAltNames))) {
                     GeneralNameList altNames = CertificateEncoding.ParseSubjectAltNames(this.requestSubjectAltNames);
                     BerCodec entry = new BerCodec();
                     entry.SetSequenceTag();
@@ -1167,7 +1167,7 @@ namespace Ixvazo {
                 // Zero or negative usage flags leave key usage out of the request.
                 if ((this.requestUsageFlags > 0)) {
                     Asn1BitString usage = new Asn1BitString();
-                    usage.content = StringHelper.m(this.requestUsageFlags, 2);
+                    usage.content = StringHelper.ToBigEndian(this.requestUsageFlags, 2);
                     BerCodec entry = new BerCodec();
                     entry.SetSequenceTag();
                     entry.WriteObjectId("2.5.29.15");
@@ -1178,7 +1178,7 @@ namespace Ixvazo {
                     }
                     extensions.WriteBuffer(entry);
                 }
-                if ((!StringHelper.Ht(this.requestExtendedKeyUsage))) {
+                if ((!StringHelper.IsEmptyOrNull(this.requestExtendedKeyUsage))) {
                     BerCodec entry = new BerCodec();
                     entry.SetSequenceTag();
                     entry.WriteObjectId("2.5.29.37");
@@ -1202,16 +1202,16 @@ namespace Ixvazo {
                 if ((key != null)) {
                     this.LogInfo("Using private key specified by the CSRKey setting.");
                 }
-                if (((key == null) && (!StringHelper.Ht(keyName)))) {
+                if (((key == null) && (!StringHelper.IsEmptyOrNull(keyName)))) {
                     key = this.keyStore.GetKeyByAlias(keyName);
                 }
                 // With no CSRKey and no stored key named keyName, a new key is made here and never
                 // kept, so the private key for the request cannot be got back through this class.
                 if ((key == null)) {
-                    string algorithm = StringHelper.Ht(this.publicKeyAlgorithm) ? "RSA" : this.publicKeyAlgorithm;
+                    string algorithm = StringHelper.IsEmptyOrNull(this.publicKeyAlgorithm) ? "RSA" : this.publicKeyAlgorithm;
                     key = CertificateEncoding.CreateKeyFromAlgorithm((this.csp.Contains("DSS") ? "DSA" : algorithm), this.keyLength);
                 }
-                return StringHelper.wq(StringHelper.Dl(CertificateEncoding.CreateCertificateRequest(key, subject, this.signatureAlgorithm, attributes).GetEncoded(), "CERTIFICATE REQUEST"));
+                return StringHelper.GetAsciiString(StringHelper.EncodeArmored(CertificateEncoding.CreateCertificateRequest(key, subject, this.signatureAlgorithm, attributes).GetEncoded(), "CERTIFICATE REQUEST"));
             }
             catch (Exception ex) {
                 throw new PgpException(ex, 285, ex.Message);
@@ -1228,7 +1228,7 @@ namespace Ixvazo {
             IMessageSession session = this.certificate.GetStore();
             try {
                 signed = session.CreateSignedCertificate(csr, serialNumber, this.validityOffset, this.validityTime, this.signatureAlgorithm);
-                if ((!StringHelper.Ht(signed))) {
+                if ((!StringHelper.IsEmptyOrNull(signed))) {
                     return signed;
                 }
             }
@@ -1256,7 +1256,7 @@ namespace Ixvazo {
         /// </summary>
         internal void ImportSignedCsr(byte[] data, string keyName) {
             IMessageSession session = this.OpenCertificateStore();
-            if (ByteBuffer2.StartsWith(data, StringHelper.wZ("-----BEGIN PKCS7-----"))) {
+            if (ByteBuffer2.StartsWith(data, StringHelper.GetAsciiBytes("-----BEGIN PKCS7-----"))) {
                 this.LogInfo("Decoding signed CSR from PKCS#7 format.");
                 Pkcs7CertificateStore pkcs7 = new Pkcs7CertificateStore();
                 pkcs7.OpenStore(12, data, "");
@@ -1283,7 +1283,7 @@ namespace Ixvazo {
         /// </summary>
         private string ReadNullTerminated(byte[] data) {
             int length = ByteBuffer2.IndexOf(data, new byte[1]);
-            return StringHelper.kT(data, 0, length);
+            return StringHelper.GetUtf8String(data, 0, length);
         }
         
         internal void Reset() {
@@ -1297,7 +1297,7 @@ namespace Ixvazo {
         private void ResetFields() {
             this.SetCertificate(null);
             this.storeType = 0;
-            this.storeData = StringHelper.wR("MY");
+            this.storeData = StringHelper.GetLatin1Bytes("MY");
             this.password = "";
             this.issuerName = "";
             this.GetLength(Convert.ToString(System.DateTime.Now.Ticks));
@@ -1314,7 +1314,7 @@ namespace Ixvazo {
         }
         
         private string NormalizeList(string value) {
-            return StringHelper.aD(StringHelper.g(value, ",", true, false), ",");
+            return StringHelper.JoinItems(StringHelper.SplitOnAny(value, ",", true, false), ",");
         }
         
         /// <summary>
@@ -1328,7 +1328,7 @@ namespace Ixvazo {
             if ((this.storeType == 20)) {
                 Pkcs11TokenManager tokens = new Pkcs11TokenManager(null, new object());
                 try {
-                    tokens.ScanAllSlots(StringHelper.wa(this.storeData), this.password);
+                    tokens.ScanAllSlots(StringHelper.GetUtf8String(this.storeData), this.password);
                     ObjectList keys = tokens.GetKeyList();
                     for (int i = 0; (i < keys.GetCount()); i = (i + 1)) {
                         CertificateManager2 entry = ((CertificateManager2)(keys.Get(i)));
@@ -1472,13 +1472,13 @@ namespace Ixvazo {
             if ((this.logLevel < 3)) {
                 return;
             }
-            if (File.Exists(StringHelper.wa(data))) {
-                data = CertificateEncoding.ReadFileBytes2(StringHelper.wa(data));
+            if (File.Exists(StringHelper.GetUtf8String(data))) {
+                data = CertificateEncoding.ReadFileBytes2(StringHelper.GetUtf8String(data));
             }
-            if (StringHelper.wK(data)) {
-                data = StringHelper.U(1, data);
+            if (StringHelper.IsBinary(data)) {
+                data = StringHelper.EncodeByCode(1, data);
             }
-            this.LogMessage(3, (label + (": \n" + StringHelper.wq(data))), "Certificate Store");
+            this.LogMessage(3, (label + (": \n" + StringHelper.GetAsciiString(data))), "Certificate Store");
         }
         
         public void LogInfo(string message) {

@@ -40,7 +40,7 @@ namespace Ixvazo
 		private byte[] keyData = PlatformInfo.EmptyBytes;
 		public const int PersistOff = 0;
 		public const int PersistOn = 1;
-		private byte[] certData = StringHelper.wR("MY");
+		private byte[] certData = StringHelper.GetLatin1Bytes("MY");
 		private String alias="";
 		private SessionSettings certificate;
 		private ObjectList extensions;
@@ -101,15 +101,15 @@ namespace Ixvazo
 		}
 
 		public CertificateManager2(int c, String f, String n, String o) :
-			    this(c,StringHelper.Hv(f),n,o,PlatformInfo.EmptyBytes) {
+			    this(c,StringHelper.EncodeUtf8(f),n,o,PlatformInfo.EmptyBytes) {
 		}
 
 		public CertificateManager2(int c, String f, String n, String o, String s) :
-			    this(c,StringHelper.Hv(f),n,o,PlatformInfo.EmptyBytes,s) {
+			    this(c,StringHelper.EncodeUtf8(f),n,o,PlatformInfo.EmptyBytes,s) {
 		}
 
 		public CertificateManager2(int c, String f, String n, byte[] o) :
-			    this(c,StringHelper.Hv(f),n,"",o) {
+			    this(c,StringHelper.EncodeUtf8(f),n,"",o) {
 		}
 
 		public CertificateManager2(int c, byte[] f, String n, byte[] o) :
@@ -121,17 +121,17 @@ namespace Ixvazo
 		}
 
 		public CertificateManager2(String c) :
-			    this(8,StringHelper.Hv(c),"","*",PlatformInfo.EmptyBytes) {
+			    this(8,StringHelper.EncodeUtf8(c),"","*",PlatformInfo.EmptyBytes) {
 		}
 
 		private void ApplyConfig(String c, bool f) {
 			configText = c;
-			if (StringHelper.Ht(c))  return;
-			String[] z = StringHelper.g(c,"\n",true,false);
+			if (StringHelper.IsEmptyOrNull(c))  return;
+			String[] z = StringHelper.SplitOnAny(c,"\n",true,false);
 			for (int n=0; n < z.Length; n++) {
 				String s = z[n];
 				if (s.EndsWith("\r",StringComparison.Ordinal))
-					s = StringHelper.kD(s,0,s.Length-1);
+					s = StringHelper.SubstringBetween(s,0,s.Length-1);
 				ConfigProperty t = new ConfigProperty(s);
 				if (t.IsNamed("PersistPFXKey"))
 					persistPfxKey = t.GetBooleanValue();
@@ -155,10 +155,10 @@ namespace Ixvazo
 
 		private void LoadCertificate(int c, byte[] f, String n, String o, byte[] s) {
 			storeType = c;
-			certData = StringHelper.N(f);
+			certData = StringHelper.CopyArray(f);
 			storePassword = n;
 			keyAlias = o;
-			keyData = StringHelper.N(s);
+			keyData = StringHelper.CopyArray(s);
 			alias = n;
 			CreateStore();
 			if (thumbprint != null && thumbprint.Length > 0)
@@ -252,14 +252,14 @@ namespace Ixvazo
 			if (loaded)
 				throw new PgpException(290,"This field cannot be set if a "+
 				    "certificate is already loaded.");
-			certData = StringHelper.N(c);
+			certData = StringHelper.CopyArray(c);
 		}
 
 		public void SetCertDataRange(byte[] c, int f, int n) {
 			if (loaded)
 				throw new PgpException(290,"This field cannot be set if a "+
 				    "certificate is already loaded.");
-			certData = StringHelper.a(c,f,n);
+			certData = StringHelper.CopyBytes(c,f,n);
 		}
 
 		public void SetStorePassword(String c) { 
@@ -286,7 +286,7 @@ namespace Ixvazo
 			if (loaded)
 				throw new PgpException(290,"This field cannot be set if a "+
 				    "certificate is already loaded.");
-			keyData = StringHelper.N(c);
+			keyData = StringHelper.CopyArray(c);
 			certificate = store.FindBySubjectKey(keyAlias,c);
 			loaded = true;
 		}
@@ -295,7 +295,7 @@ namespace Ixvazo
 			if (loaded)
 				throw new PgpException(290,"This field cannot be set if a "+
 				    "certificate is already loaded.");
-			keyData = StringHelper.a(c,f,n);
+			keyData = StringHelper.CopyBytes(c,f,n);
 			certificate = store.FindBySubjectKey(keyAlias,c);
 			loaded = true;
 		}
@@ -329,15 +329,15 @@ namespace Ixvazo
 				ObjectList own = exportStore.GetAllCertificates();
 				for (int s = 0; s < own.GetCount(); s++) {
 					byte[] der = ((CertificateWrapper)own.Get(s)).Structure.Certificate.GetEncoded();
-					pem += StringHelper.wq(StringHelper.Dl(der, "CERTIFICATE"));
+					pem += StringHelper.GetAsciiString(StringHelper.EncodeArmored(der, "CERTIFICATE"));
 				}
-				if (!StringHelper.Ht(c)) {
+				if (!StringHelper.IsEmptyOrNull(c)) {
 					CertificateStore2 extra = new CertificateStore2();
 					extra.LoadFromString(c);
 					ObjectList more = extra.GetAllCertificates();
 					for (int z = 0; z < more.GetCount(); z++) {
 						byte[] der = ((CertificateWrapper)more.Get(z)).Structure.Certificate.GetEncoded();
-						pem += StringHelper.wq(StringHelper.Dl(der, "CERTIFICATE"));
+						pem += StringHelper.GetAsciiString(StringHelper.EncodeArmored(der, "CERTIFICATE"));
 					}
 				}
 				CertificateEncoding.AppendIssuerChain(this, pem, chain);
@@ -380,7 +380,7 @@ namespace Ixvazo
 				if (storeType == 13 || storeType == 10)
 					keyData = c;
 				else if (c.Length != 0)
-					keyData = StringHelper.Dl(c, "CERTIFICATE");
+					keyData = StringHelper.EncodeArmored(c, "CERTIFICATE");
 			}
 			return keyData;
 		}
@@ -409,15 +409,15 @@ namespace Ixvazo
 			if (certificate.IsSecure()||f == null || f.Length == 0) {
 				if (c)
 				n = GetPrivateKeyPemText();
-				if (StringHelper.Ht(n))
+				if (StringHelper.IsEmptyOrNull(n))
 					n = GetPrivateKeyXmlText();
 			}
 			else {
 				n = "<X509Data><X509Certificate>";
-				n += StringHelper.wx(StringHelper.g(f,0,f.Length,true,72));
+				n += StringHelper.GetLatin1String(StringHelper.EncodeBase64(f,0,f.Length,true,72));
 				n += "</X509Certificate></X509Data>";
 			}
-			return StringHelper.wR(n);
+			return StringHelper.GetLatin1Bytes(n);
 		}
 
 		public byte[] GetPemExport(bool c) {
@@ -425,7 +425,7 @@ namespace Ixvazo
 			KeyContainer n = new KeyContainer();
 			CertificateEncoding.LoadPemKey(n,f);
 			n.Properties = GetAttributes();
-			return StringHelper.wZ(CertificateEncoding.ExportJwk(n,c));
+			return StringHelper.GetAsciiBytes(CertificateEncoding.ExportJwk(n,c));
 		}
 
 		public byte[] ExportPem() {
@@ -513,7 +513,7 @@ namespace Ixvazo
 						return;
 					}
 				}
-				extensions.Add(new RecordedData(c,StringHelper.N(f),false));
+				extensions.Add(new RecordedData(c,StringHelper.CopyArray(f),false));
 			}
 		}
 
@@ -540,7 +540,7 @@ namespace Ixvazo
 						BerCodec v = y;
 						for (int u = 0; u < v.GetChildCount();
 						    					u++)
-				c.Add(StringHelper.wx(v.GetChild(u).ReadBytesAt(0)));
+				c.Add(StringHelper.GetLatin1String(v.GetChild(u).ReadBytesAt(0)));
 					    }
 					}
 				}
@@ -606,7 +606,7 @@ namespace Ixvazo
 
 		public String FormatDistinguishedName() {
 			String z = certificate.GetAuthData();
-			if (StringHelper.Ht(z) || !z.Contains(","))
+			if (StringHelper.IsEmptyOrNull(z) || !z.Contains(","))
 				return z;
 			bool c = false;
 			StringBuilder n = new StringBuilder();
@@ -637,11 +637,11 @@ namespace Ixvazo
 			StringBuilder t  = new StringBuilder();
 			for (int u = f.GetCount()-1; u >= 0; u--) {
 				String v = f.Get(u).ToString().Trim();
-				if (!StringHelper.Ht(v)) {
+				if (!StringHelper.IsEmptyOrNull(v)) {
 					if (v.StartsWith("S=",StringComparison.Ordinal))
-						v = "ST="+StringHelper.DO(v,2);
+						v = "ST="+StringHelper.SubstringStartingAt(v,2);
 					else if (v.StartsWith("E=",StringComparison.Ordinal))
-						v = "emailAddress="+StringHelper.DO(v,2);
+						v = "emailAddress="+StringHelper.SubstringStartingAt(v,2);
 					t.Append(v);
 					if (u > 0)
 						t.Append(",");
@@ -772,7 +772,7 @@ namespace Ixvazo
 				return 0;
 			Asn1BitString n = new Asn1BitString();
 			n.DecodeComplete(c);
-			return StringHelper.m(n.content,0,n.content.Length)&255;
+			return StringHelper.ReadIntBigEndian(n.content,0,n.content.Length)&255;
 		}
 
 		public void SetKeyUsageFlags(int c) {
@@ -781,7 +781,7 @@ namespace Ixvazo
 				    "set when a certificate is loaded.");
 			if (c > 0) {
 				Asn1BitString n = new Asn1BitString();
-				n.content = StringHelper.m(c,2);
+				n.content = StringHelper.ToBigEndian(c,2);
 				SetExtension("2.5.29.15",n.GetEncoded());
 			} else {
                 if (extensions == null)
@@ -848,7 +848,7 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 				ByteBuffer4 n = new ByteBuffer4();
 				Certificate o = GetPublicKey();
 				if (o == null && GetPrivateKeyRaw().Length>0) {
-				    CertificateManager2 other = new CertificateManager2(StringHelper.wZ(GetPrivateKeyRaw()));
+				    CertificateManager2 other = new CertificateManager2(StringHelper.GetAsciiBytes(GetPrivateKeyRaw()));
 				    o = other.GetPublicKey();
 				}
 				if (o != null) {
@@ -856,7 +856,7 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 						IItemProvider p = (IItemProvider)o;
 						if (p == null && GetPrivateKeyRaw().Length>0) {
 						    CertificateManager2 other = new 
-						    CertificateManager2(StringHelper.wZ(GetPrivateKeyRaw()));
+						    CertificateManager2(StringHelper.GetAsciiBytes(GetPrivateKeyRaw()));
 						    p = (IItemProvider)other.GetPublicKey();
 						 }
 						if (p != null) {
@@ -907,13 +907,13 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 				if (n.GetLength() > 0 ) {
 					byte[] z = n.ToArray();
 					int d;
-					if (StringHelper.DU(c,"SHA1"))
+					if (StringHelper.EqualsIgnoringCase(c,"SHA1"))
 						d = 7;
-					else if (StringHelper.DU(c,"SHA256"))
+					else if (StringHelper.EqualsIgnoringCase(c,"SHA256"))
 						d = 15;
 					else
 						d = 6;
-				    byte[] s = StringHelper.U(8,StringHelper.U(d,z));
+				    byte[] s = StringHelper.EncodeByCode(8,StringHelper.EncodeByCode(d,z));
 				    int y = 0;
 				    while (y < s.Length) {
 				    	f +=((char)s[y++]).ToString();
@@ -969,7 +969,7 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 				    c[n] > 122)
 				    return c;
 			}
-			return StringHelper.C(c);
+			return StringHelper.DecodeBase64(c);
 		}
 		
 		public void SetUseInternalApi(bool c) {

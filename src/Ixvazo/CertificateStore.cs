@@ -47,7 +47,7 @@ namespace Ixvazo
             // The password is kept for later use by AddCertificate and AddGeneratedCertificate,
             // which open the PKCS#12 bytes they build with it.
             CertPass = password;
-            string storeName = StringHelper.wa(storeBytes);
+            string storeName = StringHelper.GetUtf8String(storeBytes);
             // Location 0 selects the current user store; every other value, negative ones
             // included, selects the local machine store.
             objStore = new X509Store(storeName, location == 0 ? StoreLocation.CurrentUser : StoreLocation.LocalMachine);
@@ -114,7 +114,7 @@ namespace Ixvazo
             // Subject and raw bytes are remembered so that ExportPfx and CreateSignedCertificate
             // can find the same certificate again later.
             CertName = subjectname;
-            CertBytes = StringHelper.N(certificate);
+            CertBytes = StringHelper.CopyArray(certificate);
             string hash = null;
             if (!(thumbprint is null) && thumbprint.Length > 0)
             {
@@ -173,7 +173,7 @@ namespace Ixvazo
                 {
                     foundCert = cert;
                 }
-                else if (StringHelper.DH(CertificateEncoding.NormalizePrivateKeyBytes(certificate), cert.Export(X509ContentType.Cert)))
+                else if (StringHelper.ArraysEqual(CertificateEncoding.NormalizePrivateKeyBytes(certificate), cert.Export(X509ContentType.Cert)))
                 {
                     foundCert = cert;
                 }
@@ -188,7 +188,7 @@ namespace Ixvazo
             // The generic setters hold certificate fields. For example, UserName gets the start of
             // validity, Password gets the end of validity, Port gets the display name and Resource
             // gets the subject in reversed order.
-            X509Cert.SetPayload(StringHelper.N(foundCert.RawData));
+            X509Cert.SetPayload(StringHelper.CopyArray(foundCert.RawData));
             X509Cert.SetUserName(FormatNotBefore(foundCert));
             X509Cert.SetPassword(FormatNotAfter(foundCert));
             X509Cert.SetCertificateStore(GetExtensions(foundCert));
@@ -335,7 +335,7 @@ namespace Ixvazo
                     RsaPrivateKey rsaKey = new ();
                     // The RSA fields follow the PKCS#1 RSAPrivateKey order with version 0. The
                     // optional multi-prime field is suppressed by turning off its header.
-                    rsaKey.Version!.x = 0;
+                    rsaKey.Version!.Value = 0;
                     rsaKey.Modulus!.content = new BigIntegerValue(1, rSAParameters.Modulus).ToSignedBytes();
                     rsaKey.PublicExponent!.content = new BigIntegerValue(1, rSAParameters.Exponent).ToSignedBytes();
                     rsaKey.PrivateExponent!.content = new BigIntegerValue(1, rSAParameters.D).ToSignedBytes();
@@ -346,13 +346,13 @@ namespace Ixvazo
                     rsaKey.Coefficient!.content = new BigIntegerValue(1, rSAParameters.InverseQ).ToSignedBytes();
                     rsaKey.OtherPrimeInfos!.includeHeader = false;
                     PrivateKeyInfo keyInfo = new ();
-                    keyInfo.Version!.x = 0;
+                    keyInfo.Version!.Value = 0;
                     // The PKCS#1 key is wrapped in PKCS#8 PrivateKeyInfo with the rsaEncryption
                     // OID, so the PEM label is "PRIVATE KEY" and not "RSA PRIVATE KEY".
                     keyInfo.PrivateKeyAlgorithm!.Algorithm!.Value = "1.2.840.113549.1.1.1";
                     keyInfo.PrivateKey!.content = rsaKey.GetEncoded();
                     keyInfo.Attributes!.includeHeader = false;
-                    return StringHelper.wx(StringHelper.Dl(keyInfo.GetEncoded(), "PRIVATE KEY"));
+                    return StringHelper.GetLatin1String(StringHelper.EncodeArmored(keyInfo.GetEncoded(), "PRIVATE KEY"));
                 }
                 if (foundCert.PrivateKey is DSA)
                 {
@@ -367,12 +367,12 @@ namespace Ixvazo
                     privateValue.content = new BigIntegerValue(1, dSAParameters.X).ToSignedBytes();
                     // For DSA, the domain parameters p, q and g go in the algorithm identifier and
                     // only the private value x goes in the key octet string.
-                    PrivateKeyInfo dsaKeyInfo = new () { Version = { x = 0 }, PrivateKeyAlgorithm = { Algorithm = { Value = "1.2.840.10040.4.1" } } };
+                    PrivateKeyInfo dsaKeyInfo = new () { Version = { Value = 0 }, PrivateKeyAlgorithm = { Algorithm = { Value = "1.2.840.10040.4.1" } } };
                     dsaKeyInfo.PrivateKeyAlgorithm!.Parameters!.SetIncludeHeader(true);
                     dsaKeyInfo.PrivateKeyAlgorithm!.Parameters = dsaParams;
                     dsaKeyInfo.PrivateKey!.content = privateValue.GetEncoded();
                     dsaKeyInfo.Attributes!.includeHeader = false;
-                    return StringHelper.wx(StringHelper.Dl(dsaKeyInfo.GetEncoded(), "PRIVATE KEY"));
+                    return StringHelper.GetLatin1String(StringHelper.EncodeArmored(dsaKeyInfo.GetEncoded(), "PRIVATE KEY"));
                 }
             }
             // An empty string means either that no certificate matched or that its key is neither
@@ -448,7 +448,7 @@ namespace Ixvazo
                 {
                     foundCert = cert;
                 }
-                else if (StringHelper.DH(certificate, cert.PublicKey.EncodedKeyValue.RawData))
+                else if (StringHelper.ArraysEqual(certificate, cert.PublicKey.EncodedKeyValue.RawData))
                 {
                     foundCert = cert;
                 }
@@ -463,7 +463,7 @@ namespace Ixvazo
                     byte[] bitString = new byte[publicKey.Length + 1];
                     Array.Copy(publicKey, 0, bitString, 1, publicKey.Length);
                     SubjectPublicKeyInfo rsaKeyInfo = new () { Algorithm = { Algorithm = { Value = "1.2.840.113549.1.1.1" } }, PublicKeyBits = { content = bitString } };
-                    return StringHelper.wx(StringHelper.Dl(rsaKeyInfo.GetEncoded(), "PUBLIC KEY"));
+                    return StringHelper.GetLatin1String(StringHelper.EncodeArmored(rsaKeyInfo.GetEncoded(), "PUBLIC KEY"));
                 }
                 if (foundCert.PublicKey.Oid.Value.Equals("1.2.840.10040.4.1"))
                 {
@@ -477,7 +477,7 @@ namespace Ixvazo
                     Array.Copy(dsaPublicKey, 0, dsaBitString, 1, dsaPublicKey.Length);
                     SubjectPublicKeyInfo dsaKeyInfo = new () { Algorithm = { Algorithm = { Value = "1.2.840.10040.4.1" }, Parameters = { includeHeader = true, expectedTag = 48 } }, PublicKeyBits = { content = dsaBitString } };
                     dsaKeyInfo.Algorithm!.Parameters = dsaParameters;
-                    return StringHelper.wx(StringHelper.Dl(dsaKeyInfo.GetEncoded(), "PUBLIC KEY"));
+                    return StringHelper.GetLatin1String(StringHelper.EncodeArmored(dsaKeyInfo.GetEncoded(), "PUBLIC KEY"));
                 }
             }
             return "";
@@ -554,7 +554,7 @@ namespace Ixvazo
             {
                 // The certificate count is read once before the loop, and each certificate is
                 // converted to PEM before it is handed to CertificateManager2.
-                byte[] pem = StringHelper.Dl(objStore.Certificates[i].RawData, "CERTIFICATE");
+                byte[] pem = StringHelper.EncodeArmored(objStore.Certificates[i].RawData, "CERTIFICATE");
                 CertificateManager2 entry = new (pem);
                 manager.WriteExtendedEntry(pem, entry.GetSubjectNameText(), entry.GetCommonName(), entry.GetSerialNumber(), entry.HasPrivateKey());
             }
@@ -617,7 +617,7 @@ namespace Ixvazo
                 {
                     foundCert = cert;
                 }
-                else if (StringHelper.DH(certificate, cert.PublicKey.EncodedKeyValue.RawData))
+                else if (StringHelper.ArraysEqual(certificate, cert.PublicKey.EncodedKeyValue.RawData))
                 {
                     foundCert = cert;
                 }
@@ -692,7 +692,7 @@ namespace Ixvazo
             }
             if (foundCert != null)
             {
-                byte[] pem = StringHelper.Dl(foundCert.RawData, "CERTIFICATE");
+                byte[] pem = StringHelper.EncodeArmored(foundCert.RawData, "CERTIFICATE");
                 CertificateManager2 value = new (pem);
                 chain.Add(value);
                 AddIssuerChain(foundCert, chain);
@@ -720,7 +720,7 @@ namespace Ixvazo
             CertificateManager manager = new CertificateManager((object)null, new object());
             // User stores are searched before machine stores. The lists are split on CRLF, and the
             // user and machine lists come from two separate calls.
-            string[] storeNames = StringHelper.g(manager.ThrowUnsupportedList(), "\r\n", true, false);
+            string[] storeNames = StringHelper.SplitOnAny(manager.ThrowUnsupportedList(), "\r\n", true, false);
             foreach (string storeName in storeNames)
             {
                 X509Store x509Store = new (storeName, StoreLocation.CurrentUser);
@@ -731,7 +731,7 @@ namespace Ixvazo
                     X509Certificate2 cert = enumInstance.Current;
                     if (issuer.Equals(cert.Subject))
                     {
-                        byte[] issuerPem = StringHelper.Dl(cert.RawData, "CERTIFICATE");
+                        byte[] issuerPem = StringHelper.EncodeArmored(cert.RawData, "CERTIFICATE");
                         // The store is closed before the signature check. If the check fails, the
                         // loop carries on enumerating a store that is already closed and closes it
                         // again afterwards.
@@ -750,7 +750,7 @@ namespace Ixvazo
                 }
                 x509Store.Close();
             }
-            storeNames = StringHelper.g(manager.ThrowUnsupportedDelete(), "\r\n", true, false);
+            storeNames = StringHelper.SplitOnAny(manager.ThrowUnsupportedDelete(), "\r\n", true, false);
             foreach (string machineStoreName in storeNames)
             {
                 X509Store x509Store2 = new (machineStoreName, StoreLocation.LocalMachine);
@@ -761,7 +761,7 @@ namespace Ixvazo
                     X509Certificate2 cert2 = enumInstance2.Current;
                     if (issuer.Equals(cert2.Subject))
                     {
-                        byte[] issuerPem2 = StringHelper.Dl(cert2.RawData, "CERTIFICATE");
+                        byte[] issuerPem2 = StringHelper.EncodeArmored(cert2.RawData, "CERTIFICATE");
                         x509Store2.Close();
                         if (CertificateEncoding.VerifyCertificateSignature(objCert.RawData, issuerPem2))
                         {
@@ -876,15 +876,15 @@ namespace Ixvazo
         /// <returns></returns>
         public string CreateSignedCertificate(byte[] request, int serialNumber, int startDays, int validDays, string signatureAlgorithm)
         {
-            byte[] requestBytes = StringHelper.DD(request, "NEW CERTIFICATE REQUEST");
+            byte[] requestBytes = StringHelper.DecodePem(request, "NEW CERTIFICATE REQUEST");
             CertificateRequestAsn csr = new ();
             csr.DecodeComplete(requestBytes);
             Asn1Integer version = new ();
             // A version value of 2 encodes X.509 v3, which extensions require.
-            version.x = 2;
+            version.Value = 2;
             SignedCertificateBody certBody = new ();
             certBody.TbsCertificate!.Version!.Value = version;
-            certBody.TbsCertificate.SerialNumber!.content = new BigIntegerValue(1, StringHelper.Hd(serialNumber)).ToSignedBytes();
+            certBody.TbsCertificate.SerialNumber!.content = new BigIntegerValue(1, StringHelper.ToBigEndian32(serialNumber)).ToSignedBytes();
             certBody.TbsCertificate.Signature!.Algorithm!.Value = CertificateEncoding.GetSignatureOid(signatureAlgorithm);
             // The issuer is the subject of the certificate last found (Resource, in reversed RDN
             // order), so FindCertificate must run before this method.
@@ -963,7 +963,7 @@ namespace Ixvazo
                 SystemUtils.CopyElements(signature, 0, paddedSignature, 1, signature.Length);
                 certBody.SignatureValue!.content = paddedSignature;
             }
-            return StringHelper.wx(StringHelper.Dl(certBody.GetEncoded(), "CERTIFICATE"));
+            return StringHelper.GetLatin1String(StringHelper.EncodeArmored(certBody.GetEncoded(), "CERTIFICATE"));
         }
         /// <summary>
         /// Create a new certificate entry in the store from a certificate blob and private key name
@@ -990,9 +990,9 @@ namespace Ixvazo
             {
                 KeyNumber = keyNum
             });
-            X509Certificate2 x509Certificate = new (StringHelper.DD(objCert, "CERTIFICATE"));
+            X509Certificate2 x509Certificate = new (StringHelper.DecodePem(objCert, "CERTIFICATE"));
             // The public key check is skipped when keyProv fails the StringHelper.Ht test.
-            if (!StringHelper.Ht(keyProv) && !StringHelper.DH((x509Certificate.PublicKey.Key as RSACryptoServiceProvider)!.ExportCspBlob(includePrivateParameters: false), rSACryptoServiceProvider.ExportCspBlob(includePrivateParameters: false)))
+            if (!StringHelper.IsEmptyOrNull(keyProv) && !StringHelper.ArraysEqual((x509Certificate.PublicKey.Key as RSACryptoServiceProvider)!.ExportCspBlob(includePrivateParameters: false), rSACryptoServiceProvider.ExportCspBlob(includePrivateParameters: false)))
             {
                 throw new PgpException(282, "The public key doesn't match!");
             }

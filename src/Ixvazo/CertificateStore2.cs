@@ -78,7 +78,7 @@ namespace Ixvazo {
                         pkcs12.PrimaryCertificate = new CertificateWrapper((CertificateChoice)pkcs12.Certificates.Get(pkcs12Index));
                         // The private key is reloaded only when the matched certificate has a
                         // local key id; otherwise PrivateKey keeps whatever key was loaded before.
-                        if (!StringHelper.Ht((System.String)pkcs12.CertificateLocalKeyIds.Get(pkcs12Index))) {
+                        if (!StringHelper.IsEmptyOrNull((System.String)pkcs12.CertificateLocalKeyIds.Get(pkcs12Index))) {
                             CertificateEncoding.LoadPemKey(pkcs12.PrivateKey, pkcs12.GetAttributeValue((System.String)pkcs12.CertificateLocalKeyIds.Get(pkcs12Index)));
                         }
                     }
@@ -380,7 +380,7 @@ namespace Ixvazo {
             selectedIndex = -1;
         }
         public void LoadFromString(System.String text) {
-            Load(StringHelper.Hv(text));
+            Load(StringHelper.EncodeUtf8(text));
         }
 
         /// <summary>
@@ -401,7 +401,7 @@ namespace Ixvazo {
             if (isText[0]) {
                 // For text input the original text is kept, and loadedData holds the bytes decoded
                 // from it rather than the raw input.
-                encodedText = StringHelper.wa(data);
+                encodedText = StringHelper.GetUtf8String(data);
                 loadedData = CertificateEncoding.ReadFileBytes2(encodedText);
             }
             else {

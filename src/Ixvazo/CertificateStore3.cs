@@ -162,7 +162,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetAttributeBytesRange(int index, byte[] data, int offset, int length) {
 			try {
-				((MimeAttachment)receiver.GetMessageParts()[index]).SetContent(StringHelper.a(data, offset, length));
+				((MimeAttachment)receiver.GetMessageParts()[index]).SetContent(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -174,7 +174,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetAttributeBase64(int index, String value) {
 			try {
-				((MimeAttachment)receiver.GetMessageParts()[index]).SetContent(StringHelper.wR(value));
+				((MimeAttachment)receiver.GetMessageParts()[index]).SetContent(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -362,7 +362,7 @@ namespace Ixvazo {
 
 		public void SetOptionDataRange(int index, byte[] data, int offset, int length) {
 			try {
-				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetStoreName(StringHelper.a(data, offset, length));
+				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetStoreName(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -371,7 +371,7 @@ namespace Ixvazo {
 
 		public void SetOptionTag(int index, String value) {
 			try {
-				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetStoreName(StringHelper.wR(value));
+				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetStoreName(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -600,7 +600,7 @@ namespace Ixvazo {
 
 		public void SetPrimaryBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetRecordFile().SetKeyData(StringHelper.a(data, offset, length));
+				receiver.GetRecordFile().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -609,7 +609,7 @@ namespace Ixvazo {
 
 		public void SetPrimaryText(String value) {
 			try {
-				receiver.GetRecordFile().SetKeyData(StringHelper.wR(value));
+				receiver.GetRecordFile().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -697,7 +697,7 @@ namespace Ixvazo {
 
 		public void SetPrimaryRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetRecordFile().SetCertData(StringHelper.a(data, offset, length));
+				receiver.GetRecordFile().SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -706,7 +706,7 @@ namespace Ixvazo {
 
 		public void SetPrimaryRawText(String value) {
 			try {
-				receiver.GetRecordFile().SetCertData(StringHelper.wR(value));
+				receiver.GetRecordFile().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1108,7 +1108,7 @@ namespace Ixvazo {
 
 		public void SetArchiveBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.OpenRecordFile().SetData(StringHelper.a(data, offset, length));
+				receiver.OpenRecordFile().SetData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1117,7 +1117,7 @@ namespace Ixvazo {
 
 		public void SetArchiveText(String value) {
 			try {
-				receiver.OpenRecordFile().SetData(StringHelper.wR(value));
+				receiver.OpenRecordFile().SetData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1473,7 +1473,7 @@ namespace Ixvazo {
 
 		public void SetDefaultBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetReceipt().SetData(StringHelper.a(data, offset, length));
+				receiver.GetReceipt().SetData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1482,7 +1482,7 @@ namespace Ixvazo {
 
 		public void SetDefaultSecretText(String value) {
 			try {
-				receiver.GetReceipt().SetData(StringHelper.wR(value));
+				receiver.GetReceipt().SetData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1574,7 +1574,7 @@ namespace Ixvazo {
 
 		public void SetDefaultRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.SetRequestBytes(StringHelper.a(data, offset, length));
+				receiver.SetRequestBytes(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1785,7 +1785,7 @@ namespace Ixvazo {
 
 		public void SetMainBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetDelay().SetKeyData(StringHelper.a(data, offset, length));
+				receiver.GetDelay().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1794,7 +1794,7 @@ namespace Ixvazo {
 
 		public void SetMainText(String value) {
 			try {
-				receiver.GetDelay().SetKeyData(StringHelper.wR(value));
+				receiver.GetDelay().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1882,7 +1882,7 @@ namespace Ixvazo {
 
 		public void SetMainRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetDelay().SetCertData(StringHelper.a(data, offset, length));
+				receiver.GetDelay().SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1891,7 +1891,7 @@ namespace Ixvazo {
 
 		public void SetMainRawText(String value) {
 			try {
-				receiver.GetDelay().SetCertData(StringHelper.wR(value));
+				receiver.GetDelay().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2353,7 +2353,7 @@ namespace Ixvazo {
 
 		public void SetSecondaryBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetSignerCert().SetKeyData(StringHelper.a(data, offset, length));
+				receiver.GetSignerCert().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2362,7 +2362,7 @@ namespace Ixvazo {
 
 		public void SetSecondaryText(String value) {
 			try {
-				receiver.GetSignerCert().SetKeyData(StringHelper.wR(value));
+				receiver.GetSignerCert().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2450,7 +2450,7 @@ namespace Ixvazo {
 
 		public void SetSecondaryRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetSignerCert().SetCertData(StringHelper.a(data, offset, length));
+				receiver.GetSignerCert().SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2459,7 +2459,7 @@ namespace Ixvazo {
 
 		public void SetSecondaryRawText(String value) {
 			try {
-				receiver.GetSignerCert().SetCertData(StringHelper.wR(value));
+				receiver.GetSignerCert().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2917,7 +2917,7 @@ namespace Ixvazo {
 
 		public void SetTertiaryBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetRolloverCert().SetKeyData(StringHelper.a(data, offset, length));
+				receiver.GetRolloverCert().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2926,7 +2926,7 @@ namespace Ixvazo {
 
 		public void SetTertiaryText(String value) {
 			try {
-				receiver.GetRolloverCert().SetKeyData(StringHelper.wR(value));
+				receiver.GetRolloverCert().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3014,7 +3014,7 @@ namespace Ixvazo {
 
 		public void SetTertiaryRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetRolloverCert().SetCertData(StringHelper.a(data, offset, length));
+				receiver.GetRolloverCert().SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3023,7 +3023,7 @@ namespace Ixvazo {
 
 		public void SetTertiaryRawText(String value) {
 			try {
-				receiver.GetRolloverCert().SetCertData(StringHelper.wR(value));
+				receiver.GetRolloverCert().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3481,7 +3481,7 @@ namespace Ixvazo {
 
 		public void SetQuaternaryBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.StartTimeoutClock().SetKeyData(StringHelper.a(data, offset, length));
+				receiver.StartTimeoutClock().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3490,7 +3490,7 @@ namespace Ixvazo {
 
 		public void SetQuaternaryText(String value) {
 			try {
-				receiver.StartTimeoutClock().SetKeyData(StringHelper.wR(value));
+				receiver.StartTimeoutClock().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3578,7 +3578,7 @@ namespace Ixvazo {
 
 		public void SetQuaternaryRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.StartTimeoutClock().SetCertData(StringHelper.a(data, offset, length));
+				receiver.StartTimeoutClock().SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3587,7 +3587,7 @@ namespace Ixvazo {
 
 		public void SetQuaternaryRawText(String value) {
 			try {
-				receiver.StartTimeoutClock().SetCertData(StringHelper.wR(value));
+				receiver.StartTimeoutClock().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);

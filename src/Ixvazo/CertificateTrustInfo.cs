@@ -95,7 +95,7 @@ namespace Ixvazo
     /// 
     /// The name of the certificate store.
     /// 
-    private byte[] storeName = StringHelper.wR("MY");
+    private byte[] storeName = StringHelper.GetLatin1Bytes("MY");
     /// 
     /// The password for the certificate store.
     /// 
@@ -271,7 +271,7 @@ namespace Ixvazo
           // After a successful write the store points at the written certificate file instead of
           // the P7B data.
           storeType = 8;
-          storeName = StringHelper.wR(certFile);
+          storeName = StringHelper.GetLatin1Bytes(certFile);
           certSubject = "*";
           break;
         }
@@ -362,7 +362,7 @@ namespace Ixvazo
     /// 
     public void SetStoreNameSegment(byte[] buffer, int offset, int length)
     {
-      storeName = StringHelper.a(buffer, offset, length);
+      storeName = StringHelper.CopyBytes(buffer, offset, length);
     }
     /// 
     /// Sets the password for the certificate store.
@@ -513,22 +513,22 @@ namespace Ixvazo
         for (int i = 0; i < nodeCount; i++)
         {
           XmlNode node = (XmlNode)parser.GetChildNodes().Get(i);
-          if (StringHelper.DU(node.GetLocalName(), "CertUsage"))
+          if (StringHelper.EqualsIgnoringCase(node.GetLocalName(), "CertUsage"))
           {
             string val = node.GetAnnotation();
-            if (StringHelper.DU(val, "tlsClient"))
+            if (StringHelper.EqualsIgnoringCase(val, "tlsClient"))
             {
               certUsage |= UsageTlsClient;
             }
-            else if (StringHelper.DU(val, "tlsServer"))
+            else if (StringHelper.EqualsIgnoringCase(val, "tlsServer"))
             {
               certUsage |= UsageTlsServer;
             }
-            else if (StringHelper.DU(val, "keyEncipherment"))
+            else if (StringHelper.EqualsIgnoringCase(val, "keyEncipherment"))
             {
               certUsage |= UsageKeyEncipherment;
             }
-            else if (StringHelper.DU(val, "digitalSignature"))
+            else if (StringHelper.EqualsIgnoringCase(val, "digitalSignature"))
             {
               certUsage |= UsageDigitalSignature;
             }
@@ -611,7 +611,7 @@ namespace Ixvazo
     {
       // Parts that do not split into exactly one key and one value are dropped, but their comma is
       // still written.
-      string[] keyValues = StringHelper.g(name, ",", true, false);
+      string[] keyValues = StringHelper.SplitOnAny(name, ",", true, false);
       TextBuffer2 normalized = new TextBuffer2();
 
       for (int i = 0; i < keyValues.Length; i++)
@@ -621,7 +621,7 @@ namespace Ixvazo
           normalized.AppendText(",");
         }
 
-        string[] keyValue = StringHelper.g(keyValues[i], "=", true, false);
+        string[] keyValue = StringHelper.SplitOnAny(keyValues[i], "=", true, false);
         if (keyValue.Length == 2)
         {
           // E, S and T become EMAIL, ST and TITLE; other keys keep their original case and
@@ -659,7 +659,7 @@ namespace Ixvazo
         // through a big integer.
         if (hex.Length < 16)
         {
-          long rm = StringHelper.Hu(hex);
+          long rm = StringHelper.ParseHexInt64(hex);
           return rm.ToString() ?? "";
         }
 
@@ -674,10 +674,10 @@ namespace Ixvazo
         byte[] DPf = new byte[1];
         while (hex.Length > 0)
         {
-          string byteHex = StringHelper.DO(hex, hex.Length - 2);
-          hex = StringHelper.kD(hex, 0, hex.Length - 2);
+          string byteHex = StringHelper.SubstringStartingAt(hex, hex.Length - 2);
+          hex = StringHelper.SubstringBetween(hex, 0, hex.Length - 2);
 
-          DPf[0] = (byte)StringHelper.HH(byteHex);
+          DPf[0] = (byte)StringHelper.ParseLeadingHex(byteHex);
           Mtz.AddBytes(DPf);
         }
 
@@ -715,14 +715,14 @@ namespace Ixvazo
         second = "0" + second;
       } // while
 
-      return StringHelper.DU(first, second);
+      return StringHelper.EqualsIgnoringCase(first, second);
     }
     private bool DistinguishedNamesMatch(string first, string second)
     {
       // Attributes are matched as sets in any order; each value must match exactly and the names
       // may use the short or long form. A part with no "=" throws.
-      string[] atList2 = StringHelper.g(first, ",", true, false);
-      string[] atList1 = StringHelper.g(second, ",", true, false);
+      string[] atList2 = StringHelper.SplitOnAny(first, ",", true, false);
+      string[] atList1 = StringHelper.SplitOnAny(second, ",", true, false);
       if (atList1.Length != atList2.Length)
       {
         return false;
@@ -734,14 +734,14 @@ namespace Ixvazo
       string[] xAtV2 = new string[atList2.Length];
       for (int i = 0; i < atList1.Length; i++)
       {
-        string[] xAt = StringHelper.g(atList1[i], "=", true, false);
+        string[] xAt = StringHelper.SplitOnAny(atList1[i], "=", true, false);
         xAtN1[i] = xAt[0];
         xAtV1[i] = xAt[1];
       }
 
       for (int i = 0; i < atList2.Length; i++)
       {
-        string[] xAt = StringHelper.g(atList2[i], "=", true, false);
+        string[] xAt = StringHelper.SplitOnAny(atList2[i], "=", true, false);
         xAtN2[i] = xAt[0];
         xAtV2[i] = xAt[1];
       }
@@ -873,7 +873,7 @@ namespace Ixvazo
         otherObj.certUsage = certUsage;
         otherObj.certStatus = certStatus;
         otherObj.storeType = storeType;
-        otherObj.storeName = StringHelper.N(storeName);
+        otherObj.storeName = StringHelper.CopyArray(storeName);
         otherObj.PKCS12File = PKCS12File;
         otherObj.certSubject = certSubject;
 

@@ -219,7 +219,7 @@ namespace Ixvazo
                 }
                 // On decrypt the plaintext is already computed but is thrown away when the tag
                 // check fails. The comparison is delegated to StringHelper.DH.
-                if (!StringHelper.DH(f, authenticator.GetTag()))
+                if (!StringHelper.ArraysEqual(f, authenticator.GetTag()))
                 {
                     throw new PgpException(2001, "Failed to decrypt: invalid cipher/tag.");
                 }

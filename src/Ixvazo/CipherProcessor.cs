@@ -1153,7 +1153,7 @@ namespace Ixvazo
 					TextBuffer fVk2 = new TextBuffer();
 					if (keyPasswordSalt.ByteCount() >= 2 && XmlSignatureHelper.IsAlphanumeric(keyPasswordSalt.GetCharAt(0)) && XmlSignatureHelper.IsAlphanumeric(keyPasswordSalt.GetCharAt(1)))
 					{
-						fVk2.SetContent(StringHelper.w(8, keyPasswordSalt.ToByteArray()));
+						fVk2.SetContent(StringHelper.DecodeByCode(8, keyPasswordSalt.ToByteArray()));
 					}
 					Pbkdf1Deriver lE = new Pbkdf1Deriver();
 					if (fVk2.ByteCount() > 0)

@@ -144,7 +144,7 @@ namespace Ixvazo
         internal static string LookupName(int suiteId)
         {
             string result = (string)DictionaryHelper.GetValue((IDictionary)suiteNames, (object)suiteId);
-            if (StringHelper.Ht(result))
+            if (StringHelper.IsEmptyOrNull(result))
             {
                 result = "Unknown (" + suiteId.ToString() + ")";
             }
@@ -1100,7 +1100,7 @@ namespace Ixvazo
             }
             for (int index = 0; index < defaultSuites.GetCount(); index++)
             {
-                if (StringHelper.DU(((CipherSuite)defaultSuites.Get(index)).name, suiteName))
+                if (StringHelper.EqualsIgnoringCase(((CipherSuite)defaultSuites.Get(index)).name, suiteName))
                 {
                     return ((CipherSuite)defaultSuites.Get(index)).id;
                 }
@@ -1117,7 +1117,7 @@ namespace Ixvazo
             }
             if (filter.IndexOf("*", StringComparison.Ordinal) == -1)
             {
-                string[] names = StringHelper.Z(filter, ";", true);
+                string[] names = StringHelper.Tokenize(filter, ";", true);
                 selected = new ObjectList();
                 for (int index = 0; index < names.Length; index++)
                 {
@@ -1263,7 +1263,7 @@ namespace Ixvazo
         }
         public override string ToString()
         {
-            return name + " (0x" + StringHelper.kk(id, 2, false) + ")";
+            return name + " (0x" + StringHelper.FormatHex(id, 2, false) + ")";
         }
         public CipherSuite CloneInitialized(bool useAlternateProvider)
         {
@@ -1301,7 +1301,7 @@ namespace Ixvazo
                         break;
                     }
             }
-            if (StringHelper.Ht(macName))
+            if (StringHelper.IsEmptyOrNull(macName))
             {
                 return null;
             }

@@ -214,7 +214,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetRecipients()[index]).SetKeyData(StringHelper.a(data, offset, length));
+				((CertificateManager2)processor.GetRecipients()[index]).SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -226,7 +226,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetRecipients()[index]).SetKeyData(StringHelper.wR(text));
+				((CertificateManager2)processor.GetRecipients()[index]).SetKeyData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -354,7 +354,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetRecipients()[index]).SetCertData(StringHelper.a(data, offset, length));
+				((CertificateManager2)processor.GetRecipients()[index]).SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -366,7 +366,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetRecipients()[index]).SetCertData(StringHelper.wR(text));
+				((CertificateManager2)processor.GetRecipients()[index]).SetCertData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -539,7 +539,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				processor.SetRandomKeyBytes(StringHelper.a(data, offset, length));
+				processor.SetRandomKeyBytes(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -741,7 +741,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				processor.SetKeyBytes(StringHelper.a(data, offset, length));
+				processor.SetKeyBytes(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -908,7 +908,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetCertificates()[index]).SetKeyData(StringHelper.a(data, offset, length));
+				((CertificateManager2)processor.GetCertificates()[index]).SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -920,7 +920,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetCertificates()[index]).SetKeyData(StringHelper.wR(text));
+				((CertificateManager2)processor.GetCertificates()[index]).SetKeyData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1045,7 +1045,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetCertificates()[index]).SetCertData(StringHelper.a(data, offset, length));
+				((CertificateManager2)processor.GetCertificates()[index]).SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1057,7 +1057,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetCertificates()[index]).SetCertData(StringHelper.wR(text));
+				((CertificateManager2)processor.GetCertificates()[index]).SetCertData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1297,7 +1297,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetSignerInfos()[index]).SetKeyData(StringHelper.a(data, offset, length));
+				((CertificateManager2)processor.GetSignerInfos()[index]).SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1309,7 +1309,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetSignerInfos()[index]).SetKeyData(StringHelper.wR(text));
+				((CertificateManager2)processor.GetSignerInfos()[index]).SetKeyData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1434,7 +1434,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetSignerInfos()[index]).SetCertData(StringHelper.a(data, offset, length));
+				((CertificateManager2)processor.GetSignerInfos()[index]).SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1446,7 +1446,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetSignerInfos()[index]).SetCertData(StringHelper.wR(text));
+				((CertificateManager2)processor.GetSignerInfos()[index]).SetCertData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{

@@ -409,7 +409,7 @@ namespace Ixvazo
 
         public void ParseLong(string name)
         {
-            digestAlgorithm = AlgorithmOidMap.NameToOid(StringHelper.H(name.ToUpper(CultureInfo.InvariantCulture)));
+            digestAlgorithm = AlgorithmOidMap.NameToOid(StringHelper.EmptyIfNull(name.ToUpper(CultureInfo.InvariantCulture)));
         }
 
         public string GetDigestAlgorithm()
@@ -510,9 +510,9 @@ namespace Ixvazo
         public void SetOutputFormat(string value)
         {
             value = value.Trim();
-            if (StringHelper.DU(value, "SMIME")) { outputFormat = 0; return; }
-            if (StringHelper.DU(value, "PEM")) { outputFormat = 1; return; }
-            if (StringHelper.DU(value, "DER")) { outputFormat = 2; return; }
+            if (StringHelper.EqualsIgnoringCase(value, "SMIME")) { outputFormat = 0; return; }
+            if (StringHelper.EqualsIgnoringCase(value, "PEM")) { outputFormat = 1; return; }
+            if (StringHelper.EqualsIgnoringCase(value, "DER")) { outputFormat = 2; return; }
             throw new PgpException(ErrorCodes.ErrorCode220, "invalid format,  it should be in the format of 'SMIME', 'PEM' or 'DER' ");
         }
 
@@ -579,9 +579,9 @@ namespace Ixvazo
             {
                 eventSink.RaiseDetailEvent(level, message, category);
             }
-            if (logLevel >= level && !StringHelper.Ht(logDirectory))
+            if (logLevel >= level && !StringHelper.IsEmptyOrNull(logDirectory))
             {
-                byte[] line = StringHelper.Hv(TextBuffer.Sprintf("[%s] [%d] [%s] %s\r\n", new object[]
+                byte[] line = StringHelper.EncodeUtf8(TextBuffer.Sprintf("[%s] [%d] [%s] %s\r\n", new object[]
                 {
                     SyndicationDate.FormatDefaultNow(),
                     level,
@@ -609,7 +609,7 @@ namespace Ixvazo
 
         private void AppendLogFile(string suffix, byte[] data, int offset, int count)
         {
-            if (StringHelper.Ht(logDirectory))
+            if (StringHelper.IsEmptyOrNull(logDirectory))
             {
                 return;
             }
@@ -644,7 +644,7 @@ namespace Ixvazo
 
         private void OpenLogFile()
         {
-            if (StringHelper.Ht(logDirectory))
+            if (StringHelper.IsEmptyOrNull(logDirectory))
             {
                 return;
             }
@@ -666,7 +666,7 @@ namespace Ixvazo
             }
             string path = logFileName;
             string format = "yyyy-MM-dd-HH-mm-ss-fff";
-            if (StringHelper.Ht(path))
+            if (StringHelper.IsEmptyOrNull(path))
             {
                 path = SyndicationDate.FormatNow(format);
             }
@@ -853,12 +853,12 @@ namespace Ixvazo
             Report(1, "Using format: " + GetOutputFormat(), "INFO");
             if (includeHeaders && format == 0)
             {
-                target.kG(StringHelper.wZ(headers));
+                target.kG(StringHelper.GetAsciiBytes(headers));
                 outputMessageHeaders = "";
             }
             else if (format == 1)
             {
-                target.kG(StringHelper.wZ("-----BEGIN CMS-----\r\n"));
+                target.kG(StringHelper.GetAsciiBytes("-----BEGIN CMS-----\r\n"));
             }
             int count = 0;
             byte[] buffer = new byte[SecurityProvider.FlagWide];
@@ -868,7 +868,7 @@ namespace Ixvazo
             }
             if (format == 1)
             {
-                target.kG(StringHelper.wZ("\r\n-----END CMS-----\r\n"));
+                target.kG(StringHelper.GetAsciiBytes("\r\n-----END CMS-----\r\n"));
             }
         }
 
@@ -1343,15 +1343,15 @@ namespace Ixvazo
                 case 3:
                     {
                         string[] contentType = null;
-                        if (detached && inputStream == null && !StringHelper.Ht(inputFileName))
+                        if (detached && inputStream == null && !StringHelper.IsEmptyOrNull(inputFileName))
                         {
                             contentType = MimePart2.LookupExtensionType(inputFileName);
                         }
-                        if (detached && (contentType != null || !StringHelper.Ht(inputContentTransferEncoding) || inputMessageHeaders.Contains("Content-Transfer-Encoding")))
+                        if (detached && (contentType != null || !StringHelper.IsEmptyOrNull(inputContentTransferEncoding) || inputMessageHeaders.Contains("Content-Transfer-Encoding")))
                         {
                             preserveTransferEncoding = true;
                         }
-                        if (StringHelper.Ht(inputMessageHeaders))
+                        if (StringHelper.IsEmptyOrNull(inputMessageHeaders))
                         {
                             headers.Add(new TextAccumulator("Content-Type", (contentType == null) ? "text/plain; charset=\"iso-8859-1\"" : contentType[0]));
                             headers.Add(new TextAccumulator("Content-Transfer-Encoding", (contentType == null) ? "7bit" : contentType[1]));

@@ -169,7 +169,7 @@ namespace Ixvazo
                     // serial is turned into upper-case text.
                     byte[] keyId = ((RecipientInfo)
                         enveloped.RecipientInfos.GetChild(index)).SubjectKeyId.content;
-                    string serial = StringHelper.wy(((RecipientInfo)
+                    string serial = StringHelper.ToLowerHex(((RecipientInfo)
                         enveloped.RecipientInfos.GetChild(index)).IssuerAndSerial.SerialNumber.content).ToUpper(System.Globalization
                         .CultureInfo.InvariantCulture);
                     ObjectList names = ((RecipientInfo)
@@ -187,15 +187,15 @@ namespace Ixvazo
                             // any other tag goes through the default decoding.
                             if (attribute.AttributeValue.expectedTag == 30)
                             {
-                                value = StringHelper.Di(attribute.AttributeValue.content, "UTF-16BE");
+                                value = StringHelper.GetCharsetString(attribute.AttributeValue.content, "UTF-16BE");
                             }
                             else if (attribute.AttributeValue.expectedTag == 12)
                             {
-                                value = StringHelper.wa(attribute.AttributeValue.content);
+                                value = StringHelper.GetUtf8String(attribute.AttributeValue.content);
                             }
                             else
                             {
-                                value = StringHelper.wx(attribute.AttributeValue.content);
+                                value = StringHelper.GetLatin1String(attribute.AttributeValue.content);
                             }
 
                             if (DictionaryHelper.GetValue(oidNames, type) != null)
@@ -225,7 +225,7 @@ namespace Ixvazo
                         algorithm = SmimeMessageFilter.MapAlgorithmOid(enveloped.EncryptedContent.EncryptionAlgorithm.Algorithm.Value, keyBits);
                     }
 
-                    this.keyWriter.WriteBlockEntry(issuer, serial, StringHelper.wy(keyId).ToUpper(System.Globalization
+                    this.keyWriter.WriteBlockEntry(issuer, serial, StringHelper.ToLowerHex(keyId).ToUpper(System.Globalization
                         .CultureInfo.InvariantCulture), algorithm);
                 }
             }

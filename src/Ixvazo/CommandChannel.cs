@@ -217,7 +217,7 @@ namespace Ixvazo
       // The separator is appended only once. For example, with a line feed separator, "ls" becomes
       // "ls\n" and "ls\n" stays as it is. Text for which StringHelper.Ht holds is stored
       // unchanged, so clearing the command stores no separator.
-      if (!StringHelper.Ht(text) && !text.EndsWith(lineEnding, System.StringComparison.Ordinal))
+      if (!StringHelper.IsEmptyOrNull(text) && !text.EndsWith(lineEnding, System.StringComparison.Ordinal))
       {
         text += lineEnding;
       }

@@ -137,11 +137,11 @@ namespace Ixvazo
 		/// </summary>
 		public void SetTerminalModes(System.String value)
 		{
-			System.String[] pairs = StringHelper.Z(value, ",", true);
+			System.String[] pairs = StringHelper.Tokenize(value, ",", true);
 			ByteBuffer4 modes = new ByteBuffer4();
 			for (var i = 0; i < pairs.Length; i++)
 			{
-				System.String[] parts = StringHelper.Z(pairs[i], "=", true);
+				System.String[] parts = StringHelper.Tokenize(pairs[i], "=", true);
 				byte opcode = byte.Parse(parts[0]);
 				if (opcode == 0)
 				{
@@ -213,7 +213,7 @@ namespace Ixvazo
 				{
 					var read = 0;
 					byte[] buffer = new byte[SecurityProvider.FlagSmallest];
-					while ((read = StdInStream.bv(buffer, 0, buffer.Length)) > 0)
+					while ((read = StdInStream.Read(buffer, 0, buffer.Length)) > 0)
 					{
 						Channel.SendBuffered(buffer, 0, read);
 					}
@@ -247,7 +247,7 @@ namespace Ixvazo
 				long total = 0L;
 				byte[] buffer = new byte[SecurityProvider.FlagSmallest];
 				LogInfo("[StdInFile] Start sending \"" + fileName + "\".");
-				while ((read = input.bv(buffer, 0, buffer.Length)) > 0)
+				while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
 				{
 					Channel.SendBuffered(buffer, 0, read);
 					total += read;
@@ -337,9 +337,9 @@ namespace Ixvazo
 			{
 				if (property.IsValueless())
 				{
-					return StringHelper.wx(EncodedTerminalModes);
+					return StringHelper.GetLatin1String(EncodedTerminalModes);
 				}
-				EncodedTerminalModes = StringHelper.wR(property.GetValue());
+				EncodedTerminalModes = StringHelper.GetLatin1Bytes(property.GetValue());
 			}
 			else if (property.IsNamed("TerminalWidth"))
 			{
@@ -397,7 +397,7 @@ namespace Ixvazo
 
 		protected internal static System.String NullString = "\0";
 
-		protected internal static byte[] NullBytes = StringHelper.wR(NullString);
+		protected internal static byte[] NullBytes = StringHelper.GetLatin1Bytes(NullString);
 
 		protected internal System.String CommandEol = "\n";
 
@@ -915,8 +915,8 @@ namespace Ixvazo
 			byte[] arg = sequence.CopyContents();
 			if (arg[0] != ((byte) '['))
 				return false;
-			var text = StringHelper.kg(arg, 1, arg.Length - 1);
-			var parameters = StringHelper.Dx(text, ";");
+			var text = StringHelper.GetLatin1String(arg, 1, arg.Length - 1);
+			var parameters = StringHelper.SplitBySeparator(text, ";");
 			if (parameters.Length == 0)
 				return false;
 			return true;
@@ -936,9 +936,9 @@ namespace Ixvazo
 
 			byte[] arg = sequence.CopyContents();
 
-			byte[] toTrigger = StringHelper.wZ(str);
+			byte[] toTrigger = StringHelper.GetAsciiBytes(str);
 
-			return StringHelper.DH(arg, toTrigger);
+			return StringHelper.ArraysEqual(arg, toTrigger);
 		}
 
 		/// <summary>

@@ -35,8 +35,8 @@ namespace Ixvazo
                 Body = { Value = envelope },
                 ContentType = { Value = "1.2.840.113549.1.9.16.1.9" }
             }.Encode();
-            headerBytes = StringHelper.a(encoded.Bytes, 0, encoded.PrefixLength);
-            trailerBytes = StringHelper.a(encoded.Bytes, encoded.PrefixLength, encoded.Bytes.Length - encoded.PrefixLength);
+            headerBytes = StringHelper.CopyBytes(encoded.Bytes, 0, encoded.PrefixLength);
+            trailerBytes = StringHelper.CopyBytes(encoded.Bytes, encoded.PrefixLength, encoded.Bytes.Length - encoded.PrefixLength);
             deflater = new ZlibDeflater();
         }
 
@@ -100,7 +100,7 @@ namespace Ixvazo
             switch (state)
             {
                 case 0:
-                    buffer = StringHelper.N(headerBytes);
+                    buffer = StringHelper.CopyArray(headerBytes);
                     bufferLength = buffer.Length;
                     if (contentName.Length > 0)
                     {
@@ -112,7 +112,7 @@ namespace Ixvazo
                 case 1:
                     {
                         state = 2;
-                        byte[] compressed = deflater.Compress(StringHelper.wR(contentName));
+                        byte[] compressed = deflater.Compress(StringHelper.GetLatin1Bytes(contentName));
                         if (compressed.Length == 0)
                         {
                             break;
@@ -148,7 +148,7 @@ namespace Ixvazo
                         return;
                     }
                 case 3:
-                    buffer = StringHelper.N(trailerBytes);
+                    buffer = StringHelper.CopyArray(trailerBytes);
                     bufferLength = buffer.Length;
                     state = 4;
                     return;

@@ -311,7 +311,7 @@ namespace Ixvazo
 			{
 				// Only nByteCount bytes from nOffset are forwarded. For example, offset 2 with
 				// count 3 on a 10-byte array passes bytes 2 to 4.
-				byte[] bytes = StringHelper.a(aBytes, nOffset, nByteCount);
+				byte[] bytes = StringHelper.CopyBytes(aBytes, nOffset, nByteCount);
 				m_impl.SetInputData(bytes);
 			}
 			catch (PgpException e)
@@ -350,7 +350,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				byte[] bytes = StringHelper.a(aBytes, nOffset, nByteCount);
+				byte[] bytes = StringHelper.CopyBytes(aBytes, nOffset, nByteCount);
 				m_impl.SetInputBuffer(bytes);
 			}
 			catch (PgpException e)

@@ -767,7 +767,7 @@ namespace Ixvazo {
     /// </summary>
     public void SetContentSegment(byte[] data, int offset, int length) {
       try {
-        client.WriteRecordedData(StringHelper.a(data, offset, length));
+        client.WriteRecordedData(StringHelper.CopyBytes(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1572,7 +1572,7 @@ namespace Ixvazo {
     /// </summary>
     public void SetPublicKeyRange(byte[] data, int offset, int length) {
       try {
-        client.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, length));
+        client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1581,7 +1581,7 @@ namespace Ixvazo {
 
     public void SetPublicKeyText(string value) {
       try {
-        client.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
+        client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1669,7 +1669,7 @@ namespace Ixvazo {
 
     public void SetKeyRawRange(byte[] data, int offset, int length) {
       try {
-        client.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, length));
+        client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1678,7 +1678,7 @@ namespace Ixvazo {
 
     public void SetKeyRawText(string value) {
       try {
-        client.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
+        client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2043,7 +2043,7 @@ namespace Ixvazo {
 
     public void SetServerCertKeyDataRange(byte[] data, int offset, int length) {
       try {
-        client.GetServerCertificate().SetKeyData(StringHelper.a(data, offset, length));
+        client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2052,7 +2052,7 @@ namespace Ixvazo {
 
     public void SetServerCertKeyDataText(string value) {
       try {
-        client.GetServerCertificate().SetKeyData(StringHelper.wR(value));
+        client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2140,7 +2140,7 @@ namespace Ixvazo {
 
     public void SetServerCertDataRange(byte[] data, int offset, int length) {
       try {
-        client.GetServerCertificate().SetCertData(StringHelper.a(data, offset, length));
+        client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2149,7 +2149,7 @@ namespace Ixvazo {
 
     public void SetServerCertDataText(string value) {
       try {
-        client.GetServerCertificate().SetCertData(StringHelper.wR(value));
+        client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2418,7 +2418,7 @@ namespace Ixvazo {
 
     public void SetSecondaryCertKeyDataRange(byte[] data, int offset, int length) {
       try {
-        client.GetPeerCertificate().SetKeyData(StringHelper.a(data, offset, length));
+        client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2427,7 +2427,7 @@ namespace Ixvazo {
 
     public void SetSecondaryCertKeyDataText(string value) {
       try {
-        client.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
+        client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2515,7 +2515,7 @@ namespace Ixvazo {
 
     public void SetSecondaryCertDataRange(byte[] data, int offset, int length) {
       try {
-        client.GetPeerCertificate().SetCertData(StringHelper.a(data, offset, length));
+        client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2524,7 +2524,7 @@ namespace Ixvazo {
 
     public void SetSecondaryCertDataText(string value) {
       try {
-        client.GetPeerCertificate().SetCertData(StringHelper.wR(value));
+        client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);

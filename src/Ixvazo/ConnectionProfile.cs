@@ -1517,7 +1517,7 @@ namespace Ixvazo
         {
             try
             {
-                client.SetResourceData(StringHelper.a(buffer, offset, length));
+                client.SetResourceData(StringHelper.CopyBytes(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -1979,7 +1979,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetTrustedCertificate().SetKeyData(StringHelper.a(buffer, offset, length));
+                client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -1991,7 +1991,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
+                client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException e)
             {
@@ -2113,7 +2113,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetTrustedCertificate().SetCertData(StringHelper.a(buffer, offset, length));
+                client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -2125,7 +2125,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
+                client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException e)
             {
@@ -2574,7 +2574,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetServerCertificate().SetKeyData(StringHelper.a(buffer, offset, length));
+                client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -2586,7 +2586,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetServerCertificate().SetKeyData(StringHelper.wR(value));
+                client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException e)
             {
@@ -2699,7 +2699,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetServerCertificate().SetCertData(StringHelper.a(buffer, offset, length));
+                client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -2711,7 +2711,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetServerCertificate().SetCertData(StringHelper.wR(value));
+                client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException e)
             {
@@ -3027,7 +3027,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetPeerCertificate().SetKeyData(StringHelper.a(buffer, offset, length));
+                client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -3039,7 +3039,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
+                client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException e)
             {
@@ -3152,7 +3152,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetPeerCertificate().SetCertData(StringHelper.a(buffer, offset, length));
+                client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -3164,7 +3164,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetPeerCertificate().SetCertData(StringHelper.wR(value));
+                client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException e)
             {

@@ -58,7 +58,7 @@ namespace Ixvazo
 			else
 			{
 				// Prefixes the payload with its 4-byte length, so 10 bytes go out as 14.
-				data = StringHelper.aa(StringHelper.Hd(length), data);
+				data = StringHelper.ConcatArrays(StringHelper.ToBigEndian32(length), data);
 				length += 4;
 				string host = owner.ChannelRemoteHost();
 				int port = owner.ChannelRemotePort();
@@ -129,7 +129,7 @@ namespace Ixvazo
 			buffer.AddBytes(data);
 			// Reads the first four buffered bytes as the declared payload length; a message counts
 			// as complete once the buffer holds the prefix and that many bytes.
-			int size = StringHelper.m(buffer.CopyContents(), 0, 4);
+			int size = StringHelper.ReadIntBigEndian(buffer.CopyContents(), 0, 4);
 			// A negative or oversized length cannot be framed, so the whole buffer for this
 			// endpoint is discarded rather than kept growing.
 			if ((size < 0) || (size > int.MaxValue - 4))

@@ -114,12 +114,12 @@ namespace Ixvazo
                 String name = (String)provider;
                 // The null and empty checks are unreachable for a null reference, because null
                 // never passes the String type test above.
-                if (name == null || name.Length == 0 || StringHelper.DU(name, DefaultCryptoProvider.DefaultProviderName))
+                if (name == null || name.Length == 0 || StringHelper.EqualsIgnoringCase(name, DefaultCryptoProvider.DefaultProviderName))
                 {
                     currentProvider = new DefaultCryptoProvider();
                     return;
                 }
-                if (StringHelper.DU(name, FipsCryptoProvider.FipsProviderName))
+                if (StringHelper.EqualsIgnoringCase(name, FipsCryptoProvider.FipsProviderName))
                 {
                     currentProvider = new FipsCryptoProvider();
                     return;

@@ -214,12 +214,12 @@ namespace Ixvazo
     /// </summary>
     internal static int GetHashSizeByName(string name)
     {
-      if(StringHelper.DU(name, "sha1")) return 160;
-      if(StringHelper.DU(name, "sha256") || StringHelper.DU(name, "sha-256")) return 256;
-      if(StringHelper.DU(name, "sha224") || StringHelper.DU(name, "sha-224")) return 224;
-      if(StringHelper.DU(name, "sha384") || StringHelper.DU(name, "sha-384")) return 384;
-      if(StringHelper.DU(name, "sha512") || StringHelper.DU(name, "sha-512")) return 512;
-      if(StringHelper.DU(name, "md5")) return 128;
+      if(StringHelper.EqualsIgnoringCase(name, "sha1")) return 160;
+      if(StringHelper.EqualsIgnoringCase(name, "sha256") || StringHelper.EqualsIgnoringCase(name, "sha-256")) return 256;
+      if(StringHelper.EqualsIgnoringCase(name, "sha224") || StringHelper.EqualsIgnoringCase(name, "sha-224")) return 224;
+      if(StringHelper.EqualsIgnoringCase(name, "sha384") || StringHelper.EqualsIgnoringCase(name, "sha-384")) return 384;
+      if(StringHelper.EqualsIgnoringCase(name, "sha512") || StringHelper.EqualsIgnoringCase(name, "sha-512")) return 512;
+      if(StringHelper.EqualsIgnoringCase(name, "md5")) return 128;
       return -1;
     }
 
@@ -260,9 +260,9 @@ namespace Ixvazo
       // Only the base cipher name, capture group 1, goes to the provider. Any key-size or
       // -cbc/-ecb suffix in the name is matched but not passed on.
       MatchResult match = SymmetricAlgorithmPattern.Match(name);
-      if(match.U())
+      if(match.HasMatch())
       {
-        return CryptoProvider.GetProvider().CreateSymmetricAlgorithm(match.D(1));
+        return CryptoProvider.GetProvider().CreateSymmetricAlgorithm(match.GetGroup(1));
       }
       else
       {
@@ -273,9 +273,9 @@ namespace Ixvazo
     internal static SymmetricAlgorithm CreateSymmetricAlgorithmOfBits(string name, int kind)
     {
       MatchResult match = SymmetricAlgorithmPattern.Match(name);
-      if(match.U())
+      if(match.HasMatch())
       {
-        return CryptoProvider.CreateProvider(kind).CreateSymmetricAlgorithm(match.D(1));
+        return CryptoProvider.CreateProvider(kind).CreateSymmetricAlgorithm(match.GetGroup(1));
       }
       else
       {
@@ -484,7 +484,7 @@ namespace Ixvazo
         CertificateKey certificateKey = (CertificateKey)key;
         // An EdDSA key signs the whole message rather than a digest, so no hash is computed on
         // this path.
-        if(certificateKey.IsEdDsaCurve() && StringHelper.Ht(hashAlgorithm))
+        if(certificateKey.IsEdDsaCurve() && StringHelper.IsEmptyOrNull(hashAlgorithm))
         {
           CngEcdsa edDsa = (CngEcdsa)CreateAsymmetricAlgorithm("EdDSA");
           edDsa.SetCngMode(false);
@@ -610,7 +610,7 @@ namespace Ixvazo
         if(key is CertificateKey)
         {
           CertificateKey certificateKey = (CertificateKey)key;
-          if(certificateKey.IsEdDsaCurve() && StringHelper.Ht(hashAlgorithm))
+          if(certificateKey.IsEdDsaCurve() && StringHelper.IsEmptyOrNull(hashAlgorithm))
           {
             CngEcdsa edDsa = (CngEcdsa)CreateAsymmetricAlgorithm("EdDSA");
             edDsa.SetCngMode(false);
@@ -791,7 +791,7 @@ namespace Ixvazo
     internal static byte[] DeriveKeyFromHex(
       int iterations, string prfName, string password, byte[] salt, int keyLength)
     {
-      return DeriveKeyCore(iterations, prfName, StringHelper.Hv(password), salt, keyLength);
+      return DeriveKeyCore(iterations, prfName, StringHelper.EncodeUtf8(password), salt, keyLength);
     }
 
     internal static byte[] DeriveKeyBytes(

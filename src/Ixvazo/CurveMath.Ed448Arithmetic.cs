@@ -10,16 +10,16 @@ namespace Ixvazo
 	internal sealed partial class CurveMath
 	{
 		/// <summary>Message for a buffer of the wrong length.</summary>
-		private static readonly string byr = "Bad key parameter length";
+		private static readonly string BadLengthMessage = "Bad key parameter length";
 
 		/// <summary>Message for a field element that does not fit its encoding.</summary>
-		private static readonly string bys = "Field element out of range";
+		private static readonly string OutOfRangeMessage = "Field element out of range";
 
 		/// <summary>Message for an all-zero shared secret.</summary>
-		private static readonly string x = "Shared secret is zero";
+		private static readonly string ZeroSecretMessage = "Shared secret is zero";
 
 		/// <summary>A square root of d - 1 = -39082 modulo p, as PowProjective takes it.</summary>
-		private static readonly EdFieldVector byo = SquareRootOf(EdFieldVector.Prime - 39082);
+		private static readonly EdFieldVector SqrtDMinusOne = SquareRootOf(EdFieldVector.Prime - 39082);
 
 		private static EdFieldVector SquareRootOf(Numeric value)
 		{
@@ -43,7 +43,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>c = e.</summary>
-		public static void wd(ref EdFieldVector c, EdFieldVector e)
+		public static void CopyElement(ref EdFieldVector c, EdFieldVector e)
 		{
 			if (c == null)
 			{
@@ -56,62 +56,62 @@ namespace Ixvazo
 		}
 
 		/// <summary>c = e * f.</summary>
-		public static void wB(ref EdFieldVector c, EdFieldVector e, EdFieldVector f)
+		public static void Multiply(ref EdFieldVector c, EdFieldVector e, EdFieldVector f)
 		{
 			Store(ref c, e.ToNumeric() * f.ToNumeric());
 		}
 
 		/// <summary>c = e^2.</summary>
-		public static void wC(ref EdFieldVector c, EdFieldVector e)
+		public static void Square(ref EdFieldVector c, EdFieldVector e)
 		{
 			Numeric value = e.ToNumeric();
 			Store(ref c, value * value);
 		}
 
 		/// <summary>c = e + f.</summary>
-		public static void wp(ref EdFieldVector c, EdFieldVector e, EdFieldVector f)
+		public static void Add(ref EdFieldVector c, EdFieldVector e, EdFieldVector f)
 		{
 			Store(ref c, e.ToNumeric() + f.ToNumeric());
 		}
 
 		/// <summary>c = e - f.</summary>
-		public static void wu(ref EdFieldVector c, EdFieldVector e, EdFieldVector f)
+		public static void Subtract(ref EdFieldVector c, EdFieldVector e, EdFieldVector f)
 		{
 			Store(ref c, e.ToNumeric() - f.ToNumeric());
 		}
 
 		/// <summary>c = -e.</summary>
-		public static void wJ(ref EdFieldVector c, EdFieldVector e)
+		public static void Negate(ref EdFieldVector c, EdFieldVector e)
 		{
 			Store(ref c, -e.ToNumeric());
 		}
 
 		/// <summary>c = e * f for a small constant f.</summary>
-		public static void wN(ref EdFieldVector c, EdFieldVector e, int f)
+		public static void MultiplySmall(ref EdFieldVector c, EdFieldVector e, int f)
 		{
 			Store(ref c, e.ToNumeric() * f);
 		}
 
 		/// <summary>c = c + e, e read as a signed 32-bit value (0xFFFFFFFF adds -1).</summary>
-		public static void wt(ref EdFieldVector c, uint e)
+		public static void AddWord(ref EdFieldVector c, uint e)
 		{
 			Store(ref c, c.ToNumeric() + unchecked((int)e));
 		}
 
 		/// <summary>c = c - e, e read as a signed 32-bit value.</summary>
-		public static void wK(ref EdFieldVector c, uint e)
+		public static void SubtractWord(ref EdFieldVector c, uint e)
 		{
 			Store(ref c, c.ToNumeric() - unchecked((int)e));
 		}
 
 		/// <summary>Sets c to the small value e.</summary>
-		public static void wF(EdFieldVector c, uint e)
+		public static void SetSmall(EdFieldVector c, uint e)
 		{
 			c.SetNumeric(e);
 		}
 
 		/// <summary>Swaps c and e when f is nonzero; the limbs are exchanged with a mask.</summary>
-		public static void wI(ref EdFieldVector c, ref EdFieldVector e, int f)
+		public static void ConditionalSwap(ref EdFieldVector c, ref EdFieldVector e, int f)
 		{
 			uint mask = (uint)-(f & 1);
 			for (int index = 0; index < EdFieldVector.LimbCount; index++)
@@ -123,7 +123,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>1 when c is zero modulo p, otherwise 0.</summary>
-		public static int Dl(EdFieldVector c)
+		public static int IsZero(EdFieldVector c)
 		{
 			return Numeric.Remainder(c.ToNumeric(), P448).IsZero ? 1 : 0;
 		}
@@ -132,24 +132,24 @@ namespace Ixvazo
 		public static int ElementsEqual(EdFieldVector e, EdFieldVector f)
 		{
 			EdFieldVector difference = null;
-			wu(ref difference, e, f);
-			return Dl(difference);
+			Subtract(ref difference, e, f);
+			return IsZero(difference);
 		}
 
 		/// <summary>Sets c to one.</summary>
-		public static void U(EdFieldVector c)
+		public static void SetOne(EdFieldVector c)
 		{
 			c.SetNumeric(Numeric.One);
 		}
 
 		/// <summary>Sets c to zero.</summary>
-		public static void O(EdFieldVector c)
+		public static void SetZero(EdFieldVector c)
 		{
 			c.SetNumeric(Numeric.Zero);
 		}
 
 		/// <summary>Reduces c to its canonical limbs (value below p, limbs below 2^28).</summary>
-		public static void Z(ref EdFieldVector c)
+		public static void Reduce(ref EdFieldVector c)
 		{
 			c.SetNumeric(c.ToNumeric());
 		}
@@ -164,7 +164,7 @@ namespace Ixvazo
 		{
 			if (e.Length < 56)
 			{
-				throw new CryptoException2(byr);
+				throw new CryptoException2(BadLengthMessage);
 			}
 			if (c == null || c.Length < 14)
 			{
@@ -188,11 +188,11 @@ namespace Ixvazo
 			Numeric x;
 			Numeric y;
 			EdwardsMath.Ed448MultiplyBase(ScalarValue(e), out x, out y);
-			c.h.SetNumeric(x);
-			c.E.SetNumeric(y);
-			c.N.SetNumeric(Numeric.One);
-			c.y.SetNumeric(x);
-			c.K.SetNumeric(y);
+			c.X.SetNumeric(x);
+			c.Y.SetNumeric(y);
+			c.Z.SetNumeric(Numeric.One);
+			c.T1.SetNumeric(x);
+			c.T2.SetNumeric(y);
 		}
 
 		public static void uB(Ed448Field c, uint[] e)

@@ -18,69 +18,69 @@ public static void PowInverse(
 	EdFieldVector _15 = new EdFieldVector();
 	EdFieldVector _30 = new EdFieldVector();
 
-	wC(ref _2, e);
-	wB(ref _5, e, _2);
-	wC(ref _2, _5);
-	wB(ref _5, e, _2);
-	wC(ref _15, _5);
-	wC(ref _30, _15);
-	wC(ref _2, _30);
-	wB(ref _3, _5, _2);
-	wC(ref _15, _3);
-	wC(ref _30, _15);
-	wC(ref _2, _30);
-	wB(ref _3, _5, _2);
-	wC(ref _5, _3);
+	Square(ref _2, e);
+	Multiply(ref _5, e, _2);
+	Square(ref _2, _5);
+	Multiply(ref _5, e, _2);
+	Square(ref _15, _5);
+	Square(ref _30, _15);
+	Square(ref _2, _30);
+	Multiply(ref _3, _5, _2);
+	Square(ref _15, _3);
+	Square(ref _30, _15);
+	Square(ref _2, _30);
+	Multiply(ref _3, _5, _2);
+	Square(ref _5, _3);
 	int i = 0;
 	for (; i <= 3; i++)
 	{
-		wC(ref _30, _5);
-		wC(ref _5, _30);
+		Square(ref _30, _5);
+		Square(ref _5, _30);
 	}
-	wB(ref _2, _5, _3);
-	wC(ref _3, _2);
-	wB(ref _15, e, _3);
+	Multiply(ref _2, _5, _3);
+	Square(ref _3, _2);
+	Multiply(ref _15, e, _3);
 	i = 0;
 	for (; i <= 8; i++)
 	{
-		wC(ref _30, _15);
-		wC(ref _15, _30);
+		Square(ref _30, _15);
+		Square(ref _15, _30);
 	}
-	wB(ref _5, _2, _15);
-	wC(ref _3, _5);
+	Multiply(ref _5, _2, _15);
+	Square(ref _3, _5);
 	i = 0;
 	for (; i <= 17; i++)
 	{
-		wC(ref _30, _3);
-		wC(ref _3, _30);
+		Square(ref _30, _3);
+		Square(ref _3, _30);
 	}
-	wB(ref _2, _5, _3);
-	wC(ref _3, _2);
+	Multiply(ref _2, _5, _3);
+	Square(ref _3, _2);
 	i = 0;
 	for (; i <= 17; i++)
 	{
-		wC(ref _30, _3);
-		wC(ref _3, _30);
+		Square(ref _30, _3);
+		Square(ref _3, _30);
 	}
-	wB(ref _2, _5, _3);
-	wC(ref _3, _2);
+	Multiply(ref _2, _5, _3);
+	Square(ref _3, _2);
 	i = 0;
 	for (; i <= 54; i++)
 	{
-		wC(ref _30, _3);
-		wC(ref _3, _30);
+		Square(ref _30, _3);
+		Square(ref _3, _30);
 	}
-	wB(ref _5, _2, _3);
-	wC(ref _3, _5);
-	wB(ref _2, _3, e);
-	wC(ref _3, _2);
+	Multiply(ref _5, _2, _3);
+	Square(ref _3, _5);
+	Multiply(ref _2, _3, e);
+	Square(ref _3, _2);
 	i = 0;
 	for (; i <= 110; i++)
 	{
-		wC(ref _30, _3);
-		wC(ref _3, _30);
+		Square(ref _30, _3);
+		Square(ref _3, _30);
 	}
-	wB(ref c, _5, _3);
+	Multiply(ref c, _5, _3);
 }
 
 public static void PowSquareRoot(
@@ -94,74 +94,74 @@ public static void PowSquareRoot(
 	EdFieldVector _30 = new EdFieldVector();
 	EdFieldVector _60 = new EdFieldVector();
 
-	wC(ref _2, e);
-	wC(ref _30, _2);
-	wB(ref _15, _2, _30);
-	wC(ref _30, _15);
-	wB(ref _15, _2, _30);
-	wC(ref _30, _15);
-	wC(ref _60, _30);
-	wC(ref _30, _60);
-	wB(ref _6, _15, _30);
-	wC(ref _30, _6);
-	wC(ref _60, _30);
-	wC(ref _30, _60);
-	wB(ref _6, _15, _30);
-	wC(ref _30, _6);
+	Square(ref _2, e);
+	Square(ref _30, _2);
+	Multiply(ref _15, _2, _30);
+	Square(ref _30, _15);
+	Multiply(ref _15, _2, _30);
+	Square(ref _30, _15);
+	Square(ref _60, _30);
+	Square(ref _30, _60);
+	Multiply(ref _6, _15, _30);
+	Square(ref _30, _6);
+	Square(ref _60, _30);
+	Square(ref _30, _60);
+	Multiply(ref _6, _15, _30);
+	Square(ref _30, _6);
 	int i = 0;
 	for (; i <= 3; i++)
 	{
-		wC(ref _60, _30);
-		wC(ref _30, _60);
+		Square(ref _60, _30);
+		Square(ref _30, _60);
 	}
-	wB(ref _15, _6, _30);
-	wC(ref _30, _15);
-	wB(ref _6, _2, _30);
-	wd(ref _30, _6);
+	Multiply(ref _15, _6, _30);
+	Square(ref _30, _15);
+	Multiply(ref _6, _2, _30);
+	CopyElement(ref _30, _6);
 	i = 0;
 	for (; i <= 8; i++)
 	{
-		wC(ref _60, _30);
-		wC(ref _30, _60);
+		Square(ref _60, _30);
+		Square(ref _30, _60);
 	}
-	wB(ref _6, _15, _30);
-	wC(ref _30, _6);
+	Multiply(ref _6, _15, _30);
+	Square(ref _30, _6);
 	i = 0;
 	for (; i <= 17; i++)
 	{
-		wC(ref _60, _30);
-		wC(ref _30, _60);
+		Square(ref _60, _30);
+		Square(ref _30, _60);
 	}
-	wB(ref _15, _6, _30);
-	wC(ref _30, _15);
+	Multiply(ref _15, _6, _30);
+	Square(ref _30, _15);
 	i = 0;
 	for (; i <= 17; i++)
 	{
-		wC(ref _60, _30);
-		wC(ref _30, _60);
+		Square(ref _60, _30);
+		Square(ref _30, _60);
 	}
-	wB(ref _15, _6, _30);
-	wC(ref _30, _15);
+	Multiply(ref _15, _6, _30);
+	Square(ref _30, _15);
 	i = 0;
 	for (; i <= 54; i++)
 	{
-		wC(ref _60, _30);
-		wC(ref _30, _60);
+		Square(ref _60, _30);
+		Square(ref _30, _60);
 	}
-	wB(ref _6, _15, _30);
-	wC(ref _30, _6);
-	wB(ref _15, _2, _30);
-	wC(ref _30, _15);
+	Multiply(ref _6, _15, _30);
+	Square(ref _30, _6);
+	Multiply(ref _15, _2, _30);
+	Square(ref _30, _15);
 	i = 0;
 	for (; i <= 110; i++)
 	{
-		wC(ref _60, _30);
-		wC(ref _30, _60);
+		Square(ref _60, _30);
+		Square(ref _30, _60);
 	}
-	wB(ref _3, _6, _30);
-	wC(ref _2, _3);
-	wB(ref _3, _2, e);
-	wd(ref c, _3);
+	Multiply(ref _3, _6, _30);
+	Square(ref _2, _3);
+	Multiply(ref _3, _2, e);
+	CopyElement(ref c, _3);
 }
 
 public static bool TryDecodeElement(
@@ -172,7 +172,7 @@ public static bool TryDecodeElement(
 	// ignored here.
 	if (e.Length < 56)
 	{
-		throw new CryptoException2(byr);
+		throw new CryptoException2(BadLengthMessage);
 	}
 
 	// The 56 bytes form eight little-endian groups of 7 bytes (56 bits). Each group splits into
@@ -310,7 +310,7 @@ public static void WriteSevenBytes(
 	// (hi << 28), this requires hi < 2^28.
 	if (e != 0)
 	{
-		throw new CryptoException2(bys);
+		throw new CryptoException2(OutOfRangeMessage);
 	}
 }
 
@@ -323,13 +323,13 @@ public static void EncodeElement(
 
 	if (c.Length < 56)
 	{
-		throw new CryptoException2(byr);
+		throw new CryptoException2(BadLengthMessage);
 	}
-	wd(ref x, e);
+	CopyElement(ref x, e);
 
 	// The limb pairs are recombined as lo + (hi << 28), matching the split in TryDecodeElement.
 	// Limbs at or above 2^28 make WriteSevenBytes throw.
-	Z(ref x);
+	Reduce(ref x);
 
 	/* Write to the bytes array */
 	ulong dest =
@@ -386,24 +386,24 @@ public static void ReduceBatch(
 	// For two or more entries, c[1..f-1] are built as running combinations of e[0..i-1]. c[0] then
 	// holds the combination of all f entries, so only one PowSquareRoot call is needed for the
 	// whole batch. Both arrays need at least f entries.
-	wd(ref c[1], e[0]);
+	CopyElement(ref c[1], e[0]);
 	int i = 1;
 	for (; i <= f - 2; i++)
 	{
-		wB(ref c[i + 1], c[i], e[i]);
+		Multiply(ref c[i + 1], c[i], e[i]);
 	}
-	wB(ref c[0], c[f - 1], e[f - 1]);
+	Multiply(ref c[0], c[f - 1], e[f - 1]);
 	PowSquareRoot(ref _1, c[0]);
-	wd(ref c[0], _1);
+	CopyElement(ref c[0], _1);
 	// The backward walk reads c[0] before replacing it in each step. Reordering the four calls
 	// inside the loop would mix values from different indices.
 	i = f - 1;
 	for (; i >= 1; i--)
 	{
-		wB(ref _1, c[i], c[0]);
-		wd(ref c[i], _1);
-		wB(ref _1, c[0], e[i]);
-		wd(ref c[0], _1);
+		Multiply(ref _1, c[i], c[0]);
+		CopyElement(ref c[i], _1);
+		Multiply(ref _1, c[0], e[i]);
+		CopyElement(ref c[0], _1);
 	}
 }
 
@@ -427,7 +427,7 @@ public static void LadderMultiply(
 	// All three buffers must be exactly 56 bytes, or CryptoException2 is thrown.
 	if (c.Length != 56 || e.Length != 56 || f.Length != 56)
 	{
-		throw new CryptoException2(byr);
+		throw new CryptoException2(BadLengthMessage);
 	}
 	// The scalar is copied so that clamping never alters the caller's array c.
 	for (i = 0; i <= 55; i++)
@@ -441,10 +441,10 @@ public static void LadderMultiply(
 	scalar[55] = (byte)(scalar[55] | 0x80);
 
 	TryDecodeElement(ref _1, e);
-	U(_7);
-	O(V);
-	wd(ref _u, _1);
-	U(_35);
+	SetOne(_7);
+	SetZero(V);
+	CopyElement(ref _u, _1);
+	SetOne(_35);
 
 	k = 0;
 	// The loop visits all 448 scalar bits from most to least significant. Bit i is bit (i % 8) of
@@ -457,35 +457,35 @@ public static void LadderMultiply(
 		// k holds the previous bit, so a conditional swap happens only when the current bit
 		// differs from it. The work done is the same for every bit value.
 		k ^= j;
-		wI(ref _7, ref _u, k);
-		wI(ref V, ref _35, k);
+		ConditionalSwap(ref _7, ref _u, k);
+		ConditionalSwap(ref V, ref _35, k);
 		k = j;
 
-		wp(ref _45, _7, V);
-		wu(ref _59, _7, V);
-		wu(ref V, _u, _35);
-		wB(ref _7, _45, V);
-		wp(ref V, _35, _u);
-		wB(ref _u, _59, V);
-		wu(ref _35, _7, _u);
-		wC(ref V, _35);
-		wB(ref _35, _1, V);
-		wp(ref V, _7, _u);
-		wC(ref _u, V);
-		wC(ref V, _45);
-		wC(ref _45, _59);
-		wB(ref _7, V, _45);
-		wu(ref _59, V, _45);
-		wN(ref _45, _59, 39081);
-		wp(ref _45, _45, V);
-		wB(ref V, _59, _45);
+		Add(ref _45, _7, V);
+		Subtract(ref _59, _7, V);
+		Subtract(ref V, _u, _35);
+		Multiply(ref _7, _45, V);
+		Add(ref V, _35, _u);
+		Multiply(ref _u, _59, V);
+		Subtract(ref _35, _7, _u);
+		Square(ref V, _35);
+		Multiply(ref _35, _1, V);
+		Add(ref V, _7, _u);
+		Square(ref _u, V);
+		Square(ref V, _45);
+		Square(ref _45, _59);
+		Multiply(ref _7, V, _45);
+		Subtract(ref _59, V, _45);
+		MultiplySmall(ref _45, _59, 39081);
+		Add(ref _45, _45, V);
+		Multiply(ref V, _59, _45);
 	}
 
 	// A final swap, using the last bit, undoes the pending swap state left by the loop.
-	wI(ref _7, ref _u, k);
-	wI(ref V, ref _35, k);
+	ConditionalSwap(ref _7, ref _u, k);
+	ConditionalSwap(ref V, ref _35, k);
 	PowSquareRoot(ref V, V);
-	wB(ref _1, _7, V);
+	Multiply(ref _1, _7, V);
 	EncodeElement(f, _1);
 	// An all-zero output is rejected with an exception rather than returned.
 	t = 0;
@@ -493,7 +493,7 @@ public static void LadderMultiply(
 		t |= f[i];
 	}
 	if (t == 0){
-		throw new CryptoException2(x);
+		throw new CryptoException2(ZeroSecretMessage);
 	}
 }
 
@@ -514,7 +514,7 @@ public static void DeriveSecret(
 	// Every buffer must be exactly 56 bytes.
 	if (c.Length != 56 || e.Length != 56 || f.Length != 56)
 	{
-		throw new CryptoException2(byr);
+		throw new CryptoException2(BadLengthMessage);
 	}
 
 	// The separate path is taken only when e is exactly 0x05 followed by 55 zero bytes. Any other
@@ -545,13 +545,13 @@ public static void DeriveSecret(
 		aa[0] = (byte)(aa[0] & 0xFC);
 		aa[55] = (byte)(aa[55] | 0x80);
 
-		uH(ref b_0, aa);
-		uB(u, b_0);
+		DecodeScalar(ref b_0, aa);
+		ScalarMultiplyBaseExtended(u, b_0);
 
-		wC(ref U, u.E);
-		wC(ref V, u.h);
+		Square(ref U, u.Y);
+		Square(ref V, u.X);
 		PowSquareRoot(ref _35, V);
-		wB(ref V, U, _35);
+		Multiply(ref V, U, _35);
 		EncodeElement(f, V);
 	}
 	else
@@ -568,39 +568,39 @@ public static void AssignAffinePoint(
 	ref jD		d,
 	jD			n)
 {
-	wd(ref d.X, n.X);
-	wd(ref d.Y, n.Y);
+	CopyElement(ref d.X, n.X);
+	CopyElement(ref d.Y, n.Y);
 }
 
 public static void AssignExtendedPoint(
 	ref Ed448Field		d,
 	Ed448Field			n)
 {
-	wd(ref d.h, n.h);
-	wd(ref d.E, n.E);
-	wd(ref d.N, n.N);
-	wd(ref d.y, n.y);
-	wd(ref d.K, n.K);
+	CopyElement(ref d.X, n.X);
+	CopyElement(ref d.Y, n.Y);
+	CopyElement(ref d.Z, n.Z);
+	CopyElement(ref d.T1, n.T1);
+	CopyElement(ref d.T2, n.T2);
 }
 
 public static void AssignProjectivePoint(
 	ref Ed448Point		d,
 	Ed448Point			n)
 {
-	wd(ref d.X, n.X);
-	wd(ref d.Y, n.Y);
-	wd(ref d.Z, n.Z);
-	wd(ref d.Ta, n.Ta);
-	wd(ref d.Tb, n.Tb);
+	CopyElement(ref d.X, n.X);
+	CopyElement(ref d.Y, n.Y);
+	CopyElement(ref d.Z, n.Z);
+	CopyElement(ref d.Ta, n.Ta);
+	CopyElement(ref d.Tb, n.Tb);
 }
 
 public static void AssignTriplePoint(
 	ref TriplePoint		d,
 	TriplePoint			n)
 {
-	wd(ref d.l, n.l);
-	wd(ref d.q, n.q);
-	wd(ref d.y, n.y);
+	CopyElement(ref d.l, n.l);
+	CopyElement(ref d.q, n.q);
+	CopyElement(ref d.y, n.y);
 }
 
 public static void AssignBufferedPoint(
@@ -608,49 +608,49 @@ public static void AssignBufferedPoint(
 	Ed448Scalar			n)
 {
 	AssignTriplePoint(ref d.Triple, n.Triple);
-	wd(ref d.TwoZ, n.TwoZ);
+	CopyElement(ref d.TwoZ, n.TwoZ);
 }
 
 public static void ResetAffinePoint(
 	jD			d)
 {
-	O(d.X);
-	U(d.Y);
+	SetZero(d.X);
+	SetOne(d.Y);
 }
 
 public static void ResetExtendedPoint(
 	Ed448Field			d)
 {
-	O(d.h);
-	U(d.E);
-	U(d.N);
-	O(d.y);
-	O(d.K);
+	SetZero(d.X);
+	SetOne(d.Y);
+	SetOne(d.Z);
+	SetZero(d.T1);
+	SetZero(d.T2);
 }
 
 public static void ResetProjectivePoint(
 	Ed448Point			d)
 {
-	O(d.X);
-	U(d.Y);
-	U(d.Z);
-	O(d.Ta);
-	O(d.Tb);
+	SetZero(d.X);
+	SetOne(d.Y);
+	SetOne(d.Z);
+	SetZero(d.Ta);
+	SetZero(d.Tb);
 }
 
 public static void ResetTriplePoint(
 	TriplePoint			d)
 {
-	O(d.l);
-	O(d.q);
-	O(d.y);
+	SetZero(d.l);
+	SetZero(d.q);
+	SetZero(d.y);
 }
 
 public static void ResetBufferedPoint(
 	Ed448Scalar			d)
 {
 	ResetTriplePoint(d.Triple);
-	O(d.TwoZ);
+	SetZero(d.TwoZ);
 }
 
 /// <summary>
@@ -660,22 +660,22 @@ public static void LoadExtendedFromAffine(
 	ref Ed448Field		R,
 	jD			N)
 {
-	wd(ref R.h, N.X);
-	wd(ref R.E, N.Y);
-	U(R.N);
-	wd(ref R.y, N.X);
-	wd(ref R.K, N.Y);
+	CopyElement(ref R.X, N.X);
+	CopyElement(ref R.Y, N.Y);
+	SetOne(R.Z);
+	CopyElement(ref R.T1, N.X);
+	CopyElement(ref R.T2, N.Y);
 }
 
 public static void LoadProjectiveFromPrecomputed(
 	ref Ed448Point		R,
 	jA			N)
 {
-	wd(ref R.X, N.X);
-	wd(ref R.Y, N.Y);
-	U(R.Z);
-	wd(ref R.Ta, N.X);
-	wd(ref R.Tb, N.Y);
+	CopyElement(ref R.X, N.X);
+	CopyElement(ref R.Y, N.Y);
+	SetOne(R.Z);
+	CopyElement(ref R.Ta, N.X);
+	CopyElement(ref R.Tb, N.Y);
 }
 
 public static void EncodeExtendedPoint(
@@ -689,12 +689,12 @@ public static void EncodeExtendedPoint(
 	// The point encoding needs 57 bytes: 56 for the coordinate and one extra byte for the sign.
 	if (c.Length < 57)
 	{
-		throw new CryptoException2(byr);
+		throw new CryptoException2(BadLengthMessage);
 	}
-	PowSquareRoot(ref _3, e.N);
+	PowSquareRoot(ref _3, e.Z);
 
-	wB(ref _1, e.h, _3);
-	wB(ref _2, e.E, _3);
+	Multiply(ref _1, e.X, _3);
+	Multiply(ref _2, e.Y, _3);
 	EncodeElement(c, _2);
 	// Only the top bit of byte 56 carries the sign, and its other seven bits are always written as
 	// zero.
@@ -709,39 +709,39 @@ public static bool TryDecodePoint(
 	// the top bit of byte 56.
 	if (e.Length < 57)
 	{
-		throw new CryptoException2(byr);
+		throw new CryptoException2(BadLengthMessage);
 	}
 	// On rejection, c.E may already be partly overwritten, so callers must not reuse c after a
 	// false result.
-	if (!TryDecodeElement(ref c.E, e))
+	if (!TryDecodeElement(ref c.Y, e))
 	{
 		return false;
 	}
 
-	wC(ref c.y, c.E);
-	wN(ref c.K, c.y, 39081);
-	wt(ref c.K, 1);
-	wJ(ref c.K, c.K);
-	wK(ref c.y, 1);
-	PowSquareRoot(ref c.K, c.K);
-	wB(ref c.N, c.y, c.K);
-	if (GetSignOfElement(c.N) == 0)
+	Square(ref c.T1, c.Y);
+	MultiplySmall(ref c.T2, c.T1, 39081);
+	AddWord(ref c.T2, 1);
+	Negate(ref c.T2, c.T2);
+	SubtractWord(ref c.T1, 1);
+	PowSquareRoot(ref c.T2, c.T2);
+	Multiply(ref c.Z, c.T1, c.T2);
+	if (GetSignOfElement(c.Z) == 0)
 	{
 		return false;
 	}
-	PowInverse(ref c.y, c.N);
-	wB(ref c.h, c.N, c.y);
+	PowInverse(ref c.T1, c.Z);
+	Multiply(ref c.X, c.Z, c.T1);
 	// Only bit 7 of e[56] is compared; its lower seven bits are ignored.
-	if (GetSignBit(c.h) != ((e[56] & 0xFF) >> 7))
+	if (GetSignBit(c.X) != ((e[56] & 0xFF) >> 7))
 	{
-		wJ(ref c.h, c.h);
+		Negate(ref c.X, c.X);
 	}
 	
 	// The final U, y and K assignments must come after the sign adjustment, because y and K copy
 	// the adjusted h and E.
-	U(c.N);
-	wd(ref c.y, c.h);
-	wd(ref c.K, c.E);
+	SetOne(c.Z);
+	CopyElement(ref c.T1, c.X);
+	CopyElement(ref c.T2, c.Y);
 
 	return true;
 }
@@ -753,26 +753,26 @@ public static void AddTriplePointA(
 	EdFieldVector _1 = new EdFieldVector();
 	EdFieldVector _2 = new EdFieldVector();
 
-	wu(ref _2, d.Y, d.X);
+	Subtract(ref _2, d.Y, d.X);
 
-	wB(ref _1, n.l, _2);
+	Multiply(ref _1, n.l, _2);
 
-	wp(ref _2, d.X, d.Y);
-	wB(ref d.Y, n.q, _2);
+	Add(ref _2, d.X, d.Y);
+	Multiply(ref d.Y, n.q, _2);
 
-	wB(ref _2, d.Tb, d.Ta);
+	Multiply(ref _2, d.Tb, d.Ta);
 
-	wB(ref d.X, n.y, _2);
+	Multiply(ref d.X, n.y, _2);
 
-	wp(ref d.Tb, _1, d.Y);
-	wu(ref d.Ta, d.Y, _1);
+	Add(ref d.Tb, _1, d.Y);
+	Subtract(ref d.Ta, d.Y, _1);
 
-	wu(ref d.Y, d.Z, d.X);
-	wp(ref _1, d.X, d.Z);
+	Subtract(ref d.Y, d.Z, d.X);
+	Add(ref _1, d.X, d.Z);
 
-	wB(ref d.Z, _1, d.Y);
-	wB(ref d.X, d.Y, d.Ta);
-	wB(ref d.Y, _1, d.Tb);
+	Multiply(ref d.Z, _1, d.Y);
+	Multiply(ref d.X, d.Y, d.Ta);
+	Multiply(ref d.Y, _1, d.Tb);
 }
 
 /// <summary>
@@ -786,26 +786,26 @@ public static void AddTriplePointB(
 	EdFieldVector _1 = new EdFieldVector();
 	EdFieldVector _2 = new EdFieldVector();
 
-	wu(ref _2, d.Y, d.X);
+	Subtract(ref _2, d.Y, d.X);
 
-	wB(ref _1, n.q, _2);
+	Multiply(ref _1, n.q, _2);
 
-	wp(ref _2, d.X, d.Y);
-	wB(ref d.Y, n.l, _2);
+	Add(ref _2, d.X, d.Y);
+	Multiply(ref d.Y, n.l, _2);
 
-	wB(ref _2, d.Tb, d.Ta);
+	Multiply(ref _2, d.Tb, d.Ta);
 
-	wB(ref d.X, n.y, _2);
+	Multiply(ref d.X, n.y, _2);
 
-	wp(ref d.Tb, _1, d.Y);
-	wu(ref d.Ta, d.Y, _1);
+	Add(ref d.Tb, _1, d.Y);
+	Subtract(ref d.Ta, d.Y, _1);
 
-	wp(ref d.Y, d.X, d.Z);
-	wu(ref _1, d.Z, d.X);
+	Add(ref d.Y, d.X, d.Z);
+	Subtract(ref _1, d.Z, d.X);
 
-	wB(ref d.Z, _1, d.Y);
-	wB(ref d.X, d.Y, d.Ta);
-	wB(ref d.Y, _1, d.Tb);
+	Multiply(ref d.Z, _1, d.Y);
+	Multiply(ref d.X, d.Y, d.Ta);
+	Multiply(ref d.Y, _1, d.Tb);
 }
 
 public static void AddBufferedPointA(
@@ -816,9 +816,9 @@ public static void AddBufferedPointA(
 
 	// The i field of O is replaced before the triple addition runs, and that addition reads O.i.
 	// Both B variants follow the same order.
-	wB(ref _c1, O.Z, Z.TwoZ);
+	Multiply(ref _c1, O.Z, Z.TwoZ);
 	
-	wd(ref O.Z, _c1);
+	CopyElement(ref O.Z, _c1);
 
 	AddTriplePointA(ref O, Z.Triple);
 }
@@ -829,9 +829,9 @@ public static void AddBufferedPointB(
 {
 	EdFieldVector _c1 = new EdFieldVector();
 
-	wB(ref _c1, O.Z, Z.TwoZ);
+	Multiply(ref _c1, O.Z, Z.TwoZ);
 	
-	wd(ref O.Z, _c1);
+	CopyElement(ref O.Z, _c1);
 
 	AddTriplePointB(ref O, Z.Triple);
 }
@@ -843,23 +843,23 @@ public static void DoubleProjectivePoint(
 	EdFieldVector _5 = new EdFieldVector();
 	EdFieldVector _3 = new EdFieldVector();
 
-	wC(ref _3, c.X);
-	wC(ref _37, c.Y);
+	Square(ref _3, c.X);
+	Square(ref _37, c.Y);
 
-	wp(ref c.Tb, _3, _37);
-	wp(ref c.Ta, c.Y, c.X);
+	Add(ref c.Tb, _3, _37);
+	Add(ref c.Ta, c.Y, c.X);
 
-	wC(ref _5, c.Ta);
+	Square(ref _5, c.Ta);
 
-	wu(ref c.Ta, _5, c.Tb);
-	wu(ref _5, _37, _3);
+	Subtract(ref c.Ta, _5, c.Tb);
+	Subtract(ref _5, _37, _3);
 
-	wC(ref c.X, c.Z);
-	wp(ref c.Z, c.X, c.X);
-	wu(ref _37, c.Z, _5);
-	wB(ref c.Z, _5, _37);
-	wB(ref c.X, _37, c.Ta);
-	wB(ref c.Y, _5, c.Tb);
+	Square(ref c.X, c.Z);
+	Add(ref c.Z, c.X, c.X);
+	Subtract(ref _37, c.Z, _5);
+	Multiply(ref c.Z, _5, _37);
+	Multiply(ref c.X, _37, c.Ta);
+	Multiply(ref c.Y, _5, c.Tb);
 }
 
 public static void DoubleExtendedPoint(
@@ -869,23 +869,23 @@ public static void DoubleExtendedPoint(
 	EdFieldVector _5 = new EdFieldVector();
 	EdFieldVector _3 = new EdFieldVector();
 
-	wC(ref _3, c.h);
-	wC(ref _37, c.E);
+	Square(ref _3, c.X);
+	Square(ref _37, c.Y);
 
-	wp(ref _5, _3, _37);
-	wp(ref c.y, c.E, c.h);
+	Add(ref _5, _3, _37);
+	Add(ref c.T1, c.Y, c.X);
 
-	wC(ref c.K, c.y);
+	Square(ref c.T2, c.T1);
 
-	wu(ref c.y, c.K, _5);
-	wu(ref c.K, _37, _3);
+	Subtract(ref c.T1, c.T2, _5);
+	Subtract(ref c.T2, _37, _3);
 
-	wC(ref c.h, c.N);
-	wp(ref c.N, c.h, c.h);
-	wu(ref _37, c.N, _5);
-	wB(ref c.N, _5, _37);
-	wB(ref c.h, _37, c.y);
-	wB(ref c.E, _5, c.K);
+	Square(ref c.X, c.Z);
+	Add(ref c.Z, c.X, c.X);
+	Subtract(ref _37, c.Z, _5);
+	Multiply(ref c.Z, _5, _37);
+	Multiply(ref c.X, _37, c.T1);
+	Multiply(ref c.Y, _5, c.T2);
 }
 
 public static void AddExtendedPoints(
@@ -900,29 +900,29 @@ public static void AddExtendedPoints(
 	EdFieldVector _6 = new EdFieldVector();
 	EdFieldVector _7 = new EdFieldVector();
 
-	wB(ref _1, r.h, n.h);
-	wB(ref _2, r.E, n.E);
-	wB(ref _3, r.N, n.N);
-	wB(ref _4, _1, _2);
-	wN(ref _5, _4, 39081);
-	wC(ref _4, _3);
-	wp(ref _6, _4, _5);
-	wu(ref _7, _4, _5);
+	Multiply(ref _1, r.X, n.X);
+	Multiply(ref _2, r.Y, n.Y);
+	Multiply(ref _3, r.Z, n.Z);
+	Multiply(ref _4, _1, _2);
+	MultiplySmall(ref _5, _4, 39081);
+	Square(ref _4, _3);
+	Add(ref _6, _4, _5);
+	Subtract(ref _7, _4, _5);
 
-	wB(ref r.y, _3, _6);
-	wB(ref r.K, _3, _7);
-	wB(ref r.N, _6, _7);
+	Multiply(ref r.T1, _3, _6);
+	Multiply(ref r.T2, _3, _7);
+	Multiply(ref r.Z, _6, _7);
 
-	wu(ref _4, _2, _1);
-	wp(ref _5, r.h, r.E);
-	wB(ref r.E, r.K, _4);
+	Subtract(ref _4, _2, _1);
+	Add(ref _5, r.X, r.Y);
+	Multiply(ref r.Y, r.T2, _4);
 
-	wp(ref _4, n.h, n.E);
-	wB(ref _3, _5, _4);
-	wu(ref _6, _3, _1);
-	wu(ref _3, _6, _2);
+	Add(ref _4, n.X, n.Y);
+	Multiply(ref _3, _5, _4);
+	Subtract(ref _6, _3, _1);
+	Subtract(ref _3, _6, _2);
 
-	wB(ref r.h, r.y, _3);
+	Multiply(ref r.X, r.T1, _3);
 }
 
 public static void LoadProjectiveFromExtended(
@@ -931,19 +931,19 @@ public static void LoadProjectiveFromExtended(
 {
 	EdFieldVector _3 = new EdFieldVector();
 
-	wC(ref c.X, e.h);
-	wC(ref c.Z, e.E);
-	wp(ref c.Tb, c.X, c.Z);
-	wp(ref c.Ta, e.E, e.h);
-	wC(ref _3, c.Ta);
-	wu(ref c.Ta, _3, c.Tb);
-	wu(ref _3, c.Z, c.X);
-	wC(ref c.X, e.N);
-	wp(ref c.Z, c.X, c.X);
-	wu(ref c.Y, c.Z, c.Tb);
-	wB(ref c.Z, _3, c.Y);
-	wB(ref c.X, c.Y, c.Ta);
-	wB(ref c.Y, _3, c.Tb);
+	Square(ref c.X, e.X);
+	Square(ref c.Z, e.Y);
+	Add(ref c.Tb, c.X, c.Z);
+	Add(ref c.Ta, e.Y, e.X);
+	Square(ref _3, c.Ta);
+	Subtract(ref c.Ta, _3, c.Tb);
+	Subtract(ref _3, c.Z, c.X);
+	Square(ref c.X, e.Z);
+	Add(ref c.Z, c.X, c.X);
+	Subtract(ref c.Y, c.Z, c.Tb);
+	Multiply(ref c.Z, _3, c.Y);
+	Multiply(ref c.X, c.Y, c.Ta);
+	Multiply(ref c.Y, _3, c.Tb);
 }
 
 public static void LoadExtendedFromProjective(
@@ -952,68 +952,68 @@ public static void LoadExtendedFromProjective(
 {
 	EdFieldVector _3 = new EdFieldVector();
 
-	wC(ref c.h, e.X);
-	wC(ref c.N, e.Y);
+	Square(ref c.X, e.X);
+	Square(ref c.Z, e.Y);
 
-	wp(ref _3, c.h, c.N);
-	wp(ref c.y, e.Y, e.X);
-	wC(ref c.K, c.y);
-	wu(ref c.y, c.K, _3);
-	wu(ref c.K, c.N, c.h);
-	wC(ref c.h, e.Z);
-	wp(ref c.N, c.h, c.h);
-	wu(ref c.E, c.N, c.K);
-	wB(ref c.N, _3, c.E);
-	wB(ref c.h, c.E, c.y);
-	wB(ref c.E, _3, c.K);
+	Add(ref _3, c.X, c.Z);
+	Add(ref c.T1, e.Y, e.X);
+	Square(ref c.T2, c.T1);
+	Subtract(ref c.T1, c.T2, _3);
+	Subtract(ref c.T2, c.Z, c.X);
+	Square(ref c.X, e.Z);
+	Add(ref c.Z, c.X, c.X);
+	Subtract(ref c.Y, c.Z, c.T2);
+	Multiply(ref c.Z, _3, c.Y);
+	Multiply(ref c.X, c.Y, c.T1);
+	Multiply(ref c.Y, _3, c.T2);
 }
 
 public static void PrepareBufferedFromPrecomputed(
 	ref Ed448Scalar		c,
 	jA			e)
 {
-	wu(ref c.Triple.l, e.Y, e.X);
-	wp(ref c.Triple.q, e.X, e.Y);
-	wB(ref c.Triple.y, e.Y, e.X);
-	wN(ref c.TwoZ, c.Triple.y, 78164);
-	wJ(ref c.Triple.y, c.TwoZ);
+	Subtract(ref c.Triple.l, e.Y, e.X);
+	Add(ref c.Triple.q, e.X, e.Y);
+	Multiply(ref c.Triple.y, e.Y, e.X);
+	MultiplySmall(ref c.TwoZ, c.Triple.y, 78164);
+	Negate(ref c.Triple.y, c.TwoZ);
 	// Unlike the projective variant, buf ends up set by wF with the constant 2, not derived from
 	// an input field.
-	wF(c.TwoZ, 2);
+	SetSmall(c.TwoZ, 2);
 }
 
 public static void PrepareBufferedFromProjective(
 	ref Ed448Scalar		c,
 	Ed448Point				e)
 {
-	wu(ref c.Triple.l, e.Y, e.X);
-	wp(ref c.Triple.q, e.X, e.Y);
-	wB(ref c.Triple.y, e.Tb, e.Ta);
-	wN(ref c.TwoZ, c.Triple.y, 78164);
-	wJ(ref c.Triple.y, c.TwoZ);
-	wp(ref c.TwoZ, e.Z, e.Z);
+	Subtract(ref c.Triple.l, e.Y, e.X);
+	Add(ref c.Triple.q, e.X, e.Y);
+	Multiply(ref c.Triple.y, e.Tb, e.Ta);
+	MultiplySmall(ref c.TwoZ, c.Triple.y, 78164);
+	Negate(ref c.Triple.y, c.TwoZ);
+	Add(ref c.TwoZ, e.Z, e.Z);
 }
 
 public static void ExtractProjectiveFromBuffered(
 	ref Ed448Point c,
 	Ed448Scalar		e)
 {
-	wp(ref c.Tb, e.Triple.q, e.Triple.l);
-	wu(ref c.Ta, e.Triple.q, e.Triple.l);
-	wB(ref c.X, e.TwoZ, c.Ta);
-	wB(ref c.Y, e.TwoZ, c.Tb);
-	wC(ref c.Z, e.TwoZ);
+	Add(ref c.Tb, e.Triple.q, e.Triple.l);
+	Subtract(ref c.Ta, e.Triple.q, e.Triple.l);
+	Multiply(ref c.X, e.TwoZ, c.Ta);
+	Multiply(ref c.Y, e.TwoZ, c.Tb);
+	Square(ref c.Z, e.TwoZ);
 }
 
 public static void LoadProjectiveFromTriple(
 	ref Ed448Point c,
 	TriplePoint e)
 {
-	wp(ref c.Y, e.q, e.l);
-	wu(ref c.X, e.q, e.l);
-	U(c.Z);
-	wd(ref c.Ta, c.X);
-	wd(ref c.Tb, c.Y);
+	Add(ref c.Y, e.q, e.l);
+	Subtract(ref c.X, e.q, e.l);
+	SetOne(c.Z);
+	CopyElement(ref c.Ta, c.X);
+	CopyElement(ref c.Tb, c.Y);
 }
 
 
@@ -1025,21 +1025,21 @@ public static void ComputeExtendedRatio(
 	EdFieldVector _2 = new EdFieldVector();
 	EdFieldVector _3 = new EdFieldVector();
 
-	wu(ref _1, e.E, e.N);
-	wp(ref N, e.N, e.E);
+	Subtract(ref _1, e.Y, e.Z);
+	Add(ref N, e.Z, e.Y);
 
-	wB(ref _2, e.N, e.h);
-	wB(ref _3, _1, _2);
+	Multiply(ref _2, e.Z, e.X);
+	Multiply(ref _3, _1, _2);
 	
-	wB(ref _2, _3, _1);
-	wB(ref _1, _3, N);
+	Multiply(ref _2, _3, _1);
+	Multiply(ref _1, _3, N);
 
-	wB(ref _3, _2, _1);
+	Multiply(ref _3, _2, _1);
 	PowInverse(ref _1, _3);
-	wB(ref N, _2, _1);
+	Multiply(ref N, _2, _1);
 
-	wC(ref _2, _1);
-	wB(ref _1, _3, _2);
+	Square(ref _2, _1);
+	Multiply(ref _1, _3, _2);
 }
 
 public static void ComputeProjectiveRatio(
@@ -1051,95 +1051,95 @@ public static void ComputeProjectiveRatio(
 	EdFieldVector _3 = new EdFieldVector();
 	EdFieldVector _4 = new EdFieldVector();
 
-	wB(ref _4, a.Y, a.X);
+	Multiply(ref _4, a.Y, a.X);
 
-	wp(ref o, a.Y, a.X);
-	wC(ref _2, o);
-	wp(ref _3, _4, _4);
-	wu(ref o, _2, _3);
+	Add(ref o, a.Y, a.X);
+	Square(ref _2, o);
+	Add(ref _3, _4, _4);
+	Subtract(ref o, _2, _3);
 
-	wC(ref _3, a.Z);
-	wC(ref _2, _3);
+	Square(ref _3, a.Z);
+	Square(ref _2, _3);
 
-	wp(ref _3, o, o);
-	wN(ref o, _3, 39082);
-	wJ(ref _3, o);
-	wN(ref _1, _3, 39082);
-	wJ(ref o, _1);
+	Add(ref _3, o, o);
+	MultiplySmall(ref o, _3, 39082);
+	Negate(ref _3, o);
+	MultiplySmall(ref _1, _3, 39082);
+	Negate(ref o, _1);
 
-	wB(ref _1, _3, _2);
-	wB(ref _3, o, _1);
+	Multiply(ref _1, _3, _2);
+	Multiply(ref _3, o, _1);
 	PowInverse(ref _1, _3);
-	wB(ref _2, o, _1);
-	wC(ref o, _1);
-	wB(ref _1, _3, o);
-	wB(ref o, _2, _4);
+	Multiply(ref _2, o, _1);
+	Square(ref o, _1);
+	Multiply(ref _1, _3, o);
+	Multiply(ref o, _2, _4);
 }
 
 public static void ComputeProjectiveFromExtended(
 	ref Ed448Point	r,
 	Ed448Field	n)
 {
-	wC(ref r.Y, n.N);
-	wC(ref r.Z, n.h);
-	wu(ref r.Tb, r.Y, r.Z);
-	wu(ref r.Z, n.N, n.h);
+	Square(ref r.Y, n.Z);
+	Square(ref r.Z, n.X);
+	Subtract(ref r.Tb, r.Y, r.Z);
+	Subtract(ref r.Z, n.Z, n.X);
 
-	wB(ref r.Y, r.Z, n.E);
-	wu(ref r.Z, n.N, n.E);
+	Multiply(ref r.Y, r.Z, n.Y);
+	Subtract(ref r.Z, n.Z, n.Y);
 
-	wB(ref r.X, r.Z, r.Y);
-	wB(ref r.Ta, r.X, r.Tb);
-	wB(ref r.Y, r.X, r.Ta);
+	Multiply(ref r.X, r.Z, r.Y);
+	Multiply(ref r.Ta, r.X, r.Tb);
+	Multiply(ref r.Y, r.X, r.Ta);
 	PowInverse(ref r.Ta, r.Y);
-	wB(ref r.Tb, r.X, r.Ta);
+	Multiply(ref r.Tb, r.X, r.Ta);
 
-	wC(ref r.X, r.Ta);
-	wB(ref r.Ta, r.Y, r.X);
+	Square(ref r.X, r.Ta);
+	Multiply(ref r.Ta, r.Y, r.X);
 
-	wB(ref r.X, n.h, r.Tb);
-	wB(ref r.Y, n.E, r.Tb);
+	Multiply(ref r.X, n.X, r.Tb);
+	Multiply(ref r.Y, n.Y, r.Tb);
 
 	// The value from Dl is negated before being passed as the uint argument. A 0/1 result
 	// therefore becomes 0 or all ones (0xFFFFFFFF).
-	int num = -Dl(r.Z);
-	wt(ref r.Y, (uint)num);
-	U(r.Z);
+	int num = -IsZero(r.Z);
+	AddWord(ref r.Y, (uint)num);
+	SetOne(r.Z);
 
-	wd(ref r.Ta, r.X);
-	wd(ref r.Tb, r.Y);
+	CopyElement(ref r.Ta, r.X);
+	CopyElement(ref r.Tb, r.Y);
 }
 
 public static void ComputeExtendedFromProjective(
 	ref Ed448Field	r,
 	Ed448Point				n)
 {
-	wC(ref r.E, n.Z);
-	wC(ref r.N, n.X);
+	Square(ref r.Y, n.Z);
+	Square(ref r.Z, n.X);
 
-	wp(ref r.K, r.E, r.N);
-	wp(ref r.N, n.Z, n.X);
-	wB(ref r.E, r.N, n.Y);
-	wp(ref r.N, n.Z, n.Y);
+	Add(ref r.T2, r.Y, r.Z);
+	Add(ref r.Z, n.Z, n.X);
+	Multiply(ref r.Y, r.Z, n.Y);
+	Add(ref r.Z, n.Z, n.Y);
 
-	wB(ref r.h, r.N, r.E);
-	wB(ref r.y, r.h, r.K);
-	wB(ref r.E, r.h, r.y);
-	PowInverse(ref r.y, r.E);
-	wB(ref r.K, r.h, r.y);
+	Multiply(ref r.X, r.Z, r.Y);
+	Multiply(ref r.T1, r.X, r.T2);
+	Multiply(ref r.Y, r.X, r.T1);
+	PowInverse(ref r.T1, r.Y);
+	Multiply(ref r.T2, r.X, r.T1);
 
-	wC(ref r.h, r.y);
-	wB(ref r.y, r.E, r.h);
+	Square(ref r.X, r.T1);
+	Multiply(ref r.T1, r.Y, r.X);
 
-	wB(ref r.h, n.X, r.K);
-	wB(ref r.E, n.Y, r.K);
+	Multiply(ref r.X, n.X, r.T2);
+	Multiply(ref r.Y, n.Y, r.T2);
 
-	int i = -Dl(r.N);
-	wt(ref r.E, (uint)i);
-	U(r.N);
+	int i = -IsZero(r.Z);
+	AddWord(ref r.Y, (uint)i);
+	SetOne(r.Z);
 
-	wd(ref r.y, r.h);
-	wd(ref r.K, r.E);
+	CopyElement(ref r.T1, r.X);
+	CopyElement(ref r.T2, r.Y);
 }
 
 public static void ComputeProjectiveDifference(
@@ -1149,45 +1149,45 @@ public static void ComputeProjectiveDifference(
 	EdFieldVector _3 = new EdFieldVector();
 	EdFieldVector _2 = new EdFieldVector();
 
-	wC(ref r.Tb, n.N);
-	wC(ref r.Y, n.h);
-	wu(ref r.Z, r.Tb, r.Y);
-	wp(ref r.Y, r.Z, r.Z);
-	wp(ref r.Tb, r.Y, r.Y);
-	wu(ref r.Y, n.N, n.h);
-	wB(ref r.X, r.Y, n.E);
-	wu(ref r.Z, n.N, n.E);
-	wB(ref r.Ta, r.Z, r.X);
-	wB(ref _2, r.Ta, r.Tb);
-	wB(ref r.X, r.Ta, _2);
+	Square(ref r.Tb, n.Z);
+	Square(ref r.Y, n.X);
+	Subtract(ref r.Z, r.Tb, r.Y);
+	Add(ref r.Y, r.Z, r.Z);
+	Add(ref r.Tb, r.Y, r.Y);
+	Subtract(ref r.Y, n.Z, n.X);
+	Multiply(ref r.X, r.Y, n.Y);
+	Subtract(ref r.Z, n.Z, n.Y);
+	Multiply(ref r.Ta, r.Z, r.X);
+	Multiply(ref _2, r.Ta, r.Tb);
+	Multiply(ref r.X, r.Ta, _2);
 
 	PowInverse(ref _3, r.X);
-	wB(ref r.Tb, r.Ta, _3);
-	wC(ref _2, _3);
-	wB(ref r.Ta, r.X, _2);
-	wp(ref _2, n.E, n.h);
-	wu(ref _3, n.h, n.E);
-	wB(ref r.X, r.Ta, _3);
-	wp(ref _3, r.X, _2);
-	wu(ref r.Ta, _2, r.X);
-	wB(ref r.X, _3, r.Tb);
+	Multiply(ref r.Tb, r.Ta, _3);
+	Square(ref _2, _3);
+	Multiply(ref r.Ta, r.X, _2);
+	Add(ref _2, n.Y, n.X);
+	Subtract(ref _3, n.X, n.Y);
+	Multiply(ref r.X, r.Ta, _3);
+	Add(ref _3, r.X, _2);
+	Subtract(ref r.Ta, _2, r.X);
+	Multiply(ref r.X, _3, r.Tb);
 
-	int i = Dl(r.Y);
+	int i = IsZero(r.Y);
 	int i_0 = -i;
-	wt(ref r.X, (uint)i_0);
-	wB(ref r.Y, r.Ta, r.Tb);
+	AddWord(ref r.X, (uint)i_0);
+	Multiply(ref r.Y, r.Ta, r.Tb);
 
-	i = Dl(r.Z);
+	i = IsZero(r.Z);
 	i_0 = -i;
-	wt(ref r.Y, (uint)i_0);
+	AddWord(ref r.Y, (uint)i_0);
 
 	// Here Dl(n.E) + 1 is passed unnegated, so a 0/1 result gives 1 or 2.
-	i_0 = Dl(n.E);
+	i_0 = IsZero(n.Y);
 	i = i_0 + 1;
-	wF(r.Z, (uint)i);
+	SetSmall(r.Z, (uint)i);
 
-	wd(ref r.Ta, r.X);
-	wd(ref r.Tb, r.Y);
+	CopyElement(ref r.Ta, r.X);
+	CopyElement(ref r.Tb, r.Y);
 }
 
 public static void EncodeProjectivePoint(
@@ -1203,13 +1203,13 @@ public static void EncodeProjectivePoint(
 	// sign in the top bit of byte 56.
 	if (c.Length < 57)
 	{
-		throw new CryptoException2(byr);
+		throw new CryptoException2(BadLengthMessage);
 	}
 	ComputeExtendedFromProjective(ref _1, e);
 	
-	PowSquareRoot(ref _4, _1.N);
-	wB(ref _2, _1.h, _4);
-	wB(ref _3, _1.E, _4);
+	PowSquareRoot(ref _4, _1.Z);
+	Multiply(ref _2, _1.X, _4);
+	Multiply(ref _3, _1.Y, _4);
 
 	EncodeElement(c, _3);
 	c[56] = (byte)((GetSignBit(_2) << 7) & 0xFF);
@@ -1222,13 +1222,13 @@ public static int GetSignOfElement(
 	PowInverse(ref _1, N);
 
 	EdFieldVector _2 = new EdFieldVector();
-	wC(ref _2, _1);
+	Square(ref _2, _1);
 
-	wB(ref _1, N, _2);
-	wK(ref _1, 1);
+	Multiply(ref _1, N, _2);
+	SubtractWord(ref _1, 1);
 
-	int i = Dl(_1);
-	int i_0 = Dl(N);
+	int i = IsZero(_1);
+	int i_0 = IsZero(N);
 	// The result ORs the two Dl values, so it is nonzero when either of them is.
 	return (i | i_0);
 }
@@ -1241,10 +1241,10 @@ public static int GetSignOfExtended(
 
 	EdFieldVector _3 = new EdFieldVector();
 
-	wC(ref _3, c.N);
-	wC(ref _2, c.h);
+	Square(ref _3, c.Z);
+	Square(ref _2, c.X);
 
-	wu(ref _1, _3, _2);
+	Subtract(ref _1, _3, _2);
 	return GetSignOfElement(_1);
 }
 
@@ -1256,10 +1256,10 @@ public static int GetSignOfProjective(
 
 	EdFieldVector _3 = new EdFieldVector();
 
-	wC(ref _3, c.Z);
-	wC(ref _2, c.X);
+	Square(ref _3, c.Z);
+	Square(ref _2, c.X);
 
-	wp(ref _1, _2, _3);
+	Add(ref _1, _2, _3);
 	return GetSignOfElement(_1);
 }
 
@@ -1272,39 +1272,39 @@ public static int ComputeAffineInverse(
 	EdFieldVector _3 = new EdFieldVector();
 	EdFieldVector _4 = new EdFieldVector();
 
-	wC(ref _2, n);
-	wd(ref _4, _2);
-	wt(ref _4, 1);
-	wC(ref r.X, _4);
-	wN(ref _4, r.X, 39082);
+	Square(ref _2, n);
+	CopyElement(ref _4, _2);
+	AddWord(ref _4, 1);
+	Square(ref r.X, _4);
+	MultiplySmall(ref _4, r.X, 39082);
 	
-	wJ(ref r.X, _4);
-	wp(ref _4, _2, _2);
-	wp(ref r.Y, _4, _4);
-	wp(ref _4, r.Y, r.X);
-	wd(ref r.Y, _2);
-	wK(ref r.Y, 1);
-	wJ(ref r.X, r.Y);
-	wB(ref r.Y, r.X, _4);
+	Negate(ref r.X, _4);
+	Add(ref _4, _2, _2);
+	Add(ref r.Y, _4, _4);
+	Add(ref _4, r.Y, r.X);
+	CopyElement(ref r.Y, _2);
+	SubtractWord(ref r.Y, 1);
+	Negate(ref r.X, r.Y);
+	Multiply(ref r.Y, r.X, _4);
 
-	wC(ref _3, r.X);
-	wB(ref _1, _3, r.Y);
-	wB(ref r.Y, r.X, _1);
+	Square(ref _3, r.X);
+	Multiply(ref _1, _3, r.Y);
+	Multiply(ref r.Y, r.X, _1);
 
 	PowInverse(ref _4, r.Y);
-	wB(ref r.Y, _3, _4);
-	wC(ref _3, _4);
-	wB(ref _4, _1, _3);
-	wB(ref _1, r.X, _4);
+	Multiply(ref r.Y, _3, _4);
+	Square(ref _3, _4);
+	Multiply(ref _4, _1, _3);
+	Multiply(ref _1, r.X, _4);
 
-	wp(ref _3, r.Y, r.Y);
-	wB(ref r.X, n, _3);
+	Add(ref _3, r.Y, r.Y);
+	Multiply(ref r.X, n, _3);
 
-	wt(ref _2, 1);
-	wB(ref r.Y, _2, _4);
-	wK(ref _1, 1);
+	AddWord(ref _2, 1);
+	Multiply(ref r.Y, _2, _4);
+	SubtractWord(ref _1, 1);
 
-	return Dl(_1);
+	return IsZero(_1);
 }
 
 public static int PowProjective(ref Ed448Point r, EdFieldVector n, EdFieldVector n_0)
@@ -1312,49 +1312,49 @@ public static int PowProjective(ref Ed448Point r, EdFieldVector n, EdFieldVector
 	EdFieldVector _1 = new EdFieldVector();
 	EdFieldVector _2 = new EdFieldVector();
 
-	wC(ref r.Z, n_0);
-	wd(ref r.Y, r.Z);
-	wt(ref r.Y, 1);
-	wC(ref r.X, r.Y);
-	wN(ref r.Y, r.X, 39082);
+	Square(ref r.Z, n_0);
+	CopyElement(ref r.Y, r.Z);
+	AddWord(ref r.Y, 1);
+	Square(ref r.X, r.Y);
+	MultiplySmall(ref r.Y, r.X, 39082);
 
-	wJ(ref r.X, r.Y);
-	wp(ref r.Y, r.Z, r.Z);
-	wp(ref r.Tb, r.Y, r.Y);
-	wp(ref r.Y, r.Tb, r.X);
-	wC(ref r.X, r.Z);
+	Negate(ref r.X, r.Y);
+	Add(ref r.Y, r.Z, r.Z);
+	Add(ref r.Tb, r.Y, r.Y);
+	Add(ref r.Y, r.Tb, r.X);
+	Square(ref r.X, r.Z);
 
-	wK(ref r.X, 1);
-	wJ(ref r.Tb, r.X);
+	SubtractWord(ref r.X, 1);
+	Negate(ref r.Tb, r.X);
 
-	wB(ref r.X, n, r.Tb);
-	wB(ref _1, r.X, r.Y);
-	wB(ref r.Ta, _1, r.Y);
+	Multiply(ref r.X, n, r.Tb);
+	Multiply(ref _1, r.X, r.Y);
+	Multiply(ref r.Ta, _1, r.Y);
 
-	wB(ref r.Tb, r.X, r.Ta);
-	wB(ref r.Ta, r.Tb, _1);
-	wB(ref r.Y, r.X, r.Ta);
+	Multiply(ref r.Tb, r.X, r.Ta);
+	Multiply(ref r.Ta, r.Tb, _1);
+	Multiply(ref r.Y, r.X, r.Ta);
 	PowInverse(ref _1, r.Y);
-	wB(ref r.Y, r.Tb, _1);
-	wC(ref _2, _1);
-	wB(ref r.Tb, r.Ta, _2);
-	wB(ref r.Ta, r.X, r.Tb);
-	wp(ref r.X, n_0, n_0);
+	Multiply(ref r.Y, r.Tb, _1);
+	Square(ref _2, _1);
+	Multiply(ref r.Tb, r.Ta, _2);
+	Multiply(ref r.Ta, r.X, r.Tb);
+	Add(ref r.X, n_0, n_0);
 
-	wB(ref _1, r.Tb, r.X);
-	wd(ref r.X, r.Z);
-	wK(ref r.X, 1);
-	wJ(ref _2, r.X);
+	Multiply(ref _1, r.Tb, r.X);
+	CopyElement(ref r.X, r.Z);
+	SubtractWord(ref r.X, 1);
+	Negate(ref _2, r.X);
 
-	wB(ref r.X, _2, _1);
-	wB(ref _1, r.Tb, r.Y);
-	wt(ref r.Z, 1);
-	wB(ref r.Y, r.Z, _1);
-	wK(ref r.Ta, 1);
-	int num = Dl(r.Ta);
-	U(r.Z);
-	wd(ref r.Ta, r.X);
-	wd(ref r.Tb, r.Y);
+	Multiply(ref r.X, _2, _1);
+	Multiply(ref _1, r.Tb, r.Y);
+	AddWord(ref r.Z, 1);
+	Multiply(ref r.Y, r.Z, _1);
+	SubtractWord(ref r.Ta, 1);
+	int num = IsZero(r.Ta);
+	SetOne(r.Z);
+	CopyElement(ref r.Ta, r.X);
+	CopyElement(ref r.Tb, r.Y);
 
 	return num;
 }
@@ -1362,7 +1362,7 @@ public static int PowProjective(ref Ed448Point r, EdFieldVector n, EdFieldVector
 public static int PowBaseProjective(ref Ed448Point r, EdFieldVector n)
 {
 	// This is PowProjective with byo as its first input.
-	return PowProjective(ref r, byo, n);
+	return PowProjective(ref r, SqrtDMinusOne, n);
 }
 
 public static bool HaveSameSignAffine(
@@ -1370,11 +1370,11 @@ public static bool HaveSameSignAffine(
 	jD	b)
 {
 	EdFieldVector _1 = new EdFieldVector();
-	wu(ref _1, a.X, b.X);
+	Subtract(ref _1, a.X, b.X);
 
-	int num = Dl(_1);
-	wu(ref _1, a.Y, b.Y);
-	int num_0 = Dl(_1);
+	int num = IsZero(_1);
+	Subtract(ref _1, a.Y, b.Y);
+	int num_0 = IsZero(_1);
 
 	// The result is true only when both Dl results share a set bit; a single matching coordinate
 	// is not enough.
@@ -1389,17 +1389,17 @@ public static bool HaveSameSignExtended(
 	EdFieldVector _3 = new EdFieldVector();
 	EdFieldVector _5 = new EdFieldVector();
 
-	wB(ref _5, o.N, n.h);
-	wB(ref _3, n.N, o.h);
+	Multiply(ref _5, o.Z, n.X);
+	Multiply(ref _3, n.Z, o.X);
 
-	wu(ref _1, _5, _3);
-	int num = Dl(_1);
+	Subtract(ref _1, _5, _3);
+	int num = IsZero(_1);
 
-	wB(ref _5, o.N, n.E);
-	wB(ref _3, n.N, o.E);
-	wu(ref _1, _5, _3);
+	Multiply(ref _5, o.Z, n.Y);
+	Multiply(ref _3, n.Z, o.Y);
+	Subtract(ref _1, _5, _3);
 
-	int num_0 = Dl(_1);
+	int num_0 = IsZero(_1);
 	return ((num & num_0) != 0);
 }
 public static bool HaveSameSignProjective(
@@ -1409,16 +1409,16 @@ public static bool HaveSameSignProjective(
 	EdFieldVector _1 = new EdFieldVector();
 	EdFieldVector _2 = new EdFieldVector();
 	EdFieldVector _45 = new EdFieldVector();
-	wB(ref _45, b.Z, a.X);
-	wB(ref _2, a.Z, b.X);
-	wu(ref _1, _45, _2);
+	Multiply(ref _45, b.Z, a.X);
+	Multiply(ref _2, a.Z, b.X);
+	Subtract(ref _1, _45, _2);
 
-	int num = Dl(_1);
-	wB(ref _45, b.Z, a.Y);
-	wB(ref _2, a.Z, b.Y);
-	wu(ref _1, _45, _2);
+	int num = IsZero(_1);
+	Multiply(ref _45, b.Z, a.Y);
+	Multiply(ref _2, a.Z, b.Y);
+	Subtract(ref _1, _45, _2);
 
-	int num_0 = Dl(_1);
+	int num_0 = IsZero(_1);
 	return ((num & num_0) != 0);
 }
 

@@ -165,7 +165,7 @@ namespace Ixvazo
 		{
 				try
 				{
-					receiver.IsReady().SetContent(StringHelper.a(value, offset, length));
+					receiver.IsReady().SetContent(StringHelper.CopyBytes(value, offset, length));
 				}
 				catch (PgpException exception)
 			{
@@ -177,7 +177,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.IsReady().SetContent(StringHelper.wR(text));
+				receiver.IsReady().SetContent(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException exception)
 			{
@@ -323,7 +323,7 @@ namespace Ixvazo
 		{
 			try
 			{		
-				receiver.SetPgpOutput(StringHelper.a(value, offset, length));
+				receiver.SetPgpOutput(StringHelper.CopyBytes(value, offset, length));
 			}
 			catch (PgpException exception)
 			{
@@ -391,7 +391,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.SetRequestBody(StringHelper.a(value, offset, length));
+				receiver.SetRequestBody(StringHelper.CopyBytes(value, offset, length));
 			}
 			catch (PgpException exception)
 			{
@@ -478,7 +478,7 @@ namespace Ixvazo
 		{
 				try
 				{
-					receiver.SetPgpBytes(StringHelper.a(value, offset, length));
+					receiver.SetPgpBytes(StringHelper.CopyBytes(value, offset, length));
 				}
 				catch (PgpException exception)
 				{

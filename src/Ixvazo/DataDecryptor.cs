@@ -143,7 +143,7 @@ namespace Ixvazo
         public void DecodeAndProcess(string text)
         {
             AuthEncodingStream decoder = new AuthEncodingStream(null, SyncLock);
-            decoder.SetEncoded(StringHelper.wR(text));
+            decoder.SetEncoded(StringHelper.GetLatin1Bytes(text));
             decoder.SetFormat(1);
             decoder.DecodeData();
             inputBuffer.AddBytes(decoder.GetDecodedBytes());
@@ -281,7 +281,7 @@ namespace Ixvazo
                 LogDebugData(decrypted);
                 if (externalDecryptor != null)
                 {
-                    externalDecryptor.WriteDefault(0, StringHelper.wx(decrypted));
+                    externalDecryptor.WriteDefault(0, StringHelper.GetLatin1String(decrypted));
                 }
                 else
                 {
@@ -294,7 +294,7 @@ namespace Ixvazo
         {
             if (GetContext() != null && GetContext().GetLogLevel() == 3)
             {
-                debugBuffer.Add(StringHelper.wx(data));
+                debugBuffer.Add(StringHelper.GetLatin1String(data));
             }
         }
     }

@@ -115,7 +115,7 @@ namespace Ixvazo
         /// <param name="text">The text to be encrypted.</param>
         public void GetLength(string text)
         {
-            EncryptChunk(StringHelper.wR(text), false);
+            EncryptChunk(StringHelper.GetLatin1Bytes(text), false);
         }
 
         /// <summary>
@@ -226,7 +226,7 @@ namespace Ixvazo
                 }
 
                 chunk.AppendBytes(pendingBytes.GetBytes(), count);
-                encoded.SetContent(StringHelper.wq(StringHelper.a(chunk.GetBytes(), false)));
+                encoded.SetContent(StringHelper.GetAsciiString(StringHelper.ToBase64Bytes(chunk.GetBytes(), false)));
                 EnsureSlotValue(pendingBytes, count);
                 LogDebugText(encoded.ToText());
                 if (externalEncryptor != null)

@@ -643,7 +643,7 @@ namespace Ixvazo
 
         public int CompareFirstChars(string first, string second, int length)
         {
-            if (!StringHelper.kD(first, 0, length).Equals(StringHelper.kD(second, 0, length)))
+            if (!StringHelper.SubstringBetween(first, 0, length).Equals(StringHelper.SubstringBetween(second, 0, length)))
             {
                 return 1;
             }

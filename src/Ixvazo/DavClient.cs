@@ -107,7 +107,7 @@ namespace Ixvazo
 		}
 		public override void SetOtherHeaders(System.String headers)
 		{
-			otherHeaders = StringHelper.O(headers);
+			otherHeaders = StringHelper.NormalizeLineBreaks(headers);
 		}
 		internal void ApplyConfig(System.String headers)
 		{
@@ -159,7 +159,7 @@ namespace Ixvazo
 		}
 		public override void SetUserName(System.String value)
 		{
-			userName = StringHelper.H(value);
+			userName = StringHelper.EmptyIfNull(value);
 		}
 		public override System.String GetPassword()
 		{
@@ -167,7 +167,7 @@ namespace Ixvazo
 		}
 		public override void SetPassword(System.String value)
 		{
-			password = StringHelper.H(value);
+			password = StringHelper.EmptyIfNull(value);
 		}
 		public override System.String GetFileName()
 		{
@@ -177,7 +177,7 @@ namespace Ixvazo
 		{
 			lock (SyncLock)
 			{
-				requestUrl = StringHelper.H(value);
+				requestUrl = StringHelper.EmptyIfNull(value);
 			}
 		}
 		public override void SetUploadAttachment(ByteStream2 stream)
@@ -218,7 +218,7 @@ namespace Ixvazo
 			// Reverses the encoding above: "Second-600" gives 600, "Infinite" gives -1, and
 			// anything else gives 0.
 			if (lockTimeout.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("second-",System.StringComparison.Ordinal))
-				return (int) System.Int64.Parse(StringHelper.DO(lockTimeout, "second-".Length));
+				return (int) System.Int64.Parse(StringHelper.SubstringStartingAt(lockTimeout, "second-".Length));
 			else if (lockTimeout.ToLower(System.Globalization.CultureInfo.InvariantCulture).Equals("infinite"))
 				return - 1;
 			return 0;
@@ -373,7 +373,7 @@ namespace Ixvazo
 				if (!(property.IsValueless()))
 				{
 					queriedPropertyNames.Clear();
-					System.String[] names = StringHelper.Z(property.GetRawValue(), ",", true);
+					System.String[] names = StringHelper.Tokenize(property.GetRawValue(), ",", true);
 					for (int index = 0; index < names.Length; index++)
 						queriedPropertyNames.PushString(names[index]);
 					return "";
@@ -398,7 +398,7 @@ namespace Ixvazo
 		public int FindPropertyIndex(System.String name)
 		{
 			for (int index = 0; index < properties.GetCount(); index++)
-				if (StringHelper.DU(name, GetProperty(index).GetName()))
+				if (StringHelper.EqualsIgnoringCase(name, GetProperty(index).GetName()))
 					return index;
 			return - 1;
 		}
@@ -411,7 +411,7 @@ namespace Ixvazo
 				{
 					// Each slot is checked in turn, so this finds the first property with an
 					// empty name and an empty value.
-					if (!StringHelper.DU("", GetProperty(index).GetName()))
+					if (!StringHelper.EqualsIgnoringCase("", GetProperty(index).GetName()))
 						continue;
 					if (GetProperty(index).GetOwner().Equals(""))
 					{
@@ -493,7 +493,7 @@ namespace Ixvazo
 			SetMethodOverride("LOCK");
 			base.SetOtherHeaders(headers.GetString());
 			if (lockToken.Length == 0)
-				SetPostData(StringHelper.wZ(BuildLockBody()));
+				SetPostData(StringHelper.GetAsciiBytes(BuildLockBody()));
 			try
 			{
 				StartRequest(2);
@@ -754,7 +754,7 @@ namespace Ixvazo
 		{
 			TextBuffer2 headers = CreateRequestBuilder();
 			// The destination is percent-encoded only when URL encoding is turned on.
-			headers.AppendText("Destination: ").AppendText(GetEncodeUrl()?StringHelper.wp(destination):destination).AppendText("\r\n");
+			headers.AppendText("Destination: ").AppendText(GetEncodeUrl()?StringHelper.EscapeUrl(destination):destination).AppendText("\r\n");
 			AppendDepthHeader(headers);
 			// Sends Overwrite only as T; when the flag is off the header is left out and the
 			// server's default applies.
@@ -763,7 +763,7 @@ namespace Ixvazo
 			if (lockToken.Length > 0)
 				headers.AppendText("If: (<").AppendText(lockToken).AppendText(">)\r\n");
 			if (pendingBody.Length > 0)
-				SetPostData(StringHelper.wZ(pendingBody));
+				SetPostData(StringHelper.GetAsciiBytes(pendingBody));
 			// The post data set above is not cleared here, because the reset keeps only connection
 			// settings.
 			ResetRequest();
@@ -891,7 +891,7 @@ namespace Ixvazo
 			SetContentType("text/xml; charset=\"utf-8\"");
 			SetMethodOverride(method);
 			SetUrl(url);
-			SetPostData(StringHelper.wZ(body));
+			SetPostData(StringHelper.GetAsciiBytes(body));
 			// Turns on streaming of the response body into the multi-status parser for this
 			// request only.
 			parseMode = 1;
@@ -956,7 +956,7 @@ namespace Ixvazo
 					{
 						try
 						{
-							System.String text = StringHelper.wa(data);
+							System.String text = StringHelper.GetUtf8String(data);
 							multiStatusParser.WriteText(text);
 						}
 						catch (PgpException error)

@@ -68,7 +68,7 @@ namespace Ixvazo
 				{
 					this.responseXml.AppendByte(c);
 				}
-				base.WriteText(StringHelper.kD(text, i, i + 1));
+				base.WriteText(StringHelper.SubstringBetween(text, i, i + 1));
 			}
 		}
 		
@@ -346,7 +346,7 @@ namespace Ixvazo
 										attributes += attribute.GetPrefix() + ":" + attribute.GetLocalName() + "=\"" + attribute.GetValue() + "\"";
 									}
 									this.elementAttributes.Clear();
-									String prefix = (qualifiedName.IndexOf(":", StringComparison.Ordinal) >= 0 ? StringHelper.kD(qualifiedName, 0, qualifiedName.IndexOf(":", StringComparison.Ordinal)) : "");
+									String prefix = (qualifiedName.IndexOf(":", StringComparison.Ordinal) >= 0 ? StringHelper.SubstringBetween(qualifiedName, 0, qualifiedName.IndexOf(":", StringComparison.Ordinal)) : "");
 									property.SetToken(attributes);
 									property.SetName(localName);
 									property.SetNamespaceUri(this.FindNamespaceUri(prefix));
@@ -355,7 +355,7 @@ namespace Ixvazo
 									int end = xml.LastIndexOf("<", StringComparison.Ordinal);
 									if (start > 0 && end > start)
 									{
-										property.SetOwner(StringHelper.kD(xml, start, end));
+										property.SetOwner(StringHelper.SubstringBetween(xml, start, end));
 									}
 									this.propertyXml = null;
 								}
@@ -403,7 +403,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					char c = (char) int.Parse(StringHelper.DO(entityName, 1));
+					char c = (char) int.Parse(StringHelper.SubstringStartingAt(entityName, 1));
 					output.AppendChar(c);
 				}
 				catch(System.Exception)
@@ -453,7 +453,7 @@ namespace Ixvazo
 				int start = statusLine.IndexOf(code, StringComparison.Ordinal) + code.Length + 1;
 				if (start < statusLine.Length)
 				{
-					return StringHelper.DO(statusLine, start);
+					return StringHelper.SubstringStartingAt(statusLine, start);
 				}
 				return "OK";
 			}
@@ -812,7 +812,7 @@ namespace Ixvazo
                 throw new PgpException(1117, "Action impossible while not connected.");
             }
             this.bytesSent = 0;
-            byte[] data = StringHelper.Hv(text);
+            byte[] data = StringHelper.EncodeUtf8(text);
             this.SendFrame(new WebSocketFrame(13, 1, true, data, 0, data.Length, this.maxFrameSize));
             this.bytesSent = data.Length;
         }
@@ -852,7 +852,7 @@ namespace Ixvazo
             {
                 if (property.IsValueless())
                 {
-                    return StringHelper.wx(this.GetResponseBytes());
+                    return StringHelper.GetLatin1String(this.GetResponseBytes());
                 }
             }
             else if (property.IsNamed("MaxFrameSize"))
@@ -932,7 +932,7 @@ namespace Ixvazo
             {
                 headers.AppendText("Connection: Upgrade").AppendText("\r\n");
             }
-            this.handshakeKey = StringHelper.Z(Ixvazo.CryptoUtilities.GenerateRandomBytes(16));
+            this.handshakeKey = StringHelper.ToBase64(Ixvazo.CryptoUtilities.GenerateRandomBytes(16));
             headers.AppendText("Sec-WebSocket-Key: " + this.handshakeKey).AppendText("\r\n");
             headers.AppendText("Sec-WebSocket-Version: " + System.Convert.ToString(13)).AppendText("\r\n");
             if (!IsEmpty(this.protocol))
@@ -1045,7 +1045,7 @@ namespace Ixvazo
                                         }
                                         else
                                         {
-                                            this.pongPayload = StringHelper.N(payload);
+                                            this.pongPayload = StringHelper.CopyArray(payload);
                                         }
                                         int frameOpcode = this.incomingFrame.GetOpcode();
                                         bool isFinal = this.incomingFrame.IsComplete();
@@ -1106,7 +1106,7 @@ namespace Ixvazo
                         break;
                 }
                 this.bytesSent = 0;
-                while ((read = stream.bv(buffer, 0, buffer.Length)) > 0)
+                while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     lock (SyncLock)
                     {
@@ -1158,7 +1158,7 @@ namespace Ixvazo
         {
             if (data != null && length > 0)
             {
-                this.pendingOutput.AddBytes(StringHelper.a(data, offset, length));
+                this.pendingOutput.AddBytes(StringHelper.CopyBytes(data, offset, length));
             }
             if (this.pendingOutput.ByteCount() > 0)
             {
@@ -1205,15 +1205,15 @@ namespace Ixvazo
             {
                 return false;
             }
-            byte[] expected = StringHelper.wR(this.handshakeKey + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11");
-            expected = StringHelper.U(7, expected);
+            byte[] expected = StringHelper.GetLatin1Bytes(this.handshakeKey + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11");
+            expected = StringHelper.EncodeByCode(7, expected);
             header = HeaderBlock.FindHeader(RequestHeaders, "Sec-WebSocket-Accept");
             if (header == null)
             {
                 return false;
             }
             value = header.GetContent().ToLower(global::System.Globalization.CultureInfo.InvariantCulture);
-            if (value.IndexOf(StringHelper.Z(expected).ToLower(global::System.Globalization.CultureInfo.InvariantCulture), StringComparison.Ordinal) < 0)
+            if (value.IndexOf(StringHelper.ToBase64(expected).ToLower(global::System.Globalization.CultureInfo.InvariantCulture), StringComparison.Ordinal) < 0)
             {
                 return false;
             }

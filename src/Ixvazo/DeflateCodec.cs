@@ -84,7 +84,7 @@ namespace Ixvazo
 			{
 				if (inputBuffer == null)
 				{
-					inputBuffer = new ByteBufferStream(StringHelper.a(b, c, d));
+					inputBuffer = new ByteBufferStream(StringHelper.CopyBytes(b, c, d));
 					inflater = new ZlibInflateStream(inputBuffer);
 					inflater.SetFinalFlush(true);
 					inflater.SetStopOnEmpty(true);

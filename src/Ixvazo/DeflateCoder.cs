@@ -45,7 +45,7 @@ sealed class DeflateCoder:CoderBase{
 		try{
 			byte[] arrayOfByte=new byte[BufferSize];
 			int i;
-			while ((i=localFkw.bv(arrayOfByte, 0, arrayOfByte.Length)) > 0) {
+			while ((i=localFkw.Read(arrayOfByte, 0, arrayOfByte.Length)) > 0) {
 				d.Write(arrayOfByte, 0, i);
 			}
 		}finally{

@@ -16,12 +16,12 @@ encoder=new AuthEncodingStream(null,new object());
 encoder.SetUpperHex(false);
 }
 private static string DecodeString(int mode,string value,string charset){
-byte[] bytes=StringHelper.Dt(value,charset);
+byte[] bytes=StringHelper.GetCharsetBytes(value,charset);
 return DecodeToString(mode,bytes,charset);
 }
 private static string DecodeToString(int mode,byte[] data,string charset){
 data=Decode(mode,data);
-return StringHelper.Di(data,charset);
+return StringHelper.GetCharsetString(data,charset);
 }
 private static byte[] Decode(int mode,byte[] data){
 // The shared encoder is stateful, so every use locks it for the whole mode-set, feed and read
@@ -35,7 +35,7 @@ return encoder.GetDecodedBytes();
 }
 private static string EncodeToString(int mode,byte[] data,string charset){
 data=Encode(mode,data);
-return StringHelper.Di(data,charset);
+return StringHelper.GetCharsetString(data,charset);
 }
 private static byte[] Encode(int mode,byte[] data){
 lock(encoder){
@@ -114,7 +114,7 @@ realm=MimeParameter.GetParameterValue(parameters,"realm");
 nonce=MimeParameter.GetParameterValue(parameters,"nonce");
 opaque=MimeParameter.GetParameterValue(parameters,"opaque");
 if(qop.Length > 0){
-string[] options=StringHelper.Z(qop,",",true);
+string[] options=StringHelper.Tokenize(qop,",",true);
 qop="";
 for(int i=0; i < options.Length; i++){
 // The first supported option wins; "auth-conf" is never chosen here.
@@ -155,11 +155,11 @@ public override string BuildHeader(string user,string password,string authorizat
 string clientNonce=cnonce;
 if(clientNonce.StartsWith(PresetCnoncePrefix,StringComparison.Ordinal)){
 // The "*" marker is stripped before use.
-clientNonce=StringHelper.DO(clientNonce,1);
+clientNonce=StringHelper.SubstringStartingAt(clientNonce,1);
 }
 // The nonce count is written as 8 hex digits, e.g. 1 becomes "00000001", and is incremented on
 // every call.
-byte[] nc=Encode(8,StringHelper.DZ(this.nonceCount++,4));
+byte[] nc=Encode(8,StringHelper.ToBigEndianBytes(this.nonceCount++,4));
 int hashMode=-1;
 // Any algorithm other than MD5 leaves hashMode at -1.
 if(algorithm.ToUpper(CultureInfo.InvariantCulture).StartsWith("MD5",StringComparison.Ordinal)){
@@ -174,7 +174,7 @@ buffer.AddBytes(Separator);
 buffer.Add(password);
 // For md5-sess, A1 becomes H(user:realm:password):nonce:cnonce[:authzid], with the inner hash kept
 // as raw bytes rather than hex.
-if(StringHelper.DU(algorithm,"md5-sess")){
+if(StringHelper.EqualsIgnoringCase(algorithm,"md5-sess")){
 buffer.SetContent(Digest(hashMode,buffer.CopyContents()));
 buffer.AddBytes(Separator);
 buffer.Add(nonce);
@@ -191,7 +191,7 @@ byte[] a1=buffer.CopyContents();
 buffer.SetContent(authCommand);
 buffer.AddBytes(Separator);
 buffer.Add(digestUri);
-if(StringHelper.DU(qop,"auth-int") || StringHelper.DU(qop,"auth-conf")){
+if(StringHelper.EqualsIgnoringCase(qop,"auth-int") || StringHelper.EqualsIgnoringCase(qop,"auth-conf")){
 buffer.AddBytes(Separator);
 buffer.Add(entityHash);
 }

@@ -175,7 +175,7 @@ namespace Ixvazo
 					// qop stays empty and the qop-less response form is used.
 					if (this.qop.Length > 0)
 					{
-							string[] qopOptions = StringHelper.Z(this.qop, ",", true);
+							string[] qopOptions = StringHelper.Tokenize(this.qop, ",", true);
 							this.qop = "";
 							for (int index = 0; index < qopOptions.Length; index++)
 							{
@@ -212,7 +212,7 @@ namespace Ixvazo
 					// sent or hashed.
 					if (propCnonce.StartsWith("*", System.StringComparison.Ordinal))
 					{
-							propCnonce = StringHelper.DO(propCnonce, 1);
+							propCnonce = StringHelper.SubstringStartingAt(propCnonce, 1);
 					}
 					// calculate A1, A2 & response
 					string a1 = "";
@@ -230,11 +230,11 @@ namespace Ixvazo
 							}
 					}
 					string a2 = this.method + ":" + this.digestUri;
-					if (StringHelper.DU(this.qop, "auth-int"))
+					if (StringHelper.EqualsIgnoringCase(this.qop, "auth-int"))
 					{
 							// With auth-int, A2 also covers the hash of the request body; an empty
 							// body still adds a hash.
-							a2 = a2 + ":" + Digest(algorithmCode, StringHelper.wx(this.entityBody));
+							a2 = a2 + ":" + Digest(algorithmCode, StringHelper.GetLatin1String(this.entityBody));
 					}
 					string response = this.nonce + ":";
 					if (this.qop.Length > 0)
@@ -242,7 +242,7 @@ namespace Ixvazo
 							// Uses the current count without incrementing;
 							// BuildAuthorizationHeader increments before calling this, so both use
 							// the same nc value.
-							string nc = StringHelper.wx(StringHelper.U(HexEncodingCode, StringHelper.m(this.nonceCount, 4)));
+							string nc = StringHelper.GetLatin1String(StringHelper.EncodeByCode(HexEncodingCode, StringHelper.ToBigEndian(this.nonceCount, 4)));
 							response = response + nc + ":" + propCnonce + ":" + this.qop + ":";
 					}
 					response += Digest(algorithmCode, a2);
@@ -280,12 +280,12 @@ namespace Ixvazo
 					extraBuffer.AppendText(", nonce=\"" + this.nonce + "\"");
 					// The counter is pre-incremented so each header carries a new nc; it is
 					// written as 4 bytes hex-encoded, giving eight hex digits.
-					byte[] nc = StringHelper.U(HexEncodingCode, StringHelper.m(++this.nonceCount, 4));
-					extraBuffer.AppendText(", nc=" + StringHelper.wx(nc));
+					byte[] nc = StringHelper.EncodeByCode(HexEncodingCode, StringHelper.ToBigEndian(++this.nonceCount, 4));
+					extraBuffer.AppendText(", nc=" + StringHelper.GetLatin1String(nc));
 					string propCnonce = this.cnonce;
 					if (propCnonce.StartsWith("*", System.StringComparison.Ordinal))
 					{
-							propCnonce = StringHelper.DO(propCnonce, 1);
+							propCnonce = StringHelper.SubstringStartingAt(propCnonce, 1);
 					}
 					// cnonce and nc are sent even when qop is empty, though the response then
 					// leaves them out of the hash.
@@ -360,7 +360,7 @@ namespace Ixvazo
 									end--;
 							}
 					}
-					return StringHelper.kD(original, start, end);
+					return StringHelper.SubstringBetween(original, start, end);
 			}
 
 		/// <summary>
@@ -371,10 +371,10 @@ namespace Ixvazo
 		/// <returns> encoded representation of digested results </returns>
 		private static string Digest(int algorithmCode, string msg)
 			{
-					byte[] digest = StringHelper.wR(msg);
-					digest = StringHelper.U(algorithmCode, digest);
-					digest = StringHelper.U(HexEncodingCode, digest);
-					return StringHelper.wx(digest);
+					byte[] digest = StringHelper.GetLatin1Bytes(msg);
+					digest = StringHelper.EncodeByCode(algorithmCode, digest);
+					digest = StringHelper.EncodeByCode(HexEncodingCode, digest);
+					return StringHelper.GetLatin1String(digest);
 			}
 
 		/// <summary>

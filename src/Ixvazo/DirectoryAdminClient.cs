@@ -46,7 +46,7 @@ namespace Ixvazo {
             }
 
             string msg = "\r\n==============================================================\r\n";
-            byte[] bytes = StringHelper.wR(msg);
+            byte[] bytes = StringHelper.GetLatin1Bytes(msg);
 
             // At the start of the request (mode 0) or of the response (mode 1), a separator is
             // written when the recording already holds something. Other modes write nothing.
@@ -78,7 +78,7 @@ namespace Ixvazo {
         /// data are not used.
         /// </summary>
         public override void ForwardTriple(int index, string message, string data) {
-            client.WriteRecordedData(StringHelper.wR(message + "\r\n"));
+            client.WriteRecordedData(StringHelper.GetLatin1Bytes(message + "\r\n"));
         }
 
         protected internal override void ResetTransferState() {
@@ -402,7 +402,7 @@ namespace Ixvazo {
             SetXmlResponse("groupName", groupName);
             // The user collection is passed through fP rather than SetXmlResponse, which suggests
             // this parameter is sent as raw XML markup and not as plain text.
-            fP("usersInfoXml", usersXml.ToText());
+            AddXmlParameter("usersInfoXml", usersXml.ToText());
             base.ParseLong(UserGroupServicePath.ToText());
         }
 
@@ -432,7 +432,7 @@ namespace Ixvazo {
             base.IsPlatformSecurityEnabled();
             BuildSoapAction("AddUserCollectionToRole", "directory/", response);
             SetXmlResponse("roleName", roleName);
-            fP("usersInfoXml", usersXml.ToText());
+            AddXmlParameter("usersInfoXml", usersXml.ToText());
             base.ParseLong(UserGroupServicePath.ToText());
         }
 

@@ -108,7 +108,7 @@ namespace Ixvazo
 			mailExchanger = "";
 			errorText = "";
 			lastQuery = query; // save last query
-			queryBytes = StringHelper.wR(query);
+			queryBytes = StringHelper.GetLatin1Bytes(query);
 			start = query.LastIndexOf('@') + 1;
 			// 12-byte header, name labels plus their length bytes and a terminating zero, then 4
 			// bytes for type and class. For "example.com": 12 + 13 + 4 = 29 = 13 + 11 + 5.
@@ -290,7 +290,7 @@ namespace Ixvazo
 					// pointer and not past the name it refers to.
 					if (next == 0)
 						next = index + 2;
-					index = StringHelper.m(packet, index, 2) & 0x3fff;
+					index = StringHelper.ReadIntBigEndian(packet, index, 2) & 0x3fff;
 				}
 				else
 				{
@@ -299,7 +299,7 @@ namespace Ixvazo
 						return packet.Length;
 					if (name.Length > 0)
 						name.AppendChar('.');
-					name.AppendText(StringHelper.kg(packet, index + 1, labelLength));
+					name.AppendText(StringHelper.GetLatin1String(packet, index + 1, labelLength));
 					index += labelLength + 1;
 				}
 			}
@@ -319,7 +319,7 @@ namespace Ixvazo
 			TextBuffer2 queryName = new TextBuffer2();
 			if (packet.Length < 12)
 				return;
-			int id = StringHelper.m(packet, 0, 2);
+			int id = StringHelper.ReadIntBigEndian(packet, 0, 2);
 			// The low four bits of the fourth byte carry the DNS response code.
 			int responseCode = packet[3] & 0x0f;
 			int offset = 12;
@@ -364,10 +364,10 @@ namespace Ixvazo
 				return ;
 			}
 			{
-				int questionCount = StringHelper.m(packet, 4, 2);
-				int answerCount = StringHelper.m(packet, 6, 2);
-				int authorityCount = StringHelper.m(packet, 8, 2);
-				int additionalCount = StringHelper.m(packet, 10, 2);
+				int questionCount = StringHelper.ReadIntBigEndian(packet, 4, 2);
+				int answerCount = StringHelper.ReadIntBigEndian(packet, 6, 2);
+				int authorityCount = StringHelper.ReadIntBigEndian(packet, 8, 2);
+				int additionalCount = StringHelper.ReadIntBigEndian(packet, 10, 2);
 				if (answerCount == 0)
 				{
 					errorText = "No mail servers were found.";
@@ -390,13 +390,13 @@ namespace Ixvazo
 					// short packet ends the loop.
 					if (offset + 10 > packet.Length)
 						break;
-					int type = StringHelper.m(packet, offset, 2);
+					int type = StringHelper.ReadIntBigEndian(packet, offset, 2);
 					offset += 2;
-					int recordClass = StringHelper.m(packet, offset, 2);
+					int recordClass = StringHelper.ReadIntBigEndian(packet, offset, 2);
 					offset += 2;
-					int ttl = StringHelper.m(packet, offset, 4);
+					int ttl = StringHelper.ReadIntBigEndian(packet, offset, 4);
 					offset += 4;
-					int dataLength = StringHelper.m(packet, offset, 2);
+					int dataLength = StringHelper.ReadIntBigEndian(packet, offset, 2);
 					offset += 2;
 					if (offset + dataLength > packet.Length)
 						break;
@@ -404,7 +404,7 @@ namespace Ixvazo
 					// data length.
 					if (type == 15 && recordClass == 1 && dataLength >= 2)
 					{
-						int preference = StringHelper.m(packet, offset, 2);
+						int preference = StringHelper.ReadIntBigEndian(packet, offset, 2);
 						answerName = new TextBuffer2();
 						ParseName(packet, offset + 2, answerName);
 						// A lower preference is better; on a tie the first record wins.

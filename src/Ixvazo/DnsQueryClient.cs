@@ -58,7 +58,7 @@ namespace Ixvazo
 		private IRowWriter ourEventSink;              // This object's event sink.
 		private SecureTcpClient ourTcpClient;         // This object's TCP client.
 		private TcpFrameHandler ourTCPControl;        // This object's TCP control.
-		private bool tcp;
+		private bool useTcp;
 		private int ourTransportKind;
 		private QueryTransport ourTransport;
 		private int ourDoHMethod;
@@ -110,7 +110,7 @@ namespace Ixvazo
 			ourDebugTracker = new TextBuffer2();
 			ourTcpClient = null;
 			ourTCPControl = null;
-			tcp = false;
+			useTcp = false;
 			ourConnectionMode = 1;
 			SetInBufferSize(0);
 			dnsDoHServer = "";
@@ -164,7 +164,7 @@ namespace Ixvazo
 			}
 
 			// Store the specified address.
-			if (!StringHelper.Ht(StringAddress) && StringAddress.ToLower(CultureInfo.InvariantCulture).StartsWith("https://", System.StringComparison.Ordinal))
+			if (!StringHelper.IsEmptyOrNull(StringAddress) && StringAddress.ToLower(CultureInfo.InvariantCulture).StartsWith("https://", System.StringComparison.Ordinal))
 			{
 				dnsDoHServer = StringAddress;
 				return;
@@ -197,7 +197,7 @@ namespace Ixvazo
 				String errStr = "Invalid record index (out of range).";
 				throw new PgpException(ErrorRecordIndex, errStr);
 			}
-			return StringHelper.wx(((DnsRecord)rs.Get(vIndex)).GetFieldDataByName(vKey));
+			return StringHelper.GetLatin1String(((DnsRecord)rs.Get(vIndex)).GetFieldDataByName(vKey));
 		}
 
 		public void SetQueryType(int type)
@@ -295,7 +295,7 @@ namespace Ixvazo
 		public override void Interrupt()
 		{
 			InterruptTransport();
-			if (tcp && ourTcpClient.IsConnected())
+			if (useTcp && ourTcpClient.IsConnected())
 			{
 				ourTcpClient.Interrupt();
 			}
@@ -379,7 +379,7 @@ namespace Ixvazo
 			ourTcpClient.SetLastException(null);
 			// On TCP, a fresh connection is opened only if none exists yet. An open connection is
 			// reused for the retry after a truncated reply.
-			if (tcp)
+			if (useTcp)
 			{
 				if (!ourTcpClient.IsConnected())
 				{
@@ -414,7 +414,7 @@ namespace Ixvazo
 					WaitTransport();
 				}
 				ClearResults();
-				queryName = StringHelper.H(name);
+				queryName = StringHelper.EmptyIfNull(name);
 				// An empty name closes the connection and sends nothing.
 				if (queryName.Length == 0)
 				{
@@ -458,10 +458,10 @@ namespace Ixvazo
 				// The position is an int, so long names do not wrap it. Each label
 				// length is written as a single byte.
 				int pos = 0;
-				byte[] nameBytes = StringHelper.wR(queryName);
-				if (useIDNs && !StringHelper.Hm(queryName))
+				byte[] nameBytes = StringHelper.GetLatin1Bytes(queryName);
+				if (useIDNs && !StringHelper.IsAscii(queryName))
 				{
-					nameBytes = StringHelper.wR(StringHelper.wu(queryName));
+					nameBytes = StringHelper.GetLatin1Bytes(StringHelper.ToAsciiHostName(queryName));
 				}
 				// Splits on '.' (46) and writes each label as a length followed by its bytes. For
 				// example, "a.bc" becomes 1 'a' 2 'b' 'c'. A trailing dot produces no empty label.
@@ -507,15 +507,15 @@ namespace Ixvazo
 		{
 			// A section name that is not recognized falls back to additional (2).
 			int source = 2;
-			if (StringHelper.DU("additional", section))
+			if (StringHelper.EqualsIgnoringCase("additional", section))
 			{
 				source = 2;
 			}
-			else if (StringHelper.DU("authority", section))
+			else if (StringHelper.EqualsIgnoringCase("authority", section))
 			{
 				source = 1;
 			}
-			else if (StringHelper.DU("answer", section))
+			else if (StringHelper.EqualsIgnoringCase("answer", section))
 			{
 				source = 0;
 			}
@@ -524,7 +524,7 @@ namespace Ixvazo
 
 		private void SendRequest(byte[] packet)
 		{
-			if (tcp)
+			if (useTcp)
 			{
 				ourTCPControl.SendFramed(packet);
 				return;
@@ -534,12 +534,12 @@ namespace Ixvazo
 
 		public void Query(string name)
 		{
-			tcp = false;
+			useTcp = false;
 			// Mode 2 forces TCP. Mode 0 starts on UDP and may switch to TCP when a reply comes
 			// back truncated.
 			if (ourConnectionMode == 2)
 			{
-				tcp = true;
+				useTcp = true;
 			}
 			SendQuery(name);
 		}
@@ -563,7 +563,7 @@ namespace Ixvazo
 			}
 			if (result.Length == 0)
 			{
-				string[] groups = StringHelper.g(address, ":", true, true);
+				string[] groups = StringHelper.SplitOnAny(address, ":", true, true);
 				try
 				{
 					int filled = 0;
@@ -666,9 +666,9 @@ namespace Ixvazo
 			for (int i = 0; i < nodes.CountChildren(); i++)
 			{
 				JsonNode item = nodes.GetChildAt(i);
-				int ttl = (int)StringHelper.wC(item.FindFirstByName("TTL").GetKey());
-				int type = (int)StringHelper.wC(item.FindFirstByName("type").GetKey());
-				DnsRecord record = new DnsRecord(StringHelper.DK(item.FindFirstByName("name").GetKey(), new char[] { '.' }), type, ttl, item.FindFirstByName("data").GetKey());
+				int ttl = (int)StringHelper.ParseInt64(item.FindFirstByName("TTL").GetKey());
+				int type = (int)StringHelper.ParseInt64(item.FindFirstByName("type").GetKey());
+				DnsRecord record = new DnsRecord(StringHelper.TrimTrailing(item.FindFirstByName("name").GetKey(), new char[] { '.' }), type, ttl, item.FindFirstByName("data").GetKey());
 				if (section.Equals("ANSWERS"))
 					responseSet[0].Add(record);
 				else if (section.Equals("AUTHORITY RECORDS"))
@@ -693,7 +693,7 @@ namespace Ixvazo
 
 				responseText = "OK";
 				JsonWriter parser = new JsonWriter(this, SyncLock);
-				parser.SetInputText(StringHelper.wx(bytesRec));
+				parser.SetInputText(StringHelper.GetLatin1String(bytesRec));
 				parser.SetUseMasterThread(true);
 				parser.SetStringProcessingOptions(1);
 				parser.ProcessInput();
@@ -727,7 +727,7 @@ namespace Ixvazo
 					if (i == 0)
 						LogText("\tQUESTIONS:").LogText("\r\n");
 					JsonNode question = Questions.GetChildAt(i);
-					_name = StringHelper.DK(question.FindFirstByName("name").GetKey(), new char[] { '.' });
+					_name = StringHelper.TrimTrailing(question.FindFirstByName("name").GetKey(), new char[] { '.' });
 
 					LogText("\t\t").LogText(_name).LogText(", type = ").LogText(question.FindFirstByName("type").GetKey()).LogText("\r\n");
 				}
@@ -800,9 +800,9 @@ namespace Ixvazo
 				if (ourConnectionMode == 0)
 				{
 					if ((flags & 512) != 0)
-						tcp = true;
+						useTcp = true;
 					else
-						tcp = false;
+						useTcp = false;
 				}
 
 				LogText("\t\topcode = ").LogText(OpcodeName((flags & 30720) >> 11));
@@ -949,7 +949,7 @@ namespace Ixvazo
 				dispatchingResponse = false;
 				// Sends the truncated query again, now over TCP. Failures are stored instead of
 				// thrown out of the receive callback.
-				if (ourConnectionMode == 0 && tcp)
+				if (ourConnectionMode == 0 && useTcp)
 				{
 					try
 					{

@@ -240,7 +240,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((JarEntry)archive.GetEntries()[index]).SetDataBytes(StringHelper.a(data, offset, length));
+				((JarEntry)archive.GetEntries()[index]).SetDataBytes(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -251,7 +251,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((JarEntry)archive.GetEntries()[index]).SetDataBytes(StringHelper.wR(text));
+				((JarEntry)archive.GetEntries()[index]).SetDataBytes(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -289,7 +289,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				archive.WriteRaw(StringHelper.a(data, offset, length));
+				archive.WriteRaw(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{

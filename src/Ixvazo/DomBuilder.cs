@@ -99,13 +99,13 @@ namespace Ixvazo
                 return;
             }
             WriteInt(stream, text.Length);
-            byte[] bytes = StringHelper.wR(text);
+            byte[] bytes = StringHelper.GetLatin1Bytes(text);
             stream.bJ(bytes, 0, bytes.Length);
         }
 
         private void WriteInt(ByteStream2 stream, int value)
         {
-            byte[] bytes = StringHelper.Hd(value);
+            byte[] bytes = StringHelper.ToBigEndian32(value);
             stream.bJ(bytes, 0, bytes.Length);
         }
     }

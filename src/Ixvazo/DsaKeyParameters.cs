@@ -327,7 +327,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(105, "DSA key parameters incorrect.");
 			}
-			buffer.SetContent(StringHelper.a(value, offset, length));
+			buffer.SetContent(StringHelper.CopyBytes(value, offset, length));
 		}
 
 		private void WritePemKey(bool includePrivate, bool pkcs1, TextBuffer output)

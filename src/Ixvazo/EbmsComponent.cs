@@ -641,7 +641,7 @@ namespace Ixvazo {
 		}
 
 		public void SetMessageBuffer(byte[] value, int startPos, int len) {
-			SetMessageBuffer(StringHelper.a(value, startPos, len));
+			SetMessageBuffer(StringHelper.CopyBytes(value, startPos, len));
 		}
 
 		/// <summary>
@@ -709,11 +709,11 @@ namespace Ixvazo {
 		/// URIs. Any other value, a URI included, is stored unchanged.
 		/// </summary>
 		public void SetKeyEncryptionAlgorithm(string value) {
-			if (StringHelper.DU(value, "RSA-v1.5")) {
+			if (StringHelper.EqualsIgnoringCase(value, "RSA-v1.5")) {
 				value = "http://www.w3.org/2001/04/xmlenc#rsa-1_5";
-			} else if (StringHelper.DU(value, "RSA-OAEP")) {
+			} else if (StringHelper.EqualsIgnoringCase(value, "RSA-OAEP")) {
 				value = "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p";
-			} else if (StringHelper.DU(value, "RSA-OAEP-XMLENC11")) {
+			} else if (StringHelper.EqualsIgnoringCase(value, "RSA-OAEP-XMLENC11")) {
 				value = "http://www.w3.org/2009/xmlenc11#rsa-oaep";
 			}
 			_keyEncryptionAlgorithm = value;
@@ -751,11 +751,11 @@ namespace Ixvazo {
 		/// nothing is checked. On success the stored async copy of the original is deleted.
 		/// </summary>
 		protected internal void VerifyReceipt(KeyValue2 parameters) {
-			if (StringHelper.Ht(parameters.GetValue())) {
+			if (StringHelper.IsEmptyOrNull(parameters.GetValue())) {
 				return;
 			}
 
-			if (StringHelper.Ht(parameters.GetKey())) {
+			if (StringHelper.IsEmptyOrNull(parameters.GetKey())) {
 				RecordError(1214);
 				throw new PgpException(1214, "RefToMessageId of the receipt is empty.");
 			}
@@ -763,13 +763,13 @@ namespace Ixvazo {
 			// When the original message is not held in memory, it is reloaded from
 			// AsyncReceiptInfoDir as "<RefToMessageId>.msg", and its MessageId is read from the
 			// reloaded XML.
-			if (StringHelper.Ht(_originalMessageId) || StringHelper.Ht(_originalMessage)) {
-				if (!StringHelper.Ht(_asyncReceiptInfoDir)) {
+			if (StringHelper.IsEmptyOrNull(_originalMessageId) || StringHelper.IsEmptyOrNull(_originalMessage)) {
+				if (!StringHelper.IsEmptyOrNull(_asyncReceiptInfoDir)) {
 					string messageId = parameters.GetKey();
-					if (!StringHelper.Ht(messageId)) {
+					if (!StringHelper.IsEmptyOrNull(messageId)) {
 						bool plainName = messageId.Equals(Path.GetFileName(messageId)) && !Path.IsPathRooted(messageId);
 						_originalMessage = plainName ? this.ReadAsyncReceiptInfo(messageId) : "";
-						if (StringHelper.Ht(_originalMessage)) {
+						if (StringHelper.IsEmptyOrNull(_originalMessage)) {
 							Log(0, "Original message was not found in the AsyncReceiptInfoDir: " + ResetRequestKind());
 							RecordError(1214);
 							throw new PgpException(1214, "Original message was not found in the AsyncReceiptInfoDir.");
@@ -786,7 +786,7 @@ namespace Ixvazo {
 					}
 				}
 
-				if (StringHelper.Ht(_originalMessageId) || StringHelper.Ht(_originalMessage)) {
+				if (StringHelper.IsEmptyOrNull(_originalMessageId) || StringHelper.IsEmptyOrNull(_originalMessage)) {
 					RecordError(1214);
 					throw new PgpException(1214, "OriginalSOAPMessage is empty.");
 				}
@@ -1161,7 +1161,7 @@ namespace Ixvazo {
 				// A leading "+" adds one more CA certificate; any other value replaces the whole
 				// list.
 				if (signerCACert.StartsWith("+", StringComparison.Ordinal)) {
-					_SignerCaCerts.Add(StringHelper.DO(signerCACert, 1));
+					_SignerCaCerts.Add(StringHelper.SubstringStartingAt(signerCACert, 1));
 				} else {
 					_SignerCaCerts.Clear();
 					_SignerCaCerts.Add(signerCACert);
@@ -1227,7 +1227,7 @@ namespace Ixvazo {
 				ByteStream2 pFile = pMP.GetSecondaryStream();
 
 				try {
-					if (pFile == null && !StringHelper.Ht(GetTempDir())) {
+					if (pFile == null && !StringHelper.IsEmptyOrNull(GetTempDir())) {
 						FilePath directory = new FilePath(_tempDir);
 						directory.EnsureDirectories();
 						string fPath = AS2Receiver.GetUniqueFileName(_tempDir, pMP.GetFileName(), "edi.data");
@@ -1249,14 +1249,14 @@ namespace Ixvazo {
 
 					// An empty href or a "#..." href refers to the SOAP body; anything else names
 					// a MIME part by Content-ID, with any "cid:" prefix stripped.
-					if (StringHelper.Ht(href) || href.StartsWith("#", StringComparison.Ordinal)) {
+					if (StringHelper.IsEmptyOrNull(href) || href.StartsWith("#", StringComparison.Ordinal)) {
 						byte[] tmpBuf = _OAEP.GetBodyBytes();
 						pFile.kG(tmpBuf);
 					} else {
 						string href2 = href;
 
 						if (href.StartsWith("cid:", StringComparison.Ordinal)) {
-							href2 = StringHelper.DO(href, 4);
+							href2 = StringHelper.SubstringStartingAt(href, 4);
 						}
 
 						MimePart pHP = _OAEP.FindOrLoadPart(href2);
@@ -1269,12 +1269,12 @@ namespace Ixvazo {
 
 						ByteStream2 pSource = v0.CreateReadStream();
 
-						if (!StringHelper.Ht(pMP.GetLabel())) {
+						if (!StringHelper.IsEmptyOrNull(pMP.GetLabel())) {
 							// A CompressionType of application/gzip also requires a MimeType
 							// property, which gives the type of the unpacked data. Any other
 							// compression type fails with 1220.
-							if (StringHelper.DU(pMP.GetLabel(), "application/gzip")) {
-								if (StringHelper.Ht(pMP.GetOrigin())) {
+							if (StringHelper.EqualsIgnoringCase(pMP.GetLabel(), "application/gzip")) {
+								if (StringHelper.IsEmptyOrNull(pMP.GetOrigin())) {
 									throw new PgpException(1245, "MIME type of the payload is required.");
 								}
 								try {
@@ -1334,15 +1334,15 @@ namespace Ixvazo {
 			// Here createFile is true, so this step creates the id files that a later ParseRequest
 			// will find. A non-zero result means the file could not be created or already existed.
 			if (_dupMessage) {
-				if (!StringHelper.Ht(_messageId) && Exists(true, "messageId", _OAEP.GetRootSoapContent()) != 0) {
+				if (!StringHelper.IsEmptyOrNull(_messageId) && Exists(true, "messageId", _OAEP.GetRootSoapContent()) != 0) {
 					Log(0, "Creation of message id file failed for: " + _messageId);
 				}
 
-				if (!StringHelper.Ht(_pullMessageId) && Exists(true, "pullMessageId", _OAEP.GetRootSoapContent()) != 0) {
+				if (!StringHelper.IsEmptyOrNull(_pullMessageId) && Exists(true, "pullMessageId", _OAEP.GetRootSoapContent()) != 0) {
 					Log(0, "Creation of message id file failed for: " + _pullMessageId);
 				}
 
-				if (!StringHelper.Ht(_receiptMessageId) && Exists(true, "receiptMessageId", _OAEP.GetRootSoapContent()) != 0) {
+				if (!StringHelper.IsEmptyOrNull(_receiptMessageId) && Exists(true, "receiptMessageId", _OAEP.GetRootSoapContent()) != 0) {
 					Log(0, "Creation of message id file failed for: " + _receiptMessageId);
 				}
 			}
@@ -1390,9 +1390,9 @@ namespace Ixvazo {
 
 					Log(0, "Receive error: " + errorStr);
 
-					if (StringHelper.Ht(receiptId) || receiptId.Equals(p2.GetReference()) || _errors.GetCount() == 1) {
+					if (StringHelper.IsEmptyOrNull(receiptId) || receiptId.Equals(p2.GetReference()) || _errors.GetCount() == 1) {
 						if (!_allowWarnings || p2.GetSeverity() != 0) {
-							if (!StringHelper.Ht(errors)) {
+							if (!StringHelper.IsEmptyOrNull(errors)) {
 								errors += "\r\n";
 							}
 							errors += errorStr;
@@ -1400,7 +1400,7 @@ namespace Ixvazo {
 					}
 				}
 
-				if (!StringHelper.Ht(errors)) {
+				if (!StringHelper.IsEmptyOrNull(errors)) {
 					throw new PgpException(1213, errors);
 				}
 			}
@@ -1507,7 +1507,7 @@ namespace Ixvazo {
 
 			msg.WriteAttributeString("wsu:Id", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd", Id);
 
-			if (StringHelper.Ht(_SOAPPrefix)) {
+			if (StringHelper.IsEmptyOrNull(_SOAPPrefix)) {
 				SetSoapPrefix("soapenv");
 			}
 
@@ -1556,7 +1556,7 @@ namespace Ixvazo {
 				wi.SetEncryptionCerts(_encryptionCerts);
 			}
 
-			wi.SetPasswordNonceRequired(!StringHelper.Ht(GetUser()));
+			wi.SetPasswordNonceRequired(!StringHelper.IsEmptyOrNull(GetUser()));
 
 			wi.SetUsernameValue(GetUser());
 			wi.SetPasswordValue(GetPassword());
@@ -1585,7 +1585,7 @@ namespace Ixvazo {
 				}
 			}
 
-			if (!StringHelper.Ht(receiptContent)) {
+			if (!StringHelper.IsEmptyOrNull(receiptContent)) {
 				_receiptMessageId = NewMessageId();
 				_receiptTimestamp = GetTimestamp();
 
@@ -1602,32 +1602,32 @@ namespace Ixvazo {
 				pullRequest.SetBaseStream(output);
 				pullRequest.WriteStartElement(_EBPrefix + ":PullRequest", EbmsNamespace);
 
-				if (!StringHelper.Ht(_mpc)) {
+				if (!StringHelper.IsEmptyOrNull(_mpc)) {
 					pullRequest.WriteAttributeString("mpc", "", _mpc);
 				}
 
-				if (!StringHelper.Ht(_PullRefToMessageId)) {
+				if (!StringHelper.IsEmptyOrNull(_PullRefToMessageId)) {
 					pullRequest.WriteStartElement(_EBPrefix + ":RefToMessageId", EbmsNamespace);
 					pullRequest.WriteString(_PullRefToMessageId);
 					pullRequest.GetAbsoluteTimeout(); // close RefToMessageId element
 				}
 
-				if (!StringHelper.Ht(_PullConversationId)) {
+				if (!StringHelper.IsEmptyOrNull(_PullConversationId)) {
 					pullRequest.WriteStartElement(_EBPrefix + ":ConversationId", EbmsNamespace);
 					pullRequest.WriteString(_PullConversationId);
 					pullRequest.GetAbsoluteTimeout(); // close ConversationId
 				}
 
-				if (!StringHelper.Ht(_PullAgreementRef)) {
+				if (!StringHelper.IsEmptyOrNull(_PullAgreementRef)) {
 					pullRequest.WriteStartElement(_EBPrefix + ":AgreementRef", EbmsNamespace);
 					pullRequest.WriteString(_PullAgreementRef);
 					pullRequest.GetAbsoluteTimeout();
 				}
 
-				if (!StringHelper.Ht(_PullService)) {
+				if (!StringHelper.IsEmptyOrNull(_PullService)) {
 					pullRequest.WriteStartElement(_EBPrefix + ":Service", EbmsNamespace);
 
-					if (!StringHelper.Ht(_PullServiceType)) {
+					if (!StringHelper.IsEmptyOrNull(_PullServiceType)) {
 						pullRequest.WriteAttributeString("type", "", _PullServiceType);
 					}
 
@@ -1635,7 +1635,7 @@ namespace Ixvazo {
 					pullRequest.GetAbsoluteTimeout();
 				}
 
-				if (!StringHelper.Ht(_PullAction)) {
+				if (!StringHelper.IsEmptyOrNull(_PullAction)) {
 					pullRequest.WriteStartElement(_EBPrefix + ":Action", EbmsNamespace);
 					pullRequest.WriteString(_PullAction);
 					pullRequest.GetAbsoluteTimeout();
@@ -1648,7 +1648,7 @@ namespace Ixvazo {
 				_pullMessageId = NewMessageId();
 				_pullTimestamp = GetTimestamp();
 
-				string pullString = StringHelper.wx(output.ToArray());
+				string pullString = StringHelper.GetLatin1String(output.ToArray());
 				CreateSignalMessage(msg, pullString, _pullMessageId, _pullTimestamp, "", false);
 			}
 
@@ -1668,7 +1668,7 @@ namespace Ixvazo {
 				for (int i = 1; i < _errors.GetCount(); i++) {
 					string rid = ((ErrorDetail) _errors.Get(i)).GetReference();
 
-					if (StringHelper.Ht(rid) || !rid.Equals(s)) {
+					if (StringHelper.IsEmptyOrNull(rid) || !rid.Equals(s)) {
 						s = "";
 						break;
 					}
@@ -1679,7 +1679,7 @@ namespace Ixvazo {
 
 			msg.IsReady();
 
-			string soapMsg = StringHelper.wa(msg.StartTimeoutClock());
+			string soapMsg = StringHelper.GetUtf8String(msg.StartTimeoutClock());
 
 			wi.SetSignedInfo(soapMsg);
 			wi.AddSignedHeaderId(Id);
@@ -1731,7 +1731,7 @@ namespace Ixvazo {
 				if (_PackageMessageType == 2) {
 					invalidResponse = false;
 				} else if (_PackageMessageType == 1) {
-					invalidResponse = _OAEP.GetRootSoapContent().Length > 0 && !StringHelper.DU(_OAEP.GetRootSoapContent(), "200 OK");
+					invalidResponse = _OAEP.GetRootSoapContent().Length > 0 && !StringHelper.EqualsIgnoringCase(_OAEP.GetRootSoapContent(), "200 OK");
 				}
 
 				if (invalidResponse) {
@@ -1794,7 +1794,7 @@ namespace Ixvazo {
 
 				_EBPrefix = messagingDocument.GetTextContent();
 
-				if (StringHelper.Ht(_EBPrefix)) {
+				if (StringHelper.IsEmptyOrNull(_EBPrefix)) {
 					_EBPrefix = EbPrefix;
 				}
 
@@ -1838,26 +1838,26 @@ namespace Ixvazo {
 			// continues.
 			if (_dupMessage) {
 				// Check if the logDir/MessageId file exists, if it does there was already a message received with the same MessageId
-				if (StringHelper.Ht(GetLogDirectory())) {
+				if (StringHelper.IsEmptyOrNull(GetLogDirectory())) {
 					string str = "LogDirectory must be set if DetectDuplicates is enabled.";
 					Log(0, str);
 					RecordError(1218);
 					throw new PgpException(1218, str);
 				}
 
-				if (!StringHelper.Ht(_messageId) && Exists(false, "messageId", _OAEP.GetRootSoapContent()) == 1) {
+				if (!StringHelper.IsEmptyOrNull(_messageId) && Exists(false, "messageId", _OAEP.GetRootSoapContent()) == 1) {
 					_dupMessageChecked = true;
 					string str = "Duplicate message detected with Id: " + _messageId;
 					Log(0, str);
 				}
 
-				if (!StringHelper.Ht(_pullMessageId) && Exists(false, "pullMessageId", _OAEP.GetRootSoapContent()) == 1) {
+				if (!StringHelper.IsEmptyOrNull(_pullMessageId) && Exists(false, "pullMessageId", _OAEP.GetRootSoapContent()) == 1) {
 					_dupMessageChecked = true;
 					string str = "Duplicate message detected with Id: " + _pullMessageId;
 					Log(0, str);
 				}
 
-				if (!StringHelper.Ht(_receiptMessageId) && Exists(false, "receiptMessageId", _OAEP.GetRootSoapContent()) == 1) {
+				if (!StringHelper.IsEmptyOrNull(_receiptMessageId) && Exists(false, "receiptMessageId", _OAEP.GetRootSoapContent()) == 1) {
 					_dupMessageChecked = true;
 					string str = "Duplicate message detected with Id: " + _receiptMessageId;
 					Log(0, str);
@@ -1979,9 +1979,9 @@ namespace Ixvazo {
 			_ReceivedMessageType |= 2;
 
 			// A different mpc in the response is logged, and then adopted rather than rejected.
-			if (!StringHelper.Ht(_mpc)) {
+			if (!StringHelper.IsEmptyOrNull(_mpc)) {
 				string mpcValue = GetAttributeValue(packageNode, "mpc", true);
-				if (!StringHelper.DU(_mpc, mpcValue)) {
+				if (!StringHelper.EqualsIgnoringCase(_mpc, mpcValue)) {
 					string error = "The MPC in the response does not match the MPC in the request: " + "expected: " + _mpc + ", but was: " + mpcValue;
 					Log(0, error);
 					SetMpc(mpcValue);
@@ -2016,7 +2016,7 @@ namespace Ixvazo {
 					_timestamp = GetElementText(childNode, "Timestamp", true);
 					_refToMessageId = GetElementText(childNode, "RefToMessageId", false);
 					Log(2, "\tMessageId: " + _messageId + ", Timestamp: " + _timestamp);
-					if (!StringHelper.Ht(_refToMessageId)) {
+					if (!StringHelper.IsEmptyOrNull(_refToMessageId)) {
 						Log(2, "\tRefToMessageId: " + _refToMessageId);
 					}
 				} else if (childNode.MatchesName("PartyInfo")) {
@@ -2215,7 +2215,7 @@ namespace Ixvazo {
 
 							MimePart _hp = null;
 
-							if (StringHelper.Ht(href) || href.StartsWith("#", StringComparison.Ordinal)) {
+							if (StringHelper.IsEmptyOrNull(href) || href.StartsWith("#", StringComparison.Ordinal)) {
 								_hp = _OAEP.GetCurrentPart();
 							} else if (xvuCopy.GetContentId().StartsWith("cid:", StringComparison.Ordinal)) {
 								_hp = _OAEP.FindOrLoadPart(xvuCopy.GetContentId().Substring(4));
@@ -2429,27 +2429,27 @@ namespace Ixvazo {
 			xmlDoc.WriteAttributeString("errorCode", "", error.GetErrorCode());
 			xmlDoc.WriteAttributeString("severity", "", FormatSeverity(error.GetSeverity()));
 
-			if (!StringHelper.Ht(error.GetProtocol())) {
+			if (!StringHelper.IsEmptyOrNull(error.GetProtocol())) {
 				xmlDoc.WriteAttributeString("origin", "", error.GetProtocol());
 			}
 
-			if (!StringHelper.Ht(error.GetCategory())) {
+			if (!StringHelper.IsEmptyOrNull(error.GetCategory())) {
 				xmlDoc.WriteAttributeString("category", "", error.GetCategory());
 			}
 
-			if (!StringHelper.Ht(error.GetReference())) {
+			if (!StringHelper.IsEmptyOrNull(error.GetReference())) {
 				xmlDoc.WriteAttributeString("refToMessageInError", "", error.GetReference());
 			}
 
-			if (!StringHelper.Ht(error.GetShortDescription())) {
+			if (!StringHelper.IsEmptyOrNull(error.GetShortDescription())) {
 				xmlDoc.WriteAttributeString("shortDescription", "", error.GetShortDescription());
 			}
 
-			if (!StringHelper.Ht(error.GetDescription())) {
+			if (!StringHelper.IsEmptyOrNull(error.GetDescription())) {
 				xmlDoc.WriteElementString(_EBPrefix + ":Description", EbmsNamespace, error.GetDescription());
 			}
 
-			if (!StringHelper.Ht(error.GetLocation())) {
+			if (!StringHelper.IsEmptyOrNull(error.GetLocation())) {
 				xmlDoc.WriteElementString(_EBPrefix + ":ErrorDetail", EbmsNamespace, error.GetLocation());
 			}
 
@@ -2463,7 +2463,7 @@ namespace Ixvazo {
 		/// addErrors, all queued errors are written and signalContent is ignored.
 		/// </summary>
 		private void CreateSignalMessage(XmlStreamWriter xmlDoc, string signalContent, string signalMessageId, string timestamp, string reftoMessageId, bool addErrors) {
-			if (StringHelper.Ht(signalContent) && _errors.GetCount() == 0) {
+			if (StringHelper.IsEmptyOrNull(signalContent) && _errors.GetCount() == 0) {
 				// do not add signal message element if we don't have errors or signal content
 				return;
 			}
@@ -2474,7 +2474,7 @@ namespace Ixvazo {
 			xmlDoc.WriteElementString(_EBPrefix + ":Timestamp", EbmsNamespace, timestamp);
 			xmlDoc.WriteElementString(_EBPrefix + ":MessageId", EbmsNamespace, signalMessageId);
 
-			if (!StringHelper.Ht(reftoMessageId)) {
+			if (!StringHelper.IsEmptyOrNull(reftoMessageId)) {
 				xmlDoc.WriteElementString(_EBPrefix + ":RefToMessageId", EbmsNamespace, reftoMessageId);
 			}
 
@@ -2504,31 +2504,31 @@ namespace Ixvazo {
 				return;
 			}
 
-			if (_FromPartyId == null || _FromPartyId.GetCount() == 0 || StringHelper.Ht(_FromPartyId.GetNamespaceUri())) {
+			if (_FromPartyId == null || _FromPartyId.GetCount() == 0 || StringHelper.IsEmptyOrNull(_FromPartyId.GetNamespaceUri())) {
 				throw new PgpException(1210, "Id and Role of AS4From are required.");
 			}
 
-			if (_ToPartyId == null || _ToPartyId.GetCount() == 0 || StringHelper.Ht(_ToPartyId.GetNamespaceUri())) {
+			if (_ToPartyId == null || _ToPartyId.GetCount() == 0 || StringHelper.IsEmptyOrNull(_ToPartyId.GetNamespaceUri())) {
 				throw new PgpException(1210, "Id and Role of AS4To are required.");
 			}
 
-			if (StringHelper.Ht(_Service)) {
+			if (StringHelper.IsEmptyOrNull(_Service)) {
 				throw new PgpException(1210, "Service is required.");
 			}
 
-			if (StringHelper.Ht(_Action)) {
+			if (StringHelper.IsEmptyOrNull(_Action)) {
 				throw new PgpException(1210, "ServiceAction is required.");
 			}
 
 			xmlDoc.WriteStartElement(_EBPrefix + ":UserMessage", EbmsNamespace);
 
-			if (!StringHelper.Ht(_mpc)) {
+			if (!StringHelper.IsEmptyOrNull(_mpc)) {
 				xmlDoc.WriteAttributeString("mpc", "", _mpc);
 			}
 
 			// A message id set on purpose is kept. An id that was only carried over from a parsed
 			// message is replaced with a new one.
-			if (StringHelper.Ht(_messageId) || !_messageIdSet) {
+			if (StringHelper.IsEmptyOrNull(_messageId) || !_messageIdSet) {
 				string anId = NewMessageId();
 				UpdateMessageId(anId);
 			}
@@ -2542,7 +2542,7 @@ namespace Ixvazo {
 
 			// Profile 4C1 never writes RefToMessageId and always sends an empty ConversationId.
 			// Other profiles fall back to the message id when ConversationId is empty.
-			if (_Profile != PROF_4C1 && !StringHelper.Ht(id)) {
+			if (_Profile != PROF_4C1 && !StringHelper.IsEmptyOrNull(id)) {
 				xmlDoc.WriteElementString(_EBPrefix + ":RefToMessageId", EbmsNamespace, id);
 			}
 
@@ -2558,7 +2558,7 @@ namespace Ixvazo {
 			for (int i = 0; i < _FromPartyId.GetCount(); i++) {
 				xmlDoc.WriteStartElement(_EBPrefix + ":PartyId", EbmsNamespace);
 
-				if (!StringHelper.Ht(_FromPartyId.GetValueAt(i))) {
+				if (!StringHelper.IsEmptyOrNull(_FromPartyId.GetValueAt(i))) {
 					xmlDoc.WriteAttributeString("type", "", _FromPartyId.GetValueAt(i));
 				}
 
@@ -2574,7 +2574,7 @@ namespace Ixvazo {
 			for (int i = 0; i < _ToPartyId.GetCount(); i++) {
 				xmlDoc.WriteStartElement(_EBPrefix + ":PartyId", EbmsNamespace);
 
-				if (!StringHelper.Ht(_ToPartyId.GetValueAt(i))) {
+				if (!StringHelper.IsEmptyOrNull(_ToPartyId.GetValueAt(i))) {
 					xmlDoc.WriteAttributeString("type", "", _ToPartyId.GetValueAt(i));
 				}
 				xmlDoc.WriteString(_ToPartyId.GetKeyAt(i));
@@ -2590,14 +2590,14 @@ namespace Ixvazo {
 
 			xmlDoc.WriteStartElement(_EBPrefix + ":CollaborationInfo", EbmsNamespace);
 
-			if (!StringHelper.Ht(_AgreementRef)) {
+			if (!StringHelper.IsEmptyOrNull(_AgreementRef)) {
 				xmlDoc.WriteStartElement(_EBPrefix + ":AgreementRef", EbmsNamespace);
 
-				if (!StringHelper.Ht(_AgreementRefType)) {
+				if (!StringHelper.IsEmptyOrNull(_AgreementRefType)) {
 					xmlDoc.WriteAttributeString("type", "", _AgreementRefType);
 				}
 
-				if (!StringHelper.Ht(_AgreementRefPMode)) {
+				if (!StringHelper.IsEmptyOrNull(_AgreementRefPMode)) {
 					xmlDoc.WriteAttributeString("pmode", "", _AgreementRefPMode);
 				}
 
@@ -2607,7 +2607,7 @@ namespace Ixvazo {
 
 			xmlDoc.WriteStartElement(_EBPrefix + ":Service", EbmsNamespace);
 
-			if (!StringHelper.Ht(_ServiceType)) {
+			if (!StringHelper.IsEmptyOrNull(_ServiceType)) {
 				xmlDoc.WriteAttributeString("type", "", _ServiceType);
 			}
 
@@ -2619,7 +2619,7 @@ namespace Ixvazo {
 			if (_Profile == PROF_4C1) {
 				xmlDoc.WriteElementString(_EBPrefix + ":ConversationId", EbmsNamespace, "");
 			} else {
-				xmlDoc.WriteElementString(_EBPrefix + ":ConversationId", EbmsNamespace, StringHelper.Ht(_ConversationId) ? _messageId : _ConversationId);
+				xmlDoc.WriteElementString(_EBPrefix + ":ConversationId", EbmsNamespace, StringHelper.IsEmptyOrNull(_ConversationId) ? _messageId : _ConversationId);
 			}
 
 			xmlDoc.GetAbsoluteTimeout(); // close CollaborationInfo
@@ -2634,7 +2634,7 @@ namespace Ixvazo {
 
 					xmlDoc.WriteStartElement(_EBPrefix + ":Property", EbmsNamespace);
 					xmlDoc.WriteAttributeString("name", "", xvv.GetName());
-					if (!StringHelper.Ht(xvv.GetPrefix())) {
+					if (!StringHelper.IsEmptyOrNull(xvv.GetPrefix())) {
 						xmlDoc.WriteAttributeString("type", "", xvv.GetPrefix());
 					}
 
@@ -2660,7 +2660,7 @@ namespace Ixvazo {
 
 				if (xvu.IsDirty()) {
 					// The first XML payload without href goes into the SOAP body.
-					if (StringHelper.Ht(xvu.GetContentId())) {
+					if (StringHelper.IsEmptyOrNull(xvu.GetContentId())) {
 						if (!sendMultiMimeWithManifest && optionalEdiDataPayload == null && MimePart.IsTextOrXml(xvu.GetContentType())) {
 							xvu.SetContentId("");
 							optionalEdiDataPayload = xvu;
@@ -2671,7 +2671,7 @@ namespace Ixvazo {
 
 					xmlDoc.WriteStartElement(_EBPrefix + ":PartInfo", EbmsNamespace);
 
-					if (!StringHelper.Ht(xvu.GetContentId())) {
+					if (!StringHelper.IsEmptyOrNull(xvu.GetContentId())) {
 						xmlDoc.WriteAttributeString("href", "", "cid:" + xvu.GetContentId());
 					}
 
@@ -2690,7 +2690,7 @@ namespace Ixvazo {
 						}
 					}
 
-					if (!StringHelper.Ht(xvu.GetContentType())) {
+					if (!StringHelper.IsEmptyOrNull(xvu.GetContentType())) {
 						xvvFLE.Add(new NamedProperty("MimeType", xvu.GetContentType()));
 					}
 
@@ -2708,7 +2708,7 @@ namespace Ixvazo {
 
 					// When the filename property name is set, it is written for every part, even
 					// if the file name is empty.
-					if (!StringHelper.Ht(_filenameProperty)) {
+					if (!StringHelper.IsEmptyOrNull(_filenameProperty)) {
 						xmlDoc.WriteStartElement(_EBPrefix + ":Property", EbmsNamespace);
 						xmlDoc.WriteAttributeString("name", "", _filenameProperty);
 						xmlDoc.WriteString(xvu.GetFileName());
@@ -2739,7 +2739,7 @@ namespace Ixvazo {
 					// A payload given by file name is either opened for compression, in which case
 					// this method owns and closes the stream, or attached directly from the file.
 					// Otherwise its stream or byte data is used.
-					if (!StringHelper.Ht(xvu.GetContentName())) {
+					if (!StringHelper.IsEmptyOrNull(xvu.GetContentName())) {
 						if (xvu.IsPrepared()) {
 							oai2Payload = new MimePart();
 							oai2Payload.SetSource(_tempPath);
@@ -2757,7 +2757,7 @@ namespace Ixvazo {
 							oai2Payload.SetSource(_tempPath);
 							oai2Payload.SetEncodingMode(UpdateDelayClock());
 							string href = xvu.GetContentId();
-							if (StringHelper.Ht(href)) {
+							if (StringHelper.IsEmptyOrNull(href)) {
 								href = WsSecurityUtil.CreateUniqueId();
 							}
 							oai2Payload.SetMimeType(href);
@@ -2877,13 +2877,13 @@ namespace Ixvazo {
 			messageDoc.WriteText(originalMessage);
 
 			// With no security path given, the default WS-Security header location is tried.
-			if (StringHelper.Ht(securityPath) && messageDoc.HasNode("/Envelope/Header/Security")) {
+			if (StringHelper.IsEmptyOrNull(securityPath) && messageDoc.HasNode("/Envelope/Header/Security")) {
 				securityPath = "/Envelope/Header/Security";
 			}
 
 			string sigRefXPath = securityPath + "/Signature/SignedInfo/Reference";
 
-			if (!StringHelper.Ht(securityPath) && messageDoc.HasNode(sigRefXPath)) {
+			if (!StringHelper.IsEmptyOrNull(securityPath) && messageDoc.HasNode(sigRefXPath)) {
 				XmlNode sigRef = messageDoc.ResolvePath(sigRefXPath);
 
 				msg.WriteStartElement(EbbpPrefix + ":NonRepudiationInformation", EbbpSignalsNamespace);
@@ -2929,7 +2929,7 @@ namespace Ixvazo {
 			}
 
 			msg.IsReady(); // close receipt
-			_Receipt.SetValue(StringHelper.wa(msg.StartTimeoutClock()));
+			_Receipt.SetValue(StringHelper.GetUtf8String(msg.StartTimeoutClock()));
 		}
 
 		// Returns 1 if the id file exists, 0 if it was created, 2 otherwise.
@@ -2940,7 +2940,7 @@ namespace Ixvazo {
 				// A single trailing slash or backslash is removed, so that adding the separator
 				// does not double it.
 				if (s_path.EndsWith("\\", StringComparison.Ordinal) || s_path.EndsWith("/", StringComparison.Ordinal)) {
-					s_path = StringHelper.kD(s_path, 0, s_path.Length - 1);
+					s_path = StringHelper.SubstringBetween(s_path, 0, s_path.Length - 1);
 				}
 
 				TextBuffer2 fileStreamFactory = new TextBuffer2();
@@ -2962,7 +2962,7 @@ namespace Ixvazo {
 							if (soapMsg != null && soapMsg.Length > 0) {
 								fos = new FileOutputStream(dirPath);
 
-								fos.kG(StringHelper.Hv(dirPath.FileName()));
+								fos.kG(StringHelper.EncodeUtf8(dirPath.FileName()));
 								fos.hA();
 
 								fos.ou();
@@ -3045,7 +3045,7 @@ namespace Ixvazo {
 					string filename = dir[i].FileName();
 					// The suffix starts at the first dot, so "x.tar.log" keeps ".tar.log". A name
 					// with no dot gives IndexOf -1.
-					string suffix = StringHelper.DO(filename, filename.IndexOf('.'));
+					string suffix = StringHelper.SubstringStartingAt(filename, filename.IndexOf('.'));
 					FilePath snap = new FilePath(GetLogDirectory(), receipt + suffix);
 
 					if (!snap.FileName().Equals(filename)) {
@@ -3100,7 +3100,7 @@ namespace Ixvazo {
 					timestamp = GetElementText(childNode, "Timestamp", true);
 					refMessageId = GetElementText(childNode, "RefToMessageId", false);
 					Log(2, "\tMessageId: " + messageId + ", Timestamp: " + timestamp);
-					if (!StringHelper.Ht(refMessageId)) {
+					if (!StringHelper.IsEmptyOrNull(refMessageId)) {
 						Log(2, "\tRefToMessageId: " + refMessageId);
 					}
 				} else if (childNode.MatchesName("Error")) {
@@ -3117,7 +3117,7 @@ namespace Ixvazo {
 
 					string id_ = GetAttributeValue(childNode, "refToMessageInError", false);
 
-					if (!StringHelper.Ht(id_)) {
+					if (!StringHelper.IsEmptyOrNull(id_)) {
 						error.SetReference(id_);
 					}
 
@@ -3186,7 +3186,7 @@ namespace Ixvazo {
 		/// failures throw 1215.
 		/// </summary>
 		private void WriteAsyncReceiptInfo(string fileName, string content) {
-			if (StringHelper.Ht(_asyncReceiptInfoDir)) {
+			if (StringHelper.IsEmptyOrNull(_asyncReceiptInfoDir)) {
 				return;
 			}
 
@@ -3200,7 +3200,7 @@ namespace Ixvazo {
 
 			try {
 				output = new FileOutputStream(file, false);
-				output.kG(StringHelper.Hv(content));
+				output.kG(StringHelper.EncodeUtf8(content));
 				output.hA();
 				output.ou();
 			} catch (FileNotFoundException) {
@@ -3222,7 +3222,7 @@ namespace Ixvazo {
 		/// Returns "" when the directory or the file is missing. Read failures throw 1216.
 		/// </summary>
 		private string ReadAsyncReceiptFile(string fileName) {
-			if (StringHelper.Ht(_asyncReceiptInfoDir)) {
+			if (StringHelper.IsEmptyOrNull(_asyncReceiptInfoDir)) {
 				return "";
 			}
 
@@ -3274,7 +3274,7 @@ namespace Ixvazo {
 		private void RemoveAsyncReceiptInfo(string messageId) {
 			string fileName = messageId + ".msg";
 
-			if (StringHelper.Ht(_asyncReceiptInfoDir)) {
+			if (StringHelper.IsEmptyOrNull(_asyncReceiptInfoDir)) {
 				return;
 			}
 
@@ -3305,7 +3305,7 @@ namespace Ixvazo {
 		/// UserMessage.
 		/// </summary>
 		protected internal void SaveAsyncReceiptInfo(string message) {
-			if (!StringHelper.Ht(ResetRequestKind())) {
+			if (!StringHelper.IsEmptyOrNull(ResetRequestKind())) {
 				XmlStreamParser doc = new XmlStreamParser(null, new object());
 				doc.SetBuildDom(true);
 				doc.WriteText(message);
@@ -3416,9 +3416,9 @@ namespace Ixvazo {
 		protected internal static string ReadLine(ByteStream2 inputStream) {
 			StringBuilder sb = new StringBuilder();
 
-			for (int i = inputStream.os(); i >= 0; i = inputStream.os()) {
+			for (int i = inputStream.ReadByte(); i >= 0; i = inputStream.ReadByte()) {
 				if (i == 13) {
-					inputStream.os();
+					inputStream.ReadByte();
 					break;
 				}
 				if (i == 10) {
@@ -3434,7 +3434,7 @@ namespace Ixvazo {
 
 		public void OnData(string eventType, byte[] message) {
 			if (_writeDebug) {
-				WriteTokenPair(eventType, StringHelper.wy(message));
+				WriteTokenPair(eventType, StringHelper.ToLowerHex(message));
 			}
 		}
 
@@ -3485,7 +3485,7 @@ namespace Ixvazo {
 		public virtual bool WriteTransactionField(TextBuffer2 aa, string ab) {
 			string str;
 
-			if (StringHelper.DU(ab, "AS4From")) {
+			if (StringHelper.EqualsIgnoringCase(ab, "AS4From")) {
 				if (_FromPartyId.GetCount() > 0) {
 					string str0 = _FromPartyId.GetKeyAt(0);
 					str0 = str0.Replace(":", "_");
@@ -3497,21 +3497,21 @@ namespace Ixvazo {
 			}
 
 			str = null;
-			if (StringHelper.DU(ab, "MessageId")) {
+			if (StringHelper.EqualsIgnoringCase(ab, "MessageId")) {
 				// If no message id exists yet, one is created here. That is a side effect of
 				// naming the file.
-				if (StringHelper.Ht(_messageId)) {
+				if (StringHelper.IsEmptyOrNull(_messageId)) {
 					_messageId = NewMessageId();
 				}
 
 				str = _messageId;
 			}
 
-			if (StringHelper.DU(ab, "receiptMessageId")) {
+			if (StringHelper.EqualsIgnoringCase(ab, "receiptMessageId")) {
 				str = _receiptMessageId;
 			}
 
-			if (!StringHelper.Ht(str)) {
+			if (!StringHelper.IsEmptyOrNull(str)) {
 				int ws1 = 0;
 				if (str.Length > 0 && str[0] == '<') {
 					ws1++;
@@ -3524,7 +3524,7 @@ namespace Ixvazo {
 					ws2--;
 				}
 
-				str = StringHelper.kD(str, ws1, ws2);
+				str = StringHelper.SubstringBetween(str, ws1, ws2);
 				aa.AppendText("{" + ProfileStore.GetLength(str) + "}");
 				return true;
 			}

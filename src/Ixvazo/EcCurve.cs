@@ -27,7 +27,7 @@ namespace Ixvazo {
             this.coefficientA = coefficientA;
             this.coefficientB = coefficientB;
             if (seed != null)
-                this.seed = StringHelper.N(seed);
+                this.seed = StringHelper.CopyArray(seed);
         }
 
         public ICounter2 Field() => field;
@@ -36,7 +36,7 @@ namespace Ixvazo {
 
         public BigIntegerValue CoefficientB() => coefficientB;
 
-        public byte[] Seed() => (seed != null) ? StringHelper.N(seed) : null;
+        public byte[] Seed() => (seed != null) ? StringHelper.CopyArray(seed) : null;
 
         public override bool Equals(object obj) {
             if (obj == null)

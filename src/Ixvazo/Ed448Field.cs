@@ -5,15 +5,15 @@ namespace Ixvazo
 	/// </summary>
 	internal sealed class Ed448Field
 	{
-		public EdFieldVector h = new EdFieldVector();
+		public EdFieldVector X = new EdFieldVector();
 
-		public EdFieldVector E = new EdFieldVector();
+		public EdFieldVector Y = new EdFieldVector();
 
-		public EdFieldVector N = new EdFieldVector();
+		public EdFieldVector Z = new EdFieldVector();
 
-		public EdFieldVector y = new EdFieldVector();
+		public EdFieldVector T1 = new EdFieldVector();
 
-		public EdFieldVector K = new EdFieldVector();
+		public EdFieldVector T2 = new EdFieldVector();
 
 		public Ed448Field()
 		{

@@ -139,7 +139,7 @@ internal sealed class EdiMessage : AtomBase {
 	 */
 	public void SetDataRange(byte[] newBody, int offset,int length) {
 		this.SetDirty(true);
-		data = StringHelper.a(newBody,offset,length);
+		data = StringHelper.CopyBytes(newBody,offset,length);
 	}
 
 	/*
@@ -288,7 +288,7 @@ internal sealed class EdiMessage : AtomBase {
 					newFileName[endOffset - 1] == '\"') {
 				endOffset --;
 			}
-			fileName = StringHelper.kD(newFileName,
+			fileName = StringHelper.SubstringBetween(newFileName,
 					beginOffset, endOffset);
 		}
 	}

@@ -490,8 +490,8 @@ namespace Ixvazo
 			int ad = n.IndexOf(":", System.StringComparison.Ordinal);
 			if(ad >= 0)
 			{
-				ab[0] = StringHelper.kD(n, 0, ad);
-				ac[0] = StringHelper.DO(n, ad + 1);
+				ab[0] = StringHelper.SubstringBetween(n, 0, ad);
+				ac[0] = StringHelper.SubstringStartingAt(n, ad + 1);
 			}
 			else
 			{
@@ -721,7 +721,7 @@ namespace Ixvazo
 				WriteSchema(ad, ac);
 				try
 				{
-					ab.kG(StringHelper.wR(ad.ToString()));
+					ab.kG(StringHelper.GetLatin1Bytes(ad.ToString()));
 					ab.hA();
 				}
 				catch(System.Exception ao)
@@ -798,13 +798,13 @@ namespace Ixvazo
 				byte[] ad = new byte[0];
 				if(Hl7Utilities.IsNullOrEmpty(n) && renamingRulesData.Length > 0)
 				{
-					ad = StringHelper.Hv(renamingRulesData);
+					ad = StringHelper.EncodeUtf8(renamingRulesData);
 				}
 				else
 				{
 					FileInputStream ar = new FileInputStream(n);
 					ad = new byte[ar.op()];
-					ar.bv(ad, 0, ad.Length);
+					ar.Read(ad, 0, ad.Length);
 				}
 				// Splits on CR or LF. Consecutive line breaks and blank lines are skipped, so CRLF
 				// and LF files load the same rules.
@@ -886,7 +886,7 @@ namespace Ixvazo
 				{
 					string ap = (string)renameFrom.Get(ao);
 					string aq = (string)renameTo.Get(ao);
-					ab.kG(StringHelper.Hv(ap + ":" + aq + "\r\n"));
+					ab.kG(StringHelper.EncodeUtf8(ap + ":" + aq + "\r\n"));
 					ab.hA();
 				}
 			}
@@ -900,7 +900,7 @@ namespace Ixvazo
 				if(Hl7Utilities.IsNullOrEmpty(n))
 				{
 					// Runs in finally, so RenamingRulesData is updated even after a write error.
-					renamingRulesData = StringHelper.wa(((MemoryOutputStream)ab).ToArray());
+					renamingRulesData = StringHelper.GetUtf8String(((MemoryOutputStream)ab).ToArray());
 				}
 				if(ab != null)
 				{
@@ -2326,13 +2326,13 @@ namespace Ixvazo
 			
 			// Takes 1 to 4 comma-separated indexes: field, repetition, component and subcomponent,
 			// all applied to the last segment seen. Any value out of range returns null.
-			string[] ac = StringHelper.Z(n, ",", true);
+			string[] ac = StringHelper.Tokenize(n, ",", true);
 			if(ac.Length == 0 || ac.Length > 4)
 			{
 				return null;
 			}
 			
-			int ad = StringHelper.wB(ac[0]);
+			int ad = StringHelper.ParseInt32(ac[0]);
 			if(ad < 0 || ad >= ab.GetFieldCount())
 			{
 				return null;
@@ -2344,7 +2344,7 @@ namespace Ixvazo
 				return ao.GetCurrentSeparator();
 			}
 			
-			ad = StringHelper.wB(ac[1]);
+			ad = StringHelper.ParseInt32(ac[1]);
 			// Repetition 0 is always accepted, even when the field reports no repetitions.
 			if(ad < 0 || ad > 0 && ad >= ao.GetRepeatCount())
 			{
@@ -2357,7 +2357,7 @@ namespace Ixvazo
 				return ao.GetCurrentSeparator();
 			}
 			
-			ad = StringHelper.wB(ac[2]);
+			ad = StringHelper.ParseInt32(ac[2]);
 			if(ad < 0 || ad >= ao.GetComponentCount())
 			{
 				return null;
@@ -2369,7 +2369,7 @@ namespace Ixvazo
 				return ap.GetName();
 			}
 			
-			ad = StringHelper.wB(ac[3]);
+			ad = StringHelper.ParseInt32(ac[3]);
 			if(ad < 0 || ad >= ap.GetChildCount())
 			{
 				return null;
@@ -2770,7 +2770,7 @@ namespace Ixvazo
 			{
 				// With no output stream, the bytes are decoded with the writer's encoding and
 				// appended to OutputText.
-				outputText.Add(StringHelper.Di(n, writer.GetEncoding()));
+				outputText.Add(StringHelper.GetCharsetString(n, writer.GetEncoding()));
 			}
 		}
 		

@@ -960,7 +960,7 @@ namespace Ixvazo
                         }
                         currentSegment.WriteSegment(this.OpenRecordFile(), headerFlag, this.IsIncludeEmptyElements(), text);
                     }
-                    byte[] data = StringHelper.Dt(text.ToString(), this.GetEncoding());
+                    byte[] data = StringHelper.GetCharsetBytes(text.ToString(), this.GetEncoding());
                     if (outputStream != null) { outputStream.kG(data); }
                     // The listener gets the bytes after they reach the stream.
                     OnBytesWritten(data); // raise the event late so people can change the segment.
@@ -1009,7 +1009,7 @@ namespace Ixvazo
         }
         private void WriteText(string text)
         {
-            byte[] input = StringHelper.Dt(text, this.GetEncoding());
+            byte[] input = StringHelper.GetCharsetBytes(text, this.GetEncoding());
             WriteBytes(input, 0, input.Length);
         }
         private void WriteBytes(byte[] data, int offset, int count)
@@ -1038,9 +1038,9 @@ namespace Ixvazo
         // output segment suffix
         {
             byte[] suffix;
-            if (newlineMode == 1) { suffix = StringHelper.Dt("\r", this.GetEncoding()); }
-            else if (newlineMode == 2) { suffix = StringHelper.Dt("\n", this.GetEncoding()); }
-            else if (newlineMode != 0) { suffix = StringHelper.Dt("\r\n", this.GetEncoding()); }
+            if (newlineMode == 1) { suffix = StringHelper.GetCharsetBytes("\r", this.GetEncoding()); }
+            else if (newlineMode == 2) { suffix = StringHelper.GetCharsetBytes("\n", this.GetEncoding()); }
+            else if (newlineMode != 0) { suffix = StringHelper.GetCharsetBytes("\r\n", this.GetEncoding()); }
             else { return; }
             if (outputStream != null) { outputStream.kG(suffix); }
 

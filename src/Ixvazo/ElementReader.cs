@@ -126,7 +126,7 @@ namespace Ixvazo
 				else if (attribute.MatchesName("maxOccurs"))
 				{
 					string value = attribute.GetValue();
-					if (StringHelper.DU(value, "unbounded"))
+					if (StringHelper.EqualsIgnoringCase(value, "unbounded"))
 					{
 						current.SetMaxOccurs(-1);
 					}

@@ -16,7 +16,7 @@ internal sealed class ElementRuleValidator : AtomBase
 	public ElementRuleValidator() : base()
 	{
 		// The default rule type is 2, the paired rule.
-		val = 2;
+		ruleType = 2;
 	}
 
 	
@@ -27,18 +27,18 @@ internal sealed class ElementRuleValidator : AtomBase
 	/// </summary>
 	public void ResetValType(int i)
 	{
-		val = i;
+		ruleType = i;
 		sub.Clear();
 	}
 	
 	public int GetValType()
 	{
-		return val;
+		return ruleType;
 	}
 	
 	public void SetValType(int i)
 	{
-		val = i;
+		ruleType = i;
 	}
 	
 	public string GetFirstSubject()
@@ -65,7 +65,7 @@ internal sealed class ElementRuleValidator : AtomBase
 		if (log == null)
 			return;
 		
-		switch (val)
+		switch (ruleType)
 		{
 			case 2:
 				ValidatePaired(lookup, row, tag, bytesCount, charCount, byteOffset, log);
@@ -356,7 +356,7 @@ internal sealed class ElementRuleValidator : AtomBase
 
     //---PRIVATE CLASS DATA---------------
 
-    private int val;
+    private int ruleType;
     private ObjectList sub = new ObjectList();
 } //End class ElementRuleValidator
 }

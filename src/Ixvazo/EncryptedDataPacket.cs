@@ -71,7 +71,7 @@ namespace Ixvazo
 				{
 					throw new PgpException(130, "The key is invalid.");
 				}
-				cryptoTransform = cipher.CreateDecryptor(key, StringHelper.a(header, 2, blockSize));
+				cryptoTransform = cipher.CreateDecryptor(key, StringHelper.CopyBytes(header, 2, blockSize));
 				prefixData.SetContent(header, length);
 				prefixData.RemoveStart(prefixLength);	/* Strip the preambule and the check bytes */
 				if (this.IsNewFormat())
@@ -114,7 +114,7 @@ namespace Ixvazo
 				prefixData.SetContent(prefix);
 				cryptoTransform = cipher.CreateEncryptor(key, (new byte[blockSize]));
 				encryptedData.SetContent(cryptoTransform.TransformFinalBlock(prefixData.ToByteArray(), 0, prefixData.ByteCount()));
-				cryptoTransform = cipher.CreateEncryptor(key, StringHelper.a(encryptedData.ToByteArray(), 2, blockSize));
+				cryptoTransform = cipher.CreateEncryptor(key, StringHelper.CopyBytes(encryptedData.ToByteArray(), 2, blockSize));
 			}
 			catch (System.Exception ex)
 			{

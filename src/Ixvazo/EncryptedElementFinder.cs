@@ -91,7 +91,7 @@ namespace Ixvazo
         /// <param name="qualifiedName">The element qualified name.</param>
         protected internal override void DispatchDefault(int eventType, string text, string namespaceUri, string localName, string qualifiedName)
         {
-            SeekAndProcess(StringHelper.Hv(text).Length, 0);
+            SeekAndProcess(StringHelper.EncodeUtf8(text).Length, 0);
             if (eventType == 2)
             {
                 if (IsMatch(localName, "EncryptedData", XmlEncNamespace))

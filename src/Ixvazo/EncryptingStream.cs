@@ -56,7 +56,7 @@ namespace Ixvazo
                 pubkeyInfo[i] = new SignedCertificateBody();
                 pubkeyInfo[i].DecodeComplete(((CertificateManager2)chain.Get(i)).GetRawCertBytes());
 
-                if (StringHelper.DU(pubkeyInfo[i].TbsCertificate.SubjectPublicKeyInfo.Algorithm.Oid.objectId, "1.2.840.10040.4.1"))
+                if (StringHelper.EqualsIgnoringCase(pubkeyInfo[i].TbsCertificate.SubjectPublicKeyInfo.Algorithm.Oid.objectId, "1.2.840.10040.4.1"))
                 {
                     throw new PgpException(ErrorCodes.ErrorCode199,
                         "The encryption certificate is a DSA certificate and cannot be used for encryption. Please specify an RSA certificate.");
@@ -112,18 +112,18 @@ namespace Ixvazo
                 // Wrap the key with cypher.
                 try
                 {
-                    if (useOAEP && !StringHelper.Ht(oaepParams))
+                    if (useOAEP && !StringHelper.IsEmptyOrNull(oaepParams))
                     {
                         Log(pg, 2, "OAEPParams: " + oaepParams, "ENCRYPT");
-                        param = StringHelper.w(8, StringHelper.wR(oaepParams));
+                        param = StringHelper.DecodeByCode(8, StringHelper.GetLatin1Bytes(oaepParams));
                     }
 
-                    if (StringHelper.Ht(oaepDigestAlg))
+                    if (StringHelper.IsEmptyOrNull(oaepDigestAlg))
                     {
                         oaepDigestAlg = "sha1";
                     }
 
-                    if (StringHelper.Ht(mgf1DigestAlg))
+                    if (StringHelper.IsEmptyOrNull(mgf1DigestAlg))
                     {
                         mgf1DigestAlg = oaepDigestAlg;
                     }
@@ -141,7 +141,7 @@ namespace Ixvazo
             cie.ContentType.objectId = "1.2.840.113549.1.7.3";
 
             EnvelopedData econtent = new EnvelopedData();
-            econtent.Version.x = 0;
+            econtent.Version.Value = 0;
 
             for (int i = 0; i < numCerts; ++i)
             {
@@ -151,7 +151,7 @@ namespace Ixvazo
 
                 if (encryptType == 0)
                 {
-                    rset.Version.x = 0;
+                    rset.Version.Value = 0;
                     rset.IssuerAndSerial.IssuerName = pubkeyInfo[i].TbsCertificate.Issuer;
                     rset.IssuerAndSerial.IssuerName.RawBytes = pubkeyInfo[i].TbsCertificate.Issuer.RawBytes;
                     rset.IssuerAndSerial.SerialNumber = pubkeyInfo[i].TbsCertificate.SerialNumber;
@@ -159,7 +159,7 @@ namespace Ixvazo
                 }
                 else
                 {
-                    rset.Version.x = 2;
+                    rset.Version.Value = 2;
                     rset.SubjectKeyId.content = ((CertificateManager2)chain.Get(i)).GetSubjectKeyId();
                 }
 
@@ -177,7 +177,7 @@ namespace Ixvazo
                     // mask generation algorithm
                     oaepParameters.TaggedValue1 = new MaskGenAlgorithmIdentifier();
 
-                    if (StringHelper.Ht(mgf1DigestAlg))
+                    if (StringHelper.IsEmptyOrNull(mgf1DigestAlg))
                     {
                         mgf1DigestAlg = oaepDigestAlg;
                     }
@@ -229,8 +229,8 @@ namespace Ixvazo
             EnvelopedDataDecryptor.LogRecipients(pg, econtent, "ENCRYPT");
 
             EncodedPart tebs = cie.Encode();
-            this.header = StringHelper.a(tebs.Bytes, 0, tebs.PrefixLength);
-            this.trailer = StringHelper.a(tebs.Bytes, tebs.PrefixLength, tebs.Bytes.Length - tebs.PrefixLength);
+            this.header = StringHelper.CopyBytes(tebs.Bytes, 0, tebs.PrefixLength);
+            this.trailer = StringHelper.CopyBytes(tebs.Bytes, tebs.PrefixLength, tebs.Bytes.Length - tebs.PrefixLength);
 
             SymmetricAlgorithm alg = null;
 
@@ -330,14 +330,14 @@ namespace Ixvazo
                     return;
                 case StatePrologue:
                     // send the ASN.1 header.
-                    buffer = StringHelper.N(header);
+                    buffer = StringHelper.CopyArray(header);
                     length = buffer.Length;
                     this.state = StateContent;
 
                     // the prologue is encrypted ahead of the stream.
                     if (prologue.Length > 0)
                     {
-                        leftover = StringHelper.wR(prologue);
+                        leftover = StringHelper.GetLatin1Bytes(prologue);
                     }
                     break;
                 case StateContent:
@@ -353,7 +353,7 @@ namespace Ixvazo
                         int overlap = length % encryptor.InputBlockSize;
                         int reserve = overlap == 0 ? encryptor.InputBlockSize : overlap;
                         length -= reserve;
-                        leftover = StringHelper.a(bigBox, length, reserve);
+                        leftover = StringHelper.CopyBytes(bigBox, length, reserve);
                         if (length == 0)
                             break;
                         byte[] processBuffer = new byte[length];
@@ -387,7 +387,7 @@ namespace Ixvazo
                     }
                     break;
                 case StateTrailer:
-                    buffer = StringHelper.N(trailer);
+                    buffer = StringHelper.CopyArray(trailer);
                     length = buffer.Length;
                     this.state = StateDone;
                     Log(logger, 1, "Encryption complete", "INFO");

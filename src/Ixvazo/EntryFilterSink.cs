@@ -49,12 +49,12 @@ internal sealed class EntryFilterSink : ListingForwarder, IStreamSender, IDataWr
 			bool isFolder = action.Equals("folder");
 			if (isFolder && fileName.EndsWith("/", System.StringComparison.Ordinal))
 			{
-				fileName = StringHelper.kD(fileName, 0, fileName.Length - 1);
+				fileName = StringHelper.SubstringBetween(fileName, 0, fileName.Length - 1);
 			}
 
 			if ((prefix.ByteCount() > 0) && fileName.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
 			{
-				fileName = StringHelper.DO(fileName, prefix.ByteCount());
+				fileName = StringHelper.SubstringStartingAt(fileName, prefix.ByteCount());
 			}
 
 			// Upload times are given as Unix time and turned into text; 0 gives an empty string.

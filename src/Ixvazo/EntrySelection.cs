@@ -123,13 +123,13 @@ namespace Ixvazo
         /// </summary>
         public void SetBinary(String password, byte[] key)
         {
-            this.keyCache.H(password, key);
+            this.keyCache.Add(password, key);
             return;
         }
 
         public byte[] GetBinary(string password)
         {
-            return (this.keyCache.H(password));
+            return (this.keyCache.Get(password));
         }
 
         public void SetInput(TempBackedStream input)

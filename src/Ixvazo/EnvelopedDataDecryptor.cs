@@ -247,14 +247,14 @@ namespace Ixvazo
                 {
                     CertificateManager2 configured = new CertificateManager2(7, recipientCert, "", "*");
                     certIssuer = configured.GetCommonName();
-                    certSerial = StringHelper.wS(configured.GetSerialNumber());
+                    certSerial = StringHelper.DecodeHex(configured.GetSerialNumber());
                     certKeyId = configured.GetSubjectKeyId();
                 }
                 else if (alternateRecipientCert != null && alternateRecipientCert.Length > 0)
                 {
                     CertificateManager2 configured = new CertificateManager2(6, alternateRecipientCert, "", "*");
                     certIssuer = configured.GetCommonName();
-                    certSerial = StringHelper.wS(configured.GetSerialNumber());
+                    certSerial = StringHelper.DecodeHex(configured.GetSerialNumber());
                     certKeyId = configured.GetSubjectKeyId();
                 }
                 else
@@ -266,7 +266,7 @@ namespace Ixvazo
                         CertificateManager2 candidate = (CertificateManager2)certificates.Get(i);
                         if (noSerials)
                         {
-                            noSerials = StringHelper.Ht(candidate.GetSerialNumber());
+                            noSerials = StringHelper.IsEmptyOrNull(candidate.GetSerialNumber());
                         }
 
                         if (noKeyIds)
@@ -342,7 +342,7 @@ namespace Ixvazo
                     byte[] rawSerial = info.IssuerAndSerial.SerialNumber.content;
                     byte[] keyId = info.SubjectKeyId.content;
                     byte[] serial = new BigIntegerValue(1, rawSerial).ToSignedBytes();
-                    string serialHex = StringHelper.wy(serial).ToUpper(CultureInfo.InvariantCulture);
+                    string serialHex = StringHelper.ToLowerHex(serial).ToUpper(CultureInfo.InvariantCulture);
                     string issuer = CertificateEncoding.ToDistinguishedName(info.IssuerAndSerial.IssuerName.Rdns);
                     string[] matchedIssuer = new string[1] { "" };
                     bool serialMatched = false;
@@ -374,13 +374,13 @@ namespace Ixvazo
                             certificateMatched = true;
                             recipientIndex = j;
                             certIssuer = ((CertificateManager2)certificates.Get(certificateIndex)).GetCommonName();
-                            certSerial = StringHelper.wS(((CertificateManager2)certificates.Get(certificateIndex)).GetSerialNumber());
+                            certSerial = StringHelper.DecodeHex(((CertificateManager2)certificates.Get(certificateIndex)).GetSerialNumber());
                         }
                     }
 
                     if (blockWriter != null)
                     {
-                        blockWriter.WriteBlockEntry((matchedIssuer[0].Length > 0) ? matchedIssuer[0] : issuer, serialHex, StringHelper.wy(keyId).ToUpper(CultureInfo.InvariantCulture), contentAlgorithmOid);
+                        blockWriter.WriteBlockEntry((matchedIssuer[0].Length > 0) ? matchedIssuer[0] : issuer, serialHex, StringHelper.ToLowerHex(keyId).ToUpper(CultureInfo.InvariantCulture), contentAlgorithmOid);
                     }
 
                     if (!certificateMatched && !serialMatched && !keyIdMatched)
@@ -391,11 +391,11 @@ namespace Ixvazo
                             certificateMatched = true;
                             recipientIndex = j;
                             certIssuer = ((CertificateManager2)certificates.Get(certificateIndex)).GetCommonName();
-                            certSerial = StringHelper.wS(((CertificateManager2)certificates.Get(certificateIndex)).GetSerialNumber());
+                            certSerial = StringHelper.DecodeHex(((CertificateManager2)certificates.Get(certificateIndex)).GetSerialNumber());
                         }
                     }
 
-                    if (StringHelper.Ht(matchedIssuer[0]))
+                    if (StringHelper.IsEmptyOrNull(matchedIssuer[0]))
                     {
                         issuerMatched = IssuerMatches(certIssuer, ((RecipientInfo)envelopedData.RecipientInfos.GetChild(j)).IssuerAndSerial);
                         if (issuerMatched)
@@ -432,9 +432,9 @@ namespace Ixvazo
 
                 Log(logger, 1, "DECRYPT", "RecipientInfo " + recipientIndex + " Matched");
                 Log(logger, 1, "DECRYPT", "Matched Issuer      : " + CertificateEncoding.NormalizeDistinguishedName(certIssuer));
-                Log(logger, 1, "DECRYPT", "Matched SerialNumber: " + StringHelper.wy(certSerial));
+                Log(logger, 1, "DECRYPT", "Matched SerialNumber: " + StringHelper.ToLowerHex(certSerial));
                 Log(logger, 1, "DECRYPT", "Encryption algorithm: " + contentAlgorithmOid + " (" + CertificateEncoding.OidToName(contentAlgorithmOid) + ")");
-                Log(logger, 3, "DECRYPT", "EncryptedKey        : (" + recipient.EncryptedKey.content.Length + " bytes) " + StringHelper.wy(recipient.EncryptedKey.content));
+                Log(logger, 3, "DECRYPT", "EncryptedKey        : (" + recipient.EncryptedKey.content.Length + " bytes) " + StringHelper.ToLowerHex(recipient.EncryptedKey.content));
                 byte[] ciphertext = recipient.EncryptedKey.content;
                 CertificateManager2 certificate = (CertificateManager2)certificates.Get(certificateIndex);
                 byte[] secretKey = null;
@@ -571,9 +571,9 @@ namespace Ixvazo
                 CertificateManager2 certificate = (CertificateManager2)ids.Get(i);
                 string serial = certificate.GetSerialNumber();
                 serial = ((serial.Length % 2 == 1) ? ("0" + serial) : serial);
-                if (!StringHelper.Ht(serial))
+                if (!StringHelper.IsEmptyOrNull(serial))
                 {
-                    byte[] serialBytes = StringHelper.wS(serial);
+                    byte[] serialBytes = StringHelper.DecodeHex(serial);
                     if (CertificateEncoding.AreIntegerBytesEqual(bytes, serialBytes) && IssuerMatches(certificate.GetCommonName(), issAndSerial))
                     {
                         result = i;
@@ -605,19 +605,19 @@ namespace Ixvazo
             {
                 RecipientInfo info = (RecipientInfo)ed.RecipientInfos.GetChild(i);
                 Log(logger, 2, logHeader, "-----BEGIN RecipientInfo " + i + "-----");
-                Log(logger, 2, logHeader, "CMSVersion      : " + info.Version.x);
+                Log(logger, 2, logHeader, "CMSVersion      : " + info.Version.Value);
                 if (info.SubjectKeyId.content.Length != 0)
                 {
-                    Log(logger, 2, logHeader, "SubjectKeyIdentifier   : " + StringHelper.wy(info.SubjectKeyId.content));
+                    Log(logger, 2, logHeader, "SubjectKeyIdentifier   : " + StringHelper.ToLowerHex(info.SubjectKeyId.content));
                 }
                 else
                 {
                     Log(logger, 2, logHeader, "Issuer          : " + CertificateEncoding.ToDistinguishedName(info.IssuerAndSerial.IssuerName.Rdns));
-                    Log(logger, 2, logHeader, "SerialNumber    : " + StringHelper.wy(info.IssuerAndSerial.SerialNumber.content));
+                    Log(logger, 2, logHeader, "SerialNumber    : " + StringHelper.ToLowerHex(info.IssuerAndSerial.SerialNumber.content));
                 }
 
                 Log(logger, 2, logHeader, "KeyEncryptionAlg: " + info.KeyEncryptionAlgorithm.Algorithm.objectId + " (" + CertificateEncoding.OidToName(info.KeyEncryptionAlgorithm.Algorithm.objectId) + ")");
-                Log(logger, 3, logHeader, "EncryptedKey    : (" + info.EncryptedKey.content.Length + " bytes) " + StringHelper.wy(info.EncryptedKey.content));
+                Log(logger, 3, logHeader, "EncryptedKey    : (" + info.EncryptedKey.content.Length + " bytes) " + StringHelper.ToLowerHex(info.EncryptedKey.content));
                 Log(logger, 2, logHeader, "-----END RecipientInfo " + i + "-----");
             }
 

@@ -172,8 +172,8 @@ internal sealed class ErrorDetail : AtomBase {
 
 	public override string ToString() {
 		return "errorCode: "+this.GetErrorCode()+", severity: "+EbmsComponent.FormatSeverity(this.GetSeverity())
-				+ (StringHelper.Ht(this.GetShortDescription()) ? "":", ShortDescription: "+this.GetShortDescription())
-				+ (StringHelper.Ht(this.GetDescription()) ? "":", Description: "+this.GetDescription());
+				+ (StringHelper.IsEmptyOrNull(this.GetShortDescription()) ? "":", ShortDescription: "+this.GetShortDescription())
+				+ (StringHelper.IsEmptyOrNull(this.GetDescription()) ? "":", Description: "+this.GetDescription());
 	}
 }
 

@@ -116,7 +116,7 @@ namespace Ixvazo
                   // the read returns 0.
                   byte[] buffer = new byte[16384];
 
-                  if ((count = StandardInput.bv(buffer, 0, buffer.Length)) > 0)
+                  if ((count = StandardInput.Read(buffer, 0, buffer.Length)) > 0)
                   {
                     SendBuffered(buffer, 0, count);
                     // Leaves the switch with the state still at starting, so the next step reads
@@ -131,7 +131,7 @@ namespace Ixvazo
               }
 
               // Opens the input file, when it is set.
-              if (!StringHelper.Ht(GetStdinPath()))
+              if (!StringHelper.IsEmptyOrNull(GetStdinPath()))
               {
                 try
                 {
@@ -232,7 +232,7 @@ namespace Ixvazo
 
           // The file is sent one block per step. For example, a 40000-byte file is sent as 16384,
           // 16384 and 7232 bytes, and the fourth read returns 0 and ends the input.
-          if ((count = stdinFile.bv(buffer, 0, buffer.Length)) > 0)
+          if ((count = stdinFile.Read(buffer, 0, buffer.Length)) > 0)
           {
             // Transmits to the server.
             SendBuffered(buffer, 0, count);

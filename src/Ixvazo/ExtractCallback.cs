@@ -221,9 +221,9 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 	/// Byte values keyed by string, shared with the coder setup.
 	/// </summary>
 	public void SetBinary(string b, byte[] c){
-		binaries.H(b,c);
+		binaries.Add(b,c);
 	}
 	public byte[] GetBinary(string b){
-		return binaries.H(b);
+		return binaries.Get(b);
 	}
 }

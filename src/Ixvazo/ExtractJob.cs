@@ -92,7 +92,7 @@ namespace Ixvazo
                 int skipped = 0;
                 int updated = 0;
                 long updatedSize = 0;
-                for (int i = 0; i < folder.FileIndices.a(); i++)
+                for (int i = 0; i < folder.FileIndices.GetCount(); i++)
                 {
                     int fileIndex = folder.FileIndices.GetAt(i);
                     if (!(options).IsSelected(fileIndex))
@@ -111,7 +111,7 @@ namespace Ixvazo
                     }
                 }
                 // A block whose entries are all excluded is left out completely.
-                if (skipped == folder.FileIndices.a())
+                if (skipped == folder.FileIndices.GetCount())
                 {
                     continue;
                 }

@@ -57,7 +57,7 @@ return count.ToString() ?? "";
 /// Missing child gives "", but a missing attribute on an existing child gives null.
 /// </summary>
 public string LookupValue(string path){
-string[] parts=StringHelper.Dx(path,"@");
+string[] parts=StringHelper.SplitBySeparator(path,"@");
 FeedNode node=FindChild(parts[0]);
 if(node == null){
 return "";
@@ -71,7 +71,7 @@ return node.GetText();
 /// Creates the child on demand, so setting any path always adds or updates exactly one node.
 /// </summary>
 public void SetValue(string path,string value){
-string[] parts=StringHelper.Dx(path,"@");
+string[] parts=StringHelper.SplitBySeparator(path,"@");
 FeedNode node=FindChild(parts[0]);
 if(node == null){
 node=new FeedNode(parts[0],"");
@@ -130,7 +130,7 @@ if(child.GetElementName().Equals(name)){
 return child;
 }
 if(name.StartsWith(child.GetElementName(),StringComparison.Ordinal) && name.EndsWith("]",StringComparison.Ordinal)){
-return GetChild(i + int.Parse(StringHelper.kD(name,name.IndexOf("[",StringComparison.Ordinal) + 1,name.Length - 1)));
+return GetChild(i + int.Parse(StringHelper.SubstringBetween(name,name.IndexOf("[",StringComparison.Ordinal) + 1,name.Length - 1)));
 }
 }
 return null;

@@ -30,12 +30,12 @@ namespace Ixvazo
 
 		public override void OnStartTag(string nsUri, string localName, string qualifiedName, bool isEmpty)
 		{
-			if (StringHelper.DU(localName, "Field"))
+			if (StringHelper.EqualsIgnoringCase(localName, "Field"))
 			{
 				codes = new ObjectList();
 				fieldName = GetAttribute("Name");
 			}
-			else if (StringHelper.DU(localName, "Value"))
+			else if (StringHelper.EqualsIgnoringCase(localName, "Value"))
 			{
 				// Depends on a Field tag opening first. A Value outside a Field has a null list.
 				codes.Add(GetAttribute("Code"));
@@ -44,7 +44,7 @@ namespace Ixvazo
 
 		public override void OnEndTag(string nsUri, string localName, string qualifiedName, bool isEmpty)
 		{
-			if (StringHelper.DU(localName, "Field"))
+			if (StringHelper.EqualsIgnoringCase(localName, "Field"))
 			{
 				// A repeated field name replaces the earlier list in the document.
 				document.AddNodeList(fieldName, codes);

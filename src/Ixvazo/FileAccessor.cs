@@ -131,7 +131,7 @@ internal sealed class FileAccessor
             }
             line.AddByte((byte)current);
         }
-        return StringHelper.wx(line.CopyContents());
+        return StringHelper.GetLatin1String(line.CopyContents());
     }
     public byte ReadRequiredByte()
     {

@@ -446,7 +446,7 @@ namespace Ixvazo
                 var s = new byte[ArchiveComponentBase.BufferSize2];
                 while (true)
                 {
-                    var read = @in.bv(s, 0, ArchiveComponentBase.BufferSize2);
+                    var read = @in.Read(s, 0, ArchiveComponentBase.BufferSize2);
                     // An abort stops reading but still falls through to close the streams, so a
                     // partial archive is written before any delete.
                     if (read <= 0 || abortRequested)
@@ -742,7 +742,7 @@ namespace Ixvazo
         private void Skip(ByteStream2 aIn, int length)
         {
             var s = new byte[ArchiveComponentBase.BufferSize2];
-            while (aIn.bv(s, 0, s.Length) > 0 && !abortRequested)
+            while (aIn.Read(s, 0, s.Length) > 0 && !abortRequested)
             {
                 bytesProcessed = ((GZipDecodingStream)aIn).NextCount();
                 WaitForTimeout(0);
@@ -820,7 +820,7 @@ namespace Ixvazo
 
                         // The stored name is replaced by a derived one only when
                         // SuggestCompressedName is on.
-                        if (StringHelper.Ht(compressedName) && suggestCompressedName)
+                        if (StringHelper.IsEmptyOrNull(compressedName) && suggestCompressedName)
                         {
                             compressedName = GetBackupName();
                         }
@@ -1106,7 +1106,7 @@ namespace Ixvazo
                 var s = new byte[ArchiveComponentBase.BufferSize2];
                 while (true)
                 {
-                    int read = @in.bv(s, 0, ArchiveComponentBase.BufferSize2);
+                    int read = @in.Read(s, 0, ArchiveComponentBase.BufferSize2);
                     if (read <= 0 || abortRequested)
                     {
                         break;

@@ -114,7 +114,7 @@ namespace Ixvazo {
         /// <returns>
         /// The link target.</returns>
         public string GetLinkTarget() {
-            if (!(StringHelper.Ht(linkTarget))) {
+            if (!(StringHelper.IsEmptyOrNull(linkTarget))) {
                 return linkTarget;
             }
             else

@@ -77,7 +77,7 @@ namespace Ixvazo
 
         public byte[] GetCipherData() => cipherData;
 
-        public string GetCipherDataText() => (cipherData.Length == 0) ? "" : StringHelper.Z(cipherData);
+        public string GetCipherDataText() => (cipherData.Length == 0) ? "" : StringHelper.ToBase64(cipherData);
 
         public int GetFileFormatCode()
         {
@@ -279,7 +279,7 @@ namespace Ixvazo
             }
             if (ContainsIgnoreCase(result, "%GUID%"))
             {
-                result = ReplaceIgnoreCase(result, "%GUID%", StringHelper.K().Replace("-", "").ToUpper(System.Globalization.CultureInfo.InvariantCulture));
+                result = ReplaceIgnoreCase(result, "%GUID%", StringHelper.NewGuidString().Replace("-", "").ToUpper(System.Globalization.CultureInfo.InvariantCulture));
             }
             string prefix = "%VirtualFileDate:";
             if (ContainsIgnoreCase(result, prefix))
@@ -289,9 +289,9 @@ namespace Ixvazo
                 int valueEnd = result.IndexOf("%", valueStart, StringComparison.Ordinal);
                 if (valueEnd > valueStart && start >= 0)
                 {
-                    string format = StringHelper.kD(result, valueStart, valueEnd);
+                    string format = StringHelper.SubstringBetween(result, valueStart, valueEnd);
                     string formatted = FormatDate(fileDate, fileTime, format);
-                    result = StringHelper.kD(result, 0, start) + formatted + StringHelper.DO(result, valueEnd + 1);
+                    result = StringHelper.SubstringBetween(result, 0, start) + formatted + StringHelper.SubstringStartingAt(result, valueEnd + 1);
                 }
             }
             return result;
@@ -327,7 +327,7 @@ namespace Ixvazo
             {
                 if (found > next)
                 {
-                    _ = builder.Append(StringHelper.kD(text, next, found));
+                    _ = builder.Append(StringHelper.SubstringBetween(text, next, found));
                 }
                 _ = builder.Append(replacement);
                 next = found + token.Length;
@@ -335,7 +335,7 @@ namespace Ixvazo
             }
             if (next > 0 && next < text.Length)
             {
-                _ = builder.Append(StringHelper.DO(text, next));
+                _ = builder.Append(StringHelper.SubstringStartingAt(text, next));
             }
             return builder.ToString();
         }
@@ -346,25 +346,25 @@ namespace Ixvazo
             {
                 string text = null;
                 text = date.Format(SyndicationDate.CompactFormat);
-                fileDate = StringHelper.kD(text, 0, 8);
-                fileTime = StringHelper.DO(text, 8);
+                fileDate = StringHelper.SubstringBetween(text, 0, 8);
+                fileTime = StringHelper.SubstringStartingAt(text, 8);
                 return;
             }
             string shortText = date.Format("yyMMddHHmmss");
-            fileDate = StringHelper.kD(shortText, 0, 6);
-            fileTime = StringHelper.DO(shortText, 6);
+            fileDate = StringHelper.SubstringBetween(shortText, 0, 6);
+            fileTime = StringHelper.SubstringStartingAt(shortText, 6);
         }
 
         public void ParseDateString(string value, int level)
         {
             if (level >= 2)
             {
-                fileDate = StringHelper.kD(value, 0, 8);
-                fileTime = StringHelper.DO(value, 8);
+                fileDate = StringHelper.SubstringBetween(value, 0, 8);
+                fileTime = StringHelper.SubstringStartingAt(value, 8);
                 return;
             }
-            fileDate = StringHelper.kD(value, 0, 6);
-            fileTime = StringHelper.DO(value, 6);
+            fileDate = StringHelper.SubstringBetween(value, 0, 6);
+            fileTime = StringHelper.SubstringStartingAt(value, 6);
         }
 
         public void InitCrypto()
@@ -430,33 +430,33 @@ namespace Ixvazo
         public void ReadFromBytes(byte[] data, int offset, int level)
         {
             Reset();
-            virtualFileName = StringHelper.kg(data, offset + 1, 26).Trim();
+            virtualFileName = StringHelper.GetLatin1String(data, offset + 1, 26).Trim();
             if (level < 2)
             {
-                fileDate = StringHelper.kg(data, offset + 36, 6);
-                fileTime = StringHelper.kg(data, offset + 42, 6);
+                fileDate = StringHelper.GetLatin1String(data, offset + 36, 6);
+                fileTime = StringHelper.GetLatin1String(data, offset + 42, 6);
             }
             else
             {
-                fileDate = StringHelper.kg(data, offset + 30, 8);
-                fileTime = StringHelper.kg(data, offset + 38, 10);
+                fileDate = StringHelper.GetLatin1String(data, offset + 30, 8);
+                fileTime = StringHelper.GetLatin1String(data, offset + 38, 10);
             }
-            userData = StringHelper.kg(data, offset + 48, 8).Trim();
-            destination = StringHelper.kg(data, offset + 56, 25).Trim();
-            originator = StringHelper.kg(data, offset + 81, 25).Trim();
-            fileFormat = StringHelper.kg(data, offset + 106, 1);
-            maxRecordSize = int.Parse(StringHelper.kg(data, offset + 107, 5));
+            userData = StringHelper.GetLatin1String(data, offset + 48, 8).Trim();
+            destination = StringHelper.GetLatin1String(data, offset + 56, 25).Trim();
+            originator = StringHelper.GetLatin1String(data, offset + 81, 25).Trim();
+            fileFormat = StringHelper.GetLatin1String(data, offset + 106, 1);
+            maxRecordSize = int.Parse(StringHelper.GetLatin1String(data, offset + 107, 5));
             if (level == 3)
             {
-                fileSize = int.Parse(StringHelper.kg(data, offset + 112, 13));
-                originalFileSize = int.Parse(StringHelper.kg(data, offset + 125, 13));
-                restartPosition = int.Parse(StringHelper.kg(data, offset + 138, 17));
-                securityLevel = int.Parse(StringHelper.kg(data, offset + 155, 2));
-                digestCode = int.Parse(StringHelper.kg(data, offset + 157, 2));
-                compressionAlgorithm = int.Parse(StringHelper.kg(data, offset + 159, 1));
-                envelopingFormat = int.Parse(StringHelper.kg(data, offset + 160, 1));
-                signedEerpRequest = StringHelper.kg(data, offset + 161, 1);
-                int descriptionLength = int.Parse(StringHelper.kg(data, offset + 162, 3));
+                fileSize = int.Parse(StringHelper.GetLatin1String(data, offset + 112, 13));
+                originalFileSize = int.Parse(StringHelper.GetLatin1String(data, offset + 125, 13));
+                restartPosition = int.Parse(StringHelper.GetLatin1String(data, offset + 138, 17));
+                securityLevel = int.Parse(StringHelper.GetLatin1String(data, offset + 155, 2));
+                digestCode = int.Parse(StringHelper.GetLatin1String(data, offset + 157, 2));
+                compressionAlgorithm = int.Parse(StringHelper.GetLatin1String(data, offset + 159, 1));
+                envelopingFormat = int.Parse(StringHelper.GetLatin1String(data, offset + 160, 1));
+                signedEerpRequest = StringHelper.GetLatin1String(data, offset + 161, 1);
+                int descriptionLength = int.Parse(StringHelper.GetLatin1String(data, offset + 162, 3));
                 if (descriptionLength < 0 || offset + 165 < 0 || offset + 165 > data.Length - descriptionLength)
                 {
                     throw new PgpException(0, "Packet too short.");
@@ -465,8 +465,8 @@ namespace Ixvazo
             }
             else
             {
-                fileSize = int.Parse(StringHelper.kg(data, offset + 112, 7));
-                restartPosition = int.Parse(StringHelper.kg(data, offset + 119, 9));
+                fileSize = int.Parse(StringHelper.GetLatin1String(data, offset + 112, 7));
+                restartPosition = int.Parse(StringHelper.GetLatin1String(data, offset + 119, 9));
             }
         }
 
@@ -501,7 +501,7 @@ namespace Ixvazo
                 buffer.WriteFixedNumber(compressionAlgorithm, 1, "File compression algorithm");
                 buffer.WriteFixedNumber(envelopingFormat, 1, "File enveloping format.");
                 buffer.WriteFixedString(signedEerpRequest, 1, "Signed EERP request.");
-                byte[] descriptionBytes = StringHelper.Hv(description);
+                byte[] descriptionBytes = StringHelper.EncodeUtf8(description);
                 buffer.WriteFixedNumber(descriptionBytes.Length, 3, "Virtual File Description Length");
                 buffer.WriteBytes(descriptionBytes);
             }

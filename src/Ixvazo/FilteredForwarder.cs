@@ -57,12 +57,12 @@ internal abstract class FilteredForwarder<TIdentity, TOptions, TEnvelope> : List
 			bool isFolder = key.EndsWith("/", System.StringComparison.Ordinal);
 			if (isFolder)
 			{
-				key = StringHelper.kD(key, 0, key.Length - 1);
+				key = StringHelper.SubstringBetween(key, 0, key.Length - 1);
 			}
 
 			if ((prefix.ByteCount() > 0) && key.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
 			{
-				key = StringHelper.DO(key, prefix.ByteCount());
+				key = StringHelper.SubstringStartingAt(key, prefix.ByteCount());
 			}
 
 			base.Target.AddRemoteItem(key, isFolder, size, lastModified, "");
@@ -87,12 +87,12 @@ internal abstract class FilteredForwarder<TIdentity, TOptions, TEnvelope> : List
 			bool isFolder = folder.EndsWith("/", System.StringComparison.Ordinal);
 			if (isFolder)
 			{
-				folder = StringHelper.kD(folder, 0, folder.Length - 1);
+				folder = StringHelper.SubstringBetween(folder, 0, folder.Length - 1);
 			}
 
 			if ((prefix.ByteCount() > 0) && folder.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
 			{
-				folder = StringHelper.DO(folder, prefix.ByteCount());
+				folder = StringHelper.SubstringStartingAt(folder, prefix.ByteCount());
 			}
 
 			base.Target.AddRemoteItem(folder, isFolder, 0L, "", "");

@@ -217,7 +217,7 @@ namespace Ixvazo
                 return new System.Security.Cryptography.TripleDESCryptoServiceProvider();
             }
             // Matched with StringHelper.DU on the original name rather than the lowercased one.
-            if (StringHelper.DU(name, "aes-gcm") && SecurityProvider.IsWindowsPlatform())
+            if (StringHelper.EqualsIgnoringCase(name, "aes-gcm") && SecurityProvider.IsWindowsPlatform())
             {
                 return new NonceCipher();
             }

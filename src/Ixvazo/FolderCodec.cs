@@ -39,8 +39,8 @@ sealed class FolderCodec{
 		}
 		if (this.defaultInStream != null) {
 			IntList j=GetSourceCoders();
-			if(j.a() > 0){
-				this.coders.GetMethod(j.U(0)).SetInStream(0, this.defaultInStream);
+			if(j.GetCount() > 0){
+				this.coders.GetMethod(j.Get(0)).SetInStream(0, this.defaultInStream);
 			}
 		}
 		// The first unbound output goes to the caller's stream; later unbound outputs get extra
@@ -82,17 +82,17 @@ sealed class FolderCodec{
 	public void PrepareCoders(){
 		ConnectStreams();
 		IntList localFUm = GetSourceCoders();
-		order.a(localFUm);
-		for (IntList tempObject = localFUm; (tempObject != null) && (tempObject.a() > 0); tempObject = GetNextCoders(tempObject)) {
+		order.AddAll(localFUm);
+		for (IntList tempObject = localFUm; (tempObject != null) && (tempObject.GetCount() > 0); tempObject = GetNextCoders(tempObject)) {
 			IntList localObject = GetNextCoders(tempObject);
-			order.a(localObject);
+			order.AddAll(localObject);
 		}
 	}
 	public void Reset() {
 		this.coders.Clear();
 		this.tempStreams.Clear();
 		this.bindings.Clear();
-		this.order.H();
+		this.order.Reset();
 		this.unpackSizes.Clear();
 	}
 	/// <summary>
@@ -141,12 +141,12 @@ sealed class FolderCodec{
 	}
 	private IntList GetNextCoders(IntList c) {
 		IntList localFUm1 = new IntList();
-		for (int i = 0; i < c.a(); i++) {
-			int j = c.U(i);
+		for (int i = 0; i < c.GetCount(); i++) {
+			int j = c.Get(i);
 			IntList localFUm2 = GetOutputCoders(j);
-			for (int k = 0; k < localFUm2.a(); k++) {
-				if (!localFUm1.E(localFUm2.U(k))) {
-					localFUm1.H(localFUm2.U(k));
+			for (int k = 0; k < localFUm2.GetCount(); k++) {
+				if (!localFUm1.Contains(localFUm2.Get(k))) {
+					localFUm1.Add(localFUm2.Get(k));
 				}
 			}
 		}
@@ -155,8 +155,8 @@ sealed class FolderCodec{
 	private IntList GetSourceCoders() {
 		IntList localFUm = new IntList();
 		for (int i = 0; i < this.coders.GetCount(); i++) {
-			if (GetInputCoders(i).a() == 0) {
-				localFUm.H(i);
+			if (GetInputCoders(i).GetCount() == 0) {
+				localFUm.Add(i);
 			}
 		}
 		return localFUm;
@@ -164,8 +164,8 @@ sealed class FolderCodec{
 	private IntList GetSinkCoders() {
 		IntList localFUm = new IntList();
 		for (int i = 0; i < this.coders.GetCount(); i++) {
-			if (GetOutputCoders(i).a() == 0) {
-				localFUm.H(i);
+			if (GetOutputCoders(i).GetCount() == 0) {
+				localFUm.Add(i);
 			}
 		}
 		return localFUm;
@@ -174,7 +174,7 @@ sealed class FolderCodec{
 		IntList localFUm = new IntList();
 		for (int i = 0; i < this.bindings.GetCount(); i++) {
 			if (this.bindings.GetCodec(i).InCoder == c) {
-				localFUm.H(this.bindings.GetCodec(i).OutCoder);
+				localFUm.Add(this.bindings.GetCodec(i).OutCoder);
 			}
 		}
 		return localFUm;
@@ -183,7 +183,7 @@ sealed class FolderCodec{
 		IntList localFUm = new IntList();
 		for (int i = 0; i < this.bindings.GetCount(); i++) {
 			if (this.bindings.GetCodec(i).OutCoder == c) {
-				localFUm.H(this.bindings.GetCodec(i).InCoder);
+				localFUm.Add(this.bindings.GetCodec(i).InCoder);
 			}
 		}
 		return localFUm;
@@ -193,8 +193,8 @@ sealed class FolderCodec{
 	/// recorded; Encode stores these as the unpack sizes.
 	/// </summary>
 	private void ExecuteCoders(){
-		for (int i = 0; i < this.order.a(); i++) {
-			CoderBase localFoS = this.coders.GetMethod(this.order.U(i));
+		for (int i = 0; i < this.order.GetCount(); i++) {
+			CoderBase localFoS = this.coders.GetMethod(this.order.Get(i));
 			localFoS.Execute();
 			localFoS.ValidateOutputs();
 			long l1 = 0L;
@@ -231,10 +231,10 @@ sealed class FolderCodec{
 	private void SetDestination(IWritableStream c) {
 		IntList localFUm = GetSinkCoders();
 		// Exactly one coder may have no outgoing link.
-		if (localFUm.a() != 1) {
+		if (localFUm.GetCount() != 1) {
 			throw new PgpException("Destination coder is not unique.");
 		}
-		this.coders.GetMethod(localFUm.U(0)).SetOutStream(0, c);
+		this.coders.GetMethod(localFUm.Get(0)).SetOutStream(0, c);
 	}
 	/// <summary>
 	/// Packed streams are taken in folder order across the inputs of all source coders, so the
@@ -243,11 +243,11 @@ sealed class FolderCodec{
 	private void BindPackedStreams(Folder c, StreamList d, RandomAccessFile e) {
 		IntList localFUm = GetSourceCoders();
 		int i = 0;
-		for (int j = 0; j < localFUm.a(); j++) {
-			CoderBase k = this.coders.GetMethod(localFUm.U(j));
+		for (int j = 0; j < localFUm.GetCount(); j++) {
+			CoderBase k = this.coders.GetMethod(localFUm.Get(j));
 			CoderInfo m = k.GetInfo();
 			for (int n = 0; n < m.NumInStreams; n++) {
-				PackedStreamInfo localFUD = d.Get(c.PackedStreams.U(i));
+				PackedStreamInfo localFUD = d.Get(c.PackedStreams.Get(i));
 			    i++;
 			    BindingInStream localFjm = new BindingInStream(e, localFUD.Offset, localFUD.Size);
 			    k.SetInStream(n, localFjm);
@@ -286,8 +286,8 @@ sealed class FolderCodec{
 	/// </summary>
 	private void ApplyUnpackSizes(UInt64List c) {
 		int i = 0;
-		for (int j = 0; j < this.order.a(); j++) {
-			CoderBase k=this.coders.GetMethod(this.order.U(j));
+		for (int j = 0; j < this.order.GetCount(); j++) {
+			CoderBase k=this.coders.GetMethod(this.order.Get(j));
 			for (int n = 0; n < k.GetInfo().NumOutStreams; n++){
 				if (i >= c.GetCount()){
 					throw new PgpException("unpacked size invalid");

@@ -114,7 +114,7 @@ namespace Ixvazo
                             NextByte();
 
                             //Got the beginning
-                            length = StringHelper.HH(line);
+                            length = StringHelper.ParseLeadingHex(line);
                             // A zero, negative or oversized length stops the stream; a block
                             // length must fit in an int so it can size the buffer.
                             if (length <= 0 || length > int.MaxValue)
@@ -140,7 +140,7 @@ namespace Ixvazo
                             {
                                 // A short read is trimmed so that the buffer length gives the
                                 // exact number of prefetched bytes.
-                                buffer = StringHelper.a(buffer, 0, count);
+                                buffer = StringHelper.CopyBytes(buffer, 0, count);
                             }
 
                             state = Body;

@@ -256,7 +256,7 @@ namespace Ixvazo {
         }
 
         private string DecodeUrlPart(string text) {
-            if (StringHelper.Ht(text)) {
+            if (StringHelper.IsEmptyOrNull(text)) {
                 return "";
             }
             TextBuffer buffer = new TextBuffer();
@@ -281,11 +281,11 @@ namespace Ixvazo {
             try {
                 url = url.Trim();
                 if (url.StartsWith("ftp://", StringComparison.Ordinal)) { // parse only FTP URIs
-                    url = StringHelper.DO(url, "ftp://".Length);
+                    url = StringHelper.SubstringStartingAt(url, "ftp://".Length);
                     port = FtpPort;
                 }
                 else if (url.StartsWith("ftps://", StringComparison.Ordinal)) {
-                    url = StringHelper.DO(url, "ftps://".Length);
+                    url = StringHelper.SubstringStartingAt(url, "ftps://".Length);
                     useSsl = true;
                     port = FtpsPort;
                 }
@@ -294,9 +294,9 @@ namespace Ixvazo {
                 }
                 if (url.Contains("@")) {
                     index = url.IndexOf("@", StringComparison.Ordinal);
-                    string credentials = StringHelper.kD(url, 0, index);
-                    url = StringHelper.DO(url, index + 1).Trim();
-                    string[] parts = StringHelper.Dx(credentials, ":");
+                    string credentials = StringHelper.SubstringBetween(url, 0, index);
+                    url = StringHelper.SubstringStartingAt(url, index + 1).Trim();
+                    string[] parts = StringHelper.SplitBySeparator(credentials, ":");
                     if (parts.Length != 2 && parts.Length != 1) {
                         return false;
                     }
@@ -307,18 +307,18 @@ namespace Ixvazo {
                 if (index < 0) {
                     index = url.Length;
                 }
-                string hostPart = StringHelper.kD(url, 0, index);
-                url = StringHelper.DO(url, index);
+                string hostPart = StringHelper.SubstringBetween(url, 0, index);
+                url = StringHelper.SubstringStartingAt(url, index);
                 index = hostPart.LastIndexOf(":", StringComparison.Ordinal);
                 bracketIndex = hostPart.LastIndexOf("]", StringComparison.Ordinal);
                 if (index > 0 && index > bracketIndex) {
-                    string portText = StringHelper.DO(hostPart, index + 1);
-                    hostPart = StringHelper.kD(hostPart, 0, index);
+                    string portText = StringHelper.SubstringStartingAt(hostPart, index + 1);
+                    hostPart = StringHelper.SubstringBetween(hostPart, 0, index);
                     port = int.Parse(portText);
                 }
                 hostPart = hostPart.Trim();
                 if (hostPart.StartsWith("[", StringComparison.Ordinal) && hostPart.EndsWith("]", StringComparison.Ordinal)) {
-                    host = StringHelper.kD(hostPart, 1, hostPart.Length - 1);
+                    host = StringHelper.SubstringBetween(hostPart, 1, hostPart.Length - 1);
                     isIPv6 = true;
                 }
                 else {
@@ -327,23 +327,23 @@ namespace Ixvazo {
                 }
                 if (url.Contains(";")) {
                     index = url.LastIndexOf(";", StringComparison.Ordinal);
-                    typeCode = StringHelper.DO(url, index + 1).Trim();
-                    url = StringHelper.kD(url, 0, index).Trim();
+                    typeCode = StringHelper.SubstringStartingAt(url, index + 1).Trim();
+                    url = StringHelper.SubstringBetween(url, 0, index).Trim();
                     if (typeCode.StartsWith("type", StringComparison.Ordinal)) {
-                        typeCode = StringHelper.DO(typeCode, 4).Trim();
+                        typeCode = StringHelper.SubstringStartingAt(typeCode, 4).Trim();
                     }
                     else {
                         return false;
                     }
                     if (typeCode.StartsWith("=", StringComparison.Ordinal)) {
-                        typeCode = StringHelper.DO(typeCode, 1).Trim();
+                        typeCode = StringHelper.SubstringStartingAt(typeCode, 1).Trim();
                     }
                     else {
                         return false;
                     }
                     index = typeCode.IndexOf("+", StringComparison.Ordinal);
                     if (index >= 0) {
-                        typeCode = StringHelper.kD(typeCode, 0, index);
+                        typeCode = StringHelper.SubstringBetween(typeCode, 0, index);
                     }
                     typeCode = typeCode.ToLower(CultureInfo.InvariantCulture);
                 }
@@ -351,11 +351,11 @@ namespace Ixvazo {
                 index = url.LastIndexOf("/", StringComparison.Ordinal);
                 if (index == 0) {
                     directory = "/";
-                    file = StringHelper.DO(url, 1);
+                    file = StringHelper.SubstringStartingAt(url, 1);
                 }
                 else if (index > 0) {
-                    directory = StringHelper.kD(url, 0, index);
-                    file = StringHelper.DO(url, index + 1);
+                    directory = StringHelper.SubstringBetween(url, 0, index);
+                    file = StringHelper.SubstringStartingAt(url, index + 1);
                 }
             }
             catch (Exception) {
@@ -365,10 +365,10 @@ namespace Ixvazo {
             SetUseIPv6(isIPv6);
             this.SetConnectionModeEnabled(useSsl);
 
-            if (!StringHelper.Ht(DecodeUrlPart(user))) { // don't allow empty
+            if (!StringHelper.IsEmptyOrNull(DecodeUrlPart(user))) { // don't allow empty
                 this.SetUserName(DecodeUrlPart(user));
             }
-            if (!StringHelper.Ht(DecodeUrlPart(pass))) { // don't allow empty
+            if (!StringHelper.IsEmptyOrNull(DecodeUrlPart(pass))) { // don't allow empty
                 SetPassword(DecodeUrlPart(pass));
             }
             base.SetRemoteHost(DecodeUrlPart(host));
@@ -602,9 +602,9 @@ namespace Ixvazo {
             }
             else if (property.IsNamed("IgnorableErrors")) {
                 if (property.IsValueless()) {
-                    return StringHelper.aD(ignorableErrors, ",");
+                    return StringHelper.JoinItems(ignorableErrors, ",");
                 }
-                ignorableErrors = StringHelper.Dx(property.GetValue(), ",");
+                ignorableErrors = StringHelper.SplitBySeparator(property.GetValue(), ",");
             }
             else if (property.IsNamed("IgnoreDISSLHandshakeErrors")) {
                 if (property.IsValueless()) {
@@ -682,9 +682,9 @@ namespace Ixvazo {
             }
             else if (property.IsNamed("IgnoreEntries")) {
                 if (property.IsValueless()) {
-                    return StringHelper.aD(ignoreEntries, ",");
+                    return StringHelper.JoinItems(ignoreEntries, ",");
                 }
-                ignoreEntries = StringHelper.g(property.GetValue(), ",", true, false);
+                ignoreEntries = StringHelper.SplitOnAny(property.GetValue(), ",", true, false);
             }
             else if (property.IsNamed("CheckTotalEntry")) {
                 if (property.IsValueless()) {
@@ -822,7 +822,7 @@ namespace Ixvazo {
                 autoSelectDataIp = property.GetBooleanValue();
             }
             else if (property.IsNamed("RawDirListData") && property.IsValueless()) {
-                return StringHelper.wy(rawDirListData);
+                return StringHelper.ToLowerHex(rawDirListData);
             }
             else if (property.IsNamed("ApplyFileMaskLocally")) {
                 if (property.IsValueless()) {
@@ -965,17 +965,17 @@ namespace Ixvazo {
             }
             else {
                 int separator = pattern.IndexOf("|", StringComparison.Ordinal);
-                string[] indexes = StringHelper.Z(StringHelper.kD(pattern, 0, separator), ",", true);
+                string[] indexes = StringHelper.Tokenize(StringHelper.SubstringBetween(pattern, 0, separator), ",", true);
                 nameIndex = int.Parse(indexes[0]);
                 sizeIndex = int.Parse(indexes[1]);
                 dateIndex = int.Parse(indexes[2]);
-                string[] dirSpec = StringHelper.Z(indexes[3], "=", true);
+                string[] dirSpec = StringHelper.Tokenize(indexes[3], "=", true);
                 isDirIndex = int.Parse(dirSpec[0]);
                 dirValue = "";
                 if (dirSpec.Length > 1) {
                     dirValue = dirSpec[1];
                 }
-                dirEntryMatcher = new PatternMatcher(StringHelper.DO(pattern, separator + 1), 5);
+                dirEntryMatcher = new PatternMatcher(StringHelper.SubstringStartingAt(pattern, separator + 1), 5);
             }
             this.dirEntryPattern = pattern;
         }
@@ -1108,9 +1108,9 @@ namespace Ixvazo {
                         if (!dataChannel.IsConnected()) {
                             dataChannel.ApplyMode(0);
                         }
-                        string replyCode = StringHelper.kD(ResponseText, 0, 3);
+                        string replyCode = StringHelper.SubstringBetween(ResponseText, 0, 3);
                         object[] ignored = ignorableErrors;
-                        if (StringHelper.DQ(ignored, replyCode)) {
+                        if (StringHelper.ContainsValue(ignored, replyCode)) {
                             throwOnError = false;
                         }
                         if (throwOnError) {
@@ -1192,7 +1192,7 @@ namespace Ixvazo {
                     }
                     end++;
                 }
-                this.workingDirectory = StringHelper.kD(ResponseText, start, end);
+                this.workingDirectory = StringHelper.SubstringBetween(ResponseText, start, end);
             }
             return this.workingDirectory;
         }
@@ -1209,12 +1209,12 @@ namespace Ixvazo {
             int milliseconds = 0;
             int dot = value.IndexOf('.');
             if (dot > 0) {
-                string fraction = StringHelper.DO(value, dot + 1);
+                string fraction = StringHelper.SubstringStartingAt(value, dot + 1);
                 try {
-                    milliseconds = (int)StringHelper.wC(fraction);
+                    milliseconds = (int)StringHelper.ParseInt64(fraction);
                 }
                 catch (Exception) { }
-                value = StringHelper.kD(value, 0, dot);
+                value = StringHelper.SubstringBetween(value, 0, dot);
             }
             DateTime time = new DateTime(int.Parse(value.Substring(0, 4)), int.Parse(value.Substring(4, 2)), int.Parse(value.Substring(6, 2)),
                 int.Parse(value.Substring(8, 2)), int.Parse(value.Substring(10, 2)), int.Parse(value.Substring(12)), milliseconds);
@@ -1232,7 +1232,7 @@ namespace Ixvazo {
 
         public string FetchModifiedDate() {
             PerformAction(ActionModifiedTime);
-            string value = StringHelper.DO(ResponseText, 4);
+            string value = StringHelper.SubstringStartingAt(ResponseText, 4);
             if (fileTimeFormat != null && fileTimeFormat.Length > 0) {
                 return FormatModifiedDate(value);
             }
@@ -1250,7 +1250,7 @@ namespace Ixvazo {
 
         public long FetchFileSize() {
             PerformAction(ActionSize);
-            return long.Parse(StringHelper.DO(ResponseText, 4));
+            return long.Parse(StringHelper.SubstringStartingAt(ResponseText, 4));
         }
 
         // ------------------------ P A S S I V E   M O D E ---------------------------
@@ -1315,9 +1315,9 @@ namespace Ixvazo {
         // Names the data channel record file after the session record file and the data port.
         private void SetDataRecordFile(int port, string address, bool extended) {
             if (GetRecordFile().Length > 0) {
-                if (!StringHelper.Ht(address)) {
+                if (!StringHelper.IsEmptyOrNull(address)) {
                     if (extended) {
-                        string[] parts = StringHelper.g(address, "|", true, true);
+                        string[] parts = StringHelper.SplitOnAny(address, "|", true, true);
                         if (parts.Length < 4) {
                             return;
                         }
@@ -1329,7 +1329,7 @@ namespace Ixvazo {
                         }
                     }
                     else {
-                        string[] parts = StringHelper.Z(address, ",", true);
+                        string[] parts = StringHelper.Tokenize(address, ",", true);
                         if (parts.Length < 6) {
                             return;
                         }
@@ -1346,7 +1346,7 @@ namespace Ixvazo {
                 }
                 int dot = GetRecordFile().LastIndexOf(".", StringComparison.Ordinal);
                 if (dot > 0) {
-                    dataChannel.SetRecordFile(StringHelper.kD(GetRecordFile(), 0, dot) + "_" + port + "_" + SystemUtils.GetUnixTimeMillis() + StringHelper.DO(GetRecordFile(), dot));
+                    dataChannel.SetRecordFile(StringHelper.SubstringBetween(GetRecordFile(), 0, dot) + "_" + port + "_" + SystemUtils.GetUnixTimeMillis() + StringHelper.SubstringStartingAt(GetRecordFile(), dot));
                 }
                 else {
                     dataChannel.SetRecordFile(GetRecordFile() + "_" + port + "_" + SystemUtils.GetUnixTimeMillis());
@@ -1393,7 +1393,7 @@ namespace Ixvazo {
                 extendedPassive = extendedPort = true;
                 dataChannel.SetUseIPv6(true);
             }
-            if (!StringHelper.Ht(localHost)) {
+            if (!StringHelper.IsEmptyOrNull(localHost)) {
                 dataChannel.SetLocalHost(this.GetLocalHost());
             }
             dataChannel.ConfigureDecoder(useModeZ, compressionLevel);
@@ -1439,13 +1439,13 @@ namespace Ixvazo {
                                 end--;
                             }
                         }
-                        string reply = StringHelper.kD(ResponseText, start, end);
+                        string reply = StringHelper.SubstringBetween(ResponseText, start, end);
                         int port = 0;
                         string host = "";
                         if (extendedPassive) { // EPSV.
 
                             // Get the port number from the EPSV response.
-                            string[] parts = StringHelper.g(reply, "|", true, true);
+                            string[] parts = StringHelper.SplitOnAny(reply, "|", true, true);
                             if (parts.Length < 4) {
                                 string message = "FTP protocol error: invalid server response to EPSV command.";
                                 throw new PgpException(141, message);
@@ -1465,7 +1465,7 @@ namespace Ixvazo {
                             }
                         }
                         else { // PASV.
-                            string[] parts = StringHelper.Z(reply, ",", true);
+                            string[] parts = StringHelper.Tokenize(reply, ",", true);
                             if (parts.Length < 6) {
                                 string message = "FTP protocol error: invalid server response to PASV command.";
                                 throw new PgpException(141, message);
@@ -1483,13 +1483,13 @@ namespace Ixvazo {
                             }
                             // Forming PASV host
                             if (autoSelectDataIp) {
-                                host = SelectPassiveHost(GetRemoteHost(), StringHelper.C(".", parts, 0, 4));
+                                host = SelectPassiveHost(GetRemoteHost(), StringHelper.JoinRange(".", parts, 0, 4));
                             }
                             else if (useRemoteHostAddressForPassive) {
                                 host = GetRemoteHost();
                             }
                             else {
-                                host = StringHelper.C(".", parts, 0, 4);
+                                host = StringHelper.JoinRange(".", parts, 0, 4);
                             }
                         }
 
@@ -1525,21 +1525,21 @@ namespace Ixvazo {
                     string address = activeModePortAddress;
                     if (address == null || address.Length == 0) {
                         int localPort = dataChannel.GetLocalPort();
-                        string localHost = StringHelper.Ht(activeModeIp) ? dataChannel.GetLocalHost() : activeModeIp;
+                        string localHost = StringHelper.IsEmptyOrNull(activeModeIp) ? dataChannel.GetLocalHost() : activeModeIp;
                         if (extendedPort) {
                             int family = 1;
                             if (GetUseIPv6()) {
                                 family = 2;
                                 int scope = localHost.IndexOf("%", StringComparison.Ordinal);
                                 if (scope > -1) {
-                                    localHost = StringHelper.kD(localHost, 0, scope);
+                                    localHost = StringHelper.SubstringBetween(localHost, 0, scope);
                                 }
                             }
                             address = "|" + family + "|" + localHost + "|" + localPort + "|";
                         }
                         else {
-                            string[] octets = StringHelper.Z(localHost, ".", true);
-                            address = StringHelper.DJ(",", octets) + "," + (localPort / 256) + "," + (localPort % 256);
+                            string[] octets = StringHelper.Tokenize(localHost, ".", true);
+                            address = StringHelper.Join(",", octets) + "," + (localPort / 256) + "," + (localPort % 256);
                         }
                     }
                     SetDataRecordFile(0, address, extendedPort);
@@ -1585,9 +1585,9 @@ namespace Ixvazo {
             if (remoteHost.Equals(passiveHost)) {
                 return remoteHost;
             }
-            string[] octets = StringHelper.Z(passiveHost, ".", true);
-            int first = StringHelper.wB(octets[0]);
-            int second = StringHelper.wB(octets[1]);
+            string[] octets = StringHelper.Tokenize(passiveHost, ".", true);
+            int first = StringHelper.ParseInt32(octets[0]);
+            int second = StringHelper.ParseInt32(octets[1]);
             if (first == 10 || (first == 172 && second > 15 && second < 32)
                 || (first == 192 && second == 168)) {
                 return remoteHost;
@@ -1616,7 +1616,7 @@ namespace Ixvazo {
                     SendFtpCommand("AUTH", useAuthSsl ? "SSL" : "TLS");
                     StartSslDefault();
                     if (!useAuthSsl) {
-                        if (!StringHelper.Ht(this.virtualHostName)) {
+                        if (!StringHelper.IsEmptyOrNull(this.virtualHostName)) {
                             SendFtpCommand("HOST", this.virtualHostName);
                             hostSent = true;
                         }
@@ -1636,7 +1636,7 @@ namespace Ixvazo {
             if (!greetingRead) {
                 this.ReadResponse(false);
             }
-            if (!hostSent && !StringHelper.Ht(this.virtualHostName)) {
+            if (!hostSent && !StringHelper.IsEmptyOrNull(this.virtualHostName)) {
                 SendFtpCommand("HOST", this.virtualHostName);
             }
         }
@@ -1657,7 +1657,7 @@ namespace Ixvazo {
                     if (user.Length == 0) { // parse out user name
                         int at = userName.IndexOf("@", StringComparison.Ordinal);
                         if (at > -1) {
-                            user = StringHelper.kD(userName, 0, at);
+                            user = StringHelper.SubstringBetween(userName, 0, at);
                         }
                         else {
                             user = userName;
@@ -1918,7 +1918,7 @@ namespace Ixvazo {
                             if (calculatePercentDone) {
                                 try {
                                     SendFtpCommand("SIZE", this.remoteFile);
-                                    ProgressTrackers[1].Total = long.Parse(StringHelper.DO(ResponseText, 4));
+                                    ProgressTrackers[1].Total = long.Parse(StringHelper.SubstringStartingAt(ResponseText, 4));
                                 }
                                 catch (PgpException) {
                                 }
@@ -1963,7 +1963,7 @@ namespace Ixvazo {
                             }
                             // Set the location to resume writing.
                             if (startOffset != 0) {
-                                uploadStream.tk(startOffset);
+                                uploadStream.SeekRelative(startOffset);
                             }
                             dataChannel.ApplyMode(2); // Direction is to server.
                             this.OpenDataChannel();
@@ -2002,7 +2002,7 @@ namespace Ixvazo {
                             if (useMlst && !useMlsd) {
                                 SendFtpCommand("MLST", applyFileMaskLocally ? "" : this.remoteFile);
                                 if (multilineResponse.Length > 3 && multilineResponse[0] == ' ') {
-                                    ParseListLine(StringHelper.kD(multilineResponse, 1, multilineResponse.Length - "\r\n".Length), 6);
+                                    ParseListLine(StringHelper.SubstringBetween(multilineResponse, 1, multilineResponse.Length - "\r\n".Length), 6);
                                 }
                             }
                             else {
@@ -2020,7 +2020,7 @@ namespace Ixvazo {
                             if (useMlst && !useMlsd) {
                                 SendFtpCommand("MLST", applyFileMaskLocally ? "" : this.remoteFile);
                                 if (multilineResponse.Length > 3 && multilineResponse[0] == ' ') {
-                                    ParseListLine(StringHelper.kD(multilineResponse, 1, multilineResponse.Length - "\r\n".Length), 6);
+                                    ParseListLine(StringHelper.SubstringBetween(multilineResponse, 1, multilineResponse.Length - "\r\n".Length), 6);
                                 }
                             }
                             else {
@@ -2137,12 +2137,12 @@ namespace Ixvazo {
                     if (action == ActionDownload && localFile != null && preserveFileTime) {
                         SendFtpCommand("MDTM", this.remoteFile);
 
-                        string value = StringHelper.DO(ResponseText, 4);
+                        string value = StringHelper.SubstringStartingAt(ResponseText, 4);
                         int dot = value.IndexOf(".", StringComparison.Ordinal);
                         int milliseconds = 0;
                         if (dot > 0) {
-                            milliseconds = int.Parse(StringHelper.DO(value, dot + 1));
-                            value = StringHelper.kD(value, 0, dot);
+                            milliseconds = int.Parse(StringHelper.SubstringStartingAt(value, dot + 1));
+                            value = StringHelper.SubstringBetween(value, 0, dot);
                         }
 
                         if (value.Length == 14) {
@@ -2255,15 +2255,15 @@ namespace Ixvazo {
                     do {
                         separator = rest.IndexOf(";", StringComparison.Ordinal);
                         if (separator < 0 || rest[0] == ' ') {
-                            name = StringHelper.DO(rest, 1);
+                            name = StringHelper.SubstringStartingAt(rest, 1);
                             break;
                         }
-                        string fact = StringHelper.kD(rest, 0, separator);
-                        rest = StringHelper.DO(rest, separator + 1);
+                        string fact = StringHelper.SubstringBetween(rest, 0, separator);
+                        rest = StringHelper.SubstringStartingAt(rest, separator + 1);
                         int equals = fact.IndexOf("=", StringComparison.Ordinal);
                         if (equals > 0) {
-                            string key = StringHelper.kD(fact, 0, equals);
-                            string value = StringHelper.DO(fact, equals + 1);
+                            string key = StringHelper.SubstringBetween(fact, 0, equals);
+                            string value = StringHelper.SubstringStartingAt(fact, equals + 1);
                             key = key.ToLower(CultureInfo.InvariantCulture);
                             value = value.ToLower(CultureInfo.InvariantCulture);
                             // get the DirEntry type
@@ -2283,22 +2283,22 @@ namespace Ixvazo {
                     // custom dir entry parsing
                     bool matched = false;
                     if (dirEntryMatcher != null) {
-                        if ((match = dirEntryMatcher.Match(line)).U()) {
+                        if ((match = dirEntryMatcher.Match(line)).HasMatch()) {
                             matched = true;
                             if (isDirIndex != -1) {
-                                isDirectory = match.D(isDirIndex).Equals(dirValue);
+                                isDirectory = match.GetGroup(isDirIndex).Equals(dirValue);
                             }
                             if (sizeIndex != -1) {
-                                string sizeText = match.D(sizeIndex);
+                                string sizeText = match.GetGroup(sizeIndex);
                                 if (sizeText != null && sizeText.Length > 0) {
                                     size = long.Parse(PatternMatcher.ReplaceAll(sizeText, ",", ""));
                                 }
                             }
                             if (dateIndex != -1) {
-                                modified = match.D(dateIndex);
+                                modified = match.GetGroup(dateIndex);
                             }
                             if (nameIndex != -1) {
-                                name = match.D(nameIndex);
+                                name = match.GetGroup(nameIndex);
                             }
                         }
                     }
@@ -2310,27 +2310,27 @@ namespace Ixvazo {
                             modified = dirEntryFormat.GetFileTime();
                             name = dirEntryFormat.GetFileName();
                         }
-                        else if ((match = unixListMatcher.Match(line)).U()) {
-                            isDirectory = StringHelper.DU(match.D(1), "d");
-                            size = long.Parse(match.D(2));
-                            modified = match.D(3);
-                            name = match.D(4);
+                        else if ((match = unixListMatcher.Match(line)).HasMatch()) {
+                            isDirectory = StringHelper.EqualsIgnoringCase(match.GetGroup(1), "d");
+                            size = long.Parse(match.GetGroup(2));
+                            modified = match.GetGroup(3);
+                            name = match.GetGroup(4);
                         }
-                        else if ((match = dosListMatcher.Match(line)).U()) {
-                            modified = match.D(1);
-                            isDirectory = StringHelper.DU(match.D(2), "<DIR>");
+                        else if ((match = dosListMatcher.Match(line)).HasMatch()) {
+                            modified = match.GetGroup(1);
+                            isDirectory = StringHelper.EqualsIgnoringCase(match.GetGroup(2), "<DIR>");
                             if (!isDirectory) {
-                                size = long.Parse(PatternMatcher.ReplaceAll(match.D(2), ",", ""));
+                                size = long.Parse(PatternMatcher.ReplaceAll(match.GetGroup(2), ",", ""));
                             }
-                            name = match.D(3);
+                            name = match.GetGroup(3);
                         }
-                        else if ((match = alternateListMatcher.Match(line)).U()) {
-                            name = match.D(3);
-                            string sizeText = match.D(1);
+                        else if ((match = alternateListMatcher.Match(line)).HasMatch()) {
+                            name = match.GetGroup(3);
+                            string sizeText = match.GetGroup(1);
                             if (sizeText != null && sizeText.Length > 0) {
                                 size = long.Parse(PatternMatcher.ReplaceAll(sizeText, ",", ""));
                             }
-                            modified = match.D(2);
+                            modified = match.GetGroup(2);
                             isDirectory = false;
                         }
                     }

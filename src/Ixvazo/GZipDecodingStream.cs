@@ -44,7 +44,7 @@ namespace Ixvazo {
 			int count = 0;
 			// Reads up to 500 non-zero bytes. Running out of input (-1) or reaching the limit
 			// throws, so names and comments are capped at 500 bytes.
-			while ((value = BaseStream.os ()) > 0 && count++ < 500) {
+			while ((value = BaseStream.ReadByte ()) > 0 && count++ < 500) {
 				bytes.AddByte ((byte) (value & 255));
 			}
 			// The terminating zero is counted only when one was read.
@@ -52,10 +52,10 @@ namespace Ixvazo {
 			if (value == -1 || count == 500) {
 				throw new PgpException (102, "File name unreadable.");
 			}
-			if (!StringHelper.Ht (encoding)) {
-				return StringHelper.Di (bytes.CopyContents (), encoding);
+			if (!StringHelper.IsEmptyOrNull (encoding)) {
+				return StringHelper.GetCharsetString (bytes.CopyContents (), encoding);
 			}
-			return StringHelper.wx (bytes.CopyContents ());
+			return StringHelper.GetLatin1String (bytes.CopyContents ());
 		}
 
 		public bool HasMoreData () {
@@ -76,27 +76,27 @@ namespace Ixvazo {
 		/// </summary>
 		public void ReadExpectedCrc () {
 			try {
-				long position = source.l.Position;
-				source.l.Seek (-4L, System.IO.SeekOrigin.End);
+				long position = source.BaseStream.Position;
+				source.BaseStream.Seek (-4L, System.IO.SeekOrigin.End);
 				byte[] trailer = new byte[4];
 				source.Read (trailer, 0, 4);
 				expectedCrc = ReadLittleEndian (trailer, 0, 4) & 4294967295L;
-				source.l.Seek (position, System.IO.SeekOrigin.Begin);
+				source.BaseStream.Seek (position, System.IO.SeekOrigin.Begin);
 			} catch (System.Exception) {
 			}
 		}
 
 		public void ReadHeader (string encoding) {
-			if (BaseStream.os () != 31) {
+			if (BaseStream.ReadByte () != 31) {
 				throw new PgpException (102, "The GZIP header is invalid.");
 			}
-			if (BaseStream.os () != 139) {
+			if (BaseStream.ReadByte () != 139) {
 				throw new PgpException (102, "The GZIP header is invalid.");
 			}
-			if (BaseStream.os () != 8) {
+			if (BaseStream.ReadByte () != 8) {
 				throw new PgpException (102, "The GZIP header is invalid.");
 			}
-			int flags = BaseStream.os ();
+			int flags = BaseStream.ReadByte ();
 			// Flag bits 5 to 7 are reserved and must be zero.
 			if ((flags & 224) != 0) {
 				throw new PgpException (102, "The GZIP header is invalid.");
@@ -108,13 +108,13 @@ namespace Ixvazo {
 			// FEXTRA: a two-byte little-endian length followed by that many bytes, which are
 			// skipped. For example, the bytes 4 and 1 give 4 + 256 = 260.
 			if ((flags & 4) != 0) {
-				int low = BaseStream.os ();
+				int low = BaseStream.ReadByte ();
 				Position++;
 				if (low == -1) {
 					throw new PgpException (102, "The GZIP header is invalid.");
 				}
 				byte lowByte = (byte) (low & 255);
-				int high = BaseStream.os ();
+				int high = BaseStream.ReadByte ();
 				Position++;
 				if (high == -1) {
 					throw new PgpException (102, "The GZIP header is invalid.");

@@ -67,12 +67,12 @@ namespace Ixvazo {
 			if (fileName.Length > 0) {
 				// Name and comment are zero-terminated, so an embedded zero byte would end the
 				// field early.
-				byte[] encodedName = StringHelper.Ht (charset) ? StringHelper.wR (fileName) : StringHelper.Dt (fileName, charset);
+				byte[] encodedName = StringHelper.IsEmptyOrNull (charset) ? StringHelper.GetLatin1Bytes (fileName) : StringHelper.GetCharsetBytes (fileName, charset);
 				output.WriteStreamBuffer (encodedName, 0, encodedName.Length);
 				output.SetStreamMode (0);
 			}
 			if (comment.Length > 0) {
-				byte[] encodedComment = StringHelper.Ht (charset) ? StringHelper.wR (comment) : StringHelper.Dt (comment, charset);
+				byte[] encodedComment = StringHelper.IsEmptyOrNull (charset) ? StringHelper.GetLatin1Bytes (comment) : StringHelper.GetCharsetBytes (comment, charset);
 				output.WriteStreamBuffer (encodedComment, 0, encodedComment.Length);
 				output.SetStreamMode (0);
 			}

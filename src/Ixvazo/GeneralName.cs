@@ -28,11 +28,11 @@ namespace Ixvazo
 			case 1:
 			case 2:
 			case 6:
-				encoder.WriteRaw(StringHelper.wR(Value));
+				encoder.WriteRaw(StringHelper.GetLatin1Bytes(Value));
 				break;
 			case 7:
 			{
-				string[] parts = StringHelper.Dx(Value, ".");
+				string[] parts = StringHelper.SplitBySeparator(Value, ".");
 				if (parts.Length != 4)
 				{
 					throw new PgpException(Value + " not supported");
@@ -104,7 +104,7 @@ namespace Ixvazo
 				for (length = 0; length < nameBytes.Length && nameBytes[length] != 0; length++)
 				{
 				}
-				Value = StringHelper.kT(nameBytes, 0, length);
+				Value = StringHelper.GetUtf8String(nameBytes, 0, length);
 			}
 			else if (tagNumber == 7)
 			{
@@ -117,7 +117,7 @@ namespace Ixvazo
 			}
 			else if (tagNumber <= 2 || tagNumber == 6)
 			{
-				Value = StringHelper.wx(element.content);
+				Value = StringHelper.GetLatin1String(element.content);
 			}
 			else
 			{

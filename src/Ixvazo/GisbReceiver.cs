@@ -264,7 +264,7 @@ namespace Ixvazo
 
 		public void SetRequestSegment(byte[] inBytes, int OffsetBytes, int LengthBytes)
 		{
-			this.SetRequestBody(StringHelper.a(inBytes, OffsetBytes, LengthBytes));
+			this.SetRequestBody(StringHelper.CopyBytes(inBytes, OffsetBytes, LengthBytes));
 		}
 
 		public void SetRequestBody(byte[] bytes)
@@ -363,7 +363,7 @@ namespace Ixvazo
 
 		public bool WriteTransactionField(TextBuffer2 arg1, string arg2)
 		{
-			if (StringHelper.DU(arg2, "TransactionId"))
+			if (StringHelper.EqualsIgnoringCase(arg2, "TransactionId"))
 			{
 				arg1.AppendText(TransactionId);
 			}
@@ -568,7 +568,7 @@ namespace Ixvazo
 					flag = true;
 				}
 			}
-			return StringHelper.kD(value, startIdx, num2);
+			return StringHelper.SubstringBetween(value, startIdx, num2);
 		}
 
 		/// <summary>
@@ -703,19 +703,19 @@ namespace Ixvazo
 				byte[] array = mimeDocument.GetPart(index).GetData();
 				if (!text.Equals("input-data"))
 				{
-					headers.Add(new EdiPartyInfo(text, StringHelper.wx(array)));
+					headers.Add(new EdiPartyInfo(text, StringHelper.GetLatin1String(array)));
 				}
 				if (text.Equals("from"))
 				{
-					FromId = StringHelper.wx(array);
+					FromId = StringHelper.GetLatin1String(array);
 				}
 				if (text.Equals("to"))
 				{
-					ToId = StringHelper.wx(array);
+					ToId = StringHelper.GetLatin1String(array);
 				}
 				if (text.Equals("input-format"))
 				{
-					ediFile.SetContentType(StringHelper.wx(array));
+					ediFile.SetContentType(StringHelper.GetLatin1String(array));
 				}
 				if (text.Equals("input-data"))
 				{
@@ -726,7 +726,7 @@ namespace Ixvazo
 				}
 				if (text.Equals("version"))
 				{
-					Version = StringHelper.wx(array);
+					Version = StringHelper.GetLatin1String(array);
 				}
 				if (text.Equals("receipt-disposition-to"))
 				{
@@ -736,7 +736,7 @@ namespace Ixvazo
 					{
 						Version = "1.6";
 					}
-					ReceiptTo = StringHelper.wx(array);
+					ReceiptTo = StringHelper.GetLatin1String(array);
 				}
 				if (text.Equals("receipt-report-type"))
 				{
@@ -744,11 +744,11 @@ namespace Ixvazo
 					{
 						Version = "1.6";
 					}
-					ReceiptReportType = StringHelper.wx(array);
+					ReceiptReportType = StringHelper.GetLatin1String(array);
 				}
 				if (text.Equals("receipt-security-selection"))
 				{
-					this.receiptSecuritySelection = StringHelper.wx(array);
+					this.receiptSecuritySelection = StringHelper.GetLatin1String(array);
 				}
 				// This runs after every part, so an unsupported receipt-security-selection fails
 				// as soon as it has been read.
@@ -828,7 +828,7 @@ namespace Ixvazo
 				}
 				try
 				{
-					string content = StringHelper.wq(pgp.GetContent());
+					string content = StringHelper.GetAsciiString(pgp.GetContent());
 					// Armor is recognised only with exact CRLF line endings on both the begin and
 					// end markers.
 					if (content.StartsWith("-----BEGIN PGP MESSAGE-----\r\n", System.StringComparison.Ordinal) && content.EndsWith("\r\n-----END PGP MESSAGE-----\r\n", System.StringComparison.Ordinal))
@@ -844,8 +844,8 @@ namespace Ixvazo
 							// new content. For example, headers ending at index 120 give a body
 							// starting at index 124.
 							int headerEnd = content.IndexOf("\r\n\r\n", System.StringComparison.Ordinal);
-							pgp.ParseLong(StringHelper.kD(content, 0, headerEnd));
-							pgp.SetContent(StringHelper.wZ(StringHelper.DO(content, headerEnd + 4)));
+							pgp.ParseLong(StringHelper.SubstringBetween(content, 0, headerEnd));
+							pgp.SetContent(StringHelper.GetAsciiBytes(StringHelper.SubstringStartingAt(content, headerEnd + 4)));
 							continue;
 						}
 					}
@@ -877,7 +877,7 @@ namespace Ixvazo
 			// payload becomes ErrorText and is not stored as EDI data.
 			if (ediFile.GetContentType().ToLower(CultureInfo.InvariantCulture).Equals("error"))
 			{
-				ErrorText = StringHelper.wx(inputData);
+				ErrorText = StringHelper.GetLatin1String(inputData);
 				if (!wasEncrypted && !wasSigned)
 				{
 					// Unsecured error text keeps its part headers, which are separated from the
@@ -1031,7 +1031,7 @@ namespace Ixvazo
 			string text = "<html>\r\n";
 			text += this.BuildReceiptFields();
 			text += "</html>\r\n";
-			ResponseBytes = StringHelper.wR(text);
+			ResponseBytes = StringHelper.GetLatin1Bytes(text);
 		}
 
 		public void BuildAckReceipt()
@@ -1058,12 +1058,12 @@ namespace Ixvazo
 			text += "</TITLE></HEAD> <BODY><P>\r\n\r\n";
 			text += this.BuildReceiptFields();
 			text += "\r\n</P> </BODY></HTML>\r\n";
-			htmlPart.SetData(StringHelper.wR(text));
+			htmlPart.SetData(StringHelper.GetLatin1Bytes(text));
 			mimeDocument.GetParts().Clear();
 			mimeDocument.GetParts().AddItem(htmlPart);
 			MimePart2 textPart = new MimePart2();
 			textPart.ParseContentType("text/plain");
-			textPart.SetData(StringHelper.wR(this.BuildReceiptFields()));
+			textPart.SetData(StringHelper.GetLatin1Bytes(this.BuildReceiptFields()));
 			mimeDocument.GetParts().AddItem(textPart);
 			mimeDocument.SetContentType("multipart/report");
 			mimeDocument.SetContentEncoding("report-type=gisb-acknowledgement-receipt");

@@ -692,7 +692,7 @@ namespace Ixvazo
         public int FindRequestHeader(string s)
         {
             for (int i = 0; i < customHeaderNames.GetCount(); i++)
-                if (StringHelper.DU(s, (string)customHeaderNames.Get(i)))
+                if (StringHelper.EqualsIgnoringCase(s, (string)customHeaderNames.Get(i)))
                     return i;
             return -1;
         }
@@ -716,7 +716,7 @@ namespace Ixvazo
 
         public bool WriteTransactionField(TextBuffer2 pkt, string HeaderField)
         {
-            if (StringHelper.DU(HeaderField, "TransactionId"))
+            if (StringHelper.EqualsIgnoringCase(HeaderField, "TransactionId"))
                 pkt.AppendText(transactionId);
             else
                 return false;
@@ -863,7 +863,7 @@ namespace Ixvazo
             for (int i = 0; i < lhIdx; i++)
             {
                 string name = "Content-Disposition: form-data; name=\"" + (string)partNames.Get(i) + "\"\r\n";
-                byte[] lkB = StringHelper.wR((string)partValues.Get(i));
+                byte[] lkB = StringHelper.GetLatin1Bytes((string)partValues.Get(i));
                 MimePart2 pb = new MimePart2(name, 0, lkB);
                 mpm.GetParts().AddItem(pb);
             }
@@ -898,7 +898,7 @@ namespace Ixvazo
             for (int i = 0; i < lhIdx; i++)
             {
                 string name = "Content-Disposition: form-data; name=\"" + (string)partNames.Get(i) + "\"\r\n";
-                byte[] lkB = StringHelper.wR((string)partValues.Get(i));
+                byte[] lkB = StringHelper.GetLatin1Bytes((string)partValues.Get(i));
                 MimePart2 pb = new MimePart2(name, 0, lkB);
                 mpm.GetParts().AddItem(pb);
             }
@@ -976,7 +976,7 @@ namespace Ixvazo
             int pos2 = sTemp.IndexOf("*", pos, StringComparison.Ordinal);
             if (pos2 == -1)
                 return "";
-            return StringHelper.kD(s, pos + 1 + key.ToLower(CultureInfo.InvariantCulture).Length, pos2);
+            return StringHelper.SubstringBetween(s, pos + 1 + key.ToLower(CultureInfo.InvariantCulture).Length, pos2);
         }
 
         /// <summary>
@@ -1058,11 +1058,11 @@ namespace Ixvazo
 
             // Status fields are read from the body before the content headers are put back in
             // front of it.
-            string payField = StringHelper.wx(payloadBytes);
+            string payField = StringHelper.GetLatin1String(payloadBytes);
 
             // After this the payload holds the headers followed by the body, and that is what
             // GetPayloadBytes returns.
-            byte[] hlend = new ByteBuffer2().AddBytes(StringHelper.wR(CE)).AddBytes(payloadBytes).CopyContents();
+            byte[] hlend = new ByteBuffer2().AddBytes(StringHelper.GetLatin1Bytes(CE)).AddBytes(payloadBytes).CopyContents();
             payloadBytes = hlend;
 
             requestStatus = GetParameterValue(payField, "request-status");
@@ -1096,7 +1096,7 @@ namespace Ixvazo
                     // Log this response
                     receiptContentType = this.GetResponseHeaders();
                     payloadBytes = this.GetResponseBytes();
-                    if ((!StringHelper.Ht(receiptContentType)) || (payloadBytes != null && payloadBytes.Length != 0))
+                    if ((!StringHelper.IsEmptyOrNull(receiptContentType)) || (payloadBytes != null && payloadBytes.Length != 0))
                     {
                         if (HasLogOption(LogReceipt))
                         {
@@ -1213,7 +1213,7 @@ namespace Ixvazo
             int separator = fileData.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
             if (separator >= 0)
             {
-                receiptContentType = StringHelper.wq(fileData.CopyRange(0, separator));
+                receiptContentType = StringHelper.GetAsciiString(fileData.CopyRange(0, separator));
                 payloadBytes = fileData.SliceFrom(separator + SecurityProvider.DoubleCrLfBytes.Length);
                 return;
             }

@@ -594,7 +594,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetCharsetModeValue().SetContent(Ixvazo.StringHelper.a(data, offset, length));
+				sender.GetCharsetModeValue().SetContent(Ixvazo.StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -607,7 +607,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetCharsetModeValue().SetContent(Ixvazo.StringHelper.wR(text));
+				sender.GetCharsetModeValue().SetContent(Ixvazo.StringHelper.GetLatin1Bytes(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1126,7 +1126,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.SetPgpOutput(Ixvazo.StringHelper.a(data, offset, length));
+				sender.SetPgpOutput(Ixvazo.StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1249,7 +1249,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.SetPgpSignedData(Ixvazo.StringHelper.a(data, offset, length));
+				sender.SetPgpSignedData(Ixvazo.StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1456,7 +1456,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetTrustedCertificate().SetKeyData(Ixvazo.StringHelper.a(data, offset, length));
+				sender.GetTrustedCertificate().SetKeyData(Ixvazo.StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1469,7 +1469,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetTrustedCertificate().SetKeyData(Ixvazo.StringHelper.wR(text));
+				sender.GetTrustedCertificate().SetKeyData(Ixvazo.StringHelper.GetLatin1Bytes(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1586,7 +1586,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetTrustedCertificate().SetCertData(Ixvazo.StringHelper.a(data, offset, length));
+				sender.GetTrustedCertificate().SetCertData(Ixvazo.StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1599,7 +1599,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetTrustedCertificate().SetCertData(Ixvazo.StringHelper.wR(text));
+				sender.GetTrustedCertificate().SetCertData(Ixvazo.StringHelper.GetLatin1Bytes(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2057,7 +2057,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetServerCertificate().SetKeyData(Ixvazo.StringHelper.a(data, offset, length));
+				sender.GetServerCertificate().SetKeyData(Ixvazo.StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2070,7 +2070,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetServerCertificate().SetKeyData(Ixvazo.StringHelper.wR(text));
+				sender.GetServerCertificate().SetKeyData(Ixvazo.StringHelper.GetLatin1Bytes(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2187,7 +2187,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetServerCertificate().SetCertData(Ixvazo.StringHelper.a(data, offset, length));
+				sender.GetServerCertificate().SetCertData(Ixvazo.StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2200,7 +2200,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetServerCertificate().SetCertData(Ixvazo.StringHelper.wR(text));
+				sender.GetServerCertificate().SetCertData(Ixvazo.StringHelper.GetLatin1Bytes(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2526,7 +2526,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetKeyData(Ixvazo.StringHelper.a(data, offset, length));
+				sender.GetPeerCertificate().SetKeyData(Ixvazo.StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2539,7 +2539,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetKeyData(Ixvazo.StringHelper.wR(text));
+				sender.GetPeerCertificate().SetKeyData(Ixvazo.StringHelper.GetLatin1Bytes(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2656,7 +2656,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetCertData(Ixvazo.StringHelper.a(data, offset, length));
+				sender.GetPeerCertificate().SetCertData(Ixvazo.StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2669,7 +2669,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetCertData(Ixvazo.StringHelper.wR(text));
+				sender.GetPeerCertificate().SetCertData(Ixvazo.StringHelper.GetLatin1Bytes(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{

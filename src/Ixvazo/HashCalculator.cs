@@ -243,7 +243,7 @@ namespace Ixvazo
 
 		private void SetResult(byte[] digest)
 		{
-			result.SetContent(rawOutput ? StringHelper.P(StringHelper.CodeHex, digest, false) : digest);
+			result.SetContent(rawOutput ? StringHelper.EncodeByCode(StringHelper.CodeHex, digest, false) : digest);
 		}
 
 		private void ReportBytes(long count)

@@ -401,7 +401,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				byte[] bytes = StringHelper.a(aBytes, nOffset, nByteCount);
+				byte[] bytes = StringHelper.CopyBytes(aBytes, nOffset, nByteCount);
 				m_impl.SetHashValue(bytes);
 			}
 			catch (PgpException e)
@@ -447,7 +447,7 @@ namespace Ixvazo
 			{
 				// Only nByteCount bytes from nOffset are forwarded. For example, offset 0 with
 				// count 4 passes the first four bytes.
-				byte[] bytes = StringHelper.a(aBytes, nOffset, nByteCount);
+				byte[] bytes = StringHelper.CopyBytes(aBytes, nOffset, nByteCount);
 				m_impl.SetKey(bytes);
 			}
 			catch (PgpException e)

@@ -126,7 +126,7 @@ namespace Ixvazo {
 			int a;
 	
 			if(value == null || value.Length == 0 || IsWhitespace(value[0])) {
-				return StringHelper.DO(value, 0);
+				return StringHelper.SubstringStartingAt(value, 0);
 			}
 			a = value.IndexOf(": ", StringComparison.Ordinal);
 			if(a != -1) {    // there is normal whitespace after :
@@ -193,7 +193,7 @@ namespace Ixvazo {
 						rawHeader += rawData.Substring(start);
 						break;
 					}
-					rawHeader += StringHelper.kD(rawData, a, pos);
+					rawHeader += StringHelper.SubstringBetween(rawData, a, pos);
 					a = pos + 2;
 					if(a == rawData.Length || !IsWhitespace(rawData[a])) {
 						break;
@@ -359,7 +359,7 @@ namespace Ixvazo {
 					unfolded += headers.Substring(p);
 					p = headers.Length;
 				} else {
-					unfolded += StringHelper.kD(headers, p, q);
+					unfolded += StringHelper.SubstringBetween(headers, p, q);
 					p = q + 2;
 					// check for a space or tab
 					if(p < headers.Length && !IsWhitespace(headers[p])) {

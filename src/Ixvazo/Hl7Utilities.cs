@@ -111,7 +111,7 @@ namespace Ixvazo
 			if (culture == null)
 			{
 				// With no culture the comparison is delegated to StringHelper.DU.
-				return StringHelper.DU(first, second);
+				return StringHelper.EqualsIgnoringCase(first, second);
 			}
 			return (culture.CompareInfo.Compare(first, second, System.Globalization.CompareOptions.IgnoreCase) == 0);
 		}
@@ -332,14 +332,14 @@ namespace Ixvazo
 				if (text[index] == delimiter)
 				{
 					// Adjacent delimiters give empty tokens: "a||b" splits into "a", "", "b".
-					parts.Add(StringHelper.kD(text, start, index));
+					parts.Add(StringHelper.SubstringBetween(text, start, index));
 					start = index + 1;
 				}
 			}
 			// A trailing delimiter adds no final empty token: "a|b|" gives two tokens.
 			if (start < length)
 			{
-				parts.Add(StringHelper.kD(text, start, length));
+				parts.Add(StringHelper.SubstringBetween(text, start, length));
 			}
 			return (string[]) parts.ToArray(typeof(string));
 		}
@@ -803,7 +803,7 @@ namespace Ixvazo
 					byte[] buffer = new byte[4096];
 					var read = 0;
 					// Copies in 4096-byte chunks until the input yields no more bytes.
-					while ((read = input.bv(buffer, 0, buffer.Length)) > 0)
+					while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
 					{
 						output.Write(buffer, 0, read);
 					}
@@ -861,14 +861,14 @@ namespace Ixvazo
 				output = new FileOutputStream(fileName);
 				// The header line and its CRLF are written only when StringHelper.Ht does not hold
 				// for the header.
-				if (!(StringHelper.Ht(header)))
+				if (!(StringHelper.IsEmptyOrNull(header)))
 				{
-					output.WriteBytes(StringHelper.wR(header));
+					output.WriteBytes(StringHelper.GetLatin1Bytes(header));
 					output.WriteBytes(PlatformInfo.CrLfBytes);
 				}
 				// The length is the byte count of content, not a char count; a blank line then
 				// separates it from the body.
-				output.WriteBytes(StringHelper.wR("Content-Length: " + content.Length));
+				output.WriteBytes(StringHelper.GetLatin1Bytes("Content-Length: " + content.Length));
 				output.WriteBytes(PlatformInfo.DoubleCrLfBytes);
 				// Empty content writes only the header lines.
 				if (content.Length > 0)

@@ -119,7 +119,7 @@ namespace Ixvazo
 		}
 		public void ApplyConfig(string n)
 		{
-			tempFilePath = StringHelper.H(n);
+			tempFilePath = StringHelper.EmptyIfNull(n);
 		}
 		public string GetSynchronizeEvents()
 		{
@@ -290,7 +290,7 @@ namespace Ixvazo
 							string aq = "";
 							if (ao.LastIndexOf(".", StringComparison.Ordinal) >= 0)
 							{
-								aq = StringHelper.DO(ao, ao.LastIndexOf(".", StringComparison.Ordinal));
+								aq = StringHelper.SubstringStartingAt(ao, ao.LastIndexOf(".", StringComparison.Ordinal));
 							}
 							if (aq.Equals(".css"))
 							{
@@ -315,7 +315,7 @@ namespace Ixvazo
 				}
 				if (!ShouldUseTempFile())
 				{
-					base.SetMessageText(base.GetMessageText() + StringHelper.wx(((MemoryOutputStream)n).ToArray()));
+					base.SetMessageText(base.GetMessageText() + StringHelper.GetLatin1String(((MemoryOutputStream)n).ToArray()));
 				}
 				messageBuilt = true;
 			}
@@ -703,11 +703,11 @@ namespace Ixvazo
 		}
 		public void SetUserName(string n)
 		{
-			htmlFile = StringHelper.H(n);
+			htmlFile = StringHelper.EmptyIfNull(n);
 			ParseHtml();
 			if (n.Length > IdleAction)
 			{
-				SetCurrentDirectory(StringHelper.kD(n, IdleAction, n.LastIndexOf(FilePath.SeparatorString, StringComparison.Ordinal) + SendAction));
+				SetCurrentDirectory(StringHelper.SubstringBetween(n, IdleAction, n.LastIndexOf(FilePath.SeparatorString, StringComparison.Ordinal) + SendAction));
 			}
 		}
 		private string ToContentId(string n)
@@ -740,7 +740,7 @@ namespace Ixvazo
 		}
 		private string GetResourceId(int n, ObjectList aa, string ab)
 		{
-			ab = StringHelper.H(3, ab);
+			ab = StringHelper.DecodeTextByCode(3, ab);
 			if (n == -1 || n >= aa.GetCount())
 			{
 				n = FindResource(ab, aa);
@@ -748,20 +748,20 @@ namespace Ixvazo
 			string ac;
 			if (n == -1)
 			{
-				string ad = ab.IndexOf(".", StringComparison.Ordinal) >= 0 ? StringHelper.DO(ab, ab.IndexOf(".", StringComparison.Ordinal)) : "";
-				if (StringHelper.DU(ad, ".GIF"))
+				string ad = ab.IndexOf(".", StringComparison.Ordinal) >= 0 ? StringHelper.SubstringStartingAt(ab, ab.IndexOf(".", StringComparison.Ordinal)) : "";
+				if (StringHelper.EqualsIgnoringCase(ad, ".GIF"))
 				{
 					aa.Add(new ByteContent(ab, ToContentId(ab), "image/gif"));
 				}
-				else if (StringHelper.DU(ad, ".JPG") || StringHelper.DU(ad, ".JPEG"))
+				else if (StringHelper.EqualsIgnoringCase(ad, ".JPG") || StringHelper.EqualsIgnoringCase(ad, ".JPEG"))
 				{
 					aa.Add(new ByteContent(ab, ToContentId(ab), "image/jpeg"));
 				}
-				else if (StringHelper.DU(ad, ".PNG"))
+				else if (StringHelper.EqualsIgnoringCase(ad, ".PNG"))
 				{
 					aa.Add(new ByteContent(ab, ToContentId(ab), "image/png"));
 				}
-				else if (StringHelper.DU(ad, ".BMP"))
+				else if (StringHelper.EqualsIgnoringCase(ad, ".BMP"))
 				{
 					aa.Add(new ByteContent(ab, ToContentId(ab), "image/bmp"));
 				}
@@ -784,27 +784,27 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			n = StringHelper.DO(n, "data:".Length);
+			n = StringHelper.SubstringStartingAt(n, "data:".Length);
 			int aa = n.IndexOf(";", StringComparison.Ordinal);
 			if (aa < 0)
 			{
 				return "";
 			}
-			string ab = StringHelper.kD(n, IdleAction, aa);
-			n = StringHelper.DO(n, aa + SendAction).Trim();
+			string ab = StringHelper.SubstringBetween(n, IdleAction, aa);
+			n = StringHelper.SubstringStartingAt(n, aa + SendAction).Trim();
 			aa = n.IndexOf(",", StringComparison.Ordinal);
 			if (aa < 0)
 			{
 				return "";
 			}
-			string af = StringHelper.kD(n, IdleAction, aa).Trim();
-			n = StringHelper.DO(n, aa + SendAction).Trim();
-			if (!StringHelper.DU(af, "base64"))
+			string af = StringHelper.SubstringBetween(n, IdleAction, aa).Trim();
+			n = StringHelper.SubstringStartingAt(n, aa + SendAction).Trim();
+			if (!StringHelper.EqualsIgnoringCase(af, "base64"))
 			{
 				return "";
 			}
-			byte[] ac = StringHelper.E(n);
-			string ad = "data-" + ToContentId(ab) + "-sha1-" + StringHelper.wy(HashComputer.ComputeSha1(ac));
+			byte[] ac = StringHelper.Base64Decode(n);
+			string ad = "data-" + ToContentId(ab) + "-sha1-" + StringHelper.ToLowerHex(HashComputer.ComputeSha1(ac));
 			int ae = FindResource(ad, images);
 			if (ae >= 0)
 			{
@@ -851,11 +851,11 @@ namespace Ixvazo
 		}
 		private static string CombineUrl(string n, string aa)
 		{
-			if (StringHelper.Ht(n))
+			if (StringHelper.IsEmptyOrNull(n))
 			{
 				return aa;
 			}
-			if (StringHelper.Ht(aa))
+			if (StringHelper.IsEmptyOrNull(aa))
 			{
 				return n;
 			}
@@ -872,9 +872,9 @@ namespace Ixvazo
 				}
 				if (ab >= 0)
 				{
-					n = StringHelper.kD(n, IdleAction, ab + SendAction);
+					n = StringHelper.SubstringBetween(n, IdleAction, ab + SendAction);
 				}
-				aa = StringHelper.DO(aa, SendAction);
+				aa = StringHelper.SubstringStartingAt(aa, SendAction);
 			}
 			if (!n.EndsWith("/", StringComparison.Ordinal) && !n.EndsWith("\\", StringComparison.Ordinal))
 			{
@@ -931,7 +931,7 @@ namespace Ixvazo
 			string ab;
 			if (plainText.Length > IdleAction)
 			{
-				char ac = StringHelper.DF(plainText, plainText.Length - SendAction);
+				char ac = StringHelper.CharAt(plainText, plainText.Length - SendAction);
 				if (ac == ' ' || ac == '\n')
 				{
 					aa = true;
@@ -1008,7 +1008,7 @@ namespace Ixvazo
 		{
 			if (plainText.Length > IdleAction)
 			{
-				char aa = StringHelper.DF(plainText, plainText.Length - SendAction);
+				char aa = StringHelper.CharAt(plainText, plainText.Length - SendAction);
 				if (aa != ' ' && aa != '\n')
 				{
 					plainText.AppendChar(' ');
@@ -1018,27 +1018,27 @@ namespace Ixvazo
 		}
 		public void RaiseListChanged(string n, string[] aa)
 		{
-			if (StringHelper.DU(n, "lt"))
+			if (StringHelper.EqualsIgnoringCase(n, "lt"))
 			{
 				aa[IdleAction] = LtMarker.ToString();
 				return;
 			}
-			if (StringHelper.DU(n, "gt"))
+			if (StringHelper.EqualsIgnoringCase(n, "gt"))
 			{
 				aa[IdleAction] = GtMarker.ToString();
 				return;
 			}
-			if (StringHelper.DU(n, "amp"))
+			if (StringHelper.EqualsIgnoringCase(n, "amp"))
 			{
 				aa[IdleAction] = AmpMarker.ToString();
 				return;
 			}
-			if (StringHelper.DU(n, "nbsp"))
+			if (StringHelper.EqualsIgnoringCase(n, "nbsp"))
 			{
 				aa[IdleAction] = NbspMarker.ToString();
 				return;
 			}
-			if (StringHelper.DU(n, "quot"))
+			if (StringHelper.EqualsIgnoringCase(n, "quot"))
 			{
 				aa[IdleAction] = QuotMarker.ToString();
 				return;
@@ -1047,15 +1047,15 @@ namespace Ixvazo
 		public void RaiseStateChanged(string n, string aa, string ab, bool ac)
 		{
 			htmlText.AppendText("<").AppendText(ab);
-			bool ad = StringHelper.DU(ab, "IMG");
-			bool ae = StringHelper.DU(ab, "LINK");
-			bool af = StringHelper.DU(ab, "BODY");
-			bool ag = StringHelper.DU(ab, "BASE");
-			if (StringHelper.DU(ab, "PRE"))
+			bool ad = StringHelper.EqualsIgnoringCase(ab, "IMG");
+			bool ae = StringHelper.EqualsIgnoringCase(ab, "LINK");
+			bool af = StringHelper.EqualsIgnoringCase(ab, "BODY");
+			bool ag = StringHelper.EqualsIgnoringCase(ab, "BASE");
+			if (StringHelper.EqualsIgnoringCase(ab, "PRE"))
 			{
 				inPre = true;
 			}
-			if (StringHelper.DU(ab, "Style"))
+			if (StringHelper.EqualsIgnoringCase(ab, "Style"))
 			{
 				inStyle = true;
 			}
@@ -1066,26 +1066,26 @@ namespace Ixvazo
 				string aj = aq.GetValue();
 				if (aj.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("file:///", StringComparison.Ordinal))
 				{
-					aj = StringHelper.DO(aj, "file:///".Length);
+					aj = StringHelper.SubstringStartingAt(aj, "file:///".Length);
 				}
 				htmlText.AppendText(" " + ai);
 				if (aj.Length > IdleAction)
 				{
 					bool ak = aj.IndexOf("://", StringComparison.Ordinal) >= 0;
-					if (!ak && !StringHelper.Ht(baseUrl) && !aj.StartsWith("data:", StringComparison.Ordinal))
+					if (!ak && !StringHelper.IsEmptyOrNull(baseUrl) && !aj.StartsWith("data:", StringComparison.Ordinal))
 					{
 						ak = baseUrl.IndexOf("://", StringComparison.Ordinal) >= 0;
 					}
 					char al = aj.IndexOf("\"", StringComparison.Ordinal) > 0 ? '\'' : '"';
 					htmlText.AppendText("=" + al);
-					if (ad && !ak && StringHelper.DU(ai, "SRC"))
+					if (ad && !ak && StringHelper.EqualsIgnoringCase(ai, "SRC"))
 					{
 						if (aj.StartsWith("data:", StringComparison.Ordinal))
 						{
 							if (convertImageDataToCid)
 							{
 								string am = ConvertDataUriToCid(aj);
-								if (StringHelper.Ht(am))
+								if (StringHelper.IsEmptyOrNull(am))
 								{
 									WriteTokenCode(IdleAction, "Failed to convert IMG data to CID: " + aj);
 								}
@@ -1104,11 +1104,11 @@ namespace Ixvazo
 							htmlText.AppendText("cid:" + GetImageId(-1, CombineUrl(baseUrl, aj)));
 						}
 					}
-					else if (ae && !ak && StringHelper.DU(ai, "HREF") && aj[IdleAction] != '/')
+					else if (ae && !ak && StringHelper.EqualsIgnoringCase(ai, "HREF") && aj[IdleAction] != '/')
 					{
 						htmlText.AppendText("cid:" + GetLinkedFileId(-1, CombineUrl(baseUrl, aj)));
 					}
-					else if (af && !ak && StringHelper.DU(ai, "BACKGROUND"))
+					else if (af && !ak && StringHelper.EqualsIgnoringCase(ai, "BACKGROUND"))
 					{
 						if (IsImageFile(aj))
 						{
@@ -1119,7 +1119,7 @@ namespace Ixvazo
 							htmlText.AppendText("cid:" + GetLinkedFileId(-1, CombineUrl(baseUrl, aj)));
 						}
 					}
-					else if (ag && StringHelper.DU(ai, "HREF"))
+					else if (ag && StringHelper.EqualsIgnoringCase(ai, "HREF"))
 					{
 						baseUrl = aj;
 						htmlText.AppendText(aj);
@@ -1154,26 +1154,26 @@ namespace Ixvazo
 				}
 			}
 			htmlText.AppendText(">");
-			if (StringHelper.DU(ab, "P"))
+			if (StringHelper.EqualsIgnoringCase(ab, "P"))
 			{
 				plainText.AppendText("\r\n\r\n");
 			}
-			else if (StringHelper.DU(ab, "BR") || StringHelper.DU(ab, "LI") || StringHelper.DU(ab, "DT") || StringHelper.DU(ab, "DD") || StringHelper.DU(ab, "UL") || StringHelper.DU(ab, "H1") || StringHelper.DU(ab, "H2") || StringHelper.DU(ab, "H3") || StringHelper.DU(ab, "H4") || StringHelper.DU(ab, "H5") || StringHelper.DU(ab, "H6") || StringHelper.DU(ab, "H7") || StringHelper.DU(ab, "H8") || StringHelper.DU(ab, "H9") || StringHelper.DU(ab, "DIV") || StringHelper.DU(ab, "OL") || StringHelper.DU(ab, "TR"))
+			else if (StringHelper.EqualsIgnoringCase(ab, "BR") || StringHelper.EqualsIgnoringCase(ab, "LI") || StringHelper.EqualsIgnoringCase(ab, "DT") || StringHelper.EqualsIgnoringCase(ab, "DD") || StringHelper.EqualsIgnoringCase(ab, "UL") || StringHelper.EqualsIgnoringCase(ab, "H1") || StringHelper.EqualsIgnoringCase(ab, "H2") || StringHelper.EqualsIgnoringCase(ab, "H3") || StringHelper.EqualsIgnoringCase(ab, "H4") || StringHelper.EqualsIgnoringCase(ab, "H5") || StringHelper.EqualsIgnoringCase(ab, "H6") || StringHelper.EqualsIgnoringCase(ab, "H7") || StringHelper.EqualsIgnoringCase(ab, "H8") || StringHelper.EqualsIgnoringCase(ab, "H9") || StringHelper.EqualsIgnoringCase(ab, "DIV") || StringHelper.EqualsIgnoringCase(ab, "OL") || StringHelper.EqualsIgnoringCase(ab, "TR"))
 			{
 				plainText.AppendText("\r\n");
 			}
-			if (StringHelper.DU(ab, "TD") || StringHelper.DU(ab, "TH") || StringHelper.DU(ab, "LI") || StringHelper.DU(ab, "DT") || StringHelper.DU(ab, "DD"))
+			if (StringHelper.EqualsIgnoringCase(ab, "TD") || StringHelper.EqualsIgnoringCase(ab, "TH") || StringHelper.EqualsIgnoringCase(ab, "LI") || StringHelper.EqualsIgnoringCase(ab, "DT") || StringHelper.EqualsIgnoringCase(ab, "DD"))
 			{
 				plainText.AppendText("  ");
 			}
 		}
 		public void RaiseProgress(string n, string aa, string ab, bool ac)
 		{
-			if (StringHelper.DU(ab, "PRE"))
+			if (StringHelper.EqualsIgnoringCase(ab, "PRE"))
 			{
 				inPre = false;
 			}
-			if (StringHelper.DU(ab, "Style"))
+			if (StringHelper.EqualsIgnoringCase(ab, "Style"))
 			{
 				inStyle = false;
 			}
@@ -1192,7 +1192,7 @@ namespace Ixvazo
 		}
 		public void RaiseSaved(string n, string aa)
 		{
-			if (n.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("if", StringComparison.Ordinal) || StringHelper.DU(n, "endif"))
+			if (n.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("if", StringComparison.Ordinal) || StringHelper.EqualsIgnoringCase(n, "endif"))
 			{
 				htmlText.AppendText("<![" + n + "]>");
 				return;

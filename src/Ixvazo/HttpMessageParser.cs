@@ -55,7 +55,7 @@ namespace Ixvazo
 
             // Header text runs from the first non-whitespace byte up to, but not including, the
             // blank-line separator, or to the end when none is found.
-            this.Headers = StringHelper.kT(b, i, num);
+            this.Headers = StringHelper.GetUtf8String(b, i, num);
             if (flag)
             {
                 // Body starts after the four separator bytes, so an input ending at the separator

@@ -1644,7 +1644,7 @@ namespace Ixvazo
 		/// </summary>
 		public new void SetPostDataRange(byte[] data, int offset, int length)
 		{
-			this.SetPostData(StringHelper.a(data, offset, length));
+			this.SetPostData(StringHelper.CopyBytes(data, offset, length));
 		}
 
 		public void SetPostData(byte[] value)

@@ -87,7 +87,7 @@ namespace Ixvazo
 
         public string GetActiveThread()
         {
-            return user != null && !StringHelper.Ht(user.GetDisplayName()) ?
+            return user != null && !StringHelper.IsEmptyOrNull(user.GetDisplayName()) ?
                 user.GetDisplayName() : "/";
         }
 
@@ -214,7 +214,7 @@ namespace Ixvazo
 
         public void SetBufferRange(byte[] value, int start, int length)
         {
-            fileData = StringHelper.a(value, start, length);
+            fileData = StringHelper.CopyBytes(value, start, length);
         }
 
         public override object Clone()
@@ -253,7 +253,7 @@ namespace Ixvazo
             if (value != null)
             {
                 String linkTarget = value.GetLinkTarget();
-                if (!StringHelper.Ht(linkTarget) && linkTarget.Length > this.currentDirectory.Length
+                if (!StringHelper.IsEmptyOrNull(linkTarget) && linkTarget.Length > this.currentDirectory.Length
                     && linkTarget.StartsWith(this.currentDirectory, StringComparison.Ordinal))
                 {
                     this.currentDirectory = linkTarget;
@@ -293,7 +293,7 @@ namespace Ixvazo
             {
                 throw new PgpException(0, "The method 'AddDirEntry' only can be used in the event 'DirList'.");
             }
-            if (StringHelper.Ht(name))
+            if (StringHelper.IsEmptyOrNull(name))
             {
                 throw new PgpException(0, "The parameter 'name' cannot be empty or null.");
             }
@@ -322,7 +322,7 @@ namespace Ixvazo
 
         public override void OnDataReceived(byte[] data, bool fromServer)
         {
-            ProcessCommand(StringHelper.wa(data));
+            ProcessCommand(StringHelper.GetUtf8String(data));
         }
 
         /** Send response to the client. */
@@ -339,7 +339,7 @@ namespace Ixvazo
             {
                 text = code.ToString() + (separate ? " " : "") + text;
             }
-            SendBytesChecked(StringHelper.Hv(text + LineDelimiter));
+            SendBytesChecked(StringHelper.EncodeUtf8(text + LineDelimiter));
             server.RaiseStatus(this.IsPlatformSecurityEnabled(), 1, text);
             if (GetLogLevel() >= 2)
             {
@@ -358,11 +358,11 @@ namespace Ixvazo
             this.lastActivity = SystemUtils.GetUnixTimeMillis();
             if (line.EndsWith("\r\n", StringComparison.Ordinal))
             {
-                line = StringHelper.kD(line, 0, line.Length - 2);
+                line = StringHelper.SubstringBetween(line, 0, line.Length - 2);
             }
             int spaceIndex = line.IndexOf(" ", StringComparison.Ordinal);
             string[] parts = spaceIndex > 0
-                ? new string[] { StringHelper.kD(line, 0, spaceIndex), StringHelper.DO(line, spaceIndex + 1) }
+                ? new string[] { StringHelper.SubstringBetween(line, 0, spaceIndex), StringHelper.SubstringStartingAt(line, spaceIndex + 1) }
                 : new string[] { line };
 
             int argCount = parts.Length - 1;
@@ -434,7 +434,7 @@ namespace Ixvazo
                     SendResponse(501, "Syntax error in parameters or arguments");
                     return;
                 }
-                parts = StringHelper.g(argument, " ", true, false);
+                parts = StringHelper.SplitOnAny(argument, " ", true, false);
                 argCount = parts.Length;
 
                 if (argCount == 2)
@@ -453,7 +453,7 @@ namespace Ixvazo
                 {
                     try
                     {
-                        this.compressionLevel = (int)StringHelper.wC(parts[3]);
+                        this.compressionLevel = (int)StringHelper.ParseInt64(parts[3]);
                         SendResponse(200, "Set MODE 'Z' LEVEL '" + this.compressionLevel.ToString()
                             + "' successfully.");
                     }
@@ -609,7 +609,7 @@ namespace Ixvazo
                         int slash = this.GetCurrentDirectory().LastIndexOf("/", StringComparison.Ordinal);
                         if (slash >= 0)
                         {
-                            string parent = StringHelper.kD(this.GetCurrentDirectory(), 0, slash);
+                            string parent = StringHelper.SubstringBetween(this.GetCurrentDirectory(), 0, slash);
                             if (slash == 0)
                             {
                                 parent = "/";
@@ -651,7 +651,7 @@ namespace Ixvazo
                 {
                     try
                     {
-                        long offset = StringHelper.wC(parts[1]);
+                        long offset = StringHelper.ParseInt64(parts[1]);
                         dataChannel.SetRestartOffset(offset);
                         SendResponse(350, "Restarting at " + offset.ToString()
                             + ". Send STOR or RETR");
@@ -788,7 +788,7 @@ namespace Ixvazo
                 }
                 else
                 {
-                    string[] fields = StringHelper.g(parts[1], " ", true, false);
+                    string[] fields = StringHelper.SplitOnAny(parts[1], " ", true, false);
                     if (fields.Length != 2)
                     {
                         SendResponse(501, "Syntax error in parameters or arguments");
@@ -1040,7 +1040,7 @@ namespace Ixvazo
                 }
                 if (ListDirectory(command, path, listing, error))
                 {
-                    this.dataChannel.SendBytes(StringHelper.Hv(listing[0]));
+                    this.dataChannel.SendBytes(StringHelper.EncodeUtf8(listing[0]));
                     while (dataChannel.GetLastError())
                     {
                         ((ExpectSession)this).GetSyncLock();
@@ -1124,7 +1124,7 @@ namespace Ixvazo
         {
             this.dataChannel = new DataChannel(this, SyncLock);
             dataChannel.SetUseIPv6(this.server.GetUseIPv6());
-            if (!StringHelper.Ht(this.localHost))
+            if (!StringHelper.IsEmptyOrNull(this.localHost))
             {
                 dataChannel.SetLocalHost(GetLocalHost());
             }
@@ -1177,7 +1177,7 @@ namespace Ixvazo
                 {
                     this.dataChannel.SetSessionObject(base.IsReady());
                 }
-                if (!StringHelper.Ht(this.localHost))
+                if (!StringHelper.IsEmptyOrNull(this.localHost))
                 {
                     dataChannel.SetLocalHost(GetLocalHost());
                 }
@@ -1188,10 +1188,10 @@ namespace Ixvazo
             }
             if (!passive)
             {
-                String[] addressParts = StringHelper.g(address, " ", true, false);
+                String[] addressParts = StringHelper.SplitOnAny(address, " ", true, false);
                 dataChannel.SetLocalPort(20);
                 dataChannel.SetRemoteHost(addressParts[0]);
-                dataChannel.SetRemotePort((int)StringHelper.wC(addressParts[1]));
+                dataChannel.SetRemotePort((int)StringHelper.ParseInt64(addressParts[1]));
             }
             else if (server != null)
             {
@@ -1236,7 +1236,7 @@ namespace Ixvazo
         {
             string host = dataChannel.GetLocalHost();
             if (server != null
-                && !StringHelper.Ht(server.GetAllowedClients()))
+                && !StringHelper.IsEmptyOrNull(server.GetAllowedClients()))
             {
                 host = server.GetAllowedClients();
             }
@@ -1254,7 +1254,7 @@ namespace Ixvazo
                 host = DictionaryHelper.GetLocalAddress();
             }
             text.AppendText("(");
-            string[] octets = StringHelper.Dx(host, ".");
+            string[] octets = StringHelper.SplitBySeparator(host, ".");
             for (int i = 0; i < octets.Length; i++)
             {
                 text.AppendText(octets[i]);
@@ -1277,7 +1277,7 @@ namespace Ixvazo
             /* allow syntax for IPv6 */
             if (extended)
             {
-                String[] fields = StringHelper.g(value, "|", true, false);
+                String[] fields = StringHelper.SplitOnAny(value, "|", true, false);
                 if (fields.Length != 3)
                 {
                     return null;
@@ -1285,19 +1285,19 @@ namespace Ixvazo
                 return fields[1] + " " + fields[2];
             }
 
-            string[] numbers = StringHelper.g(value, ",", true, false);
+            string[] numbers = StringHelper.SplitOnAny(value, ",", true, false);
             try
             {
                 if (numbers.Length != 6)
                 {
                     return null;
                 }
-                int first = (int)StringHelper.wC(numbers[0]);
-                int second = (int)StringHelper.wC(numbers[1]);
-                int third = (int)StringHelper.wC(numbers[2]);
-                int fourth = (int)StringHelper.wC(numbers[3]);
-                int portHigh = (int)StringHelper.wC(numbers[4]);
-                int portLow = (int)StringHelper.wC(numbers[5]);
+                int first = (int)StringHelper.ParseInt64(numbers[0]);
+                int second = (int)StringHelper.ParseInt64(numbers[1]);
+                int third = (int)StringHelper.ParseInt64(numbers[2]);
+                int fourth = (int)StringHelper.ParseInt64(numbers[3]);
+                int portHigh = (int)StringHelper.ParseInt64(numbers[4]);
+                int portLow = (int)StringHelper.ParseInt64(numbers[5]);
                 return first.ToString() + "." + second.ToString() + "." + third.ToString() 
                     + "." + fourth.ToString() + " " +  (portHigh * 256 + portLow).ToString();
             }
@@ -1321,7 +1321,7 @@ namespace Ixvazo
 
         private static string SplitArguments(string line, ObjectList arguments)
         {
-            string[] words = StringHelper.g(line, " ", true, false);
+            string[] words = StringHelper.SplitOnAny(line, " ", true, false);
             for (int i = 1; i < words.Length; i++)
             {
                 arguments.Add(words[i]);
@@ -1430,8 +1430,8 @@ namespace Ixvazo
                 {
                     this.server.RaiseFileStore(this.IsPlatformSecurityEnabled(), transferFile,
                         this.dataChannel == null ? 0 : this.dataChannel.IsWindowsPlatform(),
-                        StringHelper.DU(this.lastCommand, "APPE"),
-                        StringHelper.DU(this.lastCommand, "STOU"),
+                        StringHelper.EqualsIgnoringCase(this.lastCommand, "APPE"),
+                        StringHelper.EqualsIgnoringCase(this.lastCommand, "STOU"),
                         false, new string[] { transferLocalPath }, codes, messages);
                 }
                 if (codes[0] != 0)
@@ -1503,7 +1503,7 @@ namespace Ixvazo
                 return 1;
             }
             bool noFileData = fileData == null || fileData.Length == 0;
-            if (this.downloadStream == null & noFileData && !StringHelper.Ht(localPath[0]))
+            if (this.downloadStream == null & noFileData && !StringHelper.IsEmptyOrNull(localPath[0]))
             {
                 this.transferLocalPath = localPath[0];
                 FilePath file = new FilePath(localPath[0]);
@@ -1514,7 +1514,7 @@ namespace Ixvazo
                         this.downloadStream = new FileInputStream(file.FullPathStrict());
                         if (dataChannel.IsWindowsPlatform() > 0)
                         {
-                            ((FileInputStream)downloadStream).tk(dataChannel.IsWindowsPlatform());
+                            ((FileInputStream)downloadStream).SeekRelative(dataChannel.IsWindowsPlatform());
                             LogInfo("Restart transferring file from "
                                 + dataChannel.IsWindowsPlatform().ToString() + ".");
                         }
@@ -1600,14 +1600,14 @@ namespace Ixvazo
             this.uploadStream = null;
 
             this.server.RaiseFileStore(this.IsPlatformSecurityEnabled(), path, this.dataChannel == null ? 0 : this.dataChannel.IsWindowsPlatform(),
-                StringHelper.DU(this.lastCommand, "APPE"), StringHelper.DU(this.lastCommand, "STOU"), true, localPath, code, error);
+                StringHelper.EqualsIgnoringCase(this.lastCommand, "APPE"), StringHelper.EqualsIgnoringCase(this.lastCommand, "STOU"), true, localPath, code, error);
             if (code[0] != 0)
             {
                 WriteTokenCode(code[0], error[0]);
                 dataChannel.GetConfiguration();
                 return 1;
             }
-            if (this.uploadStream == null && !StringHelper.Ht(localPath[0]))
+            if (this.uploadStream == null && !StringHelper.IsEmptyOrNull(localPath[0]))
             {
                 this.transferLocalPath = localPath[0];
                 FilePath file = new FilePath(localPath[0]);
@@ -1623,7 +1623,7 @@ namespace Ixvazo
                             file = ListingBuilder.CreateUniqueFile(existing, extension, suffix);
                             if (path.EndsWith(extension[0], StringComparison.Ordinal))
                             {
-                                path = StringHelper.kD(path, 0, path.Length - extension[0].Length) + suffix[0] + extension[0];
+                                path = StringHelper.SubstringBetween(path, 0, path.Length - extension[0].Length) + suffix[0] + extension[0];
                             }
 
                             if (uniqueName != null)
@@ -1919,7 +1919,7 @@ namespace Ixvazo
                 return true;
             }
 
-            if (!StringHelper.Ht(localPath[0]))
+            if (!StringHelper.IsEmptyOrNull(localPath[0]))
             {
                 ListingBuilder.FormatListing(localPath[0], path, listType, LineDelimiter, listing, this.user, format, code, error);
             }

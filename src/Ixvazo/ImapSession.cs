@@ -793,7 +793,7 @@ namespace Ixvazo
 				SendCommandLine("IDLE", null, null, null, false);
 				SetSendEnabled(true);
 				currentAction = ActionIdling;
-				idleTag = StringHelper.Hw(commandTag);
+				idleTag = StringHelper.ToInvariantString(commandTag);
 			}
 			finally
 			{
@@ -913,7 +913,7 @@ namespace Ixvazo
 				{
 					return "";
 				}
-				return StringHelper.DO(searchResponse, aa + 1);
+				return StringHelper.SubstringStartingAt(searchResponse, aa + 1);
 			}
 			finally
 			{
@@ -1167,7 +1167,7 @@ namespace Ixvazo
 		public void SetRawCommand(string aa)
 		{
 			rawCommand = (aa != null ? aa : "") + "";
-			if (enableIdle && StringHelper.DU(aa, "IDLE")) 
+			if (enableIdle && StringHelper.EqualsIgnoringCase(aa, "IDLE")) 
 			{
 				RunAction(ActionIdleCommand);
 			}
@@ -1428,13 +1428,13 @@ namespace Ixvazo
 			{
 				if (!messageCharset.Equals(""))
 				{
-					return StringHelper.Di(messageData.CopyContents(), ResolveCharsetAlias(messageCharset));
+					return StringHelper.GetCharsetString(messageData.CopyContents(), ResolveCharsetAlias(messageCharset));
 				}
 				return Configuration.GetString(messageData.CopyContents());
 			} catch (Exception ex) {
 				PgpException fVE = new PgpException(ex);
 				WriteTokenCode(fVE.GetErrorCode(), fVE.GetErrorMessage());
-				return StringHelper.Di(messageData.CopyContents(), null);
+				return StringHelper.GetCharsetString(messageData.CopyContents(), null);
 			}
 		}
 
@@ -1533,7 +1533,7 @@ namespace Ixvazo
 				{
 					num--;
 				}
-				aa = StringHelper.kD(aa, 1, num);
+				aa = StringHelper.SubstringBetween(aa, 1, num);
 			}
 			sortCriteria = aa;
 		}
@@ -1695,7 +1695,7 @@ namespace Ixvazo
 								{
 									int num5 = Math.Min(num4, ReceiveBuffer.GetLength());
 									num3 += num5;
-									string text = StringHelper.wq(ReceiveBuffer.CopyRange(0, num5));
+									string text = StringHelper.GetAsciiString(ReceiveBuffer.CopyRange(0, num5));
 									ReceiveBuffer.RemoveBetween(0, num5);
 									// Progress events are not raised for FetchInfo, so envelope
 									// and structure fetches do not report as transfers.
@@ -1758,7 +1758,7 @@ namespace Ixvazo
 					return "";
 				}
 				string text2 = DecodeText(xNA.ReadValue());
-				if (StringHelper.DU(text, ab)) 
+				if (StringHelper.EqualsIgnoringCase(text, ab)) 
 				{
 					return DecodeHeaderValue(text2);
 				}
@@ -1794,7 +1794,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				return StringHelper.wq(aa);
+				return StringHelper.GetAsciiString(aa);
 			}
 		}
 
@@ -1805,29 +1805,29 @@ namespace Ixvazo
 		/// </summary>
 		private void ParseSelectResponse()
 		{
-			TokenReader2 xNA = new TokenReader2(StringHelper.wZ(ResponseText));
+			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
 			xNA.ReadValue();
 			string text = DecodeText(xNA.ReadValue());
 			string text2 = DecodeText(xNA.ReadValue());
-			if (StringHelper.DU(text, "FLAGS")) 
+			if (StringHelper.EqualsIgnoringCase(text, "FLAGS")) 
 			{
 				mailboxFlags = text2;
 			}
 			else
 			{
-				if (StringHelper.DU(text2, "EXISTS")) 
+				if (StringHelper.EqualsIgnoringCase(text2, "EXISTS")) 
 				{
 					existsCount = ParseInt2(text);
 				}
 				else
 				{
-					if (StringHelper.DU(text2, "RECENT")) 
+					if (StringHelper.EqualsIgnoringCase(text2, "RECENT")) 
 					{
 						recentCount = ParseInt2(text);
 					}
 					else
 					{
-						if (StringHelper.DU(text, "OK")) 
+						if (StringHelper.EqualsIgnoringCase(text, "OK")) 
 						{
 							int num = ResponseText.ToLower(CultureInfo.InvariantCulture).IndexOf("uidvalidity", StringComparison.Ordinal);
 							if (num == - 1) 
@@ -1857,7 +1857,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			TokenReader2 xNA = new TokenReader2(StringHelper.wZ(ResponseText));
+			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
 			xNA.ReadValue();
 			xNA.ReadValue();
 			string text = DecodeText(xNA.ReadValue());
@@ -1872,17 +1872,17 @@ namespace Ixvazo
 		/// </summary>
 		private void SetCharsetAliases(string aa)
 		{
-			if (StringHelper.Ht(aa) || aa.IndexOf("=", StringComparison.Ordinal) == - 1)
+			if (StringHelper.IsEmptyOrNull(aa) || aa.IndexOf("=", StringComparison.Ordinal) == - 1)
 			{
 				charsetAliases = null;
 				return;
 			}
-			string[] array = StringHelper.g(aa, ",", true, false);
+			string[] array = StringHelper.SplitOnAny(aa, ",", true, false);
 			charsetAliases = new string[array.Length * 2];
 			for (int ab = 0; ab < array.Length; ab++)
 			{
-				string[] array2 = StringHelper.g(array[ab], "=", true, false);
-				if (array2.Length == 2 || array2.Length == 1 && !StringHelper.Ht(array2[0]))
+				string[] array2 = StringHelper.SplitOnAny(array[ab], "=", true, false);
+				if (array2.Length == 2 || array2.Length == 1 && !StringHelper.IsEmptyOrNull(array2[0]))
 				{
 					charsetAliases[ab * 2] = array2[0];
 					charsetAliases[ab * 2 + 1] = array2.Length > 1 ? array2[1] : "";
@@ -1903,7 +1903,7 @@ namespace Ixvazo
 				{
 					text += ",";
 				}
-				if (!StringHelper.Ht(charsetAliases[aa]))
+				if (!StringHelper.IsEmptyOrNull(charsetAliases[aa]))
 				{
 					text += charsetAliases[aa];
 					text += "=";
@@ -2046,29 +2046,29 @@ namespace Ixvazo
 		/// </summary>
 		private bool IsUntaggedUpdate(string aa)
 		{
-			TokenReader2 xNA = new TokenReader2(StringHelper.wZ(ResponseText));
+			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
 			xNA.ReadValue();
 			string text = DecodeText(xNA.ReadValue());
 			string text2 = DecodeText(xNA.ReadValue());
-			if (StringHelper.DU(text2, "EXISTS"))
+			if (StringHelper.EqualsIgnoringCase(text2, "EXISTS"))
 			{
 				existsCount = ParseInt2(text);
 				return true;
 			}
 			else
 			{
-				if (StringHelper.DU(text2, "RECENT"))
+				if (StringHelper.EqualsIgnoringCase(text2, "RECENT"))
 				{
 					recentCount = ParseInt2(text);
 					return true;
 				}
 				else
 				{
-					if (StringHelper.DU(text2, "EXPUNGE"))
+					if (StringHelper.EqualsIgnoringCase(text2, "EXPUNGE"))
 					{
 						return true;
 					}
-					if (!StringHelper.Ht(aa) && aa.IndexOf(text2, StringComparison.Ordinal) >= 0)
+					if (!StringHelper.IsEmptyOrNull(aa) && aa.IndexOf(text2, StringComparison.Ordinal) >= 0)
 					{
 						return true;
 					}
@@ -2137,7 +2137,7 @@ namespace Ixvazo
 			// For an embedded message the inner body structure follows the envelope. If that inner
 			// structure is not multipart, its sole part is numbered ab + ".1"; otherwise its
 			// children take ab as their prefix.
-			if (StringHelper.DU(text2, "message/rfc822"))
+			if (StringHelper.EqualsIgnoringCase(text2, "message/rfc822"))
 			{
 				xNA.ReadValue();
 				byte[] bytes = xNA.ReadToken(false);
@@ -2233,7 +2233,7 @@ namespace Ixvazo
 		/// </summary>
 		private string DecodeExtendedParameter(string aa)
 		{
-			if (StringHelper.Ht(aa))
+			if (StringHelper.IsEmptyOrNull(aa))
 			{
 				return aa;
 			}
@@ -2245,11 +2245,11 @@ namespace Ixvazo
 				aa2 = aa.Substring(0, num);
 				aa = aa.Substring(num2 + 1);
 			}
-			if (StringHelper.Ht(aa))
+			if (StringHelper.IsEmptyOrNull(aa))
 			{
 				return aa;
 			}
-			byte[] array = StringHelper.Dt(aa, Configuration.GetCharset());
+			byte[] array = StringHelper.GetCharsetBytes(aa, Configuration.GetCharset());
 			ByteBuffer2 fVC = new ByteBuffer2();
 			for (int i = 0; i < array.Length; i++)
 			{
@@ -2258,7 +2258,7 @@ namespace Ixvazo
 				// the current byte is added.
 				if (b == 37 && i + 2 < array.Length)
 				{
-					fVC.AddByte((byte) (StringHelper.HH(Configuration.GetString(array, i + 1, 2)) & 255));
+					fVC.AddByte((byte) (StringHelper.ParseLeadingHex(Configuration.GetString(array, i + 1, 2)) & 255));
 					i += 2;
 				}
 				else
@@ -2266,7 +2266,7 @@ namespace Ixvazo
 					fVC.AddByte(b);
 				}
 			}
-			return StringHelper.Di(fVC.CopyContents(), aa2);
+			return StringHelper.GetCharsetString(fVC.CopyContents(), aa2);
 		}
 
 		private void ParseFetchResponse()
@@ -2281,7 +2281,7 @@ namespace Ixvazo
 				return;
 			}
 			lastFetchResponse = aa;
-			TokenReader2 xNA = new TokenReader2(StringHelper.wZ(aa), false);
+			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(aa), false);
 			xNA.ReadValue();
 			string aa2 = DecodeText(xNA.ReadValue());
 			xNA.ReadValue();
@@ -2308,19 +2308,19 @@ namespace Ixvazo
 			while ((ab = DecodeText(aa.ReadValue())).Length > 0)
 			{
 				string text = DecodeText(aa.ReadToken(false));
-				if (fetchParts && StringHelper.DU(ab, "BODY[" + partId + ".MIME]"))
+				if (fetchParts && StringHelper.EqualsIgnoringCase(ab, "BODY[" + partId + ".MIME]"))
 				{
 					HeaderBlock xrG = new HeaderBlock(text);
 					for (int i = 0; i < xrG.Count(); i++)
 					{
 						string text2 = xrG.GetName(i);
-						if (StringHelper.DU(text2, "Content-Transfer-Encoding"))
+						if (StringHelper.EqualsIgnoringCase(text2, "Content-Transfer-Encoding"))
 						{
 							partTransferEncoding = xrG.GetValue(i);
 						}
 						else
 						{
-							if (!StringHelper.DU(text2, "Content-Type"))
+							if (!StringHelper.EqualsIgnoringCase(text2, "Content-Type"))
 							{
 								continue;
 							}
@@ -2342,7 +2342,7 @@ namespace Ixvazo
 		private void ParseMimeHeadersResponse()
 		{
 			headers.Clear();
-			TokenReader2 xNA = new TokenReader2(StringHelper.wZ(ResponseText));
+			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
 			xNA.ReadValue();
 			DecodeText(xNA.ReadValue());
 			xNA.ReadValue();
@@ -2399,47 +2399,47 @@ namespace Ixvazo
 			{
 				byte[] array = ab.ReadToken(false);
 				string aa3 = DecodeText(array);
-				if (StringHelper.DU(aa2, "UID"))
+				if (StringHelper.EqualsIgnoringCase(aa2, "UID"))
 				{
 					messageUid = aa3;
 					continue;
 				}
-				if (StringHelper.DU(aa2, "FLAGS"))
+				if (StringHelper.EqualsIgnoringCase(aa2, "FLAGS"))
 				{
 					messageFlags = EmptyIfNil(aa3);
 					continue;
 				}
-				if (StringHelper.DU(aa2, "INTERNALDATE"))
+				if (StringHelper.EqualsIgnoringCase(aa2, "INTERNALDATE"))
 				{
 					internalDate = EmptyIfNil(aa3);
 					continue;
 				}
-				if (StringHelper.DU(aa2, "RFC822.SIZE"))
+				if (StringHelper.EqualsIgnoringCase(aa2, "RFC822.SIZE"))
 				{
 					messageSize = (messageSizeLong = ParseLong2(aa3));
 					continue;
 				}
-				if (StringHelper.DU(aa2, "ENVELOPE"))
+				if (StringHelper.EqualsIgnoringCase(aa2, "ENVELOPE"))
 				{
 					ParseEnvelope(array);
 					continue;
 				}
-				if (StringHelper.DU(aa2, "BODY") || StringHelper.DU(aa2, "BODYSTRUCTURE"))
+				if (StringHelper.EqualsIgnoringCase(aa2, "BODY") || StringHelper.EqualsIgnoringCase(aa2, "BODYSTRUCTURE"))
 				{
 					ParseBodyStructure(array);
 					continue;
 				}
-				if (StringHelper.DU(aa2, "X-GM-THRID"))
+				if (StringHelper.EqualsIgnoringCase(aa2, "X-GM-THRID"))
 				{
 					fetchedGmailThreadId = EmptyIfNil(aa3);
 					continue;
 				}
-				if (StringHelper.DU(aa2, "X-GM-MSGID"))
+				if (StringHelper.EqualsIgnoringCase(aa2, "X-GM-MSGID"))
 				{
 					fetchedGmailId = EmptyIfNil(aa3);
 					continue;
 				}
-				if (StringHelper.DU(aa2, "X-GM-LABELS"))
+				if (StringHelper.EqualsIgnoringCase(aa2, "X-GM-LABELS"))
 				{
 					fetchedGmailLabels = DecodeMailboxName(EmptyIfNil(aa3));
 					continue;
@@ -2455,7 +2455,7 @@ namespace Ixvazo
 				return;
 			}
 			headers.Clear();
-			TokenReader2 xNA = new TokenReader2(StringHelper.wZ(ResponseText), false);
+			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText), false);
 			xNA.ReadValue();
 			xNA.ReadValue();
 			xNA.ReadValue();
@@ -2497,14 +2497,14 @@ namespace Ixvazo
 				ProgressTrackers[1].Total = aa.Length + 4;
 				ForwardLimit(1);
 			}
-			string[] array = StringHelper.Dx(StringHelper.O(aa), "\r\n");
+			string[] array = StringHelper.SplitBySeparator(StringHelper.NormalizeLineBreaks(aa), "\r\n");
 			for (int i = 0; i < array.Length; i++)
 			{
 				if (includeHeaders && CleanSession()) 
 				{
 					try
 					{
-						WriteChunk(StringHelper.Dt(array[i], Configuration.GetCharset()), SecurityProvider.CrLfBytes);
+						WriteChunk(StringHelper.GetCharsetBytes(array[i], Configuration.GetCharset()), SecurityProvider.CrLfBytes);
 					}
 					catch (PgpException x)
 					{
@@ -2521,8 +2521,8 @@ namespace Ixvazo
 					int num2 = array[i].IndexOf(":", StringComparison.Ordinal);
 					if (num2 > 0) 
 					{
-						aa2 = StringHelper.kD(text, 0, num2);
-						text = StringHelper.DO(text, num2 + 1);
+						aa2 = StringHelper.SubstringBetween(text, 0, num2);
+						text = StringHelper.SubstringStartingAt(text, num2 + 1);
 					}
 					else
 					{
@@ -2530,7 +2530,7 @@ namespace Ixvazo
 						// header fields are allowed.
 						if (num2 == 0 && ignoreEmptyHeaderFields) 
 						{
-							aa2 = StringHelper.DO(text, num2 + 1).Trim();
+							aa2 = StringHelper.SubstringStartingAt(text, num2 + 1).Trim();
 							text = "";
 						}
 					}
@@ -2563,7 +2563,7 @@ namespace Ixvazo
 		{
 			if (aa == 1)
 			{
-				return StringHelper.E(ab);
+				return StringHelper.Base64Decode(ab);
 			}
 			codec.SetIgnoreInvalid(false);
 			codec.SetEncoded(Configuration.EncodeString(ab));
@@ -2605,17 +2605,17 @@ namespace Ixvazo
 				}
 				if (text != null && text.Length > 0)
 				{
-					if (StringHelper.DU(text, "quoted-printable"))
+					if (StringHelper.EqualsIgnoringCase(text, "quoted-printable"))
 					{
 						array = DecodeLine(2, aa);
 						flag = !aa.EndsWith("=", StringComparison.Ordinal);
 					}
-					else if (StringHelper.DU(text, "base64"))
+					else if (StringHelper.EqualsIgnoringCase(text, "base64"))
 					{
 						array = DecodeLine(1, aa);
 						flag = false;
 					}
-					else if (!StringHelper.DU(text, "7bit") && !StringHelper.DU(text, "8bit") && !StringHelper.DU(text, "binary"))
+					else if (!StringHelper.EqualsIgnoringCase(text, "7bit") && !StringHelper.EqualsIgnoringCase(text, "8bit") && !StringHelper.EqualsIgnoringCase(text, "binary"))
 					{
 						WriteTokenCode(317, "Unknown content encoding \"" + text + "\".");
 					}
@@ -2696,11 +2696,11 @@ namespace Ixvazo
 						num3--;
 					}
 				}
-				TokenReader2 xNA = new TokenReader2(StringHelper.wZ(ResponseText));
+				TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
 				string text = DecodeText(xNA.ReadQuotedTail());
 				if (num3 == 0)
 				{
-					if (StringHelper.Ht(text))
+					if (StringHelper.IsEmptyOrNull(text))
 					{
 						return;
 					}
@@ -2737,8 +2737,8 @@ namespace Ixvazo
 				if (flag2 && ResponseText.IndexOf("\r\n\r\n", StringComparison.Ordinal) >= 0)
 				{
 					int num4 = ResponseText.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-					ProcessHeaderText(StringHelper.kD(ResponseText, 0, num4));
-					ResponseText = StringHelper.DO(ResponseText, num4 + 4);
+					ProcessHeaderText(StringHelper.SubstringBetween(ResponseText, 0, num4));
+					ResponseText = StringHelper.SubstringStartingAt(ResponseText, num4 + 4);
 				}
 				WriteBodyLine(ResponseText, num2);
 			}
@@ -2753,7 +2753,7 @@ namespace Ixvazo
 					// line.
 					if (num2 + ResponseText.Length > num) 
 					{
-						ResponseText = StringHelper.kD(ResponseText, 0, num - num2);
+						ResponseText = StringHelper.SubstringBetween(ResponseText, 0, num - num2);
 					}
 					num2 += ResponseText.Length + 2;
 					// When headers and text are fetched together, lines are buffered until the
@@ -2768,8 +2768,8 @@ namespace Ixvazo
 							continue;
 						}
 						ResponseText = stringBuilder.ToString();
-						ProcessHeaderText(StringHelper.kD(ResponseText, 0, num5));
-						ResponseText = StringHelper.DO(ResponseText, num5 + 4);
+						ProcessHeaderText(StringHelper.SubstringBetween(ResponseText, 0, num5));
+						ResponseText = StringHelper.SubstringStartingAt(ResponseText, num5 + 4);
 						flag2 = false;
 						if (ResponseText.Length <= 0)
 						{
@@ -2833,7 +2833,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			TokenReader2 xNA = new TokenReader2(StringHelper.wZ(ResponseText));
+			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
 			xNA.ReadValue();
 			xNA.ReadValue();
 			string text = DecodeMailboxName(DecodeText(xNA.ReadValue()));
@@ -2866,7 +2866,7 @@ namespace Ixvazo
 		private void SendCommandLine(string aa, string ab, string ac, string ad, bool ae) {
 			TextBuffer2 fZw = new TextBuffer2();
 			TextBuffer2 fZw2 = new TextBuffer2();
-			string aa2 = StringHelper.Hw(++commandTag);
+			string aa2 = StringHelper.ToInvariantString(++commandTag);
 			fZw.AppendText(aa2).AppendChar(' ');
 			fZw.AppendText(aa);
 			if (ab != null)
@@ -2934,7 +2934,7 @@ namespace Ixvazo
 						else
 						{
 							// A SORT reply "* SORT 3 1 2" becomes the message set "3,1,2".
-							SetMessageSet((ResponseText.StartsWith("* SORT ", StringComparison.Ordinal)) ? StringHelper.DO(ResponseText, 7).Replace(' ', ',') : "");
+							SetMessageSet((ResponseText.StartsWith("* SORT ", StringComparison.Ordinal)) ? StringHelper.SubstringStartingAt(ResponseText, 7).Replace(' ', ',') : "");
 						}
 					}
 					else
@@ -3230,15 +3230,15 @@ namespace Ixvazo
 						IssueCommand("AUTHENTICATE CRAM-MD5");
 						// The server challenge is everything after the first space of the "+ ..."
 						// line.
-						string challenge = StringHelper.DO(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1);
-						string response = StringHelper.wq(ComputeHmac(StringHelper.wR(challenge), user, password));
+						string challenge = StringHelper.SubstringStartingAt(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1);
+						string response = StringHelper.GetAsciiString(ComputeHmac(StringHelper.GetLatin1Bytes(challenge), user, password));
 						SendAuthResponse(response, true);
 						break;
 					}
 					case AuthNtlm:
 						IssueCommand("AUTHENTICATE NTLM");
 						SendAuthResponse(BuildAuthToken("NTLM", user, password, GetRemoteHost(), ""), false);
-						SendAuthResponse(BuildAuthToken("NTLM", user, password, GetRemoteHost(), StringHelper.DO(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal))), true);
+						SendAuthResponse(BuildAuthToken("NTLM", user, password, GetRemoteHost(), StringHelper.SubstringStartingAt(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal))), true);
 						break;
 					case AuthPlainAlt:
 					case AuthSaslPlain:
@@ -3258,9 +3258,9 @@ namespace Ixvazo
 						// finish the exchange before throwing.
 						if (ResponseText.StartsWith("+ ", StringComparison.Ordinal))
 						{
-							string errorText = StringHelper.DO(ResponseText, 2);
+							string errorText = StringHelper.SubstringStartingAt(ResponseText, 2);
 							errorText = errorText.Trim();
-							errorText = StringHelper.wq(StringHelper.E(errorText));
+							errorText = StringHelper.GetAsciiString(StringHelper.Base64Decode(errorText));
 							SendAuthResponse("\r\n", false);
 							throw new PgpException(311, "IMAP protocol error.  Invalid SASL XOAUTH2 credentials. " + errorText + ".");
 						}
@@ -3272,7 +3272,7 @@ namespace Ixvazo
 						digestBuilder.SetVersion(1);
 						digestBuilder.SetDigestUri("imap/" + GetLastResponse());
 						IssueCommand("AUTHENTICATE DIGEST-MD5");
-						digestBuilder.ProcessChallenge(StringHelper.DO(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1));
+						digestBuilder.ProcessChallenge(StringHelper.SubstringStartingAt(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1));
 						string digestResponse = digestBuilder.BuildHeader(user, password, authorizationIdentity);
 						SendAuthResponse(digestResponse.Replace("\r\n", ""), false);
 						SendAuthResponse("", true);
@@ -3287,7 +3287,7 @@ namespace Ixvazo
 							spn = "IMAP4/" + GetRemoteHost();
 						}
 						SendAuthResponse(BuildAuthToken("Kerberos", user, password, spn, ""), false);
-						SendAuthResponse(AddRequestHeader(StringHelper.DO(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1), user), true);
+						SendAuthResponse(AddRequestHeader(StringHelper.SubstringStartingAt(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1), user), true);
 						break;
 					}
 					}
@@ -3379,7 +3379,7 @@ namespace Ixvazo
 						messageSize = 0;
 						headers.Clear();
 						recipients.Clear();
-						TokenReader2 xNA = new TokenReader2(StringHelper.wZ(searchResponse));
+						TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(searchResponse));
 						xNA.ReadValue();
 						xNA.ReadValue();
 						string text4;
@@ -3392,7 +3392,7 @@ namespace Ixvazo
 					}
 					else
 					{
-						TokenReader2 xNA2 = new TokenReader2(StringHelper.wZ(searchResponse));
+						TokenReader2 xNA2 = new TokenReader2(StringHelper.GetAsciiBytes(searchResponse));
 						xNA2.ReadValue();
 						xNA2.ReadValue();
 						responseMode = ModeFetchAfterSearch;
@@ -3972,7 +3972,7 @@ namespace Ixvazo
 
 		private string EmptyIfNil(string aa)
 		{
-			if (aa != null && !StringHelper.DU(aa, "NIL"))
+			if (aa != null && !StringHelper.EqualsIgnoringCase(aa, "NIL"))
 			{
 				return aa;
 			}
@@ -4057,7 +4057,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				if (StringHelper.Ht(profile))
+				if (StringHelper.IsEmptyOrNull(profile))
 				{
 					fetchItems = "(FLAGS INTERNALDATE RFC822.SIZE ENVELOPE BODYSTRUCTURE)";
 				}

@@ -180,11 +180,11 @@ namespace Ixvazo {
 		}
 
 		public bool IsFinished () {
-			return blockState == 7 && window.K () == 0;
+			return blockState == 7 && window.FilledCount () == 0;
 		}
 
 		public int AvailableOutput () {
-			return window.K ();
+			return window.FilledCount ();
 		}
 
 		public bool NeedsInput () {
@@ -192,7 +192,7 @@ namespace Ixvazo {
 		}
 
 		private bool DecodeHuffman () {
-			int free = window.r ();
+			int free = window.FreeSpace ();
 			// At least 258 free bytes are kept, which is the longest match, so a decoded copy
 			// always fits.
 			while (free >= 258) {
@@ -201,7 +201,7 @@ namespace Ixvazo {
 					// Symbols below 256 are literals. -1 means more input is needed, 256 ends the
 					// block and 257 or above is a length.
 					while (((symbol = literalTable.DecodeSymbol (bitReader)) & -256) == 0) {
-						window.D (symbol);
+						window.WriteByte (symbol);
 						if ((free = free - 1) < 258) {
 							return true;
 						}
@@ -253,7 +253,7 @@ namespace Ixvazo {
 						copyDistance += extra;
 						bitReader.DropBits (extraBits);
 					}
-					window.r (copyLength, copyDistance);
+					window.CopyMatch (copyLength, copyDistance);
 					free -= copyLength;
 					huffmanState = HuffmanLiteral;
 				}
@@ -323,7 +323,7 @@ namespace Ixvazo {
 						}
 						blockState = 3;
 					}
-					int copied = window.K (bitReader, storedLength);
+					int copied = window.FillFromInput (bitReader, storedLength);
 					storedLength -= copied;
 					if (storedLength == 0) {
 						blockState = 0;
@@ -371,20 +371,20 @@ namespace Ixvazo {
 			}
 			int total = 0;
 			do {
-				int count = window.a (output, offset, length);
+				int count = window.CopyOut (output, offset, length);
 				offset += count;
 				total += count;
 				bytesOut += count;
 				length -= count;
 				if (length == 0) {
-					while (window.K () <= 0) {
+					while (window.FilledCount () <= 0) {
 						if (!DecodeStep ()) {
 							break;
 						}
 					}
 					return total;
 				}
-			} while (DecodeStep () || window.K () > 0);
+			} while (DecodeStep () || window.FilledCount () > 0);
 			return total;
 		}
 

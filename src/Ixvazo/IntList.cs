@@ -80,7 +80,7 @@ internal sealed class IntList
     public bool D() { return count == 0; }
     public bool IsEmpty() { return D(); }
     /// <summary>Whether the value is in the list.</summary>
-    public bool E(int value)
+    public bool Contains(int value)
     {
         for (int i = 0; i < count; i++)
         {
@@ -92,7 +92,7 @@ internal sealed class IntList
         return false;
     }
     /// <summary>Appends every value of the other list; a null list adds nothing.</summary>
-    public void a(IntList other)
+    public void AddAll(IntList other)
     {
         if (other == null)
         {

@@ -11,7 +11,7 @@ namespace Ixvazo
 		/// <summary>
 		/// The address written in the text, or else the first address the name resolves to.
 		/// </summary>
-		internal static IPAddress U(string host)
+		internal static IPAddress Resolve(string host)
 		{
 			IPAddress address;
 			if (IPAddress.TryParse(host, out address))
@@ -32,7 +32,7 @@ namespace Ixvazo
 			throw new IpAddressException("Unknown host: " + host);
 		}
 
-		internal static byte[] K(IPAddress address)
+		internal static byte[] GetAddressBytes(IPAddress address)
 		{
 			return address.GetAddressBytes();
 		}
@@ -40,7 +40,7 @@ namespace Ixvazo
 		/// <summary>
 		/// The loopback address.
 		/// </summary>
-		internal static IPAddress a()
+		internal static IPAddress GetLoopback()
 		{
 			return IPAddress.Loopback;
 		}

@@ -453,7 +453,7 @@ internal sealed class JoseEngine : SecurityProvider {
 			throw new PgpException(SecurityProvider.ProcessingError, "EncodedJWT must be set before attempting this operation.");
 		}
 		this.encryptor.SetCertificate(this.signingKey);
-		this.encryptor.SetInputBytes(StringHelper.wR(token));
+		this.encryptor.SetInputBytes(StringHelper.GetLatin1Bytes(token));
 		this.encryptor.Decrypt();
 		this.outputMessage.SetContent(this.encryptor.GetOutputBytes());
 		this.ReadClaims(this.outputMessage.ToText());
@@ -485,7 +485,7 @@ internal sealed class JoseEngine : SecurityProvider {
 			throw new PgpException(SecurityProvider.ProcessingError, "EncodedJWT must be set before attempting this operation.");
 		}
 		this.signer.SetCertificate(this.encryptionKey);
-		this.signer.SetPayload(StringHelper.wR(token));
+		this.signer.SetPayload(StringHelper.GetLatin1Bytes(token));
 		this.signer.VerifyFromStream();
 		this.outputMessage.SetContent(this.signer.GetSignatureBytes());
 		this.ReadClaims(this.outputMessage.ToText());
@@ -503,14 +503,14 @@ internal sealed class JoseEngine : SecurityProvider {
 		this.isEncrypted = this.IsEncryptedToken(token);
 		if (this.isEncrypted)
 		{
-			this.encryptor.SetInputBytes(StringHelper.wR(token));
+			this.encryptor.SetInputBytes(StringHelper.GetLatin1Bytes(token));
 			this.encryptor.ParseHeader();
 			this.CopyParameters(this.encryptor.GetHeaders());
 			this.outputMessage.SetContent(this.encryptor.GetOutputBytes());
 		}
 		else
 		{
-			this.signer.SetPayload(StringHelper.wR(token));
+			this.signer.SetPayload(StringHelper.GetLatin1Bytes(token));
 			this.signer.ReadFromStream();
 			this.CopyParameters(this.signer.GetCustomHeaders());
 			this.outputMessage.SetContent(this.signer.GetSignatureBytes());

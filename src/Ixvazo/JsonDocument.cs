@@ -841,9 +841,9 @@ internal sealed class JsonDocument:ExpectSession
 			if ((charClass & 5) > 0) {
 				string literal = CurrentToken();
 				int type = 0;
-				if (StringHelper.DU(literal, "true") || StringHelper.DU(literal, "false")) {
+				if (StringHelper.EqualsIgnoringCase(literal, "true") || StringHelper.EqualsIgnoringCase(literal, "false")) {
 					type = 4;
-				} else if (StringHelper.DU(literal, "null")) {
+				} else if (StringHelper.EqualsIgnoringCase(literal, "null")) {
 					type = 5;
 				} else {
 					throw new PgpException(0x2818, "Invalid JSON markup.");
@@ -1171,7 +1171,7 @@ internal sealed class JsonDocument:ExpectSession
 		if (CurrentNode == null) {
 			throw new PgpException(202, "No element is selected by XPath.");
 		}
-		if (StringHelper.Ht(name)) {
+		if (StringHelper.IsEmptyOrNull(name)) {
 			throw new PgpException(0x2818, "Name cannot be null or empty.");
 		}
 		if (where == 0 || where == 1) {
@@ -1297,7 +1297,7 @@ internal sealed class JsonDocument:ExpectSession
 		case 0:
 		case 1:
 		case 6:
-			if (!StringHelper.Ht(value)) {
+			if (!StringHelper.IsEmptyOrNull(value)) {
 				JsonDocument parser = new JsonDocument(null, new object());
 				parser.SetDomMode(true);
 				try {

@@ -353,7 +353,7 @@ namespace Ixvazo
 						// with nothing after it gives an offset of 0.
 						if ((position = index.IndexOf('-')) > -1)
 						{
-							string offset = StringHelper.DO(index, position + 1).Trim();
+							string offset = StringHelper.SubstringStartingAt(index, position + 1).Trim();
 							if (isNumber(offset))
 								skip = parseNumber(offset);
 							else
@@ -453,7 +453,7 @@ namespace Ixvazo
 						int ordinal;
 						if ((position = index.IndexOf("-", StringComparison.Ordinal)) > -1)
 						{
-							string offset = StringHelper.DO(index, position + 1).Trim();
+							string offset = StringHelper.SubstringStartingAt(index, position + 1).Trim();
 							if (isNumber(offset))
 								skip = parseNumber(offset);
 							else
@@ -506,7 +506,7 @@ namespace Ixvazo
 			if (compareName.Length == 0 || compareName.Equals("*"))
 				return true;
 
-			return StringHelper.DU(name, compareName);
+			return StringHelper.EqualsIgnoringCase(name, compareName);
 		}
 
 		/// <summary>
@@ -543,7 +543,7 @@ namespace Ixvazo
 						int close = segment.IndexOf("]", i, StringComparison.Ordinal);
 						if (close > i)
 						{
-							predicate[0] = StringHelper.kD(segment, i + 1, close);
+							predicate[0] = StringHelper.SubstringBetween(segment, i + 1, close);
 							break;
 						}
 					}
@@ -558,8 +558,8 @@ namespace Ixvazo
 				int close = segment.IndexOf("]", open, StringComparison.Ordinal);
 				if (close > open)
 				{
-					predicate[0] = StringHelper.kD(segment, open + 1, close);
-					return StringHelper.kD(segment, 0, open);
+					predicate[0] = StringHelper.SubstringBetween(segment, open + 1, close);
+					return StringHelper.SubstringBetween(segment, 0, open);
 				}
 				return segment;
 			}

@@ -196,7 +196,7 @@ namespace Ixvazo
 
 		public void ThrowIfUnsupported(string value)
 			{
-					if (!(StringHelper.Ht(value)))
+					if (!(StringHelper.IsEmptyOrNull(value)))
 					{
 							throw new PgpException(PlatformUnavailableError, "Not yet implemented.");
 					}
@@ -249,7 +249,7 @@ namespace Ixvazo
 
 		public void PassThrough(string value)
 			{
-					if (!(StringHelper.Ht(value)))
+					if (!(StringHelper.IsEmptyOrNull(value)))
 					{
 							throw new PgpException(PlatformUnavailableError, "Not yet implemented.");
 					}
@@ -1058,7 +1058,7 @@ namespace Ixvazo
 					{
 							try
 							{
-									this.outputStream.kG(StringHelper.Dt(text, this.Configuration.GetCharset()));
+									this.outputStream.kG(StringHelper.GetCharsetBytes(text, this.Configuration.GetCharset()));
 							}
 							catch (System.IO.IOException ex)
 							{

@@ -115,7 +115,7 @@ namespace Ixvazo
 
 		private static bool IsDeflate(JweHeader header)
 		{
-			return StringHelper.DU(header.GetX5c(), "DEF");
+			return StringHelper.EqualsIgnoringCase(header.GetX5c(), "DEF");
 		}
 
 		/// <summary>HMAC over AAD || IV || ciphertext || AAD bit length, cut to its first half.</summary>

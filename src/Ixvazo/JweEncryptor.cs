@@ -1301,7 +1301,7 @@ namespace Ixvazo
 		{
 			TextBuffer fullSalt = new TextBuffer();
 			string algorithmName = jwe.Header.GetKeyAlgName();
-			fullSalt.AddBytes(StringHelper.Hv(algorithmName));
+			fullSalt.AddBytes(StringHelper.EncodeUtf8(algorithmName));
 			fullSalt.AddByte((byte)0);
 			fullSalt.AddBytes(salt, salt.Length);
 			int algorithm = jwe.Header.GetKeyId();

@@ -211,7 +211,7 @@ protected internal override void WriteAlgorithmFields(ObjectList c) {
 TextBuffer d = new TextBuffer();
 JwsHeader2.AddHeader(c, "alg", GetKeyAlgName(), 2);
 string i = this.GetX5u();
-if (!StringHelper.Ht(i)) {
+if (!StringHelper.IsEmptyOrNull(i)) {
 JwsHeader2.AddHeader(c, "enc", i, 2);
 }
 if (compression.ByteCount() > 0) {

@@ -510,7 +510,7 @@ namespace Ixvazo
             if (status != 0)
             {
                 string b = CertificateEncoding.BuildChainStatusMessage(status);
-                throw new PgpException(401, "Failed to verify the certificate chain" + (StringHelper.Ht(b) ? "." : ": " + b));
+                throw new PgpException(401, "Failed to verify the certificate chain" + (StringHelper.IsEmptyOrNull(b) ? "." : ": " + b));
             }
 
             // Now check expiration.

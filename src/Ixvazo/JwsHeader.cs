@@ -97,7 +97,7 @@ JwsHeader2.AddHeader(f, "alg", this.GetAlgName(), 2);
 if (this.GetX5t() != 0) {
 if (this.GetKeyId() || IsRsaFamily()) {
 if (this.IncludesThumbprintFlag() || IncludesX5cFlag() || this.IncludesX5cChainFlag()) {
-if (base.certificateReference.IsSelfSigned() || StringHelper.Ht(base.certificateReference.GetCommonName())) {
+if (base.certificateReference.IsSelfSigned() || StringHelper.IsEmptyOrNull(base.certificateReference.GetCommonName())) {
 throw new PgpException(205, "Certificate must be set to an X.509 certificate for the specified IncludeCertificateFormat.");
 }
 }
@@ -105,7 +105,7 @@ ClearX5cChain();
 ObjectList n = new ObjectList();
 CertificateEncoding.AppendIssuerChain(base.certificateReference, certificateChainPath.ToText(), n);
 for (int o = 0; o < n.GetCount(); o ++ ) {
-this.AddX5cEntry(StringHelper.wx(((CertificateManager2)n.Get(o)).GetKeyBytes()));
+this.AddX5cEntry(StringHelper.GetLatin1String(((CertificateManager2)n.Get(o)).GetKeyBytes()));
 }
 }
 }

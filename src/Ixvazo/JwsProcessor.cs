@@ -559,7 +559,7 @@ namespace Ixvazo
                 if (!allowed && this.allowedAlgorithms.ByteCount() > 0)
                 {
                     ValueStack names = new ValueStack();
-                    string[] parts = StringHelper.Dx(this.allowedAlgorithms.ToText(), ",");
+                    string[] parts = StringHelper.SplitBySeparator(this.allowedAlgorithms.ToText(), ",");
                     for (int i = 0; i < parts.Length; i++)
                     {
                         names.PushString(parts[i]);

@@ -175,7 +175,7 @@ namespace Ixvazo
 
                     try
                     {
-                        certificate.SetCertData(StringHelper.wR(keyData.ToText()));
+                        certificate.SetCertData(StringHelper.GetLatin1Bytes(keyData.ToText()));
                         certificate.SetStoreType(17);
                         certificate.SetKeyAlias("*");
                     }

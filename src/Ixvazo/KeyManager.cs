@@ -79,7 +79,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.SetChallengeToken(StringHelper.a(data, offset, length));
+				engine.SetChallengeToken(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -327,7 +327,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.GetCharsetModeValue().SetKeyData(StringHelper.a(data, offset, length));
+				engine.GetCharsetModeValue().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -341,7 +341,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.GetCharsetModeValue().SetKeyData(StringHelper.wR(text));
+				engine.GetCharsetModeValue().SetKeyData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -441,7 +441,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.GetCharsetModeValue().SetCertData(StringHelper.a(data, offset, length));
+				engine.GetCharsetModeValue().SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -452,7 +452,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.GetCharsetModeValue().SetCertData(StringHelper.wR(text));
+				engine.GetCharsetModeValue().SetCertData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{

@@ -59,7 +59,7 @@ internal sealed class KeyValue2 : AtomBase {
 	 * Returns whether the object is empty.
 	 */
 	public bool IsEmpty() {
-		return StringHelper.Ht(value) && StringHelper.Ht(key);
+		return StringHelper.IsEmptyOrNull(value) && StringHelper.IsEmptyOrNull(key);
 	}
 }
 

@@ -278,7 +278,7 @@ namespace Ixvazo
 		}
 		public void SendExtended (string aa, byte[] ab)
 		{
-			extendedName = StringHelper.wZ (aa);
+			extendedName = StringHelper.GetAsciiBytes (aa);
 			extendedValue = ab;
 			BeginAction (ActionExtended);
 		}
@@ -430,7 +430,7 @@ namespace Ixvazo
 					attributes.Clear ();
 					// Uses as the base DN everything after the first comma of the group DN. For
 					// example, "CN=G,OU=X,DC=d" gives "OU=X,DC=d".
-					dn = StringHelper.DO ((string)ac.Get (af), ((string)ac.Get (af)).IndexOf ("," , StringComparison.Ordinal) + 1);
+					dn = StringHelper.SubstringStartingAt ((string)ac.Get (af), ((string)ac.Get (af)).IndexOf ("," , StringComparison.Ordinal) + 1);
 					searchFilter = "(&(objectclass=group)(distinguishedName=" + EscapeFilterValue ((string)ac.Get (af)) + "))";
 					BeginAction (ActionSearch);
 					FireGroupListed (GetLength ("name"), GetLength ("description"), GetLength ("distinguishedName"));
@@ -505,7 +505,7 @@ namespace Ixvazo
 				// block puts the base DN back.
 				dn = "CN=" + EscapeDnValue (aa) + "," + ad;
 				attributes.Clear ();
-				if (!StringHelper.Ht (ab)) {
+				if (!StringHelper.IsEmptyOrNull (ab)) {
 					DirectoryAttribute ag = new DirectoryAttribute ("unicodePwd");
 					string ah = "\"" + ab + "\"";
 					ag.SetBytes (Encoding.Unicode.GetBytes (ah));
@@ -517,7 +517,7 @@ namespace Ixvazo
 				ae.SetBytes (Encoding.Unicode.GetBytes (af));
 				// A replace (2) is used when no old password is given; otherwise an add (0) is
 				// paired with the delete above.
-				ae.SetModOp (StringHelper.Ht (ab) ? 2 : 0);
+				ae.SetModOp (StringHelper.IsEmptyOrNull (ab) ? 2 : 0);
 				attributes.Add ((object)ae);
 				BeginAction (ActionChangePassword);
 			} finally {
@@ -862,7 +862,7 @@ namespace Ixvazo
 		/// </summary>
 		private void PrepareSaslToken ()
 		{
-			string aa = StringHelper.Z (saslToken == null ? SecurityProvider.EmptyBytes : saslToken);
+			string aa = StringHelper.ToBase64 (saslToken == null ? SecurityProvider.EmptyBytes : saslToken);
 			string ab = "u:" + GetBaseDn ();
 			string ac = null;
 			switch (GetState ()) {
@@ -890,7 +890,7 @@ namespace Ixvazo
 				break;
 			}
 			if (ac != null) {
-				saslToken = StringHelper.C (StringHelper.wZ (ac));
+				saslToken = StringHelper.DecodeBase64 (StringHelper.GetAsciiBytes (ac));
 			} else {
 				saslToken = null;
 			}
@@ -1114,14 +1114,14 @@ namespace Ixvazo
 				if (af > 0) {
 					ab.AppendText ("\r\n");
 				}
-				ab.AppendText (StringHelper.kk (af, 4, true));
+				ab.AppendText (StringHelper.FormatHex (af, 4, true));
 				ab.AppendText ("  ");
 				ac.SetLength (0);
 				int ag = 0;
 				while (ag < 16) {
 					char ah;
 					if (af < ad) {
-						ab.AppendText (StringHelper.kk (aa [af], 1, true));
+						ab.AppendText (StringHelper.FormatHex (aa [af], 1, true));
 						int aj;
 						if (aa [af] >= 32 && aa [af] <= 126) {
 							aj = aa [af];
@@ -1232,7 +1232,7 @@ namespace Ixvazo
 			ab.SetDecoded (aa);
 			ab.SetFormat (8);
 			ab.EncodeData ();
-			return StringHelper.wq (ab.GetEncodedBytes ());
+			return StringHelper.GetAsciiString (ab.GetEncodedBytes ());
 		}
 		private void TraceOperation (string aa, int ab, TextBuffer ac)
 		{
@@ -1240,11 +1240,11 @@ namespace Ixvazo
 		}
 		private void TraceField (string aa, string ab, TextBuffer ac)
 		{
-			if (StringHelper.Ht (aa) && StringHelper.Ht (ab)) {
+			if (StringHelper.IsEmptyOrNull (aa) && StringHelper.IsEmptyOrNull (ab)) {
 				return;
-			} else if (StringHelper.Ht (aa) && !StringHelper.Ht (ab)) {
+			} else if (StringHelper.IsEmptyOrNull (aa) && !StringHelper.IsEmptyOrNull (ab)) {
 				ac.Add (" \"" + ab + "\"");
-			} else if (!StringHelper.Ht (aa) && StringHelper.Ht (ab)) {
+			} else if (!StringHelper.IsEmptyOrNull (aa) && StringHelper.IsEmptyOrNull (ab)) {
 				ac.Add (" " + aa);
 			} else {
 				ac.Add (" " + aa + "=\"" + ab + "\"");
@@ -1575,11 +1575,11 @@ namespace Ixvazo
 				string af = ad.ReadNextToken ();
 				byte[] ag = SecurityProvider.EmptyBytes;
 				if (ad.HasTokenLeft ()) {
-					ae.SetEncoded (StringHelper.wZ (ad.ReadNextToken ()));
+					ae.SetEncoded (StringHelper.GetAsciiBytes (ad.ReadNextToken ()));
 					ae.Process (1);
 					ag = ae.GetDecodedBytes ();
 				}
-				ab.AddItem ((object)StringHelper.wZ (af));
+				ab.AddItem ((object)StringHelper.GetAsciiBytes (af));
 				ac.AddItem ((object)ag);
 			}
 		}
@@ -1594,10 +1594,10 @@ namespace Ixvazo
 			for (int ae = 0; ae < aa.GetCount(); ae++) {
 				ad.SetDecoded ((byte[])ab.Get (ae));
 				ad.Process (2);
-				ac.AppendText (StringHelper.wq ((byte[])aa.Get (ae)));
+				ac.AppendText (StringHelper.GetAsciiString ((byte[])aa.Get (ae)));
 				ac.AppendChar (' ');
 				byte[] af = ad.GetEncodedBytes ();
-				string ag = ((af.Length != 0)) ? StringHelper.wq (af) : "-";
+				string ag = ((af.Length != 0)) ? StringHelper.GetAsciiString (af) : "-";
 				ac.AppendText (ag);
 			}
 			return ac.GetString ();
@@ -1613,23 +1613,23 @@ namespace Ixvazo
 		public void SetSslAlgorithmList (string aa)
 		{
 			sortControl = new BerCodec ();
-			sortAttributes = StringHelper.H (aa);
+			sortAttributes = StringHelper.EmptyIfNull (aa);
 			if (sortAttributes.Length == 0) {
 				return;
 			}
-			PathQuery ab = new PathQuery (StringHelper.H (sortAttributes));
+			PathQuery ab = new PathQuery (StringHelper.EmptyIfNull (sortAttributes));
 			BerCodec ac = new BerCodec ();
 			while (ab.HasTokenLeft ()) {
 				string ad = null;
 				string ae = ab.ReadNextToken ();
 				bool af = ae.StartsWith ("-", StringComparison.Ordinal);
 				if (af) {
-					ae = StringHelper.DO (ae, 1);
+					ae = StringHelper.SubstringStartingAt (ae, 1);
 				}
 				int ag = ae.IndexOf ("/", StringComparison.Ordinal);
 				if (ag != -1) {
-					ad = StringHelper.DO (ae, ag + 1);
-					ae = StringHelper.kD (ae, 0, ag);
+					ad = StringHelper.SubstringStartingAt (ae, ag + 1);
+					ae = StringHelper.SubstringBetween (ae, 0, ag);
 				}
 				BerCodec ah = new BerCodec ();
 				ah.WriteOctetString (ByteEncoding.EncodeString (ae));
@@ -1842,17 +1842,17 @@ namespace Ixvazo
 		public string DecodeText (byte[] aa)
 		{
 			if (protocolVersion >= 3) {
-				return StringHelper.wa (aa);
+				return StringHelper.GetUtf8String (aa);
 			} else {
-				return StringHelper.wx (aa);
+				return StringHelper.GetLatin1String (aa);
 			}
 		}
 		public byte[] EncodeText (string aa)
 		{
 			if (protocolVersion >= 3) {
-				return StringHelper.Hv (aa);
+				return StringHelper.EncodeUtf8 (aa);
 			} else {
-				return StringHelper.wR (aa);
+				return StringHelper.GetLatin1Bytes (aa);
 			}
 		}
 		public bool IsFriendlyGuid ()
@@ -2205,8 +2205,8 @@ namespace Ixvazo
 				eventSink.OnSearchEntry (aa, ab, ac, ad, ae);
 			}
 		}
-		private static byte[] PagedResultsOid = StringHelper.wZ ("1.2.840.113556.1.4.319");
-		private static byte[] SortRequestOid = StringHelper.wZ ("1.2.840.113556.1.4.473");
-		private static byte[] StartTlsOid = StringHelper.wZ ("1.3.6.1.4.1.1466.20037");
+		private static byte[] PagedResultsOid = StringHelper.GetAsciiBytes ("1.2.840.113556.1.4.319");
+		private static byte[] SortRequestOid = StringHelper.GetAsciiBytes ("1.2.840.113556.1.4.473");
+		private static byte[] StartTlsOid = StringHelper.GetAsciiBytes ("1.3.6.1.4.1.1466.20037");
 		}
 }

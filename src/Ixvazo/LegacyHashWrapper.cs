@@ -68,7 +68,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Returns an independent copy carrying the data hashed so far.
 		/// </summary>
-		public object D()
+		public object Clone()
 		{
 			LegacyHashWrapper copy = new LegacyHashWrapper();
 			Array.Copy(state, copy.state, 5);
@@ -122,7 +122,7 @@ namespace Ixvazo
 			return (x << n) | (x >> (32 - n));
 		}
 
-		private static uint F(int round, uint x, uint y, uint z)
+		private static uint RoundFunction(int round, uint x, uint y, uint z)
 		{
 			switch (round)
 			{
@@ -151,13 +151,13 @@ namespace Ixvazo
 			for (int j = 0; j < 80; j++)
 			{
 				int round = j / 16;
-				uint t = Rotate(al + F(round, bl, cl, dl) + x[LeftWords[j]] + LeftConstants[round], LeftShifts[j]) + el;
+				uint t = Rotate(al + RoundFunction(round, bl, cl, dl) + x[LeftWords[j]] + LeftConstants[round], LeftShifts[j]) + el;
 				al = el;
 				el = dl;
 				dl = Rotate(cl, 10);
 				cl = bl;
 				bl = t;
-				t = Rotate(ar + F(4 - round, br, cr, dr) + x[RightWords[j]] + RightConstants[round], RightShifts[j]) + er;
+				t = Rotate(ar + RoundFunction(4 - round, br, cr, dr) + x[RightWords[j]] + RightConstants[round], RightShifts[j]) + er;
 				ar = er;
 				er = dr;
 				dr = Rotate(cr, 10);

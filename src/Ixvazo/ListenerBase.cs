@@ -118,9 +118,9 @@ namespace Ixvazo
             var dnAttrs = index >= 0;
             if (dnAttrs)
             {
-                matchType = StringHelper.kD(attrType, 0, index);
+                matchType = StringHelper.SubstringBetween(attrType, 0, index);
                 // Adding 4 skips the four characters ":dn:".
-                dnType = StringHelper.DO(attrType, index + 4);
+                dnType = StringHelper.SubstringStartingAt(attrType, index + 4);
             }
             else
             {
@@ -129,8 +129,8 @@ namespace Ixvazo
                 index = attrType.IndexOf(":", StringComparison.Ordinal);
                 if (index > -1)
                 {
-                    matchType = StringHelper.kD(attrType, 0, index);
-                    dnType = StringHelper.DO(attrType, index + 1);
+                    matchType = StringHelper.SubstringBetween(attrType, 0, index);
+                    dnType = StringHelper.SubstringStartingAt(attrType, index + 1);
                 }
                 else
                 {
@@ -141,15 +141,15 @@ namespace Ixvazo
             // Empty parts are left out, so only the parts that are present get encoded.
             if (dnType.Length > 0)
             {
-                attrDesc.WriteTaggedBytes(StringHelper.wZ(dnType), FilterParser.TagAny);
+                attrDesc.WriteTaggedBytes(StringHelper.GetAsciiBytes(dnType), FilterParser.TagAny);
             }
 
             if (matchType.Length > 0)
             {
-                attrDesc.WriteTaggedBytes(StringHelper.wZ(matchType), TagFinal);
+                attrDesc.WriteTaggedBytes(StringHelper.GetAsciiBytes(matchType), TagFinal);
             }
 
-            attrDesc.WriteTaggedBytes(StringHelper.wZ(assertionValue), 131); // match value
+            attrDesc.WriteTaggedBytes(StringHelper.GetAsciiBytes(assertionValue), 131); // match value
 
             // The dnAttributes flag is always written, and is true only when ":dn" appeared.
             attrDesc.WriteBoolWithTag(dnAttrs, 132); // dnattrs
@@ -200,15 +200,15 @@ namespace Ixvazo
                     case Colon:
                         // The attribute text runs from start up to, but not including, the ':'
                         // before '='.
-                        var attrType = StringHelper.kg(expression, start, position - 1 - start);
+                        var attrType = StringHelper.GetLatin1String(expression, start, position - 1 - start);
                         // The assertion value takes the rest of the input. It is then cut at the
                         // first ')' found after its first character.
-                        var assertionValue = StringHelper.kg(expression, position + 1, expression.Length - (position + 1));
+                        var assertionValue = StringHelper.GetLatin1String(expression, position + 1, expression.Length - (position + 1));
 
                         // Strip off any matching ')' suffix for convenience
                         if (assertionValue.IndexOf(")", StringComparison.Ordinal) > 0)
                         {
-                            assertionValue = StringHelper.kD(assertionValue, 0, assertionValue.IndexOf(")", StringComparison.Ordinal));
+                            assertionValue = StringHelper.SubstringBetween(assertionValue, 0, assertionValue.IndexOf(")", StringComparison.Ordinal));
                         }
 
                         value(attrDesc, attrType, assertionValue);
@@ -474,7 +474,7 @@ namespace Ixvazo
         /// or SetBytes clears it.
         /// </summary>
         public DirectoryAttribute(string p_name, string p_t, int p_opr)
-            :this(p_name, StringHelper.wR(p_t), p_opr)
+            :this(p_name, StringHelper.GetLatin1Bytes(p_t), p_opr)
         {
             this.stringSource=p_t;
         }
@@ -552,7 +552,7 @@ namespace Ixvazo
 
         public void SetBytes(byte[] p_b, int p_offset, int p_len)
         {
-            this.SetBytes(StringHelper.a(p_b, p_offset, p_len));
+            this.SetBytes(StringHelper.CopyBytes(p_b, p_offset, p_len));
         }
 
         public void SetContext(LdapConnection p_lgs)
@@ -572,14 +572,14 @@ namespace Ixvazo
             try
             {
                 if (this.connection != null &&
-                    !StringHelper.Ht(this.name) &&
+                    !StringHelper.IsEmptyOrNull(this.name) &&
                     p_b != null &&
                     p_b.Length != 0)
                 {
                     if (this.connection.IsFriendlyGuid() &&
                         this.name.EndsWith("GUID", StringComparison.Ordinal))
                     {
-                        l_b = this.connection.EncodeText(StringHelper.HK(p_b));
+                        l_b = this.connection.EncodeText(StringHelper.FormatGuid(p_b));
                     }
                     else if (this.connection.IsFriendlySid() &&
                              this.name.EndsWith("Sid", StringComparison.Ordinal) &&
@@ -595,19 +595,19 @@ namespace Ixvazo
                         // Issuing authority (6 bytes)
                         index += 6;
                         // Sub-authority (4 bytes)
-                        sid = sid + "-" + StringHelper.kP(p_b, index, 4).ToString();
+                        sid = sid + "-" + StringHelper.ReadLongLittleEndian(p_b, index, 4).ToString();
                         index += 4;
                         // Sub-authority (4 bytes)
-                        sid = sid + "-" + StringHelper.kP(p_b, index, 4).ToString();
+                        sid = sid + "-" + StringHelper.ReadLongLittleEndian(p_b, index, 4).ToString();
                         index += 4;
                         // Sub-authority (4 bytes)
-                        sid = sid + "-" + StringHelper.kP(p_b, index, 4).ToString();
+                        sid = sid + "-" + StringHelper.ReadLongLittleEndian(p_b, index, 4).ToString();
                         index += 4;
                         // Sub-authority (4 bytes)
-                        sid = sid + "-" + StringHelper.kP(p_b, index, 4).ToString();
+                        sid = sid + "-" + StringHelper.ReadLongLittleEndian(p_b, index, 4).ToString();
                         index += 4;
                         // Sub-authority (4 bytes)
-                        sid = sid + "-" + StringHelper.kP(p_b, index, 4).ToString();
+                        sid = sid + "-" + StringHelper.ReadLongLittleEndian(p_b, index, 4).ToString();
                         l_b = this.connection.EncodeText(sid);
                     }
                 }
@@ -629,19 +629,19 @@ namespace Ixvazo
             try
             {
                 if (this.connection != null &&
-                    !StringHelper.Ht(this.name) &&
+                    !StringHelper.IsEmptyOrNull(this.name) &&
                     p_b != null &&
                     p_b.Length != 0)
                 {
                     if (this.connection.IsFriendlyGuid() &&
                         this.name.EndsWith("GUID", StringComparison.Ordinal))
                     {
-                        l_b = StringHelper.HJ(this.connection.DecodeText(p_b));
+                        l_b = StringHelper.ParseGuid(this.connection.DecodeText(p_b));
                     }
                     else if (this.connection.IsFriendlySid() &&
                              this.name.EndsWith("Sid", StringComparison.Ordinal))
                     {
-                        var l_tokens = StringHelper.g(this.connection.DecodeText(p_b), "-", true, true);
+                        var l_tokens = StringHelper.SplitOnAny(this.connection.DecodeText(p_b), "-", true, true);
                         // Needs "S" and at least seven numbers: version, count and five
                         // sub-authorities. Extra tokens are ignored.
                         if (l_tokens != null && l_tokens.Length >= 8 && l_tokens[0].Equals("S"))
@@ -668,7 +668,7 @@ namespace Ixvazo
                                 {
                                     // Each sub-authority is parsed as a 64-bit number so values up
                                     // to the full unsigned 32-bit range fit in its 4 bytes.
-                                    StringHelper.H(Int64.Parse(l_tokens[i]), l_b, index, 4);
+                                    StringHelper.WriteLittleEndian(Int64.Parse(l_tokens[i]), l_b, index, 4);
                                     index += 4;
                                 }
                             }
@@ -867,7 +867,7 @@ namespace Ixvazo
                 }
 
                 this.localHost=p_host;
-                this.Transport.SetLocalHost(StringHelper.H(p_host));
+                this.Transport.SetLocalHost(StringHelper.EmptyIfNull(p_host));
             }
         }
 
@@ -1088,7 +1088,7 @@ namespace Ixvazo
                             // to protocol "adapter", a.k.a. loopback
                             if (this.allowAnyAddress)
                             {
-                                l_ip=IpAddressCodec.a();
+                                l_ip=IpAddressCodec.GetLoopback();
                                 this.serverSocket=new Socket(l_ip.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                             }
                         }
@@ -1217,7 +1217,7 @@ namespace Ixvazo
         /// </summary>
         private static int FindNextPort(string p_sPorts, int p_maxPort)
         {
-            string[] l_tokens = StringHelper.Z(p_sPorts, ",", true);
+            string[] l_tokens = StringHelper.Tokenize(p_sPorts, ",", true);
 
             int l_minPort = -1;
 
@@ -1231,7 +1231,7 @@ namespace Ixvazo
                         l_tokens[i]+="65535"; // default upper bound
                     }
 
-                    string[] l_range=StringHelper.Z(l_tokens[i], "-", true);
+                    string[] l_range=StringHelper.Tokenize(l_tokens[i], "-", true);
                     int min_port=0;
                     int max_port=0;
                     try

@@ -110,14 +110,14 @@ namespace Ixvazo {
         public static string CombinePathAfterPrefix(string directory, string curDir, string path) {
             if (curDir.Length > 0 &&  path.StartsWith(curDir,
                                                        StringComparison.Ordinal)) {
-                path = StringHelper.DO(path, curDir.Length).Trim();
+                path = StringHelper.SubstringStartingAt(path, curDir.Length).Trim();
                 if (path.StartsWith("/", StringComparison.Ordinal) ||
                         path.StartsWith("\\", StringComparison.Ordinal)) {
                     if (path.Length == 1) {
                         path = "";
                     }
                     else
-                        path = StringHelper.DO(path, 1);
+                        path = StringHelper.SubstringStartingAt(path, 1);
                 }
             }
             else {
@@ -146,7 +146,7 @@ namespace Ixvazo {
                 return false;
             }
 
-            if (StringHelper.Ht(dir)) {
+            if (StringHelper.IsEmptyOrNull(dir)) {
                 return true;
             }
 
@@ -183,7 +183,7 @@ namespace Ixvazo {
 
             // process the "/./" , "/../" strings
 
-            var dirs = StringHelper.g(path, "/", true, false);
+            var dirs = StringHelper.SplitOnAny(path, "/", true, false);
             bool found = false;
             int i;
             for (i = 0; i < dirs.Length; i++) {
@@ -220,7 +220,7 @@ namespace Ixvazo {
             }
             var resultPath = bb.GetString();
             if (!path.EndsWith("/", StringComparison.Ordinal)) {
-                resultPath = StringHelper.kD(resultPath, 0, resultPath.Length - 1);
+                resultPath = StringHelper.SubstringBetween(resultPath, 0, resultPath.Length - 1);
             }
             return resultPath;
         }
@@ -296,10 +296,10 @@ namespace Ixvazo {
             string filter = "";
             if (ls >= 0) {
                 if (command.Equals("LIST") || command.Equals("MLSD")) {
-                    string dirPath = StringHelper.kD(curDir, 0, ls);
-                    string curPath = StringHelper.kD(path, 0, path.Length -
+                    string dirPath = StringHelper.SubstringBetween(curDir, 0, ls);
+                    string curPath = StringHelper.SubstringBetween(path, 0, path.Length -
                                            (curDir.Length - dirPath.Length));
-                    string sName = StringHelper.DO(curDir, ls + 1);
+                    string sName = StringHelper.SubstringStartingAt(curDir, ls + 1);
                     if (sName.Contains("*") || sName.Contains("?") ||
                             (sName.IndexOf("[", System.StringComparison.Ordinal) >= 0 &&
                              sName.IndexOf("]", System.StringComparison.Ordinal) > sName.IndexOf("[", System.StringComparison.Ordinal))) {
@@ -472,7 +472,7 @@ namespace Ixvazo {
             string filter = "";
             if (ls >= 0) {
                 if (command.Equals("LIST") || command.Equals("MLSD")) {
-                    string sName = StringHelper.DO(curDir, ls + 1);
+                    string sName = StringHelper.SubstringStartingAt(curDir, ls + 1);
                     if (sName.Contains("*") || sName.Contains("?") ||
                             (sName.IndexOf("[", System.StringComparison.Ordinal) >= 0 &&
                              sName.IndexOf("]", System.StringComparison.Ordinal) > sName.IndexOf("[", System.StringComparison.Ordinal))) {
@@ -486,7 +486,7 @@ namespace Ixvazo {
             if (command.Equals("MLST")) {
                 string path = curDir;
                 if (ls >= 0) {
-                    path = StringHelper.DO(path, ls + 1);
+                    path = StringHelper.SubstringStartingAt(path, ls + 1);
                 }
 
                 for (int i = 0; i < info.GetCount(); i += SIZE) {
@@ -569,7 +569,7 @@ namespace Ixvazo {
                     string tf = (string)info.Get(i + 2);
                     string strIsFile = (string)info.Get(i + 3);
                     bool isFile = "true".Equals(strIsFile.ToLower(System.Globalization.CultureInfo.InvariantCulture));
-                    int attr = (int)StringHelper.wC((string)info.Get(i + 4));
+                    int attr = (int)StringHelper.ParseInt64((string)info.Get(i + 4));
                     string version4Attributes = (string)info.Get(i + 5);
 
                     // check attributes
@@ -659,8 +659,8 @@ namespace Ixvazo {
             string fext = "";
             int i = path.LastIndexOf(".", System.StringComparison.Ordinal);
             if (i > 0) {
-                fbase = StringHelper.kD(path, 0, i);
-                fext = StringHelper.DO(path, i);
+                fbase = StringHelper.SubstringBetween(path, 0, i);
+                fext = StringHelper.SubstringStartingAt(path, i);
             }
 
             int index = 0;
@@ -728,11 +728,11 @@ namespace Ixvazo {
         private static void ParseEntryAttributes(string attributes, char[] fileType,
                                       int[] nlink, string[] owner,
                                       string[] group, string[] linkName) {
-            string[] items = StringHelper.g(attributes, ";", true, false);
+            string[] items = StringHelper.SplitOnAny(attributes, ";", true, false);
             bool hasLink = false;
             bool hasType = false;
             for (int i = 0; i < items.Length; i++) {
-                string[] pair = StringHelper.g(items[i], "=", true, false);
+                string[] pair = StringHelper.SplitOnAny(items[i], "=", true, false);
                 if (pair.Length == 2 && pair[1].Length > 0) {
                     string key = pair[0].ToLower(System.Globalization.CultureInfo.InvariantCulture);
                     if (key.Equals("filetype")) {
@@ -743,7 +743,7 @@ namespace Ixvazo {
                     }
                     else if (key.Equals("nlink")) {
                         try {
-                            nlink[0] = (int)StringHelper.wC(pair[1]);
+                            nlink[0] = (int)StringHelper.ParseInt64(pair[1]);
                         }
                         catch (Exception) {
                             // keep the default link count

@@ -137,7 +137,7 @@ namespace Ixvazo
 			this.SetXmlResponse("listName", this.listName.ToText());
 			this.SetXmlResponse("listItemID", aa);
 			this.SetXmlResponse("fileName", ad.ToText());
-			this.X("attachment", ae.GetBytes(), ae.ByteCount());
+			this.AddBase64Parameter("attachment", ae.GetBytes(), ae.ByteCount());
 			ae = null;
 			this.ExecuteRequestInternal(this.ListsServicePath.ToText(), true);
 		}
@@ -294,13 +294,13 @@ namespace Ixvazo
 			this.BuildSoapHeaders("GetListItems", aa);
 			this.SetXmlResponse("listName", this.listName.ToText());
 			this.SetXmlResponse("viewName", this.viewId.ToText());
-			this.fP("query", this.query.ToText());
+			this.AddXmlParameter("query", this.query.ToText());
 			if (this.positionNext.ByteCount() == 0)
 			{
 				this.rows.Clear();
 			}
 			this.AppendViewFields(ab, this.useRawTagNames);
-			this.fP("viewFields", this.includeFieldsWithViewId ? ab.ToText() : this.viewId.ByteCount() > 0 ? "" : ab.ToText());
+			this.AddXmlParameter("viewFields", this.includeFieldsWithViewId ? ab.ToText() : this.viewId.ByteCount() > 0 ? "" : ab.ToText());
 			this.SetXmlResponse("rowLimit", this.rowLimit.ToText());
 			ac.SetContent("<QueryOptions>");
 			if (this.queryOptions.ByteCount() > 0)
@@ -337,7 +337,7 @@ namespace Ixvazo
 				ac.Add("</DateInUtc>");
 			}
 			ac.Add("</QueryOptions>");
-			this.fP("queryOptions", ac.ToText());
+			this.AddXmlParameter("queryOptions", ac.ToText());
 			this.SetXmlResponse("webID", "");
 			this.ParseLong(this.ListsServicePath.ToText());
 
@@ -450,7 +450,7 @@ namespace Ixvazo
 			{
 				base.SetFileName(this.GetLocalFileName());
 			}
-			this.S(aa);
+			this.SetRequestUrl(aa);
 			this.ExecuteRequest(1);
 		}
 
@@ -578,7 +578,7 @@ namespace Ixvazo
 
 			this.BuildSoapHeaders("UpdateListItems", ae);
 			this.SetXmlResponse("listName", this.listName.ToText());
-			this.fP("updates", ab.ToText());
+			this.AddXmlParameter("updates", ab.ToText());
 			this.ParseLong(this.ListsServicePath.ToText());
 			this.AddParameter("UpdateListItems", "");
 

@@ -9,12 +9,12 @@ internal sealed class LittleEndianCodec : ByteOrderCodec
 {
     public override void Write(long value, byte[] buffer, int offset, int length)
     {
-        StringHelper.H(value, buffer, offset, length);
+        StringHelper.WriteLittleEndian(value, buffer, offset, length);
     }
 
     public override long Read(byte[] buffer, int offset, int length)
     {
-        return StringHelper.kP(buffer, offset, length);
+        return StringHelper.ReadLongLittleEndian(buffer, offset, length);
     }
 }
 }

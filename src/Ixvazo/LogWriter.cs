@@ -95,7 +95,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			byte[] array = StringHelper.wR(d);
+			byte[] array = StringHelper.GetLatin1Bytes(d);
 			this.AppendToFile(c, array, 0, array.Length);
 			this.NotifyListener(c, array, 0, array.Length, true);
 		}
@@ -233,17 +233,17 @@ namespace Ixvazo
 						flag = false;
 						string text = variable.GetString();
 						variable.SetLength(0);
-						if (StringHelper.DU(text, "Timestamp"))
+						if (StringHelper.EqualsIgnoringCase(text, "Timestamp"))
 						{
 							builder.AppendText(LogWriter.GetTimestamp());
 						}
-						else if (StringHelper.DU(text, "Date"))
+						else if (StringHelper.EqualsIgnoringCase(text, "Date"))
 						{
 							builder.AppendText(SyndicationDate.FormatNow("yyyy-MM-dd"));
 						}
 						else if (text.ToLower(CultureInfo.InvariantCulture).StartsWith("date:", StringComparison.Ordinal))
 						{
-							string format = StringHelper.DO(text, 5);
+							string format = StringHelper.SubstringStartingAt(text, 5);
 							builder.AppendText(SyndicationDate.FormatNow(format));
 						}
 						else if (!c.WriteTransactionField(builder, text))
@@ -280,7 +280,7 @@ namespace Ixvazo
 		{
 			if (c[0] == '.')
 			{
-				return StringHelper.DO(c, 1).ToUpper(CultureInfo.InvariantCulture);
+				return StringHelper.SubstringStartingAt(c, 1).ToUpper(CultureInfo.InvariantCulture);
 			}
 			return c.ToUpper(CultureInfo.InvariantCulture);
 		}

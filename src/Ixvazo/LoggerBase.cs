@@ -561,7 +561,7 @@ namespace Ixvazo
 		private static int NewNonce()
 		{
 			byte[] random = CryptoUtilities.GenerateRandomBytes(4);
-			return StringHelper.m(random, 0, 4) & 0x7FFFFFFF;
+			return StringHelper.ReadIntBigEndian(random, 0, 4) & 0x7FFFFFFF;
 		}
 
 		// ---- DER ----
@@ -665,7 +665,7 @@ namespace Ixvazo
 			BerCodec parameters = (info == null) ? null : Field(info, 2);
 			if (parameters != null)
 			{
-				iterations = StringHelper.m(parameters.ReadRawValue(), 0, 4);
+				iterations = StringHelper.ReadIntBigEndian(parameters.ReadRawValue(), 0, 4);
 			}
 			Pbkdf2Generator pbkdf2 = new Pbkdf2Generator(Encoding.UTF8.GetBytes(password), Encoding.UTF8.GetBytes(salt), iterations);
 			byte[] key = pbkdf2.DeriveKey(etype == EtypeAes256 ? 32 : 16);
@@ -691,7 +691,7 @@ namespace Ixvazo
 		private static byte[] UsageKey(byte[] key, int usage, int kind)
 		{
 			byte[] constant = new byte[5];
-			Array.Copy(StringHelper.Hd(usage), 0, constant, 0, 4);
+			Array.Copy(StringHelper.ToBigEndian32(usage), 0, constant, 0, 4);
 			constant[4] = (byte)kind;
 			return DeriveKey(key, constant);
 		}
@@ -732,8 +732,8 @@ namespace Ixvazo
 		/// <summary>Confounder and plain text in AES-CBC with ciphertext stealing, then HMAC-SHA1-96.</summary>
 		private static byte[] Encrypt(byte[] key, int usage, byte[] plain)
 		{
-			byte[] data = StringHelper.aa(CryptoUtilities.GenerateRandomBytes(16), plain);
-			return StringHelper.aa(AesCts(UsageKey(key, usage, 0xAA), data, true), Mac96(key, usage, 0x55, data));
+			byte[] data = StringHelper.ConcatArrays(CryptoUtilities.GenerateRandomBytes(16), plain);
+			return StringHelper.ConcatArrays(AesCts(UsageKey(key, usage, 0xAA), data, true), Mac96(key, usage, 0x55, data));
 		}
 
 		private static byte[] Decrypt(byte[] key, int usage, byte[] cipher)
@@ -742,17 +742,17 @@ namespace Ixvazo
 			{
 				throw new PgpException(ErrorIntegrity, "Integrity check on decrypted field failed.");
 			}
-			byte[] data = AesCts(UsageKey(key, usage, 0xAA), StringHelper.a(cipher, 0, cipher.Length - 12), false);
+			byte[] data = AesCts(UsageKey(key, usage, 0xAA), StringHelper.CopyBytes(cipher, 0, cipher.Length - 12), false);
 			if (!CryptographicOperations.FixedTimeEquals(Mac96(key, usage, 0x55, data), new ReadOnlySpan<byte>(cipher, cipher.Length - 12, 12)))
 			{
 				throw new PgpException(ErrorIntegrity, "Integrity check on decrypted field failed.");
 			}
-			return StringHelper.a(data, 16, data.Length - 16);
+			return StringHelper.CopyBytes(data, 16, data.Length - 16);
 		}
 
 		private static byte[] Mac96(byte[] key, int usage, int kind, byte[] data)
 		{
-			return StringHelper.a(CryptoUtilities.ComputeHmac("hmacsha1", UsageKey(key, usage, kind), data), 0, 12);
+			return StringHelper.CopyBytes(CryptoUtilities.ComputeHmac("hmacsha1", UsageKey(key, usage, kind), data), 0, 12);
 		}
 
 		/// <summary>AES-CBC with a zero IV and the last two blocks swapped (CBC-CS3), the project's CTS mode.</summary>

@@ -59,7 +59,7 @@ namespace Ixvazo
                 byte[] buffer = new byte[bufferSize];
                 while (true)
                 {
-                    int n = input.bv(buffer, 0, bufferSize);
+                    int n = input.Read(buffer, 0, bufferSize);
                     if (n <= 0)
                         break;
                     encoderStream.Write(buffer, 0, n);

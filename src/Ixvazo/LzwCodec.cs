@@ -45,7 +45,7 @@ namespace Ixvazo
 
             while (true)
             {
-                var readed = c.os();
+                var readed = c.ReadByte();
                 if (readed == -1)
                 {
                     break;
@@ -234,7 +234,7 @@ namespace Ixvazo
         public static void DecompressStream(ByteStream2 c, ByteStream2 d, ISpanReader e, long f)
         {
             long n = 1;
-            var readByte = c.os();
+            var readByte = c.ReadByte();
             if (readByte < 0)
             {
                 throw new PgpException(102, "Unable to read magic number");
@@ -243,7 +243,7 @@ namespace Ixvazo
             n++;
 
             var magic = (readByte & 0xff) << 8;
-            readByte = c.os();
+            readByte = c.ReadByte();
 
             if (readByte < 0)
             {
@@ -258,7 +258,7 @@ namespace Ixvazo
 
             n += 1;
 
-            var headerByte = c.os();
+            var headerByte = c.ReadByte();
             if (headerByte < 0)
             {
                 throw new PgpException(102, "Unable to read header");
@@ -450,7 +450,7 @@ namespace Ixvazo
 
             // One byte is left spare at the end of the buffer; ReadBits reads up to 3 bytes at
             // once.
-            var c = b.bv(bitBuffer, byteCount, bitBuffer.Length - byteCount - 1);
+            var c = b.Read(bitBuffer, byteCount, bitBuffer.Length - byteCount - 1);
 
             if (c <= 0)
             {
@@ -527,7 +527,7 @@ namespace Ixvazo
         private byte[] GetDefaultManifest()
         {
             // Written as the manifest body only when no manifest text or file is set.
-            return StringHelper.wR("Manifest-Version: 1.0\n\n");
+            return StringHelper.GetLatin1Bytes("Manifest-Version: 1.0\n\n");
         }
 
         public string GetManifest()

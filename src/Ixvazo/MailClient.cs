@@ -437,7 +437,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetState().SetKeyData(StringHelper.a(data, offset, length));
+                    client.GetState().SetKeyData(StringHelper.CopyBytes(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -449,7 +449,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetState().SetKeyData(StringHelper.wR(value));
+                    client.GetState().SetKeyData(StringHelper.GetLatin1Bytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -562,7 +562,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetState().SetCertData(StringHelper.a(data, offset, length));
+                    client.GetState().SetCertData(StringHelper.CopyBytes(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -574,7 +574,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetState().SetCertData(StringHelper.wR(value));
+                    client.GetState().SetCertData(StringHelper.GetLatin1Bytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -1241,7 +1241,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.SetMessageBytes(StringHelper.a(data, offset, length));
+                    client.SetMessageBytes(StringHelper.CopyBytes(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -1889,7 +1889,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, length));
+                    client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -1901,7 +1901,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
+                    client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -2014,7 +2014,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, length));
+                    client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -2026,7 +2026,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
+                    client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -2381,7 +2381,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetServerCertificate().SetKeyData(StringHelper.a(data, offset, length));
+                    client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -2393,7 +2393,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetServerCertificate().SetKeyData(StringHelper.wR(value));
+                    client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -2506,7 +2506,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetServerCertificate().SetCertData(StringHelper.a(data, offset, length));
+                    client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -2518,7 +2518,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetServerCertificate().SetCertData(StringHelper.wR(value));
+                    client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -2766,7 +2766,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetPeerCertificate().SetKeyData(StringHelper.a(data, offset, length));
+                    client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -2778,7 +2778,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
+                    client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -2891,7 +2891,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetPeerCertificate().SetCertData(StringHelper.a(data, offset, length));
+                    client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -2903,7 +2903,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetPeerCertificate().SetCertData(StringHelper.wR(value));
+                    client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
                 }
                 catch (PgpException ex)
                 {

@@ -564,7 +564,7 @@ namespace Ixvazo
         public void SetSigningKeyDataRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetSynchronizeEvents().SetKeyData(StringHelper.a(data, srcIndex, length));
+                client.GetSynchronizeEvents().SetKeyData(StringHelper.CopyBytes(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -574,7 +574,7 @@ namespace Ixvazo
         public void SetSigningKeyDataText(string text)
         {
             try {
-                client.GetSynchronizeEvents().SetKeyData(StringHelper.wR(text));
+                client.GetSynchronizeEvents().SetKeyData(StringHelper.GetLatin1Bytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -692,7 +692,7 @@ namespace Ixvazo
         public void SetSigningKeyRawRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetSynchronizeEvents().SetCertData(StringHelper.a(data, srcIndex, length));
+                client.GetSynchronizeEvents().SetCertData(StringHelper.CopyBytes(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -702,7 +702,7 @@ namespace Ixvazo
         public void SetSigningKeyRawText(string text)
         {
             try {
-                client.GetSynchronizeEvents().SetCertData(StringHelper.wR(text));
+                client.GetSynchronizeEvents().SetCertData(StringHelper.GetLatin1Bytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1340,7 +1340,7 @@ namespace Ixvazo
         public void SetCertificateDataRange(int index, byte[] value, int srcIndex, int length)
         {
             try {
-                ((ByteContent)client.GetDelay()[index]).SetBytes(StringHelper.a(value, srcIndex, length));
+                ((ByteContent)client.GetDelay()[index]).SetBytes(StringHelper.CopyBytes(value, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1350,7 +1350,7 @@ namespace Ixvazo
         public void SetCertificateText(int index, string value)
         {
             try {
-                ((ByteContent)client.GetDelay()[index]).SetBytes(StringHelper.wR(value));
+                ((ByteContent)client.GetDelay()[index]).SetBytes(StringHelper.GetLatin1Bytes(value));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2130,7 +2130,7 @@ namespace Ixvazo
         public void SetVerificationKeyDataRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetTrustedCertificate().SetKeyData(StringHelper.a(data, srcIndex, length));
+                client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2140,7 +2140,7 @@ namespace Ixvazo
         public void SetVerificationKeyDataText(string text)
         {
             try {
-                client.GetTrustedCertificate().SetKeyData(StringHelper.wR(text));
+                client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2258,7 +2258,7 @@ namespace Ixvazo
         public void SetVerificationKeyRawRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetTrustedCertificate().SetCertData(StringHelper.a(data, srcIndex, length));
+                client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2268,7 +2268,7 @@ namespace Ixvazo
         public void SetVerificationKeyRawText(string text)
         {
             try {
-                client.GetTrustedCertificate().SetCertData(StringHelper.wR(text));
+                client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2672,7 +2672,7 @@ namespace Ixvazo
         public void SetDecryptionKeyDataRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetServerCertificate().SetKeyData(StringHelper.a(data, srcIndex, length));
+                client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2682,7 +2682,7 @@ namespace Ixvazo
         public void SetDecryptionKeyDataText(string text)
         {
             try {
-                client.GetServerCertificate().SetKeyData(StringHelper.wR(text));
+                client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2800,7 +2800,7 @@ namespace Ixvazo
         public void SetDecryptionKeyRawRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetServerCertificate().SetCertData(StringHelper.a(data, srcIndex, length));
+                client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2810,7 +2810,7 @@ namespace Ixvazo
         public void SetDecryptionKeyRawText(string text)
         {
             try {
-                client.GetServerCertificate().SetCertData(StringHelper.wR(text));
+                client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3126,7 +3126,7 @@ namespace Ixvazo
         public void SetCertificateKeyDataRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetPeerCertificate().SetKeyData(StringHelper.a(data, srcIndex, length));
+                client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3136,7 +3136,7 @@ namespace Ixvazo
         public void SetCertificateKeyDataText(string text)
         {
             try {
-                client.GetPeerCertificate().SetKeyData(StringHelper.wR(text));
+                client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3254,7 +3254,7 @@ namespace Ixvazo
         public void SetCertificateKeyRawRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetPeerCertificate().SetCertData(StringHelper.a(data, srcIndex, length));
+                client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3264,7 +3264,7 @@ namespace Ixvazo
         public void SetCertificateKeyRawText(string text)
         {
             try {
-                client.GetPeerCertificate().SetCertData(StringHelper.wR(text));
+                client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }

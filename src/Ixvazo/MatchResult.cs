@@ -53,7 +53,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Whether there is a current match.
 		/// </summary>
-		public bool U()
+		public bool HasMatch()
 		{
 			return groups != null;
 		}
@@ -61,7 +61,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Value of the group, or null when the group did not take part or does not exist.
 		/// </summary>
-		public string D(int group)
+		public string GetGroup(int group)
 		{
 			if (groups == null || group < 0 || group >= groups.Length)
 			{
@@ -73,16 +73,16 @@ namespace Ixvazo
 		/// <summary>
 		/// Whether the group is missing or empty.
 		/// </summary>
-		public bool a(int group)
+		public bool IsGroupEmpty(int group)
 		{
-			string value = D(group);
+			string value = GetGroup(group);
 			return value == null || value.Length == 0;
 		}
 
 		/// <summary>
 		/// Moves to the next match of the same search; false when there is none.
 		/// </summary>
-		public bool E()
+		public bool FindNext()
 		{
 			if (match == null || !match.Success)
 			{
@@ -90,7 +90,7 @@ namespace Ixvazo
 				return false;
 			}
 			SetMatch(match.NextMatch());
-			return U();
+			return HasMatch();
 		}
 	}
 }

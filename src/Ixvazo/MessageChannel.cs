@@ -173,7 +173,7 @@ namespace Ixvazo
         {
             try
             {
-                this.controller.GetSyncLock().AddKeyBytes(StringHelper.a(data, offset, count));
+                this.controller.GetSyncLock().AddKeyBytes(StringHelper.CopyBytes(data, offset, count));
             }
             catch(PgpException ex)
             {
@@ -188,7 +188,7 @@ namespace Ixvazo
         {
             try
             {
-                this.controller.GetSyncLock().AddKeyBytes(StringHelper.wR(text));
+                this.controller.GetSyncLock().AddKeyBytes(StringHelper.GetLatin1Bytes(text));
             }
             catch(PgpException ex)
             {

@@ -39,7 +39,7 @@ namespace Ixvazo
                 message = ((!message.EndsWith("\r\n", StringComparison.Ordinal)) ? (message + "\r\n\r\n") : (message + "\r\n"));
             }
 
-            byte[] header = StringHelper.wR(message);
+            byte[] header = StringHelper.GetLatin1Bytes(message);
             UpdateDigest(header);
             SystemUtils.CopyElements(header, 0, buffer, 0, header.Length);
             length = header.Length;
@@ -62,7 +62,7 @@ namespace Ixvazo
         {
             if (digest != null)
             {
-                return StringHelper.a(digest, false);
+                return StringHelper.ToBase64Bytes(digest, false);
             }
 
             return null;
@@ -214,14 +214,14 @@ namespace Ixvazo
                     text.AppendText("<AsyncMDNVerificationData>\n");
                     text.AppendText("<OriginalContentMIC>" + GetMic() + "</OriginalContentMIC>\n");
                     text.AppendText("<OriginalMDNOptions>" + mdnOptions + "</OriginalMDNOptions>\n");
-                    if (!StringHelper.Ht(customData))
+                    if (!StringHelper.IsEmptyOrNull(customData))
                     {
                         text.AppendText("<CustomData>" + customData + "</CustomData>\n");
                     }
 
                     text.AppendText("</AsyncMDNVerificationData>\n");
                     FilePath path = new FilePath(mdnFileName, mdnDirectory);
-                    byte[] bytes = StringHelper.wR(text.GetString());
+                    byte[] bytes = StringHelper.GetLatin1Bytes(text.GetString());
                     FileOutputStream output = null;
                     try
                     {
@@ -254,7 +254,7 @@ namespace Ixvazo
             string text = "";
             if (digest != null)
             {
-                text += StringHelper.wx(GetDigestBytes());
+                text += StringHelper.GetLatin1String(GetDigestBytes());
                 if (digestAlgorithm == 2)
                 {
                     text += ", md5\r\n";

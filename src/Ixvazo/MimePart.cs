@@ -257,7 +257,7 @@ namespace Ixvazo
         /// </summary>
         public bool IsMimeTypeMatch(string id)
         {
-            if (StringHelper.Ht(id))
+            if (StringHelper.IsEmptyOrNull(id))
             {
                 return true;
             }
@@ -270,7 +270,7 @@ namespace Ixvazo
             {
                 id = "<" + id + ">";
             }
-            return StringHelper.DU(current, id);
+            return StringHelper.EqualsIgnoringCase(current, id);
         }
 
         /// <summary>
@@ -419,7 +419,7 @@ namespace Ixvazo
             {
                 WsSecurityUtil.CopyStreamTo(input, buffer);
                 string canonical = WsSecurityUtil.CanonicalizeXmlDefault(buffer.GetText(), "", "http://www.w3.org/2001/10/xml-exc-c14n#", "");
-                stream.Write3(StringHelper.wR(canonical));
+                stream.Write3(StringHelper.GetLatin1Bytes(canonical));
                 stream.Rewind();
                 input = stream.CreateReadStream();
             }
@@ -717,16 +717,16 @@ namespace Ixvazo
             {
                 BuildDisposition();
                 WriteHeaders(headerText);
-                headerText.AddBytes(StringHelper.wR("Content-Transfer-Encoding: "));
+                headerText.AddBytes(StringHelper.GetLatin1Bytes("Content-Transfer-Encoding: "));
                 // Mode 2 must match the base64 path in EncodeToTransferStream, or the declared
                 // encoding would not describe the bytes that follow.
                 if (encodingMode == 2)
                 {
-                    headerText.AddBytes(StringHelper.wR("base64"));
+                    headerText.AddBytes(StringHelper.GetLatin1Bytes("base64"));
                 }
                 else
                 {
-                    headerText.AddBytes(StringHelper.wR("binary"));
+                    headerText.AddBytes(StringHelper.GetLatin1Bytes("binary"));
                 }
                 headerText.AddBytes(PlatformInfo.CrLfBytes);
                 headerText.AddBytes(PlatformInfo.CrLfBytes);
@@ -798,7 +798,7 @@ namespace Ixvazo
             readPosition += 1;
             if (readStream != null)
             {
-                return readStream.os();
+                return readStream.ReadByte();
             }
             return -1;
         }
@@ -1019,7 +1019,7 @@ namespace Ixvazo
 
         public static bool IsTextOrXml(string mediaType)
         {
-            return StringHelper.DU(mediaType, "text/xml") || StringHelper.DU(mediaType, "application/xml");
+            return StringHelper.EqualsIgnoringCase(mediaType, "text/xml") || StringHelper.EqualsIgnoringCase(mediaType, "application/xml");
         }
 
         public bool IsRetained()

@@ -195,8 +195,8 @@ namespace Ixvazo
 			// disposition and no parameters are parsed.
 			if (idx > 0)
 			{
-				Disposition = StringHelper.kD(c, 0, idx);
-				ParseDispositionParams(StringHelper.DO(c, idx + 1));
+				Disposition = StringHelper.SubstringBetween(c, 0, idx);
+				ParseDispositionParams(StringHelper.SubstringStartingAt(c, idx + 1));
 			}
 			else
 			{
@@ -309,8 +309,8 @@ namespace Ixvazo
 			// type.
 			if (idx > 0)
 			{
-				MediaType = StringHelper.kD(c, 0, idx);
-				ParseContentTypeParams(StringHelper.DO(c, idx + 1));
+				MediaType = StringHelper.SubstringBetween(c, 0, idx);
+				ParseContentTypeParams(StringHelper.SubstringStartingAt(c, idx + 1));
 			}
 			else
 			{
@@ -383,14 +383,14 @@ namespace Ixvazo
 			EncodingIndex = -1;
 			// The x- aliases map to uuencode before the table is searched, because the table
 			// spells it only "uuencode".
-			if (StringHelper.DU("x-uuencode", c) || StringHelper.DU("x-uue", c))
+			if (StringHelper.EqualsIgnoringCase("x-uuencode", c) || StringHelper.EqualsIgnoringCase("x-uue", c))
 			{
 				EncodingIndex = EncodingUuencode;
 				return;
 			}
 			for (int i = 0; i < transferEncodingNames.Length; i++)
 			{
-				if (StringHelper.DU(transferEncodingNames[i], c))
+				if (StringHelper.EqualsIgnoringCase(transferEncodingNames[i], c))
 				{
 					EncodingIndex = i;
 					return;
@@ -420,7 +420,7 @@ namespace Ixvazo
 				try
 				{
 					string ext =
-						StringHelper.DO(value, pos + 1).ToLower(System.Globalization.CultureInfo.InvariantCulture);
+						StringHelper.SubstringStartingAt(value, pos + 1).ToLower(System.Globalization.CultureInfo.InvariantCulture);
 					string[] ct;
 					if ((ct = (string[])DictionaryHelper.GetValue(extensionTypes, ext)) != null)
 					{
@@ -580,7 +580,7 @@ namespace Ixvazo
 
 		public void SetDataRange(byte[] c, int d, int f)
 		{
-			SetData(StringHelper.a(c, d, f));
+			SetData(StringHelper.CopyBytes(c, d, f));
 		}
 
 		public void SetData(byte[] c)
@@ -641,7 +641,7 @@ namespace Ixvazo
 			{
 				document.WritePart(this, replaceCurrent);
 				IsEncoded = true;
-				if (StringHelper.Ht(Charset))
+				if (StringHelper.IsEmptyOrNull(Charset))
 					Charset = document.GetEncodingName();
 				document = null; // Processed
 				EncodedStart = 0L;
@@ -833,12 +833,12 @@ namespace Ixvazo
 		{
 			// The charset is detected from the body only when none is set and detection is turned
 			// on; an empty body returns the empty charset.
-			if (StringHelper.Ht(Charset) && GetContentType())
+			if (StringHelper.IsEmptyOrNull(Charset) && GetContentType())
 			{
 				byte[] body = GetData();
 				if (body != null && body.Length != 0)
 				{
-					return StringHelper.w(body);
+					return StringHelper.DetectCharset(body);
 				}
 			}
 			return Charset;
@@ -853,12 +853,12 @@ namespace Ixvazo
 		/// in the second element for the extension of the given file name.</summary>
 		public static string[] LookupExtensionType(string c)
 		{
-			if (StringHelper.Ht(c))
+			if (StringHelper.IsEmptyOrNull(c))
 				return null;
 			// With no '.', pos is -1 and the whole name is used as the key. The key is not
 			// lower-cased here, unlike ApplyFileName.
 			int pos = c.LastIndexOf(".", System.StringComparison.Ordinal);
-			string ext = StringHelper.DO(c, pos + 1);
+			string ext = StringHelper.SubstringStartingAt(c, pos + 1);
 			return (string[])DictionaryHelper.GetValue(extensionTypes, ext);
 		}
 	}

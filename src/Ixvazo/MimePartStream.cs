@@ -78,7 +78,7 @@ namespace Ixvazo
             bool renamed = false;
 
             String fileName = GetFileNameParameter(SmimeMessage.FormatHeaderCollection(headers, "Content-Disposition"));
-            anon_or_orig = StringHelper.Ht(fileName);
+            anon_or_orig = StringHelper.IsEmptyOrNull(fileName);
 
             // Step 2: If the filenameMode says MIME body (2), then process the MIME headers at the
             // root to pull out the filename. If the filenameMode is say EDIINT (1), this entire call
@@ -92,12 +92,12 @@ namespace Ixvazo
                         fileName = GetFileNameParameter(SmimeMessage.FormatHeaderCollection(headers,
                             "Content-Type"));
 
-                        if (StringHelper.Ht(fileName))
+                        if (StringHelper.IsEmptyOrNull(fileName))
                         {
                             fileName = GetHeaderParameter(SmimeMessage.FormatHeaderCollection(headers, "Content-Type"), "name");
                         }
 
-                        anon_or_orig = StringHelper.Ht(fileName);
+                        anon_or_orig = StringHelper.IsEmptyOrNull(fileName);
                     }
                     catch (Exception)
                     {
@@ -110,7 +110,7 @@ namespace Ixvazo
             // process the MIME headers to pull out the filename.
             if (anon_or_orig)
             {
-                if (!StringHelper.Ht(inmesageID))
+                if (!StringHelper.IsEmptyOrNull(inmesageID))
                 {
                     if (filenameMode == 1 || filenameMode == -1)
                     {
@@ -122,13 +122,13 @@ namespace Ixvazo
                             fileName = GetFileNameParameter(SmimeMessage.FormatHeaderCollection(max_parent_headers,
                                 "Content-Disposition"));
 
-                            if (StringHelper.Ht(fileName))
+                            if (StringHelper.IsEmptyOrNull(fileName))
                             {
                                 fileName =
                                     GetHeaderParameter(SmimeMessage.FormatHeaderCollection(max_parent_headers, "Content-Type"), "name");
                             }
 
-                            anon_or_orig = StringHelper.Ht(fileName);
+                            anon_or_orig = StringHelper.IsEmptyOrNull(fileName);
                         }
                         catch (Exception)
                         {
@@ -185,8 +185,8 @@ namespace Ixvazo
                 if ((index = fileName.IndexOf(".", StringComparison.Ordinal)) !=
                     -1)
                 {
-                    fnameBase = Path.Combine(tdir, StringHelper.kD(fileName, 0, index));
-                    ext = StringHelper.DO(fileName, index);
+                    fnameBase = Path.Combine(tdir, StringHelper.SubstringBetween(fileName, 0, index));
+                    ext = StringHelper.SubstringStartingAt(fileName, index);
                 }
                 else
                 {
@@ -254,7 +254,7 @@ namespace Ixvazo
                 try { output.Close(); } catch (IOException) {}
                 try
                 {
-                    if (!StringHelper.Ht(uniquePath))
+                    if (!StringHelper.IsEmptyOrNull(uniquePath))
                     {
                         FilePath toDel = new FilePath(uniquePath);
                         if (toDel.PathExists())
@@ -375,7 +375,7 @@ namespace Ixvazo
             int semi = str.IndexOf(";", StringComparison.Ordinal);
             if (semi > 0)
             {
-                str = StringHelper.DO(str, semi + 1);
+                str = StringHelper.SubstringStartingAt(str, semi + 1);
             }
             return MimeParameter.GetParameterValue(MimeParameter.ParseParameters(str), attribute);
         }

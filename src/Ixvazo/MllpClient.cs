@@ -334,9 +334,9 @@ namespace Ixvazo
                     // Bytes before the start block are reported and discarded. If no start block
                     // is present, the rest of the read is dropped.
                     if (start != offset) {
-                        byte[] skipped = start < 0 ? StringHelper.a(data, offset, data.Length - offset) : StringHelper.a(data, offset, start - offset);
-                        WriteTokenCode(671, "Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.wy(skipped) + ").");
-                        LogInfo("Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.wy(skipped) + ").");
+                        byte[] skipped = start < 0 ? StringHelper.CopyBytes(data, offset, data.Length - offset) : StringHelper.CopyBytes(data, offset, start - offset);
+                        WriteTokenCode(671, "Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.ToLowerHex(skipped) + ").");
+                        LogInfo("Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.ToLowerHex(skipped) + ").");
                         if (start < 0) {
                             return;
                         }
@@ -354,26 +354,26 @@ namespace Ixvazo
                     // Shorter tails are buffered in pendingFrame until a later read completes
                     // them; for example, reads of 2 and then 3 bytes give 5 bytes to test.
                     if (pendingFrame.ByteCount() + data.Length - offset < 4) {
-                        pendingFrame.AddBytes(StringHelper.a(data, offset, data.Length - offset));
+                        pendingFrame.AddBytes(StringHelper.CopyBytes(data, offset, data.Length - offset));
                         offset = data.Length;
                     } else {
                         if (pendingFrame.ByteCount() > 0) {
-                            pendingFrame.AddBytes(StringHelper.a(data, offset, data.Length - offset));
+                            pendingFrame.AddBytes(StringHelper.CopyBytes(data, offset, data.Length - offset));
                             // The buffered bytes and the new read are merged into one array, and
                             // parsing continues in that array from offset 0.
                             data = pendingFrame.GetBytes();
                             pendingFrame.ClearContent();
                             offset = 0;
                         }
-                        byte[] frame = StringHelper.a(data, offset, 4);
+                        byte[] frame = StringHelper.CopyBytes(data, offset, 4);
                         // An ACK or NAK frame is consumed whole and parsing returns to state 0.
                         // These frames, and not data messages, end the wait in the send method.
-                        if (StringHelper.DH(frame, GetAckFrame())) {
+                        if (StringHelper.ArraysEqual(frame, GetAckFrame())) {
                             ackReceived = true;
                             receiveState = 0;
                             OnCommitResult(true);
                             offset += 4;
-                        } else if (StringHelper.DH(frame, GetNakFrame())) {
+                        } else if (StringHelper.ArraysEqual(frame, GetNakFrame())) {
                             nakReceived = true;
                             receiveState = 0;
                             OnCommitResult(false);
@@ -395,7 +395,7 @@ namespace Ixvazo
                     {
                         int end = IndexOfByte(data, endBlockChar, offset);
                         int length = end < 0 ? data.Length - offset : end - offset;
-                        byte[] chunk = StringHelper.a(data, offset, length);
+                        byte[] chunk = StringHelper.CopyBytes(data, offset, length);
                         // The running total includes every chunk so far. For example, chunks of
                         // 100 and then 40 bytes report counts of 100 and then 140.
                         receivedCount += length;

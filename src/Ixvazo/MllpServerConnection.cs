@@ -121,9 +121,9 @@ namespace Ixvazo
                 case 0:
                     int start = IndexOfByte(data, server.GetCharsetModeValue(), offset);
                     if (start != offset) {
-                        byte[] skipped = start < 0 ? StringHelper.a(data, offset, data.Length - offset) : StringHelper.a(data, offset, start - offset);
-                        server.NotifyError(base.GetLocalPath(), 671, "Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.wy(skipped) + ").");
-                        server.LogInfo(base.GetLocalPath(), "Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.wy(skipped) + ").");
+                        byte[] skipped = start < 0 ? StringHelper.CopyBytes(data, offset, data.Length - offset) : StringHelper.CopyBytes(data, offset, start - offset);
+                        server.NotifyError(base.GetLocalPath(), 671, "Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.ToLowerHex(skipped) + ").");
+                        server.LogInfo(base.GetLocalPath(), "Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.ToLowerHex(skipped) + ").");
                         if (start < 0) {
                             return;
                         }
@@ -140,22 +140,22 @@ namespace Ixvazo
                     // Fewer than four bytes cannot be classified yet, so they are held in
                     // pendingFrame until a later read arrives.
                     if (pendingFrame.ByteCount() + data.Length - offset < 4) {
-                        pendingFrame.AddBytes(StringHelper.a(data, offset, data.Length - offset));
+                        pendingFrame.AddBytes(StringHelper.CopyBytes(data, offset, data.Length - offset));
                         offset = data.Length;
                     } else {
                         if (pendingFrame.ByteCount() > 0) {
-                            pendingFrame.AddBytes(StringHelper.a(data, offset, data.Length - offset));
+                            pendingFrame.AddBytes(StringHelper.CopyBytes(data, offset, data.Length - offset));
                             data = pendingFrame.GetBytes();
                             pendingFrame.ClearContent();
                             offset = 0;
                         }
-                        byte[] frame = StringHelper.a(data, offset, 4);
-                        if (StringHelper.DH(frame, GetAckFrame())) {
+                        byte[] frame = StringHelper.CopyBytes(data, offset, 4);
+                        if (StringHelper.ArraysEqual(frame, GetAckFrame())) {
                             ackReceived = true;
                             receiveState = 0;
                             server.NotifyCommitResult(base.GetLocalPath(), true);
                             offset += 4;
-                        } else if (StringHelper.DH(frame, GetNakFrame())) {
+                        } else if (StringHelper.ArraysEqual(frame, GetNakFrame())) {
                             nakReceived = true;
                             receiveState = 0;
                             server.NotifyCommitResult(base.GetLocalPath(), false);
@@ -176,7 +176,7 @@ namespace Ixvazo
                     {
                         int end = IndexOfByte(data, server.GetSharePort(), offset);
                         int length = end < 0 ? data.Length - offset : end - offset;
-                        byte[] chunk = StringHelper.a(data, offset, length);
+                        byte[] chunk = StringHelper.CopyBytes(data, offset, length);
                         receivedCount += length;
                         server.LogVerbose(base.GetLocalPath(), "Received " + length.ToString() + " bytes of data.");
                         server.NotifyDataChunk(base.GetLocalPath(), receivedCount, chunk);
@@ -345,7 +345,7 @@ namespace Ixvazo
         /// </summary>
         public void SetInputDataRange(byte[] data, int offset, int length)
         {
-            inputData = StringHelper.a(data, offset, length);
+            inputData = StringHelper.CopyBytes(data, offset, length);
         }
         public void SetInputData(byte[] data)
         {

@@ -674,7 +674,7 @@ namespace Ixvazo {
             } else if(aa.IsNamed("SendCustomPacket")) {
                 if(!aa.IsValueless()) {
                     // The value is decoded to bytes and sent as a complete packet with no checks.
-                    MqttPacket ad = new MqttPacket(StringHelper.wS(aa.GetValue()));
+                    MqttPacket ad = new MqttPacket(StringHelper.DecodeHex(aa.GetValue()));
                     SendPacket(ad);
                 } // if
             } else if(aa.IsNamed("OutgoingPacketId") && aa.IsValueless()) {
@@ -980,13 +980,13 @@ namespace Ixvazo {
         }
 
         public void Publish(string aa, int ab, string ac) {
-            PublishRaw(aa, ab, StringHelper.Hv(ac));
+            PublishRaw(aa, ab, StringHelper.EncodeUtf8(ac));
         }
 
         public void PublishRaw(string aa, int ab, byte[] ac) {
             // An empty topic is allowed only when a topic alias property is set, since the alias
             // then stands in for the name.
-            if(!StringHelper.Ht(aa) || outgoingPropNames.IndexOf("TopicAlias") < 0) {
+            if(!StringHelper.IsEmptyOrNull(aa) || outgoingPropNames.IndexOf("TopicAlias") < 0) {
                 ValidateTopicName(aa);
             } // if
 
@@ -1015,7 +1015,7 @@ namespace Ixvazo {
                 // Every outgoing QoS 1 or 2 message is saved whatever its state.
                 for(int ae = 0; ae < outgoingMessages.GetCount(); ae++) {
                     PublishPacket af = (PublishPacket)outgoingMessages.Get(ae);
-                    aa.Add("" + (MessageStates[af.GetStateCode()]) + '|' + StringHelper.wy(af.Encode()) + "\r\n");
+                    aa.Add("" + (MessageStates[af.GetStateCode()]) + '|' + StringHelper.ToLowerHex(af.Encode()) + "\r\n");
                 } // for
 
                 if(incomingMessages.GetCount() > 0) {
@@ -1031,7 +1031,7 @@ namespace Ixvazo {
                     // Incoming QoS 1 messages are acknowledged and removed at once, so only QoS 2
                     // messages awaiting PUBREL are saved.
                     if(((MqttPacket)ah).GetQualityOfService() != 1) {
-                        aa.Add("" + (MessageStates[ah.GetStateCode()]) + '|' + StringHelper.wy(ah.Encode()) + "\r\n");
+                        aa.Add("" + (MessageStates[ah.GetStateCode()]) + '|' + StringHelper.ToLowerHex(ah.Encode()) + "\r\n");
                     } // if
                 } // for
             } // lock
@@ -1079,9 +1079,9 @@ namespace Ixvazo {
                     ac = new FileInputStream(sessionStateFile);
 
                     byte[] ad = new byte[ac.op()];
-                    ac.bv(ad, 0, ad.Length);
+                    ac.Read(ad, 0, ad.Length);
 
-                    aa = StringHelper.wq(ad);
+                    aa = StringHelper.GetAsciiString(ad);
                 } catch(System.IO.IOException ae) {
                     throw new PgpException(305, "Failed to restore session data from file '" + sessionStateFile + "': " + PgpException.GetExceptionMessage(ae));
                 } finally {
@@ -1099,13 +1099,13 @@ namespace Ixvazo {
             PublishPacket ab = null;
 
             try {
-                String[] af = StringHelper.Dx(aa, "\r\n");
+                String[] af = StringHelper.SplitBySeparator(aa, "\r\n");
 
                 for(int ag = 0; ag < af.Length; ag++) {
                     // Blank lines, including the separator SaveSession writes, are skipped.
                     if(af[ag].Trim().Length == 0) continue;
 
-                    String[] al = StringHelper.Dx(af[ag], "|");
+                    String[] al = StringHelper.SplitBySeparator(af[ag], "|");
                     if(al.Length < 2) {
                         throw new PgpException(504, "The state data entry is malformed.");
                     } // if
@@ -1118,7 +1118,7 @@ namespace Ixvazo {
                         throw new PgpException(504, "The message state is invalid.");
                     } // if
 
-                    ab = (PublishPacket)(MqttPacket.ReadPacket(new ByteBuffer2(StringHelper.wS(am))));
+                    ab = (PublishPacket)(MqttPacket.ReadPacket(new ByteBuffer2(StringHelper.DecodeHex(am))));
                     if(ab == null) {
                         throw new PgpException(504, "The message data is malformed.");
                     } // if
@@ -2167,14 +2167,14 @@ namespace Ixvazo {
                 // setter.
                 ad.SetQualityOfService(subscriptionIdentifier);
 
-                String[] ae = StringHelper.g(topicNlArray, ",", true, false);
-                String[] af = StringHelper.g(topicRapArray, ",", true, false);
-                String[] ag = StringHelper.g(topicRhArray, ",", true, false);
+                String[] ae = StringHelper.SplitOnAny(topicNlArray, ",", true, false);
+                String[] af = StringHelper.SplitOnAny(topicRapArray, ",", true, false);
+                String[] ag = StringHelper.SplitOnAny(topicRhArray, ",", true, false);
 
                 if (ae.Length == 0 && af.Length == 0 && ag.Length == 0) {
                     return ad;
                 }
-                String[] ah = StringHelper.Dx(ab, topicDelimiter);
+                String[] ah = StringHelper.SplitBySeparator(ab, topicDelimiter);
                 byte[] ai = new byte[ah.Length];
 
                 for (int aj = 0; aj < ah.Length; aj++) {
@@ -2192,7 +2192,7 @@ namespace Ixvazo {
                     }
                     if (ag.Length != 0) {
                         int am = aj < ag.Length ? aj : ag.Length - 1;
-                        int an = (int)StringHelper.wC(ag[am]);
+                        int an = (int)StringHelper.ParseInt64(ag[am]);
                         // Bits 4 and 5 hold the retain handling value 0 to 2.
                         ai[aj] |= (byte)((an & 0x03) << 4);
                     }
@@ -2248,7 +2248,7 @@ namespace Ixvazo {
                 ac[ab++] = ad;
             } while(aa > 0 && ab < 4);
 
-            return StringHelper.a(ac, 0, ab);
+            return StringHelper.CopyBytes(ac, 0, ab);
         }
 
         private static void WriteLengthPrefixed(ByteBuffer4 aa, byte[] ab) {
@@ -2271,143 +2271,143 @@ namespace Ixvazo {
                 String af = ab.ItemAsText(ae);
                 String ag = ac.ItemAsText(ae);
 
-                if (StringHelper.DU(af, PropPayloadFormatIndicator)) {
+                if (StringHelper.EqualsIgnoringCase(af, PropPayloadFormatIndicator)) {
                     // -1 means unset, and such numeric properties are left out.
                     if (ac.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdPayloadFormatIndicator);
                         ad.AppendByte((byte)(ac.ItemAsInt(ae) & 0xFF));
                     }
-                } else if (StringHelper.DU(af, PropMessageExpInterval)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropMessageExpInterval)) {
                     if (ac.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdMessageExpInterval);
                         ad.AppendInt32(ac.ItemAsInt(ae));
                     }
-                } else if (StringHelper.DU(af, PropContentType)) {
-                    if (!StringHelper.Ht(ag)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropContentType)) {
+                    if (!StringHelper.IsEmptyOrNull(ag)) {
                         ad.AppendByteInt(PropIdContentType);
-                        WriteLengthPrefixed(ad, StringHelper.Hv(ag));
+                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
                     }
-                } else if (StringHelper.DU(af, PropResponseTopic)) {
-                    if (!StringHelper.Ht(ag)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropResponseTopic)) {
+                    if (!StringHelper.IsEmptyOrNull(ag)) {
                         ad.AppendByteInt(PropIdResponseTopic);
-                        WriteLengthPrefixed(ad, StringHelper.Hv(ag));
+                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
                     }
-                } else if (StringHelper.DU(af, PropCorrelationData)) {
-                    if (!StringHelper.Ht(ag)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropCorrelationData)) {
+                    if (!StringHelper.IsEmptyOrNull(ag)) {
                         ad.AppendByteInt(PropIdCorrelationData);
                         // Correlation and authentication data are kept as encoded text and decoded
                         // to raw bytes here.
-                        WriteLengthPrefixed(ad, StringHelper.wS(ag));
+                        WriteLengthPrefixed(ad, StringHelper.DecodeHex(ag));
                     }
-                } else if (StringHelper.DU(af, PropSubscriptionIdentifier)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropSubscriptionIdentifier)) {
                     if (ac.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdSubscriptionIdentifier);
                         ad.AppendBytes(EncodeVariableInt(ac.ItemAsInt(ae)));
                     }
-                } else if (StringHelper.DU(af, PropSessionExpInterval)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropSessionExpInterval)) {
                     if (ac.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdSessionExpInterval);
                         ad.AppendInt32(ac.ItemAsInt(ae));
                     }
-                } else if (StringHelper.DU(af, PropAssignedClientIdentifier)) {
-                    if (!StringHelper.Ht(ag)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropAssignedClientIdentifier)) {
+                    if (!StringHelper.IsEmptyOrNull(ag)) {
                         ad.AppendByteInt(PropIdAssignedClientIdentifier);
-                        WriteLengthPrefixed(ad, StringHelper.Hv(ag));
+                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
                     }
-                } else if (StringHelper.DU(af, PropServerKeepAliveValue)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropServerKeepAliveValue)) {
                     if (ac.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdServerKeepAlive);
                         ad.AppendInt16((short)(ac.ItemAsInt(ae) & 0xFFFF));
                     }
-                } else if (StringHelper.DU(af, PropAuthenticationMethod)) {
-                    if (!StringHelper.Ht(ag)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropAuthenticationMethod)) {
+                    if (!StringHelper.IsEmptyOrNull(ag)) {
                         ad.AppendByteInt(PropIdAuthenticationMethod);
-                        WriteLengthPrefixed(ad, StringHelper.Hv(ag));
+                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
                     }
-                } else if (StringHelper.DU(af, PropAuthenticationData)) {
-                    if (!StringHelper.Ht(ag)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropAuthenticationData)) {
+                    if (!StringHelper.IsEmptyOrNull(ag)) {
                         ad.AppendByteInt(PropIdAuthenticationData);
-                        WriteLengthPrefixed(ad, StringHelper.wS(ag));
+                        WriteLengthPrefixed(ad, StringHelper.DecodeHex(ag));
                     }
-                } else if (StringHelper.DU(af, PropRequestProblemInformation)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropRequestProblemInformation)) {
                     ad.AppendByteInt(PropIdRequestProblemInformation);
                     // Flag properties are always written; only the text TRUE, compared by DU,
                     // gives 1.
-                    ad.AppendByteInt(StringHelper.DU(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
-                } else if (StringHelper.DU(af, PropWillDelayInterval)) {
+                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
+                } else if (StringHelper.EqualsIgnoringCase(af, PropWillDelayInterval)) {
                     if (ac.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdWillDelayInterval);
                         ad.AppendInt32(ac.ItemAsInt(ae));
                     }
-                } else if (StringHelper.DU(af, PropRequestResponseInformation)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropRequestResponseInformation)) {
                     ad.AppendByteInt(PropIdRequestResponseInformation);
-                    ad.AppendByteInt(StringHelper.DU(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
-                } else if (StringHelper.DU(af, PropResponseInfo)) {
-                    if (!StringHelper.Ht(ag)) {
+                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
+                } else if (StringHelper.EqualsIgnoringCase(af, PropResponseInfo)) {
+                    if (!StringHelper.IsEmptyOrNull(ag)) {
                         ad.AppendByteInt(PropIdResponseInformation);
-                        WriteLengthPrefixed(ad, StringHelper.Hv(ag));
+                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
                     }
-                } else if (StringHelper.DU(af, PropServerReferenceText)) {
-                    if (!StringHelper.Ht(ag)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropServerReferenceText)) {
+                    if (!StringHelper.IsEmptyOrNull(ag)) {
                         ad.AppendByteInt(PropIdServerReference);
-                        WriteLengthPrefixed(ad, StringHelper.Hv(ag));
+                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
                     }
-                } else if (StringHelper.DU(af, PropReasonStringText)) {
-                    if (!StringHelper.Ht(ag)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropReasonStringText)) {
+                    if (!StringHelper.IsEmptyOrNull(ag)) {
                         ad.AppendByteInt(PropIdReasonString);
-                        WriteLengthPrefixed(ad, StringHelper.Hv(ag));
+                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
                     }
-                } else if (StringHelper.DU(af, PropReceiveMaximumValue)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropReceiveMaximumValue)) {
                     if (ac.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdReceiveMaximum);
                         ad.AppendInt16((short)(ac.ItemAsInt(ae) & 0xFFFF));
                     }
-                } else if (StringHelper.DU(af, PropClientTopicAliasMaxName)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropClientTopicAliasMaxName)) {
                     if (ac.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdTopicAliasMaximum);
                         ad.AppendInt16((short)(ac.ItemAsInt(ae) & 0xFFFF));
                     }
-                } else if (StringHelper.DU(af, PropTopicAliasName)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropTopicAliasName)) {
                     if (ac.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdTopicAlias);
                         ad.AppendInt16((short)(ac.ItemAsInt(ae) & 0xFFFF));
                     }
-                } else if (StringHelper.DU(af, PropMaximumQoSName)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropMaximumQoSName)) {
                     if (ac.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdMaximumQoS);
                         ad.AppendByte((byte)(ac.ItemAsInt(ae) & 0xFF));
                     }
-                } else if (StringHelper.DU(af, PropRetainAvailableName)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropRetainAvailableName)) {
                     ad.AppendByteInt(PropIdRetainAvailable);
-                    ad.AppendByteInt(StringHelper.DU(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
-                } else if (StringHelper.DU(af, PropUserPropertyName)) {
-                    if(!StringHelper.Ht(ag)) {
+                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
+                } else if (StringHelper.EqualsIgnoringCase(af, PropUserPropertyName)) {
+                    if(!StringHelper.IsEmptyOrNull(ag)) {
                         ad.AppendByteInt(PropIdUserProperty);
 
                         // A user property value must be one name:value pair; a colon inside either
                         // part makes it invalid.
-                        String[] ah = StringHelper.Dx(ag, ":");
+                        String[] ah = StringHelper.SplitBySeparator(ag, ":");
                         if(ah.Length != 2) {
                             throw new PgpException(202, "Invalid User Property value(" + ag + ").");
                         }
 
-                        WriteLengthPrefixed(ad, StringHelper.Hv(ah[0]));
-                        WriteLengthPrefixed(ad, StringHelper.Hv(ah[1]));
+                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ah[0]));
+                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ah[1]));
                     }
-                } else if (StringHelper.DU(af, PropMaximumPacketSizeName)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropMaximumPacketSizeName)) {
                     if (ac.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdMaximumPacketSize);
                         ad.AppendInt32(ac.ItemAsInt(ae));
                     }
-                } else if (StringHelper.DU(af, PropWildcardSubAvailableName)) {
+                } else if (StringHelper.EqualsIgnoringCase(af, PropWildcardSubAvailableName)) {
                     ad.AppendByteInt(PropIdWildcardSubscriptionAvailable);
-                    ad.AppendByteInt(StringHelper.DU(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
-                } else if (StringHelper.DU(af, PropSubIdAvailableName)) {
+                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
+                } else if (StringHelper.EqualsIgnoringCase(af, PropSubIdAvailableName)) {
                     ad.AppendByteInt(PropIdSubscriptionIdentifierAvailable);
-                    ad.AppendByteInt(StringHelper.DU(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
-                } else if (StringHelper.DU(af, PropSharedSubAvailableName)) {
+                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
+                } else if (StringHelper.EqualsIgnoringCase(af, PropSharedSubAvailableName)) {
                     ad.AppendByteInt(PropIdSharedSubscriptionAvailable);
-                    ad.AppendByteInt(StringHelper.DU(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
+                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
                 } else {
                     throw new PgpException(202, "Unsupported property name(" + af + ").");
                 }
@@ -2438,17 +2438,17 @@ namespace Ixvazo {
                         break;
                     case PropIdContentType:
                         ab.PushString(PropContentType);
-                        ac.PushString(StringHelper.wa(ReadLengthPrefixed(ad)));
+                        ac.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdResponseTopic:
                         ab.PushString(PropResponseTopic);
-                        ac.PushString(StringHelper.wa(ReadLengthPrefixed(ad)));
+                        ac.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdCorrelationData:
                         ab.PushString(PropCorrelationData);
                         // Binary values are stored as encoded text so they can be shown and set
                         // back.
-                        ac.PushString(StringHelper.wy(ReadLengthPrefixed(ad)));
+                        ac.PushString(StringHelper.ToLowerHex(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdSubscriptionIdentifier: // variable byte integer, 0x0B
                         ab.PushString(PropSubscriptionIdentifier);
@@ -2460,7 +2460,7 @@ namespace Ixvazo {
                         break;
                     case PropIdAssignedClientIdentifier: // string, 0x12
                         ab.PushString(PropAssignedClientIdentifier);
-                        ac.PushString(StringHelper.wa(ReadLengthPrefixed(ad)));
+                        ac.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdServerKeepAlive: // 2 byte int, 0x13
                         ab.PushString(PropServerKeepAliveValue);
@@ -2468,11 +2468,11 @@ namespace Ixvazo {
                         break;
                     case PropIdAuthenticationMethod:
                         ab.PushString(PropAuthenticationMethod);
-                        ac.PushString(StringHelper.wa(ReadLengthPrefixed(ad)));
+                        ac.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdAuthenticationData:
                         ab.PushString(PropAuthenticationData);
-                        ac.PushString(StringHelper.wy(ReadLengthPrefixed(ad)));
+                        ac.PushString(StringHelper.ToLowerHex(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdRequestProblemInformation: // 1 byte, 0x17
                         ab.PushString(PropRequestProblemInformation);
@@ -2488,15 +2488,15 @@ namespace Ixvazo {
                         break;
                     case PropIdResponseInformation:
                         ab.PushString(PropResponseInfo);
-                        ac.PushString(StringHelper.wa(ReadLengthPrefixed(ad)));
+                        ac.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdServerReference:
                         ab.PushString(PropServerReferenceText);
-                        ac.PushString(StringHelper.wa(ReadLengthPrefixed(ad)));
+                        ac.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdReasonString:
                         ab.PushString(PropReasonStringText);
-                        ac.PushString(StringHelper.wa(ReadLengthPrefixed(ad)));
+                        ac.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdReceiveMaximum: // 2 byte int, 0x21
                         ab.PushString(PropReceiveMaximumValue);
@@ -2520,8 +2520,8 @@ namespace Ixvazo {
                         break;
                     case PropIdUserProperty: // string pair, 0x26
                         ab.PushString(PropUserPropertyName);
-                        String ac2 = StringHelper.wa(ReadLengthPrefixed(ad));
-                        String ad2 = StringHelper.wa(ReadLengthPrefixed(ad));
+                        String ac2 = StringHelper.GetUtf8String(ReadLengthPrefixed(ad));
+                        String ad2 = StringHelper.GetUtf8String(ReadLengthPrefixed(ad));
                         // Stored as name:value, the same form WriteProperties splits apart.
                         ac.PushString(ac2 + ':' + ad2);
                         break;
@@ -2561,7 +2561,7 @@ namespace Ixvazo {
             ab.Clear();
             ac.Clear();
 
-            if (StringHelper.Ht(aa)) {
+            if (StringHelper.IsEmptyOrNull(aa)) {
                 return;
             } // if
 
@@ -2588,7 +2588,7 @@ namespace Ixvazo {
 
         private void ValidateTopicName(string aa) {
             // The limit counts encoded bytes, not characters.
-            int ab = (StringHelper.Hv(aa)).Length;
+            int ab = (StringHelper.EncodeUtf8(aa)).Length;
             if(ab < 1 || ab > 65535) {
                 throw new PgpException(502, "Topic name must be between '1' and '65535' characters long.");
             } // if
@@ -2860,7 +2860,7 @@ namespace Ixvazo {
 
         private int FindProperty(ValueStack aa, string ab) {
             for (int ac = 0; ac < aa.Count(); ac++) {
-                if (StringHelper.DU(aa.ItemAsText(ac), ab)) {
+                if (StringHelper.EqualsIgnoringCase(aa.ItemAsText(ac), ab)) {
                     return ac;
                 }
             } // for

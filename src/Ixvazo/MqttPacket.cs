@@ -141,7 +141,7 @@ internal class MqttPacket : AtomBase
 
    public void WriteString(String text)
    {
-      byte[] bytes = StringHelper.Hv(text);
+      byte[] bytes = StringHelper.EncodeUtf8(text);
       buffer.AppendUInt16(bytes.Length);
       buffer.AppendBytes(bytes);
    }
@@ -177,7 +177,7 @@ internal class MqttPacket : AtomBase
    public String ReadString()
    {
       int length = buffer.ReadInt16();
-      return StringHelper.wa(buffer.ReadBytes(length));
+      return StringHelper.GetUtf8String(buffer.ReadBytes(length));
    }
 
    public int ReadUInt16()

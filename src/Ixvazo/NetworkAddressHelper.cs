@@ -11,7 +11,7 @@ namespace Ixvazo {
 	/// </summary>
 	internal sealed class NetworkAddressHelper {
 		private const Int32 AddressListQuery = 0x48000016;
-		internal static System.Collections.ArrayList U(bool ipv6) {
+		internal static System.Collections.ArrayList GetLocalAddresses(bool ipv6) {
 			IntPtr buf = Marshal.AllocHGlobal(2048);
 			ArrayList addrs = new ArrayList();
 			Socket sock = null;

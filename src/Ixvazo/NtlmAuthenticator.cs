@@ -75,7 +75,7 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 	public byte[] IsReady() {
 	if (this.encodeToken)
 	{
-		this.encodedBuffer.SetContent(StringHelper.a(this.responseToken.ToByteArray(), false));
+		this.encodedBuffer.SetContent(StringHelper.ToBase64Bytes(this.responseToken.ToByteArray(), false));
 		return this.encodedBuffer.ToByteArray();
 	}
 	return this.responseToken.ToByteArray();
@@ -93,7 +93,7 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 	public byte[] GetConfiguration() {
 	if (this.encodeToken)
 	{
-		this.encodedBuffer.SetContent(StringHelper.a(this.challengeToken.ToByteArray(), false));
+		this.encodedBuffer.SetContent(StringHelper.ToBase64Bytes(this.challengeToken.ToByteArray(), false));
 		return this.encodedBuffer.ToByteArray();
 	}
 	return this.challengeToken.ToByteArray();
@@ -102,7 +102,7 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 	public byte[] GetSyncLock() {
 	if (this.encodeToken)
 	{
-		this.encodedBuffer.SetContent(StringHelper.a(this.initialToken.ToByteArray(), false));
+		this.encodedBuffer.SetContent(StringHelper.ToBase64Bytes(this.initialToken.ToByteArray(), false));
 		return this.encodedBuffer.ToByteArray();
 	}
 	return this.initialToken.ToByteArray();

@@ -70,7 +70,7 @@ namespace Ixvazo
         /// </summary>
         private void UpdateTweak()
         {
-            StringHelper.H(this.nonce, this.tweak, 0, 16);
+            StringHelper.WriteLittleEndian(this.nonce, this.tweak, 0, 16);
             AesAlgorithm.EncryptBlock(this.tweak, this.tweakSchedule, this.rounds);
         }
 

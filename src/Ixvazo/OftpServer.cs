@@ -406,7 +406,7 @@ namespace Ixvazo
 		{
 			if (property.IsNamed("TempPath"))
 			{
-				if (StringHelper.Ht(property.GetIndexText()))
+				if (StringHelper.IsEmptyOrNull(property.GetIndexText()))
 				{
 					if (property.IsValueless())
 					{
@@ -842,7 +842,7 @@ namespace Ixvazo
 				}
 				else if (property.IsNamed("ReceivedFileNameFormat"))
 				{
-					if (StringHelper.Ht(property.GetIndexText()))
+					if (StringHelper.IsEmptyOrNull(property.GetIndexText()))
 					{
 						if (property.IsValueless())
 						{

@@ -268,22 +268,22 @@ namespace Ixvazo {
         /// </summary>
         public static string GetHashOid(string c)
         {
-            if (StringHelper.DU(c, "md5")) {
+            if (StringHelper.EqualsIgnoringCase(c, "md5")) {
                 return Md5Hash;
             }
-            if (StringHelper.DU(c, "sha1") || StringHelper.DU(c, "sha-1")) {
+            if (StringHelper.EqualsIgnoringCase(c, "sha1") || StringHelper.EqualsIgnoringCase(c, "sha-1")) {
                 return Sha1Hash;
             }
-            if (StringHelper.DU(c, "sha256") || StringHelper.DU(c, "sha-256")) {
+            if (StringHelper.EqualsIgnoringCase(c, "sha256") || StringHelper.EqualsIgnoringCase(c, "sha-256")) {
                 return Sha256Hash;
             }
-            if (StringHelper.DU(c, "sha384") || StringHelper.DU(c, "sha-384")) {
+            if (StringHelper.EqualsIgnoringCase(c, "sha384") || StringHelper.EqualsIgnoringCase(c, "sha-384")) {
                 return Sha384Hash;
             }
-            if (StringHelper.DU(c, "sha512") || StringHelper.DU(c, "sha-512")) {
+            if (StringHelper.EqualsIgnoringCase(c, "sha512") || StringHelper.EqualsIgnoringCase(c, "sha-512")) {
                 return Sha512Hash;
             }
-            if (StringHelper.DU(c, "sha224") || StringHelper.DU(c, "sha-224")) {
+            if (StringHelper.EqualsIgnoringCase(c, "sha224") || StringHelper.EqualsIgnoringCase(c, "sha-224")) {
                 return Sha224Hash;
             }
             throw new PgpException("Unknown hash oid:" + c);
@@ -475,7 +475,7 @@ namespace Ixvazo {
         {
             // The raw set content is kept before the children are parsed, so it is still available
             // after decoding.
-            content = StringHelper.a(c, d, contentLength);
+            content = StringHelper.CopyBytes(c, d, contentLength);
             return base.DecodeContent(c, d);
         }
 
@@ -596,7 +596,7 @@ namespace Ixvazo {
             int e = d;
             d = Rdns.DecodeFrom(c, d);
             if (RawBytes == null) {
-                RawBytes = StringHelper.a(c, e, d - e);
+                RawBytes = StringHelper.CopyBytes(c, e, d - e);
             } else {
                 byte[] f = new byte[RawBytes.Length + (d - e)];
                 DictionaryHelper.CopyArray(RawBytes, 0, f, 0, RawBytes.Length);
@@ -634,7 +634,7 @@ namespace Ixvazo {
         protected internal override int DecodeContent(byte[] c, int d)
         {
             if (contentLength > 0) {
-                RawValue = StringHelper.a(c, d, contentLength);
+                RawValue = StringHelper.CopyBytes(c, d, contentLength);
             }
             return base.DecodeContent(c, d);
         }
@@ -699,13 +699,13 @@ namespace Ixvazo {
             switch (c)
             {
             case 40:
-                KeyCode.x = 160;
+                KeyCode.Value = 160;
                 return;
             case 64:
-                KeyCode.x = 120;
+                KeyCode.Value = 120;
                 return;
             case 128:
-                KeyCode.x = 58;
+                KeyCode.Value = 58;
                 return;
             default:
                 throw new PgpException(223, "Unsupported key size for RC2.");
@@ -714,7 +714,7 @@ namespace Ixvazo {
 
         public int GetKeyBits()
         {
-            int c = KeyCode.x;
+            int c = KeyCode.Value;
             switch (c)
             {
             case 120:
@@ -975,9 +975,9 @@ namespace Ixvazo {
         {
             BerCodec d = new BerCodec();
             Version.WriteTo(d);
-            if (Version.x == 0) {
+            if (Version.Value == 0) {
                 IssuerAndSerial.WriteTo(d);
-            } else if (Version.x == 2) {
+            } else if (Version.Value == 2) {
                 SubjectKeyId.WriteTo(d);
             }
             KeyEncryptionAlgorithm.WriteTo(d);
@@ -992,12 +992,12 @@ namespace Ixvazo {
             if (!Version.complete) {
                 return d;
             }
-            if (Version.x == 0) {
+            if (Version.Value == 0) {
                 d = IssuerAndSerial.DecodeFrom(c, d);
                 if (!IssuerAndSerial.complete) {
                     return d;
                 }
-            } else if (Version.x == 2) {
+            } else if (Version.Value == 2) {
                 d = SubjectKeyId.DecodeFrom(c, d);
                 if (!SubjectKeyId.complete) {
                     return d;
@@ -1298,7 +1298,7 @@ namespace Ixvazo {
                         } else {
                             // Without a sink, chunks are joined into content. For example, 10
                             // bytes held plus a 6-byte chunk give a new 16-byte array.
-                            byte[] f = StringHelper.N(content);
+                            byte[] f = StringHelper.CopyArray(content);
                             content = new byte[f.Length + contentLength];
                             SystemUtils.CopyElements(f, 0, content, 0, f.Length);
                             SystemUtils.CopyElements(c, e, content, f.Length, contentLength);
@@ -1333,7 +1333,7 @@ namespace Ixvazo {
                         if (Chunks != null) {
                             Chunks.Write(c, k, contentLength);
                         } else {
-                            byte[] n = StringHelper.N(content);
+                            byte[] n = StringHelper.CopyArray(content);
                             content = new byte[n.Length + contentLength];
                             SystemUtils.CopyElements(n, 0, content, 0, n.Length);
                             SystemUtils.CopyElements(c, k, content, n.Length, contentLength);
@@ -1348,7 +1348,7 @@ namespace Ixvazo {
                 if (Chunks != null) {
                     Chunks.Write(c, d, contentLength);
                 } else {
-                    content = StringHelper.a(c, d, contentLength);
+                    content = StringHelper.CopyBytes(c, d, contentLength);
                 }
                 d += contentLength;
             } else if (headerParsed && Chunks != null) {

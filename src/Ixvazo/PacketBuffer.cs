@@ -62,10 +62,10 @@ namespace Ixvazo
             {
                 return Data;
             }
-            return StringHelper.a(Data, 0, DataLength);
+            return StringHelper.CopyBytes(Data, 0, DataLength);
         }
 
-        public byte[] Slice(int start, int end) => StringHelper.a(Data, start, end);
+        public byte[] Slice(int start, int end) => StringHelper.CopyBytes(Data, start, end);
 
         public int GetPosition() => Position;
 
@@ -101,7 +101,7 @@ namespace Ixvazo
 
         public void WriteString(string text)
         {
-            byte[] bytes = StringHelper.wR(text);
+            byte[] bytes = StringHelper.GetLatin1Bytes(text);
             EnsureCapacity(bytes.Length);
             WriteBytes(bytes);
         }
@@ -171,7 +171,7 @@ namespace Ixvazo
             }
         }
 
-        public void WriteCountedString(string text) => WriteBuffer(StringHelper.wR(text));
+        public void WriteCountedString(string text) => WriteBuffer(StringHelper.GetLatin1Bytes(text));
 
         public void WriteBuffer(byte[] bytes) => WriteLengthPrefixedRange(bytes, 0, bytes.Length);
 
@@ -236,7 +236,7 @@ namespace Ixvazo
                 string message = "Could not find null terminator for string.";
                 throw new PgpException(0, message);
             }
-            string result = StringHelper.kT(Data, Position, end - Position);
+            string result = StringHelper.GetUtf8String(Data, Position, end - Position);
             Position = end;
             return result;
         }
@@ -254,7 +254,7 @@ namespace Ixvazo
         private long ReadNumber(int size)
         {
             EnsureAvailable(size);
-            long value = StringHelper.O(Data, Position, size);
+            long value = StringHelper.BytesToInt(Data, Position, size);
             Position += size;
             return value;
         }
@@ -267,9 +267,9 @@ namespace Ixvazo
 
         public byte[] ReadCountedBytes() => ReadBytes(ReadInt32());
 
-        public string ReadCountedString() => StringHelper.wx(ReadCountedBytes());
+        public string ReadCountedString() => StringHelper.GetLatin1String(ReadCountedBytes());
 
-        public string ReadRemainingText() => StringHelper.wq(Data);
+        public string ReadRemainingText() => StringHelper.GetAsciiString(Data);
 
         internal PacketBuffer RemoveRange(int start, int end)
         {

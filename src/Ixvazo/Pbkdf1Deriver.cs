@@ -91,13 +91,13 @@ namespace Ixvazo
             // CryptoUtilities.DeriveKeyBytes instead of this hash chain.
             if (algorithm.ToLower(CultureInfo.InvariantCulture).IndexOf("hmac", StringComparison.Ordinal) >= 0)
             {
-                return CryptoUtilities.DeriveKeyBytes(iterations, algorithm, StringHelper.wR(password), salt, keySize);
+                return CryptoUtilities.DeriveKeyBytes(iterations, algorithm, StringHelper.GetLatin1Bytes(password), salt, keySize);
             }
             HashAlgorithm hashAlgorithm = CryptoUtilities.CreateHashAlgorithm(algorithm);
             byte[] array = Pbkdf1Deriver.Empty;
             if (password != null && password.Length > 0)
             {
-                array = StringHelper.wR(password);
+                array = StringHelper.GetLatin1Bytes(password);
             }
             if (salt == null)
             {

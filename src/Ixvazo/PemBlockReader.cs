@@ -163,7 +163,7 @@ namespace Ixvazo
         }
         private bool lookingForHeader = true;
         private ByteBuffer2 buffer = new ByteBuffer2();
-        public static byte[] BeginMarker = StringHelper.wZ("-----BEGIN CMS-----");
-        public static byte[] EndMarker = StringHelper.wZ("-----END CMS-----");
+        public static byte[] BeginMarker = StringHelper.GetAsciiBytes("-----BEGIN CMS-----");
+        public static byte[] EndMarker = StringHelper.GetAsciiBytes("-----END CMS-----");
     }
 }

@@ -460,27 +460,27 @@ namespace Ixvazo
 						{
 							if (c.IsValueless())
 							{
-								return StringHelper.wx(StringHelper.U(8, PgpCryptoHelper.GetSymmetricPreferences()));
+								return StringHelper.GetLatin1String(StringHelper.EncodeByCode(8, PgpCryptoHelper.GetSymmetricPreferences()));
 							}
-							byte[] an = StringHelper.w(8, StringHelper.wR(c.GetValue()));
+							byte[] an = StringHelper.DecodeByCode(8, StringHelper.GetLatin1Bytes(c.GetValue()));
 							PgpCryptoHelper.SetSymmetricPreferences(an, an.Length);
 						}
 						else if (c.IsNamed("PreferredHashAlgorithms"))
 						{
 							if (c.IsValueless())
 							{
-								return StringHelper.wx(StringHelper.U(8, PgpCryptoHelper.GetHashPreferences()));
+								return StringHelper.GetLatin1String(StringHelper.EncodeByCode(8, PgpCryptoHelper.GetHashPreferences()));
 							}
-							byte[] ao = StringHelper.w(8, StringHelper.wR(c.GetValue()));
+							byte[] ao = StringHelper.DecodeByCode(8, StringHelper.GetLatin1Bytes(c.GetValue()));
 							PgpCryptoHelper.SetHashPreferences(ao, ao.Length);
 						}
 						else if (c.IsNamed("PreferredCompressionAlgorithms"))
 						{
 							if (c.IsValueless())
 							{
-								return StringHelper.wx(StringHelper.U(8, PgpCryptoHelper.GetCompressionPreferences()));
+								return StringHelper.GetLatin1String(StringHelper.EncodeByCode(8, PgpCryptoHelper.GetCompressionPreferences()));
 							}
-							byte[] ap = StringHelper.w(8, StringHelper.wR(c.GetValue()));
+							byte[] ap = StringHelper.DecodeByCode(8, StringHelper.GetLatin1Bytes(c.GetValue()));
 							PgpCryptoHelper.SetCompressionPreferences(ap, ap.Length);
 						}
 						else if (c.IsNamed("AutoSelectDSASignatureHashAlgorithm") || c.IsNamed("EnsureValidDSASignatureHashAlgorithm"))

@@ -237,7 +237,7 @@ namespace Ixvazo
 		public static HashAlgorithm UnwrapHashAlgorithm(HashAlgorithm b) {
 			try {
 				if (b is BlockHashWrapper) {
-					return (HashAlgorithm)((BlockHashWrapper)b).w();
+					return (HashAlgorithm)((BlockHashWrapper)b).Clone();
 				}
 				if (b is Sha1Hasher) {
 					return (HashAlgorithm)((Sha1Hasher)b).Clone();
@@ -249,7 +249,7 @@ namespace Ixvazo
 					return (HashAlgorithm)((Sha512Base)b).Clone();
 				}
 				if (b is LegacyHashWrapper) {
-					return (HashAlgorithm)((LegacyHashWrapper)b).D();
+					return (HashAlgorithm)((LegacyHashWrapper)b).Clone();
 				}
 				throw new PgpException(126, "Cannot create hash algorithm.");
 			} catch (Exception ex) {
@@ -279,7 +279,7 @@ namespace Ixvazo
 				}
 				if (dSAParameters.Q.Length < i) {
 					i = dSAParameters.Q.Length;
-					g = StringHelper.a(g, 0, i);
+					g = StringHelper.CopyBytes(g, 0, i);
 				}
 				// The buffer is reset here so that r and s can be re-added with padding. This
 				// assumes B() empties the buffer, as it does in CombinePath.
@@ -345,7 +345,7 @@ namespace Ixvazo
 				// A DSA digest longer than Q is cut to Q's length. A shorter one was already
 				// rejected above.
 				if (dSAParameters.Q.Length < d) {
-					c = StringHelper.a(c, 0, dSAParameters.Q.Length);
+					c = StringHelper.CopyBytes(c, 0, dSAParameters.Q.Length);
 					d = dSAParameters.Q.Length;
 				}
 			} else if (b is CertificateKey) {
@@ -359,7 +359,7 @@ namespace Ixvazo
 				// ECDSA truncation applies only to keys where a() is false. Keys that sign the
 				// whole message keep their full input.
 				if (!certificateKey.IsEdDsaCurve() && num < d) {
-					c = StringHelper.a(c, 0, num);
+					c = StringHelper.CopyBytes(c, 0, num);
 					d = num;
 				}
 				if (certificateKey.IsEdDsaCurve()) {
@@ -535,7 +535,7 @@ namespace Ixvazo
 			if (b[0] != 64) {
 				throw new PgpException(109, "Unsupported EdDSA point format.");
 			}
-			return StringHelper.a(b, 1, checked(b.Length - 1));
+			return StringHelper.CopyBytes(b, 1, checked(b.Length - 1));
 		}
 
 		/// <summary>
@@ -888,12 +888,12 @@ namespace Ixvazo
 
 		public static void AppendLongBigEndian(TextBuffer b, long c, int d) {
 			byte[] array = new byte[d];
-			StringHelper.Q(c, array, 0, d);
+			StringHelper.WriteBigEndian(c, array, 0, d);
 			b.AddBytes(array);
 		}
 
 		public static int ReadPackedInteger(byte[] b, int c, int d) {
-			return StringHelper.O(b, c, d);
+			return StringHelper.BytesToInt(b, c, d);
 		}
 
 		public static void AppendEncodedBytes(TextBuffer b, byte[] c, int d, int e) {
@@ -901,7 +901,7 @@ namespace Ixvazo
 		}
 
 		public static void AppendStringBytes(TextBuffer b, string c) {
-			b.AddBytes(StringHelper.Hv(c));
+			b.AddBytes(StringHelper.EncodeUtf8(c));
 		}
 
 		public static void AppendFileName(string b, TextBuffer c) {
@@ -928,17 +928,17 @@ namespace Ixvazo
 			if (b.ByteCount() <= 0) {
 				return;
 			}
-			if (StringHelper.Ht(c)) {
-				c = StringHelper.E().WebName;
+			if (StringHelper.IsEmptyOrNull(c)) {
+				c = StringHelper.GetDefaultEncoding().WebName;
 			}
-			if (StringHelper.Ht(d)) {
-				d = StringHelper.E().WebName;
+			if (StringHelper.IsEmptyOrNull(d)) {
+				d = StringHelper.GetDefaultEncoding().WebName;
 			}
-			if (StringHelper.DU(c, d)) {
+			if (StringHelper.EqualsIgnoringCase(c, d)) {
 				return;
 			}
-			string s = StringHelper.Di(b.ToByteArray(), c);
-			b.SetContent(StringHelper.Dt(s, d));
+			string s = StringHelper.GetCharsetString(b.ToByteArray(), c);
+			b.SetContent(StringHelper.GetCharsetBytes(s, d));
 		}
 
 		public static int GetSymmetricKeySizeBits(int b) {
@@ -990,22 +990,22 @@ namespace Ixvazo
 		}
 
 		public static int GetCurveIdFromOid(byte[] b) {
-			if (StringHelper.DH(PgpConstants.P256CurveOid, b)) {
+			if (StringHelper.ArraysEqual(PgpConstants.P256CurveOid, b)) {
 				return 0;
 			}
-			if (StringHelper.DH(PgpConstants.P384CurveOid, b)) {
+			if (StringHelper.ArraysEqual(PgpConstants.P384CurveOid, b)) {
 				return 1;
 			}
-			if (StringHelper.DH(PgpConstants.P521CurveOid, b)) {
+			if (StringHelper.ArraysEqual(PgpConstants.P521CurveOid, b)) {
 				return 2;
 			}
-			if (StringHelper.DH(PgpConstants.Ed25519CurveOid, b)) {
+			if (StringHelper.ArraysEqual(PgpConstants.Ed25519CurveOid, b)) {
 				return 3;
 			}
-			if (StringHelper.DH(PgpConstants.Curve25519CurveOid, b)) {
+			if (StringHelper.ArraysEqual(PgpConstants.Curve25519CurveOid, b)) {
 				return 5;
 			}
-			if (StringHelper.DH(PgpConstants.Secp256k1CurveOid, b)) {
+			if (StringHelper.ArraysEqual(PgpConstants.Secp256k1CurveOid, b)) {
 				return 10;
 			}
 			return -1;
@@ -1573,11 +1573,11 @@ namespace Ixvazo
 		}
 
 		public static void AppendHexEncoded(byte[] b, int c, TextBuffer d) {
-			d.Add(StringHelper.wx(StringHelper.P(8, b, true)));
+			d.Add(StringHelper.GetLatin1String(StringHelper.EncodeByCode(8, b, true)));
 		}
 
 		public static void AppendBase64Decoded(string b, TextBuffer c) {
-			c.AddBytes(StringHelper.w(8, StringHelper.wR(b)));
+			c.AddBytes(StringHelper.DecodeByCode(8, StringHelper.GetLatin1Bytes(b)));
 		}
 
 		public static string DescribeLiteralFormat(int b) {

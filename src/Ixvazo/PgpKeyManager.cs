@@ -430,7 +430,7 @@ namespace Ixvazo
             }
             this.defaultUserId.SetContent("*");
             this.CreateKeyring();
-            this.AddKeyringBytes(StringHelper.a(data, offset, length), length);
+            this.AddKeyringBytes(StringHelper.CopyBytes(data, offset, length), length);
             PgpKeyManager found = this.FindKeyById("*");
             if (found == null)
             {

@@ -2354,7 +2354,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					read = inputStream.bv(buffer, 0, 131072);
+					read = inputStream.Read(buffer, 0, 131072);
 				}
 				catch (System.IO.IOException ex)
 				{
@@ -2470,7 +2470,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					read = inputStream.bv(buffer, 0, 131072);
+					read = inputStream.Read(buffer, 0, 131072);
 				}
 				catch (System.IO.IOException ex)
 				{

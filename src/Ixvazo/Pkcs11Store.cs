@@ -53,8 +53,8 @@ namespace Ixvazo {
                 if (lineEnd < 0) {
                     throw new PgpException(202, "Invalid PKCS#11 certificate store: PKCS#11 Cryptoki library missed.");
                 }
-                string libPath = StringHelper.kD(uri, 0, lineEnd);
-                BerCodec root = new BerCodec(CertificateEncoding.ReadPemPayload(StringHelper.kD(uri, lineEnd + 1, uri.Length), "SECURITY KEY"));
+                string libPath = StringHelper.SubstringBetween(uri, 0, lineEnd);
+                BerCodec root = new BerCodec(CertificateEncoding.ReadPemPayload(StringHelper.SubstringBetween(uri, lineEnd + 1, uri.Length), "SECURITY KEY"));
                 root.ParseChildren();
                 // The field order below is fixed, and Serialize writes it back in the same order, so both
                 // methods must change together.
@@ -71,18 +71,18 @@ namespace Ixvazo {
                 DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyTokenManufacturerId, root.GetChild(6).ReadRawValue());
                 DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyTokenModel, root.GetChild(7).ReadRawValue());
                 DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeySerialNumber, root.GetChild(8).ReadRawValue());
-                string pubKeyPem = StringHelper.wq(root.GetChild(9).ReadRawValue());
+                string pubKeyPem = StringHelper.GetAsciiString(root.GetChild(9).ReadRawValue());
                 DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyPublicKeyPem, ((object)pubKeyPem));
                 DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyKeyId, root.GetChild(10).ReadRawValue());
-                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyCertName, ((object)StringHelper.wa(root.GetChild(11).ReadRawValue())));
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyCertName, ((object)StringHelper.GetUtf8String(root.GetChild(11).ReadRawValue())));
                 // Handles are stored as decimal text and come back as ulong; Serialize writes them out
                 // again through ToString.
-                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyPrivateKeyHandle, ((ulong)StringHelper.wC(StringHelper.wq(root.GetChild(12).ReadRawValue()))));
-                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyPublicKeyHandle, ((ulong)StringHelper.wC(StringHelper.wq(root.GetChild(13).ReadRawValue()))));
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyPrivateKeyHandle, ((ulong)StringHelper.ParseInt64(StringHelper.GetAsciiString(root.GetChild(12).ReadRawValue()))));
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyPublicKeyHandle, ((ulong)StringHelper.ParseInt64(StringHelper.GetAsciiString(root.GetChild(13).ReadRawValue()))));
                 // A certificate PEM gives both the certificate and its key, while any other PEM is
                 // loaded as a bare public key.
                 if (pubKeyPem.StartsWith("-----BEGIN CERTIFICATE-----", System.StringComparison.Ordinal)) {
-                    this.Certificate = new CertificateWrapper(StringHelper.DD(StringHelper.wZ(pubKeyPem), "CERTIFICATE"));
+                    this.Certificate = new CertificateWrapper(StringHelper.DecodePem(StringHelper.GetAsciiBytes(pubKeyPem), "CERTIFICATE"));
                     this.Store = this.Certificate.KeyStore;
                 } else {
                     this.Store = new KeyContainer();
@@ -113,14 +113,14 @@ namespace Ixvazo {
             root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyTokenManufacturerId)));
             root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyTokenModel)));
             root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeySerialNumber)));
-            root.WriteOctetString(StringHelper.Hv(((string)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyPublicKeyPem))));
+            root.WriteOctetString(StringHelper.EncodeUtf8(((string)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyPublicKeyPem))));
             root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyKeyId)));
-            root.WriteOctetString(StringHelper.Hv(((string)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyCertName))));
-            root.WriteOctetString(StringHelper.Hv(((ulong)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyPrivateKeyHandle)).ToString()));
-            root.WriteOctetString(StringHelper.Hv(((ulong)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyPublicKeyHandle)).ToString()));
+            root.WriteOctetString(StringHelper.EncodeUtf8(((string)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyCertName))));
+            root.WriteOctetString(StringHelper.EncodeUtf8(((ulong)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyPrivateKeyHandle)).ToString()));
+            root.WriteOctetString(StringHelper.EncodeUtf8(((ulong)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyPublicKeyHandle)).ToString()));
             root.EndSequence();
             return libPath + "\n-----BEGIN SECURITY KEY-----\n" +
-                StringHelper.Z(root.GetEncodedBytes()) +
+                StringHelper.ToBase64(root.GetEncodedBytes()) +
                 "\n-----END SECURITY KEY-----";
         }
     }

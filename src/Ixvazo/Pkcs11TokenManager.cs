@@ -498,17 +498,17 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		{
 			if (f.IsValueless())
 			{
-				return StringHelper.wy(algorithmParameter);
+				return StringHelper.ToLowerHex(algorithmParameter);
 			}
-			algorithmParameter = StringHelper.wS(f.GetRawValue());
+			algorithmParameter = StringHelper.DecodeHex(f.GetRawValue());
 		}
 		else if (f.IsNamed("KeyId"))
 		{
 			if (f.IsValueless())
 			{
-				return StringHelper.wy(keyId);
+				return StringHelper.ToLowerHex(keyId);
 			}
-			keyId = StringHelper.wS(f.GetRawValue());
+			keyId = StringHelper.DecodeHex(f.GetRawValue());
 		}
 		else if (f.IsNamed("KeyLength"))
 		{
@@ -629,12 +629,12 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 				{
 				}
 				SlotInfoStruct slotInfo = (SlotInfoStruct)Marshal.PtrToStructure(slotInfoPtr, typeof(SlotInfoStruct));
-				string desc = StringHelper.DK(StringHelper.wq(slotInfo.slotDescription), new char[1] { ' ' });
-				string manufacturerId = StringHelper.DK(StringHelper.wq(slotInfo.slotManufacturerId), new char[1] { ' ' });
+				string desc = StringHelper.TrimTrailing(StringHelper.GetAsciiString(slotInfo.slotDescription), new char[1] { ' ' });
+				string manufacturerId = StringHelper.TrimTrailing(StringHelper.GetAsciiString(slotInfo.slotManufacturerId), new char[1] { ' ' });
 				long tokenFlags = (long)slotInfo.slotFlags;
-				string tokenLabel = ((tokenInfo.label == null) ? "" : StringHelper.DK(StringHelper.wq(tokenInfo.label), new char[1] { ' ' }));
-				string tokenModel = ((tokenInfo.model == null) ? "" : StringHelper.DK(StringHelper.wq(tokenInfo.model), new char[1] { ' ' }));
-				string tokenSerial = ((tokenInfo.serialNumber == null) ? "" : StringHelper.DK(StringHelper.wq(tokenInfo.serialNumber), new char[1] { ' ' }));
+				string tokenLabel = ((tokenInfo.label == null) ? "" : StringHelper.TrimTrailing(StringHelper.GetAsciiString(tokenInfo.label), new char[1] { ' ' }));
+				string tokenModel = ((tokenInfo.model == null) ? "" : StringHelper.TrimTrailing(StringHelper.GetAsciiString(tokenInfo.model), new char[1] { ' ' }));
+				string tokenSerial = ((tokenInfo.serialNumber == null) ? "" : StringHelper.TrimTrailing(StringHelper.GetAsciiString(tokenInfo.serialNumber), new char[1] { ' ' }));
 				// Bit value 2 of slotFlags (FlagRemovableDevice in this class) is what gets
 				// reported as hasToken.
 				bool hasToken = (tokenFlags & 2) != 0;
@@ -710,7 +710,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 					}
 					// Passing -1 as the index tells the callback that secret keys have no entry in
 					// keys.
-					NotifyKeyFound(id, StringHelper.wq(label), value, SecretKeyLabel, keyType, -1);
+					NotifyKeyFound(id, StringHelper.GetAsciiString(label), value, SecretKeyLabel, keyType, -1);
 				}
 				finally
 				{
@@ -753,7 +753,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 					Marshal.Copy(values[2].attributeValue, id, 0, id.Length);
 					byte[] label = new byte[values[3].attributeValueLength];
 					Marshal.Copy(values[3].attributeValue, label, 0, label.Length);
-					string certName = StringHelper.wq(label);
+					string certName = StringHelper.GetAsciiString(label);
 					string text = GetKeyPem(id);
 					Hashtable table = new Hashtable();
 					DictionaryHelper.SetValue(table, "PKCS11_PUBLIC_KEY_PEM", text);
@@ -765,7 +765,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 					DictionaryHelper.SetValue(table, "PKCS11_PUBLIC_KEY_HANDLE", publicHandles[k]);
 					CertificateManager2 key = new CertificateManager2(20, BuildCertificateInfo(table), userPin, "*");
 					keys.Add(key);
-					NotifyKeyFound(id, certName, StringHelper.wZ(text), "PublicKey", keyType, keys.Count - 1);
+					NotifyKeyFound(id, certName, StringHelper.GetAsciiBytes(text), "PublicKey", keyType, keys.Count - 1);
 				}
 				finally
 				{
@@ -900,11 +900,11 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			{
 			}
 			// Descriptions and IDs are compared as raw fixed-width byte arrays, padding included.
-			if (!StringHelper.DH(slotInfo.slotDescription, (byte[])DictionaryHelper.GetValue(f, "PKCS11_SLOT_DESC")) || !StringHelper.DH(slotInfo.slotManufacturerId, (byte[])DictionaryHelper.GetValue(f, "PKCS11_MANUFACTURER_ID")) || !StringHelper.DH(new byte[2] { slotInfo.slotHardwareVersion.major[0], slotInfo.slotHardwareVersion.minor[0] }, (byte[])DictionaryHelper.GetValue(f, "PKCS11_HARDWARE_VERSION")) || !StringHelper.DH(new byte[2] { slotInfo.slotFirmwareVersion.major[0], slotInfo.slotFirmwareVersion.minor[0] }, (byte[])DictionaryHelper.GetValue(f, "PKCS11_FIRMWARE_VERSION")))
+			if (!StringHelper.ArraysEqual(slotInfo.slotDescription, (byte[])DictionaryHelper.GetValue(f, "PKCS11_SLOT_DESC")) || !StringHelper.ArraysEqual(slotInfo.slotManufacturerId, (byte[])DictionaryHelper.GetValue(f, "PKCS11_MANUFACTURER_ID")) || !StringHelper.ArraysEqual(new byte[2] { slotInfo.slotHardwareVersion.major[0], slotInfo.slotHardwareVersion.minor[0] }, (byte[])DictionaryHelper.GetValue(f, "PKCS11_HARDWARE_VERSION")) || !StringHelper.ArraysEqual(new byte[2] { slotInfo.slotFirmwareVersion.major[0], slotInfo.slotFirmwareVersion.minor[0] }, (byte[])DictionaryHelper.GetValue(f, "PKCS11_FIRMWARE_VERSION")))
 			{
 				throw new PgpException(202, "Slot is not consistent");
 			}
-			if (!StringHelper.DH(tokenInfo.label, (byte[])DictionaryHelper.GetValue(f, "PKCS11_TOKEN_LABEL")) || !StringHelper.DH(tokenInfo.manufacturerId, (byte[])DictionaryHelper.GetValue(f, "PKCS11_TOKEN_MANUFACTURER_ID")) || !StringHelper.DH(tokenInfo.model, (byte[])DictionaryHelper.GetValue(f, "PKCS11_TOKEN_MODEL")) || !StringHelper.DH(tokenInfo.serialNumber, (byte[])DictionaryHelper.GetValue(f, "PKCS11_SERIAL_NUMBER")))
+			if (!StringHelper.ArraysEqual(tokenInfo.label, (byte[])DictionaryHelper.GetValue(f, "PKCS11_TOKEN_LABEL")) || !StringHelper.ArraysEqual(tokenInfo.manufacturerId, (byte[])DictionaryHelper.GetValue(f, "PKCS11_TOKEN_MANUFACTURER_ID")) || !StringHelper.ArraysEqual(tokenInfo.model, (byte[])DictionaryHelper.GetValue(f, "PKCS11_TOKEN_MODEL")) || !StringHelper.ArraysEqual(tokenInfo.serialNumber, (byte[])DictionaryHelper.GetValue(f, "PKCS11_SERIAL_NUMBER")))
 			{
 				throw new PgpException(202, "Token is not consistent");
 			}
@@ -1703,7 +1703,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 	private void InitializeLibrary()
 	{
 		IsLegacyPlatformSecurity();
-		if (StringHelper.Ht(dllPath))
+		if (StringHelper.IsEmptyOrNull(dllPath))
 		{
 			return;
 		}
@@ -1916,7 +1916,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 
 	private void EnsureDllPath()
 	{
-		if (StringHelper.Ht(dllPath))
+		if (StringHelper.IsEmptyOrNull(dllPath))
 		{
 			throw new PgpException(202, "Please set DllPath first.");
 		}
@@ -2426,7 +2426,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 					values = GetAttributeValues(handles[0], attributeTypes);
 					byte[] certificate = new byte[values[0].attributeValueLength];
 					Marshal.Copy(values[0].attributeValue, certificate, 0, certificate.Length);
-					return StringHelper.wq(StringHelper.Dl(certificate, "CERTIFICATE"));
+					return StringHelper.GetAsciiString(StringHelper.EncodeArmored(certificate, "CERTIFICATE"));
 				}
 				finally
 				{
@@ -2640,7 +2640,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			return "";
 		}
 		string text = GetCertificatePem(f);
-		if (!StringHelper.Ht(text))
+		if (!StringHelper.IsEmptyOrNull(text))
 		{
 			return text;
 		}

@@ -58,8 +58,8 @@ namespace Ixvazo
             int index = jid.IndexOf("/", StringComparison.Ordinal);
             if (index >= 0)
             {
-                this.Resource = StringHelper.DO(jid, index + 1);
-                Node = StringHelper.kD(jid, 0, index);
+                this.Resource = StringHelper.SubstringStartingAt(jid, index + 1);
+                Node = StringHelper.SubstringBetween(jid, 0, index);
             }
             else
             {
@@ -74,8 +74,8 @@ namespace Ixvazo
             index = Node.IndexOf("@", StringComparison.Ordinal);
             if (index >= 0)
             {
-                this.Domain = StringHelper.DO(Node, index + 1);
-                Node = StringHelper.kD(Node, 0, index);
+                this.Domain = StringHelper.SubstringStartingAt(Node, index + 1);
+                Node = StringHelper.SubstringBetween(Node, 0, index);
             }
             else
             {
@@ -140,12 +140,12 @@ namespace Ixvazo
                 // Equality compares only the bare form, so two addresses that differ only in
                 // resource are equal. GetHashCode stays identity-based, so equal instances may
                 // hash differently.
-                return StringHelper.DU(BareJid, ((Jid)oObj).BareJid);
+                return StringHelper.EqualsIgnoringCase(BareJid, ((Jid)oObj).BareJid);
             }
 
             if (oObj is string)
             {
-                return StringHelper.DU(BareJid, (string)oObj);
+                return StringHelper.EqualsIgnoringCase(BareJid, (string)oObj);
             }
 
             return false;
@@ -196,7 +196,7 @@ namespace Ixvazo
                 // Text is fed to the base parser one character at a time, and pending errors are
                 // thrown after each one. A malformed stream therefore fails at the first offending
                 // character, and rawText stays in step with the parser.
-                base.WriteText(StringHelper.kD(text, i, i + 1));
+                base.WriteText(StringHelper.SubstringBetween(text, i, i + 1));
                 ThrowPendingErrors();
             }
         }
@@ -229,7 +229,7 @@ namespace Ixvazo
                     // Depth 0 is the stream root. Its open tag must be "stream" in the streams
                     // namespace. Otherwise the error is recorded, but the handler is still called
                     // with the text read so far.
-                    if (!StringHelper.DU(tagName, "stream") || !StringHelper.DU(Xmlns, "http://etherx.jabber.org/streams"))
+                    if (!StringHelper.EqualsIgnoringCase(tagName, "stream") || !StringHelper.EqualsIgnoringCase(Xmlns, "http://etherx.jabber.org/streams"))
                     {
                         string t = "XML data is invalid: expected \"stream\" open tag but found \"" + tagName + "\".";
                         SetLastException(new PgpException(603, t));
@@ -254,7 +254,7 @@ namespace Ixvazo
                 depth--;
                 if (depth == 0)
                 {
-                    if (!StringHelper.DU(tagName, "stream") || !StringHelper.DU(Xmlns, "http://etherx.jabber.org/streams"))
+                    if (!StringHelper.EqualsIgnoringCase(tagName, "stream") || !StringHelper.EqualsIgnoringCase(Xmlns, "http://etherx.jabber.org/streams"))
                     {
                         string t = "XML data is invalid: expected \"stream\" close tag but found \"" + tagName + "\".";
                         SetLastException(new PgpException(603, t));
@@ -709,7 +709,7 @@ namespace Ixvazo
 
         public void SetPayload(byte[] value)
         {
-            payload = StringHelper.N(value);
+            payload = StringHelper.CopyArray(value);
         }
 
         public string GetUserName()
@@ -1262,7 +1262,7 @@ namespace Ixvazo
             // Read fills the buffer after any carried-over bytes. The loop leaves on the first
             // short read, so only full buffers go through TransformBlock. The partial tail,
             // possibly empty, goes to TransformFinalBlock, which adds PKCS7 padding.
-            while ((count += Math.Max(0, oInput.bv(inputBuffer, count, inputBuffer.Length - count))) > 0)
+            while ((count += Math.Max(0, oInput.Read(inputBuffer, count, inputBuffer.Length - count))) > 0)
             {
                 if (count != inputBuffer.Length)
                 {

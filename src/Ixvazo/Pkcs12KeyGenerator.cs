@@ -144,7 +144,7 @@ namespace Ixvazo
                         num3 >>= 8;
                     }
                 }
-                byte[] array7 = StringHelper.N(sourceArray);
+                byte[] array7 = StringHelper.CopyArray(sourceArray);
                 sourceArray = new byte[array7.Length + array5.Length];
                 Array.Copy(array7, 0, sourceArray, 0, array7.Length);
                 Array.Copy(array5, 0, sourceArray, array7.Length, array5.Length);

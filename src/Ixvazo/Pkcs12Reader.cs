@@ -33,8 +33,8 @@ namespace Ixvazo {
             }
             // Input that fails the StringHelper.wK check is first converted with StringHelper.w,
             // so both binary and text-encoded stores are accepted.
-            if (!StringHelper.wK(data)) {
-                data = StringHelper.w(1, data);
+            if (!StringHelper.IsBinary(data)) {
+                data = StringHelper.DecodeByCode(1, data);
             }
             password = storePassword;
             EncryptedContentWithParams pfx = new EncryptedContentWithParams();
@@ -67,7 +67,7 @@ namespace Ixvazo {
             }
             //Den ersten passenden privaten Schlüssel verwenden.
             for (System.Int32 keyIndex = 0; keyIndex < CertificateLocalKeyIds.GetCount(); keyIndex++) {
-                if (!StringHelper.Ht(GetAttributeValue((System.String)CertificateLocalKeyIds.Get(keyIndex)))) {
+                if (!StringHelper.IsEmptyOrNull(GetAttributeValue((System.String)CertificateLocalKeyIds.Get(keyIndex)))) {
                     PrivateKey = new KeyContainer();
                     CertificateEncoding.LoadPemKey(PrivateKey, GetAttributeValue((System.String)CertificateLocalKeyIds.Get(keyIndex)));
                     return;
@@ -114,7 +114,7 @@ namespace Ixvazo {
                     this.KeyFriendlyNames.Add(friendlyName);
                     // Keys are stored as PEM text with a "PRIVATE KEY" header and loaded later
                     // through LoadPemKey.
-                    PrivateKeys.Add(StringHelper.wq(StringHelper.Dl(DecryptShroudedKey((ShroudedKeyBag)bag.Content.Value), "PRIVATE KEY")));
+                    PrivateKeys.Add(StringHelper.GetAsciiString(StringHelper.EncodeArmored(DecryptShroudedKey((ShroudedKeyBag)bag.Content.Value), "PRIVATE KEY")));
                 }
             }
         }
@@ -134,14 +134,14 @@ namespace Ixvazo {
                     // friendly name only as a BMPString (tag 30); any other encoding yields an
                     // empty string.
                     if (attributeOid.Equals("1.2.840.113549.1.9.21") && value.expectedTag == 4) {
-                        return StringHelper.m(valueBytes, 0, valueBytes.Length) + "";
+                        return StringHelper.ReadIntBigEndian(valueBytes, 0, valueBytes.Length) + "";
                     }
                     else if (attributeOid.Equals("1.2.840.113549.1.9.20") && value.expectedTag == 30) {
-                        System.String text = StringHelper.Di(valueBytes, "UTF-16BE");
+                        System.String text = StringHelper.GetCharsetString(valueBytes, "UTF-16BE");
                         // Trailing NUL characters are removed from the UTF-16BE text so that names
                         // end without padding.
                         while (text.Length > 0 && text[text.Length - 1] == '\u0000') {
-                            text = StringHelper.kD(text, 0, text.Length - 1);
+                            text = StringHelper.SubstringBetween(text, 0, text.Length - 1);
                         }
                         return text;
                     }
@@ -271,9 +271,9 @@ namespace Ixvazo {
                 generator.SetHashName("SHA1");
                 generator.SetPassword(password);
                 try {
-                    byte[] key = generator.DeriveKey(pbeParameters.Payload.x, keyBits / 8);
+                    byte[] key = generator.DeriveKey(pbeParameters.Payload.Value, keyBits / 8);
                     // An 8-byte IV is derived even for RC4, which does not use it.
-                    byte[] iv = generator.DeriveIv(pbeParameters.Payload.x, 8);
+                    byte[] iv = generator.DeriveIv(pbeParameters.Payload.Value, 8);
                     if (algorithmOid.Equals("1.2.840.113549.1.12.1.1") || algorithmOid.Equals("1.2.840.113549.1.12.1.2")) {
                         return Rc4Cipher2.Decrypt(data, key);
                     }
@@ -341,40 +341,40 @@ namespace Ixvazo {
             keyAlgorithmOid = keyInfo.PrivateKeyAlgorithm.Oid.Value;
             /*RSA*/
             if ("1.2.840.113549.1.1.1".Equals(keyAlgorithmOid)) {
-                byte[] rsaKey = StringHelper.N(keyInfo.PrivateKey.content);
+                byte[] rsaKey = StringHelper.CopyArray(keyInfo.PrivateKey.content);
                 keyInfo = new PrivateKeyInfo();
                 // RSA keys are rebuilt with version 0 and the algorithm OID only, so the original
                 // algorithm parameters are dropped.
-                keyInfo.Version.x = (0);
+                keyInfo.Version.Value = (0);
                 keyInfo.PrivateKeyAlgorithm.Oid.Value = keyAlgorithmOid;
                 keyInfo.PrivateKey.content = rsaKey;
-                return StringHelper.N(keyInfo.GetEncoded());
+                return StringHelper.CopyArray(keyInfo.GetEncoded());
             }
             /*DSA*/
             if ("1.2.840.10040.4.1".Equals(keyAlgorithmOid)) {
-                byte[] dsaKey = StringHelper.N(keyInfo.PrivateKey.content);
+                byte[] dsaKey = StringHelper.CopyArray(keyInfo.PrivateKey.content);
                 PrivateKeyInfo dsaInfo = new PrivateKeyInfo();
-                dsaInfo.Version.x = (0);
+                dsaInfo.Version.Value = (0);
                 // For DSA and EC the algorithm identifier is kept because it carries the domain
                 // parameters or the curve.
                 dsaInfo.PrivateKeyAlgorithm = keyInfo.PrivateKeyAlgorithm;/* Die Keyalgorithmus-Informationen müssen beibehalten werden.*/
                 dsaInfo.PrivateKey.content=dsaKey;
-                return StringHelper.N(dsaInfo.GetEncoded());
+                return StringHelper.CopyArray(dsaInfo.GetEncoded());
             }
             /*ECDSA*/
             if ("1.2.840.10045.2.1".Equals(keyAlgorithmOid)) {
-                byte[] ecKey = StringHelper.N(keyInfo.PrivateKey.content);
+                byte[] ecKey = StringHelper.CopyArray(keyInfo.PrivateKey.content);
                 PrivateKeyInfo ecInfo = new PrivateKeyInfo();
-                ecInfo.Version.x = (0);
+                ecInfo.Version.Value = (0);
                 ecInfo.PrivateKeyAlgorithm = keyInfo.PrivateKeyAlgorithm;
                 ecInfo.PrivateKey.content=ecKey;
-                return StringHelper.N(ecInfo.GetEncoded());
+                return StringHelper.CopyArray(ecInfo.GetEncoded());
             }
             if ("1.3.101.112".Equals(keyAlgorithmOid) || "1.3.101.113".Equals(keyAlgorithmOid)) { /* EdDSA */
-                byte[] edKeyBytes = StringHelper.N(keyInfo.PrivateKey.content);
+                byte[] edKeyBytes = StringHelper.CopyArray(keyInfo.PrivateKey.content);
                 PrivateKeyInfo edInfo = new PrivateKeyInfo();
                 // Version 1 is used because the key info carries the public key in trailing bytes.
-                edInfo.Version.x = 1;
+                edInfo.Version.Value = 1;
                 edInfo.PrivateKeyAlgorithm = keyInfo.PrivateKeyAlgorithm;
                 edInfo.PrivateKey.content=edKeyBytes;
                 // If the public key is missing, it is derived from the private key and added with
@@ -391,7 +391,7 @@ namespace Ixvazo {
                     keyInfo.trailingBytes = writer.GetEncodedBytes();
                 }
                 edInfo.trailingBytes = keyInfo.trailingBytes;
-                return StringHelper.N(edInfo.GetEncoded());
+                return StringHelper.CopyArray(edInfo.GetEncoded());
             }
             // Key algorithms other than these return null, and the PEM conversion then gets null.
             return null;

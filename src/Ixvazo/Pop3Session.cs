@@ -391,10 +391,10 @@ internal class Pop3Session : FileTransfer
 		// STAT replies look like "+OK 2 320". The search starts at index 5, after "+OK ", to find
 		// the space between the two numbers, giving a count of 2 and a size of 320.
 		int separator = base.ResponseText.IndexOf(' ', 5);
-		string text = StringHelper.kD(base.ResponseText, 4, separator);
+		string text = StringHelper.SubstringBetween(base.ResponseText, 4, separator);
 		messageCount = int.Parse(text);
 		
-		text = StringHelper.DO(base.ResponseText, separator + 1);
+		text = StringHelper.SubstringStartingAt(base.ResponseText, separator + 1);
 		mailboxSize = long.Parse(text);
 	}
 	
@@ -485,9 +485,9 @@ internal class Pop3Session : FileTransfer
 							ExecuteCommand("AUTH CRAM-MD5");
 							// The server challenge is the text after the first space in the "+ "
 							// reply.
-							string challenge = StringHelper.DO(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1);
-							byte[] digest = this.ComputeHmac(StringHelper.wR(challenge), userName, password);
-							ExecuteCommand(StringHelper.wx(digest));
+							string challenge = StringHelper.SubstringStartingAt(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1);
+							byte[] digest = this.ComputeHmac(StringHelper.GetLatin1Bytes(challenge), userName, password);
+							ExecuteCommand(StringHelper.GetLatin1String(digest));
 							break;
 						}
 						case 2:
@@ -496,7 +496,7 @@ internal class Pop3Session : FileTransfer
 							ExecuteCommand(this.BuildAuthToken("NTLM", userName, password, this.GetRemoteHost(), ""));
 							// The second NTLM message is built from the server's challenge, taken
 							// from the reply to the first message.
-							ExecuteCommand(this.BuildAuthToken("NTLM", userName, password, this.GetRemoteHost(), StringHelper.DO(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1)));
+							ExecuteCommand(this.BuildAuthToken("NTLM", userName, password, this.GetRemoteHost(), StringHelper.SubstringStartingAt(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1)));
 							break;
 						}
 						case 3:
@@ -517,7 +517,7 @@ internal class Pop3Session : FileTransfer
 							digestBuilder.SetVersion(1);
 							digestBuilder.SetDigestUri("pop/" + this.GetHost());
 							ExecuteCommand("AUTH DIGEST-MD5");
-							digestBuilder.ProcessChallenge(StringHelper.DO(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1));
+							digestBuilder.ProcessChallenge(StringHelper.SubstringStartingAt(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1));
 							string response = digestBuilder.BuildHeader(userName, password, authorizationIdentity);
 							ExecuteCommand(response.Replace("\r\n",""));
 							break;
@@ -531,7 +531,7 @@ internal class Pop3Session : FileTransfer
 							}
 							ExecuteCommand("AUTH GSSAPI");
 							ExecuteCommand(this.BuildAuthToken("Kerberos", userName, password, servicePrincipal, ""));
-							ExecuteCommand(this.AddRequestHeader(StringHelper.DO(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1), userName));
+							ExecuteCommand(this.AddRequestHeader(StringHelper.SubstringStartingAt(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1), userName));
 							break;
 						}
 						case 7:
@@ -560,9 +560,9 @@ internal class Pop3Session : FileTransfer
 							// Server response is a failure message.
 							if (base.ResponseText.StartsWith("+ ",StringComparison.Ordinal))
 							{
-								string reason = StringHelper.DO(base.ResponseText,2);
+								string reason = StringHelper.SubstringStartingAt(base.ResponseText,2);
 								reason = reason.Trim();
-								reason = StringHelper.wq(StringHelper.E(reason));
+								reason = StringHelper.GetAsciiString(StringHelper.Base64Decode(reason));
 								ExecuteCommand("\r\n");
 								throw new PgpException(ProtocolError, "POP protocol error.  Invalid SASL XOAUTH2 credentials. " + reason + ".");
 							}
@@ -805,7 +805,7 @@ internal class Pop3Session : FileTransfer
 		{
 			// The APOP timestamp is everything from the first "<" onward. When the greeting has no
 			// "<", it stays null and APOP sign-in throws TimestampError.
-			apopTimestamp = StringHelper.DO(base.ResponseText, start);
+			apopTimestamp = StringHelper.SubstringStartingAt(base.ResponseText, start);
 		}
 	}
 
@@ -815,7 +815,7 @@ internal class Pop3Session : FileTransfer
 		{
 			throw new PgpException(TimestampError, "APOP timestamp not found.");
 		}
-		return StringHelper.Q(8, StringHelper.Q(6, apopTimestamp + password));
+		return StringHelper.EncodeTextByCode(8, StringHelper.EncodeTextByCode(6, apopTimestamp + password));
 	}
 
 	/**
@@ -943,7 +943,7 @@ internal class Pop3Session : FileTransfer
 			try
 			{
 				this.PerformAction(ActionApop);
-				uniqueId = StringHelper.DO(base.ResponseText, base.ResponseText.IndexOf(' ',4) + 1);				
+				uniqueId = StringHelper.SubstringStartingAt(base.ResponseText, base.ResponseText.IndexOf(' ',4) + 1);				
 			}
 			catch (Exception ex)
 			{
@@ -1021,7 +1021,7 @@ internal class Pop3Session : FileTransfer
 			try
 			{
 				this.PerformAction(ActionAuthenticate);
-				messageSize = int.Parse(StringHelper.DO(base.ResponseText, base.ResponseText.IndexOf(' ',4) + 1));
+				messageSize = int.Parse(StringHelper.SubstringStartingAt(base.ResponseText, base.ResponseText.IndexOf(' ',4) + 1));
 			}
 			catch (Exception ex)
 			{
@@ -1319,7 +1319,7 @@ internal class Pop3Session : FileTransfer
 					{
 						ProgressTrackers[1].Total -= data.Length + GetRawSocketData().Length;
 					}
-					string line = StringHelper.wq(data);
+					string line = StringHelper.GetAsciiString(data);
 					string name = HeaderBlock.ExtractName(line);
 					string value = HeaderBlock.ExtractValue(line);
 					string rawValue=value;
@@ -1330,11 +1330,11 @@ internal class Pop3Session : FileTransfer
 					this.SendFormatted(name, value, rawValue);
 					if (name.Length > 0)
 					{
-						if (StringHelper.DU(name, ToHeaderName))
+						if (StringHelper.EqualsIgnoringCase(name, ToHeaderName))
 						{
 							ListTokenizer.ReplaceEntries(recipients, value, 0);
 						}
-						else if (StringHelper.DU(name, CcHeaderName))
+						else if (StringHelper.EqualsIgnoringCase(name, CcHeaderName))
 						{
 							ListTokenizer.ReplaceEntries(recipients, value, 1);
 						}
@@ -1344,11 +1344,11 @@ internal class Pop3Session : FileTransfer
 						try
 						{
 							TextAccumulator header = (TextAccumulator)headers.Get(lastHeaderIndex);
-							if (StringHelper.DU(ToHeaderName, header.GetPrefix()))
+							if (StringHelper.EqualsIgnoringCase(ToHeaderName, header.GetPrefix()))
 							{
 								ListTokenizer.ReplaceEntries(recipients, header.GetContent(), 0);
 							}
-							else if (StringHelper.DU(CcHeaderName, header.GetPrefix()))
+							else if (StringHelper.EqualsIgnoringCase(CcHeaderName, header.GetPrefix()))
 							{
 								ListTokenizer.ReplaceEntries(recipients, header.GetContent(), 1);
 							}
@@ -1364,7 +1364,7 @@ internal class Pop3Session : FileTransfer
 					{
 						lastHeaderName = name;
 					}
-					if (StringHelper.DU(lastHeaderName, "Content-Type"))
+					if (StringHelper.EqualsIgnoringCase(lastHeaderName, "Content-Type"))
 					{
 						SetCharsetFromContentType(value);
 						if ( messageBuffer !=null )
@@ -1429,7 +1429,7 @@ internal class Pop3Session : FileTransfer
 				// Decode the content transfer encoding.
 				if ( Configuration.GetCharset().Length > 0)
 				{
-					data = StringHelper.wR(Configuration.GetString(data));
+					data = StringHelper.GetLatin1Bytes(Configuration.GetString(data));
 				}
 	
 				this.NotifyData(1, bytesReceived, data, lineEnd);
@@ -1441,8 +1441,8 @@ internal class Pop3Session : FileTransfer
 				int separator = line.IndexOf(' ');
 				try
 				{
-					int messageNumber = int.Parse(StringHelper.kD(line, 0, separator));
-					int size = int.Parse(StringHelper.DO(line, separator + 1));
+					int messageNumber = int.Parse(StringHelper.SubstringBetween(line, 0, separator));
+					int size = int.Parse(StringHelper.SubstringStartingAt(line, separator + 1));
 					this.NotifyCode(messageNumber, size);
 				}
 				catch (Exception)
@@ -1458,8 +1458,8 @@ internal class Pop3Session : FileTransfer
 				int separator = line.IndexOf(' ');
 				try
 				{
-					int messageNumber = int.Parse(StringHelper.kD(line, 0, separator));
-					string id = StringHelper.DO(line, separator + 1);
+					int messageNumber = int.Parse(StringHelper.SubstringBetween(line, 0, separator));
+					string id = StringHelper.SubstringStartingAt(line, separator + 1);
 					this.NotifyStatus(messageNumber, id);
 				}
 				catch (Exception)
@@ -1572,8 +1572,8 @@ internal class Pop3Session : FileTransfer
 
 
 	// Private variables and constants
-	protected internal static byte[] PlusSignBytes = (StringHelper.wZ("+"));
-	protected internal static byte[] StlsCommandBytes = (StringHelper.wZ("STLS\r\n"));
+	protected internal static byte[] PlusSignBytes = (StringHelper.GetAsciiBytes("+"));
+	protected internal static byte[] StlsCommandBytes = (StringHelper.GetAsciiBytes("STLS\r\n"));
 }
 
 }

@@ -85,13 +85,13 @@ namespace Ixvazo {
 				coded.Position = 0;
 				stream = new PpmdStream(properties, coded, false);
 			}
-			for (int free = window.r(); free > 0; free = window.r()) {
+			for (int free = window.FreeSpace(); free > 0; free = window.FreeSpace()) {
 				int read = stream.Read(buffer, 0, Math.Min(free, buffer.Length));
 				if (read <= 0) {
 					return 1;
 				}
 				for (int i = 0; i < read; i++) {
-					window.D(buffer[i]);
+					window.WriteByte(buffer[i]);
 				}
 			}
 			return 2;

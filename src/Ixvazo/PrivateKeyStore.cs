@@ -25,7 +25,7 @@ namespace Ixvazo
         }
         public void SetAlias(string value)
         {
-            this.alias = StringHelper.H(value);
+            this.alias = StringHelper.EmptyIfNull(value);
             if (this.alias.Equals("*"))
             {
                 this.alias = "";
@@ -35,7 +35,7 @@ namespace Ixvazo
         {
             this.password = storePassword;
             this.storeType = type;
-            this.storeBytes = StringHelper.N(data);
+            this.storeBytes = StringHelper.CopyArray(data);
             this.LoadStore(type, data);
         }
         public virtual void CloseStore()
@@ -43,13 +43,13 @@ namespace Ixvazo
         }
         private void LoadStore(int type, byte[] data)
         {
-            string text = StringHelper.wa(data);
+            string text = StringHelper.GetUtf8String(data);
             if (type == 6 || type == 8 || type == 13 || type == 14 || type == 16 || type == 18 || type == 21)
             {
                 data = CertificateEncoding.ReadFileBytes(text);
-                text = StringHelper.wx(data);
+                text = StringHelper.GetLatin1String(data);
             }
-            if (StringHelper.Ht(text)) {
+            if (StringHelper.IsEmptyOrNull(text)) {
                 return;
             }
             bool raw = type == 18 || type == 19 || type == 16 || type == 17 || type == 14 || type == 15 || type == 21 || type == 22;
@@ -70,16 +70,16 @@ namespace Ixvazo
             }
             int initialCount = this.certificates.GetCount();
             MatchResult match = raw ? new MatchResult("", (string[])null) : CertificateEncoding.PemRegex.Match(text);
-            if (match.U())
+            if (match.HasMatch())
             {
                 do
                 {
-                    string block = match.D(0);
-                    string label = match.D(3);
-                    string keyFormat = match.D(5);
-                    string keyKind = match.D(7);
-                    string keyHeaders = match.D(8);
-                    string body = match.D(9);
+                    string block = match.GetGroup(0);
+                    string label = match.GetGroup(3);
+                    string keyFormat = match.GetGroup(5);
+                    string keyKind = match.GetGroup(7);
+                    string keyHeaders = match.GetGroup(8);
+                    string body = match.GetGroup(9);
                     if (label == null || label.Length == 0)
                     {
                         switch (type)
@@ -100,20 +100,20 @@ namespace Ixvazo
                             keyKind = "PUBLIC";
                         }
                     }
-                    if (label != null && StringHelper.DU(label, "CERTIFICATE")) {
+                    if (label != null && StringHelper.EqualsIgnoringCase(label, "CERTIFICATE")) {
                         CertificateBag certificateBag = new CertificateBag();
-                        certificateBag.Certificate = PrivateKeyStore.ParseCertificate(CertificateEncoding.EnsureLeadingZero(StringHelper.wR(body)));
+                        certificateBag.Certificate = PrivateKeyStore.ParseCertificate(CertificateEncoding.EnsureLeadingZero(StringHelper.GetLatin1Bytes(body)));
                         certificateBag.LocalKeyId = PrivateKeyStore.GetDisplayName(certificateBag.Certificate);
                         this.certificates.Add(certificateBag);
                     }
                     else
                     {
-                        if (StringHelper.DU(keyKind, "PUBLIC")) {
-                            this.publicKeyBytes = StringHelper.wR(block);
+                        if (StringHelper.EqualsIgnoringCase(keyKind, "PUBLIC")) {
+                            this.publicKeyBytes = StringHelper.GetLatin1Bytes(block);
                         }
                         this.privateKey = PrivateKeyStore.DecodeKeyText(body, this.password, keyHeaders, keyKind, keyFormat, this.alias);
                     }
-                } while (match.E());
+                } while (match.FindNext());
             }
                 else if (type == 8 || type == 9)
                 {
@@ -132,10 +132,10 @@ namespace Ixvazo
                 else if (type == 13 || type == 10)
                 {
                     match = CertificateEncoding.SshRegex.Match(text);
-                    if (match.U())
+                    if (match.HasMatch())
                     {
-                        text = match.D(6);
-                        data = StringHelper.Hv(text);
+                        text = match.GetGroup(6);
+                        data = StringHelper.EncodeUtf8(text);
                     }
                     this.publicKeyBytes = data;
                     this.privateKey = PrivateKeyStore.DecodeKey(data, "", "", "PUBLIC", "SSH2 PUBLIC", this.alias);
@@ -170,7 +170,7 @@ namespace Ixvazo
                     this.attributes = jsonKey.Properties;
                     if (!jsonKey.IsComplete())
                     {
-                        this.publicKeyBytes = StringHelper.DD(StringHelper.wZ(CertificateEncoding.ExportPkcs8(jsonKey)), "PUBLIC KEY");
+                        this.publicKeyBytes = StringHelper.DecodePem(StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(jsonKey)), "PUBLIC KEY");
                     }
                     this.privateKey = CertificateEncoding.CreateKeyObject(jsonKey, this.alias);
                 }
@@ -254,7 +254,7 @@ namespace Ixvazo
             CertificateEncoding.LoadFromAsn1Key(container, key);
             try
             {
-                choice.Certificate = CertificateEncoding.CreateCertificate(container, "CN=pem_key_" + StringHelper.K(), 1, 0, 365, (CertificateManager2)null, (ObjectList)null, "SHA1");
+                choice.Certificate = CertificateEncoding.CreateCertificate(container, "CN=pem_key_" + StringHelper.NewGuidString(), 1, 0, 365, (CertificateManager2)null, (ObjectList)null, "SHA1");
             }
             catch (CryptoException2 ex)
             {
@@ -279,7 +279,7 @@ namespace Ixvazo
                 if (certificateNode != null)
                 {
                     CertificateBag certificateBag = new CertificateBag();
-                    certificateBag.Certificate = PrivateKeyStore.ParseCertificate(StringHelper.E(certificateNode.GetAnnotation()));
+                    certificateBag.Certificate = PrivateKeyStore.ParseCertificate(StringHelper.Base64Decode(certificateNode.GetAnnotation()));
                     certificateBag.LocalKeyId = PrivateKeyStore.GetDisplayName(certificateBag.Certificate);
                     certificateList.Add(certificateBag);
                 }
@@ -291,17 +291,17 @@ namespace Ixvazo
                 for (int i = 0; i < node.CountChildren(); i++) {
                     XmlNode child = node.ChildAt(i);
                     if (child.MatchesName("Modulus")) {
-                        rsaKey.RsaParameters.Modulus = StringHelper.E(child.GetAnnotation());
+                        rsaKey.RsaParameters.Modulus = StringHelper.Base64Decode(child.GetAnnotation());
                     } else if (child.MatchesName("Exponent")) {
-                        rsaKey.RsaParameters.Exponent = StringHelper.E(child.GetAnnotation());
+                        rsaKey.RsaParameters.Exponent = StringHelper.Base64Decode(child.GetAnnotation());
                     } else if (child.MatchesName("D")) {
-                        rsaKey.RsaParameters.D = StringHelper.E(child.GetAnnotation());
+                        rsaKey.RsaParameters.D = StringHelper.Base64Decode(child.GetAnnotation());
                     } else if (child.MatchesName("P")) {
-                        rsaKey.RsaParameters.P = StringHelper.E(child.GetAnnotation());
+                        rsaKey.RsaParameters.P = StringHelper.Base64Decode(child.GetAnnotation());
                     } else if (child.MatchesName("Q")) {
-                        rsaKey.RsaParameters.Q = StringHelper.E(child.GetAnnotation());
+                        rsaKey.RsaParameters.Q = StringHelper.Base64Decode(child.GetAnnotation());
                     } else if (child.MatchesName("InverseQ")) {
-                        rsaKey.RsaParameters.InverseQ = StringHelper.E(child.GetAnnotation());
+                        rsaKey.RsaParameters.InverseQ = StringHelper.Base64Decode(child.GetAnnotation());
                     }
                 }
                 keys.Add(CertificateEncoding.CreateKeyObject(rsaKey, keyAlias));
@@ -314,15 +314,15 @@ namespace Ixvazo
                     XmlNode child = node.ChildAt(i);
                     if (child.MatchesName("P"))
                     {
-                        dsaKey.DsaParameters.P = StringHelper.E(child.GetAnnotation());
+                        dsaKey.DsaParameters.P = StringHelper.Base64Decode(child.GetAnnotation());
                     } else if (child.MatchesName("Q")) {
-                        dsaKey.DsaParameters.Q = StringHelper.E(child.GetAnnotation());
+                        dsaKey.DsaParameters.Q = StringHelper.Base64Decode(child.GetAnnotation());
                     } else if (child.MatchesName("G")) {
-                        dsaKey.DsaParameters.G = StringHelper.E(child.GetAnnotation());
+                        dsaKey.DsaParameters.G = StringHelper.Base64Decode(child.GetAnnotation());
                     } else if (child.MatchesName("Y")) {
-                        dsaKey.DsaParameters.Y = StringHelper.E(child.GetAnnotation());
+                        dsaKey.DsaParameters.Y = StringHelper.Base64Decode(child.GetAnnotation());
                     } else if (child.MatchesName("X")) {
-                        dsaKey.DsaParameters.X = StringHelper.E(child.GetAnnotation());
+                        dsaKey.DsaParameters.X = StringHelper.Base64Decode(child.GetAnnotation());
                     }
                 }
                 keys.Add(CertificateEncoding.CreateKeyObject(dsaKey, keyAlias));
@@ -334,13 +334,13 @@ namespace Ixvazo
         }
         private static AsymmetricKeyBase DecodeKeyText(string body, string keyPassword, string headers, string kind, string format, string keyAlias)
         {
-            return PrivateKeyStore.DecodeKey(StringHelper.wR(body), keyPassword, headers, kind, format, keyAlias);
+            return PrivateKeyStore.DecodeKey(StringHelper.GetLatin1Bytes(body), keyPassword, headers, kind, format, keyAlias);
         }
         private static AsymmetricKeyBase DecodeKey(byte[] data, string keyPassword, string headers, string kind, string format, string keyAlias)
         {
             byte[] iv = null;
             string cipherName = null;
-            bool isPrivate = kind != null && StringHelper.DU(kind, "PRIVATE");
+            bool isPrivate = kind != null && StringHelper.EqualsIgnoringCase(kind, "PRIVATE");
             AsymmetricKeyBase key = null;
             KeyContainer container = new KeyContainer();
             if (headers != null && headers.Length > 0) {
@@ -381,17 +381,17 @@ namespace Ixvazo
                     pos++;
                     name = name.Trim();
                     value = value.Trim();
-                    if (StringHelper.DU(name, "DEK-Info")) {
-                        string[] parts = StringHelper.Z(value, ",", true);
+                    if (StringHelper.EqualsIgnoringCase(name, "DEK-Info")) {
+                        string[] parts = StringHelper.Tokenize(value, ",", true);
                         cipherName = parts[0];
-                        iv = StringHelper.w(8, StringHelper.wR(parts[1]));
+                        iv = StringHelper.DecodeByCode(8, StringHelper.GetLatin1Bytes(parts[1]));
                     }
                 }
             }
-            if (StringHelper.DU(format, "SSH2 ENCRYPTED PRIVATE")) {
+            if (StringHelper.EqualsIgnoringCase(format, "SSH2 ENCRYPTED PRIVATE")) {
                 CertificateEncoding.LoadSshEncryptedKey(container, data, keyPassword);
                 key = CertificateEncoding.CreateKeyObject(container, keyAlias);
-            } else if (StringHelper.DU(format, "SSH2 PUBLIC"))
+            } else if (StringHelper.EqualsIgnoringCase(format, "SSH2 PUBLIC"))
             {
                 CertificateEncoding.LoadSshPublicKeyBlob(container, data);
                 key = CertificateEncoding.CreateKeyObject(container, keyAlias);
@@ -399,27 +399,27 @@ namespace Ixvazo
             else if (isPrivate)
             {
                 data = CertificateEncoding.EnsureLeadingZero(data);
-                if (cipherName == null && iv == null && (StringHelper.DU(format, "ENCRYPTED PRIVATE") || StringHelper.DU(format, "PRIVATE")))
+                if (cipherName == null && iv == null && (StringHelper.EqualsIgnoringCase(format, "ENCRYPTED PRIVATE") || StringHelper.EqualsIgnoringCase(format, "PRIVATE")))
                 {
-                    CertificateEncoding.DecodePkcs8PrivateKey(container, data, false, StringHelper.DU(format, "ENCRYPTED PRIVATE"), keyPassword);
+                    CertificateEncoding.DecodePkcs8PrivateKey(container, data, false, StringHelper.EqualsIgnoringCase(format, "ENCRYPTED PRIVATE"), keyPassword);
                     key = CertificateEncoding.CreateKeyObject(container, keyAlias);
                 }
-                else if (StringHelper.DU(format, "OPENSSH PRIVATE"))
+                else if (StringHelper.EqualsIgnoringCase(format, "OPENSSH PRIVATE"))
                 {
                     key = PrivateKeyStore.LoadOpenSshKey(data, keyPassword, keyAlias);
                 }
                 else {
                     data = CertificateEncoding.DecryptPemBlock(data, keyPassword, cipherName, iv, false);
                     int keyType = 0;
-                    if (StringHelper.DU(format, "RSA PRIVATE"))
+                    if (StringHelper.EqualsIgnoringCase(format, "RSA PRIVATE"))
                     {
                         keyType = 1;
                     }
-                    else if (StringHelper.DU(format, "DSA PRIVATE"))
+                    else if (StringHelper.EqualsIgnoringCase(format, "DSA PRIVATE"))
                     {
                         keyType = 2;
                     }
-                    else if (StringHelper.DU(format, "EC PRIVATE"))
+                    else if (StringHelper.EqualsIgnoringCase(format, "EC PRIVATE"))
                     {
                         keyType = 3;
                     }
@@ -437,21 +437,21 @@ namespace Ixvazo
             else
             {
                 string pem = "";
-                if (StringHelper.DU(format, "RSA PUBLIC"))
+                if (StringHelper.EqualsIgnoringCase(format, "RSA PUBLIC"))
                 {
-                    pem = StringHelper.wx(StringHelper.Dl(data, "RSA PUBLIC KEY"));
+                    pem = StringHelper.GetLatin1String(StringHelper.EncodeArmored(data, "RSA PUBLIC KEY"));
                 }
-                else if (StringHelper.DU(format, "DSA PUBLIC"))
+                else if (StringHelper.EqualsIgnoringCase(format, "DSA PUBLIC"))
                 {
-                    pem = StringHelper.wx(StringHelper.Dl(data, "DSA PUBLIC KEY"));
+                    pem = StringHelper.GetLatin1String(StringHelper.EncodeArmored(data, "DSA PUBLIC KEY"));
                 }
-                else if (StringHelper.DU(format, "EC PUBLIC"))
+                else if (StringHelper.EqualsIgnoringCase(format, "EC PUBLIC"))
                 {
-                    pem = StringHelper.wx(StringHelper.Dl(data, "EC PUBLIC KEY"));
+                    pem = StringHelper.GetLatin1String(StringHelper.EncodeArmored(data, "EC PUBLIC KEY"));
                 }
-                else if (StringHelper.DU(format, "PUBLIC"))
+                else if (StringHelper.EqualsIgnoringCase(format, "PUBLIC"))
                 {
-                    pem = StringHelper.wx(StringHelper.Dl(data, "PUBLIC KEY"));
+                    pem = StringHelper.GetLatin1String(StringHelper.EncodeArmored(data, "PUBLIC KEY"));
                 }
                 CertificateEncoding.LoadPublicPem(container, pem);
                 key = CertificateEncoding.CreateKeyObject(container, keyAlias);
@@ -473,7 +473,7 @@ namespace Ixvazo
             {
                 throw new CryptoException2("OpenSSH formatted keys are not supported in FIPS compliance mode.");
             }
-            if (StringHelper.DU(kdfName, "bcrypt"))
+            if (StringHelper.EqualsIgnoringCase(kdfName, "bcrypt"))
             {
                 byte[] output = new byte[48];
                 byte[] result = new byte[32];
@@ -484,7 +484,7 @@ namespace Ixvazo
                 int outputLength = remaining;
                 HashAlgorithm sha512 = CryptoUtilities.CreateHashAlgorithm("sha512");
                 sha512.Initialize();
-                byte[] passBytes = StringHelper.wR(passphrase);
+                byte[] passBytes = StringHelper.GetLatin1Bytes(passphrase);
                 sha512.TransformFinalBlock(passBytes, 0, passBytes.Length);
                 byte[] passHash = CryptoUtilities.GetHashValue(sha512);
                 byte[] countSalt = new byte[salt.Length + 4];
@@ -548,16 +548,16 @@ namespace Ixvazo
             {
                 rounds = 16;
             }
-            if (StringHelper.Ht(passphrase))
+            if (StringHelper.IsEmptyOrNull(passphrase))
             {
                 cipherName = "none";
                 kdfName = "none";
             }
-            else if (StringHelper.Ht(cipherName))
+            else if (StringHelper.IsEmptyOrNull(cipherName))
             {
                 cipherName = "aes256-cbc";
             }
-            else if (!StringHelper.DU(cipherName, "aes256-cbc")) {
+            else if (!StringHelper.EqualsIgnoringCase(cipherName, "aes256-cbc")) {
                 throw new PgpException(283, "Cannot encode certificate: unsupported encryption algorithm " + cipherName);
             }
             byte[] aesKey = new byte[32];
@@ -568,7 +568,7 @@ namespace Ixvazo
             output.AppendString(cipherName);
             output.AppendString(kdfName);
             try {
-                if (StringHelper.DU(kdfName, "bcrypt")) {
+                if (StringHelper.EqualsIgnoringCase(kdfName, "bcrypt")) {
                     byte[] salt = new byte[16];
                     CryptoUtilities.FillRandomBytes(salt);
                     PrivateKeyStore.DeriveBcryptKeys(passphrase, kdfName, salt, rounds, aesKey, aesIv);
@@ -576,7 +576,7 @@ namespace Ixvazo
                     kdfOptions.AppendPrefixed(salt);
                     kdfOptions.AppendInt32(rounds);
                     output.AppendPrefixed(kdfOptions.ToArray());
-                } else if (StringHelper.DU(kdfName, "none")) {
+                } else if (StringHelper.EqualsIgnoringCase(kdfName, "none")) {
                     output.AppendString("");
                 }
                 output.AppendInt32(1);
@@ -676,7 +676,7 @@ namespace Ixvazo
                 }
                 privateBlob.AppendBytes(padding);
                 byte[] encrypted = privateBlob.ToArray();
-                if (StringHelper.DU(cipherName, "aes256-cbc"))
+                if (StringHelper.EqualsIgnoringCase(cipherName, "aes256-cbc"))
                 {
                     SymmetricAlgorithm aes = CryptoUtilities.CreateSymmetricAlgorithm("aes");
                     CryptoUtilities.SetCipherMode(aes, CipherMode.CBC);
@@ -764,7 +764,7 @@ namespace Ixvazo
                     break;
                 }
 
-                if (StringHelper.DU(displayName, subject) || StringHelper.DU(CertificateEncoding.NormalizeDistinguishedName(displayName), CertificateEncoding.NormalizeDistinguishedName(subject)))
+                if (StringHelper.EqualsIgnoringCase(displayName, subject) || StringHelper.EqualsIgnoringCase(CertificateEncoding.NormalizeDistinguishedName(displayName), CertificateEncoding.NormalizeDistinguishedName(subject)))
                 {
                     match = bag;
                     break;
@@ -775,7 +775,7 @@ namespace Ixvazo
                     match = bag;
                 }
 
-                if (StringHelper.DH(keyId, this.GetRawBytes(bag.Certificate)))
+                if (StringHelper.ArraysEqual(keyId, this.GetRawBytes(bag.Certificate)))
                 {
                     match = bag;
                 }
@@ -801,7 +801,7 @@ namespace Ixvazo
                     info.SetRealm("EdDSA");
                 }
                 byte[] keyData = SecurityProvider.EmptyBytes;
-                if (!CertificateEncoding.PemRegex.Match(StringHelper.wq(this.publicKeyBytes)).U())
+                if (!CertificateEncoding.PemRegex.Match(StringHelper.GetAsciiString(this.publicKeyBytes)).HasMatch())
                 {
                     keyData = CertificateEncoding.EnsureLeadingZero(this.publicKeyBytes);
                 }
@@ -860,7 +860,7 @@ namespace Ixvazo
         }
         protected internal byte[] GetRawBytes(CertificateChoice cert)
         {
-            return StringHelper.N(cert.IsIncludeHeader());
+            return StringHelper.CopyArray(cert.IsIncludeHeader());
         }
         protected internal string GetNotBefore(CertificateChoice cert)
         {
@@ -924,7 +924,7 @@ namespace Ixvazo
         }
         protected internal string GetCertificateVersion(CertificateChoice cert)
         {
-            switch (((VersionNumber)cert.Certificate.TbsCertificate.Version.Value).x)
+            switch (((VersionNumber)cert.Certificate.TbsCertificate.Version.Value).Value)
             {
                 case 0:
                     {
@@ -970,7 +970,7 @@ namespace Ixvazo
                 {
                     match = bag;
                 }
-                if (StringHelper.DH(keyId, this.GetRawBytes(bag.Certificate)))
+                if (StringHelper.ArraysEqual(keyId, this.GetRawBytes(bag.Certificate)))
                 {
                     match = bag;
                 }
@@ -1002,7 +1002,7 @@ namespace Ixvazo
                 {
                     match = bag;
                 }
-                if (StringHelper.DH(keyId, this.GetRawBytes(bag.Certificate)))
+                if (StringHelper.ArraysEqual(keyId, this.GetRawBytes(bag.Certificate)))
                 {
                     match = bag;
                 }
@@ -1020,7 +1020,7 @@ namespace Ixvazo
             {
                 encoded = publicKey.Encode();
             }
-            return StringHelper.wx(StringHelper.Dl(encoded, "PUBLIC KEY"));
+            return StringHelper.GetLatin1String(StringHelper.EncodeArmored(encoded, "PUBLIC KEY"));
         }
         public virtual string GetPrivateKeyXml(string subject)
         {
@@ -1038,7 +1038,7 @@ namespace Ixvazo
                 {
                     encoded = key.Encode();
                 }
-                return StringHelper.wx(StringHelper.Dl(encoded, "PRIVATE KEY"));
+                return StringHelper.GetLatin1String(StringHelper.EncodeArmored(encoded, "PRIVATE KEY"));
             }
             catch (Exception)
             {
@@ -1095,7 +1095,7 @@ namespace Ixvazo
             }
             if (found != null)
             {
-                chain.Add(new CertificateManager2(StringHelper.Dl(this.GetRawBytes(found), "CERTIFICATE")));
+                chain.Add(new CertificateManager2(StringHelper.EncodeArmored(this.GetRawBytes(found), "CERTIFICATE")));
                 this.BuildChain(found, chain);
             }
             return (CertificateManager2[])chain.ToArray(typeof(CertificateManager2));
@@ -1114,7 +1114,7 @@ namespace Ixvazo
                 string candidate = PrivateKeyStore.GetDisplayName(bag.Certificate);
                 if (issuer.Equals(candidate))
                 {
-                    CertificateManager2 issuerCertificate = new CertificateManager2(StringHelper.Dl(this.GetRawBytes(bag.Certificate), "CERTIFICATE"));
+                    CertificateManager2 issuerCertificate = new CertificateManager2(StringHelper.EncodeArmored(this.GetRawBytes(bag.Certificate), "CERTIFICATE"));
                     try
                     {
                         if (CertificateEncoding.VerifyCertificate(cert.Certificate, issuerCertificate))
@@ -1135,7 +1135,7 @@ namespace Ixvazo
             for (int i = 0; i < this.certificates.GetCount(); i++)
             {
                 CertificateChoice cert = ((CertificateBag)this.certificates.Get(i)).Certificate;
-                manager.WriteExtendedEntry(StringHelper.Dl(this.GetRawBytes(cert), "CERTIFICATE"), PrivateKeyStore.GetDisplayName(cert), this.GetIssuerName(cert), this.GetFingerprint(cert), false);
+                manager.WriteExtendedEntry(StringHelper.EncodeArmored(this.GetRawBytes(cert), "CERTIFICATE"), PrivateKeyStore.GetDisplayName(cert), this.GetIssuerName(cert), this.GetFingerprint(cert), false);
             }
         }
         public virtual void AddGeneratedCertificate(string subject, int keyType, int serialNumber, int validityDays, CertificateManager2 issuer, SessionSettings settings, ObjectList extensions, string algorithm, int flags, string keyPassword, string keyAlias)

@@ -136,7 +136,7 @@ namespace Ixvazo
 		private string GetPath(string name)
 		{
 			string value = GetSetting(name);
-			return StringHelper.Ht(value) ? null : Path.Combine(directory, value);
+			return StringHelper.IsEmptyOrNull(value) ? null : Path.Combine(directory, value);
 		}
 
 		/// <summary>

@@ -358,7 +358,7 @@ namespace Ixvazo
 		/// </summary>
 		public void SetPassword(string value)
 		{
-			password = StringHelper.H(value);
+			password = StringHelper.EmptyIfNull(value);
 			this.UpdateAuthorizationHeader();
 		}
 
@@ -392,7 +392,7 @@ namespace Ixvazo
 		/// </summary>
 		public void SetUserName(string value)
 		{
-			userName = StringHelper.H(value);
+			userName = StringHelper.EmptyIfNull(value);
 			this.UpdateAuthorizationHeader();
 		}
 
@@ -571,7 +571,7 @@ namespace Ixvazo
 									// like "*.lan".
 									while (pattern.Length > 0 && pattern[0] == '*')
 									{
-										pattern = StringHelper.DO(pattern, 1);
+										pattern = StringHelper.SubstringStartingAt(pattern, 1);
 									}
 									// Trailing stars match the rest of the host, so "intra*"
 									// accepts "intranet".
@@ -584,7 +584,7 @@ namespace Ixvazo
 									// host, and only its first occurrence is used; no later
 									// occurrence is tried if the rest then fails.
 									int num = pattern.IndexOf("*", StringComparison.Ordinal);
-									string text = ((num < 0) ? pattern : StringHelper.kD(pattern, 0, num));
+									string text = ((num < 0) ? pattern : StringHelper.SubstringBetween(pattern, 0, num));
 									int num2 = remaining.IndexOf(text, StringComparison.Ordinal);
 									// If the literal text after a star never occurs in the host,
 									// the entry cannot match.
@@ -592,7 +592,7 @@ namespace Ixvazo
 									{
 										break;
 									}
-									remaining = StringHelper.DO(remaining, num2);
+									remaining = StringHelper.SubstringStartingAt(remaining, num2);
 									continue;
 								}
 								int num3 = pattern.IndexOf("*", StringComparison.Ordinal);
@@ -605,12 +605,12 @@ namespace Ixvazo
 								}
 								// The literal text before the next star must match the start of
 								// the host.
-								if (!StringHelper.kD(remaining, 0, num3).Equals(StringHelper.kD(pattern, 0, num3)))
+								if (!StringHelper.SubstringBetween(remaining, 0, num3).Equals(StringHelper.SubstringBetween(pattern, 0, num3)))
 								{
 									break;
 								}
-								remaining = StringHelper.DO(remaining, num3);
-								pattern = StringHelper.DO(pattern, num3);
+								remaining = StringHelper.SubstringStartingAt(remaining, num3);
+								pattern = StringHelper.SubstringStartingAt(pattern, num3);
 							}
 							if (matched) return true;
 						}
@@ -635,7 +635,7 @@ namespace Ixvazo
 						// Only scheme 0 builds a header from the credentials. For every other
 						// scheme the header keeps its last value, which may be one set by
 						// SetProprietaryHeader or an empty one.
-						this.AuthorizationHeader = "Basic " + StringHelper.Q(1, userName + ":" + password);
+						this.AuthorizationHeader = "Basic " + StringHelper.EncodeTextByCode(1, userName + ":" + password);
 						break;
 				}
 			}

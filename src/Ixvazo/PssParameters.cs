@@ -19,8 +19,8 @@ namespace Ixvazo
 		{
 			HashAlgorithm.Oid.objectId = "1.3.14.3.2.26";
 			HashAlgorithm.Parameters.SetIncludeHeader(false);
-			SaltLength.x = 20;
-			TrailerField.x = 1;
+			SaltLength.Value = 20;
+			TrailerField.Value = 1;
 			expectedTag = 48;
 		}
 
@@ -32,8 +32,8 @@ namespace Ixvazo
 		{
 			HashAlgorithm.Oid.objectId = "1.3.14.3.2.26";
 			HashAlgorithm.Parameters.SetIncludeHeader(false);
-			SaltLength.x = 20;
-			TrailerField.x = 1;
+			SaltLength.Value = 20;
+			TrailerField.Value = 1;
 			expectedTag = 48;
 			HashAlgorithm.Oid.objectId = hashOid;
 			MaskGenAlgorithm.MaskHashAlgorithm.Oid.objectId = maskHashOid;
@@ -41,7 +41,7 @@ namespace Ixvazo
 			{
 				saltLength = CryptoUtilities.GetHashSizeByName(Oids.GetHashName(hashOid)) / 8;
 			}
-			SaltLength.x = saltLength;
+			SaltLength.Value = saltLength;
 		}
 
 		protected internal override int DecodeContent(byte[] data, int offset)

@@ -63,9 +63,9 @@ namespace Ixvazo
 		/// <returns>True if <b>aValue</b> equals the qualified value, the local name or the URI.</returns>
 		public bool Matches(string aValue)
 		{
-			return StringHelper.DU(QualifiedValue, aValue)
-				|| StringHelper.DU(LocalName, aValue)
-				|| StringHelper.DU(aValue, BuildUri());
+			return StringHelper.EqualsIgnoringCase(QualifiedValue, aValue)
+				|| StringHelper.EqualsIgnoringCase(LocalName, aValue)
+				|| StringHelper.EqualsIgnoringCase(aValue, BuildUri());
 		}
 
 		/// <summary>Builds the URI of this name from the namespace URI and the local name.</summary>

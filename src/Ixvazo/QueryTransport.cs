@@ -79,7 +79,7 @@ namespace Ixvazo
 			{
 				// Adds the 2-byte length prefix that DNS over TCP requires. For example, a 29-byte
 				// query is sent as 31 bytes.
-				data = StringHelper.aa(StringHelper.DZ(length, 2), data);
+				data = StringHelper.ConcatArrays(StringHelper.ToBigEndianBytes(length, 2), data);
 				length += 2;
 				tcpClient.WaitForTimeout(0);
 				if (tcpClient.IsConnected())
@@ -119,7 +119,7 @@ namespace Ixvazo
 				}
 				else if (dnsClient.GetDelay() == 1)
 				{
-					httpClient.SetUrl(StringHelper.DK(dnsClient.IsReady() + "?dns=" + StringHelper.wv(data), new char[] { '=' }));
+					httpClient.SetUrl(StringHelper.TrimTrailing(dnsClient.IsReady() + "?dns=" + StringHelper.ToBase64Url(data), new char[] { '=' }));
 					httpClient.SetAccept("application/dns-message");
 					httpClient.ExecuteRequest(1);
 				}
@@ -202,7 +202,7 @@ namespace Ixvazo
 
 			if (tcpClient != null)
 			{
-				int msglen = StringHelper.m(readBuffer.CopyContents(), 0, 2);
+				int msglen = StringHelper.ReadIntBigEndian(readBuffer.CopyContents(), 0, 2);
 				// Dispatches only once the prefix plus msglen bytes are buffered. The payload
 				// after the 2-byte prefix goes out, and the consumed frame is removed.
 				if (readBuffer.GetLength() >= msglen + 2)

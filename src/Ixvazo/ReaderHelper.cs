@@ -61,7 +61,7 @@ namespace Ixvazo
         private void ReadSignature(ByteStream2 stream)
         {
             byte[] signature = new byte[2];
-            bool valid = (stream.bv(signature, 0, signature.Length) == signature.Length);
+            bool valid = (stream.Read(signature, 0, signature.Length) == signature.Length);
             if (valid)
             {
                 valid = (signature[0] == 7 && signature[1] == 2);
@@ -117,8 +117,8 @@ namespace Ixvazo
                 return "";
             }
             byte[] bytes = new byte[length];
-            length = stream.bv(bytes, 0, length);
-            return StringHelper.kT(bytes, 0, length);
+            length = stream.Read(bytes, 0, length);
+            return StringHelper.GetUtf8String(bytes, 0, length);
         }
 
         private QualifiedName CreateQualifiedName(XmlStreamParser parser, string qualifiedName, string namespaceUri)
@@ -128,8 +128,8 @@ namespace Ixvazo
             string prefix = "";
             if (colon > 0)
             {
-                prefix = StringHelper.kD(qualifiedName, 0, colon);
-                localName = StringHelper.DO(qualifiedName, colon + 1);
+                prefix = StringHelper.SubstringBetween(qualifiedName, 0, colon);
+                localName = StringHelper.SubstringStartingAt(qualifiedName, colon + 1);
             }
             RegisterNamespace(prefix, namespaceUri);
             return new QualifiedName(prefix, localName, namespaceUri, qualifiedName);
@@ -150,8 +150,8 @@ namespace Ixvazo
 
         private int ReadInt(ByteStream2 stream)
         {
-            stream.bv(intBuffer, 0, IntSize);
-            return StringHelper.m(intBuffer, 0, IntSize);
+            stream.Read(intBuffer, 0, IntSize);
+            return StringHelper.ReadIntBigEndian(intBuffer, 0, IntSize);
         }
 
         private byte[] intBuffer = new byte[IntSize];

@@ -244,13 +244,13 @@ namespace Ixvazo {
             while (true) {
                 String i = d;
                 c.ExpectToken(c.ReadToken(), ":");
-                if (StringHelper.DU(i, "ID")) {
+                if (StringHelper.EqualsIgnoringCase(i, "ID")) {
                     f.SetTag(c.ReadRequiredToken("segment tag"));
-                } else if (StringHelper.DU(i, "MIN")) {
+                } else if (StringHelper.EqualsIgnoringCase(i, "MIN")) {
                     f.SetMinOccurs(Hl7Utilities.ParseInt(c.ReadRequiredToken("min occurs")));
-                } else if (StringHelper.DU(i, "MAX")) {
+                } else if (StringHelper.EqualsIgnoringCase(i, "MAX")) {
                     f.SetMaxOccurs(Hl7Utilities.ParseInt(c.ReadRequiredToken("max occurs")));
-                } else if (StringHelper.DU(i, "LEVEL")) {
+                } else if (StringHelper.EqualsIgnoringCase(i, "LEVEL")) {
                     // The LEVEL value is a bracketed list that becomes the children of this node.
                     ReadSegmentLevel(c, f);
                 } else {
@@ -338,10 +338,10 @@ namespace Ixvazo {
                 // share match state.
                 System.Threading.Monitor.Enter(f, ref i);
                 MatchResult n = NumericFilePattern.Match(d);
-                if (n.U()) {
+                if (n.HasMatch()) {
                     c.SetContextLevel(0);
-                    c.SetContextName(n.D(1).ToUpper(CultureInfo.InvariantCulture));
-                    c.SetContextValue(n.D(2).ToUpper(CultureInfo.InvariantCulture));
+                    c.SetContextName(n.GetGroup(1).ToUpper(CultureInfo.InvariantCulture));
+                    c.SetContextValue(n.GetGroup(2).ToUpper(CultureInfo.InvariantCulture));
                     // A numeric match returns at once, so the alphanumeric pattern is only tried
                     // when the numeric one fails.
                     return;
@@ -357,10 +357,10 @@ namespace Ixvazo {
             try {
                 System.Threading.Monitor.Enter(f, ref i);
                 MatchResult o = AlphaNumericFilePattern.Match(d);
-                if (o.U()) {
+                if (o.HasMatch()) {
                     c.SetContextLevel(1);
-                    c.SetContextName(o.D(1).ToUpper(CultureInfo.InvariantCulture));
-                    c.SetContextValue(o.D(2).ToUpper(CultureInfo.InvariantCulture));
+                    c.SetContextName(o.GetGroup(1).ToUpper(CultureInfo.InvariantCulture));
+                    c.SetContextValue(o.GetGroup(2).ToUpper(CultureInfo.InvariantCulture));
                 }
             } finally {
                 if (i) {

@@ -48,7 +48,7 @@ internal sealed class RecordingStream : ByteStream2
 	
 	public override int ReadByte()
 	{
-		int b = source.os();
+		int b = source.ReadByte();
 		if (b != -1)
 		{
 			// Keeps only the low 8 bits of the value read, so the log receives one raw byte.
@@ -64,7 +64,7 @@ internal sealed class RecordingStream : ByteStream2
 	
 	public override int ReadRange(byte[] buffer, int i, int j)
 	{
-		j = source.bv(buffer, i, j);
+		j = source.Read(buffer, i, j);
 		// Only bytes actually read are logged; zero or end-of-stream reads write nothing.
 		if (j > 0 && log != null)
 		{

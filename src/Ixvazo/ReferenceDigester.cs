@@ -108,7 +108,7 @@ namespace Ixvazo
 
 		protected internal override void DispatchDefault( int aEventFlag, string strXML, string strName, string strUri, string pAttributes )
 		{
-			SeekAndProcess( StringHelper.Hv( strXML ).Length, 0 );
+			SeekAndProcess( StringHelper.EncodeUtf8( strXML ).Length, 0 );
 
 
 			// Feed the normalized text to every reference.

@@ -40,12 +40,12 @@ internal sealed class RemoteScanSink : ListingForwarder, IChannelReader, IDataWr
 			bool isFolder = name.EndsWith("/", System.StringComparison.Ordinal);
 			if (isFolder)
 			{
-				name = StringHelper.kD(name, 0, name.Length - 1);
+				name = StringHelper.SubstringBetween(name, 0, name.Length - 1);
 			}
 
 			if ((prefix.ByteCount() > 0) && name.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
 			{
-				name = StringHelper.DO(name, prefix.ByteCount());
+				name = StringHelper.SubstringStartingAt(name, prefix.ByteCount());
 			}
 
 			base.Target.AddRemoteItem(name, isFolder, size, lastModified, "");
@@ -83,12 +83,12 @@ internal sealed class RemoteScanSink : ListingForwarder, IChannelReader, IDataWr
 			bool isFolder = name.EndsWith("/", System.StringComparison.Ordinal);
 			if (isFolder)
 			{
-				name = StringHelper.kD(name, 0, name.Length - 1);
+				name = StringHelper.SubstringBetween(name, 0, name.Length - 1);
 			}
 
 			if ((prefix.ByteCount() > 0) && name.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
 			{
-				name = StringHelper.DO(name, prefix.ByteCount());
+				name = StringHelper.SubstringStartingAt(name, prefix.ByteCount());
 			}
 
 			base.Target.AddRemoteItem(name, isFolder, 0L, "", "");

@@ -542,7 +542,7 @@ namespace Ixvazo
 			}
 			else if(property.IsNamed("MessageDigest")&&property.IsValueless())
 			{
-				return(StringHelper.wx(messageDigest));
+				return(StringHelper.GetLatin1String(messageDigest));
 			}
 			else if(property.IsNamed("SignatureAlgorithm"))
 			{
@@ -588,7 +588,7 @@ namespace Ixvazo
 			{
 				if(property.IsValueless())
 				{
-					return(StringHelper.wx(payload.GetContentBytes()));
+					return(StringHelper.GetLatin1String(payload.GetContentBytes()));
 				}
 			}
 			else if(property.IsNamed("HTTPStatusCode"))
@@ -724,7 +724,7 @@ namespace Ixvazo
 				ByteBuffer2 buffer=new ByteBuffer2();
 				byte[] chunk=new byte[4096];
 				int read=0;
-				while((read=stream.bv(chunk,0,chunk.Length))>0)
+				while((read=stream.Read(chunk,0,chunk.Length))>0)
 				{
 					buffer.AppendBetween(chunk,0,read);
 				}
@@ -876,7 +876,7 @@ namespace Ixvazo
 				throw new PgpException(PlatformUnavailableError,"This method is unavailable for version 1.1.");
 			}
 			message.BuildMessage();
-			if(StringHelper.Ht(responseFile))
+			if(StringHelper.IsEmptyOrNull(responseFile))
 			{
 				throw new PgpException(721,"There is no HTTP environment in which to send a response.");
 			}

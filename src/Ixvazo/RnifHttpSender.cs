@@ -370,11 +370,11 @@ namespace Ixvazo
 		/// </summary>
 		public string GetRequestBodyText()
 		{
-			return(StringHelper.wx(message.GetRawMessage()));
+			return(StringHelper.GetLatin1String(message.GetRawMessage()));
 		}
 		public void SetRequestBodyText(string value)
 		{
-			message.SetRawMessage(StringHelper.wR(value));
+			message.SetRawMessage(StringHelper.GetLatin1Bytes(value));
 		}
 		public void SetDeliveryHeaderId(string value)
 		{
@@ -536,7 +536,7 @@ namespace Ixvazo
 		{
 			if(property.IsNamed("MessageDigest")&&property.IsValueless())
 			{
-				return(StringHelper.wx(message.GetSignedContent()));
+				return(StringHelper.GetLatin1String(message.GetSignedContent()));
 			}
 			else if(property.IsNamed("PrependMessageWithCRLF"))
 			{
@@ -584,7 +584,7 @@ namespace Ixvazo
 			{
 				if(property.IsValueless())
 				{
-					return(StringHelper.wx(message.GetRawMessage()));
+					return(StringHelper.GetLatin1String(message.GetRawMessage()));
 				}
 			}
 			else if(property.IsNamed("AuthScheme"))
@@ -878,7 +878,7 @@ namespace Ixvazo
 		}
 		private bool IsPostingToFile()
 		{
-			return(!StringHelper.Ht(postToFile));
+			return(!StringHelper.IsEmptyOrNull(postToFile));
 		}
 		public override void OnConnectionStateChanged(int code,string text)
 		{

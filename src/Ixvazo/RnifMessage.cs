@@ -472,7 +472,7 @@ namespace Ixvazo
 
     public void SetPreambleSource(string n) {
 	// An input that the helper check rejects is ignored, and the current preamble stays unchanged.
-	if (!StringHelper.Ht(n)) {
+	if (!StringHelper.IsEmptyOrNull(n)) {
 	    preamble.Parse(n, true);
 	}
     }
@@ -486,7 +486,7 @@ namespace Ixvazo
     }
 
     public void SetDeliveryHeaderSource(string n) {
-	if (!StringHelper.Ht(n)) {
+	if (!StringHelper.IsEmptyOrNull(n)) {
 	    deliveryHeader.Parse(n, true);
 	}
     }
@@ -591,7 +591,7 @@ namespace Ixvazo
     }
 
     public void SetServiceHeaderFile(string n) {
-	if (!StringHelper.Ht(n)) {
+	if (!StringHelper.IsEmptyOrNull(n)) {
 	    serviceHeader.Parse(n, true);
 	}
     }
@@ -752,7 +752,7 @@ namespace Ixvazo
 	// The suffix is the current Unix time in milliseconds modulo 100000, so it runs from 0 to
 	// 99999; a time ending in ...1234567 gives 34567. Two IDs made in the same millisecond with
 	// the same prefix come out identical.
-	string suffix = StringHelper.Hw((int)(SystemUtils.GetUnixTimeMillis() % 100000L));
+	string suffix = StringHelper.ToInvariantString((int)(SystemUtils.GetUnixTimeMillis() % 100000L));
 	if (this.useAngleBrackets) {
 	    return "<" + n + ".IPWorksRNIF." + suffix + ".cid>";
 	}
@@ -780,7 +780,7 @@ namespace Ixvazo
 	{
 	    AttachmentPart attachment = (AttachmentPart)attachments.Get(i);
 	    string contentId = attachment.GetContentType();
-	    if (StringHelper.Ht(contentId))
+	    if (StringHelper.IsEmptyOrNull(contentId))
 	    {
 		contentId = this.MakeContentId("service-attachment" + i);
 		attachment.SetContentType(contentId);
@@ -789,7 +789,7 @@ namespace Ixvazo
 	MimePart2 preamblePart = new MimePart2("Content-Type: application/XML\r\nContent-Location: RN-Preamble\r\nContent-Description: RosettaNet-Preamble-Header\r\nContent-ID: " + this.MakeContentId("preamble"), 3, ((RnifHeaderBase)preamble).GetTreatEntityAsText());
 	MimePart2 deliveryHeaderPart = new MimePart2("Content-Type: application/XML\r\nContent-Location: RN-Delivery-Header\r\nContent-Description: RosettaNet-Delivery-Header\r\nContent-ID: " + this.MakeContentId("delivery-header"), 3, ((RnifHeaderBase)deliveryHeader).GetTreatEntityAsText());
 	MimePart2 serviceHeaderPart = new MimePart2("Content-Type: application/XML\r\nContent-Location: RN-Service-Header\r\nContent-Description: RosettaNet-Service-Header\r\nContent-ID: " + serviceHeaderId, 3, serviceHeader.GetTreatEntityAsText());
-	MimePart2 serviceContentPart = new MimePart2("Content-Type: application/XML; charset=utf-8\r\nContent-Location: RN-Service-Content\r\nContent-Description: RosettaNet-Service-Content\r\nContent-ID: " + serviceContentId, 3, StringHelper.Hv(payloadName));
+	MimePart2 serviceContentPart = new MimePart2("Content-Type: application/XML; charset=utf-8\r\nContent-Location: RN-Service-Content\r\nContent-Description: RosettaNet-Service-Content\r\nContent-ID: " + serviceContentId, 3, StringHelper.EncodeUtf8(payloadName));
 	// The preamble and the delivery header always stay as parts 0 and 1 of the message, outside
 	// any encryption. The parser reads them at those indexes.
 	message.GetParts().AddItem((object)preamblePart);
@@ -893,7 +893,7 @@ namespace Ixvazo
     private void ParseRnif20Envelope(bool n) {
 	httpBody.IsLegacyPlatformSecurity();
 	string contentType = httpBody.GetContentType();
-	if (n && !StringHelper.DU(contentType, "multipart/related"))
+	if (n && !StringHelper.EqualsIgnoringCase(contentType, "multipart/related"))
 	{
 	    throw new PgpException(3005, "Unable to parse response: Invalid MIME content type header.");
 	}
@@ -905,7 +905,7 @@ namespace Ixvazo
 	}
 	// A signed body is unwrapped one level: its inner part becomes the new HTTP body, so the
 	// message entity below is taken from the content that was signed.
-	if(StringHelper.DU(httpBody.GetPart(0).GetMediaType(), "multipart/signed")) {
+	if(StringHelper.EqualsIgnoringCase(httpBody.GetPart(0).GetMediaType(), "multipart/signed")) {
 	    if(verifyContentType && contentEncoding.IndexOf("multipart/signed",System.StringComparison.Ordinal) < 0)
 	    {
 		throw new PgpException(3005, "Unable to parse response: Invalid MIME content type header.");
@@ -927,12 +927,12 @@ namespace Ixvazo
 	// delivery header from part 1; the payload starts at part 2.
 	if (n)
 	{
-	    if (!StringHelper.DU(contentType, "multipart/related"))
+	    if (!StringHelper.EqualsIgnoringCase(contentType, "multipart/related"))
 	    {
 		throw new PgpException(3005, "Unable to parse response: Invalid MIME content type header.");
 	    }
-	    preamble.Parse(StringHelper.wa(messageEntity.GetPart(0).GetData()), false);
-	    deliveryHeader.Parse(StringHelper.wa(messageEntity.GetPart(1).GetData()), false);
+	    preamble.Parse(StringHelper.GetUtf8String(messageEntity.GetPart(0).GetData()), false);
+	    deliveryHeader.Parse(StringHelper.GetUtf8String(messageEntity.GetPart(1).GetData()), false);
 	}
     }
 
@@ -945,7 +945,7 @@ namespace Ixvazo
 	string contentType = payloadEntity.GetPart(partIndex).GetMediaType();
 	// The signature is checked only when the HTTP body is multipart/signed. If a signature was
 	// required and the body is not signed, parsing fails.
-	if(StringHelper.DU(httpBody.GetContentType(),"multipart/signed")) {
+	if(StringHelper.EqualsIgnoringCase(httpBody.GetContentType(),"multipart/signed")) {
 	    smime.SignDataWithOptions(false,true,false,signatureExpected);
 	}
 	else if(signatureExpected) {
@@ -955,17 +955,17 @@ namespace Ixvazo
 	bool headerFound = false;
 	// A plain XML part here is an unencrypted service header. It is rejected when encryption was
 	// required, and the index moves on to the next part.
-	if(StringHelper.DU(contentType,"application/XML")) {
+	if(StringHelper.EqualsIgnoringCase(contentType,"application/XML")) {
 	    if(encryptionExpected) {
 		throw new PgpException(1240, "Encryption was expected, and an unencrypted message was received.");
 	    }
-	    serviceHeaderText = StringHelper.wa(payloadEntity.GetPart(partIndex++).GetData());
+	    serviceHeaderText = StringHelper.GetUtf8String(payloadEntity.GetPart(partIndex++).GetData());
 	    contentType = payloadEntity.GetPart(partIndex).GetMediaType();
 	    headerFound = true;
 	}
 	// An encrypted part is decrypted into a new entity, and part indexes restart at 0 inside it.
 	// If the service header was already found outside, the first decrypted part is the content.
-	if(StringHelper.DU(contentType,"application/pkcs7-mime")) {
+	if(StringHelper.EqualsIgnoringCase(contentType,"application/pkcs7-mime")) {
 	    smime.SetInputHeaderText(messageEntity.GetPart(partIndex).GetHeaderString());
 	    ByteArrayDataSource source = new ByteArrayDataSource(messageEntity.GetPart(partIndex).GetData());
 	    MemoryOutputStream output = new MemoryOutputStream();
@@ -978,23 +978,23 @@ namespace Ixvazo
 	    payloadEntity.IsLegacyPlatformSecurity();
 	    partIndex = 0;
 	    if(!headerFound) {
-		serviceHeaderText = StringHelper.wa(payloadEntity.GetPart(partIndex++).GetData());
+		serviceHeaderText = StringHelper.GetUtf8String(payloadEntity.GetPart(partIndex++).GetData());
 		contentType = payloadEntity.GetPart(partIndex).GetMediaType();
 	    }
 	    else {
 		contentType = payloadEntity.GetPart(partIndex).GetMediaType();
 	    }
-	    if(!StringHelper.DU(contentType,"application/XML")) {
+	    if(!StringHelper.EqualsIgnoringCase(contentType,"application/XML")) {
 		string message = "Cannot find service header. The expected content type is: application/XML  but was: " + contentType;
 		throw new PgpException(3003, message);
 	    }
 	}
 	// Whatever path was taken, the part at partIndex must be XML service content, or parsing
 	// fails.
-	if(!StringHelper.DU(contentType,"application/XML")) {
+	if(!StringHelper.EqualsIgnoringCase(contentType,"application/XML")) {
 	    throw new PgpException(3005, "Unable to parse response: Invalid MIME content type header.");
 	}
-	SetPayloadName(StringHelper.wa(payloadEntity.GetPart(partIndex++).GetData()));
+	SetPayloadName(StringHelper.GetUtf8String(payloadEntity.GetPart(partIndex++).GetData()));
 	try {
 	    // The attachment source stays set only while the service header is parsed. The finally
 	    // block clears it even when parsing throws, so the entity is not held afterwards.
@@ -1012,13 +1012,13 @@ namespace Ixvazo
 	// Layout of the binary object: a 4-byte value that must match the fixed marker, a 4-byte
 	// content length, the content, a 4-byte signature length, then the signature. With content 100
 	// and signature 50, the array must hold at least 8 + 100 + 4 + 50 = 162 bytes.
-	if (rawMessage == null || rawMessage.Length < 4 || StringHelper.Dm(rawMessage, 0) != 65792) {
+	if (rawMessage == null || rawMessage.Length < 4 || StringHelper.ReadIntBigEndian(rawMessage, 0) != 65792) {
 	    throw new PgpException(3009, "Invalid version number.");
 	}
 	if (rawMessage.Length < 8) {
 	    throw new PgpException(3010, "Unable get content length: Bad RosettaNet Object format.");
 	}
-	int contentLength = StringHelper.Dm(rawMessage, 4);
+	int contentLength = StringHelper.ReadIntBigEndian(rawMessage, 4);
 	// The content starts at offset 8, so the array must hold contentLength + 8 bytes; for a
 	// content length of 100 that is 108.
 	if (rawMessage.Length < contentLength + 8) {
@@ -1032,8 +1032,8 @@ namespace Ixvazo
 	    throw new PgpException(3005, "Cannot find mime header: Invalid MIME.");
 	}
 	MimeDocument document = new MimeDocument((string)null, SyncLock);
-	document.SetCurrentName(StringHelper.kD(text, 0, headerEnd));
-	document.SetBody(StringHelper.Dt(StringHelper.DO(text, headerEnd + 4), ByteEncoding.GetCharset()));
+	document.SetCurrentName(StringHelper.SubstringBetween(text, 0, headerEnd));
+	document.SetBody(StringHelper.GetCharsetBytes(StringHelper.SubstringStartingAt(text, headerEnd + 4), ByteEncoding.GetCharset()));
 	document.IsLegacyPlatformSecurity();
 	preamble.Parse(ByteEncoding.GetString(document.GetPart(0).GetData()), false);
 	serviceHeader.Parse(ByteEncoding.GetString(document.GetPart(1).GetData()), false);
@@ -1043,14 +1043,14 @@ namespace Ixvazo
 	if (rawMessage.Length < contentLength + 12) {
 	    throw new PgpException(3010, "Unable get signature length: Bad RosettaNet Object format.");
 	}
-	int signatureLength = StringHelper.Dm(rawMessage, contentLength + 8);
+	int signatureLength = StringHelper.ReadIntBigEndian(rawMessage, contentLength + 8);
 	if (rawMessage.Length < signatureLength + contentLength + 12) {
 	    throw new PgpException(3010, "Invalid signature length: Bad RosettaNet Object format.");
 	}
 	// A zero signature length means the message is unsigned, so verification is skipped and
 	// signedContent keeps whatever value it held before.
 	if (signatureLength > 0) {
-	    smime.VerifyDetached(StringHelper.a(rawMessage, 8, contentLength), StringHelper.a(rawMessage, contentLength + 12, signatureLength));
+	    smime.VerifyDetached(StringHelper.CopyBytes(rawMessage, 8, contentLength), StringHelper.CopyBytes(rawMessage, contentLength + 12, signatureLength));
 	    signedContent = smime.GetResultData();
 	}
     }
@@ -1063,7 +1063,7 @@ namespace Ixvazo
 	    MimeDocument document = new MimeDocument((string)null, SyncLock);
 	    MimePart2 preamblePart = new MimePart2("Content-Type: Application/XML; RNSubType=\"preamble-header\"\r\nContent-Description: Preamble of business message", 3, ((RnifHeaderBase)preamble).GetTreatEntityAsText());
 	    MimePart2 serviceHeaderPart = new MimePart2("Content-Type: Application/XML; RNSubType=\"service-header\"\r\nContent-Description: Service headr of business message", 3, serviceHeader.GetTreatEntityAsText());
-	    MimePart2 serviceContentPart = new MimePart2("Content-Type: Application/XML; RNSubType=\"service-content\"\r\nContent-Description: Service content of business message", 3, StringHelper.Hv(payloadName));
+	    MimePart2 serviceContentPart = new MimePart2("Content-Type: Application/XML; RNSubType=\"service-content\"\r\nContent-Description: Service content of business message", 3, StringHelper.EncodeUtf8(payloadName));
 	    document.GetParts().AddItem((object)preamblePart);
 	    document.GetParts().AddItem((object)serviceHeaderPart);
 	    document.GetParts().AddItem((object)serviceContentPart);

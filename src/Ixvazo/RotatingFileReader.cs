@@ -56,7 +56,7 @@ namespace Ixvazo
                 for (; markerLength > indexText.Length; indexText = "0" + indexText)
                 {
                 }
-                fileName = StringHelper.kD(fileName, 0, markerIndex) + indexText + StringHelper.DO(fileName, markerIndex + markerLength);
+                fileName = StringHelper.SubstringBetween(fileName, 0, markerIndex) + indexText + StringHelper.SubstringStartingAt(fileName, markerIndex + markerLength);
                 fileIndex++;
             }
 

@@ -61,7 +61,7 @@ namespace Ixvazo
                 for (; markerLength > indexText.Length; indexText = "0" + indexText)
                 {
                 }
-                fileName = StringHelper.kD(fileName, 0, markerIndex) + indexText + StringHelper.DO(fileName, markerIndex + markerLength);
+                fileName = StringHelper.SubstringBetween(fileName, 0, markerIndex) + indexText + StringHelper.SubstringStartingAt(fileName, markerIndex + markerLength);
                 // The index goes up only after the name is built, so the first file uses 0 and
                 // GetWriteIndex returns the count of files opened.
                 fileIndex++;
@@ -85,7 +85,7 @@ namespace Ixvazo
 
         public override void Write(string value)
         {
-            this.Write(StringHelper.E().GetBytes(value));
+            this.Write(StringHelper.GetDefaultEncoding().GetBytes(value));
         }
 
         /// <summary>

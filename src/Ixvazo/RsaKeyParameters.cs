@@ -398,7 +398,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(105, "RSA key parameters incorrect.");
 			}
-			c.SetContent(StringHelper.a(d, f, i));
+			c.SetContent(StringHelper.CopyBytes(d, f, i));
 		}
 
 		private void WriteEncodedKey(bool c, bool d, TextBuffer f)

@@ -113,7 +113,7 @@ namespace Ixvazo
 
             // initialize the random number generator that MGF1 uses
             HashCounterDeriver gen = new HashCounterDeriver();
-            if (!StringHelper.Ht(mgf1HashAlg))
+            if (!StringHelper.IsEmptyOrNull(mgf1HashAlg))
             {
                 try
                 {
@@ -353,7 +353,7 @@ namespace Ixvazo
 
             // initialize the random number generator that MGF1 uses
             HashCounterDeriver gen = new HashCounterDeriver();
-            if (!StringHelper.Ht(mgf1HashAlg))
+            if (!StringHelper.IsEmptyOrNull(mgf1HashAlg))
             {
                 try
                 {

@@ -261,7 +261,7 @@ namespace Ixvazo {
 		//=========================================================================
         public void ApplyConfig(string text) {
             // Store the content as an array of bytes rather than a string
-            content = StringHelper.wR(text);
+            content = StringHelper.GetLatin1Bytes(text);
 			ParseContent();
         }
 	
@@ -276,7 +276,7 @@ namespace Ixvazo {
 				try {
 					RenderFeed();
 				} catch(PgpException error) {
-					content = StringHelper.wR(error.GetErrorMessage());
+					content = StringHelper.GetLatin1Bytes(error.GetErrorMessage());
 				}
 			}
             return ByteEncoding.GetString(content);
@@ -632,7 +632,7 @@ namespace Ixvazo {
 		public void GetLength(string url) {
             Get(url);
 
-            content = StringHelper.N(GetResponseBytes());
+            content = StringHelper.CopyArray(GetResponseBytes());
 		}
 	
 		//=========================================================================
@@ -645,7 +645,7 @@ namespace Ixvazo {
 			SetPostData(ByteEncoding.EncodeString(GetPostDataAfterNegotiate()));
             base.Put(url);
 
-            content = StringHelper.N(GetResponseBytes());
+            content = StringHelper.CopyArray(GetResponseBytes());
         }
 
 		//=========================================================================
@@ -658,7 +658,7 @@ namespace Ixvazo {
 			GetLength(url);
 		
 			// Atom feeds are not supported.
-			if(checkContentType && StringHelper.DU(GetReturnedContentType(), "application/atom+xml")) {
+			if(checkContentType && StringHelper.EqualsIgnoringCase(GetReturnedContentType(), "application/atom+xml")) {
 				throw new PgpException(UnsupportedVersionCode, "Cannot parse Atom data.");
 			}
 		
@@ -841,7 +841,7 @@ namespace Ixvazo {
 				stream = (ByteStream2)(System.IO.Stream)new DecodingStream(new FileInputStream(file));
 				var chunk = new byte[SecurityProvider.FlagSmallest];
 				var read = 0;
-				while((read = stream.bv(chunk, 0, chunk.Length)) > 0) {
+				while((read = stream.Read(chunk, 0, chunk.Length)) > 0) {
 					data.AppendBetween(chunk, 0, read);
 				}
 			} catch(System.IO.IOException) {
@@ -885,7 +885,7 @@ namespace Ixvazo {
 		/// <returns>Channel or item tag group.</returns>
 		//=========================================================================
 		private FeedNode ResolveNode(string path) {
-			if(StringHelper.DU(path, "channel")) {
+			if(StringHelper.EqualsIgnoringCase(path, "channel")) {
 				return channel;
 			} else if(!path.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("item", System.StringComparison.Ordinal)) {
 				throw new PgpException(ErrorInvalidProperty, "Invalid property name (" + path + ").");
@@ -902,7 +902,7 @@ namespace Ixvazo {
 			}
 		
 			if(n > -1) {
-				n = Int32.Parse(StringHelper.kD(path, 5, n));
+				n = Int32.Parse(StringHelper.SubstringBetween(path, 5, n));
 				n = n - 1; // item[1] is index 0
 			} else {
 				throw new PgpException(232, "Invalid array index.");
@@ -977,7 +977,7 @@ namespace Ixvazo {
 			result.AppendText("");
 
 	        // storing the rendered text as the content.
-            content = StringHelper.wR(result.GetString());
+            content = StringHelper.GetLatin1Bytes(result.GetString());
 
 			changed = false;
 		}
@@ -994,18 +994,18 @@ namespace Ixvazo {
 	    	int i = buffer.IndexOf("encoding=\"", StringComparison.Ordinal);
 	    	i = (i > 0) ? i + 10 : i;
 	    	if(prologStart >= 0 && i > 0 && i < buffer.IndexOf(">", prologStart, StringComparison.Ordinal)) {
-		    	string encoding = StringHelper.kD(buffer, i, buffer.IndexOf("\"", i, StringComparison.Ordinal));
+		    	string encoding = StringHelper.SubstringBetween(buffer, i, buffer.IndexOf("\"", i, StringComparison.Ordinal));
 		    	ByteEncoding.SetCharsetName(encoding);
 		    	buffer = ByteEncoding.GetString(content);
 			}
             // keep the content across the reset
-            var saved = StringHelper.N(content);
+            var saved = StringHelper.CopyArray(content);
 	    	Reset();
 	    	content = saved;
         
 			if(buffer != null && buffer.Length > 0) {
 				if (buffer.StartsWith(RssFeed.ContentPrefix, System.StringComparison.Ordinal))
-					buffer = StringHelper.DO(buffer, RssFeed.ContentPrefix.Length);
+					buffer = StringHelper.SubstringStartingAt(buffer, RssFeed.ContentPrefix.Length);
 				parser.WriteRaw(buffer);
 				version = 3; // default to RSS 2.0
 		
@@ -1039,14 +1039,14 @@ namespace Ixvazo {
 				FeedNode listed = null;
 
 				// Process Tag
-				if(StringHelper.DU(name, "channel")) {
+				if(StringHelper.EqualsIgnoringCase(name, "channel")) {
 					channel.LoadFrom(parser, part, false);
 					BuildTree(channel, part);
-				} else if(StringHelper.DU(name, "image")) {
+				} else if(StringHelper.EqualsIgnoringCase(name, "image")) {
 					BuildTree(channel, part);
-				} else if(StringHelper.DU(name, "textInput")) {
+				} else if(StringHelper.EqualsIgnoringCase(name, "textInput")) {
 					BuildTree(channel, part);
-				} else if(StringHelper.DU(name, "item")) {
+				} else if(StringHelper.EqualsIgnoringCase(name, "item")) {
 			    	listed = new FeedItem(parser, part, false);
 					if(maxItems == -1 || items.GetCount() < maxItems) {
 			    	    items.Add(listed);

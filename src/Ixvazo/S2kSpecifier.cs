@@ -52,7 +52,7 @@ namespace Ixvazo
             if (specifierType >= 0x01)
             {
                 length += 0x08;
-                salt.SetContent(StringHelper.a(data, offset, 0x08), 0x08);
+                salt.SetContent(StringHelper.CopyBytes(data, offset, 0x08), 0x08);
                 offset += 0x08;
             }
             // Only iterated and salted carries a trailing count byte.

@@ -1259,7 +1259,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		if (Navigator.HasNode ("/ObjectLockConfiguration/ObjectLockEnabled")) {
 			Navigator.ParseIntLenient ("/ObjectLockConfiguration/ObjectLockEnabled");
-			return StringHelper.DU (Navigator.GetDomText (), "Enabled");
+			return StringHelper.EqualsIgnoringCase (Navigator.GetDomText (), "Enabled");
 		}
 
 		return false;
@@ -2320,7 +2320,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		SeekUploadStream (position);
 
 		if (encode) {
-			output.SetContent (StringHelper.wq (StringHelper.a (hashCalculator.GetFinalResult (), false)));
+			output.SetContent (StringHelper.GetAsciiString (StringHelper.ToBase64Bytes (hashCalculator.GetFinalResult (), false)));
 		}
 		else {
 			output.SetContent (hashCalculator.GetFinalResult ());
@@ -2382,7 +2382,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 
 		if (encode) {
-			output.SetContent (StringHelper.wq (StringHelper.a (hash, false)));
+			output.SetContent (StringHelper.GetAsciiString (StringHelper.ToBase64Bytes (hash, false)));
 			return;
 		}
 
@@ -2825,7 +2825,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		try {
 			string relativeUri = Environment.GetEnvironmentVariable ("AWS_CONTAINER_CREDENTIALS_RELATIVE_URI");
-			if (StringHelper.Ht (relativeUri)) {
+			if (StringHelper.IsEmptyOrNull (relativeUri)) {
 				throw new PgpException ("Environment variable \"AWS_CONTAINER_CREDENTIALS_RELATIVE_URI\" is not available");
 			}
 

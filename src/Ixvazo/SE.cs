@@ -1338,7 +1338,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCertKeyData(byte[] value, int offset, int length) {
       try {
-         client.GetTrustedCertificate().SetKeyData(StringHelper.a(value, offset, length));
+         client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1347,7 +1347,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCertKeyData(string value) {
       try {
-         client.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
+         client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1435,7 +1435,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCertData(byte[] value, int offset, int length) {
       try {
-         client.GetTrustedCertificate().SetCertData(StringHelper.a(value, offset, length));
+         client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1444,7 +1444,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCertData(string value) {
       try {
-         client.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
+         client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1901,7 +1901,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetServerCertKeyData(byte[] value, int offset, int length) {
       try {
-         client.GetServerCertificate().SetKeyData(StringHelper.a(value, offset, length));
+         client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1910,7 +1910,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetServerCertKeyData(string value) {
       try {
-         client.GetServerCertificate().SetKeyData(StringHelper.wR(value));
+         client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1998,7 +1998,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetServerCertData(byte[] value, int offset, int length) {
       try {
-         client.GetServerCertificate().SetCertData(StringHelper.a(value, offset, length));
+         client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2007,7 +2007,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetServerCertData(string value) {
       try {
-         client.GetServerCertificate().SetCertData(StringHelper.wR(value));
+         client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2370,7 +2370,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetStoredCertKeyData(byte[] value, int offset, int length) {
       try {
-         client.GetPeerCertificate().SetKeyData(StringHelper.a(value, offset, length));
+         client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2379,7 +2379,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetStoredCertKeyData(string value) {
       try {
-         client.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
+         client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2467,7 +2467,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetStoredCertData(byte[] value, int offset, int length) {
       try {
-         client.GetPeerCertificate().SetCertData(StringHelper.a(value, offset, length));
+         client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2476,7 +2476,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetStoredCertData(string value) {
       try {
-         client.GetPeerCertificate().SetCertData(StringHelper.wR(value));
+         client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);

@@ -262,7 +262,7 @@ namespace Ixvazo
 				// With form type 1, only the first two characters of each argument are used as the
 				// element number.
 				if (file.GetFormType() == 1)
-					argument = StringHelper.kD(argument, 0, 2);
+					argument = StringHelper.SubstringBetween(argument, 0, 2);
 				validator.AddSubject(Hl7Utilities.AppendTwoDigitCode(tag, Hl7Utilities.ParseInt(argument)));
 			}
 			return validator;

@@ -158,7 +158,7 @@ internal sealed class SchemaLoader2 : AtomBase
 			x = s + "-" + c;
 			x = x.ToUpper(CultureInfo.InvariantCulture);
 
-			s = StringHelper.kD(s, 0, 5);
+			s = StringHelper.SubstringBetween(s, 0, 5);
 		}
 				
 		s = s + "-" + c;
@@ -372,7 +372,7 @@ internal sealed class SchemaLoader2 : AtomBase
 	{
 		string r = name.Replace("\\", "/");
 		int i = r.LastIndexOf('/') + 1;
-		r = StringHelper.DO(r, i);
+		r = StringHelper.SubstringStartingAt(r, i);
 		r = r.Replace("_", "-");
         r = r.ToUpper(CultureInfo.InvariantCulture);
         fileKeys.Add(r);
@@ -423,7 +423,7 @@ internal sealed class SchemaLoader2 : AtomBase
             {
                 t = edifactName;
                 if (t.Length > 5)
-                    t = StringHelper.kD(t, 0, 5);
+                    t = StringHelper.SubstringBetween(t, 0, 5);
 
                 t = t + "-" + tradacomsName;
             }
@@ -469,7 +469,7 @@ internal sealed class SchemaLoader2 : AtomBase
 		{
 			inputStream = new FileInputStream(s);
 			byte[] bhdr = new byte[2];
-			inputStream.bv(bhdr, 0, bhdr.Length);
+			inputStream.Read(bhdr, 0, bhdr.Length);
 			if (bhdr[0] == 7 && bhdr[1] == 2)
 				return true;
 			else if (bhdr[0] == 7 && bhdr[1] == 1)

@@ -273,7 +273,7 @@ namespace Ixvazo
 				// 10000-byte boundary depends on how kT decodes.
 				while ((num = o.qk(buffer)) > 0)
 				{
-					c.FeedText(StringHelper.kT(buffer, 0, num));
+					c.FeedText(StringHelper.GetUtf8String(buffer, 0, num));
 				}
 			}
 			catch (System.IO.IOException u2)
@@ -423,7 +423,7 @@ namespace Ixvazo
 				else if (text.Equals("max"))
 				{
 					string text3 = text2.Replace("\"", "");
-					if (StringHelper.DU(text3, "unbounded"))
+					if (StringHelper.EqualsIgnoringCase(text3, "unbounded"))
 					{
 						definition.SetMaxOccurs(999999);
 					}
@@ -514,7 +514,7 @@ namespace Ixvazo
 			rule.SetValType(SchemaLoader3.RuleType(text[0]));
 			for (int i = 1; i < text.Length; i += 2)
 			{
-				rule.AddSubject(d + StringHelper.kD(text, i, i + 2));
+				rule.AddSubject(d + StringHelper.SubstringBetween(text, i, i + 2));
 			}
 			return rule;
 		}

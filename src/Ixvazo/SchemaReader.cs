@@ -74,7 +74,7 @@ namespace Ixvazo
 				throw Hl7Utilities.SchemaValidationError("Schema file is missing required information in the <Meta> element.");
 			}
 
-			if (StringHelper.DU(agency, "X12"))
+			if (StringHelper.EqualsIgnoringCase(agency, "X12"))
 			{
 				document.SetDepth(0);
 				int number = Hl7Utilities.ParseInt(release);
@@ -118,7 +118,7 @@ namespace Ixvazo
 				else if (attribute.MatchesName("maxOccurs"))
 				{
 					string value = attribute.GetValue();
-					if (StringHelper.DU(value, "unbounded"))
+					if (StringHelper.EqualsIgnoringCase(value, "unbounded"))
 					{
 						currentNode.SetMaxOccurs(-1);
 					}
@@ -166,7 +166,7 @@ namespace Ixvazo
 		public override void OnStartTag(string nsUri, string localName, string qualifiedName, bool isEmpty)
 		{
 			text = "";
-			if (StringHelper.DU(localName, "Include"))
+			if (StringHelper.EqualsIgnoringCase(localName, "Include"))
 			{
 				LoadInclude(GetAttribute("href"));
 			}
@@ -175,7 +175,7 @@ namespace Ixvazo
 
 				// A segment is added to its parent straight away. A group is added only when it
 				// closes, so it is placed after its children have been read.
-				if (StringHelper.DU(localName, "Segment"))
+				if (StringHelper.EqualsIgnoringCase(localName, "Segment"))
 				{
 					currentNode = new SchemaNode2();
 
@@ -192,7 +192,7 @@ namespace Ixvazo
 					ReadNodeAttributes();
 
 				}
-				else if (StringHelper.DU(localName, "Group"))
+				else if (StringHelper.EqualsIgnoringCase(localName, "Group"))
 				{
 					this.groupDepth++;
 					currentNode = new SchemaNode2();
@@ -203,7 +203,7 @@ namespace Ixvazo
 
 
 			}
-			else if (StringHelper.DU(localName, "Group"))
+			else if (StringHelper.EqualsIgnoringCase(localName, "Group"))
 			{
 				string groupName = Hl7Utilities.ToLowerCase(GetAttribute("name"));
 

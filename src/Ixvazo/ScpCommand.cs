@@ -431,7 +431,7 @@ namespace Ixvazo
 							}
 							// An empty reply means a bare acknowledgement or a closing channel;
 							// the entry is finished without a header.
-							if (StringHelper.Ht(reply))
+							if (StringHelper.IsEmptyOrNull(reply))
 							{
 								goto case 5;
 							}
@@ -464,7 +464,7 @@ namespace Ixvazo
 							// 1700000001.
 							if (reply.StartsWith("T", System.StringComparison.Ordinal))
 							{
-								PathQuery tokens = new PathQuery(StringHelper.DO(reply, 1), " ", false);
+								PathQuery tokens = new PathQuery(StringHelper.SubstringStartingAt(reply, 1), " ", false);
 								modifiedTime = 0;
 								accessedTime = 0;
 								while (tokens.HasTokenLeft()) {
@@ -505,11 +505,11 @@ namespace Ixvazo
 							// a.txt" gives mode "0644", size 1200, name "a.txt".
 							string header = reply.Trim();
 							int space = header.IndexOf(' ');
-							string mode = StringHelper.kD(header, 1, space);
-							string rest = StringHelper.DO(header, space + 1);
+							string mode = StringHelper.SubstringBetween(header, 1, space);
+							string rest = StringHelper.SubstringStartingAt(header, space + 1);
 							space = rest.IndexOf(' ');
-							long size = StringHelper.Db(StringHelper.kD(rest, 0, space), 10);
-							string entryName = StringHelper.DO(rest, space + 1);
+							long size = StringHelper.ParseInt64(StringHelper.SubstringBetween(rest, 0, space), 10);
+							string entryName = StringHelper.SubstringStartingAt(rest, space + 1);
 
 							// Names with separators or equal to "." or ".." are rejected so an
 							// entry cannot leave the target folder.
@@ -550,7 +550,7 @@ namespace Ixvazo
 								filePermissions = mode;
 
 							} else {
-								throw new PgpException(1103, "SCP protocol error. " + StringHelper.DO(reply, 1));
+								throw new PgpException(1103, "SCP protocol error. " + StringHelper.SubstringStartingAt(reply, 1));
 							}
 
 							if (Connection.IsPlatformSecurityEnabled()) {
@@ -804,10 +804,10 @@ namespace Ixvazo
 								string[] permissions = new string[] { directoryPermissions };
 								Connection.WriteFullList(ChannelTag, 0, entry.Command, "", entry.WorkingDirectory, permissions);
 								line = "D" + permissions[0] + " 0 " + QuoteName(entry.Description) + PlatformInfo.LineFeedString;
-								Send(StringHelper.wZ(line));
+								Send(StringHelper.GetAsciiBytes(line));
 								} else {
 								line = "E" + PlatformInfo.LineFeedString;
-								Send(StringHelper.wZ(line));
+								Send(StringHelper.GetAsciiBytes(line));
 								Connection.WriteFullPair(ChannelTag, 0, entry.Command, "", entry.WorkingDirectory);
 								}
 							State = 5;
@@ -824,9 +824,9 @@ namespace Ixvazo
 							// header is sent.
 							if (this.preserveTimes) {
 								string times = "T" + modifiedTime.ToString() + " 0 " + accessedTime.ToString() + " 0\n";
-								Send(StringHelper.wZ(times));
+								Send(StringHelper.GetAsciiBytes(times));
 								string timesReply = ReadReply(false);
-								if (!StringHelper.Ht(timesReply)) {
+								if (!StringHelper.IsEmptyOrNull(timesReply)) {
 									throw new PgpException(1103, "SCP protocol error. " + timesReply + ".");
 									}
 								};
@@ -834,10 +834,10 @@ namespace Ixvazo
 
 						string header = "C" + modes[0] + " " + entry.Position.ToString() + " " + QuoteName(entry.WorkingDirectory) + PlatformInfo.LineFeedString;
 
-						Send(StringHelper.wZ(header));
+						Send(StringHelper.GetAsciiBytes(header));
 
 						string headerReply = ReadReply(false);
-						if (!StringHelper.Ht(headerReply)) {
+						if (!StringHelper.IsEmptyOrNull(headerReply)) {
 							throw new PgpException(1103, "SCP protocol error. " + headerReply + ".");
 							}
 
@@ -871,7 +871,7 @@ namespace Ixvazo
 							byte[] data = new byte[1024];
 							int count = 0;
 							try {
-								count = entry.Stream.bv(data, 0, data.Length);
+								count = entry.Stream.Read(data, 0, data.Length);
 								} catch (System.Exception) {
 								}
 
@@ -890,7 +890,7 @@ namespace Ixvazo
 
 								transferred += count;
 
-								data = StringHelper.a(data, 0, count);
+								data = StringHelper.CopyBytes(data, 0, count);
 
 								int percent;
 								// Zero-length files give -1 to show no percentage can be computed.
@@ -1104,7 +1104,7 @@ namespace Ixvazo
 						if (replyBuffer.GetByteAt(0) == 1 || replyBuffer.GetByteAt(0) == 2) {
 							end = replyBuffer.IndexOfBytes(PlatformInfo.LineFeedBytes);
 							if (end > 0) {
-								string message = StringHelper.wq(replyBuffer.CopyRange(1, end));
+								string message = StringHelper.GetAsciiString(replyBuffer.CopyRange(1, end));
 								int code = (replyBuffer.GetByteAt(0) == 1 ? 1104 /* SSH_FX_NO_SUCH_FILE */ : 1103);
 								replyBuffer.RemoveBetween(0, end + 1);
 								throw new PgpException(code, message);
@@ -1112,7 +1112,7 @@ namespace Ixvazo
 						} else {
 							end = replyBuffer.IndexOfBytes(PlatformInfo.LineFeedBytes);
 							if (end > 0) {
-								line = StringHelper.wq(replyBuffer.CopyRange(0, end));
+								line = StringHelper.GetAsciiString(replyBuffer.CopyRange(0, end));
 								replyBuffer.RemoveBetween(0, end + 1);
 								break;
 							}
@@ -1145,7 +1145,7 @@ namespace Ixvazo
 				if (replyBuffer.GetByteAt(0) == 1 || replyBuffer.GetByteAt(0) == 2) {
 					end = replyBuffer.IndexOfBytes(PlatformInfo.LineFeedBytes);
 					if (end > 0) {
-						string message = StringHelper.wq(replyBuffer.CopyRange(1, end));
+						string message = StringHelper.GetAsciiString(replyBuffer.CopyRange(1, end));
 						int code = (replyBuffer.GetByteAt(0) == 1 ? 1104 /* SSH_FX_NO_SUCH_FILE */ : 1103);
 						replyBuffer.RemoveBetween(0, end + 1);
 						throw new PgpException(code, message);
@@ -1208,7 +1208,7 @@ namespace Ixvazo
 							output.bJ(buf, 0, count);
 						}
 
-					buf = StringHelper.a(buf, 0, count);
+					buf = StringHelper.CopyBytes(buf, 0, count);
 
 					int percent = fileSize != 0 ? (int)((((double)transferred) / ((double)fileSize)) * 100.0) : -1;
 					Connection.NotifyFileData(ChannelTag, 1, localFile, currentName, remoteFile, transferred, percent, buf);
@@ -1254,7 +1254,7 @@ namespace Ixvazo
 		/// </summary>
 		private static string EnsureTrailingSeparator(string path, char separator)
 		{
-			if (StringHelper.Ht(path))
+			if (StringHelper.IsEmptyOrNull(path))
 			{
 				return "";
 			}
@@ -1273,7 +1273,7 @@ namespace Ixvazo
 		/// </summary>
 		private static string QuoteName(string name)
 		{
-			if (StringHelper.Ht(name))
+			if (StringHelper.IsEmptyOrNull(name))
 			{
 				return name;
 			}
@@ -1330,7 +1330,7 @@ namespace Ixvazo
 			int index = LastSeparatorIndex(path);
 			if (index == 0)
 			{
-				return StringHelper.kD(path, 0, 1);
+				return StringHelper.SubstringBetween(path, 0, 1);
 			}
 
 			if (index == -1)
@@ -1339,10 +1339,10 @@ namespace Ixvazo
 			}
 			if (index > 1 && path[index - 1] == ':')
 			{
-				return StringHelper.kD(path, 0, index + 1);
+				return StringHelper.SubstringBetween(path, 0, index + 1);
 			}
 
-			return StringHelper.kD(path, 0, index);
+			return StringHelper.SubstringBetween(path, 0, index);
 		}
 
 		private static string GetFileName(string path)
@@ -1353,7 +1353,7 @@ namespace Ixvazo
 				return path;
 			}
 
-			return StringHelper.DO(path, index + 1);
+			return StringHelper.SubstringStartingAt(path, index + 1);
 		}
 	}
 }

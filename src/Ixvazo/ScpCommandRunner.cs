@@ -102,7 +102,7 @@ namespace Ixvazo
 					    RequestService (base.Channel, "exec", this.OutputText);
 					    GetRecordFile ();
 
-					    if (!StringHelper.Ht (PendingStdIn))
+					    if (!StringHelper.IsEmptyOrNull (PendingStdIn))
 					        ParseLong (PendingStdIn);
 
 					    base.Channel.SendEof();

@@ -306,9 +306,9 @@ namespace Ixvazo {
 		protected internal override string ApplyConfigProperty(ConfigProperty property) {
 			if (property.IsNamed("ShellPrompt")) {
 				if (property.IsValueless()) {
-					return StringHelper.wx(shellChannel.GetRemoteChannelId());
+					return StringHelper.GetLatin1String(shellChannel.GetRemoteChannelId());
 				}
-				shellChannel.Send(StringHelper.wR(property.GetValue()));
+				shellChannel.Send(StringHelper.GetLatin1Bytes(property.GetValue()));
 			} else if (property.IsNamed("ShellPromptExpression")) {
 				if (property.IsValueless()) {
 					return shellChannel.GetRemoteWindow();
@@ -326,24 +326,24 @@ namespace Ixvazo {
 				shellChannel.SetTermType(property.GetRawValue());
 			} else if (property.IsNamed("ExtraUserPrompt")) {
 				if (property.IsValueless()) {
-					return StringHelper.wx(shellChannel.GetPromptPattern());
+					return StringHelper.GetLatin1String(shellChannel.GetPromptPattern());
 				}
-				shellChannel.SetStdin(StringHelper.wR(property.GetValue()));
+				shellChannel.SetStdin(StringHelper.GetLatin1Bytes(property.GetValue()));
 			} else if (property.IsNamed("ExtraUser")) {
 				if (property.IsValueless()) {
-					return StringHelper.wx(shellChannel.GetFrameSize());
+					return StringHelper.GetLatin1String(shellChannel.GetFrameSize());
 				}
-				shellChannel.SetPromptReply(StringHelper.wR(property.GetValue()));
+				shellChannel.SetPromptReply(StringHelper.GetLatin1Bytes(property.GetValue()));
 			} else if (property.IsNamed("ExtraPasswordPrompt")) {
 				if (property.IsValueless()) {
-					return StringHelper.wx(shellChannel.GetInitialWindow());
+					return StringHelper.GetLatin1String(shellChannel.GetInitialWindow());
 				}
-				shellChannel.SetPasswordPattern(StringHelper.wR(property.GetValue()));
+				shellChannel.SetPasswordPattern(StringHelper.GetLatin1Bytes(property.GetValue()));
 			} else if (property.IsNamed("ExtraPassword")) {
 				if (property.IsValueless()) {
-					return StringHelper.wx(shellChannel.GetPasswordReply());
+					return StringHelper.GetLatin1String(shellChannel.GetPasswordReply());
 				}
-				shellChannel.SetPasswordReply(StringHelper.wR(property.GetValue()));
+				shellChannel.SetPasswordReply(StringHelper.GetLatin1Bytes(property.GetValue()));
 			} else if (property.IsNamed("UpdateTerminalSize") && property.IsValueless()) {
 				if (shellChannel.GetBufferLimit()) {
 					if (!((SessionChannel)shellChannel).GetWindowAvailable()) {
@@ -388,10 +388,10 @@ namespace Ixvazo {
 				// An opcode of 0 stops parsing early, since it would end the list; a zero
 				// terminator is always appended. A malformed pair makes byte.Parse or int.Parse
 				// throw.
-				string[] pairs = StringHelper.Z(property.GetValue(), ",", true);
+				string[] pairs = StringHelper.Tokenize(property.GetValue(), ",", true);
 				ByteBuffer4 encoded = new ByteBuffer4();
 				for (int index=0; index<pairs.Length; index++) {
-					string[] parts = StringHelper.Z(pairs[index], "=", true);
+					string[] parts = StringHelper.Tokenize(pairs[index], "=", true);
 					byte opcode = byte.Parse(parts[0]);
 					if (opcode == (byte)0) {
 						break;
@@ -403,9 +403,9 @@ namespace Ixvazo {
 				shellChannel.SetInitialText(encoded.ToArray());
 			} else if (property.IsNamed("EncodedTerminalModes")) {
 				if (property.IsValueless()) {
-					return StringHelper.wx(shellChannel.GetLocalWindow());
+					return StringHelper.GetLatin1String(shellChannel.GetLocalWindow());
 				}
-				shellChannel.SetInitialText(StringHelper.wR(property.GetValue()));
+				shellChannel.SetInitialText(StringHelper.GetLatin1Bytes(property.GetValue()));
 			} else if (property.IsNamed("TerminalWidth")) {
 				if (property.IsValueless()) {
 					return shellChannel.GetColumns().ToString() ?? "";
@@ -539,9 +539,9 @@ namespace Ixvazo {
 				sftpChannel.SetParallelism(property.GetIntValue());
 			} else if (property.IsNamed("IgnoreEntries")) {
 				if (property.IsValueless()) {
-					return StringHelper.aD(ignoredEntries, ",");
+					return StringHelper.JoinItems(ignoredEntries, ",");
 				}
-				ignoredEntries = StringHelper.g(property.GetValue(), ",", true, false);
+				ignoredEntries = StringHelper.SplitOnAny(property.GetValue(), ",", true, false);
 			} else if (property.IsNamed("NegotiatedProtocolVersion") && property.IsValueless()) {
 				return sftpChannel.GetNegotiatedVersion().ToString() ?? "";
 			} else if (property.IsNamed("AllowBackslashInName")) {
@@ -689,11 +689,11 @@ namespace Ixvazo {
 			if (channelType == ChannelScp) {
 				// SCP validation problems are reported to the listener with 1101 and the call
 				// returns, whereas SFTP throws 1107; callers must handle both forms.
-				if (scpCommand.GetSendableSize() == null && StringHelper.Ht(scpCommand.GetLocalPath())) {
+				if (scpCommand.GetSendableSize() == null && StringHelper.IsEmptyOrNull(scpCommand.GetLocalPath())) {
 					WriteTokenCode(1101, "You must set LocalFile or DownloadStream before attempting to download.");
 					return;
 				}
-				if (StringHelper.Ht(scpCommand.TakeData()) && StringHelper.Ht(scpCommand.HasData())) {
+				if (StringHelper.IsEmptyOrNull(scpCommand.TakeData()) && StringHelper.IsEmptyOrNull(scpCommand.HasData())) {
 					WriteTokenCode(1101, "You must set RemoteFile or RemotePath before attempting a download or upload.");
 					return;
 				}
@@ -701,7 +701,7 @@ namespace Ixvazo {
 				return;
 			}
 			if (channelType == ChannelSftp) {
-				if (StringHelper.Ht(sftpChannel.GetLocalWindow())) {
+				if (StringHelper.IsEmptyOrNull(sftpChannel.GetLocalWindow())) {
 					string message = "You must set RemoteFile before attempting a download or upload.";
 					throw new PgpException(1107, message);
 				}
@@ -712,18 +712,18 @@ namespace Ixvazo {
 		public string DownloadFileText() {
 			AssertChannelType(ChannelScp, ChannelSftp);
 			if (channelType == ChannelScp) {
-				if (scpCommand.GetSendableSize() == null && StringHelper.Ht(scpCommand.GetLocalPath())) {
+				if (scpCommand.GetSendableSize() == null && StringHelper.IsEmptyOrNull(scpCommand.GetLocalPath())) {
 					WriteTokenCode(1101, "You must set LocalFile or DownloadStream before attempting to download.");
 					return "";
 				}
-				if (StringHelper.Ht(scpCommand.TakeData()) && StringHelper.Ht(scpCommand.HasData())) {
+				if (StringHelper.IsEmptyOrNull(scpCommand.TakeData()) && StringHelper.IsEmptyOrNull(scpCommand.HasData())) {
 					WriteTokenCode(1101, "You must set RemoteFile or RemotePath before attempting a download or upload.");
 					return "";
 				}
 				return RunOperation(OpScpDownloadResult, null);
 			}
 			if (channelType == ChannelSftp) {
-				if (StringHelper.Ht(sftpChannel.GetLocalWindow())) {
+				if (StringHelper.IsEmptyOrNull(sftpChannel.GetLocalWindow())) {
 					String message = "You must set RemoteFile before attempting a download or upload.";
 					throw new PgpException(1107, message);
 				}
@@ -810,11 +810,11 @@ namespace Ixvazo {
 		public void UploadFile() {
 			AssertChannelType(ChannelScp, ChannelSftp);
 			if (channelType == ChannelScp) {
-				if (StringHelper.Ht(scpCommand.TakeData()) && StringHelper.Ht(scpCommand.HasData())) {
+				if (StringHelper.IsEmptyOrNull(scpCommand.TakeData()) && StringHelper.IsEmptyOrNull(scpCommand.HasData())) {
 					WriteTokenCode(1101, "You must set RemoteFile or RemotePath before attempting a download or upload.");
 					return;
 				}
-				if (scpCommand.GetSource() == null && StringHelper.Ht(scpCommand.GetLocalPath())) {
+				if (scpCommand.GetSource() == null && StringHelper.IsEmptyOrNull(scpCommand.GetLocalPath())) {
 					WriteTokenCode(1101, "You must set LocalFile or DownloadStream before attempting to download.");
 					return;
 				}
@@ -822,7 +822,7 @@ namespace Ixvazo {
 				return;
 			}
 			if (channelType == ChannelSftp) {
-				if (StringHelper.Ht(sftpChannel.GetLocalWindow())) {
+				if (StringHelper.IsEmptyOrNull(sftpChannel.GetLocalWindow())) {
 					String message = "You must set RemoteFile before attempting a download or upload.";
 					throw new PgpException(1107, message);
 				}
@@ -833,18 +833,18 @@ namespace Ixvazo {
 		public string UploadFileText() {
 			AssertChannelType(ChannelScp, ChannelSftp);
 			if (channelType == ChannelScp) {
-				if (StringHelper.Ht(scpCommand.TakeData()) && StringHelper.Ht(scpCommand.HasData())) {
+				if (StringHelper.IsEmptyOrNull(scpCommand.TakeData()) && StringHelper.IsEmptyOrNull(scpCommand.HasData())) {
 					WriteTokenCode(1101, "You must set RemoteFile or RemotePath before attempting a download or upload.");
 					return "";
 				}
-				if (scpCommand.GetSource() == null && StringHelper.Ht(scpCommand.GetLocalPath())) {
+				if (scpCommand.GetSource() == null && StringHelper.IsEmptyOrNull(scpCommand.GetLocalPath())) {
 					WriteTokenCode(1101, "You must set LocalFile or DownloadStream before attempting to download.");
 					return "";
 				}
 				return RunOperation(OpScpUploadResult, null);
 			}
 			if (channelType == ChannelSftp) {
-				if (StringHelper.Ht(sftpChannel.GetLocalWindow())) {
+				if (StringHelper.IsEmptyOrNull(sftpChannel.GetLocalWindow())) {
 					String message = "You must set RemoteFile before attempting a download or upload.";
 					throw new PgpException(1107, message);
 				}
@@ -866,7 +866,7 @@ namespace Ixvazo {
 		public void ExecuteScript(string command) {
 			AssertChannelType(ChannelShell, ChannelExec);
 			// An empty command is ignored without error.
-			if (StringHelper.Ht(command)) {
+			if (StringHelper.IsEmptyOrNull(command)) {
 				return;
 			}
 			if (channelType == ChannelShell) {
@@ -879,7 +879,7 @@ namespace Ixvazo {
 
 		public string ExecuteCommandOutput(string command) {
 			AssertChannelType(ChannelShell, ChannelExec);
-			if (StringHelper.Ht(command)) {
+			if (StringHelper.IsEmptyOrNull(command)) {
 				return "";
 			}
 			if (channelType == ChannelShell) {
@@ -1125,7 +1125,7 @@ namespace Ixvazo {
 				// An operation is tracked only when it has an owning channel and returned a
 				// non-empty id; fire-and-forget shell, exec and SCP calls leave owner null and are
 				// never entered, so they cannot be canceled through CancelOperation.
-				if (owner != null && !StringHelper.Ht(result)) {
+				if (owner != null && !StringHelper.IsEmptyOrNull(result)) {
 					ScpTransferEntry entry = new ScpTransferEntry(result, owner);
 					DictionaryHelper.SetValue(operations, result, entry);
 				}

@@ -569,12 +569,12 @@ namespace Ixvazo
 
 
 					        string scpD = "D" + permissionResult[0] + " 0 " + fileName + "\n";
-					        WriteChannelDataBlocking(m_sessionChannel, StringHelper.wZ(scpD));
+					        WriteChannelDataBlocking(m_sessionChannel, StringHelper.GetAsciiBytes(scpD));
 
 					        UploadDirectory(pattern, localFileName, remoteFileName);
 
 					        string scpE = "E\n";
-					        WriteChannelDataBlocking(m_sessionChannel, StringHelper.wZ(scpE));
+					        WriteChannelDataBlocking(m_sessionChannel, StringHelper.GetAsciiBytes(scpE));
 
 					        NotifyFileEvent(0, localFileName, "", remoteFileName);
 						}
@@ -640,7 +640,7 @@ namespace Ixvazo
 		    if (m_doPreserveFileTime == true)
 		    {
 		        string scpTime = "T" + m_time_m.ToString() + " 0 " + m_time_a.ToString() + " 0\n";
-		        WriteChannelDataBlocking(m_sessionChannel, StringHelper.wZ(scpTime));
+		        WriteChannelDataBlocking(m_sessionChannel, StringHelper.GetAsciiBytes(scpTime));
 
 		        string errorResult = ReadResponse();
 
@@ -652,7 +652,7 @@ namespace Ixvazo
 
 
 		    String command = "C" + permissionResult[0] + " " + filesize.ToString() + " " + remoteName + "\n";
-		    WriteChannelDataBlocking(m_sessionChannel, StringHelper.wZ(command));
+		    WriteChannelDataBlocking(m_sessionChannel, StringHelper.GetAsciiBytes(command));
 
 		    String errorResult2 = ReadResponse();
 
@@ -681,7 +681,7 @@ namespace Ixvazo
 		        ThrowPendingErrors();
 
 		        byte[] s = new byte[SshSessionBase.MaxVersionLineLength];
-		        int writelen = fis.bv(s, 0, s.Length);
+		        int writelen = fis.Read(s, 0, s.Length);
 		        if (writelen < 0)
 		            break;
 
@@ -693,7 +693,7 @@ namespace Ixvazo
 				if ((readlen % 262144) == 0)
 					((ExpectSession)this).GetSyncLock();
 
-		        byte[] bytesTransferred = StringHelper.a(s, 0, writelen);
+		        byte[] bytesTransferred = StringHelper.CopyBytes(s, 0, writelen);
 
    				int percentComplete = -1;
    				if (filesize != 0) {
@@ -891,7 +891,7 @@ namespace Ixvazo
 
 				        if (token.StartsWith ("T", System.StringComparison.Ordinal))
 				        {
-				            PathQuery result = new PathQuery(StringHelper.DO(token, STATE_DOWNLOAD), " ", false);
+				            PathQuery result = new PathQuery(StringHelper.SubstringStartingAt(token, STATE_DOWNLOAD), " ", false);
 
 				            m_time_a = 0;
 				            m_time_m = 0;
@@ -931,13 +931,13 @@ namespace Ixvazo
 				            string line = token.Trim();
 				            int spaceIndex = line.IndexOf(' ');
 
-				            string permission = StringHelper.kD(line, 1, spaceIndex);
-				            string rest = StringHelper.DO(line, spaceIndex + 1);
+				            string permission = StringHelper.SubstringBetween(line, 1, spaceIndex);
+				            string rest = StringHelper.SubstringStartingAt(line, spaceIndex + 1);
 
 				            spaceIndex = rest.IndexOf(' ');
-				            Int64 filesize = StringHelper.Db(StringHelper.kD(rest, 0, spaceIndex), 10);
+				            Int64 filesize = StringHelper.ParseInt64(StringHelper.SubstringBetween(rest, 0, spaceIndex), 10);
 
-				            string filename = StringHelper.DO(rest, spaceIndex + 1);
+				            string filename = StringHelper.SubstringStartingAt(rest, spaceIndex + 1);
 
 				            if ((token.StartsWith ("D", System.StringComparison.Ordinal) || token.StartsWith ("C", System.StringComparison.Ordinal))
 				                && !IsPlainFileName(filename))
@@ -987,7 +987,7 @@ namespace Ixvazo
 				            }
 				            else
 				            {
-				                String Message = "SCP protocol error. " + StringHelper.DO(token, STATE_DOWNLOAD);
+				                String Message = "SCP protocol error. " + StringHelper.SubstringStartingAt(token, STATE_DOWNLOAD);
 				                HandleError(new PgpException(ErrorProtocol, Message), "", "", "", false);
 				                continue;
 				            }
@@ -1159,7 +1159,7 @@ namespace Ixvazo
 		                    end = m_msgBuffer.IndexOfBytes(SecurityProvider.LineFeedBytes);
 		                    if (end > 0)
 		                    {
-		                        string message = StringHelper.wq(m_msgBuffer.CopyRange(1, end));
+		                        string message = StringHelper.GetAsciiString(m_msgBuffer.CopyRange(1, end));
 		                        int code = m_msgBuffer.GetByteAt(0) == 1 ? ErrorRemote : ErrorProtocol;
 
 		                        m_msgBuffer.RemoveBetween(0, end + 1);
@@ -1171,7 +1171,7 @@ namespace Ixvazo
 		                    end = m_msgBuffer.IndexOfBytes(SecurityProvider.LineFeedBytes);
 		                    if (end > 0)
 		                    {
-		                        result = StringHelper.wq(m_msgBuffer.CopyRange(0, end));
+		                        result = StringHelper.GetAsciiString(m_msgBuffer.CopyRange(0, end));
 		                        m_msgBuffer.RemoveBetween(0, end + 1);
 		                        break;
 		                    }
@@ -1210,7 +1210,7 @@ namespace Ixvazo
 				    end = m_msgBuffer.IndexOfBytes (SecurityProvider.LineFeedBytes);
 				    if (end > 0)
 				    {
-					        string message = StringHelper.wq (m_msgBuffer.CopyRange (1, end));
+					        string message = StringHelper.GetAsciiString (m_msgBuffer.CopyRange (1, end));
 					        int code = m_msgBuffer.GetByteAt (0) == 1 ? ErrorRemote : ErrorProtocol;
 
 				        m_msgBuffer.RemoveBetween(0, end + 1);
@@ -1312,7 +1312,7 @@ namespace Ixvazo
 		            if (m_oos != null)
 		                m_oos.bJ(buf, 0, length);
 
-		            byte []bytesTransferred = StringHelper.a(buf, 0, length);
+		            byte []bytesTransferred = StringHelper.CopyBytes(buf, 0, length);
 
 		            int percentComplete = -1;
 		            if (m_transferredFileSize != 0)
@@ -1417,13 +1417,13 @@ namespace Ixvazo
 		{
 		    int len = LastSeparatorIndex(str);
 		    if (len == 0)
-		        return StringHelper.kD(str, 0, 1);
+		        return StringHelper.SubstringBetween(str, 0, 1);
 		    if (len == -1)
 		        return "";
 		    if (len > 1 && str[len - 1] == ':')
-		        return StringHelper.kD(str, 0, len + 1);
+		        return StringHelper.SubstringBetween(str, 0, len + 1);
 
-		    return StringHelper.kD(str, 0, len);
+		    return StringHelper.SubstringBetween(str, 0, len);
 		}
 
 		private static string ExtractFileName(String str)
@@ -1431,7 +1431,7 @@ namespace Ixvazo
 		    int len = LastSeparatorIndex(str);
 		    if (len == -1)
 		        return str;
-		    return StringHelper.DO(str, len + 1);
+		    return StringHelper.SubstringStartingAt(str, len + 1);
 		}
 
 

@@ -203,8 +203,8 @@ namespace Ixvazo {
                 // before going into bsf, the same steps FromKeyParameters applies in the other
                 // direction.
                 if (ecdsa.IsCurveX25519()) {
-                    ecdsa.rawPrivateKey=StringHelper.N(this.GetSecretScalar());
-                    StringHelper.Hl(ecdsa.rawPrivateKey);
+                    ecdsa.rawPrivateKey=StringHelper.CopyArray(this.GetSecretScalar());
+                    StringHelper.Wipe(ecdsa.rawPrivateKey);
                 } else {
                     ecdsa.privateScalar=this.GetSecretScalar();
                 }
@@ -264,8 +264,8 @@ namespace Ixvazo {
                     this.SetAlgorithm(22);
                 } else if (ecKey.IsCurveX25519()) {
                     //PKA.ECDSA
-                    byte[] scalar=StringHelper.N(ecKey.rawPrivateKey);
-                    StringHelper.Hl(scalar);
+                    byte[] scalar=StringHelper.CopyArray(ecKey.rawPrivateKey);
+                    StringHelper.Wipe(scalar);
                     this.SetExponent(scalar, scalar.Length);
                     this.SetAlgorithm(18);
                 } else {
@@ -442,7 +442,7 @@ namespace Ixvazo {
                         // The first block-sized run of bytes is the IV; the rest is ciphertext.
                         // For example, with an 8-byte block and 100 stored bytes, 92 bytes are
                         // decrypted.
-                        System.Security.Cryptography.ICryptoTransform decryptor=cipher.CreateDecryptor(key.ToByteArray(), StringHelper.a(this.secretData.ToByteArray(), 0, PgpCryptoHelper.GetKeySize(cipher)/8));
+                        System.Security.Cryptography.ICryptoTransform decryptor=cipher.CreateDecryptor(key.ToByteArray(), StringHelper.CopyBytes(this.secretData.ToByteArray(), 0, PgpCryptoHelper.GetKeySize(cipher)/8));
                         plain.SetContent(decryptor.TransformFinalBlock(this.secretData.ToByteArray(), PgpCryptoHelper.GetKeySize(cipher)/8, this.secretData.ByteCount()-PgpCryptoHelper.GetKeySize(cipher)/8));
                         // The check length follows the usage: 20 bytes for 254, 2 for anything
                         // else. Those bytes are split off the tail of the plaintext before it is

@@ -786,7 +786,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.SetPostData(StringHelper.a(data, offset, length));
+			httpClient.SetPostData(StringHelper.CopyBytes(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -1286,7 +1286,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, length));
+			httpClient.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -1298,7 +1298,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		try
 		{
 			// The string is converted with StringHelper.wR before it is stored as key data.
-			httpClient.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
+			httpClient.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
 		}
 		catch (PgpException ex)
 		{
@@ -1394,7 +1394,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, length));
+			httpClient.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -1405,7 +1405,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
+			httpClient.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
 		}
 		catch (PgpException ex)
 		{
@@ -1810,7 +1810,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetServerCertificate().SetKeyData(StringHelper.a(data, offset, length));
+			httpClient.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -1821,7 +1821,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetServerCertificate().SetKeyData(StringHelper.wR(value));
+			httpClient.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
 		}
 		catch (PgpException ex)
 		{
@@ -1917,7 +1917,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetServerCertificate().SetCertData(StringHelper.a(data, offset, length));
+			httpClient.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -1928,7 +1928,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetServerCertificate().SetCertData(StringHelper.wR(value));
+			httpClient.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
 		}
 		catch (PgpException ex)
 		{
@@ -2212,7 +2212,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetKeyData(StringHelper.a(data, offset, length));
+			httpClient.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -2223,7 +2223,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
+			httpClient.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
 		}
 		catch (PgpException ex)
 		{
@@ -2319,7 +2319,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetCertData(StringHelper.a(data, offset, length));
+			httpClient.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -2330,7 +2330,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetCertData(StringHelper.wR(value));
+			httpClient.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
 		}
 		catch (PgpException ex)
 		{

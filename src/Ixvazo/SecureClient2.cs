@@ -750,7 +750,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, length));
+                this.client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -765,7 +765,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
+                this.client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException ex)
             {
@@ -865,7 +865,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, length));
+                this.client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -876,7 +876,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
+                this.client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException ex)
             {
@@ -1282,7 +1282,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetServerCertificate().SetKeyData(StringHelper.a(data, offset, length));
+                this.client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1293,7 +1293,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetServerCertificate().SetKeyData(StringHelper.wR(value));
+                this.client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException ex)
             {
@@ -1389,7 +1389,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetServerCertificate().SetCertData(StringHelper.a(data, offset, length));
+                this.client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1400,7 +1400,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetServerCertificate().SetCertData(StringHelper.wR(value));
+                this.client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException ex)
             {
@@ -1710,7 +1710,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetPeerCertificate().SetKeyData(StringHelper.a(data, offset, length));
+                this.client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1721,7 +1721,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
+                this.client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException ex)
             {
@@ -1817,7 +1817,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetPeerCertificate().SetCertData(StringHelper.a(data, offset, length));
+                this.client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1828,7 +1828,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetPeerCertificate().SetCertData(StringHelper.wR(value));
+                this.client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException ex)
             {

@@ -283,7 +283,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetConfiguration().SetKeyData(StringHelper.a(data, offset, length));
+                this.session.GetConfiguration().SetKeyData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -298,7 +298,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetConfiguration().SetKeyData(StringHelper.wR(value));
+                this.session.GetConfiguration().SetKeyData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException inner)
             {
@@ -421,7 +421,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetConfiguration().SetCertData(StringHelper.a(data, offset, length));
+                this.session.GetConfiguration().SetCertData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -433,7 +433,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetConfiguration().SetCertData(StringHelper.wR(value));
+                this.session.GetConfiguration().SetCertData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException inner)
             {
@@ -1393,7 +1393,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetRecipientCertificate().SetKeyData(StringHelper.a(data, offset, length));
+                this.session.GetRecipientCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -1405,7 +1405,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetRecipientCertificate().SetKeyData(StringHelper.wR(value));
+                this.session.GetRecipientCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException inner)
             {
@@ -1518,7 +1518,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetRecipientCertificate().SetCertData(StringHelper.a(data, offset, length));
+                this.session.GetRecipientCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -1530,7 +1530,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetRecipientCertificate().SetCertData(StringHelper.wR(value));
+                this.session.GetRecipientCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException inner)
             {
@@ -2126,7 +2126,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, length));
+                this.session.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -2138,7 +2138,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
+                this.session.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException inner)
             {
@@ -2251,7 +2251,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, length));
+                this.session.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -2263,7 +2263,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
+                this.session.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException inner)
             {
@@ -2733,7 +2733,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetServerCertificate().SetKeyData(StringHelper.a(data, offset, length));
+                this.session.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -2745,7 +2745,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetServerCertificate().SetKeyData(StringHelper.wR(value));
+                this.session.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException inner)
             {
@@ -2858,7 +2858,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetServerCertificate().SetCertData(StringHelper.a(data, offset, length));
+                this.session.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -2870,7 +2870,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetServerCertificate().SetCertData(StringHelper.wR(value));
+                this.session.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException inner)
             {
@@ -3325,7 +3325,7 @@ namespace Ixvazo
         {
             try
             {
-                ((CertificateManager2)this.session.GetCertificateStore()[index]).SetKeyData(StringHelper.a(data, offset, length));
+                ((CertificateManager2)this.session.GetCertificateStore()[index]).SetKeyData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -3337,7 +3337,7 @@ namespace Ixvazo
         {
             try
             {
-                ((CertificateManager2)this.session.GetCertificateStore()[index]).SetKeyData(StringHelper.wR(value));
+                ((CertificateManager2)this.session.GetCertificateStore()[index]).SetKeyData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException inner)
             {
@@ -3469,7 +3469,7 @@ namespace Ixvazo
         {
             try
             {
-                ((CertificateManager2)session.GetCertificateStore()[index]).SetCertData(StringHelper.a(data, offset, length));
+                ((CertificateManager2)session.GetCertificateStore()[index]).SetCertData(StringHelper.CopyBytes(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -3481,7 +3481,7 @@ namespace Ixvazo
         {
             try
             {
-                ((CertificateManager2)session.GetCertificateStore()[index]).SetCertData(StringHelper.wR(value));
+                ((CertificateManager2)session.GetCertificateStore()[index]).SetCertData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException inner)
             {

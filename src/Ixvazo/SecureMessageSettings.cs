@@ -233,7 +233,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((MimeAttachment)receiver.GetEncodeUrl()[index]).SetContent(StringHelper.a(data,offset,length));
+				((MimeAttachment)receiver.GetEncodeUrl()[index]).SetContent(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -248,7 +248,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((MimeAttachment)receiver.GetEncodeUrl()[index]).SetContent(StringHelper.wR(value));
+				((MimeAttachment)receiver.GetEncodeUrl()[index]).SetContent(StringHelper.GetLatin1Bytes(value));
 			}
 
 
@@ -545,7 +545,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((As2Sender)receiver).IsPlatformSecurityEnabled().SetData(StringHelper.a(data,offset,length));
+				((As2Sender)receiver).IsPlatformSecurityEnabled().SetData(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -560,7 +560,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((As2Sender)receiver).IsPlatformSecurityEnabled().SetData(StringHelper.wR(value));
+				((As2Sender)receiver).IsPlatformSecurityEnabled().SetData(StringHelper.GetLatin1Bytes(value));
 			}
 
 
@@ -1082,7 +1082,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.ResetRequestKind().SetData(StringHelper.a(data,offset,length));
+				receiver.ResetRequestKind().SetData(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -1097,7 +1097,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.ResetRequestKind().SetData(StringHelper.wR(value));
+				receiver.ResetRequestKind().SetData(StringHelper.GetLatin1Bytes(value));
 			}
 
 
@@ -1478,7 +1478,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetReceiptSignerCertificate().SetKeyData(StringHelper.a(data,offset,length));
+				receiver.GetReceiptSignerCertificate().SetKeyData(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -1493,7 +1493,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetReceiptSignerCertificate().SetKeyData(StringHelper.wR(value));
+				receiver.GetReceiptSignerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 
 
@@ -1631,7 +1631,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetReceiptSignerCertificate().SetCertData(StringHelper.a(data,offset,length));
+				receiver.GetReceiptSignerCertificate().SetCertData(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -1646,7 +1646,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetReceiptSignerCertificate().SetCertData(StringHelper.wR(value));
+				receiver.GetReceiptSignerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 
 
@@ -2074,7 +2074,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)receiver.IsIdle()[index]).SetKeyData(StringHelper.a(data,offset,length));
+				((CertificateManager2)receiver.IsIdle()[index]).SetKeyData(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -2089,7 +2089,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)receiver.IsIdle()[index]).SetKeyData(StringHelper.wR(value));
+				((CertificateManager2)receiver.IsIdle()[index]).SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 
 
@@ -2242,7 +2242,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)receiver.IsIdle()[index]).SetCertData(StringHelper.a(data,offset,length));
+				((CertificateManager2)receiver.IsIdle()[index]).SetCertData(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -2257,7 +2257,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)receiver.IsIdle()[index]).SetCertData(StringHelper.wR(value));
+				((CertificateManager2)receiver.IsIdle()[index]).SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 
 
@@ -2668,7 +2668,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetHost().SetKeyData(StringHelper.a(data,offset,length));
+				receiver.GetHost().SetKeyData(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -2683,7 +2683,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetHost().SetKeyData(StringHelper.wR(value));
+				receiver.GetHost().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 
 
@@ -2821,7 +2821,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetHost().SetCertData(StringHelper.a(data,offset,length));
+				receiver.GetHost().SetCertData(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -2836,7 +2836,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetHost().SetCertData(StringHelper.wR(value));
+				receiver.GetHost().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 
 
@@ -3327,7 +3327,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetTransport().SetKeyData(StringHelper.a(data,offset,length));
+				receiver.GetTransport().SetKeyData(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -3342,7 +3342,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetTransport().SetKeyData(StringHelper.wR(value));
+				receiver.GetTransport().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 
 
@@ -3480,7 +3480,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetTransport().SetCertData(StringHelper.a(data,offset,length));
+				receiver.GetTransport().SetCertData(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -3495,7 +3495,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetTransport().SetCertData(StringHelper.wR(value));
+				receiver.GetTransport().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 
 
@@ -3986,7 +3986,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetFallback().SetKeyData(StringHelper.a(data,offset,length));
+				receiver.GetFallback().SetKeyData(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -4001,7 +4001,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetFallback().SetKeyData(StringHelper.wR(value));
+				receiver.GetFallback().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 
 
@@ -4139,7 +4139,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetFallback().SetCertData(StringHelper.a(data,offset,length));
+				receiver.GetFallback().SetCertData(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -4154,7 +4154,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetFallback().SetCertData(StringHelper.wR(value));
+				receiver.GetFallback().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 
 
@@ -4495,7 +4495,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetKeyData(StringHelper.a(data,offset,length));
+				receiver.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -4510,7 +4510,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
+				receiver.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 
 
@@ -4648,7 +4648,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetCertData(StringHelper.a(data,offset,length));
+				receiver.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data,offset,length));
 			}
 
 
@@ -4663,7 +4663,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetCertData(StringHelper.wR(value));
+				receiver.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 
 

@@ -137,7 +137,7 @@ namespace Ixvazo
 			{
 				// The offset and count are handed to StringHelper.a together with the array, and
 				// its result is what gets sent.
-				client.SendBytesChecked(StringHelper.a(data, offset, count));
+				client.SendBytesChecked(StringHelper.CopyBytes(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -176,7 +176,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.SetRawSocketData(StringHelper.a(data, offset, count));
+				client.SetRawSocketData(StringHelper.CopyBytes(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -635,7 +635,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, count));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -648,7 +648,7 @@ namespace Ixvazo
 			{
 				// Text input is converted by StringHelper.wR rather than TextEncoder.w, so the
 				// client's encoding name is not used here.
-				client.GetTrustedCertificate().SetKeyData(StringHelper.wR(text));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -744,7 +744,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, count));
+				client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -755,7 +755,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetTrustedCertificate().SetCertData(StringHelper.wR(text));
+				client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1084,7 +1084,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetServerCertificate().SetKeyData(StringHelper.a(data, offset, count));
+				client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -1095,7 +1095,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetServerCertificate().SetKeyData(StringHelper.wR(text));
+				client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1191,7 +1191,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetServerCertificate().SetCertData(StringHelper.a(data, offset, count));
+				client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -1202,7 +1202,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetServerCertificate().SetCertData(StringHelper.wR(text));
+				client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1432,7 +1432,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyData(StringHelper.a(data, offset, count));
+				client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -1443,7 +1443,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyData(StringHelper.wR(text));
+				client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1539,7 +1539,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetPeerCertificate().SetCertData(StringHelper.a(data, offset, count));
+				client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -1550,7 +1550,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetPeerCertificate().SetCertData(StringHelper.wR(text));
+				client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
 			{

@@ -993,7 +993,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((SshClient2)sftp).GetDataStream().SetKeyData(StringHelper.a(value, offset, length));
+				((SshClient2)sftp).GetDataStream().SetKeyData(StringHelper.CopyBytes(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1005,7 +1005,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((SshClient2)sftp).GetDataStream().SetKeyData(StringHelper.wR(value));
+				((SshClient2)sftp).GetDataStream().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -1118,7 +1118,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((SshClient2)sftp).GetDataStream().SetCertData(StringHelper.a(value, offset, length));
+				((SshClient2)sftp).GetDataStream().SetCertData(StringHelper.CopyBytes(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1130,7 +1130,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((SshClient2)sftp).GetDataStream().SetCertData(StringHelper.wR(value));
+				((SshClient2)sftp).GetDataStream().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -1854,7 +1854,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetKeyData(StringHelper.a(value, offset, length));
+				sftp.GetPrivateKey().SetKeyData(StringHelper.CopyBytes(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1866,7 +1866,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetKeyData(StringHelper.wR(value));
+				sftp.GetPrivateKey().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -1979,7 +1979,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetCertData(StringHelper.a(value, offset, length));
+				sftp.GetPrivateKey().SetCertData(StringHelper.CopyBytes(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1991,7 +1991,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetCertData(StringHelper.wR(value));
+				sftp.GetPrivateKey().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{

@@ -574,9 +574,9 @@ namespace Ixvazo {
    			}
    		} else if (property.IsNamed("FirewallData")) {
    			if (property.IsValueless()) {
-   				return StringHelper.wx(this.GetFirewallData());
+   				return StringHelper.GetLatin1String(this.GetFirewallData());
    			} else {
-   				this.SetFirewallData(StringHelper.wR(property.GetRawValue()));
+   				this.SetFirewallData(StringHelper.GetLatin1Bytes(property.GetRawValue()));
    			}
    		} else if (property.IsNamed("FirewallListener")) {
    			if (property.IsValueless()) {
@@ -727,9 +727,9 @@ namespace Ixvazo {
    			}
    		} else if (property.IsNamed("SSLExtensions")) {
    			if (property.IsValueless()) {
-   				return StringHelper.wy(this.sslExtensions) ?? "";
+   				return StringHelper.ToLowerHex(this.sslExtensions) ?? "";
    			} else {
-   				this.sslExtensions = StringHelper.wS(property.GetValue());
+   				this.sslExtensions = StringHelper.DecodeHex(property.GetValue());
    			}
    		} else if (property.IsNamed("AllowWeakDHKeys")) {
    			if (property.IsValueless()) {
@@ -1456,7 +1456,7 @@ namespace Ixvazo {
    	
    	public void SetSslProviderName(string name) {
    		lock (base.SyncLock) {
-   			this.SslProviderName = StringHelper.H(name);
+   			this.SslProviderName = StringHelper.EmptyIfNull(name);
    		}
    	}
    	public string GetSslProviderName() {
@@ -1469,12 +1469,12 @@ namespace Ixvazo {
    	/// </summary>
    	public void SetSslProvider(string provider) {
    		lock (base.SyncLock) {
-   			if (StringHelper.DU(provider, "Internal")) {
+   			if (StringHelper.EqualsIgnoringCase(provider, "Internal")) {
    				SecurityProvider.PlatformSecurityApiEnabled = false;
    				return ;
    			}
    			
-   			if (StringHelper.DU(provider, "InternalThisInstance")) {
+   			if (StringHelper.EqualsIgnoringCase(provider, "InternalThisInstance")) {
    				base.SetFlagBit(true);
    				return ;
    			}
@@ -1672,7 +1672,7 @@ namespace Ixvazo {
    		lock (base.SyncLock) {
    			if (this.connectionState == 0 || this.connectionState == 3) {
    				this.localHost = host;
-   				this.Transport.SetLocalHost(StringHelper.H(host));
+   				this.Transport.SetLocalHost(StringHelper.EmptyIfNull(host));
    				return ;
    			}
    			
@@ -1706,7 +1706,7 @@ namespace Ixvazo {
    	public virtual void SetRemoteHost(string host) {
    		lock (base.SyncLock) {
    			if (this.connectionState == 0 || this.connectionState == 3) {
-   				this.remoteHost = StringHelper.H(host);
+   				this.remoteHost = StringHelper.EmptyIfNull(host);
    				return ;
    			}
    			
@@ -1938,7 +1938,7 @@ namespace Ixvazo {
    	}
    	public void SetRawSocketData(byte[] data) {
    		lock (base.SyncLock) {
-   			this.rawSocketData = StringHelper.N(data);
+   			this.rawSocketData = StringHelper.CopyArray(data);
    			if (this.connectionState == 2) {
    				this.Transport.SetDelimiter(this.rawSocketData);
    			}
@@ -1959,7 +1959,7 @@ namespace Ixvazo {
    		}
    	}
    	public void SetPostDataRange(byte[] data, int offset, int length) {
-   		this.SetRawSocketData(StringHelper.a(data, offset, length));
+   		this.SetRawSocketData(StringHelper.CopyBytes(data, offset, length));
    	}
    	public byte[] GetRawSocketData() {
    		return this.rawSocketData;
@@ -1997,7 +1997,7 @@ namespace Ixvazo {
    			try {
    				byte[] buffer = new byte[(this.GetOutBufferSize() == 0)?FlagWide:this.GetOutBufferSize()];
    				int read = -1;
-   				while ((read = stream.bv(buffer, 0, buffer.Length)) > 0) {
+   				while ((read = stream.Read(buffer, 0, buffer.Length)) > 0) {
    					lock (base.SyncLock) {
    						this.SendSegment(buffer, 0, read, 1);
    						if (this.sendingFile) {
@@ -2270,7 +2270,7 @@ namespace Ixvazo {
    	/// </summary>
    	private string GetUserAgentHeader() {
    		string agent = this.firewall.GetSessionTag();
-   		if (!StringHelper.Ht(agent)) {
+   		if (!StringHelper.IsEmptyOrNull(agent)) {
    			return "User-Agent: " + agent + "\r\n";
    		}
    		
@@ -2288,7 +2288,7 @@ namespace Ixvazo {
    		}
    		
    		request += GetUserAgentHeader();
-   		this.SendProxyBytes(StringHelper.wR(request.ToString()));
+   		this.SendProxyBytes(StringHelper.GetLatin1Bytes(request.ToString()));
    		if (this.firewallData.Length != 0) {
    			this.SendProxyBytes(this.firewallData);
    		}
@@ -2325,10 +2325,10 @@ namespace Ixvazo {
    					if (this.statusLine[9] == 50) {
    						this.OnTunnelEstablished();
    					} else {
-   						throw new PgpException(118, "Firewall error. " + StringHelper.Di(this.statusLine, this.httpErrorEncoding) + ".");
+   						throw new PgpException(118, "Firewall error. " + StringHelper.GetCharsetString(this.statusLine, this.httpErrorEncoding) + ".");
    					}
    				} catch (System.Exception) {
-   					throw new PgpException(118, "Firewall error. " + StringHelper.Di(this.statusLine, this.httpErrorEncoding) + ".");
+   					throw new PgpException(118, "Firewall error. " + StringHelper.GetCharsetString(this.statusLine, this.httpErrorEncoding) + ".");
    				}
    			}
    		}
@@ -2336,7 +2336,7 @@ namespace Ixvazo {
    		if (length == data.Length) {
    			this.OnRawReceived(data);
    		} else {
-   			this.OnRawReceived(StringHelper.a(data, 0, length));
+   			this.OnRawReceived(StringHelper.CopyBytes(data, 0, length));
    		}
    	}
    	/// <summary>
@@ -2373,7 +2373,7 @@ namespace Ixvazo {
    		
    		try {
    			this.authSession.SetNoLmResponse(this.noLmResponse);
-   			byte[] challenge = StringHelper.C(StringHelper.wZ(challengeText));
+   			byte[] challenge = StringHelper.DecodeBase64(StringHelper.GetAsciiBytes(challengeText));
    			byte[] token = this.authSession.GetLoginToken(scheme, user, this.domain, password, host, challenge, this.GetChannelBinding());
    			if (token == null) {
    				return "";
@@ -2381,7 +2381,7 @@ namespace Ixvazo {
    			
    			// Line breaks are removed from the Base64 text because the token has to fit on one
    			// header line.
-   			return StringHelper.wq(StringHelper.a(token)).Replace("\r\n", "");
+   			return StringHelper.GetAsciiString(StringHelper.EncodeBase64(token)).Replace("\r\n", "");
    		} catch (System.Exception error) {
    			throw new PgpException(0, PgpException.GetExceptionMessage(error));
    		}
@@ -2392,8 +2392,8 @@ namespace Ixvazo {
    		}
    		
    		try {
-   			byte[] challenge = StringHelper.C(StringHelper.wZ(challengeText));
-   			return StringHelper.wq(StringHelper.a(this.authSession.AnswerChallenge(challenge, flags, completed)));
+   			byte[] challenge = StringHelper.DecodeBase64(StringHelper.GetAsciiBytes(challengeText));
+   			return StringHelper.GetAsciiString(StringHelper.EncodeBase64(this.authSession.AnswerChallenge(challenge, flags, completed)));
    		} catch (System.Exception error) {
    			throw new PgpException(0, PgpException.GetExceptionMessage(error));
    		}
@@ -2404,7 +2404,7 @@ namespace Ixvazo {
    		}
    		
    		try {
-   			return StringHelper.wq(StringHelper.a(this.authSession.Wrap(data, flags, encrypt))).Replace("\r\n", "");
+   			return StringHelper.GetAsciiString(StringHelper.EncodeBase64(this.authSession.Wrap(data, flags, encrypt))).Replace("\r\n", "");
    		} catch (System.Exception error) {
    			throw new PgpException(0, PgpException.GetExceptionMessage(error));
    		}
@@ -2420,7 +2420,7 @@ namespace Ixvazo {
    		
    		bool[] completed = new bool[1];
    		this.ProcessAuthChallenge(challengeText, 0, completed);
-   		byte[] userBytes = StringHelper.wR(user);
+   		byte[] userBytes = StringHelper.GetLatin1Bytes(user);
    		byte[] message = new byte[4 + userBytes.Length];
    		message[0] = 1;
    		SystemUtils.CopyElements(userBytes, 0, message, 4, userBytes.Length);
@@ -2437,7 +2437,7 @@ namespace Ixvazo {
    		string token = this.BuildAuthToken(this.GetNegotiateSchemeName(), this.firewall.GetUser(), this.firewall.GetPassword(), this.GetRemoteHost(), "");
    		this.ForwardTriple(2, this.GetDataStream(), "Info");
    		string request = "CONNECT " + this.remoteHost + ":" + this.remotePort.ToString() + " HTTP/1.0\r\nProxy-Authorization: " + this.GetNegotiateSchemeName() + " " + token + "\r\nProxy-Connection: Keep-Alive\r\n" + this.GetUserAgentHeader() + "\r\n";
-   		this.SendProxyBytes(StringHelper.wR(request.ToString()));
+   		this.SendProxyBytes(StringHelper.GetLatin1Bytes(request.ToString()));
    		if (this.firewallData.Length != 0) {
    			this.SendProxyBytes(this.firewallData);
    		}
@@ -2446,7 +2446,7 @@ namespace Ixvazo {
    	}
    	private void SendDigestConnect() {
    		string request = "CONNECT " + this.remoteHost + ":" + this.remotePort.ToString() + " HTTP/1.0\r\nHost: " + this.remoteHost + ":" + this.remotePort.ToString() + "\r\nContent-Length: 0\r\nProxy-Connection: Keep-Alive\r\nPragma: no-cache\r\n" + this.GetUserAgentHeader() + "\r\n";
-   		this.SendProxyBytes(StringHelper.wR(request.ToString()));
+   		this.SendProxyBytes(StringHelper.GetLatin1Bytes(request.ToString()));
    		if (this.firewallData.Length != 0) {
    			this.SendProxyBytes(this.firewallData);
    		}
@@ -2478,8 +2478,8 @@ namespace Ixvazo {
    			line = this.lineBuffer.GetText();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
    			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
-   			statusCode = StringHelper.kD(line, (firstSpace + 1), secondSpace);
-   			reason = StringHelper.DO(line, (secondSpace + 1));
+   			statusCode = StringHelper.SubstringBetween(line, (firstSpace + 1), secondSpace);
+   			reason = StringHelper.SubstringStartingAt(line, (secondSpace + 1));
    			status = int.Parse(statusCode.Trim());
    			switch (status) {
    			case 401:
@@ -2529,15 +2529,15 @@ namespace Ixvazo {
    			
    			string headerName = HeaderBlock.ExtractName(line);
    			string headerValue = HeaderBlock.ExtractValue(line);
-   			if (StringHelper.DU(headerName, "Content-Length")) {
+   			if (StringHelper.EqualsIgnoringCase(headerName, "Content-Length")) {
    				this.contentLength = int.Parse(headerValue.Trim());
    				this.bytesRead = 0;
    				this.chunked = false;
-   			} else if (StringHelper.DU(headerName, "Proxy-Authenticate")) {
+   			} else if (StringHelper.EqualsIgnoringCase(headerName, "Proxy-Authenticate")) {
    				if (headerValue.ToLower(System.Globalization.CultureInfo.InvariantCulture).Trim().StartsWith("digest", System.StringComparison.Ordinal)) {
    					this.digestAuth.ParseChallenge(headerValue);
    				}
-   			} else if (StringHelper.DU(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.DU(headerValue, "Chunked")) {
+   			} else if (StringHelper.EqualsIgnoringCase(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.EqualsIgnoringCase(headerValue, "Chunked")) {
    				this.chunked = true;
    			}
    			break;
@@ -2584,8 +2584,8 @@ namespace Ixvazo {
    			line = this.lineBuffer.GetText();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
    			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
-   			statusCode = StringHelper.kD(line, (firstSpace + 1), secondSpace);
-   			reason = StringHelper.DO(line, (secondSpace + 1));
+   			statusCode = StringHelper.SubstringBetween(line, (firstSpace + 1), secondSpace);
+   			reason = StringHelper.SubstringStartingAt(line, (secondSpace + 1));
    			if (statusCode[0] != '2') {
    				this.ChangtorleLixionState(false, false);
    				this.WriteTokenCode(118, this.responseBuffer.GetText());
@@ -2610,7 +2610,7 @@ namespace Ixvazo {
    		this.digestAuth.SetRequestInfo("CONNECT", this.firewall.GetBypassList(), SecurityProvider.EmptyBytes);
    		string authorization = this.digestAuth.BuildAuthorizationHeader();
    		string request = "CONNECT " + this.GetRemoteHost() + ":" + this.GetRemotePort().ToString() + " HTTP/1.0\r\nContent-Length: 0\r\nProxy-Connection: Keep-Alive\r\nPragma: no-cache\r\nProxy-Authorization: " + authorization + "\r\n" + this.GetUserAgentHeader() + "\r\n";
-   		this.SendProxyBytes(StringHelper.wR(request));
+   		this.SendProxyBytes(StringHelper.GetLatin1Bytes(request));
    		this.proxyStage = 5;
    	}
    	/// <summary>
@@ -2639,8 +2639,8 @@ namespace Ixvazo {
    			line = this.lineBuffer.GetText();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
    			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
-   			statusCode = StringHelper.kD(line, (firstSpace + 1), secondSpace);
-   			reason = StringHelper.DO(line, (secondSpace + 1));
+   			statusCode = StringHelper.SubstringBetween(line, (firstSpace + 1), secondSpace);
+   			reason = StringHelper.SubstringStartingAt(line, (secondSpace + 1));
    			status = int.Parse(statusCode.Trim());
    			switch (status) {
    			case 401:
@@ -2663,17 +2663,17 @@ namespace Ixvazo {
    			line = this.lineBuffer.GetText();
    			headerName = HeaderBlock.ExtractName(line);
    			headerValue = HeaderBlock.ExtractValue(line);
-   			if (StringHelper.DU(headerName, "Content-Length")) {
+   			if (StringHelper.EqualsIgnoringCase(headerName, "Content-Length")) {
    				this.contentLength = int.Parse(headerValue.Trim());
    				this.bytesRead = 0;
-   			} else if (StringHelper.DU(headerName, "Proxy-Authenticate")) {
+   			} else if (StringHelper.EqualsIgnoringCase(headerName, "Proxy-Authenticate")) {
    				string scheme = this.GetNegotiateSchemeName();
    				// The header value is "<scheme> <token>". Only the token, starting after the
    				// scheme name and a space, is kept for BuildAuthToken.
    				if (headerValue.Length > scheme.Length + 1) {
-   					this.responseBuffer.SetContent(StringHelper.DO(headerValue, (scheme.Length + 1)));
+   					this.responseBuffer.SetContent(StringHelper.SubstringStartingAt(headerValue, (scheme.Length + 1)));
    				}
-   			} else if (StringHelper.DU(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.DU(headerValue, "Chunked")) {
+   			} else if (StringHelper.EqualsIgnoringCase(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.EqualsIgnoringCase(headerValue, "Chunked")) {
    				this.chunked = true;
    			}
    			
@@ -2713,8 +2713,8 @@ namespace Ixvazo {
    			line = this.lineBuffer.GetText();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
    			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
-   			statusCode = StringHelper.kD(line, (firstSpace + 1), secondSpace);
-   			reason = StringHelper.DO(line, (secondSpace + 1));
+   			statusCode = StringHelper.SubstringBetween(line, (firstSpace + 1), secondSpace);
+   			reason = StringHelper.SubstringStartingAt(line, (secondSpace + 1));
    			if (statusCode[0] != '2') {
    				this.ChangtorleLixionState(false, false);
    				this.WriteTokenCode(118, this.responseBuffer.GetText());
@@ -2752,7 +2752,7 @@ namespace Ixvazo {
    			} else {
    				string token = this.BuildAuthToken(this.GetNegotiateSchemeName(), this.firewall.GetUser(), this.firewall.GetPassword(), this.GetRemoteHost(), this.responseBuffer.GetText());
    				string request = "CONNECT " + this.GetRemoteHost() + ":" + this.GetRemotePort().ToString() + " HTTP/1.0\r\nProxy-Authorization: " + this.GetNegotiateSchemeName() + " " + token + "\r\nProxy-Connection: Keep-Alive\r\n" + this.GetUserAgentHeader() + "\r\n";
-   				this.SendProxyBytes(StringHelper.wR(request));
+   				this.SendProxyBytes(StringHelper.GetLatin1Bytes(request));
    				this.chunked = false;
    				// The counters are cleared so the headers of the final reply start from a known
    				// state.
@@ -2776,7 +2776,7 @@ namespace Ixvazo {
    			}
    		}
    		
-   		byte[] user = StringHelper.wR(this.firewall.GetUser());
+   		byte[] user = StringHelper.GetLatin1Bytes(this.firewall.GetUser());
    		// The layout is version 4, command 1 (connect), a 2-byte big-endian port, 4 address bytes,
    		// the user id, and a terminating zero. That makes 9 fixed bytes around the user id.
    		byte[] request = new byte[user.Length + 9];
@@ -2810,8 +2810,8 @@ namespace Ixvazo {
    		}
    	}
    	private void SendSocks4aRequest() {
-   		byte[] user = StringHelper.wR(this.firewall.GetUser());
-   		byte[] host = StringHelper.wR(this.remoteHost);
+   		byte[] user = StringHelper.GetLatin1Bytes(this.firewall.GetUser());
+   		byte[] host = StringHelper.GetLatin1Bytes(this.remoteHost);
    		int hostLength = host.Length;
    		byte[] request = new byte[8 + user.Length + 1 + hostLength + 1];
    		request[0] = 4;
@@ -2844,8 +2844,8 @@ namespace Ixvazo {
    	/// values up to 255 bytes fit the length field.
    	/// </summary>
    	private void SendSocks5Credentials() {
-   		byte[] user = StringHelper.wR(this.firewall.GetUser());
-   		byte[] password = StringHelper.wR(this.firewall.GetPassword());
+   		byte[] user = StringHelper.GetLatin1Bytes(this.firewall.GetUser());
+   		byte[] password = StringHelper.GetLatin1Bytes(this.firewall.GetPassword());
    		byte[] request = new byte[3 + user.Length + password.Length];
    		request[0] = 1;
    		request[1] = (byte) user.Length;
@@ -2881,7 +2881,7 @@ namespace Ixvazo {
    			address = new byte[hostLength + 2];
    			address[0] = 3;
    			address[1] = hostLength;
-   			SystemUtils.CopyElements(StringHelper.wR(host), 0, address, 2, hostLength);
+   			SystemUtils.CopyElements(StringHelper.GetLatin1Bytes(host), 0, address, 2, hostLength);
    		}
    		
    		return address;
@@ -2953,11 +2953,11 @@ namespace Ixvazo {
    		// For IPv6, one of the 16 address bytes is already read. That leaves 15 address bytes plus
    		// 2 port bytes, so 17 in all.
    		case 4:
-   			prefix = StringHelper.wF(firstByte) + ":";
+   			prefix = StringHelper.ByteToHex(firstByte) + ":";
    			remaining = 17;
    			break;
    		default:
-   			throw new PgpException(118, "Firewall error. " + StringHelper.wd(this.statusLine) + ".");
+   			throw new PgpException(118, "Firewall error. " + StringHelper.ToAsciiString(this.statusLine) + ".");
    		}
    		
    		// The address prefix is kept only in listener mode. Otherwise socksAddress stays null, and
@@ -2990,13 +2990,13 @@ namespace Ixvazo {
    				// For a domain, every byte except the last two is the name, and the last two are
    				// the port.
    				portIndex = data.Length - 2;
-   				this.socksAddress = StringHelper.kg(data, 0, portIndex);
+   				this.socksAddress = StringHelper.GetLatin1String(data, 0, portIndex);
    			} else {
    				portIndex = 0;
    				// IPv6 appends the 15 remaining address bytes, with ":" between them but not after
    				// the last. The port starts at index 15.
    				for (; portIndex < 15; portIndex++) {
-   					this.socksAddress += StringHelper.wF(data[portIndex]);
+   					this.socksAddress += StringHelper.ByteToHex(data[portIndex]);
    					if (portIndex < 14) {
    						this.socksAddress += ":";
    					}
@@ -3006,7 +3006,7 @@ namespace Ixvazo {
    			// The port is big-endian. Bytes 0x1F 0x90 give 8080.
    			port = ((int) data[portIndex] & 255) << 8 | (int) data[portIndex + 1] & 255;
    		} catch (System.Exception) {
-   			throw new PgpException(118, "Firewall error. " + StringHelper.wd(this.statusLine) + ".");
+   			throw new PgpException(118, "Firewall error. " + StringHelper.ToAsciiString(this.statusLine) + ".");
    		}
    		
    		// A BIND reply comes twice. The first reply, while localHost is still empty, carries the
@@ -3191,7 +3191,7 @@ namespace Ixvazo {
    					if (this.receiveEncoding == null) {
    						this.receivedText = this.lineBuffer.ToText();
    					} else {
-   						this.receivedText = StringHelper.Di(this.lineBuffer.CopyContents(), this.receiveEncoding);
+   						this.receivedText = StringHelper.GetCharsetString(this.lineBuffer.CopyContents(), this.receiveEncoding);
    					}
    					
    					this.lineBuffer.ClearContent();
@@ -3358,7 +3358,7 @@ namespace Ixvazo {
    				connection.SetProtocolFlags(this.SslEnabledProtocols);
    				// As client, the server name is the remote host unless a proxy principal is set.
    				// As server, it is the local host.
-   				connection.SetServerName(this.sslClientMode?((StringHelper.Ht(this.proxyPrincipal))?this.GetRemoteHost():this.proxyPrincipal):this.GetLocalHost());
+   				connection.SetServerName(this.sslClientMode?((StringHelper.IsEmptyOrNull(this.proxyPrincipal))?this.GetRemoteHost():this.proxyPrincipal):this.GetLocalHost());
    				connection.SetAllowSessionResumption(this.reuseSslSession);
    				connection.SetKeepReadingCertificates(internalProvider?this.includeCertChainInternal:this.includeCertChain);
    				connection.SetPeerHostPattern(this.SslAlgorithmList);
@@ -3398,11 +3398,11 @@ namespace Ixvazo {
    	/// each name must map to a known suite id, or error 202 is raised.
    	/// </summary>
    	public static void ValidateCipherSuites(bool internalProvider, string suiteList) {
-   		if (StringHelper.DU(suiteList.Trim(), "*")) {
+   		if (StringHelper.EqualsIgnoringCase(suiteList.Trim(), "*")) {
    			return ;
    		}
    		
-   		string[] suites = StringHelper.Z(suiteList, ";", true);
+   		string[] suites = StringHelper.Tokenize(suiteList, ";", true);
    		for (int index = 0; index < suites.Length; index++) {
    			bool valid = true;
    			if (internalProvider) {
@@ -3576,10 +3576,10 @@ namespace Ixvazo {
    			} else if (trusted != null) {
    				byte[] trustedKey = trusted.GetKeyBytes();
    				if (!accept[0] && trustedKey.Length != 0) {
-   					if (StringHelper.DH(trustedKey, TlsUtilities.WildcardLabel)) {
+   					if (StringHelper.ArraysEqual(trustedKey, TlsUtilities.WildcardLabel)) {
    						accept[0] = true;
    					} else {
-   						accept[0] = StringHelper.Da(trustedKey, received.GetKeyBytes());
+   						accept[0] = StringHelper.BytesEqual(trustedKey, received.GetKeyBytes());
    					}
    				}
    			}
@@ -3587,10 +3587,10 @@ namespace Ixvazo {
    			if (!accept[0] && this.caCertificate != null) {
    				byte[] caKey = this.caCertificate.GetKeyBytes();
    				if (caKey.Length != 0) {
-   					if (StringHelper.DH(caKey, TlsUtilities.WildcardLabel)) {
+   					if (StringHelper.ArraysEqual(caKey, TlsUtilities.WildcardLabel)) {
    						accept[0] = true;
    					} else {
-   						accept[0] = StringHelper.Da(caKey, received.GetKeyBytes());
+   						accept[0] = StringHelper.BytesEqual(caKey, received.GetKeyBytes());
    					}
    				}
    			}

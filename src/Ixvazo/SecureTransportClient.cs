@@ -429,7 +429,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetState().SetKeyData(StringHelper.a(data, offset, length));
+				core.GetState().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -444,7 +444,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetState().SetKeyData(StringHelper.wR(value));
+				core.GetState().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -564,7 +564,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetState().SetCertData(StringHelper.a(data, offset, length));
+				core.GetState().SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -576,7 +576,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetState().SetCertData(StringHelper.wR(value));
+				core.GetState().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -1642,7 +1642,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetRecordFile().SetKeyData(StringHelper.a(data, offset, length));
+				core.GetRecordFile().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1654,7 +1654,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetRecordFile().SetKeyData(StringHelper.wR(value));
+				core.GetRecordFile().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -1767,7 +1767,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetRecordFile().SetCertData(StringHelper.a(data, offset, length));
+				core.GetRecordFile().SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1779,7 +1779,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetRecordFile().SetCertData(StringHelper.wR(value));
+				core.GetRecordFile().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -2115,7 +2115,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)core.AttachCurrentThread()[index]).SetKeyData(StringHelper.a(data, offset, length));
+				((CertificateManager2)core.AttachCurrentThread()[index]).SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -2127,7 +2127,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)core.AttachCurrentThread()[index]).SetKeyData(StringHelper.wR(value));
+				((CertificateManager2)core.AttachCurrentThread()[index]).SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -2255,7 +2255,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)core.AttachCurrentThread()[index]).SetCertData(StringHelper.a(data, offset, length));
+				((CertificateManager2)core.AttachCurrentThread()[index]).SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -2267,7 +2267,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)core.AttachCurrentThread()[index]).SetCertData(StringHelper.wR(value));
+				((CertificateManager2)core.AttachCurrentThread()[index]).SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -2565,7 +2565,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, length));
+				core.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -2577,7 +2577,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
+				core.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -2690,7 +2690,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, length));
+				core.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -2702,7 +2702,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
+				core.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -3136,7 +3136,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetServerCertificate().SetKeyData(StringHelper.a(data, offset, length));
+				core.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -3148,7 +3148,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetServerCertificate().SetKeyData(StringHelper.wR(value));
+				core.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -3261,7 +3261,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetServerCertificate().SetCertData(StringHelper.a(data, offset, length));
+				core.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -3273,7 +3273,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetServerCertificate().SetCertData(StringHelper.wR(value));
+				core.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -3607,7 +3607,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetPeerCertificate().SetKeyData(StringHelper.a(data, offset, length));
+				core.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -3619,7 +3619,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
+				core.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -3732,7 +3732,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetPeerCertificate().SetCertData(StringHelper.a(data, offset, length));
+				core.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -3744,7 +3744,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetPeerCertificate().SetCertData(StringHelper.wR(value));
+				core.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{

@@ -92,7 +92,7 @@ namespace Ixvazo
             CrLfBytes = new byte[] { CarriageReturnCode, LineFeedCode };
             DoubleCrLfBytes = new byte[] { CarriageReturnCode, LineFeedCode, CarriageReturnCode, LineFeedCode };
             NewLineString = "\r\n";
-            NewLineBytes = StringHelper.wR(NewLineString);
+            NewLineBytes = StringHelper.GetLatin1Bytes(NewLineString);
             BackslashString = "\\";
         }
 
@@ -143,7 +143,7 @@ namespace Ixvazo
 
         protected internal virtual int GetCharsetMode()
         {
-            if (StringHelper.E().CodePage == 0x3a4)
+            if (StringHelper.GetDefaultEncoding().CodePage == 0x3a4)
             {
                 return 1;
             }
@@ -276,7 +276,7 @@ namespace Ixvazo
                 {
                     start--;
                 }
-                return int.Parse(StringHelper.kD(text, start, end));
+                return int.Parse(StringHelper.SubstringBetween(text, start, end));
             }
             catch (Exception)
             {
@@ -345,7 +345,7 @@ namespace Ixvazo
                 {
                     start--;
                 }
-                return long.Parse(StringHelper.kD(text, start, end));
+                return long.Parse(StringHelper.SubstringBetween(text, start, end));
             }
             catch (Exception)
             {
@@ -357,14 +357,14 @@ namespace Ixvazo
         {
             int length = Math.Min(first.Length, maxLength);
             int otherLength = Math.Min(second.Length, maxLength);
-            return this.CompareOrdinal(StringHelper.kD(first.ToLower(CultureInfo.InvariantCulture), 0, length), StringHelper.kD(second.ToLower(CultureInfo.InvariantCulture), 0, otherLength));
+            return this.CompareOrdinal(StringHelper.SubstringBetween(first.ToLower(CultureInfo.InvariantCulture), 0, length), StringHelper.SubstringBetween(second.ToLower(CultureInfo.InvariantCulture), 0, otherLength));
         }
 
         public virtual int CompareOrdinalLength(string first, string second, int maxLength)
         {
             int length = Math.Min(first.Length, maxLength);
             int otherLength = Math.Min(second.Length, maxLength);
-            return this.CompareOrdinal(StringHelper.kD(first, 0, length), StringHelper.kD(second, 0, otherLength));
+            return this.CompareOrdinal(StringHelper.SubstringBetween(first, 0, length), StringHelper.SubstringBetween(second, 0, otherLength));
         }
 
         public virtual void ReportError(PgpException error)

@@ -99,7 +99,7 @@ namespace Ixvazo
             {
                 end = line.Length;
             }
-            string header = StringHelper.kD(line, 1, end).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+            string header = StringHelper.SubstringBetween(line, 1, end).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
             if (header.Equals("INI"))
                 return 0;
             else if (header.Equals("SETS"))
@@ -182,7 +182,7 @@ namespace Ixvazo
         /// </summary>
         private void ParseIni(string line)
         {
-            string[] parts = StringHelper.g(line, ",", true, true);
+            string[] parts = StringHelper.SplitOnAny(line, ",", true, true);
             this.sefFile.SetTitle(parts[0].Trim());
             this.sefFile.SetFormType(parts[3].Trim());
             this.sefFile.ParseName(parts[2].Trim());

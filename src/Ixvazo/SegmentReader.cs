@@ -5,27 +5,27 @@ namespace Ixvazo
 	/// </summary>
 	internal sealed class SegmentReader : AtomBase
 	{
-		private int pos;
+		private int position;
 		private int lineNum;
-		private string s = "";
+		private string text = "";
 
 		public SegmentReader()
 		{
-			pos = 0;
+			position = 0;
 			lineNum = 0;
 		}
 
 		public SegmentReader(string iString)
 		{
-			s = iString;
-			pos = 0;
+			text = iString;
+			position = 0;
 			lineNum = 0;
 		}
 
 		public SegmentReader(string iString, int iLineNum)
 		{
-			s = iString;
-			pos = 0;
+			text = iString;
+			position = 0;
 			lineNum = iLineNum;
 		}
 
@@ -52,7 +52,7 @@ namespace Ixvazo
 					break;
 				}
 
-				char c = s[pos];
+				char c = text[position];
 
 				if (IsSymbol(c))
 				{
@@ -61,7 +61,7 @@ namespace Ixvazo
 						break;
 					}
 
-					pos++;
+					position++;
 					readString += c;
 					break;
 				}
@@ -72,7 +72,7 @@ namespace Ixvazo
 				}
 
 				readString += c;
-				pos++;
+				position++;
 			}
 
 			return readString;
@@ -84,7 +84,7 @@ namespace Ixvazo
 			{
 				return '\0';
 			}
-			return s[pos];
+			return text[position];
 		}
 
 		/// <summary>
@@ -93,9 +93,9 @@ namespace Ixvazo
 		/// </summary>
 		public string PeekWord()
 		{
-			int curPos = pos;
+			int curPos = position;
 			string temp = ReadWord();
-			pos = curPos;
+			position = curPos;
 			return temp;
 		}
 
@@ -119,7 +119,7 @@ namespace Ixvazo
 					break;
 				}
 
-				char cur = s[pos++];
+				char cur = text[position++];
 
 				if (cur == c)
 				{
@@ -145,7 +145,7 @@ namespace Ixvazo
 				return "";
 			}
 
-			pos = pos + curPos;
+			position = position + curPos;
 			while (true)
 			{
 				if (IsAtEnd())
@@ -153,11 +153,11 @@ namespace Ixvazo
 					break;
 				}
 
-				char cur = s[pos++];
+				char cur = text[position++];
 
 				if (Hl7Utilities.IsDigitChar(cur) == false)
 				{
-					pos--;
+					position--;
 					break;
 				}
 
@@ -176,18 +176,18 @@ namespace Ixvazo
 					break;
 				}
 
-				if (IsSpace(s[pos]) == false)
+				if (IsSpace(text[position]) == false)
 				{
 					break;
 				}
 
-				pos++;
+				position++;
 			}
 		}
 
 		public bool IsAtEnd()
 		{
-			return pos >= s.Length;
+			return position >= text.Length;
 		}
 
 		public bool IsSpace(char ch)
@@ -216,7 +216,7 @@ namespace Ixvazo
 				return false;
 			}
 
-			return StringHelper.DU(expected, actual);
+			return StringHelper.EqualsIgnoringCase(expected, actual);
 		}
 
 		/// <summary>
@@ -269,7 +269,7 @@ namespace Ixvazo
 			{
 				ThrowPrematureEnd(tExpected);
 			}
-			if (StringHelper.DU(t, tExpected) == false)
+			if (StringHelper.EqualsIgnoringCase(t, tExpected) == false)
 			{
 				ThrowExpected(tExpected, t);
 			}
@@ -290,7 +290,7 @@ namespace Ixvazo
 		/// </summary>
 		public void ThrowParseError(string t)
 		{
-			throw Hl7Utilities.SchemaValidationError(t + " Line " + lineNum.ToString() + ", Column " + pos.ToString() + ".");
+			throw Hl7Utilities.SchemaValidationError(t + " Line " + lineNum.ToString() + ", Column " + position.ToString() + ".");
 		}
 
 	}

@@ -608,11 +608,11 @@ namespace Ixvazo
                         string contentId = attachment.GetContentId();
                         if (contentId.StartsWith("<", StringComparison.Ordinal))
                         {
-                            contentId = StringHelper.DO(contentId, 1);
+                            contentId = StringHelper.SubstringStartingAt(contentId, 1);
                         }
                         if (contentId.EndsWith(">", StringComparison.Ordinal))
                         {
-                            contentId = StringHelper.kD(contentId, 0, contentId.Length - 1);
+                            contentId = StringHelper.SubstringBetween(contentId, 0, contentId.Length - 1);
                         }
                         found = resourceId.EqualTo(contentId);
                     }

@@ -199,7 +199,7 @@ namespace Ixvazo
 
 		public void CompareOrdinal(string documentIdentifier, string documentScheme)
 		{
-			if (StringHelper.Ht(documentIdentifier) || StringHelper.Ht(documentScheme))
+			if (StringHelper.IsEmptyOrNull(documentIdentifier) || StringHelper.IsEmptyOrNull(documentScheme))
 			{
 				throw new PgpException("documentId and documentScheme are required.");
 			}
@@ -209,7 +209,7 @@ namespace Ixvazo
 		{
 			string url = BuildServiceUrl(null, null);
 			Get(url);
-			string response = StringHelper.wx(GetResponseBytes());
+			string response = StringHelper.GetLatin1String(GetResponseBytes());
 			ParseServiceGroup(response);
 		}
 		public void ResetLookup()
@@ -284,7 +284,7 @@ namespace Ixvazo
 		}
 		private string BuildServiceUrl(string documentIdentifier, string documentScheme)
 		{
-			if (StringHelper.Ht(participantId) || StringHelper.Ht(participantScheme) || StringHelper.Ht(smlDomain))
+			if (StringHelper.IsEmptyOrNull(participantId) || StringHelper.IsEmptyOrNull(participantScheme) || StringHelper.IsEmptyOrNull(smlDomain))
 			{
 				throw new PgpException("participantId, participantScheme, smlDomain are required.");
 			}
@@ -296,8 +296,8 @@ namespace Ixvazo
 				{
 					url = "http://b-";
 					byte[] hash;
-					hash = CryptoUtilities.ComputeHashOf("MD5", StringHelper.wR(Hl7Utilities.ToLowerCase(participantId)));
-					url += StringHelper.wx(AuthEncodingStream.HexEncode(hash, false));
+					hash = CryptoUtilities.ComputeHashOf("MD5", StringHelper.GetLatin1Bytes(Hl7Utilities.ToLowerCase(participantId)));
+					url += StringHelper.GetLatin1String(AuthEncodingStream.HexEncode(hash, false));
 					url = url + "." + participantScheme;
 					url = url + "." + smlDomain;
 				}
@@ -308,7 +308,7 @@ namespace Ixvazo
 				}
 				url += EncodeIdentifier(participantScheme + "::" + participantId);
 
-				if (!StringHelper.Ht(documentIdentifier) && !StringHelper.Ht(documentScheme))
+				if (!StringHelper.IsEmptyOrNull(documentIdentifier) && !StringHelper.IsEmptyOrNull(documentScheme))
 				{
 					url += "/services";
 					url = url + "/" + EncodeIdentifier(documentScheme + "::" + documentIdentifier);
@@ -328,10 +328,10 @@ namespace Ixvazo
 		private void LoadMetadata(string url)
 		{
 			string xml = responseText;
-			if (StringHelper.Ht(xml))
+			if (StringHelper.IsEmptyOrNull(xml))
 			{
 				Get(url);
-				xml = StringHelper.wx(GetResponseBytes());
+				xml = StringHelper.GetLatin1String(GetResponseBytes());
 			}
 			ParseMetadata(xml);
 		}
@@ -396,16 +396,16 @@ namespace Ixvazo
 						parser.ExpectXPath(endpointPath);
 						endpoint.SetQualifier(parser.GetAttributeValue("transportProfile", true));
 						string address = GetNodeText(parser, endpointPath + "/EndpointURI");
-						if (StringHelper.Ht(address))
+						if (StringHelper.IsEmptyOrNull(address))
 						{
 							address = GetNodeText(parser, endpointPath + "/EndpointReference/Address");
 						}
 						endpoint.SetIdentifier(address);
-						endpoint.SetEnabled(StringHelper.DU(GetNodeText(parser, endpointPath + "/RequireBusinessLevelSignature"), "true"));
+						endpoint.SetEnabled(StringHelper.EqualsIgnoringCase(GetNodeText(parser, endpointPath + "/RequireBusinessLevelSignature"), "true"));
 						endpoint.SetSuffix(GetNodeText(parser, endpointPath + "/MinimumAuthenticationLevel"));
 						endpoint.SetDelimiter(GetNodeText(parser, endpointPath + "/ServiceActivationDate"));
 						endpoint.SetVersion(GetNodeText(parser, endpointPath + "/ServiceExpirationDate"));
-						endpoint.SetBytes(StringHelper.E(GetNodeText(parser, endpointPath + "/Certificate")));
+						endpoint.SetBytes(StringHelper.Base64Decode(GetNodeText(parser, endpointPath + "/Certificate")));
 						endpoint.SetTerminator(GetNodeText(parser, endpointPath + "/ServiceDescription"));
 						endpoint.SetLabel(GetNodeText(parser, endpointPath + "/TechnicalContactUrl"));
 						endpoint.SetAgency(GetNodeText(parser, endpointPath + "/TechnicalInformationUrl"));
@@ -443,7 +443,7 @@ namespace Ixvazo
 		{
 			parser.ExpectXPath("/ServiceMetadata/Redirect");
 			string href = parser.GetAttributeValue("href", true);
-			if (StringHelper.Ht(href))
+			if (StringHelper.IsEmptyOrNull(href))
 			{
 				throw new PgpException("Redirect href can't be null or empty.");
 			}
@@ -466,7 +466,7 @@ namespace Ixvazo
 			{
 				parser.ExpectXPath(referencePath + "[" + i.ToString() + "]");
 				string href = parser.GetAttributeValue("href", true);
-				if (StringHelper.Ht(href))
+				if (StringHelper.IsEmptyOrNull(href))
 				{
 					continue;
 				}
@@ -475,15 +475,15 @@ namespace Ixvazo
 				{
 					continue;
 				}
-				string reference = StringHelper.DO(href, index + 10);
+				string reference = StringHelper.SubstringStartingAt(href, index + 10);
 				reference = DecodeIdentifier(reference);
 				index = reference.IndexOf("::", StringComparison.Ordinal);
 				if (index <= -1 || reference.Length <= index + 2)
 				{
 					continue;
 				}
-				string scheme = StringHelper.kD(reference, 0, index);
-				string identifier = StringHelper.DO(reference, index + 2);
+				string scheme = StringHelper.SubstringBetween(reference, 0, index);
+				string identifier = StringHelper.SubstringStartingAt(reference, index + 2);
 				ContentInfo2 documentReference = new ContentInfo2();
 				documentReference.SetIdentifier(identifier);
 				documentReference.SetDomain(scheme);
@@ -522,15 +522,15 @@ namespace Ixvazo
 		}
 		private string EncodeIdentifier(string value)
 		{
-			encoder.SetDecoded(StringHelper.wR(value));
+			encoder.SetDecoded(StringHelper.GetLatin1Bytes(value));
 			encoder.EncodeData();
-			return StringHelper.wx(encoder.GetEncodedBytes());
+			return StringHelper.GetLatin1String(encoder.GetEncodedBytes());
 		}
 		private string DecodeIdentifier(string value)
 		{
-			encoder.SetEncoded(StringHelper.wR(value));
+			encoder.SetEncoded(StringHelper.GetLatin1Bytes(value));
 			encoder.DecodeData();
-			return StringHelper.wx(encoder.GetDecodedBytes());
+			return StringHelper.GetLatin1String(encoder.GetDecodedBytes());
 		}
 	}
 }

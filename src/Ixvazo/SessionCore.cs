@@ -95,7 +95,7 @@ namespace Ixvazo
 		protected internal override void OnChannelOpenRequest(string aa, string ab, byte[] ac, bool[] ad)
 		{
 			requestHosts = null;
-			if (StringHelper.DU(ab, "forwarded-tcpip") || StringHelper.DU(ab, "direct-tcpip"))
+			if (StringHelper.EqualsIgnoringCase(ab, "forwarded-tcpip") || StringHelper.EqualsIgnoringCase(ab, "direct-tcpip"))
 			{
 				ByteBuffer4 data = new ByteBuffer4(ac);
 				requestHosts = new string[2];

@@ -70,7 +70,7 @@ namespace Ixvazo
 
         public string GetOutputData()
         {
-            return StringHelper.wa(writer.StartTimeoutClock());
+            return StringHelper.GetUtf8String(writer.StartTimeoutClock());
         }
 
         public void SetOutputData(string value)
@@ -141,7 +141,7 @@ namespace Ixvazo
 
         public void SetValueText(string value)
         {
-            if (StringHelper.Ht(value))
+            if (StringHelper.IsEmptyOrNull(value))
             {
                 return;
             }
@@ -180,7 +180,7 @@ namespace Ixvazo
 
         public void SetDomText(string value)
         {
-            if (StringHelper.Ht(value))
+            if (StringHelper.IsEmptyOrNull(value))
             {
                 return;
             }
@@ -194,7 +194,7 @@ namespace Ixvazo
 
         public void SetLocalName(string value)
         {
-            if (StringHelper.Ht(value))
+            if (StringHelper.IsEmptyOrNull(value))
             {
                 return;
             }
@@ -208,7 +208,7 @@ namespace Ixvazo
 
         public void SetTextContent(string value)
         {
-            if (StringHelper.Ht(value))
+            if (StringHelper.IsEmptyOrNull(value))
             {
                 return;
             }
@@ -639,7 +639,7 @@ namespace Ixvazo
                 writer.SetCloseStream(closeOutputStream);
                 if (!declaration.IsEmpty() && includeXmlDeclaration)
                 {
-                    writer.WriteStartDocument(declaration.GetVersion(), !StringHelper.Ht(declaration.GetEncoding()), declaration.GetStandalone());
+                    writer.WriteStartDocument(declaration.GetVersion(), !StringHelper.IsEmptyOrNull(declaration.GetEncoding()), declaration.GetStandalone());
                 }
                 writerReady = true;
             }

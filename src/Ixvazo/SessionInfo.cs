@@ -56,7 +56,7 @@ namespace Ixvazo
 
         public string GetUserData() => userData;
 
-        public int GetSendReceiveCode() => StringHelper.DU(sendReceiveMode, "B") ? 0 : StringHelper.DU(sendReceiveMode, "S") ? 1 : StringHelper.DU(sendReceiveMode, "R") ? 2 : 0;
+        public int GetSendReceiveCode() => StringHelper.EqualsIgnoringCase(sendReceiveMode, "B") ? 0 : StringHelper.EqualsIgnoringCase(sendReceiveMode, "S") ? 1 : StringHelper.EqualsIgnoringCase(sendReceiveMode, "R") ? 2 : 0;
 
         public int GetBufferSize() => bufferSize;
 
@@ -137,7 +137,7 @@ namespace Ixvazo
 
         public void SetSecureFlagFromBool(bool value) => secureFlag = ToYesNo(value);
 
-        private bool IsYes(string value) => StringHelper.DU(value, "Y");
+        private bool IsYes(string value) => StringHelper.EqualsIgnoringCase(value, "Y");
 
         private string ToYesNo(bool value) => value ? "Y" : "N";
 
@@ -146,21 +146,21 @@ namespace Ixvazo
         public void ReadFrom(byte[] data, int offset)
         {
             Reset();
-            protocolLevel = int.Parse(StringHelper.kg(data, offset + 1, 1));
-            remoteSsidCode = StringHelper.kg(data, offset + 2, 25).Trim();
-            remotePassword = StringHelper.kg(data, offset + 27, 8).Trim();
-            bufferSize = int.Parse(StringHelper.kg(data, offset + 35, 5));
-            sendReceiveMode = StringHelper.kg(data, offset + 40, 1).Trim();
-            holdFlag = StringHelper.kg(data, offset + 41, 1).Trim();
-            exchangeFlag = StringHelper.kg(data, offset + 42, 1).Trim();
-            specialLogicFlag = StringHelper.kg(data, offset + 43, 1).Trim();
-            credit = int.Parse(StringHelper.kg(data, offset + 44, 3));
+            protocolLevel = int.Parse(StringHelper.GetLatin1String(data, offset + 1, 1));
+            remoteSsidCode = StringHelper.GetLatin1String(data, offset + 2, 25).Trim();
+            remotePassword = StringHelper.GetLatin1String(data, offset + 27, 8).Trim();
+            bufferSize = int.Parse(StringHelper.GetLatin1String(data, offset + 35, 5));
+            sendReceiveMode = StringHelper.GetLatin1String(data, offset + 40, 1).Trim();
+            holdFlag = StringHelper.GetLatin1String(data, offset + 41, 1).Trim();
+            exchangeFlag = StringHelper.GetLatin1String(data, offset + 42, 1).Trim();
+            specialLogicFlag = StringHelper.GetLatin1String(data, offset + 43, 1).Trim();
+            credit = int.Parse(StringHelper.GetLatin1String(data, offset + 44, 3));
             if (protocolLevel >= 5)
             {
-                secureFlag = StringHelper.kg(data, offset + 47, 1).Trim();
+                secureFlag = StringHelper.GetLatin1String(data, offset + 47, 1).Trim();
             }
-            userData = StringHelper.kg(data, offset + 52, 8).Trim();
-            terminator = StringHelper.a(data, offset + 60, 1);
+            userData = StringHelper.GetLatin1String(data, offset + 52, 8).Trim();
+            terminator = StringHelper.CopyBytes(data, offset + 60, 1);
         }
 
         public void WriteTo(PacketBuffer buffer)
@@ -188,8 +188,8 @@ namespace Ixvazo
             buffer.WriteBytes(terminator);
         }
 
-        public bool AllowsSend() => StringHelper.DU(sendReceiveMode, "B") || StringHelper.DU(sendReceiveMode, "S");
+        public bool AllowsSend() => StringHelper.EqualsIgnoringCase(sendReceiveMode, "B") || StringHelper.EqualsIgnoringCase(sendReceiveMode, "S");
 
-        public bool AllowsReceive() => StringHelper.DU(sendReceiveMode, "B") || StringHelper.DU(sendReceiveMode, "R");
+        public bool AllowsReceive() => StringHelper.EqualsIgnoringCase(sendReceiveMode, "B") || StringHelper.EqualsIgnoringCase(sendReceiveMode, "R");
     }
 }

@@ -357,7 +357,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetCertKeyData(byte[] b, int c, int d) {
             try {
-                engine.GetSigningCertificate().SetKeyData(StringHelper.a(b, c, d));
+                engine.GetSigningCertificate().SetKeyData(StringHelper.CopyBytes(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
@@ -367,7 +367,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetCertKeyData(string b) {
             try {
-                engine.GetSigningCertificate().SetKeyData(StringHelper.wR(b));
+                engine.GetSigningCertificate().SetKeyData(StringHelper.GetLatin1Bytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -449,14 +449,14 @@ namespace Ixvazo {
         }
         public void SetCertData(byte[] b, int c, int d) {
             try {
-                engine.GetSigningCertificate().SetCertData(StringHelper.a(b, c, d));
+                engine.GetSigningCertificate().SetCertData(StringHelper.CopyBytes(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertData(string b) {
             try {
-                engine.GetSigningCertificate().SetCertData(StringHelper.wR(b));
+                engine.GetSigningCertificate().SetCertData(StringHelper.GetLatin1Bytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -1187,14 +1187,14 @@ namespace Ixvazo {
         }
         public void SetCertKeyDataSecondary(byte[] b, int c, int d) {
             try {
-                engine.GetTokenCertificate().SetKeyData(StringHelper.a(b, c, d));
+                engine.GetTokenCertificate().SetKeyData(StringHelper.CopyBytes(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertKeyDataSecondary(string b) {
             try {
-                engine.GetTokenCertificate().SetKeyData(StringHelper.wR(b));
+                engine.GetTokenCertificate().SetKeyData(StringHelper.GetLatin1Bytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -1261,14 +1261,14 @@ namespace Ixvazo {
         }
         public void SetCertDataSecondary(byte[] b, int c, int d) {
             try {
-                engine.GetTokenCertificate().SetCertData(StringHelper.a(b, c, d));
+                engine.GetTokenCertificate().SetCertData(StringHelper.CopyBytes(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertDataSecondary(string b) {
             try {
-                engine.GetTokenCertificate().SetCertData(StringHelper.wR(b));
+                engine.GetTokenCertificate().SetCertData(StringHelper.GetLatin1Bytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -1623,14 +1623,14 @@ namespace Ixvazo {
         }
         public void SetCertKeyDataTertiary(byte[] b, int c, int d) {
             try {
-                engine.GetTrustedCertificate().SetKeyData(StringHelper.a(b, c, d));
+                engine.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertKeyDataTertiary(string b) {
             try {
-                engine.GetTrustedCertificate().SetKeyData(StringHelper.wR(b));
+                engine.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -1697,14 +1697,14 @@ namespace Ixvazo {
         }
         public void SetCertDataTertiary(byte[] b, int c, int d) {
             try {
-                engine.GetTrustedCertificate().SetCertData(StringHelper.a(b, c, d));
+                engine.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertDataTertiary(string b) {
             try {
-                engine.GetTrustedCertificate().SetCertData(StringHelper.wR(b));
+                engine.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -2059,14 +2059,14 @@ namespace Ixvazo {
         }
         public void SetCertKeyDataQuaternary(byte[] b, int c, int d) {
             try {
-                engine.hd().SetKeyData(StringHelper.a(b, c, d));
+                engine.hd().SetKeyData(StringHelper.CopyBytes(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertKeyDataQuaternary(string b) {
             try {
-                engine.hd().SetKeyData(StringHelper.wR(b));
+                engine.hd().SetKeyData(StringHelper.GetLatin1Bytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -2133,14 +2133,14 @@ namespace Ixvazo {
         }
         public void SetCertDataQuaternary(byte[] b, int c, int d) {
             try {
-                engine.hd().SetCertData(StringHelper.a(b, c, d));
+                engine.hd().SetCertData(StringHelper.CopyBytes(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertDataQuaternary(string b) {
             try {
-                engine.hd().SetCertData(StringHelper.wR(b));
+                engine.hd().SetCertData(StringHelper.GetLatin1Bytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -2429,14 +2429,14 @@ namespace Ixvazo {
         }
         public void SetCertKeyDataQuinary(byte[] b, int c, int d) {
             try {
-                engine.GetPeerCertificate().SetKeyData(StringHelper.a(b, c, d));
+                engine.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertKeyDataQuinary(string b) {
             try {
-                engine.GetPeerCertificate().SetKeyData(StringHelper.wR(b));
+                engine.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -2503,14 +2503,14 @@ namespace Ixvazo {
         }
         public void SetCertDataQuinary(byte[] b, int c, int d) {
             try {
-                engine.GetPeerCertificate().SetCertData(StringHelper.a(b, c, d));
+                engine.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertDataQuinary(string b) {
             try {
-                engine.GetPeerCertificate().SetCertData(StringHelper.wR(b));
+                engine.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }

@@ -401,7 +401,7 @@ namespace Ixvazo
                     {
                         sizes.Add(file.Size);
                         digestDefined.Add(file.IsLocked);
-                        digests.H(file.Attributes);
+                        digests.Add(file.Attributes);
                     }
                 }
                 this.WriteSubStreamsInfo(files, folders, digestDefined, digests);
@@ -529,13 +529,13 @@ namespace Ixvazo
                 Folder folder = folders.Get(i);
                 // Per-block entry counts are written only when some block holds other than one
                 // entry.
-                if (folder.FileIndices.a() != 1)
+                if (folder.FileIndices.GetCount() != 1)
                 {
                     WriteByte(13);
                     for (int j = 0; j < folders.GetCount(); j++)
                     {
                         folder = folders.Get(j);
-                        WriteNumber(folder.FileIndices.a());
+                        WriteNumber(folder.FileIndices.GetCount());
                     }
                     break;
                 }
@@ -544,11 +544,11 @@ namespace Ixvazo
             for (int i = 0; i < folders.GetCount(); i++)
             {
                 Folder folder = folders.Get(i);
-                for (int j = 0; j < folder.FileIndices.a(); j++)
+                for (int j = 0; j < folder.FileIndices.GetCount(); j++)
                 {
                     // The last entry size in each block is left out, as readers work it out from
                     // the block size.
-                    if (j != folder.FileIndices.a() - 1)
+                    if (j != folder.FileIndices.GetCount() - 1)
                     {
                         FileEntryState file = files.Get(folder.FileIndices.GetAt(j));
                         if (first)
@@ -566,7 +566,7 @@ namespace Ixvazo
             for (int i = 0; i < folders.GetCount(); i++)
             {
                 Folder folder = folders.Get(i);
-                int streams = folder.FileIndices.a();
+                int streams = folder.FileIndices.GetCount();
                 // A single-entry block that already has a block checksum needs no separate entry
                 // checksum.
                 if (streams == 1 && folder.HasCrc)
@@ -578,7 +578,7 @@ namespace Ixvazo
                 while (k < streams)
                 {
                     defined.Add(digestDefined.Get(digestIndex));
-                    values.H(digests.GetAt(digestIndex));
+                    values.Add(digests.GetAt(digestIndex));
                     k++;
                     digestIndex++;
                 }
@@ -619,7 +619,7 @@ namespace Ixvazo
             {
                 Folder folder = folders.Get(i);
                 defined.Add(folder.HasCrc);
-                digests.H(folder.Crc);
+                digests.Add(folder.Crc);
             }
             WriteDigests(defined, digests);
             WriteByte(0);
@@ -650,7 +650,7 @@ namespace Ixvazo
                 WriteByte(0);
                 this.WriteBoolVector(defined);
             }
-            for (int i = 0; i < digests.a(); i++)
+            for (int i = 0; i < digests.GetCount(); i++)
             {
                 if (defined.Get(i))
                 {
@@ -852,11 +852,11 @@ namespace Ixvazo
                 WriteNumber(pair.OutIndex);
             }
             // Packed stream indexes are written only when a block has more than one packed stream.
-            if (folder.PackedStreams.a() <= 1)
+            if (folder.PackedStreams.GetCount() <= 1)
             {
                 return;
             }
-            for (int i = 0; i < folder.PackedStreams.a(); i++)
+            for (int i = 0; i < folder.PackedStreams.GetCount(); i++)
             {
                 WriteNumber(folder.PackedStreams.GetAt(i));
             }

@@ -138,9 +138,9 @@ namespace Ixvazo
             this.packetBuffer = new byte[bufferSize];
         }
         public void ProcessInput(byte[] value) { this.localNewline = value; }
-        public void SetRemoteEncoding(string value) { this.localNewline = StringHelper.wR(value); }
+        public void SetRemoteEncoding(string value) { this.localNewline = StringHelper.GetLatin1Bytes(value); }
         public void SetNewlineSequenceBytes(byte[] value) { this.remoteNewline = value; }
-        public void SetNewlineSequence(string value) { this.remoteNewline = StringHelper.wR(value); }
+        public void SetNewlineSequence(string value) { this.remoteNewline = StringHelper.GetLatin1Bytes(value); }
         public void SetResumeOffset(long value) { this.resumeOffset = value; }
         public void SetRemoteDirectory(string value) { this.remoteDirectory = value; }
         public void SetCurrentFileName(string value) { this.remoteFileName = value; this.cachedFileInfo = null; }
@@ -172,8 +172,8 @@ namespace Ixvazo
         public bool GetRemoteChannelId() { return this.followSymbolicLinks; }
         public bool HasData() { return this.canonicalizePaths; }
         public bool GetRemoteWindow() { return this.ignoreCase; }
-        public string GetState() { return StringHelper.wx(this.localNewline); }
-        public string GetNewlineSequence() { return StringHelper.wx(this.remoteNewline); }
+        public string GetState() { return StringHelper.GetLatin1String(this.localNewline); }
+        public string GetNewlineSequence() { return StringHelper.GetLatin1String(this.remoteNewline); }
         public string GetIncludePattern() { return this.includePattern; }
         public string GetDateFormat() { return this.dateFormat; }
         public string GetSubsystemCommand() { return this.subsystemCommand; }
@@ -314,7 +314,7 @@ namespace Ixvazo
                     remaining -= count;
                     if (this.lengthBytesRead >= 4)
                     {
-                        this.packetLength = StringHelper.Dm(this.lengthBuffer, 0);
+                        this.packetLength = StringHelper.ReadIntBigEndian(this.lengthBuffer, 0);
                         if (this.packetLength < 0) throw new PgpException(1105, "Received invalid SFTP packet length " + this.packetLength.ToString() + ".");
 
                         this.packetBytesRead = 0;
@@ -630,7 +630,7 @@ namespace Ixvazo
             if (path == null || path.Length == 0) path = ".";
 
             // building full path
-            if (StringHelper.Ht(this.remoteDirectory) == false) path = SftpHelper.CombineRemotePath(this.windowsPaths, this.remoteDirectory, path);
+            if (StringHelper.IsEmptyOrNull(this.remoteDirectory) == false) path = SftpHelper.CombineRemotePath(this.windowsPaths, this.remoteDirectory, path);
 
             if (this.GetSession() != null && this.GetSession().IsConnected() && this.canonicalizePaths) path = this.ResolvePath(this.EnsureTrailingSlash(path));
 
@@ -730,7 +730,7 @@ namespace Ixvazo
 
             if (request.Flags == 11)
             {
-                if (StringHelper.Ht(request.Label) == false)
+                if (StringHelper.IsEmptyOrNull(request.Label) == false)
                 {
                     int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                     string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
@@ -799,7 +799,7 @@ namespace Ixvazo
 
                 int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                 string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
-                if (StringHelper.Ht(request.Label) == false)
+                if (StringHelper.IsEmptyOrNull(request.Label) == false)
                     this.writer.WriteFullFooter(request.Label, errorCode, errorText, request.OutputPath, request.InputPath);
 
                 request.Flags = 99; this.RemoveRequest(request);
@@ -868,7 +868,7 @@ namespace Ixvazo
 
                 int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                 string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
-                if (StringHelper.Ht(request.Label) == false)
+                if (StringHelper.IsEmptyOrNull(request.Label) == false)
                     this.writer.WriteFullValue(request.Label, errorCode, errorText, request.OutputPath, request.InputPath, request.Extension);
 
                 request.Flags = 99; this.RemoveRequest(request);
@@ -1107,7 +1107,7 @@ namespace Ixvazo
 
             if (request.Flags == 11)
             {
-                if (StringHelper.Ht(request.Label) == false)
+                if (StringHelper.IsEmptyOrNull(request.Label) == false)
                 {
                     int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                     string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
@@ -1142,7 +1142,7 @@ namespace Ixvazo
                         if (request.Tag.StartsWith(KeyExchangeAlgorithms.PathSeparator, System.StringComparison.Ordinal)) basePath = "/";
                         else basePath = request.InputPath;
 
-                        string[] segments = StringHelper.Dx(request.Tag, KeyExchangeAlgorithms.PathSeparator);
+                        string[] segments = StringHelper.SplitBySeparator(request.Tag, KeyExchangeAlgorithms.PathSeparator);
                         request.Tag = basePath;
 
                         for (int i = 0; i < segments.Length; i++) request.Settings.Add(segments[i]);
@@ -1225,7 +1225,7 @@ namespace Ixvazo
 
             if (request.Flags == 11)
             {
-                if (StringHelper.Ht(request.Label) == false) {
+                if (StringHelper.IsEmptyOrNull(request.Label) == false) {
                     int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                     string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
                     this.writer.WriteFullTitle(request.Label, errorCode, errorText, request.InputPath);
@@ -1293,7 +1293,7 @@ namespace Ixvazo
 
             if (request.Flags == 11)
             {
-                if (StringHelper.Ht(request.Label) == false)
+                if (StringHelper.IsEmptyOrNull(request.Label) == false)
                 {
                     int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                     string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
@@ -1396,9 +1396,9 @@ namespace Ixvazo
                                 bool matches = request.OutputPath == null || request.OutputPath.Length == 0;
                                 if (matches == false)
                                 {
-                                    if (StringHelper.Ht(request.Password) == false)
+                                    if (StringHelper.IsEmptyOrNull(request.Password) == false)
                                     {
-                                        string[] masks = StringHelper.Z(request.OutputPath, request.Password, true);
+                                        string[] masks = StringHelper.Tokenize(request.OutputPath, request.Password, true);
                                         for (int j = 0; j < masks.Length && matches == false; j++)
                                             matches = WildcardMatcher.MatchesWithCase(fileName, masks[j], request.KeepTemp);
                                     }
@@ -1458,7 +1458,7 @@ namespace Ixvazo
                 string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
                 this.writer.WriteFullPair(request.Label, 1, "", request.OutputPath, request.InputPath);
 
-                if (StringHelper.Ht(request.Label) == false)
+                if (StringHelper.IsEmptyOrNull(request.Label) == false)
                     this.writer.WriteFullTag(request.Label, errorCode, errorText, request.InputPath);
 
                 request.Flags = 99;
@@ -2001,7 +2001,7 @@ namespace Ixvazo
 
                             if (request.StartOffset > 0 && (data.Length + request.BlockCount) > request.StartOffset)
                             {
-                                data = StringHelper.a(data, 0, (int)(request.StartOffset - request.BlockCount));
+                                data = StringHelper.CopyBytes(data, 0, (int)(request.StartOffset - request.BlockCount));
                                 limitReached = true;
                             }
 
@@ -2087,7 +2087,7 @@ namespace Ixvazo
                 if (request.HasFooter && request.BlockTable != null)
                     this.SetLocalFileTimes(request.Name, request.BlockTable.createTime, request.BlockTable.accessTime, request.BlockTable.modifyTime);
 
-                if (StringHelper.Ht(request.Label) == false)
+                if (StringHelper.IsEmptyOrNull(request.Label) == false)
                 {
                     int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                     string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
@@ -2126,7 +2126,7 @@ namespace Ixvazo
                                 // skipping some bytes
                                 try
                                 {
-                                    if (request.EndOffset > 0) request.OutputStream.tk(request.EndOffset);
+                                    if (request.EndOffset > 0) request.OutputStream.SeekRelative(request.EndOffset);
                                 }
                                 catch (System.IO.IOException) { this.writer.WriteTokenCode(305, "Failed to skip '" + request.EndOffset.ToString() + "' bytes for upload stream."); }
 
@@ -2228,7 +2228,7 @@ namespace Ixvazo
                             request.Buffer = new byte[request.MinLevel];
                             try
                             {
-                                int bytesRead = request.OutputStream.bv(request.Buffer, 0, request.Buffer.Length);
+                                int bytesRead = request.OutputStream.Read(request.Buffer, 0, request.Buffer.Length);
                                 if (bytesRead <= 0)
                                 {
                                     if (request.IsEncoded == true && request.RecordHeader.CompareTo2(SyndicationDate.CreateNow()) > 0) goto case 5;
@@ -2346,7 +2346,7 @@ namespace Ixvazo
 
                 this.writer.WriteFullPair(request.Label, 1, request.Name, request.OutputPath, request.InputPath);
 
-                if (StringHelper.Ht(request.Label) == false)
+                if (StringHelper.IsEmptyOrNull(request.Label) == false)
                 {
                     int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                     string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
@@ -2388,7 +2388,7 @@ namespace Ixvazo
             packet = SftpHelper.CreateTypedPacket((byte)2);
             packet.AppendInt32(this.serverModeVersion);
 
-            if (this.serverModeVersion > 3) { packet.AppendString("newline"); packet.AppendString(StringHelper.wq(this.remoteNewline)); }
+            if (this.serverModeVersion > 3) { packet.AppendString("newline"); packet.AppendString(StringHelper.GetAsciiString(this.remoteNewline)); }
 
             this.SendRequest(packet);
         }
@@ -2804,7 +2804,7 @@ namespace Ixvazo
 
         private string EnsureTrailingSlash(string path)
         {
-            if (StringHelper.Ht(path) == false && path.EndsWith("/", System.StringComparison.Ordinal) == false) return (path + "/");
+            if (StringHelper.IsEmptyOrNull(path) == false && path.EndsWith("/", System.StringComparison.Ordinal) == false) return (path + "/");
             else return path;
         }
         private string ResolvePath(string path)
@@ -3075,7 +3075,7 @@ namespace Ixvazo
             // send subsystem request
             try
             {
-                if (!StringHelper.Ht(this.subsystemCommand)) client.RequestService(this, "exec", this.subsystemCommand);
+                if (!StringHelper.IsEmptyOrNull(this.subsystemCommand)) client.RequestService(this, "exec", this.subsystemCommand);
                 else client.RequestService(this, "subsystem", "sftp");
             }
             catch (PgpException) { client.LogInfo("Request for sftp subsystem failed; attempting fallback."); client.RequestService(this, "shell", null); }
@@ -3108,7 +3108,7 @@ namespace Ixvazo
                     // new line convention
                     if (extensionName.Equals("newline"))
                     {
-                        this.remoteNewline = StringHelper.wR(extensionData);
+                        this.remoteNewline = StringHelper.GetLatin1Bytes(extensionData);
                         break;
                     }
                 }

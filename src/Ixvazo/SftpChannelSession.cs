@@ -111,7 +111,7 @@ namespace Ixvazo {
 				resultData = SecurityProvider.EmptyBytes;
 				return;
 			}
-			resultData = StringHelper.a(data, off, len);
+			resultData = StringHelper.CopyBytes(data, off, len);
 		}
 
 		public string[] GetState() {
@@ -137,7 +137,7 @@ namespace Ixvazo {
 					if (defaultDirectory.EndsWith("\\", StringComparison.Ordinal)
 							|| defaultDirectory.EndsWith("/", StringComparison.Ordinal)) {
 						if (defaultDirectory.Length > 1) {
-							defaultDirectory = StringHelper.kD(defaultDirectory, 0,
+							defaultDirectory = StringHelper.SubstringBetween(defaultDirectory, 0,
 									defaultDirectory.Length - 1);
 						}
 					}
@@ -726,7 +726,7 @@ namespace Ixvazo {
 						return;
 					}
 					fileObj = filehandle.GetBasePath();
-					if (StringHelper.Ht(fileObj)) {
+					if (StringHelper.IsEmptyOrNull(fileObj)) {
 						SendError(id, 8);
 						return;
 					}
@@ -750,7 +750,7 @@ namespace Ixvazo {
 				if (hashByHandle) {
 					filename = "md5";
 				} else {
-					string[] arr_algo = StringHelper.Dx(buffer.ReadString(), ",");
+					string[] arr_algo = StringHelper.SplitBySeparator(buffer.ReadString(), ",");
 					for (int i = 0; i < arr_algo.Length; i++) {
 						if ("sha256,sha224,sha384,sha512,sha1,md5".IndexOf(arr_algo[i], StringComparison.Ordinal) >= 0) {
 							filename = arr_algo[i];
@@ -833,18 +833,18 @@ namespace Ixvazo {
 		}
 
 		protected internal override SshChannel CreateChannelInstance(SshSessionBase session, string p, string s) {
-			if (StringHelper.Ht(BoundPath)) {
+			if (StringHelper.IsEmptyOrNull(BoundPath)) {
 				return base.CreateChannelInstance(session, p, s);
 			}
 			SftpChannel channel = new SftpChannel(session, p, s);
 			channel.SetReadChunkSize(DefaultBufferSize);
 			channel.RestoreWindow(maxVersion);
-			channel.SetNewlineSequenceBytes(StringHelper.wZ(handler.AttachCurrentThread()));
+			channel.SetNewlineSequenceBytes(StringHelper.GetAsciiBytes(handler.AttachCurrentThread()));
 			return channel;
 		}
 
 		protected internal override void OnChannelClosed(SshChannel clientsocket) {
-			if (StringHelper.DU(BoundPath, clientsocket.GetChannelName())) {
+			if (StringHelper.EqualsIgnoringCase(BoundPath, clientsocket.GetChannelName())) {
 				BoundPath = "";
 			}
 			base.OnChannelClosed(clientsocket);
@@ -880,7 +880,7 @@ namespace Ixvazo {
 					bufferIndex += rlen;
 					recvlen -= rlen;
 					if (bufferIndex >= LengthSize) {
-						bufferSize = StringHelper.Dm(headerBuffer, 0);
+						bufferSize = StringHelper.ReadIntBigEndian(headerBuffer, 0);
 						if (bufferSize > bufferRawPacket.Length) {
 							bufferRawPacket = new byte[bufferSize];
 						}
@@ -1184,7 +1184,7 @@ namespace Ixvazo {
 					existed = new FilePath(localPath).PathExists();
 					responseValue[0] = fh.Execute(access, mode, t, negotiatedVersion);
 					if (responseValue[0] == 0) {
-						if (StringHelper.Ht(handleName[0])) {
+						if (StringHelper.IsEmptyOrNull(handleName[0])) {
 							handleName[0] = GetNextFileHandle();
 						}
 						fh.SetHandle(handleName[0]);
@@ -1194,7 +1194,7 @@ namespace Ixvazo {
 				}
 				NotifyOpenFile(GetLastError(), GetPendingMessage(), path, access, mode, t, handleName, false, responseValue);
 				if (responseValue[0] == 0) {
-					if (!StringHelper.Ht(handleName[0])) {
+					if (!StringHelper.IsEmptyOrNull(handleName[0])) {
 						RegisterFileHandle(fh, handleName[0]);
 					} else {
 						RegisterFileHandle(fh);
@@ -1261,7 +1261,7 @@ namespace Ixvazo {
 						if (l == 0) {
 							responseValue[0] = 1;
 						} else {
-							resultData = l == stringBase.Length ? stringBase : StringHelper.a(stringBase, 0, l);
+							resultData = l == stringBase.Length ? stringBase : StringHelper.CopyBytes(stringBase, 0, l);
 						}
 					} catch (IOException e) {
 						string message = "Can't read from file \"" + fh.GetRelativePath() + "\": " + PgpException.GetExceptionMessage(e);

@@ -379,7 +379,7 @@ namespace Ixvazo
 		}
 		public string GetPermissionString()
 		{
-			byte[] text = StringHelper.wZ("-rwxrwxrwx");
+			byte[] text = StringHelper.GetAsciiBytes("-rwxrwxrwx");
 			if (this.isVersion2 || this.GetVersion() == 2)
 			{
 				text[0] = (byte)'d';
@@ -399,7 +399,7 @@ namespace Ixvazo
 				bit /= 2;
 				position++;
 			}
-			return StringHelper.wq(text);
+			return StringHelper.GetAsciiString(text);
 		}
 		public int GetFlags()
 		{
@@ -575,7 +575,7 @@ namespace Ixvazo
 		}
 		public void SetPermissionsOctal(string value)
 		{
-			if (StringHelper.Ht(value))
+			if (StringHelper.IsEmptyOrNull(value))
 			{
 				this.permissionBits = 0;
 				return;

@@ -331,7 +331,7 @@ namespace Ixvazo
             String resolved = path;
             if (IsRootedPath(resolved))
             {
-                resolved = StringHelper.DO(resolved, 1);
+                resolved = StringHelper.SubstringStartingAt(resolved, 1);
             }
 
             // A bare drive root such as "C:" gets a trailing slash, so the join gives "C:/x" and
@@ -406,7 +406,7 @@ namespace Ixvazo
             {
                 if (stripRoot)
                 {
-                    path = StringHelper.DO(path, 1);
+                    path = StringHelper.SubstringStartingAt(path, 1);
                 }
                 else
                 {
@@ -416,7 +416,7 @@ namespace Ixvazo
 
             if (basePath.EndsWith("/", StringComparison.Ordinal) || basePath.EndsWith("\\", StringComparison.Ordinal))
             {
-                basePath = StringHelper.kD(basePath, 0, basePath.Length - 1);
+                basePath = StringHelper.SubstringBetween(basePath, 0, basePath.Length - 1);
             }
 
             return basePath + "/" + path;
@@ -453,7 +453,7 @@ namespace Ixvazo
                 }
                 else
                 {
-                    canonicalPath = StringHelper.DO(canonicalPath, rootPath.Length);
+                    canonicalPath = StringHelper.SubstringStartingAt(canonicalPath, rootPath.Length);
                     return canonicalPath.Replace("\\", "/");
                 }
             }
@@ -471,7 +471,7 @@ namespace Ixvazo
         /// </summary>
         internal static String NormalizePath(String path)
         {
-            String[] segments = StringHelper.g(path, "/\\", false, false);
+            String[] segments = StringHelper.SplitOnAny(path, "/\\", false, false);
             for (var i = 0; i < segments.Length; i++)
             {
                 if (segments[i].Equals("."))
@@ -581,8 +581,8 @@ namespace Ixvazo
             FileInputStream input = new FileInputStream(path);
             byte[] buffer = new byte[4096];
             var read = 0;
-            input.tk(offset);
-            while ((read = input.bv(buffer, 0, (int)Math.Min(length, 4096))) > 0)
+            input.SeekRelative(offset);
+            while ((read = input.Read(buffer, 0, (int)Math.Min(length, 4096))) > 0)
             {
                 hash.AppendBytes(buffer, 0, read);
                 length -= read;
@@ -669,7 +669,7 @@ namespace Ixvazo
         /// </summary>
         public static void ApplyAttributeString(SftpFileAttributes attributes, String text)
         {
-            String[] entries = StringHelper.g(text, ";", true, false);
+            String[] entries = StringHelper.SplitOnAny(text, ";", true, false);
             for (var i = 0; i < entries.Length; i++)
             {
                 ConfigProperty property = new ConfigProperty(entries[i]);
@@ -848,7 +848,7 @@ namespace Ixvazo
         /// </summary>
         public static bool BytesDiffer(byte[] first, byte[] second)
         {
-            return (((first != null) && (first.Length != 0)) && ((second != null) && (second.Length != 0))) && (!(StringHelper.DH(first, second)));
+            return (((first != null) && (first.Length != 0)) && ((second != null) && (second.Length != 0))) && (!(StringHelper.ArraysEqual(first, second)));
         }
 
         /// <summary>

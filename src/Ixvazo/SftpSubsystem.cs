@@ -274,7 +274,7 @@ namespace Ixvazo
 		public override void NotifyKeyReceived(string connectionId, string channelId, string channelType, byte[] data, bool[] accept)
 		{
 			this.OpenSessionChannel(connectionId, "Received open channel request for " + channelType + " service.");
-			if (StringHelper.DU(channelType, "session"))
+			if (StringHelper.EqualsIgnoringCase(channelType, "session"))
 			{
 				accept[0] = true;
 				return;
@@ -287,7 +287,7 @@ namespace Ixvazo
 		}
 		public override void NotifyCertificateRequest(string connectionId, string channelId, string requestType, byte[] data, bool[] accept)
 		{
-			if (StringHelper.DU(requestType, "subsystem"))
+			if (StringHelper.EqualsIgnoringCase(requestType, "subsystem"))
 			{
 				ByteBuffer4 buffer = new ByteBuffer4(data);
 				buffer.ReadByte();
@@ -297,7 +297,7 @@ namespace Ixvazo
 				string subsystem = buffer.ReadString();
 				SftpChannelSession connection = this.FindConnection(connectionId);
 				this.OpenSessionChannel(connectionId, "Received channel request for subsystem " + subsystem + ".");
-				if (StringHelper.DU(subsystem, "sftp"))
+				if (StringHelper.EqualsIgnoringCase(subsystem, "sftp"))
 				{
 					if (connection.IsWindowsPlatform().Length == 0)
 					{
@@ -317,7 +317,7 @@ namespace Ixvazo
 		public override void NotifyKeyboardPrompt(string connectionId, string service, bool[] accept)
 		{
 			this.OpenSessionChannel(connectionId, "Received request for service " + service + ".");
-			if (StringHelper.DU(service, "ssh-userauth"))
+			if (StringHelper.EqualsIgnoringCase(service, "ssh-userauth"))
 			{
 				accept[0] = true;
 				return;

@@ -131,13 +131,13 @@ namespace Ixvazo
 		}
 
 		/// <summary>Adds a parameter whose value is XML.</summary>
-		public void fP(string name, string xml)
+		public void AddXmlParameter(string name, string xml)
 		{
 			AddParameter(name, xml ?? "");
 		}
 
 		/// <summary>Adds a parameter whose value is the first length bytes, base64 encoded.</summary>
-		public void X(string name, byte[] data, int length)
+		public void AddBase64Parameter(string name, byte[] data, int length)
 		{
 			AddParameter(name, Convert.ToBase64String(data ?? SecurityProvider.EmptyBytes, 0, length));
 		}
@@ -152,7 +152,7 @@ namespace Ixvazo
 		public void ExecuteRequestInternal(string servicePath, bool parse)
 		{
 			ApplyCredentials();
-			S(servicePath);
+			SetRequestUrl(servicePath);
 			bool saved = parseResponse;
 			parseResponse = parse;
 			try
@@ -166,7 +166,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>Sets the request URL; a relative one is taken from the site URL.</summary>
-		protected internal void S(string url)
+		protected internal void SetRequestUrl(string url)
 		{
 			SetUrl(url.IndexOf("://", StringComparison.Ordinal) > 0 ? url : SiteUrl.ToText() + url.TrimStart('/'));
 		}
@@ -185,7 +185,7 @@ namespace Ixvazo
 		public bool GetResponseBool(string name)
 		{
 			string value = SetServerCaKey(name);
-			return StringHelper.DU(value, "true") || value == "1";
+			return StringHelper.EqualsIgnoringCase(value, "true") || value == "1";
 		}
 
 		/// <summary>Value of an output parameter of the last response.</summary>
@@ -202,7 +202,7 @@ namespace Ixvazo
 			IsPlatformSecurityEnabled();
 			BuildSoapHeaders(method, resultPath);
 			ApplyCredentials();
-			S(servicePath);
+			SetRequestUrl(servicePath);
 			SetContentType(GetContentType3());
 			SetRequestXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"" + GetSoapNamespace() + "\"><soap:Body><" + method + " xmlns=\"" + GetState() + "\">" + body + "</" + method + "></soap:Body></soap:Envelope>");
 			GetResponseState();
@@ -241,10 +241,10 @@ namespace Ixvazo
 			SetXmlResponse("username", user);
 			SetXmlResponse("password", password);
 			SetAuthScheme(HttpRequestClient.AuthNone);
-			S("_vti_bin/Authentication.asmx");
+			SetRequestUrl("_vti_bin/Authentication.asmx");
 			GetLocalPath();
 			SelectPath(resultPath.ToText() + "/ErrorCode");
-			if (!StringHelper.DU(GetBodyContent(), "NoError"))
+			if (!StringHelper.EqualsIgnoringCase(GetBodyContent(), "NoError"))
 			{
 				throw new PgpException(SoapClientCall.ErrorSoapFault, "Login failed: " + GetBodyContent());
 			}
@@ -364,7 +364,7 @@ namespace Ixvazo
 			}
 			foreach (string field in includedFields.ToText().Split(','))
 			{
-				if (StringHelper.DU(field.Trim(), name))
+				if (StringHelper.EqualsIgnoringCase(field.Trim(), name))
 				{
 					return true;
 				}

@@ -349,7 +349,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             if (messagePos > 0)
             {
                     body.KeepOnly(messagePos + 4, body.IndexOfChar('\n', messagePos));
-                    throw new PgpException(909, StringHelper.wa(body.ToByteArray()));
+                    throw new PgpException(909, StringHelper.GetUtf8String(body.ToByteArray()));
             }
     }
 
@@ -404,13 +404,13 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             // Check if we have a global URI configuration string
             // available.
             if (TargetSiteUrl.ByteCount() > 0) {
-                    base.S(TargetSiteUrl.ToText());
+                    base.SetRequestUrl(TargetSiteUrl.ToText());
                     ExecuteRequest(2);
             } else {
                     TextBuffer url = new TextBuffer();
                     url.SetContent(base.SiteUrl.ToText());
                     url.Add("_vti_bin/_vti_aut/author.dll");
-                    base.S(url.ToText());
+                    base.SetRequestUrl(url.ToText());
                     ExecuteRequest(2);
             }
 
@@ -819,7 +819,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             base.SetSynchronizeEvents(resume);
 
-            base.S(requestBuffer.ToText());
+            base.SetRequestUrl(requestBuffer.ToText());
             try
             {
                     ExecuteRequest(1);
@@ -876,19 +876,19 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             // An explicit query replaces the default. Without one, items are ordered by ID unless
             // IncludeOrderById is false, which keeps paging positions stable.
             if (query.ByteCount() > 0)
-                    fP("query", query.ToText());
+                    AddXmlParameter("query", query.ToText());
             else
-                    fP("query", includeOrderById ?
+                    AddXmlParameter("query", includeOrderById ?
                             "<Query><OrderBy><FieldRef Name=\"ID\" /></OrderBy></Query>" : "");
             TextBuffer fields = new TextBuffer();
             AppendViewFields(fields, storeMetaName);
             // With a view ID, the view chooses the fields, unless IncludeFieldsWithViewId forces
             // the explicit list.
-            fP("viewFields",
+            AddXmlParameter("viewFields",
                     includeFieldsWithViewId ? fields.ToText() : (viewName.ByteCount() > 0 ? "" : fields.ToText()));
             SetXmlResponse("rowLimit", rowLimit.ToText());
             BuildQueryOptions(options);
-            fP("queryOptions", options.ToText());
+            AddXmlParameter("queryOptions", options.ToText());
             SetXmlResponse("webID", "");
             base.ParseLong(ListsServicePath.ToText());
             path.SetContent(resultPath.ToText());
@@ -1170,8 +1170,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             // Set Input
             SetXmlResponse("listName", GetLibrary());
-            fP("queryOptions", options.ToText());
-            fP("query", queryText.ToText());
+            AddXmlParameter("queryOptions", options.ToText());
+            AddXmlParameter("query", queryText.ToText());
 
             // Call Web Service
             base.ParseLong(ListsServicePath.ToText());
@@ -1256,8 +1256,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             // Set Input
             SetXmlResponse("listName", GetLibrary());
-            fP("query", queryText.ToText());
-            fP("queryOptions", options.ToText());
+            AddXmlParameter("query", queryText.ToText());
+            AddXmlParameter("queryOptions", options.ToText());
 
             // Call Web Service
             try

@@ -125,7 +125,7 @@ namespace Ixvazo
 
 			BuildFieldsXml("New", newFields);
 
-			fP("newFields", newFields.ToText());
+			AddXmlParameter("newFields", newFields.ToText());
 
 			SetXmlResponse("contentTypeProperties", "");
 
@@ -917,19 +917,19 @@ namespace Ixvazo
 
 			BuildFieldsXml("New", fieldsXml);
 
-			fP("newFields", fieldsXml.ToText());
+			AddXmlParameter("newFields", fieldsXml.ToText());
 
 			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Update", fieldsXml);
 
-			fP("updateFields", fieldsXml.ToText());
+			AddXmlParameter("updateFields", fieldsXml.ToText());
 
 			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Delete", fieldsXml);
 
-			fP("deleteFields", fieldsXml.ToText());
+			AddXmlParameter("deleteFields", fieldsXml.ToText());
 
 			SetXmlResponse("listVersion", "");
 
@@ -956,19 +956,19 @@ namespace Ixvazo
 
 			BuildFieldsXml("New", fieldsXml);
 
-			fP("newFields", fieldsXml.ToText());
+			AddXmlParameter("newFields", fieldsXml.ToText());
 
 			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Update", fieldsXml);
 
-			fP("updateFields", fieldsXml.ToText());
+			AddXmlParameter("updateFields", fieldsXml.ToText());
 
 			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Delete", fieldsXml);
 
-			fP("deleteFields", fieldsXml.ToText());
+			AddXmlParameter("deleteFields", fieldsXml.ToText());
 
 			ParseLong(WebsServicePath.ToText());
 
@@ -993,23 +993,23 @@ namespace Ixvazo
 
 			SetXmlResponse("contentTypeId", contentTypeId);
 
-			fP("contentTypeProperties", "<ContentType/>");
+			AddXmlParameter("contentTypeProperties", "<ContentType/>");
 
 			BuildFieldsXml("New", fieldsXml);
 
-			fP("newFields", fieldsXml.ToText());
+			AddXmlParameter("newFields", fieldsXml.ToText());
 
 			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Update", fieldsXml);
 
-			fP("updateFields", fieldsXml.ToText());
+			AddXmlParameter("updateFields", fieldsXml.ToText());
 
 			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Delete", fieldsXml);
 
-			fP("deleteFields", fieldsXml.ToText());
+			AddXmlParameter("deleteFields", fieldsXml.ToText());
 
 			ParseLong(WebsServicePath.ToText());
 
@@ -1030,23 +1030,23 @@ namespace Ixvazo
 
 			SetXmlResponse("contentTypeId", contentTypeId);
 
-			fP("contentTypeProperties", "<ContentType/>");
+			AddXmlParameter("contentTypeProperties", "<ContentType/>");
 
 			BuildFieldsXml("New", fieldsXml);
 
-			fP("newFields", fieldsXml.ToText());
+			AddXmlParameter("newFields", fieldsXml.ToText());
 
 			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Update", fieldsXml);
 
-			fP("updateFields", fieldsXml.ToText());
+			AddXmlParameter("updateFields", fieldsXml.ToText());
 
 			fieldsXml.ClearContent();
 
 			BuildFieldsXml("Delete", fieldsXml);
 
-			fP("deleteFields", fieldsXml.ToText());
+			AddXmlParameter("deleteFields", fieldsXml.ToText());
 
 			SetXmlResponse("addToView", addToView ? "true" : "false");
 
@@ -1073,7 +1073,7 @@ namespace Ixvazo
 			properties.AppendXmlAttributeValue(propertyValue);
 			properties.Add("\" />");
 
-			fP("listProperties", properties.ToText());
+			AddXmlParameter("listProperties", properties.ToText());
 
 			SetXmlResponse("newFields", "");
 

@@ -386,7 +386,7 @@ namespace Ixvazo
       {
         // The terminal must be requested before the shell is started, so that the shell starts
         // with it.
-        session.RequestPseudoTerminal(this, termType, columns, rows, screenEditor, StringHelper.wx(initialText));
+        session.RequestPseudoTerminal(this, termType, columns, rows, screenEditor, StringHelper.GetLatin1String(initialText));
       }
 
       // Requests the shell.
@@ -469,7 +469,7 @@ namespace Ixvazo
           {
             case StateIdle2:
               // Sends the command.
-              if (!StringHelper.Ht(base.GetState()))
+              if (!StringHelper.IsEmptyOrNull(base.GetState()))
               {
                 // The writer name is taken from the session only when Running is set; otherwise
                 // the earlier ChannelTag is kept.
@@ -478,7 +478,7 @@ namespace Ixvazo
                   ChannelTag = this.Connection.GetWriterName();
                 }
 
-                byte[] command = StringHelper.wR(base.GetState());
+                byte[] command = StringHelper.GetLatin1Bytes(base.GetState());
 
                 // Sends a command.
                 this.SendBuffered(command, 0, command.Length);
@@ -684,7 +684,7 @@ namespace Ixvazo
     /// <returns>Reply bytes ending with the line separator.</returns>
     private byte[] AppendLineEnding(byte[] data)
     {
-      string text = StringHelper.wx(data);
+      string text = StringHelper.GetLatin1String(data);
 
       // For example, with a line feed separator the reply "yes" is sent as "yes\n".
       if (!text.EndsWith(Reset(), System.StringComparison.Ordinal))
@@ -692,7 +692,7 @@ namespace Ixvazo
         text += Reset();
       }
 
-      return StringHelper.wR(text);
+      return StringHelper.GetLatin1Bytes(text);
     }
 
     /// <summary>
@@ -755,7 +755,7 @@ namespace Ixvazo
         // A new matcher is built for every chunk received.
         PatternMatcher matcher = new PatternMatcher(pattern, 2);
 
-        return matcher.IsMatch(StringHelper.wx(data));
+        return matcher.IsMatch(StringHelper.GetLatin1String(data));
       }
       else
       {

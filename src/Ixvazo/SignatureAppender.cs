@@ -77,7 +77,7 @@ namespace Ixvazo
 
 		protected internal override void DispatchDefault( int aEventFlag, string strXML, string strName, string strUri, string bAttrList )
 		{
-			SeekAndProcess( StringHelper.Hv( strXML ).Length, 0 );
+			SeekAndProcess( StringHelper.EncodeUtf8( strXML ).Length, 0 );
 
 			if ( !matched )
 			{

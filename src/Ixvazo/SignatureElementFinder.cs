@@ -66,7 +66,7 @@ namespace Ixvazo
 			string strUri, 
 			string bAttrList )
 		{
-			SeekAndProcess( StringHelper.Hv( strXML ).Length, 0 );
+			SeekAndProcess( StringHelper.EncodeUtf8( strXML ).Length, 0 );
 
 			if ( aEventFlag == 2 && this.IsMatch( strUri, "Signature", "http://www.w3.org/2000/09/xmldsig#" ) )
 			{

@@ -1079,7 +1079,7 @@ namespace Ixvazo
 				// The top bit of the type byte is the critical flag; the low 7 bits are the tag.
 				Packet subpacket = CreateSubpacket(type & 0x7F, PgpCryptoHelper.IsBitSet(type, 7));
 				length--;
-				subpacket.SetBody(StringHelper.a(base.GetBody(), position, length), length);
+				subpacket.SetBody(StringHelper.CopyBytes(base.GetBody(), position, length), length);
 				position += length;
 				subpackets.Add(subpacket);
 			}

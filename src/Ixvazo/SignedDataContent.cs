@@ -43,7 +43,7 @@ namespace Ixvazo
 		{
 			BerCodec encoder = new BerCodec();
 			// The version is forced to 1 on every write, whatever value was decoded.
-			Version.x = 1;
+			Version.Value = 1;
 			Version.WriteTo(encoder);
 			DigestAlgorithms.WriteTo(encoder);
 			CertificateList.WriteTo(encoder);

@@ -79,7 +79,7 @@ namespace Ixvazo
 
 				if (boundaryName[0] != null && boundaryName[0].Length > 0)
 				{
-					boundary = StringHelper.wR("--" + boundaryName[0]);
+					boundary = StringHelper.GetLatin1Bytes("--" + boundaryName[0]);
 
 					Log(logger, 1, "VERIFY", "Input message boundary: " + boundaryName[0]);
 				}
@@ -88,27 +88,27 @@ namespace Ixvazo
 					micalg[0] = ""; // Force computation of all hash algorithms.
 				}
 
-				if (StringHelper.DU(micalg[0], "sha1") || StringHelper.DU(micalg[0], "sha-1"))
+				if (StringHelper.EqualsIgnoringCase(micalg[0], "sha1") || StringHelper.EqualsIgnoringCase(micalg[0], "sha-1"))
 				{
 					sha1Digest = CryptoUtilities.CreateHashAlgorithm("sha1");
 				}
-				else if (StringHelper.DU(micalg[0], "md5"))
+				else if (StringHelper.EqualsIgnoringCase(micalg[0], "md5"))
 				{
 					md5Digest = CryptoUtilities.CreateHashAlgorithm("md5");
 				}
-				else if (StringHelper.DU(micalg[0], "sha-256") || StringHelper.DU(micalg[0], "sha256"))
+				else if (StringHelper.EqualsIgnoringCase(micalg[0], "sha-256") || StringHelper.EqualsIgnoringCase(micalg[0], "sha256"))
 				{
 					sha256Digest = CryptoUtilities.CreateHashAlgorithm("sha-256");
 				}
-				else if (StringHelper.DU(micalg[0], "sha-384") || StringHelper.DU(micalg[0], "sha384"))
+				else if (StringHelper.EqualsIgnoringCase(micalg[0], "sha-384") || StringHelper.EqualsIgnoringCase(micalg[0], "sha384"))
 				{
 					sha384Digest = CryptoUtilities.CreateHashAlgorithm("sha-384");
 				}
-				else if (StringHelper.DU(micalg[0], "sha-512") || StringHelper.DU(micalg[0], "sha512"))
+				else if (StringHelper.EqualsIgnoringCase(micalg[0], "sha-512") || StringHelper.EqualsIgnoringCase(micalg[0], "sha512"))
 				{
 					sha512Digest = CryptoUtilities.CreateHashAlgorithm("sha-512");
 				}
-				else if (StringHelper.DU(micalg[0], "sha-224") || StringHelper.DU(micalg[0], "sha224"))
+				else if (StringHelper.EqualsIgnoringCase(micalg[0], "sha-224") || StringHelper.EqualsIgnoringCase(micalg[0], "sha224"))
 				{
 					sha224Digest = CryptoUtilities.CreateHashAlgorithm("sha-224");
 				}
@@ -418,7 +418,7 @@ namespace Ixvazo
 				if (boundary.Length != 0)
 				{
 					// Process end of multipart/signed section.
-					Log(logger, 3, "VERIFY", "Detach message signature:  (" + detachedSignature.Length.ToString() + ") " + StringHelper.wy(detachedSignature));
+					Log(logger, 3, "VERIFY", "Detach message signature:  (" + detachedSignature.Length.ToString() + ") " + StringHelper.ToLowerHex(detachedSignature));
 
 					detachedSignature = DecodeSignature(detachedSignature);
 					signature.DecodeComplete(detachedSignature);
@@ -572,7 +572,7 @@ namespace Ixvazo
 			{
 				SignerInfo info = (SignerInfo) signedData.SignerInfos.GetChild(index);
 				issuer = CertificateEncoding.ToDistinguishedName(info.Sid.IssuerName.Rdns);
-				serial = StringHelper.wy(info.Sid.SerialNumber.content);
+				serial = StringHelper.ToLowerHex(info.Sid.SerialNumber.content);
 				keyId = info.SubjectKeyIdentifier.content;
 				PgpException[] error = new PgpException[1];
 
@@ -589,7 +589,7 @@ namespace Ixvazo
 
 				if (blockWriter != null)
 				{
-					blockWriter.WriteBlockBuffer(issuer, serial, StringHelper.wy(keyId), publicBytes);
+					blockWriter.WriteBlockBuffer(issuer, serial, StringHelper.ToLowerHex(keyId), publicBytes);
 				}
 			}
 		}
@@ -620,12 +620,12 @@ namespace Ixvazo
 					Log(log, 2, tag, "CertInfoType ExtendedCertificate");
 
 					CertificateCollection extended = choice.ExtendedCertificate;
-					Log(log, 2, tag, "CMSVersion      : " + extended.CertificateEntry.Version.x.ToString());
+					Log(log, 2, tag, "CMSVersion      : " + extended.CertificateEntry.Version.Value.ToString());
 
 					LogCertificate(log, tag, extended.CertificateEntry.CertificateBody);
-					Log(log, 2, tag, "UnauthAttributes: " + StringHelper.wy(extended.CertificateEntry.Extras.content));
+					Log(log, 2, tag, "UnauthAttributes: " + StringHelper.ToLowerHex(extended.CertificateEntry.Extras.content));
 					Log(log, 2, tag, "SignatureAlg    : " + extended.ReservedSlot.Oid.objectId + " (" + CertificateEncoding.GetSignatureAlgorithmName(extended.ReservedSlot.Oid.objectId) + ")");
-					Log(log, 2, tag, "SignatureVal    : (" + extended.Trailer.content.Length.ToString() + " bytes) " + StringHelper.wy(extended.Trailer.content));
+					Log(log, 2, tag, "SignatureVal    : (" + extended.Trailer.content.Length.ToString() + " bytes) " + StringHelper.ToLowerHex(extended.Trailer.content));
 				}
 
 				Log(log, 2, tag, "-----END Certificate " + index.ToString() + "-----");
@@ -643,9 +643,9 @@ namespace Ixvazo
 			}
 
 			TbsCertificate tbs = cert.TbsCertificate;
-			Log(log, 2, tag, "Version          : " + ((VersionNumber) tbs.Version.Value).x.ToString());
+			Log(log, 2, tag, "Version          : " + ((VersionNumber) tbs.Version.Value).Value.ToString());
 			Log(log, 2, tag, "Issuer           : " + CertificateEncoding.NormalizeDistinguishedName(CertificateEncoding.ToDistinguishedName(tbs.Issuer.Rdns)));
-			Log(log, 2, tag, "SerialNumber     : " + StringHelper.wy(tbs.SerialNumber.content));
+			Log(log, 2, tag, "SerialNumber     : " + StringHelper.ToLowerHex(tbs.SerialNumber.content));
 			Log(log, 2, tag, "Subject          : " + CertificateEncoding.ToDistinguishedName(tbs.Subject.Rdns));
 			Log(log, 2, tag, "ValidityFrom     : " + tbs.Validity.First.GetNormalizedTime());
 			Log(log, 2, tag, "ValidityTo       : " + tbs.Validity.Second.GetNormalizedTime());
@@ -653,19 +653,19 @@ namespace Ixvazo
 
 			if (tbs.IssuerUniqueId.IsIncludeHeader())
 			{
-				Log(log, 2, tag, "IssuerUniqueID   : " + StringHelper.wy(tbs.IssuerUniqueId.content));
+				Log(log, 2, tag, "IssuerUniqueID   : " + StringHelper.ToLowerHex(tbs.IssuerUniqueId.content));
 			}
 			if (tbs.SubjectUniqueId.IsIncludeHeader())
 			{
-				Log(log, 2, tag, "SubjectUniqueID  : " + StringHelper.wy(tbs.SubjectUniqueId.content));
+				Log(log, 2, tag, "SubjectUniqueID  : " + StringHelper.ToLowerHex(tbs.SubjectUniqueId.content));
 			}
 			if (tbs.Extensions.IsIncludeHeader())
 			{
-				Log(log, 2, tag, "Extensions       : " + StringHelper.wy(tbs.Extensions.content));
+				Log(log, 2, tag, "Extensions       : " + StringHelper.ToLowerHex(tbs.Extensions.content));
 			}
 
 			Log(log, 2, tag, "SignatureAlg     : " + cert.SignatureAlgorithm.Oid.objectId + " (" + CertificateEncoding.GetSignatureAlgorithmName(cert.SignatureAlgorithm.Oid.objectId) + ")");
-			Log(log, 2, tag, "SignatureVal     : (" + cert.SignatureValue.content.Length.ToString() + " bytes) " + StringHelper.wy(cert.SignatureValue.content));
+			Log(log, 2, tag, "SignatureVal     : (" + cert.SignatureValue.content.Length.ToString() + " bytes) " + StringHelper.ToLowerHex(cert.SignatureValue.content));
 		}
 
 		/// <summary>
@@ -684,16 +684,16 @@ namespace Ixvazo
 			{
 				SignerInfo info = (SignerInfo) signedData.SignerInfos.GetChild(index);
 				Log(log, 2, tag, "-----BEGIN SignerInfo " + index.ToString() + "-----");
-				Log(log, 2, tag, "CMSVersion   : " + info.Version.x.ToString());
+				Log(log, 2, tag, "CMSVersion   : " + info.Version.Value.ToString());
 
 				if (info.SubjectKeyIdentifier.content.Length != 0)
 				{
-					Log(log, 2, tag, "SubjectKeyIdentifier : " + StringHelper.wy(info.SubjectKeyIdentifier.content));
+					Log(log, 2, tag, "SubjectKeyIdentifier : " + StringHelper.ToLowerHex(info.SubjectKeyIdentifier.content));
 				}
 				else
 				{
 					Log(log, 2, tag, "Issuer       : " + CertificateEncoding.ToDistinguishedName(info.Sid.IssuerName.Rdns));
-					Log(log, 2, tag, "SerialNumber : " + StringHelper.wy(info.Sid.SerialNumber.content));
+					Log(log, 2, tag, "SerialNumber : " + StringHelper.ToLowerHex(info.Sid.SerialNumber.content));
 				}
 
 				Log(log, 2, tag, "DigestAlg    : " + info.DigestAlgorithm.Oid.objectId + " (" + Oids.GetHashName(info.DigestAlgorithm.Oid.objectId) + ")");
@@ -708,11 +708,11 @@ namespace Ixvazo
 						{
 							Asn1OctetString digestValue = new Asn1OctetString();
 							digestValue.DecodeComplete(value.GetEncoded());
-							Log(log, 2, tag, "Signed digest: " + StringHelper.wy(digestValue.content));
+							Log(log, 2, tag, "Signed digest: " + StringHelper.ToLowerHex(digestValue.content));
 						}
 						else
 						{
-							Log(log, 2, tag, "SignedAttr " + attrIndex.ToString() + " : (" + attr.AttributeType.objectId + ") " + StringHelper.wy(value.GetEncoded()));
+							Log(log, 2, tag, "SignedAttr " + attrIndex.ToString() + " : (" + attr.AttributeType.objectId + ") " + StringHelper.ToLowerHex(value.GetEncoded()));
 						}
 					}
 				}
@@ -723,12 +723,12 @@ namespace Ixvazo
 					PssParameters pss = (PssParameters) info.SignatureAlgorithm.Parameters;
 					Log(log, 2, tag, "PSS sigAlgorithm:     " + pss.HashAlgorithm.Oid.objectId);
 					Log(log, 2, tag, "PSS maskGenAlgorithm: " + pss.MaskGenAlgorithm.MaskHashAlgorithm.Oid.objectId);
-					Log(log, 2, tag, "PSS saltLength:       " + pss.SaltLength.x.ToString());
+					Log(log, 2, tag, "PSS saltLength:       " + pss.SaltLength.Value.ToString());
 				}
-				Log(log, 2, tag, "SignatureVal : (" + info.Signature.content.Length.ToString() + " bytes) " + StringHelper.wy(info.Signature.content));
+				Log(log, 2, tag, "SignatureVal : (" + info.Signature.content.Length.ToString() + " bytes) " + StringHelper.ToLowerHex(info.Signature.content));
 				if (info.UnsignedAttrs.IsIncludeHeader())
 				{
-					Log(log, 2, tag, "UnsignedAttrs:  (" + info.UnsignedAttrs.content.Length.ToString() + " bytes) " + StringHelper.wy(info.UnsignedAttrs.content));
+					Log(log, 2, tag, "UnsignedAttrs:  (" + info.UnsignedAttrs.content.Length.ToString() + " bytes) " + StringHelper.ToLowerHex(info.UnsignedAttrs.content));
 				}
 				Log(log, 2, tag, "-----END SignerInfo " + index.ToString() + "-----");
 			}
@@ -766,7 +766,7 @@ namespace Ixvazo
 
 				if (isPss)
 				{
-					saltLength = ((PssParameters) info.SignatureAlgorithm.Parameters).SaltLength.x;
+					saltLength = ((PssParameters) info.SignatureAlgorithm.Parameters).SaltLength.Value;
 				}
 				else if (requirePss)
 				{ // RSASSA-PSS is required and the signature does not use it.
@@ -780,7 +780,7 @@ namespace Ixvazo
 
 				// Build the issuer name of the signer certificate.
 
-				string serial = StringHelper.wy(info.Sid.SerialNumber.content).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+				string serial = StringHelper.ToLowerHex(info.Sid.SerialNumber.content).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 				byte[] signatureBytes = info.Signature.content;
 				ObjectList rdns = info.Sid.IssuerName.Rdns.Items;
 				string issuer = "";
@@ -795,15 +795,15 @@ namespace Ixvazo
 						string value = "";
 						if (atv.AttributeValue.expectedTag == 30)
 						{ // BMPString
-							value = StringHelper.Di(atv.AttributeValue.content, "UTF-16BE");
+							value = StringHelper.GetCharsetString(atv.AttributeValue.content, "UTF-16BE");
 						}
 						else if (atv.AttributeValue.expectedTag == 12)
 						{ // UTF-8
-							value = StringHelper.wa(atv.AttributeValue.content);
+							value = StringHelper.GetUtf8String(atv.AttributeValue.content);
 						}
 						else
 						{ // Default to ASCII
-							value = StringHelper.wx(atv.AttributeValue.content);
+							value = StringHelper.GetLatin1String(atv.AttributeValue.content);
 						}
 
 						if (value.IndexOf(",", System.StringComparison.Ordinal) >= 0)
@@ -838,8 +838,8 @@ namespace Ixvazo
 
 				if (writer != null)
 				{
-					byte[] certBytes = StringHelper.wt(match == null ? SecurityProvider.EmptyBytes : match.GetRawCertBytes()); // Save the matched cert in DER format.
-					writer.WriteBlockBuffer(issuer, serial, StringHelper.wy(keyId).ToUpper(System.Globalization.CultureInfo.InvariantCulture), certBytes);
+					byte[] certBytes = StringHelper.CertificateToDer(match == null ? SecurityProvider.EmptyBytes : match.GetRawCertBytes()); // Save the matched cert in DER format.
+					writer.WriteBlockBuffer(issuer, serial, StringHelper.ToLowerHex(keyId).ToUpper(System.Globalization.CultureInfo.InvariantCulture), certBytes);
 				}
 
 				if (match == null)
@@ -871,7 +871,7 @@ namespace Ixvazo
 					throw new ValidationException(ErrorCodes.ErrorCode201, "Could not find a certificate matching the signature. The expected certificate's serial number is: " + serial + ".");
 				}
 				Log(logger, 1, "VERIFY", "Matched Issuer      : " + CertificateEncoding.NormalizeDistinguishedName(issuer));
-				Log(logger, 1, "VERIFY", "Matched SerialNumber: " + StringHelper.wy(info.Sid.SerialNumber.content));
+				Log(logger, 1, "VERIFY", "Matched SerialNumber: " + StringHelper.ToLowerHex(info.Sid.SerialNumber.content));
 
 				// Collect the certificates that follow the signer certificate in the signature.
 				bool afterSigner = false;
@@ -898,11 +898,11 @@ namespace Ixvazo
 
 					for (int chainIndex = 0; chainIndex < chainCertificates.GetCount(); chainIndex++)
 					{
-						chain.Add(StringHelper.wq(((CertificateManager2) chainCertificates.Get(chainIndex)).GetKeyBytes()));
+						chain.Add(StringHelper.GetAsciiString(((CertificateManager2) chainCertificates.Get(chainIndex)).GetKeyBytes()));
 					}
 
 					uint chainResult = CertificateEncoding.VerifyServerCertificate(match, chain, "", "", 0, null, null, warning, message);
-					if (writer != null && !StringHelper.Ht(warning[0]))
+					if (writer != null && !StringHelper.IsEmptyOrNull(warning[0]))
 					{
 						writer.WriteTokenCode(280, warning[0]);
 					}
@@ -955,8 +955,8 @@ namespace Ixvazo
 					throw new ValidationException(ErrorCodes.ErrorCode196, "Unsupported hash algorithm: " + digestAlgorithm.Oid.objectId);
 				}
 
-				byte[] computedHash = StringHelper.N(result.Content);
-				Log(logger, 2, "VERIFY", "Computed hash: " + StringHelper.wy(computedHash));
+				byte[] computedHash = StringHelper.CopyArray(result.Content);
+				Log(logger, 2, "VERIFY", "Computed hash: " + StringHelper.ToLowerHex(computedHash));
 
 				byte[] signedHash = null;
 
@@ -1141,7 +1141,7 @@ namespace Ixvazo
 				candidateSerial = candidateSerial.Length % 2 == 1 ? "0" + candidateSerial : candidateSerial;
 				if (candidate != null)
 				{
-					if (CertificateEncoding.NormalizeDistinguishedName(candidate.GetCommonName()).Equals(issuer) && CertificateEncoding.AreIntegerBytesEqual(StringHelper.wS(serial), StringHelper.wS(candidateSerial)))
+					if (CertificateEncoding.NormalizeDistinguishedName(candidate.GetCommonName()).Equals(issuer) && CertificateEncoding.AreIntegerBytesEqual(StringHelper.DecodeHex(serial), StringHelper.DecodeHex(candidateSerial)))
 					{
 						found = candidate;
 						break;
@@ -1258,7 +1258,7 @@ namespace Ixvazo
 
 				if (logger != null && logger.GetStatus() >= 3)
 				{
-					Log(logger, 3, "VERIFY", "Encapsulated content : " + StringHelper.wy(block));
+					Log(logger, 3, "VERIFY", "Encapsulated content : " + StringHelper.ToLowerHex(block));
 				}
 
 				contentWriter.ProcessVerifiedData(block, 0, block.Length, false);
@@ -1295,7 +1295,7 @@ namespace Ixvazo
 						int separator = value.IndexOf(';');
 						if (separator > 0)
 						{
-							ObjectList parameters = MimeParameter.ParseParameters(StringHelper.DO(value, separator + 1).Trim());
+							ObjectList parameters = MimeParameter.ParseParameters(StringHelper.SubstringStartingAt(value, separator + 1).Trim());
 							if (micalg[0].Length <= 0)
 							{
 								micalg[0] = MimeParameter.GetParameterValue(parameters, "micalg");
@@ -1370,11 +1370,11 @@ namespace Ixvazo
 			{
 				if ((data[index] < 0x2B && data[index] != '\x20' && data[index] != '\x0d' && data[index] != '\x0a' && data[index] != '\x09') || data[index] > 0x7A)
 				{
-					return StringHelper.N(data);
+					return StringHelper.CopyArray(data);
 				}
 			}
 
-			return StringHelper.C(data);
+			return StringHelper.DecodeBase64(data);
 		}
 
 		private void UpdateDigests(byte[] data)

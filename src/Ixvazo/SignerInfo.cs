@@ -43,11 +43,11 @@ namespace Ixvazo
 		{
 			BerCodec encoder = new BerCodec();
 			Version.WriteTo(encoder);
-			if (Version.x == 1)
+			if (Version.Value == 1)
 			{
 				Sid.WriteTo(encoder);
 			}
-			else if (Version.x == 3)
+			else if (Version.Value == 3)
 			{
 				// Context tag 0, primitive (128), for the subject key identifier choice.
 				SubjectKeyIdentifier.expectedTag = 128;
@@ -77,7 +77,7 @@ namespace Ixvazo
 			{
 				return offset;
 			}
-			if (Version.x == 1)
+			if (Version.Value == 1)
 			{
 				offset = Sid.DecodeFrom(data, offset);
 				if (!Sid.complete)
@@ -87,7 +87,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				if (Version.x != 3)
+				if (Version.Value != 3)
 				{
 					// Decoding throws on any version other than 1 or 3.
 					throw new PgpException(446, "not supported version number");

@@ -138,7 +138,7 @@ namespace Ixvazo
                 default:
                     return;
                 case StateBoundary:
-                    this.buffer = StringHelper.wR(this.boundary + "\r\n");
+                    this.buffer = StringHelper.GetLatin1Bytes(this.boundary + "\r\n");
                     this.length = this.buffer.Length;
                     this.state = StateBody;
                     break;
@@ -169,7 +169,7 @@ namespace Ixvazo
                     }
 
                     byte[] signature = this.Sign(digest);
-                    sb.AddBytes(this.binary ? signature : StringHelper.w(signature, 0, signature.Length, true));
+                    sb.AddBytes(this.binary ? signature : StringHelper.EncodeBase64(signature, 0, signature.Length, true));
                     sb.AddBytes(SecurityProvider.DoubleCrLfBytes);
                     sb.Add(this.boundary + "--");
                     sb.AddBytes(SecurityProvider.CrLfBytes);
@@ -188,7 +188,7 @@ namespace Ixvazo
                     } while (readSize > 0);
                     byte[] mic = this.source.GetDigest();
                     byte[] signed = this.Sign(mic);
-                    this.buffer = this.binary ? signed : StringHelper.w(signed, 0, signed.Length, true);
+                    this.buffer = this.binary ? signed : StringHelper.EncodeBase64(signed, 0, signed.Length, true);
                     this.length = this.buffer.Length;
                     this.state = StateDone;
                     Log(this.logger, 1, "Signing complete", "INFO");
@@ -215,7 +215,7 @@ namespace Ixvazo
                 SignedDataContent signedData = new SignedDataContent();
 
                 // Add version
-                signedData.Version.x = 1;
+                signedData.Version.Value = 1;
 
                 // Add message digest algorithm
                 signedData.DigestAlgorithms.AddChild(messageDigestAlgorithm);
@@ -311,24 +311,24 @@ namespace Ixvazo
                 info.SignedAttrs.AddChild(hashAttribute);
 
                 // Add the S/MIME capabilities
-                if (!StringHelper.Ht(capabilities))
+                if (!StringHelper.IsEmptyOrNull(capabilities))
                 {
-                    string[] sca = StringHelper.Dx(capabilities, ",");
+                    string[] sca = StringHelper.SplitBySeparator(capabilities, ",");
                     Attribute sca_attributes = new Attribute();
                     sca_attributes.AttributeType.objectId = "1.2.840.113549.1.9.15";
 
                     AlgorithmIdentifierSequence asnV = new AlgorithmIdentifierSequence();
                     for (int i = 0; i < sca.Length; i++)
                     {
-                        string[] sca_fields = StringHelper.Dx(sca[i], "-");
+                        string[] sca_fields = StringHelper.SplitBySeparator(sca[i], "-");
                         AlgorithmIdentifier2 attributeValues = new AlgorithmIdentifier2();
                         attributeValues.Oid.objectId = sca_fields[0];
 
                         // Does this attribute have content?
-                        if (sca_fields.Length > 1 && !StringHelper.Ht(sca_fields[1]))
+                        if (sca_fields.Length > 1 && !StringHelper.IsEmptyOrNull(sca_fields[1]))
                         {
                             Asn1Integer content_attribute = new Asn1Integer();
-                            content_attribute.x = int.Parse(sca_fields[1]);
+                            content_attribute.Value = int.Parse(sca_fields[1]);
                             attributeValues.Parameters = content_attribute;
                         }
                         else
@@ -381,7 +381,7 @@ namespace Ixvazo
 
             if (sidType == 0)
             {
-                info.Version.x = 1;
+                info.Version.Value = 1;
                 info.Sid.IssuerName = issuerAndSerialNumber.TbsCertificate.Issuer;
                 info.Sid.IssuerName.RawBytes = issuerAndSerialNumber.TbsCertificate.Issuer.RawBytes;
                 info.Sid.SerialNumber = issuerAndSerialNumber.TbsCertificate.SerialNumber;
@@ -396,7 +396,7 @@ namespace Ixvazo
                     throw new PgpException(ErrorCodes.ErrorCode198,
                         "Certificate not contain SubjectKeyIdentifier extension");
                 }
-                info.Version.x = 3;
+                info.Version.Value = 3;
                 info.SubjectKeyIdentifier.content = encodedKeyId;
             }
 

@@ -371,19 +371,19 @@ namespace Ixvazo {
 			}
 			else if (property.IsNamed("VerifyMessageSignature")) {
 				if (!property.IsValueless()) {
-					string[] parts = StringHelper.Z(property.GetValue(), ",", true);
+					string[] parts = StringHelper.Tokenize(property.GetValue(), ",", true);
 					if (parts.Length != 2) {
 						throw new PgpException(0, "Invalid input parameters.");
 					}
-					byte[] signature = StringHelper.E(parts[0]);
-					byte[] content = StringHelper.E(parts[1]);
+					byte[] signature = StringHelper.Base64Decode(parts[0]);
+					byte[] content = StringHelper.Base64Decode(parts[1]);
 					this.VerifyDetached(signature, content);
 					return "";
 				}
 			}
 			else if (property.IsNamed("SignerCertsThumbprint")) {
 				if (!property.IsValueless()) {
-					byte[] signature = StringHelper.E(property.GetValue());
+					byte[] signature = StringHelper.Base64Decode(property.GetValue());
 					return this.GetSignerThumbprints(signature);
 				}
 			}
@@ -551,7 +551,7 @@ namespace Ixvazo {
 
 		public void ParseLong(string algorithm) {
 			algorithm = algorithm.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
-			this.EncryptionAlgorithmOid = StringHelper.H(algorithm);
+			this.EncryptionAlgorithmOid = StringHelper.EmptyIfNull(algorithm);
 			if (this.EncryptionAlgorithmOid.Equals("RC2CBC40")) {
 				this.KeyBitLength = 40;
 			}
@@ -594,7 +594,7 @@ namespace Ixvazo {
 		}
 
 		public void SetMimeHeaderText(string text) {
-			this.MimeHeaderText = StringHelper.H(text);
+			this.MimeHeaderText = StringHelper.EmptyIfNull(text);
 		}
 
 		public string GetMimeHeaderText() {
@@ -735,7 +735,7 @@ namespace Ixvazo {
 
 		public void SetDigestAlgorithmName(string algorithm) {
 			algorithm = algorithm.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
-			this.DigestAlgorithmName = AlgorithmOidMap.NameToOid(StringHelper.H(algorithm));
+			this.DigestAlgorithmName = AlgorithmOidMap.NameToOid(StringHelper.EmptyIfNull(algorithm));
 		}
 
 		public string GetExtraParameterOne() {
@@ -764,7 +764,7 @@ namespace Ixvazo {
 
 		public byte[] GetResultData() {
 			try {
-				return StringHelper.a(this.ResultData, false);
+				return StringHelper.ToBase64Bytes(this.ResultData, false);
 			} catch (System.Exception) {
 				return null;
 			}
@@ -1019,7 +1019,7 @@ namespace Ixvazo {
 				ByteStream2 encoded = processor.CreateOutputStream(this.inputStream, true, false, false, IncludeInternalHeaders ? this.MimeHeaderText : "", ApplyBase64Encoding, 0);
 				try {
 					if (this.IncludeHeaders) {
-						this.outputStream.kG(StringHelper.wR(processor.GetMimeHeaders()));
+						this.outputStream.kG(StringHelper.GetLatin1Bytes(processor.GetMimeHeaders()));
 					}
 					else {
 						this.SetResultHeaderText(processor.GetMimeHeaders());
@@ -1060,7 +1060,7 @@ namespace Ixvazo {
 				ByteStream2 encoded = processor.CreateOutputStream(this.inputStream, false, false, true, IncludeInternalHeaders ? this.MimeHeaderText : "", ApplyBase64Encoding, 0);
 				try {
 					if (this.IncludeHeaders) {
-						this.outputStream.kG(StringHelper.wR(processor.GetMimeHeaders()));
+						this.outputStream.kG(StringHelper.GetLatin1Bytes(processor.GetMimeHeaders()));
 					}
 					else {
 						this.SetResultHeaderText(processor.GetMimeHeaders());
@@ -1108,7 +1108,7 @@ namespace Ixvazo {
 				ByteStream2 encoded = processor.CreateOutputStream(this.inputStream, true, false, true, this.MimeHeaderText, this.ApplyBase64Encoding, 0);
 				try {
 					if (this.IncludeHeaders) {
-						this.outputStream.kG(StringHelper.wR(processor.GetMimeHeaders()));
+						this.outputStream.kG(StringHelper.GetLatin1Bytes(processor.GetMimeHeaders()));
 					}
 					else {
 						this.SetResultHeaderText(processor.GetMimeHeaders());
@@ -1316,13 +1316,13 @@ namespace Ixvazo {
 			try {
 				ByteBuffer2 buffer = new ByteBuffer2();
 				int value = 0;
-				while ((value = this.inputStream.os()) > -1) {
+				while ((value = this.inputStream.ReadByte()) > -1) {
 					buffer.AppendByte((byte)value);
 					if (value == 10) {
-						value = this.inputStream.os();
+						value = this.inputStream.ReadByte();
 						buffer.AppendByte((byte)value);
 						if (value == 13) {
-							value = this.inputStream.os();
+							value = this.inputStream.ReadByte();
 							buffer.AppendByte((byte)value);
 							if (value != 10) {
 								continue;
@@ -1360,7 +1360,7 @@ namespace Ixvazo {
 			this.OwnsInputStream = this.OwnsOutputStream = false;
 			this.inputStream = this.CustomInputStream;
 			if (this.inputStream == null) {
-				if (!StringHelper.Ht(this.inputFilePath)) {
+				if (!StringHelper.IsEmptyOrNull(this.inputFilePath)) {
 					try {
 						this.inputStream = (ByteStream2)(System.IO.Stream)new DecodingStream((System.IO.Stream)(ByteStream2)new FileInputStream(this.inputFilePath));
 					} catch (System.IO.FileNotFoundException ex) {
@@ -1374,7 +1374,7 @@ namespace Ixvazo {
 			}
 			this.outputStream = this.CustomOutputStream;
 			if (this.outputStream == null) {
-				if (!StringHelper.Ht(this.outputFilePath)) {
+				if (!StringHelper.IsEmptyOrNull(this.outputFilePath)) {
 					try {
 						this.outputStream = (ByteStream2)(System.IO.Stream)new BufferedStream((System.IO.Stream)(ByteStream2)new FileOutputStream(this.outputFilePath));
 					} catch (System.IO.FileNotFoundException ex) {
@@ -1399,7 +1399,7 @@ namespace Ixvazo {
 				}
 				if (this.OwnsOutputStream && this.CurrentAction != 8) {
 					if (this.outputStream != null) {
-						System.IO.Stream stream = this.outputStream.l;
+						System.IO.Stream stream = this.outputStream.BaseStream;
 						if (stream is System.IO.MemoryStream) {
 							this.outputBytes = ((System.IO.MemoryStream)(object)stream).ToArray();
 						}
@@ -1491,7 +1491,7 @@ namespace Ixvazo {
 				this.SetResultHeaderText(filter.GetCurrentHeaders());
 				this.VerifiedSigner = filter.GetVerifierSigningCertificate();
 				this.VerifiedCertificates = filter.GetSignerCertificateList();
-				this.ResultData = StringHelper.C(filter.GetActiveThread());
+				this.ResultData = StringHelper.DecodeBase64(filter.GetActiveThread());
 			} finally {
 				this.CleanupStreams();
 			}
@@ -1511,7 +1511,7 @@ namespace Ixvazo {
 
 		private ObjectList ParseHeaderText(string text) {
 			ObjectList headers = new ObjectList();
-			string[] lines = StringHelper.Dx(StringHelper.O(text), "\r\n");
+			string[] lines = StringHelper.SplitBySeparator(StringHelper.NormalizeLineBreaks(text), "\r\n");
 			for (int index = 0; index < lines.Length; index++) {
 				int colon = lines[index].IndexOf(":",System.StringComparison.Ordinal);
 				if (colon == -1 || lines[index][0] == ' ' || lines[index][0] == '\t') {
@@ -1593,11 +1593,11 @@ namespace Ixvazo {
 				case 3:
 				case 4: {
 						string[] types = null;
-						if (SigningEnabled && this.CustomInputStream == null && !StringHelper.Ht(this.inputFilePath)) {
+						if (SigningEnabled && this.CustomInputStream == null && !StringHelper.IsEmptyOrNull(this.inputFilePath)) {
 							types = MimePart2.LookupExtensionType(this.inputFilePath);
 						}
 						if (SigningEnabled) {
-							if (types != null || !StringHelper.Ht(this.InputContentTransferEncoding) || this.FindHeaderIndex(headers, "Content-Transfer-Encoding") >= 0) {
+							if (types != null || !StringHelper.IsEmptyOrNull(this.InputContentTransferEncoding) || this.FindHeaderIndex(headers, "Content-Transfer-Encoding") >= 0) {
 								this.preserveContentEncoding = true;
 							}
 						}
@@ -1613,7 +1613,7 @@ namespace Ixvazo {
 								headers.Add((object)new TextAccumulator("Content-Type", types[0]));
 							}
 						}
-						if (!StringHelper.Ht(this.InputContentType)) {
+						if (!StringHelper.IsEmptyOrNull(this.InputContentType)) {
 							int index = this.FindHeaderIndex(headers, "Content-Type");
 							if (index < 0) {
 								headers.Add((object)new TextAccumulator("Content-Type", InputContentType));
@@ -1622,7 +1622,7 @@ namespace Ixvazo {
 								((TextAccumulator)headers.Get(index)).SetContent(this.InputContentType);
 							}
 						}
-						if (!StringHelper.Ht(this.InputContentTransferEncoding)) {
+						if (!StringHelper.IsEmptyOrNull(this.InputContentTransferEncoding)) {
 							int index = this.FindHeaderIndex(headers, "Content-Transfer-Encoding");
 							if (index < 0) {
 								headers.Add((object)new TextAccumulator("Content-Transfer-Encoding", this.InputContentTransferEncoding));
@@ -1640,7 +1640,7 @@ namespace Ixvazo {
 		private int FindHeaderIndex(ObjectList headers, string name) {
 			for (int index = 0; index < headers.GetCount(); index++) {
 				TextAccumulator header = (TextAccumulator)headers.Get(index);
-				if (header != null && StringHelper.DG(header.GetPrefix().ToLower(System.Globalization.CultureInfo.InvariantCulture), name.ToLower(System.Globalization.CultureInfo.InvariantCulture)) == 0) {
+				if (header != null && StringHelper.CompareOrdinal(header.GetPrefix().ToLower(System.Globalization.CultureInfo.InvariantCulture), name.ToLower(System.Globalization.CultureInfo.InvariantCulture)) == 0) {
 					return index;
 				}
 			}

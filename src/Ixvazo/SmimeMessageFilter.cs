@@ -46,12 +46,12 @@ namespace Ixvazo
         public byte[] IsWindowsPlatform()
         {
             if (digestAlgorithm == 0) { return new byte[0]; }
-            else { return StringHelper.a(digest, false); }
+            else { return StringHelper.ToBase64Bytes(digest, false); }
         }
         public byte[] GetActiveThread()
         {
             if (digestAlgorithm != 0) { return new byte[0]; }
-            else { return StringHelper.a(digest, false); }
+            else { return StringHelper.ToBase64Bytes(digest, false); }
         }
         public void SetDigestAlgorithm(int value) { digestAlgorithm = value; }
         /// <summary>
@@ -255,7 +255,7 @@ namespace Ixvazo
                     // The required-algorithm check runs only after verifier.Finish, because
                     // signatureAlgorithm is known only then. An empty requirement list skips the
                     // check.
-                    if (!StringHelper.Ht(requiredSignatureAlgorithms)) { CheckRequiredSignatureAlgorithms(); }
+                    if (!StringHelper.IsEmptyOrNull(requiredSignatureAlgorithms)) { CheckRequiredSignatureAlgorithms(); }
 
                 }
                 if (decompressAfterVerify)
@@ -406,7 +406,7 @@ namespace Ixvazo
                     signatureDigestAlgorithm = verifier.GetSignatureAlgorithm();
                     signatureParameters = verifier.GetSigningTime();
 
-                    if (!StringHelper.Ht(requiredSignatureAlgorithms)) { CheckRequiredSignatureAlgorithms(); }
+                    if (!StringHelper.IsEmptyOrNull(requiredSignatureAlgorithms)) { CheckRequiredSignatureAlgorithms(); }
 
                 }
                 if (decompressAfterVerify)
@@ -445,7 +445,7 @@ namespace Ixvazo
 
                 // When the IOException has an empty message, the exception is wrapped without
                 // extra text.
-                if (StringHelper.Ht(readError.Message))
+                if (StringHelper.IsEmptyOrNull(readError.Message))
                 {
                     throw new PgpException(readError, readError.ToString());
                 }
@@ -476,7 +476,7 @@ namespace Ixvazo
                 offset = 0;
                 count = data.Length;
                 if (!decryptedHeadersFound) { return; }//Did not find end of headers
-                if (!StringHelper.Ht(currentHeaders))
+                if (!StringHelper.IsEmptyOrNull(currentHeaders))
                 {
                     LogInfo(logger, 2, "FoundDecryptedHeaders: \r\n-----\r\n" + currentHeaders + "\r\n-----");
                 }
@@ -532,7 +532,7 @@ namespace Ixvazo
                 offset = 0;
                 count = data.Length;
                 if (!decompressedHeadersFound) { return; }//Did not find end of headers
-                if (!StringHelper.Ht(currentHeaders))
+                if (!StringHelper.IsEmptyOrNull(currentHeaders))
                 {
                     LogInfo(logger, 1, "FoundDecompressedHeaders: \r\n-----\r\n" + currentHeaders + "\r\n-----");
                 }
@@ -595,7 +595,7 @@ namespace Ixvazo
                 offset = 0;
                 count = data.Length;
                 if (!verifiedHeadersFound) { return; }//Did not find end of headers
-                if (!StringHelper.Ht(currentHeaders))
+                if (!StringHelper.IsEmptyOrNull(currentHeaders))
                 {
                     LogInfo(logger, 2, "FoundVerifiedHeaders: \r\n-----\r\n" + currentHeaders + "\r\n-----");
                 }
@@ -657,10 +657,10 @@ namespace Ixvazo
                     {
                         // The headers plus a blank line go into the hash once, before the first
                         // content bytes, so the MIC covers the whole MIME entity.
-                        DigestHeaderBytes(StringHelper.wZ(currentHeaders + "\r\n\r\n"));//MIC to be calculated across headers and content; headers only for additional content
+                        DigestHeaderBytes(StringHelper.GetAsciiBytes(currentHeaders + "\r\n\r\n"));//MIC to be calculated across headers and content; headers only for additional content
                         micHeadersDigested = true;
                     }
-                    data = StringHelper.a(data, offset, count);
+                    data = StringHelper.CopyBytes(data, offset, count);
                     offset = 0;
                     count = data.Length;
                     DigestBytes(data, offset, count);
@@ -844,16 +844,16 @@ namespace Ixvazo
 
             if (!ascii)
             {
-                string decoded = StringHelper.wa(data);
-                byte[] encoded = StringHelper.Hv(decoded);
+                string decoded = StringHelper.GetUtf8String(data);
+                byte[] encoded = StringHelper.EncodeUtf8(decoded);
                 
-                if (StringHelper.DH(data, encoded))
+                if (StringHelper.ArraysEqual(data, encoded))
                 {
                     return decoded;
                 }
             }
            
-            return StringHelper.wq(data);
+            return StringHelper.GetAsciiString(data);
         }
         /// <summary>
         /// Buffers input until a blank line ends the header block. It returns the bytes after the
@@ -933,7 +933,7 @@ namespace Ixvazo
             {
                 int lineEnd = ByteBuffer2.IndexOf(data, SecurityProvider.CrLfBytes);
                 if (lineEnd < 0) { return false; }
-                data = StringHelper.a(data, 0, lineEnd);
+                data = StringHelper.CopyBytes(data, 0, lineEnd);
             }
 
             bool ascii = true;
@@ -950,9 +950,9 @@ namespace Ixvazo
 
             if (!ascii)
             {
-                string decoded = StringHelper.wa(data);
-                byte[] encoded = StringHelper.Hv(decoded);
-                if (StringHelper.DH(data, encoded))
+                string decoded = StringHelper.GetUtf8String(data);
+                byte[] encoded = StringHelper.EncodeUtf8(decoded);
+                if (StringHelper.ArraysEqual(data, encoded))
                 {
                     text = decoded;
                 }
@@ -963,7 +963,7 @@ namespace Ixvazo
             }
             else
             {
-                text = StringHelper.wq(data);
+                text = StringHelper.GetAsciiString(data);
             }
 
             ObjectList headers = new ObjectList();
@@ -1005,7 +1005,7 @@ namespace Ixvazo
         {
             if (logger != null && logger.GetEnabled())
             {
-                byte[] bytes = StringHelper.wR(text);
+                byte[] bytes = StringHelper.GetLatin1Bytes(text);
                 logger.WriteDatFile(tag, bytes, 0, bytes.Length);
             }
         }
@@ -1023,7 +1023,7 @@ namespace Ixvazo
         {
             // Make sure uses required signatures
 
-            String[] required = StringHelper.Dx(requiredSignatureAlgorithms, ",");
+            String[] required = StringHelper.SplitBySeparator(requiredSignatureAlgorithms, ",");
             // An algorithm name that Oids cannot map is skipped. If no name matches the actual
             // signature hash, an error is thrown.
             if (required != null)
@@ -1034,7 +1034,7 @@ namespace Ixvazo
                     String algorithm = required[index];
                     try
                     {
-                        if (StringHelper.DU(Oids.GetHashOid(algorithm), Oids.GetHashOid(signatureAlgorithm)))
+                        if (StringHelper.EqualsIgnoringCase(Oids.GetHashOid(algorithm), Oids.GetHashOid(signatureAlgorithm)))
                         {
                             found = true;
                             break;

@@ -172,9 +172,9 @@ namespace Ixvazo
 		public string GetCipherSpec()
 		{
 			string name = AlgorithmOidMap.OidToName(cipherOid);
-			if (!StringHelper.Ht(name))
+			if (!StringHelper.IsEmptyOrNull(name))
 			{
-				if (StringHelper.DU(name, "AES") || StringHelper.DU(name, "RC2"))
+				if (StringHelper.EqualsIgnoringCase(name, "AES") || StringHelper.EqualsIgnoringCase(name, "RC2"))
 				{
 					name += "CBC" + keyLength;
 				}
@@ -190,7 +190,7 @@ namespace Ixvazo
 		public void ParseIntLenient(string cipher)
 		{
 			cipher = cipher.ToUpper(CultureInfo.InvariantCulture);
-			cipherOid = StringHelper.H(cipher);
+			cipherOid = StringHelper.EmptyIfNull(cipher);
 			if (cipherOid.Equals("RC2CBC40"))
 			{
 				keyLength = 40;
@@ -377,7 +377,7 @@ namespace Ixvazo
 		/// </summary>
 		public ByteStream2 CreateOutputStream(ByteStream2 input, bool doEncrypt, bool doCompress, bool doSign, string headers, bool base64, int hashAlgorithm)
 		{
-			if (!StringHelper.Ht(headers))
+			if (!StringHelper.IsEmptyOrNull(headers))
 			{
 				Log(debugLog, 2, "Input headers: " + headers);
 			}
@@ -630,7 +630,7 @@ namespace Ixvazo
 			catch (PgpException)
 			{
 			}
-			return "boundary" + StringHelper.wq(encoder.GetEncodedBytes());
+			return "boundary" + StringHelper.GetAsciiString(encoder.GetEncodedBytes());
 		}
 
 		/// <summary>

@@ -103,7 +103,7 @@ namespace Ixvazo
 		/// <value>Text of the SOAP request.</value>
 		public string GetPostDataAfterNegotiate()
 		{
-			return StringHelper.wa(GetPostData());
+			return StringHelper.GetUtf8String(GetPostData());
 		}
 
 		/// <summary>Gets or sets a property of the component, identified by the specified
@@ -442,13 +442,13 @@ namespace Ixvazo
 		public string GetRequestXml()
 		{
 			byte[] resp = GetResponseBytes();
-			return StringHelper.wa(resp.Length != 0 ? resp : GetPostData());
+			return StringHelper.GetUtf8String(resp.Length != 0 ? resp : GetPostData());
 		}
 
 		/// <summary>Sets the text of the SOAP request.</summary>
 		public void SetRequestXml(string newResponse)
 		{
-			SetPostData(newResponse != null ? StringHelper.Hv(newResponse) : SecurityProvider.EmptyBytes);
+			SetPostData(newResponse != null ? StringHelper.EncodeUtf8(newResponse) : SecurityProvider.EmptyBytes);
 		}
 
 		/// <summary>Gets the way parameter values are encoded.</summary>
@@ -788,7 +788,7 @@ namespace Ixvazo
 			for (int i = 0; i < Address().GetCount(); i++)
 			{
 				XmlNamespace at = (XmlNamespace)Address().Get(i);
-				if (StringHelper.DU(prfx, at.GetValue()))
+				if (StringHelper.EqualsIgnoringCase(prfx, at.GetValue()))
 				{
 					return at.GetPrefix();
 				}
@@ -815,7 +815,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(ErrorNoMethodUri, "No method URI. Please specify a valid MethodURI.");
 			}
-			if (StringHelper.Ht(GetContentType()))
+			if (StringHelper.IsEmptyOrNull(GetContentType()))
 			{
 				SetContentType(GetContentType3());
 			}

@@ -314,7 +314,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       return;
     }
     algorithm = value.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
-    algorithm = StringHelper.H(algorithm);
+    algorithm = StringHelper.EmptyIfNull(algorithm);
     if (algorithm.Equals(AlgorithmAesCbc128) || algorithm.Equals("AES") || algorithm.Equals("2.16.840.1.101.3.4.1.2"))
     {
       algorithm = "http://www.w3.org/2001/04/xmlenc#aes128-cbc";
@@ -433,7 +433,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public void SetKeyEncryptionUri(string value)
   {
-    if (!StringHelper.DU(value, "http://www.w3.org/2001/04/xmlenc#rsa-1_5") && !StringHelper.DU(value, "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p") && !StringHelper.DU(value, "http://www.w3.org/2009/xmlenc11#rsa-oaep"))
+    if (!StringHelper.EqualsIgnoringCase(value, "http://www.w3.org/2001/04/xmlenc#rsa-1_5") && !StringHelper.EqualsIgnoringCase(value, "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p") && !StringHelper.EqualsIgnoringCase(value, "http://www.w3.org/2009/xmlenc11#rsa-oaep"))
     {
       Fail(ErrorEncrypt, "Invalid KeyEncryptionAlgorithm: " + value);
     }
@@ -510,7 +510,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       string cert = config.GetValue();
       if (cert.StartsWith("+", System.StringComparison.Ordinal))
       {
-        this.signerCaCerts.Add((object) StringHelper.DO(cert, 1));
+        this.signerCaCerts.Add((object) StringHelper.SubstringStartingAt(cert, 1));
       }
       else
       {
@@ -526,8 +526,8 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       }
       string entry = config.GetValue();
       int separator = entry.IndexOf("|", System.StringComparison.Ordinal);
-      string keyId = StringHelper.kD(entry, 0, separator);
-      string key = StringHelper.DO(entry, separator + 1);
+      string keyId = StringHelper.SubstringBetween(entry, 0, separator);
+      string key = StringHelper.SubstringStartingAt(entry, separator + 1);
       this.debugKeyIds.Add((object) keyId);
       this.debugKeys.Add((object) key);
     }
@@ -961,7 +961,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     else
     {
       reader.SetInlineBoundary(true);
-      reader.SetBoundary(StringHelper.wR("--" + this.boundary.ToText()));
+      reader.SetBoundary(StringHelper.GetLatin1Bytes("--" + this.boundary.ToText()));
       reader.ReadAllText(base.Configuration);
       this.rootPart = FindOrLoadPart(this.startId.ToText());
       if (this.rootPart == null)
@@ -1012,7 +1012,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     this.xmlParser.ExpectXPath("/Envelope");
     SetSoapPrefix(this.xmlParser.GetTextContent());
-    if (!StringHelper.Ht(this.soapPrefix))
+    if (!StringHelper.IsEmptyOrNull(this.soapPrefix))
     {
       for (int nsIndex = 0; nsIndex < this.xmlParser.GetNamespaceList().GetCount(); nsIndex++)
       {
@@ -1090,7 +1090,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
                   break;
                 }
               }
-              if (StringHelper.Ht(role))
+              if (StringHelper.IsEmptyOrNull(role))
               {
                 found = true;
                 path = path + "/Security[" + securityCount.ToString() + "]";
@@ -1157,7 +1157,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     reader.SetInlineBoundary(false);
     reader.SetBoundary(SecurityProvider.DoubleCrLfBytes);
     reader.SetInlineBoundary(true);
-    reader.SetBoundary(StringHelper.wR("--" + partBoundary.ToText()));
+    reader.SetBoundary(StringHelper.GetLatin1Bytes("--" + partBoundary.ToText()));
     byte[] buffer = new byte[4096];
     byte[] pendingLineEnd = null;
     while (true)
@@ -1222,14 +1222,14 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     if (line.Length == 0 && CanSkipEmptyLine())
     {
       line = reader.ReadAllBytes();
-      if (line.Length != 0 && !ByteBuffer2.StartsWith(line, StringHelper.wR("--")) && !ByteBuffer2.StartsWith(line, SecurityProvider.CrLfBytes))
+      if (line.Length != 0 && !ByteBuffer2.StartsWith(line, StringHelper.GetLatin1Bytes("--")) && !ByteBuffer2.StartsWith(line, SecurityProvider.CrLfBytes))
       {
         ByteBuffer2 prefixed = new ByteBuffer2(SecurityProvider.CrLfBytes);
         prefixed.AddBytes(line);
         line = prefixed.CopyContents();
       }
     }
-    if (ByteBuffer2.StartsWith(line, StringHelper.wR("--")))
+    if (ByteBuffer2.StartsWith(line, StringHelper.GetLatin1Bytes("--")))
     {
       return false;
     }
@@ -1285,12 +1285,12 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       TextBuffer rawDigest = new TextBuffer();
       if (uri.StartsWith("#", System.StringComparison.Ordinal))
       {
-        string referenceId = StringHelper.DO(uri, 1);
+        string referenceId = StringHelper.SubstringStartingAt(uri, 1);
         actualDigest = ComputeReferenceDigest(this.rootSoap.GetText(), referenceId, transform, prefixList, digestMethod, envelope.GetPrefix(), envelope.GetNamespaceName());
       }
       else if (uri.StartsWith("cid:", System.StringComparison.Ordinal))
       {
-        string cid = StringHelper.DO(uri, 4);
+        string cid = StringHelper.SubstringStartingAt(uri, 4);
         part = FindOrLoadPart(cid);
         if (part == null)
         {
@@ -1298,7 +1298,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         }
         else
         {
-          string digestName = StringHelper.DO(digestMethod, digestMethod.IndexOf('#') + 1);
+          string digestName = StringHelper.SubstringStartingAt(digestMethod, digestMethod.IndexOf('#') + 1);
           part.SetHashAlgorithm(digestName);
           part.SetSignatureTransform(transform);
           TextBuffer partDigest = new TextBuffer();
@@ -1310,7 +1310,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           {
             FailWith(ErrorIo, ex);
           }
-          actualDigest = StringHelper.Z(partDigest.ToByteArray());
+          actualDigest = StringHelper.ToBase64(partDigest.ToByteArray());
         }
       }
       else
@@ -1323,7 +1323,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       if (!matches && rawDigest.ByteCount() > 0)
       {
         LogError("ExcC14n digest match failed. Checking digest with no canonicalization.");
-        matches = expectedDigest.Equals(StringHelper.Z(rawDigest.ToByteArray()));
+        matches = expectedDigest.Equals(StringHelper.ToBase64(rawDigest.ToByteArray()));
       }
       if (!matches)
       {
@@ -1380,11 +1380,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     if (keyInfo != null)
     {
       keyId = WsSecurityUtil.FindNodeAttributeValue(keyInfo, "Reference", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", "URI");
-      if (StringHelper.Ht(keyId))
+      if (StringHelper.IsEmptyOrNull(keyId))
       {
         keyId = WsSecurityUtil.FindNodeAttributeValue(keyInfo, "Reference", "http://docs.oasis-open.org/wss/oasis-wss-wssecurity-secext-1.1.xsd", "URI");
       }
-      if (StringHelper.Ht(keyId))
+      if (StringHelper.IsEmptyOrNull(keyId))
       {
         Fail(ErrorInvalidKey, "Could not find key id for: " + dataId);
       }
@@ -1392,13 +1392,13 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         Fail(ErrorInvalidKey, "Invalid key reference id: " + keyId);
       }
-      keyId = StringHelper.DO(keyId, 1);
+      keyId = StringHelper.SubstringStartingAt(keyId, 1);
     }
     ByteBuffer3 key = new ByteBuffer3();
     int keyIndex = -1;
     for (int index = 0; index < this.encryptedKeyIds.GetCount(); index++)
     {
-      if (StringHelper.Ht(keyId) || this.encryptedKeyIds.Get(index).Equals((object) keyId))
+      if (StringHelper.IsEmptyOrNull(keyId) || this.encryptedKeyIds.Get(index).Equals((object) keyId))
       {
         if (this.encryptedKeyIds.Get(index).Equals((object) keyId))
         {
@@ -1414,15 +1414,15 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           LogDebug("Algorithm: " + keyAlgorithm);
           string oaepText = WsSecurityUtil.FindSingleNodeText(encryptionMethod, "OAEPparams", "http://www.w3.org/2001/04/xmlenc#");
           TextBuffer oaepParameters = new TextBuffer();
-          if (!StringHelper.Ht(oaepText))
+          if (!StringHelper.IsEmptyOrNull(oaepText))
           {
             LogDebug("OAEPparaams: " + oaepText);
-            oaepParameters.SetContent(StringHelper.wy(StringHelper.E(oaepText)));
+            oaepParameters.SetContent(StringHelper.ToLowerHex(StringHelper.Base64Decode(oaepText)));
           }
           string mgf = WsSecurityUtil.FindNodeAttributeValue(encryptionMethod, "MGF", "http://www.w3.org/2009/xmlenc11#", "Algorithm");
           if (keyAlgorithm.Equals("http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p") || keyAlgorithm.Equals("http://www.w3.org/2009/xmlenc11#rsa-oaep"))
           {
-            if (StringHelper.Ht(mgf))
+            if (StringHelper.IsEmptyOrNull(mgf))
             {
               mgf = "http://www.w3.org/2009/xmlenc11#mgf1sha1";
             }
@@ -1458,18 +1458,18 @@ internal sealed class SoapSecurityMessage : SecurityProvider
                 {
                   LogDebug("There is only one debug symmetric key, its key id is: " + this.debugKeyIds.Get(0)?.ToString());
                 }
-                key.SetContent(StringHelper.wS(this.debugKeys.Get(0).ToString()));
+                key.SetContent(StringHelper.DecodeHex(this.debugKeys.Get(0).ToString()));
               }
               else
               {
                 LogDebug("Try to find debug symmetric key, by key id: " + keyId);
                 for (int debugIndex = 0; debugIndex < this.debugKeyIds.GetCount(); debugIndex++)
                 {
-                  if (StringHelper.DU(this.debugKeyIds.Get(debugIndex).ToString(), keyId))
+                  if (StringHelper.EqualsIgnoringCase(this.debugKeyIds.Get(debugIndex).ToString(), keyId))
                   {
                     string debugKey = this.debugKeys.Get(debugIndex).ToString();
                     LogDebug("OK, found debug symmetric key: " + debugKey);
-                    key.SetContent(StringHelper.wS(debugKey));
+                    key.SetContent(StringHelper.DecodeHex(debugKey));
                     break;
                   }
                 }
@@ -1481,8 +1481,8 @@ internal sealed class SoapSecurityMessage : SecurityProvider
             }
             if (this.logLevel >= LogLevelDebug)
             {
-              LogDebug("decrypted symmetric key:" + StringHelper.wy(key.GetBytes()));
-              LogDebug("DebugSymmetricKey=" + keyId + "|" + StringHelper.wy(key.GetBytes()));
+              LogDebug("decrypted symmetric key:" + StringHelper.ToLowerHex(key.GetBytes()));
+              LogDebug("DebugSymmetricKey=" + keyId + "|" + StringHelper.ToLowerHex(key.GetBytes()));
             }
             this.decryptedKeys.Set((object) key, index);
           }
@@ -1491,7 +1491,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
             string issuer = WsSecurityUtil.FindSingleNodeText(encryptedKeyNode, "X509IssuerName", "http://www.w3.org/2000/09/xmldsig#");
             string serial = WsSecurityUtil.FindSingleNodeText(encryptedKeyNode, "X509SerialNumber", "http://www.w3.org/2000/09/xmldsig#");
             string message = "Cannot decrypt key. This may indicate the incorrect certificate is specified.";
-            if (!StringHelper.Ht(issuer))
+            if (!StringHelper.IsEmptyOrNull(issuer))
             {
               CertificateManager2 current = GetSigningCert();
               if (!issuer.Equals(current.GetCommonName()))
@@ -1517,7 +1517,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     if (keyIndex < 0)
     {
-      if (StringHelper.Ht(keyId) && this.decryptedKeys.GetCount() > 0)
+      if (StringHelper.IsEmptyOrNull(keyId) && this.decryptedKeys.GetCount() > 0)
       {
         keyIndex = 0;
         key = (ByteBuffer3) this.decryptedKeys.Get(0);
@@ -1530,7 +1530,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     XmlNode cipherData = WsSecurityUtil.FindFirstNode(encryptedData, "CipherData", "http://www.w3.org/2001/04/xmlenc#");
     XmlNode cipherReference = WsSecurityUtil.FindFirstNode(cipherData, "CipherReference", "http://www.w3.org/2001/04/xmlenc#");
     string cipherValue = WsSecurityUtil.FindSingleNodeText(cipherData, "CipherValue", "http://www.w3.org/2001/04/xmlenc#");
-    if (cipherReference == null && StringHelper.Ht(cipherValue))
+    if (cipherReference == null && StringHelper.IsEmptyOrNull(cipherValue))
     {
       Fail(ErrorInvalidMessage, "No CipherReference or CipherValue node found in: " + dataId);
     }
@@ -1541,8 +1541,8 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         Fail(ErrorUnsupportedReference, "Only cid references are supported.");
       }
-      string cid = StringHelper.DO(uri, 4);
-      if (StringHelper.Ht(cid))
+      string cid = StringHelper.SubstringStartingAt(uri, 4);
+      if (StringHelper.IsEmptyOrNull(cid))
       {
         Fail(ErrorSoapDecode, "Bad format, the cid is empty.");
       }
@@ -1562,14 +1562,14 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         FailWith(ErrorDecrypt, ex);
       }
-      if (!StringHelper.Ht(mimeType))
+      if (!StringHelper.IsEmptyOrNull(mimeType))
       {
         part.SetContentType(mimeType);
       }
     }
     else
     {
-      return StringHelper.Di(WsSecurityUtil.EncryptToBytes(cipherValue, algorithm, key), this.encoding);
+      return StringHelper.GetCharsetString(WsSecurityUtil.EncryptToBytes(cipherValue, algorithm, key), this.encoding);
     }
     return "";
   }
@@ -1601,12 +1601,12 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     if (nonceNode != null)
     {
       string nonceText = WsSecurityUtil.FindSingleNodeText(token, "Nonce", wsseNamespace);
-      if (!StringHelper.Ht(nonceText))
+      if (!StringHelper.IsEmptyOrNull(nonceText))
       {
         string encodingType = WsSecurityUtil.GetAttributeValue(nonceNode, "EncodingType");
-        if (StringHelper.DU(encodingType, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary"))
+        if (StringHelper.EqualsIgnoringCase(encodingType, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary"))
         {
-          nonce = StringHelper.E(nonceText);
+          nonce = StringHelper.Base64Decode(nonceText);
         }
         else
         {
@@ -1620,7 +1620,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     bool[] accepted = new bool[1];
     AuthenticateUser(user, expectedPassword, tokenPasswordType, accepted);
     string failureMessage = "UsernameToken not accepted.";
-    if (StringHelper.DU(tokenPasswordType, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordDigest"))
+    if (StringHelper.EqualsIgnoringCase(tokenPasswordType, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordDigest"))
     {
       string created = WsSecurityUtil.FindSingleNodeText(token, "Created", WsuNamespace);
       TextBuffer digest = new TextBuffer();
@@ -1681,7 +1681,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           decryptedAny = true;
           break;
         }
-        if (!StringHelper.Ht(DecryptChildren(child.GetFullPath())))
+        if (!StringHelper.IsEmptyOrNull(DecryptChildren(child.GetFullPath())))
         {
           this.wasDecrypted = true;
           decryptedThisPass = true;
@@ -1745,7 +1745,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       this.encryptedKeyIds.Add((object) WsSecurityUtil.GetAttributeValue(keyNode, "Id"));
       this.decryptedKeys.Add((object) null);
     }
-    if (!StringHelper.Ht(this.requiredElement))
+    if (!StringHelper.IsEmptyOrNull(this.requiredElement))
     {
       if (!this.xmlParser.HasNode(this.requiredElement))
       {
@@ -1754,15 +1754,15 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         int slash = parentPath.LastIndexOf("/", System.StringComparison.Ordinal);
         while (slash == parentPath.Length - 1)
         {
-          parentPath = StringHelper.kD(parentPath, 0, slash);
+          parentPath = StringHelper.SubstringBetween(parentPath, 0, slash);
           slash = parentPath.LastIndexOf("/", System.StringComparison.Ordinal);
         }
         string container = "";
         if (slash >= 0)
         {
-          container = StringHelper.kD(parentPath, 0, slash);
+          container = StringHelper.SubstringBetween(parentPath, 0, slash);
         }
-        if (!StringHelper.Ht(container))
+        if (!StringHelper.IsEmptyOrNull(container))
         {
           DecryptAll(container + "/EncryptedData");
           if (!this.xmlParser.HasNode(this.requiredElement))
@@ -1873,17 +1873,17 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.headerPayload.SetCharset(this.encoding);
     this.headerPayload.SetContent(value);
-    if (!StringHelper.Ht(value))
+    if (!StringHelper.IsEmptyOrNull(value))
     {
       XmlStreamParser parser = new XmlStreamParser(null, new object());
       parser.SetBuildDom(true);
       parser.WriteText(value);
       string id = WsSecurityUtil.GetAttributeValue(parser.ResolvePath("/"), "Id");
-      if (StringHelper.Ht(id))
+      if (StringHelper.IsEmptyOrNull(id))
       {
         id = WsSecurityUtil.GetAttributeValue(parser.ResolvePath("/"), "ID");
       }
-      if (StringHelper.Ht(id))
+      if (StringHelper.IsEmptyOrNull(id))
       {
         id = WsSecurityUtil.GetAttributeValue(parser.ResolvePath("/"), "id");
       }
@@ -2055,7 +2055,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     LogDebug("RefDigest, transform=" + transform);
     LogDebug("RefDigest, pref=" + prefixes);
     string transformed = WsSecurityUtil.CanonicalizeXmlDefault(xml, "@Id=" + referenceId, transform, prefixes);
-    if (StringHelper.Ht(transformed))
+    if (StringHelper.IsEmptyOrNull(transformed))
     {
       transformed = WsSecurityUtil.CanonicalizeXmlDefault(xml, "@id=" + referenceId, transform, prefixes);
     }
@@ -2063,7 +2063,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     string digest = null;
     try
     {
-      digest = WsSecurityUtil.ComputeDigest(StringHelper.Dt(transformed, this.encoding), StringHelper.DO(digestMethod, digestMethod.IndexOf('#') + 1));
+      digest = WsSecurityUtil.ComputeDigest(StringHelper.GetCharsetBytes(transformed, this.encoding), StringHelper.SubstringStartingAt(digestMethod, digestMethod.IndexOf('#') + 1));
     }
     catch (CryptoException2 ex)
     {
@@ -2081,7 +2081,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     LogDebug("TransformSignature, signMethod=" + signatureMethod);
     transformed = WsSecurityUtil.CanonicalizeXmlDefault(this.rootSoap.GetText(), signaturePath + "/SignedInfo", transform, prefixes);
     LogDebug("TransformSignature, tranformedSig=" + transformed);
-    if (StringHelper.Ht(signatureMethod))
+    if (StringHelper.IsEmptyOrNull(signatureMethod))
     {
       return transformed;
     }
@@ -2099,14 +2099,14 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     TextBuffer input = new TextBuffer();
     input.AddBytes(nonce);
-    input.AddBytes(StringHelper.Hv(created));
-    input.AddBytes(StringHelper.Hv(secret));
+    input.AddBytes(StringHelper.EncodeUtf8(created));
+    input.AddBytes(StringHelper.EncodeUtf8(secret));
     result.SetContent(WsSecurityUtil.ComputeDigest(input.ToByteArray(), "SHA1"));
   }
   private void WriteUsernameToken(TextBuffer output)
   {
     output.Add(WsSecurityUtil.ReplaceTokens("<{0}:UsernameToken {1}:Id=\"{2}\">", this.wssePrefix, this.wsuPrefix, WsSecurityUtil.CreateUniqueId()));
-    if (!StringHelper.Ht(GetUsername()))
+    if (!StringHelper.IsEmptyOrNull(GetUsername()))
     {
       output.Add(WsSecurityUtil.ReplaceTokens("<{0}:Username>{1}</{0}:Username>", this.wssePrefix, GetUsername()));
     }
@@ -2120,7 +2120,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       if (this.usePasswordNonce)
       {
         nonce = CryptoUtilities.GenerateRandomBytes(16);
-        string encodedNonce = StringHelper.Z(nonce);
+        string encodedNonce = StringHelper.ToBase64(nonce);
         string encodingType = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary";
         output.Add(WsSecurityUtil.ReplaceTokens("<{0}:Nonce EncodingType=\"{1}\">{2}</{0}:Nonce>", this.wssePrefix, encodingType, encodedNonce));
       }
@@ -2145,7 +2145,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     ChannelStreams writerTarget = new ChannelStreams(this.partOptions.ToText(), "");
     this.xmlWriter.SetBaseStream(writerTarget.CreateWriteStream());
     this.xmlWriter.WriteStartDocument("1.0", true, false);
-    if (StringHelper.Ht(this.soapPrefix))
+    if (StringHelper.IsEmptyOrNull(this.soapPrefix))
     {
       SetSoapPrefix("soapenv");
     }
@@ -2154,7 +2154,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       mustUnderstand = "1";
     }
-    string securityOpen = StringHelper.Ht(this.securityRole)
+    string securityOpen = StringHelper.IsEmptyOrNull(this.securityRole)
       ? WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\" >", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", WsuNamespace, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand)
       : WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\" {2}:role=\"" + this.securityRole + "\">", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", WsuNamespace, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand);
     string signedSecurityOpen = WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\">", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", WsuNamespace, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand);
@@ -2166,16 +2166,16 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.xmlWriter.WriteAttributeString("xmlns:ds", "", "http://www.w3.org/2000/09/xmldsig#");
     this.xmlWriter.WriteAttributeString("xmlns:xenc", "", "http://www.w3.org/2001/04/xmlenc#");
     this.xmlWriter.WriteStartElement(this.soapPrefix + ":Header", envelopeNamespace);
-    if (StringHelper.Ht(headerId))
+    if (StringHelper.IsEmptyOrNull(headerId))
     {
       headerId = WsSecurityUtil.CreateUniqueId();
     }
     this.xmlWriter.WriteAttributeString(this.wsuPrefix + ":Id", WsuNamespace, headerId);
-    if (!StringHelper.Ht(securityHeader))
+    if (!StringHelper.IsEmptyOrNull(securityHeader))
     {
       this.xmlWriter.ParseIntLenient(securityHeader);
     }
-    if (!StringHelper.Ht(headerContent))
+    if (!StringHelper.IsEmptyOrNull(headerContent))
     {
       this.xmlWriter.ParseIntLenient(headerContent);
     }
@@ -2186,13 +2186,13 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.xmlWriter.GetAbsoluteTimeout();
     this.xmlWriter.WriteStartElement(this.soapPrefix + ":Body", envelopeNamespace);
     bool firstPass = false;
-    if (StringHelper.Ht(bodyId))
+    if (StringHelper.IsEmptyOrNull(bodyId))
     {
       bodyId = WsSecurityUtil.CreateUniqueId();
       firstPass = true;
     }
     CertificateManager2 signingCertificate = GetSigningCertificate();
-    bool hasBodyChildId = !StringHelper.Ht(this.bodyPayloadChildId);
+    bool hasBodyChildId = !StringHelper.IsEmptyOrNull(this.bodyPayloadChildId);
     bool writeBodyId = true;
     if (this.excludeBodyIdForUnsigned)
     {
@@ -2205,7 +2205,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       this.xmlWriter.WriteAttributeString(this.wsuPrefix + ":Id", WsuNamespace, bodyId);
     }
-    if (!StringHelper.Ht(bodyContent))
+    if (!StringHelper.IsEmptyOrNull(bodyContent))
     {
       this.xmlWriter.ParseIntLenient(bodyContent);
     }
@@ -2230,7 +2230,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       string signaturePath = "/Envelope/Header/Security/Signature";
       if (this.xmlParser.HasNode(signaturePath))
       {
-        string signedInfoPrefixes = (StringHelper.Ht(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + this.soapPrefix + " xsd xsi";
+        string signedInfoPrefixes = (StringHelper.IsEmptyOrNull(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + this.soapPrefix + " xsd xsi";
         if (!this.buildInclusiveNamespaces)
         {
           signedInfoPrefixes = "";
@@ -2273,7 +2273,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     if (signingCertificate != null)
     {
       string c14n = "http://www.w3.org/2001/10/xml-exc-c14n#";
-      if (!StringHelper.Ht(timestamp) && this.signTimestamp)
+      if (!StringHelper.IsEmptyOrNull(timestamp) && this.signTimestamp)
       {
         string timestampPrefixes = "xsd xsi";
         if (!this.buildInclusiveNamespaces)
@@ -2298,7 +2298,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         string headerReference = WsSecurityUtil.BuildReferenceElement("#" + headerReferenceId, c14n, headerPrefixes, this.digestAlgorithm, headerDigest);
         references.Add((object) headerReference);
       }
-      string bodyPrefixes = (StringHelper.Ht(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + "xsd xsi";
+      string bodyPrefixes = (StringHelper.IsEmptyOrNull(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + "xsd xsi";
       if (!this.buildInclusiveNamespaces)
       {
         bodyPrefixes = "";
@@ -2318,7 +2318,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         {
           TextBuffer partId = new TextBuffer();
           part.CopyIdTo(partId);
-          part.SetHashAlgorithm(StringHelper.DO(this.digestAlgorithm, this.digestAlgorithm.IndexOf("#", System.StringComparison.Ordinal) + 1));
+          part.SetHashAlgorithm(StringHelper.SubstringStartingAt(this.digestAlgorithm, this.digestAlgorithm.IndexOf("#", System.StringComparison.Ordinal) + 1));
           TextBuffer partDigest = new TextBuffer();
           try
           {
@@ -2329,7 +2329,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           {
             FailWith(ErrorIo, ex);
           }
-          string partReference = WsSecurityUtil.BuildReferenceElement("cid:" + partId.ToText(), part.GetSignatureTransform(), "", this.digestAlgorithm, StringHelper.Z(partDigest.ToByteArray()));
+          string partReference = WsSecurityUtil.BuildReferenceElement("cid:" + partId.ToText(), part.GetSignatureTransform(), "", this.digestAlgorithm, StringHelper.ToBase64(partDigest.ToByteArray()));
           references.Add((object) partReference);
           part.SetEncrypted(true);
         }
@@ -2337,13 +2337,13 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       for (int elementIndex = 0; elementIndex < this.extraSecurityElements.GetCount(); elementIndex++)
       {
         string element = (string) this.extraSecurityElements.Get(elementIndex);
-        if (!StringHelper.Ht(element))
+        if (!StringHelper.IsEmptyOrNull(element))
         {
           XmlStreamParser elementParser = new XmlStreamParser(null, base.SyncLock);
           elementParser.SetBuildDom(true);
           elementParser.WriteText(element);
           string elementId = WsSecurityUtil.GetAttributeValue(elementParser.ResolvePath("/"), "Id");
-          if (StringHelper.Ht(elementId))
+          if (StringHelper.IsEmptyOrNull(elementId))
           {
             elementId = WsSecurityUtil.CreateUniqueId();
             element = WsSecurityUtil.InsertNamespaceDeclaration(element, "/", "Id", WsuNamespace, "wsu", elementId);
@@ -2386,7 +2386,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       }
       string keyInfo = WsSecurityUtil.BuildKeyInfo(GetSigningFormat(), keyInfoId, tokenReferenceId, this.wssePrefix, this.wsuPrefix, signingCertificate, "#" + tokenId, this.normalizeIssuerSubject, this.keyInfoOption);
       string signatureId = WsSecurityUtil.CreateUniqueId();
-      string signaturePrefixes = (StringHelper.Ht(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + this.soapPrefix + " xsd xsi";
+      string signaturePrefixes = (StringHelper.IsEmptyOrNull(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + this.soapPrefix + " xsd xsi";
       if (!this.buildInclusiveNamespaces)
       {
         signaturePrefixes = "";
@@ -2407,7 +2407,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         WsSecurityUtil.GenerateSymmetricKey(this.encryptionAlgorithm, symmetricKey);
         if (this.logLevel >= LogLevelDebug)
         {
-          LogDebug("Generated symmetric key:" + StringHelper.wy(symmetricKey.GetBytes()));
+          LogDebug("Generated symmetric key:" + StringHelper.ToLowerHex(symmetricKey.GetBytes()));
         }
       }
       catch (Exception ex)
@@ -2416,12 +2416,12 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       }
       if (this.GetEncryptHeaderPayload() && this.headerPayload.GetLength() > 0)
       {
-        encryptedHeader = WsSecurityUtil.DecryptToString(StringHelper.Dt(WsSecurityUtil.ExtractXmlSegment(this.headerPayload.GetText(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
+        encryptedHeader = WsSecurityUtil.DecryptToString(StringHelper.GetCharsetBytes(WsSecurityUtil.ExtractXmlSegment(this.headerPayload.GetText(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
         encrypted = true;
       }
       if (this.GetEncryptBodyPayload() && this.bodyPayload.GetLength() > 0)
       {
-        encryptedBody = WsSecurityUtil.DecryptToString(StringHelper.Dt(WsSecurityUtil.ExtractXmlSegment(this.bodyPayload.GetText(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
+        encryptedBody = WsSecurityUtil.DecryptToString(StringHelper.GetCharsetBytes(WsSecurityUtil.ExtractXmlSegment(this.bodyPayload.GetText(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
         encrypted = true;
       }
       for (int cryptIndex = 0; cryptIndex < this.attachments.GetCount(); cryptIndex++)
@@ -2444,13 +2444,13 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         string encryptedKeyId = WsSecurityUtil.CreateUniqueId();
         ObjectList dataReferences = new ObjectList();
-        if (!StringHelper.Ht(encryptedHeader))
+        if (!StringHelper.IsEmptyOrNull(encryptedHeader))
         {
           string headerDataId = WsSecurityUtil.CreateUniqueId();
           encryptedHeader = WsSecurityUtil.BuildEncryptedDataElement(headerDataId, this.encryptionAlgorithm, "#" + encryptedKeyId, encryptedHeader, this.wssePrefix);
           dataReferences.Add((object) ("#" + headerDataId));
         }
-        if (!StringHelper.Ht(encryptedBody))
+        if (!StringHelper.IsEmptyOrNull(encryptedBody))
         {
           string bodyDataId = WsSecurityUtil.CreateUniqueId();
           encryptedBody = WsSecurityUtil.BuildEncryptedDataElement(bodyDataId, this.encryptionAlgorithm, "#" + encryptedKeyId, encryptedBody, this.wssePrefix);
@@ -2501,9 +2501,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       }
     }
     TextBuffer usernameSecurity = new TextBuffer();
-    if (GetUseUsernameToken() || !StringHelper.Ht(GetUsername()))
+    if (GetUseUsernameToken() || !StringHelper.IsEmptyOrNull(GetUsername()))
     {
-      if (StringHelper.Ht(GetPassword()))
+      if (StringHelper.IsEmptyOrNull(GetPassword()))
       {
         Fail(ErrorNoPassword, "Password is empty.");
       }
@@ -2519,14 +2519,14 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     TextBuffer security = new TextBuffer();
     bool hasSecurityContent = false;
     security.Add(signedSecurityOpen);
-    if (!StringHelper.Ht(timestamp))
+    if (!StringHelper.IsEmptyOrNull(timestamp))
     {
       security.Add(timestamp);
     }
     for (int extraIndex = 0; extraIndex < this.extraSecurityElements.GetCount(); extraIndex++)
     {
       string extra = (string) this.extraSecurityElements.Get(extraIndex);
-      if (!StringHelper.Ht(extra))
+      if (!StringHelper.IsEmptyOrNull(extra))
       {
         security.Add(extra);
       }
@@ -2559,7 +2559,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         hasSecurityContent = true;
       }
     }
-    if (!StringHelper.Ht(signature))
+    if (!StringHelper.IsEmptyOrNull(signature))
     {
       if (signingTokenIndex >= 0 && signingTokenIndex < this.tokenIds.GetCount())
       {
@@ -2585,7 +2585,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       encoded = CertificateEncoding.BuildCertificateChain(cert);
     }
-    this.tokenValues.Add((object) StringHelper.wq(StringHelper.a(encoded, false)));
+    this.tokenValues.Add((object) StringHelper.GetAsciiString(StringHelper.ToBase64Bytes(encoded, false)));
   }
   public void WriteContentType(TextBuffer headers)
   {
@@ -2633,7 +2633,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     else
     {
-      output.kG(StringHelper.wR(separator));
+      output.kG(StringHelper.GetLatin1Bytes(separator));
       output.kG(SecurityProvider.CrLfBytes);
       this.rootPart.SetSource(this.partOptions.ToText());
       this.rootPart.WriteEncodedTo(output);
@@ -2641,14 +2641,14 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       for (int index = 0; index < this.attachments.GetCount(); index++)
       {
         MimePart part = (MimePart) this.attachments.Get(index);
-        output.kG(StringHelper.wR(separator));
+        output.kG(StringHelper.GetLatin1Bytes(separator));
         output.kG(SecurityProvider.CrLfBytes);
         part.SetSource(this.partOptions.ToText());
         part.WriteEncodedTo(output);
         output.kG(SecurityProvider.CrLfBytes);
       }
-      output.kG(StringHelper.wR(separator));
-      output.kG(StringHelper.wR("--"));
+      output.kG(StringHelper.GetLatin1Bytes(separator));
+      output.kG(StringHelper.GetLatin1Bytes("--"));
       output.kG(SecurityProvider.CrLfBytes);
     }
   }
@@ -2799,7 +2799,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         {
           break;
         }
-        content += StringHelper.Z(buffer);
+        content += StringHelper.ToBase64(buffer);
       }
       while (stream.Available() > 0);
     }
@@ -2849,7 +2849,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         Fail(ErrorKeyEncoding, "KeyIdentifier encoding type not supported:" + encodingType);
       }
       TextBuffer result = new TextBuffer();
-      byte[] decoded = StringHelper.E(value);
+      byte[] decoded = StringHelper.Base64Decode(value);
       XmlSignatureHelper.EncodeHashBytes(decoded, decoded.Length, result);
       return result.ToText();
     }
@@ -2868,13 +2868,13 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       Fail(ErrorKeyResolution, "The key reference URI is not supported: " + uri);
     }
-    if (!StringHelper.Ht(valueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3".Equals(valueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(valueType))
+    if (!StringHelper.IsEmptyOrNull(valueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3".Equals(valueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(valueType))
     {
       Fail(ErrorKeyResolution, "The key reference type is not supported: " + valueType);
     }
     string tokenValue = null;
     string tokenValueType = "";
-    string tokenId = StringHelper.DO(uri, 1);
+    string tokenId = StringHelper.SubstringStartingAt(uri, 1);
     for (int index = 0; index < this.tokenIds.GetCount(); index++)
     {
       if (this.tokenIds.Get(index).Equals((object) tokenId))
@@ -2884,23 +2884,23 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         break;
       }
     }
-    if (StringHelper.Ht(tokenValue))
+    if (StringHelper.IsEmptyOrNull(tokenValue))
     {
       Fail(ErrorKeyResolution, "Cannot find the binary token for id: " + tokenId);
     }
-    if (!StringHelper.Ht(tokenValueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3".Equals(tokenValueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(tokenValueType))
+    if (!StringHelper.IsEmptyOrNull(tokenValueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3".Equals(tokenValueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(tokenValueType))
     {
       Fail(ErrorKeyResolution, "The key reference type is not supported: " + tokenValueType);
     }
-    if (!StringHelper.Ht(valueType) && !valueType.Equals(tokenValueType))
+    if (!StringHelper.IsEmptyOrNull(valueType) && !valueType.Equals(tokenValueType))
     {
       Fail(ErrorKeyResolution, "The binary token value type is not correct, expected:" + valueType + ", but was: " + tokenValueType);
     }
-    if (StringHelper.Ht(valueType) && StringHelper.Ht(tokenValueType))
+    if (StringHelper.IsEmptyOrNull(valueType) && StringHelper.IsEmptyOrNull(tokenValueType))
     {
       Fail(ErrorKeyResolution, "The key reference type is not specified.");
     }
-    byte[] encoded = StringHelper.E(tokenValue);
+    byte[] encoded = StringHelper.Base64Decode(tokenValue);
     if ("http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(valueType))
     {
       return new CertificateManager2(7, CertificateEncoding.GetCertificateChainPem(encoded), "", "*");

@@ -158,7 +158,7 @@ namespace Ixvazo
 
         public void SetData(byte[] c, int d, int i)
         {
-            this.data = StringHelper.a(c, d, i);
+            this.data = StringHelper.CopyBytes(c, d, i);
         }
 
         public void AppendData(byte[] c, int d, int i)
@@ -173,7 +173,7 @@ namespace Ixvazo
             }
             else
             {
-                this.data = StringHelper.a(c, d, i);
+                this.data = StringHelper.CopyBytes(c, d, i);
             }
         }
 

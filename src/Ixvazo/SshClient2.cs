@@ -346,13 +346,13 @@ namespace Ixvazo
 			serverCaKey = aa;
 			string[] ab = GetPublicKeyList();
 			ObjectList ac = new ObjectList();
-			if (!StringHelper.Ht(aa))
+			if (!StringHelper.IsEmptyOrNull(aa))
 			{
 				ac.Add("ssh-rsa-cert-v01@openssh.com");
 			}
 			for (int ad = 0; ad < ab.Length; ad++)
 			{
-				if (!StringHelper.DU(ab[ad], "ssh-rsa-cert-v01@openssh.com"))
+				if (!StringHelper.EqualsIgnoringCase(ab[ad], "ssh-rsa-cert-v01@openssh.com"))
 				{
 					ac.Add(ab[ad]);
 				}
@@ -598,10 +598,10 @@ namespace Ixvazo
 				}
 				else if (aa.IsNamed("UpdateTerminalSize") && !aa.IsValueless())
 				{
-					string[] ad = StringHelper.Dx(aa.GetValue(), ",");
+					string[] ad = StringHelper.SplitBySeparator(aa.GetValue(), ",");
 					if (ad.Length == 4)
 					{
-						SendWindowChange(GetChannelById(ad[0]), (int)StringHelper.wC(ad[1]), (int)StringHelper.wC(ad[2]), CompareIgnoreCase(ad[3], "true") == 0);
+						SendWindowChange(GetChannelById(ad[0]), (int)StringHelper.ParseInt64(ad[1]), (int)StringHelper.ParseInt64(ad[2]), CompareIgnoreCase(ad[3], "true") == 0);
 					}
 				}
 				else if (aa.IsNamed("SignedSSHCert"))
@@ -1127,12 +1127,12 @@ namespace Ixvazo
 			string text = "";
 			string text2 = "";
 			CertificateManager2 xBS = null;
-			if (StringHelper.DU(ServerHostKeyName, "ssh-rsa-cert-v01@openssh.com"))
+			if (StringHelper.EqualsIgnoringCase(ServerHostKeyName, "ssh-rsa-cert-v01@openssh.com"))
 			{
 				System.Collections.Hashtable hashtable = ParseCertificate(array);
 				xBS = new CertificateManager2(10, (byte[])DictionaryHelper.GetValue(hashtable, "HostKey"), "", "");
 				array2 = (byte[])DictionaryHelper.GetValue(hashtable, "CAKey");
-				flag = StringHelper.DU("true", (string)DictionaryHelper.GetValue(hashtable, "Result"));
+				flag = StringHelper.EqualsIgnoringCase("true", (string)DictionaryHelper.GetValue(hashtable, "Result"));
 			}
 			else if (SshSessionBase.IsX509Algorithm(ServerHostKeyName))
 			{
@@ -1160,26 +1160,26 @@ namespace Ixvazo
 				string text3 = serverHostKey.GetFingerprint(GetFingerprintHashAlgorithm());
 				if (acceptedFingerprints != null && acceptedFingerprints.Length > 0)
 				{
-					string[] array4 = StringHelper.g(acceptedFingerprints, ",", true, false);
+					string[] array4 = StringHelper.SplitOnAny(acceptedFingerprints, ",", true, false);
 					if (array4 != null && array4.Length != 0)
 					{
 						for (int i = 0; !array3[0] && i < array4.Length; i++)
 						{
-							array3[0] |= StringHelper.DU(text3, array4[i]);
+							array3[0] |= StringHelper.EqualsIgnoringCase(text3, array4[i]);
 						}
 						if (!array3[0])
 						{
 							string[] array5 = new string[3] { "SHA256", "SHA1", "MD5" };
 							foreach (string text4 in array5)
 							{
-								if (StringHelper.DU(text4, GetFingerprintHashAlgorithm()))
+								if (StringHelper.EqualsIgnoringCase(text4, GetFingerprintHashAlgorithm()))
 								{
 									continue;
 								}
 								string text5 = serverHostKey.GetFingerprint(text4);
 								for (int j = 0; !array3[0] && j < array4.Length; j++)
 								{
-									array3[0] |= StringHelper.DU(text5, array4[j]);
+									array3[0] |= StringHelper.EqualsIgnoringCase(text5, array4[j]);
 								}
 								if (array3[0])
 								{
@@ -1189,7 +1189,7 @@ namespace Ixvazo
 						}
 					}
 				}
-				if (!array3[0] & flag && array2.Length != 0 && !StringHelper.Ht(serverCaKey) && StringHelper.DH(array2, ParseSignedHostKey(serverCaKey, null)))
+				if (!array3[0] & flag && array2.Length != 0 && !StringHelper.IsEmptyOrNull(serverCaKey) && StringHelper.ArraysEqual(array2, ParseSignedHostKey(serverCaKey, null)))
 				{
 					array3[0] = true;
 				}
@@ -1207,7 +1207,7 @@ namespace Ixvazo
 					{
 					}
 					array3[0] = num == 0;
-					if (!StringHelper.Ht(array7[0]))
+					if (!StringHelper.IsEmptyOrNull(array7[0]))
 					{
 						text6 = array7[0];
 					}
@@ -1279,8 +1279,8 @@ namespace Ixvazo
 			{
 				text = publicKeyAlgorithms + text;
 			}
-			string[] array = StringHelper.g(text, ",", true, true);
-			string[] array2 = ((remoteSigAlgorithms.Length > 0) ? StringHelper.g(remoteSigAlgorithms, ",", true, true) : null);
+			string[] array = StringHelper.SplitOnAny(text, ",", true, true);
+			string[] array2 = ((remoteSigAlgorithms.Length > 0) ? StringHelper.SplitOnAny(remoteSigAlgorithms, ",", true, true) : null);
 			for (int i = 0; i < array.Length; i++)
 			{
 				string text2 = array[i].Trim();
@@ -1289,62 +1289,62 @@ namespace Ixvazo
 					if (array2 != null)
 					{
 						string[] array3;
-						if (StringHelper.DQ(array3 = array, "rsa-sha2-256") && StringHelper.DQ(array3 = array2, "rsa-sha2-256"))
+						if (StringHelper.ContainsValue(array3 = array, "rsa-sha2-256") && StringHelper.ContainsValue(array3 = array2, "rsa-sha2-256"))
 						{
 							return "rsa-sha2-256";
 						}
-						if (StringHelper.DQ(array3 = array, "rsa-sha2-512") && StringHelper.DQ(array3 = array2, "rsa-sha2-512"))
+						if (StringHelper.ContainsValue(array3 = array, "rsa-sha2-512") && StringHelper.ContainsValue(array3 = array2, "rsa-sha2-512"))
 						{
 							return "rsa-sha2-512";
 						}
 					}
-					if (StringHelper.Ht(publicKeyAlgorithms) || StringHelper.DU(text2, "ssh-rsa"))
+					if (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(text2, "ssh-rsa"))
 					{
 						return "ssh-rsa";
 					}
-					if (StringHelper.DU(text2, "rsa-sha2-256"))
+					if (StringHelper.EqualsIgnoringCase(text2, "rsa-sha2-256"))
 					{
 						return "rsa-sha2-256";
 					}
-					if (StringHelper.DU(text2, "rsa-sha2-512"))
+					if (StringHelper.EqualsIgnoringCase(text2, "rsa-sha2-512"))
 					{
 						return "rsa-sha2-512";
 					}
-					if (StringHelper.DU(text2, "rsa-sha2-256-cert-v01@openssh.com"))
+					if (StringHelper.EqualsIgnoringCase(text2, "rsa-sha2-256-cert-v01@openssh.com"))
 					{
 						return "rsa-sha2-256-cert-v01@openssh.com";
 					}
-					if (StringHelper.DU(text2, "rsa-sha2-512-cert-v01@openssh.com"))
+					if (StringHelper.EqualsIgnoringCase(text2, "rsa-sha2-512-cert-v01@openssh.com"))
 					{
 						return "rsa-sha2-512-cert-v01@openssh.com";
 					}
 				}
-				if (GetHostKeyType() == 2 && (StringHelper.Ht(publicKeyAlgorithms) || StringHelper.DU(text2, "ssh-dss")))
+				if (GetHostKeyType() == 2 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(text2, "ssh-dss")))
 				{
 					return "ssh-dss";
 				}
-				if (GetHostKeyType() == 3 && (StringHelper.Ht(publicKeyAlgorithms) || StringHelper.DU(text2, "ecdsa-sha2-nistp256") || StringHelper.DU(text2, "ecdsa-sha2-nistp384") || StringHelper.DU(text2, "ecdsa-sha2-nistp521")))
+				if (GetHostKeyType() == 3 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(text2, "ecdsa-sha2-nistp256") || StringHelper.EqualsIgnoringCase(text2, "ecdsa-sha2-nistp384") || StringHelper.EqualsIgnoringCase(text2, "ecdsa-sha2-nistp521")))
 				{
 					return new ByteBuffer4(GetPublicKeyBlob(GetPrivateKey())).ReadString();
 				}
-				if (GetHostKeyType() == 4 && (StringHelper.Ht(publicKeyAlgorithms) || StringHelper.DU(text2, "ssh-ed448")))
+				if (GetHostKeyType() == 4 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(text2, "ssh-ed448")))
 				{
 					return "ssh-ed448";
 				}
-				if (GetHostKeyType() == 4 && (StringHelper.Ht(publicKeyAlgorithms) || StringHelper.DU(text2, "ssh-ed25519")))
+				if (GetHostKeyType() == 4 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(text2, "ssh-ed25519")))
 				{
 					return "ssh-ed25519";
 				}
-				if (GetHostKeyType() == 1 && !GetPrivateKey().IsSelfSigned() && StringHelper.DU(text2, "x509v3-sign-rsa"))
+				if (GetHostKeyType() == 1 && !GetPrivateKey().IsSelfSigned() && StringHelper.EqualsIgnoringCase(text2, "x509v3-sign-rsa"))
 				{
 					return "x509v3-sign-rsa";
 				}
-				if (GetHostKeyType() == 2 && !GetPrivateKey().IsSelfSigned() && StringHelper.DU(text2, "x509v3-sign-dss"))
+				if (GetHostKeyType() == 2 && !GetPrivateKey().IsSelfSigned() && StringHelper.EqualsIgnoringCase(text2, "x509v3-sign-dss"))
 				{
 					return "x509v3-sign-dss";
 				}
 			}
-			if (StringHelper.Ht(publicKeyAlgorithms))
+			if (StringHelper.IsEmptyOrNull(publicKeyAlgorithms))
 			{
 				string message = "Cannot find a valid client signing algorithm.";
 				throw new PgpException(ErrorAuthentication, message);
@@ -1381,7 +1381,7 @@ namespace Ixvazo
 			bool flag = false;
 			while (SshSessionBase.GetMessageType(xmt2) != 52)
 			{
-				string[] array2 = StringHelper.Dx(text, ",");
+				string[] array2 = StringHelper.SplitBySeparator(text, ",");
 				string text2 = "Anonymous";
 				xmt = SshSessionBase.NewPacket(50);
 				xmt.AppendNamedString(userName, "UTF-8");
@@ -1407,7 +1407,7 @@ namespace Ixvazo
 					}
 					while (SshSessionBase.GetMessageType(xmt2) != 51);
 				}
-				else if (StringHelper.DQ(array4 = array2, "publickey") && (GetHostKeyType() != 0 || pageantAuthMode == 2 || intPtr != IntPtr.Zero) && !array[3])
+				else if (StringHelper.ContainsValue(array4 = array2, "publickey") && (GetHostKeyType() != 0 || pageantAuthMode == 2 || intPtr != IntPtr.Zero) && !array[3])
 				{
 					text2 = "Public key";
 					LogInfo("Attempting public key authentication.");
@@ -1499,7 +1499,7 @@ namespace Ixvazo
 						}
 						if (xAN == null)
 						{
-							if (!StringHelper.Ht(signedCertificate))
+							if (!StringHelper.IsEmptyOrNull(signedCertificate))
 							{
 								string[] array5 = new string[1];
 								blob = ParseSignedHostKey(signedCertificate, array5);
@@ -1558,8 +1558,8 @@ namespace Ixvazo
 									{
 										ByteBuffer4 xmt4 = new ByteBuffer4();
 										int num2 = b3.Length / 2;
-										xmt4.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.a(b3, 0, num2)));
-										xmt4.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.a(b3, num2, num2)));
+										xmt4.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyBytes(b3, 0, num2)));
+										xmt4.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyBytes(b3, num2, num2)));
 										b3 = xmt4.ToArray();
 									}
 									xmt.AppendInt32(text3.Length + b3.Length + 8);
@@ -1592,7 +1592,7 @@ namespace Ixvazo
 						array[3] = true;
 					}
 				}
-				else if (SecurityProvider.PlatformSecurityApiEnabled && StringHelper.DQ(array4, "gssapi-with-mic") && GetAbsoluteTimeout() == 5 && !array[5])
+				else if (SecurityProvider.PlatformSecurityApiEnabled && StringHelper.ContainsValue(array4, "gssapi-with-mic") && GetAbsoluteTimeout() == 5 && !array[5])
 				{
 					text2 = "GSS-API with MIC";
 					LogInfo("Attempting GSS-API with MIC authentication.");
@@ -1602,7 +1602,7 @@ namespace Ixvazo
 						array[5] = true;
 					}
 				}
-				else if (StringHelper.DQ(array4, "password") && password != null && password.Length > 0 && !array[2])
+				else if (StringHelper.ContainsValue(array4, "password") && password != null && password.Length > 0 && !array[2])
 				{
 					text2 = "Password";
 					LogInfo("Attempting password authentication.");
@@ -1644,7 +1644,7 @@ namespace Ixvazo
 						array[2] = true;
 					}
 				}
-				else if (StringHelper.DQ(array4, "keyboard-interactive") && !array[4])
+				else if (StringHelper.ContainsValue(array4, "keyboard-interactive") && !array[4])
 				{
 					text2 = "Keyboard-Interactive";
 					LogInfo("Attempting keyboard-interactive authentication.");
@@ -1701,18 +1701,18 @@ namespace Ixvazo
 					text = xmt2.ReadString();
 					if (!xmt2.ReadBool())
 					{
-						if ((fallbackKeyboardAuth || tryAllAuthMethods) && StringHelper.DQ(array2, "password") && array[2] && !flag)
+						if ((fallbackKeyboardAuth || tryAllAuthMethods) && StringHelper.ContainsValue(array2, "password") && array[2] && !flag)
 						{
 							array[2] = false;
 							flag = true;
 							continue;
 						}
-						if (fallbackKeyboardAuth && StringHelper.DQ(array2, "keyboard-interactive") && !array[4])
+						if (fallbackKeyboardAuth && StringHelper.ContainsValue(array2, "keyboard-interactive") && !array[4])
 						{
 							LogInfo(text2 + " authentication failed. Attemping keyboard-interactive authentication.");
 							continue;
 						}
-						if (tryAllAuthMethods && ((StringHelper.DQ(array2, "password") && !array[2] && password != null && password.Length > 0) || (StringHelper.DQ(array2, "publickey") && !array[3] && (GetHostKeyType() != 0 || pageantAuthMode == 2 || intPtr != IntPtr.Zero)) || (StringHelper.DQ(array2, "gssapi-with-mic") && !array[5] && SecurityProvider.PlatformSecurityApiEnabled && GetAbsoluteTimeout() == 5) || (StringHelper.DQ(array2, "keyboard-interactive") && !array[4])))
+						if (tryAllAuthMethods && ((StringHelper.ContainsValue(array2, "password") && !array[2] && password != null && password.Length > 0) || (StringHelper.ContainsValue(array2, "publickey") && !array[3] && (GetHostKeyType() != 0 || pageantAuthMode == 2 || intPtr != IntPtr.Zero)) || (StringHelper.ContainsValue(array2, "gssapi-with-mic") && !array[5] && SecurityProvider.PlatformSecurityApiEnabled && GetAbsoluteTimeout() == 5) || (StringHelper.ContainsValue(array2, "keyboard-interactive") && !array[4])))
 						{
 							LogInfo(text2 + " authentication failed.");
 							continue;
@@ -1721,12 +1721,12 @@ namespace Ixvazo
 						if (text2.Equals("Public key") && remoteSigAlgorithms.Length > 0)
 						{
 							bool flag3 = false;
-							string[] array10 = StringHelper.g(publicKeyAlgorithms, ",", true, true);
-							string[] array11 = StringHelper.g(remoteSigAlgorithms, ",", true, true);
+							string[] array10 = StringHelper.SplitOnAny(publicKeyAlgorithms, ",", true, true);
+							string[] array11 = StringHelper.SplitOnAny(remoteSigAlgorithms, ",", true, true);
 							for (int num4 = 0; num4 < array10.Length; num4++)
 							{
 								string text6 = array10[num4].Trim();
-								if (StringHelper.DQ(array11, text6))
+								if (StringHelper.ContainsValue(array11, text6))
 								{
 									flag3 = true;
 									break;
@@ -1769,7 +1769,7 @@ namespace Ixvazo
 			xmt.AppendInt32((!ae) ? ad : 0);
 			xmt.AppendInt32(ae ? ac : 0);
 			xmt.AppendInt32(ae ? ad : 0);
-			xmt.AppendPrefixed(StringHelper.wZ(af));
+			xmt.AppendPrefixed(StringHelper.GetAsciiBytes(af));
 			if (SshSessionBase.GetMessageType(SendAndWait(xmt, new byte[2] { 99, 100 })) == 100)
 			{
 				string message = "Could not open " + ab + " terminal for channel [" + num + "].";
@@ -1797,7 +1797,7 @@ namespace Ixvazo
 		protected internal void RequestService(SshChannel aa, string ab, string ac)
 		{
 			string text = "";
-			if (StringHelper.DU(ab, "subsystem") && ac != null && ac.Length > 0)
+			if (StringHelper.EqualsIgnoringCase(ab, "subsystem") && ac != null && ac.Length > 0)
 			{
 				text = text + ac + " ";
 			}
@@ -1847,11 +1847,11 @@ namespace Ixvazo
 		{
 			try
 			{
-				if (StringHelper.Ht(aa))
+				if (StringHelper.IsEmptyOrNull(aa))
 				{
 					return SecurityProvider.EmptyBytes;
 				}
-				string[] array = StringHelper.g(aa, " ", true, false);
+				string[] array = StringHelper.SplitOnAny(aa, " ", true, false);
 				if (array.Length != 3)
 				{
 					return SecurityProvider.EmptyBytes;
@@ -1860,7 +1860,7 @@ namespace Ixvazo
 				{
 					ab[0] = array[0];
 				}
-				return StringHelper.E(array[1]);
+				return StringHelper.Base64Decode(array[1]);
 			}
 			catch (Exception)
 			{
@@ -1963,7 +1963,7 @@ namespace Ixvazo
 						array3[k] = Marshal.ReadByte(zero2, num2 + k);
 					}
 					num2 += num4;
-					StringHelper.wa(array3);
+					StringHelper.GetUtf8String(array3);
 					ByteBuffer4 xmt = new ByteBuffer4(array);
 					text = xmt.ReadString();
 					CertificateManager2 xBS = new CertificateManager2(99, array, "", "");

@@ -1152,7 +1152,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.SetUploadBytes(StringHelper.a(value, offset, length));
+                _obj.SetUploadBytes(StringHelper.CopyBytes(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1608,7 +1608,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetTrustedCertificate().SetKeyData(StringHelper.a(value, offset, length));
+                _obj.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1623,7 +1623,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
+                _obj.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException ex)
             {
@@ -1741,7 +1741,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetTrustedCertificate().SetCertData(StringHelper.a(value, offset, length));
+                _obj.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1753,7 +1753,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
+                _obj.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException ex)
             {
@@ -2176,7 +2176,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetServerCertificate().SetKeyData(StringHelper.a(value, offset, length));
+                _obj.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2188,7 +2188,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetServerCertificate().SetKeyData(StringHelper.wR(value));
+                _obj.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException ex)
             {
@@ -2301,7 +2301,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetServerCertificate().SetCertData(StringHelper.a(value, offset, length));
+                _obj.GetServerCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2313,7 +2313,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetServerCertificate().SetCertData(StringHelper.wR(value));
+                _obj.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException ex)
             {
@@ -2598,7 +2598,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetPeerCertificate().SetKeyData(StringHelper.a(value, offset, length));
+                _obj.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2610,7 +2610,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
+                _obj.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException ex)
             {
@@ -2723,7 +2723,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetPeerCertificate().SetCertData(StringHelper.a(value, offset, length));
+                _obj.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2735,7 +2735,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetPeerCertificate().SetCertData(StringHelper.wR(value));
+                _obj.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
             }
             catch (PgpException ex)
             {

@@ -488,7 +488,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetDataStream().SetKeyData(StringHelper.a(data, offset, length));
+				this.client.GetDataStream().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException error)
 			{
@@ -499,7 +499,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetDataStream().SetKeyData(StringHelper.wR(value));
+				this.client.GetDataStream().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException error)
 			{
@@ -595,7 +595,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetDataStream().SetCertData(StringHelper.a(data, offset, length));
+				this.client.GetDataStream().SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException error)
 			{
@@ -606,7 +606,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetDataStream().SetCertData(StringHelper.wR(value));
+				this.client.GetDataStream().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException error)
 			{
@@ -1096,7 +1096,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetKeyData(StringHelper.a(data, offset, length));
+				this.client.GetPrivateKey().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException error)
 			{
@@ -1107,7 +1107,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetKeyData(StringHelper.wR(value));
+				this.client.GetPrivateKey().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException error)
 			{
@@ -1203,7 +1203,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetCertData(StringHelper.a(data, offset, length));
+				this.client.GetPrivateKey().SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException error)
 			{
@@ -1214,7 +1214,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetCertData(StringHelper.wR(value));
+				this.client.GetPrivateKey().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException error)
 			{
@@ -1580,7 +1580,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.WriteInput(StringHelper.a(data, offset, length));
+				this.client.WriteInput(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException error)
 			{

@@ -632,7 +632,7 @@ namespace Ixvazo
     {
       try
       {
-        ((SshClient2)transfer).GetDataStream().SetKeyData(StringHelper.a(data, offset, length));
+        ((SshClient2)transfer).GetDataStream().SetKeyData(StringHelper.CopyBytes(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -644,7 +644,7 @@ namespace Ixvazo
     {
       try
       {
-        ((SshClient2)transfer).GetDataStream().SetKeyData(StringHelper.wR(value));
+        ((SshClient2)transfer).GetDataStream().SetKeyData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex)
       {
@@ -757,7 +757,7 @@ namespace Ixvazo
     {
       try
       {
-        ((SshClient2)transfer).GetDataStream().SetCertData(StringHelper.a(data, offset, length));
+        ((SshClient2)transfer).GetDataStream().SetCertData(StringHelper.CopyBytes(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -769,7 +769,7 @@ namespace Ixvazo
     {
       try
       {
-        ((SshClient2)transfer).GetDataStream().SetCertData(StringHelper.wR(value));
+        ((SshClient2)transfer).GetDataStream().SetCertData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex)
       {
@@ -1503,7 +1503,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.GetPrivateKey().SetKeyData(StringHelper.a(data, offset, length));
+        transfer.GetPrivateKey().SetKeyData(StringHelper.CopyBytes(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -1515,7 +1515,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.GetPrivateKey().SetKeyData(StringHelper.wR(value));
+        transfer.GetPrivateKey().SetKeyData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex)
       {
@@ -1628,7 +1628,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.GetPrivateKey().SetCertData(StringHelper.a(data, offset, length));
+        transfer.GetPrivateKey().SetCertData(StringHelper.CopyBytes(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -1640,7 +1640,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.GetPrivateKey().SetCertData(StringHelper.wR(value));
+        transfer.GetPrivateKey().SetCertData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex)
       {

@@ -147,27 +147,27 @@ namespace Ixvazo
 
         public string GetAllowedClients()
         {
-            return StringHelper.DJ(",", this.GetConfiguration());
+            return StringHelper.Join(",", this.GetConfiguration());
         }
 
         public string GetSynchronizeEvents()
         {
-            return StringHelper.DJ(",", this.GetSyncLock());
+            return StringHelper.Join(",", this.GetSyncLock());
         }
 
         public string GetKeyExchangeList()
         {
-            return StringHelper.DJ(",", this.GetCharsetModeValue());
+            return StringHelper.Join(",", this.GetCharsetModeValue());
         }
 
         public string OpenRecordFile()
         {
-            return StringHelper.DJ(",", this.GetLastError());
+            return StringHelper.Join(",", this.GetLastError());
         }
 
         public string GetPublicKeyList()
         {
-            return StringHelper.DJ(",", this.ThrowPendingErrors());
+            return StringHelper.Join(",", this.ThrowPendingErrors());
         }
 
         public string GetPubKeyAuthSigAlgorithms()
@@ -367,7 +367,7 @@ namespace Ixvazo
                     promptConnection.SetEncoding(property.GetValue());
                 }
             }
-            else if (property.IsNamed("AcceptData") && !StringHelper.Ht(property.GetIndexText()))
+            else if (property.IsNamed("AcceptData") && !StringHelper.IsEmptyOrNull(property.GetIndexText()))
             {
                 // A channel id that is not known makes GetChannel throw error 1021.
                 if (property.IsValueless()) return GetChannel(property.GetIndexText()).IsFlowEnabled().ToString() ?? "";
@@ -446,8 +446,8 @@ namespace Ixvazo
             {
                 int storeIndex = property.GetIndex();
                 if (storeIndex >= altCertificates.GetCount()) return "";
-                if (property.IsValueless()) return StringHelper.wq(((CertificateManager2)altCertificates.Get(storeIndex)).GetCertData());
-                ((CertificateManager2)altCertificates.Get(storeIndex)).SetCertData(StringHelper.wZ(property.GetRawValue()));
+                if (property.IsValueless()) return StringHelper.GetAsciiString(((CertificateManager2)altCertificates.Get(storeIndex)).GetCertData());
+                ((CertificateManager2)altCertificates.Get(storeIndex)).SetCertData(StringHelper.GetAsciiBytes(property.GetRawValue()));
             }
             else if (property.IsNamed("AltSSHCertStorePassword"))
             {
@@ -519,27 +519,27 @@ namespace Ixvazo
 
         public void SetCompressionAlgorithms(string algorithms)
         {
-            this.StoreCompressionAlgorithms(StringHelper.Z(algorithms, ",", true));
+            this.StoreCompressionAlgorithms(StringHelper.Tokenize(algorithms, ",", true));
         }
 
         public void SetEncryptionAlgorithms(string algorithms)
         {
-            this.StoreEncryptionAlgorithms(StringHelper.Z(algorithms, ",", true));
+            this.StoreEncryptionAlgorithms(StringHelper.Tokenize(algorithms, ",", true));
         }
 
         public void SetKeyExchangeAlgorithms(string algorithms)
         {
-            this.StoreKeyExchangeAlgorithms(StringHelper.Z(algorithms, ",", true));
+            this.StoreKeyExchangeAlgorithms(StringHelper.Tokenize(algorithms, ",", true));
         }
 
         public void SetMacAlgorithms(string algorithms)
         {
-            this.StoreMacAlgorithms(StringHelper.Z(algorithms, ",", true));
+            this.StoreMacAlgorithms(StringHelper.Tokenize(algorithms, ",", true));
         }
 
         public void SetPublicKeyAlgorithms(string algorithms)
         {
-            this.StorePublicKeyAlgorithms(StringHelper.Z(algorithms, ",", true));
+            this.StorePublicKeyAlgorithms(StringHelper.Tokenize(algorithms, ",", true));
         }
 
         public void StoreCompressionAlgorithms(string[] algorithms)
@@ -1079,9 +1079,9 @@ namespace Ixvazo
             {
                 if (property.IsValueless())
                 {
-                    return StringHelper.wx(shellPrompt);
+                    return StringHelper.GetLatin1String(shellPrompt);
                 }
-                shellPrompt = StringHelper.wR(property.GetValue());
+                shellPrompt = StringHelper.GetLatin1Bytes(property.GetValue());
             }
             else if (property.IsNamed("ShellPromptExpression"))
             {
@@ -1111,33 +1111,33 @@ namespace Ixvazo
             {
                 if (property.IsValueless())
                 {
-                    return StringHelper.wx(extraUserPrompt);
+                    return StringHelper.GetLatin1String(extraUserPrompt);
                 }
-                extraUserPrompt = StringHelper.wR(property.GetValue());
+                extraUserPrompt = StringHelper.GetLatin1Bytes(property.GetValue());
             }
             else if (property.IsNamed("ExtraUser"))
             {
                 if (property.IsValueless())
                 {
-                    return StringHelper.wx(extraUser);
+                    return StringHelper.GetLatin1String(extraUser);
                 }
-                extraUser = StringHelper.wR(property.GetValue());
+                extraUser = StringHelper.GetLatin1Bytes(property.GetValue());
             }
             else if (property.IsNamed("ExtraPasswordPrompt"))
             {
                 if (property.IsValueless())
                 {
-                    return StringHelper.wx(extraPasswordPrompt);
+                    return StringHelper.GetLatin1String(extraPasswordPrompt);
                 }
-                extraPasswordPrompt = StringHelper.wR(property.GetValue());
+                extraPasswordPrompt = StringHelper.GetLatin1Bytes(property.GetValue());
             }
             else if (property.IsNamed("ExtraPassword"))
             {
                 if (property.IsValueless())
                 {
-                    return StringHelper.wx(extraPassword);
+                    return StringHelper.GetLatin1String(extraPassword);
                 }
-                extraPassword = StringHelper.wR(property.GetValue());
+                extraPassword = StringHelper.GetLatin1Bytes(property.GetValue());
             }
             else if (property.IsNamed("UpdateTerminalSize") && property.IsValueless())
             {
@@ -1180,7 +1180,7 @@ namespace Ixvazo
                 {
                     base.ResetForRekey();
                     Channel = OpenChannelDefault("session");
-                    if (useTerminal) this.RequestPseudoTerminal(Channel, this.GetSynchronizeEvents(), TerminalWidth, TerminalHeight, UsePixelSize, StringHelper.wx(this.EncodedTerminalModes));
+                    if (useTerminal) this.RequestPseudoTerminal(Channel, this.GetSynchronizeEvents(), TerminalWidth, TerminalHeight, UsePixelSize, StringHelper.GetLatin1String(this.EncodedTerminalModes));
                     RequestService(Channel, "shell", (string) null);
                     // With neither a prompt nor an expression set, there is nothing to wait for,
                     // so the method returns right after the shell request.
@@ -1219,7 +1219,7 @@ namespace Ixvazo
                             text += GetActiveThread();
                         }
                         OutputText = text;
-                        Channel.Send(StringHelper.wR(OutputText));
+                        Channel.Send(StringHelper.GetLatin1Bytes(OutputText));
                         if (shellPrompt.Length == 0 && (shellPromptExpression == null || shellPromptExpression.Length <= 0)) return;
                         while (!IsClosed)
                         {
@@ -1290,12 +1290,12 @@ namespace Ixvazo
         #region Private Methods
         private byte[] AppendEol(byte[] data)
         {
-            string text = StringHelper.wx(data);
+            string text = StringHelper.GetLatin1String(data);
             if (!text.EndsWith(this.GetActiveThread(), System.StringComparison.Ordinal))
             {
                 text += this.GetActiveThread();
             }
-            return StringHelper.wR(text);
+            return StringHelper.GetLatin1Bytes(text);
         }
 
         private bool MatchesPrompt(byte[] output, byte[] prompt)
@@ -1334,7 +1334,7 @@ namespace Ixvazo
                 // The expression is compiled again on every call, using mode 2.
                 PatternMatcher matcher = new PatternMatcher(expression, 2);
 
-                return matcher.IsMatch(StringHelper.wx(output));
+                return matcher.IsMatch(StringHelper.GetLatin1String(output));
             }
             return false;
         }

@@ -204,7 +204,7 @@ namespace Ixvazo
 		/// <summary> Checks a version string against a comma separated list of wildcard patterns. </summary>
 		public static bool MatchesVersionPattern(string aa, string ab)
 		{
-			string[] patterns = StringHelper.Z(ab, ",", true);
+			string[] patterns = StringHelper.Tokenize(ab, ",", true);
 			for (int i = 0; i < patterns.Length; i++)
 			{
 				if (WildcardMatcher.Matches(aa, patterns[i]))
@@ -428,28 +428,28 @@ namespace Ixvazo
 		/// <summary> Returns a comma separated list of the enabled compression algorithms. </summary>
 		public string IsLegacyPlatformSecurity()
 		{
-			return StringHelper.DJ(",", compressionAlgorithms);
+			return StringHelper.Join(",", compressionAlgorithms);
 		}
 
 		public string GetAbsoluteTimeout()
 		{
-			return StringHelper.DJ(",", encryptionAlgorithms);
+			return StringHelper.Join(",", encryptionAlgorithms);
 		}
 
 		/// <summary> Returns a comma separated list of the enabled key exchange algorithms. </summary>
 		public string UpdateDelayClock()
 		{
-			return StringHelper.DJ(",", kexAlgorithms);
+			return StringHelper.Join(",", kexAlgorithms);
 		}
 
 		public string GetGssapiMechanisms()
 		{
-			return StringHelper.DJ(",", macAlgorithms);
+			return StringHelper.Join(",", macAlgorithms);
 		}
 
 		public string GetPublicKeyNames()
 		{
-			return StringHelper.DJ(",", hostKeyAlgorithms);
+			return StringHelper.Join(",", hostKeyAlgorithms);
 		}
 
 		public string[] GetCompressionList()
@@ -566,27 +566,27 @@ namespace Ixvazo
 
 		public void SetCompressionAlgorithms(string aa)
 		{
-			SetCompressionList(StringHelper.Z(aa, ",", true));
+			SetCompressionList(StringHelper.Tokenize(aa, ",", true));
 		}
 
 		public void ParseIntLenient(string aa)
 		{
-			this.SetEncryptionList(StringHelper.Z(aa, ",", true));
+			this.SetEncryptionList(StringHelper.Tokenize(aa, ",", true));
 		}
 
 		public void SetWorkingDirectory(string aa)
 		{
-			SetKexList(StringHelper.Z(aa, ",", true));
+			SetKexList(StringHelper.Tokenize(aa, ",", true));
 		}
 
 		public void SetMacAlgorithms(string aa)
 		{
-			SetMacList(StringHelper.Z(aa, ",", true));
+			SetMacList(StringHelper.Tokenize(aa, ",", true));
 		}
 
 		public void SetPublicKeyAlgorithms(string aa)
 		{
-			this.SetPublicKeyList(StringHelper.Z(aa, ",", true));
+			this.SetPublicKeyList(StringHelper.Tokenize(aa, ",", true));
 		}
 
 		public void SetProtocolVersion(int aa)
@@ -995,7 +995,7 @@ namespace Ixvazo
 					else
 						this.logLevel = aa.GetIntValue();
 				}
-				else if (aa.IsNamed("AcceptData") && !StringHelper.Ht(aa.GetIndexText()))
+				else if (aa.IsNamed("AcceptData") && !StringHelper.IsEmptyOrNull(aa.GetIndexText()))
 				{
 					if (aa.IsValueless())
 						return GetChannelById(aa.GetIndexText()).IsFlowEnabled().ToString() ?? "";
@@ -1241,11 +1241,11 @@ namespace Ixvazo
 				
 				if (IsOutAead())
 				{
-					iPad = 4 + StringHelper.Dw(System.Math.Max(iLen + 4, 16), this.outBlockSize) + 16;
+					iPad = 4 + StringHelper.RoundUpToMultiple(System.Math.Max(iLen + 4, 16), this.outBlockSize) + 16;
 					iPadTosend = iPad - iLen - 16;
 					
 					ba = new byte[iPad];
-					StringHelper.Q((long) (iPad - 4 - 16), ba, 0, 4);
+					StringHelper.WriteBigEndian((long) (iPad - 4 - 16), ba, 0, 4);
 					ba[4] = (byte) iPadTosend;
 					
 					if (deflater != null)
@@ -1264,13 +1264,13 @@ namespace Ixvazo
 				else
 				{
 					if (outEtm)
-						iPad = StringHelper.Dw(System.Math.Max(iLen - 4 + 4, 12), this.outBlockSize) + 4;
+						iPad = StringHelper.RoundUpToMultiple(System.Math.Max(iLen - 4 + 4, 12), this.outBlockSize) + 4;
 					else
-						iPad = StringHelper.Dw(System.Math.Max(iLen + 4, 16), this.outBlockSize);
+						iPad = StringHelper.RoundUpToMultiple(System.Math.Max(iLen + 4, 16), this.outBlockSize);
 					iPadTosend = iPad - iLen;
 
 					ba = new byte[iPad + this.outMacLength];
-					StringHelper.Q((long) (iPad - 4), ba, 0, 4);
+					StringHelper.WriteBigEndian((long) (iPad - 4), ba, 0, 4);
 					ba[4] = (byte) iPadTosend;
 					if (deflater != null)
 					{
@@ -1290,7 +1290,7 @@ namespace Ixvazo
 					if (outMac != null)
 					{
 						outMac.Initialize();
-						byte[] buf = StringHelper.Hd(this.outSequence);
+						byte[] buf = StringHelper.ToBigEndian32(this.outSequence);
 						outMac.TransformBlock(buf, 0, buf.Length, buf, 0);
 						outMac.TransformBlock(ba, 0, iPad, ba, 0);
 						outMac.TransformFinalBlock(new byte[0], 0, 0);
@@ -1519,7 +1519,7 @@ namespace Ixvazo
 
 			byte[] val = aa.ToSignedBytes();
 			if (val[0] == 0)
-				val = StringHelper.a(val, 1, val.Length - 1);
+				val = StringHelper.CopyBytes(val, 1, val.Length - 1);
 
 			return val;
 		}
@@ -1724,8 +1724,8 @@ namespace Ixvazo
 				{
 					ByteBuffer4 tmpMsg = new ByteBuffer4();
 					int strLen = ret.Length / 2;
-					tmpMsg.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.a(ret, 0, strLen)));
-					tmpMsg.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.a(ret, strLen, strLen)));
+					tmpMsg.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyBytes(ret, 0, strLen)));
+					tmpMsg.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyBytes(ret, strLen, strLen)));
 					ret = tmpMsg.ToArray();
 				}
 				
@@ -1733,7 +1733,7 @@ namespace Ixvazo
 				
 				if (key is System.Security.Cryptography.RSAParameters)
 				{
-					if(!StringHelper.Ht(ac))
+					if(!StringHelper.IsEmptyOrNull(ac))
 					{
 						c = ac;
 					}
@@ -1767,7 +1767,7 @@ namespace Ixvazo
 						c = "ssh-ed448";
 					}
 				}
-				else if (!StringHelper.Ht(ac))
+				else if (!StringHelper.IsEmptyOrNull(ac))
 				{
 					c = ac;
 				}
@@ -2149,24 +2149,24 @@ namespace Ixvazo
 			LogInfo("Preparing algorithm negotiation.");
 
 			// Add RFC 8308 support.
-			string __enableServerSigAlgs = StringHelper.aD(kexAlgorithms, ",") + ((base.GetRecordFile() && advertiseExtInfo) ? ",ext-info-c" : "");
+			string __enableServerSigAlgs = StringHelper.JoinItems(kexAlgorithms, ",") + ((base.GetRecordFile() && advertiseExtInfo) ? ",ext-info-c" : "");
 
 			ByteBuffer4 acS = NewPacket(20); // SSH_MSG_KEXINIT
 			acS.AppendZeros(16); // cookie
 			acS.AppendString(__enableServerSigAlgs);
-			acS.AppendString(StringHelper.aD(hostKeyAlgorithms, ","));
+			acS.AppendString(StringHelper.JoinItems(hostKeyAlgorithms, ","));
 			// client->server
-			acS.AppendString(StringHelper.aD(encryptionAlgorithms, ","));
+			acS.AppendString(StringHelper.JoinItems(encryptionAlgorithms, ","));
 			// server->client
-			acS.AppendString(StringHelper.aD(encryptionAlgorithms, ","));
+			acS.AppendString(StringHelper.JoinItems(encryptionAlgorithms, ","));
 			// client->server
-			acS.AppendString(StringHelper.aD(macAlgorithms, ","));
+			acS.AppendString(StringHelper.JoinItems(macAlgorithms, ","));
 			// server->client
-			acS.AppendString(StringHelper.aD(macAlgorithms, ","));
+			acS.AppendString(StringHelper.JoinItems(macAlgorithms, ","));
 			// client->server
-			acS.AppendString(StringHelper.aD(compressionAlgorithms, ","));
+			acS.AppendString(StringHelper.JoinItems(compressionAlgorithms, ","));
 			// server->client
-			acS.AppendString(StringHelper.aD(compressionAlgorithms, ","));
+			acS.AppendString(StringHelper.JoinItems(compressionAlgorithms, ","));
 			// languages
 			acS.AppendString("");
 			acS.AppendString("");
@@ -2178,7 +2178,7 @@ namespace Ixvazo
 			this.kexState = KexStateStart;
 
 			LogInfo("Sending local enabled algorithm list.");
-			LogAlgorithms(true, StringHelper.Z(__enableServerSigAlgs, ",", true), hostKeyAlgorithms, encryptionAlgorithms, macAlgorithms, compressionAlgorithms);
+			LogAlgorithms(true, StringHelper.Tokenize(__enableServerSigAlgs, ",", true), hostKeyAlgorithms, encryptionAlgorithms, macAlgorithms, compressionAlgorithms);
 			SendPacketDuringKex(acS, true);
 		}
 
@@ -2323,18 +2323,18 @@ namespace Ixvazo
 			SendRaw(aa.ToArray());
 			aa.ReadBytes(16); // skip cookie
 			
-			string[] serverKEXs = StringHelper.Dx(aa.ReadString(), ",");
-			string[] serverHostKeys = StringHelper.Dx(aa.ReadString(), ",");
-			string[] serverCryptosC2S = StringHelper.Dx(aa.ReadString(), ",");
-			string[] serverCryptosS2C = StringHelper.Dx(aa.ReadString(), ",");
-			string[] serverMACsC2S = StringHelper.Dx(aa.ReadString(), ",");
-			string[] serverMACsS2C = StringHelper.Dx(aa.ReadString(), ",");
-			string[] serverCompressionC2S = StringHelper.Dx(aa.ReadString(), ",");
-			string[] serverCompressionS2C = StringHelper.Dx(aa.ReadString(), ",");
+			string[] serverKEXs = StringHelper.SplitBySeparator(aa.ReadString(), ",");
+			string[] serverHostKeys = StringHelper.SplitBySeparator(aa.ReadString(), ",");
+			string[] serverCryptosC2S = StringHelper.SplitBySeparator(aa.ReadString(), ",");
+			string[] serverCryptosS2C = StringHelper.SplitBySeparator(aa.ReadString(), ",");
+			string[] serverMACsC2S = StringHelper.SplitBySeparator(aa.ReadString(), ",");
+			string[] serverMACsS2C = StringHelper.SplitBySeparator(aa.ReadString(), ",");
+			string[] serverCompressionC2S = StringHelper.SplitBySeparator(aa.ReadString(), ",");
+			string[] serverCompressionS2C = StringHelper.SplitBySeparator(aa.ReadString(), ",");
 
 			LogAlgorithms(false, serverKEXs, serverHostKeys, serverCryptosC2S, serverMACsC2S, serverCompressionC2S);
 
-			this.extInfoClient = StringHelper.DQ(serverKEXs, "ext-info-c");
+			this.extInfoClient = StringHelper.ContainsValue(serverKEXs, "ext-info-c");
 			
 			KeyExchangeName = NegotiateAlgorithm(kexAlgorithms, serverKEXs, "key exchange");
 			ServerHostKeyName = NegotiateAlgorithm(hostKeyAlgorithms, serverHostKeys, "server host key");
@@ -2365,8 +2365,8 @@ namespace Ixvazo
 
 			// first_kex_packet_follows
 			strictKexRequired = false;
-			if (aa.ReadBool() && (!StringHelper.DU(KeyExchangeName, serverKEXs[0])
-				|| !StringHelper.DU(ServerHostKeyName, serverHostKeys[0])))
+			if (aa.ReadBool() && (!StringHelper.EqualsIgnoringCase(KeyExchangeName, serverKEXs[0])
+				|| !StringHelper.EqualsIgnoringCase(ServerHostKeyName, serverHostKeys[0])))
 				strictKexRequired = true;
 
 			LogInfo("Algorithm negotiation complete.");
@@ -2426,7 +2426,7 @@ namespace Ixvazo
 			int off = aa.ToUpper(System.Globalization.CultureInfo.InvariantCulture).IndexOf("SSH-", System.StringComparison.Ordinal);
 			if (off > 0)
 			{
-				return StringHelper.DO(aa, off);
+				return StringHelper.SubstringStartingAt(aa, off);
 			}
 			return aa;
 		}
@@ -2853,8 +2853,8 @@ namespace Ixvazo
 				}
 				else
 				{
-					string[] macGroup = StringHelper.Dx(ad, "-");
-					string macName = StringHelper.C("", macGroup, 0, 2);
+					string[] macGroup = StringHelper.SplitBySeparator(ad, "-");
+					string macName = StringHelper.JoinRange("", macGroup, 0, 2);
 					if (macName.Equals("hmacsha2"))
 					{
 						if (macGroup.Length < 3 || macGroup[2].Equals("256"))
@@ -2951,18 +2951,18 @@ namespace Ixvazo
 
 				if (ab == 0)
 				{
-					ivInCounter = StringHelper.HO(this.inSequence & 4294967295L);
+					ivInCounter = StringHelper.ToBigEndian64(this.inSequence & 4294967295L);
 				}
 				else
 				{
-					ivOutCounter = StringHelper.HO(this.outSequence & 4294967295L);
+					ivOutCounter = StringHelper.ToBigEndian64(this.outSequence & 4294967295L);
 				}
 				return new AeadTransform(ac, iv, 128, ab != 0, true);
 			}
 
 			if (aa.EndsWith("-ctr", System.StringComparison.Ordinal))
 			{
-				aa = StringHelper.kD(aa, 0, aa.Length - 4);
+				aa = StringHelper.SubstringBetween(aa, 0, aa.Length - 4);
 
 				if (CryptoProvider.GetProvider() is DefaultCryptoProvider)
 				{
@@ -3057,8 +3057,8 @@ namespace Ixvazo
 				}
 				else
 				{
-					string[] macGroup = StringHelper.Dx(ad, "-"); // Split name
-					string macName = StringHelper.C("", macGroup, 0, 2);
+					string[] macGroup = StringHelper.SplitBySeparator(ad, "-"); // Split name
+					string macName = StringHelper.JoinRange("", macGroup, 0, 2);
 					if (macName.Equals("hmacsha2"))
 					{
 						if (macGroup.Length < 3 || macGroup[2].Equals("256"))
@@ -3265,12 +3265,12 @@ namespace Ixvazo
 				this.clientCertificate = _cert;
 			}
 
-			if (StringHelper.DU("ssh-rsa", aa) ||
-				StringHelper.DU("rsa-sha2-256", aa) ||
-				StringHelper.DU("rsa-sha2-512", aa) ||
-				StringHelper.DU("rsa-sha2-256-cert-v01@openssh.com", aa) ||
-				StringHelper.DU("rsa-sha2-512-cert-v01@openssh.com", aa) ||
-				StringHelper.DU("ssh-dss", aa) ||
+			if (StringHelper.EqualsIgnoringCase("ssh-rsa", aa) ||
+				StringHelper.EqualsIgnoringCase("rsa-sha2-256", aa) ||
+				StringHelper.EqualsIgnoringCase("rsa-sha2-512", aa) ||
+				StringHelper.EqualsIgnoringCase("rsa-sha2-256-cert-v01@openssh.com", aa) ||
+				StringHelper.EqualsIgnoringCase("rsa-sha2-512-cert-v01@openssh.com", aa) ||
+				StringHelper.EqualsIgnoringCase("ssh-dss", aa) ||
 				GetHostKeyType() == 3 ||
 				GetHostKeyType() == 4)
 			{
@@ -3329,7 +3329,7 @@ namespace Ixvazo
 			message.AppendInt32(aa.GetWindowAvailable());
 			message.AppendInt32(aa.GetInitialWindow());
 
-			if (StringHelper.DU(type, "direct-tcpip") || StringHelper.DU(type, "forwarded-tcpip"))
+			if (StringHelper.EqualsIgnoringCase(type, "direct-tcpip") || StringHelper.EqualsIgnoringCase(type, "forwarded-tcpip"))
 			{
 				message.AppendString((string) ab[0]);
 				message.AppendInt32((int) ab[1]);
@@ -3541,7 +3541,7 @@ namespace Ixvazo
 			string result = this.SelectAlgorithmName(aa, ab);
 			if (result == null)
 			{
-				string message = "Could not negotiate " + ac + " algorithm. Remote host supports the following algorithms: \"" + StringHelper.aD(ab, ",") + "\".";
+				string message = "Could not negotiate " + ac + " algorithm. Remote host supports the following algorithms: \"" + StringHelper.JoinItems(ab, ",") + "\".";
 				throw new PgpException(1003, message);
 			}
 
@@ -3555,7 +3555,7 @@ namespace Ixvazo
 			{
 				for (int j = 0; j < ab.Length; j++)
 				{
-					if (StringHelper.DU(aa[i], ab[j]))
+					if (StringHelper.EqualsIgnoringCase(aa[i], ab[j]))
 					{
 						return aa[i];
 					}
@@ -3755,8 +3755,8 @@ namespace Ixvazo
 					string type = aa.ReadString();
 					bool reply = aa.ReadBool();
 					bool[] reply_type = new bool[1];
-					bool keepalive = StringHelper.DU(type, "keepalive@openssh.com");
-					if (puttyCompatible && StringHelper.DU(type, "winadj@putty.projects.tartarus.org")) {
+					bool keepalive = StringHelper.EqualsIgnoringCase(type, "keepalive@openssh.com");
+					if (puttyCompatible && StringHelper.EqualsIgnoringCase(type, "winadj@putty.projects.tartarus.org")) {
 						renegotiationThreshold = 0;
 					} else if (keepalive) {
 						reply_type[0] = true;
@@ -3921,7 +3921,7 @@ namespace Ixvazo
 					int position = aa.GetPosition();
 					string requestName = aa.ReadString();
 					bool wantReply = aa.ReadBool();
-					if (StringHelper.DU(requestName, "keepalive@openssh.com"))
+					if (StringHelper.EqualsIgnoringCase(requestName, "keepalive@openssh.com"))
 					{
 						if (wantReply)
 						{
@@ -3946,9 +3946,9 @@ namespace Ixvazo
 							
 							if (this.logLevel >= 2)
 							{
-								string[] algvalslist = StringHelper.Z(remoteSigAlgorithms, ",", true);
+								string[] algvalslist = StringHelper.Tokenize(remoteSigAlgorithms, ",", true);
 								LogAtLevel(2, "Reading remote enabled public key signature algorithms: \r\n        " +
-									StringHelper.aD(algvalslist, ",\r\n        "));
+									StringHelper.JoinItems(algvalslist, ",\r\n        "));
 							}
 						}
 					}
@@ -4084,7 +4084,7 @@ namespace Ixvazo
 							{
 								// For ETM set up the MAC
 								inMac.Initialize();
-								byte[] buf = StringHelper.Hd(this.inSequence);
+								byte[] buf = StringHelper.ToBigEndian32(this.inSequence);
 								inMac.TransformBlock(buf, 0, buf.Length, buf, 0);
 								
 								// For ETM read the plain packet length first
@@ -4108,7 +4108,7 @@ namespace Ixvazo
 								continue;
 							}
 							
-							inPacketLength = StringHelper.Dm(inBuffer, 0) + 4;
+							inPacketLength = StringHelper.ReadIntBigEndian(inBuffer, 0) + 4;
 							if (debugLogging)
 							{
 								LogDebugText("ETM Header Read(" + inRead.ToString() + ") bytes, Packet Length: " + inPacketLength.ToString());
@@ -4144,7 +4144,7 @@ namespace Ixvazo
 						}
 						else
 						{
-							this.inPacketLength = StringHelper.Dm(inBuffer, 0) + 4;
+							this.inPacketLength = StringHelper.ReadIntBigEndian(inBuffer, 0) + 4;
 						}
 
 						if (debugLogging)
@@ -4217,7 +4217,7 @@ namespace Ixvazo
 								{
 									inMac.Initialize();
 
-									byte[] packet_num = StringHelper.Hd(this.inSequence);
+									byte[] packet_num = StringHelper.ToBigEndian32(this.inSequence);
 									inMac.TransformBlock(packet_num, 0, packet_num.Length, packet_num, 0);
 									inMac.TransformBlock(inBuffer, 0, inPacketLength, inBuffer, 0);
 								}
@@ -4239,7 +4239,7 @@ namespace Ixvazo
 
 							// Find the payload
 							byte[] total =
-								StringHelper.a(inBuffer, PacketHeaderSize, inPacketLength - PacketHeaderSize - (inBuffer[4] & 255) -
+								StringHelper.CopyBytes(inBuffer, PacketHeaderSize, inPacketLength - PacketHeaderSize - (inBuffer[4] & 255) -
 									(IsInAead() ? AeadTagSize : 0));
 
 							// Decompress if needed
@@ -4293,7 +4293,7 @@ namespace Ixvazo
 								}
 								while (inflater.AvailableOutput() > 0);
 
-								total = StringHelper.a(inflateBuffer, 0, current);
+								total = StringHelper.CopyBytes(inflateBuffer, 0, current);
 							}
 
 							this.readState = ReadStateStart;
@@ -4417,16 +4417,16 @@ namespace Ixvazo
 			{
 				string msg = (aa ? "Local" : "Remote") + " Algorithms: ";
 
-				msg += "\r\n" + "    Key exchange algorithms: " + "\r\n        " + StringHelper.aD(ab, ",\r\n        ");
-				msg += "\r\n" + "    Server host key algorithms: " + "\r\n        " + StringHelper.aD(ac, ",\r\n        ");
-				msg += "\r\n" + "    Encryption algorithms: " + "\r\n        " + StringHelper.aD(ad, ",\r\n        ");
-				msg += "\r\n" + "    MAC algorithms: " + "\r\n        " + StringHelper.aD(ae, ",\r\n        ");
-				msg += "\r\n" + "    Compression algorithms: " + "\r\n        " + StringHelper.aD(af, ",\r\n        ");
+				msg += "\r\n" + "    Key exchange algorithms: " + "\r\n        " + StringHelper.JoinItems(ab, ",\r\n        ");
+				msg += "\r\n" + "    Server host key algorithms: " + "\r\n        " + StringHelper.JoinItems(ac, ",\r\n        ");
+				msg += "\r\n" + "    Encryption algorithms: " + "\r\n        " + StringHelper.JoinItems(ad, ",\r\n        ");
+				msg += "\r\n" + "    MAC algorithms: " + "\r\n        " + StringHelper.JoinItems(ae, ",\r\n        ");
+				msg += "\r\n" + "    Compression algorithms: " + "\r\n        " + StringHelper.JoinItems(af, ",\r\n        ");
 				if (aa)
 				{
-					string[] clientSigAlgs = StringHelper.Dx(publicKeyAlgorithms, ",");
+					string[] clientSigAlgs = StringHelper.SplitBySeparator(publicKeyAlgorithms, ",");
 
-					msg += "\r\n" + "    Public key signature algorithms: " + "\r\n        " + StringHelper.aD(clientSigAlgs, ",\r\n        ");
+					msg += "\r\n" + "    Public key signature algorithms: " + "\r\n        " + StringHelper.JoinItems(clientSigAlgs, ",\r\n        ");
 				}
 				LogAtLevel(2, msg);
 			}
@@ -4648,7 +4648,7 @@ namespace Ixvazo
 			{
 				for (int offset = 0; offset < 16 && start < aa.Length; offset++, start++)
 				{
-					buffer.AppendText(StringHelper.kk(aa[start], 1, true));
+					buffer.AppendText(StringHelper.FormatHex(aa[start], 1, true));
 					buffer.AppendText(" ");
 				}
 				buffer.AppendText("\r\n");
@@ -4691,11 +4691,11 @@ namespace Ixvazo
 		
 		protected internal static bool IsX509Algorithm(string aa)
 		{
-			if (StringHelper.Ht(aa))
+			if (StringHelper.IsEmptyOrNull(aa))
 			{
 				return false;
 			}
-			return StringHelper.DU(aa, "x509v3-sign-rsa") || StringHelper.DU(aa, "x509v3-sign-dss");
+			return StringHelper.EqualsIgnoringCase(aa, "x509v3-sign-rsa") || StringHelper.EqualsIgnoringCase(aa, "x509v3-sign-dss");
 		}
 
 		public override void OnDisconnectionComplete(int aa, string ab)

@@ -21,7 +21,7 @@ internal sealed class StringCell
     }
     public byte[] GetBytes()
     {
-        return StringHelper.wZ(text);
+        return StringHelper.GetAsciiBytes(text);
     }
     public string GetValue()
     {
@@ -29,7 +29,7 @@ internal sealed class StringCell
     }
     public byte[] GetEncodedBytes()
     {
-        return StringHelper.Hv(text);
+        return StringHelper.EncodeUtf8(text);
     }
     public string GetRaw()
     {
@@ -37,7 +37,7 @@ internal sealed class StringCell
     }
     public byte[] GetRawBytes()
     {
-        return StringHelper.wR(text);
+        return StringHelper.GetLatin1Bytes(text);
     }
     /// <summary>
     /// Null is stored as empty text, so Length and Append never see null.
@@ -49,7 +49,7 @@ internal sealed class StringCell
     }
     public int SetBytes(byte[] value)
     {
-        text = StringHelper.wq(value);
+        text = StringHelper.GetAsciiString(value);
         return 0;
     }
     /// <summary>
@@ -62,7 +62,7 @@ internal sealed class StringCell
     }
     public int AssignBytes(byte[] value)
     {
-        text = StringHelper.wx(value);
+        text = StringHelper.GetLatin1String(value);
         return 0;
     }
     public int CopyFrom(StringCell other)

@@ -15,112 +15,112 @@ namespace Ixvazo
 		/// <summary>
 		/// Case-insensitive equality; two nulls are equal, a null never equals a string.
 		/// </summary>
-		internal static bool DU(string a, string b)
+		internal static bool EqualsIgnoringCase(string a, string b)
 		{
 			return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 		}
 
 		internal static bool EqualsIgnoreCase(string a, string b)
 		{
-			return DU(a, b);
+			return EqualsIgnoringCase(a, b);
 		}
 
 		internal static bool AreEqual(string a, string b)
 		{
-			return DU(a, b);
+			return EqualsIgnoringCase(a, b);
 		}
 
 		internal static bool eqIgnoreCase(string a, string b)
 		{
-			return DU(a, b);
+			return EqualsIgnoringCase(a, b);
 		}
 
-		internal static bool Ht(string text)
+		internal static bool IsEmptyOrNull(string text)
 		{
 			return text == null || text.Length == 0;
 		}
 
 		internal static bool IsNullOrEmpty(string text)
 		{
-			return Ht(text);
+			return IsEmptyOrNull(text);
 		}
 
 		internal static bool IsEmpty(string text)
 		{
-			return Ht(text);
+			return IsEmptyOrNull(text);
 		}
 
 		internal static bool IsBlank(string text)
 		{
-			return Ht(text);
+			return IsEmptyOrNull(text);
 		}
 
 		/// <summary>
 		/// The characters from start up to, not including, end.
 		/// </summary>
-		internal static string kD(string text, int start, int end)
+		internal static string SubstringBetween(string text, int start, int end)
 		{
 			return text.Substring(start, end - start);
 		}
 
 		internal static string Substring(string text, int start, int end)
 		{
-			return kD(text, start, end);
+			return SubstringBetween(text, start, end);
 		}
 
 		internal static string SubstringRange(string text, int start, int end)
 		{
-			return kD(text, start, end);
+			return SubstringBetween(text, start, end);
 		}
 
 		internal static string Slice(string text, int start, int end)
 		{
-			return kD(text, start, end);
+			return SubstringBetween(text, start, end);
 		}
 
-		internal static string DO(string text, int start)
+		internal static string SubstringStartingAt(string text, int start)
 		{
 			return text.Substring(start);
 		}
 
 		internal static string Substring(string text, int start)
 		{
-			return DO(text, start);
+			return SubstringStartingAt(text, start);
 		}
 
 		internal static string SubstringFrom(string text, int start)
 		{
-			return DO(text, start);
+			return SubstringStartingAt(text, start);
 		}
 
 		internal static string SliceFrom(string text, int start)
 		{
-			return DO(text, start);
+			return SubstringStartingAt(text, start);
 		}
 
 		/// <summary>
 		/// Splits at each occurrence of the whole separator; empty parts are kept.
 		/// </summary>
-		internal static string[] Dx(string text, string separator)
+		internal static string[] SplitBySeparator(string text, string separator)
 		{
 			return text.Split(new string[] { separator }, StringSplitOptions.None);
 		}
 
 		internal static string[] Split(string text, string separator)
 		{
-			return Dx(text, separator);
+			return SplitBySeparator(text, separator);
 		}
 
 		internal static string[] SplitBy(string text, string separator)
 		{
-			return Dx(text, separator);
+			return SplitBySeparator(text, separator);
 		}
 
 		/// <summary>
 		/// Splits at any of the delimiter characters, trimming each part when asked, and keeping
 		/// empty parts only when asked.
 		/// </summary>
-		internal static string[] g(string text, string delimiters, bool trim, bool keepEmpty)
+		internal static string[] SplitOnAny(string text, string delimiters, bool trim, bool keepEmpty)
 		{
 			List<string> parts = new List<string>();
 			foreach (string part in text.Split(delimiters.ToCharArray()))
@@ -136,12 +136,12 @@ namespace Ixvazo
 
 		internal static string[] Split(string text, string delimiters, bool trim, bool keepEmpty)
 		{
-			return g(text, delimiters, trim, keepEmpty);
+			return SplitOnAny(text, delimiters, trim, keepEmpty);
 		}
 
 		internal static string[] Tokenize(string text, string delimiters, bool trim)
 		{
-			return g(text, delimiters, trim, false);
+			return SplitOnAny(text, delimiters, trim, false);
 		}
 
 		internal static string[] Split(string text, string delimiters, bool trim)
@@ -157,65 +157,65 @@ namespace Ixvazo
 		/// <summary>
 		/// The items from start up to, not including, end, joined by the separator.
 		/// </summary>
-		internal static string C(string separator, string[] items, int start, int end)
+		internal static string JoinRange(string separator, string[] items, int start, int end)
 		{
 			return string.Join(separator, items, start, end - start);
 		}
 
-		internal static string aD(string[] items, string separator)
+		internal static string JoinItems(string[] items, string separator)
 		{
 			return string.Join(separator, items);
 		}
 
 		internal static string Join(string[] items, string separator)
 		{
-			return aD(items, separator);
+			return JoinItems(items, separator);
 		}
 
-		internal static string DJ(string separator, string[] items)
+		internal static string Join(string separator, string[] items)
 		{
-			return aD(items, separator);
+			return JoinItems(items, separator);
 		}
 
 		/// <summary>
 		/// Whether the list holds the value (ordinal comparison).
 		/// </summary>
-		internal static bool DQ(object[] items, string value)
+		internal static bool ContainsValue(object[] items, string value)
 		{
 			return items != null && Array.IndexOf(items, value) >= 0;
 		}
 
 		internal static bool Contains(object[] items, string value)
 		{
-			return DQ(items, value);
+			return ContainsValue(items, value);
 		}
 
-		internal static int DG(string a, string b)
+		internal static int CompareOrdinal(string a, string b)
 		{
 			return string.CompareOrdinal(a, b);
 		}
 
-		internal static long wC(string text)
+		internal static long ParseInt64(string text)
 		{
 			return long.Parse(text.Trim(), CultureInfo.InvariantCulture);
 		}
 
 		internal static long ParseLong(string text)
 		{
-			return wC(text);
+			return ParseInt64(text);
 		}
 
-		internal static int wB(string text)
+		internal static int ParseInt32(string text)
 		{
 			return int.Parse(text.Trim(), CultureInfo.InvariantCulture);
 		}
 
 		internal static int wI(string text)
 		{
-			return wB(text);
+			return ParseInt32(text);
 		}
 
-		internal static long Db(string text, int radix)
+		internal static long ParseInt64(string text, int radix)
 		{
 			return Convert.ToInt64(text.Trim(), radix);
 		}
@@ -224,7 +224,7 @@ namespace Ixvazo
 		/// The value of the leading hexadecimal digits (a chunk-size line may go on with
 		/// extensions after them).
 		/// </summary>
-		internal static int HH(string text)
+		internal static int ParseLeadingHex(string text)
 		{
 			text = text.Trim();
 			int end = 0;
@@ -235,12 +235,12 @@ namespace Ixvazo
 			return Convert.ToInt32(text.Substring(0, end), 16);
 		}
 
-		internal static long Hu(string text)
+		internal static long ParseHexInt64(string text)
 		{
 			return Convert.ToInt64(text.Trim(), 16);
 		}
 
-		internal static string Hw(long value)
+		internal static string ToInvariantString(long value)
 		{
 			return value.ToString(CultureInfo.InvariantCulture);
 		}
@@ -248,7 +248,7 @@ namespace Ixvazo
 		/// <summary>
 		/// The value in hexadecimal with two digits a byte of width.
 		/// </summary>
-		internal static string kk(long value, int width, bool upperCase)
+		internal static string FormatHex(long value, int width, bool upperCase)
 		{
 			string text = value.ToString(upperCase ? "X" : "x", CultureInfo.InvariantCulture).PadLeft(width * 2, '0');
 			return text.Length > width * 2 && width < 8 ? text.Substring(text.Length - width * 2) : text;
@@ -277,7 +277,7 @@ namespace Ixvazo
 			return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 		}
 
-		internal static string Ds(int value, int width)
+		internal static string ZeroPad(int value, int width)
 		{
 			return value.ToString(CultureInfo.InvariantCulture).PadLeft(width, '0');
 		}
@@ -285,30 +285,30 @@ namespace Ixvazo
 		/// <summary>
 		/// The length rounded up to the next multiple of the block size.
 		/// </summary>
-		internal static int Dw(int length, int blockSize)
+		internal static int RoundUpToMultiple(int length, int blockSize)
 		{
 			return length + (blockSize - length % blockSize) % blockSize;
 		}
 
-		internal static string H(string text)
+		internal static string EmptyIfNull(string text)
 		{
 			return text == null ? "" : text;
 		}
 
 		internal static string NullToEmpty(string text)
 		{
-			return H(text);
+			return EmptyIfNull(text);
 		}
 
 		internal static string NormalizePath(string text)
 		{
-			return H(text);
+			return EmptyIfNull(text);
 		}
 
 		/// <summary>
 		/// Header text with every line break made CR LF.
 		/// </summary>
-		internal static string O(string text)
+		internal static string NormalizeLineBreaks(string text)
 		{
 			if (text == null)
 			{
@@ -319,38 +319,38 @@ namespace Ixvazo
 
 		internal static string NormalizeHeaders(string text)
 		{
-			return O(text);
+			return NormalizeLineBreaks(text);
 		}
 
-		internal static string K()
+		internal static string NewGuidString()
 		{
 			return Guid.NewGuid().ToString("N");
 		}
 
 		internal static string NewUniqueId()
 		{
-			return K();
+			return NewGuidString();
 		}
 
 		internal static string CreateUniqueString()
 		{
-			return K();
+			return NewGuidString();
 		}
 
-		internal static string D(string first, string second)
+		internal static string CombinePath(string first, string second)
 		{
 			return Path.Combine(first, second);
 		}
 
 		internal static string JoinPath(string first, string second)
 		{
-			return D(first, second);
+			return CombinePath(first, second);
 		}
 
 		/// <summary>
 		/// Whether every character is 7-bit ASCII.
 		/// </summary>
-		internal static bool Hm(string text)
+		internal static bool IsAscii(string text)
 		{
 			foreach (char c in text)
 			{
@@ -365,7 +365,7 @@ namespace Ixvazo
 		/// <summary>
 		/// A host name in its ASCII (IDNA) form.
 		/// </summary>
-		internal static string wu(string name)
+		internal static string ToAsciiHostName(string name)
 		{
 			return new IdnMapping().GetAscii(name);
 		}
@@ -373,7 +373,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Percent-encodes the UTF-8 bytes of every character that may not stand in a URL as it is.
 		/// </summary>
-		internal static string wp(string url)
+		internal static string EscapeUrl(string url)
 		{
 			StringBuilder result = new StringBuilder();
 			foreach (byte b in Encoding.UTF8.GetBytes(url))
@@ -394,37 +394,37 @@ namespace Ixvazo
 		/// <summary>
 		/// The text encoded by the numeric code (1 base64, 3 URL, 8 hex, ...), as text.
 		/// </summary>
-		internal static string Q(int code, string text)
+		internal static string EncodeTextByCode(int code, string text)
 		{
-			return wx(U(code, wR(text)));
+			return GetLatin1String(EncodeByCode(code, GetLatin1Bytes(text)));
 		}
 
 		internal static string K(int code, string text)
 		{
-			return Q(code, text);
+			return EncodeTextByCode(code, text);
 		}
 
 		internal static string F(int code, string text)
 		{
-			return Q(code, text);
+			return EncodeTextByCode(code, text);
 		}
 
 		/// <summary>
 		/// The text decoded by the numeric code, as text.
 		/// </summary>
-		internal static string H(int code, string text)
+		internal static string DecodeTextByCode(int code, string text)
 		{
-			return wx(w(code, wR(text)));
+			return GetLatin1String(DecodeByCode(code, GetLatin1Bytes(text)));
 		}
 
 		internal static byte[] Pad(int code, string text)
 		{
-			return U(code, wR(text));
+			return EncodeByCode(code, GetLatin1Bytes(text));
 		}
 
 		internal static string Clean(byte[] data)
 		{
-			return wq(data);
+			return GetAsciiString(data);
 		}
 	}
 }

@@ -21,7 +21,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Copies count bytes of source starting at offset into a new array. Null gives null.
 		/// </summary>
-		internal static byte[] a(byte[] source, int offset, int count)
+		internal static byte[] CopyBytes(byte[] source, int offset, int count)
 		{
 			if (source == null)
 			{
@@ -34,38 +34,38 @@ namespace Ixvazo
 
 		internal static byte[] CopyRange(byte[] source, int offset, int count)
 		{
-			return a(source, offset, count);
+			return CopyBytes(source, offset, count);
 		}
 
 		internal static byte[] SubArray(byte[] source, int offset, int count)
 		{
-			return a(source, offset, count);
+			return CopyBytes(source, offset, count);
 		}
 
 		internal static byte[] Slice(byte[] source, int offset, int count)
 		{
-			return a(source, offset, count);
+			return CopyBytes(source, offset, count);
 		}
 
 		internal static byte[] CopyOfRange(byte[] source, int offset, int count)
 		{
-			return a(source, offset, count);
+			return CopyBytes(source, offset, count);
 		}
 
 		internal static byte[] CopyPart(byte[] source, int offset, int count)
 		{
-			return a(source, offset, count);
+			return CopyBytes(source, offset, count);
 		}
 
 		internal static byte[] CloneSubArray(byte[] source, int offset, int count)
 		{
-			return a(source, offset, count);
+			return CopyBytes(source, offset, count);
 		}
 
 		/// <summary>
 		/// A copy of the whole array. Null gives null.
 		/// </summary>
-		internal static byte[] N(byte[] source)
+		internal static byte[] CopyArray(byte[] source)
 		{
 			if (source == null)
 			{
@@ -76,23 +76,23 @@ namespace Ixvazo
 
 		internal static byte[] CloneBytes(byte[] source)
 		{
-			return N(source);
+			return CopyArray(source);
 		}
 
 		internal static byte[] CopyBytes(byte[] source)
 		{
-			return N(source);
+			return CopyArray(source);
 		}
 
 		internal static byte[] Copy(byte[] source)
 		{
-			return N(source);
+			return CopyArray(source);
 		}
 
 		/// <summary>
 		/// Concatenates two arrays; a null part counts as empty.
 		/// </summary>
-		internal static byte[] aa(byte[] first, byte[] second)
+		internal static byte[] ConcatArrays(byte[] first, byte[] second)
 		{
 			if (first == null)
 			{
@@ -110,7 +110,7 @@ namespace Ixvazo
 
 		internal static byte[] Concat(byte[] first, byte[] second)
 		{
-			return aa(first, second);
+			return ConcatArrays(first, second);
 		}
 
 		/// <summary>
@@ -127,7 +127,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Overwrites the array with zeros (used to wipe secrets).
 		/// </summary>
-		internal static void Hl(byte[] data)
+		internal static void Wipe(byte[] data)
 		{
 			if (data != null)
 			{
@@ -149,7 +149,7 @@ namespace Ixvazo
 			{
 				start++;
 			}
-			return a(data, start, data.Length - start);
+			return CopyBytes(data, start, data.Length - start);
 		}
 
 		// ---- comparisons ------------------------------------------------------------------
@@ -157,7 +157,7 @@ namespace Ixvazo
 		/// <summary>
 		/// True when both arrays are null, or both have the same length and content.
 		/// </summary>
-		internal static bool DH(byte[] first, byte[] second)
+		internal static bool ArraysEqual(byte[] first, byte[] second)
 		{
 			if (first == null || second == null)
 			{
@@ -168,12 +168,12 @@ namespace Ixvazo
 
 		internal static bool BytesEqual(byte[] first, byte[] second)
 		{
-			return DH(first, second);
+			return ArraysEqual(first, second);
 		}
 
 		internal static bool Da(byte[] first, byte[] second)
 		{
-			return DH(first, second);
+			return ArraysEqual(first, second);
 		}
 
 		// ---- text to bytes ----------------------------------------------------------------
@@ -181,7 +181,7 @@ namespace Ixvazo
 		/// <summary>
 		/// One byte per character (ISO-8859-1). Null gives null.
 		/// </summary>
-		internal static byte[] wR(string text)
+		internal static byte[] GetLatin1Bytes(string text)
 		{
 			if (text == null)
 			{
@@ -192,59 +192,59 @@ namespace Ixvazo
 
 		internal static byte[] ToBytes(string text)
 		{
-			return wR(text);
+			return GetLatin1Bytes(text);
 		}
 
 		internal static byte[] GetBytes(string text)
 		{
-			return wR(text);
+			return GetLatin1Bytes(text);
 		}
 
 		internal static byte[] StringToBytes(string text)
 		{
-			return wR(text);
+			return GetLatin1Bytes(text);
 		}
 
 		internal static byte[] S2BArray(string text)
 		{
-			return wR(text);
+			return GetLatin1Bytes(text);
 		}
 
 		internal static byte[] Encode(string text)
 		{
-			return wR(text);
+			return GetLatin1Bytes(text);
 		}
 
 		internal static byte[] EncodeBytes(string text)
 		{
-			return wR(text);
+			return GetLatin1Bytes(text);
 		}
 
 		internal static byte[] EncodeDefault(string text)
 		{
-			return wR(text);
+			return GetLatin1Bytes(text);
 		}
 
 		internal static byte[] DecodeBytes(string text)
 		{
-			return wR(text);
+			return GetLatin1Bytes(text);
 		}
 
 		internal static byte[] Decode(string text)
 		{
-			return wR(text);
+			return GetLatin1Bytes(text);
 		}
 
 		internal static byte[] ToUtf8Bytes(string text)
 		{
-			return Hv(text);
+			return EncodeUtf8(text);
 		}
 
 		/// <summary>
 		/// ASCII text to bytes, one byte per character (ISO-8859-1 for anything above 127).
 		/// Null gives null.
 		/// </summary>
-		internal static byte[] wZ(string text)
+		internal static byte[] GetAsciiBytes(string text)
 		{
 			if (text == null)
 			{
@@ -255,28 +255,28 @@ namespace Ixvazo
 
 		internal static byte[] ToAscii(string text)
 		{
-			return wZ(text);
+			return GetAsciiBytes(text);
 		}
 
 		internal static byte[] ToAsciiBytes(string text)
 		{
-			return wZ(text);
+			return GetAsciiBytes(text);
 		}
 
 		internal static byte[] EscapeNoEOL(string text)
 		{
-			return wZ(text);
+			return GetAsciiBytes(text);
 		}
 
 		internal static byte[] FromHexString(string text)
 		{
-			return wZ(text);
+			return GetAsciiBytes(text);
 		}
 
 		/// <summary>
 		/// UTF-8 bytes of the text. Null gives null.
 		/// </summary>
-		internal static byte[] Hv(string text)
+		internal static byte[] EncodeUtf8(string text)
 		{
 			if (text == null)
 			{
@@ -287,18 +287,18 @@ namespace Ixvazo
 
 		internal static byte[] GetUtf8Bytes(string text)
 		{
-			return Hv(text);
+			return EncodeUtf8(text);
 		}
 
 		internal static byte[] ToByteArray(string text)
 		{
-			return Hv(text);
+			return EncodeUtf8(text);
 		}
 
 		/// <summary>
 		/// Bytes of the text in the named charset; a null or empty name uses ISO-8859-1.
 		/// </summary>
-		internal static byte[] Dt(string text, string charset)
+		internal static byte[] GetCharsetBytes(string text, string charset)
 		{
 			if (text == null)
 			{
@@ -309,23 +309,23 @@ namespace Ixvazo
 
 		internal static byte[] Encode(string text, string charset)
 		{
-			return Dt(text, charset);
+			return GetCharsetBytes(text, charset);
 		}
 
 		internal static byte[] ToBytes(string text, string charset)
 		{
-			return Dt(text, charset);
+			return GetCharsetBytes(text, charset);
 		}
 
 		internal static byte[] GetBytes(string text, string charset)
 		{
-			return Dt(text, charset);
+			return GetCharsetBytes(text, charset);
 		}
 
 		/// <summary>
 		/// The platform default encoding.
 		/// </summary>
-		internal static Encoding E()
+		internal static Encoding GetDefaultEncoding()
 		{
 			return Encoding.Default;
 		}
@@ -356,7 +356,7 @@ namespace Ixvazo
 		/// <summary>
 		/// One character per byte (ISO-8859-1). Null gives null.
 		/// </summary>
-		internal static string wx(byte[] data)
+		internal static string GetLatin1String(byte[] data)
 		{
 			if (data == null)
 			{
@@ -367,38 +367,38 @@ namespace Ixvazo
 
 		internal static string GetString(byte[] data)
 		{
-			return wx(data);
+			return GetLatin1String(data);
 		}
 
 		internal static string BytesToString(byte[] data)
 		{
-			return wx(data);
+			return GetLatin1String(data);
 		}
 
 		internal static string Decode(byte[] data)
 		{
-			return wx(data);
+			return GetLatin1String(data);
 		}
 
 		internal static string BytesToText(byte[] data)
 		{
-			return wx(data);
+			return GetLatin1String(data);
 		}
 
 		internal static string Bytes2string(byte[] data)
 		{
-			return wx(data);
+			return GetLatin1String(data);
 		}
 
 		internal static string DecodeDefault(byte[] data)
 		{
-			return wx(data);
+			return GetLatin1String(data);
 		}
 
 		/// <summary>
 		/// ASCII bytes to text, one character per byte (ISO-8859-1 above 127). Null gives null.
 		/// </summary>
-		internal static string wq(byte[] data)
+		internal static string GetAsciiString(byte[] data)
 		{
 			if (data == null)
 			{
@@ -409,43 +409,43 @@ namespace Ixvazo
 
 		internal static string FromBytes(byte[] data)
 		{
-			return wq(data);
+			return GetAsciiString(data);
 		}
 
 		internal static string DecodeString(byte[] data)
 		{
-			return wq(data);
+			return GetAsciiString(data);
 		}
 
 		internal static string ToText(byte[] data)
 		{
-			return wq(data);
+			return GetAsciiString(data);
 		}
 
 		internal static string ToAsciiString(byte[] data)
 		{
-			return wq(data);
+			return GetAsciiString(data);
 		}
 
 		internal static string ToHexString(byte[] data)
 		{
-			return wq(data);
+			return GetAsciiString(data);
 		}
 
 		internal static string NormalizeValue(byte[] data)
 		{
-			return wq(data);
+			return GetAsciiString(data);
 		}
 
 		internal static string wd(byte[] data)
 		{
-			return wq(data);
+			return GetAsciiString(data);
 		}
 
 		/// <summary>
 		/// UTF-8 bytes to text. Null gives null.
 		/// </summary>
-		internal static string wa(byte[] data)
+		internal static string GetUtf8String(byte[] data)
 		{
 			if (data == null)
 			{
@@ -456,13 +456,13 @@ namespace Ixvazo
 
 		internal static string DecodeUtf8(byte[] data)
 		{
-			return wa(data);
+			return GetUtf8String(data);
 		}
 
 		/// <summary>
 		/// Text of count bytes from offset, one character per byte (ISO-8859-1).
 		/// </summary>
-		internal static string kg(byte[] data, int offset, int count)
+		internal static string GetLatin1String(byte[] data, int offset, int count)
 		{
 			if (data == null)
 			{
@@ -473,28 +473,28 @@ namespace Ixvazo
 
 		internal static string GetString(byte[] data, int offset, int count)
 		{
-			return kg(data, offset, count);
+			return GetLatin1String(data, offset, count);
 		}
 
 		internal static string ToText(byte[] data, int offset, int count)
 		{
-			return kg(data, offset, count);
+			return GetLatin1String(data, offset, count);
 		}
 
 		internal static string DecodeRange(byte[] data, int offset, int count)
 		{
-			return kg(data, offset, count);
+			return GetLatin1String(data, offset, count);
 		}
 
 		internal static string GetAsciiString(byte[] data, int offset, int count)
 		{
-			return kg(data, offset, count);
+			return GetLatin1String(data, offset, count);
 		}
 
 		/// <summary>
 		/// UTF-8 text of count bytes from offset.
 		/// </summary>
-		internal static string kT(byte[] data, int offset, int count)
+		internal static string GetUtf8String(byte[] data, int offset, int count)
 		{
 			if (data == null)
 			{
@@ -506,7 +506,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Text of the bytes in the named charset; a null or empty name uses ISO-8859-1.
 		/// </summary>
-		internal static string Di(byte[] data, string charset)
+		internal static string GetCharsetString(byte[] data, string charset)
 		{
 			if (data == null)
 			{
@@ -517,17 +517,17 @@ namespace Ixvazo
 
 		internal static string Decode(byte[] data, string charset)
 		{
-			return Di(data, charset);
+			return GetCharsetString(data, charset);
 		}
 
 		internal static string DecodeString(byte[] data, string charset)
 		{
-			return Di(data, charset);
+			return GetCharsetString(data, charset);
 		}
 
 		internal static string FromBytes(byte[] data, string charset)
 		{
-			return Di(data, charset);
+			return GetCharsetString(data, charset);
 		}
 
 		// ---- hex --------------------------------------------------------------------------
@@ -535,7 +535,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Lowercase hex digits of the bytes. Null gives null.
 		/// </summary>
-		internal static string wy(byte[] data)
+		internal static string ToLowerHex(byte[] data)
 		{
 			if (data == null)
 			{
@@ -548,7 +548,7 @@ namespace Ixvazo
 		/// Bytes of a hex string. Whitespace, ':' and '-' separators are skipped; an odd number
 		/// of digits reads as if a leading 0 were there. Null gives null.
 		/// </summary>
-		internal static byte[] wS(string hex)
+		internal static byte[] DecodeHex(string hex)
 		{
 			if (hex == null)
 			{
@@ -575,7 +575,7 @@ namespace Ixvazo
 
 		internal static byte[] HexToBytes(string hex)
 		{
-			return wS(hex);
+			return DecodeHex(hex);
 		}
 
 
@@ -601,7 +601,7 @@ namespace Ixvazo
 		/// Base64 of count bytes from offset as ASCII bytes; with lineBreaks a CRLF follows every
 		/// 76 characters.
 		/// </summary>
-		internal static byte[] w(byte[] data, int offset, int count, bool lineBreaks)
+		internal static byte[] EncodeBase64(byte[] data, int offset, int count, bool lineBreaks)
 		{
 			if (data == null)
 			{
@@ -612,13 +612,13 @@ namespace Ixvazo
 			return Encoding.ASCII.GetBytes(text);
 		}
 
-		internal static byte[] a(byte[] data, bool lineBreaks)
+		internal static byte[] ToBase64Bytes(byte[] data, bool lineBreaks)
 		{
 			if (data == null)
 			{
 				return null;
 			}
-			return w(data, 0, data.Length, lineBreaks);
+			return EncodeBase64(data, 0, data.Length, lineBreaks);
 		}
 
 		/// <summary>
@@ -626,22 +626,22 @@ namespace Ixvazo
 		/// </summary>
 		internal static byte[] a(byte[] data)
 		{
-			return a(data, true);
+			return ToBase64Bytes(data, true);
 		}
 
 		internal static byte[] EncodeBytes(byte[] data)
 		{
-			return a(data, true);
+			return ToBase64Bytes(data, true);
 		}
 
 		internal static byte[] EncodeBase64(byte[] data)
 		{
-			return a(data, true);
+			return ToBase64Bytes(data, true);
 		}
 
 		internal static byte[] EncodeBase64(byte[] data, bool lineBreaks)
 		{
-			return a(data, lineBreaks);
+			return ToBase64Bytes(data, lineBreaks);
 		}
 
 		/// <summary>
@@ -649,7 +649,7 @@ namespace Ixvazo
 		/// </summary>
 		internal static string Base64Encode(byte[] data, bool lineBreaks)
 		{
-			return wq(a(data, lineBreaks));
+			return GetAsciiString(ToBase64Bytes(data, lineBreaks));
 		}
 
 		internal static string ToBase64(byte[] data)
@@ -666,7 +666,7 @@ namespace Ixvazo
 		/// Decodes base64 text; characters outside the base64 alphabet (line breaks, spaces) are
 		/// skipped and missing '=' padding is tolerated. Null gives null.
 		/// </summary>
-		internal static byte[] E(string text)
+		internal static byte[] Base64Decode(string text)
 		{
 			if (text == null)
 			{
@@ -694,35 +694,35 @@ namespace Ixvazo
 
 		internal static byte[] DecodeBase64(string text)
 		{
-			return E(text);
+			return Base64Decode(text);
 		}
 
 		internal static byte[] FromBase64(string text)
 		{
-			return E(text);
+			return Base64Decode(text);
 		}
 
 		/// <summary>
 		/// Decodes base64 held as ASCII bytes.
 		/// </summary>
-		internal static byte[] C(byte[] data)
+		internal static byte[] DecodeBase64(byte[] data)
 		{
 			if (data == null)
 			{
 				return null;
 			}
-			return E(Encoding.Latin1.GetString(data));
+			return Base64Decode(Encoding.Latin1.GetString(data));
 		}
 
 		internal static byte[] DecodeBase64Bytes(byte[] data)
 		{
-			return C(data);
+			return DecodeBase64(data);
 		}
 
 		/// <summary>
 		/// Base64url text (RFC 4648 section 5) without padding.
 		/// </summary>
-		internal static string wv(byte[] data)
+		internal static string ToBase64Url(byte[] data)
 		{
 			if (data == null)
 			{
@@ -734,13 +734,13 @@ namespace Ixvazo
 		/// <summary>
 		/// Decodes base64url text (padding optional).
 		/// </summary>
-		internal static byte[] ww(string text)
+		internal static byte[] FromBase64Url(string text)
 		{
 			if (text == null)
 			{
 				return null;
 			}
-			return E(text.Replace('-', '+').Replace('_', '/'));
+			return Base64Decode(text.Replace('-', '+').Replace('_', '/'));
 		}
 
 		// ---- PEM --------------------------------------------------------------------------
@@ -750,7 +750,7 @@ namespace Ixvazo
 		/// header text, the base64 body in lines of lineWidth characters, and the END line, all
 		/// with CRLF line ends. The result is ASCII bytes.
 		/// </summary>
-		internal static byte[] D(byte[] data, string label, int dashCount, int lineWidth, string header)
+		internal static byte[] EncodeArmored(byte[] data, string label, int dashCount, int lineWidth, string header)
 		{
 			string dashes = new string('-', dashCount);
 			string separator = dashCount == 5 ? "" : " ";
@@ -782,30 +782,30 @@ namespace Ixvazo
 		/// </summary>
 		internal static byte[] EncodeArmored(byte[] data, string label, int dashCount)
 		{
-			return D(data, label, dashCount, 64, null);
+			return EncodeArmored(data, label, dashCount, 64, null);
 		}
 
 		/// <summary>
 		/// PEM: "-----BEGIN label-----", base64 in 64-character lines, "-----END label-----".
 		/// </summary>
-		internal static byte[] Dl(byte[] data, string label)
+		internal static byte[] EncodeArmored(byte[] data, string label)
 		{
-			return D(data, label, 5, 64, null);
+			return EncodeArmored(data, label, 5, 64, null);
 		}
 
 		internal static byte[] PemEncode(byte[] data, string label)
 		{
-			return Dl(data, label);
+			return EncodeArmored(data, label);
 		}
 
 		internal static byte[] EncodePem(byte[] data, string label)
 		{
-			return Dl(data, label);
+			return EncodeArmored(data, label);
 		}
 
 		internal static byte[] ToPem(byte[] data, string label)
 		{
-			return Dl(data, label);
+			return EncodeArmored(data, label);
 		}
 
 		/// <summary>
@@ -813,7 +813,7 @@ namespace Ixvazo
 		/// (those with ':' before the first blank line) are skipped and the base64 body is decoded.
 		/// When the text has no such block the input is returned unchanged.
 		/// </summary>
-		internal static byte[] DD(byte[] pem, string label)
+		internal static byte[] DecodePem(byte[] pem, string label)
 		{
 			if (pem == null)
 			{
@@ -865,7 +865,7 @@ namespace Ixvazo
 				}
 				body.Append(line);
 			}
-			return E(body.ToString());
+			return Base64Decode(body.ToString());
 		}
 
 		// ---- integers and bytes -----------------------------------------------------------
@@ -873,7 +873,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Big-endian integer of count bytes (at most 4 matter) from offset.
 		/// </summary>
-		internal static int m(byte[] data, int offset, int count)
+		internal static int ReadIntBigEndian(byte[] data, int offset, int count)
 		{
 			int value = 0;
 			for (int i = 0; i < count; i++)
@@ -885,35 +885,35 @@ namespace Ixvazo
 
 		internal static int BytesToInt(byte[] data, int offset, int count)
 		{
-			return m(data, offset, count);
+			return ReadIntBigEndian(data, offset, count);
 		}
 
 		internal static int ReadInt(byte[] data, int offset, int count)
 		{
-			return m(data, offset, count);
+			return ReadIntBigEndian(data, offset, count);
 		}
 
 		internal static int ReadNumber(byte[] data, int offset, int count)
 		{
-			return m(data, offset, count);
+			return ReadIntBigEndian(data, offset, count);
 		}
 
 		internal static int ToInt32(byte[] data, int offset, int count)
 		{
-			return m(data, offset, count);
+			return ReadIntBigEndian(data, offset, count);
 		}
 
 		/// <summary>
 		/// Big-endian 32-bit integer at offset.
 		/// </summary>
-		internal static int Dm(byte[] data, int offset)
+		internal static int ReadIntBigEndian(byte[] data, int offset)
 		{
-			return m(data, offset, 4);
+			return ReadIntBigEndian(data, offset, 4);
 		}
 
 		internal static int ReadInt32BigEndian(byte[] data, int offset)
 		{
-			return Dm(data, offset);
+			return ReadIntBigEndian(data, offset);
 		}
 
 		/// <summary>
@@ -921,7 +921,7 @@ namespace Ixvazo
 		/// </summary>
 		internal static int O(byte[] data, int offset, int count)
 		{
-			return m(data, offset, count);
+			return ReadIntBigEndian(data, offset, count);
 		}
 
 		/// <summary>
@@ -940,7 +940,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Little-endian value of count bytes from offset (data[offset] is the lowest byte).
 		/// </summary>
-		internal static long kP(byte[] data, int offset, int count)
+		internal static long ReadLongLittleEndian(byte[] data, int offset, int count)
 		{
 			long value = 0;
 			for (int i = count - 1; i >= 0; i--)
@@ -953,7 +953,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Writes the low count bytes of value into target at offset, most significant first.
 		/// </summary>
-		internal static void Q(long value, byte[] target, int offset, int count)
+		internal static void WriteBigEndian(long value, byte[] target, int offset, int count)
 		{
 			for (int i = offset + count - 1; i >= offset; i--)
 			{
@@ -964,13 +964,13 @@ namespace Ixvazo
 
 		internal static void PutBytes(long value, byte[] target, int offset, int count)
 		{
-			Q(value, target, offset, count);
+			WriteBigEndian(value, target, offset, count);
 		}
 
 		/// <summary>
 		/// Writes the low count bytes of value into target at offset, least significant first.
 		/// </summary>
-		internal static void H(long value, byte[] target, int offset, int count)
+		internal static void WriteLittleEndian(long value, byte[] target, int offset, int count)
 		{
 			for (int i = offset; i < offset + count; i++)
 			{
@@ -982,26 +982,26 @@ namespace Ixvazo
 		/// <summary>
 		/// The low size bytes of value, most significant first.
 		/// </summary>
-		internal static byte[] DZ(long value, int size)
+		internal static byte[] ToBigEndianBytes(long value, int size)
 		{
 			byte[] result = new byte[size];
-			Q(value, result, 0, size);
+			WriteBigEndian(value, result, 0, size);
 			return result;
 		}
 
 		internal static byte[] m(long value, int size)
 		{
-			return DZ(value, size);
+			return ToBigEndianBytes(value, size);
 		}
 
 		internal static byte[] ToBigEndian(long value, int size)
 		{
-			return DZ(value, size);
+			return ToBigEndianBytes(value, size);
 		}
 
 		internal static byte[] LongToBigEndian(long value, int size)
 		{
-			return DZ(value, size);
+			return ToBigEndianBytes(value, size);
 		}
 
 		/// <summary>
@@ -1010,7 +1010,7 @@ namespace Ixvazo
 		internal static byte[] ToLittleEndian(long value, int size)
 		{
 			byte[] result = new byte[size];
-			H(value, result, 0, size);
+			WriteLittleEndian(value, result, 0, size);
 			return result;
 		}
 
@@ -1027,22 +1027,22 @@ namespace Ixvazo
 		/// <summary>
 		/// Four bytes, big-endian.
 		/// </summary>
-		internal static byte[] Hd(long value)
+		internal static byte[] ToBigEndian32(long value)
 		{
-			return DZ(value, 4);
+			return ToBigEndianBytes(value, 4);
 		}
 
 		internal static byte[] wN(long value)
 		{
-			return DZ(value, 4);
+			return ToBigEndianBytes(value, 4);
 		}
 
 		/// <summary>
 		/// Eight bytes, big-endian.
 		/// </summary>
-		internal static byte[] HO(long value)
+		internal static byte[] ToBigEndian64(long value)
 		{
-			return DZ(value, 8);
+			return ToBigEndianBytes(value, 8);
 		}
 
 		internal static byte[] EncodeLength(int length)
@@ -1050,17 +1050,17 @@ namespace Ixvazo
 			return new byte[] { (byte)length };
 		}
 
-		internal static long HB(byte[] data)
+		internal static long ReadLongBigEndian(byte[] data)
 		{
 			return ReadLong(data, 0, data.Length);
 		}
 
 		internal static int ToHexString(byte[] data, int offset, int count)
 		{
-			return m(data, offset, count);
+			return ReadIntBigEndian(data, offset, count);
 		}
 
-		internal static long X(byte[] data, int offset, int count)
+		internal static long ReadLongBigEndian(byte[] data, int offset, int count)
 		{
 			return ReadLong(data, offset, count);
 		}
@@ -1075,7 +1075,7 @@ namespace Ixvazo
 		/// </summary>
 		internal static int HashBytes(byte[] data, int offset, int count)
 		{
-			return (int)kP(data, offset, count);
+			return (int)ReadLongLittleEndian(data, offset, count);
 		}
 
 		// ---- more text and bytes ----------------------------------------------------------
@@ -1085,18 +1085,18 @@ namespace Ixvazo
 		/// </summary>
 		internal static string kj(byte[] data, int offset, int count)
 		{
-			return kg(data, offset, count);
+			return GetLatin1String(data, offset, count);
 		}
 
 		internal static string DR(byte[] data, string charset)
 		{
-			return Di(data, charset);
+			return GetCharsetString(data, charset);
 		}
 
 		/// <summary>
 		/// Two lowercase hex digits of the byte.
 		/// </summary>
-		internal static string wF(byte value)
+		internal static string ByteToHex(byte value)
 		{
 			return value.ToString("x2");
 		}
@@ -1104,7 +1104,7 @@ namespace Ixvazo
 		/// <summary>
 		/// The text without any of the given characters at its end. Null gives null.
 		/// </summary>
-		internal static string DK(string text, char[] trailing)
+		internal static string TrimTrailing(string text, char[] trailing)
 		{
 			if (text == null)
 			{
@@ -1116,7 +1116,7 @@ namespace Ixvazo
 		/// <summary>
 		/// The character at index of the buffer's text.
 		/// </summary>
-		internal static char DF(TextBuffer2 buffer, int index)
+		internal static char CharAt(TextBuffer2 buffer, int index)
 		{
 			return buffer.GetString()[index];
 		}
@@ -1135,14 +1135,14 @@ namespace Ixvazo
 
 		internal static string EncodeFileSafe(byte[] data)
 		{
-			return Z(data);
+			return ToBase64(data);
 		}
 
 		/// <summary>
 		/// Base64 of count bytes from offset as ASCII bytes; with lineBreaks a CRLF follows every
 		/// lineLength characters (and ends the last line).
 		/// </summary>
-		internal static byte[] g(byte[] data, int offset, int count, bool lineBreaks, int lineLength)
+		internal static byte[] EncodeBase64(byte[] data, int offset, int count, bool lineBreaks, int lineLength)
 		{
 			if (data == null)
 			{
@@ -1166,22 +1166,22 @@ namespace Ixvazo
 		/// </summary>
 		internal static string ToHex(byte[] data)
 		{
-			return wy(data);
+			return ToLowerHex(data);
 		}
 
 		/// <summary>
 		/// The GUID text ("xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx") of 16 bytes in the mixed-endian
 		/// layout (first three groups little-endian).
 		/// </summary>
-		internal static string HK(byte[] data)
+		internal static string FormatGuid(byte[] data)
 		{
-			return new Guid(a(data, 0, 16)).ToString("D");
+			return new Guid(CopyBytes(data, 0, 16)).ToString("D");
 		}
 
 		/// <summary>
 		/// The 16 bytes of a GUID text, in the same layout HK reads.
 		/// </summary>
-		internal static byte[] HJ(string text)
+		internal static byte[] ParseGuid(string text)
 		{
 			return Guid.Parse(text.Trim()).ToByteArray();
 		}
@@ -1227,7 +1227,7 @@ namespace Ixvazo
 		/// True when the data holds a byte that does not occur in plain ASCII text (a control
 		/// byte other than tab, CR and LF, or a byte of 127 or more).
 		/// </summary>
-		internal static bool wK(byte[] data)
+		internal static bool IsBinary(byte[] data)
 		{
 			if (data == null)
 			{
@@ -1245,13 +1245,13 @@ namespace Ixvazo
 
 		internal static bool IsBinaryEncoding(byte[] data)
 		{
-			return wK(data);
+			return IsBinary(data);
 		}
 
 		/// <summary>
 		/// True when the data is a non-empty run of hex digit pairs (whitespace allowed).
 		/// </summary>
-		internal static bool wG(byte[] data)
+		internal static bool IsHexText(byte[] data)
 		{
 			if (data == null)
 			{
@@ -1308,7 +1308,7 @@ namespace Ixvazo
 		/// The charset name the data looks like: US-ASCII for 7-bit data, UTF-8 for well-formed
 		/// UTF-8, ISO-8859-1 otherwise.
 		/// </summary>
-		internal static string w(byte[] data)
+		internal static string DetectCharset(byte[] data)
 		{
 			if (data == null || data.Length == 0)
 			{
@@ -1333,15 +1333,15 @@ namespace Ixvazo
 		/// <summary>
 		/// DER bytes of a certificate: binary data is copied, PEM or base64 text is decoded.
 		/// </summary>
-		internal static byte[] wt(byte[] data)
+		internal static byte[] CertificateToDer(byte[] data)
 		{
 			if (data == null)
 			{
 				return null;
 			}
-			if (data.Length == 0 || wK(data))
+			if (data.Length == 0 || IsBinary(data))
 			{
-				return N(data);
+				return CopyArray(data);
 			}
 			string text = Encoding.Latin1.GetString(data);
 			int begin = text.IndexOf("-----BEGIN ", StringComparison.Ordinal);
@@ -1350,10 +1350,10 @@ namespace Ixvazo
 				int labelEnd = text.IndexOf("-----", begin + 11, StringComparison.Ordinal);
 				if (labelEnd > begin)
 				{
-					return DD(data, text.Substring(begin + 11, labelEnd - begin - 11));
+					return DecodePem(data, text.Substring(begin + 11, labelEnd - begin - 11));
 				}
 			}
-			return E(text);
+			return Base64Decode(text);
 		}
 
 		// ---- encodings by code ------------------------------------------------------------
@@ -1386,7 +1386,7 @@ namespace Ixvazo
 		/// Encodes count bytes from offset with the given code (see the Code constants). option
 		/// asks for uppercase hex digits, or for base64 with CRLF after every 76 characters.
 		/// </summary>
-		internal static byte[] P(int code, byte[] data, int offset, int count, bool option)
+		internal static byte[] EncodeByCode(int code, byte[] data, int offset, int count, bool option)
 		{
 			if (data == null)
 			{
@@ -1395,7 +1395,7 @@ namespace Ixvazo
 			switch (code)
 			{
 				case CodeBase64:
-					return w(data, offset, count, option);
+					return EncodeBase64(data, offset, count, option);
 				case CodeQuotedPrintable:
 					return QuotedPrintableEncode(data, offset, count);
 				case CodeUrl:
@@ -1407,7 +1407,7 @@ namespace Ixvazo
 				case CodeHex:
 					return HexEncode(data, offset, count, option);
 				case CodeBase64Url:
-					return Encoding.ASCII.GetBytes(wv(a(data, offset, count)));
+					return Encoding.ASCII.GetBytes(ToBase64Url(CopyBytes(data, offset, count)));
 				case CodeSha256:
 					return System.Security.Cryptography.SHA256.HashData(new ReadOnlySpan<byte>(data, offset, count));
 				default:
@@ -1415,48 +1415,48 @@ namespace Ixvazo
 			}
 		}
 
-		internal static byte[] P(int code, byte[] data, bool option)
+		internal static byte[] EncodeByCode(int code, byte[] data, bool option)
 		{
 			if (data == null)
 			{
 				return null;
 			}
-			return P(code, data, 0, data.Length, option);
+			return EncodeByCode(code, data, 0, data.Length, option);
 		}
 
-		internal static byte[] F(int code, byte[] data, int offset, int count)
+		internal static byte[] EncodeByCode(int code, byte[] data, int offset, int count)
 		{
-			return P(code, data, offset, count, false);
+			return EncodeByCode(code, data, offset, count, false);
 		}
 
 		/// <summary>
 		/// Encodes the bytes with the given code (lowercase hex, base64 without line breaks).
 		/// </summary>
-		internal static byte[] U(int code, byte[] data)
+		internal static byte[] EncodeByCode(int code, byte[] data)
 		{
-			return P(code, data, false);
+			return EncodeByCode(code, data, false);
 		}
 
 		internal static byte[] Encode(int code, byte[] data)
 		{
-			return U(code, data);
+			return EncodeByCode(code, data);
 		}
 
 		internal static byte[] EncodeWithMode(int code, byte[] data)
 		{
-			return U(code, data);
+			return EncodeByCode(code, data);
 		}
 
 		internal static byte[] TrimToLength(int code, byte[] data)
 		{
-			return U(code, data);
+			return EncodeByCode(code, data);
 		}
 
 		/// <summary>
 		/// Decodes count bytes from offset that were encoded with the given code (base64,
 		/// quoted-printable, URL, hex or base64url; digests cannot be decoded).
 		/// </summary>
-		internal static byte[] j(int code, byte[] data, int offset, int count)
+		internal static byte[] DecodeByCode(int code, byte[] data, int offset, int count)
 		{
 			if (data == null)
 			{
@@ -1465,37 +1465,37 @@ namespace Ixvazo
 			switch (code)
 			{
 				case CodeBase64:
-					return E(Encoding.Latin1.GetString(data, offset, count));
+					return Base64Decode(Encoding.Latin1.GetString(data, offset, count));
 				case CodeQuotedPrintable:
 					return QuotedPrintableDecode(data, offset, count);
 				case CodeUrl:
 					return UrlDecode(data, offset, count);
 				case CodeHex:
-					return wS(Encoding.Latin1.GetString(data, offset, count));
+					return DecodeHex(Encoding.Latin1.GetString(data, offset, count));
 				case CodeBase64Url:
-					return ww(Encoding.Latin1.GetString(data, offset, count));
+					return FromBase64Url(Encoding.Latin1.GetString(data, offset, count));
 				default:
 					throw new ArgumentException("Unsupported decoding code " + code + ".");
 			}
 		}
 
-		internal static byte[] w(int code, byte[] data)
+		internal static byte[] DecodeByCode(int code, byte[] data)
 		{
 			if (data == null)
 			{
 				return null;
 			}
-			return j(code, data, 0, data.Length);
+			return DecodeByCode(code, data, 0, data.Length);
 		}
 
 		internal static byte[] DecodeText(int code, byte[] data)
 		{
-			return w(code, data);
+			return DecodeByCode(code, data);
 		}
 
 		internal static byte[] PadToLength(int code, byte[] data)
 		{
-			return w(code, data);
+			return DecodeByCode(code, data);
 		}
 
 		private static byte[] UrlEncode(byte[] data, int offset, int count)

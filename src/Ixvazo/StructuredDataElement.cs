@@ -34,7 +34,7 @@ namespace Ixvazo {
 				}
 
 				paramNames.Add(param);
-				paramValues.Add(StringHelper.kD(value, 1, vlen - 1));
+				paramValues.Add(StringHelper.SubstringBetween(value, 1, vlen - 1));
 			}
 
 			return true;

@@ -133,11 +133,11 @@ internal sealed class SubscriptionPacket : MqttPacket
 
    private int[] ParseQosList(String text)
    {
-      String[] parts = StringHelper.g(text, ",", true, false);
+      String[] parts = StringHelper.SplitOnAny(text, ",", true, false);
       int[] values = new int[parts.Length];
       for (int i = 0; i < values.Length; i++)
       {
-         values[i] = StringHelper.wB(parts[i]);
+         values[i] = StringHelper.ParseInt32(parts[i]);
          if ((values[i] > 2) || (values[i] < 0))
             throw new PgpException(505, "Invalid QoS '" + values[i].ToString() + "' in '" + text + "'; must be 0, 1, or 2.");
       }
@@ -154,10 +154,10 @@ internal sealed class SubscriptionPacket : MqttPacket
       {
          if (position > 0)
          { // Cannot be topic at first pos
-            list.Add(StringHelper.kD(topics, 0, position));
-            topics = StringHelper.DO(topics, position);
+            list.Add(StringHelper.SubstringBetween(topics, 0, position));
+            topics = StringHelper.SubstringStartingAt(topics, position);
          }
-         topics = StringHelper.DO(topics, separator.Length);
+         topics = StringHelper.SubstringStartingAt(topics, separator.Length);
       }
       if (topics.Length > 0)
          list.Add(topics);
@@ -167,7 +167,7 @@ internal sealed class SubscriptionPacket : MqttPacket
    private void ValidateTopicFilter(String filter)
    { // Checks the topic filter (full or part)
       // The length limit applies to the encoded bytes, not to the character count.
-      int length = StringHelper.Hv(filter).Length;
+      int length = StringHelper.EncodeUtf8(filter).Length;
       if ((length < 1) || (length > 65535))
          throw new PgpException(503, "Topic filter must be between '1' and '65535' characters long.");
 

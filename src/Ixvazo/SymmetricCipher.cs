@@ -240,7 +240,7 @@ namespace Ixvazo
 			try
 			{
 				// Only the given slice of value is used as the key.
-				this.engine.SetSalt(StringHelper.a(value, offset, length));
+				this.engine.SetSalt(StringHelper.CopyBytes(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -282,7 +282,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.SetIv(StringHelper.a(value, offset, length));
+				this.engine.SetIv(StringHelper.CopyBytes(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -323,7 +323,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.SetKey(StringHelper.a(value, offset, length));
+				this.engine.SetKey(StringHelper.CopyBytes(value, offset, length));
 			}
 			catch (PgpException ex)
 			{

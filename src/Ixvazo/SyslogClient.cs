@@ -478,10 +478,10 @@ namespace Ixvazo {
 				}
 
 				if (useTcp) {
-					tcpTransport.SendBytes( StringHelper.Dt(syslog, ByteEncoding.GetCharset()), messageDelimiter );
+					tcpTransport.SendBytes( StringHelper.GetCharsetBytes(syslog, ByteEncoding.GetCharset()), messageDelimiter );
 				}
 				else {
-					SendData(StringHelper.Dt(syslog, ByteEncoding.GetCharset()));
+					SendData(StringHelper.GetCharsetBytes(syslog, ByteEncoding.GetCharset()));
 				}
 			}
 			
@@ -582,7 +582,7 @@ namespace Ixvazo {
 		}
 
 		public override void OnDataReceived(byte[] data, string remoteHost, int remotePort) {
-			string text = StringHelper.Di(data, ByteEncoding.GetCharset());
+			string text = StringHelper.GetCharsetString(data, ByteEncoding.GetCharset());
 
 			if (data.Length > 5 && (data[2] == 62 && data[3] == 49 || data[3] == 62 && data[4] == 49 || data[4] == 62 && data[5] == 49)) {
 				version = 1;
@@ -603,7 +603,7 @@ namespace Ixvazo {
 					string header = parts[0];
 
 					if (header[0] == '<' && header.EndsWith(">1", StringComparison.Ordinal)) {
-						priority = ((SecurityProvider)this).ParseIntLenient(StringHelper.DO(header, 1));
+						priority = ((SecurityProvider)this).ParseIntLenient(StringHelper.SubstringStartingAt(header, 1));
 						conforms = true;
 					}
 
@@ -660,14 +660,14 @@ namespace Ixvazo {
 			else {
 				MatchResult match = legacyPattern.Match(text);
 
-				if (match.U()) {
-					int priority = int.Parse(match.D(1));
+				if (match.HasMatch()) {
+					int priority = int.Parse(match.GetGroup(1));
 					int facility = priority >> 3 & 31;
 					int severity = priority & 7;
-					string timestamp = match.D(2);
-					bool conforms = !match.a(3) && match.a(4) && match.a(5);
-					string hostname = match.D(6);
-					string message = match.D(7);
+					string timestamp = match.GetGroup(2);
+					bool conforms = !match.IsGroupEmpty(3) && match.IsGroupEmpty(4) && match.IsGroupEmpty(5);
+					string hostname = match.GetGroup(6);
+					string message = match.GetGroup(7);
 
 					if (timestamp == null) {
 						timestamp = "";

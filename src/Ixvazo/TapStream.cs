@@ -78,7 +78,7 @@ namespace Ixvazo
 						headers += "\r\n\r\n";
 					}
 				}
-				byte[] array = StringHelper.wR(headers);
+				byte[] array = StringHelper.GetLatin1Bytes(headers);
 				buffer.WriteDatFile(suffix, array, 0, array.Length);
 			}
 		}

@@ -185,7 +185,7 @@ namespace Ixvazo
 
 		public string GetModeString()
 		{
-			return StringHelper.kT(modeBytes, 4, 3);
+			return StringHelper.GetUtf8String(modeBytes, 4, 3);
 		}
 
 		public byte[] GetHeaderBytes()
@@ -323,7 +323,7 @@ namespace Ixvazo
 		/// </summary>
 		public void SetPermissions(string c)
 		{
-			byte[] b = StringHelper.wR(c);
+			byte[] b = StringHelper.GetLatin1Bytes(c);
 			if (b.Length != 3)
 			{
 				throw new PgpException(129, "Invalid tar permissions format. Must be three digits from 0 to 7.");
@@ -375,7 +375,7 @@ namespace Ixvazo
 			{
 				return c;
 			}
-			return StringHelper.DO(c, num + 1);
+			return StringHelper.SubstringStartingAt(c, num + 1);
 		}
 
 		protected internal static int FindSeparatorIndex(string c)
@@ -386,7 +386,7 @@ namespace Ixvazo
 
 		public string GetChecksum()
 		{
-			return StringHelper.wq(StringHelper.U(8, checksumBytes));
+			return StringHelper.GetAsciiString(StringHelper.EncodeByCode(8, checksumBytes));
 		}
 
 		public override object Clone()

@@ -889,7 +889,7 @@ namespace Ixvazo
                             // NotifyMessage.
                             if (sent < buffer.Length)
                             {
-                                data = StringHelper.a(buffer, offset, sent);
+                                data = StringHelper.CopyBytes(buffer, offset, sent);
                             }
                             else
                             {

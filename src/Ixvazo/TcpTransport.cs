@@ -109,7 +109,7 @@ namespace Ixvazo
 					syslog.SetLocalPort(server.GetLocalPort());
 				}
 
-				if(StringHelper.Ht(syslog.GetLocalHost())) 
+				if(StringHelper.IsEmptyOrNull(syslog.GetLocalHost())) 
 				{
 					syslog.SetLocalHost(server.GetLocalHost());
 				}
@@ -157,7 +157,7 @@ namespace Ixvazo
 			else 
 			{
 				sendBuffer.Clear();
-				sendBuffer.AddBytes(StringHelper.wZ(data.Length.ToString() + " "));
+				sendBuffer.AddBytes(StringHelper.GetAsciiBytes(data.Length.ToString() + " "));
 				sendBuffer.AddBytes(data);
 			}
 
@@ -278,7 +278,7 @@ namespace Ixvazo
 
 					if(pos < length && length - pos >= messageLength) 
 					{
-						syslog.OnDataReceived(StringHelper.a(bytes, pos, messageLength), host, port);
+						syslog.OnDataReceived(StringHelper.CopyBytes(bytes, pos, messageLength), host, port);
 						start = pos + messageLength;
 					}
 					else 
@@ -299,7 +299,7 @@ namespace Ixvazo
 
 					if(end < length && end - start > 0) 
 					{  
-						syslog.OnDataReceived(StringHelper.a(bytes, start, end - start), host, port);
+						syslog.OnDataReceived(StringHelper.CopyBytes(bytes, start, end - start), host, port);
 
 						if(bytes[end] == 13 && end + 1 < length && bytes[end + 1] == 10) 
 						{

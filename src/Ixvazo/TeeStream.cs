@@ -41,7 +41,7 @@ internal sealed class TeeStream : ByteStream2
 	
 	public override int ReadByte()
 	{
-		int i = middle.os();
+		int i = middle.ReadByte();
 		if (i != -1)
 		{
 			// Every byte read is copied to the output before it is returned, so the output sees
@@ -54,7 +54,7 @@ internal sealed class TeeStream : ByteStream2
 	
 	public override int Read(byte[] buffer, int i, int j)
 	{
-		j = middle.bv(buffer, i, j);
+		j = middle.Read(buffer, i, j);
 		if (j > 0)
 		{
 			outer.bJ(buffer, i, j);

@@ -632,7 +632,7 @@ namespace Ixvazo
 		/// <summary>True when the buffer holds nothing.</summary>
 		public bool a() { return length == 0; }
 		/// <summary>Decodes the Base64 text held into its bytes, in place.</summary>
-		public void DecodeBase64() { SetContent(StringHelper.j(StringHelper.CodeBase64, data, 0, length)); }
+		public void DecodeBase64() { SetContent(StringHelper.DecodeByCode(StringHelper.CodeBase64, data, 0, length)); }
 
 		/// <summary>Removes trailing occurrences of the character.</summary>
 		public void RemoveTrailing(char c)

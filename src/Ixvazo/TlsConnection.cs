@@ -561,7 +561,7 @@ namespace Ixvazo
 			SystemUtils.CopyElements(receivedData, 0, buffer, offset, count);
 			if (count < receivedData.Length)
 			{
-				receivedData = StringHelper.a(receivedData, count, receivedData.Length - count);
+				receivedData = StringHelper.CopyBytes(receivedData, count, receivedData.Length - count);
 			}
 			else
 			{
@@ -718,7 +718,7 @@ namespace Ixvazo
 				bool[] accept = new bool[1] { status == TlsUtilities.ReservedZero };
 				if (status != TlsUtilities.ReservedZero)
 				{
-					description = "[" + StringHelper.Hw((int)status) + "] " + description;
+					description = "[" + StringHelper.ToInvariantString((int)status) + "] " + description;
 				}
 				writer.ForwardBlob(certificates, certificate.GetSubjectNameText(), certificate.GetCommonName(), description, accept);
 				return accept[0];
@@ -755,7 +755,7 @@ namespace Ixvazo
 				bool[] accept = new bool[1] { status == TlsUtilities.ReservedZero };
 				if (status != TlsUtilities.ReservedZero)
 				{
-					description = "[" + StringHelper.Hw((int)status) + "] " + description;
+					description = "[" + StringHelper.ToInvariantString((int)status) + "] " + description;
 				}
 				encoder.NotifyBlob("", certificates, certificate.GetSubjectNameText(), certificate.GetCommonName(), description, accept);
 				return accept[0];
@@ -796,7 +796,7 @@ namespace Ixvazo
 				SendRecord(23, activeSession.ProtocolVersion, buffer, offset, chunk);
 				if (mode == 2 && handler != null)
 				{
-					byte[] sent = StringHelper.a(buffer, offset, chunk);
+					byte[] sent = StringHelper.CopyBytes(buffer, offset, chunk);
 					handler.SendTag(sent);
 				}
 				else if (mode == 3 && handler != null)
@@ -1198,7 +1198,7 @@ namespace Ixvazo
 						}
 						if (nameLength > 0)
 						{
-							negotiatedProtocol += StringHelper.wq(message.ReadBytes(nameLength));
+							negotiatedProtocol += StringHelper.GetAsciiString(message.ReadBytes(nameLength));
 						}
 						offset += nameLength + 1;
 					}
@@ -1339,7 +1339,7 @@ namespace Ixvazo
 
 		internal byte[] XorSequenceNumber(byte[] iv, long sequence)
 		{
-			byte[] nonce = StringHelper.N(iv);
+			byte[] nonce = StringHelper.CopyArray(iv);
 			for (int i = 0; i < 8; i++)
 			{
 				nonce[nonce.Length - i - 1] ^= (byte)((sequence >> i * 8) & 0xFF);
@@ -1424,7 +1424,7 @@ namespace Ixvazo
 						{
 							LogIfVerbose("Data realContentType:" + realContentType.ToString());
 						}
-						plain = StringHelper.a(plain, 0, plain.Length - paddingLength - 1);
+						plain = StringHelper.CopyBytes(plain, 0, plain.Length - paddingLength - 1);
 						result.AppendByte(realContentType);
 					}
 					else
@@ -1585,7 +1585,7 @@ namespace Ixvazo
 				delivered = Deliver(data, offset, length);
 				if (delivered < length)
 				{
-					receivedData = StringHelper.a(data, offset + delivered, length - delivered);
+					receivedData = StringHelper.CopyBytes(data, offset + delivered, length - delivered);
 				}
 				else
 				{
@@ -1717,7 +1717,7 @@ namespace Ixvazo
 			buffer.ResetPosition();
 			while (buffer.GetRemaining() > 4)
 			{
-				int messageLength = StringHelper.O(buffer.ExtractBytes(buffer.GetPosition() + 1, 3), 0, 3);
+				int messageLength = StringHelper.BytesToInt(buffer.ExtractBytes(buffer.GetPosition() + 1, 3), 0, 3);
 				if (buffer.GetRemaining() < messageLength + 4)
 				{
 					break;
@@ -1888,13 +1888,13 @@ namespace Ixvazo
 			LogHexDump("context.Tls13_ServerTrafficSecret", serverTrafficSecret);
 			activeSession.HandshakeHash = CipherSuite.ComputePrfDefault(suite.GetHashId(), activeSession.ExportContext, TlsUtilities.ExporterMasterLabel, hash, TlsUtilities.EmptyLabel);
 			LogHexDump("context.Tls13_ExportSecret", activeSession.HandshakeHash);
-			activeSession.ClientVerifyData = CipherSuite.ComputePrf(suite.GetHashId(), clientTrafficSecret, StringHelper.wZ("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
+			activeSession.ClientVerifyData = CipherSuite.ComputePrf(suite.GetHashId(), clientTrafficSecret, StringHelper.GetAsciiBytes("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("context.Tls13_ClientTrafficKey", activeSession.ClientVerifyData);
-			activeSession.ServerVerifyData = CipherSuite.ComputePrf(suite.GetHashId(), clientTrafficSecret, StringHelper.wZ("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
+			activeSession.ServerVerifyData = CipherSuite.ComputePrf(suite.GetHashId(), clientTrafficSecret, StringHelper.GetAsciiBytes("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("context.Tls13_ClientTrafficIV", activeSession.ServerVerifyData);
-			activeSession.PreMasterSecret = CipherSuite.ComputePrf(suite.GetHashId(), serverTrafficSecret, StringHelper.wZ("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
+			activeSession.PreMasterSecret = CipherSuite.ComputePrf(suite.GetHashId(), serverTrafficSecret, StringHelper.GetAsciiBytes("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("context.Tls13_ServerTrafficKey", activeSession.PreMasterSecret);
-			activeSession.KeyBlock = CipherSuite.ComputePrf(suite.GetHashId(), serverTrafficSecret, StringHelper.wZ("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
+			activeSession.KeyBlock = CipherSuite.ComputePrf(suite.GetHashId(), serverTrafficSecret, StringHelper.GetAsciiBytes("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("context.Tls13_ServerTrafficIV", activeSession.KeyBlock);
 		}
 
@@ -1948,7 +1948,7 @@ namespace Ixvazo
 				Fail(50, "Cannot find group id in HELLO_RETRY_REQUEST");
 			}
 			bool found = false;
-			string[] names = StringHelper.g(TlsConnection.AllNamedGroups, ",", true, false);
+			string[] names = StringHelper.SplitOnAny(TlsConnection.AllNamedGroups, ",", true, false);
 			foreach (string name in names)
 			{
 				if (TlsUtilities.GroupId(name) == groupId)
@@ -2069,8 +2069,8 @@ namespace Ixvazo
 					{
 						Fail(50, "Invalid EXT_SUPPORTED_GROUPS");
 					}
-					string[] tls13GroupNames = StringHelper.g(tls13NamedGroups, ",", true, false);
-					string[] ecGroupNames = StringHelper.g(supportedGroups, ",", true, false);
+					string[] tls13GroupNames = StringHelper.SplitOnAny(tls13NamedGroups, ",", true, false);
+					string[] ecGroupNames = StringHelper.SplitOnAny(supportedGroups, ",", true, false);
 					for (int j = 0; j < requestedGroups.GetCount(); j++)
 					{
 						int group = (int)requestedGroups.Get(j);
@@ -2146,7 +2146,7 @@ namespace Ixvazo
 					schemeNames += schemeName;
 				}
 			}
-			string certData = StringHelper.wx(localCertificate.GetCertData());
+			string certData = StringHelper.GetLatin1String(localCertificate.GetCertData());
 			int[] storeType = new int[1] { localCertificate.GetStoreType() };
 			string[] certDataOut = new string[1] { certData };
 			string[] passwords = new string[1] { localCertificate.GetStorePassword() };
@@ -2324,7 +2324,7 @@ namespace Ixvazo
 
 		private static ObjectList GetSignatureSchemes(CertificateManager2 certificate, string algorithms)
 		{
-			string[] names = StringHelper.g(algorithms, ",", true, false);
+			string[] names = StringHelper.SplitOnAny(algorithms, ",", true, false);
 			int[] schemes = new int[names.Length];
 			for (int i = 0; i < names.Length; i++)
 			{
@@ -2575,13 +2575,13 @@ namespace Ixvazo
 			LogHexDump("Tls13_ClientHandshakeTrafficSecret", clientHandshakeSecret);
 			serverHandshakeSecret = CipherSuite.ComputePrfDefault(suite.GetHashId(), handshakeSecret, TlsUtilities.ServerHandshakeTrafficLabel, helloHash, TlsUtilities.EmptyLabel);
 			LogHexDump("Tls13_ServerHandshakeTrafficSecret", serverHandshakeSecret);
-			byte[] clientKey = CipherSuite.ComputePrf(suite.GetHashId(), clientHandshakeSecret, StringHelper.wZ("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
+			byte[] clientKey = CipherSuite.ComputePrf(suite.GetHashId(), clientHandshakeSecret, StringHelper.GetAsciiBytes("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("Tls13_ClientHandshakeKey", clientKey);
-			byte[] clientIv = CipherSuite.ComputePrf(suite.GetHashId(), clientHandshakeSecret, StringHelper.wZ("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
+			byte[] clientIv = CipherSuite.ComputePrf(suite.GetHashId(), clientHandshakeSecret, StringHelper.GetAsciiBytes("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("Tls13_ClientHandshakeIV", clientIv);
-			byte[] serverKey = CipherSuite.ComputePrf(suite.GetHashId(), serverHandshakeSecret, StringHelper.wZ("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
+			byte[] serverKey = CipherSuite.ComputePrf(suite.GetHashId(), serverHandshakeSecret, StringHelper.GetAsciiBytes("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("Tls13_ServerHandshakeKey", serverKey);
-			byte[] serverIv = CipherSuite.ComputePrf(suite.GetHashId(), serverHandshakeSecret, StringHelper.wZ("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
+			byte[] serverIv = CipherSuite.ComputePrf(suite.GetHashId(), serverHandshakeSecret, StringHelper.GetAsciiBytes("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("Tls13_ServerHandshakeIV", serverIv);
 			byte[] derivedSecret = CipherSuite.ComputePrfDefault(suite.GetHashId(), handshakeSecret, TlsUtilities.DerivedLabel, emptyHash, TlsUtilities.EmptyLabel);
 			pendingSession.ExportContext = CipherSuite.ComputeHmacOf(suite.GetHashId(), derivedSecret, zeroKey);
@@ -2622,7 +2622,7 @@ namespace Ixvazo
 			length -= 2;
 			pendingSession.ServerRandom = message.ReadBytes(32);
 			LogHexDump("ServerRandom", pendingSession.ServerRandom);
-			if (StringHelper.DH(pendingSession.ServerRandom, TlsUtilities.EmptyBytes))
+			if (StringHelper.ArraysEqual(pendingSession.ServerRandom, TlsUtilities.EmptyBytes))
 			{
 				if (pendingSession.IsResumed)
 				{
@@ -2712,7 +2712,7 @@ namespace Ixvazo
 							{
 								bool groupFound = false;
 								int requestedGroup = message.ReadInt16();
-								string[] names = StringHelper.g(TlsConnection.AllNamedGroups, ",", true, false);
+								string[] names = StringHelper.SplitOnAny(TlsConnection.AllNamedGroups, ",", true, false);
 								for (int i = 0; i < names.Length; i++)
 								{
 									if (requestedGroup == TlsUtilities.GroupId(names[i]))
@@ -2867,7 +2867,7 @@ namespace Ixvazo
 						{
 							negotiatedProtocol += ",";
 						}
-						negotiatedProtocol = StringHelper.wq(message.ReadBytes(nameLength));
+						negotiatedProtocol = StringHelper.GetAsciiString(message.ReadBytes(nameLength));
 						listLength -= nameLength + 1;
 					}
 				}
@@ -3268,7 +3268,7 @@ namespace Ixvazo
 					}
 					else
 					{
-						Log("onServerECDHKeyExchange: Unknown hash algorithm value 0x" + StringHelper.Hw(scheme));
+						Log("onServerECDHKeyExchange: Unknown hash algorithm value 0x" + StringHelper.ToInvariantString(scheme));
 					}
 				}
 				VerifyKeyExchangeSignature(parameters, message, hashName, usePss);
@@ -3318,7 +3318,7 @@ namespace Ixvazo
 					}
 					else
 					{
-						Log("onServerDHKeyExchange: Unknown hash algorithm value 0x" + StringHelper.Hw(scheme));
+						Log("onServerDHKeyExchange: Unknown hash algorithm value 0x" + StringHelper.ToInvariantString(scheme));
 					}
 				}
 				VerifyKeyExchangeSignature(parameters, message, hashName, false);
@@ -3360,7 +3360,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					Log("onServerRSAKeyExchange: Unknown hash algorithm value 0x" + StringHelper.Hw(scheme));
+					Log("onServerRSAKeyExchange: Unknown hash algorithm value 0x" + StringHelper.ToInvariantString(scheme));
 				}
 			}
 			VerifyKeyExchangeSignature(signedData, message, hashName, false);
@@ -3408,7 +3408,7 @@ namespace Ixvazo
 			LogHexDump("label", label);
 			byte[] ourVerify = ComputeVerifyData(activeSession, label, false);
 			LogHexDump("ourVerify", ourVerify);
-			if (!StringHelper.DH(ourVerify, theirVerify))
+			if (!StringHelper.ArraysEqual(ourVerify, theirVerify))
 			{
 				SendAlert(2, 40);
 				throw new PgpException(286, "Could not verify the Finished message received");
@@ -3542,7 +3542,7 @@ namespace Ixvazo
 			if (!suite.IsAeadCipher())
 			{
 				text = text + " Hash: " + suite.GetHashName();
-				text = text + " Hash Strength: " + StringHelper.Ds(suite.GetHashLength(), 4);
+				text = text + " Hash Strength: " + StringHelper.ZeroPad(suite.GetHashLength(), 4);
 			}
 			string keyExchange = "";
 			keyExchange = (isTls13 ? TlsUtilities.GroupName(activeSession.KeyAgreement.GetRequestedSize()) : suite.GetKeyExchangeName());
@@ -3729,7 +3729,7 @@ namespace Ixvazo
 				AppendExtension(extensions, 43, versions.ToArray(), 1);
 				ByteBuffer4 groups = new ByteBuffer4();
 				ByteBuffer4 shares = new ByteBuffer4();
-				string[] groupNames = StringHelper.g(tls13NamedGroups, ",", true, false);
+				string[] groupNames = StringHelper.SplitOnAny(tls13NamedGroups, ",", true, false);
 				keyShares.Clear();
 				offeredGroups.Clear();
 				for (int i = 0; i < groupNames.Length; i++)
@@ -3783,7 +3783,7 @@ namespace Ixvazo
 			}
 			if (IsHostName(serverName))
 			{
-				byte[] hostName = StringHelper.Hv(serverName);
+				byte[] hostName = StringHelper.EncodeUtf8(serverName);
 				extensions.AppendUInt16(0);
 				extensions.AppendUInt16(hostName.Length + 1 + 2 + 2);
 				extensions.AppendUInt16(hostName.Length + 1 + 2);
@@ -3794,7 +3794,7 @@ namespace Ixvazo
 			if (SupportsTls13())
 			{
 				ByteBuffer4 schemes = new ByteBuffer4();
-				string[] schemeNames = StringHelper.g(tls13SignatureAlgorithms, ",", true, false);
+				string[] schemeNames = StringHelper.SplitOnAny(tls13SignatureAlgorithms, ",", true, false);
 				for (int i = 0; i < schemeNames.Length; i++)
 				{
 					schemes.AppendUInt16(TlsUtilities.SignatureSchemeId(schemeNames[i]));
@@ -3806,7 +3806,7 @@ namespace Ixvazo
 				if (CipherSuite.ContainsEcSuite(offeredCipherSuites))
 				{
 					ByteBuffer4 ecExtension = new ByteBuffer4();
-					string[] groupNames = StringHelper.g(supportedGroups, ",", true, false);
+					string[] groupNames = StringHelper.SplitOnAny(supportedGroups, ",", true, false);
 					for (int i = 0; i < groupNames.Length; i++)
 					{
 						int groupId = TlsUtilities.GroupId(groupNames[i]);
@@ -3822,7 +3822,7 @@ namespace Ixvazo
 					}
 					AppendExtension(extensions, 11, ecExtension.ToArray(), 1);
 				}
-				if (SupportsTls12() && !StringHelper.Ht(tls12SignatureAlgorithms))
+				if (SupportsTls12() && !StringHelper.IsEmptyOrNull(tls12SignatureAlgorithms))
 				{
 					byte[] algorithms = ParseSignatureAlgorithms(tls12SignatureAlgorithms);
 					if (algorithms.Length != 0)
@@ -3834,9 +3834,9 @@ namespace Ixvazo
 					}
 				}
 			}
-			if (!StringHelper.Ht(applicationProtocols))
+			if (!StringHelper.IsEmptyOrNull(applicationProtocols))
 			{
-				string[] protocols = StringHelper.Dx(applicationProtocols, ",");
+				string[] protocols = StringHelper.SplitBySeparator(applicationProtocols, ",");
 				if (protocols.Length != 0)
 				{
 					ByteBuffer4 protocolList = new ByteBuffer4();
@@ -3845,7 +3845,7 @@ namespace Ixvazo
 						if (protocols[i].Length <= 255)
 						{
 							protocolList.AppendByte((byte)(protocols[i].Length & 0xFF));
-							protocolList.AppendBytes(StringHelper.wZ(protocols[i]));
+							protocolList.AppendBytes(StringHelper.GetAsciiBytes(protocols[i]));
 						}
 					}
 					byte[] protocolBytes = protocolList.ToArray();
@@ -3987,7 +3987,7 @@ namespace Ixvazo
 			}
 			ByteBuffer4 extensions = new ByteBuffer4();
 			extensions.AppendUInt16(13);
-			string[] schemeNames = StringHelper.g(tls13SignatureAlgorithms, ",", true, false);
+			string[] schemeNames = StringHelper.SplitOnAny(tls13SignatureAlgorithms, ",", true, false);
 			extensions.AppendUInt16(schemeNames.Length * 2 + 2);
 			extensions.AppendUInt16(schemeNames.Length * 2);
 			for (int i = 0; i < schemeNames.Length; i++)
@@ -4595,7 +4595,7 @@ namespace Ixvazo
 				{
 					pemText += "\r\n";
 				}
-				pemCertificates.Add(StringHelper.wq(StringHelper.Dl((byte[])certificates.Get(i), "CERTIFICATE")));
+				pemCertificates.Add(StringHelper.GetAsciiString(StringHelper.EncodeArmored((byte[])certificates.Get(i), "CERTIFICATE")));
 				pemText += (string)pemCertificates.Get(i);
 			}
 			uint result = CertificateEncoding.VerifyServerCertificate(certificate, pemCertificates, crlPath, certificateStore, validationFlags, (clientMode && (validationFlags & 0x80000000L) == 0L) ? serverName : "", (clientMode && pendingSession.IsTls12()) ? tls12SignatureAlgorithms : "", warnings, errors, checkCrl);
@@ -4603,7 +4603,7 @@ namespace Ixvazo
 			{
 				Log("CRL check OK.");
 			}
-			if (!StringHelper.Ht(warnings[0]))
+			if (!StringHelper.IsEmptyOrNull(warnings[0]))
 			{
 				ReportWarning(280, warnings[0]);
 			}
@@ -4615,12 +4615,12 @@ namespace Ixvazo
 			string role = (clientMode ? "Server" : "Client");
 			if (result != TlsUtilities.ReservedZero)
 			{
-				string message = "Error verifying " + role + " certificate: " + StringHelper.kk(result, 4, true) + " " + errors[0];
+				string message = "Error verifying " + role + " certificate: " + StringHelper.FormatHex(result, 4, true) + " " + errors[0];
 				Log(message);
 				ReportWarning(280, message);
 			}
 			bool accepted = false;
-			accepted = (clientMode ? ValidateServerCertificate(StringHelper.wZ(pemText), certificate, result, errors[0]) : ValidateClientCertificate(StringHelper.wZ(pemText), certificate, result, errors[0]));
+			accepted = (clientMode ? ValidateServerCertificate(StringHelper.GetAsciiBytes(pemText), certificate, result, errors[0]) : ValidateClientCertificate(StringHelper.GetAsciiBytes(pemText), certificate, result, errors[0]));
 			if (!accepted)
 			{
 				SendAlert(2, 46);
@@ -4846,11 +4846,11 @@ namespace Ixvazo
 
 		internal static byte[] ParseSignatureAlgorithms(string algorithms)
 		{
-			string[] entries = StringHelper.g(algorithms, ",", true, true);
+			string[] entries = StringHelper.SplitOnAny(algorithms, ",", true, true);
 			ByteBuffer2 result = new ByteBuffer2();
 			for (int i = 0; i < entries.Length; i++)
 			{
-				string[] parts = StringHelper.g(entries[i], "-", true, true);
+				string[] parts = StringHelper.SplitOnAny(entries[i], "-", true, true);
 				if (parts.Length != 2)
 				{
 					continue;
@@ -5172,10 +5172,10 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			string[] entries = StringHelper.g(value, ",", true, false);
+			string[] entries = StringHelper.SplitOnAny(value, ",", true, false);
 			for (int i = 0; i < entries.Length; i++)
 			{
-				string[] parts = StringHelper.g(entries[i], "-", true, false);
+				string[] parts = StringHelper.SplitOnAny(entries[i], "-", true, false);
 				if (parts.Length != 2)
 				{
 					throw new PgpException(202, "Invalid TLS12SignatureAlgorithms value '" + entries[i] + "'.");
@@ -5201,7 +5201,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			string[] entries = StringHelper.g(value, ",", true, false);
+			string[] entries = StringHelper.SplitOnAny(value, ",", true, false);
 			foreach (string entry in entries)
 			{
 				if (!"rsa_pss_sha256,rsa_pss_sha384,rsa_pss_sha512,rsa_pkcs1_sha256,rsa_pkcs1_sha384,rsa_pkcs1_sha512,ecdsa_secp256r1_sha256,ecdsa_secp384r1_sha384,ecdsa_secp521r1_sha512,ed25519,ed448".Contains(entry))
@@ -5223,7 +5223,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			string[] entries = StringHelper.g(value, ",", true, false);
+			string[] entries = StringHelper.SplitOnAny(value, ",", true, false);
 			string allowed = (tls13 ? "ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192" : "ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1");
 			foreach (string entry in entries)
 			{

@@ -110,7 +110,7 @@ namespace Ixvazo {
             if (Hl7Utilities.IsNullOrEmpty(token)) {
                 return false;
             }
-            return StringHelper.DU(token, expected);
+            return StringHelper.EqualsIgnoringCase(token, expected);
         }
 
         public bool IsEndOfStream() {
@@ -127,7 +127,7 @@ namespace Ixvazo {
             if (Hl7Utilities.IsNullOrEmpty(token)) {
                 this.ThrowPrematureEnd(expected);
             }
-            if (!StringHelper.DU(token, expected)) {
+            if (!StringHelper.EqualsIgnoringCase(token, expected)) {
                 this.ThrowExpected(expected, token);
             }
         }

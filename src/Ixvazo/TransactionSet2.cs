@@ -119,7 +119,7 @@ namespace Ixvazo
 		{
 			if (p1.StartsWith("/", System.StringComparison.Ordinal))
 			{
-				return StringHelper.DO(p1, 1);
+				return StringHelper.SubstringStartingAt(p1, 1);
 			}
 			else
 			{
@@ -138,8 +138,8 @@ namespace Ixvazo
 			int i = rkeys.IndexOf('/');
 			if (i > 0)
 			{
-				k = StringHelper.kD(k, 0, i);
-				rkeys = StringHelper.DO(rkeys, i + 1);
+				k = StringHelper.SubstringBetween(k, 0, i);
+				rkeys = StringHelper.SubstringStartingAt(rkeys, i + 1);
 			}
 			else
 			{

@@ -100,7 +100,7 @@ namespace Ixvazo
 			try
 			{
 				// Only the offset and length slice is passed on, not the whole array.
-				encoder.SetDecoded(StringHelper.a(data, offset, length));
+				encoder.SetDecoded(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -154,7 +154,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.SetEncoded(StringHelper.a(data, offset, length));
+				encoder.SetEncoded(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException ex)
 			{

@@ -776,7 +776,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    downloadTarget.l.Seek(aa, System.IO.SeekOrigin.Begin);
+                    downloadTarget.BaseStream.Seek(aa, System.IO.SeekOrigin.Begin);
                 }
                 catch (System.IO.IOException e)
                 {
@@ -802,7 +802,7 @@ namespace Ixvazo
             }
             else
             {
-                return downloadTarget.l.Position;
+                return downloadTarget.BaseStream.Position;
             }
         }
 
@@ -1193,7 +1193,7 @@ namespace Ixvazo
             {
                 // Measured from the current position, so a stream already moved forward counts
                 // only what is left.
-                return downloadTarget.l.Length - downloadTarget.l.Position;
+                return downloadTarget.BaseStream.Length - downloadTarget.BaseStream.Position;
             }
             else if (LocalPath2.Length() != 0)
             {
@@ -1540,7 +1540,7 @@ namespace Ixvazo
             {
                 // With no stream and no file, the fragment is taken from the in-memory buffer
                 // starting at StartByte.
-                ae.SetRange(StringHelper.a(ab.GetBytes(), (int)StartByte, size), size);
+                ae.SetRange(StringHelper.CopyBytes(ab.GetBytes(), (int)StartByte, size), size);
             }
         }
 
@@ -2116,7 +2116,7 @@ namespace Ixvazo
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.Add((SentHeaderBytes != null ? StringHelper.wx(SentHeaderBytes) : "") + StringHelper.wx(GetPostData()));
+            aa.Add((SentHeaderBytes != null ? StringHelper.GetLatin1String(SentHeaderBytes) : "") + StringHelper.GetLatin1String(GetPostData()));
         }
 
         private void AppendRawResponse(TextBuffer aa)
@@ -2125,7 +2125,7 @@ namespace Ixvazo
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.Add(GetStatusLine() + SecurityProvider.NewLine + GetResponseHeaders() + SecurityProvider.NewLine + StringHelper.wq(GetResponseBytes()));
+            aa.Add(GetStatusLine() + SecurityProvider.NewLine + GetResponseHeaders() + SecurityProvider.NewLine + StringHelper.GetAsciiString(GetResponseBytes()));
         }
 
         protected internal string GetHeaderValue(string aa)

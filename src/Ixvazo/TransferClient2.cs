@@ -307,7 +307,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				this.client.SetRequestBodyBytes(StringHelper.a(data, offset, length));
+				this.client.SetRequestBodyBytes(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException exc)
 			{
@@ -2037,7 +2037,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetTrustedCertificate().SetKeyData(StringHelper.a(data, offset, length));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -2053,7 +2053,7 @@ using System.Runtime.CompilerServices;
 			{
 				// The bytes are whatever StringHelper.wR produces from the text. They are not
 				// cloned because that array is new and owned by this call.
-				client.GetTrustedCertificate().SetKeyData(StringHelper.wR(text));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
 				
 			}
 			catch (PgpException exc)
@@ -2174,7 +2174,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetTrustedCertificate().SetCertData(StringHelper.a(data, offset, length));
+				client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -2188,7 +2188,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetTrustedCertificate().SetCertData(StringHelper.wR(text));
+				client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
 				
 			}
 			catch (PgpException exc)
@@ -2719,7 +2719,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetServerCertificate().SetKeyData(StringHelper.a(data, offset, length));
+				client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -2733,7 +2733,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetServerCertificate().SetKeyData(StringHelper.wR(text));
+				client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
 				
 			}
 			catch (PgpException exc)
@@ -2854,7 +2854,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetServerCertificate().SetCertData(StringHelper.a(data, offset, length));
+				client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -2868,7 +2868,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetServerCertificate().SetCertData(StringHelper.wR(text));
+				client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
 				
 			}
 			catch (PgpException exc)
@@ -3243,7 +3243,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyData(StringHelper.a(data, offset, length));
+				client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -3257,7 +3257,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyData(StringHelper.wR(text));
+				client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
 				
 			}
 			catch (PgpException exc)
@@ -3378,7 +3378,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetPeerCertificate().SetCertData(StringHelper.a(data, offset, length));
+				client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -3392,7 +3392,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetPeerCertificate().SetCertData(StringHelper.wR(text));
+				client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
 				
 			}
 			catch (PgpException exc)

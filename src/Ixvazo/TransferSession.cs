@@ -352,7 +352,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    stream.tk(e);
+                    stream.SeekRelative(e);
                 }
                 catch (System.IO.IOException exception)
                 {

@@ -720,7 +720,7 @@ namespace Ixvazo
 		public void SetContentSegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.WriteRecordedData(StringHelper.a(buffer, offset, count));
+				client.WriteRecordedData(StringHelper.CopyBytes(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1372,7 +1372,7 @@ namespace Ixvazo
 		public void SetPrivateKeySegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.GetTrustedCertificate().SetKeyData(StringHelper.a(buffer, offset, count));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1384,7 +1384,7 @@ namespace Ixvazo
 		public void SetPrivateKeyText(string value)
 		{
 			try {
-				client.GetTrustedCertificate().SetKeyData(StringHelper.wR(value));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1468,7 +1468,7 @@ namespace Ixvazo
 		public void SetPrivateKeyDataSegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.GetTrustedCertificate().SetCertData(StringHelper.a(buffer, offset, count));
+				client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1476,7 +1476,7 @@ namespace Ixvazo
 		public void SetPrivateKeyDataText(string value)
 		{
 			try {
-				client.GetTrustedCertificate().SetCertData(StringHelper.wR(value));
+				client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1820,7 +1820,7 @@ namespace Ixvazo
 		public void SetPublicKeySegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.GetServerCertificate().SetKeyData(StringHelper.a(buffer, offset, count));
+				client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1828,7 +1828,7 @@ namespace Ixvazo
 		public void SetPublicKeyTextValue(string value)
 		{
 			try {
-				client.GetServerCertificate().SetKeyData(StringHelper.wR(value));
+				client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1912,7 +1912,7 @@ namespace Ixvazo
 		public void SetPublicKeyDataSegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.GetServerCertificate().SetCertData(StringHelper.a(buffer, offset, count));
+				client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1920,7 +1920,7 @@ namespace Ixvazo
 		public void SetPublicKeyDataText(string value)
 		{
 			try {
-				client.GetServerCertificate().SetCertData(StringHelper.wR(value));
+				client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2178,7 +2178,7 @@ namespace Ixvazo
 		public void SetCertificateSegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.GetPeerCertificate().SetKeyData(StringHelper.a(buffer, offset, count));
+				client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2186,7 +2186,7 @@ namespace Ixvazo
 		public void SetCertificateTextValue(string value)
 		{
 			try {
-				client.GetPeerCertificate().SetKeyData(StringHelper.wR(value));
+				client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2270,7 +2270,7 @@ namespace Ixvazo
 		public void SetCertificateDataSegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.GetPeerCertificate().SetCertData(StringHelper.a(buffer, offset, count));
+				client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2278,7 +2278,7 @@ namespace Ixvazo
 		public void SetCertificateDataText(string value)
 		{
 			try {
-				client.GetPeerCertificate().SetCertData(StringHelper.wR(value));
+				client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}

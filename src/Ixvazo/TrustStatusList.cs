@@ -122,11 +122,11 @@ namespace Ixvazo
 				{
 					throw new PgpException(303, "Could not find file '" + tlscaData + "'.");
 				}
-				if (StringHelper.Ht(tlscaData))
+				if (StringHelper.IsEmptyOrNull(tlscaData))
 				{
 					throw new PgpException(0, "The trusted certificates data is empty.");
 				}
-				string prefix = StringHelper.kD(tlscaData, 0, 10).ToLower(System.Globalization.CultureInfo.InvariantCulture);
+				string prefix = StringHelper.SubstringBetween(tlscaData, 0, 10).ToLower(System.Globalization.CultureInfo.InvariantCulture);
 				if (prefix.StartsWith("http://", StringComparison.Ordinal) || prefix.StartsWith("https://", StringComparison.Ordinal))
 				{
 					tlscaData = DownloadText(tlscaData, tlscaCharacterEncoding, importMode);
@@ -284,7 +284,7 @@ namespace Ixvazo
 				case 6:
 				case 8:
 				case 13:
-					return new X509Certificate2(StringHelper.wx(certificateBinary), password);
+					return new X509Certificate2(StringHelper.GetLatin1String(certificateBinary), password);
 				default:
 					return new X509Certificate2(certificateBinary, password);
 			}

@@ -190,27 +190,27 @@ namespace Ixvazo
 				{
 					return qosTrafficType.ToString() ?? "";
 				}
-				if (StringHelper.DU(t.GetValue(), "BestEffort"))
+				if (StringHelper.EqualsIgnoringCase(t.GetValue(), "BestEffort"))
 				{
 					qosTrafficType = 0;
 				}
-				else if (StringHelper.DU(t.GetValue(), "Background"))
+				else if (StringHelper.EqualsIgnoringCase(t.GetValue(), "Background"))
 				{
 					qosTrafficType = 1;
 				}
-				else if (StringHelper.DU(t.GetValue(), "ExcellentEffort"))
+				else if (StringHelper.EqualsIgnoringCase(t.GetValue(), "ExcellentEffort"))
 				{
 					qosTrafficType = 2;
 				}
-				else if (StringHelper.DU(t.GetValue(), "AudioVideo"))
+				else if (StringHelper.EqualsIgnoringCase(t.GetValue(), "AudioVideo"))
 				{
 					qosTrafficType = 3;
 				}
-				else if (StringHelper.DU(t.GetValue(), "Voice"))
+				else if (StringHelper.EqualsIgnoringCase(t.GetValue(), "Voice"))
 				{
 					qosTrafficType = 4;
 				}
-				else if (StringHelper.DU(t.GetValue(), "Control"))
+				else if (StringHelper.EqualsIgnoringCase(t.GetValue(), "Control"))
 				{
 					qosTrafficType = 5;
 				}
@@ -452,7 +452,7 @@ namespace Ixvazo
 		protected System.Net.IPAddress FindLinkLocalAddress()
 		{
 			long lli = (remoteAddress == null)? 0L : remoteAddress.ScopeId;
-			ArrayList aal = NetworkAddressHelper.U(true);
+			ArrayList aal = NetworkAddressHelper.GetLocalAddresses(true);
 			if (lli > 0)
 			{
 				for (int i=0; i < aal.Count; i++)

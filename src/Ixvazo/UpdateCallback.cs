@@ -99,9 +99,9 @@ sealed class UpdateCallback:IStreamSource, IByteStore{
 		return this.archive.GetComment();
 	}
 	public void SetBinary(string a, byte[] b){
-		binaries.H(a, b);
+		binaries.Add(a, b);
 	}
 	public byte[] GetBinary(string a){
-		return binaries.H(a);
+		return binaries.Get(a);
 	}
 }

@@ -43,7 +43,7 @@ internal sealed class ValueStack
         {
             length = value.Length;
         }
-        items.AddItem(StringHelper.kD(value, 0, length));
+        items.AddItem(StringHelper.SubstringBetween(value, 0, length));
         return 0;
     }
     public int AppendToTop(string value)

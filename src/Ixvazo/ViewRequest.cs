@@ -361,12 +361,12 @@ namespace Ixvazo
                     this.SetXmlResponse("listName", listName.ToText());
                     this.SetXmlResponse("viewName", viewName.ToText());
                     BuildViewFields(fields);
-                    fP("viewFields", fields.ToText());
-                    fP("query", query.ToText());
+                    AddXmlParameter("viewFields", fields.ToText());
+                    AddXmlParameter("query", query.ToText());
                     // The fields buffer is reused; its viewFields XML was already passed on, so
                     // overwriting it is intended.
                     BuildRowLimit(fields);
-                    fP("rowLimit", fields.ToText());
+                    AddXmlParameter("rowLimit", fields.ToText());
                     this.SetXmlResponse("type", viewType.ToText());
                     this.SetXmlResponse("makeViewDefault", makeDefault ? "true" : "false");
                     base.ParseLong(this.ViewsServicePath.ToText());
@@ -440,11 +440,11 @@ namespace Ixvazo
                     this.SetXmlResponse("listName", listName.ToText());
                     this.SetXmlResponse("viewName", viewId.ToText());
                     BuildViewAttributes();
-                    fP("query", query.ToText());
+                    AddXmlParameter("query", query.ToText());
                     BuildViewFields(fields);
-                    fP("viewFields", fields.ToText());
+                    AddXmlParameter("viewFields", fields.ToText());
                     BuildRowLimit(fields);
-                    fP("rowLimit", fields.ToText());
+                    AddXmlParameter("rowLimit", fields.ToText());
                     base.ParseLong(this.ViewsServicePath.ToText());
                     ReadViewProperties("/View");
                     this.ReadNode("/View/Query", 1, query);

@@ -1247,7 +1247,7 @@ namespace Ixvazo
 				// Construct the target endpoint.
 				BuildRequestUrl(endpoint, requestUri);
 
-				((SecurityProvider)this).ApplyConfig(StringHelper.Hm(requestUri.ToText())?"EncodeURL=FALSE":"EncodeURL=TRUE");
+				((SecurityProvider)this).ApplyConfig(StringHelper.IsAscii(requestUri.ToText())?"EncodeURL=FALSE":"EncodeURL=TRUE");
 				base.SetUrl(requestUri.ToText());
 				this.SetPostDataRange(xmlBytes, 0, length);
 				this.ExecuteRequest(method, scl);

@@ -97,11 +97,11 @@ namespace Ixvazo
             opcode = frameOpcode;
             if (version == VersionLegacy)
             {
-                payload = StringHelper.a(data, offset, count);
+                payload = StringHelper.CopyBytes(data, offset, count);
                 return;
             }
             int length = (fragmentSize > 0) ? Math.Min(count, fragmentSize) : count;
-            payload = StringHelper.a(data, offset, length);
+            payload = StringHelper.CopyBytes(data, offset, length);
             payloadLength = length;
             offset += length;
             count -= length;
@@ -202,7 +202,7 @@ namespace Ixvazo
 
         public string GetText()
         {
-            return StringHelper.wa(GetData());
+            return StringHelper.GetUtf8String(GetData());
         }
 
         public int GetOpcode()
@@ -389,7 +389,7 @@ namespace Ixvazo
                     {
                         return position;
                     }
-                    payload = StringHelper.a(data, position, (int)payloadLength);
+                    payload = StringHelper.CopyBytes(data, position, (int)payloadLength);
                     position += (int)payloadLength;
                     state = ParseComplete;
                 }
@@ -484,7 +484,7 @@ namespace Ixvazo
                 {
                     return position;
                 }
-                maskKey = StringHelper.a(data, position, 4);
+                maskKey = StringHelper.CopyBytes(data, position, 4);
                 position += 4;
                 state = ParsePayload;
             }
@@ -494,7 +494,7 @@ namespace Ixvazo
                 {
                     return position;
                 }
-                payload = StringHelper.a(data, position, (int)payloadLength);
+                payload = StringHelper.CopyBytes(data, position, (int)payloadLength);
                 position += (int)payloadLength;
                 if (isMasked)
                 {
@@ -585,7 +585,7 @@ namespace Ixvazo
             byte[] codeBytes = new byte[2];
             WriteLength(code, codeBytes, 0, codeBytes.Length);
             buffer.AddBytes(codeBytes);
-            buffer.AddBytes(StringHelper.Hv(reason));
+            buffer.AddBytes(StringHelper.EncodeUtf8(reason));
             return new WebSocketFrame(protocolVersion, OpcodeClose, masked, buffer.CopyContents(), 0, buffer.GetLength(), NoFragmentation);
         }
 
@@ -595,7 +595,7 @@ namespace Ixvazo
             int offset,
             int count)
         {
-            StringHelper.Q(value, target, offset, count);
+            StringHelper.WriteBigEndian(value, target, offset, count);
         }
 
         public static long ReadLength(
@@ -618,7 +618,7 @@ namespace Ixvazo
             int offset,
             int count)
         {
-            byte[] encoded = StringHelper.Hv(StringHelper.kj(data, offset, count));
+            byte[] encoded = StringHelper.EncodeUtf8(StringHelper.kj(data, offset, count));
             return ByteBuffer2.RegionMatches(data, offset, encoded, 0, count);
         }
     }

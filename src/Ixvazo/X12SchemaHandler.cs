@@ -196,10 +196,10 @@ namespace Ixvazo
 				// "4010", then "401".
 				if (nstrUNAorUNB.EndsWith("UCS",System.StringComparison.Ordinal))
 				{
-					nstrUNAorUNB = StringHelper.kD(nstrUNAorUNB, 0, nstrUNAorUNB.Length - 3);                    
+					nstrUNAorUNB = StringHelper.SubstringBetween(nstrUNAorUNB, 0, nstrUNAorUNB.Length - 3);                    
 					if (nstrUNAorUNB.EndsWith("0",System.StringComparison.Ordinal))
 					{
-						nstrUNAorUNB = StringHelper.kD(nstrUNAorUNB, 0, nstrUNAorUNB.Length - 1);
+						nstrUNAorUNB = StringHelper.SubstringBetween(nstrUNAorUNB, 0, nstrUNAorUNB.Length - 1);
 					}
 					SetMessageType(nstrUNAorUNB);
 				}

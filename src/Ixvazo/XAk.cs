@@ -133,7 +133,7 @@ namespace Ixvazo
 			givenRequest = false;
 			SetUrl(endpoint);
 			SetContentType("application/soap+xml; charset=utf-8");
-			SetPostData(StringHelper.Hv(documentText));
+			SetPostData(StringHelper.EncodeUtf8(documentText));
 			if (sink != null)
 			{
 				sink.OnMessageSent(documentText);
@@ -157,7 +157,7 @@ namespace Ixvazo
 
 		private void ReadAnswer(bool xml)
 		{
-			string answer = StringHelper.wa(GetResponseBytes());
+			string answer = StringHelper.GetUtf8String(GetResponseBytes());
 			rawResponse = GetStatusLine() + "\r\n" + GetResponseHeaders() + "\r\n" + answer;
 			if (xml)
 			{

@@ -160,7 +160,7 @@ namespace Ixvazo
         /// <returns>True/False</returns>
         public bool MatchesValue(string pat)
         {
-            return StringHelper.DU(value, pat);
+            return StringHelper.EqualsIgnoringCase(value, pat);
         }
     }
 }

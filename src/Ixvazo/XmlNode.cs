@@ -548,13 +548,13 @@ namespace Ixvazo
                 if ((pos = step.IndexOf("[", StringComparison.Ordinal)) > -1)
                 {
                     end = step.IndexOf("]", pos, StringComparison.Ordinal);
-                    predicate = StringHelper.kD(step, pos + 1, end).Trim();
-                    step = StringHelper.kD(step, 0, pos).Trim();
+                    predicate = StringHelper.SubstringBetween(step, pos + 1, end).Trim();
+                    step = StringHelper.SubstringBetween(step, 0, pos).Trim();
                 }
 
                 if ((pos = step.IndexOf(":", StringComparison.Ordinal)) != -1)
                 {
-                    string uri = this.ResolveNamespace(StringHelper.kD(step, 0, pos).Trim());
+                    string uri = this.ResolveNamespace(StringHelper.SubstringBetween(step, 0, pos).Trim());
 
                     if (uri.Length == 0)
                     {
@@ -567,7 +567,7 @@ namespace Ixvazo
                     }
 
                     step = uri
-                        + StringHelper.DO(step, pos + 1).Trim();
+                        + StringHelper.SubstringStartingAt(step, pos + 1).Trim();
                 }
 
                 if (sl && step.Length > 0 && !MatchesName(step))
@@ -634,7 +634,7 @@ namespace Ixvazo
 
                         if ((pos = predicate.IndexOf("=", 1, StringComparison.Ordinal)) > 1)
                         {
-                            attrName = StringHelper.kD(predicate, 1, pos).Trim();
+                            attrName = StringHelper.SubstringBetween(predicate, 1, pos).Trim();
                             ++pos;
                             end = predicate.Length - 1;
                             char quote = predicate[end];
@@ -669,11 +669,11 @@ namespace Ixvazo
                                     break;
                             }
 
-                            attrValue = StringHelper.kD(predicate, pos, end + 1).Trim();
+                            attrValue = StringHelper.SubstringBetween(predicate, pos, end + 1).Trim();
                         }
                         else
                         {
-                            attrName = StringHelper.DO(predicate, 1).Trim();
+                            attrName = StringHelper.SubstringStartingAt(predicate, 1).Trim();
                         }
 
                         if (!sl)
@@ -701,7 +701,7 @@ namespace Ixvazo
 
                         if ((pos = predicate.IndexOf("-", StringComparison.Ordinal)) > -1)
                         {
-                            string offsetText = StringHelper.DO(predicate, pos + 1).Trim();
+                            string offsetText = StringHelper.SubstringStartingAt(predicate, pos + 1).Trim();
 
                             if (IsNumeric(offsetText))
                             {
@@ -828,8 +828,8 @@ namespace Ixvazo
 
             if (j >= 0)
             {
-                pref = StringHelper.kD(name, 0, j);
-                name = StringHelper.DO(name, j + 1);
+                pref = StringHelper.SubstringBetween(name, 0, j);
+                name = StringHelper.SubstringStartingAt(name, j + 1);
             }
 
             for (j = 0; j < attributes.GetCount(); j++)

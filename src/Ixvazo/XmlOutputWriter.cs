@@ -318,7 +318,7 @@ namespace Ixvazo
                         if (copyFileStream == null)
                             copyFileStream = new FileOutputStream(path);
 
-                        copyFileStream.kG(StringHelper.Hv(text));
+                        copyFileStream.kG(StringHelper.EncodeUtf8(text));
                         copyFileStream.hA();
                         if (last && copyFileStream != null)
                         {
@@ -476,7 +476,7 @@ namespace Ixvazo
                 {
                     try
                     {
-                        OutputStream.kG(StringHelper.Hv(text));
+                        OutputStream.kG(StringHelper.EncodeUtf8(text));
                         OutputStream.hA();
                     }
                     catch (Exception e)
@@ -507,7 +507,7 @@ namespace Ixvazo
                         if (outputFileStream == null)
                             outputFileStream = new FileOutputStream(outputFile.ToText());
 
-                        outputFileStream.kG(StringHelper.Hv(text));
+                        outputFileStream.kG(StringHelper.EncodeUtf8(text));
                         outputFileStream.hA();
                     }
                     catch (Exception e)

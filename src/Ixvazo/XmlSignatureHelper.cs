@@ -75,14 +75,14 @@ namespace Ixvazo
 		public static void AppendLong( TextBuffer c, long bTime, int iByteCount )
 		{
 			byte[] buf = new byte[iByteCount];
-			StringHelper.Q( bTime, buf, 0, iByteCount );
+			StringHelper.WriteBigEndian( bTime, buf, 0, iByteCount );
 			c.AddBytes( buf );
 		}
 
 
 		public static int ReadIntBytes( byte[] bBuffer, int offset, int iByteCount )
 		{
-			return ( StringHelper.O( bBuffer, offset, iByteCount ) );
+			return ( StringHelper.BytesToInt( bBuffer, offset, iByteCount ) );
 		}
 
 		public static void AppendInt( TextBuffer c, int val )
@@ -176,18 +176,18 @@ namespace Ixvazo
 		// Encoding and Decoding
 		public static void EncodeHashBytes( byte[] pIpt, int dwInputLen, TextBuffer pOpt )
 		{
-			pOpt.SetContent( StringHelper.wx( StringHelper.P( 8, pIpt, 0, dwInputLen, true ) ) );
+			pOpt.SetContent( StringHelper.GetLatin1String( StringHelper.EncodeByCode( 8, pIpt, 0, dwInputLen, true ) ) );
 			return;
 		}
 
 		public static void ComputeKeyedHash( byte[] bIpt, int dwInputLen, string sIpt, TextBuffer pOpt )
 		{
-			pOpt.AddBytes( StringHelper.Dl( StringHelper.CopyRange( bIpt, 0, dwInputLen ), sIpt ) );
+			pOpt.AddBytes( StringHelper.EncodeArmored( StringHelper.CopyRange( bIpt, 0, dwInputLen ), sIpt ) );
 		}
 
 		public static void ComputeKeyedStringHash( string pIpt, string pOpt, TextBuffer pEli )
 		{
-			pEli.AddBytes( StringHelper.DD( StringHelper.wR( pIpt ), pOpt ) );
+			pEli.AddBytes( StringHelper.DecodePem( StringHelper.GetLatin1Bytes( pIpt ), pOpt ) );
 		}
 
 		// Character functions
@@ -206,7 +206,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			opt.AddBytes( StringHelper.w( 8, StringHelper.wR( sIpt ) ) );
+			opt.AddBytes( StringHelper.DecodeByCode( 8, StringHelper.GetLatin1Bytes( sIpt ) ) );
 			return;
 		}
 
@@ -254,12 +254,12 @@ namespace Ixvazo
 
 		public static void EncodeBase64Range( byte[] pIpt, int dwInputLen, int dwOutputLen, TextBuffer pOpt )
 		{
-			pOpt.AddBytes( StringHelper.j( 8, pIpt, dwInputLen, dwOutputLen ) );
+			pOpt.AddBytes( StringHelper.DecodeByCode( 8, pIpt, dwInputLen, dwOutputLen ) );
 		}
 
 		public static void DecodeCompressedString( string sIpt, TextBuffer pOpt )
 		{
-			byte[] temp = StringHelper.wR( sIpt );
+			byte[] temp = StringHelper.GetLatin1Bytes( sIpt );
 			DecompressBytes( temp, 0, temp.Length, pOpt );
 		}
 		public static void DecompressBytes( byte[] pIpt, int dwInputLen, int dwOutputLen, TextBuffer pOpt )
@@ -281,7 +281,7 @@ namespace Ixvazo
 
 		public static void CompressString( string sIpt, TextBuffer pOpt )
 		{
-			byte[] temp = StringHelper.wR( sIpt );
+			byte[] temp = StringHelper.GetLatin1Bytes( sIpt );
 			TransformBuffer( temp, 0, temp.Length, 14, pOpt );
 		}
 
@@ -301,7 +301,7 @@ namespace Ixvazo
 
 		public static void EncodeBase64Text( string sIpt, TextBuffer pOpt )
 		{
-			byte[] temp = StringHelper.wR( sIpt );
+			byte[] temp = StringHelper.GetLatin1Bytes( sIpt );
 			TransformBuffer( temp, 0, temp.Length, 1, pOpt );
 			return;
 		}

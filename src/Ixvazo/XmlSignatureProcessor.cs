@@ -564,8 +564,8 @@ namespace Ixvazo
 			}
 
 			// Prepare data
-			byte[] signedInfoBytes = StringHelper.Hv( strNSList.ToText() );
-			byte[] keyBytes = StringHelper.E( signatureInfo.signatureValue.ToText() );
+			byte[] signedInfoBytes = StringHelper.EncodeUtf8( strNSList.ToText() );
+			byte[] keyBytes = StringHelper.Base64Decode( signatureInfo.signatureValue.ToText() );
 
 			// RSA and DSA need a certificate or key value in KeyInfo.
 			if( nAlgType == 0 || nAlgType == 1 )
@@ -610,7 +610,7 @@ namespace Ixvazo
 					pVerifyHMAC.SetKey( keyData.GetBytes() );
 				}
 				pVerifyHMAC.ProcessInput();
-				decodingBuffer.SetContent( StringHelper.wq( StringHelper.a( pVerifyHMAC.GetFinalResult(), false ) ) );
+				decodingBuffer.SetContent( StringHelper.GetAsciiString( StringHelper.ToBase64Bytes( pVerifyHMAC.GetFinalResult(), false ) ) );
 				if( !decodingBuffer.EqualTo( signatureInfo.signatureValue.ToText() ) )
 				{
 					throw new PgpException( 604, "Failed to verify signature." );

@@ -606,8 +606,8 @@ namespace Ixvazo
 			int num = declaration.IndexOf(":", System.StringComparison.Ordinal);
 			if (num > -1)
 			{
-				string prefix = StringHelper.kD(declaration, 0, num);
-				string uri = StringHelper.DO(declaration, num + 1);
+				string prefix = StringHelper.SubstringBetween(declaration, 0, num);
+				string uri = StringHelper.SubstringStartingAt(declaration, num + 1);
 				XmlNamespace xmlNamespace = new XmlNamespace(uri, prefix);
 				if (collectNamespaces)
 				{
@@ -796,7 +796,7 @@ namespace Ixvazo
 			for (int i = 0; i < attributeList.GetCount(); i++)
 			{
 				XmlAttribute xmlAttribute = (XmlAttribute)attributeList.Get(i);
-				if (StringHelper.DU(xmlAttribute.GetLocalName(), name))
+				if (StringHelper.EqualsIgnoringCase(xmlAttribute.GetLocalName(), name))
 				{
 					return xmlAttribute.GetValue();
 				}
@@ -882,16 +882,16 @@ namespace Ixvazo
 			tmpEncStr = "";
 			bool hasByteOrderMark = false;
 			ByteBuffer2 header = new ByteBuffer2();
-			int b1 = input.os() & 0xFF;
-			int b2 = input.os() & 0xFF;
-			int b3 = input.os() & 0xFF;
+			int b1 = input.ReadByte() & 0xFF;
+			int b2 = input.ReadByte() & 0xFF;
+			int b3 = input.ReadByte() & 0xFF;
 			// A UTF-8 BOM is consumed and nothing else is parsed here.
 			if (b1 == 239 && b2 == 187 && b3 == 191)
 			{
 				tmpEncStr = "UTF-8";
 				return;
 			}
-			int b4 = input.os() & 0xFF;
+			int b4 = input.ReadByte() & 0xFF;
 			if (b1 == 0 && b2 == 0 && b3 == 254 && b4 == 255)
 			{
 				tmpEncStr = "UTF-32BE";
@@ -911,7 +911,7 @@ namespace Ixvazo
 				hasByteOrderMark = true;
 			}
 			// A 4-byte UTF-32 BOM is dropped. A UTF-16 BOM keeps bytes 3 and 4, which are content.
-			if (!StringHelper.Ht(tmpEncStr))
+			if (!StringHelper.IsEmptyOrNull(tmpEncStr))
 			{
 				if (!hasByteOrderMark)
 				{
@@ -950,7 +950,7 @@ namespace Ixvazo
 			byte current;
 			do
 			{
-				current = (byte)(input.os() & 0xFF);
+				current = (byte)(input.ReadByte() & 0xFF);
 				header.AddByte(current);
 			}
 			while (current != 62 && input.op() > 0);
@@ -959,7 +959,7 @@ namespace Ixvazo
 			// not cut in half.
 			while (!text.EndsWith(">", System.StringComparison.Ordinal) && input.op() > 0)
 			{
-				header.AddByte((byte)(input.os() & 0xFF));
+				header.AddByte((byte)(input.ReadByte() & 0xFF));
 				text = StringHelper.DR(header.CopyContents(), tmpEncStr);
 			}
 			WriteText(text);
@@ -1582,7 +1582,7 @@ namespace Ixvazo
 			if (path.StartsWith("/", System.StringComparison.Ordinal))
 			{
 				absolute = true;
-				path = StringHelper.DO(path, 1);
+				path = StringHelper.SubstringStartingAt(path, 1);
 			}
 			XmlNode node = null;
 			if (absolute || currentNode == null)
@@ -1853,7 +1853,7 @@ namespace Ixvazo
 				try
 				{
 					// "#x41" is parsed as hex and "#65" as decimal. Both give 'A'.
-					int num2 = (((input[start + 1] == 'x')) ? StringHelper.HH(input.ToString(start + 2, end - (start + 2))) : int.Parse(input.ToString(start + 1, end - (start + 1))));
+					int num2 = (((input[start + 1] == 'x')) ? StringHelper.ParseLeadingHex(input.ToString(start + 2, end - (start + 2))) : int.Parse(input.ToString(start + 1, end - (start + 1))));
 					output.AppendChar((char)num2);
 				}
 				catch (System.Exception)
@@ -1879,7 +1879,7 @@ namespace Ixvazo
 				string name = GetRange(entityStart, entityEnd);
 				// In strict mode an undecoded non-empty name is an error. The message shows the
 				// '&' before entityStart.
-				if (!RaiseError() && StringHelper.Ht(name))
+				if (!RaiseError() && StringHelper.IsEmptyOrNull(name))
 				{
 					throw new PgpException(204, "Unescaped character " + xml[entityStart - 1] + " in the XML");
 				}
@@ -1935,7 +1935,7 @@ namespace Ixvazo
 				// "xmlns:p" gives prefix "p". A plain "xmlns" gives the empty default prefix.
 				if (num > 0)
 				{
-					text = StringHelper.DO(worksp, num + 1);
+					text = StringHelper.SubstringStartingAt(worksp, num + 1);
 				}
 				string text2 = GetCurrentName();
 				XmlNamespace xmlNamespace = new XmlNamespace(text2, text);
@@ -1993,7 +1993,7 @@ namespace Ixvazo
 		{
 			// Opening a SCRIPT element, in any case, switches to script mode, where inner markup
 			// is text until its end tag.
-			if (lastElementName.Length == 6 && StringHelper.DU("SCRIPT", lastElementName))
+			if (lastElementName.Length == 6 && StringHelper.EqualsIgnoringCase("SCRIPT", lastElementName))
 			{
 				isCDATASection = true;
 			}
@@ -2043,7 +2043,7 @@ namespace Ixvazo
 		{
 			FlushWorkspace(0);
 			string tag = ((selfClosing ? lastElementName : baseElementAttrIndex.Intern(xml, startTagSaveBeginIndex, tagEndIndex)));
-			if (isCDATASection && StringHelper.DU(tag, "SCRIPT"))
+			if (isCDATASection && StringHelper.EqualsIgnoringCase(tag, "SCRIPT"))
 			{
 				isCDATASection = false;
 			}
@@ -2153,15 +2153,15 @@ namespace Ixvazo
 			int num = target.IndexOf(" ", System.StringComparison.Ordinal);
 			if (num > -1)
 			{
-				string input = StringHelper.DO(target, num + 1);
+				string input = StringHelper.SubstringStartingAt(target, num + 1);
 				MatchResult matchResult = attributePattern.Match(input);
-				if (matchResult.U())
+				if (matchResult.HasMatch())
 				{
 					do
 					{
-						string name = matchResult.D(1);
-						string value = matchResult.D(3);
-						if (StringHelper.DU(name, "encoding"))
+						string name = matchResult.GetGroup(1);
+						string value = matchResult.GetGroup(3);
+						if (StringHelper.EqualsIgnoringCase(name, "encoding"))
 						{
 							tmpEncStr = value;
 						}
@@ -2174,7 +2174,7 @@ namespace Ixvazo
 							attributeList.Add(new XmlAttribute(name, "", "", value));
 						}
 					}
-					while (matchResult.E());
+					while (matchResult.FindNext());
 				}
 			}
 			OnDeclaration(target);
@@ -2255,8 +2255,8 @@ namespace Ixvazo
 			string text3;
 			if (num > 0)
 			{
-				text2 = StringHelper.DO(text, num + 1);
-				text3 = StringHelper.kD(text, 0, num);
+				text2 = StringHelper.SubstringStartingAt(text, num + 1);
+				text3 = StringHelper.SubstringBetween(text, 0, num);
 			}
 			else
 			{
@@ -2316,7 +2316,7 @@ namespace Ixvazo
 			int num = name.IndexOf(':');
 			if (num > 0)
 			{
-				return StringHelper.DO(name, num + 1);
+				return StringHelper.SubstringStartingAt(name, num + 1);
 			}
 			return name;
 		}
@@ -2374,13 +2374,13 @@ namespace Ixvazo
 			int num = name.IndexOf(':');
 			if (num > 0)
 			{
-				text3 = StringHelper.kD(name, 0, num);
+				text3 = StringHelper.SubstringBetween(name, 0, num);
 				// The "xml" prefix is bound without a declaration.
 				if (text3.Equals("xml"))
 				{
 					text2 = "http://www.w3.org/XML/1998/namespace";
 				}
-				text = StringHelper.DO(name, num + 1);
+				text = StringHelper.SubstringStartingAt(name, num + 1);
 			}
 			if (text2.Length == 0)
 			{

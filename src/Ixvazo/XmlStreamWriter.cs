@@ -318,8 +318,8 @@ namespace Ixvazo
 			bool flag = false;
 			int num = aName.IndexOf(':');
 			if (num > 0) {
-				out1[0] = StringHelper.kD(aName, 0, num);
-				out2[0] = StringHelper.DO(aName, num + 1);
+				out1[0] = StringHelper.SubstringBetween(aName, 0, num);
+				out2[0] = StringHelper.SubstringStartingAt(aName, num + 1);
 				flag = isValidName(out1[0]);
 				flag = flag && isValidName(out2[0]);
 			} else if (num < 0) {

@@ -138,7 +138,7 @@ namespace Ixvazo {
 
         private static string StreamClose = "</stream:stream>";
 
-        private static byte[] StreamCloseBytes = StringHelper.wR(StreamClose);
+        private static byte[] StreamCloseBytes = StringHelper.GetLatin1Bytes(StreamClose);
 
         private static string[] NoExpectedTags = new string[0];
 
@@ -339,11 +339,11 @@ namespace Ixvazo {
             if (list.Equals("*")) {
                 return AllAuthMethods;
             }
-            string[] requested = StringHelper.Z(list, ",", true);
+            string[] requested = StringHelper.Tokenize(list, ",", true);
             ObjectList result = new ObjectList();
             foreach (string method in requested) {
                 for (int index = 0; index < AllAuthMethods.Length; index++) {
-                    if (StringHelper.DU(method, AllAuthMethods[index])) {
+                    if (StringHelper.EqualsIgnoringCase(method, AllAuthMethods[index])) {
                         result.Add(AllAuthMethods[index]);
                     }
                 }
@@ -406,9 +406,9 @@ namespace Ixvazo {
             string domain = "";
             if (userDomain.Length > 0) {
                 domain = userDomain;
-            } else if (!StringHelper.DU(domainOverride, GetCharsetModeValue())) {
+            } else if (!StringHelper.EqualsIgnoringCase(domainOverride, GetCharsetModeValue())) {
                 domain = domainOverride;
-            } else if (!StringHelper.DU(serverDomain, GetServerName())) {
+            } else if (!StringHelper.EqualsIgnoringCase(serverDomain, GetServerName())) {
                 domain = serverDomain;
             }
 
@@ -528,7 +528,7 @@ namespace Ixvazo {
             if (authMethods == AllAuthMethods) {
                 return "*";
             }
-            return StringHelper.aD(authMethods, ",");
+            return StringHelper.JoinItems(authMethods, ",");
         }
 
         public void SetAuthMethods(string value) {
@@ -539,7 +539,7 @@ namespace Ixvazo {
         }
 
         public string GetDefaultAuthMethods() {
-            return StringHelper.aD(defaultAuthMethods, ",");
+            return StringHelper.JoinItems(defaultAuthMethods, ",");
         }
 
         public void SetDefaultAuthMethods(string value) {
@@ -552,7 +552,7 @@ namespace Ixvazo {
 
         public void SetServerName(string value) {
             SetRemoteHost(value);
-            if (StringHelper.DU(value, "talk.google.com") || StringHelper.DU(value, "talkx.l.google.com")) {
+            if (StringHelper.EqualsIgnoringCase(value, "talk.google.com") || StringHelper.EqualsIgnoringCase(value, "talkx.l.google.com")) {
                 ApplyConfig("gmail.com");
                 domainFromHost = true;
             } else if (domainFromHost) {
@@ -738,7 +738,7 @@ namespace Ixvazo {
                     if (fireAsMessageCodes.Length <= 0) {
                         return fireAsMessageCodes;
                     }
-                    return StringHelper.kD(fireAsMessageCodes, 1, fireAsMessageCodes.Length - 1);
+                    return StringHelper.SubstringBetween(fireAsMessageCodes, 1, fireAsMessageCodes.Length - 1);
                 }
                 fireAsMessageCodes = "," + property.GetValue() + ",";
             } else if (property.IsNamed("FacebookAccessToken") || property.IsNamed("AccessToken")) {
@@ -1131,8 +1131,8 @@ namespace Ixvazo {
                 buddy.Address = target;
                 buddy.DisplayName = name;
             }
-            string[] current = StringHelper.Dx(buddy.GetStatusText(), ",");
-            string[] added = StringHelper.Dx(groups, ",");
+            string[] current = StringHelper.SplitBySeparator(buddy.GetStatusText(), ",");
+            string[] added = StringHelper.SplitBySeparator(groups, ",");
             ObjectList merged = new ObjectList();
             foreach (string group in current) {
                 if (merged.IndexOf(group) < 0) {
@@ -1144,7 +1144,7 @@ namespace Ixvazo {
                     merged.Add(group);
                 }
             }
-            buddy.StatusText = StringHelper.aD((string[]) merged.ToArray(typeof(string)), ",");
+            buddy.StatusText = StringHelper.JoinItems((string[]) merged.ToArray(typeof(string)), ",");
             UpdateRosterItem(buddy);
         }
 
@@ -1158,8 +1158,8 @@ namespace Ixvazo {
                 SendRequest("<iq from ='" + UpdateDelayClock() + "' type='set' id='" + NextRequestId() + "'><query xmlns='jabber:iq:roster'><item jid='" + target.BareJid + "' subscription='remove'/></query></iq>");
                 return;
             }
-            string[] current = StringHelper.Dx(buddy.GetStatusText(), ",");
-            string[] removed = StringHelper.Dx(groups, ",");
+            string[] current = StringHelper.SplitBySeparator(buddy.GetStatusText(), ",");
+            string[] removed = StringHelper.SplitBySeparator(groups, ",");
             ObjectList remaining = new ObjectList();
             foreach (string group in current) {
                 if (remaining.IndexOf(group) < 0) {
@@ -1169,7 +1169,7 @@ namespace Ixvazo {
             foreach (string group in removed) {
                 remaining.Remove(group);
             }
-            buddy.StatusText = StringHelper.aD((string[]) remaining.ToArray(typeof(string)), ",");
+            buddy.StatusText = StringHelper.JoinItems((string[]) remaining.ToArray(typeof(string)), ",");
             UpdateRosterItem(buddy);
         }
 
@@ -1307,7 +1307,7 @@ namespace Ixvazo {
                 for (int index = 1; index <= count; index++) {
                     stanzaParser.ExpectXPath("/iq/query/[" + index.ToString() + "]");
                     string name = stanzaParser.GetValueText();
-                    if (!StringHelper.DU(name, "instructions") && !IsNode("x", DataFormsNamespace)) {
+                    if (!StringHelper.EqualsIgnoringCase(name, "instructions") && !IsNode("x", DataFormsNamespace)) {
                         DictionaryHelper.SetValue(registrationFields, name, new NameValuePair2(name, stanzaParser.GetDomText()));
                     }
                 }
@@ -1318,11 +1318,11 @@ namespace Ixvazo {
 
         private void AuthenticateSasl(string method) {
             OnReplyText(2, "Authenticating using " + method + ".");
-            if (StringHelper.DU(method, "SASL/PLAIN")) {
+            if (StringHelper.EqualsIgnoringCase(method, "SASL/PLAIN")) {
                 PlainAuthHeaderBuilder plain = new PlainAuthHeaderBuilder();
-                string credentials = StringHelper.Q(1, plain.BuildHeader(StartTimeoutClock(), IsLegacyPlatformSecurity(), authorizationIdentity));
+                string credentials = StringHelper.EncodeTextByCode(1, plain.BuildHeader(StartTimeoutClock(), IsLegacyPlatformSecurity(), authorizationIdentity));
                 SendAndWait("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='PLAIN'>" + credentials + "</auth>", SaslResultTags, SaslResultNamespaces, false);
-            } else if (StringHelper.DU(method, "SASL/DIGEST-MD5")) {
+            } else if (StringHelper.EqualsIgnoringCase(method, "SASL/DIGEST-MD5")) {
                 SendAndExpect("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='DIGEST-MD5'/>", "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
                 DigestAuthHeaderBuilder digest = new DigestAuthHeaderBuilder();
                 digest.SetVersion(1);
@@ -1335,7 +1335,7 @@ namespace Ixvazo {
                     rspAuth = digest.GetRspAuth();
                     SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'/>", SaslResultTags, SaslResultNamespaces, false);
                 }
-            } else if (StringHelper.DU(method, "SASL/NTLM")) {
+            } else if (StringHelper.EqualsIgnoringCase(method, "SASL/NTLM")) {
                 SendAndExpect("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='NTLM'/>", "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
                 while (IsNode("challenge", "urn:ietf:params:xml:ns:xmpp-sasl")) {
                     string challenge = stanzaParser.GetDomText();
@@ -1345,7 +1345,7 @@ namespace Ixvazo {
                     string response = this.BuildAuthToken("NTLM", GetRecordFile(), IsLegacyPlatformSecurity(), GetCharsetModeValue(), challenge);
                     SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + response + "</response>", NtlmResponseTags, NtlmResponseNamespaces, false);
                 }
-            } else if (StringHelper.DU(method, SaslGssapi)) {
+            } else if (StringHelper.EqualsIgnoringCase(method, SaslGssapi)) {
                 string spn = GetKerberosSpn();
                 if (spn == null || spn.Length == 0) {
                     spn = "XMPP/" + GetRemoteHost();
@@ -1359,7 +1359,7 @@ namespace Ixvazo {
                         SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + token + "</response>", GssapiResponseTags, GssapiResponseNamespaces, false);
                     }
                 }
-            } else if (StringHelper.DU(method, SaslFacebook)) {
+            } else if (StringHelper.EqualsIgnoringCase(method, SaslFacebook)) {
                 SendAndExpect("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='X-FACEBOOK-PLATFORM'/>", "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
                 TextBuffer query = new TextBuffer();
                 query.SetContent(StringHelper.K(1, stanzaParser.GetDomText()));
@@ -1371,10 +1371,10 @@ namespace Ixvazo {
                 query.Add("api_key=");
                 query.Add(StringHelper.F(3, clientId));
                 SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + StringHelper.F(1, query.ToText()) + "</response>", SaslResultTags, SaslResultNamespaces, false);
-            } else if (StringHelper.DU(method, SaslMessengerOAuth2)) {
+            } else if (StringHelper.EqualsIgnoringCase(method, SaslMessengerOAuth2)) {
                 SendAndWait("<auth xmlns=\"urn:ietf:params:xml:ns:xmpp-sasl\" mechanism=\"X-MESSENGER-OAUTH2\">" + accessToken + "</auth>", SaslResultTags, SaslResultNamespaces, false);
-            } else if (StringHelper.DU(method, SaslExternal)) {
-                SendAndWait("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='EXTERNAL'>" + StringHelper.Q(1, StartTimeoutClock()) + "</auth>", SaslResultTags, SaslResultNamespaces, false);
+            } else if (StringHelper.EqualsIgnoringCase(method, SaslExternal)) {
+                SendAndWait("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='EXTERNAL'>" + StringHelper.EncodeTextByCode(1, StartTimeoutClock()) + "</auth>", SaslResultTags, SaslResultNamespaces, false);
             }
             if (IsNode("failure", "urn:ietf:params:xml:ns:xmpp-sasl")) {
                 throw new PgpException(ErrorAuthFailed, "SASL authentication failed.");
@@ -1392,17 +1392,17 @@ namespace Ixvazo {
             for (int methodIndex = 0; methodIndex < authMethods.Length; methodIndex++) {
                 string method = authMethods[methodIndex];
                 for (int serverIndex = 0; serverIndex < serverAuthMethods.GetCount(); serverIndex++) {
-                    if (!StringHelper.DU(method, (string) serverAuthMethods.Get(serverIndex))) {
+                    if (!StringHelper.EqualsIgnoringCase(method, (string) serverAuthMethods.Get(serverIndex))) {
                         continue;
                     }
-                    if (StringHelper.DU(method, SaslDigestMd5) || StringHelper.DU(method, SaslPlain) || StringHelper.DU(method, SaslNtlm) ||
-                        StringHelper.DU(method, SaslGssapi) || StringHelper.DU(method, SaslFacebook) || StringHelper.DU(method, SaslMessengerOAuth2) ||
-                        StringHelper.DU(method, SaslExternal)) {
+                    if (StringHelper.EqualsIgnoringCase(method, SaslDigestMd5) || StringHelper.EqualsIgnoringCase(method, SaslPlain) || StringHelper.EqualsIgnoringCase(method, SaslNtlm) ||
+                        StringHelper.EqualsIgnoringCase(method, SaslGssapi) || StringHelper.EqualsIgnoringCase(method, SaslFacebook) || StringHelper.EqualsIgnoringCase(method, SaslMessengerOAuth2) ||
+                        StringHelper.EqualsIgnoringCase(method, SaslExternal)) {
                         AuthenticateSasl(method);
                         return;
                     }
-                    if (StringHelper.DU(method, AuthIqDigest) || StringHelper.DU(method, AuthIqPlaintext)) {
-                        AuthenticateIq(StringHelper.DU(method, AuthIqDigest), StringHelper.DU(method, AuthIqPlaintext));
+                    if (StringHelper.EqualsIgnoringCase(method, AuthIqDigest) || StringHelper.EqualsIgnoringCase(method, AuthIqPlaintext)) {
+                        AuthenticateIq(StringHelper.EqualsIgnoringCase(method, AuthIqDigest), StringHelper.EqualsIgnoringCase(method, AuthIqPlaintext));
                     }
                     return;
                 }
@@ -1410,9 +1410,9 @@ namespace Ixvazo {
             bool digest = false;
             bool plaintext = false;
             foreach (string method in authMethods) {
-                if (StringHelper.DU(method, AuthIqDigest)) {
+                if (StringHelper.EqualsIgnoringCase(method, AuthIqDigest)) {
                     digest = true;
-                } else if (StringHelper.DU(method, AuthIqPlaintext)) {
+                } else if (StringHelper.EqualsIgnoringCase(method, AuthIqPlaintext)) {
                     plaintext = true;
                 }
             }
@@ -1424,7 +1424,7 @@ namespace Ixvazo {
 
         private void StartCompression() {
             for (int index = 0; index < compressionMethods.GetCount(); index++) {
-                if (StringHelper.DU("zlib", (string) compressionMethods.Get(index))) {
+                if (StringHelper.EqualsIgnoringCase("zlib", (string) compressionMethods.Get(index))) {
                     SendRequest("<compress xmlns='http://jabber.org/protocol/compress'><method>zlib</method></compress>");
                     compressor = new DeflateCodec();
                     ResetState();
@@ -1460,10 +1460,10 @@ namespace Ixvazo {
             stanzaParser.ExpectXPath("/");
             if (IsNode("iq")) {
                 string type = stanzaParser.GetAttribute("type");
-                if (StringHelper.DU(type, "result")) {
+                if (StringHelper.EqualsIgnoringCase(type, "result")) {
                     return;
                 }
-                if (StringHelper.DU(type, "error")) {
+                if (StringHelper.EqualsIgnoringCase(type, "error")) {
                     ThrowIqError();
                 }
             }
@@ -1472,13 +1472,13 @@ namespace Ixvazo {
         private string NextRequestId() {
             requestCounter++;
             byte[] counter = StringHelper.wN(requestCounter);
-            return lastRequestId = StringHelper.wx(StringHelper.U(8, counter));
+            return lastRequestId = StringHelper.GetLatin1String(StringHelper.EncodeByCode(8, counter));
         }
 
         private string NextMessageId() {
             messageCounter++;
             byte[] counter = StringHelper.wN(messageCounter);
-            return lastRequestId = StringHelper.wx(StringHelper.U(8, counter));
+            return lastRequestId = StringHelper.GetLatin1String(StringHelper.EncodeByCode(8, counter));
         }
 
         private void SendAndExpect(string xml, string tag, string ns, bool rtorlelix) {
@@ -1673,11 +1673,11 @@ namespace Ixvazo {
             string stanzaFrom = stanzaParser.GetAttribute("from");
             stanzaParser.GetAttribute("to");
             string stanzaType = stanzaParser.GetAttribute("type");
-            if (StringHelper.DU(stanzaType, "error")) {
+            if (StringHelper.EqualsIgnoringCase(stanzaType, "error")) {
                 HandleIqError(false);
                 return;
             }
-            if (StringHelper.DU(stanzaType, "subscribe") && sendSubscriptionResponse) {
+            if (StringHelper.EqualsIgnoringCase(stanzaType, "subscribe") && sendSubscriptionResponse) {
                 bool[] accept = new bool[1];
                 FireSubscriptionRequest(stanzaFrom, accept);
                 if (accept[0]) {
@@ -1693,17 +1693,17 @@ namespace Ixvazo {
             for (int index = 1; index <= count; index++) {
                 stanzaParser.ExpectXPath("[" + index.ToString() + "]");
                 string nodeName = stanzaParser.GetValueText();
-                if (StringHelper.DU(nodeName, "show")) {
+                if (StringHelper.EqualsIgnoringCase(nodeName, "show")) {
                     string nodeValue = stanzaParser.GetDomText();
                     for (int show = 0; show < PresenceShowValues.Length; show++) {
-                        if (StringHelper.DU(nodeValue, PresenceShowValues[show])) {
+                        if (StringHelper.EqualsIgnoringCase(nodeValue, PresenceShowValues[show])) {
                             state = show;
                             if (status.Length == 0) {
                                 status = PresenceDescriptions[show];
                             }
                         }
                     }
-                } else if (StringHelper.DU(nodeName, "status")) {
+                } else if (StringHelper.EqualsIgnoringCase(nodeName, "status")) {
                     status = stanzaParser.GetDomText();
                 }
                 stanzaParser.ExpectXPath("..");
@@ -1722,7 +1722,7 @@ namespace Ixvazo {
             // parse type
             int type = 0;
             for (int index = 0; index < MessageTypeNames.Length; index++) {
-                if (StringHelper.DU(stanzaType, MessageTypeNames[index])) {
+                if (StringHelper.EqualsIgnoringCase(stanzaType, MessageTypeNames[index])) {
                     type = index;
                     break;
                 }
@@ -1750,13 +1750,13 @@ namespace Ixvazo {
                 for (int index = 1; index <= count; index++) {
                     stanzaParser.ExpectXPath("/message/[" + index.ToString() + "]");
                     string nodeName = stanzaParser.GetValueText();
-                    if (StringHelper.DU(nodeName, "body")) {
+                    if (StringHelper.EqualsIgnoringCase(nodeName, "body")) {
                         body = stanzaParser.GetDomText();
-                    } else if (StringHelper.DU(nodeName, "thread")) {
+                    } else if (StringHelper.EqualsIgnoringCase(nodeName, "thread")) {
                         thread = stanzaParser.GetDomText();
-                    } else if (StringHelper.DU(nodeName, "html")) {
+                    } else if (StringHelper.EqualsIgnoringCase(nodeName, "html")) {
                         html = stanzaParser.GetPrefixText();
-                    } else if (StringHelper.DU(nodeName, "subject")) {
+                    } else if (StringHelper.EqualsIgnoringCase(nodeName, "subject")) {
                         subject = stanzaParser.GetDomText();
                     } else if (deliveryReceipts && IsNode("received", "urn:xmpp:receipts")) {
                         deliveryReceiptId = stanzaParser.GetAttribute("id");
@@ -1789,7 +1789,7 @@ namespace Ixvazo {
             if (handled[0]) {
                 return;
             }
-            if (StringHelper.DU(type, "error")) {
+            if (StringHelper.EqualsIgnoringCase(type, "error")) {
                 CloseTransfer(FindTransfer(id, false, -1), from, false, false, false);
                 ThrowIqError();
             }
@@ -1820,13 +1820,13 @@ namespace Ixvazo {
                 }
             } catch (Exception) {
                 // send back an error if we haven't responded to a non-result request
-                if (StringHelper.DU(type, "set") && id.Length > 0) {
+                if (StringHelper.EqualsIgnoringCase(type, "set") && id.Length > 0) {
                     WriteXml("<iq from='" + UpdateDelayClock() + "' to='" + GetCharsetModeValue() + "' id='" + id + "' type='error'/>");
                 }
                 return;
             }
 
-            if (StringHelper.DU(type, "result")) {
+            if (StringHelper.EqualsIgnoringCase(type, "result")) {
                 // request data if file transfer session has been accepted
                 if (!replied) {
                     TransferStream transfer = FindTransfer(id, false, 0);
@@ -1836,7 +1836,7 @@ namespace Ixvazo {
                 }
                 return;
             }
-            if (!replied && StringHelper.DU(type, "set") && id.Length > 0) {
+            if (!replied && StringHelper.EqualsIgnoringCase(type, "set") && id.Length > 0) {
                 WriteXml("<iq from='" + UpdateDelayClock() + "' to='" + GetCharsetModeValue() + "' id='" + id + "' type='result'/>");
             }
         }
@@ -1853,7 +1853,7 @@ namespace Ixvazo {
                         return;
                     }
                     transfer.ContentType = NextRequestId();
-                    string xml = "<iq from='" + UpdateDelayClock() + "' to='" + (to.Length > 0 ? to : GetCharsetModeValue()) + "' id='" + transfer.ContentType + "' type='set'><data xmlns='http://jabber.org/protocol/ibb' sid='" + transfer.Label + "' seq='" + transfer.Sequence.ToString() + "'>" + StringHelper.wx(StringHelper.w(buffer, 0, read, false)) + "</data></iq>";
+                    string xml = "<iq from='" + UpdateDelayClock() + "' to='" + (to.Length > 0 ? to : GetCharsetModeValue()) + "' id='" + transfer.ContentType + "' type='set'><data xmlns='http://jabber.org/protocol/ibb' sid='" + transfer.Label + "' seq='" + transfer.Sequence.ToString() + "'>" + StringHelper.GetLatin1String(StringHelper.EncodeBase64(buffer, 0, read, false)) + "</data></iq>";
                     transfer.Sequence++;
                     WriteXml(xml);
                 } else {
@@ -1889,7 +1889,7 @@ namespace Ixvazo {
                 }
             } else if (IsNode("data")) {
                 // decode the incoming data and write to file
-                byte[] data = StringHelper.E(stanzaParser.GetDomText());
+                byte[] data = StringHelper.Base64Decode(stanzaParser.GetDomText());
                 bool[] cancel = new bool[1];
                 FireTransferProgress(transfer.ChunkSize, transfer.Label, transfer.FileName, transfer.BytesTransferred + data.Length, transfer.ComputePercent(transfer.BytesTransferred + data.Length), transfer.OutputStream == null ? data : SecurityProvider.EmptyBytes, cancel);
                 if (cancel[0]) {
@@ -1975,7 +1975,7 @@ namespace Ixvazo {
             TransferStream transfer = null;
             string xml = "";
 
-            if (StringHelper.DU(type, "set")) {
+            if (StringHelper.EqualsIgnoringCase(type, "set")) {
                 transfer = new TransferStream(1);
                 transfer.Label = stanzaParser.GetAttribute("id");
 
@@ -1990,7 +1990,7 @@ namespace Ixvazo {
                 transfer.FileName = GetBareFileName(stanzaParser.GetAttribute("name"));
                 transfer.LastModified = stanzaParser.GetAttribute("date");
                 transfer.ContentType = id;
-                transfer.Total = StringHelper.wC(stanzaParser.GetAttribute("size"));
+                transfer.Total = StringHelper.ParseInt64(stanzaParser.GetAttribute("size"));
 
                 if (!stanzaParser.SelectNode("/iq/si/feature/x/field")) {
                     WriteTokenCode(611, "XMPP file transfer protocol error: Miss field element.");
@@ -2033,7 +2033,7 @@ namespace Ixvazo {
                     transfers.Add(transfer);
                 }
 
-            } else if (StringHelper.DU(type, "result")) {
+            } else if (StringHelper.EqualsIgnoringCase(type, "result")) {
                 // other side reported that is ready for file transfer
                 transfer = FindTransfer(id, false, 0);
                 if (transfer == null) {
@@ -2072,7 +2072,7 @@ namespace Ixvazo {
 
         // process disco#info
         private void HandleDiscoInfo(string id, string type, string from) {
-            if (StringHelper.DU(type, "get")) {
+            if (StringHelper.EqualsIgnoringCase(type, "get")) {
                 string xml = "<iq type='result' id='" + id + "'" + " to='" + (from.Length > 0 ? from : GetCharsetModeValue()) + "'"
                              + " from='" + UpdateDelayClock() + "'>"
                              + "<query xmlns='http://jabber.org/protocol/disco#info'>"
@@ -2091,15 +2091,15 @@ namespace Ixvazo {
         private void HandleRoster(string type) {
             int count = stanzaParser.GetChildNodes().GetCount();
 
-            if (StringHelper.DU(type, "result")) {
+            if (StringHelper.EqualsIgnoringCase(type, "result")) {
                 roster.Clear();
             }
 
             for (int index = 0; index < count; index++) {
                 ContactInfo buddy = ParseRosterItem(index);
-                if (StringHelper.DU(type, "result")) {
+                if (StringHelper.EqualsIgnoringCase(type, "result")) {
                     roster.Add(buddy);
-                } else if (StringHelper.DU(type, "set")) {
+                } else if (StringHelper.EqualsIgnoringCase(type, "set")) {
                     UpdateRoster(buddy);
                 }
             }
@@ -2121,7 +2121,7 @@ namespace Ixvazo {
             buddy.Group = stanzaParser.GetAttribute("nickname");
             string subscription = stanzaParser.GetAttribute("subscription");
             for (int item = 0; item < SubscriptionNames.Length; item++) {
-                if (StringHelper.DU(subscription, SubscriptionNames[item])) {
+                if (StringHelper.EqualsIgnoringCase(subscription, SubscriptionNames[item])) {
                     buddy.Priority = item;
                 }
             }
@@ -2165,10 +2165,10 @@ namespace Ixvazo {
         }
 
         private string ComputeDigest() {
-            byte[] hash = StringHelper.wR(streamId + password);
-            hash = StringHelper.U(7, hash);
-            hash = StringHelper.U(8, hash);
-            return StringHelper.wx(hash);
+            byte[] hash = StringHelper.GetLatin1Bytes(streamId + password);
+            hash = StringHelper.EncodeByCode(7, hash);
+            hash = StringHelper.EncodeByCode(8, hash);
+            return StringHelper.GetLatin1String(hash);
         }
 
         #endregion
@@ -2224,8 +2224,8 @@ namespace Ixvazo {
             if (waitingForResponse) {
                 if (expectedTags != null && expectedTags.Length != 0 || expectedNamespaces != null && expectedNamespaces.Length != 0) {
                     for (int index = 0; index < expectedNamespaces.Length && !isResult; index++) {
-                        if (StringHelper.DU(tagNamespace, expectedNamespaces[index])) {
-                            isResult = StringHelper.DU(tagName, expectedTags[index]);
+                        if (StringHelper.EqualsIgnoringCase(tagNamespace, expectedNamespaces[index])) {
+                            isResult = StringHelper.EqualsIgnoringCase(tagName, expectedTags[index]);
                         }
                     }
                 } else {
@@ -2233,7 +2233,7 @@ namespace Ixvazo {
                     if (IsNode("iq")) {
                         string id = stanzaParser.GetAttribute("id");
                         string type = stanzaParser.GetAttribute("type");
-                        isResult = StringHelper.DU(id, lastRequestId) && StringHelper.DU(type, "result");
+                        isResult = StringHelper.EqualsIgnoringCase(id, lastRequestId) && StringHelper.EqualsIgnoringCase(type, "result");
                     } else {
                         isResult = true;
                     }
@@ -2241,17 +2241,17 @@ namespace Ixvazo {
             }
             try {
                 // parse incoming stanzas
-                if (StringHelper.DU(tagName, "stream:features")) {
+                if (StringHelper.EqualsIgnoringCase(tagName, "stream:features")) {
                     ParseFeatures();
-                } else if (StringHelper.DU(tagName, "presence")) {
+                } else if (StringHelper.EqualsIgnoringCase(tagName, "presence")) {
                     HandlePresence();
-                } else if (StringHelper.DU(tagName, "message")) {
+                } else if (StringHelper.EqualsIgnoringCase(tagName, "message")) {
                     HandleMessage();
-                } else if (StringHelper.DU(tagName, "iq")) {
+                } else if (StringHelper.EqualsIgnoringCase(tagName, "iq")) {
                     HandleIq();
-                } else if (StringHelper.DU(tagName, "stream:error") && !isResult) {
+                } else if (StringHelper.EqualsIgnoringCase(tagName, "stream:error") && !isResult) {
                     HandleStreamError(false);
-                } else if (StringHelper.DU(rootName, "stream:stream")) {
+                } else if (StringHelper.EqualsIgnoringCase(rootName, "stream:stream")) {
                     string error = "XML data is invalid: encountered unknown root element tag \"" + stanzaParser.GetValueText() + "\".";
                     SetLastException(new PgpException(603, error));
                 }
@@ -2499,22 +2499,22 @@ namespace Ixvazo {
         }
 
         public void RaiseListChanged(string entity, string[] value) {
-            if (StringHelper.DU(entity, "lt")) {
+            if (StringHelper.EqualsIgnoringCase(entity, "lt")) {
                 value[0] = "\u0001";
-            } else if (StringHelper.DU(entity, "gt")) {
+            } else if (StringHelper.EqualsIgnoringCase(entity, "gt")) {
                 value[0] = "\u0002";
-            } else if (StringHelper.DU(entity, "amp")) {
+            } else if (StringHelper.EqualsIgnoringCase(entity, "amp")) {
                 value[0] = "\u0003";
-            } else if (StringHelper.DU(entity, "nbsp")) {
+            } else if (StringHelper.EqualsIgnoringCase(entity, "nbsp")) {
                 value[0] = "\u0004";
-            } else if (StringHelper.DU(entity, "quot")) {
+            } else if (StringHelper.EqualsIgnoringCase(entity, "quot")) {
                 value[0] = "\u0005";
             }
         }
 
         public void RaiseStateChanged(string namespaceUri, string localName, string tagName, bool isEmpty) {
             Append(htmlText, "<" + tagName);
-            if (StringHelper.DU(tagName, "PRE")) {
+            if (StringHelper.EqualsIgnoringCase(tagName, "PRE")) {
                 preformatted = true;
             }
             for (int index = 0; index < htmlParser.attributeList.GetCount(); index++) {
@@ -2540,24 +2540,24 @@ namespace Ixvazo {
                 }
             }
             Append(htmlText, ">");
-            if (StringHelper.DU(tagName, "P")) {
+            if (StringHelper.EqualsIgnoringCase(tagName, "P")) {
                 Append(plainText, "\r\n\r\n");
-            } else if (StringHelper.DU(tagName, "BR") || StringHelper.DU(tagName, "LI") || StringHelper.DU(tagName, "DT") ||
-                       StringHelper.DU(tagName, "DD") || StringHelper.DU(tagName, "UL") || StringHelper.DU(tagName, "H1") ||
-                       StringHelper.DU(tagName, "H2") || StringHelper.DU(tagName, "H3") || StringHelper.DU(tagName, "H4") ||
-                       StringHelper.DU(tagName, "H5") || StringHelper.DU(tagName, "H6") || StringHelper.DU(tagName, "H7") ||
-                       StringHelper.DU(tagName, "H8") || StringHelper.DU(tagName, "H9") || StringHelper.DU(tagName, "DIV") ||
-                       StringHelper.DU(tagName, "OL") || StringHelper.DU(tagName, "TR")) {
+            } else if (StringHelper.EqualsIgnoringCase(tagName, "BR") || StringHelper.EqualsIgnoringCase(tagName, "LI") || StringHelper.EqualsIgnoringCase(tagName, "DT") ||
+                       StringHelper.EqualsIgnoringCase(tagName, "DD") || StringHelper.EqualsIgnoringCase(tagName, "UL") || StringHelper.EqualsIgnoringCase(tagName, "H1") ||
+                       StringHelper.EqualsIgnoringCase(tagName, "H2") || StringHelper.EqualsIgnoringCase(tagName, "H3") || StringHelper.EqualsIgnoringCase(tagName, "H4") ||
+                       StringHelper.EqualsIgnoringCase(tagName, "H5") || StringHelper.EqualsIgnoringCase(tagName, "H6") || StringHelper.EqualsIgnoringCase(tagName, "H7") ||
+                       StringHelper.EqualsIgnoringCase(tagName, "H8") || StringHelper.EqualsIgnoringCase(tagName, "H9") || StringHelper.EqualsIgnoringCase(tagName, "DIV") ||
+                       StringHelper.EqualsIgnoringCase(tagName, "OL") || StringHelper.EqualsIgnoringCase(tagName, "TR")) {
                 Append(plainText, "\r\n");
             }
-            if (StringHelper.DU(tagName, "TD") || StringHelper.DU(tagName, "TH") || StringHelper.DU(tagName, "LI") ||
-                StringHelper.DU(tagName, "DT") || StringHelper.DU(tagName, "DD")) {
+            if (StringHelper.EqualsIgnoringCase(tagName, "TD") || StringHelper.EqualsIgnoringCase(tagName, "TH") || StringHelper.EqualsIgnoringCase(tagName, "LI") ||
+                StringHelper.EqualsIgnoringCase(tagName, "DT") || StringHelper.EqualsIgnoringCase(tagName, "DD")) {
                 Append(plainText, "  ");
             }
         }
 
         public void RaiseProgress(string namespaceUri, string localName, string tagName, bool isEmpty) {
-            if (StringHelper.DU(tagName, "PRE")) {
+            if (StringHelper.EqualsIgnoringCase(tagName, "PRE")) {
                 preformatted = false;
             }
             Append(htmlText, "</" + tagName + ">");

@@ -17,13 +17,13 @@ namespace Ixvazo {
 			source = input;
 			byte[] salt = ReadFully(4 * (strength + 1));
 			byte[] verifier = ReadFully(2);
-			data.u = salt;
-			data.r(true);
-			data.r(password, strength);
-			if (!verifier.AsSpan().SequenceEqual(data.r())) {
+			data.salt = salt;
+			data.SetFixedSalt(true);
+			data.DeriveKeys(password, strength);
+			if (!verifier.AsSpan().SequenceEqual(data.GetPasswordVerifier())) {
 				throw new PgpException(105, "The password supplied is incorrect.");
 			}
-			decryptor = new AesEncryptor(data.H());
+			decryptor = new AesEncryptor(data.GetAesKey());
 			remaining = length - salt.Length - verifier.Length - 10;
 		}
 

@@ -26,11 +26,11 @@ namespace Ixvazo {
 		/// password and strength.
 		/// </summary>
 		private void DeriveKeys(int strength, byte[] password, AesExtraData data) {
-			data.r(password, strength);
-			salt = data.a();
-			aesKey = data.H();
-			hmacKey = data.F();
-			passwordVerifier = data.r();
+			data.DeriveKeys(password, strength);
+			salt = data.GetSalt();
+			aesKey = data.GetAesKey();
+			hmacKey = data.GetHmacKey();
+			passwordVerifier = data.GetPasswordVerifier();
 			try {
 				aesEncryptor = new AesEncryptor(aesKey);
 				hmac = CryptoUtilities.CreateKeyedHashAlgorithm("hmacsha1");
@@ -96,7 +96,7 @@ namespace Ixvazo {
 					// For example, 37 bytes gives 32 encrypted now and 5 kept pending.
 					int whole = length - length % AesBlockSize;
 					if (whole > 0) {
-						byte[] block = StringHelper.a(data, offset, whole);
+						byte[] block = StringHelper.CopyBytes(data, offset, whole);
 						aesEncryptor.Transform(block);
 						// The MAC is fed the encrypted block after encryption.
 						hmac.TransformBlock(block, 0, block.Length, block, 0);

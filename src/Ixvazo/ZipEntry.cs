@@ -340,9 +340,9 @@ namespace Ixvazo
 			}
 			if (passwordEncoding.Equals(""))
 			{
-				return StringHelper.wR(encodedPassword);
+				return StringHelper.GetLatin1Bytes(encodedPassword);
 			}
-			return StringHelper.Dt(encodedPassword, passwordEncoding);
+			return StringHelper.GetCharsetBytes(encodedPassword, passwordEncoding);
 		}
 
 		/// <param name="value"> the crc value </param>

@@ -153,7 +153,7 @@ namespace Ixvazo {
 			if(output.IsStreamOpen() || entry.IsTemporary())
 				flags |= FlagDataDescriptor;
 
-			if(!StringHelper.Ht(this.encodingName)) {
+			if(!StringHelper.IsEmptyOrNull(this.encodingName)) {
 				// Only the names "UTF8" and "UTF-8", in any case, set the UTF-8 name flag.
 				if (this.encodingName.ToUpper(CultureInfo.InvariantCulture).Equals("UTF8") || 
 				    this.encodingName.ToUpper(CultureInfo.InvariantCulture).Equals("UTF-8")) 
@@ -277,11 +277,11 @@ namespace Ixvazo {
 				if (entry.IsAesEncrypted()) {
 					if (aesData == null) {
 						aesData = new AesExtraData();
-						aesData.r(!entry.IsUtf8Name());
+						aesData.SetFixedSalt(!entry.IsUtf8Name());
 					}
 					if (entry.GetPasswordVerifier()!=null && entry.GetPasswordVerifier().Length != 0) {
-						aesData.u = entry.GetPasswordVerifier();
-						aesData.r(true);
+						aesData.salt = entry.GetPasswordVerifier();
+						aesData.SetFixedSalt(true);
 					}
 					// From here on, all entry data goes through the AES stream; CloseEntry unwraps
 					// it again.
@@ -477,9 +477,9 @@ namespace Ixvazo {
 			try {
 				// An empty encoding name selects the default conversion.
 				if (this.encodingName.Equals("")) {
-					return StringHelper.wR(text);
+					return StringHelper.GetLatin1Bytes(text);
 				} else {
-					return StringHelper.Dt(text, this.encodingName);
+					return StringHelper.GetCharsetBytes(text, this.encodingName);
 				}
 			} catch (PgpException) {
 				throw new IOException("Invalid encoding " + this.encodingName + ".");

@@ -18,7 +18,7 @@ namespace Ixvazo {
 			base.Write(buffer, offset, length);
 			// The checksum is updated only after the base write returns, so a failed write leaves
 			// it unchanged.
-			adler.bk(buffer, offset, length);
+			adler.Update(buffer, offset, length);
 		}
 
         protected internal override void WriteHeader() {
@@ -26,7 +26,7 @@ namespace Ixvazo {
 		}
 
 		protected internal override void WriteTrailer() {
-			byte[] checksum=adler.hc();
+			byte[] checksum=adler.GetChecksumBytes();
 			output.WriteStreamBuffer(checksum, 0, checksum.Length);
 		}
 	} //ZlibDeflateStream

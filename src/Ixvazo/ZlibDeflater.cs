@@ -71,7 +71,7 @@ namespace Ixvazo {
 			}
 
 			// The checksum covers the uncompressed input before it is compressed.
-			adler.bk(bufin, off, len);
+			adler.Update(bufin, off, len);
 
 			// Input goes to the compressor in slices of up to 1000 bytes, each drained until
 			// consumed.
@@ -152,7 +152,7 @@ namespace Ixvazo {
 		  @param bufout The buffer to write the data to.
 		*/
 		private void WriteChecksum(ByteBuffer2 bufout) {
-			byte[] tmpbuf=adler.hc();
+			byte[] tmpbuf=adler.GetChecksumBytes();
 			bufout.AppendBetween(tmpbuf, 0, tmpbuf.Length);
 		}
 	}

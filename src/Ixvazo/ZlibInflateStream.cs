@@ -25,12 +25,12 @@ namespace Ixvazo {
 		}
 
 		public void ReadZlibHeader() {
-			int i = BaseStream.os();
+			int i = BaseStream.ReadByte();
 			if (i == -1) {
 				throw new IOException("The ZLIB header is invalid.");
 			}
 			
-			int j = BaseStream.os();
+			int j = BaseStream.ReadByte();
 			if (j == -1) {
 				throw new IOException("The ZLIB header is invalid.");
 			}
@@ -72,7 +72,7 @@ namespace Ixvazo {
 			if (i > 0) {
 				// Adds only the bytes actually read, so the checksum covers the decompressed
 				// output.
-				adler.bk(buffer, offset, i);
+				adler.Update(buffer, offset, i);
 			}
 			
 			return i;
@@ -82,7 +82,7 @@ namespace Ixvazo {
 
 		protected internal override void OnStreamEnd() {
 			byte[] abyte0 = ReadFooterBytes(ChecksumLength);
-			byte[] abyte1 = adler.hc();
+			byte[] abyte1 = adler.GetChecksumBytes();
 			// The stored trailer must match the computed Adler-32 byte for byte.
 			for (int i=0; i < abyte0.Length; i++) {
 				if (abyte0[i] != abyte1[i])
