@@ -4,7 +4,7 @@ namespace Ixvazo
     {
         internal int Mode;
 
-        internal XAk Assertion;
+        internal WsTrustTokenClient Assertion;
 
         public AssertionIdPrefixer(object owner, object context, int mode)
             : base(owner, context)
@@ -12,7 +12,7 @@ namespace Ixvazo
             Mode = mode;
         }
 
-        public void SetAssertion(XAk assertion)
+        public void SetAssertion(WsTrustTokenClient assertion)
         {
             Assertion = assertion;
         }

@@ -177,7 +177,7 @@ namespace Ixvazo
 
         internal static unsafe IntPtr AdvanceAcPointer(IntPtr b)
         {
-            // Steps the address by one element of AC's size.
+            // Steps the address by one element of CertChainElement's size.
             CertChainElement* ptr = (CertChainElement*)b;
             ptr++;
             return (IntPtr)ptr;

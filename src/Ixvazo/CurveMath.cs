@@ -565,8 +565,8 @@ public static void DeriveSecret(
 /// matter, because source and target fields are distinct.
 /// </summary>
 public static void AssignAffinePoint(
-	ref jD		d,
-	jD			n)
+	ref Ed448AffinePoint		d,
+	Ed448AffinePoint			n)
 {
 	CopyElement(ref d.X, n.X);
 	CopyElement(ref d.Y, n.Y);
@@ -612,7 +612,7 @@ public static void AssignBufferedPoint(
 }
 
 public static void ResetAffinePoint(
-	jD			d)
+	Ed448AffinePoint			d)
 {
 	SetZero(d.X);
 	SetOne(d.Y);
@@ -658,7 +658,7 @@ public static void ResetBufferedPoint(
 /// </summary>
 public static void LoadExtendedFromAffine(
 	ref Ed448Field		R,
-	jD			N)
+	Ed448AffinePoint			N)
 {
 	CopyElement(ref R.X, N.X);
 	CopyElement(ref R.Y, N.Y);
@@ -669,7 +669,7 @@ public static void LoadExtendedFromAffine(
 
 public static void LoadProjectiveFromPrecomputed(
 	ref Ed448Point		R,
-	jA			N)
+	Ed448PrecomputedPoint			N)
 {
 	CopyElement(ref R.X, N.X);
 	CopyElement(ref R.Y, N.Y);
@@ -970,7 +970,7 @@ public static void LoadExtendedFromProjective(
 
 public static void PrepareBufferedFromPrecomputed(
 	ref Ed448Scalar		c,
-	jA			e)
+	Ed448PrecomputedPoint			e)
 {
 	Subtract(ref c.Triple.l, e.Y, e.X);
 	Add(ref c.Triple.q, e.X, e.Y);
@@ -1264,7 +1264,7 @@ public static int GetSignOfProjective(
 }
 
 public static int ComputeAffineInverse(
-	ref jD	r,
+	ref Ed448AffinePoint	r,
 	EdFieldVector	n)
 {
 	EdFieldVector _1 = new EdFieldVector();
@@ -1366,8 +1366,8 @@ public static int PowBaseProjective(ref Ed448Point r, EdFieldVector n)
 }
 
 public static bool HaveSameSignAffine(
-	jD	a,
-	jD	b)
+	Ed448AffinePoint	a,
+	Ed448AffinePoint	b)
 {
 	EdFieldVector _1 = new EdFieldVector();
 	Subtract(ref _1, a.X, b.X);

@@ -4,7 +4,7 @@ namespace Ixvazo
 	/// Keeps a path-to-id cache in two parallel stacks; an entry at index i in paths always pairs
 	/// with index i in ids.
 	/// </summary>
-	internal sealed class RemoteFileIndex : DrivtorleLixion
+	internal sealed class RemoteFileIndex : GoogleDriveClient
 	{
 		private TransferClient4 client;
 		public bool isBatching;

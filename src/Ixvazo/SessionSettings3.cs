@@ -4,7 +4,7 @@ using System.IO;
 namespace Ixvazo
 {
 	/// <summary>
-	/// Facade over one DrivtorleLixion: every property and operation forwards to it, and
+	/// Facade over one GoogleDriveClient: every property and operation forwards to it, and
 	/// PgpException from a setter or operation is rethrown wrapped in CryptoException. Getters and
 	/// list edits are not wrapped, so their exceptions reach the caller unchanged.
 	/// </summary>
@@ -44,7 +44,7 @@ namespace Ixvazo
 
 		public const int ScopeAllDrives = 3;
 
-		private DrivtorleLixion connection;
+		private GoogleDriveClient connection;
 
 		private IHeaderSender listener;
 
@@ -72,7 +72,7 @@ namespace Ixvazo
 			// later setter replaces any of them.
 			try
 			{
-				this.connection = new DrivtorleLixion((IBatchWriter) this, ((owner == null) ? ((object) this) : owner));
+				this.connection = new GoogleDriveClient((IBatchWriter) this, ((owner == null) ? ((object) this) : owner));
 				this.connection.SetAuthorizationHeader("");
 				this.connection.SetEncryptionAlgorithm(0);
 				((TransferBase) this.connection).ApplyConfig("");

@@ -1,7 +1,7 @@
 namespace Ixvazo {
     using System;
     /// <summary>
-    /// Facade over the engine XAk. Every setter and action catches PgpException and rethrows it as
+    /// Facade over the engine WsTrustTokenClient. Every setter and action catches PgpException and rethrows it as
     /// CryptoException, keeping the original as the cause. Plain getters pass engine results and
     /// exceptions through unchanged. The class also relays the engine's callbacks to an optional
     /// listener.
@@ -22,27 +22,27 @@ namespace Ixvazo {
         public const int DynamicsCrm = 1;
         public const int Adfs = 2;
         public const int CustomAuth = 3;
-        private XAk engine;
-        private tp listener;
+        private WsTrustTokenClient engine;
+        private ITokenClientListener listener;
         /// <summary>
         /// Builds an instance with no listener. Until SetListener is called, every forwarded
         /// callback is dropped.
         /// </summary>
-        public SettingsFacade() : this((tp)null) {
+        public SettingsFacade() : this((ITokenClientListener)null) {
         }
-        public SettingsFacade(tp b) : this(b, (object)null) {
+        public SettingsFacade(ITokenClientListener b) : this(b, (object)null) {
         }
         /// <summary>
         /// When c is null, this instance is handed to the engine as both arguments, so the facade
         /// serves as the engine's own sink.
         /// </summary>
-        public SettingsFacade(tp b, object c) {
+        public SettingsFacade(ITokenClientListener b, object c) {
             listener = b;
             // A PgpException from building the engine or from the first DO("") call is swallowed,
-            // so construction never fails on it. If the XAk constructor itself threw, engine stays
+            // so construction never fails on it. If the WsTrustTokenClient constructor itself threw, engine stays
             // null, and any later member that uses it throws NullReferenceException.
             try {
-                engine = new XAk(this, c == null ? this : c);
+                engine = new WsTrustTokenClient(this, c == null ? this : c);
                 // Runs the engine's setup once with an empty string. Initialize(string) runs the
                 // same call later with a caller's value, and there it does wrap failures.
                 engine.SetUser("");
@@ -64,7 +64,7 @@ namespace Ixvazo {
         /// The listener can be swapped or set to null at any time. Each callback reads the field
         /// when it fires, so a change applies to the next event.
         /// </summary>
-        public void SetListener(tp b) {
+        public void SetListener(ITokenClientListener b) {
             listener = b;
         }
         public string GetEndpoint() {
@@ -750,21 +750,21 @@ namespace Ixvazo {
             return engine.GetEntries().Count;
         }
         /// <summary>
-        /// The element is cast to XAE, so a value of another type throws InvalidCastException. An
+        /// The element is cast to SamlAttribute, so a value of another type throws InvalidCastException. An
         /// index out of range throws from the list itself. Neither of these is converted to
         /// CryptoException.
         /// </summary>
         public string GetEntryName(int b) {
-            { return ((XAE)engine.GetEntries()[b]).GetName(); }
+            { return ((SamlAttribute)engine.GetEntries()[b]).GetName(); }
         }
         public string GetEntryValue(int b) {
-            { return ((XAE)engine.GetEntries()[b]).GetValue(); }
+            { return ((SamlAttribute)engine.GetEntries()[b]).GetValue(); }
         }
         public int GetEntryKind(int b) {
-            { return ((XAE)engine.GetEntries()[b]).GetValueCount(); }
+            { return ((SamlAttribute)engine.GetEntries()[b]).GetValueCount(); }
         }
         public int GetEntryFlags(int b) {
-            { return ((XAE)engine.GetEntries()[b]).GetFlags(); }
+            { return ((SamlAttribute)engine.GetEntries()[b]).GetFlags(); }
         }
         /// <summary>
         /// The only entry setter. Only a PgpException from H(c) is wrapped; a bad index or a failed
@@ -773,26 +773,26 @@ namespace Ixvazo {
         public void SetEntryFlags(int b, int c) {
             {
                 try {
-                    ((XAE)engine.GetEntries()[b]).SetFlags(c);
+                    ((SamlAttribute)engine.GetEntries()[b]).SetFlags(c);
                 } catch (PgpException d) {
                     throw new CryptoException(d);
                 }
             }
         }
         public string GetEntryNamespace(int b) {
-            { return ((XAE)engine.GetEntries()[b]).GetNamespace(); }
+            { return ((SamlAttribute)engine.GetEntries()[b]).GetNamespace(); }
         }
         public string GetEntryPrefix(int b) {
-            { return ((XAE)engine.GetEntries()[b]).GetPrefix(); }
+            { return ((SamlAttribute)engine.GetEntries()[b]).GetPrefix(); }
         }
         public string GetEntryFormat(int b) {
-            { return ((XAE)engine.GetEntries()[b]).GetNameFormat(); }
+            { return ((SamlAttribute)engine.GetEntries()[b]).GetNameFormat(); }
         }
         public string GetEntryDescription(int b) {
-            { return ((XAE)engine.GetEntries()[b]).GetFriendlyName(); }
+            { return ((SamlAttribute)engine.GetEntries()[b]).GetFriendlyName(); }
         }
         public string GetEntryData(int b) {
-            { return ((XAE)engine.GetEntries()[b]).GetXml(); }
+            { return ((SamlAttribute)engine.GetEntries()[b]).GetXml(); }
         }
         public string GetIdentityProvider() {
             return engine.GetIdentityProvider();

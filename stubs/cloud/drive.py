@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for the Google Drive API v3 (stubs/cloud, HTTPS on port 10613).
 
-Serves the file calls that Ixvazo/DrivtorleLixion.cs makes: resumable uploads (POST
+Serves the file calls that Ixvazo/GoogleDriveClient.cs makes: resumable uploads (POST
 /upload/drive/v3/files?uploadType=resumable answered with a session Location, then PUT of the
 content), listing (/drive/v3/files, with the folder/non-folder mimeType queries the client sends),
 file metadata, alt=media download and delete. Files are kept in memory. The bearer token is taken

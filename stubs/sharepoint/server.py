@@ -3,7 +3,7 @@
 
 It is not SharePoint: it answers, on one loopback port, the calls that the library's SharePoint
 clients make (src/Ixvazo/*ServiceClient.cs, SharePointListClient, ViewRequest, DirectoryAdminClient.cs,
-SharePointDocumentClient, XAk) and keeps what they change in memory:
+SharePointDocumentClient, WsTrustTokenClient) and keeps what they change in memory:
   - SOAP web services under /_vti_bin/: Lists.asmx (lists, fields, items, attachments, field
     versions, content types, check-in/out), Views.asmx, Webs.asmx (site columns, content types,
     sub-sites, list templates), UserGroup.asmx (users, groups, role definitions and assignments),

@@ -11,7 +11,7 @@ namespace Security.Tests
 {
 	public class SettingsFacadeTests
 	{
-		private sealed class Listener : tp
+		private sealed class Listener : ITokenClientListener
 		{
 			public readonly List<string> Events = new List<string>();
 			public void OnTokenReceived(string token) { Events.Add("received"); }

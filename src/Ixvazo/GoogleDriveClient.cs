@@ -2,7 +2,7 @@ using System;
 
 namespace Ixvazo
 {
-    internal class DrivtorleLixion : RemoteFolderNode, IBatchWriter, IDataWriter, IBaseWriter2
+    internal class GoogleDriveClient : RemoteFolderNode, IBatchWriter, IDataWriter, IBaseWriter2
     {
         public const int DefaultMode = 0;
         public const int AlternateMode = 1;
@@ -122,7 +122,7 @@ namespace Ixvazo
         private bool exportInProgress;
         private TextBuffer hostName = new TextBuffer();
 
-        public DrivtorleLixion(object owner, object context): base(owner, context)
+        public GoogleDriveClient(object owner, object context): base(owner, context)
         {
             if (owner is IBatchWriter)
             {
@@ -975,7 +975,7 @@ namespace Ixvazo
             AddResponseHeader("supportsAllDrives", "true");
             if (includeItemsFromAllDrives)
             {
-                AddResponseHeader(DrivtorleLixion.IncludeItemsFromAllDrivesParam, "true");
+                AddResponseHeader(GoogleDriveClient.IncludeItemsFromAllDrivesParam, "true");
                 AddResponseHeaderIfSet(DriveIdParam, sharedDriveId.ToText());
             }
 
@@ -1234,12 +1234,12 @@ namespace Ixvazo
                 return;
             }
 
-            if ((setRestrictions | DrivtorleLixion.RestrictionMask) != DrivtorleLixion.RestrictionMask)
+            if ((setRestrictions | GoogleDriveClient.RestrictionMask) != GoogleDriveClient.RestrictionMask)
             {
                 throw new PgpException(202, "Invalid flag present in SetRestrictions value.");
             }
 
-            if ((unsetRestrictions | DrivtorleLixion.RestrictionMask) != DrivtorleLixion.RestrictionMask)
+            if ((unsetRestrictions | GoogleDriveClient.RestrictionMask) != GoogleDriveClient.RestrictionMask)
             {
                 throw new PgpException(202, "Invalid flag present in UnsetRestrictions value.");
             }
@@ -1267,19 +1267,19 @@ namespace Ixvazo
                     WriteBoolean("adminManagedRestrictions", HasFlag(setRestrictions, RestrictionAdminManaged));
                 }
 
-                if (HasFlag(changed, DrivtorleLixion.RestrictionCopyRequiresWriter))
+                if (HasFlag(changed, GoogleDriveClient.RestrictionCopyRequiresWriter))
                 {
-                    WriteBoolean("copyRequiresWriterPermission", HasFlag(setRestrictions, DrivtorleLixion.RestrictionCopyRequiresWriter));
+                    WriteBoolean("copyRequiresWriterPermission", HasFlag(setRestrictions, GoogleDriveClient.RestrictionCopyRequiresWriter));
                 }
 
-                if (HasFlag(changed, DrivtorleLixion.RestrictionDomainUsersOnly))
+                if (HasFlag(changed, GoogleDriveClient.RestrictionDomainUsersOnly))
                 {
-                    WriteBoolean("domainUsersOnly", HasFlag(setRestrictions, DrivtorleLixion.RestrictionDomainUsersOnly));
+                    WriteBoolean("domainUsersOnly", HasFlag(setRestrictions, GoogleDriveClient.RestrictionDomainUsersOnly));
                 }
 
-                if (HasFlag(changed, DrivtorleLixion.RestrictionDriveMembersOnly))
+                if (HasFlag(changed, GoogleDriveClient.RestrictionDriveMembersOnly))
                 {
-                    WriteBoolean("driveMembersOnly", HasFlag(setRestrictions, DrivtorleLixion.RestrictionDriveMembersOnly));
+                    WriteBoolean("driveMembersOnly", HasFlag(setRestrictions, GoogleDriveClient.RestrictionDriveMembersOnly));
                 }
 
                 SetupSession.WriteEndObject();
@@ -1432,8 +1432,8 @@ namespace Ixvazo
                 path.SetContent("/drive/v3/files");
                 path.AddChar('/');
                 path.AddUrlEncoded(resourceId);
-                AddResponseHeader(DrivtorleLixion.AltParam, "media");
-                AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
+                AddResponseHeader(GoogleDriveClient.AltParam, "media");
+                AddResponseHeader(GoogleDriveClient.SupportsAllDrivesParam, "true");
                 ResumeIfNeeded(true);
                 if (StartByte > 0L)
                 {
@@ -1472,7 +1472,7 @@ namespace Ixvazo
                 path.AddUrlEncoded(resourceId);
                 path.Add("/export");
                 this.AddResponseHeader("mimeType", mimeType);
-                this.AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
+                this.AddResponseHeader(GoogleDriveClient.SupportsAllDrivesParam, "true");
                 ((TransferBase) this).AddRequestHeader("Range", "bytes=0-");
                 ((TransferBase) this).AddRequestHeader("Accept-Encoding", "identity");
                 this.exportInProgress = true;
@@ -1521,19 +1521,19 @@ namespace Ixvazo
         {
             switch (scope)
             {
-                case DrivtorleLixion.ScopeAllDrives:
+                case GoogleDriveClient.ScopeAllDrives:
                     {
                         target.SetContent("allDrives");
                         return;
                     }
 
-                case DrivtorleLixion.ScopeDrive:
+                case GoogleDriveClient.ScopeDrive:
                     {
                         target.SetContent("drive");
                         return;
                     }
 
-                case DrivtorleLixion.ScopeDomain:
+                case GoogleDriveClient.ScopeDomain:
                     {
                         target.SetContent("domain");
                         return;
@@ -1576,61 +1576,61 @@ namespace Ixvazo
         {
             if (((SecurityProvider) this).CompareOrdinal(value, "organizer") == 0)
             {
-                return DrivtorleLixion.RoleOrganizer;
+                return GoogleDriveClient.RoleOrganizer;
             }
 
             if (((SecurityProvider) this).CompareOrdinal(value, "fileOrganizer") == 0)
             {
-                return DrivtorleLixion.RoleFileOrganizer;
+                return GoogleDriveClient.RoleFileOrganizer;
             }
 
             if (((SecurityProvider) this).CompareOrdinal(value, "owner") == 0)
             {
-                return DrivtorleLixion.RoleOwner;
+                return GoogleDriveClient.RoleOwner;
             }
 
             if (((SecurityProvider) this).CompareOrdinal(value, "writer") == 0)
             {
-                return DrivtorleLixion.RoleWriter;
+                return GoogleDriveClient.RoleWriter;
             }
 
             if (((SecurityProvider) this).CompareOrdinal(value, "commenter") == 0)
             {
-                return DrivtorleLixion.RoleCommenter;
+                return GoogleDriveClient.RoleCommenter;
             }
 
-            return DrivtorleLixion.RoleReader;
+            return GoogleDriveClient.RoleReader;
         }
 
         private void WriteRoleName(int role, TextBuffer target)
         {
             switch (role)
             {
-                case DrivtorleLixion.RoleOrganizer:
+                case GoogleDriveClient.RoleOrganizer:
                     {
                         target.SetContent("organizer");
                         return;
                     }
 
-                case DrivtorleLixion.RoleFileOrganizer:
+                case GoogleDriveClient.RoleFileOrganizer:
                     {
                         target.SetContent("fileOrganizer");
                         return;
                     }
 
-                case DrivtorleLixion.RoleOwner:
+                case GoogleDriveClient.RoleOwner:
                     {
                         target.SetContent("owner");
                         return;
                     }
 
-                case DrivtorleLixion.RoleWriter:
+                case GoogleDriveClient.RoleWriter:
                     {
                         target.SetContent("writer");
                         return;
                     }
 
-                case DrivtorleLixion.RoleCommenter:
+                case GoogleDriveClient.RoleCommenter:
                     {
                         target.SetContent("commenter");
                         return;
@@ -1648,34 +1648,34 @@ namespace Ixvazo
         {
             if (((SecurityProvider) this).CompareOrdinal(value, "anyone") == 0)
             {
-                return DrivtorleLixion.GranteeAnyone;
+                return GoogleDriveClient.GranteeAnyone;
             }
 
             if (((SecurityProvider) this).CompareOrdinal(value, "domain") == 0)
             {
-                return DrivtorleLixion.GranteeDomain;
+                return GoogleDriveClient.GranteeDomain;
             }
 
-            return ((SecurityProvider) this).CompareOrdinal(value, "group") == 0 ? DrivtorleLixion.GranteeGroup : DrivtorleLixion.GranteeUser;
+            return ((SecurityProvider) this).CompareOrdinal(value, "group") == 0 ? GoogleDriveClient.GranteeGroup : GoogleDriveClient.GranteeUser;
         }
 
         private void WriteGranteeType(int granteeType, TextBuffer target)
         {
             switch (granteeType)
             {
-                case DrivtorleLixion.GranteeAnyone:
+                case GoogleDriveClient.GranteeAnyone:
                     {
                         target.SetContent("anyone");
                         return;
                     }
 
-                case DrivtorleLixion.GranteeDomain:
+                case GoogleDriveClient.GranteeDomain:
                     {
                         target.SetContent("domain");
                         return;
                     }
 
-                case DrivtorleLixion.GranteeGroup:
+                case GoogleDriveClient.GranteeGroup:
                     {
                         target.SetContent("group");
                         return;
@@ -1733,17 +1733,17 @@ namespace Ixvazo
 
             AddResponseHeaderIfSet("pageToken", search ? searchPageToken.ToText() : resourcesPageToken.ToText());
             AddResponseIntHeaderIf(!(maxResults == -1), "pageSize", maxResults);
-            AddResponseHeaderIf(listResourcesScope >= 2 || includeItemsFromAllDrives, DrivtorleLixion.IncludeItemsFromAllDrivesParam, "true");
+            AddResponseHeaderIf(listResourcesScope >= 2 || includeItemsFromAllDrives, GoogleDriveClient.IncludeItemsFromAllDrivesParam, "true");
             AddResponseHeaderIf(listResourcesScope == 2, DriveIdParam, sharedDriveId.ToText());
             if (this.listResourcesMode == 1)
             {
-                AddHeader(ResponseHeaders, DrivtorleLixion.QueryParam, "mimeType != 'application/vnd.google-apps.folder'", true);
+                AddHeader(ResponseHeaders, GoogleDriveClient.QueryParam, "mimeType != 'application/vnd.google-apps.folder'", true);
             }
             else
             {
                 if (this.listResourcesMode == 2)
                 {
-                    AddHeader(ResponseHeaders, DrivtorleLixion.QueryParam, "mimeType = 'application/vnd.google-apps.folder'", true);
+                    AddHeader(ResponseHeaders, GoogleDriveClient.QueryParam, "mimeType = 'application/vnd.google-apps.folder'", true);
                 }
             }
 
@@ -1777,15 +1777,15 @@ namespace Ixvazo
         {
             TextBuffer removeList = new TextBuffer();
             TextBuffer addList = new TextBuffer();
-            ParseValueString(removeIds, DrivtorleLixion.ListSeparator, removeList);
-            ParseValueString(addIds, DrivtorleLixion.ListSeparator, addList);
+            ParseValueString(removeIds, GoogleDriveClient.ListSeparator, removeList);
+            ParseValueString(addIds, GoogleDriveClient.ListSeparator, addList);
             if (removeList.ByteCount() == 0 && addList.ByteCount() == 0)
             {
                 return;
             }
 
             TextBuffer path = new TextBuffer();
-            path.SetContent(DrivtorleLixion.FilesPath);
+            path.SetContent(GoogleDriveClient.FilesPath);
             path.AddChar('/');
             path.AddUrlEncoded(resourceId);
             AddResponseHeader("supportsAllDrives", "true");
@@ -1806,12 +1806,12 @@ namespace Ixvazo
         private void ReadChanges()
         {
             TextBuffer path = new TextBuffer();
-            path.SetContent(DrivtorleLixion.JsonChangesPath);
+            path.SetContent(GoogleDriveClient.JsonChangesPath);
             ApplyConfig(path.ToText());
             for (int count = StartTimeoutClock(), index = 0; index < count; index++)
             {
                 ChangeResource change = new ChangeResource();
-                path.SetContent(DrivtorleLixion.JsonChangesPath);
+                path.SetContent(GoogleDriveClient.JsonChangesPath);
                 path.Add("/[");
                 path.AddInt(index + 1);
                 path.AddChar(']');
@@ -1852,12 +1852,12 @@ namespace Ixvazo
         private void ReadPermissions()
         {
             TextBuffer path = new TextBuffer();
-            path.SetContent(DrivtorleLixion.JsonPermissionsPath);
+            path.SetContent(GoogleDriveClient.JsonPermissionsPath);
             ApplyConfig(path.ToText());
             for (int count = StartTimeoutClock(), index = 0; index < count; index++)
             {
                 PermissionResource permission = new PermissionResource();
-                path.SetContent(DrivtorleLixion.JsonPermissionsPath);
+                path.SetContent(GoogleDriveClient.JsonPermissionsPath);
                 path.Add("/[");
                 path.AddInt(index + 1);
                 path.AddChar(']');
@@ -1904,12 +1904,12 @@ namespace Ixvazo
         private void ReadFiles(bool search)
         {
             TextBuffer path = new TextBuffer();
-            path.SetContent(DrivtorleLixion.JsonFilesPath);
+            path.SetContent(GoogleDriveClient.JsonFilesPath);
             ApplyConfig(path.ToText());
             for (int count = StartTimeoutClock(), index = 0; index < count; index++)
             {
                 FileResource file = new FileResource();
-                path.SetContent(DrivtorleLixion.JsonFilesPath);
+                path.SetContent(GoogleDriveClient.JsonFilesPath);
                 path.Add("/[");
                 path.AddInt(index + 1);
                 path.AddChar(']');
@@ -2009,7 +2009,7 @@ namespace Ixvazo
                     parentIds.PushString(base.IsLegacyPlatformSecurity());
                 }
 
-                JoinValues(parentIds, DrivtorleLixion.ListSeparator, parentsPath);
+                JoinValues(parentIds, GoogleDriveClient.ListSeparator, parentsPath);
                 file.SetParentIds(parentsPath.ToText());
             }
 
@@ -2052,12 +2052,12 @@ namespace Ixvazo
         private void ReadSharedDrives()
         {
             TextBuffer path = new TextBuffer();
-            path.SetContent(DrivtorleLixion.JsonDrivesPath);
+            path.SetContent(GoogleDriveClient.JsonDrivesPath);
             ApplyConfig(path.ToText());
             for (int count = StartTimeoutClock(), index = 0; index < count; index++)
             {
                 SharedDriveResource drive = new SharedDriveResource();
-                path.SetContent(DrivtorleLixion.JsonDrivesPath);
+                path.SetContent(GoogleDriveClient.JsonDrivesPath);
                 path.Add("/[");
                 path.AddInt(index + 1);
                 path.AddChar(']');
@@ -2077,22 +2077,22 @@ namespace Ixvazo
                 int capabilities = 0;
                 if (ExistsAt(capabilitiesPath.ToText(), "/canAddChildren") && GetResponseState())
                 {
-                    capabilities |= DrivtorleLixion.CapabilityCanAddChildren;
+                    capabilities |= GoogleDriveClient.CapabilityCanAddChildren;
                 }
 
                 if (ExistsAt(capabilitiesPath.ToText(), "/canChangeCopyRequiresWriterPermissionRestriction") && GetResponseState())
                 {
-                    capabilities |= DrivtorleLixion.CapabilityCanChangeCopyRequiresWriterRestriction;
+                    capabilities |= GoogleDriveClient.CapabilityCanChangeCopyRequiresWriterRestriction;
                 }
 
                 if (ExistsAt(capabilitiesPath.ToText(), "/canChangeDomainUsersOnlyRestriction") && GetResponseState())
                 {
-                    capabilities |= DrivtorleLixion.CapabilityCanChangeDomainUsersOnlyRestriction;
+                    capabilities |= GoogleDriveClient.CapabilityCanChangeDomainUsersOnlyRestriction;
                 }
 
                 if (ExistsAt(capabilitiesPath.ToText(), "/canChangeDriveBackground") && GetResponseState())
                 {
-                    capabilities |= DrivtorleLixion.CapabilityCanChangeDriveBackground;
+                    capabilities |= GoogleDriveClient.CapabilityCanChangeDriveBackground;
                 }
 
                 if (ExistsAt(capabilitiesPath.ToText(), "/canChangeDriveMembersOnlyRestriction") && GetResponseState())
@@ -2142,12 +2142,12 @@ namespace Ixvazo
 
                 if (ExistsAt(capabilitiesPath.ToText(), "/canReadRevisions") && GetResponseState())
                 {
-                    capabilities |= DrivtorleLixion.CapabilityCanReadRevisions;
+                    capabilities |= GoogleDriveClient.CapabilityCanReadRevisions;
                 }
 
                 if (ExistsAt(capabilitiesPath.ToText(), "/canRename") && GetResponseState())
                 {
-                    capabilities |= DrivtorleLixion.CapabilityCanRename;
+                    capabilities |= GoogleDriveClient.CapabilityCanRename;
                 }
 
                 if (ExistsAt(capabilitiesPath.ToText(), "/canRenameDrive") && GetResponseState())
@@ -2157,12 +2157,12 @@ namespace Ixvazo
 
                 if (ExistsAt(capabilitiesPath.ToText(), "/canShare") && GetResponseState())
                 {
-                    capabilities |= DrivtorleLixion.CapabilityCanShare;
+                    capabilities |= GoogleDriveClient.CapabilityCanShare;
                 }
 
                 if (ExistsAt(capabilitiesPath.ToText(), "/canTrashChildren") && GetResponseState())
                 {
-                    capabilities |= DrivtorleLixion.CapabilityCanTrashChildren;
+                    capabilities |= GoogleDriveClient.CapabilityCanTrashChildren;
                 }
 
                 drive.SetCapabilities(capabilities);
@@ -2196,22 +2196,22 @@ namespace Ixvazo
                 int restrictions = 0;
                 if (ExistsAt(restrictionsPath.ToText(), "/adminManagedRestrictions") && GetResponseState())
                 {
-                    restrictions |= DrivtorleLixion.RestrictionAdminManaged;
+                    restrictions |= GoogleDriveClient.RestrictionAdminManaged;
                 }
 
                 if (ExistsAt(restrictionsPath.ToText(), "/copyRequiresWriterPermission") && GetResponseState())
                 {
-                    restrictions |= DrivtorleLixion.RestrictionCopyRequiresWriter;
+                    restrictions |= GoogleDriveClient.RestrictionCopyRequiresWriter;
                 }
 
                 if (ExistsAt(restrictionsPath.ToText(), "/domainUsersOnly") && GetResponseState())
                 {
-                    restrictions |= DrivtorleLixion.RestrictionDomainUsersOnly;
+                    restrictions |= GoogleDriveClient.RestrictionDomainUsersOnly;
                 }
 
                 if (ExistsAt(restrictionsPath.ToText(), "/driveMembersOnly") && GetResponseState())
                 {
-                    restrictions |= DrivtorleLixion.RestrictionDriveMembersOnly;
+                    restrictions |= GoogleDriveClient.RestrictionDriveMembersOnly;
                 }
 
                 drive.SetRestrictions(restrictions);
@@ -2255,7 +2255,7 @@ namespace Ixvazo
 
             if (AllowTransferEventOnly)
             {
-                headers.Add(DrivtorleLixion.UploadContentLengthHeader);
+                headers.Add(GoogleDriveClient.UploadContentLengthHeader);
                 headers.Add(": ");
                 headers.AddNumber(length);
                 headers.Add("\r\n");
@@ -2263,20 +2263,20 @@ namespace Ixvazo
 
             if (((SecurityProvider) this).GetLength(mimeType) != 0)
             {
-                headers.Add(DrivtorleLixion.UploadContentTypeHeader);
+                headers.Add(GoogleDriveClient.UploadContentTypeHeader);
                 headers.Add(": ");
                 headers.Add(mimeType);
                 headers.Add("\r\n");
             }
 
-            path.SetContent(DrivtorleLixion.UploadFilesPath);
+            path.SetContent(GoogleDriveClient.UploadFilesPath);
             if (((SecurityProvider) this).GetLength(resourceId) > 0)
             {
                 path.AddChar('/');
                 path.AddUrlEncoded(resourceId);
             }
 
-            this.AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
+            this.AddResponseHeader(GoogleDriveClient.SupportsAllDrivesParam, "true");
             this.AddResponseHeader("uploadType", "resumable");
             this.SetOtherHeaders(headers.ToText());
             try
@@ -2338,7 +2338,7 @@ namespace Ixvazo
                 if (length == 0)
                 {
                     TextBuffer path = new TextBuffer();
-                    path.SetContent(DrivtorleLixion.FilesPath);
+                    path.SetContent(GoogleDriveClient.FilesPath);
                     if (update)
                     {
                         path.AddChar('/');
@@ -2349,7 +2349,7 @@ namespace Ixvazo
                         this.EnterProgress(0L);
                     }
 
-                    this.AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
+                    this.AddResponseHeader(GoogleDriveClient.SupportsAllDrivesParam, "true");
                     this.SendRequest(path.ToText(), update ? 7 : 2, this.SetupSession.GetOutputText());
                     return;
                 }
@@ -2387,10 +2387,10 @@ namespace Ixvazo
         private void SetTrashed(string resourceId, bool trashed)
         {
             TextBuffer path = new TextBuffer();
-            path.SetContent(DrivtorleLixion.FilesPath);
+            path.SetContent(GoogleDriveClient.FilesPath);
             path.AddChar('/');
             path.AddUrlEncoded(resourceId);
-            AddResponseHeader(DrivtorleLixion.SupportsAllDrivesParam, "true");
+            AddResponseHeader(GoogleDriveClient.SupportsAllDrivesParam, "true");
             AddResponseHeader("fields", "id,trashed");
             UpdateDelayClock();
             SetupSession.WriteStartObject();
@@ -2402,7 +2402,7 @@ namespace Ixvazo
         private void ResolveExportFormat(TextBuffer mimeType, TextBuffer extension)
         {
             TextBuffer format = new TextBuffer();
-            if (mimeType.EqualTo(DrivtorleLixion.DocumentMimeType))
+            if (mimeType.EqualTo(GoogleDriveClient.DocumentMimeType))
             {
                 format.SetContent(docsExportFormat.ToText());
                 if (format.IndexOfChar('.') == 0)
@@ -2488,7 +2488,7 @@ namespace Ixvazo
                     throw new PgpException(202, "Invalid value set for DrawingsExportFormat setting.");
                 }
             }
-            else if (mimeType.EqualTo(DrivtorleLixion.FormMimeType))
+            else if (mimeType.EqualTo(GoogleDriveClient.FormMimeType))
             {
                 mimeType.SetContent("application/zip");
                 format.SetContent("zip");
@@ -2656,7 +2656,7 @@ namespace Ixvazo
             for (int index = this.ResponseHeaders.GetCount() - 1; index >= 0; index--)
             {
                 SortKey parameter = (SortKey) this.ResponseHeaders.Get(index);
-                if (((SecurityProvider) this).CompareOrdinal(parameter.GetKeyPart(), DrivtorleLixion.QueryParam) == 0)
+                if (((SecurityProvider) this).CompareOrdinal(parameter.GetKeyPart(), GoogleDriveClient.QueryParam) == 0)
                 {
                     if (query.ByteCount() > 0)
                     {
@@ -2674,13 +2674,13 @@ namespace Ixvazo
             if (query.ByteCount() > 0)
             {
                 queryIndex = this.ResponseHeaders.GetCount();
-                this.AddResponseHeader(DrivtorleLixion.QueryParam, query.ToText());
+                this.AddResponseHeader(GoogleDriveClient.QueryParam, query.ToText());
             }
 
             for (int index = 0; index < this.extraQueryClauses.GetCount(); index++)
             {
                 SortKey clause = (SortKey) this.extraQueryClauses.Get(index);
-                if (((SecurityProvider) this).CompareOrdinal(clause.GetKeyPart(), DrivtorleLixion.QueryParam) == 0)
+                if (((SecurityProvider) this).CompareOrdinal(clause.GetKeyPart(), GoogleDriveClient.QueryParam) == 0)
                 {
                     if (queryIndex >= 0)
                     {

@@ -1,15 +1,15 @@
 namespace Ixvazo
 {
 	/// <summary>
-	/// Ed448 affine table point (a, W).
+	/// Ed448 affine point (e, P).
 	/// </summary>
-	internal sealed class jA
+	internal sealed class Ed448AffinePoint
 	{
 		public EdFieldVector X = new EdFieldVector();
 
 		public EdFieldVector Y = new EdFieldVector();
 
-		public jA()
+		public Ed448AffinePoint()
 		{
 		}
 	}

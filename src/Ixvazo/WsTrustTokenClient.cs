@@ -13,7 +13,7 @@ namespace Ixvazo
 	/// verified against it, again through AssertionIdPrefixer. DH reads a token answer,
 	/// a SAML protocol response or an assertion given as text in the same way.
 	/// </summary>
-	internal class XAk : HttpRequestClient
+	internal class WsTrustTokenClient : HttpRequestClient
 	{
 		private const int SamlVersion11 = 0;
 		private const int AuthSharePointOnline = 0;
@@ -43,7 +43,7 @@ namespace Ixvazo
 		private ObjectList attributes = new ObjectList();
 		private ObjectList nodes = new ObjectList();
 
-		public XAk(object owner, object context) : base(owner, context)
+		public WsTrustTokenClient(object owner, object context) : base(owner, context)
 		{
 			if (owner is IFileEventSink)
 			{
@@ -101,7 +101,7 @@ namespace Ixvazo
 		public string GetToken() { return token; }
 		public string GetTokenId() { return tokenId; }
 		public string GetTokenExpiry() { return tokenExpiry; }
-		/// <summary>The attributes (XAE) of the assertion.</summary>
+		/// <summary>The attributes (SamlAttribute) of the assertion.</summary>
 		public ObjectList GetEntries() { return entries; }
 		/// <summary>The XML attributes and the child elements of the assertion element.</summary>
 		public ObjectList GetAttributes() { return attributes; }
@@ -269,7 +269,7 @@ namespace Ixvazo
 					string element = parser.GetValueText();
 					if (element.Substring(element.IndexOf(':') + 1) == "Attribute")
 					{
-						entries.Add(new XAE(parser, saml11));
+						entries.Add(new SamlAttribute(parser, saml11));
 					}
 				}
 			}
@@ -352,13 +352,13 @@ namespace Ixvazo
 	/// <summary>An attribute of a SAML assertion: name, first value, the number of values, the
 	/// SAML 1.1 namespace or the SAML 2.0 name format and friendly name, the element's prefix and
 	/// its XML, and flags the caller may set.</summary>
-	internal sealed class XAE
+	internal sealed class SamlAttribute
 	{
 		private string name, value, nameSpace, prefix, format, friendlyName, xml;
 		private int valueCount;
 		private int flags;
 
-		public XAE(XmlStreamParser parser, bool saml11)
+		public SamlAttribute(XmlStreamParser parser, bool saml11)
 		{
 			name = parser.FindAttributeValue(saml11 ? "AttributeName" : "Name");
 			nameSpace = parser.FindAttributeValue("AttributeNamespace");
@@ -388,7 +388,7 @@ namespace Ixvazo
 	}
 
 	/// <summary>The listener a caller hands SettingsFacade for the token client's events.</summary>
-	internal interface tp
+	internal interface ITokenClientListener
 	{
 		void OnTokenReceived(string token);
 		void OnTokenValidated(string token);

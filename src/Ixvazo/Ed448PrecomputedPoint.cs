@@ -1,15 +1,15 @@
 namespace Ixvazo
 {
 	/// <summary>
-	/// Ed448 affine point (e, P).
+	/// Ed448 affine table point (a, W).
 	/// </summary>
-	internal sealed class jD
+	internal sealed class Ed448PrecomputedPoint
 	{
 		public EdFieldVector X = new EdFieldVector();
 
 		public EdFieldVector Y = new EdFieldVector();
 
-		public jD()
+		public Ed448PrecomputedPoint()
 		{
 		}
 	}
