@@ -530,7 +530,7 @@ namespace Ixvazo
 		{
 			if (reader != null)
 			{
-				// Reads and discards single bytes until ou-style end, where os returns -1.
+				// Reads and discards single bytes until ou-style end, where ReadByte returns -1.
 				while (reader.ReadByte() != -1)
 				{
 				}

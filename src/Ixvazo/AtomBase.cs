@@ -4,8 +4,8 @@ namespace Ixvazo
 {
 	/// <summary>
 	/// Common root of the small value classes. Carries no state of its own: Clone makes a
-	/// shallow member-wise copy, and uf (the copy step derived CopyFrom methods run first)
-	/// has nothing to copy at this level.
+	/// shallow member-wise copy, and CopyBaseFrom (the copy step derived CopyFrom methods run
+	/// first) has nothing to copy at this level.
 	/// </summary>
 	internal class AtomBase : ICloneable
 	{

@@ -125,7 +125,7 @@ namespace Ixvazo
 		public void SetMode(int value) { SetFormat(value); }
 		/// <summary>Line length of the encoded output (Base64, Base32, QP, yEnc).</summary>
 		public void SetLineLength(int value) { lineLength = value; }
-		/// <summary>Whether encoded output is broken into lines of DD characters.</summary>
+		/// <summary>Whether encoded output is broken into lines of SetLineLength characters.</summary>
 		public void EnableLineBreaks(bool value) { lineBreaks = value; }
 		public void SetLineBreaks(bool value) { EnableLineBreaks(value); }
 		public void SetLineWrapping(bool value) { EnableLineBreaks(value); }

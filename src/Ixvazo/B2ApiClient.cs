@@ -1025,7 +1025,7 @@ namespace Ixvazo
 				{
 					ag = (NamePair)this.fileInfos.Get(ah);
 					// Each info pair becomes an X-Bz-Info-<name> header, with its value written
-					// through KI, as the file name is.
+					// through AddUrlEncoded, as the file name is.
 					this.ContentHeaders.SetContent("X-Bz-Info-");
 					this.ContentHeaders.Add(ag.FirstName());
 					af.ClearContent();

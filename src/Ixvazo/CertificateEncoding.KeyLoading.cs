@@ -88,8 +88,8 @@ namespace Ixvazo
 				if (ecKey.PublicX != null)
 				{
 					// Each EC coordinate is passed through CertificateKey.a with the curve's S()
-					// value, after wv has been set from the curve id above, so the curve must be
-					// assigned before any coordinate.
+					// value, after curveId has been set from the curve id above, so the curve must
+					// be assigned before any coordinate.
 					key.EcParameters.publicX = CertificateKey.FitToSize(ecKey.PublicX.ToSignedBytes(), key.EcParameters.GetCoordinateSize());
 				}
 				if (ecKey.PublicY != null)
@@ -110,8 +110,9 @@ namespace Ixvazo
 				if (edKey.GetPublicKey() != null)
 				{
 					// Despite the names, GetPublicKey() guards the assignment of PrivateData to
-					// bse and GetPrivateKey() guards PublicData to bsf; the PPK and OpenSSH
-					// loaders put public bytes in bse and private bytes in bsf.
+					// rawPublicKey and GetPrivateKey() guards PublicData to rawPrivateKey; the PPK
+					// and OpenSSH loaders put public bytes in rawPublicKey and private bytes in
+					// rawPrivateKey.
 					key.EdParameters.rawPublicKey = edKey.PrivateData;
 				}
 				if (edKey.GetPrivateKey() != null)
@@ -219,8 +220,8 @@ namespace Ixvazo
 				{
 					byte[] privateData = privateReader.ReadLengthPrefixed();
 					byte[] publicData = publicReader.ReadLengthPrefixed();
-					// wv 3 marks Ed25519 and 4 marks Ed448, the same values the JWK and OpenSSH
-					// loaders use.
+					// curveId 3 marks Ed25519 and 4 marks Ed448, the same values the JWK and
+					// OpenSSH loaders use.
 					key.EdParameters.curveId = (StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed25519") ? 3 : 4);
 					key.EdParameters.rawPublicKey = publicData;
 					key.EdParameters.rawPrivateKey = privateData;
@@ -336,8 +337,8 @@ namespace Ixvazo
 				if (key.KeyType == 1)
 				{
 					// For RSA every member value, including kty itself, is run through
-					// StringHelper.ww before its name is checked; only the listed names are
-					// stored.
+					// StringHelper.FromBase64Url before its name is checked; only the listed names
+					// are stored.
 					byte[] decoded = StringHelper.FromBase64Url(value);
 					if ("n".Equals(name))
 					{

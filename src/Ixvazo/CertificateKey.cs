@@ -5,11 +5,11 @@ namespace Ixvazo
 	using Numeric = System.Numerics.BigInteger;
 
 	/// <summary>
-	/// Elliptic-curve key material. wv is the curve id: 0 P-256, 1 P-384, 2 P-521, 3 Ed25519,
+	/// Elliptic-curve key material. curveId is the curve id: 0 P-256, 1 P-384, 2 P-521, 3 Ed25519,
 	/// 4 Ed448, 5 X25519, 6 X448, 7 secp160k1, 8 secp192k1, 9 secp224k1, 10 secp256k1.
-	/// Weierstrass keys keep the public point in e (X) and bsc (Y) and the private scalar in bsb,
-	/// all big-endian; Edwards and Montgomery keys keep the raw public key in bse and the raw
-	/// private key in bsf.
+	/// Weierstrass keys keep the public point in publicX (X) and publicY (Y) and the private scalar
+	/// in privateScalar, all big-endian; Edwards and Montgomery keys keep the raw public key in
+	/// rawPublicKey and the raw private key in rawPrivateKey.
 	/// </summary>
 	internal class CertificateKey
 	{
@@ -495,8 +495,8 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Reads a SEC 1 encoded public point into e and bsc. For curves without points the value
-		/// is taken as the raw public key.
+		/// Reads a SEC 1 encoded public point into publicX and publicY. For curves without points
+		/// the value is taken as the raw public key.
 		/// </summary>
 		public void ReadEncodedPoint(byte[] point)
 		{
@@ -659,7 +659,7 @@ namespace Ixvazo
 			}
 		}
 
-		/// <summary>Derives bse from bsf for Edwards and Montgomery keys.</summary>
+		/// <summary>Derives rawPublicKey from rawPrivateKey for Edwards and Montgomery keys.</summary>
 		public void DerivePublicKey()
 		{
 			if (this.IsShortWeierstrass())

@@ -494,8 +494,8 @@ namespace Ixvazo {
                 return Convert.ToString(((this.certificate != null) && this.certificate.IsSelfSigned()));
             }
             else if (property.IsNamed("ExportedCert")) {
-                // The exported bytes are converted first when StringHelper.wK reports them, so the
-                // result is readable text whether or not the export was encoded.
+                // The exported bytes are converted first when StringHelper.IsBinary reports them,
+                // so the result is readable text whether or not the export was encoded.
                 return StringHelper.GetAsciiString(((StringHelper.IsBinary(this.exportedCert) ? StringHelper.EncodeByCode(8, this.exportedCert) : this.exportedCert)));
             }
             else if ((property.IsNamed("SavedCert") && property.IsValueless())) {
@@ -660,8 +660,8 @@ namespace Ixvazo {
                 if (property.IsValueless()) {
                     return StringHelper.ToLowerHex(extension.GetData());
                 }
-                // The value is given as text and turned into bytes by StringHelper.wS; reads use
-                // the matching StringHelper.wy.
+                // The value is given as text and turned into bytes by StringHelper.DecodeHex; reads
+                // use the matching StringHelper.ToLowerHex.
                 extension.SetData(StringHelper.DecodeHex(property.GetRawValue()));
             }
             else if ((property.IsNamed("X509Algorithm") && property.IsValueless())) {

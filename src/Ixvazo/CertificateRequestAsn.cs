@@ -50,7 +50,8 @@ namespace Ixvazo
 
 	/// <summary>
 	/// The signed part of a certification request: version (y), subject (x), subject public key
-	/// (l) and the attributes (fiw, context tag 0, written only when its header is included).
+	/// (l) and the attributes (Attributes, context tag 0, written only when its header is
+	/// included).
 	/// </summary>
 	internal sealed class CertificateRequestInfo : Asn1Sequence
 	{

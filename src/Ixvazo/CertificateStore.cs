@@ -991,7 +991,8 @@ namespace Ixvazo
                 KeyNumber = keyNum
             });
             X509Certificate2 x509Certificate = new (StringHelper.DecodePem(objCert, "CERTIFICATE"));
-            // The public key check is skipped when keyProv fails the StringHelper.Ht test.
+            // The public key check is skipped when keyProv fails the StringHelper.IsEmptyOrNull
+            // test.
             if (!StringHelper.IsEmptyOrNull(keyProv) && !StringHelper.ArraysEqual((x509Certificate.PublicKey.Key as RSACryptoServiceProvider)!.ExportCspBlob(includePrivateParameters: false), rSACryptoServiceProvider.ExportCspBlob(includePrivateParameters: false)))
             {
                 throw new PgpException(282, "The public key doesn't match!");

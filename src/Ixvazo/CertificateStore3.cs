@@ -170,7 +170,8 @@ namespace Ixvazo {
 		}
 
 		/// <summary>
-		/// The text is turned into bytes by StringHelper.wR before it is stored as content.
+		/// The text is turned into bytes by StringHelper.GetLatin1Bytes before it is stored as
+		/// content.
 		/// </summary>
 		public void SetAttributeBase64(int index, String value) {
 			try {

@@ -218,7 +218,7 @@ namespace Ixvazo
                     throw new CryptoException2("tag not exists.");
                 }
                 // On decrypt the plaintext is already computed but is thrown away when the tag
-                // check fails. The comparison is delegated to StringHelper.DH.
+                // check fails. The comparison is delegated to StringHelper.ArraysEqual.
                 if (!StringHelper.ArraysEqual(f, authenticator.GetTag()))
                 {
                     throw new PgpException(2001, "Failed to decrypt: invalid cipher/tag.");

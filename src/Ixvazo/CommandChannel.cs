@@ -215,7 +215,7 @@ namespace Ixvazo
     public void SetCommand(string text)
     {
       // The separator is appended only once. For example, with a line feed separator, "ls" becomes
-      // "ls\n" and "ls\n" stays as it is. Text for which StringHelper.Ht holds is stored
+      // "ls\n" and "ls\n" stays as it is. Text for which StringHelper.IsEmptyOrNull holds is stored
       // unchanged, so clearing the command stores no separator.
       if (!StringHelper.IsEmptyOrNull(text) && !text.EndsWith(lineEnding, System.StringComparison.Ordinal))
       {

@@ -1440,8 +1440,8 @@ namespace Ixvazo {
     }
 
     /// <summary>
-    /// Passing null removes the key certificate. The accessors through rC below then depend on what
-    /// the client returns.
+    /// Passing null removes the key certificate. The accessors through GetTrustedCertificate below
+    /// then depend on what the client returns.
     /// </summary>
     public void ClearKeyOptions() {
       try {
@@ -2404,8 +2404,8 @@ namespace Ixvazo {
     }
 
     /// <summary>
-    /// The secondary certificate is reached through rh on every call. Setters that take arrays
-    /// clone them first.
+    /// The secondary certificate is reached through GetPeerCertificate on every call. Setters that
+    /// take arrays clone them first.
     /// </summary>
     public void SetSecondaryCertKeyData(byte[] value) {
       try {

@@ -1809,7 +1809,7 @@ namespace Ixvazo
 
 
         /// <summary>
-        /// This sets the certificate slot held through UF to null.
+        /// This sets the certificate slot held through SetTrustedCertificate to null.
         /// </summary>
         public void ClearSource()
         {
@@ -1945,8 +1945,8 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// The client certificate members act on the object returned by rC. A member that writes
-        /// changes that object in place rather than replacing it.
+        /// The client certificate members act on the object returned by GetTrustedCertificate. A
+        /// member that writes changes that object in place rather than replacing it.
         /// </summary>
         public string GetClientCertNotAfter()
         {
@@ -2998,8 +2998,8 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// The extra certificate members act on the object returned by rh. They follow the same
-        /// clone and range rules as the client certificate members.
+        /// The extra certificate members act on the object returned by GetPeerCertificate. They
+        /// follow the same clone and range rules as the client certificate members.
         /// </summary>
         public string GetExtraCertNotAfter()
         {

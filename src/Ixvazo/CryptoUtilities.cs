@@ -77,7 +77,7 @@ namespace Ixvazo
 
     internal static void SetKey(SymmetricAlgorithm algorithm, byte[] key)
     {
-      // Library ciphers derived from SymmetricCipherBase take the key through Wo instead of the
+      // Library ciphers derived from SymmetricCipherBase take the key through SetKey instead of the
       // Key property.
       if(algorithm is SymmetricCipherBase)
       {
@@ -209,8 +209,8 @@ namespace Ixvazo
     }
 
     /// <summary>
-    /// The size is in bits for a hash name matched by StringHelper.DU; -1 means the name is not
-    /// listed.
+    /// The size is in bits for a hash name matched by StringHelper.EqualsIgnoringCase; -1 means the
+    /// name is not listed.
     /// </summary>
     internal static int GetHashSizeByName(string name)
     {

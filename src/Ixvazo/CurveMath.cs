@@ -977,8 +977,8 @@ public static void PrepareBufferedFromPrecomputed(
 	Multiply(ref c.Triple.y, e.Y, e.X);
 	MultiplySmall(ref c.TwoZ, c.Triple.y, 78164);
 	Negate(ref c.Triple.y, c.TwoZ);
-	// Unlike the projective variant, buf ends up set by wF with the constant 2, not derived from
-	// an input field.
+	// Unlike the projective variant, TwoZ ends up set by SetSmall with the constant 2, not derived
+	// from an input field.
 	SetSmall(c.TwoZ, 2);
 }
 
@@ -1100,7 +1100,7 @@ public static void ComputeProjectiveFromExtended(
 	Multiply(ref r.X, n.X, r.Tb);
 	Multiply(ref r.Y, n.Y, r.Tb);
 
-	// The value from Dl is negated before being passed as the uint argument. A 0/1 result
+	// The value from IsZero is negated before being passed as the uint argument. A 0/1 result
 	// therefore becomes 0 or all ones (0xFFFFFFFF).
 	int num = -IsZero(r.Z);
 	AddWord(ref r.Y, (uint)num);
@@ -1181,7 +1181,7 @@ public static void ComputeProjectiveDifference(
 	i_0 = -i;
 	AddWord(ref r.Y, (uint)i_0);
 
-	// Here Dl(n.E) + 1 is passed unnegated, so a 0/1 result gives 1 or 2.
+	// Here IsZero(n.Y) + 1 is passed unnegated, so a 0/1 result gives 1 or 2.
 	i_0 = IsZero(n.Y);
 	i = i_0 + 1;
 	SetSmall(r.Z, (uint)i);
@@ -1229,7 +1229,7 @@ public static int GetSignOfElement(
 
 	int i = IsZero(_1);
 	int i_0 = IsZero(N);
-	// The result ORs the two Dl values, so it is nonzero when either of them is.
+	// The result ORs the two IsZero values, so it is nonzero when either of them is.
 	return (i | i_0);
 }
 
@@ -1361,7 +1361,7 @@ public static int PowProjective(ref Ed448Point r, EdFieldVector n, EdFieldVector
 
 public static int PowBaseProjective(ref Ed448Point r, EdFieldVector n)
 {
-	// This is PowProjective with byo as its first input.
+	// This is PowProjective with SqrtDMinusOne as its first input.
 	return PowProjective(ref r, SqrtDMinusOne, n);
 }
 
@@ -1376,8 +1376,8 @@ public static bool HaveSameSignAffine(
 	Subtract(ref _1, a.Y, b.Y);
 	int num_0 = IsZero(_1);
 
-	// The result is true only when both Dl results share a set bit; a single matching coordinate
-	// is not enough.
+	// The result is true only when both IsZero results share a set bit; a single matching
+	// coordinate is not enough.
 	return (num & num_0) != 0;
 }
 

@@ -9,8 +9,8 @@ namespace Ixvazo {
     /// </summary>
     internal sealed class DiffieHellman {
         /// <summary>
-        /// Uses the BCryptNative.cej derivation function with no hash or extra data. The result of
-        /// that function is byte-reversed before it is returned.
+        /// Uses the BCryptNative.KdfTruncate derivation function with no hash or extra data. The
+        /// result of that function is byte-reversed before it is returned.
         /// </summary>
         public static byte[] DeriveSecret(BigIntegerValue peerPublicValue, BigIntegerValue publicValue, BigIntegerValue privateValue, BigIntegerValue prime, BigIntegerValue generator) => DeriveSecret(peerPublicValue, publicValue, privateValue, prime, generator, BCryptNative.KdfTruncate, null, null, null);
 

@@ -400,8 +400,8 @@ namespace Ixvazo {
             base.IsPlatformSecurityEnabled();
             BuildSoapAction("AddUserCollectionToGroup", "directory/", response);
             SetXmlResponse("groupName", groupName);
-            // The user collection is passed through fP rather than SetXmlResponse, which suggests
-            // this parameter is sent as raw XML markup and not as plain text.
+            // The user collection is passed through AddXmlParameter rather than SetXmlResponse,
+            // which suggests this parameter is sent as raw XML markup and not as plain text.
             AddXmlParameter("usersInfoXml", usersXml.ToText());
             base.ParseLong(UserGroupServicePath.ToText());
         }

@@ -2958,7 +2958,7 @@ namespace Ixvazo {
 
 						try {
 							// The file is only created when SOAP content exists. With empty
-							// content, Da() alone decides and nothing is written.
+							// content, CreateFileIfAbsent() alone decides and nothing is written.
 							if (soapMsg != null && soapMsg.Length > 0) {
 								fos = new FileOutputStream(dirPath);
 

@@ -8,8 +8,8 @@ sealed class EcdhKeyExchange:DhAgreement{
 CertificateKey localKey;
 CertificateKey peerKey;
 /// <summary>
-/// Keys for which rr() is true encode their point through K(false); any other key returns its raw
-/// bse bytes.
+/// Keys for which IsShortWeierstrass() is true encode their point through EncodePublicPoint(false);
+/// any other key returns its raw rawPublicKey bytes.
 /// </summary>
 public override byte[] GetPublicBytes(){if(localKey.IsShortWeierstrass())return localKey.EncodePublicPoint(false);return localKey.rawPublicKey;}
 

@@ -1,7 +1,8 @@
 namespace Ixvazo
 {
 	/// <summary>
-	/// Ed448 point buffered for repeated additions: the triple w and the extra coordinate buf.
+	/// Ed448 point buffered for repeated additions: the triple point Triple and the extra
+	/// coordinate TwoZ.
 	/// </summary>
 	internal sealed class Ed448Scalar
 	{

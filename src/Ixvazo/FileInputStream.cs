@@ -6,7 +6,8 @@ using System.IO;
 internal sealed class FileInputStream : ByteStream2
 {
   /// <summary>
-  /// Opens by the path's Dw() name for shared read; any failure is rethrown as IOException.
+  /// Opens by the path's FullPathOrGiven() name for shared read; any failure is rethrown as
+  /// IOException.
   /// </summary>
   internal FileInputStream(FilePath file) : this(file.FullPathOrGiven())
   {

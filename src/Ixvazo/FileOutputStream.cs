@@ -6,7 +6,8 @@ using System.IO;
 internal sealed class FileOutputStream : ByteStream2
 {
   /// <summary>
-  /// This overload uses DH() for the name and truncates, unlike the append overload which uses Dw().
+  /// This overload uses FullPathStrict() for the name and truncates, unlike the append overload
+  /// which uses FullPathOrGiven().
   /// </summary>
   internal FileOutputStream(FilePath file) : this(file.FullPathStrict(), false)
   {

@@ -19,8 +19,8 @@ namespace Ixvazo
 		private string originalPath;
 
 		/// <summary>
-		/// Never throws for a bad path: the failure is kept in pathError and rethrown later by DH
-		/// or Da.
+		/// Never throws for a bad path: the failure is kept in pathError and rethrown later by
+		/// FullPathStrict or CreateFileIfAbsent.
 		/// </summary>
 		internal FilePath(string path)
 		{
@@ -560,7 +560,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Unlike DH, falls back to the path as given instead of throwing.
+		/// Unlike FullPathStrict, falls back to the path as given instead of throwing.
 		/// </summary>
 		internal string FullPathOrGiven()
 		{

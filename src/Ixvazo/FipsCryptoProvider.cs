@@ -216,7 +216,8 @@ namespace Ixvazo
             {
                 return new System.Security.Cryptography.TripleDESCryptoServiceProvider();
             }
-            // Matched with StringHelper.DU on the original name rather than the lowercased one.
+            // Matched with StringHelper.EqualsIgnoringCase on the original name rather than the
+            // lowercased one.
             if (StringHelper.EqualsIgnoringCase(name, "aes-gcm") && SecurityProvider.IsWindowsPlatform())
             {
                 return new NonceCipher();

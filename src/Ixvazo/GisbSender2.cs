@@ -2495,8 +2495,8 @@ namespace Ixvazo {
 		}
 		
 		/// <summary>
-		/// These members work on the certificate returned by rh(). There is no Clear or Reset for
-		/// it here, so it is only changed through its own setters.
+		/// These members work on the certificate returned by GetPeerCertificate(). There is no
+		/// Clear or Reset for it here, so it is only changed through its own setters.
 		/// </summary>
 		public string GetDecryptionCertData()
 		{

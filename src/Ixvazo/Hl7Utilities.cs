@@ -110,7 +110,7 @@ namespace Ixvazo
 			}
 			if (culture == null)
 			{
-				// With no culture the comparison is delegated to StringHelper.DU.
+				// With no culture the comparison is delegated to StringHelper.EqualsIgnoringCase.
 				return StringHelper.EqualsIgnoringCase(first, second);
 			}
 			return (culture.CompareInfo.Compare(first, second, System.Globalization.CompareOptions.IgnoreCase) == 0);
@@ -859,8 +859,8 @@ namespace Ixvazo
 			try
 			{
 				output = new FileOutputStream(fileName);
-				// The header line and its CRLF are written only when StringHelper.Ht does not hold
-				// for the header.
+				// The header line and its CRLF are written only when StringHelper.IsEmptyOrNull
+				// does not hold for the header.
 				if (!(StringHelper.IsEmptyOrNull(header)))
 				{
 					output.WriteBytes(StringHelper.GetLatin1Bytes(header));

@@ -1614,8 +1614,8 @@ namespace Ixvazo
 			
 			// Parse name
 			text.SetContent(theItemPath);
-			// When the path has no '/', rb is expected to return -1, so the whole path becomes the
-			// name; "/a/b.txt" gives "b.txt".
+			// When the path has no '/', LastIndexOf is expected to return -1, so the whole path
+			// becomes the name; "/a/b.txt" gives "b.txt".
 			text.RemoveFirst(text.LastIndexOf('/') + 1);
 			theResult.SetName(text.ToText());
 	

@@ -265,7 +265,7 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// The string is turned into bytes through StringHelper.wR before it is stored.
+        /// The string is turned into bytes through StringHelper.GetLatin1Bytes before it is stored.
         /// </summary>
         public void SetPrimaryText(string password)
         {

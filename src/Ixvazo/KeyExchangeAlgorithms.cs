@@ -198,7 +198,7 @@ namespace Ixvazo
 		public const string HostKeyEcdsaNistp521 = "ecdsa-sha2-nistp521";
 		public const string RB = "keepalive@openssh.com";
 		/// <summary>
-		/// WR and WM are the same bounds that Ey enforces.
+		/// WR and WM are the same bounds that NormalizeGroupSize enforces.
 		/// </summary>
 		public const int WR = 1024;
 		public const int WM = 8192;
@@ -259,8 +259,8 @@ namespace Ixvazo
 		{
 		}
 		/// <summary>
-		/// Statements run in order. The name fields must be built before lhs, Y() and B() read
-		/// them, or those lists would hold nulls.
+		/// Statements run in order. The name fields must be built before DefaultKexAlgorithms, Y()
+		/// and B() read them, or those lists would hold nulls.
 		/// </summary>
 		static KeyExchangeAlgorithms()
 		{
@@ -298,14 +298,15 @@ namespace Ixvazo
 			return (string[])new ObjectList { KeyExchangeAlgorithms.KexCurve25519Sha256, KeyExchangeAlgorithms.KexCurve25519Sha256Libssh, KeyExchangeAlgorithms.DhGroup14Sha1Name, KeyExchangeAlgorithms.DhGroup14Sha256Name, KeyExchangeAlgorithms.DhGroup1Sha1Name, KeyExchangeAlgorithms.DhGexSha1Name, KeyExchangeAlgorithms.DhGexSha256Name, KeyExchangeAlgorithms.DhGroup16Sha512Name, KeyExchangeAlgorithms.DhGroup18Sha512Name, KeyExchangeAlgorithms.KexEcdhNistp256, KeyExchangeAlgorithms.KexEcdhNistp384, KeyExchangeAlgorithms.KexEcdhNistp521 }.ToArray(typeof(string));
 		}
 		/// <summary>
-		/// A smaller set used by Eh. It leaves out the sha512 groups and both curve25519 names.
+		/// A smaller set used by FilterFipsKexAlgorithms. It leaves out the sha512 groups and both
+		/// curve25519 names.
 		/// </summary>
 		public static string[] GetFipsKexAlgorithms()
 		{
 			return (string[])new ObjectList { KeyExchangeAlgorithms.DhGroup14Sha1Name, KeyExchangeAlgorithms.DhGroup1Sha1Name, KeyExchangeAlgorithms.DhGexSha1Name, KeyExchangeAlgorithms.DhGexSha256Name, KeyExchangeAlgorithms.KexEcdhNistp256, KeyExchangeAlgorithms.KexEcdhNistp384, KeyExchangeAlgorithms.KexEcdhNistp521 }.ToArray(typeof(string));
 		}
 		/// <summary>
-		/// True only for the two group-exchange names, which use lhn and lho.
+		/// True only for the two group-exchange names, which use DhGexSha1Name and DhGexSha256Name.
 		/// </summary>
 		public static bool IsGroupExchange(string name)
 		{
@@ -453,8 +454,9 @@ namespace Ixvazo
 			return (string[])list.ToArray(typeof(string));
 		}
 		/// <summary>
-		/// Bit 1 adds the OID held in e and bit 2 the one in khr. Other bits are ignored. Zero
-		/// selects all of them, so 0 and 3 both give both OIDs, and 2 gives only khr.
+		/// Bit 1 adds the OID held in KerberosMechanismOid and bit 2 the one in NtlmMechanismOid.
+		/// Other bits are ignored. Zero selects all of them, so 0 and 3 both give both OIDs, and 2
+		/// gives only NtlmMechanismOid.
 		/// </summary>
 		public static string[] p(int mechanisms)
 		{
@@ -528,8 +530,9 @@ namespace Ixvazo
 			return string.Concat("diffie-hellman-", group, "-", hash);
 		}
 		/// <summary>
-		/// The suffix is StringHelper.wx applied to the StringHelper.U(1, ...) digest of the encoded mechanism OID,
-		/// so the name depends on the exact encoding written by BerCodec.WriteObjectId.
+		/// The suffix is StringHelper.GetLatin1String applied to the
+		/// StringHelper.EncodeByCode(1, ...) digest of the encoded mechanism OID, so the name
+		/// depends on the exact encoding written by BerCodec.WriteObjectId.
 		/// </summary>
 		private static string GetGssName(string group, string hash, string mechanismOid)
 		{

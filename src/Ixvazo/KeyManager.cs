@@ -335,7 +335,8 @@ namespace Ixvazo
 			}
 		}
 		/// <summary>
-		/// Text goes through StringHelper.wR, not the charset-based TextEncoder used by SetKeyText.
+		/// Text goes through StringHelper.GetLatin1Bytes, not the charset-based TextEncoder used by
+		/// SetKeyText.
 		/// </summary>
 		public void SetKeyBlobText(string text)
 		{

@@ -182,7 +182,8 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// The text is turned into bytes by StringHelper.wR before it is added as key bytes.
+        /// The text is turned into bytes by StringHelper.GetLatin1Bytes before it is added as key
+        /// bytes.
         /// </summary>
         public void SetEncodedBody(string text)
         {

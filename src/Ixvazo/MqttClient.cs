@@ -2331,8 +2331,8 @@ namespace Ixvazo {
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropRequestProblemInformation)) {
                     ad.AppendByteInt(PropIdRequestProblemInformation);
-                    // Flag properties are always written; only the text TRUE, compared by DU,
-                    // gives 1.
+                    // Flag properties are always written; only the text TRUE, compared by
+                    // EqualsIgnoringCase, gives 1.
                     ad.AppendByteInt(StringHelper.EqualsIgnoringCase(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
                 } else if (StringHelper.EqualsIgnoringCase(af, PropWillDelayInterval)) {
                     if (ac.ItemAsInt(ae) != -1) {
