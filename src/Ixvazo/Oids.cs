@@ -263,8 +263,8 @@ namespace Ixvazo {
         }
 
         /// <summary>
-        /// Matches names like "sha256" or "sha-256" through StringHelper.DU and returns the bare
-        /// hash identifier.
+        /// Matches names like "sha256" or "sha-256" through StringHelper.EqualsIgnoringCase and
+        /// returns the bare hash identifier.
         /// </summary>
         public static string GetHashOid(string c)
         {

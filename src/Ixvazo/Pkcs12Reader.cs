@@ -31,8 +31,8 @@ namespace Ixvazo {
             if (data == null || data.Length == 0) {
                 return;
             }
-            // Input that fails the StringHelper.wK check is first converted with StringHelper.w,
-            // so both binary and text-encoded stores are accepted.
+            // Input that fails the StringHelper.IsBinary check is first converted with
+            // StringHelper.DecodeByCode, so both binary and text-encoded stores are accepted.
             if (!StringHelper.IsBinary(data)) {
                 data = StringHelper.DecodeByCode(1, data);
             }

@@ -135,7 +135,7 @@ internal sealed class SchemaLoader2 : AtomBase
             else
                 throw new PgpException(1044, "Invalid schema format.");
 			
-            // Runs for every format and adds one file key per new result, so fns grows in step
+            // Runs for every format and adds one file key per new result, so fileKeys grows in step
             // with loops.
             for (int k = n0; k < loops.GetCount(); ++k)
                 RecordSegmentKey(b);
@@ -314,7 +314,7 @@ internal sealed class SchemaLoader2 : AtomBase
 		}
 		else if (i == 6)
 		{
-			// The stream path adds no file key through RecordSegmentKey, so fns falls behind
+			// The stream path adds no file key through RecordSegmentKey, so fileKeys falls behind
 			// loops.
 			LoadJsonSchema(null, p, oldTradacomsName);
 		}

@@ -270,7 +270,7 @@ namespace Ixvazo
 				byte[] buffer = new byte[10000];
 				int num;
 				// Each chunk is decoded separately, so a multibyte character split across the
-				// 10000-byte boundary depends on how kT decodes.
+				// 10000-byte boundary depends on how GetUtf8String decodes.
 				while ((num = o.qk(buffer)) > 0)
 				{
 					c.FeedText(StringHelper.GetUtf8String(buffer, 0, num));

@@ -199,9 +199,9 @@ namespace Ixvazo {
             case 18: {
                 //PKA.ECDSA
                 CertificateKey ecdsa=(CertificateKey)parameters;
-                // For this kind of key, the scalar is copied and passed through StringHelper.Hl
-                // before going into bsf, the same steps FromKeyParameters applies in the other
-                // direction.
+                // For this kind of key, the scalar is copied and passed through StringHelper.Wipe
+                // before going into rawPrivateKey, the same steps FromKeyParameters applies in the
+                // other direction.
                 if (ecdsa.IsCurveX25519()) {
                     ecdsa.rawPrivateKey=StringHelper.CopyArray(this.GetSecretScalar());
                     StringHelper.Wipe(ecdsa.rawPrivateKey);
@@ -561,7 +561,7 @@ namespace Ixvazo {
                 decryptor=cipher.CreateDecryptor();
                 decrypted.ClearContent();
                 decrypted.SetContent(decryptor.TransformFinalBlock(d.ToByteArray(), 0, d.ByteCount()));
-                // The next IV must be taken from d's ciphertext before rY replaces d with
+                // The next IV must be taken from d's ciphertext before SetContent replaces d with
                 // plaintext. Reversing these two lines would chain from plaintext instead.
                 PgpCryptoHelper.SetInitializationVector(cipher, d.CopyBytesFrom(d.ByteCount()-iv.ByteCount()), iv.ByteCount());
                 d.SetContent(decrypted);

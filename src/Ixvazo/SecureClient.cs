@@ -1141,8 +1141,8 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		}
 	}
 	/// <summary>
-	/// Passing null to UF clears the current object. The Set variants below replace it with a new
-	/// CertificateManager2.
+	/// Passing null to SetTrustedCertificate clears the current object. The Set variants below
+	/// replace it with a new CertificateManager2.
 	/// </summary>
 	public void ClearPrivateKey()
 		{
@@ -1259,7 +1259,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		}
 	}
 	/// <summary>
-	/// These members read from and write to the object returned by rC.
+	/// These members read from and write to the object returned by GetTrustedCertificate.
 	/// </summary>
 	public string GetPublicKeyText()
 		{
@@ -1297,7 +1297,8 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			// The string is converted with StringHelper.wR before it is stored as key data.
+			// The string is converted with StringHelper.GetLatin1Bytes before it is stored as key
+			// data.
 			httpClient.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
 		}
 		catch (PgpException ex)
@@ -2186,8 +2187,8 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		return httpClient.GetServerCertificate().GetSignatureAlgorithm();
 	}
 	/// <summary>
-	/// These members read from and write to the object returned by rh, with the same patterns as
-	/// the rC group.
+	/// These members read from and write to the object returned by GetPeerCertificate, with the
+	/// same patterns as the GetTrustedCertificate group.
 	/// </summary>
 	public string GetEncryptionKeyText()
 		{

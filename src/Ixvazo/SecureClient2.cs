@@ -596,9 +596,9 @@ namespace Ixvazo
             }
         }
         /// <summary>
-        /// Every key store loader replaces the whole store object through UF. Null removes it, and
-        /// a parameterless CertificateManager2 installs an empty store. The Key* accessors below
-        /// then act on whatever rC() returns.
+        /// Every key store loader replaces the whole store object through SetTrustedCertificate.
+        /// Null removes it, and a parameterless CertificateManager2 installs an empty store. The
+        /// Key* accessors below then act on whatever GetTrustedCertificate() returns.
         /// </summary>
         public void ClearKeyStore()
         {
@@ -718,8 +718,8 @@ namespace Ixvazo
             }
         }
         /// <summary>
-        /// Key* getters and setters go through rC() each time, so they always reach the store
-        /// installed most recently by a loader.
+        /// Key* getters and setters go through GetTrustedCertificate() each time, so they always
+        /// reach the store installed most recently by a loader.
         /// </summary>
         public string GetKeyText()
         {
@@ -758,8 +758,8 @@ namespace Ixvazo
             }
         }
         /// <summary>
-        /// The string form converts text to bytes with StringHelper.wR before storing, so the
-        /// stored bytes depend on that conversion, not on this class's encoding setting.
+        /// The string form converts text to bytes with StringHelper.GetLatin1Bytes before storing,
+        /// so the stored bytes depend on that conversion, not on this class's encoding setting.
         /// </summary>
         public void SetKeyFromString(string value)
         {
@@ -1144,9 +1144,9 @@ namespace Ixvazo
             return this.client.GetTrustedCertificate().GetSignatureAlgorithm();
         }
         /// <summary>
-        /// The server key store is kept separately from the key store set through UF. The loaders
-        /// here mirror that group, writing through SetServerCertificate, and the ServerKey*
-        /// accessors act on GetServerCertificate().
+        /// The server key store is kept separately from the key store set through
+        /// SetTrustedCertificate. The loaders here mirror that group, writing through
+        /// SetServerCertificate, and the ServerKey* accessors act on GetServerCertificate().
         /// </summary>
         public void ClearServerKey()
         {
@@ -1665,8 +1665,8 @@ namespace Ixvazo
             return this.client.GetServerCertificate().GetSignatureAlgorithm();
         }
         /// <summary>
-        /// This reads IsConnectionModeSet, while the setter writes through UE. They are treated as
-        /// one setting here.
+        /// This reads IsConnectionModeSet, while the setter writes through
+        /// SetConnectionModeEnabled. They are treated as one setting here.
         /// </summary>
         public bool IsServerKeyStoreEnabled()
         {
@@ -1684,8 +1684,8 @@ namespace Ixvazo
             }
         }
         /// <summary>
-        /// ClientKey* accessors act on the store returned by rh(). No loader in this class replaces
-        /// it; only its fields are set.
+        /// ClientKey* accessors act on the store returned by GetPeerCertificate(). No loader in
+        /// this class replaces it; only its fields are set.
         /// </summary>
         public string GetClientKeyText()
         {

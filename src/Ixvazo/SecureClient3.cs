@@ -292,7 +292,7 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// The string is converted to bytes by StringHelper.wR and stored as key data.
+        /// The string is converted to bytes by StringHelper.GetLatin1Bytes and stored as key data.
         /// </summary>
         public void SetSourceValueText(string value)
         {
@@ -1965,8 +1965,8 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// Passing null to UF clears the session certificate that the Filter* members read through
-        /// rC().
+        /// Passing null to SetTrustedCertificate clears the session certificate that the Filter*
+        /// members read through GetTrustedCertificate().
         /// </summary>
         public void ClearSessionFilter()
         {
@@ -1981,8 +1981,8 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// Installs an empty certificate through UF so its fields can be filled in one at a time
-        /// through SetFilter*.
+        /// Installs an empty certificate through SetTrustedCertificate so its fields can be filled
+        /// in one at a time through SetFilter*.
         /// </summary>
         public void ResetSessionFilter()
         {
@@ -2093,9 +2093,10 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// The Filter* members act on session.rC(). The only certificate seen here being installed
-        /// is the one passed to UF. Each member dereferences rC() directly, so a cleared
-        /// certificate gives a NullReferenceException.
+        /// The Filter* members act on session.GetTrustedCertificate(). The only certificate seen
+        /// here being installed is the one passed to SetTrustedCertificate. Each member
+        /// dereferences GetTrustedCertificate() directly, so a cleared certificate gives a
+        /// NullReferenceException.
         /// </summary>
         public string FilterValueText()
         {

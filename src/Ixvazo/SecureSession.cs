@@ -610,8 +610,9 @@ namespace Ixvazo
 		}
 		public string KeyStoreFilename()
 		{
-			// Every KeyStore accessor goes through client.rC() on each call, so it always reflects
-			// the object most recently installed by the Certificate methods above.
+			// Every KeyStore accessor goes through client.GetTrustedCertificate() on each call, so
+			// it always reflects the object most recently installed by the Certificate methods
+			// above.
 			return client.GetTrustedCertificate().GetNotAfter();
 		}
 		public byte[] KeyStoreFileBytes()
@@ -646,8 +647,8 @@ namespace Ixvazo
 		{
 			try
 			{
-				// Text input is converted by StringHelper.wR rather than TextEncoder.w, so the
-				// client's encoding name is not used here.
+				// Text input is converted by StringHelper.GetLatin1Bytes rather than
+				// TextEncoder.Encode, so the client's encoding name is not used here.
 				client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
 			}
 			catch (PgpException ex)
@@ -1407,8 +1408,8 @@ namespace Ixvazo
 		}
 		public string ThirdKeyStoreFilename()
 		{
-			// The third store is reached through client.rh(). It has no Load or Clear methods
-			// here, so it can only be changed through the setters in this group.
+			// The third store is reached through client.GetPeerCertificate(). It has no Load or
+			// Clear methods here, so it can only be changed through the setters in this group.
 			return client.GetPeerCertificate().GetNotAfter();
 		}
 		public byte[] ThirdKeyStoreFileBytes()

@@ -438,7 +438,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// The text goes through StringHelper.wR before it is stored as key data.
+		/// The text goes through StringHelper.GetLatin1Bytes before it is stored as key data.
 		/// </summary>
 		public void SetSessionText(string value)
 		{
@@ -603,7 +603,8 @@ namespace Ixvazo
 
 		/// <summary>
 		/// Store type code of the local certificate. The same table appears for peer, root,
-		/// root-peer and the rh certificate. Adding a code means updating all ten name switches.
+		/// root-peer and the GetPeerCertificate certificate. Adding a code means updating all ten
+		/// name switches.
 		/// </summary>
 		public int GetStoreType()
 		{
@@ -2410,8 +2411,9 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// The Root group sets its certificate through UF. Passing null clears it, after which the
-		/// Root getters that read rC() throw NullReferenceException.
+		/// The Root group sets its certificate through SetTrustedCertificate. Passing null clears
+		/// it, after which the Root getters that read GetTrustedCertificate() throw
+		/// NullReferenceException.
 		/// </summary>
 		public void ClearRootSecret()
 		{
@@ -2537,7 +2539,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// The Root getters read the certificate that rC() returns.
+		/// The Root getters read the certificate that GetTrustedCertificate() returns.
 		/// </summary>
 		public string GetRootText()
 		{
@@ -2733,7 +2735,8 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Same store-type table as GetStoreTypeName, applied to the certificate from rC().
+		/// Same store-type table as GetStoreTypeName, applied to the certificate from
+		/// GetTrustedCertificate().
 		/// </summary>
 		public string GetRootStoreTypeName()
 		{
@@ -3556,8 +3559,8 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Reads IsConnectionModeSet, and the setter below writes through UE. Both are read and
-		/// written as a plain bool.
+		/// Reads IsConnectionModeSet, and the setter below writes through SetConnectionModeEnabled.
+		/// Both are read and written as a plain bool.
 		/// </summary>
 		public bool IsRootPeerConnected()
 		{
@@ -3577,9 +3580,9 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// The RootPeerKeyData members read and write the certificate that rh() returns. No setter
-		/// here replaces that certificate object, so these members only change the one rh() already
-		/// holds.
+		/// The RootPeerKeyData members read and write the certificate that GetPeerCertificate()
+		/// returns. No setter here replaces that certificate object, so these members only change
+		/// the one GetPeerCertificate() already holds.
 		/// </summary>
 		public string GetRootPeerKeyText()
 		{
@@ -3775,7 +3778,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Same store-type table again, applied to the certificate from rh().
+		/// Same store-type table again, applied to the certificate from GetPeerCertificate().
 		/// </summary>
 		public string GetRootPeerKeyDataStoreTypeName()
 		{

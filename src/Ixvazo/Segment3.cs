@@ -545,7 +545,7 @@ namespace Ixvazo {
 				return;
 			Component2 comp2 = null;
 			// An optional composite is skipped when it has no repetitions or when its first
-			// component reports true for Dw. Otherwise every component is checked.
+			// component reports true for IsEmpty. Otherwise every component is checked.
 			if (el.IsOptional())
 			{
 				if (reps.GetCount() <= 0)

@@ -363,7 +363,7 @@ namespace Ixvazo {
             }
         }
         /// <summary>
-        /// The string form goes through StringHelper.wR before it reaches SetKeyData.
+        /// The string form goes through StringHelper.GetLatin1Bytes before it reaches SetKeyData.
         /// </summary>
         public void SetCertKeyData(string b) {
             try {
@@ -438,7 +438,7 @@ namespace Ixvazo {
         }
         /// <summary>
         /// Three input forms as for key data: a cloned array, an array slice, or a string converted
-        /// by StringHelper.wR.
+        /// by StringHelper.GetLatin1Bytes.
         /// </summary>
         public void SetCertData(byte[] b) {
             try {
@@ -1098,8 +1098,9 @@ namespace Ixvazo {
             return engine.GetRawResponse();
         }
         /// <summary>
-        /// The secondary slot goes through DD and Z(), the tertiary through UF and rC(), the
-        /// quaternary through kM and hd(), and the fifth through rh(). Each block repeats the
+        /// The secondary slot goes through SetTokenCertificate and GetTokenCertificate(), the
+        /// tertiary through SetTrustedCertificate and GetTrustedCertificate(), the quaternary
+        /// through kM and hd(), and the fifth through GetPeerCertificate(). Each block repeats the
         /// primary slot's rules for null, cloning and error wrapping.
         /// </summary>
         public void ClearCertificateSecondary() {
@@ -2411,8 +2412,8 @@ namespace Ixvazo {
             return engine.hd().GetSignatureAlgorithm();
         }
         /// <summary>
-        /// Fifth slot, read through rh(). The members here act on whatever object the engine
-        /// returns for this slot.
+        /// Fifth slot, read through GetPeerCertificate(). The members here act on whatever object
+        /// the engine returns for this slot.
         /// </summary>
         public string GetCertNotAfterQuinary() {
             return engine.GetPeerCertificate().GetNotAfter();
@@ -2791,8 +2792,8 @@ namespace Ixvazo {
             }
         }
         /// <summary>
-        /// Count of the engine's Cw() list. The indexed getters cast each element to XmlAttribute,
-        /// and a bad index or cast is not converted to CryptoException.
+        /// Count of the engine's GetAttributes() list. The indexed getters cast each element to
+        /// XmlAttribute, and a bad index or cast is not converted to CryptoException.
         /// </summary>
         public int GetAttributeCount() {
             return engine.GetAttributes().Count;
@@ -2810,8 +2811,8 @@ namespace Ixvazo {
             { return ((XmlAttribute)engine.GetAttributes()[b]).GetValue(); }
         }
         /// <summary>
-        /// Count of the engine's Cv() list, whose elements are read as XmlNode. The same indexing
-        /// rules apply as for attributes.
+        /// Count of the engine's GetNodes() list, whose elements are read as XmlNode. The same
+        /// indexing rules apply as for attributes.
         /// </summary>
         public int GetNodeCount() {
             return engine.GetNodes().Count;

@@ -627,8 +627,8 @@ namespace Ixvazo
                 permissions = DefaultFileMode;
                 if (!file.CanWrite())
                 {
-                    // -129 is ~128, which clears octal 0200, the owner-write bit, when file.Db()
-                    // is false.
+                    // -129 is ~128, which clears octal 0200, the owner-write bit, when
+                    // file.CanWrite() is false.
                     permissions &= -129;
                 }
                 if (version <= 3)

@@ -5,9 +5,9 @@ namespace Ixvazo
 	/// <summary>
 	/// Base of the SharePoint web-service clients. A call starts with IsPlatformSecurityEnabled,
 	/// names the service method with BuildSoapHeaders or BuildSoapAction, adds parameters with
-	/// SetXmlResponse (text), fP (XML) or X (binary), and posts the envelope to a service page of
-	/// the site with ParseLong. The response is then read through SelectPath and the attribute
-	/// readers SetServerCaKey, PassThrough and GetResponseBool.
+	/// SetXmlResponse (text), AddXmlParameter (XML) or X (binary), and posts the envelope to a
+	/// service page of the site with ParseLong. The response is then read through SelectPath and
+	/// the attribute readers SetServerCaKey, PassThrough and GetResponseBool.
 	/// </summary>
 	internal abstract class SharePointClient2 : SoapClientCall
 	{

@@ -212,8 +212,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     // Overwrite only the value after the first "p_ID=". Example: with
                     // "Paged=TRUE&p_ID=40&x=1" and value "80", the prefix up to index 16 is kept,
                     // "80" is appended, then "&x=1" is re-added, giving "Paged=TRUE&p_ID=80&x=1".
-                    // If "p_ID=" is absent, rS presumably returns -1, so idEndPos is 4 and the
-                    // first four characters are kept.
+                    // If "p_ID=" is absent, IndexOfText presumably returns -1, so idEndPos is 4 and
+                    // the first four characters are kept.
                     idEndPos = pagingQuery.IndexOfText("p_ID=") + 5;
                     remainder.SetContent(pagingQuery.ToText());
                     pagingQuery.KeepOnly(0, idEndPos);

@@ -69,8 +69,9 @@ namespace Ixvazo
 			return SortKey.CompareParts(this.keyPart.ToText(), this.valuePart.ToText(), b.keyPart.ToText(), b.valuePart.ToText(), c);
 		}
 		/// <summary>
-		/// The flag picks xT or xV, and the same choice is used for both parts. The values are
-		/// compared only when the keys compare equal, so any nonzero key result decides the order.
+		/// The flag picks CompareIgnoreCase or Compare, and the same choice is used for both parts.
+		/// The values are compared only when the keys compare equal, so any nonzero key result
+		/// decides the order.
 		/// </summary>
 		internal static int CompareParts(string b, string c, string d, string e, bool f)
 		{

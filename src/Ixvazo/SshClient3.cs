@@ -1439,8 +1439,8 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// The proxy certificate set goes through UF; passing null clears it, while
-        /// ResetProxyCertificates installs an empty CertificateManager2.
+        /// The proxy certificate set goes through SetTrustedCertificate; passing null clears it,
+        /// while ResetProxyCertificates installs an empty CertificateManager2.
         /// </summary>
         public void ClearProxyCertificates()
         {
@@ -1572,8 +1572,9 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// Every Certificate accessor reads or writes the object returned by rC(), whose link to
-        /// the set installed through UF is not visible here.
+        /// Every Certificate accessor reads or writes the object returned by
+        /// GetTrustedCertificate(), whose link to the set installed through SetTrustedCertificate
+        /// is not visible here.
         /// </summary>
         public String GetCertificateThumbprint()
         {
@@ -1617,7 +1618,8 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// Text input is converted to bytes by StringHelper.wR before being stored as key data.
+        /// Text input is converted to bytes by StringHelper.GetLatin1Bytes before being stored as
+        /// key data.
         /// </summary>
         public void SetCertificateDataText(String value)
         {
@@ -2569,8 +2571,8 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// All ClientCertificate accessors act on the object from rh(); no Add or Clear method for
-        /// that set appears in this class.
+        /// All ClientCertificate accessors act on the object from GetPeerCertificate(); no Add or
+        /// Clear method for that set appears in this class.
         /// </summary>
         public String GetClientCertificateLocation()
         {

@@ -960,8 +960,8 @@ namespace Ixvazo
 			}
 		}
 		/// <summary>
-		/// The authentication key goes through rf. Its overloads copy the host-key setters above,
-		/// including cloning every byte array.
+		/// The authentication key goes through SetClientCertificate. Its overloads copy the
+		/// host-key setters above, including cloning every byte array.
 		/// </summary>
 		public void ClearAuthKey()
 		{

@@ -1347,8 +1347,8 @@ namespace Ixvazo
     }
 
     /// <summary>
-    /// The methods named AuthData set the client's own certificate through rf. This is a separate
-    /// object from the host key that the methods named AuthKey set.
+    /// The methods named AuthData set the client's own certificate through SetClientCertificate.
+    /// This is a separate object from the host key that the methods named AuthKey set.
     /// </summary>
     public void ClearAuthData()
     {
@@ -1474,8 +1474,8 @@ namespace Ixvazo
     }
 
     /// <summary>
-    /// All the AuthData and AuthStorage accessors below work on the certificate that rf installed,
-    /// and they read it through GetPrivateKey.
+    /// All the AuthData and AuthStorage accessors below work on the certificate that
+    /// SetClientCertificate installed, and they read it through GetPrivateKey.
     /// </summary>
     public string GetAuthDataText()
     {

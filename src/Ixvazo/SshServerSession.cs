@@ -980,8 +980,8 @@ namespace Ixvazo
             if (certificate.GetKeyAlgorithmId() == 3)
             {
                 CertificateKey ecdsaKey = (CertificateKey)SshSessionBase.GetKeyParameters(certificate, false);
-                // The wv value picks the curve: 0 gives P-256, 1 gives P-384 and 2 gives P-521.
-                // Any other value falls through to null.
+                // The curveId value picks the curve: 0 gives P-256, 1 gives P-384 and 2 gives
+                // P-521. Any other value falls through to null.
                 if (ecdsaKey.curveId == 0)
                 {
                     return new string[] { "ecdsa-sha2-nistp256" };
@@ -998,7 +998,7 @@ namespace Ixvazo
             else if (certificate.GetKeyAlgorithmId() == 4)
             {
                 CertificateKey edwardsKey = (CertificateKey)SshSessionBase.GetKeyParameters(certificate, false);
-                // For algorithm id 4, a wv value of 3 means Ed25519 and 4 means Ed448.
+                // For algorithm id 4, a curveId value of 3 means Ed25519 and 4 means Ed448.
                 if (edwardsKey.curveId == 3)
                 {
                     return new string[] { "ssh-ed25519" };

@@ -1179,7 +1179,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// The 16 bytes of a GUID text, in the same layout HK reads.
+		/// The 16 bytes of a GUID text, in the same layout FormatGuid reads.
 		/// </summary>
 		internal static byte[] ParseGuid(string text)
 		{

@@ -252,7 +252,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				// The string is turned into bytes by the engine's ht() setting.
+				// The string is turned into bytes by the engine's GetEncodingName() setting.
 				this.engine.SetSalt(TextEncoder.Encode(value, this.engine.GetEncodingName()));
 			}
 			catch (PgpException ex)

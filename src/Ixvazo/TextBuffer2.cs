@@ -3,8 +3,9 @@ using System.Text;
 namespace Ixvazo
 {
 	/// <summary>
-	/// Character buffer for building text (a thin StringBuilder wrapper). yR appends, r() reads
-	/// the text back, y is the current length; the descriptive names forward to the short ones.
+	/// Character buffer for building text (a thin StringBuilder wrapper). AppendText and AppendChar
+	/// append, GetString() reads the text back, Length is the current length; the other names
+	/// forward to these.
 	/// </summary>
 	internal class TextBuffer2
 	{

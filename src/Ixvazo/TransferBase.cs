@@ -1444,7 +1444,7 @@ namespace Ixvazo
         protected internal void FinishTransfer(ByteBuffer3 aa, bool ab)
         {
             // When nothing needs decrypting, the data goes to the result buffer unless a file or
-            // stream received it. EG handles the local file case.
+            // stream received it. DeleteLocalFileIfEmpty handles the local file case.
             if (!ab || downloadTempFile.ByteCount() == 0)
             {
                 if (uploadSource == null)
@@ -2083,9 +2083,9 @@ namespace Ixvazo
             if (e != null)
             {
                 ReadResponseText(error);
-                // A failure with a response body is passed to Gd, except for codes 301 and 201
-                // (301 is what Ex throws). HEAD failures also call rS. The original exception is
-                // always rethrown.
+                // A failure with a response body is passed to HandleErrorBody, except for codes 301
+                // and 201 (301 is what Ex throws). HEAD failures also call OnRetry. The original
+                // exception is always rethrown.
                 if (error.ByteCount() > 0 && e.GetErrorCode() != 301 && e.GetErrorCode() != 201)
                 {
                     HandleErrorBody(error);

@@ -1844,8 +1844,8 @@ using System.Runtime.CompilerServices;
 		}
 
 		/// <summary>
-		/// Passes null to UF, so the next reads through rC() depend on how the client handles a
-		/// null value.
+		/// Passes null to SetTrustedCertificate, so the next reads through GetTrustedCertificate()
+		/// depend on how the client handles a null value.
 		/// </summary>
 		public void ClearServerCertificate()
 		{
@@ -2005,8 +2005,9 @@ using System.Runtime.CompilerServices;
 		}
 
 		/// <summary>
-		/// Each getter from here to GetPublicKeyStatus reads the object returned by client.rC().
-		/// When that object is null, each one throws NullReferenceException, which is not wrapped.
+		/// Each getter from here to GetPublicKeyStatus reads the object returned by
+		/// client.GetTrustedCertificate(). When that object is null, each one throws
+		/// NullReferenceException, which is not wrapped.
 		/// </summary>
 		public string GetPublicKeyText()
 		{
@@ -2051,8 +2052,8 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				// The bytes are whatever StringHelper.wR produces from the text. They are not
-				// cloned because that array is new and owned by this call.
+				// The bytes are whatever StringHelper.GetLatin1Bytes produces from the text. They
+				// are not cloned because that array is new and owned by this call.
 				client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
 				
 			}
@@ -3212,8 +3213,9 @@ using System.Runtime.CompilerServices;
 		}
 
 		/// <summary>
-		/// Each getter from here to GetHostKeyStatus reads the object returned by client.rh(). No
-		/// method in this class replaces that object; only its fields are set.
+		/// Each getter from here to GetHostKeyStatus reads the object returned by
+		/// client.GetPeerCertificate(). No method in this class replaces that object; only its
+		/// fields are set.
 		/// </summary>
 		public string GetHostKeyText()
 		{
@@ -3533,7 +3535,7 @@ using System.Runtime.CompilerServices;
 
 		/// <summary>
 		/// Uses the same name table as SetPublicKeyKindName, writing to the object returned by
-		/// client.rh().
+		/// client.GetPeerCertificate().
 		/// </summary>
 		public void SetHostKeyKindName(string value)
 		{

@@ -1248,8 +1248,8 @@ namespace Ixvazo
 			}
 		}
 		/// <summary>
-		/// Passing null clears the certificate. The rC() getters then depend on what the client
-		/// returns when none is set.
+		/// Passing null clears the certificate. The GetTrustedCertificate() getters then depend on
+		/// what the client returns when none is set.
 		/// </summary>
 		public void ClearCertificate()
 		{
@@ -1378,8 +1378,8 @@ namespace Ixvazo
 			}
 		}
 		/// <summary>
-		/// The text is converted by StringHelper.wR before being stored as key data. A null string
-		/// is passed to it as is.
+		/// The text is converted by StringHelper.GetLatin1Bytes before being stored as key data. A
+		/// null string is passed to it as is.
 		/// </summary>
 		public void SetPrivateKeyText(string value)
 		{
@@ -2156,8 +2156,8 @@ namespace Ixvazo
 			return client.GetServerCertificate().GetSignatureAlgorithm();
 		}
 		/// <summary>
-		/// These read through rh(), which is a separate object from both rC() and the server
-		/// certificate.
+		/// These read through GetPeerCertificate(), which is a separate object from both
+		/// GetTrustedCertificate() and the server certificate.
 		/// </summary>
 		public string GetCertificateText()
 		{

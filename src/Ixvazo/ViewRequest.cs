@@ -158,8 +158,8 @@ namespace Ixvazo
             }
         }
         /// <summary>
-        /// The comparison is done by rK on the buffer, so any case rules come from that method; an
-        /// empty type is rejected the same way as an unknown one.
+        /// The comparison is done by EqualToIgnoreCase on the buffer, so any case rules come from
+        /// that method; an empty type is rejected the same way as an unknown one.
         /// </summary>
         private void ValidateViewType()
         {

@@ -63,7 +63,7 @@ namespace Ixvazo
 
         public override void GenerateKey()
         {
-            // 8 random bytes, checked against the weak tables by Wo, which throws on a match
+            // 8 random bytes, checked against the weak tables by SetKey, which throws on a match
             // rather than retrying.
             SetKey(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
         }

@@ -237,8 +237,8 @@ namespace Ixvazo
 				{
 					basePath.KeepOnly(0, basePath.ByteCount() - 1);
 				}
-				// Checked with rD so that a base that already contains the prefix is not given it
-				// twice.
+				// Checked with ContainsText so that a base that already contains the prefix is not
+				// given it twice.
 				if (!basePath.ContainsText(UrlPrefix))
 				{
 					basePath.Add(UrlPrefix);
@@ -528,7 +528,7 @@ namespace Ixvazo
 			TextBuffer requestUri = new TextBuffer();
 			BuildRequestUri("MKDIRS", ContentHeaders.ToText(), requestUri);
 
-			// An empty CreatePermission value is passed to xK as is.
+			// An empty CreatePermission value is passed to AddResponseHeaderIfSet as is.
 			AddResponseHeaderIfSet("permission", createPermission.ToText());
 
 			SendRequest(requestUri.ToText(), 5, "");

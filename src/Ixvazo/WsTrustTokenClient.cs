@@ -4,14 +4,14 @@ namespace Ixvazo
 	using System.Globalization;
 
 	/// <summary>
-	/// WS-Trust sign-on token client. A token request (Cq) carries a SAML
+	/// WS-Trust sign-on token client. A token request (RequestToken) carries a SAML
 	/// assertion for the user, issued by the identity provider and signed with the signing
 	/// certificate through AssertionIdPrefixer, in the WS-Security header of a WS-Trust Issue
 	/// request for the service provider (AppliesTo); it is posted over HTTP to the endpoint of the
 	/// security token service. The answer is read for the issued token, its SAML assertion and
 	/// the assertion's attributes; with a token certificate set, the assertion's signature is
-	/// verified against it, again through AssertionIdPrefixer. DH reads a token answer,
-	/// a SAML protocol response or an assertion given as text in the same way.
+	/// verified against it, again through AssertionIdPrefixer. ParseTokenResponse reads a token
+	/// answer, a SAML protocol response or an assertion given as text in the same way.
 	/// </summary>
 	internal class WsTrustTokenClient : HttpRequestClient
 	{

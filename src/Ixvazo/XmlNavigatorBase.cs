@@ -185,8 +185,8 @@ internal abstract class XmlNavigatorBase : TransferBase
 	}
 
 	/// <summary>
-	/// True when the returned content type matches "application/xml" according to the buffer's rD
-	/// check.
+	/// True when the returned content type matches "application/xml" according to the buffer's
+	/// ContainsText check.
 	/// </summary>
 	protected internal bool IsLegacyPlatformSecurity()
 	{

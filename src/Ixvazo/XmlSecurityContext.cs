@@ -2019,7 +2019,8 @@ namespace Ixvazo {
         }
 
         /// <summary>
-        /// Every recipient accessor reads the object from the message's Ku(), which SetRecipientCert installs.
+        /// Every recipient accessor reads the object from the message's GetRecipientCert(), which
+        /// SetRecipientCert installs.
         /// </summary>
         public string GetRecipientCertNotAfter()
         {
@@ -2750,7 +2751,7 @@ namespace Ixvazo {
         }
 
         /// <summary>
-        /// Delegates to the message's ly (decode operation 6).
+        /// Delegates to the message's RunDecodeSecond (decode operation 6).
         /// </summary>
         public void ClearReferences()
         {
