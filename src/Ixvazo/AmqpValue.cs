@@ -1517,66 +1517,66 @@ public static AmqpValue CreateMap(Hashtable c) {
 				}
 			}
 			switch (typeCode) {
-				case 0x50:
+				case TypeUbyte:
 					return NameUbyte;
-				case 0x60:
+				case TypeUshort:
 					return NameUshort;
-				case 0x43:
+				case TypeUintZero:
 				case 0x52:
-				case 0x70:
+				case TypeUint:
 					return NameUint;
-				case 0x44:
-				case 0x53:
-				case 0x80:
+				case TypeUlongZero:
+				case TypeSmallUlong:
+				case TypeUlong:
 					return NameUlong;
 				case 0x51:
 				    return NameByte;
-				case 0x61:
+				case TypeShort:
 					return NameShort;
 				case 0x54:
-				case 0x71:
+				case TypeInt:
 				    return NameInt;
 				case 0x55:
-				case 0x81:
+				case TypeLong:
 					return NameLong;
 				case 0x72:
 				    return NameFloat;
-				case 0x82:
+				case TypeDouble:
 				    return NameDouble;
-				case 0x74:
+				case TypeDecimal32:
 				case 0x84:
-				case 0x94:
+				case TypeDecimal128:
 				    return NameDecimal;
 				case 0x73:
 				    return NameChar;
-				case 0x98:
+				case TypeUuid:
 				    return NameUuid;
-				case 0x83:
+				case TypeTimestamp:
 				    return NameTimestamp;
 				case 0xa0:
-				case 0xb0:
+				case TypeBinary32:
 				    return NameBinary;
-				case 0xa3:
-				case 0xb3:
+				case TypeSymbol8:
+				case TypeSymbol32:
 				    return NameSymbol;
-				case 0x40:
+				case TypeNull:
 				    return NameNull;
-				case 0x41:
-				case 0x42:
-				case 0x56:
+				case TypeTrue:
+				case TypeFalse:
+				case TypeBoolean:
 				    return NameBoolean;
-				case 0xa1:
-				case 0xb1:
+				case TypeString8:
+				case TypeString32:
 				    return NameString;
 				case 0x45:
 				case 0xc0:
 				case 0xd0:
 				    return NameList;
-				case 0xc1:
-				case 0xd1:
+				case TypeMap8:
+				case TypeMap32:
 				    return NameMap;
-				case 0xe0:
-				case 0xf0:
+				case TypeArray8:
+				case TypeArray32:
 				    return NameArray;
 				default:
 				    return "";

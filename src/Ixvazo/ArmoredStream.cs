@@ -396,15 +396,15 @@ namespace Ixvazo
 				FilterLine(sLine, mLine);
 				switch (state)
 				{
-				case 2:
+				case StateCleartext:
 					// [clear signed text]
 					cleartext.AddBytes(mLine.ToByteArray(), mLine.ByteCount());
 					break;
-				case 3:
+				case StateData:
 					// [ascii armored data block]
 					payload.AddBytes(mLine.ToByteArray(), mLine.ByteCount());
 					break;
-				case 4:
+				case StateChecksum:
 				{
 					// [ascii armored checksum]
 					TextBuffer compareBuffer = new TextBuffer();
@@ -420,9 +420,9 @@ namespace Ixvazo
 				}
 				}
 				sEnd++;
-			} while (sEnd <= armored.ByteCount() && state != 5);
+			} while (sEnd <= armored.ByteCount() && state != StateTerminator);
 
-			if (state != 5)
+			if (state != StateTerminator)
 			{
 				// An incomplete block is tolerated only in consume mode, and only if no BEGIN line
 				// was seen (state still StateVersion).

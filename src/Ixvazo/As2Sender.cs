@@ -2593,7 +2593,7 @@ namespace Ixvazo
 					part.SetContentId("<mime-part-" + j.ToString() + ">");
 					if (ApplyB64Encoding)
 					{
-						part.SetEncodingIndex(2);
+						part.SetEncodingIndex(MimePart2.EncodingBase64);
 					}
 					else
 					{
@@ -2860,7 +2860,7 @@ namespace Ixvazo
 					MemoryOutputStream buffer = new MemoryOutputStream();
 					MimeDocument document = new MimeDocument(null, SyncLock);
 					MimePart2 part = new MimePart2();
-					part.SetEncodingIndex(2);
+					part.SetEncodingIndex(MimePart2.EncodingBase64);
 					if (MultipartContentType.Equals(""))
 					{
 						part.ParseContentType(Payload.GetContentType());

@@ -53,7 +53,7 @@ namespace Ixvazo
 			SetFileName2(_sType);
 			SetContentId2(_cid);
 			SetContentType(_filename);
-      SetEncodingIndex(2);
+      SetEncodingIndex(MimePart2.EncodingBase64);
 			ParseDisposition("attachment");
 					
 			SetFileName(_path);

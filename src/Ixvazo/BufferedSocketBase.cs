@@ -377,7 +377,7 @@ throw new PgpException(ConnectionDroppedCode,"Connection dropped by remote host.
 }
 catch(PgpException p)
 {
-bool t=(state==2)&&GetCharsetModeValue();
+bool t=(state==StateClosing)&&GetCharsetModeValue();
 IsLegacyPlatformSecurity();
 if(t)
 NotifyClosed(lastError);

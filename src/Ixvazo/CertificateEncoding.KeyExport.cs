@@ -885,7 +885,7 @@ namespace Ixvazo
                 {
                     jwk.Add(""); // P384
                 }
-                else if (k.EcParameters.curveId == 2)
+                else if (k.EcParameters.curveId == CertificateKey.CurveP521)
                 {
                     jwk.Add(""); // P521
                 }

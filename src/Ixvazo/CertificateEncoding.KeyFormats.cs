@@ -62,7 +62,7 @@ namespace Ixvazo
 						key.RsaParameters.InverseQ = codec.GetChild(8).ReadRawValue();
 					}
 				}
-				else if (key.KeyType == 2)
+				else if (key.KeyType == KeyTypeDsa)
 				{
 					if (isPkcs8)
 					{
@@ -89,7 +89,7 @@ namespace Ixvazo
 						key.DsaParameters.X = codec.GetChild(5).ReadRawValue();
 					}
 				}
-				else if (key.KeyType == 3)
+				else if (key.KeyType == KeyTypeEc)
 				{
 					if (isPkcs8)
 					{
@@ -158,7 +158,7 @@ namespace Ixvazo
 					}
 										
 				}
-                else if (key.KeyType == 4)
+                else if (key.KeyType == KeyTypeEdDsa)
                 {
                     key.EdParameters.SetCurveOid(codec.GetChild(1).GetChild(0).ReadObjectIdString());
                     BerCodec privateCodec = new BerCodec(codec.GetChild(2).ReadRawValue());
@@ -274,7 +274,7 @@ namespace Ixvazo
 			}
 			if (magic == "DSS2")
 			{
-				key.KeyType = 2;
+				key.KeyType = KeyTypeDsa;
 				key.DsaParameters.P = StringHelper.SubArray(blob, AesBlockSize, bitLength / 8);
 				// Q and X are fixed-size fields of IvBlockBytes length, while P and G scale with
 				// the key's byte length.
@@ -653,7 +653,7 @@ namespace Ixvazo
 				System.Security.Cryptography.AsymmetricAlgorithm dsa = CryptoUtilities.CreateAsymmetricAlgorithm("DSA");
 				CryptoUtilities.SetAsymmetricKeySize(dsa, keySize);
 				System.Security.Cryptography.DSAParameters dsaParameters = (System.Security.Cryptography.DSAParameters)CryptoUtilities.ExportAsymmetricKey(dsa, true);
-				key.KeyType = 2;
+				key.KeyType = KeyTypeDsa;
 				key.DsaParameters = dsaParameters;
 			}
 			else if (algorithm.ToUpper(CultureInfo.InvariantCulture).StartsWith("ECDSA", System.StringComparison.Ordinal))
@@ -694,7 +694,7 @@ namespace Ixvazo
 				System.Security.Cryptography.AsymmetricAlgorithm ecdsa = CryptoUtilities.CreateAsymmetricAlgorithm("ECDSA");
 				((CngEcdsa)ecdsa).SetCurveId(curveId);
 				CertificateKey ecParameters = (CertificateKey)CryptoUtilities.ExportAsymmetricKey(ecdsa, true);
-				key.KeyType = 3;
+				key.KeyType = KeyTypeEc;
 				key.EcParameters = ecParameters;
 			}
 			else if (algorithm.ToUpper(CultureInfo.InvariantCulture).StartsWith("ED", System.StringComparison.Ordinal))
@@ -715,7 +715,7 @@ namespace Ixvazo
 				System.Security.Cryptography.AsymmetricAlgorithm eddsa = CryptoUtilities.CreateAsymmetricAlgorithm("ECDSA");
 				((CngEcdsa)eddsa).SetCurveId(edCurveId);
 				CertificateKey edParameters = (CertificateKey)CryptoUtilities.ExportAsymmetricKey(eddsa, true);
-				key.KeyType = 4;
+				key.KeyType = KeyTypeEdDsa;
 				key.EdParameters = edParameters;
 			}
 			
@@ -1074,7 +1074,7 @@ namespace Ixvazo
 					else if (node.MatchesName("DSAKeyValue"))
 					{
 						KeyContainer dsaKey = new KeyContainer();
-						dsaKey.KeyType = 2;
+						dsaKey.KeyType = KeyTypeDsa;
 						for (int j = 0; j < node.CountChildren(); j++)
 						{
 							XmlNode child = node.ChildAt(j);

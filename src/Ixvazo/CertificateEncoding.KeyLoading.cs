@@ -55,7 +55,7 @@ namespace Ixvazo
 			else if (source.GetKeyType() == 2)
 			{
 				DsaKey dsaKey = (DsaKey)source;
-				key.KeyType = 2;
+				key.KeyType = KeyTypeDsa;
 				if (dsaKey.Prime != null)
 				{
 					key.DsaParameters.P = dsaKey.Prime.ToSignedBytes();
@@ -198,7 +198,7 @@ namespace Ixvazo
 			}
 			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-dss"))
 			{
-				key.KeyType = 2;
+				key.KeyType = KeyTypeDsa;
 				try
 				{
 					key.DsaParameters.P = publicReader.ReadLengthPrefixed();
@@ -215,7 +215,7 @@ namespace Ixvazo
 			}
 			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed25519") || StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed448"))
 			{
-				key.KeyType = 4;
+				key.KeyType = KeyTypeEdDsa;
 				try
 				{
 					byte[] privateData = privateReader.ReadLengthPrefixed();
@@ -234,7 +234,7 @@ namespace Ixvazo
 			}
 			if (StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp256") || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp384") || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp521"))
 			{
-				key.KeyType = 3;
+				key.KeyType = KeyTypeEc;
 				try
 				{
 					// The curve name is read from the public blob after the algorithm string, and
@@ -272,7 +272,7 @@ namespace Ixvazo
 				}
 				else if (keyType.Equals("EC"))
 				{
-					key.KeyType = 3;
+					key.KeyType = KeyTypeEc;
 				}
 				else
 				{
@@ -280,7 +280,7 @@ namespace Ixvazo
 					{
 						throw new PgpException(271, "Unsupported 'kty'.");
 					}
-					key.KeyType = 4;
+					key.KeyType = KeyTypeEdDsa;
 				}
 			}
 			else
@@ -294,7 +294,7 @@ namespace Ixvazo
 				string name = ((JsonNode)members.Get(i)).GetName();
 				document.SelectPathOrThrow("/json/" + name);
 				string value = document.GetCurrentRawText();
-				if (key.KeyType == 3)
+				if (key.KeyType == KeyTypeEc)
 				{
 					if ("crv".Equals(name))
 					{
@@ -308,7 +308,7 @@ namespace Ixvazo
 						}
 						else if ("P-521".Equals(value))
 						{
-							key.EcParameters.curveId = 2;
+							key.EcParameters.curveId = CertificateKey.CurveP521;
 						}
 						else
 						{
@@ -373,7 +373,7 @@ namespace Ixvazo
 						key.RsaParameters.InverseQ = decoded;
 					}
 				}
-				if (key.KeyType == 4)
+				if (key.KeyType == KeyTypeEdDsa)
 				{
 					if ("crv".Equals(name))
 					{
@@ -420,7 +420,7 @@ namespace Ixvazo
 					throw new PgpException(271, "RSA's 'n' and/or 'e' header is missing.");
 				}
 			}
-			else if (key.KeyType == 3 && (key.EcParameters.publicX == null || key.EcParameters.publicY == null))
+			else if (key.KeyType == KeyTypeEc && (key.EcParameters.publicX == null || key.EcParameters.publicY == null))
 			{
 				throw new PgpException(271, "ECDSA's 'x' and/or 'y' header is missing.");
 			}
@@ -622,7 +622,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					key.KeyType = 2;
+					key.KeyType = KeyTypeDsa;
 					keyReader.ReadInt32();
 					keyReader.ReadInt32();
 					key.DsaParameters.P = keyReader.ReadBitPrefixed();
@@ -642,7 +642,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					key.KeyType = 3;
+					key.KeyType = KeyTypeEc;
 					keyReader.ReadInt32();
 					keyReader.ReadInt32();
 					key.EcParameters.curveId = EcKey.CurveIdFromName(keyReader.ReadString());
@@ -722,7 +722,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					key.KeyType = 2;
+					key.KeyType = KeyTypeDsa;
 					key.DsaParameters.P = reader.ReadLengthPrefixed();
 					key.DsaParameters.Q = reader.ReadLengthPrefixed();
 					key.DsaParameters.G = reader.ReadLengthPrefixed();
@@ -739,7 +739,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					key.KeyType = 3;
+					key.KeyType = KeyTypeEc;
 					key.EcParameters.curveId = EcKey.CurveIdFromName(reader.ReadString());
 					key.EcParameters.ReadEncodedPoint(reader.ReadLengthPrefixed());
 					return;
@@ -754,7 +754,7 @@ namespace Ixvazo
 			// LoadSshPublicKeyLine but ends in the unrecognized-algorithm error here.
 			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed25519"))
 			{
-				key.KeyType = 4;
+				key.KeyType = KeyTypeEdDsa;
 				key.EdParameters.curveId = 3;
 				key.EdParameters.rawPublicKey = reader.ReadLengthPrefixed();
 				key.EdParameters.rawPrivateKey = null;
@@ -876,7 +876,7 @@ namespace Ixvazo
 				}
 				if (StringHelper.EqualsIgnoringCase(privateType, "ssh-dss"))
 				{
-					key.KeyType = 2;
+					key.KeyType = KeyTypeDsa;
 					key.DsaParameters.P = reader.ReadLengthPrefixed();
 					key.DsaParameters.Q = reader.ReadLengthPrefixed();
 					key.DsaParameters.G = reader.ReadLengthPrefixed();
@@ -886,7 +886,7 @@ namespace Ixvazo
 				}
 				if (privateType.StartsWith("ecdsa-sha2-", StringComparison.Ordinal))
 				{
-					key.KeyType = 3;
+					key.KeyType = KeyTypeEc;
 					key.EcParameters.curveId = EcKey.CurveIdFromName(reader.ReadString());
 					key.EcParameters.ReadEncodedPoint(reader.ReadLengthPrefixed());
 					key.EcParameters.privateScalar = CertificateKey.FitToSize(reader.ReadLengthPrefixed(), key.EcParameters.GetCoordinateSize());
@@ -901,7 +901,7 @@ namespace Ixvazo
 					// first half is the seed; a 64-byte field gives a 32-byte seed.
 					byte[] seed = new byte[privateData.Length / 2];
 					SystemUtils.CopyElements(privateData, 0, seed, 0, seed.Length);
-					key.KeyType = 4;
+					key.KeyType = KeyTypeEdDsa;
 					key.EdParameters.curveId = 3;
 					key.EdParameters.rawPrivateKey = seed;
 					key.EdParameters.rawPublicKey = publicData;
@@ -915,7 +915,7 @@ namespace Ixvazo
 					string comment2 = reader.ReadString();
 					byte[] seed2 = new byte[privateData2.Length / 2];
 					SystemUtils.CopyElements(privateData2, 0, seed2, 0, seed2.Length);
-					key.KeyType = 4;
+					key.KeyType = KeyTypeEdDsa;
 					key.EdParameters.curveId = 4;
 					key.EdParameters.rawPrivateKey = seed2;
 					key.EdParameters.rawPublicKey = publicData2;
@@ -950,12 +950,12 @@ namespace Ixvazo
 			else if (pem.Contains("DSA PUBLIC"))
 			{
 				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "DSA PUBLIC KEY");
-				key.KeyType = 2;
+				key.KeyType = KeyTypeDsa;
 			}
 			else if (pem.Contains("EC PUBLIC"))
 			{
 				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "EC PUBLIC KEY");
-				key.KeyType = 3;
+				key.KeyType = KeyTypeEc;
 			}
 			else
 			{
@@ -974,11 +974,11 @@ namespace Ixvazo
 				}
 				else if (oid.Equals("1.2.840.10040.4.1"))
 				{
-					key.KeyType = 2;
+					key.KeyType = KeyTypeDsa;
 				}
 				else if (oid.Equals("1.2.840.10045.2.1"))
 				{
-					key.KeyType = 3;
+					key.KeyType = KeyTypeEc;
 				}
 				else
 				{
@@ -989,7 +989,7 @@ namespace Ixvazo
 						string message = "Unknown algorithm OID: " + oid;
 						throw new PgpException(271, message);
 					}
-					key.KeyType = 4;
+					key.KeyType = KeyTypeEdDsa;
 				}
 			}
 			string error = "";
@@ -1018,7 +1018,7 @@ namespace Ixvazo
 						key.RsaParameters.Exponent = asn.GetChild(1).ReadRawValue();
 					}
 				}
-				else if (key.KeyType == 2)
+				else if (key.KeyType == KeyTypeDsa)
 				{
 					if (isSubjectPublicKeyInfo)
 					{
@@ -1043,7 +1043,7 @@ namespace Ixvazo
 						key.DsaParameters.Y = asn.GetChild(3).ReadRawValue();
 					}
 				}
-				else if (key.KeyType == 3)
+				else if (key.KeyType == KeyTypeEc)
 				{
 					if (!"1.2.840.10045.2.1".Equals(ReadCurveOid(der)))
 					{
@@ -1062,7 +1062,7 @@ namespace Ixvazo
 					}
 					key.EcParameters.ReadEncodedPoint(asn.GetChild(1).ReadBitStringBytes());
 				}
-				else if (key.KeyType == 4)
+				else if (key.KeyType == KeyTypeEdDsa)
 				{
 					key.EdParameters.SetCurveFromOid(asn.GetChild(0).GetChild(0).ReadObjectIdString());
 					key.EdParameters.rawPublicKey = asn.GetChild(1).ReadBitStringBytes();
@@ -1096,12 +1096,12 @@ namespace Ixvazo
 			else if (pem.Contains("DSA PRIVATE"))
 			{
 				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "DSA PRIVATE KEY");
-				key.KeyType = 2;
+				key.KeyType = KeyTypeDsa;
 			}
 			else if (pem.Contains("EC PRIVATE"))
 			{
 				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "EC PRIVATE KEY");
-				key.KeyType = 3;
+				key.KeyType = KeyTypeEc;
 			}
 			else
 			{
@@ -1118,11 +1118,11 @@ namespace Ixvazo
 				}
 				else if (oid.Equals("1.2.840.10040.4.1"))
 				{
-					key.KeyType = 2;
+					key.KeyType = KeyTypeDsa;
 				}
 				else if (oid.Equals("1.2.840.10045.2.1"))
 				{
-					key.KeyType = 3;
+					key.KeyType = KeyTypeEc;
 				}
 				else
 				{
@@ -1131,7 +1131,7 @@ namespace Ixvazo
 						string message = "Unknown algorithm OID: " + oid;
 						throw new PgpException(271, message);
 					}
-					key.KeyType = 4;
+					key.KeyType = KeyTypeEdDsa;
 				}
 			}
 			ImportPkcs8Key(key, der, isPkcs8);

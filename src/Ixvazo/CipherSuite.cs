@@ -1042,7 +1042,7 @@ namespace Ixvazo
         }
         public bool IsWeak()
         {
-            if (keyExchange != KeyExchangeRsaExport && keyExchange != 8 && keyExchange != 6)
+            if (keyExchange != KeyExchangeRsaExport && keyExchange != KeyExchangeDheRsaExport && keyExchange != 6)
             {
                 return keyExchange == 10;
             }

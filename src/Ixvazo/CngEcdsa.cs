@@ -768,7 +768,7 @@ namespace Ixvazo {
                 return CngEcdsa.CurveSecp192k1;
             } else if (key.CurveId == 9) {
                 return CngEcdsa.CurveSecp224k1;
-            } else if (key.CurveId == 10) {
+            } else if (key.CurveId == CertificateEncoding.Secp256k1CurveId) {
                 return CngEcdsa.CurveSecp256k1;
             } else {
                 return "";
@@ -917,7 +917,7 @@ namespace Ixvazo {
                 int parts = (isPrivate == true) ? 3 : 2;
                 size = (blob.Length - 8) / parts;
                 if (size == 32) {
-                    key.CurveId = 10;
+                    key.CurveId = CertificateEncoding.Secp256k1CurveId;
                 }
                 else if (size == 29) {
                     key.CurveId = 9;
@@ -1557,7 +1557,7 @@ namespace Ixvazo {
             else {
                 // decrypt mode: the ephemeral public point is read from the first block of the cipher
                 CurveDefinition curve = key.GetCurve();
-                if (curve.FieldType == 0x6001) {
+                if (curve.FieldType == CurveDefinition.PrimeFieldType) {
                     ephemeralBlockLength = (((CurveDefinition.BitLength(curve.Prime) + 7) >> 3) << 1) + 1;
                 }
                 else {

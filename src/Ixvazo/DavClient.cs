@@ -496,7 +496,7 @@ namespace Ixvazo
 				SetPostData(StringHelper.GetAsciiBytes(BuildLockBody()));
 			try
 			{
-				StartRequest(2);
+				StartRequest(HttpRequestClient.RequestPost);
 			}
 			finally
 			{
@@ -566,7 +566,7 @@ namespace Ixvazo
 			SetMethodOverride("UNLOCK");
 			try
 			{
-				StartRequest(2);
+				StartRequest(HttpRequestClient.RequestPost);
 			}
 			finally
 			{
@@ -584,7 +584,7 @@ namespace Ixvazo
 			SetMethodOverride("MKCOL");
 			try
 			{
-				StartRequest(2);
+				StartRequest(HttpRequestClient.RequestPost);
 			}
 			finally
 			{
@@ -677,7 +677,7 @@ namespace Ixvazo
 			SetMethodOverride("DELETE");
 			try
 			{
-				StartRequest(2);
+				StartRequest(HttpRequestClient.RequestPost);
 			}
 			finally
 			{
@@ -772,7 +772,7 @@ namespace Ixvazo
 			base.SetOtherHeaders(headers.GetString());
 			try
 			{
-				StartRequest(2);
+				StartRequest(HttpRequestClient.RequestPost);
 			}
 			finally
 			{
@@ -902,7 +902,7 @@ namespace Ixvazo
 			multiStatusParser.CloseOpenElement();
 			try
 			{
-				StartRequest(2);
+				StartRequest(HttpRequestClient.RequestPost);
 			}
 			finally
 			{

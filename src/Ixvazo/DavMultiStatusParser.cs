@@ -132,7 +132,7 @@ namespace Ixvazo
 				case 1:
 					if (name.Equals("DAV:response"))
 					{
-						this.parseState = 2;
+						this.parseState = StateResponse;
 						this.client.GetDelay();
 						this.responseXml = new ByteBuffer2();
 						this.href = new TextBuffer2();
@@ -151,7 +151,7 @@ namespace Ixvazo
 					}
 					else if (name.Equals("DAV:propstat"))
 					{
-						this.parseState = 3;
+						this.parseState = StatePropStat;
 						this.propertyStartIndex = this.client.GetPropertyCount();
 						this.status = new TextBuffer2();
 						return;
@@ -159,7 +159,7 @@ namespace Ixvazo
 					this.skipDepth++;
 					return;
 				
-				case 3:
+				case StatePropStat:
 					if (name.Equals("DAV:status"))
 					{
 						this.currentText = this.status;
@@ -233,7 +233,7 @@ namespace Ixvazo
 					this.parseState = 0;
 					return;
 				
-				case 2:
+				case StateResponse:
 					this.parseState = 1;
 					if (!this.client.isListing)
 					{
@@ -243,7 +243,7 @@ namespace Ixvazo
 					this.responseXml = null;
 					return;
 				
-				case 3:
+				case StatePropStat:
 					this.parseState = StateResponse;
 					if (this.client.isListing)
 					{

@@ -369,7 +369,7 @@ namespace Ixvazo
 				{
 					this.IsPlatformSecurityEnabled();
 				}
-				RunAction(3);
+				RunAction(MailSender.ActionSend);
 			}
 			finally
 			{

@@ -3146,7 +3146,7 @@ namespace Ixvazo
 					return;
 				}
 				ResetSession();
-				if (!IsConnected() && aa != 2 && aa != 3)
+				if (!IsConnected() && aa != ActionConnect && aa != ActionLogout)
 				{
 					ExecuteAction(2);
 				}

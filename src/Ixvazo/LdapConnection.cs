@@ -1915,7 +1915,7 @@ namespace Ixvazo
 					case 111:
 						TraceOperation ("compareDNResponse", af, ah);
 						break;
-					case 101:
+					case LdapConnection.TagSearchDone:
 						TraceOperation ("searchResDone", af, ah);
 						break;
 					case 115:
@@ -1940,7 +1940,7 @@ namespace Ixvazo
 					byte[] al;
 					switch (ag) {
 					case 97:
-					case 101:
+					case LdapConnection.TagSearchDone:
 					case 103:
 					case 105:
 					case 107:
@@ -2068,7 +2068,7 @@ namespace Ixvazo
 						} catch (PgpException) {
 						}
 						break;
-					case 101:
+					case LdapConnection.TagSearchDone:
 						pageCookie = SecurityProvider.EmptyBytes;
 						try {
 							ParseResponseControls (ac.ReadNestedAt (2));

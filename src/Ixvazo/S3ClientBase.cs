@@ -2028,7 +2028,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			return "us-ashburn-1";
 		case 10:
 			return "ap-beijing";
-		case 255:
+		case CustomProvider:
 			return "";
 		default:
 			return DefaultRegion;

@@ -417,7 +417,7 @@ namespace Ixvazo
 							{
 								// 1104 comes from a reply starting with byte 1; with
 								// continueOnError on a multi-file copy it only becomes a notice.
-								if (continueOnError & multiple && ex.GetErrorCode() == 1104)
+								if (continueOnError & multiple && ex.GetErrorCode() == ScpTransfer.ErrorRemote)
 								{
 									if (Connection != null)
 									{
@@ -443,7 +443,7 @@ namespace Ixvazo
 								}
 								catch (PgpException ex)
 								{
-									if (this.continueOnError & multiple && ex.GetErrorCode() == 1104)
+									if (this.continueOnError & multiple && ex.GetErrorCode() == ScpTransfer.ErrorRemote)
 									{
 										Connection.NotifyMessage(ChannelTag, ex.GetErrorCode(), ex.GetErrorMessage());
 									}
@@ -454,7 +454,7 @@ namespace Ixvazo
 								}
 								goto case 5;
 							}
-							State = 2;
+							State = SessionChannel.StateSending;
 							goto case 2;
 
 						case 2:
@@ -556,7 +556,7 @@ namespace Ixvazo
 							if (Connection.IsPlatformSecurityEnabled()) {
 								goto case 5;
 							}
-							State = 3;
+							State = SessionChannel.StateDone;
 							goto case 3;
 
 						case 3:

@@ -691,7 +691,7 @@ namespace Ixvazo
 						BuildEnvelope();
 						try
 						{
-							base.StartRequest(2);
+							base.StartRequest(HttpRequestClient.RequestPost);
 						}
 						catch (PgpException e)
 						{
@@ -723,7 +723,7 @@ namespace Ixvazo
 					case OperationSend:
 						try
 						{
-							base.StartRequest(2);
+							base.StartRequest(HttpRequestClient.RequestPost);
 						}
 						catch (PgpException e)
 						{

@@ -1467,7 +1467,7 @@ namespace Ixvazo
 										text4 = "SHA384";
 										text3 = "ecdsa-sha2-nistp384";
 										break;
-									case 2:
+									case CertificateKey.CurveP521:
 										text4 = "SHA512";
 										text3 = "ecdsa-sha2-nistp521";
 										break;

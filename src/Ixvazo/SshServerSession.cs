@@ -990,7 +990,7 @@ namespace Ixvazo
                 {
                     return new string[] { "ecdsa-sha2-nistp384" };
                 }
-                else if (ecdsaKey.curveId == 2)
+                else if (ecdsaKey.curveId == CertificateKey.CurveP521)
                 {
                     return new string[] { "ecdsa-sha2-nistp521" };
                 }

@@ -1490,7 +1490,7 @@ namespace Ixvazo
 				{
 					alg = "SHA384";
 				}
-				else if (aKey.curveId == 2)
+				else if (aKey.curveId == CertificateKey.CurveP521)
 				{
 					alg = "SHA512";
 				}
@@ -1691,7 +1691,7 @@ namespace Ixvazo
 					{
 						alg = "SHA384";
 					}
-					else if (aKey.curveId == 2)
+					else if (aKey.curveId == CertificateKey.CurveP521)
 					{
 						alg = "SHA512";
 					}
@@ -1754,7 +1754,7 @@ namespace Ixvazo
 					{
 						c = "ecdsa-sha2-nistp384";
 					}
-					else if (aKey.curveId == 2)
+					else if (aKey.curveId == CertificateKey.CurveP521)
 					{
 						c = "ecdsa-sha2-nistp521";
 					}

@@ -1276,7 +1276,7 @@ namespace Ixvazo
                     }
 
                     // Complete receiving.
-                    while (isClosing && state != 0 && state != 2)
+                    while (isClosing && state != 0 && state != BufferedSocketBase.StateClosing)
                     {
                         // Stops waiting when OnDisconnect is called from the thread doing the
                         // send, which would otherwise wait on itself forever.

@@ -978,7 +978,7 @@ namespace Ixvazo
                             this.DoDownload();
                             break;
                         }
-                    case 7:
+                    case TransferClient4.ActionListDirectory:
                         {
                             this.DoListDirectory();
                             break;

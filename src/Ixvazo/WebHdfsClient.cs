@@ -65,7 +65,7 @@ namespace Ixvazo
 
 			// Scheme 3 matches what UpdateAuthentication picks for mechanisms 0 and 1, the default
 			// mechanism.
-			SetAuthScheme(3);
+			SetAuthScheme(HttpRequestClient.AuthNone);
 
 			createPermission.ClearContent();
 			contentSummary.Reset();
@@ -1131,7 +1131,7 @@ namespace Ixvazo
 			// user.name to the query in BuildRequestUrl.
 			if (authMechanism == 0 || authMechanism == 1)
 			{
-				SetAuthScheme(3);
+				SetAuthScheme(HttpRequestClient.AuthNone);
 				return;
 			}
 			if (authMechanism == 5)
