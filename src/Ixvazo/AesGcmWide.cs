@@ -37,7 +37,7 @@ namespace Ixvazo
 
         public override void GenerateKey()
         {
-            this.SetKey(CryptoUtilities.GenerateRandomBytes(this.KeySizeValue / 8));
+            this.SetKeyBytes(CryptoUtilities.GenerateRandomBytes(this.KeySizeValue / 8));
         }
 
         public override void GenerateIV()

@@ -41,7 +41,7 @@ namespace Ixvazo
                 throw new CryptoException2("Invalid length.");
             }
             AesAlgorithm aes = new AesAlgorithm { Padding = PaddingMode.None, Mode = CipherMode.ECB };
-            aes.SetKey(a);
+            aes.SetKeyBytes(a);
             ICryptoTransform bh = aes.CreateEncryptor();
             byte[] array = new byte[e + 8];
             byte[] array2 = new byte[16];
@@ -88,7 +88,7 @@ namespace Ixvazo
                 throw new CryptoException2("Invalid length.");
             }
             AesAlgorithm aes = new AesAlgorithm { Padding = PaddingMode.None, Mode = CipherMode.ECB };
-            aes.SetKey(a);
+            aes.SetKeyBytes(a);
             ICryptoTransform bh = aes.CreateDecryptor();
             byte[] array  = new byte[e - 8];
             byte[] array2 = new byte[8];

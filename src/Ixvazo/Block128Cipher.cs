@@ -38,7 +38,7 @@ namespace Ixvazo
 		public override void GenerateKey()
 		{
 			// With the default key size this draws 32 random bytes.
-			this.SetKey(CryptoUtilities.GenerateRandomBytes(this.KeySizeValue / 8));
+			this.SetKeyBytes(CryptoUtilities.GenerateRandomBytes(this.KeySizeValue / 8));
 		}
 
 		public override void GenerateIV()
@@ -47,9 +47,9 @@ namespace Ixvazo
 			this.SetIV(CryptoUtilities.GenerateRandomBytes(this.BlockSizeValue / 8));
 		}
 
-		public override void SetKey(byte[] key)
+		public override void SetKeyBytes(byte[] key)
 		{
-			base.SetKey(key);
+			base.SetKeyBytes(key);
 		}
 	}
 }

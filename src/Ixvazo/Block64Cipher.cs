@@ -31,7 +31,7 @@ namespace Ixvazo
 		public override void GenerateKey()
 		{
 			// Key length follows KeySizeValue, so 16 random bytes.
-			this.SetKey(CryptoUtilities.GenerateRandomBytes(this.KeySizeValue / 8));
+			this.SetKeyBytes(CryptoUtilities.GenerateRandomBytes(this.KeySizeValue / 8));
 		}
 
 		public override void GenerateIV()

@@ -20,7 +20,7 @@ namespace Ixvazo
         public override void GenerateKey()
         {
             // A 256-bit key size gives 32 random bytes.
-            SetKey(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
+            SetKeyBytes(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
         }
 
         public override void GenerateIV()

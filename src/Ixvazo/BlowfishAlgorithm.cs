@@ -26,7 +26,7 @@ namespace Ixvazo
 
 		public override void GenerateKey()
 		{
-			SetKey(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
+			SetKeyBytes(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
 		}
 
 		public override void GenerateIV()

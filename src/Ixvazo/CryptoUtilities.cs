@@ -81,7 +81,7 @@ namespace Ixvazo
       // Key property.
       if(algorithm is SymmetricCipherBase)
       {
-        ((SymmetricCipherBase)algorithm).SetKey(key);
+        ((SymmetricCipherBase)algorithm).SetKeyBytes(key);
       }
       else
       {

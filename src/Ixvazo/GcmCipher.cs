@@ -25,7 +25,7 @@ namespace Ixvazo {
             return size == 64 || size == 96;
         }
         public override void GenerateKey() {
-            SetKey(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
+            SetKeyBytes(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
         }
         public override void GenerateIV() {
             // 12 bytes = 96 bits.

@@ -33,7 +33,7 @@ internal class IdeaAlgorithm : SymmetricCipherBase {
 
 	public override void GenerateKey ()
 		{
-		SetKey (CryptoUtilities.GenerateRandomBytes (KeySizeValue / 8));
+		SetKeyBytes (CryptoUtilities.GenerateRandomBytes (KeySizeValue / 8));
 		}
 
 	public override void GenerateIV ()
@@ -41,9 +41,9 @@ internal class IdeaAlgorithm : SymmetricCipherBase {
 		SetIV (CryptoUtilities.GenerateRandomBytes (BlockSizeValue / 8));
 		}
 	
-	public override void SetKey (byte[] b)
+	public override void SetKeyBytes (byte[] b)
 		{
-		base.SetKey (b);
+		base.SetKeyBytes (b);
 		}
 	}
 }

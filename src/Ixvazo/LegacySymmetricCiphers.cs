@@ -28,7 +28,7 @@ namespace Ixvazo
         /// </summary>
         public override void GenerateKey()
         {
-            SetKey(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
+            SetKeyBytes(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
         }
 
         public override void GenerateIV()
@@ -69,7 +69,7 @@ namespace Ixvazo
 
         public override void GenerateKey()
         {
-            SetKey(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
+            SetKeyBytes(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
         }
 
         public override void GenerateIV()

@@ -82,7 +82,7 @@ namespace Ixvazo
         /// <summary>Generates a random key for the symmetric algorithm.</summary>
         public override void GenerateKey()
         {
-            SetKey(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
+            SetKeyBytes(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
         }
 
         /// <summary>Generates a random initialization vector (IV) to use for the symmetric algorithm.</summary>

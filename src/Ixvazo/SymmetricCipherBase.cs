@@ -80,7 +80,7 @@ namespace Ixvazo
             return this.Key;
         }
 
-        public virtual void SetKey(byte[] b)
+        public virtual void SetKeyBytes(byte[] b)
         {
             this.Key = (byte[])b.Clone();
         }

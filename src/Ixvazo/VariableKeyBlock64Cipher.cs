@@ -30,9 +30,9 @@ namespace Ixvazo
 		/// Each 8-byte DES subkey is checked after the key is stored; the third is checked only for
 		/// a 24-byte key.
 		/// </summary>
-		public override void SetKey(byte[] key)
+		public override void SetKeyBytes(byte[] key)
 		{
-			base.SetKey(key);
+			base.SetKeyBytes(key);
 			WeakKeyDes.ValidateKey(this.KeyValue, 0);
 			WeakKeyDes.ValidateKey(this.KeyValue, 8);
 			if (this.KeyValue.Length == 24)

@@ -65,7 +65,7 @@ namespace Ixvazo
         {
             // 8 random bytes, checked against the weak tables by SetKey, which throws on a match
             // rather than retrying.
-            SetKey(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
+            SetKeyBytes(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
         }
 
         public override void GenerateIV()
@@ -73,10 +73,10 @@ namespace Ixvazo
             SetIV(CryptoUtilities.GenerateRandomBytes(BlockSizeValue / 8));
         }
 
-        public override void SetKey(byte[] key)
+        public override void SetKeyBytes(byte[] key)
         {
             ValidateKey(key, 0);
-            base.SetKey(key);
+            base.SetKeyBytes(key);
         }
 
         protected static void ValidateKey(byte[] key, int offset)

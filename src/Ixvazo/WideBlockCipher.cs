@@ -38,7 +38,7 @@ namespace Ixvazo {
             return IVValue;
         }
         public override void GenerateKey() {
-            SetKey(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
+            SetKeyBytes(CryptoUtilities.GenerateRandomBytes(KeySizeValue / 8));
         }
         public override void GenerateIV() {
             // One block, 64 bytes.
