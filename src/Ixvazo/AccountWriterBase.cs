@@ -6,31 +6,31 @@ namespace Ixvazo
 	/// </summary>
 	internal class AccountWriterBase : IAccountWriter
 	{
-		public virtual void WriteAccountCode(int p0, string p1)
+		public virtual void WriteAccountCode(int code, string message)
 		{
 		}
 
-		public virtual void WriteAccountRecord(int p0, string p1, int p2, string p3, string p4, string p5, string p6, int p7)
+		public virtual void WriteAccountRecord(int code, string name, int index, string tag, string value, string type, string text, int flags)
 		{
 		}
 
-		public virtual void WriteAccountPair(string p0, string p1)
+		public virtual void WriteAccountPair(string name, string value)
 		{
 		}
 
-		public virtual void WriteAccountEntry(string p0, string p1, string p2)
+		public virtual void WriteAccountEntry(string name, string tag, string value)
 		{
 		}
 
-		public virtual void WriteAccountLabel(string p0, string p1, string p2)
+		public virtual void WriteAccountLabel(string name, string tag, string value)
 		{
 		}
 
-		public virtual void WriteAccountDetail(string p0, string p1, string p2, string p3)
+		public virtual void WriteAccountDetail(string name, string tag, string type, string value)
 		{
 		}
 
-		public virtual void WriteAccountName(string p0)
+		public virtual void WriteAccountName(string name)
 		{
 		}
 
@@ -38,19 +38,19 @@ namespace Ixvazo
 		{
 		}
 
-		public virtual void WriteAccountField(string p0, string p1, int p2, string p3)
+		public virtual void WriteAccountField(string name, string tag, int index, string value)
 		{
 		}
 
-		public virtual void WriteAccountNote(string p0, string p1, int p2, string p3)
+		public virtual void WriteAccountNote(string name, string tag, int index, string value)
 		{
 		}
 
-		public virtual void WriteAccountTag(string p0, string p1, string p2)
+		public virtual void WriteAccountTag(string name, string tag, string value)
 		{
 		}
 
-		public virtual void WriteAccountTitle(string p0, string p1, string p2, string p3)
+		public virtual void WriteAccountTitle(string name, string tag, string type, string value)
 		{
 		}
 	}

@@ -383,115 +383,115 @@ namespace Ixvazo
 			base.Reset();
 			this.ClearState();
 		}
-		protected internal override string ApplyConfigProperty(ConfigProperty aa)
+		protected internal override string ApplyConfigProperty(ConfigProperty property)
 		{
-			if(aa.IsNamed("APIURL") && aa.IsValueless())
+			if(property.IsNamed("APIURL") && property.IsValueless())
 			{
 				return this.apiUrl.ToText();
 			}
-			if(aa.IsNamed("APIVersion") && aa.IsValueless())
+			if(property.IsNamed("APIVersion") && property.IsValueless())
 			{
 				return "v2";
 			}
-			if(aa.IsNamed("ClientModifiedTime"))
+			if(property.IsNamed("ClientModifiedTime"))
 			{
-				if(aa.IsValueless())
+				if(property.IsValueless())
 				{
 					return this.clientModifiedTime.ToText();
 				}
-				this.clientModifiedTime.SetContent(aa.GetValue());
+				this.clientModifiedTime.SetContent(property.GetValue());
 			}
-			else if(aa.IsNamed("DownloadAuthToken"))
+			else if(property.IsNamed("DownloadAuthToken"))
 			{
-				if(aa.IsValueless())
+				if(property.IsValueless())
 				{
 					return this.downloadAuthToken.ToText();
 				}
-				this.downloadAuthToken.SetContent(aa.GetValue());
+				this.downloadAuthToken.SetContent(property.GetValue());
 			}
-			else if(aa.IsNamed("DownloadURL"))
+			else if(property.IsNamed("DownloadURL"))
 			{
-				if(aa.IsValueless())
+				if(property.IsValueless())
 				{
 					return this.downloadUrl.ToText();
 				}
-				this.downloadUrl.SetContent(aa.GetValue());
+				this.downloadUrl.SetContent(property.GetValue());
 			}
-			else if(aa.IsNamed("FragmentSize"))
+			else if(property.IsNamed("FragmentSize"))
 			{
-				if(aa.IsValueless())
+				if(property.IsValueless())
 				{
 					return this.GetFragmentSize().ToString() ?? "";
 				}
-				this.SetFragmentSize3(aa.GetIntValue());
+				this.SetFragmentSize3(property.GetIntValue());
 			}
-			else if(aa.IsNamed("IfRevision"))
+			else if(property.IsNamed("IfRevision"))
 			{
-				if(aa.IsValueless())
+				if(property.IsValueless())
 				{
 					return this.ifRevision.ToText();
 				}
-				this.ifRevision.SetContent(aa.GetValue());
+				this.ifRevision.SetContent(property.GetValue());
 			}
-			else if(aa.IsNamed("ListWithMetadata"))
+			else if(property.IsNamed("ListWithMetadata"))
 			{
-				if(aa.IsValueless())
+				if(property.IsValueless())
 				{
 					return this.listWithMetadata ? "True" : "False";
 				}
-				this.listWithMetadata = aa.GetBooleanValue();
+				this.listWithMetadata = property.GetBooleanValue();
 			}
-			else if(aa.IsNamed("MaxAppKeyResults"))
+			else if(property.IsNamed("MaxAppKeyResults"))
 			{
-				if(aa.IsValueless())
+				if(property.IsValueless())
 				{
 					return this.GetMaxAppKeyResults().ToString() ?? "";
 				}
-				this.SetMaxAppKeyResults(aa.GetIntValue());
+				this.SetMaxAppKeyResults(property.GetIntValue());
 			}
-			else if(aa.IsNamed("MaxPartResults"))
+			else if(property.IsNamed("MaxPartResults"))
 			{
-				if(aa.IsValueless())
+				if(property.IsValueless())
 				{
 					return this.GetMaxPartResults().ToString() ?? "";
 				}
-				this.SetMaxPartResults(aa.GetIntValue());
+				this.SetMaxPartResults(property.GetIntValue());
 			}
-			else if(aa.IsNamed("MaxResults"))
+			else if(property.IsNamed("MaxResults"))
 			{
-				if(aa.IsValueless())
+				if(property.IsValueless())
 				{
 					return this.GetMaxResults().ToString() ?? "";
 				}
-				this.SetMaxResults(aa.GetIntValue());
+				this.SetMaxResults(property.GetIntValue());
 			}
-			else if(aa.IsNamed("ResumableUploadState"))
+			else if(property.IsNamed("ResumableUploadState"))
 			{
-				if(aa.IsValueless())
+				if(property.IsValueless())
 				{
 					return this.GetResumableUploadState();
 				}
-				this.SetResumableUploadState(aa.GetValue());
+				this.SetResumableUploadState(property.GetValue());
 			}
-			else if(aa.IsNamed("SendMetadataOnCopy"))
+			else if(property.IsNamed("SendMetadataOnCopy"))
 			{
-				if(aa.IsValueless())
+				if(property.IsValueless())
 				{
 					return this.sendMetadataOnCopy ? "True" : "False";
 				}
-				this.sendMetadataOnCopy = aa.GetBooleanValue();
+				this.sendMetadataOnCopy = property.GetBooleanValue();
 			}
-			else if(aa.IsNamed("SimpleUploadLimit"))
+			else if(property.IsNamed("SimpleUploadLimit"))
 			{
-				if(aa.IsValueless())
+				if(property.IsValueless())
 				{
 					return this.GetSimpleUploadLimit().ToString() ?? "";
 				}
-				this.SetSimpleUploadLimit(aa.GetLongValue());
+				this.SetSimpleUploadLimit(property.GetLongValue());
 			}
 			else
 			{
-				return base.ApplyConfigProperty(aa);
+				return base.ApplyConfigProperty(property);
 			}
 			return "";
 		}
@@ -1992,46 +1992,46 @@ namespace Ixvazo
 			}
 			throw new PgpException(TransferBase.ServerError, ab.ToText());
 		}
-		public void ReportBucketEvent(string aa, string ab, string ac, string ad, string ae, long af)
+		public void ReportBucketEvent(string bucket, string key, string version, string owner, string text, long size)
 		{
 			if(this.eventSink != null)
 			{
-				this.eventSink.ReportBucketEvent(aa, ab, ac, ad, ae, af);
+				this.eventSink.ReportBucketEvent(bucket, key, version, owner, text, size);
 			}
 		}
-		public void ForwardBucket(string aa, string ab, string ac, long ad)
+		public void ForwardBucket(string bucket, string owner, string created, long size)
 		{
 			if(this.eventSink != null)
 			{
-				this.eventSink.ForwardBucket(aa, ab, ac, ad);
+				this.eventSink.ForwardBucket(bucket, owner, created, size);
 			}
 		}
-		public void ForwardObject(string aa, string ab, string ac, long ad, string ae, long af, long ag, string ah, string ai)
+		public void ForwardObject(string bucket, string key, string etag, long size, string modified, long offset, long length, string owner, string storageClass)
 		{
 			if(this.eventSink != null)
 			{
-				this.eventSink.ForwardObject(aa, ab, ac, ad, ae, af, ag, ah, ai);
+				this.eventSink.ForwardObject(bucket, key, etag, size, modified, offset, length, owner, storageClass);
 			}
 		}
-		public override void ReportBits(int aa, int ab, bool[] ac)
+		public override void ReportBits(int code, int count, bool[] flags)
 		{
 			if(this.eventSink != null)
 			{
-				this.eventSink.ReportBits(aa, ab, ac);
+				this.eventSink.ReportBits(code, count, flags);
 			}
 		}
-		public void ReportObjectEvent(string aa, string ab, string ac, string ad)
+		public void ReportObjectEvent(string bucket, string key, string version, string text)
 		{
 			if(this.eventSink != null)
 			{
-				this.eventSink.ReportObjectEvent(aa, ab, ac, ad);
+				this.eventSink.ReportObjectEvent(bucket, key, version, text);
 			}
 		}
-		public void ReportDeletion(int aa, string ab, long ac, long ad, string ae)
+		public void ReportDeletion(int code, string key, long offset, long length, string text)
 		{
 			if(this.eventSink != null)
 			{
-				this.eventSink.ReportDeletion(aa, ab, ac, ad, ae);
+				this.eventSink.ReportDeletion(code, key, offset, length, text);
 			}
 		}
 	}

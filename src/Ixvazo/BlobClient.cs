@@ -2706,40 +2706,40 @@ namespace Ixvazo
 		/// <summary>
 		/// The On* methods forward parser events to the owner when it implements IChannelReader.
 		/// </summary>
-		public void OnSessionStarted(string aa, string ab, int ac, string ad, long ae, string af, string ag, string ah, string ai, bool aj, bool ak, int al)
+		public void OnSessionStarted(string aa, string user, int ac, string ad, long size, string created, string modified, string owner, string group, bool isDirectory, bool isLink, int mode)
 		{
 				if (channelReader != null) {
-						channelReader.OnSessionStarted(aa, ab, ac, ad, ae, af, ag, ah, ai, aj, ak, al);
+						channelReader.OnSessionStarted(aa, user, ac, ad, size, created, modified, owner, group, isDirectory, isLink, mode);
 				}
 		}
-		public void OnDataReceived(string aa, int ab, int ac)
+		public void OnDataReceived(string name, int offset, int length)
 		{
 				if (channelReader != null) {
-						channelReader.OnDataReceived(aa, ab, ac);
+						channelReader.OnDataReceived(name, offset, length);
 				}
 		}
-		public void OnAuthenticated(string aa, string ab, string ac, bool ad, int ae)
+		public void OnAuthenticated(string user, string method, string message, bool accepted, int code)
 		{
 				if (channelReader != null) {
-						channelReader.OnAuthenticated(aa, ab, ac, ad, ae);
+						channelReader.OnAuthenticated(user, method, message, accepted, code);
 				}
 		}
-		public override void ReportBits(int aa, int ab, bool[] ac)
+		public override void ReportBits(int code, int count, bool[] flags)
 		{
 				if (channelReader != null) {
-						channelReader.ReportBits(aa, ab, ac);
+						channelReader.ReportBits(code, count, flags);
 				}
 		}
-		public void OnCertificateReceived(string aa, string ab, string ac, string ad, string ae)
+		public void OnCertificateReceived(string subject, string issuer, string serial, string thumbprint, string encoded)
 		{
 				if (channelReader != null) {
-						channelReader.OnCertificateReceived(aa, ab, ac, ad, ae);
+						channelReader.OnCertificateReceived(subject, issuer, serial, thumbprint, encoded);
 				}
 		}
-		public void OnMessage(string aa)
+		public void OnMessage(string text)
 		{
 				if (channelReader != null) {
-						channelReader.OnMessage(aa);
+						channelReader.OnMessage(text);
 				}
 		}
 	}

@@ -6,11 +6,11 @@ namespace Ixvazo
 	/// </summary>
 	internal class DateReaderBase : IDateReader
 	{
-		public virtual void ReadDateText(int p0, string p1)
+		public virtual void ReadDateText(int reason, string lastSegmentName)
 		{
 		}
 
-		public virtual void ReadDateValue(long p0, int p1)
+		public virtual void ReadDateValue(long bytes, int reason)
 		{
 		}
 	}

@@ -3482,22 +3482,22 @@ namespace Ixvazo {
 		/// when there is none. For the id tags, "&lt;abc@x&gt;" is cut to "abc@x" and written as
 		/// "{" + ProfileStore.GetLength(...) + "}". Returns false when no name was written.
 		/// </summary>
-		public virtual bool WriteTransactionField(TextBuffer2 aa, string ab) {
+		public virtual bool WriteTransactionField(TextBuffer2 buffer, string name) {
 			string str;
 
-			if (StringHelper.EqualsIgnoringCase(ab, "AS4From")) {
+			if (StringHelper.EqualsIgnoringCase(name, "AS4From")) {
 				if (_FromPartyId.GetCount() > 0) {
 					string str0 = _FromPartyId.GetKeyAt(0);
 					str0 = str0.Replace(":", "_");
-					aa.AppendText(str0);
+					buffer.AppendText(str0);
 				} else {
-					aa.AppendText(WsSecurityUtil.CreateUniqueId());
+					buffer.AppendText(WsSecurityUtil.CreateUniqueId());
 				}
 				return true;
 			}
 
 			str = null;
-			if (StringHelper.EqualsIgnoringCase(ab, "MessageId")) {
+			if (StringHelper.EqualsIgnoringCase(name, "MessageId")) {
 				// If no message id exists yet, one is created here. That is a side effect of
 				// naming the file.
 				if (StringHelper.IsEmptyOrNull(_messageId)) {
@@ -3507,7 +3507,7 @@ namespace Ixvazo {
 				str = _messageId;
 			}
 
-			if (StringHelper.EqualsIgnoringCase(ab, "receiptMessageId")) {
+			if (StringHelper.EqualsIgnoringCase(name, "receiptMessageId")) {
 				str = _receiptMessageId;
 			}
 
@@ -3525,7 +3525,7 @@ namespace Ixvazo {
 				}
 
 				str = StringHelper.SubstringBetween(str, ws1, ws2);
-				aa.AppendText("{" + ProfileStore.GetLength(str) + "}");
+				buffer.AppendText("{" + ProfileStore.GetLength(str) + "}");
 				return true;
 			}
 			return false;

@@ -2782,7 +2782,7 @@ namespace Ixvazo
 			}
 		}
 		
-		public override void WriteTokenCode(int n, string ab) { WriteSignatureCode(n, ab); }
+		public override void WriteTokenCode(int n, string message) { WriteSignatureCode(n, message); }
 		
 		public virtual void RaiseNotice(string n, string ab)
 		{
@@ -2792,11 +2792,11 @@ namespace Ixvazo
 			}
 		}
 		
-		public override void OnError(int n, string ab, int ac, string ad, string ao, string ap, string aq, int ar, int at, int av)
+		public override void OnError(int n, string message, int position, string segment, string context, string level, string detail, int element, int start, int offset)
 		{
 			if(eventSink != null)
 			{
-				eventSink.WriteSessionRecord(n, ab, ac, ad, ao, ap, aq, ar);
+				eventSink.WriteSessionRecord(n, message, position, segment, context, level, detail, element);
 			}
 		}
 		

@@ -1308,19 +1308,19 @@ namespace Ixvazo
 			}
 		}
 
-		public void RaiseFiles(string p0, string p1, string[] p2)
+		public void RaiseFiles(string name, string path, string[] files)
 		{
 			if (recordWriter != null)
 			{
-				recordWriter.RaiseFiles(p0, p1, p2);
+				recordWriter.RaiseFiles(name, path, files);
 			}
 		}
 
-		public void RaiseEntry(string p0, string p1)
+		public void RaiseEntry(string name, string value)
 		{
 			if (recordWriter != null)
 			{
-				recordWriter.RaiseEntry(p0, p1);
+				recordWriter.RaiseEntry(name, value);
 			}
 			// The PGP layer reports a decryption through this callback. The flag it sets is what
 			// the RequireEncryption check in UnwrapPayload reads, so it must be set even when no
@@ -1328,11 +1328,11 @@ namespace Ixvazo
 			wasEncrypted = true;
 		}
 
-		public void RaiseItem(string p0, string p1, string p2)
+		public void RaiseItem(string name, string value, string type)
 		{
 			if (recordWriter != null)
 			{
-				recordWriter.RaiseItem(p0, p1, p2);
+				recordWriter.RaiseItem(name, value, type);
 			}
 			// The PGP layer reports a verified signature through this callback. The flag feeds the
 			// RequireSignature check and decides whether error text gets the part headers
@@ -1340,35 +1340,35 @@ namespace Ixvazo
 			wasSigned = true;
 		}
 
-		public void RaiseWarning(string p0, int p1)
+		public void RaiseWarning(string message, int code)
 		{
 			if (recordWriter != null)
 			{
-				recordWriter.RaiseWarning(p0, p1);
+				recordWriter.RaiseWarning(message, code);
 			}
 		}
 
-		public void RaiseBytes(long p0, int p1, int p2, bool[] p3)
+		public void RaiseBytes(long bytes, int current, int total, bool[] cancel)
 		{
 			if (recordWriter != null)
 			{
-				recordWriter.RaiseBytes(p0, p1, p2, p3);
+				recordWriter.RaiseBytes(bytes, current, total, cancel);
 			}
 		}
 
-		public void WriteTokenCode(int p0, string p1)
+		public void WriteTokenCode(int code, string token)
 		{
 			if (keyWriter != null)
 			{
-				keyWriter.WriteKeyCode(p0, p1);
+				keyWriter.WriteKeyCode(code, token);
 			}
 		}
 
-		public void OnData(string p0, byte[] p1)
+		public void OnData(string name, byte[] data)
 		{
 			if (keyWriter != null)
 			{
-				keyWriter.WriteKeyBytes(p0, p1);
+				keyWriter.WriteKeyBytes(name, data);
 			}
 		}
 

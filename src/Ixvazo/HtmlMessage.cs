@@ -882,18 +882,18 @@ namespace Ixvazo
 			}
 			return n + aa;
 		}
-		public override void OnConnectionMessage(string n, int aa, string ab, string ac)
+		public override void OnConnectionMessage(string n, int code, string detail, string extra)
 		{
 			if (eventSink != null)
 			{
-				eventSink.OnLogMessage(n, aa, ab);
+				eventSink.OnLogMessage(n, code, detail);
 			}
 		}
-		public override void OnReplyText(int n, string aa)
+		public override void OnReplyText(int n, string text)
 		{
 			if (eventSink != null)
 			{
-				eventSink.OnServerError(n, aa);
+				eventSink.OnServerError(n, text);
 			}
 		}
 		public override void ForwardLimit(int n)
@@ -903,12 +903,12 @@ namespace Ixvazo
 				eventSink.OnResponseCode(n);
 			}
 		}
-		public override void OnDataBlock(int n, long aa, byte[] ab)
+		public override void OnDataBlock(int n, long bytesLeft, byte[] buffer)
 		{
-			base.ReceivedData = ab;
+			base.ReceivedData = buffer;
 			if (eventSink != null)
 			{
-				eventSink.OnBytesTransferred(n, aa, ProgressTrackers[n].ComputePercent(aa));
+				eventSink.OnBytesTransferred(n, bytesLeft, ProgressTrackers[n].ComputePercent(bytesLeft));
 			}
 		}
 		public override void ForwardCount(int n)
@@ -918,11 +918,11 @@ namespace Ixvazo
 				eventSink.OnProgressChanged(n);
 			}
 		}
-		public override void WriteTokenCode(int n, string aa)
+		public override void WriteTokenCode(int n, string text)
 		{
 			if (eventSink != null)
 			{
-				eventSink.OnServerResponse(n, aa);
+				eventSink.OnServerResponse(n, text);
 			}
 		}
 		public void RaiseWarning(string n)
@@ -998,7 +998,7 @@ namespace Ixvazo
 				aa = true;
 			}
 		}
-		public void RaiseReset(string n, string aa)
+		public void RaiseReset(string n, string reason)
 		{
 		}
 		public void RaiseDebug(string n)
@@ -1016,46 +1016,46 @@ namespace Ixvazo
 			}
 			htmlText.AppendText(n);
 		}
-		public void RaiseListChanged(string n, string[] aa)
+		public void RaiseListChanged(string n, string[] items)
 		{
 			if (StringHelper.EqualsIgnoringCase(n, "lt"))
 			{
-				aa[IdleAction] = LtMarker.ToString();
+				items[IdleAction] = LtMarker.ToString();
 				return;
 			}
 			if (StringHelper.EqualsIgnoringCase(n, "gt"))
 			{
-				aa[IdleAction] = GtMarker.ToString();
+				items[IdleAction] = GtMarker.ToString();
 				return;
 			}
 			if (StringHelper.EqualsIgnoringCase(n, "amp"))
 			{
-				aa[IdleAction] = AmpMarker.ToString();
+				items[IdleAction] = AmpMarker.ToString();
 				return;
 			}
 			if (StringHelper.EqualsIgnoringCase(n, "nbsp"))
 			{
-				aa[IdleAction] = NbspMarker.ToString();
+				items[IdleAction] = NbspMarker.ToString();
 				return;
 			}
 			if (StringHelper.EqualsIgnoringCase(n, "quot"))
 			{
-				aa[IdleAction] = QuotMarker.ToString();
+				items[IdleAction] = QuotMarker.ToString();
 				return;
 			}
 		}
-		public void RaiseStateChanged(string n, string aa, string ab, bool ac)
+		public void RaiseStateChanged(string n, string oldState, string newState, bool final)
 		{
-			htmlText.AppendText("<").AppendText(ab);
-			bool ad = StringHelper.EqualsIgnoringCase(ab, "IMG");
-			bool ae = StringHelper.EqualsIgnoringCase(ab, "LINK");
-			bool af = StringHelper.EqualsIgnoringCase(ab, "BODY");
-			bool ag = StringHelper.EqualsIgnoringCase(ab, "BASE");
-			if (StringHelper.EqualsIgnoringCase(ab, "PRE"))
+			htmlText.AppendText("<").AppendText(newState);
+			bool ad = StringHelper.EqualsIgnoringCase(newState, "IMG");
+			bool ae = StringHelper.EqualsIgnoringCase(newState, "LINK");
+			bool af = StringHelper.EqualsIgnoringCase(newState, "BODY");
+			bool ag = StringHelper.EqualsIgnoringCase(newState, "BASE");
+			if (StringHelper.EqualsIgnoringCase(newState, "PRE"))
 			{
 				inPre = true;
 			}
-			if (StringHelper.EqualsIgnoringCase(ab, "Style"))
+			if (StringHelper.EqualsIgnoringCase(newState, "Style"))
 			{
 				inStyle = true;
 			}
@@ -1154,32 +1154,32 @@ namespace Ixvazo
 				}
 			}
 			htmlText.AppendText(">");
-			if (StringHelper.EqualsIgnoringCase(ab, "P"))
+			if (StringHelper.EqualsIgnoringCase(newState, "P"))
 			{
 				plainText.AppendText("\r\n\r\n");
 			}
-			else if (StringHelper.EqualsIgnoringCase(ab, "BR") || StringHelper.EqualsIgnoringCase(ab, "LI") || StringHelper.EqualsIgnoringCase(ab, "DT") || StringHelper.EqualsIgnoringCase(ab, "DD") || StringHelper.EqualsIgnoringCase(ab, "UL") || StringHelper.EqualsIgnoringCase(ab, "H1") || StringHelper.EqualsIgnoringCase(ab, "H2") || StringHelper.EqualsIgnoringCase(ab, "H3") || StringHelper.EqualsIgnoringCase(ab, "H4") || StringHelper.EqualsIgnoringCase(ab, "H5") || StringHelper.EqualsIgnoringCase(ab, "H6") || StringHelper.EqualsIgnoringCase(ab, "H7") || StringHelper.EqualsIgnoringCase(ab, "H8") || StringHelper.EqualsIgnoringCase(ab, "H9") || StringHelper.EqualsIgnoringCase(ab, "DIV") || StringHelper.EqualsIgnoringCase(ab, "OL") || StringHelper.EqualsIgnoringCase(ab, "TR"))
+			else if (StringHelper.EqualsIgnoringCase(newState, "BR") || StringHelper.EqualsIgnoringCase(newState, "LI") || StringHelper.EqualsIgnoringCase(newState, "DT") || StringHelper.EqualsIgnoringCase(newState, "DD") || StringHelper.EqualsIgnoringCase(newState, "UL") || StringHelper.EqualsIgnoringCase(newState, "H1") || StringHelper.EqualsIgnoringCase(newState, "H2") || StringHelper.EqualsIgnoringCase(newState, "H3") || StringHelper.EqualsIgnoringCase(newState, "H4") || StringHelper.EqualsIgnoringCase(newState, "H5") || StringHelper.EqualsIgnoringCase(newState, "H6") || StringHelper.EqualsIgnoringCase(newState, "H7") || StringHelper.EqualsIgnoringCase(newState, "H8") || StringHelper.EqualsIgnoringCase(newState, "H9") || StringHelper.EqualsIgnoringCase(newState, "DIV") || StringHelper.EqualsIgnoringCase(newState, "OL") || StringHelper.EqualsIgnoringCase(newState, "TR"))
 			{
 				plainText.AppendText("\r\n");
 			}
-			if (StringHelper.EqualsIgnoringCase(ab, "TD") || StringHelper.EqualsIgnoringCase(ab, "TH") || StringHelper.EqualsIgnoringCase(ab, "LI") || StringHelper.EqualsIgnoringCase(ab, "DT") || StringHelper.EqualsIgnoringCase(ab, "DD"))
+			if (StringHelper.EqualsIgnoringCase(newState, "TD") || StringHelper.EqualsIgnoringCase(newState, "TH") || StringHelper.EqualsIgnoringCase(newState, "LI") || StringHelper.EqualsIgnoringCase(newState, "DT") || StringHelper.EqualsIgnoringCase(newState, "DD"))
 			{
 				plainText.AppendText("  ");
 			}
 		}
-		public void RaiseProgress(string n, string aa, string ab, bool ac)
+		public void RaiseProgress(string n, string value, string text, bool done)
 		{
-			if (StringHelper.EqualsIgnoringCase(ab, "PRE"))
+			if (StringHelper.EqualsIgnoringCase(text, "PRE"))
 			{
 				inPre = false;
 			}
-			if (StringHelper.EqualsIgnoringCase(ab, "Style"))
+			if (StringHelper.EqualsIgnoringCase(text, "Style"))
 			{
 				inStyle = false;
 			}
-			if (!ac)
+			if (!done)
 			{
-				htmlText.AppendText("</" + ab + ">");
+				htmlText.AppendText("</" + text + ">");
 			}
 		}
 		public void RaiseLoaded(string n)
@@ -1190,14 +1190,14 @@ namespace Ixvazo
 		{
 			htmlText.AppendText("<!--" + n + "-->");
 		}
-		public void RaiseSaved(string n, string aa)
+		public void RaiseSaved(string n, string path)
 		{
 			if (n.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("if", StringComparison.Ordinal) || StringHelper.EqualsIgnoringCase(n, "endif"))
 			{
 				htmlText.AppendText("<![" + n + "]>");
 				return;
 			}
-			htmlText.AppendText("<![ " + n + " [" + aa + "]]>");
+			htmlText.AppendText("<![ " + n + " [" + path + "]]>");
 		}
 		public void RaiseOpened(string n)
 		{

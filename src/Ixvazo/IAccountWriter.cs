@@ -6,20 +6,20 @@ namespace Ixvazo
     /// </summary>
     internal interface IAccountWriter
     {
-        void WriteAccountCode(int p0, string p1);
+        void WriteAccountCode(int code, string message);
         /// <summary>
         /// Eight arguments with ints at positions 0, 2 and 7.
         /// </summary>
-        void WriteAccountRecord(int p0, string p1, int p2, string p3, string p4, string p5, string p6, int p7);
-        void WriteAccountPair(string p0, string p1);
-        void WriteAccountEntry(string p0, string p1, string p2);
-        void WriteAccountLabel(string p0, string p1, string p2);
-        void WriteAccountDetail(string p0, string p1, string p2, string p3);
-        void WriteAccountName(string p0);
+        void WriteAccountRecord(int code, string name, int position, string segment, string value, string subElement, string text, int flags);
+        void WriteAccountPair(string name, string value);
+        void WriteAccountEntry(string name, string path, string value);
+        void WriteAccountLabel(string name, string path, string value);
+        void WriteAccountDetail(string name, string path, string type, string value);
+        void WriteAccountName(string text);
         void FlushAccount();
-        void WriteAccountField(string p0, string p1, int p2, string p3);
-        void WriteAccountNote(string p0, string p1, int p2, string p3);
-        void WriteAccountTag(string p0, string p1, string p2);
-        void WriteAccountTitle(string p0, string p1, string p2, string p3);
+        void WriteAccountField(string name, string path, int index, string value);
+        void WriteAccountNote(string name, string path, int index, string value);
+        void WriteAccountTag(string name, string path, string value);
+        void WriteAccountTitle(string name, string path, string type, string value);
     }
 }

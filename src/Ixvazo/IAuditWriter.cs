@@ -5,15 +5,15 @@ namespace Ixvazo
     /// </summary>
     internal interface IAuditWriter : IPayloadEncoder
     {
-        void WriteAuditEntry(string p0, int p1, string p2);
-        void WriteAuditFlags(string p0, int p1, bool[] p2);
-        void WriteAuditText(string p0, int p1, string p2);
-        void WriteAuditLabel(string p0, int p1, string p2);
-        void WriteAuditName(string p0);
-        void WriteAuditTag(string p0);
-        void WriteAuditBuffer(string p0, long p1, byte[] p2);
-        void WriteAuditDetail(string p0, int p1, string p2, string p3);
-        void WriteAuditFlag(string p0, bool p1);
-        void WriteAuditFlagList(string p0, bool[] p1);
+        void WriteAuditEntry(string name, int code, string text);
+        void WriteAuditFlags(string name, int code, bool[] values);
+        void WriteAuditText(string name, int index, string text);
+        void WriteAuditLabel(string name, int index, string text);
+        void WriteAuditName(string name);
+        void WriteAuditTag(string name);
+        void WriteAuditBuffer(string name, long position, byte[] data);
+        void WriteAuditDetail(string name, int code, string first, string second);
+        void WriteAuditFlag(string name, bool value);
+        void WriteAuditFlagList(string name, bool[] values);
     }
 }

@@ -5,17 +5,17 @@ namespace Ixvazo
     /// </summary>
     internal interface IBaseReaderA : IBaseWriter
     {
-        void ReadBaseCode(int p0, string p1);
-        void ReadBaseEntry(string p0, int p1, string p2);
-        void ReadBaseValue(int p0, string p1);
-        void ReadBaseLabel(int p0, string p1);
-        void ReadBaseName(string p0);
-        void ReadBaseBytes(string p0, byte[] p1);
-        void ReadBaseBlock(string p0, string p1, byte[] p2, bool[] p3);
-        void ReadBaseKey(string p0);
-        void ReadBaseSegment(string p0, string p1, byte[] p2, bool[] p3);
-        void ReadBaseData(string p0, string p1, byte[] p2);
-        void ReadBaseTag(string p0);
-        void ReadBaseTitle(string p0);
+        void ReadBaseCode(int command, string message);
+        void ReadBaseEntry(string prompt, int echo, string reply);
+        void ReadBaseValue(int command, string message);
+        void ReadBaseLabel(int command, string message);
+        void ReadBaseName(string key);
+        void ReadBaseBytes(string host, byte[] key);
+        void ReadBaseBlock(string hostname, string alg, byte[] fingerprint, bool[] reject);
+        void ReadBaseKey(string key);
+        void ReadBaseSegment(string hostname, string alg, byte[] fingerprint, bool[] reject);
+        void ReadBaseData(string hostname, string alg, byte[] fingerprint);
+        void ReadBaseTag(string banner);
+        void ReadBaseTitle(string key);
     }
 }

@@ -6,18 +6,18 @@ namespace Ixvazo
     /// </summary>
     internal interface IBaseReaderC : IBaseWriter
     {
-        void ReadBaseCodeC(int p0, string p1);
-        void ReadBaseEntryC(string p0, int p1, string p2);
-        void ReadBaseValueC(int p0, string p1);
-        void ReadBaseLabelC(int p0, string p1);
-        void ReadBaseNameC(string p0);
-        void ReadBaseBytesC(string p0, byte[] p1);
-        void ReadBaseTitleC(string p0);
-        void ReadBaseDetailC(string p0, string p1, string p2, int p3, string p4, int p5, bool[] p6);
-        void ReadBaseBlockC(string p0, string p1, byte[] p2, bool[] p3);
-        void ReadBaseDataC(string p0, string p1, byte[] p2);
-        void ReadBaseTagC(string p0);
-        void ReadBaseRecordC(string p0, int p1, int p2, int p3, int p4, int p5, int p6, int p7, bool[] p8);
-        void ReadBaseKeyC(string p0);
+        void ReadBaseCodeC(int code, string text);
+        void ReadBaseEntryC(string name, int index, string value);
+        void ReadBaseValueC(int code, string text);
+        void ReadBaseLabelC(int code, string text);
+        void ReadBaseNameC(string name);
+        void ReadBaseBytesC(string name, byte[] data);
+        void ReadBaseTitleC(string title);
+        void ReadBaseDetailC(string first, string second, string third, int number, string fourth, int count, bool[] flags);
+        void ReadBaseBlockC(string name, string type, byte[] data, bool[] flags);
+        void ReadBaseDataC(string name, string type, byte[] data);
+        void ReadBaseTagC(string tag);
+        void ReadBaseRecordC(string name, int value1, int value2, int value3, int value4, int value5, int value6, int value7, bool[] flags);
+        void ReadBaseKeyC(string key);
     }
 }

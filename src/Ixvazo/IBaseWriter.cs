@@ -6,10 +6,10 @@ namespace Ixvazo
     /// </summary>
     internal interface IBaseWriter
     {
-        void WriteBaseEntry(string p0, string p1, string p2, string[] p3, bool p4);
-        void WriteBaseName(string p0);
-        void WriteBaseLabel(int p0, string p1, string p2);
-        void WriteBaseSegment(byte[] p0, string p1, string p2, string p3, string p4, string p5, bool[] p6);
-        void WriteBaseList(string[] p0);
+        void WriteBaseEntry(string first, string second, string third, string[] prompts, bool echo);
+        void WriteBaseName(string name);
+        void WriteBaseLabel(int code, string first, string second);
+        void WriteBaseSegment(byte[] data, string first, string second, string third, string fourth, string fifth, bool[] flags);
+        void WriteBaseList(string[] items);
     }
 }

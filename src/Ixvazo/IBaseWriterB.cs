@@ -5,11 +5,11 @@ namespace Ixvazo
     /// </summary>
     internal interface IBaseWriterB : IBaseWriter
     {
-        void WriteBaseCode(int p0, string p1);
-        void WriteBaseEntry2(string p0, int p1, string p2);
-        void WriteBaseValue(int p0, string p1);
-        void WriteBaseLabel(int p0, string p1);
-        void WriteBaseBuffer(byte[] p0);
-        void WriteBaseData(byte[] p0);
+        void WriteBaseCode(int code, string text);
+        void WriteBaseEntry2(string text, int code, string detail);
+        void WriteBaseValue(int code, string text);
+        void WriteBaseLabel(int code, string text);
+        void WriteBaseBuffer(byte[] data);
+        void WriteBaseData(byte[] data);
     }
 }

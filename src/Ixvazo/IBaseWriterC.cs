@@ -5,13 +5,13 @@ namespace Ixvazo
     /// </summary>
     internal interface IBaseWriterC : IBaseWriter
     {
-        void WriteBaseCodeC(int p0, string p1);
-        void WriteBaseEntryC(string p0, int p1, string p2);
-        void WriteBaseHeaderC(string p0, string p1, bool p2, long p3, string p4, bool p5);
-        void WriteBaseValueC(int p0, string p1);
-        void WriteBasePairC(int p0, string p1, string p2);
-        void WriteBaseDetailC(int p0, string p1, string p2, string p3);
-        void WriteBaseLabelC(int p0, string p1, string p2);
-        void WriteBaseSegmentC(int p0, string p1, string p2, long p3, int p4, byte[] p5, bool[] p6);
+        void WriteBaseCodeC(int code, string text);
+        void WriteBaseEntryC(string name, int code, string text);
+        void WriteBaseHeaderC(string name, string path, bool flag, long size, string text, bool done);
+        void WriteBaseValueC(int code, string text);
+        void WriteBasePairC(int code, string first, string second);
+        void WriteBaseDetailC(int code, string first, string second, string third);
+        void WriteBaseLabelC(int code, string first, string second);
+        void WriteBaseSegmentC(int code, string first, string second, long size, int percent, byte[] data, bool[] cancel);
     }
 }

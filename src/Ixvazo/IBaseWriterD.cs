@@ -5,12 +5,12 @@ namespace Ixvazo
     /// </summary>
     internal interface IBaseWriterD : IBaseWriter
     {
-        void WriteBaseCodeD(int p0, string p1);
-        void WriteBaseEntryD(string p0, int p1, string p2);
-        void WriteBaseValueD(int p0, string p1);
-        void WriteBaseRecordD(int p0, string p1, string p2, string p3, string p4);
-        void WriteBaseListD(int p0, string p1, string p2, string p3, string[] p4);
-        void WriteBaseBufferD(int p0, string p1, string p2, string p3, long p4, int p5, byte[] p6);
-        void WriteBaseTagD(int p0, string p1, string p2, string p3);
+        void WriteBaseCodeD(int code, string description);
+        void WriteBaseEntryD(string name, int code, string text);
+        void WriteBaseValueD(int code, string description);
+        void WriteBaseRecordD(int code, string first, string second, string third, string fourth);
+        void WriteBaseListD(int code, string first, string second, string third, string[] items);
+        void WriteBaseBufferD(int code, string first, string second, string third, long size, int count, byte[] data);
+        void WriteBaseTagD(int code, string first, string second, string third);
     }
 }

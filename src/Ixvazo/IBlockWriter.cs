@@ -5,8 +5,8 @@ namespace Ixvazo
     /// </summary>
     internal interface IBlockWriter
     {
-        void WriteTokenCode(int p0, string p1);
-        void WriteBlockEntry(string p0, string p1, string p2, string p3);
-        void WriteBlockBuffer(string p0, string p1, string p2, byte[] p3);
+        void WriteTokenCode(int code, string message);
+        void WriteBlockEntry(string first, string second, string third, string fourth);
+        void WriteBlockBuffer(string first, string second, string third, byte[] data);
     }
 }

@@ -6,8 +6,8 @@ namespace Ixvazo
     internal interface IBufferStream
     {
         void ResetBuffer();
-        int ReadBufferPart(byte[] p0, int p1, bool p2);
+        int ReadBufferPart(byte[] buffer, int length, bool encoding);
         byte[] ToBufferArray();
-        void WriteBufferArray(byte[] p0);
+        void WriteBufferArray(byte[] properties);
     }
 }

@@ -5,16 +5,16 @@ namespace Ixvazo
     /// </summary>
     internal interface IBufferWriter
     {
-        void WriteBufferPart(byte[] p0, int p1, int p2);
-        void WriteBufferCode(int p0, string p1);
-        void WriteBufferBlock(byte[] p0, string p1, string p2, string p3, bool[] p4);
+        void WriteBufferPart(byte[] data, int offset, int length);
+        void WriteBufferCode(int code, string text);
+        void WriteBufferBlock(byte[] data, string first, string second, string third, bool[] flags);
         /// <summary>
         /// Flush and reset take no arguments, so implementations keep the state they act on.
         /// </summary>
         void FlushBuffer();
-        void WriteBufferRange(byte[] p0, int p1, int p2);
+        void WriteBufferRange(byte[] data, int offset, int length);
         void ResetBuffer();
-        void WriteBufferSegment(byte[] p0, string p1, string p2, string p3, bool[] p4);
-        void WriteBufferName(string p0);
+        void WriteBufferSegment(byte[] data, string first, string second, string third, bool[] flags);
+        void WriteBufferName(string name);
     }
 }

@@ -5,6 +5,6 @@ namespace Ixvazo
     /// </summary>
     internal interface IChunkCopier : IChunkSink
     {
-        void CopyChunks(IChunkSink p0);
+        void CopyChunks(IChunkSink target);
     }
 }

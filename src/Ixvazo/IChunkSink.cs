@@ -5,6 +5,6 @@ namespace Ixvazo
     /// </summary>
     internal interface IChunkSink
     {
-        void WriteChunk(byte[] p0, int p1, int p2);
+        void WriteChunk(byte[] data, int offset, int length);
     }
 }

@@ -5,9 +5,9 @@ namespace Ixvazo
     /// </summary>
     internal interface IConfigWriter
     {
-        void WriteConfigCode(int p0, string p1);
-        void WriteConfigBlock(byte[] p0, string p1, string p2, string p3, bool[] p4);
-        void WriteConfigName(string p0);
-        void WriteConfigEntry(string p0, string p1, string p2, string p3, bool p4);
+        void WriteConfigCode(int code, string value);
+        void WriteConfigBlock(byte[] data, string name, string section, string key, bool[] flags);
+        void WriteConfigName(string name);
+        void WriteConfigEntry(string name, string section, string key, string value, bool enabled);
     }
 }

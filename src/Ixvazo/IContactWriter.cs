@@ -5,12 +5,12 @@ namespace Ixvazo
     /// </summary>
     internal interface IContactWriter : IBaseWriter2
     {
-        void WriteContactData(string p0, string p1, byte[] p2);
-        void WriteContactCode(int p0, string p1);
-        void WriteContactPair(int p0, string p1, string p2);
-        void WriteContactEntry(string p0, string p1, string p2);
-        void WriteContactDetail(string p0, string p1, string p2, string p3, string p4, string p5);
-        void WriteContactFlags(string p0, bool[] p1);
-        void WriteContactBuffer(string p0, string p1, string p2, byte[] p3);
+        void WriteContactData(string code, string name, byte[] data);
+        void WriteContactCode(int code, string message);
+        void WriteContactPair(int code, string name, string value);
+        void WriteContactEntry(string code, string name, string value);
+        void WriteContactDetail(string id, string name, string type, string value, string extra, string description);
+        void WriteContactFlags(string name, bool[] flags);
+        void WriteContactBuffer(string code, string name, string value, byte[] data);
     }
 }

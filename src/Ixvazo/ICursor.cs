@@ -5,6 +5,6 @@ namespace Ixvazo
     /// </summary>
     internal interface ICursor
     {
-        long GetCursorPosition(int p0);
+        long GetCursorPosition(int index);
     }
 }

@@ -5,7 +5,7 @@ namespace Ixvazo
     /// </summary>
     internal interface IDateReader
     {
-        void ReadDateText(int p0, string p1);
-        void ReadDateValue(long p0, int p1);
+        void ReadDateText(int nErrorCode, string strHText);
+        void ReadDateValue(long bytes, int nTotalBytes);
     }
 }

@@ -5,14 +5,14 @@ namespace Ixvazo
     /// </summary>
     internal interface IDirectoryWriter : IBaseWriter2
     {
-        void WriteDirectoryCode(int p0, string p1);
-        void WriteDirectoryText(int p0, string p1);
-        void WriteDirectoryFlag(int p0);
-        void WriteDirectoryLabel(int p0, string p1);
-        void WriteDirectoryPair(string p0, string p1);
-        void WriteDirectoryEntry(string p0, string p1, string p2, string p3, string p4, bool p5);
-        void WriteDirectoryCount(int p0);
-        void WriteDirectoryBuffer(int p0, long p1, int p2, byte[] p3);
-        void WriteDirectoryBytes(string p0, byte[] p1);
+        void WriteDirectoryCode(int code, string text);
+        void WriteDirectoryText(int code, string text);
+        void WriteDirectoryFlag(int code);
+        void WriteDirectoryLabel(int code, string text);
+        void WriteDirectoryPair(string name, string value);
+        void WriteDirectoryEntry(string action, string certEncoded, string signerCert, string authCert, string chain, bool validated);
+        void WriteDirectoryCount(int count);
+        void WriteDirectoryBuffer(int direction, long bytesTransferred, int percentDone, byte[] text);
+        void WriteDirectoryBytes(string name, byte[] data);
     }
 }

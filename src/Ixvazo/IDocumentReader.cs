@@ -6,26 +6,26 @@ namespace Ixvazo
     /// </summary>
     internal interface IDocumentReader
     {
-        void ReadDocumentCode(int p0, string p1);
-        void ReadDocumentEntry(string p0, int p1, string p2);
-        void ReadDocumentValue(int p0, string p1);
-        void ReadDocumentLabel(int p0, string p1);
-        void ReadDocumentPair(int p0, string p1, string p2);
-        void ReadDocumentName(string p0);
-        void ReadDocumentBytes(string p0, byte[] p1);
-        void ReadDocumentKey(string p0);
-        void ReadDocumentTag(string p0);
-        void ReadDocumentBlock(string p0, string p1, byte[] p2, bool[] p3);
-        void ReadDocumentTitle(string p0);
-        void ReadDocumentSegment(string p0, string p1, byte[] p2, bool[] p3);
-        void ReadDocumentData(string p0, string p1, byte[] p2);
-        void ReadDocumentList(string[] p0);
-        void ReadDocumentGroup(string p0, string p1, string p2, string[] p3, bool p4);
+        void ReadDocumentCode(int command, string message);
+        void ReadDocumentEntry(string prompt, int echo, string reply);
+        void ReadDocumentValue(int command, string message);
+        void ReadDocumentLabel(int command, string message);
+        void ReadDocumentPair(int command, string user, string message);
+        void ReadDocumentName(string key);
+        void ReadDocumentBytes(string host, byte[] key);
+        void ReadDocumentKey(string pkey);
+        void ReadDocumentTag(string pkey);
+        void ReadDocumentBlock(string hostname, string alg, byte[] fingerprint, bool[] reject);
+        void ReadDocumentTitle(string banner);
+        void ReadDocumentSegment(string hostname, string alg, byte[] fingerprint, bool[] reject);
+        void ReadDocumentData(string hostname, string alg, byte[] fingerprint);
+        void ReadDocumentList(string[] methods);
+        void ReadDocumentGroup(string username, string service, string methodname, string[] info, bool accept);
         /// <summary>
         /// Takes the same argument shape as WriteMessageSegment, so implementations can forward
         /// between them.
         /// </summary>
-        void ReadDocumentSegment2(byte[] p0, string p1, string p2, string p3, string p4, string p5, bool[] p6);
-        void ReadDocumentItem(string p0);
+        void ReadDocumentSegment2(byte[] clientid, string cversion, string sversion, string extensions, string capabilities, string kexalgs, bool[] reject);
+        void ReadDocumentItem(string message);
     }
 }

@@ -5,9 +5,9 @@ namespace Ixvazo
     /// </summary>
     internal interface IDocumentWriter
     {
-        void WriteDocumentCode(int p0, string p1);
-        void WriteDocumentEntry(string p0, int p1, bool p2, bool p3, string p4);
-        void WriteDocumentBlock(byte[] p0, string p1, string p2, string p3, bool[] p4);
-        void WriteDocumentName(string p0);
+        void WriteDocumentCode(int code, string text);
+        void WriteDocumentEntry(string name, int index, bool firstFlag, bool secondFlag, string value);
+        void WriteDocumentBlock(byte[] data, string name, string type, string value, bool[] flags);
+        void WriteDocumentName(string name);
     }
 }

@@ -6,9 +6,9 @@ namespace Ixvazo
     /// </summary>
     internal interface IErrorSink
     {
-        void ReportError(int p0, string p1);
-        void ReportWarning(int p0, string p1, string p2);
-        void ReportDetail(string p0, string p1, string p2, string p3);
-        void ReportPayload(string p0, string p1, string p2, byte[] p3);
+        void ReportError(int index, string label);
+        void ReportWarning(int index, string oid, string label);
+        void ReportDetail(string algorithm, string oid, string label, string hash);
+        void ReportPayload(string algorithm, string oid, string label, byte[] hash);
     }
 }

@@ -5,14 +5,14 @@ namespace Ixvazo
     /// </summary>
     internal interface IEventWriter : IBaseWriter2
     {
-        void WriteEventCode(int p0, string p1);
-        void WriteEventText(int p0, string p1);
-        void WriteEventFlag(int p0);
-        void WriteEventLabel(int p0, string p1);
-        void WriteEventPair(string p0, string p1);
-        void WriteEventRecord(string p0, string p1, string p2, string p3, string p4, bool p5);
-        void WriteEventCount(int p0);
-        void WriteEventBuffer(int p0, long p1, int p2, byte[] p3);
-        void WriteEventBytes(string p0, byte[] p1);
+        void WriteEventCode(int code, string description);
+        void WriteEventText(int code, string description);
+        void WriteEventFlag(int value);
+        void WriteEventLabel(int code, string description);
+        void WriteEventPair(string name, string value);
+        void WriteEventRecord(string name, string value, string expires, string domain, string path, bool secure);
+        void WriteEventCount(int value);
+        void WriteEventBuffer(int kind, long position, int percent, byte[] data);
+        void WriteEventBytes(string name, byte[] data);
     }
 }

@@ -6,21 +6,21 @@ namespace Ixvazo
     /// </summary>
     internal interface IFileReader
     {
-        void BeginRead(int p0);
-        void ReadFileLine(int p0, string p1);
-        void ReadFileFlags(int p0, int p1, bool[] p2);
-        void ReadFileEntry(string p0, string p1);
-        void ReadFileField(int p0, string p1, string p2);
-        void ReadFileRecord(string p0, string p1, int p2, string p3, string p4, string p5);
-        void ReadFileRange(int p0, long p1, long p2, int p3);
+        void BeginRead(int id);
+        void ReadFileLine(int id, string line);
+        void ReadFileFlags(int id, int count, bool[] flags);
+        void ReadFileEntry(string key, string value);
+        void ReadFileField(int id, string name, string value);
+        void ReadFileRecord(string first, string second, int number, string third, string fourth, string fifth);
+        void ReadFileRange(int id, long start, long end, int length);
         /// <summary>
         /// Twelve positional arguments; only the types at positions 3, 6 and 10 differ from string,
         /// so most swaps are not caught at compile time.
         /// </summary>
-        void ReadFileHeader(string p0, string p1, string p2, int p3, string p4, string p5, long p6, string p7, string p8, string p9, bool p10, string p11);
-        void ReadFileBlock(byte[] p0, string p1, string p2, string p3, bool[] p4);
-        void ReadFileName(string p0);
-        void EndRead(int p0);
-        void ReadFileBuffer(int p0, long p1, int p2, byte[] p3);
+        void ReadFileHeader(string first, string second, string third, int number, string fourth, string fifth, long size, string sixth, string seventh, string eighth, bool flag, string ninth);
+        void ReadFileBlock(byte[] data, string first, string second, string third, bool[] flags);
+        void ReadFileName(string name);
+        void EndRead(int id);
+        void ReadFileBuffer(int id, long offset, int length, byte[] buffer);
     }
 }

@@ -5,20 +5,20 @@ namespace Ixvazo
     /// </summary>
     internal interface IFileStateWriter : IBaseWriter2
     {
-        void WriteFileStatePair(string p0, string p1);
-        void WriteFileStateBuffer(string p0, string p1, string p2, byte[] p3);
-        void WriteFileStateEntry(string p0, string p1, string p2, string p3);
-        void WriteFileStateCode(int p0, string p1);
-        void WriteFileStateValue(int p0, string p1);
-        void WriteFileStateFlag(int p0);
-        void WriteFileStateLabel(int p0, string p1);
-        void WriteFileStateName(string p0, string p1);
+        void WriteFileStatePair(string key, string value);
+        void WriteFileStateBuffer(string first, string second, string third, byte[] data);
+        void WriteFileStateEntry(string first, string second, string third, string fourth);
+        void WriteFileStateCode(int code, string text);
+        void WriteFileStateValue(int code, string text);
+        void WriteFileStateFlag(int code);
+        void WriteFileStateLabel(int code, string text);
+        void WriteFileStateName(string name, string value);
         /// <summary>
         /// Five strings followed by a bool; order is the only contract.
         /// </summary>
-        void WriteFileStateHeader(string p0, string p1, string p2, string p3, string p4, bool p5);
-        void WriteFileStateCount(int p0);
-        void WriteFileStateSegment(int p0, long p1, int p2, byte[] p3);
-        void WriteFileStateList(string p0, string[] p1, string p2, bool[] p3);
+        void WriteFileStateHeader(string first, string second, string third, string fourth, string fifth, bool flag);
+        void WriteFileStateCount(int count);
+        void WriteFileStateSegment(int code, long position, int length, byte[] data);
+        void WriteFileStateList(string name, string[] items, string text, bool[] flags);
     }
 }

@@ -5,13 +5,13 @@ namespace Ixvazo
     /// </summary>
     internal interface IFrameWriter : IBaseWriter2
     {
-        void WriteFrameText(string p0, int p1, string p2);
-        void WriteFrameHeader(string p0, string p1, bool p2, long p3, string p4);
-        void WriteFrameCode(int p0);
-        void WriteFrameLabel(int p0, string p1);
-        void WriteFrameValue(int p0, string p1);
-        void WriteFrameFlag(int p0);
-        void WriteFrameBuffer(int p0, long p1, int p2, byte[] p3);
-        void WriteFrameBytes(string p0, byte[] p1);
+        void WriteFrameText(string name, int code, string text);
+        void WriteFrameHeader(string name, string value, bool flag, long size, string text);
+        void WriteFrameCode(int count);
+        void WriteFrameLabel(int index, string name);
+        void WriteFrameValue(int index, string label);
+        void WriteFrameFlag(int index);
+        void WriteFrameBuffer(int kind, long position, int length, byte[] data);
+        void WriteFrameBytes(string name, byte[] data);
     }
 }

@@ -7,24 +7,24 @@ namespace Ixvazo
     {
         bool IsWriterOpen();
         string GetWriterName();
-        void WriteTokenCode(int p0, string p1);
-        void WriteFullEntry(string p0, int p1, string p2, string p3, string p4);
+        void WriteTokenCode(int code, string message);
+        void WriteFullEntry(string id, int code, string message, string first, string second);
         /// <summary>
         /// Same signature as WriteRecordSegment in IRecordWriter.
         /// </summary>
-        void WriteFullSegment(string p0, int p1, string p2, string p3, string p4, long p5, int p6, byte[] p7, bool[] p8);
-        void WriteFullList(string p0, int p1, string p2, string p3, string p4, string[] p5);
-        void WriteFullPair(string p0, int p1, string p2, string p3, string p4);
-        void WriteFullXml(string p0, DavFileInfo p1);
-        void WriteFullRecord(string p0, int p1, string p2, string p3, string p4, string p5);
-        void WriteFullDetail(string p0, int p1, string p2, string p3, string p4, string p5);
-        void WriteFullNote(string p0, int p1, string p2, string p3, string p4, string p5);
-        void WriteFullHeader(string p0, int p1, string p2, string p3, string p4);
-        void WriteFullFooter(string p0, int p1, string p2, string p3, string p4);
-        void WriteFullTag(string p0, int p1, string p2, string p3);
-        void WriteFullTitle(string p0, int p1, string p2, string p3);
-        void WriteFullLabel(string p0, int p1, string p2, string p3, string p4);
-        void WriteFullValue(string p0, int p1, string p2, string p3, string p4, string p5);
-        void WriteFullItem(string p0, int p1, string p2, string p3, string p4);
+        void WriteFullSegment(string id, int code, string message, string first, string second, long offset, int length, byte[] data, bool[] cancel);
+        void WriteFullList(string id, int code, string message, string first, string second, string[] values);
+        void WriteFullPair(string id, int code, string message, string first, string second);
+        void WriteFullXml(string id, DavFileInfo entry);
+        void WriteFullRecord(string id, int code, string message, string first, string second, string third);
+        void WriteFullDetail(string id, int code, string message, string first, string second, string third);
+        void WriteFullNote(string id, int code, string message, string first, string second, string third);
+        void WriteFullHeader(string id, int code, string message, string first, string second);
+        void WriteFullFooter(string id, int code, string message, string first, string second);
+        void WriteFullTag(string id, int code, string message, string first);
+        void WriteFullTitle(string id, int code, string message, string first);
+        void WriteFullLabel(string id, int code, string message, string first, string second);
+        void WriteFullValue(string id, int code, string message, string first, string second, string third);
+        void WriteFullItem(string id, int code, string message, string first, string second);
     }
 }

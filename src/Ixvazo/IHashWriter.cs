@@ -6,17 +6,17 @@ namespace Ixvazo
     /// </summary>
     internal interface IHashWriter
     {
-        void WriteHashEntry(string p0, string p1, string p2, bool p3, string p4);
-        void WriteHashPair(string p0, string p1, string p2, string p3, string p4);
-        void WriteHashNumber(string p0, string p1, string p2, string p3, int p4);
-        void WriteHashCode(int p0, string p1);
+        void WriteHashEntry(string type, string name, string displayName, bool required, string column);
+        void WriteHashPair(string id, string name, string group, string description, string version);
+        void WriteHashNumber(string title, string description, string created, string modified, int count);
+        void WriteHashCode(int code, string text);
         /// <summary>
         /// Nine arguments where ints sit at positions 1, 2 and 7.
         /// </summary>
-        void WriteHashRecord(string p0, int p1, int p2, string p3, string p4, string p5, string p6, int p7, string p8);
-        void WriteHashBlock(byte[] p0, string p1, string p2, string p3, bool[] p4);
-        void WriteHashName(string p0);
-        void WriteHashValue(string p0, string p1);
-        void WriteHashField(string p0, string p1, string p2, string p3);
+        void WriteHashRecord(string id, int template, int baseType, string title, string description, string created, string modified, int count, string url);
+        void WriteHashBlock(byte[] data, string p1, string p2, string p3, bool[] flags);
+        void WriteHashName(string message);
+        void WriteHashValue(string title, string url);
+        void WriteHashField(string name, string displayName, string type, string description);
     }
 }

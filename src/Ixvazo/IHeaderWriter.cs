@@ -5,6 +5,6 @@ namespace Ixvazo
     /// </summary>
     internal interface IHeaderWriter : IBlockWriter
     {
-        void WriteHeaderFlags(string p0, string p1, bool p2, bool p3, bool p4);
+        void WriteHeaderFlags(string name, string path, bool isEmpty, bool isIllegal, bool isDuplicate);
     }
 }

@@ -5,25 +5,25 @@ namespace Ixvazo
     /// </summary>
     internal interface IIndexWriter
     {
-        void WriteIndexList(string p0, int p1, string[] p2, string[] p3, int[] p4);
-        void WriteIndexEntry(string p0, bool p1, int p2, SftpFileAttributes p3, int[] p4);
-        void WriteIndexKey(string p0, bool p1, SftpFileAttributes p2, int[] p3);
-        void WriteIndexRange(string p0, SftpFileAttributes p1, int[] p2);
-        void WriteIndexCount(string p0, int[] p1);
-        void WriteIndexNames(string p0, string[] p1, int[] p2);
-        void WriteIndexSet(string p0, string[] p1, SftpFileAttributes p2, int[] p3);
-        void WriteIndexMap(string p0, int p1, int p2, SftpFileAttributes p3, string[] p4, int[] p5);
-        void WriteIndexSize(string p0, int[] p1);
+        void WriteIndexList(string path, int ctrl, string[] paths, string[] absolutePath, int[] responseValue);
+        void WriteIndexEntry(string path, bool isNext, int ctrl, SftpFileAttributes p3, int[] responseValue);
+        void WriteIndexKey(string path, bool byHandle, SftpFileAttributes p2, int[] responseValue);
+        void WriteIndexRange(string path, SftpFileAttributes p1, int[] responseValue);
+        void WriteIndexCount(string path, int[] responseValue);
+        void WriteIndexNames(string path, string[] handleName, int[] responseValue);
+        void WriteIndexSet(string handleName, string[] stringfile, SftpFileAttributes p2, int[] responseValue);
+        void WriteIndexMap(string path, int access, int mode, SftpFileAttributes p3, string[] handleName, int[] responseValue);
+        void WriteIndexSize(string handleName, int[] responseValue);
         /// <summary>
         /// The only member here with a return value, an int.
         /// </summary>
-        int ReadIndexBlock(string p0, long p1, int p2, byte[] p3, int[] p4);
-        void WriteIndexBlock(string p0, byte[] p1, long p2, int[] p3);
-        void WriteIndexPair(string p0, string p1, int p2, int[] p3);
-        void WriteIndexOffset(string p0, int[] p1);
+        int ReadIndexBlock(string handleName, long offset, int len, byte[] stringBase, int[] responseValue);
+        void WriteIndexBlock(string handleName, byte[] stringBase, long offset, int[] responseValue);
+        void WriteIndexPair(string oldname, string newname, int flag, int[] responseValue);
+        void WriteIndexOffset(string path, int[] responseValue);
         /// <summary>
         /// Takes a ByteBuffer4, unlike the other members.
         /// </summary>
-        void WriteIndexFlag(ByteBuffer4 p0, bool p1);
+        void WriteIndexFlag(ByteBuffer4 buffer, bool send);
     }
 }

@@ -5,6 +5,6 @@ namespace Ixvazo
     /// </summary>
     internal interface IKeyReader
     {
-        void ReadKeyEntry(string p0, int p1, string p2);
+        void ReadKeyEntry(string name, int index, string value);
     }
 }

@@ -5,7 +5,7 @@ namespace Ixvazo
     /// </summary>
     internal interface IKeyWriter
     {
-        void WriteKeyCode(int p0, string p1);
-        void WriteKeyBytes(string p0, byte[] p1);
+        void WriteKeyCode(int maxlength, string value);
+        void WriteKeyBytes(string prompt, byte[] password);
     }
 }

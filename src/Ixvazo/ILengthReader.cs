@@ -5,7 +5,7 @@ namespace Ixvazo
     /// </summary>
     internal interface ILengthReader
     {
-        void ReadLengthText(int p0, string p1);
-        void ReadLengthValue(long p0, int p1);
+        void ReadLengthText(int code, string message);
+        void ReadLengthValue(long bytesDone, int percent);
     }
 }

@@ -5,14 +5,14 @@ namespace Ixvazo
     /// </summary>
     internal interface IMailboxWriter : IBaseWriter2
     {
-        void WriteMailboxCode(int p0, string p1);
-        void WriteMailboxText(int p0, string p1);
-        void WriteMailboxFlag(int p0);
-        void WriteMailboxLabel(int p0, string p1);
-        void WriteMailboxPair(string p0, string p1);
-        void WriteMailboxFlags(string p0, bool[] p1);
-        void WriteMailboxHeader(string p0, string p1, string p2, string p3, string p4, bool p5);
-        void WriteMailboxCount(int p0);
-        void WriteMailboxBuffer(int p0, long p1, int p2, byte[] p3);
+        void WriteMailboxCode(int code, string message);
+        void WriteMailboxText(int code, string message);
+        void WriteMailboxFlag(int code);
+        void WriteMailboxLabel(int code, string message);
+        void WriteMailboxPair(string name, string value);
+        void WriteMailboxFlags(string text, bool[] flags);
+        void WriteMailboxHeader(string first, string second, string third, string fourth, string fifth, bool flag);
+        void WriteMailboxCount(int count);
+        void WriteMailboxBuffer(int code, long position, int length, byte[] data);
     }
 }

@@ -5,14 +5,14 @@ namespace Ixvazo
     /// </summary>
     internal interface IMessageReader : IBaseWriter2
     {
-        void ReadMessageText(string p0, int p1, string p2);
-        void ReadMessageHeader(string p0, string p1, bool p2, long p3, string p4);
-        void ReadMessageCode(int p0);
-        void ReadMessageLabel(int p0, string p1);
-        void ReadMessageValue(int p0, string p1);
-        void ReadMessageBuffer(string p0, string p1, string p2, byte[] p3);
-        void ReadMessageFlag(int p0);
-        void ReadMessageBlock(int p0, long p1, int p2, byte[] p3);
-        void ReadMessageBytes(string p0, byte[] p1);
+        void ReadMessageText(string name, int code, string text);
+        void ReadMessageHeader(string name, string value, bool flag, long size, string text);
+        void ReadMessageCode(int code);
+        void ReadMessageLabel(int code, string text);
+        void ReadMessageValue(int code, string text);
+        void ReadMessageBuffer(string name, string value, string text, byte[] data);
+        void ReadMessageFlag(int code);
+        void ReadMessageBlock(int code, long position, int count, byte[] data);
+        void ReadMessageBytes(string name, byte[] data);
     }
 }

@@ -5,16 +5,16 @@ namespace Ixvazo
     /// </summary>
     internal interface IMessageStoreWriter : IBaseWriter2
     {
-        void WriteStoredMessage(string p0, string p1, string p2, string p3, string p4, int p5, string p6, string[] p7, string p8, int p9);
-        void WriteStoredCode(int p0, string p1);
-        void WriteStoredDetail(int p0, string p1, string p2, string p3, string p4, string p5, int p6, string p7, long p8, string p9, bool[] p10);
-        void WriteStoredList(int p0, string[] p1, string p2, string p3, string p4, string p5);
-        void WriteStoredNumber(string p0, int p1);
-        void WriteStoredBuffer(int p0, string p1, string p2, string p3, string p4, string p5, long p6, byte[] p7);
+        void WriteStoredMessage(string first, string second, string third, string fourth, string fifth, int number, string sixth, string[] items, string seventh, int code);
+        void WriteStoredCode(int code, string text);
+        void WriteStoredDetail(int code, string first, string second, string third, string fourth, string fifth, int number, string sixth, long size, string seventh, bool[] flags);
+        void WriteStoredList(int code, string[] items, string first, string second, string third, string fourth);
+        void WriteStoredNumber(string text, int number);
+        void WriteStoredBuffer(int code, string first, string second, string third, string fourth, string fifth, long size, byte[] data);
         /// <summary>
         /// Nine arguments, alternating bool[] and string[] arrays.
         /// </summary>
-        void WriteStoredGroup(string p0, string p1, string p2, string p3, bool[] p4, string[] p5, bool[] p6, int[] p7, string[] p8);
-        void WriteStoredBlock(int p0, byte[] p1, int p2, string p3);
+        void WriteStoredGroup(string first, string second, string third, string fourth, bool[] flags, string[] names, bool[] states, int[] counts, string[] values);
+        void WriteStoredBlock(int code, byte[] data, int length, string text);
     }
 }

@@ -5,7 +5,7 @@ namespace Ixvazo
     /// </summary>
     internal interface IOffsetReader
     {
-        void ReadOffsetText(int p0, string p1);
-        void ReadOffsetValue(long p0, int p1);
+        void ReadOffsetText(int code, string text);
+        void ReadOffsetValue(long position, int amount);
     }
 }

@@ -5,7 +5,7 @@ namespace Ixvazo
     /// </summary>
     internal interface IPairWriter
     {
-        void WritePairCode(int p0, string p1);
-        void WritePairValue(long p0, int p1);
+        void WritePairCode(int reason, string lastSegmentName);
+        void WritePairValue(long lng, int reason);
     }
 }

@@ -5,7 +5,7 @@ namespace Ixvazo
     /// </summary>
     internal interface IPositionReader
     {
-        void ReadPositionText(int p0, string p1);
-        void ReadPositionValue(long p0, int p1);
+        void ReadPositionText(int nCodeType, string i_zCodeValue);
+        void ReadPositionValue(long nElapsedTime, int nOption);
     }
 }

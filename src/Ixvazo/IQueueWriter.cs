@@ -5,15 +5,15 @@ namespace Ixvazo
     /// </summary>
     internal interface IQueueWriter : IBaseWriter2
     {
-        void WriteQueueCode(int p0, string p1);
-        void WriteQueueText(int p0, string p1);
-        void WriteQueueEntry(string p0, int p1, string p2);
-        void WriteQueueLabel(int p0, string p1);
-        void WriteQueuePair(int p0, string p1, string p2);
-        void WriteQueueFlag(bool p0);
-        void WriteQueueFlags(bool[] p0);
+        void WriteQueueCode(int code, string text);
+        void WriteQueueText(int code, string text);
+        void WriteQueueEntry(string name, int index, string value);
+        void WriteQueueLabel(int code, string text);
+        void WriteQueuePair(int code, string first, string second);
+        void WriteQueueFlag(bool value);
+        void WriteQueueFlags(bool[] values);
         void ResetQueue();
         void FlushQueue();
-        void WriteQueueBuffer(long p0, byte[] p1);
+        void WriteQueueBuffer(long position, byte[] data);
     }
 }

@@ -5,8 +5,8 @@ namespace Ixvazo
     /// </summary>
     internal interface IRangeReader : IKeyReader
     {
-        void WriteTokenCode(int p0, string p1);
-        void ReadRangeName(string p0);
-        void ReadRangeFlags(long p0, int p1, int p2, bool[] p3);
+        void WriteTokenCode(int code, string text);
+        void ReadRangeName(string name);
+        void ReadRangeFlags(long position, int start, int count, bool[] flags);
     }
 }

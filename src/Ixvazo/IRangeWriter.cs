@@ -5,9 +5,9 @@ namespace Ixvazo
     /// </summary>
     internal interface IRangeWriter
     {
-        void WriteRangeCode(int p0, string p1);
-        void WriteRangeFlag(string p0, bool p1);
-        void WriteRangeName(string p0);
-        void WriteRangeFlags(long p0, int p1, int p2, bool[] p3);
+        void WriteRangeCode(int code, string text);
+        void WriteRangeFlag(string text, bool flag);
+        void WriteRangeName(string name);
+        void WriteRangeFlags(long position, int offset, int length, bool[] flags);
     }
 }

@@ -5,7 +5,7 @@ namespace Ixvazo
     /// </summary>
     internal interface IReadableStream
     {
-        int Read(byte[] p0, int p1, int p2);
+        int Read(byte[] buffer, int offset, int count);
         long GetReadPosition();
         void Close();
         long GetReadLength();

@@ -6,18 +6,18 @@ namespace Ixvazo
     /// </summary>
     internal interface IRecordReader
     {
-        void ReadRecord(string p0, bool p1, long p2, string p3);
-        void ReadCode(int p0);
-        void ReadText(int p0, string p1);
-        void ReadPair(int p0, string p1, string p2);
-        void ReadRange(int p0, long p1, long p2, int p3);
-        void ReadBlock(byte[] p0, string p1, string p2, string p3, bool[] p4);
-        void ReadName(string p0);
-        void ReadFlag(int p0);
+        void ReadRecord(string name, bool flag, long size, string text);
+        void ReadCode(int code);
+        void ReadText(int code, string text);
+        void ReadPair(int code, string name, string text);
+        void ReadRange(int code, long start, long end, int length);
+        void ReadBlock(byte[] data, string name, string text, string detail, bool[] flags);
+        void ReadName(string name);
+        void ReadFlag(int code);
         /// <summary>
         /// Same shape as the buffer members of other sinks (int, long, int, byte[]), so
         /// implementations can forward between them.
         /// </summary>
-        void ReadBuffer(int p0, long p1, int p2, byte[] p3);
+        void ReadBuffer(int code, long position, int length, byte[] data);
     }
 }

@@ -5,11 +5,11 @@ namespace Ixvazo
     /// </summary>
     internal interface IRecordSession : IDataWriter, IBaseWriter2
     {
-        void OpenRecord(string p0, string p1, string p2, string p3);
-        void ReadRecordFlags(int p0, int p1, bool[] p2);
-        void ReadRecordPair(string p0, string p1);
-        void ReadRecordFull(string p0, string p1, string p2, long p3, string p4, string p5, string p6, string p7, string p8, bool p9, bool p10);
-        void ReadRecordDetail(int p0, string p1, string p2, long p3, string p4, string p5, string p6);
-        void ReadRecordName(string p0, string p1);
+        void OpenRecord(string first, string second, string third, string fourth);
+        void ReadRecordFlags(int first, int second, bool[] flags);
+        void ReadRecordPair(string first, string second);
+        void ReadRecordFull(string first, string second, string third, long size, string fourth, string fifth, string sixth, string seventh, string eighth, bool firstFlag, bool secondFlag);
+        void ReadRecordDetail(int code, string first, string second, long size, string third, string fourth, string fifth);
+        void ReadRecordName(string first, string second);
     }
 }

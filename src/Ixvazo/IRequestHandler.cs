@@ -21,7 +21,7 @@ namespace Ixvazo
         void HandleRecord(string p0, string p1, string p2, string p3, string p4);
         void HandleName(string p0);
         void HandleSpan(int p0, long p1, long p2, int p3);
-        void HandleBlock(byte[] p0, string p1, string p2, string p3, bool[] p4);
+        void HandleBlock(byte[] certificate, string subject, string issuer, string status, bool[] accept);
         void HandleKey(string p0);
         void HandleStatus(int p0);
         void HandleBuffer(int p0, long p1, int p2, byte[] p3);

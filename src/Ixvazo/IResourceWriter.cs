@@ -5,12 +5,12 @@ namespace Ixvazo
     /// </summary>
     internal interface IResourceWriter : IBaseWriter2
     {
-        void WriteResourceFlags(string p0, string p1, bool[] p2);
-        void WriteResourceCode(int p0, string p1);
-        void WriteResourceEntry(string p0, string p1, string p2, string p3);
-        void WriteResourceBuffer(string p0, string p1, string p2, byte[] p3);
-        void WriteResourcePair(string p0, string p1);
-        void WriteResourceName(string p0, string p1);
-        void WriteResourceBytes(string p0, byte[] p1);
+        void WriteResourceFlags(string name, string value, bool[] flags);
+        void WriteResourceCode(int code, string message);
+        void WriteResourceEntry(string name, string value, string type, string text);
+        void WriteResourceBuffer(string name, string value, string type, byte[] data);
+        void WriteResourcePair(string name, string value);
+        void WriteResourceName(string name, string value);
+        void WriteResourceBytes(string name, byte[] data);
     }
 }

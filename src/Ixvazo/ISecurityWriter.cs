@@ -5,20 +5,20 @@ namespace Ixvazo
     /// </summary>
     internal interface ISecurityWriter
     {
-        void WriteSecurityToken(Segment3 p0);
-        void WriteSecurityKey(Segment3 p0);
-        void WriteSecurityCert(Segment3 p0);
-        void WriteSecurityHash(Segment3 p0);
-        void WriteSecuritySignature(Segment3 p0);
-        void WriteSecurityPolicy(Segment3 p0);
-        void WriteSecurityName(string p0);
+        void WriteSecurityToken(Segment3 segment);
+        void WriteSecurityKey(Segment3 segment);
+        void WriteSecurityCert(Segment3 segment);
+        void WriteSecurityHash(Segment3 segment);
+        void WriteSecuritySignature(Segment3 segment);
+        void WriteSecurityPolicy(Segment3 segment);
+        void WriteSecurityName(string name);
         void ResetSecurity();
-        void WriteSecurityAccess(Segment3 p0);
-        void WriteSecurityLabel(string p0);
-        void WriteSecurityTicket(Segment3 p0);
+        void WriteSecurityAccess(Segment3 segment);
+        void WriteSecurityLabel(string label);
+        void WriteSecurityTicket(Segment3 segment);
         /// <summary>
         /// The only member that takes an EnvelopeBase.
         /// </summary>
-        void WriteSecurityPair(EnvelopeBase p0, string p1);
+        void WriteSecurityPair(EnvelopeBase envelope, string transactionSet);
     }
 }

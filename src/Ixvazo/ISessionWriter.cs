@@ -5,17 +5,17 @@ namespace Ixvazo
     /// </summary>
     internal interface ISessionWriter
     {
-        void WriteSessionCode(int p0, string p1);
-        void WriteSessionRecord(int p0, string p1, int p2, string p3, string p4, string p5, string p6, int p7);
-        void WriteSessionPair(string p0, string p1);
-        void WriteSessionEntry(string p0, string p1, string p2);
-        void WriteSessionLabel(string p0, string p1, string p2);
-        void WriteSessionDetail(string p0, string p1, string p2, string p3);
-        void WriteSessionName(string p0);
+        void WriteSessionCode(int code, string message);
+        void WriteSessionRecord(int code, string name, int index, string path, string value, string type, string text, int flags);
+        void WriteSessionPair(string name, string value);
+        void WriteSessionEntry(string name, string tag, string value);
+        void WriteSessionLabel(string name, string tag, string value);
+        void WriteSessionDetail(string name, string tag, string type, string value);
+        void WriteSessionName(string name);
         void CloseSession();
-        void WriteSessionField(string p0, string p1, int p2, string p3);
-        void WriteSessionNote(string p0, string p1, int p2, string p3);
-        void WriteSessionTag(string p0, string p1, string p2);
-        void WriteSessionTitle(string p0, string p1, string p2, string p3);
+        void WriteSessionField(string name, string tag, int index, string value);
+        void WriteSessionNote(string name, string tag, int index, string value);
+        void WriteSessionTag(string name, string tag, string value);
+        void WriteSessionTitle(string name, string tag, string type, string value);
     }
 }

@@ -5,8 +5,8 @@ namespace Ixvazo
     /// </summary>
     internal interface ISignatureWriter
     {
-        void WriteSignatureCode(int p0, string p1);
-        void WriteSignatureRecord(int p0, string p1, int p2, string p3, string p4, string p5, int p6);
-        void WriteSignatureBytes(byte[] p0);
+        void WriteSignatureCode(int code, string message);
+        void WriteSignatureRecord(int code, string name, int index, string path, string value, string Cat, int flags);
+        void WriteSignatureBytes(byte[] data);
     }
 }

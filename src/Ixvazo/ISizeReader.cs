@@ -5,6 +5,6 @@ namespace Ixvazo
     /// </summary>
     internal interface ISizeReader
     {
-        void ReadSizeText(int p0, string p1);
+        void ReadSizeText(int code, string message);
     }
 }

@@ -5,6 +5,6 @@ namespace Ixvazo
     /// </summary>
     internal interface IStatusWriter
     {
-        void WriteStatus(int p0, string p1);
+        void WriteStatus(int code, string message);
     }
 }

@@ -5,16 +5,16 @@ namespace Ixvazo
     /// </summary>
     internal interface IStreamOperations
     {
-        void SeekStream(int p0);
-        void SetAutoFlush(bool p0);
-        void SetStreamOptions(ZipEntry p0);
+        void SeekStream(int value);
+        void SetAutoFlush(bool value);
+        void SetStreamOptions(ZipEntry entry);
         void RewindStream();
-        void SetStreamBlocking(bool p0);
-        void WriteStreamData(byte[] p0, int p1, int p2);
-        void SkipStream(int p0);
+        void SetStreamBlocking(bool value);
+        void WriteStreamData(byte[] data, int offset, int length);
+        void SkipStream(int value);
         void DisposeStream();
         void Close();
-        void SetStreamLabel(string p0);
-        void SetStreamLength(long p0);
+        void SetStreamLabel(string label);
+        void SetStreamLength(long value);
     }
 }

@@ -5,13 +5,13 @@ namespace Ixvazo
     /// </summary>
     internal interface IStreamState
     {
-        void SetStreamFlag(bool p0);
-        void WriteStreamBuffer(byte[] p0, int p1, int p2);
-        void SetStreamMode(int p0);
+        void SetStreamFlag(bool value);
+        void WriteStreamBuffer(byte[] data, int offset, int length);
+        void SetStreamMode(int value);
         void ResetStream();
         void CloseStream();
-        void SetStreamName(string p0);
-        bool HasStreamName(string p0);
+        void SetStreamName(string name);
+        bool HasStreamName(string name);
         void FlushStream();
         bool IsStreamOpen();
     }

@@ -10,11 +10,11 @@ namespace Ixvazo
         /// Two adjacent ints and three adjacent strings, so a swap still compiles but passes the
         /// wrong values.
         /// </summary>
-        void WriteChunk(byte[] p0, string p1, string p2, string p3, int p4, int p5);
-        void WriteFlagged(byte[] p0, string p1, string p2, string p3, bool p4);
-        void WriteCode(int p0, string p1);
-        void WriteRange(string p0, int p1, string p2, int p3);
-        void WriteLabel(int p0, string p1, string p2);
-        void WriteName(string p0);
+        void WriteChunk(byte[] data, string name, string text, string detail, int first, int second);
+        void WriteFlagged(byte[] data, string name, string text, string detail, bool flag);
+        void WriteCode(int code, string text);
+        void WriteRange(string name, int first, string text, int second);
+        void WriteLabel(int code, string name, string text);
+        void WriteName(string name);
     }
 }

@@ -6,10 +6,10 @@ namespace Ixvazo
     /// </summary>
     internal interface IStringListReader
     {
-        void ReadFlags(int p0, bool[] p1);
-        void ReadCount(int p0);
-        void ReadEntry(string p0, int p1, int p2, string p3, bool[] p4);
-        void ReadEntries(string[] p0, bool[] p1);
-        void ReadSpan(byte[] p0, string p1, long p2, int p3);
+        void ReadFlags(int code, bool[] flags);
+        void ReadCount(int count);
+        void ReadEntry(string name, int first, int second, string text, bool[] flags);
+        void ReadEntries(string[] names, bool[] flags);
+        void ReadSpan(byte[] data, string name, long position, int length);
     }
 }

@@ -5,6 +5,6 @@ namespace Ixvazo
     /// </summary>
     internal interface ITokenReader
     {
-        bool ReadToken(FilePath p0, string p1);
+        bool ReadToken(FilePath file, string name);
     }
 }

@@ -5,10 +5,10 @@ namespace Ixvazo
     /// </summary>
     internal interface ITokenWriter
     {
-        void WriteTokenData(string p0, string p1, string p2, byte[] p3);
-        void WriteTokenEntry(string p0, string p1, string p2, string p3);
-        void WriteTokenList(string p0, string[] p1, string p2, bool[] p3);
-        void WriteTokenPair(string p0, string p1);
-        void WriteTokenCode(int p0, string p1);
+        void WriteTokenData(string first, string second, string third, byte[] data);
+        void WriteTokenEntry(string first, string second, string third, string fourth);
+        void WriteTokenList(string name, string[] values, string text, bool[] flags);
+        void WriteTokenPair(string name, string value);
+        void WriteTokenCode(int code, string text);
     }
 }

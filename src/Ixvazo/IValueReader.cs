@@ -5,6 +5,6 @@ namespace Ixvazo
     /// </summary>
     internal interface IValueReader
     {
-        void ReadValueText(int p0, string p1);
+        void ReadValueText(int code, string message);
     }
 }

@@ -5,7 +5,7 @@ namespace Ixvazo
     /// </summary>
     internal interface IValueSetter
     {
-        void SetText(int p0, string p1);
-        void SetNumber(long p0, int p1);
+        void SetText(int step, string label);
+        void SetNumber(long step, int percent);
     }
 }

@@ -5,10 +5,10 @@ namespace Ixvazo
     /// </summary>
     internal interface IWritableStream
     {
-        void Write(byte[] p0, int p1, int p2);
+        void Write(byte[] data, int offset, int count);
         void Close();
         long GetReadLength();
-        void SetWriteLength(long p0);
+        void SetWriteLength(long value);
         ByteStream2 OpenWriteStream();
         int ReadWriteCode();
         long GetReadPosition();

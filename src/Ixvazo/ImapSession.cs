@@ -429,233 +429,233 @@ namespace Ixvazo
 			base.Mode = DefaultPort;
 		}
 
-		public override void AttachSink(object aa) {
-			if (aa is IRemoteWriter) 
+		public override void AttachSink(object sink) {
+			if (sink is IRemoteWriter) 
 			{
-				eventSink = (IRemoteWriter) aa;
+				eventSink = (IRemoteWriter) sink;
 			}
-			base.AttachSink(aa);
+			base.AttachSink(sink);
 		}
 
-		public override void SetState2(int aa) {
-			if (aa == 6) 
+		public override void SetState2(int value) {
+			if (value == 6) 
 			{
 				useSystemSspi = true;
 			}
-			base.SetState2(aa);
+			base.SetState2(value);
 		}
 
-		public override void SetCharsetMode(int aa) {
-			base.SetCharsetMode(aa);
-			if (aa == 0) 
+		public override void SetCharsetMode(int mode) {
+			base.SetCharsetMode(mode);
+			if (mode == 0) 
 			{
 				Configuration.SetCharset(null);
 			}
 			else
 			{
-				if (aa == 1) 
+				if (mode == 1) 
 				{
 					Configuration.SetCharset("ISO-2022-JP");
 				}
 			}
 		}
 
-		protected internal override string ApplyConfigProperty(ConfigProperty aa) {
-			if (aa.IsNamed("AlwaysReturnUIDs")) 
+		protected internal override string ApplyConfigProperty(ConfigProperty property) {
+			if (property.IsNamed("AlwaysReturnUIDs")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + alwaysReturnUids;
 				}
-				alwaysReturnUids = aa.GetBooleanValue();
+				alwaysReturnUids = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("PrivateSimpleSearch")) 
+			else if (property.IsNamed("PrivateSimpleSearch")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return SimpleSearch();
 				}
 			}
-			else if (aa.IsNamed("FetchOption")) 
+			else if (property.IsNamed("FetchOption")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return fetchItems;
 				}
-				fetchItems = aa.GetValue();
+				fetchItems = property.GetValue();
 			}
-			else if (aa.IsNamed("EnableIMAPIDLE")) 
+			else if (property.IsNamed("EnableIMAPIDLE")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + enableIdle;
 				}
-				enableIdle = aa.GetBooleanValue();
+				enableIdle = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("MessagePartLimit")) 
+			else if (property.IsNamed("MessagePartLimit")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + messagePartLimit;
 				}
-				messagePartLimit = aa.GetIntValue();
+				messagePartLimit = property.GetIntValue();
 			}
-			else if (aa.IsNamed("MessageInfoLimit")) 
+			else if (property.IsNamed("MessageInfoLimit")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + messageInfoLimit;
 				}
-				messageInfoLimit = aa.GetIntValue();
+				messageInfoLimit = property.GetIntValue();
 			}
-			else if (aa.IsNamed("MailboxLimit")) 
+			else if (property.IsNamed("MailboxLimit")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + mailboxLimit;
 				}
-				mailboxLimit = aa.GetIntValue();
+				mailboxLimit = property.GetIntValue();
 			}
-			else if (aa.IsNamed("HeaderLimit")) 
+			else if (property.IsNamed("HeaderLimit")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + headerLimit;
 				}
-				headerLimit = aa.GetIntValue();
+				headerLimit = property.GetIntValue();
 			}
-			else if (aa.IsNamed("IgnoreEmptyHeaderFields")) 
+			else if (property.IsNamed("IgnoreEmptyHeaderFields")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + ignoreEmptyHeaderFields;
 				}
-				ignoreEmptyHeaderFields = aa.GetBooleanValue();
+				ignoreEmptyHeaderFields = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("AuthorizationIdentity")) 
+			else if (property.IsNamed("AuthorizationIdentity")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return (authorizationIdentity==null?"":authorizationIdentity);
 				}
-				authorizationIdentity = aa.GetValue();
+				authorizationIdentity = property.GetValue();
 			}
-			else if (aa.IsNamed("AutoDecodeText")) 
+			else if (property.IsNamed("AutoDecodeText")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + autoDecodeText;
 				}
-				autoDecodeText = aa.GetBooleanValue();
+				autoDecodeText = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("AutoDecodeHeaders")) 
+			else if (property.IsNamed("AutoDecodeHeaders")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + GetDecodeHeaders();
 				}
-				SetDecodeHeaders(aa.GetBooleanValue());
+				SetDecodeHeaders(property.GetBooleanValue());
 			}
-			else if (aa.IsNamed("FetchAfterSearch")) 
+			else if (property.IsNamed("FetchAfterSearch")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + !skipFetchAfterSearch;
 				}
-				skipFetchAfterSearch = !aa.GetBooleanValue();
+				skipFetchAfterSearch = !property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("MessageSizeLong")) 
+			else if (property.IsNamed("MessageSizeLong")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + messageSizeLong;
 				}
-				messageSizeLong = aa.GetLongValue();
+				messageSizeLong = property.GetLongValue();
 			}
-			else if (aa.IsNamed("FetchMessageMIMEPartHeaders")) 
+			else if (property.IsNamed("FetchMessageMIMEPartHeaders")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "";
 				}
-				FetchPartHeaders(aa.GetRawValue());
+				FetchPartHeaders(property.GetRawValue());
 				return "" + partHeaders;
 			}
-			else if (aa.IsNamed("UTF7MailboxNames")) 
+			else if (property.IsNamed("UTF7MailboxNames")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + utf7MailboxNames;
 				}
-				utf7MailboxNames = aa.GetBooleanValue();
+				utf7MailboxNames = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("AppendToMailboxDateTime")) 
+			else if (property.IsNamed("AppendToMailboxDateTime")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return appendDateTime;
 				}
-				appendDateTime = aa.GetValue();
+				appendDateTime = property.GetValue();
 			}
-			else if (aa.IsNamed("UseAttachmentNameParam")) 
+			else if (property.IsNamed("UseAttachmentNameParam")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + useAttachmentNameParam;
 				}
-				useAttachmentNameParam = aa.GetBooleanValue();
+				useAttachmentNameParam = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("AuthMechanism")) 
+			else if (property.IsNamed("AuthMechanism")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + GetState();
 				}
-				SetState2(aa.GetIntValue());
+				SetState2(property.GetIntValue());
 			}
-			else if (aa.IsNamed("IncludeHeaders")) 
+			else if (property.IsNamed("IncludeHeaders")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + includeHeaders;
 				}
-				includeHeaders = aa.GetBooleanValue();
+				includeHeaders = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("FetchTextAndHeaders")) 
+			else if (property.IsNamed("FetchTextAndHeaders")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + fetchTextAndHeaders;
 				}
-				fetchTextAndHeaders = aa.GetBooleanValue();
+				fetchTextAndHeaders = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("SendIDCommand")) 
+			else if (property.IsNamed("SendIDCommand")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return "" + sendIdCommand;
 				}
-				sendIdCommand = aa.GetBooleanValue();
+				sendIdCommand = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("CharsetAlias")) 
+			else if (property.IsNamed("CharsetAlias")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return GetCharsetAliases();
 				}
-				SetCharsetAliases(aa.GetValue());
+				SetCharsetAliases(property.GetValue());
 			}
-			else if (aa.IsNamed("FetchMessageInfoResp")) 
+			else if (property.IsNamed("FetchMessageInfoResp")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return GetLastFetchResponse();
 				}
-				ParseStoredFetchResponse(aa.GetValue());
+				ParseStoredFetchResponse(property.GetValue());
 			}
-			else if (aa.IsNamed("MessageHeadersStringFolded")) 
+			else if (property.IsNamed("MessageHeadersStringFolded")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					if (!foldHeaders)
 					{
@@ -664,9 +664,9 @@ namespace Ixvazo
 
 					return "True";
 				}
-				foldHeaders = aa.GetBooleanValue();
+				foldHeaders = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("IsIDLING") && aa.IsValueless())
+			else if (property.IsNamed("IsIDLING") && property.IsValueless())
 			{
 				if (IsConnected()) 
 				{
@@ -677,97 +677,97 @@ namespace Ixvazo
 				}
 				return "False";
 			}
-			else if (aa.IsNamed("Profile")) 
+			else if (property.IsNamed("Profile")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return profile;
 				}
-				SetProfile(aa.GetRawValue());
+				SetProfile(property.GetRawValue());
 			}
-			else if (aa.IsNamed("GmailMessageLabels")) 
+			else if (property.IsNamed("GmailMessageLabels")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return gmailMessageLabels;
 				}
-				gmailMessageLabels = aa.GetRawValue();
+				gmailMessageLabels = property.GetRawValue();
 			}
-			else if (aa.IsNamed("GmailMessageId")) 
+			else if (property.IsNamed("GmailMessageId")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return gmailMessageId;
 				}
-				gmailMessageId = aa.GetRawValue();
+				gmailMessageId = property.GetRawValue();
 			}
-			else if (aa.IsNamed("GmailMessageThreadId")) 
+			else if (property.IsNamed("GmailMessageThreadId")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return gmailMessageThreadId;
 				}
-				gmailMessageThreadId = aa.GetRawValue();
+				gmailMessageThreadId = property.GetRawValue();
 			}
-			else if (aa.IsNamed("GmailSearchCriteriaString")) 
+			else if (property.IsNamed("GmailSearchCriteriaString")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return gmailSearchString;
 				}
-				gmailSearchString = aa.GetRawValue();
+				gmailSearchString = property.GetRawValue();
 			}
-			else if (aa.IsNamed("GmailSearchCriteriaId")) 
+			else if (property.IsNamed("GmailSearchCriteriaId")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return gmailSearchId;
 				}
-				gmailSearchId = aa.GetRawValue();
+				gmailSearchId = property.GetRawValue();
 			}
-			else if (aa.IsNamed("GmailSearchCriteriaThreadId")) 
+			else if (property.IsNamed("GmailSearchCriteriaThreadId")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return gmailSearchThreadId;
 				}
-				gmailSearchThreadId = aa.GetRawValue();
+				gmailSearchThreadId = property.GetRawValue();
 			}
-			else if (aa.IsNamed("GmailSearchCriteriaLabels")) 
+			else if (property.IsNamed("GmailSearchCriteriaLabels")) 
 			{
-				if (aa.IsValueless()) 
+				if (property.IsValueless()) 
 				{
 					return gmailSearchLabels;
 				}
-				gmailSearchLabels = aa.GetRawValue();
+				gmailSearchLabels = property.GetRawValue();
 			}
-			else if (aa.IsNamed("GmailResetMessageLabels") && aa.IsValueless()) 
+			else if (property.IsNamed("GmailResetMessageLabels") && property.IsValueless()) 
 			{
 				ResetGmailLabels();
 			}
-			else if (aa.IsNamed("GmailAddMessageLabels") && !aa.IsValueless()) 
+			else if (property.IsNamed("GmailAddMessageLabels") && !property.IsValueless()) 
 			{
-				AddGmailLabels(aa.GetRawValue());
+				AddGmailLabels(property.GetRawValue());
 			}
-			else if (aa.IsNamed("GmailUnsetMessageLabels") && aa.IsValueless()) 
+			else if (property.IsNamed("GmailUnsetMessageLabels") && property.IsValueless()) 
 			{
 				RemoveGmailLabels();
 			}
 			else
 			{
-				if (aa.IsNamed("GmailId") && aa.IsValueless()) 
+				if (property.IsNamed("GmailId") && property.IsValueless()) 
 				{
-					return ((RecordInfo) messageInfos.Get(aa.GetIndex())).GetDetailA();
+					return ((RecordInfo) messageInfos.Get(property.GetIndex())).GetDetailA();
 				}
-				if (aa.IsNamed("GmailLabels") && aa.IsValueless()) 
+				if (property.IsNamed("GmailLabels") && property.IsValueless()) 
 				{
-					return ((RecordInfo) messageInfos.Get(aa.GetIndex())).GetDetailC();
+					return ((RecordInfo) messageInfos.Get(property.GetIndex())).GetDetailC();
 				}
-				if (aa.IsNamed("GmailThreadId") && aa.IsValueless()) 
+				if (property.IsNamed("GmailThreadId") && property.IsValueless()) 
 				{
-					return ((RecordInfo) messageInfos.Get(aa.GetIndex())).GetDetailB();
+					return ((RecordInfo) messageInfos.Get(property.GetIndex())).GetDetailB();
 				}
-				return base.ApplyConfigProperty(aa);
+				return base.ApplyConfigProperty(property);
 			}
 			return "";
 		}
@@ -3769,9 +3769,9 @@ namespace Ixvazo
 		/// After DONE, the line carrying the IDLE tag completes the wait and records a non-OK reply
 		/// as the error.
 		/// </summary>
-		public override void OnDataReceived(byte[] aa, bool ab)
+		public override void OnDataReceived(byte[] data, bool endOfLine)
 		{
-			base.OnDataReceived(aa, ab);
+			base.OnDataReceived(data, endOfLine);
 			if (currentAction == ActionIdling)
 			{
 				if (ResponseText != null)
@@ -3822,7 +3822,7 @@ namespace Ixvazo
 			// the count reaches zero.
 			if (Transport.GetReceiveLimit() > 0)
 			{
-				Transport.SetReceiveLimit(Transport.GetReceiveLimit() - aa.Length);
+				Transport.SetReceiveLimit(Transport.GetReceiveLimit() - data.Length);
 				if (Transport.GetReceiveLimit() == 0) 
 				{
 					SetSendEnabled(false);
@@ -3838,24 +3838,24 @@ namespace Ixvazo
 			}
 		}
 
-		public override void OnConnectionMessage(string aa, int ab, string ac, string ad) {
+		public override void OnConnectionMessage(string message, int code, string description, string extra) {
 			if (eventSink != null) 
 			{
-				eventSink.NotifyStatus(aa, ab, ac);
+				eventSink.NotifyStatus(message, code, description);
 			}
 		}
 
-		public override void ForwardLimit(int aa) {
+		public override void ForwardLimit(int value) {
 			if (eventSink != null) 
 			{
-				eventSink.NotifyCount(aa);
+				eventSink.NotifyCount(value);
 			}
 		}
 
-		public override void ForwardCount(int aa) {
+		public override void ForwardCount(int value) {
 			if (eventSink != null) 
 			{
-				eventSink.NotifyCode(aa);
+				eventSink.NotifyCode(value);
 			}
 		}
 
@@ -3891,11 +3891,11 @@ namespace Ixvazo
 			OnHeader(aa, ab);
 		}
 
-		public override void OnReplyText(int aa, string ab) {
+		public override void OnReplyText(int code, string text) {
 			OnDataReceived(0);
 			if (eventSink != null) 
 			{
-				eventSink.NotifyIndexedText(aa, ab);
+				eventSink.NotifyIndexedText(code, text);
 			}
 		}
 

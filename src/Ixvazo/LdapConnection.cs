@@ -194,12 +194,12 @@ namespace Ixvazo
 			SetTimeoutSeconds (60);
 			base.Mode = DefaultPort;
 		}
-		public override void AttachSink (object aa)
+		public override void AttachSink (object sink)
 		{
-			if (aa is IItemRelay) {
-				eventSink = (IItemRelay)aa;
+			if (sink is IItemRelay) {
+				eventSink = (IItemRelay)sink;
 			}
-			base.AttachSink (aa);
+			base.AttachSink (sink);
 		}
 		public string GetLength (string aa)
 		{
@@ -548,91 +548,91 @@ namespace Ixvazo
 		{
 			protocolVersion = aa;
 		}
-		protected internal override string ApplyConfigProperty (ConfigProperty aa)
+		protected internal override string ApplyConfigProperty (ConfigProperty property)
 		{
-			if (aa.IsNamed ("IgnoreUnidentifiedPackets")) {
-				if (!aa.IsValueless ()) {
-					ignoreUnidentifiedPackets = aa.GetBooleanValue ();
+			if (property.IsNamed ("IgnoreUnidentifiedPackets")) {
+				if (!property.IsValueless ()) {
+					ignoreUnidentifiedPackets = property.GetBooleanValue ();
 				} else {
 					return ignoreUnidentifiedPackets.ToString () ?? "";
 				}
-			} else if (aa.IsNamed ("RequestControls")) {
-				if (!aa.IsValueless ()) {
-					ParseControls (aa.GetRawValue (), requestControlOids, requestControlValues);
+			} else if (property.IsNamed ("RequestControls")) {
+				if (!property.IsValueless ()) {
+					ParseControls (property.GetRawValue (), requestControlOids, requestControlValues);
 				} else {
 					return FormatControls (requestControlOids, requestControlValues);
 				}
-			} else if (aa.IsNamed ("ResponseControls")) {
-				if (!aa.IsValueless ()) {
-					ParseControls (aa.GetRawValue (), responseControlOids, responseControlValues);
+			} else if (property.IsNamed ("ResponseControls")) {
+				if (!property.IsValueless ()) {
+					ParseControls (property.GetRawValue (), responseControlOids, responseControlValues);
 				} else {
 					return FormatControls (responseControlOids, responseControlValues);
 				}
-			} else if (aa.IsNamed ("MaxAttributes")) {
-				if (!aa.IsValueless ()) {
-					maxAttributes = aa.GetIntValue ();
+			} else if (property.IsNamed ("MaxAttributes")) {
+				if (!property.IsValueless ()) {
+					maxAttributes = property.GetIntValue ();
 				} else {
 					return maxAttributes.ToString () ?? "";
 				}
-			} else if (aa.IsNamed ("AuthMechanism") || aa.IsNamed ("AuthScheme")) {
-				if (!aa.IsValueless ()) {
-					SetState2 (aa.GetIntValue ());
+			} else if (property.IsNamed ("AuthMechanism") || property.IsNamed ("AuthScheme")) {
+				if (!property.IsValueless ()) {
+					SetState2 (property.GetIntValue ());
 				} else {
 					return GetState ().ToString () ?? "";
 				}
-			} else if (aa.IsNamed ("FriendlyGUID")) {
-				if (aa.IsValueless ()) {
+			} else if (property.IsNamed ("FriendlyGUID")) {
+				if (property.IsValueless ()) {
 					return IsFriendlyGuid ().ToString () ?? "";
 				} else {
-					SetFriendlyGuid (aa.GetBooleanValue ());
+					SetFriendlyGuid (property.GetBooleanValue ());
 				}
-			} else if (aa.IsNamed ("FriendlySID")) {
-				if (aa.IsValueless ()) {
+			} else if (property.IsNamed ("FriendlySID")) {
+				if (property.IsValueless ()) {
 					return IsFriendlySid ().ToString () ?? "";
 				} else {
-					SetFriendlySid (aa.GetBooleanValue ());
+					SetFriendlySid (property.GetBooleanValue ());
 				}
-			} else if (aa.IsNamed ("ListGroupsFilter")) {
-				if (aa.IsValueless ()) {
+			} else if (property.IsNamed ("ListGroupsFilter")) {
+				if (property.IsValueless ()) {
 					return groupsFilter;
 				} else {
-					groupsFilter = aa.GetValue ();
+					groupsFilter = property.GetValue ();
 				}
-			} else if (aa.IsNamed ("ListGroupMembersFilter")) {
-				if (aa.IsValueless ()) {
+			} else if (property.IsNamed ("ListGroupMembersFilter")) {
+				if (property.IsValueless ()) {
 					return groupMembersFilter;
 				} else {
-					groupMembersFilter = aa.GetValue ();
+					groupMembersFilter = property.GetValue ();
 				}
-			} else if (aa.IsNamed ("ListComputersFilter")) {
-				if (aa.IsValueless ()) {
+			} else if (property.IsNamed ("ListComputersFilter")) {
+				if (property.IsValueless ()) {
 					return computersFilter;
 				} else {
-					computersFilter = aa.GetValue ();
+					computersFilter = property.GetValue ();
 				}
-			} else if (aa.IsNamed ("UsersDN")) {
-				if (aa.IsValueless ()) {
+			} else if (property.IsNamed ("UsersDN")) {
+				if (property.IsValueless ()) {
 					return usersDn;
 				} else {
-					usersDn = aa.GetRawValue ();
+					usersDn = property.GetRawValue ();
 				}
-			} else if (aa.IsNamed ("ComputersDN")) {
-				if (aa.IsValueless ()) {
+			} else if (property.IsNamed ("ComputersDN")) {
+				if (property.IsValueless ()) {
 					return computersDn;
 				} else {
-					computersDn = aa.GetRawValue ();
+					computersDn = property.GetRawValue ();
 				}
 			} else {
-				return base.ApplyConfigProperty (aa);
+				return base.ApplyConfigProperty (property);
 			}
 			return "";
 		}
 		/// <summary>
 		/// Turning sending back on processes any responses already buffered.
 		/// </summary>
-		public override void SetSendEnabled (bool aa)
+		public override void SetSendEnabled (bool enabled)
 		{
-			base.SetSendEnabled (aa);
+			base.SetSendEnabled (enabled);
 			if (GetSendEnabled ()) {
 				OnDataReceived (SecurityProvider.EmptyBytes, false);
 			}
@@ -1478,12 +1478,12 @@ namespace Ixvazo
 		/// Mechanisms outside 0–3 fall back to simple (0), except Kerberos (6), which is accepted
 		/// as is.
 		/// </summary>
-		public override void SetState2 (int aa)
+		public override void SetState2 (int value)
 		{
-			if (aa != AuthKerberos && (aa < 0 || aa >= AuthMechanismCount)) {
-				aa = 0;
+			if (value != AuthKerberos && (value < 0 || value >= AuthMechanismCount)) {
+				value = 0;
 			}
-			base.SetState2 (aa);
+			base.SetState2 (value);
 		}
 		public override string GetEncodingName ()
 		{
@@ -1875,7 +1875,7 @@ namespace Ixvazo
 		/// Appends incoming bytes and handles every complete LDAPMessage now buffered. It stops
 		/// early when sending is disabled.
 		/// </summary>
-		public override void OnDataReceived (byte[] aa, bool ab)
+		public override void OnDataReceived (byte[] aa, bool endOfLine)
 		{
 			receiveBuffer.AppendData (aa);
 			try {
@@ -2121,28 +2121,28 @@ namespace Ixvazo
 			// Drops fully parsed bytes; a partial message stays buffered until more data arrives.
 			receiveBuffer.TrimConsumed ();
 		}
-		public override void OnConnectionStateChanged (int aa, string ab)
+		public override void OnConnectionStateChanged (int code, string description)
 		{
 			if (eventSink != null) {
-				eventSink.OnError (aa, ab);
+				eventSink.OnError (code, description);
 			}
 		}
-		public override void OnConnectionMessage (string aa, int ab, string ac, string ad)
+		public override void OnConnectionMessage (string message, int code, string description, string extra)
 		{
 			if (eventSink != null) {
-				eventSink.OnWarning (aa, ab, ac);
+				eventSink.OnWarning (message, code, description);
 			}
 		}
-		public override void OnDisconnectionComplete (int aa, string ab)
+		public override void OnDisconnectionComplete (int code, string description)
 		{
 			if (eventSink != null) {
-				eventSink.OnInfo (aa, ab);
+				eventSink.OnInfo (code, description);
 			}
 		}
-		public override void WriteTokenCode (int aa, string ab)
+		public override void WriteTokenCode (int code, string message)
 		{
 			if (eventSink != null) {
-				eventSink.OnDebug (aa, ab);
+				eventSink.OnDebug (code, message);
 			}
 		}
 		public void FireOperationResult (int aa, string ab, int ac, string ad)

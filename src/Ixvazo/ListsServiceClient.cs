@@ -725,155 +725,155 @@ namespace Ixvazo
 		/// <summary>
 		/// Notify the status notifier, if any, with progress info.
 		/// </summary>
-		/// <param name="aa">Progress code.</param>
-		/// <param name="ab">Progress text.</param>
-		public override void WriteTokenCode(int aa, string ab)
+		/// <param name="code">Progress code.</param>
+		/// <param name="text">Progress text.</param>
+		public override void WriteTokenCode(int code, string text)
 		{
 			if (this.notifier != null)
 			{
-				this.notifier.OnProgress(aa, ab);
+				this.notifier.OnProgress(code, text);
 			}
 		}
 
 		/// <summary>
 		/// Setter for existing properties based on its name, reflection implementation.
 		/// </summary>
-		/// <param name="aa">Holder of the property name and value(s).</param>
+		/// <param name="property">Holder of the property name and value(s).</param>
 		/// <returns>Empty string if set, requested value if asked for.</returns>
 		/// <exception cref="PgpException">  Exception thrown if value invalid for the given property. </exception>
-		protected internal override string ApplyConfigProperty(ConfigProperty aa)
+		protected internal override string ApplyConfigProperty(ConfigProperty property)
 		{
-			if (aa.IsNamed("RowLimit"))
+			if (property.IsNamed("RowLimit"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return this.rowLimit.ToText();
 				}
-				this.rowLimit.SetContent(aa.GetRawValue());
+				this.rowLimit.SetContent(property.GetRawValue());
 			}
-			else if (aa.IsNamed("RawEntry"))
+			else if (property.IsNamed("RawEntry"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return this.rawEntry.ToText();
 				}
-				this.rawEntry.SetContent(aa.GetRawValue());
+				this.rawEntry.SetContent(property.GetRawValue());
 			}
-			else if (aa.IsNamed("Subfolder"))
+			else if (property.IsNamed("Subfolder"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return this.subfolder.ToText();
 				}
-				this.subfolder.SetContent(aa.GetRawValue());
+				this.subfolder.SetContent(property.GetRawValue());
 			}
-			else if (aa.IsNamed("ExpandRecurrence"))
+			else if (property.IsNamed("ExpandRecurrence"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return Convert.ToString(this.expandRecurrence);
 				}
-				this.expandRecurrence = aa.GetBooleanValue();
+				this.expandRecurrence = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("IncludeUnspecifiedFields"))
+			else if (property.IsNamed("IncludeUnspecifiedFields"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return Convert.ToString(this.includeUnspecifiedFields);
 				}
-				this.includeUnspecifiedFields = aa.GetBooleanValue();
+				this.includeUnspecifiedFields = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("Scope"))
+			else if (property.IsNamed("Scope"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return this.scope.ToText();
 				}
-				this.scope.SetContent(aa.GetRawValue());
+				this.scope.SetContent(property.GetRawValue());
 			}
-			else if (aa.IsNamed("QueryOptions"))
+			else if (property.IsNamed("QueryOptions"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return this.queryOptions.ToText();
 				}
-				this.queryOptions.SetContent(aa.GetRawValue());
+				this.queryOptions.SetContent(property.GetRawValue());
 			}
-			else if (aa.IsNamed("ViewId"))
+			else if (property.IsNamed("ViewId"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return this.viewId.ToText();
 				}
-				this.viewId.SetContent(aa.GetRawValue());
+				this.viewId.SetContent(property.GetRawValue());
 			}
-			else if (aa.IsNamed("ReturnItems"))
+			else if (property.IsNamed("ReturnItems"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return Convert.ToString(this.returnItems);
 				}
-				this.returnItems = aa.GetBooleanValue();
+				this.returnItems = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("Moderate"))
+			else if (property.IsNamed("Moderate"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return Convert.ToString(this.moderate);
 				}
-				this.moderate = aa.GetBooleanValue();
+				this.moderate = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("IncludeFieldsWithViewId"))
+			else if (property.IsNamed("IncludeFieldsWithViewId"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return Convert.ToString(this.includeFieldsWithViewId);
 				}
-				this.includeFieldsWithViewId = aa.GetBooleanValue();
+				this.includeFieldsWithViewId = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("ContinueOnError"))
+			else if (property.IsNamed("ContinueOnError"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return Convert.ToString(this.continueOnError);
 				}
-				this.continueOnError = aa.GetBooleanValue();
+				this.continueOnError = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("EscapeXML"))
+			else if (property.IsNamed("EscapeXML"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return Convert.ToString(this.escapeXml);
 				}
-				this.escapeXml = aa.GetBooleanValue();
+				this.escapeXml = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("UseRawTagNames"))
+			else if (property.IsNamed("UseRawTagNames"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return Convert.ToString(this.useRawTagNames);
 				}
-				this.useRawTagNames = aa.GetBooleanValue();
+				this.useRawTagNames = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("AllowLocalFile"))
+			else if (property.IsNamed("AllowLocalFile"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return Convert.ToString(this.allowLocalFile);
 				}
-				this.allowLocalFile = aa.GetBooleanValue();
+				this.allowLocalFile = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("DateInUtc"))
+			else if (property.IsNamed("DateInUtc"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return Convert.ToString(this.dateInUtc);
 				}
-				this.dateInUtc = aa.GetBooleanValue();
+				this.dateInUtc = property.GetBooleanValue();
 			}
 			else
 			{
-				return base.ApplyConfigProperty(aa);
+				return base.ApplyConfigProperty(property);
 			}
 			return "";
 		}

@@ -340,15 +340,15 @@ namespace Ixvazo {
         /// <summary>
         /// Sets the maximum time (in seconds) allowed to elapse between outgoing TCP/IP transmissions.
         /// </summary>
-        /// <param name="aa">Keep alive interval.</param>
-        public override void SetKeepAliveInterval(int aa) {
+        /// <param name="value">Keep alive interval.</param>
+        public override void SetKeepAliveInterval(int value) {
             // The keep-alive value goes into CONNECT, so it cannot change once a connection is
             // being made.
             if(clientState != StateDisconnected) {
                 throw new PgpException(212, "Cannot change KeepAliveInterval when already connected.");
             } // if
 
-            keepAliveInterval = aa;
+            keepAliveInterval = value;
         }
 
         /// <summary>
@@ -591,249 +591,249 @@ namespace Ixvazo {
         /// Handles get and set of named settings; a valueless property is a read and returns text,
         /// any other is a write and returns an empty string.
         /// </summary>
-        protected internal override string ApplyConfigProperty(ConfigProperty aa) {
-            if(aa.IsNamed("ProtocolVersion")) {
-                if(aa.IsValueless()) {
+        protected internal override string ApplyConfigProperty(ConfigProperty property) {
+            if(property.IsNamed("ProtocolVersion")) {
+                if(property.IsValueless()) {
                     // Returns the raw level byte (4 or 5), not the 0/1 code used by IntToString.
                     return protocolVersion.ToString() ?? "";
                 } // if
-            } else if(aa.IsNamed("WillQoS")) {
-                if(aa.IsValueless()) {
+            } else if(property.IsNamed("WillQoS")) {
+                if(property.IsValueless()) {
                     return GetConfiguration().ToString() ?? "";
                 } else {
-                    SetWillQoS(aa.GetIntValue());
+                    SetWillQoS(property.GetIntValue());
                 } // if
-            } else if(aa.IsNamed("WillRetain")) {
-                if(aa.IsValueless()) {
+            } else if(property.IsNamed("WillRetain")) {
+                if(property.IsValueless()) {
                     return GetAbsoluteTimeout().ToString() ?? "";
                 } else {
-                    SetWillRetain(aa.GetBooleanValue());
+                    SetWillRetain(property.GetBooleanValue());
                 } // if
-            } else if(aa.IsNamed("Retain")) {
-                if (aa.IsValueless()) {
+            } else if(property.IsNamed("Retain")) {
+                if (property.IsValueless()) {
                     return retain.ToString() ?? "";
                 } else {
-                    retain = aa.GetBooleanValue();
+                    retain = property.GetBooleanValue();
                 } // if
-            } else if(aa.IsNamed("Duplicate")) {
-                if (aa.IsValueless()) {
+            } else if(property.IsNamed("Duplicate")) {
+                if (property.IsValueless()) {
                     return duplicate.ToString() ?? "";
                 } else {
-                    duplicate = aa.GetBooleanValue();
+                    duplicate = property.GetBooleanValue();
                 } // if
-            } else if(aa.IsNamed("SessionPresent")) {
+            } else if(property.IsNamed("SessionPresent")) {
                 // Read only; the value means something only after CONNACK, so an empty string is
                 // returned while not connected.
-                if(aa.IsValueless()) { // only valid in getValue
+                if(property.IsValueless()) { // only valid in getValue
                     if(IsConnected()) {
                         return sessionPresent.ToString() ?? "";
                     } else {
                         return "";
                     } // if
                 } // if
-            } else if(aa.IsNamed("TopicDelimiter")) {
-                if (aa.IsValueless()) {
+            } else if(property.IsNamed("TopicDelimiter")) {
+                if (property.IsValueless()) {
                     return topicDelimiter ?? "";
                 } else {
-                    topicDelimiter = aa.GetRawValue();
+                    topicDelimiter = property.GetRawValue();
                 } // if
-            } else if(aa.IsNamed("TopicQoSArray")) {
-                if (aa.IsValueless()) {
+            } else if(property.IsNamed("TopicQoSArray")) {
+                if (property.IsValueless()) {
                     return topicQosArray ?? "";
                 } else {
-                    topicQosArray = aa.GetRawValue();
+                    topicQosArray = property.GetRawValue();
                 } // if
-            } else if(aa.IsNamed("LogLevel")) {
-                if(aa.IsValueless()) {
+            } else if(property.IsNamed("LogLevel")) {
+                if(property.IsValueless()) {
                     return GetLogLevel().ToString() ?? "";
                 } else {
-                    SetLogLevel(aa.GetIntValue());
+                    SetLogLevel(property.GetIntValue());
                 } // if
-            } else if(aa.IsNamed("AutoRtorlelix")) {
-                if(aa.IsValueless()) {
+            } else if(property.IsNamed("AutoRtorlelix")) {
+                if(property.IsValueless()) {
                     return autoRtorlelix.ToString() ?? "";
                 } else {
-                    autoRtorlelix = aa.GetBooleanValue();
+                    autoRtorlelix = property.GetBooleanValue();
                 } // if
-            } else if(aa.IsNamed("SessionStateFile")) {
-                if(aa.IsValueless()) {
+            } else if(property.IsNamed("SessionStateFile")) {
+                if(property.IsValueless()) {
                     return sessionStateFile ?? "";
                 } else {
-                    sessionStateFile = aa.GetRawValue();
+                    sessionStateFile = property.GetRawValue();
                 } // if
-            } else if(aa.IsNamed("RepublishInterval")) {
-                if(aa.IsValueless()) {
+            } else if(property.IsNamed("RepublishInterval")) {
+                if(property.IsValueless()) {
                     return republishInterval.ToString() ?? "";
                 } else {
-                    republishInterval = aa.GetIntValue();
+                    republishInterval = property.GetIntValue();
                     // Negative values are clamped to 0, which turns periodic republishing off.
                     if(republishInterval < 0) {
                         republishInterval = 0;
                     } // if
                 } // if
-            } else if(aa.IsNamed("SendCustomPacket")) {
-                if(!aa.IsValueless()) {
+            } else if(property.IsNamed("SendCustomPacket")) {
+                if(!property.IsValueless()) {
                     // The value is decoded to bytes and sent as a complete packet with no checks.
-                    MqttPacket ad = new MqttPacket(StringHelper.DecodeHex(aa.GetValue()));
+                    MqttPacket ad = new MqttPacket(StringHelper.DecodeHex(property.GetValue()));
                     SendPacket(ad);
                 } // if
-            } else if(aa.IsNamed("OutgoingPacketId") && aa.IsValueless()) {
+            } else if(property.IsNamed("OutgoingPacketId") && property.IsValueless()) {
                 return outgoingPacketId.ToString() ?? "";
-            } else if(aa.IsNamed("ConnectProperties")) {
-                if(aa.IsValueless()) {
+            } else if(property.IsNamed("ConnectProperties")) {
+                if(property.IsValueless()) {
                     return PropertiesToJson(connectPropNames, connectPropValues);
                 } else {
-                    PropertiesFromJson(aa.GetRawValue(), connectPropNames, connectPropValues);
+                    PropertiesFromJson(property.GetRawValue(), connectPropNames, connectPropValues);
                 } // if
-            } else if(aa.IsNamed("ConnAckProperties") && aa.IsValueless()) {
+            } else if(property.IsNamed("ConnAckProperties") && property.IsValueless()) {
                 return PropertiesToJson(connAckPropNames, connAckPropValues);
-            } else if(aa.IsNamed("DisconnectProperties")) {
-                if(aa.IsValueless()) {
+            } else if(property.IsNamed("DisconnectProperties")) {
+                if(property.IsValueless()) {
                     return PropertiesToJson(disconnectPropNames, disconnectPropValues);
                 } else {
-                    PropertiesFromJson(aa.GetRawValue(), disconnectPropNames, disconnectPropValues);
+                    PropertiesFromJson(property.GetRawValue(), disconnectPropNames, disconnectPropValues);
                 } // if
-            } else if(aa.IsNamed("DisconnectReasonCode")) {
-                if(aa.IsValueless()) {
+            } else if(property.IsNamed("DisconnectReasonCode")) {
+                if(property.IsValueless()) {
                     return disconnectReasonCode.ToString() ?? "";
                 } else {
-                    disconnectReasonCode = aa.GetIntValue();
+                    disconnectReasonCode = property.GetIntValue();
                 } // if
-            } else if(aa.IsNamed("WillProperties")) {
-                if (aa.IsValueless()) {
+            } else if(property.IsNamed("WillProperties")) {
+                if (property.IsValueless()) {
                     return PropertiesToJson(willPropNames, willPropValues);
                 } else {
-                    PropertiesFromJson(aa.GetRawValue(), willPropNames, willPropValues);
+                    PropertiesFromJson(property.GetRawValue(), willPropNames, willPropValues);
                 } // if
-            } else if(aa.IsNamed("SubscriptionIdentifier")) {
-                if (aa.IsValueless()) {
+            } else if(property.IsNamed("SubscriptionIdentifier")) {
+                if (property.IsValueless()) {
                     return subscriptionIdentifier.ToString() ?? "";
                 } else {
-                    subscriptionIdentifier = aa.GetIntValue();
+                    subscriptionIdentifier = property.GetIntValue();
                 } // if
-            } else if(aa.IsNamed("TopicNLArray")) {
-                if (aa.IsValueless()) {
+            } else if(property.IsNamed("TopicNLArray")) {
+                if (property.IsValueless()) {
                     return topicNlArray;
                 } else {
-                    topicNlArray = aa.GetRawValue();
+                    topicNlArray = property.GetRawValue();
                 } // if
-            } else if(aa.IsNamed("TopicRAPArray")) {
-                if (aa.IsValueless()) {
+            } else if(property.IsNamed("TopicRAPArray")) {
+                if (property.IsValueless()) {
                     return topicRapArray;
                 } else {
-                    topicRapArray = aa.GetRawValue();
+                    topicRapArray = property.GetRawValue();
                 } // if
-            } else if(aa.IsNamed("TopicRHArray")) {
-                if (aa.IsValueless()) {
+            } else if(property.IsNamed("TopicRHArray")) {
+                if (property.IsValueless()) {
                     return topicRhArray;
                 } else {
-                    topicRhArray = aa.GetRawValue();
+                    topicRhArray = property.GetRawValue();
                 } // if
-            } else if(aa.IsNamed("OutgoingMessageProperties")) {
-                if (aa.IsValueless()) {
+            } else if(property.IsNamed("OutgoingMessageProperties")) {
+                if (property.IsValueless()) {
                     return PropertiesToJson(outgoingPropNames, outgoingPropValues);
                 } else {
-                    PropertiesFromJson(aa.GetRawValue(), outgoingPropNames, outgoingPropValues);
+                    PropertiesFromJson(property.GetRawValue(), outgoingPropNames, outgoingPropValues);
                 } // if
-            } else if(aa.IsNamed(PropClientTopicAliasMaxName)) {
-                if(aa.IsValueless()) {
+            } else if(property.IsNamed(PropClientTopicAliasMaxName)) {
+                if(property.IsValueless()) {
                     int ae = FindProperty(connectPropNames, PropClientTopicAliasMaxName);
                     // A missing alias maximum reads as 0, meaning no aliases.
                     if(ae < 0) return Convert.ToString(0);
                     return connectPropValues.ItemAsText(ae);
                 } else {
-                    SetProperty(connectPropNames, connectPropValues, PropClientTopicAliasMaxName, Convert.ToString(aa.GetIntValue()) ?? "");
+                    SetProperty(connectPropNames, connectPropValues, PropClientTopicAliasMaxName, Convert.ToString(property.GetIntValue()) ?? "");
                 } // if
-            } else if(aa.IsNamed(PropServerTopicAliasMax)) {
-                if(aa.IsValueless()) {
+            } else if(property.IsNamed(PropServerTopicAliasMax)) {
+                if(property.IsValueless()) {
                     int ae = FindProperty(connAckPropNames, PropServerTopicAliasMax);
                     if(ae < 0) return Convert.ToString(0);
                     return connAckPropValues.ItemAsText(ae);
                 } else {
-                    SetProperty(connAckPropNames, connAckPropValues, PropServerTopicAliasMax, Convert.ToString(aa.GetIntValue()) ?? "");
+                    SetProperty(connAckPropNames, connAckPropValues, PropServerTopicAliasMax, Convert.ToString(property.GetIntValue()) ?? "");
                 } // if
-            } else if(aa.IsNamed(PropResponseTopic)) {
-                if(aa.IsValueless()) {
+            } else if(property.IsNamed(PropResponseTopic)) {
+                if(property.IsValueless()) {
                     int ag = FindProperty(outgoingPropNames, PropResponseTopic);
                     if(ag < 0) return "";
                     return outgoingPropValues.ItemAsText(ag);
                 } else {
-                    SetProperty(outgoingPropNames, outgoingPropValues, PropResponseTopic, aa.GetRawValue());
+                    SetProperty(outgoingPropNames, outgoingPropValues, PropResponseTopic, property.GetRawValue());
                 } // if
-            } else if(aa.IsNamed("SessionExpInterval")) {
-                if(aa.IsValueless()) {
+            } else if(property.IsNamed("SessionExpInterval")) {
+                if(property.IsValueless()) {
                     int ah = FindProperty(connectPropNames, "SessionExpInterval");
                     if(ah < 0) return "";
                     return connectPropValues.ItemAsText(ah);
                 } else {
-                    SetProperty(connectPropNames, connectPropValues, "SessionExpInterval", Convert.ToString(aa.GetIntValue()) ?? "");
+                    SetProperty(connectPropNames, connectPropValues, "SessionExpInterval", Convert.ToString(property.GetIntValue()) ?? "");
                 } // if
-            } else if(aa.IsNamed("TopicAlias")) {
-                if(aa.IsValueless()) {
+            } else if(property.IsNamed("TopicAlias")) {
+                if(property.IsValueless()) {
                     int ai = FindProperty(outgoingPropNames, "TopicAlias");
                     if(ai < 0) return Convert.ToString(0);
                     return outgoingPropValues.ItemAsText(ai);
                 } else {
-                    SetProperty(outgoingPropNames, outgoingPropValues, "TopicAlias", Convert.ToString(aa.GetIntValue()) ?? "");
+                    SetProperty(outgoingPropNames, outgoingPropValues, "TopicAlias", Convert.ToString(property.GetIntValue()) ?? "");
                 } // if
-            } else if(aa.IsNamed("OutgoingUserPropCount")) {
+            } else if(property.IsNamed("OutgoingUserPropCount")) {
                 ValueStack aj = new ValueStack();
                 ValueStack ak = new ValueStack();
                 outgoingUserMessage.CopyUserPropertiesTo(aj, ak);
                 // A write removes the entry at the given index from both lists, so names and
                 // values stay paired.
-                if(aa.IsValueless()) {
+                if(property.IsValueless()) {
                     return Convert.ToString(aj.Count()) ?? "";
                 } else {
-                    aj.RemoveItem(aa.GetIntValue());
-                    ak.RemoveItem(aa.GetIntValue());
+                    aj.RemoveItem(property.GetIntValue());
+                    ak.RemoveItem(property.GetIntValue());
                     outgoingUserMessage.ReplaceUserProperties(aj, ak);
                 } // if
-            } else if (aa.IsNamed("OutgoingUserPropName")) {
+            } else if (property.IsNamed("OutgoingUserPropName")) {
                 ValueStack al = new ValueStack();
                 ValueStack am = new ValueStack();
                 outgoingUserMessage.CopyUserPropertiesTo(al, am);
                 // Entries are read and written by index; names and values live in separate lists
                 // and must stay aligned.
-                if (aa.IsValueless()) {
-                    return al.ItemAsText(aa.GetIndex());
+                if (property.IsValueless()) {
+                    return al.ItemAsText(property.GetIndex());
                 } else {
-                    al.InsertString(aa.GetIndex(), aa.GetRawValue());
+                    al.InsertString(property.GetIndex(), property.GetRawValue());
                     outgoingUserMessage.ReplaceUserProperties(al, am);
                 } // if
-            } else if (aa.IsNamed("OutgoingUserPropValue"))
+            } else if (property.IsNamed("OutgoingUserPropValue"))
             {
                 ValueStack an = new ValueStack();
                 ValueStack ao = new ValueStack();
                 outgoingUserMessage.CopyUserPropertiesTo(an, ao);
-                if (aa.IsValueless()) {
-                    return ao.ItemAsText(aa.GetIndex());
+                if (property.IsValueless()) {
+                    return ao.ItemAsText(property.GetIndex());
                 } else {
-                    ao.InsertString(aa.GetIndex(), aa.GetRawValue());
+                    ao.InsertString(property.GetIndex(), property.GetRawValue());
                     outgoingUserMessage.ReplaceUserProperties(an, ao);
                 } // if
-            } else if(aa.IsNamed("IncomingUserPropCount") && aa.IsValueless()) {
+            } else if(property.IsNamed("IncomingUserPropCount") && property.IsValueless()) {
                 ValueStack ap = new ValueStack();
                 ValueStack aq = new ValueStack();
                 lastIncomingMessage.CopyUserPropertiesTo(ap, aq);
                 return ap.Count().ToString() ?? "";
-            } else if(aa.IsNamed("IncomingUserPropName") && aa.IsValueless()) {
+            } else if(property.IsNamed("IncomingUserPropName") && property.IsValueless()) {
                 ValueStack ar = new ValueStack();
                 ValueStack @as = new ValueStack();
                 lastIncomingMessage.CopyUserPropertiesTo(ar, @as);
-                return ar.ItemAsText(aa.GetIndex());
-            } else if(aa.IsNamed("IncomingUserPropValue") && aa.IsValueless()) {
+                return ar.ItemAsText(property.GetIndex());
+            } else if(property.IsNamed("IncomingUserPropValue") && property.IsValueless()) {
                 ValueStack at = new ValueStack();
                 ValueStack au = new ValueStack();
                 lastIncomingMessage.CopyUserPropertiesTo(at, au);
-                return au.ItemAsText(aa.GetIndex());
+                return au.ItemAsText(property.GetIndex());
             } else {
                 // Settings this class does not handle go to whichever transport is active, so
                 // WebSocket settings reach the forwarder.
                 if(useWebSocket) {
-                    return forwarder.ApplyConfigProperty(aa);
+                    return forwarder.ApplyConfigProperty(property);
                 } else {
-                    return base.ApplyConfigProperty(aa);
+                    return base.ApplyConfigProperty(property);
                 } // if
             } // if
 
@@ -936,12 +936,12 @@ namespace Ixvazo {
             } // lock
         }
         
-        public override void Connect(string aa, int ab) {
+        public override void Connect(string aa, int port) {
             // Blocks auto rtorlelix until this connect finishes; ExecuteAction sets it again on
             // success.
             rtorlelixAllowed = false;
             SetServerUri(aa);
-            SetRemotePort(ab);
+            SetRemotePort(port);
 
             ExecuteAction(RequestConnect, CreattorleLixPacket());
         }
@@ -1162,10 +1162,10 @@ namespace Ixvazo {
             } // if
         }
 
-        public override void OnDataReceived(byte[] aa, bool ab) {
+        public override void OnDataReceived(byte[] data, bool lineComplete) {
             // Incoming bytes are appended first because packets may arrive split or several at a
             // time.
-            receiveBuffer.AddBytes(aa);
+            receiveBuffer.AddBytes(data);
 
             MqttPacket ac = null;
 
@@ -1176,39 +1176,39 @@ namespace Ixvazo {
             } // while
         }
 
-        public override void OnConnectionStateChanged(int aa, string ab) {
+        public override void OnConnectionStateChanged(int code, string description) {
             if(eventSink != null) {
                 // A success status before the MQTT handshake finishes is held back; only a real
                 // connection reports OK.
-                if(aa == 0 && ab.Equals("OK")) {
+                if(code == 0 && description.Equals("OK")) {
                     if(IsConnected() == false) {
                         return;
                     } // if
                 } // if
 
-                eventSink.OnStatusMessage(aa, ab);
+                eventSink.OnStatusMessage(code, description);
             } // if
         }
 
-        public override void OnConnectionMessage(string aa, int ab, string ac, string ad) {
+        public override void OnConnectionMessage(string message, int code, string description, string extra) {
             if(eventSink != null) {
-                eventSink.OnDataReceived(aa, ab, ac);
+                eventSink.OnDataReceived(message, code, description);
             } // if
         }
 
-        public override void OnDisconnectionComplete(int aa, string ab) {
+        public override void OnDisconnectionComplete(int code, string description) {
             // Connection state is cleared before the host is told, so handlers already see the
             // client as disconnected.
             ResetConnectionState();
 
             if(eventSink != null) {
-                eventSink.OnErrorMessage(aa, ab);
+                eventSink.OnErrorMessage(code, description);
             } // if
         }
 
-        public override void WriteTokenCode(int aa, string ab) {
+        public override void WriteTokenCode(int code, string text) {
             if(eventSink != null) {
-                eventSink.OnProgress(aa, ab);
+                eventSink.OnProgress(code, text);
             } // if
         }
 
@@ -1228,9 +1228,9 @@ namespace Ixvazo {
             } // if
         }
 
-        public override void ForwardTriple(int aa, string ab, string ac) {
+        public override void ForwardTriple(int level, string message, string category) {
             if(eventSink != null) {
-                eventSink.OnWarning(aa, ab, ac);
+                eventSink.OnWarning(level, message, category);
             } // if
         }
 
@@ -1306,9 +1306,9 @@ namespace Ixvazo {
         /// One event loop step: pump the transport, rtorlelix on failure, run queued callbacks,
         /// retry blocked sends, keep alive and republish.
         /// </summary>
-        internal override void WaitForTimeout(int aa) {
+        internal override void WaitForTimeout(int timeout) {
             try {
-                WaitForTransport(aa);
+                WaitForTransport(timeout);
             } catch(PgpException ab) {
                 // A transport error rtorlelixs only after a connection has succeeded and auto
                 // rtorlelix is on; otherwise it goes to the caller.

@@ -6,15 +6,15 @@ namespace Ixvazo
 	/// </summary>
 	internal class NullSignatureWriter : ISignatureWriter
 	{
-		public virtual void WriteSignatureCode(int p0, string p1)
+		public virtual void WriteSignatureCode(int value, string newName)
 		{
 		}
 
-		public virtual void WriteSignatureRecord(int p0, string p1, int p2, string p3, string p4, string p5, int p6)
+		public virtual void WriteSignatureRecord(int ID, string Text, int cmd, string Line, string Sym, string Cat, int Level)
 		{
 		}
 
-		public virtual void WriteSignatureBytes(byte[] p0)
+		public virtual void WriteSignatureBytes(byte[] value)
 		{
 		}
 	}

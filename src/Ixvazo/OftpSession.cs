@@ -172,8 +172,8 @@ internal sealed class OftpSession : SocketConnection {
         this.SetRemotePort(DefaultPort);
         this.Reset();
     }
-    public override void SetStream(ByteStream2 ad) {
-        uploadStream = ad;
+    public override void SetStream(ByteStream2 value) {
+        uploadStream = value;
     }
     public void SetSourceStream(ByteStream2 ad) {
         downloadStream = ad;
@@ -753,11 +753,11 @@ internal sealed class OftpSession : SocketConnection {
     internal override void RaiseInterrupt() {
         RequestState(StateInterrupt);
     }
-    protected internal override string ApplyConfigProperty(ConfigProperty ad) {
+    protected internal override string ApplyConfigProperty(ConfigProperty property) {
         string ao;
         int aq;
-        if (ad.IsNamed("SFIDFormat")) {
-            if (ad.IsValueless()) {
+        if (property.IsNamed("SFIDFormat")) {
+            if (property.IsValueless()) {
                 switch (recordFormat) {
                     case 0:
                         return "U";
@@ -769,7 +769,7 @@ internal sealed class OftpSession : SocketConnection {
                         return "V";
                 }
             }
-            ao = ad.GetValue();
+            ao = property.GetValue();
             if (ao.Equals("U")) {
                 SetRecordFormat(0);
             } else if (ao.Equals("T")) {
@@ -779,45 +779,45 @@ internal sealed class OftpSession : SocketConnection {
             } else if (ao.Equals("F")) {
                 SetRecordFormat(2);
             }
-        } else if (ad.IsNamed("RestartSupported")) {
-            if (ad.IsValueless()) {
+        } else if (property.IsNamed("RestartSupported")) {
+            if (property.IsValueless()) {
                 return localSession.GetExchangeFlag();
             }
-            localSession.SetExchangeFlag(ad.GetValue());
-        } else if (ad.IsNamed("RestartPosition")) {
-            if (ad.IsValueless()) {
+            localSession.SetExchangeFlag(property.GetValue());
+        } else if (property.IsNamed("RestartPosition")) {
+            if (property.IsValueless()) {
                 return restartPosition.ToString();
             }
-            restartPosition = ad.GetIntValue();
-        } else if (ad.IsNamed("MaxRecordSize")) {
-            if (ad.IsValueless()) {
+            restartPosition = property.GetIntValue();
+        } else if (property.IsNamed("MaxRecordSize")) {
+            if (property.IsValueless()) {
                 return maxRecordSize.ToString();
             }
-            maxRecordSize = ad.GetIntValue();
-        } else if (ad.IsNamed("RecordCount")) {
-            if (ad.IsValueless()) {
+            maxRecordSize = property.GetIntValue();
+        } else if (property.IsNamed("RecordCount")) {
+            if (property.IsValueless()) {
                 return recordCount.ToString();
             }
-            recordCount = ad.GetIntValue();
-        } else if (ad.IsNamed("CreditCount")) {
-            if (ad.IsValueless()) {
+            recordCount = property.GetIntValue();
+        } else if (property.IsNamed("CreditCount")) {
+            if (property.IsValueless()) {
                 aq = this.GetCreditCount();
                 return aq.ToString();
             }
-            this.SetCreditCount(ad.GetIntValue());
-        } else if (ad.IsNamed("FileDescription")) {
-            if (ad.IsValueless()) {
+            this.SetCreditCount(property.GetIntValue());
+        } else if (property.IsNamed("FileDescription")) {
+            if (property.IsValueless()) {
                 return fileDescription;
             }
-            fileDescription = ad.GetRawValue();
-        } else if (ad.IsNamed("TempPath")) {
-            if (ad.IsValueless()) {
+            fileDescription = property.GetRawValue();
+        } else if (property.IsNamed("TempPath")) {
+            if (property.IsValueless()) {
                 return tempPath;
             }
-            tempPath = ad.GetRawValue();
-        } else if (ad.IsNamed("EncodeFile")) {
-            if (!ad.IsValueless()) {
-                string ar = ad.GetRawValue();
+            tempPath = property.GetRawValue();
+        } else if (property.IsNamed("EncodeFile")) {
+            if (!property.IsValueless()) {
+                string ar = property.GetRawValue();
                 ByteStream2 ba = null;
                 try {
                     ba = new FileInputStream(ar);
@@ -835,27 +835,27 @@ internal sealed class OftpSession : SocketConnection {
                 }
                 return encodedFilePath;
             }
-        } else if (ad.IsNamed("DecodeFile")) {
-            if (!ad.IsValueless()) {
-                string bc = ad.GetRawValue();
+        } else if (property.IsNamed("DecodeFile")) {
+            if (!property.IsValueless()) {
+                string bc = property.GetRawValue();
                 return DecodeReceivedFile(bc, bc);
             }
-        } else if (ad.IsNamed("ConnectionType")) {
-            if (ad.IsValueless()) {
+        } else if (property.IsNamed("ConnectionType")) {
+            if (property.IsValueless()) {
                 aq = localSession.GetSendReceiveCode();
                 return aq.ToString();
             }
-            localSession.SetSendReceiveCode(ad.GetIntValue());
-        } else if (ad.IsNamed("SendingFileDateTime")) {
-            if (ad.IsValueless()) {
+            localSession.SetSendReceiveCode(property.GetIntValue());
+        } else if (property.IsNamed("SendingFileDateTime")) {
+            if (property.IsValueless()) {
                 return sendingFileDateTime;
             }
-            sendingFileDateTime = ad.GetValue();
+            sendingFileDateTime = property.GetValue();
         } else {
-            if (ad.IsNamed("ReceivedFileDateTime") && ad.IsValueless()) {
+            if (property.IsNamed("ReceivedFileDateTime") && property.IsValueless()) {
                 return incomingHeader.GetFileDate() + incomingHeader.GetFileTime();
             }
-            return base.ApplyConfigProperty(ad);
+            return base.ApplyConfigProperty(property);
         }
         return "";
     }
@@ -2092,12 +2092,12 @@ internal sealed class OftpSession : SocketConnection {
             throw new PgpException(679, "Error writing data to file: " + PgpException.GetMessage(bc));
         }
     }
-    public override void OnDataReceived(byte[] ad, bool ao) {
+    public override void OnDataReceived(byte[] buffer, bool endOfLine) {
         try {
             switch (readPhase) {
                 case 0:
-                    SystemUtils.CopyElements(ad, 0, header, headerOffset, ad.Length);
-                    headerOffset += ad.Length;
+                    SystemUtils.CopyElements(buffer, 0, header, headerOffset, buffer.Length);
+                    headerOffset += buffer.Length;
                     if (headerOffset < header.Length) {
                         SetMaxLineLength(header.Length - headerOffset);
                     } else {
@@ -2115,8 +2115,8 @@ internal sealed class OftpSession : SocketConnection {
                     }
                     break;
                 case 1:
-                    SystemUtils.CopyElements(ad, 0, packet, packetOffset, ad.Length);
-                    packetOffset += ad.Length;
+                    SystemUtils.CopyElements(buffer, 0, packet, packetOffset, buffer.Length);
+                    packetOffset += buffer.Length;
                     if (packetOffset < packet.Length) {
                         SetMaxLineLength(packet.Length - packetOffset);
                     } else {
@@ -2137,9 +2137,9 @@ internal sealed class OftpSession : SocketConnection {
             }
         }
         DictionaryHelper.PulseAll(SyncLock);
-        base.OnDataReceived(ad, ao);
+        base.OnDataReceived(buffer, endOfLine);
     }
-    public override void OnDisconnectionComplete(int ad, string ao) {
+    public override void OnDisconnectionComplete(int code, string description) {
         try {
             if (receiveStream != null) {
                 receiveStream.Close();
@@ -2154,7 +2154,7 @@ internal sealed class OftpSession : SocketConnection {
             WriteTokenCode(679, "Error closing file: " + PgpException.GetMessage(aq));
             throw new PgpException(679, "Error closing file: " + PgpException.GetMessage(aq));
         }
-        base.OnDisconnectionComplete(ad, ao);
+        base.OnDisconnectionComplete(code, description);
     }
     private void TrackPacket(int ad, byte[] ao) {
         int aq = ao[4];

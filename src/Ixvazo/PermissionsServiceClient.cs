@@ -108,25 +108,25 @@ namespace Ixvazo
 		/// <summary>
 		/// Notify the error notifier, if any, with progress info.
 		/// </summary>
-		/// <param name="aa">Progress code.</param>
-		/// <param name="ab">Progress text.</param>
-		public override void WriteTokenCode(int aa, string ab)
+		/// <param name="code">Progress code.</param>
+		/// <param name="text">Progress text.</param>
+		public override void WriteTokenCode(int code, string text)
 		{
 			if (this.notifier != null)
 			{
-				this.notifier.OnProgress(aa, ab);
+				this.notifier.OnProgress(code, text);
 			}
 		}
 
 		/// <summary>
 		/// Setter for existing properties based on its name, reflection implementation.
 		/// </summary>
-		/// <param name="aa">Holder of the property name and value(s).</param>
+		/// <param name="property">Holder of the property name and value(s).</param>
 		/// <returns>Empty string if set, requested value if asked for.</returns>
 		/// <exception cref="PgpException">  Exception thrown if value invalid for the given property. </exception>
-		protected internal override string ApplyConfigProperty(ConfigProperty aa)
+		protected internal override string ApplyConfigProperty(ConfigProperty property)
 		{
-			return base.ApplyConfigProperty(aa);
+			return base.ApplyConfigProperty(property);
 		}
 	}
 }

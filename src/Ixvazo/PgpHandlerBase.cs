@@ -4,7 +4,7 @@ namespace Ixvazo
 /// Adds the subpacket reading callback on top of the security provider base.
 /// </summary>
 internal abstract class PgpHandlerBase : SecurityProvider {
-  public abstract void ReadSubpackets(string p0, string p1, string[] p2);
+  public abstract void ReadSubpackets(string userId, string keyId, string[] passphrases);
   public PgpHandlerBase(object c) : base(c) {
   }
 }

@@ -439,9 +439,9 @@ namespace Ixvazo
 			return aa[0];
 		}
 
-		protected internal override SecureTcpClient CreattorleLixion( Socket n, string aa )
+		protected internal override SecureTcpClient CreattorleLixion( Socket n, string connectionId )
 		{
-			IKeyEntry connection = new IKeyEntry(this, n, SyncLock, aa);
+			IKeyEntry connection = new IKeyEntry(this, n, SyncLock, connectionId);
 			connection.SetTimeoutSeconds(base.IsWindowsPlatform());
 			connection.LineDelimiter = m_messageFix;
 			connection.SetSessionInfo(DictionaryHelper.GetRemoteAddress(n));
@@ -451,7 +451,7 @@ namespace Ixvazo
 			connection.SetBufferSize(m_DIOutBufferSize);
 			connection.SetConnectionTimeout(GetConnectionTimeout());
 			connection.SetMaskSensitive(IsTransportEncrypted());
-			connection.SetUserName(aa);
+			connection.SetUserName(connectionId);
 			connection.SetCertificateCache(base.Settings);
 			return connection;
 		}

@@ -21,13 +21,13 @@ namespace Ixvazo
 			reader = aa as IBaseReaderC;
 		}
 
-		public override void AttachSink(object aa)
+		public override void AttachSink(object sink)
 		{
-			if (aa is IBaseReaderC)
+			if (sink is IBaseReaderC)
 			{
-				reader = (IBaseReaderC)aa;
+				reader = (IBaseReaderC)sink;
 			}
-			base.AttachSink(aa);
+			base.AttachSink(sink);
 		}
 
 		public override void DetachSinks()
@@ -127,37 +127,37 @@ namespace Ixvazo
 			}
 		}
 
-		public override void OnConnectionStateChanged(int aa, string ab)
+		public override void OnConnectionStateChanged(int code, string description)
 		{
-			base.OnConnectionStateChanged(aa, ab);
+			base.OnConnectionStateChanged(code, description);
 			if (reader != null)
 			{
-				reader.ReadBaseCodeC(aa, ab);
+				reader.ReadBaseCodeC(code, description);
 			}
 		}
 
-		public override void OnConnectionMessage(string aa, int ab, string ac, string ad)
+		public override void OnConnectionMessage(string message, int code, string description, string extra)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseEntryC(aa, ab, ac);
+				reader.ReadBaseEntryC(message, code, description);
 			}
 		}
 
-		public override void OnDisconnectionComplete(int aa, string ab)
+		public override void OnDisconnectionComplete(int code, string description)
 		{
-			base.OnDisconnectionComplete(aa, ab);
+			base.OnDisconnectionComplete(code, description);
 			if (reader != null)
 			{
-				reader.ReadBaseValueC(aa, ab);
+				reader.ReadBaseValueC(code, description);
 			}
 		}
 
-		public override void WriteTokenCode(int aa, string ab)
+		public override void WriteTokenCode(int code, string text)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseLabelC(aa, ab);
+				reader.ReadBaseLabelC(code, text);
 			}
 		}
 

@@ -6,31 +6,31 @@ namespace Ixvazo
 	/// </summary>
 	internal class SessionWriterBase : ISessionWriter
 	{
-		public virtual void WriteSessionCode(int p0, string p1)
+		public virtual void WriteSessionCode(int code, string message)
 		{
 		}
 
-		public virtual void WriteSessionRecord(int p0, string p1, int p2, string p3, string p4, string p5, string p6, int p7)
+		public virtual void WriteSessionRecord(int code, string name, int index, string tag, string value, string type, string text, int flags)
 		{
 		}
 
-		public virtual void WriteSessionPair(string p0, string p1)
+		public virtual void WriteSessionPair(string name, string message)
 		{
 		}
 
-		public virtual void WriteSessionEntry(string p0, string p1, string p2)
+		public virtual void WriteSessionEntry(string name, string tag, string value)
 		{
 		}
 
-		public virtual void WriteSessionLabel(string p0, string p1, string p2)
+		public virtual void WriteSessionLabel(string name, string tag, string value)
 		{
 		}
 
-		public virtual void WriteSessionDetail(string p0, string p1, string p2, string p3)
+		public virtual void WriteSessionDetail(string name, string tag, string type, string value)
 		{
 		}
 
-		public virtual void WriteSessionName(string p0)
+		public virtual void WriteSessionName(string name)
 		{
 		}
 
@@ -38,19 +38,19 @@ namespace Ixvazo
 		{
 		}
 
-		public virtual void WriteSessionField(string p0, string p1, int p2, string p3)
+		public virtual void WriteSessionField(string name, string tag, int index, string value)
 		{
 		}
 
-		public virtual void WriteSessionNote(string p0, string p1, int p2, string p3)
+		public virtual void WriteSessionNote(string name, string tag, int index, string value)
 		{
 		}
 
-		public virtual void WriteSessionTag(string p0, string p1, string p2)
+		public virtual void WriteSessionTag(string name, string tag, string value)
 		{
 		}
 
-		public virtual void WriteSessionTitle(string p0, string p1, string p2, string p3)
+		public virtual void WriteSessionTitle(string name, string tag, string type, string value)
 		{
 		}
 	}

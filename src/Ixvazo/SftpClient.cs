@@ -720,224 +720,224 @@ namespace Ixvazo
 			}
 		}
 
-		protected internal override string ApplyConfigProperty(ConfigProperty aa)
+		protected internal override string ApplyConfigProperty(ConfigProperty property)
 		{
-			if (aa.IsNamed("FileTimeFormat"))
+			if (property.IsNamed("FileTimeFormat"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return fileTimeFormat;
 				}
-				fileTimeFormat = aa.GetValue();
+				fileTimeFormat = property.GetValue();
 			}
-			else if (aa.IsNamed("TransferMode"))
+			else if (property.IsNamed("TransferMode"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return IsLegacyPlatformSecurity().ToString();
 				}
-				SetTransferMode(aa.GetIntValue());
+				SetTransferMode(property.GetIntValue());
 			}
-			else if (aa.IsNamed("DisableRealPath"))
+			else if (property.IsNamed("DisableRealPath"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return (!GetCanonicalizePaths()).ToString();
 				}
-				SetCanonicalizePaths(!aa.GetBooleanValue());
+				SetCanonicalizePaths(!property.GetBooleanValue());
 			}
-			else if (aa.IsNamed("MaxFileData"))
+			else if (property.IsNamed("MaxFileData"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return IsWindowsPlatform().ToString();
 				}
-				SetMaxPacketDataSize(aa.GetIntValue());
+				SetMaxPacketDataSize(property.GetIntValue());
 			}
-			else if (aa.IsNamed("ProtocolVersion"))
+			else if (property.IsNamed("ProtocolVersion"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return requestedProtocolVersion.ToString();
 				}
-				requestedProtocolVersion = aa.GetIntValue();
+				requestedProtocolVersion = property.GetIntValue();
 			}
-			else if (aa.IsNamed("IgnoreFileMaskCasing"))
+			else if (property.IsNamed("IgnoreFileMaskCasing"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return GetGssapiMechanisms().ToString();
 				}
-				SetIgnoreFileMaskCasing(aa.GetBooleanValue());
+				SetIgnoreFileMaskCasing(property.GetBooleanValue());
 			}
-			else if (aa.IsNamed("StartByte"))
+			else if (property.IsNamed("StartByte"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return GetStartOffset().ToString();
 				}
-				SetStartOffset(aa.GetLongValue());
+				SetStartOffset(property.GetLongValue());
 			}
-			else if (aa.IsNamed("TransferredDataLimit"))
+			else if (property.IsNamed("TransferredDataLimit"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return GetTransferredDataLimit().ToString();
 				}
-				SetTransferredDataLimit(aa.GetLongValue());
+				SetTransferredDataLimit(property.GetLongValue());
 			}
-			else if (aa.IsNamed("ResetRemotePath"))
+			else if (property.IsNamed("ResetRemotePath"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return remotePath;
 				}
-				ResetRemotePathValue(aa.GetValue());
+				ResetRemotePathValue(property.GetValue());
 			}
-			else if (aa.IsNamed("LocalEOL"))
+			else if (property.IsNamed("LocalEOL"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return GetLocalEol();
 				}
-				SetLocalEol(aa.GetValue());
+				SetLocalEol(property.GetValue());
 			}
-			else if (aa.IsNamed("ServerEOL"))
+			else if (property.IsNamed("ServerEOL"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return GetServerEol();
 				}
-				SetServerEol(aa.GetValue());
+				SetServerEol(property.GetValue());
 			}
-			else if (aa.IsNamed("RealTimeUpload"))
+			else if (property.IsNamed("RealTimeUpload"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return realTimeUpload.ToString();
 				}
-				realTimeUpload = aa.GetBooleanValue();
+				realTimeUpload = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("CheckInterrupt"))
+			else if (property.IsNamed("CheckInterrupt"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return checkInterrupt.ToString();
 				}
-				checkInterrupt = aa.GetBooleanValue();
+				checkInterrupt = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("RealTimeUploadAgeLimit"))
+			else if (property.IsNamed("RealTimeUploadAgeLimit"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return realTimeUploadAgeLimit.ToString();
 				}
-				realTimeUploadAgeLimit = aa.GetIntValue();
+				realTimeUploadAgeLimit = property.GetIntValue();
 			}
-			else if (aa.IsNamed("IgnoreEntries"))
+			else if (property.IsNamed("IgnoreEntries"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return StringHelper.Join(ignoredEntries, ",");
 				}
-				ignoredEntries = StringHelper.Split(aa.GetValue(), ",", true, false);
+				ignoredEntries = StringHelper.Split(property.GetValue(), ",", true, false);
 			}
-			else if (aa.IsNamed("SimultaneousTransferLimit"))
+			else if (property.IsNamed("SimultaneousTransferLimit"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return simultaneousTransferLimit.ToString();
 				}
-				simultaneousTransferLimit = aa.GetIntValue();
+				simultaneousTransferLimit = property.GetIntValue();
 			}
 			else
 			{
-				if (aa.IsNamed("NegotiatedProtocolVersion") && aa.IsValueless())
+				if (property.IsNamed("NegotiatedProtocolVersion") && property.IsValueless())
 				{
 					return NegotiatedProtocolVersion.ToString();
 				}
-				if (aa.IsNamed("RealPathControlFlag"))
+				if (property.IsNamed("RealPathControlFlag"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return realPathControlFlag.ToString();
 					}
-					realPathControlFlag = aa.GetIntValue();
+					realPathControlFlag = property.GetIntValue();
 				}
-				else if (aa.IsNamed("AllowBackslashInName"))
+				else if (property.IsNamed("AllowBackslashInName"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return allowBackslashInName.ToString();
 					}
-					allowBackslashInName = aa.GetBooleanValue();
+					allowBackslashInName = property.GetBooleanValue();
 				}
 				else
 				{
-					if (aa.IsNamed("ReadLink") && !aa.IsValueless())
+					if (property.IsNamed("ReadLink") && !property.IsValueless())
 					{
-						return ReadLink(aa.GetValue());
+						return ReadLink(property.GetValue());
 					}
-					if (aa.IsNamed("SendSFTPPacket") && !aa.IsValueless())
+					if (property.IsNamed("SendSFTPPacket") && !property.IsValueless())
 					{
-						return SendRawPacket(aa.GetValue());
+						return SendRawPacket(property.GetValue());
 					}
-					if (aa.IsNamed("AsyncTransfer"))
+					if (property.IsNamed("AsyncTransfer"))
 					{
-						if (aa.IsValueless())
+						if (property.IsValueless())
 						{
 							return asyncTransfer.ToString();
 						}
-						asyncTransfer = aa.GetBooleanValue();
+						asyncTransfer = property.GetBooleanValue();
 					}
-					else if (aa.IsNamed("PreserveFileTime"))
+					else if (property.IsNamed("PreserveFileTime"))
 					{
-						if (aa.IsValueless())
+						if (property.IsValueless())
 						{
 							return preserveFileTime.ToString();
 						}
-						preserveFileTime = aa.GetBooleanValue();
+						preserveFileTime = property.GetBooleanValue();
 					}
-					else if (aa.IsNamed("MaxOutstandingPackets"))
+					else if (property.IsNamed("MaxOutstandingPackets"))
 					{
-						if (aa.IsValueless())
+						if (property.IsValueless())
 						{
 							return maxOutstandingPackets.ToString();
 						}
-						maxOutstandingPackets = aa.GetIntValue();
+						maxOutstandingPackets = property.GetIntValue();
 					}
-					else if (aa.IsNamed("FileMaskDelimiter"))
+					else if (property.IsNamed("FileMaskDelimiter"))
 					{
-						if (aa.IsValueless())
+						if (property.IsValueless())
 						{
 							return fileMaskDelimiter;
 						}
-						fileMaskDelimiter = aa.GetRawValue();
+						fileMaskDelimiter = property.GetRawValue();
 					}
-					else if (aa.IsNamed("ExcludeFileMask"))
+					else if (property.IsNamed("ExcludeFileMask"))
 					{
-						if (aa.IsValueless())
+						if (property.IsValueless())
 						{
 							return excludeFileMask;
 						}
-						excludeFileMask = aa.GetRawValue();
+						excludeFileMask = property.GetRawValue();
 					}
 					else
 					{
-						if (aa.IsNamed("CheckFileHash") && aa.IsValueless())
+						if (property.IsNamed("CheckFileHash") && property.IsValueless())
 						{
 							Execute(15);
 							return "True";
 						}
-						if (aa.IsNamed("FreeSpace") && aa.IsValueless())
+						if (property.IsNamed("FreeSpace") && property.IsValueless())
 						{
 							return freeSpace.ToString();
 						}
-						if (aa.IsNamed("TotalSpace") && aa.IsValueless())
+						if (property.IsNamed("TotalSpace") && property.IsValueless())
 						{
 							return totalSpace.ToString();
 						}
-						if (aa.IsNamed("GetSpaceInfo") && aa.IsValueless())
+						if (property.IsNamed("GetSpaceInfo") && property.IsValueless())
 						{
 							if (sessionMode)
 							{
@@ -950,29 +950,29 @@ namespace Ixvazo
 								Execute(16);
 							}
 						}
-						else if (aa.IsNamed("GetSymLinkAttrs"))
+						else if (property.IsNamed("GetSymLinkAttrs"))
 						{
-							if (aa.IsValueless())
+							if (property.IsValueless())
 							{
 								return getSymLinkAttrs.ToString();
 							}
-							if (getSymLinkAttrs != aa.GetBooleanValue())
+							if (getSymLinkAttrs != property.GetBooleanValue())
 							{
-								getSymLinkAttrs = aa.GetBooleanValue();
+								getSymLinkAttrs = property.GetBooleanValue();
 								fileAttributes = null;
 							}
 						}
-						else if (aa.IsNamed("NormalizeRemotePath"))
+						else if (property.IsNamed("NormalizeRemotePath"))
 						{
-							if (aa.IsValueless())
+							if (property.IsValueless())
 							{
 								return normalizeRemotePath.ToString();
 							}
-							normalizeRemotePath = aa.GetBooleanValue();
+							normalizeRemotePath = property.GetBooleanValue();
 						}
 						else
 						{
-							if (aa.IsNamed("AttrAccessTime") && aa.IsValueless())
+							if (property.IsNamed("AttrAccessTime") && property.IsValueless())
 							{
 								if (currentEntryAttributes != null)
 								{
@@ -980,7 +980,7 @@ namespace Ixvazo
 								}
 								return "";
 							}
-							if (aa.IsNamed("AttrCreationTime") && aa.IsValueless())
+							if (property.IsNamed("AttrCreationTime") && property.IsValueless())
 							{
 								if (currentEntryAttributes != null)
 								{
@@ -988,11 +988,11 @@ namespace Ixvazo
 								}
 								return "";
 							}
-							if (aa.IsNamed("AttrFileType") && aa.IsValueless())
+							if (property.IsNamed("AttrFileType") && property.IsValueless())
 							{
 								return (currentEntryAttributes == null) ? "-1" : currentEntryAttributes.version.ToString();
 							}
-							if (aa.IsNamed("AttrGroupId") && aa.IsValueless())
+							if (property.IsNamed("AttrGroupId") && property.IsValueless())
 							{
 								if (currentEntryAttributes != null)
 								{
@@ -1000,11 +1000,11 @@ namespace Ixvazo
 								}
 								return "";
 							}
-							if (aa.IsNamed("AttrLinkCount") && aa.IsValueless())
+							if (property.IsNamed("AttrLinkCount") && property.IsValueless())
 							{
 								return (currentEntryAttributes == null) ? "-1" : currentEntryAttributes.extraNumber.ToString();
 							}
-							if (aa.IsNamed("AttrOwnerId") && aa.IsValueless())
+							if (property.IsNamed("AttrOwnerId") && property.IsValueless())
 							{
 								if (currentEntryAttributes != null)
 								{
@@ -1012,37 +1012,37 @@ namespace Ixvazo
 								}
 								return "";
 							}
-							if (aa.IsNamed("AttrPermission") && aa.IsValueless())
+							if (property.IsNamed("AttrPermission") && property.IsValueless())
 							{
 								return (currentEntryAttributes == null) ? "-1" : currentEntryAttributes.permissionBits.ToString();
 							}
-							if (aa.IsNamed("SftpServerExec"))
+							if (property.IsNamed("SftpServerExec"))
 							{
-								if (aa.IsValueless())
+								if (property.IsValueless())
 								{
 									return sftpServerExec;
 								}
-								sftpServerExec = aa.GetValue();
+								sftpServerExec = property.GetValue();
 							}
-							else if (aa.IsNamed("UseFxpStat"))
+							else if (property.IsNamed("UseFxpStat"))
 							{
-								if (aa.IsValueless())
+								if (property.IsValueless())
 								{
 									return useFxpStat.ToString();
 								}
-								useFxpStat = aa.GetBooleanValue();
+								useFxpStat = property.GetBooleanValue();
 							}
-							else if (aa.IsNamed("UseServerFileTime"))
+							else if (property.IsNamed("UseServerFileTime"))
 							{
-								if (aa.IsValueless())
+								if (property.IsValueless())
 								{
 									return useServerFileTime.ToString();
 								}
-								useServerFileTime = aa.GetBooleanValue();
+								useServerFileTime = property.GetBooleanValue();
 							}
 							else
 							{
-								return base.ApplyConfigProperty(aa);
+								return base.ApplyConfigProperty(property);
 							}
 						}
 					}
@@ -3858,11 +3858,11 @@ namespace Ixvazo
 			}
 		}
 
-		public override void OnConnectionStateChanged(int aa, string ab)
+		public override void OnConnectionStateChanged(int code, string description)
 		{
 			if (sink != null)
 			{
-				sink.WriteBaseCodeC(aa, ab);
+				sink.WriteBaseCodeC(code, description);
 			}
 		}
 
@@ -3919,11 +3919,11 @@ namespace Ixvazo
 			}
 		}
 
-		public override void OnConnectionMessage(string aa, int ab, string ac, string ad)
+		public override void OnConnectionMessage(string message, int code, string description, string extra)
 		{
 			if (sink != null)
 			{
-				sink.WriteBaseEntryC(aa, ab, ac);
+				sink.WriteBaseEntryC(message, code, description);
 			}
 		}
 
@@ -3952,11 +3952,11 @@ namespace Ixvazo
 			}
 		}
 
-		public override void OnDisconnectionComplete(int aa, string ab)
+		public override void OnDisconnectionComplete(int code, string description)
 		{
 			if (sink != null)
 			{
-				sink.WriteBaseValueC(aa, ab);
+				sink.WriteBaseValueC(code, description);
 			}
 		}
 
@@ -3968,9 +3968,9 @@ namespace Ixvazo
 			}
 		}
 
-		public override void WriteTokenCode(int aa, string ab)
+		public override void WriteTokenCode(int code, string text)
 		{
-			ReportFileError(aa, ab, "", "");
+			ReportFileError(code, text, "", "");
 		}
 
 		public void ReportFileError(int aa, string ab, string ac, string ad)

@@ -221,17 +221,17 @@ namespace Ixvazo
 			this.kexAlgorithmStrength = SshSessionBase.MaxVersionLineLength;
 		}
 
-		public override void AttachSink(object aa)
+		public override void AttachSink(object arg0)
 		{
-			if (aa is IBaseReaderA)
+			if (arg0 is IBaseReaderA)
 			{
-				reader = (IBaseReaderA)aa;
+				reader = (IBaseReaderA)arg0;
 			}
-			if (aa is IBaseWriter)
+			if (arg0 is IBaseWriter)
 			{
-				writer = (IBaseWriter)aa;
+				writer = (IBaseWriter)arg0;
 			}
-			base.AttachSink(aa);
+			base.AttachSink(arg0);
 		}
 
 		public override void DetachSinks()
@@ -471,12 +471,12 @@ namespace Ixvazo
 			}
 		}
 
-		internal override void WaitForTimeout(int aa)
+		internal override void WaitForTimeout(int timeout)
 		{
 			Exception ex = null;
 			try
 			{
-				base.WaitForTimeout(aa);
+				base.WaitForTimeout(timeout);
 			}
 			catch (Exception ex2)
 			{
@@ -500,238 +500,238 @@ namespace Ixvazo
 			}
 		}
 
-		protected internal override string ApplyConfigProperty(ConfigProperty aa)
+		protected internal override string ApplyConfigProperty(ConfigProperty property)
 		{
-			if (aa.IsNamed("UseNone"))
+			if (property.IsNamed("UseNone"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return useNone.ToString() ?? "";
 				}
-				useNone = aa.GetBooleanValue();
+				useNone = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("AcceptAnyServerCert") || aa.IsNamed("SSHAcceptAnyServerHostKey"))
+			else if (property.IsNamed("AcceptAnyServerCert") || property.IsNamed("SSHAcceptAnyServerHostKey"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return this.GetActiveThread().ToString() ?? "";
 				}
-				BoolToBit(aa.GetBooleanValue());
+				BoolToBit(property.GetBooleanValue());
 			}
-			else if (aa.IsNamed("SSHAcceptServerHostKeyFingerPrint"))
+			else if (property.IsNamed("SSHAcceptServerHostKeyFingerPrint"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return acceptedFingerprints;
 				}
-				acceptedFingerprints = aa.GetValue();
+				acceptedFingerprints = property.GetValue();
 			}
-			else if (aa.IsNamed("SSHAcceptServerCAKey"))
+			else if (property.IsNamed("SSHAcceptServerCAKey"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return OpenRecordFile();
 				}
-				SetServerCaKey(aa.GetValue());
+				SetServerCaKey(property.GetValue());
 			}
-			else if (aa.IsNamed("DoNotRepeatAuthMethods"))
+			else if (property.IsNamed("DoNotRepeatAuthMethods"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return doNotRepeatAuthMethods.ToString() ?? "";
 				}
-				doNotRepeatAuthMethods = aa.GetBooleanValue();
+				doNotRepeatAuthMethods = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("ClientSSHVersion") || aa.IsNamed("ClientSSHVersionString"))
+			else if (property.IsNamed("ClientSSHVersion") || property.IsNamed("ClientSSHVersionString"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 				{
 					return this.GetRemoteVersionString();
 				}
-				this.StartCreateDirectory(aa.GetValue());
+				this.StartCreateDirectory(property.GetValue());
 			}
 			else
 			{
-				if ((aa.IsNamed("ServerSSHVersion") || aa.IsNamed("ServerSSHVersionString")) && aa.IsValueless())
+				if ((property.IsNamed("ServerSSHVersion") || property.IsNamed("ServerSSHVersionString")) && property.IsValueless())
 				{
 					return this.GetServerVersion();
 				}
-				if (aa.IsNamed("KerberosRealm"))
+				if (property.IsNamed("KerberosRealm"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return kerberosRealm;
 					}
-					kerberosRealm = aa.GetRawValue();
+					kerberosRealm = property.GetRawValue();
 				}
-				else if (aa.IsNamed("KerberosDelegation"))
+				else if (property.IsNamed("KerberosDelegation"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return kerberosDelegation.ToString() ?? "";
 					}
-					kerberosDelegation = aa.GetBooleanValue();
+					kerberosDelegation = property.GetBooleanValue();
 				}
-				else if (aa.IsNamed("GSSAPIMechanisms"))
+				else if (property.IsNamed("GSSAPIMechanisms"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return GetGssapiMechanisms().ToString() ?? "";
 					}
-					SetGssapiMechanisms(aa.GetIntValue());
+					SetGssapiMechanisms(property.GetIntValue());
 				}
-				else if (aa.IsNamed("PreferredDHGroupBits"))
+				else if (property.IsNamed("PreferredDHGroupBits"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return this.kexAlgorithmStrength.ToString() ?? "";
 					}
-					this.kexAlgorithmStrength = KeyExchangeAlgorithms.NormalizeGroupSize(aa.GetIntValue());
+					this.kexAlgorithmStrength = KeyExchangeAlgorithms.NormalizeGroupSize(property.GetIntValue());
 				}
-				else if (aa.IsNamed("AllowRejectedSignature"))
+				else if (property.IsNamed("AllowRejectedSignature"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return allowRejectedSignature.ToString() ?? "";
 					}
-					allowRejectedSignature = aa.GetBooleanValue();
+					allowRejectedSignature = property.GetBooleanValue();
 				}
-				else if (aa.IsNamed("UpdateTerminalSize") && !aa.IsValueless())
+				else if (property.IsNamed("UpdateTerminalSize") && !property.IsValueless())
 				{
-					string[] ad = StringHelper.SplitBySeparator(aa.GetValue(), ",");
+					string[] ad = StringHelper.SplitBySeparator(property.GetValue(), ",");
 					if (ad.Length == 4)
 					{
 						SendWindowChange(GetChannelById(ad[0]), (int)StringHelper.ParseInt64(ad[1]), (int)StringHelper.ParseInt64(ad[2]), CompareIgnoreCase(ad[3], "true") == 0);
 					}
 				}
-				else if (aa.IsNamed("SignedSSHCert"))
+				else if (property.IsNamed("SignedSSHCert"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return signedCertificate ?? "";
 					}
-					signedCertificate = aa.GetValue();
+					signedCertificate = property.GetValue();
 				}
-				else if (aa.IsNamed("SSHPubKeyAuthSigAlgorithms"))
+				else if (property.IsNamed("SSHPubKeyAuthSigAlgorithms"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return publicKeyAlgorithms ?? "";
 					}
-					publicKeyAlgorithms = aa.GetRawValue();
+					publicKeyAlgorithms = property.GetRawValue();
 				}
-				else if (aa.IsNamed("PasswordPrompt"))
+				else if (property.IsNamed("PasswordPrompt"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return this.passwordPrompt;
 					}
-					this.passwordPrompt = aa.GetValue();
+					this.passwordPrompt = property.GetValue();
 				}
-				else if (aa.IsNamed("AutoRtorlelix"))
+				else if (property.IsNamed("AutoRtorlelix"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return autoRtorlelix.ToString() ?? "";
 					}
-					autoRtorlelix = aa.GetIntValue();
+					autoRtorlelix = property.GetIntValue();
 				}
-				else if (aa.IsNamed("MaxRetryCount"))
+				else if (property.IsNamed("MaxRetryCount"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return maxRetryCount.ToString() ?? "";
 					}
-					maxRetryCount = aa.GetIntValue();
+					maxRetryCount = property.GetIntValue();
 				}
-				else if (aa.IsNamed("RetryInterval"))
+				else if (property.IsNamed("RetryInterval"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return retryInterval.ToString() ?? "";
 					}
-					retryInterval = aa.GetIntValue();
+					retryInterval = property.GetIntValue();
 				}
-				else if (aa.IsNamed("SSHFingerprintHashAlgorithm"))
+				else if (property.IsNamed("SSHFingerprintHashAlgorithm"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return GetFingerprintHashAlgorithm();
 					}
-					PassThrough(aa.GetValue());
+					PassThrough(property.GetValue());
 				}
-				else if (aa.IsNamed("EnablePageantAuth"))
+				else if (property.IsNamed("EnablePageantAuth"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return pageantAuthMode.ToString() ?? "";
 					}
-					pageantAuthMode = aa.GetIntValue();
+					pageantAuthMode = property.GetIntValue();
 				}
-				else if (aa.IsNamed("FallbackKeyboardAuth"))
+				else if (property.IsNamed("FallbackKeyboardAuth"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return fallbackKeyboardAuth.ToString() ?? "";
 					}
-					fallbackKeyboardAuth = aa.GetBooleanValue();
+					fallbackKeyboardAuth = property.GetBooleanValue();
 				}
-				else if (aa.IsNamed("WaitForServerDisconnect"))
+				else if (property.IsNamed("WaitForServerDisconnect"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return waitForServerDisconnect.ToString() ?? "";
 					}
-					waitForServerDisconnect = aa.GetBooleanValue();
+					waitForServerDisconnect = property.GetBooleanValue();
 				}
-				else if (aa.IsNamed("WaitForChannelClose"))
+				else if (property.IsNamed("WaitForChannelClose"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return waitForChannelClose.ToString() ?? "";
 					}
-					waitForChannelClose = aa.GetBooleanValue();
+					waitForChannelClose = property.GetBooleanValue();
 				}
-				else if (aa.IsNamed("TryAllAvailableAuthMethods"))
+				else if (property.IsNamed("TryAllAvailableAuthMethods"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return tryAllAuthMethods.ToString() ?? "";
 					}
-					tryAllAuthMethods = aa.GetBooleanValue();
+					tryAllAuthMethods = property.GetBooleanValue();
 				}
-				else if (aa.IsNamed("SSHFingerPrintMD5") && aa.IsValueless())
+				else if (property.IsNamed("SSHFingerPrintMD5") && property.IsValueless())
 				{
 					if (currentHostKey != null)
 					{
 						return currentHostKey.GetFingerprint("MD5");
 					}
 				}
-				else if (aa.IsNamed("SSHFingerPrintSHA1") && aa.IsValueless())
+				else if (property.IsNamed("SSHFingerPrintSHA1") && property.IsValueless())
 				{
 					if (currentHostKey != null)
 					{
 						return currentHostKey.GetFingerprint("SHA1");
 					}
 				}
-				else if (aa.IsNamed("SSHFingerPrintSHA256") && aa.IsValueless())
+				else if (property.IsNamed("SSHFingerPrintSHA256") && property.IsValueless())
 				{
 					if (currentHostKey != null)
 					{
 						return currentHostKey.GetFingerprint("SHA256");
 					}
 				}
-				else if (aa.IsNamed("SendExtInfoC"))
+				else if (property.IsNamed("SendExtInfoC"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 					{
 						return sniffCompatible.ToString() ?? "";
 					}
-					sniffCompatible = aa.GetBooleanValue();
+					sniffCompatible = property.GetBooleanValue();
 				}
 				else
 				{
-					return base.ApplyConfigProperty(aa);
+					return base.ApplyConfigProperty(property);
 				}
 			}
 			return "";
@@ -758,11 +758,11 @@ namespace Ixvazo
 			}
 		}
 
-		public override void ConnectInternal(bool aa)
+		public override void ConnectInternal(bool connect)
 		{
 			lock (SyncLock)
 			{
-				if (aa)
+				if (connect)
 				{
 					if (IsConnected())
 					{
@@ -779,7 +779,7 @@ namespace Ixvazo
 						base.ConnectInternal(false);
 						if (ex is PgpException)
 						{
-							if (!aa || ((PgpException)(object)ex).GetErrorCode() != SshSessionBase.ErrorKeyLength)
+							if (!connect || ((PgpException)(object)ex).GetErrorCode() != SshSessionBase.ErrorKeyLength)
 							{
 								throw new PgpException(ex);
 							}
@@ -2228,29 +2228,29 @@ namespace Ixvazo
 		{
 		}
 
-		public override void OnConnectionStateChanged(int aa, string ab)
+		public override void OnConnectionStateChanged(int code, string description)
 		{
-			base.OnConnectionStateChanged(aa, ab);
+			base.OnConnectionStateChanged(code, description);
 			if (reader != null)
 			{
-				reader.ReadBaseCode(aa, ab);
+				reader.ReadBaseCode(code, description);
 			}
 		}
 
-		public override void OnConnectionMessage(string aa, int ab, string ac, string ad)
+		public override void OnConnectionMessage(string host, int code, string message, string detail)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseEntry(aa, ab, ac);
+				reader.ReadBaseEntry(host, code, message);
 			}
 		}
 
-		public override void OnDisconnectionComplete(int aa, string ab)
+		public override void OnDisconnectionComplete(int code, string description)
 		{
-			base.OnDisconnectionComplete(aa, ab);
+			base.OnDisconnectionComplete(code, description);
 			if (reader != null)
 			{
-				reader.ReadBaseValue(aa, ab);
+				reader.ReadBaseValue(code, description);
 			}
 			compressionEnabled = false;
 			System.Collections.Hashtable generic_8 = GetChannels();
@@ -2262,11 +2262,11 @@ namespace Ixvazo
 			}
 		}
 
-		public override void WriteTokenCode(int aa, string ab)
+		public override void WriteTokenCode(int code, string message)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseLabel(aa, ab);
+				reader.ReadBaseLabel(code, message);
 			}
 		}
 
@@ -2278,35 +2278,35 @@ namespace Ixvazo
 			}
 		}
 
-		protected internal override void OnChannelClosed(SshChannel aa)
+		protected internal override void OnChannelClosed(SshChannel channel)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseName(aa.GetMaxPacketSize().ToString() ?? "");
+				reader.ReadBaseName(channel.GetMaxPacketSize().ToString() ?? "");
 			}
 		}
 
-		protected internal override void OnChannelEof(SshChannel aa)
+		protected internal override void OnChannelEof(SshChannel channel)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseTitle(aa.GetMaxPacketSize().ToString() ?? "");
+				reader.ReadBaseTitle(channel.GetMaxPacketSize().ToString() ?? "");
 			}
 		}
 
-		protected internal override void OnChannelData(SshChannel aa, ByteBuffer4 ab)
+		protected internal override void OnChannelData(SshChannel channel, ByteBuffer4 buf)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseBytes(aa.GetChannelName(), ab.ReadLengthPrefixed());
+				reader.ReadBaseBytes(channel.GetChannelName(), buf.ReadLengthPrefixed());
 			}
 		}
 
-		protected internal override void OnGlobalRequest(SshChannel aa, string ab, ByteBuffer4 ac, bool[] ad)
+		protected internal override void OnGlobalRequest(SshChannel channel, string requestType, ByteBuffer4 buf, bool[] reply)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseSegment(aa.GetChannelName(), ab, ac.ToArray(), ad);
+				reader.ReadBaseSegment(channel.GetChannelName(), requestType, buf.ToArray(), reply);
 			}
 		}
 
@@ -2350,11 +2350,11 @@ namespace Ixvazo
 			}
 		}
 
-		public override void ForwardTriple(int aa, string ab, string ac)
+		public override void ForwardTriple(int level, string message, string category)
 		{
 			if (writer != null)
 			{
-				writer.WriteBaseLabel(aa, ab, ac);
+				writer.WriteBaseLabel(level, message, category);
 			}
 		}
 

@@ -180,26 +180,26 @@ namespace Ixvazo
 		private bool logFileData;
 		protected internal bool extInfoClient;
 
-		public abstract void SetClientDhValue(BigIntegerValue p0);
-		public abstract void SetServerDhValue(BigIntegerValue p0);
-		public abstract void SetClientDhBytes(byte[] p0);
-		public abstract void SetServerDhBytes(byte[] p0);
-		public abstract void SendVersion(string p0);
-		public abstract void SendKexInit(string p0);
+		public abstract void SetClientDhValue(BigIntegerValue value);
+		public abstract void SetServerDhValue(BigIntegerValue value);
+		public abstract void SetClientDhBytes(byte[] value);
+		public abstract void SetServerDhBytes(byte[] value);
+		public abstract void SendVersion(string value);
+		public abstract void SendKexInit(string value);
 		public abstract string GetServerVersion();
-		public abstract void SendData(byte[] p0);
-		public abstract void SendRaw(byte[] p0);
+		public abstract void SendData(byte[] value);
+		public abstract void SendRaw(byte[] value);
 		public abstract void SetupKeys();
 		protected internal abstract void OnKeysSet();
 		protected internal abstract void OnKeysExchanged();
-		protected internal abstract string SelectAlgorithmName(string[] p0, string[] p1);
-		protected internal abstract void OnChannelClosed(SshChannel p0);
-		protected internal abstract void OnChannelData(SshChannel p0, ByteBuffer4 p1);
-		protected internal abstract void OnChannelOpenRequest(string p0, string p1, byte[] p2, bool[] p3);
-		protected internal abstract void OnChannelReady(SshChannel p0);
-		protected internal abstract void OnGlobalRequest(SshChannel p0, string p1, ByteBuffer4 p2, bool[] p3);
-		protected internal abstract void OnChannelRequest(SshChannel p0, string p1, ByteBuffer4 p2);
-		protected internal abstract void WriteDebugText(string p0);
+		protected internal abstract string SelectAlgorithmName(string[] clientList, string[] serverList);
+		protected internal abstract void OnChannelClosed(SshChannel channel);
+		protected internal abstract void OnChannelData(SshChannel channel, ByteBuffer4 packet);
+		protected internal abstract void OnChannelOpenRequest(string channelName, string channelType, byte[] data, bool[] accepted);
+		protected internal abstract void OnChannelReady(SshChannel channel);
+		protected internal abstract void OnGlobalRequest(SshChannel channel, string requestType, ByteBuffer4 packet, bool[] reply);
+		protected internal abstract void OnChannelRequest(SshChannel channel, string requestType, ByteBuffer4 packet);
+		protected internal abstract void WriteDebugText(string text);
 
 		/// <summary> Checks a version string against a comma separated list of wildcard patterns. </summary>
 		public static bool MatchesVersionPattern(string aa, string ab)
@@ -670,9 +670,9 @@ namespace Ixvazo
 			ResetFields();
 		}
 
-		internal override void WaitForTimeout(int aa)
+		internal override void WaitForTimeout(int timeout)
 		{
-			base.WaitForTimeout(aa);
+			base.WaitForTimeout(timeout);
 
 			if (IsKeyExchangeDone() && IsConnected())
 			{
@@ -778,244 +778,244 @@ namespace Ixvazo
 		}
 		
 		/// <summary> Gets or sets the configuration settings known to the SSH session. </summary>
-		protected internal override string ApplyConfigProperty(ConfigProperty aa)
+		protected internal override string ApplyConfigProperty(ConfigProperty property)
 		{
-			if (aa.IsNamed("X"))
+			if (property.IsNamed("X"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return GetSessionIdHex();
 				else
-					SetSessionIdHex(aa.GetValue());
+					SetSessionIdHex(property.GetValue());
 			}
-			else if (aa.IsNamed("SendLocalKeysAfterRemoteKeys"))
+			else if (property.IsNamed("SendLocalKeysAfterRemoteKeys"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return IsClientMode().ToString() ?? "";
 				else
-					this.SetClientMode(aa.GetBooleanValue());
+					this.SetClientMode(property.GetBooleanValue());
 			}
-			else if (aa.IsNamed("FailOnBadSSHVersion"))
+			else if (property.IsNamed("FailOnBadSSHVersion"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return failOnBadVersion.ToString() ?? "";
 				else
-					failOnBadVersion = aa.GetBooleanValue();
+					failOnBadVersion = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("SSHVersion"))
+			else if (property.IsNamed("SSHVersion"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return GetRemoteVersionString();
 				else
-					this.StartCreateDirectory(aa.GetValue());
+					this.StartCreateDirectory(property.GetValue());
 			}
-			else if (aa.IsNamed("KeyRenegotiationThreshold"))
+			else if (property.IsNamed("KeyRenegotiationThreshold"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return GetKeyRenegotiationThreshold().ToString() ?? "";
 				else
-					SetKeyRenegotiationThreshold(aa.GetLongValue());
+					SetKeyRenegotiationThreshold(property.GetLongValue());
 			}
-			else if (aa.IsNamed("MaxWindowSize"))
+			else if (property.IsNamed("MaxWindowSize"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return this.maxWindowSize.ToString() ?? "";
 				else
-					this.maxWindowSize = aa.GetIntValue();
+					this.maxWindowSize = property.GetIntValue();
 			}
-			else if (aa.IsNamed("MaxPacketSize"))
+			else if (property.IsNamed("MaxPacketSize"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return this.maxPacketSize.ToString() ?? "";
 				else
-					this.maxPacketSize = aa.GetIntValue();
+					this.maxPacketSize = property.GetIntValue();
 			}
-			else if (aa.IsNamed("SSHKeyRenegotiate") && aa.IsValueless())
+			else if (property.IsNamed("SSHKeyRenegotiate") && property.IsValueless())
 			{
 				StartKeyExchange();
 			}
-			else if (aa.IsNamed("SSHEncryptionAlgorithms"))
+			else if (property.IsNamed("SSHEncryptionAlgorithms"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return this.GetAbsoluteTimeout();
 				else
-					ParseIntLenient(aa.GetValue());
+					ParseIntLenient(property.GetValue());
 			}
-			else if (aa.IsNamed("SSHMacAlgorithms"))
+			else if (property.IsNamed("SSHMacAlgorithms"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return GetGssapiMechanisms();
 				else
-					this.SetMacAlgorithms(aa.GetValue());
+					this.SetMacAlgorithms(property.GetValue());
 			}
-			else if (aa.IsNamed("SSHCompressionAlgorithms"))
+			else if (property.IsNamed("SSHCompressionAlgorithms"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return this.IsLegacyPlatformSecurity();
 				else
-					this.SetCompressionAlgorithms(aa.GetValue());
+					this.SetCompressionAlgorithms(property.GetValue());
 			}
-			else if (aa.IsNamed("SSHKeyExchangeAlgorithms"))
+			else if (property.IsNamed("SSHKeyExchangeAlgorithms"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return this.UpdateDelayClock();
 				else
-					this.SetWorkingDirectory(aa.GetValue());
+					this.SetWorkingDirectory(property.GetValue());
 			}
-			else if (aa.IsNamed("SSHPublicKeyAlgorithms"))
+			else if (property.IsNamed("SSHPublicKeyAlgorithms"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return GetPublicKeyNames();
 				else
-					this.SetPublicKeyAlgorithms(aa.GetValue());
+					this.SetPublicKeyAlgorithms(property.GetValue());
 			}
-			else if (aa.IsNamed("PuttyCompatible"))
+			else if (property.IsNamed("PuttyCompatible"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return puttyCompatible.ToString() ?? "";
 				else
-					puttyCompatible = aa.GetBooleanValue();
+					puttyCompatible = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("OpenSSHCompatible"))
+			else if (property.IsNamed("OpenSSHCompatible"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return openSshCompatible.ToString() ?? "";
 				else
-					openSshCompatible = aa.GetBooleanValue();
+					openSshCompatible = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("LogSSHPackets"))
+			else if (property.IsNamed("LogSSHPackets"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return (this.logLevel > 1).ToString() ?? "";
 				else
-					if (aa.GetBooleanValue())
+					if (property.GetBooleanValue())
 					this.logLevel = 3;
 				else
 					this.logLevel = (this.logLevel < 1 ? this.logLevel : 1);
 			}
-			else if (aa.IsNamed("LogSSHPacketsBytes"))
+			else if (property.IsNamed("LogSSHPacketsBytes"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return (this.logLevel > 2).ToString() ?? "";
 				else
-					if (aa.GetBooleanValue())
+					if (property.GetBooleanValue())
 					this.logLevel = 3;
 				else
 					this.logLevel = (this.logLevel < 2 ? this.logLevel : 2);
 			}
-			else if (aa.IsNamed("LogSFTPPackets"))
+			else if (property.IsNamed("LogSFTPPackets"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return (this.logLevel > 1).ToString() ?? "";
 				else
-					if (aa.GetBooleanValue())
+					if (property.GetBooleanValue())
 					this.logLevel = 3;
 				else
 					this.logLevel = (this.logLevel < 1 ? this.logLevel : 1);
 			}
-			else if (aa.IsNamed("LogSFTPFileData"))
+			else if (property.IsNamed("LogSFTPFileData"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return logFileData.ToString() ?? "";
 				else
-					logFileData = aa.GetBooleanValue();
+					logFileData = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("LogDebug"))
+			else if (property.IsNamed("LogDebug"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return debugLogging.ToString() ?? "";
 				else
-					debugLogging = aa.GetBooleanValue();
+					debugLogging = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("ExpectRawSignature"))
+			else if (property.IsNamed("ExpectRawSignature"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return expectRawSignature.ToString() ?? "";
 				else
-					expectRawSignature = aa.GetBooleanValue();
+					expectRawSignature = property.GetBooleanValue();
 			}
-			else if (aa.IsNamed("UseBugCompatibleHMAC"))
+			else if (property.IsNamed("UseBugCompatibleHMAC"))
 			{
-				if (aa.IsValueless())
+				if (property.IsValueless())
 					return bugCompatibleHmac.ToString() ?? "";
 
-				bugCompatibleHmac = aa.GetBooleanValue();
+				bugCompatibleHmac = property.GetBooleanValue();
 			}
 			else
 			{
 				// Read only property
-				if (aa.IsNamed("SSHHostIP") && aa.IsValueless())
+				if (property.IsNamed("SSHHostIP") && property.IsValueless())
 					return GetRemoteHostIp();
 
-				if (aa.IsNamed("SendEOFBeforeCloseChannel"))
+				if (property.IsNamed("SendEOFBeforeCloseChannel"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 						return sendEofBeforeClose.ToString() ?? "";
 					else
-						sendEofBeforeClose = aa.GetBooleanValue();
+						sendEofBeforeClose = property.GetBooleanValue();
 				}
-				else if (aa.IsNamed("IgnoreInvalidPackets"))
+				else if (property.IsNamed("IgnoreInvalidPackets"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 						return ignoreInvalidPackets.ToString() ?? "";
 					else
-						ignoreInvalidPackets = aa.GetBooleanValue();
+						ignoreInvalidPackets = property.GetBooleanValue();
 				}
-				else if (aa.IsNamed("SSHKeepAliveInterval"))
+				else if (property.IsNamed("SSHKeepAliveInterval"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 						return this.keepAliveInterval.ToString() ?? "";
 					else
-						this.keepAliveInterval = aa.GetIntValue();
+						this.keepAliveInterval = property.GetIntValue();
 				}
-				else if (aa.IsNamed("SSHKeepAliveCountMax"))
+				else if (property.IsNamed("SSHKeepAliveCountMax"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 						return this.keepAliveCountMax.ToString() ?? "";
 					else
-						this.keepAliveCountMax = aa.GetIntValue();
+						this.keepAliveCountMax = property.GetIntValue();
 				}
-				else if (aa.IsNamed("MaxChannelCount"))
+				else if (property.IsNamed("MaxChannelCount"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 						return this.maxChannelCount.ToString() ?? "";
 					else
-						this.maxChannelCount = aa.GetIntValue();
+						this.maxChannelCount = property.GetIntValue();
 				}
-				else if (aa.IsNamed("DefaultChannelIdleTimeout"))
+				else if (property.IsNamed("DefaultChannelIdleTimeout"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 						return this.channelIdleTimeout.ToString() ?? "";
 					else
-						this.channelIdleTimeout = aa.GetIntValue();
+						this.channelIdleTimeout = property.GetIntValue();
 				}
-				else if (aa.IsNamed("LogLevel"))
+				else if (property.IsNamed("LogLevel"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 						return this.logLevel.ToString() ?? "";
 					else
-						this.logLevel = aa.GetIntValue();
+						this.logLevel = property.GetIntValue();
 				}
-				else if (aa.IsNamed("AcceptData") && !StringHelper.IsEmptyOrNull(aa.GetIndexText()))
+				else if (property.IsNamed("AcceptData") && !StringHelper.IsEmptyOrNull(property.GetIndexText()))
 				{
-					if (aa.IsValueless())
-						return GetChannelById(aa.GetIndexText()).IsFlowEnabled().ToString() ?? "";
+					if (property.IsValueless())
+						return GetChannelById(property.GetIndexText()).IsFlowEnabled().ToString() ?? "";
 					else
-						GetChannelById(aa.GetIndexText()).SetFlowEnabled(aa.GetBooleanValue());
+						GetChannelById(property.GetIndexText()).SetFlowEnabled(property.GetBooleanValue());
 				}
-				else if (aa.IsNamed("SSHVersionPattern"))
+				else if (property.IsNamed("SSHVersionPattern"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 						return versionPattern;
 					else
-						versionPattern = aa.GetRawValue();
+						versionPattern = property.GetRawValue();
 				}
-				else if (aa.IsNamed("UseFIPSCompliantAPI"))
+				else if (property.IsNamed("UseFIPSCompliantAPI"))
 				{
-					if (aa.IsValueless())
+					if (property.IsValueless())
 						return SecurityProvider.FipsMode.ToString() ?? "";
 					else
 					{
-						base.ApplyConfigProperty(aa);
+						base.ApplyConfigProperty(property);
 						if (SecurityProvider.FipsMode)
 						{
 							kexAlgorithms = KeyExchangeAlgorithms.FilterFipsKexAlgorithms(kexAlgorithms);
@@ -1026,7 +1026,7 @@ namespace Ixvazo
 					}
 				}
 				else
-					return base.ApplyConfigProperty(aa);
+					return base.ApplyConfigProperty(property);
 			}
 			return "";
 		}
@@ -1819,24 +1819,24 @@ namespace Ixvazo
 		/// Writes data to a channel, waiting for the remote window to open.
 		/// Packets are segmented on the basis of the packet size.
 		/// </summary>
-		/// <param name="aa">The channel to write to.
+		/// <param name="channel">The channel to write to.
 		/// </param>
-		/// <param name="ab">Source array.
+		/// <param name="data">Source array.
 		/// </param>
-		/// <param name="ac">The first byte to read from the source array.
+		/// <param name="offset">The first byte to read from the source array.
 		/// </param>
 		/// <param name="ad">The number of bytes to write.
 		/// </param>
-		protected internal virtual void WriteChannelData(SshChannel aa, byte[] ab, int ac, int ad)
+		protected internal virtual void WriteChannelData(SshChannel channel, byte[] data, int offset, int ad)
 		{
 			int pos = 0;
 			int length = 0;
 			while (pos < ad)
 			{
-				while (aa.GetRemoteWindow() == 0L)
+				while (channel.GetRemoteWindow() == 0L)
 				{
 					((ExpectSession)this).GetSyncLock();
-					if (!IsConnected() || aa.IsCloseSent())
+					if (!IsConnected() || channel.IsCloseSent())
 					{
 						string message = "Cannot send channel data: remote end disconnected before adjusting window.";
 						throw new PgpException(1001, message);
@@ -1844,8 +1844,8 @@ namespace Ixvazo
 				}
 				lock (SyncLock)
 				{
-					length = aa.ComputeReadCount(ad - pos, this.maxPacketSize);
-					SendChannelDataPacket(aa, ab, ac + pos, length);
+					length = channel.ComputeReadCount(ad - pos, this.maxPacketSize);
+					SendChannelDataPacket(channel, data, offset + pos, length);
 					pos += length;
 				}
 			}
@@ -2317,20 +2317,20 @@ namespace Ixvazo
 			SetClientDhValue(dhGenerator.PowerMod(dhPublic, dhPrime));
 		}
 
-		protected internal virtual void ReadAlgorithmList(ByteBuffer4 aa)
+		protected internal virtual void ReadAlgorithmList(ByteBuffer4 packet)
 		{
 			LogInfo("Reading remote enabled algorithm list.");
-			SendRaw(aa.ToArray());
-			aa.ReadBytes(16); // skip cookie
+			SendRaw(packet.ToArray());
+			packet.ReadBytes(16); // skip cookie
 			
-			string[] serverKEXs = StringHelper.SplitBySeparator(aa.ReadString(), ",");
-			string[] serverHostKeys = StringHelper.SplitBySeparator(aa.ReadString(), ",");
-			string[] serverCryptosC2S = StringHelper.SplitBySeparator(aa.ReadString(), ",");
-			string[] serverCryptosS2C = StringHelper.SplitBySeparator(aa.ReadString(), ",");
-			string[] serverMACsC2S = StringHelper.SplitBySeparator(aa.ReadString(), ",");
-			string[] serverMACsS2C = StringHelper.SplitBySeparator(aa.ReadString(), ",");
-			string[] serverCompressionC2S = StringHelper.SplitBySeparator(aa.ReadString(), ",");
-			string[] serverCompressionS2C = StringHelper.SplitBySeparator(aa.ReadString(), ",");
+			string[] serverKEXs = StringHelper.SplitBySeparator(packet.ReadString(), ",");
+			string[] serverHostKeys = StringHelper.SplitBySeparator(packet.ReadString(), ",");
+			string[] serverCryptosC2S = StringHelper.SplitBySeparator(packet.ReadString(), ",");
+			string[] serverCryptosS2C = StringHelper.SplitBySeparator(packet.ReadString(), ",");
+			string[] serverMACsC2S = StringHelper.SplitBySeparator(packet.ReadString(), ",");
+			string[] serverMACsS2C = StringHelper.SplitBySeparator(packet.ReadString(), ",");
+			string[] serverCompressionC2S = StringHelper.SplitBySeparator(packet.ReadString(), ",");
+			string[] serverCompressionS2C = StringHelper.SplitBySeparator(packet.ReadString(), ",");
 
 			LogAlgorithms(false, serverKEXs, serverHostKeys, serverCryptosC2S, serverMACsC2S, serverCompressionC2S);
 
@@ -2360,12 +2360,12 @@ namespace Ixvazo
 			serverCompressionName = NegotiateAlgorithm(compressionAlgorithms, serverCompressionS2C, "server compression");
 
 			// Read languages.
-			aa.ReadString();
-			aa.ReadString();
+			packet.ReadString();
+			packet.ReadString();
 
 			// first_kex_packet_follows
 			strictKexRequired = false;
-			if (aa.ReadBool() && (!StringHelper.EqualsIgnoringCase(KeyExchangeName, serverKEXs[0])
+			if (packet.ReadBool() && (!StringHelper.EqualsIgnoringCase(KeyExchangeName, serverKEXs[0])
 				|| !StringHelper.EqualsIgnoringCase(ServerHostKeyName, serverHostKeys[0])))
 				strictKexRequired = true;
 
@@ -3376,9 +3376,9 @@ namespace Ixvazo
 		/// <summary> Creates an SSH channel instance with a free channel id.
 		/// 
 		/// </summary>
-		/// <param name="aa">The type of this channel as specified by the SSH specification.
+		/// <param name="channelType">The type of this channel as specified by the SSH specification.
 		/// </param>
-		public virtual SshChannel OpenChannel(string aa)
+		public virtual SshChannel OpenChannel(string channelType)
 		{
 			int id = this.nextChannelId;
 			while (DictionaryHelper.GetValue((System.Collections.IDictionary)channels, (object)(id.ToString() ?? "")) != null)
@@ -3389,9 +3389,9 @@ namespace Ixvazo
 			}
 			this.nextChannelId = id;
 			
-			LogInfo("Attempting to open \"" + aa + "\" channel [" + id.ToString() + "].");
+			LogInfo("Attempting to open \"" + channelType + "\" channel [" + id.ToString() + "].");
 			
-			SshChannel channel = CreateChannelInstance(this, aa, id.ToString() ?? "");
+			SshChannel channel = CreateChannelInstance(this, channelType, id.ToString() ?? "");
 			channel.SetWindowLimits(id, this.maxWindowSize, this.maxPacketSize);
 			DictionaryHelper.SetValue((System.Collections.IDictionary)channels, (object)(id.ToString() ?? ""), (object)channel);
 
@@ -3399,7 +3399,7 @@ namespace Ixvazo
 		}
 		
 		/// <summary> Handles a channel open request from the remote host. </summary>
-		protected internal virtual void HandleChannelOpen(ByteBuffer4 aa)
+		protected internal virtual void HandleChannelOpen(ByteBuffer4 packet)
 		{
 			int id = this.nextChannelId;
 			while (DictionaryHelper.GetValue((System.Collections.IDictionary)channels, (object)(id.ToString() ?? "")) != null)
@@ -3410,22 +3410,22 @@ namespace Ixvazo
 			}
 			this.nextChannelId = id;
 			
-			string channelType = aa.ReadString();
-			int foreign_id = aa.ReadInt32();
-			long rwsize = aa.ReadInt32();
-			int foreign_packetsize = aa.ReadInt32();
-			byte[] extraData = aa.ExtractBytes(aa.GetPosition(), aa.GetLength() - aa.GetPosition());
+			string channelType = packet.ReadString();
+			int foreign_id = packet.ReadInt32();
+			long rwsize = packet.ReadInt32();
+			int foreign_packetsize = packet.ReadInt32();
+			byte[] extraData = packet.ExtractBytes(packet.GetPosition(), packet.GetLength() - packet.GetPosition());
 			
 			bool[] result = new bool[1];
 			OnChannelOpenRequest(id.ToString() ?? "", channelType, extraData, result);
 
 			if (!result[0])
 			{
-				aa = NewPacket(92);
-				aa.AppendInt32(foreign_id);
-				aa.AppendInt32(2);
-				aa.AppendString("Connection denied by software.");
-				aa.AppendString("");
+				packet = NewPacket(92);
+				packet.AppendInt32(foreign_id);
+				packet.AppendInt32(2);
+				packet.AppendString("Connection denied by software.");
+				packet.AppendString("");
 			}
 			else
 			{
@@ -3436,23 +3436,23 @@ namespace Ixvazo
 				
 				DictionaryHelper.SetValue((System.Collections.IDictionary)channels, (object)(id.ToString() ?? ""), (object)channel);
 				
-				aa = NewPacket(91);
-				aa.AppendInt32(channel.GetRemoteChannelId());
-				aa.AppendInt32(channel.GetMaxPacketSize());
-				aa.AppendInt32(channel.GetWindowAvailable());
-				aa.AppendInt32(channel.GetInitialWindow());
+				packet = NewPacket(91);
+				packet.AppendInt32(channel.GetRemoteChannelId());
+				packet.AppendInt32(channel.GetMaxPacketSize());
+				packet.AppendInt32(channel.GetWindowAvailable());
+				packet.AppendInt32(channel.GetInitialWindow());
 				OnChannelReady(channel);
 			}
 			
-			SendPacket(aa);
+			SendPacket(packet);
 		}
 		
 		/// <summary>
 		/// Create an SSH channel instance.
 		/// </summary>
-		protected internal virtual SshChannel CreateChannelInstance(SshSessionBase aa, string ab, string ac)
+		protected internal virtual SshChannel CreateChannelInstance(SshSessionBase session, string ab, string ac)
 		{
-			return new SshChannel(aa, ab, ac ?? "");
+			return new SshChannel(session, ab, ac ?? "");
 		}
 
 		protected internal SshChannel GetChannelById(string aa)
@@ -3570,17 +3570,17 @@ namespace Ixvazo
 		}
 		
 		/// <summary> Handles a window adjustment from the remote host. </summary>
-		protected internal virtual void HandleChannelEof(SshChannel aa, int ab)
+		protected internal virtual void HandleChannelEof(SshChannel channel, int code)
 		{
-			aa.RestoreRemoteWindow(ab);
-			FlushChannelData(aa);
+			channel.RestoreRemoteWindow(code);
+			FlushChannelData(channel);
 
-			if (aa.GetRemoteWindow() > 0L && GetTimeoutSeconds() == 0)
+			if (channel.GetRemoteWindow() > 0L && GetTimeoutSeconds() == 0)
 			{
-				aa.SetPendingCount(aa.GetPendingCount() & ~ChannelFlagWindowFull);
-				if (aa.HasNoPending())
+				channel.SetPendingCount(channel.GetPendingCount() & ~ChannelFlagWindowFull);
+				if (channel.HasNoPending())
 				{
-					OnChannelOpened(aa);
+					OnChannelOpened(channel);
 				}
 			}
 		}
@@ -4046,13 +4046,13 @@ namespace Ixvazo
 		/// <summary>
 		/// Converts incoming bytes (arriving from a socket) into packets.
 		/// </summary>
-		public override void OnDataReceived(byte[] aa, bool ab)
+		public override void OnDataReceived(byte[] data, bool lineComplete)
 		{
 			try
 			{
 				if (debugLogging)
 				{
-					LogDebugText("Received " + aa.Length.ToString() + " bytes:\r\n" + ToHexDump(aa));
+					LogDebugText("Received " + data.Length.ToString() + " bytes:\r\n" + ToHexDump(data));
 					LogDebugText("Parameters:\r\n" +
 						"  SingleLineMode:  " + this.GetSingleLineMode().ToString() + "\r\n" +
 						"  ProcessState:    " + readState + "\r\n" +
@@ -4069,7 +4069,7 @@ namespace Ixvazo
 					return ;
 				}
 				
-				int len = aa.Length;
+				int len = data.Length;
 				int offset = 0;
 				while (len > 0)
 				{
@@ -4097,7 +4097,7 @@ namespace Ixvazo
 						
 						case ReadStateEtmLength: 
 							partial = System.Math.Min(4 - this.inRead, len);
-							inMac.TransformBlock(aa, offset, partial, inBuffer, inRead);
+							inMac.TransformBlock(data, offset, partial, inBuffer, inRead);
 							inRead += partial;
 							inDecrypted += partial;
 							len -= partial;
@@ -4129,7 +4129,7 @@ namespace Ixvazo
 						int headerLength = IsInAead() ? 4 : this.inBlockSize;
 						partial = System.Math.Min(len, headerLength - this.inRead);
 
-						AppendInput(aa, offset, partial);
+						AppendInput(data, offset, partial);
 						offset += partial;
 						len -= partial;
 
@@ -4174,10 +4174,10 @@ namespace Ixvazo
 
 						if (inEtm)
 						{
-							inMac.TransformBlock(aa, offset, partial, aa, offset);
+							inMac.TransformBlock(data, offset, partial, data, offset);
 						}
 
-						AppendInput(aa, offset, partial);
+						AppendInput(data, offset, partial);
 
 						offset += partial;
 						len -= partial;
@@ -4201,7 +4201,7 @@ namespace Ixvazo
 						if (this.inMacLength > 0)
 						{
 							partial = System.Math.Min(len, this.inMacLength - this.inMacIndex);
-							SystemUtils.CopyElements(aa, offset, inMacBuffer, this.inMacIndex, partial);
+							SystemUtils.CopyElements(data, offset, inMacBuffer, this.inMacIndex, partial);
 							this.inMacIndex += partial;
 							offset += partial;
 							len -= partial;
@@ -4312,7 +4312,7 @@ namespace Ixvazo
 							{
 								if (len > 0)
 								{
-									pendingReceive.AppendBetween(aa, offset, aa.Length);
+									pendingReceive.AppendBetween(data, offset, data.Length);
 								}
 								this.SetSendEnabled(false);
 								return ;
@@ -4698,18 +4698,18 @@ namespace Ixvazo
 			return StringHelper.EqualsIgnoringCase(aa, "x509v3-sign-rsa") || StringHelper.EqualsIgnoringCase(aa, "x509v3-sign-dss");
 		}
 
-		public override void OnDisconnectionComplete(int aa, string ab)
+		public override void OnDisconnectionComplete(int code, string description)
 		{
-			base.OnDisconnectionComplete(aa, ab);
+			base.OnDisconnectionComplete(code, description);
 
 			this.keepAliveMissed = 0;
 
 			this.kexState = KexStateStart;
 		}
 
-		public override void OnConnectionStateChanged(int aa, string ab)
+		public override void OnConnectionStateChanged(int code, string description)
 		{
-			base.OnConnectionStateChanged(aa, ab);
+			base.OnConnectionStateChanged(code, description);
 			this.keepAliveMissed = 0;
 		}
 
@@ -4718,15 +4718,15 @@ namespace Ixvazo
 			this.ResumeChannels(ResumeAfterSend);
 		}
 
-		protected internal virtual void OnChannelEof(SshChannel aa)
+		protected internal virtual void OnChannelEof(SshChannel channel)
 		{
 		}
 
-		protected internal virtual void OnChannelExtendedData(SshChannel aa, ByteBuffer4 ab)
+		protected internal virtual void OnChannelExtendedData(SshChannel channel, ByteBuffer4 buf)
 		{
 		}
 
-		protected internal virtual void OnChannelOpened(SshChannel aa)
+		protected internal virtual void OnChannelOpened(SshChannel channel)
 		{
 		}
 

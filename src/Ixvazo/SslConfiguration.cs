@@ -223,8 +223,8 @@ if(sender!=null)sender.End();
 /// <summary>
 /// Enabled sessions forward through the IBaseWriter2 interface, disabled ones through ReportEnvelope.
 /// </summary>
-public void ForwardBlob(byte[] f,string n,string t,string aa,bool[] ab){if(sender!=null){if(enabled)((IBaseWriter2)sender).ForwardBlob(f,n,t,aa,ab);
-else sender.ReportEnvelope(f,n,t,aa,ab);
+public void ForwardBlob(byte[] f,string n,string t,string source,bool[] accept){if(sender!=null){if(enabled)((IBaseWriter2)sender).ForwardBlob(f,n,t,source,accept);
+else sender.ReportEnvelope(f,n,t,source,accept);
 }
 }
 
@@ -239,7 +239,7 @@ public int WriteCount(byte[] f,int n,int t){OnDataReceived(f,n,t);
 return t;
 }
 
-public void SendTagged(byte[] f,int n,int t,int aa,int ab){OnDataWritten(f,n,t);
+public void SendTagged(byte[] f,int n,int t,int tag,int flags){OnDataWritten(f,n,t);
 }
 
 public void SendTag(byte[] f){}

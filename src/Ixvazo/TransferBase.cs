@@ -167,11 +167,11 @@ namespace Ixvazo
             Initialize();
         }
 
-        protected internal abstract void SendBytes(string aa, int ab, byte[] ac, int ad, bool ae);
+        protected internal abstract void SendBytes(string aa, int method, byte[] data, int length, bool flag);
 
-        protected internal abstract void HandleErrorBody(TextBuffer aa);
+        protected internal abstract void HandleErrorBody(TextBuffer body);
 
-        protected internal abstract void HandleResponseBody(TextBuffer aa);
+        protected internal abstract void HandleResponseBody(TextBuffer body);
 
         /// <summary>
         /// Initialize
@@ -382,7 +382,7 @@ namespace Ixvazo
             }
         }
 
-        protected internal virtual void ProcessItem(StringCell aa)
+        protected internal virtual void ProcessItem(StringCell item)
         {
         }
 
@@ -479,104 +479,104 @@ namespace Ixvazo
             Initialize();
         }
 
-        protected internal override string ApplyConfigProperty(ConfigProperty aa)
+        protected internal override string ApplyConfigProperty(ConfigProperty property)
         {
-            if (aa.IsNamed("AccumulatePages"))
+            if (property.IsNamed("AccumulatePages"))
             {
-                if (aa.IsValueless())
+                if (property.IsValueless())
                 {
                     return (!AccumulatePages ? "False" : "True");
                 }
                 else
                 {
-                    AccumulatePages = aa.GetBooleanValue();
+                    AccumulatePages = property.GetBooleanValue();
                 }
             }
-            else if (aa.IsNamed("AllowTransferEventOnly"))
+            else if (property.IsNamed("AllowTransferEventOnly"))
             {
-                if (aa.IsValueless())
+                if (property.IsValueless())
                 {
                     return (!allowTransferEventOnlyFlag ? "False" : "True");
                 }
                 else
                 {
-                    allowTransferEventOnlyFlag = aa.GetBooleanValue();
+                    allowTransferEventOnlyFlag = property.GetBooleanValue();
                 }
             }
-            else if (aa.IsNamed("DownloadTempFile"))
+            else if (property.IsNamed("DownloadTempFile"))
             {
-                if (aa.IsValueless())
+                if (property.IsValueless())
                 {
                     return downloadTempFile.ToText();
                 }
                 else
                 {
-                    downloadTempFile.SetContent(aa.GetValue());
+                    downloadTempFile.SetContent(property.GetValue());
                 }
             }
-            else if (aa.IsNamed("EncryptionIV"))
+            else if (property.IsNamed("EncryptionIV"))
             {
-                if (aa.IsValueless())
+                if (property.IsValueless())
                 {
                     return GetEncryptionIV();
                 }
                 else
                 {
-                    SetEncryptionIV(aa.GetValue());
+                    SetEncryptionIV(property.GetValue());
                 }
             }
-            else if (aa.IsNamed("EncryptionKey"))
+            else if (property.IsNamed("EncryptionKey"))
             {
-                if (aa.IsValueless())
+                if (property.IsValueless())
                 {
                     return GetEncryptionKey();
                 }
                 else
                 {
-                    SetEncryptionKey(aa.GetValue());
+                    SetEncryptionKey(property.GetValue());
                 }
             }
-            else if (aa.IsNamed("FragmentSize"))
+            else if (property.IsNamed("FragmentSize"))
             {
-                if (aa.IsValueless())
+                if (property.IsValueless())
                 {
                     return (GetFragmentSize() + "");
                 }
                 else
                 {
-                    SetFragmentSize(aa.GetIntValue());
+                    SetFragmentSize(property.GetIntValue());
                 }
             }
-            else if (aa.IsNamed("Interrupt"))
+            else if (property.IsNamed("Interrupt"))
             {
-                if (aa.IsValueless())
+                if (property.IsValueless())
                 {
                     base.Interrupt();
                 }
             }
-            else if (aa.IsNamed("ProgressAbsolute"))
+            else if (property.IsNamed("ProgressAbsolute"))
             {
-                if (aa.IsValueless())
+                if (property.IsValueless())
                 {
                     return (!progressAbsolute ? "False" : "True");
                 }
                 else
                 {
-                    progressAbsolute = aa.GetBooleanValue();
+                    progressAbsolute = property.GetBooleanValue();
                 }
             }
-            else if (aa.IsNamed("ProgressStep"))
+            else if (property.IsNamed("ProgressStep"))
             {
-                if (aa.IsValueless())
+                if (property.IsValueless())
                 {
                     return (GetProgressStep() + "");
                 }
                 else
                 {
-                    SetProgressStep(aa.GetIntValue());
+                    SetProgressStep(property.GetIntValue());
                 }
             }
-            else if (aa.IsNamed("RawRequest") || aa.IsNamed("FullRequest"))
+            else if (property.IsNamed("RawRequest") || property.IsNamed("FullRequest"))
             {
                 // Raw request and response settings can be read only while TransferredRequest is
                 // on; setting them has no effect.
@@ -585,59 +585,59 @@ namespace Ixvazo
                     throw new PgpException(602, "You must set " +
                                      "TransferredRequest to On first.");
                 }
-                else if (aa.IsValueless())
+                else if (property.IsValueless())
                 {
                     return rawRequest.ToText();
                 }
             }
-            else if (aa.IsNamed("RawResponse") || aa.IsNamed("FullResponse"))
+            else if (property.IsNamed("RawResponse") || property.IsNamed("FullResponse"))
             {
                 if (!GetTransferredRequest())
                 {
                     throw new PgpException(602, "You must set " +
                                      "TransferredRequest to On first.");
                 }
-                else if (aa.IsValueless())
+                else if (property.IsValueless())
                 {
                     return rawResponse.ToText();
                 }
             }
-            else if (aa.IsNamed("TempPath"))
+            else if (property.IsNamed("TempPath"))
             {
-                if (aa.IsValueless())
+                if (property.IsValueless())
                 {
                     return tempPath.ToText();
                 }
                 else
                 {
-                    tempPath.SetContent(aa.GetValue());
+                    tempPath.SetContent(property.GetValue());
                 }
             }
-            else if (aa.IsNamed("TransferredDataLimit"))
+            else if (property.IsNamed("TransferredDataLimit"))
             {
-                if (aa.IsValueless())
+                if (property.IsValueless())
                 {
                     return transferredDataLimit + "";
                 }
                 else
                 {
-                    transferredDataLimit = aa.GetLongValue();
+                    transferredDataLimit = property.GetLongValue();
                 }
             }
-            else if (aa.IsNamed("UsePlatformHash"))
+            else if (property.IsNamed("UsePlatformHash"))
             {
-                if (aa.IsValueless())
+                if (property.IsValueless())
                 {
                     return (!UsePlatformHash ? "False" : "True");
                 }
                 else
                 {
-                    UsePlatformHash = aa.GetBooleanValue();
+                    UsePlatformHash = property.GetBooleanValue();
                 }
             }
             else
             {
-                return base.ApplyConfigProperty(aa);
+                return base.ApplyConfigProperty(property);
             }
             return "";
         }
@@ -1712,7 +1712,7 @@ namespace Ixvazo
             }
         }
 
-        protected internal virtual void OnChunkTransferred(ByteBuffer3 aa, long ab)
+        protected internal virtual void OnChunkTransferred(ByteBuffer3 chunk, long totalLength)
         {
         }
 
@@ -2464,43 +2464,43 @@ namespace Ixvazo
         /// End of a transfer direction: UpdateProgress gets -2 so it can finalize or carry the
         /// count into the next fragment.
         /// </summary>
-        public override void ForwardCount(int aa)
+        public override void ForwardCount(int value)
         {
             if (eventSink != null)
             {
-                eventSink.ForwardCount(aa);
+                eventSink.ForwardCount(value);
             }
 
-            UpdateProgress(aa, -2);
+            UpdateProgress(value, -2);
 
         }
 
-        public override void WriteTokenCode(int aa, string ab)
+        public override void WriteTokenCode(int code, string message)
         {
             if (eventSink != null)
             {
-                eventSink.WriteTokenCode(aa, ab);
+                eventSink.WriteTokenCode(code, message);
             }
         }
 
-        public virtual void ReportBits(int aa, int ab, bool[] ac)
+        public virtual void ReportBits(int first, int second, bool[] bits)
         {
             // nothing
         }
 
-        public override void ReportPair(string aa, string ab)
+        public override void ReportPair(string name, string value)
         {
             if (eventSink != null)
             {
-                eventSink.ReportPair(aa, ab);
+                eventSink.ReportPair(name, value);
             }
         }
 
-        public override void ForwardTriple(int aa, string ab, string ac)
+        public override void ForwardTriple(int level, string message, string category)
         {
             if (eventSink != null)
             {
-                eventSink.ForwardTriple(aa, ab, ac);
+                eventSink.ForwardTriple(level, message, category);
             }
         }
 
@@ -2515,21 +2515,21 @@ namespace Ixvazo
         /// <summary>
         /// Start of a transfer direction: -1 means no byte count, so only the start states advance.
         /// </summary>
-        public override void ForwardLimit(int aa)
+        public override void ForwardLimit(int value)
         {
             if (eventSink != null)
             {
-                eventSink.ForwardLimit(aa);
+                eventSink.ForwardLimit(value);
             }
 
-            UpdateProgress(aa, -1);
+            UpdateProgress(value, -1);
         }
 
         /// <summary>
         /// ab counts the bytes of the current request only (HttpRequestClient starts it afresh for
         /// each request), so progress gets the size of the current fragment, per the note below.
         /// </summary>
-        public override void ForwardChunk(int aa, long ab, int ac, byte[] ad)
+        public override void ForwardChunk(int direction, long bytesTransferred, int percentDone, byte[] data)
         {
             if (allowTransferEventOnlyFlag)
             {
@@ -2538,11 +2538,11 @@ namespace Ixvazo
 
             if (eventSink != null)
             {
-                eventSink.ForwardChunk(aa, ab, ac, ad);
+                eventSink.ForwardChunk(direction, bytesTransferred, percentDone, data);
             }
 
             // Progress adds the bytes of the current fragment on top of the earlier fragments:
-            UpdateProgress(aa, ab);
+            UpdateProgress(direction, bytesTransferred);
         }
     }
 }
