@@ -156,21 +156,21 @@ namespace Ixvazo
 			throw new PgpException(f);
 		}
 
-		protected internal void ReportFileIssue(string f, int n, int t, string aa)
+		protected internal void ReportFileIssue(string message, int code, int fileIndex, string fileName)
 		{
-			NotifyFileIssue(f, n, t, aa, false);
+			NotifyFileIssue(message, code, fileIndex, fileName, false);
 		}
 
-		protected internal void NotifyFileIssue(string f, int n, int t, string aa, bool ab)
+		protected internal void NotifyFileIssue(string message, int code, int fileIndex, string fileName, bool handled)
 		{
 			bool[] ac = new bool[1];
 			// The issue counts as handled if OverwriteAll is set or the caller forces it. The
 			// handler may flip the flag; a false result throws with the same code.
-			ac[0] = overwriteAll | ab;
-			RaiseFileIssue(f, n, t, aa, ac);
+			ac[0] = overwriteAll | handled;
+			RaiseFileIssue(message, code, fileIndex, fileName, ac);
 			if (!ac[0])
 			{
-				throw new PgpException(n, f);
+				throw new PgpException(code, message);
 			}
 		}
 
@@ -431,26 +431,26 @@ namespace Ixvazo
 			return true;
 		}
 
-		internal bool CopyEntryData(string f, string n, ByteStream2 t, long aa, int ab, bool ac)
+		internal bool CopyEntryData(string filePath, string entryName, ByteStream2 source, long modifiedTime, int fileIndex, bool append)
 		{
-			if (f.Equals("") && !streamEnabled)
+			if (filePath.Equals("") && !streamEnabled)
 			{
 				return false;
 			}
 			ByteStream2 lF = null;
-			if (!f.Equals("") && writeToFile)
+			if (!filePath.Equals("") && writeToFile)
 			{
-				if (!archiveFileName.Equals("") && (new FilePath(f).FullPathStrict()).Equals((new FilePath(archiveFileName).FullPathStrict())))
+				if (!archiveFileName.Equals("") && (new FilePath(filePath).FullPathStrict()).Equals((new FilePath(archiveFileName).FullPathStrict())))
 				{
 					throw new System.IO.IOException("Archive may not be overwritten when decompressing.");
 				}
-				string[] array = new string[]{f};
-				if (!ConfirmOverwrite(array, ab, ac))
+				string[] array = new string[]{filePath};
+				if (!ConfirmOverwrite(array, fileIndex, append))
 				{
 					return false;
 				}
-				f = array[0];
-				lF = (ByteStream2) (System.IO.Stream) (new BufferedStream(new FileOutputStream(f, ac)));
+				filePath = array[0];
+				lF = (ByteStream2) (System.IO.Stream) (new BufferedStream(new FileOutputStream(filePath, append)));
 			}
 			try
 			{
@@ -460,10 +460,10 @@ namespace Ixvazo
 				int num3 = 0;
 				if (verifySize)
 				{
-					num3 = t.op();
+					num3 = source.op();
 				}
 				int num4 = BufferSize2;
-				while ((num = t.Read(array2, 0, num4)) > 0)
+				while ((num = source.Read(array2, 0, num4)) > 0)
 				{
 					// Once an abort is requested, the loop keeps reading but discards the data, so
 					// the source is consumed to its end.
@@ -471,9 +471,9 @@ namespace Ixvazo
 					{
 						// Counting sources report their own absolute position, which replaces the
 						// running total.
-						if (t is ICounter && !UsesStreamPosition())
+						if (source is ICounter && !UsesStreamPosition())
 						{
-							bytesProcessed = ((ICounter) t).NextCount();
+							bytesProcessed = ((ICounter) source).NextCount();
 						}
 						else
 						{
@@ -481,11 +481,11 @@ namespace Ixvazo
 						}
 						if (streamEnabled)
 						{
-							ReportProgress(array2, num, n, bytesProcessed);
+							ReportProgress(array2, num, entryName, bytesProcessed);
 						}
 						else
 						{
-							ReportProgress(null, 0, n, bytesProcessed);
+							ReportProgress(null, 0, entryName, bytesProcessed);
 						}
 						num2 += num;
 						if (lF != null)
@@ -498,13 +498,13 @@ namespace Ixvazo
 				// An empty input still gets one event at 100 percent.
 				if (totalSize == 0)
 				{
-					RaiseProgress(SecurityProvider.EmptyBytes, n, 0, 100);
+					RaiseProgress(SecurityProvider.EmptyBytes, entryName, 0, 100);
 				}
 				if (verifySize && num2 != num3 && !abortRequested)
 				{
 					bool[] arrayOfBoolean;
 					string extlib = "Unexpected EOF in archive.";
-					RaiseFileIssue(extlib, 156, ab, f, arrayOfBoolean = new bool[1]);
+					RaiseFileIssue(extlib, 156, fileIndex, filePath, arrayOfBoolean = new bool[1]);
 					if (!arrayOfBoolean[0])
 					{
 						ThrowError(156, extlib);
@@ -529,9 +529,9 @@ namespace Ixvazo
 			{
 				// Decoding streams are not closed here. Closing them is where the CRC check fails
 				// with code 127, and the owner closes them later.
-				if (t != null && !(t is GZipDecodingStream) && !(t is ArchiveReader))
+				if (source != null && !(source is GZipDecodingStream) && !(source is ArchiveReader))
 				{
-					t.ou();
+					source.ou();
 				}
 			}
 			catch (PgpException ex2)
@@ -552,7 +552,7 @@ namespace Ixvazo
 				{ // Bad CRC
 					if (!abortRequested)
 					{
-						ReportFileIssue("The CRC checksum is incorrect.", 127, ab, f);
+						ReportFileIssue("The CRC checksum is incorrect.", 127, fileIndex, filePath);
 					}
 				}
 				else
@@ -560,7 +560,7 @@ namespace Ixvazo
 					throw ex2;
 				}
 			}
-			if (!f.Equals("") && writeToFile)
+			if (!filePath.Equals("") && writeToFile)
 			{
 				// Files are closed before they are deleted on abort or given their date, since
 				// both need the handle released.
@@ -569,7 +569,7 @@ namespace Ixvazo
 				{
 					try
 					{
-						(new FilePath(f)).DeletePath();
+						(new FilePath(filePath)).DeletePath();
 					}
 					catch (Exception)
 					{
@@ -579,14 +579,14 @@ namespace Ixvazo
 				{
 					try
 					{
-						if (!(new FilePath(f)).TrySetLastWriteTime(aa))
+						if (!(new FilePath(filePath)).TrySetLastWriteTime(modifiedTime))
 						{
-							ReportFileIssue("Unable to set file date.", 128, ab, f);
+							ReportFileIssue("Unable to set file date.", 128, fileIndex, filePath);
 						}
 					}
 					catch (Exception)
 					{
-						ReportFileIssue("Unable to set file date.", 128, ab, f);
+						ReportFileIssue("Unable to set file date.", 128, fileIndex, filePath);
 					}
 				}
 			}
@@ -679,34 +679,34 @@ namespace Ixvazo
 			return base.ApplyConfigProperty(f);
 		}
 
-		public void ReportProgress(byte[] f, int n, string t, long aa)
+		public void ReportProgress(byte[] data, int count, string entryName, long processedBytes)
 		{
 			long num = 0;
 			if (totalSize != 0)
 			{
 				// Percent of total. For example, 512 of 2048 bytes gives 25. The result is 0 when
 				// the total is unknown (0).
-				num = (100*aa)/totalSize;
+				num = (100*processedBytes)/totalSize;
 			}
 			// Only the first n bytes are passed on, so a partly filled buffer yields a trimmed
 			// copy.
-			if (n != 0 && n < f.Length)
+			if (count != 0 && count < data.Length)
 			{
-				byte[] array = new byte[n];
-				SystemUtils.CopyElements(f, 0, array, 0, n);
-				RaiseProgress(array, t, aa, (int)num);
+				byte[] array = new byte[count];
+				SystemUtils.CopyElements(data, 0, array, 0, count);
+				RaiseProgress(array, entryName, processedBytes, (int)num);
 			}
 			else
 			{
-				RaiseProgress(f, t, aa, (int)num);
+				RaiseProgress(data, entryName, processedBytes, (int)num);
 			}
 		}
 
-		protected internal virtual void RaiseProgress(byte[] f, string n, long t, int aa)
+		protected internal virtual void RaiseProgress(byte[] data, string entryName, long processedBytes, int percent)
 		{
 			if (eventHandler != null)
 			{
-				eventHandler.ReadSpanBlock(f, n, t, aa);
+				eventHandler.ReadSpanBlock(data, entryName, processedBytes, percent);
 			}
 		}
 
@@ -718,11 +718,11 @@ namespace Ixvazo
 			}
 		}
 
-		public void RaiseFileIssue(string f, int n, int t, string aa, bool[] ab)
+		public void RaiseFileIssue(string message, int code, int fileIndex, string fileName, bool[] handled)
 		{
 			if (eventHandler != null)
 			{
-				eventHandler.ReadSpanEntry(f, n, t, aa, ab);
+				eventHandler.ReadSpanEntry(message, code, fileIndex, fileName, handled);
 			}
 		}
 

@@ -37,13 +37,13 @@ namespace Ixvazo
 		/// <summary>
 		/// aa also receives listing events when it implements IStreamSender.
 		/// </summary>
-		public B2ApiClient(Object aa, Object ab) : base(aa, ab)
+		public B2ApiClient(Object listener, Object owner) : base(listener, owner)
 		{
-			if(aa is IStreamSender)
+			if(listener is IStreamSender)
 			{
-				this.eventSink = (IStreamSender)aa;
+				this.eventSink = (IStreamSender)listener;
 			}
-			this.sha1Hasher = new HashCalculator(aa, ab);
+			this.sha1Hasher = new HashCalculator(listener, owner);
 			this.ClearState();
 		}
 		private bool listWithMetadata = false;
@@ -138,9 +138,9 @@ namespace Ixvazo
 		{
 			return this.nextAppKeyId.ToText();
 		}
-		public void SetEncryptionKey(string aa)
+		public void SetEncryptionKey(string value)
 		{
-			this.nextAppKeyId.SetContent(aa);
+			this.nextAppKeyId.SetContent(value);
 		}
 		public ObjectList GetRecordFile()
 		{
@@ -150,30 +150,30 @@ namespace Ixvazo
 		{
 			return this.applicationKey.ToText();
 		}
-		public void SetThreadCulture(string aa)
+		public void SetThreadCulture(string value)
 		{
 			// A change is flagged only when an existing nonempty value is replaced by a different
 			// one. Setting the key for the first time does not cause ParseAuthorizeResponse to
 			// override FragmentSize.
-			if((this.applicationKey.ByteCount() > 0) && (!this.applicationKey.EqualTo(aa)))
+			if((this.applicationKey.ByteCount() > 0) && (!this.applicationKey.EqualTo(value)))
 			{
 				this.credentialsChanged = true;
 			}
-			this.applicationKey.SetContent(aa);
+			this.applicationKey.SetContent(value);
 		}
 		public string GetPostDataAfterNegotiate()
 		{
 			return this.applicationKeyId.ToText();
 		}
-		public void SetRecordFile(string aa) // ApplicationKeyId
+		public void SetRecordFile(string value) // ApplicationKeyId
 		{
 			// Same rule as the application key: only replacing a nonempty, different key ID counts
 			// as a credentials change.
-			if((this.applicationKeyId.ByteCount() > 0) && (!this.applicationKeyId.EqualTo(aa)))
+			if((this.applicationKeyId.ByteCount() > 0) && (!this.applicationKeyId.EqualTo(value)))
 			{
 				this.credentialsChanged = true;
 			}
-			this.applicationKeyId.SetContent(aa);
+			this.applicationKeyId.SetContent(value);
 		}
 		public ObjectList IsWindowsPlatform()
 		{
@@ -183,33 +183,33 @@ namespace Ixvazo
 		{
 			return this.contentType.ToText();
 		}
-		public void SetContentType2(string aa)
+		public void SetContentType2(string value)
 		{
-			this.contentType.SetContent(aa);
+			this.contentType.SetContent(value);
 		}
 		public string GetAbsoluteTimeout()
 		{
 			return this.delimiter.ToText();
 		}
-		public void ParseInt(string aa) // Delimiter
+		public void ParseInt(string value) // Delimiter
 		{
-			this.delimiter.SetContent(aa);
+			this.delimiter.SetContent(value);
 		}
 		public byte[] GetConfiguration()
 		{
 			return this.body.GetBytes();
 		}
-		public void SetBody(byte[] aa)
+		public void SetBody(byte[] value)
 		{
-			this.body.SetContent(aa);
+			this.body.SetContent(value);
 		}
 		public string GetDelay()
 		{
 			return this.startFileName.ToText();
 		}
-		public void SetStartFileName(string aa)
+		public void SetStartFileName(string value)
 		{
-			this.startFileName.SetContent(aa);
+			this.startFileName.SetContent(value);
 		}
 		public ObjectList OpenRecordFile()
 		{
@@ -219,53 +219,53 @@ namespace Ixvazo
 		{
 			return this.FragmentSize;
 		}
-		public void SetFragmentSize3(int aa) // PartSize
+		public void SetFragmentSize3(int value) // PartSize
 		{
 			// Allowed range is 5242880 (5 × 1024 × 1024) to int.MaxValue.
-			if((aa < 5242880) || (aa > 2147483647))
+			if((value < 5242880) || (value > 2147483647))
 			{
 				throw new PgpException(202, "Valid values for FragmentSize are 5242880 to 2147483647, inclusive.");
 			}
-			this.FragmentSize = aa;
+			this.FragmentSize = value;
 		}
 		private int GetMaxAppKeyResults()
 		{
 			return this.maxAppKeyResults;
 		}
-		private void SetMaxAppKeyResults(int aa)
+		private void SetMaxAppKeyResults(int value)
 		{
 			// -1 leaves maxKeyCount out of the request. Other values must be 1 to 10000.
-			if(((aa != -1) && (aa < 1)) || (aa > 10000))
+			if(((value != -1) && (value < 1)) || (value > 10000))
 			{
 				throw new PgpException(202, "Valid values for MaxAppKeyResults are -1 or 1-10000 (inclusive).");
 			}
-			this.maxAppKeyResults = aa;
+			this.maxAppKeyResults = value;
 		}
 		private int GetMaxPartResults()
 		{
 			return this.maxPartResults;
 		}
-		private void SetMaxPartResults(int aa)
+		private void SetMaxPartResults(int value)
 		{
 			// -1 leaves maxPartCount out of the request. Other values must be 1 to 1000.
-			if(((aa != -1) && (aa < 1)) || (aa > 1000))
+			if(((value != -1) && (value < 1)) || (value > 1000))
 			{
 				throw new PgpException(202, "Valid values for MaxPartResults are -1 or 1-1000 (inclusive).");
 			}
-			this.maxPartResults = aa;
+			this.maxPartResults = value;
 		}
 		private int GetMaxResults()
 		{
 			return this.maxResults;
 		}
-		private void SetMaxResults(int aa)
+		private void SetMaxResults(int value)
 		{
 			// -1 leaves maxFileCount out of the request. Other values must be 1 to 10000.
-			if(((aa != -1) && (aa < 1)) || (aa > 10000))
+			if(((value != -1) && (value < 1)) || (value > 10000))
 			{
 				throw new PgpException(202, "Valid values for MaxResults are -1 or 1-10000 (inclusive).");
 			}
-			this.maxResults = aa;
+			this.maxResults = value;
 		}
 		public ObjectList GetFileInfos()
 		{
@@ -275,17 +275,17 @@ namespace Ixvazo
 		{
 			return this.rawHeaders.ToText();
 		}
-		public void SetRawHeaders(string aa)
+		public void SetRawHeaders(string value)
 		{
-			this.rawHeaders.SetContent(aa);
+			this.rawHeaders.SetContent(value);
 		}
 		public string GetStartPartNumber()
 		{
 			return this.startPartNumber.ToText();
 		}
-		public void SetEncoding(string aa)
+		public void SetEncoding(string value)
 		{
-			this.startPartNumber.SetContent(aa);
+			this.startPartNumber.SetContent(value);
 		}
 		public ObjectList GetParts()
 		{
@@ -295,9 +295,9 @@ namespace Ixvazo
 		{
 			return this.namePrefix.ToText();
 		}
-		public void PassThrough(string aa)
+		public void PassThrough(string value)
 		{
-			this.namePrefix.SetContent(aa);
+			this.namePrefix.SetContent(value);
 		}
 		public ObjectList GetQueryParameters()
 		{
@@ -307,9 +307,9 @@ namespace Ixvazo
 		{
 			return this.RangeHeader.ToText();
 		}
-		public void SetRange(string aa)
+		public void SetRange(string value)
 		{
-			this.RangeHeader.SetContent(aa);
+			this.RangeHeader.SetContent(value);
 		}
 		/// <summary>
 		/// Format is fileId&lt;#[|]#&gt;partNumber, with &lt;#[|]#&gt;url&lt;#[|]#&gt;token
@@ -334,12 +334,12 @@ namespace Ixvazo
 			}
 			return this.ContentHeaders.ToText();
 		}
-		public void SetResumableUploadState(string aa)
+		public void SetResumableUploadState(string value)
 		{
 			ValueStack ab = new ValueStack();
 			// Only 2 or 4 fields are accepted, matching the two forms GetResumableUploadState
 			// produces. The part number must be 1 or more.
-			ParseValues(aa, "<#[|]#>", ab);
+			ParseValues(value, "<#[|]#>", ab);
 			if((ab.Count() != 2) && (ab.Count() != 4))
 			{
 				throw new PgpException(202, "Invalid ResumableUploadState value.");
@@ -360,23 +360,23 @@ namespace Ixvazo
 		{
 			return this.simpleUploadLimit;
 		}
-		public void SetSimpleUploadLimit(long aa)
+		public void SetSimpleUploadLimit(long value)
 		{
 			// -1 disables switching to multi-part uploads. 0 sends every non-empty body as a
 			// multi-part upload.
-			if(aa < -1)
+			if(value < -1)
 			{
 				throw new PgpException(202, "Invalid SimpleUploadLimit value.");
 			}
-			this.simpleUploadLimit = aa;
+			this.simpleUploadLimit = value;
 		}
 		public string GetNextFileName()
 		{
 			return this.nextFileName.ToText();
 		}
-		public void SetNextFileName(string aa)
+		public void SetNextFileName(string value)
 		{
-			this.nextFileName.SetContent(aa);
+			this.nextFileName.SetContent(value);
 		}
 		public override void Reset()
 		{
@@ -495,26 +495,26 @@ namespace Ixvazo
 			}
 			return "";
 		}
-		public void CancelLargeFile(string aa)
+		public void CancelLargeFile(string multipartFileId)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "MultipartFileId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(multipartFileId, "MultipartFileId must be specified when calling this method.", true);
 			TextBuffer ab = new TextBuffer();
 			this.BuildApiUrl("b2_cancel_large_file", ab);
-			this.AddResponseHeader("fileId", aa);
+			this.AddResponseHeader("fileId", multipartFileId);
 			SendRequest(ab.ToText(), 1, "");
 		}
-		public void AddCookie(string aa, string ab)
+		public void AddCookie(string name, string value)
 		{
-			this.CheckNotEmpty(aa, "Name must be specified when calling this method.");
+			this.CheckNotEmpty(name, "Name must be specified when calling this method.");
 			NamePair ac = new NamePair();
-			ac.SetFirstName(aa);
-			ac.SetLastName(ab);
+			ac.SetFirstName(name);
+			ac.SetLastName(value);
 			this.fileInfos.Add(ac);
 		}
-		public void AddRequestParameter(string aa, string ab)
+		public void AddRequestParameter(string name, string value)
 		{
-			this.AddHeader(this.queryParameters, aa, ab, false);
+			this.AddHeader(this.queryParameters, name, value, false);
 		}
 		public void Authorize2()
 		{
@@ -527,10 +527,10 @@ namespace Ixvazo
 			this.SendRequest(AuthorizeUrl, 1, "");
 			this.ParseAuthorizeResponse();
 		}
-		public void FinishLargeFile(string aa)
+		public void FinishLargeFile(string multipartFileId)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "MultipartFileId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(multipartFileId, "MultipartFileId must be specified when calling this method.", true);
 			try
 			{
 				this.verboseLogging = true;
@@ -541,13 +541,13 @@ namespace Ixvazo
 				// The SHA-1 array is then built in listing order.
 				do
 				{
-					this.ListPartsInternal(aa, 1000, false, ab, this.ContentHeaders);
+					this.ListPartsInternal(multipartFileId, 1000, false, ab, this.ContentHeaders);
 				} while(this.ContentHeaders.ByteCount() > 0);
 				TextBuffer ac = new TextBuffer();
 				this.BuildApiUrl("b2_finish_large_file", ac);
 				this.UpdateDelayClock();
 				this.SetupSession.WriteStartObject();
-				this.WriteElement("fileId", aa);
+				this.WriteElement("fileId", multipartFileId);
 				this.SetupSession.WritePropertyName("partSha1Array");
 				this.SetupSession.WriteStartArray();
 				Reading ad = null;
@@ -568,18 +568,18 @@ namespace Ixvazo
 				this.ResetAfterTransfer();
 			}
 		}
-		public string CopyFile(string aa, string ab, string ac)
+		public string CopyFile(string srcFileId, string destBucketId, string destFileName)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "SrcFileId must be specified when calling this method.", true);
-			this.CheckNotEmptyOrThrow(ac, "DestFileName must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(srcFileId, "SrcFileId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(destFileName, "DestFileName must be specified when calling this method.", true);
 			TextBuffer ad = new TextBuffer();
 			this.BuildApiUrl("b2_copy_file", ad);
 			this.UpdateDelayClock();
 			this.SetupSession.WriteStartObject();
-			this.WriteElement("sourceFileId", aa);
-			this.WriteElementIfPresent("destinationBucketId", ab, 2);
-			this.WriteElement("fileName", ac);
+			this.WriteElement("sourceFileId", srcFileId);
+			this.WriteElementIfPresent("destinationBucketId", destBucketId, 2);
+			this.WriteElement("fileName", destFileName);
 			this.WriteElementIfPresent("range", this.RangeHeader.ToText(), 2);
 			// Metadata replaces the source's only when SendMetadataOnCopy is set and there is
 			// metadata to send. Otherwise the source's metadata is copied. Without a content type,
@@ -599,29 +599,29 @@ namespace Ixvazo
 			this.ApplyConfig("/json/fileId");
 			return this.IsLegacyPlatformSecurity();
 		}
-		public void CopyPart(string aa, string ab, int ac)
+		public void CopyPart(string srcFileId, string multipartFileId, int destPartNumber)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "SrcFileId must be specified when calling this method.", true);
-			this.CheckNotEmptyOrThrow(ab, "MultipartFileId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(srcFileId, "SrcFileId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(multipartFileId, "MultipartFileId must be specified when calling this method.", true);
 			TextBuffer ad = new TextBuffer();
 			this.BuildApiUrl("b2_copy_part", ad);
 			this.UpdateDelayClock();
 			this.SetupSession.WriteStartObject();
-			this.WriteElement("sourceFileId", aa);
-			this.WriteElement("largeFileId", ab);
-			this.WriteInt("partNumber", ac);
+			this.WriteElement("sourceFileId", srcFileId);
+			this.WriteElement("largeFileId", multipartFileId);
+			this.WriteInt("partNumber", destPartNumber);
 			this.WriteElementIfPresent("range", this.RangeHeader.ToText(), 2);
 			this.SetupSession.WriteEndObject();
 			this.SendRequest(ad.ToText(), 2, this.SetupSession.GetOutputText());
 		}
-		public string CreateKey(string aa, string ab, string ac, string ad, long ae) // aa=KeyName
+		public string CreateKey(string keyName, string capabilities, string allowedBucketId, string allowedPrefix, long validDuration) // aa=KeyName
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmpty(aa, "KeyName must be specified when calling this method.");
-			this.CheckNotEmpty(ab, "Capabilities cannot be empty.");
+			this.CheckNotEmpty(keyName, "KeyName must be specified when calling this method.");
+			this.CheckNotEmpty(capabilities, "Capabilities cannot be empty.");
 			// A prefix restriction is accepted only together with a bucket restriction.
-			if((this.GetLength(ac) == 0) && (this.GetLength(ad) > 0))
+			if((this.GetLength(allowedBucketId) == 0) && (this.GetLength(allowedPrefix) > 0))
 			{
 				throw new PgpException(202, "A value must be specified for AllowedBucketId in order to specify a value for AllowedPrefix.");
 			}
@@ -629,19 +629,19 @@ namespace Ixvazo
 			ValueStack ag = new ValueStack();
 			this.BuildApiUrl("b2_create_key", af);
 			// Capabilities are given as one comma-separated string and sent as a JSON array.
-			ParseValues(ab, ",", ag);
+			ParseValues(capabilities, ",", ag);
 			this.UpdateDelayClock();
 			this.SetupSession.WriteStartObject();
 			this.WriteElement("accountId", this.account.Name());
 			this.WriteChildList("capabilities", ag, 2);
-			this.WriteElement("keyName", aa);
+			this.WriteElement("keyName", keyName);
 			// A duration of 0 or less leaves validDurationInSeconds out of the request.
-			if(ae > 0)
+			if(validDuration > 0)
 			{
-				this.WriteLong("validDurationInSeconds", ae);
+				this.WriteLong("validDurationInSeconds", validDuration);
 			}
-			this.WriteElementIfPresent("bucketId", ac, 2);
-			this.WriteElementIfPresent("namePrefix", ad, 2);
+			this.WriteElementIfPresent("bucketId", allowedBucketId, 2);
+			this.WriteElementIfPresent("namePrefix", allowedPrefix, 2);
 			this.SetupSession.WriteEndObject();
 			this.SendRequest(af.ToText(), 2, this.SetupSession.GetOutputText());
 			this.ApplyConfig("/json/applicationKeyId");
@@ -652,64 +652,64 @@ namespace Ixvazo
 			this.ContentHeaders.Add(this.IsLegacyPlatformSecurity());
 			return this.ContentHeaders.ToText();
 		}
-		public string CreateBucket(string aa, string ab)
+		public string CreateBucket(string bucketName, string bucketType)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "BucketName must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(bucketName, "BucketName must be specified when calling this method.", true);
 			// An empty bucket type becomes allPrivate.
-			if(this.GetLength(ab) == 0)
+			if(this.GetLength(bucketType) == 0)
 			{
-				ab = "allPrivate";
+				bucketType = "allPrivate";
 			}
 			TextBuffer ac = new TextBuffer();
 			this.BuildApiUrl("b2_create_bucket", ac);
 			this.UpdateDelayClock();
 			this.SetupSession.WriteStartObject();
 			this.WriteElement("accountId", this.account.Name());
-			this.WriteElement("bucketName", aa);
-			this.WriteElement("bucketType", ab);
+			this.WriteElement("bucketName", bucketName);
+			this.WriteElement("bucketType", bucketType);
 			this.WriteFileInfo("bucketInfo", false);
 			this.SetupSession.WriteEndObject();
 			this.SendRequest(ac.ToText(), 2, this.SetupSession.GetOutputText());
 			this.ApplyConfig("/json/bucketId");
 			return this.IsLegacyPlatformSecurity();
 		}
-		public void DeleteKey(string aa)
+		public void DeleteKey(string keyId)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "KeyId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(keyId, "KeyId must be specified when calling this method.", true);
 			TextBuffer ab = new TextBuffer();
 			this.BuildApiUrl("b2_delete_key", ab);
-			this.AddResponseHeader("applicationKeyId", aa);
+			this.AddResponseHeader("applicationKeyId", keyId);
 			SendRequest(ab.ToText(), 1, "");
 		}
-		public void DeleteBucket(string aa)
+		public void DeleteBucket(string bucketId)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(bucketId, "BucketId must be specified when calling this method.", true);
 			TextBuffer ab = new TextBuffer();
 			this.BuildApiUrl("b2_delete_bucket", ab);
 			this.AddResponseHeader("accountId", this.account.Name());
-			this.AddResponseHeader("bucketId", aa);
+			this.AddResponseHeader("bucketId", bucketId);
 			SendRequest(ab.ToText(), 1, "");
 		}
-		public void CompareIgnoreCase(string aa, string ab)
+		public void CompareIgnoreCase(string bucketId, string fileName)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
-			this.CheckNotEmptyOrThrow(ab, "FileName must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(bucketId, "BucketId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(fileName, "FileName must be specified when calling this method.", true);
 			try
 			{
 				this.verboseLogging = true;
 				this.GetEncodeUrl();
 				ValueStack ac = new ValueStack();
 				TextBuffer ad = new TextBuffer();
-				this.CollectFileVersionIds(aa, ab, ac);
+				this.CollectFileVersionIds(bucketId, fileName, ac);
 				this.BuildApiUrl("b2_delete_file_version", ad);
 				// Version IDs are deleted from the last one collected back to the first.
 				for(int ae = (ac.Count() - 1); ae >= 0; ae--)
 				{
-					this.AddResponseHeader("fileName", ab);
+					this.AddResponseHeader("fileName", fileName);
 					this.AddResponseHeader("fileId", ac.ItemAsText(ae));
 					this.SendRequest(ad.ToText(), 1, "");
 				}
@@ -720,20 +720,20 @@ namespace Ixvazo
 				this.ResetAfterTransfer();
 			}
 		}
-		public void DeleteFileVersion(string aa)
+		public void DeleteFileVersion(string fileId)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "FileId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(fileId, "FileId must be specified when calling this method.", true);
 			try
 			{
 				this.verboseLogging = true;
 				this.GetEncodeUrl();
 				BookRecord ab = new BookRecord();
 				TextBuffer ac = new TextBuffer();
-				this.FetchFileInfo(aa, ab);
+				this.FetchFileInfo(fileId, ab);
 				this.BuildApiUrl("b2_delete_file_version", ac);
 				this.AddResponseHeader("fileName", ab.Publisher());
-				this.AddResponseHeader("fileId", aa);
+				this.AddResponseHeader("fileId", fileId);
 				SendRequest(ac.ToText(), 1, "");
 			}
 			finally
@@ -748,7 +748,7 @@ namespace Ixvazo
 		/// download token needs the key ID or key, and triggers authorization. With neither set,
 		/// authorization runs.
 		/// </summary>
-		public void DownloadFileByName(string aa, string ab)
+		public void DownloadFileByName(string bucketName, string fileName)
 		{
 			if(this.authToken.ByteCount() == 0)
 			{
@@ -773,14 +773,14 @@ namespace Ixvazo
 			{
 				throw new PgpException(202, "The DownloadURL config cannot be empty; call Authorize() or set it manually.");
 			}
-			this.CheckNotEmptyOrThrow(aa, "BucketName must be specified when calling this method.", true);
-			this.CheckNotEmptyOrThrow(ab, "FileName must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(bucketName, "BucketName must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(fileName, "FileName must be specified when calling this method.", true);
 			TextBuffer ac = new TextBuffer();
 			ac.SetContent(this.downloadUrl.ToText());
 			ac.Add("/file/");
-			ac.AddUrlEncoded(aa);
+			ac.AddUrlEncoded(bucketName);
 			ac.AddChar('/');
-			ac.AddUrlEncoded(ab);
+			ac.AddUrlEncoded(fileName);
 			// Mode 1 marks a failure as a download-token error, 701, so the API token is left
 			// intact.
 			if(this.downloadAuthToken.ByteCount() > 0)
@@ -789,23 +789,23 @@ namespace Ixvazo
 			}
 			this.DownloadFrom(ac.ToText(), (this.downloadAuthToken.ByteCount() > 0) ? this.downloadAuthToken.ToText() : this.authToken.ToText());
 		}
-		public void DownloadFileById(string aa)
+		public void DownloadFileById(string fileId)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "FileId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(fileId, "FileId must be specified when calling this method.", true);
 			TextBuffer ab = new TextBuffer();
 			this.BuildApiUrl("b2_download_file_by_id", ab);
-			this.AddResponseHeader("fileId", aa);
+			this.AddResponseHeader("fileId", fileId);
 			this.DownloadFrom(ab.ToText(), this.authToken.ToText());
 		}
-		public void RefreshBucket(string aa)
+		public void RefreshBucket(string bucketId)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(bucketId, "BucketId must be specified when calling this method.", true);
 			TextBuffer ab = new TextBuffer();
 			this.BuildApiUrl("b2_list_buckets", ab);
 			this.AddResponseHeader("accountId", this.account.Name());
-			this.AddResponseHeader("bucketId", aa);
+			this.AddResponseHeader("bucketId", bucketId);
 			SendRequest(ab.ToText(), 1, "");
 			this.ApplyConfig("/json/buckets");
 			// Zero buckets in the response means the ID did not match, and this is raised as a
@@ -818,46 +818,46 @@ namespace Ixvazo
 			this.buckets.Clear();
 			this.ParseBuckets(true, true);
 		}
-		public string CompareOrdinalLength(string aa, string ab, int ac) // aa=AllowedBucketId
+		public string CompareOrdinalLength(string allowedBucketId, string allowedPrefix, int validityDuration) // aa=AllowedBucketId
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmpty(aa, "AllowedBucketId must be specified when calling this method.");
-			this.CheckNotEmpty(ab, "AllowedPrefix must be specified when calling this method.");
+			this.CheckNotEmpty(allowedBucketId, "AllowedBucketId must be specified when calling this method.");
+			this.CheckNotEmpty(allowedPrefix, "AllowedPrefix must be specified when calling this method.");
 			// The validity must be 1 to 604800 seconds; 604800 is 7 × 24 × 3600.
-			if((ac < 1) || (ac > 604800))
+			if((validityDuration < 1) || (validityDuration > 604800))
 			{
 				throw new PgpException(202, "ValidityDuration must be a value in the range 1 to 604800, inclusive");
 			}
 			TextBuffer ad = new TextBuffer();
 			this.BuildApiUrl("b2_get_download_authorization", ad);
-			this.AddResponseHeader("bucketId", aa);
-			this.AddResponseHeader("fileNamePrefix", ab);
-			this.AddResponseIntHeader("validDurationInSeconds", ac);
+			this.AddResponseHeader("bucketId", allowedBucketId);
+			this.AddResponseHeader("fileNamePrefix", allowedPrefix);
+			this.AddResponseIntHeader("validDurationInSeconds", validityDuration);
 			SendRequest(ad.ToText(), 1, "");
 			this.ApplyConfig("/json/authorizationToken");
 			return this.IsLegacyPlatformSecurity();
 		}
-		public void GetFileInfo(string aa)
+		public void GetFileInfo(string fileId)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "FileId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(fileId, "FileId must be specified when calling this method.", true);
 			BookRecord ab = new BookRecord();
-			this.FetchFileInfo(aa, ab);
+			this.FetchFileInfo(fileId, ab);
 			this.files.Clear();
 			this.files.Add(ab);
 			this.fileInfos.Clear();
 			this.ForwardObject(ab.Genre(), ab.Publisher(), ab.Title(), ab.Flags(), ab.Author(), ab.FirstId(), ab.LastId(), ab.Summary(), ab.Isbn());
 			this.ParseFileInfoEntries("/json/fileInfo", ab.Title(), ab.Genre(), this.fileInfos);
 		}
-		public string HideFile(string aa, string ab)
+		public string HideFile(string bucketId, string fileName)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
-			this.CheckNotEmptyOrThrow(ab, "FileName must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(bucketId, "BucketId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(fileName, "FileName must be specified when calling this method.", true);
 			TextBuffer ac = new TextBuffer();
 			this.BuildApiUrl("b2_hide_file", ac);
-			this.AddResponseHeader("bucketId", aa);
-			this.AddResponseHeader("fileName", ab);
+			this.AddResponseHeader("bucketId", bucketId);
+			this.AddResponseHeader("fileName", fileName);
 			SendRequest(ac.ToText(), 1, "");
 			this.ApplyConfig("/json/fileId");
 			return this.IsLegacyPlatformSecurity();
@@ -897,44 +897,44 @@ namespace Ixvazo
 			this.buckets.Clear();
 			this.ParseBuckets(this.listWithMetadata, false);
 		}
-		public void ListFileNames2(string aa)
+		public void ListFileNames2(string bucketId)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
-			this.ListFilesInternal(0, aa);
+			this.CheckNotEmptyOrThrow(bucketId, "BucketId must be specified when calling this method.", true);
+			this.ListFilesInternal(0, bucketId);
 		}
-		public void ListFileVersions2(string aa)
+		public void ListFileVersions2(string bucketId)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
-			this.ListFilesInternal(2, aa);
+			this.CheckNotEmptyOrThrow(bucketId, "BucketId must be specified when calling this method.", true);
+			this.ListFilesInternal(2, bucketId);
 		}
-		public void ListUnfinishedLargeFiles(string aa)
+		public void ListUnfinishedLargeFiles(string bucketId)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
-			this.ListFilesInternal(1, aa);
+			this.CheckNotEmptyOrThrow(bucketId, "BucketId must be specified when calling this method.", true);
+			this.ListFilesInternal(1, bucketId);
 		}
-		public void ListParts(string aa)
+		public void ListParts(string multipartFileId)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "MultipartFileId must be specified when calling this method.", true);
-			this.ListPartsInternal(aa, this.maxPartResults, true, this.parts, this.startPartNumber);
+			this.CheckNotEmptyOrThrow(multipartFileId, "MultipartFileId must be specified when calling this method.", true);
+			this.ListPartsInternal(multipartFileId, this.maxPartResults, true, this.parts, this.startPartNumber);
 		}
-		public void SendRequest(string aa, string ab, string ac)
+		public void SendRequest(string httpMethod, string operation, string requestBody)
 		{
-			int ad = this.ParseHttpAction(aa, 1);
+			int ad = this.ParseHttpAction(httpMethod, 1);
 			if((ad != 1) && (ad != 3) && (ad != 2))
 			{
 				throw new PgpException(202, "HttpMethod must be GET, HEAD, or POST.");
 			}
 			// Only GET, HEAD and POST are allowed. The response body is passed to
 			// HandleResponseBody only when the base class reports one.
-			this.CheckNotEmpty(ab, "Operation must be specified when calling this method.");
+			this.CheckNotEmpty(operation, "Operation must be specified when calling this method.");
 			TextBuffer ae = new TextBuffer();
-			this.BuildApiUrl(ab, ae);
+			this.BuildApiUrl(operation, ae);
 			this.StartTransferInternal(false, -1, false);
-			this.SendRequestInternal(ae.ToText(), ad, ac, false);
+			this.SendRequestInternal(ae.ToText(), ad, requestBody, false);
 			this.FinishTransfer(this.body, false);
 			if(base.GetAbsoluteTimeout())
 			{
@@ -943,17 +943,17 @@ namespace Ixvazo
 				this.HandleResponseBody(af);
 			}
 		}
-		public string AddRequestHeader(string aa, string ab)
+		public string AddRequestHeader(string bucketId, string fileName)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
-			this.CheckNotEmptyOrThrow(ab, "FileName must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(bucketId, "BucketId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(fileName, "FileName must be specified when calling this method.", true);
 			TextBuffer ac = new TextBuffer();
 			this.BuildApiUrl("b2_start_large_file", ac);
 			this.UpdateDelayClock();
 			this.SetupSession.WriteStartObject();
-			this.WriteElement("bucketId", aa);
-			this.WriteElement("fileName", ab);
+			this.WriteElement("bucketId", bucketId);
+			this.WriteElement("fileName", fileName);
 			this.WriteElement("contentType", (this.contentType.ByteCount() > 0) ? this.contentType.ToText() : "b2/x-auto");
 			this.WriteFileInfo("fileInfo", false);
 			this.SetupSession.WriteEndObject();
@@ -964,22 +964,22 @@ namespace Ixvazo
 		/// <summary>
 		/// Returns without a request when there is neither a bucket type nor info to send.
 		/// </summary>
-		public void UpdateBucket(string aa, string ab, bool ac)
+		public void UpdateBucket(string bucketId, string bucketType, bool sendBucketInfo)
 		{
-			if((this.GetLength(ab) == 0) && (!ac))
+			if((this.GetLength(bucketType) == 0) && (!sendBucketInfo))
 			{
 				return;
 			}
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(bucketId, "BucketId must be specified when calling this method.", true);
 			TextBuffer ad = new TextBuffer();
 			this.BuildApiUrl("b2_update_bucket", ad);
 			this.UpdateDelayClock();
 			this.SetupSession.WriteStartObject();
 			this.WriteElement("accountId", this.account.Name());
-			this.WriteElement("bucketId", aa);
-			this.WriteElementIfPresent("bucketType", ab, 2);
-			if(ac)
+			this.WriteElement("bucketId", bucketId);
+			this.WriteElementIfPresent("bucketType", bucketType, 2);
+			if(sendBucketInfo)
 			{
 				this.WriteFileInfo("bucketInfo", true);
 			}
@@ -991,11 +991,11 @@ namespace Ixvazo
 			this.SetupSession.WriteEndObject();
 			this.SendRequest(ad.ToText(), 2, this.SetupSession.GetOutputText());
 		}
-		public string UploadFile(string aa, string ab)
+		public string UploadFile(string bucketId, string fileName)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "BucketId must be specified when calling this method.", true);
-			this.CheckNotEmptyOrThrow(ab, "FileName must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(bucketId, "BucketId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(fileName, "FileName must be specified when calling this method.", true);
 			// With the limit at -1 every upload takes the simple path. Otherwise a body longer
 			// than the limit goes through the multi-part path, and the large file's ID is
 			// returned.
@@ -1005,7 +1005,7 @@ namespace Ixvazo
 				long ac = this.GetUploadLength(this.body);
 				if(ac > this.simpleUploadLimit)
 				{
-					return this.UploadLargeFile(aa, ab, ac);
+					return this.UploadLargeFile(bucketId, fileName, ac);
 				}
 			}
 			try
@@ -1015,8 +1015,8 @@ namespace Ixvazo
 				TextBuffer ad = new TextBuffer();
 				TextBuffer ae = new TextBuffer();
 				TextBuffer af = new TextBuffer();
-				this.GetUploadUrl(aa, false, ad, ae);
-				af.AddUrlEncoded(ab);
+				this.GetUploadUrl(bucketId, false, ad, ae);
+				af.AddUrlEncoded(fileName);
 				((TransferBase)this).AddRequestHeader("X-Bz-File-Name", af.ToText());
 				base.SetContentType((this.contentType.ByteCount() > 0) ? this.contentType.ToText() : "b2/x-auto");
 				this.AddRequestHeaderIfValid("X-Bz-Info-src_last_modified_millis", this.clientModifiedTime.ToText());
@@ -1045,18 +1045,18 @@ namespace Ixvazo
 			this.ApplyConfig("/json/fileId");
 			return this.IsLegacyPlatformSecurity();
 		}
-		public void UploadPart(string aa, int ab)
+		public void UploadPart(string multipartFileId, int uploadPartNumber)
 		{
 			this.EnsureAuthorized();
-			this.CheckNotEmptyOrThrow(aa, "MultipartFileId must be specified when calling this method.", true);
+			this.CheckNotEmptyOrThrow(multipartFileId, "MultipartFileId must be specified when calling this method.", true);
 			try
 			{
 				this.verboseLogging = true;
 				this.GetEncodeUrl();
 				TextBuffer ac = new TextBuffer();
 				TextBuffer ad = new TextBuffer();
-				this.GetUploadUrl(aa, true, ac, ad);
-				this.AddRequestIntHeader("X-Bz-Part-Number", ab);
+				this.GetUploadUrl(multipartFileId, true, ac, ad);
+				this.AddRequestIntHeader("X-Bz-Part-Number", uploadPartNumber);
 				this.authMode = 2;
 				this.UploadContent(ac.ToText(), ad.ToText(), false);
 			}
@@ -1071,14 +1071,14 @@ namespace Ixvazo
 		/// this to send an empty bucketInfo. src_last_modified_millis is added only to an object
 		/// named fileInfo, never to bucketInfo.
 		/// </summary>
-		private void WriteFileInfo(string aa, bool ab)
+		private void WriteFileInfo(string propertyName, bool writeIfEmpty)
 		{
-			bool ac = ((this.CompareOrdinal("fileInfo", aa) == 0) && (this.clientModifiedTime.ByteCount() > 0));
-			if((!ab) && (this.fileInfos.GetCount() == 0) && (!ac))
+			bool ac = ((this.CompareOrdinal("fileInfo", propertyName) == 0) && (this.clientModifiedTime.ByteCount() > 0));
+			if((!writeIfEmpty) && (this.fileInfos.GetCount() == 0) && (!ac))
 			{
 				return;
 			}
-			this.SetupSession.WritePropertyName(aa);
+			this.SetupSession.WritePropertyName(propertyName);
 			SetupSession.WriteStartObject();
 			if(ac)
 			{
@@ -1103,15 +1103,15 @@ namespace Ixvazo
 				this.Authorize2();
 			}
 		}
-		private void BuildApiUrl(string aa, TextBuffer ab)
+		private void BuildApiUrl(string operation, TextBuffer requestUrl)
 		{
-			ab.SetContent(this.apiUrl.ToText());
-			ab.Add("/b2api/");
-			ab.Add("v2");
-			ab.AddChar('/');
-			ab.Add(aa);
+			requestUrl.SetContent(this.apiUrl.ToText());
+			requestUrl.Add("/b2api/");
+			requestUrl.Add("v2");
+			requestUrl.AddChar('/');
+			requestUrl.Add(operation);
 		}
-		private void DownloadFrom(string aa, string ab)
+		private void DownloadFrom(string requestUrl, string token)
 		{
 			this.BuildRangeHeader(this.ContentHeaders);
 			this.AddRequestHeaderIfValid("Range", this.ContentHeaders.ToText());
@@ -1119,8 +1119,8 @@ namespace Ixvazo
 			{
 				this.ResumeIfNeeded(true);
 				this.StartDownload(true);
-				this.SetAuthorizationHeader(ab);
-				SendRequestInternal(aa, 1, "", false);
+				this.SetAuthorizationHeader(token);
+				SendRequestInternal(requestUrl, 1, "", false);
 			}
 			finally
 			{
@@ -1128,14 +1128,14 @@ namespace Ixvazo
 			}
 			this.FinishTransfer(this.body, true);
 		}
-		protected internal bool FileExists(string aa, string ab)
+		protected internal bool FileExists(string bucketName, string fileName)
 		{
 			TextBuffer ac = new TextBuffer();
 			ac.SetContent(this.downloadUrl.ToText());
 			ac.Add("/file/");
-			ac.AddUrlEncoded(aa);
+			ac.AddUrlEncoded(bucketName);
 			ac.AddChar('/');
-			ac.AddUrlEncoded(ab);
+			ac.AddUrlEncoded(fileName);
 			try
 			{
 				// Any failure, including a missing file or an authentication error, is reported as
@@ -1154,20 +1154,20 @@ namespace Ixvazo
 		/// position is saved and afterwards passed to SeekUploadStream. For the other sources ad
 		/// stays -1.
 		/// </summary>
-		private void ComputeSha1(string aa, ByteBuffer3 ab, TextBuffer ac)
+		private void ComputeSha1(string filePath, ByteBuffer3 chunk, TextBuffer hash)
 		{
 			this.sha1Hasher.ResetHash();
 			this.sha1Hasher.SetUsePlatformHash(this.UsePlatformHash);
 			this.sha1Hasher.SetHashId(0);
 			this.sha1Hasher.ApplyConfig("CloseInputStreamAfterProcessing=False");
 			long ad = -1;
-			if(ab != null)
+			if(chunk != null)
 			{
-				this.sha1Hasher.SetHashValue(ab.GetBytes());
+				this.sha1Hasher.SetHashValue(chunk.GetBytes());
 			}
-			else if(this.GetLength(aa) > 0)
+			else if(this.GetLength(filePath) > 0)
 			{
-				this.sha1Hasher.SetFilePath(aa);
+				this.sha1Hasher.SetFilePath(filePath);
 			}
 			else if(this.downloadTarget != null)
 			{
@@ -1184,33 +1184,33 @@ namespace Ixvazo
 			}
 			sha1Hasher.ProcessInput();
 			SeekUploadStream(ad);
-			ac.SetContent(this.sha1Hasher.GetFinalResult());
-			ac.TrimLeadingWhiteSpace();
+			hash.SetContent(this.sha1Hasher.GetFinalResult());
+			hash.TrimLeadingWhiteSpace();
 		}
-		private void FetchFileInfo(string aa, BookRecord ab)
+		private void FetchFileInfo(string fileId, BookRecord record)
 		{
 			TextBuffer ac = new TextBuffer();
 			this.BuildApiUrl("b2_get_file_info", ac);
-			this.AddResponseHeader("fileId", aa);
+			this.AddResponseHeader("fileId", fileId);
 			SendRequest(ac.ToText(), 1, "");
-			this.ParseFileRecord("/json", ab);
+			this.ParseFileRecord("/json", record);
 		}
-		private void ListFilesInternal(int aa, string ab)
+		private void ListFilesInternal(int listMode, string bucketId)
 		{
 			TextBuffer ac = new TextBuffer();
 			// A listing continues from the saved marker only when the previous call used the same
 			// mode and a marker is present. Switching mode restarts from the beginning, even when
 			// a marker is left over from another mode.
-			bool ad = ((this.lastListMode == aa) && (((aa == 2) && (this.nextFileName.ByteCount() > 0)) || (this.startFileName.ByteCount() > 0)));
+			bool ad = ((this.lastListMode == listMode) && (((listMode == 2) && (this.nextFileName.ByteCount() > 0)) || (this.startFileName.ByteCount() > 0)));
 			if((this.GetLength(this.account.Code()) > 0) && (this.namePrefix.ByteCount() == 0))
 			{
 				this.namePrefix.SetContent(this.account.Code());
 			}
-			this.AddResponseHeader("bucketId", ab);
+			this.AddResponseHeader("bucketId", bucketId);
 			// The unfinished-large-files call names this parameter namePrefix, while the other two
 			// calls name it prefix.
-			this.AddResponseHeaderIfSet((aa == 1) ? "namePrefix" : "prefix", this.namePrefix.ToText());
-			switch(aa)
+			this.AddResponseHeaderIfSet((listMode == 1) ? "namePrefix" : "prefix", this.namePrefix.ToText());
+			switch(listMode)
 			{
 			case 0:
 				this.BuildApiUrl("b2_list_file_names", ac);
@@ -1246,12 +1246,12 @@ namespace Ixvazo
 			SendRequest(ac.ToText(), 1, "");
 			// Results are appended only for a continued listing of the same mode with
 			// AccumulatePages set. Any other call replaces the list.
-			if((!this.AccumulatePages) || (this.lastListMode != aa) || (!ad))
+			if((!this.AccumulatePages) || (this.lastListMode != listMode) || (!ad))
 			{
 				this.files.Clear();
 			}
 			this.ParseFiles();
-			switch(aa)
+			switch(listMode)
 			{
 			case 0:
 				// A missing marker empties startFileName, which ends paging for this mode.
@@ -1283,13 +1283,13 @@ namespace Ixvazo
 				}
 				break;
 			}
-			this.lastListMode = aa;
+			this.lastListMode = listMode;
 		}
 		/// <summary>
 		/// The version listing matches by prefix, so it can return other names that start with ab.
 		/// Only IDs whose file name equals ab exactly are kept.
 		/// </summary>
-		private void CollectFileVersionIds(string aa, string ab, ValueStack ac)
+		private void CollectFileVersionIds(string bucketId, string fileName, ValueStack fileIds)
 		{
 			TextBuffer ad = new TextBuffer();
 			TextBuffer ae = new TextBuffer();
@@ -1297,9 +1297,9 @@ namespace Ixvazo
 			this.BuildApiUrl("b2_list_file_versions", ad);
 			do
 			{
-				this.AddResponseHeader("bucketId", aa);
+				this.AddResponseHeader("bucketId", bucketId);
 				this.AddResponseIntHeader("maxFileCount", 10000);
-				this.AddResponseHeader("prefix", ab);
+				this.AddResponseHeader("prefix", fileName);
 				this.AddResponseHeaderIfSet("startFileName", ae.ToText());
 				this.AddResponseHeaderIfSet("startFileId", af.ToText());
 				this.SendRequest(ad.ToText(), 1, "");
@@ -1308,10 +1308,10 @@ namespace Ixvazo
 				for(int ah = 1; ah <= ag; ah++)
 				{
 					this.WriteIndexedSegment("/json/files", ah, "/fileName");
-					if(this.CompareOrdinal(ab, this.IsLegacyPlatformSecurity()) == 0)
+					if(this.CompareOrdinal(fileName, this.IsLegacyPlatformSecurity()) == 0)
 					{
 						this.WriteIndexedSegment("/json/files", ah, "/fileId");
-						ac.PushString(this.IsLegacyPlatformSecurity());
+						fileIds.PushString(this.IsLegacyPlatformSecurity());
 					}
 				}
 				if(!this.TryGetValue("/json/nextFileName", true, ae))
@@ -1324,28 +1324,28 @@ namespace Ixvazo
 				}
 			} while((ae.ByteCount() > 0) || (af.ByteCount() > 0));
 		}
-		private void ListPartsInternal(string aa, int ab, bool ac, ObjectList ad, TextBuffer ae)
+		private void ListPartsInternal(string fileId, int maxCount, bool fireEvents, ObjectList partList, TextBuffer startPart)
 		{
 			TextBuffer af = new TextBuffer();
 			this.BuildApiUrl("b2_list_parts", af);
-			this.AddResponseHeader("fileId", aa);
-			this.AddResponseIntHeaderIf((ae.ByteCount() > 0), "startPartNumber", ae.ParseInt32());
-			this.AddResponseIntHeaderIf(!(ab == -1), "maxPartCount", ab);
+			this.AddResponseHeader("fileId", fileId);
+			this.AddResponseIntHeaderIf((startPart.ByteCount() > 0), "startPartNumber", startPart.ParseInt32());
+			this.AddResponseIntHeaderIf(!(maxCount == -1), "maxPartCount", maxCount);
 			this.SendRequest(af.ToText(), 1, "");
 			// && binds tighter than ||. The list is cleared when this is the first page (no start
 			// part number), or when a public listing is not accumulating pages. With ac false, as
 			// FinishLargeFile passes, the list is cleared only on the first page, so every later
 			// page is appended.
-			if((ac) && (!this.AccumulatePages) || (ae.ByteCount() == 0))
+			if((fireEvents) && (!this.AccumulatePages) || (startPart.ByteCount() == 0))
 			{
-				ad.Clear();
+				partList.Clear();
 			}
-			this.ParsePartsList(ac, ad);
+			this.ParsePartsList(fireEvents, partList);
 			// A missing nextPartNumber empties ae. FinishLargeFile uses that empty value to end
 			// its paging loop.
-			if(!this.TryGetValue("/json/nextPartNumber", true, ae))
+			if(!this.TryGetValue("/json/nextPartNumber", true, startPart))
 			{
-				ae.ClearContent();
+				startPart.ClearContent();
 			}
 		}
 		/// <summary>
@@ -1451,7 +1451,7 @@ namespace Ixvazo
 				this.ReportBucketEvent(ad.Postal(), ad.Country(), ad.Region(), ad.Street(), ad.City(), ad.Sequence());
 			}
 		}
-		private void ParseBuckets(bool aa, bool ab)
+		private void ParseBuckets(bool withMetadata, bool storeInfo)
 		{
 			this.ApplyConfig("/json/buckets");
 			TextBuffer ac = new TextBuffer();
@@ -1482,10 +1482,10 @@ namespace Ixvazo
 				this.ForwardBucket(ae.Name(), ae.Phone(), ae.Email(), ae.Rank());
 				// Info entries are read only when metadata was requested and the object has
 				// entries. ab decides whether they are also kept in fileInfos or only reported.
-				if(aa && this.ExistsAt(ac.ToText(), "/bucketInfo") && (this.StartTimeoutClock() > 0))
+				if(withMetadata && this.ExistsAt(ac.ToText(), "/bucketInfo") && (this.StartTimeoutClock() > 0))
 				{
 					ac.SetContent(this.GetCharsetModeValue());
-					this.ParseFileInfoEntries(ac.ToText(), ae.Name(), "", ab ? this.fileInfos : null);
+					this.ParseFileInfoEntries(ac.ToText(), ae.Name(), "", storeInfo ? this.fileInfos : null);
 				}
 			}
 		}
@@ -1510,74 +1510,74 @@ namespace Ixvazo
 				}
 			}
 		}
-		private void ParseFileRecord(string aa, BookRecord ab)
+		private void ParseFileRecord(string jsonPath, BookRecord record)
 		{
-			if(this.ExistsAt(aa, "/bucketId"))
+			if(this.ExistsAt(jsonPath, "/bucketId"))
 			{
-				ab.SetTitle(this.IsLegacyPlatformSecurity());
+				record.SetTitle(this.IsLegacyPlatformSecurity());
 			}
-			if(this.ExistsAt(aa, "/contentType") && !this.IsNull())
+			if(this.ExistsAt(jsonPath, "/contentType") && !this.IsNull())
 			{
-				ab.SetAuthor(this.IsLegacyPlatformSecurity());
+				record.SetAuthor(this.IsLegacyPlatformSecurity());
 			}
-			if(this.ExistsAt(aa, "/uploadTimestamp"))
+			if(this.ExistsAt(jsonPath, "/uploadTimestamp"))
 			{
-				ab.SetFirstId(this.GetLongValue());
+				record.SetFirstId(this.GetLongValue());
 			}
-			if(this.ExistsAt(aa, "/fileId") && !this.IsNull())
+			if(this.ExistsAt(jsonPath, "/fileId") && !this.IsNull())
 			{
-				ab.SetGenre(this.IsLegacyPlatformSecurity());
+				record.SetGenre(this.IsLegacyPlatformSecurity());
 			}
-			if(this.ExistsAt(aa, "/action"))
+			if(this.ExistsAt(jsonPath, "/action"))
 			{
-				ab.SetSummary(this.IsLegacyPlatformSecurity());
+				record.SetSummary(this.IsLegacyPlatformSecurity());
 			}
-			if(this.ExistsAt(aa, "/contentMd5") && !this.IsNull())
+			if(this.ExistsAt(jsonPath, "/contentMd5") && !this.IsNull())
 			{
-				ab.SetLanguage(this.IsLegacyPlatformSecurity());
+				record.SetLanguage(this.IsLegacyPlatformSecurity());
 			}
-			if(this.ExistsAt(aa, "/fileInfo/src_last_modified_millis") && !this.IsNull())
+			if(this.ExistsAt(jsonPath, "/fileInfo/src_last_modified_millis") && !this.IsNull())
 			{
-				ab.SetLastId(this.GetLongValue());
+				record.SetLastId(this.GetLongValue());
 			}
-			if(this.ExistsAt(aa, "/fileName"))
+			if(this.ExistsAt(jsonPath, "/fileName"))
 			{
-				ab.SetPublisher(this.IsLegacyPlatformSecurity());
+				record.SetPublisher(this.IsLegacyPlatformSecurity());
 			}
 			// A contentSha1 of "none" is treated the same as a missing hash.
-			if(this.ExistsAt(aa, "/contentSha1") && !this.IsNull() && (((SecurityProvider)this).CompareIgnoreCase("none", this.IsLegacyPlatformSecurity()) != 0))
+			if(this.ExistsAt(jsonPath, "/contentSha1") && !this.IsNull() && (((SecurityProvider)this).CompareIgnoreCase("none", this.IsLegacyPlatformSecurity()) != 0))
 			{
-				ab.SetIsbn(this.IsLegacyPlatformSecurity());
+				record.SetIsbn(this.IsLegacyPlatformSecurity());
 			}
-			if(this.ExistsAt(aa, "/contentLength"))
+			if(this.ExistsAt(jsonPath, "/contentLength"))
 			{
-				ab.SetFlags(this.GetLongValue());
+				record.SetFlags(this.GetLongValue());
 			}
 		}
-		private void ParseFileInfoEntries(string aa, string ab, string ac, ObjectList ad)
+		private void ParseFileInfoEntries(string jsonPath, string bucketId, string fileId, ObjectList infoList)
 		{
 			// Entries are reported to the listener only when an owner name is given.
-			bool ae = (this.GetLength(ab) > 0);
-			this.ApplyConfig(aa);
+			bool ae = (this.GetLength(bucketId) > 0);
+			this.ApplyConfig(jsonPath);
 			int af = this.StartTimeoutClock();
 			NamePair ag = null;
 			for(int ah = 1; ah <= af; ah++)
 			{
-				this.SetIndexedPath(aa, ah);
-				if(ad != null)
+				this.SetIndexedPath(jsonPath, ah);
+				if(infoList != null)
 				{
 					ag = new NamePair();
 					ag.SetFirstName(base.GetRecordFile());
 					ag.SetLastName(this.IsLegacyPlatformSecurity());
-					ad.Add(ag);
+					infoList.Add(ag);
 				}
 				if(ae)
 				{
-					this.ReportObjectEvent(ab, ac, base.GetRecordFile(), this.IsLegacyPlatformSecurity());
+					this.ReportObjectEvent(bucketId, fileId, base.GetRecordFile(), this.IsLegacyPlatformSecurity());
 				}
 			}
 		}
-		private void ParsePartsList(bool aa, ObjectList ab)
+		private void ParsePartsList(bool fireEvents, ObjectList partList)
 		{
 			this.ApplyConfig("/json/parts");
 			TextBuffer ac = new TextBuffer();
@@ -1608,29 +1608,29 @@ namespace Ixvazo
 				{
 					ae.SetOffset(this.GetLongValue());
 				}
-				ab.Add(ae);
-				if(aa)
+				partList.Add(ae);
+				if(fireEvents)
 				{
 					this.ReportDeletion(ae.Code(), ae.Label(), ae.Offset(), ae.Timestamp(), ae.Unit());
 				}
 			}
 		}
-		private void GetUploadUrl(string aa, bool ab, TextBuffer ac, TextBuffer ad)
+		private void GetUploadUrl(string targetId, bool forPart, TextBuffer uploadUrl, TextBuffer uploadToken)
 		{
-			this.BuildApiUrl(ab ? "b2_get_upload_part_url" : "b2_get_upload_url", ac);
-			this.AddResponseHeader(ab ? "fileId" : "bucketId", aa);
+			this.BuildApiUrl(forPart ? "b2_get_upload_part_url" : "b2_get_upload_url", uploadUrl);
+			this.AddResponseHeader(forPart ? "fileId" : "bucketId", targetId);
 			// The part variant needs the large file's ID. The simple variant needs the bucket ID.
-			this.SendRequest(ac.ToText(), 1, "");
+			this.SendRequest(uploadUrl.ToText(), 1, "");
 			this.ApplyConfig("/json/uploadUrl");
-			ac.SetContent(this.IsLegacyPlatformSecurity());
+			uploadUrl.SetContent(this.IsLegacyPlatformSecurity());
 			this.ApplyConfig("/json/authorizationToken");
-			ad.SetContent(this.IsLegacyPlatformSecurity());
+			uploadToken.SetContent(this.IsLegacyPlatformSecurity());
 		}
 		/// <summary>
 		/// When largeFileId is already set, the upload resumes with the saved file ID and part
 		/// number instead of starting a new large file. The first new upload starts at part 1.
 		/// </summary>
-		private string UploadLargeFile(string aa, string ab, long ac)
+		private string UploadLargeFile(string bucketId, string fileName, long length)
 		{
 			TextBuffer ad = new TextBuffer();
 			bool ae = false;
@@ -1640,14 +1640,14 @@ namespace Ixvazo
 				this.GetEncodeUrl();
 				if(!(this.largeFileId.ByteCount() > 0))
 				{
-					this.largeFileId.SetContent(this.AddRequestHeader(aa, ab));
+					this.largeFileId.SetContent(this.AddRequestHeader(bucketId, fileName));
 					this.partNumber = 1;
 				}
 				// StartByte below the length means some bytes are still unsent. When everything
 				// was sent before, the method goes straight to finishing the file.
-				if(this.StartByte < ac)
+				if(this.StartByte < length)
 				{
-					if((ac > 0) || (this.downloadTarget != null))
+					if((length > 0) || (this.downloadTarget != null))
 					{
 						// Input that must be encrypted is first written to a temporary file. The
 						// length is then taken from that file, because it can differ from the
@@ -1657,7 +1657,7 @@ namespace Ixvazo
 							this.GetTempPathFile(ad);
 							this.EncryptOrDecrypt(ad.ToText(), true, this.body, this.downloadTarget);
 							ae = true;
-							ac = this.GetRemoteFileSize(ad.ToText());
+							length = this.GetRemoteFileSize(ad.ToText());
 						}
 					}
 					// A part URL restored from ResumableUploadState is reused. A new one is
@@ -1666,7 +1666,7 @@ namespace Ixvazo
 					{
 						GetUploadUrl(this.largeFileId.ToText(), true, this.uploadPartUrl, this.uploadPartAuthToken);
 					}
-					this.ProcessTransfer(ac, this.body, ad.ToText());
+					this.ProcessTransfer(length, this.body, ad.ToText());
 				}
 				this.FinishLargeFile(this.largeFileId.ToText());
 				this.ContentHeaders.SetContent(this.largeFileId.ToText());
@@ -1690,13 +1690,13 @@ namespace Ixvazo
 				this.ResetAfterTransfer();
 			}
 		}
-		private void UploadContent(string aa, string ab, bool ac)
+		private void UploadContent(string requestUrl, string token, bool encryptIfNeeded)
 		{
 			this.GetRequestUrl();
 			TextBuffer ad = new TextBuffer();
 			bool ae = false;
 			long af = this.GetUploadLength(this.body);
-			if(ac)
+			if(encryptIfNeeded)
 			{
 				if((af > 0) || (this.downloadTarget != null))
 				{
@@ -1716,14 +1716,14 @@ namespace Ixvazo
 				// the bytes actually sent.
 				this.ComputeSha1(ad.ToText(), null, this.ContentHeaders);
 				((TransferBase)this).AddRequestHeader("X-Bz-Content-Sha1", this.ContentHeaders.ToText());
-				this.SetAuthorizationHeader(ab);
+				this.SetAuthorizationHeader(token);
 				if(this.TryDeleteRemote(ad.ToText()))
 				{
-					this.SendBytes(aa, 2, this.body.GetBytes(), this.body.ByteCount(), true);
+					this.SendBytes(requestUrl, 2, this.body.GetBytes(), this.body.ByteCount(), true);
 				}
 				else
 				{
-					this.SendRequest(aa, 2, "");
+					this.SendRequest(requestUrl, 2, "");
 				}
 			}
 			finally
@@ -1735,13 +1735,13 @@ namespace Ixvazo
 				}
 			}
 		}
-		protected internal override void OnChunkTransferred(ByteBuffer3 aa, long ab)
+		protected internal override void OnChunkTransferred(ByteBuffer3 chunk, long totalLength)
 		{
 			TextBuffer ac = new TextBuffer();
 			try
 			{
-				this.ComputeSha1("", aa, ac);
-				this.UploadChunk(aa, ac.ToText());
+				this.ComputeSha1("", chunk, ac);
+				this.UploadChunk(chunk, ac.ToText());
 				return;
 			}
 			catch(PgpException ad)
@@ -1754,7 +1754,7 @@ namespace Ixvazo
 					this.retryingPart = true;
 					this.ResetAfterTransfer();
 					GetUploadUrl(this.largeFileId.ToText(), true, this.uploadPartUrl, this.uploadPartAuthToken);
-					this.UploadChunk(aa, ac.ToText());
+					this.UploadChunk(chunk, ac.ToText());
 				}
 				else
 				{
@@ -1768,23 +1768,23 @@ namespace Ixvazo
 				this.ResetAfterTransfer();
 			}
 		}
-		private void UploadChunk(ByteBuffer3 aa, string ab)
+		private void UploadChunk(ByteBuffer3 chunk, string sha1)
 		{
 			this.authMode = 3;
 			this.SetAuthorizationHeader(this.uploadPartAuthToken.ToText());
 			this.AddRequestIntHeader("X-Bz-Part-Number", this.partNumber);
-			((TransferBase)this).AddRequestHeader("X-Bz-Content-Sha1", ab);
-			this.SendBytes(this.uploadPartUrl.ToText(), 2, aa.GetBytes(), aa.ByteCount(), true);
+			((TransferBase)this).AddRequestHeader("X-Bz-Content-Sha1", sha1);
+			this.SendBytes(this.uploadPartUrl.ToText(), 2, chunk.GetBytes(), chunk.ByteCount(), true);
 			// StartByte and partNumber move forward only after SendBytes returns. A part that
 			// throws is sent again under the same number and at the same offset. This lets a saved
 			// ResumableUploadState continue from the failed part.
-			this.StartByte += aa.ByteCount();
+			this.StartByte += chunk.ByteCount();
 			this.partNumber++;
 		}
-		private void BuildRequestUrl(string aa, TextBuffer ab)
+		private void BuildRequestUrl(string baseUrl, TextBuffer fullUrl)
 		{
-			ab.SetContent(aa);
-			ab.TrimWhiteSpace();
+			fullUrl.SetContent(baseUrl);
+			fullUrl.TrimWhiteSpace();
 			SortKey ad = null;
 			for(int ae = 0; ae < this.queryParameters.GetCount(); ae++)
 			{
@@ -1796,12 +1796,12 @@ namespace Ixvazo
 			// A query string already in the URL is split into separate parameters, so every
 			// parameter is encoded the same way. A pair without '=' is sent with an empty value. A
 			// pair that starts with '=' has no name and is dropped.
-			int ac = ab.IndexOfChar('?');
+			int ac = fullUrl.IndexOfChar('?');
 			if(ac > -1)
 			{
 				ValueStack af = new ValueStack();
-				this.ParseValues(ab.GetTextFrom(ac + 1), "&", af);
-				ab.KeepOnly(0, ac);
+				this.ParseValues(fullUrl.GetTextFrom(ac + 1), "&", af);
+				fullUrl.KeepOnly(0, ac);
 				TextBuffer ag = new TextBuffer();
 				TextBuffer ah = new TextBuffer();
 				int aj = 0;
@@ -1829,10 +1829,10 @@ namespace Ixvazo
 			for(int ak = 0; ak < this.ResponseHeaders.GetCount(); ak++)
 			{
 				ad = (SortKey)this.ResponseHeaders.Get(ak);
-				ab.AddChar((ak > 0) ? '&' : '?');
-				ab.AddUrlEncoded(ad.GetKeyPart());
-				ab.AddChar('=');
-				ab.AddUrlEncoded(ad.GetValuePart());
+				fullUrl.AddChar((ak > 0) ? '&' : '?');
+				fullUrl.AddUrlEncoded(ad.GetKeyPart());
+				fullUrl.AddChar('=');
+				fullUrl.AddUrlEncoded(ad.GetValuePart());
 			}
 		}
 		protected internal void ParseResponseHeaders()
@@ -1879,12 +1879,12 @@ namespace Ixvazo
 			}
 			this.SetOtherHeaders(aa.ToText());
 		}
-		protected internal override void SendBytes(string aa, int ab, byte[] ac, int ad, bool ae)
+		protected internal override void SendBytes(string requestUrl, int method, byte[] data, int length, bool flag)
 		{
 			// A negative length means the whole array is sent.
-			if(ad < 0)
+			if(length < 0)
 			{
-				ad = ac.Length;
+				length = data.Length;
 			}
 			TextBuffer af = new TextBuffer();
 			try
@@ -1895,12 +1895,12 @@ namespace Ixvazo
 				{
 					this.SetAuthorizationHeader(this.authToken.ToText());
 				}
-				this.BuildRequestUrl(aa, af);
+				this.BuildRequestUrl(requestUrl, af);
 				this.ParseResponseHeaders();
 				this.BuildOtherHeaders();
 				this.SetUrl(af.ToText());
-				this.SetPostDataRange(ac, 0, ad);
-				this.ExecuteRequest(ab, ae);
+				this.SetPostDataRange(data, 0, length);
+				this.ExecuteRequest(method, flag);
 			}
 			finally
 			{
@@ -1935,13 +1935,13 @@ namespace Ixvazo
 			this.SetOtherHeaders("");
 			this.SetRangeSpec("");
 		}
-		protected internal override void HandleErrorBody(TextBuffer aa)
+		protected internal override void HandleErrorBody(TextBuffer response)
 		{
 			TextBuffer ab = new TextBuffer();
 			base.GetPostDataAfterNegotiate();
 			try
 			{
-				this.Session.SetInputText(aa.ToText());
+				this.Session.SetInputText(response.ToText());
 				this.Session.ProcessInput();
 				this.Session.SetFilterPath("/json/code");
 				ab.SetFormatted("Server Error [%s]", this.IsLegacyPlatformSecurity());

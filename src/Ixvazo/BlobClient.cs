@@ -2706,10 +2706,10 @@ namespace Ixvazo
 		/// <summary>
 		/// The On* methods forward parser events to the owner when it implements IChannelReader.
 		/// </summary>
-		public void OnSessionStarted(string aa, string user, int ac, string ad, long size, string created, string modified, string owner, string group, bool isDirectory, bool isLink, int mode)
+		public void OnSessionStarted(string blobName, string user, int blobType, string snapshotTime, long size, string created, string modified, string owner, string group, bool isDirectory, bool isLink, int mode)
 		{
 				if (channelReader != null) {
-						channelReader.OnSessionStarted(aa, user, ac, ad, size, created, modified, owner, group, isDirectory, isLink, mode);
+						channelReader.OnSessionStarted(blobName, user, blobType, snapshotTime, size, created, modified, owner, group, isDirectory, isLink, mode);
 				}
 		}
 		public void OnDataReceived(string name, int offset, int length)

@@ -194,13 +194,13 @@ namespace Ixvazo
 
 		private bool usePlatformAes;
 
-		public CipherProcessor(object c, object n, int aa) : base(n)
+		public CipherProcessor(object sink, object owner, int algorithmId) : base(owner)
 		{
-			if (c is IDateReader)
+			if (sink is IDateReader)
 			{
-				listener = (IDateReader)c;
+				listener = (IDateReader)sink;
 			}
-			algorithm = aa;
+			algorithm = algorithmId;
 			includeIv = false;
 			includeAuthTag = false;
 			preserveState = false;
@@ -1283,7 +1283,7 @@ namespace Ixvazo
 			}
 		}
 
-		private byte[] Transform(bool c, byte[] n, int aa, bool ab)
+		private byte[] Transform(bool encrypt, byte[] data, int length, bool isFinal)
 		{
 			int num = 0;
 			int num2 = 0;
@@ -1295,12 +1295,12 @@ namespace Ixvazo
 			outputBuffer.ClearContent();
 			if (processingState == 2 || processingState == 3)
 			{
-				if (processingState != ((!c) ? 3 : 2))
+				if (processingState != ((!encrypt) ? 3 : 2))
 				{
 					processingState = 0;
 				}
 			}
-			if (c && processingState == 1)
+			if (encrypt && processingState == 1)
 			{
 				processingState = 0;
 			}
@@ -1312,40 +1312,40 @@ namespace Ixvazo
 			int num6 = ComputeIvLength(GetBlockSize());
 			if (processingState == 0 || processingState == 1)
 			{
-				if (includeIv && !c)
+				if (includeIv && !encrypt)
 				{
 					if (processingState == 0)
 					{
 						ivSource.ClearContent();
 						processingState = 1;
 					}
-					while (ivSource.ByteCount() < num6 && num < aa)
+					while (ivSource.ByteCount() < num6 && num < length)
 					{
-						ivSource.AddByte(n[num++]);
+						ivSource.AddByte(data[num++]);
 					}
 					if (ivSource.ByteCount() < num6)
 					{
 						return SecurityProvider.EmptyBytes2;
 					}
-					aa -= num;
-					byte[] array = new byte[aa];
-					DictionaryHelper.CopyArray(n, num, array, 0, aa);
-					n = array;
+					length -= num;
+					byte[] array = new byte[length];
+					DictionaryHelper.CopyArray(data, num, array, 0, length);
+					data = array;
 				}
-				InitializeCipher(c);
+				InitializeCipher(encrypt);
 				pendingInput.ClearContent();
-				if (includeIv & c)
+				if (includeIv & encrypt)
 				{
 					outputBuffer.AppendBytes(ivActual.ToByteArray(), ivActual.ByteCount());
 				}
-				processingState = ((!c) ? 3 : 2);
+				processingState = ((!encrypt) ? 3 : 2);
 			}
-			pendingInput.AddBytes(n, aa);
-			if (flag && !c && includeAuthTag)
+			pendingInput.AddBytes(data, length);
+			if (flag && !encrypt && includeAuthTag)
 			{
 				num2 = ((pendingInput.ByteCount() - num3) / num5 - 1) * num5;
 			}
-			else if (flag3 && !c && includeAuthTag)
+			else if (flag3 && !encrypt && includeAuthTag)
 			{
 				num2 = ((pendingInput.ByteCount() - authTagLength / 8) / num5 - 1) * num5;
 			}
@@ -1372,10 +1372,10 @@ namespace Ixvazo
 				}
 				pendingInput.RemoveFirst(num2);
 			}
-			if (ab)
+			if (isFinal)
 			{
 				num2 = pendingInput.ByteCount();
-				if (flag3 && !c && includeAuthTag)
+				if (flag3 && !encrypt && includeAuthTag)
 				{
 					if (num2 < num3)
 					{
@@ -1399,7 +1399,7 @@ namespace Ixvazo
 					throw new PgpException(num8, PgpException.GetExceptionMessage(ex2));
 				}
 				ClearProcessingState();
-				if (flag3 & c)
+				if (flag3 & encrypt)
 				{
 					authTag.ClearContent();
 					byte[] array3 = ((ICryptoStream)transform).GetTag();

@@ -7,7 +7,7 @@ namespace Ixvazo
 internal sealed class DataSink : TarArchive {
   internal TextBuffer Target;
 
-  public DataSink(object n, object aa) : base(n, aa) {
+  public DataSink(object listener, object owner) : base(listener, owner) {
     Target = null;
   }
 
@@ -25,9 +25,9 @@ internal sealed class DataSink : TarArchive {
     SetTarget(null);
   }
 
-  protected internal override void RaiseProgress(byte[] n, string aa, long ab, int ac) {
+  protected internal override void RaiseProgress(byte[] data, string entryName, long processedBytes, int percent) {
     if (Target != null) {
-      Target.AddBytes(n);
+      Target.AddBytes(data);
     }
   }
 }

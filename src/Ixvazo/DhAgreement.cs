@@ -87,9 +87,9 @@ namespace Ixvazo
 
         public abstract byte[] GetPublicBytes();
 
-        public abstract void SetOwnPublicValue(BigIntegerValue p0);
+        public abstract void SetOwnPublicValue(BigIntegerValue value);
 
-        public abstract void SetPeerValue(BigIntegerValue p0);
+        public abstract void SetPeerValue(BigIntegerValue value);
 
         public abstract void ComputeSharedSecret();
 

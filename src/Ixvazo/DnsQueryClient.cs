@@ -79,10 +79,10 @@ namespace Ixvazo
 		private string dnsDoHServer = "";
 
 		// Constructor
-		public DnsQueryClient(Object aa, Object ab) : base(aa, ab)
+		public DnsQueryClient(Object listener, Object owner) : base(listener, owner)
 		{
-			if (aa is IRowWriter)
-				ourEventSink = (IRowWriter)aa;
+			if (listener is IRowWriter)
+				ourEventSink = (IRowWriter)listener;
 			Initialize();
 		}
 

@@ -86,11 +86,11 @@ namespace Ixvazo
 		/// The first argument is used as the event sink only if it implements ISessionWriter.
 		/// Otherwise events are silently dropped.
 		/// </summary>
-		public EdiTranslator(object n, object ab) : base(ab)
+		public EdiTranslator(object listener, object owner) : base(owner)
 		{
-			if(n != null && n is ISessionWriter)
+			if(listener != null && listener is ISessionWriter)
 			{
-				eventSink = (ISessionWriter)n;
+				eventSink = (ISessionWriter)listener;
 			}
 			// The parser reports errors back to this instance, so it is created before any state
 			// reset that touches it.
@@ -485,20 +485,20 @@ namespace Ixvazo
 		/// Splits at the first colon. "N1:Name" gives "N1" and "Name". Text without a colon yields
 		/// two empty strings, and the method returns false when both sides are empty.
 		/// </summary>
-		private bool ParseRenamingRule(string n, string[] ab, string[] ac)
+		private bool ParseRenamingRule(string rule, string[] source, string[] target)
 		{
-			int ad = n.IndexOf(":", System.StringComparison.Ordinal);
+			int ad = rule.IndexOf(":", System.StringComparison.Ordinal);
 			if(ad >= 0)
 			{
-				ab[0] = StringHelper.SubstringBetween(n, 0, ad);
-				ac[0] = StringHelper.SubstringStartingAt(n, ad + 1);
+				source[0] = StringHelper.SubstringBetween(rule, 0, ad);
+				target[0] = StringHelper.SubstringStartingAt(rule, ad + 1);
 			}
 			else
 			{
-				ab[0] = "";
-				ac[0] = "";
+				source[0] = "";
+				target[0] = "";
 			}
-			return ab[0].Length > 0 || ac[0].Length > 0;
+			return source[0].Length > 0 || target[0].Length > 0;
 		}
 		
 		public virtual bool UseSchemaId()
@@ -1730,15 +1730,15 @@ namespace Ixvazo
 			WriteSegmentOutput(n, false);
 		}
 		
-		private void WriteSegmentOutput(Segment3 n, bool ab)
+		private void WriteSegmentOutput(Segment3 segment, bool allowOutsideTransaction)
 		{
 			// A segment that has no schema but carries a stored error rethrows that error here.
-			if(n.GetSchema() == null && n.GetContext() != null)
+			if(segment.GetSchema() == null && segment.GetContext() != null)
 			{
-				throw n.GetContext();
+				throw segment.GetContext();
 			}
 			
-			string ac = ApplyRenaming(n.GetValue());
+			string ac = ApplyRenaming(segment.GetValue());
 			// A rename to an empty target drops the segment from the output.
 			if(ac != null && GetLength(ac) == 0)
 			{
@@ -1749,23 +1749,23 @@ namespace Ixvazo
 			// and the original names are passed to the writer.
 			if(inputFormat == 0)
 			{
-				string ad = GetLoopPath(n.GetValue());
-				if(CompareOrdinal(ac, n.GetValue()) == 0)
+				string ad = GetLoopPath(segment.GetValue());
+				if(CompareOrdinal(ac, segment.GetValue()) == 0)
 				{
-					writer.CreateSegment(ad, null, null, ab);
+					writer.CreateSegment(ad, null, null, allowOutsideTransaction);
 				}
 				else
 				{
-					writer.CreateSegment(ad, ac, n.GetValue(), ab);
+					writer.CreateSegment(ad, ac, segment.GetValue(), allowOutsideTransaction);
 				}
 			}
 			else
 			{
 				string ao = GetLoopPath(ac);
-				writer.CreateSegment(ao, null, null, ab);
+				writer.CreateSegment(ao, null, null, allowOutsideTransaction);
 			}
 			
-			WriteElements(n);
+			WriteElements(segment);
 			writer.FinishSegment();
 		}
 		
@@ -1791,21 +1791,21 @@ namespace Ixvazo
 		/// UNG definitions otherwise. Shared type definitions and restrictions are collected while
 		/// writing and appended at the end.
 		/// </summary>
-		private void WriteSchema(System.Text.StringBuilder n, ObjectList ab)
+		private void WriteSchema(System.Text.StringBuilder output, ObjectList transactionSets)
 		{
 			bool ac = componentType == 1;
 			declaredTypes.Clear();
 			typeDefinitions.ClearContent();
 			restrictions.Clear();
 			
-			n.Append("<?xml version=\"1.0\"?>\r\n" + 
+			output.Append("<?xml version=\"1.0\"?>\r\n" + 
 			"<xs:schema attributeFormDefault=\"unqualified\" \r\n" +
 			"  elementFormDefault=\"qualified\"\r\n" +
 			"  xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"\r\n" +
 			"  targetNamespace=\"" + xmlNamespace + "\"\r\n" +
 			"  xmlns=\"" + xmlNamespace + "\">\r\n");
 			
-			n.Append("  <xs:element name=\"Interchange\">\r\n" +
+			output.Append("  <xs:element name=\"Interchange\">\r\n" +
 			"    <xs:complexType>\r\n" +
 			"      <xs:sequence>\r\n" +
 			"        <xs:element name=\"Meta\">\r\n" +
@@ -1835,14 +1835,14 @@ namespace Ixvazo
 				FieldDefinitionBase at = ao.GetSegment(ar);
 				if(at.GetFieldKind() == 1)
 				{
-					WriteSimpleElementSchema(n, ad, (SimpleElement)at, null);
+					WriteSimpleElementSchema(output, ad, (SimpleElement)at, null);
 				}
 				else if(at.GetFieldKind() == 2)
 				{
-					WriteCompositeSchema(n, ad, (SchemaGroup)at, null);
+					WriteCompositeSchema(output, ad, (SchemaGroup)at, null);
 				}
 			}
-			n.Append("            </xs:sequence>\r\n" +
+			output.Append("            </xs:sequence>\r\n" +
 			"          </xs:complexType>\r\n" +
 			"        </xs:element>\r\n" +
 			"        <xs:choice>\r\n" +
@@ -1865,11 +1865,11 @@ namespace Ixvazo
 					ad = "        ";
 					av.SetMinOccurs(0);
 					av.SetMaxOccurs(1);
-					WriteSegmentSchema(n, ad, av);
+					WriteSegmentSchema(output, ad, av);
 				}
 			}
 			
-			n.Append("      </xs:sequence> \r\n" +
+			output.Append("      </xs:sequence> \r\n" +
 			"      <xs:attribute name=\"Delimiters\" type=\"xs:string\"/>\r\n" +
 			"    </xs:complexType>\r\n" +
 			"  </xs:element>\r\n" +
@@ -1885,15 +1885,15 @@ namespace Ixvazo
 				FieldDefinitionBase ax = ap.GetSegment(aw);
 				if(ax.GetFieldKind() == 1)
 				{
-					WriteSimpleElementSchema(n, ad, (SimpleElement)ax, null);
+					WriteSimpleElementSchema(output, ad, (SimpleElement)ax, null);
 				}
 				else if(ax.GetFieldKind() == 2)
 				{
-					WriteCompositeSchema(n, ad, (SchemaGroup)ax, null);
+					WriteCompositeSchema(output, ad, (SchemaGroup)ax, null);
 				}
 			}
 			
-			n.Append("          </xs:sequence>\r\n" +
+			output.Append("          </xs:sequence>\r\n" +
 			"        </xs:complexType>\r\n" +
 			"      </xs:element>\r\n" +
 			"      <xs:element name=\"TransactionSet\" type=\"transactionset\" minOccurs=\"0\" maxOccurs =\"unbounded\"></xs:element>\r\n");
@@ -1906,139 +1906,139 @@ namespace Ixvazo
 					ad = "      ";
 					ba.SetMinOccurs(0);
 					ba.SetMaxOccurs(1);
-					WriteSegmentSchema(n, ad, ba);
+					WriteSegmentSchema(output, ad, ba);
 				}
 			}
 			
-			n.Append("    </xs:sequence>\r\n" +
+			output.Append("    </xs:sequence>\r\n" +
 			"  </xs:complexType>\r\n");
 			ad = "  ";
-			WriteTransactionSetTypes(n, ad, ab);
-			n.Append(typeDefinitions.ToText());
+			WriteTransactionSetTypes(output, ad, transactionSets);
+			output.Append(typeDefinitions.ToText());
 			for(int bb = 0; bb < restrictions.GetCount(); bb++)
 			{
-				((StringRestriction)restrictions.Get(bb)).WriteSchema(n, ad);
+				((StringRestriction)restrictions.Get(bb)).WriteSchema(output, ad);
 			}
-			n.Append("</xs:schema>");
+			output.Append("</xs:schema>");
 		}
 		
-		private void WriteTransactionSetTypes(System.Text.StringBuilder n, string ab, ObjectList ac)
+		private void WriteTransactionSetTypes(System.Text.StringBuilder output, string indent, ObjectList transactionSets)
 		{
 			ObjectList ad = new ObjectList();
-			n.Append(ab + "<xs:complexType name=\"transactionset\">\r\n");
+			output.Append(indent + "<xs:complexType name=\"transactionset\">\r\n");
 			// With several transaction sets the element is a choice of them; with one it is a
 			// sequence.
-			if(ac.GetCount() > 1)
+			if(transactionSets.GetCount() > 1)
 			{
-				n.Append(ab + "  <xs:choice>\r\n");
+				output.Append(indent + "  <xs:choice>\r\n");
 			}
 			else
 			{
-				n.Append(ab + "  <xs:sequence>\r\n");
+				output.Append(indent + "  <xs:sequence>\r\n");
 			}
-			for(int ao = 0; ao < ac.GetCount(); ao++)
+			for(int ao = 0; ao < transactionSets.GetCount(); ao++)
 			{
-				string ap = EdiToXmlConverter.SchemaNameFor((TransactionSet2)ac.Get(ao));
+				string ap = EdiToXmlConverter.SchemaNameFor((TransactionSet2)transactionSets.Get(ao));
 				string aq = ap + "-Type";
-				n.Append(ab + "    <xs:element name=\"" + ap + "\" type=\"" + aq + "\"/>\r\n");
+				output.Append(indent + "    <xs:element name=\"" + ap + "\" type=\"" + aq + "\"/>\r\n");
 				ad.Add(aq);
 			}
-			if(ac.GetCount() > 1)
+			if(transactionSets.GetCount() > 1)
 			{
-				n.Append(ab + "  </xs:choice>\r\n");
+				output.Append(indent + "  </xs:choice>\r\n");
 			}
 			else
 			{
-				n.Append(ab + "  </xs:sequence>\r\n");
+				output.Append(indent + "  </xs:sequence>\r\n");
 			}
-			n.Append(ab + "</xs:complexType>\r\n");
-			for(int ar = 0; ar < ac.GetCount(); ar++)
+			output.Append(indent + "</xs:complexType>\r\n");
+			for(int ar = 0; ar < transactionSets.GetCount(); ar++)
 			{
-				WriteTransactionSetType(n, ab, (TransactionSet2)ac.Get(ar), (string)ad.Get(ar));
+				WriteTransactionSetType(output, indent, (TransactionSet2)transactionSets.Get(ar), (string)ad.Get(ar));
 			}
 		}
 		
-		private void WriteTransactionSetType(System.Text.StringBuilder n, string ab, TransactionSet2 ac, string ad)
+		private void WriteTransactionSetType(System.Text.StringBuilder output, string indent, TransactionSet2 transactionSet, string typeName)
 		{
-			n.Append(ab + "<xs:complexType name=\"" + ad + "\">\r\n");
-			n.Append(ab + "  <xs:sequence>\r\n");
-			n.Append(ab + "    <xs:element name=\"Meta\" minOccurs=\"1\" maxOccurs=\"1\">\r\n");
-			n.Append(ab + "      <xs:complexType>\r\n");
-			n.Append(ab + "        <xs:sequence>\r\n");
-			string ao = ab + "          ";
+			output.Append(indent + "<xs:complexType name=\"" + typeName + "\">\r\n");
+			output.Append(indent + "  <xs:sequence>\r\n");
+			output.Append(indent + "    <xs:element name=\"Meta\" minOccurs=\"1\" maxOccurs=\"1\">\r\n");
+			output.Append(indent + "      <xs:complexType>\r\n");
+			output.Append(indent + "        <xs:sequence>\r\n");
+			string ao = indent + "          ";
 			// Child 0 is the header segment and becomes Meta. The remaining children are loops and
 			// segments.
-			LoopDefinition ap = (LoopDefinition)ac.GetChild(0);
+			LoopDefinition ap = (LoopDefinition)transactionSet.GetChild(0);
 			for(int at = 0; at < ap.GetKind(); at++)
 			{
 				FieldDefinitionBase av = ap.GetSegment(at);
 				if(av.GetFieldKind() == 1)
 				{
-					WriteSimpleElementSchema(n, ao, (SimpleElement)av, null);
+					WriteSimpleElementSchema(output, ao, (SimpleElement)av, null);
 				}
 				else if(av.GetFieldKind() == 2)
 				{
-					WriteCompositeSchema(n, ao, (SchemaGroup)av, null);
+					WriteCompositeSchema(output, ao, (SchemaGroup)av, null);
 				}
 			}
-			n.Append(ab + "        </xs:sequence>\r\n");
-			n.Append(ab + "      </xs:complexType>\r\n");
-			n.Append(ab + "    </xs:element>\r\n");
-			ao = ab + "    ";
+			output.Append(indent + "        </xs:sequence>\r\n");
+			output.Append(indent + "      </xs:complexType>\r\n");
+			output.Append(indent + "    </xs:element>\r\n");
+			ao = indent + "    ";
 			EnvelopeBase aq = writer.GetValidator();
 			if(inputFormat == 0)
 			{
 				aq = aq.GetInnerDialect();
 			}
-			int ar = ac.ChildCount();
+			int ar = transactionSet.ChildCount();
 			// Without footers, the last child is dropped when its tag matches the trailer tag.
-			if(!includeFooters && aq != null && aq.TransactionTrailerTagName().Equals(ac.GetChild(ar - 1).GetTag()))
+			if(!includeFooters && aq != null && aq.TransactionTrailerTagName().Equals(transactionSet.GetChild(ar - 1).GetTag()))
 			{
 				--ar;
 			}
 			for(int aw = 1; aw < ar; aw++)
 			{
-				SchemaNode ax = ac.GetChild(aw);
+				SchemaNode ax = transactionSet.GetChild(aw);
 				if(ax.GetKind() == 2)
 				{
-					this.WriteLoopSchema(n, ao, (LoopNode)ax);
+					this.WriteLoopSchema(output, ao, (LoopNode)ax);
 				}
 				else if(ax.GetKind() == 1)
 				{
-					WriteSegmentSchema(n, ao, (LoopDefinition)ax);
+					WriteSegmentSchema(output, ao, (LoopDefinition)ax);
 				}
 			}
-			n.Append(ab + "  </xs:sequence>\r\n");
-			n.Append(ab + "  <xs:attribute name=\"type\" type=\"xs:string\" fixed=\"TransactionSet\"/>\r\n");
-			n.Append(ab + "</xs:complexType>\r\n");
+			output.Append(indent + "  </xs:sequence>\r\n");
+			output.Append(indent + "  <xs:attribute name=\"type\" type=\"xs:string\" fixed=\"TransactionSet\"/>\r\n");
+			output.Append(indent + "</xs:complexType>\r\n");
 		}
 		
-		private void WriteLoopSchema(System.Text.StringBuilder n, string ab, LoopNode ac)
+		private void WriteLoopSchema(System.Text.StringBuilder output, string indent, LoopNode loop)
 		{
-			if(ac.IsSkipped())
+			if(loop.IsSkipped())
 			{
 				return;
 			}
-			n.Append(ab + "<xs:element name=\"" + ac.GetLabel() + "\" minOccurs=\"" + ac.GetMinOccurs() + "\" maxOccurs=\"" + MaxOccursText(ac) + "\">\r\n");
-			n.Append(ab + "  <xs:complexType>\r\n");
-			n.Append(ab + "    <xs:sequence>\r\n");
-			string ad = ab + "      ";
-			for(int ap = 0; ap < ac.ChildCount(); ap++)
+			output.Append(indent + "<xs:element name=\"" + loop.GetLabel() + "\" minOccurs=\"" + loop.GetMinOccurs() + "\" maxOccurs=\"" + MaxOccursText(loop) + "\">\r\n");
+			output.Append(indent + "  <xs:complexType>\r\n");
+			output.Append(indent + "    <xs:sequence>\r\n");
+			string ad = indent + "      ";
+			for(int ap = 0; ap < loop.ChildCount(); ap++)
 			{
-				SchemaNode aq = ac.GetChild(ap);
+				SchemaNode aq = loop.GetChild(ap);
 				if(aq.GetKind() == 2)
 				{
-					this.WriteLoopSchema(n, ad, (LoopNode)aq);
+					this.WriteLoopSchema(output, ad, (LoopNode)aq);
 				}
 				else if(aq.GetKind() == 1)
 				{
-					WriteSegmentSchema(n, ad, (LoopDefinition)aq);
+					WriteSegmentSchema(output, ad, (LoopDefinition)aq);
 				}
 			}
-			n.Append(ab + "    </xs:sequence>\r\n");
-			n.Append(ab + "    <xs:attribute name=\"type\" type=\"xs:string\" fixed=\"Loop\"/>\r\n");
-			n.Append(ab + "  </xs:complexType>\r\n");
-			n.Append(ab + "</xs:element>\r\n");
+			output.Append(indent + "    </xs:sequence>\r\n");
+			output.Append(indent + "    <xs:attribute name=\"type\" type=\"xs:string\" fixed=\"Loop\"/>\r\n");
+			output.Append(indent + "  </xs:complexType>\r\n");
+			output.Append(indent + "</xs:element>\r\n");
 		}
 		
 		private string MaxOccursText(SchemaNode n)
@@ -2068,28 +2068,28 @@ namespace Ixvazo
 			return "";
 		}
 		
-		private void WriteSegmentSchema(System.Text.StringBuilder n, string ab, LoopDefinition ac)
+		private void WriteSegmentSchema(System.Text.StringBuilder output, string indent, LoopDefinition segment)
 		{
-			if(ac.IsSkipped())
+			if(segment.IsSkipped())
 			{
 				return;
 			}
-			string ad = ApplyRenaming(ac.GetTag());
+			string ad = ApplyRenaming(segment.GetTag());
 			if(ad != null && GetLength(ad) == 0)
 			{
 				return;
 			}
 			
-			n.Append(ab + "<xs:element name=\"" + ad + "\" minOccurs=\"" + ac.GetMinOccurs() + "\" maxOccurs=\"" + MaxOccursText(ac) + "\">\r\n");
-			n.Append(ab + "  <xs:complexType>\r\n");
-			n.Append(ab + "    <xs:sequence>\r\n");
-			string ao = ab + "      ";
+			output.Append(indent + "<xs:element name=\"" + ad + "\" minOccurs=\"" + segment.GetMinOccurs() + "\" maxOccurs=\"" + MaxOccursText(segment) + "\">\r\n");
+			output.Append(indent + "  <xs:complexType>\r\n");
+			output.Append(indent + "    <xs:sequence>\r\n");
+			string ao = indent + "      ";
 			System.Text.StringBuilder ap = new System.Text.StringBuilder();
 			ArrayList aq = new ArrayList();
 			string[] ar = new string[1];
-			for(int av = 0; av < ac.GetKind(); av++)
+			for(int av = 0; av < segment.GetKind(); av++)
 			{
-				FieldDefinitionBase aw = ac.GetSegment(av);
+				FieldDefinitionBase aw = segment.GetSegment(av);
 				System.Text.StringBuilder ax = new System.Text.StringBuilder();
 				if(aw.GetFieldKind() == 1)
 				{
@@ -2112,75 +2112,75 @@ namespace Ixvazo
 					aq.Add(ar[0]);
 				}
 			}
-			if(aq.Count < ac.GetKind())
+			if(aq.Count < segment.GetKind())
 			{
-				n.Append(ab + "      <xs:choice maxOccurs=\"unbounded\">\r\n");
+				output.Append(indent + "      <xs:choice maxOccurs=\"unbounded\">\r\n");
 			}
-			n.Append(ap);
-			if(aq.Count < ac.GetKind())
+			output.Append(ap);
+			if(aq.Count < segment.GetKind())
 			{
-				n.Append(ab + "      </xs:choice>\r\n");
+				output.Append(indent + "      </xs:choice>\r\n");
 			}
-			n.Append(ab + "    </xs:sequence>\r\n");
-			n.Append(ab + "    <xs:attribute name=\"type\" type=\"xs:string\" fixed=\"Segment\" use=\"required\"/>\r\n");
-			if(CompareOrdinal(ad, ac.GetTag()) != 0)
+			output.Append(indent + "    </xs:sequence>\r\n");
+			output.Append(indent + "    <xs:attribute name=\"type\" type=\"xs:string\" fixed=\"Segment\" use=\"required\"/>\r\n");
+			if(CompareOrdinal(ad, segment.GetTag()) != 0)
 			{
-				n.Append(ab + "    <xs:attribute name=\"SegmentName\" type=\"xs:string\" fixed=\"" + ac.GetTag() + "\" use=\"required\"/>\r\n");
+				output.Append(indent + "    <xs:attribute name=\"SegmentName\" type=\"xs:string\" fixed=\"" + segment.GetTag() + "\" use=\"required\"/>\r\n");
 			}
-			n.Append(ab + "    <xs:attribute name=\"desc\" type=\"xs:string\"/>\r\n");
-			n.Append(ab + "  </xs:complexType>\r\n");
-			n.Append(ab + "</xs:element>\r\n");
+			output.Append(indent + "    <xs:attribute name=\"desc\" type=\"xs:string\"/>\r\n");
+			output.Append(indent + "  </xs:complexType>\r\n");
+			output.Append(indent + "</xs:element>\r\n");
 		}
 		
-		private void WriteSimpleElementSchema(System.Text.StringBuilder n, string ab, SimpleElement ac, string[] ad)
+		private void WriteSimpleElementSchema(System.Text.StringBuilder output, string indent, SimpleElement element, string[] writtenName)
 		{
-			string ao = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && GetLength(ac.GetLabel()) > 0? ac.GetLabel() : ((FieldDefinitionBase)ac).GetValue()));
-			if(ad != null && ad.Length != 0)
+			string ao = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && GetLength(element.GetLabel()) > 0? element.GetLabel() : ((FieldDefinitionBase)element).GetValue()));
+			if(writtenName != null && writtenName.Length != 0)
 			{
-				ad[0] = ao;
+				writtenName[0] = ao;
 			}
 			if(ao.Length <= 0)
 			{
 				return;
 			}
-			n.Append(ab + "<xs:element name=\"" + ao + "\" type=\"" + ao + "\" " + "minOccurs=\"" + ((FieldDefinitionBase)ac).GetMinOccurs() + "\" " + "maxOccurs=\"" + FieldMaxOccursText(ac) + "\" " + NillableAttribute(ac) + "/>\r\n");
+			output.Append(indent + "<xs:element name=\"" + ao + "\" type=\"" + ao + "\" " + "minOccurs=\"" + ((FieldDefinitionBase)element).GetMinOccurs() + "\" " + "maxOccurs=\"" + FieldMaxOccursText(element) + "\" " + NillableAttribute(element) + "/>\r\n");
 			// Each named type is declared only once per schema, however many elements use it.
 			if(declaredTypes.IndexOf(ao) < 0)
 			{
 				string aq;
-				if(ExpandQualifierValues() && ac.GetValue())
+				if(ExpandQualifierValues() && element.GetValue())
 				{
-					aq = "  <xs:complexType name=\"" + ao + "\" mixed=\"true\">\r\n" + "    <xs:sequence>\r\n" + "      <xs:element name=\"Code\" type=\"" + GetRestrictionType(ac) + "\" minOccurs=\"0\" maxOccurs=\"1\" />\r\n" + "      <xs:element name=\"Value\" type=\"xs:string\" minOccurs=\"0\" maxOccurs=\"1\" />\r\n" + "    </xs:sequence>\r\n" + "    <xs:attribute name=\"desc\" type=\"xs:string\"/>\r\n" + "  </xs:complexType>\r\n";
+					aq = "  <xs:complexType name=\"" + ao + "\" mixed=\"true\">\r\n" + "    <xs:sequence>\r\n" + "      <xs:element name=\"Code\" type=\"" + GetRestrictionType(element) + "\" minOccurs=\"0\" maxOccurs=\"1\" />\r\n" + "      <xs:element name=\"Value\" type=\"xs:string\" minOccurs=\"0\" maxOccurs=\"1\" />\r\n" + "    </xs:sequence>\r\n" + "    <xs:attribute name=\"desc\" type=\"xs:string\"/>\r\n" + "  </xs:complexType>\r\n";
 				}
 				else
 				{
-					aq = "  <xs:complexType name=\"" + ao + "\">\r\n" + "    <xs:simpleContent>\r\n" + "      <xs:extension base=\"" + GetRestrictionType(ac) + "\">\r\n" + "        <xs:attribute name=\"desc\" type=\"xs:string\"/>\r\n" + "      </xs:extension>\r\n" + "    </xs:simpleContent>\r\n" + "  </xs:complexType>\r\n";
+					aq = "  <xs:complexType name=\"" + ao + "\">\r\n" + "    <xs:simpleContent>\r\n" + "      <xs:extension base=\"" + GetRestrictionType(element) + "\">\r\n" + "        <xs:attribute name=\"desc\" type=\"xs:string\"/>\r\n" + "      </xs:extension>\r\n" + "    </xs:simpleContent>\r\n" + "  </xs:complexType>\r\n";
 				}
 				declaredTypes.Add(ao);
 				typeDefinitions.Add(aq);
 			}
 		}
 		
-		private void WriteCompositeSchema(System.Text.StringBuilder n, string ab, SchemaGroup ac, string[] ad)
+		private void WriteCompositeSchema(System.Text.StringBuilder output, string indent, SchemaGroup composite, string[] writtenName)
 		{
-			string ao = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && GetLength(ac.GetLabel()) > 0? ac.GetLabel() : ac.GetValue()));
-			if(ad != null && ad.Length != 0)
+			string ao = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && GetLength(composite.GetLabel()) > 0? composite.GetLabel() : composite.GetValue()));
+			if(writtenName != null && writtenName.Length != 0)
 			{
-				ad[0] = ao;
+				writtenName[0] = ao;
 			}
 			if(ao.Length <= 0)
 			{
 				return;
 			}
-			n.Append(ab + "<xs:element name=\"" + ao + "\" type=\"" + ao + "\" minOccurs=\"" + ac.GetMinOccurs() + "\" maxOccurs=\"" + FieldMaxOccursText(ac) + "\" />\r\n");
+			output.Append(indent + "<xs:element name=\"" + ao + "\" type=\"" + ao + "\" minOccurs=\"" + composite.GetMinOccurs() + "\" maxOccurs=\"" + FieldMaxOccursText(composite) + "\" />\r\n");
 			if(declaredTypes.IndexOf(ao) < 0)
 			{
 				System.Text.StringBuilder aq = new System.Text.StringBuilder();
 				ArrayList ar = new ArrayList();
 				string[] at = new string[1];
-				for(int av = 0; av < ac.GetChildCount(); av++)
+				for(int av = 0; av < composite.GetChildCount(); av++)
 				{
-					FieldDefinitionBase aw = ac.GetChild(av);
+					FieldDefinitionBase aw = composite.GetChild(av);
 					System.Text.StringBuilder ax = new System.Text.StringBuilder();
 					if(aw.IsComposite())
 					{
@@ -2205,12 +2205,12 @@ namespace Ixvazo
 				typeDefinitions.Add(ao);
 				typeDefinitions.Add("\">\r\n");
 				typeDefinitions.Add("    <xs:sequence>\r\n");
-				if(ar.Count < ac.GetChildCount())
+				if(ar.Count < composite.GetChildCount())
 				{
 					typeDefinitions.Add("      <xs:choice maxOccurs=\"unbounded\">\r\n");
 				}
 				typeDefinitions.Add(aq.ToString());
-				if(ar.Count < ac.GetChildCount())
+				if(ar.Count < composite.GetChildCount())
 				{
 					typeDefinitions.Add("      </xs:choice>\r\n");
 				}
@@ -2378,22 +2378,22 @@ namespace Ixvazo
 			return ap.GetValueAt(ad);
 		}
 		
-		private void WriteSampleTransactionSet(System.Text.StringBuilder n, string ab, string ac, string ad, TransactionSet2 ao)
+		private void WriteSampleTransactionSet(System.Text.StringBuilder output, string indent, string indentStep, string newLine, TransactionSet2 transactionSet)
 		{
-			n.Append(ab);
-			n.Append("<" + EdiToXmlConverter.SchemaNameFor(ao) + " " + TypeAttribute("TransactionSet") + ">");
-			n.Append(ad);
-			LoopDefinition ap = (LoopDefinition)ao.GetChild(0);
-			n.Append(ab + ac);
-			n.Append("<Meta>");
-			n.Append(ad);
-			WriteSampleSegment(n, ab + ac + ac, ac, ad, ap, true);
-			n.Append(ab + ac);
-			n.Append("</Meta>");
-			n.Append(ad);
-			for(int aq = 1; aq < ao.ChildCount(); aq++)
+			output.Append(indent);
+			output.Append("<" + EdiToXmlConverter.SchemaNameFor(transactionSet) + " " + TypeAttribute("TransactionSet") + ">");
+			output.Append(newLine);
+			LoopDefinition ap = (LoopDefinition)transactionSet.GetChild(0);
+			output.Append(indent + indentStep);
+			output.Append("<Meta>");
+			output.Append(newLine);
+			WriteSampleSegment(output, indent + indentStep + indentStep, indentStep, newLine, ap, true);
+			output.Append(indent + indentStep);
+			output.Append("</Meta>");
+			output.Append(newLine);
+			for(int aq = 1; aq < transactionSet.ChildCount(); aq++)
 			{
-				SchemaNode ar = ao.GetChild(aq);
+				SchemaNode ar = transactionSet.GetChild(aq);
 				// Kind 3 nodes are replaced by their first child when they have one.
 				if(ar.GetKind() == 3 && ar.ChildCount() > 0)
 				{
@@ -2401,132 +2401,132 @@ namespace Ixvazo
 				}
 				if(ar.GetKind() == 2)
 				{
-					WriteSampleLoop(n, ab + ac, ac, ad, (LoopNode)ar);
+					WriteSampleLoop(output, indent + indentStep, indentStep, newLine, (LoopNode)ar);
 				}
 				else if(ar.GetKind() == 1)
 				{
-					WriteSampleSegment(n, ab + ac, ac, ad, (LoopDefinition)ar, false);
+					WriteSampleSegment(output, indent + indentStep, indentStep, newLine, (LoopDefinition)ar, false);
 				}
 			}
-			n.Append(ab);
-			n.Append("</" + EdiToXmlConverter.SchemaNameFor(ao) + ">");
-			n.Append(ad);
+			output.Append(indent);
+			output.Append("</" + EdiToXmlConverter.SchemaNameFor(transactionSet) + ">");
+			output.Append(newLine);
 		}
 		
-		private void WriteSampleLoop(System.Text.StringBuilder n, string ab, string ac, string ad, LoopNode ao)
+		private void WriteSampleLoop(System.Text.StringBuilder output, string indent, string indentStep, string newLine, LoopNode loop)
 		{
-			if(ao.IsSkipped())
+			if(loop.IsSkipped())
 			{
 				return;
 			}
-			n.Append(ab);
-			n.Append("<" + ao.GetLabel() + " " + TypeAttribute("Loop") + ">");
-			n.Append(ad);
-			for(int ap = 0; ap < ao.ChildCount(); ap++)
+			output.Append(indent);
+			output.Append("<" + loop.GetLabel() + " " + TypeAttribute("Loop") + ">");
+			output.Append(newLine);
+			for(int ap = 0; ap < loop.ChildCount(); ap++)
 			{
-				SchemaNode aq = ao.GetChild(ap);
+				SchemaNode aq = loop.GetChild(ap);
 				if(aq.GetKind() == 3 && aq.ChildCount() > 0)
 				{
 					aq = aq.GetChild(0);
 				}
 				if(aq.GetKind() == 2)
 				{
-					WriteSampleLoop(n, ab + ac, ac, ad, (LoopNode)aq);
+					WriteSampleLoop(output, indent + indentStep, indentStep, newLine, (LoopNode)aq);
 				}
 				else if(aq.GetKind() == 1)
 				{
-					WriteSampleSegment(n, ab + ac, ac, ad, (LoopDefinition)aq, false);
+					WriteSampleSegment(output, indent + indentStep, indentStep, newLine, (LoopDefinition)aq, false);
 				}
 			}
-			n.Append(ab);
-			n.Append("</" + ao.GetLabel() + ">");
-			n.Append(ad);
+			output.Append(indent);
+			output.Append("</" + loop.GetLabel() + ">");
+			output.Append(newLine);
 		}
 		
-		private void WriteSampleSegment(System.Text.StringBuilder n, string ab, string ac, string ad, LoopDefinition ao, bool ap)
+		private void WriteSampleSegment(System.Text.StringBuilder output, string indent, string indentStep, string newLine, LoopDefinition segment, bool isMeta)
 		{
-			if(!includeFooters && GetValidator().MatchesTransactionTrailer(ao.GetLabel()))
+			if(!includeFooters && GetValidator().MatchesTransactionTrailer(segment.GetLabel()))
 			{
 				return;
 			}
 			// Meta segments are written without their own element, so their fields sit directly at
 			// the given indent.
-			string aq = ap? ab : ab + ac;
-			if(!ap)
+			string aq = isMeta? indent : indent + indentStep;
+			if(!isMeta)
 			{
-				n.Append(ab);
-				n.Append("<" + ao.GetTag() + " " + TypeAttribute("Segment") + ">");
-				n.Append(ad);
+				output.Append(indent);
+				output.Append("<" + segment.GetTag() + " " + TypeAttribute("Segment") + ">");
+				output.Append(newLine);
 			}
-			for(int ar = 0; ar < ao.GetKind(); ar++)
+			for(int ar = 0; ar < segment.GetKind(); ar++)
 			{
-				FieldDefinitionBase at = ao.GetSegment(ar);
+				FieldDefinitionBase at = segment.GetSegment(ar);
 				if(at.GetFieldKind() == 1)
 				{
-					WriteSampleElement(n, aq, ac, ad, (SimpleElement)at);
+					WriteSampleElement(output, aq, indentStep, newLine, (SimpleElement)at);
 				}
 				else if(at.GetFieldKind() == 2)
 				{
-					WriteSampleComposite(n, aq, ac, ad, (SchemaGroup)at);
+					WriteSampleComposite(output, aq, indentStep, newLine, (SchemaGroup)at);
 				}
 			}
-			if(!ap)
+			if(!isMeta)
 			{
-				n.Append(ab);
-				n.Append("</" + ao.GetTag() + ">");
-				n.Append(ad);
+				output.Append(indent);
+				output.Append("</" + segment.GetTag() + ">");
+				output.Append(newLine);
 			}
 		}
 		
-		private void WriteSampleElement(System.Text.StringBuilder n, string ab, string ac, string ad, SimpleElement ao)
+		private void WriteSampleElement(System.Text.StringBuilder output, string indent, string indentStep, string newLine, SimpleElement element)
 		{
-			string ap = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && GetLength(ao.GetLabel()) > 0? ao.GetLabel() : ((FieldDefinitionBase)ao).GetValue()));
+			string ap = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && GetLength(element.GetLabel()) > 0? element.GetLabel() : ((FieldDefinitionBase)element).GetValue()));
 			if(ap.Length <= 0)
 			{
 				return;
 			}
-			string aq = SampleValue(ao);
-			bool ar = includeNullAttr && NillableAttribute(ao).Length > 0;
+			string aq = SampleValue(element);
+			bool ar = includeNullAttr && NillableAttribute(element).Length > 0;
 			if(aq.Length > 0)
 			{
-				n.Append(ab);
-				n.Append("<" + ap + (GetUseXmlComments() == 0? " desc=\"\"" : "") + (ar? " xsi:nil=\"false\"" : "") + ">");
-				n.Append(aq);
-				n.Append("</" + ap + ">");
+				output.Append(indent);
+				output.Append("<" + ap + (GetUseXmlComments() == 0? " desc=\"\"" : "") + (ar? " xsi:nil=\"false\"" : "") + ">");
+				output.Append(aq);
+				output.Append("</" + ap + ">");
 			}
 			else
 			{
-				n.Append(ab);
-				n.Append("<" + ap + (GetUseXmlComments() == 0? " desc=\"\"" : "") + "/>");
+				output.Append(indent);
+				output.Append("<" + ap + (GetUseXmlComments() == 0? " desc=\"\"" : "") + "/>");
 			}
-			n.Append(ad);
+			output.Append(newLine);
 		}
 		
-		private void WriteSampleComposite(System.Text.StringBuilder n, string ab, string ac, string ad, SchemaGroup ao)
+		private void WriteSampleComposite(System.Text.StringBuilder output, string indent, string indentStep, string newLine, SchemaGroup composite)
 		{
-			string ap = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && GetLength(ao.GetLabel()) > 0? ao.GetLabel() : ao.GetValue()));
+			string ap = Hl7Utilities.SanitizeIdentifier(ApplyRenaming(useSchemaId && GetLength(composite.GetLabel()) > 0? composite.GetLabel() : composite.GetValue()));
 			if(ap.Length <= 0)
 			{
 				return;
 			}
-			n.Append(ab);
-			n.Append("<" + ap + " " + TypeAttribute("Composite") + (GetUseXmlComments() == 0? " desc=\"\"" : "") + ">");
-			n.Append(ad);
-			for(int aq = 0; aq < ao.GetChildCount(); aq++)
+			output.Append(indent);
+			output.Append("<" + ap + " " + TypeAttribute("Composite") + (GetUseXmlComments() == 0? " desc=\"\"" : "") + ">");
+			output.Append(newLine);
+			for(int aq = 0; aq < composite.GetChildCount(); aq++)
 			{
-				FieldDefinitionBase ar = ao.GetChild(aq);
+				FieldDefinitionBase ar = composite.GetChild(aq);
 				if(ar.IsComposite())
 				{
-					WriteSampleComposite(n, ab + ac, ac, ad, (SchemaGroup)ar);
+					WriteSampleComposite(output, indent + indentStep, indentStep, newLine, (SchemaGroup)ar);
 				}
 				else
 				{
-					WriteSampleElement(n, ab + ac, ac, ad, (SimpleElement)ar);
+					WriteSampleElement(output, indent + indentStep, indentStep, newLine, (SimpleElement)ar);
 				}
 			}
-			n.Append(ab);
-			n.Append("</" + ap + ">");
-			n.Append(ad);
+			output.Append(indent);
+			output.Append("</" + ap + ">");
+			output.Append(newLine);
 		}
 		
 		private string TypeAttribute(string n)
@@ -2740,15 +2740,15 @@ namespace Ixvazo
 		{
 		}
 		
-		public virtual void WriteSecurityPair(EnvelopeBase n, string ab)
+		public virtual void WriteSecurityPair(EnvelopeBase envelope, string transactionSet)
 		{
 			// When the transaction set is not loaded, the host is asked for it, then the lookup is
 			// retried. The result may still be null.
-			TransactionSet2 ac = FindLoop(ab);
+			TransactionSet2 ac = FindLoop(transactionSet);
 			if(ac == null)
 			{
-				RaiseNotice(ab, base.GetSyncLock());
-				ac = FindLoop(ab);
+				RaiseNotice(transactionSet, base.GetSyncLock());
+				ac = FindLoop(transactionSet);
 			}
 			parser.Schema(ac);
 		}
@@ -2774,21 +2774,21 @@ namespace Ixvazo
 			}
 		}
 		
-		public virtual void WriteSignatureCode(int n, string ab)
+		public virtual void WriteSignatureCode(int code, string message)
 		{
 			if(eventSink != null)
 			{
-				eventSink.WriteSessionCode(n, ab);
+				eventSink.WriteSessionCode(code, message);
 			}
 		}
 		
 		public override void WriteTokenCode(int n, string message) { WriteSignatureCode(n, message); }
 		
-		public virtual void RaiseNotice(string n, string ab)
+		public virtual void RaiseNotice(string name, string value)
 		{
 			if(eventSink != null)
 			{
-				eventSink.WriteSessionPair(n, ab);
+				eventSink.WriteSessionPair(name, value);
 			}
 		}
 		
@@ -2800,35 +2800,35 @@ namespace Ixvazo
 			}
 		}
 		
-		public virtual void WriteSignatureRecord(int n, string ab, int ac, string ad, string ao, string ap, int aq)
+		public virtual void WriteSignatureRecord(int code, string message, int segmentNumber, string segmentTag, string source, string fieldName, int position)
 		{
 			if(eventSink != null)
 			{
-				eventSink.WriteSessionRecord(n, ab, ac, ad, "000", ao, ap, aq);
+				eventSink.WriteSessionRecord(code, message, segmentNumber, segmentTag, "000", source, fieldName, position);
 			}
 		}
 		
-		public virtual void RaiseSegmentStart(string n, string ab, string ac)
+		public virtual void RaiseSegmentStart(string tag, string controlNumber, string rawText)
 		{
 			if(eventSink != null)
 			{
-				eventSink.WriteSessionEntry(n, ab, ac);
+				eventSink.WriteSessionEntry(tag, controlNumber, rawText);
 			}
 		}
 		
-		public virtual void RaiseSegmentEnd(string n, string ab, string ac)
+		public virtual void RaiseSegmentEnd(string tag, string controlNumber, string rawText)
 		{
 			if(eventSink != null)
 			{
-				eventSink.WriteSessionLabel(n, ab, ac);
+				eventSink.WriteSessionLabel(tag, controlNumber, rawText);
 			}
 		}
 		
-		public virtual void RaiseSegmentHeader(string n, string ab, string ac, string ad)
+		public virtual void RaiseSegmentHeader(string tag, string controlNumber, string transactionCode, string rawText)
 		{
 			if(eventSink != null)
 			{
-				eventSink.WriteSessionDetail(n, ab, ac, ad);
+				eventSink.WriteSessionDetail(tag, controlNumber, transactionCode, rawText);
 			}
 		}
 		
@@ -2848,35 +2848,35 @@ namespace Ixvazo
 			}
 		}
 		
-		public virtual void RaiseGroupStart(string n, string ab, int ac, string ad)
+		public virtual void RaiseGroupStart(string tag, string controlNumber, int count, string rawText)
 		{
 			if(eventSink != null)
 			{
-				eventSink.WriteSessionField(n, ab, ac, ad);
+				eventSink.WriteSessionField(tag, controlNumber, count, rawText);
 			}
 		}
 		
-		public virtual void RaiseGroupEnd(string n, string ab, int ac, string ad)
+		public virtual void RaiseGroupEnd(string tag, string controlNumber, int count, string rawText)
 		{
 			if(eventSink != null)
 			{
-				eventSink.WriteSessionNote(n, ab, ac, ad);
+				eventSink.WriteSessionNote(tag, controlNumber, count, rawText);
 			}
 		}
 		
-		public virtual void RaiseElementNotice(string n, string ab, string ac)
+		public virtual void RaiseElementNotice(string tag, string controlNumber, string rawText)
 		{
 			if(eventSink != null)
 			{
-				eventSink.WriteSessionTag(n, ab, ac);
+				eventSink.WriteSessionTag(tag, controlNumber, rawText);
 			}
 		}
 		
-		public virtual void RaiseTransactionEvent(string n, string ab, string ac, string ad)
+		public virtual void RaiseTransactionEvent(string tag, string name, string loopName, string rawText)
 		{
 			if(eventSink != null)
 			{
-				eventSink.WriteSessionTitle(n, ab, ac, ad);
+				eventSink.WriteSessionTitle(tag, name, loopName, rawText);
 			}
 		}
 		#endregion

@@ -37,11 +37,11 @@ namespace Ixvazo
 		private string tempFilePath = "";
 		private int messageTextEncoding = 1;
 		private string outerContentType = "";
-		public HtmlMessage(object n, object aa) : base(n, aa)
+		public HtmlMessage(object listener, object owner) : base(listener, owner)
 		{
-			if (n is IItemWriter)
+			if (listener is IItemWriter)
 			{
-				eventSink = (IItemWriter)n;
+				eventSink = (IItemWriter)listener;
 			}
 			Initialize();
 		}
@@ -727,54 +727,54 @@ namespace Ixvazo
 			}
 			return aa.GetString();
 		}
-		private int FindResource(string n, ObjectList aa)
+		private int FindResource(string name, ObjectList resources)
 		{
-			for (int ab = IdleAction; ab < aa.GetCount(); ab++)
+			for (int ab = IdleAction; ab < resources.GetCount(); ab++)
 			{
-				if (((EmbeddedResource)aa.Get(ab)).GetName().Equals(n))
+				if (((EmbeddedResource)resources.Get(ab)).GetName().Equals(name))
 				{
 					return ab;
 				}
 			}
 			return -1;
 		}
-		private string GetResourceId(int n, ObjectList aa, string ab)
+		private string GetResourceId(int index, ObjectList resources, string fileName)
 		{
-			ab = StringHelper.DecodeTextByCode(3, ab);
-			if (n == -1 || n >= aa.GetCount())
+			fileName = StringHelper.DecodeTextByCode(3, fileName);
+			if (index == -1 || index >= resources.GetCount())
 			{
-				n = FindResource(ab, aa);
+				index = FindResource(fileName, resources);
 			}
 			string ac;
-			if (n == -1)
+			if (index == -1)
 			{
-				string ad = ab.IndexOf(".", StringComparison.Ordinal) >= 0 ? StringHelper.SubstringStartingAt(ab, ab.IndexOf(".", StringComparison.Ordinal)) : "";
+				string ad = fileName.IndexOf(".", StringComparison.Ordinal) >= 0 ? StringHelper.SubstringStartingAt(fileName, fileName.IndexOf(".", StringComparison.Ordinal)) : "";
 				if (StringHelper.EqualsIgnoringCase(ad, ".GIF"))
 				{
-					aa.Add(new ByteContent(ab, ToContentId(ab), "image/gif"));
+					resources.Add(new ByteContent(fileName, ToContentId(fileName), "image/gif"));
 				}
 				else if (StringHelper.EqualsIgnoringCase(ad, ".JPG") || StringHelper.EqualsIgnoringCase(ad, ".JPEG"))
 				{
-					aa.Add(new ByteContent(ab, ToContentId(ab), "image/jpeg"));
+					resources.Add(new ByteContent(fileName, ToContentId(fileName), "image/jpeg"));
 				}
 				else if (StringHelper.EqualsIgnoringCase(ad, ".PNG"))
 				{
-					aa.Add(new ByteContent(ab, ToContentId(ab), "image/png"));
+					resources.Add(new ByteContent(fileName, ToContentId(fileName), "image/png"));
 				}
 				else if (StringHelper.EqualsIgnoringCase(ad, ".BMP"))
 				{
-					aa.Add(new ByteContent(ab, ToContentId(ab), "image/bmp"));
+					resources.Add(new ByteContent(fileName, ToContentId(fileName), "image/bmp"));
 				}
 				else
 				{
-					aa.Add(new ByteContent(ab, ToContentId(ab), "application/binary"));
+					resources.Add(new ByteContent(fileName, ToContentId(fileName), "application/binary"));
 				}
-				n = aa.GetCount() - SendAction;
+				index = resources.GetCount() - SendAction;
 			}
-			ac = ((ByteContent)aa.Get(n)).GetContentId();
+			ac = ((ByteContent)resources.Get(index)).GetContentId();
 			if (ac == null)
 			{
-				((ByteContent)aa.Get(n)).SetContentId(ac = ToContentId(ab));
+				((ByteContent)resources.Get(index)).SetContentId(ac = ToContentId(fileName));
 			}
 			return ac;
 		}
@@ -813,13 +813,13 @@ namespace Ixvazo
 			images.Add(new ByteContent(ac, ad, ab));
 			return ad;
 		}
-		private string GetImageId(int n, string aa)
+		private string GetImageId(int index, string fileName)
 		{
-			return GetResourceId(n, images, aa);
+			return GetResourceId(index, images, fileName);
 		}
-		private string GetLinkedFileId(int n, string aa)
+		private string GetLinkedFileId(int index, string fileName)
 		{
-			return GetResourceId(n, linkedFiles, aa);
+			return GetResourceId(index, linkedFiles, fileName);
 		}
 		private string GetLinkedFileName(int n)
 		{
@@ -849,38 +849,38 @@ namespace Ixvazo
 		{
 			htmlStreamMode = n;
 		}
-		private static string CombineUrl(string n, string aa)
+		private static string CombineUrl(string basePath, string path)
 		{
-			if (StringHelper.IsEmptyOrNull(n))
+			if (StringHelper.IsEmptyOrNull(basePath))
 			{
-				return aa;
+				return path;
 			}
-			if (StringHelper.IsEmptyOrNull(aa))
+			if (StringHelper.IsEmptyOrNull(path))
 			{
-				return n;
+				return basePath;
 			}
-			if (aa.Length > SendAction && aa[SendAction] == ':')
+			if (path.Length > SendAction && path[SendAction] == ':')
 			{
-				return aa;
+				return path;
 			}
-			if (aa.StartsWith("/", StringComparison.Ordinal) || aa.StartsWith("\\", StringComparison.Ordinal))
+			if (path.StartsWith("/", StringComparison.Ordinal) || path.StartsWith("\\", StringComparison.Ordinal))
 			{
-				int ab = n.IndexOf("/", StringComparison.Ordinal);
+				int ab = basePath.IndexOf("/", StringComparison.Ordinal);
 				if (ab < 0)
 				{
-					ab = n.IndexOf("\\", StringComparison.Ordinal);
+					ab = basePath.IndexOf("\\", StringComparison.Ordinal);
 				}
 				if (ab >= 0)
 				{
-					n = StringHelper.SubstringBetween(n, IdleAction, ab + SendAction);
+					basePath = StringHelper.SubstringBetween(basePath, IdleAction, ab + SendAction);
 				}
-				aa = StringHelper.SubstringStartingAt(aa, SendAction);
+				path = StringHelper.SubstringStartingAt(path, SendAction);
 			}
-			if (!n.EndsWith("/", StringComparison.Ordinal) && !n.EndsWith("\\", StringComparison.Ordinal))
+			if (!basePath.EndsWith("/", StringComparison.Ordinal) && !basePath.EndsWith("\\", StringComparison.Ordinal))
 			{
-				n += "/";
+				basePath += "/";
 			}
-			return n + aa;
+			return basePath + path;
 		}
 		public override void OnConnectionMessage(string n, int code, string detail, string extra)
 		{

@@ -5,11 +5,11 @@ namespace Ixvazo
     /// </summary>
     internal interface IBaseReaderB : IBaseWriter
     {
-        void ReadBaseCodeB(int p0, string p1);
+        void ReadBaseCodeB(int code, string description);
         void ReadBaseEntryB(string p0, int p1, string p2);
-        void ReadBaseValueB(int p0, string p1);
-        void ReadBaseLabelB(int p0, string p1);
-        void ReadBaseBufferB(byte[] p0);
-        void ReadBaseDataB(byte[] p0);
+        void ReadBaseValueB(int code, string description);
+        void ReadBaseLabelB(int code, string description);
+        void ReadBaseBufferB(byte[] data);
+        void ReadBaseDataB(byte[] data);
     }
 }

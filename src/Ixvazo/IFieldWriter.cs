@@ -6,25 +6,25 @@ namespace Ixvazo
     /// </summary>
     internal interface IFieldWriter
     {
-        void WriteFieldFlags(string p0, int p1, bool[] p2);
-        void WriteFieldText(string p0, int p1, string p2);
-        void WriteFieldValue(string p0, int p1, string p2);
+        void WriteFieldFlags(string address, int port, bool[] accept);
+        void WriteFieldText(string connectionId, int code, string description);
+        void WriteFieldValue(string connectionId, int code, string description);
         void WriteFieldLabel(string p0, int p1, string p2);
-        void WriteFieldPair(string p0, string p1);
-        void WriteFieldBytes(string p0, string p1, byte[] p2);
-        void WriteFieldKey(string p0, string p1);
-        void WriteFieldBlock(string p0, string p1, string p2, byte[] p3, bool[] p4);
-        void WriteFieldSegment(string p0, string p1, string p2, byte[] p3, bool[] p4);
-        void WriteFieldData(string p0, string p1, string p2, byte[] p3);
-        void WriteFieldName(string p0, string p1);
-        void WriteFieldTitle(string p0, string p1);
-        void WriteFieldList(string p0, string p1, bool[] p2);
-        void WriteFieldTag(string p0, string p1);
-        void WriteFieldRecord(string p0, int p1, string p2, string p3);
+        void WriteFieldPair(string connectionId, string channelId);
+        void WriteFieldBytes(string connectionId, string channelId, byte[] data);
+        void WriteFieldKey(string connectionId, string channelId);
+        void WriteFieldBlock(string connectionId, string channelId, string channelType, byte[] data, bool[] accept);
+        void WriteFieldSegment(string connectionId, string channelId, string requestType, byte[] data, bool[] accept);
+        void WriteFieldData(string connectionId, string channelId, string requestType, byte[] data);
+        void WriteFieldName(string connectionId, string user);
+        void WriteFieldTitle(string connectionId, string channelId);
+        void WriteFieldList(string connectionId, string response, bool[] accept);
+        void WriteFieldTag(string connectionId, string message);
+        void WriteFieldRecord(string connectionId, int level, string message, string logType);
         /// <summary>
         /// Nine arguments with two bool[] arrays in a row, so swapping them is not caught by the
         /// compiler.
         /// </summary>
-        void WriteFieldGroup(string p0, string p1, string p2, string p3, string p4, bool[] p5, bool[] p6, string[] p7, string p8);
+        void WriteFieldGroup(string connectionId, string user, string service, string authMethod, string authParam, bool[] accept, bool[] partialSuccess, string[] availableMethods, string keyAlgorithm);
     }
 }

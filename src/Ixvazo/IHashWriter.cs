@@ -14,7 +14,7 @@ namespace Ixvazo
         /// Nine arguments where ints sit at positions 1, 2 and 7.
         /// </summary>
         void WriteHashRecord(string id, int template, int baseType, string title, string description, string created, string modified, int count, string url);
-        void WriteHashBlock(byte[] data, string p1, string p2, string p3, bool[] flags);
+        void WriteHashBlock(byte[] data, string name, string value, string detail, bool[] flags);
         void WriteHashName(string message);
         void WriteHashValue(string title, string url);
         void WriteHashField(string name, string displayName, string type, string description);

@@ -6,13 +6,13 @@ namespace Ixvazo
     internal interface IIndexWriter
     {
         void WriteIndexList(string path, int ctrl, string[] paths, string[] absolutePath, int[] responseValue);
-        void WriteIndexEntry(string path, bool isNext, int ctrl, SftpFileAttributes p3, int[] responseValue);
-        void WriteIndexKey(string path, bool byHandle, SftpFileAttributes p2, int[] responseValue);
-        void WriteIndexRange(string path, SftpFileAttributes p1, int[] responseValue);
+        void WriteIndexEntry(string path, bool isNext, int ctrl, SftpFileAttributes attributes, int[] responseValue);
+        void WriteIndexKey(string path, bool byHandle, SftpFileAttributes attributes, int[] responseValue);
+        void WriteIndexRange(string path, SftpFileAttributes attributes, int[] responseValue);
         void WriteIndexCount(string path, int[] responseValue);
         void WriteIndexNames(string path, string[] handleName, int[] responseValue);
-        void WriteIndexSet(string handleName, string[] stringfile, SftpFileAttributes p2, int[] responseValue);
-        void WriteIndexMap(string path, int access, int mode, SftpFileAttributes p3, string[] handleName, int[] responseValue);
+        void WriteIndexSet(string handleName, string[] stringfile, SftpFileAttributes attributes, int[] responseValue);
+        void WriteIndexMap(string path, int access, int mode, SftpFileAttributes attributes, string[] handleName, int[] responseValue);
         void WriteIndexSize(string handleName, int[] responseValue);
         /// <summary>
         /// The only member here with a return value, an int.

@@ -5,14 +5,14 @@ namespace Ixvazo
     /// </summary>
     internal interface ILogWriter
     {
-        void WriteLogEntry(string p0, int p1, string p2);
-        void WriteLogCode(int p0);
-        void WriteLogText(int p0, string p1);
-        void WriteLogName(string p0);
-        void WriteLogLabel(int p0, string p1);
-        void WriteLogBlock(byte[] p0, string p1, string p2, string p3, bool[] p4);
-        void WriteLogTitle(string p0);
-        void WriteLogLevel(int p0);
-        void WriteLogRecord(int p0, long p1, int p2);
+        void WriteLogEntry(string connectionEvent, int statusCode, string description);
+        void WriteLogCode(int direction);
+        void WriteLogText(int errorCode, string description);
+        void WriteLogName(string response);
+        void WriteLogLabel(int direction, string message);
+        void WriteLogBlock(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept);
+        void WriteLogTitle(string message);
+        void WriteLogLevel(int direction);
+        void WriteLogRecord(int direction, long bytesTransferred, int percentDone);
     }
 }

@@ -5,8 +5,8 @@ namespace Ixvazo
     /// </summary>
     internal interface INameReader
     {
-        void ReadNameCode(int p0, string p1);
-        void ReadNameEntry(string p0, string p1, int p2);
-        void ReadNamePair(string p0, string p1);
+        void ReadNameCode(int code, string text);
+        void ReadNameEntry(string name, string value, int type);
+        void ReadNamePair(string name, string value);
     }
 }

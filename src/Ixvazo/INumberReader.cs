@@ -5,7 +5,7 @@ namespace Ixvazo
     /// </summary>
     internal interface INumberReader
     {
-        void ReadNumberText(int p0, string p1);
-        void ReadNumberValue(long p0, int p1);
+        void ReadNumberText(int code, string message);
+        void ReadNumberValue(long bytes, int percent);
     }
 }

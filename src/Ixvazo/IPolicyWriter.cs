@@ -5,10 +5,10 @@ namespace Ixvazo
     /// </summary>
     internal interface IPolicyWriter
     {
-        void WritePolicyPair(string p0, string p1);
-        void WritePolicyData(string p0, string p1, string p2, byte[] p3);
+        void WritePolicyPair(string name, string value);
+        void WritePolicyData(string p0, string p1, string p2, byte[] data);
         void WritePolicyEntry(string p0, string p1, string p2, string p3);
-        void WritePolicyCode(int p0, string p1);
-        void WritePolicyList(string p0, string[] p1, string p2, bool[] p3);
+        void WritePolicyCode(int code, string text);
+        void WritePolicyList(string name, string[] values, string p2, bool[] flags);
     }
 }

@@ -10,20 +10,20 @@ namespace Ixvazo
         /// Twelve positional arguments. Three runs of consecutive strings mean transposed arguments
         /// still compile, so keep call sites aligned with this order.
         /// </summary>
-        void HandleRequest(string p0, string p1, int p2, string p3, long p4, string p5, string p6, string p7, string p8, bool p9, bool p10, int p11);
-        void HandleRange(string p0, int p1, int p2);
-        void HandleOption(string p0, string p1, string p2, bool p3, int p4);
-        void HandleCode(int p0);
-        void HandleMessage(int p0, string p1);
-        void HandleFlags(int p0, int p1, bool[] p2);
-        void HandlePair(string p0, string p1);
-        void HandleField(int p0, string p1, string p2);
-        void HandleRecord(string p0, string p1, string p2, string p3, string p4);
-        void HandleName(string p0);
-        void HandleSpan(int p0, long p1, long p2, int p3);
+        void HandleRequest(string name, string path, int code, string type, long size, string created, string modified, string tag, string state, bool isLocked, bool isDeleted, int kind);
+        void HandleRange(string text, int offset, int length);
+        void HandleOption(string name, string value, string detail, bool accepted, int code);
+        void HandleCode(int count);
+        void HandleMessage(int code, string text);
+        void HandleFlags(int first, int second, bool[] flags);
+        void HandlePair(string name, string value);
+        void HandleField(int code, string first, string second);
+        void HandleRecord(string encoded, string subject, string issuer, string status, string extra);
+        void HandleName(string text);
+        void HandleSpan(int direction, long done, long total, int percent);
         void HandleBlock(byte[] certificate, string subject, string issuer, string status, bool[] accept);
-        void HandleKey(string p0);
-        void HandleStatus(int p0);
-        void HandleBuffer(int p0, long p1, int p2, byte[] p3);
+        void HandleKey(string text);
+        void HandleStatus(int value);
+        void HandleBuffer(int direction, long offset, int length, byte[] data);
     }
 }

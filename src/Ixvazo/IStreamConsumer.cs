@@ -7,6 +7,6 @@ namespace Ixvazo
     /// </summary>
     internal interface IStreamConsumer
     {
-        void ConsumeStream(Stream p0);
+        void ConsumeStream(Stream stream);
     }
 }

@@ -5,6 +5,6 @@ namespace Ixvazo
     /// </summary>
     internal interface ITimeSetter
     {
-        void SetTime(long p0, int p1);
+        void SetTime(long bytesProcessed, int percentDone);
     }
 }

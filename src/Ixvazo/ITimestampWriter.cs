@@ -5,6 +5,6 @@ namespace Ixvazo
     /// </summary>
     internal interface ITimestampWriter
     {
-        void WriteTimestamp(long p0, int p1);
+        void WriteTimestamp(long bytesProcessed, int percent);
     }
 }

@@ -5,8 +5,8 @@ namespace Ixvazo
     /// </summary>
     internal interface ITitleReader
     {
-        void ReadTitleCode(int p0, string p1);
-        void ReadTitleEntry(string p0, string p1, int p2);
-        void ReadTitlePair(string p0, string p1);
+        void ReadTitleCode(int code, string text);
+        void ReadTitleEntry(string name, string value, int valueType);
+        void ReadTitlePair(string keyId, string algorithmName);
     }
 }

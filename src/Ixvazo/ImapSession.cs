@@ -323,11 +323,11 @@ namespace Ixvazo
 
 		private bool sendIdCommand;
 
-		public ImapSession(object aa, object ab) : base(aa, ab)
+		public ImapSession(object listener, object owner) : base(listener, owner)
 		{
-			if (aa is IRemoteWriter) 
+			if (listener is IRemoteWriter) 
 			{
-				eventSink = (IRemoteWriter) aa;
+				eventSink = (IRemoteWriter) listener;
 			}
 			InitializeState();
 		}
@@ -875,9 +875,9 @@ namespace Ixvazo
 			RunAction(ActionMarkDeleted);
 		}
 
-		public void ApplyConfig(string aa)
+		public void ApplyConfig(string userName)
 		{
-			aclUser = aa;
+			aclUser = userName;
 			RunAction(ActionDeleteAcl);
 		}
 
@@ -886,10 +886,10 @@ namespace Ixvazo
 			RunAction(ActionGetAcl);
 		}
 
-		public void JoinPath(string aa, string ab)
+		public void JoinPath(string userName, string rights)
 		{
-			aclUser = aa;
-			aclRights = ab;
+			aclUser = userName;
+			aclRights = rights;
 			RunAction(ActionSetAcl);
 		}
 
@@ -953,13 +953,13 @@ namespace Ixvazo
 		/// on. When parts are fetched, the part's MIME headers are read first to learn its encoding
 		/// and charset.
 		/// </summary>
-		public void SaveToFile(string aa)
+		public void SaveToFile(string partNumber)
 		{
 			if (!overwrite && base.FileName.Length > 0 && (new FilePath(base.FileName)).PathExists())
 			{
 				throw new PgpException(318, "LocalFile already exists and Overwrite is False.");
 			}
-			SetPartId(aa);
+			SetPartId(partNumber);
 			if (fetchParts) 
 			{
 				partTransferEncoding = "";
@@ -982,7 +982,7 @@ namespace Ixvazo
 						SetLastException(x);
 						ReportError(x);
 					}
-					ExecuteAction(ActionFetchMimeHeaders, aa);
+					ExecuteAction(ActionFetchMimeHeaders, partNumber);
 				}
 				RunAction(ActionFetchPart);
 			}
@@ -1037,9 +1037,9 @@ namespace Ixvazo
 			RunAction(ActionListSubscribed);
 		}
 
-		public string DecodeCharset(string aa)
+		public string DecodeCharset(string date)
 		{
-			return SyndicationDate.NormalizeToLocal(aa);
+			return SyndicationDate.NormalizeToLocal(date);
 		}
 
 		public void CopyMessages()
@@ -1052,9 +1052,9 @@ namespace Ixvazo
 			RunAction(1);
 		}
 
-		public void RenameMailbox(string aa)
+		public void RenameMailbox(string newName)
 		{
-			newMailboxName = aa;
+			newMailboxName = newName;
 			RunAction(8);
 		}
 
@@ -1063,9 +1063,9 @@ namespace Ixvazo
 			RunAction(ActionSetFlags);
 		}
 
-		public void SearchMessages(string aa)
+		public void SearchMessages(string criteria)
 		{
-			searchCriteria = (aa != null ? aa : "") + "";
+			searchCriteria = (criteria != null ? criteria : "") + "";
 			RunAction(9);
 		}
 
@@ -1074,9 +1074,9 @@ namespace Ixvazo
 			RunAction(4);
 		}
 
-		public void ParseIntLenient(string aa)
+		public void ParseIntLenient(string flags)
 		{
-			messageFlags = aa;
+			messageFlags = flags;
 			RunAction(ActionAddFlags);
 		}
 
@@ -1095,18 +1095,18 @@ namespace Ixvazo
 			RunAction(ActionUnsubscribe);
 		}
 
-		public void ApplyRequest(ByteStream2 aa)
+		public void ApplyRequest(ByteStream2 stream)
 		{
-			SetLocalStream(aa);
+			SetLocalStream(stream);
 			if (LocalStream != null) 
 			{
 				base.FileName = "";
 			}
 		}
 
-		public void FetchPartHeaders(string aa)
+		public void FetchPartHeaders(string partNumber)
 		{
-			ExecuteAction(ActionFetchMimeHeaders, aa);
+			ExecuteAction(ActionFetchMimeHeaders, partNumber);
 		}
 
 		public bool IsPeekEnabled()
@@ -1114,9 +1114,9 @@ namespace Ixvazo
 			return peek;
 		}
 
-		public void OnCommitResult(bool aa)
+		public void OnCommitResult(bool enabled)
 		{
-			peek = aa;
+			peek = enabled;
 		}
 
 		public string GetAuthorizationIdentity()
@@ -1124,9 +1124,9 @@ namespace Ixvazo
 			return authorizationIdentity;
 		}
 
-		public void SetAuthorizationIdentity(string aa)
+		public void SetAuthorizationIdentity(string identity)
 		{
-			authorizationIdentity = aa;
+			authorizationIdentity = identity;
 		}
 
 		public int GetCommandState()
@@ -1134,9 +1134,9 @@ namespace Ixvazo
 			return currentAction;
 		}
 
-		public void SetPartOffset(long aa)
+		public void SetPartOffset(long offset)
 		{
-			partOffset = aa;
+			partOffset = offset;
 		}
 
 		public long GetPartOffset()
@@ -1144,9 +1144,9 @@ namespace Ixvazo
 			return partOffset;
 		}
 
-		public void SetPartEnd(long aa)
+		public void SetPartEnd(long endOffset)
 		{
-			partEnd = aa;
+			partEnd = endOffset;
 		}
 
 		public long GetPartEnd()
@@ -1154,20 +1154,20 @@ namespace Ixvazo
 			return partEnd;
 		}
 
-		public void ParseLong(string aa)
+		public void ParseLong(string key)
 		{
-			gmailUpdateKey = aa;
+			gmailUpdateKey = key;
 		}
 
-		public void SetServerCaKey(string aa)
+		public void SetServerCaKey(string value)
 		{
-			gmailUpdateValue = aa;
+			gmailUpdateValue = value;
 		}
 
-		public void SetRawCommand(string aa)
+		public void SetRawCommand(string command)
 		{
-			rawCommand = (aa != null ? aa : "") + "";
-			if (enableIdle && StringHelper.EqualsIgnoringCase(aa, "IDLE")) 
+			rawCommand = (command != null ? command : "") + "";
+			if (enableIdle && StringHelper.EqualsIgnoringCase(command, "IDLE")) 
 			{
 				RunAction(ActionIdleCommand);
 			}
@@ -1186,9 +1186,9 @@ namespace Ixvazo
 		/// The null check applies to the whole expression, so a null becomes "" and any other value
 		/// is kept as is.
 		/// </summary>
-		public void PassThrough(string aa)
+		public void PassThrough(string mailboxName)
 		{
-			mailbox = aa != null ? aa : "" + "";
+			mailbox = mailboxName != null ? mailboxName : "" + "";
 		}
 
 		public string GetMailboxFlags()
@@ -1196,19 +1196,19 @@ namespace Ixvazo
 			return mailboxFlags;
 		}
 
-		public NamedReference GetRecipient(int aa) {
-			EnsureRecipient(aa);
-			return (NamedReference) recipients.Get(aa);
+		public NamedReference GetRecipient(int index) {
+			EnsureRecipient(index);
+			return (NamedReference) recipients.Get(index);
 		}
 
-		internal void EnsureRecipient(int aa) {
-			if (aa < 0 || aa >= recipients.GetCount()) 
+		internal void EnsureRecipient(int index) {
+			if (index < 0 || index >= recipients.GetCount()) 
 			{
 				throw new PgpException(202, "Invalid RecipientIndex.");
 			}
-			if (recipients.Get(aa) == null) 
+			if (recipients.Get(index) == null) 
 			{
-				recipients.Set(new NamedReference(), aa);
+				recipients.Set(new NamedReference(), index);
 			}
 		}
 
@@ -1228,15 +1228,15 @@ namespace Ixvazo
 			return recipients.GetCount();
 		}
 
-		public void SetRecipientCount(int aa) {
-			if (aa >= 0) 
+		public void SetRecipientCount(int count) {
+			if (count >= 0) 
 			{
-				if (aa <= recipients.GetCount()) 
+				if (count <= recipients.GetCount()) 
 				{
-					recipients.Resize(aa);
+					recipients.Resize(count);
 					return;
 				}
-				for (int ab = recipients.GetCount(); ab < aa; ab++) 
+				for (int ab = recipients.GetCount(); ab < count; ab++) 
 				{
 					recipients.Add(new NamedReference());
 				}
@@ -1259,19 +1259,19 @@ namespace Ixvazo
 			return messageParts.GetCount();
 		}
 
-		public TriPartValue GetMailbox(int aa) {
-			EnsureMailbox(aa);
-			return (TriPartValue) mailboxes.Get(aa);
+		public TriPartValue GetMailbox(int index) {
+			EnsureMailbox(index);
+			return (TriPartValue) mailboxes.Get(index);
 		}
 
-		internal void EnsureMailbox(int aa) {
-			if (aa < 0 || aa >= mailboxes.GetCount()) 
+		internal void EnsureMailbox(int index) {
+			if (index < 0 || index >= mailboxes.GetCount()) 
 			{
 				throw new PgpException(202, "Invalid MailboxIndex.");
 			}
-			if (mailboxes.Get(aa) == null) 
+			if (mailboxes.Get(index) == null) 
 			{
-				mailboxes.Set(new TriPartValue(), aa);
+				mailboxes.Set(new TriPartValue(), index);
 			}
 		}
 
@@ -1283,15 +1283,15 @@ namespace Ixvazo
 			return mailboxes.GetCount();
 		}
 
-		public void SetMailboxCount(int aa) {
-			if (aa >= 0) 
+		public void SetMailboxCount(int count) {
+			if (count >= 0) 
 			{
-				if (aa <= mailboxes.GetCount()) 
+				if (count <= mailboxes.GetCount()) 
 				{
-					mailboxes.Resize(aa);
+					mailboxes.Resize(count);
 					return;
 				}
-				for (int ab = mailboxes.GetCount(); ab < aa; ab++) 
+				for (int ab = mailboxes.GetCount(); ab < count; ab++) 
 				{
 					mailboxes.Add(new TriPartValue());
 				}
@@ -1303,9 +1303,9 @@ namespace Ixvazo
 			return GetRemotePort();
 		}
 
-		public void SetMessageCount(int aa)
+		public void SetMessageCount(int port)
 		{
-			SetRemotePort(aa);
+			SetRemotePort(port);
 		}
 
 		public string GetLastResponse()
@@ -1313,9 +1313,9 @@ namespace Ixvazo
 			return GetRemoteHost();
 		}
 
-		public void SetLastResponse(string aa)
+		public void SetLastResponse(string host)
 		{
-			SetRemoteHost(aa);
+			SetRemoteHost(host);
 		}
 
 		public string GetContentType()
@@ -1348,9 +1348,9 @@ namespace Ixvazo
 			return messageFlags;
 		}
 
-		public void SetEnvelopeSubject(string aa)
+		public void SetEnvelopeSubject(string flags)
 		{
-			messageFlags = aa != null ? aa : "" + "";
+			messageFlags = flags != null ? flags : "" + "";
 		}
 
 		public string GetEnvelopeSubject()
@@ -1368,9 +1368,9 @@ namespace Ixvazo
 			return FormatHeaders(foldHeaders);
 		}
 
-		public void SetEnvelopeHeaders(string aa)
+		public void SetEnvelopeHeaders(string headerText)
 		{
-			HeaderBlock.ParseInto(headers, aa);
+			HeaderBlock.ParseInto(headers, headerText);
 		}
 
 		public string GetMessageUid()
@@ -1403,13 +1403,13 @@ namespace Ixvazo
 			return messageSet;
 		}
 
-		public void SetMessageSet(string aa)
+		public void SetMessageSet(string sequenceSet)
 		{
-			if (aa == null || !aa.Equals(messageSet)) 
+			if (sequenceSet == null || !sequenceSet.Equals(messageSet)) 
 			{
 				transferEncoding = partTransferEncoding = "";
 			}
-			messageSet = aa != null ? aa : "" + "";
+			messageSet = sequenceSet != null ? sequenceSet : "" + "";
 		}
 
 		public long GetMessageSize()
@@ -1438,17 +1438,17 @@ namespace Ixvazo
 			}
 		}
 
-		public void SetMessageData(string aa)
+		public void SetMessageData(string data)
 		{
-			string text = (aa != null ? aa : "" + "");
+			string text = (data != null ? data : "" + "");
 			messageData.SetContent(Configuration.EncodeString(text));
 			messageCharset = "";
 		}
 
-		public void SetFetchParts(bool aa)
+		public void SetFetchParts(bool enabled)
 		{
-			fetchParts = aa;
-			autoDecodeText = aa;
+			fetchParts = enabled;
+			autoDecodeText = enabled;
 		}
 
 		public bool IsFetchPartsEnabled()
@@ -1456,9 +1456,9 @@ namespace Ixvazo
 			return fetchParts;
 		}
 
-		public void SetDecodeHeaders(bool aa)
+		public void SetDecodeHeaders(bool enabled)
 		{
-			decodeHeaders = aa;
+			decodeHeaders = enabled;
 		}
 
 		public bool GetDecodeHeaders()
@@ -1471,9 +1471,9 @@ namespace Ixvazo
 			return overwrite;
 		}
 
-		public void SetOverwrite(bool aa)
+		public void SetOverwrite(bool enabled)
 		{
-			overwrite = aa;
+			overwrite = enabled;
 		}
 
 		public bool IsHeaderFolding()
@@ -1481,9 +1481,9 @@ namespace Ixvazo
 			return foldHeaders;
 		}
 
-		public void SetHeaderFolding(bool aa)
+		public void SetHeaderFolding(bool enabled)
 		{
-			foldHeaders = aa;
+			foldHeaders = enabled;
 		}
 
 		public string GetPartId()
@@ -1491,9 +1491,9 @@ namespace Ixvazo
 			return partId;
 		}
 
-		public void SetPartId(string aa)
+		public void SetPartId(string partNumber)
 		{
-			partId = aa != null ? aa : "" + "";
+			partId = partNumber != null ? partNumber : "" + "";
 		}
 
 		public string GetSearchCriteria()
@@ -1501,9 +1501,9 @@ namespace Ixvazo
 			return password;
 		}
 
-		public void SetUidValidity(string aa)
+		public void SetUidValidity(string value)
 		{
-			password = aa != null ? aa : "" + "";
+			password = value != null ? value : "" + "";
 		}
 
 		public int GetRecentCount()
@@ -1520,22 +1520,22 @@ namespace Ixvazo
 		/// Strips any outer parentheses, one layer per pass, e.g. "((DATE))" becomes "DATE". The
 		/// parentheses are added back when the command is built.
 		/// </summary>
-		public void SetSortCriteria(string aa)
+		public void SetSortCriteria(string criteria)
 		{
-			if (aa == null)
+			if (criteria == null)
 			{
-				aa = "";
+				criteria = "";
 			}
-			while (aa.StartsWith("(", StringComparison.Ordinal))
+			while (criteria.StartsWith("(", StringComparison.Ordinal))
 			{
-				int num = aa.Length;
-				if (aa[num - 1] == ')')
+				int num = criteria.Length;
+				if (criteria[num - 1] == ')')
 				{
 					num--;
 				}
-				aa = StringHelper.SubstringBetween(aa, 1, num);
+				criteria = StringHelper.SubstringBetween(criteria, 1, num);
 			}
-			sortCriteria = aa;
+			sortCriteria = criteria;
 		}
 
 		public bool IsUseUid()
@@ -1548,9 +1548,9 @@ namespace Ixvazo
 			return uidValidity;
 		}
 
-		public void SetUseUid(bool aa)
+		public void SetUseUid(bool enabled)
 		{
-			useUid = aa;
+			useUid = enabled;
 		}
 
 		public string GetMessageInfoLabels()
@@ -1558,9 +1558,9 @@ namespace Ixvazo
 			return user;
 		}
 
-		public void SetMessageInfoLabels(string aa)
+		public void SetMessageInfoLabels(string value)
 		{
-			user = aa != null ? aa : "" + "";
+			user = value != null ? value : "" + "";
 		}
 
 		public string GetGmailMessageId()
@@ -1568,9 +1568,9 @@ namespace Ixvazo
 			return gmailMessageId;
 		}
 
-		public void SetGmailMessageId(string aa)
+		public void SetGmailMessageId(string messageId)
 		{
-			gmailMessageId = aa;
+			gmailMessageId = messageId;
 		}
 
 		public string GetGmailMessageLabels()
@@ -1578,9 +1578,9 @@ namespace Ixvazo
 			return gmailMessageLabels;
 		}
 
-		public void SetGmailMessageLabels(string aa)
+		public void SetGmailMessageLabels(string labels)
 		{
-			gmailMessageLabels = aa;
+			gmailMessageLabels = labels;
 		}
 
 		public string GetGmailMessageThreadId()
@@ -1588,9 +1588,9 @@ namespace Ixvazo
 			return gmailMessageThreadId;
 		}
 
-		public void SetGmailMessageThreadId(string aa)
+		public void SetGmailMessageThreadId(string threadId)
 		{
-			gmailMessageThreadId = aa;
+			gmailMessageThreadId = threadId;
 		}
 
 		public string GetGmailSearchCriteriaId()
@@ -1598,9 +1598,9 @@ namespace Ixvazo
 			return gmailSearchId;
 		}
 
-		public void SetGmailSearchCriteriaId(string aa)
+		public void SetGmailSearchCriteriaId(string messageId)
 		{
-			gmailSearchId = aa;
+			gmailSearchId = messageId;
 		}
 
 		public string GetGmailSearchCriteriaString()
@@ -1608,9 +1608,9 @@ namespace Ixvazo
 			return gmailSearchString;
 		}
 
-		public void SetGmailSearchCriteriaString(string aa)
+		public void SetGmailSearchCriteriaString(string criteria)
 		{
-			gmailSearchString = aa;
+			gmailSearchString = criteria;
 		}
 
 		public string GetGmailSearchCriteriaThreadId()
@@ -1618,9 +1618,9 @@ namespace Ixvazo
 			return gmailSearchThreadId;
 		}
 
-		public void SetGmailSearchCriteriaThreadId(string aa)
+		public void SetGmailSearchCriteriaThreadId(string threadId)
 		{
-			gmailSearchThreadId = aa;
+			gmailSearchThreadId = threadId;
 		}
 
 		public string GetGmailSearchCriteriaLabels()
@@ -1628,9 +1628,9 @@ namespace Ixvazo
 			return gmailSearchLabels;
 		}
 
-		public void SetGmailSearchCriteriaLabels(string aa)
+		public void SetGmailSearchCriteriaLabels(string labels)
 		{
-			gmailSearchLabels = aa;
+			gmailSearchLabels = labels;
 		}
 
 		protected internal override int GetCharsetMode() {
@@ -1727,29 +1727,29 @@ namespace Ixvazo
 		/// <summary>
 		/// Any value that fails to parse becomes 0 instead of throwing.
 		/// </summary>
-		internal static int ParseInt2(string aa)
+		internal static int ParseInt2(string text)
 		{
 			try
 			{
-				return int.Parse(aa);
+				return int.Parse(text);
 			} catch (Exception) {
 				return 0;
 			}
 		}
 
-		internal static long ParseLong2(string aa)
+		internal static long ParseLong2(string text)
 		{
 			try
 			{
-				return long.Parse(aa);
+				return long.Parse(text);
 			} catch (Exception) {
 				return 0;
 			}
 		}
 
-		private string GetBodyParameter(byte[] aa, string ab)
+		private string GetBodyParameter(byte[] parameterList, string name)
 		{
-			TokenReader2 xNA = new TokenReader2(aa, true);
+			TokenReader2 xNA = new TokenReader2(parameterList, true);
 			while (xNA.HasMore())
 			{
 				string text = DecodeText(xNA.ReadValue());
@@ -1758,7 +1758,7 @@ namespace Ixvazo
 					return "";
 				}
 				string text2 = DecodeText(xNA.ReadValue());
-				if (StringHelper.EqualsIgnoringCase(text, ab)) 
+				if (StringHelper.EqualsIgnoringCase(text, name)) 
 				{
 					return DecodeHeaderValue(text2);
 				}
@@ -1770,11 +1770,11 @@ namespace Ixvazo
 		/// Returns the first token that is not a parenthesised list. In a multipart BODYSTRUCTURE
 		/// that token is the subtype, which follows the nested parts.
 		/// </summary>
-		private string GetMultipartSubtype(byte[] aa)
+		private string GetMultipartSubtype(byte[] body)
 		{
 			byte[] array = null;
 			ByteBuffer2 fVC = new ByteBuffer2();
-			TokenReader2 xNA = new TokenReader2(aa, true);
+			TokenReader2 xNA = new TokenReader2(body, true);
 			while (xNA.HasMore() && (array == null || array[0] == 40))
 			{
 				array = xNA.ReadToken(false);
@@ -1786,15 +1786,15 @@ namespace Ixvazo
 			return fVC.ToText();
 		}
 
-		private string DecodeText(byte[] aa)
+		private string DecodeText(byte[] data)
 		{
 			if (Configuration.GetCharset().Length > 0)
 			{
-				return Configuration.GetString(aa, 0, aa.Length);
+				return Configuration.GetString(data, 0, data.Length);
 			}
 			else
 			{
-				return StringHelper.GetAsciiString(aa);
+				return StringHelper.GetAsciiString(data);
 			}
 		}
 
@@ -1870,14 +1870,14 @@ namespace Ixvazo
 		/// Aliases are given as "from=to,from2=to2" and stored flat in pairs, so entry 2i is a
 		/// source charset and entry 2i+1 its replacement. Input with no "=" clears all aliases.
 		/// </summary>
-		private void SetCharsetAliases(string aa)
+		private void SetCharsetAliases(string aliases)
 		{
-			if (StringHelper.IsEmptyOrNull(aa) || aa.IndexOf("=", StringComparison.Ordinal) == - 1)
+			if (StringHelper.IsEmptyOrNull(aliases) || aliases.IndexOf("=", StringComparison.Ordinal) == - 1)
 			{
 				charsetAliases = null;
 				return;
 			}
-			string[] array = StringHelper.SplitOnAny(aa, ",", true, false);
+			string[] array = StringHelper.SplitOnAny(aliases, ",", true, false);
 			charsetAliases = new string[array.Length * 2];
 			for (int ab = 0; ab < array.Length; ab++)
 			{
@@ -1913,12 +1913,12 @@ namespace Ixvazo
 			return text;
 		}
 
-		private void ParseStoredFetchResponse(string aa)
+		private void ParseStoredFetchResponse(string response)
 		{
 			suppressEvents = true;
 			try
 			{
-				ParseFetchResponse(aa);
+				ParseFetchResponse(response);
 			}
 			finally
 			{
@@ -1931,25 +1931,25 @@ namespace Ixvazo
 			return lastFetchResponse;
 		}
 
-		private string ResolveCharsetAlias(string aa)
+		private string ResolveCharsetAlias(string charset)
 		{
-			if (charsetAliases == null || charsetAliases.Length < 2 || aa == null)
+			if (charsetAliases == null || charsetAliases.Length < 2 || charset == null)
 			{
-				return aa;
+				return charset;
 			}
 			for (int ab = 0; ab < charsetAliases.Length - 1; ab += 2)
 			{
-				if (aa.Equals(charsetAliases[ab]))
+				if (charset.Equals(charsetAliases[ab]))
 				{
 					return charsetAliases[ab + 1];
 				}
 			}
-			return aa;
+			return charset;
 		}
 
-		private NamedReference ParseAddress(byte[] aa)
+		private NamedReference ParseAddress(byte[] address)
 		{
-			TokenReader2 xNA = new TokenReader2(aa, true);
+			TokenReader2 xNA = new TokenReader2(address, true);
 			string text = DecodeText(xNA.ReadValue());
 			string aa2 = DecodeHeaderValue(text);
 			xNA.ReadValue();
@@ -1961,14 +1961,14 @@ namespace Ixvazo
 		/// An empty or NIL list and "()" both give an empty string. Otherwise each address group is
 		/// formatted and joined with ", ".
 		/// </summary>
-		private string FormatAddressList(byte[] aa)
+		private string FormatAddressList(byte[] addressList)
 		{
-			aa = EmptyIfNil(aa);
-			if (aa.Length == 0 || (aa.Length == 2 && aa[0] == 40 && aa[1] == 41))
+			addressList = EmptyIfNil(addressList);
+			if (addressList.Length == 0 || (addressList.Length == 2 && addressList[0] == 40 && addressList[1] == 41))
 			{
 				return "";
 			}
-			TokenReader2 xNA = new TokenReader2(aa, true);
+			TokenReader2 xNA = new TokenReader2(addressList, true);
 			byte[] array = xNA.ReadToken(false);
 			TextBuffer2 fZw = new TextBuffer2(ParseAddress(array).Format());
 			while ((array = xNA.ReadToken(false)).Length != 0)
@@ -1978,15 +1978,15 @@ namespace Ixvazo
 			return fZw.GetString();
 		}
 
-		private ObjectList ParseAddressList(byte[] aa)
+		private ObjectList ParseAddressList(byte[] addressList)
 		{
 			ObjectList fLE = new ObjectList();
-			aa = EmptyIfNil(aa);
-			if (aa.Length == 0 || (aa.Length == 2 && aa[0] == 40 && aa[1] == 41))
+			addressList = EmptyIfNil(addressList);
+			if (addressList.Length == 0 || (addressList.Length == 2 && addressList[0] == 40 && addressList[1] == 41))
 			{
 				return fLE;
 			}
-			TokenReader2 xNA = new TokenReader2(aa, true);
+			TokenReader2 xNA = new TokenReader2(addressList, true);
 			byte[] array = xNA.ReadToken(false);
 			fLE.AddItem(ParseAddress(array));
 			while ((array = xNA.ReadToken(false)).Length != 0)
@@ -2001,9 +2001,9 @@ namespace Ixvazo
 		/// in-reply-to, message-id. The read order must match that order exactly. Recipients get
 		/// kind 0 for To, 1 for Cc and 2 for Bcc.
 		/// </summary>
-		private void ParseEnvelope(byte[] aa)
+		private void ParseEnvelope(byte[] envelope)
 		{
-			TokenReader2 xNA = new TokenReader2(aa, true);
+			TokenReader2 xNA = new TokenReader2(envelope, true);
 			envelopeDate = EmptyIfNil(DecodeText(xNA.ReadValue()));
 			envelopeSubject = DecodeHeaderValue(DecodeText(xNA.ReadValue()));
 			fromList = FormatAddressList(xNA.ReadToken(false));
@@ -2044,7 +2044,7 @@ namespace Ixvazo
 		/// the way, so callers skip them instead of parsing them as command data. A non-empty
 		/// argument adds further keywords to treat the same way.
 		/// </summary>
-		private bool IsUntaggedUpdate(string aa)
+		private bool IsUntaggedUpdate(string extraKeywords)
 		{
 			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
 			xNA.ReadValue();
@@ -2068,7 +2068,7 @@ namespace Ixvazo
 					{
 						return true;
 					}
-					if (!StringHelper.IsEmptyOrNull(aa) && aa.IndexOf(text2, StringComparison.Ordinal) >= 0)
+					if (!StringHelper.IsEmptyOrNull(extraKeywords) && extraKeywords.IndexOf(text2, StringComparison.Ordinal) >= 0)
 					{
 						return true;
 					}
@@ -2081,14 +2081,14 @@ namespace Ixvazo
 		/// A body that starts with "(" is multipart. Its parts are numbered from 1, and nested
 		/// parts become "1.1", "1.2" and so on, in ParseBodyPart.
 		/// </summary>
-		private void ParseBodyStructure(byte[] aa)
+		private void ParseBodyStructure(byte[] body)
 		{
-			TokenReader2 xNA = new TokenReader2(aa, true);
+			TokenReader2 xNA = new TokenReader2(body, true);
 			messageParts.Clear();
 			byte[] array = xNA.ReadToken(false);
 			if (array.Length != 0 && array[0] == 40)
 			{
-				string text = GetMultipartSubtype(aa);
+				string text = GetMultipartSubtype(body);
 				contentType = "multipart/" + text;
 				int i = 1;
 				while (array.Length != 0 && array[0] == 40)
@@ -2109,16 +2109,16 @@ namespace Ixvazo
 			}
 		}
 
-		private void ParseBodyPart(byte[] aa, string ab, string ac) {
-			TokenReader2 xNA = new TokenReader2(aa, true);
+		private void ParseBodyPart(byte[] body, string partNumber, string parentSubtype) {
+			TokenReader2 xNA = new TokenReader2(body, true);
 			byte[] array = xNA.ReadToken(false);
 			if (array.Length != 0 && array[0] == 40)
 			{
-				string text = GetMultipartSubtype(aa);
+				string text = GetMultipartSubtype(body);
 				int num = 1;
 				while (array.Length != 0 && array[0] == 40)
 				{
-					string aa2 = ((ab.Length != 0) ? (ab + ".") : ab);
+					string aa2 = ((partNumber.Length != 0) ? (partNumber + ".") : partNumber);
 					ParseBodyPart(array, aa2 + num++, text);
 					array = xNA.ReadToken(false);
 				}
@@ -2150,17 +2150,17 @@ namespace Ixvazo
 				{
 					array3 = EmptyIfNil(xNA.ReadValue());
 				}
-				OnMessagePart(ab, num2, text2, "", text4, aa3, ac, text3, DecodeText(array3));
+				OnMessagePart(partNumber, num2, text2, "", text4, aa3, parentSubtype, text3, DecodeText(array3));
 				if (bytes.Length != 0)
 				{
 					string text5;
 					if (bytes.Length > 1 && bytes[1] != 40)
 					{
-						text5 = ab + ".1";
+						text5 = partNumber + ".1";
 					}
 					else
 					{
-						text5 = ab;
+						text5 = partNumber;
 					}
 					ParseBodyPart(bytes, text5, "");
 				}
@@ -2224,32 +2224,32 @@ namespace Ixvazo
 					text6 = text7;
 				}
 			}
-			OnMessagePart(ab, num2, text2, text6, text4, aa3, ac, text3, DecodeText(array3));
+			OnMessagePart(partNumber, num2, text2, text6, text4, aa3, parentSubtype, text3, DecodeText(array3));
 		}
 
 		/// <summary>
 		/// Decodes an extended parameter of the form charset'lang'%XX-escaped. The text before the
 		/// first quote is used as the charset, and each "%hh" becomes one byte.
 		/// </summary>
-		private string DecodeExtendedParameter(string aa)
+		private string DecodeExtendedParameter(string value)
 		{
-			if (StringHelper.IsEmptyOrNull(aa))
+			if (StringHelper.IsEmptyOrNull(value))
 			{
-				return aa;
+				return value;
 			}
-			int num = aa.IndexOf("'", StringComparison.Ordinal);
-			int num2 = aa.LastIndexOf("'", StringComparison.Ordinal);
+			int num = value.IndexOf("'", StringComparison.Ordinal);
+			int num2 = value.LastIndexOf("'", StringComparison.Ordinal);
 			string aa2 = "";
 			if (num != num2 && num != - 1 && num2 != - 1)
 			{
-				aa2 = aa.Substring(0, num);
-				aa = aa.Substring(num2 + 1);
+				aa2 = value.Substring(0, num);
+				value = value.Substring(num2 + 1);
 			}
-			if (StringHelper.IsEmptyOrNull(aa))
+			if (StringHelper.IsEmptyOrNull(value))
 			{
-				return aa;
+				return value;
 			}
-			byte[] array = StringHelper.GetCharsetBytes(aa, Configuration.GetCharset());
+			byte[] array = StringHelper.GetCharsetBytes(value, Configuration.GetCharset());
 			ByteBuffer2 fVC = new ByteBuffer2();
 			for (int i = 0; i < array.Length; i++)
 			{
@@ -2274,14 +2274,14 @@ namespace Ixvazo
 			ParseFetchResponse(ResponseText);
 		}
 
-		private void ParseFetchResponse(string aa)
+		private void ParseFetchResponse(string response)
 		{
 			if (IsUntaggedUpdate())
 			{
 				return;
 			}
-			lastFetchResponse = aa;
-			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(aa), false);
+			lastFetchResponse = response;
+			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(response), false);
 			xNA.ReadValue();
 			string aa2 = DecodeText(xNA.ReadValue());
 			xNA.ReadValue();
@@ -2290,7 +2290,7 @@ namespace Ixvazo
 			{
 				// If BODY was requested but this FETCH line has no BODY item, the line is taken to
 				// be an unsolicited flag update and is ignored.
-				if (fetchItems.IndexOf("BODY", StringComparison.Ordinal) != - 1 && aa.IndexOf("BODY", StringComparison.Ordinal) == - 1)
+				if (fetchItems.IndexOf("BODY", StringComparison.Ordinal) != - 1 && response.IndexOf("BODY", StringComparison.Ordinal) == - 1)
 				{
 					return;
 				}
@@ -2302,12 +2302,12 @@ namespace Ixvazo
 			}
 		}
 
-		private void ParsePartMimeHeaders(TokenReader2 aa)
+		private void ParsePartMimeHeaders(TokenReader2 reader)
 		{
 			string ab;
-			while ((ab = DecodeText(aa.ReadValue())).Length > 0)
+			while ((ab = DecodeText(reader.ReadValue())).Length > 0)
 			{
-				string text = DecodeText(aa.ReadToken(false));
+				string text = DecodeText(reader.ReadToken(false));
 				if (fetchParts && StringHelper.EqualsIgnoringCase(ab, "BODY[" + partId + ".MIME]"))
 				{
 					HeaderBlock xrG = new HeaderBlock(text);
@@ -2390,14 +2390,14 @@ namespace Ixvazo
 		/// Each FETCH line resets all per-message state first, so fields from an earlier message
 		/// never carry over. The sequence number stands as the UID until a UID item replaces it.
 		/// </summary>
-		private void ParseFetchItems(string aa, TokenReader2 ab)
+		private void ParseFetchItems(string sequenceNumber, TokenReader2 reader)
 		{
 			ClearMessageInfo();
-			messageUid = aa;
+			messageUid = sequenceNumber;
 			string aa2;
-			while ((aa2 = DecodeText(ab.ReadValue())).Length > 0)
+			while ((aa2 = DecodeText(reader.ReadValue())).Length > 0)
 			{
-				byte[] array = ab.ReadToken(false);
+				byte[] array = reader.ReadToken(false);
 				string aa3 = DecodeText(array);
 				if (StringHelper.EqualsIgnoringCase(aa2, "UID"))
 				{
@@ -2483,9 +2483,9 @@ namespace Ixvazo
 		/// previous header. When writing headers to a file, each line is also written out with its
 		/// CRLF and counted as progress.
 		/// </summary>
-		private void ProcessHeaderText(string aa)
+		private void ProcessHeaderText(string headerText)
 		{
-			if (aa == null || aa.Trim().Length == 0 || aa.Trim().Equals("NIL"))
+			if (headerText == null || headerText.Trim().Length == 0 || headerText.Trim().Equals("NIL"))
 			{
 				return;
 			}
@@ -2494,10 +2494,10 @@ namespace Ixvazo
 			{
 				// The expected length is the text plus 4, which covers the CRLFs added per line
 				// and the final blank line.
-				ProgressTrackers[1].Total = aa.Length + 4;
+				ProgressTrackers[1].Total = headerText.Length + 4;
 				ForwardLimit(1);
 			}
-			string[] array = StringHelper.SplitBySeparator(StringHelper.NormalizeLineBreaks(aa), "\r\n");
+			string[] array = StringHelper.SplitBySeparator(StringHelper.NormalizeLineBreaks(headerText), "\r\n");
 			for (int i = 0; i < array.Length; i++)
 			{
 				if (includeHeaders && CleanSession()) 
@@ -2559,15 +2559,15 @@ namespace Ixvazo
 		/// Mode 1 is base64 and is decoded directly. Other modes go through the codec, and a decode
 		/// failure yields an empty array rather than an exception.
 		/// </summary>
-		private byte[] DecodeLine(int aa, string ab)
+		private byte[] DecodeLine(int format, string line)
 		{
-			if (aa == 1)
+			if (format == 1)
 			{
-				return StringHelper.Base64Decode(ab);
+				return StringHelper.Base64Decode(line);
 			}
 			codec.SetIgnoreInvalid(false);
-			codec.SetEncoded(Configuration.EncodeString(ab));
-			codec.SetFormat(aa);
+			codec.SetEncoded(Configuration.EncodeString(line));
+			codec.SetFormat(format);
 			try
 			{
 				codec.DecodeData();
@@ -2582,7 +2582,7 @@ namespace Ixvazo
 		/// CRLF is re-added except for base64 lines and quoted-printable soft breaks ending in "=",
 		/// so decoded data is not split by extra line ends.
 		/// </summary>
-		private void WriteBodyLine(string aa, int ab)
+		private void WriteBodyLine(string line, int bytesTransferred)
 		{
 			byte[] array = null;
 			bool flag = true;
@@ -2607,12 +2607,12 @@ namespace Ixvazo
 				{
 					if (StringHelper.EqualsIgnoringCase(text, "quoted-printable"))
 					{
-						array = DecodeLine(2, aa);
-						flag = !aa.EndsWith("=", StringComparison.Ordinal);
+						array = DecodeLine(2, line);
+						flag = !line.EndsWith("=", StringComparison.Ordinal);
 					}
 					else if (StringHelper.EqualsIgnoringCase(text, "base64"))
 					{
-						array = DecodeLine(1, aa);
+						array = DecodeLine(1, line);
 						flag = false;
 					}
 					else if (!StringHelper.EqualsIgnoringCase(text, "7bit") && !StringHelper.EqualsIgnoringCase(text, "8bit") && !StringHelper.EqualsIgnoringCase(text, "binary"))
@@ -2627,7 +2627,7 @@ namespace Ixvazo
 			}
 			if (array == null) 
 			{
-				array = Configuration.EncodeString(aa);
+				array = Configuration.EncodeString(line);
 			}
 			if (flag)
 			{
@@ -2635,7 +2635,7 @@ namespace Ixvazo
 				SystemUtils.CopyElements(array, 0, array2, 0, array.Length);
 				SystemUtils.CopyElements(SecurityProvider.CrLfBytes, 0, array2, array.Length, 2);
 				array = array2;
-				aa += "\r\n";
+				line += "\r\n";
 			}
 			if (CleanSession())
 			{
@@ -2653,7 +2653,7 @@ namespace Ixvazo
 			{
 				messageData.Append(array);
 			}
-			OnTransferProgress(1, ab, aa);
+			OnTransferProgress(1, bytesTransferred, line);
 		}
 
 		/// <summary>
@@ -2847,12 +2847,12 @@ namespace Ixvazo
 			}
 		}
 
-		private void SendAuthResponse(string aa, bool ab)
+		private void SendAuthResponse(string response, bool requireOk)
 		{
-			OnReplyText(0, (State3 == AuthPlainAlt || State3 == AuthSaslPlain) ? "********" : aa);
-			base.SendCommand(aa, "\r\n");
+			OnReplyText(0, (State3 == AuthPlainAlt || State3 == AuthSaslPlain) ? "********" : response);
+			base.SendCommand(response, "\r\n");
 			OnReplyText(1, ResponseText);
-			if (ab && !ResponseText.StartsWith(commandTag + " OK ", StringComparison.Ordinal))
+			if (requireOk && !ResponseText.StartsWith(commandTag + " OK ", StringComparison.Ordinal))
 			{
 				throw new PgpException(311, "IMAP protocol error. " + ResponseText + ".");
 			}
@@ -2863,64 +2863,64 @@ namespace Ixvazo
 		/// the logged copy masks the password with asterisks. A literal argument is announced as
 		/// {bytes}, sent after the continuation, and followed by CRLF.
 		/// </summary>
-		private void SendCommandLine(string aa, string ab, string ac, string ad, bool ae) {
+		private void SendCommandLine(string command, string firstArgument, string secondArgument, string literal, bool waitForReply) {
 			TextBuffer2 fZw = new TextBuffer2();
 			TextBuffer2 fZw2 = new TextBuffer2();
 			string aa2 = StringHelper.ToInvariantString(++commandTag);
 			fZw.AppendText(aa2).AppendChar(' ');
-			fZw.AppendText(aa);
-			if (ab != null)
+			fZw.AppendText(command);
+			if (firstArgument != null)
 			{
-				fZw.AppendText(" ").AppendText((ab.Length > 0) ? ab : "\"\"");
+				fZw.AppendText(" ").AppendText((firstArgument.Length > 0) ? firstArgument : "\"\"");
 			}
-			if (ac != null)
+			if (secondArgument != null)
 			{
 				fZw.AppendText(" ");
-				if (aa.Equals("LOGIN"))
+				if (command.Equals("LOGIN"))
 				{
 					fZw2.AppendText(fZw.GetString());
-					int num = ((ac.Length > 0) ? ac.Length : 2);
+					int num = ((secondArgument.Length > 0) ? secondArgument.Length : 2);
 					for (int i = 0; i < num; i++)
 					{
 						fZw2.AppendChar('*');
 					}
 				}
-				fZw.AppendText((ac.Length > 0) ? ac : "\"\"");
+				fZw.AppendText((secondArgument.Length > 0) ? secondArgument : "\"\"");
 			}
-			if (ad != null)
+			if (literal != null)
 			{
-				int length = Configuration.EncodeString(ad).Length;
+				int length = Configuration.EncodeString(literal).Length;
 				fZw.AppendText(" {").AppendText(length.ToString()).AppendText("}");
 			}
 			string text = fZw.GetString();
-			if (aa.Equals("LOGIN")) 
+			if (command.Equals("LOGIN")) 
 			{
 				OnReplyText(0, fZw2.GetString());
 			}
-			else if (aa.Equals("AUTHENTICATE XOAUTH2"))
+			else if (command.Equals("AUTHENTICATE XOAUTH2"))
 			{
-				OnReplyText(0, aa2 + " " + aa + " ********");
+				OnReplyText(0, aa2 + " " + command + " ********");
 			}
 			else
 			{
 				OnReplyText(0, text);
 			}
 			SendLine2(text + "\r\n");
-			if (ae)
+			if (waitForReply)
 			{
 				WaitForResponse();
 			}
-			if (ad != null)
+			if (literal != null)
 			{
 				OnReplyText(1, ResponseText);
-				OnReplyText(0, ad);
-				SendLine2(ad);
+				OnReplyText(0, literal);
+				SendLine2(literal);
 				SendAndWait(SecurityProvider.CrLfBytes);
 			}
 			// Untagged lines are sent to the parser for the current action until the tagged reply
 			// arrives. Only a tagged OK returns; any other tagged reply throws. A "+" continuation
 			// ends the loop only while connecting, so AUTHENTICATE exchanges can go on.
-			while (ae)
+			while (waitForReply)
 			{
 				OnReplyText(1, ResponseText);
 				if (ResponseText.StartsWith("*", StringComparison.Ordinal))
@@ -3011,38 +3011,38 @@ namespace Ixvazo
 			}
 		}
 
-		private void IssueCommand(string aa) {
-			IssueCommand(aa, null, null, null);
+		private void IssueCommand(string command) {
+			IssueCommand(command, null, null, null);
 		}
 
-		private void IssueCommand(string aa, string ab) {
-			IssueCommand(aa, ab, null, null);
+		private void IssueCommand(string command, string firstArgument) {
+			IssueCommand(command, firstArgument, null, null);
 		}
 
-		private void IssueCommand(string aa, string ab, string ac) {
-			IssueCommand(aa, ab, ac, null);
+		private void IssueCommand(string command, string firstArgument, string secondArgument) {
+			IssueCommand(command, firstArgument, secondArgument, null);
 		}
 
-		private void IssueCommand(string aa, string ab, string ac, string ad) {
-			SendCommandLine(aa, ab, ac, ad, true);
+		private void IssueCommand(string command, string firstArgument, string secondArgument, string literal) {
+			SendCommandLine(command, firstArgument, secondArgument, literal, true);
 		}
 
 		/// <summary>
 		/// Sends DONE to leave IDLE. When waiting, blocks until the tagged reply clears the action
 		/// in OnDataReceived, then disconnects if IDLE itself opened the connection.
 		/// </summary>
-		private void EndIdle(bool aa)
+		private void EndIdle(bool wait)
 		{
 			SetSendEnabled(false);
 			currentAction = ActionIdleDone;
 			SendLine2("DONE\r\n");
 			OnReplyText(0, "DONE");
 			SetSendEnabled(true);
-			while (currentAction != 0 & aa)
+			while (currentAction != 0 & wait)
 			{
 				GetSyncLock();
 			}
-			if (disconnectAfterIdle & aa)
+			if (disconnectAfterIdle & wait)
 			{
 				try
 				{
@@ -3073,13 +3073,13 @@ namespace Ixvazo
 			}
 		}
 
-		private string Parenthesize(string aa)
+		private string Parenthesize(string text)
 		{
-			if (aa.StartsWith("(", StringComparison.Ordinal)) 
+			if (text.StartsWith("(", StringComparison.Ordinal)) 
 			{
-				return aa;
+				return text;
 			}
-			return "(" + aa + ")";
+			return "(" + text + ")";
 		}
 
 		/// <summary>
@@ -3109,16 +3109,16 @@ namespace Ixvazo
 			return currentAction == 0;
 		}
 
-		public void RunAction(int aa) {
-			ExecuteAction(aa);
+		public void RunAction(int action) {
+			ExecuteAction(action);
 		}
 
 		internal override void ApplyTimeout() {
 			activtorleLixionMode = 3;
 		}
 
-		private void ExecuteAction(int aa) {
-			ExecuteAction(aa, "");
+		private void ExecuteAction(int action) {
+			ExecuteAction(action, "");
 		}
 
 		/// <summary>
@@ -3126,16 +3126,16 @@ namespace Ixvazo
 		/// command, any new action only sends DONE and returns. The finally block always clears the
 		/// action and rethrows pending errors; error 201 also drops the connection.
 		/// </summary>
-		private void ExecuteAction(int aa, string ab)
+		private void ExecuteAction(int action, string partNumber)
 		{
-			if (aa == 0)
+			if (action == 0)
 			{
 				RaiseInterrupt();
 				return;
 			}
 			lock (SyncLock)
 			{
-				if (currentAction != 0 && aa != 0 && currentAction != ActionIdleCommand)
+				if (currentAction != 0 && action != 0 && currentAction != ActionIdleCommand)
 				{
 					throw new PgpException(312, "Busy performing current action.");
 				}
@@ -3146,17 +3146,17 @@ namespace Ixvazo
 					return;
 				}
 				ResetSession();
-				if (!IsConnected() && aa != ActionConnect && aa != ActionLogout)
+				if (!IsConnected() && action != ActionConnect && action != ActionLogout)
 				{
 					ExecuteAction(2);
 				}
-				currentAction = aa;
+				currentAction = action;
 				responseMode = 0;
 			}
 			try
 			{
 				int num = 0;
-				switch (aa)
+				switch (action)
 				{
 				case ActionNoop:
 					IssueCommand("NOOP");
@@ -3602,7 +3602,7 @@ namespace Ixvazo
 					EnsureMailboxSelected();
 					EnsureMessageSet();
 					partHeaders = "";
-					IssueCommand((useUid ? "UID FETCH" : "FETCH"), messageSet, "BODY" + (peek ? ".PEEK" : "") + "[" + ab + ".MIME]");
+					IssueCommand((useUid ? "UID FETCH" : "FETCH"), messageSet, "BODY" + (peek ? ".PEEK" : "") + "[" + partNumber + ".MIME]");
 					break;
 				case ActionRawCommand:
 					IssueCommand(rawCommand);
@@ -3630,7 +3630,7 @@ namespace Ixvazo
 						}
 						ThrowPendingErrors();
 					}
-					if (aa == ActionFetchText || aa == ActionFetchPart)
+					if (action == ActionFetchText || action == ActionFetchPart)
 					{
 						base.CloseLocalFile();
 					}
@@ -3642,16 +3642,16 @@ namespace Ixvazo
 		/// Builds the STORE data item. A leading "+" adds and "-" removes. A set Gmail key replaces
 		/// FLAGS, e.g. "+X-GM-LABELS (work)".
 		/// </summary>
-		private string BuildStoreArguments(int aa)
+		private string BuildStoreArguments(int action)
 		{
 			string text = "";
-			if (aa == ActionAddFlags)
+			if (action == ActionAddFlags)
 			{
 				text += "+";
 			}
 			else
 			{
-				if (aa == ActionRemoveFlags)
+				if (action == ActionRemoveFlags)
 				{
 					text += "-";
 				}
@@ -3667,36 +3667,36 @@ namespace Ixvazo
 			return text;
 		}
 
-		private string EncodeMailboxName(string aa) {
-			aa = TokenReader2.EscapeAndQuote(aa, true);
+		private string EncodeMailboxName(string name) {
+			name = TokenReader2.EscapeAndQuote(name, true);
 			if (utf7MailboxNames) 
 			{
 				try
 				{
-					aa = codec.EncodeUtf7(aa);
+					name = codec.EncodeUtf7(name);
 				}
 				catch (IOException x)
 				{
 					throw new PgpException(x);
 				}
 			}
-			return aa;
+			return name;
 		}
 
-		private string DecodeMailboxName(string aa)
+		private string DecodeMailboxName(string name)
 		{
 			if (utf7MailboxNames) 
 			{
 				try
 				{
-					aa = codec.DecodeUtf7(aa);
+					name = codec.DecodeUtf7(name);
 				}
 				catch (IOException x)
 				{
 					throw new PgpException(x);
 				}
 			}
-			return aa;
+			return name;
 		}
 
 		private void ApplySort()
@@ -3716,13 +3716,13 @@ namespace Ixvazo
 			}
 		}
 
-		internal string FormatHeaders(bool aa)
+		internal string FormatHeaders(bool fold)
 		{
 			string text = "";
 			for (int i = 0; i < headers.GetCount(); i++)
 			{
 				TextAccumulator xqS = (TextAccumulator) headers.Get(i);
-				if (aa)
+				if (fold)
 				{
 					text = text + (Configuration.EncodeHeader(xqS.GetPrefix() + ": ", xqS.GetContent(), 72)) + "\r\n";
 				}
@@ -3734,27 +3734,27 @@ namespace Ixvazo
 			return text;
 		}
 
-		private string DecodeHeaderValue(string aa)
+		private string DecodeHeaderValue(string value)
 		{
-			aa = EmptyIfNil(aa);
-			if (aa.Length <= 0)
+			value = EmptyIfNil(value);
+			if (value.Length <= 0)
 			{
 				return "";
 			}
 			if (decodeHeaders)
 			{
-				return HeaderBlock.Unfold(Configuration.DecodeWords(aa));
+				return HeaderBlock.Unfold(Configuration.DecodeWords(value));
 			}
-			return aa;
+			return value;
 		}
 
-		public void SetMessageBytes(byte[] aa) {
-			SetMessageBytes(aa, true);
+		public void SetMessageBytes(byte[] data) {
+			SetMessageBytes(data, true);
 		}
 
-		public void SetMessageBytes(byte[] aa, bool ab) {
-			messageData.SetContent(aa);
-			if (ab) 
+		public void SetMessageBytes(byte[] data, bool resetCharset) {
+			messageData.SetContent(data);
+			if (resetCharset) 
 			{
 				messageCharset = "";
 			}
@@ -3830,11 +3830,11 @@ namespace Ixvazo
 			}
 		}
 
-		public virtual void OnIdleInfo(string aa, bool[] ab)
+		public virtual void OnIdleInfo(string line, bool[] endIdle)
 		{
 			if (eventSink != null) 
 			{
-				eventSink.NotifyFlags(aa, ab);
+				eventSink.NotifyFlags(line, endIdle);
 			}
 		}
 
@@ -3859,36 +3859,36 @@ namespace Ixvazo
 			}
 		}
 
-		public virtual void OnHeader(string aa, string ab) {
+		public virtual void OnHeader(string name, string value) {
 			if (eventSink != null) 
 			{
-				eventSink.NotifyTextPair(aa, ab);
+				eventSink.NotifyTextPair(name, value);
 			}
 		}
 
-		private void AddHeaderLine(string aa, string ab, bool ac)
+		private void AddHeaderLine(string name, string value, bool appendSeparator)
 		{
 			// A header line without a name continues the last header. The limit also allows the
 			// header at the limit to grow, while new headers stop once the count reaches the
 			// limit.
-			if (aa.Length == 0 && headers.GetCount() > 0)
+			if (name.Length == 0 && headers.GetCount() > 0)
 			{
 				if (headerLimit == -1 || headers.GetCount() <= headerLimit)
 				{
-					((TextAccumulator) headers.LastElement()).AppendText(ab, ac);
+					((TextAccumulator) headers.LastElement()).AppendText(value, appendSeparator);
 				}
 			}
 			else
 			{
-				if (aa.Length > 0)
+				if (name.Length > 0)
 				{
 					if (headerLimit == -1 || headers.GetCount() < headerLimit)
 					{
-						headers.AddItem(new TextAccumulator(aa, ab));
+						headers.AddItem(new TextAccumulator(name, value));
 					}
 				}
 			}
-			OnHeader(aa, ab);
+			OnHeader(name, value);
 		}
 
 		public override void OnReplyText(int code, string text) {
@@ -3899,61 +3899,61 @@ namespace Ixvazo
 			}
 		}
 
-		public void OnAclEntry(string aa, string ab, string ac) {
+		public void OnAclEntry(string mailboxName, string identifier, string rights) {
 			if (eventSink != null) 
 			{
-				eventSink.NotifyTriple(aa, ab, ac);
+				eventSink.NotifyTriple(mailboxName, identifier, rights);
 			}
 		}
 
-		public virtual void OnMailboxListed(string aa, string ab, string ac)
+		public virtual void OnMailboxListed(string mailboxName, string delimiter, string attributes)
 		{
 			// A limit of -1 keeps everything. A limit of 0 keeps nothing but events still fire.
 			// Any other value caps the list size.
 			if (mailboxLimit == -1 || (mailboxLimit > 0 && GetMailboxCount() < mailboxLimit))
 			{
-				TriPartValue xhU = new TriPartValue(aa, ab, ac);
+				TriPartValue xhU = new TriPartValue(mailboxName, delimiter, attributes);
 				mailboxes.AddItem(xhU);
 			}
 			if (eventSink != null) 
 			{
-				eventSink.NotifyDetails(aa, ab, ac);
+				eventSink.NotifyDetails(mailboxName, delimiter, attributes);
 			}
 		}
 
-		public virtual void OnMessageInfo(string aa, string ab, string ac, string ad, string ae, long af, string ag, string ah, string ai)
+		public virtual void OnMessageInfo(string uid, string subject, string date, string fromAddress, string flags, long size, string gmailId, string gmailThreadId, string gmailLabels)
 		{
-			gmailMessageId = ag;
-			gmailMessageThreadId = ah;
-			gmailMessageLabels = ai;
+			gmailMessageId = gmailId;
+			gmailMessageThreadId = gmailThreadId;
+			gmailMessageLabels = gmailLabels;
 			if (messageInfoLimit == -1 || (messageInfoLimit > 0 && GetGmailMessageCount() < messageInfoLimit))
 			{
-				RecordInfo xho = new RecordInfo(aa, ab, ac, ad, ae, af, ag, ah, ai);
+				RecordInfo xho = new RecordInfo(uid, subject, date, fromAddress, flags, size, gmailId, gmailThreadId, gmailLabels);
 				messageInfos.AddItem(xho);
 			}
 			if (eventSink != null && !suppressEvents) 
 			{
-				eventSink.NotifyFullMessage(aa, ab, ac, ad, ae, af);
+				eventSink.NotifyFullMessage(uid, subject, date, fromAddress, flags, size);
 			}
 		}
 
-		public virtual void OnMessagePart(string aa, long ab, string ac, string ad, string ae, string af, string ag, string ah, string ai)
+		public virtual void OnMessagePart(string partNumber, long size, string mediaType, string fileName, string encoding, string parameters, string parentSubtype, string contentId, string disposition)
 		{
 			if (messagePartLimit == -1 || (messagePartLimit > 0 && GetAttachmentPartCount() < messagePartLimit))
 			{
-				EntryInfo xhj = new EntryInfo(aa, ab, ac, ad, ae, af, ag, ah, ai);
+				EntryInfo xhj = new EntryInfo(partNumber, size, mediaType, fileName, encoding, parameters, parentSubtype, contentId, disposition);
 				messageParts.AddItem(xhj);
 			}
 			if (eventSink != null && !suppressEvents) 
 			{
-				eventSink.NotifyEnvelope(aa, ab, ac, ad, ae, af, ag, ah, ai);
+				eventSink.NotifyEnvelope(partNumber, size, mediaType, fileName, encoding, parameters, parentSubtype, contentId, disposition);
 			}
 		}
 
-		public virtual void OnTransferProgress(int aa, int ab, string ac) {
+		public virtual void OnTransferProgress(int trackerIndex, int bytesTransferred, string text) {
 			if (eventSink != null) 
 			{
-				eventSink.NotifyProgress(aa, ab, ProgressTrackers[aa].ComputePercent(ab), ac);
+				eventSink.NotifyProgress(trackerIndex, bytesTransferred, ProgressTrackers[trackerIndex].ComputePercent(bytesTransferred), text);
 			}
 		}
 
@@ -3961,25 +3961,25 @@ namespace Ixvazo
 		/// Returns the bytes unchanged unless they decode to NIL or an empty string, in which case
 		/// an empty array is returned.
 		/// </summary>
-		private byte[] EmptyIfNil(byte[] aa)
+		private byte[] EmptyIfNil(byte[] data)
 		{
-			if (!EmptyIfNil(DecodeText(aa)).Equals(""))
+			if (!EmptyIfNil(DecodeText(data)).Equals(""))
 			{
-				return aa;
+				return data;
 			}
 			return SecurityProvider.EmptyBytes;
 		}
 
-		private string EmptyIfNil(string aa)
+		private string EmptyIfNil(string value)
 		{
-			if (aa != null && !StringHelper.EqualsIgnoringCase(aa, "NIL"))
+			if (value != null && !StringHelper.EqualsIgnoringCase(value, "NIL"))
 			{
-				return aa;
+				return value;
 			}
 			return "";
 		}
 
-		private bool HasCapability(string aa)
+		private bool HasCapability(string capability)
 		{
 			if (capabilities.Length == 0)
 			{
@@ -3987,20 +3987,20 @@ namespace Ixvazo
 			}
 			// Capabilities are fetched lazily, only the first time. A match needs a whole
 			// space-separated word, so "IDLE" does not match "XIDLE".
-			return capabilities.IndexOf(" " + aa + " ", StringComparison.Ordinal) != - 1 || capabilities.EndsWith(" " + aa, StringComparison.Ordinal);
+			return capabilities.IndexOf(" " + capability + " ", StringComparison.Ordinal) != - 1 || capabilities.EndsWith(" " + capability, StringComparison.Ordinal);
 		}
 
 		/// <summary>
 		/// The labels are sent as a temporary "+X-GM-LABELS" STORE, and the finally block clears
 		/// the key so later flag stores use FLAGS again.
 		/// </summary>
-		public void AddGmailLabels(string aa)
+		public void AddGmailLabels(string labels)
 		{
-			if (GetLength(aa) == 0)
+			if (GetLength(labels) == 0)
 			{
 				throw new PgpException(630, "Labels should not be empty.");
 			}
-			gmailMessageLabels = aa;
+			gmailMessageLabels = labels;
 			gmailUpdateKey = "X-GM-LABELS";
 			gmailUpdateValue = gmailMessageLabels;
 			try
@@ -4048,9 +4048,9 @@ namespace Ixvazo
 		/// A profile containing "gmail" adds the Gmail id, thread and label items to fetches. An
 		/// empty profile restores the defaults, and any other value throws.
 		/// </summary>
-		public void SetProfile(string aa)
+		public void SetProfile(string profileName)
 		{
-			profile = aa;
+			profile = profileName;
 			if (profile.Contains("gmail"))
 			{
 				fetchItems = "(FLAGS INTERNALDATE RFC822.SIZE ENVELOPE BODYSTRUCTURE X-GM-MSGID X-GM-THRID X-GM-LABELS)";
@@ -4063,7 +4063,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					throw new PgpException(202, "Invalid Profile value: " + aa);
+					throw new PgpException(202, "Invalid Profile value: " + profileName);
 				}
 			}
 		}
@@ -4072,21 +4072,21 @@ namespace Ixvazo
 		/// Appends Gmail search keys to the criteria, each separated by one space. The outer
 		/// parentheses are stripped from the labels.
 		/// </summary>
-		private string AppendGmailSearchCriteria(string aa)
+		private string AppendGmailSearchCriteria(string criteria)
 		{
 			if (profile.Contains("gmail"))
 			{
 				if (gmailSearchString.Length > 0) 
 				{
-					aa = aa + ((aa.Length > 0 && !aa.EndsWith(" ", StringComparison.Ordinal)) ? " " : "") + "X-GM-RAW \"" + gmailSearchString + "\"";
+					criteria = criteria + ((criteria.Length > 0 && !criteria.EndsWith(" ", StringComparison.Ordinal)) ? " " : "") + "X-GM-RAW \"" + gmailSearchString + "\"";
 				}
 				if (gmailSearchId.Length > 0) 
 				{
-					aa = aa + ((aa.Length > 0 && !aa.EndsWith(" ", StringComparison.Ordinal)) ? " " : "") + "X-GM-MSGID " + gmailSearchId;
+					criteria = criteria + ((criteria.Length > 0 && !criteria.EndsWith(" ", StringComparison.Ordinal)) ? " " : "") + "X-GM-MSGID " + gmailSearchId;
 				}
 				if (gmailSearchThreadId.Length > 0) 
 				{
-					aa = aa + ((aa.Length > 0 && !aa.EndsWith(" ", StringComparison.Ordinal)) ? " " : "") + "X-GM-THRID " + gmailSearchThreadId;
+					criteria = criteria + ((criteria.Length > 0 && !criteria.EndsWith(" ", StringComparison.Ordinal)) ? " " : "") + "X-GM-THRID " + gmailSearchThreadId;
 				}
 				string text = gmailSearchLabels;
 				if (text.StartsWith("(", StringComparison.Ordinal)) 
@@ -4099,10 +4099,10 @@ namespace Ixvazo
 				}
 				if (text.Length > 0) 
 				{
-					aa = aa + ((aa.Length > 0 && !aa.EndsWith(" ", StringComparison.Ordinal)) ? " " : "") + "X-GM-LABELS " + text;
+					criteria = criteria + ((criteria.Length > 0 && !criteria.EndsWith(" ", StringComparison.Ordinal)) ? " " : "") + "X-GM-LABELS " + text;
 				}
 			}
-			return aa;
+			return criteria;
 		}
 	}
 }

@@ -3,22 +3,22 @@ namespace Ixvazo
 	internal sealed class KerberosLogger : LoggerBase
 	{
 		private HttpRequestClient client;
-		public KerberosLogger(object t, object aa, HttpRequestClient ab) : base(t, aa)
+		public KerberosLogger(object eventListener, object owner, HttpRequestClient httpClient) : base(eventListener, owner)
 		{
-			client = ab;
+			client = httpClient;
 		}
-		public override void OnLogEntry(int t, string aa, string ab)
+		public override void OnLogEntry(int level, string message, string logType)
 		{
 			if (client != null)
 			{
-				client.ForwardTriple(t, "[Kerberos] " + aa, "Kerberos");
+				client.ForwardTriple(level, "[Kerberos] " + message, "Kerberos");
 			}
 		}
-		public override void OnTraceData(int t, string aa)
+		public override void OnTraceData(int direction, string description)
 		{
 			if (client != null)
 			{
-				client.ForwardTriple(3, "[Kerberos] Direction: " + t + ", Description: " + aa, "Kerberos");
+				client.ForwardTriple(3, "[Kerberos] Direction: " + direction + ", Description: " + description, "Kerberos");
 			}
 		}
 		public void DetachLogger()

@@ -130,10 +130,10 @@ namespace Ixvazo
 		private string usersDn = "";
 		private string computersDn = "";
 
-		public LdapConnection (object aa, object ab): base(aa, ab)
+		public LdapConnection (object listener, object owner): base(listener, owner)
 		{
-			if (aa is IItemRelay) {
-				eventSink = (IItemRelay)aa;
+			if (listener is IItemRelay) {
+				eventSink = (IItemRelay)listener;
 			}
 			ResetState ();
 		}
@@ -201,18 +201,18 @@ namespace Ixvazo
 			}
 			base.AttachSink (sink);
 		}
-		public string GetLength (string aa)
+		public string GetLength (string attributeName)
 		{
 			for (int ab = 0; ab < attributes.GetCount(); ab++) {
-				if (((DirectoryAttribute)attributes.Get (ab)).GetName ().Equals (aa)) {
+				if (((DirectoryAttribute)attributes.Get (ab)).GetName ().Equals (attributeName)) {
 					return DecodeText (GetAttributeBytes ((DirectoryAttribute)attributes.Get (ab), false));
 				}
 			}
 			return "";
 		}
-		public void Abandon (int aa)
+		public void Abandon (int targetMessageId)
 		{
-			abandonMessageId = aa;
+			abandonMessageId = targetMessageId;
 			BeginAction (ActionAbandon);
 		}
 		public void SendModifyDn ()
@@ -235,9 +235,9 @@ namespace Ixvazo
 		{
 			BeginAction (ActionModify);
 		}
-		public void SetThreadCulture (string aa)
+		public void SetThreadCulture (string rdn)
 		{
-			newRdn = aa;
+			newRdn = rdn;
 			newSuperior = "";
 			deleteOldRdn = true;
 			BeginAction (ActionModifyRdn);
@@ -246,9 +246,9 @@ namespace Ixvazo
 		/// Moves the entry to a new parent while keeping its RDN and deleting the old one.
 		/// newSuperior is cleared afterwards so later renames stay in place.
 		/// </summary>
-		public void ParseInt (string aa)
+		public void ParseInt (string parentDn)
 		{
-			newSuperior = aa;
+			newSuperior = parentDn;
 			newRdn = FirstRdn (dn);
 			deleteOldRdn = true;
 			try {
@@ -261,14 +261,14 @@ namespace Ixvazo
 		/// Wraps a bare filter in parentheses. For example, "cn=x" becomes "(cn=x)". A null filter
 		/// becomes empty.
 		/// </summary>
-		public void ApplyConfig (string aa)
+		public void ApplyConfig (string filter)
 		{
-			if (aa == null) {
+			if (filter == null) {
 				searchFilter = "";
-			} else if (!aa.StartsWith ("(", StringComparison.Ordinal) || !aa.EndsWith (")", StringComparison.Ordinal)) {
-				searchFilter = "(" + aa + ")";
+			} else if (!filter.StartsWith ("(", StringComparison.Ordinal) || !filter.EndsWith (")", StringComparison.Ordinal)) {
+				searchFilter = "(" + filter + ")";
 			} else {
-				searchFilter = aa;
+				searchFilter = filter;
 			}
 			BeginAction (ActionSearch);
 		}
@@ -276,10 +276,10 @@ namespace Ixvazo
 		{
 			BeginAction (ActionUnbind);
 		}
-		public void SendExtended (string aa, byte[] ab)
+		public void SendExtended (string requestName, byte[] requestValue)
 		{
-			extendedName = StringHelper.GetAsciiBytes (aa);
-			extendedValue = ab;
+			extendedName = StringHelper.GetAsciiBytes (requestName);
+			extendedValue = requestValue;
 			BeginAction (ActionExtended);
 		}
 		private void SearchGroups ()
@@ -369,27 +369,27 @@ namespace Ixvazo
 			}
 			return sb.ToString ();
 		}
-		private void SearchGroupMembers (string aa)
+		private void SearchGroupMembers (string groupName)
 		{
 			if (!groupMembersFilter.StartsWith ("(", StringComparison.Ordinal) || !groupMembersFilter.EndsWith (")", StringComparison.Ordinal)) {
 				// Members of "Domain Users" are matched by primaryGroupID instead of memberOf,
 				// mirroring the lookup in SearchUserGroups.
-				if (aa.Equals ("Domain Users")) {
+				if (groupName.Equals ("Domain Users")) {
 					searchFilter = "(&(" + groupMembersFilter + ")(primaryGroupID=513))";
 				} else {
 					// The group name is escaped, but the base DN is inserted as it stands.
-					searchFilter = "(&(" + groupMembersFilter + ")(memberOf=CN=" + EscapeFilterValue (aa) + "," + dn + "))";
+					searchFilter = "(&(" + groupMembersFilter + ")(memberOf=CN=" + EscapeFilterValue (groupName) + "," + dn + "))";
 				}
 			} else {
-				if (aa.Equals ("Domain Users")) {
+				if (groupName.Equals ("Domain Users")) {
 					searchFilter = "(&" + groupMembersFilter + "(primaryGroupID=513))";
 				} else {
-					searchFilter = "(&" + groupMembersFilter + "(memberOf=CN=" + EscapeFilterValue (aa) + "," + dn + "))";
+					searchFilter = "(&" + groupMembersFilter + "(memberOf=CN=" + EscapeFilterValue (groupName) + "," + dn + "))";
 				}
 			}
 			BeginAction (ActionListGroupMembers);
 		}
-		public void ListGroupMembers (string aa)
+		public void ListGroupMembers (string groupName)
 		{
 			bool ab = !IsConnected ();
 			EnsureDns (false, true);
@@ -398,19 +398,19 @@ namespace Ixvazo
 			}
 			try {
 				SetBaseDn (usersDn);
-				SearchGroupMembers (aa);
+				SearchGroupMembers (groupName);
 			} finally {
 				if (ab) {
 					EndBindRequest ();
 				}
 			}
 		}
-		private void SearchUserGroups (string aa)
+		private void SearchUserGroups (string userName)
 		{
 			listingUserGroups = true;
 			string ab = dn;
 			try {
-				ApplyConfig ("(&(objectClass=user)(distinguishedName=CN=" + EscapeFilterValue (aa) + "," + dn + "))");
+				ApplyConfig ("(&(objectClass=user)(distinguishedName=CN=" + EscapeFilterValue (userName) + "," + dn + "))");
 				BeginAction (ActionSearch);
 				ObjectList ac = new ObjectList ();
 				string ad = GetLength ("primaryGroupID");
@@ -451,7 +451,7 @@ namespace Ixvazo
 				dn = ab;
 			}
 		}
-		public void ListUserGroups (string aa)
+		public void ListUserGroups (string userName)
 		{
 			bool ab = !IsConnected ();
 			EnsureDns (false, true);
@@ -460,7 +460,7 @@ namespace Ixvazo
 			}
 			try {
 				SetBaseDn (usersDn);
-				SearchUserGroups (aa);
+				SearchUserGroups (userName);
 			} finally {
 				if (ab) {
 					EndBindRequest ();
@@ -497,34 +497,34 @@ namespace Ixvazo
 		/// value, then add the new one. Without an old password: a single replace. Each value is
 		/// the password in double quotes, encoded as UTF-16LE.
 		/// </summary>
-		private void ModifyPassword (string aa, string ab, string ac)
+		private void ModifyPassword (string userName, string oldPassword, string newPassword)
 		{
 			string ad = dn;
 			try {
 				// Temporarily points dn at the user's entry under the current base DN. The finally
 				// block puts the base DN back.
-				dn = "CN=" + EscapeDnValue (aa) + "," + ad;
+				dn = "CN=" + EscapeDnValue (userName) + "," + ad;
 				attributes.Clear ();
-				if (!StringHelper.IsEmptyOrNull (ab)) {
+				if (!StringHelper.IsEmptyOrNull (oldPassword)) {
 					DirectoryAttribute ag = new DirectoryAttribute ("unicodePwd");
-					string ah = "\"" + ab + "\"";
+					string ah = "\"" + oldPassword + "\"";
 					ag.SetBytes (Encoding.Unicode.GetBytes (ah));
 					ag.SetModOp (1);
 					attributes.Add ((object)ag);
 				}
 				DirectoryAttribute ae = new DirectoryAttribute ("unicodePwd");
-				string af = "\"" + ac + "\"";
+				string af = "\"" + newPassword + "\"";
 				ae.SetBytes (Encoding.Unicode.GetBytes (af));
 				// A replace (2) is used when no old password is given; otherwise an add (0) is
 				// paired with the delete above.
-				ae.SetModOp (StringHelper.IsEmptyOrNull (ab) ? 2 : 0);
+				ae.SetModOp (StringHelper.IsEmptyOrNull (oldPassword) ? 2 : 0);
 				attributes.Add ((object)ae);
 				BeginAction (ActionChangePassword);
 			} finally {
 				dn = ad;
 			}
 		}
-		public void ChangePassword (string aa, string ab, string ac)
+		public void ChangePassword (string userName, string oldPassword, string newPassword)
 		{
 			bool ad = !IsConnected ();
 			EnsureDns (true, true);
@@ -533,7 +533,7 @@ namespace Ixvazo
 			}
 			try {
 				SetBaseDn (usersDn);
-				ModifyPassword (aa, ab, ac);
+				ModifyPassword (userName, oldPassword, newPassword);
 			} finally {
 				if (ad) {
 					EndBindRequest ();
@@ -544,9 +544,9 @@ namespace Ixvazo
 		{
 			return protocolVersion;
 		}
-		public void SetDelay (int aa)
+		public void SetDelay (int version)
 		{
-			protocolVersion = aa;
+			protocolVersion = version;
 		}
 		protected internal override string ApplyConfigProperty (ConfigProperty property)
 		{
@@ -682,23 +682,23 @@ namespace Ixvazo
 		{
 			return currentAction;
 		}
-		public void BeginAction (int aa)
+		public void BeginAction (int action)
 		{
-			PerformAction (aa);
+			PerformAction (action);
 		}
 		/// <summary>
 		/// Discovers the default naming context with a separate connection. It binds with the same
 		/// host, credentials and timeout, then reads the root DSE using a base-scope search on an
 		/// empty DN.
 		/// </summary>
-		private void DiscoverDefaultDns (bool aa)
+		private void DiscoverDefaultDns (bool copySslSettings)
 		{
 			LdapConnection ab = new LdapConnection (null, SyncLock);
 			ab.SetTimeoutSeconds (GetTimeoutSeconds ());
 			ab.SetSslProviderName (GetUsersDnDefault ());
 			ab.SetBaseDn (GetBaseDn ());
 			ab.SetPassword (GetPassword ());
-			if (aa) {
+			if (copySslSettings) {
 				// Carries the TLS setting and port across when the caller asks for them.
 				ab.SetConnectionModeEnabled (true);
 				ab.SetServerPort (GetDefaultTimeout ());
@@ -719,16 +719,16 @@ namespace Ixvazo
 		/// Discovery runs only when that DN is empty, and it fails if discovery still leaves it
 		/// empty.
 		/// </summary>
-		private void EnsureDns (bool aa, bool ab)
+		private void EnsureDns (bool copySslSettings, bool needUsersDn)
 		{
-			if (usersDn.Length == 0 & ab) {
-				DiscoverDefaultDns (aa);
+			if (usersDn.Length == 0 & needUsersDn) {
+				DiscoverDefaultDns (copySslSettings);
 				if (usersDn.Length == 0) {
 					throw new PgpException (-1, "Failed to find Users DN, please set the 'UsersDN' configuration setting.");
 				}
 			}
-			if (computersDn.Length == 0 && !ab) {
-				DiscoverDefaultDns (aa);
+			if (computersDn.Length == 0 && !needUsersDn) {
+				DiscoverDefaultDns (copySslSettings);
 				if (computersDn.Length == 0) {
 					throw new PgpException (-1, "Failed to find Computers DN, please set the 'ComputersDN' configuration setting.");
 				}
@@ -737,9 +737,9 @@ namespace Ixvazo
 		/// <summary>
 		/// Same move, but the old RDN value is kept as an attribute of the entry.
 		/// </summary>
-		private void MoveEntryKeepingOldRdn (string aa)
+		private void MoveEntryKeepingOldRdn (string parentDn)
 		{
-			newSuperior = aa;
+			newSuperior = parentDn;
 			newRdn = FirstRdn (dn);
 			deleteOldRdn = false;
 			try {
@@ -753,9 +753,9 @@ namespace Ixvazo
 		/// action fails if one is already running, and binds first when not connected, except for
 		/// bind and unbind themselves.
 		/// </summary>
-		private void PerformAction (int aa)
+		private void PerformAction (int action)
 		{
-			if (aa == ActionNone) {
+			if (action == ActionNone) {
 				RaiseInterrupt ();
 			} else {
 				lock (SyncLock) {
@@ -768,19 +768,19 @@ namespace Ixvazo
 					if (TimeoutStart == 0) {
 						RestorePreviousThread ();
 					}
-					if (!IsConnected () && aa != ActionBind && aa != ActionUnbind) {
+					if (!IsConnected () && action != ActionBind && action != ActionUnbind) {
 						// A nested bind runs and clears currentAction before this action claims
 						// the slot.
 						PerformAction (ActionBind);
 					}
-					currentAction = aa;
+					currentAction = action;
 				}
 				matchedDn = "";
 				errorMessage = "";
 				resultCode = 0;
 				pageCookie = SecurityProvider.EmptyBytes;
 				try {
-					switch (aa) {
+					switch (action) {
 					case ActionBind:
 						bool ad = GetSendEnabled ();
 						try {
@@ -793,7 +793,7 @@ namespace Ixvazo
 							// each round sending the token derived from the last challenge.
 							do {
 								PrepareSaslToken ();
-								SendAction (aa);
+								SendAction (action);
 								if (!IsConnected ()) {
 									break;
 								}
@@ -805,7 +805,7 @@ namespace Ixvazo
 						}
 					case ActionUnbind:
 						if (IsConnected ()) {
-							SendAction (aa);
+							SendAction (action);
 							ConnectInternal (false);
 						} else {
 							break;
@@ -819,7 +819,7 @@ namespace Ixvazo
 					case ActionCompare:
 					case ActionAbandon:
 					case ActionExtended:
-						SendAction (aa);
+						SendAction (action);
 						break;
 					case ActionListGroups:
 					case ActionListGroupMembers:
@@ -895,18 +895,18 @@ namespace Ixvazo
 				saslToken = null;
 			}
 		}
-		private void SendAction (int aa)
+		private void SendAction (int action)
 		{
 			// The wait state is created only when TimeoutStart is non-zero. Without it, the
 			// request is sent and the call returns without waiting for the response.
 			State2 = (TimeoutStart != 0) ? new ReadState (messageId) : null;
-			BuildAndSendRequest (aa, State2);
+			BuildAndSendRequest (action, State2);
 		}
 		/// <summary>
 		/// Encodes and sends one LDAPMessage: SEQUENCE { messageID, protocolOp, [0] controls }. The
 		/// message ID is post-incremented, so messageId - 1 is the ID used in the traces.
 		/// </summary>
-		private void BuildAndSendRequest (int aa, ReadState ab)
+		private void BuildAndSendRequest (int action, ReadState waitState)
 		{
 			TextBuffer ac = new TextBuffer ();
 			responseControlOids.Resize (0);
@@ -915,7 +915,7 @@ namespace Ixvazo
 			BerCodec ae = new BerCodec ();
 			BerCodec af = new BerCodec ();
 			ad.WriteInteger (messageId++);
-			switch (aa) {
+			switch (action) {
 			case ActionBind:
 				TraceOperation ("bindRequest", messageId - 1, ac);
 				TraceField (null, dn, ac);
@@ -1048,7 +1048,7 @@ namespace Ixvazo
 			}
 			ad.WriteBuffer (ae);
 			BerCodec ak = null;
-			if (aa == ActionSearch) {
+			if (action == ActionSearch) {
 				// Paging and sort controls go only on search requests. Custom request controls go
 				// on every request and are never marked critical.
 				if (pagingControl.GetPendingTag () != 0 || sortControl.GetPendingTag () != 0) {
@@ -1084,14 +1084,14 @@ namespace Ixvazo
 			SendRaw (al);
 			// Bind and password-change packets are not hex-dumped to the trace, because they carry
 			// passwords.
-			bool carriesCredentials = aa == ActionBind || currentAction == ActionChangePassword;
+			bool carriesCredentials = action == ActionBind || currentAction == ActionChangePassword;
 			FirePacketTrace (0, ac.ToText (), carriesCredentials ? "[credentials hidden]" : HexDump (al));
-			if (aa == ActionUnbind || ab == null) {
+			if (action == ActionUnbind || waitState == null) {
 				return;
 			}
 			// Blocks until the response handler enables the wait state. If the connection drops
 			// while waiting, error 336 is thrown.
-			while (!ab.IsEnabled ()) {
+			while (!waitState.IsEnabled ()) {
 				if (!IsConnected ()) {
 					throw new PgpException (336, "Protocol error.");
 				}
@@ -1103,11 +1103,11 @@ namespace Ixvazo
 		/// '.'. The length is rounded up to a multiple of 16, so 20 bytes give two lines and the
 		/// last one is padded.
 		/// </summary>
-		private string HexDump (byte[] aa)
+		private string HexDump (byte[] data)
 		{
 			TextBuffer2 ab = new TextBuffer2 ();
 			TextBuffer2 ac = new TextBuffer2 ();
-			int ad = aa.Length;
+			int ad = data.Length;
 			int ae = ad % 16 == 0 ? ad : ad + (16 - ad % 16);
 			int af = 0;
 			while (af < ae) {
@@ -1121,10 +1121,10 @@ namespace Ixvazo
 				while (ag < 16) {
 					char ah;
 					if (af < ad) {
-						ab.AppendText (StringHelper.FormatHex (aa [af], 1, true));
+						ab.AppendText (StringHelper.FormatHex (data [af], 1, true));
 						int aj;
-						if (aa [af] >= 32 && aa [af] <= 126) {
-							aj = aa [af];
+						if (data [af] >= 32 && data [af] <= 126) {
+							aj = data [af];
 						} else {
 							aj = 46;
 						}
@@ -1142,115 +1142,115 @@ namespace Ixvazo
 			}
 			return ab.GetString ();
 		}
-		private string ResultCodeName (int aa)
+		private string ResultCodeName (int code)
 		{
-			switch (aa) {
+			switch (code) {
 			case 0:
-				return "success(" + aa.ToString () + ")";
+				return "success(" + code.ToString () + ")";
 			case 1:
-				return "operationsError(" + aa.ToString () + ")";
+				return "operationsError(" + code.ToString () + ")";
 			case 2:
-				return "protocolError(" + aa.ToString () + ")";
+				return "protocolError(" + code.ToString () + ")";
 			case 3:
-				return "timeLimitExceeded(" + aa.ToString () + ")";
+				return "timeLimitExceeded(" + code.ToString () + ")";
 			case 4:
-				return "sizeLimitExceeded(" + aa.ToString () + ")";
+				return "sizeLimitExceeded(" + code.ToString () + ")";
 			case 5:
-				return "compareFalse(" + aa.ToString () + ")";
+				return "compareFalse(" + code.ToString () + ")";
 			case 6:
-				return "compareTrue(" + aa.ToString () + ")";
+				return "compareTrue(" + code.ToString () + ")";
 			case 7:
-				return "authMethodNotSupported(" + aa.ToString () + ")";
+				return "authMethodNotSupported(" + code.ToString () + ")";
 			case 8:
-				return "strongerAuthRequired(" + aa.ToString () + ")";
+				return "strongerAuthRequired(" + code.ToString () + ")";
 			case 10:
-				return "referral(" + aa.ToString () + ")";
+				return "referral(" + code.ToString () + ")";
 			case 11:
-				return "adminLimitExceeded(" + aa.ToString () + ")";
+				return "adminLimitExceeded(" + code.ToString () + ")";
 			case 12:
-				return "unavailableCriticalExtension(" + aa.ToString () + ")";
+				return "unavailableCriticalExtension(" + code.ToString () + ")";
 			case 13:
-				return "confidentialityRequired(" + aa.ToString () + ")";
+				return "confidentialityRequired(" + code.ToString () + ")";
 			case 14:
-				return "saslBindInProgress(" + aa.ToString () + ")";
+				return "saslBindInProgress(" + code.ToString () + ")";
 			case 16:
-				return "noSuchAttribute(" + aa.ToString () + ")";
+				return "noSuchAttribute(" + code.ToString () + ")";
 			case 17:
-				return "undefinedAttributeType(" + aa.ToString () + ")";
+				return "undefinedAttributeType(" + code.ToString () + ")";
 			case 18:
-				return "inappropriateMatching(" + aa.ToString () + ")";
+				return "inappropriateMatching(" + code.ToString () + ")";
 			case 19:
-				return "constraintViolation(" + aa.ToString () + ")";
+				return "constraintViolation(" + code.ToString () + ")";
 			case 20:
-				return "attributeOrValueExists(" + aa.ToString () + ")";
+				return "attributeOrValueExists(" + code.ToString () + ")";
 			case 21:
-				return "invalidAttributeSyntax(" + aa.ToString () + ")";
+				return "invalidAttributeSyntax(" + code.ToString () + ")";
 			case 32:
-				return "noSuchObject(" + aa.ToString () + ")";
+				return "noSuchObject(" + code.ToString () + ")";
 			case 33:
-				return "aliasProblem(" + aa.ToString () + ")";
+				return "aliasProblem(" + code.ToString () + ")";
 			case 34:
-				return "invalidDNSyntax(" + aa.ToString () + ")";
+				return "invalidDNSyntax(" + code.ToString () + ")";
 			case 36:
-				return "aliasDereferencingProblem(" + aa.ToString () + ")";
+				return "aliasDereferencingProblem(" + code.ToString () + ")";
 			case 48:
-				return "inappropriateAuthentication(" + aa.ToString () + ")";
+				return "inappropriateAuthentication(" + code.ToString () + ")";
 			case 49:
-				return "invalidCredentials(" + aa.ToString () + ")";
+				return "invalidCredentials(" + code.ToString () + ")";
 			case 50:
-				return "insufficientAccessRights(" + aa.ToString () + ")";
+				return "insufficientAccessRights(" + code.ToString () + ")";
 			case 51:
-				return "busy(" + aa.ToString () + ")";
+				return "busy(" + code.ToString () + ")";
 			case 52:
-				return "unavailable(" + aa.ToString () + ")";
+				return "unavailable(" + code.ToString () + ")";
 			case 53:
-				return "unwillingToPerform(" + aa.ToString () + ")";
+				return "unwillingToPerform(" + code.ToString () + ")";
 			case 54:
-				return "loopDetect(" + aa.ToString () + ")";
+				return "loopDetect(" + code.ToString () + ")";
 			case 64:
-				return "namingViolation(" + aa.ToString () + ")";
+				return "namingViolation(" + code.ToString () + ")";
 			case 65:
-				return "objectClassViolation(" + aa.ToString () + ")";
+				return "objectClassViolation(" + code.ToString () + ")";
 			case 66:
-				return "notAllowedOnNonLeaf(" + aa.ToString () + ")";
+				return "notAllowedOnNonLeaf(" + code.ToString () + ")";
 			case 67:
-				return "notAllowedOnRDN(" + aa.ToString () + ")";
+				return "notAllowedOnRDN(" + code.ToString () + ")";
 			case 68:
-				return "entryAlreadyExists(" + aa.ToString () + ")";
+				return "entryAlreadyExists(" + code.ToString () + ")";
 			case 69:
-				return "objectClassModsProhibited(" + aa.ToString () + ")";
+				return "objectClassModsProhibited(" + code.ToString () + ")";
 			case 71:
-				return "affectsMultipleDSAs(" + aa.ToString () + ")";
+				return "affectsMultipleDSAs(" + code.ToString () + ")";
 			case 80:
-				return "other(" + aa.ToString () + ")";
+				return "other(" + code.ToString () + ")";
 			}
-			return "unknown(" + aa.ToString () + ")";
+			return "unknown(" + code.ToString () + ")";
 		}
-		private string FormatBytes (byte[] aa)
+		private string FormatBytes (byte[] data)
 		{
 			AuthEncodingStream ab = new AuthEncodingStream (null, new object());
-			ab.SetDecoded (aa);
+			ab.SetDecoded (data);
 			ab.SetFormat (8);
 			ab.EncodeData ();
 			return StringHelper.GetAsciiString (ab.GetEncodedBytes ());
 		}
-		private void TraceOperation (string aa, int ab, TextBuffer ac)
+		private void TraceOperation (string operationName, int id, TextBuffer trace)
 		{
-			ac.Add (aa + "(" + ab.ToString () + ")");
+			trace.Add (operationName + "(" + id.ToString () + ")");
 		}
-		private void TraceField (string aa, string ab, TextBuffer ac)
+		private void TraceField (string fieldName, string value, TextBuffer trace)
 		{
-			if (StringHelper.IsEmptyOrNull (aa) && StringHelper.IsEmptyOrNull (ab)) {
+			if (StringHelper.IsEmptyOrNull (fieldName) && StringHelper.IsEmptyOrNull (value)) {
 				return;
-			} else if (StringHelper.IsEmptyOrNull (aa) && !StringHelper.IsEmptyOrNull (ab)) {
-				ac.Add (" \"" + ab + "\"");
-			} else if (!StringHelper.IsEmptyOrNull (aa) && StringHelper.IsEmptyOrNull (ab)) {
-				ac.Add (" " + aa);
+			} else if (StringHelper.IsEmptyOrNull (fieldName) && !StringHelper.IsEmptyOrNull (value)) {
+				trace.Add (" \"" + value + "\"");
+			} else if (!StringHelper.IsEmptyOrNull (fieldName) && StringHelper.IsEmptyOrNull (value)) {
+				trace.Add (" " + fieldName);
 			} else {
-				ac.Add (" " + aa + "=\"" + ab + "\"");
+				trace.Add (" " + fieldName + "=\"" + value + "\"");
 			}
 		}
-		private BerCodec BuildModifications (bool aa)
+		private BerCodec BuildModifications (bool isModify)
 		{
 			BerCodec ab = new BerCodec ();
 			BerCodec ac = null;
@@ -1282,7 +1282,7 @@ namespace Ixvazo
 					ae = new BerCodec ();
 					if (ag < GetAttributeCount()) {	// The modSet has attributes
 						ac.WriteOctetString (EncodeText (GetAttribute (ag).GetName ()));
-						af = aa ? GetAttribute (ag).GetModOp () : -1;
+						af = isModify ? GetAttribute (ag).GetModOp () : -1;
 					}
 				}
 				if (ag < GetAttributeCount()) {
@@ -1302,13 +1302,13 @@ namespace Ixvazo
 		/// value. For example, "CN=\"a,b\",DC=x" gives "CN=\"a,b\"". A backslash-escaped comma
 		/// is kept in the value too.
 		/// </summary>
-		private string FirstRdn (string aa)
+		private string FirstRdn (string entryDn)
 		{
 			string ab = "";
 			bool ac = true;
 			bool ad = false;
-			for (int ae = 0; ae < aa.Length; ae++) {
-				char af = aa[ae];
+			for (int ae = 0; ae < entryDn.Length; ae++) {
+				char af = entryDn[ae];
 				if (ac) {
 					if (af == '=') {
 						ac = false;
@@ -1319,8 +1319,8 @@ namespace Ixvazo
 						ad = false;
 					}
 					ab += af.ToString ();
-				} else if (af == '\\' && ae + 1 < aa.Length) {
-					ab += af.ToString () + aa[++ae].ToString ();
+				} else if (af == '\\' && ae + 1 < entryDn.Length) {
+					ab += af.ToString () + entryDn[++ae].ToString ();
 				} else if (af == '"') {
 					ad = true;
 					ab += af.ToString ();
@@ -1339,12 +1339,12 @@ namespace Ixvazo
 		/// carries its name, and any further values follow with an empty name. When maxAttributes
 		/// is not -1, values beyond that count are dropped.
 		/// </summary>
-		private void ParseAttributes (BerCodec aa)
+		private void ParseAttributes (BerCodec attributeSequence)
 		{
 			attributes = new ObjectList ();
 			int ad = 0;
 			while (true) {
-				BerCodec ab = aa.TryReadNestedAt (ad, 447);
+				BerCodec ab = attributeSequence.TryReadNestedAt (ad, 447);
 				if (ab == null) {
 					return;
 				}
@@ -1377,14 +1377,14 @@ namespace Ixvazo
 				ad++;
 			}
 		}
-		public DirectoryAttribute GetAttribute (int aa)
+		public DirectoryAttribute GetAttribute (int index)
 		{
-			CheckAttributeIndex (aa);
-			return (DirectoryAttribute)attributes.Get (aa);
+			CheckAttributeIndex (index);
+			return (DirectoryAttribute)attributes.Get (index);
 		}
-		internal void CheckAttributeIndex (int aa)
+		internal void CheckAttributeIndex (int index)
 		{
-			if (aa < 0 || aa >= attributes.GetCount()) {
+			if (index < 0 || index >= attributes.GetCount()) {
 				throw new PgpException (202, "Invalid LDAPAttributeIndex.");
 			}
 		}
@@ -1396,34 +1396,34 @@ namespace Ixvazo
 		{
 			return attributes.GetCount();
 		}
-		private void SetAttributeCount (int aa)
+		private void SetAttributeCount (int count)
 		{
-			if (aa < 0) {
+			if (count < 0) {
 				throw new PgpException (202, "Invalid LDAPAttributeCount.");
 			}
-			attributes.Resize (aa);
+			attributes.Resize (count);
 		}
-		public void AddAttribute (DirectoryAttribute aa)
+		public void AddAttribute (DirectoryAttribute attribute)
 		{
-			aa.SetContext (this);
-			attributes.Add ((object)aa);
+			attribute.SetContext (this);
+			attributes.Add ((object)attribute);
 		}
-		public void RemoveAttribute (int aa)
+		public void RemoveAttribute (int index)
 		{
-			attributes.RemoveIndex (aa);
+			attributes.RemoveIndex (index);
 		}
-		public TextValue GetReferral (int aa)
+		public TextValue GetReferral (int index)
 		{
-			CheckReferralIndex (aa);
-			return (TextValue)referrals.Get (aa);
+			CheckReferralIndex (index);
+			return (TextValue)referrals.Get (index);
 		}
-		internal void CheckReferralIndex (int aa)
+		internal void CheckReferralIndex (int index)
 		{
-			if (aa < 0 || aa >= referrals.GetCount()) {
+			if (index < 0 || index >= referrals.GetCount()) {
 				throw new PgpException (202, "Invalid LDAPReferenceIndex.");
 			}
-			if (referrals.Get (aa) == null) {
-				referrals.Set (new TextValue (), aa);
+			if (referrals.Get (index) == null) {
+				referrals.Set (new TextValue (), index);
 			}
 		}
 		public ObjectList GetReferrals ()
@@ -1438,41 +1438,41 @@ namespace Ixvazo
 		{
 			return dn;
 		}
-		public void SetBaseDn (string aa)
+		public void SetBaseDn (string baseDn)
 		{
-			dn = (aa != null ? aa : "");
+			dn = (baseDn != null ? baseDn : "");
 		}
 		public bool GetReturnAttributes ()
 		{
 			return deleteOldRdn;
 		}
-		public void SetReuseSslSession (bool aa)
+		public void SetReuseSslSession (bool deleteOld)
 		{
-			deleteOldRdn = aa;
+			deleteOldRdn = deleteOld;
 		}
 		public int GetMessageId ()
 		{
 			return messageId;
 		}
-		public void SetConnectionMode (int aa)
+		public void SetConnectionMode (int nextMessageId)
 		{
-			messageId = aa;
+			messageId = nextMessageId;
 		}
 		public string GetNewRdn ()
 		{
 			return newRdn;
 		}
-		public void SetNewRdn (string aa)
+		public void SetNewRdn (string rdn)
 		{
-			newRdn = (aa != null ? aa : "");
+			newRdn = (rdn != null ? rdn : "");
 		}
 		public string GetPassword ()
 		{
 			return password;
 		}
-		public void SetPassword (string aa)
+		public void SetPassword (string value)
 		{
-			password = (aa != null ? aa : "");
+			password = (value != null ? value : "");
 		}
 		/// <summary>
 		/// Mechanisms outside 0–3 fall back to simple (0), except Kerberos (6), which is accepted
@@ -1508,69 +1508,69 @@ namespace Ixvazo
 		{
 			return derefAliases;
 		}
-		public void SetDerefAliases (int aa)
+		public void SetDerefAliases (int value)
 		{
-			derefAliases = aa;
+			derefAliases = value;
 		}
 		public bool GetReturnValues ()
 		{
 			return returnValues;
 		}
-		public void SetReturnValues (bool aa)
+		public void SetReturnValues (bool value)
 		{
-			returnValues = aa;
+			returnValues = value;
 		}
 		public int GetSearchScope ()
 		{
 			return searchScope;
 		}
-		public void SetSearchScope (int aa)
+		public void SetSearchScope (int scope)
 		{
-			searchScope = aa;
+			searchScope = scope;
 		}
 		public int GetSortKeyCount ()
 		{
 			return sizeLimit;
 		}
-		public void StartSsl (int aa)
+		public void StartSsl (int limit)
 		{
-			sizeLimit = aa;
+			sizeLimit = limit;
 		}
 		public int GetSortOrder ()
 		{
 			return timeLimit;
 		}
-		public void SetTimeLimit (int aa)
+		public void SetTimeLimit (int limit)
 		{
-			timeLimit = aa;
+			timeLimit = limit;
 		}
 		public string GetUsersDnDefault ()
 		{
 			return GetRemoteHost ();
 		}
-		public void SetSslProviderName (string aa)
+		public void SetSslProviderName (string host)
 		{
-			SetRemoteHost (aa);
+			SetRemoteHost (host);
 		}
 		public int GetDefaultTimeout ()
 		{
 			return GetRemotePort ();
 		}
-		public void SetServerPort (int aa)
+		public void SetServerPort (int port)
 		{
-			SetRemotePort (aa);
+			SetRemotePort (port);
 		}
 		/// <summary>
 		/// Parses space-separated pairs of OID and value. A value is added only when a token
 		/// follows the OID. Existing entries are replaced.
 		/// </summary>
-		public void ParseControls (string aa, ObjectList ab, ObjectList ac)
+		public void ParseControls (string text, ObjectList oids, ObjectList values)
 		{
-			PathQuery ad = new PathQuery (aa);
+			PathQuery ad = new PathQuery (text);
 			AuthEncodingStream ae = new AuthEncodingStream (null, SyncLock);
 			ae.SetFormat (8);
-			ab.Resize (0);
-			ac.Resize (0);
+			oids.Resize (0);
+			values.Resize (0);
 			while (ad.HasTokenLeft ()) {
 				string af = ad.ReadNextToken ();
 				byte[] ag = SecurityProvider.EmptyBytes;
@@ -1579,22 +1579,22 @@ namespace Ixvazo
 					ae.Process (1);
 					ag = ae.GetDecodedBytes ();
 				}
-				ab.AddItem ((object)StringHelper.GetAsciiBytes (af));
-				ac.AddItem ((object)ag);
+				oids.AddItem ((object)StringHelper.GetAsciiBytes (af));
+				values.AddItem ((object)ag);
 			}
 		}
 		/// <summary>
 		/// Renders each control as "OID value", with "-" shown for an empty value.
 		/// </summary>
-		public string FormatControls (ObjectList aa, ObjectList ab)
+		public string FormatControls (ObjectList oids, ObjectList values)
 		{
 			TextBuffer2 ac = new TextBuffer2 ();
 			AuthEncodingStream ad = new AuthEncodingStream (null, SyncLock);
 			ad.SetFormat (8);
-			for (int ae = 0; ae < aa.GetCount(); ae++) {
-				ad.SetDecoded ((byte[])ab.Get (ae));
+			for (int ae = 0; ae < oids.GetCount(); ae++) {
+				ad.SetDecoded ((byte[])values.Get (ae));
 				ad.Process (2);
-				ac.AppendText (StringHelper.GetAsciiString ((byte[])aa.Get (ae)));
+				ac.AppendText (StringHelper.GetAsciiString ((byte[])oids.Get (ae)));
 				ac.AppendChar (' ');
 				byte[] af = ad.GetEncodedBytes ();
 				string ag = ((af.Length != 0)) ? StringHelper.GetAsciiString (af) : "-";
@@ -1610,10 +1610,10 @@ namespace Ixvazo
 		/// Builds the server-side sort control from a list of keys. A leading '-' means reverse
 		/// order, and "/rule" names a matching rule. An empty list clears the control.
 		/// </summary>
-		public void SetSslAlgorithmList (string aa)
+		public void SetSslAlgorithmList (string sortKeys)
 		{
 			sortControl = new BerCodec ();
-			sortAttributes = StringHelper.EmptyIfNull (aa);
+			sortAttributes = StringHelper.EmptyIfNull (sortKeys);
 			if (sortAttributes.Length == 0) {
 				return;
 			}
@@ -1672,15 +1672,15 @@ namespace Ixvazo
 		/// <summary>
 		/// Changing the page size restarts paging from the first page.
 		/// </summary>
-		public void SetPageSize (int aa)
+		public void SetPageSize (int size)
 		{
-			pageSize = aa;
+			pageSize = size;
 			pageCookie = SecurityProvider.EmptyBytes;
 			BuildPagingControl ();
 		}
-		internal static string ResultMessageText (int aa)
+		internal static string ResultMessageText (int code)
 		{
-			switch (aa) {
+			switch (code) {
 			case 0:
 				return "[ok]";
 			case 1:
@@ -1757,7 +1757,7 @@ namespace Ixvazo
 		/// is skipped, so the value index moves from 1 to 2. Parsing stops at the first control
 		/// that cannot be read.
 		/// </summary>
-		internal void ParseResponseControls (BerCodec aa)
+		internal void ParseResponseControls (BerCodec controls)
 		{
 			BerCodec ab;
 			BerCodec ac = null;
@@ -1765,7 +1765,7 @@ namespace Ixvazo
 			int af = 0;
 			while(true) {
 				try {
-					ab = aa.ReadNestedAt (af);
+					ab = controls.ReadNestedAt (af);
 					ad = ab.ReadBytesAt (0);
 					int ag = 1;
 					try {
@@ -1800,18 +1800,18 @@ namespace Ixvazo
 				af++;
 			}
 		}
-		private void ParseReferrals (int aa, BerCodec ab, int ac)
+		private void ParseReferrals (int tag, BerCodec urls, int id)
 		{
 			try {
 				referrals.Clear ();
 				int ad = 0;
 				while (true) {
-					string ae = DecodeText (ab.ReadBytesAt (ad));
+					string ae = DecodeText (urls.ReadBytesAt (ad));
 					referrals.Add ((object)new TextValue (ae));
-					if (aa == TagSearchReference) {
-						FireSearchReference (ac, ae);
+					if (tag == TagSearchReference) {
+						FireSearchReference (id, ae);
 						if (fireReferenceEntries) {
-							FireSearchEntry (ac, ae);
+							FireSearchEntry (id, ae);
 						}
 					}
 					ad++;
@@ -1823,61 +1823,61 @@ namespace Ixvazo
 		/// A string value is re-encoded with the current protocol version's text encoding before
 		/// the bytes are read.
 		/// </summary>
-		public byte[] GetAttributeBytes (DirectoryAttribute aa, bool ab)
+		public byte[] GetAttributeBytes (DirectoryAttribute attribute, bool raw)
 		{
-			if (aa.GetStringSource () != null) {
-				byte[] ac = EncodeText (aa.GetStringSource ());
-				aa.SetRawBytes (ac);
-				aa.SetContext (this);
+			if (attribute.GetStringSource () != null) {
+				byte[] ac = EncodeText (attribute.GetStringSource ());
+				attribute.SetRawBytes (ac);
+				attribute.SetContext (this);
 			}
-			if (!ab) {
-				return aa.GetValueBytes ();
+			if (!raw) {
+				return attribute.GetValueBytes ();
 			} else {
-				return aa.GetRawBytes ();
+				return attribute.GetRawBytes ();
 			}
 		}
 		/// <summary>
 		/// Version 3 and above use UTF-8. Older versions use the other StringHelper encoding.
 		/// </summary>
-		public string DecodeText (byte[] aa)
+		public string DecodeText (byte[] data)
 		{
 			if (protocolVersion >= 3) {
-				return StringHelper.GetUtf8String (aa);
+				return StringHelper.GetUtf8String (data);
 			} else {
-				return StringHelper.GetLatin1String (aa);
+				return StringHelper.GetLatin1String (data);
 			}
 		}
-		public byte[] EncodeText (string aa)
+		public byte[] EncodeText (string text)
 		{
 			if (protocolVersion >= 3) {
-				return StringHelper.EncodeUtf8 (aa);
+				return StringHelper.EncodeUtf8 (text);
 			} else {
-				return StringHelper.GetLatin1Bytes (aa);
+				return StringHelper.GetLatin1Bytes (text);
 			}
 		}
 		public bool IsFriendlyGuid ()
 		{
 			return friendlyGuid;
 		}
-		public void SetFriendlyGuid (bool aa)
+		public void SetFriendlyGuid (bool value)
 		{
-			friendlyGuid = aa;
+			friendlyGuid = value;
 		}
 		public bool IsFriendlySid ()
 		{
 			return friendlySid;
 		}
-		public void SetFriendlySid (bool aa)
+		public void SetFriendlySid (bool value)
 		{
-			friendlySid = aa;
+			friendlySid = value;
 		}
 		/// <summary>
 		/// Appends incoming bytes and handles every complete LDAPMessage now buffered. It stops
 		/// early when sending is disabled.
 		/// </summary>
-		public override void OnDataReceived (byte[] aa, bool endOfLine)
+		public override void OnDataReceived (byte[] bytes, bool endOfLine)
 		{
-			receiveBuffer.AppendData (aa);
+			receiveBuffer.AppendData (bytes);
 			try {
 				while (receiveBuffer.HasMoreElements ()) {
 					if (!GetSendEnabled ()) {
@@ -2145,64 +2145,64 @@ namespace Ixvazo
 				eventSink.OnDebug (code, message);
 			}
 		}
-		public void FireOperationResult (int aa, string ab, int ac, string ad)
+		public void FireOperationResult (int id, string matched, int code, string description)
 		{
 			if (eventSink != null) {
-				eventSink.OnWarningDetail (aa, ab, ac, ad);
+				eventSink.OnWarningDetail (id, matched, code, description);
 			}
 		}
-		public void FireSearchEntry (int aa, string ab)
+		public void FireSearchEntry (int id, string entryDn)
 		{
 			if (eventSink != null) {
-				eventSink.OnBind (aa, ab);
+				eventSink.OnBind (id, entryDn);
 			}
 		}
-		public void FireSearchReference (int aa, string ab)
+		public void FireSearchReference (int id, string referral)
 		{
 			if (eventSink != null) {
-				eventSink.OnUnbind (aa, ab);
+				eventSink.OnUnbind (id, referral);
 			}
 		}
-		public void FireSearchComplete (int aa, string ab, int ac, string ad)
+		public void FireSearchComplete (int id, string matched, int code, string description)
 		{
 			if (eventSink != null) {
-				eventSink.OnMessageDetail (aa, ab, ac, ad);
+				eventSink.OnMessageDetail (id, matched, code, description);
 			}
 		}
-		public void FireSearchPage (int aa, string ab, int ac, string ad, bool[] ae)
+		public void FireSearchPage (int id, string matched, int code, string description, bool[] cancel)
 		{
 			if (eventSink != null) {
-				eventSink.OnResult (aa, ab, ac, ad, ae);
+				eventSink.OnResult (id, matched, code, description, cancel);
 			}
 		}
-		public void FireExtendedResponse (int aa, string ab, int ac, string ad, string ae, byte[] af)
+		public void FireExtendedResponse (int id, string matched, int code, string description, string responseName, byte[] responseValue)
 		{
 			if (eventSink != null) {
-				eventSink.OnBinaryResponse (aa, ab, ac, ad, ae, af);
+				eventSink.OnBinaryResponse (id, matched, code, description, responseName, responseValue);
 			}
 		}
-		public void FirePacketTrace (int aa, string ab, string ac)
+		public void FirePacketTrace (int direction, string summary, string dump)
 		{
 			if (eventSink != null) {
-				eventSink.OnResponse (aa, ab, ac);
+				eventSink.OnResponse (direction, summary, dump);
 			}
 		}
-		public void FireGroupListed (string aa, string ab, string ac)
+		public void FireGroupListed (string groupName, string description, string groupDn)
 		{
 			if (eventSink != null) {
-				eventSink.OnMessage (aa, ab, ac);
+				eventSink.OnMessage (groupName, description, groupDn);
 			}
 		}
-		public void FireUserListed (string aa, string ab, string ac, string ad, string ae)
+		public void FireUserListed (string userName, string description, string lastLogon, string memberOf, string userDn)
 		{
 			if (eventSink != null) {
-				eventSink.OnCertificate (aa, ab, ac, ad, ae);
+				eventSink.OnCertificate (userName, description, lastLogon, memberOf, userDn);
 			}
 		}
-		public void FireComputerListed (string aa, string ab, string ac, int ad, string ae)
+		public void FireComputerListed (string computerName, string operatingSystem, string lastLogon, int logonCount, string computerDn)
 		{
 			if (eventSink != null) {
-				eventSink.OnSearchEntry (aa, ab, ac, ad, ae);
+				eventSink.OnSearchEntry (computerName, operatingSystem, lastLogon, logonCount, computerDn);
 			}
 		}
 		private static byte[] PagedResultsOid = StringHelper.GetAsciiBytes ("1.2.840.113556.1.4.319");

@@ -34,13 +34,13 @@ namespace Ixvazo
 		/// <summary>
 		/// Constructor.
 		/// </summary>
-		/// <param name="aa">Object that may implement IStatusNotifier to receive event notifications from this class.</param>
-		/// <param name="ab">Additional object that can be passed to event handlers as the 'Owner' property value to let event handler identify the context of the callback.</param>
-		public ListsServiceClient(object aa, object ab) : base(aa, ab)
+		/// <param name="listener">Object that may implement IStatusNotifier to receive event notifications from this class.</param>
+		/// <param name="owner">Additional object that can be passed to event handlers as the 'Owner' property value to let event handler identify the context of the callback.</param>
+		public ListsServiceClient(object listener, object owner) : base(listener, owner)
 		{
-			if (aa is IStatusNotifier)
+			if (listener is IStatusNotifier)
 			{
-				this.notifier = (IStatusNotifier)aa;
+				this.notifier = (IStatusNotifier)listener;
 			}
 			try
 			{
@@ -56,18 +56,18 @@ namespace Ixvazo
 			return this.localFileName.GetText();
 		}
 
-		public void ApplyConfig(string aa)
+		public void ApplyConfig(string fileName)
 		{
-			this.localFileName.SetText(aa);
+			this.localFileName.SetText(fileName);
 		}
 
 		/// <summary>
 		/// Set the stream used as the content of an added attachment.
 		/// </summary>
-		/// <param name="aa">Stream holding the attachment content.</param>
-		public void SetDataSource(ByteStream2 aa)
+		/// <param name="stream">Stream holding the attachment content.</param>
+		public void SetDataSource(ByteStream2 stream)
 		{
-			this.dataSource = aa;
+			this.dataSource = stream;
 		}
 
 		/// <summary>
@@ -103,9 +103,9 @@ namespace Ixvazo
 		/// <summary>
 		/// Add an attachment to the specified list item.
 		/// </summary>
-		/// <param name="aa">List item id of the item to which the attachment is added.</param>
-		/// <param name="ab">Attachment name to add. This also specifies the file name if a local filename is not specified.</param>
-		public void AddCookie(string aa, string ab)
+		/// <param name="itemId">List item id of the item to which the attachment is added.</param>
+		/// <param name="attachmentName">Attachment name to add. This also specifies the file name if a local filename is not specified.</param>
+		public void AddCookie(string itemId, string attachmentName)
 		{
 			TextBuffer ac = new TextBuffer();
 			TextBuffer ad = new TextBuffer();
@@ -124,10 +124,10 @@ namespace Ixvazo
 			}
 			else
 			{
-				this.CopyFileToSink(ab, ae);
+				this.CopyFileToSink(attachmentName, ae);
 			}
 
-			ad.SetContent(ab);
+			ad.SetContent(attachmentName);
 			if (ad.LastIndexOf('/') >= 0)
 			{
 				ad.RemoveFirst(ad.LastIndexOf('/') + 1);
@@ -135,7 +135,7 @@ namespace Ixvazo
 
 			this.BuildSoapHeaders("AddAttachment", ac);
 			this.SetXmlResponse("listName", this.listName.ToText());
-			this.SetXmlResponse("listItemID", aa);
+			this.SetXmlResponse("listItemID", itemId);
 			this.SetXmlResponse("fileName", ad.ToText());
 			this.AddBase64Parameter("attachment", ae.GetBytes(), ae.ByteCount());
 			ae = null;
@@ -155,9 +155,9 @@ namespace Ixvazo
 		/// <summary>
 		/// Delete an attachment.
 		/// </summary>
-		/// <param name="aa">The ID of the list item this attachment is associated with.</param>
-		/// <param name="ab">The URL of the attachment to delete.</param>
-		public void DeleteAttachment(string aa, string ab)
+		/// <param name="itemId">The ID of the list item this attachment is associated with.</param>
+		/// <param name="attachmentUrl">The URL of the attachment to delete.</param>
+		public void DeleteAttachment(string itemId, string attachmentUrl)
 		{
 			TextBuffer ac = new TextBuffer();
 
@@ -165,8 +165,8 @@ namespace Ixvazo
 			this.EnsureListName();
 			this.BuildSoapHeaders("DeleteAttachment", ac);
 			this.SetXmlResponse("listName", this.listName.ToText());
-			this.SetXmlResponse("listItemID", aa);
-			this.SetXmlResponse("url", ab);
+			this.SetXmlResponse("listItemID", itemId);
+			this.SetXmlResponse("url", attachmentUrl);
 			this.ParseLong(this.ListsServicePath.ToText());
 		}
 
@@ -183,8 +183,8 @@ namespace Ixvazo
 		/// <summary>
 		/// Get the attachments on a list item.
 		/// </summary>
-		/// <param name="aa">List item id to get the attachments for.</param>
-		public void SetRecordFile(string aa)
+		/// <param name="itemId">List item id to get the attachments for.</param>
+		public void SetRecordFile(string itemId)
 		{
 			TextBuffer ab = new TextBuffer();
 			TextBuffer ac = new TextBuffer();
@@ -196,7 +196,7 @@ namespace Ixvazo
 
 			this.BuildSoapHeaders("GetAttachmentCollection", ab);
 			this.SetXmlResponse("listName", this.listName.ToText());
-			this.SetXmlResponse("listItemID", aa);
+			this.SetXmlResponse("listItemID", itemId);
 			this.ParseLong(this.ListsServicePath.ToText());
 
 			ac.SetContent(ab.ToText());
@@ -222,10 +222,10 @@ namespace Ixvazo
 		/// <summary>
 		/// Get the versions of the specified field of a list item.
 		/// </summary>
-		/// <param name="aa">GUID of the list or its title.</param>
-		/// <param name="ab">Id of the list item.</param>
-		/// <param name="ac">Name of the field to get the versions for.</param>
-		public void GetVersionCollection(string aa, string ab, string ac)
+		/// <param name="listId">GUID of the list or its title.</param>
+		/// <param name="itemId">Id of the list item.</param>
+		/// <param name="fieldName">Name of the field to get the versions for.</param>
+		public void GetVersionCollection(string listId, string itemId, string fieldName)
 		{
 			TextBuffer ad = new TextBuffer();
 			TextBuffer ae = new TextBuffer();
@@ -235,9 +235,9 @@ namespace Ixvazo
 			this.IsPlatformSecurityEnabled();
 
 			this.BuildSoapHeaders("GetVersionCollection", ad);
-			this.SetXmlResponse("strlistID", aa);
-			this.SetXmlResponse("strlistItemID", ab);
-			this.SetXmlResponse("strFieldName", ac);
+			this.SetXmlResponse("strlistID", listId);
+			this.SetXmlResponse("strlistItemID", itemId);
+			this.SetXmlResponse("strFieldName", fieldName);
 			this.ParseLong(this.ListsServicePath.ToText());
 
 			if (this.parseResponse)
@@ -393,21 +393,21 @@ namespace Ixvazo
 		/// <summary>
 		/// Get the specified column value.
 		/// </summary>
-		/// <param name="aa">The index of the list item add event containing the column value.</param>
-		/// <param name="ab">The internal name of the column to retrieve.</param>
+		/// <param name="index">The index of the list item add event containing the column value.</param>
+		/// <param name="columnName">The internal name of the column to retrieve.</param>
 		/// <returns>The column value. If the item doesn't have the column an empty string is returned.</returns>
-		public string GetItemField(int aa, string ab)
+		public string GetItemField(int index, string columnName)
 		{
 			ListItemRow ac;
 			int ad, ae;
 
-			ac = (ListItemRow)this.rows.Get(aa);
+			ac = (ListItemRow)this.rows.Get(index);
 			ad = ac.GetColumnCount();
 			ae = 0;
 			while (ae < ad)
 			{
 				ac.SetRowIndex(ae);
-				if (((SecurityProvider)this).CompareOrdinal(ac.GetName(), ab) == 0)
+				if (((SecurityProvider)this).CompareOrdinal(ac.GetName(), columnName) == 0)
 				{
 					return ac.GetValue();
 				}
@@ -429,14 +429,14 @@ namespace Ixvazo
 		/// <summary>
 		/// Uploads a local file to the selected list.
 		/// </summary>
-		/// <param name="aa">Name to save the file as on the web site.</param>
-		public void HasChildPath(string aa)
+		/// <param name="remoteFileName">Name to save the file as on the web site.</param>
+		public void HasChildPath(string remoteFileName)
 		{
 			if ((this.localFileName.Length() == 0) && (this.LocalStream == null))
 			{
 				throw new PgpException(908, "The local filename you provided is invalid.");
 			}
-			if (aa.Length == 0)
+			if (remoteFileName.Length == 0)
 			{
 				throw new PgpException(908, "The remote filename you provided is invalid.");
 			}
@@ -450,31 +450,31 @@ namespace Ixvazo
 			{
 				base.SetFileName(this.GetLocalFileName());
 			}
-			this.SetRequestUrl(aa);
+			this.SetRequestUrl(remoteFileName);
 			this.ExecuteRequest(1);
 		}
 
-		private void DecodePath(string aa, TextBuffer ab)
+		private void DecodePath(string urlPath, TextBuffer result)
 		{
 			TextBuffer ac = new TextBuffer();
 			TextBuffer ad = new TextBuffer();
 			int ae;
 			int af;
 
-			ac.SetContent(aa);
+			ac.SetContent(urlPath);
 			ae = ac.LastIndexOf("/");
 			af = ac.LastIndexOf("//");
 			if (ae < 0 || af < 0 || (af + 1) == ae)
 			{
-				ab.SetContent(aa);
+				result.SetContent(urlPath);
 				return;
 			}
 
 			ad.SetContent(ac.GetTextFrom(ae + 1));
 			ac.KeepOnly(0, ae);
-			DecodePath(ac.ToText(), ab);
-			ab.Add("/");
-			ab.AddUrlEncoded(ad.ToText());
+			DecodePath(ac.ToText(), result);
+			result.Add("/");
+			result.AddUrlEncoded(ad.ToText());
 		}
 
 		/// <summary>
@@ -492,7 +492,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Build the batch of methods for the list items and submit it with UpdateListItems.
 		/// </summary>
-		private void ExecuteBatch(string aa)
+		private void ExecuteBatch(string command)
 		{
 			TextBuffer ab = new TextBuffer();
 			TextBuffer ac = new TextBuffer();
@@ -536,7 +536,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					ab.Add(aa);
+					ab.Add(command);
 				}
 				ab.Add("\">");
 
@@ -635,10 +635,10 @@ namespace Ixvazo
 		/// <summary>
 		/// Set the list item rows.
 		/// </summary>
-		/// <param name="aa">The new list item rows.</param>
-		public void SetResultSet(ObjectList aa)
+		/// <param name="itemRows">The new list item rows.</param>
+		public void SetResultSet(ObjectList itemRows)
 		{
-			this.rows = aa;
+			this.rows = itemRows;
 		}
 
 		/// <summary>
@@ -671,54 +671,54 @@ namespace Ixvazo
 		/// <summary>
 		/// Setter for property ListName.
 		/// </summary>
-		/// <param name="aa">New value of property ListName.</param>
-		public void Head(string aa)
+		/// <param name="value">New value of property ListName.</param>
+		public void Head(string value)
 		{
-			this.listName.SetContent(aa);
+			this.listName.SetContent(value);
 		}
 
 		/// <summary>
 		/// Setter for property ListItemCollectionPositionNext.
 		/// </summary>
-		/// <param name="aa">New value of property ListItemCollectionPositionNext.</param>
-		public void SetThreadCulture(string aa)
+		/// <param name="value">New value of property ListItemCollectionPositionNext.</param>
+		public void SetThreadCulture(string value)
 		{
-			this.positionNext.SetContent(aa);
+			this.positionNext.SetContent(value);
 		}
 
 		/// <summary>
 		/// Setter for property Query.
 		/// </summary>
-		/// <param name="aa">New value of property Query.</param>
-		public void SetQuery(string aa)
+		/// <param name="value">New value of property Query.</param>
+		public void SetQuery(string value)
 		{
-			this.query.SetContent(aa);
+			this.query.SetContent(value);
 		}
 
 		/// <summary>
 		/// Notify the status notifier, if any, with the most recently retrieved attachment.
 		/// </summary>
-		/// <param name="aa">Attachment value.</param>
-		public void HasPath(string aa)
+		/// <param name="attachmentUrl">Attachment value.</param>
+		public void HasPath(string attachmentUrl)
 		{
 			if (this.notifier != null)
 			{
-				this.notifier.OnMessage(aa);
+				this.notifier.OnMessage(attachmentUrl);
 			}
 		}
 
 		/// <summary>
 		/// Notify the status notifier, if any, with the most recently retrieved list item.
 		/// </summary>
-		/// <param name="aa">List item index.</param>
-		/// <param name="ab">List item unique id.</param>
-		/// <param name="ac">List item title.</param>
-		/// <param name="ad">List item creation date and time.</param>
-		public void ReportRow(int aa, string ab, string ac, string ad)
+		/// <param name="index">List item index.</param>
+		/// <param name="itemId">List item unique id.</param>
+		/// <param name="title">List item title.</param>
+		/// <param name="created">List item creation date and time.</param>
+		public void ReportRow(int index, string itemId, string title, string created)
 		{
 			if (this.notifier != null)
 			{
-				this.notifier.OnError(aa, ab, ac, ad);
+				this.notifier.OnError(index, itemId, title, created);
 			}
 		}
 

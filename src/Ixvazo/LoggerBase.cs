@@ -47,11 +47,11 @@ namespace Ixvazo
 		private byte[] grantingKey;
 		private int grantingKeyType;
 
-		public LoggerBase(object t, object aa) : base(aa)
+		public LoggerBase(object eventListener, object owner) : base(owner)
 		{
-			if (t is IPathWriter2)
+			if (eventListener is IPathWriter2)
 			{
-				listener = (IPathWriter2)t;
+				listener = (IPathWriter2)eventListener;
 			}
 		}
 
@@ -316,19 +316,19 @@ namespace Ixvazo
 			base.DisposeManaged(t);
 		}
 
-		public virtual void OnLogEntry(int t, string aa, string ab)
+		public virtual void OnLogEntry(int level, string message, string category)
 		{
 			if (listener != null)
 			{
-				listener.ForwardFault(t, aa, ab);
+				listener.ForwardFault(level, message, category);
 			}
 		}
 
-		public virtual void OnTraceData(int t, string aa)
+		public virtual void OnTraceData(int direction, string description)
 		{
 			if (listener != null)
 			{
-				listener.ForwardPayload(t, aa);
+				listener.ForwardPayload(direction, description);
 			}
 		}
 
@@ -347,11 +347,11 @@ namespace Ixvazo
 		}
 
 		/// <summary>A reply received over TCP (ControlChannel) or UDP.</summary>
-		internal void ReceiveReply(byte[] t, string aa, int ab)
+		internal void ReceiveReply(byte[] data, string host, int port)
 		{
 			lock (SyncLock)
 			{
-				reply = t;
+				reply = data;
 				DictionaryHelper.Notify(SyncLock);
 			}
 		}

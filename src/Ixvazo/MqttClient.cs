@@ -235,12 +235,12 @@ namespace Ixvazo {
         /// <summary>
         /// Constructor of MQTT client.
         /// </summary>
-        public MqttClient(object aa, object ab)
-            : base(aa, ab) {
+        public MqttClient(object listener, object owner)
+            : base(listener, owner) {
             // Events reach the host only when the owner implements INetworkSender; otherwise every
             // notification is dropped.
-            if (aa is INetworkSender) {
-                eventSink = (INetworkSender)aa;
+            if (listener is INetworkSender) {
+                eventSink = (INetworkSender)listener;
             } // if
 
             pendingOperation = new PendingOperation(this);
@@ -255,11 +255,11 @@ namespace Ixvazo {
         /// <summary>
         /// Opens or close the connection to the MQTT broker.
         /// </summary>
-        /// <param name="aa">Open connection.</param>
-        public void SetPlatformSecurityApi(bool aa) {
+        /// <param name="value">Open connection.</param>
+        public void SetPlatformSecurityApi(bool value) {
             // true connects to the stored server URI and port; false disconnects only when
             // connected, so closing twice does nothing.
-            if(aa) {
+            if(value) {
                 Connect(GetSyncLock(), GetRemotePort());
             } else {
                 if(IsConnected()) {
@@ -289,20 +289,20 @@ namespace Ixvazo {
         /// <summary>
         /// Sets the server name or IP address of the MQTT broker to connect to.
         /// </summary>
-        /// <param name="aa">MQTT broker address.</param>
-        public void SetAddress(string aa) {
-            host = aa;
+        /// <param name="value">MQTT broker address.</param>
+        public void SetAddress(string value) {
+            host = value;
             // Also passed to the transport so the WebSocket forwarder can read it through Address.
-            SetLocalHost(aa);
+            SetLocalHost(value);
         }
 
         /// <summary>
         /// Sets the URL of the MQTT broker to connect to.
         /// </summary>
-        /// <param name="aa">MQTT broker URL.</param>
-        public void SetServerUri(string aa) {
-            useWebSocket = (aa.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("ws://", StringComparison.Ordinal) || aa.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("wss://", StringComparison.Ordinal));
-            serverUri = aa;
+        /// <param name="value">MQTT broker URL.</param>
+        public void SetServerUri(string value) {
+            useWebSocket = (value.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("ws://", StringComparison.Ordinal) || value.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("wss://", StringComparison.Ordinal));
+            serverUri = value;
         }
         
         /// <summary>
@@ -324,9 +324,9 @@ namespace Ixvazo {
         /// <summary>
         /// Sets the client identifier string.
         /// </summary>
-        /// <param name="aa">MQTT client ID.</param>
-        public void SetEncoding(string aa) {
-            clientId = aa;
+        /// <param name="value">MQTT client ID.</param>
+        public void SetEncoding(string value) {
+            clientId = value;
         }
 
         /// <summary>
@@ -362,20 +362,20 @@ namespace Ixvazo {
         /// <summary>
         /// Sets the topic to which the client will publish its Last Will and Testament (LWT) message to, if it should disappear.
         /// </summary>
-        /// <param name="aa">Topic to publish the Will message to.</param>
-        public void SetWillTopic(string aa) {
+        /// <param name="value">Topic to publish the Will message to.</param>
+        public void SetWillTopic(string value) {
             if (clientState != StateDisconnected) {
                 throw new PgpException(212, "You cannot change WillTopic when already connected.");
             } // if
 
             // An empty topic clears the will flag; CreattorleLixPacket also drops the will QoS and
             // retain bits then.
-            if (aa == null || aa.Length == 0) {
+            if (value == null || value.Length == 0) {
                 connectFlags = connectFlags & (~FlagWill);
                 willTopic = String.Empty;
             } else {
                 connectFlags = connectFlags | FlagWill;
-                willTopic = aa;
+                willTopic = value;
             } // if
         }
 
@@ -390,16 +390,16 @@ namespace Ixvazo {
         /// <summary>
         /// Sets the password to authenticate with the MQTT broker.
         /// </summary>
-        /// <param name="aa">Password.</param>
-        public void ApplyConfig(string aa) {
+        /// <param name="value">Password.</param>
+        public void ApplyConfig(string value) {
             // The password flag tracks whether a password is set, so CONNECT writes the field only
             // when the flag says it is there.
-            if (aa == null || aa.Length == 0) {
+            if (value == null || value.Length == 0) {
                 connectFlags = connectFlags & (~FlagPassword);
                 password = String.Empty;
             } else {
                 connectFlags = connectFlags | FlagPassword;
-                password = aa;
+                password = value;
             } // if
         }
 
@@ -414,15 +414,15 @@ namespace Ixvazo {
         /// <summary>
         /// Sets the user name to use for authentication to the MQTT broker.
         /// </summary>
-        /// <param name="aa">User name.</param>
-        public void GetLength(string aa) {
+        /// <param name="value">User name.</param>
+        public void GetLength(string value) {
             // Sets or clears the user name flag so it matches whether CONNECT carries a user name.
-            if (aa == null || aa.Length == 0) {
+            if (value == null || value.Length == 0) {
                 connectFlags = connectFlags & (~HighBit); // user name flag
                 userName = String.Empty;
             } else {
                 connectFlags = connectFlags | HighBit; // user name flag
-                userName = aa;
+                userName = value;
             } // if
         }
 
@@ -437,13 +437,13 @@ namespace Ixvazo {
         /// <summary>
         /// Sets the message to publish to the Will topic.
         /// </summary>
-        /// <param name="aa">WillMessage.</param>
-        public void ParseIntLenient(string aa) {
+        /// <param name="value">WillMessage.</param>
+        public void ParseIntLenient(string value) {
             if (clientState != StateDisconnected) {
                 throw new PgpException(212, "You cannot change WillMessage when already connected.");
             } // if
 
-            willMessage = aa;
+            willMessage = value;
         }
 
         /// <summary>
@@ -457,11 +457,11 @@ namespace Ixvazo {
         /// <summary>
         /// Sets the Clean Start flag.
         /// </summary>
-        /// <param name="aa">Clean Start flag.</param>
-        public void SetCleanSession(bool aa) {
+        /// <param name="value">Clean Start flag.</param>
+        public void SetCleanSession(bool value) {
             // Clean start may still change while connected; it only takes effect on the next
             // CONNECT.
-            if(aa) {
+            if(value) {
                 connectFlags = connectFlags | FlagCleanStart;
             } else {
                 connectFlags = connectFlags & (~FlagCleanStart);
@@ -478,13 +478,13 @@ namespace Ixvazo {
         /// <summary>
         /// Sets whether the will message should be retained.
         /// </summary>
-        /// <param name="aa">Will retain flag.</param>
-        public void SetWillRetain(bool aa) {
+        /// <param name="value">Will retain flag.</param>
+        public void SetWillRetain(bool value) {
             if (clientState != StateDisconnected) {
                 throw new PgpException(212, "You cannot change WillRetain when already connected.");
             } // if
 
-            if (aa) {
+            if (value) {
                 connectFlags = connectFlags | FlagWillRetain;
             } else {
                 connectFlags = connectFlags & (~FlagWillRetain);
@@ -503,18 +503,18 @@ namespace Ixvazo {
         /// <summary>
         /// Sets the QoS to publish the will message with.
         /// </summary>
-        /// <param name="aa">QoS.</param>
-        public void SetWillQoS(int aa) {
+        /// <param name="value">QoS.</param>
+        public void SetWillQoS(int value) {
             if (clientState != StateDisconnected) {
                 throw new PgpException(212, "You cannot change WillQoS when already connected.");
             } // if
 
             // Validate before clearing the mask so a bad value leaves the old will QoS in place.
-            ValidateQoS(aa);
+            ValidateQoS(value);
             connectFlags = connectFlags & (~FlagWillQoSMask);
-            if(aa > 0) {
+            if(value > 0) {
                 // Shift is applied before OR; QoS 2 sets 0x10 and QoS 1 sets 0x08.
-                connectFlags = connectFlags | aa << 3;
+                connectFlags = connectFlags | value << 3;
             } // if
         }
 
@@ -568,11 +568,11 @@ namespace Ixvazo {
         /// <summary>
         /// Sets the MQTT protocol version of the client.
         /// </summary>
-        /// <param name="aa">0 for MQTT 3.1.1, 1 for MQTT 5.0.</param>
-        public void IntToString(int aa) {
-            if(aa == 0) {
+        /// <param name="value">0 for MQTT 3.1.1, 1 for MQTT 5.0.</param>
+        public void IntToString(int value) {
+            if(value == 0) {
                 protocolVersion = ProtocolLevel311;
-            } else if(aa == 1) {
+            } else if(value == 1) {
                 protocolVersion = ProtocolLevel5;
             } else {
                 throw new PgpException(202, "Invalid MQTT version value. Valid version value is : MQTTv3 or MQTTv5");
@@ -936,11 +936,11 @@ namespace Ixvazo {
             } // lock
         }
         
-        public override void Connect(string aa, int port) {
+        public override void Connect(string uri, int port) {
             // Blocks auto rtorlelix until this connect finishes; ExecuteAction sets it again on
             // success.
             rtorlelixAllowed = false;
-            SetServerUri(aa);
+            SetServerUri(uri);
             SetRemotePort(port);
 
             ExecuteAction(RequestConnect, CreattorleLixPacket());
@@ -953,19 +953,19 @@ namespace Ixvazo {
             ExecuteAction(RequestDisconnect, CreateDisconnectPacket());
         }
 
-        public void Subscribe(string aa, int ab) {
+        public void Subscribe(string topicFilter, int qos) {
             string ae;
             // A per-topic QoS list, when set, replaces the single QoS argument.
             if (topicQosArray.Length > 0) {
                 ae = topicQosArray;
             }  
             else { 
-                ae = Convert.ToString(ab) ?? "";
+                ae = Convert.ToString(qos) ?? "";
             } // if
             string ac = ae;
 
             // Packet type 8 is SUBSCRIBE.
-            MqttPacket ad = CreateSubscriptionPacket(8, aa, ac);
+            MqttPacket ad = CreateSubscriptionPacket(8, topicFilter, ac);
             ExecuteAction(RequestSubscribe, ad);
 
             // The per-topic QoS list is used by one call only; it is cleared after the request,
@@ -973,26 +973,26 @@ namespace Ixvazo {
             topicQosArray = String.Empty;
         }
 
-        public void PassThrough(string aa) {
+        public void PassThrough(string topicFilter) {
             // Packet type 10 is UNSUBSCRIBE; the topic string is split by the topic delimiter.
-            MqttPacket ab = CreateSubscriptionPacket(10, aa, String.Empty);
+            MqttPacket ab = CreateSubscriptionPacket(10, topicFilter, String.Empty);
             ExecuteAction(RequestUnsubscribe, ab);
         }
 
-        public void Publish(string aa, int ab, string ac) {
-            PublishRaw(aa, ab, StringHelper.EncodeUtf8(ac));
+        public void Publish(string topic, int qos, string message) {
+            PublishRaw(topic, qos, StringHelper.EncodeUtf8(message));
         }
 
-        public void PublishRaw(string aa, int ab, byte[] ac) {
+        public void PublishRaw(string topic, int qos, byte[] payload) {
             // An empty topic is allowed only when a topic alias property is set, since the alias
             // then stands in for the name.
-            if(!StringHelper.IsEmptyOrNull(aa) || outgoingPropNames.IndexOf("TopicAlias") < 0) {
-                ValidateTopicName(aa);
+            if(!StringHelper.IsEmptyOrNull(topic) || outgoingPropNames.IndexOf("TopicAlias") < 0) {
+                ValidateTopicName(topic);
             } // if
 
-            ValidateQoS(ab);
+            ValidateQoS(qos);
 
-            MqttPacket ad = CreatePublishPacket(aa, ab, ac);
+            MqttPacket ad = CreatePublishPacket(topic, qos, payload);
             ExecuteAction(RequestPublish, ad);
 
             // Duplicate and retain apply to one publish only and are cleared after each send.
@@ -1068,7 +1068,7 @@ namespace Ixvazo {
         /// When a state file is set its contents replace the argument; otherwise the argument is
         /// parsed.
         /// </summary>
-        public void RestoreSession(string aa) {
+        public void RestoreSession(string sessionData) {
             if(sessionStateFile.Length > 0) {
                 // Read from file.
                 LogNotice("Restoring session data from file '" + sessionStateFile + "'...", CategorySession);
@@ -1081,7 +1081,7 @@ namespace Ixvazo {
                     byte[] ad = new byte[ac.op()];
                     ac.Read(ad, 0, ad.Length);
 
-                    aa = StringHelper.GetAsciiString(ad);
+                    sessionData = StringHelper.GetAsciiString(ad);
                 } catch(System.IO.IOException ae) {
                     throw new PgpException(305, "Failed to restore session data from file '" + sessionStateFile + "': " + PgpException.GetExceptionMessage(ae));
                 } finally {
@@ -1099,7 +1099,7 @@ namespace Ixvazo {
             PublishPacket ab = null;
 
             try {
-                String[] af = StringHelper.SplitBySeparator(aa, "\r\n");
+                String[] af = StringHelper.SplitBySeparator(sessionData, "\r\n");
 
                 for(int ag = 0; ag < af.Length; ag++) {
                     // Blank lines, including the separator SaveSession writes, are skipped.
@@ -1234,59 +1234,59 @@ namespace Ixvazo {
             } // if
         }
 
-        public void DeliverMessage(int aa, string ab, int ac, byte[] ad, bool ae, bool af) {
+        public void DeliverMessage(int packetId, string topic, int qos, byte[] payload, bool isRetained, bool isDuplicate) {
             // Callbacks on a thread other than the active one are queued and the caller waits;
             // only the active thread calls the host directly.
             if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
-                pendingOperation.SetPublish(aa, ab, ac, ad, ae, af);
+                pendingOperation.SetPublish(packetId, topic, qos, payload, isRetained, isDuplicate);
                 WaitForEvents();
             } else {
                 if(eventSink != null) {
-                    eventSink.OnCertificateReceived(aa, ab, ac, ad, ae, af);
+                    eventSink.OnCertificateReceived(packetId, topic, qos, payload, isRetained, isDuplicate);
                 } // if
             } // if
         }
 
-        public void NotifyTopicEvent(string aa, int ab, int ac) {
+        public void NotifyTopicEvent(string topicFilter, int qos, int reasonCode) {
             if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
-                pendingOperation.SetFilter(aa, ab, ac);
+                pendingOperation.SetFilter(topicFilter, qos, reasonCode);
                 WaitForEvents();
             } else {
                 if(eventSink != null) {
-                    eventSink.OnLineReceived(aa, ab, ac);
+                    eventSink.OnLineReceived(topicFilter, qos, reasonCode);
                 } // if
             } // if
         }
 
-        public void NotifyTopicStatus(string aa, int ab) {
+        public void NotifyTopicStatus(string topicFilter, int reasonCode) {
             if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
-                pendingOperation.SetName(aa, ab);
+                pendingOperation.SetName(topicFilter, reasonCode);
                 WaitForEvents();
             } else {
                 if(eventSink != null) {
-                    eventSink.OnPromptRequested(aa, ab);
+                    eventSink.OnPromptRequested(topicFilter, reasonCode);
                 } // if
             } // if
         }
 
-        public void NotifyAcknowledged(int aa, int ab, int ac, int ad) {
+        public void NotifyAcknowledged(int packetId, int direction, int index, int reasonCode) {
             if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
-                pendingOperation.SetQuad(aa, ab, ac, ad);
+                pendingOperation.SetQuad(packetId, direction, index, reasonCode);
                 WaitForEvents();
             } else {
                 if(eventSink != null) {
-                    eventSink.OnDataProgress(aa, ab, ac, ad);
+                    eventSink.OnDataProgress(packetId, direction, index, reasonCode);
                 } // if
             } // if
         }
 
-        public void NotifyDelivery(int aa, string ab, int ac, byte[] ad, bool ae, bool af) {
+        public void NotifyDelivery(int packetId, string topic, int qos, byte[] payload, bool isRetained, bool isDuplicate) {
             if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
-                pendingOperation.SetRetainedPublish(aa, ab, ac, ad, ae, af);
+                pendingOperation.SetRetainedPublish(packetId, topic, qos, payload, isRetained, isDuplicate);
                 WaitForEvents();
             } else {
                 if(eventSink != null) {
-                    eventSink.OnCertificateValidated(aa, ab, ac, ad, ae, af);
+                    eventSink.OnCertificateValidated(packetId, topic, qos, payload, isRetained, isDuplicate);
                 } // if
             } // if
         }
@@ -1387,14 +1387,14 @@ namespace Ixvazo {
         /// <summary>
         /// Execute sending packet action.
         /// </summary>
-        /// <param name="aa">Action type.</param>
-        /// <param name="ab">Packet.</param>
-        private void ExecuteAction(int aa, MqttPacket ab) {
+        /// <param name="action">Action type.</param>
+        /// <param name="packet">Packet.</param>
+        private void ExecuteAction(int action, MqttPacket packet) {
             lock (SyncLock) {
                 // Clears the transport's last error so a stale failure does not end this request.
                 ResetTransportSession();
 
-                switch(aa) {
+                switch(action) {
                     case RequestConnect:
                         if (clientState == StattorleLixed) {
                             throw new PgpException(104, "Already connected. To rtorlelix, close the current connection first.");
@@ -1413,7 +1413,7 @@ namespace Ixvazo {
                             SetTransportConnected(true);
 
                             clientState = StattorleLixing;
-                            SendPacket(ab);
+                            SendPacket(packet);
                             // Each loop step pumps the transport; CONNACK handling sets the state
                             // to connected.
                             while (!IsConnected()) {
@@ -1448,7 +1448,7 @@ namespace Ixvazo {
 
                     case RequestDisconnect:
                         if (IsConnected() == true) {
-                            SendPacket(ab);
+                            SendPacket(packet);
                             SetTransportConnected(false);
 
                             clientState = StateDisconnected;
@@ -1461,16 +1461,16 @@ namespace Ixvazo {
                             throw new PgpException(1117, "Action impossible while not connected.");
                         } // if
 
-                        SendPacket(ab);
+                        SendPacket(packet);
 
                         // Only QoS 1 and 2 are tracked; the state code waits for PUBREC under QoS
                         // 2 and for PUBACK under QoS 1.
-                        if(ab.GetQualityOfService() > 0) {
-                            ((PublishPacket)ab).SetStateCode(
-                                (ab.GetQualityOfService() == 2) ? 1 : 0
+                        if(packet.GetQualityOfService() > 0) {
+                            ((PublishPacket)packet).SetStateCode(
+                                (packet.GetQualityOfService() == 2) ? 1 : 0
                             ); // OUTGOING_WAIT_PUBREC or OUTGOING_WAIT_PUBACK
-                            outgoingMessages.Add(ab);
-                            outgoingPacketId = ab.GetPacketId();
+                            outgoingMessages.Add(packet);
+                            outgoingPacketId = packet.GetPacketId();
 
                             // With a zero timeout the call returns at once and acknowledgements
                             // are handled by later event loop steps.
@@ -1486,7 +1486,7 @@ namespace Ixvazo {
 
                             return;
                         } else { // QoS 0
-                            PublishPacket ag = (PublishPacket)ab;
+                            PublishPacket ag = (PublishPacket)packet;
                             outgoingPacketId = -1;
                             // QoS 0 needs no acknowledgement, so delivery is reported right after
                             // sending.
@@ -1500,9 +1500,9 @@ namespace Ixvazo {
                             throw new PgpException(1117, "Action impossible while not connected.");
                         } // if
 
-                        SendPacket(ab);
+                        SendPacket(packet);
 
-                        subUnsubPackets.Add(ab);
+                        subUnsubPackets.Add(packet);
                         // With a positive timeout the call blocks until all pending subscribe and
                         // unsubscribe requests are acknowledged.
                         if(GetTimeoutSeconds() > 0) {
@@ -1519,8 +1519,8 @@ namespace Ixvazo {
                             throw new PgpException(1117, "Action impossible while not connected.");
                         } // if
 
-                        SendPacket(ab);
-                        subUnsubPackets.Add(ab);
+                        SendPacket(packet);
+                        subUnsubPackets.Add(packet);
 
                         if(GetTimeoutSeconds() > 0) { // needn't wait completion.
                             while(subUnsubPackets.GetCount() > 0) {
@@ -1536,8 +1536,8 @@ namespace Ixvazo {
         /// <summary>
         /// Sends a packet, keeping unsent bytes when the transport would block.
         /// </summary>
-        /// <param name="aa">Packet.</param>
-        private void SendPacket(MqttPacket aa) {
+        /// <param name="packet">Packet.</param>
+        private void SendPacket(MqttPacket packet) {
             lock (SyncLock) {
                 // Leftover bytes from a blocked send go first, so packets keep their order on the
                 // wire.
@@ -1546,19 +1546,19 @@ namespace Ixvazo {
                 } // if
 
                 if(IsProtocolV5()) { // MQTT V5 checkings
-                    CheckServerLimits(aa);
+                    CheckServerLimits(packet);
                 } // if
 
                 // try to send this packet directly.
                 try {
-                    SendTransportBytes(aa.Encode());
+                    SendTransportBytes(packet.Encode());
                 } catch(PgpException ad) {
                     // Error 135 with some bytes written means a partial send; the rest is kept in
                     // sendBuffer and sent later instead of failing.
                     if(ad.GetErrorCode() == 135 && (GetTransportPendingCount()) > 0) {
-                        sendBuffer.AppendBetween(aa.Encode(), GetTransportPendingCount(), aa.Encode().Length);
+                        sendBuffer.AppendBetween(packet.Encode(), GetTransportPendingCount(), packet.Encode().Length);
 
-                        LogInfo("TCP would block. " + (GetTransportPendingCount()) + " out of " + (aa.Encode().Length) + " bytes sent successfully.");
+                        LogInfo("TCP would block. " + (GetTransportPendingCount()) + " out of " + (packet.Encode().Length) + " bytes sent successfully.");
                         commandState = CommandBlocked;
                     } else { // error happened while sending the packet.
                         LogVerbose("Failed to send packet.", CategoryPacket);
@@ -1573,7 +1573,7 @@ namespace Ixvazo {
                 } // if
 
                 // print packet.
-                LogPacket(aa, true);
+                LogPacket(packet, true);
             } // lock
         }
 
@@ -1581,27 +1581,27 @@ namespace Ixvazo {
         /// Handles one complete incoming packet under the lock; any PgpException becomes the
         /// transport error instead of reaching the reader.
         /// </summary>
-        private void ProcessPacket(MqttPacket aa) {
+        private void ProcessPacket(MqttPacket packet) {
             if(GetKeepAliveInterval() > 0) {
                 lastReceiveTime = SystemUtils.GetUnixTimeMillis();
             } // if
             // print packet.
-            LogPacket(aa, false);
+            LogPacket(packet, false);
 
             lock(SyncLock) {
                 try {
                     if (IsProtocolV5()) { // MQTT V5 checkings
                         // The client's own version 5 limits are checked before the packet is
                         // handled.
-                        CheckClientLimits(aa);
+                        CheckClientLimits(packet);
                     } // if
 
-                    switch(aa.GetPacketType()) {
+                    switch(packet.GetPacketType()) {
                         case 2: // CONNACK
                             if (clientState == StattorleLixing) {
                                 // Bit 0 of the first variable header byte is session present.
-                                sessionPresent = (aa.ReadByte() & 1) == 1;
-                                int ae = aa.ReadByte() & 255;
+                                sessionPresent = (packet.ReadByte() & 1) == 1;
+                                int ae = packet.ReadByte() & 255;
                                 // Any nonzero return code is a refusal; the text table depends on
                                 // the protocol version.
                                 if (ae != 0) {
@@ -1610,8 +1610,8 @@ namespace Ixvazo {
                                 } // if
 
                                 if (IsProtocolV5()) { // MQTT V5
-                                    int ag = aa.ReadVarInt();
-                                    ReadProperties(aa.ReadBytes(ag), connAckPropNames, connAckPropValues);
+                                    int ag = packet.ReadVarInt();
+                                    ReadProperties(packet.ReadBytes(ag), connAckPropNames, connAckPropValues);
 
                                     int af = FindProperty(connAckPropNames, PropTopicAliasMaximum);
                                     if (af >= 0) {
@@ -1635,11 +1635,11 @@ namespace Ixvazo {
 
                             break;
                         case 4: // PUBACK
-                            int ah = FindPacketIndex(outgoingMessages, aa.GetPacketId());
+                            int ah = FindPacketIndex(outgoingMessages, packet.GetPacketId());
                             // An unknown id is reported as a warning and ignored, not treated as
                             // fatal.
                             if(ah < 0) { // server protocol error
-                                WriteTokenCode(500, "No unacknowledged packet found in OutgoingMessages queue with Id '" + (aa.GetPacketId()) + "'.");
+                                WriteTokenCode(500, "No unacknowledged packet found in OutgoingMessages queue with Id '" + (packet.GetPacketId()) + "'.");
                                 return;
                             } // if
 
@@ -1651,9 +1651,9 @@ namespace Ixvazo {
                             int aj = 0;
                             // Under version 5 a reason code follows the packet id only when the
                             // remaining length is more than 2.
-                            if (IsProtocolV5() && aa.GetRemainingLength() > 2) {
-                                aa.ReadUInt16();
-                                aj = aa.ReadByte() & 255;
+                            if (IsProtocolV5() && packet.GetRemainingLength() > 2) {
+                                packet.ReadUInt16();
+                                aj = packet.ReadByte() & 255;
 
                                 // Code 16 (0x10, no matching subscribers) is success but is still
                                 // reported.
@@ -1671,9 +1671,9 @@ namespace Ixvazo {
 
                             break;
                         case 5: // PUBREC
-                            int ak = FindPacketIndex(outgoingMessages, aa.GetPacketId());
+                            int ak = FindPacketIndex(outgoingMessages, packet.GetPacketId());
                             if(ak < 0) { // server protocol error
-                                WriteTokenCode(500, "No unacknowledged packet found in OutgoingMessages queue with Id '" + (aa.GetPacketId()) + "'.");
+                                WriteTokenCode(500, "No unacknowledged packet found in OutgoingMessages queue with Id '" + (packet.GetPacketId()) + "'.");
                                 return;
                             } // if
 
@@ -1682,10 +1682,10 @@ namespace Ixvazo {
                                 throw new PgpException(500, "Sent a PUBLISH packet with QoS=1, but received a PUBREC packet.");
                             } // if
 
-                            if (IsProtocolV5() && aa.GetRemainingLength() > 2) {
-                                aa.ReadUInt16();
+                            if (IsProtocolV5() && packet.GetRemainingLength() > 2) {
+                                packet.ReadUInt16();
 
-                                int am = aa.ReadByte() & 255;
+                                int am = packet.ReadByte() & 255;
                                 if (am == 16) WriteTokenCode(am, GetPublishReasonText(am));
                                 // A failing PUBREC raises an error in blocking mode; otherwise it
                                 // is reported and the message is left in the queue.
@@ -1707,9 +1707,9 @@ namespace Ixvazo {
 
                             break;
                         case 7: // PUBCOMP
-                            int an = FindPacketIndex(outgoingMessages, aa.GetPacketId());
+                            int an = FindPacketIndex(outgoingMessages, packet.GetPacketId());
                             if(an < 0) {
-                                WriteTokenCode(500, "No unacknowledged packet found in OutgoingMessages queue with Id '" + (aa.GetPacketId()) + "'.");
+                                WriteTokenCode(500, "No unacknowledged packet found in OutgoingMessages queue with Id '" + (packet.GetPacketId()) + "'.");
                                 return;
                             } // if
 
@@ -1719,9 +1719,9 @@ namespace Ixvazo {
                             } // if
 
                             int ap = 0;
-                            if (IsProtocolV5() && aa.GetRemainingLength() > 2) {
-                                aa.ReadUInt16();
-                                ap = aa.ReadByte() & 255;
+                            if (IsProtocolV5() && packet.GetRemainingLength() > 2) {
+                                packet.ReadUInt16();
+                                ap = packet.ReadByte() & 255;
 
                                 if(ap >= HighBit && GetTimeoutSeconds() > 0) {
                                     throw new PgpException(500, GetPublishReasonText(ap));
@@ -1734,13 +1734,13 @@ namespace Ixvazo {
 
                             break;
                         case 9: // SUBACK
-                            int aq = FindPacketIndex(subUnsubPackets, aa.GetPacketId());
+                            int aq = FindPacketIndex(subUnsubPackets, packet.GetPacketId());
                             if(aq < 0) { // server protocol error
-                                throw new PgpException(500, "No unacknowledged packet found in SubUnsubPackets queue with Id '" + (aa.GetPacketId()) + "'.");
+                                throw new PgpException(500, "No unacknowledged packet found in SubUnsubPackets queue with Id '" + (packet.GetPacketId()) + "'.");
                             } // if
 
                             SubscriptionPacket ar = (SubscriptionPacket)subUnsubPackets.Get(aq);
-                            ar.ReadPayload(aa);
+                            ar.ReadPayload(packet);
 
                             String[] @as = ar.GetTopicFilters();
                             int[] at = ar.ReadString();
@@ -1760,14 +1760,14 @@ namespace Ixvazo {
                             subUnsubPackets.RemoveIndex(aq);
                             break;
                         case 11: // UNSUBACK
-                            int aw = FindPacketIndex(subUnsubPackets, aa.GetPacketId());
+                            int aw = FindPacketIndex(subUnsubPackets, packet.GetPacketId());
                             if(aw < 0) { // server protocol error
-                                throw new PgpException(500, "No unacknowledged packet found in SubUnsubPackets queue with Id '" + (aa.GetPacketId()) + "'.");
+                                throw new PgpException(500, "No unacknowledged packet found in SubUnsubPackets queue with Id '" + (packet.GetPacketId()) + "'.");
                             } // if
 
                             if (IsProtocolV5()) { // MQTT V5
                                 SubscriptionPacket ci = (SubscriptionPacket)subUnsubPackets.Get(aw);
-                                ci.Read(aa);
+                                ci.Read(packet);
 
                                 String[] ax = ci.GetTopicFilters();
                                 byte[] ay = ci.IsRetain();
@@ -1786,7 +1786,7 @@ namespace Ixvazo {
                             subUnsubPackets.RemoveIndex(aw);
                             break;
                         case 3: // PUBLISH
-                            PublishPacket bb = (PublishPacket)aa;
+                            PublishPacket bb = (PublishPacket)packet;
 
                             if (IsProtocolV5()) { // MQTT V5
                                 // Under version 5 a properties block follows the topic and packet
@@ -1840,9 +1840,9 @@ namespace Ixvazo {
 
                             break;
                         case 6: // PUBREL
-                            int bg = FindPacketIndex(incomingMessages, aa.GetPacketId());
+                            int bg = FindPacketIndex(incomingMessages, packet.GetPacketId());
                             if(bg < 0) {
-                                WriteTokenCode(500, "No unacknowledged packet found in IncomingMessages queue with Id '" + (aa.GetPacketId()) + "'.");
+                                WriteTokenCode(500, "No unacknowledged packet found in IncomingMessages queue with Id '" + (packet.GetPacketId()) + "'.");
                                 return;
                             } // if
 
@@ -1851,11 +1851,11 @@ namespace Ixvazo {
                                 throw new PgpException(500, "Sent a PUBLISH packet with QoS=1, but received a PUBCOMP packet.");
                             } // if
 
-                            if (IsProtocolV5() && aa.GetRemainingLength() > 2) {
-                                aa.ReadUInt16();
+                            if (IsProtocolV5() && packet.GetRemainingLength() > 2) {
+                                packet.ReadUInt16();
 
                                 int bj;
-                                bj = aa.ReadByte() & 255;
+                                bj = packet.ReadByte() & 255;
 
                                 if(bj >= HighBit) {
                                     if(GetTimeoutSeconds() > 0) {
@@ -1871,7 +1871,7 @@ namespace Ixvazo {
                             // handler runs after the exchange ends.
                             bh.SetStateCode(8); // INCOMING_SEND_PUBCOMP
                             SendPacket(CreateAckPacket(7, ((MqttPacket)bh).GetPacketId()));
-                            NotifyAcknowledged(aa.GetPacketId(), 1, bg, 0);
+                            NotifyAcknowledged(packet.GetPacketId(), 1, bg, 0);
                             incomingMessages.RemoveIndex(bg);
 
                             DeliverMessage(((MqttPacket)bh).GetPacketId(), bh.GetQualityOfService(), ((MqttPacket)bh).GetQualityOfService(), bh.ExtractPayload(), bh.GetRetain(), bh.HasDuplicateFlag());
@@ -1884,10 +1884,10 @@ namespace Ixvazo {
                         case 14: // DISCONNECT
                             // In MQTT V5, server can send a Disconnect packet by itself with reason code and/or string.
                             if (IsProtocolV5()) { // MQTT V5 only
-                                disconnectReasonCode = aa.ReadByte();
+                                disconnectReasonCode = packet.ReadByte();
 
-                                int bk = aa.ReadVarInt();
-                                ReadProperties(aa.ReadBytes(bk), disconnectPropNames, disconnectPropValues);
+                                int bk = packet.ReadVarInt();
+                                ReadProperties(packet.ReadBytes(bk), disconnectPropNames, disconnectPropValues);
 
                                 String bm = "reason code: " + (disconnectReasonCode) + ", description: " + (GetDisconnectReasonText(disconnectReasonCode));
                                 if (disconnectPropNames.IndexOf(PropReasonStringText) >= 0) {
@@ -1965,30 +1965,30 @@ namespace Ixvazo {
             LogInfo("Successfully resent outgoing messages.");
         }
 
-        private void ResendMessage(PublishPacket aa, string ab) {
+        private void ResendMessage(PublishPacket message, string logPrefix) {
             // States 0 and 1 (waiting for PUBACK or PUBREC) resend the publish with the duplicate
             // flag set.
-            if(aa.GetStateCode() == 0 || aa.GetStateCode() == 1) {
-                LogInfo(ab + "Resending message with Id " + (((MqttPacket)aa).GetPacketId()) + '.');
+            if(message.GetStateCode() == 0 || message.GetStateCode() == 1) {
+                LogInfo(logPrefix + "Resending message with Id " + (((MqttPacket)message).GetPacketId()) + '.');
 
-                aa.SetDuplicate(true);
-                SendPacket(aa);
+                message.SetDuplicate(true);
+                SendPacket(message);
 
-                aa.SetStateCode((((MqttPacket)aa).GetQualityOfService() == 1) ?
+                message.SetStateCode((((MqttPacket)message).GetQualityOfService() == 1) ?
                         0/*OUTGOING_WAIT_PUBACK*/
                         : 1/*OUTGOING_WAIT_PUBREC*/);
-            } else if(aa.GetStateCode() == 3) { // OUTGOING_WAIT_PUBCOMP
-                LogInfo(ab + "Resending PUBREL for message with Id " + (((MqttPacket)aa).GetPacketId()) + '.');
+            } else if(message.GetStateCode() == 3) { // OUTGOING_WAIT_PUBCOMP
+                LogInfo(logPrefix + "Resending PUBREL for message with Id " + (((MqttPacket)message).GetPacketId()) + '.');
 
-                SendPacket(CreateAckPacket(6, ((MqttPacket)aa).GetPacketId()));
+                SendPacket(CreateAckPacket(6, ((MqttPacket)message).GetPacketId()));
 
-                aa.SetStateCode(3);
+                message.SetStateCode(3);
             } // if
         }
 
-        private int FindMessageState(string aa) {
+        private int FindMessageState(string stateName) {
             for(int ab = 0; ab < MessageStates.Length; ab++) {
-                if(MessageStates[ab].Equals(aa)) {
+                if(MessageStates[ab].Equals(stateName)) {
                     return ab;
                 } // if
             } // for
@@ -2063,15 +2063,15 @@ namespace Ixvazo {
             return ab;
         }
 
-        private MqttPacket CreateAckPacket(int aa, int ab) {
-            MqttPacket ac = new MqttPacket(aa);
+        private MqttPacket CreateAckPacket(int packetType, int packetId) {
+            MqttPacket ac = new MqttPacket(packetType);
             // PUBREL must have fixed header flag bits 0010, which a QoS of 1 sets.
-            if(aa == 6) { // PUBREL
+            if(packetType == 6) { // PUBREL
                 ac.SetQualityOfService(1);
             } // if
 
             // Writes the 2-byte packet id.
-            ac.WriteLength(ab);
+            ac.WriteLength(packetId);
 
             if (IsProtocolV5()) {
                 // Under version 5 a reason code of 0 (success) follows the id.
@@ -2158,8 +2158,8 @@ namespace Ixvazo {
             return aa;
         }
 
-        private MqttPacket CreateSubscriptionPacket(int aa, string ab, string ac) {
-            SubscriptionPacket ad = new SubscriptionPacket(aa, NextPacketId(), ab, ac, topicDelimiter);
+        private MqttPacket CreateSubscriptionPacket(int packetType, string topics, string qosList) {
+            SubscriptionPacket ad = new SubscriptionPacket(packetType, NextPacketId(), topics, qosList, topicDelimiter);
 
             if (IsProtocolV5()) { // MQTT V5 subscription
                 ad.SetHasSubscriptionId(true);
@@ -2174,7 +2174,7 @@ namespace Ixvazo {
                 if (ae.Length == 0 && af.Length == 0 && ag.Length == 0) {
                     return ad;
                 }
-                String[] ah = StringHelper.SplitBySeparator(ab, topicDelimiter);
+                String[] ah = StringHelper.SplitBySeparator(topics, topicDelimiter);
                 byte[] ai = new byte[ah.Length];
 
                 for (int aj = 0; aj < ah.Length; aj++) {
@@ -2203,14 +2203,14 @@ namespace Ixvazo {
             return ad;
         }
 
-        private MqttPacket CreatePublishPacket(string aa, int ab, byte[] ac) {
+        private MqttPacket CreatePublishPacket(string topic, int qos, byte[] payload) {
             PublishPacket ad = new PublishPacket(
                 duplicate,
-                ab,
+                qos,
                 retain,
-                aa,
-                (ab > 0) ? NextPacketId() : 0,
-                ac
+                topic,
+                (qos > 0) ? NextPacketId() : 0,
+                payload
             );
 
             if (IsProtocolV5()) { // MQTT V5
@@ -2234,53 +2234,53 @@ namespace Ixvazo {
         /// MQTT variable length integer: 7 bits per byte, low group first, high bit meaning more
         /// bytes follow. For example 321 encodes as 0xC1 0x02.
         /// </summary>
-        public static byte[] EncodeVariableInt(int aa) { // encode remaining length
+        public static byte[] EncodeVariableInt(int value) { // encode remaining length
             int ab = 0;
             byte[] ac = new byte[4];
             do {
-                byte ad = (byte)(aa % HighBit);
-                aa /= HighBit;
+                byte ad = (byte)(value % HighBit);
+                value /= HighBit;
 
-                if(aa > 0) {
+                if(value > 0) {
                     ad |= unchecked((byte)0x80);
                 } // if
 
                 ac[ab++] = ad;
-            } while(aa > 0 && ab < 4);
+            } while(value > 0 && ab < 4);
 
             return StringHelper.CopyBytes(ac, 0, ab);
         }
 
-        private static void WriteLengthPrefixed(ByteBuffer4 aa, byte[] ab) {
-            aa.AppendUInt16(ab.Length);
-            aa.AppendBytes(ab);
+        private static void WriteLengthPrefixed(ByteBuffer4 buffer, byte[] data) {
+            buffer.AppendUInt16(data.Length);
+            buffer.AppendBytes(data);
         }
-        private static byte[] ReadLengthPrefixed(ByteBuffer4 aa) {
-            int ab = aa.ReadInt16();
-            return aa.ReadBytes(ab);
+        private static byte[] ReadLengthPrefixed(ByteBuffer4 buffer) {
+            int ab = buffer.ReadInt16();
+            return buffer.ReadBytes(ab);
         }
         /// <summary>
         /// Encodes name/value pairs as version 5 properties, prefixed by their total length as a
         /// variable integer; an unknown name throws.
         /// </summary>
-        public static void WriteProperties(ByteBuffer4 aa, ValueStack ab, ValueStack ac) { // MQTT5 common purpose property encoder
-            aa.Reset();
+        public static void WriteProperties(ByteBuffer4 buffer, ValueStack names, ValueStack values) { // MQTT5 common purpose property encoder
+            buffer.Reset();
             ByteBuffer4 ad = new ByteBuffer4();
 
-            for (int ae = 0; ae < ab.Count(); ae++) {
-                String af = ab.ItemAsText(ae);
-                String ag = ac.ItemAsText(ae);
+            for (int ae = 0; ae < names.Count(); ae++) {
+                String af = names.ItemAsText(ae);
+                String ag = values.ItemAsText(ae);
 
                 if (StringHelper.EqualsIgnoringCase(af, PropPayloadFormatIndicator)) {
                     // -1 means unset, and such numeric properties are left out.
-                    if (ac.ItemAsInt(ae) != -1) {
+                    if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdPayloadFormatIndicator);
-                        ad.AppendByte((byte)(ac.ItemAsInt(ae) & 0xFF));
+                        ad.AppendByte((byte)(values.ItemAsInt(ae) & 0xFF));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropMessageExpInterval)) {
-                    if (ac.ItemAsInt(ae) != -1) {
+                    if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdMessageExpInterval);
-                        ad.AppendInt32(ac.ItemAsInt(ae));
+                        ad.AppendInt32(values.ItemAsInt(ae));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropContentType)) {
                     if (!StringHelper.IsEmptyOrNull(ag)) {
@@ -2300,14 +2300,14 @@ namespace Ixvazo {
                         WriteLengthPrefixed(ad, StringHelper.DecodeHex(ag));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropSubscriptionIdentifier)) {
-                    if (ac.ItemAsInt(ae) != -1) {
+                    if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdSubscriptionIdentifier);
-                        ad.AppendBytes(EncodeVariableInt(ac.ItemAsInt(ae)));
+                        ad.AppendBytes(EncodeVariableInt(values.ItemAsInt(ae)));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropSessionExpInterval)) {
-                    if (ac.ItemAsInt(ae) != -1) {
+                    if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdSessionExpInterval);
-                        ad.AppendInt32(ac.ItemAsInt(ae));
+                        ad.AppendInt32(values.ItemAsInt(ae));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropAssignedClientIdentifier)) {
                     if (!StringHelper.IsEmptyOrNull(ag)) {
@@ -2315,9 +2315,9 @@ namespace Ixvazo {
                         WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropServerKeepAliveValue)) {
-                    if (ac.ItemAsInt(ae) != -1) {
+                    if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdServerKeepAlive);
-                        ad.AppendInt16((short)(ac.ItemAsInt(ae) & 0xFFFF));
+                        ad.AppendInt16((short)(values.ItemAsInt(ae) & 0xFFFF));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropAuthenticationMethod)) {
                     if (!StringHelper.IsEmptyOrNull(ag)) {
@@ -2333,15 +2333,15 @@ namespace Ixvazo {
                     ad.AppendByteInt(PropIdRequestProblemInformation);
                     // Flag properties are always written; only the text TRUE, compared by
                     // EqualsIgnoringCase, gives 1.
-                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
+                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
                 } else if (StringHelper.EqualsIgnoringCase(af, PropWillDelayInterval)) {
-                    if (ac.ItemAsInt(ae) != -1) {
+                    if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdWillDelayInterval);
-                        ad.AppendInt32(ac.ItemAsInt(ae));
+                        ad.AppendInt32(values.ItemAsInt(ae));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropRequestResponseInformation)) {
                     ad.AppendByteInt(PropIdRequestResponseInformation);
-                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
+                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
                 } else if (StringHelper.EqualsIgnoringCase(af, PropResponseInfo)) {
                     if (!StringHelper.IsEmptyOrNull(ag)) {
                         ad.AppendByteInt(PropIdResponseInformation);
@@ -2358,28 +2358,28 @@ namespace Ixvazo {
                         WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropReceiveMaximumValue)) {
-                    if (ac.ItemAsInt(ae) != -1) {
+                    if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdReceiveMaximum);
-                        ad.AppendInt16((short)(ac.ItemAsInt(ae) & 0xFFFF));
+                        ad.AppendInt16((short)(values.ItemAsInt(ae) & 0xFFFF));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropClientTopicAliasMaxName)) {
-                    if (ac.ItemAsInt(ae) != -1) {
+                    if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdTopicAliasMaximum);
-                        ad.AppendInt16((short)(ac.ItemAsInt(ae) & 0xFFFF));
+                        ad.AppendInt16((short)(values.ItemAsInt(ae) & 0xFFFF));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropTopicAliasName)) {
-                    if (ac.ItemAsInt(ae) != -1) {
+                    if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdTopicAlias);
-                        ad.AppendInt16((short)(ac.ItemAsInt(ae) & 0xFFFF));
+                        ad.AppendInt16((short)(values.ItemAsInt(ae) & 0xFFFF));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropMaximumQoSName)) {
-                    if (ac.ItemAsInt(ae) != -1) {
+                    if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdMaximumQoS);
-                        ad.AppendByte((byte)(ac.ItemAsInt(ae) & 0xFF));
+                        ad.AppendByte((byte)(values.ItemAsInt(ae) & 0xFF));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropRetainAvailableName)) {
                     ad.AppendByteInt(PropIdRetainAvailable);
-                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
+                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
                 } else if (StringHelper.EqualsIgnoringCase(af, PropUserPropertyName)) {
                     if(!StringHelper.IsEmptyOrNull(ag)) {
                         ad.AppendByteInt(PropIdUserProperty);
@@ -2395,180 +2395,180 @@ namespace Ixvazo {
                         WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ah[1]));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropMaximumPacketSizeName)) {
-                    if (ac.ItemAsInt(ae) != -1) {
+                    if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdMaximumPacketSize);
-                        ad.AppendInt32(ac.ItemAsInt(ae));
+                        ad.AppendInt32(values.ItemAsInt(ae));
                     }
                 } else if (StringHelper.EqualsIgnoringCase(af, PropWildcardSubAvailableName)) {
                     ad.AppendByteInt(PropIdWildcardSubscriptionAvailable);
-                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
+                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
                 } else if (StringHelper.EqualsIgnoringCase(af, PropSubIdAvailableName)) {
                     ad.AppendByteInt(PropIdSubscriptionIdentifierAvailable);
-                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
+                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
                 } else if (StringHelper.EqualsIgnoringCase(af, PropSharedSubAvailableName)) {
                     ad.AppendByteInt(PropIdSharedSubscriptionAvailable);
-                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(ac.ItemAsText(ae), "TRUE") ? 1 : 0);
+                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
                 } else {
                     throw new PgpException(202, "Unsupported property name(" + af + ").");
                 }
             }
 
-            aa.AppendBytes(EncodeVariableInt(ad.GetLength()));
-            aa.AppendBytes(ad.ToArray());
+            buffer.AppendBytes(EncodeVariableInt(ad.GetLength()));
+            buffer.AppendBytes(ad.ToArray());
         }
 
         /// <summary>
         /// Decodes version 5 properties into parallel name and value lists; unknown identifiers
         /// read no value, so anything after them is read wrongly.
         /// </summary>
-        public static void ReadProperties(byte[] aa, ValueStack ab, ValueStack ac) { // MQTT5 common purpose property decoder
-            ByteBuffer4 ad = new ByteBuffer4(aa);
+        public static void ReadProperties(byte[] data, ValueStack names, ValueStack values) { // MQTT5 common purpose property decoder
+            ByteBuffer4 ad = new ByteBuffer4(data);
 
             while (ad.GetRemaining() > 0) {
                 byte ae = ad.ReadByte();
 
                 switch (ae) {
                     case PropIdPayloadFormatIndicator: // byte, 0x01
-                        ab.PushString(PropPayloadFormatIndicator);
-                        ac.PushInt((byte)(ad.ReadByte() & 0xFF));
+                        names.PushString(PropPayloadFormatIndicator);
+                        values.PushInt((byte)(ad.ReadByte() & 0xFF));
                         break;
                     case PropIdMessageExpInterval: // 4 byte int, 0x02
-                        ab.PushString(PropMessageExpInterval);
-                        ac.PushInt(ad.ReadInt32());
+                        names.PushString(PropMessageExpInterval);
+                        values.PushInt(ad.ReadInt32());
                         break;
                     case PropIdContentType:
-                        ab.PushString(PropContentType);
-                        ac.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
+                        names.PushString(PropContentType);
+                        values.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdResponseTopic:
-                        ab.PushString(PropResponseTopic);
-                        ac.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
+                        names.PushString(PropResponseTopic);
+                        values.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdCorrelationData:
-                        ab.PushString(PropCorrelationData);
+                        names.PushString(PropCorrelationData);
                         // Binary values are stored as encoded text so they can be shown and set
                         // back.
-                        ac.PushString(StringHelper.ToLowerHex(ReadLengthPrefixed(ad)));
+                        values.PushString(StringHelper.ToLowerHex(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdSubscriptionIdentifier: // variable byte integer, 0x0B
-                        ab.PushString(PropSubscriptionIdentifier);
-                        ac.PushInt(MqttPacket.DecodeVarInt(ad, null));
+                        names.PushString(PropSubscriptionIdentifier);
+                        values.PushInt(MqttPacket.DecodeVarInt(ad, null));
                         break;
                     case PropIdSessionExpInterval: // 4-byte integer, 0x11
-                        ab.PushString(PropSessionExpInterval);
-                        ac.PushInt(ad.ReadInt32());
+                        names.PushString(PropSessionExpInterval);
+                        values.PushInt(ad.ReadInt32());
                         break;
                     case PropIdAssignedClientIdentifier: // string, 0x12
-                        ab.PushString(PropAssignedClientIdentifier);
-                        ac.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
+                        names.PushString(PropAssignedClientIdentifier);
+                        values.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdServerKeepAlive: // 2 byte int, 0x13
-                        ab.PushString(PropServerKeepAliveValue);
-                        ac.PushInt(ad.ReadInt16() & 0xFFFF);
+                        names.PushString(PropServerKeepAliveValue);
+                        values.PushInt(ad.ReadInt16() & 0xFFFF);
                         break;
                     case PropIdAuthenticationMethod:
-                        ab.PushString(PropAuthenticationMethod);
-                        ac.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
+                        names.PushString(PropAuthenticationMethod);
+                        values.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdAuthenticationData:
-                        ab.PushString(PropAuthenticationData);
-                        ac.PushString(StringHelper.ToLowerHex(ReadLengthPrefixed(ad)));
+                        names.PushString(PropAuthenticationData);
+                        values.PushString(StringHelper.ToLowerHex(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdRequestProblemInformation: // 1 byte, 0x17
-                        ab.PushString(PropRequestProblemInformation);
-                        ac.PushString((ad.ReadByte() == 1) ? "True" : "False");
+                        names.PushString(PropRequestProblemInformation);
+                        values.PushString((ad.ReadByte() == 1) ? "True" : "False");
                         break;
                     case PropIdWillDelayInterval:
-                        ab.PushString(PropWillDelayInterval);
-                        ac.PushInt(ad.ReadInt32());
+                        names.PushString(PropWillDelayInterval);
+                        values.PushInt(ad.ReadInt32());
                         break;
                     case PropIdRequestResponseInformation:
-                        ab.PushString(PropRequestResponseInformation);
-                        ac.PushString((ad.ReadByte() == 1) ? "True" : "False");
+                        names.PushString(PropRequestResponseInformation);
+                        values.PushString((ad.ReadByte() == 1) ? "True" : "False");
                         break;
                     case PropIdResponseInformation:
-                        ab.PushString(PropResponseInfo);
-                        ac.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
+                        names.PushString(PropResponseInfo);
+                        values.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdServerReference:
-                        ab.PushString(PropServerReferenceText);
-                        ac.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
+                        names.PushString(PropServerReferenceText);
+                        values.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdReasonString:
-                        ab.PushString(PropReasonStringText);
-                        ac.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
+                        names.PushString(PropReasonStringText);
+                        values.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdReceiveMaximum: // 2 byte int, 0x21
-                        ab.PushString(PropReceiveMaximumValue);
-                        ac.PushInt(ad.ReadInt16() & 0xFFFF);
+                        names.PushString(PropReceiveMaximumValue);
+                        values.PushInt(ad.ReadInt16() & 0xFFFF);
                         break;
                     case PropIdTopicAliasMaximum:
-                        ab.PushString(PropTopicAliasMaximum);
-                        ac.PushInt(ad.ReadInt16() & 0xFFFF);
+                        names.PushString(PropTopicAliasMaximum);
+                        values.PushInt(ad.ReadInt16() & 0xFFFF);
                         break;
                     case PropIdTopicAlias: // 2 byte int, 0x23
-                        ab.PushString(PropTopicAliasName);
-                        ac.PushInt(ad.ReadInt16());
+                        names.PushString(PropTopicAliasName);
+                        values.PushInt(ad.ReadInt16());
                         break;
                     case PropIdMaximumQoS: // 1 byte, 0x24
-                        ab.PushString(PropMaximumQoSName);
-                        ac.PushInt(ad.ReadByte());
+                        names.PushString(PropMaximumQoSName);
+                        values.PushInt(ad.ReadByte());
                         break;
                     case PropIdRetainAvailable: // 1 byte, 0x25
-                        ab.PushString(PropRetainAvailableName);
-                        ac.PushString((ad.ReadByte() == 1) ? "True" : "False");
+                        names.PushString(PropRetainAvailableName);
+                        values.PushString((ad.ReadByte() == 1) ? "True" : "False");
                         break;
                     case PropIdUserProperty: // string pair, 0x26
-                        ab.PushString(PropUserPropertyName);
+                        names.PushString(PropUserPropertyName);
                         String ac2 = StringHelper.GetUtf8String(ReadLengthPrefixed(ad));
                         String ad2 = StringHelper.GetUtf8String(ReadLengthPrefixed(ad));
                         // Stored as name:value, the same form WriteProperties splits apart.
-                        ac.PushString(ac2 + ':' + ad2);
+                        values.PushString(ac2 + ':' + ad2);
                         break;
                     case PropIdMaximumPacketSize: // 4 byte int, 0x27
-                        ab.PushString(PropMaximumPacketSizeName);
-                        ac.PushInt(ad.ReadInt32());
+                        names.PushString(PropMaximumPacketSizeName);
+                        values.PushInt(ad.ReadInt32());
                         break;
                     case PropIdWildcardSubscriptionAvailable: // byte 0x28
-                        ab.PushString(PropWildcardSubAvailableName);
-                        ac.PushString((ad.ReadByte() == 1) ? "True" : "False");
+                        names.PushString(PropWildcardSubAvailableName);
+                        values.PushString((ad.ReadByte() == 1) ? "True" : "False");
                         break;
                     case PropIdSubscriptionIdentifierAvailable: // byte 0x29
-                        ab.PushString(PropSubIdAvailableName);
-                        ac.PushString((ad.ReadByte() == 1) ? "True" : "False");
+                        names.PushString(PropSubIdAvailableName);
+                        values.PushString((ad.ReadByte() == 1) ? "True" : "False");
                         break;
                     case PropIdSharedSubscriptionAvailable: // byte 0x2A
-                        ab.PushString(PropSharedSubAvailableName);
-                        ac.PushString((ad.ReadByte() == 1) ? "True" : "False");
+                        names.PushString(PropSharedSubAvailableName);
+                        values.PushString((ad.ReadByte() == 1) ? "True" : "False");
                         break;
                 }
             } // while
         }
 
-        private static string PropertiesToJson(ValueStack aa, ValueStack ab) {
+        private static string PropertiesToJson(ValueStack names, ValueStack values) {
             JsonWriter ac = new JsonWriter(null, new object());
 
             ac.WriteStartObject();
-            for(int ad = 0; ad < aa.Count(); ad++) {
-                ac.WritePropertyWithValue(aa.ItemAsText(ad), ab.ItemAsText(ad), 2);
+            for(int ad = 0; ad < names.Count(); ad++) {
+                ac.WritePropertyWithValue(names.ItemAsText(ad), values.ItemAsText(ad), 2);
             } // for
             ac.WriteEndObject();
 
             return ac.GetOutputText();
         }
-        private static void PropertiesFromJson(string aa, ValueStack ab, ValueStack ac) {
+        private static void PropertiesFromJson(string json, ValueStack names, ValueStack values) {
             // Both lists are cleared first, so empty input removes all properties.
-            ab.Clear();
-            ac.Clear();
+            names.Clear();
+            values.Clear();
 
-            if (StringHelper.IsEmptyOrNull(aa)) {
+            if (StringHelper.IsEmptyOrNull(json)) {
                 return;
             } // if
 
             JsonWriter ag = new JsonWriter(null, new object());
             ag.SetStringProcessingOptions(1);
             ag.SetUseMasterThread(true);
-            ag.SetInputText(aa);
+            ag.SetInputText(json);
             ag.ProcessInput();
             // Every member under the root becomes one name/value pair.
             ag.SetFilterPath("/json");
@@ -2576,8 +2576,8 @@ namespace Ixvazo {
             ObjectList ad = ag.GetDelay();
             for(int ae = 0; ae < ad.GetCount(); ae++) {
                 JsonNode af = (JsonNode)ad.Get(ae);
-                ab.PushString(af.GetName());
-                ac.PushString(af.GetKey());
+                names.PushString(af.GetName());
+                values.PushString(af.GetKey());
             }
         }
 
@@ -2586,15 +2586,15 @@ namespace Ixvazo {
             return SystemUtils.GetUnixTimeMillis().ToString() + GetHashCode().ToString();
         }
 
-        private void ValidateTopicName(string aa) {
+        private void ValidateTopicName(string topic) {
             // The limit counts encoded bytes, not characters.
-            int ab = (StringHelper.EncodeUtf8(aa)).Length;
+            int ab = (StringHelper.EncodeUtf8(topic)).Length;
             if(ab < 1 || ab > 65535) {
                 throw new PgpException(502, "Topic name must be between '1' and '65535' characters long.");
             } // if
 
             // Wildcards are allowed in subscriptions but not in publish topic names.
-            if(aa.Contains("#") || aa.Contains("+") || aa.Contains("\0")) {
+            if(topic.Contains("#") || topic.Contains("+") || topic.Contains("\0")) {
                 throw new PgpException(502, "Topic name must not contain any wildcard or null characters (#, +, \\0).");
             } // if
         }
@@ -2602,13 +2602,13 @@ namespace Ixvazo {
         /// <summary>
         /// Checks the existence of specific packet.
         /// </summary>
-        /// <param name="aa">Packet id.</param>
+        /// <param name="packetId">Packet id.</param>
         /// <returns>true if exists; false otherwise</returns>
-        private bool IsPacketIdInUse(int aa) {
-            if (FindPacketIndex(outgoingMessages, aa) >= 0) {
+        private bool IsPacketIdInUse(int packetId) {
+            if (FindPacketIndex(outgoingMessages, packetId) >= 0) {
                 return true;
             } else {
-                if (FindPacketIndex(subUnsubPackets, aa) >= 0) {
+                if (FindPacketIndex(subUnsubPackets, packetId) >= 0) {
                     return true;
                 } else {
                     return false;
@@ -2616,9 +2616,9 @@ namespace Ixvazo {
             } // if
         }
 
-        private int FindPacketIndex(ObjectList aa, int ab) {
-            for(int ac = 0; ac < aa.GetCount(); ac++) {
-                if(((MqttPacket)aa.Get(ac)).GetPacketId() == ab) {
+        private int FindPacketIndex(ObjectList packets, int packetId) {
+            for(int ac = 0; ac < packets.GetCount(); ac++) {
+                if(((MqttPacket)packets.Get(ac)).GetPacketId() == packetId) {
                     return ac;
                 } // if
             } // for
@@ -2626,39 +2626,39 @@ namespace Ixvazo {
             return -1;
         }
 
-        private void ValidateQoS(int aa) {
-            if(aa > 2 || aa < 0) {
+        private void ValidateQoS(int qos) {
+            if(qos > 2 || qos < 0) {
                 throw new PgpException(505, "Invalid QoS; must be 0, 1, or 2.");
             } // if
         }
 
-        private void CheckServerLimits(MqttPacket aa) {
+        private void CheckServerLimits(MqttPacket packet) {
             int ab = connAckPropNames.IndexOf(PropReceiveMaximumValue);
             if (ab >= 0) {
                 // A new QoS 1 or 2 publish is refused once the queue has reached the server's
                 // receive maximum; other packets and resends are not limited.
-                if(aa.GetPacketType() == 3 /*PUBLISH*/ && aa.GetQualityOfService() > 0 && FindPacketIndex(outgoingMessages, aa.GetPacketId()) < 0 && connAckPropValues.ItemAsInt(ab) <= outgoingMessages.GetCount()) {
+                if(packet.GetPacketType() == 3 /*PUBLISH*/ && packet.GetQualityOfService() > 0 && FindPacketIndex(outgoingMessages, packet.GetPacketId()) < 0 && connAckPropValues.ItemAsInt(ab) <= outgoingMessages.GetCount()) {
                     throw new PgpException(500, "The number of QoS 1 and QoS 2 unacked publications exceeds Server's" + " Receive Maximum limitation");
                 }
             }
 
             ab = connAckPropNames.IndexOf(PropMaximumQoSName);
             // The maximum QoS applies only to PUBLISH packets.
-            if (aa.GetPacketType() == 3 /*PUBLISH*/ && ab >= 0) {
+            if (packet.GetPacketType() == 3 /*PUBLISH*/ && ab >= 0) {
                 int ac = connAckPropValues.ItemAsInt(ab);
-                if (aa.GetQualityOfService() > ac) {
+                if (packet.GetQualityOfService() > ac) {
                     throw new PgpException(500, "The QoS level of the current publications exceeds Server's" + " Maximin QoS limitation");
                 }
             }
 
             ab = connAckPropNames.IndexOf(PropMaximumPacketSizeName);
             if(ab >= 0) {
-                if(connAckPropValues.ItemAsInt(ab) < aa.Encode().Length) {
+                if(connAckPropValues.ItemAsInt(ab) < packet.Encode().Length) {
                     throw new PgpException(500, "The size of the current packet Server's" + " Maximin Packet Size limitation");
                 }
             }
         }
-        private void CheckClientLimits(MqttPacket aa) {
+        private void CheckClientLimits(MqttPacket packet) {
             int ab = connectPropNames.IndexOf(PropReceiveMaximumValue);
             if (ab >= 0) {
                 // Incoming packets are refused when waiting QoS 2 messages exceed the client's
@@ -2670,197 +2670,197 @@ namespace Ixvazo {
 
             ab = connectPropNames.IndexOf(PropMaximumPacketSizeName);
             if(ab >= 0) {
-                if(connectPropValues.ItemAsInt(ab) < aa.Encode().Length) {
+                if(connectPropValues.ItemAsInt(ab) < packet.Encode().Length) {
                     throw new PgpException(500, "The size of the current packet Client's" + " Maximin Packet Size limitation");
                 }
             }
         }
 
-        private string GetConnectReturnCodeText(int aa) {
-            if (aa == 2) {
+        private string GetConnectReturnCodeText(int returnCode) {
+            if (returnCode == 2) {
                 return "The Client identifier is correct UTF-8 but not allowed by the Server";
-            } else if (aa == 1) {
+            } else if (returnCode == 1) {
                 return "The Server does not support the level of the MQTT protocol requested by the Client";
-            } else if (aa == 3) {
+            } else if (returnCode == 3) {
                 return "The Network Connection has been made but the MQTT service is unavailable";
-            } else if (aa == 4) {
+            } else if (returnCode == 4) {
                 return "The data in the user name or password is malformed";
-            } else if (aa == 5) {
+            } else if (returnCode == 5) {
                 return "The Client is not authorized to connect";
             } else {
                 return "Unknown connection return code";
             }
         }
 
-        public static string GetConnectReasonText(int aa) { // MQTT V5 CONNACK reason code converter
-            if (aa == HighBit/*0x80*/)
+        public static string GetConnectReasonText(int reasonCode) { // MQTT V5 CONNACK reason code converter
+            if (reasonCode == HighBit/*0x80*/)
                 return "(0x80)The Server does not wish to reveal the reason for the failure, " + "or none of the other Reason Codes apply.";
-            else if (aa == 0x81)
+            else if (reasonCode == 0x81)
                 return "(0x81)Data within the CONNECT packet could not be correctly parsed.";
-            else if (aa == 0x82)
+            else if (reasonCode == 0x82)
                 return "(0x82)Data in the CONNECT packet does not conform to this specification.";
-            else if (aa == 0x83)
+            else if (reasonCode == 0x83)
                 return "(0x83)The CONNECT is valid but is not accepted by this Server.";
-            else if (aa == 0x84)
+            else if (reasonCode == 0x84)
                 return "(0x84)The Server does not support the version of the MQTT protocol requested by the Client.";
-            else if (aa == 0x85)
+            else if (reasonCode == 0x85)
                 return "(0x85)The Client Identifier is a valid string but is not allowed by the Server.";
-            else if (aa == 0x86)
+            else if (reasonCode == 0x86)
                 return "(0x86)The Server does not accept the User Name or Password specified by the Client.";
-            else if (aa == 0x87)
+            else if (reasonCode == 0x87)
                 return "(0x87)The Client is not authorized to connect.";
-            else if (aa == 0x88)
+            else if (reasonCode == 0x88)
                 return "(0x88)The MQTT Server is not available.";
-            else if (aa == 0x89)
+            else if (reasonCode == 0x89)
                 return "(0x89)The Server is busy. Try again later.";
-            else if (aa == 0x8A)
+            else if (reasonCode == 0x8A)
                 return "(0x8A)This Client has been banned by administrative action. " + 
                         "Contact the server administrator.";
-            else if (aa == 0x8C)
+            else if (reasonCode == 0x8C)
                 return "(0x8C)The authentication method is not supported or does not match the authentication method currently in use.";
-            else if (aa == 0x90)
+            else if (reasonCode == 0x90)
                 return "(0x90)The Will Topic Name is not malformed, but is not accepted by this Server.";
-            else if (aa == 0x95)
+            else if (reasonCode == 0x95)
                 return "(0x95)The CONNECT packet exceeded the maximum permissible size.";
-            else if (aa == 0x97)
+            else if (reasonCode == 0x97)
                 return "(0x97)An implementation or administrative imposed limit has been exceeded.";
-            else if (aa == 0x99)
+            else if (reasonCode == 0x99)
                 return "(0x99)The Will Payload does not match the specified Payload Format Indicator.";
-            else if (aa == 0x9A)
+            else if (reasonCode == 0x9A)
                 return "(0x9A)The Server does not support retained messages, and Will Retain was set to 1.";
-            else if (aa == 0x9B)
+            else if (reasonCode == 0x9B)
                 return "(0x9B)The Server does not support the QoS set in Will QoS.";
-            else if (aa == 0x9C)
+            else if (reasonCode == 0x9C)
                 return "(0x9C)The Client should temporarily use another server.";
-            else if (aa == 0x9D)
+            else if (reasonCode == 0x9D)
                 return "(0x9D)The Client should permanently use another server.";
-            else if (aa == 0x9F)
+            else if (reasonCode == 0x9F)
                 return "(0x9F)The connection rate limit has been exceeded.";
             else
-                return "(" + (aa) + ")Unknown reason code.";
+                return "(" + (reasonCode) + ")Unknown reason code.";
         }
 
-        public static string GetDisconnectReasonText(int aa) { // MQTT V5 Disconnection reason code converter
-            if (aa == HighBit/*0x80*/)
+        public static string GetDisconnectReasonText(int reasonCode) { // MQTT V5 Disconnection reason code converter
+            if (reasonCode == HighBit/*0x80*/)
                 return "(0x80)The Connection is closed but the sender either does not wish to reveal" + 
                         " the reason, or none of the other Reason Codes apply.";
-            else if (aa == 0x81)
+            else if (reasonCode == 0x81)
                 return "(0x81)The received packet does not conform to this specification.";
-            else if (aa == 0x82)
+            else if (reasonCode == 0x82)
                 return "(0x82)An unexpected or out of order packet was received.";
-            else if (aa == 0x83)
+            else if (reasonCode == 0x83)
                 return "(0x83)The packet received is valid but cannot be processed by this implementation.";
-            else if (aa == 0x87)
+            else if (reasonCode == 0x87)
                 return "(0x87)The request is not authorized.";
-            else if (aa == 0x89)
+            else if (reasonCode == 0x89)
                 return "(0x89)The Server is busy and cannot continue processing requests from this Client.";
-            else if (aa == 0x8B)
+            else if (reasonCode == 0x8B)
                 return "(0x8B)The Server is shutting down.";
-            else if (aa == 0x8D)
+            else if (reasonCode == 0x8D)
                 return "(0x8D)The Connection is closed because no packet has been received for " + 
                         "1.5 times the Keepalive time.";
-            else if (aa == 0x8E)
+            else if (reasonCode == 0x8E)
                 return "(0x8E)Another Connection using the same ClientID has connected causing " + 
                         "this Connection to be closed.";
-            else if (aa == 0x8F)
+            else if (reasonCode == 0x8F)
                 return "(0x8F)The Topic Filter is correctly formed, but is not accepted by this Sever.";
-            else if (aa == 0x90)
+            else if (reasonCode == 0x90)
                 return "(0x90)The Topic Name is correctly formed, but is not accepted by Server.";
-            else if (aa == 0x93)
+            else if (reasonCode == 0x93)
                 return "(0x93)The Server has received more than Receive Maximum publication for which " + 
                         "it has not sent PUBACK or PUBCOMP.";
-            else if (aa == 0x94)
+            else if (reasonCode == 0x94)
                 return "(0x94)The Server has received a PUBLISH packet containing a Topic Alias which" + 
                         " is greater than the Maximum Topic Alias it sent in the CONNECT or CONNACK packet.";
-            else if (aa == 0x95)
+            else if (reasonCode == 0x95)
                 return "(0x95)The packet size is greater than Maximum Packet Size for Server.";
-            else if (aa == 0x96)
+            else if (reasonCode == 0x96)
                 return "(0x96)The received data rate is too high.";
-            else if (aa == 0x97)
+            else if (reasonCode == 0x97)
                 return "(0x97)An implementation or administrative imposed limit has been exceeded.";
-            else if (aa == 0x98)
+            else if (reasonCode == 0x98)
                 return "(0x98)The Connection is closed due to an administrative action.";
-            else if (aa == 0x99)
+            else if (reasonCode == 0x99)
                 return "(0x99)The payload format does not match the one specified by the Payload Format Indicator.";
-            else if (aa == 0x9A)
+            else if (reasonCode == 0x9A)
                 return "(0x9A)The Server has does not support retained messages.";
-            else if (aa == 0x9B)
+            else if (reasonCode == 0x9B)
                 return "(0x9B)The Server has does not support retained messages.";
-            else if (aa == 0x9C)
+            else if (reasonCode == 0x9C)
                 return "(0x9C)The Client should temporarily change its Server.";
-            else if (aa == 0x9D)
+            else if (reasonCode == 0x9D)
                 return "(0x9D)The Server is moved and the Client should permanently change its server location.";
-            else if (aa == 0x9E)
+            else if (reasonCode == 0x9E)
                 return "(0x9E)The Server does not support Shared Subscriptions.";
-            else if (aa == 0x9F)
+            else if (reasonCode == 0x9F)
                 return "(0x9F)This connection is closed because the connection rate is too high.";
-            else if (aa == 0xA0)
+            else if (reasonCode == 0xA0)
                 return "(0xA0)The maximum connection time authorized for this connection has been exceeded.";
-            else if (aa == 0xA1)
+            else if (reasonCode == 0xA1)
                 return "(0xA1)The Server does not support Subscription Identifiers; the subscription is not accepted.";
-            else if (aa == 0xA2)
+            else if (reasonCode == 0xA2)
                 return "(0xA2)The Server does not support Wildcard Subscriptions; the subscription is not accepted.";
             else
-                return "(" + (aa) + ")Unknown disconnect reason code.";
+                return "(" + (reasonCode) + ")Unknown disconnect reason code.";
         }
 
-        public static string GetPublishReasonText(int aa) { // MQTT V5 PUBACK AND PUBCOMP rc converter
-            if (aa == 0x10)
+        public static string GetPublishReasonText(int reasonCode) { // MQTT V5 PUBACK AND PUBCOMP rc converter
+            if (reasonCode == 0x10)
                 return "(0x10)No matching subscribers.";
-            else if (aa == HighBit/*0x80*/)
+            else if (reasonCode == HighBit/*0x80*/)
                 return "(0x80)Unspecified error.";
-            else if (aa == 0x83)
+            else if (reasonCode == 0x83)
                 return "(0x83)Implementation specific error.";
-            else if (aa == 0x87)
+            else if (reasonCode == 0x87)
                 return "(0x87)Not authorized.";
-            else if (aa == 0x90)
+            else if (reasonCode == 0x90)
                 return "(0x90)Topic Name invalid.";
-            else if (aa == 0x91)
+            else if (reasonCode == 0x91)
                 return "(0x91)Packet Identifier in use.";
-            else if (aa == 0x92)
+            else if (reasonCode == 0x92)
                 return "(0x92)Packet Identifier not found.";
-            else if (aa == 0x97)
+            else if (reasonCode == 0x97)
                 return "(0x97)Quota exceeded.";
-            else if (aa == 0x99)
+            else if (reasonCode == 0x99)
                 return "(0x99)Payload format invalid.";
             else
-                return "(" + (aa) + ")Unknown reason code.";
+                return "(" + (reasonCode) + ")Unknown reason code.";
         }
 
-        private string GetSubscribeReasonText(int aa) { // MQTT V5 subscription reason code converter
-            if (aa == 0x00)
+        private string GetSubscribeReasonText(int reasonCode) { // MQTT V5 subscription reason code converter
+            if (reasonCode == 0x00)
                 return "(0x00)Granted QoS 0.";
-            else if (aa == 0x01)
+            else if (reasonCode == 0x01)
                 return "(0x01)Granted QoS 1.";
-            else if (aa == 0x02)
+            else if (reasonCode == 0x02)
                 return "(0x02)Granted QoS 2.";
-            else if (aa == 0x11)
+            else if (reasonCode == 0x11)
                 return "(0x11)(0x11)No subscription existed.";
-            else if (aa == HighBit/*0x80*/)
+            else if (reasonCode == HighBit/*0x80*/)
                 return "(0x80)Unspecified error.";
-            else if (aa == 0x83)
+            else if (reasonCode == 0x83)
                 return "(0x83)Implementation specific error.";
-            else if (aa == 0x87)
+            else if (reasonCode == 0x87)
                 return "(0x87)Not authorized.";
-            else if (aa == 0x8F)
+            else if (reasonCode == 0x8F)
                 return "(0x8F)Topic Filter invalid.";
-            else if (aa == 0x91)
+            else if (reasonCode == 0x91)
                 return "(0x91)Packet Identifier in use.";
-            else if (aa == 0x97)
+            else if (reasonCode == 0x97)
                 return "(0x97)Quota exceeded.";
-            else if (aa == 0x9E)
+            else if (reasonCode == 0x9E)
                 return "(0x9E)Shared Subscriptions not supported.";
-            else if (aa == 0xA1)
+            else if (reasonCode == 0xA1)
                 return "(0xA1)Subscription Identifiers not supported.";
-            else if (aa == 0xA2)
+            else if (reasonCode == 0xA2)
                 return "(0xA2)Wildcard Subscriptions not supported.";
             else
-                return "(" + (aa) + ")Unknown reason code.";
+                return "(" + (reasonCode) + ")Unknown reason code.";
         }
 
-        private int FindProperty(ValueStack aa, string ab) {
-            for (int ac = 0; ac < aa.Count(); ac++) {
-                if (StringHelper.EqualsIgnoringCase(aa.ItemAsText(ac), ab)) {
+        private int FindProperty(ValueStack names, string name) {
+            for (int ac = 0; ac < names.Count(); ac++) {
+                if (StringHelper.EqualsIgnoringCase(names.ItemAsText(ac), name)) {
                     return ac;
                 }
             } // for
@@ -2870,21 +2870,21 @@ namespace Ixvazo {
         /// <summary>
         /// Replaces the value when the name exists, otherwise adds the pair.
         /// </summary>
-        private void SetProperty(ValueStack aa, ValueStack ab, string ac, string ad) {
-            int ae = FindProperty(aa, ac);
+        private void SetProperty(ValueStack names, ValueStack values, string name, string value) {
+            int ae = FindProperty(names, name);
             if (ae < 0) {
-                aa.PushString(ac);
-                ab.PushString(ad);
+                names.PushString(name);
+                values.PushString(value);
             } else {
-                ab.InsertString(ae, ad);
+                values.InsertString(ae, value);
             } // if
         }
 
-        private void WaitForTransport(int aa) {
+        private void WaitForTransport(int timeout) {
             if (useWebSocket) {
-                forwarder.WaitForTimeout(aa);
+                forwarder.WaitForTimeout(timeout);
             } else {
-                base.WaitForTimeout(aa);
+                base.WaitForTimeout(timeout);
             } // if
         }
         private bool IsTransportConnected() {
@@ -2901,11 +2901,11 @@ namespace Ixvazo {
                 return base.IsSecurelyConnected();
             } // if
         }
-        private void CloseTransport(bool aa, bool ab) {
+        private void CloseTransport(bool connect, bool wait) {
             if (useWebSocket) {
-                forwarder.SetConnected(aa, ab);
+                forwarder.SetConnected(connect, wait);
             } else {
-                base.SetConnected(aa, ab);
+                base.SetConnected(connect, wait);
             } // if
         }
         private int GetTransportPendingCount() {
@@ -2919,9 +2919,9 @@ namespace Ixvazo {
         /// Opening a WebSocket copies host, ports, proxy, certificates and timeout to the forwarder
         /// first, since it has its own settings.
         /// </summary>
-        private void SetTransportConnected(bool aa) {
+        private void SetTransportConnected(bool connect) {
             if (useWebSocket) {
-                if (aa) {
+                if (connect) {
                     forwarder.SetLocalHost(Address());
                     ((SecureTcpClient)(forwarder)).SetLocalPort(GetLocalPort());
 
@@ -2940,25 +2940,25 @@ namespace Ixvazo {
                     forwarder.RunBaseLoop();
                 }
             } else {
-                if (aa) {
+                if (connect) {
                     base.SetRemoteHost(GetSyncLock());
                 }
 
-                base.ConnectInternal(aa);
+                base.ConnectInternal(connect);
             } // if
         }
-        private void SendTransportBytes(byte[] aa) {
+        private void SendTransportBytes(byte[] data) {
             if (useWebSocket) {
-                forwarder.SendBytesChecked(aa);
+                forwarder.SendBytesChecked(data);
             } else {
-                SendBytesChecked(aa);
+                SendBytesChecked(data);
             } // if
         }
-        private void SetTransportError(System.Exception aa) {
+        private void SetTransportError(System.Exception exception) {
             if (useWebSocket) {
-                forwarder.SetLastException(aa);
+                forwarder.SetLastException(exception);
             } else {
-                base.SetLastException(aa);
+                base.SetLastException(exception);
             } // if
         }
         private void ResetTransportSession() {
@@ -2969,36 +2969,36 @@ namespace Ixvazo {
             } // if
         }
 
-        private void LogPacket(MqttPacket aa, bool ab) {
+        private void LogPacket(MqttPacket packet, bool outgoing) {
             if(GetLogLevel() < 3) {
                 return;
             }
 
             TextBuffer ac = new TextBuffer();
-            byte[] ad = aa.Encode();
+            byte[] ad = packet.Encode();
             // The packet type is the high 4 bits of the first byte.
             int ae = ad[0] >> 4 & 15; // Get the left half byte.
-            ac.SetFormatted("[MQTT] %s packet type (%d) %s.\r\n", new object[]{ab ? "Outgoing" : "Incoming", ae, MqttPacket.PacketTypeNameOf(ae)});
+            ac.SetFormatted("[MQTT] %s packet type (%d) %s.\r\n", new object[]{outgoing ? "Outgoing" : "Incoming", ae, MqttPacket.PacketTypeNameOf(ae)});
             ac.AddHexDump(ad);
 
             ForwardTriple(3, ac.ToText(), CategoryPacket);
         }
 
-        private void LogInfo(string aa) {
-            WriteLog(1, aa, CategoryInfo);
+        private void LogInfo(string message) {
+            WriteLog(1, message, CategoryInfo);
         }
-        private void LogNotice(string aa, string ab) {
-            WriteLog(2, aa, ab);
+        private void LogNotice(string message, string category) {
+            WriteLog(2, message, category);
         }
-        private void LogVerbose(string aa, string ab) {
-            WriteLog(3, aa, ab);
+        private void LogVerbose(string message, string category) {
+            WriteLog(3, message, category);
         }
-        private void WriteLog(int aa, string ab, string ac) {
-            if(aa > GetLogLevel()) {
+        private void WriteLog(int level, string message, string category) {
+            if(level > GetLogLevel()) {
                 return;
             } // if
 
-            ForwardTriple(aa, ab, ac);
+            ForwardTriple(level, message, category);
         }
 
         /// <summary>

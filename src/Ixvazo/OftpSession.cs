@@ -166,8 +166,8 @@ internal sealed class OftpSession : SocketConnection {
     private int certificateStoreType;
     private string certificateSubject = "";
     private string receiveFileTemplate;
-    internal OftpSession(OftpServer ad, System.Net.Sockets.Socket ao, object aq, string ar) : base(ad, ao, aq, ar) {
-        server = ad;
+    internal OftpSession(OftpServer oftpServer, System.Net.Sockets.Socket socket, object syncLock, string id) : base(oftpServer, socket, syncLock, id) {
+        server = oftpServer;
         SetMaxLineLength(4);
         this.SetRemotePort(DefaultPort);
         this.Reset();
@@ -175,11 +175,11 @@ internal sealed class OftpSession : SocketConnection {
     public override void SetStream(ByteStream2 value) {
         uploadStream = value;
     }
-    public void SetSourceStream(ByteStream2 ad) {
-        downloadStream = ad;
+    public void SetSourceStream(ByteStream2 stream) {
+        downloadStream = stream;
     }
-    public void SetUploadData(byte[] ad) {
-        uploadData = StringHelper.CopyBytes(ad);
+    public void SetUploadData(byte[] bytes) {
+        uploadData = StringHelper.CopyBytes(bytes);
     }
     public FileHeader Address() {
         return incomingHeader;
@@ -193,12 +193,12 @@ internal sealed class OftpSession : SocketConnection {
     public int GetRecordFile() {
         return targetIndex;
     }
-    public void SetTargetIndex(int ad) {
-        targetIndex = ad;
+    public void SetTargetIndex(int index) {
+        targetIndex = index;
     }
-    public CertificateManager2 GetAddressForTarget(int ad) {
+    public CertificateManager2 GetAddressForTarget(int role) {
         CertificateManager2 ao = null;
-        switch (ad) {
+        switch (role) {
             case 0:
                 if (authStore != null) {
                     ao = new CertificateManager2(authStoreType, authStore, authStorePassword, authSubject);
@@ -232,152 +232,152 @@ internal sealed class OftpSession : SocketConnection {
         }
         if (server != null) {
             if (ao == null) {
-                ao = server.GetFileBySlot(ad);
+                ao = server.GetFileBySlot(role);
             } else {
                 server.ApplyTransferRecord(ao);
             }
         }
         return ao;
     }
-    public void ParseInt(string ad) {
+    public void ParseInt(string store) {
         switch (targetIndex) {
             case 0:
-                authStore = decryptStore = signStore = receiptStore = ad;
+                authStore = decryptStore = signStore = receiptStore = store;
                 rolloverStore = null;
                 break;
             case 1:
-                authStore = ad;
+                authStore = store;
                 break;
             case 2:
-                decryptStore = ad;
+                decryptStore = store;
                 break;
             case 3:
-                signStore = ad;
+                signStore = store;
                 break;
             case 4:
-                receiptStore = ad;
+                receiptStore = store;
                 break;
             case 10:
-                rolloverStore = ad;
+                rolloverStore = store;
                 break;
         }
     }
-    public void SetAddressCode(int ad) {
+    public void SetAddressCode(int storeType) {
         switch (targetIndex) {
             case 0:
-                authStoreType = decryptStoreType = signStoreType = receiptStoreType = ad;
+                authStoreType = decryptStoreType = signStoreType = receiptStoreType = storeType;
                 rolloverStoreType = 0;
                 break;
             case 1:
-                authStoreType = ad;
+                authStoreType = storeType;
                 break;
             case 2:
-                decryptStoreType = ad;
+                decryptStoreType = storeType;
                 break;
             case 3:
-                signStoreType = ad;
+                signStoreType = storeType;
                 break;
             case 4:
-                receiptStoreType = ad;
+                receiptStoreType = storeType;
                 break;
             case 10:
-                rolloverStoreType = ad;
+                rolloverStoreType = storeType;
                 break;
         }
     }
-    public void SetAddressName(string ad) {
+    public void SetAddressName(string password) {
         switch (targetIndex) {
             case 0:
-                authStorePassword = decryptStorePassword = signStorePassword = receiptStorePassword = ad;
+                authStorePassword = decryptStorePassword = signStorePassword = receiptStorePassword = password;
                 rolloverStorePassword = null;
                 break;
             case 1:
-                authStorePassword = ad;
+                authStorePassword = password;
                 break;
             case 2:
-                decryptStorePassword = ad;
+                decryptStorePassword = password;
                 break;
             case 3:
-                signStorePassword = ad;
+                signStorePassword = password;
                 break;
             case 4:
-                receiptStorePassword = ad;
+                receiptStorePassword = password;
                 break;
             case 10:
-                rolloverStorePassword = ad;
+                rolloverStorePassword = password;
                 break;
         }
     }
-    public void SetAddressAlias(string ad) {
+    public void SetAddressAlias(string subject) {
         switch (targetIndex) {
             case 0:
-                authSubject = decryptSubject = signSubject = receiptSubject = ad;
+                authSubject = decryptSubject = signSubject = receiptSubject = subject;
                 rolloverSubject = null;
                 break;
             case 1:
-                authSubject = ad;
+                authSubject = subject;
                 break;
             case 2:
-                decryptSubject = ad;
+                decryptSubject = subject;
                 break;
             case 3:
-                signSubject = ad;
+                signSubject = subject;
                 break;
             case 4:
-                receiptSubject = ad;
+                receiptSubject = subject;
                 break;
             case 10:
-                rolloverSubject = ad;
+                rolloverSubject = subject;
                 break;
         }
     }
     public bool IsPlatformSecurityEnabled() {
         return compress;
     }
-    public void SetCompressEnabled(bool ad) {
-        compress = ad;
+    public void SetCompressEnabled(bool enabled) {
+        compress = enabled;
     }
     public string GetReceiveDirectory() {
         return receiveDirectory;
     }
-    public void SetReceiveDirectory(string ad) {
-        if (ad == null) {
-            ad = "";
+    public void SetReceiveDirectory(string directory) {
+        if (directory == null) {
+            directory = "";
         }
-        receiveDirectory = ad;
+        receiveDirectory = directory;
     }
     public int IsWindowsPlatform() {
         return encryptionAlgorithm;
     }
-    public void SetEncryptionAlgorithm(int ad) {
-        encryptionAlgorithm = ad;
+    public void SetEncryptionAlgorithm(int algorithm) {
+        encryptionAlgorithm = algorithm;
     }
     public int CleanSession() {
         return receiptHashAlgorithm;
     }
-    public void SetReceiptHashAlgorithm(int ad) {
-        if (ad < 0 || ad > 2) {
+    public void SetReceiptHashAlgorithm(int algorithm) {
+        if (algorithm < 0 || algorithm > 2) {
             throw new PgpException(ArgumentErrorCode, "Invalid receipt hash algorithm value. Valid values are 0 (SHA1), 1 (SHA256) and 2 (SHA512).");
         }
-        receiptHashAlgorithm = ad;
+        receiptHashAlgorithm = algorithm;
     }
     public int GetAbsoluteTimeout() {
         return fileHashAlgorithm;
     }
-    public void SetFileHashAlgorithm(int ad) {
-        if (ad < 0 || ad > 2) {
+    public void SetFileHashAlgorithm(int algorithm) {
+        if (algorithm < 0 || algorithm > 2) {
             throw new PgpException(ArgumentErrorCode, "Invalid file hash algorithm value. Valid values are 0 (SHA1), 1 (SHA256) and 2 (SHA512).");
         }
-        fileHashAlgorithm = ad;
+        fileHashAlgorithm = algorithm;
     }
-    private string GetHashAlgorithmName(int ad) {
-        if (ad == 0) {
+    private string GetHashAlgorithmName(int algorithm) {
+        if (algorithm == 0) {
             return "SHA1";
         }
-        if (ad == 1) {
+        if (algorithm == 1) {
             return "SHA256";
         }
-        if (ad == 2) {
+        if (algorithm == 2) {
             return "SHA512";
         }
         return "";
@@ -388,20 +388,20 @@ internal sealed class OftpSession : SocketConnection {
     public int GetDelay() {
         return maxRecordSize;
     }
-    public void SetMaxRecordSize(int ad) {
-        maxRecordSize = ad;
+    public void SetMaxRecordSize(int size) {
+        maxRecordSize = size;
     }
     public bool OpenRecordFile() {
         return overwrite;
     }
-    public void SetOverwriteEnabled(bool ad) {
-        overwrite = ad;
+    public void SetOverwriteEnabled(bool enabled) {
+        overwrite = enabled;
     }
     public string GetFileDescription() {
         return fileDescription;
     }
-    public void SetFileDescription(string ad) {
-        fileDescription = ad;
+    public void SetFileDescription(string description) {
+        fileDescription = description;
     }
     public bool IsReadyToReceive() {
         return isSpeaker && protocolPhase == 2;
@@ -429,41 +429,41 @@ internal sealed class OftpSession : SocketConnection {
                 return null;
         }
     }
-    public void SetCertificateByRole(CertificateManager2 ad) {
+    public void SetCertificateByRole(CertificateManager2 certificate) {
         if (server == null) {
             return;
         }
-        server.ApplyTransferRecord(ad);
+        server.ApplyTransferRecord(certificate);
         switch (server.IsLegacyPlatformSecurity()) {
             case 0:
-                authCertificate = encryptCertificate = verifyCertificate = receiptCertificate = ad;
+                authCertificate = encryptCertificate = verifyCertificate = receiptCertificate = certificate;
                 rolloverEncryptCertificate = rolloverVerifyCertificate = null;
                 break;
             case 1:
-                authCertificate = ad;
+                authCertificate = certificate;
                 break;
             case 2:
-                encryptCertificate = ad;
+                encryptCertificate = certificate;
                 break;
             case 3:
-                verifyCertificate = ad;
+                verifyCertificate = certificate;
                 break;
             case 4:
-                receiptCertificate = ad;
+                receiptCertificate = certificate;
                 break;
             case 10:
-                rolloverEncryptCertificate = ad;
+                rolloverEncryptCertificate = certificate;
                 break;
             case 11:
-                rolloverVerifyCertificate = ad;
+                rolloverVerifyCertificate = certificate;
                 break;
         }
     }
     public string GetFileName() {
         return certificateSubject;
     }
-    public void SetFileName(string ad) {
-        certificateSubject = ad;
+    public void SetFileName(string subject) {
+        certificateSubject = subject;
         CertificateManager2 ao = new CertificateManager2(certificateStoreType, certificateBytes, certificatePassword, certificateSubject);
         SetCertificateByRole(ao);
         certificateSubject = ao.GetSubjectNameText();
@@ -471,41 +471,41 @@ internal sealed class OftpSession : SocketConnection {
     public byte[] GetFileHash() {
         return certificateBytes;
     }
-    public void SetFileHash(byte[] ad) {
-        certificateBytes = StringHelper.CopyBytes(ad);
+    public void SetFileHash(byte[] certificateData) {
+        certificateBytes = StringHelper.CopyBytes(certificateData);
     }
-    public void SetPostDataRange(byte[] ad, int ao, int aq) {
-        certificateBytes = StringHelper.CopyRange(ad, ao, aq);
+    public void SetPostDataRange(byte[] buffer, int offset, int length) {
+        certificateBytes = StringHelper.CopyRange(buffer, offset, length);
     }
     public int GetFileSize() {
         return certificateStoreType;
     }
-    public void SetFileSize(int ad) {
-        certificateStoreType = ad;
+    public void SetFileSize(int storeType) {
+        certificateStoreType = storeType;
     }
     public string GetFileOwner() {
         return certificatePassword;
     }
-    public void SetFileOwner(string ad) {
-        certificatePassword = ad;
+    public void SetFileOwner(string password) {
+        certificatePassword = password;
     }
     public bool IsAckEnabled() {
         return ackEnabled;
     }
-    public void SetAckEnabled(bool ad) {
-        ackEnabled = ad;
+    public void SetAckEnabled(bool enabled) {
+        ackEnabled = enabled;
     }
     public bool IsAccepted() {
         return answerRetry;
     }
-    public void SetAccepted(bool ad) {
-        answerRetry = ad;
+    public void SetAccepted(bool allowRetry) {
+        answerRetry = allowRetry;
     }
     public bool IsFlagged() {
         return retryRequested;
     }
-    public void SetFlagged(bool ad) {
-        retryRequested = ad;
+    public void SetFlagged(bool retry) {
+        retryRequested = retry;
     }
     public void SendReceipt() {
         SendCommand(CommandCd);
@@ -513,85 +513,85 @@ internal sealed class OftpSession : SocketConnection {
     public bool IsSecureAuthentication() {
         return localSession.IsSecure();
     }
-    public void SetSecureAuthentication(bool ad) {
-        localSession.SetSecureFlagFromBool(ad);
+    public void SetSecureAuthentication(bool secure) {
+        localSession.SetSecureFlagFromBool(secure);
     }
     public string GetSessionId() {
         return localSession.GetRemotePassword();
     }
-    public void SetSessionId(string ad) {
-        localSession.SetRemotePassword(ad);
+    public void SetSessionId(string password) {
+        localSession.SetRemotePassword(password);
     }
     public string GetSenderCode() {
         return originator;
     }
-    public void SetSenderCode(string ad) {
-        originator = ad;
+    public void SetSenderCode(string sfidCode) {
+        originator = sfidCode;
     }
     public string GetSessionPassword() {
         return localSession.GetRemoteSsidCode();
     }
-    public void SetSessionPassword(string ad) {
-        localSession.SetRemoteSsidCode(ad);
+    public void SetSessionPassword(string ssidCode) {
+        localSession.SetRemoteSsidCode(ssidCode);
     }
     public bool IsSignedReceiptRequested() {
         return signedReceipt;
     }
-    public void SetSignedReceiptRequested(bool ad) {
-        signedReceipt = ad;
+    public void SetSignedReceiptRequested(bool requested) {
+        signedReceipt = requested;
     }
     public string GetTempPath() {
         return tempPath;
     }
-    public void SetTempPath(string ad) {
-        tempPath = ad;
+    public void SetTempPath(string path) {
+        tempPath = path;
     }
     public string GetRemotePassword() {
         return remotePassword;
     }
-    public void SetRemotePassword(string ad) {
-        remotePassword = ad;
+    public void SetRemotePassword(string password) {
+        remotePassword = password;
     }
     public string GetOriginalFileName() {
         return GetSendFileName();
     }
-    public void SetOriginalFileName(string ad) {
-        SetSendFileName(ad);
+    public void SetOriginalFileName(string fileName) {
+        SetSendFileName(fileName);
     }
     public string GetSendFileName() {
         return virtualFileName;
     }
-    public void SetSendFileName(string ad) {
-        virtualFileName = ad;
+    public void SetSendFileName(string fileName) {
+        virtualFileName = fileName;
     }
     public string GetRemoteSsid() {
         return remoteSsid;
     }
-    public void SetRemoteSsid(string ad) {
-        remoteSsid = ad;
+    public void SetRemoteSsid(string ssid) {
+        remoteSsid = ssid;
     }
     public int GetCreditCount() {
         return localSession.GetCredit();
     }
-    public void SetCreditCount(int ad) {
-        localSession.SetCredit(ad);
+    public void SetCreditCount(int count) {
+        localSession.SetCredit(count);
     }
-    public void SetCreditInfo(string ad) {
-        localSession.SetUserData(ad);
+    public void SetCreditInfo(string userData) {
+        localSession.SetUserData(userData);
     }
     public bool CanEndSession() {
         return !(this.GetConnectionMode() == 3);
     }
-    public void SetSecureMode(bool ad) {
-        this.SetRemotePort(ad ? SecurePort : DefaultPort);
-        SetConnectionMode(ad ? 1 : 3);
+    public void SetSecureMode(bool secure) {
+        this.SetRemotePort(secure ? SecurePort : DefaultPort);
+        SetConnectionMode(secure ? 1 : 3);
     }
     public int GetProtocolVersion() {
         return protocolVersion;
     }
-    public void SetProtocolVersion(int ad) {
-        protocolVersion = ad;
-        localSession.SetProtocolLevel(ad);
+    public void SetProtocolVersion(int version) {
+        protocolVersion = version;
+        localSession.SetProtocolLevel(version);
     }
     public string GetFormattedFileDateTime() {
         if (fileDateTime == null) {
@@ -602,30 +602,30 @@ internal sealed class OftpSession : SocketConnection {
         }
         return fileDateTime.Format(server.GetCharsetModeValue());
     }
-    public void SetFileDateTimeFormat(string ad) {
-        fileDateTime = ad.Length == 0 ? null : new SyndicationDate(SyndicationDate.ParseDateLenient(ad, false));
+    public void SetFileDateTimeFormat(string dateTime) {
+        fileDateTime = dateTime.Length == 0 ? null : new SyndicationDate(SyndicationDate.ParseDateLenient(dateTime, false));
     }
     public int GetRecordFormat() {
         return recordFormat;
     }
-    public void SetRecordFormat(int ad) {
-        if (ad < 0 || ad > 3) {
-            ad = 0;
+    public void SetRecordFormat(int format) {
+        if (format < 0 || format > 3) {
+            format = 0;
         }
-        recordFormat = ad;
+        recordFormat = format;
     }
     public int GetSecurityLevel() {
         return securityLevel;
     }
-    public void SetSecurityLevel(int ad) {
-        securityLevel = ad;
+    public void SetSecurityLevel(int level) {
+        securityLevel = level;
     }
     public bool HasPendingReceipt() {
         return outgoingReceipt.GetIncludeCreator();
     }
-    public void SetReceiptRequested(bool ad) {
-        outgoingReceipt.SetIncludeCreator(ad);
-        incomingReceipt.SetIncludeCreator(ad);
+    public void SetReceiptRequested(bool requested) {
+        outgoingReceipt.SetIncludeCreator(requested);
+        incomingReceipt.SetIncludeCreator(requested);
     }
     public string GetReceiveFilePath() {
         if (receiveFilePaths.Length == 0) {
@@ -636,27 +636,27 @@ internal sealed class OftpSession : SocketConnection {
     public string GetReceiveFileTarget() {
         return receiveFileTemplate;
     }
-    public void SetReceiveFileTargetName(string ad) {
-        receiveFileTemplate = ad;
+    public void SetReceiveFileTargetName(string fileNameFormat) {
+        receiveFileTemplate = fileNameFormat;
     }
     public int GetReceiptCode() {
         return outgoingReceipt.GetReasonCodeValue();
     }
-    public void SetReceiptCode(int ad) {
+    public void SetReceiptCode(int reasonCode) {
         if (outgoingReceipt != null) {
-            outgoingReceipt.SetReasonCode(ad);
+            outgoingReceipt.SetReasonCode(reasonCode);
         }
     }
     public string GetReceiptText() {
         return outgoingReceipt.GetReasonTextValue();
     }
-    public void SetReceiptText(string ad) {
+    public void SetReceiptText(string reasonText) {
         if (outgoingReceipt != null) {
-            outgoingReceipt.SetReasonText(ad);
+            outgoingReceipt.SetReasonText(reasonText);
         }
     }
-    private void ValidateSettings(int ad) {
-        if (ad == 0 && IsSecureAuthentication()) {
+    private void ValidateSettings(int stage) {
+        if (stage == 0 && IsSecureAuthentication()) {
             if (protocolVersion < 3) {
                 throw new PgpException(688, "SecureAuthentication is only supported when using OFTP version 2.0.");
             }
@@ -667,7 +667,7 @@ internal sealed class OftpSession : SocketConnection {
                 throw new PgpException(689, "RecipientCert must be set for secure authentication.");
             }
         }
-        if (ad == 1) {
+        if (stage == 1) {
             if (signedReceipt && !IsRouting()) {
                 if (protocolVersion < 3) {
                     throw new PgpException(688, "SignedReceipt is only supported when using OFTP version 2.0.");
@@ -689,7 +689,7 @@ internal sealed class OftpSession : SocketConnection {
             }
         }
     }
-    public void BeginSendFile(string ad, string ao, string aq) {
+    public void BeginSendFile(string destination, string fileName, string virtualName) {
         ValidateSettings(1);
         if (!isSpeaker && protocolPhase != 0) {
             this.PauseBriefly();
@@ -697,26 +697,26 @@ internal sealed class OftpSession : SocketConnection {
         if (!IsReadyToReceive()) {
             throw new PgpException(687, "The client is not ready to receive files.");
         }
-        virtualFileName = ad;
-        sendFilePath = ao == null ? "" : ao;
-        string ar = ao == null || ao.Length == 0 ? "" : new FilePath(ao).GetName();
-        sendFileName = aq.Length == 0 ? ar : aq;
+        virtualFileName = destination;
+        sendFilePath = fileName == null ? "" : fileName;
+        string ar = fileName == null || fileName.Length == 0 ? "" : new FilePath(fileName).GetName();
+        sendFileName = virtualName.Length == 0 ? ar : virtualName;
         if (fileDateTime == null) {
             fileDateTime = new SyndicationDate();
         }
         retryRequested = false;
         RequestState(StateSendFile);
     }
-    public void SendReceiptAndWait(string ad, string ao, string aq, string ar, string ba, int bb, string bc, string bd, string be) {
-        outgoingReceipt.SetVirtualFileName(ad);
-        outgoingReceipt.ParseDate(ao, protocolVersion);
-        outgoingReceipt.SetDestination(aq);
-        outgoingReceipt.SetOriginator(ar);
-        outgoingReceipt.SetCreator(ba);
-        outgoingReceipt.SetReasonCodeIfEmpty(bb);
-        outgoingReceipt.SetCreatorIfEmpty(bc);
-        outgoingReceipt.SetDataFromText(bd);
-        outgoingReceipt.SetExtraDataFromText(be);
+    public void SendReceiptAndWait(string fileName, string dateTime, string receiptDestination, string receiptOriginator, string creator, int reasonCode, string reasonText, string hashText, string signatureText) {
+        outgoingReceipt.SetVirtualFileName(fileName);
+        outgoingReceipt.ParseDate(dateTime, protocolVersion);
+        outgoingReceipt.SetDestination(receiptDestination);
+        outgoingReceipt.SetOriginator(receiptOriginator);
+        outgoingReceipt.SetCreator(creator);
+        outgoingReceipt.SetReasonCodeIfEmpty(reasonCode);
+        outgoingReceipt.SetCreatorIfEmpty(reasonText);
+        outgoingReceipt.SetDataFromText(hashText);
+        outgoingReceipt.SetExtraDataFromText(signatureText);
         rtrReceived = false;
         RequestState(StateSendReceipt);
         while (!rtrReceived) {
@@ -859,13 +859,13 @@ internal sealed class OftpSession : SocketConnection {
         }
         return "";
     }
-    public void RequestState(int ad) {
-        ProcessState(ad);
+    public void RequestState(int state) {
+        ProcessState(state);
     }
-    private void ProcessState(int ad) {
+    private void ProcessState(int state) {
         int ao = currentState;
         lock (SyncLock) {
-            if (ad == StateNone) {
+            if (state == StateNone) {
                 this.RaiseInterrupt();
                 return;
             }
@@ -873,9 +873,9 @@ internal sealed class OftpSession : SocketConnection {
             if (!IsConnected()) {
                 return;
             }
-            currentState = ad;
+            currentState = state;
             try {
-                switch (ad) {
+                switch (state) {
                     case StateReady:
                         SendCommand(CommandReadyMessage);
                         break;
@@ -1209,22 +1209,22 @@ internal sealed class OftpSession : SocketConnection {
         outgoingHeader.SetSignedEerpRequest(IsSignedReceiptActive() ? "Y" : "N");
         outgoingHeader.SetDescription(fileDescription);
     }
-    private void SendPacket(PacketBuffer ad) {
-        ad.WriteLengthHeader();
-        SendWithFlags(ad.GetData(), 1);
-        TrackPacket(1, ad.GetData());
+    private void SendPacket(PacketBuffer packetBuffer) {
+        packetBuffer.WriteLengthHeader();
+        SendWithFlags(packetBuffer.GetData(), 1);
+        TrackPacket(1, packetBuffer.GetData());
     }
-    private ByteStream2 PrepareOutgoingStream(ByteStream2 ad) {
+    private ByteStream2 PrepareOutgoingStream(ByteStream2 stream) {
         if (IsRouting()) {
-            return ad;
+            return stream;
         }
-        return EncodeStream(ad, "", false);
+        return EncodeStream(stream, "", false);
     }
-    private ByteStream2 EncodeStream(ByteStream2 ad, string ao, bool aq) {
+    private ByteStream2 EncodeStream(ByteStream2 stream, string fileName, bool keepResult) {
         string ar = "";
         string ba = "";
         if (IsSecurityActive() || IsCompressionActive()) {
-            ar = OdetteMessages.GenerateTempPath(tempPath, ao, SyncLock);
+            ar = OdetteMessages.GenerateTempPath(tempPath, fileName, SyncLock);
         }
         if (IsSigningActive()) {
             if (GetAddressForTarget(3) == null) {
@@ -1238,32 +1238,32 @@ internal sealed class OftpSession : SocketConnection {
             bk.ApplyConfig("IncludeInternalHeaders=false");
             bk.BoolToBit(false);
             bk.SetSigningIdentity(GetAddressForTarget(3));
-            bk.SetInputStream(ad);
+            bk.SetInputStream(stream);
             bk.SetOutputStream(bb);
             bk.SignMessage();
-            ad.Close();
+            stream.Close();
             bb.Close();
             if (ba.Length > 0) {
                 new FilePath(ba).Delete();
             }
             ba = ar + ".signed";
-            ad = new FileInputStream(ba);
+            stream = new FileInputStream(ba);
         }
         if (IsCompressionActive()) {
             ByteStream2 bc = new FileOutputStream(ar + ".compressed");
-            ad = new CompressionStream(ad, "", null);
+            stream = new CompressionStream(stream, "", null);
             int bd = 0;
             byte[] be = new byte[SecurityProvider.FlagWide];
-            while ((bd = ad.ReadBlock(be, 0, be.Length)) > 0) {
+            while ((bd = stream.ReadBlock(be, 0, be.Length)) > 0) {
                 bc.Write(be, 0, bd);
             }
-            ad.Close();
+            stream.Close();
             bc.Close();
             if (ba.Length > 0) {
                 new FilePath(ba).Delete();
             }
             ba = ar + ".compressed";
-            ad = new FileInputStream(ba);
+            stream = new FileInputStream(ba);
         }
         if (IsEncryptionActive()) {
             if (encryptCertificate == null && rolloverEncryptCertificate == null) {
@@ -1274,7 +1274,7 @@ internal sealed class OftpSession : SocketConnection {
             bh.SetApplyBase64Encoding(false);
             bh.ApplyConfig("IncludeHeaders=false");
             bh.ApplyConfig("IncludeInternalHeaders=false");
-            bh.SetInputStream(ad);
+            bh.SetInputStream(stream);
             bh.SetOutputStream(bf);
             if (encryptCertificate != null) {
                 bh.GetEncryptionCertificates().Add(encryptCertificate);
@@ -1291,24 +1291,24 @@ internal sealed class OftpSession : SocketConnection {
                     break;
             }
             bh.EncryptMessage();
-            ad.Close();
+            stream.Close();
             bf.Close();
             if (ba.Length > 0) {
                 new FilePath(ba).Delete();
             }
             ba = ar + ".encrypted";
-            ad = new FileInputStream(ba);
+            stream = new FileInputStream(ba);
         }
-        if (aq) {
-            ad.Close();
+        if (keepResult) {
+            stream.Close();
             FilePath bj = new FilePath(ba);
-            DictionaryHelper.MoveFile(ba, System.IO.Path.Combine(bj.GetParent(), ao + ".processed"));
-            encodedFilePath = System.IO.Path.Combine(bj.GetParent(), ao + ".processed");
-            ad = null;
+            DictionaryHelper.MoveFile(ba, System.IO.Path.Combine(bj.GetParent(), fileName + ".processed"));
+            encodedFilePath = System.IO.Path.Combine(bj.GetParent(), fileName + ".processed");
+            stream = null;
         } else {
             processedFilePath = ba;
         }
-        return ad;
+        return stream;
     }
     private void SendFileData() {
         bytesSent = 0L;
@@ -1412,24 +1412,24 @@ internal sealed class OftpSession : SocketConnection {
         });
         SendCommand(CommandEfid);
     }
-    private byte BuildSubrecordHeader(bool ad, bool ao, int aq) {
-        return (byte)(0 + (ad ? 128 : 0) + (ao ? 64 : 0) + (aq & 63));
+    private byte BuildSubrecordHeader(bool endOfRecord, bool compressed, int length) {
+        return (byte)(0 + (endOfRecord ? 128 : 0) + (compressed ? 64 : 0) + (length & 63));
     }
-    private void SendEndSession(int ad, string ao) {
+    private void SendEndSession(int reasonCode, string reasonText) {
         PacketBuffer aq = new PacketBuffer(true);
-        endSessionRecord.SetReasonCode(ad);
-        endSessionRecord.SetReasonText(ao);
+        endSessionRecord.SetReasonCode(reasonCode);
+        endSessionRecord.SetReasonText(reasonText);
         endSessionRecord.WriteTo(aq, protocolVersion);
         SendPacket(aq);
         endSessionRecord.Reset();
     }
-    private void SendCommand(int ad) {
-        if (ad == CommandNerp && protocolVersion < 2) {
+    private void SendCommand(int command) {
+        if (command == CommandNerp && protocolVersion < 2) {
             throw new PgpException(688, "NERPs are unsupported in protocol version 1.2 and 1.3.");
         }
         PacketBuffer ao = new PacketBuffer(true);
         try {
-            switch (ad) {
+            switch (command) {
                 case CommandReadyMessage:
                     ao.WriteString("IODETTE FTP READY ");
                     ao.WriteBytes(SecurityProvider.CarriageReturnBytes);
@@ -1612,9 +1612,9 @@ internal sealed class OftpSession : SocketConnection {
         dataBufferCount = 0;
         SendCommand(CommandSfpa);
     }
-    private static string ResolveReceivePath(string ad, string ao) {
-        string aq = System.IO.Path.Combine(ad, ao);
-        string ar = System.IO.Path.GetFullPath(ad);
+    private static string ResolveReceivePath(string directory, string fileName) {
+        string aq = System.IO.Path.Combine(directory, fileName);
+        string ar = System.IO.Path.GetFullPath(directory);
         if (!ar.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()) && !ar.EndsWith(System.IO.Path.AltDirectorySeparatorChar.ToString())) {
             ar += System.IO.Path.DirectorySeparatorChar;
         }
@@ -1819,8 +1819,8 @@ internal sealed class OftpSession : SocketConnection {
         WriteTokenCode(671, ao);
         receiving = false;
     }
-    private static int GetSubrecordLength(byte[] ad) {
-        return ad[0] & 63;
+    private static int GetSubrecordLength(byte[] subrecord) {
+        return subrecord[0] & 63;
     }
     private void ProcessData() {
         if (!receivingFile) {
@@ -1901,7 +1901,7 @@ internal sealed class OftpSession : SocketConnection {
         receiving = false;
         DictionaryHelper.PulseAll(SyncLock);
     }
-    private string DecodeReceivedFile(string ad, string ao) {
+    private string DecodeReceivedFile(string targetPath, string sourcePath) {
         FileInputStream aq = null;
         FileOutputStream ar = null;
         bool ba = false;
@@ -1912,16 +1912,16 @@ internal sealed class OftpSession : SocketConnection {
             if (IsEncryptionActive()) {
                 try {
                     try {
-                        bb = OdetteMessages.GenerateTempPath(tempPath, ad + ".decrypted", SyncLock);
+                        bb = OdetteMessages.GenerateTempPath(tempPath, targetPath + ".decrypted", SyncLock);
                         SmimeMessage bl = new SmimeMessage(new SmimeLogger(this), new object());
                         bl.SetSigningIdentity(GetAddressForTarget(2));
                         bl.SetDecryptionIdentity(GetAddressForTarget(10));
                         bl.ApplyConfig("parseInternalHeaders=false");
-                        bl.SetInputFilePath(ao);
+                        bl.SetInputFilePath(sourcePath);
                         bl.SetOutputFilePath(bb);
                         bl.DecryptMessage();
-                        new FilePath(ao).Delete();
-                        ao = bb;
+                        new FilePath(sourcePath).Delete();
+                        sourcePath = bb;
                     } catch (System.Exception be) {
                         outgoingReceipt.SetReasonCodeIfEmpty(33);
                         outgoingReceipt.SetCreatorIfEmpty(OdetteMessages.GetAbortReasonText(33));
@@ -1929,7 +1929,7 @@ internal sealed class OftpSession : SocketConnection {
                         ba = true;
                     }
                 } finally {
-                    if (!ao.Equals(bb)) {
+                    if (!sourcePath.Equals(bb)) {
                         OdetteMessages.DeleteFileQuietly(bb);
                     }
                 }
@@ -1937,8 +1937,8 @@ internal sealed class OftpSession : SocketConnection {
             if (!ba && IsCompressionActive()) {
                 try {
                     try {
-                        bc = OdetteMessages.GenerateTempPath(tempPath, ad + ".decompressed", SyncLock);
-                        aq = new FileInputStream(ao);
+                        bc = OdetteMessages.GenerateTempPath(tempPath, targetPath + ".decompressed", SyncLock);
+                        aq = new FileInputStream(sourcePath);
                         ar = new FileOutputStream(bc);
                         SmimeMessageFilter bu = new SmimeMessageFilter((IBlockWriter)null, SyncLock, ar);
                         bu.SetDisposeFlag(this.HasPendingWork());
@@ -1950,8 +1950,8 @@ internal sealed class OftpSession : SocketConnection {
                         aq = null;
                         ar.Close();
                         ar = null;
-                        new FilePath(ao).Delete();
-                        ao = bc;
+                        new FilePath(sourcePath).Delete();
+                        sourcePath = bc;
                     } catch (System.Exception bh) {
                         outgoingReceipt.SetReasonCodeIfEmpty(32);
                         outgoingReceipt.SetCreatorIfEmpty(OdetteMessages.GetAbortReasonText(32));
@@ -1973,7 +1973,7 @@ internal sealed class OftpSession : SocketConnection {
                         } catch (System.IO.IOException) {
                         }
                     }
-                    if (!ao.Equals(bc)) {
+                    if (!sourcePath.Equals(bc)) {
                         OdetteMessages.DeleteFileQuietly(bc);
                     }
                 }
@@ -1981,8 +1981,8 @@ internal sealed class OftpSession : SocketConnection {
             if (!ba && IsSigningActive()) {
                 try {
                     try {
-                        bd = OdetteMessages.GenerateTempPath(tempPath, ad + ".verified", SyncLock);
-                        aq = new FileInputStream(ao);
+                        bd = OdetteMessages.GenerateTempPath(tempPath, targetPath + ".verified", SyncLock);
+                        aq = new FileInputStream(sourcePath);
                         ar = new FileOutputStream(bd);
                         SmimeMessage bi = new SmimeMessage(new SmimeLogger(this), new object());
                         if (rolloverVerifyCertificate != null) {
@@ -1999,8 +1999,8 @@ internal sealed class OftpSession : SocketConnection {
                         aq = null;
                         ar.Close();
                         ar = null;
-                        new FilePath(ao).Delete();
-                        ao = bd;
+                        new FilePath(sourcePath).Delete();
+                        sourcePath = bd;
                     } catch (System.Exception bj) {
                         outgoingReceipt.SetReasonCodeIfEmpty(31);
                         outgoingReceipt.SetCreatorIfEmpty(OdetteMessages.GetAbortReasonText(31));
@@ -2022,7 +2022,7 @@ internal sealed class OftpSession : SocketConnection {
                         } catch (System.IO.IOException) {
                         }
                     }
-                    if (!ao.Equals(bd)) {
+                    if (!sourcePath.Equals(bd)) {
                         OdetteMessages.DeleteFileQuietly(bd);
                     }
                 }
@@ -2030,15 +2030,15 @@ internal sealed class OftpSession : SocketConnection {
             if (IsSecurityActive() || IsCompressionActive()) {
                 if (ba) {
                     if (server.GetDeleteOnError()) {
-                        new FilePath(ao).Delete();
+                        new FilePath(sourcePath).Delete();
                     }
                 } else {
                     if (overwrite) {
-                        new FilePath(ad).Delete();
+                        new FilePath(targetPath).Delete();
                     }
-                    if (!DictionaryHelper.MoveFile(ao, ad)) {
-                        WriteTokenCode(679, "Error processing file: Failed to move the result file from '" + ao + "' to '" + ad + "'.");
-                        throw new PgpException(679, "Error processing file: Failed to move the result file from '" + ao + "' to '" + ad + "'.");
+                    if (!DictionaryHelper.MoveFile(sourcePath, targetPath)) {
+                        WriteTokenCode(679, "Error processing file: Failed to move the result file from '" + sourcePath + "' to '" + targetPath + "'.");
+                        throw new PgpException(679, "Error processing file: Failed to move the result file from '" + sourcePath + "' to '" + targetPath + "'.");
                     }
                 }
             }
@@ -2046,9 +2046,9 @@ internal sealed class OftpSession : SocketConnection {
             WriteTokenCode(679, "Error processing file: " + PgpException.GetMessage(bk));
             throw new PgpException(679, "Error processing file: " + PgpException.GetMessage(bk));
         }
-        return ad;
+        return targetPath;
     }
-    private void WriteReceivedData(byte[] ad, int ao, int aq) {
+    private void WriteReceivedData(byte[] buffer, int offset, int length) {
         try {
             string ar;
             if (receiveStream == null && downloadStream != null) {
@@ -2079,13 +2079,13 @@ internal sealed class OftpSession : SocketConnection {
                 }
                 receiveStream = new FileOutputStream(bb);
             }
-            bytesReceived += aq;
+            bytesReceived += length;
             ar = tempReceiveFile.Length > 0 ? tempReceiveFile : receiveFilePaths[0];
             if (!IsSimplifiedTransferEvent()) {
-                RaiseFileProgress(0, ar, incomingHeader.GetVirtualFileName(), incomingHeader.GetFormattedDate(server.GetCharsetModeValue()), incomingHeader.GetDestination(), incomingHeader.GetOriginator(), bytesReceived, StringHelper.CopyRange(ad, ao, aq));
+                RaiseFileProgress(0, ar, incomingHeader.GetVirtualFileName(), incomingHeader.GetFormattedDate(server.GetCharsetModeValue()), incomingHeader.GetDestination(), incomingHeader.GetOriginator(), bytesReceived, StringHelper.CopyRange(buffer, offset, length));
             }
             if (receiveStream != null) {
-                receiveStream.Write(ad, ao, aq);
+                receiveStream.Write(buffer, offset, length);
             }
         } catch (System.Exception bc) {
             WriteTokenCode(679, "Error writing data to file: " + PgpException.GetMessage(bc));
@@ -2156,9 +2156,9 @@ internal sealed class OftpSession : SocketConnection {
         }
         base.OnDisconnectionComplete(code, description);
     }
-    private void TrackPacket(int ad, byte[] ao) {
-        int aq = ao[4];
-        bool ar = ad == 0;
+    private void TrackPacket(int direction, byte[] packetData) {
+        int aq = packetData[4];
+        bool ar = direction == 0;
         switch (aq) {
             case CommandSsrm:
                 protocolPhase = 1;
@@ -2202,12 +2202,12 @@ internal sealed class OftpSession : SocketConnection {
                 break;
         }
         if (server.IsTransportEncrypted() && aq == CommandSsid) {
-            ao = OftpSession2.ApplyPadding(ao);
+            packetData = OftpSession2.ApplyPadding(packetData);
         }
         if (server != null && server.GetFriendlyLogFormat()) {
-            ao = OftpSession2.ComputeDigest(ao);
+            packetData = OftpSession2.ComputeDigest(packetData);
         }
-        RaiseDataRecord(ad, ao, aq, OdetteMessages.GetCommandDescription(aq));
+        RaiseDataRecord(direction, packetData, aq, OdetteMessages.GetCommandDescription(aq));
         if (aq == CommandCd) {
             ToggleSpeaker();
         }
@@ -2219,29 +2219,29 @@ internal sealed class OftpSession : SocketConnection {
     public void NotifyReadyToTransfer() {
         server.NotifyClientClosed(connectionId);
     }
-    public void RaiseAuthentication(string ad, string ao, int aq, int[] ar, bool[] ba, int[] bb, string[] bc) {
-        server.RaiseSessionEvent(connectionId, ad, ao, aq, ar, ba, bb, bc);
+    public void RaiseAuthentication(string ssid, string password, int version, int[] selectedVersion, bool[] accept, int[] reasonCode, string[] reasonText) {
+        server.RaiseSessionEvent(connectionId, ssid, password, version, selectedVersion, accept, reasonCode, reasonText);
     }
-    public void RaiseFileAccept(string ad, string ao, string aq, string ar, bool[] ba, string[] bb, bool[] bc, int[] bd, string[] be) {
-        server.RaiseFileStatusChanged(connectionId, ad, ao, aq, ar, ba, bb, bc, bd, be);
+    public void RaiseFileAccept(string fileName, string dateTime, string fileDestination, string fileOriginator, bool[] accept, string[] localFiles, bool[] overwriteFile, int[] reasonCode, string[] reasonText) {
+        server.RaiseFileStatusChanged(connectionId, fileName, dateTime, fileDestination, fileOriginator, accept, localFiles, overwriteFile, reasonCode, reasonText);
     }
-    public void RaiseDataRecord(int ad, byte[] ao, int aq, string ar) {
-        server.RaiseDataReceived(connectionId, ad, ao, aq, ar);
+    public void RaiseDataRecord(int direction, byte[] packetData, int command, string description) {
+        server.RaiseDataReceived(connectionId, direction, packetData, command, description);
     }
-    public void RaiseFileStart(int ad, string[] ao, string aq, string ar, string ba, string bb) {
-        server.RaiseReceiptEvent(connectionId, ad, ao, aq, ar, ba, bb);
+    public void RaiseFileStart(int direction, string[] localFiles, string fileName, string dateTime, string fileDestination, string fileOriginator) {
+        server.RaiseReceiptEvent(connectionId, direction, localFiles, fileName, dateTime, fileDestination, fileOriginator);
     }
-    public void RaiseFileProgress(int ad, string ao, string aq, string ar, string ba, string bb, long bc, byte[] bd) {
-        server.RaiseFileCompleted(connectionId, ad, ao, aq, ar, ba, bb, bc, bd);
+    public void RaiseFileProgress(int direction, string localFile, string fileName, string dateTime, string fileDestination, string fileOriginator, long byteCount, byte[] chunk) {
+        server.RaiseFileCompleted(connectionId, direction, localFile, fileName, dateTime, fileDestination, fileOriginator, byteCount, chunk);
     }
-    public void RaiseFileComplete(int ad, string ao, string aq, string ar, string ba, string bb, int bc, string bd, long be, string bf, bool[] bh) {
-        server.RaiseFileTransferred(connectionId, ad, ao, aq, ar, ba, bb, bc, bd, be, bf, bh);
+    public void RaiseFileComplete(int direction, string localFile, string fileName, string dateTime, string fileDestination, string fileOriginator, int reasonCode, string reasonText, long byteCount, string cipherData, bool[] accept) {
+        server.RaiseFileTransferred(connectionId, direction, localFile, fileName, dateTime, fileDestination, fileOriginator, reasonCode, reasonText, byteCount, cipherData, accept);
     }
-    public void RaiseFileSend(string ad, string ao, string aq, string ar, string ba, int bb, string bc, string[] bd, string be, int bf) {
-        server.RaiseSessionAlert(connectionId, ad, ao, aq, ar, ba, bb, bc, bd, be, bf);
+    public void RaiseFileSend(string fileName, string dateTime, string receiptDestination, string receiptOriginator, string creator, int reasonCode, string reasonText, string[] hashText, string signatureText, int direction) {
+        server.RaiseSessionAlert(connectionId, fileName, dateTime, receiptDestination, receiptOriginator, creator, reasonCode, reasonText, hashText, signatureText, direction);
     }
-    public void RaiseFileError(string ad, int ao) {
-        server.RaiseNotification(connectionId, ad, ao);
+    public void RaiseFileError(string localFile, int julianDay) {
+        server.RaiseNotification(connectionId, localFile, julianDay);
     }
 }
 }

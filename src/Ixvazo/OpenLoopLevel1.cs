@@ -7,7 +7,7 @@ namespace Ixvazo
 	/// </summary>
 	internal sealed class OpenLoopLevel1:EdiTranslator
 	{
-		public OpenLoopLevel1(System.Object n, System.Object ab) : base(n, ab)
+		public OpenLoopLevel1(System.Object listener, System.Object owner) : base(listener, owner)
 		{
 			this.ComponentType(1);
 		}

@@ -7,7 +7,7 @@ namespace Ixvazo
 	/// </summary>
 	internal sealed class OpenLoopLevel2:EdiTranslator
 	{
-		public OpenLoopLevel2(System.Object n, System.Object ab) : base(n, ab)
+		public OpenLoopLevel2(System.Object listener, System.Object owner) : base(listener, owner)
 		{
 			this.ComponentType(2);
 		}

@@ -7,7 +7,7 @@ namespace Ixvazo
 	/// </summary>
 	internal sealed class OpenLoopLevel3:EdiTranslator
 	{
-		public OpenLoopLevel3(System.Object n, System.Object ab) : base(n, ab)
+		public OpenLoopLevel3(System.Object listener, System.Object owner) : base(listener, owner)
 		{
 			this.ComponentType(3);
 		}

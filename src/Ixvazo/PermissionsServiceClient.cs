@@ -12,13 +12,13 @@ namespace Ixvazo
 		/// <summary>
 		/// Constructor.
 		/// </summary>
-		/// <param name="aa">Object that may implement IErrorNotifier to receive event notifications from this class.</param>
-		/// <param name="ab">Additional object that can be passed to event handlers as the 'Owner' property value to let event handler identify the context of the callback.</param>
-		public PermissionsServiceClient(object aa, object ab) : base(aa, ab)
+		/// <param name="listener">Object that may implement IErrorNotifier to receive event notifications from this class.</param>
+		/// <param name="owner">Additional object that can be passed to event handlers as the 'Owner' property value to let event handler identify the context of the callback.</param>
+		public PermissionsServiceClient(object listener, object owner) : base(listener, owner)
 		{
-			if (aa is IErrorNotifier)
+			if (listener is IErrorNotifier)
 			{
-				this.notifier = (IErrorNotifier)aa;
+				this.notifier = (IErrorNotifier)listener;
 			}
 			try
 			{
@@ -36,9 +36,9 @@ namespace Ixvazo
 		/// <summary>
 		/// Get the permission collection for the specified object.
 		/// </summary>
-		/// <param name="aa">Can be list name, list item, or document name.</param>
-		/// <param name="ab">"List"; "Item"; or "Document".</param>
-		public void AddHeader(string aa, string ab)
+		/// <param name="objectName">Can be list name, list item, or document name.</param>
+		/// <param name="objectType">"List"; "Item"; or "Document".</param>
+		public void AddHeader(string objectName, string objectType)
 		{
 			TextBuffer ac = new TextBuffer();
 			TextBuffer ad = new TextBuffer();
@@ -51,8 +51,8 @@ namespace Ixvazo
 			base.IsPlatformSecurityEnabled();
 
 			this.BuildSoapAction("GetPermissionCollection", "directory/", ac);
-			this.SetXmlResponse("objectName", aa);
-			this.SetXmlResponse("objectType", ab);
+			this.SetXmlResponse("objectName", objectName);
+			this.SetXmlResponse("objectType", objectType);
 			this.ParseLong(this.PermissionsServicePath.ToText());
 
 			ad.SetContent(ac.ToText());
@@ -92,16 +92,16 @@ namespace Ixvazo
 		/// <summary>
 		/// Notify the error notifier, if any, with the most recently retrieved permission.
 		/// </summary>
-		/// <param name="aa">Member ID.</param>
-		/// <param name="ab">Member right mask.</param>
-		/// <param name="ac">True if member is a user.</param>
-		/// <param name="ad">True if member is global.</param>
-		/// <param name="ae">Member login.</param>
-		public void ReportPermission(string aa, int ab, bool ac, bool ad, string ae)
+		/// <param name="memberId">Member ID.</param>
+		/// <param name="rightMask">Member right mask.</param>
+		/// <param name="isUser">True if member is a user.</param>
+		/// <param name="isGlobal">True if member is global.</param>
+		/// <param name="login">Member login.</param>
+		public void ReportPermission(string memberId, int rightMask, bool isUser, bool isGlobal, string login)
 		{
 			if (this.notifier != null)
 			{
-				this.notifier.OnResponse(aa, ab, ac, ad, ae);
+				this.notifier.OnResponse(memberId, rightMask, isUser, isGlobal, login);
 			}
 		}
 

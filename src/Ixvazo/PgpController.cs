@@ -1231,14 +1231,14 @@ namespace Ixvazo
 			TryPassphrase(c, f, n);
 		}
 
-		public override void WriteKeyDetails(string c, string f, string n, int p, string aa, int ab, string ac, string ad, string ae, bool af)
+		public override void WriteKeyDetails(string keyId, string fingerprint, string algorithm, int keyLength, string curveName, int keyFlags, string usage, string creationTime, string expirationTime, bool revoked)
 		{
-			ReportSubkeyFound(c, f, n, p, aa, ab, ac, ad, ae, af);
+			ReportSubkeyFound(keyId, fingerprint, algorithm, keyLength, curveName, keyFlags, usage, creationTime, expirationTime, revoked);
 		}
 
-		public override void WriteSignatureDetails(string c, string f, string n, string p, string aa, string ab, string ac, int ad, int ae)
+		public override void WriteSignatureDetails(string userId, string issuerKeyId, string issuerUserId, string algorithm, string curveName, string hashAlgorithm, string creationTime, int signatureClass, int validity)
 		{
-			ReportSignatureInfo(c, f, n, p, aa, ab, ac, ad, ae);
+			ReportSignatureInfo(userId, issuerKeyId, issuerUserId, algorithm, curveName, hashAlgorithm, creationTime, signatureClass, validity);
 		}
 
 		public override void ProcessKeyUserId(string c)
@@ -1291,27 +1291,27 @@ namespace Ixvazo
 			}
 		}
 
-		protected internal void ReportSignatureInfo(string c, string f, string n, string p, string aa, string ab, string ac, int ad, int ae)
+		protected internal void ReportSignatureInfo(string userId, string issuerKeyId, string issuerUserId, string algorithm, string curveName, string hashAlgorithm, string creationTime, int signatureClass, int validity)
 		{
 			TextBuffer af = new TextBuffer();
 			ValueStack ag = new ValueStack();
 			TextBuffer ah = new TextBuffer();
 			ah.SetContent("Found signature info. User id is \"");
-			ah.Add(c);
+			ah.Add(userId);
 			ah.Add("\", issuer key id is \"");
-			ah.Add(f);
+			ah.Add(issuerKeyId);
 			ah.Add("\", issuer user id is \"");
-			ah.Add(n);
+			ah.Add(issuerUserId);
 			ah.Add("\", public key algorithm is \"");
-			ah.Add(p);
+			ah.Add(algorithm);
 			ah.Add("\", curve is \"");
-			ah.Add(aa);
+			ah.Add(curveName);
 			ah.Add("\", hash algorithm is \"");
-			ah.Add(ab);
+			ah.Add(hashAlgorithm);
 			ah.Add("\", creation time is \"");
-			ah.Add(ac);
+			ah.Add(creationTime);
 			ah.Add("\", signature class is \"");
-			switch (ad)
+			switch (signatureClass)
 			{
 				case 16:
 					ah.Add("Generic Signature");
@@ -1327,7 +1327,7 @@ namespace Ixvazo
 					break;
 			}
 			ah.Add("\", validity status is \"");
-			switch (ae)
+			switch (validity)
 			{
 				case 1:
 					ah.Add("Invalid");
@@ -1341,52 +1341,52 @@ namespace Ixvazo
 			}
 			ah.Add("\"");
 			ProcessKeyFingerprint(ah.ToText());
-			af.SetContent(f);
+			af.SetContent(issuerKeyId);
 			PgpCryptoHelper.TrimBufferToLimit(af);
-			NotifySignatureInfo(c, af.ToText(), n, p, aa, ab, ac, ad, ae);
-			ag.PushString(c);
+			NotifySignatureInfo(userId, af.ToText(), issuerUserId, algorithm, curveName, hashAlgorithm, creationTime, signatureClass, validity);
+			ag.PushString(userId);
 			ag.PushString(af.ToText());
-			ag.PushString(n);
-			ag.PushString(p);
-			ag.PushString(aa);
-			ag.PushString(ab);
-			ag.PushString(ac);
-			ag.PushInt(ad);
-			ag.PushInt(ae);
+			ag.PushString(issuerUserId);
+			ag.PushString(algorithm);
+			ag.PushString(curveName);
+			ag.PushString(hashAlgorithm);
+			ag.PushString(creationTime);
+			ag.PushInt(signatureClass);
+			ag.PushInt(validity);
 			AppendOutputRow(ag);
 		}
 
-		public void ReportKeyFound(string c, string f, string n, bool p, string aa, int ab, string ac)
+		public void ReportKeyFound(string userId, string keyId, string fingerprint, bool hasSecretKey, string algorithm, int keyLength, string curveName)
 		{
 			TextBuffer ad = new TextBuffer();
 			ValueStack ae = new ValueStack();
 			TextBuffer af = new TextBuffer();
 			af.SetContent("Found a key.  User id is \"");
-			af.Add(c);
+			af.Add(userId);
 			af.Add("\", key id is \"");
-			af.Add(f);
+			af.Add(keyId);
 			af.Add("\", fingerprint is \"");
-			af.Add(n);
+			af.Add(fingerprint);
 			af.Add("\", ");
-			af.Add(p ? "has" : "no");
+			af.Add(hasSecretKey ? "has" : "no");
 			af.Add(" secret key, public key algorithm is \"");
-			af.Add(aa);
+			af.Add(algorithm);
 			af.Add("\", key length is \"");
-			af.AddInt(ab);
+			af.AddInt(keyLength);
 			af.Add("\", curve is \"");
-			af.Add(ac);
+			af.Add(curveName);
 			af.Add("\"");
 			ProcessKeyFingerprint(af.ToText());
-			ad.SetContent(f);
+			ad.SetContent(keyId);
 			PgpCryptoHelper.TrimBufferToLimit(ad);
-			NotifyKeyFound(c, ad.ToText(), n, p, aa, ab, ac);
-			ae.PushString(c);
+			NotifyKeyFound(userId, ad.ToText(), fingerprint, hasSecretKey, algorithm, keyLength, curveName);
+			ae.PushString(userId);
 			ae.PushString(ad.ToText());
-			ae.PushString(n);
-			ae.PushString(p ? "True" : "False");
-			ae.PushString(aa);
-			ae.PushInt(ab);
-			ae.PushString(ac);
+			ae.PushString(fingerprint);
+			ae.PushString(hasSecretKey ? "True" : "False");
+			ae.PushString(algorithm);
+			ae.PushInt(keyLength);
+			ae.PushString(curveName);
 			AppendOutputRow(ae);
 		}
 
@@ -1405,45 +1405,45 @@ namespace Ixvazo
 			NotifyPassphraseRequest(c, p.ToText(), n);
 		}
 
-		public void ReportSubkeyFound(string c, string f, string n, int p, string aa, int ab, string ac, string ad, string ae, bool af)
+		public void ReportSubkeyFound(string keyId, string fingerprint, string algorithm, int keyLength, string curveName, int keyFlags, string usage, string creationTime, string expirationTime, bool revoked)
 		{
 			TextBuffer ag = new TextBuffer();
 			ValueStack ah = new ValueStack();
 			TextBuffer ai = new TextBuffer();
 			ai.SetContent("Found a subkey. Key id is \"");
-			ai.Add(c);
+			ai.Add(keyId);
 			ai.Add("\", fingerprint is \"");
-			ai.Add(f);
+			ai.Add(fingerprint);
 			ai.Add("\", public key algorithm is \"");
-			ai.Add(n);
+			ai.Add(algorithm);
 			ai.Add("\", key length is \"");
-			ai.AddInt(p);
+			ai.AddInt(keyLength);
 			ai.Add("\", curve is \"");
-			ai.Add(aa);
+			ai.Add(curveName);
 			ai.Add("\", key flags is \"");
-			ai.AddInt(ab);
+			ai.AddInt(keyFlags);
 			ai.Add("\", key usage is \"");
-			ai.Add(ac);
+			ai.Add(usage);
 			ai.Add("\", creation time is \"");
-			ai.Add(ad);
+			ai.Add(creationTime);
 			ai.Add("\", expiration time is \"");
-			ai.Add(ae);
+			ai.Add(expirationTime);
 			ai.Add("\", revoked is \"");
-			ai.Add(af ? "True" : "False");
+			ai.Add(revoked ? "True" : "False");
 			ai.Add("\"");
 			ProcessKeyFingerprint(ai.ToText());
-			ag.SetContent(c);
+			ag.SetContent(keyId);
 			PgpCryptoHelper.TrimBufferToLimit(ag);
-			NotifySubkeyFound(ag.ToText(), f, n, p, aa, ab, ac, ad, ae, af);
+			NotifySubkeyFound(ag.ToText(), fingerprint, algorithm, keyLength, curveName, keyFlags, usage, creationTime, expirationTime, revoked);
 			ah.PushString(ag.ToText());
-			ah.PushString(f);
-			ah.PushString(n);
-			ah.PushInt(p);
-			ah.PushString(aa);
-			ah.PushInt(ab);
-			ah.PushString(ad);
-			ah.PushString(ae);
-			ah.PushString(af ? "True" : "False");
+			ah.PushString(fingerprint);
+			ah.PushString(algorithm);
+			ah.PushInt(keyLength);
+			ah.PushString(curveName);
+			ah.PushInt(keyFlags);
+			ah.PushString(creationTime);
+			ah.PushString(expirationTime);
+			ah.PushString(revoked ? "True" : "False");
 			AppendOutputRow(ah);
 		}
 
@@ -1466,19 +1466,19 @@ namespace Ixvazo
 			}
 		}
 
-		public void NotifySignatureInfo(string c, string f, string n, string p, string aa, string ab, string ac, int ad, int ae)
+		public void NotifySignatureInfo(string userId, string issuerKeyId, string issuerUserId, string algorithm, string curveName, string hashAlgorithm, string creationTime, int signatureClass, int validity)
 		{
 			if (messageWriter != null)
 			{
-				messageWriter.ForwardDetail(c, f, n, p, aa, ab, ac, ad, ae);
+				messageWriter.ForwardDetail(userId, issuerKeyId, issuerUserId, algorithm, curveName, hashAlgorithm, creationTime, signatureClass, validity);
 			}
 		}
 
-		public void NotifyKeyFound(string c, string f, string n, bool p, string aa, int ab, string ac)
+		public void NotifyKeyFound(string userId, string keyId, string fingerprint, bool hasSecretKey, string algorithm, int keyLength, string curveName)
 		{
 			if (messageWriter != null)
 			{
-				messageWriter.ForwardRecord(c, f, n, p, aa, ab, ac);
+				messageWriter.ForwardRecord(userId, keyId, fingerprint, hasSecretKey, algorithm, keyLength, curveName);
 			}
 		}
 
@@ -1490,11 +1490,11 @@ namespace Ixvazo
 			}
 		}
 
-		public void NotifySubkeyFound(string c, string f, string n, int p, string aa, int ab, string ac, string ad, string ae, bool af)
+		public void NotifySubkeyFound(string keyId, string fingerprint, string algorithm, int keyLength, string curveName, int keyFlags, string usage, string creationTime, string expirationTime, bool revoked)
 		{
 			if (messageWriter != null)
 			{
-				messageWriter.ForwardSummary(c, f, n, p, aa, ab, ac, ad, ae, af);
+				messageWriter.ForwardSummary(keyId, fingerprint, algorithm, keyLength, curveName, keyFlags, usage, creationTime, expirationTime, revoked);
 			}
 		}
 

@@ -281,22 +281,22 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 
 	// The library is loaded through NativeLibrary, which works on every platform (kernel32's
 	// LoadLibrary exists only on Windows).
-	internal static IntPtr ApplyConfig(string p0)
+	internal static IntPtr ApplyConfig(string libraryPath)
 	{
 		IntPtr handle;
-		return NativeLibrary.TryLoad(p0, out handle) ? handle : IntPtr.Zero;
+		return NativeLibrary.TryLoad(libraryPath, out handle) ? handle : IntPtr.Zero;
 	}
 
-	internal static bool FreeLibrary(IntPtr p0)
+	internal static bool FreeLibrary(IntPtr library)
 	{
-		NativeLibrary.Free(p0);
+		NativeLibrary.Free(library);
 		return true;
 	}
 
-	internal static IntPtr GetProcAddress(IntPtr p0, string p1)
+	internal static IntPtr GetProcAddress(IntPtr library, string procName)
 	{
 		IntPtr address;
-		return NativeLibrary.TryGetExport(p0, p1, out address) ? address : IntPtr.Zero;
+		return NativeLibrary.TryGetExport(library, procName, out address) ? address : IntPtr.Zero;
 	}
 
 	public Pkcs11TokenManager(object f, object n)

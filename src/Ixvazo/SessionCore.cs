@@ -15,10 +15,10 @@ namespace Ixvazo
 
 		private int[] requestPorts;
 
-		public SessionCore(object aa, object ab)
-			: base(aa, ab)
+		public SessionCore(object listener, object owner)
+			: base(listener, owner)
 		{
-			reader = aa as IBaseReaderC;
+			reader = listener as IBaseReaderC;
 		}
 
 		public override void AttachSink(object sink)
@@ -38,48 +38,48 @@ namespace Ixvazo
 
 		public int GetAuthMethod() { return GetAbsoluteTimeout(); }
 
-		public void SetAuthMethod(int aa) { SetAuthType(aa); }
+		public void SetAuthMethod(int authType) { SetAuthType(authType); }
 
-		public void SetEncryptionAlgorithms(string aa) { ParseIntLenient(aa); }
+		public void SetEncryptionAlgorithms(string algorithms) { ParseIntLenient(algorithms); }
 
-		public void SetIdentity(string aa) { SetHost(aa); }
+		public void SetIdentity(string host) { SetHost(host); }
 
-		public void SetCharset(string aa) { SetPassword(aa); }
+		public void SetCharset(string userPassword) { SetPassword(userPassword); }
 
 		public int GetSshPort() { return IsReady(); }
 
-		public void SetSshPort(int aa) { SetPort(aa); }
+		public void SetSshPort(int port) { SetPort(port); }
 
 		public string GetVersion() { return GetDelay(); }
 
-		public void SetVersion(string aa) { SetUserName(aa); }
+		public void SetVersion(string user) { SetUserName(user); }
 
 		public CertificateManager2 GetCertificate() { return GetDataStream(); }
 
-		public void SetCertificate(CertificateManager2 aa) { SetHostKey(aa); }
+		public void SetCertificate(CertificateManager2 hostKey) { SetHostKey(hostKey); }
 
-		public void SetPrivateKey(CertificateManager2 aa) { SetClientCertificate(aa); }
+		public void SetPrivateKey(CertificateManager2 certificate) { SetClientCertificate(certificate); }
 
-		public string Sign(byte[] aa, string ab) { return DecodeText(aa, ab); }
+		public string Sign(byte[] payload, string fields) { return DecodeText(payload, fields); }
 
-		public byte[] ComputeSignature(byte[] aa, string ab) { return EncodeText(aa, ab); }
+		public byte[] ComputeSignature(byte[] payload, string fields) { return EncodeText(payload, fields); }
 
-		public byte[] Encrypt(byte[] aa, string ab, string ac) { return ConvertText(aa, ab, ac); }
+		public byte[] Encrypt(byte[] payload, string fieldType, string value) { return ConvertText(payload, fieldType, value); }
 
 		public void Flush() { Disconnect2(); }
 
 		/// <summary>Sets the record length (frame size) of a channel.</summary>
-		public void SetOptionValue(string aa, int ab) { GetChannelById(aa).SetFrameSize(ab); }
+		public void SetOptionValue(string channelId, int frameSize) { GetChannelById(channelId).SetFrameSize(frameSize); }
 
 		/// <summary>Opens a "direct-tcpip" channel to host aa, port ab, from originator ac, port ad.</summary>
-		public void ForwardPort(string aa, int ab, string ac, int ad)
+		public void ForwardPort(string host, int port, string originHost, int originPort)
 		{
-			((ISettingEntry)OpenDirectChannel(aa, ab, ac, ad)).SetEndpoints(aa, ab, ac, ad);
+			((ISettingEntry)OpenDirectChannel(host, port, originHost, originPort)).SetEndpoints(host, port, originHost, originPort);
 		}
 
-		protected internal override SshChannel CreateChannelInstance(SshSessionBase aa, string ab, string ac)
+		protected internal override SshChannel CreateChannelInstance(SshSessionBase session, string channelType, string channelName)
 		{
-			ISettingEntry channel = new ISettingEntry(aa, ab, ac);
+			ISettingEntry channel = new ISettingEntry(session, channelType, channelName);
 			if (requestHosts != null)
 			{
 				channel.SetEndpoints(requestHosts[0], requestPorts[0], requestHosts[1], requestPorts[1]);
@@ -92,12 +92,12 @@ namespace Ixvazo
 		/// A "forwarded-tcpip" or "direct-tcpip" request is reported with its parsed endpoints
 		/// (connected host and port, originator host and port); any other type with its raw data.
 		/// </summary>
-		protected internal override void OnChannelOpenRequest(string aa, string ab, byte[] ac, bool[] ad)
+		protected internal override void OnChannelOpenRequest(string channelName, string channelType, byte[] payload, bool[] accepted)
 		{
 			requestHosts = null;
-			if (StringHelper.EqualsIgnoringCase(ab, "forwarded-tcpip") || StringHelper.EqualsIgnoringCase(ab, "direct-tcpip"))
+			if (StringHelper.EqualsIgnoringCase(channelType, "forwarded-tcpip") || StringHelper.EqualsIgnoringCase(channelType, "direct-tcpip"))
 			{
-				ByteBuffer4 data = new ByteBuffer4(ac);
+				ByteBuffer4 data = new ByteBuffer4(payload);
 				requestHosts = new string[2];
 				requestPorts = new int[2];
 				requestHosts[0] = data.ReadString();
@@ -106,24 +106,24 @@ namespace Ixvazo
 				requestPorts[1] = data.ReadInt32();
 				if (reader != null)
 				{
-					reader.ReadBaseDetailC(aa, ab, requestHosts[0], requestPorts[0], requestHosts[1], requestPorts[1], ad);
+					reader.ReadBaseDetailC(channelName, channelType, requestHosts[0], requestPorts[0], requestHosts[1], requestPorts[1], accepted);
 				}
-				if (!ad[0])
+				if (!accepted[0])
 				{
 					requestHosts = null;
 				}
 			}
 			else if (reader != null)
 			{
-				reader.ReadBaseBlockC(aa, ab, ac, ad);
+				reader.ReadBaseBlockC(channelName, channelType, payload, accepted);
 			}
 		}
 
-		protected internal override void ReportKexStep(string aa, int ab, int ac, int ad, int ae, int af, int ag, int ah, bool[] ai)
+		protected internal override void ReportKexStep(string host, int port, int attempt, int attemptsLeft, int maxAttempts, int interval, int ag, int ah, bool[] cancel)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseRecordC(aa, ab, ac, ad, ae, af, ag, ah, ai);
+				reader.ReadBaseRecordC(host, port, attempt, attemptsLeft, maxAttempts, interval, ag, ah, cancel);
 			}
 		}
 
@@ -161,51 +161,51 @@ namespace Ixvazo
 			}
 		}
 
-		protected internal override void OnChannelReady(SshChannel aa)
+		protected internal override void OnChannelReady(SshChannel channel)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseKeyC(aa.GetMaxPacketSize().ToString());
+				reader.ReadBaseKeyC(channel.GetMaxPacketSize().ToString());
 			}
 		}
 
-		protected internal override void OnChannelClosed(SshChannel aa)
+		protected internal override void OnChannelClosed(SshChannel channel)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseNameC(aa.GetMaxPacketSize().ToString());
+				reader.ReadBaseNameC(channel.GetMaxPacketSize().ToString());
 			}
 		}
 
-		protected internal override void OnChannelEof(SshChannel aa)
+		protected internal override void OnChannelEof(SshChannel channel)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseTitleC(aa.GetMaxPacketSize().ToString());
+				reader.ReadBaseTitleC(channel.GetMaxPacketSize().ToString());
 			}
 		}
 
-		protected internal override void OnChannelData(SshChannel aa, ByteBuffer4 ab)
+		protected internal override void OnChannelData(SshChannel channel, ByteBuffer4 packet)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseBytesC(aa.GetChannelName(), ab.ReadLengthPrefixed());
+				reader.ReadBaseBytesC(channel.GetChannelName(), packet.ReadLengthPrefixed());
 			}
 		}
 
-		protected internal override void OnChannelRequest(SshChannel aa, string ab, ByteBuffer4 ac)
+		protected internal override void OnChannelRequest(SshChannel channel, string requestType, ByteBuffer4 packet)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseDataC(aa.GetChannelName(), ab, ac.ToArray());
+				reader.ReadBaseDataC(channel.GetChannelName(), requestType, packet.ToArray());
 			}
 		}
 
-		protected internal override void OnChannelOpened(SshChannel aa)
+		protected internal override void OnChannelOpened(SshChannel channel)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseTagC(aa.GetChannelName());
+				reader.ReadBaseTagC(channel.GetChannelName());
 			}
 		}
 	}

@@ -150,12 +150,12 @@ namespace Ixvazo
 
 		private SftpFileAttributes currentEntryAttributes;
 
-		public SftpClient(object aa, object ab)
-			: base(aa, ab)
+		public SftpClient(object listener, object owner)
+			: base(listener, owner)
 		{
-			if (aa is IBaseWriterC)
+			if (listener is IBaseWriterC)
 			{
-				sink = (IBaseWriterC)aa;
+				sink = (IBaseWriterC)listener;
 			}
 			InitializeDefaults();
 			SetLogChannelData(false);
@@ -240,18 +240,18 @@ namespace Ixvazo
 			SetEncoding("UTF-8");
 		}
 
-		public override void AttachSink(object aa)
+		public override void AttachSink(object listener)
 		{
-			if (aa is IBaseWriterC)
+			if (listener is IBaseWriterC)
 			{
-				sink = (IBaseWriterC)aa;
+				sink = (IBaseWriterC)listener;
 			}
-			base.AttachSink(aa);
+			base.AttachSink(listener);
 		}
 
-		public void SetState(int aa)
+		public void SetState(int action)
 		{
-			Execute(aa);
+			Execute(action);
 		}
 
 		public int UpdateDelayClock()
@@ -259,9 +259,9 @@ namespace Ixvazo
 			return currentAction;
 		}
 
-		public void SetThreadCulture(string aa)
+		public void SetThreadCulture(string path)
 		{
-			actionPath = aa;
+			actionPath = path;
 		}
 
 		public string GetRecordFile()
@@ -279,9 +279,9 @@ namespace Ixvazo
 			return currentAction == 0;
 		}
 
-		public void SetIgnoreFileMaskCasing(bool aa)
+		public void SetIgnoreFileMaskCasing(bool ignoreCase)
 		{
-			ignoreFileMaskCasing = aa;
+			ignoreFileMaskCasing = ignoreCase;
 		}
 
 		public bool GetGssapiMechanisms()
@@ -289,9 +289,9 @@ namespace Ixvazo
 			return ignoreFileMaskCasing;
 		}
 
-		public void SetMaxPacketDataSize(int aa)
+		public void SetMaxPacketDataSize(int size)
 		{
-			maxFileData = Math.Max(4096, Math.Min(aa, 131072));
+			maxFileData = Math.Max(4096, Math.Min(size, 131072));
 			int val = Math.Max(maxFileData + 256, 32768);
 			packetBuffer = new byte[val];
 		}
@@ -306,9 +306,9 @@ namespace Ixvazo
 			return StringHelper.BytesToString(localEol);
 		}
 
-		private void SetLocalEol(string aa)
+		private void SetLocalEol(string eol)
 		{
-			localEol = StringHelper.StringToBytes(aa);
+			localEol = StringHelper.StringToBytes(eol);
 		}
 
 		private string GetServerEol()
@@ -316,18 +316,18 @@ namespace Ixvazo
 			return StringHelper.BytesToString(serverEol);
 		}
 
-		private void SetServerEol(string aa)
+		private void SetServerEol(string eol)
 		{
-			serverEol = StringHelper.StringToBytes(aa);
+			serverEol = StringHelper.StringToBytes(eol);
 		}
 
-		public void SetTransferMode(int aa)
+		public void SetTransferMode(int mode)
 		{
-			if (aa != 0 && aa != 1)
+			if (mode != 0 && mode != 1)
 			{
 				throw new PgpException(202, "TransferMode must be either tmBinary or tmASCII.");
 			}
-			transferMode = aa;
+			transferMode = mode;
 		}
 
 		public int IsLegacyPlatformSecurity()
@@ -335,12 +335,12 @@ namespace Ixvazo
 			return transferMode;
 		}
 
-		public void SetRealPathEnabled(bool aa)
+		public void SetRealPathEnabled(bool enabled)
 		{
-			overwrite = aa;
+			overwrite = enabled;
 			if (sftpChannel != null)
 			{
-				sftpChannel.SetOverwriteEnabled(aa);
+				sftpChannel.SetOverwriteEnabled(enabled);
 			}
 		}
 
@@ -349,9 +349,9 @@ namespace Ixvazo
 			return overwrite;
 		}
 
-		public void ParseIntLenient(string aa)
+		public void ParseIntLenient(string fileName)
 		{
-			localFile = aa;
+			localFile = fileName;
 		}
 
 		public string GetLocalFile()
@@ -359,15 +359,15 @@ namespace Ixvazo
 			return localFile;
 		}
 
-		public void SetWorkingDirectory(string aa)
+		public void SetWorkingDirectory(string fileName)
 		{
 			if (sessionMode)
 			{
-				sftpChannel.SetCurrentFileName(aa);
+				sftpChannel.SetCurrentFileName(fileName);
 			}
 			else
 			{
-				remoteFile = aa;
+				remoteFile = fileName;
 			}
 			fileAttributes = null;
 		}
@@ -386,9 +386,9 @@ namespace Ixvazo
 			return startByte;
 		}
 
-		public void SetStartOffset(long aa)
+		public void SetStartOffset(long offset)
 		{
-			startByte = aa;
+			startByte = offset;
 		}
 
 		public long GetTransferredDataLimit()
@@ -396,9 +396,9 @@ namespace Ixvazo
 			return transferredDataLimit;
 		}
 
-		public void SetTransferredDataLimit(long aa)
+		public void SetTransferredDataLimit(long limit)
 		{
-			transferredDataLimit = aa;
+			transferredDataLimit = limit;
 		}
 
 		public bool GetSuppressErrors()
@@ -406,9 +406,9 @@ namespace Ixvazo
 			return suppressErrors;
 		}
 
-		public void SetUseMasterThread(bool aa)
+		public void SetUseMasterThread(bool suppress)
 		{
-			suppressErrors = aa;
+			suppressErrors = suppress;
 		}
 
 		public bool GetRtorlelixOnDisconnect()
@@ -416,9 +416,9 @@ namespace Ixvazo
 			return rtorlelixOnDisconnect;
 		}
 
-		public void SetRtorlelixOnDisconnect(bool aa)
+		public void SetRtorlelixOnDisconnect(bool enabled)
 		{
-			rtorlelixOnDisconnect = aa;
+			rtorlelixOnDisconnect = enabled;
 		}
 
 		public bool IsSessionMode()
@@ -426,38 +426,38 @@ namespace Ixvazo
 			return sessionMode;
 		}
 
-		public void SetSessionMode(bool aa)
+		public void SetSessionMode(bool enabled)
 		{
-			sessionMode = aa;
+			sessionMode = enabled;
 		}
 
-		public void SetRemotePath(string aa)
+		public void SetRemotePath(string path)
 		{
 			if (sessionMode)
 			{
-				sftpChannel.ChangeRemoteDirectory(aa);
+				sftpChannel.ChangeRemoteDirectory(path);
 				return;
 			}
 			lock (SyncLock)
 			{
 				if (canonicalizePaths)
 				{
-					aa = CanonicalizePath(aa);
+					path = CanonicalizePath(path);
 				}
-				remotePath = aa;
+				remotePath = path;
 			}
 		}
 
-		public void ChangeDirectory(string aa)
+		public void ChangeDirectory(string path)
 		{
 			if (sessionMode)
 			{
-				sftpChannel.ChangeRemoteDirectory(aa);
+				sftpChannel.ChangeRemoteDirectory(path);
 				return;
 			}
 			lock (SyncLock)
 			{
-				SetThreadCulture(aa);
+				SetThreadCulture(path);
 				Execute(11);
 			}
 		}
@@ -474,9 +474,9 @@ namespace Ixvazo
 			}
 		}
 
-		public void SetCanonicalizePaths(bool aa)
+		public void SetCanonicalizePaths(bool enabled)
 		{
-			canonicalizePaths = aa;
+			canonicalizePaths = enabled;
 		}
 
 		public bool GetCanonicalizePaths()
@@ -484,9 +484,9 @@ namespace Ixvazo
 			return canonicalizePaths;
 		}
 
-		public void SetLastError(PgpException aa)
+		public void SetLastError(PgpException error)
 		{
-			lastError = aa;
+			lastError = error;
 		}
 
 		public PgpException GetLastError2()
@@ -494,9 +494,9 @@ namespace Ixvazo
 			return lastError;
 		}
 
-		public void SetOperationTimeout(int aa)
+		public void SetOperationTimeout(int timeout)
 		{
-			operationTimeout = aa;
+			operationTimeout = timeout;
 		}
 
 		public int GetOperationTimeout()
@@ -538,30 +538,30 @@ namespace Ixvazo
 			Execute(5);
 		}
 
-		public void StartOpenFile(string aa)
+		public void StartOpenFile(string fileName)
 		{
 			if (sessionMode)
 			{
-				sftpChannel.SetCurrentFileName(aa);
+				sftpChannel.SetCurrentFileName(fileName);
 				sftpChannel.OpenRemoteFile(false);
 			}
 			else
 			{
-				SetThreadCulture(aa);
+				SetThreadCulture(fileName);
 				Execute(14);
 			}
 		}
 
-		public void StartDeleteFile(string aa)
+		public void StartDeleteFile(string fileName)
 		{
 			if (sessionMode)
 			{
-				sftpChannel.SetCurrentFileName(aa);
+				sftpChannel.SetCurrentFileName(fileName);
 				sftpChannel.DeleteRemoteFile(false);
 			}
 			else
 			{
-				SetThreadCulture(aa);
+				SetThreadCulture(fileName);
 				Execute(6);
 			}
 		}
@@ -571,20 +571,20 @@ namespace Ixvazo
 			Execute(3);
 		}
 
-		public int WriteFileChunk(string aa, string ab, long ac, int ad, byte[] ae)
+		public int WriteFileChunk(string directory, string fileName, long offset, int length, byte[] buffer)
 		{
 			if (sftpChannel == null || openingChannel)
 			{
 				EnsureSessionChannel();
 			}
-			return sftpChannel.ReadFileBlocking(aa, ab, ac, ad, ae);
+			return sftpChannel.ReadFileBlocking(directory, fileName, offset, length, buffer);
 		}
 
-		public void ResetSessionPath(string aa)
+		public void ResetSessionPath(string path)
 		{
 			if (sftpChannel != null)
 			{
-				sftpChannel.RemoveCachedResponse(aa);
+				sftpChannel.RemoveCachedResponse(path);
 			}
 		}
 
@@ -626,42 +626,42 @@ namespace Ixvazo
 			Execute(26);
 		}
 
-		public void StartCreateDirectory(string aa)
+		public void StartCreateDirectory(string path)
 		{
 			if (sessionMode)
 			{
-				sftpChannel.CreateRemoteDirectory(aa, false);
+				sftpChannel.CreateRemoteDirectory(path, false);
 				return;
 			}
-			SetThreadCulture(aa);
+			SetThreadCulture(path);
 			Execute(9);
 		}
 
-		public void StartRemoveDirectory(string aa)
+		public void StartRemoveDirectory(string path)
 		{
 			if (sessionMode)
 			{
-				sftpChannel.RemoveRemoteDirectory(aa, false);
+				sftpChannel.RemoveRemoteDirectory(path, false);
 				return;
 			}
-			SetThreadCulture(aa);
+			SetThreadCulture(path);
 			Execute(10);
 		}
 
-		public void CloseChannel(string aa)
+		public void CloseChannel(string newName)
 		{
 			if (sessionMode)
 			{
-				sftpChannel.RenameRemoteFile(aa, false);
+				sftpChannel.RenameRemoteFile(newName, false);
 				return;
 			}
-			SetThreadCulture(aa);
+			SetThreadCulture(newName);
 			Execute(7);
 		}
 
-		public void SetDownloadStream(ByteStream2 aa)
+		public void SetDownloadStream(ByteStream2 stream)
 		{
-			downloadStream = aa;
+			downloadStream = stream;
 		}
 
 		public void StartUpload()
@@ -669,18 +669,18 @@ namespace Ixvazo
 			Execute(4);
 		}
 
-		public void UploadSessionChunk(string aa, string ab, long ac, int ad, byte[] ae)
+		public void UploadSessionChunk(string directory, string fileName, long offset, int length, byte[] buffer)
 		{
 			if (sftpChannel == null || openingChannel)
 			{
 				EnsureSessionChannel();
 			}
-			sftpChannel.WriteFileBlocking(aa, ab, ac, ad, ae);
+			sftpChannel.WriteFileBlocking(directory, fileName, offset, length, buffer);
 		}
 
-		public void SetUploadStream(ByteStream2 aa)
+		public void SetUploadStream(ByteStream2 stream)
 		{
-			uploadStream = aa;
+			uploadStream = stream;
 		}
 
 		public void StartSetFileProperties()
@@ -695,12 +695,12 @@ namespace Ixvazo
 			}
 		}
 
-		public void EnqueueTransferRequest(string aa, string ab)
+		public void EnqueueTransferRequest(string localFileName, string remoteFileName)
 		{
 			lock (SyncLock)
 			{
-				queuedTransfers.Add(ab);
-				queuedTransfers.Add(aa);
+				queuedTransfers.Add(remoteFileName);
+				queuedTransfers.Add(localFileName);
 			}
 		}
 
@@ -1051,15 +1051,15 @@ namespace Ixvazo
 			return "";
 		}
 
-		public static string DescribePacket(ByteBuffer4 aa, bool ab, bool ac, bool ad)
+		public static string DescribePacket(ByteBuffer4 packet, bool outgoing, bool includeHexDump, bool dumpFileData)
 		{
 			TextBuffer2 val = new TextBuffer2();
 			val.Append("[SFTP] ");
-			val.Append(ab ? "Outgoing" : "Incoming");
+			val.Append(outgoing ? "Outgoing" : "Incoming");
 			val.Append(" packet type ");
-			int num = (ab ? 4 : 0);
+			int num = (outgoing ? 4 : 0);
 			string val2 = "------";
-			int num2 = aa.GetByteAt(num) & 0xFF;
+			int num2 = packet.GetByteAt(num) & 0xFF;
 			val.Append("(" + num2 + ")");
 			val.Append((num2 >= 100) ? ": " : ((num2 >= 10) ? " : " : "  : "));
 			switch ((byte)num2)
@@ -1147,17 +1147,17 @@ namespace Ixvazo
 				break;
 			}
 			val.Append(val2);
-			ByteBuffer4 val3 = new ByteBuffer4(aa.ToArray());
+			ByteBuffer4 val3 = new ByteBuffer4(packet.ToArray());
 			val3.ReadBytes(num);
-			if (aa.GetByteAt(num) != 1 && aa.GetByteAt(num) != 2)
+			if (packet.GetByteAt(num) != 1 && packet.GetByteAt(num) != 2)
 			{
-				val.Append(", RequestId: " + aa.ReadInt32At(num + 1));
+				val.Append(", RequestId: " + packet.ReadInt32At(num + 1));
 			}
-			val.Append(", Size: " + (aa.GetLength() - num));
+			val.Append(", Size: " + (packet.GetLength() - num));
 			long num3 = 0L;
 			long num4 = 0L;
 			byte[] array = SecurityProvider.EmptyBytes;
-			switch (aa.GetByteAt(num))
+			switch (packet.GetByteAt(num))
 			{
 			case 5:
 				val3.ReadByte();
@@ -1174,9 +1174,9 @@ namespace Ixvazo
 				num4 = val3.ReadInt64();
 				num3 = val3.ReadInt32() & 4294967295L;
 				val.Append(" (Offset=" + num4 + " Len=" + num3 + " Handle=" + StringHelper.ToHex(array) + ")");
-				if (!ad)
+				if (!dumpFileData)
 				{
-					ac = false;
+					includeHexDump = false;
 				}
 				break;
 			case 17:
@@ -1193,9 +1193,9 @@ namespace Ixvazo
 				val3.ReadByte();
 				val3.ReadInt32();
 				val.Append(" (Len=" + val3.ReadInt32() + ")");
-				if (!ad)
+				if (!dumpFileData)
 				{
-					ac = false;
+					includeHexDump = false;
 				}
 				break;
 			case 102:
@@ -1210,27 +1210,27 @@ namespace Ixvazo
 				val.Append(" (Path=" + val3.ReadEncoded("UTF-8") + ")");
 				break;
 			}
-			if (ac)
+			if (includeHexDump)
 			{
 				TextBuffer val25 = new TextBuffer();
 				val25.Append("\r\n");
-				val25.AppendHexDump(aa.ExtractBytes(num, aa.GetLength() - num));
+				val25.AppendHexDump(packet.ExtractBytes(num, packet.GetLength() - num));
 				val.Append(val25.GetText());
 			}
 			return val.ToText();
 		}
 
-		public void LogPacket(ByteBuffer4 aa, bool ab)
+		public void LogPacket(ByteBuffer4 packet, bool outgoing)
 		{
 			if (GetLogLevel() > 1)
 			{
-				ForwardTriple(GetLogLevel(), DescribePacket(aa, ab, GetLogLevel() > 2, AttachCurrentThread()), "Info");
+				ForwardTriple(GetLogLevel(), DescribePacket(packet, outgoing, GetLogLevel() > 2, AttachCurrentThread()), "Info");
 			}
 		}
 
-		private void ResetRemotePathValue(string aa)
+		private void ResetRemotePathValue(string path)
 		{
-			remotePath = aa;
+			remotePath = path;
 		}
 
 		private bool IsTransferInProgress()
@@ -1323,13 +1323,13 @@ namespace Ixvazo
 			}
 		}
 
-		private void Execute(int aa)
+		private void Execute(int action)
 		{
 			int num = currentAction;
 			try
 			{
 				Monitor.Enter(SyncLock);
-				if (aa == 0)
+				if (action == 0)
 				{
 					RaiseInterrupt();
 					return;
@@ -1338,7 +1338,7 @@ namespace Ixvazo
 				{
 					throw new PgpException(143, "Busy performing current action.");
 				}
-				if (aa != 1 && aa != 2 && aa != 11 && aa != 26 && !IsConnected())
+				if (action != 1 && action != 2 && action != 11 && action != 26 && !IsConnected())
 				{
 					if (rtorlelixOnDisconnect)
 					{
@@ -1349,7 +1349,7 @@ namespace Ixvazo
 						throw new PgpException(32000, "Connection disconnected.");
 					}
 				}
-				currentAction = aa;
+				currentAction = action;
 				interrupted = false;
 			}
 			finally
@@ -1363,7 +1363,7 @@ namespace Ixvazo
 				ByteBuffer4 val = null;
 				ByteBuffer4 val2 = null;
 				string val3 = null;
-				switch (aa)
+				switch (action)
 				{
 				case 1:
 				{
@@ -1650,16 +1650,16 @@ namespace Ixvazo
 			}
 		}
 
-		private SftpFileAttributes FetchFileAttributes(string aa, bool ab)
+		private SftpFileAttributes FetchFileAttributes(string path, bool symLinkAttributes)
 		{
-			if (!aa.StartsWith(SftpHelper.NormalizeSeparator(allowBackslashInName, SecurityProvider.BackslashString), StringComparison.Ordinal))
+			if (!path.StartsWith(SftpHelper.NormalizeSeparator(allowBackslashInName, SecurityProvider.BackslashString), StringComparison.Ordinal))
 			{
-				aa = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, aa);
+				path = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, path);
 			}
 			if (useFxpStat)
 			{
-				ByteBuffer4 val = SftpHelper.CreateTypedPacket(ab ? ((byte)7) : ((byte)17));
-				val.AppendNamedString(aa, GetEncodingName());
+				ByteBuffer4 val = SftpHelper.CreateTypedPacket(symLinkAttributes ? ((byte)7) : ((byte)17));
+				val.AppendNamedString(path, GetEncodingName());
 				if (NegotiatedProtocolVersion >= 4)
 				{
 					val.AppendInt32(65535);
@@ -1827,7 +1827,7 @@ namespace Ixvazo
 			}
 		}
 
-		private ByteBuffer4 SendRequest(ByteBuffer4 aa, byte ab, int ac, string ad)
+		private ByteBuffer4 SendRequest(ByteBuffer4 packet, byte expectedType, int allowedStatus, string operation)
 		{
 			try
 			{
@@ -1836,8 +1836,8 @@ namespace Ixvazo
 					receiving = true;
 					lastStatusCode = 0;
 				}
-				WritePacket(aa);
-				return ReceiveResponse(ab, ac, lastRequestId, ad);
+				WritePacket(packet);
+				return ReceiveResponse(expectedType, allowedStatus, lastRequestId, operation);
 			}
 			finally
 			{
@@ -1849,9 +1849,9 @@ namespace Ixvazo
 			}
 		}
 
-		private string SendRawPacket(string aa)
+		private string SendRawPacket(string encodedData)
 		{
-			byte[] array = DecodeStringToBytes(aa);
+			byte[] array = DecodeStringToBytes(encodedData);
 			ByteBuffer4 val = new ByteBuffer4();
 			val.AppendInt32(0);
 			val.AppendBytes(array);
@@ -1868,7 +1868,7 @@ namespace Ixvazo
 			return false;
 		}
 
-		private void WritePacket(ByteBuffer4 aa)
+		private void WritePacket(ByteBuffer4 packet)
 		{
 			lock (SyncLock)
 			{
@@ -1887,17 +1887,17 @@ namespace Ixvazo
 			}
 			try
 			{
-				aa.WriteInt32At(0, aa.GetLength() - 4);
-				if (aa.GetByteAt(4) != 1)
+				packet.WriteInt32At(0, packet.GetLength() - 4);
+				if (packet.GetByteAt(4) != 1)
 				{
 					lastRequestId = lastRequestId + 1;
-					aa.WriteInt32At(5, lastRequestId);
+					packet.WriteInt32At(5, lastRequestId);
 				}
-				sessionChannel.SendExtended(aa.GetData(), 0, aa.GetLength());
+				sessionChannel.SendExtended(packet.GetData(), 0, packet.GetLength());
 			}
 			finally
 			{
-				LogPacket(aa, true);
+				LogPacket(packet, true);
 				lock (SyncLock)
 				{
 					sending = false;
@@ -1906,7 +1906,7 @@ namespace Ixvazo
 			}
 		}
 
-		protected internal ByteBuffer4 ReceiveResponse(int aa, int ab, int ac, string ad)
+		protected internal ByteBuffer4 ReceiveResponse(int expectedType, int allowedStatus, int requestId, string operation)
 		{
 			lock (SyncLock)
 			{
@@ -1937,22 +1937,22 @@ namespace Ixvazo
 				if (num != 2)
 				{
 					lastResponseId = packet.ReadInt32();
-					if (lastResponseId != ac)
+					if (lastResponseId != requestId)
 					{
-						string val = ad + " failed: received invalid response from server (expected response id " + ac + "; received " + lastResponseId + ").";
+						string val = operation + " failed: received invalid response from server (expected response id " + requestId + "; received " + lastResponseId + ").";
 						throw new PgpException(1105, val);
 					}
 				}
-				if (ab != -1)
+				if (allowedStatus != -1)
 				{
 					if (num == 101)
 					{
 						lastStatusCode = packet.ReadInt32();
-						if (lastStatusCode != 0 && lastStatusCode != ab)
+						if (lastStatusCode != 0 && lastStatusCode != allowedStatus)
 						{
 							string val2 = null;
 							val2 = ((NegotiatedProtocolVersion > 2) ? packet.ReadEncoded(GetEncodingName()) : SftpHelper.GetErrorMessage(lastStatusCode));
-							string val3 = ad + " failed [" + lastStatusCode + "]";
+							string val3 = operation + " failed [" + lastStatusCode + "]";
 							if (val2 != null && val2.Length > 0)
 							{
 								val3 = val3 + ": " + val2;
@@ -1964,9 +1964,9 @@ namespace Ixvazo
 							throw new PgpException(1103, val3);
 						}
 					}
-					else if (num != aa)
+					else if (num != expectedType)
 					{
-						string val4 = ad + " failed: received invalid response from server (expected response type " + aa + "; received " + num + ").";
+						string val4 = operation + " failed: received invalid response from server (expected response type " + expectedType + "; received " + num + ").";
 						throw new PgpException(1105, val4);
 					}
 				}
@@ -1982,25 +1982,25 @@ namespace Ixvazo
 			return packet;
 		}
 
-		private void CloseHandle(byte[] aa)
+		private void CloseHandle(byte[] handle)
 		{
 			if (!IsConnected())
 			{
 				return;
 			}
-			if (!ByteBuffer2.AreEqual(aa, SecurityProvider.EmptyBytes))
+			if (!ByteBuffer2.AreEqual(handle, SecurityProvider.EmptyBytes))
 			{
 				ByteBuffer4 val = SftpHelper.CreateTypedPacket((byte)4);
-				val.AppendPrefixed(aa);
+				val.AppendPrefixed(handle);
 				SendRequest(val, (byte)101, 0, "Close file handle");
 			}
 		}
 
-		private void CloseSessions(ObjectList aa)
+		private void CloseSessions(ObjectList sessions)
 		{
-			for (int i = 0; i < aa.Size(); i++)
+			for (int i = 0; i < sessions.Size(); i++)
 			{
-				TransferSession val = (TransferSession)aa.ElementAt(i);
+				TransferSession val = (TransferSession)sessions.ElementAt(i);
 				if (!val.IsReady())
 				{
 					val.Reset();
@@ -2012,15 +2012,15 @@ namespace Ixvazo
 			}
 		}
 
-		public void SetSessionIdHex(string aa)
+		public void SetSessionIdHex(string path)
 		{
 			if (sessionMode)
 			{
-				sftpChannel.OpenDirectoryForListing(aa);
+				sftpChannel.OpenDirectoryForListing(path);
 				return;
 			}
 			ByteBuffer4 val = SftpHelper.CreateTypedPacket((byte)11);
-			val.AppendNamedString(aa, GetEncodingName());
+			val.AppendNamedString(path, GetEncodingName());
 			directoryHandle = SendRequest(val, (byte)102, 0, "Open remote directory").ReadLengthPrefixed();
 		}
 
@@ -2136,38 +2136,38 @@ namespace Ixvazo
 			NotifyTransferComplete(1, "", remotePath);
 		}
 
-		public byte[] GetRemoteFileHandle(string aa, string ab, bool ac)
+		public byte[] GetRemoteFileHandle(string directory, string fileName, bool forWrite)
 		{
 			if (sessionMode)
 			{
-				return sftpChannel.OpenRemoteFileHandle(aa, ab, ac);
+				return sftpChannel.OpenRemoteFileHandle(directory, fileName, forWrite);
 			}
-			ByteBuffer4 val = SftpHelper.BuildOpenPacketBool(aa, ab, ac ? 4 : 3, 0L, NegotiatedProtocolVersion, transferMode, overwrite, allowBackslashInName, SecurityProvider.BackslashString, GetEncodingName());
+			ByteBuffer4 val = SftpHelper.BuildOpenPacketBool(directory, fileName, forWrite ? 4 : 3, 0L, NegotiatedProtocolVersion, transferMode, overwrite, allowBackslashInName, SecurityProvider.BackslashString, GetEncodingName());
 			return SendRequest(val, (byte)102, 0, "Open remote file").ReadLengthPrefixed();
 		}
 
-		private TransferSession OpenTransferSession(string aa, long ab)
+		private TransferSession OpenTransferSession(string fileName, long offset)
 		{
-			if (aa.Length == 0)
+			if (fileName.Length == 0)
 			{
 				string str = "You must set RemoteFile before attempting a download or upload.";
 				throw new PgpException(1107, str);
 			}
 			SftpFileAttributes val = null;
-			if (currentAction == 3 || (currentAction == 5 && RemotePathExists(aa)))
+			if (currentAction == 3 || (currentAction == 5 && RemotePathExists(fileName)))
 			{
-				val = FetchFileAttributes(aa, false);
+				val = FetchFileAttributes(fileName, false);
 			}
-			ByteBuffer4 val2 = SftpHelper.BuildOpenPacketBool(remotePath, aa, currentAction, ab, NegotiatedProtocolVersion, transferMode, overwrite, allowBackslashInName, SecurityProvider.BackslashString, GetEncodingName());
+			ByteBuffer4 val2 = SftpHelper.BuildOpenPacketBool(remotePath, fileName, currentAction, offset, NegotiatedProtocolVersion, transferMode, overwrite, allowBackslashInName, SecurityProvider.BackslashString, GetEncodingName());
 			ByteBuffer4 val3 = SendRequest(val2, (byte)102, 0, "Open remote file");
-			TransferSession val4 = new TransferSession(aa, val3.ReadLengthPrefixed());
+			TransferSession val4 = new TransferSession(fileName, val3.ReadLengthPrefixed());
 			if (currentAction == 5 && val != null)
 			{
 				val4.StartByte(val.size);
 			}
 			else
 			{
-				val4.StartByte(ab);
+				val4.StartByte(offset);
 			}
 			val4.elapsed = transferredDataLimit;
 			if (val != null)
@@ -2180,23 +2180,23 @@ namespace Ixvazo
 			return val4;
 		}
 
-		public void CloseRemoteHandle(byte[] aa)
+		public void CloseRemoteHandle(byte[] handle)
 		{
 			if (sessionMode)
 			{
-				sftpChannel.CloseFileHandle(aa);
+				sftpChannel.CloseFileHandle(handle);
 			}
 			else
 			{
-				CloseHandle(aa);
+				CloseHandle(handle);
 			}
 		}
 
-		private void FillQueuedTransfers(ObjectList aa)
+		private void FillQueuedTransfers(ObjectList sessions)
 		{
 			lock (SyncLock)
 			{
-				while (queuedTransfers.Size() >= 2 && aa.Size() < simultaneousTransferLimit)
+				while (queuedTransfers.Size() >= 2 && sessions.Size() < simultaneousTransferLimit)
 				{
 					if (!IsConnected())
 					{
@@ -2245,7 +2245,7 @@ namespace Ixvazo
 						}
 						if (val3 != null)
 						{
-							aa.Add(val3);
+							sessions.Add(val3);
 						}
 					}
 					catch (PgpException val6)
@@ -2256,7 +2256,7 @@ namespace Ixvazo
 			}
 		}
 
-		private string ReadLink(string aa)
+		private string ReadLink(string path)
 		{
 			if (NegotiatedProtocolVersion < 3)
 			{
@@ -2264,16 +2264,16 @@ namespace Ixvazo
 				throw new PgpException(1103, str);
 			}
 			ByteBuffer4 val = SftpHelper.CreateTypedPacket((byte)19);
-			val.AppendNamedString(aa, GetEncodingName());
+			val.AppendNamedString(path, GetEncodingName());
 			ByteBuffer4 val2 = SendRequest(val, (byte)104, 5, "Read link.");
 			if (lastStatusCode == 5)
 			{
-				string str2 = "Cannot resolve symbol link \"" + aa + "\": link target does not exist.";
+				string str2 = "Cannot resolve symbol link \"" + path + "\": link target does not exist.";
 				throw new PgpException(1106, str2);
 			}
 			val2.ReadInt32();
-			aa = val2.ReadEncoded(GetEncodingName());
-			return aa;
+			path = val2.ReadEncoded(GetEncodingName());
+			return path;
 		}
 
 		private void DownloadPipelined()
@@ -3678,7 +3678,7 @@ namespace Ixvazo
 			}
 		}
 
-		private ByteBuffer4 BuildSetTimesPacket(TransferSession aa)
+		private ByteBuffer4 BuildSetTimesPacket(TransferSession session)
 		{
 			ByteBuffer4 val = null;
 			try
@@ -3686,16 +3686,16 @@ namespace Ixvazo
 				if (NegotiatedProtocolVersion >= 4)
 				{
 					val = SftpHelper.CreateTypedPacket((byte)10);
-					val.AppendPrefixed(aa.Data());
+					val.AppendPrefixed(session.Data());
 				}
 				else
 				{
-					string str = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, aa.Path());
+					string str = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, session.Path());
 					val = SftpHelper.CreateTypedPacket((byte)9);
 					val.AppendNamedString(str, GetEncodingName());
 				}
 				SftpFileAttributes val2 = new SftpFileAttributes();
-				FilePath val3 = new FilePath(aa.Name());
+				FilePath val3 = new FilePath(session.Name());
 				val2.SetFlags(56);
 				val2.SetCreateTime(val3.GetCreationTime());
 				val2.SetSize(val3.GetLastAccessTime());
@@ -3725,19 +3725,19 @@ namespace Ixvazo
 			}
 		}
 
-		private string AppendTrailingSlash(string aa)
+		private string AppendTrailingSlash(string path)
 		{
-			if (!StringHelper.IsNullOrEmpty(aa) && normalizeRemotePath && !aa.EndsWith("/", StringComparison.Ordinal) && !aa.EndsWith(".", StringComparison.Ordinal) && !aa.EndsWith("..", StringComparison.Ordinal))
+			if (!StringHelper.IsNullOrEmpty(path) && normalizeRemotePath && !path.EndsWith("/", StringComparison.Ordinal) && !path.EndsWith(".", StringComparison.Ordinal) && !path.EndsWith("..", StringComparison.Ordinal))
 			{
-				return aa + "/";
+				return path + "/";
 			}
-			return aa;
+			return path;
 		}
 
-		private string CanonicalizePath(string aa)
+		private string CanonicalizePath(string path)
 		{
 			ByteBuffer4 val = SftpHelper.CreateTypedPacket((byte)16);
-			val.AppendNamedString(aa, GetEncodingName());
+			val.AppendNamedString(path, GetEncodingName());
 			if (realPathControlFlag == 2 || realPathControlFlag == 3)
 			{
 				val.AppendByte((byte)realPathControlFlag);
@@ -3745,16 +3745,16 @@ namespace Ixvazo
 			ByteBuffer4 val2 = SendRequest(val, (byte)104, 2, "Canonicalize path");
 			if (lastStatusCode == 2)
 			{
-				string str = "Cannot resolve path \"" + aa + "\": path does not exist.";
+				string str = "Cannot resolve path \"" + path + "\": path does not exist.";
 				throw new PgpException(1106, str);
 			}
 			val2.ReadInt32();
-			aa = val2.ReadEncoded(GetEncodingName());
-			if (!aa.EndsWith(KeyExchangeAlgorithms.PathSeparator, StringComparison.Ordinal))
+			path = val2.ReadEncoded(GetEncodingName());
+			if (!path.EndsWith(KeyExchangeAlgorithms.PathSeparator, StringComparison.Ordinal))
 			{
-				aa += KeyExchangeAlgorithms.PathSeparator;
+				path += KeyExchangeAlgorithms.PathSeparator;
 			}
-			return aa;
+			return path;
 		}
 
 		public bool RemoteFileExists()
@@ -3762,18 +3762,18 @@ namespace Ixvazo
 			return RemotePathExists(remoteFile);
 		}
 
-		public bool RemotePathExists(string aa)
+		public bool RemotePathExists(string path)
 		{
 			if (!IsConnected())
 			{
 				return false;
 			}
-			if (!aa.StartsWith(SftpHelper.NormalizeSeparator(allowBackslashInName, SecurityProvider.BackslashString), StringComparison.Ordinal))
+			if (!path.StartsWith(SftpHelper.NormalizeSeparator(allowBackslashInName, SecurityProvider.BackslashString), StringComparison.Ordinal))
 			{
-				aa = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, aa);
+				path = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, path);
 			}
 			ByteBuffer4 val = SftpHelper.CreateTypedPacket((byte)17);
-			val.AppendNamedString(aa, GetEncodingName());
+			val.AppendNamedString(path, GetEncodingName());
 			if (NegotiatedProtocolVersion >= 4)
 			{
 				val.AppendInt32(0);
@@ -3810,50 +3810,50 @@ namespace Ixvazo
 			return fileAttributes;
 		}
 
-		public void SetCurrentFileAttributes(SftpFileAttributes aa)
+		public void SetCurrentFileAttributes(SftpFileAttributes attributes)
 		{
-			fileAttributes = aa;
+			fileAttributes = attributes;
 		}
 
-		public string FormatFileTime(long aa)
+		public string FormatFileTime(long timestamp)
 		{
-			return SftpHelper.FormatTimestamp(aa, fileTimeFormat, "MM/dd/yyyy HH:mm:ss", useServerFileTime);
+			return SftpHelper.FormatTimestamp(timestamp, fileTimeFormat, "MM/dd/yyyy HH:mm:ss", useServerFileTime);
 		}
 
-		private void SetLocalFileTimes(string aa, long ab, long ac, long ad)
+		private void SetLocalFileTimes(string fileName, long modifiedTime, long accessedTime, long creationTime)
 		{
-			FilePath val = new FilePath(aa);
-			if (ab > 0L)
+			FilePath val = new FilePath(fileName);
+			if (modifiedTime > 0L)
 			{
 				try
 				{
-					val.SetLastWriteTime(ab);
+					val.SetLastWriteTime(modifiedTime);
 				}
 				catch (Exception)
 				{
-					WriteTokenCode(1100, "Failed to set last modified time. (file: " + aa + ")");
+					WriteTokenCode(1100, "Failed to set last modified time. (file: " + fileName + ")");
 				}
 			}
-			if (ac > 0L)
+			if (accessedTime > 0L)
 			{
 				try
 				{
-					val.SetLastAccessTime(ac);
+					val.SetLastAccessTime(accessedTime);
 				}
 				catch (Exception)
 				{
-					WriteTokenCode(1100, "Failed to set last accessed time. (file: " + aa + ")");
+					WriteTokenCode(1100, "Failed to set last accessed time. (file: " + fileName + ")");
 				}
 			}
-			if (ad > 0L)
+			if (creationTime > 0L)
 			{
 				try
 				{
-					val.SetCreationTime(ad);
+					val.SetCreationTime(creationTime);
 				}
 				catch (Exception)
 				{
-					WriteTokenCode(1100, "Failed to set creation time. (file: " + aa + ")");
+					WriteTokenCode(1100, "Failed to set creation time. (file: " + fileName + ")");
 				}
 			}
 		}
@@ -3866,16 +3866,16 @@ namespace Ixvazo
 			}
 		}
 
-		protected internal override void OnChannelData(SshChannel aa, ByteBuffer4 ab)
+		protected internal override void OnChannelData(SshChannel channel, ByteBuffer4 data)
 		{
-			int i = ab.ReadInt32();
+			int i = data.ReadInt32();
 			int num = 0;
 			while (i > 0)
 			{
 				if (readPhase == 0)
 				{
 					num = Math.Min(i, 4 - lengthBytesRead);
-					ab.ReadInto(lengthBytes, lengthBytesRead, num);
+					data.ReadInto(lengthBytes, lengthBytesRead, num);
 					lengthBytesRead += num;
 					i -= num;
 					if (lengthBytesRead < 4)
@@ -3894,7 +3894,7 @@ namespace Ixvazo
 				}
 				num = Math.Min(i, packetLength - packetBytesRead);
 				EnsurePacketCapacity(packetBytesRead + num);
-				ab.ReadInto(packetBuffer, packetBytesRead, num);
+				data.ReadInto(packetBuffer, packetBytesRead, num);
 				packetBytesRead += num;
 				i -= num;
 				if (packetBytesRead != packetLength)
@@ -3910,11 +3910,11 @@ namespace Ixvazo
 			}
 		}
 
-		private void EnsurePacketCapacity(int aa)
+		private void EnsurePacketCapacity(int requiredSize)
 		{
-			if (aa > packetBuffer.Length)
+			if (requiredSize > packetBuffer.Length)
 			{
-				long size = Math.Min((long)packetLength, Math.Max((long)aa, (long)packetBuffer.Length * 2L));
+				long size = Math.Min((long)packetLength, Math.Max((long)requiredSize, (long)packetBuffer.Length * 2L));
 				Array.Resize(ref packetBuffer, (int)size);
 			}
 		}
@@ -3927,28 +3927,28 @@ namespace Ixvazo
 			}
 		}
 
-		protected internal override void OnChannelClosed(SshChannel aa)
+		protected internal override void OnChannelClosed(SshChannel channel)
 		{
-			base.OnChannelClosed(aa);
+			base.OnChannelClosed(channel);
 			if (!isLoggingOff)
 			{
 				ChangtorleLixionState(false, false);
 			}
 		}
 
-		public void AddDirectoryEntry(DavFileInfo aa)
+		public void AddDirectoryEntry(DavFileInfo entry)
 		{
 			for (int num = 0; num < ignoredEntries.Length; num++)
 			{
-				if (aa.GetContentType().Equals(ignoredEntries[num].ToLower(CultureInfo.InvariantCulture)))
+				if (entry.GetContentType().Equals(ignoredEntries[num].ToLower(CultureInfo.InvariantCulture)))
 				{
 					return;
 				}
 			}
-			directoryEntries.AddElement(aa);
+			directoryEntries.AddElement(entry);
 			if (sink != null)
 			{
-				sink.WriteBaseHeaderC(aa.GetName(), aa.GetContentType(), aa.IsCollection(), aa.GetSize(), aa.GetEtag(), aa.IsLocked2());
+				sink.WriteBaseHeaderC(entry.GetName(), entry.GetContentType(), entry.IsCollection(), entry.GetSize(), entry.GetEtag(), entry.IsLocked2());
 			}
 		}
 
@@ -3960,11 +3960,11 @@ namespace Ixvazo
 			}
 		}
 
-		public void NotifyTransferComplete(int aa, string ab, string ac)
+		public void NotifyTransferComplete(int aa, string localFileName, string remoteFileName)
 		{
 			if (sink != null)
 			{
-				sink.WriteBasePairC(aa, ab, ac);
+				sink.WriteBasePairC(aa, localFileName, remoteFileName);
 			}
 		}
 
@@ -3973,27 +3973,27 @@ namespace Ixvazo
 			ReportFileError(code, text, "", "");
 		}
 
-		public void ReportFileError(int aa, string ab, string ac, string ad)
+		public void ReportFileError(int code, string message, string localFileName, string remoteFileName)
 		{
 			if (sink != null)
 			{
-				sink.WriteBaseDetailC(aa, ab, ac, ad);
+				sink.WriteBaseDetailC(code, message, localFileName, remoteFileName);
 			}
 		}
 
-		public void NotifyFileStarted(int aa, string ab, string ac)
+		public void NotifyFileStarted(int direction, string localFileName, string remoteFileName)
 		{
 			if (sink != null)
 			{
-				sink.WriteBaseLabelC(aa, ab, ac);
+				sink.WriteBaseLabelC(direction, localFileName, remoteFileName);
 			}
 		}
 
-		public void NotifyFileProgress(int aa, string ab, string ac, long ad, int ae, byte[] af, bool[] ag)
+		public void NotifyFileProgress(int direction, string localFileName, string remoteFileName, long bytesTransferred, int percentDone, byte[] data, bool[] cancel)
 		{
 			if (sink != null)
 			{
-				sink.WriteBaseSegmentC(aa, ab, ac, ad, ae, af, ag);
+				sink.WriteBaseSegmentC(direction, localFileName, remoteFileName, bytesTransferred, percentDone, data, cancel);
 			}
 		}
 
@@ -4002,68 +4002,68 @@ namespace Ixvazo
 			return "";
 		}
 
-		public void WriteFullEntry(string aa, int ab, string ac, string ad, string ae)
+		public void WriteFullEntry(string id, int code, string message, string first, string second)
 		{
-			ReportFileError(ab, ac, ad, ae);
+			ReportFileError(code, message, first, second);
 		}
 
-		public void WriteFullSegment(string aa, int ab, string ac, string ad, string ae, long af, int ag, byte[] ah, bool[] ai)
+		public void WriteFullSegment(string id, int code, string message, string first, string second, long offset, int length, byte[] data, bool[] cancel)
 		{
-			NotifyFileProgress(ab, ac, ad, af, ag, ah, ai);
+			NotifyFileProgress(code, message, first, offset, length, data, cancel);
 		}
 
-		public void WriteFullList(string aa, int ab, string ac, string ad, string ae, string[] af)
+		public void WriteFullList(string id, int code, string message, string first, string second, string[] values)
 		{
-			NotifyFileStarted(ab, ac, ad);
+			NotifyFileStarted(code, message, first);
 		}
 
-		public void WriteFullPair(string aa, int ab, string ac, string ad, string ae)
+		public void WriteFullPair(string id, int code, string message, string first, string second)
 		{
-			NotifyTransferComplete(ab, ac, ad);
+			NotifyTransferComplete(code, message, first);
 		}
 
-		public void WriteFullXml(string aa, DavFileInfo ab)
+		public void WriteFullXml(string id, DavFileInfo entry)
 		{
-			AddDirectoryEntry(ab);
+			AddDirectoryEntry(entry);
 		}
 
-		public void WriteFullRecord(string aa, int ab, string ac, string ad, string ae, string af)
-		{
-		}
-
-		public void WriteFullDetail(string aa, int ab, string ac, string ad, string ae, string af)
+		public void WriteFullRecord(string id, int code, string message, string first, string second, string third)
 		{
 		}
 
-		public void WriteFullNote(string aa, int ab, string ac, string ad, string ae, string af)
+		public void WriteFullDetail(string id, int code, string message, string first, string second, string third)
 		{
 		}
 
-		public void WriteFullHeader(string aa, int ab, string ac, string ad, string ae)
+		public void WriteFullNote(string id, int code, string message, string first, string second, string third)
 		{
 		}
 
-		public void WriteFullFooter(string aa, int ab, string ac, string ad, string ae)
+		public void WriteFullHeader(string id, int code, string message, string first, string second)
 		{
 		}
 
-		public void WriteFullTag(string aa, int ab, string ac, string ad)
+		public void WriteFullFooter(string id, int code, string message, string first, string second)
 		{
 		}
 
-		public void WriteFullTitle(string aa, int ab, string ac, string ad)
+		public void WriteFullTag(string id, int code, string message, string first)
 		{
 		}
 
-		public void WriteFullLabel(string aa, int ab, string ac, string ad, string ae)
+		public void WriteFullTitle(string id, int code, string message, string first)
 		{
 		}
 
-		public void WriteFullValue(string aa, int ab, string ac, string ad, string ae, string af)
+		public void WriteFullLabel(string id, int code, string message, string first, string second)
 		{
 		}
 
-		public void WriteFullItem(string aa, int ab, string ac, string ad, string ae)
+		public void WriteFullValue(string id, int code, string message, string first, string second, string third)
+		{
+		}
+
+		public void WriteFullItem(string id, int code, string message, string first, string second)
 		{
 		}
 	}

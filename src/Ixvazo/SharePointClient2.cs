@@ -37,7 +37,7 @@ namespace Ixvazo
 		private string password = "";
 		private bool signedIn;
 
-		public SharePointClient2(object aa, object ab) : base(aa, ab)
+		public SharePointClient2(object listener, object owner) : base(listener, owner)
 		{
 			// Document/literal calls: the method element carries the service namespace as its
 			// default namespace, so the parameters are in it too; no SOAP encoding style.

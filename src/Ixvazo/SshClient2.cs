@@ -178,16 +178,16 @@ namespace Ixvazo
 
 		private bool waitForChannelClose = true;
 
-		public SshClient2(object aa, object ab)
-			: base(aa, (Socket)null, ab)
+		public SshClient2(object listener, object owner)
+			: base(listener, (Socket)null, owner)
 		{
-			if (aa is IBaseReaderA)
+			if (listener is IBaseReaderA)
 			{
-				reader = (IBaseReaderA)aa;
+				reader = (IBaseReaderA)listener;
 			}
-			if (aa is IBaseWriter)
+			if (listener is IBaseWriter)
 			{
-				writer = (IBaseWriter)aa;
+				writer = (IBaseWriter)listener;
 			}
 			this.ResetState();
 		}
@@ -296,57 +296,57 @@ namespace Ixvazo
 			return serverCaKey;
 		}
 
-		public void SetAutoRtorlelix(int aa)
+		public void SetAutoRtorlelix(int mode)
 		{
-			autoRtorlelix = aa;
+			autoRtorlelix = mode;
 		}
 
-		public void SetMaxRetryCount(int aa)
+		public void SetMaxRetryCount(int count)
 		{
-			maxRetryCount = aa;
+			maxRetryCount = count;
 		}
 
-		public void SetRetryInterval(int aa)
+		public void SetRetryInterval(int seconds)
 		{
-			retryInterval = aa;
+			retryInterval = seconds;
 		}
 
-		public void SetHostKey(CertificateManager2 aa)
+		public void SetHostKey(CertificateManager2 hostKey)
 		{
-			acceptedHostKey = aa;
+			acceptedHostKey = hostKey;
 		}
 
-		public void BoolToBit(bool aa)
+		public void BoolToBit(bool acceptAny)
 		{
-			acceptAnyServerHostKey = aa;
+			acceptAnyServerHostKey = acceptAny;
 		}
 
-		public void SetUserName(string aa)
+		public void SetUserName(string value)
 		{
-			userName = aa;
+			userName = value;
 		}
 
-		public void SetPassword(string aa)
+		public void SetPassword(string value)
 		{
-			password = aa;
+			password = value;
 		}
 
-		public void SetAuthType(int aa)
+		public void SetAuthType(int mode)
 		{
-			authMode = aa;
+			authMode = mode;
 		}
 
-		public void SetGssapiMechanisms(int aa)
+		public void SetGssapiMechanisms(int mechanisms)
 		{
-			gssapiMechanisms = aa;
+			gssapiMechanisms = mechanisms;
 		}
 
-		public void SetServerCaKey(string aa)
+		public void SetServerCaKey(string caKey)
 		{
-			serverCaKey = aa;
+			serverCaKey = caKey;
 			string[] ab = GetPublicKeyList();
 			ObjectList ac = new ObjectList();
-			if (!StringHelper.IsEmptyOrNull(aa))
+			if (!StringHelper.IsEmptyOrNull(caKey))
 			{
 				ac.Add("ssh-rsa-cert-v01@openssh.com");
 			}
@@ -365,9 +365,9 @@ namespace Ixvazo
 			this.SetPublicKeyList(ab);
 		}
 
-		public void PassThrough(string aa)
+		public void PassThrough(string algorithm)
 		{
-			fingerprintHashAlgorithm = aa;
+			fingerprintHashAlgorithm = algorithm;
 		}
 
 		public string GetFingerprintHashAlgorithm()
@@ -385,7 +385,7 @@ namespace Ixvazo
 		{
 		}
 
-		protected internal virtual void OnRetryFailed(int aa, string ab, int ac, int ad)
+		protected internal virtual void OnRetryFailed(int code, string message, int attempt, int attemptsLeft)
 		{
 		}
 
@@ -737,14 +737,14 @@ namespace Ixvazo
 			return "";
 		}
 
-		public virtual void ConnectTo(string aa, int ab)
+		public virtual void ConnectTo(string host, int port)
 		{
 			lock (SyncLock)
 			{
 				try
 				{
-					SetHost(aa);
-					SetPort(ab);
+					SetHost(host);
+					SetPort(port);
 					ConnectInternal(true);
 				}
 				finally
@@ -880,24 +880,24 @@ namespace Ixvazo
 			StartKeyExchange();
 		}
 
-		public string ReadSetting(string aa)
+		public string ReadSetting(string channelType)
 		{
-			return OpenChannelRequest(aa, null).GetMaxPacketSize().ToString() ?? "";
+			return OpenChannelRequest(channelType, null).GetMaxPacketSize().ToString() ?? "";
 		}
 
-		public string ReadSettingValue(string aa, int ab, string ac, int ad)
+		public string ReadSettingValue(string host, int port, string originHost, int originPort)
 		{
-			return OpenDirectChannel(aa, ab, ac, ad).GetMaxPacketSize().ToString() ?? "";
+			return OpenDirectChannel(host, port, originHost, originPort).GetMaxPacketSize().ToString() ?? "";
 		}
 
-		public void OpenTerminal(string aa, string ab, int ac, int ad, bool ae, string af)
+		public void OpenTerminal(string channelId, string terminalType, int width, int height, bool inPixels, string terminalModes)
 		{
-			RequestPseudoTerminal(GetChannelById(aa), ab, ac, ad, ae, af);
+			RequestPseudoTerminal(GetChannelById(channelId), terminalType, width, height, inPixels, terminalModes);
 		}
 
-		public void StartServiceChannel(string aa, string ab, string ac)
+		public void StartServiceChannel(string channelId, string requestType, string argument)
 		{
-			RequestService(GetChannelById(aa), ab, ac);
+			RequestService(GetChannelById(channelId), requestType, argument);
 		}
 
 		protected internal void ResetSession2()
@@ -921,29 +921,29 @@ namespace Ixvazo
 			SetRemotePort(22);
 		}
 
-		protected internal override string SelectAlgorithmName(string[] aa, string[] ab)
+		protected internal override string SelectAlgorithmName(string[] clientList, string[] serverList)
 		{
-			return SshSessionBase.FindCommonAlgorithm(aa, ab);
+			return SshSessionBase.FindCommonAlgorithm(clientList, serverList);
 		}
 
-		public override void SetClientDhValue(BigIntegerValue aa)
+		public override void SetClientDhValue(BigIntegerValue value)
 		{
-			dhServerValue = aa;
+			dhServerValue = value;
 		}
 
-		public override void SetServerDhValue(BigIntegerValue aa)
+		public override void SetServerDhValue(BigIntegerValue value)
 		{
-			dhClientValue = aa;
+			dhClientValue = value;
 		}
 
-		public override void SetClientDhBytes(byte[] aa)
+		public override void SetClientDhBytes(byte[] value)
 		{
-			clientEcdhPublic = aa;
+			clientEcdhPublic = value;
 		}
 
-		public override void SetServerDhBytes(byte[] aa)
+		public override void SetServerDhBytes(byte[] value)
 		{
-			serverEcdhPublic = aa;
+			serverEcdhPublic = value;
 		}
 
 		private void ComputeSharedSecretFips()
@@ -1000,14 +1000,14 @@ namespace Ixvazo
 			}
 		}
 
-		public override void SendVersion(string aa)
+		public override void SendVersion(string version)
 		{
-			localVersion = aa;
+			localVersion = version;
 		}
 
-		public override void SendKexInit(string aa)
+		public override void SendKexInit(string versionLine)
 		{
-			localKexHeader = aa;
+			localKexHeader = versionLine;
 		}
 
 		public override string GetServerVersion()
@@ -1015,19 +1015,19 @@ namespace Ixvazo
 			return localKexHeader;
 		}
 
-		public override void SendData(byte[] aa)
+		public override void SendData(byte[] payload)
 		{
-			clientKexCookie = aa;
+			clientKexCookie = payload;
 		}
 
-		public override void SendRaw(byte[] aa)
+		public override void SendRaw(byte[] payload)
 		{
-			serverKexCookie = aa;
+			serverKexCookie = payload;
 		}
 
-		protected internal override void ReadAlgorithmList(ByteBuffer4 aa)
+		protected internal override void ReadAlgorithmList(ByteBuffer4 packet)
 		{
-			base.ReadAlgorithmList(aa);
+			base.ReadAlgorithmList(packet);
 			if (KeyExchangeAlgorithms.IsGroupExchange(KeyExchangeName))
 			{
 				SendDhGroupKexInit();
@@ -1040,9 +1040,9 @@ namespace Ixvazo
 			{
 				PrepareDhGroup();
 				LogInfo("Sending Diffie-Hellman key exchange initialization request.");
-				aa = SshSessionBase.NewPacket(30);
-				aa.AppendPrefixed(GetDhServerValue().ToSignedBytes());
-				SendPacketDuringKex(aa, true);
+				packet = SshSessionBase.NewPacket(30);
+				packet.AppendPrefixed(GetDhServerValue().ToSignedBytes());
+				SendPacketDuringKex(packet, true);
 			}
 		}
 
@@ -1096,10 +1096,10 @@ namespace Ixvazo
 			}
 		}
 
-		protected internal void ProcessDhGroupReply(ByteBuffer4 aa)
+		protected internal void ProcessDhGroupReply(ByteBuffer4 packet)
 		{
-			dhPrime = new BigIntegerValue(1, aa.ReadLengthPrefixed());
-			dhGenerator = new BigIntegerValue(1, aa.ReadLengthPrefixed());
+			dhPrime = new BigIntegerValue(1, packet.ReadLengthPrefixed());
+			dhGenerator = new BigIntegerValue(1, packet.ReadLengthPrefixed());
 			int num = dhPrime.GetBitLength();
 			try
 			{
@@ -1112,15 +1112,15 @@ namespace Ixvazo
 			}
 			SetDhPublic(new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(num / 8)));
 			LogInfo("Sending Diffie-Hellman group exchange init message. Server selected safe prime with order of " + num + " bits.");
-			aa = SshSessionBase.NewPacket(32);
-			aa.AppendPrefixed(dhServerValue.ToSignedBytes());
-			SendPacketDuringKex(aa, true);
+			packet = SshSessionBase.NewPacket(32);
+			packet.AppendPrefixed(dhServerValue.ToSignedBytes());
+			SendPacketDuringKex(packet, true);
 		}
 
-		protected internal void ProcessDhReply(ByteBuffer4 aa)
+		protected internal void ProcessDhReply(ByteBuffer4 packet)
 		{
 			LogInfo("Verifying server's Diffie-Hellman key exchange response.");
-			byte[] array = aa.ReadLengthPrefixed();
+			byte[] array = packet.ReadLengthPrefixed();
 			SetHostKeyBytes(array);
 			byte[] array2 = SecurityProvider.EmptyBytes;
 			bool flag = false;
@@ -1238,13 +1238,13 @@ namespace Ixvazo
 			}
 			if (KeyExchangeAlgorithms.IsEcdh(KeyExchangeName))
 			{
-				SetServerDhBytes(aa.ReadLengthPrefixed());
+				SetServerDhBytes(packet.ReadLengthPrefixed());
 			}
 			else
 			{
-				SetServerDhValue(new BigIntegerValue(1, aa.ReadLengthPrefixed()));
+				SetServerDhValue(new BigIntegerValue(1, packet.ReadLengthPrefixed()));
 			}
-			byte[] bytes = aa.ReadLengthPrefixed();
+			byte[] bytes = packet.ReadLengthPrefixed();
 			BuildExchangeHash();
 			string text7 = ((!(ServerHostKeyName == "ssh-rsa-cert-v01@openssh.com")) ? ServerHostKeyName : "ssh-rsa");
 			if (!this.VerifySignatureWithKey(serverHostKey, text7, bytes, GetExchangeHash()))
@@ -1353,13 +1353,13 @@ namespace Ixvazo
 			throw new PgpException(ErrorAuthentication, message2);
 		}
 
-		protected internal void AuthenticateUser(string aa)
+		protected internal void AuthenticateUser(string serviceName)
 		{
 			RequestService("ssh-userauth");
-			LogInfo("Authenticating user for service \"" + aa + "\".");
+			LogInfo("Authenticating user for service \"" + serviceName + "\".");
 			ByteBuffer4 xmt = SshSessionBase.NewPacket(50);
 			xmt.AppendNamedString(userName, "UTF-8");
-			xmt.AppendNamedString(aa, "US-ASCII");
+			xmt.AppendNamedString(serviceName, "US-ASCII");
 			if (useNone)
 			{
 				xmt.AppendNamedString("none", "US-ASCII");
@@ -1385,7 +1385,7 @@ namespace Ixvazo
 				string text2 = "Anonymous";
 				xmt = SshSessionBase.NewPacket(50);
 				xmt.AppendNamedString(userName, "UTF-8");
-				xmt.AppendNamedString(aa, "US-ASCII");
+				xmt.AppendNamedString(serviceName, "US-ASCII");
 				string[] array3;
 				object[] array4;
 				if (GetAbsoluteTimeout() == 6)
@@ -1416,7 +1416,7 @@ namespace Ixvazo
 						LogInfo("PageantAuth is enabled, attempting Pageant authentication.");
 						try
 						{
-							xmt2 = AuthenticateWithPageant(aa, xmt2);
+							xmt2 = AuthenticateWithPageant(serviceName, xmt2);
 							LogInfo("Pageant authentication succeeded.");
 						}
 						catch (Exception ex)
@@ -1528,7 +1528,7 @@ namespace Ixvazo
 						{
 							xmt = SshSessionBase.NewPacket(50);
 							xmt.AppendNamedString(userName, "UTF-8");
-							xmt.AppendNamedString(aa, "US-ASCII");
+							xmt.AppendNamedString(serviceName, "US-ASCII");
 							xmt.AppendNamedString("publickey", "US-ASCII");
 							xmt.AppendBool(true);
 							xmt.AppendString(text3);
@@ -1628,7 +1628,7 @@ namespace Ixvazo
 						LogInfo("Requesting new user password.");
 						xmt = SshSessionBase.NewPacket(50);
 						xmt.AppendNamedString(userName, "UTF-8");
-						xmt.AppendNamedString(aa, "US-ASCII");
+						xmt.AppendNamedString(serviceName, "US-ASCII");
 						xmt.AppendNamedString("password", "US-ASCII");
 						xmt.AppendBool(true);
 						xmt.AppendNamedString(password, "UTF-8");
@@ -1752,65 +1752,65 @@ namespace Ixvazo
 			{
 				EnableCompression();
 			}
-			LogInfo("Successfully authenticated user for service \"" + aa + "\".");
+			LogInfo("Successfully authenticated user for service \"" + serviceName + "\".");
 			compressionEnabled = true;
 		}
 
-		protected internal void RequestPseudoTerminal(SshChannel aa, string ab, int ac, int ad, bool ae, string af)
+		protected internal void RequestPseudoTerminal(SshChannel channel, string terminalType, int width, int height, bool inPixels, string terminalModes)
 		{
-			int num = aa.GetMaxPacketSize();
-			LogInfo("Attempting to open " + ab + " terminal for channel [" + num + "].");
+			int num = channel.GetMaxPacketSize();
+			LogInfo("Attempting to open " + terminalType + " terminal for channel [" + num + "].");
 			ByteBuffer4 xmt = SshSessionBase.NewPacket(98);
-			xmt.AppendInt32(aa.GetRemoteChannelId());
+			xmt.AppendInt32(channel.GetRemoteChannelId());
 			xmt.AppendString("pty-req");
 			xmt.AppendBool(true);
-			xmt.AppendString(ab);
-			xmt.AppendInt32((!ae) ? ac : 0);
-			xmt.AppendInt32((!ae) ? ad : 0);
-			xmt.AppendInt32(ae ? ac : 0);
-			xmt.AppendInt32(ae ? ad : 0);
-			xmt.AppendPrefixed(StringHelper.GetAsciiBytes(af));
+			xmt.AppendString(terminalType);
+			xmt.AppendInt32((!inPixels) ? width : 0);
+			xmt.AppendInt32((!inPixels) ? height : 0);
+			xmt.AppendInt32(inPixels ? width : 0);
+			xmt.AppendInt32(inPixels ? height : 0);
+			xmt.AppendPrefixed(StringHelper.GetAsciiBytes(terminalModes));
 			if (SshSessionBase.GetMessageType(SendAndWait(xmt, new byte[2] { 99, 100 })) == 100)
 			{
-				string message = "Could not open " + ab + " terminal for channel [" + num + "].";
+				string message = "Could not open " + terminalType + " terminal for channel [" + num + "].";
 				throw new PgpException(ErrorChannelRequest, message);
 			}
-			LogInfo("Successfully opened " + ab + " terminal for channel [" + num + "].");
+			LogInfo("Successfully opened " + terminalType + " terminal for channel [" + num + "].");
 		}
 
-		protected internal void SendWindowChange(SshChannel aa, int ab, int ac, bool ad)
+		protected internal void SendWindowChange(SshChannel channel, int width, int height, bool inPixels)
 		{
-			int num = aa.GetMaxPacketSize();
+			int num = channel.GetMaxPacketSize();
 			LogInfo("Attempting to update terminal size for channel [" + num + "].");
 			ByteBuffer4 xmt = SshSessionBase.NewPacket(98);
-			xmt.AppendInt32(aa.GetRemoteChannelId());
+			xmt.AppendInt32(channel.GetRemoteChannelId());
 			xmt.AppendString("window-change");
 			xmt.AppendBool(false);
-			xmt.AppendInt32((!ad) ? ab : 0);
-			xmt.AppendInt32((!ad) ? ac : 0);
-			xmt.AppendInt32(ad ? ab : 0);
-			xmt.AppendInt32(ad ? ac : 0);
+			xmt.AppendInt32((!inPixels) ? width : 0);
+			xmt.AppendInt32((!inPixels) ? height : 0);
+			xmt.AppendInt32(inPixels ? width : 0);
+			xmt.AppendInt32(inPixels ? height : 0);
 			SendPacket(xmt);
 			LogInfo("Successfully update terminal size for channel [" + num + "].");
 		}
 
-		protected internal void RequestService(SshChannel aa, string ab, string ac)
+		protected internal void RequestService(SshChannel channel, string requestType, string argument)
 		{
 			string text = "";
-			if (StringHelper.EqualsIgnoringCase(ab, "subsystem") && ac != null && ac.Length > 0)
+			if (StringHelper.EqualsIgnoringCase(requestType, "subsystem") && argument != null && argument.Length > 0)
 			{
-				text = text + ac + " ";
+				text = text + argument + " ";
 			}
-			text += ab;
-			int num = aa.GetMaxPacketSize();
+			text += requestType;
+			int num = channel.GetMaxPacketSize();
 			LogInfo("Attempting to start service \"" + text + "\" on channel [" + num + "].");
 			ByteBuffer4 xmt = SshSessionBase.NewPacket(98);
-			xmt.AppendInt32(aa.GetRemoteChannelId());
-			xmt.AppendString(ab);
+			xmt.AppendInt32(channel.GetRemoteChannelId());
+			xmt.AppendString(requestType);
 			xmt.AppendBool(true);
-			if (ac != null && ac.Length > 0)
+			if (argument != null && argument.Length > 0)
 			{
-				xmt.AppendNamedString(ac, GetEncodingName());
+				xmt.AppendNamedString(argument, GetEncodingName());
 			}
 			if (SshSessionBase.GetMessageType(SendAndWait(xmt, new byte[2] { 99, 100 })) == 100)
 			{
@@ -1820,45 +1820,45 @@ namespace Ixvazo
 			LogInfo("Successfully started service \"" + text + "\" on channel [" + num + "].");
 		}
 
-		protected internal override bool DispatchMessage(ByteBuffer4 aa)
+		protected internal override bool DispatchMessage(ByteBuffer4 packet)
 		{
 			if (kexState != 4)
 			{
-				return HandleKeyExchangeMessage(aa);
+				return HandleKeyExchangeMessage(packet);
 			}
-			switch (SshSessionBase.GetMessageType(aa))
+			switch (SshSessionBase.GetMessageType(packet))
 			{
 			case 53:
-				LogInfo("Userauth banner: " + aa.ReadEncoded("UTF-8"));
+				LogInfo("Userauth banner: " + packet.ReadEncoded("UTF-8"));
 				break;
 			case 64:
 			{
-				string aa2 = "(" + aa.ReadInt32() + "." + aa.ReadInt32() + ") " + aa.ReadEncoded("UTF-8");
+				string aa2 = "(" + packet.ReadInt32() + "." + packet.ReadInt32() + ") " + packet.ReadEncoded("UTF-8");
 				WriteTokenCode(1032, aa2);
 				break;
 			}
 			default:
-				return base.DispatchMessage(aa);
+				return base.DispatchMessage(packet);
 			}
 			return true;
 		}
 
-		protected internal byte[] ParseSignedHostKey(string aa, string[] ab)
+		protected internal byte[] ParseSignedHostKey(string keyText, string[] keyType)
 		{
 			try
 			{
-				if (StringHelper.IsEmptyOrNull(aa))
+				if (StringHelper.IsEmptyOrNull(keyText))
 				{
 					return SecurityProvider.EmptyBytes;
 				}
-				string[] array = StringHelper.SplitOnAny(aa, " ", true, false);
+				string[] array = StringHelper.SplitOnAny(keyText, " ", true, false);
 				if (array.Length != 3)
 				{
 					return SecurityProvider.EmptyBytes;
 				}
-				if (ab != null && ab.Length != 0)
+				if (keyType != null && keyType.Length != 0)
 				{
-					ab[0] = array[0];
+					keyType[0] = array[0];
 				}
 				return StringHelper.Base64Decode(array[1]);
 			}
@@ -1868,7 +1868,7 @@ namespace Ixvazo
 			}
 		}
 
-		private ByteBuffer4 AuthenticateWithPageant(string aa, ByteBuffer4 ab)
+		private ByteBuffer4 AuthenticateWithPageant(string serviceName, ByteBuffer4 reply)
 		{
 			string text = "";
 			byte[] array = null;
@@ -1970,13 +1970,13 @@ namespace Ixvazo
 					array2 = GetPublicKeyBlob(xBS);
 					xmt = SshSessionBase.NewPacket(50);
 					xmt.AppendNamedString(userName, "UTF-8");
-					xmt.AppendNamedString(aa, "US-ASCII");
+					xmt.AppendNamedString(serviceName, "US-ASCII");
 					xmt.AppendNamedString("publickey", "US-ASCII");
 					xmt.AppendBool(false);
 					xmt.AppendString(text);
 					xmt.AppendPrefixed(array2);
-					ab = SendAndWait(xmt, new byte[3] { 60, 51, 52 });
-					if (SshSessionBase.GetMessageType(ab) == 60)
+					reply = SendAndWait(xmt, new byte[3] { 60, 51, 52 });
+					if (SshSessionBase.GetMessageType(reply) == 60)
 					{
 						break;
 					}
@@ -1995,11 +1995,11 @@ namespace Ixvazo
 					zero = IntPtr.Zero;
 				}
 			}
-			if (ab != null && SshSessionBase.GetMessageType(ab) == 60)
+			if (reply != null && SshSessionBase.GetMessageType(reply) == 60)
 			{
 				ByteBuffer4 xmt2 = SshSessionBase.NewPacket(50);
 				xmt2.AppendNamedString(userName, "UTF-8");
-				xmt2.AppendNamedString(aa, "US-ASCII");
+				xmt2.AppendNamedString(serviceName, "US-ASCII");
 				xmt2.AppendNamedString("publickey", "US-ASCII");
 				xmt2.AppendBool(true);
 				xmt2.AppendString(text);
@@ -2084,8 +2084,8 @@ namespace Ixvazo
 						array5[n] = Marshal.ReadByte(zero2, 9 + n);
 					}
 					xmt2.AppendPrefixed(array5);
-					ab = SendAndWait(xmt2, new byte[2] { 52, 51 });
-					if (SshSessionBase.GetMessageType(ab) != 52)
+					reply = SendAndWait(xmt2, new byte[2] { 52, 51 });
+					if (SshSessionBase.GetMessageType(reply) != 52)
 					{
 						throw new PgpException("Sign get response SSH_MSG_USERAUTH_FAILURE.");
 					}
@@ -2103,25 +2103,25 @@ namespace Ixvazo
 						zero = IntPtr.Zero;
 					}
 				}
-				return ab;
+				return reply;
 			}
 			throw new PgpException("Pageant does not contain the required key.");
 		}
 
-		private string FormatUnixTime(long aa)
+		private string FormatUnixTime(long seconds)
 		{
-			return new SyndicationDate("19700101000000+00:00").AddSeconds((int)aa).Format("yyyy-MM-dd HH:mm:ss");
+			return new SyndicationDate("19700101000000+00:00").AddSeconds((int)seconds).Format("yyyy-MM-dd HH:mm:ss");
 		}
 
-		protected internal System.Collections.Hashtable ParseCertificate(byte[] aa)
+		protected internal System.Collections.Hashtable ParseCertificate(byte[] certificateBytes)
 		{
 			System.Collections.Hashtable hashtable = new System.Collections.Hashtable();
-			DictionaryHelper.SetValue(hashtable, "HostKey", aa);
+			DictionaryHelper.SetValue(hashtable, "HostKey", certificateBytes);
 			DictionaryHelper.SetValue(hashtable, "CAKey", SecurityProvider.EmptyBytes);
 			DictionaryHelper.SetValue(hashtable, "Result", "True");
 			try
 			{
-				ByteBuffer4 xmt = new ByteBuffer4(aa);
+				ByteBuffer4 xmt = new ByteBuffer4(certificateBytes);
 				xmt.ReadString();
 				xmt.ReadLengthPrefixed();
 				byte[] b3 = xmt.ReadLengthPrefixed();
@@ -2179,11 +2179,11 @@ namespace Ixvazo
 			return hashtable;
 		}
 
-		private bool HandleKeyExchangeMessage(ByteBuffer4 aa)
+		private bool HandleKeyExchangeMessage(ByteBuffer4 packet)
 		{
 			if (KeyExchangeAlgorithms.IsGroupExchange(KeyExchangeName))
 			{
-				switch (SshSessionBase.GetMessageType(aa))
+				switch (SshSessionBase.GetMessageType(packet))
 				{
 				case 31:
 					if (kexState != 1)
@@ -2191,7 +2191,7 @@ namespace Ixvazo
 						string message2 = "Received unexpected message SSH_MSG_KEX_DH_GEX_GROUP from server.";
 						throw new PgpException(13003, message2);
 					}
-					ProcessDhGroupReply(aa);
+					ProcessDhGroupReply(packet);
 					kexState = 2;
 					break;
 				case 33:
@@ -2200,31 +2200,31 @@ namespace Ixvazo
 						string message = "Received unexpected message SSH_MSG_KEX_DH_GEX_REPLY from server.";
 						throw new PgpException(13003, message);
 					}
-					ProcessDhReply(aa);
+					ProcessDhReply(packet);
 					kexState = 3;
 					break;
 				default:
-					return base.DispatchMessage(aa);
+					return base.DispatchMessage(packet);
 				}
 			}
-			else if (SshSessionBase.GetMessageType(aa) == 31)
+			else if (SshSessionBase.GetMessageType(packet) == 31)
 			{
 				if (kexState != 1)
 				{
 					string message3 = "Received unexpected message SSH_MSG_KEXDH_REPLY from server.";
 					throw new PgpException(13003, message3);
 				}
-				ProcessDhReply(aa);
+				ProcessDhReply(packet);
 				kexState = 3;
 			}
 			else
 			{
-				return base.DispatchMessage(aa);
+				return base.DispatchMessage(packet);
 			}
 			return true;
 		}
 
-		protected internal virtual void ReportKexStep(string aa, int ab, int ac, int ad, int ae, int af, int ag, int ah, bool[] ai)
+		protected internal virtual void ReportKexStep(string host, int port, int attempt, int attemptsLeft, int maxAttempts, int intervalSeconds, int ag, int ah, bool[] cancel)
 		{
 		}
 
@@ -2270,11 +2270,11 @@ namespace Ixvazo
 			}
 		}
 
-		protected internal override void OnChannelReady(SshChannel aa)
+		protected internal override void OnChannelReady(SshChannel channel)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseKey(aa.GetMaxPacketSize().ToString() ?? "");
+				reader.ReadBaseKey(channel.GetMaxPacketSize().ToString() ?? "");
 			}
 		}
 
@@ -2310,43 +2310,43 @@ namespace Ixvazo
 			}
 		}
 
-		protected internal override void OnChannelRequest(SshChannel aa, string ab, ByteBuffer4 ac)
+		protected internal override void OnChannelRequest(SshChannel channel, string requestType, ByteBuffer4 packet)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseData(aa.GetChannelName(), ab, ac.ToArray());
+				reader.ReadBaseData(channel.GetChannelName(), requestType, packet.ToArray());
 			}
 		}
 
-		protected internal override void OnChannelOpened(SshChannel aa)
+		protected internal override void OnChannelOpened(SshChannel channel)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseTag(aa.GetChannelName());
+				reader.ReadBaseTag(channel.GetChannelName());
 			}
 		}
 
-		protected internal virtual void PromptCustomAuth(string[] aa)
+		protected internal virtual void PromptCustomAuth(string[] packetData)
 		{
 			if (writer != null)
 			{
-				writer.WriteBaseList(aa);
+				writer.WriteBaseList(packetData);
 			}
 		}
 
-		protected internal virtual void OnHostKeyValidation(byte[] aa, string ab, string ac, string ad, string ae, string af, bool[] ag)
+		protected internal virtual void OnHostKeyValidation(byte[] hostKey, string fingerprint, string keyAlgorithm, string subject, string commonName, string certificateError, bool[] accept)
 		{
 			if (writer != null)
 			{
-				writer.WriteBaseSegment(aa, ab, ac, ad, ae, af, ag);
+				writer.WriteBaseSegment(hostKey, fingerprint, keyAlgorithm, subject, commonName, certificateError, accept);
 			}
 		}
 
-		protected internal override void WriteDebugText(string aa)
+		protected internal override void WriteDebugText(string text)
 		{
 			if (writer != null)
 			{
-				writer.WriteBaseName(aa);
+				writer.WriteBaseName(text);
 			}
 		}
 
@@ -2358,19 +2358,19 @@ namespace Ixvazo
 			}
 		}
 
-		protected internal virtual void PromptUser(string aa, string ab, string ac, string[] ad, bool ae)
+		protected internal virtual void PromptUser(string name, string instruction, string prompt, string[] response, bool echo)
 		{
 			if (writer != null)
 			{
-				writer.WriteBaseEntry(aa, ab, ac, ad, ae);
+				writer.WriteBaseEntry(name, instruction, prompt, response, echo);
 			}
 		}
 
-		protected internal override void OnChannelOpenRequest(string aa, string ab, byte[] ac, bool[] ad)
+		protected internal override void OnChannelOpenRequest(string channelName, string channelType, byte[] data, bool[] accepted)
 		{
 			if (reader != null)
 			{
-				reader.ReadBaseBlock(aa, ab, ac, ad);
+				reader.ReadBaseBlock(channelName, channelType, data, accepted);
 			}
 		}
 	}

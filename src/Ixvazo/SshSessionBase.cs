@@ -202,12 +202,12 @@ namespace Ixvazo
 		protected internal abstract void WriteDebugText(string text);
 
 		/// <summary> Checks a version string against a comma separated list of wildcard patterns. </summary>
-		public static bool MatchesVersionPattern(string aa, string ab)
+		public static bool MatchesVersionPattern(string version, string patternList)
 		{
-			string[] patterns = StringHelper.Tokenize(ab, ",", true);
+			string[] patterns = StringHelper.Tokenize(patternList, ",", true);
 			for (int i = 0; i < patterns.Length; i++)
 			{
-				if (WildcardMatcher.Matches(aa, patterns[i]))
+				if (WildcardMatcher.Matches(version, patterns[i]))
 				{
 					return true;
 				}
@@ -215,7 +215,7 @@ namespace Ixvazo
 			return false;
 		}
 
-		public SshSessionBase(object aa, object ab) : this(aa, (System.Net.Sockets.Socket) null, ab)
+		public SshSessionBase(object sink, object owner) : this(sink, (System.Net.Sockets.Socket) null, owner)
 		{
 		}
 
@@ -269,7 +269,7 @@ namespace Ixvazo
 		/// <summary> Additional identities. </summary>
 		private ObjectList additionalCertificates = new ObjectList();
 
-		public SshSessionBase(object aa, System.Net.Sockets.Socket ab, object ac) : base(aa, ab, ac)
+		public SshSessionBase(object sink, System.Net.Sockets.Socket socket, object owner) : base(sink, socket, owner)
 		{
 			ResetFields();
 			InitializeProtocol();
@@ -524,139 +524,139 @@ namespace Ixvazo
 			return this.channelIdleTimeout;
 		}
 
-		public void SetState(int aa)
+		public void SetState(int packetSize)
 		{
-			this.maxPacketSize = aa;
+			this.maxPacketSize = packetSize;
 		}
 
-		public void SetKeepAliveInterval(int aa)
+		public void SetKeepAliveInterval(int interval)
 		{
-			this.keepAliveInterval = aa;
+			this.keepAliveInterval = interval;
 		}
 
-		public void SetKeepAliveCountMax(int aa)
+		public void SetKeepAliveCountMax(int maxCount)
 		{
-			this.keepAliveCountMax = aa;
+			this.keepAliveCountMax = maxCount;
 		}
 
-		public void SetHost(string aa)
+		public void SetHost(string host)
 		{
-			SetRemoteHost(aa);
+			SetRemoteHost(host);
 		}
 
-		public void SetPort(int aa)
+		public void SetPort(int port)
 		{
-			this.SetRemotePort(aa);
+			this.SetRemotePort(port);
 		}
 
-		public override void SetLogLevel(int aa)
+		public override void SetLogLevel(int level)
 		{
-			this.logLevel = aa;
+			this.logLevel = level;
 		}
 
-		public void SetLogChannelData(bool aa)
+		public void SetLogChannelData(bool enabled)
 		{
-			logChannelData = aa;
+			logChannelData = enabled;
 		}
 
-		public void SetOverwrite(bool aa)
+		public void SetOverwrite(bool enabled)
 		{
-			logFileData = aa;
+			logFileData = enabled;
 		}
 
-		public void SetCompressionAlgorithms(string aa)
+		public void SetCompressionAlgorithms(string algorithms)
 		{
-			SetCompressionList(StringHelper.Tokenize(aa, ",", true));
+			SetCompressionList(StringHelper.Tokenize(algorithms, ",", true));
 		}
 
-		public void ParseIntLenient(string aa)
+		public void ParseIntLenient(string algorithms)
 		{
-			this.SetEncryptionList(StringHelper.Tokenize(aa, ",", true));
+			this.SetEncryptionList(StringHelper.Tokenize(algorithms, ",", true));
 		}
 
-		public void SetWorkingDirectory(string aa)
+		public void SetWorkingDirectory(string algorithms)
 		{
-			SetKexList(StringHelper.Tokenize(aa, ",", true));
+			SetKexList(StringHelper.Tokenize(algorithms, ",", true));
 		}
 
-		public void SetMacAlgorithms(string aa)
+		public void SetMacAlgorithms(string algorithms)
 		{
-			SetMacList(StringHelper.Tokenize(aa, ",", true));
+			SetMacList(StringHelper.Tokenize(algorithms, ",", true));
 		}
 
-		public void SetPublicKeyAlgorithms(string aa)
+		public void SetPublicKeyAlgorithms(string algorithms)
 		{
-			this.SetPublicKeyList(StringHelper.Tokenize(aa, ",", true));
+			this.SetPublicKeyList(StringHelper.Tokenize(algorithms, ",", true));
 		}
 
-		public void SetProtocolVersion(int aa)
+		public void SetProtocolVersion(int maxChannels)
 		{
-			this.maxChannelCount = aa;
+			this.maxChannelCount = maxChannels;
 		}
 
-		public void SetChannelIdleTimeout(int aa)
+		public void SetChannelIdleTimeout(int timeout)
 		{
-			this.channelIdleTimeout = aa;
+			this.channelIdleTimeout = timeout;
 		}
 
-		public void SetCompressionList(string[] aa)
+		public void SetCompressionList(string[] algorithms)
 		{
-			compressionAlgorithms = KeyExchangeAlgorithms.FilterCompressionAlgorithms(aa);
+			compressionAlgorithms = KeyExchangeAlgorithms.FilterCompressionAlgorithms(algorithms);
 		}
 
-		public void SetEncryptionList(string[] aa)
+		public void SetEncryptionList(string[] algorithms)
 		{
-			encryptionAlgorithms = KeyExchangeAlgorithms.FilterCiphers(aa);
+			encryptionAlgorithms = KeyExchangeAlgorithms.FilterCiphers(algorithms);
 		}
 
-		public void SetKexList(string[] aa)
+		public void SetKexList(string[] algorithms)
 		{
-			kexAlgorithms = KeyExchangeAlgorithms.FilterKexAlgorithms(aa);
+			kexAlgorithms = KeyExchangeAlgorithms.FilterKexAlgorithms(algorithms);
 		}
 
-		public void SetMacList(string[] aa)
+		public void SetMacList(string[] algorithms)
 		{
-			macAlgorithms = KeyExchangeAlgorithms.FilterMacAlgorithms(aa);
+			macAlgorithms = KeyExchangeAlgorithms.FilterMacAlgorithms(algorithms);
 		}
 
-		public void SetPublicKeyList(string[] aa)
+		public void SetPublicKeyList(string[] algorithms)
 		{
-			hostKeyAlgorithms = KeyExchangeAlgorithms.FilterPublicKeyAlgorithms(aa);
+			hostKeyAlgorithms = KeyExchangeAlgorithms.FilterPublicKeyAlgorithms(algorithms);
 		}
 
-		public void SetPublicKeyAlgorithmsText(string aa)
+		public void SetPublicKeyAlgorithmsText(string algorithms)
 		{
-			publicKeyAlgorithms = aa;
+			publicKeyAlgorithms = algorithms;
 		}
 
-		public void SetSniffCompatible(bool aa)
+		public void SetSniffCompatible(bool compatible)
 		{
-			sniffCompatible = aa;
+			sniffCompatible = compatible;
 		}
 
-		public void SetClientCertificate(CertificateManager2 aa)
+		public void SetClientCertificate(CertificateManager2 certificate)
 		{
-			if (aa != null && !aa.HasPrivateKey())
+			if (certificate != null && !certificate.HasPrivateKey())
 			{
 				throw new PgpException(223, "SSHCert must have a private key.");
 			}
-			clientCertificate = aa;
+			clientCertificate = certificate;
 		}
 
-		public void SetAdditionalCertificates(ObjectList aa)
+		public void SetAdditionalCertificates(ObjectList certificates)
 		{
-			additionalCertificates = (ObjectList)aa.Clone();
+			additionalCertificates = (ObjectList)certificates.Clone();
 		}
 
 		/// <summary> Sets the version string sent to the remote host. </summary>
-		public void StartCreateDirectory(string aa)
+		public void StartCreateDirectory(string version)
 		{
-			if (!MatchesVersionPattern(aa, versionPattern))
+			if (!MatchesVersionPattern(version, versionPattern))
 			{
-				string ab = "Unrecognized remote SSH version string format: " + aa;
+				string ab = "Unrecognized remote SSH version string format: " + version;
 				throw new PgpException(1002, ab);
 			}
-			RemoteVersion = aa;
+			RemoteVersion = version;
 		}
 
 		public bool IsKeyReexchanging()
@@ -735,11 +735,11 @@ namespace Ixvazo
 			}
 		}
 
-		public void SendKeepAliveRequest(bool aa)
+		public void SendKeepAliveRequest(bool wantReply)
 		{
 			ByteBuffer4 ab = NewPacket(80);
 			ab.AppendString("keepalive@openssh.com");
-			ab.AppendBool(aa);
+			ab.AppendBool(wantReply);
 			SendPacket(ab);
 		}
 
@@ -1032,96 +1032,96 @@ namespace Ixvazo
 		}
 		
 		/// <summary> Sends data to a specific channel. </summary>
-		public void SendChannelData(string aa, byte[] ab)
+		public void SendChannelData(string channelId, byte[] data)
 		{
-			SshChannel ac = GetChannelById(aa);
+			SshChannel ac = GetChannelById(channelId);
 			
 			if (GetTimeoutSeconds() > 0)
 			{
-				WriteChannelDataBlocking(ac, ab);
+				WriteChannelDataBlocking(ac, data);
 				return;
 			}
 			
-			WriteChannelDataNonBlocking(ac, ab);
+			WriteChannelDataNonBlocking(ac, data);
 		}
 		
 		/// <summary> Closes the channel with the given id. </summary>
-		public void CloseChannel(string aa)
+		public void CloseChannel(string channelId)
 		{
-			CloseChannelNow(GetChannelById(aa));
+			CloseChannelNow(GetChannelById(channelId));
 		}
 
-		public bool VerifyHostSignature(byte[] aa, byte[] ab, byte[] ac)
+		public bool VerifyHostSignature(byte[] keyBlob, byte[] signature, byte[] data)
 		{
-			return this.VerifySignature(aa, "", ab, ac);
+			return this.VerifySignature(keyBlob, "", signature, data);
 		}
 
-		public byte[] EncodeText(byte[] aa, string ab)
+		public byte[] EncodeText(byte[] payload, string fields)
 		{
-			return CryptoHelper.ReadFieldBytes(aa, ab);
+			return CryptoHelper.ReadFieldBytes(payload, fields);
 		}
 		
-		public string DecodeText(byte[] aa, string ab)
+		public string DecodeText(byte[] payload, string fields)
 		{
-			return CryptoHelper.ReadFieldText(aa, ab);
+			return CryptoHelper.ReadFieldText(payload, fields);
 		}
 		
-		public byte[] ConvertText(byte[] aa, string ab, string ac)
+		public byte[] ConvertText(byte[] payload, string fieldType, string value)
 		{
-			return CryptoHelper.AppendField(aa, ab, ac);
+			return CryptoHelper.AppendField(payload, fieldType, value);
 		}
 		
-		public string EncodeBytesToString(byte[] aa)
+		public string EncodeBytesToString(byte[] packet)
 		{
-			return CryptoHelper.PacketToHex(aa);
+			return CryptoHelper.PacketToHex(packet);
 		}
 		
-		public byte[] DecodeStringToBytes(string aa)
+		public byte[] DecodeStringToBytes(string text)
 		{
-			return CryptoHelper.HexToPacket(aa);
+			return CryptoHelper.HexToPacket(text);
 		}
 		
 		/// <summary> Sends a message of the given type, addressed to a channel when a channel id is given. </summary>
-		public void SendMessage(string aa, int ab, byte[] ac)
+		public void SendMessage(string channelId, int messageType, byte[] payload)
 		{
-			ByteBuffer4 ad = NewPacket((byte) ab);
+			ByteBuffer4 ad = NewPacket((byte) messageType);
 			
-			if (!aa.Equals(""))
+			if (!channelId.Equals(""))
 			{
-				SshChannel ae = GetChannelById(aa);
+				SshChannel ae = GetChannelById(channelId);
 				ad.AppendInt32(ae.GetRemoteChannelId());
 			}
 			
-			ad.AppendBytes(ac);
+			ad.AppendBytes(payload);
 			
 			SendPacket(ad);
 		}
 		
 		/// <summary> Sends as much data as the remote window allows and keeps the rest in the channel. </summary>
-		public void QueueChannelData(string aa, byte[] ab)
+		public void QueueChannelData(string channelId, byte[] data)
 		{
-			SshChannel ac = GetChannelById(aa);
+			SshChannel ac = GetChannelById(channelId);
 
 			if (ac.GetRemoteWindow() <= 0L || ac.GetData().Length != 0)
 			{
-				ac.AppendData(ab, 0, ab.Length);
+				ac.AppendData(data, 0, data.Length);
 				return;
 			}
 
-			int start = ac.ComputeReadCount(ab.Length, this.maxPacketSize);
-			SendChannelDataPacket(ac, ab, 0, start);
+			int start = ac.ComputeReadCount(data.Length, this.maxPacketSize);
+			SendChannelDataPacket(ac, data, 0, start);
 
 			// the rest of the data is kept for the next send
-			if (start < ab.Length)
+			if (start < data.Length)
 			{
-				ac.SetData(ac.GetData(), start, ab.Length - start);
+				ac.SetData(ac.GetData(), start, data.Length - start);
 			}
 		}
 		
 		/// <summary> Creates an SSH packet of the given message type. </summary>
-		public static ByteBuffer4 NewPacket(byte aa)
+		public static ByteBuffer4 NewPacket(byte messageType)
 		{
-			return CryptoHelper.CreatePacket(aa);
+			return CryptoHelper.CreatePacket(messageType);
 		}
 
 		protected internal virtual void InitializeProtocol()
@@ -1129,19 +1129,19 @@ namespace Ixvazo
 		}
 		
 		/// <summary> Encrypts, MACs and sends a packet to the remote host. </summary>
-		protected internal void SendPacket(ByteBuffer4 aa)
+		protected internal void SendPacket(ByteBuffer4 packet)
 		{
-			SendPacketDuringKex(aa, false);
+			SendPacketDuringKex(packet, false);
 		}
 		
 		/// <summary> Sends a packet. </summary>
-		/// <param name="aa">ByteBuffer4 object which contains our packet payload.
+		/// <param name="packet">ByteBuffer4 object which contains our packet payload.
 		/// </param>
-		/// <param name="ab">If true, the packet is sent even while the key exchange is not complete.
+		/// <param name="allowDuringKex">If true, the packet is sent even while the key exchange is not complete.
 		/// </param>
-		protected internal void SendPacketDuringKex(ByteBuffer4 aa, bool ab)
+		protected internal void SendPacketDuringKex(ByteBuffer4 packet, bool allowDuringKex)
 		{
-			WritePacket(aa, ab, false);
+			WritePacket(packet, allowDuringKex, false);
 		}
 		
 		/// <summary> Returns true when the key exchange is complete. </summary>
@@ -1152,13 +1152,13 @@ namespace Ixvazo
 		
 		/// <summary> Compresses, encrypts and MACs a packet, and sends it to the remote host.
 		/// </summary>
-		/// <param name="aa">ByteBuffer4 object which contains our packet payload.
+		/// <param name="packet">ByteBuffer4 object which contains our packet payload.
 		/// </param>
-		/// <param name="ab">If true, the packet is sent even while the key exchange is not complete.
+		/// <param name="allowDuringKex">If true, the packet is sent even while the key exchange is not complete.
 		/// </param>
-		/// <param name="ac">If true, the call does not block: it throws when it would have to wait.
+		/// <param name="nonBlocking">If true, the call does not block: it throws when it would have to wait.
 		/// </param>
-		protected internal void WritePacket(ByteBuffer4 aa, bool ab, bool ac)
+		protected internal void WritePacket(ByteBuffer4 packet, bool allowDuringKex, bool nonBlocking)
 		{
 			byte[] ba;
 			int iLen, iPad;
@@ -1169,11 +1169,11 @@ namespace Ixvazo
 				while (isSendingPacket)
 					((ExpectSession)this).GetSyncLock();
 
-				if (!ab)
+				if (!allowDuringKex)
 				{
 					while (!IsKeyExchangeDone() || keyReexchangeInProgress)
 					{
-						if (ac)
+						if (nonBlocking)
 						{
 							throw new PgpException(ErrorKexWouldBlock, "would block, reason: key reExchange");
 						}
@@ -1186,7 +1186,7 @@ namespace Ixvazo
 			
 			try
 			{
-				FlushPendingSend(ac);
+				FlushPendingSend(nonBlocking);
 			}
 			catch (PgpException e)
 			{
@@ -1194,9 +1194,9 @@ namespace Ixvazo
 				throw e;
 			}
 			
-			LogPacket(aa, true);
+			LogPacket(packet, true);
 			ba = null;
-			iLen = aa.GetLength();
+			iLen = packet.GetLength();
 			iPad = 0;
 			iPadTosend = 0;
 			
@@ -1211,7 +1211,7 @@ namespace Ixvazo
 						n += ZlibHeader.Length;
 						deflaterInitialized = true;
 					}
-					byte[] _buffer = aa.GetData();
+					byte[] _buffer = packet.GetData();
 					int i = 5;
 					int buflen = 0;
 					while (i < iLen)
@@ -1254,7 +1254,7 @@ namespace Ixvazo
 					}
 					else
 					{
-						aa.CopyTo(5, iLen - 5, ba, 5);
+						packet.CopyTo(5, iLen - 5, ba, 5);
 					}
 					
 					// fill padding
@@ -1278,7 +1278,7 @@ namespace Ixvazo
 					}
 					else
 					{
-						aa.CopyTo(5, iLen - 5, ba, 5);
+						packet.CopyTo(5, iLen - 5, ba, 5);
 					}
 
 					// fill padding
@@ -1325,7 +1325,7 @@ namespace Ixvazo
 				PgpException blockError = null;
 				try
 				{
-					if (ac)
+					if (nonBlocking)
 					{
 						SendQueued(ba, iPad + this.outMacLength);
 					}
@@ -1420,60 +1420,60 @@ namespace Ixvazo
 		}
 		
 		/// <summary> Sends a disconnect message to the remote host. </summary>
-		protected internal void Log(int aa, string ab)
+		protected internal void Log(int code, string description)
 		{
-			LogInfo("Disconnecting: [" + aa.ToString() + "] " + ab);
+			LogInfo("Disconnecting: [" + code.ToString() + "] " + description);
 			ByteBuffer4 packet = NewPacket(1);
-			packet.AppendInt32(aa);
-			packet.AppendString(ab);
+			packet.AppendInt32(code);
+			packet.AppendString(description);
 			packet.AppendString("");
 			SendPacket(packet);
 		}
 		
 		/// <summary> Sends a disconnect message and closes the connection. </summary>
-		protected internal void Disconnect(int aa, string ab)
+		protected internal void Disconnect(int code, string description)
 		{
-			Log(aa, ab);
+			Log(code, description);
 			SetConnected(false, false);
 		}
 		
 		/// <summary> Verifies the signature of the supplied data with the given public key blob. </summary>
-		protected internal bool VerifySignature(byte[] aa, string ab, byte[] ac, byte[] ad)
+		protected internal bool VerifySignature(byte[] keyBlob, string algorithm, byte[] signature, byte[] data)
 		{
-			return VerifySignatureWithKey(new CertificateManager2(10, aa, "", ""), ab, ac, ad);
+			return VerifySignatureWithKey(new CertificateManager2(10, keyBlob, "", ""), algorithm, signature, data);
 		}
 
-		protected internal bool VerifySignatureWithKey(CertificateManager2 aa, string ab, byte[] ac, byte[] ad)
+		protected internal bool VerifySignatureWithKey(CertificateManager2 certificate, string algorithm, byte[] signature, byte[] data)
 		{
-			ByteBuffer4 msg = new ByteBuffer4(ac);
+			ByteBuffer4 msg = new ByteBuffer4(signature);
 			byte[] sig = null;
 
 			if (expectRawSignature)
 			{
-				sig = ac;
+				sig = signature;
 			}
 			else
 			{
 				// Check that the algorithm in the signature blob is the one expected
 				string temp = msg.ReadString();
-				if (ab.Length > 0 && !ab.Equals(temp))
+				if (algorithm.Length > 0 && !algorithm.Equals(temp))
 				{
-					string msg1 = "Cannot verify signature: found public key algorithm \"" + temp + "\" while parsing signature blob; expected \"" + ab + "\".";
+					string msg1 = "Cannot verify signature: found public key algorithm \"" + temp + "\" while parsing signature blob; expected \"" + algorithm + "\".";
 					throw new PgpException(1010, msg1);
 				}
 				
 				sig = msg.ReadLengthPrefixed();
 			}
 			
-			object key = GetKeyParameters(aa, true);
+			object key = GetKeyParameters(certificate, true);
 			
 			string alg = "SHA1";
 			
-			if (ab.Equals("rsa-sha2-256"))
+			if (algorithm.Equals("rsa-sha2-256"))
 			{
 				alg = "SHA256";
 			}
-			else if (ab.Equals("rsa-sha2-512"))
+			else if (algorithm.Equals("rsa-sha2-512"))
 			{
 				alg = "SHA512";
 			}
@@ -1509,52 +1509,52 @@ namespace Ixvazo
 				}
 			}
 
-			return CryptoUtilities.VerifyData(key, sig, ad, alg);
+			return CryptoUtilities.VerifyData(key, sig, data, alg);
 		}
 
-		private static byte[] ToUnsignedBytes(BigIntegerValue aa)
+		private static byte[] ToUnsignedBytes(BigIntegerValue value)
 		{
-			if (aa == null)
+			if (value == null)
 				return null;
 
-			byte[] val = aa.ToSignedBytes();
+			byte[] val = value.ToSignedBytes();
 			if (val[0] == 0)
 				val = StringHelper.CopyBytes(val, 1, val.Length - 1);
 
 			return val;
 		}
 
-		private static void AppendMpint(ByteBuffer4 aa, byte[] ab)
+		private static void AppendMpint(ByteBuffer4 buffer, byte[] value)
 		{
-			if (ab[0] > 127)
+			if (value[0] > 127)
 			{
-				byte[] tmp = new byte[ab.Length + 1];
-				SystemUtils.CopyElements(ab, 0, tmp, 1, ab.Length);
+				byte[] tmp = new byte[value.Length + 1];
+				SystemUtils.CopyElements(value, 0, tmp, 1, value.Length);
 				tmp[0] = (byte)0;
-				ab = tmp;
+				value = tmp;
 			}
 
-			aa.AppendPrefixed(ab);
+			buffer.AppendPrefixed(value);
 		}
 
 		/// <summary>
 		/// Returns the parameters of the key in a certificate.
 		/// </summary>
-		/// <param name="aa">The certificate</param>
-		/// <param name="ab">true to get only the public parameters</param>
+		/// <param name="certificate">The certificate</param>
+		/// <param name="publicOnly">true to get only the public parameters</param>
 		/// <returns>null if no key, RSAParameters for an RSA key, the result of
 		/// CertificateEncoding for an ECDSA or EdDSA key, or DSAParameters for a DSA key</returns>
-		public static object GetKeyParameters(CertificateManager2 aa, bool ab)
+		public static object GetKeyParameters(CertificateManager2 certificate, bool publicOnly)
 		{
-			if (aa.GetKeyAlgorithmId() == 1)
+			if (certificate.GetKeyAlgorithmId() == 1)
 			{
 				IValueProvider priv = null;
-				if (!ab)
+				if (!publicOnly)
 				{
-					priv = (IValueProvider)aa.GetPrivateKey();
+					priv = (IValueProvider)certificate.GetPrivateKey();
 				}
 
-				IItemProvider pub = (IItemProvider)aa.GetPublicKey();
+				IItemProvider pub = (IItemProvider)certificate.GetPublicKey();
 
 				if (priv == null && pub == null)
 				{
@@ -1586,15 +1586,15 @@ namespace Ixvazo
 				return pk;
 			}
 
-			if (aa.GetKeyAlgorithmId() == 3)
+			if (certificate.GetKeyAlgorithmId() == 3)
 			{
 				IExtendedProvider priv = null;
-				if (!ab)
+				if (!publicOnly)
 				{
-					priv = (IExtendedProvider)aa.GetPrivateKey();
+					priv = (IExtendedProvider)certificate.GetPrivateKey();
 				}
 
-				IExtendedSource pub = (IExtendedSource)aa.GetPublicKey();
+				IExtendedSource pub = (IExtendedSource)certificate.GetPublicKey();
 
 				if (priv == null && pub == null)
 				{
@@ -1604,15 +1604,15 @@ namespace Ixvazo
 				return CertificateEncoding.BuildEcParameters(priv, pub);
 			}
 
-			if (aa.GetKeyAlgorithmId() == 4)
+			if (certificate.GetKeyAlgorithmId() == 4)
 			{
 				EdPrivateKey priv = null;
-				if (!ab)
+				if (!publicOnly)
 				{
-					priv = (EdPrivateKey)aa.GetPrivateKey();
+					priv = (EdPrivateKey)certificate.GetPrivateKey();
 				}
 
-				EdPublicKey pub = (EdPublicKey)aa.GetPublicKey();
+				EdPublicKey pub = (EdPublicKey)certificate.GetPublicKey();
 
 				if (priv == null && pub == null)
 				{
@@ -1623,12 +1623,12 @@ namespace Ixvazo
 			}
 
 			IRecordProvider priv_dsa = null;
-			if(!ab)
+			if(!publicOnly)
 			{
-				priv_dsa = (IRecordProvider)aa.GetPrivateKey();
+				priv_dsa = (IRecordProvider)certificate.GetPrivateKey();
 			}
 
-			IContainer pub_dsa = (IContainer)aa.GetPublicKey();
+			IContainer pub_dsa = (IContainer)certificate.GetPublicKey();
 
 			if (priv_dsa == null && pub_dsa == null)
 			{
@@ -1663,13 +1663,13 @@ namespace Ixvazo
 		/// <summary> Signs the specified data with the local private key.
 		/// 
 		/// </summary>
-		/// <param name="aa">ByteBuffer4 object to write the signature to.
+		/// <param name="output">ByteBuffer4 object to write the signature to.
 		/// </param>
-		/// <param name="ab">Data to be signed.
+		/// <param name="data">Data to be signed.
 		/// </param>
-		/// <param name="ac">The signature algorithm name.
+		/// <param name="algorithm">The signature algorithm name.
 		/// </param>
-		protected internal void SignData(ByteBuffer4 aa, byte[] ab, string ac)
+		protected internal void SignData(ByteBuffer4 output, byte[] data, string algorithm)
 		{
 			try
 			{
@@ -1701,24 +1701,24 @@ namespace Ixvazo
 					}
 				}
 
-				if (ac.Equals("ssh-rsa-cert-v01@openssh.com"))
+				if (algorithm.Equals("ssh-rsa-cert-v01@openssh.com"))
 				{
-					ac = "ssh-rsa";
+					algorithm = "ssh-rsa";
 				}
-				else if (ac.Equals("rsa-sha2-256-cert-v01@openssh.com") ||
-						ac.Equals("rsa-sha2-256"))
+				else if (algorithm.Equals("rsa-sha2-256-cert-v01@openssh.com") ||
+						algorithm.Equals("rsa-sha2-256"))
 				{
 					alg = "SHA256";
-					ac = "rsa-sha2-256";
+					algorithm = "rsa-sha2-256";
 				}
-				else if (ac.Equals("rsa-sha2-512-cert-v01@openssh.com") ||
-						ac.Equals("rsa-sha2-512"))
+				else if (algorithm.Equals("rsa-sha2-512-cert-v01@openssh.com") ||
+						algorithm.Equals("rsa-sha2-512"))
 				{
 					alg = "SHA512";
-					ac = "rsa-sha2-512";
+					algorithm = "rsa-sha2-512";
 				}
 
-				ret = CryptoUtilities.SignData(key, ab, alg);
+				ret = CryptoUtilities.SignData(key, data, alg);
 				
 				if (key is CertificateKey && !((CertificateKey)key).IsEdDsaCurve())
 				{
@@ -1733,9 +1733,9 @@ namespace Ixvazo
 				
 				if (key is System.Security.Cryptography.RSAParameters)
 				{
-					if(!StringHelper.IsEmptyOrNull(ac))
+					if(!StringHelper.IsEmptyOrNull(algorithm))
 					{
-						c = ac;
+						c = algorithm;
 					}
 					else
 					{
@@ -1767,18 +1767,18 @@ namespace Ixvazo
 						c = "ssh-ed448";
 					}
 				}
-				else if (!StringHelper.IsEmptyOrNull(ac))
+				else if (!StringHelper.IsEmptyOrNull(algorithm))
 				{
-					c = ac;
+					c = algorithm;
 				}
 				else
 				{
 					c = "ssh-dss";
 				}
 
-				aa.AppendInt32(c.Length + ret.Length + 8);
-				aa.AppendString(c);
-				aa.AppendPrefixed(ret);
+				output.AppendInt32(c.Length + ret.Length + 8);
+				output.AppendString(c);
+				output.AppendPrefixed(ret);
 			}
 			catch (CryptoException2 ose)
 			{
@@ -1790,27 +1790,27 @@ namespace Ixvazo
 		/// <summary> Sends a channel data packet with a part of an array.
 		/// 
 		/// </summary>
-		/// <param name="aa">The channel to write to.
+		/// <param name="channel">The channel to write to.
 		/// </param>
-		/// <param name="ab">Source array.
+		/// <param name="data">Source array.
 		/// </param>
-		/// <param name="ac">The first byte to read from the source array.
+		/// <param name="offset">The first byte to read from the source array.
 		/// </param>
-		/// <param name="ad">The number of bytes to write.
+		/// <param name="count">The number of bytes to write.
 		/// </param>
-		protected internal virtual void SendChannelDataPacket(SshChannel aa, byte[] ab, int ac, int ad)
+		protected internal virtual void SendChannelDataPacket(SshChannel channel, byte[] data, int offset, int count)
 		{
 			ByteBuffer4 msg = NewPacket(94);
-			msg.AppendInt32(aa.GetRemoteChannelId());
-			msg.AppendLengthPrefixed(ab, ac, ad);
+			msg.AppendInt32(channel.GetRemoteChannelId());
+			msg.AppendLengthPrefixed(data, offset, count);
 
 			SendPacket(msg);
 			
-			aa.ConsumeRemoteWindow(ad);
+			channel.ConsumeRemoteWindow(count);
 
-			if (aa.GetExtendedDataMode() > 0)
+			if (channel.GetExtendedDataMode() > 0)
 			{
-				aa.SetLocalWindow(SystemUtils.GetUnixTimeMillis() + aa.GetExtendedDataMode() * TimeoutInMilliseconds);
+				channel.SetLocalWindow(SystemUtils.GetUnixTimeMillis() + channel.GetExtendedDataMode() * TimeoutInMilliseconds);
 			}
 		}
 
@@ -1825,13 +1825,13 @@ namespace Ixvazo
 		/// </param>
 		/// <param name="offset">The first byte to read from the source array.
 		/// </param>
-		/// <param name="ad">The number of bytes to write.
+		/// <param name="count">The number of bytes to write.
 		/// </param>
-		protected internal virtual void WriteChannelData(SshChannel channel, byte[] data, int offset, int ad)
+		protected internal virtual void WriteChannelData(SshChannel channel, byte[] data, int offset, int count)
 		{
 			int pos = 0;
 			int length = 0;
-			while (pos < ad)
+			while (pos < count)
 			{
 				while (channel.GetRemoteWindow() == 0L)
 				{
@@ -1844,7 +1844,7 @@ namespace Ixvazo
 				}
 				lock (SyncLock)
 				{
-					length = channel.ComputeReadCount(ad - pos, this.maxPacketSize);
+					length = channel.ComputeReadCount(count - pos, this.maxPacketSize);
 					SendChannelDataPacket(channel, data, offset + pos, length);
 					pos += length;
 				}
@@ -1854,53 +1854,53 @@ namespace Ixvazo
 		/// <summary> Writes data to a channel. This method blocks until all of
 		/// the data has been written.
 		/// </summary>
-		protected internal void WriteChannelDataBlocking(SshChannel aa, byte[] ab)
+		protected internal void WriteChannelDataBlocking(SshChannel channel, byte[] data)
 		{
-			WriteChannelData(aa, ab, 0, ab.Length);
+			WriteChannelData(channel, data, 0, data.Length);
 		}
 
 		/// <summary> Writes data to a channel without blocking. </summary>
-		protected internal void WriteChannelDataNonBlocking(SshChannel aa, byte[] ab)
+		protected internal void WriteChannelDataNonBlocking(SshChannel channel, byte[] data)
 		{
-			WriteChannelDataRange(aa, ab, 0, ab.Length);
+			WriteChannelDataRange(channel, data, 0, data.Length);
 		}
 
 		/// <summary> Writes data to a channel without blocking; throws when the
 		/// channel is blocked, the remote window is 0 or the keys are being exchanged.
 		/// 
 		/// </summary>
-		/// <param name="aa">The channel to write to.
+		/// <param name="channel">The channel to write to.
 		/// </param>
-		/// <param name="ab">Source array.
+		/// <param name="data">Source array.
 		/// </param>
-		/// <param name="ac">The first byte to read from the source array.
+		/// <param name="offset">The first byte to read from the source array.
 		/// </param>
-		/// <param name="ad">The number of bytes to write.
+		/// <param name="count">The number of bytes to write.
 		/// </param>
-		protected internal void WriteChannelDataRange(SshChannel aa, byte[] ab, int ac, int ad)
+		protected internal void WriteChannelDataRange(SshChannel channel, byte[] data, int offset, int count)
 		{
-			aa.SetBufferLimit(0);
-			if (!aa.HasNoPending())
+			channel.SetBufferLimit(0);
+			if (!channel.HasNoPending())
 			{
 				throw new PgpException(135, "The channel is blocked. Please try to send later.");
 			}
 
-			while(aa.GetBufferLimit() < ad)
+			while(channel.GetBufferLimit() < count)
 			{
 				if (!IsKeyExchangeDone())
 				{
-					aa.SetPendingCount(aa.GetPendingCount() | ChannelFlagKeyExchange);
+					channel.SetPendingCount(channel.GetPendingCount() | ChannelFlagKeyExchange);
 					throw new PgpException(135, "The channel key-reexchange is started. Please try to send later.");
 				}
-				if (aa.GetRemoteWindow() == 0L)
+				if (channel.GetRemoteWindow() == 0L)
 				{
-					aa.SetPendingCount(aa.GetPendingCount() | ChannelFlagWindowFull);
+					channel.SetPendingCount(channel.GetPendingCount() | ChannelFlagWindowFull);
 					throw new PgpException(135, "The channel's remote window is 0. Please try to send later.");
 				}
-				int length = aa.ComputeReadCount(ad - aa.GetBufferLimit(), this.maxPacketSize);
+				int length = channel.ComputeReadCount(count - channel.GetBufferLimit(), this.maxPacketSize);
 				ByteBuffer4 msg = NewPacket(94);
-				msg.AppendInt32(aa.GetRemoteChannelId());
-				msg.AppendLengthPrefixed(ab, ac + aa.GetBufferLimit(), length);
+				msg.AppendInt32(channel.GetRemoteChannelId());
+				msg.AppendLengthPrefixed(data, offset + channel.GetBufferLimit(), length);
 				try
 				{
 					WritePacket(msg, false, true);
@@ -1910,37 +1910,37 @@ namespace Ixvazo
 					if (e.GetErrorCode() == 135)
 					{
 						// The data has been queued
-						aa.ConsumeRemoteWindow(length);
-						aa.SetBufferLimit(aa.GetBufferLimit() + length);
-						aa.SetPendingCount(aa.GetPendingCount() | ChannelFlagWouldBlock);
+						channel.ConsumeRemoteWindow(length);
+						channel.SetBufferLimit(channel.GetBufferLimit() + length);
+						channel.SetPendingCount(channel.GetPendingCount() | ChannelFlagWouldBlock);
 					}
 					else if (e.GetErrorCode() == SshSessionBase.ErrorKexWouldBlock)
 					{
-						aa.SetPendingCount(aa.GetPendingCount() | ChannelFlagKeyExchange);
+						channel.SetPendingCount(channel.GetPendingCount() | ChannelFlagKeyExchange);
 						throw new PgpException(135, "Operation would block");
 					}
 					else if (e.GetErrorCode() == 1130)
 					{
-						aa.SetPendingCount(aa.GetPendingCount() | ChannelFlagWouldBlock);
+						channel.SetPendingCount(channel.GetPendingCount() | ChannelFlagWouldBlock);
 						throw new PgpException(135, "Operation would block.");
 					}
 
 					throw e;
 				}
 				
-				aa.ConsumeRemoteWindow(length);
-				aa.SetBufferLimit(aa.GetBufferLimit() + length);
+				channel.ConsumeRemoteWindow(length);
+				channel.SetBufferLimit(channel.GetBufferLimit() + length);
 			}
 		}
 		
 		/// <summary> Sends a complete packet; when sending would block, the rest is queued
 		/// and every channel is marked as blocked.
 		/// </summary>
-		protected internal void SendQueued(byte[] aa, int ab)
+		protected internal void SendQueued(byte[] data, int length)
 		{
 			try
 			{
-				SendRaw(aa, 0, ab);
+				SendRaw(data, 0, length);
 			}
 			catch (PgpException e)
 			{
@@ -1954,7 +1954,7 @@ namespace Ixvazo
 					}
 					
 					// Keep the part which has not been sent
-					pendingSend.AppendRange(aa, this.GetPendingCount(), ab - this.GetPendingCount());
+					pendingSend.AppendRange(data, this.GetPendingCount(), length - this.GetPendingCount());
 				}
 				
 				throw e;
@@ -1964,9 +1964,9 @@ namespace Ixvazo
 		/// <summary> Reads packets from the SSH protocol stream until a packet of one of
 		/// the given types appears; other packets are dispatched.
 		/// </summary>
-		/// <param name="aa">The packet types which end the wait; empty for any packet.
+		/// <param name="messageTypes">The packet types which end the wait; empty for any packet.
 		/// </param>
-		protected internal ByteBuffer4 WaitForMessage(byte[] aa)
+		protected internal ByteBuffer4 WaitForMessage(byte[] messageTypes)
 		{
 			waitingForMessage = true;
 			ByteBuffer4 ab = null;
@@ -1979,11 +1979,11 @@ namespace Ixvazo
 						ab = ReceivePacket();
 						if (ab != null)
 						{
-							for (int i = 0; i < aa.Length && waitingForMessage; i++)
+							for (int i = 0; i < messageTypes.Length && waitingForMessage; i++)
 							{
-								waitingForMessage = !(GetMessageType(ab) == aa[i]);
+								waitingForMessage = !(GetMessageType(ab) == messageTypes[i]);
 							}
-							if (aa.Length == 0)
+							if (messageTypes.Length == 0)
 								waitingForMessage = false;
 							
 							if (waitingForMessage)
@@ -2003,24 +2003,24 @@ namespace Ixvazo
 		}
 		
 		/// <summary> Waits for a packet of the given type. </summary>
-		protected internal ByteBuffer4 WaitForMessageType(byte aa)
+		protected internal ByteBuffer4 WaitForMessageType(byte messageType)
 		{
-			return this.WaitForMessage(new byte[]{aa});
+			return this.WaitForMessage(new byte[]{messageType});
 		}
 		
 		/// <summary> Sends a message and waits for a reply of the given type. </summary>
-		protected internal ByteBuffer4 WaitForMessageAfterSend(ByteBuffer4 aa, byte ab)
+		protected internal ByteBuffer4 WaitForMessageAfterSend(ByteBuffer4 packet, byte replyType)
 		{
-			return SendAndWait(aa, new byte[]{ab});
+			return SendAndWait(packet, new byte[]{replyType});
 		}
 		
 		/// <summary> Sends a message and waits for a reply of one of the given types. </summary>
-		protected internal ByteBuffer4 SendAndWait(ByteBuffer4 aa, byte[] ab)
+		protected internal ByteBuffer4 SendAndWait(ByteBuffer4 packet, byte[] replyTypes)
 		{
 			lock (SyncLock)
 			{
-				SendPacket(aa);
-				return this.WaitForMessage(ab);
+				SendPacket(packet);
+				return this.WaitForMessage(replyTypes);
 			}
 		}
 		
@@ -2182,9 +2182,9 @@ namespace Ixvazo
 			SendPacketDuringKex(acS, true);
 		}
 
-		public void SetHostKeyBytes(byte[] aa)
+		public void SetHostKeyBytes(byte[] hostKey)
 		{
-			hostKeyBytes = aa;
+			hostKeyBytes = hostKey;
 		}
 
 		public BigIntegerValue GetDhServerValue()
@@ -2202,9 +2202,9 @@ namespace Ixvazo
 			return dhSharedSecret;
 		}
 
-		public void SetSessionIdHex(string aa)
+		public void SetSessionIdHex(string hexValue)
 		{
-			this.SetDhPublic(new BigIntegerValue(aa, 16));
+			this.SetDhPublic(new BigIntegerValue(hexValue, 16));
 		}
 
 		public string GetSessionIdHex()
@@ -2311,9 +2311,9 @@ namespace Ixvazo
 			this.SetDhPublic(new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(bits / 8)));
 		}
 		
-		public void SetDhPublic(BigIntegerValue aa)
+		public void SetDhPublic(BigIntegerValue value)
 		{
-			dhPublic = aa;
+			dhPublic = value;
 			SetClientDhValue(dhGenerator.PowerMod(dhPublic, dhPrime));
 		}
 
@@ -2372,9 +2372,9 @@ namespace Ixvazo
 			LogInfo("Algorithm negotiation complete.");
 		}
 		
-		public void SetClientMode(bool aa)
+		public void SetClientMode(bool clientMode)
 		{
-			isClientMode = aa;
+			isClientMode = clientMode;
 		}
 		
 		public bool IsClientMode()
@@ -2383,9 +2383,9 @@ namespace Ixvazo
 		}
 		
 		/// <summary> Sets the data size threshold for triggering a key renegotiation. </summary>
-		public void SetKeyRenegotiationThreshold(long aa)
+		public void SetKeyRenegotiationThreshold(long threshold)
 		{
-			renegotiationThreshold = aa;
+			renegotiationThreshold = threshold;
 		}
 		
 		/// <summary> Returns the data size threshold, in bytes, for triggering a key renegotiation. </summary>
@@ -2421,14 +2421,14 @@ namespace Ixvazo
 		}
 
 		// Strip leading garbage before "SSH-".
-		private string StripVersionPrefix(string aa)
+		private string StripVersionPrefix(string version)
 		{
-			int off = aa.ToUpper(System.Globalization.CultureInfo.InvariantCulture).IndexOf("SSH-", System.StringComparison.Ordinal);
+			int off = version.ToUpper(System.Globalization.CultureInfo.InvariantCulture).IndexOf("SSH-", System.StringComparison.Ordinal);
 			if (off > 0)
 			{
-				return StringHelper.SubstringStartingAt(aa, off);
+				return StringHelper.SubstringStartingAt(version, off);
 			}
-			return aa;
+			return version;
 		}
 
 		/// <summary> Computes the exchange hash using the information gathered about the connection. </summary>
@@ -2564,21 +2564,21 @@ namespace Ixvazo
 			}
 		}
 		
-		private string GetHashName(System.Security.Cryptography.HashAlgorithm aa)
+		private string GetHashName(System.Security.Cryptography.HashAlgorithm hashAlgorithm)
 		{
-			if (aa is System.Security.Cryptography.SHA1 || aa is Sha1Hasher)
+			if (hashAlgorithm is System.Security.Cryptography.SHA1 || hashAlgorithm is Sha1Hasher)
 			{
 				return "SHA1";
 			}
-			if (aa is System.Security.Cryptography.SHA256 || aa is Sha256Base)
+			if (hashAlgorithm is System.Security.Cryptography.SHA256 || hashAlgorithm is Sha256Base)
 			{
 				return "SHA256";
 			}
-			if (aa is System.Security.Cryptography.SHA384 || aa is Sha384Hasher)
+			if (hashAlgorithm is System.Security.Cryptography.SHA384 || hashAlgorithm is Sha384Hasher)
 			{
 				return "SHA384";
 			}
-			if (aa is System.Security.Cryptography.SHA512 || aa is Sha512Base)
+			if (hashAlgorithm is System.Security.Cryptography.SHA512 || hashAlgorithm is Sha512Base)
 			{
 				return "SHA512";
 			}
@@ -2691,7 +2691,7 @@ namespace Ixvazo
 			}
 		}
 
-		private byte[] DeriveKeyLegacy(char aa, int ab)
+		private byte[] DeriveKeyLegacy(char letter, int length)
 		{
 			bool hasSharedSecret = dhSharedSecret != null;
 			byte[] temp = null;
@@ -2699,7 +2699,7 @@ namespace Ixvazo
 
 			try
 			{
-				byte[] result = new byte[ab];
+				byte[] result = new byte[length];
 				byte[] key = GetExchangeHash();
 				ByteBuffer4 key_msg = new ByteBuffer4();
 
@@ -2718,7 +2718,7 @@ namespace Ixvazo
 				}
 
 				key_msg.AppendBytes(key);
-				key_msg.AppendByte((byte)aa);
+				key_msg.AppendByte((byte)letter);
 				key_msg.AppendBytes(sessionId);
 				byte[] hkey = null;
 				if (hasSharedSecret)
@@ -2734,7 +2734,7 @@ namespace Ixvazo
 					hkey = DiffieHellman.DeriveSecret(dhServerValue, dhClientValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.KdfHash, GetHashName(keyHashAlgorithm), tmp.ToArray(), key_msg.ToArray());
 				}
 
-				int num_generated = System.Math.Min(hkey.Length, ab);
+				int num_generated = System.Math.Min(hkey.Length, length);
 				SystemUtils.CopyElements(hkey, 0, result, 0, num_generated);
 
 				// Expand the key until there is enough material
@@ -2761,14 +2761,14 @@ namespace Ixvazo
 					{
 						hkey = DiffieHellman.DeriveSecret(dhServerValue, dhClientValue, dhPublic, dhPrime, dhGenerator, AuthenticatedCore.KdfHash, GetHashName(keyHashAlgorithm), tmp.ToArray(), key_msg.ToArray());
 					}
-					SystemUtils.CopyElements(hkey, 0, result, num_generated, System.Math.Min(ab - num_generated, hkey.Length));
+					SystemUtils.CopyElements(hkey, 0, result, num_generated, System.Math.Min(length - num_generated, hkey.Length));
 					num_generated += hkey.Length;
 				}
 				return result;
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Failed to calculate key '" + aa + "': " + PgpException.GetExceptionMessage(ose);
+				string message = "Failed to calculate key '" + letter + "': " + PgpException.GetExceptionMessage(ose);
 				throw new PgpException(1012, message);
 			}
 		}
@@ -2777,27 +2777,27 @@ namespace Ixvazo
 		/// <summary>
 		/// Derives a key of the given length from the shared secret, the exchange hash and the session id.
 		/// </summary>
-		public byte[] DeriveKey(char aa, int ab)
+		public byte[] DeriveKey(char letter, int length)
 		{
 			if (SecurityProvider.FipsMode && !KeyExchangeAlgorithms.IsEcdh(KeyExchangeName))
 			{
-				return DeriveKeyLegacy(aa, ab);
+				return DeriveKeyLegacy(letter, length);
 			}
 
 			try
 			{
-				byte[] result = new byte[ab];
+				byte[] result = new byte[length];
 				byte[] key = GetExchangeHash();
 				byte[] K = dhSharedSecret.ToSignedBytes();
 
 				ByteBuffer4 tmp = new ByteBuffer4();
 				tmp.AppendPrefixed(K);
 				tmp.AppendBytes(key);
-				tmp.AppendByte((byte)aa);
+				tmp.AppendByte((byte)letter);
 				tmp.AppendBytes(sessionId);
 
 				byte[] key2 = keyHashAlgorithm.ComputeHash(tmp.ToArray());
-				int Klen = System.Math.Min(key2.Length, ab);
+				int Klen = System.Math.Min(key2.Length, length);
 				SystemUtils.CopyElements(key2, 0, result, 0, Klen);
 
 				// Expand the key until there is enough material.
@@ -2808,14 +2808,14 @@ namespace Ixvazo
 					tmp.AppendBytes(key);
 					tmp.AppendSegment(result, 0, Klen);
 					key2 = keyHashAlgorithm.ComputeHash(tmp.ToArray());
-					SystemUtils.CopyElements(key2, 0, result, Klen, System.Math.Min(ab - Klen, key2.Length));
+					SystemUtils.CopyElements(key2, 0, result, Klen, System.Math.Min(length - Klen, key2.Length));
 					Klen += key2.Length;
 				}
 				return result;
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Failed to calculate key '" + aa + "': " + PgpException.GetExceptionMessage(ose);
+				string message = "Failed to calculate key '" + letter + "': " + PgpException.GetExceptionMessage(ose);
 				throw new PgpException(1012, message);
 			}
 		}
@@ -2823,20 +2823,20 @@ namespace Ixvazo
 		/// <summary>
 		/// Sets up the cipher, MAC and compression for data sent to the remote host.
 		/// </summary>
-		/// <param name="aa">Type of encryption, such as 3des-cbc.</param>
-		/// <param name="ab">The IV.</param>
-		/// <param name="ac">The key.</param>
-		/// <param name="ad">Type of MAC, such as hmac-sha1.</param>
-		/// <param name="ae">The MAC key.</param>
-		/// <param name="af">Type of compression, such as zlib.</param>
-		protected internal void SetupEncryption(string aa, byte[] ab, byte[] ac, string ad, byte[] ae, string af)
+		/// <param name="cipherName">Type of encryption, such as 3des-cbc.</param>
+		/// <param name="iv">The IV.</param>
+		/// <param name="key">The key.</param>
+		/// <param name="macAlgorithm">Type of MAC, such as hmac-sha1.</param>
+		/// <param name="macKey">The MAC key.</param>
+		/// <param name="compression">Type of compression, such as zlib.</param>
+		protected internal void SetupEncryption(string cipherName, byte[] iv, byte[] key, string macAlgorithm, byte[] macKey, string compression)
 		{
 			try
 			{
 				ivOutCounter = null;
-				outCipher = this.CreateCipher(aa, 1, ac, ab);
+				outCipher = this.CreateCipher(cipherName, 1, key, iv);
 				this.outBlockSize = CryptoUtilities.GetOutputBlockSize(outCipher);
-				if (aa.Equals("arcfour128") || aa.Equals("arcfour256"))
+				if (cipherName.Equals("arcfour128") || cipherName.Equals("arcfour256"))
 				{
 					try
 					{
@@ -2846,14 +2846,14 @@ namespace Ixvazo
 					{
 					}
 				}
-				if (ad.Equals("none"))
+				if (macAlgorithm.Equals("none"))
 				{
 					outMac = null;
 					this.outMacLength = 0;
 				}
 				else
 				{
-					string[] macGroup = StringHelper.SplitBySeparator(ad, "-");
+					string[] macGroup = StringHelper.SplitBySeparator(macAlgorithm, "-");
 					string macName = StringHelper.JoinRange("", macGroup, 0, 2);
 					if (macName.Equals("hmacsha2"))
 					{
@@ -2884,11 +2884,11 @@ namespace Ixvazo
 
 					if (outMac == null)
 						outMac = CryptoUtilities.CreateKeyedHashAlgorithm(macName);
-					CryptoUtilities.SetHmacKey(outMac, ae);
+					CryptoUtilities.SetHmacKey(outMac, macKey);
 
 					this.outMacLength = CryptoUtilities.GetHashSize(outMac);
 
-					if (ad.IndexOf("-96", System.StringComparison.Ordinal) > -1)
+					if (macAlgorithm.IndexOf("-96", System.StringComparison.Ordinal) > -1)
 					{
 						this.outMacLength = 96;
 					}
@@ -2896,7 +2896,7 @@ namespace Ixvazo
 					this.outMacLength /= 8; // To make bytes
 				}
 
-				if (af.Equals("zlib"))
+				if (compression.Equals("zlib"))
 				{
 					deflater = new RawEncoder();
 					deflateBuffer = new byte[65536];
@@ -2918,38 +2918,38 @@ namespace Ixvazo
 		/// <summary>
 		/// Creates the cipher transform for one direction.
 		/// </summary>
-		/// <param name="aa">The SSH encryption algorithm name.</param>
-		/// <param name="ab">0 for incoming data, otherwise outgoing data.</param>
-		/// <param name="ac">The key.</param>
-		/// <param name="ad">The IV.</param>
-		protected internal System.Security.Cryptography.ICryptoTransform CreateCipher(string aa, int ab, byte[] ac, byte[] ad)
+		/// <param name="cipherName">The SSH encryption algorithm name.</param>
+		/// <param name="direction">0 for incoming data, otherwise outgoing data.</param>
+		/// <param name="key">The key.</param>
+		/// <param name="initVector">The IV.</param>
+		protected internal System.Security.Cryptography.ICryptoTransform CreateCipher(string cipherName, int direction, byte[] key, byte[] initVector)
 		{
 			System.Security.Cryptography.SymmetricAlgorithm algorithm = null;
 			bool counterMode = false;
-			byte[] iv = ad;
+			byte[] iv = initVector;
 
-			if (aa.EndsWith("-gcm@openssh.com", System.StringComparison.Ordinal) && aa.StartsWith("aes", System.StringComparison.Ordinal))
+			if (cipherName.EndsWith("-gcm@openssh.com", System.StringComparison.Ordinal) && cipherName.StartsWith("aes", System.StringComparison.Ordinal))
 			{
-				if (ab == 0)
+				if (direction == 0)
 				{
-					ivInCounter = (byte[]) ad.Clone();
+					ivInCounter = (byte[]) initVector.Clone();
 				}
 				else
 				{
-					ivOutCounter = (byte[]) ad.Clone();
+					ivOutCounter = (byte[]) initVector.Clone();
 				}
-				return new AeadTransform(ac, iv, 128, ab != 0, false);
+				return new AeadTransform(key, iv, 128, direction != 0, false);
 			}
 
-			if (aa.ToLower(System.Globalization.CultureInfo.InvariantCulture).Equals("chacha20-poly1305@openssh.com"))
+			if (cipherName.ToLower(System.Globalization.CultureInfo.InvariantCulture).Equals("chacha20-poly1305@openssh.com"))
 			{
 				if (SecurityProvider.FipsMode)
 				{
-					string msg = "Could not create symmetric algorithm: " + aa + ". Not supported in FIPS mode.";
+					string msg = "Could not create symmetric algorithm: " + cipherName + ". Not supported in FIPS mode.";
 					throw new PgpException(SecurityProvider.PlatformUnavailableError, msg);
 				}
 
-				if (ab == 0)
+				if (direction == 0)
 				{
 					ivInCounter = StringHelper.ToBigEndian64(this.inSequence & 4294967295L);
 				}
@@ -2957,18 +2957,18 @@ namespace Ixvazo
 				{
 					ivOutCounter = StringHelper.ToBigEndian64(this.outSequence & 4294967295L);
 				}
-				return new AeadTransform(ac, iv, 128, ab != 0, true);
+				return new AeadTransform(key, iv, 128, direction != 0, true);
 			}
 
-			if (aa.EndsWith("-ctr", System.StringComparison.Ordinal))
+			if (cipherName.EndsWith("-ctr", System.StringComparison.Ordinal))
 			{
-				aa = StringHelper.SubstringBetween(aa, 0, aa.Length - 4);
+				cipherName = StringHelper.SubstringBetween(cipherName, 0, cipherName.Length - 4);
 
 				if (CryptoProvider.GetProvider() is DefaultCryptoProvider)
 				{
 					try
 					{
-						algorithm = CryptoUtilities.CreateSymmetricAlgorithmOfBits(aa, 2);
+						algorithm = CryptoUtilities.CreateSymmetricAlgorithmOfBits(cipherName, 2);
 					}
 					catch (System.Exception)
 					{
@@ -2976,7 +2976,7 @@ namespace Ixvazo
 				}
 
 				if (algorithm == null)
-					algorithm = CryptoUtilities.CreateSymmetricAlgorithm(aa);
+					algorithm = CryptoUtilities.CreateSymmetricAlgorithm(cipherName);
 				CryptoUtilities.SetCipherMode(algorithm, System.Security.Cryptography.CipherMode.ECB);
 				iv = null; // the counter is applied by TransformCounter
 				counterMode = true;
@@ -2987,7 +2987,7 @@ namespace Ixvazo
 				{
 					try
 					{
-						algorithm = CryptoUtilities.CreateSymmetricAlgorithmOfBits(aa, 2);
+						algorithm = CryptoUtilities.CreateSymmetricAlgorithmOfBits(cipherName, 2);
 					}
 					catch (System.Exception)
 					{
@@ -2995,52 +2995,52 @@ namespace Ixvazo
 				}
 
 				if (algorithm == null)
-					algorithm = CryptoUtilities.CreateSymmetricAlgorithm(aa);
+					algorithm = CryptoUtilities.CreateSymmetricAlgorithm(cipherName);
 				CryptoUtilities.SetCipherMode(algorithm, System.Security.Cryptography.CipherMode.CBC);
 			}
 
 			CryptoUtilities.SetPaddingMode(algorithm, System.Security.Cryptography.PaddingMode.None);
 
-			if (ab == 0)
+			if (direction == 0)
 			{
 				if (counterMode)
 				{
-					ivInCounter = (byte[]) ad.Clone();
-					return algorithm.CreateEncryptor(ac, iv);
+					ivInCounter = (byte[]) initVector.Clone();
+					return algorithm.CreateEncryptor(key, iv);
 				}
 				ivInCounter = null;
-				return algorithm.CreateDecryptor(ac, iv);
+				return algorithm.CreateDecryptor(key, iv);
 			}
 
 			if (counterMode)
 			{
-				ivOutCounter = (byte[]) ad.Clone();
+				ivOutCounter = (byte[]) initVector.Clone();
 			}
 			else
 			{
 				ivOutCounter = null;
 			}
-			return algorithm.CreateEncryptor(ac, iv);
+			return algorithm.CreateEncryptor(key, iv);
 		}
 		
 		/// <summary>
 		/// Sets up the cipher, MAC and compression for data received from the remote host.
 		/// </summary>
-		/// <param name="aa">Type of encryption, such as 3des-cbc.</param>
-		/// <param name="ab">The IV.</param>
-		/// <param name="ac">The key.</param>
-		/// <param name="ad">Type of MAC, such as hmac-sha1.</param>
-		/// <param name="ae">The MAC key.</param>
-		/// <param name="af">Type of compression, such as zlib.</param>
-		protected internal void SetupDecryption(string aa, byte[] ab, byte[] ac, string ad, byte[] ae, string af)
+		/// <param name="cipherName">Type of encryption, such as 3des-cbc.</param>
+		/// <param name="iv">The IV.</param>
+		/// <param name="key">The key.</param>
+		/// <param name="macAlgorithm">Type of MAC, such as hmac-sha1.</param>
+		/// <param name="macKey">The MAC key.</param>
+		/// <param name="compression">Type of compression, such as zlib.</param>
+		protected internal void SetupDecryption(string cipherName, byte[] iv, byte[] key, string macAlgorithm, byte[] macKey, string compression)
 		{
 			try
 			{
 				ivInCounter = null;
-				inCipher = this.CreateCipher(aa, 0, ac, ab);
+				inCipher = this.CreateCipher(cipherName, 0, key, iv);
 				this.inBlockSize = CryptoUtilities.GetOutputBlockSize(inCipher);
 
-				if (aa.Equals("arcfour128") || aa.Equals("arcfour256"))
+				if (cipherName.Equals("arcfour128") || cipherName.Equals("arcfour256"))
 				{
 					try
 					{
@@ -3050,14 +3050,14 @@ namespace Ixvazo
 					{
 					}
 				}
-				if (ad.Equals("none"))
+				if (macAlgorithm.Equals("none"))
 				{
 					inMac = null;
 					this.inMacLength = 0;
 				}
 				else
 				{
-					string[] macGroup = StringHelper.SplitBySeparator(ad, "-"); // Split name
+					string[] macGroup = StringHelper.SplitBySeparator(macAlgorithm, "-"); // Split name
 					string macName = StringHelper.JoinRange("", macGroup, 0, 2);
 					if (macName.Equals("hmacsha2"))
 					{
@@ -3088,11 +3088,11 @@ namespace Ixvazo
 
 					if (inMac == null)
 						inMac = CryptoUtilities.CreateKeyedHashAlgorithm(macName);
-					CryptoUtilities.SetHmacKey(inMac, ae);
+					CryptoUtilities.SetHmacKey(inMac, macKey);
 
 					this.inMacLength = CryptoUtilities.GetHashSize(inMac);
 
-					if (ad.IndexOf("-96", System.StringComparison.Ordinal) > -1)
+					if (macAlgorithm.IndexOf("-96", System.StringComparison.Ordinal) > -1)
 					{
 						this.inMacLength = 96;
 					}
@@ -3102,7 +3102,7 @@ namespace Ixvazo
 				
 				inMacBuffer = new byte[this.inMacLength];
 				
-				if (af.Equals("zlib"))
+				if (compression.Equals("zlib"))
 				{
 					inflater = new Inflater();
 					inflateBuffer = new byte[65536];
@@ -3124,45 +3124,45 @@ namespace Ixvazo
 		/// <summary>
 		/// Transforms data; in CTR mode the counter is encrypted and XORed with the data.
 		/// </summary>
-		/// <param name="aa">The cipher transform.</param>
-		/// <param name="ab">The counter, or null when not in CTR mode.</param>
-		/// <param name="ac">Source array.</param>
-		/// <param name="ad">Source offset.</param>
-		/// <param name="ae">Length.</param>
-		/// <param name="af">Destination array.</param>
-		/// <param name="ag">Destination offset.</param>
-		protected internal int TransformCounter(System.Security.Cryptography.ICryptoTransform aa, byte[] ab, byte[] ac, int ad, int ae, byte[] af, int ag)
+		/// <param name="transform">The cipher transform.</param>
+		/// <param name="counter">The counter, or null when not in CTR mode.</param>
+		/// <param name="input">Source array.</param>
+		/// <param name="inputOffset">Source offset.</param>
+		/// <param name="count">Length.</param>
+		/// <param name="output">Destination array.</param>
+		/// <param name="outputOffset">Destination offset.</param>
+		protected internal int TransformCounter(System.Security.Cryptography.ICryptoTransform transform, byte[] counter, byte[] input, int inputOffset, int count, byte[] output, int outputOffset)
 		{
-			if (ab != null)
+			if (counter != null)
 			{
-				int blks = (ae + ab.Length - 1) / ab.Length;
-				byte[] buf = new byte[blks * ab.Length];
+				int blks = (count + counter.Length - 1) / counter.Length;
+				byte[] buf = new byte[blks * counter.Length];
 				for (int ii = 0; ii < blks; ii++)
 				{
-					SystemUtils.CopyElements(ab, 0, buf, ab.Length * ii, ab.Length);
-					IncrementCounter(ab);
+					SystemUtils.CopyElements(counter, 0, buf, counter.Length * ii, counter.Length);
+					IncrementCounter(counter);
 				}
-				aa.TransformBlock(buf, 0, buf.Length, buf, 0);
-				for (int ii = 0; ii < ae; ii++)
+				transform.TransformBlock(buf, 0, buf.Length, buf, 0);
+				for (int ii = 0; ii < count; ii++)
 				{
-					af[ag + ii] = (byte)(buf[ii] ^ ac[ad + ii]);
+					output[outputOffset + ii] = (byte)(buf[ii] ^ input[inputOffset + ii]);
 				}
-				return ae;
+				return count;
 			}
-			return aa.TransformBlock(ac, ad, ae, af, ag);
+			return transform.TransformBlock(input, inputOffset, count, output, outputOffset);
 		}
 
-		public static void IncrementCounter(byte[] aa)
+		public static void IncrementCounter(byte[] counter)
 		{
-			for (int i = aa.Length - 1; i >= 0; i--)
+			for (int i = counter.Length - 1; i >= 0; i--)
 			{
-				if ((aa[i] & 0xff) == 0xff)
+				if ((counter[i] & 0xff) == 0xff)
 				{
-					aa[i] = 0;
+					counter[i] = 0;
 				}
 				else
 				{
-					aa[i] = (byte)(aa[i] + 1);
+					counter[i] = (byte)(counter[i] + 1);
 					return;
 				}
 			}
@@ -3177,10 +3177,10 @@ namespace Ixvazo
 			return clientCertificate.GetKeyAlgorithmId();
 		}
 		
-		protected internal byte[] GetPublicKeyBlob(CertificateManager2 aa)
+		protected internal byte[] GetPublicKeyBlob(CertificateManager2 certificate)
 		{
 			ByteBuffer4 msg = new ByteBuffer4();
-			object key = GetKeyParameters(aa, true);
+			object key = GetKeyParameters(certificate, true);
 
 			if (key is System.Security.Cryptography.RSAParameters)
 			{
@@ -3218,7 +3218,7 @@ namespace Ixvazo
 			return msg.ToArray();
 		}
 
-		protected internal byte[] SelectHostKey(string aa)
+		protected internal byte[] SelectHostKey(string algorithm)
 		{
 			int i = 0;
 			CertificateManager2 _cert = null;
@@ -3229,30 +3229,30 @@ namespace Ixvazo
 				// Check whether the certificate fits the chosen key algorithm
 				if (_cert.GetKeyAlgorithmId() == 1)
 				{
-					if (aa.Equals("ssh-rsa") || aa.Equals("rsa-sha2-256") || aa.Equals("rsa-sha2-512"))
+					if (algorithm.Equals("ssh-rsa") || algorithm.Equals("rsa-sha2-256") || algorithm.Equals("rsa-sha2-512"))
 					{
 						break;
 					}
-					else if (!_cert.IsSelfSigned() && aa.Equals("x509v3-sign-rsa"))
+					else if (!_cert.IsSelfSigned() && algorithm.Equals("x509v3-sign-rsa"))
 					{
 						break;
 					}
 				}
 				else if (_cert.GetKeyAlgorithmId() == 3)
 				{
-					if (aa.Equals("ecdsa-sha2-nistp256") || aa.Equals("ecdsa-sha2-nistp384") || aa.Equals("ecdsa-sha2-nistp521"))
+					if (algorithm.Equals("ecdsa-sha2-nistp256") || algorithm.Equals("ecdsa-sha2-nistp384") || algorithm.Equals("ecdsa-sha2-nistp521"))
 					{
 						break;
 					}
 				}
 				else if (_cert.GetKeyAlgorithmId() == 4)
 				{
-					if (aa.Equals("ssh-ed25519") || aa.Equals("ssh-ed448"))
+					if (algorithm.Equals("ssh-ed25519") || algorithm.Equals("ssh-ed448"))
 					{
 						break;
 					}
 				}
-				else if (aa.Equals("ssh-dss") || (!_cert.IsSelfSigned() && aa.Equals("x509v3-sign-dss")))
+				else if (algorithm.Equals("ssh-dss") || (!_cert.IsSelfSigned() && algorithm.Equals("x509v3-sign-dss")))
 				{
 					break;
 				}
@@ -3265,12 +3265,12 @@ namespace Ixvazo
 				this.clientCertificate = _cert;
 			}
 
-			if (StringHelper.EqualsIgnoringCase("ssh-rsa", aa) ||
-				StringHelper.EqualsIgnoringCase("rsa-sha2-256", aa) ||
-				StringHelper.EqualsIgnoringCase("rsa-sha2-512", aa) ||
-				StringHelper.EqualsIgnoringCase("rsa-sha2-256-cert-v01@openssh.com", aa) ||
-				StringHelper.EqualsIgnoringCase("rsa-sha2-512-cert-v01@openssh.com", aa) ||
-				StringHelper.EqualsIgnoringCase("ssh-dss", aa) ||
+			if (StringHelper.EqualsIgnoringCase("ssh-rsa", algorithm) ||
+				StringHelper.EqualsIgnoringCase("rsa-sha2-256", algorithm) ||
+				StringHelper.EqualsIgnoringCase("rsa-sha2-512", algorithm) ||
+				StringHelper.EqualsIgnoringCase("rsa-sha2-256-cert-v01@openssh.com", algorithm) ||
+				StringHelper.EqualsIgnoringCase("rsa-sha2-512-cert-v01@openssh.com", algorithm) ||
+				StringHelper.EqualsIgnoringCase("ssh-dss", algorithm) ||
 				GetHostKeyType() == 3 ||
 				GetHostKeyType() == 4)
 			{
@@ -3285,35 +3285,35 @@ namespace Ixvazo
 		/// <summary> 
 		/// Opens a "direct-tcpip" channel to the given host and port.
 		/// </summary>
-		public SshChannel OpenDirectChannel(string aa, int ab, string __ac, int ad)
+		public SshChannel OpenDirectChannel(string host, int port, string originHost, int originPort)
 		{
 			SshChannel sc = CreateDirectChannel();
-			OpenChannelWithArgs(sc, aa, ab, __ac, ad);
+			OpenChannelWithArgs(sc, host, port, originHost, originPort);
 			return sc;
 		}
 
-		public void OpenChannelWithArgs(SshChannel aa, string __ab, int ac, string __ad, int ae)
+		public void OpenChannelWithArgs(SshChannel channel, string host, int port, string originHost, int originPort)
 		{
-			object[] objs = new object[] { __ab, ac, __ad, ae };
-			SendChannelOpen(aa, objs);
+			object[] objs = new object[] { host, port, originHost, originPort };
+			SendChannelOpen(channel, objs);
 		}
 
 		/// <summary> 
 		/// Opens a channel of the given type.
 		/// </summary>                                                          
-		protected internal SshChannel OpenChannelDefault(string aa)
+		protected internal SshChannel OpenChannelDefault(string channelType)
 		{
-			return this.OpenChannelRequest (aa, null);
+			return this.OpenChannelRequest (channelType, null);
 		}
 
-		protected internal SshChannel OpenChannelRequest(string aa, object[] ab)
+		protected internal SshChannel OpenChannelRequest(string channelType, object[] arguments)
 		{
-			SshChannel channel = OpenChannel(aa);
-			SendChannelOpen(channel, ab);
+			SshChannel channel = OpenChannel(channelType);
+			SendChannelOpen(channel, arguments);
 			return channel;
 		}
 
-		public void SendChannelOpen(SshChannel aa, object[] ab)
+		public void SendChannelOpen(SshChannel channel, object[] arguments)
 		{
 			if (!IsConnected())
 			{
@@ -3321,20 +3321,20 @@ namespace Ixvazo
 				throw new PgpException(1001, msg);
 			}
 
-			string type = aa.GetChannelType();
+			string type = channel.GetChannelType();
 			
 			ByteBuffer4 message = NewPacket(90);
 			message.AppendString(type);
-			message.AppendInt32(aa.GetMaxPacketSize());
-			message.AppendInt32(aa.GetWindowAvailable());
-			message.AppendInt32(aa.GetInitialWindow());
+			message.AppendInt32(channel.GetMaxPacketSize());
+			message.AppendInt32(channel.GetWindowAvailable());
+			message.AppendInt32(channel.GetInitialWindow());
 
 			if (StringHelper.EqualsIgnoringCase(type, "direct-tcpip") || StringHelper.EqualsIgnoringCase(type, "forwarded-tcpip"))
 			{
-				message.AppendString((string) ab[0]);
-				message.AppendInt32((int) ab[1]);
-				message.AppendString((string) ab[2]);
-				message.AppendInt32((int) ab[3]);
+				message.AppendString((string) arguments[0]);
+				message.AppendInt32((int) arguments[1]);
+				message.AppendString((string) arguments[2]);
+				message.AppendInt32((int) arguments[3]);
 			}
 			
 			ByteBuffer4 reply = SendAndWait(message, new byte[] {91, 92});
@@ -3344,22 +3344,22 @@ namespace Ixvazo
 			switch (mtype)
 			{
 				case 91: 
-					aa = GetChannelFromMessage(reply, false);
-					if (aa == null)
+					channel = GetChannelFromMessage(reply, false);
+					if (channel == null)
 						break;
 
-					aa.SetRemoteLimits(reply.ReadInt32(), reply.ReadValue(4), reply.ReadInt32());
+					channel.SetRemoteLimits(reply.ReadInt32(), reply.ReadValue(4), reply.ReadInt32());
 
-					LogInfo("Successfully opened \"" + aa.GetChannelType() + "\" channel [" + aa.GetChannelName() + "].");
-					OnChannelReady(aa);
-					OnChannelOpened(aa);
+					LogInfo("Successfully opened \"" + channel.GetChannelType() + "\" channel [" + channel.GetChannelName() + "].");
+					OnChannelReady(channel);
+					OnChannelOpened(channel);
 					return ;
 				
 				case 92: 
-					aa = GetChannelFromMessage(reply, false);
-					if (aa == null)
+					channel = GetChannelFromMessage(reply, false);
+					if (channel == null)
 						break;
-					channels.Remove((object)aa.GetChannelName());
+					channels.Remove((object)channel.GetChannelName());
 					
 					throw new PgpException(1020, "Could not open channel.");
 			}
@@ -3450,24 +3450,24 @@ namespace Ixvazo
 		/// <summary>
 		/// Create an SSH channel instance.
 		/// </summary>
-		protected internal virtual SshChannel CreateChannelInstance(SshSessionBase session, string ab, string ac)
+		protected internal virtual SshChannel CreateChannelInstance(SshSessionBase session, string channelType, string channelName)
 		{
-			return new SshChannel(session, ab, ac ?? "");
+			return new SshChannel(session, channelType, channelName ?? "");
 		}
 
-		protected internal SshChannel GetChannelById(string aa)
+		protected internal SshChannel GetChannelById(string channelId)
 		{
-			if (!channels.ContainsKey((object)aa))
+			if (!channels.ContainsKey((object)channelId))
 			{
 				string message = "Invalid channel id.";
 				throw new PgpException(1021, message);
 			}
-			return (SshChannel) DictionaryHelper.GetValue((System.Collections.IDictionary)channels, (object)aa);
+			return (SshChannel) DictionaryHelper.GetValue((System.Collections.IDictionary)channels, (object)channelId);
 		}
 
-		protected internal SshChannel GetChannelFromMessage(ByteBuffer4 aa, bool ab)
+		protected internal SshChannel GetChannelFromMessage(ByteBuffer4 packet, bool consumeWindow)
 		{
-			string id_s = aa.ReadInt32().ToString() ?? "";
+			string id_s = packet.ReadInt32().ToString() ?? "";
 			SshChannel channel;
 			
 			if (!channels.ContainsKey((object)id_s))
@@ -3483,9 +3483,9 @@ namespace Ixvazo
 			
 			channel = (SshChannel) DictionaryHelper.GetValue((System.Collections.IDictionary)channels, (object)id_s);
 
-			if (ab)
+			if (consumeWindow)
 			{
-				int length = aa.GetLength();
+				int length = packet.GetLength();
 				channel.ConsumeWindow(length);
 
 				if (channel.GetWindowAvailable() <= 0 && !keyReexchangeInProgress && IsKeyExchangeDone() && channel.IsFlowEnabled())
@@ -3496,14 +3496,14 @@ namespace Ixvazo
 			return channel;
 		}
 
-		protected internal void SendWindowAdjust(SshChannel aa)
+		protected internal void SendWindowAdjust(SshChannel channel)
 		{
-			int wsize = this.maxWindowSize - aa.GetWindowAvailable();
+			int wsize = this.maxWindowSize - channel.GetWindowAvailable();
 			ByteBuffer4 msg = NewPacket(93);
-			msg.AppendInt32(aa.GetRemoteChannelId());
+			msg.AppendInt32(channel.GetRemoteChannelId());
 			msg.AppendInt32(wsize);
 			SendPacket(msg);
-			aa.RestoreWindow(wsize);
+			channel.RestoreWindow(wsize);
 		}
 
 		public void CloseCurrentChannel()
@@ -3511,62 +3511,62 @@ namespace Ixvazo
 			CloseChannelNow(GetChannelById(this.nextChannelId.ToString() ?? ""));
 		}
 
-		public void CloseChannelNow(SshChannel aa)
+		public void CloseChannelNow(SshChannel channel)
 		{
 			if (sendEofBeforeClose)
 			{
-				aa.SendEof();
+				channel.SendEof();
 			}
 			
-			aa.SendClose();
+			channel.SendClose();
 		}
 		
 		/// <summary> 
 		/// Requests a service from the remote host and waits until it is accepted.
 		/// </summary>
-		protected internal void RequestService(string aa)
+		protected internal void RequestService(string serviceName)
 		{
-			LogInfo("Requesting service: \"" + aa + "\".");
+			LogInfo("Requesting service: \"" + serviceName + "\".");
 
 			ByteBuffer4 request = NewPacket(5);
-			request.AppendString(aa);
+			request.AppendString(serviceName);
 			
 			WaitForMessageAfterSend(request, 6);
 			
-			LogInfo("Service request \"" + aa + "\" accepted.");
+			LogInfo("Service request \"" + serviceName + "\" accepted.");
 		}
 
-		private string NegotiateAlgorithm(string[] aa, string[] ab, string ac)
+		private string NegotiateAlgorithm(string[] clientList, string[] serverList, string description)
 		{
-			string result = this.SelectAlgorithmName(aa, ab);
+			string result = this.SelectAlgorithmName(clientList, serverList);
 			if (result == null)
 			{
-				string message = "Could not negotiate " + ac + " algorithm. Remote host supports the following algorithms: \"" + StringHelper.JoinItems(ab, ",") + "\".";
+				string message = "Could not negotiate " + description + " algorithm. Remote host supports the following algorithms: \"" + StringHelper.JoinItems(serverList, ",") + "\".";
 				throw new PgpException(1003, message);
 			}
 
-			LogInfo("Selected " + ac + " algorithm: \"" + result + "\".");
+			LogInfo("Selected " + description + " algorithm: \"" + result + "\".");
 			return result;
 		}
 
-		protected internal static string FindCommonAlgorithm(string[] aa, string[] ab)
+		protected internal static string FindCommonAlgorithm(string[] clientList, string[] serverList)
 		{
-			for (int i = 0; i < aa.Length; i++)
+			for (int i = 0; i < clientList.Length; i++)
 			{
-				for (int j = 0; j < ab.Length; j++)
+				for (int j = 0; j < serverList.Length; j++)
 				{
-					if (StringHelper.EqualsIgnoringCase(aa[i], ab[j]))
+					if (StringHelper.EqualsIgnoringCase(clientList[i], serverList[j]))
 					{
-						return aa[i];
+						return clientList[i];
 					}
 				}
 			}
 			return null;
 		}
 
-		public static int GetMessageType(ByteBuffer4 aa)
+		public static int GetMessageType(ByteBuffer4 packet)
 		{
-			return aa.GetByteAt(0);
+			return packet.GetByteAt(0);
 		}
 		
 		/// <summary> Handles a window adjustment from the remote host. </summary>
@@ -3585,24 +3585,24 @@ namespace Ixvazo
 			}
 		}
 		
-		private void FlushChannelData(SshChannel aa)
+		private void FlushChannelData(SshChannel channel)
 		{
-			int _len = aa.GetData().Length;
+			int _len = channel.GetData().Length;
 			
 			while (_len > 0)
 			{
-				int amt = aa.ComputeReadCount(_len, this.maxPacketSize);
+				int amt = channel.ComputeReadCount(_len, this.maxPacketSize);
 				if (amt > 0)
 				{
-					SendChannelDataPacket(aa, aa.GetData(), 0, amt);
+					SendChannelDataPacket(channel, channel.GetData(), 0, amt);
 					if (_len > amt)
 					{
-						aa.SetData(aa.GetData(), amt, _len - amt);
-						_len = aa.GetData().Length;
+						channel.SetData(channel.GetData(), amt, _len - amt);
+						_len = channel.GetData().Length;
 					}
 					else
 					{
-						aa.SetData(PlatformInfo.EmptyBytes, 0, 0);
+						channel.SetData(PlatformInfo.EmptyBytes, 0, 0);
 						_len = 0;
 					}
 				}
@@ -3614,11 +3614,11 @@ namespace Ixvazo
 		}
 		
 		/// <summary> Sends the data held back while sending would block. </summary>
-		private void FlushPendingSend(bool aa)
+		private void FlushPendingSend(bool nonBlocking)
 		{
 			if (pendingSend.GetLength() > 0)
 			{
-				if (aa)
+				if (nonBlocking)
 				{
 					try
 					{
@@ -3645,7 +3645,7 @@ namespace Ixvazo
 			}
 		}
 		
-		internal void ResumeChannels(int aa)
+		internal void ResumeChannels(int reason)
 		{
 			System.Collections.IEnumerator enumerator;
 			try
@@ -3666,9 +3666,9 @@ namespace Ixvazo
 			while (enumerator.MoveNext())
 			{
 				SshChannel channel = (SshChannel) DictionaryHelper.GetValue((System.Collections.IDictionary)channels, enumerator.Current);
-				if (aa == ResumeAfterSend)
+				if (reason == ResumeAfterSend)
 					channel.SetPendingCount(channel.GetPendingCount() & ~ChannelFlagWouldBlock);
-				else if (aa == ResumeAfterKeyExchange)
+				else if (reason == ResumeAfterKeyExchange)
 					channel.SetPendingCount(channel.GetPendingCount() & ~ChannelFlagKeyExchange);
 
 				if (channel.HasNoPending())
@@ -3680,7 +3680,7 @@ namespace Ixvazo
 		
 		/// <summary> Default message handler. Returns false when the message was not handled.
 		/// </summary>
-		protected internal virtual bool DispatchMessage(ByteBuffer4 aa)
+		protected internal virtual bool DispatchMessage(ByteBuffer4 receivedPacket)
 		{
 			SshChannel channel = null;
 
@@ -3689,7 +3689,7 @@ namespace Ixvazo
 
 			this.keepAliveMissed = 0;
 			
-			if (keyReexchangeInProgress && GetMessageType(aa) == 20)
+			if (keyReexchangeInProgress && GetMessageType(receivedPacket) == 20)
 			{
 				this.kexState = KexStateStart;
 				keyReexchangeInProgress = false;
@@ -3699,7 +3699,7 @@ namespace Ixvazo
 				return false;
 			}
 
-			int msgType = GetMessageType(aa);
+			int msgType = GetMessageType(receivedPacket);
 			
 			switch (msgType)
 			{
@@ -3710,7 +3710,7 @@ namespace Ixvazo
 						return false;
 					}
 					
-					channel = GetChannelFromMessage(aa, true);
+					channel = GetChannelFromMessage(receivedPacket, true);
 					if (channel == null)
 					{
 						break;
@@ -3723,37 +3723,37 @@ namespace Ixvazo
 					
 					if (channel.GetFrameSize() > 0)
 					{
-						channel.ProcessInput(aa.ReadLengthPrefixed());
+						channel.ProcessInput(receivedPacket.ReadLengthPrefixed());
 					}
 					else if (channel.IsActive)
 					{
-						channel.ProcessPacket(aa);
+						channel.ProcessPacket(receivedPacket);
 					}
 					else
 					{
-						OnChannelData(channel, aa);
+						OnChannelData(channel, receivedPacket);
 					}
 					break;
 				}
 				case 93: // SSH_MSG_CHANNEL_WINDOW_ADJUST
 				{
-					channel = GetChannelFromMessage(aa, false);
+					channel = GetChannelFromMessage(receivedPacket, false);
 					if (channel == null)
 					{
 						break;
 					}
-					HandleChannelEof(channel, aa.ReadInt32());
+					HandleChannelEof(channel, receivedPacket.ReadInt32());
 					break;
 				}
 				case 98: // SSH_MSG_CHANNEL_REQUEST
 				{
-					channel = GetChannelFromMessage(aa, true);
+					channel = GetChannelFromMessage(receivedPacket, true);
 					if (channel == null)
 					{
 						break;
 					}
-					string type = aa.ReadString();
-					bool reply = aa.ReadBool();
+					string type = receivedPacket.ReadString();
+					bool reply = receivedPacket.ReadBool();
 					bool[] reply_type = new bool[1];
 					bool keepalive = StringHelper.EqualsIgnoringCase(type, "keepalive@openssh.com");
 					if (puttyCompatible && StringHelper.EqualsIgnoringCase(type, "winadj@putty.projects.tartarus.org")) {
@@ -3761,7 +3761,7 @@ namespace Ixvazo
 					} else if (keepalive) {
 						reply_type[0] = true;
 					} else {
-						OnGlobalRequest(channel, type, aa, reply_type);
+						OnGlobalRequest(channel, type, receivedPacket, reply_type);
 					}
 					
 					if (reply)
@@ -3780,23 +3780,23 @@ namespace Ixvazo
 					}
 					if (reply_type[0] && !keepalive)
 					{
-						OnChannelRequest(channel, type, aa);
+						OnChannelRequest(channel, type, receivedPacket);
 					}
 					break;
 				}
 				case 95: // SSH_MSG_CHANNEL_EXTENDED_DATA
 				{
-					channel = GetChannelFromMessage(aa, true);
+					channel = GetChannelFromMessage(receivedPacket, true);
 					if (channel == null)
 					{
 						break;
 					}
-					OnChannelExtendedData(channel, aa);
+					OnChannelExtendedData(channel, receivedPacket);
 					break;
 				}
 				case 96: // SSH_MSG_CHANNEL_EOF
 				{
-					channel = GetChannelFromMessage(aa, false);
+					channel = GetChannelFromMessage(receivedPacket, false);
 					if (channel == null)
 					{
 						break;
@@ -3818,7 +3818,7 @@ namespace Ixvazo
 						throw new PgpException(13003, message);
 					}
 					
-					ReadAlgorithmList(aa);
+					ReadAlgorithmList(receivedPacket);
 					
 					this.kexState = KexStateInitReceived;
 					break;
@@ -3867,7 +3867,7 @@ namespace Ixvazo
 				}
 				case 97: // SSH_MSG_CHANNEL_CLOSE
 				{
-					channel = GetChannelFromMessage(aa, false);
+					channel = GetChannelFromMessage(receivedPacket, false);
 					if (channel == null)
 					{
 						break;
@@ -3882,9 +3882,9 @@ namespace Ixvazo
 				}
 				case 1: // SSH_MSG_DISCONNECT
 				{
-					int reason = aa.ReadInt32();
-					string msg = aa.ReadString();
-					aa.ReadString();
+					int reason = receivedPacket.ReadInt32();
+					string msg = receivedPacket.ReadString();
+					receivedPacket.ReadString();
 					LogInfo("Disconnected: [" + reason.ToString() + "] " + msg);
 					SetConnected(false, false);
 					break;
@@ -3893,7 +3893,7 @@ namespace Ixvazo
 				{
 					if (!compressionEnabled)
 						return false;
-					HandleChannelOpen(aa);
+					HandleChannelOpen(receivedPacket);
 					try
 					{
 						channel = GetChannelById(this.nextChannelId.ToString() ?? "");
@@ -3918,9 +3918,9 @@ namespace Ixvazo
 				}
 				case 80: // SSH_MSG_GLOBAL_REQUEST
 				{
-					int position = aa.GetPosition();
-					string requestName = aa.ReadString();
-					bool wantReply = aa.ReadBool();
+					int position = receivedPacket.GetPosition();
+					string requestName = receivedPacket.ReadString();
+					bool wantReply = receivedPacket.ReadBool();
 					if (StringHelper.EqualsIgnoringCase(requestName, "keepalive@openssh.com"))
 					{
 						if (wantReply)
@@ -3930,16 +3930,16 @@ namespace Ixvazo
 						}
 						break;
 					}
-					aa.SetPosition(position);
+					receivedPacket.SetPosition(position);
 					return false;
 				}
 				case 7: // SSH_MSG_EXT_INFO
 				{
-					int count = aa.ReadInt32();
+					int count = receivedPacket.ReadInt32();
 					for (int i = 0; i < count; i++)
 					{
-						string extname = aa.ReadString();
-						string extval = aa.ReadString();
+						string extname = receivedPacket.ReadString();
+						string extval = receivedPacket.ReadString();
 						if (extname.Equals("server-sig-algs"))
 						{
 							remoteSigAlgorithms = extval;
@@ -4007,11 +4007,11 @@ namespace Ixvazo
 		}
 		
 		/// <summary> Appends received bytes to the input buffer and decrypts what can be decrypted. </summary>
-		private void AppendInput(byte[] aa, int ab, int ac)
+		private void AppendInput(byte[] data, int offset, int length)
 		{
 			try
 			{
-				SystemUtils.CopyElements(aa, ab, inBuffer, this.inRead, ac);
+				SystemUtils.CopyElements(data, offset, inBuffer, this.inRead, length);
 			}
 			catch (System.Exception e)
 			{
@@ -4019,7 +4019,7 @@ namespace Ixvazo
 				throw new PgpException(e, 1015, message2);
 			}
 
-			this.inRead += ac;
+			this.inRead += length;
 
 			if (IsInAead())
 			{
@@ -4342,12 +4342,12 @@ namespace Ixvazo
 		}
 		
 		/// <summary> Checks that a packet length read from the stream fits the header read so far and the window limits. </summary>
-		private void CheckPacketLength(int aa)
+		private void CheckPacketLength(int length)
 		{
 			long limit = (long) System.Math.Max(System.Math.Max(this.maxWindowSize, this.maxPacketSize), 1048576) + InflateBufferSize;
-			if (aa < System.Math.Max(PacketHeaderSize, this.inRead) || aa > limit)
+			if (length < System.Math.Max(PacketHeaderSize, this.inRead) || length > limit)
 			{
-				throw new PgpException(1015, "Invalid SSH packet length: " + aa.ToString() + ".");
+				throw new PgpException(1015, "Invalid SSH packet length: " + length.ToString() + ".");
 			}
 		}
 
@@ -4363,35 +4363,35 @@ namespace Ixvazo
 
 		/// <summary> Is this algorithm an authenticated encryption with additional data (AEAD) algorithm?
 		/// </summary>
-		/// <param name="aa">The SSH encryption algorithm name
+		/// <param name="algorithm">The SSH encryption algorithm name
 		/// </param>
 		/// <returns> True if the algorithm is AEAD
 		/// </returns>
-		private bool IsAeadAlgorithm(string aa)
+		private bool IsAeadAlgorithm(string algorithm)
 		{
-			return aa.Equals("aes128-gcm@openssh.com") || aa.Equals("aes256-gcm@openssh.com") || aa.Equals("chacha20-poly1305@openssh.com");
+			return algorithm.Equals("aes128-gcm@openssh.com") || algorithm.Equals("aes256-gcm@openssh.com") || algorithm.Equals("chacha20-poly1305@openssh.com");
 		}
 		
 		/// <summary> Returns a copy of a password authentication request with the password masked. </summary>
-		private byte[] MaskPassword(byte[] aa, int ab)
+		private byte[] MaskPassword(byte[] packet, int offset)
 		{
-			byte[] tmp = new byte[aa.Length];
-			SystemUtils.CopyElements(aa, 0, tmp, 0, tmp.Length);
+			byte[] tmp = new byte[packet.Length];
+			SystemUtils.CopyElements(packet, 0, tmp, 0, tmp.Length);
 
 			ByteBuffer4 buf = new ByteBuffer4(tmp);
-			buf.ReadBytes(ab);
+			buf.ReadBytes(offset);
 			buf.ReadByte();
 
 			buf.ReadString();
 			buf.ReadString();
 			if (buf.GetRemaining() == 0)
 			{
-				return aa;
+				return packet;
 			}
 
 			if (!buf.ReadString().Equals("password"))
 			{
-				return aa;
+				return packet;
 			}
 
 			buf.ReadBool();
@@ -4403,26 +4403,26 @@ namespace Ixvazo
 			return tmp;
 		}
 		
-		private void LogPacket(ByteBuffer4 aa, bool ab)
+		private void LogPacket(ByteBuffer4 packet, bool outgoing)
 		{
 			if (this.logLevel > 1)
 			{
-				ForwardTriple(this.logLevel, DescribePacket(aa, ab, this.logLevel == 3), InfoLogLevel);
+				ForwardTriple(this.logLevel, DescribePacket(packet, outgoing, this.logLevel == 3), InfoLogLevel);
 			}
 		}
 		
-		private void LogAlgorithms(bool aa, string[] ab, string[] ac, string[] ad, string[] ae, string[] af)
+		private void LogAlgorithms(bool isLocal, string[] kexList, string[] hostKeyList, string[] encryptionList, string[] macList, string[] compressionList)
 		{
 			if (this.logLevel >= 2)
 			{
-				string msg = (aa ? "Local" : "Remote") + " Algorithms: ";
+				string msg = (isLocal ? "Local" : "Remote") + " Algorithms: ";
 
-				msg += "\r\n" + "    Key exchange algorithms: " + "\r\n        " + StringHelper.JoinItems(ab, ",\r\n        ");
-				msg += "\r\n" + "    Server host key algorithms: " + "\r\n        " + StringHelper.JoinItems(ac, ",\r\n        ");
-				msg += "\r\n" + "    Encryption algorithms: " + "\r\n        " + StringHelper.JoinItems(ad, ",\r\n        ");
-				msg += "\r\n" + "    MAC algorithms: " + "\r\n        " + StringHelper.JoinItems(ae, ",\r\n        ");
-				msg += "\r\n" + "    Compression algorithms: " + "\r\n        " + StringHelper.JoinItems(af, ",\r\n        ");
-				if (aa)
+				msg += "\r\n" + "    Key exchange algorithms: " + "\r\n        " + StringHelper.JoinItems(kexList, ",\r\n        ");
+				msg += "\r\n" + "    Server host key algorithms: " + "\r\n        " + StringHelper.JoinItems(hostKeyList, ",\r\n        ");
+				msg += "\r\n" + "    Encryption algorithms: " + "\r\n        " + StringHelper.JoinItems(encryptionList, ",\r\n        ");
+				msg += "\r\n" + "    MAC algorithms: " + "\r\n        " + StringHelper.JoinItems(macList, ",\r\n        ");
+				msg += "\r\n" + "    Compression algorithms: " + "\r\n        " + StringHelper.JoinItems(compressionList, ",\r\n        ");
+				if (isLocal)
 				{
 					string[] clientSigAlgs = StringHelper.SplitBySeparator(publicKeyAlgorithms, ",");
 
@@ -4432,17 +4432,17 @@ namespace Ixvazo
 			}
 		}
 
-		/// <param name="aa">The packet
+		/// <param name="packet">The packet
 		/// </param>
-		/// <param name="ab">True if this packet is outgoing, false if it is incoming
+		/// <param name="outgoing">True if this packet is outgoing, false if it is incoming
 		/// </param>
-		/// <param name="ac">True to include the packet bytes
+		/// <param name="includeData">True to include the packet bytes
 		/// </param>
-		private string DescribePacket(ByteBuffer4 aa, bool ab, bool ac)
+		private string DescribePacket(ByteBuffer4 packet, bool outgoing, bool includeData)
 		{
 			TextBuffer ff = new TextBuffer();
-			int zs = ab ? 5 : 0;
-			byte[] bytes = aa.GetData();
+			int zs = outgoing ? 5 : 0;
+			byte[] bytes = packet.GetData();
 			if (IsTransportEncrypted() && bytes[zs] == 50)
 			{
 				bytes = MaskPassword(bytes, zs);
@@ -4609,12 +4609,12 @@ namespace Ixvazo
 			if (bytes[zs] == 94 && !logChannelData)
 			{
 				// skip the bytes of channel data
-				ac = false;
+				includeData = false;
 			}
 			string blanks = bytes[zs] >= 100 ? "" : bytes[zs] >= 10 ? " " : "  ";
 
-			ff.AddFormatted("[SSH] %s packet type (%d)%s%s.", new object[] { ab ? "Outgoing" : "Incoming", bytes[zs], blanks, desc});
-			if (ac)
+			ff.AddFormatted("[SSH] %s packet type (%d)%s%s.", new object[] { outgoing ? "Outgoing" : "Incoming", bytes[zs], blanks, desc});
+			if (includeData)
 			{
 				ff.Add("\r\n");
 				ff.AppendRange(bytes, zs, bytes.Length - zs);
@@ -4622,33 +4622,33 @@ namespace Ixvazo
 			return ff.ToText();
 		}
 		
-		private void LogDebugText(string aa)
+		private void LogDebugText(string text)
 		{
 			if (debugLogging)
 			{
-				if (!aa.EndsWith("\r\n", System.StringComparison.Ordinal))
-					aa += "\r\n";
+				if (!text.EndsWith("\r\n", System.StringComparison.Ordinal))
+					text += "\r\n";
 
-				WriteDebugText("[Debug] " + aa);
+				WriteDebugText("[Debug] " + text);
 			}
 		}
 		
-		private string ToHexDump(byte[] aa)
+		private string ToHexDump(byte[] data)
 		{
-			return (ToHexDumpRange(aa, 0, aa.Length));
+			return (ToHexDumpRange(data, 0, data.Length));
 		}
 		
-		private string ToHexDumpRange(byte[] aa, int ab, int ac)
+		private string ToHexDumpRange(byte[] data, int index, int count)
 		{
 			TextBuffer2 buffer = new TextBuffer2();
 			
-			int start = ab;
-			int end = System.Math.Min(aa.Length, ab + ac);
+			int start = index;
+			int end = System.Math.Min(data.Length, index + count);
 			while (start < end)
 			{
-				for (int offset = 0; offset < 16 && start < aa.Length; offset++, start++)
+				for (int offset = 0; offset < 16 && start < data.Length; offset++, start++)
 				{
-					buffer.AppendText(StringHelper.FormatHex(aa[start], 1, true));
+					buffer.AppendText(StringHelper.FormatHex(data[start], 1, true));
 					buffer.AppendText(" ");
 				}
 				buffer.AppendText("\r\n");
@@ -4656,46 +4656,46 @@ namespace Ixvazo
 			return buffer.GetString();
 		}
 		
-		public void LogInfo(string aa)
+		public void LogInfo(string message)
 		{
-			LogAtLevel(1, aa);
+			LogAtLevel(1, message);
 		}
 		
-		public void LogAtLevel(int aa, string ab)
+		public void LogAtLevel(int level, string message)
 		{
-			this.LogIfEnabled(aa, ab, InfoLogLevel);
-			WriteDebugText(ab);
+			this.LogIfEnabled(level, message, InfoLogLevel);
+			WriteDebugText(message);
 		}
 		
-		public void LogInfoLine(string aa)
+		public void LogInfoLine(string message)
 		{
-			this.LogIfEnabled(1, aa, InfoLogLevel);
+			this.LogIfEnabled(1, message, InfoLogLevel);
 		}
 		
-		public void LogVerbose(string aa, string ab)
+		public void LogVerbose(string message, string category)
 		{
-			this.LogIfEnabled(3, aa, ab);
+			this.LogIfEnabled(3, message, category);
 		}
 		
-		public void LogDetail(string aa, string ab)
+		public void LogDetail(string message, string category)
 		{
-			this.LogIfEnabled(2, aa, ab);
+			this.LogIfEnabled(2, message, category);
 		}
 		
-		public void LogIfEnabled(int aa, string ab, string ac)
+		public void LogIfEnabled(int level, string message, string category)
 		{
-			if (aa > this.logLevel)
+			if (level > this.logLevel)
 				return ;
-			ForwardTriple(aa, ab, ac);
+			ForwardTriple(level, message, category);
 		}
 		
-		protected internal static bool IsX509Algorithm(string aa)
+		protected internal static bool IsX509Algorithm(string algorithm)
 		{
-			if (StringHelper.IsEmptyOrNull(aa))
+			if (StringHelper.IsEmptyOrNull(algorithm))
 			{
 				return false;
 			}
-			return StringHelper.EqualsIgnoringCase(aa, "x509v3-sign-rsa") || StringHelper.EqualsIgnoringCase(aa, "x509v3-sign-dss");
+			return StringHelper.EqualsIgnoringCase(algorithm, "x509v3-sign-rsa") || StringHelper.EqualsIgnoringCase(algorithm, "x509v3-sign-dss");
 		}
 
 		public override void OnDisconnectionComplete(int code, string description)

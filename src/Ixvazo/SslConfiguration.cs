@@ -105,8 +105,8 @@ public void StopSsl(){if(connection!=null)connection.Close();
 /// <summary>
 /// Both send paths throw until StartSsl has created the connection.
 /// </summary>
-public void SendRecord(byte[] f,int n,int t,int aa){EnsurtorleLixion();
-connection.SendData(f,n,t,aa);
+public void SendRecord(byte[] buffer,int offset,int count,int mode){EnsurtorleLixion();
+connection.SendData(buffer,offset,count,mode);
 }
 
 public void SendData(byte[] f,int n,int t){EnsurtorleLixion();

@@ -47,11 +47,11 @@ namespace Ixvazo
         private int extraNullBytes = 1024;
         private System.Collections.ArrayList tempFiles = new System.Collections.ArrayList();
 
-        public TarArchive(object n, object aa) : base(aa)
+        public TarArchive(object listener, object owner) : base(owner)
         {
-            if (n is ArchiveReporter)
+            if (listener is ArchiveReporter)
             {
-                eventHandler = (ArchiveReporter)n;
+                eventHandler = (ArchiveReporter)listener;
             }
             base.verifySize = true;
             symlinkAction = 0;
@@ -76,9 +76,9 @@ namespace Ixvazo
 
         }
 
-        public void WriteChunk(byte[] n, int aa, int ab)
+        public void WriteChunk(byte[] data, int offset, int length)
         {
-            ReportProgress(n, ab, archiveFileName, bytesProcessed);
+            ReportProgress(data, length, archiveFileName, bytesProcessed);
         }
 
         private string ReadNullTerminatedString()
@@ -99,12 +99,12 @@ namespace Ixvazo
             return DecodeName(n.ToArray());
         }
 
-        private long ReadOctal(long n, long aa, int ab)
+        private long ReadOctal(long headerOffset, long fieldOffset, int fieldLength)
         {
             long ac = 0;
-            long ad = n + aa;
+            long ad = headerOffset + fieldOffset;
             ArchiveStream.Seek(ad);
-            for (int ae = 0; ae < ab; ae++)
+            for (int ae = 0; ae < fieldLength; ae++)
             {
                 byte af = (byte)ArchiveStream.Read();
                 if (af >= AsciiZero && af <= AsciiSeven)
@@ -115,7 +115,7 @@ namespace Ixvazo
                 else if (af != AsciiSpace && af != 0)
                 {
 
-                    throw new PgpException(103, "A numeric field in the header contains non-numeric data. The file entry starts at pos:" + n + ", off=" + aa);
+                    throw new PgpException(103, "A numeric field in the header contains non-numeric data. The file entry starts at pos:" + headerOffset + ", off=" + fieldOffset);
 
                 }
 
@@ -140,10 +140,10 @@ namespace Ixvazo
             return aa;
         }
 
-        private long NextHeaderOffset(long n, long aa)
+        private long NextHeaderOffset(long headerOffset, long entrySize)
         {
             long ab;
-            long ac = n + 512 + aa;
+            long ac = headerOffset + 512 + entrySize;
             long ad = ac % 512;
             if (ad == 0)
             {
@@ -173,22 +173,22 @@ namespace Ixvazo
             return aa;
         }
 
-        private byte[] BuildOctalField(long n, int aa)
+        private byte[] BuildOctalField(long value, int fieldLength)
         {
-            byte[] ab = new byte[aa];
-            for (int ad = 0; ad < aa - 1; ad++)
+            byte[] ab = new byte[fieldLength];
+            for (int ad = 0; ad < fieldLength - 1; ad++)
             {
                 ab[ad] = AsciiSpace;
             }
 
-            ab[aa - 1] = AsciiSpace;
-            String ac = ToOctal(n);
-            if (ac.Length > aa - 1)
+            ab[fieldLength - 1] = AsciiSpace;
+            String ac = ToOctal(value);
+            if (ac.Length > fieldLength - 1)
             {
                 throw new System.IO.IOException("Value too large");
             }
 
-            SystemUtils.CopyElements(StringHelper.ToBytes(ac), 0, ab, aa - 1 - ac.Length, ac.Length);
+            SystemUtils.CopyElements(StringHelper.ToBytes(ac), 0, ab, fieldLength - 1 - ac.Length, ac.Length);
 
             return ab;
         }
@@ -492,9 +492,9 @@ namespace Ixvazo
             setPermissions = n;
         }
 
-        private void WriteEntry(int n, ByteStream2 aa)
+        private void WriteEntry(int index, ByteStream2 output)
         {
-            TarEntry ab = (TarEntry)base.entries.Get(n);
+            TarEntry ab = (TarEntry)base.entries.Get(index);
 
             String ac = ab.GetFilePath();
             TarHeader ad = new TarHeader();
@@ -506,9 +506,9 @@ namespace Ixvazo
                 ad.SymlinkName = ab.GetMagic();
                 ad.HardlinkName = ab.GetLinkName();
                 byte[] an = BuildHeader(ad);
-                if (aa != null)
+                if (output != null)
                 {
-                    aa.WriteByte(an);
+                    output.WriteByte(an);
                 }
                 if (streamEnabled)
                 {
@@ -516,8 +516,8 @@ namespace Ixvazo
                 }
                 return;
             }
-            bool[] ae = new[] { CheckSourceReadable(ac, n) };
-            RaiseOperationStarting(n, ae);
+            bool[] ae = new[] { CheckSourceReadable(ac, index) };
+            RaiseOperationStarting(index, ae);
             if (ae[0])
             {
                 return;
@@ -561,9 +561,9 @@ namespace Ixvazo
                 throw new PgpException(111, "File not found: " + ac);
             }
             byte[] ai = BuildHeader(ad);
-            if (aa != null)
+            if (output != null)
             {
-                aa.WriteByte(ai);
+                output.WriteByte(ai);
             }
 
             if (!gzip && !bzip2 && streamEnabled)
@@ -598,9 +598,9 @@ namespace Ixvazo
                 {
                     ReportProgress(aj, ak, archiveFileName, bytesProcessed);
                 }
-                if (aa != null)
+                if (output != null)
                 {
-                    aa.Write(aj, 0, ak);
+                    output.Write(aj, 0, ak);
                 }
 
                 al = 512 - (al + ak) % 512;
@@ -622,9 +622,9 @@ namespace Ixvazo
                 am[ao] = 0;
             }
 
-            if (aa != null)
+            if (output != null)
             {
-                aa.WriteByte(am);
+                output.WriteByte(am);
 
             }
             if (!gzip && !bzip2 && streamEnabled)
@@ -633,7 +633,7 @@ namespace Ixvazo
                 ReportProgress(am, al, archiveFileName, bytesProcessed);
             }
 
-            base.RaiseOperationEnded(n);
+            base.RaiseOperationEnded(index);
         }
 
         private String GetInnerTarName(String n)
@@ -749,7 +749,7 @@ namespace Ixvazo
             }
         }
 
-        public void AppendFile(String n, String aa)
+        public void AppendFile(String filePath, String entryName)
         {
             if (GetConfiguration())
             {
@@ -769,7 +769,7 @@ namespace Ixvazo
             try
             {
                 bytesProcessed = 0;
-                totalSize = new FilePath(n).Length;
+                totalSize = new FilePath(filePath).Length;
 
                 if (operationState != 1 || IsArchiveModified())
                 {
@@ -778,15 +778,15 @@ namespace Ixvazo
                 operationState = 2;
                 ArchiveStream = new RandomAccessFile(archiveFileName, "rw");
                 TarHeader ab = new TarHeader();
-                ab.Name = aa;
-                FilePath ac = new FilePath(n);
+                ab.Name = entryName;
+                FilePath ac = new FilePath(filePath);
 
                 ab.ModifiedTime = ac.LastModified();
                 if (ab.ModifiedTime < 0)
                 {
                     ab.ModifiedTime = 0;
                 }
-                if (PathExists(n))
+                if (PathExists(filePath))
                 {
                     ab.Size = 0L;
                 }
@@ -794,9 +794,9 @@ namespace Ixvazo
                 {
                     ab.Size = ac.Length;
                 }
-                if (!new FilePath(n).Exists())
+                if (!new FilePath(filePath).Exists())
                 {
-                    throw new PgpException(111, "File not found: " + n);
+                    throw new PgpException(111, "File not found: " + filePath);
                 }
 
                 byte[] ad = BuildHeader(ab);
@@ -823,7 +823,7 @@ namespace Ixvazo
                     ReportProgress(ad, ad.Length, archiveFileName, bytesProcessed);
 
                 }
-                if (PathExists(n))
+                if (PathExists(filePath))
                 {
 
                     return;
@@ -832,7 +832,7 @@ namespace Ixvazo
 
                 byte[] af = new byte[ArchiveComponentBase.BufferSize2];
                 int ag = 0;
-                FileInputStream ah = new FileInputStream(n);
+                FileInputStream ah = new FileInputStream(filePath);
                 while ((ag = ah.Read(af, 0, ArchiveComponentBase.BufferSize2)) != -1 && !abortRequested)
                 {
                     bytesProcessed += ag;
@@ -1041,11 +1041,11 @@ namespace Ixvazo
             }
         }
 
-        public void WriteTimestamp(long n, int aa)
+        public void WriteTimestamp(long processedBytes, int percent)
         {
             if (eventHandler != null)
             {
-                eventHandler.ReadSpanBlock(null, "", n, aa);
+                eventHandler.ReadSpanBlock(null, "", processedBytes, percent);
 
             }
             try
@@ -1060,11 +1060,11 @@ namespace Ixvazo
             }
         }
 
-        public void SetTime(long n, int aa)
+        public void SetTime(long processedBytes, int percent)
         {
             if (eventHandler != null)
             {
-                eventHandler.ReadSpanBlock(null, "", n, aa);
+                eventHandler.ReadSpanBlock(null, "", processedBytes, percent);
 
             }
             try
@@ -1079,19 +1079,19 @@ namespace Ixvazo
             }
         }
 
-        private FilePath NewTempFile(String n, String aa)
+        private FilePath NewTempFile(String prefix, String suffix)
         {
             FilePath ab = null;
 
             if (StringHelper.IsNullOrEmpty(GetTempDirectory()))
             {
-                ab = FilePath.CreateTempFile(n, aa);
+                ab = FilePath.CreateTempFile(prefix, suffix);
 
             }
             else
             {
                 FilePath ac = new FilePath(GetTempDirectory());
-                ab = FilePath.CreateTempFile(n, aa, ac);
+                ab = FilePath.CreateTempFile(prefix, suffix, ac);
 
             }
             tempFiles.Add(ab);

@@ -115,15 +115,15 @@ namespace Ixvazo
 			return component;
 		}
 
-		private static string StripLeadingSlash(String p1)
+		private static string StripLeadingSlash(String path)
 		{
-			if (p1.StartsWith("/", System.StringComparison.Ordinal))
+			if (path.StartsWith("/", System.StringComparison.Ordinal))
 			{
-				return StringHelper.SubstringStartingAt(p1, 1);
+				return StringHelper.SubstringStartingAt(path, 1);
 			}
 			else
 			{
-				return p1;
+				return path;
 			}
 		}
 

@@ -157,17 +157,17 @@ namespace Ixvazo
 
         private long progressTotal;
 
-        public TransferBase(object aa, object ab) : base(aa, ab)
+        public TransferBase(object listener, object owner) : base(listener, owner)
         {
-            if (aa is IDataWriter)
+            if (listener is IDataWriter)
             {
-                eventSink = (IDataWriter)aa;
+                eventSink = (IDataWriter)listener;
             }
 
             Initialize();
         }
 
-        protected internal abstract void SendBytes(string aa, int method, byte[] data, int length, bool flag);
+        protected internal abstract void SendBytes(string requestUrl, int method, byte[] data, int length, bool flag);
 
         protected internal abstract void HandleErrorBody(TextBuffer body);
 
@@ -229,16 +229,16 @@ namespace Ixvazo
         /// <summary>
         /// Sets encryption algorithm
         /// </summary>
-        /// <param name="aa">encryption algorithm index (0 to 12)</param>
-        public void SetEncryptionAlgorithm(int aa)
+        /// <param name="algorithm">encryption algorithm index (0 to 12)</param>
+        public void SetEncryptionAlgorithm(int algorithm)
         {
-            if (aa < 0 || aa > 12)
+            if (algorithm < 0 || algorithm > 12)
             {
                 throw new PgpException(202, "Invalid encryption algorithm.");
             }
             else
             {
-                encryptionAlgorithm = aa;
+                encryptionAlgorithm = algorithm;
             }
         }
 
@@ -254,10 +254,10 @@ namespace Ixvazo
         /// <summary>
         /// Sets initialization vector to be used for encryption/decryption
         /// </summary>
-        /// <param name="aa">initilization vector</param>
-        public void SetEncryptionIV(string aa)
+        /// <param name="iv">initilization vector</param>
+        public void SetEncryptionIV(string iv)
         {
-            encryptionIv.SetContent(aa);
+            encryptionIv.SetContent(iv);
         }
 
         /// <summary>
@@ -272,10 +272,10 @@ namespace Ixvazo
         /// <summary>
         /// Sets key to be used for encryption/decryption
         /// </summary>
-        /// <param name="aa">key</param>
-        public void SetEncryptionKey(string aa)
+        /// <param name="key">key</param>
+        public void SetEncryptionKey(string key)
         {
-            encryptionKey.SetContent(aa);
+            encryptionKey.SetContent(key);
         }
 
         /// <summary>
@@ -290,10 +290,10 @@ namespace Ixvazo
         /// <summary>
         /// Sets password to be used for deriving a key for encryption/decryption
         /// </summary>
-        /// <param name="aa">password</param>
-        public void SetEncryptionPassword(string aa)
+        /// <param name="encryptionPassword">password</param>
+        public void SetEncryptionPassword(string encryptionPassword)
         {
-            keyPassword.SetContent(aa);
+            keyPassword.SetContent(encryptionPassword);
         }
 
         /// <summary>
@@ -308,12 +308,12 @@ namespace Ixvazo
         /// <summary>
         /// Sets fragment size for uploading file parts (used when streaming data to the URL; use 0 for infinity)
         /// </summary>
-        /// <param name="aa">fragment size</param>
-        public void SetFragmentSize(int aa)
+        /// <param name="fragmentSize">fragment size</param>
+        public void SetFragmentSize(int fragmentSize)
         {
             // The upper check can never fail for an int, so only values below 1 are rejected; 0 is
             // refused despite the doc text.
-            if (aa < 1 || aa > int.MaxValue)
+            if (fragmentSize < 1 || fragmentSize > int.MaxValue)
             {
                 throw new PgpException(202,
                               "Valid values for FragmentSize are 1 to 2147483647, " +
@@ -321,7 +321,7 @@ namespace Ixvazo
             }
             else
             {
-                FragmentSize = aa;
+                FragmentSize = fragmentSize;
             }
         }
 
@@ -337,12 +337,12 @@ namespace Ixvazo
         /// <summary>
         /// Sets local file path (cannot both specify local file and local stream)
         /// </summary>
-        /// <param name="aa">local file name</param>
-        public void SetLocalFile(string aa)
+        /// <param name="localFileName">local file name</param>
+        public void SetLocalFile(string localFileName)
         {
             // A non-empty local file clears both streams, and setting a stream clears the file, so
             // only one source or target exists at a time.
-            LocalPath2.SetText(aa);
+            LocalPath2.SetText(localFileName);
             if (LocalPath2.Length() != 0)
             {
                 SetUploadSource2(null);
@@ -371,10 +371,10 @@ namespace Ixvazo
         /// <summary>
         /// Sets local file info
         /// </summary>
-        /// <param name="aa">local file info</param>
-        public void SetLocalFileTarget(StringCell aa)
+        /// <param name="localFileName">local file info</param>
+        public void SetLocalFileTarget(StringCell localFileName)
         {
-            LocalPath2.CopyFrom(aa);
+            LocalPath2.CopyFrom(localFileName);
             if (LocalPath2.Length() != 0)
             {
                 SetUploadSource2(null);
@@ -398,10 +398,10 @@ namespace Ixvazo
         /// <summary>
         /// Sets whether to replace local file if it already exists
         /// </summary>
-        /// <param name="aa">true if to replace local file</param>
-        public void SetOverwrite(bool aa)
+        /// <param name="overwrite">true if to replace local file</param>
+        public void SetOverwrite(bool overwrite)
         {
-            Overwrite = aa;
+            Overwrite = overwrite;
         }
 
         /// <summary>
@@ -416,10 +416,10 @@ namespace Ixvazo
         /// <summary>
         /// Sets progress step percentage
         /// </summary>
-        /// <param name="aa">percentage of file to be transferred until OnProgressStart is fired</param>
-        public void SetProgressStep(int aa)
+        /// <param name="step">percentage of file to be transferred until OnProgressStart is fired</param>
+        public void SetProgressStep(int step)
         {
-            if (aa < 0 || aa > 99)
+            if (step < 0 || step > 99)
             {
                 throw new PgpException(202,
                               "Valid values for ProgressStep are 0 to 99, " +
@@ -427,7 +427,7 @@ namespace Ixvazo
             }
             else
             {
-                progressStep = aa;
+                progressStep = step;
             }
         }
 
@@ -443,11 +443,11 @@ namespace Ixvazo
         /// <summary>
         /// Sets position at which to start writing/reading data to/from a file
         /// </summary>
-        /// <param name="aa">position at which to start file transfer</param>
-        public void SetStartByte(long aa)
+        /// <param name="startByte">position at which to start file transfer</param>
+        public void SetStartByte(long startByte)
         {
             // Negative positions become 0, which means no resume.
-            StartByte = (aa < 0 ? 0 : aa);
+            StartByte = (startByte < 0 ? 0 : startByte);
         }
 
         /// <summary>
@@ -462,10 +462,10 @@ namespace Ixvazo
         /// <summary>
         /// Sets whether to append to an existing local file
         /// </summary>
-        /// <param name="aa">true if to append to an existing local file</param>
-        public void BoolToBit(bool aa)
+        /// <param name="enabled">true if to append to an existing local file</param>
+        public void BoolToBit(bool enabled)
         {
-            AllowTransferEventOnly = aa;
+            AllowTransferEventOnly = enabled;
         }
 
         /// <summary>
@@ -651,10 +651,10 @@ namespace Ixvazo
         /// <summary>
         /// Sets an output stream to which downloaded data is to be written
         /// </summary>
-        /// <param name="aa">a stream to write downloaded data to</param>
-        public void SetUploadSource2(ByteStream2 aa)
+        /// <param name="stream">a stream to write downloaded data to</param>
+        public void SetUploadSource2(ByteStream2 stream)
         {
-            uploadSource = aa;
+            uploadSource = stream;
 
             if (uploadSource != null)
             {
@@ -665,10 +665,10 @@ namespace Ixvazo
         /// <summary>
         /// Sets an input stream from which to read uploaded data
         /// </summary>
-        /// <param name="aa">a stream to read data from for uploading</param>
-        public void SetDownloadTarget(ByteStream2 aa)
+        /// <param name="stream">a stream to read data from for uploading</param>
+        public void SetDownloadTarget(ByteStream2 stream)
         {
-            downloadTarget = aa;
+            downloadTarget = stream;
 
             if (downloadTarget != null)
             {
@@ -693,59 +693,59 @@ namespace Ixvazo
         /// Matches the verb name through K and returns its action code; 4 is never produced, and an
         /// unknown name gives the caller's default.
         /// </summary>
-        protected internal int ParseHttpAction(string aa, int ab)
+        protected internal int ParseHttpAction(string verb, int defaultAction)
         {
-            if (CompareOrdinal("GET", aa) == 0)
+            if (CompareOrdinal("GET", verb) == 0)
             {
                 return 1;
             }
-            else if (CompareOrdinal("POST", aa) == 0)
+            else if (CompareOrdinal("POST", verb) == 0)
             {
                 return 2;
             }
-            else if (CompareOrdinal("HEAD", aa) == 0)
+            else if (CompareOrdinal("HEAD", verb) == 0)
             {
                 return 3;
             }
-            else if (CompareOrdinal("PUT", aa) == 0)
+            else if (CompareOrdinal("PUT", verb) == 0)
             {
                 return 5;
             }
-            else if (CompareOrdinal("DELETE", aa) == 0)
+            else if (CompareOrdinal("DELETE", verb) == 0)
             {
                 return 6;
             }
-            else if (CompareOrdinal("PATCH", aa) == 0)
+            else if (CompareOrdinal("PATCH", verb) == 0)
             {
                 return 7;
             }
-            else if (CompareOrdinal("MOVE", aa) == 0)
+            else if (CompareOrdinal("MOVE", verb) == 0)
             {
                 return 8;
             }
             else
             {
-                return ab;
+                return defaultAction;
             }
         }
 
-        protected internal void WriteHttpAction(int aa, TextBuffer ab)
+        protected internal void WriteHttpAction(int action, TextBuffer verb)
         {
-            switch (aa)
+            switch (action)
             {
-                case 1: ab.SetContent("GET"); break;
+                case 1: verb.SetContent("GET"); break;
 
-                case 2: ab.SetContent("POST"); break;
+                case 2: verb.SetContent("POST"); break;
 
-                case 3: ab.SetContent("HEAD"); break;
+                case 3: verb.SetContent("HEAD"); break;
 
-                case 5: ab.SetContent("PUT"); break;
+                case 5: verb.SetContent("PUT"); break;
 
-                case 6: ab.SetContent("DELETE"); break;
+                case 6: verb.SetContent("DELETE"); break;
 
-                case 7: ab.SetContent("PATCH"); break;
+                case 7: verb.SetContent("PATCH"); break;
 
-                case 8: ab.SetContent("MOVE"); break;
+                case 8: verb.SetContent("MOVE"); break;
 
                 default: throw new PgpException(202, "Invalid HTTP action.");
             }
@@ -763,12 +763,12 @@ namespace Ixvazo
         /// <summary>
         /// Seeks an arbitrary position on the stream 
         /// </summary>
-        /// <param name="aa">position in the stream to be sought</param>
-        protected internal void SeekUploadStream(long aa)
+        /// <param name="position">position in the stream to be sought</param>
+        protected internal void SeekUploadStream(long position)
         {
             // A negative position or no upload stream is ignored. Only IOException is wrapped as a
             // stream error (612).
-            if (downloadTarget == null || aa < 0)
+            if (downloadTarget == null || position < 0)
             {
                 return;
             }
@@ -776,7 +776,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    downloadTarget.BaseStream.Seek(aa, System.IO.SeekOrigin.Begin);
+                    downloadTarget.BaseStream.Seek(position, System.IO.SeekOrigin.Begin);
                 }
                 catch (System.IO.IOException e)
                 {
@@ -806,9 +806,9 @@ namespace Ixvazo
             }
         }
 
-        protected internal void EnableTransferLimit(bool aa)
+        protected internal void EnableTransferLimit(bool enable)
         {
-            SetTransferLimit((aa ? transferredDataLimit : 0));
+            SetTransferLimit((enable ? transferredDataLimit : 0));
         }
 
         /// <summary>
@@ -823,14 +823,14 @@ namespace Ixvazo
         /// <summary>
         /// Implements encryption/decryption
         /// </summary>
-        /// <param name="aa">path to destination file</param>
-        /// <param name="ab">whether we are encrypting or decrypting</param>
-        /// <param name="ac">variable to receive output data</param>
-        /// <param name="ad">variable to receive output stream</param>
-        protected internal void EncryptOrDecrypt(string aa, bool ab, ByteBuffer3 ac, ByteStream2 ad)
+        /// <param name="filePath">path to destination file</param>
+        /// <param name="encrypt">whether we are encrypting or decrypting</param>
+        /// <param name="data">variable to receive output data</param>
+        /// <param name="inputStream">variable to receive output stream</param>
+        protected internal void EncryptOrDecrypt(string filePath, bool encrypt, ByteBuffer3 data, ByteStream2 inputStream)
         {
             // Needs either a data buffer or a local file name.
-            if (ac == null && GetLength(GetCharsetModeValue()) == 0)
+            if (data == null && GetLength(GetCharsetModeValue()) == 0)
             {
                 throw new PgpException(SecurityProvider.InvalidArgumentError,
                               "Must provide either a file or data to encrypt/decrypt.");
@@ -841,19 +841,19 @@ namespace Ixvazo
             // Encrypting: the output goes to aa (with overwrite on) and the input is a stream, the
             // buffer or the local file, in that order. Decrypting: aa is the input, and output
             // goes to the local file if one is set, else to memory (read back below).
-            if (ab)
+            if (encrypt)
             {
                 crypto.SetOverwriteOutput(true);
-                crypto.SetOutputFileName(aa);
+                crypto.SetOutputFileName(filePath);
 
-                if (ad != null)
+                if (inputStream != null)
                 {
                     crypto.SetCloseInputAfter(IsWriterOpen());
-                    crypto.SetInputSource(ad);
+                    crypto.SetInputSource(inputStream);
                 }
-                else if (ac != null && ac.ByteCount() > 0)
+                else if (data != null && data.ByteCount() > 0)
                 {
-                    crypto.SetSalt(ac.GetBytes());
+                    crypto.SetSalt(data.GetBytes());
                 }
                 else
                 {
@@ -862,7 +862,7 @@ namespace Ixvazo
             }
             else
             {
-                crypto.SetInputFileName(aa);
+                crypto.SetInputFileName(filePath);
 
                 if (GetLength(GetCharsetModeValue()) > 0)
                 {
@@ -891,7 +891,7 @@ namespace Ixvazo
                 crypto.SetKey(iv.ToByteArray());
             }
 
-            if (ab)
+            if (encrypt)
             {
                 crypto.EncryptStream();
             }
@@ -901,7 +901,7 @@ namespace Ixvazo
                 // With no local file, the decrypted bytes are put into the caller's buffer.
                 if (GetLength(GetCharsetModeValue()) == 0)
                 {
-                    ac.SetContent(crypto.GetCipherOutput());
+                    data.SetContent(crypto.GetCipherOutput());
                 }
             }
         }
@@ -910,13 +910,13 @@ namespace Ixvazo
         /// Only wrappers built by this class (EncryptingStream2) are finalized, and only when Wb() is false.
         /// Errors become decryption errors.
         /// </summary>
-        private void CloseDecryptingStream(ByteStream2 aa)
+        private void CloseDecryptingStream(ByteStream2 stream)
         {
-            if (aa != null && (aa is EncryptingStream2) && !IsWriterOpen())
+            if (stream != null && (stream is EncryptingStream2) && !IsWriterOpen())
             {
                 try
                 {
-                    aa.hA();
+                    stream.hA();
                 }
                 catch (Exception e)
                 {
@@ -1093,14 +1093,14 @@ namespace Ixvazo
         /// <summary>
         /// Derives key from password bytes using kdfa algorithm
         /// </summary>
-        /// <param name="aa">password bytes</param>
-        /// <param name="ab">returns key</param>
-        protected internal void DecodeKeyBytes(byte[] aa, TextBuffer ab)
+        /// <param name="encoded">password bytes</param>
+        /// <param name="result">returns key</param>
+        protected internal void DecodeKeyBytes(byte[] encoded, TextBuffer result)
         {
             AuthEncodingStream kdfa = new AuthEncodingStream(null, ((SecurityProvider)this).SyncLock);
 
             kdfa.SetIgnoreInvalid(false);
-            kdfa.SetEncoded(aa);
+            kdfa.SetEncoded(encoded);
             kdfa.SetFormat(8);
 
             // If derivation fails, SecurityProvider.EmptyBytes is written first and then overwritten by kdfa.X().
@@ -1110,10 +1110,10 @@ namespace Ixvazo
             }
             catch (PgpException)
             {
-                ab.SetContent(SecurityProvider.EmptyBytes);
+                result.SetContent(SecurityProvider.EmptyBytes);
             }
 
-            ab.SetContent(kdfa.GetDecodedBytes());
+            result.SetContent(kdfa.GetDecodedBytes());
         }
 
         /// <summary>
@@ -1139,17 +1139,17 @@ namespace Ixvazo
         /// <summary>
         /// Attempts to delete a local file
         /// </summary>
-        /// <param name="aa">file path of local file</param>
-        protected internal void DeleteLocalFile(string aa)
+        /// <param name="fileName">file path of local file</param>
+        protected internal void DeleteLocalFile(string fileName)
         {
-            if (aa == null || aa.Length == 0)
+            if (fileName == null || fileName.Length == 0)
             {
                 return;
             }
 
             try
             {
-                FilePath f = new FilePath(aa);
+                FilePath f = new FilePath(fileName);
                 f.DeletePath();
             }
             catch (Exception)
@@ -1160,24 +1160,24 @@ namespace Ixvazo
         /// <summary>
         /// Generates a unique file path to temporarily store a downloaded file prior to encryption/decryption
         /// </summary>
-        protected internal void GetTempPathFile(TextBuffer aa)
+        protected internal void GetTempPathFile(TextBuffer fileName)
         {
             string f;
 
             f = FilePath.CreateTempFile(tempPath.ToText()).GetPath();
 
-            aa.SetContent(f);
+            fileName.SetContent(f);
         }
 
         /// <summary>
         /// Determines the size of the local file upon upload
         /// </summary>
         /// <returns>file size</returns>
-        protected internal long GetRemoteFileSize(string aa)
+        protected internal long GetRemoteFileSize(string fileName)
         {
-            if (GetLength(aa) > 0)
+            if (GetLength(fileName) > 0)
             {
-                return new FilePath(aa).SizeInBytes;
+                return new FilePath(fileName).SizeInBytes;
             }
 
             return 0;
@@ -1187,7 +1187,7 @@ namespace Ixvazo
         /// Order of precedence: the remaining part of the upload stream, then the local file size,
         /// then the buffer length, then 0.
         /// </summary>
-        protected internal long GetUploadLength(ByteBuffer3 aa)
+        protected internal long GetUploadLength(ByteBuffer3 data)
         {
             if (downloadTarget != null)
             {
@@ -1199,9 +1199,9 @@ namespace Ixvazo
             {
                 return new FilePath(GetCharsetModeValue()).SizeInBytes;
             }
-            else if (aa.ByteCount() != 0)
+            else if (data.ByteCount() != 0)
             {
-                return aa.ByteCount();
+                return data.ByteCount();
             }
             else
             {
@@ -1247,17 +1247,17 @@ namespace Ixvazo
         /// <summary>
         /// Constructs a range header value to specify a range of data to download
         /// </summary>
-        /// <param name="aa">returns the range header value</param>
-        protected internal void BuildRangeHeader(TextBuffer aa)
+        /// <param name="result">returns the range header value</param>
+        protected internal void BuildRangeHeader(TextBuffer result)
         {
             // The result is cleared first, so it stays empty when neither StartByte nor Range is
             // set.
-            aa.ClearContent();
+            result.ClearContent();
 
             if (StartByte <= 0 && RangeHeader.ByteCount() > 0)
             {
-                aa.SetContent("bytes=");
-                aa.Add(RangeHeader.ToText());
+                result.SetContent("bytes=");
+                result.Add(RangeHeader.ToText());
             }
             else if (StartByte > 0)
             {
@@ -1280,14 +1280,14 @@ namespace Ixvazo
                     }
                     else
                     {
-                        aa.SetContent(RangeHeader);
-                        aa.KeepOnly(0, dash);
-                        startOffset += aa.ParseInt64();
+                        result.SetContent(RangeHeader);
+                        result.KeepOnly(0, dash);
+                        startOffset += result.ParseInt64();
 
                         if (RangeHeader.ByteCount() > (dash + 1))
                         {
-                            aa.SetContent(RangeHeader.GetTextFrom(dash + 1));
-                            endOffset = aa.ParseInt64();
+                            result.SetContent(RangeHeader.GetTextFrom(dash + 1));
+                            endOffset = result.ParseInt64();
 
                             if (startOffset >= endOffset)
                             {
@@ -1300,13 +1300,13 @@ namespace Ixvazo
                     }
                 }
 
-                aa.SetContent("bytes=");
-                aa.AddNumber(startOffset);
-                aa.AddChar('-');
+                result.SetContent("bytes=");
+                result.AddNumber(startOffset);
+                result.AddChar('-');
 
                 if (endOffset > -1)
                 {
-                    aa.AddNumber(endOffset);
+                    result.AddNumber(endOffset);
                 }
             }
         }
@@ -1314,8 +1314,8 @@ namespace Ixvazo
         /// <summary>
         /// Optionally renames files that already exist with new names and makes way for a new download
         /// </summary>
-        /// <param name="aa">is it.IsDownload?</param>
-        protected internal void ResumeIfNeeded(bool aa)
+        /// <param name="isDownload">is it.IsDownload?</param>
+        protected internal void ResumeIfNeeded(bool isDownload)
         {
             // Resume is assumed when StartByte is set or a Range not starting at "0-" is set
             // (unless fps). Only then is the existing file opened for continued writing via
@@ -1324,7 +1324,7 @@ namespace Ixvazo
             {
                 // Encrypted downloads resume into the temporary file instead of the destination,
                 // since decryption can only run over the whole ciphertext.
-                if (!aa || !HasEncryptionInput())
+                if (!isDownload || !HasEncryptionInput())
                 {
                     if (LocalPath2.Length() > 0)
                     {
@@ -1352,24 +1352,24 @@ namespace Ixvazo
         /// <summary>
         /// Initializes decryptor and input buffer
         /// </summary>
-        /// <param name="aa">is it.IsDownload?</param>
-        protected internal void StartDownload(bool aa)
+        /// <param name="isDownload">is it.IsDownload?</param>
+        protected internal void StartDownload(bool isDownload)
         {
-            StartDownloadFrom(aa, -1);
+            StartDownloadFrom(isDownload, -1);
         }
 
-        protected internal void StartDownloadFrom(bool aa, long ab)
+        protected internal void StartDownloadFrom(bool isDownload, long length)
         {
-            StartTransferInternal(aa, ab, true);
+            StartTransferInternal(isDownload, length, true);
         }
 
         /// <summary>
         /// Initializes decryptor and input buffer
         /// </summary>
-        /// <param name="aa">is it.IsDownload?</param>
-        /// <param name="ab">length for updating progress (StartTransfer)</param>
-        /// <param name="ac">whether to fire StartTransfer event</param>
-        protected internal void StartTransferInternal(bool aa, long ab, bool ac)
+        /// <param name="isDownload">is it.IsDownload?</param>
+        /// <param name="length">length for updating progress (StartTransfer)</param>
+        /// <param name="fireStartTransfer">whether to fire StartTransfer event</param>
+        protected internal void StartTransferInternal(bool isDownload, long length, bool fireStartTransfer)
         {
             // The overwrite check runs only when writing to a local file, not to an output stream.
             if (uploadSource == null && LocalPath2.Length() > 0)
@@ -1382,7 +1382,7 @@ namespace Ixvazo
 
             // An encrypted download to a stream is decrypted on the fly by wrapping the stream. To
             // a file it goes to a temporary file first and is decrypted in D.
-            if (aa && HasEncryptionInput())
+            if (isDownload && HasEncryptionInput())
             {
                 if (uploadSource != null)
                 {
@@ -1419,9 +1419,9 @@ namespace Ixvazo
                 }
             }
 
-            if (ac)
+            if (fireStartTransfer)
             {
-                EnterReceiveProgress(ab);
+                EnterReceiveProgress(length);
             }
         }
 
@@ -1441,18 +1441,18 @@ namespace Ixvazo
         /// <summary>
         /// Handles postprocessing of a download
         /// </summary>
-        protected internal void FinishTransfer(ByteBuffer3 aa, bool ab)
+        protected internal void FinishTransfer(ByteBuffer3 data, bool isDownload)
         {
             // When nothing needs decrypting, the data goes to the result buffer unless a file or
             // stream received it. DeleteLocalFileIfEmpty handles the local file case.
-            if (!ab || downloadTempFile.ByteCount() == 0)
+            if (!isDownload || downloadTempFile.ByteCount() == 0)
             {
                 if (uploadSource == null)
                 {
                     // return file data
                     if (LocalPath2.Length() == 0)
                     {
-                        ReadResponseBytes(aa);
+                        ReadResponseBytes(data);
                     }
                     else
                     {
@@ -1463,9 +1463,9 @@ namespace Ixvazo
 
             // The temporary ciphertext is decrypted into the destination and then deleted, and its
             // name is cleared so a later download generates a new one.
-            if (ab && downloadTempFile.ByteCount() > 0)
+            if (isDownload && downloadTempFile.ByteCount() > 0)
             {
-                EncryptOrDecrypt(downloadTempFile.ToText(), false, aa, null);
+                EncryptOrDecrypt(downloadTempFile.ToText(), false, data, null);
                 DeleteLocalFile(downloadTempFile.ToText());
                 downloadTempFile.ClearContent();
             }
@@ -1474,15 +1474,15 @@ namespace Ixvazo
         /// <summary>
         /// Checks whether a complete file upload
         /// </summary>
-        /// <param name="aa">local file path</param>
+        /// <param name="fileName">local file path</param>
         /// <returns>whether complete file upload</returns>
-        protected internal bool TryDeleteRemote(string aa)
+        protected internal bool TryDeleteRemote(string fileName)
         {
             // Returns true only when no file or stream was set up as the upload source, meaning
             // the data comes from memory.
-            if (GetLength(aa) > 0)
+            if (GetLength(fileName) > 0)
             {
-                SetLocalPath(aa);
+                SetLocalPath(fileName);
             }
             else if (downloadTarget != null)
             {
@@ -1505,13 +1505,13 @@ namespace Ixvazo
         /// StartByte 20 MB, fragment 10 MB gives 5 MB. The int cast depends on tW fitting in an
         /// int.
         /// </summary>
-        private void ReadFragment(ByteStream2 aa, ByteBuffer3 ab, bool ac, long ad, ByteBuffer3 ae)
+        private void ReadFragment(ByteStream2 stream, ByteBuffer3 data, bool isFile, long totalLength, ByteBuffer3 fragment)
         {
-            int size = (int)((ad - StartByte) > FragmentSize ? FragmentSize : (ad - StartByte));
+            int size = (int)((totalLength - StartByte) > FragmentSize ? FragmentSize : (totalLength - StartByte));
 
-            if (downloadTarget != null | ac)
+            if (downloadTarget != null | isFile)
             {
-                ae.SetContent(new byte[size]);
+                fragment.SetContent(new byte[size]);
 
                 int remaining = size;
 
@@ -1521,12 +1521,12 @@ namespace Ixvazo
                 {
                     try
                     {
-                        remaining -= aa.Read(ae.GetBytes(), (size - remaining), remaining);
+                        remaining -= stream.Read(fragment.GetBytes(), (size - remaining), remaining);
                     }
                     catch (IOException e)
                     {
-                        ae.ClearContent();
-                        if (ac)
+                        fragment.ClearContent();
+                        if (isFile)
                         {
                             throw new PgpException(611, "Error when reading file: " + PgpException.GetExceptionMessage(e));
                         }
@@ -1540,15 +1540,15 @@ namespace Ixvazo
             {
                 // With no stream and no file, the fragment is taken from the in-memory buffer
                 // starting at StartByte.
-                ae.SetRange(StringHelper.CopyBytes(ab.GetBytes(), (int)StartByte, size), size);
+                fragment.SetRange(StringHelper.CopyBytes(data.GetBytes(), (int)StartByte, size), size);
             }
         }
 
-        protected internal void ProcessTransfer(long aa, ByteBuffer3 ab, string ac)
+        protected internal void ProcessTransfer(long length, ByteBuffer3 data, string filePath)
         {
             // A zero-length upload reads nothing but still fires start and 100% progress events;
             // errors from those handlers are swallowed.
-            if (aa == 0)
+            if (length == 0)
             {
                 // zero bytes, no need to attempt reading anything
                 try
@@ -1572,10 +1572,10 @@ namespace Ixvazo
             bool isFile = false;
             FileInputStream file = null;
 
-            if (GetLength(ac) > 0 || (downloadTarget == null && LocalPath2.Length() > 0))
+            if (GetLength(filePath) > 0 || (downloadTarget == null && LocalPath2.Length() > 0))
             {
                 //read from file
-                string fileName = GetLength(ac) > 0 ? ac : GetCharsetModeValue();
+                string fileName = GetLength(filePath) > 0 ? filePath : GetCharsetModeValue();
 
                 try
                 {
@@ -1624,25 +1624,25 @@ namespace Ixvazo
 
             // Rounds up so a partial last fragment is counted. Example: 25 MB with 10 MB fragments
             // gives 3. currentFragment starts at the fragment that holds StartByte.
-            totalFragments = ((int)(aa / FragmentSize + ((aa % FragmentSize != 0) ? 1 : 0)));
+            totalFragments = ((int)(length / FragmentSize + ((length % FragmentSize != 0) ? 1 : 0)));
             currentFragment = ((int)(StartByte / FragmentSize));
 
             // fpi is advanced elsewhere as fragments are sent (GZ is expected to do this); the
             // loop relies on it reaching aa or it would not end.
-            if (StartByte < aa)
+            if (StartByte < length)
             {
                 //force progress
-                EnterProgress(aa);
+                EnterProgress(length);
 
                 try
                 {
                     ByteBuffer3 u = new ByteBuffer3();
 
-                    while (StartByte < aa)
+                    while (StartByte < length)
                     {
-                        ReadFragment((!isFile ? downloadTarget : file), ab, isFile, aa, u);
+                        ReadFragment((!isFile ? downloadTarget : file), data, isFile, length, u);
 
-                        OnChunkTransferred(u, aa);
+                        OnChunkTransferred(u, length);
 
                         currentFragment++;
 
@@ -1761,7 +1761,7 @@ namespace Ixvazo
         /// Unlike IQ, this always resets first and enters the receive-start state. A negative aa
         /// leaves the total at -1 so that state 3 can fill it in later from the response.
         /// </summary>
-        protected internal void EnterReceiveProgress(long aa)
+        protected internal void EnterReceiveProgress(long total)
         {
             // prepare progress info
             GetRequestRecordingText();
@@ -1769,9 +1769,9 @@ namespace Ixvazo
             progressBase = (progressAbsolute ? StartByte : 0);
             progressDelta = 0;
 
-            if (aa >= 0)
+            if (total >= 0)
             {
-                progressTotal = aa;
+                progressTotal = total;
 
                 if (!progressAbsolute)
                 {
@@ -1786,7 +1786,7 @@ namespace Ixvazo
         /// Nested calls only raise the depth, so the outermost upload keeps its base and total
         /// while inner calls leave them alone.
         /// </summary>
-        protected internal void EnterProgress(long aa)
+        protected internal void EnterProgress(long total)
         {
             if (progressDepth == 0)
             {
@@ -1800,7 +1800,7 @@ namespace Ixvazo
                 progressBase = (progressAbsolute ? StartByte : 0);
                 progressDelta = 0;
 
-                progressTotal = aa;
+                progressTotal = total;
 
                 if (!progressAbsolute)
                 {
@@ -1820,14 +1820,14 @@ namespace Ixvazo
         /// percentage has moved by at least ProgressStep since the last event. With ProgressStep 0
         /// every update fires.
         /// </summary>
-        private void FireProgress(int aa)
+        private void FireProgress(int direction)
         {
             int percent = GetPercentDone();
 
             if (percent == -1 || percent == 100 || percent - lastPercent >= progressStep)
             {
                 lastPercent = percent;
-                ForwardRange(aa, (progressBase + progressDelta), progressTotal, lastPercent);
+                ForwardRange(direction, (progressBase + progressDelta), progressTotal, lastPercent);
             }
         }
 
@@ -1840,11 +1840,11 @@ namespace Ixvazo
         /// Every call lowers the nesting depth; state is cleared only when the outermost level ends
         /// or aa forces it. All counters become -1 so a later IF or IQ must set them again.
         /// </summary>
-        private void ResetProgress(bool aa)
+        private void ResetProgress(bool force)
         {
             progressDepth--;
 
-            if (aa || progressDepth <= 0)
+            if (force || progressDepth <= 0)
             {
                 progressDepth = 0;
                 progressState = 0;
@@ -1859,11 +1859,11 @@ namespace Ixvazo
         /// 4 receiving. Direction 0 events are only honoured in states 1 and 2, direction 1 events
         /// only in states 3 and 4; everything else is dropped here.
         /// </summary>
-        private void UpdateProgress(int aa, long ab)
+        private void UpdateProgress(int direction, long bytesTransferred)
         {
             if ((progressState == 0) ||
-                (progressState <= 2 && aa != 0) ||
-                (progressState >= 3 && aa != 1))
+                (progressState <= 2 && direction != 0) ||
+                (progressState >= 3 && direction != 1))
             {
                 return;
             }
@@ -1873,7 +1873,7 @@ namespace Ixvazo
                 case 1:
                     try
                     {
-                        FireProgress(aa);
+                        FireProgress(direction);
                     }
                     finally
                     {
@@ -1885,16 +1885,16 @@ namespace Ixvazo
                 // transfer ended, and any other value is the byte count of the current pass added
                 // on top of progressBase.
                 case 2:
-                    if (ab != -1)
+                    if (bytesTransferred != -1)
                     {
                         // On -2, if the total has not yet been reached the finished pass is folded
                         // into progressBase so the next fragment counts from there. Example: total
                         // 30, base 0, delta 10 gives base 10 and delta 0.
-                        if (ab == -2)
+                        if (bytesTransferred == -2)
                         {
                             if ((progressBase + progressDelta) == progressTotal)
                             {
-                                ab = 0;
+                                bytesTransferred = 0;
                             }
                             else
                             {
@@ -1903,19 +1903,19 @@ namespace Ixvazo
                                 return;
                             }
                         }
-                        else if ((progressBase + ab) > progressTotal)
+                        else if ((progressBase + bytesTransferred) > progressTotal)
                         {
-                            ab = progressTotal - progressBase;
+                            bytesTransferred = progressTotal - progressBase;
                         }
 
-                        if (ab >= 0)
+                        if (bytesTransferred >= 0)
                         {
-                            progressDelta = ab;
+                            progressDelta = bytesTransferred;
                         }
 
                         try
                         {
-                            FireProgress(aa);
+                            FireProgress(direction);
                         }
                         finally
                         {
@@ -1952,7 +1952,7 @@ namespace Ixvazo
 
                     try
                     {
-                        FireProgress(aa);
+                        FireProgress(direction);
                     }
                     finally
                     {
@@ -1963,11 +1963,11 @@ namespace Ixvazo
                 case 4:
                     // In the receiving state, -2 counts as complete when the total was reached;
                     // with an unknown total (-1) tracking simply stops without a final event.
-                    if (ab == -2)
+                    if (bytesTransferred == -2)
                     {
                         if ((progressBase + progressDelta) == progressTotal)
                         {
-                            ab = 0;
+                            bytesTransferred = 0;
                         }
                         else if (progressTotal == -1)
                         {
@@ -1976,14 +1976,14 @@ namespace Ixvazo
                         }
                     }
 
-                    if (ab >= 0)
+                    if (bytesTransferred >= 0)
                     {
-                        progressDelta = ab;
+                        progressDelta = bytesTransferred;
                     }
 
                     try
                     {
-                        FireProgress(aa);
+                        FireProgress(direction);
                     }
                     finally
                     {
@@ -1999,14 +1999,14 @@ namespace Ixvazo
             }
         }
 
-        protected internal void SendRequest(string aa, int ab, string ac)
+        protected internal void SendRequest(string requestUrl, int method, string body)
         {
-            this.SendRequestInternal(aa, ab, ac, true);
+            this.SendRequestInternal(requestUrl, method, body, true);
         }
 
-        protected internal void SendRequestInternal(string aa, int ab, string ac, bool ad)
+        protected internal void SendRequestInternal(string requestUrl, int method, string body, bool parseResponse)
         {
-            SendBytes(aa, ab, ((SecurityProvider)this).Configuration.GetBytes(ac), -1, ad);
+            SendBytes(requestUrl, method, ((SecurityProvider)this).Configuration.GetBytes(body), -1, parseResponse);
         }
 
         protected internal virtual void ResetAfterTransfer()
@@ -2025,16 +2025,16 @@ namespace Ixvazo
         /// <summary>
         /// A leading UTF-8 byte order mark (fov) is skipped before decoding the response body.
         /// </summary>
-        protected internal void ReadResponseText(TextBuffer aa)
+        protected internal void ReadResponseText(TextBuffer text)
         {
             byte[] data = GetResponseBytes();
             if (ByteBuffer2.StartsWith(data, UtfByteOrderMark))
             {
-                aa.SetContent(((SecurityProvider)this).Configuration.GetString(data, UtfByteOrderMark.Length, data.Length - UtfByteOrderMark.Length));
+                text.SetContent(((SecurityProvider)this).Configuration.GetString(data, UtfByteOrderMark.Length, data.Length - UtfByteOrderMark.Length));
             }
             else
             {
-                aa.SetContent(((SecurityProvider)this).Configuration.GetString(data));
+                text.SetContent(((SecurityProvider)this).Configuration.GetString(data));
             }
         }
 
@@ -2042,33 +2042,33 @@ namespace Ixvazo
         {
         }
 
-        protected internal void ReadResponseBytes(ByteBuffer3 aa)
+        protected internal void ReadResponseBytes(ByteBuffer3 data)
         {
-            aa.SetContent(GetResponseBytes());
+            data.SetContent(GetResponseBytes());
         }
 
         /// <summary>
         /// PATCH and MOVE are sent as action 5 with the verb overridden by Kc; the override is
         /// always cleared afterwards, even on failure.
         /// </summary>
-        protected internal void ExecuteRequest(int aa, bool ab)
+        protected internal void ExecuteRequest(int action, bool parseResponse)
         {
             PgpException e = null;
 
             try
             {
-                if (aa == 7)
+                if (action == 7)
                 {
                     SetMethodOverride("PATCH");
-                    aa = 5;
+                    action = 5;
                 }
-                else if (aa == 8)
+                else if (action == 8)
                 {
                     SetMethodOverride("MOVE");
-                    aa = 5;
+                    action = 5;
                 }
 
-                StartRequest(aa);
+                StartRequest(action);
             }
             catch (PgpException ex)
             {
@@ -2093,7 +2093,7 @@ namespace Ixvazo
                 }
                 else
                 {
-                    if (aa == 3)
+                    if (action == 3)
                     {
                         OnRetry();
                     }
@@ -2103,38 +2103,38 @@ namespace Ixvazo
             }
 
             // On success, ab controls whether the response body is decoded and handed to Gm.
-            if (ab)
+            if (parseResponse)
             {
                 ReadResponseText(error);
                 HandleResponseBody(error);
             }
         }
 
-        private void AppendRawRequest(TextBuffer aa)
+        private void AppendRawRequest(TextBuffer output)
         {
             if (!GetTransferredRequest())
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.Add((SentHeaderBytes != null ? StringHelper.GetLatin1String(SentHeaderBytes) : "") + StringHelper.GetLatin1String(GetPostData()));
+            output.Add((SentHeaderBytes != null ? StringHelper.GetLatin1String(SentHeaderBytes) : "") + StringHelper.GetLatin1String(GetPostData()));
         }
 
-        private void AppendRawResponse(TextBuffer aa)
+        private void AppendRawResponse(TextBuffer output)
         {
             if (!GetTransferredRequest())
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            aa.Add(GetStatusLine() + SecurityProvider.NewLine + GetResponseHeaders() + SecurityProvider.NewLine + StringHelper.GetAsciiString(GetResponseBytes()));
+            output.Add(GetStatusLine() + SecurityProvider.NewLine + GetResponseHeaders() + SecurityProvider.NewLine + StringHelper.GetAsciiString(GetResponseBytes()));
         }
 
-        protected internal string GetHeaderValue(string aa)
+        protected internal string GetHeaderValue(string name)
         {
             ObjectList cookies = RequestHeaders;
             for (int z = 0; z < cookies.GetCount(); z++)
             {
                 TextAccumulator ck = (TextAccumulator)(cookies.Get(z));
-                if (ck.MatchesPrefix(aa))
+                if (ck.MatchesPrefix(name))
                 {
                     return ck.GetContent();
                 }
@@ -2189,126 +2189,126 @@ namespace Ixvazo
             rawResponse.ClearContent();
         }
 
-        protected internal void AddRequestHeader(string aa, string ab)
+        protected internal void AddRequestHeader(string name, string value)
         {
-            AddHeader(RequestHeaders2, aa, ab, true);
+            AddHeader(RequestHeaders2, name, value, true);
         }
 
-        protected internal void AddRequestIntHeader(string aa, int ab)
+        protected internal void AddRequestIntHeader(string name, int value)
         {
             SortKey temp = new SortKey();
-            temp.SetKeyPart(aa);
-            temp.SetValueIndex(ab);
+            temp.SetKeyPart(name);
+            temp.SetValueIndex(value);
             SetParameter(RequestHeaders2, temp, true);
         }
 
-        protected internal void AddRequestLongHeader(string aa, long ab)
+        protected internal void AddRequestLongHeader(string name, long value)
         {
             SortKey temp = new SortKey();
-            temp.SetKeyPart(aa);
-            temp.SetValueNumber(ab);
+            temp.SetKeyPart(name);
+            temp.SetValueNumber(value);
             SetParameter(RequestHeaders2, temp, true);
         }
 
-        protected internal void AddRequestHeaderIfValid(string aa, string ab)
+        protected internal void AddRequestHeaderIfValid(string name, string value)
         {
-            if (ab != null && GetLength(ab) > 0)
+            if (value != null && GetLength(value) > 0)
             {
-                AddRequestHeader(aa, ab);
+                AddRequestHeader(name, value);
             }
         }
 
-        protected internal void AddResponseIntHeader(string aa, int ab)
+        protected internal void AddResponseIntHeader(string name, int value)
         {
             SortKey temp = new SortKey();
-            temp.SetKeyPart(aa);
-            temp.SetValueIndex(ab);
+            temp.SetKeyPart(name);
+            temp.SetValueIndex(value);
             SetParameter(ResponseHeaders, temp, false);
         }
 
-        protected internal void AddResponseLongHeader(string aa, long ab)
+        protected internal void AddResponseLongHeader(string name, long value)
         {
             SortKey temp = new SortKey();
-            temp.SetKeyPart(aa);
-            temp.SetValueNumber(ab);
+            temp.SetKeyPart(name);
+            temp.SetValueNumber(value);
             SetParameter(ResponseHeaders, temp, false);
         }
 
-        protected internal void AddResponseHeader(string aa, string ab)
+        protected internal void AddResponseHeader(string name, string value)
         {
-            AddHeader(ResponseHeaders, aa, ab, false);
+            AddHeader(ResponseHeaders, name, value, false);
         }
 
-        protected internal void AddHeader(ObjectList aa, string ab, string ac, bool ad)
+        protected internal void AddHeader(ObjectList headers, string name, string value, bool allowDuplicates)
         {
             SortKey temp = new SortKey();
-            temp.SetKeyPart(ab);
-            temp.SetValuePart(ac);
-            SetParameter(aa, temp, ad);
+            temp.SetKeyPart(name);
+            temp.SetValuePart(value);
+            SetParameter(headers, temp, allowDuplicates);
         }
 
         /// <summary>
         /// Parameters with an empty name are dropped. When ac is true duplicates are appended;
         /// otherwise a parameter with the same name (compared via q) has its value replaced.
         /// </summary>
-        private void SetParameter(ObjectList aa, SortKey ab, bool ac)
+        private void SetParameter(ObjectList headers, SortKey parameter, bool allowDuplicates)
         {
-            if (GetLength(ab.GetKeyPart()) == 0)
+            if (GetLength(parameter.GetKeyPart()) == 0)
             {
                 return;
             }
 
-            int z = (ac ? -1 : FindHeaderIndex(aa, ab.GetKeyPart()));
+            int z = (allowDuplicates ? -1 : FindHeaderIndex(headers, parameter.GetKeyPart()));
             if (z >= 0)
             {
-                ((SortKey)(aa.Get(z))).SetValuePart(ab.GetValuePart());
+                ((SortKey)(headers.Get(z))).SetValuePart(parameter.GetValuePart());
             }
             else
             {
-                aa.Add(ab);
+                headers.Add(parameter);
             }
         }
 
-        protected internal void AddResponseIntHeaderIf(bool aa, string ab, int ac)
+        protected internal void AddResponseIntHeaderIf(bool condition, string name, int value)
         {
-            if (aa)
+            if (condition)
             {
-                AddResponseIntHeader(ab, ac);
+                AddResponseIntHeader(name, value);
             }
         }
 
-        protected internal void D(bool aa, string ab, long ac)
+        protected internal void D(bool condition, string name, long value)
         {
-            if (aa)
+            if (condition)
             {
-                AddResponseLongHeader(ab, ac);
+                AddResponseLongHeader(name, value);
             }
         }
 
-        protected internal void AddResponseHeaderIf(bool aa, string ab, string ac)
+        protected internal void AddResponseHeaderIf(bool condition, string name, string value)
         {
-            if (aa)
+            if (condition)
             {
-                AddResponseHeader(ab, ac);
+                AddResponseHeader(name, value);
             }
         }
 
-        protected internal void AddResponseHeaderIfSet(string aa, string ab)
+        protected internal void AddResponseHeaderIfSet(string name, string value)
         {
-            AddResponseHeaderIf((ab != null && GetLength(ab) > 0), aa, ab);
+            AddResponseHeaderIf((value != null && GetLength(value) > 0), name, value);
         }
 
-        protected internal bool HasHeader(ObjectList aa, string ab)
+        protected internal bool HasHeader(ObjectList headers, string name)
         {
-            return (FindHeaderIndex(aa, ab) >= 0);
+            return (FindHeaderIndex(headers, name) >= 0);
         }
 
-        protected internal int FindHeaderIndex(ObjectList aa, string ab)
+        protected internal int FindHeaderIndex(ObjectList headers, string name)
         {
-            for (int z = 0; z < aa.GetCount(); z++)
+            for (int z = 0; z < headers.GetCount(); z++)
             {
-                SortKey temp = (SortKey)(aa.Get(z));
-                if (CompareIgnoreCase(ab, temp.GetKeyPart()) == 0)
+                SortKey temp = (SortKey)(headers.Get(z));
+                if (CompareIgnoreCase(name, temp.GetKeyPart()) == 0)
                 {
                     return z;
                 }
@@ -2317,146 +2317,146 @@ namespace Ixvazo
             return -1;
         }
 
-        protected internal void RemoveHeader(ObjectList aa, string ab)
+        protected internal void RemoveHeader(ObjectList headers, string name)
         {
-            int z = FindHeaderIndex(aa, ab);
+            int z = FindHeaderIndex(headers, name);
             if (z >= 0)
             {
-                aa.RemoveIndex(z);
+                headers.RemoveIndex(z);
             }
         }
 
-        protected internal bool HasFlag(int aa, int ab)
+        protected internal bool HasFlag(int flags, int flag)
         {
-            return ((aa & ab) == ab);
+            return ((flags & flag) == flag);
         }
 
-        protected internal void Id(TextBuffer aa)
+        protected internal void Id(TextBuffer result)
         {
-            aa.SetContent(StringHelper.NewUniqueId());
+            result.SetContent(StringHelper.NewUniqueId());
         }
 
-        protected internal void JoinValues(ValueStack aa, string ab, TextBuffer ac)
+        protected internal void JoinValues(ValueStack values, string separator, TextBuffer result)
         {
-            ac.ClearContent();
+            result.ClearContent();
 
-            if (aa.Count() == 0)
+            if (values.Count() == 0)
             {
                 return;
             }
 
-            for (int z = 0; z < aa.Count(); z++)
+            for (int z = 0; z < values.Count(); z++)
             {
                 if (z > 0)
                 {
-                    ac.Add(ab);
+                    result.Add(separator);
                 }
 
-                ac.Add(aa.ItemAsText(z));
+                result.Add(values.ItemAsText(z));
             }
         }
 
-        protected internal void ParseValues(string aa, string ab, ValueStack ac)
+        protected internal void ParseValues(string text, string delimiters, ValueStack values)
         {
-            ParseValuesInternal(aa, ab, ac, true, false, false);
+            ParseValuesInternal(text, delimiters, values, true, false, false);
         }
 
         /// <summary>
         /// Splits aa on ab into ac, which is emptied first. ad trims each item; empty items are
         /// skipped unless ae keeps them; af allows duplicates.
         /// </summary>
-        protected internal void ParseValuesInternal(string aa, string ab, ValueStack ac, bool ad, bool ae, bool af)
+        protected internal void ParseValuesInternal(string text, string delimiters, ValueStack values, bool trim, bool keepEmpty, bool allowDuplicates)
         {
-            if (GetLength(aa) == 0)
+            if (GetLength(text) == 0)
             {
                 return;
             }
 
-            StringTokenizer st = new StringTokenizer(aa, ab, false);
+            StringTokenizer st = new StringTokenizer(text, delimiters, false);
 
-            st.SetSkipDelimiters(!ae);
-            ac.Clear();
+            st.SetSkipDelimiters(!keepEmpty);
+            values.Clear();
 
             TextBuffer list = new TextBuffer();
             while (st.HasMoreTokens())
             {
                 list.SetContent(st.ReadNextToken());
-                if (ad)
+                if (trim)
                 {
                     list.TrimWhiteSpace();
-                    if (!ae && list.ByteCount() == 0)
+                    if (!keepEmpty && list.ByteCount() == 0)
                         continue;
                 }
 
-                if (af || ac.IndexOf(list.ToText()) < 0)
+                if (allowDuplicates || values.IndexOf(list.ToText()) < 0)
                 {
-                    ac.PushString(list.ToText());
+                    values.PushString(list.ToText());
                 }
             }
         }
 
-        protected internal void ParseValueString(string aa, string ab, TextBuffer ac)
+        protected internal void ParseValueString(string text, string delimiters, TextBuffer result)
         {
-            if (GetLength(aa) == 0)
+            if (GetLength(text) == 0)
             {
                 return;
             }
 
             ValueStack list = new ValueStack();
-            ParseValues(aa, ab, list);
-            JoinValues(list, ab, ac);
+            ParseValues(text, delimiters, list);
+            JoinValues(list, delimiters, result);
         }
 
         /// <summary>
         /// Splits a remote file path into a parent path and the file's local name
         /// </summary>
-        /// <param name="aa">file path (required)</param>
-        /// <param name="ab">returns parent path</param>
-        /// <param name="ac">returns local file name</param>
-        /// <param name="ad">if true, omits a leading slash</param>
-        public static void SplitPath(string aa, TextBuffer ab, TextBuffer ac, bool ad)
+        /// <param name="filePath">file path (required)</param>
+        /// <param name="parentPath">returns parent path</param>
+        /// <param name="fileName">returns local file name</param>
+        /// <param name="omitLeadingSlash">if true, omits a leading slash</param>
+        public static void SplitPath(string filePath, TextBuffer parentPath, TextBuffer fileName, bool omitLeadingSlash)
         {
             // With ad set, a leading slash is dropped and the last slash found by Ac splits the
             // path; otherwise AU is used and a path with no slash is taken as a bare file name.
-            ab.SetContent(aa);
+            parentPath.SetContent(filePath);
 
-            if (ad && ab.HasPrefix("/"))
+            if (omitLeadingSlash && parentPath.HasPrefix("/"))
             {
-                ab.RemoveFirst(1);
+                parentPath.RemoveFirst(1);
             }
 
-            int z = (ad ? ab.IndexOfText("/") : ab.LastIndexOf("/"));
+            int z = (omitLeadingSlash ? parentPath.IndexOfText("/") : parentPath.LastIndexOf("/"));
 
             if (z > -1)
             {
                 // A trailing slash leaves the name output untouched.
-                if (z < ab.ByteCount() - 1)
+                if (z < parentPath.ByteCount() - 1)
                 {
-                    ac.SetContent(ab.GetTextFrom(z + 1));
+                    fileName.SetContent(parentPath.GetTextFrom(z + 1));
                 }
 
-                ab.KeepOnly(0, z);
+                parentPath.KeepOnly(0, z);
             }
-            else if (!ad)
+            else if (!omitLeadingSlash)
             {
-                ac.SetContent(ab.ToText());
-                ab.SetContent("");
+                fileName.SetContent(parentPath.ToText());
+                parentPath.SetContent("");
             }
         }
 
-        protected internal void CheckNotEmpty(string aa, string ab)
+        protected internal void CheckNotEmpty(string value, string message)
         {
-            CheckNotEmptyOrThrow(aa, ab, false);
+            CheckNotEmptyOrThrow(value, message, false);
         }
 
         /// <summary>
         /// An empty value raises 604 when ac is set, otherwise 202, with ab as the message.
         /// </summary>
-        protected internal void CheckNotEmptyOrThrow(string aa, string ab, bool ac)
+        protected internal void CheckNotEmptyOrThrow(string value, string message, bool ac)
         {
-            if (aa == null || GetLength(aa) == 0)
+            if (value == null || GetLength(value) == 0)
             {
-                throw new PgpException((ac ? 604 : 202), ab);
+                throw new PgpException((ac ? 604 : 202), message);
             }
         }
 
@@ -2504,11 +2504,11 @@ namespace Ixvazo
             }
         }
 
-        public void ForwardRange(int aa, long ab, long ac, int ad)
+        public void ForwardRange(int direction, long transferred, long total, int percent)
         {
             if (eventSink != null)
             {
-                eventSink.ForwardRange(aa, ab, ac, ad);
+                eventSink.ForwardRange(direction, transferred, total, percent);
             }
         }
 

@@ -658,9 +658,9 @@ namespace Ixvazo
 		{
 			return maxPacketSize;
 		}
-		internal virtual void SendBytes(byte[] t, int aa, int ab)
+		internal virtual void SendBytes(byte[] data, int offset, int count)
 		{
-			if (t == null || ab == 0) { return; }
+			if (data == null || count == 0) { return; }
 			lock (SyncLock)
 			{
 				if (!writable)
@@ -677,8 +677,8 @@ namespace Ixvazo
 				{
 					writable = false;
 					ValidateRemoteEndPoint();
-					socket.SendTo(t, aa, ab, System.Net.Sockets.SocketFlags.None, remoteEndPoint);
-					this.OnDataReceived(ab);
+					socket.SendTo(data, offset, count, System.Net.Sockets.SocketFlags.None, remoteEndPoint);
+					this.OnDataReceived(count);
 					writable = true;
 				}
 				catch (Exception except)
