@@ -35,7 +35,7 @@ namespace Ixvazo
 		private const string NextFileNamePath = "/json/nextFileName";
 		private const string PartsPath = "/json/parts";
 		/// <summary>
-		/// aa also receives listing events when it implements IStreamSender.
+		/// listener also receives listing events when it implements IStreamSender.
 		/// </summary>
 		public B2ApiClient(Object listener, Object owner) : base(listener, owner)
 		{
@@ -615,7 +615,7 @@ namespace Ixvazo
 			this.SetupSession.WriteEndObject();
 			this.SendRequest(ad.ToText(), 2, this.SetupSession.GetOutputText());
 		}
-		public string CreateKey(string keyName, string capabilities, string allowedBucketId, string allowedPrefix, long validDuration) // aa=KeyName
+		public string CreateKey(string keyName, string capabilities, string allowedBucketId, string allowedPrefix, long validDuration)
 		{
 			this.EnsureAuthorized();
 			this.CheckNotEmpty(keyName, "KeyName must be specified when calling this method.");
@@ -818,7 +818,7 @@ namespace Ixvazo
 			this.buckets.Clear();
 			this.ParseBuckets(true, true);
 		}
-		public string CompareOrdinalLength(string allowedBucketId, string allowedPrefix, int validityDuration) // aa=AllowedBucketId
+		public string CompareOrdinalLength(string allowedBucketId, string allowedPrefix, int validityDuration)
 		{
 			this.EnsureAuthorized();
 			this.CheckNotEmpty(allowedBucketId, "AllowedBucketId must be specified when calling this method.");
@@ -1067,7 +1067,7 @@ namespace Ixvazo
 			}
 		}
 		/// <summary>
-		/// ab set forces the object to be written even when it is empty. UpdateBucket relies on
+		/// writeIfEmpty set forces the object to be written even when it is empty. UpdateBucket relies on
 		/// this to send an empty bucketInfo. src_last_modified_millis is added only to an object
 		/// named fileInfo, never to bucketInfo.
 		/// </summary>
@@ -1286,8 +1286,8 @@ namespace Ixvazo
 			this.lastListMode = listMode;
 		}
 		/// <summary>
-		/// The version listing matches by prefix, so it can return other names that start with ab.
-		/// Only IDs whose file name equals ab exactly are kept.
+		/// The version listing matches by prefix, so it can return other names that start with fileName.
+		/// Only IDs whose file name equals fileName exactly are kept.
 		/// </summary>
 		private void CollectFileVersionIds(string bucketId, string fileName, ValueStack fileIds)
 		{
@@ -1333,7 +1333,7 @@ namespace Ixvazo
 			this.AddResponseIntHeaderIf(!(maxCount == -1), "maxPartCount", maxCount);
 			this.SendRequest(af.ToText(), 1, "");
 			// && binds tighter than ||. The list is cleared when this is the first page (no start
-			// part number), or when a public listing is not accumulating pages. With ac false, as
+			// part number), or when a public listing is not accumulating pages. With fireEvents false, as
 			// FinishLargeFile passes, the list is cleared only on the first page, so every later
 			// page is appended.
 			if((fireEvents) && (!this.AccumulatePages) || (startPart.ByteCount() == 0))
@@ -1341,7 +1341,7 @@ namespace Ixvazo
 				partList.Clear();
 			}
 			this.ParsePartsList(fireEvents, partList);
-			// A missing nextPartNumber empties ae. FinishLargeFile uses that empty value to end
+			// A missing nextPartNumber empties startPart. FinishLargeFile uses that empty value to end
 			// its paging loop.
 			if(!this.TryGetValue("/json/nextPartNumber", true, startPart))
 			{
@@ -1481,7 +1481,7 @@ namespace Ixvazo
 				this.buckets.Add(ae);
 				this.ForwardBucket(ae.Name(), ae.Phone(), ae.Email(), ae.Rank());
 				// Info entries are read only when metadata was requested and the object has
-				// entries. ab decides whether they are also kept in fileInfos or only reported.
+				// entries. storeInfo decides whether they are also kept in fileInfos or only reported.
 				if(withMetadata && this.ExistsAt(ac.ToText(), "/bucketInfo") && (this.StartTimeoutClock() > 0))
 				{
 					ac.SetContent(this.GetCharsetModeValue());

@@ -2135,8 +2135,8 @@ namespace Ixvazo
 			long num2 = ParseLong2(DecodeText(xNA.ReadValue()));
 			byte[] array3 = SecurityProvider.EmptyBytes;
 			// For an embedded message the inner body structure follows the envelope. If that inner
-			// structure is not multipart, its sole part is numbered ab + ".1"; otherwise its
-			// children take ab as their prefix.
+			// structure is not multipart, its sole part is numbered partNumber + ".1"; otherwise its
+			// children take partNumber as their prefix.
 			if (StringHelper.EqualsIgnoringCase(text2, "message/rfc822"))
 			{
 				xNA.ReadValue();

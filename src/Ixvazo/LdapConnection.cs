@@ -715,7 +715,7 @@ namespace Ixvazo
 			}
 		}
 		/// <summary>
-		/// ab selects which DN is required: true means the users DN, false means the computers DN.
+		/// needUsersDn selects which DN is required: true means the users DN, false means the computers DN.
 		/// Discovery runs only when that DN is empty, and it fails if discovery still leaves it
 		/// empty.
 		/// </summary>

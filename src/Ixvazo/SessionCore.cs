@@ -71,7 +71,7 @@ namespace Ixvazo
 		/// <summary>Sets the record length (frame size) of a channel.</summary>
 		public void SetOptionValue(string channelId, int frameSize) { GetChannelById(channelId).SetFrameSize(frameSize); }
 
-		/// <summary>Opens a "direct-tcpip" channel to host aa, port ab, from originator ac, port ad.</summary>
+		/// <summary>Opens a "direct-tcpip" channel to host:port from the originator originHost:originPort.</summary>
 		public void ForwardPort(string host, int port, string originHost, int originPort)
 		{
 			((ISettingEntry)OpenDirectChannel(host, port, originHost, originPort)).SetEndpoints(host, port, originHost, originPort);

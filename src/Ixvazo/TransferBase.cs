@@ -838,8 +838,8 @@ namespace Ixvazo
 
             KeySizeSettings crypto = new KeySizeSettings(null, ((SecurityProvider)this).SyncLock);
 
-            // Encrypting: the output goes to aa (with overwrite on) and the input is a stream, the
-            // buffer or the local file, in that order. Decrypting: aa is the input, and output
+            // Encrypting: the output goes to filePath (with overwrite on) and the input is a stream, the
+            // buffer or the local file, in that order. Decrypting: filePath is the input, and output
             // goes to the local file if one is set, else to memory (read back below).
             if (encrypt)
             {
@@ -1628,7 +1628,7 @@ namespace Ixvazo
             currentFragment = ((int)(StartByte / FragmentSize));
 
             // fpi is advanced elsewhere as fragments are sent (GZ is expected to do this); the
-            // loop relies on it reaching aa or it would not end.
+            // loop relies on it reaching length or it would not end.
             if (StartByte < length)
             {
                 //force progress
@@ -1838,7 +1838,7 @@ namespace Ixvazo
 
         /// <summary>
         /// Every call lowers the nesting depth; state is cleared only when the outermost level ends
-        /// or aa forces it. All counters become -1 so a later IF or IQ must set them again.
+        /// or force forces it. All counters become -1 so a later IF or IQ must set them again.
         /// </summary>
         private void ResetProgress(bool force)
         {
@@ -1881,7 +1881,7 @@ namespace Ixvazo
                     }
                     break;
 
-                // In the sending state, ab of -1 means no byte count (ignored), -2 means a
+                // In the sending state, bytesTransferred of -1 means no byte count (ignored), -2 means a
                 // transfer ended, and any other value is the byte count of the current pass added
                 // on top of progressBase.
                 case 2:
@@ -2102,7 +2102,7 @@ namespace Ixvazo
                 }
             }
 
-            // On success, ab controls whether the response body is decoded and handed to Gm.
+            // On success, parseResponse controls whether the response body is decoded and handed to Gm.
             if (parseResponse)
             {
                 ReadResponseText(error);
@@ -2248,7 +2248,7 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// Parameters with an empty name are dropped. When ac is true duplicates are appended;
+        /// Parameters with an empty name are dropped. When allowDuplicates is true duplicates are appended;
         /// otherwise a parameter with the same name (compared via q) has its value replaced.
         /// </summary>
         private void SetParameter(ObjectList headers, SortKey parameter, bool allowDuplicates)
@@ -2362,8 +2362,8 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// Splits aa on ab into ac, which is emptied first. ad trims each item; empty items are
-        /// skipped unless ae keeps them; af allows duplicates.
+        /// Splits text on delimiters into values, which is emptied first. trim trims each item; empty items are
+        /// skipped unless keepEmpty keeps them; allowDuplicates allows duplicates.
         /// </summary>
         protected internal void ParseValuesInternal(string text, string delimiters, ValueStack values, bool trim, bool keepEmpty, bool allowDuplicates)
         {
@@ -2416,7 +2416,7 @@ namespace Ixvazo
         /// <param name="omitLeadingSlash">if true, omits a leading slash</param>
         public static void SplitPath(string filePath, TextBuffer parentPath, TextBuffer fileName, bool omitLeadingSlash)
         {
-            // With ad set, a leading slash is dropped and the last slash found by Ac splits the
+            // With omitLeadingSlash set, a leading slash is dropped and the last slash found by Ac splits the
             // path; otherwise AU is used and a path with no slash is taken as a bare file name.
             parentPath.SetContent(filePath);
 
@@ -2450,7 +2450,7 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// An empty value raises 604 when ac is set, otherwise 202, with ab as the message.
+        /// An empty value raises 604 when ac is set, otherwise 202, with message as the message.
         /// </summary>
         protected internal void CheckNotEmptyOrThrow(string value, string message, bool ac)
         {
@@ -2526,7 +2526,7 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// ab counts the bytes of the current request only (HttpRequestClient starts it afresh for
+        /// bytesTransferred counts the bytes of the current request only (HttpRequestClient starts it afresh for
         /// each request), so progress gets the size of the current fragment, per the note below.
         /// </summary>
         public override void ForwardChunk(int direction, long bytesTransferred, int percentDone, byte[] data)
