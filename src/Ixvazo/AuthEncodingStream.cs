@@ -204,7 +204,7 @@ namespace Ixvazo
 		public void DecodeUuencode() { SetFormat(0); DecodeData(); }
 		/// <summary>With false, invalid encoded input makes decoding throw instead of being kept.</summary>
 		public void SetIgnoreInvalid(bool ignoreInvalid) { ignoreInvalidQP = ignoreInvalid; }
-		/// <summary>Selects the IMAP variant of UTF-7 (RFC 3501 5.1.3) for iF and iN.</summary>
+		/// <summary>Selects the IMAP variant of UTF-7 (RFC 3501 5.1.3) for EncodeUtf7 and DecodeUtf7.</summary>
 		public void SetImapUtf7(bool value) { imapUtf7 = value; }
 		private bool imapUtf7;
 
@@ -232,7 +232,7 @@ namespace Ixvazo
 			return result.ToString();
 		}
 
-		/// <summary>The UTF-7 text decoded; the reverse of iF.</summary>
+		/// <summary>The UTF-7 text decoded; the reverse of EncodeUtf7.</summary>
 		public string DecodeUtf7(string text)
 		{
 			if (!imapUtf7) return new UTF7Encoding().GetString(Encoding.ASCII.GetBytes(text));

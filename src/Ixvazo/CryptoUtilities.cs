@@ -77,7 +77,7 @@ namespace Ixvazo
 
     internal static void SetKey(SymmetricAlgorithm algorithm, byte[] key)
     {
-      // Library ciphers derived from SymmetricCipherBase take the key through SetKey instead of the
+      // Library ciphers derived from SymmetricCipherBase take the key through SetKeyBytes instead of the
       // Key property.
       if(algorithm is SymmetricCipherBase)
       {

@@ -1685,7 +1685,7 @@ namespace Ixvazo
 							{
 								int num4 = num2 - num3;
 								// Each read asks for at most the remaining literal bytes, capped
-								// by Km(). For example, 342 bytes left with a cap of 256 reads 256
+								// by GetMaxLineLength(). For example, 342 bytes left with a cap of 256 reads 256
 								// and then 86.
 								num4 = Math.Min(num4, GetMaxLineLength());
 								Transport.SetReceiveLimit(num4);

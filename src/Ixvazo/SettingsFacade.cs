@@ -38,7 +38,7 @@ namespace Ixvazo {
         /// </summary>
         public SettingsFacade(ITokenClientListener b, object c) {
             listener = b;
-            // A PgpException from building the engine or from the first DO("") call is swallowed,
+            // A PgpException from building the engine or from the first SetUser("") call is swallowed,
             // so construction never fails on it. If the WsTrustTokenClient constructor itself threw, engine stays
             // null, and any later member that uses it throws NullReferenceException.
             try {

@@ -295,8 +295,8 @@ namespace Ixvazo
         {
             if (this.session != null)
             {
-                // The session mode decides the path: a positive oR() sends through
-                // WriteChannelData, otherwise through K.
+                // The session mode decides the path: a positive GetTimeoutSeconds() sends through
+                // WriteChannelData, otherwise through WriteChannelDataRange.
                 if (this.session.GetTimeoutSeconds() > 0)
                 {
                     this.session.WriteChannelData(this, c, d, i);

@@ -1758,7 +1758,7 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// Unlike IQ, this always resets first and enters the receive-start state. A negative aa
+        /// Unlike IQ, this always resets first and enters the receive-start state. A negative total
         /// leaves the total at -1 so that state 3 can fill it in later from the response.
         /// </summary>
         protected internal void EnterReceiveProgress(long total)
@@ -1838,7 +1838,7 @@ namespace Ixvazo
 
         /// <summary>
         /// Every call lowers the nesting depth; state is cleared only when the outermost level ends
-        /// or force forces it. All counters become -1 so a later IF or IQ must set them again.
+        /// or force forces it. All counters become -1 so a later EnterReceiveProgress or IQ must set them again.
         /// </summary>
         private void ResetProgress(bool force)
         {
