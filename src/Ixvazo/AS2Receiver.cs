@@ -380,7 +380,7 @@ namespace Ixvazo
 			// Dropping the first character then gives prefix + "@Partner_A".
 			if (value.StartsWith("@", StringComparison.Ordinal))
 			{
-				char[] array = new char[16]
+				char[] specialChars = new char[16]
 				{
 					'"',
 					'(',
@@ -399,9 +399,9 @@ namespace Ixvazo
 					'\r',
 					'\n'
 				};
-				for (int num = 0; num < array.Length; num++)
+				for (int index = 0; index < specialChars.Length; index++)
 				{
-					value = value.Replace(array[num], '_');
+					value = value.Replace(specialChars[index], '_');
 				}
 				try
 				{
@@ -694,8 +694,8 @@ namespace Ixvazo
 				break;
 			default:
 			{
-				string text2 = GetMicAlgorithm();
-				text = ((!StringHelper.EqualsIgnoringCase(text2, "sha1") && !StringHelper.EqualsIgnoringCase(text2, "md5") && !StringHelper.EqualsIgnoringCase(text2, "sha-256") && !StringHelper.EqualsIgnoringCase(text2, "sha-384") && !StringHelper.EqualsIgnoringCase(text2, "sha-512") && !StringHelper.EqualsIgnoringCase(text2, "sha-224")) ? (text + "sha1") : (text + text2.ToLower(System.Globalization.CultureInfo.InvariantCulture)));
+				string micAlgorithm = GetMicAlgorithm();
+				text = ((!StringHelper.EqualsIgnoringCase(micAlgorithm, "sha1") && !StringHelper.EqualsIgnoringCase(micAlgorithm, "md5") && !StringHelper.EqualsIgnoringCase(micAlgorithm, "sha-256") && !StringHelper.EqualsIgnoringCase(micAlgorithm, "sha-384") && !StringHelper.EqualsIgnoringCase(micAlgorithm, "sha-512") && !StringHelper.EqualsIgnoringCase(micAlgorithm, "sha-224")) ? (text + "sha1") : (text + micAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture)));
 				break;
 			}
 			}
@@ -975,18 +975,18 @@ namespace Ixvazo
 				}
 				else
 				{
-					int num = 0;
+					int idStart = 0;
 					// Example: "<abc@host>" gives "abc@host" before encoding or hashing.
 					if (text.Length > 0 && text[0] == '<')
 					{
-						num++;
+						idStart++;
 					}
-					int num2 = text.Length;
-					if (text[num2 - 1] == '>')
+					int idEnd = text.Length;
+					if (text[idEnd - 1] == '>')
 					{
-						num2--;
+						idEnd--;
 					}
-					text = StringHelper.SubstringBetween(text, num, num2);
+					text = StringHelper.SubstringBetween(text, idStart, idEnd);
 					EncodedMessageId = ((!hashLogNames) ? ProfileStore.GetLength(text) : As2Sender.HashMessageId(text));
 				}
 				// Braces are added around the encoded id by default. The duplicate marker name is
@@ -1796,17 +1796,17 @@ namespace Ixvazo
 												{
 													return "";
 												}
-												string text2 = option.GetValue();
+												string caCert = option.GetValue();
 												// A leading '+' appends a CA certificate. Any other
 												// value replaces the whole list with that one entry.
-												if (text2.StartsWith("+", StringComparison.Ordinal))
+												if (caCert.StartsWith("+", StringComparison.Ordinal))
 												{
-													signerCaCerts.Add(StringHelper.SubstringStartingAt(text2, 1));
+													signerCaCerts.Add(StringHelper.SubstringStartingAt(caCert, 1));
 												}
 												else
 												{
 													signerCaCerts.Clear();
-													signerCaCerts.Add(text2);
+													signerCaCerts.Add(caCert);
 												}
 											}
 											else
@@ -2154,8 +2154,8 @@ namespace Ixvazo
 				}
 				catch (Exception ex2)
 				{
-					string text2 = "Unable to post asynchronous receipt: " + PgpException.GetExceptionMessage(ex2);
-					throw new PgpException(762, text2);
+					string postError = "Unable to post asynchronous receipt: " + PgpException.GetExceptionMessage(ex2);
+					throw new PgpException(762, postError);
 				}
 			}
 			if (url.StartsWith("mailto:", StringComparison.Ordinal))
@@ -2172,20 +2172,20 @@ namespace Ixvazo
 				}
 				try
 				{
-					string text3 = StringHelper.SubstringStartingAt(url, 7);
+					string toAddress = StringHelper.SubstringStartingAt(url, 7);
 					MailSender mailSender = new MailSender(null, this);
 					mailSender.SetRemoteHost(smtpServer);
 					mailSender.SetSender(smtpFrom);
 					mailSender.SetExtraHeaders(headers);
 					mailSender.SetMessageBytes(receipt);
-					mailSender.SetToAddresses(text3);
+					mailSender.SetToAddresses(toAddress);
 					mailSender.Send();
 					return;
 				}
 				catch (PgpException ex3)
 				{
-					string text4 = "Could not mail asynchronous receipt: " + ex3.GetErrorMessage();
-					throw new PgpException(761, text4);
+					string mailError = "Could not mail asynchronous receipt: " + ex3.GetErrorMessage();
+					throw new PgpException(761, mailError);
 				}
 			}
 			string message = "Unrecognized value for ReceiptDeliveryOption: " + ReceiptDeliveryOption;
@@ -2206,24 +2206,24 @@ namespace Ixvazo
 		{
 			// An empty options header returns "" here, so no requested protocol or MIC algorithm
 			// is recorded.
-			int num = text.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf(name.ToLower(System.Globalization.CultureInfo.InvariantCulture), start, StringComparison.Ordinal);
-			if (num == -1)
+			int nameIndex = text.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf(name.ToLower(System.Globalization.CultureInfo.InvariantCulture), start, StringComparison.Ordinal);
+			if (nameIndex == -1)
 			{
 				return "";
 			}
 			// Example: in "signed-receipt-protocol=optional, pkcs7-signature;
 			// signed-receipt-micalg=optional, sha-256", the micalg value is "optional, sha-256".
-			int num2 = num + name.Length;
-			int num3 = text.Length;
-			for (int num4 = 0; num4 < terminators.Length; num4++)
+			int valueStart = nameIndex + name.Length;
+			int valueEnd = text.Length;
+			for (int termIndex = 0; termIndex < terminators.Length; termIndex++)
 			{
-				int num5 = text.IndexOf(terminators[num4], num2);
-				if (num5 != -1 && num3 > num5)
+				int termPosition = text.IndexOf(terminators[termIndex], valueStart);
+				if (termPosition != -1 && valueEnd > termPosition)
 				{
-					num3 = num5;
+					valueEnd = termPosition;
 				}
 			}
-			return StringHelper.SubstringBetween(text, num2, num3);
+			return StringHelper.SubstringBetween(text, valueStart, valueEnd);
 		}
 
 		private void SendRestartResponse(long length)
@@ -2421,16 +2421,16 @@ namespace Ixvazo
 					// stored.
 					if (!StringHelper.IsEmptyOrNull(alternateCharsetNames) && !StringHelper.IsEmptyOrNull(signatureInfo.GetCharset()))
 					{
-						string text2 = alternateCharsetNames.ToLower(System.Globalization.CultureInfo.InvariantCulture);
-						string text3 = signatureInfo.GetCharset().ToLower(System.Globalization.CultureInfo.InvariantCulture);
-						if (text2.Contains(text3))
+						string charsetAliases = alternateCharsetNames.ToLower(System.Globalization.CultureInfo.InvariantCulture);
+						string charset = signatureInfo.GetCharset().ToLower(System.Globalization.CultureInfo.InvariantCulture);
+						if (charsetAliases.Contains(charset))
 						{
-							string[] array = StringHelper.Tokenize(text2, ";", true);
-							foreach (string text4 in array)
+							string[] aliases = StringHelper.Tokenize(charsetAliases, ";", true);
+							foreach (string alias in aliases)
 							{
-								if (text4.StartsWith(text3 + ":", StringComparison.Ordinal))
+								if (alias.StartsWith(charset + ":", StringComparison.Ordinal))
 								{
-									signatureInfo.SetCharset(text4.Substring(text3.Length + 1));
+									signatureInfo.SetCharset(alias.Substring(charset.Length + 1));
 									break;
 								}
 							}
@@ -2446,8 +2446,8 @@ namespace Ixvazo
 				{
 					try
 					{
-						byte[] array2 = new byte[SecurityProvider.FlagMedium];
-						while (requestStream.qk(array2) > 0)
+						byte[] drainBuffer = new byte[SecurityProvider.FlagMedium];
+						while (requestStream.qk(drainBuffer) > 0)
 						{
 						}
 					}
@@ -2558,17 +2558,17 @@ namespace Ixvazo
 			{
 				CompressionFormat = 1;
 			}
-			string text5 = smimeFilter.ThrowPendingErrors();
-			if (text5.Length > 0)
+			string outerHeaders = smimeFilter.ThrowPendingErrors();
+			if (outerHeaders.Length > 0)
 			{
 				SenderSignatureAlgorithm = smimeFilter.GetSignatureAlgorithm();
 				SenderSignatureScheme = smimeFilter.GetSignatureDigestAlgorithm();
-				int num = text5.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("multipart/signed", StringComparison.Ordinal);
+				int signedIndex = outerHeaders.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("multipart/signed", StringComparison.Ordinal);
 				// "multipart/signed" at position 0 is not matched because the test is > 0. Only a
 				// match later in the header text records a signature type.
-				if (num > 0)
+				if (signedIndex > 0)
 				{
-					signatureType = ExtractParameter(text5, num, "protocol=\"", "\"");
+					signatureType = ExtractParameter(outerHeaders, signedIndex, "protocol=\"", "\"");
 					// With no configured signer, AcceptAnySignerCert adopts the certificate the
 					// message was signed with. Without that option, the certificate must be issued
 					// by one of the SignerCACert entries.
@@ -2702,21 +2702,21 @@ namespace Ixvazo
 					bool afterLineBreak = false;
 					while (true)
 					{
-						int num = requestStream.ReadByte();
+						int nextByte = requestStream.ReadByte();
 						// Gives up on end of stream or after about 5000 header bytes without a
 						// blank line.
-						if (num == -1 || buffer.GetLength() > 5000)
+						if (nextByte == -1 || buffer.GetLength() > 5000)
 						{
 							throw new PgpException(SecurityProvider.PlatformUnavailableError, "Invalid headers: no message headers.");
 						}
-						buffer.AppendByte(num);
+						buffer.AppendByte(nextByte);
 						// Only CRLF counts as a line end. The second CRLF in a row, the blank
 						// line, ends the header block.
-						if (num == 13)
+						if (nextByte == 13)
 						{
-							num = requestStream.ReadByte();
-							buffer.AppendByte(num);
-							if (num == 10)
+							nextByte = requestStream.ReadByte();
+							buffer.AppendByte(nextByte);
+							if (nextByte == 10)
 							{
 								if (afterLineBreak)
 								{
@@ -2748,16 +2748,16 @@ namespace Ixvazo
 		{
 			// Undoes the suffix added by MakeUniquePath, so "edi-duplicate-3.dat" gives "edi.dat".
 			// Only the first occurrence is stripped, and the digits may be absent.
-			int num = name.IndexOf("-duplicate-", StringComparison.Ordinal);
-			if (num >= 0)
+			int markerIndex = name.IndexOf("-duplicate-", StringComparison.Ordinal);
+			if (markerIndex >= 0)
 			{
-				int num2 = num + GetLength("-duplicate-");
-				int num3 = 0;
-				while (num2 + num3 < GetLength(name) && char.IsDigit(name[num2 + num3]))
+				int digitsStart = markerIndex + GetLength("-duplicate-");
+				int digitCount = 0;
+				while (digitsStart + digitCount < GetLength(name) && char.IsDigit(name[digitsStart + digitCount]))
 				{
-					num3++;
+					digitCount++;
 				}
-				return StringHelper.SubstringBetween(name, 0, num) + StringHelper.SubstringStartingAt(name, num2 + num3);
+				return StringHelper.SubstringBetween(name, 0, markerIndex) + StringHelper.SubstringStartingAt(name, digitsStart + digitCount);
 			}
 			return name;
 		}
@@ -2765,7 +2765,7 @@ namespace Ixvazo
 		public static string GetUniqueFileName(string directory, string name, string defaultName)
 		{
 			string text = "";
-			string text2 = "";
+			string extension = "";
 			if (StringHelper.IsEmptyOrNull(name))
 			{
 				name = defaultName;
@@ -2779,27 +2779,27 @@ namespace Ixvazo
 			}
 			// Searching from index 1 keeps a leading dot inside the base name. So ".profile" has
 			// no extension, while "a.b.txt" splits into "a" and ".b.txt".
-			int num = name.IndexOf(".", 1, StringComparison.Ordinal);
-			if (num > -1)
+			int dotIndex = name.IndexOf(".", 1, StringComparison.Ordinal);
+			if (dotIndex > -1)
 			{
-				text = System.IO.Path.Combine(directory, StringHelper.SubstringBetween(name, 0, num));
-				text2 = StringHelper.SubstringStartingAt(name, num);
+				text = System.IO.Path.Combine(directory, StringHelper.SubstringBetween(name, 0, dotIndex));
+				extension = StringHelper.SubstringStartingAt(name, dotIndex);
 			}
 			else
 			{
 				text = System.IO.Path.Combine(directory, name);
-				text2 = "";
+				extension = "";
 			}
-			string text3 = text + text2;
+			string uniquePath = text + extension;
 			// If the existence probe fails, the plain path is used and may name an existing file.
 			try
 			{
-				text3 = MakeUniquePath(text, text2);
+				uniquePath = MakeUniquePath(text, extension);
 			}
 			catch (Exception)
 			{
 			}
-			return text3;
+			return uniquePath;
 		}
 
 		private static string GetBaseFileName(string name)
@@ -2810,8 +2810,8 @@ namespace Ixvazo
 			}
 			// Cuts at the last '/', '\\' or ':', so "C:\\in\\order.edi" and "../order.edi" both
 			// give "order.edi". A name that ends in a separator becomes empty.
-			int num = Math.Max(name.LastIndexOf('/'), Math.Max(name.LastIndexOf('\\'), name.LastIndexOf(':')));
-			return name.Substring(num + 1);
+			int separatorIndex = Math.Max(name.LastIndexOf('/'), Math.Max(name.LastIndexOf('\\'), name.LastIndexOf(':')));
+			return name.Substring(separatorIndex + 1);
 		}
 
 		private static string MakeUniquePath(string basePath, string extension)
@@ -2869,7 +2869,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			int num = 0;
+			int movedCount = 0;
 			signatureInfo.GetFilePath();
 			try
 			{
@@ -2893,7 +2893,7 @@ namespace Ixvazo
 						}
 						// A part that fails to move is skipped here and caught by the count check
 						// below.
-						num++;
+						movedCount++;
 					}
 					catch (Exception)
 					{
@@ -2902,13 +2902,13 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				string text2 = "Unable to write the incoming data to the directory specified in partner profile:" + PgpException.GetExceptionMessage(ex);
-				throw new PgpException(ex, 774, text2);
+				string writeError = "Unable to write the incoming data to the directory specified in partner profile:" + PgpException.GetExceptionMessage(ex);
+				throw new PgpException(ex, 774, writeError);
 			}
-			if (num != requestContext.GetParts().GetCount())
+			if (movedCount != requestContext.GetParts().GetCount())
 			{
-				string text3 = "Unable to write incoming data.";
-				throw new PgpException(774, text3);
+				string countError = "Unable to write incoming data.";
+				throw new PgpException(774, countError);
 			}
 			new FilePath(fileName).DeletePath();
 		}
@@ -3041,13 +3041,13 @@ namespace Ixvazo
 				SenderSignatureAlgorithm = "";
 			}
 			SenderSignatureScheme = "";
-			bool flag = false;
+			bool ownsRequestStream = false;
 			if (!StringHelper.IsEmptyOrNull(RequestFile))
 			{
 				try
 				{
 					requestStream = new FileInputStream(RequestFile);
-					flag = true;
+					ownsRequestStream = true;
 				}
 				catch (System.IO.IOException ex)
 				{
@@ -3059,28 +3059,28 @@ namespace Ixvazo
 			// header failure leaves the not-processed marker in place.
 			processingErrorFlags = 0;
 			OpenLog();
-			bool flag2 = true;
+			bool needsRequestLog = true;
 			string text = GetRequestHeaderText();
 			// A restartable post applies only to live requests that carry an ETag while a restart
 			// directory is set. The body is appended to a file named after the sanitised ETag, and
 			// that file then becomes the request.
 			if (StringHelper.IsEmptyOrNull(RequestFile) && restartDirectory.Length > 0 && HasHeader("etag"))
 			{
-				string text2 = GetETag();
-				string text3 = GetHeader("Content-Range");
-				long num = 0L;
-				if (text3.Length > 0)
+				string eTag = GetETag();
+				string contentRange = GetHeader("Content-Range");
+				long restartOffset = 0L;
+				if (contentRange.Length > 0)
 				{
 					// Example: "bytes 100-199/500" gives 100, the write offset. The end and total
 					// are parsed, but their values are discarded.
-					int num2 = text3.IndexOf("bytes", StringComparison.Ordinal) + "bytes".Length;
-					int num3 = text3.LastIndexOf("-", StringComparison.Ordinal);
-					int num4 = text3.IndexOf("/", StringComparison.Ordinal);
-					num = StringHelper.ParseInt64(StringHelper.SubstringBetween(text3, num2, num3).Trim());
-					StringHelper.ParseInt64(StringHelper.SubstringBetween(text3, num3 + 1, num4).Trim());
-					StringHelper.ParseInt64(StringHelper.SubstringStartingAt(text3, num4 + 1).Trim());
+					int rangeStart = contentRange.IndexOf("bytes", StringComparison.Ordinal) + "bytes".Length;
+					int dashIndex = contentRange.LastIndexOf("-", StringComparison.Ordinal);
+					int slashIndex = contentRange.IndexOf("/", StringComparison.Ordinal);
+					restartOffset = StringHelper.ParseInt64(StringHelper.SubstringBetween(contentRange, rangeStart, dashIndex).Trim());
+					StringHelper.ParseInt64(StringHelper.SubstringBetween(contentRange, dashIndex + 1, slashIndex).Trim());
+					StringHelper.ParseInt64(StringHelper.SubstringStartingAt(contentRange, slashIndex + 1).Trim());
 				}
-				FilePath restartFile = new FilePath(System.IO.Path.Combine(restartDirectory, SanitizeName(text2, false)));
+				FilePath restartFile = new FilePath(System.IO.Path.Combine(restartDirectory, SanitizeName(eTag, false)));
 				FileAccessor fileAccessor = null;
 				try
 				{
@@ -3091,41 +3091,41 @@ namespace Ixvazo
 					}
 					if (ShouldLog(RequestTag))
 					{
-						StartRequestLogging(flag);
+						StartRequestLogging(ownsRequestStream);
 					}
 					// Logging was already started above, so the later check must not wrap the
 					// stream a second time.
-					flag2 = false;
+					needsRequestLog = false;
 					try
 					{
 						fileAccessor = new FileAccessor(restartFile, "rw");
-						if (text3.Length > 0 && num > 0)
+						if (contentRange.Length > 0 && restartOffset > 0)
 						{
-							fileAccessor.SeekTo(num);
+							fileAccessor.SeekTo(restartOffset);
 						}
 					}
 					catch (System.IO.IOException ex2)
 					{
-						string text4 = "Unable to open restart log file " + restartFile.FileName() + ": " + PgpException.GetExceptionMessage(ex2);
-						throw new PgpException(775, text4);
+						string openError = "Unable to open restart log file " + restartFile.FileName() + ": " + PgpException.GetExceptionMessage(ex2);
+						throw new PgpException(775, openError);
 					}
 					int count = 0;
-					byte[] array = new byte[SecurityProvider.FlagWide];
-					while ((count = requestStream.Read(array, 0, array.Length)) > 0)
+					byte[] copyBuffer = new byte[SecurityProvider.FlagWide];
+					while ((count = requestStream.Read(copyBuffer, 0, copyBuffer.Length)) > 0)
 					{
-						fileAccessor.WriteRange(array, 0, count);
+						fileAccessor.WriteRange(copyBuffer, 0, count);
 					}
 				}
 				catch (System.IO.IOException ex3)
 				{
-					string text5 = "Unable to write log file " + restartFile.FileName() + ": " + PgpException.GetExceptionMessage(ex3);
-					throw new PgpException(701, text5);
+					string logError = "Unable to write log file " + restartFile.FileName() + ": " + PgpException.GetExceptionMessage(ex3);
+					throw new PgpException(701, logError);
 				}
 				finally
 				{
 					// Only streams this method opened, or the logging wrapper, are closed. A
 					// caller's stream is left open otherwise.
-					if (flag || requestStream is RecordingStream)
+					if (ownsRequestStream || requestStream is RecordingStream)
 					{
 						try
 						{
@@ -3151,7 +3151,7 @@ namespace Ixvazo
 				try
 				{
 					requestStream = new FileInputStream(RequestFile);
-					flag = true;
+					ownsRequestStream = true;
 				}
 				catch (System.IO.IOException ex4)
 				{
@@ -3181,7 +3181,7 @@ namespace Ixvazo
 					inSituTestCase = GetInSituFile();
 					if (inSituTestCase != null)
 					{
-						StartInSituRecording(flag);
+						StartInSituRecording(ownsRequestStream);
 						if (inSituTestCase.SigningCertFile != null && inSituTestCase.SigningCertFile != "")
 						{
 							signerCert = new CertificateManager2(System.IO.Path.Combine(inSituRequestDir, inSituTestCase.SigningCertFile));
@@ -3195,8 +3195,8 @@ namespace Ixvazo
 					processingErrorFlags |= 16;
 					if ((errorProcessingFlags & 0x10) == 0)
 					{
-						string text6 = "Unsupported signature protocol " + SignatureProtocol + " requested.";
-						throw new PgpException(733, text6);
+						string protocolError = "Unsupported signature protocol " + SignatureProtocol + " requested.";
+						throw new PgpException(733, protocolError);
 					}
 				}
 				// The request passes if any known algorithm name appears anywhere in the list. For
@@ -3206,43 +3206,43 @@ namespace Ixvazo
 					processingErrorFlags |= 32;
 					if ((errorProcessingFlags & 0x20) == 0)
 					{
-						string text7 = "Unsupported MIC algorithm(s) requested.";
-						throw new PgpException(734, text7);
+						string micError = "Unsupported MIC algorithm(s) requested.";
+						throw new PgpException(734, micError);
 					}
 				}
-				string text8 = contentType.ToLower(System.Globalization.CultureInfo.InvariantCulture);
-				if (flag2 && ShouldLog(RequestTag))
+				string lowerContentType = contentType.ToLower(System.Globalization.CultureInfo.InvariantCulture);
+				if (needsRequestLog && ShouldLog(RequestTag))
 				{
-					StartRequestLogging(flag);
+					StartRequestLogging(ownsRequestStream);
 				}
 				// multipart/encrypted is the non-S/MIME encrypted form and is always rejected.
-				if (text8.StartsWith("multipart/encrypted", StringComparison.Ordinal))
+				if (lowerContentType.StartsWith("multipart/encrypted", StringComparison.Ordinal))
 				{
-					string text9 = "The AS2 message was encrypted with an unknown protocol.";
-					throw new PgpException(711, text9);
+					string encryptionError = "The AS2 message was encrypted with an unknown protocol.";
+					throw new PgpException(711, encryptionError);
 				}
 				// Requiring encryption or a signature routes even a plain content type through the
 				// S/MIME path, which then reports what was missing.
-				if (text8.StartsWith("multipart/signed", StringComparison.Ordinal) || text8.StartsWith("application/pkcs7-mime", StringComparison.Ordinal) || requireEncrypt || requireSign)
+				if (lowerContentType.StartsWith("multipart/signed", StringComparison.Ordinal) || lowerContentType.StartsWith("application/pkcs7-mime", StringComparison.Ordinal) || requireEncrypt || requireSign)
 				{
 					ProcessSecuredContent(signatureInfo.GetOutputStream());
 					text = smimeFilter.GetCurrentHeaders();
 				}
 				else
 				{
-					if (text8.IndexOf("multipart/related", StringComparison.Ordinal) != -1)
+					if (lowerContentType.IndexOf("multipart/related", StringComparison.Ordinal) != -1)
 					{
 						isMultipartRelated = true;
 					}
-					isCertExchange = text8.IndexOf("application/ediint-cert-exchange+xml", StringComparison.Ordinal) >= 0;
+					isCertExchange = lowerContentType.IndexOf("application/ediint-cert-exchange+xml", StringComparison.Ordinal) >= 0;
 					if (isMultipartRelated && isCertExchange)
 					{
-						byte[] array2 = ReadCertExchangePayload(requestStream);
-						ProcessCertExchange(array2, GetRequestHeaderText());
+						byte[] certPayload = ReadCertExchangePayload(requestStream);
+						ProcessCertExchange(certPayload, GetRequestHeaderText());
 					}
 					else
 					{
-						if (text8.IndexOf("disposition-notification", StringComparison.Ordinal) != -1)
+						if (lowerContentType.IndexOf("disposition-notification", StringComparison.Ordinal) != -1)
 						{
 							processingWarnings += "WARNING!!! This looks like an AsyncMDN, please ensure your partner is posting to the correct URL.";
 						}
@@ -3297,20 +3297,20 @@ namespace Ixvazo
 									string attachmentName = attachment.GetFileName();
 									lock (fileLock)
 									{
-										string text10 = GetUniqueFileName(incomingDirectory, attachmentName, "edi.data");
+										string targetPath = GetUniqueFileName(incomingDirectory, attachmentName, "edi.data");
 										FilePath attachmentSource = new FilePath(sourcePath);
-										FilePath attachmentTarget = new FilePath(text10);
-										signatureInfo.SetFileName(text10);
+										FilePath attachmentTarget = new FilePath(targetPath);
+										signatureInfo.SetFileName(targetPath);
 										if (!DictionaryHelper.MoveFile(attachmentSource, attachmentTarget))
 										{
-											throw new System.IO.IOException("Unable to move " + sourcePath + " to " + text10);
+											throw new System.IO.IOException("Unable to move " + sourcePath + " to " + targetPath);
 										}
 									}
 								}
 								catch (Exception ex6)
 								{
-									string text11 = "Unable to write the incoming data to the directory specified in partner profile:" + PgpException.GetExceptionMessage(ex6);
-									throw new PgpException(ex6, 774, text11);
+									string moveError = "Unable to write the incoming data to the directory specified in partner profile:" + PgpException.GetExceptionMessage(ex6);
+									throw new PgpException(ex6, 774, moveError);
 								}
 							}
 							else
@@ -3332,8 +3332,8 @@ namespace Ixvazo
 								FilePath decodedFile = new FilePath(fileName);
 								if (!StringHelper.IsEmptyOrNull(fileName))
 								{
-									string text12 = StripDuplicateSuffix(decodedFile.FileName());
-									FilePath incomingFile = new FilePath(GetUniqueFileName(incomingDirectory, text12, "edi.data"));
+									string baseName = StripDuplicateSuffix(decodedFile.FileName());
+									FilePath incomingFile = new FilePath(GetUniqueFileName(incomingDirectory, baseName, "edi.data"));
 									signatureInfo.SetFileName(incomingFile.FullPathOrGiven());
 									DictionaryHelper.MoveFile(decodedFile, incomingFile);
 								}
@@ -3363,7 +3363,7 @@ namespace Ixvazo
 				{
 					debugInfo += "[AS2Receiver] Finished with ParseRequest. ";
 				}
-				if (flag || requestStream is RecordingStream)
+				if (ownsRequestStream || requestStream is RecordingStream)
 				{
 					try
 					{
@@ -3430,11 +3430,11 @@ namespace Ixvazo
 						try
 						{
 							input = new FileInputStream(markerFile);
-							byte[] array = new byte[256];
+							byte[] chunk = new byte[256];
 							ByteBuffer2 buffer = new ByteBuffer2();
-							for (int num = input.Read(array, 0, array.Length); num > 0; num = input.Read(array, 0, array.Length))
+							for (int bytesRead = input.Read(chunk, 0, chunk.Length); bytesRead > 0; bytesRead = input.Read(chunk, 0, chunk.Length))
 							{
-								buffer.AppendBetween(array, 0, num);
+								buffer.AppendBetween(chunk, 0, bytesRead);
 							}
 							receivedMic = buffer.CopyContents();
 							input.ou();
@@ -3507,10 +3507,10 @@ namespace Ixvazo
 
 		private string GetDispositionFileName(string disposition)
 		{
-			int num = disposition.IndexOf(";", StringComparison.Ordinal);
-			if (num > 0)
+			int semicolonIndex = disposition.IndexOf(";", StringComparison.Ordinal);
+			if (semicolonIndex > 0)
 			{
-				disposition = StringHelper.SubstringStartingAt(disposition, num + 1);
+				disposition = StringHelper.SubstringStartingAt(disposition, semicolonIndex + 1);
 			}
 			return MimeParameter.GetParameterValue(MimeParameter.ParseParameters(disposition), "filename");
 		}
@@ -3538,18 +3538,18 @@ namespace Ixvazo
 				try
 				{
 					hashingWriter = new HashingWriter(text, (ByteStream2)partStream);
-					int num = 0;
-					byte[] array = new byte[4096];
-					while ((num = requestStream.qk(array)) > 0)
+					int bytesRead = 0;
+					byte[] chunk = new byte[4096];
+					while ((bytesRead = requestStream.qk(chunk)) > 0)
 					{
-						hashingWriter.Write(array, 0, num);
+						hashingWriter.Write(chunk, 0, bytesRead);
 					}
 					hashingWriter.Close();
 				}
 				catch (Exception ex)
 				{
-					string text2 = "Cannot calculate MIC: " + PgpException.GetExceptionMessage(ex);
-					throw new PgpException(ex, 751, text2);
+					string micError = "Cannot calculate MIC: " + PgpException.GetExceptionMessage(ex);
+					throw new PgpException(ex, 751, micError);
 				}
 				receivedMic = StringHelper.ToBase64Bytes(hashingWriter.GetHash(), false);
 				fileName = partStream.GetUniquePath();
@@ -3592,11 +3592,11 @@ namespace Ixvazo
 				// Certificate exchange requests are always hashed with SHA1, regardless of the MIC
 				// settings.
 				hashingWriter = new HashingWriter("SHA1", (ByteStream2)partStream);
-				int num = 0;
-				byte[] array = new byte[4096];
-				while ((num = input.qk(array)) > 0)
+				int bytesRead = 0;
+				byte[] chunk = new byte[4096];
+				while ((bytesRead = input.qk(chunk)) > 0)
 				{
-					hashingWriter.Write(array, 0, num);
+					hashingWriter.Write(chunk, 0, bytesRead);
 				}
 				hashingWriter.Close();
 			}
@@ -3620,13 +3620,13 @@ namespace Ixvazo
 			requestContext.SetBody(body);
 			requestContext.IsLegacyPlatformSecurity();
 			ObjectList parts = requestContext.GetParts();
-			int num = 0;
+			int parseResult = 0;
 			for (int i = 0; i < parts.GetCount(); i++)
 			{
 				MimeAttachment part = (MimeAttachment)parts.Get(i);
 				if (part.GetMediaType().IndexOf("application/ediint-cert-exchange+xml", StringComparison.Ordinal) >= 0)
 				{
-					num = certExchange.ParseMessage(StringHelper.GetAsciiString(part.GetData()));
+					parseResult = certExchange.ParseMessage(StringHelper.GetAsciiString(part.GetData()));
 					break;
 				}
 			}
@@ -3643,8 +3643,8 @@ namespace Ixvazo
 				// recorded.
 				if (cemCertDir.Length > 0)
 				{
-					string text2 = SanitizeName(certExchange.GetRequestId() + "_" + certPart.GetContentId(), true) + ".cer";
-					text = System.IO.Path.Combine(cemCertDir, text2);
+					string certFileName = SanitizeName(certExchange.GetRequestId() + "_" + certPart.GetContentId(), true) + ".cer";
+					text = System.IO.Path.Combine(cemCertDir, certFileName);
 					try
 					{
 						FilePath certFile = new FilePath(text);
@@ -3698,12 +3698,12 @@ namespace Ixvazo
 			}
 			// Parser result 1 is a request and 2 is a response. Any other result leaves
 			// requestType at 0 and raises no event.
-			if (num == 1)
+			if (parseResult == 1)
 			{
 				requestType = 1;
 				OnCemRequest(certExchange.GetRequestId(), SenderId);
 			}
-			else if (num == 2)
+			else if (parseResult == 2)
 			{
 				requestType = 2;
 				OnCemResponse(certExchange.GetRequestId(), SenderId);
@@ -3712,11 +3712,11 @@ namespace Ixvazo
 
 		private bool AppendMdnField(string name, TextBuffer2 buffer, bool[] used)
 		{
-			int num = extraMdnFieldNames.IndexOf(name);
-			if (num != -1 && !used[num])
+			int fieldIndex = extraMdnFieldNames.IndexOf(name);
+			if (fieldIndex != -1 && !used[fieldIndex])
 			{
-				buffer.AppendText(name + ": " + (string)extraMdnFieldValues.Get(num) + "\r\n");
-				used[num] = true;
+				buffer.AppendText(name + ": " + (string)extraMdnFieldValues.Get(fieldIndex) + "\r\n");
+				used[fieldIndex] = true;
 				return true;
 			}
 			return false;
@@ -3809,10 +3809,10 @@ namespace Ixvazo
 		/// </summary>
 		private string GetReceiptProtocol()
 		{
-			int num = 0;
+			int signatureKind = 0;
 			if (SignatureProtocol.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("pkcs7-signature", StringComparison.Ordinal) != -1)
 			{
-				num = 1;
+				signatureKind = 1;
 			}
 			if (ReceiptSigningProtocol == 1)
 			{
@@ -3822,7 +3822,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			if (num == 1)
+			if (signatureKind == 1)
 			{
 				return "pkcs7-signature";
 			}
@@ -3835,9 +3835,9 @@ namespace Ixvazo
 		/// </summary>
 		private string BuildReceiptText()
 		{
-			long num = processingErrorFlags & ~errorReportingFlags;
+			long reportedErrors = processingErrorFlags & ~errorReportingFlags;
 			string text = "";
-			if (num == 0)
+			if (reportedErrors == 0)
 			{
 				text = "The incoming message from " + GetSenderId() + " to " + GetReceiverId() + " with Id " + MessageId + " was received successfully. This is not a guarantee that the message has been processed by the receiving translator.\r\n";
 				if (!mdnWarning.Equals(""))
@@ -3848,40 +3848,40 @@ namespace Ixvazo
 			}
 			// Only the untouched initial value gives this text. Any other combination that
 			// includes 32768 falls through to the error list.
-			if (num == 32768)
+			if (reportedErrors == 32768)
 			{
 				return "No EDI data has been processed.";
 			}
 			text = "The incoming message from " + SenderId + " to " + ReceiverId + " with Id " + MessageId + " was NOT processed successfully. The following error(s) have occurred:\r\n";
-			if ((num & 0x10) != 0)
+			if ((reportedErrors & 0x10) != 0)
 			{
 				text += "\r\nAn unsupported signature protocol was requested.";
 			}
-			if ((num & 0x20) != 0)
+			if ((reportedErrors & 0x20) != 0)
 			{
 				text += "\r\nUnsupported MIC algorithms were requested.";
 			}
-			if ((num & 1) != 0)
+			if ((reportedErrors & 1) != 0)
 			{
 				text += "\r\nThe message could not be decrypted.";
 			}
-			if ((num & 8) != 0)
+			if ((reportedErrors & 8) != 0)
 			{
 				text += "\r\nThe sender could not be authenticated.";
 			}
-			if ((num & 4) != 0)
+			if ((reportedErrors & 4) != 0)
 			{
 				text += "\r\nThe message integrity check failed.";
 			}
-			if ((num & 2) != 0)
+			if ((reportedErrors & 2) != 0)
 			{
 				text += "\r\nThe message could not be decompressed.";
 			}
-			if ((num & 0x800) != 0)
+			if ((reportedErrors & 0x800) != 0)
 			{
 				text += "\r\nUnable to write incoming file.";
 			}
-			if ((num & 0x80) != 0)
+			if ((reportedErrors & 0x80) != 0)
 			{
 				text += "\r\nUnexpected processing error.";
 			}
@@ -3908,62 +3908,62 @@ namespace Ixvazo
 			{
 				text += "manual-action/MDN-sent-manually; ";
 			}
-			long num = processingErrorFlags & ~errorReportingFlags;
+			long reportedErrors = processingErrorFlags & ~errorReportingFlags;
 			// A warning alone still reports "processed", with the warning text attached as a
 			// modifier.
-			if (num == 0 && StringHelper.IsEmptyOrNull(mdnWarning))
+			if (reportedErrors == 0 && StringHelper.IsEmptyOrNull(mdnWarning))
 			{
 				return text + "processed";
 			}
-			if (num == 0)
+			if (reportedErrors == 0)
 			{
 				return text + "processed/Warning: " + mdnWarning;
 			}
-			if ((num & 0x10) != 0)
+			if ((reportedErrors & 0x10) != 0)
 			{
 				return text + "failed/Failure: unsupported format";
 			}
-			if ((num & 0x20) != 0)
+			if ((reportedErrors & 0x20) != 0)
 			{
 				return text + "failed/Failure: unsupported MIC-algorithms";
 			}
-			if ((num & 1) != 0)
+			if ((reportedErrors & 1) != 0)
 			{
 				return text + "processed/Error: decryption-failed";
 			}
-			if ((num & 8) != 0)
+			if ((reportedErrors & 8) != 0)
 			{
 				return text + "processed/Error: authentication-failed";
 			}
-			if ((num & 4) != 0)
+			if ((reportedErrors & 4) != 0)
 			{
 				return text + "processed/Error: integrity-check-failed";
 			}
-			if ((num & 2) != 0)
+			if ((reportedErrors & 2) != 0)
 			{
 				return text + "processed/Error: decompression-failed";
 			}
-			if ((num & 0x40) != 0)
+			if ((reportedErrors & 0x40) != 0)
 			{
 				return text + "processed/Error: insufficient-message-security";
 			}
-			if ((num & 0x80) != 0)
+			if ((reportedErrors & 0x80) != 0)
 			{
 				return text + "processed/Error: unexpected-processing-error";
 			}
-			if ((num & 0x100) != 0)
+			if ((reportedErrors & 0x100) != 0)
 			{
 				return text + "failed/Failure: Duplicate-filename-encountered, payload rejected";
 			}
-			if ((num & 0x200) != 0)
+			if ((reportedErrors & 0x200) != 0)
 			{
 				return text + "failed/Failure: Illegal filename, payload rejected";
 			}
-			if ((num & 0x400) != 0)
+			if ((reportedErrors & 0x400) != 0)
 			{
 				return text + "failed/Failure: Filename for payload not provided, payload rejected";
 			}
-			if ((num & 0x800) != 0)
+			if ((reportedErrors & 0x800) != 0)
 			{
 				return text + "failed/Failure: Unable to write incoming file";
 			}
@@ -4001,41 +4001,41 @@ namespace Ixvazo
 		private string BuildMdnFields()
 		{
 			TextBuffer2 buffer = new TextBuffer2();
-			bool[] array = new bool[extraMdnFieldNames.GetCount()];
-			for (int i = 0; i < array.Length; i++)
+			bool[] usedFields = new bool[extraMdnFieldNames.GetCount()];
+			for (int i = 0; i < usedFields.Length; i++)
 			{
-				array[i] = false;
+				usedFields[i] = false;
 			}
-			if (!AppendMdnField("Reporting-UA", buffer, array) && mdnReportingUa != null && !mdnReportingUa.Equals(""))
+			if (!AppendMdnField("Reporting-UA", buffer, usedFields) && mdnReportingUa != null && !mdnReportingUa.Equals(""))
 			{
 				buffer.AppendText("Reporting-UA: " + mdnReportingUa + "\r\n");
 			}
-			AppendMdnField("Reporting-UA", buffer, array);
-			AppendMdnField("MDN-Gateway", buffer, array);
-			if (!AppendMdnField("Original-Recipient", buffer, array))
+			AppendMdnField("Reporting-UA", buffer, usedFields);
+			AppendMdnField("MDN-Gateway", buffer, usedFields);
+			if (!AppendMdnField("Original-Recipient", buffer, usedFields))
 			{
 				buffer.AppendText("Original-Recipient: rfc822;" + As2Sender.QuoteHeaderValue(GetReceiverId()) + "\r\n");
 			}
-			if (!AppendMdnField("Final-Recipient", buffer, array))
+			if (!AppendMdnField("Final-Recipient", buffer, usedFields))
 			{
 				buffer.AppendText("Final-Recipient: rfc822;" + As2Sender.QuoteHeaderValue(GetReceiverId()) + "\r\n");
 			}
-			if (!AppendMdnField("Original-Message-ID", buffer, array))
+			if (!AppendMdnField("Original-Message-ID", buffer, usedFields))
 			{
 				buffer.AppendText("Original-Message-ID: " + MessageId + "\r\n");
 			}
-			if (!AppendMdnField("Disposition", buffer, array))
+			if (!AppendMdnField("Disposition", buffer, usedFields))
 			{
 				buffer.AppendText("Disposition: " + (StringHelper.IsEmptyOrNull(mdnDisposition) ? BuildDisposition() : mdnDisposition) + "\r\n");
 			}
-			if (!AppendMdnField("Received-Content-MIC", buffer, array))
+			if (!AppendMdnField("Received-Content-MIC", buffer, usedFields))
 			{
 				buffer.AppendText(BuildMicHeader());
 			}
 			// Extra fields that match no standard name are appended last, in insertion order.
-			for (int k = 0; k < array.Length; k++)
+			for (int k = 0; k < usedFields.Length; k++)
 			{
-				if (!array[k])
+				if (!usedFields[k])
 				{
 					buffer.AppendText(extraMdnFieldNames.Get(k) + ": " + extraMdnFieldValues.Get(k) + "\r\n");
 				}
@@ -4081,12 +4081,12 @@ namespace Ixvazo
 			}
 			else
 			{
-				string text2 = BuildMdnFields();
+				string mdnFields = BuildMdnFields();
 				if (fields != null && fields.Length > 0)
 				{
-					text2 += fields;
+					mdnFields += fields;
 				}
-				fields = text2;
+				fields = mdnFields;
 			}
 			// An empty text falls back to the generated human-readable status.
 			if (text == null || text.Length == 0)
@@ -4107,7 +4107,7 @@ namespace Ixvazo
 			document.GetActiveThread();
 			string contentTypeHeader = "Content-Type: multipart/report; report-type=disposition-notification; boundary=\"" + document.GetBoundary() + "\"\r\n";
 			string receiptProtocol = GetReceiptProtocol();
-			byte[] array = SecurityProvider.EmptyBytes;
+			byte[] receiptBody = SecurityProvider.EmptyBytes;
 			// Signing happens only when the protocol asks for it and a signing certificate exists.
 			// The case with no certificate is rejected after the receipt object is built.
 			if (StringHelper.EqualsIgnoringCase(receiptProtocol, "pkcs7-signature") && (certificate != null || certificateType1 != null))
@@ -4151,11 +4151,11 @@ namespace Ixvazo
 				smime.SetWrapDigestInfo(wrapDigestInfo);
 				smime.SignMessage();
 				contentTypeHeader = smime.GetResultHeaderText();
-				array = smime.GetOutputBytes();
+				receiptBody = smime.GetOutputBytes();
 			}
 			else
 			{
-				array = document.GetBody();
+				receiptBody = document.GetBody();
 			}
 			// The AS2 identity headers come first, then the content type, then the caller's extra
 			// headers.
@@ -4165,13 +4165,13 @@ namespace Ixvazo
 			{
 				referenceId = StringHelper.GetLatin1String(receivedMic);
 			}
-			OutgoingReceipt = new DispositionReceipt(As2Sender.UnfoldHeader(headers), array, fields, text, referenceId);
+			OutgoingReceipt = new DispositionReceipt(As2Sender.UnfoldHeader(headers), receiptBody, fields, text, referenceId);
 			// The receipt is already stored when this throws, so callers can still read the
 			// unsigned receipt.
 			if (StringHelper.EqualsIgnoringCase(GetReceiptProtocol(), "pkcs7-signature") && certificate == null && certificateType1 == null)
 			{
-				string text3 = "The control has been configured to create a signed receipt, but a cert was not specified, or was not found.";
-				throw new PgpException(741, text3);
+				string missingCertError = "The control has been configured to create a signed receipt, but a cert was not specified, or was not found.";
+				throw new PgpException(741, missingCertError);
 			}
 		}
 
@@ -4234,8 +4234,8 @@ namespace Ixvazo
 		{
 			log = log + "[AS2Receiver, InSitu] Looking for InSitu File from " + sender + ".\r\n";
 			System.IO.FileInfo[] files = new System.IO.DirectoryInfo(runner.GetReceiveDirectory()).GetFiles("*.xml");
-			long num = 0L;
-			int num2 = -1;
+			long latestTicks = 0L;
+			int latestIndex = -1;
 			TestCase result = null;
 			for (int i = 0; i < files.Length; i++)
 			{
@@ -4245,21 +4245,21 @@ namespace Ixvazo
 					log = log + "[AS2Receiver, InSitu] Examining file in directory : " + fileInfo.FullName + "\r\n";
 					TestCase testCase = runner.ParseTestCaseXml(fileInfo.FullName);
 					string text = incoming ? testCase.As2From : testCase.As2To;
-					string text2 = incoming ? testCase.As2To : testCase.As2From;
-					log = log + "[AS2Receiver, InSitu] Looking for " + sender + "; this file from " + text + " to " + text2 + ".\r\n";
+					string fileReceiver = incoming ? testCase.As2To : testCase.As2From;
+					log = log + "[AS2Receiver, InSitu] Looking for " + sender + "; this file from " + text + " to " + fileReceiver + ".\r\n";
 					// Matching is by substring, so a test file listing "ACME" also matches a
 					// sender "ACME2".
-					if (sender.IndexOf(text, StringComparison.Ordinal) <= -1 || receiver.IndexOf(text2, StringComparison.Ordinal) <= -1)
+					if (sender.IndexOf(text, StringComparison.Ordinal) <= -1 || receiver.IndexOf(fileReceiver, StringComparison.Ordinal) <= -1)
 					{
 						continue;
 					}
 					DateTime lastWriteTime = fileInfo.LastWriteTime;
 					log = log + "[AS2Receiver, InSitu] Timestamp is " + lastWriteTime.ToString("r", System.Globalization.DateTimeFormatInfo.InvariantInfo) + ".\r\n";
 					long ticks = fileInfo.LastWriteTime.Ticks;
-					if (ticks > num)
+					if (ticks > latestTicks)
 					{
-						num = ticks;
-						num2 = i;
+						latestTicks = ticks;
+						latestIndex = i;
 						result = testCase;
 					}
 				}
@@ -4268,11 +4268,11 @@ namespace Ixvazo
 					log = log + "[AS2Receiver, InSitu] An InSitu error has occured. " + ex.Message + "\r\n\r\nDebug info: \r\n" + runner.DebugLog;
 				}
 			}
-			if (num2 == -1)
+			if (latestIndex == -1)
 			{
 				return null;
 			}
-			System.IO.FileInfo fileInfo2 = files[num2];
+			System.IO.FileInfo fileInfo2 = files[latestIndex];
 			log = log + "[AS2Receiver, InSitu] Returning the file " + fileInfo2.FullName + ".\r\n";
 			System.IO.File.Copy(fileInfo2.FullName, runner.GetArchiveDirectory() + fileInfo2.Name, overwrite: true);
 			System.IO.File.Delete(fileInfo2.FullName);
@@ -4315,8 +4315,8 @@ namespace Ixvazo
 			// The ".uld" file starts with the request headers and a blank line, and the body is
 			// copied in as it is read.
 			System.IO.FileStream fileStream = new System.IO.FileStream(stagingDirectory + instructions.TransportUpload.ResponseId + ".uld", System.IO.FileMode.Create);
-			byte[] array = StringHelper.GetLatin1Bytes(GetRequestHeaderText());
-			fileStream.Write(array, 0, array.Length);
+			byte[] headerBytes = StringHelper.GetLatin1Bytes(GetRequestHeaderText());
+			fileStream.Write(headerBytes, 0, headerBytes.Length);
 			fileStream.Write(SecurityProvider.CrLfBytes, 0, 2);
 			requestStream = new TeeStream(requestStream, (ByteStream2)(System.IO.Stream)fileStream, closeSource);
 		}
@@ -4348,16 +4348,16 @@ namespace Ixvazo
 			if (ShouldWriteStatus((ResponseRule)firstUpload, succeeded))
 			{
 				string path = stagingDirectory + firstUpload.ResponseId + ".uld";
-				string text2 = stagingDirectory + firstUpload.ResponseId + ".wip";
+				string tempPath = stagingDirectory + firstUpload.ResponseId + ".wip";
 				if (signatureInfo != null)
 				{
-					byte[] array = signatureInfo.GetData();
-					if (array != null && array.Length != 0)
+					byte[] payload = signatureInfo.GetData();
+					if (payload != null && payload.Length != 0)
 					{
 						// Writing to ".wip" and then renaming means a reader never sees a
 						// half-written ".uld" file.
-						WriteBytesFile(text2, signatureInfo.GetData());
-						System.IO.File.Move(text2, path);
+						WriteBytesFile(tempPath, signatureInfo.GetData());
+						System.IO.File.Move(tempPath, path);
 					}
 					else if (signatureInfo.GetFilePath().Length > 0)
 					{
@@ -4372,8 +4372,8 @@ namespace Ixvazo
 					UploadInstruction upload = (UploadInstruction)instructions.PayloadUploads[i];
 					if (ShouldWriteStatus((ResponseRule)upload, succeeded))
 					{
-						string text3 = stagingDirectory + upload.ResponseId + ".uld";
-						System.IO.File.Move(((MimeAttachment)requestContext.GetParts().Get(i - 1)).GetTextContent(), text3);
+						string targetPath = stagingDirectory + upload.ResponseId + ".uld";
+						System.IO.File.Move(((MimeAttachment)requestContext.GetParts().Get(i - 1)).GetTextContent(), targetPath);
 					}
 				}
 			}
@@ -4381,34 +4381,34 @@ namespace Ixvazo
 			{
 				// Each status file gets a "_P" suffix when its step passed and "_N" otherwise,
 				// judged by the matching error bits. Signature status uses bits 4 and 8 together.
-				bool flag2 = (processingErrorFlags & 1) == 0;
-				string path2 = stagingDirectory + instructions.EncryptionRule.ResponseId + (flag2 ? "_P" : "_N") + ".sts";
-				WriteTextFile(path2, flag2 ? "" : text);
+				bool decrypted = (processingErrorFlags & 1) == 0;
+				string path2 = stagingDirectory + instructions.EncryptionRule.ResponseId + (decrypted ? "_P" : "_N") + ".sts";
+				WriteTextFile(path2, decrypted ? "" : text);
 			}
 			if (ShouldWriteStatus(instructions.SignatureRule, succeeded) && !signatureType.Equals(""))
 			{
-				bool flag3 = (processingErrorFlags & 0xC) == 0;
-				string path3 = stagingDirectory + instructions.SignatureRule.ResponseId + (flag3 ? "_P" : "_N") + ".sts";
-				WriteTextFile(path3, flag3 ? "" : text);
+				bool signatureVerified = (processingErrorFlags & 0xC) == 0;
+				string path3 = stagingDirectory + instructions.SignatureRule.ResponseId + (signatureVerified ? "_P" : "_N") + ".sts";
+				WriteTextFile(path3, signatureVerified ? "" : text);
 			}
 			if (ShouldWriteStatus(instructions.CompressionRule, succeeded) && CompressionFormat != 0)
 			{
-				bool flag4 = (processingErrorFlags & 2) == 0;
-				string path4 = stagingDirectory + instructions.CompressionRule.ResponseId + (flag4 ? "_P" : "_N") + ".sts";
-				WriteTextFile(path4, flag4 ? "" : text);
+				bool decompressed = (processingErrorFlags & 2) == 0;
+				string path4 = stagingDirectory + instructions.CompressionRule.ResponseId + (decompressed ? "_P" : "_N") + ".sts";
+				WriteTextFile(path4, decompressed ? "" : text);
 			}
 			for (int j = 0; j < instructions.ContentDispositionRules.Count; j++)
 			{
 				ResponseRule rule = (ResponseRule)instructions.ContentDispositionRules[j];
 				if (ShouldWriteStatus(rule, succeeded))
 				{
-					string text4 = (string)inSituTestCase.PayloadFileNames[j];
+					string expectedName = (string)inSituTestCase.PayloadFileNames[j];
 					// Filename rule 0 checks the main payload name. Later rules check attachments.
 					// Quotes and spaces are trimmed before comparing.
 					string received = ((j == 0) ? payloadFileName.ToString().Trim(new char[2] { '"', ' ' }) : ((MimeAttachment)requestContext.GetParts().Get(j - 1)).GetFileName().Trim(new char[2] { '"', ' ' }));
-					bool flag5 = text4.Equals(received);
-					string path5 = stagingDirectory + rule.ResponseId + (flag5 ? "_P" : "_N") + ".sts";
-					WriteTextFile(path5, flag5 ? "" : ("Expected " + text4 + "; received " + received));
+					bool nameMatches = expectedName.Equals(received);
+					string path5 = stagingDirectory + rule.ResponseId + (nameMatches ? "_P" : "_N") + ".sts";
+					WriteTextFile(path5, nameMatches ? "" : ("Expected " + expectedName + "; received " + received));
 				}
 			}
 		}
@@ -4481,12 +4481,12 @@ namespace Ixvazo
 		/// </summary>
 		protected void WriteInSituResult(PgpException error)
 		{
-			bool flag = error == null;
-			string message = (flag ? "" : error.GetErrorMessage());
-			bool flag2 = processingErrorFlags == 0;
-			if (flag2)
+			bool noError = error == null;
+			string message = (noError ? "" : error.GetErrorMessage());
+			bool expectationsMet = processingErrorFlags == 0;
+			if (expectationsMet)
 			{
-				flag2 = CheckInSituExpectations();
+				expectationsMet = CheckInSituExpectations();
 			}
 			string stagingDirectory = inSituRunner.GetStagingDirectory();
 			SendInstructions instructions = inSituTestCase.SendMdnRule;
@@ -4495,16 +4495,16 @@ namespace Ixvazo
 			{
 				if (instructions.ReportRule != null && (instructions.ReportRule.Requirement != RequirementFormatConstants.WhenFailedRequirement || error != null))
 				{
-					string path = stagingDirectory + instructions.ReportRule.ResponseId + (flag ? "_P" : "_N") + ".sts";
-					WriteTextFile(path, flag ? "" : message);
+					string path = stagingDirectory + instructions.ReportRule.ResponseId + (noError ? "_P" : "_N") + ".sts";
+					WriteTextFile(path, noError ? "" : message);
 				}
 				if (instructions.TransportUpload != null && (instructions.TransportUpload.Requirement != RequirementFormatConstants.WhenFailedRequirement || error != null))
 				{
 					System.IO.FileStream fileStream = new System.IO.FileStream(stagingDirectory + instructions.TransportUpload.ResponseId + ".uld", System.IO.FileMode.Create);
-					byte[] array = StringHelper.GetLatin1Bytes(OutgoingReceipt.GetContent() + "\r\n");
-					fileStream.Write(array, 0, array.Length);
-					array = OutgoingReceipt.GetData();
-					fileStream.Write(array, 0, array.Length);
+					byte[] receiptBytes = StringHelper.GetLatin1Bytes(OutgoingReceipt.GetContent() + "\r\n");
+					fileStream.Write(receiptBytes, 0, receiptBytes.Length);
+					receiptBytes = OutgoingReceipt.GetData();
+					fileStream.Write(receiptBytes, 0, receiptBytes.Length);
 					fileStream.Close();
 				}
 				if (instructions.PayloadUploads != null)
@@ -4522,21 +4522,21 @@ namespace Ixvazo
 			}
 			if (evaluateRule != null)
 			{
-				bool flag3 = flag && flag2;
+				bool passed = noError && expectationsMet;
 				string text = "";
-				if (!flag3)
+				if (!passed)
 				{
-					if (!flag2)
+					if (!expectationsMet)
 					{
 						text = text + "Receive failed: " + inSituErrors + "\r\n";
 					}
-					if (!flag)
+					if (!noError)
 					{
 						text = text + "Send MDN failed: " + message + "\r\n";
 					}
 				}
-				string path3 = stagingDirectory + evaluateRule.ResponseId + (flag3 ? "_P" : "_N") + ".sts";
-				WriteTextFile(path3, flag3 ? "" : text);
+				string path3 = stagingDirectory + evaluateRule.ResponseId + (passed ? "_P" : "_N") + ".sts";
+				WriteTextFile(path3, passed ? "" : text);
 			}
 		}
 	}

@@ -51,9 +51,9 @@ namespace Ixvazo
 			}
 			if (isStreamMode)
 			{
-				var array = new byte[inputCount];
-				ProcessSingleBlock(inputBuffer, inputOffset, inputCount, array, 0);
-				return array;
+				var streamOutput = new byte[inputCount];
+				ProcessSingleBlock(inputBuffer, inputOffset, inputCount, streamOutput, 0);
+				return streamOutput;
 			}
 			if (cipherMode == CipherMode.CTS)
 			{
@@ -62,9 +62,9 @@ namespace Ixvazo
 			var unpadded = cipherMode == CipherMode.OFB || cipherMode == CounterMode || (cipherMode == CipherMode.CFB && paddingMode == PaddingMode.None);
 			if (unpadded)
 			{
-				var array2 = new byte[inputCount];
-				TransformBlocks(inputBuffer, inputOffset, inputCount, array2, 0);
-				return array2;
+				var unpaddedOutput = new byte[inputCount];
+				TransformBlocks(inputBuffer, inputOffset, inputCount, unpaddedOutput, 0);
+				return unpaddedOutput;
 			}
 			var rest = inputCount % blockSizeBytes;
 			var padLength = 0;

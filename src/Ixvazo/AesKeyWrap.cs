@@ -43,29 +43,29 @@ namespace Ixvazo
             AesAlgorithm aes = new AesAlgorithm { Padding = PaddingMode.None, Mode = CipherMode.ECB };
             aes.SetKeyBytes(a);
             ICryptoTransform bh = aes.CreateEncryptor();
-            byte[] array = new byte[e + 8];
-            byte[] array2 = new byte[16];
+            byte[] result = new byte[e + 8];
+            byte[] block = new byte[16];
             int i = e / 8;
-            Array.Copy(b, 0, array, 0, 8);
-            Array.Copy(c, d, array, 8, e);
+            Array.Copy(b, 0, result, 0, 8);
+            Array.Copy(c, d, result, 8, e);
             // Six passes over the n semiblocks; the step counter t = n*j + k is XORed into A so
             // that every step is distinct. For n = 2, t runs from 1 to 12.
             for (int j = 0; j <= 5; j++)
             {
                 for (int k = 1; k <= i; k++)
                 {
-                    Array.Copy(array, 0, array2, 0, 8);
-                    Array.Copy(array, k * 8, array2, 8, 8);
-                    bh.TransformBlock(array2, 0, array2.Length, array2, 0);
-                    AesKeyWrap.WriteUInt64((ulong)(k + i * j), array, 0);
+                    Array.Copy(result, 0, block, 0, 8);
+                    Array.Copy(result, k * 8, block, 8, 8);
+                    bh.TransformBlock(block, 0, block.Length, block, 0);
+                    AesKeyWrap.WriteUInt64((ulong)(k + i * j), result, 0);
                     for (int l = 0; l < 8; l++)
                     {
-                        array[l] ^= array2[l];
+                        result[l] ^= block[l];
                     }
-                    Array.Copy(array2, 8, array, k * 8, 8);
+                    Array.Copy(block, 8, result, k * 8, 8);
                 }
             }
-            return array;
+            return result;
         }
 
         public byte[] Unwrap(byte[] a, byte[] b, int c, int d)
@@ -90,37 +90,37 @@ namespace Ixvazo
             AesAlgorithm aes = new AesAlgorithm { Padding = PaddingMode.None, Mode = CipherMode.ECB };
             aes.SetKeyBytes(a);
             ICryptoTransform bh = aes.CreateDecryptor();
-            byte[] array  = new byte[e - 8];
-            byte[] array2 = new byte[8];
-            byte[] array4 = new byte[16];
+            byte[] keyData  = new byte[e - 8];
+            byte[] integrityBlock = new byte[8];
+            byte[] block = new byte[16];
             // n, the number of key semiblocks, excludes the leading A block.
             int j = e / 8 - 1;
-            Array.Copy(c, d, array2, 0, 8);
-            Array.Copy(c, d + 8, array, 0, array.Length);
+            Array.Copy(c, d, integrityBlock, 0, 8);
+            Array.Copy(c, d + 8, keyData, 0, keyData.Length);
             for (int i = 5; i >= 0; i--)
             {
                 for (int k = j; k > 0; k--)
                 {
-                    AesKeyWrap.WriteUInt64((ulong)(k + j * i), array4, 0);
+                    AesKeyWrap.WriteUInt64((ulong)(k + j * i), block, 0);
                     for (int l = 0; l < 8; l++)
                     {
-                        array4[l] ^= array2[l];
+                        block[l] ^= integrityBlock[l];
                     }
-                    Array.Copy(array, (k - 1) * 8, array4, 8, 8);
-                    bh.TransformBlock(array4, 0, array4.Length, array4, 0);
-                    Array.Copy(array4, 0, array2, 0, 8);
-                    Array.Copy(array4, 8, array, (k - 1) * 8, 8);
+                    Array.Copy(keyData, (k - 1) * 8, block, 8, 8);
+                    bh.TransformBlock(block, 0, block.Length, block, 0);
+                    Array.Copy(block, 0, integrityBlock, 0, 8);
+                    Array.Copy(block, 8, keyData, (k - 1) * 8, 8);
                 }
             }
             // Compares byte by byte and stops at the first mismatch.
             for (int m = 0; m < 8; m++)
             {
-                if (b[m] != array2[m])
+                if (b[m] != integrityBlock[m])
                 {
                     throw new CryptoException2("Integrity check failed.");
                 }
             }
-            return array;
+            return keyData;
         }
 
         public AesKeyWrap()

@@ -2299,8 +2299,8 @@ namespace Ixvazo
       if (authScheme == 1) {
         saslInit.SetInitialResponse(StringHelper.EncodeUtf8("ANONYMOUS"));
       } else {
-        string str = new PlainAuthHeaderBuilder().BuildHeader(user, password, authorizationIdentity);
-        saslInit.SetInitialResponse(StringHelper.EncodeUtf8(str));
+        string authHeader = new PlainAuthHeaderBuilder().BuildHeader(user, password, authorizationIdentity);
+        saslInit.SetInitialResponse(StringHelper.EncodeUtf8(authHeader));
       }
       Frame t = new Frame();
       t.SetFrameType(1);
@@ -2616,27 +2616,27 @@ namespace Ixvazo
     /// <returns></returns>
     private string FormatErrorCondition(ErrorCondition condition, int scope)
     {
-      string str = condition.Condition();
+      string conditionName = condition.Condition();
       // Error names outside the list for the given scope (0 connection, 1 session, 2 link) are
       // still shown, but marked unknown.
-      if (!this.IsKnownErrorCondition(scope, str)) {
-        str = "UNKNOWN ERROR CONDITION '" + str + "'";
+      if (!this.IsKnownErrorCondition(scope, conditionName)) {
+        conditionName = "UNKNOWN ERROR CONDITION '" + conditionName + "'";
       }
       
-      string str2 = "Condition: " + str;
+      string formatted = "Condition: " + conditionName;
       if (condition.HasDescription()) {
-        str2 = str2 + "\r\nDescription: " + condition.Description();
+        formatted = formatted + "\r\nDescription: " + condition.Description();
       }
 
       if (condition.HasInfo()) {
-        str2 = str2 + "\r\nInfo:";
+        formatted = formatted + "\r\nInfo:";
         Hashtable properties = condition.Info();
         System.Collections.IEnumerator ienum = DictionaryHelper.EnumerateKeys(properties);
         while (ienum.MoveNext()) {
-          str2 = str2 + "\r\n\t" + ienum.Current?.ToString() + " : " + DictionaryHelper.GetValue(properties, ienum.Current)?.ToString();
+          formatted = formatted + "\r\n\t" + ienum.Current?.ToString() + " : " + DictionaryHelper.GetValue(properties, ienum.Current)?.ToString();
         }
       }
-      return str2;
+      return formatted;
     }
 
     private bool IsKnownErrorCondition(int scope, string condition)

@@ -1177,11 +1177,11 @@ public static AmqpValue CreateMap(Hashtable c) {
 	// twice the entry count.
 	tempValue.SetType(DictionaryHelper.ElementCount(c) > 0xff ? TypeMap32 : TypeMap8);
 	var enu = DictionaryHelper.EnumerateKeys(c);
-	var num = 0;
+	var elementIndex = 0;
 	while (enu.MoveNext()) {
 		var key = (string)enu.Current;
-		tempValue.SetElement(CreateSymbol(key), num++);
-		tempValue.SetElement(CreateString((string) DictionaryHelper.GetValue(c, key)), num++);
+		tempValue.SetElement(CreateSymbol(key), elementIndex++);
+		tempValue.SetElement(CreateString((string) DictionaryHelper.GetValue(c, key)), elementIndex++);
 	}
 	return tempValue;
 }

@@ -75,7 +75,7 @@ namespace Ixvazo
 
 		protected internal int BuildAttributes(FilePath f, bool n, bool t)
 		{
-			int num = 0;
+			int attributeBits = 0;
 			if (!t)
 			{
 				n = f.IsExistingDirectory();
@@ -84,27 +84,27 @@ namespace Ixvazo
 			// For example, a hidden read-only file gives 3.
 			if (n)
 			{
-				num |= 16;
+				attributeBits |= 16;
 			}
 			System.IO.FileInfo fileInfo = new System.IO.FileInfo(f.FullPathStrict());
 			System.IO.FileAttributes attributes = fileInfo.Attributes;
 			if ((attributes & System.IO.FileAttributes.Hidden) == System.IO.FileAttributes.Hidden)
 			{
-				num |= 2;
+				attributeBits |= 2;
 			}
 			if ((attributes & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly)
 			{
-				num |= 1;
+				attributeBits |= 1;
 			}
 			if ((attributes & System.IO.FileAttributes.Archive) == System.IO.FileAttributes.Archive)
 			{
-				num |= 32;
+				attributeBits |= 32;
 			}
 			if ((attributes & System.IO.FileAttributes.System) == System.IO.FileAttributes.System)
 			{
-				num |= 4;
+				attributeBits |= 4;
 			}
-			return num;
+			return attributeBits;
 		}
 
 		protected internal void SetFileAttributes(FilePath f, int n)
@@ -319,12 +319,12 @@ namespace Ixvazo
 		/// </summary>
 		internal bool ConfirmOverwrite(string[] f, int n, bool t)
 		{
-			bool flag = false;
+			bool canWrite = false;
 			string text = f[0];
 			FilePath lF = new FilePath(f[0]);
 			if (!lF.PathExists())
 			{
-				flag = true;
+				canWrite = true;
 			}
 			else
 			{
@@ -333,12 +333,12 @@ namespace Ixvazo
 				RaiseOverwritePrompt(f, arrayOfBoolean);
 				// Consent comes either from a changed name or from the handler leaving or setting
 				// the flag, which starts as promptOnExists.
-				flag = (!text.Equals(f[0]) || arrayOfBoolean[0]);
+				canWrite = (!text.Equals(f[0]) || arrayOfBoolean[0]);
 			}
 			lF = new FilePath(f[0]);
 			// A read-only target is only unlocked and deleted when overwriteReadOnly is set.
 			// Otherwise it is refused through ReportFileIssue.
-			if ((lF.PathExists() & flag) && ((lF.GetAttributes() & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly))
+			if ((lF.PathExists() & canWrite) && ((lF.GetAttributes() & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly))
 			{
 				if (overwriteReadOnly)
 				{
@@ -347,11 +347,11 @@ namespace Ixvazo
 				}
 				else
 				{
-					flag = false;
+					canWrite = false;
 					ReportFileIssue("File " + f[0] + " exists and is readonly.", 112, n, f[0]);
 				}
 			}
-			if (flag && !t)
+			if (canWrite && !t)
 			{
 				try
 				{
@@ -364,7 +364,7 @@ namespace Ixvazo
 					return false;
 				}
 			}
-			return flag;
+			return canWrite;
 		}
 
 		protected internal virtual bool PrepareOutput()
@@ -387,9 +387,9 @@ namespace Ixvazo
 			}
 			try
 			{
-				string[] array = new string[]{archiveFileName};
-				bool result = ConfirmOverwrite(array, 0, false);
-				archiveFileName = array[0];
+				string[] fileNameHolder = new string[]{archiveFileName};
+				bool result = ConfirmOverwrite(fileNameHolder, 0, false);
+				archiveFileName = fileNameHolder[0];
 				if (result)
 				{
 					EnsureDirectory(archiveFileName);
@@ -444,26 +444,26 @@ namespace Ixvazo
 				{
 					throw new System.IO.IOException("Archive may not be overwritten when decompressing.");
 				}
-				string[] array = new string[]{filePath};
-				if (!ConfirmOverwrite(array, fileIndex, append))
+				string[] pathHolder = new string[]{filePath};
+				if (!ConfirmOverwrite(pathHolder, fileIndex, append))
 				{
 					return false;
 				}
-				filePath = array[0];
+				filePath = pathHolder[0];
 				lF = (ByteStream2) (System.IO.Stream) (new BufferedStream(new FileOutputStream(filePath, append)));
 			}
 			try
 			{
-				byte[] array2 = new byte[BufferSize2];
-				int num;
-				int num2 = 0;
-				int num3 = 0;
+				byte[] chunk = new byte[BufferSize2];
+				int bytesRead;
+				int totalRead = 0;
+				int expectedSize = 0;
 				if (verifySize)
 				{
-					num3 = source.op();
+					expectedSize = source.op();
 				}
-				int num4 = BufferSize2;
-				while ((num = source.Read(array2, 0, num4)) > 0)
+				int chunkSize = BufferSize2;
+				while ((bytesRead = source.Read(chunk, 0, chunkSize)) > 0)
 				{
 					// Once an abort is requested, the loop keeps reading but discards the data, so
 					// the source is consumed to its end.
@@ -477,20 +477,20 @@ namespace Ixvazo
 						}
 						else
 						{
-							bytesProcessed += num;
+							bytesProcessed += bytesRead;
 						}
 						if (streamEnabled)
 						{
-							ReportProgress(array2, num, entryName, bytesProcessed);
+							ReportProgress(chunk, bytesRead, entryName, bytesProcessed);
 						}
 						else
 						{
 							ReportProgress(null, 0, entryName, bytesProcessed);
 						}
-						num2 += num;
+						totalRead += bytesRead;
 						if (lF != null)
 						{
-							lF.bJ(array2, 0, num);
+							lF.bJ(chunk, 0, bytesRead);
 						}
 						WaitForTimeout(0);
 					}
@@ -500,7 +500,7 @@ namespace Ixvazo
 				{
 					RaiseProgress(SecurityProvider.EmptyBytes, entryName, 0, 100);
 				}
-				if (verifySize && num2 != num3 && !abortRequested)
+				if (verifySize && totalRead != expectedSize && !abortRequested)
 				{
 					bool[] arrayOfBoolean;
 					string extlib = "Unexpected EOF in archive.";
@@ -534,7 +534,7 @@ namespace Ixvazo
 					source.ou();
 				}
 			}
-			catch (PgpException ex2)
+			catch (PgpException closeError)
 			{
 				try
 				{
@@ -548,7 +548,7 @@ namespace Ixvazo
 				}
 				// Code 127 marks a bad CRC. It is reported as a file issue, unless an abort caused
 				// it. Other codes are rethrown.
-				if (ex2.GetErrorCode() == 127)
+				if (closeError.GetErrorCode() == 127)
 				{ // Bad CRC
 					if (!abortRequested)
 					{
@@ -557,7 +557,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					throw ex2;
+					throw closeError;
 				}
 			}
 			if (!filePath.Equals("") && writeToFile)
@@ -681,24 +681,24 @@ namespace Ixvazo
 
 		public void ReportProgress(byte[] data, int count, string entryName, long processedBytes)
 		{
-			long num = 0;
+			long percent = 0;
 			if (totalSize != 0)
 			{
 				// Percent of total. For example, 512 of 2048 bytes gives 25. The result is 0 when
 				// the total is unknown (0).
-				num = (100*processedBytes)/totalSize;
+				percent = (100*processedBytes)/totalSize;
 			}
 			// Only the first n bytes are passed on, so a partly filled buffer yields a trimmed
 			// copy.
 			if (count != 0 && count < data.Length)
 			{
-				byte[] array = new byte[count];
-				SystemUtils.CopyElements(data, 0, array, 0, count);
-				RaiseProgress(array, entryName, processedBytes, (int)num);
+				byte[] trimmed = new byte[count];
+				SystemUtils.CopyElements(data, 0, trimmed, 0, count);
+				RaiseProgress(trimmed, entryName, processedBytes, (int)percent);
 			}
 			else
 			{
-				RaiseProgress(data, entryName, processedBytes, (int)num);
+				RaiseProgress(data, entryName, processedBytes, (int)percent);
 			}
 		}
 
@@ -751,32 +751,32 @@ namespace Ixvazo
 		{
 			// Everything up to the last ':' is dropped, so "C:\a\b" becomes "\a\b" before its
 			// separators are turned to forward slashes.
-			int num = f.LastIndexOf(':');
-			if (num != -1)
+			int colonIndex = f.LastIndexOf(':');
+			if (colonIndex != -1)
 			{
-				f = StringHelper.SubstringStartingAt(f, num + 1);
+				f = StringHelper.SubstringStartingAt(f, colonIndex + 1);
 			}
 			return f.Replace(PathSeparator, ForwardSlash);
 		}
 
 		protected internal string GetDirectoryName(string f)
 		{
-			int num = LastSeparatorIndex(f);
+			int separatorIndex = LastSeparatorIndex(f);
 			// A separator at index 0 keeps the root. For example, "/x" gives "/".
-			if (num == 0)
+			if (separatorIndex == 0)
 			{
 				return StringHelper.SubstringBetween(f, 0, 1);
 			}
-			if (num == -1)
+			if (separatorIndex == -1)
 			{
 				return "";
 			}
 			// A drive root keeps its separator. For example, "C:\x" gives "C:\" rather than "C:".
-			if (num > 1 && f[num - 1] == ':')
+			if (separatorIndex > 1 && f[separatorIndex - 1] == ':')
 			{
-				return StringHelper.SubstringBetween(f, 0, num + 1);
+				return StringHelper.SubstringBetween(f, 0, separatorIndex + 1);
 			}
-			return StringHelper.SubstringBetween(f, 0, num);
+			return StringHelper.SubstringBetween(f, 0, separatorIndex);
 		}
 
 		protected internal string UnescapeBrackets(string f)
@@ -786,23 +786,23 @@ namespace Ixvazo
 
 		protected internal string GetFileNameOnly(string f)
 		{
-			int num = LastSeparatorIndex(f);
-			if (num == -1)
+			int separatorIndex = LastSeparatorIndex(f);
+			if (separatorIndex == -1)
 			{
 				return f;
 			}
-			return StringHelper.SubstringStartingAt(f, num + 1);
+			return StringHelper.SubstringStartingAt(f, separatorIndex + 1);
 		}
 
 		protected internal int LastSeparatorIndex(string f)
 		{
-			int num = f.LastIndexOf('\\');
-			int num2 = f.LastIndexOf('/');
-			if (num > num2)
+			int backslashIndex = f.LastIndexOf('\\');
+			int slashIndex = f.LastIndexOf('/');
+			if (backslashIndex > slashIndex)
 			{
-				num2 = num;
+				slashIndex = backslashIndex;
 			}
-			return num2;
+			return slashIndex;
 		}
 
 		protected internal virtual bool UsesStreamPosition()

@@ -355,17 +355,17 @@ namespace Ixvazo
 				}
 				lF3 = new Bzip2DeflateStream(lF2, blockSize, streamEnabled ? this : null);
 				byte[] arrayOfByte = new byte[BufferSize2];
-				int num;
+				int bytesRead;
 				// An abort stops the loop at the next buffer boundary. Bytes already handed to the
 				// compressor are still flushed by B below.
-				while ((num = lF.Read(arrayOfByte, 0, BufferSize2)) > 0 && !abortRequested)
+				while ((bytesRead = lF.Read(arrayOfByte, 0, BufferSize2)) > 0 && !abortRequested)
 				{
-					bytesProcessed += num;
+					bytesProcessed += bytesRead;
 					if (!streamEnabled)
 					{
 						ReportProgress(null, 0, archiveFileName, bytesProcessed);
 					}
-					lF3.Write(arrayOfByte, 0, num);
+					lF3.Write(arrayOfByte, 0, bytesRead);
 					WaitForTimeout(0);
 				}
 				lF.ou();
@@ -427,8 +427,8 @@ namespace Ixvazo
 			// archivePath is temporarily replaced with the computed output name so handlers see
 			// and may rename it. The finally block restores it.
 			string text = archivePath;
-			string text2 = BuildOutputName();
-			archivePath = text2;
+			string outputName = BuildOutputName();
+			archivePath = outputName;
 			try
 			{
 				bytesProcessed = 0L;
@@ -440,16 +440,16 @@ namespace Ixvazo
 				}
 				operationState = 3;
 				bool[] arrayOfBoolean;
-				string text3 = archivePath;
+				string pathBeforeEvent = archivePath;
 				RaiseOperationStarting(entryIndex, arrayOfBoolean = new bool[1]);
 				// If the start handler changed the name, the output name is rebuilt from the new
 				// value.
-				if (!StringHelper.EqualsIgnoringCase(archivePath, text3))
+				if (!StringHelper.EqualsIgnoringCase(archivePath, pathBeforeEvent))
 				{
-					text2 = BuildOutputName();
+					outputName = BuildOutputName();
 				}
-				bool flag = arrayOfBoolean[0];
-				if (flag)
+				bool skipEntry = arrayOfBoolean[0];
+				if (skipEntry)
 				{
 					// A skipped or unwritable entry must still be read to its end so the reader
 					// can reach the next entry.
@@ -457,15 +457,15 @@ namespace Ixvazo
 				}
 				else
 				{
-					long num = TimeConverter.ToUnixMillis(DateTime.Now.Ticks);
+					long startTime = TimeConverter.ToUnixMillis(DateTime.Now.Ticks);
 					// Merging appends to the same file, which only applies from the second entry
 					// on.
-					if (!CopyEntryData(text2, text2, reader, num, 0, entryIndex != 0 && mergeExtractedData))
+					if (!CopyEntryData(outputName, outputName, reader, startTime, 0, entryIndex != 0 && mergeExtractedData))
 					{
 						DrainReader();
 					}
 				}
-				if (!abortRequested && !flag)
+				if (!abortRequested && !skipEntry)
 				{
 					RaiseOperationEnded(entryIndex);
 					WaitForTimeout(0);
@@ -511,15 +511,15 @@ namespace Ixvazo
 			{
 				if (!f)
 				{
-					string[] array = new string[]{archiveFileName};
-					ConfirmOverwrite(array, 0, false);
-					archiveFileName = array[0];
+					string[] names = new string[]{archiveFileName};
+					ConfirmOverwrite(names, 0, false);
+					archiveFileName = names[0];
 				}
 				string text = (new FilePath(archiveFileName)).FullPathStrict();
-				string text2 = (inputStream == null) ? (new FilePath(archivePath)).FullPathStrict() : "";
+				string sourcePath = (inputStream == null) ? (new FilePath(archivePath)).FullPathStrict() : "";
 				// Compares full paths. When input comes from a stream, the empty string can never
 				// match a real path.
-				if (text.Equals(text2))
+				if (text.Equals(sourcePath))
 				{
 					ThrowError(112, "File cannot be compressed to itself.");
 				}
@@ -587,7 +587,7 @@ namespace Ixvazo
 				EnsureDirectory(namePrefix);
 				text = namePrefix;
 			}
-			string text2 = GetDirectoryName(archivePath);
+			string directoryName = GetDirectoryName(archivePath);
 			if (namePrefix.Length == 0 && archivePath.Length > 0)
 			{
 				text += archivePath;
@@ -596,20 +596,20 @@ namespace Ixvazo
 			{
 				// flag is true when archivePath is a bare file name. That name is then used under
 				// the prefix instead of the archive's own name.
-				bool flag = text2.Length == 0 && archivePath.Length > 0;
-				string text3 = GetFileNameOnly(flag ? archivePath : archiveFileName);
-				if (text3.ToLower(System.Globalization.CultureInfo.InvariantCulture).EndsWith(".bz2", StringComparison.Ordinal))
+				bool isBareFileName = directoryName.Length == 0 && archivePath.Length > 0;
+				string fileName = GetFileNameOnly(isBareFileName ? archivePath : archiveFileName);
+				if (fileName.ToLower(System.Globalization.CultureInfo.InvariantCulture).EndsWith(".bz2", StringComparison.Ordinal))
 				{
 					// Strips ".bz2" case-insensitively. For example, "data.BZ2" becomes "data".
-					text3 = StringHelper.SubstringBetween(text3, 0, text3.Length - 4);
+					fileName = StringHelper.SubstringBetween(fileName, 0, fileName.Length - 4);
 				}
 				// Later entries get a number prefix so they do not overwrite earlier ones. For
 				// example, entry 2 of "a.bz2" becomes "2_a".
-				if (entryIndex > 0 && !flag && !mergeExtractedData)
+				if (entryIndex > 0 && !isBareFileName && !mergeExtractedData)
 				{
 					text = text + Convert.ToString(entryIndex) + "_";
 				}
-				text += text3;
+				text += fileName;
 			}
 			if (text.Length == 0)
 			{

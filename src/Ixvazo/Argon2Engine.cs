@@ -96,39 +96,39 @@ namespace Ixvazo
             hash.TransformBlock(salt, 0, salt.Length, null, 0);
             hash.TransformBlock(ToBytes(0), 0, 4, null, 0);
             hash.TransformFinalBlock(ToBytes(0), 0, 4);
-            byte[] array = CryptoUtilities.GetHashValue(hash);
+            byte[] initialHash = CryptoUtilities.GetHashValue(hash);
             // Each lane gets num blocks per segment and there are four segments, so memoryCost is
             // rounded down to a multiple of 4*parallelism. For example memoryCost 4096 with
             // parallelism 4 gives num 256, num2 1024 and num3 4096 blocks of 1024 bytes.
             // parallelism must be non-zero or this divides by zero.
-            int num = memoryCost / (4 * parallelism);
-            int num2 = 4 * num;
-            int num3 = num2 * parallelism;
-            byte[] array2 = new byte[num3 * 1024];
+            int segmentLength = memoryCost / (4 * parallelism);
+            int laneLength = 4 * segmentLength;
+            int blockCount = laneLength * parallelism;
+            byte[] blocks = new byte[blockCount * 1024];
             // Before any mixing, block 0 of each lane is filled here and block 1 in the next loop.
             // The first pass therefore starts at index 2 (num4), which keeps it from reading
             // blocks that are still zero.
             for (int i = 0; i < parallelism; i++)
             {
                 hash = PrepareHash(hash, 1024);
-                hash.TransformBlock(array, 0, 64, null, 0);
+                hash.TransformBlock(initialHash, 0, 64, null, 0);
                 hash.TransformBlock(ToBytes(0), 0, 4, null, 0);
                 hash.TransformFinalBlock(ToBytes(i), 0, 4);
-                ExpandHash(hash, 1024, array2, i * 1024);
+                ExpandHash(hash, 1024, blocks, i * 1024);
             }
             for (int j = 0; j < parallelism; j++)
             {
                 hash = PrepareHash(hash, 1024);
-                hash.TransformBlock(array, 0, 64, null, 0);
+                hash.TransformBlock(initialHash, 0, 64, null, 0);
                 hash.TransformBlock(ToBytes(1), 0, 4, null, 0);
                 hash.TransformFinalBlock(ToBytes(j), 0, 4);
-                ExpandHash(hash, 1024, array2, (j + parallelism) * 1024);
+                ExpandHash(hash, 1024, blocks, (j + parallelism) * 1024);
             }
             // num4 is reset to 0 after the first segment, so only segment 0 of pass 0 skips blocks
             // 0 and 1.
-            int num4 = 2;
-            bool flag = variant == 0;
-            byte[] array3 = new byte[1024];
+            int startIndex = 2;
+            bool dataIndependent = variant == 0;
+            byte[] addressBlock = new byte[1024];
             for (int k = 0; k < iterations; k++)
             {
                 for (int l = 0; l < 4; l++)
@@ -138,20 +138,20 @@ namespace Ixvazo
                     // later pass.
                     if (k == 0 && l == 2 && variant == 2)
                     {
-                        flag = true;
+                        dataIndependent = true;
                     }
                     for (int m = 0; m < parallelism; m++)
                     {
-                        for (int n = num4; n < num; n++)
+                        for (int n = startIndex; n < segmentLength; n++)
                         {
-                            int num5 = l * num + n;
-                            int num6 = ((num5 == 0) ? (num2 - 1) : (num5 - 1));
-                            int num7 = 0;
-                            int num8 = 0;
-                            if (flag)
+                            int currentIndex = l * segmentLength + n;
+                            int previousIndex = ((currentIndex == 0) ? (laneLength - 1) : (currentIndex - 1));
+                            int j1 = 0;
+                            int j2 = 0;
+                            if (dataIndependent)
                             {
-                                num7 = ReadInt32(array2, (m + parallelism * num6) * 1024);
-                                num8 = ReadInt32(array2, (m + parallelism * num6) * 1024 + 4);
+                                j1 = ReadInt32(blocks, (m + parallelism * previousIndex) * 1024);
+                                j2 = ReadInt32(blocks, (m + parallelism * previousIndex) * 1024 + 4);
                             }
                             else
                             {
@@ -159,76 +159,76 @@ namespace Ixvazo
                                 // block index n. It is regenerated at the start of the segment and
                                 // every 128 blocks. n/128+1 is the address counter, so the first
                                 // address block uses counter 1.
-                                if (n == num4 || n % 128 == 0)
+                                if (n == startIndex || n % 128 == 0)
                                 {
-                                    byte[] array4 = new byte[1024];
-                                    WriteInt64(array4, 0, k);
-                                    WriteInt64(array4, 8, m);
-                                    WriteInt64(array4, 16, l);
-                                    WriteInt64(array4, 24, num3);
-                                    WriteInt64(array4, 32, iterations);
-                                    WriteInt64(array4, 40, variant);
-                                    WriteInt64(array4, 48, n / 128 + 1);
+                                    byte[] addressInput = new byte[1024];
+                                    WriteInt64(addressInput, 0, k);
+                                    WriteInt64(addressInput, 8, m);
+                                    WriteInt64(addressInput, 16, l);
+                                    WriteInt64(addressInput, 24, blockCount);
+                                    WriteInt64(addressInput, 32, iterations);
+                                    WriteInt64(addressInput, 40, variant);
+                                    WriteInt64(addressInput, 48, n / 128 + 1);
                                     byte[] s = new byte[1024];
-                                    CompressBlock(s, 0, s, 0, array4, 0);
-                                    array3 = new byte[1024];
-                                    CompressBlock(array3, 0, array3, 0, s, 0);
+                                    CompressBlock(s, 0, s, 0, addressInput, 0);
+                                    addressBlock = new byte[1024];
+                                    CompressBlock(addressBlock, 0, addressBlock, 0, s, 0);
                                 }
-                                num7 = ReadInt32(array3, 8 * (n % 128));
-                                num8 = ReadInt32(array3, 8 * (n % 128) + 4);
+                                j1 = ReadInt32(addressBlock, 8 * (n % 128));
+                                j2 = ReadInt32(addressBlock, 8 * (n % 128) + 4);
                             }
                             // In pass 0, segment 0, references stay inside the lane itself,
                             // because other lanes have nothing computed yet.
-                            int num9 = ((k == 0 && l == 0) ? m : (int)((num8 & 4294967295L) % parallelism));
+                            int refLane = ((k == 0 && l == 0) ? m : (int)((j2 & 4294967295L) % parallelism));
                             // num10 is where the reference window starts. Pass 0 starts at block
                             // 0, and later passes start at the segment after the current one,
                             // wrapping mod num2.
-                            int num10 = ((k == 0) ? 0 : ((l + 1) % 4 * num));
-                            int num11;
-                            if (num9 == m)
+                            int windowStart = ((k == 0) ? 0 : ((l + 1) % 4 * segmentLength));
+                            int windowEnd;
+                            if (refLane == m)
                             {
-                                num11 = num6;
+                                windowEnd = previousIndex;
                             }
                             else
                             {
-                                num11 = num * l;
+                                windowEnd = segmentLength * l;
                                 if (n == 0)
                                 {
-                                    num11 = (num11 + num2 - 1) % num2;
+                                    windowEnd = (windowEnd + laneLength - 1) % laneLength;
                                 }
                             }
                             // num12 is the size of the reference window. The next lines map the
                             // 32-bit J1 (num7) onto it non-uniformly: J1²>>32 is scaled by the
                             // window size, then taken from the far end, which biases references
                             // toward recent blocks.
-                            int num12 = (num11 + num2 - num10) % num2;
-                            int num13 = (int)((num7 & 4294967295L) * (num7 & 4294967295L) >> 32);
-                            int num14 = (int)((num12 & 4294967295L) * (num13 & 4294967295L) >> 32);
-                            int num15 = num12 - 1 - num14;
-                            int num16 = (num10 + num15) % num2;
+                            int windowSize = (windowEnd + laneLength - windowStart) % laneLength;
+                            int j1Squared = (int)((j1 & 4294967295L) * (j1 & 4294967295L) >> 32);
+                            int scaledOffset = (int)((windowSize & 4294967295L) * (j1Squared & 4294967295L) >> 32);
+                            int relativePosition = windowSize - 1 - scaledOffset;
+                            int refIndex = (windowStart + relativePosition) % laneLength;
                             // The current block is overwritten with the compression of the
                             // previous block and the reference block, so it holds their combined
                             // result in place.
-                            CompressBlock(array2, (m + parallelism * num5) * 1024, array2, (m + parallelism * num6) * 1024, array2, (num9 + parallelism * num16) * 1024);
+                            CompressBlock(blocks, (m + parallelism * currentIndex) * 1024, blocks, (m + parallelism * previousIndex) * 1024, blocks, (refLane + parallelism * refIndex) * 1024);
                         }
                     }
-                    num4 = 0;
+                    startIndex = 0;
                 }
             }
-            byte[] array5 = new byte[1024];
+            byte[] finalBlock = new byte[1024];
             // The final block is the XOR of the last column across all lanes.
-            Array.Copy(array2, parallelism * (num2 - 1) * 1024, array5, 0, 1024);
-            for (int num17 = 1; num17 < parallelism; num17++)
+            Array.Copy(blocks, parallelism * (laneLength - 1) * 1024, finalBlock, 0, 1024);
+            for (int lane = 1; lane < parallelism; lane++)
             {
-                XorBlocks(array5, 0, array5, 0, array2, (num17 + parallelism * (num2 - 1)) * 1024, 1024);
+                XorBlocks(finalBlock, 0, finalBlock, 0, blocks, (lane + parallelism * (laneLength - 1)) * 1024, 1024);
             }
-            byte[] array6 = new byte[hashLength];
+            byte[] derivedKey = new byte[hashLength];
             // A hashLength above 64 is expanded in 32-byte steps by ExpandHash. With the default
             // of 80, that gives 32 bytes plus one final 48-byte digest.
             hash = PrepareHash(hash, hashLength);
-            hash.TransformFinalBlock(array5, 0, 1024);
-            ExpandHash(hash, hashLength, array6, 0);
-            return array6;
+            hash.TransformFinalBlock(finalBlock, 0, 1024);
+            ExpandHash(hash, hashLength, derivedKey, 0);
+            return derivedKey;
         }
 
         private byte[] ToBytes(int value)
@@ -304,20 +304,20 @@ namespace Ixvazo
         /// </summary>
         private Blake2BHash ExpandHash(Blake2BHash hash, int length, byte[] output, int offset)
         {
-            int num = offset;
-            byte[] array = null;
+            int position = offset;
+            byte[] digest = null;
             while (length > 64)
             {
-                array = CryptoUtilities.GetHashValue(hash);
-                Array.Copy(array, 0, output, num, 32);
-                num += 32;
+                digest = CryptoUtilities.GetHashValue(hash);
+                Array.Copy(digest, 0, output, position, 32);
+                position += 32;
                 length -= 32;
                 hash.Initialize();
                 hash.SetDigestLength((length > 64) ? 64 : length);
-                hash.TransformFinalBlock(array, 0, 64);
+                hash.TransformFinalBlock(digest, 0, 64);
             }
-            array = CryptoUtilities.GetHashValue(hash);
-            Array.Copy(array, 0, output, num, length);
+            digest = CryptoUtilities.GetHashValue(hash);
+            Array.Copy(digest, 0, output, position, length);
             return hash;
         }
 
@@ -327,21 +327,21 @@ namespace Ixvazo
         /// </summary>
         private int MultiplyHigh(int b, int c)
         {
-            int num = b >> 16 & 65535;
-            int num2 = b & 65535;
-            int num3 = c >> 16 & 65535;
-            int num4 = c & 65535;
-            int num5 = (num * num4 + num2 * num3 & 65535) + (num2 * num4 >> 16 & 65535) >> 16;
-            return ((int)((long)num * (long)num4 + (long)num2 * (long)num3 >> 16) & 1048575) + num * num3 + num5;
+            int bHigh = b >> 16 & 65535;
+            int bLow = b & 65535;
+            int cHigh = c >> 16 & 65535;
+            int cLow = c & 65535;
+            int carry = (bHigh * cLow + bLow * cHigh & 65535) + (bLow * cLow >> 16 & 65535) >> 16;
+            return ((int)((long)bHigh * (long)cLow + (long)bLow * (long)cHigh >> 16) & 1048575) + bHigh * cHigh + carry;
         }
 
         private int MultiplyLow(int b, int c)
         {
-            int num = b >> 16 & 65535;
-            int num2 = b & 65535;
-            int num3 = c >> 16 & 65535;
-            int num4 = c & 65535;
-            return ((num * num4 + num2 * num3 & 65535) << 16) + num2 * num4;
+            int bHigh = b >> 16 & 65535;
+            int bLow = b & 65535;
+            int cHigh = c >> 16 & 65535;
+            int cLow = c & 65535;
+            return ((bHigh * cLow + bLow * cHigh & 65535) << 16) + bLow * cLow;
         }
 
         /// <summary>
@@ -351,53 +351,53 @@ namespace Ixvazo
         /// </summary>
         private void MixG(int[] b, int c, int d, int e, int f)
         {
-            int num = 0;
-            int num2 = 0;
-            long num3 = 0L;
-            num = MultiplyHigh(b[c + 1], b[d + 1]);
-            num2 = MultiplyLow(b[c + 1], b[d + 1]);
-            num = (num << 1) + ((num2 >> 24 & 255) >> 7);
-            num2 <<= 1;
-            num3 = (b[c + 1] & 4294967295L) + (b[d + 1] & 4294967295L) + (num2 & 4294967295L);
-            b[c] += b[d] + num + (int)(num3 >> 32);
-            b[c + 1] = (int)(num3 & 4294967295L);
-            num = b[f] ^ b[c];
-            num2 = b[f + 1] ^ b[c + 1];
-            b[f] = num2;
-            b[f + 1] = num;
-            num = MultiplyHigh(b[e + 1], b[f + 1]);
-            num2 = MultiplyLow(b[e + 1], b[f + 1]);
-            num = (num << 1) + ((num2 >> 24 & 255) >> 7);
-            num2 <<= 1;
-            num3 = (b[e + 1] & 4294967295L) + (b[f + 1] & 4294967295L) + (num2 & 4294967295L);
-            b[e] += b[f] + num + (int)(num3 >> 32);
-            b[e + 1] = (int)(num3 & 4294967295L);
-            num = b[d] ^ b[e];
-            num2 = (b[d + 1] ^ b[e + 1]);
-            b[d] = (num2 << 8 | (num >> 24 & 255));
-            b[d + 1] = (num << 8 | (num2 >> 24 & 255));
-            num = MultiplyHigh(b[c + 1], b[d + 1]);
-            num2 = MultiplyLow(b[c + 1], b[d + 1]);
-            num = (num << 1) + ((num2 >> 24 & 255) >> 7);
-            num2 <<= 1;
-            num3 = (b[c + 1] & 4294967295L) + (b[d + 1] & 4294967295L) + (num2 & 4294967295L);
-            b[c] += b[d] + num + (int)(num3 >> 32);
-            b[c + 1] = (int)(num3 & 4294967295L);
-            num = b[f] ^ b[c];
-            num2 = (b[f + 1] ^ b[c + 1]);
-            b[f] = (num2 << 16 ^ (num >> 16 & 65535));
-            b[f + 1] = (num << 16 ^ (num2 >> 16 & 65535));
-            num = MultiplyHigh(b[e + 1], b[f + 1]);
-            num2 = MultiplyLow(b[e + 1], b[f + 1]);
-            num = (num << 1) + ((num2 >> 24 & 255) >> 7);
-            num2 <<= 1;
-            num3 = (b[e + 1] & 4294967295L) + (b[f + 1] & 4294967295L) + (num2 & 4294967295L);
-            b[e] += b[f] + num + (int)(num3 >> 32);
-            b[e + 1] = (int)(num3 & 4294967295L);
-            num = b[d] ^ b[e];
-            num2 = (b[d + 1] ^ b[e + 1]);
-            b[d] = (num << 1 ^ (num2 >> 24 & 255) >> 7);
-            b[d + 1] = (num2 << 1 ^ (num >> 24 & 255) >> 7);
+            int high = 0;
+            int low = 0;
+            long sum = 0L;
+            high = MultiplyHigh(b[c + 1], b[d + 1]);
+            low = MultiplyLow(b[c + 1], b[d + 1]);
+            high = (high << 1) + ((low >> 24 & 255) >> 7);
+            low <<= 1;
+            sum = (b[c + 1] & 4294967295L) + (b[d + 1] & 4294967295L) + (low & 4294967295L);
+            b[c] += b[d] + high + (int)(sum >> 32);
+            b[c + 1] = (int)(sum & 4294967295L);
+            high = b[f] ^ b[c];
+            low = b[f + 1] ^ b[c + 1];
+            b[f] = low;
+            b[f + 1] = high;
+            high = MultiplyHigh(b[e + 1], b[f + 1]);
+            low = MultiplyLow(b[e + 1], b[f + 1]);
+            high = (high << 1) + ((low >> 24 & 255) >> 7);
+            low <<= 1;
+            sum = (b[e + 1] & 4294967295L) + (b[f + 1] & 4294967295L) + (low & 4294967295L);
+            b[e] += b[f] + high + (int)(sum >> 32);
+            b[e + 1] = (int)(sum & 4294967295L);
+            high = b[d] ^ b[e];
+            low = (b[d + 1] ^ b[e + 1]);
+            b[d] = (low << 8 | (high >> 24 & 255));
+            b[d + 1] = (high << 8 | (low >> 24 & 255));
+            high = MultiplyHigh(b[c + 1], b[d + 1]);
+            low = MultiplyLow(b[c + 1], b[d + 1]);
+            high = (high << 1) + ((low >> 24 & 255) >> 7);
+            low <<= 1;
+            sum = (b[c + 1] & 4294967295L) + (b[d + 1] & 4294967295L) + (low & 4294967295L);
+            b[c] += b[d] + high + (int)(sum >> 32);
+            b[c + 1] = (int)(sum & 4294967295L);
+            high = b[f] ^ b[c];
+            low = (b[f + 1] ^ b[c + 1]);
+            b[f] = (low << 16 ^ (high >> 16 & 65535));
+            b[f + 1] = (high << 16 ^ (low >> 16 & 65535));
+            high = MultiplyHigh(b[e + 1], b[f + 1]);
+            low = MultiplyLow(b[e + 1], b[f + 1]);
+            high = (high << 1) + ((low >> 24 & 255) >> 7);
+            low <<= 1;
+            sum = (b[e + 1] & 4294967295L) + (b[f + 1] & 4294967295L) + (low & 4294967295L);
+            b[e] += b[f] + high + (int)(sum >> 32);
+            b[e + 1] = (int)(sum & 4294967295L);
+            high = b[d] ^ b[e];
+            low = (b[d + 1] ^ b[e + 1]);
+            b[d] = (high << 1 ^ (low >> 24 & 255) >> 7);
+            b[d + 1] = (low << 1 ^ (high >> 24 & 255) >> 7);
         }
 
         private void PermuteRound(int[] b, int c, int d, int[] e, int f, int g)
@@ -426,28 +426,28 @@ namespace Ixvazo
         /// </summary>
         private void CompressBlock(byte[] b, int c, byte[] d, int e, byte[] f, int g)
         {
-            int[] array = new int[256];
-            int[] array2 = new int[256];
-            int[] b2 = new int[256];
+            int[] xored = new int[256];
+            int[] rowPass = new int[256];
+            int[] columnPass = new int[256];
             for (int i = 0; i < 256; i += 2)
             {
                 // Each 8-byte little-endian word is stored with its high half first, which is the
                 // layout MixG expects.
-                array[i + 1] = (ReadInt32(d, e + 4 * i) ^ ReadInt32(f, g + 4 * i));
-                array[i] = (ReadInt32(d, e + 4 * i + 4) ^ ReadInt32(f, g + 4 * i + 4));
+                xored[i + 1] = (ReadInt32(d, e + 4 * i) ^ ReadInt32(f, g + 4 * i));
+                xored[i] = (ReadInt32(d, e + 4 * i + 4) ^ ReadInt32(f, g + 4 * i + 4));
             }
             for (int j = 0; j < 8; j++)
             {
-                PermuteRound(array2, 16 * j, 2, array, 16 * j, 2);
+                PermuteRound(rowPass, 16 * j, 2, xored, 16 * j, 2);
             }
             for (int k = 0; k < 8; k++)
             {
-                PermuteRound(b2, 2 * k, 16, array2, 2 * k, 16);
+                PermuteRound(columnPass, 2 * k, 16, rowPass, 2 * k, 16);
             }
             for (int l = 0; l < 256; l += 2)
             {
-                WriteInt32(b, c + 4 * l, ReadInt32(b, c + 4 * l) ^ array[l + 1] ^ b2[l + 1]);
-                WriteInt32(b, c + 4 * l + 4, ReadInt32(b, c + 4 * l + 4) ^ array[l] ^ b2[l]);
+                WriteInt32(b, c + 4 * l, ReadInt32(b, c + 4 * l) ^ xored[l + 1] ^ columnPass[l + 1]);
+                WriteInt32(b, c + 4 * l + 4, ReadInt32(b, c + 4 * l + 4) ^ xored[l] ^ columnPass[l]);
             }
         }
     }

@@ -194,12 +194,12 @@ namespace Ixvazo
 		public ArmoredStream()
 		{
 			this.Reset();
-			string str = PgpCryptoHelper.GetProductInfo();
+			string productInfo = PgpCryptoHelper.GetProductInfo();
 			// The Version header is added only when product info is present.
-			if (!StringHelper.IsEmptyOrNull(str))
+			if (!StringHelper.IsEmptyOrNull(productInfo))
 			{
 				headerKeys.PushString("Version");
-				headerValues.PushString(str);
+				headerValues.PushString(productInfo);
 			}
 			dataReadPos = 0;
 			dataLength = 0;

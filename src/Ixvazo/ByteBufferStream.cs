@@ -41,9 +41,9 @@ namespace Ixvazo
 			// does not grow without bound.
 			if (readPosition > 65536)
 			{
-				byte[] array = new byte[buffer.Length - readPosition];
-				SystemUtils.CopyElements(buffer, readPosition, array, 0, buffer.Length - readPosition);
-				buffer = array;
+				byte[] unread = new byte[buffer.Length - readPosition];
+				SystemUtils.CopyElements(buffer, readPosition, unread, 0, buffer.Length - readPosition);
+				buffer = unread;
 				readPosition = 0;
 			}
 			if (readPosition >= buffer.Length)
@@ -60,22 +60,22 @@ namespace Ixvazo
 
 		public override int Read(byte[] b, int c, int d)
 		{
-			int num = 0;
-			int num2 = -1;
-			for (; num < d; num++)
+			int bytesRead = 0;
+			int nextByte = -1;
+			for (; bytesRead < d; bytesRead++)
 			{
-				num2 = ReadByte();
-				if (num2 == -1)
+				nextByte = ReadByte();
+				if (nextByte == -1)
 				{
 					break;
 				}
 				// A null destination skips the bytes while still counting them.
 				if (b != null)
 				{
-					b[c + num] = (byte) num2;
+					b[c + bytesRead] = (byte) nextByte;
 				}
 			}
-			return num;
+			return bytesRead;
 		}
 	}
 }

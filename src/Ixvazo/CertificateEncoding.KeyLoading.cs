@@ -922,19 +922,19 @@ namespace Ixvazo
 					DictionaryHelper.SetValue(key.Properties, "comment", comment2);
 				}
 			}
-			catch (PgpException ex2)
+			catch (PgpException pgpException)
 			{
 				// Errors already raised as PgpException are rethrown here so they are not wrapped
 				// again by the catch-all below.
-				throw ex2;
+				throw pgpException;
 			}
-			catch (CryptoException2 ex3)
+			catch (CryptoException2 cryptoException)
 			{
-				throw new PgpException(271, "Failed to decode OpenSSH private key: " + PgpException.GetExceptionMessage(ex3));
+				throw new PgpException(271, "Failed to decode OpenSSH private key: " + PgpException.GetExceptionMessage(cryptoException));
 			}
-			catch (Exception ex4)
+			catch (Exception exception)
 			{
-				throw new PgpException(271, "Failed to decode OpenSSH private key: " + PgpException.GetExceptionMessage(ex4));
+				throw new PgpException(271, "Failed to decode OpenSSH private key: " + PgpException.GetExceptionMessage(exception));
 			}
 		}
 

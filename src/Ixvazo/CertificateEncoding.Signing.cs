@@ -431,10 +431,10 @@ namespace Ixvazo
 				{
 					size--;
 				}
-				var array = new byte[size * 2];
-				SystemUtils.CopyElements(CertificateKey.PadLeft(pair.First.content, size), 0, array, 0, size);
-				SystemUtils.CopyElements(CertificateKey.PadLeft(pair.Second.content, size), 0, array, size, size);
-				return CryptoUtilities.VerifyData(dsaParameters, array, rawData, "SHA1");
+				var signature = new byte[size * 2];
+				SystemUtils.CopyElements(CertificateKey.PadLeft(pair.First.content, size), 0, signature, 0, size);
+				SystemUtils.CopyElements(CertificateKey.PadLeft(pair.Second.content, size), 0, signature, size, size);
+				return CryptoUtilities.VerifyData(dsaParameters, signature, rawData, "SHA1");
 			}
 			if (issuerCert.GetKeyAlgorithmId() == 3)
 			{
@@ -637,8 +637,8 @@ namespace Ixvazo
             }
             catch (Exception)
             {
-                PgpException ex2 = new PgpException(271, "Cannot open certificate store: The specified password is not correct.");
-                throw ex2;
+                PgpException passwordError = new PgpException(271, "Cannot open certificate store: The specified password is not correct.");
+                throw passwordError;
             }
             return SecurityProvider.EmptyBytes;
         }

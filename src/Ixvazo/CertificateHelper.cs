@@ -136,10 +136,10 @@ namespace Ixvazo
             {
                 throw new NSSystemException("Can't export certificate.");
             }
-            byte[] array = new byte[d.cbData];
-            d.cbData = array.Length;
-            byte[] array2;
-            fixed (byte* ptr = array)
+            byte[] buffer = new byte[d.cbData];
+            d.cbData = buffer.Length;
+            byte[] exported;
+            fixed (byte* ptr = buffer)
             {
                 d.pbData = (IntPtr)ptr;
                 if (!CertApi.Z(c, &d, e, null, f))
@@ -149,10 +149,10 @@ namespace Ixvazo
             }
             // The result is trimmed to the cbData reported by the second call, which can be
             // smaller than the first.
-            array2 = new byte[d.cbData];
-            Array.Copy(array, 0, array2, 0, d.cbData);
+            exported = new byte[d.cbData];
+            Array.Copy(buffer, 0, exported, 0, d.cbData);
 
-            return array2;
+            return exported;
         }
 
         internal static unsafe CERT_REQUEST_INFO ToRequestInfo(byte[] b)

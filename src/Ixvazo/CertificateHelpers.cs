@@ -127,9 +127,9 @@ namespace Ixvazo
 		{
 			CERT_CONTEXT* context = (CERT_CONTEXT*)(void*)certificate;
 			CRYPT_BLOB subject = context->pCertInfo->Subject;
-			byte[] array = new byte[subject.cbData];
-			System.Runtime.InteropServices.Marshal.Copy(subject.pbData, array, 0, array.Length);
-			return array;
+			byte[] subjectBytes = new byte[subject.cbData];
+			System.Runtime.InteropServices.Marshal.Copy(subject.pbData, subjectBytes, 0, subjectBytes.Length);
+			return subjectBytes;
 		}
 
 		internal unsafe static string GetIssuerName(IntPtr certificate)
@@ -151,9 +151,9 @@ namespace Ixvazo
 		{
 			CERT_CONTEXT* context = (CERT_CONTEXT*)(void*)certificate;
 			CRYPT_BLOB issuer = context->pCertInfo->Issuer;
-			byte[] array = new byte[issuer.cbData];
-			System.Runtime.InteropServices.Marshal.Copy(issuer.pbData, array, 0, array.Length);
-			return array;
+			byte[] issuerBytes = new byte[issuer.cbData];
+			System.Runtime.InteropServices.Marshal.Copy(issuer.pbData, issuerBytes, 0, issuerBytes.Length);
+			return issuerBytes;
 		}
 
 		/// <summary>
@@ -194,16 +194,16 @@ namespace Ixvazo
 		internal unsafe static byte[] GetCertificateBytes(IntPtr certificate)
 		{
 			CERT_CONTEXT* certContext = (CERT_CONTEXT*)(void*)certificate;
-			byte[] array = new byte[0];
+			byte[] encoded = new byte[0];
 			if ((long)certContext != 0L)
 			{
-				array = new byte[certContext->cbCertEncoded];
-				fixed (byte* destination = array)
+				encoded = new byte[certContext->cbCertEncoded];
+				fixed (byte* destination = encoded)
 				{
-					SystemInterop.MoveMemory(destination, certContext->pbCertEncoded, array.Length);
+					SystemInterop.MoveMemory(destination, certContext->pbCertEncoded, encoded.Length);
 				}
 			}
-			return array;
+			return encoded;
 		}
 
 		internal unsafe static void AddCertificateToStore(IntPtr store, IntPtr certificate, int disposition)
@@ -371,12 +371,12 @@ namespace Ixvazo
 					// expected. If there are more content bytes than the length, indexing throws,
 					// and the catch returns the original name.
 					byte tag = Convert.ToByte(currentValue.Substring(1, 2), 16);
-					byte[] array = new byte[Convert.ToByte(currentValue.Substring(3, 2), 16)];
+					byte[] content = new byte[Convert.ToByte(currentValue.Substring(3, 2), 16)];
 					int count = 0;
 					for (int j = 5; j < currentValue.Length; j += 2)
 					{
 						byte b = Convert.ToByte(currentValue.Substring(j, 2), 16);
-						array[count] = b;
+						content[count] = b;
 						count++;
 					}
 					// Tag 12 is decoded as UTF-8 and tag 30 as big-endian UTF-16. Every other tag
@@ -384,15 +384,15 @@ namespace Ixvazo
 					// machine to another.
 					if (tag == 12)
 					{
-						currentValue = Encoding.UTF8.GetString(array);
+						currentValue = Encoding.UTF8.GetString(content);
 					}
 					else if (tag == 30)
 					{
-						currentValue = Encoding.BigEndianUnicode.GetString(array);
+						currentValue = Encoding.BigEndianUnicode.GetString(content);
 					}
 					else
 					{
-						currentValue = Encoding.Default.GetString(array);
+						currentValue = Encoding.Default.GetString(content);
 					}
 					values[i] = currentValue;
 				}
@@ -526,22 +526,22 @@ namespace Ixvazo
 
 		internal unsafe static byte[] GetPublicKeyBytes(CERT_PUBLIC_KEY_INFO keyInfo)
 		{
-			byte[] array = new byte[keyInfo.PublicKey.cbData];
-			fixed (byte* destination = array)
+			byte[] publicKey = new byte[keyInfo.PublicKey.cbData];
+			fixed (byte* destination = publicKey)
 			{
-				SystemInterop.MoveMemory(destination, keyInfo.PublicKey.pbData, array.Length);
+				SystemInterop.MoveMemory(destination, keyInfo.PublicKey.pbData, publicKey.Length);
 			}
-			return array;
+			return publicKey;
 		}
 
 		internal unsafe static byte[] GetPublicKeyParameters(CERT_PUBLIC_KEY_INFO keyInfo)
 		{
-			byte[] array = new byte[keyInfo.Algorithm.Parameters.cbData];
-			fixed (byte* destination = array)
+			byte[] parameters = new byte[keyInfo.Algorithm.Parameters.cbData];
+			fixed (byte* destination = parameters)
 			{
-				SystemInterop.MoveMemory(destination, (byte*)(void*)keyInfo.Algorithm.Parameters.pbData, array.Length);
+				SystemInterop.MoveMemory(destination, (byte*)(void*)keyInfo.Algorithm.Parameters.pbData, parameters.Length);
 			}
-			return array;
+			return parameters;
 		}
 
 		/// <summary>

@@ -68,15 +68,15 @@ namespace Ixvazo
         public int SetCounter(ulong value)
         {
             uint high = (uint)(value >> 32);
-            uint num = (uint)value;
+            uint low = (uint)value;
             if (value > 0UL && high > 0U)
             {
                 state[12] = high;
-                state[13] = num;
+                state[13] = low;
             }
             else
             {
-                state[12] = num;
+                state[12] = low;
             }
             counter = value;
             return 0;
@@ -213,29 +213,29 @@ namespace Ixvazo
 
         internal static void XorKeyStream(byte[] b, uint[] c, uint[] d, byte[] e, int f)
         {
-            int num = 0;
-            int num3;
-            while (num < b.Length)
+            int index = 0;
+            int blockOffset;
+            while (index < b.Length)
             {
                 // A new block is produced only when the stream position crosses a 64-byte
                 // boundary. The block is generated before the counter is incremented, so the first
                 // block uses the initial counter.
-                num3 = (num + f) % 64;
-                if (num3 == 0)
+                blockOffset = (index + f) % 64;
+                if (blockOffset == 0)
                 {
                     GenerateBlock(20, c, d, e);
-                    uint num5 = c[12] + 1u;
-                    c[12] = num5;
+                    uint nextCounter = c[12] + 1u;
+                    c[12] = nextCounter;
                     // Only the low 32-bit word is incremented and checked. Wrapping to zero throws
                     // instead of repeating keystream, but the bytes already XORed in this call
                     // stay modified.
-                    if (num5 == 0U)
+                    if (nextCounter == 0U)
                     {
                         throw new CryptoException2("The ChaCha counter overflow.");
                     }
                 }
-                b[num] = (byte)(e[num3] ^ b[num]);
-                num++;
+                b[index] = (byte)(e[blockOffset] ^ b[index]);
+                index++;
             }
         }
 

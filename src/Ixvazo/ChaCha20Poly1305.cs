@@ -111,10 +111,10 @@ namespace Ixvazo
         /// </summary>
         private void InitializeAuthenticator(byte[] c, byte[] d, long e)
         {
-            byte[] array = new byte[64];
+            byte[] polyKey = new byte[64];
             cipher.Initialize(c, d, e);
-            cipher.ProcessBytes(array);
-            authenticator.SetKey(array);
+            cipher.ProcessBytes(polyKey);
+            authenticator.SetKey(polyKey);
             this.state = 0;
         }
 
@@ -124,12 +124,12 @@ namespace Ixvazo
         /// </summary>
         private void AuthenticateAssociatedData(byte[] c)
         {
-            int num = c.Length % 16;
+            int remainder = c.Length % 16;
             authenticator.Update(c, 0, c.Length);
-            if (num > 0 && !authenticationDisabled)
+            if (remainder > 0 && !authenticationDisabled)
             {
-                byte[] array = new byte[16 - num];
-                authenticator.Update(array, 0, array.Length);
+                byte[] padding = new byte[16 - remainder];
+                authenticator.Update(padding, 0, padding.Length);
             }
             this.state = 1;
         }
@@ -175,30 +175,30 @@ namespace Ixvazo
             {
                 throw new Exception("Offset and length combination goes beyond bounds of array.");
             }
-            byte[] array = new byte[e];
-            Array.Copy(c, d, array, 0, e);
+            byte[] segment = new byte[e];
+            Array.Copy(c, d, segment, 0, e);
             // ProcessData works on a copy of the segment, so the caller's array c is never
             // modified.
-            byte[] result = ProcessData(array, g);
+            byte[] result = ProcessData(segment, g);
             if (this.state != 2)
             {
                 throw new CryptoException2("Invalid arguments");
             }
             if (!authenticationDisabled)
             {
-                byte[] array2 = new byte[8];
+                byte[] lengthBytes = new byte[8];
                 // The trailer pads the ciphertext to 16 bytes and then adds the AD length and
                 // ciphertext length, each as 8 bytes little-endian.
-                int num = (int)(processedLength % 16L);
-                if (num > 0)
+                int remainder = (int)(processedLength % 16L);
+                if (remainder > 0)
                 {
-                    byte[] array3 = new byte[16 - num];
-                    authenticator.Update(array3, 0, array3.Length);
+                    byte[] padding = new byte[16 - remainder];
+                    authenticator.Update(padding, 0, padding.Length);
                 }
-                WriteLength(array2, (ulong)associatedData.Length);
-                authenticator.Update(array2, 0, array2.Length);
-                WriteLength(array2, (ulong)processedLength);
-                authenticator.Update(array2, 0, array2.Length);
+                WriteLength(lengthBytes, (ulong)associatedData.Length);
+                authenticator.Update(lengthBytes, 0, lengthBytes.Length);
+                WriteLength(lengthBytes, (ulong)processedLength);
+                authenticator.Update(lengthBytes, 0, lengthBytes.Length);
             }
             authenticator.Finish();
             if (g)
@@ -235,7 +235,7 @@ namespace Ixvazo
         /// </summary>
         private static void WriteLength(byte[] c, ulong d)
         {
-            int num = (int)(d >> 32);
+            int highWord = (int)(d >> 32);
             if (c == null || c.Length < 8)
             {
                 c = new byte[8];
@@ -246,7 +246,7 @@ namespace Ixvazo
             }
             for (int j = 0; j < 4; j++)
             {
-                c[4 + j] = (byte)((long)num >> 8 * j);
+                c[4 + j] = (byte)((long)highWord >> 8 * j);
             }
         }
 

@@ -973,13 +973,13 @@ namespace Ixvazo
 				throw new PgpException(111, "OutputFile already exists and Overwrite is False.");
 			}
 			closeInputWhenDone = (closeOutputWhenDone = false);
-			bool flag = false;
+			bool fromInputFile = false;
 			if (inputSource == null)
 			{
 				closeInputWhenDone = true;
 				if (inputFileName.ByteCount() > 0)
 				{
-					flag = true;
+					fromInputFile = true;
 					try
 					{
 						inputSource = new FileInputStream(inputFileName.ToText());
@@ -1000,7 +1000,7 @@ namespace Ixvazo
 			}
 			try
 			{
-				if (flag)
+				if (fromInputFile)
 				{
 					totalBytes = XmlSignatureHelper.ParseLongValue(inputFileName.ToText());
 				}
@@ -1065,11 +1065,11 @@ namespace Ixvazo
 		{
 			ValidateFipsMode();
 			ConfigureCipherParameters(c);
-			bool flag = IsGcmMode();
-			bool flag2 = GetAeadKind() != 2;
-			if (flag2)
+			bool isGcm = IsGcmMode();
+			bool isAead = GetAeadKind() != 2;
+			if (isAead)
 			{
-				if (flag)
+				if (isGcm)
 				{
 					try
 					{
@@ -1125,30 +1125,30 @@ namespace Ixvazo
 			}
 			try
 			{
-				int num = GetSyncLock() / 8;
-				int num2 = ComputeIvLength(GetBlockSize());
+				int derivedKeyLength = GetSyncLock() / 8;
+				int derivedIvLength = ComputeIvLength(GetBlockSize());
 				if (keyPassword.ByteCount() > 0)
 				{
-					byte[] array = new byte[num];
-					byte[] array2 = new byte[num2];
+					byte[] derivedKey = new byte[derivedKeyLength];
+					byte[] derivedIv = new byte[derivedIvLength];
 					ValidateKeyPasswordAlgorithm();
 					TextBuffer fVk = new TextBuffer();
 					fVk.SetContent(keyPasswordAlgorithm.ToText());
 					fVk.ReplaceAll("-", "");
 					fVk.ReplaceAll("_", "");
 					fVk.ToUpper();
-					int num3 = 0;
+					int iterations = 0;
 					if (digestIterations == -1)
 					{
-						num3 = 10;
+						iterations = 10;
 						if (fVk.IndexOfText("HMAC") >= 0)
 						{
-							num3 = 10000;
+							iterations = 10000;
 						}
 					}
 					else
 					{
-						num3 = digestIterations;
+						iterations = digestIterations;
 					}
 					TextBuffer fVk2 = new TextBuffer();
 					if (keyPasswordSalt.ByteCount() >= 2 && XmlSignatureHelper.IsAlphanumeric(keyPasswordSalt.GetCharAt(0)) && XmlSignatureHelper.IsAlphanumeric(keyPasswordSalt.GetCharAt(1)))
@@ -1162,11 +1162,11 @@ namespace Ixvazo
 					}
 					lE.SetHashName(fVk.ToText());
 					lE.SetPassword(keyPassword.ToText());
-					lE.DeriveIterated(num3, array, array2);
-					ivSource.SetContent(array2, num2);
-					key.SetContent(array, num);
+					lE.DeriveIterated(iterations, derivedKey, derivedIv);
+					ivSource.SetContent(derivedIv, derivedIvLength);
+					key.SetContent(derivedKey, derivedKeyLength);
 				}
-				if (flag && c && ivActual.EqualTo(ivSource.ToByteArray(), ivSource.ByteCount()) && lastGcmKey.EqualTo(key.ToByteArray(), key.ByteCount()))
+				if (isGcm && c && ivActual.EqualTo(ivSource.ToByteArray(), ivSource.ByteCount()) && lastGcmKey.EqualTo(key.ToByteArray(), key.ByteCount()))
 				{
 					throw new PgpException(129, "Cannot reuse IV for AES GCM encryption.");
 				}
@@ -1182,11 +1182,11 @@ namespace Ixvazo
 					{
 						throw new PgpException(103, "IV must be specified.");
 					}
-					XmlSignatureHelper.AppendInt(ivActual, num2);
+					XmlSignatureHelper.AppendInt(ivActual, derivedIvLength);
 				}
 				if (ivActual.ByteCount() > 0)
 				{
-					if (flag2)
+					if (isAead)
 					{
 						if (!((AeadAlgorithm)cipher).TrySetIv(ivActual.ToByteArray()))
 						{
@@ -1199,7 +1199,7 @@ namespace Ixvazo
 					}
 				}
 				ApplyFeedbackSize();
-				if (flag2)
+				if (isAead)
 				{
 					if (additionalAuthDataHex.ByteCount() > 0)
 					{
@@ -1229,7 +1229,7 @@ namespace Ixvazo
 							throw new PgpException(126, "AuthTag must be specified.");
 						}
 					}
-					else if (flag)
+					else if (isGcm)
 					{
 						lastGcmKey.SetContent(key.ToText());
 					}
@@ -1245,7 +1245,7 @@ namespace Ixvazo
 						}
 					}
 				}
-				if (!flag2)
+				if (!isAead)
 				{
 					if (algorithm == 11)
 					{
@@ -1285,13 +1285,13 @@ namespace Ixvazo
 
 		private byte[] Transform(bool encrypt, byte[] data, int length, bool isFinal)
 		{
-			int num = 0;
-			int num2 = 0;
-			int num3 = authTagLength / 8;
-			int num4 = 0;
-			bool flag = IsGcmMode();
-			bool flag2 = IsStreamCipher();
-			bool flag3 = GetAeadKind() != 2;
+			int ivBytesRead = 0;
+			int chunkLength = 0;
+			int tagLength = authTagLength / 8;
+			int bytesWritten = 0;
+			bool isGcm = IsGcmMode();
+			bool isStreamCipher = IsStreamCipher();
+			bool isAead = GetAeadKind() != 2;
 			outputBuffer.ClearContent();
 			if (processingState == 2 || processingState == 3)
 			{
@@ -1304,12 +1304,12 @@ namespace Ixvazo
 			{
 				processingState = 0;
 			}
-			int num5 = GetBlockSize() / 8;
+			int unitLength = GetBlockSize() / 8;
 			if (IsReady() == 9)
 			{
-				num5 = xtsDataUnitLength;
+				unitLength = xtsDataUnitLength;
 			}
-			int num6 = ComputeIvLength(GetBlockSize());
+			int ivSize = ComputeIvLength(GetBlockSize());
 			if (processingState == 0 || processingState == 1)
 			{
 				if (includeIv && !encrypt)
@@ -1319,18 +1319,18 @@ namespace Ixvazo
 						ivSource.ClearContent();
 						processingState = 1;
 					}
-					while (ivSource.ByteCount() < num6 && num < length)
+					while (ivSource.ByteCount() < ivSize && ivBytesRead < length)
 					{
-						ivSource.AddByte(data[num++]);
+						ivSource.AddByte(data[ivBytesRead++]);
 					}
-					if (ivSource.ByteCount() < num6)
+					if (ivSource.ByteCount() < ivSize)
 					{
 						return SecurityProvider.EmptyBytes2;
 					}
-					length -= num;
-					byte[] array = new byte[length];
-					DictionaryHelper.CopyArray(data, num, array, 0, length);
-					data = array;
+					length -= ivBytesRead;
+					byte[] payload = new byte[length];
+					DictionaryHelper.CopyArray(data, ivBytesRead, payload, 0, length);
+					data = payload;
 				}
 				InitializeCipher(encrypt);
 				pendingInput.ClearContent();
@@ -1341,73 +1341,73 @@ namespace Ixvazo
 				processingState = ((!encrypt) ? 3 : 2);
 			}
 			pendingInput.AddBytes(data, length);
-			if (flag && !encrypt && includeAuthTag)
+			if (isGcm && !encrypt && includeAuthTag)
 			{
-				num2 = ((pendingInput.ByteCount() - num3) / num5 - 1) * num5;
+				chunkLength = ((pendingInput.ByteCount() - tagLength) / unitLength - 1) * unitLength;
 			}
-			else if (flag3 && !encrypt && includeAuthTag)
+			else if (isAead && !encrypt && includeAuthTag)
 			{
-				num2 = ((pendingInput.ByteCount() - authTagLength / 8) / num5 - 1) * num5;
+				chunkLength = ((pendingInput.ByteCount() - authTagLength / 8) / unitLength - 1) * unitLength;
 			}
-			else if (flag2 || (IsReady() == 8 && IsWindowsPlatform() == 2))
+			else if (isStreamCipher || (IsReady() == 8 && IsWindowsPlatform() == 2))
 			{
 				// Stream ciphers pass every buffered byte through; there is no block to hold back.
-				num2 = pendingInput.ByteCount();
+				chunkLength = pendingInput.ByteCount();
 			}
 			else
 			{
-				num2 = (pendingInput.ByteCount() / num5 - 1) * num5;
+				chunkLength = (pendingInput.ByteCount() / unitLength - 1) * unitLength;
 			}
-			if (num2 > 0)
+			if (chunkLength > 0)
 			{
 				try
 				{
-					byte[] array2 = new byte[num2];
-					num4 = transform.TransformBlock(pendingInput.GetBytes(), 0, num2, array2, 0);
-					outputBuffer.AddBytes(array2, num4);
+					byte[] transformed = new byte[chunkLength];
+					bytesWritten = transform.TransformBlock(pendingInput.GetBytes(), 0, chunkLength, transformed, 0);
+					outputBuffer.AddBytes(transformed, bytesWritten);
 				}
 				catch (Exception ex)
 				{
 					throw new PgpException(105, PgpException.GetExceptionMessage(ex));
 				}
-				pendingInput.RemoveFirst(num2);
+				pendingInput.RemoveFirst(chunkLength);
 			}
 			if (isFinal)
 			{
-				num2 = pendingInput.ByteCount();
-				if (flag3 && !encrypt && includeAuthTag)
+				chunkLength = pendingInput.ByteCount();
+				if (isAead && !encrypt && includeAuthTag)
 				{
-					if (num2 < num3)
+					if (chunkLength < tagLength)
 					{
 						throw new PgpException(128, "No AuthTag found!");
 					}
-					num2 -= num3;
-					((ICryptoStream)transform).SetAdditionalData(pendingInput.GetFirstBytes(num2));
+					chunkLength -= tagLength;
+					((ICryptoStream)transform).SetAdditionalData(pendingInput.GetFirstBytes(chunkLength));
 				}
 				try
 				{
-					byte[] array2 = transform.TransformFinalBlock(pendingInput.GetBytes(), 0, num2);
-					outputBuffer.AddBytes(array2, array2.Length);
+					byte[] transformed = transform.TransformFinalBlock(pendingInput.GetBytes(), 0, chunkLength);
+					outputBuffer.AddBytes(transformed, transformed.Length);
 				}
 				catch (Exception ex2)
 				{
-					int num8 = PgpException.GetExceptionCode(ex2);
-					if (num8 == 2001)
+					int errorCode = PgpException.GetExceptionCode(ex2);
+					if (errorCode == 2001)
 					{
 						throw new PgpException(128, "Invalid cipher text.");
 					}
-					throw new PgpException(num8, PgpException.GetExceptionMessage(ex2));
+					throw new PgpException(errorCode, PgpException.GetExceptionMessage(ex2));
 				}
 				ClearProcessingState();
-				if (flag3 & encrypt)
+				if (isAead & encrypt)
 				{
 					authTag.ClearContent();
-					byte[] array3 = ((ICryptoStream)transform).GetTag();
+					byte[] tag = ((ICryptoStream)transform).GetTag();
 					if (includeAuthTag)
 					{
-						outputBuffer.AddBytes(array3);
+						outputBuffer.AddBytes(tag);
 					}
-					authTag.SetContent(array3, array3.Length);
+					authTag.SetContent(tag, tag.Length);
 				}
 			}
 			return outputBuffer.GetBytes();
@@ -1415,56 +1415,56 @@ namespace Ixvazo
 
 		private void ProcessStream(bool c)
 		{
-			byte[] array = new byte[SecurityProvider.BufferSize];
-			int num = 0;
+			byte[] buffer = new byte[SecurityProvider.BufferSize];
+			int bytesRead = 0;
 			TextBuffer fVk = new TextBuffer();
 			OpenStreams();
 			try
 			{
 				while (true)
 				{
-					num = inputSource.qk(array);
-					if (num > 0)
+					bytesRead = inputSource.qk(buffer);
+					if (bytesRead > 0)
 					{
 						if (useArmor)
 						{
 							fVk.ClearContent();
 							if (c)
 							{
-								byte[] array2 = Transform(c, array, num, false);
-								XmlSignatureHelper.EncodeHashBytes(array2, array2.Length, fVk);
+								byte[] encrypted = Transform(c, buffer, bytesRead, false);
+								XmlSignatureHelper.EncodeHashBytes(encrypted, encrypted.Length, fVk);
 								outputSink.bJ(fVk.ToByteArray(), 0, fVk.ByteCount());
 							}
 							else
 							{
-								XmlSignatureHelper.EncodeBase64Range(array, 0, num, fVk);
+								XmlSignatureHelper.EncodeBase64Range(buffer, 0, bytesRead, fVk);
 								outputSink.kG(Transform(c, fVk.ToByteArray(), fVk.ByteCount(), false));
 							}
 						}
 						else
 						{
-							outputSink.kG(Transform(c, array, num, false));
+							outputSink.kG(Transform(c, buffer, bytesRead, false));
 						}
 					}
-					ReportProgress(num);
-					if (num <= 0)
+					ReportProgress(bytesRead);
+					if (bytesRead <= 0)
 					{
 						break;
 					}
 				}
-				if (num <= 0 && !c && processingState != 3 && algorithm != 6)
+				if (bytesRead <= 0 && !c && processingState != 3 && algorithm != 6)
 				{
 					throw new PgpException(112, "Input cannot be empty.");
 				}
-				array = Transform(c, SecurityProvider.EmptyBytes2, 0, true);
+				buffer = Transform(c, SecurityProvider.EmptyBytes2, 0, true);
 				if (useArmor & c)
 				{
 					fVk.ClearContent();
-					XmlSignatureHelper.EncodeHashBytes(array, array.Length, fVk);
+					XmlSignatureHelper.EncodeHashBytes(buffer, buffer.Length, fVk);
 				}
 				else
 				{
-					fVk.SetContent(array);
+					fVk.SetContent(buffer);
 				}
 				outputSink.bJ(fVk.ToByteArray(), 0, fVk.ByteCount());
 			}
@@ -1486,52 +1486,52 @@ namespace Ixvazo
 		private void ApplyPaddingMode(int c)
 		{
 			ClearProcessingState();
-			int num = -1;
+			int platformPadding = -1;
 			if (c == 0)
 			{
-				num = 2;
+				platformPadding = 2;
 			}
 			else if (c == 1)
 			{
-				num = 3;
+				platformPadding = 3;
 			}
 			else if (c == 2)
 			{
-				num = 1;
+				platformPadding = 1;
 			}
 			else if (c == 3)
 			{
-				num = 4;
+				platformPadding = 4;
 			}
 			else if (c == 4)
 			{
-				num = 5;
+				platformPadding = 5;
 			}
-			CryptoUtilities.SetPaddingMode(cipher, (PaddingMode)num);
+			CryptoUtilities.SetPaddingMode(cipher, (PaddingMode)platformPadding);
 		}
 
 		private void ApplyCipherMode(int c)
 		{
 			ClearProcessingState();
-			int num = 0;
+			int platformMode = 0;
 			switch (c)
 			{
 			case 0:
-				num = 1;
+				platformMode = 1;
 				break;
 			case 1:
-				num = 2;
+				platformMode = 2;
 				break;
 			case 2:
 			case 5:
-				num = 3;
+				platformMode = 3;
 				break;
 			case 3:
 			case 7:
-				num = 4;
+				platformMode = 4;
 				break;
 			case 4:
-				num = 5;
+				platformMode = 5;
 				break;
 			default:
 				switch (c)
@@ -1539,17 +1539,17 @@ namespace Ixvazo
 				case 6:
 					return;
 				case 8:
-					num = 6;
+					platformMode = 6;
 					break;
 				case 9:
-					num = 7;
+					platformMode = 7;
 					break;
 				default:
 					throw new PgpException(101, "Invalid CipherMode.");
 				}
 				break;
 			}
-			CryptoUtilities.SetCipherMode(cipher, (CipherMode)num);
+			CryptoUtilities.SetCipherMode(cipher, (CipherMode)platformMode);
 		}
 
 		private void ValidateKeyPasswordAlgorithm()

@@ -64,8 +64,8 @@ namespace Ixvazo
             while (inputCount > 0)
             {
                 ProcessBlock();
-                var num = Math.Min(inputCount, blockSizeBytes);
-                for (var i = 0; i < num; i++)
+                var chunkLength = Math.Min(inputCount, blockSizeBytes);
+                for (var i = 0; i < chunkLength; i++)
                 {
                     outputBuffer[outOffset++] = (byte)(block[i] ^ inputBuffer[inputOffset++]);
                     inputCount--;
@@ -135,8 +135,8 @@ namespace Ixvazo
             while (inputCount > 0)
             {
                 ProcessBlock();
-                var num = Math.Min(inputCount, blockSizeBytes);
-                for (var i = 0; i < num; i++)
+                var chunkLength = Math.Min(inputCount, blockSizeBytes);
+                for (var i = 0; i < chunkLength; i++)
                 {
                     var inputByte = (byte)(block[i] ^ inputBuffer[inputOffset]);
                     block[i] = inputBuffer[inputOffset++];
@@ -174,7 +174,7 @@ namespace Ixvazo
             // The work buffer is sized for the input plus the held-back tail, so the normal path
             // can write all of it.
             var inputBuffer2 = new byte[inputCount + lastBlocksLength];
-            var num = TransformKeepingTail(inputBuffer, inputOffset, inputCount, inputBuffer2, 0);
+            var bulkLength = TransformKeepingTail(inputBuffer, inputOffset, inputCount, inputBuffer2, 0);
             // The check runs after TransformKeepingTail because lastBlocksLength is only known
             // once that call has split off the tail. A tail of one block or less has no partial
             // block to steal into.
@@ -203,21 +203,21 @@ namespace Ixvazo
             // The saved chaining value goes back into feedback so that the rebuilt block is
             // chained to the real preceding cipher block.
             Array.Copy(src, 0, feedback, 0, blockSizeBytes);
-            var array3 = new byte[blockSizeBytes];
+            var rebuiltBlock = new byte[blockSizeBytes];
             // This rebuilds a full cipher block from the partial final block (lastBlocksLength -
             // blockSizeBytes bytes) plus the stolen tail of data. In the 8/13 example, 5 bytes
             // come from lastBlocks and 3 come from data[5..7].
-            Array.Copy(lastBlocks, blockSizeBytes, array3, 0, lastBlocksLength - blockSizeBytes);
-            Array.Copy(data, lastBlocksLength - blockSizeBytes, array3, lastBlocksLength - blockSizeBytes, 2 * blockSizeBytes - lastBlocksLength);
+            Array.Copy(lastBlocks, blockSizeBytes, rebuiltBlock, 0, lastBlocksLength - blockSizeBytes);
+            Array.Copy(data, lastBlocksLength - blockSizeBytes, rebuiltBlock, lastBlocksLength - blockSizeBytes, 2 * blockSizeBytes - lastBlocksLength);
             var data2 = new byte[blockSizeBytes];
-            DecryptCbc(array3, 0, blockSizeBytes, data2, 0);
+            DecryptCbc(rebuiltBlock, 0, blockSizeBytes, data2, 0);
             // Output order is the bulk plaintext, then the rebuilt block's plaintext, then the
             // short final plaintext. The total length equals the cipher text length.
-            var array4 = new byte[num + lastBlocksLength];
-            Array.Copy(inputBuffer2, 0, array4, 0, num);
-            Array.Copy(data2, 0, array4, num, data2.Length);
-            Array.Copy(data, 0, array4, num + data2.Length, lastBlocksLength - blockSizeBytes);
-            return array4;
+            var plaintext = new byte[bulkLength + lastBlocksLength];
+            Array.Copy(inputBuffer2, 0, plaintext, 0, bulkLength);
+            Array.Copy(data2, 0, plaintext, bulkLength, data2.Length);
+            Array.Copy(data, 0, plaintext, bulkLength + data2.Length, lastBlocksLength - blockSizeBytes);
+            return plaintext;
         }
 
         /// <summary>
@@ -231,18 +231,18 @@ namespace Ixvazo
             {
                 Array.Copy(feedback, 0, block, 0, blockSizeBytes);
                 ProcessBlock();
-                var num = blockSizeBytes;
+                var chunkLength = blockSizeBytes;
                 if (inputCount < blockSizeBytes)
                 {
-                    num = inputCount;
+                    chunkLength = inputCount;
                 }
 
-                for (var i = 0; i < num; i++)
+                for (var i = 0; i < chunkLength; i++)
                 {
                     outputBuffer[outputOffset++] = (byte)(block[i] ^ inputBuffer[inputOffset++]);
                 }
 
-                inputCount -= num;
+                inputCount -= chunkLength;
                 IncrementCounter(feedback);
             }
         }
@@ -266,9 +266,9 @@ namespace Ixvazo
             // without padding checks.
             if (isStreamMode)
             {
-                var array = new byte[inputCount];
-                ProcessSingleBlock(inputBuffer, inputOffset, inputCount, array, 0);
-                return array;
+                var streamOutput = new byte[inputCount];
+                ProcessSingleBlock(inputBuffer, inputOffset, inputCount, streamOutput, 0);
+                return streamOutput;
             }
 
             if (cipherMode == CipherMode.CTS)
@@ -283,8 +283,8 @@ namespace Ixvazo
                 throw new Exception("Length must be a multiple of InputBlockSize.");
             }
 
-            var array3 = new byte[inputCount];
-            TransformBlocks(inputBuffer, inputOffset, inputCount, array3, 0);
+            var transformed = new byte[inputCount];
+            TransformBlocks(inputBuffer, inputOffset, inputCount, transformed, 0);
             if (cipherMode != CipherMode.OFB)
             {
                 var rawPadValue = 0;
@@ -293,7 +293,7 @@ namespace Ixvazo
                     // Zero padding is removed by counting trailing zero bytes, so plaintext that
                     // itself ends in zero bytes loses them too.
                     case PaddingMode.Zeros:
-                        while (array3.Length > rawPadValue && array3[array3.Length - (1 + rawPadValue)] == 0)
+                        while (transformed.Length > rawPadValue && transformed[transformed.Length - (1 + rawPadValue)] == 0)
                         {
                             rawPadValue++;
                         }
@@ -304,26 +304,26 @@ namespace Ixvazo
                     case PaddingMode.PKCS7:
                     case PaddingMode.ANSIX923:
                     case PaddingMode.ISO10126:
-                        rawPadValue = array3[array3.Length - 1];
+                        rawPadValue = transformed[transformed.Length - 1];
                         break;
                 }
 
                 // A count larger than the decrypted data can only come from wrong data or a wrong
                 // key. PaddingMode.None leaves the count at 0, so the data is returned unchanged.
-                if ((rawPadValue < 0) || (rawPadValue > array3.Length))
+                if ((rawPadValue < 0) || (rawPadValue > transformed.Length))
                 {
                     throw new CryptoException2("Invalid padding. This may be an indication that the key is incorrect.");
                 }
 
                 if (rawPadValue > 0)
                 {
-                    var array4 = new byte[array3.Length - rawPadValue];
-                    Array.Copy(array3, 0, array4, 0, array4.Length);
-                    array3 = array4;
+                    var unpadded = new byte[transformed.Length - rawPadValue];
+                    Array.Copy(transformed, 0, unpadded, 0, unpadded.Length);
+                    transformed = unpadded;
                 }
             }
 
-            return array3;
+            return transformed;
         }
     }
 
@@ -888,9 +888,9 @@ namespace Ixvazo
             /// </summary>
             public byte[] GetTag()
             {
-                var array = new byte[state.TagSize];
-                Marshal.Copy(state.TagPointer, array, 0, state.TagSize);
-                return array;
+                var tagBytes = new byte[state.TagSize];
+                Marshal.Copy(state.TagPointer, tagBytes, 0, state.TagSize);
+                return tagBytes;
             }
 
             public void SetAdditionalData(byte[] value)
@@ -912,9 +912,9 @@ namespace Ixvazo
                 // output everything from TransformFinalBlock.
                 if (owner.IsCtr)
                 {
-                    var array = Process(inputBuffer, inputOffset, inputCount);
-                    Array.Copy(array, 0, outputBuffer, outputOffset, array.Length);
-                    return array.Length;
+                    var processed = Process(inputBuffer, inputOffset, inputCount);
+                    Array.Copy(processed, 0, outputBuffer, outputOffset, processed.Length);
+                    return processed.Length;
                 }
 
                 return 0;
@@ -955,27 +955,27 @@ namespace Ixvazo
                     && excessBytes.Length != 0)
                 {
                     // Merge leftover block to front of buffer
-                    var array = new byte[excessBytes.Length + inputCount];
-                    DictionaryHelper.Copy(excessBytes, 0, array, 0, excessBytes.Length);
-                    DictionaryHelper.Copy(inputBuffer, inputOffset, array, excessBytes.Length, inputCount);
+                    var merged = new byte[excessBytes.Length + inputCount];
+                    DictionaryHelper.Copy(excessBytes, 0, merged, 0, excessBytes.Length);
+                    DictionaryHelper.Copy(inputBuffer, inputOffset, merged, excessBytes.Length, inputCount);
                     excessBytes = null;
-                    inputBuffer = array;
+                    inputBuffer = merged;
                     inputOffset = 0;
                     inputCount = inputBuffer.Length;
                 }
 
-                byte[] array2 = null;
+                byte[] data = null;
                 try
                 {
-                    array2 = inputBuffer;
+                    data = inputBuffer;
                     if ((state.Flags & AuthenticatedCipherBase.ChainCallsFlag) == AuthenticatedCipherBase.ChainCallsFlag)
                     {
                         // Keep leftover block for CTR mode to support incremental decryption.
-                        var num = inputCount % (owner.BlockSize / 8);
-                        if (num > 0)
+                        var leftover = inputCount % (owner.BlockSize / 8);
+                        if (leftover > 0)
                         {
-                            inputCount -= num;
-                            excessBytes = StringHelper.CopyRange(array2, inputOffset + inputCount, num);
+                            inputCount -= leftover;
+                            excessBytes = StringHelper.CopyRange(data, inputOffset + inputCount, leftover);
                         }
                     }
 
@@ -983,8 +983,8 @@ namespace Ixvazo
                     // finally block wipes only such copies and never the caller's array.
                     if (inputOffset > 0 || inputCount != inputBuffer.Length)
                     {
-                        array2 = new byte[inputCount];
-                        Array.Copy(inputBuffer, inputOffset, array2, 0, array2.Length);
+                        data = new byte[inputCount];
+                        Array.Copy(inputBuffer, inputOffset, data, 0, data.Length);
                     }
 
                     // A sealed transform with nothing left to process returns empty without
@@ -992,15 +992,15 @@ namespace Ixvazo
                     return isSealed && inputCount == 0
                         ? SecurityProvider.EmptyBytes
                         : encrypting
-                            ? AuthenticatedCore.Encrypt(owner.KeyHandle, array2, objectBuffer, ref state)
-                            : AuthenticatedCore.Decrypt(owner.KeyHandle, array2, objectBuffer, ref state);
+                            ? AuthenticatedCore.Encrypt(owner.KeyHandle, data, objectBuffer, ref state)
+                            : AuthenticatedCore.Decrypt(owner.KeyHandle, data, objectBuffer, ref state);
                 }
                 finally
                 {
-                    if (array2 != inputBuffer)
+                    if (data != inputBuffer)
                     {
                         // Wipe the temporary buffer to safeguard secrets in memory.
-                        Array.Clear(array2, 0, array2.Length);
+                        Array.Clear(data, 0, data.Length);
                     }
                 }
             }
@@ -1171,51 +1171,51 @@ namespace Ixvazo
         /// </summary>
         public byte[] TransformFinalBlock(byte[] inputBuffer, int inputOffset, int inputCount)
         {
-            var num = 0;
+            var written = 0;
             // With CFB and no padding, input that is not a multiple of the feedback size is
             // zero-filled up to the next multiple, processed, and cut back. For example, with a
             // feedback size of 8 and 13 bytes, a 16-byte buffer is processed and 13 bytes are
             // returned.
             if (cipher.GetCipherMode() == CipherMode.CFB && cipher.GetPaddingMode() == PaddingMode.None)
             {
-                var num2 = cipher.GetFeedbackSize();
-                if (inputCount % num2 != 0)
+                var feedbackSize = cipher.GetFeedbackSize();
+                if (inputCount % feedbackSize != 0)
                 {
-                    var array = new byte[(inputCount / num2 + 1) * num2];
-                    Array.Copy(inputBuffer, inputOffset, array, 0, inputCount);
-                    var array2 = new byte[array.Length];
+                    var padded = new byte[(inputCount / feedbackSize + 1) * feedbackSize];
+                    Array.Copy(inputBuffer, inputOffset, padded, 0, inputCount);
+                    var paddedOutput = new byte[padded.Length];
                     if (encrypting)
                     {
-                        num = cipher.Encrypt(array, 0, array.Length, array2, 0, true);
+                        written = cipher.Encrypt(padded, 0, padded.Length, paddedOutput, 0, true);
                     }
                     else
                     {
-                        num = cipher.Decrypt(array, 0, array.Length, array2, 0, true);
+                        written = cipher.Decrypt(padded, 0, padded.Length, paddedOutput, 0, true);
                     }
 
-                    var array3 = new byte[inputCount];
-                    Array.Copy(array2, 0, array3, 0, inputCount);
-                    return array3;
+                    var truncated = new byte[inputCount];
+                    Array.Copy(paddedOutput, 0, truncated, 0, inputCount);
+                    return truncated;
                 }
             }
 
-            byte[] array4;
+            byte[] output;
             if (encrypting)
             {
                 // Encryption gets 16 extra bytes of room for padding added by the final call; the
                 // result is trimmed to the count actually written.
-                array4 = new byte[inputCount + 16];
-                num = cipher.Encrypt(inputBuffer, inputOffset, inputCount, array4, 0, true);
+                output = new byte[inputCount + 16];
+                written = cipher.Encrypt(inputBuffer, inputOffset, inputCount, output, 0, true);
             }
             else
             {
-                array4 = new byte[inputCount];
-                num = cipher.Decrypt(inputBuffer, inputOffset, inputCount, array4, 0, true);
+                output = new byte[inputCount];
+                written = cipher.Decrypt(inputBuffer, inputOffset, inputCount, output, 0, true);
             }
 
-            var array5 = new byte[num];
-            Array.Copy(array4, 0, array5, 0, num);
-            return array5;
+            var result = new byte[written];
+            Array.Copy(output, 0, result, 0, written);
+            return result;
         }
 
         public void SetFeedbackSize(int iNLength)
@@ -1324,20 +1324,20 @@ namespace Ixvazo
             /// </summary>
             public override int Read(byte[] buffer, int offset, int count)
             {
-                var num = 0;
+                var bytesRead = 0;
                 for (var i = offset; i < offset + count; i++)
                 {
-                    var num2 = ReadNextByte();
-                    if (num2 < 0)
+                    var nextByte = ReadNextByte();
+                    if (nextByte < 0)
                     {
                         break;
                     }
 
-                    buffer[i] = (byte)num2;
-                    num++;
+                    buffer[i] = (byte)nextByte;
+                    bytesRead++;
                 }
 
-                return num;
+                return bytesRead;
             }
 
             public override bool CanRead => true;
@@ -1492,20 +1492,20 @@ namespace Ixvazo
 
         public override int Read(byte[] buffer, int offset, int count)
         {
-            var num = 0;
+            var bytesRead = 0;
             for (var i = offset; i < offset + count; i++)
             {
-                var num2 = ReadStateByte();
-                if (num2 < 0)
+                var nextByte = ReadStateByte();
+                if (nextByte < 0)
                 {
                     break;
                 }
 
-                buffer[i] = (byte)num2;
-                num++;
+                buffer[i] = (byte)nextByte;
+                bytesRead++;
             }
 
-            return num;
+            return bytesRead;
         }
 
         public override bool CanRead => true;

@@ -668,8 +668,8 @@ internal class ConnectionServer : ListenerBase
             return true;
         }
 
-        string[] array = StringHelper.Split(allowedClients, ",");
-        foreach (string item in array)
+        string[] entries = StringHelper.Split(allowedClients, ",");
+        foreach (string item in entries)
         {
             string pattern = item.Trim();
             if (WildcardMatcher.Matches(address, pattern))

@@ -1102,8 +1102,8 @@ public static void ComputeProjectiveFromExtended(
 
 	// The value from IsZero is negated before being passed as the uint argument. A 0/1 result
 	// therefore becomes 0 or all ones (0xFFFFFFFF).
-	int num = -IsZero(r.Z);
-	AddWord(ref r.Y, (uint)num);
+	int zeroMask = -IsZero(r.Z);
+	AddWord(ref r.Y, (uint)zeroMask);
 	SetOne(r.Z);
 
 	CopyElement(ref r.Ta, r.X);
@@ -1351,12 +1351,12 @@ public static int PowProjective(ref Ed448Point r, EdFieldVector n, EdFieldVector
 	AddWord(ref r.Z, 1);
 	Multiply(ref r.Y, r.Z, _1);
 	SubtractWord(ref r.Ta, 1);
-	int num = IsZero(r.Ta);
+	int result = IsZero(r.Ta);
 	SetOne(r.Z);
 	CopyElement(ref r.Ta, r.X);
 	CopyElement(ref r.Tb, r.Y);
 
-	return num;
+	return result;
 }
 
 public static int PowBaseProjective(ref Ed448Point r, EdFieldVector n)
@@ -1372,13 +1372,13 @@ public static bool HaveSameSignAffine(
 	EdFieldVector _1 = new EdFieldVector();
 	Subtract(ref _1, a.X, b.X);
 
-	int num = IsZero(_1);
+	int xEqual = IsZero(_1);
 	Subtract(ref _1, a.Y, b.Y);
 	int num_0 = IsZero(_1);
 
 	// The result is true only when both IsZero results share a set bit; a single matching
 	// coordinate is not enough.
-	return (num & num_0) != 0;
+	return (xEqual & num_0) != 0;
 }
 
 public static bool HaveSameSignExtended(
@@ -1393,14 +1393,14 @@ public static bool HaveSameSignExtended(
 	Multiply(ref _3, n.Z, o.X);
 
 	Subtract(ref _1, _5, _3);
-	int num = IsZero(_1);
+	int xEqual = IsZero(_1);
 
 	Multiply(ref _5, o.Z, n.Y);
 	Multiply(ref _3, n.Z, o.Y);
 	Subtract(ref _1, _5, _3);
 
 	int num_0 = IsZero(_1);
-	return ((num & num_0) != 0);
+	return ((xEqual & num_0) != 0);
 }
 public static bool HaveSameSignProjective(
 	Ed448Point	a,
@@ -1413,13 +1413,13 @@ public static bool HaveSameSignProjective(
 	Multiply(ref _2, a.Z, b.X);
 	Subtract(ref _1, _45, _2);
 
-	int num = IsZero(_1);
+	int xEqual = IsZero(_1);
 	Multiply(ref _45, b.Z, a.Y);
 	Multiply(ref _2, a.Z, b.Y);
 	Subtract(ref _1, _45, _2);
 
 	int num_0 = IsZero(_1);
-	return ((num & num_0) != 0);
+	return ((xEqual & num_0) != 0);
 }
 
 } // CurveMath

@@ -129,7 +129,7 @@ namespace Ixvazo
             {
                 throw new NSSystemException("Certificates should not be null.");
             }
-            IntPtr[] array = new IntPtr[e.Length];
+            IntPtr[] certificateData = new IntPtr[e.Length];
             IntPtr intPtr = IntPtr.Zero;
             IntPtr intPtr2 = IntPtr.Zero;
             IntPtr intPtr3 = IntPtr.Zero;
@@ -139,13 +139,13 @@ namespace Ixvazo
                 SessionState sessionState;
                 for (int i = 0; i < e.Length; i++)
                 {
-                    array[i] = CreateCFData(e[i]);
-                    if (array[i] == IntPtr.Zero)
+                    certificateData[i] = CreateCFData(e[i]);
+                    if (certificateData[i] == IntPtr.Zero)
                     {
                         throw new NSSystemException("Create certificate failed at index " + i.ToString() + ".");
                     }
                 }
-                intPtr = CreateCFArray(array);
+                intPtr = CreateCFArray(certificateData);
                 intPtr2 = CreateSecPolicy(b, c);
                 errorCode = SecTrustCreateWithCertificates(intPtr, intPtr2, out intPtr3);
                 if (errorCode != ErrorCode.Success || intPtr3 == IntPtr.Zero)
@@ -167,7 +167,7 @@ namespace Ixvazo
                 // still zero because an earlier step threw are skipped by SafeRelease.
                 for (int j = 0; j < e.Length; j++)
                 {
-                    SafeRelease(array[j]);
+                    SafeRelease(certificateData[j]);
                 }
 
                 SafeRelease(intPtr);
@@ -349,15 +349,15 @@ namespace Ixvazo
                 }
                 // The length is in UTF-16 units plus one byte for the terminator, so a host of
                 // "proxy" gets a 6-byte buffer.
-                int num = CFStringGetLength(intPtr5) + 1;
-                intPtr8 = Marshal.AllocHGlobal(num);
-                if (!CFStringGetCString(intPtr5, intPtr8, num, 1536))
+                int hostBufferLength = CFStringGetLength(intPtr5) + 1;
+                intPtr8 = Marshal.AllocHGlobal(hostBufferLength);
+                if (!CFStringGetCString(intPtr5, intPtr8, hostBufferLength, 1536))
                 {
                     throw new NSSystemException("CFStringGetCString failed.");
                 }
-                int num2 = CFStringGetLength(intPtr7) + 1;
-                intPtr9 = Marshal.AllocHGlobal(num2);
-                if (!CFStringGetCString(intPtr7, intPtr9, num2, 1536))
+                int typeBufferLength = CFStringGetLength(intPtr7) + 1;
+                intPtr9 = Marshal.AllocHGlobal(typeBufferLength);
+                if (!CFStringGetCString(intPtr7, intPtr9, typeBufferLength, 1536))
                 {
                     throw new NSSystemException("CFStringGetCString failed.");
                 }

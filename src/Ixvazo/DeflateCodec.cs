@@ -37,10 +37,10 @@ namespace Ixvazo
 				}
 				deflater.Write(b, c, d);
 				deflater.Flush();
-				var b2 = compressedOutput.ToArray();
+				var compressed = compressedOutput.ToArray();
 				// Returned bytes are cleared, so each call yields only its own chunk's output.
 				compressedOutput.SetLength(0);
-				return b2;
+				return compressed;
 			}
 			catch (System.IO.IOException f)
 			{
@@ -66,14 +66,14 @@ namespace Ixvazo
 		public byte[] Decompress(byte[] b, int c, int d)
 		{
 			FeedDecompressor(b, c, d);
-			byte[] array = new byte[2000];
+			byte[] chunk = new byte[2000];
 			ByteBuffer2 buffer = new ByteBuffer2();
-			int num;
+			int bytesRead;
 			// Reads until the inflater has nothing more. Data needing more input stays buffered
 			// for the next call.
-			while ((num = ReadDecompressed(array, 0, array.Length)) > 0)
+			while ((bytesRead = ReadDecompressed(chunk, 0, chunk.Length)) > 0)
 			{
-				buffer.AppendBetween(array, 0, num);
+				buffer.AppendBetween(chunk, 0, bytesRead);
 			}
 			return buffer.CopyContents();
 		}

@@ -133,8 +133,8 @@ namespace Ixvazo
 		{
 			try
 			{
-				int num = GetFormatCode();
-				switch (num)
+				int formatCode = GetFormatCode();
+				switch (formatCode)
 				{
 				case 0:
 					return "XML";
@@ -143,7 +143,7 @@ namespace Ixvazo
 				case 4:
 					return "TRADACOMS";
 				default:
-					throw new PgpException("The Enum value '" + num + "' is invalid.");
+					throw new PgpException("The Enum value '" + formatCode + "' is invalid.");
 				}
 			}
 			catch (PgpException ex)
@@ -246,8 +246,8 @@ namespace Ixvazo
 		{
 			try
 			{
-				int num = GetFlags();
-				switch (num)
+				int flags = GetFlags();
+				switch (flags)
 				{
 				case 0:
 					return "XML";
@@ -256,7 +256,7 @@ namespace Ixvazo
 				case 4:
 					return "TRADACOMS";
 				default:
-					throw new PgpException("The Enum value '" + num + "' is invalid.");
+					throw new PgpException("The Enum value '" + flags + "' is invalid.");
 				}
 			}
 			catch (PgpException ex)
@@ -379,8 +379,8 @@ namespace Ixvazo
 		{
 			try
 			{
-				int num = GetLineMode();
-				switch (num)
+				int lineMode = GetLineMode();
+				switch (lineMode)
 				{
 				case 0:
 					return "AUTOMATIC";
@@ -397,7 +397,7 @@ namespace Ixvazo
 				case 6:
 					return "JSON";
 				default:
-					throw new PgpException("The Enum value '" + num + "' is invalid.");
+					throw new PgpException("The Enum value '" + lineMode + "' is invalid.");
 				}
 			}
 			catch (PgpException ex)
@@ -476,8 +476,8 @@ namespace Ixvazo
 		{
 			try
 			{
-				int num = GetLineEnding();
-				switch (num)
+				int lineEnding = GetLineEnding();
+				switch (lineEnding)
 				{
 				case 0:
 					return "NONE";
@@ -488,7 +488,7 @@ namespace Ixvazo
 				case 3:
 					return "CRLF";
 				default:
-					throw new PgpException("The Enum value '" + num + "' is invalid.");
+					throw new PgpException("The Enum value '" + lineEnding + "' is invalid.");
 				}
 			}
 			catch (PgpException ex)
@@ -734,100 +734,100 @@ namespace Ixvazo
 		/// </summary>
 		public virtual void WriteSessionNote(string name, string path, int index, string value)
 		{
-			DocumentEventSink obj = eventSink;
-			if (obj != null)
+			DocumentEventSink sink = eventSink;
+			if (sink != null)
 			{
-				obj.DialErrorNamed(name, path, index, value);
+				sink.DialErrorNamed(name, path, index, value);
 			}
 		}
 
 		public virtual void WriteSessionTag(string name, string path, string value)
 		{
-			DocumentEventSink obj = eventSink;
-			if (obj != null)
+			DocumentEventSink sink = eventSink;
+			if (sink != null)
 			{
-				obj.DialErrorTriple(name, path, value);
+				sink.DialErrorTriple(name, path, value);
 			}
 		}
 
 		public virtual void CloseSession()
 		{
-			DocumentEventSink obj = eventSink;
-			if (obj != null)
+			DocumentEventSink sink = eventSink;
+			if (sink != null)
 			{
-				obj.DialErrorComplete();
+				sink.DialErrorComplete();
 			}
 		}
 
 		public virtual void WriteSessionField(string name, string path, int index, string value)
 		{
-			DocumentEventSink obj = eventSink;
-			if (obj != null)
+			DocumentEventSink sink = eventSink;
+			if (sink != null)
 			{
-				obj.DialErrorProgress(name, path, index, value);
+				sink.DialErrorProgress(name, path, index, value);
 			}
 		}
 
 		public virtual void WriteSessionCode(int code, string message)
 		{
-			DocumentEventSink obj = eventSink;
-			if (obj != null)
+			DocumentEventSink sink = eventSink;
+			if (sink != null)
 			{
-				obj.DialErrorStatus(code, message);
+				sink.DialErrorStatus(code, message);
 			}
 		}
 
 		public virtual void WriteSessionPair(string name, string value)
 		{
-			DocumentEventSink obj = eventSink;
-			if (obj != null)
+			DocumentEventSink sink = eventSink;
+			if (sink != null)
 			{
-				obj.DialErrorPair(name, value);
+				sink.DialErrorPair(name, value);
 			}
 		}
 
 		public virtual void WriteSessionTitle(string name, string path, string type, string value)
 		{
-			DocumentEventSink obj = eventSink;
-			if (obj != null)
+			DocumentEventSink sink = eventSink;
+			if (sink != null)
 			{
-				obj.DialErrorQuad(name, path, type, value);
+				sink.DialErrorQuad(name, path, type, value);
 			}
 		}
 
 		public virtual void WriteSessionLabel(string name, string path, string value)
 		{
-			DocumentEventSink obj = eventSink;
-			if (obj != null)
+			DocumentEventSink sink = eventSink;
+			if (sink != null)
 			{
-				obj.DialErrorTripleAlt(name, path, value);
+				sink.DialErrorTripleAlt(name, path, value);
 			}
 		}
 
 		public virtual void WriteSessionEntry(string name, string path, string value)
 		{
-			DocumentEventSink obj = eventSink;
-			if (obj != null)
+			DocumentEventSink sink = eventSink;
+			if (sink != null)
 			{
-				obj.DialErrorTripleBeta(name, path, value);
+				sink.DialErrorTripleBeta(name, path, value);
 			}
 		}
 
 		public virtual void WriteSessionName(string text)
 		{
-			DocumentEventSink obj = eventSink;
-			if (obj != null)
+			DocumentEventSink sink = eventSink;
+			if (sink != null)
 			{
-				obj.DialErrorName(text);
+				sink.DialErrorName(text);
 			}
 		}
 
 		public virtual void WriteSessionDetail(string name, string path, string type, string value)
 		{
-			DocumentEventSink obj = eventSink;
-			if (obj != null)
+			DocumentEventSink sink = eventSink;
+			if (sink != null)
 			{
-				obj.DialErrorQuadAlt(name, path, type, value);
+				sink.DialErrorQuadAlt(name, path, type, value);
 			}
 		}
 
@@ -836,10 +836,10 @@ namespace Ixvazo
 		/// </summary>
 		public virtual void WriteSessionRecord(int code, string name, int index, string path, string type, string text, string value, int flags)
 		{
-			DocumentEventSink obj = eventSink;
-			if (obj != null)
+			DocumentEventSink sink = eventSink;
+			if (sink != null)
 			{
-				obj.DialErrorFull(code, name, index, path, type, text, value, flags);
+				sink.DialErrorFull(code, name, index, path, type, text, value, flags);
 			}
 		}
 	}
@@ -942,8 +942,8 @@ namespace Ixvazo
 		{
 			try
 			{
-				int num = GetMode();
-				switch (num)
+				int mode = GetMode();
+				switch (mode)
 				{
 				case 0:
 					return "CREATE";
@@ -952,7 +952,7 @@ namespace Ixvazo
 				case 2:
 					return "APPEND";
 				default:
-					throw new PgpException("The Enum value '" + num + "' is invalid.");
+					throw new PgpException("The Enum value '" + mode + "' is invalid.");
 				}
 			}
 			catch (PgpException ex)
@@ -1036,8 +1036,8 @@ namespace Ixvazo
 		{
 			try
 			{
-				int num = GetFormatCode();
-				switch (num)
+				int formatCode = GetFormatCode();
+				switch (formatCode)
 				{
 				case 0:
 					return "AUTOMATIC";
@@ -1054,7 +1054,7 @@ namespace Ixvazo
 				case 6:
 					return "JSON";
 				default:
-					throw new PgpException("The Enum value '" + num + "' is invalid.");
+					throw new PgpException("The Enum value '" + formatCode + "' is invalid.");
 				}
 			}
 			catch (PgpException ex)
@@ -1125,8 +1125,8 @@ namespace Ixvazo
 		{
 			try
 			{
-				int num = GetLineMode();
-				switch (num)
+				int lineMode = GetLineMode();
+				switch (lineMode)
 				{
 				case 0:
 					return "NONE";
@@ -1137,7 +1137,7 @@ namespace Ixvazo
 				case 3:
 					return "CRLF";
 				default:
-					throw new PgpException("The Enum value '" + num + "' is invalid.");
+					throw new PgpException("The Enum value '" + lineMode + "' is invalid.");
 				}
 			}
 			catch (PgpException ex)
@@ -1490,10 +1490,10 @@ namespace Ixvazo
 		/// </summary>
 		public virtual void WriteSignatureCode(int code, string message)
 		{
-			EventSinkBase12 obj = eventSink;
-			if (obj != null)
+			EventSinkBase12 sink = eventSink;
+			if (sink != null)
 			{
-				((SessionEventHandlerBase)obj).StateCode(code, message);
+				((SessionEventHandlerBase)sink).StateCode(code, message);
 			}
 		}
 
@@ -1503,10 +1503,10 @@ namespace Ixvazo
 		/// </summary>
 		public virtual void WriteSignatureBytes(byte[] data)
 		{
-			EventSinkBase12 obj = eventSink;
-			if (obj != null)
+			EventSinkBase12 sink = eventSink;
+			if (sink != null)
 			{
-				((SessionEventHandlerBase)obj).StateBlob(data);
+				((SessionEventHandlerBase)sink).StateBlob(data);
 			}
 		}
 
@@ -1516,10 +1516,10 @@ namespace Ixvazo
 		/// </summary>
 		public virtual void WriteSignatureRecord(int code, string name, int index, string path, string type, string value, int flags)
 		{
-			EventSinkBase12 obj = eventSink;
-			if (obj != null)
+			EventSinkBase12 sink = eventSink;
+			if (sink != null)
 			{
-				((SessionEventHandlerBase)obj).StateFull(code, name, index, path, type, value, flags);
+				((SessionEventHandlerBase)sink).StateFull(code, name, index, path, type, value, flags);
 			}
 		}
 	}
@@ -1673,8 +1673,8 @@ namespace Ixvazo
 		{
 			try
 			{
-				int num = GetScope();
-				switch (num)
+				int scope = GetScope();
+				switch (scope)
 				{
 				case 0:
 					return "ENTIRE_DOCUMENT";
@@ -1685,7 +1685,7 @@ namespace Ixvazo
 				case 3:
 					return "NONE";
 				default:
-					throw new PgpException("The Enum value '" + num + "' is invalid.");
+					throw new PgpException("The Enum value '" + scope + "' is invalid.");
 				}
 			}
 			catch (PgpException ex)
@@ -1800,8 +1800,8 @@ namespace Ixvazo
 		{
 			try
 			{
-				int num = GetFormatCode();
-				switch (num)
+				int formatCode = GetFormatCode();
+				switch (formatCode)
 				{
 				case 0:
 					return "AUTOMATIC";
@@ -1818,7 +1818,7 @@ namespace Ixvazo
 				case 6:
 					return "JSON";
 				default:
-					throw new PgpException("The Enum value '" + num + "' is invalid.");
+					throw new PgpException("The Enum value '" + formatCode + "' is invalid.");
 				}
 			}
 			catch (PgpException ex)
@@ -2039,8 +2039,8 @@ namespace Ixvazo
 		{
 			try
 			{
-				int num = GetSegmentKind();
-				switch (num)
+				int segmentKind = GetSegmentKind();
+				switch (segmentKind)
 				{
 				case 0:
 					return "NONE";
@@ -2067,7 +2067,7 @@ namespace Ixvazo
 				case 11:
 					return "INTERCHANGE_FOOTER";
 				default:
-					throw new PgpException("The Enum value '" + num + "' is invalid.");
+					throw new PgpException("The Enum value '" + segmentKind + "' is invalid.");
 				}
 			}
 			catch (PgpException ex)
@@ -2255,100 +2255,100 @@ namespace Ixvazo
 		/// </summary>
 		public virtual void WriteAccountNote(string name, string path, int index, string value)
 		{
-			EdiEventSink obj = eventSink;
-			if (obj != null)
+			EdiEventSink sink = eventSink;
+			if (sink != null)
 			{
-				((EdiEventHandlerBase)obj).DialNamedProgress(name, path, index, value);
+				((EdiEventHandlerBase)sink).DialNamedProgress(name, path, index, value);
 			}
 		}
 
 		public virtual void WriteAccountTag(string name, string path, string value)
 		{
-			EdiEventSink obj = eventSink;
-			if (obj != null)
+			EdiEventSink sink = eventSink;
+			if (sink != null)
 			{
-				((EdiEventHandlerBase)obj).DialTriple(name, path, value);
+				((EdiEventHandlerBase)sink).DialTriple(name, path, value);
 			}
 		}
 
 		public virtual void FlushAccount()
 		{
-			EdiEventSink obj = eventSink;
-			if (obj != null)
+			EdiEventSink sink = eventSink;
+			if (sink != null)
 			{
-				((EdiEventHandlerBase)obj).DialComplete();
+				((EdiEventHandlerBase)sink).DialComplete();
 			}
 		}
 
 		public virtual void WriteAccountField(string name, string path, int index, string value)
 		{
-			EdiEventSink obj = eventSink;
-			if (obj != null)
+			EdiEventSink sink = eventSink;
+			if (sink != null)
 			{
-				((EdiEventHandlerBase)obj).DialProgress(name, path, index, value);
+				((EdiEventHandlerBase)sink).DialProgress(name, path, index, value);
 			}
 		}
 
 		public virtual void WriteAccountCode(int code, string message)
 		{
-			EdiEventSink obj = eventSink;
-			if (obj != null)
+			EdiEventSink sink = eventSink;
+			if (sink != null)
 			{
-				((EdiEventHandlerBase)obj).DialStatus(code, message);
+				((EdiEventHandlerBase)sink).DialStatus(code, message);
 			}
 		}
 
 		public virtual void WriteAccountPair(string name, string value)
 		{
-			EdiEventSink obj = eventSink;
-			if (obj != null)
+			EdiEventSink sink = eventSink;
+			if (sink != null)
 			{
-				((EdiEventHandlerBase)obj).DialPair(name, value);
+				((EdiEventHandlerBase)sink).DialPair(name, value);
 			}
 		}
 
 		public virtual void WriteAccountTitle(string name, string path, string type, string value)
 		{
-			EdiEventSink obj = eventSink;
-			if (obj != null)
+			EdiEventSink sink = eventSink;
+			if (sink != null)
 			{
-				((EdiEventHandlerBase)obj).DialQuad(name, path, type, value);
+				((EdiEventHandlerBase)sink).DialQuad(name, path, type, value);
 			}
 		}
 
 		public virtual void WriteAccountLabel(string name, string path, string value)
 		{
-			EdiEventSink obj = eventSink;
-			if (obj != null)
+			EdiEventSink sink = eventSink;
+			if (sink != null)
 			{
-				((EdiEventHandlerBase)obj).DialTripleAlt(name, path, value);
+				((EdiEventHandlerBase)sink).DialTripleAlt(name, path, value);
 			}
 		}
 
 		public virtual void WriteAccountEntry(string name, string path, string value)
 		{
-			EdiEventSink obj = eventSink;
-			if (obj != null)
+			EdiEventSink sink = eventSink;
+			if (sink != null)
 			{
-				((EdiEventHandlerBase)obj).DialTripleBeta(name, path, value);
+				((EdiEventHandlerBase)sink).DialTripleBeta(name, path, value);
 			}
 		}
 
 		public virtual void WriteAccountName(string text)
 		{
-			EdiEventSink obj = eventSink;
-			if (obj != null)
+			EdiEventSink sink = eventSink;
+			if (sink != null)
 			{
-				((EdiEventHandlerBase)obj).DialName(text);
+				((EdiEventHandlerBase)sink).DialName(text);
 			}
 		}
 
 		public virtual void WriteAccountDetail(string name, string path, string type, string value)
 		{
-			EdiEventSink obj = eventSink;
-			if (obj != null)
+			EdiEventSink sink = eventSink;
+			if (sink != null)
 			{
-				((EdiEventHandlerBase)obj).DialQuadAlt(name, path, type, value);
+				((EdiEventHandlerBase)sink).DialQuadAlt(name, path, type, value);
 			}
 		}
 
@@ -2357,10 +2357,10 @@ namespace Ixvazo
 		/// </summary>
 		public virtual void WriteAccountRecord(int code, string name, int index, string path, string type, string text, string value, int flags)
 		{
-			EdiEventSink obj = eventSink;
-			if (obj != null)
+			EdiEventSink sink = eventSink;
+			if (sink != null)
 			{
-				((EdiEventHandlerBase)obj).DialFullProgress(code, name, index, path, type, text, value, flags);
+				((EdiEventHandlerBase)sink).DialFullProgress(code, name, index, path, type, text, value, flags);
 			}
 		}
 	}

@@ -369,7 +369,7 @@ namespace Ixvazo
 
 		private void CheckKeyText(string text, bool isPrivate)
 		{
-			bool flag = false;
+			bool valid = false;
 			string strA;
 			string strB;
 			string strD;
@@ -383,10 +383,10 @@ namespace Ixvazo
 				// The text is normalized before matching. Private XML also needs an X element in
 				// either case, because a public-only DSAKeyValue would pass the header test.
 				buffer.TrimWhiteSpace();
-				flag = (buffer.HasPrefix(strA) || buffer.HasPrefix(strB));
-				if (!flag && buffer.HasPrefix(strD))
+				valid = (buffer.HasPrefix(strA) || buffer.HasPrefix(strB));
+				if (!valid && buffer.HasPrefix(strD))
 				{
-					flag = (buffer.IndexOfText("<X>") > 0 || buffer.IndexOfText("<x>") > 0);
+					valid = (buffer.IndexOfText("<X>") > 0 || buffer.IndexOfText("<x>") > 0);
 				}
 			}
 			else
@@ -397,9 +397,9 @@ namespace Ixvazo
 				TextBuffer buffer = new TextBuffer();
 				buffer.SetContent(text);
 				buffer.TrimWhiteSpace();
-				flag = (buffer.HasPrefix(strA) || buffer.HasPrefix(strB) || buffer.HasPrefix(strD));
+				valid = (buffer.HasPrefix(strA) || buffer.HasPrefix(strB) || buffer.HasPrefix(strD));
 			}
-			if (!flag)
+			if (!valid)
 			{
 				throw new PgpException(122, "The specified key is invalid.");
 			}

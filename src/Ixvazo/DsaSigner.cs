@@ -526,23 +526,23 @@ namespace Ixvazo
 		{
 			string halg = XmlSignatureHelper.GetHashAlgorithmName(hashAlgorithmId);
 			byte[] buf = new byte[SecurityProvider.FlagMedium];
-			int num = 0;
+			int bytesRead = 0;
 			OpenDataSource();
 			try
 			{
 				System.Security.Cryptography.HashAlgorithm hashAlgorithm = CryptoUtilities.CreateHashAlgorithm(halg);
 				do
 				{
-					num = dataSource.qk(buf);
-					if (num > 0)
+					bytesRead = dataSource.qk(buf);
+					if (bytesRead > 0)
 					{
-						XmlSignatureHelper.HashBlock(hashAlgorithm, buf, num, false, output);
+						XmlSignatureHelper.HashBlock(hashAlgorithm, buf, bytesRead, false, output);
 					}
 					// ReportBytes ignores the final zero-length read, so only real data advances
 					// progress.
-					ReportBytes((long)num);
+					ReportBytes((long)bytesRead);
 				}
-				while (num > 0);
+				while (bytesRead > 0);
 				// Finishes the hash with an empty final block; the digest goes into output.
 				XmlSignatureHelper.HashBlock(hashAlgorithm, SecurityProvider.EmptyBytes, 0, true, output);
 			}

@@ -1839,28 +1839,28 @@ namespace Ixvazo {
 			if (_dupMessage) {
 				// Check if the logDir/MessageId file exists, if it does there was already a message received with the same MessageId
 				if (StringHelper.IsEmptyOrNull(GetLogDirectory())) {
-					string str = "LogDirectory must be set if DetectDuplicates is enabled.";
-					Log(0, str);
+					string logText = "LogDirectory must be set if DetectDuplicates is enabled.";
+					Log(0, logText);
 					RecordError(1218);
-					throw new PgpException(1218, str);
+					throw new PgpException(1218, logText);
 				}
 
 				if (!StringHelper.IsEmptyOrNull(_messageId) && Exists(false, "messageId", _OAEP.GetRootSoapContent()) == 1) {
 					_dupMessageChecked = true;
-					string str = "Duplicate message detected with Id: " + _messageId;
-					Log(0, str);
+					string logText = "Duplicate message detected with Id: " + _messageId;
+					Log(0, logText);
 				}
 
 				if (!StringHelper.IsEmptyOrNull(_pullMessageId) && Exists(false, "pullMessageId", _OAEP.GetRootSoapContent()) == 1) {
 					_dupMessageChecked = true;
-					string str = "Duplicate message detected with Id: " + _pullMessageId;
-					Log(0, str);
+					string logText = "Duplicate message detected with Id: " + _pullMessageId;
+					Log(0, logText);
 				}
 
 				if (!StringHelper.IsEmptyOrNull(_receiptMessageId) && Exists(false, "receiptMessageId", _OAEP.GetRootSoapContent()) == 1) {
 					_dupMessageChecked = true;
-					string str = "Duplicate message detected with Id: " + _receiptMessageId;
-					Log(0, str);
+					string logText = "Duplicate message detected with Id: " + _receiptMessageId;
+					Log(0, logText);
 				}
 			}
 
@@ -1912,17 +1912,17 @@ namespace Ixvazo {
 			// (bit 2). Pure signals such as receipts and errors are exempt.
 			if ((GetReceivedMessageType() & 2) == 2) {
 				if (_requireSignature && !_OAEP.GetSignatureFound()) {
-					string str = "RequireSignature is set to 'True', but the message is not signed.";
-					Log(0, str);
+					string logText = "RequireSignature is set to 'True', but the message is not signed.";
+					Log(0, logText);
 					RecordError(1239);
-					throw new PgpException(1239, str);
+					throw new PgpException(1239, logText);
 				}
 
 				if (_requireEncryption && !_OAEP.GetDecryptedFlag()) {
-					string str = "RequireEncryption is set to 'True', but the message is not encrypted.";
-					Log(0, str);
+					string logText = "RequireEncryption is set to 'True', but the message is not encrypted.";
+					Log(0, logText);
 					RecordError(1240);
-					throw new PgpException(1240, str);
+					throw new PgpException(1240, logText);
 				}
 			}
 
@@ -3483,20 +3483,20 @@ namespace Ixvazo {
 		/// "{" + ProfileStore.GetLength(...) + "}". Returns false when no name was written.
 		/// </summary>
 		public virtual bool WriteTransactionField(TextBuffer2 buffer, string name) {
-			string str;
+			string idValue;
 
 			if (StringHelper.EqualsIgnoringCase(name, "AS4From")) {
 				if (_FromPartyId.GetCount() > 0) {
-					string str0 = _FromPartyId.GetKeyAt(0);
-					str0 = str0.Replace(":", "_");
-					buffer.AppendText(str0);
+					string partyId = _FromPartyId.GetKeyAt(0);
+					partyId = partyId.Replace(":", "_");
+					buffer.AppendText(partyId);
 				} else {
 					buffer.AppendText(WsSecurityUtil.CreateUniqueId());
 				}
 				return true;
 			}
 
-			str = null;
+			idValue = null;
 			if (StringHelper.EqualsIgnoringCase(name, "MessageId")) {
 				// If no message id exists yet, one is created here. That is a side effect of
 				// naming the file.
@@ -3504,28 +3504,28 @@ namespace Ixvazo {
 					_messageId = NewMessageId();
 				}
 
-				str = _messageId;
+				idValue = _messageId;
 			}
 
 			if (StringHelper.EqualsIgnoringCase(name, "receiptMessageId")) {
-				str = _receiptMessageId;
+				idValue = _receiptMessageId;
 			}
 
-			if (!StringHelper.IsEmptyOrNull(str)) {
+			if (!StringHelper.IsEmptyOrNull(idValue)) {
 				int ws1 = 0;
-				if (str.Length > 0 && str[0] == '<') {
+				if (idValue.Length > 0 && idValue[0] == '<') {
 					ws1++;
 				}
 
-				int ws2 = str.Length;
+				int ws2 = idValue.Length;
 
 				// str is not empty at this point, so indexing its last character is in range.
-				if (str[ws2 - 1] == '>') {
+				if (idValue[ws2 - 1] == '>') {
 					ws2--;
 				}
 
-				str = StringHelper.SubstringBetween(str, ws1, ws2);
-				buffer.AppendText("{" + ProfileStore.GetLength(str) + "}");
+				idValue = StringHelper.SubstringBetween(idValue, ws1, ws2);
+				buffer.AppendText("{" + ProfileStore.GetLength(idValue) + "}");
 				return true;
 			}
 			return false;

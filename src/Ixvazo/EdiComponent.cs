@@ -1167,8 +1167,8 @@ namespace Ixvazo
             }
             EnvelopeBase envelope = this.GetValidator();
             string text = envelope.Ap(segment);
-            string text2 = envelope.GetElementValue(segment);
-            this.RaiseSegmentData(segment.GetCachedValue(), text, text2, this.parser.RawText());
+            string elementValue = envelope.GetElementValue(segment);
+            this.RaiseSegmentData(segment.GetCachedValue(), text, elementValue, this.parser.RawText());
         }
 
         /// <summary>

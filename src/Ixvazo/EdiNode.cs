@@ -114,13 +114,13 @@ namespace Ixvazo
 		}
 		private static int ParseNumber(string c)
 		{
-			int num = 0;
+			int value = 0;
 			int length = c.Length;
 			for (int i = 0; i < length; i++)
 			{
-				num = num * 10 + (c[i] - '0');
+				value = value * 10 + (c[i] - '0');
 			}
-			return num;
+			return value;
 		}
 		public EdiNode Select(StringTokenizer c, bool d)
 		{
@@ -337,18 +337,18 @@ namespace Ixvazo
 		protected internal string BuildPath(EdiNode c)
 		{
 			string text = this.GetPath();
-			int num = 0;
+			int position = 0;
 			string name = c.GetName();
 			EdiNode child = this.GetFirstChild();
 			while (child != null)
 			{
 				if (StringHelper.EqualsIgnoringCase(name, child.GetName()))
 				{
-					num++;
+					position++;
 				}
 				if (child == c)
 				{
-					return text + "/" + name + "[" + num + "]";
+					return text + "/" + name + "[" + position + "]";
 				}
 				child = child.GetNextSibling();
 			}

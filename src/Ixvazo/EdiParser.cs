@@ -575,14 +575,14 @@ namespace Ixvazo
 			// Validation reports need the segment's sequence number, which is one ahead because
 			// ProcessSegment has not counted it yet. The old position is saved and put back
 			// afterwards.
-			int num = c.GetPosition();
+			int savedPosition = c.GetPosition();
 			c.SetPosition(this.segmentCount + 1);
 			if (!this.UsesMessageScanner() && this.MaxLevel() != 0)
 			{
 				c.ValidateAgainstSchema(definition, this.errorSink);
 			}
 			c.ApplySchema(definition);
-			c.SetPosition(num);
+			c.SetPosition(savedPosition);
 			this.cursor.IncrementRepeat();
 		}
 
@@ -848,13 +848,13 @@ namespace Ixvazo
 				return;
 			}
 			CompositeElement element = f.GetField(0);
-			int num = element.GetSeparatorCode();
-			int num2 = this.GetCounter(g);
+			int declaredCount = element.GetSeparatorCode();
+			int actualCount = this.GetCounter(g);
 			if (g == 2 && this.GetCounter(2) == 0)
 			{
-				num2 = this.GetCounter(1);
+				actualCount = this.GetCounter(1);
 			}
-			if (num != num2)
+			if (declaredCount != actualCount)
 			{
 				string text = element.GetRepetitionValue() + " has an invalid total count number. Actual count was " + this.GetCounter(g).ToString();
 				this.ReportError(c, f, text, "000", "8", "7");
@@ -952,11 +952,11 @@ namespace Ixvazo
 			string text = "The " + (this.segmentCount + 1).ToString() + "th segment with tag " + c.GetCachedValue();
 			if (this.schema != null)
 			{
-				bool flag = false;
+				bool found = false;
 				// The schema is searched again from its root to tell an unknown tag apart from a
 				// known tag in the wrong place.
 				SchemaCursor position = new SchemaCursor(null, this.schema, 0);
-				while (position != null && !(flag = position.MatchSegment(c)))
+				while (position != null && !(found = position.MatchSegment(c)))
 				{
 					if (position.IsLoopAt() || position.IsGroupAt())
 					{
@@ -968,7 +968,7 @@ namespace Ixvazo
 						position = position.GetParentCursor();
 					}
 				}
-				if (flag)
+				if (found)
 				{
 					text = text + " is not in a valid position in the specified schema (" + this.schema.IsRequired() + " " + this.schema.GetMinOccurs() + "). This may indicate that the input file contains segments that are out of order.";
 				}

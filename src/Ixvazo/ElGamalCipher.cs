@@ -112,31 +112,31 @@ namespace Ixvazo
                 throw new CryptoException2("Cannot decrypt without a private key.");
             // num is the modulus length in bytes, rounded up. For example, a 1024-bit modulus
             // gives 128.
-            int num = (modulus.GetBitLength() + 7) / 8;
+            int modulusLength = (modulus.GetBitLength() + 7) / 8;
             BigIntegerValue gamma = new BigIntegerValue(1, c[0]);
             BigIntegerValue delta = new BigIntegerValue(1, c[1]);
             // This recovers the padded block as delta * gamma^(p-1-x) mod p, which equals delta /
             // gamma^x by Fermat's little theorem.
-            byte[] array = gamma.PowerMod(modulus.Minus(BigIntegerValue.One).Minus(privateValue), modulus).Times(delta).Modulo(modulus).ToSignedBytes();
-            if (array.Length > num)
+            byte[] padded = gamma.PowerMod(modulus.Minus(BigIntegerValue.One).Minus(privateValue), modulus).Times(delta).Modulo(modulus).ToSignedBytes();
+            if (padded.Length > modulusLength)
                 throw new CryptoException2("Invalid cipher text length.");
             // The integer form drops the leading zero byte, so array[0] is the block type byte,
             // and the block type must not exceed 2.
-            if (array[0] > 2)
+            if (padded[0] > 2)
                 throw new CryptoException2("Invalid cipher text. The data may not have been encrypted with the public key corresponding to the specified private key data.");
-            int num2;
+            int separatorIndex;
             // This scans for the zero byte that separates the padding from the message. Because
             // random padding bytes are never zero, the first zero found is the separator.
-            for (num2 = 1; num2 < array.Length && array[num2] != 0; num2++)
+            for (separatorIndex = 1; separatorIndex < padded.Length && padded[separatorIndex] != 0; separatorIndex++)
                 ;
             // At least 8 bytes of padding must come before the separator.
-            if (num2 < 9)
+            if (separatorIndex < 9)
                 throw new CryptoException2("Inadequate amount of padding in encrypted message.");
-            if (num2 == array.Length)
+            if (separatorIndex == padded.Length)
                 throw new CryptoException2("No delimiter between padding and encrypted data found.");
-            byte[] array2 = new byte[array.Length - num2 - 1];
-            Array.Copy(array, num2 + 1, array2, 0, array2.Length);
-            return array2;
+            byte[] plaintext = new byte[padded.Length - separatorIndex - 1];
+            Array.Copy(padded, separatorIndex + 1, plaintext, 0, plaintext.Length);
+            return plaintext;
         }
 
         public byte[][] EncryptData(byte[] c)
@@ -145,35 +145,35 @@ namespace Ixvazo
                 throw new ArgumentNullException("rgb");
             if (generator == null)
                 throw new CryptoException2("ElGamal parameters not set.");
-            int num = (modulus.GetBitLength() + 7) / 8;
+            int modulusLength = (modulus.GetBitLength() + 7) / 8;
             // Eleven bytes are reserved: two for the header, at least eight for the padding and
             // one for the separator. With 128 bytes, messages can be at most 117 bytes.
-            if (c.Length > num - 11)
+            if (c.Length > modulusLength - 11)
                 throw new CryptoException2("Message too long.");
-            byte[] array = new byte[num];
+            byte[] padded = new byte[modulusLength];
             // The block layout is 00 02, then nonzero random bytes, then 00, then the message.
             // array[0] stays zero so the value is below the modulus.
-            array[1] = 2;
-            CryptoUtilities.FillRandomRange(array, 2, num - c.Length - 3);
+            padded[1] = 2;
+            CryptoUtilities.FillRandomRange(padded, 2, modulusLength - c.Length - 3);
             // Zero bytes in the padding are replaced with 1 so the decryptor cannot mistake one
             // for the separator.
-            for (int i = 2; i < num - c.Length - 1; i++)
-                if (array[i] == 0)
-                    array[i] = 1;
-            Array.Copy(c, 0, array, num - c.Length, c.Length);
-            BigIntegerValue message = new BigIntegerValue(1, array);
+            for (int i = 2; i < modulusLength - c.Length - 1; i++)
+                if (padded[i] == 0)
+                    padded[i] = 1;
+            Array.Copy(c, 0, padded, modulusLength - c.Length, c.Length);
+            BigIntegerValue message = new BigIntegerValue(1, padded);
             // The ephemeral exponent is drawn from KeySizeValue-1 random bytes, and one redraw is
             // made if it exceeds p-1.
             BigIntegerValue ephemeral = new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(KeySizeValue - 1));
             if (ephemeral.CompareWith(modulus.Minus(BigIntegerValue.One)) > 0)
                 ephemeral = new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(KeySizeValue - 1));
-            byte[][] array2 = new byte[][] {
+            byte[][] ciphertext = new byte[][] {
                 generator.PowerMod(ephemeral, modulus).ToSignedBytes(),
                 null
             };
             BigIntegerValue shared = publicValue.PowerMod(ephemeral, modulus);
-            array2[1] = message.Times(shared).Modulo(modulus).ToSignedBytes();
-            return array2;
+            ciphertext[1] = message.Times(shared).Modulo(modulus).ToSignedBytes();
+            return ciphertext;
         }
 
         public void ClearKeys()
@@ -189,12 +189,12 @@ namespace Ixvazo
             // Key generation draws from the operating system's cryptographic RNG rather than from
             // System.Random.
             Random random = new SecureRandom();
-            int num = KeySizeValue - 1;
+            int subgroupBits = KeySizeValue - 1;
             // With b false, the order of the subgroup check is taken from the size table instead
             // of being one bit less than the key size.
             if (!b)
-                num = GetSubgroupBits(KeySizeValue);
-            BigIntegerValue subgroup = new BigIntegerValue(num, 100, random);
+                subgroupBits = GetSubgroupBits(KeySizeValue);
+            BigIntegerValue subgroup = new BigIntegerValue(subgroupBits, 100, random);
             modulus = new BigIntegerValue(KeySizeValue, 100, random);
             BigIntegerValue check1;
             BigIntegerValue check2;

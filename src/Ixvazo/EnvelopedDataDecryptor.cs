@@ -499,14 +499,14 @@ namespace Ixvazo
                     keyBits = secretKey.Length * 8;
                     Log(logger, 3, "DECRYPT", "Decrypted secret key: (" + secretKey.Length + " bytes)");
                 }
-                catch (Exception ex3)
+                catch (Exception keyDecryptException)
                 {
                     if (!bISRSAESOAEP && randomKeyOnFailure)
                     {
                         int cipherKeyBits = Oids.GetCipherKeyBits(contentAlgorithmOid);
                         if (cipherKeyBits < 0)
                         {
-                            throw ex3;
+                            throw keyDecryptException;
                         }
 
                         secretKey = new byte[cipherKeyBits / 8];
@@ -515,7 +515,7 @@ namespace Ixvazo
                     }
                     else
                     {
-                        throw ex3;
+                        throw keyDecryptException;
                     }
                 }
 
@@ -545,15 +545,15 @@ namespace Ixvazo
                 decryptor = symmetricAlgorithm.CreateDecryptor(secretKey, iv);
                 pendingBlock = new byte[decryptor.InputBlockSize];
             }
-            catch (Exception ex4)
+            catch (Exception exception)
             {
-                string message = "Unable to decrypt message: " + PgpException.GetExceptionMessage(ex4);
-                if (ex4 is PgpException)
+                string message = "Unable to decrypt message: " + PgpException.GetExceptionMessage(exception);
+                if (exception is PgpException)
                 {
-                    message = message + " (Code " + ((PgpException)ex4).GetErrorCode() + ")";
+                    message = message + " (Code " + ((PgpException)exception).GetErrorCode() + ")";
                 }
 
-                throw new EncodingException(ex4, ErrorCodes.ErrorCode192, message);
+                throw new EncodingException(exception, ErrorCodes.ErrorCode192, message);
             }
         }
 

@@ -47,36 +47,36 @@ namespace Ixvazo
         /// </summary>
         private static void BuildTables(HashState c)
         {
-            byte[] array = new byte[16];
-            AesAlgorithm.EncryptBlock(array, c.Schedule, c.Rounds);
-            ulong num = GcmCore.ReadUInt32(array, 0);
-            ulong num2 = GcmCore.ReadUInt32(array, 4);
-            ulong num3 = (num << 32) | num2;
-            num = GcmCore.ReadUInt32(array, 8);
-            num2 = GcmCore.ReadUInt32(array, 12);
-            ulong num4 = (num << 32) | num2;
-            c.WordsA[8] = num4;
-            c.WordsB[8] = num3;
+            byte[] hashKey = new byte[16];
+            AesAlgorithm.EncryptBlock(hashKey, c.Schedule, c.Rounds);
+            ulong upperHalf = GcmCore.ReadUInt32(hashKey, 0);
+            ulong lowerHalf = GcmCore.ReadUInt32(hashKey, 4);
+            ulong high = (upperHalf << 32) | lowerHalf;
+            upperHalf = GcmCore.ReadUInt32(hashKey, 8);
+            lowerHalf = GcmCore.ReadUInt32(hashKey, 12);
+            ulong low = (upperHalf << 32) | lowerHalf;
+            c.WordsA[8] = low;
+            c.WordsB[8] = high;
             // Each halving of i shifts H right by one bit in GCM's reflected order; a low bit that
             // falls off is folded back with the reduction constant in the top word.
             for (int i = 4; i > 0; i >>= 1)
             {
-                ulong num5 = (num4 & 1UL) * 3774873600UL;
-                num4 = (num3 << 63) | (num4 >> 1);
-                num3 = (num3 >> 1 ^ num5 << 32);
-                c.WordsA[i] = num4;
-                c.WordsB[i] = num3;
+                ulong reduction = (low & 1UL) * 3774873600UL;
+                low = (high << 63) | (low >> 1);
+                high = (high >> 1 ^ reduction << 32);
+                c.WordsA[i] = low;
+                c.WordsB[i] = high;
             }
             // Fills every other index by XOR of power-of-two entries, for example entry 6 = entry
             // 4 ^ entry 2, so a nibble lookup gives a full product.
             for (int i = 2; i <= 8; i *= 2)
             {
-                num4 = c.WordsA[i];
-                num3 = c.WordsB[i];
+                low = c.WordsA[i];
+                high = c.WordsB[i];
                 for (int j = 0; j < i; j++)
                 {
-                    c.WordsA[i + j] = num4 ^ c.WordsA[j];
-                    c.WordsB[i + j] = num3 ^ c.WordsB[j];
+                    c.WordsA[i + j] = low ^ c.WordsA[j];
+                    c.WordsB[i + j] = high ^ c.WordsB[j];
                 }
             }
         }
@@ -418,33 +418,33 @@ namespace Ixvazo
         private static void MultiplyH(HashState c, byte[] d)
         {
             byte b = (byte)(d[15] & 15);
-            ulong num = c.WordsA[b];
-            ulong num2 = c.WordsB[b];
-            int num3;
+            ulong low = c.WordsA[b];
+            ulong high = c.WordsB[b];
+            int droppedNibble;
             for (int i = 15; i >= 0; i--)
             {
                 b = (byte)(d[i] & 15);
-                byte b2 = (byte)((d[i] & 255) >> 4);
+                byte highNibble = (byte)((d[i] & 255) >> 4);
                 if (i != 15)
                 {
-                    num3 = (int)(num & 15UL);
-                    num  = ((num2 << 60) | (num >> 4));
-                    num2 = num2 >> 4;
-                    num2 = num2 ^ GcmCore.ReductionTable[num3] << 48;
-                    num  = num ^ c.WordsA[b];
-                    num2 = num2 ^ c.WordsB[b];
+                    droppedNibble = (int)(low & 15UL);
+                    low  = ((high << 60) | (low >> 4));
+                    high = high >> 4;
+                    high = high ^ GcmCore.ReductionTable[droppedNibble] << 48;
+                    low  = low ^ c.WordsA[b];
+                    high = high ^ c.WordsB[b];
                 }
-                num3  = (int)(num & 15UL);
-                num  = ((num2 << 60) | (num >> 4));
-                num2 = num2 >> 4;
-                num2 = num2 ^ GcmCore.ReductionTable[num3] << 48;
-                num  = num ^ c.WordsA[b2];
-                num2 = num2 ^ c.WordsB[b2];
+                droppedNibble  = (int)(low & 15UL);
+                low  = ((high << 60) | (low >> 4));
+                high = high >> 4;
+                high = high ^ GcmCore.ReductionTable[droppedNibble] << 48;
+                low  = low ^ c.WordsA[highNibble];
+                high = high ^ c.WordsB[highNibble];
             }
-            GcmCore.WriteUInt32((uint)(num2 >> 32), d, 0);
-            GcmCore.WriteUInt32((uint)num2, d, 4);
-            GcmCore.WriteUInt32((uint)(num >> 32), d, 8);
-            GcmCore.WriteUInt32((uint)num, d, 12);
+            GcmCore.WriteUInt32((uint)(high >> 32), d, 0);
+            GcmCore.WriteUInt32((uint)high, d, 4);
+            GcmCore.WriteUInt32((uint)(low >> 32), d, 8);
+            GcmCore.WriteUInt32((uint)low, d, 12);
         }
 
         /// <summary>

@@ -413,12 +413,12 @@ namespace Ixvazo
 			}
 			else
 			{
-				byte[] array = new byte[10000];
-				SystemUtils.CopyElements(processedData, 0, array, 0, array.Length);
+				byte[] truncated = new byte[10000];
+				SystemUtils.CopyElements(processedData, 0, truncated, 0, truncated.Length);
 				if (IsLogEnabled(logProcessingDetails))
 				{
-					log.WriteBytes(".log", array);
-					log.WriteText(".log", "\r\n\r\nEDI data truncated at " + array.Length.ToString() + " bytes. Full length was " + processedData.Length.ToString() + " bytes. Please see the .dat file for the full data.");
+					log.WriteBytes(".log", truncated);
+					log.WriteText(".log", "\r\n\r\nEDI data truncated at " + truncated.Length.ToString() + " bytes. Full length was " + processedData.Length.ToString() + " bytes. Please see the .dat file for the full data.");
 					log.WriteBytes(".dat", processedData);
 					log.WriteText(".log", "\r\n---END EDI DATA---\r\n");
 				}
@@ -542,33 +542,33 @@ namespace Ixvazo
 		/// </summary>
 		private string ExtractParameter(string name, string value)
 		{
-			int num = value.IndexOf(name + "=\"", StringComparison.Ordinal);
-			if (num == -1)
+			int nameIdx = value.IndexOf(name + "=\"", StringComparison.Ordinal);
+			if (nameIdx == -1)
 			{
 				return "";
 			}
-			int startIdx = num + name.Length + 2;
-			bool flag = false;
-			int num2 = 0;
-			int num3 = startIdx;
-			while (!flag)
+			int startIdx = nameIdx + name.Length + 2;
+			bool found = false;
+			int endIdx = 0;
+			int searchFrom = startIdx;
+			while (!found)
 			{
-				num2 = value.IndexOf("\"", num3, StringComparison.Ordinal);
-				if (num2 == -1)
+				endIdx = value.IndexOf("\"", searchFrom, StringComparison.Ordinal);
+				if (endIdx == -1)
 				{
 					return "";
 				}
 				int num4 = -1;
-				if (num4 != -1 && num4 < num2)
+				if (num4 != -1 && num4 < endIdx)
 				{
-					num3 = num2 + 1;
+					searchFrom = endIdx + 1;
 				}
 				else
 				{
-					flag = true;
+					found = true;
 				}
 			}
-			return StringHelper.SubstringBetween(value, startIdx, num2);
+			return StringHelper.SubstringBetween(value, startIdx, endIdx);
 		}
 
 		/// <summary>
@@ -700,33 +700,33 @@ namespace Ixvazo
 				mimeDocument.GetPart(index).GetMediaType();
 				string text = ExtractParameter("name", aa);
 				text = text.ToLower(CultureInfo.InvariantCulture);
-				byte[] array = mimeDocument.GetPart(index).GetData();
+				byte[] partData = mimeDocument.GetPart(index).GetData();
 				if (!text.Equals("input-data"))
 				{
-					headers.Add(new EdiPartyInfo(text, StringHelper.GetLatin1String(array)));
+					headers.Add(new EdiPartyInfo(text, StringHelper.GetLatin1String(partData)));
 				}
 				if (text.Equals("from"))
 				{
-					FromId = StringHelper.GetLatin1String(array);
+					FromId = StringHelper.GetLatin1String(partData);
 				}
 				if (text.Equals("to"))
 				{
-					ToId = StringHelper.GetLatin1String(array);
+					ToId = StringHelper.GetLatin1String(partData);
 				}
 				if (text.Equals("input-format"))
 				{
-					ediFile.SetContentType(StringHelper.GetLatin1String(array));
+					ediFile.SetContentType(StringHelper.GetLatin1String(partData));
 				}
 				if (text.Equals("input-data"))
 				{
-					inputData = array;
+					inputData = partData;
 					inputContentType = mimeDocument.GetPart(index).GetMediaType();
 					inputHeaders = mimeDocument.GetPart(index).GetHeaderString();
 					ediFile.SetFileNameFromParameter(Path.GetFileName(mimeDocument.GetPart(index).GetFileName()));
 				}
 				if (text.Equals("version"))
 				{
-					Version = StringHelper.GetLatin1String(array);
+					Version = StringHelper.GetLatin1String(partData);
 				}
 				if (text.Equals("receipt-disposition-to"))
 				{
@@ -736,7 +736,7 @@ namespace Ixvazo
 					{
 						Version = "1.6";
 					}
-					ReceiptTo = StringHelper.GetLatin1String(array);
+					ReceiptTo = StringHelper.GetLatin1String(partData);
 				}
 				if (text.Equals("receipt-report-type"))
 				{
@@ -744,11 +744,11 @@ namespace Ixvazo
 					{
 						Version = "1.6";
 					}
-					ReceiptReportType = StringHelper.GetLatin1String(array);
+					ReceiptReportType = StringHelper.GetLatin1String(partData);
 				}
 				if (text.Equals("receipt-security-selection"))
 				{
-					this.receiptSecuritySelection = StringHelper.GetLatin1String(array);
+					this.receiptSecuritySelection = StringHelper.GetLatin1String(partData);
 				}
 				// This runs after every part, so an unsupported receipt-security-selection fails
 				// as soon as it has been read.
@@ -850,10 +850,10 @@ namespace Ixvazo
 						}
 					}
 				}
-				catch (PgpException ex2)
+				catch (PgpException decryptError)
 				{
 					this.StatusText = "EEDM699: Decryption Error";
-					gISBProcessorException = ex2;
+					gISBProcessorException = decryptError;
 				}
 				break;
 			}
@@ -1154,9 +1154,9 @@ namespace Ixvazo
 			{
 				this.Process();
 			}
-			catch (PgpException ex2)
+			catch (PgpException processError)
 			{
-				ex = ex2;
+				ex = processError;
 			}
 			finally
 			{

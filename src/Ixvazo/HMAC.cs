@@ -200,12 +200,12 @@ internal abstract class HmacBase : KeyedHashAlgorithm {
 			buffer = new byte[this.blockSize];
 			hashing = true;
 		}
-		int num = 0;
-		while (num < e) {
-			int num2 = Math.Min (buffer.Length - bufferCount, e - num);
-			Array.Copy (c, d + num, buffer, bufferCount, num2);
-			bufferCount += num2;
-			num += num2;
+		int consumed = 0;
+		while (consumed < e) {
+			int chunkLength = Math.Min (buffer.Length - bufferCount, e - consumed);
+			Array.Copy (c, d + consumed, buffer, bufferCount, chunkLength);
+			bufferCount += chunkLength;
+			consumed += chunkLength;
 			if (bufferCount == buffer.Length) {
 				innerHash.TransformBlock (buffer, 0, buffer.Length, buffer, 0);
 				bufferCount = 0;

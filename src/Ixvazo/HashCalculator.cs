@@ -139,7 +139,7 @@ namespace Ixvazo
 			bool closeSource = dataSource == null || closeInputStreamAfterProcessing;
 			ByteStream2 source = dataSource;
 			byte[] buf = new byte[FlagMedium];
-			int num;
+			int bytesRead;
 			try
 			{
 				if (source == null)
@@ -155,10 +155,10 @@ namespace Ixvazo
 					totalBytes = -1L;
 				}
 				processedBytes = 0L;
-				while ((num = source.qk(buf)) > 0)
+				while ((bytesRead = source.qk(buf)) > 0)
 				{
-					algorithm.TransformBlock(buf, 0, num, null, 0);
-					ReportBytes(num);
+					algorithm.TransformBlock(buf, 0, bytesRead, null, 0);
+					ReportBytes(bytesRead);
 				}
 				algorithm.TransformFinalBlock(EmptyBytes, 0, 0);
 				SetResult(algorithm.Hash);

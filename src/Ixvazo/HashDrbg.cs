@@ -130,22 +130,22 @@ internal sealed class HashDrbg : RandomNumberGenerator {
 		if (reseedCounter > 281474976710656L || predictionResistance) {
 			Reseed (c);
 		}
-		byte[] array = new byte[1];
+		byte[] prefix = new byte[1];
 		// Additional input is folded into V as V + Hash(0x02 || V || input) before any output is
 		// produced.
 		if (c != null) {
-			array[0] = 2;
+			prefix[0] = 2;
 			hash.Initialize ();
-			hash.TransformBlock (array, 0, 1, null, 0);
+			hash.TransformBlock (prefix, 0, 1, null, 0);
 			hash.TransformBlock (state, 0, state.Length, null, 0);
 			hash.TransformFinalBlock (c, 0, c.Length);
 			CryptoUtilities.GetHashValue (hash);
 			AddTo (state, CryptoUtilities.GetHashValue (hash));
 		}
 		HashGenerate (b);
-		array[0] = 3;
+		prefix[0] = 3;
 		hash.Initialize ();
-		hash.TransformBlock (array, 0, 1, null, 0);
+		hash.TransformBlock (prefix, 0, 1, null, 0);
 		hash.TransformFinalBlock (state, 0, state.Length);
 		// Only the low 32 bits of the counter are added into V.
 		byte[] counterBytes = new byte[] {
@@ -162,9 +162,9 @@ internal sealed class HashDrbg : RandomNumberGenerator {
 
 	private byte[] GetEntropy ()
 		{
-		byte[] array = new byte[entropyLength];
-		entropySource.NextBytes (array);
-		return array;
+		byte[] entropy = new byte[entropyLength];
+		entropySource.NextBytes (entropy);
+		return entropy;
 		}
 
 	/// <summary>
@@ -174,40 +174,40 @@ internal sealed class HashDrbg : RandomNumberGenerator {
 	private void HashGenerate (byte[] b)
 		{
 		int length = b.Length;
-		int num = CryptoUtilities.GetHashSize (this.hash) / 8;
-		int num2 = (length + num - 1) / num;
-		byte[] array = new byte[state.Length];
-		Array.Copy (state, 0, array, 0, state.Length);
+		int hashLength = CryptoUtilities.GetHashSize (this.hash) / 8;
+		int blockCount = (length + hashLength - 1) / hashLength;
+		byte[] counterValue = new byte[state.Length];
+		Array.Copy (state, 0, counterValue, 0, state.Length);
 		this.hash.Initialize ();
-		int num3 = 0;
-		for (int i = 0; i <= num2; i++) {
-			int num4 = ((num + num3 > length) ? (length - num3) : num);
-			Array.Copy (this.hash.ComputeHash (array), 0, b, num3, num4);
-			num3 += num4;
-			AddTo (array, HashDrbg.OneByte);
+		int offset = 0;
+		for (int i = 0; i <= blockCount; i++) {
+			int chunkLength = ((hashLength + offset > length) ? (length - offset) : hashLength);
+			Array.Copy (this.hash.ComputeHash (counterValue), 0, b, offset, chunkLength);
+			offset += chunkLength;
+			AddTo (counterValue, HashDrbg.OneByte);
 		}
 		}
 
 	private byte[] HashDerive (byte[] b, byte[] c, byte[] d, byte[] e)
 		{
-		byte b2 = 1;
-		int num = CryptoUtilities.GetHashSize (hash) / 8;
+		byte counter = 1;
+		int hashLength = CryptoUtilities.GetHashSize (hash) / 8;
 		// This is the number of hash blocks needed to fill the seed. For example, with SHA-256, 55
 		// bytes need 2 blocks of 32 bytes.
-		int num2 = (seedLength / 8 + num - 1) / num;
-		int num3 = 0;
-		byte[] array = new byte[5];
-		byte[] array2 = new byte[seedLength / 8];
-		for (int i = 1; i <= num2; i++) {
-			array[0] = b2;
+		int blockCount = (seedLength / 8 + hashLength - 1) / hashLength;
+		int offset = 0;
+		byte[] header = new byte[5];
+		byte[] derived = new byte[seedLength / 8];
+		for (int i = 1; i <= blockCount; i++) {
+			header[0] = counter;
 			// Each block hashes a counter byte, then the seed length in bits as a 32-bit
 			// big-endian number, then the inputs.
-			array[1] = (byte)(seedLength >> 24);
-			array[2] = (byte)(seedLength >> 16);
-			array[3] = (byte)(seedLength >> 8);
-			array[4] = (byte)seedLength;
+			header[1] = (byte)(seedLength >> 24);
+			header[2] = (byte)(seedLength >> 16);
+			header[3] = (byte)(seedLength >> 8);
+			header[4] = (byte)seedLength;
 			hash.Initialize ();
-			hash.TransformBlock (array, 0, 5, null, 0);
+			hash.TransformBlock (header, 0, 5, null, 0);
 			if (b != null) {
 				hash.TransformBlock (b, 0, b.Length, null, 0);
 			}
@@ -220,13 +220,13 @@ internal sealed class HashDrbg : RandomNumberGenerator {
 			if (e != null) {
 				hash.TransformBlock (e, 0, e.Length, null, 0);
 			}
-			int num4 = ((num + num3 > array2.Length) ? (array2.Length - num3) : num);
+			int chunkLength = ((hashLength + offset > derived.Length) ? (derived.Length - offset) : hashLength);
 			hash.TransformFinalBlock (SecurityProvider.EmptyBytes, 0, 0);
-			Array.Copy (CryptoUtilities.GetHashValue (hash), 0, array2, num3, num4);
-			num3 += num4;
-			b2++;
+			Array.Copy (CryptoUtilities.GetHashValue (hash), 0, derived, offset, chunkLength);
+			offset += chunkLength;
+			counter++;
 		}
-		return array2;
+		return derived;
 		}
 
 	/// <summary>
@@ -235,17 +235,17 @@ internal sealed class HashDrbg : RandomNumberGenerator {
 	/// </summary>
 	private void AddTo (byte[] b, byte[] c)
 		{
-		int num = 0;
-		int num2;
+		int carry = 0;
+		int sum;
 		for (int i = 1; i <= c.Length; i++) {
-			num2 = (b[b.Length - i] & 255) + (c[c.Length - i] & 255) + num;
-			num = ((num2 > 255) ? 1 : 0);
-			b[b.Length - i] = (byte)num2;
+			sum = (b[b.Length - i] & 255) + (c[c.Length - i] & 255) + carry;
+			carry = ((sum > 255) ? 1 : 0);
+			b[b.Length - i] = (byte)sum;
 		}
 		for (int j = c.Length + 1; j <= b.Length; j++) {
-			num2 = (b[b.Length - j] & 255) + num;
-			num = ((num2 > 255) ? 1 : 0);
-			b[b.Length - j] = (byte)num2;
+			sum = (b[b.Length - j] & 255) + carry;
+			carry = ((sum > 255) ? 1 : 0);
+			b[b.Length - j] = (byte)sum;
 		}
 		}
 	}

@@ -107,10 +107,10 @@ namespace Ixvazo
         {
             while (this.size > maxSize)
             {
-                int num = this.entries.GetCount() - 1;
-                object obj = this.entries.Get(num);
-                this.entries.Remove(obj);
-                HeaderField field = (HeaderField)obj;
+                int lastIndex = this.entries.GetCount() - 1;
+                object lastEntry = this.entries.Get(lastIndex);
+                this.entries.Remove(lastEntry);
+                HeaderField field = (HeaderField)lastEntry;
                 // Must subtract exactly the amount Add counted for this entry, so that size
                 // returns to 0 once all added entries are gone.
                 this.size -= field.Name().Length + field.Value().Length + 32;

@@ -31,24 +31,24 @@ namespace Ixvazo
                 i++;
             }
 
-            bool flag = false;
+            bool foundSeparator = false;
             int num = i;
             // Scans for the first CR LF CR LF; the num + 3 bound keeps all four reads inside the
             // array.
-            while (!flag && num + 3 < b.Length)
+            while (!foundSeparator && num + 3 < b.Length)
             {
                 if (b[num] == 13 && b[num + 2] == 13 && b[num + 1] == 10 && b[num + 3] == 10)
                 {
-                    flag = true;
+                    foundSeparator = true;
                 }
 
-                if (!flag)
+                if (!foundSeparator)
                 {
                     num++;
                 }
             }
 
-            if (!flag)
+            if (!foundSeparator)
             {
                 num = b.Length;
             }
@@ -56,7 +56,7 @@ namespace Ixvazo
             // Header text runs from the first non-whitespace byte up to, but not including, the
             // blank-line separator, or to the end when none is found.
             this.Headers = StringHelper.GetUtf8String(b, i, num);
-            if (flag)
+            if (foundSeparator)
             {
                 // Body starts after the four separator bytes, so an input ending at the separator
                 // gives an empty body.

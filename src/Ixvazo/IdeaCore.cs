@@ -30,9 +30,9 @@ internal sealed class IdeaCore : IdeaAlgorithm
             if (i < (b.Length / 2)) {
                 c[i] = IdeaCore.ReadWord(b, i * 2);
             } else {
-                uint num1 = (uint)c[(i + 1) % 8 != 0 ? i - 7 : i - 15] & (uint)ushort.MaxValue;
-                uint num2 = (uint)c[(i + 2) % 8 < 2 ? i - 14 : i - 6] & (uint)ushort.MaxValue;
-                c[i] = (ushort)(((int)num1 << 9 | (int)(num2 >> 7)) & (uint)ushort.MaxValue);
+                uint highPart = (uint)c[(i + 1) % 8 != 0 ? i - 7 : i - 15] & (uint)ushort.MaxValue;
+                uint lowPart = (uint)c[(i + 2) % 8 < 2 ? i - 14 : i - 6] & (uint)ushort.MaxValue;
+                c[i] = (ushort)(((int)highPart << 9 | (int)(lowPart >> 7)) & (uint)ushort.MaxValue);
             }
         }
     }
@@ -43,27 +43,27 @@ internal sealed class IdeaCore : IdeaAlgorithm
     /// </summary>
     internal static void ComputeDecryptionKey(byte[] b, ushort[] c)
     {
-        ushort[] array = new ushort[52];
-        IdeaCore.ExpandKey(b, array);
+        ushort[] encryptKey = new ushort[52];
+        IdeaCore.ExpandKey(b, encryptKey);
         int index1 = 0;
-        c[48] = IdeaCore.Inverse(array[index1++]);
-        c[49] = (ushort)(- (int)array[index1++] & (int)ushort.MaxValue);
-        c[50] = (ushort)(- (int)array[index1++] & (int)ushort.MaxValue);
-        c[51] = IdeaCore.Inverse(array[index1++]);
+        c[48] = IdeaCore.Inverse(encryptKey[index1++]);
+        c[49] = (ushort)(- (int)encryptKey[index1++] & (int)ushort.MaxValue);
+        c[50] = (ushort)(- (int)encryptKey[index1++] & (int)ushort.MaxValue);
+        c[51] = IdeaCore.Inverse(encryptKey[index1++]);
         for (int index2 = 42; index2 >= 0; index2 -= 6) {
-            c[index2 + 4] = array[index1++];
-            c[index2 + 5] = array[index1++];
-            c[index2] = IdeaCore.Inverse(array[index1++]);
+            c[index2 + 4] = encryptKey[index1++];
+            c[index2 + 5] = encryptKey[index1++];
+            c[index2] = IdeaCore.Inverse(encryptKey[index1++]);
             // In every round except the last, the two additive subkeys swap places to undo the
             // middle-word swap. The final transform keeps their order.
             if (index2 > 0) {
-                c[index2 + 2] = (ushort)(- (int)array[index1++] & (int)ushort.MaxValue);
-                c[index2 + 1] = (ushort)(- (int)array[index1++] & (int)ushort.MaxValue);
+                c[index2 + 2] = (ushort)(- (int)encryptKey[index1++] & (int)ushort.MaxValue);
+                c[index2 + 1] = (ushort)(- (int)encryptKey[index1++] & (int)ushort.MaxValue);
             } else {
-                c[1] = (ushort)(- (int)array[index1++] & (int)ushort.MaxValue);
-                c[2] = (ushort)(- (int)array[index1++] & (int)ushort.MaxValue);
+                c[1] = (ushort)(- (int)encryptKey[index1++] & (int)ushort.MaxValue);
+                c[2] = (ushort)(- (int)encryptKey[index1++] & (int)ushort.MaxValue);
             }
-            c[index2 + 3] = IdeaCore.Inverse(array[index1++]);
+            c[index2 + 3] = IdeaCore.Inverse(encryptKey[index1++]);
         }
     }
     
@@ -76,25 +76,25 @@ internal sealed class IdeaCore : IdeaAlgorithm
         ushort ushort1 = IdeaCore.ReadWord(b, 0);
         ushort ushort2 = IdeaCore.ReadWord(b, 2);
         ushort ushort3 = IdeaCore.ReadWord(b, 4);
-        ushort num1 = IdeaCore.ReadWord(b, 6);
+        ushort word4 = IdeaCore.ReadWord(b, 6);
         int index1 = 0;
         int index2 = 8;
         while (index2 > 0) {
             ushort1 = IdeaCore.Multiply(ushort1, c[index1++]);
             ushort2 = (ushort)((int)ushort2 + (int)c[index1++] & (int)ushort.MaxValue);
             ushort3 = (ushort)((int)ushort3 + (int)c[index1++] & (int)ushort.MaxValue);
-            num1 = IdeaCore.Multiply(num1, c[index1++]);
+            word4 = IdeaCore.Multiply(word4, c[index1++]);
             ushort num2 = (ushort)((uint)ushort1 ^ (uint)ushort3);
             ushort num3 = IdeaCore.Multiply(num2, c[index1++]);
-            ushort num4 = (ushort)((uint)num3 + ((uint)ushort2 ^ (uint)num1) & (uint)ushort.MaxValue);
+            ushort num4 = (ushort)((uint)num3 + ((uint)ushort2 ^ (uint)word4) & (uint)ushort.MaxValue);
             ushort num5 = IdeaCore.Multiply(num4, c[index1++]);
             ushort num6 = (ushort)((uint)num5 + (uint)num3 & (uint)ushort.MaxValue);
             ushort1 = (ushort)((uint)ushort1 ^ (uint)num5);
-            num1 = (ushort)((uint)num1 ^ (uint)num6);
-            ushort num7 = (ushort)((uint)num6 ^ (uint)ushort2);
+            word4 = (ushort)((uint)word4 ^ (uint)num6);
+            ushort swapTemp = (ushort)((uint)num6 ^ (uint)ushort2);
             // The two middle words swap at the end of every round.
             ushort2 = (ushort)((uint)ushort3 ^ (uint)num5);
-            ushort3 = num7;
+            ushort3 = swapTemp;
             --index2;
         }
         ushort ushort4 = IdeaCore.Multiply(ushort1, c[index1++]);
@@ -103,8 +103,8 @@ internal sealed class IdeaCore : IdeaAlgorithm
         // the last round.
         IdeaCore.WriteWord((ushort)((int)ushort3 + (int)c[index1++] & (int)ushort.MaxValue), b, 2);
         IdeaCore.WriteWord((ushort)((int)ushort2 + (int)c[index1++] & (int)ushort.MaxValue), b, 4);
-        ushort num = IdeaCore.Multiply(num1, c[index1]);
-        IdeaCore.WriteWord(num, b, 6);
+        ushort lastWord = IdeaCore.Multiply(word4, c[index1]);
+        IdeaCore.WriteWord(lastWord, b, 6);
     }
 
     /// <summary>
@@ -115,17 +115,17 @@ internal sealed class IdeaCore : IdeaAlgorithm
     {
         b = (ushort)(((int)b & (int)ushort.MaxValue) - 1 & (int)ushort.MaxValue);
         ushort ushort1 = (ushort)(((int)c & (int)ushort.MaxValue) - 1 & (int)ushort.MaxValue);
-        int num1 = ((int)b & (int)ushort.MaxValue) * ((int)ushort1 & (int)ushort.MaxValue) + ((int)b & (int)ushort.MaxValue) + ((int)ushort1 & (int)ushort.MaxValue) + 1;
-        b = (ushort)(num1 & (int)ushort.MaxValue);
-        ushort ushort2 = (ushort)((num1 >> 16) & (int)ushort.MaxValue);
-        uint num2 = (uint)((int)b & (int)ushort.MaxValue) - (uint)((int)ushort2 & (int)ushort.MaxValue);
-        uint num3;
+        int product = ((int)b & (int)ushort.MaxValue) * ((int)ushort1 & (int)ushort.MaxValue) + ((int)b & (int)ushort.MaxValue) + ((int)ushort1 & (int)ushort.MaxValue) + 1;
+        b = (ushort)(product & (int)ushort.MaxValue);
+        ushort ushort2 = (ushort)((product >> 16) & (int)ushort.MaxValue);
+        uint difference = (uint)((int)b & (int)ushort.MaxValue) - (uint)((int)ushort2 & (int)ushort.MaxValue);
+        uint correction;
         if (((int)b & (int)ushort.MaxValue) > ((int)ushort2 & (int)ushort.MaxValue)) {
-            num3 = 0U;
+            correction = 0U;
         } else {
-            num3 = 1U;
+            correction = 1U;
         }
-        b = (ushort)((int)(num2 + num3) & (int)ushort.MaxValue);
+        b = (ushort)((int)(difference + correction) & (int)ushort.MaxValue);
         return b;
    }
     
@@ -135,27 +135,27 @@ internal sealed class IdeaCore : IdeaAlgorithm
     /// </summary>
     private static ushort Inverse(ushort b)
     {
-        int num1 = 65537;
-        int num2 = (int)b & (int)ushort.MaxValue;
-        int num3 = 0;
-        int num4 = 1;
-        if (num2 <= 1) {
+        int dividend = 65537;
+        int divisor = (int)b & (int)ushort.MaxValue;
+        int prevCoeff = 0;
+        int coeff = 1;
+        if (divisor <= 1) {
             return b;
         }
         while (true) {
-            int num5 = num1 % num2;
-            int num6 = num1 / num2;
-            if (num5 == 0) {
-                if (num4 < 0) {
-                    num4 += 65537;
+            int remainder = dividend % divisor;
+            int quotient = dividend / divisor;
+            if (remainder == 0) {
+                if (coeff < 0) {
+                    coeff += 65537;
                 }
-                return (ushort)(num4 & (int)ushort.MaxValue);
+                return (ushort)(coeff & (int)ushort.MaxValue);
             }
-            num1 = num2;
-            num2 = num5;
-            int num7 = num4;
-            num4 = num3 - num6 * num4;
-            num3 = num7;
+            dividend = divisor;
+            divisor = remainder;
+            int savedCoeff = coeff;
+            coeff = prevCoeff - quotient * coeff;
+            prevCoeff = savedCoeff;
         }
     }
 }

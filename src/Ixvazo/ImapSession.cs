@@ -1528,12 +1528,12 @@ namespace Ixvazo
 			}
 			while (criteria.StartsWith("(", StringComparison.Ordinal))
 			{
-				int num = criteria.Length;
-				if (criteria[num - 1] == ')')
+				int endIndex = criteria.Length;
+				if (criteria[endIndex - 1] == ')')
 				{
-					num--;
+					endIndex--;
 				}
-				criteria = StringHelper.SubstringBetween(criteria, 1, num);
+				criteria = StringHelper.SubstringBetween(criteria, 1, endIndex);
 			}
 			sortCriteria = criteria;
 		}
@@ -1664,11 +1664,11 @@ namespace Ixvazo
 					// The literal length is the digits between the last "{" and the closing "}",
 					// e.g. "* 1 FETCH (RFC822 {342}" gives 342. A non-numeric value makes
 					// int.Parse throw.
-					int num = ResponseText.LastIndexOf("{", StringComparison.Ordinal) + 1;
-					int num2 = int.Parse(ResponseText.Substring(num, ResponseText.Length - 1 - num));
+					int lengthStart = ResponseText.LastIndexOf("{", StringComparison.Ordinal) + 1;
+					int literalLength = int.Parse(ResponseText.Substring(lengthStart, ResponseText.Length - 1 - lengthStart));
 					fZw.AppendText("\r\n");
-					ProgressTrackers[1].Total = num2;
-					if (num2 > 0) 
+					ProgressTrackers[1].Total = literalLength;
+					if (literalLength > 0) 
 					{
 						if (currentAction != ActionFetchInfo) 
 						{
@@ -1680,28 +1680,28 @@ namespace Ixvazo
 						SetRawSocketData(SecurityProvider.EmptyBytes);
 						lock (SyncLock)
 						{
-							int num3 = 0;
-							while (num3 < num2)
+							int received = 0;
+							while (received < literalLength)
 							{
-								int num4 = num2 - num3;
+								int toRead = literalLength - received;
 								// Each read asks for at most the remaining literal bytes, capped
 								// by GetMaxLineLength(). For example, 342 bytes left with a cap of 256 reads 256
 								// and then 86.
-								num4 = Math.Min(num4, GetMaxLineLength());
-								Transport.SetReceiveLimit(num4);
+								toRead = Math.Min(toRead, GetMaxLineLength());
+								Transport.SetReceiveLimit(toRead);
 								SetSendEnabled(true);
 								GetSyncLock();
 								if (ReceiveBuffer.GetLength() > 0) 
 								{
-									int num5 = Math.Min(num4, ReceiveBuffer.GetLength());
-									num3 += num5;
-									string text = StringHelper.GetAsciiString(ReceiveBuffer.CopyRange(0, num5));
-									ReceiveBuffer.RemoveBetween(0, num5);
+									int chunkLength = Math.Min(toRead, ReceiveBuffer.GetLength());
+									received += chunkLength;
+									string text = StringHelper.GetAsciiString(ReceiveBuffer.CopyRange(0, chunkLength));
+									ReceiveBuffer.RemoveBetween(0, chunkLength);
 									// Progress events are not raised for FetchInfo, so envelope
 									// and structure fetches do not report as transfers.
 									if (currentAction != ActionFetchInfo) 
 									{
-										OnTransferProgress(1, num3, text);
+										OnTransferProgress(1, received, text);
 									}
 									fZw.AppendText(text);
 								}
@@ -1757,10 +1757,10 @@ namespace Ixvazo
 				{
 					return "";
 				}
-				string text2 = DecodeText(xNA.ReadValue());
+				string paramValue = DecodeText(xNA.ReadValue());
 				if (StringHelper.EqualsIgnoringCase(text, name)) 
 				{
-					return DecodeHeaderValue(text2);
+					return DecodeHeaderValue(paramValue);
 				}
 			}
 			return "";
@@ -1772,16 +1772,16 @@ namespace Ixvazo
 		/// </summary>
 		private string GetMultipartSubtype(byte[] body)
 		{
-			byte[] array = null;
+			byte[] token = null;
 			ByteBuffer2 fVC = new ByteBuffer2();
 			TokenReader2 xNA = new TokenReader2(body, true);
-			while (xNA.HasMore() && (array == null || array[0] == 40))
+			while (xNA.HasMore() && (token == null || token[0] == 40))
 			{
-				array = xNA.ReadToken(false);
+				token = xNA.ReadToken(false);
 			}
-			if (array != null) 
+			if (token != null) 
 			{
-				TokenReader2.CopyUnescaped(array, 0, fVC);
+				TokenReader2.CopyUnescaped(token, 0, fVC);
 			}
 			return fVC.ToText();
 		}
@@ -1808,20 +1808,20 @@ namespace Ixvazo
 			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
 			xNA.ReadValue();
 			string text = DecodeText(xNA.ReadValue());
-			string text2 = DecodeText(xNA.ReadValue());
+			string secondToken = DecodeText(xNA.ReadValue());
 			if (StringHelper.EqualsIgnoringCase(text, "FLAGS")) 
 			{
-				mailboxFlags = text2;
+				mailboxFlags = secondToken;
 			}
 			else
 			{
-				if (StringHelper.EqualsIgnoringCase(text2, "EXISTS")) 
+				if (StringHelper.EqualsIgnoringCase(secondToken, "EXISTS")) 
 				{
 					existsCount = ParseInt2(text);
 				}
 				else
 				{
-					if (StringHelper.EqualsIgnoringCase(text2, "RECENT")) 
+					if (StringHelper.EqualsIgnoringCase(secondToken, "RECENT")) 
 					{
 						recentCount = ParseInt2(text);
 					}
@@ -1829,18 +1829,18 @@ namespace Ixvazo
 					{
 						if (StringHelper.EqualsIgnoringCase(text, "OK")) 
 						{
-							int num = ResponseText.ToLower(CultureInfo.InvariantCulture).IndexOf("uidvalidity", StringComparison.Ordinal);
-							if (num == - 1) 
+							int valueStart = ResponseText.ToLower(CultureInfo.InvariantCulture).IndexOf("uidvalidity", StringComparison.Ordinal);
+							if (valueStart == - 1) 
 							{
 								return;
 							}
-							num += "uidvalidity".Length;
-							int num2 = ResponseText.IndexOf("]", num, StringComparison.Ordinal);
-							if (num2 == - 1) 
+							valueStart += "uidvalidity".Length;
+							int valueEnd = ResponseText.IndexOf("]", valueStart, StringComparison.Ordinal);
+							if (valueEnd == - 1) 
 							{
 								return;
 							}
-							uidValidity = ResponseText.Substring(num, num2 - num).Trim();
+							uidValidity = ResponseText.Substring(valueStart, valueEnd - valueStart).Trim();
 						}
 					}
 				}
@@ -1877,15 +1877,15 @@ namespace Ixvazo
 				charsetAliases = null;
 				return;
 			}
-			string[] array = StringHelper.SplitOnAny(aliases, ",", true, false);
-			charsetAliases = new string[array.Length * 2];
-			for (int ab = 0; ab < array.Length; ab++)
+			string[] pairs = StringHelper.SplitOnAny(aliases, ",", true, false);
+			charsetAliases = new string[pairs.Length * 2];
+			for (int ab = 0; ab < pairs.Length; ab++)
 			{
-				string[] array2 = StringHelper.SplitOnAny(array[ab], "=", true, false);
-				if (array2.Length == 2 || array2.Length == 1 && !StringHelper.IsEmptyOrNull(array2[0]))
+				string[] parts = StringHelper.SplitOnAny(pairs[ab], "=", true, false);
+				if (parts.Length == 2 || parts.Length == 1 && !StringHelper.IsEmptyOrNull(parts[0]))
 				{
-					charsetAliases[ab * 2] = array2[0];
-					charsetAliases[ab * 2 + 1] = array2.Length > 1 ? array2[1] : "";
+					charsetAliases[ab * 2] = parts[0];
+					charsetAliases[ab * 2 + 1] = parts.Length > 1 ? parts[1] : "";
 				}
 			}
 		}
@@ -1969,11 +1969,11 @@ namespace Ixvazo
 				return "";
 			}
 			TokenReader2 xNA = new TokenReader2(addressList, true);
-			byte[] array = xNA.ReadToken(false);
-			TextBuffer2 fZw = new TextBuffer2(ParseAddress(array).Format());
-			while ((array = xNA.ReadToken(false)).Length != 0)
+			byte[] address = xNA.ReadToken(false);
+			TextBuffer2 fZw = new TextBuffer2(ParseAddress(address).Format());
+			while ((address = xNA.ReadToken(false)).Length != 0)
 			{
-				fZw.AppendText(", ").AppendText(ParseAddress(array).Format());
+				fZw.AppendText(", ").AppendText(ParseAddress(address).Format());
 			}
 			return fZw.GetString();
 		}
@@ -1987,11 +1987,11 @@ namespace Ixvazo
 				return fLE;
 			}
 			TokenReader2 xNA = new TokenReader2(addressList, true);
-			byte[] array = xNA.ReadToken(false);
-			fLE.AddItem(ParseAddress(array));
-			while ((array = xNA.ReadToken(false)).Length != 0)
+			byte[] address = xNA.ReadToken(false);
+			fLE.AddItem(ParseAddress(address));
+			while ((address = xNA.ReadToken(false)).Length != 0)
 			{
-				fLE.AddItem(ParseAddress(array));
+				fLE.AddItem(ParseAddress(address));
 			}
 			return fLE;
 		}
@@ -2049,26 +2049,26 @@ namespace Ixvazo
 			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
 			xNA.ReadValue();
 			string text = DecodeText(xNA.ReadValue());
-			string text2 = DecodeText(xNA.ReadValue());
-			if (StringHelper.EqualsIgnoringCase(text2, "EXISTS"))
+			string keyword = DecodeText(xNA.ReadValue());
+			if (StringHelper.EqualsIgnoringCase(keyword, "EXISTS"))
 			{
 				existsCount = ParseInt2(text);
 				return true;
 			}
 			else
 			{
-				if (StringHelper.EqualsIgnoringCase(text2, "RECENT"))
+				if (StringHelper.EqualsIgnoringCase(keyword, "RECENT"))
 				{
 					recentCount = ParseInt2(text);
 					return true;
 				}
 				else
 				{
-					if (StringHelper.EqualsIgnoringCase(text2, "EXPUNGE"))
+					if (StringHelper.EqualsIgnoringCase(keyword, "EXPUNGE"))
 					{
 						return true;
 					}
-					if (!StringHelper.IsEmptyOrNull(extraKeywords) && extraKeywords.IndexOf(text2, StringComparison.Ordinal) >= 0)
+					if (!StringHelper.IsEmptyOrNull(extraKeywords) && extraKeywords.IndexOf(keyword, StringComparison.Ordinal) >= 0)
 					{
 						return true;
 					}
@@ -2085,59 +2085,59 @@ namespace Ixvazo
 		{
 			TokenReader2 xNA = new TokenReader2(body, true);
 			messageParts.Clear();
-			byte[] array = xNA.ReadToken(false);
-			if (array.Length != 0 && array[0] == 40)
+			byte[] token = xNA.ReadToken(false);
+			if (token.Length != 0 && token[0] == 40)
 			{
 				string text = GetMultipartSubtype(body);
 				contentType = "multipart/" + text;
 				int i = 1;
-				while (array.Length != 0 && array[0] == 40)
+				while (token.Length != 0 && token[0] == 40)
 				{
-					ParseBodyPart(array, "" + i++, text);
-					array = xNA.ReadToken(false);
+					ParseBodyPart(token, "" + i++, text);
+					token = xNA.ReadToken(false);
 				}
 			}
 			else
 			{
-				contentType = DecodeText(array) + "/" + DecodeText(xNA.ReadValue());
+				contentType = DecodeText(token) + "/" + DecodeText(xNA.ReadValue());
 				bodyCharset = GetBodyParameter(xNA.ReadValue(), "CHARSET");
 				xNA.ReadValue();
 				xNA.ReadValue();
 				transferEncoding = DecodeText(xNA.ReadValue());
-				array = xNA.ReadValue();
-				messageSize = (messageSizeLong = ParseLong2(DecodeText(array)));
+				token = xNA.ReadValue();
+				messageSize = (messageSizeLong = ParseLong2(DecodeText(token)));
 			}
 		}
 
 		private void ParseBodyPart(byte[] body, string partNumber, string parentSubtype) {
 			TokenReader2 xNA = new TokenReader2(body, true);
-			byte[] array = xNA.ReadToken(false);
-			if (array.Length != 0 && array[0] == 40)
+			byte[] token = xNA.ReadToken(false);
+			if (token.Length != 0 && token[0] == 40)
 			{
 				string text = GetMultipartSubtype(body);
-				int num = 1;
-				while (array.Length != 0 && array[0] == 40)
+				int childIndex = 1;
+				while (token.Length != 0 && token[0] == 40)
 				{
 					string aa2 = ((partNumber.Length != 0) ? (partNumber + ".") : partNumber);
-					ParseBodyPart(array, aa2 + num++, text);
-					array = xNA.ReadToken(false);
+					ParseBodyPart(token, aa2 + childIndex++, text);
+					token = xNA.ReadToken(false);
 				}
 				return;
 			}
 			// Single-part fields are read in order: type, subtype, parameter list, id,
 			// description, encoding, size. Skipping a read would shift every field after it.
-			string text2 = DecodeText(array).ToLower(CultureInfo.InvariantCulture) + "/" + DecodeText(xNA.ReadValue()).ToLower(CultureInfo.InvariantCulture);
-			byte[] array2 = xNA.ReadValue();
-			string aa3 = DecodeText(array2);
-			string text3 = EmptyIfNil(DecodeText(xNA.ReadValue()));
+			string mediaType = DecodeText(token).ToLower(CultureInfo.InvariantCulture) + "/" + DecodeText(xNA.ReadValue()).ToLower(CultureInfo.InvariantCulture);
+			byte[] paramList = xNA.ReadValue();
+			string aa3 = DecodeText(paramList);
+			string contentId = EmptyIfNil(DecodeText(xNA.ReadValue()));
 			xNA.ReadValue();
-			string text4 = DecodeText(xNA.ReadValue());
-			long num2 = ParseLong2(DecodeText(xNA.ReadValue()));
-			byte[] array3 = SecurityProvider.EmptyBytes;
+			string encoding = DecodeText(xNA.ReadValue());
+			long size = ParseLong2(DecodeText(xNA.ReadValue()));
+			byte[] disposition = SecurityProvider.EmptyBytes;
 			// For an embedded message the inner body structure follows the envelope. If that inner
 			// structure is not multipart, its sole part is numbered partNumber + ".1"; otherwise its
 			// children take partNumber as their prefix.
-			if (StringHelper.EqualsIgnoringCase(text2, "message/rfc822"))
+			if (StringHelper.EqualsIgnoringCase(mediaType, "message/rfc822"))
 			{
 				xNA.ReadValue();
 				byte[] bytes = xNA.ReadToken(false);
@@ -2148,36 +2148,36 @@ namespace Ixvazo
 				}
 				if (xNA.HasMore()) 
 				{
-					array3 = EmptyIfNil(xNA.ReadValue());
+					disposition = EmptyIfNil(xNA.ReadValue());
 				}
-				OnMessagePart(partNumber, num2, text2, "", text4, aa3, parentSubtype, text3, DecodeText(array3));
+				OnMessagePart(partNumber, size, mediaType, "", encoding, aa3, parentSubtype, contentId, DecodeText(disposition));
 				if (bytes.Length != 0)
 				{
-					string text5;
+					string childPartNumber;
 					if (bytes.Length > 1 && bytes[1] != 40)
 					{
-						text5 = partNumber + ".1";
+						childPartNumber = partNumber + ".1";
 					}
 					else
 					{
-						text5 = partNumber;
+						childPartNumber = partNumber;
 					}
-					ParseBodyPart(bytes, text5, "");
+					ParseBodyPart(bytes, childPartNumber, "");
 				}
 				return;
 			}
 
-			byte[] array4 = SecurityProvider.EmptyBytes;
+			byte[] paramContents = SecurityProvider.EmptyBytes;
 			// Strips the enclosing parentheses from the parameter list. A two-byte "()" yields an
 			// empty array.
-			if (array2.Length - 2 >= 0)
+			if (paramList.Length - 2 >= 0)
 			{
-				array4 = new byte[array2.Length - 2];
-				SystemUtils.CopyElements(array2, 1, array4, 0, (array2.Length - 2));
+				paramContents = new byte[paramList.Length - 2];
+				SystemUtils.CopyElements(paramList, 1, paramContents, 0, (paramList.Length - 2));
 			}
 			// Text parts carry an extra line-count field that has to be consumed before the
 			// extension data.
-			if (text2.StartsWith("text/", StringComparison.Ordinal)) 
+			if (mediaType.StartsWith("text/", StringComparison.Ordinal)) 
 			{
 				xNA.ReadValue();
 			}
@@ -2187,44 +2187,44 @@ namespace Ixvazo
 			}
 			if (xNA.HasMore()) 
 			{
-				array3 = EmptyIfNil(xNA.ReadValue());
+				disposition = EmptyIfNil(xNA.ReadValue());
 			}
-			string text6 = GetBodyParameter(array4, "NAME");
+			string fileName = GetBodyParameter(paramContents, "NAME");
 			// The disposition FILENAME is tried first, then the extended "FILENAME*" form. The
 			// extended form is percent-decoded only when header decoding is on. A FILENAME found
 			// this way replaces the NAME parameter.
-			if (!useAttachmentNameParam || (text6.Length == 0 && array3.Length != 0))
+			if (!useAttachmentNameParam || (fileName.Length == 0 && disposition.Length != 0))
 			{
-				string text7 = "";
-				bool flag = false;
+				string dispositionFileName = "";
+				bool extended = false;
 				while (true)
 				{
-					TokenReader2 xNA2 = new TokenReader2(array3, true);
-					while (xNA2.HasMore() && text7.Length == 0)
+					TokenReader2 xNA2 = new TokenReader2(disposition, true);
+					while (xNA2.HasMore() && dispositionFileName.Length == 0)
 					{
-						text7 = GetBodyParameter(xNA2.ReadValue(), "FILENAME" + (flag ? "*" : ""));
+						dispositionFileName = GetBodyParameter(xNA2.ReadValue(), "FILENAME" + (extended ? "*" : ""));
 					}
-					if (text7.Length > 0)
+					if (dispositionFileName.Length > 0)
 					{
-						if (!flag || !decodeHeaders)
+						if (!extended || !decodeHeaders)
 						{
 							break;
 						}
-						text7 = DecodeExtendedParameter(text7);
+						dispositionFileName = DecodeExtendedParameter(dispositionFileName);
 						break;
 					}
-					if (flag) 
+					if (extended) 
 					{
 						break;
 					}
-					flag = true;
+					extended = true;
 				}
-				if (text7.Length > 0) 
+				if (dispositionFileName.Length > 0) 
 				{
-					text6 = text7;
+					fileName = dispositionFileName;
 				}
 			}
-			OnMessagePart(partNumber, num2, text2, text6, text4, aa3, parentSubtype, text3, DecodeText(array3));
+			OnMessagePart(partNumber, size, mediaType, fileName, encoding, aa3, parentSubtype, contentId, DecodeText(disposition));
 		}
 
 		/// <summary>
@@ -2237,28 +2237,28 @@ namespace Ixvazo
 			{
 				return value;
 			}
-			int num = value.IndexOf("'", StringComparison.Ordinal);
-			int num2 = value.LastIndexOf("'", StringComparison.Ordinal);
+			int firstQuote = value.IndexOf("'", StringComparison.Ordinal);
+			int lastQuote = value.LastIndexOf("'", StringComparison.Ordinal);
 			string aa2 = "";
-			if (num != num2 && num != - 1 && num2 != - 1)
+			if (firstQuote != lastQuote && firstQuote != - 1 && lastQuote != - 1)
 			{
-				aa2 = value.Substring(0, num);
-				value = value.Substring(num2 + 1);
+				aa2 = value.Substring(0, firstQuote);
+				value = value.Substring(lastQuote + 1);
 			}
 			if (StringHelper.IsEmptyOrNull(value))
 			{
 				return value;
 			}
-			byte[] array = StringHelper.GetCharsetBytes(value, Configuration.GetCharset());
+			byte[] bytes = StringHelper.GetCharsetBytes(value, Configuration.GetCharset());
 			ByteBuffer2 fVC = new ByteBuffer2();
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < bytes.Length; i++)
 			{
-				byte b = array[i];
+				byte b = bytes[i];
 				// A "%" is decoded only when at least two more bytes follow it. In both branches
 				// the current byte is added.
-				if (b == 37 && i + 2 < array.Length)
+				if (b == 37 && i + 2 < bytes.Length)
 				{
-					fVC.AddByte((byte) (StringHelper.ParseLeadingHex(Configuration.GetString(array, i + 1, 2)) & 255));
+					fVC.AddByte((byte) (StringHelper.ParseLeadingHex(Configuration.GetString(bytes, i + 1, 2)) & 255));
 					i += 2;
 				}
 				else
@@ -2313,14 +2313,14 @@ namespace Ixvazo
 					HeaderBlock xrG = new HeaderBlock(text);
 					for (int i = 0; i < xrG.Count(); i++)
 					{
-						string text2 = xrG.GetName(i);
-						if (StringHelper.EqualsIgnoringCase(text2, "Content-Transfer-Encoding"))
+						string headerName = xrG.GetName(i);
+						if (StringHelper.EqualsIgnoringCase(headerName, "Content-Transfer-Encoding"))
 						{
 							partTransferEncoding = xrG.GetValue(i);
 						}
 						else
 						{
-							if (!StringHelper.EqualsIgnoringCase(text2, "Content-Type"))
+							if (!StringHelper.EqualsIgnoringCase(headerName, "Content-Type"))
 							{
 								continue;
 							}
@@ -2397,8 +2397,8 @@ namespace Ixvazo
 			string aa2;
 			while ((aa2 = DecodeText(reader.ReadValue())).Length > 0)
 			{
-				byte[] array = reader.ReadToken(false);
-				string aa3 = DecodeText(array);
+				byte[] rawValue = reader.ReadToken(false);
+				string aa3 = DecodeText(rawValue);
 				if (StringHelper.EqualsIgnoringCase(aa2, "UID"))
 				{
 					messageUid = aa3;
@@ -2421,12 +2421,12 @@ namespace Ixvazo
 				}
 				if (StringHelper.EqualsIgnoringCase(aa2, "ENVELOPE"))
 				{
-					ParseEnvelope(array);
+					ParseEnvelope(rawValue);
 					continue;
 				}
 				if (StringHelper.EqualsIgnoringCase(aa2, "BODY") || StringHelper.EqualsIgnoringCase(aa2, "BODYSTRUCTURE"))
 				{
-					ParseBodyStructure(array);
+					ParseBodyStructure(rawValue);
 					continue;
 				}
 				if (StringHelper.EqualsIgnoringCase(aa2, "X-GM-THRID"))
@@ -2463,16 +2463,16 @@ namespace Ixvazo
 			string text;
 			while ((text = DecodeText(xNA.ReadValue()).ToUpper(CultureInfo.InvariantCulture)).Length > 0) 
 			{
-				string text2 = DecodeText(xNA.ReadToken(false));
+				string itemValue = DecodeText(xNA.ReadToken(false));
 				if (text.Equals("UID")) 
 				{
-					messageUid = text2;
+					messageUid = itemValue;
 				}
 				else
 				{
 					if (text.StartsWith("BODY", StringComparison.Ordinal) || text.StartsWith("RFC822", StringComparison.Ordinal)) 
 					{
-						ProcessHeaderText(text2.Trim());
+						ProcessHeaderText(itemValue.Trim());
 					}
 				}
 			}
@@ -2489,7 +2489,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			int num = 0;
+			int bytesWritten = 0;
 			if (includeHeaders && CleanSession())
 			{
 				// The expected length is the text plus 4, which covers the CRLFs added per line
@@ -2497,46 +2497,46 @@ namespace Ixvazo
 				ProgressTrackers[1].Total = headerText.Length + 4;
 				ForwardLimit(1);
 			}
-			string[] array = StringHelper.SplitBySeparator(StringHelper.NormalizeLineBreaks(headerText), "\r\n");
-			for (int i = 0; i < array.Length; i++)
+			string[] lines = StringHelper.SplitBySeparator(StringHelper.NormalizeLineBreaks(headerText), "\r\n");
+			for (int i = 0; i < lines.Length; i++)
 			{
 				if (includeHeaders && CleanSession()) 
 				{
 					try
 					{
-						WriteChunk(StringHelper.GetCharsetBytes(array[i], Configuration.GetCharset()), SecurityProvider.CrLfBytes);
+						WriteChunk(StringHelper.GetCharsetBytes(lines[i], Configuration.GetCharset()), SecurityProvider.CrLfBytes);
 					}
 					catch (PgpException x)
 					{
 						SetLastException(x);
 						ReportError(x);
 					}
-					num += array[i].Length + 2;
-					OnTransferProgress(1, num, array[i] + "\r\n");
+					bytesWritten += lines[i].Length + 2;
+					OnTransferProgress(1, bytesWritten, lines[i] + "\r\n");
 				}
 				string aa2 = "";
-				string text = array[i];
-				if (!char.IsWhiteSpace(array[i][0]))
+				string text = lines[i];
+				if (!char.IsWhiteSpace(lines[i][0]))
 				{
-					int num2 = array[i].IndexOf(":", StringComparison.Ordinal);
-					if (num2 > 0) 
+					int colonIndex = lines[i].IndexOf(":", StringComparison.Ordinal);
+					if (colonIndex > 0) 
 					{
-						aa2 = StringHelper.SubstringBetween(text, 0, num2);
-						text = StringHelper.SubstringStartingAt(text, num2 + 1);
+						aa2 = StringHelper.SubstringBetween(text, 0, colonIndex);
+						text = StringHelper.SubstringStartingAt(text, colonIndex + 1);
 					}
 					else
 					{
 						// A line that begins with ":" is kept as a header name only when empty
 						// header fields are allowed.
-						if (num2 == 0 && ignoreEmptyHeaderFields) 
+						if (colonIndex == 0 && ignoreEmptyHeaderFields) 
 						{
-							aa2 = StringHelper.SubstringStartingAt(text, num2 + 1).Trim();
+							aa2 = StringHelper.SubstringStartingAt(text, colonIndex + 1).Trim();
 							text = "";
 						}
 					}
 				}
-				string text2 = DecodeHeaderValue(text);
-				AddHeaderLine(aa2, text2, text2.Equals(text.Trim()));
+				string decodedValue = DecodeHeaderValue(text);
+				AddHeaderLine(aa2, decodedValue, decodedValue.Equals(text.Trim()));
 			}
 			if (includeHeaders && CleanSession()) 
 			{
@@ -2549,8 +2549,8 @@ namespace Ixvazo
 					SetLastException(x2);
 					ReportError(x2);
 				}
-				num += 2;
-				OnTransferProgress(1, num, "\r\n");
+				bytesWritten += 2;
+				OnTransferProgress(1, bytesWritten, "\r\n");
 				ForwardCount(1);
 			}
 		}
@@ -2584,8 +2584,8 @@ namespace Ixvazo
 		/// </summary>
 		private void WriteBodyLine(string line, int bytesTransferred)
 		{
-			byte[] array = null;
-			bool flag = true;
+			byte[] data = null;
+			bool appendCrLf = true;
 			try
 			{
 				string text = "";
@@ -2607,13 +2607,13 @@ namespace Ixvazo
 				{
 					if (StringHelper.EqualsIgnoringCase(text, "quoted-printable"))
 					{
-						array = DecodeLine(2, line);
-						flag = !line.EndsWith("=", StringComparison.Ordinal);
+						data = DecodeLine(2, line);
+						appendCrLf = !line.EndsWith("=", StringComparison.Ordinal);
 					}
 					else if (StringHelper.EqualsIgnoringCase(text, "base64"))
 					{
-						array = DecodeLine(1, line);
-						flag = false;
+						data = DecodeLine(1, line);
+						appendCrLf = false;
 					}
 					else if (!StringHelper.EqualsIgnoringCase(text, "7bit") && !StringHelper.EqualsIgnoringCase(text, "8bit") && !StringHelper.EqualsIgnoringCase(text, "binary"))
 					{
@@ -2625,23 +2625,23 @@ namespace Ixvazo
 				SetLastException(x);
 				return;
 			}
-			if (array == null) 
+			if (data == null) 
 			{
-				array = Configuration.EncodeString(line);
+				data = Configuration.EncodeString(line);
 			}
-			if (flag)
+			if (appendCrLf)
 			{
-				byte[] array2 = new byte[array.Length + 2];
-				SystemUtils.CopyElements(array, 0, array2, 0, array.Length);
-				SystemUtils.CopyElements(SecurityProvider.CrLfBytes, 0, array2, array.Length, 2);
-				array = array2;
+				byte[] withCrLf = new byte[data.Length + 2];
+				SystemUtils.CopyElements(data, 0, withCrLf, 0, data.Length);
+				SystemUtils.CopyElements(SecurityProvider.CrLfBytes, 0, withCrLf, data.Length, 2);
+				data = withCrLf;
 				line += "\r\n";
 			}
 			if (CleanSession())
 			{
 				try
 				{
-					WriteChunk(array, SecurityProvider.EmptyBytes);
+					WriteChunk(data, SecurityProvider.EmptyBytes);
 				}
 				catch (PgpException x2)
 				{
@@ -2651,7 +2651,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				messageData.Append(array);
+				messageData.Append(data);
 			}
 			OnTransferProgress(1, bytesTransferred, line);
 		}
@@ -2666,46 +2666,46 @@ namespace Ixvazo
 			{
 				return;
 			}
-			int num = -1;
-			int num2 = 0;
+			int literalLength = -1;
+			int bytesConsumed = 0;
 			if (ResponseText.EndsWith("}", StringComparison.Ordinal))
 			{
-				num = int.Parse(ResponseText.Substring(ResponseText.LastIndexOf("{", StringComparison.Ordinal) + 1, ResponseText.Length - 1 - (ResponseText.LastIndexOf("{", StringComparison.Ordinal) + 1)));
+				literalLength = int.Parse(ResponseText.Substring(ResponseText.LastIndexOf("{", StringComparison.Ordinal) + 1, ResponseText.Length - 1 - (ResponseText.LastIndexOf("{", StringComparison.Ordinal) + 1)));
 			}
 			else
 			{
-				int num3 = 0;
-				bool flag = false;
+				int depth = 0;
+				bool inQuotes = false;
 				for (int i = 0; i < ResponseText.Length; i++)
 				{
 					char c = ResponseText[i];
 					if (c == '"')
 					{
-						flag = !flag;
+						inQuotes = !inQuotes;
 					}
-					else if (flag && c == '\\')
+					else if (inQuotes && c == '\\')
 					{
 						i++;
 					}
 					else if (c == '(')
 					{
-						num3++;
+						depth++;
 					}
 					else if (c == ')')
 					{
-						num3--;
+						depth--;
 					}
 				}
 				TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
 				string text = DecodeText(xNA.ReadQuotedTail());
-				if (num3 == 0)
+				if (depth == 0)
 				{
 					if (StringHelper.IsEmptyOrNull(text))
 					{
 						return;
 					}
-					int num6 = ResponseText.LastIndexOf(text, StringComparison.Ordinal);
-					if (num6 > 0 && ResponseText[num6 - 1] == '"')
+					int textIndex = ResponseText.LastIndexOf(text, StringComparison.Ordinal);
+					if (textIndex > 0 && ResponseText[textIndex - 1] == '"')
 					{
 						ResponseText = text;
 					}
@@ -2729,54 +2729,54 @@ namespace Ixvazo
 					ReportError(x);
 				}
 			}
-			ProgressTrackers[1].Total = num;
+			ProgressTrackers[1].Total = literalLength;
 			ForwardLimit(1);
-			bool flag2 = fetchTextAndHeaders && !includeHeaders;
-			if (num < 0)
+			bool splitHeaders = fetchTextAndHeaders && !includeHeaders;
+			if (literalLength < 0)
 			{
-				if (flag2 && ResponseText.IndexOf("\r\n\r\n", StringComparison.Ordinal) >= 0)
+				if (splitHeaders && ResponseText.IndexOf("\r\n\r\n", StringComparison.Ordinal) >= 0)
 				{
-					int num4 = ResponseText.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-					ProcessHeaderText(StringHelper.SubstringBetween(ResponseText, 0, num4));
-					ResponseText = StringHelper.SubstringStartingAt(ResponseText, num4 + 4);
+					int separatorIndex = ResponseText.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+					ProcessHeaderText(StringHelper.SubstringBetween(ResponseText, 0, separatorIndex));
+					ResponseText = StringHelper.SubstringStartingAt(ResponseText, separatorIndex + 4);
 				}
-				WriteBodyLine(ResponseText, num2);
+				WriteBodyLine(ResponseText, bytesConsumed);
 			}
 			else
 			{
-				StringBuilder stringBuilder = (flag2 ? new StringBuilder() : null);
-				while (num2 < num)
+				StringBuilder stringBuilder = (splitHeaders ? new StringBuilder() : null);
+				while (bytesConsumed < literalLength)
 				{
 					WaitForResponse();
 					// The last line is cut to the literal size, so the closing ")" of the FETCH is
 					// not stored as body data. The count adds 2 for the CRLF stripped from each
 					// line.
-					if (num2 + ResponseText.Length > num) 
+					if (bytesConsumed + ResponseText.Length > literalLength) 
 					{
-						ResponseText = StringHelper.SubstringBetween(ResponseText, 0, num - num2);
+						ResponseText = StringHelper.SubstringBetween(ResponseText, 0, literalLength - bytesConsumed);
 					}
-					num2 += ResponseText.Length + 2;
+					bytesConsumed += ResponseText.Length + 2;
 					// When headers and text are fetched together, lines are buffered until the
 					// first blank line. The part before it goes to header parsing and the rest is
 					// body.
-					if (flag2)
+					if (splitHeaders)
 					{
 						stringBuilder.Append(ResponseText + "\r\n");
-						int num5 = stringBuilder.ToString().IndexOf("\r\n\r\n", StringComparison.Ordinal);
-						if (num5 < 0)
+						int headerEnd = stringBuilder.ToString().IndexOf("\r\n\r\n", StringComparison.Ordinal);
+						if (headerEnd < 0)
 						{
 							continue;
 						}
 						ResponseText = stringBuilder.ToString();
-						ProcessHeaderText(StringHelper.SubstringBetween(ResponseText, 0, num5));
-						ResponseText = StringHelper.SubstringStartingAt(ResponseText, num5 + 4);
-						flag2 = false;
+						ProcessHeaderText(StringHelper.SubstringBetween(ResponseText, 0, headerEnd));
+						ResponseText = StringHelper.SubstringStartingAt(ResponseText, headerEnd + 4);
+						splitHeaders = false;
 						if (ResponseText.Length <= 0)
 						{
 							continue;
 						}
 					}
-					WriteBodyLine(ResponseText, num2);
+					WriteBodyLine(ResponseText, bytesConsumed);
 				}
 			}
 			ForwardCount(1);
@@ -2837,13 +2837,13 @@ namespace Ixvazo
 			xNA.ReadValue();
 			xNA.ReadValue();
 			string text = DecodeMailboxName(DecodeText(xNA.ReadValue()));
-			string text2 = "";
-			string text3 = "";
+			string identifier = "";
+			string rights = "";
 			while (xNA.HasMore())
 			{
-				text2 = DecodeText(xNA.ReadValue());
-				text3 = DecodeText(xNA.ReadValue());
-				OnAclEntry(text, text2, text3);
+				identifier = DecodeText(xNA.ReadValue());
+				rights = DecodeText(xNA.ReadValue());
+				OnAclEntry(text, identifier, rights);
 			}
 		}
 
@@ -2879,8 +2879,8 @@ namespace Ixvazo
 				if (command.Equals("LOGIN"))
 				{
 					fZw2.AppendText(fZw.GetString());
-					int num = ((secondArgument.Length > 0) ? secondArgument.Length : 2);
-					for (int i = 0; i < num; i++)
+					int maskLength = ((secondArgument.Length > 0) ? secondArgument.Length : 2);
+					for (int i = 0; i < maskLength; i++)
 					{
 						fZw2.AppendChar('*');
 					}
@@ -3155,7 +3155,7 @@ namespace Ixvazo
 			}
 			try
 			{
-				int num = 0;
+				int savedTimeout = 0;
 				switch (action)
 				{
 				case ActionNoop:
@@ -3165,7 +3165,7 @@ namespace Ixvazo
 				{
 					// IDLE may wait indefinitely, so the timeout is set to 0 for the command and
 					// restored afterwards.
-					num = GetTimeoutSeconds();
+					savedTimeout = GetTimeoutSeconds();
 					SetTimeoutSeconds(0);
 					Thread thread = ActiveThread;
 					RestorePreviousThread();
@@ -3174,7 +3174,7 @@ namespace Ixvazo
 						IssueCommand("IDLE");
 						return;
 					} finally {
-						SetTimeoutSeconds(num);
+						SetTimeoutSeconds(savedTimeout);
 						SetActiveThread(thread);
 					}
 				}
@@ -3186,7 +3186,7 @@ namespace Ixvazo
 						capabilities = "";
 						mailboxSelected = false;
 						EndReceive();
-						bool flag = false;
+						bool greetingRead = false;
 						int connectionMode = GetConnectionMode();
 						// Automatic mode on the plain port 143 becomes explicit STARTTLS. Any
 						// other port gets TLS from the start.
@@ -3205,7 +3205,7 @@ namespace Ixvazo
 						// prevents it being read a second time.
 						case SslExplicit:
 							WaitForResponse();
-							flag = true;
+							greetingRead = true;
 							OnReplyText(1, ResponseText);
 							IssueCommand("STARTTLS");
 							StartSslDefault();
@@ -3214,7 +3214,7 @@ namespace Ixvazo
 							StartSslDefault();
 							break;
 						}
-						if (!flag)
+						if (!greetingRead)
 						{
 							WaitForResponse();
 							OnReplyText(1, ResponseText);
@@ -3346,30 +3346,30 @@ namespace Ixvazo
 					searchResponse = "";
 					messageInfos.Clear();
 					string text = "";
-					string text2 = searchCriteria;
+					string searchArgs = searchCriteria;
 					if (sortCriteria.Length > 0)
 					{
-						string text3 = GetEncodingName();
-						if (text3.Length == 0)
+						string sortCharset = GetEncodingName();
+						if (sortCharset.Length == 0)
 						{
-							text3 = "UTF-8";
+							sortCharset = "UTF-8";
 						}
-						text = "SORT (" + sortCriteria + ") " + text3;
-						if (text2.Length == 0)
+						text = "SORT (" + sortCriteria + ") " + sortCharset;
+						if (searchArgs.Length == 0)
 						{
-							text2 = "ALL";
+							searchArgs = "ALL";
 						}
 					}
 					else
 					{
 						text = "SEARCH";
-						text2 = AppendGmailSearchCriteria(text2);
+						searchArgs = AppendGmailSearchCriteria(searchArgs);
 					}
 					if (useUid || alwaysReturnUids)
 					{
 						text = "UID " + text;
 					}
-					IssueCommand(text, text2);
+					IssueCommand(text, searchArgs);
 					// In this mode no FETCH is issued. Every number in "* SEARCH n m ..." is
 					// reported as a message with empty fields.
 					if (skipFetchAfterSearch)
@@ -3382,10 +3382,10 @@ namespace Ixvazo
 						TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(searchResponse));
 						xNA.ReadValue();
 						xNA.ReadValue();
-						string text4;
-						while ((text4 = DecodeText(xNA.ReadValue())).Length > 0)
+						string messageNumber;
+						while ((messageNumber = DecodeText(xNA.ReadValue())).Length > 0)
 						{
-							messageUid = text4;
+							messageUid = messageNumber;
 							OnMessageInfo(messageUid, "", "", "", "", 0, "", "", "");
 						}
 						messageUid = "";
@@ -3411,32 +3411,32 @@ namespace Ixvazo
 				{
 					EnsureMailboxSelected();
 					string aa4 = ((headers.GetCount() > 0) ? (FormatHeaders(true) + "\r\n") : "") + GetMessageData();
-					string text5 = null;
+					string appendOptions = null;
 					if (messageFlags != null && messageFlags.Length > 0)
 					{
-						text5 = Parenthesize(messageFlags);
+						appendOptions = Parenthesize(messageFlags);
 					}
 					if (appendDateTime != null && appendDateTime.Length > 0)
 					{
-						if (text5 != null && text5.Length > 0)
+						if (appendOptions != null && appendOptions.Length > 0)
 						{
-							text5 += " ";
+							appendOptions += " ";
 						}
 						else
 						{
-							text5 = "";
+							appendOptions = "";
 						}
 						if (!appendDateTime.StartsWith("\"", StringComparison.Ordinal))
 						{
-							text5 += "\"";
+							appendOptions += "\"";
 						}
-						text5 += appendDateTime;
+						appendOptions += appendDateTime;
 						if (!appendDateTime.EndsWith("\"", StringComparison.Ordinal))
 						{
-							text5 += "\"";
+							appendOptions += "\"";
 						}
 					}
-					IssueCommand("APPEND", EncodeMailboxName(mailbox), text5, aa4);
+					IssueCommand("APPEND", EncodeMailboxName(mailbox), appendOptions, aa4);
 					break;
 				}
 				case ActionCopy:
@@ -3776,15 +3776,15 @@ namespace Ixvazo
 			{
 				if (ResponseText != null)
 				{
-					bool[] array = new bool[1];
+					bool[] endIdle = new bool[1];
 					try
 					{
-						OnIdleInfo(ResponseText, array);
+						OnIdleInfo(ResponseText, endIdle);
 					}
 					finally
 					{
 						ResponseText = null;
-						if (array[0])
+						if (endIdle[0])
 						{
 							EndIdle(false);
 						}
@@ -3811,8 +3811,8 @@ namespace Ixvazo
 					}
 					else
 					{
-						bool[] array2 = new bool[1];
-						OnIdleInfo(ResponseText, array2);
+						bool[] ignoredEndIdle = new bool[1];
+						OnIdleInfo(ResponseText, ignoredEndIdle);
 						SetSendEnabled(true);
 					}
 					ResponseText = null;

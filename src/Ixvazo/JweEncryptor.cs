@@ -445,9 +445,9 @@ namespace Ixvazo
 					{
 						outputStream = new FileOutputStream(outputPath.ToText());
 					}
-					catch (FileNotFoundException ex2)
+					catch (FileNotFoundException outputEx)
 					{
-						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex2));
+						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(outputEx));
 					}
 				}
 				else
@@ -1216,9 +1216,9 @@ namespace Ixvazo
 				{
 					contentKey.SetContent(keyWrap.Unwrap(key, jwe.EncryptedKey.ToByteArray(), 0, jwe.EncryptedKey.ByteCount()));
 				}
-				catch (Exception ex2)
+				catch (Exception unwrapEx)
 				{
-					throw new PgpException(ex2, 115, "Error decrypting: Failed to unwrap AES key.");
+					throw new PgpException(unwrapEx, 115, "Error decrypting: Failed to unwrap AES key.");
 				}
 			}
 			JweContentCipher cipher = new JweContentCipher();

@@ -480,11 +480,11 @@ namespace Ixvazo
 
         public static void VerifyCertificateChain(CertificateManager2 certificate, ValueStack chain, ObjectList trusted, int flags)
         {
-            int num = flags;
+            int validationFlags = flags;
 
             if (trusted.GetCount() > 0)
             {
-                num &= -17;
+                validationFlags &= -17;
             }
             CertificateManager2 chainCertificate = certificate;
             ObjectList paramList = null;
@@ -506,7 +506,7 @@ namespace Ixvazo
 
             CertificateChainBuilder validator = new CertificateChainBuilder();
             validator.SetTrustedCertificates(paramList); // Root certificates.
-            int status = validator.ValidateWithFlags(chainCertificate, "", num);
+            int status = validator.ValidateWithFlags(chainCertificate, "", validationFlags);
             if (status != 0)
             {
                 string b = CertificateEncoding.BuildChainStatusMessage(status);
@@ -584,13 +584,13 @@ namespace Ixvazo
 
         public static void CopyStream(ByteStream2 a, TextBuffer b)
         {
-            int num = 0;
-            byte[] array = new byte[4096 * 32];
+            int bytesRead = 0;
+            byte[] buffer = new byte[4096 * 32];
             try
             {
-                while ((num = a.qk(array)) > 0)
+                while ((bytesRead = a.qk(buffer)) > 0)
                 {
-                    b.AddBytes(array, num);
+                    b.AddBytes(buffer, bytesRead);
                 }
             }
             catch (System.IO.IOException e)

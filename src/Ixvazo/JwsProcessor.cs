@@ -972,41 +972,41 @@ namespace Ixvazo
 
         private static void ConfigureRsa(RsaOperation rsa, int alg)
         {
-            int num = alg;
+            int algorithmId = alg;
 
 
             rsa.BoolToBit(false);
 
-            if (num == 3)
+            if (algorithmId == 3)
             {
                 rsa.SetUsePss(false);
                 rsa.SetHashAlgorithmId(2);
 
             }
 
-            else if (num == 4)
+            else if (algorithmId == 4)
             {
                 rsa.SetUsePss(false);
                 rsa.SetHashAlgorithmId(3);
             }
-            else if (num == 5)
+            else if (algorithmId == 5)
             {
                 rsa.SetUsePss(false);
                 rsa.SetHashAlgorithmId(4);
             }
-            else if (num == 9) // PSS 256
+            else if (algorithmId == 9) // PSS 256
             {
                 rsa.SetUsePss(true);
                 rsa.SetHashAlgorithmId(2);
 
             }
-            else if (num == 10) // PSS 384
+            else if (algorithmId == 10) // PSS 384
             {
                 rsa.SetUsePss(true);
                 rsa.SetHashAlgorithmId(3);
 
             }
-            else if (num == 11) // PSS 512
+            else if (algorithmId == 11) // PSS 512
             {
                 rsa.SetUsePss(true);
                 rsa.SetHashAlgorithmId(4);

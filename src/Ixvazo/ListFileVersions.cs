@@ -217,25 +217,25 @@ namespace Ixvazo
             {
                 return null;
             }
-            int num = ReadInt32(b + StructBase.PTR_SIZE);
-            int num2 = Marshal.ReadInt32(intPtr);
-            if (num2 == 2)
+            int length = ReadInt32(b + StructBase.PTR_SIZE);
+            int family = Marshal.ReadInt32(intPtr);
+            if (family == 2)
             {
                 // The 12 extra bytes are subtracted. A 16-byte IPv4 block yields 4 address bytes
                 // from offset 4, and a 28-byte IPv6 block yields 16 bytes from offset 8.
-                return new IPAddress(StructBase.ReadBString(new IntPtr(intPtr.ToInt64() + 4L), num - 12));
+                return new IPAddress(StructBase.ReadBString(new IntPtr(intPtr.ToInt64() + 4L), length - 12));
             }
-            if (num2 == 23)
+            if (family == 23)
             {
-                return new IPAddress(StructBase.ReadBString(new IntPtr(intPtr.ToInt64() + 8L), num - 12));
+                return new IPAddress(StructBase.ReadBString(new IntPtr(intPtr.ToInt64() + 8L), length - 12));
             }
             return null;
         }
 
         protected void WriteIpAddress(int b, IPAddress c)
         {
-            WriteIntPtr(b, AllocIpAddress(c, out var num));
-            WriteInt32(b + IntPtr.Size, num);
+            WriteIntPtr(b, AllocIpAddress(c, out var length));
+            WriteInt32(b + IntPtr.Size, length);
         }
 
         public static IntPtr ToNativeIpAddress(IPAddress b)
@@ -254,12 +254,12 @@ namespace Ixvazo
             c = addressBytes.Length + 12;
             IntPtr intPtr = Marshal.AllocHGlobal(c);
             StructBase.WriteInt32(intPtr, 0, (int)b.AddressFamily);
-            int num = 4;
+            int addressOffset = 4;
             if (b.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
             {
-                num += 4;
+                addressOffset += 4;
             }
-            StructBase.WriteBString(new IntPtr(intPtr.ToInt64() + (long)num), addressBytes);
+            StructBase.WriteBString(new IntPtr(intPtr.ToInt64() + (long)addressOffset), addressBytes);
             return intPtr;
         }
     }

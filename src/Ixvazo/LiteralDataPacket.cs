@@ -172,14 +172,14 @@ namespace Ixvazo
         {
             bufferPosition = 0;
             bufferCount = 0;
-            int num = 0;
+            int bytesRead = 0;
 
             // read some data
-            num = base.ReadChunk( buffer, 1024 * 128 );
+            bytesRead = base.ReadChunk( buffer, 1024 * 128 );
 
-            if ( num > 0 )
+            if ( bytesRead > 0 )
             {
-                bufferCount = num;
+                bufferCount = bytesRead;
             }
         }
 

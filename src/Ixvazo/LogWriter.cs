@@ -95,9 +95,9 @@ namespace Ixvazo
 			{
 				return;
 			}
-			byte[] array = StringHelper.GetLatin1Bytes(d);
-			this.AppendToFile(c, array, 0, array.Length);
-			this.NotifyListener(c, array, 0, array.Length, true);
+			byte[] bytes = StringHelper.GetLatin1Bytes(d);
+			this.AppendToFile(c, bytes, 0, bytes.Length);
+			this.NotifyListener(c, bytes, 0, bytes.Length, true);
 		}
 		public void WriteBytes(string c, byte[] d)
 		{
@@ -142,32 +142,32 @@ namespace Ixvazo
 				fileName = "%Timestamp%";
 			}
 			fileName = text + this.ExpandVariables(this.listener, fileName);
-			object obj = LogWriter.FileLock;
-			lock (obj)
+			object lockObject = LogWriter.FileLock;
+			lock (lockObject)
 			{
 				FilePath logFile = new FilePath(fileName + ".log");
 				try
 				{
 					if (logFile.PathExists() || !logFile.CreateFileIfAbsent())
 					{
-						int num = 2;
-						bool flag = false;
-						while (num <= 2000)
+						int suffix = 2;
+						bool created = false;
+						while (suffix <= 2000)
 						{
-							logFile = new FilePath(fileName + "-" + num + ".log");
+							logFile = new FilePath(fileName + "-" + suffix + ".log");
 							if (!logFile.PathExists() && logFile.CreateFileIfAbsent())
 							{
-								flag = true;
+								created = true;
 								break;
 							}
-							num++;
+							suffix++;
 						}
-						if (!flag)
+						if (!created)
 						{
 							string message2 = "Cannot create log file in directory \"" + text + "\": access denied or too many duplicate logs detected.";
 							throw new PgpException(701, message2);
 						}
-						fileName = fileName + "-" + num;
+						fileName = fileName + "-" + suffix;
 					}
 				}
 				catch (IOException exception2)
@@ -194,8 +194,8 @@ namespace Ixvazo
 			{
 				return this.path + c;
 			}
-			object obj = LogWriter.TimestampLock;
-			lock (obj)
+			object lockObject = LogWriter.TimestampLock;
+			lock (lockObject)
 			{
 				string text = LogWriter.GetTimestamp();
 				string fileName = "";
@@ -221,16 +221,16 @@ namespace Ixvazo
 			}
 			TextBuffer2 builder = new TextBuffer2();
 			TextBuffer2 variable = new TextBuffer2();
-			bool flag = false;
-			char[] array = d.ToCharArray();
-			for (int i = 0; i < array.Length; i++)
+			bool inVariable = false;
+			char[] chars = d.ToCharArray();
+			for (int i = 0; i < chars.Length; i++)
 			{
-				char ch = array[i];
-				if (flag)
+				char ch = chars[i];
+				if (inVariable)
 				{
 					if (ch == '%')
 					{
-						flag = false;
+						inVariable = false;
 						string text = variable.GetString();
 						variable.SetLength(0);
 						if (StringHelper.EqualsIgnoringCase(text, "Timestamp"))
@@ -249,7 +249,7 @@ namespace Ixvazo
 						else if (!c.WriteTransactionField(builder, text))
 						{
 							builder.AppendText("%" + text);
-							flag = true;
+							inVariable = true;
 						}
 					}
 					else
@@ -259,14 +259,14 @@ namespace Ixvazo
 				}
 				else if (ch == '%')
 				{
-					flag = true;
+					inVariable = true;
 				}
 				else
 				{
 					builder.AppendChar(ch);
 				}
 			}
-			if (flag)
+			if (inVariable)
 			{
 				builder.AppendChar('%');
 			}
@@ -349,9 +349,9 @@ namespace Ixvazo
 				this.listener.OnData(this.ToChannelName(c), d);
 				return;
 			}
-			byte[] array = new byte[f];
-			SystemUtils.CopyElements(d, e, array, 0, f);
-			this.listener.OnData(this.ToChannelName(c), array);
+			byte[] segment = new byte[f];
+			SystemUtils.CopyElements(d, e, segment, 0, f);
+			this.listener.OnData(this.ToChannelName(c), segment);
 		}
 		public void WriteDatFile(string c, byte[] d, int e, int f)
 		{

@@ -58,16 +58,16 @@ namespace Ixvazo
 		/// </summary>
 		internal NativeCertificateInfo()
         {
-            int num = NativeCertificateInfo.StructSize;
-            int num2 = IpHelperMethods.GetAdaptersInfo(p, ref num);
-            if (num2 == 111)
+            int bufferSize = NativeCertificateInfo.StructSize;
+            int status = IpHelperMethods.GetAdaptersInfo(p, ref bufferSize);
+            if (status == 111)
             {
-                ReAlloc(num);
-                num2 = IpHelperMethods.GetAdaptersInfo(p, ref num);
+                ReAlloc(bufferSize);
+                status = IpHelperMethods.GetAdaptersInfo(p, ref bufferSize);
             }
-            if (num2 != 0)
+            if (status != 0)
             {
-                throw new CSystemException(num2);
+                throw new CSystemException(status);
             }
         }
 

@@ -100,15 +100,15 @@ namespace Ixvazo
         {
             if (q == 0) return;
             if (q < 16) throw new CryptoException2("Invalid Input.");
-            int num = q / 16;
-            int num2 = q % 16;
-            if (!s && num2 > 0) throw new CryptoException2("Invalid Input.");
+            int blockCount = q / 16;
+            int tailLength = q % 16;
+            if (!s && tailLength > 0) throw new CryptoException2("Invalid Input.");
             // With a partial tail, the last full block is kept back for ciphertext stealing.
-            int num3 = (num2 == 0) ? num : (num - 1);
+            int plainBlocks = (tailLength == 0) ? blockCount : (blockCount - 1);
             if (this.tweak == null) { this.tweak = new byte[16]; this.UpdateTweak(); }
-            int num4 = q;
-            int num5 = 0;
-            while (num5 < num3 && num4 > 0)
+            int remaining = q;
+            int blocksDone = 0;
+            while (blocksDone < plainBlocks && remaining > 0)
             {
                 Array.Copy(b, i, this.BlockBuffer, 0, 16);
                 i += 16;
@@ -121,35 +121,35 @@ namespace Ixvazo
                 this.MultiplyTweak();
                 Array.Copy(this.BlockBuffer, 0, a, j, 16);
                 j += 16;
-                num4 -= 16;
-                num5++;
+                remaining -= 16;
+                blocksDone++;
                 this.blockIndex++;
             }
-            if (num2 > 0 && this.blockIndex % (this.RefreshInterval / 16) == 0 && this.blockIndex != 0) { this.nonce += 1L; this.UpdateTweak(); }
-            if (num2 > 0)
+            if (tailLength > 0 && this.blockIndex % (this.RefreshInterval / 16) == 0 && this.blockIndex != 0) { this.nonce += 1L; this.UpdateTweak(); }
+            if (tailLength > 0)
             {
-                byte[] array = new byte[16];
+                byte[] savedTweak = new byte[16];
                 // When decrypting, the second-to-last block uses the later tweak. The current
                 // tweak is saved so the stolen final block can use it afterwards.
-                if (!this.encrypting) { Array.Copy(this.tweak, 0, array, 0, 16); this.MultiplyTweak(); }
+                if (!this.encrypting) { Array.Copy(this.tweak, 0, savedTweak, 0, 16); this.MultiplyTweak(); }
                 Array.Copy(b, i, this.BlockBuffer, 0, 16);
                 i += 16;
                 for (int x = 0; x < 16; x++) this.BlockBuffer[x] ^= this.tweak[x];
                 this.ProcessBlock();
                 for (int x = 0; x < 16; x++) this.BlockBuffer[x] ^= this.tweak[x];
                 if (this.encrypting) this.MultiplyTweak();
-                byte[] array2 = new byte[num2];
-                Array.Copy(this.BlockBuffer, 0, array2, 0, num2);
+                byte[] partialBlock = new byte[tailLength];
+                Array.Copy(this.BlockBuffer, 0, partialBlock, 0, tailLength);
                 // Bytes of the tail overwrite the front of the processed block; the rest of that
                 // block holds the stolen bytes.
-                Array.Copy(b, i, this.BlockBuffer, 0, num2);
-                if (!this.encrypting) Array.Copy(array, 0, this.tweak, 0, 16);
+                Array.Copy(b, i, this.BlockBuffer, 0, tailLength);
+                if (!this.encrypting) Array.Copy(savedTweak, 0, this.tweak, 0, 16);
                 for (int x = 0; x < 16; x++) this.BlockBuffer[x] ^= this.tweak[x];
                 this.ProcessBlock();
                 for (int x = 0; x < 16; x++) this.BlockBuffer[x] ^= this.tweak[x];
                 Array.Copy(this.BlockBuffer, 0, a, j, 16);
                 j += 16;
-                Array.Copy(array2, 0, a, j, num2);
+                Array.Copy(partialBlock, 0, a, j, tailLength);
             }
         }
 

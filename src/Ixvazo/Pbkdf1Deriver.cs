@@ -57,26 +57,26 @@ namespace Ixvazo
         /// </summary>
         public void DeriveSplit(int iterations, byte[] key, byte[] iv, bool useLegacyMode)
         {
-            int num = 0;
+            int totalLength = 0;
             if (key != null)
             {
-                num += key.Length;
+                totalLength += key.Length;
             }
             if (iv != null)
             {
-                num += iv.Length;
+                totalLength += iv.Length;
             }
-            byte[] array = Pbkdf1Deriver.DeriveKeyCore(iterations, this.hashName, this.password, this.salt, num, useLegacyMode);
-            int num2 = 0;
+            byte[] derived = Pbkdf1Deriver.DeriveKeyCore(iterations, this.hashName, this.password, this.salt, totalLength, useLegacyMode);
+            int offset = 0;
             if (key != null)
             {
-                Array.Copy(array, num2, key, 0, key.Length);
-                num2 += key.Length;
+                Array.Copy(derived, offset, key, 0, key.Length);
+                offset += key.Length;
             }
             if (iv != null)
             {
-                Array.Copy(array, num2, iv, 0, iv.Length);
-                num2 += iv.Length;
+                Array.Copy(derived, offset, iv, 0, iv.Length);
+                offset += iv.Length;
             }
         }
 
@@ -94,30 +94,30 @@ namespace Ixvazo
                 return CryptoUtilities.DeriveKeyBytes(iterations, algorithm, StringHelper.GetLatin1Bytes(password), salt, keySize);
             }
             HashAlgorithm hashAlgorithm = CryptoUtilities.CreateHashAlgorithm(algorithm);
-            byte[] array = Pbkdf1Deriver.Empty;
+            byte[] passwordBytes = Pbkdf1Deriver.Empty;
             if (password != null && password.Length > 0)
             {
-                array = StringHelper.GetLatin1Bytes(password);
+                passwordBytes = StringHelper.GetLatin1Bytes(password);
             }
             if (salt == null)
             {
                 salt = Pbkdf1Deriver.Empty;
             }
-            byte[] array2 = new byte[keySize];
+            byte[] result = new byte[keySize];
             byte[] sourceArray = Pbkdf1Deriver.Empty;
-            int num2 = 0;
-            int num3 = 0;
+            int blockOffset = 0;
+            int resultOffset = 0;
             // Each block hashes the previous block (empty for the first), the password and the
             // salt, then rehashes the digest iterations - 1 more times. A keySize of 0 returns an
             // empty array.
-            while (num3 < keySize)
+            while (resultOffset < keySize)
             {
                 hashAlgorithm.Initialize();
                 if (!useLegacyMode)
                 {
                     hashAlgorithm.TransformBlock(sourceArray, 0, sourceArray.Length, sourceArray, 0);
                 }
-                hashAlgorithm.TransformBlock(array, 0, array.Length, array, 0);
+                hashAlgorithm.TransformBlock(passwordBytes, 0, passwordBytes.Length, passwordBytes, 0);
                 if (useLegacyMode)
                 {
                     hashAlgorithm.TransformBlock(sourceArray, 0, sourceArray.Length, sourceArray, 0);
@@ -129,14 +129,14 @@ namespace Ixvazo
                     hashAlgorithm.Initialize();
                     sourceArray = hashAlgorithm.ComputeHash(sourceArray);
                 }
-                while (num3 < keySize && num2 < sourceArray.Length)
+                while (resultOffset < keySize && blockOffset < sourceArray.Length)
                 {
-                    array2[num3++] = sourceArray[num2++];
+                    result[resultOffset++] = sourceArray[blockOffset++];
                 }
                 // Each new block is consumed from its first byte.
-                num2 = 0;
+                blockOffset = 0;
             }
-            return array2;
+            return result;
         }
 
         private string hashName = "MD5";

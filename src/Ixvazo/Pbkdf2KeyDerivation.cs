@@ -80,10 +80,10 @@ namespace Ixvazo
         public byte[] ComputeDerivedKey(KeyedHashAlgorithm b, byte[] c, byte[] d, int e, int f)
         {
             f /= 8;
-            int num = CryptoUtilities.GetHashSize(b) / 8;
+            int hashLength = CryptoUtilities.GetHashSize(b) / 8;
             derivedKey = new byte[f];
             // This enforces the PBKDF2 limit of (2^32 - 1) hash-length blocks.
-            if ((double)f > (Math.Pow(2.0, 32.0) - 1.0) * (double)num)
+            if ((double)f > (Math.Pow(2.0, 32.0) - 1.0) * (double)hashLength)
             {
                 throw new PgpException(DerivedKeyTooLongError, "derived key too long");
             }
@@ -96,15 +96,15 @@ namespace Ixvazo
             {
                 d = EmptyBytes;
             }
-            int num2 = DivideRoundUp(f, num);
-            byte[] array = new byte[num2 * num];
+            int blockCount = DivideRoundUp(f, hashLength);
+            byte[] blocks = new byte[blockCount * hashLength];
             int destinationIndex = 0;
-            for (int i = 0; i < num2; i++)
+            for (int i = 0; i < blockCount; i++)
             {
-                ComputeBlock(b, c, d, e, i, array, destinationIndex);
-                destinationIndex += num;
+                ComputeBlock(b, c, d, e, i, blocks, destinationIndex);
+                destinationIndex += hashLength;
             }
-            DictionaryHelper.CopyArray(array, 0, derivedKey, 0, f);
+            DictionaryHelper.CopyArray(blocks, 0, derivedKey, 0, f);
             return derivedKey;
         }
 
@@ -113,13 +113,13 @@ namespace Ixvazo
             // Block indexes are 1-based and appended big-endian to the salt. For example, the
             // first block uses salt || 00 00 00 01.
             f++;
-            byte[] array = new byte[d.Length + 4];
-            DictionaryHelper.CopyArray(d, 0, array, 0, d.Length);
-            array[d.Length] = (byte)((f & 4278190080L) >> 24);
-            array[d.Length + 1] = (byte)((f & 16711680L) >> 16);
-            array[d.Length + 2] = (byte)((f & 65280L) >> 8);
-            array[d.Length + 3] = (byte)(f & 255L);
-            byte[] array2 = new byte[CryptoUtilities.GetHashSize(b) / 8];
+            byte[] u = new byte[d.Length + 4];
+            DictionaryHelper.CopyArray(d, 0, u, 0, d.Length);
+            u[d.Length] = (byte)((f & 4278190080L) >> 24);
+            u[d.Length + 1] = (byte)((f & 16711680L) >> 16);
+            u[d.Length + 2] = (byte)((f & 65280L) >> 8);
+            u[d.Length + 3] = (byte)(f & 255L);
+            byte[] result = new byte[CryptoUtilities.GetHashSize(b) / 8];
             // U1 = PRF(salt||i), and each later U is the PRF of the previous U, XORed into the
             // result. With e <= 0 the block stays all zeros.
             for (int j = 0; j < e; j++)
@@ -127,11 +127,11 @@ namespace Ixvazo
                 b.Initialize();
                 // The HMAC key is reset on every iteration because Initialize comes first.
                 CryptoUtilities.SetHmacKey(b, c);
-                b.TransformFinalBlock(array, 0, array.Length);
-                array = CryptoUtilities.GetHashValue(b);
-                XorInto(array2, array);
+                b.TransformFinalBlock(u, 0, u.Length);
+                u = CryptoUtilities.GetHashValue(b);
+                XorInto(result, u);
             }
-            DictionaryHelper.CopyArray(array2, 0, i, n, array2.Length);
+            DictionaryHelper.CopyArray(result, 0, i, n, result.Length);
         }
 
         private static void XorInto(byte[] b, byte[] c)

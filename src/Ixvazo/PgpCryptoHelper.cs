@@ -168,9 +168,9 @@ namespace Ixvazo
 			// The limit follows paddingBlockFactor, so changing that public field changes how much
 			// text survives. The leading characters are the ones removed: a 16-character input
 			// keeps its last 8.
-			int num = paddingBlockFactor * 2;
-			if (b.ByteCount() > num) {
-				b.RemoveStart(b.ByteCount() - num);
+			int limit = paddingBlockFactor * 2;
+			if (b.ByteCount() > limit) {
+				b.RemoveStart(b.ByteCount() - limit);
 			}
 		}
 
@@ -195,8 +195,8 @@ namespace Ixvazo
 			if (b == null || c == null || e <= d) {
 				return;
 			}
-			byte[] array = new byte[checked(e - d)];
-			b.TransformBlock(c, d, checked(e - d), array, 0);
+			byte[] outputBuffer = new byte[checked(e - d)];
+			b.TransformBlock(c, d, checked(e - d), outputBuffer, 0);
 		}
 
 		public static void HashFinalize(HashAlgorithm b, byte[] c, int d) {
@@ -300,19 +300,19 @@ namespace Ixvazo
 				CertificateKey certificateKey = (CertificateKey)b;
 				// The minimum digest length is the curve's bit length divided by 8. P-521 maps to
 				// 512 bits here, so it needs a 64-byte digest.
-				int num = GetEcdsaBitLength(certificateKey.curveId) / 8;
-				if (num > i) {
-					throw new PgpException(120, "Incorrect hash size for ECDSA.  Requires a " + (num * 8).ToString() + " bit or larger hash.");
+				int minDigestLength = GetEcdsaBitLength(certificateKey.curveId) / 8;
+				if (minDigestLength > i) {
+					throw new PgpException(120, "Incorrect hash size for ECDSA.  Requires a " + (minDigestLength * 8).ToString() + " bit or larger hash.");
 				}
 				buffer.ClearContent();
 				// Each signature half is padded to the width that certificateKey.S() reports, not
 				// to the digest length.
-				int num2 = certificateKey.GetCoordinateSize();
-				while (checked(d + buffer.ByteCount()) < num2) {
+				int coordinateSize = certificateKey.GetCoordinateSize();
+				while (checked(d + buffer.ByteCount()) < coordinateSize) {
 					buffer.AddChar('\0');
 				}
 				buffer.AddBytes(c, d);
-				while (checked(f + buffer.ByteCount()) < checked(num2 * 2)) {
+				while (checked(f + buffer.ByteCount()) < checked(coordinateSize * 2)) {
 					buffer.AddChar('\0');
 				}
 				buffer.AddBytes(e, f);
@@ -350,17 +350,17 @@ namespace Ixvazo
 				}
 			} else if (b is CertificateKey) {
 				CertificateKey certificateKey = (CertificateKey)b;
-				int num = GetEcdsaBitLength(certificateKey.curveId) / 8;
-				if (num > d) {
+				int minDigestLength = GetEcdsaBitLength(certificateKey.curveId) / 8;
+				if (minDigestLength > d) {
 					StringBuilder stringBuilder = new StringBuilder();
-					stringBuilder.AppendFormat("Incorrect hash size for ECDSA.  Requires a {0} bit or larger hash.", num * 8);
+					stringBuilder.AppendFormat("Incorrect hash size for ECDSA.  Requires a {0} bit or larger hash.", minDigestLength * 8);
 					throw new PgpException(120, stringBuilder.ToString());
 				}
 				// ECDSA truncation applies only to keys where a() is false. Keys that sign the
 				// whole message keep their full input.
-				if (!certificateKey.IsEdDsaCurve() && num < d) {
-					c = StringHelper.CopyBytes(c, 0, num);
-					d = num;
+				if (!certificateKey.IsEdDsaCurve() && minDigestLength < d) {
+					c = StringHelper.CopyBytes(c, 0, minDigestLength);
+					d = minDigestLength;
 				}
 				if (certificateKey.IsEdDsaCurve()) {
 					f.AddBytes(CryptoUtilities.SignData(b, c, ""));
@@ -376,13 +376,13 @@ namespace Ixvazo
 		/// If none reaches c, or the algorithm is any other one, d is returned unchanged.
 		/// </summary>
 		public static byte SelectHashAlgorithm(string b, int c, byte d) {
-			byte b2 = 1;
+			byte algorithm = 1;
 			try {
 				// An unparsable algorithm name is treated as RSA (1). RSA never changes the hash.
-				b2 = ParsePublicKeyAlgorithm(b);
+				algorithm = ParsePublicKeyAlgorithm(b);
 			} catch (PgpException) {
 			}
-			switch (b2) {
+			switch (algorithm) {
 			case 17:
 			case 19:
 			case 22:
@@ -543,10 +543,10 @@ namespace Ixvazo
 		/// point.
 		/// </summary>
 		public static byte[] EncodeEdDsaPoint(byte[] b) {
-			byte[] array = new byte[b.Length + 1];
-			array[0] = 64;
-			Buffer.BlockCopy(b, 0, array, 1, b.Length);
-			return array;
+			byte[] encoded = new byte[b.Length + 1];
+			encoded[0] = 64;
+			Buffer.BlockCopy(b, 0, encoded, 1, b.Length);
+			return encoded;
 		}
 
 		public static long GetCurrentTimestamp() {
@@ -558,13 +558,13 @@ namespace Ixvazo
 		/// bytes FF 02 sum to 0x0101 and give 01 01. A null array gives 00 00.
 		/// </summary>
 		public static void AppendChecksum16(byte[] b, int c, TextBuffer d) {
-			int num = 0;
+			int checksum = 0;
 			for (int i = 0; b != null && i < c; i = checked(i + 1)) {
-				num = checked(num + (b[i] & 0xFF));
-				num %= 65536;
+				checksum = checked(checksum + (b[i] & 0xFF));
+				checksum %= 65536;
 			}
-			d.AddByte((byte)((num & 0xFF00) >> 8));
-			d.AddByte((byte)(num & 0xFF));
+			d.AddByte((byte)((checksum & 0xFF00) >> 8));
+			d.AddByte((byte)(checksum & 0xFF));
 		}
 
 		public static bool MatchesUserIdPattern(string b) {
@@ -685,16 +685,16 @@ namespace Ixvazo
 		}
 
 		public static void ReadFileInto(string b, TextBuffer c) {
-			int num = 0;
-			byte[] array = new byte[4096];
+			int bytesRead = 0;
+			byte[] chunk = new byte[4096];
 			FileInputStream inputStream = null;
 			try
 			{
 				inputStream = new FileInputStream(b);
 				// Reads in 4096-byte chunks until the stream reports no bytes.
-				while ((num = inputStream.qk(array)) > 0)
+				while ((bytesRead = inputStream.qk(chunk)) > 0)
 				{
-					c.AddBytes(array, num);
+					c.AddBytes(chunk, bytesRead);
 				}
 			}
 			catch (IOException ex)
@@ -743,19 +743,19 @@ namespace Ixvazo
 		/// becomes "a\r\nb\r\n". Each byte is taken as one character.
 		/// </summary>
 		public static void AppendWithCrLf(byte[] b, int c, TextBuffer d) {
-			int num = 0;
-			while (num < c) {
-				char c2 = (char)b[num];
+			int index = 0;
+			while (index < c) {
+				char c2 = (char)b[index];
 				if (c2 == '\n') {
-					if (num == 0) {
+					if (index == 0) {
 						d.AddChar('\r');
-					} else if (b[num - 1] != 13) {
+					} else if (b[index - 1] != 13) {
 						d.AddChar('\r');
 					}
 				}
 				d.AddChar(c2);
 				checked {
-					num++;
+					index++;
 				}
 			}
 		}
@@ -770,35 +770,35 @@ namespace Ixvazo
 		/// unterminated last line is stored in f for the next call instead of being written.
 		/// </summary>
 		public static void DearmorLines(byte[] b, int c, bool d, TextBuffer e, TextBuffer f) {
-			int num = 0;
-			int num2 = 0;
-			byte[] array = null;
+			int lineStart = 0;
+			int lineEnd = 0;
+			byte[] segment = null;
 			// The carried text must be joined first, or a line split across two calls would be
 			// trimmed as two separate lines.
 			if (f != null && f.ByteCount() > 0) {
-				array = new byte[c];
-				Buffer.BlockCopy(b, 0, array, 0, c);
+				segment = new byte[c];
+				Buffer.BlockCopy(b, 0, segment, 0, c);
 				c += f.ByteCount();
 				b = new byte[c];
 				Buffer.BlockCopy(f.ToByteArray(), 0, b, 0, f.ByteCount());
-				Buffer.BlockCopy(array, 0, b, f.ByteCount(), array.Length);
+				Buffer.BlockCopy(segment, 0, b, f.ByteCount(), segment.Length);
 			}
 			for (int i = 0; i < c; i = checked(i + 1)) {
 				char c2 = (char)b[i];
 				if (c2 == '\r' || c2 == '\n') {
 					// num marks where the line starts and num2 one past its last non-blank byte. A
 					// line of only blanks writes nothing but its line break.
-					if (num2 > num) {
-						array = new byte[checked(num2 - num)];
-						Buffer.BlockCopy(b, num, array, 0, array.Length);
-						e.AddBytes(array);
+					if (lineEnd > lineStart) {
+						segment = new byte[checked(lineEnd - lineStart)];
+						Buffer.BlockCopy(b, lineStart, segment, 0, segment.Length);
+						e.AddBytes(segment);
 					}
 					e.AddChar(c2);
-					num = checked(i + 1);
+					lineStart = checked(i + 1);
 				} else {
 					switch (c2) {
 					default:
-						num2 = checked(i + 1);
+						lineEnd = checked(i + 1);
 						break;
 					case ' ':
 					case '\t':
@@ -806,22 +806,22 @@ namespace Ixvazo
 					}
 				}
 			}
-			if (num < c) {
-				array = new byte[checked(c - num)];
-				Buffer.BlockCopy(b, num, array, 0, array.Length);
+			if (lineStart < c) {
+				segment = new byte[checked(c - lineStart)];
+				Buffer.BlockCopy(b, lineStart, segment, 0, segment.Length);
 				// When d is true, this is the final call: the trailing partial line is trimmed and
 				// written now.
 				if (d) {
-					int num3;
-					for (num3 = checked(array.Length - 1); num3 >= 0; num3 = checked(num3 - 1)) {
-						byte b2 = array[num3];
-						if (b2 != 32 && b2 != 9) {
+					int lastIndex;
+					for (lastIndex = checked(segment.Length - 1); lastIndex >= 0; lastIndex = checked(lastIndex - 1)) {
+						byte lastByte = segment[lastIndex];
+						if (lastByte != 32 && lastByte != 9) {
 							break;
 						}
 					}
-					e.AddBytes(array, checked(num3 + 1));
+					e.AddBytes(segment, checked(lastIndex + 1));
 				} else if (f != null) {
-					f.SetContent(array);
+					f.SetContent(segment);
 				}
 			} else if (f != null) {
 				f.ClearContent();
@@ -887,9 +887,9 @@ namespace Ixvazo
 		}
 
 		public static void AppendLongBigEndian(TextBuffer b, long c, int d) {
-			byte[] array = new byte[d];
-			StringHelper.WriteBigEndian(c, array, 0, d);
-			b.AddBytes(array);
+			byte[] bytes = new byte[d];
+			StringHelper.WriteBigEndian(c, bytes, 0, d);
+			b.AddBytes(bytes);
 		}
 
 		public static int ReadPackedInteger(byte[] b, int c, int d) {
@@ -1275,36 +1275,36 @@ namespace Ixvazo
 
 		public static byte ResolveSubkeyAlgorithm(byte b, string c, int d) {
 			// Usage bits: 2 is signing, 0x20 is authentication, and 4 or 8 is encryption.
-			bool flag = (d & 2) != 0;
-			bool flag2 = (d & 0x20) != 0;
-			bool flag3 = (d & 0xC) != 0 || (d & 4) != 0 || (d & 8) != 0;
+			bool canSign = (d & 2) != 0;
+			bool canAuthenticate = (d & 0x20) != 0;
+			bool canEncrypt = (d & 0xC) != 0 || (d & 4) != 0 || (d & 8) != 0;
 			// With no algorithm name, the subkey type is derived from the primary key b. If it
 			// must both sign and encrypt, RSA is used. An RSA primary gives RSA. DSA gives DSA for
 			// signing and ElGamal otherwise. ECDSA or EdDSA gives ECDH for encryption and stays
 			// the same otherwise.
 			if (IsNullOrEmptyText(c)) {
-				if ((flag || flag2) && flag3) {
+				if ((canSign || canAuthenticate) && canEncrypt) {
 					return 1;
 				}
 				if (IsRsaAlgorithm(b)) {
 					return 1;
 				}
 				if (b == 17) {
-					if (flag2 || flag) {
+					if (canAuthenticate || canSign) {
 						return 17;
 					}
 					return 16;
 				}
 				if (b == 19 || b == 22) {
-					if (flag3) {
+					if (canEncrypt) {
 						return 18;
 					}
 					return b;
 				}
 			}
-			byte b2 = ParsePublicKeyAlgorithm(c);
+			byte algorithm = ParsePublicKeyAlgorithm(c);
 			// Passing 0 as the flags makes the check depend on the algorithm id alone.
-			if (!AreSubkeyOptionsCompatible(b2, 0, flag3, flag || flag2)) {
+			if (!AreSubkeyOptionsCompatible(algorithm, 0, canEncrypt, canSign || canAuthenticate)) {
 				TextBuffer buffer = new TextBuffer();
 				buffer.SetFormatted("Provided subkey options are incompatible: Usage - 0x%02X, Algorithm - %s", new object[]
 				{
@@ -1313,7 +1313,7 @@ namespace Ixvazo
 				});
 				throw new PgpException(144, buffer.ToText());
 			}
-			return b2;
+			return algorithm;
 		}
 
 		/// <summary>
@@ -1376,15 +1376,15 @@ namespace Ixvazo
 		/// combination throws rather than returning -1.
 		/// </summary>
 		public static int ResolveCurveId(byte b, string c, string d, string e) {
-			int num = -1;
+			int curveId = -1;
 			if (!IsNullOrEmptyText(e)) {
-				num = ParseCurveName(e);
-				if (!IsNullOrEmptyText(d) && !IsValidCurveForAlgorithm(ParsePublicKeyAlgorithm(d), num)) {
-					num = -1;
+				curveId = ParseCurveName(e);
+				if (!IsNullOrEmptyText(d) && !IsValidCurveForAlgorithm(ParsePublicKeyAlgorithm(d), curveId)) {
+					curveId = -1;
 				}
 			} else if (!IsNullOrEmptyText(d)) {
-				byte b2 = ParsePublicKeyAlgorithm(d);
-				switch (b2) {
+				byte algorithm = ParsePublicKeyAlgorithm(d);
+				switch (algorithm) {
 				case 19:
 					return 0;
 				case 22:
@@ -1393,7 +1393,7 @@ namespace Ixvazo
 					if (IsNullOrEmptyText(c)) {
 						return 0;
 					}
-					num = ParseCurveName(c);
+					curveId = ParseCurveName(c);
 					break;
 				}
 			} else {
@@ -1402,7 +1402,7 @@ namespace Ixvazo
 					if (IsNullOrEmptyText(c)) {
 						return 0;
 					}
-					num = ParseCurveName(c);
+					curveId = ParseCurveName(c);
 					break;
 				case 22:
 					if (IsNullOrEmptyText(c)) {
@@ -1410,13 +1410,13 @@ namespace Ixvazo
 						// algorithm gives 3 instead.
 						return 5;
 					}
-					num = ParseCurveName(c);
+					curveId = ParseCurveName(c);
 					break;
 				default:
 					return 0;
 				}
 			}
-			if (num == -1) {
+			if (curveId == -1) {
 				TextBuffer buffer = new TextBuffer();
 				buffer.SetFormatted("Provided subkey options are incompatible: Algorithm - %s, Curve - %s", new object[]
 				{
@@ -1425,40 +1425,40 @@ namespace Ixvazo
 				});
 				throw new PgpException(144, buffer.ToText());
 			}
-			return num;
+			return curveId;
 		}
 
 		public static int ValidateCurveForAlgorithm(byte b, string c) {
-			int num = -1;
+			int curveId = -1;
 			switch (b) {
 			case 19:
 				if (IsNullOrEmptyText(c)) {
 					return 0;
 				}
-				num = ParseCurveName(c);
+				curveId = ParseCurveName(c);
 				break;
 			case 22:
 				if (IsNullOrEmptyText(c)) {
 					return 3;
 				}
-				num = ParseCurveName(c);
+				curveId = ParseCurveName(c);
 				break;
 			}
 			// ECDSA accepts the NIST curves and secp256k1. Every other algorithm accepts only
 			// curve 3, so an unlisted algorithm always ends in the exception below.
 			switch (b) {
 			case 19:
-				switch (num) {
+				switch (curveId) {
 				case 0:
 				case 1:
 				case 2:
 				case 10:
-					return num;
+					return curveId;
 				}
 				break;
 			default:
-				if (num == 3) {
-					return num;
+				if (curveId == 3) {
+					return curveId;
 				}
 				break;
 			}
@@ -1600,7 +1600,7 @@ namespace Ixvazo
 		/// something was added to the buffer, so existing content is left intact.
 		/// </summary>
 		public static void AppendKeyUsageFlags(int b, TextBuffer c) {
-			int num = c.ByteCount();
+			int startLength = c.ByteCount();
 			if ((b & 1) != 0) {
 				c.Add("Certifying other Certificates, ");
 			}
@@ -1619,7 +1619,7 @@ namespace Ixvazo
 			if ((b & 0x80) != 0) {
 				c.Add("Group Key, ");
 			}
-			if (c.ByteCount() > num) {
+			if (c.ByteCount() > startLength) {
 				c.KeepOnly(0, checked(c.ByteCount() - 2));
 			}
 		}
@@ -1762,29 +1762,29 @@ namespace Ixvazo
 		/// </summary>
 		public static string DescribeSubpacketValues(int b, byte[] c) {
 			TextBuffer buffer = new TextBuffer();
-			int num = c.Length;
+			int count = c.Length;
 			switch (b) {
 			case 11:
 				{
-					for (int i = 0; i < num; i = checked(i + 1)) {
+					for (int i = 0; i < count; i = checked(i + 1)) {
 						buffer.Add(GetSymmetricAlgorithmName(c[i]));
-						buffer.Add(i == checked(num - 1) ? "" : ", ");
+						buffer.Add(i == checked(count - 1) ? "" : ", ");
 					}
 					break;
 				}
 			case 21:
 				{
-					for (int j = 0; j < num; j = checked(j + 1)) {
+					for (int j = 0; j < count; j = checked(j + 1)) {
 						buffer.Add(GetHashAlgorithmName(c[j]));
-						buffer.Add(j == checked(num - 1) ? "" : ", ");
+						buffer.Add(j == checked(count - 1) ? "" : ", ");
 					}
 					break;
 				}
 			case 22:
 				{
-					for (int k = 0; k < num; k = checked(k + 1)) {
+					for (int k = 0; k < count; k = checked(k + 1)) {
 						buffer.Add(GetCompressionAlgorithmName(c[k]));
-						buffer.Add(k == checked(num - 1) ? "" : ", ");
+						buffer.Add(k == checked(count - 1) ? "" : ", ");
 					}
 					break;
 				}

@@ -77,77 +77,77 @@ namespace Ixvazo
         private byte[] Derive(int iterations, byte[] mask, int count)
         {
             HashAlgorithm hashAlgorithm = CryptoUtilities.CreateHashAlgorithm(this.hashName);
-            int num = hashAlgorithm.HashSize / 8;
-            byte[] array = null;
+            int digestLength = hashAlgorithm.HashSize / 8;
+            byte[] saltBlock = null;
             if (this.salt == null || this.salt.Length == 0)
             {
-                array = SecurityProvider.EmptyBytes;
+                saltBlock = SecurityProvider.EmptyBytes;
             }
             else
             {
                 // Salt and password are repeated up to the next multiple of 64 bytes; an 8-byte
                 // salt becomes 64 bytes and a 70-byte one 128. Empty input stays empty.
-                array = new byte[64 * (int)Math.Ceiling((double)this.salt.Length / 64.0)];
-                for (int i = 0; i < array.Length; i++)
+                saltBlock = new byte[64 * (int)Math.Ceiling((double)this.salt.Length / 64.0)];
+                for (int i = 0; i < saltBlock.Length; i++)
                 {
-                    array[i] = this.salt[i % this.salt.Length];
+                    saltBlock[i] = this.salt[i % this.salt.Length];
                 }
             }
-            byte[] array2 = null;
-            byte[] array3 = this.GetPasswordBytes();
-            if (array3 == null || array3.Length == 0)
+            byte[] passwordBlock = null;
+            byte[] passwordBytes = this.GetPasswordBytes();
+            if (passwordBytes == null || passwordBytes.Length == 0)
             {
-                array2 = SecurityProvider.EmptyBytes;
+                passwordBlock = SecurityProvider.EmptyBytes;
             }
             else
             {
-                array2 = new byte[64 * (int)Math.Ceiling((double)array3.Length / 64.0)];
-                for (int j = 0; j < array2.Length; j++)
+                passwordBlock = new byte[64 * (int)Math.Ceiling((double)passwordBytes.Length / 64.0)];
+                for (int j = 0; j < passwordBlock.Length; j++)
                 {
-                    array2[j] = array3[j % array3.Length];
+                    passwordBlock[j] = passwordBytes[j % passwordBytes.Length];
                 }
             }
             ByteBuffer2 fvc = new ByteBuffer2();
-            fvc.AddBytes(array);
-            fvc.AddBytes(array2);
-            byte[] array4 = fvc.CopyContents();
+            fvc.AddBytes(saltBlock);
+            fvc.AddBytes(passwordBlock);
+            byte[] input = fvc.CopyContents();
             // Each round yields one digest. For example, 24 bytes with MD5's 16-byte digest take 2
             // rounds.
-            int num2 = (int)Math.Ceiling((double)count / (double)num);
+            int roundCount = (int)Math.Ceiling((double)count / (double)digestLength);
             byte[] sourceArray = SecurityProvider.EmptyBytes;
-            for (int k = 0; k < num2; k++)
+            for (int k = 0; k < roundCount; k++)
             {
                 hashAlgorithm.Initialize();
                 hashAlgorithm.TransformBlock(mask, 0, mask.Length, mask, 0);
-                hashAlgorithm.TransformFinalBlock(array4, 0, array4.Length);
-                byte[] array5 = CryptoUtilities.GetHashValue(hashAlgorithm);
+                hashAlgorithm.TransformFinalBlock(input, 0, input.Length);
+                byte[] digest = CryptoUtilities.GetHashValue(hashAlgorithm);
                 for (int l = 1; l < iterations; l++)
                 {
                     hashAlgorithm.Initialize();
-                    array5 = hashAlgorithm.ComputeHash(array5);
+                    digest = hashAlgorithm.ComputeHash(digest);
                 }
                 // The digest is repeated to 64 bytes and added, plus 1, to each 64-byte block of
                 // array4 as a big-endian number, dropping the final carry. The next round hashes
                 // the updated blocks.
-                byte[] array6 = new byte[64];
-                for (int m = 0; m < array6.Length; m++)
+                byte[] digestBlock = new byte[64];
+                for (int m = 0; m < digestBlock.Length; m++)
                 {
-                    array6[m] = array5[m % array5.Length];
+                    digestBlock[m] = digest[m % digest.Length];
                 }
-                for (int n = 0; n < array4.Length / 64; n++)
+                for (int n = 0; n < input.Length / 64; n++)
                 {
-                    int num3 = 1;
-                    for (int num4 = 63; num4 >= 0; num4--)
+                    int carry = 1;
+                    for (int byteIndex = 63; byteIndex >= 0; byteIndex--)
                     {
-                        num3 += (array4[n * 64 + num4] & byte.MaxValue) + (array6[num4] & byte.MaxValue);
-                        array4[n * 64 + num4] = (byte)num3;
-                        num3 >>= 8;
+                        carry += (input[n * 64 + byteIndex] & byte.MaxValue) + (digestBlock[byteIndex] & byte.MaxValue);
+                        input[n * 64 + byteIndex] = (byte)carry;
+                        carry >>= 8;
                     }
                 }
-                byte[] array7 = StringHelper.CopyArray(sourceArray);
-                sourceArray = new byte[array7.Length + array5.Length];
-                Array.Copy(array7, 0, sourceArray, 0, array7.Length);
-                Array.Copy(array5, 0, sourceArray, array7.Length, array5.Length);
+                byte[] previous = StringHelper.CopyArray(sourceArray);
+                sourceArray = new byte[previous.Length + digest.Length];
+                Array.Copy(previous, 0, sourceArray, 0, previous.Length);
+                Array.Copy(digest, 0, sourceArray, previous.Length, digest.Length);
             }
             ByteBuffer2 fvc2 = new ByteBuffer2();
             fvc2.AddBytes(sourceArray);
@@ -165,9 +165,9 @@ namespace Ixvazo
             {
                 return SecurityProvider.EmptyBytes;
             }
-            byte[] array = new byte[(this.password.Length + 1) * 2];
-            Encoding.BigEndianUnicode.GetBytes(this.password, 0, this.password.Length, array, 0);
-            return array;
+            byte[] passwordBytes = new byte[(this.password.Length + 1) * 2];
+            Encoding.BigEndianUnicode.GetBytes(this.password, 0, this.password.Length, passwordBytes, 0);
+            return passwordBytes;
         }
 
         private string hashName = "MD5";

@@ -16,24 +16,24 @@ namespace Ixvazo
         public void Reset()
         {
             this.bufferedCount = 0;
-            int num = 0;
-            num = 0;
-            while (num < 16)
+            int i = 0;
+            i = 0;
+            while (i < 16)
             {
-                this.buffer[num] = 0;
-                num++;
+                this.buffer[i] = 0;
+                i++;
             }
-            num = 0;
-            while (num < 4)
+            i = 0;
+            while (i < 4)
             {
-                this.padKey[num] = (this.rKey[num] = 0U);
-                num++;
+                this.padKey[i] = (this.rKey[i] = 0U);
+                i++;
             }
-            num = 0;
-            while (num < 5)
+            i = 0;
+            while (i < 5)
             {
-                this.accumulator[num] = 0U;
-                num++;
+                this.accumulator[i] = 0U;
+                i++;
             }
             // Until Finish runs, GetTag returns this empty array.
             this.tag = new byte[0];
@@ -111,22 +111,22 @@ namespace Ixvazo
             }
             // Example: 40 bytes with an empty buffer process two blocks (32 bytes) and keep the
             // last 8, leaving bufferedCount at 8.
-            int num = length % 16;
-            length -= num;
+            int remainder = length % 16;
+            length -= remainder;
             if (length >= 16)
             {
                 this.ProcessBlocks(data, length, offset, 1U, state);
                 offset += length;
             }
-            if (num > 0)
+            if (remainder > 0)
             {
-                Array.Copy(data, offset, state.buffer, 0, num);
+                Array.Copy(data, offset, state.buffer, 0, remainder);
             }
-            state.bufferedCount = num;
+            state.bufferedCount = remainder;
         }
         private byte[] ComputeTag(Poly1305Authenticator state)
         {
-            uint[] array = new uint[5];
+            uint[] reduced = new uint[5];
             // A final partial block gets a 0x01 byte after the data and zeros after that. It is
             // processed with hibit 0 because the padding byte already marks where it ends.
             if (state.bufferedCount > 0)
@@ -144,30 +144,30 @@ namespace Ixvazo
             }
             // Add 5 to the accumulator. If that carries into bit 130, the value was at least 2^130
             // - 5, and the reduced result is the sum with bit 130 dropped.
-            ulong num;
-            array[0] = (uint)(num = ((ulong)state.accumulator[0] & 4294967295UL) + 5UL);
-            array[1] = (uint)(num = ((ulong)state.accumulator[1] & 4294967295UL) + (num >> 32));
-            array[2] = (uint)(num = ((ulong)state.accumulator[2] & 4294967295UL) + (num >> 32));
-            array[3] = (uint)(num = ((ulong)state.accumulator[3] & 4294967295UL) + (num >> 32));
-            array[4] = state.accumulator[4] + (uint)(num >> 32);
+            ulong sum;
+            reduced[0] = (uint)(sum = ((ulong)state.accumulator[0] & 4294967295UL) + 5UL);
+            reduced[1] = (uint)(sum = ((ulong)state.accumulator[1] & 4294967295UL) + (sum >> 32));
+            reduced[2] = (uint)(sum = ((ulong)state.accumulator[2] & 4294967295UL) + (sum >> 32));
+            reduced[3] = (uint)(sum = ((ulong)state.accumulator[3] & 4294967295UL) + (sum >> 32));
+            reduced[4] = state.accumulator[4] + (uint)(sum >> 32);
             // num2 is all ones when bit 130 is set and zero otherwise, so the selection below
             // picks h+5 or h without branching.
-            uint num2 = 0U - (array[4] >> 2);
-            array[0] &= num2;
-            array[1] &= num2;
-            array[2] &= num2;
-            array[3] &= num2;
+            uint num2 = 0U - (reduced[4] >> 2);
+            reduced[0] &= num2;
+            reduced[1] &= num2;
+            reduced[2] &= num2;
+            reduced[3] &= num2;
             num2 = ~num2;
-            state.accumulator[0] = ((state.accumulator[0] & num2) | array[0]);
-            state.accumulator[1] = ((state.accumulator[1] & num2) | array[1]);
-            state.accumulator[2] = ((state.accumulator[2] & num2) | array[2]);
-            state.accumulator[3] = ((state.accumulator[3] & num2) | array[3]);
+            state.accumulator[0] = ((state.accumulator[0] & num2) | reduced[0]);
+            state.accumulator[1] = ((state.accumulator[1] & num2) | reduced[1]);
+            state.accumulator[2] = ((state.accumulator[2] & num2) | reduced[2]);
+            state.accumulator[3] = ((state.accumulator[3] & num2) | reduced[3]);
             // Adding the pad key and keeping only four words gives the tag modulo 2^128. The carry
             // out of word 3 is discarded.
-            state.accumulator[0] = (uint)(num = ((ulong)state.accumulator[0] & 4294967295UL) + ((ulong)state.padKey[0] & 4294967295UL));
-            state.accumulator[1] = (uint)(num = ((ulong)state.accumulator[1] & 4294967295UL) + (num >> 32) + ((ulong)state.padKey[1] & 4294967295UL));
-            state.accumulator[2] = (uint)(num = ((ulong)state.accumulator[2] & 4294967295UL) + (num >> 32) + ((ulong)state.padKey[2] & 4294967295UL));
-            state.accumulator[3] = (uint)(num = ((ulong)state.accumulator[3] & 4294967295UL) + (num >> 32) + ((ulong)state.padKey[3] & 4294967295UL));
+            state.accumulator[0] = (uint)(sum = ((ulong)state.accumulator[0] & 4294967295UL) + ((ulong)state.padKey[0] & 4294967295UL));
+            state.accumulator[1] = (uint)(sum = ((ulong)state.accumulator[1] & 4294967295UL) + (sum >> 32) + ((ulong)state.padKey[1] & 4294967295UL));
+            state.accumulator[2] = (uint)(sum = ((ulong)state.accumulator[2] & 4294967295UL) + (sum >> 32) + ((ulong)state.padKey[2] & 4294967295UL));
+            state.accumulator[3] = (uint)(sum = ((ulong)state.accumulator[3] & 4294967295UL) + (sum >> 32) + ((ulong)state.padKey[3] & 4294967295UL));
             state.tag = this.ToBytes(state.accumulator);
             return state.tag;
         }
@@ -177,18 +177,18 @@ namespace Ixvazo
         /// </summary>
         private byte[] ToBytes(uint[] words)
         {
-            byte[] array = new byte[16];
-            uint num = 0U;
-            uint num2 = 0U;
-            while (num2 < 16U)
+            byte[] bytes = new byte[16];
+            uint wordIndex = 0U;
+            uint byteIndex = 0U;
+            while (byteIndex < 16U)
             {
-                array[(int)num2++] = (byte)(words[(int)num] & 255U);
-                array[(int)num2++] = (byte)(words[(int)num] >> 8 & 255U);
-                array[(int)num2++] = (byte)(words[(int)num] >> 16 & 255U);
-                array[(int)num2++] = (byte)(words[(int)num] >> 24 & 255U);
-                num += 1U;
+                bytes[(int)byteIndex++] = (byte)(words[(int)wordIndex] & 255U);
+                bytes[(int)byteIndex++] = (byte)(words[(int)wordIndex] >> 8 & 255U);
+                bytes[(int)byteIndex++] = (byte)(words[(int)wordIndex] >> 16 & 255U);
+                bytes[(int)byteIndex++] = (byte)(words[(int)wordIndex] >> 24 & 255U);
+                wordIndex += 1U;
             }
-            return array;
+            return bytes;
         }
 
         /// <summary>
@@ -198,12 +198,12 @@ namespace Ixvazo
         private void ReadWords(byte[] source, int offset, int count, uint[] words)
         {
             count += offset;
-            int num = 0;
+            int wordIndex = 0;
             int j = offset;
             while (j < count)
             {
-                words[num] = (uint)(source[j++] & 255 | source[j++] << 8 & 65280 | source[j++] << 16 & 16711680) | (uint)source[j++] << 24 & 4278190080U;
-                num++;
+                words[wordIndex] = (uint)(source[j++] & 255 | source[j++] << 8 & 65280 | source[j++] << 16 & 16711680) | (uint)source[j++] << 24 & 4278190080U;
+                wordIndex++;
             }
         }
         /// <summary>
@@ -227,49 +227,49 @@ namespace Ixvazo
             // These hold 5*r/4 for words 1 to 3. Since 2^130 is congruent to 5 modulo the prime,
             // product terms that pass bit 130 are folded back with this factor. Clamping makes
             // these words divisible by 4, so the shift loses nothing.
-            uint num = state.rKey[1] + (state.rKey[1] >> 2);
-            uint num2 = state.rKey[2] + (state.rKey[2] >> 2);
-            uint num3 = state.rKey[3] + (state.rKey[3] >> 2);
+            uint s1 = state.rKey[1] + (state.rKey[1] >> 2);
+            uint s2 = state.rKey[2] + (state.rKey[2] >> 2);
+            uint s3 = state.rKey[3] + (state.rKey[3] >> 2);
             while (length >= 16)
             {
-                uint num4 = (uint)(data[offset++] & 255 | data[offset++] << 8 & 65280 | data[offset++] << 16 & 16711680) | (uint)data[offset++] << 24 & 4278190080U;
-                ulong num5;
-                state.accumulator[0] = (uint)(num5 = ((ulong)state.accumulator[0] & 4294967295UL) + ((ulong)num4 & 4294967295UL));
-                num4 = (uint)(data[offset++] & 255 | data[offset++] << 8 & 65280 | data[offset++] << 16 & 16711680) | (uint)data[offset++] << 24 & 4278190080U;
-                ulong num6;
-                state.accumulator[1] = (uint)(num6 = ((ulong)state.accumulator[1] & 4294967295UL) + (num5 >> 32) + ((ulong)num4 & 4294967295UL));
-                num4 = (uint)(data[offset++] & 255 | data[offset++] << 8 & 65280 | data[offset++] << 16 & 16711680) | (uint)data[offset++] << 24 & 4278190080U;
-                ulong num7;
-                state.accumulator[2] = (uint)(num7 = ((ulong)state.accumulator[2] & 4294967295UL) + (num6 >> 32) + ((ulong)num4 & 4294967295UL));
-                num4 = (uint)(data[offset++] & 255 | data[offset++] << 8 & 65280 | data[offset++] << 16 & 16711680) | (uint)data[offset++] << 24 & 4278190080U;
-                ulong num8;
-                state.accumulator[3] = (uint)(num8 = ((ulong)state.accumulator[3] & 4294967295UL) + (num7 >> 32) + ((ulong)num4 & 4294967295UL));
-                state.accumulator[4] += (uint)(num8 >> 32) + hibit;
-                num5 = ((ulong)state.accumulator[0] & 4294967295UL) * (ulong)state.rKey[0] + ((ulong)state.accumulator[1] & 4294967295UL) * (ulong)num3 + ((ulong)state.accumulator[2] & 4294967295UL) * (ulong)num2 + ((ulong)state.accumulator[3] & 4294967295UL) * (ulong)num;
-                num6 = ((ulong)state.accumulator[0] & 4294967295UL) * (ulong)state.rKey[1] + ((ulong)state.accumulator[1] & 4294967295UL) * (ulong)state.rKey[0] + ((ulong)state.accumulator[2] & 4294967295UL) * (ulong)num3 + ((ulong)state.accumulator[3] & 4294967295UL) * (ulong)num2 + (ulong)state.accumulator[4] * (ulong)num;
-                num7 = ((ulong)state.accumulator[0] & 4294967295UL) * (ulong)state.rKey[2] + ((ulong)state.accumulator[1] & 4294967295UL) * (ulong)state.rKey[1] + ((ulong)state.accumulator[2] & 4294967295UL) * (ulong)state.rKey[0] + ((ulong)state.accumulator[3] & 4294967295UL) * (ulong)num3 + (ulong)state.accumulator[4] * (ulong)num2;
-                num8 = ((ulong)state.accumulator[0] & 4294967295UL) * (ulong)state.rKey[3] + ((ulong)state.accumulator[1] & 4294967295UL) * (ulong)state.rKey[2] + ((ulong)state.accumulator[2] & 4294967295UL) * (ulong)state.rKey[1] + ((ulong)state.accumulator[3] & 4294967295UL) * (ulong)state.rKey[0] + (ulong)state.accumulator[4] * (ulong)num3;
+                uint word = (uint)(data[offset++] & 255 | data[offset++] << 8 & 65280 | data[offset++] << 16 & 16711680) | (uint)data[offset++] << 24 & 4278190080U;
+                ulong d0;
+                state.accumulator[0] = (uint)(d0 = ((ulong)state.accumulator[0] & 4294967295UL) + ((ulong)word & 4294967295UL));
+                word = (uint)(data[offset++] & 255 | data[offset++] << 8 & 65280 | data[offset++] << 16 & 16711680) | (uint)data[offset++] << 24 & 4278190080U;
+                ulong d1;
+                state.accumulator[1] = (uint)(d1 = ((ulong)state.accumulator[1] & 4294967295UL) + (d0 >> 32) + ((ulong)word & 4294967295UL));
+                word = (uint)(data[offset++] & 255 | data[offset++] << 8 & 65280 | data[offset++] << 16 & 16711680) | (uint)data[offset++] << 24 & 4278190080U;
+                ulong d2;
+                state.accumulator[2] = (uint)(d2 = ((ulong)state.accumulator[2] & 4294967295UL) + (d1 >> 32) + ((ulong)word & 4294967295UL));
+                word = (uint)(data[offset++] & 255 | data[offset++] << 8 & 65280 | data[offset++] << 16 & 16711680) | (uint)data[offset++] << 24 & 4278190080U;
+                ulong d3;
+                state.accumulator[3] = (uint)(d3 = ((ulong)state.accumulator[3] & 4294967295UL) + (d2 >> 32) + ((ulong)word & 4294967295UL));
+                state.accumulator[4] += (uint)(d3 >> 32) + hibit;
+                d0 = ((ulong)state.accumulator[0] & 4294967295UL) * (ulong)state.rKey[0] + ((ulong)state.accumulator[1] & 4294967295UL) * (ulong)s3 + ((ulong)state.accumulator[2] & 4294967295UL) * (ulong)s2 + ((ulong)state.accumulator[3] & 4294967295UL) * (ulong)s1;
+                d1 = ((ulong)state.accumulator[0] & 4294967295UL) * (ulong)state.rKey[1] + ((ulong)state.accumulator[1] & 4294967295UL) * (ulong)state.rKey[0] + ((ulong)state.accumulator[2] & 4294967295UL) * (ulong)s3 + ((ulong)state.accumulator[3] & 4294967295UL) * (ulong)s2 + (ulong)state.accumulator[4] * (ulong)s1;
+                d2 = ((ulong)state.accumulator[0] & 4294967295UL) * (ulong)state.rKey[2] + ((ulong)state.accumulator[1] & 4294967295UL) * (ulong)state.rKey[1] + ((ulong)state.accumulator[2] & 4294967295UL) * (ulong)state.rKey[0] + ((ulong)state.accumulator[3] & 4294967295UL) * (ulong)s3 + (ulong)state.accumulator[4] * (ulong)s2;
+                d3 = ((ulong)state.accumulator[0] & 4294967295UL) * (ulong)state.rKey[3] + ((ulong)state.accumulator[1] & 4294967295UL) * (ulong)state.rKey[2] + ((ulong)state.accumulator[2] & 4294967295UL) * (ulong)state.rKey[1] + ((ulong)state.accumulator[3] & 4294967295UL) * (ulong)state.rKey[0] + (ulong)state.accumulator[4] * (ulong)s3;
                 state.accumulator[4] *= state.rKey[0];
-                state.accumulator[0] = (uint)num5;
-                state.accumulator[1] = (uint)(num6 += num5 >> 32);
-                state.accumulator[2] = (uint)(num7 += num6 >> 32);
-                state.accumulator[3] = (uint)(num8 += num7 >> 32);
-                state.accumulator[4] += (uint)(num8 >> 32);
+                state.accumulator[0] = (uint)d0;
+                state.accumulator[1] = (uint)(d1 += d0 >> 32);
+                state.accumulator[2] = (uint)(d2 += d1 >> 32);
+                state.accumulator[3] = (uint)(d3 += d2 >> 32);
+                state.accumulator[4] += (uint)(d3 >> 32);
                 // Bits from 130 up are folded back as five times their value: (x>>2) + (x & ~3) =
                 // 5*(x>>2). For example, h4 = 13 gives 3 + 12 = 15, and h4 keeps 1.
-                uint num9 = (state.accumulator[4] >> 2) + (state.accumulator[4] & 4294967292U);
+                uint carry = (state.accumulator[4] >> 2) + (state.accumulator[4] & 4294967292U);
                 state.accumulator[4] &= 3U;
-                state.accumulator[0] += num9;
+                state.accumulator[0] += carry;
                 // Branch-free carry: the top bit of this expression is set exactly when the sum
                 // wrapped below the value just added. Shifting by 31 turns it into 0 or 1.
-                num9 = (state.accumulator[0] ^ (state.accumulator[0] ^ num9 | state.accumulator[0] - num9 ^ num9)) >> CarryShift;
-                state.accumulator[1] += num9;
-                num9 = (state.accumulator[1] ^ (state.accumulator[1] ^ num9 | state.accumulator[1] - num9 ^ num9)) >> CarryShift;
-                state.accumulator[2] += num9;
-                num9 = (state.accumulator[2] ^ (state.accumulator[2] ^ num9 | state.accumulator[2] - num9 ^ num9)) >> CarryShift;
-                state.accumulator[3] += num9;
-                num9 = (state.accumulator[3] ^ (state.accumulator[3] ^ num9 | state.accumulator[3] - num9 ^ num9)) >> CarryShift;
-                state.accumulator[4] += num9;
+                carry = (state.accumulator[0] ^ (state.accumulator[0] ^ carry | state.accumulator[0] - carry ^ carry)) >> CarryShift;
+                state.accumulator[1] += carry;
+                carry = (state.accumulator[1] ^ (state.accumulator[1] ^ carry | state.accumulator[1] - carry ^ carry)) >> CarryShift;
+                state.accumulator[2] += carry;
+                carry = (state.accumulator[2] ^ (state.accumulator[2] ^ carry | state.accumulator[2] - carry ^ carry)) >> CarryShift;
+                state.accumulator[3] += carry;
+                carry = (state.accumulator[3] ^ (state.accumulator[3] ^ carry | state.accumulator[3] - carry ^ carry)) >> CarryShift;
+                state.accumulator[4] += carry;
                 length -= 16;
             }
         }

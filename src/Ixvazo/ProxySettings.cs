@@ -583,34 +583,34 @@ namespace Ixvazo
 									// The literal text up to the next star is searched for in the
 									// host, and only its first occurrence is used; no later
 									// occurrence is tried if the rest then fails.
-									int num = pattern.IndexOf("*", StringComparison.Ordinal);
-									string text = ((num < 0) ? pattern : StringHelper.SubstringBetween(pattern, 0, num));
-									int num2 = remaining.IndexOf(text, StringComparison.Ordinal);
+									int nextStarIndex = pattern.IndexOf("*", StringComparison.Ordinal);
+									string text = ((nextStarIndex < 0) ? pattern : StringHelper.SubstringBetween(pattern, 0, nextStarIndex));
+									int literalIndex = remaining.IndexOf(text, StringComparison.Ordinal);
 									// If the literal text after a star never occurs in the host,
 									// the entry cannot match.
-									if (num2 < 0)
+									if (literalIndex < 0)
 									{
 										break;
 									}
-									remaining = StringHelper.SubstringStartingAt(remaining, num2);
+									remaining = StringHelper.SubstringStartingAt(remaining, literalIndex);
 									continue;
 								}
-								int num3 = pattern.IndexOf("*", StringComparison.Ordinal);
+								int starIndex = pattern.IndexOf("*", StringComparison.Ordinal);
 								// With no star left, the rest of the pattern must equal the rest
 								// of the host exactly.
-								if (num3 < 0)
+								if (starIndex < 0)
 								{
 									matched = pattern.Equals(remaining);
 									break;
 								}
 								// The literal text before the next star must match the start of
 								// the host.
-								if (!StringHelper.SubstringBetween(remaining, 0, num3).Equals(StringHelper.SubstringBetween(pattern, 0, num3)))
+								if (!StringHelper.SubstringBetween(remaining, 0, starIndex).Equals(StringHelper.SubstringBetween(pattern, 0, starIndex)))
 								{
 									break;
 								}
-								remaining = StringHelper.SubstringStartingAt(remaining, num3);
-								pattern = StringHelper.SubstringStartingAt(pattern, num3);
+								remaining = StringHelper.SubstringStartingAt(remaining, starIndex);
+								pattern = StringHelper.SubstringStartingAt(pattern, starIndex);
 							}
 							if (matched) return true;
 						}

@@ -169,7 +169,7 @@ namespace Ixvazo
 		
 		private bool CompressBlock(bool flush)
 		{
-			bool flag = false;
+			bool writerFull = false;
 			// A tail of FirstLengthCode + 2 bytes is left unencoded so the hash and match reads
 			// stay inside filled data. The tail waits for more input or for FlushRemaining.
 			int limit = this.isReady - EncoderBase.FirstLengthCode - 2;
@@ -196,18 +196,18 @@ namespace Ixvazo
 						if (firstLength < this.BestLength)
 						{
 							this.InsertHash(this.scratchBuffer[this.phase], this.scratchBuffer[this.phase + 1], this.scratchBuffer[this.phase + 2], this.phase);
-							flag = this.MatchWriter.AddLiteral(this.scratchBuffer[this.phase++] & 255);
-							if (flag)
+							writerFull = this.MatchWriter.AddLiteral(this.scratchBuffer[this.phase++] & 255);
+							if (writerFull)
 							{
 								return true;
 							}
 						}
 					}
 					this.InsertHash(this.scratchBuffer[this.phase], this.scratchBuffer[this.phase + 1], this.scratchBuffer[this.phase + 2], this.phase);
-					flag = this.MatchWriter.AddMatch(this.BestLength, this.phase - this.BestDistance);
+					writerFull = this.MatchWriter.AddMatch(this.BestLength, this.phase - this.BestDistance);
 					int matchEnd = this.phase + this.BestLength;
 					this.phase++;
-					if (flag)
+					if (writerFull)
 					{
 						// The writer is full. Phase jumps past the match, and the covered
 						// positions after the first are not hashed.
@@ -231,9 +231,9 @@ namespace Ixvazo
 					int previous = (int)this.HashHead[slot];
 					this.HashHead[slot] = (short)this.phase;
 					this.HashPrev[this.phase] = (short)previous;
-					flag = this.MatchWriter.AddLiteral(this.scratchBuffer[this.phase++] & 255);
+					writerFull = this.MatchWriter.AddLiteral(this.scratchBuffer[this.phase++] & 255);
 				}
-				if (flag)
+				if (writerFull)
 				{
 					return true;
 				}
@@ -255,7 +255,7 @@ namespace Ixvazo
 		/// </summary>
 		private void FlushRemaining()
 		{
-			bool flag = true;
+			bool writerFull = true;
 			while (this.phase < this.isReady - 2)
 			{
 				int hash = this.Hash(this.scratchBuffer[this.phase], this.scratchBuffer[this.phase + 1], this.scratchBuffer[this.phase + 2]);
@@ -268,7 +268,7 @@ namespace Ixvazo
 				this.InsertHash(this.scratchBuffer[this.phase], this.scratchBuffer[this.phase + 1], this.scratchBuffer[this.phase + 2], this.phase);
 				if (this.BestLength >= 3)
 				{
-					flag = this.MatchWriter.AddMatch(this.BestLength, this.phase - this.BestDistance);
+					writerFull = this.MatchWriter.AddMatch(this.BestLength, this.phase - this.BestDistance);
 					int matchEnd = this.phase + this.BestLength;
 					this.phase++;
 					while (this.phase < matchEnd)
@@ -282,17 +282,17 @@ namespace Ixvazo
 				}
 				else
 				{
-					flag = this.MatchWriter.AddLiteral(this.scratchBuffer[this.phase++] & 255);
+					writerFull = this.MatchWriter.AddLiteral(this.scratchBuffer[this.phase++] & 255);
 				}
-				if (flag)
+				if (writerFull)
 				{
 					return;
 				}
 			}
 			while (this.phase < this.isReady)
 			{
-				flag = this.MatchWriter.AddLiteral(this.scratchBuffer[this.phase++] & 255);
-				if (flag)
+				writerFull = this.MatchWriter.AddLiteral(this.scratchBuffer[this.phase++] & 255);
+				if (writerFull)
 				{
 					return;
 				}

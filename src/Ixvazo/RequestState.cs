@@ -31,8 +31,8 @@ namespace Ixvazo
         private void BuildHeaders()
         {
             this.headers = ("");
-            string[] array = this.headerCollection.AllKeys;
-            foreach (string key in array)
+            string[] keys = this.headerCollection.AllKeys;
+            foreach (string key in keys)
             {
                 this.headers = this.headers + key + ": " + this.headerCollection.Get(key) + "\r\n";
             }

@@ -56,7 +56,7 @@ namespace Ixvazo
         private static void GenerateBlock(int rounds, uint[] input, uint[] x, byte[] output)
         {
             Array.Copy(input, 0, x, 0, 16);
-            for (int num = rounds; num > 0; num -= 2)
+            for (int remainingRounds = rounds; remainingRounds > 0; remainingRounds -= 2)
             {
                 x[4] ^= Salsa20Engine.RotateLeft(x[0] + x[12], 7);
                 x[8] ^= Salsa20Engine.RotateLeft(x[4] + x[0], 9);
@@ -105,41 +105,41 @@ namespace Ixvazo
         /// </summary>
         private static void SetupState(uint[] s, byte[] key, byte[] nonce, ulong nonceValue, int mode)
         {
-            bool flag = mode == 1;
-            if (!flag && key.Length != 32 && key.Length != 16)
+            bool isXSalsa = mode == 1;
+            if (!isXSalsa && key.Length != 32 && key.Length != 16)
             {
                 throw new CryptoException2("salsa20 requires a 128 or 256 bit key");
             }
-            if (flag && key.Length != 32)
+            if (isXSalsa && key.Length != 32)
             {
                 throw new CryptoException2("xsalsa20 requires a 256 bit key");
             }
-            if (!flag && nonce.Length != 8)
+            if (!isXSalsa && nonce.Length != 8)
             {
                 throw new CryptoException2("salsa20 requires exactly 64 bit iv");
             }
-            if (flag && nonce.Length != 24)
+            if (isXSalsa && nonce.Length != 24)
             {
                 throw new CryptoException2("xsalsa20 requires exactly 192 bit iv");
             }
-            bool flag2 = key.Length == 16;
+            bool shortKey = key.Length == 16;
             for (int i = 0; i < 4; i++)
             {
-                s[i * 5] = (flag2 ? Salsa20Engine.Tau[i] : Salsa20Engine.Sigma[i]);
+                s[i * 5] = (shortKey ? Salsa20Engine.Tau[i] : Salsa20Engine.Sigma[i]);
             }
             s[1] = Salsa20Engine.ReadUInt32(key, 0);
             s[2] = Salsa20Engine.ReadUInt32(key, 4);
             s[3] = Salsa20Engine.ReadUInt32(key, 8);
             s[4] = Salsa20Engine.ReadUInt32(key, 12);
-            s[11] = Salsa20Engine.ReadUInt32(key, flag2 ? 0 : 16);
-            s[12] = Salsa20Engine.ReadUInt32(key, flag2 ? 4 : 20);
-            s[13] = Salsa20Engine.ReadUInt32(key, flag2 ? 8 : 24);
-            s[14] = Salsa20Engine.ReadUInt32(key, flag2 ? 12 : 28);
+            s[11] = Salsa20Engine.ReadUInt32(key, shortKey ? 0 : 16);
+            s[12] = Salsa20Engine.ReadUInt32(key, shortKey ? 4 : 20);
+            s[13] = Salsa20Engine.ReadUInt32(key, shortKey ? 8 : 24);
+            s[14] = Salsa20Engine.ReadUInt32(key, shortKey ? 12 : 28);
             s[6] = Salsa20Engine.ReadUInt32(nonce, 0);
             s[7] = Salsa20Engine.ReadUInt32(nonce, 4);
             s[8] = (uint)nonceValue;
             s[9] = (uint)(nonceValue >> 32);
-            if (!flag)
+            if (!isXSalsa)
             {
                 return;
             }
@@ -148,16 +148,16 @@ namespace Ixvazo
             // 5, 10, 15, 6, 7, 8 and 9, which become the subkey used with nonce bytes 16 to 23.
             s[8] = Salsa20Engine.ReadUInt32(nonce, 8);
             s[9] = Salsa20Engine.ReadUInt32(nonce, 12);
-            uint[] array = new uint[16];
-            Salsa20Engine.GenerateBlock(20, s, array, new byte[64]);
-            s[1] = array[0] - s[0];
-            s[2] = array[5] - s[5];
-            s[3] = array[10] - s[10];
-            s[4] = array[15] - s[15];
-            s[11] = array[6] - s[6];
-            s[12] = array[7] - s[7];
-            s[13] = array[8] - s[8];
-            s[14] = array[9] - s[9];
+            uint[] mixed = new uint[16];
+            Salsa20Engine.GenerateBlock(20, s, mixed, new byte[64]);
+            s[1] = mixed[0] - s[0];
+            s[2] = mixed[5] - s[5];
+            s[3] = mixed[10] - s[10];
+            s[4] = mixed[15] - s[15];
+            s[11] = mixed[6] - s[6];
+            s[12] = mixed[7] - s[7];
+            s[13] = mixed[8] - s[8];
+            s[14] = mixed[9] - s[9];
             s[6] = Salsa20Engine.ReadUInt32(nonce, 16);
             s[7] = Salsa20Engine.ReadUInt32(nonce, 20);
             s[8] = (uint)nonceValue;
@@ -171,16 +171,16 @@ namespace Ixvazo
         /// </summary>
         internal static void XorKeyStream(byte[] b, uint[] s, uint[] x, byte[] z, int bytesExpected, int rounds)
         {
-            int num;
+            int blockOffset;
             for (int i = 0; i < b.Length; i++)
             {
-                num = (i + bytesExpected) % 64;
-                if (num == 0)
+                blockOffset = (i + bytesExpected) % 64;
+                if (blockOffset == 0)
                 {
                     Salsa20Engine.GenerateBlock(rounds, s, x, z);
                     Salsa20Engine.IncrementCounter(s);
                 }
-                b[i] = (byte)(z[num] ^ b[i]);
+                b[i] = (byte)(z[blockOffset] ^ b[i]);
             }
         }
 

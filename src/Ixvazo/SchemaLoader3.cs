@@ -110,19 +110,19 @@ namespace Ixvazo
 				// RSSBus_-prefixed name is tried first, for example RSSBus_850.json before
 				// 850.json.
 				string text = (d == null) ? "./" : (new FilePath(d).DirectoryName() + "/");
-				string text2 = text + "RSSBus_" + root + ".json";
-				if (!Hl7Utilities.HasValidContent(text2))
+				string segmentPath = text + "RSSBus_" + root + ".json";
+				if (!Hl7Utilities.HasValidContent(segmentPath))
 				{
-					text2 = text + root + ".json";
+					segmentPath = text + root + ".json";
 				}
 				if (SchemaLoader3.UseSegmentCache)
 				{
-					Hashtable n = SchemaLoader3.GetCachedSegments(text2);
+					Hashtable n = SchemaLoader3.GetCachedSegments(segmentPath);
 					schema.SegmentTable(n);
 				}
 				else
 				{
-					schema.SegmentTable(SchemaLoader3.LoadSegments(text2));
+					schema.SegmentTable(SchemaLoader3.LoadSegments(segmentPath));
 				}
 			}
 			else if (SchemaLoader3.UseSegmentCache)
@@ -203,12 +203,12 @@ namespace Ixvazo
 				}
 				else if (text.Equals("qualifierref"))
 				{
-					string text2 = value;
-					text2 = text2.Trim();
-					SegmentData qualifier = (SegmentData)DictionaryHelper.GetValue(d, text2);
+					string qualifierName = value;
+					qualifierName = qualifierName.Trim();
+					SegmentData qualifier = (SegmentData)DictionaryHelper.GetValue(d, qualifierName);
 					if (qualifier == null)
 					{
-						throw new PgpException(1044, "Invalid schema: Cannot find Qualifier \"" + text2 + "\".");
+						throw new PgpException(1044, "Invalid schema: Cannot find Qualifier \"" + qualifierName + "\".");
 					}
 					element.AddQualifier(qualifier);
 				}
@@ -251,7 +251,7 @@ namespace Ixvazo
 		{
 			// Only a stream opened here is closed here; a stream passed in by the caller is left
 			// open.
-			bool flag = false;
+			bool openedHere = false;
 			if (o == null)
 			{
 				try
@@ -263,17 +263,17 @@ namespace Ixvazo
 				{
 					throw new PgpException(1000, "Could not parse file: " + PgpException.GetExceptionMessage(u));
 				}
-				flag = true;
+				openedHere = true;
 			}
 			try
 			{
 				byte[] buffer = new byte[10000];
-				int num;
+				int bytesRead;
 				// Each chunk is decoded separately, so a multibyte character split across the
 				// 10000-byte boundary depends on how GetUtf8String decodes.
-				while ((num = o.qk(buffer)) > 0)
+				while ((bytesRead = o.qk(buffer)) > 0)
 				{
-					c.FeedText(StringHelper.GetUtf8String(buffer, 0, num));
+					c.FeedText(StringHelper.GetUtf8String(buffer, 0, bytesRead));
 				}
 			}
 			catch (System.IO.IOException u2)
@@ -282,7 +282,7 @@ namespace Ixvazo
 			}
 			finally
 			{
-				if (flag && o != null)
+				if (openedHere && o != null)
 				{
 					try
 					{
@@ -363,12 +363,12 @@ namespace Ixvazo
 			SegmentDefinition segment = new SegmentDefinition(text);
 			for (JsonNode node = c.GetFirstChild(); node != null; node = node.GetNextSibling())
 			{
-				string text2 = Hl7Utilities.ToLowerCase(node.GetName());
-				if (text2.Equals("desc"))
+				string propertyName = Hl7Utilities.ToLowerCase(node.GetName());
+				if (propertyName.Equals("desc"))
 				{
 					segment.SetCode(node.GetKey());
 				}
-				else if (text2.Equals("elements"))
+				else if (propertyName.Equals("elements"))
 				{
 					for (JsonNode elementNode = node.GetFirstChild(); elementNode != null; elementNode = elementNode.GetNextSibling())
 					{
@@ -380,7 +380,7 @@ namespace Ixvazo
 						segment.AddComposite(element);
 					}
 				}
-				else if (text2.Equals("syntax"))
+				else if (propertyName.Equals("syntax"))
 				{
 					segment.SetChildren(SchemaLoader3.ReadSyntaxRules(node, text));
 				}
@@ -408,29 +408,29 @@ namespace Ixvazo
 			while (node != null)
 			{
 				string text = Hl7Utilities.ToLowerCase(node.GetName());
-				string text2 = node.GetKey();
+				string value = node.GetKey();
 				if (text.Equals("id"))
 				{
-					definition.SetTag(text2);
+					definition.SetTag(value);
 				}
 				else if (text.Equals("min"))
 				{
 					// A missing "max" leaves the definition's default. "unbounded" is stored as
 					// 999999, and a value of zero or less becomes 1.
-					int num = Hl7Utilities.ParseInt(text2);
-					definition.SetMinOccurs(num);
+					int minOccurs = Hl7Utilities.ParseInt(value);
+					definition.SetMinOccurs(minOccurs);
 				}
 				else if (text.Equals("max"))
 				{
-					string text3 = text2.Replace("\"", "");
-					if (StringHelper.EqualsIgnoringCase(text3, "unbounded"))
+					string maxText = value.Replace("\"", "");
+					if (StringHelper.EqualsIgnoringCase(maxText, "unbounded"))
 					{
 						definition.SetMaxOccurs(999999);
 					}
 					else
 					{
-						int num2 = Hl7Utilities.ParseInt(text3);
-						definition.SetMaxOccurs((num2 <= 0) ? 1 : num2);
+						int maxOccurs = Hl7Utilities.ParseInt(maxText);
+						definition.SetMaxOccurs((maxOccurs <= 0) ? 1 : maxOccurs);
 					}
 				}
 				else if (text.Equals("syntax"))

@@ -42,21 +42,21 @@ namespace Ixvazo
 
 		/// <summary>Closes the current scope and returns to the previous one.</summary>
 		public void Pop() {
-			bool flag = false;
+			bool wokeUp = false;
 			if (sleepCount > 0) {
 				sleepCount--;
 				if (sleepCount != 0) {
 					return;
 				}
-				flag = true;
+				wokeUp = true;
 			}
-			int num = hashtables.Count;
+			int depth = hashtables.Count;
 
-			if (!flag && num > 0) {
-				num--;
-				hashtables.RemoveAt(num);
+			if (!wokeUp && depth > 0) {
+				depth--;
+				hashtables.RemoveAt(depth);
 			}
-			hashtable = num > 0 ? hashtables[num - 1] : null;
+			hashtable = depth > 0 ? hashtables[depth - 1] : null;
 		}
 
 		/// <summary>Retrieves an XML namespace by its prefix, innermost scope first.</summary>

@@ -611,13 +611,13 @@ namespace Ixvazo {
 			int id = stream.ReadInt32();
 			string oldp = stream.ReadEncoded("UTF-8");
 			string newp = stream.ReadEncoded("UTF-8");
-			int flag = 0;
+			int renameFlags = 0;
 			if (negotiatedVersion > 3) {
-				flag = stream.ReadInt32();
+				renameFlags = stream.ReadInt32();
 			}
 			int[] responseValue = new int[1];
 
-			WriteIndexPair(oldp, newp, flag, responseValue);
+			WriteIndexPair(oldp, newp, renameFlags, responseValue);
 			SendError(id, responseValue[0]);
 		}
 

@@ -1057,12 +1057,12 @@ namespace Ixvazo
 			val.Append("[SFTP] ");
 			val.Append(outgoing ? "Outgoing" : "Incoming");
 			val.Append(" packet type ");
-			int num = (outgoing ? 4 : 0);
+			int headerOffset = (outgoing ? 4 : 0);
 			string val2 = "------";
-			int num2 = packet.GetByteAt(num) & 0xFF;
-			val.Append("(" + num2 + ")");
-			val.Append((num2 >= 100) ? ": " : ((num2 >= 10) ? " : " : "  : "));
-			switch ((byte)num2)
+			int packetType = packet.GetByteAt(headerOffset) & 0xFF;
+			val.Append("(" + packetType + ")");
+			val.Append((packetType >= 100) ? ": " : ((packetType >= 10) ? " : " : "  : "));
+			switch ((byte)packetType)
 			{
 			case 1:
 				val2 = "SSH_FXP_INIT";
@@ -1148,32 +1148,32 @@ namespace Ixvazo
 			}
 			val.Append(val2);
 			ByteBuffer4 val3 = new ByteBuffer4(packet.ToArray());
-			val3.ReadBytes(num);
-			if (packet.GetByteAt(num) != 1 && packet.GetByteAt(num) != 2)
+			val3.ReadBytes(headerOffset);
+			if (packet.GetByteAt(headerOffset) != 1 && packet.GetByteAt(headerOffset) != 2)
 			{
-				val.Append(", RequestId: " + packet.ReadInt32At(num + 1));
+				val.Append(", RequestId: " + packet.ReadInt32At(headerOffset + 1));
 			}
-			val.Append(", Size: " + (packet.GetLength() - num));
-			long num3 = 0L;
-			long num4 = 0L;
-			byte[] array = SecurityProvider.EmptyBytes;
-			switch (packet.GetByteAt(num))
+			val.Append(", Size: " + (packet.GetLength() - headerOffset));
+			long dataLength = 0L;
+			long fileOffset = 0L;
+			byte[] handle = SecurityProvider.EmptyBytes;
+			switch (packet.GetByteAt(headerOffset))
 			{
 			case 5:
 				val3.ReadByte();
 				val3.ReadInt32();
-				array = val3.ReadLengthPrefixed();
-				num4 = val3.ReadInt64();
-				num3 = val3.ReadInt32() & 4294967295L;
-				val.Append(" (Offset=" + num4 + " Len=" + num3 + " Handle=" + StringHelper.ToHex(array) + ")");
+				handle = val3.ReadLengthPrefixed();
+				fileOffset = val3.ReadInt64();
+				dataLength = val3.ReadInt32() & 4294967295L;
+				val.Append(" (Offset=" + fileOffset + " Len=" + dataLength + " Handle=" + StringHelper.ToHex(handle) + ")");
 				break;
 			case 6:
 				val3.ReadByte();
 				val3.ReadInt32();
-				array = val3.ReadLengthPrefixed();
-				num4 = val3.ReadInt64();
-				num3 = val3.ReadInt32() & 4294967295L;
-				val.Append(" (Offset=" + num4 + " Len=" + num3 + " Handle=" + StringHelper.ToHex(array) + ")");
+				handle = val3.ReadLengthPrefixed();
+				fileOffset = val3.ReadInt64();
+				dataLength = val3.ReadInt32() & 4294967295L;
+				val.Append(" (Offset=" + fileOffset + " Len=" + dataLength + " Handle=" + StringHelper.ToHex(handle) + ")");
 				if (!dumpFileData)
 				{
 					includeHexDump = false;
@@ -1201,8 +1201,8 @@ namespace Ixvazo
 			case 102:
 				val3.ReadByte();
 				val3.ReadInt32();
-				array = val3.ReadLengthPrefixed();
-				val.Append(" (Handle=" + StringHelper.ToHex(array) + ")");
+				handle = val3.ReadLengthPrefixed();
+				val.Append(" (Handle=" + StringHelper.ToHex(handle) + ")");
 				break;
 			case 3:
 				val3.ReadByte();
@@ -1214,7 +1214,7 @@ namespace Ixvazo
 			{
 				TextBuffer val25 = new TextBuffer();
 				val25.Append("\r\n");
-				val25.AppendHexDump(packet.ExtractBytes(num, packet.GetLength() - num));
+				val25.AppendHexDump(packet.ExtractBytes(headerOffset, packet.GetLength() - headerOffset));
 				val.Append(val25.GetText());
 			}
 			return val.ToText();
@@ -1247,7 +1247,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			bool flag = !IsTransferInProgress();
+			bool idle = !IsTransferInProgress();
 			lock (SyncLock)
 			{
 				if (interrupted)
@@ -1257,7 +1257,7 @@ namespace Ixvazo
 				interrupted = true;
 				DictionaryHelper.PulseAll(SyncLock);
 			}
-			if (flag)
+			if (idle)
 			{
 				base.RaiseInterrupt();
 				ChangtorleLixionState(false, false);
@@ -1292,20 +1292,20 @@ namespace Ixvazo
 					{
 						return;
 					}
-					int num = nextChannelId;
-					while (DictionaryHelper.Get((IDictionary)base.channels, num.ToString()) != null)
+					int channelId = nextChannelId;
+					while (DictionaryHelper.Get((IDictionary)base.channels, channelId.ToString()) != null)
 					{
-						num = (num + 1) % GetMaxChannelCount();
-						if (num == nextChannelId)
+						channelId = (channelId + 1) % GetMaxChannelCount();
+						if (channelId == nextChannelId)
 						{
 							throw new PgpException(1020, "No channels available.");
 						}
 					}
-					nextChannelId = num;
-					LogInfo("Attempting to open \"session\" channel [" + num + "].");
-					sftpChannel = new SftpChannel((SshSessionBase)this, "session", num.ToString());
-					sftpChannel.SetWindowLimits(num, GetDefaultWindowSize(), GetDefaultPacketSize());
-					DictionaryHelper.Put((IDictionary)base.channels, num.ToString(), sftpChannel);
+					nextChannelId = channelId;
+					LogInfo("Attempting to open \"session\" channel [" + channelId + "].");
+					sftpChannel = new SftpChannel((SshSessionBase)this, "session", channelId.ToString());
+					sftpChannel.SetWindowLimits(channelId, GetDefaultWindowSize(), GetDefaultPacketSize());
+					DictionaryHelper.Put((IDictionary)base.channels, channelId.ToString(), sftpChannel);
 					sftpChannel.SetOverwriteEnabled(overwrite);
 					sftpChannel.SetExtendedDataMode(transferMode);
 					sftpChannel.SetWindowsPaths(allowBackslashInName);
@@ -1325,7 +1325,7 @@ namespace Ixvazo
 
 		private void Execute(int action)
 		{
-			int num = currentAction;
+			int previousAction = currentAction;
 			try
 			{
 				Monitor.Enter(SyncLock);
@@ -1390,8 +1390,8 @@ namespace Ixvazo
 					val = SftpHelper.CreateTypedPacket((byte)1);
 					val.AppendInt32(requestedProtocolVersion);
 					val2 = SendRequest(val, (byte)2, 0, "FXP initialization");
-					int num2 = val2.ReadInt32();
-					NegotiatedProtocolVersion = Math.Min(requestedProtocolVersion, num2);
+					int serverVersion = val2.ReadInt32();
+					NegotiatedProtocolVersion = Math.Min(requestedProtocolVersion, serverVersion);
 					if (NegotiatedProtocolVersion > 3)
 					{
 						while (val2.GetPosition() < val2.GetLength())
@@ -1414,8 +1414,8 @@ namespace Ixvazo
 						}
 						catch (PgpException val6)
 						{
-							string str = "Could not resolve initial remote path \"" + remotePath + "\": " + val6.GetMessageText();
-							throw new PgpException(val6.GetCode(), str);
+							string message = "Could not resolve initial remote path \"" + remotePath + "\": " + val6.GetMessageText();
+							throw new PgpException(val6.GetCode(), message);
 						}
 					}
 					break;
@@ -1494,8 +1494,8 @@ namespace Ixvazo
 					}
 					if (NegotiatedProtocolVersion == 1)
 					{
-						string str2 = "Server does not support renaming (version " + NegotiatedProtocolVersion + ").";
-						throw new PgpException(1104, str2);
+						string renameMessage = "Server does not support renaming (version " + NegotiatedProtocolVersion + ").";
+						throw new PgpException(1104, renameMessage);
 					}
 					val3 = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, remoteFile);
 					val = SftpHelper.CreateTypedPacket((byte)18);
@@ -1511,10 +1511,10 @@ namespace Ixvazo
 				{
 					string val8 = null;
 					val8 = (actionPath.StartsWith(KeyExchangeAlgorithms.PathSeparator, StringComparison.Ordinal) ? "/" : remotePath);
-					string[] array = StringHelper.SplitBy(actionPath, KeyExchangeAlgorithms.PathSeparator);
-					for (int i = 0; i < array.Length; i++)
+					string[] pathParts = StringHelper.SplitBy(actionPath, KeyExchangeAlgorithms.PathSeparator);
+					for (int i = 0; i < pathParts.Length; i++)
 					{
-						val8 = SftpHelper.CombineRemotePath(allowBackslashInName, val8, array[i]);
+						val8 = SftpHelper.CombineRemotePath(allowBackslashInName, val8, pathParts[i]);
 						if (!RemotePathExists(val8))
 						{
 							val = SftpHelper.CreateTypedPacket((byte)14);
@@ -1566,8 +1566,8 @@ namespace Ixvazo
 				{
 					if (fileAttributes == null)
 					{
-						string str3 = "FileAttributes must be set to a valid value before attempting to update remote file properties.";
-						throw new PgpException(1100, str3);
+						string attributesMessage = "FileAttributes must be set to a valid value before attempting to update remote file properties.";
+						throw new PgpException(1100, attributesMessage);
 					}
 					TransferSession val16 = null;
 					try
@@ -1632,7 +1632,7 @@ namespace Ixvazo
 					{
 						actionPath = "";
 					}
-					currentAction = num;
+					currentAction = previousAction;
 					if (lastError != null && !suppressErrors)
 					{
 						throw lastError;
@@ -1668,7 +1668,7 @@ namespace Ixvazo
 				return new SftpFileAttributes(val2, NegotiatedProtocolVersion);
 			}
 			SetSessionIdHex(remotePath);
-			bool flag = false;
+			bool endOfList = false;
 			try
 			{
 				do
@@ -1679,8 +1679,8 @@ namespace Ixvazo
 					ByteBuffer4 val4 = SendRequest(val3, (byte)104, 1, "Read remote directory");
 					if (SshSessionBase.GetMessageType(val4) == 104)
 					{
-						int num = val4.ReadInt32();
-						for (int i = 0; i < num; i++)
+						int entryCount = val4.ReadInt32();
+						for (int i = 0; i < entryCount; i++)
 						{
 							string val5 = val4.ReadEncoded(GetEncodingName());
 							if (NegotiatedProtocolVersion <= 3)
@@ -1696,10 +1696,10 @@ namespace Ixvazo
 					}
 					else if (SshSessionBase.GetMessageType(val4) == 101)
 					{
-						flag = true;
+						endOfList = true;
 					}
 				}
-				while (!flag);
+				while (!endOfList);
 			}
 			finally
 			{
@@ -1723,7 +1723,7 @@ namespace Ixvazo
 				val.AppendInt32(0);
 				ByteBuffer4 val2 = SendRequest(val, (byte)201, 0, "Check file hash");
 				string text = val2.ReadString();
-				byte[] array = val2.ReadBytes(val2.GetRemaining());
+				byte[] remoteHash = val2.ReadBytes(val2.GetRemaining());
 				ByteBuffer2 val3 = new ByteBuffer2();
 				try
 				{
@@ -1733,24 +1733,24 @@ namespace Ixvazo
 				catch (Exception)
 				{
 				}
-				if (val3.Size() == array.Length)
+				if (val3.Size() == remoteHash.Length)
 				{
-					bool flag = true;
-					for (int i = 0; i < array.Length; i++)
+					bool hashesMatch = true;
+					for (int i = 0; i < remoteHash.Length; i++)
 					{
-						if (val3.ByteAt(i) != array[i])
+						if (val3.ByteAt(i) != remoteHash[i])
 						{
-							flag = false;
+							hashesMatch = false;
 							break;
 						}
 					}
-					if (flag)
+					if (hashesMatch)
 					{
 						return;
 					}
 				}
-				string str = "Hashes do not match. The remote file is different from the localfile.";
-				throw new PgpException(1109, str);
+				string message = "Hashes do not match. The remote file is different from the localfile.";
+				throw new PgpException(1109, message);
 			}
 			finally
 			{
@@ -1770,22 +1770,22 @@ namespace Ixvazo
 			try
 			{
 				val2 = SendRequest(val, (byte)201, 0, "Statvfs");
-				long num = 0L;
-				long num2 = 0L;
-				long num3 = 0L;
-				num = val2.ReadInt64();
+				long blockSize = 0L;
+				long totalBlocks = 0L;
+				long freeBlocks = 0L;
+				blockSize = val2.ReadInt64();
 				val2.ReadInt64();
-				num2 = val2.ReadInt64();
-				num3 = val2.ReadInt64();
-				val2.ReadInt64();
-				val2.ReadInt64();
+				totalBlocks = val2.ReadInt64();
+				freeBlocks = val2.ReadInt64();
 				val2.ReadInt64();
 				val2.ReadInt64();
 				val2.ReadInt64();
 				val2.ReadInt64();
 				val2.ReadInt64();
-				freeSpace = num3 * num;
-				totalSpace = num2 * num;
+				val2.ReadInt64();
+				val2.ReadInt64();
+				freeSpace = freeBlocks * blockSize;
+				totalSpace = totalBlocks * blockSize;
 				return;
 			}
 			catch (Exception val3)
@@ -1809,17 +1809,17 @@ namespace Ixvazo
 			}
 			try
 			{
-				long num4 = 0L;
-				long num5 = 0L;
-				long num6 = 0L;
-				long num7 = 0L;
-				num4 = val2.ReadInt64();
-				num5 = val2.ReadInt64();
-				num6 = val2.ReadInt64();
-				num7 = val2.ReadInt64();
+				long deviceBytes = 0L;
+				long deviceFreeBytes = 0L;
+				long userBytes = 0L;
+				long userFreeBytes = 0L;
+				deviceBytes = val2.ReadInt64();
+				deviceFreeBytes = val2.ReadInt64();
+				userBytes = val2.ReadInt64();
+				userFreeBytes = val2.ReadInt64();
 				val2.ReadInt32();
-				freeSpace = ((num5 > 0) ? num5 : num7);
-				totalSpace = ((num4 > 0) ? num4 : num6);
+				freeSpace = ((deviceFreeBytes > 0) ? deviceFreeBytes : userFreeBytes);
+				totalSpace = ((deviceBytes > 0) ? deviceBytes : userBytes);
 			}
 			catch (Exception)
 			{
@@ -1851,10 +1851,10 @@ namespace Ixvazo
 
 		private string SendRawPacket(string encodedData)
 		{
-			byte[] array = DecodeStringToBytes(encodedData);
+			byte[] rawData = DecodeStringToBytes(encodedData);
 			ByteBuffer4 val = new ByteBuffer4();
 			val.AppendInt32(0);
-			val.AppendBytes(array);
+			val.AppendBytes(rawData);
 			ByteBuffer4 val2 = SendRequest(val, (byte)0, -1, "");
 			return EncodeBytesToString(val2.ToArray());
 		}
@@ -1918,8 +1918,8 @@ namespace Ixvazo
 						((ExpectSession)this).GetSyncLock();
 						if (!IsConnected())
 						{
-							string str = "Encountered error while waiting for packet: server disconnected.";
-							throw new PgpException(1001, str);
+							string message = "Encountered error while waiting for packet: server disconnected.";
+							throw new PgpException(1001, message);
 						}
 					}
 				}
@@ -1931,10 +1931,10 @@ namespace Ixvazo
 			}
 			ByteBuffer4 packet = (ByteBuffer4)incomingPackets.ItemAt(0);
 			incomingPackets.RemoveIndex(0);
-			int num = SshSessionBase.GetMessageType(packet);
+			int messageType = SshSessionBase.GetMessageType(packet);
 			try
 			{
-				if (num != 2)
+				if (messageType != 2)
 				{
 					lastResponseId = packet.ReadInt32();
 					if (lastResponseId != requestId)
@@ -1945,7 +1945,7 @@ namespace Ixvazo
 				}
 				if (allowedStatus != -1)
 				{
-					if (num == 101)
+					if (messageType == 101)
 					{
 						lastStatusCode = packet.ReadInt32();
 						if (lastStatusCode != 0 && lastStatusCode != allowedStatus)
@@ -1964,9 +1964,9 @@ namespace Ixvazo
 							throw new PgpException(1103, val3);
 						}
 					}
-					else if (num != expectedType)
+					else if (messageType != expectedType)
 					{
-						string val4 = operation + " failed: received invalid response from server (expected response type " + expectedType + "; received " + num + ").";
+						string val4 = operation + " failed: received invalid response from server (expected response type " + expectedType + "; received " + messageType + ").";
 						throw new PgpException(1105, val4);
 					}
 				}
@@ -2040,24 +2040,24 @@ namespace Ixvazo
 			directoryEntries.Clear();
 			if (remotePath == null || remotePath.Length == 0)
 			{
-				string str = "You must set RemotePath before attempting to list the directory.";
-				throw new PgpException(1106, str);
+				string message = "You must set RemotePath before attempting to list the directory.";
+				throw new PgpException(1106, message);
 			}
 			SetSessionIdHex(remotePath);
-			bool flag = false;
+			bool endOfList = false;
 			try
 			{
 				NotifyFileStarted(1, "", remotePath);
 				do
 				{
 					CheckInterrupted();
-					ByteBuffer4 obj = SftpHelper.CreateTypedPacket((byte)12);
-					obj.AppendPrefixed(directoryHandle);
-					ByteBuffer4 val = SendRequest(obj, (byte)104, 1, "Read remote directory");
+					ByteBuffer4 request = SftpHelper.CreateTypedPacket((byte)12);
+					request.AppendPrefixed(directoryHandle);
+					ByteBuffer4 val = SendRequest(request, (byte)104, 1, "Read remote directory");
 					if (SshSessionBase.GetMessageType(val) == 104)
 					{
-						int num = val.ReadInt32();
-						for (int i = 0; i < num; i++)
+						int entryCount = val.ReadInt32();
+						for (int i = 0; i < entryCount; i++)
 						{
 							string val2 = val.ReadEncoded(GetEncodingName());
 							string value = val2;
@@ -2068,34 +2068,34 @@ namespace Ixvazo
 							SftpFileAttributes val3 = new SftpFileAttributes(val, NegotiatedProtocolVersion);
 							currentEntryAttributes = val3;
 							DavFileInfo val4 = new DavFileInfo(value, val2, val3.isVersion2, val3.isVersion3, val3.size, FormatFileTime(val3.createTime));
-							bool flag2 = StringHelper.IsNullOrEmpty(remoteFile) && StringHelper.IsNullOrEmpty(excludeFileMask);
-							if (!flag2)
+							bool included = StringHelper.IsNullOrEmpty(remoteFile) && StringHelper.IsNullOrEmpty(excludeFileMask);
+							if (!included)
 							{
 								if (!StringHelper.IsNullOrEmpty(fileMaskDelimiter))
 								{
 									if (!StringHelper.IsNullOrEmpty(remoteFile))
 									{
-										string[] array = StringHelper.Tokenize(remoteFile, fileMaskDelimiter, true);
-										for (int j = 0; j < array.Length && !flag2; j++)
+										string[] includeMasks = StringHelper.Tokenize(remoteFile, fileMaskDelimiter, true);
+										for (int j = 0; j < includeMasks.Length && !included; j++)
 										{
-											flag2 = WildcardMatcher.MatchesWithCase(val2, array[j], ignoreFileMaskCasing);
+											included = WildcardMatcher.MatchesWithCase(val2, includeMasks[j], ignoreFileMaskCasing);
 										}
 									}
 									else
 									{
-										flag2 = true;
+										included = true;
 									}
 									if (!StringHelper.IsNullOrEmpty(excludeFileMask))
 									{
-										string[] array2 = StringHelper.Tokenize(excludeFileMask, fileMaskDelimiter, true);
-										bool flag3 = false;
-										for (int k = 0; k < array2.Length && !flag3; k++)
+										string[] excludeMasks = StringHelper.Tokenize(excludeFileMask, fileMaskDelimiter, true);
+										bool excluded = false;
+										for (int k = 0; k < excludeMasks.Length && !excluded; k++)
 										{
-											flag3 = WildcardMatcher.MatchesWithCase(val2, array2[k], ignoreFileMaskCasing);
+											excluded = WildcardMatcher.MatchesWithCase(val2, excludeMasks[k], ignoreFileMaskCasing);
 										}
-										if (flag3)
+										if (excluded)
 										{
-											flag2 = false;
+											included = false;
 										}
 									}
 								}
@@ -2103,19 +2103,19 @@ namespace Ixvazo
 								{
 									if (!StringHelper.IsNullOrEmpty(remoteFile))
 									{
-										flag2 = WildcardMatcher.MatchesWithCase(val2, remoteFile, ignoreFileMaskCasing);
+										included = WildcardMatcher.MatchesWithCase(val2, remoteFile, ignoreFileMaskCasing);
 									}
 									else
 									{
-										flag2 = true;
+										included = true;
 									}
 									if (!StringHelper.IsNullOrEmpty(excludeFileMask) && WildcardMatcher.MatchesWithCase(val2, excludeFileMask, ignoreFileMaskCasing))
 									{
-										flag2 = false;
+										included = false;
 									}
 								}
 							}
-							if (flag2)
+							if (included)
 							{
 								AddDirectoryEntry(val4);
 							}
@@ -2124,10 +2124,10 @@ namespace Ixvazo
 					}
 					else if (SshSessionBase.GetMessageType(val) == 101)
 					{
-						flag = true;
+						endOfList = true;
 					}
 				}
-				while (!flag);
+				while (!endOfList);
 			}
 			finally
 			{
@@ -2150,8 +2150,8 @@ namespace Ixvazo
 		{
 			if (fileName.Length == 0)
 			{
-				string str = "You must set RemoteFile before attempting a download or upload.";
-				throw new PgpException(1107, str);
+				string message = "You must set RemoteFile before attempting a download or upload.";
+				throw new PgpException(1107, message);
 			}
 			SftpFileAttributes val = null;
 			if (currentAction == 3 || (currentAction == 5 && RemotePathExists(fileName)))
@@ -2200,8 +2200,8 @@ namespace Ixvazo
 				{
 					if (!IsConnected())
 					{
-						string str = "Connection closed unexpectedly.";
-						throw new PgpException(32000, str);
+						string message = "Connection closed unexpectedly.";
+						throw new PgpException(32000, message);
 					}
 					string val = (string)queuedTransfers.ElementAt(0);
 					string val2 = (string)queuedTransfers.ElementAt(1);
@@ -2218,14 +2218,14 @@ namespace Ixvazo
 						}
 						else
 						{
-							long[] array = new long[1];
+							long[] fileSize = new long[1];
 							ByteStream2 val4 = null;
 							try
 							{
-								val4 = TransferSession.OpenUpload(val2, array, 0L);
+								val4 = TransferSession.OpenUpload(val2, fileSize, 0L);
 								val3 = OpenTransferSession(val, 0L);
 								val3.BeginUpload(val2, val4, true);
-								val3.BytesTransferred(array[0]);
+								val3.BytesTransferred(fileSize[0]);
 								NotifyFileStarted(0, val3.Name(), val3.Path());
 							}
 							catch (PgpException val5)
@@ -2260,16 +2260,16 @@ namespace Ixvazo
 		{
 			if (NegotiatedProtocolVersion < 3)
 			{
-				string str = "Not supported for SFTP version " + NegotiatedProtocolVersion;
-				throw new PgpException(1103, str);
+				string unsupportedMessage = "Not supported for SFTP version " + NegotiatedProtocolVersion;
+				throw new PgpException(1103, unsupportedMessage);
 			}
 			ByteBuffer4 val = SftpHelper.CreateTypedPacket((byte)19);
 			val.AppendNamedString(path, GetEncodingName());
 			ByteBuffer4 val2 = SendRequest(val, (byte)104, 5, "Read link.");
 			if (lastStatusCode == 5)
 			{
-				string str2 = "Cannot resolve symbol link \"" + path + "\": link target does not exist.";
-				throw new PgpException(1106, str2);
+				string missingTargetMessage = "Cannot resolve symbol link \"" + path + "\": link target does not exist.";
+				throw new PgpException(1106, missingTargetMessage);
 			}
 			val2.ReadInt32();
 			path = val2.ReadEncoded(GetEncodingName());
@@ -2279,13 +2279,13 @@ namespace Ixvazo
 		private void DownloadPipelined()
 		{
 			ObjectList val = new ObjectList();
-			bool flag = false;
+			bool throwErrors = false;
 			try
 			{
 				Monitor.Enter(SyncLock);
 				if (queuedTransfers.Size() <= 0)
 				{
-					flag = true;
+					throwErrors = true;
 					TransferSession fiS = new TransferSession(remoteFile, null);
 					fiS.elapsed = transferredDataLimit;
 					fiS.StartByte(startByte);
@@ -2415,8 +2415,8 @@ namespace Ixvazo
 							{
 								if (fiS2.Path().Length == 0)
 								{
-									string str4 = "You must set RemoteFile before attempting a download or upload.";
-									throw new PgpException(1107, str4);
+									string noRemoteFileMessage = "You must set RemoteFile before attempting a download or upload.";
+									throw new PgpException(1107, noRemoteFileMessage);
 								}
 								string val7 = fiS2.Path();
 								if (!val7.StartsWith(SftpHelper.NormalizeSeparator(allowBackslashInName, SecurityProvider.BackslashString), StringComparison.Ordinal))
@@ -2442,12 +2442,12 @@ namespace Ixvazo
 							}
 							else if (fiS2.pending.Mark() == 5 && !fiS2.pending.IsFull())
 							{
-								long num = fiS2.StartByte() + fiS2.pending.Count() * maxFileData;
-								if (((fiS2.BytesTransferred() == 0L || num > fiS2.BytesTransferred()) && fiS2.pending.Count() == 0) || num <= fiS2.BytesTransferred())
+								long readOffset = fiS2.StartByte() + fiS2.pending.Count() * maxFileData;
+								if (((fiS2.BytesTransferred() == 0L || readOffset > fiS2.BytesTransferred()) && fiS2.pending.Count() == 0) || readOffset <= fiS2.BytesTransferred())
 								{
 									ByteBuffer4 val10 = SftpHelper.CreateTypedPacket((byte)5);
 									val10.AppendPrefixed(fiS2.Data());
-									val10.AppendInt64(num);
+									val10.AppendInt64(readOffset);
 									val10.AppendInt32(maxFileData);
 									WritePacket(val10);
 									fiS2.pending.Enqueue(lastRequestId);
@@ -2467,30 +2467,30 @@ namespace Ixvazo
 							{
 								if (incomingPackets.Size() > 0)
 								{
-									int num2 = lastRequestId;
+									int oldestRequestId = lastRequestId;
 									for (int j = 0; j < val.Size(); j++)
 									{
 										TransferSession val13 = (TransferSession)val.ElementAt(j);
-										if (val13.pending.Count() > 0 && val13.pending.Peek() < num2)
+										if (val13.pending.Count() > 0 && val13.pending.Peek() < oldestRequestId)
 										{
 											fiS2 = val13;
-											num2 = val13.pending.Peek();
+											oldestRequestId = val13.pending.Peek();
 										}
 									}
-									if (((ByteBuffer4)incomingPackets.ElementAt(0)).ReadInt32At(1) > num2)
+									if (((ByteBuffer4)incomingPackets.ElementAt(0)).ReadInt32At(1) > oldestRequestId)
 									{
 										continue;
 									}
 									if (fiS2.pending.Mark() == 2)
 									{
-										ByteBuffer4 val14 = ReceiveResponse(105, 0, num2, "Get file properties");
+										ByteBuffer4 val14 = ReceiveResponse(105, 0, oldestRequestId, "Get file properties");
 										fiS2.pending.listener = new SftpFileAttributes(val14, NegotiatedProtocolVersion);
-										fiS2.pending.Remove(num2);
+										fiS2.pending.Remove(oldestRequestId);
 										fiS2.pending.SetMark(3);
 									}
 									else if (fiS2.pending.Mark() == 4)
 									{
-										ByteBuffer4 val15 = ReceiveResponse(102, 0, num2, "Open remote file");
+										ByteBuffer4 val15 = ReceiveResponse(102, 0, oldestRequestId, "Open remote file");
 										fiS2.Data(val15.ReadLengthPrefixed());
 										if (fiS2.pending.listener != null)
 										{
@@ -2499,40 +2499,40 @@ namespace Ixvazo
 											fiS2.ContentLength(fiS2.pending.listener.accessTime);
 											fiS2.ChunkSize(fiS2.pending.listener.modifyTime);
 										}
-										fiS2.pending.Remove(num2);
+										fiS2.pending.Remove(oldestRequestId);
 										fiS2.pending.SetMark(5);
 									}
 									else if (fiS2.pending.Mark() == 5)
 									{
-										ByteBuffer4 val16 = ReceiveResponse(103, 1, num2, "Read remote file");
-										fiS2.pending.Remove(num2);
+										ByteBuffer4 val16 = ReceiveResponse(103, 1, oldestRequestId, "Read remote file");
+										fiS2.pending.Remove(oldestRequestId);
 										if (SshSessionBase.GetMessageType(val16) == 103)
 										{
-											bool flag3 = false;
-											byte[] array = val16.ReadLengthPrefixed();
-											if (fiS2.elapsed > 0L && array.Length + fiS2.Offset() > fiS2.elapsed)
+											bool limitReached = false;
+											byte[] data = val16.ReadLengthPrefixed();
+											if (fiS2.elapsed > 0L && data.Length + fiS2.Offset() > fiS2.elapsed)
 											{
-												array = StringHelper.Slice(array, 0, (int)(fiS2.elapsed - fiS2.Offset()));
-												flag3 = true;
+												data = StringHelper.Slice(data, 0, (int)(fiS2.elapsed - fiS2.Offset()));
+												limitReached = true;
 											}
-											fiS2.StartByte(fiS2.StartByte() + array.Length);
-											fiS2.AddOffset(array.Length);
+											fiS2.StartByte(fiS2.StartByte() + data.Length);
+											fiS2.AddOffset(data.Length);
 											ByteStream2 val17 = fiS2.FileStream();
 											if (val17 != null)
 											{
 												if (transferMode == 1 && SftpHelper.BytesDiffer(localEol, serverEol))
 												{
-													SftpHelper.ReplaceStream(val17, array, serverEol, localEol);
+													SftpHelper.ReplaceStream(val17, data, serverEol, localEol);
 												}
 												else
 												{
-													val17.Write(array);
+													val17.Write(data);
 												}
 											}
-											int num3 = ((fiS2.BytesTransferred() != 0L) ? ((int)((double)fiS2.StartByte() / (double)fiS2.BytesTransferred() * 100.0)) : (-1));
-											bool[] array2 = new bool[1] { flag3 };
-											NotifyFileProgress(1, fiS2.Name(), fiS2.Path(), fiS2.StartByte(), num3, array, array2);
-											if (array2[0])
+											int percent = ((fiS2.BytesTransferred() != 0L) ? ((int)((double)fiS2.StartByte() / (double)fiS2.BytesTransferred() * 100.0)) : (-1));
+											bool[] cancel = new bool[1] { limitReached };
+											NotifyFileProgress(1, fiS2.Name(), fiS2.Path(), fiS2.StartByte(), percent, data, cancel);
+											if (cancel[0])
 											{
 												fiS2.pending.SetMark(6);
 											}
@@ -2544,8 +2544,8 @@ namespace Ixvazo
 									}
 									else if (fiS2.pending.Mark() == 7)
 									{
-										ByteBuffer4 val18 = ReceiveResponse(103, 1, num2, "Close file handle");
-										fiS2.pending.Remove(num2);
+										ByteBuffer4 val18 = ReceiveResponse(103, 1, oldestRequestId, "Close file handle");
+										fiS2.pending.Remove(oldestRequestId);
 										if (SshSessionBase.GetMessageType(val18) == 101 && fiS2.pending.Count() == 0)
 										{
 											fiS2.pending.SetMark(10);
@@ -2559,10 +2559,10 @@ namespace Ixvazo
 							}
 							catch (IOException val20)
 							{
-								string str5 = "Cannot write LocalFile: " + PgpException.Describe(val20);
-								val12 = new PgpException(304, str5);
+								string writeErrorMessage = "Cannot write LocalFile: " + PgpException.Describe(val20);
+								val12 = new PgpException(304, writeErrorMessage);
 							}
-							bool flag2 = false;
+							bool finished = false;
 							if (fiS2.pending.Mark() == 10 || val12 != null)
 							{
 								fiS2.Reset();
@@ -2571,17 +2571,17 @@ namespace Ixvazo
 									FilePath val21 = new FilePath(fiS2.Name());
 									val21.Delete();
 								}
-								flag2 = true;
+								finished = true;
 							}
 							if (val12 != null)
 							{
-								if (flag)
+								if (throwErrors)
 								{
 									throw val12;
 								}
 								ReportFileError(val12.GetCode(), val12.GetMessageText(), fiS2.Name(), fiS2.Path());
 							}
-							else if (flag2)
+							else if (finished)
 							{
 								NotifyTransferComplete(1, fiS2.Name(), fiS2.Path());
 								if (preserveFileTime)
@@ -2620,7 +2620,7 @@ namespace Ixvazo
 		private void DownloadSequential()
 		{
 			ObjectList val = new ObjectList();
-			bool flag = false;
+			bool throwErrors = false;
 			bool singleFile = false;
 			try
 			{
@@ -2631,7 +2631,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					singleFile = (flag = true);
+					singleFile = (throwErrors = true);
 					TransferSession fiS = OpenTransferSession(remoteFile, startByte);
 					fiS.elapsed = transferredDataLimit;
 					try
@@ -2678,7 +2678,7 @@ namespace Ixvazo
 				{
 					while (true)
 					{
-						bool flag2 = false;
+						bool sessionsFinished = false;
 						for (int i = 0; i < val.Size(); i++)
 						{
 							if (!IsConnected())
@@ -2691,11 +2691,11 @@ namespace Ixvazo
 							TransferSession fiS2 = (TransferSession)val.ElementAt(i);
 							if (fiS2.IsReady())
 							{
-								flag2 = true;
+								sessionsFinished = true;
 								continue;
 							}
 							PgpException val3 = null;
-							bool flag3 = false;
+							bool finished = false;
 							try
 							{
 								ByteBuffer4 val4 = SftpHelper.CreateTypedPacket((byte)5);
@@ -2705,35 +2705,35 @@ namespace Ixvazo
 								ByteBuffer4 val5 = SendRequest(val4, (byte)103, 1, "Read remote file");
 								if (SshSessionBase.GetMessageType(val5) == 103)
 								{
-									bool flag4 = false;
-									byte[] array = val5.ReadLengthPrefixed();
-									if (fiS2.elapsed > 0L && array.Length + fiS2.Offset() > fiS2.elapsed)
+									bool limitReached = false;
+									byte[] data = val5.ReadLengthPrefixed();
+									if (fiS2.elapsed > 0L && data.Length + fiS2.Offset() > fiS2.elapsed)
 									{
-										array = StringHelper.Slice(array, 0, (int)(fiS2.elapsed - fiS2.Offset()));
-										flag4 = true;
+										data = StringHelper.Slice(data, 0, (int)(fiS2.elapsed - fiS2.Offset()));
+										limitReached = true;
 									}
-									fiS2.StartByte(fiS2.StartByte() + array.Length);
-									fiS2.AddOffset(array.Length);
+									fiS2.StartByte(fiS2.StartByte() + data.Length);
+									fiS2.AddOffset(data.Length);
 									ByteStream2 val6 = fiS2.FileStream();
 									if (val6 != null)
 									{
 										if (transferMode == 1 && SftpHelper.BytesDiffer(localEol, serverEol))
 										{
-											SftpHelper.ReplaceStream(val6, array, serverEol, localEol);
+											SftpHelper.ReplaceStream(val6, data, serverEol, localEol);
 										}
 										else
 										{
-											val6.Write(array);
+											val6.Write(data);
 										}
 									}
 									int qlA = ((fiS2.BytesTransferred() != 0L) ? ((int)((double)fiS2.StartByte() / (double)fiS2.BytesTransferred() * 100.0)) : (-1));
-									bool[] array2 = new bool[1] { flag4 };
-									NotifyFileProgress(1, fiS2.Name(), fiS2.Path(), fiS2.StartByte(), qlA, array, array2);
-									flag3 = array2[0];
+									bool[] cancel = new bool[1] { limitReached };
+									NotifyFileProgress(1, fiS2.Name(), fiS2.Path(), fiS2.StartByte(), qlA, data, cancel);
+									finished = cancel[0];
 								}
 								else if (SshSessionBase.GetMessageType(val5) == 101)
 								{
-									flag3 = lastStatusCode == 1;
+									finished = lastStatusCode == 1;
 								}
 							}
 							catch (PgpException val7)
@@ -2742,12 +2742,12 @@ namespace Ixvazo
 							}
 							catch (IOException val8)
 							{
-								string str3 = "Cannot write LocalFile: " + PgpException.Describe(val8);
-								val3 = new PgpException(304, str3);
+								string writeErrorMessage = "Cannot write LocalFile: " + PgpException.Describe(val8);
+								val3 = new PgpException(304, writeErrorMessage);
 							}
-							if (flag3 || val3 != null)
+							if (finished || val3 != null)
 							{
-								flag2 = true;
+								sessionsFinished = true;
 								fiS2.Reset();
 								if (val3 == null || val3.GetCode() != 201)
 								{
@@ -2770,13 +2770,13 @@ namespace Ixvazo
 							}
 							if (val3 != null)
 							{
-								if (flag)
+								if (throwErrors)
 								{
 									throw val3;
 								}
 								ReportFileError(val3.GetCode(), val3.GetMessageText(), fiS2.Name(), fiS2.Path());
 							}
-							else if (flag3)
+							else if (finished)
 							{
 								NotifyTransferComplete(1, fiS2.Name(), fiS2.Path());
 								if (preserveFileTime)
@@ -2786,7 +2786,7 @@ namespace Ixvazo
 							}
 						}
 						int j = 0;
-						while (flag2 && j < val.Size())
+						while (sessionsFinished && j < val.Size())
 						{
 							if (((TransferSession)val.ElementAt(j)).IsReady())
 							{
@@ -2806,7 +2806,7 @@ namespace Ixvazo
 						{
 							return;
 						}
-						flag = flag && val.Size() <= 1;
+						throwErrors = throwErrors && val.Size() <= 1;
 					}
 				}
 				finally
@@ -2823,10 +2823,10 @@ namespace Ixvazo
 		private void UploadPipelined()
 		{
 			ObjectList val = new ObjectList();
-			bool flag = false;
+			bool throwErrors = false;
 			bool singleFile = false;
-			byte[] array = null;
-			byte[] array3 = null;
+			byte[] readBuffer = null;
+			byte[] sentData = null;
 			PgpException val2 = null;
 			try
 			{
@@ -2834,15 +2834,15 @@ namespace Ixvazo
 				ResetSession();
 				if (queuedTransfers.Size() <= 0)
 				{
-					flag = true;
+					throwErrors = true;
 					singleFile = true;
-					long[] array2 = new long[1];
+					long[] fileSize = new long[1];
 					ByteStream2 val4 = null;
 					try
 					{
 						if (uploadStream == null)
 						{
-							val4 = TransferSession.OpenUpload(localFile, array2, startByte);
+							val4 = TransferSession.OpenUpload(localFile, fileSize, startByte);
 						}
 					}
 					catch (PgpException val3)
@@ -2886,8 +2886,8 @@ namespace Ixvazo
 							}
 							catch (IOException)
 							{
-								string str = "Failed to skip '" + startByte + "' bytes for upload stream.";
-								WriteTokenCode(305, str);
+								string skipMessage = "Failed to skip '" + startByte + "' bytes for upload stream.";
+								WriteTokenCode(305, skipMessage);
 							}
 							fiS.BeginUpload("", uploadStream, closeStreamAfterTransfer);
 							try
@@ -2901,7 +2901,7 @@ namespace Ixvazo
 						else
 						{
 							fiS.BeginUpload(localFile, val4, true);
-							fiS.BytesTransferred(array2[0] - ((currentAction == 4) ? 0L : startByte));
+							fiS.BytesTransferred(fileSize[0] - ((currentAction == 4) ? 0L : startByte));
 						}
 						if (currentAction == 4)
 						{
@@ -2933,8 +2933,8 @@ namespace Ixvazo
 				string str2 = "Connection closed unexpectedly.";
 				throw new PgpException(32000, str2);
 			}
-			array = new byte[maxFileData];
-			array3 = null;
+			readBuffer = new byte[maxFileData];
+			sentData = null;
 			val2 = null;
 			try
 			{
@@ -2974,13 +2974,13 @@ namespace Ixvazo
 									{
 										val8.pending.SetMark(0);
 									}
-									long[] array4 = new long[1];
+									long[] queuedFileSize = new long[1];
 									ByteStream2 val9 = null;
 									try
 									{
-										val9 = TransferSession.OpenUpload(val7, array4, 0L);
+										val9 = TransferSession.OpenUpload(val7, queuedFileSize, 0L);
 										val8.BeginUpload(val7, val9, true);
-										val8.BytesTransferred(array4[0]);
+										val8.BytesTransferred(queuedFileSize[0]);
 										NotifyFileStarted(0, val8.Name(), val8.Path());
 									}
 									catch (PgpException val10)
@@ -3080,8 +3080,8 @@ namespace Ixvazo
 								}
 								try
 								{
-									int num = fiS2.UploadStream().Read(array, 0, array.Length);
-									if (num <= 0)
+									int readCount = fiS2.UploadStream().Read(readBuffer, 0, readBuffer.Length);
+									if (readCount <= 0)
 									{
 										if (realTimeUpload && fiS2.Reporter().CompareTo2(SyndicationDate.CreateNow()) > 0)
 										{
@@ -3099,25 +3099,25 @@ namespace Ixvazo
 										val15.AppendInt64(fiS2.StartByte());
 										if (transferMode == 1 && SftpHelper.BytesDiffer(localEol, serverEol))
 										{
-											int num2 = num;
-											array3 = SftpHelper.ReplaceBytes(array, localEol, serverEol, num);
-											num = array3.Length;
-											val15.AppendLengthPrefixed(array3, 0, num);
+											int originalLength = readCount;
+											sentData = SftpHelper.ReplaceBytes(readBuffer, localEol, serverEol, readCount);
+											readCount = sentData.Length;
+											val15.AppendLengthPrefixed(sentData, 0, readCount);
 											if (!realTimeUpload)
 											{
-												fiS2.BytesTransferred(fiS2.BytesTransferred() + (num - num2));
+												fiS2.BytesTransferred(fiS2.BytesTransferred() + (readCount - originalLength));
 											}
 										}
 										else
 										{
-											val15.AppendLengthPrefixed(array, 0, num);
-											array3 = new byte[num];
-											SystemUtils.CopyElements(array, 0, array3, 0, num);
+											val15.AppendLengthPrefixed(readBuffer, 0, readCount);
+											sentData = new byte[readCount];
+											SystemUtils.CopyElements(readBuffer, 0, sentData, 0, readCount);
 										}
 										WritePacket(val15);
 										fiS2.pending.Enqueue(lastRequestId);
-										fiS2.StartByte(fiS2.StartByte() + num);
-										fiS2.AddProgress(num);
+										fiS2.StartByte(fiS2.StartByte() + readCount);
+										fiS2.AddProgress(readCount);
 									}
 								}
 								catch (PgpException val17)
@@ -3126,8 +3126,8 @@ namespace Ixvazo
 								}
 								catch (IOException val18)
 								{
-									string str7 = "Cannot read LocalFile: " + PgpException.Describe(val18);
-									val2 = new PgpException(305, str7);
+									string readErrorMessage = "Cannot read LocalFile: " + PgpException.Describe(val18);
+									val2 = new PgpException(305, readErrorMessage);
 								}
 							}
 							else if (fiS2.pending.Mark() == 6 && !fiS2.pending.IsFull())
@@ -3150,17 +3150,17 @@ namespace Ixvazo
 							{
 								if (incomingPackets.Size() > 0)
 								{
-									int num3 = lastRequestId;
+									int oldestRequestId = lastRequestId;
 									for (int j = 0; j < val.Size(); j++)
 									{
 										TransferSession val25 = (TransferSession)val.ElementAt(j);
-										if (val25.pending.Count() > 0 && val25.pending.Peek() < num3)
+										if (val25.pending.Count() > 0 && val25.pending.Peek() < oldestRequestId)
 										{
 											fiS2 = val25;
-											num3 = val25.pending.Peek();
+											oldestRequestId = val25.pending.Peek();
 										}
 									}
-									if (((ByteBuffer4)incomingPackets.ElementAt(0)).ReadInt32At(1) > num3)
+									if (((ByteBuffer4)incomingPackets.ElementAt(0)).ReadInt32At(1) > oldestRequestId)
 									{
 										continue;
 									}
@@ -3168,13 +3168,13 @@ namespace Ixvazo
 									{
 										try
 										{
-											ByteBuffer4 val26 = ReceiveResponse(105, 0, num3, "Get file properties");
+											ByteBuffer4 val26 = ReceiveResponse(105, 0, oldestRequestId, "Get file properties");
 											fiS2.pending.listener = new SftpFileAttributes(val26, NegotiatedProtocolVersion);
 										}
 										catch (PgpException)
 										{
 										}
-										fiS2.pending.Remove(num3);
+										fiS2.pending.Remove(oldestRequestId);
 										fiS2.pending.SetMark(3);
 									}
 									else if (fiS2.pending.Mark() == 4)
@@ -3182,13 +3182,13 @@ namespace Ixvazo
 										ByteBuffer4 val27 = null;
 										if (singleFile)
 										{
-											val27 = ReceiveResponse(102, 0, num3, "Open remote file");
+											val27 = ReceiveResponse(102, 0, oldestRequestId, "Open remote file");
 										}
 										else
 										{
 											try
 											{
-												val27 = ReceiveResponse(102, 0, num3, "Open remote file");
+												val27 = ReceiveResponse(102, 0, oldestRequestId, "Open remote file");
 											}
 											catch (PgpException val28)
 											{
@@ -3202,7 +3202,7 @@ namespace Ixvazo
 													{
 													}
 												}
-												fiS2.pending.Remove(num3);
+												fiS2.pending.Remove(oldestRequestId);
 												fiS2.pending.SetMark(10);
 												ReportFileError(val28.GetCode(), val28.GetMessageText(), fiS2.Name(), fiS2.Path());
 												continue;
@@ -3218,19 +3218,19 @@ namespace Ixvazo
 											fiS2.pending.SetMark(5);
 										}
 										startByte = 0L;
-										fiS2.pending.Remove(num3);
+										fiS2.pending.Remove(oldestRequestId);
 									}
 									else if (fiS2.pending.Mark() == 5)
 									{
 										try
 										{
-											ReceiveResponse(101, 0, num3, "Write remote file");
+											ReceiveResponse(101, 0, oldestRequestId, "Write remote file");
 										}
 										catch (PgpException val29)
 										{
 											if (val29.GetCode() == 1103)
 											{
-												fiS2.pending.Remove(num3);
+												fiS2.pending.Remove(oldestRequestId);
 												if (fiS2.pending.Count() > 0)
 												{
 													fiS2.pending.SetLimit(fiS2.pending.Count());
@@ -3239,11 +3239,11 @@ namespace Ixvazo
 											}
 											throw val29;
 										}
-										fiS2.pending.Remove(num3);
-										int num4 = ((fiS2.BytesTransferred() != 0L && !realTimeUpload) ? ((int)((double)fiS2.Progress() / (double)fiS2.BytesTransferred() * 100.0)) : (-1));
-										bool[] array5 = new bool[1];
-										NotifyFileProgress(0, fiS2.Name(), fiS2.Path(), fiS2.Progress(), num4, array3, array5);
-										if (array5[0])
+										fiS2.pending.Remove(oldestRequestId);
+										int percent = ((fiS2.BytesTransferred() != 0L && !realTimeUpload) ? ((int)((double)fiS2.Progress() / (double)fiS2.BytesTransferred() * 100.0)) : (-1));
+										bool[] cancel = new bool[1];
+										NotifyFileProgress(0, fiS2.Name(), fiS2.Path(), fiS2.Progress(), percent, sentData, cancel);
+										if (cancel[0])
 										{
 											fiS2.pending.SetMark(6);
 										}
@@ -3254,8 +3254,8 @@ namespace Ixvazo
 									}
 									else if (fiS2.pending.Mark() == 7)
 									{
-										ByteBuffer4 val30 = ReceiveResponse(103, 1, num3, "Close file handle");
-										fiS2.pending.Remove(num3);
+										ByteBuffer4 val30 = ReceiveResponse(103, 1, oldestRequestId, "Close file handle");
+										fiS2.pending.Remove(oldestRequestId);
 										if (SshSessionBase.GetMessageType(val30) == 101 && fiS2.pending.Count() == 0)
 										{
 											if (preserveFileTime && !interrupted)
@@ -3270,8 +3270,8 @@ namespace Ixvazo
 									}
 									else if (fiS2.pending.Mark() == 9)
 									{
-										ByteBuffer4 val31 = ReceiveResponse(101, 0, num3, "Set file properties");
-										fiS2.pending.Remove(num3);
+										ByteBuffer4 val31 = ReceiveResponse(101, 0, oldestRequestId, "Set file properties");
+										fiS2.pending.Remove(oldestRequestId);
 										if (SshSessionBase.GetMessageType(val31) == 101 && fiS2.pending.Count() == 0)
 										{
 											fiS2.pending.SetMark(10);
@@ -3283,21 +3283,21 @@ namespace Ixvazo
 							{
 								val2 = val32;
 							}
-							bool flag2 = false;
+							bool finished = false;
 							if (fiS2.pending.Mark() == 10 || val2 != null)
 							{
 								fiS2.Reset();
-								flag2 = true;
+								finished = true;
 							}
 							if (val2 != null)
 							{
-								if (flag)
+								if (throwErrors)
 								{
 									throw val2;
 								}
 								ReportFileError(val2.GetCode(), val2.GetMessageText(), fiS2.Name(), fiS2.Path());
 							}
-							else if (flag2)
+							else if (finished)
 							{
 								NotifyTransferComplete(1, fiS2.Name(), fiS2.Path());
 							}
@@ -3332,7 +3332,7 @@ namespace Ixvazo
 		private void UploadSequential()
 		{
 			ObjectList val = new ObjectList();
-			bool flag = false;
+			bool throwErrors = false;
 			ObjectList val2 = null;
 			try
 			{
@@ -3345,14 +3345,14 @@ namespace Ixvazo
 				else
 				{
 					val2 = new ObjectList();
-					flag = true;
-					long[] array = new long[1];
+					throwErrors = true;
+					long[] fileSize = new long[1];
 					ByteStream2 val4 = null;
 					try
 					{
 						if (uploadStream == null)
 						{
-							val4 = TransferSession.OpenUpload(localFile, array, startByte);
+							val4 = TransferSession.OpenUpload(localFile, fileSize, startByte);
 						}
 					}
 					catch (PgpException val3)
@@ -3411,8 +3411,8 @@ namespace Ixvazo
 							}
 							catch (IOException)
 							{
-								string str = "Failed to skip '" + startByte + "' bytes for upload stream.";
-								WriteTokenCode(305, str);
+								string skipMessage = "Failed to skip '" + startByte + "' bytes for upload stream.";
+								WriteTokenCode(305, skipMessage);
 							}
 							fiS.BeginUpload("", uploadStream, closeStreamAfterTransfer);
 							try
@@ -3426,7 +3426,7 @@ namespace Ixvazo
 						else
 						{
 							fiS.BeginUpload(localFile, val4, true);
-							fiS.BytesTransferred(array[0] - ((currentAction == 4) ? 0L : startByte));
+							fiS.BytesTransferred(fileSize[0] - ((currentAction == 4) ? 0L : startByte));
 						}
 						if (currentAction == 4)
 						{
@@ -3464,10 +3464,10 @@ namespace Ixvazo
 				Monitor.Enter(SyncLock);
 				try
 				{
-					byte[] array2 = new byte[maxFileData];
+					byte[] readBuffer = new byte[maxFileData];
 					while (true)
 					{
-						bool flag2 = false;
+						bool sessionsFinished = false;
 						for (int i = 0; i < val.Size(); i++)
 						{
 							if (!IsConnected())
@@ -3480,7 +3480,7 @@ namespace Ixvazo
 							TransferSession fiS2 = (TransferSession)val.ElementAt(i);
 							if (fiS2.IsReady())
 							{
-								flag2 = true;
+								sessionsFinished = true;
 								continue;
 							}
 							if (realTimeUpload && fiS2.Reporter() == null)
@@ -3488,40 +3488,40 @@ namespace Ixvazo
 								fiS2.SetReporter(new SyndicationDate().AddSeconds(realTimeUploadAgeLimit));
 							}
 							PgpException val8 = null;
-							bool flag3 = false;
-							byte[] array3 = null;
+							bool finished = false;
+							byte[] sentData = null;
 							try
 							{
-								int num = fiS2.UploadStream().Read(array2, 0, array2.Length);
-								if (num <= 0)
+								int readCount = fiS2.UploadStream().Read(readBuffer, 0, readBuffer.Length);
+								if (readCount <= 0)
 								{
 									if (realTimeUpload && fiS2.Reporter().CompareTo2(SyndicationDate.CreateNow()) > 0)
 									{
 										continue;
 									}
-									flag3 = true;
+									finished = true;
 								}
-								if (!flag3)
+								if (!finished)
 								{
 									ByteBuffer4 val9 = SftpHelper.CreateTypedPacket((byte)6);
 									val9.AppendPrefixed(fiS2.Data());
 									val9.AppendInt64(fiS2.StartByte());
 									if (transferMode == 1 && SftpHelper.BytesDiffer(localEol, serverEol))
 									{
-										int num2 = num;
-										array3 = SftpHelper.ReplaceBytes(array2, localEol, serverEol, num);
-										num = array3.Length;
-										val9.AppendLengthPrefixed(array3, 0, num);
+										int originalLength = readCount;
+										sentData = SftpHelper.ReplaceBytes(readBuffer, localEol, serverEol, readCount);
+										readCount = sentData.Length;
+										val9.AppendLengthPrefixed(sentData, 0, readCount);
 										if (!realTimeUpload)
 										{
-											fiS2.BytesTransferred(fiS2.BytesTransferred() + (num - num2));
+											fiS2.BytesTransferred(fiS2.BytesTransferred() + (readCount - originalLength));
 										}
 									}
 									else
 									{
-										val9.AppendLengthPrefixed(array2, 0, num);
-										array3 = new byte[num];
-										SystemUtils.CopyElements(array2, 0, array3, 0, num);
+										val9.AppendLengthPrefixed(readBuffer, 0, readCount);
+										sentData = new byte[readCount];
+										SystemUtils.CopyElements(readBuffer, 0, sentData, 0, readCount);
 									}
 									lastStatusCode = 0;
 									if (val2 != null)
@@ -3558,12 +3558,12 @@ namespace Ixvazo
 									{
 										SendRequest(val9, (byte)101, 0, "Write remote file");
 									}
-									fiS2.StartByte(fiS2.StartByte() + num);
-									fiS2.AddProgress(num);
+									fiS2.StartByte(fiS2.StartByte() + readCount);
+									fiS2.AddProgress(readCount);
 									int qlA = ((fiS2.BytesTransferred() != 0L && !realTimeUpload) ? ((int)((double)fiS2.Progress() / (double)fiS2.BytesTransferred() * 100.0)) : (-1));
-									bool[] array4 = new bool[1];
-									NotifyFileProgress(0, fiS2.Name(), fiS2.Path(), fiS2.Progress(), qlA, array3, array4);
-									flag3 = array4[0];
+									bool[] cancel = new bool[1];
+									NotifyFileProgress(0, fiS2.Name(), fiS2.Path(), fiS2.Progress(), qlA, sentData, cancel);
+									finished = cancel[0];
 									if (realTimeUpload)
 									{
 										fiS2.SetReporter(new SyndicationDate().AddSeconds(realTimeUploadAgeLimit));
@@ -3576,14 +3576,14 @@ namespace Ixvazo
 							}
 							catch (IOException val12)
 							{
-								string str4 = "Cannot read LocalFile: " + PgpException.Describe(val12);
-								val8 = new PgpException(305, str4);
+								string readErrorMessage = "Cannot read LocalFile: " + PgpException.Describe(val12);
+								val8 = new PgpException(305, readErrorMessage);
 							}
 							ByteBuffer4 val13 = null;
-							if (flag3 || val8 != null)
+							if (finished || val8 != null)
 							{
-								flag2 = true;
-								if (val8 == null && flag3 && preserveFileTime)
+								sessionsFinished = true;
+								if (val8 == null && finished && preserveFileTime)
 								{
 									val13 = BuildSetTimesPacket(fiS2);
 								}
@@ -3621,13 +3621,13 @@ namespace Ixvazo
 							}
 							if (val8 != null)
 							{
-								if (flag)
+								if (throwErrors)
 								{
 									throw val8;
 								}
 								ReportFileError(val8.GetCode(), val8.GetMessageText(), fiS2.Name(), fiS2.Path());
 							}
-							else if (flag3)
+							else if (finished)
 							{
 								if (val13 != null)
 								{
@@ -3644,7 +3644,7 @@ namespace Ixvazo
 							}
 						}
 						int j = 0;
-						while (flag2 && j < val.Size())
+						while (sessionsFinished && j < val.Size())
 						{
 							if (((TransferSession)val.ElementAt(j)).IsReady())
 							{
@@ -3664,7 +3664,7 @@ namespace Ixvazo
 						{
 							return;
 						}
-						flag = flag && val.Size() <= 1;
+						throwErrors = throwErrors && val.Size() <= 1;
 					}
 				}
 				finally
@@ -3690,9 +3690,9 @@ namespace Ixvazo
 				}
 				else
 				{
-					string str = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, session.Path());
+					string remoteFilePath = SftpHelper.CombineRemotePath(allowBackslashInName, remotePath, session.Path());
 					val = SftpHelper.CreateTypedPacket((byte)9);
-					val.AppendNamedString(str, GetEncodingName());
+					val.AppendNamedString(remoteFilePath, GetEncodingName());
 				}
 				SftpFileAttributes val2 = new SftpFileAttributes();
 				FilePath val3 = new FilePath(session.Name());
@@ -3745,8 +3745,8 @@ namespace Ixvazo
 			ByteBuffer4 val2 = SendRequest(val, (byte)104, 2, "Canonicalize path");
 			if (lastStatusCode == 2)
 			{
-				string str = "Cannot resolve path \"" + path + "\": path does not exist.";
-				throw new PgpException(1106, str);
+				string message = "Cannot resolve path \"" + path + "\": path does not exist.";
+				throw new PgpException(1106, message);
 			}
 			val2.ReadInt32();
 			path = val2.ReadEncoded(GetEncodingName());
@@ -3869,15 +3869,15 @@ namespace Ixvazo
 		protected internal override void OnChannelData(SshChannel channel, ByteBuffer4 data)
 		{
 			int i = data.ReadInt32();
-			int num = 0;
+			int count = 0;
 			while (i > 0)
 			{
 				if (readPhase == 0)
 				{
-					num = Math.Min(i, 4 - lengthBytesRead);
-					data.ReadInto(lengthBytes, lengthBytesRead, num);
-					lengthBytesRead += num;
-					i -= num;
+					count = Math.Min(i, 4 - lengthBytesRead);
+					data.ReadInto(lengthBytes, lengthBytesRead, count);
+					lengthBytesRead += count;
+					i -= count;
 					if (lengthBytesRead < 4)
 					{
 						continue;
@@ -3885,18 +3885,18 @@ namespace Ixvazo
 					packetLength = StringHelper.ReadInt32BigEndian(lengthBytes, 0);
 					if (packetLength < 1)
 					{
-						string str = "Received invalid SFTP packet length from server (" + packetLength + ").";
-						throw new PgpException(1105, str);
+						string message = "Received invalid SFTP packet length from server (" + packetLength + ").";
+						throw new PgpException(1105, message);
 					}
 					packetBytesRead = 0;
 					readPhase = 1;
 					continue;
 				}
-				num = Math.Min(i, packetLength - packetBytesRead);
-				EnsurePacketCapacity(packetBytesRead + num);
-				data.ReadInto(packetBuffer, packetBytesRead, num);
-				packetBytesRead += num;
-				i -= num;
+				count = Math.Min(i, packetLength - packetBytesRead);
+				EnsurePacketCapacity(packetBytesRead + count);
+				data.ReadInto(packetBuffer, packetBytesRead, count);
+				packetBytesRead += count;
+				i -= count;
 				if (packetBytesRead != packetLength)
 				{
 					continue;
@@ -3938,9 +3938,9 @@ namespace Ixvazo
 
 		public void AddDirectoryEntry(DavFileInfo entry)
 		{
-			for (int num = 0; num < ignoredEntries.Length; num++)
+			for (int i = 0; i < ignoredEntries.Length; i++)
 			{
-				if (entry.GetContentType().Equals(ignoredEntries[num].ToLower(CultureInfo.InvariantCulture)))
+				if (entry.GetContentType().Equals(ignoredEntries[i].ToLower(CultureInfo.InvariantCulture)))
 				{
 					return;
 				}

@@ -471,18 +471,18 @@ namespace Ixvazo
 
 		public void SetKeyFlags(int flags)
 		{
-			byte[] array = new byte[1];
-			array[0] = (byte)(flags & 0xFF);
+			byte[] flagBytes = new byte[1];
+			flagBytes[0] = (byte)(flags & 0xFF);
 			RawPacketTag27 keyFlagsSubpacket = (RawPacketTag27)FindSubpacket(27);
 			if (keyFlagsSubpacket == null)
 			{
 				RawPacketTag27 newKeyFlagsSubpacket = (RawPacketTag27)CreateSubpacket(27, false);
-				newKeyFlagsSubpacket.SetBytes(array, 1);
+				newKeyFlagsSubpacket.SetBytes(flagBytes, 1);
 				ResetBuffer().Add(newKeyFlagsSubpacket);
 			}
 			else
 			{
-				keyFlagsSubpacket.SetBytes(array, 1);
+				keyFlagsSubpacket.SetBytes(flagBytes, 1);
 			}
 			base.MarkNeedsEncode();
 		}

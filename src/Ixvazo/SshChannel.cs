@@ -146,9 +146,9 @@ namespace Ixvazo
         {
             // Hands the array to the caller and leaves the channel empty, so the same bytes are
             // not returned twice.
-            byte[] array = this.data;
+            byte[] taken = this.data;
             this.data = SecurityProvider.EmptyBytes;
-            return array;
+            return taken;
         }
 
         public bool HasData()
@@ -166,10 +166,10 @@ namespace Ixvazo
             // Copies into a new array sized to old plus i bytes; i must not exceed c.Length - d.
             if (this.data.Length != 0)
             {
-                byte[] array = new byte[this.data.Length + i];
-                SystemUtils.CopyElements(this.data, 0, array, 0, this.data.Length);
-                SystemUtils.CopyElements(c, d, array, this.data.Length, i);
-                this.data = array;
+                byte[] combined = new byte[this.data.Length + i];
+                SystemUtils.CopyElements(this.data, 0, combined, 0, this.data.Length);
+                SystemUtils.CopyElements(c, d, combined, this.data.Length, i);
+                this.data = combined;
             }
             else
             {
@@ -434,7 +434,7 @@ namespace Ixvazo
 
         public int ComputeReadCount(int c, int d)
         {
-            long num = 0L;
+            long readCount = 0L;
             // 48 bytes of each packet are held back from the remote packet size. If that size is
             // below 48, the caller's d stands in for it. Example: remote size 32768 and request
             // 100000 give 32720, then capped by the remote window.
@@ -443,10 +443,10 @@ namespace Ixvazo
             {
                 i = d - 48;
             }
-            num = (long)((c < i) ? c : i);
-            num = ((num < this.GetRemoteWindow()) ? num : this.GetRemoteWindow());
+            readCount = (long)((c < i) ? c : i);
+            readCount = ((readCount < this.GetRemoteWindow()) ? readCount : this.GetRemoteWindow());
             // The cast is safe because the result never exceeds c, an int.
-            return (int)num;
+            return (int)readCount;
         }
 
         public void SetSession(SshSessionBase c)

@@ -478,9 +478,9 @@ namespace Ixvazo
 			{
 				base.WaitForTimeout(timeout);
 			}
-			catch (Exception ex2)
+			catch (Exception caught)
 			{
-				ex = ex2;
+				ex = caught;
 			}
 			if (!isRtorlelixing && rtorlelixEnabled && GetPublicKeyNames() > 0)
 			{
@@ -950,26 +950,26 @@ namespace Ixvazo
 		{
 			if (KeyExchangeAlgorithms.IsEcdh(KeyExchangeName))
 			{
-				byte[] array = null;
+				byte[] sharedSecret = null;
 				CertificateKey pK_ = new CertificateKey(ephemeralKey.curveId, serverEcdhPublic);
 				try
 				{
-					array = CryptoUtilities.ComputeSharedSecret(ephemeralKey, pK_);
+					sharedSecret = CryptoUtilities.ComputeSharedSecret(ephemeralKey, pK_);
 				}
 				catch (Exception ex)
 				{
 					WriteTokenCode(ErrorDiffieHellman, PgpException.GetExceptionMessage(ex));
 				}
-				dhSharedSecret = new BigIntegerValue(1, array);
+				dhSharedSecret = new BigIntegerValue(1, sharedSecret);
 				return;
 			}
 			try
 			{
 				dhSharedSecret = new BigIntegerValue(1, DiffieHellman.DeriveSecret(dhClientValue, dhServerValue, dhPublic, dhPrime, dhGenerator));
 			}
-			catch (Exception ex2)
+			catch (Exception dhException)
 			{
-				throw new PgpException(ErrorDiffieHellman, "Diffie Hellman failed. " + ex2.Message);
+				throw new PgpException(ErrorDiffieHellman, "Diffie Hellman failed. " + dhException.Message);
 			}
 		}
 
@@ -982,17 +982,17 @@ namespace Ixvazo
 			}
 			if (KeyExchangeAlgorithms.IsEcdh(KeyExchangeName))
 			{
-				byte[] array = null;
+				byte[] sharedSecret = null;
 				CertificateKey pK_ = new CertificateKey(ephemeralKey.curveId, serverEcdhPublic);
 				try
 				{
-					array = CryptoUtilities.ComputeSharedSecret(ephemeralKey, pK_);
+					sharedSecret = CryptoUtilities.ComputeSharedSecret(ephemeralKey, pK_);
 				}
 				catch (Exception ex)
 				{
 					WriteTokenCode(ErrorDiffieHellman, PgpException.GetExceptionMessage(ex));
 				}
-				dhSharedSecret = new BigIntegerValue(1, array);
+				dhSharedSecret = new BigIntegerValue(1, sharedSecret);
 			}
 			else
 			{
@@ -1084,10 +1084,10 @@ namespace Ixvazo
 					keyHashAlgorithm = CryptoUtilities.CreateHashAlgorithm("SHA256");
 				}
 				ephemeralKey = (CertificateKey)CryptoUtilities.ExportAsymmetricKey(bj, true);
-				byte[] array = SecurityProvider.EmptyBytes;
-				array = ((!KeyExchangeName.Equals("curve25519-sha256") && !KeyExchangeName.Equals("curve25519-sha256@libssh.org")) ? ephemeralKey.EncodePublicPoint(false) : ephemeralKey.rawPublicKey);
-				SetClientDhBytes(array);
-				aa.AppendPrefixed(array);
+				byte[] publicPoint = SecurityProvider.EmptyBytes;
+				publicPoint = ((!KeyExchangeName.Equals("curve25519-sha256") && !KeyExchangeName.Equals("curve25519-sha256@libssh.org")) ? ephemeralKey.EncodePublicPoint(false) : ephemeralKey.rawPublicKey);
+				SetClientDhBytes(publicPoint);
+				aa.AppendPrefixed(publicPoint);
 				SendPacketDuringKex(aa, true);
 			}
 			catch (CryptoException2 oC2)
@@ -1100,7 +1100,7 @@ namespace Ixvazo
 		{
 			dhPrime = new BigIntegerValue(1, packet.ReadLengthPrefixed());
 			dhGenerator = new BigIntegerValue(1, packet.ReadLengthPrefixed());
-			int num = dhPrime.GetBitLength();
+			int primeBits = dhPrime.GetBitLength();
 			try
 			{
 				keyHashAlgorithm = ((!KeyExchangeName.Equals(KeyExchangeAlgorithms.DhGexSha256Name)) ? CryptoUtilities.CreateHashAlgorithm("SHA1") : CryptoUtilities.CreateHashAlgorithm("SHA256"));
@@ -1110,8 +1110,8 @@ namespace Ixvazo
 				string message = "Cannot set diffie-hellman group: " + PgpException.GetExceptionMessage(oC2);
 				throw new PgpException(SshSessionBase.ErrorDhGroup, message);
 			}
-			SetDhPublic(new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(num / 8)));
-			LogInfo("Sending Diffie-Hellman group exchange init message. Server selected safe prime with order of " + num + " bits.");
+			SetDhPublic(new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(primeBits / 8)));
+			LogInfo("Sending Diffie-Hellman group exchange init message. Server selected safe prime with order of " + primeBits + " bits.");
 			packet = SshSessionBase.NewPacket(32);
 			packet.AppendPrefixed(dhServerValue.ToSignedBytes());
 			SendPacketDuringKex(packet, true);
@@ -1120,68 +1120,68 @@ namespace Ixvazo
 		protected internal void ProcessDhReply(ByteBuffer4 packet)
 		{
 			LogInfo("Verifying server's Diffie-Hellman key exchange response.");
-			byte[] array = packet.ReadLengthPrefixed();
-			SetHostKeyBytes(array);
-			byte[] array2 = SecurityProvider.EmptyBytes;
-			bool flag = false;
+			byte[] hostKeyBlob = packet.ReadLengthPrefixed();
+			SetHostKeyBytes(hostKeyBlob);
+			byte[] caKey = SecurityProvider.EmptyBytes;
+			bool certificateValid = false;
 			string text = "";
-			string text2 = "";
+			string commonName = "";
 			CertificateManager2 xBS = null;
 			if (StringHelper.EqualsIgnoringCase(ServerHostKeyName, "ssh-rsa-cert-v01@openssh.com"))
 			{
-				System.Collections.Hashtable hashtable = ParseCertificate(array);
+				System.Collections.Hashtable hashtable = ParseCertificate(hostKeyBlob);
 				xBS = new CertificateManager2(10, (byte[])DictionaryHelper.GetValue(hashtable, "HostKey"), "", "");
-				array2 = (byte[])DictionaryHelper.GetValue(hashtable, "CAKey");
-				flag = StringHelper.EqualsIgnoringCase("true", (string)DictionaryHelper.GetValue(hashtable, "Result"));
+				caKey = (byte[])DictionaryHelper.GetValue(hashtable, "CAKey");
+				certificateValid = StringHelper.EqualsIgnoringCase("true", (string)DictionaryHelper.GetValue(hashtable, "Result"));
 			}
 			else if (SshSessionBase.IsX509Algorithm(ServerHostKeyName))
 			{
-				xBS = new CertificateManager2(array);
+				xBS = new CertificateManager2(hostKeyBlob);
 				text = xBS.GetSubjectNameText();
-				text2 = xBS.GetCommonName();
+				commonName = xBS.GetCommonName();
 			}
 			else
 			{
-				xBS = new CertificateManager2(10, array, "", "");
+				xBS = new CertificateManager2(10, hostKeyBlob, "", "");
 			}
 			if (serverHostKey == null)
 			{
 				serverHostKey = xBS;
-				bool[] array3 = new bool[1] { acceptAnyServerHostKey };
+				bool[] accept = new bool[1] { acceptAnyServerHostKey };
 				if (acceptedHostKey != null)
 				{
-					Certificate obj = acceptedHostKey.GetPublicKey();
+					Certificate acceptedPublicKey = acceptedHostKey.GetPublicKey();
 					Certificate xXh = serverHostKey.GetPublicKey();
-					if (obj != null && xXh != null)
+					if (acceptedPublicKey != null && xXh != null)
 					{
-						array3[0] = obj.Equals(xXh);
+						accept[0] = acceptedPublicKey.Equals(xXh);
 					}
 				}
-				string text3 = serverHostKey.GetFingerprint(GetFingerprintHashAlgorithm());
+				string fingerprint = serverHostKey.GetFingerprint(GetFingerprintHashAlgorithm());
 				if (acceptedFingerprints != null && acceptedFingerprints.Length > 0)
 				{
-					string[] array4 = StringHelper.SplitOnAny(acceptedFingerprints, ",", true, false);
-					if (array4 != null && array4.Length != 0)
+					string[] fingerprintList = StringHelper.SplitOnAny(acceptedFingerprints, ",", true, false);
+					if (fingerprintList != null && fingerprintList.Length != 0)
 					{
-						for (int i = 0; !array3[0] && i < array4.Length; i++)
+						for (int i = 0; !accept[0] && i < fingerprintList.Length; i++)
 						{
-							array3[0] |= StringHelper.EqualsIgnoringCase(text3, array4[i]);
+							accept[0] |= StringHelper.EqualsIgnoringCase(fingerprint, fingerprintList[i]);
 						}
-						if (!array3[0])
+						if (!accept[0])
 						{
-							string[] array5 = new string[3] { "SHA256", "SHA1", "MD5" };
-							foreach (string text4 in array5)
+							string[] hashAlgorithms = new string[3] { "SHA256", "SHA1", "MD5" };
+							foreach (string hashAlgorithm in hashAlgorithms)
 							{
-								if (StringHelper.EqualsIgnoringCase(text4, GetFingerprintHashAlgorithm()))
+								if (StringHelper.EqualsIgnoringCase(hashAlgorithm, GetFingerprintHashAlgorithm()))
 								{
 									continue;
 								}
-								string text5 = serverHostKey.GetFingerprint(text4);
-								for (int j = 0; !array3[0] && j < array4.Length; j++)
+								string otherFingerprint = serverHostKey.GetFingerprint(hashAlgorithm);
+								for (int j = 0; !accept[0] && j < fingerprintList.Length; j++)
 								{
-									array3[0] |= StringHelper.EqualsIgnoringCase(text5, array4[j]);
+									accept[0] |= StringHelper.EqualsIgnoringCase(otherFingerprint, fingerprintList[j]);
 								}
-								if (array3[0])
+								if (accept[0])
 								{
 									break;
 								}
@@ -1189,33 +1189,33 @@ namespace Ixvazo
 						}
 					}
 				}
-				if (!array3[0] & flag && array2.Length != 0 && !StringHelper.IsEmptyOrNull(serverCaKey) && StringHelper.ArraysEqual(array2, ParseSignedHostKey(serverCaKey, null)))
+				if (!accept[0] & certificateValid && caKey.Length != 0 && !StringHelper.IsEmptyOrNull(serverCaKey) && StringHelper.ArraysEqual(caKey, ParseSignedHostKey(serverCaKey, null)))
 				{
-					array3[0] = true;
+					accept[0] = true;
 				}
-				string text6 = "";
+				string certificateStatus = "";
 				if (SshSessionBase.IsX509Algorithm(ServerHostKeyName))
 				{
-					string[] array6 = new string[1];
-					string[] array7 = new string[1];
-					uint num = 0u;
+					string[] errorMessage = new string[1];
+					string[] statusMessage = new string[1];
+					uint verifyResult = 0u;
 					try
 					{
-						num = CertificateEncoding.VerifyServerCertificate(serverHostKey, new ObjectList(), "", "", 0, "", "", array6, array7);
+						verifyResult = CertificateEncoding.VerifyServerCertificate(serverHostKey, new ObjectList(), "", "", 0, "", "", errorMessage, statusMessage);
 					}
 					catch (Exception)
 					{
 					}
-					array3[0] = num == 0;
-					if (!StringHelper.IsEmptyOrNull(array7[0]))
+					accept[0] = verifyResult == 0;
+					if (!StringHelper.IsEmptyOrNull(statusMessage[0]))
 					{
-						text6 = array7[0];
+						certificateStatus = statusMessage[0];
 					}
 				}
 				currentHostKey = serverHostKey;
-				OnHostKeyValidation(array, text3, ServerHostKeyName, text, text2, text6, array3);
+				OnHostKeyValidation(hostKeyBlob, fingerprint, ServerHostKeyName, text, commonName, certificateStatus, accept);
 				currentHostKey = null;
-				if (!array3[0])
+				if (!accept[0])
 				{
 					throw new PgpException(ErrorHostKeyRejected, "Server's host key has been rejected by user.");
 				}
@@ -1223,14 +1223,14 @@ namespace Ixvazo
 			else
 			{
 				LogInfo("Verifying that server's host key matches original.");
-				Certificate obj2 = xBS.GetPublicKey();
+				Certificate newPublicKey = xBS.GetPublicKey();
 				Certificate xXh2 = serverHostKey.GetPublicKey();
-				bool flag2 = false;
-				if (obj2 != null && xXh2 != null)
+				bool keysMatch = false;
+				if (newPublicKey != null && xXh2 != null)
 				{
-					flag2 = obj2.Equals(xXh2);
+					keysMatch = newPublicKey.Equals(xXh2);
 				}
-				if (!flag2)
+				if (!keysMatch)
 				{
 					throw new PgpException(ErrorHostKeyRejected, "Server's host key was different during key renegotiation.");
 				}
@@ -1246,8 +1246,8 @@ namespace Ixvazo
 			}
 			byte[] bytes = packet.ReadLengthPrefixed();
 			BuildExchangeHash();
-			string text7 = ((!(ServerHostKeyName == "ssh-rsa-cert-v01@openssh.com")) ? ServerHostKeyName : "ssh-rsa");
-			if (!this.VerifySignatureWithKey(serverHostKey, text7, bytes, GetExchangeHash()))
+			string signatureAlgorithm = ((!(ServerHostKeyName == "ssh-rsa-cert-v01@openssh.com")) ? ServerHostKeyName : "ssh-rsa");
+			if (!this.VerifySignatureWithKey(serverHostKey, signatureAlgorithm, bytes, GetExchangeHash()))
 			{
 				throw new PgpException(ErrorHostKeyVerification, "Cannot verify server host key.");
 			}
@@ -1279,67 +1279,67 @@ namespace Ixvazo
 			{
 				text = publicKeyAlgorithms + text;
 			}
-			string[] array = StringHelper.SplitOnAny(text, ",", true, true);
-			string[] array2 = ((remoteSigAlgorithms.Length > 0) ? StringHelper.SplitOnAny(remoteSigAlgorithms, ",", true, true) : null);
-			for (int i = 0; i < array.Length; i++)
+			string[] localAlgorithms = StringHelper.SplitOnAny(text, ",", true, true);
+			string[] remoteAlgorithms = ((remoteSigAlgorithms.Length > 0) ? StringHelper.SplitOnAny(remoteSigAlgorithms, ",", true, true) : null);
+			for (int i = 0; i < localAlgorithms.Length; i++)
 			{
-				string text2 = array[i].Trim();
+				string algorithm = localAlgorithms[i].Trim();
 				if (GetHostKeyType() == 1)
 				{
-					if (array2 != null)
+					if (remoteAlgorithms != null)
 					{
 						string[] array3;
-						if (StringHelper.ContainsValue(array3 = array, "rsa-sha2-256") && StringHelper.ContainsValue(array3 = array2, "rsa-sha2-256"))
+						if (StringHelper.ContainsValue(array3 = localAlgorithms, "rsa-sha2-256") && StringHelper.ContainsValue(array3 = remoteAlgorithms, "rsa-sha2-256"))
 						{
 							return "rsa-sha2-256";
 						}
-						if (StringHelper.ContainsValue(array3 = array, "rsa-sha2-512") && StringHelper.ContainsValue(array3 = array2, "rsa-sha2-512"))
+						if (StringHelper.ContainsValue(array3 = localAlgorithms, "rsa-sha2-512") && StringHelper.ContainsValue(array3 = remoteAlgorithms, "rsa-sha2-512"))
 						{
 							return "rsa-sha2-512";
 						}
 					}
-					if (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(text2, "ssh-rsa"))
+					if (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(algorithm, "ssh-rsa"))
 					{
 						return "ssh-rsa";
 					}
-					if (StringHelper.EqualsIgnoringCase(text2, "rsa-sha2-256"))
+					if (StringHelper.EqualsIgnoringCase(algorithm, "rsa-sha2-256"))
 					{
 						return "rsa-sha2-256";
 					}
-					if (StringHelper.EqualsIgnoringCase(text2, "rsa-sha2-512"))
+					if (StringHelper.EqualsIgnoringCase(algorithm, "rsa-sha2-512"))
 					{
 						return "rsa-sha2-512";
 					}
-					if (StringHelper.EqualsIgnoringCase(text2, "rsa-sha2-256-cert-v01@openssh.com"))
+					if (StringHelper.EqualsIgnoringCase(algorithm, "rsa-sha2-256-cert-v01@openssh.com"))
 					{
 						return "rsa-sha2-256-cert-v01@openssh.com";
 					}
-					if (StringHelper.EqualsIgnoringCase(text2, "rsa-sha2-512-cert-v01@openssh.com"))
+					if (StringHelper.EqualsIgnoringCase(algorithm, "rsa-sha2-512-cert-v01@openssh.com"))
 					{
 						return "rsa-sha2-512-cert-v01@openssh.com";
 					}
 				}
-				if (GetHostKeyType() == 2 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(text2, "ssh-dss")))
+				if (GetHostKeyType() == 2 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(algorithm, "ssh-dss")))
 				{
 					return "ssh-dss";
 				}
-				if (GetHostKeyType() == 3 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(text2, "ecdsa-sha2-nistp256") || StringHelper.EqualsIgnoringCase(text2, "ecdsa-sha2-nistp384") || StringHelper.EqualsIgnoringCase(text2, "ecdsa-sha2-nistp521")))
+				if (GetHostKeyType() == 3 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp256") || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp384") || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp521")))
 				{
 					return new ByteBuffer4(GetPublicKeyBlob(GetPrivateKey())).ReadString();
 				}
-				if (GetHostKeyType() == 4 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(text2, "ssh-ed448")))
+				if (GetHostKeyType() == 4 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed448")))
 				{
 					return "ssh-ed448";
 				}
-				if (GetHostKeyType() == 4 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(text2, "ssh-ed25519")))
+				if (GetHostKeyType() == 4 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed25519")))
 				{
 					return "ssh-ed25519";
 				}
-				if (GetHostKeyType() == 1 && !GetPrivateKey().IsSelfSigned() && StringHelper.EqualsIgnoringCase(text2, "x509v3-sign-rsa"))
+				if (GetHostKeyType() == 1 && !GetPrivateKey().IsSelfSigned() && StringHelper.EqualsIgnoringCase(algorithm, "x509v3-sign-rsa"))
 				{
 					return "x509v3-sign-rsa";
 				}
-				if (GetHostKeyType() == 2 && !GetPrivateKey().IsSelfSigned() && StringHelper.EqualsIgnoringCase(text2, "x509v3-sign-dss"))
+				if (GetHostKeyType() == 2 && !GetPrivateKey().IsSelfSigned() && StringHelper.EqualsIgnoringCase(algorithm, "x509v3-sign-dss"))
 				{
 					return "x509v3-sign-dss";
 				}
@@ -1376,29 +1376,29 @@ namespace Ixvazo
 			{
 				text = xmt2.ReadString();
 			}
-			bool[] array = new bool[7] { true, false, false, false, false, false, false };
+			bool[] triedMethods = new bool[7] { true, false, false, false, false, false, false };
 			IntPtr intPtr = ((pageantAuthMode != 0) ? FindWindow("Pageant", "Pageant") : IntPtr.Zero);
-			bool flag = false;
+			bool promptForPassword = false;
 			while (SshSessionBase.GetMessageType(xmt2) != 52)
 			{
-				string[] array2 = StringHelper.SplitBySeparator(text, ",");
-				string text2 = "Anonymous";
+				string[] availableMethods = StringHelper.SplitBySeparator(text, ",");
+				string methodName = "Anonymous";
 				xmt = SshSessionBase.NewPacket(50);
 				xmt.AppendNamedString(userName, "UTF-8");
 				xmt.AppendNamedString(serviceName, "US-ASCII");
-				string[] array3;
+				string[] customAuthData;
 				object[] array4;
 				if (GetAbsoluteTimeout() == 6)
 				{
 					LogInfo("Attempting custom authentication.");
 					do
 					{
-						array3 = new string[1] { EncodeBytesToString(xmt2.ToArray()) };
-						PromptCustomAuth(array3);
+						customAuthData = new string[1] { EncodeBytesToString(xmt2.ToArray()) };
+						PromptCustomAuth(customAuthData);
 						xmt = new ByteBuffer4();
 						xmt.AppendInt32(0);
 						xmt.AppendByteInt(0);
-						xmt.AppendBytes(DecodeStringToBytes(array3[0]));
+						xmt.AppendBytes(DecodeStringToBytes(customAuthData[0]));
 						xmt2 = SendAndWait(xmt, SecurityProvider.EmptyBytes);
 						if (SshSessionBase.GetMessageType(xmt2) == 52)
 						{
@@ -1407,9 +1407,9 @@ namespace Ixvazo
 					}
 					while (SshSessionBase.GetMessageType(xmt2) != 51);
 				}
-				else if (StringHelper.ContainsValue(array4 = array2, "publickey") && (GetHostKeyType() != 0 || pageantAuthMode == 2 || intPtr != IntPtr.Zero) && !array[3])
+				else if (StringHelper.ContainsValue(array4 = availableMethods, "publickey") && (GetHostKeyType() != 0 || pageantAuthMode == 2 || intPtr != IntPtr.Zero) && !triedMethods[3])
 				{
-					text2 = "Public key";
+					methodName = "Public key";
 					LogInfo("Attempting public key authentication.");
 					if (pageantAuthMode == 2 || (GetHostKeyType() == 0 && intPtr != IntPtr.Zero))
 					{
@@ -1428,7 +1428,7 @@ namespace Ixvazo
 							}
 							if (pageantAuthMode == 1)
 							{
-								array[3] = true;
+								triedMethods[3] = true;
 								continue;
 							}
 						}
@@ -1436,9 +1436,9 @@ namespace Ixvazo
 					else
 					{
 						byte[] blob = SecurityProvider.EmptyBytes;
-						string text3 = "";
-						int num = 0;
-						string text4 = "";
+						string signatureAlgorithm = "";
+						int keyAlgorithmId = 0;
+						string digestAlgorithm = "";
 						Pkcs11TokenManager xAN = null;
 						if (GetPrivateKey() != null && GetPrivateKey().IsSpecialStore())
 						{
@@ -1446,42 +1446,42 @@ namespace Ixvazo
 							{
 								xAN = new Pkcs11TokenManager(null, SyncLock);
 								xAN.LoadCertificate(GetPrivateKey());
-								num = GetPrivateKey().GetKeyAlgorithmId();
-								if (num == 1)
+								keyAlgorithmId = GetPrivateKey().GetKeyAlgorithmId();
+								if (keyAlgorithmId == 1)
 								{
-									text3 = "ssh-rsa";
+									signatureAlgorithm = "ssh-rsa";
 								}
-								else if (num == 2)
+								else if (keyAlgorithmId == 2)
 								{
-									text3 = "ssh-dss";
+									signatureAlgorithm = "ssh-dss";
 								}
-								else if (num == 3)
+								else if (keyAlgorithmId == 3)
 								{
 									switch (((CertificateKey)CertificateEncoding.ToEcParametersObject(GetPrivateKey())).curveId)
 									{
 									case 0:
-										text4 = "SHA256";
-										text3 = "ecdsa-sha2-nistp256";
+										digestAlgorithm = "SHA256";
+										signatureAlgorithm = "ecdsa-sha2-nistp256";
 										break;
 									case 1:
-										text4 = "SHA384";
-										text3 = "ecdsa-sha2-nistp384";
+										digestAlgorithm = "SHA384";
+										signatureAlgorithm = "ecdsa-sha2-nistp384";
 										break;
 									case CertificateKey.CurveP521:
-										text4 = "SHA512";
-										text3 = "ecdsa-sha2-nistp521";
+										digestAlgorithm = "SHA512";
+										signatureAlgorithm = "ecdsa-sha2-nistp521";
 										break;
 									}
 								}
-								else if (num == 4)
+								else if (keyAlgorithmId == 4)
 								{
 									switch (((CertificateKey)CertificateEncoding.ToEdParametersObject(GetPrivateKey())).curveId)
 									{
 									case 3:
-										text3 = "ssh-ed25519";
+										signatureAlgorithm = "ssh-ed25519";
 										break;
 									case 4:
-										text3 = "ssh-ed448";
+										signatureAlgorithm = "ssh-ed448";
 										break;
 									}
 								}
@@ -1501,9 +1501,9 @@ namespace Ixvazo
 						{
 							if (!StringHelper.IsEmptyOrNull(signedCertificate))
 							{
-								string[] array5 = new string[1];
-								blob = ParseSignedHostKey(signedCertificate, array5);
-								text3 = array5[0];
+								string[] signedKeyType = new string[1];
+								blob = ParseSignedHostKey(signedCertificate, signedKeyType);
+								signatureAlgorithm = signedKeyType[0];
 								if (blob.Length == 0)
 								{
 									LogInfo("Failed to parse 'SignedSSHCert': \"" + signedCertificate + "\".");
@@ -1511,17 +1511,17 @@ namespace Ixvazo
 							}
 							else
 							{
-								text3 = SelectSignatureAlgorithm();
-								blob = SelectHostKey(text3);
+								signatureAlgorithm = SelectSignatureAlgorithm();
+								blob = SelectHostKey(signatureAlgorithm);
 								if (GetLogLevel() >= 2)
 								{
-									LogAtLevel(2, "Selected public key signature algorithm: " + text3);
+									LogAtLevel(2, "Selected public key signature algorithm: " + signatureAlgorithm);
 								}
 							}
 						}
 						xmt.AppendNamedString("publickey", "US-ASCII");
 						xmt.AppendBool(false);
-						xmt.AppendString(text3);
+						xmt.AppendString(signatureAlgorithm);
 						xmt.AppendPrefixed(blob);
 						xmt2 = SendAndWait(xmt, new byte[3] { 60, 51, 52 });
 						if (SshSessionBase.GetMessageType(xmt2) == 60)
@@ -1531,7 +1531,7 @@ namespace Ixvazo
 							xmt.AppendNamedString(serviceName, "US-ASCII");
 							xmt.AppendNamedString("publickey", "US-ASCII");
 							xmt.AppendBool(true);
-							xmt.AppendString(text3);
+							xmt.AppendString(signatureAlgorithm);
 							xmt.AppendPrefixed(blob);
 							ByteBuffer4 xmt3 = new ByteBuffer4();
 							xmt3.AppendPrefixed(GetSessionId());
@@ -1540,31 +1540,31 @@ namespace Ixvazo
 							{
 								try
 								{
-									byte[] b3;
-									if (num == 1)
+									byte[] signature;
+									if (keyAlgorithmId == 1)
 									{
 										xAN.SetState(6);
 										xAN.SetInputData(xmt3.ToArray());
 									}
-									else if (num == 3)
+									else if (keyAlgorithmId == 3)
 									{
-										byte[] array6 = CryptoUtilities.CreateHashAlgorithm(text4).ComputeHash(xmt3.ToArray());
+										byte[] digest = CryptoUtilities.CreateHashAlgorithm(digestAlgorithm).ComputeHash(xmt3.ToArray());
 										xAN.SetState(4161);
-										xAN.SetInputData(array6);
+										xAN.SetInputData(digest);
 									}
 									xAN.Sign();
-									b3 = xAN.GetSyncLock();
-									if (num == 3)
+									signature = xAN.GetSyncLock();
+									if (keyAlgorithmId == 3)
 									{
 										ByteBuffer4 xmt4 = new ByteBuffer4();
-										int num2 = b3.Length / 2;
-										xmt4.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyBytes(b3, 0, num2)));
-										xmt4.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyBytes(b3, num2, num2)));
-										b3 = xmt4.ToArray();
+										int halfLength = signature.Length / 2;
+										xmt4.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyBytes(signature, 0, halfLength)));
+										xmt4.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyBytes(signature, halfLength, halfLength)));
+										signature = xmt4.ToArray();
 									}
-									xmt.AppendInt32(text3.Length + b3.Length + 8);
-									xmt.AppendString(text3);
-									xmt.AppendPrefixed(b3);
+									xmt.AppendInt32(signatureAlgorithm.Length + signature.Length + 8);
+									xmt.AppendString(signatureAlgorithm);
+									xmt.AppendPrefixed(signature);
 								}
 								finally
 								{
@@ -1578,7 +1578,7 @@ namespace Ixvazo
 							}
 							else
 							{
-								SignData(xmt, xmt3.ToArray(), text3);
+								SignData(xmt, xmt3.ToArray(), signatureAlgorithm);
 							}
 							xmt2 = SendAndWait(xmt, new byte[2] { 52, 51 });
 							if (SshSessionBase.GetMessageType(xmt2) == 51 && allowRejectedSignature && xmt2.GetByteAt(xmt2.GetLength() - 1) == 0)
@@ -1589,28 +1589,28 @@ namespace Ixvazo
 					}
 					if (doNotRepeatAuthMethods)
 					{
-						array[3] = true;
+						triedMethods[3] = true;
 					}
 				}
-				else if (SecurityProvider.PlatformSecurityApiEnabled && StringHelper.ContainsValue(array4, "gssapi-with-mic") && GetAbsoluteTimeout() == 5 && !array[5])
+				else if (SecurityProvider.PlatformSecurityApiEnabled && StringHelper.ContainsValue(array4, "gssapi-with-mic") && GetAbsoluteTimeout() == 5 && !triedMethods[5])
 				{
-					text2 = "GSS-API with MIC";
+					methodName = "GSS-API with MIC";
 					LogInfo("Attempting GSS-API with MIC authentication.");
 					xmt.AppendNamedString("gssapi-with-mic", "US-ASCII");
 					if (doNotRepeatAuthMethods)
 					{
-						array[5] = true;
+						triedMethods[5] = true;
 					}
 				}
-				else if (StringHelper.ContainsValue(array4, "password") && password != null && password.Length > 0 && !array[2])
+				else if (StringHelper.ContainsValue(array4, "password") && password != null && password.Length > 0 && !triedMethods[2])
 				{
-					text2 = "Password";
+					methodName = "Password";
 					LogInfo("Attempting password authentication.");
-					if (flag)
+					if (promptForPassword)
 					{
-						string[] array7 = new string[1] { "" };
-						PromptUser("", "Please enter the password.", "Password: ", array7, true);
-						password = ((array7[0] != null) ? array7[0] : "");
+						string[] enteredPassword = new string[1] { "" };
+						PromptUser("", "Please enter the password.", "Password: ", enteredPassword, true);
+						password = ((enteredPassword[0] != null) ? enteredPassword[0] : "");
 					}
 					xmt.AppendNamedString("password", "US-ASCII");
 					xmt.AppendBool(false);
@@ -1619,11 +1619,11 @@ namespace Ixvazo
 					if (SshSessionBase.GetMessageType(xmt2) == 60)
 					{
 						LogInfo("SSHHost has requested that the user change their password.");
-						string[] array8 = new string[1] { "" };
-						PromptUser("", "Please enter a new password.", "New password: ", array8, true);
-						if (array8[0] == null)
+						string[] newPassword = new string[1] { "" };
+						PromptUser("", "Please enter a new password.", "New password: ", newPassword, true);
+						if (newPassword[0] == null)
 						{
-							array8[0] = "";
+							newPassword[0] = "";
 						}
 						LogInfo("Requesting new user password.");
 						xmt = SshSessionBase.NewPacket(50);
@@ -1632,21 +1632,21 @@ namespace Ixvazo
 						xmt.AppendNamedString("password", "US-ASCII");
 						xmt.AppendBool(true);
 						xmt.AppendNamedString(password, "UTF-8");
-						xmt.AppendNamedString(array8[0], "UTF-8");
+						xmt.AppendNamedString(newPassword[0], "UTF-8");
 						xmt2 = SendAndWait(xmt, new byte[2] { 52, 51 });
 						if (SshSessionBase.GetMessageType(xmt2) != 51)
 						{
-							password = array8[0];
+							password = newPassword[0];
 						}
 					}
 					if (doNotRepeatAuthMethods)
 					{
-						array[2] = true;
+						triedMethods[2] = true;
 					}
 				}
-				else if (StringHelper.ContainsValue(array4, "keyboard-interactive") && !array[4])
+				else if (StringHelper.ContainsValue(array4, "keyboard-interactive") && !triedMethods[4])
 				{
-					text2 = "Keyboard-Interactive";
+					methodName = "Keyboard-Interactive";
 					LogInfo("Attempting keyboard-interactive authentication.");
 					xmt.AppendNamedString("keyboard-interactive", "US-ASCII");
 					xmt.AppendString("");
@@ -1657,38 +1657,38 @@ namespace Ixvazo
 						string aa2 = xmt2.ReadString();
 						string aa3 = xmt2.ReadString();
 						xmt2.ReadString();
-						int num3 = xmt2.ReadInt32();
-						string[] array9 = new string[1] { "" };
+						int promptCount = xmt2.ReadInt32();
+						string[] response = new string[1] { "" };
 						xmt = SshSessionBase.NewPacket(61);
-						xmt.AppendInt32(num3);
-						if (num3 == 0)
+						xmt.AppendInt32(promptCount);
+						if (promptCount == 0)
 						{
-							PromptUser(aa2, aa3, "", array9, false);
+							PromptUser(aa2, aa3, "", response, false);
 						}
 						else
 						{
-							for (int j = 0; j < num3; j++)
+							for (int j = 0; j < promptCount; j++)
 							{
 								string aa4 = xmt2.ReadString();
 								bool aa5 = xmt2.ReadBool();
 								if (WildcardMatcher.Matches(aa4.ToLower(System.Globalization.CultureInfo.InvariantCulture).Trim(), passwordPrompt.ToLower(System.Globalization.CultureInfo.InvariantCulture)))
 								{
-									array9[0] = password;
+									response[0] = password;
 								}
-								PromptUser(aa2, aa3, aa4, array9, aa5);
-								if (array9[0] == null)
+								PromptUser(aa2, aa3, aa4, response, aa5);
+								if (response[0] == null)
 								{
-									array9[0] = "";
+									response[0] = "";
 								}
-								xmt.AppendString(array9[0]);
-								array9[0] = "";
+								xmt.AppendString(response[0]);
+								response[0] = "";
 							}
 						}
 						xmt2 = SendAndWait(xmt, new byte[3] { 52, 60, 51 });
 					}
 					if (doNotRepeatAuthMethods)
 					{
-						array[4] = true;
+						triedMethods[4] = true;
 					}
 				}
 				else
@@ -1701,52 +1701,52 @@ namespace Ixvazo
 					text = xmt2.ReadString();
 					if (!xmt2.ReadBool())
 					{
-						if ((fallbackKeyboardAuth || tryAllAuthMethods) && StringHelper.ContainsValue(array2, "password") && array[2] && !flag)
+						if ((fallbackKeyboardAuth || tryAllAuthMethods) && StringHelper.ContainsValue(availableMethods, "password") && triedMethods[2] && !promptForPassword)
 						{
-							array[2] = false;
-							flag = true;
+							triedMethods[2] = false;
+							promptForPassword = true;
 							continue;
 						}
-						if (fallbackKeyboardAuth && StringHelper.ContainsValue(array2, "keyboard-interactive") && !array[4])
+						if (fallbackKeyboardAuth && StringHelper.ContainsValue(availableMethods, "keyboard-interactive") && !triedMethods[4])
 						{
-							LogInfo(text2 + " authentication failed. Attemping keyboard-interactive authentication.");
+							LogInfo(methodName + " authentication failed. Attemping keyboard-interactive authentication.");
 							continue;
 						}
-						if (tryAllAuthMethods && ((StringHelper.ContainsValue(array2, "password") && !array[2] && password != null && password.Length > 0) || (StringHelper.ContainsValue(array2, "publickey") && !array[3] && (GetHostKeyType() != 0 || pageantAuthMode == 2 || intPtr != IntPtr.Zero)) || (StringHelper.ContainsValue(array2, "gssapi-with-mic") && !array[5] && SecurityProvider.PlatformSecurityApiEnabled && GetAbsoluteTimeout() == 5) || (StringHelper.ContainsValue(array2, "keyboard-interactive") && !array[4])))
+						if (tryAllAuthMethods && ((StringHelper.ContainsValue(availableMethods, "password") && !triedMethods[2] && password != null && password.Length > 0) || (StringHelper.ContainsValue(availableMethods, "publickey") && !triedMethods[3] && (GetHostKeyType() != 0 || pageantAuthMode == 2 || intPtr != IntPtr.Zero)) || (StringHelper.ContainsValue(availableMethods, "gssapi-with-mic") && !triedMethods[5] && SecurityProvider.PlatformSecurityApiEnabled && GetAbsoluteTimeout() == 5) || (StringHelper.ContainsValue(availableMethods, "keyboard-interactive") && !triedMethods[4])))
 						{
-							LogInfo(text2 + " authentication failed.");
+							LogInfo(methodName + " authentication failed.");
 							continue;
 						}
-						string text5 = "";
-						if (text2.Equals("Public key") && remoteSigAlgorithms.Length > 0)
+						string failureReason = "";
+						if (methodName.Equals("Public key") && remoteSigAlgorithms.Length > 0)
 						{
-							bool flag3 = false;
-							string[] array10 = StringHelper.SplitOnAny(publicKeyAlgorithms, ",", true, true);
-							string[] array11 = StringHelper.SplitOnAny(remoteSigAlgorithms, ",", true, true);
-							for (int num4 = 0; num4 < array10.Length; num4++)
+							bool commonAlgorithmFound = false;
+							string[] clientAlgorithms = StringHelper.SplitOnAny(publicKeyAlgorithms, ",", true, true);
+							string[] serverAlgorithms = StringHelper.SplitOnAny(remoteSigAlgorithms, ",", true, true);
+							for (int algorithmIndex = 0; algorithmIndex < clientAlgorithms.Length; algorithmIndex++)
 							{
-								string text6 = array10[num4].Trim();
-								if (StringHelper.ContainsValue(array11, text6))
+								string clientAlgorithm = clientAlgorithms[algorithmIndex].Trim();
+								if (StringHelper.ContainsValue(serverAlgorithms, clientAlgorithm))
 								{
-									flag3 = true;
+									commonAlgorithmFound = true;
 									break;
 								}
 							}
-							if (!flag3)
+							if (!commonAlgorithmFound)
 							{
-								text5 = "no mutually supported public key signature algorithms (client: " + publicKeyAlgorithms + " server: " + remoteSigAlgorithms + ")";
+								failureReason = "no mutually supported public key signature algorithms (client: " + publicKeyAlgorithms + " server: " + remoteSigAlgorithms + ")";
 							}
 						}
-						string text7 = text2 + " authentication failed. The following authentication methods are available for this user: " + text + ".";
-						if (text5.Length > 0)
+						string failureMessage = methodName + " authentication failed. The following authentication methods are available for this user: " + text + ".";
+						if (failureReason.Length > 0)
 						{
-							text7 = text7 + " Possible reason: " + text5;
+							failureMessage = failureMessage + " Possible reason: " + failureReason;
 						}
-						LogInfo(text7);
-						throw new PgpException(ErrorAuthentication, text7);
+						LogInfo(failureMessage);
+						throw new PgpException(ErrorAuthentication, failureMessage);
 					}
 				}
-				LogInfo(text2 + " authentication succeeded.");
+				LogInfo(methodName + " authentication succeeded.");
 			}
 			if (serverCompressionName.Equals("zlib@openssh.com"))
 			{
@@ -1758,8 +1758,8 @@ namespace Ixvazo
 
 		protected internal void RequestPseudoTerminal(SshChannel channel, string terminalType, int width, int height, bool inPixels, string terminalModes)
 		{
-			int num = channel.GetMaxPacketSize();
-			LogInfo("Attempting to open " + terminalType + " terminal for channel [" + num + "].");
+			int channelPacketSize = channel.GetMaxPacketSize();
+			LogInfo("Attempting to open " + terminalType + " terminal for channel [" + channelPacketSize + "].");
 			ByteBuffer4 xmt = SshSessionBase.NewPacket(98);
 			xmt.AppendInt32(channel.GetRemoteChannelId());
 			xmt.AppendString("pty-req");
@@ -1772,16 +1772,16 @@ namespace Ixvazo
 			xmt.AppendPrefixed(StringHelper.GetAsciiBytes(terminalModes));
 			if (SshSessionBase.GetMessageType(SendAndWait(xmt, new byte[2] { 99, 100 })) == 100)
 			{
-				string message = "Could not open " + terminalType + " terminal for channel [" + num + "].";
+				string message = "Could not open " + terminalType + " terminal for channel [" + channelPacketSize + "].";
 				throw new PgpException(ErrorChannelRequest, message);
 			}
-			LogInfo("Successfully opened " + terminalType + " terminal for channel [" + num + "].");
+			LogInfo("Successfully opened " + terminalType + " terminal for channel [" + channelPacketSize + "].");
 		}
 
 		protected internal void SendWindowChange(SshChannel channel, int width, int height, bool inPixels)
 		{
-			int num = channel.GetMaxPacketSize();
-			LogInfo("Attempting to update terminal size for channel [" + num + "].");
+			int channelPacketSize = channel.GetMaxPacketSize();
+			LogInfo("Attempting to update terminal size for channel [" + channelPacketSize + "].");
 			ByteBuffer4 xmt = SshSessionBase.NewPacket(98);
 			xmt.AppendInt32(channel.GetRemoteChannelId());
 			xmt.AppendString("window-change");
@@ -1791,7 +1791,7 @@ namespace Ixvazo
 			xmt.AppendInt32(inPixels ? width : 0);
 			xmt.AppendInt32(inPixels ? height : 0);
 			SendPacket(xmt);
-			LogInfo("Successfully update terminal size for channel [" + num + "].");
+			LogInfo("Successfully update terminal size for channel [" + channelPacketSize + "].");
 		}
 
 		protected internal void RequestService(SshChannel channel, string requestType, string argument)
@@ -1802,8 +1802,8 @@ namespace Ixvazo
 				text = text + argument + " ";
 			}
 			text += requestType;
-			int num = channel.GetMaxPacketSize();
-			LogInfo("Attempting to start service \"" + text + "\" on channel [" + num + "].");
+			int channelPacketSize = channel.GetMaxPacketSize();
+			LogInfo("Attempting to start service \"" + text + "\" on channel [" + channelPacketSize + "].");
 			ByteBuffer4 xmt = SshSessionBase.NewPacket(98);
 			xmt.AppendInt32(channel.GetRemoteChannelId());
 			xmt.AppendString(requestType);
@@ -1817,7 +1817,7 @@ namespace Ixvazo
 				string message = "Channel request failed: could not start \"" + text + "\".";
 				throw new PgpException(ErrorChannelRequest, message);
 			}
-			LogInfo("Successfully started service \"" + text + "\" on channel [" + num + "].");
+			LogInfo("Successfully started service \"" + text + "\" on channel [" + channelPacketSize + "].");
 		}
 
 		protected internal override bool DispatchMessage(ByteBuffer4 packet)
@@ -1851,16 +1851,16 @@ namespace Ixvazo
 				{
 					return SecurityProvider.EmptyBytes;
 				}
-				string[] array = StringHelper.SplitOnAny(keyText, " ", true, false);
-				if (array.Length != 3)
+				string[] fields = StringHelper.SplitOnAny(keyText, " ", true, false);
+				if (fields.Length != 3)
 				{
 					return SecurityProvider.EmptyBytes;
 				}
 				if (keyType != null && keyType.Length != 0)
 				{
-					keyType[0] = array[0];
+					keyType[0] = fields[0];
 				}
-				return StringHelper.Base64Decode(array[1]);
+				return StringHelper.Base64Decode(fields[1]);
 			}
 			catch (Exception)
 			{
@@ -1871,8 +1871,8 @@ namespace Ixvazo
 		private ByteBuffer4 AuthenticateWithPageant(string serviceName, ByteBuffer4 reply)
 		{
 			string text = "";
-			byte[] array = null;
-			byte[] array2 = null;
+			byte[] keyBlob = null;
+			byte[] publicKeyBlob = null;
 			IntPtr zero = IntPtr.Zero;
 			IntPtr zero2 = IntPtr.Zero;
 			IntPtr intPtr = FindWindow("Pageant", "Pageant");
@@ -1939,42 +1939,42 @@ namespace Ixvazo
 				{
 					throw new PgpException("No response from Pageant. Verify this application and Pageant are running under the same user account.");
 				}
-				int num = IPAddress.HostToNetworkOrder(Marshal.ReadInt32(zero2, 5));
-				if (num == 0)
+				int keyCount = IPAddress.HostToNetworkOrder(Marshal.ReadInt32(zero2, 5));
+				if (keyCount == 0)
 				{
 					throw new PgpException("No keys are available from Pageant.");
 				}
-				int num2 = 9;
-				for (int i = 0; i < num; i++)
+				int offset = 9;
+				for (int i = 0; i < keyCount; i++)
 				{
-					int num3 = IPAddress.HostToNetworkOrder(Marshal.ReadInt32(zero2, num2));
-					num2 += 4;
-					array = new byte[num3];
-					for (int j = 0; j < num3; j++)
+					int keyBlobLength = IPAddress.HostToNetworkOrder(Marshal.ReadInt32(zero2, offset));
+					offset += 4;
+					keyBlob = new byte[keyBlobLength];
+					for (int j = 0; j < keyBlobLength; j++)
 					{
-						array[j] = Marshal.ReadByte(zero2, num2 + j);
+						keyBlob[j] = Marshal.ReadByte(zero2, offset + j);
 					}
-					num2 += num3;
-					int num4 = IPAddress.HostToNetworkOrder(Marshal.ReadInt32(zero2, num2));
-					num2 += 4;
-					byte[] array3 = new byte[num4];
-					for (int k = 0; k < num4; k++)
+					offset += keyBlobLength;
+					int commentLength = IPAddress.HostToNetworkOrder(Marshal.ReadInt32(zero2, offset));
+					offset += 4;
+					byte[] comment = new byte[commentLength];
+					for (int k = 0; k < commentLength; k++)
 					{
-						array3[k] = Marshal.ReadByte(zero2, num2 + k);
+						comment[k] = Marshal.ReadByte(zero2, offset + k);
 					}
-					num2 += num4;
-					StringHelper.GetUtf8String(array3);
-					ByteBuffer4 xmt = new ByteBuffer4(array);
+					offset += commentLength;
+					StringHelper.GetUtf8String(comment);
+					ByteBuffer4 xmt = new ByteBuffer4(keyBlob);
 					text = xmt.ReadString();
-					CertificateManager2 xBS = new CertificateManager2(99, array, "", "");
-					array2 = GetPublicKeyBlob(xBS);
+					CertificateManager2 xBS = new CertificateManager2(99, keyBlob, "", "");
+					publicKeyBlob = GetPublicKeyBlob(xBS);
 					xmt = SshSessionBase.NewPacket(50);
 					xmt.AppendNamedString(userName, "UTF-8");
 					xmt.AppendNamedString(serviceName, "US-ASCII");
 					xmt.AppendNamedString("publickey", "US-ASCII");
 					xmt.AppendBool(false);
 					xmt.AppendString(text);
-					xmt.AppendPrefixed(array2);
+					xmt.AppendPrefixed(publicKeyBlob);
 					reply = SendAndWait(xmt, new byte[3] { 60, 51, 52 });
 					if (SshSessionBase.GetMessageType(reply) == 60)
 					{
@@ -2003,11 +2003,11 @@ namespace Ixvazo
 				xmt2.AppendNamedString("publickey", "US-ASCII");
 				xmt2.AppendBool(true);
 				xmt2.AppendString(text);
-				xmt2.AppendPrefixed(array2);
+				xmt2.AppendPrefixed(publicKeyBlob);
 				ByteBuffer4 xmt3 = new ByteBuffer4();
 				xmt3.AppendPrefixed(GetSessionId());
 				xmt3.AppendBytes(xmt2.CopyFrom(5));
-				byte[] array4 = xmt3.ToArray();
+				byte[] dataToSign = xmt3.ToArray();
 				try
 				{
 					string randomFileName2 = Path.GetRandomFileName();
@@ -2026,15 +2026,15 @@ namespace Ixvazo
 						}
 						Marshal.WriteInt32(intPtr3, 0, IPAddress.NetworkToHostOrder(8188));
 						Marshal.WriteByte(intPtr3, 4, 13);
-						Marshal.WriteInt32(intPtr3, 5, IPAddress.NetworkToHostOrder(array.Length));
-						for (int l = 0; l < array.Length; l++)
+						Marshal.WriteInt32(intPtr3, 5, IPAddress.NetworkToHostOrder(keyBlob.Length));
+						for (int l = 0; l < keyBlob.Length; l++)
 						{
-							Marshal.WriteByte(intPtr3, 9 + l, array[l]);
+							Marshal.WriteByte(intPtr3, 9 + l, keyBlob[l]);
 						}
-						Marshal.WriteInt32(intPtr3, 9 + array.Length, IPAddress.NetworkToHostOrder(array4.Length));
-						for (int m = 0; m < array4.Length; m++)
+						Marshal.WriteInt32(intPtr3, 9 + keyBlob.Length, IPAddress.NetworkToHostOrder(dataToSign.Length));
+						for (int m = 0; m < dataToSign.Length; m++)
 						{
-							Marshal.WriteByte(intPtr3, 13 + array.Length + m, array4[m]);
+							Marshal.WriteByte(intPtr3, 13 + keyBlob.Length + m, dataToSign[m]);
 						}
 					}
 					finally
@@ -2077,13 +2077,13 @@ namespace Ixvazo
 					{
 						throw new PgpException("No response from Pageant. Verify this application and Pageant are running under the same user account.");
 					}
-					int num5 = IPAddress.HostToNetworkOrder(Marshal.ReadInt32(zero2, 5));
-					byte[] array5 = new byte[num5];
-					for (int n = 0; n < num5; n++)
+					int signatureLength = IPAddress.HostToNetworkOrder(Marshal.ReadInt32(zero2, 5));
+					byte[] signature = new byte[signatureLength];
+					for (int n = 0; n < signatureLength; n++)
 					{
-						array5[n] = Marshal.ReadByte(zero2, 9 + n);
+						signature[n] = Marshal.ReadByte(zero2, 9 + n);
 					}
-					xmt2.AppendPrefixed(array5);
+					xmt2.AppendPrefixed(signature);
 					reply = SendAndWait(xmt2, new byte[2] { 52, 51 });
 					if (SshSessionBase.GetMessageType(reply) != 52)
 					{
@@ -2124,26 +2124,26 @@ namespace Ixvazo
 				ByteBuffer4 xmt = new ByteBuffer4(certificateBytes);
 				xmt.ReadString();
 				xmt.ReadLengthPrefixed();
-				byte[] b3 = xmt.ReadLengthPrefixed();
+				byte[] publicExponent = xmt.ReadLengthPrefixed();
 				byte[] aa2 = xmt.ReadLengthPrefixed();
 				xmt.ReadBytes(8);
 				xmt.ReadInt32();
 				xmt.ReadString();
 				xmt.ReadLengthPrefixed();
 				long aa3 = xmt.ReadInt64();
-				long num = xmt.ReadInt64();
+				long validBefore = xmt.ReadInt64();
 				xmt.ReadLengthPrefixed();
 				xmt.ReadLengthPrefixed();
 				xmt.ReadLengthPrefixed();
-				byte[] array = xmt.ReadLengthPrefixed();
-				ByteBuffer4 xmt2 = new ByteBuffer4(array);
+				byte[] caKey = xmt.ReadLengthPrefixed();
+				ByteBuffer4 xmt2 = new ByteBuffer4(caKey);
 				xmt2.ReadString();
-				byte[] array2 = xmt2.ReadLengthPrefixed();
-				byte[] array3 = xmt2.ReadLengthPrefixed();
-				long num2 = StringHelper.U();
-				if (num2 < aa3 || num2 > num)
+				byte[] caExponent = xmt2.ReadLengthPrefixed();
+				byte[] caModulus = xmt2.ReadLengthPrefixed();
+				long now = StringHelper.U();
+				if (now < aa3 || now > validBefore)
 				{
-					LogInfo("The server host key is expired.(valid after: " + FormatUnixTime(aa3) + "  valid before: " + FormatUnixTime(num) + ").");
+					LogInfo("The server host key is expired.(valid after: " + FormatUnixTime(aa3) + "  valid before: " + FormatUnixTime(validBefore) + ").");
 					DictionaryHelper.SetValue(hashtable, "Result", "False");
 				}
 				else
@@ -2153,12 +2153,12 @@ namespace Ixvazo
 					byte[] oG = xmt.ReadBytes(aa4);
 					ByteBuffer4 xmt3 = new ByteBuffer4(xmt.ReadLengthPrefixed());
 					xmt3.ReadString();
-					byte[] array4 = xmt3.ReadLengthPrefixed();
+					byte[] signature = xmt3.ReadLengthPrefixed();
 					if (!CryptoUtilities.VerifyData(new RSAParameters
 					{
-						Exponent = array2,
-						Modulus = array3
-					}, array4, oG, "SHA1"))
+						Exponent = caExponent,
+						Modulus = caModulus
+					}, signature, oG, "SHA1"))
 					{
 						LogInfo("Failed to verify signed host key.");
 						DictionaryHelper.SetValue(hashtable, "Result", "False");
@@ -2166,10 +2166,10 @@ namespace Ixvazo
 				}
 				ByteBuffer4 xmt4 = new ByteBuffer4();
 				xmt4.AppendString("ssh-rsa");
-				xmt4.AppendPrefixed(b3);
+				xmt4.AppendPrefixed(publicExponent);
 				xmt4.AppendPrefixed(aa2);
 				DictionaryHelper.SetValue(hashtable, "HostKey", xmt4.ToArray());
-				DictionaryHelper.SetValue(hashtable, "CAKey", array);
+				DictionaryHelper.SetValue(hashtable, "CAKey", caKey);
 			}
 			catch (Exception ex)
 			{

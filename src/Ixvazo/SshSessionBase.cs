@@ -676,31 +676,31 @@ namespace Ixvazo
 
 			if (IsKeyExchangeDone() && IsConnected())
 			{
-				object obj;
-				bool flag;
+				object lockObject;
+				bool lockTaken;
 				if (GetLocalPath() > 0)
 				{
-					obj = SyncLock;
-					flag = false;
+					lockObject = SyncLock;
+					lockTaken = false;
 					try
 					{
-						System.Threading.Monitor.Enter(obj, ref flag);
+						System.Threading.Monitor.Enter(lockObject, ref lockTaken);
 						CheckKeepAlive();
 					}
 					finally
 					{
-						if (flag)
+						if (lockTaken)
 						{
-							System.Threading.Monitor.Exit(obj);
+							System.Threading.Monitor.Exit(lockObject);
 						}
 					}
 				}
 				
-				obj = SyncLock;
-				flag = false;
+				lockObject = SyncLock;
+				lockTaken = false;
 				try
 				{
-					System.Threading.Monitor.Enter(obj, ref flag);
+					System.Threading.Monitor.Enter(lockObject, ref lockTaken);
 					// Close the idle channels
 					System.Collections.IEnumerator enumerator = DictionaryHelper.EnumerateKeys((System.Collections.IDictionary) channels);
 					ObjectList expired = new ObjectList();
@@ -727,9 +727,9 @@ namespace Ixvazo
 				}
 				finally
 				{
-					if (flag)
+					if (lockTaken)
 					{
-						System.Threading.Monitor.Exit(obj);
+						System.Threading.Monitor.Exit(lockObject);
 					}
 				}
 			}

@@ -242,8 +242,8 @@ namespace Ixvazo
 			while (inputCount > 0)
 			{
 				ProcessBlock();
-				var num = Math.Min(inputCount, blockSizeBytes);
-				for (var i = 0; i < num; i++)
+				var chunkLength = Math.Min(inputCount, blockSizeBytes);
+				for (var i = 0; i < chunkLength; i++)
 				{
 					outputBuffer[outOffset++] = (byte)(block[i] ^ inputBuffer[inputOffset++]);
 					inputCount--;
@@ -301,8 +301,8 @@ namespace Ixvazo
 			while (inputCount > 0)
 			{
 				ProcessBlock();
-				var num = Math.Min(inputCount, blockSizeBytes);
-				for (var i = 0; i < num; i++)
+				var chunkLength = Math.Min(inputCount, blockSizeBytes);
+				for (var i = 0; i < chunkLength; i++)
 				{
 					block[i] = (byte)(block[i] ^ inputBuffer[inputOffset++]);
 					outputBuffer[outOffset++] = block[i];
@@ -322,12 +322,12 @@ namespace Ixvazo
 			{
 				Array.Copy(feedback, 0, block, 0, blockSizeBytes);
 				ProcessBlock();
-				var num = Math.Min(inputCount, blockSizeBytes);
-				for (var i = 0; i < num; i++)
+				var chunkLength = Math.Min(inputCount, blockSizeBytes);
+				for (var i = 0; i < chunkLength; i++)
 				{
 					outputBuffer[outputOffset++] = (byte)(block[i] ^ inputBuffer[inputOffset++]);
 				}
-				inputCount -= num;
+				inputCount -= chunkLength;
 				IncrementCounter(feedback);
 			}
 		}
@@ -353,7 +353,7 @@ namespace Ixvazo
 		protected virtual byte[] DecryptCtsBlocks(byte[] inputBuffer, int inputOffset, int inputCount)
 		{
 			var output = new byte[inputCount + lastBlocksLength];
-			var num = TransformKeepingTail(inputBuffer, inputOffset, inputCount, output, 0);
+			var written = TransformKeepingTail(inputBuffer, inputOffset, inputCount, output, 0);
 			if (lastBlocksLength <= blockSizeBytes)
 			{
 				throw new Exception("CTS require the cipher text to be longer than one block.");
@@ -367,10 +367,10 @@ namespace Ixvazo
 			Array.Copy(lastBlocks, blockSizeBytes, padded, 0, partial);
 			var last = new byte[blockSizeBytes];
 			DecryptCbc(padded, 0, blockSizeBytes, last, 0);
-			var result = new byte[num + lastBlocksLength];
-			Array.Copy(output, 0, result, 0, num);
-			Array.Copy(last, 0, result, num, blockSizeBytes);
-			Array.Copy(full, 0, result, num + blockSizeBytes, partial);
+			var result = new byte[written + lastBlocksLength];
+			Array.Copy(output, 0, result, 0, written);
+			Array.Copy(last, 0, result, written, blockSizeBytes);
+			Array.Copy(full, 0, result, written + blockSizeBytes, partial);
 			lastBlocksLength = 0;
 			return result;
 		}

@@ -27,13 +27,13 @@ namespace Ixvazo
 
 		public override int ReadByte()
 		{
-			int num = source.ReadByte();
-			if (num != -1)
+			int nextByte = source.ReadByte();
+			if (nextByte != -1)
 			{
-				byte[] data = new byte[] { (byte)(num & 255) };
+				byte[] data = new byte[] { (byte)(nextByte & 255) };
 				WriteData(data, 0, 1);
 			}
-			return num;
+			return nextByte;
 		}
 
 		public override int Read(byte[] data)
@@ -78,8 +78,8 @@ namespace Ixvazo
 						headers += "\r\n\r\n";
 					}
 				}
-				byte[] array = StringHelper.GetLatin1Bytes(headers);
-				buffer.WriteDatFile(suffix, array, 0, array.Length);
+				byte[] headerBytes = StringHelper.GetLatin1Bytes(headers);
+				buffer.WriteDatFile(suffix, headerBytes, 0, headerBytes.Length);
 			}
 		}
 

@@ -15,9 +15,9 @@ namespace Ixvazo
 
 		public static byte[] EncodeMode(byte[] c)
 		{
-			byte[] array = new byte[8];
-			EncodeModeInto(c, array);
-			return array;
+			byte[] encoded = new byte[8];
+			EncodeModeInto(c, encoded);
+			return encoded;
 		}
 
 		public static void EncodeModeInto(byte[] c, byte[] d)
@@ -370,18 +370,18 @@ namespace Ixvazo
 
 		public static string GetBaseName(string c)
 		{
-			int num = FindSeparatorIndex(c);
-			if (num == -1)
+			int separatorIndex = FindSeparatorIndex(c);
+			if (separatorIndex == -1)
 			{
 				return c;
 			}
-			return StringHelper.SubstringStartingAt(c, num + 1);
+			return StringHelper.SubstringStartingAt(c, separatorIndex + 1);
 		}
 
 		protected internal static int FindSeparatorIndex(string c)
 		{
-			int num = c.LastIndexOf('\\');
-			return Math.Max(c.LastIndexOf('/'), num);
+			int backslashIndex = c.LastIndexOf('\\');
+			return Math.Max(c.LastIndexOf('/'), backslashIndex);
 		}
 
 		public string GetChecksum()

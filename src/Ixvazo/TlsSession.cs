@@ -171,39 +171,39 @@ namespace Ixvazo
 
 		public byte[] ComputeCertificateVerify(byte[] handshakeMessages, bool certificateVerifyHash)
 		{
-			byte[] array = ComputeHandshakeHash(handshakeMessages);
-			ByteBuffer2 obj = new ByteBuffer2();
+			byte[] handshakeHash = ComputeHandshakeHash(handshakeMessages);
+			ByteBuffer2 content = new ByteBuffer2();
 			for (int i = 0; i < 64; i++)
 			{
-				obj.AddByte(32);
+				content.AddByte(32);
 			}
 			if (this.IsServer)
 			{
 				if (certificateVerifyHash)
 				{
-					obj.AddBytes(TlsUtilities.ClientCertVerifyLabel);
+					content.AddBytes(TlsUtilities.ClientCertVerifyLabel);
 				}
 				else
 				{
-					obj.AddBytes(TlsUtilities.ServerCertVerifyLabel);
+					content.AddBytes(TlsUtilities.ServerCertVerifyLabel);
 				}
 			}
 			else if (certificateVerifyHash)
 			{
-				obj.AddBytes(TlsUtilities.ServerCertVerifyLabel);
+				content.AddBytes(TlsUtilities.ServerCertVerifyLabel);
 			}
 			else
 			{
-				obj.AddBytes(TlsUtilities.ClientCertVerifyLabel);
+				content.AddBytes(TlsUtilities.ClientCertVerifyLabel);
 			}
-			obj.AddByte(0);
-			obj.AddBytes(array);
-			int num = certificateVerifyHash ? PeerSignatureScheme : SignatureScheme;
-			if (num == 2055 || num == 2056)
+			content.AddByte(0);
+			content.AddBytes(handshakeHash);
+			int scheme = certificateVerifyHash ? PeerSignatureScheme : SignatureScheme;
+			if (scheme == 2055 || scheme == 2056)
 			{
-				return obj.CopyContents();
+				return content.CopyContents();
 			}
-			return CryptoUtilities.CreateHashAlgorithm(TlsUtilities.SignatureHashName(num)).ComputeHash(obj.CopyContents());
+			return CryptoUtilities.CreateHashAlgorithm(TlsUtilities.SignatureHashName(scheme)).ComputeHash(content.CopyContents());
 		}
 
 		public byte[] GetFinishedLabel(bool peer)
@@ -310,12 +310,12 @@ namespace Ixvazo
 
 		public byte[] ComputeKeyedHash(byte[] secret, byte[] opt_label, byte[] opt_seed, int outlen)
 		{
-			byte[] array = opt_seed;
+			byte[] seed = opt_seed;
 			if (opt_label.Length != 0)
 			{
-				array = TlsUtilities.Concat(opt_label, opt_seed);
+				seed = TlsUtilities.Concat(opt_label, opt_seed);
 			}
-			return ComputePrf(secret, array, outlen);
+			return ComputePrf(secret, seed, outlen);
 		}
 
 		public byte[] ComputePrf(byte[] secret, byte[] seed, int length)
@@ -338,16 +338,16 @@ namespace Ixvazo
 		public void EncryptPremaster(byte[] premaster, ByteBuffer4 stream)
 		{
 			CertificateManager2 pBlock = LocalCertificate;
-			byte[] array = null;
+			byte[] encrypted = null;
 			if (pBlock.GetKeyAlgorithmId() == 1)
 			{
-				array = CryptoUtilities.EncryptWithKey(GetRsaPublicParameters(pBlock), premaster, false);
-				int num = array.Length;
+				encrypted = CryptoUtilities.EncryptWithKey(GetRsaPublicParameters(pBlock), premaster, false);
+				int length = encrypted.Length;
 				if (this.IsTls10OrLater())
 				{
-					stream.AppendUInt16(num);
+					stream.AppendUInt16(length);
 				}
-				stream.AppendSegment(array, array.Length - num, num);
+				stream.AppendSegment(encrypted, encrypted.Length - length, length);
 				return;
 			}
 			throw new PgpException(278, "Public Key Encryption only supported with RSA certificates");
@@ -432,12 +432,12 @@ namespace Ixvazo
 			{
 				return CryptoUtilities.SignData(GetCertificateKey(xBS), data, "");
 			}
-			byte[] array = CryptoUtilities.SignDigest(GetDsaPrivateParameters(xBS), data, "SHA1");
-			byte[] array2 = new byte[20];
-			byte[] array3 = new byte[array.Length - array2.Length];
-			SystemUtils.CopyElements(array, 0, array2, 0, array2.Length);
-			SystemUtils.CopyElements(array, array2.Length, array3, 0, array3.Length);
-			return CryptoUtilities.EncodeDerSignature(array2, array3);
+			byte[] signature = CryptoUtilities.SignDigest(GetDsaPrivateParameters(xBS), data, "SHA1");
+			byte[] rPart = new byte[20];
+			byte[] sPart = new byte[signature.Length - rPart.Length];
+			SystemUtils.CopyElements(signature, 0, rPart, 0, rPart.Length);
+			SystemUtils.CopyElements(signature, rPart.Length, sPart, 0, sPart.Length);
+			return CryptoUtilities.EncodeDerSignature(rPart, sPart);
 		}
 
 		public static byte[] StripLeadingZero(byte[] data)

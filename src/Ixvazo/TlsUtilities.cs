@@ -250,18 +250,18 @@ namespace Ixvazo
 			{
 				return arr2;
 			}
-			byte[] array = new byte[arr1.Length + arr2.Length];
-			SystemUtils.CopyElements(arr1, 0, array, 0, arr1.Length);
-			SystemUtils.CopyElements(arr2, 0, array, arr1.Length, arr2.Length);
-			return array;
+			byte[] combined = new byte[arr1.Length + arr2.Length];
+			SystemUtils.CopyElements(arr1, 0, combined, 0, arr1.Length);
+			SystemUtils.CopyElements(arr2, 0, combined, arr1.Length, arr2.Length);
+			return combined;
 		}
 		internal static byte[] ConcatThree(byte[] arr1, byte[] arr2, byte[] arr3)
 		{
-			byte[] array = new byte[arr1.Length + arr2.Length + arr3.Length];
-			SystemUtils.CopyElements(arr1, 0, array, 0, arr1.Length);
-			SystemUtils.CopyElements(arr2, 0, array, arr1.Length, arr2.Length);
-			SystemUtils.CopyElements(arr3, 0, array, arr1.Length + arr2.Length, arr3.Length);
-			return array;
+			byte[] combined = new byte[arr1.Length + arr2.Length + arr3.Length];
+			SystemUtils.CopyElements(arr1, 0, combined, 0, arr1.Length);
+			SystemUtils.CopyElements(arr2, 0, combined, arr1.Length, arr2.Length);
+			SystemUtils.CopyElements(arr3, 0, combined, arr1.Length + arr2.Length, arr3.Length);
+			return combined;
 		}
 
 		internal static string AlertName(int description, bool isWarning)
@@ -440,49 +440,49 @@ namespace Ixvazo
 		{
 			string text = "";
 			ObjectList list = new ObjectList();
-			bool flag = false;
-			bool flag2 = false;
-			string text2 = "";
+			bool escaped = false;
+			bool inQuotes = false;
+			string hexDigits = "";
 			int i = 0;
 			while (i < value.Length)
 			{
 				char c = value[i];
-				if (flag2)
+				if (inQuotes)
 				{
-					if (flag)
+					if (escaped)
 					{
 						text += c.ToString();
-						flag = false;
+						escaped = false;
 					}
 					else if (c == '\\')
 					{
-						flag = true;
+						escaped = true;
 					}
 					else if (c == '"')
 					{
-						flag2 = false;
+						inQuotes = false;
 					}
 					else
 					{
 						text += c.ToString();
 					}
 				}
-				else if (flag)
+				else if (escaped)
 				{
 					if (IsSpecialChar(c))
 					{
 						text += c.ToString();
-						flag = false;
+						escaped = false;
 					}
-					else if (text2.Length == 0)
+					else if (hexDigits.Length == 0)
 					{
-						text2 += c.ToString();
+						hexDigits += c.ToString();
 					}
 					else
 					{
-						text2 += c.ToString();
-						text += ((char)HexToInt(text2)).ToString();
-						flag = false;
+						hexDigits += c.ToString();
+						text += ((char)HexToInt(hexDigits)).ToString();
+						escaped = false;
 					}
 				}
 				else if (c == ',')
@@ -492,12 +492,12 @@ namespace Ixvazo
 				}
 				else if (c == '\\')
 				{
-					flag = true;
-					text2 = "";
+					escaped = true;
+					hexDigits = "";
 				}
 				else if (c == '"')
 				{
-					flag2 = true;
+					inQuotes = true;
 				}
 				else
 				{

@@ -181,16 +181,16 @@ namespace Ixvazo
         /// </summary>
         public int GetCombinedUsageFlags(bool includeSubkeys)
         {
-            int num = ((PgpKey) (this.userIds.Get(0))).GetKeyAlgorithm();
+            int usageFlags = ((PgpKey) (this.userIds.Get(0))).GetKeyAlgorithm();
             if (includeSubkeys)
             {
                 for (int i = 0; i < this.subkeys.GetCount(); i++)
                 {
                     PgpSubkey subkey = (PgpSubkey) (this.subkeys.Get(i));
-                    num |= subkey.GetKeyVersion();
+                    usageFlags |= subkey.GetKeyVersion();
                 }
             }
-            return num;
+            return usageFlags;
         }
 
         public int GetPrimaryUserIdFlags()
@@ -713,16 +713,16 @@ namespace Ixvazo
 
         public void WriteRevocationCertificate(string keyId, TextBuffer output)
         {
-            int num = this.FindKeyIndex(keyId);
-            bool isSubkey = num >= 1;
+            int keyIndex = this.FindKeyIndex(keyId);
+            bool isSubkey = keyIndex >= 1;
             PgpSubkey subkey = null;
             if (isSubkey)
             {
-                subkey = (PgpSubkey) (this.subkeys.Get(num - 1));
+                subkey = (PgpSubkey) (this.subkeys.Get(keyIndex - 1));
             }
             // A primary key needs a revocation certificate, and a subkey must pass
             // HasEncryptionFlag, before a certificate can be produced.
-            if (num < 0 || (!isSubkey && !this.HasRevocationKey() || isSubkey && !subkey.HasEncryptionFlag()))
+            if (keyIndex < 0 || (!isSubkey && !this.HasRevocationKey() || isSubkey && !subkey.HasEncryptionFlag()))
             {
                 throw new PgpException(508, "Cannot generate revocation cert, should not happen!");
             }
@@ -807,12 +807,12 @@ namespace Ixvazo
 
         public void ImportRevocation(TransferableKey certificate)
         {
-            int num = certificate.FindRevocationIndex();
-            if (num < 0)
+            int revocationIndex = certificate.FindRevocationIndex();
+            if (revocationIndex < 0)
             {
                 throw new PgpException(508, "Not revocation cert key, should not happen!");
             }
-            PgpRevocation source = (PgpRevocation) (certificate.revocations.Get(num));
+            PgpRevocation source = (PgpRevocation) (certificate.revocations.Get(revocationIndex));
             PgpRevocation revocation = null;
             revocation = new PgpRevocation();
             this.revocations.Add(revocation);

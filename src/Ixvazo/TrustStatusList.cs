@@ -190,9 +190,9 @@ namespace Ixvazo
 			{
 				FilePath file = new FilePath(filePath);
 				input = new FileInputStream(filePath);
-				byte[] array = new byte[(int)file.SizeInBytes];
-				input.qk(array);
-				return Encoding.GetEncoding(characterEncoding).GetString(array, 0, array.Length);
+				byte[] fileBytes = new byte[(int)file.SizeInBytes];
+				input.qk(fileBytes);
+				return Encoding.GetEncoding(characterEncoding).GetString(fileBytes, 0, fileBytes.Length);
 			}
 			finally
 			{
@@ -213,8 +213,8 @@ namespace Ixvazo
 			HttpRequestClient client = new HttpRequestClient(null, new object());
 			client.SetFollowRedirects(followRedirects);
 			client.Get(urlStr);
-			byte[] array = client.GetResponseBytes();
-			return Encoding.GetEncoding(characterEncoding).GetString(array, 0, array.Length);
+			byte[] responseBytes = client.GetResponseBytes();
+			return Encoding.GetEncoding(characterEncoding).GetString(responseBytes, 0, responseBytes.Length);
 		}
 		private static bool LooksLikeFilePath(string data)
 		{
@@ -222,10 +222,10 @@ namespace Ixvazo
 			{
 				return false;
 			}
-			string[] array = new string[] { "http://", "https://", "*", "?", "\"", "<", ">", "|" };
-			for (int i = 0; i < array.Length; i++)
+			string[] forbiddenMarkers = new string[] { "http://", "https://", "*", "?", "\"", "<", ">", "|" };
+			for (int i = 0; i < forbiddenMarkers.Length; i++)
 			{
-				if (data.Contains(array[i]))
+				if (data.Contains(forbiddenMarkers[i]))
 				{
 					return false;
 				}

@@ -272,15 +272,15 @@ namespace Ixvazo
                 delimiters.SetSubElementSeparator(HTTP_SendInstructionsCHAR);
                 CompositeElement elementAt2 = segment.GetField(11);
                 this.SetMessageType((data=elementAt2.GetCurrentSeparator()));
-                int num = 401;
+                int version = 401;
                 try
                 {
-                    num = Hl7Utilities.ParseInt(this.Ry());
+                    version = Hl7Utilities.ParseInt(this.Ry());
                 }
                 catch (System.Exception)
                 {
                 }
-                if (num >= 404 && this.enforceVersionRules)
+                if (version >= 404 && this.enforceVersionRules)
                 {
                     elementAt2 = segment.GetField(10);
                     if (elementAt2.GetSeparatorChar() != 'U')

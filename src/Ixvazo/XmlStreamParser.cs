@@ -603,11 +603,11 @@ namespace Ixvazo
 		/// </summary>
 		public void SetFromRole(string declaration)
 		{
-			int num = declaration.IndexOf(":", System.StringComparison.Ordinal);
-			if (num > -1)
+			int colonIndex = declaration.IndexOf(":", System.StringComparison.Ordinal);
+			if (colonIndex > -1)
 			{
-				string prefix = StringHelper.SubstringBetween(declaration, 0, num);
-				string uri = StringHelper.SubstringStartingAt(declaration, num + 1);
+				string prefix = StringHelper.SubstringBetween(declaration, 0, colonIndex);
+				string uri = StringHelper.SubstringStartingAt(declaration, colonIndex + 1);
 				XmlNamespace xmlNamespace = new XmlNamespace(uri, prefix);
 				if (collectNamespaces)
 				{
@@ -882,30 +882,30 @@ namespace Ixvazo
 			tmpEncStr = "";
 			bool hasByteOrderMark = false;
 			ByteBuffer2 header = new ByteBuffer2();
-			int b1 = input.ReadByte() & 0xFF;
-			int b2 = input.ReadByte() & 0xFF;
-			int b3 = input.ReadByte() & 0xFF;
+			int byte1 = input.ReadByte() & 0xFF;
+			int byte2 = input.ReadByte() & 0xFF;
+			int byte3 = input.ReadByte() & 0xFF;
 			// A UTF-8 BOM is consumed and nothing else is parsed here.
-			if (b1 == 239 && b2 == 187 && b3 == 191)
+			if (byte1 == 239 && byte2 == 187 && byte3 == 191)
 			{
 				tmpEncStr = "UTF-8";
 				return;
 			}
-			int b4 = input.ReadByte() & 0xFF;
-			if (b1 == 0 && b2 == 0 && b3 == 254 && b4 == 255)
+			int byte4 = input.ReadByte() & 0xFF;
+			if (byte1 == 0 && byte2 == 0 && byte3 == 254 && byte4 == 255)
 			{
 				tmpEncStr = "UTF-32BE";
 			}
-			else if (b1 == 255 && b2 == 254 && b3 == 0 && b4 == 0)
+			else if (byte1 == 255 && byte2 == 254 && byte3 == 0 && byte4 == 0)
 			{
 				tmpEncStr = "UTF-32LE";
 			}
-			else if (b1 == 254 && b2 == 255)
+			else if (byte1 == 254 && byte2 == 255)
 			{
 				tmpEncStr = "UTF-16BE";
 				hasByteOrderMark = true;
 			}
-			else if (b1 == 255 && b2 == 254)
+			else if (byte1 == 255 && byte2 == 254)
 			{
 				tmpEncStr = "UTF-16LE";
 				hasByteOrderMark = true;
@@ -919,19 +919,19 @@ namespace Ixvazo
 				}
 				header.AddBytes(new byte[2]
 				{
-					(byte)b3,
-					(byte)b4
+					(byte)byte3,
+					(byte)byte4
 				});
 			}
 			else
 			{
 				// Without a BOM, "<?" encoded in UTF-16 tells the byte order. Otherwise UTF-8 is
 				// assumed and all four bytes are kept.
-				if (b1 == 0 && b2 == 60 && b3 == 0 && b4 == 63)
+				if (byte1 == 0 && byte2 == 60 && byte3 == 0 && byte4 == 63)
 				{
 					tmpEncStr = "UTF-16BE";
 				}
-				else if (b1 == 60 && b2 == 0 && b3 == 63 && b4 == 0)
+				else if (byte1 == 60 && byte2 == 0 && byte3 == 63 && byte4 == 0)
 				{
 					tmpEncStr = "UTF-16LE";
 				}
@@ -941,10 +941,10 @@ namespace Ixvazo
 				}
 				header.AddBytes(new byte[4]
 				{
-					(byte)b1,
-					(byte)b2,
-					(byte)b3,
-					(byte)b4
+					(byte)byte1,
+					(byte)byte2,
+					(byte)byte3,
+					(byte)byte4
 				});
 			}
 			byte current;
@@ -1757,7 +1757,7 @@ namespace Ixvazo
 				return;
 			}
 			string text;
-			int num;
+			int textEnd;
 			switch (mode)
 			{
 			case 0:
@@ -1772,39 +1772,39 @@ namespace Ixvazo
 				OnWhitespace(WriteFromSources());
 				break;
 			case 2:
-				num = charEndIndex;
+				textEnd = charEndIndex;
 				if (!retainWS)
 				{
 					// For example, with pending "ab  " and retainWS off, num stops at 2, so "ab"
 					// is reported as text and "  " as whitespace.
-					while (num > charStartIndex && (currentPreScanMap[xml[num - 1]] & 1) != 0)
+					while (textEnd > charStartIndex && (currentPreScanMap[xml[textEnd - 1]] & 1) != 0)
 					{
-						num--;
+						textEnd--;
 					}
 				}
-				if (num > charStartIndex)
+				if (textEnd > charStartIndex)
 				{
-					text = xml.ToString(charStartIndex, num - charStartIndex);
+					text = xml.ToString(charStartIndex, textEnd - charStartIndex);
 					OnText(text);
 					if (buildDOM && currentNode != null)
 					{
 						currentNode.annotation += text;
 					}
 				}
-				if (num < charEndIndex)
+				if (textEnd < charEndIndex)
 				{
-					OnWhitespace(xml.ToString(num, charEndIndex - num));
+					OnWhitespace(xml.ToString(textEnd, charEndIndex - textEnd));
 				}
 				break;
 			case 3:
-				num = charEndIndex;
-				while (num > charStartIndex && (currentPreScanMap[xml[num - 1]] & 1) != 0)
+				textEnd = charEndIndex;
+				while (textEnd > charStartIndex && (currentPreScanMap[xml[textEnd - 1]] & 1) != 0)
 				{
-					num--;
+					textEnd--;
 				}
-				if (num > charStartIndex)
+				if (textEnd > charStartIndex)
 				{
-					text = xml.ToString(charStartIndex, num - charStartIndex);
+					text = xml.ToString(charStartIndex, textEnd - charStartIndex);
 					OnText(text);
 					rawStartIndex = rawEndIndex;
 					if (buildDOM && currentNode != null)
@@ -1814,7 +1814,7 @@ namespace Ixvazo
 				}
 				// Mode 3 returns early so trailing whitespace stays pending and may join the
 				// following text.
-				charStartIndex = num;
+				charStartIndex = textEnd;
 				return;
 			}
 			rawStartIndex = rawEndIndex;
@@ -1827,34 +1827,34 @@ namespace Ixvazo
 		/// </summary>
 		private void StripText(System.Text.StringBuilder input, int start, int end, TextBuffer2 output)
 		{
-			int num = end - start;
-			if ((num == 2 && input[start] == 'l' && input[start + 1] == 't'))
+			int length = end - start;
+			if ((length == 2 && input[start] == 'l' && input[start + 1] == 't'))
 			{
 				output.AppendChar('<');
 			}
-			else if ((num == 2 && input[start] == 'g' && input[start + 1] == 't'))
+			else if ((length == 2 && input[start] == 'g' && input[start + 1] == 't'))
 			{
 				output.AppendChar('>');
 			}
-			else if ((num == 3 && input[start] == 'a' && input[start + 1] == 'm' && input[start + 2] == 'p'))
+			else if ((length == 3 && input[start] == 'a' && input[start + 1] == 'm' && input[start + 2] == 'p'))
 			{
 				output.AppendChar('&');
 			}
-			else if ((num == 4 && input[start] == 'a' && input[start + 1] == 'p' && input[start + 2] == 'o' && input[start + 3] == 's'))
+			else if ((length == 4 && input[start] == 'a' && input[start + 1] == 'p' && input[start + 2] == 'o' && input[start + 3] == 's'))
 			{
 				output.AppendChar('\'');
 			}
-			else if ((num == 4 && input[start] == 'q' && input[start + 1] == 'u' && input[start + 2] == 'o' && input[start + 3] == 't'))
+			else if ((length == 4 && input[start] == 'q' && input[start + 1] == 'u' && input[start + 2] == 'o' && input[start + 3] == 't'))
 			{
 				output.AppendChar('"');
 			}
-			else if (num > 0 && input[start] == '#')
+			else if (length > 0 && input[start] == '#')
 			{
 				try
 				{
 					// "#x41" is parsed as hex and "#65" as decimal. Both give 'A'.
-					int num2 = (((input[start + 1] == 'x')) ? StringHelper.ParseLeadingHex(input.ToString(start + 2, end - (start + 2))) : int.Parse(input.ToString(start + 1, end - (start + 1))));
-					output.AppendChar((char)num2);
+					int codePoint = (((input[start + 1] == 'x')) ? StringHelper.ParseLeadingHex(input.ToString(start + 2, end - (start + 2))) : int.Parse(input.ToString(start + 1, end - (start + 1))));
+					output.AppendChar((char)codePoint);
 				}
 				catch (System.Exception)
 				{
@@ -1931,14 +1931,14 @@ namespace Ixvazo
 			if (DTDbalancing && worksp.StartsWith("xmlns", System.StringComparison.Ordinal))
 			{
 				string text = "";
-				int num = worksp.IndexOf(":", System.StringComparison.Ordinal);
+				int colonIndex = worksp.IndexOf(":", System.StringComparison.Ordinal);
 				// "xmlns:p" gives prefix "p". A plain "xmlns" gives the empty default prefix.
-				if (num > 0)
+				if (colonIndex > 0)
 				{
-					text = StringHelper.SubstringStartingAt(worksp, num + 1);
+					text = StringHelper.SubstringStartingAt(worksp, colonIndex + 1);
 				}
-				string text2 = GetCurrentName();
-				XmlNamespace xmlNamespace = new XmlNamespace(text2, text);
+				string namespaceUri = GetCurrentName();
+				XmlNamespace xmlNamespace = new XmlNamespace(namespaceUri, text);
 				if (collectNamespaces)
 				{
 					namespaceList.Add(xmlNamespace);
@@ -1951,10 +1951,10 @@ namespace Ixvazo
 					XmlAttribute xmlAttribute = (XmlAttribute)attributeList.Get(i);
 					if (xmlAttribute != null && text.Equals(xmlAttribute.GetPrefix()))
 					{
-						xmlAttribute.SetNamespaceUri(text2);
+						xmlAttribute.SetNamespaceUri(namespaceUri);
 					}
 				}
-				OnNamespace(text, text2);
+				OnNamespace(text, namespaceUri);
 			}
 			else if (reportAttributes)
 			{
@@ -2075,9 +2075,9 @@ namespace Ixvazo
 					if (retainWS && currentNode.GetAnnotation().Length == 0 && currentNode.offset > currentNode.depth)
 					{
 						bool result = true;
-						for (int num = currentNode.depth; result && num < currentNode.offset; num++)
+						for (int position = currentNode.depth; result && position < currentNode.offset; position++)
 						{
-							if ((currentPreScanMap[xml[num]] & 1) == 0)
+							if ((currentPreScanMap[xml[position]] & 1) == 0)
 							{
 								result = false;
 							}
@@ -2108,9 +2108,9 @@ namespace Ixvazo
 					if (list != null)
 					{
 						XmlNamespace xmlNamespace = null;
-						for (int num2 = 0; num2 < list.Count; num2++)
+						for (int namespaceIndex = 0; namespaceIndex < list.Count; namespaceIndex++)
 						{
-							xmlNamespace = list[num2];
+							xmlNamespace = list[namespaceIndex];
 							// Namespaces declared on the closed element are reported as ended
 							// before its scope is dropped.
 							OnNamespaceEnd(xmlNamespace.GetValue());
@@ -2150,10 +2150,10 @@ namespace Ixvazo
 			{
 				target = "";
 			}
-			int num = target.IndexOf(" ", System.StringComparison.Ordinal);
-			if (num > -1)
+			int spaceIndex = target.IndexOf(" ", System.StringComparison.Ordinal);
+			if (spaceIndex > -1)
 			{
-				string input = StringHelper.SubstringStartingAt(target, num + 1);
+				string input = StringHelper.SubstringStartingAt(target, spaceIndex + 1);
 				MatchResult matchResult = attributePattern.Match(input);
 				if (matchResult.HasMatch())
 				{
@@ -2250,21 +2250,21 @@ namespace Ixvazo
 		private QualifiedName GetAttName(string name)
 		{
 			string text = name;
-			int num = text.IndexOf(':');
-			string text2;
-			string text3;
-			if (num > 0)
+			int colonIndex = text.IndexOf(':');
+			string localPart;
+			string prefix;
+			if (colonIndex > 0)
 			{
-				text2 = StringHelper.SubstringStartingAt(text, num + 1);
-				text3 = StringHelper.SubstringBetween(text, 0, num);
+				localPart = StringHelper.SubstringStartingAt(text, colonIndex + 1);
+				prefix = StringHelper.SubstringBetween(text, 0, colonIndex);
 			}
 			else
 			{
-				text2 = text;
-				text3 = "";
+				localPart = text;
+				prefix = "";
 			}
-			string pfUri = GetPfUri(text3);
-			return new QualifiedName(text3, text2, pfUri, name);
+			string pfUri = GetPfUri(prefix);
+			return new QualifiedName(prefix, localPart, pfUri, name);
 		}
 
 		/// <summary>
@@ -2313,10 +2313,10 @@ namespace Ixvazo
 
 		private string LocalName(string name)
 		{
-			int num = name.IndexOf(':');
-			if (num > 0)
+			int colonIndex = name.IndexOf(':');
+			if (colonIndex > 0)
 			{
-				return StringHelper.SubstringStartingAt(name, num + 1);
+				return StringHelper.SubstringStartingAt(name, colonIndex + 1);
 			}
 			return name;
 		}
@@ -2341,9 +2341,9 @@ namespace Ixvazo
 			}
 			else if (rawStartIndex > 0)
 			{
-				int num = ((rawStartIndex < xml.Length) ? rawStartIndex : xml.Length);
-				xml.Remove(0, num);
-				currentNodeTextEndIndex += num;
+				int removeCount = ((rawStartIndex < xml.Length) ? rawStartIndex : xml.Length);
+				xml.Remove(0, removeCount);
+				currentNodeTextEndIndex += removeCount;
 			}
 			if (rawStartIndex > 0)
 			{
@@ -2369,24 +2369,24 @@ namespace Ixvazo
 		private QualifiedName ParseAdTag(string name)
 		{
 			string text = name;
-			string text2 = "";
-			string text3 = "";
-			int num = name.IndexOf(':');
-			if (num > 0)
+			string namespaceUri = "";
+			string prefix = "";
+			int colonIndex = name.IndexOf(':');
+			if (colonIndex > 0)
 			{
-				text3 = StringHelper.SubstringBetween(name, 0, num);
+				prefix = StringHelper.SubstringBetween(name, 0, colonIndex);
 				// The "xml" prefix is bound without a declaration.
-				if (text3.Equals("xml"))
+				if (prefix.Equals("xml"))
 				{
-					text2 = "http://www.w3.org/XML/1998/namespace";
+					namespaceUri = "http://www.w3.org/XML/1998/namespace";
 				}
-				text = StringHelper.SubstringStartingAt(name, num + 1);
+				text = StringHelper.SubstringStartingAt(name, colonIndex + 1);
 			}
-			if (text2.Length == 0)
+			if (namespaceUri.Length == 0)
 			{
-				text2 = GetPfUri1(text3);
+				namespaceUri = GetPfUri1(prefix);
 			}
-			return new QualifiedName(text3, text, text2, name);
+			return new QualifiedName(prefix, text, namespaceUri, name);
 		}
 
 		private void Parse(int endIndex)
@@ -3285,10 +3285,10 @@ namespace Ixvazo
 		{
 			if (saxClient != null)
 			{
-				string[] array = new string[1] { buffer.GetString() };
-				saxClient.RaiseListChanged(name, array);
+				string[] values = new string[1] { buffer.GetString() };
+				saxClient.RaiseListChanged(name, values);
 				buffer.SetLength(0);
-				buffer.AppendText(array[0]);
+				buffer.AppendText(values[0]);
 			}
 		}
 

@@ -315,17 +315,17 @@ namespace Ixvazo
 		private void split(string aName, string[] out1, string[] out2) {
 			out1[0] = "";
 			out2[0] = aName;
-			bool flag = false;
-			int num = aName.IndexOf(':');
-			if (num > 0) {
-				out1[0] = StringHelper.SubstringBetween(aName, 0, num);
-				out2[0] = StringHelper.SubstringStartingAt(aName, num + 1);
-				flag = isValidName(out1[0]);
-				flag = flag && isValidName(out2[0]);
-			} else if (num < 0) {
-				flag = isValidName(out2[0]);
+			bool valid = false;
+			int colonIndex = aName.IndexOf(':');
+			if (colonIndex > 0) {
+				out1[0] = StringHelper.SubstringBetween(aName, 0, colonIndex);
+				out2[0] = StringHelper.SubstringStartingAt(aName, colonIndex + 1);
+				valid = isValidName(out1[0]);
+				valid = valid && isValidName(out2[0]);
+			} else if (colonIndex < 0) {
+				valid = isValidName(out2[0]);
 			}
-			if (!flag) {
+			if (!valid) {
 				throw new PgpException(ErrorInvalidName, "Invalid XML name: \"" + aName + "\".");
 			}
 		}

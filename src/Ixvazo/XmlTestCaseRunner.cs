@@ -328,8 +328,8 @@ namespace Ixvazo
             }
             ReceiveInstructions instructions = new ReceiveInstructions();
             xmlParser.ExpectXPath(path);
-            int num = xmlParser.GetChildNodes().Count;
-            for (int i = 1; i <= num; i++)
+            int childCount = xmlParser.GetChildNodes().Count;
+            for (int i = 1; i <= childCount; i++)
             {
                 string data = path + "/[" + i.ToString() + "]";
                 xmlParser.ExpectXPath(data);
@@ -361,8 +361,8 @@ namespace Ixvazo
             try
             {
                 xmlParser.ExpectXPath(path);
-                int num2 = xmlParser.GetChildNodes().Count;
-                for (int j = 1; j <= num2; j++)
+                int verifyChildCount = xmlParser.GetChildNodes().Count;
+                for (int j = 1; j <= verifyChildCount; j++)
                 {
                     string data = path + "/[" + j.ToString() + "]";
                     xmlParser.ExpectXPath(data);
@@ -585,8 +585,8 @@ namespace Ixvazo
             }
             DebugLog = DebugLog + "[InSitu.cs] AS2From: " + testCase.As2From + "; AS2To: " + testCase.As2To + "\r\n";
             xmlParser.ExpectXPath(InstructionsPath);
-            int num = xmlParser.GetChildNodes().Count;
-            for (int j = 1; j <= num; j++)
+            int instructionCount = xmlParser.GetChildNodes().Count;
+            for (int j = 1; j <= instructionCount; j++)
             {
                 string data = InstructionsPath + "/[" + j.ToString() + "]";
                 if (this.GetAttrValue(data, "ParticipantID").Equals(ParticipantId))

@@ -799,9 +799,9 @@ namespace Ixvazo
                 {
                     // The starting event may change the deleted flag for this entry, so the flag
                     // is read back after the event.
-                    bool[] flag = new bool[] { deleted[index] };
-                    archive.RaiseOperationStarting(index, flag);
-                    deleted[index] = flag[0];
+                    bool[] deleteFlag = new bool[] { deleted[index] };
+                    archive.RaiseOperationStarting(index, deleteFlag);
+                    deleted[index] = deleteFlag[0];
                 }
                 if (!deleted[index])
                 {
