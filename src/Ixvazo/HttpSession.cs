@@ -62,9 +62,9 @@ namespace Ixvazo
 				// through the IStatusNotifier methods below.
 				this.client = new ListsServiceClient(this, (owner == null) ? this : owner);
 				this.client.SetAuthMode(4);
-				this.client.SetThreadCulture("");
-				this.client.Head("");
-				this.client.ApplyConfig("");
+				this.client.SetPositionNext("");
+				this.client.SetListName("");
+				this.client.SetLocalFileName("");
 				this.client.SetSoapAction("");
 				this.client.SetQuery("");
 				this.client.SetTimeoutSeconds(60);
@@ -419,14 +419,14 @@ namespace Ixvazo
 
 		public string GetSessionState()
 		{
-			return this.client.RaiseInterrupt();
+			return this.client.GetPositionNext();
 		}
 
 		public void SetRequestMethod(string value)
 		{
 			try
 			{
-				this.client.SetThreadCulture(value);
+				this.client.SetPositionNext(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -440,12 +440,12 @@ namespace Ixvazo
 		/// </summary>
 		public void RemoveHeaderAt(int index)
 		{
-			this.client.ResetSession().RemoveAt(index);
+			this.client.GetResultSet().RemoveAt(index);
 		}
 
 		public void ClearHeaders()
 		{
-			this.client.ResetSession().Clear();
+			this.client.GetResultSet().Clear();
 		}
 
 		/// <summary>
@@ -454,12 +454,12 @@ namespace Ixvazo
 		/// </summary>
 		public void AddHeader()
 		{
-			this.client.ResetSession().Add(new ListItemRow());
+			this.client.GetResultSet().Add(new ListItemRow());
 		}
 
 		public int GetHeaderCount()
 		{
-			return this.client.ResetSession().Count;
+			return this.client.GetResultSet().Count;
 		}
 
 		/// <summary>
@@ -468,14 +468,14 @@ namespace Ixvazo
 		/// </summary>
 		public int GetHeaderType(int index)
 		{
-			return ((ListItemRow)this.client.ResetSession()[index]).GetColumnCount();
+			return ((ListItemRow)this.client.GetResultSet()[index]).GetColumnCount();
 		}
 
 		public void SetHeaderType(int index, int value)
 		{
 			try
 			{
-				((ListItemRow)this.client.ResetSession()[index]).ResizeColumns(value);
+				((ListItemRow)this.client.GetResultSet()[index]).ResizeColumns(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -485,14 +485,14 @@ namespace Ixvazo
 
 		public int GetHeaderFlags(int index)
 		{
-			return ((ListItemRow)this.client.ResetSession()[index]).GetRowIndex();
+			return ((ListItemRow)this.client.GetResultSet()[index]).GetRowIndex();
 		}
 
 		public void SetHeaderFlags(int index, int value)
 		{
 			try
 			{
-				((ListItemRow)this.client.ResetSession()[index]).SetRowIndex(value);
+				((ListItemRow)this.client.GetResultSet()[index]).SetRowIndex(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -502,14 +502,14 @@ namespace Ixvazo
 
 		public string GetHeaderText(int index)
 		{
-			return ((ListItemRow)this.client.ResetSession()[index]).GetName();
+			return ((ListItemRow)this.client.GetResultSet()[index]).GetName();
 		}
 
 		public void SetHeaderText(int index, string value)
 		{
 			try
 			{
-				((ListItemRow)this.client.ResetSession()[index]).SetName(value);
+				((ListItemRow)this.client.GetResultSet()[index]).SetName(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -519,14 +519,14 @@ namespace Ixvazo
 
 		public string GetHeaderName(int index)
 		{
-			return ((ListItemRow)this.client.ResetSession()[index]).GetTypeName();
+			return ((ListItemRow)this.client.GetResultSet()[index]).GetTypeName();
 		}
 
 		public void SetHeaderName(int index, string value)
 		{
 			try
 			{
-				((ListItemRow)this.client.ResetSession()[index]).SetTypeName(value);
+				((ListItemRow)this.client.GetResultSet()[index]).SetTypeName(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -536,14 +536,14 @@ namespace Ixvazo
 
 		public string GetHeaderValue(int index)
 		{
-			return ((ListItemRow)this.client.ResetSession()[index]).GetValue();
+			return ((ListItemRow)this.client.GetResultSet()[index]).GetValue();
 		}
 
 		public void SetHeaderValue(int index, string value)
 		{
 			try
 			{
-				((ListItemRow)this.client.ResetSession()[index]).SetValue(value);
+				((ListItemRow)this.client.GetResultSet()[index]).SetValue(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -553,14 +553,14 @@ namespace Ixvazo
 
 		public string GetResponseBody()
 		{
-			return this.client.Interrupt();
+			return this.client.GetListName();
 		}
 
 		public void SetRequestBody(string value)
 		{
 			try
 			{
-				this.client.Head(value);
+				this.client.SetListName(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -577,7 +577,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.ApplyConfig(value);
+				this.client.SetLocalFileName(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -916,7 +916,7 @@ namespace Ixvazo
 
 		public string GetCookieStorePath()
 		{
-			return this.client.HasPendingWork();
+			return this.client.GetQuery();
 		}
 
 		public void SetCookieStorePath(string value)
@@ -2607,7 +2607,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.AddCookie(name, value);
+				this.client.AddAttachment(name, value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2619,7 +2619,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetContentType();
+				this.client.CreateListItems();
 			}
 			catch (PgpException catchEx)
 			{
@@ -2659,7 +2659,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetOtherHeaders();
+				this.client.DeleteListItems();
 			}
 			catch (PgpException catchEx)
 			{
@@ -2687,7 +2687,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.HasChildPath(value);
+				this.client.UploadFile(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2751,7 +2751,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.SetRecordFile(fileName);
+				this.client.GetAttachments(fileName);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2763,7 +2763,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetLogLevel();
+				this.client.GetListItems();
 			}
 			catch (PgpException catchEx)
 			{
@@ -2830,7 +2830,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.RestorePreviousThread();
+				this.client.UpdateListItems();
 			}
 			catch (PgpException catchEx)
 			{

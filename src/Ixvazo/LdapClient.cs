@@ -49,10 +49,10 @@ namespace Ixvazo {
 				connection.SetDerefAliases(0);
 				connection.SetReturnValues(true);
 				connection.SetSearchScope(2);
-				connection.StartSsl(0);
+				connection.SetSearchSizeLimit(0);
 				connection.SetTimeLimit(0);
-				connection.SetSslProviderName("");
-				connection.SetSslAlgorithmList("");
+				connection.SetServerName("");
+				connection.SetSortAttributes("");
 				((SecureTcpClient)connection).SetConnectionMode(3);
 				connection.SetTimeoutSeconds(60);
 			} catch (PgpException) {
@@ -241,11 +241,11 @@ namespace Ixvazo {
 			}
 		}
 		public bool IsReferralEnabled() {
-			return connection.GetReturnAttributes();
+			return connection.GetDeleteOldRdn();
 		}
 		public void SetPagingEnabled(bool c) {
 			try {
-				connection.SetReuseSslSession(c);
+				connection.SetDeleteOldRdn(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
@@ -396,7 +396,7 @@ namespace Ixvazo {
 		}
 		public void SetTimeLimit(int c) {
 			try {
-				connection.SetDelay(c);
+				connection.SetProtocolVersion(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
@@ -416,7 +416,7 @@ namespace Ixvazo {
 		}
 		public void SetReferralChaseValue(int c) {
 			try {
-				connection.SetConnectionMode(c);
+				connection.SetMessageId(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
@@ -457,7 +457,7 @@ namespace Ixvazo {
 			return connection.GetMatchedDn();
 		}
 		public int GetDerefAliasCode() {
-			return connection.GetSizeLimit();
+			return connection.GetDerefAliases();
 		}
 		public string GetDerefAlias() {
 			try {
@@ -568,17 +568,17 @@ namespace Ixvazo {
 			}
 		}
 		public int GetVersion() {
-			return connection.GetSortKeyCount();
+			return connection.GetSearchSizeLimit();
 		}
 		public void SetVersion(int c) {
 			try {
-				connection.StartSsl(c);
+				connection.SetSearchSizeLimit(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
 		}
 		public int GetClientCertificateFormat() {
-			return connection.GetSortOrder();
+			return connection.GetTimeLimit();
 		}
 		public void SetClientCertificateFormat(int c) {
 			try {
@@ -588,17 +588,17 @@ namespace Ixvazo {
 			}
 		}
 		public string GetClientCertificatePath() {
-			return connection.GetUsersDnDefault();
+			return connection.GetServerName();
 		}
 		public void SetClientCertificatePath(string c) {
 			try {
-				connection.SetSslProviderName(c);
+				connection.SetServerName(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
 		}
 		public int GetClientCertificateFlags() {
-			return connection.GetDefaultTimeout();
+			return connection.GetServerPort();
 		}
 		public void SetClientCertificateFlags(int c) {
 			try {
@@ -612,7 +612,7 @@ namespace Ixvazo {
 		}
 		public void SetClientCertificatePassword(string c) {
 			try {
-				connection.SetSslAlgorithmList(c);
+				connection.SetSortAttributes(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
@@ -1783,14 +1783,14 @@ namespace Ixvazo {
 		}
 		public void Connect() {
 			try {
-				connection.SendModifyDn();
+				connection.Add();
 			} catch (PgpException c) {
 				throw new CryptoException(c);
 			}
 		}
 		public string ResolveName(string c) {
 			try {
-				return connection.GetLength(c);
+				return connection.GetAttributeValue(c);
 			} catch (PgpException e) {
 				throw new CryptoException(e);
 			}
@@ -1811,7 +1811,7 @@ namespace Ixvazo {
 		}
 		public void Unbind() {
 			try {
-				connection.SendUnbind();
+				connection.Compare();
 			} catch (PgpException c) {
 				throw new CryptoException(c);
 			}
@@ -1881,21 +1881,21 @@ namespace Ixvazo {
 		}
 		public void Flush() {
 			try {
-				connection.SendAdd();
+				connection.Modify();
 			} catch (PgpException c) {
 				throw new CryptoException(c);
 			}
 		}
 		public void RemoveEntry(string c) {
 			try {
-				connection.SetThreadCulture(c);
+				connection.ModifyRdn(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
 		}
 		public void AddEntry(string c) {
 			try {
-				connection.ParseInt(c);
+				connection.MoveEntry(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
@@ -1909,14 +1909,14 @@ namespace Ixvazo {
 		}
 		public void ModifyEntry(string c) {
 			try {
-				connection.ApplyConfig(c);
+				connection.Search(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
 		}
 		public void Cancel() {
 			try {
-				connection.EndBindRequest();
+				connection.Unbind();
 			} catch (PgpException c) {
 				throw new CryptoException(c);
 			}

@@ -201,7 +201,7 @@ namespace Ixvazo
 			}
 			base.AttachSink (sink);
 		}
-		public string GetLength (string attributeName)
+		public string GetAttributeValue (string attributeName)
 		{
 			for (int ab = 0; ab < attributes.GetCount(); ab++) {
 				if (((DirectoryAttribute)attributes.Get (ab)).GetName ().Equals (attributeName)) {
@@ -215,7 +215,7 @@ namespace Ixvazo
 			abandonMessageId = targetMessageId;
 			BeginAction (ActionAbandon);
 		}
-		public void SendModifyDn ()
+		public void Add ()
 		{
 			BeginAction (ActionAdd);
 		}
@@ -223,7 +223,7 @@ namespace Ixvazo
 		{
 			BeginAction (ActionBind);
 		}
-		public void SendUnbind ()
+		public void Compare ()
 		{
 			BeginAction (ActionCompare);
 		}
@@ -231,11 +231,11 @@ namespace Ixvazo
 		{
 			BeginAction (ActionDelete);
 		}
-		public void SendAdd ()
+		public void Modify ()
 		{
 			BeginAction (ActionModify);
 		}
-		public void SetThreadCulture (string rdn)
+		public void ModifyRdn (string rdn)
 		{
 			newRdn = rdn;
 			newSuperior = "";
@@ -246,7 +246,7 @@ namespace Ixvazo
 		/// Moves the entry to a new parent while keeping its RDN and deleting the old one.
 		/// newSuperior is cleared afterwards so later renames stay in place.
 		/// </summary>
-		public void ParseInt (string parentDn)
+		public void MoveEntry (string parentDn)
 		{
 			newSuperior = parentDn;
 			newRdn = FirstRdn (dn);
@@ -261,7 +261,7 @@ namespace Ixvazo
 		/// Wraps a bare filter in parentheses. For example, "cn=x" becomes "(cn=x)". A null filter
 		/// becomes empty.
 		/// </summary>
-		public void ApplyConfig (string filter)
+		public void Search (string filter)
 		{
 			if (filter == null) {
 				searchFilter = "";
@@ -272,7 +272,7 @@ namespace Ixvazo
 			}
 			BeginAction (ActionSearch);
 		}
-		public void EndBindRequest ()
+		public void Unbind ()
 		{
 			BeginAction (ActionUnbind);
 		}
@@ -307,7 +307,7 @@ namespace Ixvazo
 				SearchGroups ();
 			} finally {
 				if (aa) {
-					EndBindRequest ();
+					Unbind ();
 				}
 			}
 		}
@@ -401,7 +401,7 @@ namespace Ixvazo
 				SearchGroupMembers (groupName);
 			} finally {
 				if (ab) {
-					EndBindRequest ();
+					Unbind ();
 				}
 			}
 		}
@@ -410,10 +410,10 @@ namespace Ixvazo
 			listingUserGroups = true;
 			string ab = dn;
 			try {
-				ApplyConfig ("(&(objectClass=user)(distinguishedName=CN=" + EscapeFilterValue (userName) + "," + dn + "))");
+				Search ("(&(objectClass=user)(distinguishedName=CN=" + EscapeFilterValue (userName) + "," + dn + "))");
 				BeginAction (ActionSearch);
 				ObjectList ac = new ObjectList ();
-				string ad = GetLength ("primaryGroupID");
+				string ad = GetAttributeValue ("primaryGroupID");
 				// memberOf values are stored as one named entry followed by unnamed entries, so
 				// the loop collects values until the next named attribute appears.
 				for (int ae = 0; ae < attributes.GetCount(); ae++) {
@@ -433,7 +433,7 @@ namespace Ixvazo
 					dn = StringHelper.SubstringStartingAt ((string)ac.Get (af), ((string)ac.Get (af)).IndexOf ("," , StringComparison.Ordinal) + 1);
 					searchFilter = "(&(objectclass=group)(distinguishedName=" + EscapeFilterValue ((string)ac.Get (af)) + "))";
 					BeginAction (ActionSearch);
-					FireGroupListed (GetLength ("name"), GetLength ("description"), GetLength ("distinguishedName"));
+					FireGroupListed (GetAttributeValue ("name"), GetAttributeValue ("description"), GetAttributeValue ("distinguishedName"));
 				}
 				// 513 is the primaryGroupID that the member search treats as "Domain Users". That
 				// group is not listed in memberOf, so it is looked up separately under the
@@ -443,7 +443,7 @@ namespace Ixvazo
 					dn = ab;
 					searchFilter = "(&(objectclass=group)(distinguishedName=CN=Domain Users," + dn + "))";
 					BeginAction (ActionSearch);
-					FireGroupListed (GetLength ("name"), GetLength ("description"), GetLength ("distinguishedName"));
+					FireGroupListed (GetAttributeValue ("name"), GetAttributeValue ("description"), GetAttributeValue ("distinguishedName"));
 				}
 			} finally {
 				listingUserGroups = false;
@@ -463,7 +463,7 @@ namespace Ixvazo
 				SearchUserGroups (userName);
 			} finally {
 				if (ab) {
-					EndBindRequest ();
+					Unbind ();
 				}
 			}
 		}
@@ -488,7 +488,7 @@ namespace Ixvazo
 				SearchComputers ();
 			} finally {
 				if (aa) {
-					EndBindRequest ();
+					Unbind ();
 				}
 			}
 		}
@@ -536,7 +536,7 @@ namespace Ixvazo
 				ModifyPassword (userName, oldPassword, newPassword);
 			} finally {
 				if (ad) {
-					EndBindRequest ();
+					Unbind ();
 				}
 			}
 		}
@@ -544,7 +544,7 @@ namespace Ixvazo
 		{
 			return protocolVersion;
 		}
-		public void SetDelay (int version)
+		public void SetProtocolVersion (int version)
 		{
 			protocolVersion = version;
 		}
@@ -695,23 +695,23 @@ namespace Ixvazo
 		{
 			LdapConnection ab = new LdapConnection (null, SyncLock);
 			ab.SetTimeoutSeconds (GetTimeoutSeconds ());
-			ab.SetSslProviderName (GetUsersDnDefault ());
+			ab.SetServerName (GetServerName ());
 			ab.SetBaseDn (GetBaseDn ());
 			ab.SetPassword (GetPassword ());
 			if (copySslSettings) {
 				// Carries the TLS setting and port across when the caller asks for them.
 				ab.SetConnectionModeEnabled (true);
-				ab.SetServerPort (GetDefaultTimeout ());
+				ab.SetServerPort (GetServerPort ());
 			}
 			ab.BeginBindRequest ();
 			try {
 				ab.SetBaseDn ("");
 				ab.SetSearchScope (0);
-				ab.ApplyConfig ("objectClass=*");
-				usersDn = "CN=Users," + ab.GetLength ("defaultNamingContext");
-				computersDn = "CN=Computers," + ab.GetLength ("defaultNamingContext");
+				ab.Search ("objectClass=*");
+				usersDn = "CN=Users," + ab.GetAttributeValue ("defaultNamingContext");
+				computersDn = "CN=Computers," + ab.GetAttributeValue ("defaultNamingContext");
 			} finally {
-				ab.EndBindRequest ();
+				ab.Unbind ();
 			}
 		}
 		/// <summary>
@@ -1442,11 +1442,11 @@ namespace Ixvazo
 		{
 			dn = (baseDn != null ? baseDn : "");
 		}
-		public bool GetReturnAttributes ()
+		public bool GetDeleteOldRdn ()
 		{
 			return deleteOldRdn;
 		}
-		public void SetReuseSslSession (bool deleteOld)
+		public void SetDeleteOldRdn (bool deleteOld)
 		{
 			deleteOldRdn = deleteOld;
 		}
@@ -1454,7 +1454,7 @@ namespace Ixvazo
 		{
 			return messageId;
 		}
-		public void SetConnectionMode (int nextMessageId)
+		public void SetMessageId (int nextMessageId)
 		{
 			messageId = nextMessageId;
 		}
@@ -1504,7 +1504,7 @@ namespace Ixvazo
 		{
 			return matchedDn;
 		}
-		public int GetSizeLimit ()
+		public int GetDerefAliases ()
 		{
 			return derefAliases;
 		}
@@ -1528,15 +1528,15 @@ namespace Ixvazo
 		{
 			searchScope = scope;
 		}
-		public int GetSortKeyCount ()
+		public int GetSearchSizeLimit ()
 		{
 			return sizeLimit;
 		}
-		public void StartSsl (int limit)
+		public void SetSearchSizeLimit (int limit)
 		{
 			sizeLimit = limit;
 		}
-		public int GetSortOrder ()
+		public int GetTimeLimit ()
 		{
 			return timeLimit;
 		}
@@ -1544,15 +1544,15 @@ namespace Ixvazo
 		{
 			timeLimit = limit;
 		}
-		public string GetUsersDnDefault ()
+		public string GetServerName ()
 		{
 			return GetRemoteHost ();
 		}
-		public void SetSslProviderName (string host)
+		public void SetServerName (string host)
 		{
 			SetRemoteHost (host);
 		}
-		public int GetDefaultTimeout ()
+		public int GetServerPort ()
 		{
 			return GetRemotePort ();
 		}
@@ -1610,7 +1610,7 @@ namespace Ixvazo
 		/// Builds the server-side sort control from a list of keys. A leading '-' means reverse
 		/// order, and "/rule" names a matching rule. An empty list clears the control.
 		/// </summary>
-		public void SetSslAlgorithmList (string sortKeys)
+		public void SetSortAttributes (string sortKeys)
 		{
 			sortControl = new BerCodec ();
 			sortAttributes = StringHelper.EmptyIfNull (sortKeys);
@@ -1990,16 +1990,16 @@ namespace Ixvazo
 						BerCodec ad = ae.ReadNestedAt (1);
 						ParseAttributes (ad);
 						if (currentAction == ActionListGroups) {
-							FireGroupListed (GetLength ("name"), GetLength ("description"), GetLength ("distinguishedName"));
+							FireGroupListed (GetAttributeValue ("name"), GetAttributeValue ("description"), GetAttributeValue ("distinguishedName"));
 						} else if (currentAction == ActionListGroupMembers) {
-							FireUserListed (GetLength ("name"), GetLength ("description"), GetLength ("lastLogon"), GetLength ("memberOf"), GetLength ("distinguishedName"));
+							FireUserListed (GetAttributeValue ("name"), GetAttributeValue ("description"), GetAttributeValue ("lastLogon"), GetAttributeValue ("memberOf"), GetAttributeValue ("distinguishedName"));
 						} else if (currentAction == ActionListComputers) {
-							ai = GetLength ("logonCount");
+							ai = GetAttributeValue ("logonCount");
 							aj = ((ai.Length == 0)) ? "0" : ai;
 							// A missing logonCount counts as 0. A value that is not an integer
 							// makes int.Parse throw.
 							int ak = int.Parse (aj);
-							FireComputerListed (GetLength ("name"), GetLength ("operatingSystem"), GetLength ("lastLogon"), ak, GetLength ("distinguishedName"));
+							FireComputerListed (GetAttributeValue ("name"), GetAttributeValue ("operatingSystem"), GetAttributeValue ("lastLogon"), ak, GetAttributeValue ("distinguishedName"));
 						} else if (!listingUserGroups) {
 							FireSearchEntry (af, matchedDn);
 						}

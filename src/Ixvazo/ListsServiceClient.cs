@@ -56,7 +56,7 @@ namespace Ixvazo
 			return this.localFileName.GetText();
 		}
 
-		public void ApplyConfig(string fileName)
+		public void SetLocalFileName(string fileName)
 		{
 			this.localFileName.SetText(fileName);
 		}
@@ -105,7 +105,7 @@ namespace Ixvazo
 		/// </summary>
 		/// <param name="itemId">List item id of the item to which the attachment is added.</param>
 		/// <param name="attachmentName">Attachment name to add. This also specifies the file name if a local filename is not specified.</param>
-		public void AddCookie(string itemId, string attachmentName)
+		public void AddAttachment(string itemId, string attachmentName)
 		{
 			TextBuffer ac = new TextBuffer();
 			TextBuffer ad = new TextBuffer();
@@ -145,7 +145,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Create the new list items.
 		/// </summary>
-		public void GetContentType()
+		public void CreateListItems()
 		{
 			this.IsPlatformSecurityEnabled();
 			this.EnsureListName();
@@ -173,7 +173,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Delete the selected list items.
 		/// </summary>
-		public void GetOtherHeaders()
+		public void DeleteListItems()
 		{
 			this.IsPlatformSecurityEnabled();
 			this.EnsureListName();
@@ -184,7 +184,7 @@ namespace Ixvazo
 		/// Get the attachments on a list item.
 		/// </summary>
 		/// <param name="itemId">List item id to get the attachments for.</param>
-		public void SetRecordFile(string itemId)
+		public void GetAttachments(string itemId)
 		{
 			TextBuffer ab = new TextBuffer();
 			TextBuffer ac = new TextBuffer();
@@ -214,7 +214,7 @@ namespace Ixvazo
 				af.Add("]");
 				SelectPath(af.ToText());
 				DecodePath(GetBodyContent(), ag);
-				HasPath(ag.ToText());
+				ReportAttachment(ag.ToText());
 			}
 			((SecurityProvider)this).ThrowPendingErrors();
 		}
@@ -280,7 +280,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Get a list of list items in the current list based on the query parameters that are set.
 		/// </summary>
-		public void GetLogLevel()
+		public void GetListItems()
 		{
 			TextBuffer aa = new TextBuffer();
 			TextBuffer ab = new TextBuffer();
@@ -419,7 +419,7 @@ namespace Ixvazo
 		/// <summary>
 		/// Update the appropriate list items in bulk manner.
 		/// </summary>
-		public void RestorePreviousThread()
+		public void UpdateListItems()
 		{
 			this.IsPlatformSecurityEnabled();
 			this.EnsureListName();
@@ -430,7 +430,7 @@ namespace Ixvazo
 		/// Uploads a local file to the selected list.
 		/// </summary>
 		/// <param name="remoteFileName">Name to save the file as on the web site.</param>
-		public void HasChildPath(string remoteFileName)
+		public void UploadFile(string remoteFileName)
 		{
 			if ((this.localFileName.Length() == 0) && (this.LocalStream == null))
 			{
@@ -627,7 +627,7 @@ namespace Ixvazo
 		/// Get the list item rows.
 		/// </summary>
 		/// <returns>The list item rows.</returns>
-		public ObjectList ResetSession()
+		public ObjectList GetResultSet()
 		{
 			return this.rows;
 		}
@@ -645,7 +645,7 @@ namespace Ixvazo
 		/// Getter for property ListName.
 		/// </summary>
 		/// <returns>Value of property ListName.</returns>
-		public string Interrupt()
+		public string GetListName()
 		{
 			return this.listName.ToText();
 		}
@@ -654,7 +654,7 @@ namespace Ixvazo
 		/// Getter for property ListItemCollectionPositionNext.
 		/// </summary>
 		/// <returns>Value of property ListItemCollectionPositionNext.</returns>
-		public string RaiseInterrupt()
+		public string GetPositionNext()
 		{
 			return this.positionNext.ToText();
 		}
@@ -663,7 +663,7 @@ namespace Ixvazo
 		/// Getter for property Query.
 		/// </summary>
 		/// <returns>Value of property Query.</returns>
-		public string HasPendingWork()
+		public string GetQuery()
 		{
 			return this.query.ToText();
 		}
@@ -672,7 +672,7 @@ namespace Ixvazo
 		/// Setter for property ListName.
 		/// </summary>
 		/// <param name="value">New value of property ListName.</param>
-		public void Head(string value)
+		public void SetListName(string value)
 		{
 			this.listName.SetContent(value);
 		}
@@ -681,7 +681,7 @@ namespace Ixvazo
 		/// Setter for property ListItemCollectionPositionNext.
 		/// </summary>
 		/// <param name="value">New value of property ListItemCollectionPositionNext.</param>
-		public void SetThreadCulture(string value)
+		public void SetPositionNext(string value)
 		{
 			this.positionNext.SetContent(value);
 		}
@@ -699,7 +699,7 @@ namespace Ixvazo
 		/// Notify the status notifier, if any, with the most recently retrieved attachment.
 		/// </summary>
 		/// <param name="attachmentUrl">Attachment value.</param>
-		public void HasPath(string attachmentUrl)
+		public void ReportAttachment(string attachmentUrl)
 		{
 			if (this.notifier != null)
 			{

@@ -1188,7 +1188,7 @@ namespace Ixvazo {
 
 		public void LogDiagnostics(ByteBuffer4 packet, bool outgoing) {
 			if (GetLogLevel() > 1) {
-				ForwardTriple(GetLogLevel(), SftpClient.DescribePacket(packet, outgoing, GetLogLevel() > 2, AttachCurrentThread()), "Info");
+				ForwardTriple(GetLogLevel(), SftpClient.DescribePacket(packet, outgoing, GetLogLevel() > 2, GetLogFileData()), "Info");
 			}
 		}
 

@@ -42,16 +42,16 @@ namespace Ixvazo
 			try
 			{
 				sftp = new SftpClient(this, owner == null ? this : owner);
-				sftp.ParseIntLenient("");
+				sftp.SetLocalFile("");
 				sftp.SetLocalPort(StateNone);
-				sftp.SetRealPathEnabled(false);
-				sftp.SetWorkingDirectory("");
+				sftp.SetOverwriteEnabled(false);
+				sftp.SetRemoteFile("");
 				sftp.ChangeDirectory("");
 				sftp.SetAuthType(StateOpening);
 				// The client lists SSH algorithms in order of preference. With "none" first, no
 				// compression is chosen unless the server will not accept "none".
 				sftp.SetCompressionAlgorithms("none,zlib");
-				((SshSessionBase)sftp).ParseIntLenient("aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc,blowfish-cbc,arcfour256,arcfour128,arcfour,cast128-cbc,aes256-gcm@openssh.com,aes128-gcm@openssh.com,chacha20-poly1305@openssh.com");
+				((SshSessionBase)sftp).ParseEncryptionAlgorithms("aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc,blowfish-cbc,arcfour256,arcfour128,arcfour,cast128-cbc,aes256-gcm@openssh.com,aes128-gcm@openssh.com,chacha20-poly1305@openssh.com");
 				sftp.SetHost("");
 				sftp.SetPassword("");
 				sftp.SetPort(22);
@@ -110,7 +110,7 @@ namespace Ixvazo
 
 		public int GetEntryCount()
 		{
-			return sftp.GetDataStream().Count;
+			return sftp.GetDirectoryEntries().Count;
 		}
 
 		/// <summary>
@@ -119,32 +119,32 @@ namespace Ixvazo
 		/// </summary>
 		public string GetEntryName(int index)
 		{
-			return ((DavFileInfo)sftp.GetDataStream()[index]).GetName();
+			return ((DavFileInfo)sftp.GetDirectoryEntries()[index]).GetName();
 		}
 
 		public string GetEntryPath(int index)
 		{
-			return ((DavFileInfo)sftp.GetDataStream()[index]).GetContentType();
+			return ((DavFileInfo)sftp.GetDirectoryEntries()[index]).GetContentType();
 		}
 
 		public long GetEntrySize(int index)
 		{
-			return ((DavFileInfo)sftp.GetDataStream()[index]).GetSize();
+			return ((DavFileInfo)sftp.GetDirectoryEntries()[index]).GetSize();
 		}
 
 		public string GetEntryOwner(int index)
 		{
-			return ((DavFileInfo)sftp.GetDataStream()[index]).GetEtag();
+			return ((DavFileInfo)sftp.GetDirectoryEntries()[index]).GetEtag();
 		}
 
 		public bool IsEntryReadable(int index)
 		{
-			return ((DavFileInfo)sftp.GetDataStream()[index]).IsCollection();
+			return ((DavFileInfo)sftp.GetDirectoryEntries()[index]).IsCollection();
 		}
 
 		public bool IsEntryWritable(int index)
 		{
-			return ((DavFileInfo)sftp.GetDataStream()[index]).IsLocked2();
+			return ((DavFileInfo)sftp.GetDirectoryEntries()[index]).IsLocked2();
 		}
 
 		public void ClearEntries()
@@ -738,7 +738,7 @@ namespace Ixvazo
 
 		public bool IsConnected()
 		{
-			return sftp.IsPlatformSecurityEnabled();
+			return sftp.IsIdle();
 		}
 
 		public string GetHostName()
@@ -750,7 +750,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.ParseIntLenient(value);
+				sftp.SetLocalFile(value);
 			}
 			catch (PgpException ex)
 			{
@@ -794,14 +794,14 @@ namespace Ixvazo
 
 		public bool IsCompressionEnabled()
 		{
-			return sftp.IsReady();
+			return sftp.IsOverwriteEnabled();
 		}
 
 		public void SetCompression(bool value)
 		{
 			try
 			{
-				sftp.SetRealPathEnabled(value);
+				sftp.SetOverwriteEnabled(value);
 			}
 			catch (PgpException ex)
 			{
@@ -811,14 +811,14 @@ namespace Ixvazo
 
 		public string GetAuthMethodsList()
 		{
-			return sftp.GetPublicKeyNames();
+			return sftp.GetRemoteFile();
 		}
 
 		public void SetAuthMethods(string value)
 		{
 			try
 			{
-				sftp.SetWorkingDirectory(value);
+				sftp.SetRemoteFile(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1830,19 +1830,19 @@ namespace Ixvazo
 
 		public string GetAuthPublicKeyText()
 		{
-			return sftp.GetPrivateKey().GetNotAfter();
+			return sftp.GetSshClientCertificate().GetNotAfter();
 		}
 
 		public byte[] GetAuthPublicKeyBytes()
 		{
-			return sftp.GetPrivateKey().GetPublicBytes();
+			return sftp.GetSshClientCertificate().GetPublicBytes();
 		}
 
 		public void SetAuthPublicKeyBytes(byte[] value)
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetKeyData(value != null ? (byte[])value.Clone() : null);
+				sftp.GetSshClientCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex)
 			{
@@ -1854,7 +1854,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetKeyData(StringHelper.CopyBytes(value, offset, length));
+				sftp.GetSshClientCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1866,7 +1866,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				sftp.GetSshClientCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -1876,19 +1876,19 @@ namespace Ixvazo
 
 		public string GetAuthKeyFingerprint()
 		{
-			return sftp.GetPrivateKey().GetNotBefore();
+			return sftp.GetSshClientCertificate().GetNotBefore();
 		}
 
 		public string GetAuthKeyAlgorithm()
 		{
-			return sftp.GetPrivateKey().GetExtKeyUsage();
+			return sftp.GetSshClientCertificate().GetExtKeyUsage();
 		}
 
 		public void SetAuthKeyAlgorithm(string value)
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetExtKeyUsage(value);
+				sftp.GetSshClientCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1898,44 +1898,44 @@ namespace Ixvazo
 
 		public string GetAuthKeyHash()
 		{
-			return sftp.GetPrivateKey().GetMd5Fingerprint();
+			return sftp.GetSshClientCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetAuthKeyName()
 		{
-			return sftp.GetPrivateKey().GetCommonName();
+			return sftp.GetSshClientCertificate().GetCommonName();
 		}
 
 		public string GetAuthKeyVersion()
 		{
-			return sftp.GetPrivateKey().GetPrivateKeyExport();
+			return sftp.GetSshClientCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsAuthKeyTrusted()
 		{
-			return sftp.GetPrivateKey().HasPrivateKey();
+			return sftp.GetSshClientCertificate().HasPrivateKey();
 		}
 
 		public string GetAuthKeyDetails()
 		{
-			return sftp.GetPrivateKey().GetPrivateKeyInfo();
+			return sftp.GetSshClientCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetAuthKeySignature()
 		{
-			return sftp.GetPrivateKey().GetPrivateKeyExportXml();
+			return sftp.GetSshClientCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetAuthKeyDigest()
 		{
-			return sftp.GetPrivateKey().GetKeyAlgorithmName();
+			return sftp.GetSshClientCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetAuthKeyDigest(string value)
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetStorePasswordIfOpen(value);
+				sftp.GetSshClientCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1945,29 +1945,29 @@ namespace Ixvazo
 
 		public int GetAuthKeyType()
 		{
-			return sftp.GetPrivateKey().GetVersion();
+			return sftp.GetSshClientCertificate().GetVersion();
 		}
 
 		public string GetAuthKeyComment()
 		{
-			return sftp.GetPrivateKey().GetSerialNumber();
+			return sftp.GetSshClientCertificate().GetSerialNumber();
 		}
 
 		public string GetAuthKeyLabel()
 		{
-			return sftp.GetPrivateKey().GetSignature();
+			return sftp.GetSshClientCertificate().GetSignature();
 		}
 
 		public byte[] GetAuthKeyBytes()
 		{
-			return sftp.GetPrivateKey().GetCertData();
+			return sftp.GetSshClientCertificate().GetCertData();
 		}
 
 		public void SetAuthKeyRaw(byte[] value)
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetCertData(value != null ? (byte[])value.Clone() : null);
+				sftp.GetSshClientCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex)
 			{
@@ -1979,7 +1979,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetCertData(StringHelper.CopyBytes(value, offset, length));
+				sftp.GetSshClientCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1991,7 +1991,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetCertData(StringHelper.GetLatin1Bytes(value));
+				sftp.GetSshClientCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -2001,14 +2001,14 @@ namespace Ixvazo
 
 		public string GetAuthKeyCertificate()
 		{
-			return sftp.GetPrivateKey().GetStorePassword();
+			return sftp.GetSshClientCertificate().GetStorePassword();
 		}
 
 		public void SetAuthKeyCertificate(string value)
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetStorePassword(value);
+				sftp.GetSshClientCertificate().SetStorePassword(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2018,7 +2018,7 @@ namespace Ixvazo
 
 		public int GetAuthStorageType()
 		{
-			return sftp.GetPrivateKey().GetStoreType();
+			return sftp.GetSshClientCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -2168,7 +2168,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetStoreType(value);
+				sftp.GetSshClientCertificate().SetStoreType(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2349,14 +2349,14 @@ namespace Ixvazo
 
 		public string GetAuthKeyPassword()
 		{
-			return sftp.GetPrivateKey().GetSubjectNameText();
+			return sftp.GetSshClientCertificate().GetSubjectNameText();
 		}
 
 		public void SetAuthKeyPassword(string value)
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetKeyAlias(value);
+				sftp.GetSshClientCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2366,34 +2366,34 @@ namespace Ixvazo
 
 		public string GetAuthKeyFile()
 		{
-			return sftp.GetPrivateKey().GetSubjectAltNames();
+			return sftp.GetSshClientCertificate().GetSubjectAltNames();
 		}
 
 		public string GetAuthKeyData()
 		{
-			return sftp.GetPrivateKey().GetSubjectKeyHash();
+			return sftp.GetSshClientCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetAuthKeyAlgorithmId()
 		{
-			return sftp.GetPrivateKey().GetSubjectText();
+			return sftp.GetSshClientCertificate().GetSubjectText();
 		}
 
 		public string GetAuthKeyEncoding()
 		{
-			return sftp.GetPrivateKey().GetIssuerHash();
+			return sftp.GetSshClientCertificate().GetIssuerHash();
 		}
 
 		public string GetAuthKeyCurveName()
 		{
-			return sftp.GetPrivateKey().GetKeyUsageName();
+			return sftp.GetSshClientCertificate().GetKeyUsageName();
 		}
 
 		public void SetAuthKeyCurve(string value)
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetKeyUsageName(value);
+				sftp.GetSshClientCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2403,14 +2403,14 @@ namespace Ixvazo
 
 		public int GetAuthKeyBits()
 		{
-			return sftp.GetPrivateKey().GetKeyUsageFlags();
+			return sftp.GetSshClientCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetAuthKeyBits(int value)
 		{
 			try
 			{
-				sftp.GetPrivateKey().SetKeyUsageFlags(value);
+				sftp.GetSshClientCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2420,12 +2420,12 @@ namespace Ixvazo
 
 		public string GetAuthKeyNote()
 		{
-			return sftp.GetPrivateKey().GetSignatureAlgorithm();
+			return sftp.GetSshClientCertificate().GetSignatureAlgorithm();
 		}
 
 		public string GetAuthUserName()
 		{
-			return ((SshSessionBase)sftp).IsLegacyPlatformSecurity();
+			return ((SshSessionBase)sftp).GetCompressionAlgorithms();
 		}
 
 		public void SetCompressionList(string value)
@@ -2442,14 +2442,14 @@ namespace Ixvazo
 
 		public string GetAuthBanner()
 		{
-			return ((SshSessionBase)sftp).GetAbsoluteTimeout();
+			return ((SshSessionBase)sftp).GetEncryptionAlgorithms();
 		}
 
 		public void SetAuthBanner(string value)
 		{
 			try
 			{
-				((SshSessionBase)sftp).ParseIntLenient(value);
+				((SshSessionBase)sftp).ParseEncryptionAlgorithms(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2459,7 +2459,7 @@ namespace Ixvazo
 
 		public string GetAuthPrompt()
 		{
-			return ((SshSessionBase)sftp).GetRecordFile();
+			return ((SshSessionBase)sftp).GetHost();
 		}
 
 		public void SetAuthPrompt(string value)
@@ -2493,7 +2493,7 @@ namespace Ixvazo
 
 		public int GetRekeyInterval()
 		{
-			return ((SshSessionBase)sftp).IsReady();
+			return ((SshSessionBase)sftp).GetPort();
 		}
 
 		public void SetRekeyInterval(int value)
@@ -2671,7 +2671,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return sftp.EncodeText(data, key);
+				return sftp.ReadFieldBytes(data, key);
 			}
 			catch (PgpException ex)
 			{
@@ -2743,7 +2743,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.CloseChannel(value);
+				sftp.StartRenameFile(value);
 			}
 			catch (PgpException ex)
 			{
@@ -2795,7 +2795,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return sftp.ConvertText(data, first, second);
+				return sftp.AppendField(data, first, second);
 			}
 			catch (PgpException ex)
 			{

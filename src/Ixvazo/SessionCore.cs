@@ -40,13 +40,13 @@ namespace Ixvazo
 
 		public void SetAuthMethod(int authType) { SetAuthType(authType); }
 
-		public void SetEncryptionAlgorithms(string algorithms) { ParseIntLenient(algorithms); }
+		public void SetEncryptionAlgorithms(string algorithms) { ParseEncryptionAlgorithms(algorithms); }
 
 		public void SetIdentity(string host) { SetHost(host); }
 
 		public void SetCharset(string userPassword) { SetPassword(userPassword); }
 
-		public int GetSshPort() { return IsReady(); }
+		public int GetSshPort() { return GetPort(); }
 
 		public void SetSshPort(int port) { SetPort(port); }
 
@@ -62,9 +62,9 @@ namespace Ixvazo
 
 		public string Sign(byte[] payload, string fields) { return DecodeText(payload, fields); }
 
-		public byte[] ComputeSignature(byte[] payload, string fields) { return EncodeText(payload, fields); }
+		public byte[] ComputeSignature(byte[] payload, string fields) { return ReadFieldBytes(payload, fields); }
 
-		public byte[] Encrypt(byte[] payload, string fieldType, string value) { return ConvertText(payload, fieldType, value); }
+		public byte[] Encrypt(byte[] payload, string fieldType, string value) { return AppendField(payload, fieldType, value); }
 
 		public void Flush() { Disconnect2(); }
 

@@ -355,7 +355,7 @@ namespace Ixvazo {
 
 		public void WriteIndexFlag(ByteBuffer4 buffer, bool send) {
 			if (GetLogLevel() > 1) {
-				ForwardTriple(GetLogLevel(), SftpClient.DescribePacket(buffer, send, GetLogLevel() > 2, AttachCurrentThread()), "Info");
+				ForwardTriple(GetLogLevel(), SftpClient.DescribePacket(buffer, send, GetLogLevel() > 2, GetLogFileData()), "Info");
 			}
 		}
 

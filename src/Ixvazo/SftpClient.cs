@@ -249,32 +249,32 @@ namespace Ixvazo
 			base.AttachSink(listener);
 		}
 
-		public void SetState(int action)
+		public void PerformAction(int action)
 		{
 			Execute(action);
 		}
 
-		public int UpdateDelayClock()
+		public int GetCurrentAction()
 		{
 			return currentAction;
 		}
 
-		public void SetThreadCulture(string path)
+		public void SetActionPath(string path)
 		{
 			actionPath = path;
 		}
 
-		public string GetRecordFile()
+		public string GetActionPath()
 		{
 			return actionPath;
 		}
 
-		public ObjectList GetDataStream()
+		public ObjectList GetDirectoryEntries()
 		{
 			return directoryEntries;
 		}
 
-		public bool IsPlatformSecurityEnabled()
+		public bool IsIdle()
 		{
 			return currentAction == 0;
 		}
@@ -284,7 +284,7 @@ namespace Ixvazo
 			ignoreFileMaskCasing = ignoreCase;
 		}
 
-		public bool GetGssapiMechanisms()
+		public bool GetIgnoreFileMaskCasing()
 		{
 			return ignoreFileMaskCasing;
 		}
@@ -296,7 +296,7 @@ namespace Ixvazo
 			packetBuffer = new byte[val];
 		}
 
-		public int IsWindowsPlatform()
+		public int GetMaxPacketDataSize()
 		{
 			return maxFileData;
 		}
@@ -330,12 +330,12 @@ namespace Ixvazo
 			transferMode = mode;
 		}
 
-		public int IsLegacyPlatformSecurity()
+		public int GetTransferMode()
 		{
 			return transferMode;
 		}
 
-		public void SetRealPathEnabled(bool enabled)
+		public void SetOverwriteEnabled(bool enabled)
 		{
 			overwrite = enabled;
 			if (sftpChannel != null)
@@ -344,12 +344,12 @@ namespace Ixvazo
 			}
 		}
 
-		public bool IsReady()
+		public bool IsOverwriteEnabled()
 		{
 			return overwrite;
 		}
 
-		public void ParseIntLenient(string fileName)
+		public void SetLocalFile(string fileName)
 		{
 			localFile = fileName;
 		}
@@ -359,7 +359,7 @@ namespace Ixvazo
 			return localFile;
 		}
 
-		public void SetWorkingDirectory(string fileName)
+		public void SetRemoteFile(string fileName)
 		{
 			if (sessionMode)
 			{
@@ -372,7 +372,7 @@ namespace Ixvazo
 			fileAttributes = null;
 		}
 
-		public string GetPublicKeyNames()
+		public string GetRemoteFile()
 		{
 			if (sessionMode)
 			{
@@ -406,7 +406,7 @@ namespace Ixvazo
 			return suppressErrors;
 		}
 
-		public void SetUseMasterThread(bool suppress)
+		public void SetSuppressErrors(bool suppress)
 		{
 			suppressErrors = suppress;
 		}
@@ -457,7 +457,7 @@ namespace Ixvazo
 			}
 			lock (SyncLock)
 			{
-				SetThreadCulture(path);
+				SetActionPath(path);
 				Execute(11);
 			}
 		}
@@ -547,7 +547,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				SetThreadCulture(fileName);
+				SetActionPath(fileName);
 				Execute(14);
 			}
 		}
@@ -561,7 +561,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				SetThreadCulture(fileName);
+				SetActionPath(fileName);
 				Execute(6);
 			}
 		}
@@ -571,7 +571,7 @@ namespace Ixvazo
 			Execute(3);
 		}
 
-		public int WriteFileChunk(string directory, string fileName, long offset, int length, byte[] buffer)
+		public int DownloadSessionChunk(string directory, string fileName, long offset, int length, byte[] buffer)
 		{
 			if (sftpChannel == null || openingChannel)
 			{
@@ -633,7 +633,7 @@ namespace Ixvazo
 				sftpChannel.CreateRemoteDirectory(path, false);
 				return;
 			}
-			SetThreadCulture(path);
+			SetActionPath(path);
 			Execute(9);
 		}
 
@@ -644,18 +644,18 @@ namespace Ixvazo
 				sftpChannel.RemoveRemoteDirectory(path, false);
 				return;
 			}
-			SetThreadCulture(path);
+			SetActionPath(path);
 			Execute(10);
 		}
 
-		public void CloseChannel(string newName)
+		public void StartRenameFile(string newName)
 		{
 			if (sessionMode)
 			{
 				sftpChannel.RenameRemoteFile(newName, false);
 				return;
 			}
-			SetThreadCulture(newName);
+			SetActionPath(newName);
 			Execute(7);
 		}
 
@@ -691,7 +691,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				SetState(12);
+				PerformAction(12);
 			}
 		}
 
@@ -734,7 +734,7 @@ namespace Ixvazo
 			{
 				if (property.IsValueless())
 				{
-					return IsLegacyPlatformSecurity().ToString();
+					return GetTransferMode().ToString();
 				}
 				SetTransferMode(property.GetIntValue());
 			}
@@ -750,7 +750,7 @@ namespace Ixvazo
 			{
 				if (property.IsValueless())
 				{
-					return IsWindowsPlatform().ToString();
+					return GetMaxPacketDataSize().ToString();
 				}
 				SetMaxPacketDataSize(property.GetIntValue());
 			}
@@ -766,7 +766,7 @@ namespace Ixvazo
 			{
 				if (property.IsValueless())
 				{
-					return GetGssapiMechanisms().ToString();
+					return GetIgnoreFileMaskCasing().ToString();
 				}
 				SetIgnoreFileMaskCasing(property.GetBooleanValue());
 			}
@@ -1224,7 +1224,7 @@ namespace Ixvazo
 		{
 			if (GetLogLevel() > 1)
 			{
-				ForwardTriple(GetLogLevel(), DescribePacket(packet, outgoing, GetLogLevel() > 2, AttachCurrentThread()), "Info");
+				ForwardTriple(GetLogLevel(), DescribePacket(packet, outgoing, GetLogLevel() > 2, GetLogFileData()), "Info");
 			}
 		}
 
@@ -1342,7 +1342,7 @@ namespace Ixvazo
 				{
 					if (rtorlelixOnDisconnect)
 					{
-						SetState(1);
+						PerformAction(1);
 					}
 					else
 					{
@@ -1667,7 +1667,7 @@ namespace Ixvazo
 				ByteBuffer4 val2 = SendRequest(val, (byte)105, 0, "Get file properties");
 				return new SftpFileAttributes(val2, NegotiatedProtocolVersion);
 			}
-			SetSessionIdHex(remotePath);
+			OpenDirectory(remotePath);
 			bool endOfList = false;
 			try
 			{
@@ -2012,7 +2012,7 @@ namespace Ixvazo
 			}
 		}
 
-		public void SetSessionIdHex(string path)
+		public void OpenDirectory(string path)
 		{
 			if (sessionMode)
 			{
@@ -2043,7 +2043,7 @@ namespace Ixvazo
 				string message = "You must set RemotePath before attempting to list the directory.";
 				throw new PgpException(1106, message);
 			}
-			SetSessionIdHex(remotePath);
+			OpenDirectory(remotePath);
 			bool endOfList = false;
 			try
 			{
@@ -3804,7 +3804,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					SetState(13);
+					PerformAction(13);
 				}
 			}
 			return fileAttributes;

@@ -220,7 +220,7 @@ namespace Ixvazo
 			connection.SetPublicKeyList(algorithms);
 			connection.SetPublicKeyAlgorithmsText(this.GetPubKeyAuthSigAlgorithms());
 			connection.SetSniffCompatible(this.GetSendExtInfoCReply());
-			connection.StartCreateDirectory(this.GetRemoteSshVersion());
+			connection.SetLocalVersion(this.GetRemoteSshVersion());
 			connection.SetMaxVersion(this.GetRecordFile());
 			connection.SetBasePath(this.GetLocalPath());
 			connection.ApplyConfig("LogDebug=" + (this.IsLogDebug()) + "");
@@ -229,7 +229,7 @@ namespace Ixvazo
 			connection.SetKeyRenegotiationThreshold(this.GetKeyRenegotiationThreshold());
 			connection.SetKeepAliveInterval(this.GetKeepAliveInterval2());
 			connection.SetKeepAliveCountMax(this.GetKeepAliveCountMax());
-			connection.SetState(this.GetMaxPacketSize());
+			connection.SetMaxPacketSize(this.GetMaxPacketSize());
 			return connection;
 		}
 		protected internal override void RaistorleLixing(string connectionId, int code, bool[] accept)

@@ -43,9 +43,9 @@ namespace Ixvazo
 				client.SetAuthType(2);
 				client.SetCompressionAlgorithms("none,zlib");
 				// Comma-separated list in preference order, tried from left to right.
-				client.ParseIntLenient("aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc,blowfish-cbc,arcfour256,arcfour128,arcfour,cast128-cbc,aes256-gcm@openssh.com,aes128-gcm@openssh.com,chacha20-poly1305@openssh.com");
+				client.ParseEncryptionAlgorithms("aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc,blowfish-cbc,arcfour256,arcfour128,arcfour,cast128-cbc,aes256-gcm@openssh.com,aes128-gcm@openssh.com,chacha20-poly1305@openssh.com");
 				client.SetHost("");
-				client.SetWorkingDirectory("curve25519-sha256,curve25519-sha256@libssh.org,diffie-hellman-group14-sha1,diffie-hellman-group1-sha1,diffie-hellman-group14-sha256,diffie-hellman-group-exchange-sha256,diffie-hellman-group-exchange-sha1,ecdh-sha2-nistp256,diffie-hellman-group16-sha512,diffie-hellman-group18-sha512,ecdh-sha2-nistp384,ecdh-sha2-nistp521");
+				client.SetKeyExchangeAlgorithms("curve25519-sha256,curve25519-sha256@libssh.org,diffie-hellman-group14-sha1,diffie-hellman-group1-sha1,diffie-hellman-group14-sha256,diffie-hellman-group-exchange-sha256,diffie-hellman-group-exchange-sha1,ecdh-sha2-nistp256,diffie-hellman-group16-sha512,diffie-hellman-group18-sha512,ecdh-sha2-nistp384,ecdh-sha2-nistp521");
 				client.SetMacAlgorithms("hmac-sha2-256,hmac-sha2-512,hmac-sha1,hmac-md5,hmac-ripemd160,hmac-sha1-96,hmac-md5-96,hmac-sha2-256-96,hmac-sha2-512-96,hmac-ripemd160-96,hmac-sha2-256-etm@openssh.com,hmac-sha2-512-etm@openssh.com");
 				client.SetPassword("");
 				// 22 is the standard secure-shell port.
@@ -1325,19 +1325,19 @@ namespace Ixvazo
 		/// </summary>
 		public string GetPublicKeyText()
 		{
-			return client.GetPrivateKey().GetNotAfter();
+			return client.GetSshClientCertificate().GetNotAfter();
 		}
 
 		public byte[] GetPublicKeyBytes()
 		{
-			return client.GetPrivateKey().GetPublicBytes();
+			return client.GetSshClientCertificate().GetPublicBytes();
 		}
 
 		public void  SetPublicKeyBytes(byte[] data)
 		{
 			try
 			{
-				client.GetPrivateKey().SetKeyData(data != null?(byte[]) data.Clone():null);
+				client.GetSshClientCertificate().SetKeyData(data != null?(byte[]) data.Clone():null);
 			}
 			catch (PgpException ex)
 			{
@@ -1349,7 +1349,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetPrivateKey().SetKeyData(StringHelper.CopyRange(data, offset, length));
+				client.GetSshClientCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1361,7 +1361,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetPrivateKey().SetKeyData(StringHelper.ToBytes(text));
+				client.GetSshClientCertificate().SetKeyData(StringHelper.ToBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1371,19 +1371,19 @@ namespace Ixvazo
 
 		public string GetPublicKeyName()
 		{
-			return client.GetPrivateKey().GetNotBefore();
+			return client.GetSshClientCertificate().GetNotBefore();
 		}
 
 		public string GetPublicKeyAlgorithm()
 		{
-			return client.GetPrivateKey().GetExtKeyUsage();
+			return client.GetSshClientCertificate().GetExtKeyUsage();
 		}
 
 		public void  SetPublicKeyAlgorithm(string value)
 		{
 			try
 			{
-				client.GetPrivateKey().SetExtKeyUsage(value);
+				client.GetSshClientCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1393,44 +1393,44 @@ namespace Ixvazo
 
 		public string GetPublicKeyComment()
 		{
-			return client.GetPrivateKey().GetMd5Fingerprint();
+			return client.GetSshClientCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetPublicKeyFormat()
 		{
-			return client.GetPrivateKey().GetCommonName();
+			return client.GetSshClientCertificate().GetCommonName();
 		}
 
 		public string GetPublicKeyEncryption()
 		{
-			return client.GetPrivateKey().GetPrivateKeyExport();
+			return client.GetSshClientCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsPublicKeyValid()
 		{
-			return client.GetPrivateKey().HasPrivateKey();
+			return client.GetSshClientCertificate().HasPrivateKey();
 		}
 
 		public string GetPublicKeyContainer()
 		{
-			return client.GetPrivateKey().GetPrivateKeyInfo();
+			return client.GetSshClientCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetPublicKeyUsage()
 		{
-			return client.GetPrivateKey().GetPrivateKeyExportXml();
+			return client.GetSshClientCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetPublicKeyLabel()
 		{
-			return client.GetPrivateKey().GetKeyAlgorithmName();
+			return client.GetSshClientCertificate().GetKeyAlgorithmName();
 		}
 
 		public void  SetPublicKeyLabel(string value)
 		{
 			try
 			{
-				client.GetPrivateKey().SetStorePasswordIfOpen(value);
+				client.GetSshClientCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1440,29 +1440,29 @@ namespace Ixvazo
 
 		public int GetPublicKeySize()
 		{
-			return client.GetPrivateKey().GetVersion();
+			return client.GetSshClientCertificate().GetVersion();
 		}
 
 		public string GetPublicKeyHash()
 		{
-			return client.GetPrivateKey().GetSerialNumber();
+			return client.GetSshClientCertificate().GetSerialNumber();
 		}
 
 		public string GetPublicKeyTag()
 		{
-			return client.GetPrivateKey().GetSignature();
+			return client.GetSshClientCertificate().GetSignature();
 		}
 
 		public byte[] GetPublicKeyData()
 		{
-			return client.GetPrivateKey().GetCertData();
+			return client.GetSshClientCertificate().GetCertData();
 		}
 
 		public void  SetPublicKeyDataBytes(byte[] data)
 		{
 			try
 			{
-				client.GetPrivateKey().SetCertData(data != null?(byte[]) data.Clone():null);
+				client.GetSshClientCertificate().SetCertData(data != null?(byte[]) data.Clone():null);
 			}
 			catch (PgpException ex)
 			{
@@ -1474,7 +1474,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetPrivateKey().SetCertData(StringHelper.CopyRange(data, offset, length));
+				client.GetSshClientCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1486,7 +1486,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetPrivateKey().SetCertData(StringHelper.ToBytes(text));
+				client.GetSshClientCertificate().SetCertData(StringHelper.ToBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1496,14 +1496,14 @@ namespace Ixvazo
 
 		public string GetPublicKeyTitle()
 		{
-			return client.GetPrivateKey().GetStorePassword();
+			return client.GetSshClientCertificate().GetStorePassword();
 		}
 
 		public void  SetPublicKeyTitle(string value)
 		{
 			try
 			{
-				client.GetPrivateKey().SetStorePassword(value);
+				client.GetSshClientCertificate().SetStorePassword(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1513,7 +1513,7 @@ namespace Ixvazo
 
 		public int GetPublicKeyFormatCode()
 		{
-			return client.GetPrivateKey().GetStoreType();
+			return client.GetSshClientCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -1614,7 +1614,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetPrivateKey().SetStoreType(type);
+				client.GetSshClientCertificate().SetStoreType(type);
 			}
 			catch (PgpException ex)
 			{
@@ -1745,14 +1745,14 @@ namespace Ixvazo
 
 		public string GetPublicKeyStore()
 		{
-			return client.GetPrivateKey().GetSubjectNameText();
+			return client.GetSshClientCertificate().GetSubjectNameText();
 		}
 
 		public void  SetPublicKeyStore(string value)
 		{
 			try
 			{
-				client.GetPrivateKey().SetKeyAlias(value);
+				client.GetSshClientCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1762,34 +1762,34 @@ namespace Ixvazo
 
 		public string GetPublicKeyOwner()
 		{
-			return client.GetPrivateKey().GetSubjectAltNames();
+			return client.GetSshClientCertificate().GetSubjectAltNames();
 		}
 
 		public string GetPublicKeyIssuer()
 		{
-			return client.GetPrivateKey().GetSubjectKeyHash();
+			return client.GetSshClientCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetPublicKeyRole()
 		{
-			return client.GetPrivateKey().GetSubjectText();
+			return client.GetSshClientCertificate().GetSubjectText();
 		}
 
 		public string GetPublicKeyScope()
 		{
-			return client.GetPrivateKey().GetIssuerHash();
+			return client.GetSshClientCertificate().GetIssuerHash();
 		}
 
 		public string IsPublicKeyTrusted()
 		{
-			return client.GetPrivateKey().GetKeyUsageName();
+			return client.GetSshClientCertificate().GetKeyUsageName();
 		}
 
 		public void  SetPublicKeyScope(string value)
 		{
 			try
 			{
-				client.GetPrivateKey().SetKeyUsageName(value);
+				client.GetSshClientCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1799,14 +1799,14 @@ namespace Ixvazo
 
 		public int GetPublicKeyIndex()
 		{
-			return client.GetPrivateKey().GetKeyUsageFlags();
+			return client.GetSshClientCertificate().GetKeyUsageFlags();
 		}
 
 		public void  SetPublicKeyIndex(int value)
 		{
 			try
 			{
-				client.GetPrivateKey().SetKeyUsageFlags(value);
+				client.GetSshClientCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1816,7 +1816,7 @@ namespace Ixvazo
 
 		public string GetPublicKeyNote()
 		{
-			return client.GetPrivateKey().GetSignatureAlgorithm();
+			return client.GetSshClientCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>
@@ -1825,7 +1825,7 @@ namespace Ixvazo
 		/// </summary>
 		public string GetServerBanner()
 		{
-			return ((SshSessionBase) client).IsLegacyPlatformSecurity();
+			return ((SshSessionBase) client).GetCompressionAlgorithms();
 		}
 
 		/// <summary>
@@ -1845,7 +1845,7 @@ namespace Ixvazo
 
 		public string GetClientBanner()
 		{
-			return ((SshSessionBase) client).GetAbsoluteTimeout();
+			return ((SshSessionBase) client).GetEncryptionAlgorithms();
 		}
 
 		/// <summary>
@@ -1855,7 +1855,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.ParseIntLenient(value);
+				client.ParseEncryptionAlgorithms(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1865,7 +1865,7 @@ namespace Ixvazo
 
 		public string GetCipherPreference()
 		{
-			return client.GetRecordFile();
+			return client.GetHost();
 		}
 
 		public void  SetCipherPreference(string value)
@@ -1882,7 +1882,7 @@ namespace Ixvazo
 
 		public string GetMacList()
 		{
-			return ((SshSessionBase) client).UpdateDelayClock();
+			return ((SshSessionBase) client).GetKeyExchangeAlgorithms();
 		}
 
 		/// <summary>
@@ -1892,7 +1892,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.SetWorkingDirectory(value);
+				client.SetKeyExchangeAlgorithms(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1902,7 +1902,7 @@ namespace Ixvazo
 
 		public string GetCompressionList()
 		{
-			return ((SshSessionBase) client).GetGssapiMechanisms();
+			return ((SshSessionBase) client).GetMacAlgorithms();
 		}
 
 		/// <summary>
@@ -1942,7 +1942,7 @@ namespace Ixvazo
 
 		public int GetTimeoutSeconds()
 		{
-			return client.IsReady();
+			return client.GetPort();
 		}
 
 		/// <summary>
@@ -2108,7 +2108,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return client.EncodeText(data, format);
+				return client.ReadFieldBytes(data, format);
 			}
 			catch (PgpException ex)
 			{
@@ -2192,7 +2192,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return client.ConvertText(data, first, second);
+				return client.AppendField(data, first, second);
 			}
 			catch (PgpException ex)
 			{

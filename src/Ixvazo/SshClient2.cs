@@ -217,7 +217,7 @@ namespace Ixvazo
 			retryCount = 0;
 			rtorlelixEnabled = false;
 			isRtorlelixing = false;
-			this.StartCreateDirectory("SSH-2.0-IPWorks SSH Client 2020");
+			this.SetLocalVersion("SSH-2.0-IPWorks SSH Client 2020");
 			this.kexAlgorithmStrength = SshSessionBase.MaxVersionLineLength;
 		}
 
@@ -397,7 +397,7 @@ namespace Ixvazo
 			}
 			bool[] aa = new bool[1];
 			int ab = ((GetLastError() <= 0) ? (-1) : (GetLastError() - retryCount - 1));
-			ReportKexStep(GetRecordFile(), IsReady(), retryCount + 1, ab, GetLastError(), this.IsLegacyPlatformSecurity(), 0, 0, aa);
+			ReportKexStep(GetHost(), GetPort(), retryCount + 1, ab, GetLastError(), this.IsLegacyPlatformSecurity(), 0, 0, aa);
 			if (aa[0])
 			{
 				rtorlelixEnabled = false;
@@ -546,9 +546,9 @@ namespace Ixvazo
 			{
 				if (property.IsValueless())
 				{
-					return this.GetRemoteVersionString();
+					return this.GetLocalVersion();
 				}
-				this.StartCreateDirectory(property.GetValue());
+				this.SetLocalVersion(property.GetValue());
 			}
 			else
 			{
@@ -912,7 +912,7 @@ namespace Ixvazo
 			SetHost("");
 			SetPort(22);
 			SetClientCertificate(null);
-			ParseIntLenient("");
+			ParseEncryptionAlgorithms("");
 			SetProxySettings(null);
 		}
 
@@ -1325,7 +1325,7 @@ namespace Ixvazo
 				}
 				if (GetHostKeyType() == 3 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp256") || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp384") || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp521")))
 				{
-					return new ByteBuffer4(GetPublicKeyBlob(GetPrivateKey())).ReadString();
+					return new ByteBuffer4(GetPublicKeyBlob(GetSshClientCertificate())).ReadString();
 				}
 				if (GetHostKeyType() == 4 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed448")))
 				{
@@ -1335,11 +1335,11 @@ namespace Ixvazo
 				{
 					return "ssh-ed25519";
 				}
-				if (GetHostKeyType() == 1 && !GetPrivateKey().IsSelfSigned() && StringHelper.EqualsIgnoringCase(algorithm, "x509v3-sign-rsa"))
+				if (GetHostKeyType() == 1 && !GetSshClientCertificate().IsSelfSigned() && StringHelper.EqualsIgnoringCase(algorithm, "x509v3-sign-rsa"))
 				{
 					return "x509v3-sign-rsa";
 				}
-				if (GetHostKeyType() == 2 && !GetPrivateKey().IsSelfSigned() && StringHelper.EqualsIgnoringCase(algorithm, "x509v3-sign-dss"))
+				if (GetHostKeyType() == 2 && !GetSshClientCertificate().IsSelfSigned() && StringHelper.EqualsIgnoringCase(algorithm, "x509v3-sign-dss"))
 				{
 					return "x509v3-sign-dss";
 				}
@@ -1440,13 +1440,13 @@ namespace Ixvazo
 						int keyAlgorithmId = 0;
 						string digestAlgorithm = "";
 						Pkcs11TokenManager xAN = null;
-						if (GetPrivateKey() != null && GetPrivateKey().IsSpecialStore())
+						if (GetSshClientCertificate() != null && GetSshClientCertificate().IsSpecialStore())
 						{
 							try
 							{
 								xAN = new Pkcs11TokenManager(null, SyncLock);
-								xAN.LoadCertificate(GetPrivateKey());
-								keyAlgorithmId = GetPrivateKey().GetKeyAlgorithmId();
+								xAN.LoadCertificate(GetSshClientCertificate());
+								keyAlgorithmId = GetSshClientCertificate().GetKeyAlgorithmId();
 								if (keyAlgorithmId == 1)
 								{
 									signatureAlgorithm = "ssh-rsa";
@@ -1457,7 +1457,7 @@ namespace Ixvazo
 								}
 								else if (keyAlgorithmId == 3)
 								{
-									switch (((CertificateKey)CertificateEncoding.ToEcParametersObject(GetPrivateKey())).curveId)
+									switch (((CertificateKey)CertificateEncoding.ToEcParametersObject(GetSshClientCertificate())).curveId)
 									{
 									case 0:
 										digestAlgorithm = "SHA256";
@@ -1475,7 +1475,7 @@ namespace Ixvazo
 								}
 								else if (keyAlgorithmId == 4)
 								{
-									switch (((CertificateKey)CertificateEncoding.ToEdParametersObject(GetPrivateKey())).curveId)
+									switch (((CertificateKey)CertificateEncoding.ToEdParametersObject(GetSshClientCertificate())).curveId)
 									{
 									case 3:
 										signatureAlgorithm = "ssh-ed25519";
@@ -1485,7 +1485,7 @@ namespace Ixvazo
 										break;
 									}
 								}
-								blob = GetPublicKeyBlob(GetPrivateKey());
+								blob = GetPublicKeyBlob(GetSshClientCertificate());
 							}
 							catch (Exception)
 							{

@@ -55,7 +55,7 @@ namespace Ixvazo
 				this.client.SetCompressionAlgorithms("none,zlib");
 				// SetPassword calls this same runner method, so the default list here is replaced
 				// as a whole by any later SetPassword value.
-				this.client.ParseIntLenient("aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc,blowfish-cbc,arcfour256,arcfour128,arcfour,cast128-cbc,aes256-gcm@openssh.com,aes128-gcm@openssh.com,chacha20-poly1305@openssh.com");
+				this.client.ParseEncryptionAlgorithms("aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc,blowfish-cbc,arcfour256,arcfour128,arcfour,cast128-cbc,aes256-gcm@openssh.com,aes128-gcm@openssh.com,chacha20-poly1305@openssh.com");
 				((SshSessionBase)this.client).SetHost("");
 				this.client.SetPassword("");
 				// SetKeepAliveCount calls this same method and overwrites this default.
@@ -92,7 +92,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.StartCreateDirectory(value);
+				this.client.SetLocalVersion(value);
 			}
 			catch (PgpException error)
 			{
@@ -116,11 +116,11 @@ namespace Ixvazo
 		}
 		public string GetHostName()
 		{
-			return ((SshSessionBase)this.client).GetRecordFile();
+			return ((SshSessionBase)this.client).GetHost();
 		}
 		public int GetPort()
 		{
-			return ((SshSessionBase)this.client).IsReady();
+			return ((SshSessionBase)this.client).GetPort();
 		}
 		/// <summary>
 		/// Passes null proxy settings to the runner. ConnectWithCallback passes a new
@@ -1075,17 +1075,17 @@ namespace Ixvazo
 		}
 		public string GetAuthPublicComment()
 		{
-			return this.client.GetPrivateKey().GetNotAfter();
+			return this.client.GetSshClientCertificate().GetNotAfter();
 		}
 		public byte[] GetAuthPublicBlob()
 		{
-			return this.client.GetPrivateKey().GetPublicBytes();
+			return this.client.GetSshClientCertificate().GetPublicBytes();
 		}
 		public void SetAuthPublicBlob(byte[] value)
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
+				this.client.GetSshClientCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
 			}
 			catch (PgpException error)
 			{
@@ -1096,7 +1096,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				this.client.GetSshClientCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException error)
 			{
@@ -1107,7 +1107,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				this.client.GetSshClientCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException error)
 			{
@@ -1116,17 +1116,17 @@ namespace Ixvazo
 		}
 		public string GetAuthPublicFormat()
 		{
-			return this.client.GetPrivateKey().GetNotBefore();
+			return this.client.GetSshClientCertificate().GetNotBefore();
 		}
 		public string GetAuthPublicAlgorithm()
 		{
-			return this.client.GetPrivateKey().GetExtKeyUsage();
+			return this.client.GetSshClientCertificate().GetExtKeyUsage();
 		}
 		public void SetAuthPublicFingerprint(string value)
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetExtKeyUsage(value);
+				this.client.GetSshClientCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException error)
 			{
@@ -1135,37 +1135,37 @@ namespace Ixvazo
 		}
 		public string GetAuthPublicPath()
 		{
-			return this.client.GetPrivateKey().GetMd5Fingerprint();
+			return this.client.GetSshClientCertificate().GetMd5Fingerprint();
 		}
 		public string GetAuthPublicHost()
 		{
-			return this.client.GetPrivateKey().GetCommonName();
+			return this.client.GetSshClientCertificate().GetCommonName();
 		}
 		public string GetAuthPublicKeyType()
 		{
-			return this.client.GetPrivateKey().GetPrivateKeyExport();
+			return this.client.GetSshClientCertificate().GetPrivateKeyExport();
 		}
 		public bool IsAuthPublicValid()
 		{
-			return this.client.GetPrivateKey().HasPrivateKey();
+			return this.client.GetSshClientCertificate().HasPrivateKey();
 		}
 		public string GetAuthPublicOwner()
 		{
-			return this.client.GetPrivateKey().GetPrivateKeyInfo();
+			return this.client.GetSshClientCertificate().GetPrivateKeyInfo();
 		}
 		public string GetAuthPublicIssuer()
 		{
-			return this.client.GetPrivateKey().GetPrivateKeyExportXml();
+			return this.client.GetSshClientCertificate().GetPrivateKeyExportXml();
 		}
 		public string GetAuthPublicLabel()
 		{
-			return this.client.GetPrivateKey().GetKeyAlgorithmName();
+			return this.client.GetSshClientCertificate().GetKeyAlgorithmName();
 		}
 		public void SetAuthPublicLabel(string value)
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetStorePasswordIfOpen(value);
+				this.client.GetSshClientCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException error)
 			{
@@ -1174,25 +1174,25 @@ namespace Ixvazo
 		}
 		public int GetAuthPublicBits()
 		{
-			return this.client.GetPrivateKey().GetVersion();
+			return this.client.GetSshClientCertificate().GetVersion();
 		}
 		public string GetAuthPrivateComment()
 		{
-			return this.client.GetPrivateKey().GetSerialNumber();
+			return this.client.GetSshClientCertificate().GetSerialNumber();
 		}
 		public string GetAuthPrivateFormat()
 		{
-			return this.client.GetPrivateKey().GetSignature();
+			return this.client.GetSshClientCertificate().GetSignature();
 		}
 		public byte[] GetAuthPrivateBlob()
 		{
-			return this.client.GetPrivateKey().GetCertData();
+			return this.client.GetSshClientCertificate().GetCertData();
 		}
 		public void SetAuthPrivateBlob(byte[] value)
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
+				this.client.GetSshClientCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
 			}
 			catch (PgpException error)
 			{
@@ -1203,7 +1203,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				this.client.GetSshClientCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
 			}
 			catch (PgpException error)
 			{
@@ -1214,7 +1214,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetCertData(StringHelper.GetLatin1Bytes(value));
+				this.client.GetSshClientCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
 			}
 			catch (PgpException error)
 			{
@@ -1223,13 +1223,13 @@ namespace Ixvazo
 		}
 		public string GetAuthPrivateAlgorithm()
 		{
-			return this.client.GetPrivateKey().GetStorePassword();
+			return this.client.GetSshClientCertificate().GetStorePassword();
 		}
 		public void SetAuthPrivateFingerprint(string value)
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetStorePassword(value);
+				this.client.GetSshClientCertificate().SetStorePassword(value);
 			}
 			catch (PgpException error)
 			{
@@ -1238,7 +1238,7 @@ namespace Ixvazo
 		}
 		public int GetAuthPrivateType()
 		{
-			return this.client.GetPrivateKey().GetStoreType();
+			return this.client.GetSshClientCertificate().GetStoreType();
 		}
 		public string GetAuthPrivateTypeName()
 		{
@@ -1312,7 +1312,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetStoreType(value);
+				this.client.GetSshClientCertificate().SetStoreType(value);
 			}
 			catch (PgpException error)
 			{
@@ -1412,13 +1412,13 @@ namespace Ixvazo
 		}
 		public string GetAuthPrivatePath()
 		{
-			return this.client.GetPrivateKey().GetSubjectNameText();
+			return this.client.GetSshClientCertificate().GetSubjectNameText();
 		}
 		public void SetAuthPrivatePath(string value)
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetKeyAlias(value);
+				this.client.GetSshClientCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException error)
 			{
@@ -1427,29 +1427,29 @@ namespace Ixvazo
 		}
 		public string GetAuthPrivateHost()
 		{
-			return this.client.GetPrivateKey().GetSubjectAltNames();
+			return this.client.GetSshClientCertificate().GetSubjectAltNames();
 		}
 		public string GetAuthKeyFormat()
 		{
-			return this.client.GetPrivateKey().GetSubjectKeyHash();
+			return this.client.GetSshClientCertificate().GetSubjectKeyHash();
 		}
 		public string GetAuthUserName()
 		{
-			return this.client.GetPrivateKey().GetSubjectText();
+			return this.client.GetSshClientCertificate().GetSubjectText();
 		}
 		public string GetAuthPassword()
 		{
-			return this.client.GetPrivateKey().GetIssuerHash();
+			return this.client.GetSshClientCertificate().GetIssuerHash();
 		}
 		public string GetAuthKeyOwner()
 		{
-			return this.client.GetPrivateKey().GetKeyUsageName();
+			return this.client.GetSshClientCertificate().GetKeyUsageName();
 		}
 		public void SetAuthKeyOwner(string value)
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetKeyUsageName(value);
+				this.client.GetSshClientCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException error)
 			{
@@ -1458,13 +1458,13 @@ namespace Ixvazo
 		}
 		public int GetAuthKeyBits()
 		{
-			return this.client.GetPrivateKey().GetKeyUsageFlags();
+			return this.client.GetSshClientCertificate().GetKeyUsageFlags();
 		}
 		public void SetAuthKeyBits(int value)
 		{
 			try
 			{
-				this.client.GetPrivateKey().SetKeyUsageFlags(value);
+				this.client.GetSshClientCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException error)
 			{
@@ -1473,11 +1473,11 @@ namespace Ixvazo
 		}
 		public string IsAuthKeyValid()
 		{
-			return this.client.GetPrivateKey().GetSignatureAlgorithm();
+			return this.client.GetSshClientCertificate().GetSignatureAlgorithm();
 		}
 		public string GetUserName()
 		{
-			return ((SshSessionBase)this.client).IsLegacyPlatformSecurity();
+			return ((SshSessionBase)this.client).GetCompressionAlgorithms();
 		}
 		public void SetUserName(string value)
 		{
@@ -1492,13 +1492,13 @@ namespace Ixvazo
 		}
 		public string GetPassword()
 		{
-			return ((SshSessionBase)this.client).GetAbsoluteTimeout();
+			return ((SshSessionBase)this.client).GetEncryptionAlgorithms();
 		}
 		public void SetPassword(string value)
 		{
 			try
 			{
-				this.client.ParseIntLenient(value);
+				this.client.ParseEncryptionAlgorithms(value);
 			}
 			catch (PgpException error)
 			{
@@ -1507,7 +1507,7 @@ namespace Ixvazo
 		}
 		public string GetHostKeyFingerprint()
 		{
-			return ((SshSessionBase)this.client).GetRecordFile();
+			return ((SshSessionBase)this.client).GetHost();
 		}
 		public void SetHostKeyFingerprint(string value)
 		{
@@ -1537,7 +1537,7 @@ namespace Ixvazo
 		}
 		public int GetKeepAliveCount()
 		{
-			return ((SshSessionBase)this.client).IsReady();
+			return ((SshSessionBase)this.client).GetPort();
 		}
 		public void SetKeepAliveCount(int value)
 		{
@@ -1687,7 +1687,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return this.client.EncodeText(connectionInfo, identityFile);
+				return this.client.ReadFieldBytes(connectionInfo, identityFile);
 			}
 			catch (PgpException error)
 			{
@@ -1731,7 +1731,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return this.client.ConvertText(data, algorithm, identity);
+				return this.client.AppendField(data, algorithm, identity);
 			}
 			catch (PgpException error)
 			{

@@ -56,7 +56,7 @@ namespace Ixvazo
         // The first entry is "none", so an uncompressed session stays possible.
         transfer.SetCompressionAlgorithms("none,zlib");
         // The order of this list is the order of preference in which the ciphers are offered.
-        transfer.ParseIntLenient("aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc,blowfish-cbc,arcfour256,arcfour128,arcfour,cast128-cbc,aes256-gcm@openssh.com,aes128-gcm@openssh.com,chacha20-poly1305@openssh.com");
+        transfer.ParseEncryptionAlgorithms("aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc,blowfish-cbc,arcfour256,arcfour128,arcfour,cast128-cbc,aes256-gcm@openssh.com,aes128-gcm@openssh.com,chacha20-poly1305@openssh.com");
         transfer.SetHost("");
         transfer.SetPassword("");
         ((SshSessionBase)transfer).SetPort(22);
@@ -1479,19 +1479,19 @@ namespace Ixvazo
     /// </summary>
     public string GetAuthDataText()
     {
-      return transfer.GetPrivateKey().GetNotAfter();
+      return transfer.GetSshClientCertificate().GetNotAfter();
     }
 
     public byte[] GetAuthDataBytes()
     {
-      return transfer.GetPrivateKey().GetPublicBytes();
+      return transfer.GetSshClientCertificate().GetPublicBytes();
     }
 
     public void SetAuthDataBlob(byte[] data)
     {
       try
       {
-        transfer.GetPrivateKey().SetKeyData(data != null ? (byte[])data.Clone() : null);
+        transfer.GetSshClientCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
       }
       catch (PgpException ex)
       {
@@ -1503,7 +1503,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.GetPrivateKey().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+        transfer.GetSshClientCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -1515,7 +1515,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.GetPrivateKey().SetKeyData(StringHelper.GetLatin1Bytes(value));
+        transfer.GetSshClientCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex)
       {
@@ -1525,19 +1525,19 @@ namespace Ixvazo
 
     public string GetAuthDataFormat()
     {
-      return transfer.GetPrivateKey().GetNotBefore();
+      return transfer.GetSshClientCertificate().GetNotBefore();
     }
 
     public string GetAuthDataComment()
     {
-      return transfer.GetPrivateKey().GetExtKeyUsage();
+      return transfer.GetSshClientCertificate().GetExtKeyUsage();
     }
 
     public void SetAuthDataComment(string value)
     {
       try
       {
-        transfer.GetPrivateKey().SetExtKeyUsage(value);
+        transfer.GetSshClientCertificate().SetExtKeyUsage(value);
       }
       catch (PgpException ex)
       {
@@ -1547,44 +1547,44 @@ namespace Ixvazo
 
     public string GetAuthDataFingerprint()
     {
-      return transfer.GetPrivateKey().GetMd5Fingerprint();
+      return transfer.GetSshClientCertificate().GetMd5Fingerprint();
     }
 
     public string GetAuthDataAlgorithm()
     {
-      return transfer.GetPrivateKey().GetCommonName();
+      return transfer.GetSshClientCertificate().GetCommonName();
     }
 
     public string GetAuthDataPath()
     {
-      return transfer.GetPrivateKey().GetPrivateKeyExport();
+      return transfer.GetSshClientCertificate().GetPrivateKeyExport();
     }
 
     public bool IsAuthDataPublic()
     {
-      return transfer.GetPrivateKey().HasPrivateKey();
+      return transfer.GetSshClientCertificate().HasPrivateKey();
     }
 
     public string GetAuthDataPassword()
     {
-      return transfer.GetPrivateKey().GetPrivateKeyInfo();
+      return transfer.GetSshClientCertificate().GetPrivateKeyInfo();
     }
 
     public string GetAuthDataPassphrase()
     {
-      return transfer.GetPrivateKey().GetPrivateKeyExportXml();
+      return transfer.GetSshClientCertificate().GetPrivateKeyExportXml();
     }
 
     public string GetAuthDataIdentifier()
     {
-      return transfer.GetPrivateKey().GetKeyAlgorithmName();
+      return transfer.GetSshClientCertificate().GetKeyAlgorithmName();
     }
 
     public void SetAuthDataIdentifier(string value)
     {
       try
       {
-        transfer.GetPrivateKey().SetStorePasswordIfOpen(value);
+        transfer.GetSshClientCertificate().SetStorePasswordIfOpen(value);
       }
       catch (PgpException ex)
       {
@@ -1594,29 +1594,29 @@ namespace Ixvazo
 
     public int GetAuthDataKind()
     {
-      return transfer.GetPrivateKey().GetVersion();
+      return transfer.GetSshClientCertificate().GetVersion();
     }
 
     public string GetAuthDataHash()
     {
-      return transfer.GetPrivateKey().GetSerialNumber();
+      return transfer.GetSshClientCertificate().GetSerialNumber();
     }
 
     public string GetAuthDataDigest()
     {
-      return transfer.GetPrivateKey().GetSignature();
+      return transfer.GetSshClientCertificate().GetSignature();
     }
 
     public byte[] GetAuthDataBlob()
     {
-      return transfer.GetPrivateKey().GetCertData();
+      return transfer.GetSshClientCertificate().GetCertData();
     }
 
     public void SetAuthDataBlobBytes(byte[] data)
     {
       try
       {
-        transfer.GetPrivateKey().SetCertData(data != null ? (byte[])data.Clone() : null);
+        transfer.GetSshClientCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
       }
       catch (PgpException ex)
       {
@@ -1628,7 +1628,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.GetPrivateKey().SetCertData(StringHelper.CopyBytes(data, offset, length));
+        transfer.GetSshClientCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -1640,7 +1640,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.GetPrivateKey().SetCertData(StringHelper.GetLatin1Bytes(value));
+        transfer.GetSshClientCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
       }
       catch (PgpException ex)
       {
@@ -1650,14 +1650,14 @@ namespace Ixvazo
 
     public string GetAuthDataEncoding()
     {
-      return transfer.GetPrivateKey().GetStorePassword();
+      return transfer.GetSshClientCertificate().GetStorePassword();
     }
 
     public void SetAuthDataEncoding(string value)
     {
       try
       {
-        transfer.GetPrivateKey().SetStorePassword(value);
+        transfer.GetSshClientCertificate().SetStorePassword(value);
       }
       catch (PgpException ex)
       {
@@ -1667,7 +1667,7 @@ namespace Ixvazo
 
     public int GetAuthStorageCode()
     {
-      return transfer.GetPrivateKey().GetStoreType();
+      return transfer.GetSshClientCertificate().GetStoreType();
     }
 
     /// <summary>
@@ -1816,7 +1816,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.GetPrivateKey().SetStoreType(code);
+        transfer.GetSshClientCertificate().SetStoreType(code);
       }
       catch (PgpException ex)
       {
@@ -1997,14 +1997,14 @@ namespace Ixvazo
 
     public string GetAuthStorageLabel()
     {
-      return transfer.GetPrivateKey().GetSubjectNameText();
+      return transfer.GetSshClientCertificate().GetSubjectNameText();
     }
 
     public void SetAuthStorageLabel(string value)
     {
       try
       {
-        transfer.GetPrivateKey().SetKeyAlias(value);
+        transfer.GetSshClientCertificate().SetKeyAlias(value);
       }
       catch (PgpException ex)
       {
@@ -2014,34 +2014,34 @@ namespace Ixvazo
 
     public string GetAuthStorageOwner()
     {
-      return transfer.GetPrivateKey().GetSubjectAltNames();
+      return transfer.GetSshClientCertificate().GetSubjectAltNames();
     }
 
     public string GetAuthStorageUser()
     {
-      return transfer.GetPrivateKey().GetSubjectKeyHash();
+      return transfer.GetSshClientCertificate().GetSubjectKeyHash();
     }
 
     public string GetAuthStorageHost()
     {
-      return transfer.GetPrivateKey().GetSubjectText();
+      return transfer.GetSshClientCertificate().GetSubjectText();
     }
 
     public string GetAuthStorageTarget()
     {
-      return transfer.GetPrivateKey().GetIssuerHash();
+      return transfer.GetSshClientCertificate().GetIssuerHash();
     }
 
     public string GetAuthStorageScope()
     {
-      return transfer.GetPrivateKey().GetKeyUsageName();
+      return transfer.GetSshClientCertificate().GetKeyUsageName();
     }
 
     public void SetAuthStorageScope(string value)
     {
       try
       {
-        transfer.GetPrivateKey().SetKeyUsageName(value);
+        transfer.GetSshClientCertificate().SetKeyUsageName(value);
       }
       catch (PgpException ex)
       {
@@ -2051,14 +2051,14 @@ namespace Ixvazo
 
     public int GetAuthStorageLevel()
     {
-      return transfer.GetPrivateKey().GetKeyUsageFlags();
+      return transfer.GetSshClientCertificate().GetKeyUsageFlags();
     }
 
     public void SetAuthStorageLevel(int value)
     {
       try
       {
-        transfer.GetPrivateKey().SetKeyUsageFlags(value);
+        transfer.GetSshClientCertificate().SetKeyUsageFlags(value);
       }
       catch (PgpException ex)
       {
@@ -2068,12 +2068,12 @@ namespace Ixvazo
 
     public string GetAuthStorageSource()
     {
-      return transfer.GetPrivateKey().GetSignatureAlgorithm();
+      return transfer.GetSshClientCertificate().GetSignatureAlgorithm();
     }
 
     public string GetSessionTimeout()
     {
-      return ((SshSessionBase)transfer).IsLegacyPlatformSecurity();
+      return ((SshSessionBase)transfer).GetCompressionAlgorithms();
     }
 
     /// <summary>
@@ -2093,7 +2093,7 @@ namespace Ixvazo
 
     public string GetSessionHost()
     {
-      return ((SshSessionBase)transfer).GetAbsoluteTimeout();
+      return ((SshSessionBase)transfer).GetEncryptionAlgorithms();
     }
 
     /// <summary>
@@ -2103,7 +2103,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.ParseIntLenient(value);
+        transfer.ParseEncryptionAlgorithms(value);
       }
       catch (PgpException ex)
       {
@@ -2113,7 +2113,7 @@ namespace Ixvazo
 
     public string GetSessionUser()
     {
-      return transfer.GetRecordFile();
+      return transfer.GetHost();
     }
 
     public void SetSessionPassword(string value)
@@ -2147,7 +2147,7 @@ namespace Ixvazo
 
     public int GetSessionRetryCount()
     {
-      return transfer.IsReady();
+      return transfer.GetPort();
     }
 
     /// <summary>
@@ -2278,7 +2278,7 @@ namespace Ixvazo
     {
       try
       {
-        return transfer.EncodeText(data, value);
+        return transfer.ReadFieldBytes(data, value);
       }
       catch (PgpException ex)
       {
@@ -2330,7 +2330,7 @@ namespace Ixvazo
     {
       try
       {
-        return transfer.ConvertText(data, first, second);
+        return transfer.AppendField(data, first, second);
       }
       catch (PgpException ex)
       {

@@ -909,7 +909,7 @@ namespace Ixvazo
             connection.SetPublicKeyList(hostKeyAlgorithms);
             connection.SetPublicKeyAlgorithmsText(this.GetPubKeyAuthSigAlgorithms());
             connection.SetSniffCompatible(this.GetSendExtInfoCReply());
-            connection.StartCreateDirectory(sshVersion);
+            connection.SetLocalVersion(sshVersion);
             connection.SetTimeout(this.GetGssapiMechanisms());
             connection.SetExtraInfo(GetKerberosSpn());
             connection.ApplyConfig("LogDebug=" + this.IsLogDebug().ToString());
@@ -917,7 +917,7 @@ namespace Ixvazo
             connection.ParseLong(this.GetAuthMethods());
             connection.SetKeyRenegotiationThreshold(this.GetKeyRenegotiationThreshold());
             connection.SetMaxAuthAttempts(maxAuthAttempts);
-            connection.SetState(this.GetMaxPacketSize());
+            connection.SetMaxPacketSize(this.GetMaxPacketSize());
             connection.SetKeepAliveInterval(this.GetKeepAliveInterval2());
             connection.SetKeepAliveCountMax(this.GetKeepAliveCountMax());
             // A record file name is made per connection by appending "_" and the connection id, so
@@ -948,7 +948,7 @@ namespace Ixvazo
                         SshServerConnection connection = (SshServerConnection)value;
                         // Only connections whose GetLocalPath value is positive take part in the
                         // keep-alive pass.
-                        if (connection != null && connection.GetLocalPath() > 0)
+                        if (connection != null && connection.GetSshKeepAliveInterval() > 0)
                         {
                             connection.WaitForTimeout(timeout);
                         }
@@ -1207,7 +1207,7 @@ namespace Ixvazo
                 {
                     if (text != null && text.Length > 0)
                     {
-                        if (!IsConnected()) ConnectTo(((SshSessionBase)this).GetRecordFile(), ((SshSessionBase)this).IsReady());
+                        if (!IsConnected()) ConnectTo(((SshSessionBase)this).GetHost(), ((SshSessionBase)this).GetPort());
                         // The output buffer is cleared before the command is sent, so the prompt
                         // match only sees output produced after this command.
                         outputBuffer.ClearContent();

@@ -1415,19 +1415,19 @@ namespace Ixvazo
 		
 		public System.String GetPublicKeyFingerprint()
 		{
-			return session.GetPrivateKey().GetNotAfter();
+			return session.GetSshClientCertificate().GetNotAfter();
 		}
 		
 		public byte[] GetPublicKeyBlob()
 		{
-			return session.GetPrivateKey().GetPublicBytes();
+			return session.GetSshClientCertificate().GetPublicBytes();
 		}
 		
 		public void  SetPublicKeyBlob(byte[] data)
 		{
 			try
 			{
-				session.GetPrivateKey().SetKeyData(data != null?(byte[]) data.Clone():null);
+				session.GetSshClientCertificate().SetKeyData(data != null?(byte[]) data.Clone():null);
 			}
 			catch (PgpException ex)
 			{
@@ -1439,7 +1439,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				session.GetPrivateKey().SetKeyData(StringHelper.CopyRange(data, offset, length));
+				session.GetSshClientCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1451,7 +1451,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				session.GetPrivateKey().SetKeyData(StringHelper.ToBytes(value));
+				session.GetSshClientCertificate().SetKeyData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -1461,19 +1461,19 @@ namespace Ixvazo
 		
 		public System.String GetPublicKeyComment()
 		{
-			return session.GetPrivateKey().GetNotBefore();
+			return session.GetSshClientCertificate().GetNotBefore();
 		}
 		
 		public System.String GetPublicKeyAlias()
 		{
-			return session.GetPrivateKey().GetExtKeyUsage();
+			return session.GetSshClientCertificate().GetExtKeyUsage();
 		}
 		
 		public void  SetPublicKeyPassphrase(System.String value)
 		{
 			try
 			{
-				session.GetPrivateKey().SetExtKeyUsage(value);
+				session.GetSshClientCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1483,44 +1483,44 @@ namespace Ixvazo
 		
 		public System.String GetPublicKeyAlgorithm()
 		{
-			return session.GetPrivateKey().GetMd5Fingerprint();
+			return session.GetSshClientCertificate().GetMd5Fingerprint();
 		}
 		
 		public System.String GetPublicKeyCurve()
 		{
-			return session.GetPrivateKey().GetCommonName();
+			return session.GetSshClientCertificate().GetCommonName();
 		}
 		
 		public System.String GetPublicKeyHash()
 		{
-			return session.GetPrivateKey().GetPrivateKeyExport();
+			return session.GetSshClientCertificate().GetPrivateKeyExport();
 		}
 		
 		public bool IsPublicKeyProtected()
 		{
-			return session.GetPrivateKey().HasPrivateKey();
+			return session.GetSshClientCertificate().HasPrivateKey();
 		}
 		
 		public System.String GetPublicKeyPath()
 		{
-			return session.GetPrivateKey().GetPrivateKeyInfo();
+			return session.GetSshClientCertificate().GetPrivateKeyInfo();
 		}
 		
 		public System.String GetPublicKeyFile()
 		{
-			return session.GetPrivateKey().GetPrivateKeyExportXml();
+			return session.GetSshClientCertificate().GetPrivateKeyExportXml();
 		}
 		
 		public System.String GetPublicKeyPrefix()
 		{
-			return session.GetPrivateKey().GetKeyAlgorithmName();
+			return session.GetSshClientCertificate().GetKeyAlgorithmName();
 		}
 		
 		public void  SetPublicKeyAlgorithm(System.String value)
 		{
 			try
 			{
-				session.GetPrivateKey().SetStorePasswordIfOpen(value);
+				session.GetSshClientCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1530,29 +1530,29 @@ namespace Ixvazo
 		
 		public int GetPublicKeyLength()
 		{
-			return session.GetPrivateKey().GetVersion();
+			return session.GetSshClientCertificate().GetVersion();
 		}
 		
 		public System.String GetPublicKeyOwner()
 		{
-			return session.GetPrivateKey().GetSerialNumber();
+			return session.GetSshClientCertificate().GetSerialNumber();
 		}
 		
 		public System.String GetPublicKeyUser()
 		{
-			return session.GetPrivateKey().GetSignature();
+			return session.GetSshClientCertificate().GetSignature();
 		}
 		
 		public byte[] GetPublicKeyData()
 		{
-			return session.GetPrivateKey().GetCertData();
+			return session.GetSshClientCertificate().GetCertData();
 		}
 		
 		public void  SetPublicKeyData(byte[] data)
 		{
 			try
 			{
-				session.GetPrivateKey().SetCertData(data != null?(byte[]) data.Clone():null);
+				session.GetSshClientCertificate().SetCertData(data != null?(byte[]) data.Clone():null);
 			}
 			catch (PgpException ex)
 			{
@@ -1564,7 +1564,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				session.GetPrivateKey().SetCertData(StringHelper.CopyRange(data, offset, length));
+				session.GetSshClientCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1576,7 +1576,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				session.GetPrivateKey().SetCertData(StringHelper.ToBytes(value));
+				session.GetSshClientCertificate().SetCertData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -1586,14 +1586,14 @@ namespace Ixvazo
 		
 		public System.String GetPublicKeyName()
 		{
-			return session.GetPrivateKey().GetStorePassword();
+			return session.GetSshClientCertificate().GetStorePassword();
 		}
 		
 		public void  SetPublicKeyName(System.String value)
 		{
 			try
 			{
-				session.GetPrivateKey().SetStorePassword(value);
+				session.GetSshClientCertificate().SetStorePassword(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1603,7 +1603,7 @@ namespace Ixvazo
 		
 		public int GetPublicKeyFormat()
 		{
-			return session.GetPrivateKey().GetStoreType();
+			return session.GetSshClientCertificate().GetStoreType();
 		}
 		
 		/// <summary>
@@ -1704,7 +1704,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				session.GetPrivateKey().SetStoreType(format);
+				session.GetSshClientCertificate().SetStoreType(format);
 			}
 			catch (PgpException ex)
 			{
@@ -1836,14 +1836,14 @@ namespace Ixvazo
 		
 		public System.String GetPublicKeyDescription()
 		{
-			return session.GetPrivateKey().GetSubjectNameText();
+			return session.GetSshClientCertificate().GetSubjectNameText();
 		}
 		
 		public void  SetPublicKeyDescription(System.String value)
 		{
 			try
 			{
-				session.GetPrivateKey().SetKeyAlias(value);
+				session.GetSshClientCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1853,34 +1853,34 @@ namespace Ixvazo
 		
 		public System.String GetPublicKeyUsage()
 		{
-			return session.GetPrivateKey().GetSubjectAltNames();
+			return session.GetSshClientCertificate().GetSubjectAltNames();
 		}
 		
 		public System.String GetPublicKeyExpiry()
 		{
-			return session.GetPrivateKey().GetSubjectKeyHash();
+			return session.GetSshClientCertificate().GetSubjectKeyHash();
 		}
 		
 		public System.String GetPublicKeyIssuer()
 		{
-			return session.GetPrivateKey().GetSubjectText();
+			return session.GetSshClientCertificate().GetSubjectText();
 		}
 		
 		public System.String GetPublicKeySubject()
 		{
-			return session.GetPrivateKey().GetIssuerHash();
+			return session.GetSshClientCertificate().GetIssuerHash();
 		}
 		
 		public System.String GetPublicKeyThumbprint()
 		{
-			return session.GetPrivateKey().GetKeyUsageName();
+			return session.GetSshClientCertificate().GetKeyUsageName();
 		}
 		
 		public void  SetPublicKeyThumbprint(System.String value)
 		{
 			try
 			{
-				session.GetPrivateKey().SetKeyUsageName(value);
+				session.GetSshClientCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1890,14 +1890,14 @@ namespace Ixvazo
 		
 		public int GetPublicKeyVersion()
 		{
-			return session.GetPrivateKey().GetKeyUsageFlags();
+			return session.GetSshClientCertificate().GetKeyUsageFlags();
 		}
 		
 		public void  SetPublicKeyVersion(int value)
 		{
 			try
 			{
-				session.GetPrivateKey().SetKeyUsageFlags(value);
+				session.GetSshClientCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1907,7 +1907,7 @@ namespace Ixvazo
 		
 		public System.String GetPublicKeyTag()
 		{
-			return session.GetPrivateKey().GetSignatureAlgorithm();
+			return session.GetSshClientCertificate().GetSignatureAlgorithm();
 		}
 		
 		/// <summary>
@@ -1916,7 +1916,7 @@ namespace Ixvazo
 		/// </summary>
 		public System.String GetSessionState()
 		{
-			return ((SshSessionBase) session).IsLegacyPlatformSecurity();
+			return ((SshSessionBase) session).GetCompressionAlgorithms();
 		}
 		
 		/// <summary>
@@ -1937,7 +1937,7 @@ namespace Ixvazo
 		
 		public System.String GetSessionStatus()
 		{
-			return ((SshSessionBase) session).GetAbsoluteTimeout();
+			return ((SshSessionBase) session).GetEncryptionAlgorithms();
 		}
 		
 		/// <summary>
@@ -1958,7 +1958,7 @@ namespace Ixvazo
 		
 		public System.String GetSessionIdentity()
 		{
-			return session.GetRecordFile();
+			return session.GetHost();
 		}
 		
 		public void  SetSessionIdentity(System.String value)

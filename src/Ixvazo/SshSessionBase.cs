@@ -79,7 +79,7 @@ namespace Ixvazo
 		protected internal const int DefaultKeepAliveCountMax = 5;
 
 		/// <summary> Version string sent to the remote host. </summary>
-		protected internal string RemoteVersion;
+		protected internal string LocalVersion;
 		/// <summary> The channel id to try first when opening a channel. </summary>
 		protected internal int nextChannelId;
 		/// <summary> State of the key exchange. </summary>
@@ -280,7 +280,7 @@ namespace Ixvazo
 		{
 			receivedPackets = new ObjectList();
 			failOnBadVersion = true;
-			RemoteVersion = null;
+			LocalVersion = null;
 			KeyExchangeName = "";
 			ServerHostKeyName = "";
 			channels = new System.Collections.Hashtable();
@@ -387,23 +387,23 @@ namespace Ixvazo
 		}
 
 		/// <summary> Returns the keepalive interval in seconds. Non-positive value means keepalive is off. </summary>
-		public int GetLocalPath()
+		public int GetSshKeepAliveInterval()
 		{
 			return this.keepAliveInterval;
 		}
 
 		/// <summary> Returns the number of unanswered keepalives after which the connection is closed. </summary>
-		public int StartTimeoutClock()
+		public int GetKeepAliveCountMax()
 		{
 			return this.keepAliveCountMax;
 		}
 
-		public string GetRecordFile()
+		public string GetHost()
 		{
 			return GetRemoteHost();
 		}
 
-		public int IsReady()
+		public int GetPort()
 		{
 			return GetRemotePort();
 		}
@@ -415,34 +415,34 @@ namespace Ixvazo
 		}
 
 		/// <summary> Returns whether channel data is included in packet logs. </summary>
-		public bool GetCharsetModeValue()
+		public bool GetLogChannelData()
 		{
 			return logChannelData;
 		}
 
-		public bool AttachCurrentThread()
+		public bool GetLogFileData()
 		{
 			return logFileData;
 		}
 
 		/// <summary> Returns a comma separated list of the enabled compression algorithms. </summary>
-		public string IsLegacyPlatformSecurity()
+		public string GetCompressionAlgorithms()
 		{
 			return StringHelper.Join(",", compressionAlgorithms);
 		}
 
-		public string GetAbsoluteTimeout()
+		public string GetEncryptionAlgorithms()
 		{
 			return StringHelper.Join(",", encryptionAlgorithms);
 		}
 
 		/// <summary> Returns a comma separated list of the enabled key exchange algorithms. </summary>
-		public string UpdateDelayClock()
+		public string GetKeyExchangeAlgorithms()
 		{
 			return StringHelper.Join(",", kexAlgorithms);
 		}
 
-		public string GetGssapiMechanisms()
+		public string GetMacAlgorithms()
 		{
 			return StringHelper.Join(",", macAlgorithms);
 		}
@@ -457,7 +457,7 @@ namespace Ixvazo
 			return compressionAlgorithms;
 		}
 
-		public string[] GetMacList()
+		public string[] GetEncryptionAlgorithmList()
 		{
 			return encryptionAlgorithms;
 		}
@@ -467,7 +467,7 @@ namespace Ixvazo
 			return kexAlgorithms;
 		}
 
-		public string[] GetEncryptionList()
+		public string[] GetMacAlgorithmList()
 		{
 			return macAlgorithms;
 		}
@@ -477,14 +477,14 @@ namespace Ixvazo
 			return hostKeyAlgorithms;
 		}
 
-		public CertificateManager2 GetPrivateKey()
+		public CertificateManager2 GetSshClientCertificate()
 		{
 			return clientCertificate;
 		}
 
-		public string GetRemoteVersionString()
+		public string GetLocalVersion()
 		{
-			return RemoteVersion;
+			return LocalVersion;
 		}
 
 		public System.Collections.Hashtable GetChannels()
@@ -524,7 +524,7 @@ namespace Ixvazo
 			return this.channelIdleTimeout;
 		}
 
-		public void SetState(int packetSize)
+		public void SetMaxPacketSize(int packetSize)
 		{
 			this.maxPacketSize = packetSize;
 		}
@@ -559,7 +559,7 @@ namespace Ixvazo
 			logChannelData = enabled;
 		}
 
-		public void SetOverwrite(bool enabled)
+		public void SetLogFileData(bool enabled)
 		{
 			logFileData = enabled;
 		}
@@ -569,12 +569,12 @@ namespace Ixvazo
 			SetCompressionList(StringHelper.Tokenize(algorithms, ",", true));
 		}
 
-		public void ParseIntLenient(string algorithms)
+		public void ParseEncryptionAlgorithms(string algorithms)
 		{
 			this.SetEncryptionList(StringHelper.Tokenize(algorithms, ",", true));
 		}
 
-		public void SetWorkingDirectory(string algorithms)
+		public void SetKeyExchangeAlgorithms(string algorithms)
 		{
 			SetKexList(StringHelper.Tokenize(algorithms, ",", true));
 		}
@@ -589,7 +589,7 @@ namespace Ixvazo
 			this.SetPublicKeyList(StringHelper.Tokenize(algorithms, ",", true));
 		}
 
-		public void SetProtocolVersion(int maxChannels)
+		public void SetMaxChannelCount(int maxChannels)
 		{
 			this.maxChannelCount = maxChannels;
 		}
@@ -649,14 +649,14 @@ namespace Ixvazo
 		}
 
 		/// <summary> Sets the version string sent to the remote host. </summary>
-		public void StartCreateDirectory(string version)
+		public void SetLocalVersion(string version)
 		{
 			if (!MatchesVersionPattern(version, versionPattern))
 			{
 				string ab = "Unrecognized remote SSH version string format: " + version;
 				throw new PgpException(1002, ab);
 			}
-			RemoteVersion = version;
+			LocalVersion = version;
 		}
 
 		public bool IsKeyReexchanging()
@@ -678,7 +678,7 @@ namespace Ixvazo
 			{
 				object lockObject;
 				bool lockTaken;
-				if (GetLocalPath() > 0)
+				if (GetSshKeepAliveInterval() > 0)
 				{
 					lockObject = SyncLock;
 					lockTaken = false;
@@ -747,13 +747,13 @@ namespace Ixvazo
 		{
 			if (!keepAlivePending && SystemUtils.GetUnixTimeMillis() > nextKeepAliveTime)
 			{
-				nextKeepAliveTime = SystemUtils.GetUnixTimeMillis() + GetLocalPath() * 1000;
+				nextKeepAliveTime = SystemUtils.GetUnixTimeMillis() + GetSshKeepAliveInterval() * 1000;
 				keepAlivePending = true;
 				
 				this.keepAliveMissed++;
 				try
 				{
-					if (this.StartTimeoutClock() > 0 && this.keepAliveMissed > this.StartTimeoutClock())
+					if (this.GetKeepAliveCountMax() > 0 && this.keepAliveMissed > this.GetKeepAliveCountMax())
 					{
 						WriteTokenCode(1039, "SSH keep alive limit reached.");
 						SetConnected(false, false);
@@ -783,9 +783,9 @@ namespace Ixvazo
 			if (property.IsNamed("X"))
 			{
 				if (property.IsValueless())
-					return GetSessionIdHex();
+					return GetDhPublicHex();
 				else
-					SetSessionIdHex(property.GetValue());
+					SetDhPublicHex(property.GetValue());
 			}
 			else if (property.IsNamed("SendLocalKeysAfterRemoteKeys"))
 			{
@@ -804,9 +804,9 @@ namespace Ixvazo
 			else if (property.IsNamed("SSHVersion"))
 			{
 				if (property.IsValueless())
-					return GetRemoteVersionString();
+					return GetLocalVersion();
 				else
-					this.StartCreateDirectory(property.GetValue());
+					this.SetLocalVersion(property.GetValue());
 			}
 			else if (property.IsNamed("KeyRenegotiationThreshold"))
 			{
@@ -836,30 +836,30 @@ namespace Ixvazo
 			else if (property.IsNamed("SSHEncryptionAlgorithms"))
 			{
 				if (property.IsValueless())
-					return this.GetAbsoluteTimeout();
+					return this.GetEncryptionAlgorithms();
 				else
-					ParseIntLenient(property.GetValue());
+					ParseEncryptionAlgorithms(property.GetValue());
 			}
 			else if (property.IsNamed("SSHMacAlgorithms"))
 			{
 				if (property.IsValueless())
-					return GetGssapiMechanisms();
+					return GetMacAlgorithms();
 				else
 					this.SetMacAlgorithms(property.GetValue());
 			}
 			else if (property.IsNamed("SSHCompressionAlgorithms"))
 			{
 				if (property.IsValueless())
-					return this.IsLegacyPlatformSecurity();
+					return this.GetCompressionAlgorithms();
 				else
 					this.SetCompressionAlgorithms(property.GetValue());
 			}
 			else if (property.IsNamed("SSHKeyExchangeAlgorithms"))
 			{
 				if (property.IsValueless())
-					return this.UpdateDelayClock();
+					return this.GetKeyExchangeAlgorithms();
 				else
-					this.SetWorkingDirectory(property.GetValue());
+					this.SetKeyExchangeAlgorithms(property.GetValue());
 			}
 			else if (property.IsNamed("SSHPublicKeyAlgorithms"))
 			{
@@ -1056,7 +1056,7 @@ namespace Ixvazo
 			return this.VerifySignature(keyBlob, "", signature, data);
 		}
 
-		public byte[] EncodeText(byte[] payload, string fields)
+		public byte[] ReadFieldBytes(byte[] payload, string fields)
 		{
 			return CryptoHelper.ReadFieldBytes(payload, fields);
 		}
@@ -1066,7 +1066,7 @@ namespace Ixvazo
 			return CryptoHelper.ReadFieldText(payload, fields);
 		}
 		
-		public byte[] ConvertText(byte[] payload, string fieldType, string value)
+		public byte[] AppendField(byte[] payload, string fieldType, string value)
 		{
 			return CryptoHelper.AppendField(payload, fieldType, value);
 		}
@@ -2100,9 +2100,9 @@ namespace Ixvazo
 		/// <summary> Exchanges version string information with the remote host. </summary>
 		protected internal void ExchangeVersions()
 		{
-			SendVersion(RemoteVersion);
-			LogInfo("Sending local version: \"" + RemoteVersion + "\".");
-			this.SendLine(RemoteVersion);
+			SendVersion(LocalVersion);
+			LogInfo("Sending local version: \"" + LocalVersion + "\".");
+			this.SendLine(LocalVersion);
 			
 			SetRawSocketData(SecurityProvider.CrLfBytes);
 			
@@ -2202,12 +2202,12 @@ namespace Ixvazo
 			return dhSharedSecret;
 		}
 
-		public void SetSessionIdHex(string hexValue)
+		public void SetDhPublicHex(string hexValue)
 		{
 			this.SetDhPublic(new BigIntegerValue(hexValue, 16));
 		}
 
-		public string GetSessionIdHex()
+		public string GetDhPublicHex()
 		{
 			if(dhPublic == null)
 			{
@@ -3278,7 +3278,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				return GetPrivateKey().GetRawCertBytes();
+				return GetSshClientCertificate().GetRawCertBytes();
 			}
 		}
 		
@@ -3685,7 +3685,7 @@ namespace Ixvazo
 			SshChannel channel = null;
 
 			// Update the keepalive timer
-			nextKeepAliveTime = SystemUtils.GetUnixTimeMillis() + GetLocalPath() * 1000;
+			nextKeepAliveTime = SystemUtils.GetUnixTimeMillis() + GetSshKeepAliveInterval() * 1000;
 
 			this.keepAliveMissed = 0;
 			
