@@ -130,27 +130,27 @@ namespace Ixvazo
 			this.rawHeaders.ClearContent();
 			this.nextFileName.ClearContent();
 		}
-		public ImportRecord GetSyncLock()
+		public ImportRecord GetAccount()
 		{
 			return this.account;
 		}
-		public string GetSynchronizeEvents()
+		public string GetNextAppKeyId()
 		{
 			return this.nextAppKeyId.ToText();
 		}
-		public void SetEncryptionKey(string value)
+		public void SetNextAppKeyId(string value)
 		{
 			this.nextAppKeyId.SetContent(value);
 		}
-		public ObjectList GetRecordFile()
+		public ObjectList GetKeys()
 		{
 			return this.keys;
 		}
-		public string IsPlatformSecurityEnabled()
+		public string GetApplicationKey()
 		{
 			return this.applicationKey.ToText();
 		}
-		public void SetThreadCulture(string value)
+		public void SetApplicationKey(string value)
 		{
 			// A change is flagged only when an existing nonempty value is replaced by a different
 			// one. Setting the key for the first time does not cause ParseAuthorizeResponse to
@@ -161,11 +161,11 @@ namespace Ixvazo
 			}
 			this.applicationKey.SetContent(value);
 		}
-		public string GetPostDataAfterNegotiate()
+		public string GetApplicationKeyId()
 		{
 			return this.applicationKeyId.ToText();
 		}
-		public void SetRecordFile(string value) // ApplicationKeyId
+		public void SetApplicationKeyId(string value) // ApplicationKeyId
 		{
 			// Same rule as the application key: only replacing a nonempty, different key ID counts
 			// as a credentials change.
@@ -175,11 +175,11 @@ namespace Ixvazo
 			}
 			this.applicationKeyId.SetContent(value);
 		}
-		public ObjectList IsWindowsPlatform()
+		public ObjectList GetBuckets()
 		{
 			return this.buckets;
 		}
-		public string CleanSession()
+		public string GetContentType2()
 		{
 			return this.contentType.ToText();
 		}
@@ -187,15 +187,15 @@ namespace Ixvazo
 		{
 			this.contentType.SetContent(value);
 		}
-		public string GetAbsoluteTimeout()
+		public string GetDelimiter()
 		{
 			return this.delimiter.ToText();
 		}
-		public void ParseInt(string value) // Delimiter
+		public void SetDelimiter(string value) // Delimiter
 		{
 			this.delimiter.SetContent(value);
 		}
-		public byte[] GetConfiguration()
+		public byte[] GetBody()
 		{
 			return this.body.GetBytes();
 		}
@@ -203,7 +203,7 @@ namespace Ixvazo
 		{
 			this.body.SetContent(value);
 		}
-		public string GetDelay()
+		public string GetStartFileName()
 		{
 			return this.startFileName.ToText();
 		}
@@ -211,7 +211,7 @@ namespace Ixvazo
 		{
 			this.startFileName.SetContent(value);
 		}
-		public ObjectList OpenRecordFile()
+		public ObjectList GetFiles()
 		{
 			return this.files;
 		}
@@ -283,7 +283,7 @@ namespace Ixvazo
 		{
 			return this.startPartNumber.ToText();
 		}
-		public void SetEncoding(string value)
+		public void SetStartPartNumber(string value)
 		{
 			this.startPartNumber.SetContent(value);
 		}
@@ -295,7 +295,7 @@ namespace Ixvazo
 		{
 			return this.namePrefix.ToText();
 		}
-		public void PassThrough(string value)
+		public void SetNamePrefix(string value)
 		{
 			this.namePrefix.SetContent(value);
 		}

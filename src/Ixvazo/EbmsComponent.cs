@@ -1521,7 +1521,7 @@ namespace Ixvazo {
 
 			SoapSecurityMessage wi = new SoapSecurityMessage(this, SyncLock);
 
-			wi.SetKeyInfoPrefix(_EBPrefix);
+			wi.SetInclusivePrefixes(_EBPrefix);
 			wi.SetSecurityRole("ebms");
 			wi.SetDiagnosticLog(JLogger);
 
@@ -1540,10 +1540,10 @@ namespace Ixvazo {
 			wi.SetEncryptionAlgorithm(GetHost());
 			wi.SetKeyEncryptionUri(GetKeyEncryptionAlgorithm());
 
-			wi.SetDigestAlgorithmName(GetPath());
+			wi.SetKeyDigestAlgorithm(GetPath());
 			wi.SetDigestAlgorithm(GetReferenceHashAlgorithm());
-			wi.SetSignatureDigestName(GetPostData());
-			wi.SetSignaturePrefix(IsRequestRecording());
+			wi.SetMgfAlgorithm(GetPostData());
+			wi.SetOaepParams(IsRequestRecording());
 
 			wi.SetEncryptionFormat(GetEncryptionSecurityTokenFormat());
 			wi.SetSigningFormat(IsContentLengthZero());
@@ -1556,7 +1556,7 @@ namespace Ixvazo {
 				wi.SetEncryptionCerts(_encryptionCerts);
 			}
 
-			wi.SetPasswordNonceRequired(!StringHelper.IsEmptyOrNull(GetUser()));
+			wi.SetUseUsernameToken(!StringHelper.IsEmptyOrNull(GetUser()));
 
 			wi.SetUsernameValue(GetUser());
 			wi.SetPasswordValue(GetPassword());
@@ -1569,7 +1569,7 @@ namespace Ixvazo {
 			}
 
 			wi.SetRootPartEncoding(UpdateDelayClock());
-			wi.SetSignedHeaderFormat(_ttl);
+			wi.SetTimestampTtl(_ttl);
 			wi.SetSignTtl(_signTtl);
 			wi.SetSendingEnabled(_EnableSendingSoap);
 			wi.SetRequiredFlag(_EnableTokenReferenceTokenType);
@@ -1682,7 +1682,7 @@ namespace Ixvazo {
 			string soapMsg = StringHelper.GetUtf8String(msg.StartTimeoutClock());
 
 			wi.SetSignedInfo(soapMsg);
-			wi.AddSignedHeaderId(Id);
+			wi.SetHeaderPayloadId(Id);
 
 			return wi;
 		}
@@ -1768,7 +1768,7 @@ namespace Ixvazo {
 		private void ParseMessagingHeader() {
 			SetSoapPrefix(_OAEP.GetSoapPrefix());
 
-			string ebms = _OAEP.GetSignedInfoText();
+			string ebms = _OAEP.GetHeaderPayloadText();
 
 			if (ebms.Length > 0) {
 				ClearState();
@@ -1872,7 +1872,7 @@ namespace Ixvazo {
 			_OAEP.SetEncryptionCert(GetEncryptionCert());
 
 			_OAEP.SetSignerCaCerts(_SignerCaCerts);
-			_OAEP.SetSignerBodyOnly(_verifySigningCertChain);
+			_OAEP.SetCheckSignerChain(_verifySigningCertChain);
 			_OAEP.SetRequiredElement("/Envelope/Header/Messaging");
 
 			try {

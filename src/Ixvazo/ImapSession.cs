@@ -776,7 +776,7 @@ namespace Ixvazo
 		/// Starts IDLE and returns with the action left as idling. If anything fails before that,
 		/// the finally block disconnects, but only when this call opened the connection.
 		/// </summary>
-		public void GetSynchronizeEvents()
+		public void StartIdle()
 		{
 			if (currentAction != 0) 
 			{
@@ -816,7 +816,7 @@ namespace Ixvazo
 			}
 		}
 
-		public void AttachCurrentThread()
+		public void StopIdle()
 		{
 			if (currentAction == 0)
 				return;
@@ -825,22 +825,22 @@ namespace Ixvazo
 			EndIdle(true);
 		}
 
-		public void GetActiveThread()
+		public void AppendToMailbox()
 		{
 			RunAction(10);
 		}
 
-		public void IsReady()
+		public void CheckMailbox()
 		{
 			RunAction(ActionCheck);
 		}
 
-		public void IsWindowsPlatform()
+		public void CloseMailbox()
 		{
 			RunAction(14);
 		}
 
-		public void GetAbsoluteTimeout()
+		public void ConnectAndLogin()
 		{
 			RunAction(2);
 			if (sendIdCommand && HasCapability("ID"))
@@ -855,38 +855,38 @@ namespace Ixvazo
 			}
 		}
 
-		public void GetRecordFile()
+		public void CopyToMailbox()
 		{
 			RunAction(11);
 		}
 
-		public void GetDelay()
+		public void CreateMailbox()
 		{
 			RunAction(6);
 		}
 
-		public void GetCharsetModeValue()
+		public void DeleteMailbox()
 		{
 			RunAction(7);
 		}
 
-		public void StartTimeoutClock()
+		public void MarkDeleted()
 		{
 			RunAction(ActionMarkDeleted);
 		}
 
-		public void ApplyConfig(string userName)
+		public void DeleteAcl(string userName)
 		{
 			aclUser = userName;
 			RunAction(ActionDeleteAcl);
 		}
 
-		public void UpdateDelayClock()
+		public void GetAcl()
 		{
 			RunAction(ActionGetAcl);
 		}
 
-		public void JoinPath(string userName, string rights)
+		public void SetAcl(string userName, string rights)
 		{
 			aclUser = userName;
 			aclRights = rights;
@@ -926,12 +926,12 @@ namespace Ixvazo
 			RunAction(3);
 		}
 
-		public void OpenRecordFile()
+		public void ExamineMailbox()
 		{
 			RunAction(5);
 		}
 
-		public void CloseRecordFile()
+		public void Expunge()
 		{
 			RunAction(13);
 		}
@@ -941,7 +941,7 @@ namespace Ixvazo
 			RunAction(ActionFetchHeaders);
 		}
 
-		public void ResetContent()
+		public void FetchMessageInfo()
 		{
 			bodyCharset = "";
 			partCharset = "";
@@ -1027,27 +1027,27 @@ namespace Ixvazo
 			}
 		}
 
-		public void AppendMessage()
+		public void ListAllMailboxes()
 		{
 			RunAction(ActionList);
 		}
 
-		public void Fetch()
+		public void ListSubscribedMailboxes()
 		{
 			RunAction(ActionListSubscribed);
 		}
 
-		public string DecodeCharset(string date)
+		public string NormalizeDate(string date)
 		{
 			return SyndicationDate.NormalizeToLocal(date);
 		}
 
-		public void CopyMessages()
+		public void MoveToMailbox()
 		{
 			RunAction(ActionMove);
 		}
 
-		public void ListMailboxes()
+		public void Noop()
 		{
 			RunAction(1);
 		}
@@ -1058,7 +1058,7 @@ namespace Ixvazo
 			RunAction(8);
 		}
 
-		public void ReplaceLabels()
+		public void ReplaceFlags()
 		{
 			RunAction(ActionSetFlags);
 		}
@@ -1069,28 +1069,28 @@ namespace Ixvazo
 			RunAction(9);
 		}
 
-		public void ListSubscribed()
+		public void SelectMailbox()
 		{
 			RunAction(4);
 		}
 
-		public void ParseIntLenient(string flags)
+		public void AddFlags(string flags)
 		{
 			messageFlags = flags;
 			RunAction(ActionAddFlags);
 		}
 
-		public void Store()
+		public void Subscribe()
 		{
 			RunAction(ActionSubscribe);
 		}
 
-		public void RemoveLabels()
+		public void RemoveFlags()
 		{
 			RunAction(ActionRemoveFlags);
 		}
 
-		public void AddLabels()
+		public void Unsubscribe()
 		{
 			RunAction(ActionUnsubscribe);
 		}
@@ -1114,7 +1114,7 @@ namespace Ixvazo
 			return peek;
 		}
 
-		public void OnCommitResult(bool enabled)
+		public void SetPeekEnabled(bool enabled)
 		{
 			peek = enabled;
 		}
@@ -1154,12 +1154,12 @@ namespace Ixvazo
 			return partEnd;
 		}
 
-		public void ParseLong(string key)
+		public void SetGmailUpdateKey(string key)
 		{
 			gmailUpdateKey = key;
 		}
 
-		public void SetServerCaKey(string value)
+		public void SetGmailUpdateValue(string value)
 		{
 			gmailUpdateValue = value;
 		}
@@ -1186,7 +1186,7 @@ namespace Ixvazo
 		/// The null check applies to the whole expression, so a null becomes "" and any other value
 		/// is kept as is.
 		/// </summary>
-		public void PassThrough(string mailboxName)
+		public void SetCurrentMailbox(string mailboxName)
 		{
 			mailbox = mailboxName != null ? mailboxName : "" + "";
 		}
@@ -1298,27 +1298,27 @@ namespace Ixvazo
 			}
 		}
 
-		public int GetMessageCount()
+		public int GetPort()
 		{
 			return GetRemotePort();
 		}
 
-		public void SetMessageCount(int port)
+		public void SetPort(int port)
 		{
 			SetRemotePort(port);
 		}
 
-		public string GetLastResponse()
+		public string GetHost()
 		{
 			return GetRemoteHost();
 		}
 
-		public void SetLastResponse(string host)
+		public void SetHost(string host)
 		{
 			SetRemoteHost(host);
 		}
 
-		public string GetContentType()
+		public string GetTransferEncoding()
 		{
 			return transferEncoding;
 		}
@@ -1348,17 +1348,17 @@ namespace Ixvazo
 			return messageFlags;
 		}
 
-		public void SetEnvelopeSubject(string flags)
+		public void SetMessageFlags(string flags)
 		{
 			messageFlags = flags != null ? flags : "" + "";
 		}
 
-		public string GetEnvelopeSubject()
+		public string GetFromList()
 		{
 			return fromList;
 		}
 
-		public ObjectList GetAttachments()
+		public ObjectList GetHeaderFields()
 		{
 			return headers;
 		}
@@ -1378,22 +1378,22 @@ namespace Ixvazo
 			return messageUid;
 		}
 
-		public string GetEnvelopeCc()
+		public string GetInReplyTo()
 		{
 			return inReplyTo;
 		}
 
-		public string GetEnvelopeBcc()
+		public string GetEnvelopeMessageIdValue()
 		{
 			return envelopeMessageId;
 		}
 
-		public string GetEnvelopeInReplyTo()
+		public string GetReplyToList()
 		{
 			return replyToList;
 		}
 
-		public string GetEnvelopeMessageId()
+		public string GetSenderList()
 		{
 			return senderList;
 		}
@@ -1417,7 +1417,7 @@ namespace Ixvazo
 			return messageSize;
 		}
 
-		public string GetEnvelopeFrom()
+		public string GetSubject()
 		{
 			return envelopeSubject;
 		}
@@ -1496,12 +1496,12 @@ namespace Ixvazo
 			partId = partNumber != null ? partNumber : "" + "";
 		}
 
-		public string GetSearchCriteria()
+		public string GetPassword()
 		{
 			return password;
 		}
 
-		public void SetUidValidity(string value)
+		public void SetPassword(string value)
 		{
 			password = value != null ? value : "" + "";
 		}
@@ -1553,12 +1553,12 @@ namespace Ixvazo
 			useUid = enabled;
 		}
 
-		public string GetMessageInfoLabels()
+		public string GetUser()
 		{
 			return user;
 		}
 
-		public void SetMessageInfoLabels(string value)
+		public void SetUser(string value)
 		{
 			user = value != null ? value : "" + "";
 		}
@@ -3270,7 +3270,7 @@ namespace Ixvazo
 					{
 						DigestAuthHeaderBuilder digestBuilder = new DigestAuthHeaderBuilder();
 						digestBuilder.SetVersion(1);
-						digestBuilder.SetDigestUri("imap/" + GetLastResponse());
+						digestBuilder.SetDigestUri("imap/" + GetHost());
 						IssueCommand("AUTHENTICATE DIGEST-MD5");
 						digestBuilder.ProcessChallenge(StringHelper.SubstringStartingAt(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1));
 						string digestResponse = digestBuilder.BuildHeader(user, password, authorizationIdentity);
@@ -4005,7 +4005,7 @@ namespace Ixvazo
 			gmailUpdateValue = gmailMessageLabels;
 			try
 			{
-				ParseIntLenient(GetMessageFlags());
+				AddFlags(GetMessageFlags());
 			}
 			finally
 			{
@@ -4020,7 +4020,7 @@ namespace Ixvazo
 			gmailUpdateValue = gmailMessageLabels;
 			try
 			{
-				ReplaceLabels();
+				ReplaceFlags();
 			}
 			finally
 			{
@@ -4035,7 +4035,7 @@ namespace Ixvazo
 			gmailUpdateValue = gmailMessageLabels;
 			try
 			{
-				RemoveLabels();
+				RemoveFlags();
 			}
 			finally
 			{

@@ -647,7 +647,7 @@ namespace Ixvazo
         {
             // The getter reads IsPlatformSecurityEnabled, while SetPropertyBool writes the
             // compression setting, so reading back does not return the value just written.
-            return ((OftpSession)server.OpenRecordFile()[key]).IsPlatformSecurityEnabled();
+            return ((OftpSession)server.OpenRecordFile()[key]).IsCompressEnabled();
         }
         public void SetPropertyBool(object key, bool value)
         {
@@ -719,7 +719,7 @@ namespace Ixvazo
         /// </summary>
         public int GetPropertyInt(object key)
         {
-            return ((OftpSession)server.OpenRecordFile()[key]).IsWindowsPlatform();
+            return ((OftpSession)server.OpenRecordFile()[key]).GetEncryptionAlgorithm();
         }
         public void SetPropertyInt(object key, int value)
         {
@@ -742,7 +742,7 @@ namespace Ixvazo
         /// </summary>
         public int GetPropertyLength(object key)
         {
-            return ((OftpSession)server.OpenRecordFile()[key]).GetDelay();
+            return ((OftpSession)server.OpenRecordFile()[key]).GetMaxRecordSize();
         }
         public void SetPropertyLength(object key, int value)
         {
@@ -761,7 +761,7 @@ namespace Ixvazo
         }
         public byte[] GetPropertyBytes(object key)
         {
-            return ((OftpSession)server.OpenRecordFile()[key]).GetFileHash();
+            return ((OftpSession)server.OpenRecordFile()[key]).GetCertificateBytes();
         }
         /// <summary>
         /// The hash bytes are cloned, and null is passed through unchanged.
@@ -770,7 +770,7 @@ namespace Ixvazo
         {
             try
             {
-                ((OftpSession)server.OpenRecordFile()[key]).SetFileHash(value != null ? (byte[])value.Clone() : null);
+                ((OftpSession)server.OpenRecordFile()[key]).SetCertificateBytes(value != null ? (byte[])value.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -781,7 +781,7 @@ namespace Ixvazo
         {
             try
             {
-                ((OftpSession)server.OpenRecordFile()[key]).SetFileHash(StringHelper.CopyRange(value, offset, length));
+                ((OftpSession)server.OpenRecordFile()[key]).SetCertificateBytes(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -792,7 +792,7 @@ namespace Ixvazo
         {
             try
             {
-                ((OftpSession)server.OpenRecordFile()[key]).SetFileHash(StringHelper.GetBytes(value));
+                ((OftpSession)server.OpenRecordFile()[key]).SetCertificateBytes(StringHelper.GetBytes(value));
             }
             catch (PgpException ex)
             {
@@ -804,13 +804,13 @@ namespace Ixvazo
         /// </summary>
         public string GetPropertyHex(object key)
         {
-            return ((OftpSession)server.OpenRecordFile()[key]).GetFileOwner();
+            return ((OftpSession)server.OpenRecordFile()[key]).GetCertificatePassword();
         }
         public void SetPropertyFormat(object key, string value)
         {
             try
             {
-                ((OftpSession)server.OpenRecordFile()[key]).SetFileOwner(value);
+                ((OftpSession)server.OpenRecordFile()[key]).SetCertificatePassword(value);
             }
             catch (PgpException ex)
             {
@@ -819,13 +819,13 @@ namespace Ixvazo
         }
         public int GetPropertyCode(object key)
         {
-            return ((OftpSession)server.OpenRecordFile()[key]).GetFileSize();
+            return ((OftpSession)server.OpenRecordFile()[key]).GetCertificateStoreType();
         }
         public void SetPropertyCode(object key, int value)
         {
             try
             {
-                ((OftpSession)server.OpenRecordFile()[key]).SetFileSize(value);
+                ((OftpSession)server.OpenRecordFile()[key]).SetCertificateStoreType(value);
             }
             catch (PgpException ex)
             {
@@ -834,13 +834,13 @@ namespace Ixvazo
         }
         public string GetPropertyDescription(object key)
         {
-            return ((OftpSession)server.OpenRecordFile()[key]).GetFileName();
+            return ((OftpSession)server.OpenRecordFile()[key]).GetCertificateSubject();
         }
         public void SetPropertyDescription(object key, string value)
         {
             try
             {
-                ((OftpSession)server.OpenRecordFile()[key]).SetFileName(value);
+                ((OftpSession)server.OpenRecordFile()[key]).SetCertificateSubject(value);
             }
             catch (PgpException ex)
             {
@@ -946,7 +946,7 @@ namespace Ixvazo
         {
             try
             {
-                ((OftpSession)server.OpenRecordFile()[key]).SetFileDateTimeFormat(value);
+                ((OftpSession)server.OpenRecordFile()[key]).SetFileDateTime(value);
             }
             catch (PgpException ex)
             {

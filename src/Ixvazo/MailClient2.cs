@@ -49,15 +49,15 @@ namespace Ixvazo
 				m_oEngine.SetFileName("");
 				
 				// The mailbox value starts as "Inbox".
-				m_oEngine.PassThrough("Inbox");
+				m_oEngine.SetCurrentMailbox("Inbox");
 				
-				m_oEngine.SetLastResponse("");
+				m_oEngine.SetHost("");
 				
 				m_oEngine.SetMessageSet("");
 				
 				m_oEngine.SetOverwrite(false);
 				
-				m_oEngine.SetUidValidity("");
+				m_oEngine.SetPassword("");
 				
 				// This is the same call that SetPrimaryBody makes, here with the fixed default
 				// "SHA256".
@@ -73,7 +73,7 @@ namespace Ixvazo
 				// changes it.
 				m_oEngine.SetTimeoutSeconds(60);
 				
-				m_oEngine.SetMessageInfoLabels("");
+				m_oEngine.SetUser("");
 				
 			}
 			
@@ -1117,7 +1117,7 @@ namespace Ixvazo
 			try
 			{
 				// Uses the same call as the "Inbox" default in the constructor.
-				m_oEngine.PassThrough(p_sId);
+				m_oEngine.SetCurrentMailbox(p_sId);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -1152,7 +1152,7 @@ namespace Ixvazo
 
 		public int GetAuthFlags()
 		{
-			return m_oEngine.GetMessageCount();
+			return m_oEngine.GetPort();
 		}
 
 		public void SetAuthFlags(int p_iVal)
@@ -1160,13 +1160,13 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetMessageCount(p_iVal);
+				m_oEngine.SetPort(p_iVal);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetCharset()
 		{
-			return m_oEngine.GetLastResponse();
+			return m_oEngine.GetHost();
 		}
 
 		public void SetCharset(string p_sDkimSelector)
@@ -1174,7 +1174,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetLastResponse(p_sDkimSelector);
+				m_oEngine.SetHost(p_sDkimSelector);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -1214,7 +1214,7 @@ namespace Ixvazo
 
 		public string GetBody()
 		{
-			return m_oEngine.GetContentType();
+			return m_oEngine.GetTransferEncoding();
 		}
 
 		public string GetSubject()
@@ -1252,48 +1252,48 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetEnvelopeSubject(p_sDkimDomain);
+				m_oEngine.SetMessageFlags(p_sDkimDomain);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetFolderPath()
 		{
-			return m_oEngine.GetEnvelopeSubject();
+			return m_oEngine.GetFromList();
 		}
 
 		public void RemoveCustomHeader(int index)
 		{
 			// Removing an entry shifts later indexes down by one. For example, after RemoveAt(1),
 			// entry 2 becomes entry 1.
-			m_oEngine.GetAttachments().RemoveAt(index);
+			m_oEngine.GetHeaderFields().RemoveAt(index);
 		}
 
 		public void ClearCustomHeaders()
 		{
-			m_oEngine.GetAttachments().Clear();
+			m_oEngine.GetHeaderFields().Clear();
 		}
 
 		public void AddCustomHeader()
 		{
 			// Adds an empty TextAccumulator, which is then filled in through SetCustomHeaderName
 			// and SetCustomHeaderValue.
-			m_oEngine.GetAttachments().Add(new TextAccumulator());
+			m_oEngine.GetHeaderFields().Add(new TextAccumulator());
 		}
 
 		public void AddCustomHeaderValue(string p_sName, string p_sValue)
 		{
 			// Duplicate names are not checked. Each call adds a new entry.
-			m_oEngine.GetAttachments().Add(new TextAccumulator(p_sName, p_sValue));
+			m_oEngine.GetHeaderFields().Add(new TextAccumulator(p_sName, p_sValue));
 		}
 
 		public int GetCustomHeaderCount()
 		{
-			return m_oEngine.GetAttachments().Count;
+			return m_oEngine.GetHeaderFields().Count;
 		}
 
 		public string GetCustomHeaderName(int index)
 		{
-			return ((TextAccumulator)m_oEngine.GetAttachments()[index]).GetPrefix();
+			return ((TextAccumulator)m_oEngine.GetHeaderFields()[index]).GetPrefix();
 		}
 
 		public void SetCustomHeaderName(int p_nRow, string p_sName)
@@ -1301,13 +1301,13 @@ namespace Ixvazo
 			
 			try
 			{
-				((TextAccumulator)m_oEngine.GetAttachments()[p_nRow]).SetPrefix(p_sName);
+				((TextAccumulator)m_oEngine.GetHeaderFields()[p_nRow]).SetPrefix(p_sName);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetCustomHeaderValue(int index)
 		{
-			return ((TextAccumulator)m_oEngine.GetAttachments()[index]).GetContent();
+			return ((TextAccumulator)m_oEngine.GetHeaderFields()[index]).GetContent();
 		}
 
 		public void SetCustomHeaderValue(int p_nRow, string p_sValue)
@@ -1315,7 +1315,7 @@ namespace Ixvazo
 			
 			try
 			{
-				((TextAccumulator)m_oEngine.GetAttachments()[p_nRow]).SetContent(p_sValue);
+				((TextAccumulator)m_oEngine.GetHeaderFields()[p_nRow]).SetContent(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -1377,12 +1377,12 @@ namespace Ixvazo
 
 		public string GetDate()
 		{
-			return m_oEngine.GetEnvelopeCc();
+			return m_oEngine.GetInReplyTo();
 		}
 
 		public string GetRawDate()
 		{
-			return m_oEngine.GetEnvelopeBcc();
+			return m_oEngine.GetEnvelopeMessageIdValue();
 		}
 
 		public int GetPartCount()
@@ -1500,12 +1500,12 @@ namespace Ixvazo
 
 		public string GetUid()
 		{
-			return m_oEngine.GetEnvelopeInReplyTo();
+			return m_oEngine.GetReplyToList();
 		}
 
 		public string GetUidl()
 		{
-			return m_oEngine.GetEnvelopeMessageId();
+			return m_oEngine.GetSenderList();
 		}
 
 		public string GetStatusText()
@@ -1534,7 +1534,7 @@ namespace Ixvazo
 
 		public string GetRawHeaders()
 		{
-			return m_oEngine.GetEnvelopeFrom();
+			return m_oEngine.GetSubject();
 		}
 
 		public string GetCommandResponse()
@@ -1567,7 +1567,7 @@ namespace Ixvazo
 
 		public string GetResultText()
 		{
-			return m_oEngine.GetSearchCriteria();
+			return m_oEngine.GetPassword();
 		}
 
 		public void SetResultText(string p_sDataFilter)
@@ -1575,7 +1575,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetUidValidity(p_sDataFilter);
+				m_oEngine.SetPassword(p_sDataFilter);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -1589,7 +1589,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.OnCommitResult(p_bValue);
+				m_oEngine.SetPeekEnabled(p_bValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4084,7 +4084,7 @@ namespace Ixvazo
 
 		public string GetServerVersion()
 		{
-			return m_oEngine.GetMessageInfoLabels();
+			return m_oEngine.GetUser();
 		}
 
 		public void SetServerName(string p_sValue)
@@ -4092,7 +4092,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.SetMessageInfoLabels(p_sValue);
+				m_oEngine.SetUser(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4101,7 +4101,7 @@ namespace Ixvazo
 			
 			try
 			{
-				((ImapSession)m_oEngine).ParseIntLenient(p_sValue);
+				((ImapSession)m_oEngine).AddFlags(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4110,7 +4110,7 @@ namespace Ixvazo
 			
 			try
 			{
-				((ImapSession)m_oEngine).GetActiveThread();
+				((ImapSession)m_oEngine).AppendToMailbox();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4119,7 +4119,7 @@ namespace Ixvazo
 			
 			try
 			{
-				((ImapSession)m_oEngine).IsReady();
+				((ImapSession)m_oEngine).CheckMailbox();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4128,7 +4128,7 @@ namespace Ixvazo
 			
 			try
 			{
-				((ImapSession)m_oEngine).IsWindowsPlatform();
+				((ImapSession)m_oEngine).CloseMailbox();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4148,7 +4148,7 @@ namespace Ixvazo
 			
 			try
 			{
-				((ImapSession)m_oEngine).GetAbsoluteTimeout();
+				((ImapSession)m_oEngine).ConnectAndLogin();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4157,7 +4157,7 @@ namespace Ixvazo
 			
 			try
 			{
-				((ImapSession)m_oEngine).GetRecordFile();
+				((ImapSession)m_oEngine).CopyToMailbox();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4166,7 +4166,7 @@ namespace Ixvazo
 			
 			try
 			{
-				((ImapSession)m_oEngine).GetDelay();
+				((ImapSession)m_oEngine).CreateMailbox();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4193,7 +4193,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.StartTimeoutClock();
+				m_oEngine.MarkDeleted();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4202,7 +4202,7 @@ namespace Ixvazo
 			
 			try
 			{
-				((ImapSession)m_oEngine).GetCharsetModeValue();
+				((ImapSession)m_oEngine).DeleteMailbox();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4211,7 +4211,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.ApplyConfig(p_sFilename);
+				m_oEngine.DeleteAcl(p_sFilename);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4238,7 +4238,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.OpenRecordFile();
+				m_oEngine.ExamineMailbox();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4247,7 +4247,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.CloseRecordFile();
+				m_oEngine.Expunge();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4265,7 +4265,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.ResetContent();
+				m_oEngine.FetchMessageInfo();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4301,7 +4301,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.UpdateDelayClock();
+				m_oEngine.GetAcl();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4319,7 +4319,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.AppendMessage();
+				m_oEngine.ListAllMailboxes();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4328,7 +4328,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.Fetch();
+				m_oEngine.ListSubscribedMailboxes();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4337,7 +4337,7 @@ namespace Ixvazo
 			
 			try
 			{
-				return ((ImapSession)m_oEngine).DecodeCharset(p_sPassword);
+				return ((ImapSession)m_oEngine).NormalizeDate(p_sPassword);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4346,7 +4346,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.CopyMessages();
+				m_oEngine.MoveToMailbox();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4355,7 +4355,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.ListMailboxes();
+				m_oEngine.Noop();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4382,7 +4382,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.ReplaceLabels();
+				m_oEngine.ReplaceFlags();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4400,7 +4400,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.ListSubscribed();
+				m_oEngine.SelectMailbox();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4410,7 +4410,7 @@ namespace Ixvazo
 			try
 			{
 				// Both strings are passed in order as collection and then file name.
-				m_oEngine.JoinPath(p_sCollection, p_sFilename);
+				m_oEngine.SetAcl(p_sCollection, p_sFilename);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4430,7 +4430,7 @@ namespace Ixvazo
 			
 			try
 			{
-				((ImapSession)m_oEngine).GetSynchronizeEvents();
+				((ImapSession)m_oEngine).StartIdle();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4439,7 +4439,7 @@ namespace Ixvazo
 			
 			try
 			{
-				((ImapSession)m_oEngine).AttachCurrentThread();
+				((ImapSession)m_oEngine).StopIdle();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4448,7 +4448,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.Store();
+				m_oEngine.Subscribe();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4457,7 +4457,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.RemoveLabels();
+				m_oEngine.RemoveFlags();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -4466,7 +4466,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.AddLabels();
+				m_oEngine.Unsubscribe();
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 

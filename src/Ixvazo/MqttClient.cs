@@ -256,11 +256,11 @@ namespace Ixvazo {
         /// Opens or close the connection to the MQTT broker.
         /// </summary>
         /// <param name="value">Open connection.</param>
-        public void SetPlatformSecurityApi(bool value) {
+        public void SetConnectionOpen(bool value) {
             // true connects to the stored server URI and port; false disconnects only when
             // connected, so closing twice does nothing.
             if(value) {
-                Connect(GetSyncLock(), GetRemotePort());
+                Connect(GetServerUri(), GetRemotePort());
             } else {
                 if(IsConnected()) {
                     Disconnect();
@@ -309,7 +309,7 @@ namespace Ixvazo {
         /// Gets the server name or IP address (and optionally, the TCP/IP port) of the MQTT broker as a string.
         /// </summary>
         /// <returns>MQTT broker address.</returns>
-        public string GetSyncLock() {
+        public string GetServerUri() {
             return serverUri;
         }
         
@@ -317,7 +317,7 @@ namespace Ixvazo {
         /// Current client ID string, used to uniquely identify the source of incoming and outgoing TCP/IP traffic.
         /// </summary>
         /// <returns>MQTT client ID.</returns>
-        public string GetSynchronizeEvents() {
+        public string GetClientId() {
             return clientId;
         }
         
@@ -325,7 +325,7 @@ namespace Ixvazo {
         /// Sets the client identifier string.
         /// </summary>
         /// <param name="value">MQTT client ID.</param>
-        public void SetEncoding(string value) {
+        public void SetClientId(string value) {
             clientId = value;
         }
 
@@ -355,7 +355,7 @@ namespace Ixvazo {
         /// Gets the topic to publish the Will message to.
         /// </summary>
         /// <returns>Topic to publish the Will message to.</returns>
-        public string GetRecordFile() {
+        public string GetWillTopic() {
             return willTopic;
         }
         
@@ -383,7 +383,7 @@ namespace Ixvazo {
         /// Gets the password to authenticate with.
         /// </summary>
         /// <returns>Password.</returns>
-        public string IsPlatformSecurityEnabled() {
+        public string GetPassword() {
             return password;
         }
         
@@ -391,7 +391,7 @@ namespace Ixvazo {
         /// Sets the password to authenticate with the MQTT broker.
         /// </summary>
         /// <param name="value">Password.</param>
-        public void ApplyConfig(string value) {
+        public void SetPassword(string value) {
             // The password flag tracks whether a password is set, so CONNECT writes the field only
             // when the flag says it is there.
             if (value == null || value.Length == 0) {
@@ -415,7 +415,7 @@ namespace Ixvazo {
         /// Sets the user name to use for authentication to the MQTT broker.
         /// </summary>
         /// <param name="value">User name.</param>
-        public void GetLength(string value) {
+        public void SetUserName(string value) {
             // Sets or clears the user name flag so it matches whether CONNECT carries a user name.
             if (value == null || value.Length == 0) {
                 connectFlags = connectFlags & (~HighBit); // user name flag
@@ -430,7 +430,7 @@ namespace Ixvazo {
         /// Gets the message to send with the LWT.
         /// </summary>
         /// <returns>WillMessage.</returns>
-        public string IsWindowsPlatform() {
+        public string GetWillMessage() {
             return willMessage;
         }
         
@@ -438,7 +438,7 @@ namespace Ixvazo {
         /// Sets the message to publish to the Will topic.
         /// </summary>
         /// <param name="value">WillMessage.</param>
-        public void ParseIntLenient(string value) {
+        public void SetWillMessage(string value) {
             if (clientState != StateDisconnected) {
                 throw new PgpException(212, "You cannot change WillMessage when already connected.");
             } // if
@@ -471,7 +471,7 @@ namespace Ixvazo {
         /// Shows whether the will message should be retained.
         /// </summary>
         /// <returns>Will retain flag.</returns>
-        public bool GetAbsoluteTimeout() {
+        public bool GetWillRetain() {
             return (connectFlags & FlagWillRetain) != 0;
         }
         
@@ -495,7 +495,7 @@ namespace Ixvazo {
         /// Gets the Quality of Service of the last will message.
         /// </summary>
         /// <returns>QoS.</returns>
-        public int GetConfiguration() {
+        public int GetWillQoS() {
             // Shift right by 3 to turn flag bits 3 and 4 back into a QoS of 0 to 2.
             return (connectFlags & FlagWillQoSMask) >> 3;
         }
@@ -522,7 +522,7 @@ namespace Ixvazo {
         /// Gets the subscribe and unsubscribe packets awaiting acknowledgement.
         /// </summary>
         /// <returns>Subscription packet list.</returns>
-        public ObjectList GetDelay() {
+        public ObjectList GetSubscriptionPackets() {
             return subUnsubPackets;
         }
 
@@ -530,7 +530,7 @@ namespace Ixvazo {
         /// Sent packets with QoS greater than 0.
         /// </summary>
         /// <returns>QoS 1 & 2 packet list.</returns>
-        public ObjectList OpenRecordFile() {
+        public ObjectList GetOutgoingMessages() {
             return outgoingMessages;
         }
         
@@ -569,7 +569,7 @@ namespace Ixvazo {
         /// Sets the MQTT protocol version of the client.
         /// </summary>
         /// <param name="value">0 for MQTT 3.1.1, 1 for MQTT 5.0.</param>
-        public void IntToString(int value) {
+        public void SetProtocolVersionCode(int value) {
             if(value == 0) {
                 protocolVersion = ProtocolLevel311;
             } else if(value == 1) {
@@ -599,13 +599,13 @@ namespace Ixvazo {
                 } // if
             } else if(property.IsNamed("WillQoS")) {
                 if(property.IsValueless()) {
-                    return GetConfiguration().ToString() ?? "";
+                    return GetWillQoS().ToString() ?? "";
                 } else {
                     SetWillQoS(property.GetIntValue());
                 } // if
             } else if(property.IsNamed("WillRetain")) {
                 if(property.IsValueless()) {
-                    return GetAbsoluteTimeout().ToString() ?? "";
+                    return GetWillRetain().ToString() ?? "";
                 } else {
                     SetWillRetain(property.GetBooleanValue());
                 } // if
@@ -928,7 +928,7 @@ namespace Ixvazo {
             lock (SyncLock) {
                 try {
                     // Disconnect errors are swallowed so the interrupt is always raised.
-                    SetPlatformSecurityApi(false);
+                    SetConnectionOpen(false);
                 } catch(PgpException) {
                 }
 
@@ -973,7 +973,7 @@ namespace Ixvazo {
             topicQosArray = String.Empty;
         }
 
-        public void PassThrough(string topicFilter) {
+        public void Unsubscribe(string topicFilter) {
             // Packet type 10 is UNSUBSCRIBE; the topic string is split by the topic delimiter.
             MqttPacket ab = CreateSubscriptionPacket(10, topicFilter, String.Empty);
             ExecuteAction(RequestUnsubscribe, ab);
@@ -2925,7 +2925,7 @@ namespace Ixvazo {
                     forwarder.SetLocalHost(Address());
                     ((SecureTcpClient)(forwarder)).SetLocalPort(GetLocalPort());
 
-                    forwarder.SetRemoteHost(GetSyncLock());
+                    forwarder.SetRemoteHost(GetServerUri());
                     if (GetRemotePort() > 0) forwarder.SetRemotePort(GetRemotePort());
 
                     forwarder.SetProxySettings(GetProxySettings());
@@ -2941,7 +2941,7 @@ namespace Ixvazo {
                 }
             } else {
                 if (connect) {
-                    base.SetRemoteHost(GetSyncLock());
+                    base.SetRemoteHost(GetServerUri());
                 }
 
                 base.ConnectInternal(connect);

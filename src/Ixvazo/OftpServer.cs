@@ -481,7 +481,7 @@ namespace Ixvazo
 						{
 							// Indexed CertificateType reads GetRecordFile but writes
 							// SetTargetIndex on the session.
-							return session.GetRecordFile().ToString() ?? "";
+							return session.GetTargetIndex().ToString() ?? "";
 						}
 						session.SetTargetIndex(property.GetIntValue());
 					}
@@ -500,7 +500,7 @@ namespace Ixvazo
 				OftpSession session = (OftpSession)GetConnection(property.GetIndexText());
 				if (session != null)
 				{
-					session.ParseInt(property.GetValue());
+					session.SetTargetStore(property.GetValue());
 				}
 			}
 			else if (property.IsNamed("CertificateStoreType") && !property.IsValueless())
@@ -508,7 +508,7 @@ namespace Ixvazo
 				OftpSession session = (OftpSession)GetConnection(property.GetIndexText());
 				if (session != null)
 				{
-					session.SetAddressCode(property.GetIntValue());
+					session.SetTargetStoreType(property.GetIntValue());
 				}
 			}
 			else if (property.IsNamed("CertificatePassword") && !property.IsValueless())
@@ -516,7 +516,7 @@ namespace Ixvazo
 				OftpSession session = (OftpSession)GetConnection(property.GetIndexText());
 				if (session != null)
 				{
-					session.SetAddressName(property.GetValue());
+					session.SetTargetStorePassword(property.GetValue());
 				}
 			}
 			else if (property.IsNamed("CertificateSubject") && !property.IsValueless())
@@ -524,7 +524,7 @@ namespace Ixvazo
 				OftpSession session = (OftpSession)GetConnection(property.GetIndexText());
 				if (session != null)
 				{
-					session.SetAddressAlias(property.GetValue());
+					session.SetTargetSubject(property.GetValue());
 				}
 			}
 			else if (property.IsNamed("RecipientCertificateType"))
@@ -585,7 +585,7 @@ namespace Ixvazo
 				if (session != null)
 				{
 					// Read-only. An unknown connection gives "".
-					return session.Address().GetDescription();
+					return session.GetIncomingHeader().GetDescription();
 				}
 				return "";
 			}
@@ -595,7 +595,7 @@ namespace Ixvazo
 				string algorithm;
 				if (session != null)
 				{
-					algorithm = session.Address().GetDigestCode().ToString();
+					algorithm = session.GetIncomingHeader().GetDigestCode().ToString();
 					if (algorithm == null)
 					{
 						return "";
@@ -654,9 +654,9 @@ namespace Ixvazo
 				{
 					if (property.IsValueless())
 					{
-						return session.GetSyncLock().GetBufferSize().ToString() ?? "";
+						return session.GetLocalSession().GetBufferSize().ToString() ?? "";
 					}
-					session.GetSyncLock().SetBufferSize(property.GetIntValue());
+					session.GetLocalSession().SetBufferSize(property.GetIntValue());
 				}
 			}
 			else if (property.IsNamed("CreditCount"))
@@ -678,9 +678,9 @@ namespace Ixvazo
 				{
 					if (property.IsValueless())
 					{
-						return session.GetSyncLock().GetSendReceiveCode().ToString() ?? "";
+						return session.GetLocalSession().GetSendReceiveCode().ToString() ?? "";
 					}
-					session.GetSyncLock().SetSendReceiveCode(property.GetIntValue());
+					session.GetLocalSession().SetSendReceiveCode(property.GetIntValue());
 				}
 			}
 			else if (property.IsNamed("ReceivedConnectionType"))
@@ -690,9 +690,9 @@ namespace Ixvazo
 				{
 					if (property.IsValueless())
 					{
-						return session.GetSynchronizeEvents().GetSendReceiveCode().ToString() ?? "";
+						return session.GetRemoteSession().GetSendReceiveCode().ToString() ?? "";
 					}
-					session.GetSynchronizeEvents().SetSendReceiveCode(property.GetIntValue());
+					session.GetRemoteSession().SetSendReceiveCode(property.GetIntValue());
 				}
 			}
 			else if (property.IsNamed("FileDescription"))
@@ -949,7 +949,7 @@ namespace Ixvazo
 					{
 						if (session != null)
 						{
-							int code = session.GetAbsoluteTimeout();
+							int code = session.GetFileHashAlgorithm();
 							string codeText = code.ToString();
 							if (codeText == null)
 							{

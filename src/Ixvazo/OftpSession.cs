@@ -181,22 +181,22 @@ internal sealed class OftpSession : SocketConnection {
     public void SetUploadData(byte[] bytes) {
         uploadData = StringHelper.CopyBytes(bytes);
     }
-    public FileHeader Address() {
+    public FileHeader GetIncomingHeader() {
         return incomingHeader;
     }
-    public SessionInfo GetSyncLock() {
+    public SessionInfo GetLocalSession() {
         return localSession;
     }
-    public SessionInfo GetSynchronizeEvents() {
+    public SessionInfo GetRemoteSession() {
         return remoteSession;
     }
-    public int GetRecordFile() {
+    public int GetTargetIndex() {
         return targetIndex;
     }
     public void SetTargetIndex(int index) {
         targetIndex = index;
     }
-    public CertificateManager2 GetAddressForTarget(int role) {
+    public CertificateManager2 GetTargetCertificate(int role) {
         CertificateManager2 ao = null;
         switch (role) {
             case 0:
@@ -239,7 +239,7 @@ internal sealed class OftpSession : SocketConnection {
         }
         return ao;
     }
-    public void ParseInt(string store) {
+    public void SetTargetStore(string store) {
         switch (targetIndex) {
             case 0:
                 authStore = decryptStore = signStore = receiptStore = store;
@@ -262,7 +262,7 @@ internal sealed class OftpSession : SocketConnection {
                 break;
         }
     }
-    public void SetAddressCode(int storeType) {
+    public void SetTargetStoreType(int storeType) {
         switch (targetIndex) {
             case 0:
                 authStoreType = decryptStoreType = signStoreType = receiptStoreType = storeType;
@@ -285,7 +285,7 @@ internal sealed class OftpSession : SocketConnection {
                 break;
         }
     }
-    public void SetAddressName(string password) {
+    public void SetTargetStorePassword(string password) {
         switch (targetIndex) {
             case 0:
                 authStorePassword = decryptStorePassword = signStorePassword = receiptStorePassword = password;
@@ -308,7 +308,7 @@ internal sealed class OftpSession : SocketConnection {
                 break;
         }
     }
-    public void SetAddressAlias(string subject) {
+    public void SetTargetSubject(string subject) {
         switch (targetIndex) {
             case 0:
                 authSubject = decryptSubject = signSubject = receiptSubject = subject;
@@ -331,7 +331,7 @@ internal sealed class OftpSession : SocketConnection {
                 break;
         }
     }
-    public bool IsPlatformSecurityEnabled() {
+    public bool IsCompressEnabled() {
         return compress;
     }
     public void SetCompressEnabled(bool enabled) {
@@ -346,13 +346,13 @@ internal sealed class OftpSession : SocketConnection {
         }
         receiveDirectory = directory;
     }
-    public int IsWindowsPlatform() {
+    public int GetEncryptionAlgorithm() {
         return encryptionAlgorithm;
     }
     public void SetEncryptionAlgorithm(int algorithm) {
         encryptionAlgorithm = algorithm;
     }
-    public int CleanSession() {
+    public int GetReceiptHashAlgorithm() {
         return receiptHashAlgorithm;
     }
     public void SetReceiptHashAlgorithm(int algorithm) {
@@ -361,7 +361,7 @@ internal sealed class OftpSession : SocketConnection {
         }
         receiptHashAlgorithm = algorithm;
     }
-    public int GetAbsoluteTimeout() {
+    public int GetFileHashAlgorithm() {
         return fileHashAlgorithm;
     }
     public void SetFileHashAlgorithm(int algorithm) {
@@ -382,16 +382,16 @@ internal sealed class OftpSession : SocketConnection {
         }
         return "";
     }
-    public bool GetConfiguration() {
+    public bool IsIdle() {
         return currentState == 0;
     }
-    public int GetDelay() {
+    public int GetMaxRecordSize() {
         return maxRecordSize;
     }
     public void SetMaxRecordSize(int size) {
         maxRecordSize = size;
     }
-    public bool OpenRecordFile() {
+    public bool IsOverwriteEnabled() {
         return overwrite;
     }
     public void SetOverwriteEnabled(bool enabled) {
@@ -459,34 +459,34 @@ internal sealed class OftpSession : SocketConnection {
                 break;
         }
     }
-    public string GetFileName() {
+    public string GetCertificateSubject() {
         return certificateSubject;
     }
-    public void SetFileName(string subject) {
+    public void SetCertificateSubject(string subject) {
         certificateSubject = subject;
         CertificateManager2 ao = new CertificateManager2(certificateStoreType, certificateBytes, certificatePassword, certificateSubject);
         SetCertificateByRole(ao);
         certificateSubject = ao.GetSubjectNameText();
     }
-    public byte[] GetFileHash() {
+    public byte[] GetCertificateBytes() {
         return certificateBytes;
     }
-    public void SetFileHash(byte[] certificateData) {
+    public void SetCertificateBytes(byte[] certificateData) {
         certificateBytes = StringHelper.CopyBytes(certificateData);
     }
-    public void SetPostDataRange(byte[] buffer, int offset, int length) {
+    public void SetCertificateBytesRange(byte[] buffer, int offset, int length) {
         certificateBytes = StringHelper.CopyRange(buffer, offset, length);
     }
-    public int GetFileSize() {
+    public int GetCertificateStoreType() {
         return certificateStoreType;
     }
-    public void SetFileSize(int storeType) {
+    public void SetCertificateStoreType(int storeType) {
         certificateStoreType = storeType;
     }
-    public string GetFileOwner() {
+    public string GetCertificatePassword() {
         return certificatePassword;
     }
-    public void SetFileOwner(string password) {
+    public void SetCertificatePassword(string password) {
         certificatePassword = password;
     }
     public bool IsAckEnabled() {
@@ -576,7 +576,7 @@ internal sealed class OftpSession : SocketConnection {
     public void SetCreditCount(int count) {
         localSession.SetCredit(count);
     }
-    public void SetCreditInfo(string userData) {
+    public void SetUserData(string userData) {
         localSession.SetUserData(userData);
     }
     public bool CanEndSession() {
@@ -602,7 +602,7 @@ internal sealed class OftpSession : SocketConnection {
         }
         return fileDateTime.Format(server.GetCharsetModeValue());
     }
-    public void SetFileDateTimeFormat(string dateTime) {
+    public void SetFileDateTime(string dateTime) {
         fileDateTime = dateTime.Length == 0 ? null : new SyndicationDate(SyndicationDate.ParseDateLenient(dateTime, false));
     }
     public int GetRecordFormat() {
@@ -660,7 +660,7 @@ internal sealed class OftpSession : SocketConnection {
             if (protocolVersion < 3) {
                 throw new PgpException(688, "SecureAuthentication is only supported when using OFTP version 2.0.");
             }
-            if (GetAddressForTarget(1) == null && GetAddressForTarget(10) == null) {
+            if (GetTargetCertificate(1) == null && GetTargetCertificate(10) == null) {
                 throw new PgpException(689, "Certificate must be set for secure authentication.");
             }
             if (authCertificate == null) {
@@ -680,7 +680,7 @@ internal sealed class OftpSession : SocketConnection {
                 if (protocolVersion < 3) {
                     throw new PgpException(688, "VirtualFileSecurityLevel is only supported when using OFTP version 2.0.");
                 }
-                if (IsSigningActive() && GetAddressForTarget(3) == null) {
+                if (IsSigningActive() && GetTargetCertificate(3) == null) {
                     throw new PgpException(689, "Certificate must be set in order to sign the file.");
                 }
                 if (IsEncryptionActive() && encryptCertificate == null && rolloverEncryptCertificate == null) {
@@ -1227,7 +1227,7 @@ internal sealed class OftpSession : SocketConnection {
             ar = OdetteMessages.GenerateTempPath(tempPath, fileName, SyncLock);
         }
         if (IsSigningActive()) {
-            if (GetAddressForTarget(3) == null) {
+            if (GetTargetCertificate(3) == null) {
                 throw new PgpException(686, "No certificate was specified.");
             }
             FileOutputStream bb = new FileOutputStream(ar + ".signed");
@@ -1237,7 +1237,7 @@ internal sealed class OftpSession : SocketConnection {
             bk.ApplyConfig("IncludeHeaders=false");
             bk.ApplyConfig("IncludeInternalHeaders=false");
             bk.BoolToBit(false);
-            bk.SetSigningIdentity(GetAddressForTarget(3));
+            bk.SetSigningIdentity(GetTargetCertificate(3));
             bk.SetInputStream(stream);
             bk.SetOutputStream(bb);
             bk.SignMessage();
@@ -1496,11 +1496,11 @@ internal sealed class OftpSession : SocketConnection {
                     endSessionRecord.Reset();
                     break;
                 case CommandEerp:
-                    CertificateManager2 aq = IsSignedReceiptActive() ? GetAddressForTarget(4) : null;
+                    CertificateManager2 aq = IsSignedReceiptActive() ? GetTargetCertificate(4) : null;
                     outgoingReceipt.WriteTo(ao, protocolVersion, aq, SyncLock, IsRouting());
                     break;
                 case CommandNerp:
-                    CertificateManager2 ar = IsSignedReceiptActive() ? GetAddressForTarget(4) : null;
+                    CertificateManager2 ar = IsSignedReceiptActive() ? GetTargetCertificate(4) : null;
                     outgoingReceipt.WriteReasonTo(ao, protocolVersion, ar, SyncLock, IsRouting());
                     break;
                 case CommandSecd:
@@ -1540,8 +1540,8 @@ internal sealed class OftpSession : SocketConnection {
         PacketBuffer ar;
         try {
             aq.SetInputBytes(ao);
-            aq.SetSigningIdentity(GetAddressForTarget(1));
-            aq.SetDecryptionIdentity(GetAddressForTarget(10));
+            aq.SetSigningIdentity(GetTargetCertificate(1));
+            aq.SetDecryptionIdentity(GetTargetCertificate(10));
             aq.ApplyConfig("parseInternalHeaders=false");
             aq.DecryptMessage();
         } catch (System.Exception ba) {
@@ -1914,8 +1914,8 @@ internal sealed class OftpSession : SocketConnection {
                     try {
                         bb = OdetteMessages.GenerateTempPath(tempPath, targetPath + ".decrypted", SyncLock);
                         SmimeMessage bl = new SmimeMessage(new SmimeLogger(this), new object());
-                        bl.SetSigningIdentity(GetAddressForTarget(2));
-                        bl.SetDecryptionIdentity(GetAddressForTarget(10));
+                        bl.SetSigningIdentity(GetTargetCertificate(2));
+                        bl.SetDecryptionIdentity(GetTargetCertificate(10));
                         bl.ApplyConfig("parseInternalHeaders=false");
                         bl.SetInputFilePath(sourcePath);
                         bl.SetOutputFilePath(bb);
@@ -2057,8 +2057,8 @@ internal sealed class OftpSession : SocketConnection {
                 ba.SetEncrypted(!IsRouting() && IsEncryptionActive());
                 ba.SetEmptyHeadersAllowed(!IsRouting() && IsCompressionActive());
                 ba.SetIsSigned(!IsRouting() && IsSigningActive());
-                ba.SetSigningCertificate(GetAddressForTarget(2));
-                ba.SetRolloverCertificate(GetAddressForTarget(10));
+                ba.SetSigningCertificate(GetTargetCertificate(2));
+                ba.SetRolloverCertificate(GetTargetCertificate(10));
                 if (rolloverVerifyCertificate != null) {
                     ba.AddRecipientCertificate(rolloverVerifyCertificate);
                 }

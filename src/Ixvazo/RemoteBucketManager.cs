@@ -128,9 +128,9 @@ internal sealed class RemoteBucketManager : B2ApiClient
 			TransferBase.SplitPath(normalized.ToText(), bucketName, rest, true);
 			this.ListBuckets();
 			bool found = false;
-			for (int i = 0; i < this.IsWindowsPlatform().GetCount(); i++)
+			for (int i = 0; i < this.GetBuckets().GetCount(); i++)
 			{
-				Contact bucket = (Contact)this.IsWindowsPlatform().Get(i);
+				Contact bucket = (Contact)this.GetBuckets().Get(i);
 				// Phone() holds the bucket name and Name() holds its id.
 				CacheBucket(bucket.Phone(), bucket.Name());
 				if (bucketName.EqualTo(bucket.Phone()))
@@ -198,7 +198,7 @@ internal sealed class RemoteBucketManager : B2ApiClient
 
 		if (!recursive)
 		{
-			ParseInt("/");
+			SetDelimiter("/");
 		}
 
 		if (prefix.ByteCount() > 0)
@@ -209,7 +209,7 @@ internal sealed class RemoteBucketManager : B2ApiClient
 				prefix.Add("/");
 			}
 
-			this.PassThrough(prefix.ToText());
+			this.SetNamePrefix(prefix.ToText());
 		}
 
 		try
@@ -217,12 +217,12 @@ internal sealed class RemoteBucketManager : B2ApiClient
 			do
 			{
 				ListFileNames2(bucket.ToText());
-			} while (((SecurityProvider)this).GetLength(this.GetDelay()) > 0);
+			} while (((SecurityProvider)this).GetLength(this.GetStartFileName()) > 0);
 		}
 		finally
 		{
-			ParseInt("");
-			this.PassThrough("");
+			SetDelimiter("");
+			this.SetNamePrefix("");
 			SetStartFileName("");
 		}
 	}
@@ -266,9 +266,9 @@ internal sealed class RemoteBucketManager : B2ApiClient
 			BookRecord version = null;
 			// Working from the last version back, unfinished large files (action "start") are
 			// cancelled and the rest deleted, so the bucket is empty before DeleteBucket runs.
-			for (int i = this.OpenRecordFile().GetCount() - 1; i >= 0; i--)
+			for (int i = this.GetFiles().GetCount() - 1; i >= 0; i--)
 			{
-				version = (BookRecord)this.OpenRecordFile().Get(i);
+				version = (BookRecord)this.GetFiles().Get(i);
 				if (((SecurityProvider)this).CompareOrdinal("start", version.Summary()) == 0)
 				{
 					this.CancelLargeFile(version.Genre());

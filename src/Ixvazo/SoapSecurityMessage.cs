@@ -201,7 +201,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     this.requiredElement = value;
   }
-  public void SetSignerBodyOnly(bool value)
+  public void SetCheckSignerChain(bool value)
   {
     this.checkSignerChain = value;
   }
@@ -357,7 +357,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     return this.keyDigestAlgorithm;
   }
-  public void SetDigestAlgorithmName(string value)
+  public void SetKeyDigestAlgorithm(string value)
   {
     this.keyDigestAlgorithm = value;
   }
@@ -365,7 +365,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     return this.mgfAlgorithm;
   }
-  public void SetSignaturePrefix(string value)
+  public void SetOaepParams(string value)
   {
     this.oaepParams = value;
   }
@@ -373,7 +373,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     return this.oaepParams;
   }
-  public void SetSignatureDigestName(string value)
+  public void SetMgfAlgorithm(string value)
   {
     this.mgfAlgorithm = value;
   }
@@ -443,7 +443,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     return this.timestampTtl;
   }
-  public void SetSignedHeaderFormat(int value)
+  public void SetTimestampTtl(int value)
   {
     this.timestampTtl = value;
   }
@@ -1865,7 +1865,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   public void w(long value, int first, int second, bool[] result)
   {
   }
-  public string GetSignedInfoText()
+  public string GetHeaderPayloadText()
   {
     return this.headerPayload.GetText();
   }
@@ -1887,7 +1887,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         id = WsSecurityUtil.GetAttributeValue(parser.ResolvePath("/"), "id");
       }
-      AddSignedHeaderId(id);
+      SetHeaderPayloadId(id);
     }
   }
   public string GetBodyText()
@@ -1940,11 +1940,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     return this.outputStream;
   }
-  public string GetSignedHeaderId()
+  public string GetHeaderPayloadId()
   {
     return this.headerPayloadId.ToText();
   }
-  public void AddSignedHeaderId(string value)
+  public void SetHeaderPayloadId(string value)
   {
     this.headerPayloadId.SetContent(value);
   }
@@ -2293,7 +2293,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         {
           headerPrefixes = "";
         }
-        string headerReferenceId = GetSignedHeaderId();
+        string headerReferenceId = GetHeaderPayloadId();
         string headerDigest = ComputeReferenceDigest(this.rootSoap.GetText(), headerReferenceId, c14n, headerPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
         string headerReference = WsSecurityUtil.BuildReferenceElement("#" + headerReferenceId, c14n, headerPrefixes, this.digestAlgorithm, headerDigest);
         references.Add((object) headerReference);
@@ -2675,7 +2675,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     return this.logFilter.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf(SoapSecurityMessage.DebugTargetAll.ToLower(System.Globalization.CultureInfo.InvariantCulture), System.StringComparison.Ordinal) != -1 || this.logFilter.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf(category.ToLower(System.Globalization.CultureInfo.InvariantCulture), System.StringComparison.Ordinal) != -1;
   }
-  public void SetKeyInfoPrefix(string value)
+  public void SetInclusivePrefixes(string value)
   {
     this.inclusivePrefixes = value;
   }
@@ -2727,7 +2727,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   {
     return this.useUsernameToken;
   }
-  public void SetPasswordNonceRequired(bool value)
+  public void SetUseUsernameToken(bool value)
   {
     this.useUsernameToken = value;
   }

@@ -1117,8 +1117,8 @@ namespace Ixvazo
                         bucketManager.SetServerCertificate(this.statusHandler);
                         bucketManager.SetClientCertificate(this.progressHandler);
                         this.activeSession = this.bucketManager.GetServerCertificate();
-                        this.bucketManager.SetRecordFile(this.settings.GetRealm());
-                        this.bucketManager.SetThreadCulture(this.settings.GetSource());
+                        this.bucketManager.SetApplicationKeyId(this.settings.GetRealm());
+                        this.bucketManager.SetApplicationKey(this.settings.GetSource());
                         this.bucketManager.SetEncryptionAlgorithm(this.transferMode);
                         ((TransferBase)this.bucketManager).SetEncoding(this.encryptionPassword.GetText());
                         ((TransferBase)this.bucketManager).SetEncryptionIV(this.encryptionIv.GetText());

@@ -2486,7 +2486,7 @@ namespace Ixvazo {
 
         public string GetSignedInfoText()
         {
-            return this.message.GetSignedInfoText();
+            return this.message.GetHeaderPayloadText();
         }
 
         public void SetSignedInfo(string value)
@@ -2624,7 +2624,7 @@ namespace Ixvazo {
         {
             try
             {
-                this.message.SetSignedHeaderFormat(format);
+                this.message.SetTimestampTtl(format);
             }
             catch (PgpException ex)
             {

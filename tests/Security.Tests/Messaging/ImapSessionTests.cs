@@ -19,13 +19,13 @@ namespace Security.Tests
 		public void PlainSignInIsMaskedInTheCommandLog()
 		{
 			ImapProbe session = new ImapProbe();
-			session.SetLastResponse("127.0.0.1");
-			session.SetMessageCount(10143);
-			session.SetMessageInfoLabels("bob");
-			session.SetUidValidity("bob-pw");
+			session.SetHost("127.0.0.1");
+			session.SetPort(10143);
+			session.SetUser("bob");
+			session.SetPassword("bob-pw");
 			// SetState2 selects the sign-in mechanism; 4 is SASL PLAIN.
 			session.SetState2(ImapSession.AuthSaslPlain);
-			session.GetAbsoluteTimeout();
+			session.ConnectAndLogin();
 			session.Disconnect();
 			Assert.Contains("AUTHENTICATE PLAIN", string.Join("\n", session.Sent));
 			Assert.DoesNotContain(Convert.ToBase64String(Encoding.ASCII.GetBytes("\0bob\0bob-pw")), string.Join("\n", session.Sent));
@@ -42,29 +42,29 @@ namespace Security.Tests
 			// ListSubscribed selects it, GetActiveThread appends, SearchMessages searches and
 			// fetches envelopes, FetchToFile fetches the text, GetCharsetModeValue deletes and
 			// AppendMessage lists.
-			session.SetLastResponse("127.0.0.1");
-			session.SetMessageCount(10143);
-			session.SetMessageInfoLabels("bob");
-			session.SetUidValidity("bob-pw");
-			session.GetAbsoluteTimeout();
-			session.PassThrough(mailbox);
-			session.GetDelay();
-			session.ListSubscribed();
+			session.SetHost("127.0.0.1");
+			session.SetPort(10143);
+			session.SetUser("bob");
+			session.SetPassword("bob-pw");
+			session.ConnectAndLogin();
+			session.SetCurrentMailbox(mailbox);
+			session.CreateMailbox();
+			session.SelectMailbox();
 			session.SetEnvelopeHeaders("From: alice@localhost\r\nTo: bob@localhost\r\nSubject: appended\r\n");
 			session.SetMessageData("Appended over IMAP.\r\n");
-			session.GetActiveThread();
+			session.AppendToMailbox();
 			session.SearchMessages("SUBJECT appended");
-			Assert.Equal("appended", session.GetEnvelopeFrom());
+			Assert.Equal("appended", session.GetSubject());
 			session.SetMessageSet(session.GetMessageUid());
 			session.FetchToFile();
 			Assert.Equal("Appended over IMAP.", Encoding.ASCII.GetString(session.GetMessageBytes()).Trim());
 
-			session.PassThrough("INBOX");
-			session.ListSubscribed();
-			session.PassThrough(mailbox);
-			session.GetCharsetModeValue();
-			session.PassThrough("*");
-			session.AppendMessage();
+			session.SetCurrentMailbox("INBOX");
+			session.SelectMailbox();
+			session.SetCurrentMailbox(mailbox);
+			session.DeleteMailbox();
+			session.SetCurrentMailbox("*");
+			session.ListAllMailboxes();
 			List<string> mailboxes = new List<string>();
 			for (int i = 0; i < session.GetMailboxCount(); i++)
 				mailboxes.Add(session.GetMailbox(i).GetPrimary());
