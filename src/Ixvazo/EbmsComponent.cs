@@ -1492,7 +1492,7 @@ namespace Ixvazo {
 		/// Builds the eb3:Messaging header as one string handed to the returned security message as
 		/// its signed info. Element order is fixed: UserMessage, then the receipt signal, then the
 		/// PullRequest signal, then the error signal. The wsu:Id written on Messaging is registered
-		/// with AddSignedHeaderId so the header is covered by the signature.
+		/// with SetHeaderPayloadId so the header is covered by the signature.
 		/// </summary>
 		protected internal SoapSecurityMessage BuildMessage(string refToMessageId, string receiptRefToMessageId,
 			string receiptContent, bool buildPullRequest, bool buildUserMessage) {

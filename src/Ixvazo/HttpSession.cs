@@ -435,7 +435,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// The header rows live in the list returned by ResetSession(). The index must lie between
+		/// The header rows live in the list returned by GetResultSet(). The index must lie between
 		/// 0 and GetHeaderCount() minus 1.
 		/// </summary>
 		public void RemoveHeaderAt(int index)
@@ -2629,7 +2629,7 @@ namespace Ixvazo
 
 		/// <summary>
 		/// The cast selects the SecurityProvider overload that returns a string. That is a
-		/// different overload from the void ApplyConfig used by SetUserAgent.
+		/// different overload from the void SetLocalFileName used by SetUserAgent.
 		/// </summary>
 		public string EncodeEngineText(string text)
 		{
@@ -2680,7 +2680,7 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Unlike SetEngineBaseUrl, this calls HasChildPath without the SharePointClient2 cast, so
+		/// Unlike SetEngineBaseUrl, this calls UploadFile without the SharePointClient2 cast, so
 		/// overload resolution may choose a different member.
 		/// </summary>
 		public void SetEngineAddress(string value)

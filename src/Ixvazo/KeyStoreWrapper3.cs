@@ -645,7 +645,7 @@ namespace Ixvazo
         /// </summary>
         public bool GetPropertyBool(object key)
         {
-            // The getter reads IsPlatformSecurityEnabled, while SetPropertyBool writes the
+            // The getter reads IsCompressEnabled, while SetPropertyBool writes the
             // compression setting, so reading back does not return the value just written.
             return ((OftpSession)server.OpenRecordFile()[key]).IsCompressEnabled();
         }
@@ -714,7 +714,7 @@ namespace Ixvazo
             }
         }
         /// <summary>
-        /// The getter reads IsWindowsPlatform, while SetPropertyInt writes the encryption
+        /// The getter reads GetEncryptionAlgorithm, while SetPropertyInt writes the encryption
         /// algorithm. The two are not a pair.
         /// </summary>
         public int GetPropertyInt(object key)
