@@ -246,7 +246,7 @@ namespace Ixvazo {
             pendingOperation = new PendingOperation(this);
             forwarder = new ProtocolForwarder(this);
 
-            // Sets the base transport's text encoding, not the client id; the local SetEncoding
+            // Sets the base transport's text encoding, not the client id; the local SetClientId
             // stores the client id.
             base.SetEncoding("UTF-8");
             SetRemotePort(DefaultPort);
@@ -594,7 +594,7 @@ namespace Ixvazo {
         protected internal override string ApplyConfigProperty(ConfigProperty property) {
             if(property.IsNamed("ProtocolVersion")) {
                 if(property.IsValueless()) {
-                    // Returns the raw level byte (4 or 5), not the 0/1 code used by IntToString.
+                    // Returns the raw level byte (4 or 5), not the 0/1 code used by SetProtocolVersionCode.
                     return protocolVersion.ToString() ?? "";
                 } // if
             } else if(property.IsNamed("WillQoS")) {

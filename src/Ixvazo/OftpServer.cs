@@ -479,7 +479,7 @@ namespace Ixvazo
 					{
 						if (property.IsValueless())
 						{
-							// Indexed CertificateType reads GetRecordFile but writes
+							// Indexed CertificateType reads GetTargetIndex but writes
 							// SetTargetIndex on the session.
 							return session.GetTargetIndex().ToString() ?? "";
 						}
@@ -647,8 +647,8 @@ namespace Ixvazo
 			}
 			else if (property.IsNamed("ExchangeBufferSize"))
 			{
-				// ExchangeBufferSize and ConnectionType act on the session's GetSyncLock object,
-				// while ReceivedConnectionType acts on GetSynchronizeEvents.
+				// ExchangeBufferSize and ConnectionType act on the session's GetLocalSession object,
+				// while ReceivedConnectionType acts on GetRemoteSession.
 				OftpSession session = (OftpSession)GetConnection(property.GetIndexText());
 				if (session != null)
 				{

@@ -319,7 +319,7 @@ namespace Ixvazo
         }
         /// <summary>
         /// The Certificate* accessors read the client's IncomingMessages list, and the Chain*
-        /// accessors read OpenRecordFile. Each call fetches the list again, so a count taken
+        /// accessors read GetOutgoingMessages. Each call fetches the list again, so a count taken
         /// earlier may no longer match if the list changes between calls.
         /// </summary>
         public int GetCertificateCount()
@@ -349,7 +349,7 @@ namespace Ixvazo
         }
         /// <summary>
         /// The payload bytes are decoded using the client's current encoding name. SetHostName
-        /// writes that encoding through SetEncoding, so changing it alters the text returned here
+        /// writes that encoding through SetClientId, so changing it alters the text returned here
         /// for the same bytes.
         /// </summary>
         public string GetCertificateText(int index)
@@ -502,7 +502,7 @@ namespace Ixvazo
         }
         /// <summary>
         /// Same base-versus-derived distinction as GetCertificateKeySize, applied here to the
-        /// OpenRecordFile list.
+        /// GetOutgoingMessages list.
         /// </summary>
         public int GetChainKeySize(int index)
         {
@@ -2112,7 +2112,7 @@ namespace Ixvazo
             return this.client.UserName();
         }
         /// <summary>
-        /// The value goes to the client's GetLength member. GetServerName reads UserName.
+        /// The value goes to the client's SetUserName member. GetServerName reads UserName.
         /// </summary>
         public void SetServerName(string value)
         {
@@ -2157,7 +2157,7 @@ namespace Ixvazo
         {
             try
             {
-                // The version code goes to the client through IntToString.
+                // The version code goes to the client through SetProtocolVersionCode.
                 this.client.SetProtocolVersionCode(value);
             }
             catch (PgpException ex)
@@ -2199,7 +2199,7 @@ namespace Ixvazo
             return this.client.GetWillMessage();
         }
         /// <summary>
-        /// The text goes to ParseIntLenient, while GetRemoteAddress reads IsWindowsPlatform.
+        /// The text goes to SetWillMessage, while GetRemoteAddress reads GetWillMessage.
         /// </summary>
         public void SetRemoteAddress(string value)
         {

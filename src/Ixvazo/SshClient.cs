@@ -1321,7 +1321,7 @@ namespace Ixvazo
 
 		/// <summary>
 		/// The same forwarding as the host-key block above, but against the object returned by
-		/// GetPrivateKey.
+		/// GetSshClientCertificate.
 		/// </summary>
 		public string GetPublicKeyText()
 		{

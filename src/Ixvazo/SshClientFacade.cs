@@ -1475,7 +1475,7 @@ namespace Ixvazo
 
     /// <summary>
     /// All the AuthData and AuthStorage accessors below work on the certificate that
-    /// SetClientCertificate installed, and they read it through GetPrivateKey.
+    /// SetClientCertificate installed, and they read it through GetSshClientCertificate.
     /// </summary>
     public string GetAuthDataText()
     {

@@ -946,7 +946,7 @@ namespace Ixvazo
                         object entry = enumerator.Current;
                         var value = ((DictionaryEntry) entry).Value;
                         SshServerConnection connection = (SshServerConnection)value;
-                        // Only connections whose GetLocalPath value is positive take part in the
+                        // Only connections whose GetSshKeepAliveInterval value is positive take part in the
                         // keep-alive pass.
                         if (connection != null && connection.GetSshKeepAliveInterval() > 0)
                         {
