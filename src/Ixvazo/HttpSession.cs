@@ -2628,8 +2628,8 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// The cast selects the SecurityProvider overload that returns a string. That is a
-		/// different overload from the void SetLocalFileName used by SetUserAgent.
+		/// The cast selects SecurityProvider's ApplyConfig, which returns a string; SetUserAgent
+		/// calls the client's own void SetLocalFileName instead.
 		/// </summary>
 		public string EncodeEngineText(string text)
 		{
@@ -2680,8 +2680,8 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// Unlike SetEngineBaseUrl, this calls UploadFile without the SharePointClient2 cast, so
-		/// overload resolution may choose a different member.
+		/// Unlike SetEngineBaseUrl, which calls SharePointClient2.HasChildPath through a cast, this
+		/// calls the client's own UploadFile.
 		/// </summary>
 		public void SetEngineAddress(string value)
 		{

@@ -645,8 +645,8 @@ namespace Ixvazo
         /// </summary>
         public bool GetPropertyBool(object key)
         {
-            // The getter reads IsCompressEnabled, while SetPropertyBool writes the
-            // compression setting, so reading back does not return the value just written.
+            // The getter reads IsCompressEnabled, the setting SetPropertyBool writes through
+            // SetCompressEnabled.
             return ((OftpSession)server.OpenRecordFile()[key]).IsCompressEnabled();
         }
         public void SetPropertyBool(object key, bool value)
@@ -714,8 +714,8 @@ namespace Ixvazo
             }
         }
         /// <summary>
-        /// The getter reads GetEncryptionAlgorithm, while SetPropertyInt writes the encryption
-        /// algorithm. The two are not a pair.
+        /// The getter reads GetEncryptionAlgorithm, the value SetPropertyInt writes through
+        /// SetEncryptionAlgorithm.
         /// </summary>
         public int GetPropertyInt(object key)
         {

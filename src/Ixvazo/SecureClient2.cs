@@ -348,9 +348,8 @@ namespace Ixvazo
             return ((PublishPacket)this.client.IncomingMessages()[index]).ExtractPayload();
         }
         /// <summary>
-        /// The payload bytes are decoded using the client's current encoding name. SetHostName
-        /// writes that encoding through SetClientId, so changing it alters the text returned here
-        /// for the same bytes.
+        /// The payload bytes are decoded using the client's current encoding name, the base
+        /// transport's text encoding (SetHostName stores the client id, not the encoding).
         /// </summary>
         public string GetCertificateText(int index)
         {
