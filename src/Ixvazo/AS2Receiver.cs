@@ -364,17 +364,17 @@ namespace Ixvazo
 		/// </summary>
 		public void SetMdnMessageId(string value)
 		{
-			if (StringHelper.IsEmptyOrNull(value))
+			if (StringHelper.IsEmpty(value))
 			{
 				return;
 			}
 			if (value.StartsWith("<", StringComparison.Ordinal))
 			{
-				value = StringHelper.SubstringStartingAt(value, 1);
+				value = StringHelper.Substring(value, 1);
 			}
 			if (value.EndsWith(">", StringComparison.Ordinal))
 			{
-				value = StringHelper.SubstringBetween(value, 0, value.Length - 1);
+				value = StringHelper.Substring(value, 0, value.Length - 1);
 			}
 			// Example: "@Partner A" first becomes "_Partner_A" because '@' is also replaced.
 			// Dropping the first character then gives prefix + "@Partner_A".
@@ -405,8 +405,8 @@ namespace Ixvazo
 				}
 				try
 				{
-					string prefix = StringHelper.NewGuidString();
-					mdnMessageId = prefix + "@" + StringHelper.SubstringStartingAt(value, 1);
+					string prefix = StringHelper.NewUniqueId();
+					mdnMessageId = prefix + "@" + StringHelper.Substring(value, 1);
 					return;
 				}
 				catch (Exception)
@@ -671,8 +671,8 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			string text = StringHelper.GetLatin1String(receivedMic) + ", ";
-			switch (StringHelper.DecodeBase64(receivedMic).Length)
+			string text = StringHelper.GetString(receivedMic) + ", ";
+			switch (StringHelper.DecodeBase64Bytes(receivedMic).Length)
 			{
 			case 16:
 				text += "md5";
@@ -695,7 +695,7 @@ namespace Ixvazo
 			default:
 			{
 				string micAlgorithm = GetMicAlgorithm();
-				text = ((!StringHelper.EqualsIgnoringCase(micAlgorithm, "sha1") && !StringHelper.EqualsIgnoringCase(micAlgorithm, "md5") && !StringHelper.EqualsIgnoringCase(micAlgorithm, "sha-256") && !StringHelper.EqualsIgnoringCase(micAlgorithm, "sha-384") && !StringHelper.EqualsIgnoringCase(micAlgorithm, "sha-512") && !StringHelper.EqualsIgnoringCase(micAlgorithm, "sha-224")) ? (text + "sha1") : (text + micAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture)));
+				text = ((!StringHelper.EqualsIgnoreCase(micAlgorithm, "sha1") && !StringHelper.EqualsIgnoreCase(micAlgorithm, "md5") && !StringHelper.EqualsIgnoreCase(micAlgorithm, "sha-256") && !StringHelper.EqualsIgnoreCase(micAlgorithm, "sha-384") && !StringHelper.EqualsIgnoreCase(micAlgorithm, "sha-512") && !StringHelper.EqualsIgnoreCase(micAlgorithm, "sha-224")) ? (text + "sha1") : (text + micAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture)));
 				break;
 			}
 			}
@@ -837,7 +837,7 @@ namespace Ixvazo
 
 		public void SetRequestRange(byte[] data, int offset, int length)
 		{
-			SetRequestBytes(StringHelper.CopyBytes(data, offset, length));
+			SetRequestBytes(StringHelper.CopyRange(data, offset, length));
 		}
 
 		public void SetRequestBytes(byte[] data)
@@ -961,11 +961,11 @@ namespace Ixvazo
 		/// </summary>
 		public virtual bool WriteTransactionField(TextBuffer2 buffer, string field)
 		{
-			if (StringHelper.EqualsIgnoringCase(field, "AS2From"))
+			if (StringHelper.EqualsIgnoreCase(field, "AS2From"))
 			{
 				buffer.AppendText(SenderId);
 			}
-			else if (StringHelper.EqualsIgnoringCase(field, "MessageId"))
+			else if (StringHelper.EqualsIgnoreCase(field, "MessageId"))
 			{
 				string text = MessageId;
 				// An empty Message-Id is encoded as "NULL", so all such messages share one name.
@@ -986,7 +986,7 @@ namespace Ixvazo
 					{
 						idEnd--;
 					}
-					text = StringHelper.SubstringBetween(text, idStart, idEnd);
+					text = StringHelper.Substring(text, idStart, idEnd);
 					EncodedMessageId = ((!hashLogNames) ? ProfileStore.GetLength(text) : As2Sender.HashMessageId(text));
 				}
 				// Braces are added around the encoded id by default. The duplicate marker name is
@@ -1002,7 +1002,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				if (!StringHelper.EqualsIgnoringCase(field, "CustomData"))
+				if (!StringHelper.EqualsIgnoreCase(field, "CustomData"))
 				{
 					return false;
 				}
@@ -1316,7 +1316,7 @@ namespace Ixvazo
 								{
 									return IsPlatformSecurityEnabled();
 								}
-								SetMdnMessageId(option.GetValue());
+								SetMdnMessageId(option.GetRawValue());
 							}
 							else if (option.IsNamed("MDNMICAlgorithm"))
 							{
@@ -1332,7 +1332,7 @@ namespace Ixvazo
 								{
 									return GetMdnReportingUa();
 								}
-								SetMdnReportingUa(option.GetValue());
+								SetMdnReportingUa(option.GetRawValue());
 							}
 							else if (option.IsNamed("MDNSendingMode"))
 							{
@@ -1348,7 +1348,7 @@ namespace Ixvazo
 								{
 									return GetMdnWarning();
 								}
-								SetMdnWarning(option.GetValue());
+								SetMdnWarning(option.GetRawValue());
 							}
 							else if (option.IsNamed("ProcessingError"))
 							{
@@ -1571,7 +1571,7 @@ namespace Ixvazo
 										{
 											return detectDuplicatesFolder;
 										}
-										detectDuplicatesFolder = option.GetValue();
+										detectDuplicatesFolder = option.GetRawValue();
 									}
 									else if (option.IsNamed("WarnOnMDNFailure"))
 									{
@@ -1611,7 +1611,7 @@ namespace Ixvazo
 										{
 											return GetLogFileName();
 										}
-										SetLogFileName(option.GetValue());
+										SetLogFileName(option.GetRawValue());
 									}
 									else
 									{
@@ -1680,7 +1680,7 @@ namespace Ixvazo
 												{
 													return customData;
 												}
-												customData = option.GetValue();
+												customData = option.GetRawValue();
 											}
 											else if (option.IsNamed("OverwriteCEMCerts"))
 											{
@@ -1724,7 +1724,7 @@ namespace Ixvazo
 												{
 													return httpClient.GetFrom();
 												}
-												httpClient.SetFrom(option.GetValue());
+												httpClient.SetFrom(option.GetRawValue());
 											}
 											else if (option.IsNamed("WrapDigestInfo"))
 											{
@@ -1786,9 +1786,9 @@ namespace Ixvazo
 											{
 												if (option.IsValueless())
 												{
-													return StringHelper.GetAsciiString(receivedMic);
+													return StringHelper.ToText(receivedMic);
 												}
-												receivedMic = StringHelper.GetAsciiBytes(option.GetValue());
+												receivedMic = StringHelper.FromHexString(option.GetRawValue());
 											}
 											else if (option.IsNamed("SignerCACert"))
 											{
@@ -1796,12 +1796,12 @@ namespace Ixvazo
 												{
 													return "";
 												}
-												string caCert = option.GetValue();
+												string caCert = option.GetRawValue();
 												// A leading '+' appends a CA certificate. Any other
 												// value replaces the whole list with that one entry.
 												if (caCert.StartsWith("+", StringComparison.Ordinal))
 												{
-													signerCaCerts.Add(StringHelper.SubstringStartingAt(caCert, 1));
+													signerCaCerts.Add(StringHelper.Substring(caCert, 1));
 												}
 												else
 												{
@@ -2115,7 +2115,7 @@ namespace Ixvazo
 					}
 					httpClient.ApplyConfig("RecordToFile=" + ApplyConfig("RecordToFile"));
 					// Credentials are sent only when a user name is set.
-					if (asyncUser != null && !StringHelper.EqualsIgnoringCase(asyncUser, ""))
+					if (asyncUser != null && !StringHelper.EqualsIgnoreCase(asyncUser, ""))
 					{
 						httpClient.SetAuthScheme(authScheme);
 						httpClient.SetUserName(asyncUser);
@@ -2139,7 +2139,7 @@ namespace Ixvazo
 				}
 				catch (Exception ex)
 				{
-					string text = "Could not configure asynchronous post: " + PgpException.GetExceptionMessage(ex);
+					string text = "Could not configure asynchronous post: " + PgpException.GetMessage(ex);
 					throw new PgpException(762, text);
 				}
 				try
@@ -2154,7 +2154,7 @@ namespace Ixvazo
 				}
 				catch (Exception ex2)
 				{
-					string postError = "Unable to post asynchronous receipt: " + PgpException.GetExceptionMessage(ex2);
+					string postError = "Unable to post asynchronous receipt: " + PgpException.GetMessage(ex2);
 					throw new PgpException(762, postError);
 				}
 			}
@@ -2172,7 +2172,7 @@ namespace Ixvazo
 				}
 				try
 				{
-					string toAddress = StringHelper.SubstringStartingAt(url, 7);
+					string toAddress = StringHelper.Substring(url, 7);
 					MailSender mailSender = new MailSender(null, this);
 					mailSender.SetRemoteHost(smtpServer);
 					mailSender.SetSender(smtpFrom);
@@ -2223,7 +2223,7 @@ namespace Ixvazo
 					valueEnd = termPosition;
 				}
 			}
-			return StringHelper.SubstringBetween(text, valueStart, valueEnd);
+			return StringHelper.Substring(text, valueStart, valueEnd);
 		}
 
 		private void SendRestartResponse(long length)
@@ -2419,7 +2419,7 @@ namespace Ixvazo
 					// AlternateCharsetNames is a ';'-separated list of "name:alias" entries. With
 					// "iso-8859-1:latin1" and a detected "ISO-8859-1", the alias "latin1" is
 					// stored.
-					if (!StringHelper.IsEmptyOrNull(alternateCharsetNames) && !StringHelper.IsEmptyOrNull(signatureInfo.GetCharset()))
+					if (!StringHelper.IsEmpty(alternateCharsetNames) && !StringHelper.IsEmpty(signatureInfo.GetCharset()))
 					{
 						string charsetAliases = alternateCharsetNames.ToLower(System.Globalization.CultureInfo.InvariantCulture);
 						string charset = signatureInfo.GetCharset().ToLower(System.Globalization.CultureInfo.InvariantCulture);
@@ -2468,7 +2468,7 @@ namespace Ixvazo
 				{
 					if (smimeFilter.UpdateDelayClock().Length > 0)
 					{
-						new FilePath(smimeFilter.UpdateDelayClock()).DeletePath();
+						new FilePath(smimeFilter.UpdateDelayClock()).Delete();
 					}
 				}
 				string message = ex.GetErrorMessage();
@@ -2731,14 +2731,14 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException ex)
 				{
-					string text = "Cannot read request stream: " + PgpException.GetExceptionMessage(ex);
+					string text = "Cannot read request stream: " + PgpException.GetMessage(ex);
 					throw new PgpException(703, text);
 				}
 				SetRequestHeaderText(buffer.ToText());
 			}
 			// Headers set directly may skip parsing, so a missing Message-Id triggers a parse
 			// here.
-			if (StringHelper.IsEmptyOrNull(MessageId))
+			if (StringHelper.IsEmpty(MessageId))
 			{
 				ParseHeaders();
 			}
@@ -2757,7 +2757,7 @@ namespace Ixvazo
 				{
 					digitCount++;
 				}
-				return StringHelper.SubstringBetween(name, 0, markerIndex) + StringHelper.SubstringStartingAt(name, digitsStart + digitCount);
+				return StringHelper.Substring(name, 0, markerIndex) + StringHelper.Substring(name, digitsStart + digitCount);
 			}
 			return name;
 		}
@@ -2766,14 +2766,14 @@ namespace Ixvazo
 		{
 			string text = "";
 			string extension = "";
-			if (StringHelper.IsEmptyOrNull(name))
+			if (StringHelper.IsEmpty(name))
 			{
 				name = defaultName;
 			}
 			name = GetBaseFileName(name);
 			// A name made only of dots and spaces, such as ". .", falls back to the default so a
 			// bare directory path is never returned.
-			if (StringHelper.IsEmptyOrNull(name) || name.Trim('.', ' ').Length == 0)
+			if (StringHelper.IsEmpty(name) || name.Trim('.', ' ').Length == 0)
 			{
 				name = defaultName;
 			}
@@ -2782,8 +2782,8 @@ namespace Ixvazo
 			int dotIndex = name.IndexOf(".", 1, StringComparison.Ordinal);
 			if (dotIndex > -1)
 			{
-				text = System.IO.Path.Combine(directory, StringHelper.SubstringBetween(name, 0, dotIndex));
-				extension = StringHelper.SubstringStartingAt(name, dotIndex);
+				text = System.IO.Path.Combine(directory, StringHelper.Substring(name, 0, dotIndex));
+				extension = StringHelper.Substring(name, dotIndex);
 			}
 			else
 			{
@@ -2820,7 +2820,7 @@ namespace Ixvazo
 			FilePath file = new FilePath(text);
 			// Tries "order-duplicate-1.edi", then "-duplicate-2", and so on, until a path does not
 			// exist yet.
-			for (int i = 1; file.PathExists() && i <= int.MaxValue; i++)
+			for (int i = 1; file.Exists() && i <= int.MaxValue; i++)
 			{
 				text = basePath + "-duplicate-" + i.ToString() + extension;
 				file = new FilePath(text);
@@ -2855,13 +2855,13 @@ namespace Ixvazo
 			if (requirePss && !"RSASSA-PSS".Equals(SenderSignatureScheme))
 			{
 				processingErrorFlags |= 64;
-				string message3 = "RSASSA-PSS signature scheme was expected, and an " + (StringHelper.IsEmptyOrNull(SenderSignatureScheme) ? "unsigned" : (SenderSignatureScheme + " scheme")) + " message was received.";
+				string message3 = "RSASSA-PSS signature scheme was expected, and an " + (StringHelper.IsEmpty(SenderSignatureScheme) ? "unsigned" : (SenderSignatureScheme + " scheme")) + " message was received.";
 				throw new PgpException(773, message3);
 			}
 			if (requireOaep && !"RSAES-OAEP".Equals(encryptionPaddingScheme))
 			{
 				processingErrorFlags |= 64;
-				string message4 = "RSAES-OAEP encryption padding scheme was expected, and an " + (StringHelper.IsEmptyOrNull(encryptionPaddingScheme) ? "unencrypted" : (encryptionPaddingScheme + " scheme")) + " message was received.";
+				string message4 = "RSAES-OAEP encryption padding scheme was expected, and an " + (StringHelper.IsEmpty(encryptionPaddingScheme) ? "unencrypted" : (encryptionPaddingScheme + " scheme")) + " message was received.";
 				throw new PgpException(773, message4);
 			}
 			// With no incoming directory, payloads stay where decoding put them.
@@ -2888,7 +2888,7 @@ namespace Ixvazo
 							string text = GetUniqueFileName(incomingDirectory, partName, "_attachment.dat");
 							FilePath sourceFile = new FilePath(sourcePath);
 							FilePath targetFile = new FilePath(text);
-							part.SetFileName(targetFile.FileName());
+							part.SetFileName(targetFile.GetName());
 							DictionaryHelper.MoveFile(sourceFile, targetFile);
 						}
 						// A part that fails to move is skipped here and caught by the count check
@@ -2902,7 +2902,7 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				string writeError = "Unable to write the incoming data to the directory specified in partner profile:" + PgpException.GetExceptionMessage(ex);
+				string writeError = "Unable to write the incoming data to the directory specified in partner profile:" + PgpException.GetMessage(ex);
 				throw new PgpException(ex, 774, writeError);
 			}
 			if (movedCount != requestContext.GetParts().GetCount())
@@ -2910,7 +2910,7 @@ namespace Ixvazo
 				string countError = "Unable to write incoming data.";
 				throw new PgpException(774, countError);
 			}
-			new FilePath(fileName).DeletePath();
+			new FilePath(fileName).Delete();
 		}
 
 		/// <summary>
@@ -2934,7 +2934,7 @@ namespace Ixvazo
 			}
 			// In test-case mode, certificates are not taken from the profile, and any TLS server
 			// certificate is accepted.
-			if (!StringHelper.IsEmptyOrNull(inSituRequestDir))
+			if (!StringHelper.IsEmpty(inSituRequestDir))
 			{
 				acceptAnyServerCert = true;
 			}
@@ -2963,13 +2963,13 @@ namespace Ixvazo
 				try
 				{
 					FilePath logDirectory = new FilePath(profile.IsLegacyPlatformSecurity(), "Received");
-					if (!logDirectory.PathExists())
+					if (!logDirectory.Exists())
 					{
-						logDirectory.EnsureDirectories();
+						logDirectory.CreateDirectories();
 					}
-					if (logDirectory.PathExists() && logDirectory.IsExistingDirectory())
+					if (logDirectory.Exists() && logDirectory.IsDirectory())
 					{
-						SetLogDirectory(logDirectory.FullPathStrict());
+						SetLogDirectory(logDirectory.GetAbsolutePath());
 					}
 				}
 				catch (System.IO.IOException)
@@ -3006,7 +3006,7 @@ namespace Ixvazo
 			{
 				FilePath restartFile = new FilePath(System.IO.Path.Combine(restartDirectory, SanitizeName(text, false)));
 				long length = 0L;
-				if (restartFile.PathExists())
+				if (restartFile.Exists())
 				{
 					length = restartFile.SizeInBytes;
 				}
@@ -3019,11 +3019,11 @@ namespace Ixvazo
 			string text = As2Sender.UnquoteHeaderValue(GetHeader("Etag"));
 			if (text.StartsWith("<", StringComparison.Ordinal))
 			{
-				text = StringHelper.SubstringStartingAt(text, 1);
+				text = StringHelper.Substring(text, 1);
 			}
 			if (text.EndsWith(">", StringComparison.Ordinal))
 			{
-				text = StringHelper.SubstringBetween(text, 0, text.Length - 1);
+				text = StringHelper.Substring(text, 0, text.Length - 1);
 			}
 			return text;
 		}
@@ -3042,7 +3042,7 @@ namespace Ixvazo
 			}
 			SenderSignatureScheme = "";
 			bool ownsRequestStream = false;
-			if (!StringHelper.IsEmptyOrNull(RequestFile))
+			if (!StringHelper.IsEmpty(RequestFile))
 			{
 				try
 				{
@@ -3051,7 +3051,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException ex)
 				{
-					throw new PgpException(751, PgpException.GetExceptionMessage(ex));
+					throw new PgpException(751, PgpException.GetMessage(ex));
 				}
 			}
 			ReadRequest();
@@ -3064,7 +3064,7 @@ namespace Ixvazo
 			// A restartable post applies only to live requests that carry an ETag while a restart
 			// directory is set. The body is appended to a file named after the sanitised ETag, and
 			// that file then becomes the request.
-			if (StringHelper.IsEmptyOrNull(RequestFile) && restartDirectory.Length > 0 && HasHeader("etag"))
+			if (StringHelper.IsEmpty(RequestFile) && restartDirectory.Length > 0 && HasHeader("etag"))
 			{
 				string eTag = GetETag();
 				string contentRange = GetHeader("Content-Range");
@@ -3076,18 +3076,18 @@ namespace Ixvazo
 					int rangeStart = contentRange.IndexOf("bytes", StringComparison.Ordinal) + "bytes".Length;
 					int dashIndex = contentRange.LastIndexOf("-", StringComparison.Ordinal);
 					int slashIndex = contentRange.IndexOf("/", StringComparison.Ordinal);
-					restartOffset = StringHelper.ParseInt64(StringHelper.SubstringBetween(contentRange, rangeStart, dashIndex).Trim());
-					StringHelper.ParseInt64(StringHelper.SubstringBetween(contentRange, dashIndex + 1, slashIndex).Trim());
-					StringHelper.ParseInt64(StringHelper.SubstringStartingAt(contentRange, slashIndex + 1).Trim());
+					restartOffset = StringHelper.ParseLong(StringHelper.Substring(contentRange, rangeStart, dashIndex).Trim());
+					StringHelper.ParseLong(StringHelper.Substring(contentRange, dashIndex + 1, slashIndex).Trim());
+					StringHelper.ParseLong(StringHelper.Substring(contentRange, slashIndex + 1).Trim());
 				}
 				FilePath restartFile = new FilePath(System.IO.Path.Combine(restartDirectory, SanitizeName(eTag, false)));
 				FileAccessor fileAccessor = null;
 				try
 				{
 					FilePath directory = new FilePath(restartDirectory);
-					if (!directory.PathExists())
+					if (!directory.Exists())
 					{
-						directory.EnsureDirectories();
+						directory.CreateDirectories();
 					}
 					if (ShouldLog(RequestTag))
 					{
@@ -3106,7 +3106,7 @@ namespace Ixvazo
 					}
 					catch (System.IO.IOException ex2)
 					{
-						string openError = "Unable to open restart log file " + restartFile.FileName() + ": " + PgpException.GetExceptionMessage(ex2);
+						string openError = "Unable to open restart log file " + restartFile.GetName() + ": " + PgpException.GetMessage(ex2);
 						throw new PgpException(775, openError);
 					}
 					int count = 0;
@@ -3118,7 +3118,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException ex3)
 				{
-					string logError = "Unable to write log file " + restartFile.FileName() + ": " + PgpException.GetExceptionMessage(ex3);
+					string logError = "Unable to write log file " + restartFile.GetName() + ": " + PgpException.GetMessage(ex3);
 					throw new PgpException(701, logError);
 				}
 				finally
@@ -3147,7 +3147,7 @@ namespace Ixvazo
 						}
 					}
 				}
-				RequestFile = restartFile.FullPathOrGiven();
+				RequestFile = restartFile.GetPath();
 				try
 				{
 					requestStream = new FileInputStream(RequestFile);
@@ -3155,7 +3155,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException ex4)
 				{
-					throw new PgpException(751, PgpException.GetExceptionMessage(ex4));
+					throw new PgpException(751, PgpException.GetMessage(ex4));
 				}
 			}
 			else if (detectDuplicates && CheckDuplicate(false) == 1)
@@ -3190,7 +3190,7 @@ namespace Ixvazo
 				}
 				// Only pkcs7-signature receipts can be produced. Setting bit 0x10 in
 				// ErrorProcessingFlags records the problem without aborting parsing.
-				if (!StringHelper.IsEmptyOrNull(SignatureProtocol) && SignatureProtocol.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("pkcs7-signature", StringComparison.Ordinal) == -1)
+				if (!StringHelper.IsEmpty(SignatureProtocol) && SignatureProtocol.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("pkcs7-signature", StringComparison.Ordinal) == -1)
 				{
 					processingErrorFlags |= 16;
 					if ((errorProcessingFlags & 0x10) == 0)
@@ -3201,7 +3201,7 @@ namespace Ixvazo
 				}
 				// The request passes if any known algorithm name appears anywhere in the list. For
 				// example "optional, sha-256, sha1" passes, while "optional, sha3-256" fails.
-				if (!StringHelper.IsEmptyOrNull(MicAlgorithm) && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha1", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-1", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("md5", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-256", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha256", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-384", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha384", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-512", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha512", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-224", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha224", StringComparison.Ordinal) == -1)
+				if (!StringHelper.IsEmpty(MicAlgorithm) && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha1", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-1", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("md5", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-256", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha256", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-384", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha384", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-512", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha512", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha-224", StringComparison.Ordinal) == -1 && MicAlgorithm.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf("sha224", StringComparison.Ordinal) == -1)
 				{
 					processingErrorFlags |= 32;
 					if ((errorProcessingFlags & 0x20) == 0)
@@ -3267,8 +3267,8 @@ namespace Ixvazo
 							// parts can take the original names.
 							FilePath mimeFile = new FilePath(fileName + ".mime");
 							DictionaryHelper.MoveFile(sourceFile, mimeFile);
-							fileName = mimeFile.FullPathOrGiven();
-							requestContext.SetBody(StringHelper.GetAsciiBytes(fileName));
+							fileName = mimeFile.GetPath();
+							requestContext.SetBody(StringHelper.FromHexString(fileName));
 							requestContext.ParseFile();
 						}
 						else
@@ -3309,7 +3309,7 @@ namespace Ixvazo
 								}
 								catch (Exception ex6)
 								{
-									string moveError = "Unable to write the incoming data to the directory specified in partner profile:" + PgpException.GetExceptionMessage(ex6);
+									string moveError = "Unable to write the incoming data to the directory specified in partner profile:" + PgpException.GetMessage(ex6);
 									throw new PgpException(ex6, 774, moveError);
 								}
 							}
@@ -3330,25 +3330,25 @@ namespace Ixvazo
 							lock (fileLock)
 							{
 								FilePath decodedFile = new FilePath(fileName);
-								if (!StringHelper.IsEmptyOrNull(fileName))
+								if (!StringHelper.IsEmpty(fileName))
 								{
-									string baseName = StripDuplicateSuffix(decodedFile.FileName());
+									string baseName = StripDuplicateSuffix(decodedFile.GetName());
 									FilePath incomingFile = new FilePath(GetUniqueFileName(incomingDirectory, baseName, "edi.data"));
-									signatureInfo.SetFileName(incomingFile.FullPathOrGiven());
+									signatureInfo.SetFileName(incomingFile.GetPath());
 									DictionaryHelper.MoveFile(decodedFile, incomingFile);
 								}
 							}
 						}
 						// The payload name comes from the Content-Disposition filename parameter
 						// of the final headers.
-						fileName = GetDispositionFileName(ByteEncoding.DecodeWords(StringHelper.CombinePath(text, "content-disposition")));
+						fileName = GetDispositionFileName(ByteEncoding.DecodeWords(StringHelper.JoinPath(text, "content-disposition")));
 						payloadFileName = fileName;
 					}
 				}
 			}
 			catch (PgpException ex7)
 			{
-				LogError(PgpException.GetExceptionMessage(ex7));
+				LogError(PgpException.GetMessage(ex7));
 				error = ex7;
 			}
 			finally
@@ -3411,20 +3411,20 @@ namespace Ixvazo
 			try
 			{
 				string text = GetLogDirectory().Trim();
-				if (!StringHelper.IsEmptyOrNull(detectDuplicatesFolder))
+				if (!StringHelper.IsEmpty(detectDuplicatesFolder))
 				{
 					text = detectDuplicatesFolder;
 				}
 				if (text.EndsWith("\\", StringComparison.Ordinal) || text.EndsWith("/", StringComparison.Ordinal))
 				{
-					text = StringHelper.SubstringBetween(text, 0, text.Length - 1);
+					text = StringHelper.Substring(text, 0, text.Length - 1);
 				}
 				TextBuffer2 pathBuffer = new TextBuffer2();
 				pathBuffer.AppendText(text + FilePath.SeparatorString);
 				if (WriteTransactionField(pathBuffer, "MessageId"))
 				{
-					FilePath markerFile = new FilePath(pathBuffer.GetString());
-					if (markerFile.PathExists())
+					FilePath markerFile = new FilePath(pathBuffer.ToText());
+					if (markerFile.Exists())
 					{
 						ByteStream2 input = null;
 						try
@@ -3434,9 +3434,9 @@ namespace Ixvazo
 							ByteBuffer2 buffer = new ByteBuffer2();
 							for (int bytesRead = input.Read(chunk, 0, chunk.Length); bytesRead > 0; bytesRead = input.Read(chunk, 0, chunk.Length))
 							{
-								buffer.AppendBetween(chunk, 0, bytesRead);
+								buffer.Append(chunk, 0, bytesRead);
 							}
-							receivedMic = buffer.CopyContents();
+							receivedMic = buffer.ToByteArray();
 							input.ou();
 							input = null;
 						}
@@ -3447,14 +3447,14 @@ namespace Ixvazo
 								input.ou();
 							}
 							// An unreadable marker is deleted so it cannot block later messages.
-							markerFile.DeletePath();
+							markerFile.Delete();
 							return 2;
 						}
 						return 1;
 					}
 					// A marker is written only when a MIC exists. Without one, a duplicate cannot
 					// be detected later.
-					if (record && markerFile.CreateFileIfAbsent())
+					if (record && markerFile.CreateNewFile())
 					{
 						ByteStream2 output = null;
 						try
@@ -3474,7 +3474,7 @@ namespace Ixvazo
 							{
 								output.ou();
 							}
-							markerFile.DeletePath();
+							markerFile.Delete();
 							return 2;
 						}
 						return 0;
@@ -3510,7 +3510,7 @@ namespace Ixvazo
 			int semicolonIndex = disposition.IndexOf(";", StringComparison.Ordinal);
 			if (semicolonIndex > 0)
 			{
-				disposition = StringHelper.SubstringStartingAt(disposition, semicolonIndex + 1);
+				disposition = StringHelper.Substring(disposition, semicolonIndex + 1);
 			}
 			return MimeParameter.GetParameterValue(MimeParameter.ParseParameters(disposition), "filename");
 		}
@@ -3531,7 +3531,7 @@ namespace Ixvazo
 				MimePartStream partStream = new MimePartStream((decodeTempDirectory.Length > 0) ? decodeTempDirectory : incomingDirectory, GetRequestHeaderText(), false, payloadLog, signatureInfo.GetOutputStream(), (IBlockWriter)this);
 				HashingWriter hashingWriter = null;
 				string text = GetMicAlgorithm();
-				if (StringHelper.IsEmptyOrNull(text))
+				if (StringHelper.IsEmpty(text))
 				{
 					text = "sha1";
 				}
@@ -3548,10 +3548,10 @@ namespace Ixvazo
 				}
 				catch (Exception ex)
 				{
-					string micError = "Cannot calculate MIC: " + PgpException.GetExceptionMessage(ex);
+					string micError = "Cannot calculate MIC: " + PgpException.GetMessage(ex);
 					throw new PgpException(ex, 751, micError);
 				}
-				receivedMic = StringHelper.ToBase64Bytes(hashingWriter.GetHash(), false);
+				receivedMic = StringHelper.EncodeBase64(hashingWriter.GetHash(), false);
 				fileName = partStream.GetUniquePath();
 				payloadFileName = fileName;
 				signatureInfo.SetData(partStream.GetResultBytes());
@@ -3572,7 +3572,7 @@ namespace Ixvazo
 				{
 					processingErrorFlags |= 128;
 				}
-				throw new PgpException(ex2, PgpException.GetExceptionMessage(ex2));
+				throw new PgpException(ex2, PgpException.GetMessage(ex2));
 			}
 		}
 
@@ -3602,10 +3602,10 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				string text = "Cannot calculate MIC: " + PgpException.GetExceptionMessage(ex);
+				string text = "Cannot calculate MIC: " + PgpException.GetMessage(ex);
 				throw new PgpException(ex, 751, text);
 			}
-			receivedMic = StringHelper.ToBase64Bytes(hashingWriter.GetHash(), false);
+			receivedMic = StringHelper.EncodeBase64(hashingWriter.GetHash(), false);
 			return partStream.GetResultBytes();
 		}
 
@@ -3626,7 +3626,7 @@ namespace Ixvazo
 				MimeAttachment part = (MimeAttachment)parts.Get(i);
 				if (part.GetMediaType().IndexOf("application/ediint-cert-exchange+xml", StringComparison.Ordinal) >= 0)
 				{
-					parseResult = certExchange.ParseMessage(StringHelper.GetAsciiString(part.GetData()));
+					parseResult = certExchange.ParseMessage(StringHelper.ToText(part.GetData()));
 					break;
 				}
 			}
@@ -3650,12 +3650,12 @@ namespace Ixvazo
 						FilePath certFile = new FilePath(text);
 						try
 						{
-							text = certFile.FullPathOrGiven();
+							text = certFile.GetPath();
 						}
 						catch (Exception)
 						{
 						}
-						if (certFile.PathExists())
+						if (certFile.Exists())
 						{
 							if (!overwriteCemCerts)
 							{
@@ -3663,7 +3663,7 @@ namespace Ixvazo
 								text = "";
 							}
 						}
-						else if (!certFile.CreateFileIfAbsent())
+						else if (!certFile.CreateNewFile())
 						{
 							WriteTokenCode(306, "Failed to create local certificate file \"" + text + "\".");
 							text = "";
@@ -3671,7 +3671,7 @@ namespace Ixvazo
 					}
 					catch (System.IO.IOException ex)
 					{
-						WriteTokenCode(306, "Failed to create local certificate file \"" + text + "\": " + PgpException.GetExceptionMessage(ex));
+						WriteTokenCode(306, "Failed to create local certificate file \"" + text + "\": " + PgpException.GetMessage(ex));
 						text = "";
 					}
 				}
@@ -3687,7 +3687,7 @@ namespace Ixvazo
 					{
 						try
 						{
-							new FilePath(text).DeletePath();
+							new FilePath(text).Delete();
 						}
 						catch (Exception)
 						{
@@ -3911,7 +3911,7 @@ namespace Ixvazo
 			long reportedErrors = processingErrorFlags & ~errorReportingFlags;
 			// A warning alone still reports "processed", with the warning text attached as a
 			// modifier.
-			if (reportedErrors == 0 && StringHelper.IsEmptyOrNull(mdnWarning))
+			if (reportedErrors == 0 && StringHelper.IsEmpty(mdnWarning))
 			{
 				return text + "processed";
 			}
@@ -3977,7 +3977,7 @@ namespace Ixvazo
 				return "";
 			}
 			string text = GetReceivedContentMic();
-			if (!StringHelper.IsEmptyOrNull(text))
+			if (!StringHelper.IsEmpty(text))
 			{
 				return "Received-Content-MIC: " + text;
 			}
@@ -4026,7 +4026,7 @@ namespace Ixvazo
 			}
 			if (!AppendMdnField("Disposition", buffer, usedFields))
 			{
-				buffer.AppendText("Disposition: " + (StringHelper.IsEmptyOrNull(mdnDisposition) ? BuildDisposition() : mdnDisposition) + "\r\n");
+				buffer.AppendText("Disposition: " + (StringHelper.IsEmpty(mdnDisposition) ? BuildDisposition() : mdnDisposition) + "\r\n");
 			}
 			if (!AppendMdnField("Received-Content-MIC", buffer, usedFields))
 			{
@@ -4040,7 +4040,7 @@ namespace Ixvazo
 					buffer.AppendText(extraMdnFieldNames.Get(k) + ": " + extraMdnFieldValues.Get(k) + "\r\n");
 				}
 			}
-			return buffer.GetString();
+			return buffer.ToText();
 		}
 
 		private string BuildReceiptHeaders()
@@ -4077,7 +4077,7 @@ namespace Ixvazo
 		{
 			if (fields != null && fields.StartsWith("@", StringComparison.Ordinal))
 			{
-				fields = StringHelper.SubstringStartingAt(fields, 1);
+				fields = StringHelper.Substring(fields, 1);
 			}
 			else
 			{
@@ -4099,8 +4099,8 @@ namespace Ixvazo
 			}
 			MimeDocument document = new MimeDocument(null, SyncLock);
 			document.SetDontFoldHeaders(true);
-			document.GetParts().AddItem(new MimePart2("Content-Type: text/plain", StringHelper.GetLatin1Bytes(text)));
-			document.GetParts().AddItem(new MimePart2("Content-Type: message/disposition-notification", StringHelper.GetLatin1Bytes(fields)));
+			document.GetParts().AddItem(new MimePart2("Content-Type: text/plain", StringHelper.GetBytes(text)));
+			document.GetParts().AddItem(new MimePart2("Content-Type: message/disposition-notification", StringHelper.GetBytes(fields)));
 			// A fixed boundary keeps the receipt body stable. The content type below must name the
 			// same boundary the document reports.
 			document.SetBoundary("MDNBoundary");
@@ -4110,7 +4110,7 @@ namespace Ixvazo
 			byte[] receiptBody = SecurityProvider.EmptyBytes;
 			// Signing happens only when the protocol asks for it and a signing certificate exists.
 			// The case with no certificate is rejected after the receipt object is built.
-			if (StringHelper.EqualsIgnoringCase(receiptProtocol, "pkcs7-signature") && (certificate != null || certificateType1 != null))
+			if (StringHelper.EqualsIgnoreCase(receiptProtocol, "pkcs7-signature") && (certificate != null || certificateType1 != null))
 			{
 				SmimeMessage smime = new SmimeMessage(null, SyncLock);
 				if (useCryptoApi)
@@ -4163,12 +4163,12 @@ namespace Ixvazo
 			string referenceId = "";
 			if (receivedMic != null && receivedMic.Length != 0)
 			{
-				referenceId = StringHelper.GetLatin1String(receivedMic);
+				referenceId = StringHelper.GetString(receivedMic);
 			}
 			OutgoingReceipt = new DispositionReceipt(As2Sender.UnfoldHeader(headers), receiptBody, fields, text, referenceId);
 			// The receipt is already stored when this throws, so callers can still read the
 			// unsigned receipt.
-			if (StringHelper.EqualsIgnoringCase(GetReceiptProtocol(), "pkcs7-signature") && certificate == null && certificateType1 == null)
+			if (StringHelper.EqualsIgnoreCase(GetReceiptProtocol(), "pkcs7-signature") && certificate == null && certificateType1 == null)
 			{
 				string missingCertError = "The control has been configured to create a signed receipt, but a cert was not specified, or was not found.";
 				throw new PgpException(741, missingCertError);
@@ -4201,7 +4201,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					SetLastException(new PgpException(801, PgpException.GetExceptionMessage(ex2)));
+					SetLastException(new PgpException(801, PgpException.GetMessage(ex2)));
 				}
 			}
 			ThrowPendingErrors();
@@ -4281,7 +4281,7 @@ namespace Ixvazo
 
 		private void WriteTextFile(string path, string text)
 		{
-			WriteBytesFile(path, StringHelper.GetLatin1Bytes(text));
+			WriteBytesFile(path, StringHelper.GetBytes(text));
 		}
 
 		private void WriteBytesFile(string path, byte[] data)
@@ -4315,7 +4315,7 @@ namespace Ixvazo
 			// The ".uld" file starts with the request headers and a blank line, and the body is
 			// copied in as it is read.
 			System.IO.FileStream fileStream = new System.IO.FileStream(stagingDirectory + instructions.TransportUpload.ResponseId + ".uld", System.IO.FileMode.Create);
-			byte[] headerBytes = StringHelper.GetLatin1Bytes(GetRequestHeaderText());
+			byte[] headerBytes = StringHelper.GetBytes(GetRequestHeaderText());
 			fileStream.Write(headerBytes, 0, headerBytes.Length);
 			fileStream.Write(SecurityProvider.CrLfBytes, 0, 2);
 			requestStream = new TeeStream(requestStream, (ByteStream2)(System.IO.Stream)fileStream, closeSource);
@@ -4501,7 +4501,7 @@ namespace Ixvazo
 				if (instructions.TransportUpload != null && (instructions.TransportUpload.Requirement != RequirementFormatConstants.WhenFailedRequirement || error != null))
 				{
 					System.IO.FileStream fileStream = new System.IO.FileStream(stagingDirectory + instructions.TransportUpload.ResponseId + ".uld", System.IO.FileMode.Create);
-					byte[] receiptBytes = StringHelper.GetLatin1Bytes(OutgoingReceipt.GetContent() + "\r\n");
+					byte[] receiptBytes = StringHelper.GetBytes(OutgoingReceipt.GetContent() + "\r\n");
 					fileStream.Write(receiptBytes, 0, receiptBytes.Length);
 					receiptBytes = OutgoingReceipt.GetData();
 					fileStream.Write(receiptBytes, 0, receiptBytes.Length);

@@ -25,41 +25,41 @@ namespace Ixvazo
 		{
 			// Sequence resets to -1 rather than 0, so 0 stays a usable sequence number.
 			sequence = -1L;
-			street.ClearContent();
-			city.ClearContent();
-			region.ClearContent();
-			postal.ClearContent();
-			country.ClearContent();
+			street.Clear();
+			city.Clear();
+			region.Clear();
+			postal.Clear();
+			country.Clear();
 		}
 
 		public string Street()
 		{
-			return street.ToText();
+			return street.GetText();
 		}
 
 		public void SetStreet(string value)
 		{
-			street.SetContent(value);
+			street.SetText(value);
 		}
 
 		public string City()
 		{
-			return city.ToText();
+			return city.GetText();
 		}
 
 		public void SetCity(string value)
 		{
-			city.SetContent(value);
+			city.SetText(value);
 		}
 
 		public string Region()
 		{
-			return region.ToText();
+			return region.GetText();
 		}
 
 		public void SetRegion(string value)
 		{
-			region.SetContent(value);
+			region.SetText(value);
 		}
 
 		public long Sequence()
@@ -74,22 +74,22 @@ namespace Ixvazo
 
 		public string Postal()
 		{
-			return postal.ToText();
+			return postal.GetText();
 		}
 
 		public void SetPostal(string value)
 		{
-			postal.SetContent(value);
+			postal.SetText(value);
 		}
 
 		public string Country()
 		{
-			return country.ToText();
+			return country.GetText();
 		}
 
 		public void SetCountry(string value)
 		{
-			country.SetContent(value);
+			country.SetText(value);
 		}
 
 		/// <summary>

@@ -25,7 +25,7 @@ namespace Ixvazo
         /// </summary>
         protected internal bool IsPlatformSecurityEnabled()
         {
-            if (!XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), Aes128Name) && !XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), Aes192Name) && !XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), Aes256Name))
+            if (!XmlCryptoUtilities.CompareOrdinal(Algorithm.GetText(), Aes128Name) && !XmlCryptoUtilities.CompareOrdinal(Algorithm.GetText(), Aes192Name) && !XmlCryptoUtilities.CompareOrdinal(Algorithm.GetText(), Aes256Name))
             {
                 return PopDepth();
             }
@@ -38,9 +38,9 @@ namespace Ixvazo
         /// </summary>
         protected internal bool PopDepth()
         {
-            if (!XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), Aes128GcmName) && !XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), Aes192GcmName))
+            if (!XmlCryptoUtilities.CompareOrdinal(Algorithm.GetText(), Aes128GcmName) && !XmlCryptoUtilities.CompareOrdinal(Algorithm.GetText(), Aes192GcmName))
             {
-                return XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), Aes256GcmName);
+                return XmlCryptoUtilities.CompareOrdinal(Algorithm.GetText(), Aes256GcmName);
             }
 
             return true;

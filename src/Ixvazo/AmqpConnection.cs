@@ -774,8 +774,8 @@ namespace Ixvazo
     }
 
     private void ClearConnectionState() {
-      inputBuffer.ClearContent();
-      outputBuffer.ClearContent();
+      inputBuffer.Clear();
+      outputBuffer.Clear();
       defaultLink.Reset();
       defaultSession.Reset();
       links.Clear();
@@ -984,7 +984,7 @@ namespace Ixvazo
     }
 
     public override void OnDataReceived(byte[] data, bool last) {
-      inputBuffer.AddBytes(data);
+      inputBuffer.Append(data);
       while (true) {
         Frame frame = Frame.TryDecode(inputBuffer);
         if (frame != null) {
@@ -993,7 +993,7 @@ namespace Ixvazo
           // A protocol header is tried only when no frame could be decoded, a header is expected,
           // and at least 8 bytes are buffered. A partial header waits for more data.
           if (expectingHeader && inputBuffer.GetLength() >= 8) {
-            byte[] header = inputBuffer.CopyRange(0, 8);
+            byte[] header = inputBuffer.Slice(0, 8);
             if (ByteBuffer2.AreEqual(header, amqpHeader)) {
               if (connectionState != AmqpConnection.AMQP_CONNECTION_AWAITING_HDR_RCV) {
                 this.SetLastException(new PgpException(600, "Unexpected AMQP header."));
@@ -1024,7 +1024,7 @@ namespace Ixvazo
             // Only the 8 header bytes are consumed. The loop continues because a frame may follow
             // in the same read.
             expectingHeader = false;
-            inputBuffer.RemoveBetween(0, 8);
+            inputBuffer.Remove(0, 8);
             if (inputBuffer.GetLength() == 0) {
               break;
             }
@@ -1042,7 +1042,7 @@ namespace Ixvazo
     public void FireLinkNotification(string linkName) {
       // Events raised off the active thread are staged and run by the owning thread. The caller
       // waits until they have been delivered, so listeners always run on one thread.
-      if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
+      if (ActiveThread != null && DictionaryHelper.CurrentThread() != ActiveThread) {
         deferredCalls.StageDispose(linkName);
         WaitForEvents();
       } else if (listener != null) {
@@ -1052,11 +1052,11 @@ namespace Ixvazo
     }
 
     protected internal override void WaitForEvents() {
-      DictionaryHelper.NotifyAll(this.SyncLock);
+      DictionaryHelper.Commit(this.SyncLock);
       // The wait ends once all staged calls have run or an error has been recorded, polling every
       // 20 ms.
       while (((SecurityProvider) this).LastError == null && !deferredCalls.IsIdle()) {
-        DictionaryHelper.TimedWait(this.SyncLock, 20);
+        DictionaryHelper.Wait(this.SyncLock, 20);
       }
     }
 
@@ -1085,7 +1085,7 @@ namespace Ixvazo
     }
 
     public override void WriteTokenCode(int code, string message) {
-      if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
+      if (ActiveThread != null && DictionaryHelper.CurrentThread() != ActiveThread) {
         deferredCalls.StageFlow(code, message);
         this.WaitForEvents();
       } else if (listener != null) {
@@ -1124,7 +1124,7 @@ namespace Ixvazo
     /// <param name="deliveryTag">Link delivery tag</param>
     /// <param name="state">Message state chosen by the listener</param>
     public void FireMessageIn(string sessionName, string linkName, string deliveryTag, int[] state) {
-      if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
+      if (ActiveThread != null && DictionaryHelper.CurrentThread() != ActiveThread) {
         deferredCalls.StageAttach(sessionName, linkName, deliveryTag, state);
         this.WaitForEvents();
       } else if (listener != null) {
@@ -1139,7 +1139,7 @@ namespace Ixvazo
     /// <param name="linkName">Link name</param>
     /// <param name="deliveryTag">Link Delivery Tag</param>
     public void FireMessageOut(string sessionName, string linkName, string deliveryTag) {
-      if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
+      if (ActiveThread != null && DictionaryHelper.CurrentThread() != ActiveThread) {
         deferredCalls.StageDetach(sessionName, linkName, deliveryTag);
         this.WaitForEvents();
       } else if (listener != null) {
@@ -1156,7 +1156,7 @@ namespace Ixvazo
     /// <param name="direction">Disposition direction</param>
     /// <param name="state">Disposition state</param>
     public void FireDisposition(string sessionName, string linkName, string deliveryTag, int direction, int state) {
-      if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
+      if (ActiveThread != null && DictionaryHelper.CurrentThread() != ActiveThread) {
         deferredCalls.StageTransfer(sessionName, linkName, deliveryTag, direction, state);
         this.WaitForEvents();
       } else if (listener != null) {
@@ -1321,7 +1321,7 @@ namespace Ixvazo
           SendFrame(BuildFlowFrame(incomingSession, incomingLink));
           // Only when the peer's product is RabbitMQ does the open wait for the peer's answering
           // flow frame. With other peers, the open returns right after sending the flow frame.
-          if (!StringHelper.EqualsIgnoringCase(peerProduct, "RabbitMQ")) break;
+          if (!StringHelper.EqualsIgnoreCase(peerProduct, "RabbitMQ")) break;
           while (!this.flowReceived) {
             this.PauseBriefly();
           }
@@ -1432,7 +1432,7 @@ namespace Ixvazo
         // we need to ensure that the output buffer is 
         // flushed prior to sending the frame on the wire
         while (sending || outputBuffer.GetLength() > 0) {
-          DictionaryHelper.TimedWait(SyncLock, 20);
+          DictionaryHelper.Wait(SyncLock, 20);
         }
         // now prepare the outgoing buffer for the new message
         sending = true;
@@ -1453,7 +1453,7 @@ namespace Ixvazo
           if (e.GetErrorCode() == 135 && base.GetPendingCount() > 0) {
             // only some bytes were sent
             byte[] bytes = frame.Encode();
-            outputBuffer.AppendBetween(bytes, this.GetPendingCount(), bytes.Length);
+            outputBuffer.Append(bytes, this.GetPendingCount(), bytes.Length);
             this.LogInfo("TCP would block. " + this.GetPendingCount().ToString() + " out of " + bytes.Length.ToString() + " bytes sent successfully.");
           } else {
             this.LogDebug("Failed to send frame.", "Frame");
@@ -1479,10 +1479,10 @@ namespace Ixvazo
       } else if (this.GetTimeoutSeconds() == 0 && !base.IsSecurelyConnected()) {
         throw new PgpException(135, "Operation would block.");
       }
-      byte[] pending = this.outputBuffer.CopyContents();
+      byte[] pending = this.outputBuffer.ToByteArray();
       // The buffer is cleared before the write. If only part goes out, just the unsent remainder
       // is put back, starting at the count of bytes sent.
-      this.outputBuffer.ClearContent();
+      this.outputBuffer.Clear();
       try {
         this.SendBytesChecked(pending);
         this.LogInfo("Successfully sent all " + pending.Length.ToString() + " leftover bytes.");
@@ -1490,7 +1490,7 @@ namespace Ixvazo
         if (e.GetErrorCode() == 135) {
           // For example, if 1000 bytes are pending and 300 go out, the last 700 are requeued. The
           // exception is still rethrown so callers know the flush was incomplete.
-          this.outputBuffer.AppendBetween(pending, this.GetPendingCount(), pending.Length);
+          this.outputBuffer.Append(pending, this.GetPendingCount(), pending.Length);
           this.LogInfo("Successfully sent " + this.GetPendingCount().ToString() + " leftover bytes; " + this.outputBuffer.GetLength().ToString() + " bytes still remain.");
         }
         throw e;
@@ -1547,8 +1547,8 @@ namespace Ixvazo
               this.remoteIdleTimeout = open.ReceiverSettleMode();
               // Get a reference to the peer product name
               System.Collections.Hashtable openProps = open.Description();
-              if (openProps != null && DictionaryHelper.GetValue(openProps, "product") != null) {
-                this.peerProduct = (String) DictionaryHelper.GetValue(openProps, "product");
+              if (openProps != null && DictionaryHelper.Get(openProps, "product") != null) {
+                this.peerProduct = (String) DictionaryHelper.Get(openProps, "product");
               }
               this.connectionState = AmqpConnection.AMQP_CONNECTION_OPENED;
               break;
@@ -2013,7 +2013,7 @@ namespace Ixvazo
       // For non-binary bodies, the content type check runs only once, before the first chunk is
       // read (offset 0).
       if (delivery.GetEncodedOffset() == 0 && delivery.GetBodyType() != AmqpConnection.MESSAGE_VALUE_BINARY) {
-        if (!StringHelper.IsEmptyOrNull(delivery.GetCorrelationIdString()) || !StringHelper.IsEmptyOrNull(delivery.GetContentType())) {
+        if (!StringHelper.IsEmpty(delivery.GetCorrelationIdString()) || !StringHelper.IsEmpty(delivery.GetContentType())) {
           this.WriteTokenCode(202, "Warning: ContentType and ContentEncoding are ignored when message's ValueType is mvtBinary (16).");
         }
       }
@@ -2175,10 +2175,10 @@ namespace Ixvazo
 
       TextBuffer text = new TextBuffer();
       long frameType = frame.BodySize();
-      text.SetFormatted("[AMQP] %s packet type (%d) %s.\r\n",
+      text.Format("[AMQP] %s packet type (%d) %s.\r\n",
         new object[] { outgoing ? "Outgoing" : "Incoming", (int) frameType, GetFrameTypeName(frameType)});
-      text.AddHexDump(frame.Encode());
-      ForwardTriple(3, text.ToText(), AmqpConnection.FRAME);
+      text.AppendHexDump(frame.Encode());
+      ForwardTriple(3, text.GetText(), AmqpConnection.FRAME);
     }
 
     private void LogInfo(string message) 
@@ -2284,7 +2284,7 @@ namespace Ixvazo
     }
 
     private string GenerateMessageId() {
-      return StringHelper.NewGuidString();
+      return StringHelper.NewUniqueId();
     }
 
     /// <summary>
@@ -2297,10 +2297,10 @@ namespace Ixvazo
       saslInit.SetMechanism(authScheme == 1 ? "ANONYMOUS" : "PLAIN");
       saslInit.SetHostName(this.GetRemoteHost());
       if (authScheme == 1) {
-        saslInit.SetInitialResponse(StringHelper.EncodeUtf8("ANONYMOUS"));
+        saslInit.SetInitialResponse(StringHelper.ToByteArray("ANONYMOUS"));
       } else {
         string authHeader = new PlainAuthHeaderBuilder().BuildHeader(user, password, authorizationIdentity);
-        saslInit.SetInitialResponse(StringHelper.EncodeUtf8(authHeader));
+        saslInit.SetInitialResponse(StringHelper.ToByteArray(authHeader));
       }
       Frame t = new Frame();
       t.SetFrameType(1);
@@ -2394,7 +2394,7 @@ namespace Ixvazo
       // A nonzero durability goes on only one terminus, which one depends on the source address
       // check.
       if (link.GetTransferFlags() != 0) {
-        if (!StringHelper.IsEmptyOrNull(link.GetSourceAddress())) {
+        if (!StringHelper.IsEmpty(link.GetSourceAddress())) {
           source.SetHandle(link.GetTransferFlags());
         } else {
           target.SetHandle(link.GetTransferFlags());
@@ -2439,7 +2439,7 @@ namespace Ixvazo
       transfer.SetHandle(link.GetLastSentId());
       // The delivery tag comes from the link's delivery count as a 4-wide value, so tags change
       // per message.
-      transfer.SetDeliveryTag(StringHelper.ToBigEndianBytes(link.GetDeliveryCount(), 4));
+      transfer.SetDeliveryTag(StringHelper.ToBigEndian(link.GetDeliveryCount(), 4));
       transfer.SetSettled(link.GetDeliveryMode() == 1);
       transfer.SetReceiverSettleMode(link.GetSettleMode());
       fh.SetBody(transfer);
@@ -2631,9 +2631,9 @@ namespace Ixvazo
       if (condition.HasInfo()) {
         formatted = formatted + "\r\nInfo:";
         Hashtable properties = condition.Info();
-        System.Collections.IEnumerator ienum = DictionaryHelper.EnumerateKeys(properties);
+        System.Collections.IEnumerator ienum = DictionaryHelper.GetKeys(properties);
         while (ienum.MoveNext()) {
-          formatted = formatted + "\r\n\t" + ienum.Current?.ToString() + " : " + DictionaryHelper.GetValue(properties, ienum.Current)?.ToString();
+          formatted = formatted + "\r\n\t" + ienum.Current?.ToString() + " : " + DictionaryHelper.Get(properties, ienum.Current)?.ToString();
         }
       }
       return formatted;

@@ -356,7 +356,7 @@ namespace Ixvazo
             if (this.session.IsDecodeBinaryMessage())
             {
                 var _found_charset = false;
-                if (!StringHelper.IsEmptyOrNull(GetContentType()))
+                if (!StringHelper.IsEmpty(GetContentType()))
                 {
                     string _ct = GetContentType().ToLower(CultureInfo.InvariantCulture);
                     if (_ct.Contains("charset"))
@@ -382,17 +382,17 @@ namespace Ixvazo
                     _charset = this.session.GetBinaryMessageEncoding().ToLower(CultureInfo.InvariantCulture);
                 }
             }
-            if (StringHelper.EqualsIgnoringCase("utf8", _charset))
+            if (StringHelper.EqualsIgnoreCase("utf8", _charset))
             {
-                return StringHelper.GetUtf8String(data);
+                return StringHelper.DecodeUtf8(data);
             }
-            else if (StringHelper.EqualsIgnoringCase("8bit", _charset))
+            else if (StringHelper.EqualsIgnoreCase("8bit", _charset))
             {
-                return StringHelper.GetAsciiString(data);
+                return StringHelper.ToText(data);
             }
             else
             {
-                return StringHelper.ToLowerHex(data);
+                return StringHelper.ToHex(data);
             }
         }
 
@@ -423,12 +423,12 @@ namespace Ixvazo
                 case 9: return body.GetLong().ToString() ?? "";
                 case 10: return body.GetFloat().ToString() ?? "";
                 case 11: return body.GetDouble().ToString() ?? "";
-                case 12: return StringHelper.ToLowerHex(body.GetDecimal());
+                case 12: return StringHelper.ToHex(body.GetDecimal());
                 case 13: return body.GetChar().ToString() ?? "";
                 case 14: return body.GetTimestamp().ToString() ?? "";
                 case 15: return body.GetUuid();
                 case 16: return this.DecodeText(body.GetBinary());
-                case 17: return body.GetString();
+                case 17: return body.AsString();
                 case 18: return body.GetSymbol();
                 case 19: return GetBodyDescribedText();
                 default: throw new PgpException(InvalidValueError, "Invalid value type.");
@@ -455,14 +455,14 @@ namespace Ixvazo
 
                 case 2:
                     {
-                        var _value = (int)StringHelper.ParseInt64(value) & 0xff;
+                        var _value = (int)StringHelper.ParseLong(value) & 0xff;
                         body = this.WrapAsAmqpValue(AmqpValue.CreateUbyte(_value));
                         return;
                     }
 
                 case 3:
                     {
-                        var _value = (int)StringHelper.ParseInt64(value) & 0xffff;
+                        var _value = (int)StringHelper.ParseLong(value) & 0xffff;
                         body = this.WrapAsAmqpValue(AmqpValue.SetSenderSettleMode(_value));
                         return;
                     }
@@ -471,7 +471,7 @@ namespace Ixvazo
                     {
                         // The low 32 bits are kept as a non-negative long, so "-1" becomes
                         // 4294967295.
-                        var _value = StringHelper.ParseInt64(value) & 0xffffffff;
+                        var _value = StringHelper.ParseLong(value) & 0xffffffff;
                         body = this.WrapAsAmqpValue(AmqpValue.SetAvailable(_value));
                         return;
                     }
@@ -485,28 +485,28 @@ namespace Ixvazo
 
                 case 6:
                     {
-                        var _value = (byte)(StringHelper.ParseInt64(value) & 0xff);
+                        var _value = (byte)(StringHelper.ParseLong(value) & 0xff);
                         body = this.WrapAsAmqpValue(AmqpValue.CreateByte(_value));
                         return;
                     }
 
                 case 7:
                     {
-                        var _value = (short)(StringHelper.ParseInt64(value) & 0xffff);
+                        var _value = (short)(StringHelper.ParseLong(value) & 0xffff);
                         body = this.WrapAsAmqpValue(AmqpValue.CreateShort(_value));
                         return;
                     }
 
                 case 8:
                     {
-                        var _value = (int)(StringHelper.ParseInt64(value) & 0xffffffff);
+                        var _value = (int)(StringHelper.ParseLong(value) & 0xffffffff);
                         body = this.WrapAsAmqpValue(AmqpValue.CreateInt(_value));
                         return;
                     }
 
                 case 9:
                     {
-                        var _value = StringHelper.ParseInt64(value);
+                        var _value = StringHelper.ParseLong(value);
                         body = this.WrapAsAmqpValue(AmqpValue.CreateLong(_value));
                         return;
                     }
@@ -527,7 +527,7 @@ namespace Ixvazo
 
                 case 12:
                     {
-                        var _value = StringHelper.DecodeHex(value);
+                        var _value = StringHelper.HexToBytes(value);
                         body = this.WrapAsAmqpValue(AmqpValue.CreateDecimal(_value));
                         return;
                     }
@@ -542,7 +542,7 @@ namespace Ixvazo
 
                 case 14:
                     {
-                        var _value = StringHelper.ParseInt64(value);
+                        var _value = StringHelper.ParseLong(value);
                         body = this.WrapAsAmqpValue(AmqpValue.CreateTimestamp(_value));
                         return;
                     }
@@ -550,7 +550,7 @@ namespace Ixvazo
                 case 15: body = this.WrapAsAmqpValue(AmqpValue.CreateUuid(value)); return;
                 case 16:
                     {
-                        var _value = StringHelper.DecodeHex(value);
+                        var _value = StringHelper.HexToBytes(value);
                         body = this.WrapAsAmqpValue(AmqpValue.CreateBinary(_value));
                         return;
                     }
@@ -930,7 +930,7 @@ namespace Ixvazo
                     // occurs in json.
                     int _descriptor_index = json.IndexOf(_descriptor + ",", StringComparison.Ordinal);
 
-                    return StringHelper.SubstringBetween(json, 0, _descriptor_index) + StringHelper.SubstringStartingAt(json, _descriptor_index + _descriptor.Length + 1);
+                    return StringHelper.Substring(json, 0, _descriptor_index) + StringHelper.Substring(json, _descriptor_index + _descriptor.Length + 1);
                 }
             } else
             {
@@ -1046,7 +1046,7 @@ namespace Ixvazo
         /// longs, for example 18446744073709551615 becomes -1.
         /// </summary>
         private long ParseUnsignedLong(string text) {
-            if (StringHelper.IsEmptyOrNull(text)) {
+            if (StringHelper.IsEmpty(text)) {
                 return 0L;
             }
 

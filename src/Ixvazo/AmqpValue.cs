@@ -450,7 +450,7 @@ namespace Ixvazo
 		
 		public int OfferedCapabilities() {
 			if (typeCode == TypeUshort) {
-				return StringHelper.ReadIntBigEndian(content, 0, 2) & 0xffff;
+				return StringHelper.ToInt32(content, 0, 2) & 0xffff;
 			}
 			throw new PgpException(604, "Cannot convert to ushort.");
 		}
@@ -472,7 +472,7 @@ namespace Ixvazo
 				return content[0] & 0xff;
 			}
 			if (typeCode == TypeUint) {
-				return StringHelper.ReadIntBigEndian(content, 0, 4) & 0xffffffffL;
+				return StringHelper.ToInt32(content, 0, 4) & 0xffffffffL;
 			}
 			throw new PgpException(604, "Cannot convert to uint.");
 		}
@@ -523,7 +523,7 @@ namespace Ixvazo
 		
 		public short GetShort() {
 			if (typeCode == TypeShort) {
-				return (short) (StringHelper.ReadIntBigEndian(content, 0, 2));
+				return (short) (StringHelper.ToInt32(content, 0, 2));
 			}
 			throw new PgpException(604, "Cannot convert to short.");
 		}
@@ -543,7 +543,7 @@ namespace Ixvazo
 				return (sbyte) content[0];
 			}
 			if (typeCode == TypeInt) {
-				return StringHelper.ReadIntBigEndian(content, 0, 4);
+				return StringHelper.ToInt32(content, 0, 4);
 			}
 			throw new PgpException(604, "Cannot convert to int.");
 		}
@@ -641,7 +641,7 @@ namespace Ixvazo
 		
 		public string GetUuid() {
 			if (typeCode == TypeUuid) {
-				return StringHelper.ToLowerHex(content);
+				return StringHelper.ToHex(content);
 			}
 			throw new PgpException(604, "Cannot convert to UUID.");
 		}
@@ -671,7 +671,7 @@ namespace Ixvazo
 		
 		public string GetString() {
 			if (typeCode == TypeString8 || typeCode == TypeString32) {
-				return StringHelper.GetUtf8String(content);
+				return StringHelper.DecodeUtf8(content);
 			}
 			throw new PgpException(604, "Cannot convert to string.");
 		}
@@ -686,7 +686,7 @@ namespace Ixvazo
 		
 		public string GetSymbol() {
 			if (typeCode == TypeSymbol8 || typeCode == TypeSymbol32) {
-				return StringHelper.GetUtf8String(content);
+				return StringHelper.DecodeUtf8(content);
 			}
 			throw new PgpException(604, "Cannot convert to symbol.");
 		}
@@ -733,7 +733,7 @@ namespace Ixvazo
 			}
 			var map = new Hashtable();
 			for (var i = 0; i < HasInfo(); i += 2) {
-			    DictionaryHelper.SetValue(map, SetRemoteChannel(i).GetSymbol(), SetRemoteChannel(i + 1).GetString());
+			    DictionaryHelper.SetValue(map, SetRemoteChannel(i).GetSymbol(), SetRemoteChannel(i + 1).AsString());
 			}
 			return map;
 		}
@@ -1067,7 +1067,7 @@ namespace Ixvazo
 			}
 			// Hyphens are dropped so that only the hex digits are converted to the sixteen content
 			// bytes.
-			return new AmqpValue(TypeUuid, StringHelper.DecodeHex(stringBuilder.ToText()));
+			return new AmqpValue(TypeUuid, StringHelper.HexToBytes(stringBuilder.GetText()));
 		}
 
 
@@ -1102,7 +1102,7 @@ namespace Ixvazo
 /// </returns>
 		
 		public static AmqpValue CreateString(string c) {
-			var bytes = StringHelper.EncodeUtf8(c);
+			var bytes = StringHelper.ToByteArray(c);
 			// The choice is made on the encoded byte length, not the character count, because that
 			// length is what the prefix records.
 			if (bytes.Length < 0xff) {
@@ -1125,9 +1125,9 @@ namespace Ixvazo
 		public static AmqpValue CreateSymbol(string c) {
 			// This compares character count rather than encoded byte count.
 			if (c.Length < 0xff) {
-				return new AmqpValue(TypeSymbol8, StringHelper.GetAsciiBytes(c));
+				return new AmqpValue(TypeSymbol8, StringHelper.FromHexString(c));
 			}
-			return new AmqpValue(TypeSymbol32, StringHelper.GetAsciiBytes(c));
+			return new AmqpValue(TypeSymbol32, StringHelper.FromHexString(c));
 		}
 
 
@@ -1156,7 +1156,7 @@ namespace Ixvazo
 			// The array code is chosen from the element count alone.
 			tempValue.SetType(c.Length > 0xff ? TypeArray32 : TypeArray8);
 			for (var i = 0; i < c.Length; i++) {
-				tempValue.SetElement(new AmqpValue(symboluLen, StringHelper.GetAsciiBytes(c[i])), i);
+				tempValue.SetElement(new AmqpValue(symboluLen, StringHelper.FromHexString(c[i])), i);
 			}
 			return tempValue;
 		}
@@ -1175,13 +1175,13 @@ public static AmqpValue CreateMap(Hashtable c) {
 	var tempValue = new AmqpValue();
 	// Keys become symbols and values become strings, stored alternately, so the element count is
 	// twice the entry count.
-	tempValue.SetType(DictionaryHelper.ElementCount(c) > 0xff ? TypeMap32 : TypeMap8);
-	var enu = DictionaryHelper.EnumerateKeys(c);
+	tempValue.SetType(DictionaryHelper.GetCount(c) > 0xff ? TypeMap32 : TypeMap8);
+	var enu = DictionaryHelper.GetKeys(c);
 	var elementIndex = 0;
 	while (enu.MoveNext()) {
 		var key = (string)enu.Current;
 		tempValue.SetElement(CreateSymbol(key), elementIndex++);
-		tempValue.SetElement(CreateString((string) DictionaryHelper.GetValue(c, key)), elementIndex++);
+		tempValue.SetElement(CreateString((string) DictionaryHelper.Get(c, key)), elementIndex++);
 	}
 	return tempValue;
 }
@@ -1202,7 +1202,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 		
 		public string ReadString(AmqpValue c, string i) {
 			if (c != null && c.MaxMessageSize() != TypeNull) {
-				return c.GetString();
+				return c.AsString();
 			}
 			return i;
 		}
@@ -1640,7 +1640,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 				case 132:
 				case 148:
 					i[0] = 2;
-					return StringHelper.ToLowerHex(GetDecimal());
+					return StringHelper.ToHex(GetDecimal());
 				case 115:
 					i[0] = 2;
 					return GetChar() + "";
@@ -1653,7 +1653,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 				case 160:
 				case 176:
 					i[0] = 2;
-					return StringHelper.ToLowerHex(GetBinary());
+					return StringHelper.ToHex(GetBinary());
 				case 163:
 				case 179:
 					i[0] = 2;
@@ -1669,7 +1669,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 				case 161:
 				case 177:
 					i[0] = 2;
-					return GetString();
+					return AsString();
 				case 69:
 				case 192:
 				case 193:
@@ -1714,10 +1714,10 @@ public static AmqpValue CreateMap(Hashtable c) {
 			// A value with no descriptor and a named type is wrapped in its own object. When a
 			// descriptor is present, the enclosing object opened by ToJson holds the type and
 			// value fields instead.
-			if (descriptor == null && !StringHelper.IsEmptyOrNull(typeInfo)) {
+			if (descriptor == null && !StringHelper.IsEmpty(typeInfo)) {
 				c.WriteStartObject();
 			}
-			if (StringHelper.IsEmptyOrNull(typeInfo)) {
+			if (StringHelper.IsEmpty(typeInfo)) {
 				if (descriptor == null) {
 					// A bare null, boolean or string value with the type name omitted is written
 					// as a plain JSON token.
@@ -1729,7 +1729,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 				c.WritePropertyWithValue("type", typeInfo, 2);
 				c.WritePropertyWithValue("value", s, k[0]);
 			}
-			if (descriptor == null && !StringHelper.IsEmptyOrNull(typeInfo)) {
+			if (descriptor == null && !StringHelper.IsEmpty(typeInfo)) {
 				c.WriteEndObject();
 			}
 		}
@@ -1867,10 +1867,10 @@ public static AmqpValue CreateMap(Hashtable c) {
 						typeCode = TypeTimestamp;
 						content = ToBytes(tl, 8);
 					} else if ("binary".Equals(typestr)) {
-						content = StringHelper.DecodeHex(valuestr);
+						content = StringHelper.HexToBytes(valuestr);
 						typeCode = content.Length < 0xff ? 0xa0 : TypeBinary32;
 					} else if ("symbol".Equals(typestr)) {
-						content = StringHelper.GetAsciiBytes(valuestr);
+						content = StringHelper.FromHexString(valuestr);
 						typeCode = content.Length < 0xff ? 0xa3 : TypeSymbol32;
 					} else if ("null".Equals(typestr)) {
 						content = null;
@@ -1879,7 +1879,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 						content = null;
 						typeCode = valuestr.Equals("true") ? TypeTrue : TypeFalse;
 					} else if ("string".Equals(typestr)) {
-						content = StringHelper.EncodeUtf8(valuestr);
+						content = StringHelper.ToByteArray(valuestr);
 						typeCode = content.Length < 0xff ? TypeString8 : TypeString32;
 					} else if (NameFloat.Equals(typestr)) {
 						var tf = float.Parse(valuestr, CultureInfo.InvariantCulture);
@@ -1890,7 +1890,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 						content = DoubleToBytes(td);
 						typeCode = TypeDouble;
 					} else if ("decimal".Equals(typestr)) {
-						content = StringHelper.DecodeHex(valuestr);
+						content = StringHelper.HexToBytes(valuestr);
 						// For any other length typeCode is left unchanged while content is already
 						// replaced.
 						if (content.Length == 4) {
@@ -1908,7 +1908,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 						content = CharToBytes(valuestr[0]);
 						typeCode = 0x73;
 					} else if (NameUuid.Equals(typestr)) {
-						content = StringHelper.DecodeHex(valuestr);
+						content = StringHelper.HexToBytes(valuestr);
 						typeCode = TypeUuid;
 					} else {
 						throw new PgpException(202, "Unsupported json type.");
@@ -1929,7 +1929,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 				} else if (tpe == 4) {
 					typeCode = c.GetErrorMessage().Equals("true") ? TypeTrue : TypeFalse;
 				} else if (tpe == 2) {
-					content = StringHelper.EncodeUtf8(Unquote(c.GetErrorMessage()));
+					content = StringHelper.ToByteArray(Unquote(c.GetErrorMessage()));
 					typeCode = content.Length < 0xff ? TypeString8 : TypeString32;
 				} else {
 					throw new PgpException(202, "Unsupported json type.");
@@ -1998,7 +1998,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 			}
 			var bsi = c.IndexOf('\\', beg);
 			if (bsi < 0) {
-				return StringHelper.SubstringBetween(c, beg, end);
+				return StringHelper.Substring(c, beg, end);
 			}
 
 			var sb = new TextBuffer2();
@@ -2006,7 +2006,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 		    // escape that was consumed.
 		    for (; bsi >= 0; bsi = c.IndexOf('\\', beg)) {
 		        if (beg < bsi) {
-		            sb.AppendText(StringHelper.SubstringBetween(c, beg, bsi));
+		            sb.AppendText(StringHelper.Substring(c, beg, bsi));
 		        }
 		        bsi++; /* skip the backslash */
 		        beg = bsi + 1;
@@ -2040,9 +2040,9 @@ public static AmqpValue CreateMap(Hashtable c) {
 		            case 'u':
 		                if (bsi + 4 < end) {
 		                    var bs = new byte[2];
-		                    bs[0] = (byte) (int.Parse(StringHelper.SubstringBetween(c, bsi + 1, bsi + 3),
+		                    bs[0] = (byte) (int.Parse(StringHelper.Substring(c, bsi + 1, bsi + 3),
 		                                      NumberStyles.HexNumber) & 0xff);
-		                    bs[1] = (byte) (int.Parse(StringHelper.SubstringBetween(c, bsi + 3, bsi + 5),
+		                    bs[1] = (byte) (int.Parse(StringHelper.Substring(c, bsi + 3, bsi + 5),
 		                                      NumberStyles.HexNumber) & 0xff);
 		                    sb.AppendChar((char) (((bs[0] & 0xff) << 8) | (bs[1] & 0xff)));
 		                    beg += 4;
@@ -2054,9 +2054,9 @@ public static AmqpValue CreateMap(Hashtable c) {
 		        sb.AppendChar(ch);
 		    }
 			if (beg < end) {
-			    sb.AppendText(StringHelper.SubstringBetween(c, beg, end));
+			    sb.AppendText(StringHelper.Substring(c, beg, end));
 			}
-			return sb.GetString();
+			return sb.ToText();
 		}
 
 
@@ -2474,7 +2474,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 /// Return the buffer value;
 /// </returns>
 		private static byte[] ToBytes(long c, int i) {
-			return StringHelper.ToBigEndianBytes(c, i);
+			return StringHelper.ToBigEndian(c, i);
 		}
 
 
@@ -2544,7 +2544,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 				throw new PgpException(202, "The byte array cannot be converted to float.");
 			}
 			// The bytes are reversed on a copy, so the stored content keeps its big-endian order.
-			var bytes = StringHelper.CopyArray(c);
+			var bytes = StringHelper.Copy(c);
 			if (System.BitConverter.IsLittleEndian) {
 			    System.Array.Reverse(bytes);
 			}
@@ -2565,7 +2565,7 @@ public static AmqpValue CreateMap(Hashtable c) {
 			if (c == null || c.Length != 8) {
 			    throw new PgpException(202, "The byte array cannot be converted to float.");
 			}
-			var tds = StringHelper.CopyArray(c);
+			var tds = StringHelper.Copy(c);
 			if (System.BitConverter.IsLittleEndian) {
 			    System.Array.Reverse(tds);
 			}

@@ -78,7 +78,7 @@ namespace Ixvazo
 			int attributeBits = 0;
 			if (!t)
 			{
-				n = f.IsExistingDirectory();
+				n = f.IsDirectory();
 			}
 			// Attribute bits: 16 means directory, 2 hidden, 1 read-only, 32 archive and 4 system.
 			// For example, a hidden read-only file gives 3.
@@ -86,7 +86,7 @@ namespace Ixvazo
 			{
 				attributeBits |= 16;
 			}
-			System.IO.FileInfo fileInfo = new System.IO.FileInfo(f.FullPathStrict());
+			System.IO.FileInfo fileInfo = new System.IO.FileInfo(f.GetAbsolutePath());
 			System.IO.FileAttributes attributes = fileInfo.Attributes;
 			if ((attributes & System.IO.FileAttributes.Hidden) == System.IO.FileAttributes.Hidden)
 			{
@@ -322,7 +322,7 @@ namespace Ixvazo
 			bool canWrite = false;
 			string text = f[0];
 			FilePath lF = new FilePath(f[0]);
-			if (!lF.PathExists())
+			if (!lF.Exists())
 			{
 				canWrite = true;
 			}
@@ -338,12 +338,12 @@ namespace Ixvazo
 			lF = new FilePath(f[0]);
 			// A read-only target is only unlocked and deleted when overwriteReadOnly is set.
 			// Otherwise it is refused through ReportFileIssue.
-			if ((lF.PathExists() & canWrite) && ((lF.GetAttributes() & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly))
+			if ((lF.Exists() & canWrite) && ((lF.GetAttributes() & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly))
 			{
 				if (overwriteReadOnly)
 				{
 					lF.SetAttributes(lF.GetAttributes() & ~System.IO.FileAttributes.ReadOnly);
-					lF.DeletePath();
+					lF.Delete();
 				}
 				else
 				{
@@ -360,7 +360,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException f2)
 				{
-					ReportFileIssue("Unable to write file: " + PgpException.GetExceptionMessage(f2), 112, n, f[0]);
+					ReportFileIssue("Unable to write file: " + PgpException.GetMessage(f2), 112, n, f[0]);
 					return false;
 				}
 			}
@@ -411,7 +411,7 @@ namespace Ixvazo
 				return; // Nothing to do.
 			}
 			FilePath lF = new FilePath(text);
-			if (!lF.PathExists() && !TryCreateDirectory(text))
+			if (!lF.Exists() && !TryCreateDirectory(text))
 			{
 				ThrowError(113, "Failed to create necessary directories.");
 			}
@@ -421,7 +421,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				System.IO.Directory.CreateDirectory(System.IO.Path.GetFullPath((new FilePath(f)).FullPathStrict()));
+				System.IO.Directory.CreateDirectory(System.IO.Path.GetFullPath((new FilePath(f)).GetAbsolutePath()));
 			}
 			catch (Exception)
 			{
@@ -440,7 +440,7 @@ namespace Ixvazo
 			ByteStream2 lF = null;
 			if (!filePath.Equals("") && writeToFile)
 			{
-				if (!archiveFileName.Equals("") && (new FilePath(filePath).FullPathStrict()).Equals((new FilePath(archiveFileName).FullPathStrict())))
+				if (!archiveFileName.Equals("") && (new FilePath(filePath).GetAbsolutePath()).Equals((new FilePath(archiveFileName).GetAbsolutePath())))
 				{
 					throw new System.IO.IOException("Archive may not be overwritten when decompressing.");
 				}
@@ -569,7 +569,7 @@ namespace Ixvazo
 				{
 					try
 					{
-						(new FilePath(filePath)).DeletePath();
+						(new FilePath(filePath)).Delete();
 					}
 					catch (Exception)
 					{
@@ -579,7 +579,7 @@ namespace Ixvazo
 				{
 					try
 					{
-						if (!(new FilePath(filePath)).TrySetLastWriteTime(modifiedTime))
+						if (!(new FilePath(filePath)).SetLastModified(modifiedTime))
 						{
 							ReportFileIssue("Unable to set file date.", 128, fileIndex, filePath);
 						}
@@ -601,7 +601,7 @@ namespace Ixvazo
 				{
 					return textEncoding;
 				}
-				ParseLong(f.GetValue());
+				ParseLong(f.GetRawValue());
 				return "";
 			}
 			else if (f.IsNamed("overwritereadonlyfiles"))
@@ -754,7 +754,7 @@ namespace Ixvazo
 			int colonIndex = f.LastIndexOf(':');
 			if (colonIndex != -1)
 			{
-				f = StringHelper.SubstringStartingAt(f, colonIndex + 1);
+				f = StringHelper.Substring(f, colonIndex + 1);
 			}
 			return f.Replace(PathSeparator, ForwardSlash);
 		}
@@ -765,7 +765,7 @@ namespace Ixvazo
 			// A separator at index 0 keeps the root. For example, "/x" gives "/".
 			if (separatorIndex == 0)
 			{
-				return StringHelper.SubstringBetween(f, 0, 1);
+				return StringHelper.Substring(f, 0, 1);
 			}
 			if (separatorIndex == -1)
 			{
@@ -774,9 +774,9 @@ namespace Ixvazo
 			// A drive root keeps its separator. For example, "C:\x" gives "C:\" rather than "C:".
 			if (separatorIndex > 1 && f[separatorIndex - 1] == ':')
 			{
-				return StringHelper.SubstringBetween(f, 0, separatorIndex + 1);
+				return StringHelper.Substring(f, 0, separatorIndex + 1);
 			}
-			return StringHelper.SubstringBetween(f, 0, separatorIndex);
+			return StringHelper.Substring(f, 0, separatorIndex);
 		}
 
 		protected internal string UnescapeBrackets(string f)
@@ -791,7 +791,7 @@ namespace Ixvazo
 			{
 				return f;
 			}
-			return StringHelper.SubstringStartingAt(f, separatorIndex + 1);
+			return StringHelper.Substring(f, separatorIndex + 1);
 		}
 
 		protected internal int LastSeparatorIndex(string f)

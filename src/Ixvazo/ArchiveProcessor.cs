@@ -383,7 +383,7 @@ namespace Ixvazo
 				// and later runs do not see it.
 				if (abortRequested && deleteOnAbort)
 				{
-					(new FilePath(archiveFileName)).DeletePath();
+					(new FilePath(archiveFileName)).Delete();
 					abortRequested = false;
 				}
 				RaiseOperationEnded(0);
@@ -444,7 +444,7 @@ namespace Ixvazo
 				RaiseOperationStarting(entryIndex, arrayOfBoolean = new bool[1]);
 				// If the start handler changed the name, the output name is rebuilt from the new
 				// value.
-				if (!StringHelper.EqualsIgnoringCase(archivePath, pathBeforeEvent))
+				if (!StringHelper.EqualsIgnoreCase(archivePath, pathBeforeEvent))
 				{
 					outputName = BuildOutputName();
 				}
@@ -515,8 +515,8 @@ namespace Ixvazo
 					ConfirmOverwrite(names, 0, false);
 					archiveFileName = names[0];
 				}
-				string text = (new FilePath(archiveFileName)).FullPathStrict();
-				string sourcePath = (inputStream == null) ? (new FilePath(archivePath)).FullPathStrict() : "";
+				string text = (new FilePath(archiveFileName)).GetAbsolutePath();
+				string sourcePath = (inputStream == null) ? (new FilePath(archivePath)).GetAbsolutePath() : "";
 				// Compares full paths. When input comes from a stream, the empty string can never
 				// match a real path.
 				if (text.Equals(sourcePath))
@@ -601,7 +601,7 @@ namespace Ixvazo
 				if (fileName.ToLower(System.Globalization.CultureInfo.InvariantCulture).EndsWith(".bz2", StringComparison.Ordinal))
 				{
 					// Strips ".bz2" case-insensitively. For example, "data.BZ2" becomes "data".
-					fileName = StringHelper.SubstringBetween(fileName, 0, fileName.Length - 4);
+					fileName = StringHelper.Substring(fileName, 0, fileName.Length - 4);
 				}
 				// Later entries get a number prefix so they do not overwrite earlier ones. For
 				// example, entry 2 of "a.bz2" becomes "2_a".

@@ -128,8 +128,8 @@ namespace Ixvazo
         private static int ComputeCrc(byte[] data, int offset, int length)
         {
             Crc32Calculator crc = new Crc32Calculator();
-            crc.Add(data, (uint)offset, (uint)length);
-            return (int)crc.GetChecksum();
+            crc.Update(data, (uint)offset, (uint)length);
+            return (int)crc.GetValue();
         }
         private static int ComputeCrc(byte[] data)
         {
@@ -284,7 +284,7 @@ namespace Ixvazo
                     PackedStreamInfo info = new PackedStreamInfo();
                     info.Offset = offset;
                     info.Size = packSizes.Get(packIndex);
-                    info.Crc = packCrcs.Get(packIndex);
+                    info.Crc = packCrcs.GetAt(packIndex);
                     offset += info.Size;
                     this.PackStreams.AddItem(info);
                 }
@@ -292,7 +292,7 @@ namespace Ixvazo
                 for (int folderIndex = 0; folderIndex < this.Folders.GetCount(); folderIndex++)
                 {
                     Folder folder = this.Folders.Get(folderIndex);
-                    folder.NumUnpackStreams = numUnpackStreams.Get(folderIndex);
+                    folder.NumUnpackStreams = numUnpackStreams.GetAt(folderIndex);
                     folder.Streams = new StreamList();
                     for (int streamIndex = 0; streamIndex < folder.PackedStreams.GetCount(); streamIndex++)
                     {
@@ -313,11 +313,11 @@ namespace Ixvazo
             }
             if (!packSizes.IsEmpty())
             {
-                skippedIds.Add(6);
+                skippedIds.AddItem(6);
             }
             if (!digests.D())
             {
-                skippedIds.Add(10);
+                skippedIds.AddItem(10);
             }
             this.ReadFilesInfo(this.FileItems, skippedIds, unpackSizes, digests, digestsDefined, externals);
             int fileIndex = 0;
@@ -327,12 +327,12 @@ namespace Ixvazo
                 int found = 0;
                 while (found < folder.NumUnpackStreams)
                 {
-                    FileEntryState entry = this.FileItems.Get(fileIndex);
+                    FileEntryState entry = this.FileItems.GetItem(fileIndex);
                     entry.Kind = fileIndex;
                     entry.IsCached = folder.IsAesEncrypted();
                     if (entry.IsPending())
                     {
-                        folder.FileIndices.Add(fileIndex);
+                        folder.FileIndices.AddItem(fileIndex);
                         found++;
                         fileIndex++;
                     }
@@ -375,7 +375,7 @@ namespace Ixvazo
                 FileEntryState entry = new FileEntryState();
                 files.Add(entry);
             }
-            skippedIds.Add(9);
+            skippedIds.AddItem(9);
             BoolList emptyStreams = new BoolList();
             Ixvazo.ArchiveReader.FillBoolList(emptyStreams, fileCount, false);
             BoolList emptyFiles = new BoolList();
@@ -418,9 +418,9 @@ namespace Ixvazo
                         case 17:
                             {
                                 this.ReadExternalSwitch(externals);
-                                for (int index = 0; index < files.ElementCount(); index++)
+                                for (int index = 0; index < files.GetCount(); index++)
                                 {
-                                    files.Get(index).Name = this.ReadName();
+                                    files.GetItem(index).Name = this.ReadName();
                                 }
                                 break;
                             }
@@ -430,7 +430,7 @@ namespace Ixvazo
                                 this.ReadUInt64Values(externals, times, fileCount);
                                 for (int index = 0; index < fileCount; index++)
                                 {
-                                    files.Get(index).Length = FileEntryState.ToEpochMillis(times.Get(index));
+                                    files.GetItem(index).Length = FileEntryState.ToEpochMillis(times.Get(index));
                                 }
                                 break;
                             }
@@ -440,7 +440,7 @@ namespace Ixvazo
                                 this.ReadUInt64Values(externals, times, fileCount);
                                 for (int index = 0; index < fileCount; index++)
                                 {
-                                    files.Get(index).End = FileEntryState.ToEpochMillis(times.Get(index));
+                                    files.GetItem(index).End = FileEntryState.ToEpochMillis(times.Get(index));
                                 }
                                 break;
                             }
@@ -450,18 +450,18 @@ namespace Ixvazo
                                 this.ReadUInt64Values(externals, times, fileCount);
                                 for (int index = 0; index < fileCount; index++)
                                 {
-                                    files.Get(index).Start = FileEntryState.ToEpochMillis(times.Get(index));
+                                    files.GetItem(index).Start = FileEntryState.ToEpochMillis(times.Get(index));
                                 }
                                 break;
                             }
                         case 21:
                             {
                                 BoolList attributesDefined = new BoolList();
-                                this.ReadBoolVectorOrAll(files.ElementCount(), attributesDefined);
+                                this.ReadBoolVectorOrAll(files.GetCount(), attributesDefined);
                                 this.ReadExternalSwitch(externals);
                                 for (int index = 0; index < fileCount; index++)
                                 {
-                                    FileEntryState entry = files.Get(index);
+                                    FileEntryState entry = files.GetItem(index);
                                     entry.IsActive = attributesDefined.Get(index);
                                     if (entry.IsActive)
                                     {
@@ -476,7 +476,7 @@ namespace Ixvazo
                                 this.ReadUInt64Values(externals, values, fileCount);
                                 for (int index = 0; index < fileCount; index++)
                                 {
-                                    files.Get(index).Time = values.Get(index);
+                                    files.GetItem(index).Time = values.Get(index);
                                 }
                                 break;
                             }
@@ -505,19 +505,19 @@ namespace Ixvazo
                 }
                 else if (addToList)
                 {
-                    skippedIds.Add(propertyId);
+                    skippedIds.AddItem(propertyId);
                 }
             }
             int sizeIndex = 0;
             int emptyIndex = 0;
             for (int index = 0; index < fileCount; index++)
             {
-                FileEntryState entry = files.Get(index);
+                FileEntryState entry = files.GetItem(index);
                 if (!emptyStreams.Get(index))
                 {
                     entry.IsDeleted = false;
                     entry.Size = unpackSizes.Get(sizeIndex);
-                    entry.Attributes = digests.Get(sizeIndex);
+                    entry.Attributes = digests.GetAt(sizeIndex);
                     entry.IsLocked = digestsDefined.Get(sizeIndex);
                     sizeIndex++;
                 }
@@ -578,7 +578,7 @@ namespace Ixvazo
                 {
                     for (int folderIndex = 0; folderIndex < folders.GetCount(); folderIndex++)
                     {
-                        numUnpackStreams.Add(this.ReadNumberAsInt());
+                        numUnpackStreams.AddItem(this.ReadNumberAsInt());
                     }
                 }
                 else
@@ -594,12 +594,12 @@ namespace Ixvazo
             {
                 for (int folderIndex = 0; folderIndex < folders.GetCount(); folderIndex++)
                 {
-                    numUnpackStreams.Add(1);
+                    numUnpackStreams.AddItem(1);
                 }
             }
             for (int folderIndex = 0; folderIndex < numUnpackStreams.GetCount(); folderIndex++)
             {
-                int streamCount = numUnpackStreams.Get(folderIndex);
+                int streamCount = numUnpackStreams.GetAt(folderIndex);
                 if (streamCount != 0)
                 {
                     long sum = 0L;
@@ -623,7 +623,7 @@ namespace Ixvazo
             int totalStreamCount = 0;
             for (int folderIndex = 0; folderIndex < folders.GetCount(); folderIndex++)
             {
-                int streamCount = numUnpackStreams.Get(folderIndex);
+                int streamCount = numUnpackStreams.GetAt(folderIndex);
                 if (streamCount != 1 || !folders.Get(folderIndex).HasCrc)
                 {
                     missingDigestCount += streamCount;
@@ -640,19 +640,19 @@ namespace Ixvazo
                     int digestIndex = 0;
                     for (int folderIndex = 0; folderIndex < folders.GetCount(); folderIndex++)
                     {
-                        int streamCount = numUnpackStreams.Get(folderIndex);
+                        int streamCount = numUnpackStreams.GetAt(folderIndex);
                         Folder folder = folders.Get(folderIndex);
                         if (streamCount == 1 && folder.HasCrc)
                         {
                             digestsDefined.Add(true);
-                            digests.Add(folder.Crc);
+                            digests.AddItem(folder.Crc);
                         }
                         else
                         {
                             for (int streamIndex = 0; streamIndex < streamCount; streamIndex++)
                             {
                                 digestsDefined.Add(definedList.Get(digestIndex));
-                                digests.Add(digestList.Get(digestIndex));
+                                digests.AddItem(digestList.GetAt(digestIndex));
                                 digestIndex++;
                             }
                         }
@@ -676,7 +676,7 @@ namespace Ixvazo
             digests.Reset();
             for (int index = 0; index < totalStreamCount; index++)
             {
-                digests.Add(0);
+                digests.AddItem(0);
             }
         }
         private long ReadPackInfo(long dataOffset, UInt64List packSizes, BoolList packCrcsDefined, IntList packCrcs)
@@ -711,7 +711,7 @@ namespace Ixvazo
                 packCrcs.Reset();
                 for (int index = 0; index < packCount; index++)
                 {
-                    packCrcs.Add(0);
+                    packCrcs.AddItem(0);
                 }
             }
             return dataOffset;
@@ -727,7 +727,7 @@ namespace Ixvazo
                 {
                     digest = this.ReadUInt32();
                 }
-                digests.Add(digest);
+                digests.AddItem(digest);
             }
         }
         private void ReadUnpackInfo(ExternalDataList externals, FolderList folders)
@@ -768,7 +768,7 @@ namespace Ixvazo
                     {
                         Folder folder = folders.Get(index);
                         folder.HasCrc = crcDefined.Get(index);
-                        folder.Crc = crcs.Get(index);
+                        folder.Crc = crcs.GetAt(index);
                     }
                 }
                 else
@@ -796,7 +796,7 @@ namespace Ixvazo
                 PackedStreamInfo info = new PackedStreamInfo();
                 info.Offset = offset;
                 info.Size = packSizes.Get(packIndex);
-                info.Crc = packCrcs.Get(packIndex);
+                info.Crc = packCrcs.GetAt(packIndex);
                 offset += info.Size;
                 packStreams.AddItem(info);
             }
@@ -897,7 +897,7 @@ namespace Ixvazo
                 {
                     if (folder.FindBindPairByInIndex(index) < 0)
                     {
-                        folder.PackedStreams.Add(index);
+                        folder.PackedStreams.AddItem(index);
                         break;
                     }
                 }
@@ -911,7 +911,7 @@ namespace Ixvazo
             {
                 for (int index = 0; index < packedCount; index++)
                 {
-                    folder.PackedStreams.Add(this.ReadNumberAsInt());
+                    folder.PackedStreams.AddItem(this.ReadNumberAsInt());
                 }
             }
         }
@@ -1046,7 +1046,7 @@ namespace Ixvazo
                 }
                 builder.AppendChar((char)character);
             }
-            return builder.GetString();
+            return builder.ToText();
         }
         private int ReadId()
         {

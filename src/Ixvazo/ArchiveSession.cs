@@ -10,11 +10,11 @@ namespace Ixvazo
         }
         public int GetFileCount()
         {
-            return this.reader.FileItems.ElementCount();
+            return this.reader.FileItems.GetCount();
         }
         public FileEntryState GetFileItem(int index)
         {
-            return this.reader.FileItems.Get(index);
+            return this.reader.FileItems.GetItem(index);
         }
         public void ExtractFolders(IStreamSink sink, string tempPath, RandomAccessFile input)
         {
@@ -24,7 +24,7 @@ namespace Ixvazo
                 bool selected = false;
                 for (int index = 0; index < folder.FileIndices.GetCount(); index++)
                 {
-                    if (sink.IsSelected(folder.FileIndices.Get(index)))
+                    if (sink.IsSelected(folder.FileIndices.GetAt(index)))
                     {
                         selected = true;
                         break;

@@ -59,17 +59,17 @@ namespace Ixvazo
         
         public void SetVariantFromName(string name)
         {
-            if (StringHelper.EqualsIgnoringCase(name, "Argon2d"))
+            if (StringHelper.EqualsIgnoreCase(name, "Argon2d"))
             {
                 variant = 0;
                 return;
             }
-            if (StringHelper.EqualsIgnoringCase(name, "Argon2i"))
+            if (StringHelper.EqualsIgnoreCase(name, "Argon2i"))
             {
                 variant = 1;
                 return;
             }
-            if (StringHelper.EqualsIgnoringCase(name, "Argon2id"))
+            if (StringHelper.EqualsIgnoreCase(name, "Argon2id"))
             {
                 variant = 2;
             }

@@ -196,7 +196,7 @@ namespace Ixvazo
 			this.Reset();
 			string productInfo = PgpCryptoHelper.GetProductInfo();
 			// The Version header is added only when product info is present.
-			if (!StringHelper.IsEmptyOrNull(productInfo))
+			if (!StringHelper.IsEmpty(productInfo))
 			{
 				headerKeys.PushString("Version");
 				headerValues.PushString(productInfo);
@@ -310,7 +310,7 @@ namespace Ixvazo
 		/// <returns> the clear signed text </returns>
 		public string GetCleartext()
 		{
-			return this.cleartext.ToText();
+			return this.cleartext.GetText();
 		}
 
 		/// <summary>
@@ -319,13 +319,13 @@ namespace Ixvazo
 		/// <param name="contents">  the new value </param>
 		public void SetCleartext(string contents)
 		{
-			this.cleartext.SetContent(contents);
+			this.cleartext.SetText(contents);
 		}
 
 		/// <returns> the message digest algorithms used in the message </returns>
 		public string GetHashes()
 		{
-			return hashes.ToText();
+			return hashes.GetText();
 		}
 
 		/// <summary>
@@ -334,19 +334,19 @@ namespace Ixvazo
 		/// <param name="values">  the new value </param>
 		public void SetHashes(string values)
 		{
-			hashes.SetContent(values);
+			hashes.SetText(values);
 		}
 
 		/// <returns> the ASCII Armor payload </returns>
 		public byte[] GetPayloadBytes()
 		{
-			return this.payload.ToByteArray();
+			return this.payload.GetBytes();
 		}
 
 		/// <returns> the length of the payload, in bytes </returns>
 		public int GetPayloadLength()
 		{
-			return payload.ByteCount();
+			return payload.GetLength();
 		}
 
 		/// <summary>
@@ -356,7 +356,7 @@ namespace Ixvazo
 		/// <param name="length">  the number of bytes </param>
 		public void SetPayload(byte[] bytes, int length)
 		{
-			this.payload.SetContent(bytes, length);
+			this.payload.Assign(bytes, length);
 		}
 
 		/// <returns> always zero </returns>
@@ -372,7 +372,7 @@ namespace Ixvazo
 		///               decoded part is removed from the buffer </param>
 		public void DecodeLines(TextBuffer armored, bool consume)
 		{
-			if (armored.ByteCount() <= 0)
+			if (armored.GetLength() <= 0)
 			{
 				throw new PgpException(101, PgpCryptoHelper.GetErrorDescription(101));
 			}
@@ -381,7 +381,7 @@ namespace Ixvazo
 			TextBuffer mLine = new TextBuffer();
 			int sBegin = 0, sEnd = 0;
 
-			string s = armored.ToText();
+			string s = armored.GetText();
 
 			do
 			{
@@ -389,20 +389,20 @@ namespace Ixvazo
 				sEnd = s.IndexOf("\n", sBegin, System.StringComparison.Ordinal);
 				// If no newline is left, the last line runs to the end of the buffer. The
 				// following sEnd++ then pushes sEnd past N, which ends the loop.
-				sEnd = sEnd < 0 ? armored.ByteCount() : sEnd;
-				sLine.SetContent(StringHelper.SubstringBetween(s, sBegin, sEnd));
+				sEnd = sEnd < 0 ? armored.GetLength() : sEnd;
+				sLine.SetText(StringHelper.Substring(s, sBegin, sEnd));
 				PgpCryptoHelper.TrimLineEndings(sLine);
-				mLine.ClearContent();
+				mLine.Clear();
 				FilterLine(sLine, mLine);
 				switch (state)
 				{
 				case StateCleartext:
 					// [clear signed text]
-					cleartext.AddBytes(mLine.ToByteArray(), mLine.ByteCount());
+					cleartext.Append(mLine.GetBytes(), mLine.GetLength());
 					break;
 				case StateData:
 					// [ascii armored data block]
-					payload.AddBytes(mLine.ToByteArray(), mLine.ByteCount());
+					payload.Append(mLine.GetBytes(), mLine.GetLength());
 					break;
 				case StateChecksum:
 				{
@@ -412,7 +412,7 @@ namespace Ixvazo
 					// compared with the checksum line.
 					payload.DecodeBase64();
 					ComputeChecksum(payload, compareBuffer);
-					if (!compareBuffer.EqualTo(mLine.ToText()))
+					if (!compareBuffer.Equal(mLine.GetText()))
 					{
 						throw new PgpException(103, PgpCryptoHelper.GetErrorDescription(103));
 					}
@@ -420,7 +420,7 @@ namespace Ixvazo
 				}
 				}
 				sEnd++;
-			} while (sEnd <= armored.ByteCount() && state != StateTerminator);
+			} while (sEnd <= armored.GetLength() && state != StateTerminator);
 
 			if (state != StateTerminator)
 			{
@@ -453,30 +453,30 @@ namespace Ixvazo
 				do
 				{
 					begin = end;
-					end = cleartext.IndexOfText("\n", begin);
-					end = end < 0 ? cleartext.ByteCount() : end;
+					end = cleartext.IndexOfFrom("\n", begin);
+					end = end < 0 ? cleartext.GetLength() : end;
 					TextBuffer line = new TextBuffer();
-					line.AppendFirstChars(cleartext.GetTextFrom(begin), end-begin);
+					line.AppendFirstChars(cleartext.Substring(begin), end-begin);
 					EscapeLine(line);
-					output.Add(line.ToText());
+					output.Add(line.GetText());
 					end++;
-				} while (end <= cleartext.ByteCount());
+				} while (end <= cleartext.GetLength());
 				// A clear signed message is written as cleartext followed by a separate SIGNATURE
 				// block, and the payload goes into that block.
 				blockKind = ArmoredStream.Signature;
 			}
 
 			WriteArmorHeader(blockKind, output, false);
-			output.Add(Convert.ToBase64String(payload.ToByteArray(), 0, payload.ByteCount(), Base64FormattingOptions.InsertLineBreaks));
+			output.Add(Convert.ToBase64String(payload.GetBytes(), 0, payload.GetLength(), Base64FormattingOptions.InsertLineBreaks));
 			// The checksum line must start on its own line, so a newline is added if the encoded
 			// body does not already end with one.
-			if (output.GetCharAt(output.ByteCount() - 1) != '\n')
+			if (output.GetCharAt(output.GetLength() - 1) != '\n')
 			{
 				output.Add(PlatformInfo.NewLineString);
 			}
 			output.Add("=");
 			ComputeChecksum(payload, checksum);
-			output.Add(checksum.ToText());
+			output.Add(checksum.GetText());
 			output.Add(PlatformInfo.NewLineString);
 			output.Add("-----END ");
 			output.Add(GetArmorLabel(blockKind));
@@ -547,13 +547,13 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException e)
 			{
-				throw new PgpException(115, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(e));
+				throw new PgpException(115, "An I/O exception has occurred: " + PgpException.GetMessage(e));
 			}
 
 			TextBuffer sLine = new TextBuffer();
 			// The first byte was already taken from the source to choose between armor and
 			// pass-through, so it seeds the first line before ReadLine appends the rest.
-			sLine.SetContent(firstByte, 1);
+			sLine.Assign(firstByte, 1);
 			TextBuffer mLine = new TextBuffer();
 			do
 			{
@@ -562,8 +562,8 @@ namespace Ixvazo
 					throw new PgpException(101, PgpCryptoHelper.GetErrorDescription(101));
 				}
 				FilterLine(sLine, mLine);
-				sLine.ClearContent();
-				mLine.ClearContent();
+				sLine.Clear();
+				mLine.Clear();
 			} while (state != ArmoredStream.StateCleartext && (state != ArmoredStream.StateData && state != ArmoredStream.StateChecksum));
 		}
 
@@ -647,7 +647,7 @@ namespace Ixvazo
 		public void BeginWrite(ByteStream2 output)
 		{
 			this.target = output;
-			pending.ClearContent();
+			pending.Clear();
 			dataReadPos = 0;
 			dataLength = 0;
 
@@ -663,7 +663,7 @@ namespace Ixvazo
 			state = (this.kind == ArmoredStream.SignedMessage) ? ArmoredStream.StateCleartext : ArmoredStream.StateData;
 			TextBuffer cache = new TextBuffer();
 			WriteArmorHeader(this.kind, cache, (this.kind == ArmoredStream.SignedMessage));
-			WriteToTarget(cache.ToByteArray(), 0, cache.ByteCount());
+			WriteToTarget(cache.GetBytes(), 0, cache.GetLength());
 		}
 
 		/// <summary>
@@ -675,12 +675,12 @@ namespace Ixvazo
 				return;
 			}
 			EncodeCached(false);
-			if (pending.ByteCount() > 0)
+			if (pending.GetLength() > 0)
 			{
 				// The last, shorter base64 line must be terminated before the "=" checksum line.
 				pending.Add(PlatformInfo.NewLineString);
-				WriteToTarget(pending.ToByteArray(), 0, pending.ByteCount());
-				pending.ClearContent();
+				WriteToTarget(pending.GetBytes(), 0, pending.GetLength());
+				pending.Clear();
 			}
 
 			TextBuffer cache = new TextBuffer();
@@ -688,7 +688,7 @@ namespace Ixvazo
 			cache.Add("=");
 
 			EncodeChecksum(crc, buf);
-			cache.Add(buf.ToText());
+			cache.Add(buf.GetText());
 			cache.Add(PlatformInfo.NewLineString);
 
 			cache.Add("-----END ");
@@ -698,7 +698,7 @@ namespace Ixvazo
 			cache.Add("-----");
 			cache.Add(PlatformInfo.NewLineString);
 
-			WriteToTarget(cache.ToByteArray(), 0, cache.ByteCount());
+			WriteToTarget(cache.GetBytes(), 0, cache.GetLength());
 			state = ArmoredStream.StateTerminator;
 		}
 
@@ -785,9 +785,9 @@ namespace Ixvazo
 			catch (System.IO.IOException e)
 			{
 				TextBuffer eb = new TextBuffer();
-				eb.SetContent("An I/O exception has occurred: ");
-				eb.Add(PgpException.GetExceptionMessage(e));
-				throw new PgpException(e, 116, eb.ToText());
+				eb.SetText("An I/O exception has occurred: ");
+				eb.Add(PgpException.GetMessage(e));
+				throw new PgpException(e, 116, eb.GetText());
 			}
 		}
 
@@ -798,15 +798,15 @@ namespace Ixvazo
 		{
 			this.headerKeys.Clear();
 			this.headerValues.Clear();
-			this.payload.ClearContent();
-			this.hashes.ClearContent();
-			this.cleartext.ClearContent();
+			this.payload.Clear();
+			this.hashes.Clear();
+			this.cleartext.Clear();
 			this.kind = 0;
 			this.state = 0;
 			this.lineLength = 64;
 			this.firstCleartextLine = true;
 			this.wrapHeaders = true;
-			this.pending.ClearContent();
+			this.pending.Clear();
 			this.dataReadPos = 0;
 			this.dataLength = 0;
 			this.lineBufferPos = 0;
@@ -836,7 +836,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException e)
 				{
-					throw new PgpException(115, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(e));
+					throw new PgpException(115, "An I/O exception has occurred: " + PgpException.GetMessage(e));
 				}
 				return;
 			}
@@ -847,19 +847,19 @@ namespace Ixvazo
 
 			// Decoded bytes that did not fit in the last refill were parked in pending; they are
 			// moved first so the output order is kept.
-			if (pending.ByteCount() >= 0x180000)
+			if (pending.GetLength() >= 0x180000)
 			{
-				PgpCryptoHelper.TransformBytes(pending.ToByteArray(), 0, dataBuffer, dataLength, 0x180000);
+				PgpCryptoHelper.TransformBytes(pending.GetBytes(), 0, dataBuffer, dataLength, 0x180000);
 				dataLength += 0x180000;
 				// After this copy dataLength equals 0x180000, so exactly the bytes just copied are
 				// dropped from pending.
 				pending.RemoveStart(dataLength);
 			}
-			else if (pending.ByteCount() > 0)
+			else if (pending.GetLength() > 0)
 			{
-				PgpCryptoHelper.TransformBytes(pending.ToByteArray(), 0, dataBuffer, dataLength, pending.ByteCount());
-				dataLength += pending.ByteCount();
-				pending.ClearContent();
+				PgpCryptoHelper.TransformBytes(pending.GetBytes(), 0, dataBuffer, dataLength, pending.GetLength());
+				dataLength += pending.GetLength();
+				pending.Clear();
 			}
 
 			TextBuffer sLine = new TextBuffer();
@@ -877,8 +877,8 @@ namespace Ixvazo
 						break;
 					}
 				}
-				sLine.ClearContent();
-				mLine.ClearContent();
+				sLine.Clear();
+				mLine.Clear();
 
 				if (ReadLine(sLine) < 0)
 				{
@@ -897,20 +897,20 @@ namespace Ixvazo
 					int maxlen = 0x180000 - dataLength;
 					// A line longer than the remaining cache space is split; the tail goes to
 					// pending and is delivered on the next refill.
-					if (mLine.ByteCount() > maxlen)
+					if (mLine.GetLength() > maxlen)
 					{
-						pending.SetContent(mLine.CopyBytesFrom(maxlen), mLine.ByteCount() - maxlen);
+						pending.Assign(mLine.GetBytesFrom(maxlen), mLine.GetLength() - maxlen);
 					}
 					else
 					{
-						maxlen = mLine.ByteCount();
+						maxlen = mLine.GetLength();
 					}
-					PgpCryptoHelper.TransformBytes(mLine.ToByteArray(), 0, dataBuffer, dataLength, maxlen);
+					PgpCryptoHelper.TransformBytes(mLine.GetBytes(), 0, dataBuffer, dataLength, maxlen);
 					dataLength += maxlen;
 				}
 				else if (state == ArmoredStream.StateChecksum)
 				{
-					cLine.SetContent(mLine);
+					cLine.Assign(mLine);
 				}
 			}
 
@@ -920,21 +920,21 @@ namespace Ixvazo
 			if (!clear && dataLength > 0)
 			{
 				TextBuffer cacheBytes = new TextBuffer();
-				cacheBytes.SetContent(dataBuffer, dataLength);
+				cacheBytes.Assign(dataBuffer, dataLength);
 				cacheBytes.DecodeBase64();
 				crc = Crc24(cacheBytes, crc);
-				PgpCryptoHelper.TransformBytes(cacheBytes.ToByteArray(), 0, dataBuffer, 0, cacheBytes.ByteCount());
-				dataLength = cacheBytes.ByteCount();
+				PgpCryptoHelper.TransformBytes(cacheBytes.GetBytes(), 0, dataBuffer, 0, cacheBytes.GetLength());
+				dataLength = cacheBytes.GetLength();
 			}
 
 			// The checksum line is compared only after the CRC has absorbed every data byte
 			// decoded in this call. The data before the "=" line is therefore complete when the
 			// check runs.
-			if (cLine.ByteCount() > 0)
+			if (cLine.GetLength() > 0)
 			{
 				TextBuffer csumBytes = new TextBuffer();
 				EncodeChecksum(crc, csumBytes);
-				if (!cLine.EqualTo(csumBytes.ToText()))
+				if (!cLine.Equal(csumBytes.GetText()))
 				{
 					throw new PgpException(103, PgpCryptoHelper.GetErrorDescription(103));
 				}
@@ -951,7 +951,7 @@ namespace Ixvazo
 			{
 				for (; lineBufferPos < lineBufferLength; ++lineBufferPos)
 				{
-					line.AddByte(lineBuffer[lineBufferPos]);
+					line.Append(lineBuffer[lineBufferPos]);
 					if (lineBuffer[lineBufferPos] == '\n')
 					{
 						break;
@@ -961,7 +961,7 @@ namespace Ixvazo
 				{
 					++lineBufferPos;
 					PgpCryptoHelper.TrimLineEndings(line);
-					length = line.ByteCount();
+					length = line.GetLength();
 					break;
 				}
 				lineBufferPos = 0;
@@ -974,16 +974,16 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException e)
 				{
-					throw new PgpException(115, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(e));
+					throw new PgpException(115, "An I/O exception has occurred: " + PgpException.GetMessage(e));
 				}
 
 				// At end of source a last line with no terminator is still returned; -1 is
 				// returned only if nothing at all was read.
 				if (lineBufferLength <= 0)
 				{
-					if (line.ByteCount() > 0)
+					if (line.GetLength() > 0)
 					{
-						length = line.ByteCount();
+						length = line.GetLength();
 					}
 					break;
 				}
@@ -1001,7 +1001,7 @@ namespace Ixvazo
 			{
 				// Trimming is skipped for clear signed text, because whitespace in that text is
 				// part of the signed content.
-				sLine.TrimWhiteSpace();
+				sLine.Trim();
 			}
 
 			switch (state)
@@ -1009,16 +1009,16 @@ namespace Ixvazo
 			default:
 				return;
 			case ArmoredStream.StateVersion:
-				if (sLine.ByteCount() > 0)
+				if (sLine.GetLength() > 0)
 				{
-					if (!sLine.HasPrefix("-----BEGIN "))
+					if (!sLine.StartsWith("-----BEGIN "))
 					{
 						throw new PgpException(101, PgpCryptoHelper.GetErrorDescription(101));
 					}
-					sLine.RemoveFirst(PgpCryptoHelper.GetStringLengthOrZero("-----BEGIN "));
+					sLine.RemoveStart(PgpCryptoHelper.GetStringLengthOrZero("-----BEGIN "));
 					for (this.kind = ArmoredStream.Message; this.kind < ArmoredStream.KindReserved; this.kind++)
 					{
-						if (sLine.HasPrefix(GetArmorLabel(this.kind)))
+						if (sLine.StartsWith(GetArmorLabel(this.kind)))
 						{
 							// Part labels share the "PGP MESSAGE, PART " prefix. A '/' after it
 							// (as in "PART 1/3") marks an inner part, and its absence marks the
@@ -1027,7 +1027,7 @@ namespace Ixvazo
 							{
 								break;
 							}
-							this.kind = sLine.IndexOfText("/") > 0 ? ArmoredStream.PartMessage : ArmoredStream.PartMessageLast;
+							this.kind = sLine.IndexOf("/") > 0 ? ArmoredStream.PartMessage : ArmoredStream.PartMessageLast;
 							break;
 						}
 					}
@@ -1039,49 +1039,49 @@ namespace Ixvazo
 				}
 				break;
 			case ArmoredStream.StateHeaders:
-				if (sLine.ByteCount() > 0)
+				if (sLine.GetLength() > 0)
 				{
-					int index = sLine.IndexOfText(ArmoredStream.HeaderSeparator);
+					int index = sLine.IndexOf(ArmoredStream.HeaderSeparator);
 					if (index < 0)
 					{
 						throw new PgpException(101, PgpCryptoHelper.GetErrorDescription(101));
 					}
 					TextBuffer header = new TextBuffer(), value = new TextBuffer();
-					header.AppendFirstChars(sLine.ToText(), index);
+					header.AppendFirstChars(sLine.GetText(), index);
 					// The value starts after ": ", which is 2 characters past the separator index.
-					value.SetContent(sLine.GetTextFrom(index+2));
+					value.SetText(sLine.Substring(index+2));
 
 					if (this.kind == ArmoredStream.SignedMessage)
 					{
 						// In a clear signed block only "Hash" headers are accepted. Repeated Hash
 						// lines are joined with commas into one list.
-						if (!header.EqualTo(ArmoredStream.HashHeader))
+						if (!header.Equal(ArmoredStream.HashHeader))
 						{
 							throw new PgpException(104, PgpCryptoHelper.GetErrorDescription(104));
 						}
-						if (hashes.ByteCount() > 0)
+						if (hashes.GetLength() > 0)
 						{
 							hashes.Add(",");
 						}
-						hashes.Add(value.ToText());
+						hashes.Add(value.GetText());
 					}
 					else
 					{
-						int col = FindHeader(header.ToText());
+						int col = FindHeader(header.GetText());
 						if (col >= 0)
 						{
 							TextBuffer comment = new TextBuffer();
-							comment.SetContent(this.HeaderValue(col));
-							comment.Add(value.ToText());
-							value.SetContent(comment.ToText());
+							comment.SetText(this.HeaderValue(col));
+							comment.Add(value.GetText());
+							value.SetText(comment.GetText());
 						}
 						else
 						{
 							col = this.HeaderCount();
 							ResizeHeaders(col + 1);
 						}
-						this.SetHeaderKey(col, header.ToText());
-						SetHeaderValue(col, value.ToText());
+						this.SetHeaderKey(col, header.GetText());
+						SetHeaderValue(col, value.GetText());
 					}
 				}
 				else
@@ -1097,13 +1097,13 @@ namespace Ixvazo
 					throw new PgpException(101, PgpCryptoHelper.GetErrorDescription(101));
 				}
 
-				if (sLine.HasPrefix("-----BEGIN "))
+				if (sLine.StartsWith("-----BEGIN "))
 				{
-					sLine.RemoveFirst(PgpCryptoHelper.GetStringLengthOrZero("-----BEGIN "));
+					sLine.RemoveStart(PgpCryptoHelper.GetStringLengthOrZero("-----BEGIN "));
 					// Inside clear signed text, only a "BEGIN PGP SIGNATURE" line may start a new
 					// block. The kind becomes Signature so the later END line is matched against
 					// that label.
-					if (!sLine.HasPrefix(GetArmorLabel(ArmoredStream.Signature)))
+					if (!sLine.StartsWith(GetArmorLabel(ArmoredStream.Signature)))
 					{
 						throw new PgpException(104, PgpCryptoHelper.GetErrorDescription(104));
 					}
@@ -1114,9 +1114,9 @@ namespace Ixvazo
 				{
 					// Lines starting with a dash are escaped as "- " in clear signed text; the
 					// escape is removed here to restore the original line.
-					if (sLine.HasPrefix("- "))
+					if (sLine.StartsWith("- "))
 					{
-						sLine.RemoveFirst(PgpCryptoHelper.GetStringLengthOrZero("- "));
+						sLine.RemoveStart(PgpCryptoHelper.GetStringLengthOrZero("- "));
 					}
 
 					// A newline goes before every line except the first, so the text has no
@@ -1129,32 +1129,32 @@ namespace Ixvazo
 					{
 						mLine.Add(PlatformInfo.NewLineString);
 					}
-					mLine.AddBytes(sLine.ToByteArray(), sLine.ByteCount());
+					mLine.Append(sLine.GetBytes(), sLine.GetLength());
 				}
 				break;
 			case ArmoredStream.StateData:
 				// A checksum line is "=" plus four base64 characters, five in all, the same length
 				// as FiveDashes. Only that length counts, so a data line that merely begins with
 				// "=" is not taken as a checksum.
-				if (sLine.HasPrefix(ArmoredStream.ChecksumPrefix) && sLine.ByteCount() == ArmoredStream.FiveDashes.Length)
+				if (sLine.StartsWith(ArmoredStream.ChecksumPrefix) && sLine.GetLength() == ArmoredStream.FiveDashes.Length)
 				{
-					mLine.AddBytes(sLine.CopyBytesFrom(1), ArmoredStream.FiveDashes.Length - 1);
+					mLine.Append(sLine.GetBytesFrom(1), ArmoredStream.FiveDashes.Length - 1);
 					state = ArmoredStream.StateChecksum;
 				}
 				else
 				{
-					mLine.AddBytes(sLine.ToByteArray(), sLine.ByteCount());
+					mLine.Append(sLine.GetBytes(), sLine.GetLength());
 				}
 				break;
 			case ArmoredStream.StateChecksum:
-				if (sLine.ByteCount() > 0)
+				if (sLine.GetLength() > 0)
 				{
-					if (!sLine.HasPrefix(EndPrefix))
+					if (!sLine.StartsWith(EndPrefix))
 					{
 						throw new PgpException(101, PgpCryptoHelper.GetErrorDescription(101));
 					}
-					sLine.RemoveFirst(PgpCryptoHelper.GetStringLengthOrZero(EndPrefix));
-					if (!sLine.HasPrefix(GetArmorLabel(this.kind)))
+					sLine.RemoveStart(PgpCryptoHelper.GetStringLengthOrZero(EndPrefix));
+					if (!sLine.StartsWith(GetArmorLabel(this.kind)))
 					{
 						throw new PgpException(101, PgpCryptoHelper.GetErrorDescription(101));
 					}
@@ -1184,12 +1184,12 @@ namespace Ixvazo
 			cache.Add(PlatformInfo.NewLineString);
 			if (clear)
 			{
-				if (hashes.ByteCount() > 0)
+				if (hashes.GetLength() > 0)
 				{
 					cache.Add(ArmoredStream.HashHeader);
 					cache.Add(": ");
-					cache.Add(hashes.ToText());
-					if (cache.GetCharAt(cache.ByteCount() - 1) != '\n')
+					cache.Add(hashes.GetText());
+					if (cache.GetCharAt(cache.GetLength() - 1) != '\n')
 					{
 						cache.Add(PlatformInfo.NewLineString);
 					}
@@ -1201,26 +1201,26 @@ namespace Ixvazo
 				TextBuffer headerv = new TextBuffer();
 				for (int index = 0; index < this.HeaderCount(); ++index)
 				{
-					headerk.SetContent(this.HeaderKey(index));
-					headerv.SetContent(this.HeaderValue(index));
+					headerk.SetText(this.HeaderKey(index));
+					headerv.SetText(this.HeaderValue(index));
 					// Values that are too long are written in pieces, each line repeating the key,
 					// so that key + ": " + value fits lineLength. Example: lineLength 64 and key
 					// "Comment" (7) leave 55 value characters per line.
-					while (wrapHeaders && headerv.ByteCount() + headerk.ByteCount() + PgpCryptoHelper.GetStringLengthOrZero(": ") > this.lineLength)
+					while (wrapHeaders && headerv.GetLength() + headerk.GetLength() + PgpCryptoHelper.GetStringLengthOrZero(": ") > this.lineLength)
 					{
-						cache.Add(headerk.ToText());
+						cache.Add(headerk.GetText());
 						cache.Add(": ");
-						cache.SetFirstChars(headerv.ToText(), this.lineLength - headerk.ByteCount() - PgpCryptoHelper.GetStringLengthOrZero(": "));
-						if (cache.GetCharAt(cache.ByteCount() - 1) != '\n')
+						cache.SetFirstChars(headerv.GetText(), this.lineLength - headerk.GetLength() - PgpCryptoHelper.GetStringLengthOrZero(": "));
+						if (cache.GetCharAt(cache.GetLength() - 1) != '\n')
 						{
 							cache.Add(PlatformInfo.NewLineString);
 						}
-						headerv.RemoveFirst(this.lineLength - headerk.ByteCount() - PgpCryptoHelper.GetStringLengthOrZero(": "));
+						headerv.RemoveStart(this.lineLength - headerk.GetLength() - PgpCryptoHelper.GetStringLengthOrZero(": "));
 					}
-					cache.Add(headerk.ToText());
+					cache.Add(headerk.GetText());
 					cache.Add(": ");
-					cache.Add(headerv.ToText());
-					if (cache.GetCharAt(cache.ByteCount() - 1) != '\n')
+					cache.Add(headerv.GetText());
+					if (cache.GetCharAt(cache.GetLength() - 1) != '\n')
 					{
 						cache.Add(PlatformInfo.NewLineString);
 					}
@@ -1245,9 +1245,9 @@ namespace Ixvazo
 			catch (System.IO.IOException e)
 			{
 				TextBuffer eb = new TextBuffer();
-				eb.SetContent("An I/O exception has occurred: ");
-				eb.Add(PgpException.GetExceptionMessage(e));
-				throw new PgpException(e, 116, eb.ToText());
+				eb.SetText("An I/O exception has occurred: ");
+				eb.Add(PgpException.GetMessage(e));
+				throw new PgpException(e, 116, eb.GetText());
 			}
 		}
 
@@ -1263,9 +1263,9 @@ namespace Ixvazo
 			catch (System.IO.IOException e)
 			{
 				TextBuffer eb = new TextBuffer();
-				eb.SetContent("An I/O exception has occurred: ");
-				eb.Add(PgpException.GetExceptionMessage(e));
-				throw new PgpException(e, 116, eb.ToText());
+				eb.SetText("An I/O exception has occurred: ");
+				eb.Add(PgpException.GetMessage(e));
+				throw new PgpException(e, 116, eb.GetText());
 			}
 		}
 
@@ -1282,29 +1282,29 @@ namespace Ixvazo
 			if (lineBufferLength > 0)
 			{
 				TextBuffer xtra = new TextBuffer();
-				xtra.SetContent(pending);
-				pending.ClearContent();
+				xtra.Assign(pending);
+				pending.Clear();
 				for (int n = 0; n < lineBufferLength; n++)
 				{
-					xtra.AddByte(lineBuffer[n]);
+					xtra.Append(lineBuffer[n]);
 					if (lineBuffer[n] == '\n')
 					{
 						EscapeLine(xtra);
-						WriteToTarget(xtra.ToByteArray(), 0, xtra.ByteCount());
-						xtra.ClearContent();
+						WriteToTarget(xtra.GetBytes(), 0, xtra.GetLength());
+						xtra.Clear();
 					}
 				}
 				lineBufferLength = 0;
-				if (xtra.ByteCount() > 0)
+				if (xtra.GetLength() > 0)
 				{
 					if (clear)
 					{
-						pending.SetContent(xtra);
+						pending.Assign(xtra);
 					}
 					else
 					{
 						EscapeLine(xtra);
-						WriteToTarget(xtra.ToByteArray(), 0, xtra.ByteCount());
+						WriteToTarget(xtra.GetBytes(), 0, xtra.GetLength());
 					}
 				}
 				else if (!clear)
@@ -1318,16 +1318,16 @@ namespace Ixvazo
 			{
 				TextBuffer cache = new TextBuffer();
 				WriteArmorHeader(ArmoredStream.Signature, cache, false);
-				WriteToTarget(cache.ToByteArray(), 0, cache.ByteCount());
+				WriteToTarget(cache.GetBytes(), 0, cache.GetLength());
 				state = ArmoredStream.StateData;
 			}
 			if (dataLength > 0)
 			{
 				crc = Crc24(dataBuffer, dataLength, crc);
-				pending.AddBytes(StringHelper.EncodeBase64(dataBuffer, 0, dataLength, false));
+				pending.Append(StringHelper.EncodeBase64(dataBuffer, 0, dataLength, false));
 				dataLength = 0;
-				int n = 0, length = pending.ByteCount();
-				byte[] chunk = pending.ToByteArray();
+				int n = 0, length = pending.GetLength();
+				byte[] chunk = pending.GetBytes();
 				// Only whole lines of lineLength characters are written; the remainder stays in
 				// pending so the next call continues the same line, and Close writes it as the
 				// last line.
@@ -1351,12 +1351,12 @@ namespace Ixvazo
 			PgpCryptoHelper.TrimLineEndings(line);
 			// A clear signed line starting with a dash gets a "- " prefix, so it cannot be
 			// mistaken for an armor delimiter line.
-			if (line.HasPrefix(DashPrefix))
+			if (line.StartsWith(DashPrefix))
 			{
 				TextBuffer temp = new TextBuffer();
-				temp.SetContent(ArmoredStream.EscapePrefix);
-				temp.Add(line.ToText());
-				line.SetContent(temp.ToText());
+				temp.SetText(ArmoredStream.EscapePrefix);
+				temp.Add(line.GetText());
+				line.SetText(temp.GetText());
 			}
 			line.Add(PlatformInfo.NewLineString);
 		}
@@ -1401,7 +1401,7 @@ namespace Ixvazo
 		/// </summary>
 		private static int Crc24(TextBuffer cache, int value)
 		{
-			return Crc24(cache.ToByteArray(), cache.ByteCount(), value);
+			return Crc24(cache.GetBytes(), cache.GetLength(), value);
 		}
 
 		/// <summary>
@@ -1437,8 +1437,8 @@ namespace Ixvazo
 			value &= 0xffffff;
 			TextBuffer tempBytes = new TextBuffer();
 			PgpCryptoHelper.AppendLongBigEndian(tempBytes, value, 3);
-			output.ClearContent();
-			output.AppendBase64(tempBytes.ToByteArray(), 3);
+			output.Clear();
+			output.AppendBase64(tempBytes.GetBytes(), 3);
 		}
 
 		/// <summary>

@@ -2070,7 +2070,7 @@ namespace Ixvazo
 				{
 					return base.GetFrom();
 				}
-				SetFrom(property.GetValue());
+				SetFrom(property.GetRawValue());
 			}
 			else if (property.IsNamed("GetSSLUrl"))
 			{
@@ -2078,7 +2078,7 @@ namespace Ixvazo
 				{
 					return "";
 				}
-				this.Get(property.GetValue());
+				this.Get(property.GetRawValue());
 			}
 			else if (property.IsNamed("InSitu-Archive-Dir"))
 			{
@@ -2148,7 +2148,7 @@ namespace Ixvazo
 				{
 					return GetPassword();
 				}
-				this.SetPassword(property.GetValue());
+				this.SetPassword(property.GetRawValue());
 			}
 			else if (property.IsNamed("PostToFile"))
 			{
@@ -2211,7 +2211,7 @@ namespace Ixvazo
 				{
 					return GetAllowCompression();
 				}
-				SetSubject(property.GetValue());
+				SetSubject(property.GetRawValue());
 			}
 			else if (property.IsNamed("User"))
 			{
@@ -2219,7 +2219,7 @@ namespace Ixvazo
 				{
 					return GetUserName();
 				}
-				this.SetUserName(property.GetValue());
+				this.SetUserName(property.GetRawValue());
 			}
 			else if (property.IsNamed("UserAgent"))
 			{
@@ -2227,7 +2227,7 @@ namespace Ixvazo
 				{
 					return base.GetUserAgent();
 				}
-				this.SetUserAgent(property.GetValue());
+				this.SetUserAgent(property.GetRawValue());
 			}
 			else if (property.IsNamed("EncodedMessageId"))
 			{
@@ -2235,7 +2235,7 @@ namespace Ixvazo
 				{
 					return EncodedMessageId;
 				}
-				EncodedMessageId = property.GetValue();
+				EncodedMessageId = property.GetRawValue();
 			}
 			else if (property.IsNamed("HashLogNames"))
 			{
@@ -2259,7 +2259,7 @@ namespace Ixvazo
 				{
 					return this.encodeTempDir;
 				}
-				this.encodeTempDir = property.GetValue();
+				this.encodeTempDir = property.GetRawValue();
 			}
 			else if (property.IsNamed("LogFilename"))
 			{
@@ -2267,7 +2267,7 @@ namespace Ixvazo
 				{
 					return GetUserAgent();
 				}
-				SetLogFileName(property.GetValue());
+				SetLogFileName(property.GetRawValue());
 			}
 			else if (property.IsNamed("SendContentTransferEncoding"))
 			{
@@ -2343,7 +2343,7 @@ namespace Ixvazo
 				{
 					return customData;
 				}
-				customData = property.GetValue();
+				customData = property.GetRawValue();
 			}
 			else if (property.IsNamed("MDNDisposition") && property.IsValueless())
 			{
@@ -2540,11 +2540,11 @@ namespace Ixvazo
 				MimePart2 mainPart = new MimePart2(input);
 				if (useQuotesInHeaders)
 				{
-					mainPart.ParseDisposition("attachment; name=\"" + Payload.GetFileName() + "\"; filename=\"" + Payload.GetFileName() + "\"");
+					mainPart.ParseDisposition("attachment; name=\"" + Payload.GetName() + "\"; filename=\"" + Payload.GetName() + "\"");
 				}
 				else
 				{
-					mainPart.ParseDisposition("attachment; name=" + Payload.GetFileName() + "; filename=" + Payload.GetFileName());
+					mainPart.ParseDisposition("attachment; name=" + Payload.GetName() + "; filename=" + Payload.GetName());
 				}
 				if (Payload.GetContentType() != null && !Payload.GetContentType().Equals(""))
 				{
@@ -2825,7 +2825,7 @@ namespace Ixvazo
 				messageLog.WriteText(".log", "Signature: " + (sign ? "on (" + GetRequestUrl() + ")" : "off") + "\r\n");
 				messageLog.WriteText(".log", "Encryption: " + (encrypt ? "on (" + GetPostDataAfterNegotiate() + ")" : "off") + "\r\n");
 				messageLog.WriteText(".log", "Compression: " + (compress ? "on" : "off") + "\r\n");
-				messageLog.WriteText(".log", "Filename: " + Payload.GetFileName() + "\r\n");
+				messageLog.WriteText(".log", "Filename: " + Payload.GetName() + "\r\n");
 				messageLog.WriteText(".log", "MDN Requested: ");
 				if ((!MdnTo.Equals("")) && (this.ReceiptDeliveryOption.Equals("")))
 				{
@@ -2882,15 +2882,15 @@ namespace Ixvazo
 					data = CmsEngine.CreateOutputStream(data, false, false, false, "", false, micAlgorithm);
 					if (cemMode == 0)
 					{
-						if (!Payload.GetFileName().Equals(""))
+						if (!Payload.GetName().Equals(""))
 						{
 							if (useQuotesInHeaders)
 							{
-								this.OutgoingHeaders += SmimeMessage.FormatHeader("Content-Disposition", "Attachment; filename=\"" + Payload.GetFileName() + "\"");
+								this.OutgoingHeaders += SmimeMessage.FormatHeader("Content-Disposition", "Attachment; filename=\"" + Payload.GetName() + "\"");
 							}
 							else
 							{
-								this.OutgoingHeaders += SmimeMessage.FormatHeader("Content-Disposition", "Attachment; filename=" + Payload.GetFileName());
+								this.OutgoingHeaders += SmimeMessage.FormatHeader("Content-Disposition", "Attachment; filename=" + Payload.GetName());
 							}
 						}
 						if (MultipartContentType.Equals(""))
@@ -2921,11 +2921,11 @@ namespace Ixvazo
 					{
 						if (useQuotesInHeaders)
 						{
-							mimeHeaders = SmimeMessage.FormatHeader("Content-Type", Payload.GetContentType()) + (sendContentTransferEncoding ? SmimeMessage.FormatHeader("Content-Transfer-Encoding", "binary") : "") + SmimeMessage.FormatHeader("Content-Disposition", "Attachment; filename=\"" + Payload.GetFileName() + "\"");
+							mimeHeaders = SmimeMessage.FormatHeader("Content-Type", Payload.GetContentType()) + (sendContentTransferEncoding ? SmimeMessage.FormatHeader("Content-Transfer-Encoding", "binary") : "") + SmimeMessage.FormatHeader("Content-Disposition", "Attachment; filename=\"" + Payload.GetName() + "\"");
 						}
 						else
 						{
-							mimeHeaders = SmimeMessage.FormatHeader("Content-Type", Payload.GetContentType()) + (sendContentTransferEncoding ? SmimeMessage.FormatHeader("Content-Transfer-Encoding", "binary") : "") + SmimeMessage.FormatHeader("Content-Disposition", "Attachment; filename=" + Payload.GetFileName());
+							mimeHeaders = SmimeMessage.FormatHeader("Content-Type", Payload.GetContentType()) + (sendContentTransferEncoding ? SmimeMessage.FormatHeader("Content-Transfer-Encoding", "binary") : "") + SmimeMessage.FormatHeader("Content-Disposition", "Attachment; filename=" + Payload.GetName());
 						}
 					}
 					else

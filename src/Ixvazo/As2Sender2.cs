@@ -180,7 +180,7 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 		try {
 			// The raw bytes are decoded with the sender's current encoding name. Changing that
 			// encoding changes the text returned for the same bytes.
-			return TextEncoder.Decode(((MimeAttachment)sender.GetEncodeUrl()[index]).GetHeaderString(), sender.GetEncodingName());
+			return TextEncoder.GetString(((MimeAttachment)sender.GetEncodeUrl()[index]).GetHeaderString(), sender.GetEncodingName());
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
@@ -342,7 +342,7 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 
 	public string GetHeaderBytesText(int index) {
 		try {
-			return TextEncoder.Decode(((CertificateTrustInfo)sender.GetAuthScheme()[index]).GetStoreName(), sender.GetEncodingName());
+			return TextEncoder.GetString(((CertificateTrustInfo)sender.GetAuthScheme()[index]).GetStoreName(), sender.GetEncodingName());
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
@@ -645,7 +645,7 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 	}
 
 	public string GetPayloadFileName() {
-		return sender.IsPlatformSecurityEnabled().GetFileName();
+		return sender.IsPlatformSecurityEnabled().GetName();
 	}
 
 	public void SetPayloadFileName(string value) {
@@ -1673,7 +1673,7 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 
 	public string GetRecipientCertEncodedText(int index) {
 		try {
-			return TextEncoder.Decode(((CertificateManager2)sender.IsIdle()[index]).GetPublicBytes(), sender.GetEncodingName());
+			return TextEncoder.GetString(((CertificateManager2)sender.IsIdle()[index]).GetPublicBytes(), sender.GetEncodingName());
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
@@ -1773,7 +1773,7 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 
 	public string GetRecipientCertStoreText(int index) {
 		try {
-			return TextEncoder.Decode(((CertificateManager2)sender.IsIdle()[index]).GetCertData(), sender.GetEncodingName());
+			return TextEncoder.GetString(((CertificateManager2)sender.IsIdle()[index]).GetCertData(), sender.GetEncodingName());
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
@@ -3328,16 +3328,16 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 	}
 
 	public string GetRecipientData() {
-		return sender.GetPeerCertificate().GetNotAfter();
+		return sender.GetRemoteCertificate().GetNotAfter();
 	}
 
 	public byte[] GetRecipientBytes() {
-		return sender.GetPeerCertificate().GetPublicBytes();
+		return sender.GetRemoteCertificate().GetPublicBytes();
 	}
 
 	public void SetAcceptedServerCertEncoded(byte[] value) {
 		try {
-			sender.GetPeerCertificate().SetKeyData(value == null ? null : (byte[])value.Clone());
+			sender.GetRemoteCertificate().SetKeyData(value == null ? null : (byte[])value.Clone());
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
@@ -3345,7 +3345,7 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 
 	public void SetAcceptedServerCertEncodedRange(byte[] data, int offset, int length) {
 		try {
-			sender.GetPeerCertificate().SetKeyData(StringHelper.Slice(data, offset, length));
+			sender.GetRemoteCertificate().SetKeyData(StringHelper.Slice(data, offset, length));
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
@@ -3353,83 +3353,83 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 
 	public void SetAcceptedServerCertEncodedText(string value) {
 		try {
-			sender.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
+			sender.GetRemoteCertificate().SetKeyData(StringHelper.ToBytes(value));
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public string GetRecipientText() {
-		return sender.GetPeerCertificate().GetNotBefore();
+		return sender.GetRemoteCertificate().GetNotBefore();
 	}
 
 	public string GetRecipientAlgorithm() {
-		return sender.GetPeerCertificate().GetExtKeyUsage();
+		return sender.GetRemoteCertificate().GetExtKeyUsage();
 	}
 
 	public void SetAcceptedServerCertExtKeyUsage(string value) {
 		try {
-			sender.GetPeerCertificate().SetExtKeyUsage(value);
+			sender.GetRemoteCertificate().SetExtKeyUsage(value);
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public string GetRecipientName() {
-		return sender.GetPeerCertificate().GetMd5Fingerprint();
+		return sender.GetRemoteCertificate().GetMd5Fingerprint();
 	}
 
 	public string GetRecipientEmail() {
-		return sender.GetPeerCertificate().GetCommonName();
+		return sender.GetRemoteCertificate().GetCommonName();
 	}
 
 	public string GetRecipientAddress() {
-		return sender.GetPeerCertificate().GetPrivateKeyExport();
+		return sender.GetRemoteCertificate().GetPrivateKeyExport();
 	}
 
 	public bool GetRecipientEnabled() {
-		return sender.GetPeerCertificate().HasPrivateKey();
+		return sender.GetRemoteCertificate().HasPrivateKey();
 	}
 
 	public string GetRecipientMode() {
-		return sender.GetPeerCertificate().GetPrivateKeyInfo();
+		return sender.GetRemoteCertificate().GetPrivateKeyInfo();
 	}
 
 	public string GetRecipientFlags() {
-		return sender.GetPeerCertificate().GetPrivateKeyExportXml();
+		return sender.GetRemoteCertificate().GetPrivateKeyExportXml();
 	}
 
 	public string GetRecipientFormat() {
-		return sender.GetPeerCertificate().GetKeyAlgorithmName();
+		return sender.GetRemoteCertificate().GetKeyAlgorithmName();
 	}
 
 	public void SetAcceptedServerCertKeyPassword(string value) {
 		try {
-			sender.GetPeerCertificate().SetStorePasswordIfOpen(value);
+			sender.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public int GetRecipientSize() {
-		return sender.GetPeerCertificate().GetVersion();
+		return sender.GetRemoteCertificate().GetVersion();
 	}
 
 	public string GetRecipientOptions() {
-		return sender.GetPeerCertificate().GetSerialNumber();
+		return sender.GetRemoteCertificate().GetSerialNumber();
 	}
 
 	public string GetRecipientProfile() {
-		return sender.GetPeerCertificate().GetSignature();
+		return sender.GetRemoteCertificate().GetSignature();
 	}
 
 	public byte[] GetRecipientTrailer() {
-		return sender.GetPeerCertificate().GetCertData();
+		return sender.GetRemoteCertificate().GetCertData();
 	}
 
 	public void SetAcceptedServerCertStore(byte[] value) {
 		try {
-			sender.GetPeerCertificate().SetCertData(value == null ? null : (byte[])value.Clone());
+			sender.GetRemoteCertificate().SetCertData(value == null ? null : (byte[])value.Clone());
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
@@ -3437,7 +3437,7 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 
 	public void SetAcceptedServerCertStoreRange(byte[] data, int offset, int length) {
 		try {
-			sender.GetPeerCertificate().SetCertData(StringHelper.Slice(data, offset, length));
+			sender.GetRemoteCertificate().SetCertData(StringHelper.Slice(data, offset, length));
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
@@ -3445,26 +3445,26 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 
 	public void SetAcceptedServerCertStoreText(string value) {
 		try {
-			sender.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
+			sender.GetRemoteCertificate().SetCertData(StringHelper.ToBytes(value));
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public string GetRecipientHeader() {
-		return sender.GetPeerCertificate().GetStorePassword();
+		return sender.GetRemoteCertificate().GetStorePassword();
 	}
 
 	public void SetAcceptedServerCertStorePassword(string value) {
 		try {
-			sender.GetPeerCertificate().SetStorePassword(value);
+			sender.GetRemoteCertificate().SetStorePassword(value);
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public int GetRecipientTypeValue() {
-		return sender.GetPeerCertificate().GetStoreType();
+		return sender.GetRemoteCertificate().GetStoreType();
 	}
 
 	public string GetRecipientTypeName() {
@@ -3504,7 +3504,7 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 
 	public void SetAcceptedServerCertStoreType(int value) {
 		try {
-			sender.GetPeerCertificate().SetStoreType(value);
+			sender.GetRemoteCertificate().SetStoreType(value);
 		} catch (PgpException ex) {
 		throw new CryptoException(ex);
 		}
@@ -3546,59 +3546,59 @@ internal class As2Sender2 : IEventWriter, IBaseWriter2, IDisposable {
 	}
 
 	public string GetRecipientNotes() {
-		return sender.GetPeerCertificate().GetSubjectNameText();
+		return sender.GetRemoteCertificate().GetSubjectNameText();
 	}
 
 	public void SetAcceptedServerCertSubject(string value) {
 		try {
-			sender.GetPeerCertificate().SetKeyAlias(value);
+			sender.GetRemoteCertificate().SetKeyAlias(value);
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public string GetRecipientLabel() {
-		return sender.GetPeerCertificate().GetSubjectAltNames();
+		return sender.GetRemoteCertificate().GetSubjectAltNames();
 	}
 
 	public string GetRecipientTag() {
-		return sender.GetPeerCertificate().GetSubjectKeyHash();
+		return sender.GetRemoteCertificate().GetSubjectKeyHash();
 	}
 
 	public string GetRecipientVersion() {
-		return sender.GetPeerCertificate().GetSubjectText();
+		return sender.GetRemoteCertificate().GetSubjectText();
 	}
 
 	public string GetRecipientPath() {
-		return sender.GetPeerCertificate().GetIssuerHash();
+		return sender.GetRemoteCertificate().GetIssuerHash();
 	}
 
 	public string GetRecipientUrl() {
-		return sender.GetPeerCertificate().GetKeyUsageName();
+		return sender.GetRemoteCertificate().GetKeyUsageName();
 	}
 
 	public void SetAcceptedServerCertUsage(string value) {
 		try {
-			sender.GetPeerCertificate().SetKeyUsageName(value);
+			sender.GetRemoteCertificate().SetKeyUsageName(value);
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public int GetAcceptedServerCertUsageFlags() {
-		return sender.GetPeerCertificate().GetKeyUsageFlags();
+		return sender.GetRemoteCertificate().GetKeyUsageFlags();
 	}
 
 	public void SetAcceptedServerCertUsageFlags(int value) {
 		try {
-			sender.GetPeerCertificate().SetKeyUsageFlags(value);
+			sender.GetRemoteCertificate().SetKeyUsageFlags(value);
 		} catch (PgpException ex) {
 			throw new CryptoException(ex);
 		}
 	}
 
 	public string GetRecipientStatus() {
-		return sender.GetPeerCertificate().GetSignatureAlgorithm();
+		return sender.GetRemoteCertificate().GetSignatureAlgorithm();
 	}
 
 	public string GetTransportSettings() {

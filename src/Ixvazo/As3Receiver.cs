@@ -54,7 +54,7 @@ namespace Ixvazo
 				{
 					return GetUserAgent(); 
 				}
-				SetLogFileName(property.GetValue()); 
+				SetLogFileName(property.GetRawValue()); 
 			}
 			else if(property.IsNamed("CalculateProcessingPercentDone"))
 			{
@@ -234,9 +234,9 @@ namespace Ixvazo
 					{
 						// A file-backed payload with no in-memory data is measured on disk;
 						// otherwise the prepared request length is used.
-						if(Payload.GetData() == null && Payload.GetFileName()!=null && Payload.GetFileName().Length>0)
+						if(Payload.GetData() == null && Payload.GetName()!=null && Payload.GetName().Length>0)
 						{
-							totalSize = (new FilePath(Payload.GetFileName())).Length;
+							totalSize = (new FilePath(Payload.GetName())).Length;
 						}
 						else
 						{

@@ -423,7 +423,7 @@ namespace Ixvazo
 					return GetLogFileName();
 				}
 
-				SetLogFileName(property.GetValue());
+				SetLogFileName(property.GetRawValue());
 			}
 			else if(property.IsNamed("Timeout"))
 			{
@@ -650,7 +650,7 @@ namespace Ixvazo
 
 			public CertificateManager2 GetFallback()
 			{
-				return Session.GetPeerCertificate();
+				return Session.GetRemoteCertificate();
 			}
 
 			public int GetMaxSize()

@@ -48,7 +48,7 @@ namespace Ixvazo
       // PrepareLogging runs before the URL check, so any work it does happens even when the send is then
       // refused for a missing URL.
       PrepareLogging();
-      if (StringHelper.IsEmptyOrNull(((HttpRequestClient)this).GetRequestUrl()))
+      if (StringHelper.IsEmpty(((HttpRequestClient)this).GetRequestUrl()))
       {
         Log(0, "URL is required.");
         throw new PgpException(1211, "URL is required.");
@@ -186,7 +186,7 @@ namespace Ixvazo
         {
             // An empty PostToFile means the request goes over HTTP; any other value names the file
             // that receives it.
-            return !StringHelper.IsEmptyOrNull(postToFile);
+            return !StringHelper.IsEmpty(postToFile);
         }
         private void PostRequest(SoapSecurityMessage soapMsg)
         {
@@ -197,7 +197,7 @@ namespace Ixvazo
                 // The content type is written first because the other headers and the request text
                 // are built from it.
                 soapMsg.WriteContentType(HTTPHeaders);
-                SetOtherHeaders(HTTPHeaders.ToText());
+                SetOtherHeaders(HTTPHeaders.GetText());
                 messageHeaders = GetRequestText("POST");
                 soapMsg.LoadRawContent(messageHeaders);
 
@@ -244,10 +244,10 @@ namespace Ixvazo
             {
                 // The response headers and body are logged with the failure, since they may
                 // explain why the server refused the post.
-                string msg = "Unable to post request: " + PgpException.GetExceptionMessage(ex);
+                string msg = "Unable to post request: " + PgpException.GetMessage(ex);
                 Log(0, msg);
                 Log(0, ((HttpRequestClient)this).GetResponseHeaders());
-                Log(0, StringHelper.GetUtf8String(((HttpRequestClient)this).GetResponseBytes()));
+                Log(0, StringHelper.DecodeUtf8(((HttpRequestClient)this).GetResponseBytes()));
                 throw new PgpException(1212, msg);
             }
             finally
@@ -332,7 +332,7 @@ namespace Ixvazo
           xFile = new FileInputStream(responseFile);
           // Headers are read from the top of the file only when none were set beforehand; they end
           // at the first empty line, which leaves the stream at the start of the body.
-          if (StringHelper.IsEmptyOrNull(responseHeaders))
+          if (StringHelper.IsEmpty(responseHeaders))
           {
             responseHeaders = "";
             do

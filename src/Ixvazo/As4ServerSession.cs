@@ -52,7 +52,7 @@ namespace Ixvazo
 
       // parsedStream records whether the request comes from RequestFile rather than from the HTTP context.
       parsedStream = false;
-      if (!StringHelper.IsEmptyOrNull(requestFile))
+      if (!StringHelper.IsEmpty(requestFile))
       {
         try
         {
@@ -61,7 +61,7 @@ namespace Ixvazo
         }
         catch (IOException ex)
         {
-          throw new PgpException(751, PgpException.GetExceptionMessage(ex));
+          throw new PgpException(751, PgpException.GetMessage(ex));
         }
       }
 
@@ -341,7 +341,7 @@ namespace Ixvazo
       }
       catch (Exception ex)
       {
-        string msg = "Could not send response: " + PgpException.GetExceptionMessage(ex);
+        string msg = "Could not send response: " + PgpException.GetMessage(ex);
         Log(0, msg);
         throw new PgpException(1206, msg);
       }
@@ -429,13 +429,13 @@ namespace Ixvazo
     {
       // A response file takes precedence over responseToString; with neither set there is nowhere
       // to write the response.
-      if (!StringHelper.IsEmptyOrNull(responseFile))
+      if (!StringHelper.IsEmpty(responseFile))
       {
         ByteBuffer2 HTTPSoapMsg = new ByteBuffer2();
         try
         {
           httpClient.CopyTo(HTTPSoapMsg);
-          Hl7Utilities.WriteWithContentLength(headers, HTTPSoapMsg.CopyContents(), responseFile);
+          Hl7Utilities.WriteWithContentLength(headers, HTTPSoapMsg.ToByteArray(), responseFile);
         }
         catch (Exception ex)
         {
@@ -449,7 +449,7 @@ namespace Ixvazo
         try
         {
           httpClient.CopyTo(HTTPSoapMsg);
-          responseBody = StringHelper.GetLatin1String(HTTPSoapMsg.CopyContents());
+          responseBody = StringHelper.GetString(HTTPSoapMsg.ToByteArray());
         }
         catch (Exception ex)
         {
@@ -464,14 +464,14 @@ namespace Ixvazo
 
     protected internal void StartTimeoutClock()
     {
-      bool fOut = !StringHelper.IsEmptyOrNull(responseFile);
+      bool fOut = !StringHelper.IsEmpty(responseFile);
       string response = "200 OK";
 
       if (fOut)
       {
         // The plain acknowledgement body is "200 OK", six bytes, so the Content-Length header
         // below reads 6.
-        Hl7Utilities.WriteWithContentLength("", StringHelper.GetLatin1Bytes(response), responseFile);
+        Hl7Utilities.WriteWithContentLength("", StringHelper.GetBytes(response), responseFile);
       }
       else if (responseToString)
       {

@@ -17,11 +17,11 @@ namespace Ixvazo
         }
         public override void WriteTo(BerCodec codec)
         {
-            codec.WriteTaggedBytes(StringHelper.GetLatin1Bytes(text), expectedTag);
+            codec.WriteTaggedBytes(StringHelper.GetBytes(text), expectedTag);
         }
         protected internal override void OnDecoded()
         {
-            text = StringHelper.GetLatin1String(content);
+            text = StringHelper.GetString(content);
         }
     }
 }

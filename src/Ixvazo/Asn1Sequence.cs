@@ -103,7 +103,7 @@ namespace Ixvazo
             }
             if (headerParsed && contentLength >= 0 && contentLength <= data.Length - offset)
             {
-                content = StringHelper.CopyBytes(data, offset, contentLength);
+                content = StringHelper.CopyRange(data, offset, contentLength);
                 offset += contentLength;
                 complete = true;
             }

@@ -58,7 +58,7 @@ namespace Ixvazo
             {
                 // Two-digit years below 50 mean 20xx and the rest mean 19xx, so "49" gives 2049
                 // and "50" gives 1950.
-                if (int.Parse(StringHelper.SubstringBetween(time, 0, 2)) < 50)
+                if (int.Parse(StringHelper.Substring(time, 0, 2)) < 50)
                 {
                     normalized = "20" + time;
                 }
@@ -86,11 +86,11 @@ namespace Ixvazo
         }
         public override void WriteTo(BerCodec codec)
         {
-            codec.WriteTaggedBytes(StringHelper.GetLatin1Bytes(time), expectedTag);
+            codec.WriteTaggedBytes(StringHelper.GetBytes(time), expectedTag);
         }
         protected internal override void OnDecoded()
         {
-            time = StringHelper.GetLatin1String(content);
+            time = StringHelper.GetString(content);
             expectedTag = tag;
         }
     }

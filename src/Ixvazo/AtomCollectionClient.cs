@@ -441,7 +441,7 @@ namespace Ixvazo {
                 SetPostData(body.ToArray());
                 base.Post(url);
                 ResetWriter();
-                Writer.WriteRaw(Configuration.GetString(this.GetResponseBytes()));
+                Writer.WriteRaw(Configuration.Decode(this.GetResponseBytes()));
                 currentEntry = new AtomEntry(Writer.rootNode, Writer.rootNode.GetParent(), -1, Writer.GetContentText());
                 entries.Clear();
                 entries.Add(new AtomEntry(Writer.rootNode, Writer.rootNode.GetParent(), -1, Writer.GetContentText()));
@@ -469,7 +469,7 @@ namespace Ixvazo {
                 SetPostData(body.ToArray());
                 this.Put(url);
                 ResetWriter();
-                Writer.WriteRaw(Configuration.GetString(this.GetResponseBytes()));
+                Writer.WriteRaw(Configuration.Decode(this.GetResponseBytes()));
                 currentEntry = new AtomEntry(Writer.rootNode, Writer.rootNode.GetParent(), -1, Writer.GetContentText());
                 entries.Clear();
                 entries.Add(new AtomEntry(Writer.rootNode, Writer.rootNode.GetParent(), -1, Writer.GetContentText()));
@@ -548,7 +548,7 @@ namespace Ixvazo {
             if (ByteBuffer2.StartsWith(data, AtomCollectionClient.Utf8Bom)) {
                 this.ParseFeedXml(Configuration.GetString(data, 3, data.Length - AtomCollectionClient.Utf8Bom.Length));
             } else {
-                this.ParseFeedXml(Configuration.GetString(data));
+                this.ParseFeedXml(Configuration.Decode(data));
             }
         }
 

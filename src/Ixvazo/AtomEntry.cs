@@ -122,8 +122,8 @@ namespace Ixvazo {
 		{
 			XmlNode current = Element;
             System.String attName = "";
-            attName = StringHelper.SubstringStartingAt(field, field.IndexOf('@') + 1);
-            field = StringHelper.SubstringBetween(field, 0, field.IndexOf('@'));
+            attName = StringHelper.Substring(field, field.IndexOf('@') + 1);
+            field = StringHelper.Substring(field, 0, field.IndexOf('@'));
             current = current.FindChild(field);
 			if (current == null || FindAttribute(current.attributes, attName) == null)
 			{
@@ -134,7 +134,7 @@ namespace Ixvazo {
 
         public System.String ReadPath(System.String field)
 		{
-			var keys = StringHelper.SplitBySeparator(field, "/");
+			var keys = StringHelper.Split(field, "/");
 			XmlNode current = Element;
             System.String attName = "";
             
@@ -143,8 +143,8 @@ namespace Ixvazo {
 				var key = keys[li];
                 if (key.IndexOf('@') > 0)
 				{
-                    attName = StringHelper.SubstringStartingAt(key, key.IndexOf('@') + 1);
-                    key = StringHelper.SubstringBetween(key, 0, key.IndexOf('@'));
+                    attName = StringHelper.Substring(key, key.IndexOf('@') + 1);
+                    key = StringHelper.Substring(key, 0, key.IndexOf('@'));
 				}
                 current = current.FindChild(key);
                 if (current == null)
@@ -506,8 +506,8 @@ namespace Ixvazo {
 		{
 			XmlNode current = Element;
             System.String attName = "";
-            attName = StringHelper.SubstringStartingAt(key, key.IndexOf('@') + 1);
-            key = StringHelper.SubstringBetween(key, 0, key.IndexOf('@'));
+            attName = StringHelper.Substring(key, key.IndexOf('@') + 1);
+            key = StringHelper.Substring(key, 0, key.IndexOf('@'));
 
             if (removeIfEmpty)
             {
@@ -545,7 +545,7 @@ namespace Ixvazo {
                 return;
             }
 			
-			var keys = StringHelper.SplitBySeparator(key, "/");
+			var keys = StringHelper.Split(key, "/");
 			XmlNode current = Element;
             System.String attName = "";
 
@@ -554,8 +554,8 @@ namespace Ixvazo {
 				var key2 = keys[li];
                 if (key2.IndexOf('@') > 0)
 				{
-                    attName = StringHelper.SubstringStartingAt(key2, key2.IndexOf('@') + 1);
-                    key2 = StringHelper.SubstringBetween(key2, 0, key2.IndexOf('@'));
+                    attName = StringHelper.Substring(key2, key2.IndexOf('@') + 1);
+                    key2 = StringHelper.Substring(key2, 0, key2.IndexOf('@'));
 				}
                 if (current.FindChild(key2) != null)
 				{
@@ -599,7 +599,7 @@ namespace Ixvazo {
 		private void  remove(System.String key)
 		{
 			// splits the passed-in key
-			var keys = StringHelper.SplitBySeparator(key, "/");
+			var keys = StringHelper.Split(key, "/");
 			XmlNode current = Element;
             System.String attName = "";
 
@@ -608,8 +608,8 @@ namespace Ixvazo {
 				var key2 = keys[li];
                 if (key2.IndexOf('@') > 0)
 				{
-                    attName = StringHelper.SubstringStartingAt(key2, key2.IndexOf('@') + 1);
-                    key2 = StringHelper.SubstringBetween(key2, 0, key2.IndexOf('@'));
+                    attName = StringHelper.Substring(key2, key2.IndexOf('@') + 1);
+                    key2 = StringHelper.Substring(key2, 0, key2.IndexOf('@'));
 				}
                 if (current.FindChild(key2) != null)
 				{
@@ -672,7 +672,7 @@ namespace Ixvazo {
 			{
                 var sb = new ByteBuffer2();
                 WriteXml(sb);
-                xmlStr = sb.GetText();
+                xmlStr = sb.ToText();
 			}
 			
 			IsDirty = false;
@@ -698,33 +698,33 @@ namespace Ixvazo {
 			System.String indenting = "";
 			if (parentNode == null)
 			{
-				buffer.Add("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+				buffer.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
 			}
 			else
 			{
 				indenting = "\t";
 			}
-			buffer.Add("\r\n" + indenting + "<entry");
+			buffer.Append("\r\n" + indenting + "<entry");
 			// add namespaces
 			
 			for (var i = 0; i < namespaceVector.GetCount(); i++)
 			{
 				var ns = (XmlNamespace) namespaceVector.Get(i);
-				buffer.Add(" xmlns");
+				buffer.Append(" xmlns");
 				if (!ns.GetPrefix().Equals("xmlns"))
 				{
-					buffer.Add(":");
-					buffer.Add(ns.GetPrefix());
+					buffer.Append(":");
+					buffer.Append(ns.GetPrefix());
 				}
-				buffer.Add("=\"");
-				buffer.Add(ns.GetValue());
-				buffer.Add("\"");
+				buffer.Append("=\"");
+				buffer.Append(ns.GetValue());
+				buffer.Append("\"");
 			}
-			buffer.Add(">");
+			buffer.Append(">");
 			
 			// add all the fragment's children and data to this node
 			childrenFieldsToString(Element, buffer, indenting + "\t");
-			buffer.Add("\r\n" + indenting + "</entry>");
+			buffer.Append("\r\n" + indenting + "</entry>");
 		}
 		
 		private void  childrenFieldsToString(XmlNode node, ByteBuffer2 buffer, System.String indenting)
@@ -735,31 +735,31 @@ namespace Ixvazo {
 				{
 					XmlNode child = node.ChildAt(i);
 					
-                    buffer.Add("\r\n" + indenting + "<" + child.GetLocalName());
+                    buffer.Append("\r\n" + indenting + "<" + child.GetLocalName());
 
                     for (int yy = 0; yy < child.attributes.GetCount(); yy++)
                     {
                         var curAtt = (XmlAttribute)child.attributes.Get(yy);
                         var attName = (curAtt.GetPrefix().Length > 0)?(curAtt.GetPrefix() + ":" + curAtt.GetLocalName()):curAtt.GetLocalName();
-                        buffer.Add(" " + attName + "=\"" + curAtt.GetValue() + "\"");
+                        buffer.Append(" " + attName + "=\"" + curAtt.GetValue() + "\"");
                     }
 					
 					if (child.GetChildCount() == 0 && child.GetAnnotation().Length == 0)
 					{
-						buffer.Add("/>");
+						buffer.Append("/>");
 					}
 					else
 					{
-						buffer.Add(">");
+						buffer.Append(">");
 						if (child.GetChildCount() > 0)
 						{
 							childrenFieldsToString(child, buffer, indenting + "\t");
-							buffer.Add("\r\n" + indenting + "</" + child.GetLocalName() + ">");
+							buffer.Append("\r\n" + indenting + "</" + child.GetLocalName() + ">");
 						}
 						else if (child.GetAnnotation().Length > 0)
 						{
 							addValue(child, buffer);
-							buffer.Add("</" + child.GetLocalName() + ">");
+							buffer.Append("</" + child.GetLocalName() + ">");
 						}
 					}
 				}
@@ -771,28 +771,28 @@ namespace Ixvazo {
             // if no type specified, write the value as it is
             if(FindAttribute(fragment.attributes, "type") == null)
 			{
-				buffer.Add(fragment.GetAnnotation());
+				buffer.Append(fragment.GetAnnotation());
 				return ;
 			}
 			var type = FindAttribute(fragment.attributes, "type").GetValue();
 			switch (getTypeFromString(type))
 			{
 				
-				case 0:  var plain = (fragment.GetAnnotation()); buffer.Add(escapeElementXml(plain, false)); break;
+				case 0:  var plain = (fragment.GetAnnotation()); buffer.Append(escapeElementXml(plain, false)); break;
 				
-				case 1:  var html = (fragment.GetAnnotation()); buffer.Add(escapeElementXml(html, false)); break;
+				case 1:  var html = (fragment.GetAnnotation()); buffer.Append(escapeElementXml(html, false)); break;
 				
 				case 2:  var xhtml = (fragment.GetAnnotation());
 					if ((xhtml.IndexOf("div", System.StringComparison.Ordinal) < 0) || (xhtml.IndexOf(">", System.StringComparison.Ordinal) < xhtml.IndexOf("div", System.StringComparison.Ordinal)))
 					{
 						xhtml = "<div xmlns=\"http://www.w3.org/1999/xhtml\">" + xhtml + "</div>";
 					}
-					buffer.Add(xhtml);
+					buffer.Append(xhtml);
 					break;
 				
-				case 3:  var other = (fragment.GetAnnotation()); buffer.Add(other); break;
+				case 3:  var other = (fragment.GetAnnotation()); buffer.Append(other); break;
 				
-				default: buffer.Add(fragment.GetAnnotation()); break;
+				default: buffer.Append(fragment.GetAnnotation()); break;
 				
 			}
 		}
@@ -833,7 +833,7 @@ namespace Ixvazo {
                         break;
                 }
             }
-            return s.GetString();
+            return s.ToText();
         }
 		
 		/// <returns> The type name written to the feed for the given type code:
@@ -859,15 +859,15 @@ namespace Ixvazo {
 
 		private int getTypeFromString(System.String str)
 		{
-			if (StringHelper.EqualsIgnoringCase(str, "html"))
+			if (StringHelper.EqualsIgnoreCase(str, "html"))
 			{
 				return 1;
 			}
-			if (StringHelper.EqualsIgnoringCase(str, "xhtml"))
+			if (StringHelper.EqualsIgnoreCase(str, "xhtml"))
 			{
 				return 2;
 			}
-			if (StringHelper.EqualsIgnoringCase(str, "application/xml"))
+			if (StringHelper.EqualsIgnoreCase(str, "application/xml"))
 			{
 				return 3;
 			}
@@ -1033,7 +1033,7 @@ namespace Ixvazo {
 			try
 			{
 				var tempRest = defaultFormat;
-				return PatternMatcher.ReplaceAll(date.ToString(dateFormat, tempRest), "([+-]\\d\\d):(\\d\\d)", "$1$2");
+				return PatternMatcher.Replace(date.ToString(dateFormat, tempRest), "([+-]\\d\\d):(\\d\\d)", "$1$2");
 			}
 			catch (System.Exception)
 			{
@@ -1051,7 +1051,7 @@ namespace Ixvazo {
 			int commentEnd = input.IndexOf(')');
 			if (commentStart > - 1 && commentEnd > commentStart)
 			{
-				input = StringHelper.SubstringBetween(input, 0, commentStart) + StringHelper.SubstringStartingAt(input, commentEnd + 1);
+				input = StringHelper.Substring(input, 0, commentStart) + StringHelper.Substring(input, commentEnd + 1);
 			}
 
             var date = ParseDate(input);
@@ -1349,8 +1349,8 @@ namespace Ixvazo {
         public static System.String CreateIdOfLength(SecurityProvider caller, int idSize)
         {
             long tempLong = SystemUtils.GetUnixTimeMillis() + caller.GetHashCode() + new object().GetHashCode();
-            var tempBytes = StringHelper.GetAsciiBytes(caller.GetHashCode().ToString() + tempLong.ToString());
-            return StringHelper.GetAsciiString(StringHelper.EncodeByCode(8, StringHelper.EncodeByCode(idSize, tempBytes)));
+            var tempBytes = StringHelper.FromHexString(caller.GetHashCode().ToString() + tempLong.ToString());
+            return StringHelper.ToText(StringHelper.Encode(8, StringHelper.Encode(idSize, tempBytes)));
         }
 
         /// <summary> Appends the domain part of the e-mail address ("@" and what follows)
@@ -1368,11 +1368,11 @@ namespace Ixvazo {
                     var ending = email.IndexOf('>', beginning);
                     if (ending > beginning)
                     {
-                        email = StringHelper.SubstringBetween(email, beginning, ending);
+                        email = StringHelper.Substring(email, beginning, ending);
                     }
                     else
                     {
-                        email = StringHelper.SubstringStartingAt(email, beginning);
+                        email = StringHelper.Substring(email, beginning);
                     }
                 }
             }
@@ -1383,7 +1383,7 @@ namespace Ixvazo {
                 var at = email.IndexOf('@');
                 if (at > 0)
                 {
-                    email = StringHelper.SubstringStartingAt(email, at);
+                    email = StringHelper.Substring(email, at);
                 }
                 else
                 {

@@ -113,8 +113,8 @@ namespace Ixvazo
 			}
 			else if (property.IsNamed("HMACKey"))
 			{
-				if (property.IsValueless()) return TextEncoder.Decode(hmacKey, charset);
-				hmacKey = TextEncoder.Encode(property.GetRawValue(), charset);
+				if (property.IsValueless()) return TextEncoder.GetString(hmacKey, charset);
+				hmacKey = TextEncoder.GetBytes(property.GetRawValue(), charset);
 			}
 			else
 			{
@@ -127,7 +127,7 @@ namespace Ixvazo
 		public void SetLineLength(int value) { lineLength = value; }
 		/// <summary>Whether encoded output is broken into lines of SetLineLength characters.</summary>
 		public void EnableLineBreaks(bool value) { lineBreaks = value; }
-		public void SetLineBreaks(bool value) { EnableLineBreaks(value); }
+		public void SetLineBreaks(bool value) { SetLineWrapping(value); }
 		public void SetLineWrapping(bool value) { EnableLineBreaks(value); }
 		/// <summary>Whether base64url output keeps its '=' padding (JOSE wants it off).</summary>
 		public void SetPadding(bool value) { padding = value; }
@@ -136,15 +136,15 @@ namespace Ixvazo
 
 		public void SetDecoded(byte[] data) { decoded = data ?? new byte[0]; }
 		public void SetInput(byte[] data) { SetDecoded(data); }
-		public void LoadPlain(byte[] data) { SetDecoded(data); }
-		public void SetDecoded(byte[] data, int offset, int length) { SetDecoded(StringHelper.CopyBytes(data, offset, length)); }
+		public void LoadPlain(byte[] data) { SetInput(data); }
+		public void SetDecoded(byte[] data, int offset, int length) { SetInput(StringHelper.CopyRange(data, offset, length)); }
 		public void SetEncoded(byte[] data) { encoded = data ?? new byte[0]; }
 		public void LoadEncoded(byte[] data) { SetEncoded(data); }
-		public void SetEncoded(byte[] data, int offset, int length) { SetEncoded(StringHelper.CopyBytes(data, offset, length)); }
+		public void SetEncoded(byte[] data, int offset, int length) { LoadEncoded(StringHelper.CopyRange(data, offset, length)); }
 		public byte[] GetDecodedBytes() { return decoded; }
 		public byte[] GetDecoded() { return GetDecodedBytes(); }
 		public byte[] GetEncodedBytes() { return encoded; }
-		public byte[] GetOutput() { return GetEncodedBytes(); }
+		public byte[] GetOutput() { return GetEncoded(); }
 		public byte[] GetEncoded() { return GetEncodedBytes(); }
 		public void SetInputStream(ByteStream2 input) { Input = input; }
 		public void SetOutputStream(ByteStream2 output) { Output = output; }
@@ -152,8 +152,8 @@ namespace Ixvazo
 		/// <summary>1 decodes, 2 encodes.</summary>
 		public void Process(int operation)
 		{
-			if (operation == 1) DecodeData();
-			else if (operation == 2) EncodeData();
+			if (operation == 1) DecodeAll();
+			else if (operation == 2) EncodeAll();
 		}
 		public void Encode(int operation) { Process(operation); }
 
@@ -197,11 +197,11 @@ namespace Ixvazo
 		}
 		public void DecodeAll() { DecodeData(); }
 
-		public void EncodeBase64() { SetFormat(1); EncodeData(); }
-		public void DecodeBase64() { SetFormat(1); DecodeData(); }
-		public void EncodeQuotedPrintable() { SetFormat(2); EncodeData(); }
-		public void DecodeQuotedPrintable(bool ignoreInvalid) { ignoreInvalidQP = ignoreInvalid; SetFormat(2); DecodeData(); }
-		public void DecodeUuencode() { SetFormat(0); DecodeData(); }
+		public void EncodeBase64() { SetMode(1); EncodeAll(); }
+		public void DecodeBase64() { SetMode(1); DecodeAll(); }
+		public void EncodeQuotedPrintable() { SetMode(2); EncodeAll(); }
+		public void DecodeQuotedPrintable(bool ignoreInvalid) { ignoreInvalidQP = ignoreInvalid; SetMode(2); DecodeAll(); }
+		public void DecodeUuencode() { SetMode(0); DecodeAll(); }
 		/// <summary>With false, invalid encoded input makes decoding throw instead of being kept.</summary>
 		public void SetIgnoreInvalid(bool ignoreInvalid) { ignoreInvalidQP = ignoreInvalid; }
 		/// <summary>Selects the IMAP variant of UTF-7 (RFC 3501 5.1.3) for EncodeUtf7 and DecodeUtf7.</summary>

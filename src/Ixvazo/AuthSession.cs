@@ -88,7 +88,7 @@ namespace Ixvazo {
 		}
 
 		public string GetLog() {
-			return this.log.ToText();
+			return this.log.GetText();
 		}
 
 		/// <summary>

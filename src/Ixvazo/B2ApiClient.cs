@@ -102,33 +102,33 @@ namespace Ixvazo
 			this.simpleUploadLimit = -1;
 			this.retryingPart = false;
 			this.account.Reset();
-			this.apiUrl.ClearContent();
-			this.nextAppKeyId.ClearContent();
+			this.apiUrl.Clear();
+			this.nextAppKeyId.Clear();
 			this.keys.Clear();
-			this.applicationKey.ClearContent();
-			this.applicationKeyId.ClearContent();
-			this.authToken.ClearContent();
-			this.uploadPartAuthToken.ClearContent();
-			this.largeFileId.ClearContent();
-			this.uploadPartUrl.ClearContent();
+			this.applicationKey.Clear();
+			this.applicationKeyId.Clear();
+			this.authToken.Clear();
+			this.uploadPartAuthToken.Clear();
+			this.largeFileId.Clear();
+			this.uploadPartUrl.Clear();
 			this.buckets.Clear();
-			this.clientModifiedTime.ClearContent();
-			this.contentType.ClearContent();
-			this.delimiter.ClearContent();
-			this.downloadAuthToken.ClearContent();
-			this.downloadUrl.ClearContent();
-			this.body.ClearContent();
-			this.startFileName.ClearContent();
+			this.clientModifiedTime.Clear();
+			this.contentType.Clear();
+			this.delimiter.Clear();
+			this.downloadAuthToken.Clear();
+			this.downloadUrl.Clear();
+			this.body.Clear();
+			this.startFileName.Clear();
 			this.files.Clear();
 			this.sha1Hasher.ResetHash();
-			this.ifRevision.ClearContent();
+			this.ifRevision.Clear();
 			this.fileInfos.Clear();
-			this.startPartNumber.ClearContent();
+			this.startPartNumber.Clear();
 			this.parts.Clear();
-			this.namePrefix.ClearContent();
+			this.namePrefix.Clear();
 			this.queryParameters.Clear();
-			this.rawHeaders.ClearContent();
-			this.nextFileName.ClearContent();
+			this.rawHeaders.Clear();
+			this.nextFileName.Clear();
 		}
 		public ImportRecord GetAccount()
 		{
@@ -136,11 +136,11 @@ namespace Ixvazo
 		}
 		public string GetNextAppKeyId()
 		{
-			return this.nextAppKeyId.ToText();
+			return this.nextAppKeyId.GetText();
 		}
 		public void SetNextAppKeyId(string value)
 		{
-			this.nextAppKeyId.SetContent(value);
+			this.nextAppKeyId.SetText(value);
 		}
 		public ObjectList GetKeys()
 		{
@@ -148,32 +148,32 @@ namespace Ixvazo
 		}
 		public string GetApplicationKey()
 		{
-			return this.applicationKey.ToText();
+			return this.applicationKey.GetText();
 		}
 		public void SetApplicationKey(string value)
 		{
 			// A change is flagged only when an existing nonempty value is replaced by a different
 			// one. Setting the key for the first time does not cause ParseAuthorizeResponse to
 			// override FragmentSize.
-			if((this.applicationKey.ByteCount() > 0) && (!this.applicationKey.EqualTo(value)))
+			if((this.applicationKey.GetLength() > 0) && (!this.applicationKey.Equal(value)))
 			{
 				this.credentialsChanged = true;
 			}
-			this.applicationKey.SetContent(value);
+			this.applicationKey.SetText(value);
 		}
 		public string GetApplicationKeyId()
 		{
-			return this.applicationKeyId.ToText();
+			return this.applicationKeyId.GetText();
 		}
 		public void SetApplicationKeyId(string value) // ApplicationKeyId
 		{
 			// Same rule as the application key: only replacing a nonempty, different key ID counts
 			// as a credentials change.
-			if((this.applicationKeyId.ByteCount() > 0) && (!this.applicationKeyId.EqualTo(value)))
+			if((this.applicationKeyId.GetLength() > 0) && (!this.applicationKeyId.Equal(value)))
 			{
 				this.credentialsChanged = true;
 			}
-			this.applicationKeyId.SetContent(value);
+			this.applicationKeyId.SetText(value);
 		}
 		public ObjectList GetBuckets()
 		{
@@ -181,19 +181,19 @@ namespace Ixvazo
 		}
 		public string GetContentType2()
 		{
-			return this.contentType.ToText();
+			return this.contentType.GetText();
 		}
 		public void SetContentType2(string value)
 		{
-			this.contentType.SetContent(value);
+			this.contentType.SetText(value);
 		}
 		public string GetDelimiter()
 		{
-			return this.delimiter.ToText();
+			return this.delimiter.GetText();
 		}
 		public void SetDelimiter(string value) // Delimiter
 		{
-			this.delimiter.SetContent(value);
+			this.delimiter.SetText(value);
 		}
 		public byte[] GetBody()
 		{
@@ -201,15 +201,15 @@ namespace Ixvazo
 		}
 		public void SetBody(byte[] value)
 		{
-			this.body.SetContent(value);
+			this.body.SetData(value);
 		}
 		public string GetStartFileName()
 		{
-			return this.startFileName.ToText();
+			return this.startFileName.GetText();
 		}
 		public void SetStartFileName(string value)
 		{
-			this.startFileName.SetContent(value);
+			this.startFileName.SetText(value);
 		}
 		public ObjectList GetFiles()
 		{
@@ -273,19 +273,19 @@ namespace Ixvazo
 		}
 		public string GetRawHeaders()
 		{
-			return this.rawHeaders.ToText();
+			return this.rawHeaders.GetText();
 		}
 		public void SetRawHeaders(string value)
 		{
-			this.rawHeaders.SetContent(value);
+			this.rawHeaders.SetText(value);
 		}
 		public string GetStartPartNumber()
 		{
-			return this.startPartNumber.ToText();
+			return this.startPartNumber.GetText();
 		}
 		public void SetStartPartNumber(string value)
 		{
-			this.startPartNumber.SetContent(value);
+			this.startPartNumber.SetText(value);
 		}
 		public ObjectList GetParts()
 		{
@@ -293,11 +293,11 @@ namespace Ixvazo
 		}
 		public string GetNamePrefix()
 		{
-			return this.namePrefix.ToText();
+			return this.namePrefix.GetText();
 		}
 		public void SetNamePrefix(string value)
 		{
-			this.namePrefix.SetContent(value);
+			this.namePrefix.SetText(value);
 		}
 		public ObjectList GetQueryParameters()
 		{
@@ -305,11 +305,11 @@ namespace Ixvazo
 		}
 		public string GetRange() // RangeRequest
 		{
-			return this.RangeHeader.ToText();
+			return this.RangeHeader.GetText();
 		}
 		public void SetRange(string value)
 		{
-			this.RangeHeader.SetContent(value);
+			this.RangeHeader.SetText(value);
 		}
 		/// <summary>
 		/// Format is fileId&lt;#[|]#&gt;partNumber, with &lt;#[|]#&gt;url&lt;#[|]#&gt;token
@@ -318,21 +318,21 @@ namespace Ixvazo
 		/// </summary>
 		public string GetResumableUploadState()
 		{
-			if((this.partNumber <= 0) || (this.largeFileId.ByteCount() == 0))
+			if((this.partNumber <= 0) || (this.largeFileId.GetLength() == 0))
 			{
 				return "";
 			}
-			this.ContentHeaders.SetContent(this.largeFileId);
+			this.ContentHeaders.Assign(this.largeFileId);
 			this.ContentHeaders.Add("<#[|]#>");
-			this.ContentHeaders.AddInt(this.partNumber);
-			if((this.uploadPartUrl.ByteCount() > 0) && (this.uploadPartAuthToken.ByteCount() > 0))
+			this.ContentHeaders.Append(this.partNumber);
+			if((this.uploadPartUrl.GetLength() > 0) && (this.uploadPartAuthToken.GetLength() > 0))
 			{
 				this.ContentHeaders.Add("<#[|]#>");
-				this.ContentHeaders.Add(this.uploadPartUrl.ToText());
+				this.ContentHeaders.Add(this.uploadPartUrl.GetText());
 				this.ContentHeaders.Add("<#[|]#>");
-				this.ContentHeaders.Add(this.uploadPartAuthToken.ToText());
+				this.ContentHeaders.Add(this.uploadPartAuthToken.GetText());
 			}
-			return this.ContentHeaders.ToText();
+			return this.ContentHeaders.GetText();
 		}
 		public void SetResumableUploadState(string value)
 		{
@@ -344,7 +344,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(202, "Invalid ResumableUploadState value.");
 			}
-			this.largeFileId.SetContent(ab.ItemAsText(0));
+			this.largeFileId.SetText(ab.ItemAsText(0));
 			this.partNumber = ab.ItemAsInt(1);
 			if(this.partNumber <= 0)
 			{
@@ -352,8 +352,8 @@ namespace Ixvazo
 			}
 			if(ab.Count() == 4)
 			{
-				this.uploadPartUrl.SetContent(ab.ItemAsText(2));
-				this.uploadPartAuthToken.SetContent(ab.ItemAsText(3));
+				this.uploadPartUrl.SetText(ab.ItemAsText(2));
+				this.uploadPartAuthToken.SetText(ab.ItemAsText(3));
 			}
 		}
 		public long GetSimpleUploadLimit() // SimpleLimit
@@ -372,11 +372,11 @@ namespace Ixvazo
 		}
 		public string GetNextFileName()
 		{
-			return this.nextFileName.ToText();
+			return this.nextFileName.GetText();
 		}
 		public void SetNextFileName(string value)
 		{
-			this.nextFileName.SetContent(value);
+			this.nextFileName.SetText(value);
 		}
 		public override void Reset()
 		{
@@ -387,7 +387,7 @@ namespace Ixvazo
 		{
 			if(property.IsNamed("APIURL") && property.IsValueless())
 			{
-				return this.apiUrl.ToText();
+				return this.apiUrl.GetText();
 			}
 			if(property.IsNamed("APIVersion") && property.IsValueless())
 			{
@@ -397,25 +397,25 @@ namespace Ixvazo
 			{
 				if(property.IsValueless())
 				{
-					return this.clientModifiedTime.ToText();
+					return this.clientModifiedTime.GetText();
 				}
-				this.clientModifiedTime.SetContent(property.GetValue());
+				this.clientModifiedTime.SetText(property.GetRawValue());
 			}
 			else if(property.IsNamed("DownloadAuthToken"))
 			{
 				if(property.IsValueless())
 				{
-					return this.downloadAuthToken.ToText();
+					return this.downloadAuthToken.GetText();
 				}
-				this.downloadAuthToken.SetContent(property.GetValue());
+				this.downloadAuthToken.SetText(property.GetRawValue());
 			}
 			else if(property.IsNamed("DownloadURL"))
 			{
 				if(property.IsValueless())
 				{
-					return this.downloadUrl.ToText();
+					return this.downloadUrl.GetText();
 				}
-				this.downloadUrl.SetContent(property.GetValue());
+				this.downloadUrl.SetText(property.GetRawValue());
 			}
 			else if(property.IsNamed("FragmentSize"))
 			{
@@ -429,9 +429,9 @@ namespace Ixvazo
 			{
 				if(property.IsValueless())
 				{
-					return this.ifRevision.ToText();
+					return this.ifRevision.GetText();
 				}
-				this.ifRevision.SetContent(property.GetValue());
+				this.ifRevision.SetText(property.GetRawValue());
 			}
 			else if(property.IsNamed("ListWithMetadata"))
 			{
@@ -471,7 +471,7 @@ namespace Ixvazo
 				{
 					return this.GetResumableUploadState();
 				}
-				this.SetResumableUploadState(property.GetValue());
+				this.SetResumableUploadState(property.GetRawValue());
 			}
 			else if(property.IsNamed("SendMetadataOnCopy"))
 			{
@@ -502,7 +502,7 @@ namespace Ixvazo
 			TextBuffer ab = new TextBuffer();
 			this.BuildApiUrl("b2_cancel_large_file", ab);
 			this.AddResponseHeader("fileId", multipartFileId);
-			SendRequest(ab.ToText(), 1, "");
+			SendRequest(ab.GetText(), 1, "");
 		}
 		public void AddCookie(string name, string value)
 		{
@@ -518,11 +518,11 @@ namespace Ixvazo
 		}
 		public void Authorize2()
 		{
-			this.CheckNotEmpty(this.applicationKeyId.ToText(), "The ApplicationKeyId property must be set before calling this method.");
-			this.CheckNotEmpty(this.applicationKey.ToText(), "The ApplicationKey property must be set before calling this method.");
+			this.CheckNotEmpty(this.applicationKeyId.GetText(), "The ApplicationKeyId property must be set before calling this method.");
+			this.CheckNotEmpty(this.applicationKey.GetText(), "The ApplicationKey property must be set before calling this method.");
 			this.SetAuthScheme(0);
-			base.SetUserName(this.applicationKeyId.ToText());
-			base.SetPassword(this.applicationKey.ToText());
+			base.SetUserName(this.applicationKeyId.GetText());
+			base.SetPassword(this.applicationKey.GetText());
 			this.authMode = -1;
 			this.SendRequest(AuthorizeUrl, 1, "");
 			this.ParseAuthorizeResponse();
@@ -536,13 +536,13 @@ namespace Ixvazo
 				this.verboseLogging = true;
 				this.GetEncodeUrl();
 				ObjectList ab = new ObjectList();
-				this.ContentHeaders.ClearContent();
+				this.ContentHeaders.Clear();
 				// Pages through every part, up to 1000 per request, until nextPartNumber is empty.
 				// The SHA-1 array is then built in listing order.
 				do
 				{
 					this.ListPartsInternal(multipartFileId, 1000, false, ab, this.ContentHeaders);
-				} while(this.ContentHeaders.ByteCount() > 0);
+				} while(this.ContentHeaders.GetLength() > 0);
 				TextBuffer ac = new TextBuffer();
 				this.BuildApiUrl("b2_finish_large_file", ac);
 				this.UpdateDelayClock();
@@ -560,7 +560,7 @@ namespace Ixvazo
 				}
 				this.SetupSession.WriteEndArray();
 				this.SetupSession.WriteEndObject();
-				this.SendRequest(ac.ToText(), 2, this.SetupSession.GetOutputText());
+				this.SendRequest(ac.GetText(), 2, this.SetupSession.GetOutputText());
 			}
 			finally
 			{
@@ -580,14 +580,14 @@ namespace Ixvazo
 			this.WriteElement("sourceFileId", srcFileId);
 			this.WriteElementIfPresent("destinationBucketId", destBucketId, 2);
 			this.WriteElement("fileName", destFileName);
-			this.WriteElementIfPresent("range", this.RangeHeader.ToText(), 2);
+			this.WriteElementIfPresent("range", this.RangeHeader.GetText(), 2);
 			// Metadata replaces the source's only when SendMetadataOnCopy is set and there is
 			// metadata to send. Otherwise the source's metadata is copied. Without a content type,
 			// b2/x-auto is sent.
-			if((this.sendMetadataOnCopy) && ((this.contentType.ByteCount() > 0) || (this.clientModifiedTime.ByteCount() > 0) || (this.fileInfos.GetCount() > 0)))
+			if((this.sendMetadataOnCopy) && ((this.contentType.GetLength() > 0) || (this.clientModifiedTime.GetLength() > 0) || (this.fileInfos.GetCount() > 0)))
 			{
 				this.WriteElement("metadataDirective", "REPLACE");
-				this.WriteElement("contentType", (this.contentType.ByteCount() > 0) ? this.contentType.ToText() : "b2/x-auto");
+				this.WriteElement("contentType", (this.contentType.GetLength() > 0) ? this.contentType.GetText() : "b2/x-auto");
 				this.WriteFileInfo("fileInfo", false);
 			}
 			else
@@ -595,7 +595,7 @@ namespace Ixvazo
 				this.WriteElement("metadataDirective", "COPY");
 			}
 			this.SetupSession.WriteEndObject();
-			this.SendRequest(ad.ToText(), 2, this.SetupSession.GetOutputText());
+			this.SendRequest(ad.GetText(), 2, this.SetupSession.GetOutputText());
 			this.ApplyConfig("/json/fileId");
 			return this.IsLegacyPlatformSecurity();
 		}
@@ -611,9 +611,9 @@ namespace Ixvazo
 			this.WriteElement("sourceFileId", srcFileId);
 			this.WriteElement("largeFileId", multipartFileId);
 			this.WriteInt("partNumber", destPartNumber);
-			this.WriteElementIfPresent("range", this.RangeHeader.ToText(), 2);
+			this.WriteElementIfPresent("range", this.RangeHeader.GetText(), 2);
 			this.SetupSession.WriteEndObject();
-			this.SendRequest(ad.ToText(), 2, this.SetupSession.GetOutputText());
+			this.SendRequest(ad.GetText(), 2, this.SetupSession.GetOutputText());
 		}
 		public string CreateKey(string keyName, string capabilities, string allowedBucketId, string allowedPrefix, long validDuration)
 		{
@@ -643,14 +643,14 @@ namespace Ixvazo
 			this.WriteElementIfPresent("bucketId", allowedBucketId, 2);
 			this.WriteElementIfPresent("namePrefix", allowedPrefix, 2);
 			this.SetupSession.WriteEndObject();
-			this.SendRequest(af.ToText(), 2, this.SetupSession.GetOutputText());
+			this.SendRequest(af.GetText(), 2, this.SetupSession.GetOutputText());
 			this.ApplyConfig("/json/applicationKeyId");
 			// Returns the new key ID and the key itself, separated by a newline.
-			this.ContentHeaders.SetContent(this.IsLegacyPlatformSecurity());
-			this.ContentHeaders.AddChar('\n');
+			this.ContentHeaders.SetText(this.IsLegacyPlatformSecurity());
+			this.ContentHeaders.Append('\n');
 			this.ApplyConfig("/json/applicationKey");
 			this.ContentHeaders.Add(this.IsLegacyPlatformSecurity());
-			return this.ContentHeaders.ToText();
+			return this.ContentHeaders.GetText();
 		}
 		public string CreateBucket(string bucketName, string bucketType)
 		{
@@ -670,7 +670,7 @@ namespace Ixvazo
 			this.WriteElement("bucketType", bucketType);
 			this.WriteFileInfo("bucketInfo", false);
 			this.SetupSession.WriteEndObject();
-			this.SendRequest(ac.ToText(), 2, this.SetupSession.GetOutputText());
+			this.SendRequest(ac.GetText(), 2, this.SetupSession.GetOutputText());
 			this.ApplyConfig("/json/bucketId");
 			return this.IsLegacyPlatformSecurity();
 		}
@@ -681,7 +681,7 @@ namespace Ixvazo
 			TextBuffer ab = new TextBuffer();
 			this.BuildApiUrl("b2_delete_key", ab);
 			this.AddResponseHeader("applicationKeyId", keyId);
-			SendRequest(ab.ToText(), 1, "");
+			SendRequest(ab.GetText(), 1, "");
 		}
 		public void DeleteBucket(string bucketId)
 		{
@@ -691,7 +691,7 @@ namespace Ixvazo
 			this.BuildApiUrl("b2_delete_bucket", ab);
 			this.AddResponseHeader("accountId", this.account.Name());
 			this.AddResponseHeader("bucketId", bucketId);
-			SendRequest(ab.ToText(), 1, "");
+			SendRequest(ab.GetText(), 1, "");
 		}
 		public void CompareIgnoreCase(string bucketId, string fileName)
 		{
@@ -711,7 +711,7 @@ namespace Ixvazo
 				{
 					this.AddResponseHeader("fileName", fileName);
 					this.AddResponseHeader("fileId", ac.ItemAsText(ae));
-					this.SendRequest(ad.ToText(), 1, "");
+					this.SendRequest(ad.GetText(), 1, "");
 				}
 			}
 			finally
@@ -734,7 +734,7 @@ namespace Ixvazo
 				this.BuildApiUrl("b2_delete_file_version", ac);
 				this.AddResponseHeader("fileName", ab.Publisher());
 				this.AddResponseHeader("fileId", fileId);
-				SendRequest(ac.ToText(), 1, "");
+				SendRequest(ac.GetText(), 1, "");
 			}
 			finally
 			{
@@ -750,44 +750,44 @@ namespace Ixvazo
 		/// </summary>
 		public void DownloadFileByName(string bucketName, string fileName)
 		{
-			if(this.authToken.ByteCount() == 0)
+			if(this.authToken.GetLength() == 0)
 			{
-				if((this.downloadAuthToken.ByteCount() > 0) && (this.downloadUrl.ByteCount() == 0))
+				if((this.downloadAuthToken.GetLength() > 0) && (this.downloadUrl.GetLength() == 0))
 				{
 					throw new PgpException(202, "The DownloadURL config must be set if the DownloadAuthToken config is set.");
 				}
-				if((this.downloadAuthToken.ByteCount() == 0) && (this.downloadUrl.ByteCount() > 0))
+				if((this.downloadAuthToken.GetLength() == 0) && (this.downloadUrl.GetLength() > 0))
 				{
-					if((this.applicationKeyId.ByteCount() == 0) && (this.applicationKey.ByteCount() == 0))
+					if((this.applicationKeyId.GetLength() == 0) && (this.applicationKey.GetLength() == 0))
 					{
 						throw new PgpException(202, "The DownloadAuthToken config must be set if the DownloadURL config is set.");
 					}
 					this.Authorize2();
 				}
-				if((this.downloadAuthToken.ByteCount() == 0) && (this.downloadUrl.ByteCount() == 0))
+				if((this.downloadAuthToken.GetLength() == 0) && (this.downloadUrl.GetLength() == 0))
 				{
 					this.Authorize2();
 				}
 			}
-			else if(this.downloadUrl.ByteCount() == 0)
+			else if(this.downloadUrl.GetLength() == 0)
 			{
 				throw new PgpException(202, "The DownloadURL config cannot be empty; call Authorize() or set it manually.");
 			}
 			this.CheckNotEmptyOrThrow(bucketName, "BucketName must be specified when calling this method.", true);
 			this.CheckNotEmptyOrThrow(fileName, "FileName must be specified when calling this method.", true);
 			TextBuffer ac = new TextBuffer();
-			ac.SetContent(this.downloadUrl.ToText());
+			ac.SetText(this.downloadUrl.GetText());
 			ac.Add("/file/");
-			ac.AddUrlEncoded(bucketName);
-			ac.AddChar('/');
-			ac.AddUrlEncoded(fileName);
+			ac.AppendEncoded(bucketName);
+			ac.Append('/');
+			ac.AppendEncoded(fileName);
 			// Mode 1 marks a failure as a download-token error, 701, so the API token is left
 			// intact.
-			if(this.downloadAuthToken.ByteCount() > 0)
+			if(this.downloadAuthToken.GetLength() > 0)
 			{
 				this.authMode = 1;
 			}
-			this.DownloadFrom(ac.ToText(), (this.downloadAuthToken.ByteCount() > 0) ? this.downloadAuthToken.ToText() : this.authToken.ToText());
+			this.DownloadFrom(ac.GetText(), (this.downloadAuthToken.GetLength() > 0) ? this.downloadAuthToken.GetText() : this.authToken.GetText());
 		}
 		public void DownloadFileById(string fileId)
 		{
@@ -796,7 +796,7 @@ namespace Ixvazo
 			TextBuffer ab = new TextBuffer();
 			this.BuildApiUrl("b2_download_file_by_id", ab);
 			this.AddResponseHeader("fileId", fileId);
-			this.DownloadFrom(ab.ToText(), this.authToken.ToText());
+			this.DownloadFrom(ab.GetText(), this.authToken.GetText());
 		}
 		public void RefreshBucket(string bucketId)
 		{
@@ -806,7 +806,7 @@ namespace Ixvazo
 			this.BuildApiUrl("b2_list_buckets", ab);
 			this.AddResponseHeader("accountId", this.account.Name());
 			this.AddResponseHeader("bucketId", bucketId);
-			SendRequest(ab.ToText(), 1, "");
+			SendRequest(ab.GetText(), 1, "");
 			this.ApplyConfig("/json/buckets");
 			// Zero buckets in the response means the ID did not match, and this is raised as a
 			// not-found error.
@@ -833,7 +833,7 @@ namespace Ixvazo
 			this.AddResponseHeader("bucketId", allowedBucketId);
 			this.AddResponseHeader("fileNamePrefix", allowedPrefix);
 			this.AddResponseIntHeader("validDurationInSeconds", validityDuration);
-			SendRequest(ad.ToText(), 1, "");
+			SendRequest(ad.GetText(), 1, "");
 			this.ApplyConfig("/json/authorizationToken");
 			return this.IsLegacyPlatformSecurity();
 		}
@@ -858,7 +858,7 @@ namespace Ixvazo
 			this.BuildApiUrl("b2_hide_file", ac);
 			this.AddResponseHeader("bucketId", bucketId);
 			this.AddResponseHeader("fileName", fileName);
-			SendRequest(ac.ToText(), 1, "");
+			SendRequest(ac.GetText(), 1, "");
 			this.ApplyConfig("/json/fileId");
 			return this.IsLegacyPlatformSecurity();
 		}
@@ -869,11 +869,11 @@ namespace Ixvazo
 			this.BuildApiUrl("b2_list_keys", aa);
 			this.AddResponseHeader("accountId", this.account.Name());
 			this.AddResponseIntHeaderIf(!(this.maxAppKeyResults == -1), "maxKeyCount", this.maxAppKeyResults);
-			this.AddResponseHeaderIfSet("startApplicationKeyId", this.nextAppKeyId.ToText());
-			SendRequest(aa.ToText(), 1, "");
+			this.AddResponseHeaderIfSet("startApplicationKeyId", this.nextAppKeyId.GetText());
+			SendRequest(aa.GetText(), 1, "");
 			// Keys are appended only when accumulating and a start key ID was sent. Otherwise the
 			// list is replaced.
-			if((!this.AccumulatePages) || (this.nextAppKeyId.ByteCount() == 0))
+			if((!this.AccumulatePages) || (this.nextAppKeyId.GetLength() == 0))
 			{
 				this.keys.Clear();
 			}
@@ -882,7 +882,7 @@ namespace Ixvazo
 			// key.
 			if(!this.TryGetValue("/json/nextApplicationKeyId", true, this.nextAppKeyId))
 			{
-				this.nextAppKeyId.ClearContent();
+				this.nextAppKeyId.Clear();
 			}
 		}
 		public void ListBuckets()
@@ -893,7 +893,7 @@ namespace Ixvazo
 			this.AddResponseHeader("accountId", this.account.Name());
 			// A key restricted to one bucket lists only that bucket.
 			this.AddResponseHeaderIfSet("bucketId", this.account.Title());
-			SendRequest(aa.ToText(), 1, "");
+			SendRequest(aa.GetText(), 1, "");
 			this.buckets.Clear();
 			this.ParseBuckets(this.listWithMetadata, false);
 		}
@@ -934,7 +934,7 @@ namespace Ixvazo
 			TextBuffer ae = new TextBuffer();
 			this.BuildApiUrl(operation, ae);
 			this.StartTransferInternal(false, -1, false);
-			this.SendRequestInternal(ae.ToText(), ad, requestBody, false);
+			this.SendRequestInternal(ae.GetText(), ad, requestBody, false);
 			this.FinishTransfer(this.body, false);
 			if(base.GetAbsoluteTimeout())
 			{
@@ -954,10 +954,10 @@ namespace Ixvazo
 			this.SetupSession.WriteStartObject();
 			this.WriteElement("bucketId", bucketId);
 			this.WriteElement("fileName", fileName);
-			this.WriteElement("contentType", (this.contentType.ByteCount() > 0) ? this.contentType.ToText() : "b2/x-auto");
+			this.WriteElement("contentType", (this.contentType.GetLength() > 0) ? this.contentType.GetText() : "b2/x-auto");
 			this.WriteFileInfo("fileInfo", false);
 			this.SetupSession.WriteEndObject();
-			this.SendRequest(ac.ToText(), 2, this.SetupSession.GetOutputText());
+			this.SendRequest(ac.GetText(), 2, this.SetupSession.GetOutputText());
 			this.ApplyConfig("/json/fileId");
 			return this.IsLegacyPlatformSecurity();
 		}
@@ -984,12 +984,12 @@ namespace Ixvazo
 				this.WriteFileInfo("bucketInfo", true);
 			}
 			// When set, the ifRevision text is sent as a number in ifRevisionIs.
-			if(this.ifRevision.ByteCount() > 0)
+			if(this.ifRevision.GetLength() > 0)
 			{
-				this.WriteLong("ifRevisionIs", this.ifRevision.ParseInt64());
+				this.WriteLong("ifRevisionIs", this.ifRevision.ToLong());
 			}
 			this.SetupSession.WriteEndObject();
-			this.SendRequest(ad.ToText(), 2, this.SetupSession.GetOutputText());
+			this.SendRequest(ad.GetText(), 2, this.SetupSession.GetOutputText());
 		}
 		public string UploadFile(string bucketId, string fileName)
 		{
@@ -1016,26 +1016,26 @@ namespace Ixvazo
 				TextBuffer ae = new TextBuffer();
 				TextBuffer af = new TextBuffer();
 				this.GetUploadUrl(bucketId, false, ad, ae);
-				af.AddUrlEncoded(fileName);
-				((TransferBase)this).AddRequestHeader("X-Bz-File-Name", af.ToText());
-				base.SetContentType((this.contentType.ByteCount() > 0) ? this.contentType.ToText() : "b2/x-auto");
-				this.AddRequestHeaderIfValid("X-Bz-Info-src_last_modified_millis", this.clientModifiedTime.ToText());
+				af.AppendEncoded(fileName);
+				((TransferBase)this).AddRequestHeader("X-Bz-File-Name", af.GetText());
+				base.SetContentType((this.contentType.GetLength() > 0) ? this.contentType.GetText() : "b2/x-auto");
+				this.AddRequestHeaderIfValid("X-Bz-Info-src_last_modified_millis", this.clientModifiedTime.GetText());
 				NamePair ag = null;
 				for(int ah = 0; ah < this.fileInfos.GetCount(); ah++)
 				{
 					ag = (NamePair)this.fileInfos.Get(ah);
 					// Each info pair becomes an X-Bz-Info-<name> header, with its value written
 					// through AddUrlEncoded, as the file name is.
-					this.ContentHeaders.SetContent("X-Bz-Info-");
+					this.ContentHeaders.SetText("X-Bz-Info-");
 					this.ContentHeaders.Add(ag.FirstName());
-					af.ClearContent();
-					af.AddUrlEncoded(ag.LastName());
-					((TransferBase)this).AddRequestHeader(this.ContentHeaders.ToText(), af.ToText());
+					af.Clear();
+					af.AppendEncoded(ag.LastName());
+					((TransferBase)this).AddRequestHeader(this.ContentHeaders.GetText(), af.GetText());
 				}
 				// Mode 2 makes an authentication failure here give 702 without clearing the API
 				// token.
 				this.authMode = 2;
-				this.UploadContent(ad.ToText(), ae.ToText(), true);
+				this.UploadContent(ad.GetText(), ae.GetText(), true);
 			}
 			finally
 			{
@@ -1058,7 +1058,7 @@ namespace Ixvazo
 				this.GetUploadUrl(multipartFileId, true, ac, ad);
 				this.AddRequestIntHeader("X-Bz-Part-Number", uploadPartNumber);
 				this.authMode = 2;
-				this.UploadContent(ac.ToText(), ad.ToText(), false);
+				this.UploadContent(ac.GetText(), ad.GetText(), false);
 			}
 			finally
 			{
@@ -1073,7 +1073,7 @@ namespace Ixvazo
 		/// </summary>
 		private void WriteFileInfo(string propertyName, bool writeIfEmpty)
 		{
-			bool ac = ((this.CompareOrdinal("fileInfo", propertyName) == 0) && (this.clientModifiedTime.ByteCount() > 0));
+			bool ac = ((this.CompareOrdinal("fileInfo", propertyName) == 0) && (this.clientModifiedTime.GetLength() > 0));
 			if((!writeIfEmpty) && (this.fileInfos.GetCount() == 0) && (!ac))
 			{
 				return;
@@ -1082,7 +1082,7 @@ namespace Ixvazo
 			SetupSession.WriteStartObject();
 			if(ac)
 			{
-				this.WriteElement("src_last_modified_millis", this.clientModifiedTime.ToText());
+				this.WriteElement("src_last_modified_millis", this.clientModifiedTime.GetText());
 			}
 			NamePair ad = null;
 			for(int ae = 0; ae < this.fileInfos.GetCount(); ae++)
@@ -1098,23 +1098,23 @@ namespace Ixvazo
 		/// </summary>
 		private void EnsureAuthorized()
 		{
-			if(this.authToken.ByteCount() == 0)
+			if(this.authToken.GetLength() == 0)
 			{
 				this.Authorize2();
 			}
 		}
 		private void BuildApiUrl(string operation, TextBuffer requestUrl)
 		{
-			requestUrl.SetContent(this.apiUrl.ToText());
+			requestUrl.SetText(this.apiUrl.GetText());
 			requestUrl.Add("/b2api/");
 			requestUrl.Add("v2");
-			requestUrl.AddChar('/');
+			requestUrl.Append('/');
 			requestUrl.Add(operation);
 		}
 		private void DownloadFrom(string requestUrl, string token)
 		{
 			this.BuildRangeHeader(this.ContentHeaders);
-			this.AddRequestHeaderIfValid("Range", this.ContentHeaders.ToText());
+			this.AddRequestHeaderIfValid("Range", this.ContentHeaders.GetText());
 			try
 			{
 				this.ResumeIfNeeded(true);
@@ -1131,16 +1131,16 @@ namespace Ixvazo
 		protected internal bool FileExists(string bucketName, string fileName)
 		{
 			TextBuffer ac = new TextBuffer();
-			ac.SetContent(this.downloadUrl.ToText());
+			ac.SetText(this.downloadUrl.GetText());
 			ac.Add("/file/");
-			ac.AddUrlEncoded(bucketName);
-			ac.AddChar('/');
-			ac.AddUrlEncoded(fileName);
+			ac.AppendEncoded(bucketName);
+			ac.Append('/');
+			ac.AppendEncoded(fileName);
 			try
 			{
 				// Any failure, including a missing file or an authentication error, is reported as
 				// false.
-				this.SendRequest(ac.ToText(), 3, "");
+				this.SendRequest(ac.GetText(), 3, "");
 				return true;
 			}
 			catch(PgpException)
@@ -1184,15 +1184,15 @@ namespace Ixvazo
 			}
 			sha1Hasher.ProcessInput();
 			SeekUploadStream(ad);
-			hash.SetContent(this.sha1Hasher.GetFinalResult());
-			hash.TrimLeadingWhiteSpace();
+			hash.SetBytes(this.sha1Hasher.GetFinalResult());
+			hash.TrimStart();
 		}
 		private void FetchFileInfo(string fileId, BookRecord record)
 		{
 			TextBuffer ac = new TextBuffer();
 			this.BuildApiUrl("b2_get_file_info", ac);
 			this.AddResponseHeader("fileId", fileId);
-			SendRequest(ac.ToText(), 1, "");
+			SendRequest(ac.GetText(), 1, "");
 			this.ParseFileRecord("/json", record);
 		}
 		private void ListFilesInternal(int listMode, string bucketId)
@@ -1201,49 +1201,49 @@ namespace Ixvazo
 			// A listing continues from the saved marker only when the previous call used the same
 			// mode and a marker is present. Switching mode restarts from the beginning, even when
 			// a marker is left over from another mode.
-			bool ad = ((this.lastListMode == listMode) && (((listMode == 2) && (this.nextFileName.ByteCount() > 0)) || (this.startFileName.ByteCount() > 0)));
-			if((this.GetLength(this.account.Code()) > 0) && (this.namePrefix.ByteCount() == 0))
+			bool ad = ((this.lastListMode == listMode) && (((listMode == 2) && (this.nextFileName.GetLength() > 0)) || (this.startFileName.GetLength() > 0)));
+			if((this.GetLength(this.account.Code()) > 0) && (this.namePrefix.GetLength() == 0))
 			{
-				this.namePrefix.SetContent(this.account.Code());
+				this.namePrefix.SetText(this.account.Code());
 			}
 			this.AddResponseHeader("bucketId", bucketId);
 			// The unfinished-large-files call names this parameter namePrefix, while the other two
 			// calls name it prefix.
-			this.AddResponseHeaderIfSet((listMode == 1) ? "namePrefix" : "prefix", this.namePrefix.ToText());
+			this.AddResponseHeaderIfSet((listMode == 1) ? "namePrefix" : "prefix", this.namePrefix.GetText());
 			switch(listMode)
 			{
 			case 0:
 				this.BuildApiUrl("b2_list_file_names", ac);
-				this.AddResponseHeaderIfSet("delimiter", this.delimiter.ToText());
+				this.AddResponseHeaderIfSet("delimiter", this.delimiter.GetText());
 				this.AddResponseIntHeaderIf(!(this.maxResults == -1), "maxFileCount", this.maxResults);
 				if(ad)
 				{
-					AddResponseHeader("startFileName", startFileName.ToText());
+					AddResponseHeader("startFileName", startFileName.GetText());
 				}
 				break;
 			case 1:
 				this.BuildApiUrl("b2_list_unfinished_large_files", ac);
 				if(ad)
 				{
-					this.AddResponseHeader("startFileId", this.startFileName.ToText());
+					this.AddResponseHeader("startFileId", this.startFileName.GetText());
 				}
 				break;
 			case 2:
 				this.BuildApiUrl("b2_list_file_versions", ac);
-				this.AddResponseHeaderIfSet("delimiter", this.delimiter.ToText());
+				this.AddResponseHeaderIfSet("delimiter", this.delimiter.GetText());
 				this.AddResponseIntHeaderIf(!(this.maxResults == -1), "maxFileCount", this.maxResults);
 				if(ad)
 				{
 					ValueStack ae = new ValueStack();
 					// For versions the marker is name<#[|]#>id. startFileId is sent only when both
 					// parts were stored.
-					ParseValues(this.nextFileName.ToText(), "<#[|]#>", ae);
+					ParseValues(this.nextFileName.GetText(), "<#[|]#>", ae);
 					this.AddResponseHeader("startFileName", ae.ItemAsText(0));
 					this.AddResponseHeaderIf(ae.Count() == 2, "startFileId", ae.ItemAsText(1));
 				}
 				break;
 			}
-			SendRequest(ac.ToText(), 1, "");
+			SendRequest(ac.GetText(), 1, "");
 			// Results are appended only for a continued listing of the same mode with
 			// AccumulatePages set. Any other call replaces the list.
 			if((!this.AccumulatePages) || (this.lastListMode != listMode) || (!ad))
@@ -1257,13 +1257,13 @@ namespace Ixvazo
 				// A missing marker empties startFileName, which ends paging for this mode.
 				if(!this.TryGetValue("/json/nextFileName", true, this.startFileName))
 				{
-					this.startFileName.ClearContent();
+					this.startFileName.Clear();
 				}
 				break;
 			case 1:
 				if(!this.TryGetValue("/json/nextFileId", true, this.startFileName))
 				{
-					this.startFileName.ClearContent();
+					this.startFileName.Clear();
 				}
 				break;
 			case 2:
@@ -1279,7 +1279,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					this.nextFileName.ClearContent();
+					this.nextFileName.Clear();
 				}
 				break;
 			}
@@ -1300,9 +1300,9 @@ namespace Ixvazo
 				this.AddResponseHeader("bucketId", bucketId);
 				this.AddResponseIntHeader("maxFileCount", 10000);
 				this.AddResponseHeader("prefix", fileName);
-				this.AddResponseHeaderIfSet("startFileName", ae.ToText());
-				this.AddResponseHeaderIfSet("startFileId", af.ToText());
-				this.SendRequest(ad.ToText(), 1, "");
+				this.AddResponseHeaderIfSet("startFileName", ae.GetText());
+				this.AddResponseHeaderIfSet("startFileId", af.GetText());
+				this.SendRequest(ad.GetText(), 1, "");
 				this.ApplyConfig("/json/files");
 				int ag = this.StartTimeoutClock();
 				for(int ah = 1; ah <= ag; ah++)
@@ -1316,27 +1316,27 @@ namespace Ixvazo
 				}
 				if(!this.TryGetValue("/json/nextFileName", true, ae))
 				{
-					ae.ClearContent();
+					ae.Clear();
 				}
 				if(!this.TryGetValue("/json/nextFileId", true, af))
 				{
-					af.ClearContent();
+					af.Clear();
 				}
-			} while((ae.ByteCount() > 0) || (af.ByteCount() > 0));
+			} while((ae.GetLength() > 0) || (af.GetLength() > 0));
 		}
 		private void ListPartsInternal(string fileId, int maxCount, bool fireEvents, ObjectList partList, TextBuffer startPart)
 		{
 			TextBuffer af = new TextBuffer();
 			this.BuildApiUrl("b2_list_parts", af);
 			this.AddResponseHeader("fileId", fileId);
-			this.AddResponseIntHeaderIf((startPart.ByteCount() > 0), "startPartNumber", startPart.ParseInt32());
+			this.AddResponseIntHeaderIf((startPart.GetLength() > 0), "startPartNumber", startPart.ToInt());
 			this.AddResponseIntHeaderIf(!(maxCount == -1), "maxPartCount", maxCount);
-			this.SendRequest(af.ToText(), 1, "");
+			this.SendRequest(af.GetText(), 1, "");
 			// && binds tighter than ||. The list is cleared when this is the first page (no start
 			// part number), or when a public listing is not accumulating pages. With fireEvents false, as
 			// FinishLargeFile passes, the list is cleared only on the first page, so every later
 			// page is appended.
-			if((fireEvents) && (!this.AccumulatePages) || (startPart.ByteCount() == 0))
+			if((fireEvents) && (!this.AccumulatePages) || (startPart.GetLength() == 0))
 			{
 				partList.Clear();
 			}
@@ -1345,7 +1345,7 @@ namespace Ixvazo
 			// its paging loop.
 			if(!this.TryGetValue("/json/nextPartNumber", true, startPart))
 			{
-				startPart.ClearContent();
+				startPart.Clear();
 			}
 		}
 		/// <summary>
@@ -1377,14 +1377,14 @@ namespace Ixvazo
 			if(this.ParseIntLenient("/json/authorizationToken"))
 			{
 				this.account.SetLabel(this.IsLegacyPlatformSecurity());
-				this.authToken.SetContent(this.IsLegacyPlatformSecurity());
+				this.authToken.SetText(this.IsLegacyPlatformSecurity());
 			}
 			if(this.ParseIntLenient("/json/allowed/capabilities"))
 			{
 				ValueStack aa = new ValueStack();
 				CollectChildTexts(aa);
 				JoinValues(aa, ",", ContentHeaders);
-				account.SetNote(this.ContentHeaders.ToText());
+				account.SetNote(this.ContentHeaders.GetText());
 			}
 			if(this.ParseIntLenient("/json/absoluteMinimumPartSize"))
 			{
@@ -1419,31 +1419,31 @@ namespace Ixvazo
 			for(int ae = 1; ae <= ac; ae++)
 			{
 				this.SetIndexedPath("/json/keys", ae);
-				ab.SetContent(this.GetCharsetModeValue());
+				ab.SetText(this.GetCharsetModeValue());
 				ad = new AddressRecord();
-				if(this.ExistsAt(ab.ToText(), "/bucketId"))
+				if(this.ExistsAt(ab.GetText(), "/bucketId"))
 				{
 					ad.SetStreet(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ab.ToText(), "/namePrefix"))
+				if(this.ExistsAt(ab.GetText(), "/namePrefix"))
 				{
 					ad.SetCity(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ab.ToText(), "/capabilities"))
+				if(this.ExistsAt(ab.GetText(), "/capabilities"))
 				{
 					CollectChildTexts(aa);
 					JoinValues(aa, ",", ContentHeaders);
-					ad.SetRegion(ContentHeaders.ToText());
+					ad.SetRegion(ContentHeaders.GetText());
 				}
-				if(this.ExistsAt(ab.ToText(), "/expirationTimestamp"))
+				if(this.ExistsAt(ab.GetText(), "/expirationTimestamp"))
 				{
 					ad.SetSequence(this.GetLongValue());
 				}
-				if(this.ExistsAt(ab.ToText(), "/applicationKeyId"))
+				if(this.ExistsAt(ab.GetText(), "/applicationKeyId"))
 				{
 					ad.SetPostal(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ab.ToText(), "/keyName"))
+				if(this.ExistsAt(ab.GetText(), "/keyName"))
 				{
 					ad.SetCountry(this.IsLegacyPlatformSecurity());
 				}
@@ -1460,21 +1460,21 @@ namespace Ixvazo
 			for(int af = 1; af <= ad; af++)
 			{
 				this.SetIndexedPath("/json/buckets", af);
-				ac.SetContent(this.GetCharsetModeValue());
+				ac.SetText(this.GetCharsetModeValue());
 				ae = new Contact();
-				if(this.ExistsAt(ac.ToText(), "/bucketId"))
+				if(this.ExistsAt(ac.GetText(), "/bucketId"))
 				{
 					ae.SetName(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ac.ToText(), "/bucketType"))
+				if(this.ExistsAt(ac.GetText(), "/bucketType"))
 				{
 					ae.SetEmail(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ac.ToText(), "/bucketName"))
+				if(this.ExistsAt(ac.GetText(), "/bucketName"))
 				{
 					ae.SetPhone(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ac.ToText(), "/revision"))
+				if(this.ExistsAt(ac.GetText(), "/revision"))
 				{
 					ae.SetRank(this.GetLongValue());
 				}
@@ -1482,10 +1482,10 @@ namespace Ixvazo
 				this.ForwardBucket(ae.Name(), ae.Phone(), ae.Email(), ae.Rank());
 				// Info entries are read only when metadata was requested and the object has
 				// entries. storeInfo decides whether they are also kept in fileInfos or only reported.
-				if(withMetadata && this.ExistsAt(ac.ToText(), "/bucketInfo") && (this.StartTimeoutClock() > 0))
+				if(withMetadata && this.ExistsAt(ac.GetText(), "/bucketInfo") && (this.StartTimeoutClock() > 0))
 				{
-					ac.SetContent(this.GetCharsetModeValue());
-					this.ParseFileInfoEntries(ac.ToText(), ae.Name(), "", storeInfo ? this.fileInfos : null);
+					ac.SetText(this.GetCharsetModeValue());
+					this.ParseFileInfoEntries(ac.GetText(), ae.Name(), "", storeInfo ? this.fileInfos : null);
 				}
 			}
 		}
@@ -1498,15 +1498,15 @@ namespace Ixvazo
 			for(int ad = 1; ad <= ab; ad++)
 			{
 				this.SetIndexedPath("/json/files", ad);
-				aa.SetContent(this.GetCharsetModeValue());
+				aa.SetText(this.GetCharsetModeValue());
 				ac = new BookRecord();
-				this.ParseFileRecord(aa.ToText(), ac);
+				this.ParseFileRecord(aa.GetText(), ac);
 				this.files.Add(ac);
 				this.ForwardObject(ac.Genre(), ac.Publisher(), ac.Title(), ac.Flags(), ac.Author(), ac.FirstId(), ac.LastId(), ac.Summary(), ac.Isbn());
-				if(this.listWithMetadata && this.ExistsAt(aa.ToText(), "/fileInfo") && (this.StartTimeoutClock() > 0))
+				if(this.listWithMetadata && this.ExistsAt(aa.GetText(), "/fileInfo") && (this.StartTimeoutClock() > 0))
 				{
-					aa.SetContent(this.GetCharsetModeValue());
-					this.ParseFileInfoEntries(aa.ToText(), ac.Title(), ac.Genre(), null);
+					aa.SetText(this.GetCharsetModeValue());
+					this.ParseFileInfoEntries(aa.GetText(), ac.Title(), ac.Genre(), null);
 				}
 			}
 		}
@@ -1586,25 +1586,25 @@ namespace Ixvazo
 			for(int af = 1; af <= ad; af++)
 			{
 				this.SetIndexedPath("/json/parts", af);
-				ac.SetContent(this.GetCharsetModeValue());
+				ac.SetText(this.GetCharsetModeValue());
 				ae = new Reading();
-				if(this.ExistsAt(ac.ToText(), "/uploadTimestamp"))
+				if(this.ExistsAt(ac.GetText(), "/uploadTimestamp"))
 				{
 					ae.SetTimestamp(this.GetLongValue());
 				}
-				if(this.ExistsAt(ac.ToText(), "/contentMd5") && !this.IsNull())
+				if(this.ExistsAt(ac.GetText(), "/contentMd5") && !this.IsNull())
 				{
 					ae.SetLabel(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ac.ToText(), "/partNumber"))
+				if(this.ExistsAt(ac.GetText(), "/partNumber"))
 				{
 					ae.SetCode(this.GetIntValue());
 				}
-				if(this.ExistsAt(ac.ToText(), "/contentSha1"))
+				if(this.ExistsAt(ac.GetText(), "/contentSha1"))
 				{
 					ae.SetUnit(this.IsLegacyPlatformSecurity());
 				}
-				if(this.ExistsAt(ac.ToText(), "/contentLength"))
+				if(this.ExistsAt(ac.GetText(), "/contentLength"))
 				{
 					ae.SetOffset(this.GetLongValue());
 				}
@@ -1620,11 +1620,11 @@ namespace Ixvazo
 			this.BuildApiUrl(forPart ? "b2_get_upload_part_url" : "b2_get_upload_url", uploadUrl);
 			this.AddResponseHeader(forPart ? "fileId" : "bucketId", targetId);
 			// The part variant needs the large file's ID. The simple variant needs the bucket ID.
-			this.SendRequest(uploadUrl.ToText(), 1, "");
+			this.SendRequest(uploadUrl.GetText(), 1, "");
 			this.ApplyConfig("/json/uploadUrl");
-			uploadUrl.SetContent(this.IsLegacyPlatformSecurity());
+			uploadUrl.SetText(this.IsLegacyPlatformSecurity());
 			this.ApplyConfig("/json/authorizationToken");
-			uploadToken.SetContent(this.IsLegacyPlatformSecurity());
+			uploadToken.SetText(this.IsLegacyPlatformSecurity());
 		}
 		/// <summary>
 		/// When largeFileId is already set, the upload resumes with the saved file ID and part
@@ -1638,9 +1638,9 @@ namespace Ixvazo
 			{
 				this.verboseLogging = true;
 				this.GetEncodeUrl();
-				if(!(this.largeFileId.ByteCount() > 0))
+				if(!(this.largeFileId.GetLength() > 0))
 				{
-					this.largeFileId.SetContent(this.AddRequestHeader(bucketId, fileName));
+					this.largeFileId.SetText(this.AddRequestHeader(bucketId, fileName));
 					this.partNumber = 1;
 				}
 				// StartByte below the length means some bytes are still unsent. When everything
@@ -1655,29 +1655,29 @@ namespace Ixvazo
 						if(this.HasEncryptionInput())
 						{
 							this.GetTempPathFile(ad);
-							this.EncryptOrDecrypt(ad.ToText(), true, this.body, this.downloadTarget);
+							this.EncryptOrDecrypt(ad.GetText(), true, this.body, this.downloadTarget);
 							ae = true;
-							length = this.GetRemoteFileSize(ad.ToText());
+							length = this.GetRemoteFileSize(ad.GetText());
 						}
 					}
 					// A part URL restored from ResumableUploadState is reused. A new one is
 					// requested only when either value is empty.
-					if((this.uploadPartUrl.ByteCount() == 0) || (this.uploadPartAuthToken.ByteCount() == 0))
+					if((this.uploadPartUrl.GetLength() == 0) || (this.uploadPartAuthToken.GetLength() == 0))
 					{
-						GetUploadUrl(this.largeFileId.ToText(), true, this.uploadPartUrl, this.uploadPartAuthToken);
+						GetUploadUrl(this.largeFileId.GetText(), true, this.uploadPartUrl, this.uploadPartAuthToken);
 					}
-					this.ProcessTransfer(length, this.body, ad.ToText());
+					this.ProcessTransfer(length, this.body, ad.GetText());
 				}
-				this.FinishLargeFile(this.largeFileId.ToText());
-				this.ContentHeaders.SetContent(this.largeFileId.ToText());
+				this.FinishLargeFile(this.largeFileId.GetText());
+				this.ContentHeaders.SetText(this.largeFileId.GetText());
 				// Clearing the resume state after finishing makes GetResumableUploadState return
 				// empty, and lets the next large upload start fresh.
 				this.StartByte = 0;
 				this.partNumber = 0;
-				this.uploadPartUrl.ClearContent();
-				this.uploadPartAuthToken.ClearContent();
-				this.largeFileId.ClearContent();
-				return this.ContentHeaders.ToText();
+				this.uploadPartUrl.Clear();
+				this.uploadPartAuthToken.Clear();
+				this.largeFileId.Clear();
+				return this.ContentHeaders.GetText();
 			}
 			finally
 			{
@@ -1685,7 +1685,7 @@ namespace Ixvazo
 				// The temporary encrypted file is deleted whether or not the upload succeeded.
 				if(ae)
 				{
-					this.DeleteLocalFile(ad.ToText());
+					this.DeleteLocalFile(ad.GetText());
 				}
 				this.ResetAfterTransfer();
 			}
@@ -1703,9 +1703,9 @@ namespace Ixvazo
 					if(this.HasEncryptionInput())
 					{
 						this.GetTempPathFile(ad);
-						this.EncryptOrDecrypt(ad.ToText(), true, this.body, this.downloadTarget);
+						this.EncryptOrDecrypt(ad.GetText(), true, this.body, this.downloadTarget);
 						ae = true;
-						af = this.GetRemoteFileSize(ad.ToText());
+						af = this.GetRemoteFileSize(ad.GetText());
 					}
 				}
 			}
@@ -1714,12 +1714,12 @@ namespace Ixvazo
 				this.EnterProgress(af);
 				// The temporary encrypted file is hashed when one was made, so the header matches
 				// the bytes actually sent.
-				this.ComputeSha1(ad.ToText(), null, this.ContentHeaders);
-				((TransferBase)this).AddRequestHeader("X-Bz-Content-Sha1", this.ContentHeaders.ToText());
+				this.ComputeSha1(ad.GetText(), null, this.ContentHeaders);
+				((TransferBase)this).AddRequestHeader("X-Bz-Content-Sha1", this.ContentHeaders.GetText());
 				this.SetAuthorizationHeader(token);
-				if(this.TryDeleteRemote(ad.ToText()))
+				if(this.TryDeleteRemote(ad.GetText()))
 				{
-					this.SendBytes(requestUrl, 2, this.body.GetBytes(), this.body.ByteCount(), true);
+					this.SendBytes(requestUrl, 2, this.body.GetBytes(), this.body.GetLength(), true);
 				}
 				else
 				{
@@ -1731,7 +1731,7 @@ namespace Ixvazo
 				this.GetRequestRecordingText();
 				if(ae)
 				{
-					this.DeleteLocalFile(ad.ToText());
+					this.DeleteLocalFile(ad.GetText());
 				}
 			}
 		}
@@ -1741,7 +1741,7 @@ namespace Ixvazo
 			try
 			{
 				this.ComputeSha1("", chunk, ac);
-				this.UploadChunk(chunk, ac.ToText());
+				this.UploadChunk(chunk, ac.GetText());
 				return;
 			}
 			catch(PgpException ad)
@@ -1753,8 +1753,8 @@ namespace Ixvazo
 					// progress therefore keeps its state between the failed try and the retry.
 					this.retryingPart = true;
 					this.ResetAfterTransfer();
-					GetUploadUrl(this.largeFileId.ToText(), true, this.uploadPartUrl, this.uploadPartAuthToken);
-					this.UploadChunk(chunk, ac.ToText());
+					GetUploadUrl(this.largeFileId.GetText(), true, this.uploadPartUrl, this.uploadPartAuthToken);
+					this.UploadChunk(chunk, ac.GetText());
 				}
 				else
 				{
@@ -1771,20 +1771,20 @@ namespace Ixvazo
 		private void UploadChunk(ByteBuffer3 chunk, string sha1)
 		{
 			this.authMode = 3;
-			this.SetAuthorizationHeader(this.uploadPartAuthToken.ToText());
+			this.SetAuthorizationHeader(this.uploadPartAuthToken.GetText());
 			this.AddRequestIntHeader("X-Bz-Part-Number", this.partNumber);
 			((TransferBase)this).AddRequestHeader("X-Bz-Content-Sha1", sha1);
-			this.SendBytes(this.uploadPartUrl.ToText(), 2, chunk.GetBytes(), chunk.ByteCount(), true);
+			this.SendBytes(this.uploadPartUrl.GetText(), 2, chunk.GetBytes(), chunk.GetLength(), true);
 			// StartByte and partNumber move forward only after SendBytes returns. A part that
 			// throws is sent again under the same number and at the same offset. This lets a saved
 			// ResumableUploadState continue from the failed part.
-			this.StartByte += chunk.ByteCount();
+			this.StartByte += chunk.GetLength();
 			this.partNumber++;
 		}
 		private void BuildRequestUrl(string baseUrl, TextBuffer fullUrl)
 		{
-			fullUrl.SetContent(baseUrl);
-			fullUrl.TrimWhiteSpace();
+			fullUrl.SetText(baseUrl);
+			fullUrl.Trim();
 			SortKey ad = null;
 			for(int ae = 0; ae < this.queryParameters.GetCount(); ae++)
 			{
@@ -1796,22 +1796,22 @@ namespace Ixvazo
 			// A query string already in the URL is split into separate parameters, so every
 			// parameter is encoded the same way. A pair without '=' is sent with an empty value. A
 			// pair that starts with '=' has no name and is dropped.
-			int ac = fullUrl.IndexOfChar('?');
+			int ac = fullUrl.IndexOf('?');
 			if(ac > -1)
 			{
 				ValueStack af = new ValueStack();
-				this.ParseValues(fullUrl.GetTextFrom(ac + 1), "&", af);
-				fullUrl.KeepOnly(0, ac);
+				this.ParseValues(fullUrl.Substring(ac + 1), "&", af);
+				fullUrl.KeepRange(0, ac);
 				TextBuffer ag = new TextBuffer();
 				TextBuffer ah = new TextBuffer();
 				int aj = 0;
 				for(int ai = 0; ai < af.Count(); ai++)
 				{
-					ag.SetContent(af.ItemAsText(ai));
-					aj = ag.IndexOfChar('=');
+					ag.SetText(af.ItemAsText(ai));
+					aj = ag.IndexOf('=');
 					if(aj < 0)
 					{
-						ah.ClearContent();
+						ah.Clear();
 					}
 					else
 					{
@@ -1819,20 +1819,20 @@ namespace Ixvazo
 						{
 							continue;
 						}
-						ah.SetContent(ag.GetTextFrom(aj + 1));
-						ag.KeepOnly(0, aj);
+						ah.SetText(ag.Substring(aj + 1));
+						ag.KeepRange(0, aj);
 					}
-					this.AddResponseHeader(ag.ToText(), ah.ToText());
+					this.AddResponseHeader(ag.GetText(), ah.GetText());
 				}
 			}
 			// The first parameter is prefixed with '?' and each later one with '&'.
 			for(int ak = 0; ak < this.ResponseHeaders.GetCount(); ak++)
 			{
 				ad = (SortKey)this.ResponseHeaders.Get(ak);
-				fullUrl.AddChar((ak > 0) ? '&' : '?');
-				fullUrl.AddUrlEncoded(ad.GetKeyPart());
-				fullUrl.AddChar('=');
-				fullUrl.AddUrlEncoded(ad.GetValuePart());
+				fullUrl.Append((ak > 0) ? '&' : '?');
+				fullUrl.AppendEncoded(ad.GetKeyPart());
+				fullUrl.Append('=');
+				fullUrl.AppendEncoded(ad.GetValuePart());
 			}
 		}
 		protected internal void ParseResponseHeaders()
@@ -1840,28 +1840,28 @@ namespace Ixvazo
 			TextBuffer aa = new TextBuffer();
 			StringTokenizer ab = new StringTokenizer();
 			SortKey ac = null;
-			ab.Initialize(this.rawHeaders.ToText(), "\r\n");
+			ab.Initialize(this.rawHeaders.GetText(), "\r\n");
 			ab.SetSkipDelimiters(true);
 			while(ab.HasMoreTokens())
 			{
-				aa.SetContent(ab.ReadNextToken());
+				aa.SetText(ab.ReadNextToken());
 				// Lines without a colon continue the previous header and are added to it after a
 				// single space. Such a line before any header is ignored.
-				int ad = aa.IndexOfChar(':');
+				int ad = aa.IndexOf(':');
 				if(ad >= 0)
 				{
 					ac = new SortKey();
-					ac.SetKeyPartWithIndex(aa.ToText(), ad);
+					ac.SetKeyPartWithIndex(aa.GetText(), ad);
 					aa.RemoveStart(ad + 1);
-					aa.TrimTrailingWhiteSpace();
-					ac.SetValuePart(aa.ToText());
+					aa.TrimEnd();
+					ac.SetValuePart(aa.GetText());
 					this.RequestHeaders2.Add(ac);
 				}
 				else if(ac != null)
 				{
-					aa.TrimTrailingWhiteSpace();
+					aa.TrimEnd();
 					ac.SetValueRaw(" ");
-					ac.SetValueRaw(aa.ToText());
+					ac.SetValueRaw(aa.GetText());
 				}
 			}
 		}
@@ -1877,7 +1877,7 @@ namespace Ixvazo
 				aa.Add(ab.GetValuePart());
 				aa.Add("\r\n");
 			}
-			this.SetOtherHeaders(aa.ToText());
+			this.SetOtherHeaders(aa.GetText());
 		}
 		protected internal override void SendBytes(string requestUrl, int method, byte[] data, int length, bool flag)
 		{
@@ -1893,12 +1893,12 @@ namespace Ixvazo
 				// already set their own token.
 				if(this.authMode == 0)
 				{
-					this.SetAuthorizationHeader(this.authToken.ToText());
+					this.SetAuthorizationHeader(this.authToken.GetText());
 				}
 				this.BuildRequestUrl(requestUrl, af);
 				this.ParseResponseHeaders();
 				this.BuildOtherHeaders();
-				this.SetUrl(af.ToText());
+				this.SetUrl(af.GetText());
 				this.SetPostDataRange(data, 0, length);
 				this.ExecuteRequest(method, flag);
 			}
@@ -1941,30 +1941,30 @@ namespace Ixvazo
 			base.GetPostDataAfterNegotiate();
 			try
 			{
-				this.Session.SetInputText(response.ToText());
+				this.Session.SetInputText(response.GetText());
 				this.Session.ProcessInput();
 				this.Session.SetFilterPath("/json/code");
-				ab.SetFormatted("Server Error [%s]", this.IsLegacyPlatformSecurity());
+				ab.Format("Server Error [%s]", this.IsLegacyPlatformSecurity());
 				if(this.ParseIntLenient("/json/message") && !this.IsNull())
 				{
-					ab.AddFormatted(": %s", this.IsLegacyPlatformSecurity());
+					ab.AppendFormat(": %s", this.IsLegacyPlatformSecurity());
 				}
 			}
 			catch(Exception)
 			{
-				ab.SetContent("Unable to parse the response error from the received data.");
+				ab.SetText("Unable to parse the response error from the received data.");
 			}
 			// Which token is cleared depends on the request that failed. In mode 0 the API token
 			// is emptied, so the next EnsureAuthorized authorizes again. In mode 3 the part URL
 			// and token are emptied, so the next large upload fetches new ones. Download failures
 			// give 701 and simple uploads give 702, and neither clears anything.
-			if(ab.ContainsText("bad_auth_token") || ab.ContainsText("expired_auth_token"))
+			if(ab.Contains("bad_auth_token") || ab.Contains("expired_auth_token"))
 			{
 				int ac = 700;
 				switch(this.authMode)
 				{
 				case 0:
-					this.authToken.ClearContent();
+					this.authToken.Clear();
 					break;
 				case 1:
 					ac = 701;
@@ -1973,24 +1973,24 @@ namespace Ixvazo
 					ac = 702;
 					break;
 				case 3:
-					this.uploadPartAuthToken.ClearContent();
-					this.uploadPartUrl.ClearContent();
+					this.uploadPartAuthToken.Clear();
+					this.uploadPartUrl.Clear();
 					ac = 702;
 					break;
 				}
-				throw new PgpException(ac, ab.ToText());
+				throw new PgpException(ac, ab.GetText());
 			}
 			// A busy service is also reported as 702, so OnChunkTransferred handles it the same
 			// way as an expired upload token: it gets a fresh part URL and retries.
-			if(ab.ContainsText("service_unavailable") && ab.ContainsText("busy"))
+			if(ab.Contains("service_unavailable") && ab.Contains("busy"))
 			{
-				throw new PgpException(702, ab.ToText());
+				throw new PgpException(702, ab.GetText());
 			}
-			if(ab.ContainsText("unauthorized") || ab.ContainsText("unsupported"))
+			if(ab.Contains("unauthorized") || ab.Contains("unsupported"))
 			{
-				throw new PgpException(603, ab.ToText());
+				throw new PgpException(603, ab.GetText());
 			}
-			throw new PgpException(TransferBase.ServerError, ab.ToText());
+			throw new PgpException(TransferBase.ServerError, ab.GetText());
 		}
 		public void ReportBucketEvent(string bucket, string key, string version, string owner, string text, long size)
 		{

@@ -150,7 +150,7 @@ namespace Ixvazo
             for (int position = offset; position < end; ) {
                 while (quadCount < 4) {
                     if (position >= end) {
-                        return result.CopyContents();
+                        return result.ToByteArray();
                     }
 
                     // Characters outside the alphabet, such as line breaks, are dropped without an
@@ -162,28 +162,28 @@ namespace Ixvazo
                     position++;
                 }
                 if (quadCount < 4) {
-                    return result.CopyContents();
+                    return result.ToByteArray();
                 }
 
                 // Padding in the fourth slot means 2 bytes out, or 1 byte if the third slot is
                 // padding too. For example, "QQ==" gives 1 byte and "QUI=" gives 2.
                 switch ((quad[3] == 99 ? (quad[2] == 99 ? 1 : 2) : 3)) {
                     case 1:
-                        result.AddByte((byte) (((quad[0] << 2) | (quad[1] >> 4)) & 255));
+                        result.Append((byte) (((quad[0] << 2) | (quad[1] >> 4)) & 255));
                         break;
                     case 2:
-                        result.AddByte((byte) (((quad[0] << 2) | (quad[1] >> 4)) & 255));
-                        result.AddByte((byte) (((quad[1] << 4) | (quad[2] >> 2)) & 255));
+                        result.Append((byte) (((quad[0] << 2) | (quad[1] >> 4)) & 255));
+                        result.Append((byte) (((quad[1] << 4) | (quad[2] >> 2)) & 255));
                         break;
                     case 3:
-                        result.AddByte((byte) (((quad[0] << 2) | (quad[1] >> 4)) & 255));
-                        result.AddByte((byte) (((quad[1] << 4) | (quad[2] >> 2)) & 255));
-                        result.AddByte((byte) (((quad[2] << 6) | quad[3]) & 255));
+                        result.Append((byte) (((quad[0] << 2) | (quad[1] >> 4)) & 255));
+                        result.Append((byte) (((quad[1] << 4) | (quad[2] >> 2)) & 255));
+                        result.Append((byte) (((quad[2] << 6) | quad[3]) & 255));
                         break;
                 }
                 quadCount = 0;
             }
-            return result.CopyContents();
+            return result.ToByteArray();
         }
     }
 }

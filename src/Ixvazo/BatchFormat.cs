@@ -84,7 +84,7 @@ namespace Ixvazo
 			CompositeElement br = main.GetField(1);
 			if (br.GetComponentCount() > 0)
 			{
-				return br.GetComponentAt(0).GetName();
+				return br.GetComponentAt(0).GetValue();
 			}
 			return br.GetCurrentSeparator();
 		}
@@ -100,7 +100,7 @@ namespace Ixvazo
 				CompositeElement fsf = curSegment.GetField(1);
 				if (fsf.GetComponentCount() >= 2)
 				{
-					SetMessageType(fsf.GetComponentAt(1).GetName());
+					SetMessageType(fsf.GetComponentAt(1).GetValue());
 				}
 			}
 		}
@@ -181,7 +181,7 @@ namespace Ixvazo
 				throw new PgpException(1099, "Could not locate STX segment. Make sure the Encoding set matches the document encoding.");
 			}
 
-			DelimiterSet di = CurrentDelimiters();
+			DelimiterSet di = GetDelimiters();
 			myParser.ResetState();
 			myParser.SetDelimiters(di);
 			myParser.SetLoopDefinition(GetLoopByName("STX"));

@@ -62,7 +62,7 @@ namespace Ixvazo {
             byte[] storedMac = store.GetChild(1).GetChild(2).ReadRawValue();
             /*Prüfsummenwert berechnen*/
             byte[] computedMac = ComputeMac(store.GetChild(0).data, macOid, macAlgorithm);
-            if (!StringHelper.ArraysEqual(storedMac, computedMac)) {
+            if (!StringHelper.BytesEqual(storedMac, computedMac)) {
                 throw new PgpException("BCFKS KeyStore corrupted: MAC calculation failed.");
             }
             /*Entschlüsseln Sie den Speicherinhalt mit dem Zweck STORE_ENCRYPTION.*/ 
@@ -75,8 +75,8 @@ namespace Ixvazo {
             store.ParseChildren();
             // Version and dates are read and discarded so that an unexpected layout fails early.
             store.GetChild(0).ReadInteger();
-            StringHelper.GetLatin1String(store.GetChild(2).ReadRawValue()); /*Erstellungsdatum*/
-            StringHelper.GetLatin1String(store.GetChild(3).ReadRawValue()); /*Änderungsdatum*/
+            StringHelper.GetString(store.GetChild(2).ReadRawValue()); /*Erstellungsdatum*/
+            StringHelper.GetString(store.GetChild(3).ReadRawValue()); /*Änderungsdatum*/
             store.GetChild(4).ParseChildren();
             for (System.Int32 entryIndex = 0; entryIndex < store.GetChild(4).GetChildCount(); entryIndex++) {
                 store.GetChild(4).GetChild(entryIndex).ParseChildren();
@@ -98,13 +98,13 @@ namespace Ixvazo {
 
         private void ReadEntry(BerCodec entry) {
             System.Int32 type = entry.GetChild(0).ReadInteger(); /*Typkennung*/
-            StringHelper.GetUtf8String(entry.GetChild(1).ReadRawValue());/*Name*/
-            StringHelper.GetLatin1String(entry.GetChild(2).ReadRawValue());/*Erstellungsdatum*/
-            StringHelper.GetLatin1String(entry.GetChild(3).ReadRawValue());/*Änderungsdatum*/
+            StringHelper.DecodeUtf8(entry.GetChild(1).ReadRawValue());/*Name*/
+            StringHelper.GetString(entry.GetChild(2).ReadRawValue());/*Erstellungsdatum*/
+            StringHelper.GetString(entry.GetChild(3).ReadRawValue());/*Änderungsdatum*/
             byte[] entryData = entry.GetChild(4).ReadRawValue(); /*Aktuelle Dateninformationen*/
             // A sixth child, when present, is read and ignored.
             if (entry.GetChildCount() == 6) {
-                StringHelper.GetUtf8String(entry.GetChild(5).ReadRawValue());
+                StringHelper.DecodeUtf8(entry.GetChild(5).ReadRawValue());
             }
             // Types 1 and 3 hold a private key and its chain; the key is added once and every
             // certificate in the chain is added, so both lists can differ in length.
@@ -162,7 +162,7 @@ namespace Ixvazo {
             PrivateKeyInfo keyInfo = new PrivateKeyInfo();
             keyInfo.DecodeComplete(decrypted);
             keyAlgorithmOid = keyInfo.PrivateKeyAlgorithm.Oid.Value;
-            PrivateKeys.Add(StringHelper.GetAsciiString(StringHelper.EncodeArmored(keyInfo.GetEncoded(), "PRIVATE KEY")));
+            PrivateKeys.Add(StringHelper.ToText(StringHelper.PemEncode(keyInfo.GetEncoded(), "PRIVATE KEY")));
         }
         ///<summary>
         /// Berechnet den Prüfsummenwert über die Speicherdaten.

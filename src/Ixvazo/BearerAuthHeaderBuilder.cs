@@ -9,7 +9,7 @@ token="Bearer " + token;
 // Fields are separated by 0x01 and the message ends with two 0x01 bytes.
 string header="user=" + user + "\u0001auth=" + token + "\u0001\u0001";
 if(this.version != -1){
-header=StringHelper.GetAsciiString(StringHelper.ToBase64Bytes(StringHelper.GetAsciiBytes(header),false));
+header=StringHelper.ToText(StringHelper.EncodeBase64(StringHelper.FromHexString(header),false));
 }
 return header;
 }

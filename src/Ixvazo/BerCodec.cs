@@ -797,10 +797,10 @@ namespace Ixvazo
 			// order.
 			while (!contentDecoder.IsAtEnd())
 			{
-				collected.AddBytes(contentDecoder.ReadRawValue());
+				collected.Append(contentDecoder.ReadRawValue());
 			}
 			contentDecoder.SkipEndOfContent(); // skip the end contents of the constructed form
-			return collected.CopyContents();
+			return collected.ToByteArray();
 		}
 
 		/// <summary>
@@ -1097,7 +1097,7 @@ namespace Ixvazo
 				{
 					// The value is parsed as a long and then truncated to 32 bits. More than
 					// MaxArcCount arcs overflow the fixed array.
-					result[count++] = (int)(long.Parse(StringHelper.SubstringBetween(text, start, end)));
+					result[count++] = (int)(long.Parse(StringHelper.Substring(text, start, end)));
 				}
 			}
 			int[] arcs = new int[count];
@@ -1841,7 +1841,7 @@ namespace Ixvazo
 					// Each child gets its own copy of its whole encoding, tag included. The
 					// parent's array is not shared.
 					BerCodec child = new BerCodec(
-						StringHelper.CopyBytes(data, tagPosition[0], end[0] - tagPosition[0])
+						StringHelper.CopyRange(data, tagPosition[0], end[0] - tagPosition[0])
 					);
 					child.tagByte = tag[0];
 					children.Add(child);
@@ -2143,7 +2143,7 @@ namespace Ixvazo
 			{ // internal error
 				throw new PgpException(ErrorEncoding, "Asn encoding error.");
 			}
-			int lastPosition = (int)lengthPositions.LastElement();
+			int lastPosition = (int)lengthPositions.GetLast();
 			lengthPositions.RemoveIndex(lengthPositions.GetCount() - 1);
 			return lastPosition;
 		}

@@ -9,7 +9,7 @@ internal sealed class BigEndianCodec : ByteOrderCodec
 {
     public override void Write(long value, byte[] buffer, int offset, int length)
     {
-        StringHelper.WriteBigEndian(value, buffer, offset, length);
+        StringHelper.PutBytes(value, buffer, offset, length);
     }
 
     public override long Read(byte[] buffer, int offset, int length)

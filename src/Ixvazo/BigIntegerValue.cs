@@ -314,7 +314,7 @@ namespace Ixvazo
 
 		public BigIntegerValue ShiftRight(int n)
 		{
-			return Shift(-n);
+			return ShiftLeft(-n);
 		}
 
 		/// <summary>Whether bit n of the two's-complement form is set.</summary>
@@ -345,7 +345,7 @@ namespace Ixvazo
 
 		int IComparable.CompareTo(object obj)
 		{
-			return CompareWith((BigIntegerValue)obj);
+			return CompareTo((BigIntegerValue)obj);
 		}
 
 		/// <summary>Number of bits of the minimal two's-complement form, sign bit excluded.</summary>

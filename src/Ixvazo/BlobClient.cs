@@ -174,39 +174,39 @@ namespace Ixvazo
 			simpleUploadLimit = MaxSimpleUploadSize;
 			storePrefixList = false;
 			useHttps = true;
-			accessKey.ClearContent();
+			accessKey.Clear();
 			signedIdentifiers.Clear();
-			account.ClearContent();
-			apiVersion.SetContent(DefaultApiVersion);
+			account.Clear();
+			apiVersion.SetText(DefaultApiVersion);
 			blobs.Clear();
-			requestBody.ClearContent();
-			delimiter.ClearContent();
-			marker.ClearContent();
+			requestBody.Clear();
+			delimiter.Clear();
+			marker.Clear();
 			blockList.Clear();
 			// Default separator for the block list string taken by CommitBlocks.
-			blockListSeparator.SetContent(",");
-			container.ClearContent();
+			blockListSeparator.SetText(",");
+			container.Clear();
 			containers.Clear();
-			containerMarker.ClearContent();
-			copyId.ClearContent();
-			copyProgress.ClearContent();
-			copySourceUrl.ClearContent();
-			copyStatus.ClearContent();
-			copyStatusDescription.ClearContent();
-			dateFormat.ClearContent();
-			endpoint.SetContent(DefaultEndpoint);
-			ifMatch.ClearContent();
-			leaseId.ClearContent();
+			containerMarker.Clear();
+			copyId.Clear();
+			copyProgress.Clear();
+			copySourceUrl.Clear();
+			copyStatus.Clear();
+			copyStatusDescription.Clear();
+			dateFormat.Clear();
+			endpoint.SetText(DefaultEndpoint);
+			ifMatch.Clear();
+			leaseId.Clear();
 			metadata.Clear();
-			blockUploadBlob.ClearContent();
-			prefix.ClearContent();
-			previousSnapshot.ClearContent();
+			blockUploadBlob.Clear();
+			prefix.Clear();
+			previousSnapshot.Clear();
 			pageRanges.Clear();
 			queryParameters.Clear();
-			sharedAccessSignature.ClearContent();
-			snapshot.ClearContent();
-			authorization.ClearContent();
-			otherHeaders.ClearContent();
+			sharedAccessSignature.Clear();
+			snapshot.Clear();
+			authorization.Clear();
+			otherHeaders.Clear();
 		}
 		public override void Reset()
 		{
@@ -219,14 +219,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetLocalPath()
 		{
-			return accessKey.ToText();
+			return accessKey.GetText();
 		}
 		/// <summary>
 		/// A valid Azure Storage access key for the account. This property is required.
 		/// </summary>
 		public void SetAccessKey(string value)
 		{
-			accessKey.SetContent(value);
+			accessKey.SetText(value);
 		}
 		/// <summary>
 		/// The signed identifiers of the container's access policy.
@@ -242,14 +242,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetRecordFile()
 		{
-			return account.ToText();
+			return account.GetText();
 		}
 		/// <summary>
 		/// The account name used to authenticate the request. This property is required.
 		/// </summary>
 		public void SetEncoding(string value)
 		{
-			account.SetContent(value);
+			account.SetText(value);
 		}
 		/// <summary>
 		/// The Azure Storage API version to use for the request.
@@ -257,14 +257,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string IsReady()
 		{
-			return apiVersion.ToText();
+			return apiVersion.GetText();
 		}
 		/// <summary>
 		/// The Azure Storage API version to use for the request.
 		/// </summary>
 		public void SetAuthorizationString(string value)
 		{
-			apiVersion.SetContent(value);
+			apiVersion.SetText(value);
 		}
 		/// <summary>
 		/// The authorization header value sent instead of a computed shared key signature, if not empty.
@@ -272,14 +272,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetCharsetModeValue()
 		{
-			return authorization.ToText();
+			return authorization.GetText();
 		}
 		/// <summary>
 		/// The authorization header value sent instead of a computed shared key signature, if not empty.
 		/// </summary>
 		public void SetThreadCulture(string value)
 		{
-			authorization.SetContent(value);
+			authorization.SetText(value);
 		}
 		/// <summary>
 		/// The blobs returned by the last listing or property request.
@@ -302,7 +302,7 @@ namespace Ixvazo
 		/// </summary>
 		public void SetRequestBodyBytes(byte[] data)
 		{
-			requestBody.SetContent(data);
+			requestBody.SetData(data);
 		}
 		/// <summary>
 		/// The character used to delimit hierarchical blobs within a container. This property is optional;
@@ -311,7 +311,7 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetAbsoluteTimeout()
 		{
-			return delimiter.ToText();
+			return delimiter.GetText();
 		}
 		/// <summary>
 		/// The character used to delimit hierarchical blobs within a container. This property is optional;
@@ -319,7 +319,7 @@ namespace Ixvazo
 		/// </summary>
 		public void SetRangeSpec(string value)
 		{
-			delimiter.SetContent(value);
+			delimiter.SetText(value);
 		}
 		/// <summary>
 		/// The marker used to continue a blob listing.
@@ -327,14 +327,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string UpdateDelayClock()
 		{
-			return marker.ToText();
+			return marker.GetText();
 		}
 		/// <summary>
 		/// The marker used to continue a blob listing.
 		/// </summary>
 		public void SetEncryptionIV(string value)
 		{
-			marker.SetContent(value);
+			marker.SetText(value);
 		}
 		/// <summary>
 		/// The block list of the current block blob.
@@ -350,7 +350,7 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetResponseState()
 		{
-			return container.ToText();
+			return container.GetText();
 		}
 		/// <summary>
 		/// The name of the container to operate on. Slashes are removed.
@@ -359,10 +359,10 @@ namespace Ixvazo
 		{
 			// Slashes are stripped because BuildUrl puts the container name directly before the
 			// blob path, and a slash here would shift the blob into a different path.
-			container.SetContent(value);
-			container.ReplaceAll("/", "");
+			container.SetText(value);
+			container.Replace("/", "");
 			// The call on the next line runs after the slashes have been removed.
-			container.TrimLeadingWhiteSpace();
+			container.TrimStart();
 		}
 		/// <summary>
 		/// The containers returned by the last listing or property request.
@@ -378,14 +378,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetListMarker()
 		{
-			return containerMarker.ToText();
+			return containerMarker.GetText();
 		}
 		/// <summary>
 		/// The marker used to continue a container listing.
 		/// </summary>
 		public void Head(string value)
 		{
-			containerMarker.SetContent(value);
+			containerMarker.SetText(value);
 		}
 		/// <summary>
 		/// The domain where the account's storage endpoint is located. This property is optional; if it is set to an empty string
@@ -394,7 +394,7 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetEndpoint()
 		{
-			return endpoint.ToText();
+			return endpoint.GetText();
 		}
 		/// <summary>
 		/// The domain where the account's storage endpoint is located.  This property is optional; if it is set to an empty string
@@ -402,18 +402,18 @@ namespace Ixvazo
 		/// </summary>
 		public void GetLength(string value)
 		{
-			endpoint.SetContent(value);
+			endpoint.SetText(value);
 			// The value is processed before the length test below, so input that becomes empty
 			// here also falls back to the default domain.
-			endpoint.TrimTrailingWhiteSpace();
-			if (endpoint.ByteCount() == 0) {
-				endpoint.SetContent(DefaultEndpoint);
+			endpoint.TrimEnd();
+			if (endpoint.GetLength() == 0) {
+				endpoint.SetText(DefaultEndpoint);
 				return;
 			}
 			// A single trailing slash is dropped because BuildUrl adds its own '/' after the
 			// endpoint; ".core.windows.net/" would otherwise give a double slash.
-			if (endpoint.HasSuffix("/")) {
-				endpoint.KeepOnly(0, endpoint.ByteCount() - 1);
+			if (endpoint.EndsWith("/")) {
+				endpoint.KeepRange(0, endpoint.GetLength() - 1);
 			}
 		}
 		/// <summary>
@@ -425,7 +425,7 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetLeaseId()
 		{
-			return leaseId.ToText();
+			return leaseId.GetText();
 		}
 		/// <summary>
 		/// The Azure Storage lease Id for the specified container or blob. This property is required to perform certain operations when a lease has 
@@ -435,7 +435,7 @@ namespace Ixvazo
 		/// </summary>
 		public void SetLeaseId(string value)
 		{
-			leaseId.SetContent(value);
+			leaseId.SetText(value);
 		}
 		int GetMaxResults()
 		{
@@ -464,14 +464,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetResponseHeaders2()
 		{
-			return otherHeaders.ToText();
+			return otherHeaders.GetText();
 		}
 		/// <summary>
 		/// Additional request headers, one "Name: Value" pair per line.
 		/// </summary>
 		public void SetResponseHeaders(string value)
 		{
-			otherHeaders.SetContent(value);
+			otherHeaders.SetText(value);
 		}
 		/// <summary>
 		/// The page ranges returned by the last page range listing.
@@ -487,14 +487,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetPrefix()
 		{
-			return prefix.ToText();
+			return prefix.GetText();
 		}
 		/// <summary>
 		/// The prefix used to filter listings.
 		/// </summary>
 		public void SetPrefix(string value)
 		{
-			prefix.SetContent(value);
+			prefix.SetText(value);
 		}
 		/// <summary>
 		/// The additional query parameters sent with each request.
@@ -510,14 +510,14 @@ namespace Ixvazo
 		/// <returns>String value.</returns>
 		public string GetPageRange()
 		{
-			return RangeHeader.ToText();
+			return RangeHeader.GetText();
 		}
 		/// <summary>
 		/// The byte range, in the form "start-end", used when listing page ranges.
 		/// </summary>
 		public void SetPageRange(string value)
 		{
-			RangeHeader.SetContent(value);
+			RangeHeader.SetText(value);
 		}
 		/// <summary>
 		/// The shared access signature appended to each request URL.
@@ -525,14 +525,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetSharedAccessSignature()
 		{
-			return sharedAccessSignature.ToText();
+			return sharedAccessSignature.GetText();
 		}
 		/// <summary>
 		/// The shared access signature appended to each request URL.
 		/// </summary>
 		public void SetSharedAccessSignature(string value)
 		{
-			sharedAccessSignature.SetContent(value);
+			sharedAccessSignature.SetText(value);
 		}
 		/// <summary>
 		/// The SimpleUploadLimit property is used to define the size of a direct file upload. The default direct file upload size is the 
@@ -563,14 +563,14 @@ namespace Ixvazo
 		/// <returns></returns>
 		public string GetSnapshot()
 		{
-			return snapshot.ToText();
+			return snapshot.GetText();
 		}
 		/// <summary>
 		/// The snapshot of the blob to operate on.
 		/// </summary>
 		public void SetSnapshot(string value)
 		{
-			snapshot.SetContent(value);
+			snapshot.SetText(value);
 		}
 		/// <summary>
 		/// Whether blob prefixes found during listing are stored.
@@ -613,7 +613,7 @@ namespace Ixvazo
 				if (property.IsValueless()) {
 					return IsReady();
 				} else {
-					SetAuthorizationString(property.GetValue());
+					SetAuthorizationString(property.GetRawValue());
 				}
 			} else if (property.IsNamed("AppendedBlockCount") && property.IsValueless()) {
 				return committedBlockCount.ToString();
@@ -664,7 +664,7 @@ namespace Ixvazo
 				if (property.IsValueless()) {
 					return blob.GetTag();
 				} else {
-					blob.SetTag(property.GetValue());
+					blob.SetTag(property.GetRawValue());
 				}
 			} else if (property.IsNamed("BlobContentLanguage")) {
 				int index = property.GetIndex();
@@ -675,7 +675,7 @@ namespace Ixvazo
 				if (property.IsValueless()) {
 					return blob.GetNote();
 				} else {
-					blob.SetNote(property.GetValue());
+					blob.SetNote(property.GetRawValue());
 				}
 			} else if (property.IsNamed("BlobRetentionDaysLeft") && property.IsValueless()) {
 				int index = property.GetIndex();
@@ -691,24 +691,24 @@ namespace Ixvazo
 				return ((RecordState)blobs.Get(index)).GetSignature();
 			} else if (property.IsNamed("BlockListStringSeparator")) {
 				if (property.IsValueless()) {
-					return blockListSeparator.ToText();
+					return blockListSeparator.GetText();
 				} else {
-					blockListSeparator.SetContent(property.GetValue());
+					blockListSeparator.SetText(property.GetRawValue());
 				}
 			} else if (property.IsNamed("CopyId") && property.IsValueless()) {
-				return copyId.ToText();
+				return copyId.GetText();
 			} else if (property.IsNamed("CopyProgress") && property.IsValueless()) {
-				return copyProgress.ToText();
+				return copyProgress.GetText();
 			} else if (property.IsNamed("CopyStatus") && property.IsValueless()) {
-				return copyStatus.ToText();
+				return copyStatus.GetText();
 			} else if (property.IsNamed("CopySourceURL")) {
 				if (property.IsValueless()) {
-					return copySourceUrl.ToText();
+					return copySourceUrl.GetText();
 				} else {
-					copySourceUrl.SetContent(property.GetValue());
+					copySourceUrl.SetText(property.GetRawValue());
 				}
 			} else if (property.IsNamed("CopyStatusDesc") && property.IsValueless()) {
-				return copyStatusDescription.ToText();
+				return copyStatusDescription.GetText();
 			} else if (property.IsNamed("EncodeBlockIds")) {
 				if (property.IsValueless()) {
 					if (!encodeBlockIds) {
@@ -722,13 +722,13 @@ namespace Ixvazo
 				if (property.IsValueless()) {
 					return GetEndpoint();
 				} else {
-					GetLength(property.GetValue());
+					GetLength(property.GetRawValue());
 				}
 			} else if (property.IsNamed("IfMatch")) {
 				if (property.IsValueless()) {
-					return ifMatch.ToText();
+					return ifMatch.GetText();
 				} else {
-					ifMatch.SetContent(property.GetValue());
+					ifMatch.SetText(property.GetRawValue());
 				}
 			} else if (property.IsNamed("IncludeSnapshots")) {
 				if (property.IsValueless()) {
@@ -799,9 +799,9 @@ namespace Ixvazo
 				return prefixes.Count().ToString();
 			} else if (property.IsNamed("PreviousSnapshot")) {
 				if (property.IsValueless()) {
-					return previousSnapshot.ToText();
+					return previousSnapshot.GetText();
 				} else {
-					previousSnapshot.SetContent(property.GetValue());
+					previousSnapshot.SetText(property.GetRawValue());
 				}
 			} else if (property.IsNamed("SendMetadata")) {
 				if (property.IsValueless()) {
@@ -841,9 +841,9 @@ namespace Ixvazo
 				}
 			} else if (property.IsNamed("SharedAccessSignature")) {
 				if (property.IsValueless()) {
-					return sharedAccessSignature.ToText();
+					return sharedAccessSignature.GetText();
 				} else {
-					sharedAccessSignature.SetContent(property.GetValue());
+					sharedAccessSignature.SetText(property.GetRawValue());
 				}
 			} else if (property.IsNamed("SimpleUploadLimit")) {
 				if (property.IsValueless()) {
@@ -864,9 +864,9 @@ namespace Ixvazo
 				}
 			} else if (property.IsNamed("DateFormat")) {
 				if (property.IsValueless()) {
-					return dateFormat.ToText();
+					return dateFormat.GetText();
 				} else {
-					dateFormat.SetContent(property.GetValue());
+					dateFormat.SetText(property.GetRawValue());
 				}
 			} else {
 				return base.ApplyConfigProperty(property);
@@ -884,12 +884,12 @@ namespace Ixvazo
 			CheckNotEmptyOrThrow(destBlob, "DestBlob must be specified when calling this method.", true);
 			CheckNotEmpty(copyIdValue, "CopyId must be specified when calling this method.");
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), destBlob, url);
+			BuildUrl(container.GetText(), destBlob, url);
 			AddResponseHeader("comp", "copy");
 			AddResponseHeader("copyid", copyIdValue);
 			AddRequestHeader("x-ms-copy-action", "abort");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			SendRequest(url.ToText(), 5, "");
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			SendRequest(url.GetText(), 5, "");
 		}
 		/// <summary>
 		/// This method adds a block identifier to the block list that is committed by the next block list upload.
@@ -940,13 +940,13 @@ namespace Ixvazo
 			RequireContainer();
 			CheckNotEmptyOrThrow(blobName, "AppendBlob must be specified when calling this method.", true);
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			AddResponseHeader("comp", "appendblock");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
 			// No encryption here, because appended blocks become part of an existing blob.
 			// Encryption is only allowed for the whole-blob upload in CreateBlob.
-			UploadData(url.ToText(), false);
+			UploadData(url.GetText(), false);
 		}
 		/// <summary>
 		/// This method clears a range of pages of a PageBlob, starting at the specified offset.
@@ -969,14 +969,14 @@ namespace Ixvazo
 			// The range end is inclusive. For example, offset 1024 with 2 pages gives
 			// bytes=1024-2047.
 			long endByte = byteOffset + (pageCount * PageSize) - 1;
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			AddResponseHeader("comp", "page");
 			AddRequestHeader(PageWriteHeader, "clear");
-			ContentHeaders.SetFormatted("bytes=%lld-%lld", new object[] {byteOffset, endByte});
-			AddRequestHeader("x-ms-range", ContentHeaders.ToText());
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
-			SendRequest(url.ToText(), 5, "");
+			ContentHeaders.Format("bytes=%lld-%lld", new object[] {byteOffset, endByte});
+			AddRequestHeader("x-ms-range", ContentHeaders.GetText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
+			SendRequest(url.GetText(), 5, "");
 		}
 		/// <summary>
 		/// This method copies a blob to a destination blob. The source is either the CopySourceURL setting or the given blob
@@ -989,16 +989,16 @@ namespace Ixvazo
 		/// then an empty string is returned.</returns>
 		public string StartCopy(string sourceBlob, string destBlob, string destContainer)
 		{
-			if (copySourceUrl.ByteCount() == 0) {
+			if (copySourceUrl.GetLength() == 0) {
 					RequireContainer();
 					CheckNotEmptyOrThrow(sourceBlob, "SrcBlob must be specified when calling this method.", true);
-			} else if (container.ByteCount() == 0 && ((SecurityProvider)this).GetLength(destContainer) == 0) {
+			} else if (container.GetLength() == 0 && ((SecurityProvider)this).GetLength(destContainer) == 0) {
 					throw new PgpException(202, "The destination container must be specified using the Container property or DestContainer when CopySourceURL is set.");
 			}
 			CheckNotEmptyOrThrow(destBlob, "DestBlob must be specified when calling this method.", true);
 			TextBuffer url = new TextBuffer();
-			if (copySourceUrl.ByteCount() > 0) {
-				AddRequestHeader("x-ms-copy-source", copySourceUrl.ToText());
+			if (copySourceUrl.GetLength() > 0) {
+				AddRequestHeader("x-ms-copy-source", copySourceUrl.GetText());
 			} else {
 				// The source URL is always built as https whatever UseHttps says, and the flag is
 				// restored even if BuildUrl throws. BuildUrl also appends the shared access
@@ -1006,24 +1006,24 @@ namespace Ixvazo
 				bool savedUseHttps = useHttps;
 				useHttps = true;
 				try {
-					BuildUrl(container.ToText(), sourceBlob, url);
+					BuildUrl(container.GetText(), sourceBlob, url);
 				} finally {
 					useHttps = savedUseHttps;
 				}
 				// The snapshot setting picks a source snapshot. It is added after BuildUrl, so it
 				// is joined with '&' when a signature was appended there.
-				if (snapshot.ByteCount() > 0) {
-					url.Add(url.IndexOfChar('?') == -1 ? "?snapshot=" : "&snapshot=");
-					url.AddUrlEncoded(snapshot.ToText());
+				if (snapshot.GetLength() > 0) {
+					url.Add(url.IndexOf('?') == -1 ? "?snapshot=" : "&snapshot=");
+					url.AppendEncoded(snapshot.GetText());
 				}
-				AddRequestHeader("x-ms-copy-source", url.ToText());
+				AddRequestHeader("x-ms-copy-source", url.GetText());
 			}
-			ContentHeaders.SetContent(((SecurityProvider)this).GetLength(destContainer) > 0 ? destContainer : container.ToText());
-			ContentHeaders.TrimLeadingWhiteSpace();
+			ContentHeaders.SetText(((SecurityProvider)this).GetLength(destContainer) > 0 ? destContainer : container.GetText());
+			ContentHeaders.TrimStart();
 			// The same url buffer is reused for the destination; BuildUrl overwrites the source
 			// URL, which has already been copied into the header.
-			BuildUrl(ContentHeaders.ToText(), destBlob, url);
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			BuildUrl(ContentHeaders.GetText(), destBlob, url);
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
 			if (sendMetadataOnCopy) {
 				SendMetadataHeaders(metadata);
 			}
@@ -1033,14 +1033,14 @@ namespace Ixvazo
 			if (!Overwrite) {
 				AddRequestHeader("If-None-Match", "*");
 			} else {
-				AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+				AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
 			}
-			SendRequest(url.ToText(), 5, "");
+			SendRequest(url.GetText(), 5, "");
 			ReadCopyStatus();
 			// A copy id is returned only while the copy is still pending; a copy that finished at
 			// once returns "".
-			if (copyStatus.EqualTo("pending")) {
-				return copyId.ToText();
+			if (copyStatus.Equal("pending")) {
+				return copyId.GetText();
 			}
 			return "";
 		}
@@ -1072,10 +1072,10 @@ namespace Ixvazo
 				// MB cannot be sent at all.
 				if (simpleUploadLimit == -1 && length > MaxSimpleUploadSize) {
 					TextBuffer message = new TextBuffer();
-					message.SetContent("When performing a direct upload,  upload data size cannot be greater than ");
-					message.AddInt(256);
+					message.SetText("When performing a direct upload,  upload data size cannot be greater than ");
+					message.Append(256);
 					message.Add(" MB.");
-					throw new PgpException(202, message.ToText());
+					throw new PgpException(202, message.GetText());
 				}
 				else if (StartByte > 0) {
 					UploadInBlocks(blobName, length);
@@ -1083,10 +1083,10 @@ namespace Ixvazo
 				}
 			}
 			url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			GetBlobTypeName(blobType, ContentHeaders);
-			AddRequestHeader("x-ms-blob-type", ContentHeaders.ToText());
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddRequestHeader("x-ms-blob-type", ContentHeaders.GetText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
 			if (blobType == BlobTypePage) {
 				AddRequestLongHeader(BlobContentLengthHeader, pageBlobSize);
 			}
@@ -1096,21 +1096,21 @@ namespace Ixvazo
 			if (!Overwrite) {
 				AddRequestHeader("If-None-Match", "*");
 			} else {
-				AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+				AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
 			}
 			if (blobType == BlobTypeBlock) {
 				// Large data first creates an empty blob with the headers, metadata and
 				// conditions, then stages blocks and commits them. The create request uses the
 				// type, lease and conditions that the commit does not send again.
 				if (length > simpleUploadLimit && simpleUploadLimit != -1) {
-					SendRequest(url.ToText(), 5, "");
+					SendRequest(url.GetText(), 5, "");
 					UploadInBlocks(blobName, length);
 					return;
 				}
 				// Only this whole-blob path allows encryption of the uploaded data.
-				UploadData(url.ToText(), true);
+				UploadData(url.GetText(), true);
 			} else {
-				SendRequest(url.ToText(), 5, "");
+				SendRequest(url.GetText(), 5, "");
 			}
 		}
 		/// <summary>
@@ -1120,12 +1120,12 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), "", url);
+			BuildUrl(container.GetText(), "", url);
 			AddResponseHeader(ResourceTypeName, ResourceContainer);
 			if (sendMetadata) {
 				SendMetadataHeaders(metadata);
 			}
-			SendRequest(url.ToText(), 5, "");
+			SendRequest(url.GetText(), 5, "");
 		}
 		/// <summary>
 		/// This method creates a read-only snapshot of a blob.
@@ -1137,14 +1137,14 @@ namespace Ixvazo
 			RequireContainer();
 			CheckNotEmptyOrThrow(blobName, "Blob must be specified when calling this method.", true);
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			AddResponseHeader("comp", SnapshotParam);
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
 			if (sendMetadataOnSnapshot) {
 				SendMetadataHeaders(metadata);
 			}
-			SendRequest(url.ToText(), 5, "");
+			SendRequest(url.GetText(), 5, "");
 			return GetHeaderValue("x-ms-snapshot");
 		}
 		/// <summary>
@@ -1159,23 +1159,23 @@ namespace Ixvazo
 			CheckNotEmptyOrThrow(blobName, "Blob must be specified when calling this method.", true);
 			// DeleteAction is checked and used only when no snapshot is set. A snapshot delete
 			// removes just that snapshot.
-			if (snapshot.ByteCount() == 0) {
+			if (snapshot.GetLength() == 0) {
 				if (deleteAction < DeleteBlobOnly || deleteAction > DeleteWithSnapshots) {
 					throw new PgpException(202, "DeleteAction must be 0, 1, or 2.");
 				}
 			}
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
-			if (snapshot.ByteCount() > 0) {
-				AddResponseHeader(SnapshotParam, snapshot.ToText());
+			BuildUrl(container.GetText(), blobName, url);
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
+			if (snapshot.GetLength() > 0) {
+				AddResponseHeader(SnapshotParam, snapshot.GetText());
 			} else if (deleteAction >= DeleteSnapshotsOnly) {
 				// 1 maps to "only" (snapshots only) and 2 to "include" (the blob and its
 				// snapshots); 0 sends no header.
 				AddRequestHeader("x-ms-delete-snapshots", deleteAction == DeleteSnapshotsOnly ? "only": "include");
 			}
-			SendRequest(url.ToText(), 6, "");
+			SendRequest(url.GetText(), 6, "");
 		}
 		/// <summary>
 		/// This method marks the specified container for deletion. The container and any blobs contained within it are later deleted during garbage collection.
@@ -1184,11 +1184,11 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), "", url);
+			BuildUrl(container.GetText(), "", url);
 			AddResponseHeader(ResourceTypeName, ResourceContainer);
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
-			SendRequest(url.ToText(), 6, "");
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
+			SendRequest(url.GetText(), 6, "");
 		}
 		/// <summary>
 		/// This method downloads a blob, or the snapshot set in the Snapshot property.
@@ -1200,19 +1200,19 @@ namespace Ixvazo
 			CheckNotEmptyOrThrow(blobName, "Blob must be specified when calling this method.", true);
 			TextBuffer url = new TextBuffer();
 			TextBuffer range = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
-			AddResponseHeaderIfSet(SnapshotParam, snapshot.ToText());
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+			BuildUrl(container.GetText(), blobName, url);
+			AddResponseHeaderIfSet(SnapshotParam, snapshot.GetText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
 			BuildRangeHeader(range);
-			AddRequestHeaderIfValid("x-ms-range", range.ToText());
+			AddRequestHeaderIfValid("x-ms-range", range.GetText());
 			try {
 				// The resume and download setup must come before the request. The call in finally
 				// runs even if the request fails, and FinishTransfer runs only after a successful
 				// response.
 				ResumeIfNeeded(true);
 				StartDownload(true);
-				SendRequestInternal(url.ToText(), 1, "", false);
+				SendRequestInternal(url.GetText(), 1, "", false);
 			} finally {
 				GetPath();
 			}
@@ -1226,13 +1226,13 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			CheckNotEmptyOrThrow(blobName, "Blob must be specified when calling this method.", true);
-			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
 			// The lease header is sent only for the base blob, because snapshots cannot be leased.
-			if (snapshot.ByteCount() == 0) {
-				AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			if (snapshot.GetLength() == 0) {
+				AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
 			}
 			RecordState blob = new RecordState();
-			GetBlobProperties(blobName, snapshot.ToText(), blob);
+			GetBlobProperties(blobName, snapshot.GetText(), blob);
 			ReadCopyStatus();
 			// The committed block count header is present only for append blobs; for other types
 			// the parsed value depends on how ParseLong treats an empty string.
@@ -1245,7 +1245,7 @@ namespace Ixvazo
 			HeaderEntry entry = null;
 			for (int index = 0; index < metadata.GetCount(); index++) {
 				entry = (HeaderEntry)metadata.Get(index);
-				OnCertificateReceived(container.ToText(), blob.GetReference(), blob.GetVersion(), entry.GetName(), entry.GetValue());
+				OnCertificateReceived(container.GetText(), blob.GetReference(), blob.GetVersion(), entry.GetName(), entry.GetValue());
 			}
 		}
 		/// <summary>
@@ -1257,11 +1257,11 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), "", url);
+			BuildUrl(container.GetText(), "", url);
 			AddResponseHeader(ResourceTypeName, ResourceContainer);
 			AddResponseHeader("comp", "acl");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			SendRequest(url.ToText(), 1, "");
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			SendRequest(url.GetText(), 1, "");
 			signedIdentifiers.Clear();
 			ReadSignedIdentifiers();
 			return ParsePublicAccess(GetHeaderValue("x-ms-blob-public-access")); 
@@ -1273,12 +1273,12 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), "", url);
+			BuildUrl(container.GetText(), "", url);
 			AddResponseHeader(ResourceTypeName, ResourceContainer);
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			SendRequest(url.ToText(), 3, "");
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			SendRequest(url.GetText(), 3, "");
 			OptionsRecord info = new OptionsRecord();
-			ReadContainerProperties(container.ToText(), info);
+			ReadContainerProperties(container.GetText(), info);
 			containers.Clear();
 			metadata.Clear();
 			containers.Add(info);
@@ -1296,8 +1296,8 @@ namespace Ixvazo
 		public string GetSharedAccessSignatureUri(string blobName, string permissions, string startTime, string expiryTime)
 		{
 			RequireContainer();
-			CheckNotEmpty(account.ToText(), "The Account property must be set before calling this method.");
-			CheckNotEmpty(accessKey.ToText(), "The AccessKey property must be set before calling this method.");
+			CheckNotEmpty(account.GetText(), "The Account property must be set before calling this method.");
+			CheckNotEmpty(accessKey.GetText(), "The AccessKey property must be set before calling this method.");
 			int identifierIndex = FindHeaderIndex(queryParameters, "si");
 			if (identifierIndex < 0 || ((SecurityProvider)this).GetLength(((SortKey)queryParameters.Get(identifierIndex)).GetValuePart()) == 0) {
 				CheckNotEmpty(permissions, "Permissions must be specified when calling this method unless a non-empty \"si\" query parameter is present.");
@@ -1305,18 +1305,18 @@ namespace Ixvazo
 			}
 			// ContentHeaders is reused as scratch space and ends up holding the signed URL, which
 			// is why it is returned after the finally block.
-			ContentHeaders.ClearContent();
+			ContentHeaders.Clear();
 			try {
 				TextBuffer resource = new TextBuffer();
-				AddResponseHeader("sv", apiVersion.ToText());
+				AddResponseHeader("sv", apiVersion.GetText());
 				AddResponseHeaderIfSet("sp", permissions);
 				AddResponseHeaderIfSet("st", startTime);
 				AddResponseHeaderIfSet("se", expiryTime);
 				// sr=bs signs a blob snapshot, b a blob, and c the whole container when no blob
 				// name is given.
 				if (((SecurityProvider)this).GetLength(blobName) > 0) {
-					if (snapshot.ByteCount() > 0) {
-						AddResponseHeader(SnapshotParam, snapshot.ToText());
+					if (snapshot.GetLength() > 0) {
+						AddResponseHeader(SnapshotParam, snapshot.GetText());
 						AddResponseHeader("sr", "bs");
 					} else {
 						AddResponseHeader("sr", "b");
@@ -1324,27 +1324,27 @@ namespace Ixvazo
 				} else {
 						AddResponseHeader("sr", "c");
 				}
-				resource.SetContent(container.ToText());
+				resource.SetText(container.GetText());
 				if (((SecurityProvider)this).GetLength(blobName) > 0) {
-					resource.AddChar('/');
+					resource.Append('/');
 					resource.Add(blobName);
 				}
 				// User query parameters are added with skipExisting=true so they cannot replace
 				// the sv/sp/st/se/sr values that are part of the signature.
 				AddQueryParameters(true);
-				signer.SetAccount(account.ToText(), accessKey.ToText());
+				signer.SetAccount(account.GetText(), accessKey.GetText());
 				// The signature covers the canonical resource "container[/blob]" and the SAS query
 				// fields collected so far, then sig is added last.
-				signer.SignSas("blob", resource.ToText(), ResponseHeaders, ContentHeaders);
-				AddResponseHeader("sig", ContentHeaders.ToText());
-				BuildUrl(container.ToText(), blobName, resource);
-				BuildSignedUrl(resource.ToText(), ContentHeaders); 
+				signer.SignSas("blob", resource.GetText(), ResponseHeaders, ContentHeaders);
+				AddResponseHeader("sig", ContentHeaders.GetText());
+				BuildUrl(container.GetText(), blobName, resource);
+				BuildSignedUrl(resource.GetText(), ContentHeaders); 
 			} finally {
 				// Resets the per-request query and header lists so the SAS fields do not leak into
 				// the next real request.
 				ResetAfterTransfer();
 			}
-			return ContentHeaders.ToText();
+			return ContentHeaders.GetText();
 		}
 		/// <summary>
 		/// This method is currently not supported.
@@ -1366,7 +1366,7 @@ namespace Ixvazo
 					throw new PgpException(202, "LeaseAction must be 0, 1, 2, 3, or 4.");
 			}
 			// Renew, change and release all need the current lease id. Acquire and break do not.
-			if (leaseAction >= LeaseActionRenew && leaseAction <= LeaseActionRelease && leaseId.ByteCount() == 0) {
+			if (leaseAction >= LeaseActionRenew && leaseAction <= LeaseActionRelease && leaseId.GetLength() == 0) {
 					throw new PgpException(202, "The LeaseId property must be set before calling this method with a LeaseAction of 1, 2, or 3.");
 			}
 			if (leaseAction == LeaseActionChange && ((SecurityProvider)this).GetLength(newLeaseId) == 0) {
@@ -1386,19 +1386,19 @@ namespace Ixvazo
 				}
 			}
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			AddResponseHeader("comp", "lease");
 			GetLeaseActionName(leaseAction, ContentHeaders);
-			AddRequestHeader("x-ms-lease-action", ContentHeaders.ToText());
+			AddRequestHeader("x-ms-lease-action", ContentHeaders.GetText());
 			// An empty blob name targets the container lease, which needs restype=container.
 			// If-Match applies only to blobs.
 			if (((SecurityProvider)this).GetLength(blobName) == 0) {
 				AddResponseHeader(ResourceTypeName, ResourceContainer);
 			} else {
-				AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+				AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
 			}
 			if (leaseAction >= LeaseActionRenew && leaseAction <= LeaseActionRelease) {
-					AddRequestHeader(LeaseIdHeader, leaseId.ToText());
+					AddRequestHeader(LeaseIdHeader, leaseId.GetText());
 			}
 			if (leaseAction == LeaseActionAcquire || leaseAction == LeaseActionChange) {
 					AddRequestHeaderIfValid("x-ms-proposed-lease-id", newLeaseId);
@@ -1409,15 +1409,15 @@ namespace Ixvazo
 			if (leaseAction == LeaseActionBreak && duration != -1) {
 					AddRequestIntHeader("x-ms-lease-break-period", duration);
 			}
-			SendRequest(url.ToText(), 5, "");
+			SendRequest(url.GetText(), 5, "");
 			// After acquire or renew, the server's lease id is stored. After change, the new id is
 			// stored. After release, the id is cleared. After break, the id is left as it was.
 			if (leaseAction <= LeaseActionRenew) {
-				leaseId.SetContent(GetHeaderValue(LeaseIdHeader));
+				leaseId.SetText(GetHeaderValue(LeaseIdHeader));
 			} else if (leaseAction == LeaseActionChange) {
-				leaseId.SetContent(newLeaseId);
+				leaseId.SetText(newLeaseId);
 			} else if (leaseAction == LeaseActionRelease) {
-				leaseId.ClearContent();
+				leaseId.Clear();
 			}
 			// The break period is reported only after a break; every other action resets it to -1.
 			leaseBreakPeriod = leaseAction == LeaseActionBreak ? ((SecurityProvider)this).ParseIntLenient(GetHeaderValue("x-ms-lease-time")) : -1;
@@ -1430,12 +1430,12 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), "", url);
+			BuildUrl(container.GetText(), "", url);
 			AddResponseHeader(ResourceTypeName, ResourceContainer);
 			AddResponseHeader("comp", "list");
-			AddResponseHeaderIfSet("marker", marker.ToText());
-			AddResponseHeaderIfSet(PrefixName, prefix.ToText());
-			AddResponseHeaderIfSet("delimiter", delimiter.ToText());
+			AddResponseHeaderIfSet("marker", marker.GetText());
+			AddResponseHeaderIfSet(PrefixName, prefix.GetText());
+			AddResponseHeaderIfSet("delimiter", delimiter.GetText());
 			AddResponseIntHeaderIf(maxResults > 0, "maxresults", maxResults);
 			ValueStack include = new ValueStack();
 			if (includeSoftDeleted) {
@@ -1451,20 +1451,20 @@ namespace Ixvazo
 				include.PushString("uncommittedblobs");
 			}
 			JoinValues(include, ",", ContentHeaders);
-			AddResponseHeaderIfSet("include", ContentHeaders.ToText());
-			SendRequest(url.ToText(), 1, "");
+			AddResponseHeaderIfSet("include", ContentHeaders.GetText());
+			SendRequest(url.GetText(), 1, "");
 			// With AccumulatePages, a continued listing (non-empty marker) adds to the existing
 			// results. A first page always starts a fresh collection.
-			if (!AccumulatePages || marker.ByteCount() == 0) {
+			if (!AccumulatePages || marker.GetLength() == 0) {
 				blobs.Clear();
 			}
-			if (!storePrefixList || marker.ByteCount() == 0) {
+			if (!storePrefixList || marker.GetLength() == 0) {
 				prefixes.Clear();
 			}
 			ReadBlobList();
 			// The marker is cleared when the reply has no NextMarker, which signals the last page.
 			if (!TryGetNode(NextMarkerPath, marker)) {
-				marker.ClearContent();
+				marker.Clear();
 			}
 		}
 		/// <summary>
@@ -1476,22 +1476,22 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			CheckNotEmptyOrThrow(blobName, "BlockBlob must be specified when calling this method.", true);
-			if (snapshot.ByteCount() == 0) {
+			if (snapshot.GetLength() == 0) {
 				if (blockListType < 0 || blockListType > 2) {
 					throw new PgpException(202, "BlockListType must be 0, 1, or 2.");
 				}
 			}
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			AddResponseHeader("comp", "blocklist");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			if (snapshot.ByteCount() > 0) {
-				AddResponseHeader(SnapshotParam, snapshot.ToText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			if (snapshot.GetLength() > 0) {
+				AddResponseHeader(SnapshotParam, snapshot.GetText());
 			} else {
 				GetBlockListTypeName(blockListType, true, ContentHeaders);
-				AddResponseHeader("blocklisttype", ContentHeaders.ToText());
+				AddResponseHeader("blocklisttype", ContentHeaders.GetText());
 			}
-			SendRequest(url.ToText(), 1, "");
+			SendRequest(url.GetText(), 1, "");
 			ReadBlockList();
 		}
 		/// <summary>
@@ -1502,17 +1502,17 @@ namespace Ixvazo
 			TextBuffer url = new TextBuffer();
 			BuildUrl("", "", url);
 			AddResponseHeader("comp", "list");
-			AddResponseHeaderIfSet("marker", containerMarker.ToText());
-			AddResponseHeaderIfSet(PrefixName, prefix.ToText());
+			AddResponseHeaderIfSet("marker", containerMarker.GetText());
+			AddResponseHeaderIfSet(PrefixName, prefix.GetText());
 			AddResponseIntHeaderIf(maxResults > 0, "maxresults", maxResults);
 			AddResponseHeaderIf(listWithMetadata, "include", "metadata");
-			SendRequest(url.ToText(), 1, "");
-			if (!AccumulatePages || containerMarker.ByteCount() == 0) {
+			SendRequest(url.GetText(), 1, "");
+			if (!AccumulatePages || containerMarker.GetLength() == 0) {
 				containers.Clear();
 			}
 			ReadContainerList();
 			if (!TryGetNode(NextMarkerPath, containerMarker)) {
-				containerMarker.ClearContent();
+				containerMarker.Clear();
 			}
 		}
 		/// <summary>
@@ -1524,18 +1524,18 @@ namespace Ixvazo
 			RequireContainer();
 			CheckNotEmptyOrThrow(blobName, "PageBlob must be specified when calling this method.", true);
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			AddResponseHeader("comp", "pagelist");
-			AddResponseHeaderIfSet(SnapshotParam, snapshot.ToText());
-			AddResponseHeaderIfSet("prevsnapshot", previousSnapshot.ToText());
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
-			if (RangeHeader.ByteCount() > 0) {
-				ContentHeaders.SetContent("bytes=");
-				ContentHeaders.Add(RangeHeader.ToText());
-				AddRequestHeaderIfValid("x-ms-range", ContentHeaders.ToText());
+			AddResponseHeaderIfSet(SnapshotParam, snapshot.GetText());
+			AddResponseHeaderIfSet("prevsnapshot", previousSnapshot.GetText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
+			if (RangeHeader.GetLength() > 0) {
+				ContentHeaders.SetText("bytes=");
+				ContentHeaders.Add(RangeHeader.GetText());
+				AddRequestHeaderIfValid("x-ms-range", ContentHeaders.GetText());
 			}
-			SendRequest(url.ToText(), 1, "");
+			SendRequest(url.GetText(), 1, "");
 			ReadPageRanges();
 		}
 		/// <summary>
@@ -1552,7 +1552,7 @@ namespace Ixvazo
 			// ContentHeaders receives the id exactly as sent (base64 when EncodeBlockIds is on),
 			// which is returned to the caller.
 			PutBlock(blobName, blockId, ContentHeaders, null);
-			return ContentHeaders.ToText();
+			return ContentHeaders.GetText();
 		}
 		/// <summary>
 		/// This method commits the block list to a block blob. The existing properties and metadata of the blob are kept,
@@ -1574,17 +1574,17 @@ namespace Ixvazo
 				TextBuffer savedHeaders = new TextBuffer();
 				RecordState blob = new RecordState();
 				ObjectList existingMetadata = new ObjectList();
-				AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+				AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
 				// The user's extra headers are held back during the property read so they do not
 				// affect the HEAD request, then put back for the commit.
-				savedHeaders.SetContent(otherHeaders);
-				otherHeaders.ClearContent();
+				savedHeaders.Assign(otherHeaders);
+				otherHeaders.Clear();
 				try {
 					GetBlobProperties(blobName, "", blob);
 					ReadMetadataHeaders(existingMetadata);
 				}
 				catch (Exception) { }
-				otherHeaders.SetContent(savedHeaders);
+				otherHeaders.Assign(savedHeaders);
 				// Committing blocks onto an existing page or append blob is refused before the
 				// request is sent.
 				if (((SecurityProvider)this).GetLength(blob.GetReference()) > 0 && blob.GetWeight() != BlobTypeBlock) {
@@ -1592,18 +1592,18 @@ namespace Ixvazo
 				}
 				ParseBlockListString(blockListText);
 				TextBuffer url = new TextBuffer();
-				BuildUrl(container.ToText(), blobName, url);
+				BuildUrl(container.GetText(), blobName, url);
 				AddResponseHeader("comp", "blocklist");
 				// The ETag just read is preferred, so the commit fails if the blob changed between
 				// the read and the commit.
-				AddRequestHeaderIfValid("If-Match", ((SecurityProvider)this).GetLength(blob.GetComment()) > 0 ? blob.GetComment() : ifMatch.ToText());
+				AddRequestHeaderIfValid("If-Match", ((SecurityProvider)this).GetLength(blob.GetComment()) > 0 ? blob.GetComment() : ifMatch.GetText());
 				SendMetadataHeaders(sendMetadataOnPutBlockList ? metadata : existingMetadata);
 				if (blob.GetIsLocked()) {
-					AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+					AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
 				}
 				// Stored content headers are sent again only when the caller did not supply
 				// x-ms-blob-* headers of their own.
-				if (!otherHeaders.ContainsText("x-ms-blob-")) {
+				if (!otherHeaders.Contains("x-ms-blob-")) {
 					AddRequestHeaderIfValid("x-ms-blob-cache-control", blob.GetTag());
 					AddRequestHeaderIfValid("x-ms-blob-content-disposition", blob.GetSource());
 					AddRequestHeaderIfValid("x-ms-blob-content-encoding", blob.GetTarget());
@@ -1622,14 +1622,14 @@ namespace Ixvazo
 					// each block was staged.
 					if (encodeBlockIds) {
 							block.ApplyTo(ContentHeaders);
-							JoinPath(typeName.ToText(), ContentHeaders.ToText());
+							JoinPath(typeName.GetText(), ContentHeaders.GetText());
 					} else {
-							JoinPath(typeName.ToText(), block.GetLabel());
+							JoinPath(typeName.GetText(), block.GetLabel());
 					}
 				}
 				base.Writer.WriteEndElement();
 				base.Writer.FlushOutput();
-				SendRequest(url.ToText(), 5, base.Writer.GetOutputData());
+				SendRequest(url.GetText(), 5, base.Writer.GetOutputData());
 			}
 			finally {
 				verboseLogging = false;
@@ -1651,17 +1651,17 @@ namespace Ixvazo
 			GetRequestUrl();
 			long length = GetUploadLength(requestBody);
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			AddResponseHeader("comp", "page");
 			AddRequestHeader(PageWriteHeader, "update");
 			// The range end is inclusive and follows the data length, for example 1024 bytes at
 			// offset 512 give bytes=512-1535. The data length itself is not checked against the
 			// 512-byte page size here.
-			ContentHeaders.SetFormatted("bytes=%lld-%lld", new object [] {writeOffset, writeOffset + length - 1});
-			AddRequestHeader("x-ms-range", ContentHeaders.ToText());
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
-			UploadData(url.ToText(), false);
+			ContentHeaders.Format("bytes=%lld-%lld", new object [] {writeOffset, writeOffset + length - 1});
+			AddRequestHeader("x-ms-range", ContentHeaders.GetText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
+			UploadData(url.GetText(), false);
 		}
 		/// <summary>
 		/// This method sends a custom request to the container or blob.
@@ -1671,7 +1671,7 @@ namespace Ixvazo
 		/// <param name="requestData">The data to send with the request.</param>
 		public void SendFormatted(string httpMethod, string blobName, string requestData)
 		{
-			if (container.ByteCount() == 0 && ((SecurityProvider)this).GetLength(blobName) > 0) {
+			if (container.GetLength() == 0 && ((SecurityProvider)this).GetLength(blobName) > 0) {
 				throw new PgpException(202, "The Container property must be set if Blob is non-empty.");
 			}
 			// The code numbers accepted here are the ones the other methods send with: 1 for GET,
@@ -1689,14 +1689,14 @@ namespace Ixvazo
 					throw new PgpException(202, "HttpMethod must be GET, HEAD, POST, PUT, or DELETE.");
 			}
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			if (((SecurityProvider)this).GetLength(blobName) > 0) {
-				AddResponseHeaderIfSet(SnapshotParam, snapshot.ToText());
+				AddResponseHeaderIfSet(SnapshotParam, snapshot.GetText());
 			}
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
 			StartTransferInternal(false, -1, false);
-			SendRequestInternal(url.ToText(), method, requestData, false);
+			SendRequestInternal(url.GetText(), method, requestData, false);
 			FinishTransfer(requestBody, false);
 			// Non-empty response bodies are kept as text and handed to HandleResponseBody.
 			if (base.IsLegacyPlatformSecurity()) {
@@ -1716,10 +1716,10 @@ namespace Ixvazo
 				throw new PgpException(202, "PublicAccess must be 0, 1, or 2.");
 			}
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), "", url);
+			BuildUrl(container.GetText(), "", url);
 			AddResponseHeader(ResourceTypeName, ResourceContainer);
 			AddResponseHeader("comp", "acl");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
 			// Private access (0) sends no header, which the service treats as removing public
 			// access.
 			if (publicAccess > 0) {
@@ -1743,7 +1743,7 @@ namespace Ixvazo
 			}
 			base.Writer.WriteEndElement();
 			base.Writer.FlushOutput();
-			SendRequest(url.ToText(), 5, base.Writer.GetOutputData());
+			SendRequest(url.GetText(), 5, base.Writer.GetOutputData());
 		}
 		/// <summary>
 		/// This method restores a soft-deleted blob during the delete retention period.
@@ -1754,9 +1754,9 @@ namespace Ixvazo
 			RequireContainer();
 			CheckNotEmptyOrThrow(blobName, "Blob must be specified when calling this method.", true);
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			AddResponseHeader("comp", "undelete");
-			SendRequest(url.ToText(), 5, "");
+			SendRequest(url.GetText(), 5, "");
 		}
 		/// <summary>
 		/// This method sets the properties of the blob from the matching item of the blob collection.
@@ -1771,23 +1771,23 @@ namespace Ixvazo
 			RecordState blob = FindBlob(blobName);
 			if (blob == null) {
 				TextBuffer message = new TextBuffer();
-				message.SetContent("Could not find an item in the Blob");
+				message.SetText("Could not find an item in the Blob");
 				message.Add("s collection property");
 				message.Add(" with the specified blob name.");
-				throw new PgpException(604, message.ToText());
+				throw new PgpException(604, message.GetText());
 			}
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			AddResponseHeader("comp", "properties");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
 			AddRequestHeaderIfValid("x-ms-blob-cache-control", blob.GetTag());
 			AddRequestHeaderIfValid("x-ms-blob-content-disposition", blob.GetSource());
 			AddRequestHeaderIfValid("x-ms-blob-content-encoding", blob.GetTarget());
 			AddRequestHeaderIfValid("x-ms-blob-content-language", blob.GetNote());
 			AddRequestHeaderIfValid("x-ms-blob-content-md5", blob.GetAlias());
 			AddRequestHeaderIfValid("x-ms-blob-content-type", blob.GetLabel());
-			SendRequest(url.ToText(), 5, "");
+			SendRequest(url.GetText(), 5, "");
 		}
 		/// <summary>
 		/// This method sets the metadata of the container (when the blob name is empty) or of a blob.
@@ -1797,14 +1797,14 @@ namespace Ixvazo
 		{
 			RequireContainer();
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			// restype=container is added only when no blob name is given, so the same method sets
 			// container or blob metadata.
 			AddResponseHeaderIf(((SecurityProvider)this).GetLength(blobName) == 0, ResourceTypeName, ResourceContainer);
 			AddResponseHeader("comp", "metadata");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
 			SendMetadataHeaders(metadata);
-			SendRequest(url.ToText(), 5, "");
+			SendRequest(url.GetText(), 5, "");
 		}
 		/// <summary>
 		/// This method sets information on a page blob.
@@ -1833,21 +1833,21 @@ namespace Ixvazo
 				throw new PgpException(202, "When SequenceNumAction is 2 or 3, NewSequenceNum must be a value in the range 0 to 2^63 - 1.");
 			}
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			AddResponseHeader("comp", "properties");
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
-			AddRequestHeaderIfValid("If-Match", ifMatch.ToText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
+			AddRequestHeaderIfValid("If-Match", ifMatch.GetText());
 			if (newSize != -1) {	
 				AddRequestLongHeader(BlobContentLengthHeader, newSize);
 			}
 			if (sequenceNumAction != 0) {
 				GetSequenceActionName(sequenceNumAction, ContentHeaders);
-				AddRequestHeader("x-ms-sequence-number-action", ContentHeaders.ToText());
+				AddRequestHeader("x-ms-sequence-number-action", ContentHeaders.GetText());
 				if (sequenceNumAction >= 2) {
 					AddRequestLongHeader("x-ms-blob-sequence-number", newSequenceNum);
 				}
 			}
-			SendRequest(url.ToText(), 5, "");
+			SendRequest(url.GetText(), 5, "");
 		}
 		private void SendMetadataHeaders(ObjectList entries)
 		{
@@ -1855,14 +1855,14 @@ namespace Ixvazo
 			TextBuffer name = new TextBuffer();
 			for (int index = 0; index < entries.GetCount(); index++) {
 				entry = (HeaderEntry)entries.Get(index);
-				name.SetContent(entry.GetName());
+				name.SetText(entry.GetName());
 				// Names that already carry the x-ms-meta- prefix are used as they are, so they are
 				// not prefixed twice.
-				if (!name.HasPrefix("x-ms-meta-")) {
-					name.SetContent("x-ms-meta-");
+				if (!name.StartsWith("x-ms-meta-")) {
+					name.SetText("x-ms-meta-");
 					name.Add(entry.GetName());
 				}
-				AddRequestHeader(name.ToText(), entry.GetValue());
+				AddRequestHeader(name.GetText(), entry.GetValue());
 			}
 		}
 		/// <summary>
@@ -1874,18 +1874,18 @@ namespace Ixvazo
 		/// <param name="url">Receives the URL.</param>
 		private void BuildUrl(string containerName, string blobName, TextBuffer url)
 		{
-			if (account.ByteCount() == 0) {
+			if (account.GetLength() == 0) {
 				throw new PgpException(603, "Account must be set.");
 			}
-			url.SetContent(useHttps ? "https://" : "http://");
-			url.Add(account.ToText());
+			url.SetText(useHttps ? "https://" : "http://");
+			url.Add(account.GetText());
 			url.Add(".blob");
-			url.Add(endpoint.ToText());
-			url.AddChar('/');
+			url.Add(endpoint.GetText());
+			url.Append('/');
 			if (((SecurityProvider)this).GetLength(containerName) > 0) {
 				url.Add(containerName);
 				if (((SecurityProvider)this).GetLength(blobName) > 0) {
-					url.AddChar('/');
+					url.Append('/');
 					SharedKeySigner.AppendBlobPath(blobName, url);
 				}
 			}
@@ -1899,7 +1899,7 @@ namespace Ixvazo
 			ValueStack items = new ValueStack();
 			// Items are split on BlockListStringSeparator; an empty string leaves the current
 			// block list untouched.
-			ParseValuesInternal(text, blockListSeparator.ToText(), items, false, false, true);
+			ParseValuesInternal(text, blockListSeparator.GetText(), items, false, false, true);
 			if (items.Count() == 0) {
 				throw new PgpException(202, "Malformed block list string.");
 			}
@@ -1938,18 +1938,18 @@ namespace Ixvazo
 		private string FormatDate(string value, string format, TextBuffer outputFormat)
 		{
 			// Without an output format, the server's RFC 1123 date string is returned unchanged.
-			if (outputFormat.ByteCount() == 0 || value.Length == 0) {
+			if (outputFormat.GetLength() == 0 || value.Length == 0) {
 				return value;
 			}
 			SyndicationDate date = new SyndicationDate(value, format);
-			return date.Format(outputFormat.ToText());
+			return date.Format(outputFormat.GetText());
 		} 
 		protected internal void GetBlobProperties(string blobName, string snapshotTime, RecordState blob)
 		{
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			AddResponseHeaderIfSet(SnapshotParam, snapshotTime);
-			SendRequest(url.ToText(), 3, "");
+			SendRequest(url.GetText(), 3, "");
 			ReadBlobProperties(blobName, snapshotTime, blob);
 		}
 		int ParseBlobType(string name)
@@ -1966,11 +1966,11 @@ namespace Ixvazo
 		void GetBlobTypeName(int blobType, TextBuffer name)
 		{
 			if (blobType == BlobTypePage) {
-				name.SetContent(PageBlobType);
+				name.SetText(PageBlobType);
 			} else if (blobType == BlobTypeAppend) {
-				name.SetContent(AppendBlobType);
+				name.SetText(AppendBlobType);
 			} else  {
-				name.SetContent(BlockBlobType);
+				name.SetText(BlockBlobType);
 			}
 		}
 		/// <summary>
@@ -1979,25 +1979,25 @@ namespace Ixvazo
 		void GetBlockListTypeName(int blockListType, bool forQuery, TextBuffer name)
 		{
 			if (blockListType == BlockListUncommitted) {
-				name.SetContent(forQuery ? "uncommitted" : "Uncommitted");
+				name.SetText(forQuery ? "uncommitted" : "Uncommitted");
 			} else if (blockListType == BlockListLatest) {
-				name.SetContent(forQuery ? "all" : "Latest");
+				name.SetText(forQuery ? "all" : "Latest");
 			} else {
-				name.SetContent(forQuery ? "committed" : "Committed");
+				name.SetText(forQuery ? "committed" : "Committed");
 			}
 		}
 		void GetLeaseActionName(int leaseAction, TextBuffer name)
 		{
 			if (leaseAction == LeaseActionBreak) {
-				name.SetContent(LeaseActionBreakName);
+				name.SetText(LeaseActionBreakName);
 			} else if (leaseAction == LeaseActionRelease) {
-				name.SetContent(LeaseActionReleaseName);
+				name.SetText(LeaseActionReleaseName);
 			} else if (leaseAction == LeaseActionChange) {
-				name.SetContent(LeaseActionChangeName);
+				name.SetText(LeaseActionChangeName);
 			} else if (leaseAction == LeaseActionRenew) {
-				name.SetContent(LeaseActionRenewName);
+				name.SetText(LeaseActionRenewName);
 			} else {
-				name.SetContent(LeaseActionAcquireName);
+				name.SetText(LeaseActionAcquireName);
 			}
 		}
 		int ParseLeaseState(string name)
@@ -2030,13 +2030,13 @@ namespace Ixvazo
 		void GetSequenceActionName(int action, TextBuffer name)
 		{
 			if (action == 3) {
-				name.SetContent("max");
+				name.SetText("max");
 			} else if (action == 2) {
-				name.SetContent("update");
+				name.SetText("update");
 			} else if (action == 1) {
-				name.SetContent("increment");
+				name.SetText("increment");
 			} else {
-				name.ClearContent();
+				name.Clear();
 			}
 		}
 		void ReadSignedIdentifiers()
@@ -2068,7 +2068,7 @@ namespace Ixvazo
 			blob.SetIsActive(((SecurityProvider)this).CompareIgnoreCase("true", GetHeaderValue("x-ms-access-tier-inferred")) == 0);
 			blob.SetCategory(GetHeaderValue("x-ms-archive-status"));
 			blob.SetTag(GetHeaderValue("Cache-Control"));
-			blob.SetOwner(container.ToText());
+			blob.SetOwner(container.GetText());
 			blob.SetSource(GetHeaderValue("Content-Disposition"));
 			blob.SetTarget(GetHeaderValue("Content-Encoding"));
 			blob.SetNote(GetHeaderValue("Content-Language"));
@@ -2097,7 +2097,7 @@ namespace Ixvazo
 			// The container name from the reply is preferred; the current setting is used only
 			// when the reply lacks it.
 			if (!ParseValueString("/EnumerationResults", "ContainerName", containerName)) {
-				containerName.SetContent(container);
+				containerName.Assign(container);
 			}
 			SetPath2(BlobsPath); 
 			int count = Address();
@@ -2107,87 +2107,87 @@ namespace Ixvazo
 				// Children of Blobs are Blob or BlobPrefix; the prefixes appear only when a
 				// delimiter is set.
 				if (CompareOrdinal("Blob", GetState()) == 0) {
-					path.SetContent(base.UpdateDelayClock());
+					path.SetText(base.UpdateDelayClock());
 					RecordState blob = new RecordState();
-					blob.SetOwner(containerName.ToText());
-					if (PathPartsAreValid(path.ToText(), "/Properties/AccessTier")) {
+					blob.SetOwner(containerName.GetText());
+					if (PathPartsAreValid(path.GetText(), "/Properties/AccessTier")) {
 						blob.SetName(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/AccessTierChangeTime")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/AccessTierChangeTime")) {
 						blob.SetDescription(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/AccessTierInferred")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/AccessTierInferred")) {
 						blob.SetIsActive(IsTrue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/ArchiveStatus")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/ArchiveStatus")) {
 						blob.SetCategory(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/Cache-Control")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/Cache-Control")) {
 						blob.SetTag(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/Content-Disposition")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/Content-Disposition")) {
 						blob.SetSource(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/Content-Encoding")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/Content-Encoding")) {
 						blob.SetTarget(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/Content-Language")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/Content-Language")) {
 						blob.SetNote(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/Content-Length")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/Content-Length")) {
 						blob.SetLength(EvaluateLong());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/Content-MD5")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/Content-MD5")) {
 						blob.SetAlias(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/Content-Type")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/Content-Type")) {
 						blob.SetLabel(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/Creation-Time")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/Creation-Time")) {
 						blob.SetExtra(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/Etag")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/Etag")) {
 						blob.SetComment(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/LeaseStatus")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/LeaseStatus")) {
 						blob.SetIsLocked(CompareOrdinal("locked", base.GetCharsetModeValue()) == 0);
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/LeaseDuration")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/LeaseDuration")) {
 						blob.SetIsHidden(CompareOrdinal("infinite", base.GetCharsetModeValue()) == 0);
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/LeaseState")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/LeaseState")) {
 						blob.SetPriority(ParseLeaseState(base.GetCharsetModeValue()));
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/RemainingRetentionDays")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/RemainingRetentionDays")) {
 						blob.SetIndex(EvaluateInt());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/Last-Modified")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/Last-Modified")) {
 						blob.SetCode(FormatDate(base.GetCharsetModeValue(), LastModifiedFormat, dateFormat));
 					}
-					if (PathPartsAreValid(path.ToText(), "/Name")) {
+					if (PathPartsAreValid(path.GetText(), "/Name")) {
 						blob.SetReference(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/x-ms-blob-sequence-number")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/x-ms-blob-sequence-number")) {
 						blob.SetTimestamp(EvaluateLong());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Snapshot")) {
+					if (PathPartsAreValid(path.GetText(), "/Snapshot")) {
 						blob.SetVersion(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Deleted")) {
+					if (PathPartsAreValid(path.GetText(), "/Deleted")) {
 						blob.SetIsDeleted(IsTrue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/DeletedTime")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/DeletedTime")) {
 						blob.SetSignature(base.GetCharsetModeValue());
 					}
-					if (PathPartsAreValid(path.ToText(), "/Properties/BlobType")) {
+					if (PathPartsAreValid(path.GetText(), "/Properties/BlobType")) {
 						blob.SetWeight(ParseBlobType(base.GetCharsetModeValue()));
 					}
 					blobs.Add(blob);
 					OnSessionStarted(blob.GetReference(), blob.GetOwner(), blob.GetWeight(), blob.GetVersion(), blob.GetLength(), blob.GetLabel(), blob.GetExtra(), blob.GetCode(), blob.GetComment(), blob.GetIsDeleted(), blob.GetIsLocked(), blob.GetPriority());
-					if (listWithMetadata && PathPartsAreValid(path.ToText(), "/Metadata") && Address() > 0) {
-						path.SetContent(base.UpdateDelayClock());
+					if (listWithMetadata && PathPartsAreValid(path.GetText(), "/Metadata") && Address() > 0) {
+						path.SetText(base.UpdateDelayClock());
 						for (int metaCount = Address(), metaIndex = 1; metaIndex <= metaCount; metaIndex++) {
-							AppendIndex(path.ToText(), metaIndex);
+							AppendIndex(path.GetText(), metaIndex);
 							// Metadata the service could not represent is reported as
 							// x-ms-invalid-name and skipped.
 							if (CompareOrdinal("x-ms-invalid-name", GetState()) != 0) {
@@ -2220,9 +2220,9 @@ namespace Ixvazo
 					// Ids are decoded back from base64 when EncodeBlockIds is on, so callers see
 					// the ids they supplied.
 					if (encodeBlockIds) {
-							ContentHeaders.SetContent(base.GetCharsetModeValue());
+							ContentHeaders.SetText(base.GetCharsetModeValue());
 							ContentHeaders.DecodeBase64();
-							block.SetLabel(ContentHeaders.ToText());
+							block.SetLabel(ContentHeaders.GetText());
 					} else {
 							block.SetLabel(base.GetCharsetModeValue());
 					}
@@ -2254,41 +2254,41 @@ namespace Ixvazo
 			TextBuffer path = new TextBuffer();
 			for (int index = 1; index <= count; index++) {
 				AppendIndex(ContainersPath, index);
-				path.SetContent(base.UpdateDelayClock());
+				path.SetText(base.UpdateDelayClock());
 				OptionsRecord info = new OptionsRecord();
-				if (PathPartsAreValid(path.ToText(), "/Properties/Etag")) {
+				if (PathPartsAreValid(path.GetText(), "/Properties/Etag")) {
 					info.SetTitle(base.GetCharsetModeValue());
 				}
-				if (PathPartsAreValid(path.ToText(), "/Properties/HasImmutabilityPolicy")) {
+				if (PathPartsAreValid(path.GetText(), "/Properties/HasImmutabilityPolicy")) {
 					info.SetIsEnabled(IsTrue());
 				}
-				if (PathPartsAreValid(path.ToText(), "/Properties/HasLegalHold")) {
+				if (PathPartsAreValid(path.GetText(), "/Properties/HasLegalHold")) {
 					info.SetVisible(IsTrue());
 				}
-				if (PathPartsAreValid(path.ToText(), "/Properties/LeaseStatus")) {
+				if (PathPartsAreValid(path.GetText(), "/Properties/LeaseStatus")) {
 					info.SetLocked(CompareOrdinal("locked", base.GetCharsetModeValue()) == 0);
 				}
-				if (PathPartsAreValid(path.ToText(), "/Properties/LeaseDuration")) {
+				if (PathPartsAreValid(path.GetText(), "/Properties/LeaseDuration")) {
 					info.SetArchived(CompareOrdinal("infinite", base.GetCharsetModeValue()) == 0);
 				}
-				if (PathPartsAreValid(path.ToText(), "/Properties/LeaseState")) {
+				if (PathPartsAreValid(path.GetText(), "/Properties/LeaseState")) {
 					info.SetLevel(ParseLeaseState(base.GetCharsetModeValue()));
 				}
-				if (PathPartsAreValid(path.ToText(), "/Properties/Last-Modified")) {
+				if (PathPartsAreValid(path.GetText(), "/Properties/Last-Modified")) {
 					info.SetSummary(FormatDate(base.GetCharsetModeValue(), LastModifiedFormat, dateFormat));
 				}
-				if (PathPartsAreValid(path.ToText(), "/Name")) {
+				if (PathPartsAreValid(path.GetText(), "/Name")) {
 					info.SetNotes(base.GetCharsetModeValue());
 				}
-				if (PathPartsAreValid(path.ToText(), "/Properties/PublicAccess")) {
+				if (PathPartsAreValid(path.GetText(), "/Properties/PublicAccess")) {
 					info.SetCount(ParsePublicAccess(base.GetCharsetModeValue()));
 				}
 				containers.Add(info);
 				OnAuthenticated(info.GetNotes(), info.GetSummary(), info.GetTitle(), info.GetLocked(), info.GetLevel());
-				if (listWithMetadata && PathPartsAreValid(path.ToText(), "/Metadata") && Address() > 0) {
-					path.SetContent(base.UpdateDelayClock());
+				if (listWithMetadata && PathPartsAreValid(path.GetText(), "/Metadata") && Address() > 0) {
+					path.SetText(base.UpdateDelayClock());
 					for (int metaCount = Address(), metaIndex = 1; metaIndex <= metaCount; metaIndex++) {
-						AppendIndex(path.ToText(), metaIndex);
+						AppendIndex(path.GetText(), metaIndex);
 						if (CompareOrdinal("x-ms-invalid-name", GetState()) != 0) {
 							OnCertificateReceived(info.GetNotes(), "", "", GetState(), base.GetCharsetModeValue());
 						}
@@ -2298,10 +2298,10 @@ namespace Ixvazo
 		}
 		void ReadCopyStatus()
 		{
-			copyId.SetContent(GetHeaderValue("x-ms-copy-id"));
-			copyProgress.SetContent(GetHeaderValue("x-ms-copy-progress"));
-			copyStatus.SetContent(GetHeaderValue("x-ms-copy-status"));
-			copyStatusDescription.SetContent(GetHeaderValue("x-ms-copy-status-description"));
+			copyId.SetText(GetHeaderValue("x-ms-copy-id"));
+			copyProgress.SetText(GetHeaderValue("x-ms-copy-progress"));
+			copyStatus.SetText(GetHeaderValue("x-ms-copy-status"));
+			copyStatusDescription.SetText(GetHeaderValue("x-ms-copy-status-description"));
 		}
 		void ReadMetadataHeaders(ObjectList entries)
 		{
@@ -2309,13 +2309,13 @@ namespace Ixvazo
 			ObjectList headers = GetRequestHeaders();
 			for (int index = 0; index < headers.GetCount(); index++) {
 				TextAccumulator header = (TextAccumulator)headers.Get(index);
-				name.SetContent(header.GetPrefix());
-				if (name.HasPrefix("x-ms-meta-")) {
+				name.SetText(header.GetPrefix());
+				if (name.StartsWith("x-ms-meta-")) {
 					// Removes the 10-character "x-ms-meta-" prefix, so only the bare name is
 					// stored.
-					name.RemoveFirst(10);
+					name.RemoveStart(10);
 					HeaderEntry entry = new HeaderEntry();
-					entry.SetName(name.ToText());
+					entry.SetName(name.GetText());
 					entry.SetValue(header.GetContent());
 					entries.Add(entry);
 				}
@@ -2340,23 +2340,23 @@ namespace Ixvazo
 		void PutBlock(string blobName, string blockId, TextBuffer sentId, ByteBuffer3 data)
 		{
 			TextBuffer url = new TextBuffer();
-			BuildUrl(container.ToText(), blobName, url);
+			BuildUrl(container.GetText(), blobName, url);
 			AddResponseHeader("comp", "block");
-			sentId.ClearContent();
+			sentId.Clear();
 			if (encodeBlockIds) {
 				// The id is encoded to base64 when EncodeBlockIds is on. The service wants every
 				// block id in a blob to be the same length, so ids of uneven length can be
 				// rejected.
 				sentId.AppendFirstCharsBase64(blockId, ((SecurityProvider)this).GetLength(blockId));
 			} else {
-				sentId.SetContent(blockId);
+				sentId.SetText(blockId);
 			}
-			AddResponseHeader("blockid", sentId.ToText());
-			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.ToText());
+			AddResponseHeader("blockid", sentId.GetText());
+			AddRequestHeaderIfValid(LeaseIdHeader, leaseId.GetText());
 			if (data != null) {
-				SendBytes(url.ToText(), 5, data.GetBytes(), data.ByteCount(), false);
+				SendBytes(url.GetText(), 5, data.GetBytes(), data.GetLength(), false);
 			} else {
-				UploadData(url.ToText(), false);
+				UploadData(url.GetText(), false);
 			}
 			// The raw id is recorded, not the encoded one, because CommitBlocks encodes it again.
 			if (autoAddBlocks) {
@@ -2373,19 +2373,19 @@ namespace Ixvazo
 				if (length > 0 || downloadTarget != null) {
 					if (HasEncryptionInput()) {
 						GetTempPathFile(tempFile);
-						EncryptOrDecrypt(tempFile.ToText(), true, requestBody, downloadTarget);
+						EncryptOrDecrypt(tempFile.GetText(), true, requestBody, downloadTarget);
 						usedTempFile = true;
-						length = GetRemoteFileSize(tempFile.ToText());
+						length = GetRemoteFileSize(tempFile.GetText());
 					}
 				}
 			}
 			// The data is sent from memory unless the upload comes from a stream or a temporary
 			// encrypted file.
-			bool sendFromMemory = TryDeleteRemote(tempFile.ToText());
+			bool sendFromMemory = TryDeleteRemote(tempFile.GetText());
 			try {
 				EnterProgress(length);
 				if (sendFromMemory) {
-					SendBytes(url, 5, requestBody.GetBytes(), requestBody.ByteCount(), false);
+					SendBytes(url, 5, requestBody.GetBytes(), requestBody.GetLength(), false);
 					return;
 				}
 				signer.SetContentLength(length);
@@ -2393,7 +2393,7 @@ namespace Ixvazo
 			} finally {
 				GetRequestRecordingText();
 				if (usedTempFile) {
-					DeleteLocalFile(tempFile.ToText());
+					DeleteLocalFile(tempFile.GetText());
 				}
 			}
 		}
@@ -2418,13 +2418,13 @@ namespace Ixvazo
 					if (length > 0 || downloadTarget != null) {
 						if (HasEncryptionInput()) {
 							GetTempPathFile(tempFile);
-							EncryptOrDecrypt(tempFile.ToText(), true, requestBody, downloadTarget);
+							EncryptOrDecrypt(tempFile.GetText(), true, requestBody, downloadTarget);
 							usedTempFile = true;
-							length = GetRemoteFileSize(tempFile.ToText());
+							length = GetRemoteFileSize(tempFile.GetText());
 						}
 					}
-					blockUploadBlob.SetContent(blobName);
-					ProcessTransfer(length, requestBody, tempFile.ToText());
+					blockUploadBlob.SetText(blobName);
+					ProcessTransfer(length, requestBody, tempFile.GetText());
 				}
 				// The commit sends the metadata chosen by SendMetadata, and the caller's
 				// SendMetadataOnPutBlockList is put back afterwards.
@@ -2437,16 +2437,16 @@ namespace Ixvazo
 			finally {
 				sendMetadataOnPutBlockList = savedSendMetadata;
 				verboseLogging = false;
-				blockUploadBlob.ClearContent();
+				blockUploadBlob.Clear();
 				if (usedTempFile) {
-					DeleteLocalFile(tempFile.ToText());
+					DeleteLocalFile(tempFile.GetText());
 				}
 				ResetAfterTransfer();
 			}
 		}
 		void RequireContainer()
 		{
-			if (container.ByteCount() == 0) {
+			if (container.GetLength() == 0) {
 				throw new PgpException(604, "The Container property must be set before calling this method.");
 			}
 		}
@@ -2462,7 +2462,7 @@ namespace Ixvazo
 				now = lastBlockTime + 1;
 			}
 			lastBlockTime = now;
-			blockId.SetContent(now.ToString("D19", System.Globalization.CultureInfo.InvariantCulture));
+			blockId.SetText(now.ToString("D19", System.Globalization.CultureInfo.InvariantCulture));
 		}
 		protected internal override void OnChunkTransferred(ByteBuffer3 chunk, long position)
 		{
@@ -2474,8 +2474,8 @@ namespace Ixvazo
 			try {
 				TextBuffer blockId = new TextBuffer();
 				WriteDate(blockId);
-				PutBlock(blockUploadBlob.ToText(), blockId.ToText(), ContentHeaders, chunk);
-				StartByte += chunk.ByteCount();
+				PutBlock(blockUploadBlob.GetText(), blockId.GetText(), ContentHeaders, chunk);
+				StartByte += chunk.GetLength();
 			} finally {
 				autoAddBlocks = savedAutoAddBlocks;
 				encodeBlockIds = savedEncodeBlockIds;
@@ -2499,18 +2499,18 @@ namespace Ixvazo
 		{
 			if (((SecurityProvider)this).GetLength(GetSharedAccessSignature()) > 0) {
 				TextBuffer signature = new TextBuffer();
-				signature.SetContent(GetSharedAccessSignature());
-				int position = signature.IndexOfChar('?');
+				signature.SetText(GetSharedAccessSignature());
+				int position = signature.IndexOf('?');
 				if (position > -1) {
-					signature.RemoveFirst(position + 1);
+					signature.RemoveStart(position + 1);
 				}
-				position = url.IndexOfChar('?');
+				position = url.IndexOf('?');
 				if (position == -1) {
 					url.Add("?");
 				} else {
 					url.Add("&");
 				}
-				url.Add(signature.ToText());
+				url.Add(signature.GetText());
 			}
 		}
 		/// <summary>
@@ -2519,82 +2519,82 @@ namespace Ixvazo
 		/// </summary>
 		void BuildSignedUrl(string url, TextBuffer result)
 		{
-			result.SetContent(url);
-			result.TrimWhiteSpace();
-			int queryStart = result.IndexOfChar('?');
+			result.SetText(url);
+			result.Trim();
+			int queryStart = result.IndexOf('?');
 			if (queryStart > -1) {
 				ValueStack pairs = new ValueStack();
-				ParseValues(result.GetTextFrom(queryStart + 1), "&", pairs);
-				result.KeepOnly(0, queryStart);
+				ParseValues(result.Substring(queryStart + 1), "&", pairs);
+				result.KeepRange(0, queryStart);
 				TextBuffer name = new TextBuffer();
 				TextBuffer value = new TextBuffer();
 				for (int index = 0; index < pairs.Count(); index++) {
-					name.SetContent(pairs.ItemAsText(index));
-					int equals = name.IndexOfChar('=');
+					name.SetText(pairs.ItemAsText(index));
+					int equals = name.IndexOf('=');
 					// A pair with no '=' or ending in '=' is kept with an empty value. A pair
 					// starting with '=' is skipped.
 					if (equals < 0) {
-						value.ClearContent();
+						value.Clear();
 					} else if (equals <= 0) {
 						continue;
 					} else {
-						value.SetContent(name.GetTextFrom(equals + 1));
-						value.DecodeUrl();
-						name.KeepOnly(0, equals);
+						value.SetText(name.Substring(equals + 1));
+						value.UrlDecode();
+						name.KeepRange(0, equals);
 					}
-					AddResponseHeader(name.ToText(), value.ToText());
+					AddResponseHeader(name.GetText(), value.GetText());
 				}
 			}
 			SortKey parameter;
 			for (int index = 0; index < ResponseHeaders.GetCount(); index++) {
 				parameter = (SortKey)ResponseHeaders.Get(index);
-				result.AddChar(index > 0 ? '&' : '?');
-				result.AddUrlEncoded(parameter.GetKeyPart());
-				result.AddChar('=');
-				result.AddUrlEncoded(parameter.GetValuePart());
+				result.Append(index > 0 ? '&' : '?');
+				result.AppendEncoded(parameter.GetKeyPart());
+				result.Append('=');
+				result.AppendEncoded(parameter.GetValuePart());
 			}
 		}
 		void AddStandardHeaders()
 		{
 			TextBuffer line = new TextBuffer();
-			AddRequestHeader("x-ms-version", apiVersion.ToText());
+			AddRequestHeader("x-ms-version", apiVersion.GetText());
 			StringTokenizer tokens = new StringTokenizer();
 			SortKey header = null;
 			// Lines without a colon are continuation lines; they are joined to the previous header
 			// with one space.
-			tokens.Initialize(otherHeaders.ToText(), "\r\n");
+			tokens.Initialize(otherHeaders.GetText(), "\r\n");
 			tokens.SetSkipDelimiters(true);
 			while (tokens.HasMoreTokens()) {
-				line.SetContent(tokens.ReadNextToken());
-				int colon = line.IndexOfChar(':');
+				line.SetText(tokens.ReadNextToken());
+				int colon = line.IndexOf(':');
 				if (colon >= 0) {
 					header = new SortKey();
-					header.SetKeyPartWithIndex(line.ToText(), colon);
+					header.SetKeyPartWithIndex(line.GetText(), colon);
 					line.RemoveStart(colon + 1);
-					line.TrimTrailingWhiteSpace();
-					header.SetValuePart(line.ToText());
+					line.TrimEnd();
+					header.SetValuePart(line.GetText());
 					RequestHeaders2.Add(header);
 				} else if (header != null) {
-					line.TrimTrailingWhiteSpace();
+					line.TrimEnd();
 					header.SetValueRaw(" ");
-					header.SetValueRaw(line.ToText());
+					header.SetValueRaw(line.GetText());
 				}
 			}
 		}
 		void Authorize(int httpMethod, string url)
 		{
 			// A supplied Authorization value replaces the SharedKey signature.
-			if (authorization.ByteCount() == 0) {
+			if (authorization.GetLength() == 0) {
 				TextBuffer method = new TextBuffer();
 				TextBuffer signature = new TextBuffer();
 				WriteHttpAction(httpMethod, method);
-				signer.SetAccount(account.ToText(), accessKey.ToText());
+				signer.SetAccount(account.GetText(), accessKey.GetText());
 				// The signature must be computed after every header and query parameter has been
 				// added, so this call comes just before the headers are applied.
-				signer.SignRequest(method.ToText(), url, ResponseHeaders, RequestHeaders2, signature);
-				SetAuthorizationHeader(signature.ToText());
+				signer.SignRequest(method.GetText(), url, ResponseHeaders, RequestHeaders2, signature);
+				SetAuthorizationHeader(signature.GetText());
 			} else {
-				SetAuthorizationHeader(authorization.ToText());
+				SetAuthorizationHeader(authorization.GetText());
 			}
 		}
 		void ApplyRequestHeaders()
@@ -2608,7 +2608,7 @@ namespace Ixvazo
 				headers.Add(header.GetValuePart());
 				headers.Add("\r\n");
 			}
-			base.SetOtherHeaders(headers.ToText());
+			base.SetOtherHeaders(headers.GetText());
 		}
 		protected internal override void SendBytes(string requestUrl, int httpMethod, byte[] data, int length, bool option)
 		{
@@ -2626,9 +2626,9 @@ namespace Ixvazo
 				if (length > 0) {
 					signer.SetContentLength(length);
 				}
-				Authorize(httpMethod, url.ToText());
+				Authorize(httpMethod, url.GetText());
 				ApplyRequestHeaders();
-				base.SetUrl(url.ToText());
+				base.SetUrl(url.GetText());
 				SetPostDataRange(data, 0, length);
 				ExecuteRequest(httpMethod, option);
 			} finally {
@@ -2657,14 +2657,14 @@ namespace Ixvazo
 			}
 			TextBuffer message = new TextBuffer();
 			try {
-				message.SetFormatted("Server Error [%s]: ", new object[] {errorCode});
+				message.Format("Server Error [%s]: ", new object[] {errorCode});
 				message.Add(GetStatusMessage(GetStatusLine()));
 			} catch (Exception) { }
-			if (message.ByteCount() > 0) {
-				if (message.ContainsText("AuthenticationFailed")) {
-					throw new PgpException(603, message.ToText());
+			if (message.GetLength() > 0) {
+				if (message.Contains("AuthenticationFailed")) {
+					throw new PgpException(603, message.GetText());
 				}
-				throw new PgpException(TransferBase.ServerError, message.ToText());
+				throw new PgpException(TransferBase.ServerError, message.GetText());
 			}
 		}
 		protected internal override void HandleErrorBody(TextBuffer body)
@@ -2672,10 +2672,10 @@ namespace Ixvazo
 			TextBuffer message = new TextBuffer();
 			InitializeNavigator();
 			try {
-				base.Navigator.SetInputData(body.ToText());
+				base.Navigator.SetInputData(body.GetText());
 				base.Navigator.ParseInput();
 				SetPath2("/Error/Code");
-				message.SetFormatted("Server Error [%s]", new object[] {base.GetCharsetModeValue()});
+				message.Format("Server Error [%s]", new object[] {base.GetCharsetModeValue()});
 				if (PathIsValid("/Error/Message")) {
 					message.Add(": ");
 					message.Add(base.GetCharsetModeValue());
@@ -2683,25 +2683,25 @@ namespace Ixvazo
 				if (PathIsValid("/Error/Reason")) {
 					message.Add(" (Reason: ");
 					message.Add(base.GetCharsetModeValue());
-					message.AddChar(')');
+					message.Append(')');
 				}
 				if (PathIsValid("/Error/HeaderName")) {
 					message.Add(" (HeaderName: ");
 					message.Add(base.GetCharsetModeValue());
-					message.AddChar(')');
+					message.Append(')');
 				}
 				if (PathIsValid("/Error/QueryParameterName")) {
 					message.Add(" (QueryParameterName: ");
 					message.Add(base.GetCharsetModeValue());
-					message.AddChar(')');
+					message.Append(')');
 				}
 			} catch (Exception) {
-				message.SetContent("Unable to parse the response error from the received data.");
+				message.SetText("Unable to parse the response error from the received data.");
 			}
-			if (message.ContainsText("AuthenticationFailed")) {
-				throw new PgpException(603, message.ToText());
+			if (message.Contains("AuthenticationFailed")) {
+				throw new PgpException(603, message.GetText());
 			}
-			throw new PgpException(TransferBase.ServerError, message.ToText());
+			throw new PgpException(TransferBase.ServerError, message.GetText());
 		}
 		/// <summary>
 		/// The On* methods forward parser events to the owner when it implements IChannelReader.

@@ -35,33 +35,33 @@ namespace Ixvazo
 			firstId = -1L;
 			lastId = -1L;
 			flags = 0L;
-			title.ClearContent();
-			author.ClearContent();
-			genre.ClearContent();
-			summary.ClearContent();
-			language.ClearContent();
-			publisher.ClearContent();
-			isbn.ClearContent();
+			title.Clear();
+			author.Clear();
+			genre.Clear();
+			summary.Clear();
+			language.Clear();
+			publisher.Clear();
+			isbn.Clear();
 		}
 
 		public string Title()
 		{
-			return title.ToText();
+			return title.GetText();
 		}
 
 		public void SetTitle(string value)
 		{
-			title.SetContent(value);
+			title.SetText(value);
 		}
 
 		public string Author()
 		{
-			return author.ToText();
+			return author.GetText();
 		}
 
 		public void SetAuthor(string value)
 		{
-			author.SetContent(value);
+			author.SetText(value);
 		}
 
 		public long FirstId()
@@ -76,32 +76,32 @@ namespace Ixvazo
 
 		public string Genre()
 		{
-			return genre.ToText();
+			return genre.GetText();
 		}
 
 		public void SetGenre(string value)
 		{
-			genre.SetContent(value);
+			genre.SetText(value);
 		}
 
 		public string Summary()
 		{
-			return summary.ToText();
+			return summary.GetText();
 		}
 
 		public void SetSummary(string value)
 		{
-			summary.SetContent(value);
+			summary.SetText(value);
 		}
 
 		public string Language()
 		{
-			return language.ToText();
+			return language.GetText();
 		}
 
 		public void SetLanguage(string value)
 		{
-			language.SetContent(value);
+			language.SetText(value);
 		}
 
 		public long LastId()
@@ -116,22 +116,22 @@ namespace Ixvazo
 
 		public string Publisher()
 		{
-			return publisher.ToText();
+			return publisher.GetText();
 		}
 
 		public void SetPublisher(string value)
 		{
-			publisher.SetContent(value);
+			publisher.SetText(value);
 		}
 
 		public string Isbn()
 		{
-			return isbn.ToText();
+			return isbn.GetText();
 		}
 
 		public void SetIsbn(string value)
 		{
-			isbn.SetContent(value);
+			isbn.SetText(value);
 		}
 
 		public long Flags()

@@ -145,27 +145,27 @@ namespace Ixvazo {
 			SetContentType("application/json");
 			SetFollowRedirects(1);
 			accountInfo.Reset();
-			sharedLinkExpiration.ClearContent();
-			sharedLinkPassword.ClearContent();
-			defaultAccountFields.SetContent("address,created_at,enterprise,id,login,max_upload_size,modified_at,my_tags,name,phone,role,space_amount,space_used,status,type");
-			defaultResourceFields.SetContent("content_created_at,content_modified_at,created_at,created_by,description,etag,expires_at,file_version,id,item_status,modified_at,modified_by,name,owned_by,parent,purged_at,sha1,shared_link,size,sync_state,tags,trashed_at,type");
+			sharedLinkExpiration.Clear();
+			sharedLinkPassword.Clear();
+			defaultAccountFields.SetText("address,created_at,enterprise,id,login,max_upload_size,modified_at,my_tags,name,phone,role,space_amount,space_used,status,type");
+			defaultResourceFields.SetText("content_created_at,content_modified_at,created_at,created_by,description,etag,expires_at,file_version,id,item_status,modified_at,modified_by,name,owned_by,parent,purged_at,sha1,shared_link,size,sync_state,tags,trashed_at,type");
 			formWriter.ResetHash();
 			metadataOperations.Clear();
-			metadataUpdateOrder.ClearContent();
+			metadataUpdateOrder.Clear();
 			multipartBody.OpenRecordFile();
 			searchFilters.Clear();
 			resourceItems.Clear();
-			uploadContent.ClearContent();
-			listMarker.ClearContent();
-			uploadSessionId.ClearContent();
-			retryAfter.ClearContent();
-			searchCursor.ClearContent();
-			uploadTempFile.ClearContent();
-			clientCreatedTime.ClearContent();
-			clientModifiedTime.ClearContent();
-			uploadSessionExpiry.ClearContent();
-			versionId.ClearContent();
-			versionOffset.ClearContent();
+			uploadContent.Clear();
+			listMarker.Clear();
+			uploadSessionId.Clear();
+			retryAfter.Clear();
+			searchCursor.Clear();
+			uploadTempFile.Clear();
+			clientCreatedTime.Clear();
+			clientModifiedTime.Clear();
+			uploadSessionExpiry.Clear();
+			versionId.Clear();
+			versionOffset.Clear();
 		}
 		public SessionState2 GetLocalPath() {
 			return accountInfo;
@@ -219,28 +219,28 @@ namespace Ixvazo {
 			return uploadContent.GetBytes();
 		}
 		public void SetResourceData(byte[] value) {
-			uploadContent.SetContent(value);
+			uploadContent.SetData(value);
 		}
 		public string UpdateDelayClock() {
-			return listMarker.ToText();
+			return listMarker.GetText();
 		}
 		public void SetRangeSpec(string value) {
-			listMarker.SetContent(value);
+			listMarker.SetText(value);
 		}
 		public ObjectList GetPostDataAfterNegotiate() {
 			return resourceItems;
 		}
 		public string GetResponseState() {
-			return uploadSessionId.ToText();
+			return uploadSessionId.GetText();
 		}
 		public void SetEncryptionIV(string value) {
-			uploadSessionId.SetContent(value);
+			uploadSessionId.SetText(value);
 		}
 		public string GetIntValue() {
-			return searchCursor.ToText();
+			return searchCursor.GetText();
 		}
 		public void SetSearchCursor(string value) {
-			searchCursor.SetContent(value);
+			searchCursor.SetText(value);
 		}
 		public int GetLongValue() {
 			return thumbnailFormat;
@@ -261,10 +261,10 @@ namespace Ixvazo {
 			thumbnailSize = value;
 		}
 		public string GetVersionOffset() {
-			return versionOffset.ToText();
+			return versionOffset.GetText();
 		}
 		public void SetVersionOffset(string value) {
-			versionOffset.SetContent(value);
+			versionOffset.SetText(value);
 		}
 		public override void Reset() {
 			base.Reset();
@@ -276,14 +276,14 @@ namespace Ixvazo {
                 return accountInfo.GetTimestamp() + "";
 			} else if (property.IsNamed("ClientCreatedTime")) {
 				if (property.IsValueless()) {
-					return clientCreatedTime.ToText();
+					return clientCreatedTime.GetText();
 				}
-				clientCreatedTime.SetContent(property.GetValue());
+				clientCreatedTime.SetText(property.GetRawValue());
 			} else if (property.IsNamed("ClientModifiedTime")) {
 				if (property.IsValueless()) {
-					return clientModifiedTime.ToText();
+					return clientModifiedTime.GetText();
 				}
-				clientModifiedTime.SetContent(property.GetValue());
+				clientModifiedTime.SetText(property.GetRawValue());
 			} else if (property.IsNamed("CreateLinkAccess")) {
 				if (property.IsValueless()) {
 					return StartTimeoutClock() + "";
@@ -299,24 +299,24 @@ namespace Ixvazo {
 				createLinkAllowDownloads = property.GetBooleanValue();
 			} else if (property.IsNamed("CreateLinkExpiration")) {
 				if (property.IsValueless()) {
-					return sharedLinkExpiration.ToText();
+					return sharedLinkExpiration.GetText();
 				}
-				sharedLinkExpiration.SetContent(property.GetValue());
+				sharedLinkExpiration.SetText(property.GetRawValue());
 			} else if (property.IsNamed("CreateLinkPassword")) {
 				if (property.IsValueless()) {
-					return sharedLinkPassword.ToText();
+					return sharedLinkPassword.GetText();
 				}
-				sharedLinkPassword.SetContent(property.GetValue());
+				sharedLinkPassword.SetText(property.GetRawValue());
 			} else if (property.IsNamed("DefaultAccountFields")) {
 				if (property.IsValueless()) {
-					return defaultAccountFields.ToText();
+					return defaultAccountFields.GetText();
 				}
-				defaultAccountFields.SetContent(property.GetValue());
+				defaultAccountFields.SetText(property.GetRawValue());
 			} else if (property.IsNamed("DefaultResourceFields")) {
 				if (property.IsValueless()) {
-					return defaultResourceFields.ToText();
+					return defaultResourceFields.GetText();
 				}
-				defaultResourceFields.SetContent(property.GetValue());
+				defaultResourceFields.SetText(property.GetRawValue());
 			} else if (property.IsNamed("HashSimpleUploads")) {
 				if (property.IsValueless()) {
 					if (!hashSimpleUploads){
@@ -337,9 +337,9 @@ namespace Ixvazo {
 				SetMaxSearchResults(property.GetIntValue());
 			} else if (property.IsNamed("MetadataUpdateOrder")) {
 				if (property.IsValueless()) {
-					return metadataUpdateOrder.ToText();
+					return metadataUpdateOrder.GetText();
 				}
-				metadataUpdateOrder.SetContent(property.GetValue());
+				metadataUpdateOrder.SetText(property.GetRawValue());
 			} else if (property.IsNamed("ResourceClientCreatedTime")&& property.IsValueless()) {
 				int index = property.GetIndex();
 				// Resource index properties read the last listing. Out-of-range indexes throw.
@@ -388,9 +388,9 @@ namespace Ixvazo {
 				return ((ContactRecord)resourceItems.Get(index)).GetPrefix();
 			} else if (property.IsNamed("RetryAfter")) {
 				if (property.IsValueless()) {
-					return retryAfter.ToText();
+					return retryAfter.GetText();
 				}
-				retryAfter.SetContent(property.GetValue());
+				retryAfter.SetText(property.GetRawValue());
 			} else if (property.IsNamed("ThumbnailFormat")) {
 				if (property.IsValueless()) {
 					return GetLongValue() + "";
@@ -402,34 +402,34 @@ namespace Ixvazo {
 				}
 				SetThumbnailSize(property.GetIntValue());
 			} else if (property.IsNamed("UploadExpDate")&& property.IsValueless()) {
-				return uploadSessionExpiry.ToText();
+				return uploadSessionExpiry.GetText();
 			} else if (property.IsNamed("UploadFragmentSize")||property.IsNamed("FragmentSize")) {
 				if (property.IsValueless()) {
 					return FragmentSize + "";
 				}
 			} else if (property.IsNamed("UploadTempFile")) {
 				if (property.IsValueless()) {
-					return uploadTempFile.ToText();
+					return uploadTempFile.GetText();
 				}
-				uploadTempFile.SetContent(property.GetValue());
+				uploadTempFile.SetText(property.GetRawValue());
 			} else if (property.IsNamed("VersionId")) {
 				if (property.IsValueless()) {
-					return versionId.ToText();
+					return versionId.GetText();
 				}
-				versionId.SetContent(property.GetValue());
+				versionId.SetText(property.GetRawValue());
 			} else {
                 return base.ApplyConfigProperty(property);
             }
             return "";
         }
 		public void AbortUpload() {
-			CheckNotEmpty(uploadSessionId.ToText(), "ResumeURL must be set before calling this method.");
+			CheckNotEmpty(uploadSessionId.GetText(), "ResumeURL must be set before calling this method.");
 			uploadResumed = true;
 			// Method 6 on the session URL ends the session. Afterwards the session id, its expiry
 			// and the resume offsets are cleared.
-			SendRequestInternal(uploadSessionId.ToText(), 6, "", false);
-			uploadSessionId.ClearContent();
-			uploadSessionExpiry.ClearContent();
+			SendRequestInternal(uploadSessionId.GetText(), 6, "", false);
+			uploadSessionId.Clear();
+			uploadSessionExpiry.Clear();
 			StartByte = 0L;
 			FragmentSize = -1;
 		}
@@ -451,9 +451,9 @@ namespace Ixvazo {
 			WriteElement("id", StripPrefix((GetLength(parentId) > 0) ? parentId:DefaultRootFolderId));
 			SetupSession.WriteEndObject();
 			// The version is only sent when copying a file, and only if VersionId is set.
-			WriteElementIfPresent("version", isFile ? versionId.ToText():"", AccessCollaborators);
+			WriteElementIfPresent("version", isFile ? versionId.GetText():"", AccessCollaborators);
 			SetupSession.WriteEndObject();
-			SendRequest(url.ToText(), AccessCollaborators, SetupSession.GetOutputText());
+			SendRequest(url.GetText(), AccessCollaborators, SetupSession.GetOutputText());
 			return ParseResourceId(isFile);
 		}
 		public string CreateFolder(string folderName, string parentId) {
@@ -486,7 +486,7 @@ namespace Ixvazo {
 			BuildResourceUrl("", fileId, url);
 			AddResponseHeader("fields", "expiring_embed_link");
 			uploadResumed = true;
-			SendRequest(url.ToText(), AccessCompany, "");
+			SendRequest(url.GetText(), AccessCompany, "");
 			base.ApplyConfig("/json/expiring_embed_link/url");
 			return base.IsLegacyPlatformSecurity();
 		}
@@ -494,10 +494,10 @@ namespace Ixvazo {
 			CheckResourceId("ResourceId", resourceId, true, true, false);
 			TextBuffer url = new TextBuffer();
 			BuildResourceUrl("/metadata", resourceId, url);
-			url.AddFormatted("/%s/%s", new object[] {
+			url.AppendFormat("/%s/%s", new object[] {
 								(GetLength(scope) > 0) ? scope:GlobalScopeName, (GetLength(templateKey) > 0) ? templateKey:PropertiesTemplateName
 						});
-			SendRequest(url.ToText(), 6, "");
+			SendRequest(url.GetText(), 6, "");
 		}
 		public void DeleteResource(string resourceId) {
 			CheckResourceId("ResourceId", resourceId, true, true, false);
@@ -507,7 +507,7 @@ namespace Ixvazo {
 			TextBuffer savedHeaders = new TextBuffer();
 			LoadResource(resourceId, resource);
 			BuildResourceUrl("", resourceId, url);
-			savedHeaders.SetContent(GetOtherHeaders());
+			savedHeaders.SetText(GetOtherHeaders());
 			try {
 				if (resource.GetLocked()) {
 					// An already trashed item is deleted through its trash URL. Other items are
@@ -516,19 +516,19 @@ namespace Ixvazo {
 				}
 				// With a known etag, the delete is conditional via If-Match.
 				if (GetLength(resource.GetCity()) > 0) {
-					headers.SetFormatted("If-Match: %s\r\n", new object[] {
+					headers.Format("If-Match: %s\r\n", new object[] {
 										resource.GetCity()
 								});
 				}
 				if (IsFolderId(resourceId)) {
 					AddResponseHeader(RecursiveName, "true");
 				}
-				SetOtherHeaders(headers.ToText());
-				SendRequest(url.ToText(), 6, "");
+				SetOtherHeaders(headers.GetText());
+				SendRequest(url.GetText(), 6, "");
 			}
 			finally {
 				// The caller's extra headers are restored even when the request throws.
-				SetOtherHeaders(savedHeaders.ToText());
+				SetOtherHeaders(savedHeaders.GetText());
 				ResetAfterTransfer();
 			}
 		}
@@ -546,40 +546,40 @@ namespace Ixvazo {
 			// DownloadType 0 fetches the content, optionally for VersionId, after reading its size
 			// for progress. DownloadType 1 fetches a thumbnail.
 			if (downloadType == StatusNone) {
-				fileSize = GetFileSize(fileId, versionId.ToText());
-				suffix.SetContent("/content");
-				AddResponseHeaderIfSet("version", versionId.ToText());
+				fileSize = GetFileSize(fileId, versionId.GetText());
+				suffix.SetText("/content");
+				AddResponseHeaderIfSet("version", versionId.GetText());
 				isContent = true;
 			}
 			else  {
 				TextBuffer value = new TextBuffer();
 				ThumbnailFormatName(thumbnailFormat, value);
-				suffix.SetFormatted("/thumbnail.%s", new object[] {
-										value.ToText()
+				suffix.Format("/thumbnail.%s", new object[] {
+										value.GetText()
 								});
 				// The same size text is sent as both the minimum height and the minimum width.
 				ThumbnailSizeName(thumbnailSize, value);
-				AddResponseHeader("min_height", value.ToText());
-				AddResponseHeader("min_width", value.ToText());
+				AddResponseHeader("min_height", value.GetText());
+				AddResponseHeader("min_width", value.GetText());
 				// Cleared before the request, so only a Retry-After from this response is seen.
-				retryAfter.ClearContent();
+				retryAfter.Clear();
 				isContent = false;
 			}
 			url = new TextBuffer();
-			BuildResourceUrl(suffix.ToText(), fileId, url);
-			DownloadResource(url.ToText(), isContent, fileSize);
+			BuildResourceUrl(suffix.GetText(), fileId, url);
+			DownloadResource(url.GetText(), isContent, fileSize);
 			if (downloadType == StatusInactiveCode) {
-				retryAfter.SetContent(GetHeaderValue("Retry-After"));
+				retryAfter.SetText(GetHeaderValue("Retry-After"));
 				// A Retry-After header on a thumbnail response means it is not generated yet,
 				// which is reported as 700.
-				if (retryAfter.ByteCount() > 0) {
+				if (retryAfter.GetLength() > 0) {
 					throw new PgpException(ThumbnailNotReadyErrorCode, "The thumbnail is not ready yet; retry the request later.");
 				}
 			}
 		}
 		public void GetAccountInfo() {
 			bodyPending = true;
-			AddResponseHeader("fields", defaultAccountFields.ToText());
+			AddResponseHeader("fields", defaultAccountFields.GetText());
 			SendRequest(CurrentUserUrl, AccessCompany, "");
 			accountInfo.Reset();
 			ParseAccount(accountInfo);
@@ -603,12 +603,12 @@ namespace Ixvazo {
 			TextBuffer url = new TextBuffer();
 			BuildResourceUrl("/metadata", resourceId, url);
 			if (!listAll) {
-				url.AddFormatted("/%s/%s", new object[] {
+				url.AppendFormat("/%s/%s", new object[] {
 										scope,
 										templateKey
 								});
 			}
-			SendRequest(url.ToText(), AccessCompany, "");
+			SendRequest(url.GetText(), AccessCompany, "");
 			metadataOperations.Clear();
 			if (listAll) {
 				ParseMetadataList();
@@ -643,7 +643,7 @@ namespace Ixvazo {
 			WriteBoolean("is_download_prevented", !allowDownload);
 			SetupSession.WriteEndObject();
 			SetupSession.WriteEndObject();
-			SendRequest(url.ToText(), ThumbnailSize256, SetupSession.GetOutputText());
+			SendRequest(url.GetText(), ThumbnailSize256, SetupSession.GetOutputText());
 		}
 		public void MoveResource(string resourceId, string parentId, string newName) {
 			CheckResourceId("ResourceId", resourceId, true, true, false);
@@ -656,9 +656,9 @@ namespace Ixvazo {
 			SendResourceUpdate(resource, true);
 		}
 		public void GetUploadStatus() {
-			CheckNotEmpty(uploadSessionId.ToText(), "ResumeURL must be set before calling this method.");
+			CheckNotEmpty(uploadSessionId.GetText(), "ResumeURL must be set before calling this method.");
 			uploadResumed = true;
-			SendRequest(uploadSessionId.ToText(), AccessCompany, "");
+			SendRequest(uploadSessionId.GetText(), AccessCompany, "");
 			ParseUploadSession();
 		}
 		public void PromoteVersion(string fileId, string version) {
@@ -667,10 +667,10 @@ namespace Ixvazo {
 			TextBuffer url = new TextBuffer();
 			TextBuffer body = new TextBuffer();
 			BuildResourceUrl("/versions/current", fileId, url);
-			body.SetFormatted("{\"type\":\"file_version\",\"id\":\"%s\"}", new object[] {
+			body.Format("{\"type\":\"file_version\",\"id\":\"%s\"}", new object[] {
 								version
 						});
-			SendRequest(url.ToText(), AccessCollaborators, body.ToText());
+			SendRequest(url.GetText(), AccessCollaborators, body.GetText());
 		}
 		public void RestoreResource(string resourceId, string parentId, string newName) {
 			CheckResourceId("ResourceId", resourceId, true, true, false);
@@ -693,7 +693,7 @@ namespace Ixvazo {
 				base.UpdateDelayClock();
 				bodyPending = true;
 			}
-			SendRequest(url.ToText(), AccessCollaborators, SetupSession.GetOutputText());
+			SendRequest(url.GetText(), AccessCollaborators, SetupSession.GetOutputText());
 		}
 		public void DeleteLink(string resourceId) {
 			CheckResourceId("ResourceId", resourceId, true, true, true);
@@ -718,11 +718,11 @@ namespace Ixvazo {
 				throw new PgpException(202, "RequestPath must not be empty.");
 			}
 			TextBuffer url = new TextBuffer();
-			url.SetContent(ApiBaseUrl);
+			url.SetText(ApiBaseUrl);
 			// A relative path without a leading '/' gets one, so "folders/0" becomes
 			// "/2.0/folders/0".
 			if (requestPath[0] != '/') {
-				url.AddChar('/');
+				url.Append('/');
 			}
 			url.Add(requestPath);
 			// An empty body marks the request as bodyless, so no content type is sent.
@@ -730,7 +730,7 @@ namespace Ixvazo {
 				bodyPending = true;
 			}
 			StartTransferInternal(false, -1L, false);
-			SendRequestInternal(url.ToText(), method, body, false);
+			SendRequestInternal(url.GetText(), method, body, false);
 			FinishTransfer(uploadContent, false);
 			// The response body is parsed only when the base reports one.
 			if (base.GetAbsoluteTimeout()) {
@@ -743,7 +743,7 @@ namespace Ixvazo {
 			CheckResourceId("FileId", fileId, true, false, false);
 			TextBuffer url = new TextBuffer();
 			BuildResourceUrl("", fileId, url);
-			SendRequest(url.ToText(), ThumbnailSize256, "{\"lock\":null}");
+			SendRequest(url.GetText(), ThumbnailSize256, "{\"lock\":null}");
 		}
 		public void UpdateMetadata(string resourceId, string scope, string templateKey) {
 			CheckResourceId("ResourceId", resourceId, true, true, false);
@@ -756,10 +756,10 @@ namespace Ixvazo {
 			// GetResourceInfo first.
 			if (resource == null) {
 				TextBuffer message = new TextBuffer();
-				message.SetContent("Could not find an item in the Resource");
+				message.SetText("Could not find an item in the Resource");
 				message.Add("s collection property");
 				message.Add(" with the specified resource Id.");
-				throw new PgpException(604, message.ToText());
+				throw new PgpException(604, message.GetText());
 			}
 			SendResourceUpdate(resource, false);
 			// For a file, whose rank is 0, the content is uploaded again after the info update,
@@ -784,10 +784,10 @@ namespace Ixvazo {
 			TextBuffer buffer = new TextBuffer();
 			SetupSession.WriteStartObject();
 			OperationName(item.GetStage(), buffer);
-			WriteElement(OpName, buffer.ToText());
-			buffer.SetContent("/");
+			WriteElement(OpName, buffer.GetText());
+			buffer.SetText("/");
 			buffer.Add(EscapePointer(item.GetGroupFilter()));
-			WriteElement(PathName, buffer.ToText());
+			WriteElement(PathName, buffer.GetText());
 			// Stages 1 (add), 2 (replace) and 6 (test) carry a value. Stages 3 (copy) and 4 (move)
 			// carry a "from" pointer. Stage 5 (remove) carries only its path.
 			switch (item.GetStage()) {
@@ -799,9 +799,9 @@ namespace Ixvazo {
 				break;
 			case StatusCannotDeleteEditUploadCode:
 			case ThumbnailSize160:
-				buffer.SetContent("/");
+				buffer.SetText("/");
 				buffer.Add(EscapePointer(item.GetKindFilter()));
-				WriteElement("from", buffer.ToText());
+				WriteElement("from", buffer.GetText());
 				break;
 			}
 			SetupSession.WriteEndObject();
@@ -822,20 +822,20 @@ namespace Ixvazo {
 		}
 		private void BuildResourceUrl(string suffix, string resourceId, TextBuffer url) {
 			if (IsFileId(resourceId)) {
-				url.SetContent(FilesUrl);
+				url.SetText(FilesUrl);
 			}
 			else if (IsFolderId(resourceId)) {
-				url.SetContent(FoldersUrl);
+				url.SetText(FoldersUrl);
 			}
 			else  {
 				throw new PgpException(604, "Invalid resource Id; missing resource type prefix (\"f:\" or \"d:\").");
 			}
-			url.AddChar('/');
+			url.Append('/');
 			url.Add(StripPrefix(resourceId));
 			url.Add(suffix);
 		}
 		private void ReadNextOffset(TextBuffer offset) {
-			offset.ClearContent();
+			offset.Clear();
 			// The next offset is offset + limit, and it is kept only while it is positive and
 			// below total_count. For example, offset 0, limit 100, total 250 gives 100; offset 200
 			// gives 300, which is not below 250, so the offset stays empty and paging stops.
@@ -845,7 +845,7 @@ namespace Ixvazo {
 				next += base.GetIntValue();
 				base.ApplyConfig("/json/total_count");
 				if (next > 0 && next < base.GetIntValue()) {
-					offset.AddInt(next);
+					offset.Append(next);
 				}
 			}
 		}
@@ -854,17 +854,17 @@ namespace Ixvazo {
 				return;
 			}
 			TextBuffer message = new TextBuffer();
-			message.SetFormatted("Invalid value \"%s\" provided for the '%s' parameter.", new object[] {
+			message.Format("Invalid value \"%s\" provided for the '%s' parameter.", new object[] {
 								value,
 								parameterName
 						});
-			throw new PgpException(604, message.ToText());
+			throw new PgpException(604, message.GetText());
 		}
 		private void SendMetadata(string resourceId, string scope, string templateKey, bool isUpdate) {
 			TextBuffer url = new TextBuffer();
 			bool isGlobal = CompareOrdinal(GlobalScopeName, scope) == 0 && CompareOrdinal(PropertiesTemplateName, templateKey) == 0;
 			BuildResourceUrl("/metadata", resourceId, url);
-			url.AddFormatted("/%s/%s", new object[] {
+			url.AppendFormat("/%s/%s", new object[] {
 								scope,
 								templateKey
 						});
@@ -879,16 +879,16 @@ namespace Ixvazo {
 			TextBuffer savedContentType;
 			// MetadataUpdateOrder is a comma list of operation indexes giving the patch order.
 			// Indexes out of range, or whose item does not qualify, are skipped.
-			if (isUpdate && (metadataUpdateOrder.ByteCount() > 0)) {
+			if (isUpdate && (metadataUpdateOrder.GetLength() > 0)) {
 				ValueStack order = new ValueStack();
-				ParseValues(metadataUpdateOrder.ToText(), ",", order);
+				ParseValues(metadataUpdateOrder.GetText(), ",", order);
 				FieldMatcher item = null;
 				for (int position = 0; position < order.Count(); position++) {
 					int index = order.ItemAsInt(position);
 					item = GetMetadataOperation(index, resourceId, scope, templateKey, true);
 					if (item != null) {
 						WriteMetadataOperation(item, isGlobal);
-						sent.Add(index);
+						sent.AddItem(index);
 					}
 				}
 			}
@@ -904,7 +904,7 @@ namespace Ixvazo {
 							SetupSession.WritePropertyName(item.GetGroupFilter());
 							WriteMetadataValue(item, isGlobal);
 						}
-						sent.Add(index);
+						sent.AddItem(index);
 					}
 				}
 			}
@@ -920,49 +920,49 @@ namespace Ixvazo {
 				throw new PgpException(701, "No valid metadata item modification operations to send.");
 			}
 			savedContentType = new TextBuffer();
-			savedContentType.SetContent(GetContentType());
+			savedContentType.SetText(GetContentType());
 			try {
 				if (isUpdate) {
 					// Updates are sent as a JSON Patch array. The content type is restored in
 					// finally.
 					SetContentType("application/json-patch+json");
 				}
-				SendRequest(url.ToText(), isUpdate ? ThumbnailSize256 : AccessCollaborators, SetupSession.GetOutputText());
+				SendRequest(url.GetText(), isUpdate ? ThumbnailSize256 : AccessCollaborators, SetupSession.GetOutputText());
 				// Sent operations are reset to stage 0 so the same operations are not sent again.
-				for (int position = 0; position < sent.Size(); position++) {
-					((FieldMatcher)metadataOperations.Get(sent.Get(position))).SetStage(TrustUnknown);
+				for (int position = 0; position < sent.GetCount(); position++) {
+					((FieldMatcher)metadataOperations.Get(sent.GetAt(position))).SetStage(TrustUnknown);
 				}
 			}
 			finally {
-				SetContentType(savedContentType.ToText());
+				SetContentType(savedContentType.GetText());
 			}
 		}
 		private void DownloadResource(string url, bool isContent, long fileSize) {
 			TextBuffer headers = new TextBuffer();
 			TextBuffer savedHeaders = new TextBuffer();
-			savedHeaders.SetContent(GetOtherHeaders());
+			savedHeaders.SetText(GetOtherHeaders());
 			try {
 				ResumeIfNeeded(isContent);
 				// When resuming a download, an open-ended Range is appended to the caller's
 				// headers, first adding a CRLF if the headers lack one. For example, StartByte 500
 				// gives "Range: bytes=500-".
 				if (StartByte > 0L) {
-					headers.SetContent(GetOtherHeaders());
-					savedHeaders.SetContent(GetOtherHeaders());
-					if (headers.ByteCount() > 0 && !headers.HasSuffix("\r\n")) {
+					headers.SetText(GetOtherHeaders());
+					savedHeaders.SetText(GetOtherHeaders());
+					if (headers.GetLength() > 0 && !headers.EndsWith("\r\n")) {
 						headers.Add("\r\n");
 					}
 					headers.Add("Range: bytes=");
-					headers.AddNumber(StartByte);
+					headers.Append(StartByte);
 					headers.Add("-\r\n");
-					SetOtherHeaders(headers.ToText());
+					SetOtherHeaders(headers.GetText());
 				}
 				bodyPending = true;
 				base.StartDownloadFrom(isContent, fileSize);
 				SendRequestInternal(url, AccessCompany, "", false);
 			}
 			finally {
-				SetOtherHeaders(savedHeaders.ToText());
+				SetOtherHeaders(savedHeaders.GetText());
 				GetPath();
 			}
 			FinishTransfer(uploadContent, isContent);
@@ -1027,13 +1027,13 @@ namespace Ixvazo {
 		private void AccessName(int access, TextBuffer result) {
 			switch (access) {
 			case AccessCompany:
-				result.SetContent("company");
+				result.SetText("company");
 				break;
 			case AccessCollaborators:
-				result.SetContent(CollaboratorsAccessName);
+				result.SetText(CollaboratorsAccessName);
 				break;
 			default:
-				result.SetContent(OpenAccessName);
+				result.SetText(OpenAccessName);
 				break;
 			}
 		}
@@ -1052,25 +1052,25 @@ namespace Ixvazo {
 		private void OperationName(int operation, TextBuffer result) {
 			switch (operation) {
 			case AccessCompany:
-				result.SetContent(AddOperationName);
+				result.SetText(AddOperationName);
 				break;
 			case AccessCollaborators:
-				result.SetContent(ReplaceOperationName);
+				result.SetText(ReplaceOperationName);
 				break;
 			case StatusCannotDeleteEditUploadCode:
-				result.SetContent(CopyOperationName);
+				result.SetText(CopyOperationName);
 				break;
 			case ThumbnailSize160:
-				result.SetContent(MoveOperationName);
+				result.SetText(MoveOperationName);
 				break;
 			case ThumbnailSize256:
-				result.SetContent(RemoveOperationName);
+				result.SetText(RemoveOperationName);
 				break;
 			case ThumbnailSize320:
-				result.SetContent(TestOperationName);
+				result.SetText(TestOperationName);
 				break;
 			default:
-				result.ClearContent();
+				result.Clear();
 				break;
 			}
 		}
@@ -1080,18 +1080,18 @@ namespace Ixvazo {
 			// The default field list is added only when the caller has not already asked for
 			// specific fields.
 			if (!HasHeader(ResponseHeaders, "fields")) {
-				AddResponseHeader("fields", defaultResourceFields.ToText());
+				AddResponseHeader("fields", defaultResourceFields.GetText());
 			}
 			try {
 				keepRequestState = true;
-				SendRequest(url.ToText(), AccessCompany, "");
+				SendRequest(url.GetText(), AccessCompany, "");
 			} catch (PgpException error) {
 				// HandleErrorBody raises PlatformUnavailableError when the server error mentions
 				// "[trashed]". In that case the item is fetched again from its trash URL; any
 				// other error propagates.
 				if (error.GetErrorCode() == SecurityProvider.PlatformUnavailableError) {
 					url.Add("/trash");
-					SendRequest(url.ToText(), AccessCompany, "");
+					SendRequest(url.GetText(), AccessCompany, "");
 				}
 				else  {
 					throw;
@@ -1120,47 +1120,47 @@ namespace Ixvazo {
 		private void SyncStateName(int state, TextBuffer result) {
 			switch (state) {
 			case AccessCompany:
-				result.SetContent(SyncedStateName);
+				result.SetText(SyncedStateName);
 				break;
 			case AccessCollaborators:
-				result.SetContent(NotSyncedStateName);
+				result.SetText(NotSyncedStateName);
 				break;
 			default:
-				result.ClearContent();
+				result.Clear();
 				break;
 			}
 		}
 		private void ThumbnailFormatName(int format, TextBuffer result) {
 			if (format == AccessCompany) {
-				result.SetContent(PngExtension);
+				result.SetText(PngExtension);
 			}
 			else  {
-				result.SetContent(JpgExtension);
+				result.SetText(JpgExtension);
 			}
 		}
 		private void ThumbnailSizeName(int size, TextBuffer result) {
 			switch (size) {
 			case AccessCompany:
-				result.SetContent(ThumbnailSize64Text);
+				result.SetText(ThumbnailSize64Text);
 				break;
 			case AccessCollaborators:
-				result.SetContent(ThumbnailSize94Text);
+				result.SetText(ThumbnailSize94Text);
 				break;
 			case ThumbnailSize128:
-				result.SetContent(ThumbnailSize128Text);
+				result.SetText(ThumbnailSize128Text);
 				break;
 			case ThumbnailSize160:
-				result.SetContent(ThumbnailSize160Text);
+				result.SetText(ThumbnailSize160Text);
 				break;
 			case ThumbnailSize256:
-				result.SetContent(ThumbnailSize256Text);
+				result.SetText(ThumbnailSize256Text);
 				break;
 			case ThumbnailSize320:
-				result.SetContent(ThumbnailSize320Text);
+				result.SetText(ThumbnailSize320Text);
 				break;
 			// Size code 0 and any unknown code give 32.
 			default:
-				result.SetContent(ThumbnailSize32Text);
+				result.SetText(ThumbnailSize32Text);
 				break;
 			}
 		}
@@ -1173,7 +1173,7 @@ namespace Ixvazo {
 			long position = -1L;
 			// The content to hash is chosen in this order: the given bytes, a file path, the
 			// upload stream, the local path, then the in-memory upload content.
-			if (data.ByteCount() > 0) {
+			if (data.GetLength() > 0) {
 				formWriter.SetHashValue(data.GetBytes());
 			}
 			else if (GetLength(filePath) > 0) {
@@ -1198,11 +1198,11 @@ namespace Ixvazo {
 			// Chunked uploads need a base64 digest. Simple uploads take the raw result, converted
 			// as text for Content-MD5.
 			if (encodeBase64) {
-				result.SetContent(StringHelper.GetAsciiString(StringHelper.ToBase64Bytes(formWriter.GetFinalResult(), false)));
+				result.SetText(StringHelper.ToText(StringHelper.EncodeBase64(formWriter.GetFinalResult(), false)));
 			}
 			else  {
-				result.SetContent(formWriter.GetFinalResult());
-				result.TrimLeadingWhiteSpace();
+				result.SetBytes(formWriter.GetFinalResult());
+				result.TrimStart();
 			}
 		}
 		private bool IsFolderId(string resourceId) {
@@ -1213,12 +1213,12 @@ namespace Ixvazo {
 			return GetLength(resourceId) > 2 && CompareOrdinalLength(FileResourcePrefix, resourceId, 2) == 0;
 		}
 		private string EscapePointer(string value) {
-			ContentHeaders.SetContent(value);
+			ContentHeaders.SetText(value);
 			// JSON Pointer escaping must replace "~" before "/". Otherwise the "~" inside the new
 			// "~1" would be escaped again. For example, "a/b~c" becomes "a~1b~0c".
-			ContentHeaders.ReplaceAll("~", "~0");
-			ContentHeaders.ReplaceAll("/", "~1");
-			return ContentHeaders.ToText();
+			ContentHeaders.Replace("~", "~0");
+			ContentHeaders.Replace("/", "~1");
+			return ContentHeaders.GetText();
 		}
 		private void ListItems(int listKind, string target) {
 			TextBuffer url = new TextBuffer();
@@ -1235,20 +1235,20 @@ namespace Ixvazo {
 				}
 				// Folder listings (kind 0) page by marker; trash listings (kind 2) page by offset.
 				// A stored marker is only reused if the previous listing was the same kind.
-				isContinuation = lastListingMode == listKind && listMarker.ByteCount() > 0;
+				isContinuation = lastListingMode == listKind && listMarker.GetLength() > 0;
 				if (isContinuation) {
-					AddResponseHeader(listKind == StatusNone ? "marker":"offset", listMarker.ToText());
+					AddResponseHeader(listKind == StatusNone ? "marker":"offset", listMarker.GetText());
 				}
 				break;
 			case AccessCompany:
-				url.SetContent(SearchUrl);
+				url.SetText(SearchUrl);
 				AddResponseHeader(QueryName, target);
 				if (maxSearchResults > 0) {
 					AddResponseIntHeader("limit", maxSearchResults);
 				}
-				isContinuation = searchCursor.ByteCount() > 0;
+				isContinuation = searchCursor.GetLength() > 0;
 				if (isContinuation) {
-					AddResponseHeader("offset", searchCursor.ToText());
+					AddResponseHeader("offset", searchCursor.GetText());
 				}
 				// Search expects bare folder ids, so the "d:" prefixes are removed from the
 				// ancestor filter in place.
@@ -1256,9 +1256,9 @@ namespace Ixvazo {
 				if (filterIndex > -1) {
 					SortKey filter = (SortKey)searchFilters.Get(filterIndex);
 					TextBuffer folderIds = new TextBuffer();
-					folderIds.SetContent(filter.GetValuePart());
-					folderIds.ReplaceAll(UserResourcePrefix, "");
-					filter.SetValuePart(folderIds.ToText());
+					folderIds.SetText(filter.GetValuePart());
+					folderIds.Replace(UserResourcePrefix, "");
+					filter.SetValuePart(folderIds.GetText());
 				}
 				break;
 			case StatusCannotDeleteEditUploadCode:
@@ -1266,18 +1266,18 @@ namespace Ixvazo {
 				if (maxResults > 0) {
 					AddResponseIntHeader("limit", maxResults);
 				}
-				isContinuation = versionOffset.ByteCount() > 0;
+				isContinuation = versionOffset.GetLength() > 0;
 				if (isContinuation) {
-					AddResponseHeader("offset", versionOffset.ToText());
+					AddResponseHeader("offset", versionOffset.GetText());
 				}
 				break;
 			}
 			// Version listings are requested without the resource field list.
 			if (listKind != StatusCannotDeleteEditUploadCode) {
-				AddResponseHeader("fields", defaultResourceFields.ToText());
+				AddResponseHeader("fields", defaultResourceFields.GetText());
 			}
 			bodyPending = true;
-			SendRequest(url.ToText(), AccessCompany, "");
+			SendRequest(url.GetText(), AccessCompany, "");
 			// Pages accumulate only when AccumulatePages is set and this call continues the same
 			// kind of listing. Any other call starts resourceItems afresh.
 			if (!AccumulatePages || lastListingMode != listKind || !isContinuation) {
@@ -1302,14 +1302,14 @@ namespace Ixvazo {
 			lastListingMode = listKind;
 		}
 		private string StripPrefix(string resourceId) {
-			ContentHeaders.SetContent(resourceId);
+			ContentHeaders.SetText(resourceId);
 			// Only a second character of ':' marks a prefix, so "f:123" becomes "123" and an
 			// unprefixed id is returned unchanged. The shared ContentHeaders buffer is
 			// overwritten, so callers must copy the result before the next such call.
 			if (ContentHeaders.GetCharAt(AccessCompany) == ':') {
-				ContentHeaders.RemoveFirst(2);
+				ContentHeaders.RemoveStart(2);
 			}
-			return ContentHeaders.ToText();
+			return ContentHeaders.GetText();
 		}
 		private void ParseAccount(SessionState2 account) {
 			if (ParseIntLenient("/json/address")) {
@@ -1350,7 +1350,7 @@ namespace Ixvazo {
 				CollectChildTexts(tags);
 				// Tags are joined with commas into the shared buffer before being stored.
 				JoinValues(tags, ",", ContentHeaders);
-				account.SetTag(ContentHeaders.ToText());
+				account.SetTag(ContentHeaders.GetText());
 			}
 			if (ParseIntLenient("/json/space_amount")) {
 				account.SetLengthLimit(base.GetLongValue());
@@ -1364,10 +1364,10 @@ namespace Ixvazo {
 			base.ApplyConfig(EntriesJsonPath);
 			// Indexes in the entry path format run from 1 to the entry count, inclusive.
 			for (int count = base.StartTimeoutClock(), index = AccessCompany; index <= count; index++) {
-				path.SetFormatted(EntryIndexJsonPathFormat, new object[] {
+				path.Format(EntryIndexJsonPathFormat, new object[] {
 										index
 								});
-				ParseMetadataInstance(path.ToText());
+				ParseMetadataInstance(path.GetText());
 			}
 		}
 		private void ParseMetadataInstance(string path) {
@@ -1375,24 +1375,24 @@ namespace Ixvazo {
 			TextBuffer scope = new TextBuffer();
 			TextBuffer templateKey = new TextBuffer();
 			AddRequestHeader(path, "/$parent");
-			parent.SetContent(base.IsLegacyPlatformSecurity());
+			parent.SetText(base.IsLegacyPlatformSecurity());
 			// The $parent value is mapped to this class's "f:" and "d:" id prefixes so it matches
 			// resource ids. For example, "file_123" becomes "f:123".
-			parent.ReplaceAll("file_", FileResourcePrefix);
-			parent.ReplaceAll("folder_", UserResourcePrefix);
+			parent.Replace("file_", FileResourcePrefix);
+			parent.Replace("folder_", UserResourcePrefix);
 			AddRequestHeader(path, "/$scope");
-			scope.SetContent(base.IsLegacyPlatformSecurity());
+			scope.SetText(base.IsLegacyPlatformSecurity());
 			AddRequestHeader(path, "/$template");
-			templateKey.SetContent(base.IsLegacyPlatformSecurity());
+			templateKey.SetText(base.IsLegacyPlatformSecurity());
 			base.ApplyConfig(path);
 			for (JsonNode node = Session.GetDocumentTree().GetFirstChild(); node != null; node = node.GetNextSibling()) {
 				// Fields whose names begin with '$' are instance bookkeeping, read separately
 				// above, and are not reported as items.
 				if (CompareOrdinalLength("$", node.GetName(), AccessCompany) != TrustUnknown) {
 					FieldMatcher item = new FieldMatcher();
-					item.SetOwnerFilter(parent.ToText());
-					item.SetNameFilter(scope.ToText());
-					item.SetValueFilter(templateKey.ToText());
+					item.SetOwnerFilter(parent.GetText());
+					item.SetNameFilter(scope.GetText());
+					item.SetValueFilter(templateKey.GetText());
 					item.SetGroupFilter(node.GetName());
 					ParseMetadataValue(node, item);
 					metadataOperations.Add(item);
@@ -1417,13 +1417,13 @@ namespace Ixvazo {
 				TextBuffer values = new TextBuffer();
 				for (JsonNode child = node.GetFirstChild(); child != null; child = child.GetNextSibling()) {
 					if (GetLength(child.GetKey()) > TrustUnknown) {
-						if (values.ByteCount() > 0) {
-							values.AddChar(',');
+						if (values.GetLength() > 0) {
+							values.Append(',');
 						}
 						values.Add(child.GetKey());
 					}
 				}
-				item.SetRegionFilter(values.ToText());
+				item.SetRegionFilter(values.GetText());
 				break;
 			case 2:
 			case 4:
@@ -1437,17 +1437,17 @@ namespace Ixvazo {
 			TextBuffer path = new TextBuffer();
 			base.ApplyConfig("/json/entries");
 			for (int count = base.StartTimeoutClock(), index = AccessCompany; index <= count; index++) {
-				path.SetFormatted(EntryIndexJsonPathFormat, new object[] {
+				path.Format(EntryIndexJsonPathFormat, new object[] {
 										index
 								});
-				AddRequestHeader(path.ToText(), "/type");
+				AddRequestHeader(path.GetText(), "/type");
 				// Entries of type web_link are skipped and never enter resourceItems.
 				if (CompareOrdinal("web_link", base.IsLegacyPlatformSecurity()) != TrustUnknown) {
 					ContactRecord resource = new ContactRecord();
 					// For version listings the file id is preset, because version entries carry a
 					// version id in place of their own item id.
 					resource.SetZip(fileId);
-					ParseResource(path.ToText(), resource);
+					ParseResource(path.GetText(), resource);
 					resourceItems.Add(resource);
 					ForwardEntryItem(resource.GetZip(), resource.GetFax(), resource.GetAddress(), resource.GetRank(), resource.GetPhone(), resource.GetNote(), resource.GetCreated(), resource.GetKey(), resource.GetCity(), resource.GetCountry(), resource.GetLocked(), resource.GetLabel());
 				}
@@ -1456,12 +1456,12 @@ namespace Ixvazo {
 		private void ParseResource(string path, ContactRecord resource) {
 			TextBuffer type = new TextBuffer();
 			AddRequestHeader(path, "/type");
-			type.SetContent(base.IsLegacyPlatformSecurity());
-			bool isVersion = type.EqualTo("file_version");
-			if (isVersion||type.HasPrefix(TransferBase.FileResourceType)) {
+			type.SetText(base.IsLegacyPlatformSecurity());
+			bool isVersion = type.Equal("file_version");
+			if (isVersion||type.StartsWith(TransferBase.FileResourceType)) {
 				resource.SetRank(AccessOpen);
 			}
-			else if (type.EqualTo("folder")) {
+			else if (type.Equal("folder")) {
 				resource.SetRank(AccessCompany);
 			}
 			else  {
@@ -1547,7 +1547,7 @@ namespace Ixvazo {
 				ValueStack tags = new ValueStack();
 				CollectChildTexts(tags);
 				JoinValues(tags, ",", type);
-				resource.SetSuffix(type.ToText());
+				resource.SetSuffix(type.GetText());
 			}
 			if (ExistsAt(path, "/item_status")) {
 				// An item is treated as trashed whenever item_status is present and is anything
@@ -1577,9 +1577,9 @@ namespace Ixvazo {
 		}
 		private void ParseUploadSession() {
 			base.ApplyConfig("/json/session_endpoints/status");
-			uploadSessionId.SetContent(base.IsLegacyPlatformSecurity());
+			uploadSessionId.SetText(base.IsLegacyPlatformSecurity());
 			base.ApplyConfig("/json/session_expires_at");
-			uploadSessionExpiry.SetContent(base.IsLegacyPlatformSecurity());
+			uploadSessionExpiry.SetText(base.IsLegacyPlatformSecurity());
 			base.ApplyConfig("/json/part_size");
 			FragmentSize = base.GetIntValue();
 			base.ApplyConfig("/json/num_parts_processed");
@@ -1592,9 +1592,9 @@ namespace Ixvazo {
 		private string AddPrefix(string id, bool isFile) {
 			// Uses the same shared buffer as StripPrefix and EscapePointer. The returned string is
 			// read before any later call reuses it.
-			ContentHeaders.SetContent(isFile ? FileResourcePrefix : UserResourcePrefix);
+			ContentHeaders.SetText(isFile ? FileResourcePrefix : UserResourcePrefix);
 			ContentHeaders.Add(id);
-			return ContentHeaders.ToText();
+			return ContentHeaders.GetText();
 		}
 		private void CreateUploadSession(string url, string body) {
 			uploadResumed = true;
@@ -1604,18 +1604,18 @@ namespace Ixvazo {
 		}
 		private void ListUploadedParts(TextBuffer parts) {
 			TextBuffer url = new TextBuffer();
-			CheckNotEmpty(uploadSessionId.ToText(), "ResumeURL must be set before attempting to retrieve list of already uploaded fragments.");
-			url.SetContent(uploadSessionId.ToText());
+			CheckNotEmpty(uploadSessionId.GetText(), "ResumeURL must be set before attempting to retrieve list of already uploaded fragments.");
+			url.SetText(uploadSessionId.GetText());
 			url.Add("/parts");
 			SetContentType("");
-			parts.ClearContent();
+			parts.Clear();
 			TextBuffer chunk = new TextBuffer();
 			do {
 				uploadResumed = true;
-				if (chunk.ByteCount() > 0) {
-					AddResponseHeader("offset", chunk.ToText());
+				if (chunk.GetLength() > 0) {
+					AddResponseHeader("offset", chunk.GetText());
 				}
-				SendRequest(url.ToText(), AccessCompany, "");
+				SendRequest(url.GetText(), AccessCompany, "");
 				Session.SetShowXText(true);
 				if (!TryReadValue(EntriesJsonPath, chunk)) {
 					throw new PgpException(TransferBase.ServerError, "Failed to commit resumable upload.");
@@ -1623,22 +1623,22 @@ namespace Ixvazo {
 				// Keeps only the text between the outer '[' and ']' of the entries array. Pages
 				// can then be joined with commas into one list, which becomes the "parts" array of
 				// the commit body.
-				chunk.KeepOnly(chunk.IndexOfChar('[') + AccessCompany, chunk.LastIndexOf(']'));
-				chunk.TrimTrailingWhiteSpace();
-				if (parts.ByteCount() > 0) {
-					parts.AddChar(',');
+				chunk.KeepRange(chunk.IndexOf('[') + AccessCompany, chunk.LastIndexOf(']'));
+				chunk.TrimEnd();
+				if (parts.GetLength() > 0) {
+					parts.Append(',');
 				}
-				parts.Add(chunk.ToText());
+				parts.Add(chunk.GetText());
 				// The chunk buffer doubles as the next page offset. An empty result from
 				// ReadNextOffset ends the loop.
 				ReadNextOffset(chunk);
-			} while (chunk.ByteCount() > 0);
+			} while (chunk.GetLength() > 0);
 		}
 		private void UploadResource(ContactRecord resource, bool isUpdate) {
 			// Resuming requires both transfer events and a non-zero StartByte. It also needs the
 			// session URL kept from the earlier session.
 			bool resuming = AllowTransferEventOnly && StartByte > 0L;
-			if (resuming && uploadSessionId.ByteCount() == 0) {
+			if (resuming && uploadSessionId.GetLength() == 0) {
 				throw new PgpException(TransferBase.ResumeError, "UploadSessionId must be set before attempting to resume an upload.");
 			}
 			GetRequestUrl();
@@ -1655,9 +1655,9 @@ namespace Ixvazo {
 				// in finally.
 				if (HasEncryptionInput()) {
 					GetTempPathFile(tempFile);
-					EncryptOrDecrypt(tempFile.ToText(), true, uploadContent, downloadTarget);
+					EncryptOrDecrypt(tempFile.GetText(), true, uploadContent, downloadTarget);
 					encrypted = true;
-					length = GetRemoteFileSize(tempFile.ToText());
+					length = GetRemoteFileSize(tempFile.GetText());
 				}
 			}
 			// A chunked upload session is used when resuming, or when transfer events are enabled
@@ -1673,8 +1673,8 @@ namespace Ixvazo {
 			TextBuffer savedContentType = new TextBuffer();
 			TextBuffer savedHeaders = new TextBuffer();
 			try {
-				savedContentType.SetContent(GetContentType());
-				savedHeaders.SetContent(GetOtherHeaders());
+				savedContentType.SetText(GetContentType());
+				savedHeaders.SetText(GetOtherHeaders());
 				GetEncodeUrl();
 				verboseLogging = true;
 				TextBuffer attributes = new TextBuffer();
@@ -1691,9 +1691,9 @@ namespace Ixvazo {
 						}
 					}
 					else {
-						WriteElementIfPresent("content_modified_at", clientModifiedTime.ToText(), AccessCollaborators);
+						WriteElementIfPresent("content_modified_at", clientModifiedTime.GetText(), AccessCollaborators);
 						if (!isUpdate) {
-							WriteElementIfPresent("content_created_at", clientCreatedTime.ToText(), AccessCollaborators);
+							WriteElementIfPresent("content_created_at", clientCreatedTime.GetText(), AccessCollaborators);
 							SetupSession.WritePropertyName("parent");
 							SetupSession.WriteStartObject();
 							WriteElement("id", StripPrefix(resource.GetPager()));
@@ -1701,47 +1701,47 @@ namespace Ixvazo {
 						}
 					}
 					SetupSession.WriteEndObject();
-					attributes.SetContent(SetupSession.GetOutputText());
+					attributes.SetText(SetupSession.GetOutputText());
 					// An empty attribute object is dropped, so the multipart form carries no
 					// attributes part.
-					if (attributes.EqualTo("{}")) {
-						attributes.ClearContent();
+					if (attributes.Equal("{}")) {
+						attributes.Clear();
 					}
 				}
 				TextBuffer url = new TextBuffer();
-				url.SetContent(UploadBaseUrl);
+				url.SetText(UploadBaseUrl);
 				// An update posts to the file's own URL; a new file posts to the collection URL.
 				if (isUpdate && !resuming) {
-					url.AddFormatted("/%s", new object[] {
+					url.AppendFormat("/%s", new object[] {
 											StripPrefix(resource.GetZip())
 									});
 				}
 				if (chunked) {
 					if (!resuming) {
 						url.Add("/upload_sessions");
-						CreateUploadSession(url.ToText(), attributes.ToText());
+						CreateUploadSession(url.GetText(), attributes.GetText());
 					}
 					if (streamPosition > -1L) {
 						SetCloseStreamAfterTransfer(false);
 					}
-					ProcessTransfer(length, uploadContent, tempFile.ToText());
+					ProcessTransfer(length, uploadContent, tempFile.GetText());
 					ByteBuffer3 noData = new ByteBuffer3();
 					TextBuffer headers = new TextBuffer();
 					TextBuffer digest = new TextBuffer();
 					// Rewinds the stream before hashing the whole content for the commit's Digest
 					// header.
 					SeekUploadStream(streamPosition);
-					ComputeDigest(noData, tempFile.ToText(), closeInput, true, digest);
-					headers.SetFormatted("Digest: sha=%s\r\n", new object[] {
-											digest.ToText()
+					ComputeDigest(noData, tempFile.GetText(), closeInput, true, digest);
+					headers.Format("Digest: sha=%s\r\n", new object[] {
+											digest.GetText()
 									});
 					// On update, the commit is made conditional on the etag read earlier.
 					if (isUpdate && GetLength(resource.GetCity()) > 0) {
-						headers.AddFormatted("If-Match: %s\r\n", new object[] {
+						headers.AppendFormat("If-Match: %s\r\n", new object[] {
 												resource.GetCity()
 										});
 					}
-					SetOtherHeaders(headers.ToText());
+					SetOtherHeaders(headers.GetText());
 					SetContentType("application/json");
 					// The Digest header is already built, so the digest buffer is reused to
 					// collect the uploaded parts list.
@@ -1749,32 +1749,32 @@ namespace Ixvazo {
 					SetContentType("application/json");
 					base.UpdateDelayClock();
 					SetupSession.WriteStartObject();
-					if (clientModifiedTime.ByteCount() > 0) {
+					if (clientModifiedTime.GetLength() > 0) {
 						SetupSession.WritePropertyName("attributes");
 						SetupSession.WriteStartObject();
-						WriteElement("content_modified_at", clientModifiedTime.ToText());
+						WriteElement("content_modified_at", clientModifiedTime.GetText());
 						SetupSession.WriteEndObject();
 					}
 					SetupSession.WritePropertyName("parts");
 					SetupSession.WriteStartArray();
-					SetupSession.WriteStringValue(digest.ToText());
+					SetupSession.WriteStringValue(digest.GetText());
 					SetupSession.WriteEndArray();
 					SetupSession.WriteEndObject();
-					url.SetContent(uploadSessionId.ToText());
+					url.SetText(uploadSessionId.GetText());
 					url.Add("/commit");
 					uploadResumed = true;
-					SendRequest(url.ToText(), AccessCollaborators, SetupSession.GetOutputText());
+					SendRequest(url.GetText(), AccessCollaborators, SetupSession.GetOutputText());
 					return;
 				}
 				url.Add("/content");
-				UploadMultipart(url.ToText(), resource.GetFax(), isUpdate ? resource.GetCity() : "", attributes, tempFile.ToText());
+				UploadMultipart(url.GetText(), resource.GetFax(), isUpdate ? resource.GetCity() : "", attributes, tempFile.GetText());
 			}
 			finally {
 				if (encrypted) {
-					DeleteLocalFile(tempFile.ToText());
+					DeleteLocalFile(tempFile.GetText());
 				}
-				SetContentType(savedContentType.ToText());
-				SetOtherHeaders(savedHeaders.ToText());
+				SetContentType(savedContentType.GetText());
+				SetOtherHeaders(savedHeaders.GetText());
 				verboseLogging = false;
 				ResetAfterTransfer();
 				// Restores the input-closing mode captured before the upload began.
@@ -1791,7 +1791,7 @@ namespace Ixvazo {
 			AddResponseHeaderIfSet("version", version);
 			AddResponseHeader("fields", "size");
 			try {
-				SendRequest(url.ToText(), AccessCompany, "");
+				SendRequest(url.GetText(), AccessCompany, "");
 				if (ParseIntLenient("/json/size")) {
 					size = base.GetLongValue();
 				}
@@ -1804,13 +1804,13 @@ namespace Ixvazo {
 			TextBuffer buffer = new TextBuffer();
 			base.UpdateDelayClock();
 			SetupSession.WriteStartObject();
-			buffer.SetContent(StripPrefix(resource.GetPager()));
+			buffer.SetText(StripPrefix(resource.GetPager()));
 			// A parent is written only when the record holds one, so an update without a parent
 			// leaves the item where it is.
-			if (buffer.ByteCount() > 0) {
+			if (buffer.GetLength() > 0) {
 				SetupSession.WritePropertyName("parent");
 				SetupSession.WriteStartObject();
-				WriteElement("id", buffer.ToText());
+				WriteElement("id", buffer.GetText());
 				SetupSession.WriteEndObject();
 			}
 			if (nameOnly) {
@@ -1825,7 +1825,7 @@ namespace Ixvazo {
 				// Only folders carry a sync state.
 				if (resource.GetRank() == AccessCompany) {
 					SyncStateName(resource.GetWeight(), buffer);
-					WriteElementIfPresent("sync_state", buffer.ToText(), AccessCollaborators);
+					WriteElementIfPresent("sync_state", buffer.GetText(), AccessCollaborators);
 				}
 			}
 			SetupSession.WriteEndObject();
@@ -1833,20 +1833,20 @@ namespace Ixvazo {
 			TextBuffer headers = new TextBuffer();
 			TextBuffer savedHeaders = new TextBuffer();
 			BuildResourceUrl("", resource.GetZip(), url);
-			savedHeaders.SetContent(GetOtherHeaders());
+			savedHeaders.SetText(GetOtherHeaders());
 			if (GetLength(resource.GetCity()) > 0) {
-				headers.SetFormatted("If-Match: %s\r\n", new object[] {
+				headers.Format("If-Match: %s\r\n", new object[] {
 										resource.GetCity()
 								});
 			}
 			try {
 				uploadResumed = true;
-				SetOtherHeaders(headers.ToText());
-				AddResponseHeader("fields", defaultResourceFields.ToText());
-				SendRequest(url.ToText(), ThumbnailSize256, SetupSession.GetOutputText());
+				SetOtherHeaders(headers.GetText());
+				AddResponseHeader("fields", defaultResourceFields.GetText());
+				SendRequest(url.GetText(), ThumbnailSize256, SetupSession.GetOutputText());
 			}
 			finally {
-				SetOtherHeaders(savedHeaders.ToText());
+				SetOtherHeaders(savedHeaders.GetText());
 				ResetAfterTransfer();
 			}
 		}
@@ -1863,15 +1863,15 @@ namespace Ixvazo {
 				AccessName(createLinkAccessLevel, access);
 				SetupSession.WritePropertyName(SharedLinkFieldName);
 				SetupSession.WriteStartObject();
-				WriteElement("access", access.ToText());
-				WriteElementIfPresent("unshared_at", sharedLinkExpiration.ToText(), AccessCollaborators);
+				WriteElement("access", access.GetText());
+				WriteElementIfPresent("unshared_at", sharedLinkExpiration.GetText(), AccessCollaborators);
 				// The literal "null" clears an existing password; an empty value leaves the
 				// password unchanged.
-				if (sharedLinkPassword.EqualTo("null")) {
+				if (sharedLinkPassword.Equal("null")) {
 					SetAuthorizationString("password");
 				}
-				else if (sharedLinkPassword.ByteCount() > 0) {
-					WriteElement("password", sharedLinkPassword.ToText());
+				else if (sharedLinkPassword.GetLength() > 0) {
+					WriteElement("password", sharedLinkPassword.GetText());
 				}
 				// Download permission is not sent for collaborator-only links.
 				if (createLinkAccessLevel != AccessCollaborators) {
@@ -1887,7 +1887,7 @@ namespace Ixvazo {
 			BuildResourceUrl("", resourceId, url);
 			AddResponseHeader("fields", SharedLinkFieldName);
 			uploadResumed = true;
-			SendRequest(url.ToText(), ThumbnailSize256, SetupSession.GetOutputText());
+			SendRequest(url.GetText(), ThumbnailSize256, SetupSession.GetOutputText());
 		}
 		private void UploadMultipart(string url, string fileName, string etag, TextBuffer attributes, string filePath) {
 			TextBuffer headers = new TextBuffer();
@@ -1896,21 +1896,21 @@ namespace Ixvazo {
 				ByteBuffer3 noData = new ByteBuffer3();
 				TextBuffer digest = new TextBuffer();
 				ComputeDigest(noData, filePath, false, false, digest);
-				headers.SetFormatted("Content-MD5: %s\r\n", new object[] {
-										digest.ToText()
+				headers.Format("Content-MD5: %s\r\n", new object[] {
+										digest.GetText()
 								});
 			}
 			if (GetLength(etag) > 0) {
-				headers.AddFormatted("If-Match: %s\r\n", new object[] {
+				headers.AppendFormat("If-Match: %s\r\n", new object[] {
 										etag
 								});
 			}
 			multipartBody.OpenRecordFile();
-			if (attributes.ByteCount() > 0) {
+			if (attributes.GetLength() > 0) {
 				MimePart2 attributesPart = new MimePart2();
 				attributesPart.SetEncodingIndex(4);
 				attributesPart.SetHeadersFromString(AttributesPartHeader);
-				attributesPart.SetData(attributes.ToByteArray());
+				attributesPart.SetData(attributes.GetBytes());
 				multipartBody.GetParts().AddItem(attributesPart);
 			}
 			filePart = new MimePart2();
@@ -1923,38 +1923,38 @@ namespace Ixvazo {
 			else if (LocalPath2.Length() > 0) {
 				filePart.SetTextContent(((TransferBase)this).GetCharsetModeValue());
 			}
-			else if (uploadContent.ByteCount() > 0) {
+			else if (uploadContent.GetLength() > 0) {
 				filePart.Data = uploadContent.GetBytes();
 			}
 			TextBuffer partHeaders = new TextBuffer();
-			partHeaders.SetFormatted(FilePartHeaderFormat, new object[] {
+			partHeaders.Format(FilePartHeaderFormat, new object[] {
 									fileName
 							});
 			filePart.SetEncodingIndex(4);
-			filePart.SetHeadersFromString(partHeaders.ToText());
+			filePart.SetHeadersFromString(partHeaders.GetText());
 			multipartBody.GetParts().AddItem(filePart);
 			bool useTempFile = false;
 			try {
 				// With UploadTempFile set, the form body is built in that file and sent from it,
 				// and the file is deleted afterwards. Otherwise the body is built in memory.
-				if (uploadTempFile.ByteCount() > 0) {
+				if (uploadTempFile.GetLength() > 0) {
 					useTempFile = true;
-					multipartBody.SetTempFilePath(uploadTempFile.ToText());
+					multipartBody.SetTempFilePath(uploadTempFile.GetText());
 					multipartBody.GetCharsetModeValue();
-					SetLocalPath(uploadTempFile.ToText());
+					SetLocalPath(uploadTempFile.GetText());
 				}
 				else  {
 					multipartBody.GetActiveThread();
 				}
 				TextBuffer contentType = new TextBuffer();
-				contentType.SetFormatted("multipart/form-data; boundary=\"%s\"", new object[] {
+				contentType.Format("multipart/form-data; boundary=\"%s\"", new object[] {
 										multipartBody.GetBoundary()
 								});
-				SetContentType(contentType.ToText());
-				SetOtherHeaders(headers.ToText());
+				SetContentType(contentType.GetText());
+				SetOtherHeaders(headers.GetText());
 				uploadResumed = true;
 				if (useTempFile) {
-					EnterProgress(GetRemoteFileSize(uploadTempFile.ToText()));
+					EnterProgress(GetRemoteFileSize(uploadTempFile.GetText()));
 					SendRequest(url, AccessCollaborators, "");
 				}
 				else  {
@@ -1965,7 +1965,7 @@ namespace Ixvazo {
 			}
 			finally {
 				if (useTempFile) {
-					DeleteLocalFile(uploadTempFile.ToText());
+					DeleteLocalFile(uploadTempFile.GetText());
 				}
 			}
 		}
@@ -1977,22 +1977,22 @@ namespace Ixvazo {
 			// Each part carries an inclusive byte range and its own base64 SHA digest. For
 			// example, StartByte 0 with a 1000-byte chunk of a 5000-byte file gives "bytes
 			// 0-999/5000", and the next part then starts at 1000.
-			headers.SetFormatted("Content-Range: bytes %lld-%lld/%lld\r\nDigest: sha=%s\r\n", new object[] {
+			headers.Format("Content-Range: bytes %lld-%lld/%lld\r\nDigest: sha=%s\r\n", new object[] {
 								StartByte,
-								StartByte + chunk.ByteCount() - AccessCompany,
+								StartByte + chunk.GetLength() - AccessCompany,
 								totalLength,
-								digest.ToText()
+								digest.GetText()
 						});
-			SetOtherHeaders(headers.ToText());
+			SetOtherHeaders(headers.GetText());
 			SetContentType("application/octet-stream");
-			SendBytes(uploadSessionId.ToText(), ThumbnailSize256, chunk.GetBytes(), chunk.ByteCount(), true);
+			SendBytes(uploadSessionId.GetText(), ThumbnailSize256, chunk.GetBytes(), chunk.GetLength(), true);
 			// StartByte is only advanced after SendBytes returns. If a part fails, the next
 			// attempt starts from that same part's offset.
-			StartByte += chunk.ByteCount();
+			StartByte += chunk.GetLength();
 		}
 		private void BuildRequestUrl(string url, TextBuffer result) {
-			result.SetContent(url);
-			result.TrimWhiteSpace();
+			result.SetText(url);
+			result.Trim();
 			int queryStart;
 			// Search filters are added as query parameters only for ordinary requests. Upload
 			// session, commit and link calls set uploadResumed to keep them out.
@@ -2005,38 +2005,38 @@ namespace Ixvazo {
 			// Any query string already in the URL is split into name=value pairs and re-added as
 			// parameters. This lets every parameter be emitted from one list, with '?' before the
 			// first and '&' before the rest.
-			queryStart = result.IndexOfChar('?');
+			queryStart = result.IndexOf('?');
 			if (queryStart > -1) {
 				ValueStack pairs = new ValueStack();
-				ParseValues(result.GetTextFrom(queryStart + AccessCompany), "&", pairs);
-				result.KeepOnly(TrustUnknown, queryStart);
+				ParseValues(result.Substring(queryStart + AccessCompany), "&", pairs);
+				result.KeepRange(TrustUnknown, queryStart);
 				TextBuffer name = new TextBuffer();
 				TextBuffer value = new TextBuffer();
 				for (int index = 0; index < pairs.Count(); index++) {
-					name.SetContent(pairs.ItemAsText(index));
-					int separator = name.IndexOfChar('=');
-					if (separator < 0 || separator >= name.ByteCount() - AccessCompany) {
-						value.ClearContent();
+					name.SetText(pairs.ItemAsText(index));
+					int separator = name.IndexOf('=');
+					if (separator < 0 || separator >= name.GetLength() - AccessCompany) {
+						value.Clear();
 					}
 					else {
 						// A pair that starts with '=' has no name and is dropped.
 						if (separator > 0) {
-							value.SetContent(name.GetTextFrom(separator + AccessCompany));
-							name.KeepOnly(TrustUnknown, separator);
+							value.SetText(name.Substring(separator + AccessCompany));
+							name.KeepRange(TrustUnknown, separator);
 						}
 						else {
 							continue;
 						}
 					}
-					AddResponseHeader(name.ToText(), value.ToText());
+					AddResponseHeader(name.GetText(), value.GetText());
 				}
 			}
 			for (int index = 0; index < ResponseHeaders.GetCount(); index++) {
 				SortKey parameter = (SortKey)ResponseHeaders.Get(index);
-				result.AddChar(index > TrustUnknown ? '&' : '?');
-				result.AddUrlEncoded(parameter.GetKeyPart());
-				result.AddChar('=');
-				result.AddUrlEncoded(parameter.GetValuePart());
+				result.Append(index > TrustUnknown ? '&' : '?');
+				result.AppendEncoded(parameter.GetKeyPart());
+				result.Append('=');
+				result.AppendEncoded(parameter.GetValuePart());
 			}
 		}
 		protected internal override void SendBytes(string url, int method, byte[] data, int length, bool flag) {
@@ -2049,17 +2049,17 @@ namespace Ixvazo {
 				// With bodyPending set, the request goes out with an empty content type. The
 				// previous type is restored in finally, and only if it was non-empty.
 				if (bodyPending) {
-					savedContentType.SetContent(GetContentType());
+					savedContentType.SetText(GetContentType());
 					SetContentType("");
 				}
 				BuildRequestUrl(url, requestUrl);
-				SetUrl(requestUrl.ToText());
+				SetUrl(requestUrl.GetText());
 				SetPostDataRange(data, TrustUnknown, length);
 				ExecuteRequest(method, flag);
 			}
 			finally {
-				if (savedContentType.ByteCount() > 0) {
-					SetContentType(savedContentType.ToText());
+				if (savedContentType.GetLength() > 0) {
+					SetContentType(savedContentType.GetText());
 				}
 				if (!verboseLogging) {
 					GetEncodeUrl();
@@ -2082,14 +2082,14 @@ namespace Ixvazo {
 			TextBuffer message = new TextBuffer();
 			base.GetPostDataAfterNegotiate();
 			try {
-				Session.SetInputText(response.ToText());
+				Session.SetInputText(response.GetText());
 				Session.ProcessInput();
 				Session.SetFilterPath("/json/code");
-				message.SetFormatted("Server Error [%s]", new object[] {
+				message.Format("Server Error [%s]", new object[] {
 										base.IsLegacyPlatformSecurity()
 								});
 				if (ParseIntLenient("/json/message")) {
-					message.AddFormatted(": %s", new object[] {
+					message.AppendFormat(": %s", new object[] {
 												base.IsLegacyPlatformSecurity()
 										});
 				}
@@ -2097,19 +2097,19 @@ namespace Ixvazo {
 			catch (System.Exception) {
 				// If the body is not parseable JSON, this fixed message is used, and it then falls
 				// through to the generic error code.
-				message.SetContent("Unable to parse the response error from the received data.");
+				message.SetText("Unable to parse the response error from the received data.");
 			}
 			// Authorization failures map to code 603, trashed items to PlatformUnavailableError,
 			// and everything else to the generic error. Matching is on substrings of "Server Error
 			// [code]: message".
-			if (message.ContainsText("unauthorized") || message.ContainsText("invalid_grant") || message.ContainsText("access_denied_insufficient_permissions")) {
-				throw new PgpException(603, message.ToText());
+			if (message.Contains("unauthorized") || message.Contains("invalid_grant") || message.Contains("access_denied_insufficient_permissions")) {
+				throw new PgpException(603, message.GetText());
 			}
-			else if (message.ContainsText("[trashed]")) {
-				throw new PgpException(SecurityProvider.PlatformUnavailableError, message.ToText());
+			else if (message.Contains("[trashed]")) {
+				throw new PgpException(SecurityProvider.PlatformUnavailableError, message.GetText());
 			}
 			else  {
-				throw new PgpException(TransferBase.ServerError, message.ToText());
+				throw new PgpException(TransferBase.ServerError, message.GetText());
 			}
 		}
 		public override void ReportBits(int first, int second, bool[] bits) {

@@ -674,7 +674,7 @@ OnDisconnect();
 protected void IsReady()
 {
 if(connectMode==StateDisconnected)
-DictionaryHelper.NotifyAll(SyncLock);
+DictionaryHelper.Commit(SyncLock);
 channel.OnDataReceived(0);
 NotifyError(null);
 if(socket!=null)
@@ -685,7 +685,7 @@ protected void OnError(PgpException c)
 if(connectMode==StateDisconnected&&((SecurityProvider)channel).LastError==null)
 ((SecurityProvider)channel).LastError=c;
 NotifyError(c);
-DictionaryHelper.NotifyAll(SyncLock);
+DictionaryHelper.Commit(SyncLock);
 }
 /// <summary>
 /// Blocks, pumping the channel, until the measured rate is no more than rateLimit.
@@ -763,7 +763,7 @@ return;
 if(processing||(channel.ActiveThread!=null
 &&Thread.CurrentThread!=channel.ActiveThread))
 {
-DictionaryHelper.NotifyAll(SyncLock);
+DictionaryHelper.Commit(SyncLock);
 return;
 }
 processing=true;
@@ -952,7 +952,7 @@ if(filter!=null)
 savedFilterState=filter.GetConnectionInfo();
 filter=null;
 }
-DictionaryHelper.NotifyAll(SyncLock);
+DictionaryHelper.Commit(SyncLock);
 }
 if(c&&flushRequested)
 state=StateClosing;

@@ -28,7 +28,7 @@ namespace Ixvazo
         /// </summary>
         internal ByteBuffer2(byte[] data, int offset, int count): this(count)
         {
-            AppendRange(data, offset, count);
+            WriteRange(data, offset, count);
         }
 
         private Encoding charset;
@@ -122,7 +122,7 @@ namespace Ixvazo
 
         internal byte[] ToArray()
         {
-            return CopyContents();
+            return ToByteArray();
         }
 
         internal byte[] ToByteArray()
@@ -155,7 +155,7 @@ namespace Ixvazo
 
         internal string w()
         {
-            return GetText();
+            return ToText();
         }
 
         internal string GetText(int start, int end) { return TextEncoding.GetString(buffer, start, end - start); }
@@ -165,8 +165,8 @@ namespace Ixvazo
         /// </summary>
         internal ByteBuffer2 SetContent(byte[] data)
         {
-            ClearContent();
-            return AddBytes(data);
+            Clear();
+            return Append(data);
         }
 
         internal ByteBuffer2 Load(byte[] data)
@@ -182,7 +182,7 @@ namespace Ixvazo
             {
                 return this;
             }
-            return AppendRange(data, 0, data.Length);
+            return WriteRange(data, 0, data.Length);
         }
 
         internal ByteBuffer2 Append(byte[] data)
@@ -192,22 +192,22 @@ namespace Ixvazo
 
         internal ByteBuffer2 Write(byte[] data)
         {
-            return AddBytes(data);
+            return Append(data);
         }
 
         internal ByteBuffer2 C(byte[] data)
         {
-            return AddBytes(data);
+            return Append(data);
         }
 
         internal ByteBuffer2 AppendBytes(byte[] data)
         {
-            return AddBytes(data);
+            return Append(data);
         }
 
         internal ByteBuffer2 AppendTerminator(byte[] data)
         {
-            return AddBytes(data);
+            return Append(data);
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace Ixvazo
         /// </summary>
         internal ByteBuffer2 AppendBetween(byte[] data, int start, int end)
         {
-            return AppendRange(data, start, end - start);
+            return WriteRange(data, start, end - start);
         }
 
         internal ByteBuffer2 Append(byte[] data, int start, int end)
@@ -225,7 +225,7 @@ namespace Ixvazo
 
         internal ByteBuffer2 Write(byte[] data, int start, int end)
         {
-            return AppendBetween(data, start, end);
+            return Append(data, start, end);
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace Ixvazo
         /// </summary>
         internal ByteBuffer2 H(byte[] data, int offset, int count)
         {
-            return AppendRange(data, offset, count);
+            return WriteRange(data, offset, count);
         }
 
         internal ByteBuffer2 WriteRange(byte[] data, int offset, int count)
@@ -262,7 +262,7 @@ namespace Ixvazo
             {
                 return this;
             }
-            return AddBytes(TextEncoding.GetBytes(text));
+            return Append(TextEncoding.GetBytes(text));
         }
 
         internal ByteBuffer2 Append(string text)
@@ -275,8 +275,8 @@ namespace Ixvazo
         /// </summary>
         internal ByteBuffer2 SetContent(string text)
         {
-            ClearContent();
-            return Add(text);
+            Clear();
+            return Append(text);
         }
 
         /// <summary>
@@ -291,12 +291,12 @@ namespace Ixvazo
 
         internal ByteBuffer2 AppendByte(int value)
         {
-            return AddByte(value);
+            return Append(value);
         }
 
         internal ByteBuffer2 E(int value)
         {
-            return AddByte(value);
+            return Append(value);
         }
 
         internal ByteBuffer2 Append(int value)
@@ -306,12 +306,12 @@ namespace Ixvazo
 
         internal ByteBuffer2 Write(int value)
         {
-            return AddByte(value);
+            return Append(value);
         }
 
         internal ByteBuffer2 WriteByte(int value)
         {
-            return AddByte(value);
+            return Append(value);
         }
 
         /// <summary>
@@ -321,14 +321,14 @@ namespace Ixvazo
         {
             for (int shift = (count - 1) * 8; shift >= 0; shift -= 8)
             {
-                AddByte(value >> shift);
+                Append(value >> shift);
             }
             return this;
         }
 
         internal ByteBuffer2 WriteString(string text)
         {
-            return Add(text);
+            return Append(text);
         }
 
         /// <summary>
@@ -336,7 +336,7 @@ namespace Ixvazo
         /// </summary>
         internal ByteBuffer2 AppendNumber(long value)
         {
-            return Add(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            return Append(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         // Reading
@@ -352,7 +352,7 @@ namespace Ixvazo
 
         internal byte ByteAt(int index)
         {
-            return GetByteAt(index);
+            return GetByte(index);
         }
 
         internal byte GetByte(int index)
@@ -384,7 +384,7 @@ namespace Ixvazo
 
         internal byte[] ExtractBytes(int start, int end)
         {
-            return CopyRange(start, end);
+            return Slice(start, end);
         }
 
         internal byte[] Slice(int start, int end)
@@ -394,7 +394,7 @@ namespace Ixvazo
 
         internal byte[] SubArray(int start, int end)
         {
-            return CopyRange(start, end);
+            return Slice(start, end);
         }
 
         /// <summary>
@@ -402,17 +402,17 @@ namespace Ixvazo
         /// </summary>
         internal byte[] bO(int start)
         {
-            return CopyRange(start, length);
+            return Slice(start, length);
         }
 
         internal byte[] GetTail(int start)
         {
-            return CopyRange(start, length);
+            return Slice(start, length);
         }
 
         internal byte[] SliceFrom(int start)
         {
-            return CopyRange(start, length);
+            return Slice(start, length);
         }
 
         // Removing
@@ -446,7 +446,7 @@ namespace Ixvazo
 
         internal ByteBuffer2 RemoveRange(int start, int end)
         {
-            return RemoveBetween(start, end);
+            return Remove(start, end);
         }
 
         /// <summary>
@@ -466,14 +466,14 @@ namespace Ixvazo
             {
                 return this;
             }
-            byte[] source = CopyContents();
+            byte[] source = ToByteArray();
             length = 0;
             int from = 0;
             for (int at; (at = IndexOf(source, pattern, from, source.Length)) >= 0; from = at + pattern.Length)
             {
-                AppendRange(source, from, at - from).AddBytes(replacement);
+                WriteRange(source, from, at - from).Append(replacement);
             }
-            return AppendRange(source, from, source.Length - from);
+            return WriteRange(source, from, source.Length - from);
         }
 
         // Searching

@@ -22,7 +22,7 @@ namespace Ixvazo
 
         internal void Reset()
         {
-            ClearContent();
+            Clear();
         }
 
         internal void Clear()
@@ -52,7 +52,7 @@ namespace Ixvazo
 
         internal int Length()
         {
-            return ByteCount();
+            return GetLength();
         }
 
         internal int GetLength()
@@ -70,14 +70,14 @@ namespace Ixvazo
 
         internal void SetBytes(byte[] value)
         {
-            SetContent(value);
+            SetData(value);
         }
 
         internal void AddBytes(byte[] value)
         {
             if (value != null)
             {
-                AddBytes(value, value.Length);
+                AppendBytes(value, value.Length);
             }
         }
 
@@ -98,7 +98,7 @@ namespace Ixvazo
 
         internal void nb(byte[] value, int count)
         {
-            AddBytes(value, count);
+            AppendBytes(value, count);
         }
 
         internal void AppendBytes(byte[] value, int count)
@@ -130,14 +130,14 @@ namespace Ixvazo
 
         internal void SetString(string text)
         {
-            ClearContent();
-            AddLatin1Text(text);
+            Clear();
+            AddText(text);
         }
 
         internal void SetRange(byte[] value, int count)
         {
-            ClearContent();
-            AddBytes(value, count);
+            Clear();
+            AppendBytes(value, count);
         }
 
         internal byte[] GetData()
@@ -186,12 +186,12 @@ namespace Ixvazo
         // was consumed, and dropping the consumed bytes otherwise.
         internal int GetCurrent()
         {
-            return ByteCount();
+            return GetLength();
         }
 
         internal void Advance()
         {
-            ClearContent();
+            Clear();
         }
 
         internal void SetCurrent(int count)

@@ -135,7 +135,7 @@ internal class ByteBuffer4
         }
         else
         {
-            this.SetData(StringHelper.CopyBytes(data, offset, length));
+            this.SetData(StringHelper.CopyRange(data, offset, length));
         }
     }
 
@@ -241,7 +241,7 @@ internal class ByteBuffer4
  * */
     public byte[] ExtractBytes(int offset, int length)
     {
-        return StringHelper.CopyBytes(Data, offset, length);
+        return StringHelper.CopyRange(Data, offset, length);
     }
 
     /**
@@ -344,7 +344,7 @@ internal class ByteBuffer4
         if (Length == Data.Length)
             return this.Data;
         else
-            return StringHelper.CopyBytes(Data, 0, Length);
+            return StringHelper.CopyRange(Data, 0, Length);
     }
 
     /**
@@ -361,7 +361,7 @@ internal class ByteBuffer4
 
     public byte[] CopyFrom(int offset)
     {
-        return StringHelper.CopyBytes(Data, offset, Length - offset);
+        return StringHelper.CopyRange(Data, offset, Length - offset);
     }
 
     protected internal void EnsureCapacity(int count)
@@ -431,7 +431,7 @@ internal class ByteBuffer4
 
     public void AppendCString(string text)
     {
-        byte[] bytes = StringHelper.GetLatin1Bytes(text);
+        byte[] bytes = StringHelper.GetBytes(text);
         int end = 0;
         // Stops at the first zero byte, so text with an embedded zero is cut there.
         while (end < bytes.Length && bytes[end] != 0)
@@ -505,20 +505,20 @@ internal class ByteBuffer4
 
     public void AppendEncoded(string text, int offset, int length)
     {
-        byte[] bytes = StringHelper.GetLatin1Bytes(StringHelper.SubstringBetween(text, offset, length));
+        byte[] bytes = StringHelper.GetBytes(StringHelper.Substring(text, offset, length));
         AppendPrefixed(bytes);
     }
 
     /** @brief Appends a length-prefixed string in the given encoding to the buffer */
     public void AppendNamedString(string text, string encoding)
     {
-        AppendPrefixed(StringHelper.GetCharsetBytes(text, encoding));
+        AppendPrefixed(StringHelper.GetBytes(text, encoding));
     }
 
     /** @brief Appends a length-prefixed UTF8 encoded string to the buffer */
     public void AppendString(string text)
     {
-        AppendPrefixed(StringHelper.GetLatin1Bytes(text));
+        AppendPrefixed(StringHelper.GetBytes(text));
     }
 
     public virtual void AppendPrefixed(byte[] data)
@@ -656,12 +656,12 @@ internal class ByteBuffer4
 
     public string ReadEncoded(string encoding)
     {
-        return StringHelper.GetCharsetString(this.ReadLengthPrefixed(), encoding);
+        return StringHelper.Decode(this.ReadLengthPrefixed(), encoding);
     }
 
     public string ReadString()
     {
-        return StringHelper.GetLatin1String(this.ReadLengthPrefixed());
+        return StringHelper.GetString(this.ReadLengthPrefixed());
     }
 
     public virtual byte[] ReadLengthPrefixed()

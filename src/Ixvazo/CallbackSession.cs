@@ -75,7 +75,7 @@ namespace Ixvazo
             if (property.IsNamed("DataToSend") && !property.IsValueless())
             {
                 // The property text is converted to bytes and sent immediately.
-                byte[] value = StringHelper.DecodeHex(property.GetValue()!);
+                byte[] value = StringHelper.HexToBytes(property.GetRawValue()!);
                 WriteRecordedData(value);
                 return "";
             }

@@ -65,7 +65,7 @@ namespace Ixvazo
 				{
 					// When no byte is available to pick the choice, the choice stays unresolved
 					// for the next call.
-					EncodedBytes.AppendBetween(data, start, offset);
+					EncodedBytes.Append(data, start, offset);
 					return offset;
 				}
 				if (this.ReadByte(data, offset) == 160)
@@ -99,7 +99,7 @@ namespace Ixvazo
 				contentLength = Certificate.contentLength;
 				complete = Certificate.complete;
 			}
-			EncodedBytes.AppendBetween(data, start, offset);
+			EncodedBytes.Append(data, start, offset);
 			return offset;
 		}
 
@@ -111,7 +111,7 @@ namespace Ixvazo
 		{
 			if (complete && EncodedBytes.GetLength() > 0)
 			{
-				return EncodedBytes.CopyContents();
+				return EncodedBytes.ToByteArray();
 			}
 			return GetEncoded();
 		}

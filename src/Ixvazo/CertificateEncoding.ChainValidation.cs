@@ -48,7 +48,7 @@ namespace Ixvazo {
                         }
                     }
                     /* nach Zertifikaten fragen */
-                    if (issuer == null && !StringHelper.IsEmptyOrNull(caCertificates)) {
+                    if (issuer == null && !StringHelper.IsEmpty(caCertificates)) {
                         // Fallback to the configured CA certificates, used only when the chain
                         // gave no issuer; an empty or null caCertificates string skips this step.
                         System.String[] caList = SplitCertificates(caCertificates);
@@ -76,7 +76,7 @@ namespace Ixvazo {
                     if (crl.Chain.GetCount() != 0) {
                         // The serial number is converted to bytes once and compared as an integer
                         // value, so leading zero bytes on either side do not cause a mismatch.
-                        byte[] serialNumber = StringHelper.DecodeHex(certificate.GetSerialNumber());
+                        byte[] serialNumber = StringHelper.HexToBytes(certificate.GetSerialNumber());
                         for (int revokedIndex  = 0; revokedIndex < crl.Chain.GetCount(); revokedIndex++) {
                             // crl.Chain holds the revoked serial numbers and crl.Names holds the
                             // matching revocation dates at the same index; the two lists must stay
@@ -100,11 +100,11 @@ namespace Ixvazo {
         private static bool MatchesAlgorithmPolicy(System.String algorithms, System.String digestAlgorithm, System.String signatureAlgorithm) {
             // The policy is a comma separated list of "digest-signature" pairs, for example
             // "sha256-rsa,all-ecdsa"; entries without exactly one dash are ignored.
-            System.String[] entries = StringHelper.SplitOnAny(algorithms, ",", true, true);
+            System.String[] entries = StringHelper.Split(algorithms, ",", true, true);
             bool digestMatched = false;
             bool signatureMatched = false;
             for (int entryIndex = 0; entryIndex < entries.Length; entryIndex++) {
-                System.String[] parts = StringHelper.SplitOnAny(entries[entryIndex], "-", true, true);
+                System.String[] parts = StringHelper.Split(entries[entryIndex], "-", true, true);
                 if (parts.Length == 2) {
                     // Digest and signature must both match within the same entry.
                     digestMatched = false;

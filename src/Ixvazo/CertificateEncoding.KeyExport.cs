@@ -37,15 +37,15 @@ namespace Ixvazo
             CertificateRequestAsn req;
             ObjectList attr;
 
-            if (new FilePath(pem).PathExists())
+            if (new FilePath(pem).Exists())
             {
                 try
                 {
-                    pem = StringHelper.GetAsciiString(ReadFileBytes2(pem));
+                    pem = StringHelper.ToText(ReadFileBytes2(pem));
                 }
                 catch (Exception ex)
                 {
-                    throw new PgpException(303, "Failed to open CSR file. (Error: " + PgpException.GetExceptionMessage(ex) + ")");
+                    throw new PgpException(303, "Failed to open CSR file. (Error: " + PgpException.GetMessage(ex) + ")");
                 }
             }
 
@@ -57,7 +57,7 @@ namespace Ixvazo
             }
             if (pkcs10Bin == null)
             {
-                pkcs10Bin = StringHelper.GetAsciiBytes(pem);
+                pkcs10Bin = StringHelper.FromHexString(pem);
             }
             req = new CertificateRequestAsn();
             try
@@ -66,7 +66,7 @@ namespace Ixvazo
             }
             catch (Exception ex)
             {
-                throw new PgpException(0, "Failed to parse CSR ASN.1 data. (Error: " + PgpException.GetExceptionMessage(ex) + ")");
+                throw new PgpException(0, "Failed to parse CSR ASN.1 data. (Error: " + PgpException.GetMessage(ex) + ")");
             }
             try
             {
@@ -74,7 +74,7 @@ namespace Ixvazo
                 byte[] certReqInfo = tmp.ReadBytesAt(0);
                 tmp = new BerCodec(certReqInfo);
                 tmp.SkipElements(1);
-                X509CsrCri = StringHelper.CopyBytes(certReqInfo, 0, tmp.GetOffset());
+                X509CsrCri = StringHelper.CopyRange(certReqInfo, 0, tmp.GetOffset());
                 if (!CryptoUtilities.VerifyData(GetPublicKeyParameters(req.RequestInfo.SubjectPublicKeyInfo), CryptoUtilities.TrimLeadingZero(req.Signature.content),
                   X509CsrCri, GetHashAlgorithmName(req.SignatureAlgorithm.Algorithm.Value)))
                 {
@@ -83,11 +83,11 @@ namespace Ixvazo
             }
             catch (Exception ex)
             {
-                throw new PgpException(0, "Failed to verify CSR signature. (Error: " + PgpException.GetExceptionMessage(ex) + ")");
+                throw new PgpException(0, "Failed to verify CSR signature. (Error: " + PgpException.GetMessage(ex) + ")");
             }
 
             // do parse.
-            csr = new CertificateManager2(StringHelper.GetAsciiBytes(PublicKeyPem(req.RequestInfo.SubjectPublicKeyInfo)));
+            csr = new CertificateManager2(StringHelper.FromHexString(PublicKeyPem(req.RequestInfo.SubjectPublicKeyInfo)));
             csr.GetCertificate().SetSecure(true);
             csr.GetCertificate().SetSessionId(req.RequestInfo.Version.Value.ToString() ?? "");
             csr.GetCertificate().SetLanguage(GetSignatureAlgorithmName(req.SignatureAlgorithm.Algorithm.Value));
@@ -200,9 +200,9 @@ namespace Ixvazo
                         ":", false, maxCol, rs));
                     sb.Append(row + "Exponent: ");
                     sb.Append(new BigIntegerValue(1,
-                        ((RsaPublicKey)key.PublicKey).PublicExponent.content).ToInt32().ToString() + " (0x");
+                        ((RsaPublicKey)key.PublicKey).PublicExponent.content).IntValue().ToString() + " (0x");
                     sb.Append(StringHelper.ToInvariantString(new BigIntegerValue(1,
-                        ((RsaPublicKey)key.PublicKey).PublicExponent.content).ToInt32()));
+                        ((RsaPublicKey)key.PublicKey).PublicExponent.content).IntValue()));
                     sb.Append(")\n");
                 }
                 catch (Exception)
@@ -383,22 +383,22 @@ namespace Ixvazo
             {
                 RsaKey pub = (RsaKey)CreateKeyObject(info, "");
                 RSAParameters parameters = new RSAParameters();
-                parameters.Exponent = (pub.PublicExponent == null ? null : pub.PublicExponent.ToSignedBytes());
-                parameters.Modulus = (pub.Modulus == null ? null : pub.Modulus.ToSignedBytes());
-                parameters.D = (pub.PrivateExponent == null ? null : pub.PrivateExponent.ToSignedBytes());
-                parameters.DP = (pub.Exponent1 == null ? null : pub.Exponent1.ToSignedBytes());
-                parameters.DQ = (pub.Exponent2 == null ? null : pub.Exponent2.ToSignedBytes());
-                parameters.P = (pub.Prime1 == null ? null : pub.Prime1.ToSignedBytes());
-                parameters.Q = (pub.Prime2 == null ? null : pub.Prime2.ToSignedBytes());
-                parameters.InverseQ = (pub.Coefficient == null ? null : pub.Coefficient.ToSignedBytes());
+                parameters.Exponent = (pub.PublicExponent == null ? null : pub.PublicExponent.ToByteArray());
+                parameters.Modulus = (pub.Modulus == null ? null : pub.Modulus.ToByteArray());
+                parameters.D = (pub.PrivateExponent == null ? null : pub.PrivateExponent.ToByteArray());
+                parameters.DP = (pub.Exponent1 == null ? null : pub.Exponent1.ToByteArray());
+                parameters.DQ = (pub.Exponent2 == null ? null : pub.Exponent2.ToByteArray());
+                parameters.P = (pub.Prime1 == null ? null : pub.Prime1.ToByteArray());
+                parameters.Q = (pub.Prime2 == null ? null : pub.Prime2.ToByteArray());
+                parameters.InverseQ = (pub.Coefficient == null ? null : pub.Coefficient.ToByteArray());
 
-                if (StringHelper.IsEmptyOrNull(password))
+                if (StringHelper.IsEmpty(password))
                 {
                     return RsaPrivateKeyPem(parameters);
                 }
                 else
                 {
-                    return StringHelper.GetAsciiString(EncryptPemBlock(StringHelper.DecodePem(StringHelper.GetAsciiBytes(RsaPrivateKeyPem(parameters)),
+                    return StringHelper.ToText(EncryptPemBlock(StringHelper.DecodePem(StringHelper.FromHexString(RsaPrivateKeyPem(parameters)),
                       "RSA PRIVATE KEY"), "RSA PRIVATE KEY", password));
                 }
             }
@@ -406,19 +406,19 @@ namespace Ixvazo
             {
                 DsaKey pub = (DsaKey)CreateKeyObject(info, "");
                 DSAParameters parameters = new DSAParameters();
-                parameters.P = (pub.Prime == null ? null : pub.Prime.ToSignedBytes());
-                parameters.Q = (pub.Subprime == null ? null : pub.Subprime.ToSignedBytes());
-                parameters.G = (pub.Generator == null ? null : pub.Generator.ToSignedBytes());
-                parameters.X = (pub.PrivateValue == null ? null : pub.PrivateValue.ToSignedBytes());
-                parameters.Y = (pub.PublicValue == null ? null : pub.PublicValue.ToSignedBytes());
+                parameters.P = (pub.Prime == null ? null : pub.Prime.ToByteArray());
+                parameters.Q = (pub.Subprime == null ? null : pub.Subprime.ToByteArray());
+                parameters.G = (pub.Generator == null ? null : pub.Generator.ToByteArray());
+                parameters.X = (pub.PrivateValue == null ? null : pub.PrivateValue.ToByteArray());
+                parameters.Y = (pub.PublicValue == null ? null : pub.PublicValue.ToByteArray());
 
-                if (StringHelper.IsEmptyOrNull(password))
+                if (StringHelper.IsEmpty(password))
                 {
                     return DsaPrivateKeyPem(parameters);
                 }
                 else
                 {
-                    return StringHelper.GetAsciiString(EncryptPemBlock(StringHelper.DecodePem(StringHelper.GetAsciiBytes(DsaPrivateKeyPem(parameters)),
+                    return StringHelper.ToText(EncryptPemBlock(StringHelper.DecodePem(StringHelper.FromHexString(DsaPrivateKeyPem(parameters)),
                       "DSA PRIVATE KEY"), "DSA PRIVATE KEY", password));
                 }
             }
@@ -430,15 +430,15 @@ namespace Ixvazo
 
         public static string ExportPkcs8Pem(string pem, string password)
         {
-            byte[] privateKey = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "PRIVATE KEY");
+            byte[] privateKey = StringHelper.DecodePem(StringHelper.FromHexString(pem), "PRIVATE KEY");
 
-            if (StringHelper.IsEmptyOrNull(password))
+            if (StringHelper.IsEmpty(password))
             {
-                return StringHelper.GetAsciiString(StringHelper.EncodeArmored(privateKey, "PRIVATE KEY"));
+                return StringHelper.ToText(StringHelper.PemEncode(privateKey, "PRIVATE KEY"));
             }
             else
             {
-                return StringHelper.GetAsciiString(StringHelper.EncodeArmored(
+                return StringHelper.ToText(StringHelper.PemEncode(
                   EncryptPkcs8Key(password, privateKey), "ENCRYPTED PRIVATE KEY"));
             }
         }
@@ -456,7 +456,7 @@ namespace Ixvazo
                 CryptoUtilities.NormalizeDsaParameters(ref privateKey.DsaParameters);
             }
 
-            byte[] pkcs8 = StringHelper.DecodePem(StringHelper.GetAsciiBytes(
+            byte[] pkcs8 = StringHelper.DecodePem(StringHelper.FromHexString(
                 ExportPkcs8Unencrypted(privateKey)), "PUBLIC KEY");
             key.DecodeComplete(pkcs8);
 
@@ -465,7 +465,7 @@ namespace Ixvazo
 
         public static void SetPublicKeyPem(KeyContainer privateKey, SubjectPublicKeyInfo key)
         {
-            string publicKey = StringHelper.GetLatin1String(StringHelper.EncodeArmored(key.GetEncoded(), "PUBLIC KEY"));
+            string publicKey = StringHelper.GetString(StringHelper.PemEncode(key.GetEncoded(), "PUBLIC KEY"));
             LoadPemKey(privateKey, publicKey);
         }
 
@@ -565,7 +565,7 @@ namespace Ixvazo
             else if (k.KeyType == KeyTypeEdDsa)
             {
                 string comment =
-                    (string)DictionaryHelper.GetValue(k.Properties, "comment");
+                    (string)DictionaryHelper.Get(k.Properties, "comment");
 
                 result = new EdDsaKey(k.EdParameters.curveId, k.EdParameters.rawPublicKey, k.EdParameters.rawPrivateKey,
                     (comment == null ? "" : comment), password);
@@ -668,7 +668,7 @@ namespace Ixvazo
                 {
                     throw new PgpException(283, "Unsupported algorithm.");
                 }
-                byte[] pub = k.EcParameters.EncodePublicPoint(false);
+                byte[] pub = k.EcParameters.EncodePoint(false);
                 publicBlob.AppendPrefixed(pub);
                 privateBlob.AppendSizedBytes(k.EcParameters.privateScalar, 0, k.EcParameters.privateScalar.Length);
             }
@@ -715,7 +715,7 @@ namespace Ixvazo
                     }
                     catch (CryptoException2 ex)
                     {
-                        throw new PgpException(283, PgpException.GetExceptionMessage(ex));
+                        throw new PgpException(283, PgpException.GetMessage(ex));
                     }
                 }
             }
@@ -724,7 +724,7 @@ namespace Ixvazo
             try
             {
                 TextBuffer stringMacKey = new TextBuffer();
-                stringMacKey.SetContent("putty-private-key-file-mac-key");
+                stringMacKey.SetText("putty-private-key-file-mac-key");
                 if (psWord.Length > 0)
                 {
                     stringMacKey.Add(psWord);
@@ -739,13 +739,13 @@ namespace Ixvazo
 
                 KeyedHashAlgorithm km = CryptoUtilities.CreateKeyedHashAlgorithm("HMACSHA1");
                 km.Initialize();
-                CryptoUtilities.SetHmacKey(km, HashComputer.ComputeHash2("SHA1", stringMacKey.ToByteArray()));
+                CryptoUtilities.SetHmacKey(km, HashComputer.ComputeHash2("SHA1", stringMacKey.GetBytes()));
                 km.TransformFinalBlock(macSource.ToArray(), 0, macSource.GetLength());
-                mac = StringHelper.ToLowerHex(CryptoUtilities.GetHashValue(km));
+                mac = StringHelper.ToHex(CryptoUtilities.GetHashValue(km));
             }
             catch (CryptoException2 ex)
             {
-                throw new PgpException(283, PgpException.GetExceptionMessage(ex));
+                throw new PgpException(283, PgpException.GetMessage(ex));
             }
 
             // encrypt AES.
@@ -759,18 +759,18 @@ namespace Ixvazo
                     byte[] iv = new byte[AesBlockSize];
                     byte[] plain = privateBlob.ToArray();
 
-                    if (StringHelper.EqualsIgnoringCase(encryptionType, "aes256-cbc"))
+                    if (StringHelper.EqualsIgnoreCase(encryptionType, "aes256-cbc"))
                     {
                         SymmetricAlgorithm aes = CryptoUtilities.CreateSymmetricAlgorithm("aes");
 
                         // passphrase hashing.
                         ByteBuffer4 s1 = new ByteBuffer4();
                         s1.AppendInt32(0);
-                        s1.AppendBytes(StringHelper.GetLatin1Bytes(psWord));
+                        s1.AppendBytes(StringHelper.GetBytes(psWord));
                         byte[] buf1 = HashComputer.ComputeHash2("SHA1", s1.ToArray());
                         s1.Reset();
                         s1.AppendInt32(1);
-                        s1.AppendBytes(StringHelper.GetLatin1Bytes(psWord));
+                        s1.AppendBytes(StringHelper.GetBytes(psWord));
                         byte[] buf2 = HashComputer.ComputeHash2("SHA1", s1.ToArray());
 
                         // key and iv.
@@ -789,11 +789,11 @@ namespace Ixvazo
                         {
                             plain = cryptoTranceform.TransformFinalBlock(
                                 plain, 0, plain.Length);
-                            encPrivateBlob.SetContent(plain);
+                            encPrivateBlob.SetBytes(plain);
                         }
                         catch (System.Exception ex)
                         {
-                            throw new PgpException(283, PgpException.GetExceptionMessage(ex));
+                            throw new PgpException(283, PgpException.GetMessage(ex));
                         }
                     }
                 }
@@ -801,43 +801,43 @@ namespace Ixvazo
                 {
                     throw new PgpException(271,
                         "Failed to encode PPK private key: "
-                        + PgpException.GetExceptionMessage(ex));
+                        + PgpException.GetMessage(ex));
                 }
             }
             else
             {
-                encPrivateBlob.SetContent(privateBlob.ToArray());
+                encPrivateBlob.SetBytes(privateBlob.ToArray());
             }
 
             AuthEncodingStream pubB64 = new AuthEncodingStream(null, new object());
             AuthEncodingStream privB64 = new AuthEncodingStream(null, new object());
             pubB64.SetDecoded(publicBlob.ToArray(), 0, publicBlob.GetLength());
-            pubB64.SetFormat(1);
+            pubB64.SetMode(1);
             pubB64.SetLineLength(64);
-            pubB64.EncodeData();
-            privB64.SetDecoded(encPrivateBlob.ToByteArray(), 0, encPrivateBlob.ByteCount());
-            privB64.SetFormat(1);
+            pubB64.EncodeAll();
+            privB64.SetDecoded(encPrivateBlob.GetBytes(), 0, encPrivateBlob.GetLength());
+            privB64.SetMode(1);
             privB64.SetLineLength(64);
-            privB64.EncodeData();
+            privB64.EncodeAll();
 
-            string pubText = StringHelper.GetLatin1String(pubB64.GetEncodedBytes());
+            string pubText = StringHelper.GetString(pubB64.GetEncoded());
             if (pubText.EndsWith("\r\n", StringComparison.Ordinal))
             {
-                pubText = StringHelper.SubstringBetween(pubText, 0, pubText.Length - 2);
+                pubText = StringHelper.Substring(pubText, 0, pubText.Length - 2);
             }
-            string privText = StringHelper.GetLatin1String(privB64.GetEncodedBytes());
+            string privText = StringHelper.GetString(privB64.GetEncoded());
             if (privText.EndsWith("\r\n", StringComparison.Ordinal))
             {
-                privText = StringHelper.SubstringBetween(privText, 0, privText.Length - 2);
+                privText = StringHelper.Substring(privText, 0, privText.Length - 2);
             }
 
-            return StringHelper.GetAsciiBytes(
+            return StringHelper.FromHexString(
                 "PuTTY-User-Key-File-2: " + keyType + "\r\n"
                 + "Encryption: " + encryptionType + "\r\n"
                 + "Comment: " + comment + "\r\n"
                 + "Public-Lines: " + ((publicBlob.GetLength() + 47) / 48).ToString() + "\r\n"
                 + pubText + "\r\n"
-                + "Private-Lines: " + ((encPrivateBlob.ByteCount() + 47) / 48).ToString() + "\r\n"
+                + "Private-Lines: " + ((encPrivateBlob.GetLength() + 47) / 48).ToString() + "\r\n"
                 + privText + "\r\n"
                 + "Private-MAC: " + mac + "\r\n");
         }
@@ -898,11 +898,11 @@ namespace Ixvazo
                     throw new PgpException(283, "Unsupported algorithm.");
                 }
 
-                byte[] x = CertificateKey.FitToSize(k.EcParameters.publicX, k.EcParameters.GetCoordinateSize());
-                byte[] y = CertificateKey.FitToSize(k.EcParameters.publicY, k.EcParameters.GetCoordinateSize());
+                byte[] x = CertificateKey.PadLeft(k.EcParameters.publicX, k.EcParameters.GetKeySize());
+                byte[] y = CertificateKey.PadLeft(k.EcParameters.publicY, k.EcParameters.GetKeySize());
                 jwk.Add(",\"x\":\"" + StringHelper.ToBase64Url(x) + "\"");
                 jwk.Add(",\"y\":\"" + StringHelper.ToBase64Url(y) + "\"");
-                byte[] d = CertificateKey.FitToSize(k.EcParameters.privateScalar, k.EcParameters.GetCoordinateSize());
+                byte[] d = CertificateKey.PadLeft(k.EcParameters.privateScalar, k.EcParameters.GetKeySize());
                 if (includePri)
                 {
                     jwk.Add(",\"d\":\"" + StringHelper.ToBase64Url(d) + "\"");
@@ -944,16 +944,16 @@ namespace Ixvazo
             }
 
             // JSON Web Key Parameters (custom)
-            if (k.Properties != null && DictionaryHelper.ElementCount(k.Properties) > 0)
+            if (k.Properties != null && DictionaryHelper.GetCount(k.Properties) > 0)
             {
-                IEnumerator elems = DictionaryHelper.EnumerateKeys(k.Properties);
+                IEnumerator elems = DictionaryHelper.GetKeys(k.Properties);
                 while (elems.MoveNext())
                 {
                     string stringPropName = ((string)elems.Current);
                     if (stringPropName.StartsWith("JWK_", StringComparison.Ordinal))
                     {
-                        int propType = (int)StringHelper.ParseInt64(StringHelper.SubstringBetween(stringPropName, 4, 5));
-                        stringPropName = StringHelper.SubstringStartingAt(stringPropName, 6);
+                        int propType = (int)StringHelper.ParseLong(StringHelper.Substring(stringPropName, 4, 5));
+                        stringPropName = StringHelper.Substring(stringPropName, 6);
                         if (!("kty".Equals(stringPropName)) &&
                           !(k.KeyType == KeyTypeRsa &&
                             ("n".Equals(stringPropName) ||
@@ -972,22 +972,22 @@ namespace Ixvazo
                         {
                             if (propType == 5)
                             {
-                                jwk.AddFormatted(",\"%s\":null",
+                                jwk.AppendFormat(",\"%s\":null",
                                   new object[] { stringPropName });
                             }
                             else if (propType == 2)
                             {
-                                jwk.AddFormatted(",\"%s\":\"%s\"",
+                                jwk.AppendFormat(",\"%s\":\"%s\"",
                                   new object[] {
                                       stringPropName,
-                                      DictionaryHelper.GetValue(k.Properties, elems.Current)});
+                                      DictionaryHelper.Get(k.Properties, elems.Current)});
                             }
                             else
                             {
-                                jwk.AddFormatted(",\"%s\":%s",
+                                jwk.AppendFormat(",\"%s\":%s",
                                   new object[] {
                                       stringPropName,
-                                      DictionaryHelper.GetValue(k.Properties, elems.Current)});
+                                      DictionaryHelper.Get(k.Properties, elems.Current)});
                             }
                         }
                     }
@@ -995,7 +995,7 @@ namespace Ixvazo
             }
 
             jwk.Add("}");
-            return jwk.ToText();
+            return jwk.GetText();
         }
 
         public static string ExportPkcs8(KeyContainer privateKey)
@@ -1090,14 +1090,14 @@ namespace Ixvazo
                 }
             }
 
-            if (StringHelper.IsEmptyOrNull(password))
+            if (StringHelper.IsEmpty(password))
             {
                 return pkcs8;
             }
             else
             {
-                byte[] pkcs8format = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pkcs8), "PRIVATE KEY");
-                return StringHelper.GetAsciiString(StringHelper.EncodeArmored(EncryptPkcs8Key(
+                byte[] pkcs8format = StringHelper.DecodePem(StringHelper.FromHexString(pkcs8), "PRIVATE KEY");
+                return StringHelper.ToText(StringHelper.PemEncode(EncryptPkcs8Key(
                     password, pkcs8format), "ENCRYPTED PRIVATE KEY"));
             }
         }
@@ -1145,13 +1145,13 @@ namespace Ixvazo
             {
                 // RSA
                 RSAParameters rs = privateKey.ExportRsaPrivate();
-                if (StringHelper.IsEmptyOrNull(password))
+                if (StringHelper.IsEmpty(password))
                 {
                     return RsaPrivateKeyPem(rs);
                 }
                 else
                 {
-                    return StringHelper.GetAsciiString(EncryptPemBlock(StringHelper.DecodePem(StringHelper.GetAsciiBytes(RsaPrivateKeyPem(
+                    return StringHelper.ToText(EncryptPemBlock(StringHelper.DecodePem(StringHelper.FromHexString(RsaPrivateKeyPem(
                         rs)), "RSA PRIVATE KEY"),
                             "RSA PRIVATE KEY", password));
                 }
@@ -1160,13 +1160,13 @@ namespace Ixvazo
             {
                 // DSA
                 DSAParameters parameters = privateKey.ExportDsaPrivate();
-                if (StringHelper.IsEmptyOrNull(password))
+                if (StringHelper.IsEmpty(password))
                 {
                     return DsaPrivateKeyPem(parameters);
                 }
                 else
                 {
-                    return StringHelper.GetAsciiString(EncryptPemBlock(StringHelper.DecodePem(StringHelper.GetAsciiBytes(DsaPrivateKeyPem(
+                    return StringHelper.ToText(EncryptPemBlock(StringHelper.DecodePem(StringHelper.FromHexString(DsaPrivateKeyPem(
                         parameters)), "DSA PRIVATE KEY"),
                             "DSA PRIVATE KEY", password));
                 }
@@ -1224,9 +1224,9 @@ namespace Ixvazo
                 dataBody.AppendString(EcKey.CurveNameFromId(keyInfo.EcParameters.GetCurveId()));
                 CertificateKey pub = new CertificateKey();
                 pub.curveId = keyInfo.EcParameters.GetCurveId();
-                pub.publicX = CertificateKey.FitToSize(keyInfo.EcParameters.publicX, pub.GetCoordinateSize());
-                pub.publicY = CertificateKey.FitToSize(keyInfo.EcParameters.publicY, pub.GetCoordinateSize());
-                dataBody.AppendPrefixed(pub.EncodePublicPoint(false));
+                pub.publicX = CertificateKey.PadLeft(keyInfo.EcParameters.publicX, pub.GetKeySize());
+                pub.publicY = CertificateKey.PadLeft(keyInfo.EcParameters.publicY, pub.GetKeySize());
+                dataBody.AppendPrefixed(pub.EncodePoint(false));
             }
             else if (keyInfo.KeyType == KeyTypeEdDsa)
             {
@@ -1254,7 +1254,7 @@ namespace Ixvazo
 
             if (isTag)
             {
-                return StringHelper.GetAsciiString(StringHelper.EncodeArmored(dataBody.ToArray(),
+                return StringHelper.ToText(StringHelper.EncodeArmored(dataBody.ToArray(),
                   "SSH2 PUBLIC KEY", 4, width, comment));
             }
             else
@@ -1295,7 +1295,7 @@ namespace Ixvazo
                     }
                 }
                 string sshKey = prefix +
-                  StringHelper.GetLatin1String(StringHelper.EncodeBase64(dataBody.ToArray())).Replace("\r\n", "");
+                  StringHelper.GetString(StringHelper.EncodeBase64(dataBody.ToArray())).Replace("\r\n", "");
                 if (comment.Length > 0)
                 {
                     sshKey = sshKey + " " + comment;
@@ -1404,14 +1404,14 @@ namespace Ixvazo
 
             sshPemBody.WriteInt32At(4, sshPemBody.GetLength());
 
-            return StringHelper.GetAsciiString(StringHelper.EncodeArmored(sshPemBody.ToArray(), "SSH2 ENCRYPTED PRIVATE KEY",
+            return StringHelper.ToText(StringHelper.EncodeArmored(sshPemBody.ToArray(), "SSH2 ENCRYPTED PRIVATE KEY",
               4, width, header));
         }
 
         public static string ExportOpenSshPrivateKey(KeyContainer privKey, string comment, string password)
         {
-            return StringHelper.GetAsciiString(
-                StringHelper.EncodeArmored(
+            return StringHelper.ToText(
+                StringHelper.PemEncode(
                     PrivateKeyStore.EncodeOpenSsh(
                         CreateKeyObject(privKey, ""), comment, password), "OPENSSH PRIVATE KEY"));
         }

@@ -18,35 +18,35 @@ namespace Ixvazo
 				key.KeyType = 1;
 				if (rsaKey.PublicExponent != null)
 				{
-					key.RsaParameters.Exponent = rsaKey.PublicExponent.ToSignedBytes();
+					key.RsaParameters.Exponent = rsaKey.PublicExponent.ToByteArray();
 				}
 				if (rsaKey.Modulus != null)
 				{
-					key.RsaParameters.Modulus = rsaKey.Modulus.ToSignedBytes();
+					key.RsaParameters.Modulus = rsaKey.Modulus.ToByteArray();
 				}
 				if (rsaKey.Prime1 != null)
 				{
-					key.RsaParameters.P = rsaKey.Prime1.ToSignedBytes();
+					key.RsaParameters.P = rsaKey.Prime1.ToByteArray();
 				}
 				if (rsaKey.Prime2 != null)
 				{
-					key.RsaParameters.Q = rsaKey.Prime2.ToSignedBytes();
+					key.RsaParameters.Q = rsaKey.Prime2.ToByteArray();
 				}
 				if (rsaKey.Exponent1 != null)
 				{
-					key.RsaParameters.DP = rsaKey.Exponent1.ToSignedBytes();
+					key.RsaParameters.DP = rsaKey.Exponent1.ToByteArray();
 				}
 				if (rsaKey.Exponent2 != null)
 				{
-					key.RsaParameters.DQ = rsaKey.Exponent2.ToSignedBytes();
+					key.RsaParameters.DQ = rsaKey.Exponent2.ToByteArray();
 				}
 				if (rsaKey.Coefficient != null)
 				{
-					key.RsaParameters.InverseQ = rsaKey.Coefficient.ToSignedBytes();
+					key.RsaParameters.InverseQ = rsaKey.Coefficient.ToByteArray();
 				}
 				if (rsaKey.PrivateExponent != null)
 				{
-					key.RsaParameters.D = rsaKey.PrivateExponent.ToSignedBytes();
+					key.RsaParameters.D = rsaKey.PrivateExponent.ToByteArray();
 					// A D value ends the RSA branch here; when it is absent control simply falls
 					// out of the if-chain, so a public-only key returns the same way.
 					return;
@@ -58,23 +58,23 @@ namespace Ixvazo
 				key.KeyType = KeyTypeDsa;
 				if (dsaKey.Prime != null)
 				{
-					key.DsaParameters.P = dsaKey.Prime.ToSignedBytes();
+					key.DsaParameters.P = dsaKey.Prime.ToByteArray();
 				}
 				if (dsaKey.Subprime != null)
 				{
-					key.DsaParameters.Q = dsaKey.Subprime.ToSignedBytes();
+					key.DsaParameters.Q = dsaKey.Subprime.ToByteArray();
 				}
 				if (dsaKey.Generator != null)
 				{
-					key.DsaParameters.G = dsaKey.Generator.ToSignedBytes();
+					key.DsaParameters.G = dsaKey.Generator.ToByteArray();
 				}
 				if (dsaKey.PublicValue != null)
 				{
-					key.DsaParameters.Y = dsaKey.PublicValue.ToSignedBytes();
+					key.DsaParameters.Y = dsaKey.PublicValue.ToByteArray();
 				}
 				if (dsaKey.PrivateValue != null)
 				{
-					key.DsaParameters.X = dsaKey.PrivateValue.ToSignedBytes();
+					key.DsaParameters.X = dsaKey.PrivateValue.ToByteArray();
 					return;
 				}
 			}
@@ -90,15 +90,15 @@ namespace Ixvazo
 					// Each EC coordinate is passed through CertificateKey.a with the curve's S()
 					// value, after curveId has been set from the curve id above, so the curve must
 					// be assigned before any coordinate.
-					key.EcParameters.publicX = CertificateKey.FitToSize(ecKey.PublicX.ToSignedBytes(), key.EcParameters.GetCoordinateSize());
+					key.EcParameters.publicX = CertificateKey.PadLeft(ecKey.PublicX.ToByteArray(), key.EcParameters.GetKeySize());
 				}
 				if (ecKey.PublicY != null)
 				{
-					key.EcParameters.publicY = CertificateKey.FitToSize(ecKey.PublicY.ToSignedBytes(), key.EcParameters.GetCoordinateSize());
+					key.EcParameters.publicY = CertificateKey.PadLeft(ecKey.PublicY.ToByteArray(), key.EcParameters.GetKeySize());
 				}
 				if (ecKey.PrivateValue != null)
 				{
-					key.EcParameters.privateScalar = CertificateKey.FitToSize(ecKey.PrivateValue.ToSignedBytes(), key.EcParameters.GetCoordinateSize());
+					key.EcParameters.privateScalar = CertificateKey.PadLeft(ecKey.PrivateValue.ToByteArray(), key.EcParameters.GetKeySize());
 					return;
 				}
 			}
@@ -130,29 +130,29 @@ namespace Ixvazo
 			{
 				throw new PgpException(271, "Cannot open certificate store: PPK encoding method is unknown.");
 			}
-			string encryption = (string)DictionaryHelper.GetValue(headers, "Encryption");
-			string publicBlob = (string)DictionaryHelper.GetValue(sections, "Public");
-			string privateBlob = (string)DictionaryHelper.GetValue(sections, "Private");
+			string encryption = (string)DictionaryHelper.Get(headers, "Encryption");
+			string publicBlob = (string)DictionaryHelper.Get(sections, "Public");
+			string privateBlob = (string)DictionaryHelper.Get(sections, "Private");
 			byte[] derivedKey = null;
 			ByteBuffer4 privateReader;
 			ByteBuffer4 publicReader;
 			// Only version-3 PPK files with aes256-cbc derive a key with Argon2; for every other
 			// case derivedKey stays null and DecryptPkcs8Block receives the password and
 			// encryption name instead.
-			if (headers.ContainsKey("PuTTY-User-Key-File-3") && StringHelper.EqualsIgnoringCase(encryption, "aes256-cbc"))
+			if (headers.ContainsKey("PuTTY-User-Key-File-3") && StringHelper.EqualsIgnoreCase(encryption, "aes256-cbc"))
 			{
 				try
 				{
 					Argon2Engine argon2 = new Argon2Engine();
-					argon2.SetVariantFromName((string)DictionaryHelper.GetValue(headers, "Key-Derivation"));
-					argon2.SetMemoryCost(int.Parse((string)DictionaryHelper.GetValue(headers, "Argon2-Memory")));
-					argon2.SetIterations(int.Parse((string)DictionaryHelper.GetValue(headers, "Argon2-Passes")));
-					argon2.SetParallelism(int.Parse((string)DictionaryHelper.GetValue(headers, "Argon2-Parallelism")));
+					argon2.SetVariantFromName((string)DictionaryHelper.Get(headers, "Key-Derivation"));
+					argon2.SetMemoryCost(int.Parse((string)DictionaryHelper.Get(headers, "Argon2-Memory")));
+					argon2.SetIterations(int.Parse((string)DictionaryHelper.Get(headers, "Argon2-Passes")));
+					argon2.SetParallelism(int.Parse((string)DictionaryHelper.Get(headers, "Argon2-Parallelism")));
 					// Salt, memory, passes and parallelism all come from file headers; a missing
 					// or non-numeric header makes int.Parse or the helper throw, which is reported
 					// as a decrypt failure.
-					argon2.SetSalt(StringHelper.DecodeHex((string)DictionaryHelper.GetValue(headers, "Argon2-Salt")));
-					byte[] passwordBytes = StringHelper.GetLatin1Bytes(password);
+					argon2.SetSalt(StringHelper.HexToBytes((string)DictionaryHelper.Get(headers, "Argon2-Salt")));
+					byte[] passwordBytes = StringHelper.GetBytes(password);
 					derivedKey = argon2.DeriveKey(passwordBytes, 0, passwordBytes.Length);
 				}
 				catch (Exception)
@@ -164,8 +164,8 @@ namespace Ixvazo
 			}
 			// The private section is decrypted before the public section is even read, so a wrong
 			// password can only surface later as a read failure in the algorithm branch.
-			privateReader = new ByteBuffer4(DecryptPkcs8Block(EnsureLeadingZero(StringHelper.GetLatin1Bytes(privateBlob)), derivedKey, password, encryption));
-			publicReader = new ByteBuffer4(EnsureLeadingZero(StringHelper.GetLatin1Bytes(publicBlob)));
+			privateReader = new ByteBuffer4(DecryptPkcs8Block(EnsureLeadingZero(StringHelper.GetBytes(privateBlob)), derivedKey, password, encryption));
+			publicReader = new ByteBuffer4(EnsureLeadingZero(StringHelper.GetBytes(publicBlob)));
 			string algorithm = string.Empty;
 			try
 			{
@@ -176,7 +176,7 @@ namespace Ixvazo
 				string message = "Cannot open certificate store: Unknown key structure. Please verify that the PEM data is correctly encoded.";
 				throw new PgpException(ex, 271, message);
 			}
-			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-rsa"))
+			if (StringHelper.EqualsIgnoreCase(algorithm, "ssh-rsa"))
 			{
 				key.KeyType = 1;
 				try
@@ -196,7 +196,7 @@ namespace Ixvazo
 					throw new PgpException(280, DecryptFailureMessage);
 				}
 			}
-			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-dss"))
+			if (StringHelper.EqualsIgnoreCase(algorithm, "ssh-dss"))
 			{
 				key.KeyType = KeyTypeDsa;
 				try
@@ -213,7 +213,7 @@ namespace Ixvazo
 					throw new PgpException(280, DecryptFailureMessage);
 				}
 			}
-			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed25519") || StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed448"))
+			if (StringHelper.EqualsIgnoreCase(algorithm, "ssh-ed25519") || StringHelper.EqualsIgnoreCase(algorithm, "ssh-ed448"))
 			{
 				key.KeyType = KeyTypeEdDsa;
 				try
@@ -222,7 +222,7 @@ namespace Ixvazo
 					byte[] publicData = publicReader.ReadLengthPrefixed();
 					// curveId 3 marks Ed25519 and 4 marks Ed448, the same values the JWK and
 					// OpenSSH loaders use.
-					key.EdParameters.curveId = (StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed25519") ? 3 : 4);
+					key.EdParameters.curveId = (StringHelper.EqualsIgnoreCase(algorithm, "ssh-ed25519") ? 3 : 4);
 					key.EdParameters.rawPublicKey = publicData;
 					key.EdParameters.rawPrivateKey = privateData;
 					return;
@@ -232,7 +232,7 @@ namespace Ixvazo
 					throw new PgpException(280, DecryptFailureMessage);
 				}
 			}
-			if (StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp256") || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp384") || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp521"))
+			if (StringHelper.EqualsIgnoreCase(algorithm, "ecdsa-sha2-nistp256") || StringHelper.EqualsIgnoreCase(algorithm, "ecdsa-sha2-nistp384") || StringHelper.EqualsIgnoreCase(algorithm, "ecdsa-sha2-nistp521"))
 			{
 				key.KeyType = KeyTypeEc;
 				try
@@ -240,7 +240,7 @@ namespace Ixvazo
 					// The curve name is read from the public blob after the algorithm string, and
 					// must be read before the point so that the reader is positioned correctly.
 					key.EcParameters.curveId = EcKey.CurveIdFromName(publicReader.ReadString());
-					key.EcParameters.ReadEncodedPoint(publicReader.ReadLengthPrefixed());
+					key.EcParameters.SetPublicKey(publicReader.ReadLengthPrefixed());
 					key.EcParameters.privateScalar = privateReader.ReadLengthPrefixed();
 					return;
 				}
@@ -570,7 +570,7 @@ namespace Ixvazo
 			{
 				// Every failure, including the more specific messages thrown above, is rewrapped
 				// with this prefix and code 271.
-				throw new PgpException(271, "Failed to decode PKCS8 private key: " + PgpException.GetExceptionMessage(ex));
+				throw new PgpException(271, "Failed to decode PKCS8 private key: " + PgpException.GetMessage(ex));
 			}
 		}
 
@@ -648,8 +648,8 @@ namespace Ixvazo
 					key.EcParameters.curveId = EcKey.CurveIdFromName(keyReader.ReadString());
 					// Only the private scalar is stored; D() is called afterwards and the public
 					// point is not read from the file.
-					key.EcParameters.privateScalar = CertificateKey.FitToSize(keyReader.ReadBitPrefixed(), key.EcParameters.GetCoordinateSize());
-					key.EcParameters.DerivePublicKey();
+					key.EcParameters.privateScalar = CertificateKey.PadLeft(keyReader.ReadBitPrefixed(), key.EcParameters.GetKeySize());
+					key.EcParameters.ComputePublicKey();
 				}
 				catch (Exception)
 				{
@@ -675,14 +675,14 @@ namespace Ixvazo
 				spaceIndex = line.IndexOf(' ', blobStart);
 				// Anything after the second space is kept as the key's "Comment" property when it
 				// is not blank.
-				if (spaceIndex > 0 && StringHelper.SubstringBetween(line, spaceIndex + 1, line.Length).Trim().Length > 0)
+				if (spaceIndex > 0 && StringHelper.Substring(line, spaceIndex + 1, line.Length).Trim().Length > 0)
 				{
-					DictionaryHelper.SetValue(key.Properties, "Comment", StringHelper.SubstringBetween(line, spaceIndex + 1, line.Length).Trim());
+					DictionaryHelper.SetValue(key.Properties, "Comment", StringHelper.Substring(line, spaceIndex + 1, line.Length).Trim());
 				}
 				// Without a comment the blob runs to the end of the line; with one, it stops at
 				// the second space.
-				line = StringHelper.SubstringBetween(line, blobStart, (spaceIndex > 0) ? spaceIndex : line.Length);
-				LoadSshPublicKeyBlob(key, StringHelper.GetAsciiBytes(line));
+				line = StringHelper.Substring(line, blobStart, (spaceIndex > 0) ? spaceIndex : line.Length);
+				LoadSshPublicKeyBlob(key, StringHelper.FromHexString(line));
 				return;
 			}
 			string message = "Cannot open certificate store: Unrecognized SSH public key algorithm.";
@@ -703,7 +703,7 @@ namespace Ixvazo
 				string message = "Cannot open certificate store: Unknown key structure. Please verify that the PEM data is correctly encoded.";
 				throw new PgpException(innerException, 271, message);
 			}
-			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-rsa"))
+			if (StringHelper.EqualsIgnoreCase(algorithm, "ssh-rsa"))
 			{
 				try
 				{
@@ -718,7 +718,7 @@ namespace Ixvazo
 					throw new PgpException(280, message);
 				}
 			}
-			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-dss"))
+			if (StringHelper.EqualsIgnoreCase(algorithm, "ssh-dss"))
 			{
 				try
 				{
@@ -741,7 +741,7 @@ namespace Ixvazo
 				{
 					key.KeyType = KeyTypeEc;
 					key.EcParameters.curveId = EcKey.CurveIdFromName(reader.ReadString());
-					key.EcParameters.ReadEncodedPoint(reader.ReadLengthPrefixed());
+					key.EcParameters.SetPublicKey(reader.ReadLengthPrefixed());
 					return;
 				}
 				catch (Exception)
@@ -752,7 +752,7 @@ namespace Ixvazo
 			}
 			// Only Ed25519 is accepted in a public blob; ssh-ed448 passes the line check in
 			// LoadSshPublicKeyLine but ends in the unrecognized-algorithm error here.
-			if (StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed25519"))
+			if (StringHelper.EqualsIgnoreCase(algorithm, "ssh-ed25519"))
 			{
 				key.KeyType = KeyTypeEdDsa;
 				key.EdParameters.curveId = 3;
@@ -772,7 +772,7 @@ namespace Ixvazo
 				byte[] iv = new byte[AesBlockSize];
 				int rounds = 0;
 				ByteBuffer4 reader = new ByteBuffer4(data);
-				if (!StringHelper.EqualsIgnoringCase(reader.ReadCString(), "openssh-key-v1"))
+				if (!StringHelper.EqualsIgnoreCase(reader.ReadCString(), "openssh-key-v1"))
 				{
 					throw new PgpException("Error decoding MAGIC.");
 				}
@@ -780,7 +780,7 @@ namespace Ixvazo
 				string kdfName = reader.ReadString();
 				// With no KDF the options string is read and skipped; with bcrypt the options are
 				// a length, a salt and a round count.
-				if (StringHelper.EqualsIgnoringCase(kdfName, "none"))
+				if (StringHelper.EqualsIgnoreCase(kdfName, "none"))
 				{
 					reader.ReadString();
 				}
@@ -798,12 +798,12 @@ namespace Ixvazo
 				// salt and rounds were read, which are empty and zero when the KDF is "none".
 				PrivateKeyStore.DeriveBcryptKeys(password, kdfName, salt, rounds, cipherKey, iv);
 				string publicType = reader.ReadString();
-				if (StringHelper.EqualsIgnoringCase(publicType, "ssh-rsa"))
+				if (StringHelper.EqualsIgnoreCase(publicType, "ssh-rsa"))
 				{
 					reader.ReadLengthPrefixed();
 					reader.ReadLengthPrefixed();
 				}
-				else if (StringHelper.EqualsIgnoringCase(publicType, "ssh-dss"))
+				else if (StringHelper.EqualsIgnoreCase(publicType, "ssh-dss"))
 				{
 					reader.ReadLengthPrefixed();
 					reader.ReadLengthPrefixed();
@@ -815,14 +815,14 @@ namespace Ixvazo
 					reader.ReadString();
 					reader.ReadLengthPrefixed();
 				}
-				else if (StringHelper.EqualsIgnoringCase(publicType, "ssh-ed25519") || StringHelper.EqualsIgnoringCase(publicType, "ssh-ed448"))
+				else if (StringHelper.EqualsIgnoreCase(publicType, "ssh-ed25519") || StringHelper.EqualsIgnoreCase(publicType, "ssh-ed448"))
 				{
 					reader.ReadLengthPrefixed();
 				}
 				// privateLength is read even when the data is not encrypted, because it sits in
 				// the stream ahead of the private section.
 				int privateLength = reader.ReadInt32();
-				if (StringHelper.EqualsIgnoringCase(kdfName, "bcrypt"))
+				if (StringHelper.EqualsIgnoreCase(kdfName, "bcrypt"))
 				{
 					SymmetricAlgorithm aes = null;
 					if (!cipherName.StartsWith("aes", StringComparison.Ordinal))
@@ -835,7 +835,7 @@ namespace Ixvazo
 					}
 					catch (Exception ex)
 					{
-						throw new PgpException(271, PgpException.GetExceptionMessage(ex));
+						throw new PgpException(271, PgpException.GetMessage(ex));
 					}
 					if (cipherName.IndexOf("-cbc", StringComparison.Ordinal) > 0)
 					{
@@ -861,7 +861,7 @@ namespace Ixvazo
 				reader.ReadInt32();
 				reader.ReadInt32();
 				string privateType = reader.ReadString();
-				if (StringHelper.EqualsIgnoringCase(privateType, "ssh-rsa"))
+				if (StringHelper.EqualsIgnoreCase(privateType, "ssh-rsa"))
 				{
 					key.KeyType = 1;
 					// OpenSSH private sections store RSA as n, e, d, iqmp, p, q; DP and DQ are not
@@ -874,7 +874,7 @@ namespace Ixvazo
 					key.RsaParameters.Q = reader.ReadLengthPrefixed();
 					return;
 				}
-				if (StringHelper.EqualsIgnoringCase(privateType, "ssh-dss"))
+				if (StringHelper.EqualsIgnoreCase(privateType, "ssh-dss"))
 				{
 					key.KeyType = KeyTypeDsa;
 					key.DsaParameters.P = reader.ReadLengthPrefixed();
@@ -888,11 +888,11 @@ namespace Ixvazo
 				{
 					key.KeyType = KeyTypeEc;
 					key.EcParameters.curveId = EcKey.CurveIdFromName(reader.ReadString());
-					key.EcParameters.ReadEncodedPoint(reader.ReadLengthPrefixed());
-					key.EcParameters.privateScalar = CertificateKey.FitToSize(reader.ReadLengthPrefixed(), key.EcParameters.GetCoordinateSize());
+					key.EcParameters.SetPublicKey(reader.ReadLengthPrefixed());
+					key.EcParameters.privateScalar = CertificateKey.PadLeft(reader.ReadLengthPrefixed(), key.EcParameters.GetKeySize());
 					return;
 				}
-				if (StringHelper.EqualsIgnoringCase(privateType, "ssh-ed25519"))
+				if (StringHelper.EqualsIgnoreCase(privateType, "ssh-ed25519"))
 				{
 					byte[] publicData = reader.ReadLengthPrefixed();
 					byte[] privateData = reader.ReadLengthPrefixed();
@@ -908,7 +908,7 @@ namespace Ixvazo
 					DictionaryHelper.SetValue(key.Properties, "comment", comment);
 					return;
 				}
-				if (StringHelper.EqualsIgnoringCase(privateType, "ssh-ed448"))
+				if (StringHelper.EqualsIgnoreCase(privateType, "ssh-ed448"))
 				{
 					byte[] publicData2 = reader.ReadLengthPrefixed();
 					byte[] privateData2 = reader.ReadLengthPrefixed();
@@ -930,11 +930,11 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 cryptoException)
 			{
-				throw new PgpException(271, "Failed to decode OpenSSH private key: " + PgpException.GetExceptionMessage(cryptoException));
+				throw new PgpException(271, "Failed to decode OpenSSH private key: " + PgpException.GetMessage(cryptoException));
 			}
 			catch (Exception exception)
 			{
-				throw new PgpException(271, "Failed to decode OpenSSH private key: " + PgpException.GetExceptionMessage(exception));
+				throw new PgpException(271, "Failed to decode OpenSSH private key: " + PgpException.GetMessage(exception));
 			}
 		}
 
@@ -944,17 +944,17 @@ namespace Ixvazo
 			bool isSubjectPublicKeyInfo = false;
 			if (pem.Contains("RSA PUBLIC"))
 			{
-				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "RSA PUBLIC KEY");
+				der = StringHelper.DecodePem(StringHelper.FromHexString(pem), "RSA PUBLIC KEY");
 				key.KeyType = 1;
 			}
 			else if (pem.Contains("DSA PUBLIC"))
 			{
-				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "DSA PUBLIC KEY");
+				der = StringHelper.DecodePem(StringHelper.FromHexString(pem), "DSA PUBLIC KEY");
 				key.KeyType = KeyTypeDsa;
 			}
 			else if (pem.Contains("EC PUBLIC"))
 			{
-				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "EC PUBLIC KEY");
+				der = StringHelper.DecodePem(StringHelper.FromHexString(pem), "EC PUBLIC KEY");
 				key.KeyType = KeyTypeEc;
 			}
 			else
@@ -964,7 +964,7 @@ namespace Ixvazo
 					throw new PgpException(271, "Unknown key format.");
 				}
 				isSubjectPublicKeyInfo = true;
-				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "PUBLIC KEY");
+				der = StringHelper.DecodePem(StringHelper.FromHexString(pem), "PUBLIC KEY");
 				// In the bare "PUBLIC KEY" case, the key type is chosen from the algorithm OID
 				// inside the SubjectPublicKeyInfo.
 				string oid = ReadCurveOid(der);
@@ -1058,13 +1058,13 @@ namespace Ixvazo
 					}
 					else
 					{
-						key.EcParameters.SetCurveFromOid(asn.GetChild(0).GetChild(1).ReadObjectIdString());
+						key.EcParameters.SetAlgorithm(asn.GetChild(0).GetChild(1).ReadObjectIdString());
 					}
-					key.EcParameters.ReadEncodedPoint(asn.GetChild(1).ReadBitStringBytes());
+					key.EcParameters.SetPublicKey(asn.GetChild(1).ReadBitStringBytes());
 				}
 				else if (key.KeyType == KeyTypeEdDsa)
 				{
-					key.EdParameters.SetCurveFromOid(asn.GetChild(0).GetChild(0).ReadObjectIdString());
+					key.EdParameters.SetAlgorithm(asn.GetChild(0).GetChild(0).ReadObjectIdString());
 					key.EdParameters.rawPublicKey = asn.GetChild(1).ReadBitStringBytes();
 				}
 				else
@@ -1074,11 +1074,11 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				error = PgpException.GetExceptionMessage(ex);
+				error = PgpException.GetMessage(ex);
 			}
 			// Errors are gathered into a string and rethrown once with code 280, so messages from
 			// the inner exceptions keep their text.
-			if (!StringHelper.IsEmptyOrNull(error))
+			if (!StringHelper.IsEmpty(error))
 			{
 				throw new PgpException(280, "Error decoding key: " + error);
 			}
@@ -1090,17 +1090,17 @@ namespace Ixvazo
 			bool isPkcs8 = false;
 			if (pem.Contains("RSA PRIVATE"))
 			{
-				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "RSA PRIVATE KEY");
+				der = StringHelper.DecodePem(StringHelper.FromHexString(pem), "RSA PRIVATE KEY");
 				key.KeyType = 1;
 			}
 			else if (pem.Contains("DSA PRIVATE"))
 			{
-				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "DSA PRIVATE KEY");
+				der = StringHelper.DecodePem(StringHelper.FromHexString(pem), "DSA PRIVATE KEY");
 				key.KeyType = KeyTypeDsa;
 			}
 			else if (pem.Contains("EC PRIVATE"))
 			{
-				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "EC PRIVATE KEY");
+				der = StringHelper.DecodePem(StringHelper.FromHexString(pem), "EC PRIVATE KEY");
 				key.KeyType = KeyTypeEc;
 			}
 			else
@@ -1110,7 +1110,7 @@ namespace Ixvazo
 					throw new PgpException(271, "Unknown key format.");
 				}
 				isPkcs8 = true;
-				der = StringHelper.DecodePem(StringHelper.GetAsciiBytes(pem), "PRIVATE KEY");
+				der = StringHelper.DecodePem(StringHelper.FromHexString(pem), "PRIVATE KEY");
 				string oid = ReadAlgorithmOid(der);
 				if (oid.Equals("1.2.840.113549.1.1.1"))
 				{

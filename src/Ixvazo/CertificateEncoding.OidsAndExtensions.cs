@@ -1352,7 +1352,7 @@ namespace Ixvazo
                 stream = new FileInputStream(file);
                 while ((count = stream.Read(buffer)) > 0)
                 {
-                    result.AppendRange(buffer, 0, count);
+                    result.WriteRange(buffer, 0, count);
                 }
                 stream.Close();
             }

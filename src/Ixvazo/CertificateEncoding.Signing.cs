@@ -52,7 +52,7 @@ namespace Ixvazo
 
             var nameValue = new Asn1Sequence();
             nameValue.SetExpectedTag(30);
-            nameValue.content = StringHelper.GetCharsetBytes(text, "UTF-16BE");
+            nameValue.content = StringHelper.GetBytes(text, "UTF-16BE");
             friendlyName.Values.AddChild(nameValue);
             ContentInfo3 keySafeBag = new ContentInfo3();
             keySafeBag.ContentTypeId.Value = "1.2.840.113549.1.12.10.1.2";
@@ -175,7 +175,7 @@ namespace Ixvazo
 			}
 			else if (keyType == 4)
 			{
-				signatureOid = subject.EdParameters.GetCurveOid();
+				signatureOid = subject.EdParameters.GetAlgorithmOid();
 			}
 
 			// ordinary common cert
@@ -185,7 +185,7 @@ namespace Ixvazo
 			certificate.TbsCertificate.Version.Value = version;
 
 			int[] timeTag;
-            certificate.TbsCertificate.SerialNumber.content = new BigIntegerValue(1, StringHelper.ToBigEndian32(serialNumber)).ToSignedBytes();
+            certificate.TbsCertificate.SerialNumber.content = new BigIntegerValue(1, StringHelper.ToBigEndian32(serialNumber)).ToByteArray();
 
 			if (issuer == null)
 			{
@@ -254,8 +254,8 @@ namespace Ixvazo
 					certificate.SignatureAlgorithm.Algorithm.Value = signatureOid;
 					var rawSignature = CryptoUtilities.SignData((DSAParameters)ToDsaParametersObject(issuer), certificate.TbsCertificate.GetEncoded(), "SHA1");
 					IntegerPair pair = new IntegerPair();
-					pair.First.content = ZeroPadIfHighBit(StringHelper.CopyBytes(rawSignature, 0, IvBlockBytes));
-					pair.Second.content = ZeroPadIfHighBit(StringHelper.CopyBytes(rawSignature, IvBlockBytes, IvBlockBytes));
+					pair.First.content = ZeroPadIfHighBit(StringHelper.CopyRange(rawSignature, 0, IvBlockBytes));
+					pair.Second.content = ZeroPadIfHighBit(StringHelper.CopyRange(rawSignature, IvBlockBytes, IvBlockBytes));
 
 					signature = pair.GetEncoded();
 				}
@@ -278,8 +278,8 @@ namespace Ixvazo
 				certificate.SignatureAlgorithm.Algorithm.Value = signatureOid;
 				var rawSignature = CryptoUtilities.SignData(subject.ExportDsaPrivate(), certificate.TbsCertificate.GetEncoded(), "SHA1");
 				IntegerPair pair = new IntegerPair();
-				pair.First.content = ZeroPadIfHighBit(StringHelper.CopyBytes(rawSignature, 0, rawSignature.Length / 2));
-				pair.Second.content = ZeroPadIfHighBit(StringHelper.CopyBytes(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
+				pair.First.content = ZeroPadIfHighBit(StringHelper.CopyRange(rawSignature, 0, rawSignature.Length / 2));
+				pair.Second.content = ZeroPadIfHighBit(StringHelper.CopyRange(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
 				signature = pair.GetEncoded();
 			}
 			else if (subject.IsEc())
@@ -287,8 +287,8 @@ namespace Ixvazo
 				certificate.SignatureAlgorithm.Algorithm.Value = signatureOid;
 				var rawSignature = CryptoUtilities.SignData(subject.ExportEcPrivate(), certificate.TbsCertificate.GetEncoded(), GetEcdsaHashNameFromOid(signatureOid));
 				IntegerPair ecdsaSignature = new IntegerPair();
-				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.CopyBytes(rawSignature, 0, rawSignature.Length / 2));
-				ecdsaSignature.Second.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.CopyBytes(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
+				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.CopyRange(rawSignature, 0, rawSignature.Length / 2));
+				ecdsaSignature.Second.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.CopyRange(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
 				signature = ecdsaSignature.GetEncoded();
 			}
 			else if (subject.IsEd())
@@ -329,7 +329,7 @@ namespace Ixvazo
 			}
 			else if (keyPair.IsEd())
 			{
-				request.SignatureAlgorithm.Algorithm.Value = keyPair.EdParameters.GetCurveOid();
+				request.SignatureAlgorithm.Algorithm.Value = keyPair.EdParameters.GetAlgorithmOid();
 				request.SignatureAlgorithm.Parameters.SetIncludeHeader(false);
 			}
 
@@ -343,16 +343,16 @@ namespace Ixvazo
 			{
 				rawSignature = CryptoUtilities.SignData(keyPair.DsaParameters, request.RequestInfo.GetEncoded(), "SHA1");
 				var pair = new IntegerPair();
-				pair.First.content = StringHelper.CopyBytes(rawSignature, 0, rawSignature.Length / 2);
-				pair.Second.content = StringHelper.CopyBytes(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2);
+				pair.First.content = StringHelper.CopyRange(rawSignature, 0, rawSignature.Length / 2);
+				pair.Second.content = StringHelper.CopyRange(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2);
 				signature = pair.GetEncoded();
 			}
 			else if (keyPair.IsEc())
 			{
 				rawSignature = CryptoUtilities.SignData(keyPair.EcParameters, request.RequestInfo.GetEncoded(), GetEcdsaHashNameFromOid(request.SignatureAlgorithm.Algorithm.Value));
 				var ecdsaSignature = new IntegerPair();
-				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.CopyBytes(rawSignature, 0, rawSignature.Length / 2));
-				ecdsaSignature.Second.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.CopyBytes(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
+				ecdsaSignature.First.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.CopyRange(rawSignature, 0, rawSignature.Length / 2));
+				ecdsaSignature.Second.content = CryptoUtilities.NormalizeSignedInteger(StringHelper.CopyRange(rawSignature, rawSignature.Length / 2, rawSignature.Length / 2));
 				signature = ecdsaSignature.GetEncoded();
 			}
 			else if (keyPair.IsEd())
@@ -368,7 +368,7 @@ namespace Ixvazo
 
         public static string SignCertificateRequest(byte[] csr, int serialNumber, int startDays, int validDays, CertificateManager2 issuer, string hashAlgorithm)
         {
-            string text = StringHelper.GetAsciiString(csr);
+            string text = StringHelper.ToText(csr);
             var der = ReadPemPayload(text, "NEW CERTIFICATE REQUEST");
             if (der == null)
             {
@@ -385,7 +385,7 @@ namespace Ixvazo
             }
             catch (PgpException ex)
             {
-                throw new PgpException(271, "Invalid CSR. " + PgpException.GetExceptionMessage(ex));
+                throw new PgpException(271, "Invalid CSR. " + PgpException.GetMessage(ex));
             }
 
             var keyPair = new KeyContainer();
@@ -394,11 +394,11 @@ namespace Ixvazo
             var extensions = ToExtensionList(ParseCertificateExtensions(request.RequestInfo.Attributes));
             try
             {
-                return StringHelper.GetAsciiString(StringHelper.EncodeArmored(CreateCertificate(keyPair, subject, serialNumber, startDays, validDays, issuer, extensions, hashAlgorithm).GetEncoded(), "CERTIFICATE"));
+                return StringHelper.ToText(StringHelper.PemEncode(CreateCertificate(keyPair, subject, serialNumber, startDays, validDays, issuer, extensions, hashAlgorithm).GetEncoded(), "CERTIFICATE"));
             }
             catch (Exception ex2)
             {
-                throw new PgpException(288, "Sign CSR failed. " + PgpException.GetExceptionMessage(ex2));
+                throw new PgpException(288, "Sign CSR failed. " + PgpException.GetMessage(ex2));
             }
         }
 
@@ -418,7 +418,7 @@ namespace Ixvazo
 		{
 			if (issuerCert.GetKeyAlgorithmId() == 1)
 			{
-				return CryptoUtilities.VerifyData(ToRsaOrDsaParameters(issuerCert), new ByteBuffer2(rawSig, 1, rawSig.Length - 1).CopyContents(), rawData, GetHashNameFromOid(signatureAlgorithm));
+				return CryptoUtilities.VerifyData(ToRsaOrDsaParameters(issuerCert), new ByteBuffer2(rawSig, 1, rawSig.Length - 1).ToByteArray(), rawData, GetHashNameFromOid(signatureAlgorithm));
 			}
 			if (issuerCert.GetKeyAlgorithmId() == 2)
 			{
@@ -440,13 +440,13 @@ namespace Ixvazo
 			{
 				var ecKey = (CertificateKey)ToEcParametersObject(issuerCert);
 				var buffer = new ByteBuffer2(rawSig, 1, rawSig.Length - 1);
-				return CryptoUtilities.VerifyData(ecKey, buffer.CopyContents(), rawData, GetEcdsaHashNameFromOid(signatureAlgorithm));
+				return CryptoUtilities.VerifyData(ecKey, buffer.ToByteArray(), rawData, GetEcdsaHashNameFromOid(signatureAlgorithm));
 			}
 			if (issuerCert.GetKeyAlgorithmId() != 4)
 				return false;
 			var edKey = (CertificateKey)ToEdParametersObject(issuerCert);
 			var buffer2 = new ByteBuffer2(rawSig, 1, rawSig.Length - 1);
-			return CryptoUtilities.VerifyData(edKey, buffer2.CopyContents(), rawData, null);
+			return CryptoUtilities.VerifyData(edKey, buffer2.ToByteArray(), rawData, null);
 		}
 
 		private static string GetHashNameFromOid(string oid)
@@ -693,24 +693,24 @@ namespace Ixvazo
         private static string ReadDnToken(TextBuffer source)
         {
             var token = new TextBuffer();
-            source.TrimWhiteSpace();
-            if (source.ByteCount() == 0)
+            source.Trim();
+            if (source.GetLength() == 0)
             {
                 return null;
             }
 
             if (source.GetCharAt(0) == '=' || source.GetCharAt(0) == ',')
             {
-                token.SetContent(source);
-                token.KeepOnly(0, 1);
-                source.RemoveFirst(1);
+                token.Assign(source);
+                token.KeepRange(0, 1);
+                source.RemoveStart(1);
 
-                return token.ToText();
+                return token.GetText();
             }
 
             if (source.GetCharAt(0) == '"')
             {
-                for (var i = 1; i < source.ByteCount(); i++)
+                for (var i = 1; i < source.GetLength(); i++)
                 {
                     if (source.GetCharAt(i) == '\\')
                     {
@@ -718,18 +718,18 @@ namespace Ixvazo
                     }
                     else if (source.GetCharAt(i) == '"')
                     {
-                        token.SetContent(source);
-                        token.KeepOnly(0, i + 1);
-                        source.RemoveFirst(i + 1);
+                        token.Assign(source);
+                        token.KeepRange(0, i + 1);
+                        source.RemoveStart(i + 1);
 
-                        return token.ToText();
+                        return token.GetText();
                     }
                 }
 
                 return null;
             }
 
-            for (var j = 0; j < source.ByteCount(); j++)
+            for (var j = 0; j < source.GetLength(); j++)
             {
                 if (source.GetCharAt(j) == '\\')
                 {
@@ -737,18 +737,18 @@ namespace Ixvazo
                 }
                 else if (source.GetCharAt(j) == ',' || source.GetCharAt(j) == '=')
                 {
-                    token.SetContent(source);
-                    token.KeepOnly(0, j);
-                    source.RemoveFirst(j);
+                    token.Assign(source);
+                    token.KeepRange(0, j);
+                    source.RemoveStart(j);
 
-                    return token.ToText();
+                    return token.GetText();
                 }
             }
 
-            token.SetContent(source);
-            source.ClearContent();
+            token.Assign(source);
+            source.Clear();
 
-            return token.ToText();
+            return token.GetText();
         }
 
         public static string NormalizeDistinguishedName(string distinguishedName)
@@ -759,8 +759,8 @@ namespace Ixvazo
                 var names = new ObjectList();
                 var values = new ObjectList();
                 var buffer = new TextBuffer();
-                buffer.SetContent(distinguishedName);
-                while (buffer.ByteCount() > 0)
+                buffer.SetText(distinguishedName);
+                while (buffer.GetLength() > 0)
                 {
                     var name = ReadDnToken(buffer);
                     var value = ReadDnToken(buffer);
@@ -770,9 +770,9 @@ namespace Ixvazo
                     }
 
                     value = ReadDnToken(buffer);
-                    if (name.ToUpper(CultureInfo.InvariantCulture).StartsWith("OID.", StringComparison.Ordinal) && IsDottedNumericOid(StringHelper.SubstringStartingAt(name, 4)))
+                    if (name.ToUpper(CultureInfo.InvariantCulture).StartsWith("OID.", StringComparison.Ordinal) && IsDottedNumericOid(StringHelper.Substring(name, 4)))
                     {
-                        name = StringHelper.SubstringStartingAt(name, 4);
+                        name = StringHelper.Substring(name, 4);
                     }
 
                     if (IsDottedNumericOid(name) && DistinguishedNameOids.ContainsKey(name))
@@ -783,7 +783,7 @@ namespace Ixvazo
                     names.Add(name.ToUpper(CultureInfo.InvariantCulture));
                     values.Add(value);
                     var separator = ReadDnToken(buffer);
-                    if (separator == null && buffer.ByteCount() == 0)
+                    if (separator == null && buffer.GetLength() == 0)
                     {
                         break;
                     }
@@ -817,10 +817,10 @@ namespace Ixvazo
 
                     if (((string)values.Get(i)).StartsWith("#", StringComparison.Ordinal))
                     {
-                        var hexValue = StringHelper.SubstringStartingAt((string)values.Get(i), 1);
+                        var hexValue = StringHelper.Substring((string)values.Get(i), 1);
                         var element = new Asn1Sequence();
                         element.SetCheckTag(false);
-                        element.DecodeComplete(StringHelper.DecodeHex(hexValue));
+                        element.DecodeComplete(StringHelper.HexToBytes(hexValue));
                         hexValue = FormatAttributeValue(element);
                         values.Set(hexValue, i);
                     }

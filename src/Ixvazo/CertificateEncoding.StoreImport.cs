@@ -36,7 +36,7 @@ namespace Ixvazo
             // After adding 4, one dash of a five-dash run can still remain. The check below
             // consumes it so that it does not end up in the body.
             headerEnd = headerEnd + 4;
-            string label = StringHelper.SubstringBetween(text, 0, headerEnd).Replace('-', ' ').Replace('\t', ' ').Replace("BEGIN", "").Trim();
+            string label = StringHelper.Substring(text, 0, headerEnd).Replace('-', ' ').Replace('\t', ' ').Replace("BEGIN", "").Trim();
             // The begin and end labels are compared after dropping dashes, tabs and the BEGIN/END
             // word, so "-----BEGIN CERTIFICATE-----" and "-----END CERTIFICATE-----" both reduce
             // to "CERTIFICATE".
@@ -46,7 +46,7 @@ namespace Ixvazo
             // Line breaks are put back after the header and before the footer. This turns a
             // one-line block such as "-----BEGIN X-----AAAA-----END X-----" into the multi-line
             // form that ParsePemBlocks reads.
-            result.AppendText(StringHelper.SubstringBetween(text, 0, headerEnd)).AppendText("\r\n");
+            result.AppendText(StringHelper.Substring(text, 0, headerEnd)).AppendText("\r\n");
             int footerStart = text.IndexOf("----", headerEnd, StringComparison.Ordinal);
             if (footerStart < 0)
             {
@@ -54,8 +54,8 @@ namespace Ixvazo
                 return "";
             }
 
-            result.AppendText(StringHelper.SubstringBetween(text, headerEnd, footerStart)).AppendText("\r\n");
-            string footer = StringHelper.SubstringStartingAt(text, footerStart);
+            result.AppendText(StringHelper.Substring(text, headerEnd, footerStart)).AppendText("\r\n");
+            string footer = StringHelper.Substring(text, footerStart);
             if (!footer.EndsWith("----", StringComparison.Ordinal))
             {
                 // error
@@ -69,7 +69,7 @@ namespace Ixvazo
             }
 
             result.AppendText(footer);
-            return result.GetString();
+            return result.ToText();
         }
         /// <summary>
         /// Parses the PEM blocks of the text into their tags, headers and decoded data.
@@ -140,10 +140,10 @@ namespace Ixvazo
                             {
                                 if (beginLine.EndsWith(dashes, StringComparison.Ordinal))
                                 {
-                                    beginLine = StringHelper.SubstringBetween(beginLine, dashes.Length, beginLine.Length - dashes.Length).Trim();
+                                    beginLine = StringHelper.Substring(beginLine, dashes.Length, beginLine.Length - dashes.Length).Trim();
                                     if (beginLine.StartsWith("BEGIN ", StringComparison.Ordinal))
                                     {
-                                        tag = StringHelper.SubstringStartingAt(beginLine, "BEGIN ".Length).Trim();
+                                        tag = StringHelper.Substring(beginLine, "BEGIN ".Length).Trim();
                                         state = 2;
                                         break;
                                     }
@@ -192,25 +192,25 @@ namespace Ixvazo
                             // empty line, next should be data
                             if (line[0].Length == 0)
                             {
-                                headerValues = CertificateEncoding.ParseKeyHeaders(buffer.ToText());
-                                buffer.ClearContent();
+                                headerValues = CertificateEncoding.ParseKeyHeaders(buffer.GetText());
+                                buffer.Clear();
                                 state = 4;
                                 break;
                             }
 
                             // if data
-                            if (!buffer.HasSuffix("\\") && CertificateEncoding.IsBase64String(line[0]))
+                            if (!buffer.EndsWith("\\") && CertificateEncoding.IsBase64String(line[0]))
                             {
-                                headerValues = CertificateEncoding.ParseKeyHeaders(buffer.ToText());
+                                headerValues = CertificateEncoding.ParseKeyHeaders(buffer.GetText());
                                 // one more row
-                                buffer.SetContent(line[0]);
+                                buffer.SetText(line[0]);
                                 state = 4;
                                 break;
                             }
 
                             // Header lines are joined with CRLF so they can be parsed later as one
                             // text.
-                            if (buffer.ByteCount() > 0)
+                            if (buffer.GetLength() > 0)
                             {
                                 buffer.Add("\r\n");
                             }
@@ -233,13 +233,13 @@ namespace Ixvazo
                                 break;
                             }
 
-                            payload = StringHelper.Base64Decode(buffer.ToString());
+                            payload = StringHelper.DecodeBase64(buffer.ToString());
 
                             // should be footer
                             string endLine = line[0];
                             if (endLine.StartsWith(dashes, StringComparison.Ordinal) && endLine.EndsWith(dashes, StringComparison.Ordinal))
                             {
-                                endLine = StringHelper.SubstringBetween(endLine, dashes.Length, endLine.Length - dashes.Length).Trim();
+                                endLine = StringHelper.Substring(endLine, dashes.Length, endLine.Length - dashes.Length).Trim();
 
                                 // The END label must repeat the BEGIN tag exactly; a mismatch is
                                 // an error.
@@ -378,13 +378,13 @@ namespace Ixvazo
                     return false;
                 }
 
-                string keyType = (string)(DictionaryHelper.GetValue(headers, "PuTTY-User-Key-File-3"));
+                string keyType = (string)(DictionaryHelper.Get(headers, "PuTTY-User-Key-File-3"));
                 if (!keyType.Equals("ssh-rsa") && !keyType.Equals("ssh-dsa") && !keyType.Equals(CertificateEncoding.DssKeyName) && !keyType.Equals("ssh-ed25519") && !keyType.Equals("ssh-ed448") && !keyType.Equals(CertificateEncoding.EcdsaP256Name) && !keyType.Equals(CertificateEncoding.EcdsaP384Name) && !keyType.Equals("ecdsa-sha2-nistp521"))
                 {
                     return false;
                 }
 
-                string encryption = (string)(DictionaryHelper.GetValue(headers, "Encryption"));
+                string encryption = (string)(DictionaryHelper.Get(headers, "Encryption"));
                 // Version 3 with aes256-cbc also needs all of the Argon2 key-derivation headers.
                 // Any encryption other than aes256-cbc or none falls through to false.
                 if (encryption.Equals("aes256-cbc"))
@@ -407,8 +407,8 @@ namespace Ixvazo
                 }
 
                 string oldKeyType = headers.ContainsKey("PuTTY-User-Key-File-1") ?
-                    (string)(DictionaryHelper.GetValue(headers, "PuTTY-User-Key-File-1")) :
-                    (string)(DictionaryHelper.GetValue(headers, "PuTTY-User-Key-File-2"));
+                    (string)(DictionaryHelper.Get(headers, "PuTTY-User-Key-File-1")) :
+                    (string)(DictionaryHelper.Get(headers, "PuTTY-User-Key-File-2"));
 
                 if (!oldKeyType.Equals("ssh-rsa") && !oldKeyType.Equals("ssh-dsa") && !oldKeyType.Equals(CertificateEncoding.DssKeyName) && !oldKeyType.Equals("ssh-ed25519") && !oldKeyType.Equals("ssh-ed448") && !oldKeyType.Equals(CertificateEncoding.EcdsaP256Name) && !oldKeyType.Equals(CertificateEncoding.EcdsaP384Name) && !oldKeyType.Equals("ecdsa-sha2-nistp521"))
                 {
@@ -417,7 +417,7 @@ namespace Ixvazo
 
                 // Versions 1 and 2 only need the encryption to be aes256-cbc or none; they have no
                 // key-derivation headers.
-                string oldEncryption = (string)(DictionaryHelper.GetValue(headers, "Encryption"));
+                string oldEncryption = (string)(DictionaryHelper.Get(headers, "Encryption"));
                 if (oldEncryption.Equals("aes256-cbc") || oldEncryption.Equals("none"))
                 {
                     return true;
@@ -453,8 +453,8 @@ namespace Ixvazo
             // In case of short input data, we treat them as probable file names
             if (data.Length < 1024)
             {
-                string fileName = StringHelper.GetUtf8String(data);
-                if (new FilePath(fileName).PathExists())
+                string fileName = StringHelper.DecodeUtf8(data);
+                if (new FilePath(fileName).Exists())
                 {
                     if (log != null)
                     {
@@ -472,7 +472,7 @@ namespace Ixvazo
                 }
             }
 
-            string text = StringHelper.GetAsciiString(data);
+            string text = StringHelper.ToText(data);
             ObjectList xmlCertificates = new ObjectList();
             ObjectList xmlKeys = new ObjectList();
             ObjectList tags = new ObjectList();
@@ -526,7 +526,7 @@ namespace Ixvazo
 
                         StoreEntry2 entry = new StoreEntry2();
                         entry.CertificateEntry = certificate;
-                        entry.RawBytes = StringHelper.EncodeArmored(payload, "CERTIFICATE");
+                        entry.RawBytes = StringHelper.PemEncode(payload, "CERTIFICATE");
                         store.AddEntry(entry);
 
                         lastCertificate = certificate;
@@ -541,7 +541,7 @@ namespace Ixvazo
 
                         StoreEntry2 entry = new StoreEntry2();
                         entry.Key = key;
-                        entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                        entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                         store.AddEntry(entry);
                     }
                     else if (tag.Equals("SSH2 PUBLIC KEY"))
@@ -554,7 +554,7 @@ namespace Ixvazo
 
                         StoreEntry2 entry = new StoreEntry2();
                         entry.Key = key;
-                        entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                        entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                         store.AddEntry(entry);
                     }
                     else if (tag.Equals("OPENSSH PRIVATE KEY"))
@@ -567,7 +567,7 @@ namespace Ixvazo
 
                         StoreEntry2 entry = new StoreEntry2();
                         entry.Key = key;
-                        entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                        entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                         store.AddEntry(entry);
                     }
                     else if (tag.Equals("ENCRYPTED PRIVATE KEY") || tag.Equals("PRIVATE KEY"))
@@ -580,13 +580,13 @@ namespace Ixvazo
 
                         StoreEntry2 entry = new StoreEntry2();
                         entry.Key = key;
-                        entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                        entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                         store.AddEntry(entry);
                         lastPrivateKey = key;
                     }
                     else if (tag.Equals("PUBLIC KEY"))
                     {
-                        LoadPublicPem(key, StringHelper.GetAsciiString(StringHelper.EncodeArmored(payload, "PUBLIC KEY")));
+                        LoadPublicPem(key, StringHelper.ToText(StringHelper.PemEncode(payload, "PUBLIC KEY")));
                         if (format != null)
                         {
                             format[0] = (isInline) ? 7 : 6;
@@ -594,7 +594,7 @@ namespace Ixvazo
 
                         StoreEntry2 entry = new StoreEntry2();
                         entry.Key = key;
-                        entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                        entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                         store.AddEntry(entry);
                     }
                     else
@@ -603,11 +603,11 @@ namespace Ixvazo
                         byte[] iv = null;
                         // DEK-Info is split on a comma: the first field names the cipher and the
                         // second gives the IV for the encrypted traditional key blocks below.
-                        if (header != null && DictionaryHelper.GetValue(header, "DEK-Info") != null)
+                        if (header != null && DictionaryHelper.Get(header, "DEK-Info") != null)
                         {
-                            string[] dekInfo = StringHelper.Tokenize((string)(DictionaryHelper.GetValue(header, "DEK-Info")), ",", true);
+                            string[] dekInfo = StringHelper.Tokenize((string)(DictionaryHelper.Get(header, "DEK-Info")), ",", true);
                             cipherName = dekInfo[0];
-                            iv = StringHelper.DecodeByCode(8, StringHelper.GetLatin1Bytes(dekInfo[1]));
+                            iv = StringHelper.DecodeText(8, StringHelper.GetBytes(dekInfo[1]));
                         }
 
                         if (tag.Equals("RSA PRIVATE KEY"))
@@ -621,7 +621,7 @@ namespace Ixvazo
 
                             StoreEntry2 entry = new StoreEntry2();
                             entry.Key = key;
-                            entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                            entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                             store.AddEntry(entry);
                             lastPrivateKey = key;
                         }
@@ -636,7 +636,7 @@ namespace Ixvazo
 
                             StoreEntry2 entry = new StoreEntry2();
                             entry.Key = key;
-                            entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                            entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                             store.AddEntry(entry);
                             lastPrivateKey = key;
                         }
@@ -651,13 +651,13 @@ namespace Ixvazo
 
                             StoreEntry2 entry = new StoreEntry2();
                             entry.Key = key;
-                            entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                            entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                             store.AddEntry(entry);
                             lastPrivateKey = key;
                         }
                         else if (tag.Equals("RSA PUBLIC KEY"))
                         {
-                            LoadPublicPem(key, StringHelper.GetAsciiString(StringHelper.EncodeArmored(payload, "RSA PUBLIC KEY")));
+                            LoadPublicPem(key, StringHelper.ToText(StringHelper.PemEncode(payload, "RSA PUBLIC KEY")));
                             if (format != null)
                             {
                                 format[0] = (isInline) ? 7 : 6;
@@ -665,12 +665,12 @@ namespace Ixvazo
 
                             StoreEntry2 entry = new StoreEntry2();
                             entry.Key = key;
-                            entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                            entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                             store.AddEntry(entry);
                         }
                         else if (tag.Equals("DSA PUBLIC KEY"))
                         {
-                            LoadPublicPem(key, StringHelper.GetAsciiString(StringHelper.EncodeArmored(payload, "DSA PUBLIC KEY")));
+                            LoadPublicPem(key, StringHelper.ToText(StringHelper.PemEncode(payload, "DSA PUBLIC KEY")));
                             if (format != null)
                             {
                                 format[0] = (isInline) ? 7 : 6;
@@ -678,12 +678,12 @@ namespace Ixvazo
 
                             StoreEntry2 entry = new StoreEntry2();
                             entry.Key = key;
-                            entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                            entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                             store.AddEntry(entry);
                         }
                         else if (tag.Equals("EC PUBLIC KEY"))
                         {
-                            LoadPublicPem(key, StringHelper.GetAsciiString(StringHelper.EncodeArmored(payload, "EC PUBLIC KEY")));
+                            LoadPublicPem(key, StringHelper.ToText(StringHelper.PemEncode(payload, "EC PUBLIC KEY")));
                             if (format != null)
                             {
                                 format[0] = (isInline) ? 7 : 6;
@@ -691,7 +691,7 @@ namespace Ixvazo
 
                             StoreEntry2 entry = new StoreEntry2();
                             entry.Key = key;
-                            entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                            entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                             store.AddEntry(entry);
                         }
                         else if (tag.Equals("SECURITY KEY"))
@@ -738,7 +738,7 @@ namespace Ixvazo
             // see the binary form.
             if (CertificateEncoding.IsBase64Text(text))
             {
-                data = StringHelper.Base64Decode(text);
+                data = StringHelper.DecodeBase64(text);
             }
 
             if (BerCodec.IsCompleteEncodingChecked(data, true))
@@ -769,7 +769,7 @@ namespace Ixvazo
                 {
                     if (log != null)
                     {
-                        log.Add("Parsing ASN.1 input data as PFX certificate failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
+                        log.Add("Parsing ASN.1 input data as PFX certificate failed: " + PgpException.GetMessage(ex) + "\r\n");
                     }
 
                     // Error 500 from the PFX reader ends the import with the PFX format reported
@@ -797,7 +797,7 @@ namespace Ixvazo
 
                     StoreEntry2 entry = new StoreEntry2();
                     entry.CertificateEntry = certificate;
-                    entry.RawBytes = StringHelper.EncodeArmored(data, "CERTIFICATE");
+                    entry.RawBytes = StringHelper.PemEncode(data, "CERTIFICATE");
                     store.AddEntry(entry);
                     if (log != null)
                     {
@@ -810,7 +810,7 @@ namespace Ixvazo
                 {
                     if (log != null)
                     {
-                        log.Add("Parsing ASN.1 input data as X509 certificate failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
+                        log.Add("Parsing ASN.1 input data as X509 certificate failed: " + PgpException.GetMessage(ex) + "\r\n");
                     }
                 }
 
@@ -838,7 +838,7 @@ namespace Ixvazo
                 {
                     if (log != null)
                     {
-                        log.Add("Parsing ASN.1 input data as P7B certificate failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
+                        log.Add("Parsing ASN.1 input data as P7B certificate failed: " + PgpException.GetMessage(ex) + "\r\n");
                     }
                 }
 
@@ -866,7 +866,7 @@ namespace Ixvazo
                 {
                     if (log != null)
                     {
-                        log.Add("Parsing ASN.1 input data as BCFKS certificate failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
+                        log.Add("Parsing ASN.1 input data as BCFKS certificate failed: " + PgpException.GetMessage(ex) + "\r\n");
                     }
                 }
             }
@@ -886,7 +886,7 @@ namespace Ixvazo
                 {
                     StoreEntry2 entry = new StoreEntry2();
                     entry.CertificateEntry = (CertificateWrapper)(xmlCertificates.Get(j));
-                    entry.RawBytes = StringHelper.EncodeArmored(entry.CertificateEntry.ToBytes(), "CERTIFICATE");
+                    entry.RawBytes = StringHelper.PemEncode(entry.CertificateEntry.ToBytes(), "CERTIFICATE");
                     store.AddEntry(entry);
                 }
 
@@ -895,7 +895,7 @@ namespace Ixvazo
                 {
                     StoreEntry2 entry = new StoreEntry2();
                     entry.Key = (KeyContainer)(xmlKeys.Get(k));
-                    entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(entry.Key));
+                    entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(entry.Key));
                     store.AddEntry(entry);
                 }
 
@@ -910,7 +910,7 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.Add("Parsing input data as XML failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
+                    log.Add("Parsing input data as XML failed: " + PgpException.GetMessage(ex) + "\r\n");
                 }
             }
 
@@ -925,7 +925,7 @@ namespace Ixvazo
 
                 StoreEntry2 entry = new StoreEntry2();
                 entry.Key = key;
-                entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                 store.AddEntry(entry);
                 if (log != null)
                 {
@@ -938,12 +938,12 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.Add("Parsing input data as PPK failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
+                    log.Add("Parsing input data as PPK failed: " + PgpException.GetMessage(ex) + "\r\n");
                 }
 
                 // A PPK that parsed but could not be decrypted ends the import with the PPK format
                 // reported, so the password error is not hidden by the later attempts.
-                if (PgpException.GetExceptionMessage(ex).Equals(DecryptFailureMessage))
+                if (PgpException.GetMessage(ex).Equals(DecryptFailureMessage))
                 {
                     if (format != null)
                     {
@@ -965,7 +965,7 @@ namespace Ixvazo
 
                 StoreEntry2 entry = new StoreEntry2();
                 entry.Key = key;
-                entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                 store.AddEntry(entry);
                 if (log != null)
                 {
@@ -978,7 +978,7 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.Add("Parsing input data as JWK failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
+                    log.Add("Parsing input data as JWK failed: " + PgpException.GetMessage(ex) + "\r\n");
                 }
             }
 
@@ -993,7 +993,7 @@ namespace Ixvazo
 
                 StoreEntry2 entry = new StoreEntry2();
                 entry.Key = key;
-                entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                 store.AddEntry(entry);
                 if (log != null)
                 {
@@ -1006,7 +1006,7 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.Add("Parsing input data as OpenSSH public key failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
+                    log.Add("Parsing input data as OpenSSH public key failed: " + PgpException.GetMessage(ex) + "\r\n");
                 }
             }
 
@@ -1022,7 +1022,7 @@ namespace Ixvazo
 
                 StoreEntry2 entry = new StoreEntry2();
                 entry.Key = key;
-                entry.RawBytes = StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(key));
+                entry.RawBytes = StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(key));
                 store.AddEntry(entry);
                 if (log != null)
                 {
@@ -1035,7 +1035,7 @@ namespace Ixvazo
             {
                 if (log != null)
                 {
-                    log.Add("Parsing input data as SSH public key without header failed: " + PgpException.GetExceptionMessage(ex) + "\r\n");
+                    log.Add("Parsing input data as SSH public key without header failed: " + PgpException.GetMessage(ex) + "\r\n");
                 }
             }
 
@@ -1230,14 +1230,14 @@ namespace Ixvazo
                 // part, because the split needs next > start.
                 if (next > start)
                 {
-                    parts.PushString(StringHelper.SubstringBetween(text, start, next));
+                    parts.PushString(StringHelper.Substring(text, start, next));
                     start = next;
                 }
                 else if (next < 0)
                 {
                     if (start >= 0)
                     {
-                        parts.PushString(StringHelper.SubstringStartingAt(text, start));
+                        parts.PushString(StringHelper.Substring(text, start));
                     }
 
                     break;
@@ -1343,7 +1343,7 @@ namespace Ixvazo
 
                 if (result == TlsUtilities.ReservedZero)
                 {
-                    if (!StringHelper.IsEmptyOrNull(trustedCertificates))
+                    if (!StringHelper.IsEmpty(trustedCertificates))
                     {
                         // Listing of individual certificate objects in a text file.
                         string[] trusted = CertificateEncoding.SplitCertificates(trustedCertificates);
@@ -1376,7 +1376,7 @@ namespace Ixvazo
                                 CheckCrlSignatureAndRevocation(new CertificateManager2(9, (string)(chain.Get(k)), "", "*"), k, target, chain, trustedCertificates);
                             }
 
-                            if (!StringHelper.IsEmptyOrNull(trustedCertificates))
+                            if (!StringHelper.IsEmpty(trustedCertificates))
                             {
                                 string[] trustedParts = CertificateEncoding.SplitCertificates(trustedCertificates);
                                 for (int m = 1; m < trustedParts.Length; m++)
@@ -1397,14 +1397,14 @@ namespace Ixvazo
             }
             catch (Exception ex)
             {
-                errorMessage[0] = "Error verifying certificate chain: " + PgpException.GetExceptionMessage(ex);
+                errorMessage[0] = "Error verifying certificate chain: " + PgpException.GetMessage(ex);
                 // Any other exception during chain building or validation is reported as 275.
                 result = 275u;
             }
 
             if (result == TlsUtilities.ReservedZero)
             {
-                if (!StringHelper.IsEmptyOrNull(serverName))
+                if (!StringHelper.IsEmpty(serverName))
                 {
                     // The name passes when it matches either the subject common name or a subject
                     // alternative name. A mismatch also yields 275.
@@ -1417,68 +1417,68 @@ namespace Ixvazo
             }
 
             // An empty allow-list, or a certificate with no signature algorithm, skips this check.
-            if (!StringHelper.IsEmptyOrNull(allowedAlgorithms) && certificate != null && certificate.GetSignatureAlgorithm() != null)
+            if (!StringHelper.IsEmpty(allowedAlgorithms) && certificate != null && certificate.GetSignatureAlgorithm() != null)
             {
                 string algorithm = certificate.GetSignatureAlgorithm().Trim();
 
                 bool allowed = true;
-                if (StringHelper.EqualsIgnoringCase(algorithm, "sha1RSA"))
+                if (StringHelper.EqualsIgnoreCase(algorithm, "sha1RSA"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha1", "rsa");
                 }
-                else if (StringHelper.EqualsIgnoringCase(algorithm, "DATA_STRUCTURE"))
+                else if (StringHelper.EqualsIgnoreCase(algorithm, "DATA_STRUCTURE"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha1", "dsa");
                 }
-                else if (StringHelper.EqualsIgnoringCase(algorithm, "dsa-with-sha256"))
+                else if (StringHelper.EqualsIgnoreCase(algorithm, "dsa-with-sha256"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha256", "dsa");
                 }
-                else if (StringHelper.EqualsIgnoringCase(algorithm, "RSA_MD5"))
+                else if (StringHelper.EqualsIgnoreCase(algorithm, "RSA_MD5"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "md5", "rsa");
                 }
-                else if (StringHelper.EqualsIgnoringCase(algorithm, "RSA_MD5RSA"))
+                else if (StringHelper.EqualsIgnoreCase(algorithm, "RSA_MD5RSA"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "md5", "rsa");
                 }
-                else if (StringHelper.EqualsIgnoringCase(algorithm, "RSA_SHA1RSA"))
+                else if (StringHelper.EqualsIgnoreCase(algorithm, "RSA_SHA1RSA"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha1", "rsa");
                 }
-                else if (StringHelper.EqualsIgnoringCase(algorithm, "RSA_SHA256RSA"))
+                else if (StringHelper.EqualsIgnoreCase(algorithm, "RSA_SHA256RSA"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha256", "rsa");
                 }
-                else if (StringHelper.EqualsIgnoringCase(algorithm, "RSA_SHA384RSA"))
+                else if (StringHelper.EqualsIgnoreCase(algorithm, "RSA_SHA384RSA"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha384", "rsa");
                 }
-                else if (StringHelper.EqualsIgnoringCase(algorithm, "RSA_SHA512RSA"))
+                else if (StringHelper.EqualsIgnoreCase(algorithm, "RSA_SHA512RSA"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha512", "rsa");
                 }
-                else if (StringHelper.EqualsIgnoringCase(algorithm, "RSA_SHA224RSA"))
+                else if (StringHelper.EqualsIgnoreCase(algorithm, "RSA_SHA224RSA"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha224", "rsa");
                 }
-                else if (StringHelper.EqualsIgnoringCase(algorithm, "ECDSA_SHA1"))
+                else if (StringHelper.EqualsIgnoreCase(algorithm, "ECDSA_SHA1"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha1", "ecdsa");
                 }
-                else if (StringHelper.EqualsIgnoringCase(algorithm, "ECDSA_SHA224"))
+                else if (StringHelper.EqualsIgnoreCase(algorithm, "ECDSA_SHA224"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha224", "ecdsa");
                 }
-                else if (StringHelper.EqualsIgnoringCase(algorithm, "ECDSA_SHA256"))
+                else if (StringHelper.EqualsIgnoreCase(algorithm, "ECDSA_SHA256"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha256", "ecdsa");
                 }
-                else if (StringHelper.EqualsIgnoringCase(algorithm, "ECDSA_SHA384"))
+                else if (StringHelper.EqualsIgnoreCase(algorithm, "ECDSA_SHA384"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha384", "ecdsa");
                 }
-                else if (StringHelper.EqualsIgnoringCase(algorithm, "ECDSA_SHA512"))
+                else if (StringHelper.EqualsIgnoreCase(algorithm, "ECDSA_SHA512"))
                 {
                     allowed = CertificateEncoding.MatchesAlgorithmPolicy(allowedAlgorithms, "sha512", "ecdsa");
                 }

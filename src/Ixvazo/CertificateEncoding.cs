@@ -140,13 +140,13 @@ namespace Ixvazo {
 			// UTCTime has a two-digit year. Values below 50 are taken as 20xx; for example
 			// "491231235959Z" becomes "20491231235959Z". Values of 50 and above go to ParseDate
 			// unchanged.
-			if (StringHelper.ParseInt32 (StringHelper.SubstringBetween (value, 0, 2)) < 50)
+			if (StringHelper.ParseInt32 (StringHelper.Substring (value, 0, 2)) < 50)
 				value = "20" + value;
 			return SyndicationDate.ParseDate (value);
 		}
 
 		public static string GetOidName (string oid) {
-			return (string)DictionaryHelper.GetValue (DistinguishedNameOids, oid);
+			return (string)DictionaryHelper.Get (DistinguishedNameOids, oid);
 		}
 
 		public static bool NeedsQuoting (string value, bool quoted) {
@@ -154,7 +154,7 @@ namespace Ixvazo {
 			// check. This keeps the surrounding quotes themselves from counting as special
 			// characters.
 			if (quoted)
-				value = StringHelper.SubstringBetween (value, 1, value.Length - 1);
+				value = StringHelper.Substring (value, 1, value.Length - 1);
 			return value.Contains (",") || value.Contains ("+") || value.Contains ("=") || value.Contains ("#") || value.Contains ("<") || value.Contains (">") || value.Contains ("\"") || value.StartsWith (" ", StringComparison.Ordinal) || value.EndsWith (" ", StringComparison.Ordinal);
 		}
 
@@ -200,22 +200,22 @@ namespace Ixvazo {
 						complete = true;
 					if (complete) {
 						AttributeTypeAndValue attribute = new AttributeTypeAndValue ();
-						string oid = FindOidForName (typeBuffer.GetString ());
-						string text = valueBuffer.GetString ();
+						string oid = FindOidForName (typeBuffer.ToText ());
+						string text = valueBuffer.ToText ();
 						attribute.AttributeType.objectId = oid;
 						attribute.AttributeValue.expectedTag = DetermineStringType (oid, text);
 						// Quotes are removed only when the inner text actually contains a special
 						// character; otherwise the quotes are kept as part of the value. Escaped
 						// \" inside the value is turned back into a plain quote.
 						if (text.StartsWith ("\"", StringComparison.Ordinal) && text.EndsWith ("\"", StringComparison.Ordinal) && NeedsQuoting (text, true)) {
-							text = StringHelper.SubstringBetween (text, 1, text.Length - 1);
+							text = StringHelper.Substring (text, 1, text.Length - 1);
 							if (text.Contains ("\\\""))
 								text = text.Replace ("\\\"", "\"");
 						}
 						// Tag 12 (UTF8String) takes one byte conversion, and every other string
 						// type takes the other. The tag must therefore be decided before the
 						// content is encoded.
-						attribute.AttributeValue.content = attribute.AttributeValue.expectedTag == HeaderLengthOffset ? StringHelper.EncodeUtf8 (text) : StringHelper.GetAsciiBytes (text);
+						attribute.AttributeValue.content = attribute.AttributeValue.expectedTag == HeaderLengthOffset ? StringHelper.ToByteArray (text) : StringHelper.FromHexString (text);
 						RelativeDistinguishedName rdn = new RelativeDistinguishedName ();
 						rdn.AddChild (attribute);
 						result.AddChild (rdn);
@@ -261,7 +261,7 @@ namespace Ixvazo {
 					// With hexUnknown set, an attribute whose OID is not in the table is written
 					// as "#" followed by the hex of its whole encoding, not as decoded text.
 					if (!known & hexUnknown)
-						text = "#" + StringHelper.ToLowerHex (attribute.AttributeValue.Encode ().Bytes);
+						text = "#" + StringHelper.ToHex (attribute.AttributeValue.Encode ().Bytes);
 					else
 						text = FormatAttributeValue (attribute.AttributeValue);
 					// A value containing a comma is quoted so it parses back as one attribute,
@@ -278,18 +278,18 @@ namespace Ixvazo {
 		private static string FormatAttributeValue (Asn1Sequence value) {
 			// Tag 30 is BMPString, which is stored as UTF-16 big-endian.
 			if (value.expectedTag == 30)
-				return StringHelper.GetCharsetString (value.content, "UTF-16BE");
+				return StringHelper.Decode (value.content, "UTF-16BE");
 			else if (value.expectedTag == HeaderLengthOffset)
-				return StringHelper.GetUtf8String (value.content);
-			return StringHelper.GetLatin1String (value.content);
+				return StringHelper.DecodeUtf8 (value.content);
+			return StringHelper.GetString (value.content);
 		}
 
 		private static string FindOidForName (string name) {
-			IEnumerator keys = DictionaryHelper.EnumerateKeys (DistinguishedNameOids);
+			IEnumerator keys = DictionaryHelper.GetKeys (DistinguishedNameOids);
 			while (keys.MoveNext ()) {
 				string oid = (string)keys.Current;
-				string shortName = (string)DictionaryHelper.GetValue (DistinguishedNameOids, oid);
-				if (StringHelper.EqualsIgnoringCase (name, shortName))
+				string shortName = (string)DictionaryHelper.Get (DistinguishedNameOids, oid);
+				if (StringHelper.EqualsIgnoreCase (name, shortName))
 					return oid;
 			}
 			return name;
@@ -506,14 +506,14 @@ namespace Ixvazo {
 			if (privateKey != null) {
 				domain = privateKey.GetCurveParameters ();
 				curveId = EcKey.CurveIdFromParameters (domain);
-				key.privateScalar = CertificateKey.FitToSize (GetBytesOrNull (privateKey.GetPrivateValue ()), CertificateKey.GetCoordinateSize (curveId));
+				key.privateScalar = CertificateKey.PadLeft (GetBytesOrNull (privateKey.GetPrivateValue ()), CertificateKey.GetFieldSize (curveId));
 			}
 			if (publicKey != null) {
 				domain = publicKey.GetCurveParameters ();
 				if (curveId == -1)
 					curveId = EcKey.CurveIdFromParameters (domain);
-				key.publicX = CertificateKey.FitToSize (GetBytesOrNull (publicKey.GetPoint ().AffineX ()), CertificateKey.GetCoordinateSize (curveId));
-				key.publicY = CertificateKey.FitToSize (GetBytesOrNull (publicKey.GetPoint ().AffineY ()), CertificateKey.GetCoordinateSize (curveId));
+				key.publicX = CertificateKey.PadLeft (GetBytesOrNull (publicKey.GetPoint ().AffineX ()), CertificateKey.GetFieldSize (curveId));
+				key.publicY = CertificateKey.PadLeft (GetBytesOrNull (publicKey.GetPoint ().AffineY ()), CertificateKey.GetFieldSize (curveId));
 			}
 			// A domain whose curve cannot be identified is rejected. Returning a key without a
 			// curve id is never allowed.
@@ -593,7 +593,7 @@ namespace Ixvazo {
 				AppendXmlElement (builder, "D", parameters.D);
 			}
 			builder.AppendText ("</RSAKeyValue>");
-			return builder.GetString ();
+			return builder.ToText ();
 		}
 
 		public static string DsaToXml (DSAParameters parameters, bool includePrivate) {
@@ -608,7 +608,7 @@ namespace Ixvazo {
 			if (includePrivate)
 				AppendXmlElement (builder, "X", parameters.X);
 			builder.AppendText ("</DSAKeyValue>");
-			return builder.GetString ();
+			return builder.ToText ();
 		}
 
 		private static void AppendXmlElement (TextBuffer2 builder, string name, byte[] data) {
@@ -617,14 +617,14 @@ namespace Ixvazo {
 			if (data == null || data.Length == 0)
 				return;
 			builder.AppendText ("<" + name + ">");
-			builder.AppendText (StringHelper.GetAsciiString (StringHelper.ToBase64Bytes (data, false)));
+			builder.AppendText (StringHelper.ToText (StringHelper.EncodeBase64 (data, false)));
 			builder.AppendText ("</" + name + ">");
 		}
 
 		private static byte[] GetBytesOrNull (BigIntegerValue value) {
 			if (value == null)
 				return null;
-			return value.ToSignedBytes ();
+			return value.ToByteArray ();
 		}
 
 		public static byte[] ReadFileBytes (string path) {
@@ -673,21 +673,21 @@ namespace Ixvazo {
 				hash = CryptoUtilities.CreateHashAlgorithm (algorithm).ComputeHash (data);
 			} catch (Exception) {
 			}
-			return StringHelper.GetLatin1String (StringHelper.EncodeByCode (8, hash, 0, hash.Length));
+			return StringHelper.GetString (StringHelper.EncodeByCode (8, hash, 0, hash.Length));
 		}
 
 		protected internal static byte[] NormalizePrivateKeyBytes (byte[] data) {
-			MatchResult match = PemRegex.Match (StringHelper.GetAsciiString (data));
+			MatchResult match = PemRegex.Match (StringHelper.ToText (data));
 			if (!match.HasMatch ())
 				return data;
 			// Group 9 is the base64 body of a PEM block. Data that does not match the pattern is
 			// returned unchanged.
-			return EnsureLeadingZero (StringHelper.GetAsciiBytes (match.GetGroup (9)));
+			return EnsureLeadingZero (StringHelper.FromHexString (match.GetGroup (9)));
 		}
 
 		public static byte[] EnsureLeadingZero (byte[] data) {
-			if (!StringHelper.IsBinary (data))
-				data = StringHelper.DecodeByCode (1, data);
+			if (!StringHelper.IsBinaryEncoding (data))
+				data = StringHelper.DecodeText (1, data);
 			return data;
 		}
 
@@ -697,7 +697,7 @@ namespace Ixvazo {
 
 		public static byte[] DecryptWithAlgorithm (byte[] data, string password, string algorithm, byte[] salt, bool deriveIv, string hashName, int iterations, byte[] explicitIv) {
 			// A null algorithm, or "none", returns the data untouched.
-			if (algorithm != null && !StringHelper.EqualsIgnoringCase (algorithm, "none")) {
+			if (algorithm != null && !StringHelper.EqualsIgnoreCase (algorithm, "none")) {
 				SymmetricAlgorithm cipher = null;
 				byte[] key = null;
 				byte[] derivedIv = null;
@@ -712,16 +712,16 @@ namespace Ixvazo {
 					keyLength = 24;
 					if (algorithm.Equals ("DES-EDE3-CBC"))
 						padding = PaddingMode.PKCS7;
-				} else if (StringHelper.EqualsIgnoringCase (algorithm, "AES-128-CBC")) {
+				} else if (StringHelper.EqualsIgnoreCase (algorithm, "AES-128-CBC")) {
 					cipherName = "aes";
 					keyLength = AesBlockSize;
 					padding = PaddingMode.PKCS7;
-				} else if (StringHelper.EqualsIgnoringCase (algorithm, "AES-256-CBC")) {
+				} else if (StringHelper.EqualsIgnoreCase (algorithm, "AES-256-CBC")) {
 					cipherName = "aes";
 					keyLength = 32;
 					padding = PaddingMode.PKCS7;
-				} else if (StringHelper.EqualsIgnoringCase (algorithm, "DES-CBC") || StringHelper.EqualsIgnoringCase (algorithm, "RC2-CBC")) {
-					cipherName = StringHelper.EqualsIgnoringCase (algorithm, "DES-CBC") ? "des" : "rc2";
+				} else if (StringHelper.EqualsIgnoreCase (algorithm, "DES-CBC") || StringHelper.EqualsIgnoreCase (algorithm, "RC2-CBC")) {
+					cipherName = StringHelper.EqualsIgnoreCase (algorithm, "DES-CBC") ? "des" : "rc2";
 					keyLength = AesBlockSize;
 					padding = PaddingMode.PKCS7;
 					splitKey = true;
@@ -735,7 +735,7 @@ namespace Ixvazo {
 				try {
 					cipher = CryptoUtilities.CreateSymmetricAlgorithm (cipherName);
 				} catch (Exception ex) {
-					throw new PgpException (271, PgpException.GetExceptionMessage (ex));
+					throw new PgpException (271, PgpException.GetMessage (ex));
 				}
 				CryptoUtilities.SetCipherMode (cipher, algorithm.EndsWith ("CFB", StringComparison.Ordinal) ? CipherMode.CFB : CipherMode.CBC);
 				CryptoUtilities.SetPaddingMode (cipher, padding);
@@ -743,15 +743,15 @@ namespace Ixvazo {
 					byte[] saltBytes = salt;
 					// A hash name containing "hmac" selects the PBKDF2-style derivation with the
 					// full salt. Every other name uses PBKDF1, which is refused in FIPS mode.
-					if (!StringHelper.IsEmptyOrNull (hashName) && hashName.Contains ("hmac"))
-						key = CryptoUtilities.DeriveKeyCore (iterations, hashName, StringHelper.GetLatin1Bytes (password), saltBytes, key.Length);
+					if (!StringHelper.IsEmpty (hashName) && hashName.Contains ("hmac"))
+						key = CryptoUtilities.DeriveKeyCore (iterations, hashName, StringHelper.GetBytes (password), saltBytes, key.Length);
 					else {
 						if (SecurityProvider.FipsCompliantEnabled)
 							throw new PgpException (271, "PBKDF1 is not supported in FIPS approved mode");
 						// PBKDF1 uses at most 8 salt bytes. For example, a 16-byte AES DEK-Info IV
 						// is used in full as the IV but only its first 8 bytes as the salt.
 						if (salt != null && salt.Length > 8)
-							saltBytes = StringHelper.CopyBytes (salt, 0, 8);
+							saltBytes = StringHelper.CopyRange (salt, 0, 8);
 						Pbkdf1Deriver deriver = new Pbkdf1Deriver ();
 						if (hashName != null)
 							deriver.SetHashName (hashName);
@@ -765,8 +765,8 @@ namespace Ixvazo {
 					if (explicitIv != null && explicitIv.Length != 0)
 						iv = explicitIv;
 					if (splitKey) {
-						iv = StringHelper.CopyBytes (key, 8, 8);
-						key = StringHelper.CopyBytes (key, 0, 8);
+						iv = StringHelper.CopyRange (key, 8, 8);
+						key = StringHelper.CopyRange (key, 0, 8);
 					}
 					lock (LockObject) {
 						data = cipher.CreateDecryptor (key, iv).TransformFinalBlock (data, 0, data.Length);
@@ -774,7 +774,7 @@ namespace Ixvazo {
 				} catch (Exception ex) {
 					// Every failure, including a wrong password showing up as a padding error, is
 					// reported as code 271 with the inner exception kept.
-					string message = "Cannot open certificate store: Could not decrypt data (" + PgpException.GetExceptionMessage (ex) + ").";
+					string message = "Cannot open certificate store: Could not decrypt data (" + PgpException.GetMessage (ex) + ").";
 					throw new PgpException (ex, 271, message);
 				}
 			}
@@ -793,13 +793,13 @@ namespace Ixvazo {
 			string cipherName = "";
 			int keyLength = 0;
 			// A null or empty algorithm falls back to 3DES with a 24-byte key.
-			if (StringHelper.IsEmptyOrNull (algorithm) || algorithm.Equals ("DES-EDE3-CBC") || algorithm.Equals ("3des-cbc") || algorithm.Equals ("DES-EDE3-CFB")) {
+			if (StringHelper.IsEmpty (algorithm) || algorithm.Equals ("DES-EDE3-CBC") || algorithm.Equals ("3des-cbc") || algorithm.Equals ("DES-EDE3-CFB")) {
 				cipherName = "3des";
 				keyLength = 24;
-			} else if (StringHelper.EqualsIgnoringCase (algorithm, "AES-128-CBC")) {
+			} else if (StringHelper.EqualsIgnoreCase (algorithm, "AES-128-CBC")) {
 				cipherName = "aes";
 				keyLength = AesBlockSize;
-			} else if (StringHelper.EqualsIgnoringCase (algorithm, "AES-256-CBC")) {
+			} else if (StringHelper.EqualsIgnoreCase (algorithm, "AES-256-CBC")) {
 				cipherName = "aes";
 				keyLength = 32;
 			} else {
@@ -812,7 +812,7 @@ namespace Ixvazo {
 			try {
 				cipher = CryptoUtilities.CreateSymmetricAlgorithm (cipherName);
 			} catch (Exception ex) {
-				throw new PgpException (271, PgpException.GetExceptionMessage (ex));
+				throw new PgpException (271, PgpException.GetMessage (ex));
 			}
 			CryptoUtilities.SetCipherMode (cipher, algorithm.EndsWith ("CFB", StringComparison.Ordinal) ? CipherMode.CFB : CipherMode.CBC);
 			CryptoUtilities.SetPaddingMode (cipher, PaddingMode.PKCS7);
@@ -824,7 +824,7 @@ namespace Ixvazo {
 				// The salt is cut to 8 bytes for the key derivation, but the untrimmed salt is
 				// still used as the IV below.
 				if (salt != null && salt.Length > 8)
-					deriver.SetSalt (StringHelper.CopyBytes (salt, 0, 8));
+					deriver.SetSalt (StringHelper.CopyRange (salt, 0, 8));
 				else
 					deriver.SetSalt (salt);
 				deriver.DeriveSplit (iterations, key, null, deriveIv);
@@ -833,7 +833,7 @@ namespace Ixvazo {
 					iv = explicitIv;
 				data = cipher.CreateEncryptor (key, iv).TransformFinalBlock (data, 0, data.Length);
 			} catch (Exception ex) {
-				string message = "Could not encrypt data (" + PgpException.GetExceptionMessage (ex) + ").";
+				string message = "Could not encrypt data (" + PgpException.GetMessage (ex) + ").";
 				throw new PgpException (271, message);
 			}
 			return data;
@@ -844,7 +844,7 @@ namespace Ixvazo {
 			// as hex in DEK-Info so that decryption can recover both.
 			byte[] salt = CryptoUtilities.GenerateRandomBytes (8);
 			byte[] encrypted = EncryptWithAlgorithm (data, password, salt);
-			string header = "Proc-Type: 4,ENCRYPTED\r\nDEK-Info: DES-EDE3-CBC," + StringHelper.GetAsciiString (StringHelper.EncodeByCode (8, salt, true)) + "\r\n\r\n";
+			string header = "Proc-Type: 4,ENCRYPTED\r\nDEK-Info: DES-EDE3-CBC," + StringHelper.ToText (StringHelper.EncodeByCode (8, salt, true)) + "\r\n\r\n";
 			// Output lines are 64 characters wide.
 			return StringHelper.EncodeArmored (encrypted, label, 5, 64, header);
 		}
@@ -855,14 +855,14 @@ namespace Ixvazo {
 		/// must be at least 48 bytes long.
 		/// </summary>
 		public static byte[] DecryptPkcs8Block (byte[] data, byte[] keyMaterial, string password, string algorithm) {
-			if (algorithm != null && !StringHelper.EqualsIgnoringCase (algorithm, "none")) {
+			if (algorithm != null && !StringHelper.EqualsIgnoreCase (algorithm, "none")) {
 				algorithm = algorithm.ToLower (CultureInfo.InvariantCulture);
 				SymmetricAlgorithm cipher = null;
 				if (algorithm.Equals ("aes256-cbc")) {
 					try {
 						cipher = CryptoUtilities.CreateSymmetricAlgorithm ("aes");
 					} catch (Exception ex) {
-						throw new PgpException (271, PgpException.GetExceptionMessage (ex));
+						throw new PgpException (271, PgpException.GetMessage (ex));
 					}
 					CryptoUtilities.SetCipherMode (cipher, CipherMode.CBC);
 					try {
@@ -873,7 +873,7 @@ namespace Ixvazo {
 							SystemUtils.CopyElements (keyMaterial, 0, key, 0, 32);
 							SystemUtils.CopyElements (keyMaterial, 32, iv, 0, AesBlockSize);
 						} else {
-							byte[] passwordBytes = StringHelper.GetLatin1Bytes (password);
+							byte[] passwordBytes = StringHelper.GetBytes (password);
 							HashAlgorithm sha = CryptoUtilities.CreateHashAlgorithm ("SHA1");
 							// Key = SHA-1(00 00 00 00 || password), first 20 bytes, followed by
 							// SHA-1(00 00 00 01 || password), first 12 bytes, giving 20 + 12 = 32
@@ -881,19 +881,19 @@ namespace Ixvazo {
 							// those bytes are overwritten afterwards.
 							sha.TransformBlock (new byte[4], 0, 4, key, 0);
 							sha.TransformFinalBlock (passwordBytes, 0, passwordBytes.Length);
-							DictionaryHelper.CopyArray (CryptoUtilities.GetHashValue (sha), 0, key, 0, IvBlockBytes);
+							DictionaryHelper.Copy (CryptoUtilities.GetHashValue (sha), 0, key, 0, IvBlockBytes);
 							// The hash must be reset before the second counter block, or the
 							// second digest would continue the first.
 							sha.Initialize ();
 							sha.TransformBlock (new byte[] { 0, 0, 0, 1 }, 0, 4, key, IvBlockBytes);
 							sha.TransformFinalBlock (passwordBytes, 0, passwordBytes.Length);
-							DictionaryHelper.CopyArray (CryptoUtilities.GetHashValue (sha), 0, key, IvBlockBytes, HeaderLengthOffset);
+							DictionaryHelper.Copy (CryptoUtilities.GetHashValue (sha), 0, key, IvBlockBytes, HeaderLengthOffset);
 						}
 						lock (LockObject) {
 							data = cipher.CreateDecryptor (key, iv).TransformFinalBlock (data, 0, data.Length);
 						}
 					} catch (Exception ex) {
-						string message = "Cannot open certificate store: Could not decrypt data (" + PgpException.GetExceptionMessage (ex) + ").";
+						string message = "Cannot open certificate store: Could not decrypt data (" + PgpException.GetMessage (ex) + ").";
 						throw new PgpException (ex, 271, message);
 					}
 				} else {
@@ -953,16 +953,16 @@ namespace Ixvazo {
 			info.Version.Value = 0;
 			// In this branch, the private value is wrapped in an OCTET STRING and the algorithm
 			// OID carries no parameters.
-			if (key.IsEdDsaCurve ()) {
+			if (key.IsEdwardsCurve ()) {
 				BerCodec writer = new BerCodec ();
 				writer.WriteOctetString (key.rawPrivateKey);
 				info.PrivateKey.content = writer.GetEncodedBytes ();
-				info.PrivateKeyAlgorithm.Algorithm.objectId = key.GetCurveOid ();
+				info.PrivateKeyAlgorithm.Algorithm.objectId = key.GetAlgorithmOid ();
 				info.PrivateKeyAlgorithm.Parameters.includeHeader = false;
 				info.Attributes.includeHeader = false;
 				// When a public key is present it is written as context tag 129 after the other
 				// fields, and the version becomes 1 to mark the extra field.
-				if (key.HasPublicValue ()) {
+				if (key.HasPublicKey ()) {
 					info.Version.Value = 1;
 					BerCodec publicWriter = new BerCodec ();
 					publicWriter.WriteBytesWithTag (key.rawPublicKey, 129);
@@ -974,16 +974,16 @@ namespace Ixvazo {
 				// curve, [1] (tag 161) BIT STRING public point }.
 				writer.BeginSequence ();
 				writer.WriteInteger (1);
-				byte[] privateValue = CertificateKey.FitToSize (key.privateScalar, CertificateKey.GetCoordinateSize (key.GetCurveId ()));
+				byte[] privateValue = CertificateKey.PadLeft (key.privateScalar, CertificateKey.GetFieldSize (key.GetCurveId ()));
 				writer.WriteBytesWithTag (privateValue, 4);
-				byte[] publicPoint = key.EncodePublicPoint (false);
+				byte[] publicPoint = key.EncodePoint (false);
 				writer.BeginConstructed (161);
 				writer.WriteUnsignedBytes (publicPoint, 3);
 				writer.EndConstructed ();
 				writer.EndSequence ();
 				info.PrivateKey.content = writer.GetEncodedBytes ();
 				Asn1ObjectId curveOid = new Asn1ObjectId ();
-				curveOid.objectId = key.GetCurveOid ();
+				curveOid.objectId = key.GetAlgorithmOid ();
 				// id-ecPublicKey, with the named curve OID as its parameter.
 				info.PrivateKeyAlgorithm.Algorithm.objectId = "1.2.840.10045.2.1";
 				info.PrivateKeyAlgorithm.Parameters = curveOid;
@@ -995,7 +995,7 @@ namespace Ixvazo {
 		public static byte[] CreateKeyBytes (string subject, int serial, string password, int startOffset, int duration, CertificateManager2 issuer, SessionSettings settings, ObjectList extensions, int keyLength, string options, string algorithm) {
 			// With no algorithm given, the issuer's key type decides first, then the settings
 			// realm. RSA is the default when neither matches.
-			if (StringHelper.IsEmptyOrNull (algorithm)) {
+			if (StringHelper.IsEmpty (algorithm)) {
 				algorithm = "RSA";
 				if (issuer != null && issuer.GetKeyAlgorithmName ().Equals ("X957_DSA"))
 					algorithm = "DSA";

@@ -22,9 +22,9 @@ internal sealed class CertificateExchange {
 	 * Clears all data in this object.
 	 */
 	public void Reset() {
-		requestId.ClearContent();
-		partnerName.ClearContent();
-		messageOriginated.ClearContent();
+		requestId.Clear();
+		partnerName.Clear();
+		messageOriginated.Clear();
 		trustItems.Clear();
 	}
 
@@ -32,24 +32,24 @@ internal sealed class CertificateExchange {
 	 * Returns the request ID, creating one when none is set.
 	 */
 	public string GetRequestId() {
-		if (requestId.ByteCount() == 0) {
-			requestId.SetContent(CreateRequestId());
+		if (requestId.GetLength() == 0) {
+			requestId.SetText(CreateRequestId());
 		}
-		return requestId.ToText();
+		return requestId.GetText();
 	}
 
 	/*
 	 * Returns the AS2 name of the trading partner.
 	 */
 	public string GetPartnerName() {
-		return partnerName.ToText();
+		return partnerName.GetText();
 	}
 
 	/*
 	 * Returns the date time stamp.
 	 */
 	public string GetMessageOriginated() {
-		return messageOriginated.ToText();
+		return messageOriginated.GetText();
 	}
 
 	/*
@@ -70,21 +70,21 @@ internal sealed class CertificateExchange {
 	 * Sets the request ID.
 	 */
 	public void SetRequestId(string value) {
-		requestId.SetContent(value);
+		requestId.SetText(value);
 	}
 
 	/*
 	 * Sets the AS2 name of the trading partner.
 	 */
 	public void SetPartnerName(string value) {
-		partnerName.SetContent(value);
+		partnerName.SetText(value);
 	}
 
 	/*
 	 * Set the date time stamp.
 	 */
 	public void SetMessageOriginated(string value) {
-		messageOriginated.SetContent(value);
+		messageOriginated.SetText(value);
 	}
 
 	/*
@@ -106,7 +106,7 @@ internal sealed class CertificateExchange {
 				"   xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"\r\n");
 		text.AppendText("   requestId=\"" + this.GetRequestId() + "\">\r\n");
 		text.AppendText("  <TradingPartnerInfo>\r\n");
-		text.AppendText("    <Name qualifier=\"AS2\">" + partnerName.ToText() + "</Name>\r\n");
+		text.AppendText("    <Name qualifier=\"AS2\">" + partnerName.GetText() + "</Name>\r\n");
 		text.AppendText("    <MessageOriginated>\r\n");
 		text.AppendText("      " + FormatMessageOriginated() + "\r\n");
 		text.AppendText("    </MessageOriginated>\r\n");
@@ -115,7 +115,7 @@ internal sealed class CertificateExchange {
 			text.AppendText(((CertificateTrustInfo)trustItems.Get(index)).BuildTrustRequestXml(includeTrust));
 		}
 		text.AppendText("</EDIINTCertificateExchangeRequest>");
-		return text.GetString();
+		return text.ToText();
 	}
 
 	/*
@@ -130,7 +130,7 @@ internal sealed class CertificateExchange {
 				"   xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"\r\n");
 		text.AppendText("   requestId=\"" + this.GetRequestId() + "\">\r\n");
 		text.AppendText("  <TradingPartnerInfo>\r\n");
-		text.AppendText("    <Name qualifier=\"AS2\">" + partnerName.ToText() + "</Name>\r\n");
+		text.AppendText("    <Name qualifier=\"AS2\">" + partnerName.GetText() + "</Name>\r\n");
 		text.AppendText("    <MessageOriginated>\r\n");
 		text.AppendText("      " + FormatMessageOriginated() + "\r\n");
 		text.AppendText("    </MessageOriginated>\r\n");
@@ -139,7 +139,7 @@ internal sealed class CertificateExchange {
 			text.AppendText(((CertificateTrustInfo)trustItems.Get(index)).BuildTrustResponseXml(includeTrust));
 		}
 		text.AppendText("</EDIINTCertificateExchangeResponse>\r\n");
-		return text.GetString();
+		return text.ToText();
 	}
 
 	/*
@@ -165,14 +165,14 @@ internal sealed class CertificateExchange {
 	 */
 	public void SetTrustItemContent(string contentId, byte[] data, string password) {
 		if (contentId.StartsWith("<", StringComparison.Ordinal)) {
-			contentId = StringHelper.SubstringStartingAt(contentId, 1);
+			contentId = StringHelper.Substring(contentId, 1);
 		}
 		if (contentId.EndsWith(">", StringComparison.Ordinal)) {
-			contentId = StringHelper.SubstringBetween(contentId, 0, contentId.Length-1);
+			contentId = StringHelper.Substring(contentId, 0, contentId.Length-1);
 		}
 		for (int index = 0; index < trustItems.GetCount(); index++) {
 			CertificateTrustInfo item = (CertificateTrustInfo)trustItems.Get(index);
-			if (StringHelper.EqualsIgnoringCase(contentId, item.GetCertificateContentId())) {
+			if (StringHelper.EqualsIgnoreCase(contentId, item.GetCertificateContentId())) {
 				item.SelectCertificateFromP7b(data, password);
 				return;
 			}
@@ -195,7 +195,7 @@ internal sealed class CertificateExchange {
 			int count = parser.GetNodeIndex();
 			for (int index = 0; index < count; index++) {
 				XmlNode node = (XmlNode)parser.GetChildNodes().Get(index);
-				if (StringHelper.EqualsIgnoringCase(node.GetLocalName(), "TrustRequest")) {
+				if (StringHelper.EqualsIgnoreCase(node.GetLocalName(), "TrustRequest")) {
 					String fragment = parser.GetRange(node.line, node.column);
 					trustItems.Add(new CertificateTrustInfo(false));
 					((CertificateTrustInfo)trustItems.Get(trustItems.GetCount() - 1)).ParseTrustRequest(fragment);
@@ -220,7 +220,7 @@ internal sealed class CertificateExchange {
 			int count = parser.GetNodeIndex();
 			for (int index = 0; index < count; index++) {
 				XmlNode node = (XmlNode)parser.GetChildNodes().Get(index);
-				if (StringHelper.EqualsIgnoringCase(node.GetLocalName(), "TrustResponse")) {
+				if (StringHelper.EqualsIgnoreCase(node.GetLocalName(), "TrustResponse")) {
 					String fragment = parser.GetRange(node.line, node.column);
 					trustItems.Add(new CertificateTrustInfo(false));
 					((CertificateTrustInfo)trustItems.Get(trustItems.GetCount() - 1)).ParseTrustResponse(fragment);
@@ -233,13 +233,13 @@ internal sealed class CertificateExchange {
 	 * Utility method to format the message originate date
 	 */
 	private string FormatMessageOriginated() {
-		if (messageOriginated.ByteCount() == 0) {
+		if (messageOriginated.GetLength() == 0) {
 			SyndicationDate date = new SyndicationDate();
 			String text = date.Format("") + date.GetOffsetString();
-			messageOriginated.SetContent(text);
-			return messageOriginated.ToText();
+			messageOriginated.SetText(text);
+			return messageOriginated.GetText();
 		} else {
-			return messageOriginated.ToText();
+			return messageOriginated.GetText();
 		}
 	}
 
@@ -247,7 +247,7 @@ internal sealed class CertificateExchange {
 	 * Creates a new request ID.
 	 */
 	public static string CreateRequestId() {
-		return StringHelper.NewGuidString();
+		return StringHelper.NewUniqueId();
 	}
 
 	/* Request ID */

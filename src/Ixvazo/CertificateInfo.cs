@@ -22,9 +22,9 @@ namespace Ixvazo
 		{
 			quota = 0;
 			usage = 0;
-			eTag.ClearContent();
-			lastModified.ClearContent();
-			name.ClearContent();
+			eTag.Clear();
+			lastModified.Clear();
+			name.Clear();
 		}
 		
 		/// <summary>
@@ -33,7 +33,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetETag()
 		{
-			return eTag.ToText();
+			return eTag.GetText();
 		}
 		
 		/// <summary>
@@ -42,7 +42,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetETag(System.String theValue)
 		{
-			eTag.SetContent(theValue);
+			eTag.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -51,7 +51,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetLastModified()
 		{
-			return lastModified.ToText();
+			return lastModified.GetText();
 		}
 		
 		/// <summary>
@@ -60,7 +60,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetLastModified(System.String theValue)
 		{
-			lastModified.SetContent(theValue);
+			lastModified.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -69,7 +69,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetName()
 		{
-			return name.ToText();
+			return name.GetText();
 		}
 		
 		/// <summary>
@@ -78,7 +78,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetName(System.String theValue)
 		{
-			name.SetContent(theValue);
+			name.SetText(theValue);
 		}
 		
 		/// <summary>

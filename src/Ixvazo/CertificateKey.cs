@@ -74,9 +74,9 @@ namespace Ixvazo
 		public CertificateKey(int curveId, byte[] publicValue)
 		{
 			this.curveId = curveId;
-			if (this.IsShortWeierstrass())
+			if (this.IsWeierstrassCurve())
 			{
-				this.ReadEncodedPoint(publicValue);
+				this.SetPublicKey(publicValue);
 			}
 			else
 			{
@@ -281,13 +281,13 @@ namespace Ixvazo
 
 		public static int GetFieldSizeBytes(int curveId)
 		{
-			return GetCoordinateSize(curveId);
+			return GetFieldSize(curveId);
 		}
 
 		/// <summary>Coordinate (or raw key) size in bytes of this key's curve.</summary>
 		public int GetCoordinateSize()
 		{
-			return GetCoordinateSize(this.curveId);
+			return GetFieldSize(this.curveId);
 		}
 
 		public int GetKeySize()
@@ -315,7 +315,7 @@ namespace Ixvazo
 
 		public void SetCurveOid(string oid)
 		{
-			this.SetCurveFromOid(oid);
+			this.SetAlgorithm(oid);
 		}
 
 		public void SetAlgorithm(string oid)
@@ -402,7 +402,7 @@ namespace Ixvazo
 		/// <summary>Whether the public value is present.</summary>
 		public bool HasPublicValue()
 		{
-			if (this.IsShortWeierstrass())
+			if (this.IsWeierstrassCurve())
 			{
 				return !IsEmpty(this.publicX) && !IsEmpty(this.publicY);
 			}
@@ -416,7 +416,7 @@ namespace Ixvazo
 
 		public bool HasPrivateKey()
 		{
-			if (this.IsShortWeierstrass())
+			if (this.IsWeierstrassCurve())
 			{
 				return !IsEmpty(this.privateScalar);
 			}
@@ -459,7 +459,7 @@ namespace Ixvazo
 		/// </summary>
 		public byte[] EncodePublicPoint(bool compressed)
 		{
-			if (!this.IsShortWeierstrass())
+			if (!this.IsWeierstrassCurve())
 			{
 				return this.rawPublicKey;
 			}
@@ -467,9 +467,9 @@ namespace Ixvazo
 			{
 				throw new PgpException(280, "The key has no public point.");
 			}
-			int size = this.GetCoordinateSize();
-			byte[] x = FitToSize(TrimZeros(this.publicX), size);
-			byte[] y = FitToSize(TrimZeros(this.publicY), size);
+			int size = this.GetKeySize();
+			byte[] x = PadLeft(TrimZeros(this.publicX), size);
+			byte[] y = PadLeft(TrimZeros(this.publicY), size);
 			if (compressed)
 			{
 				byte[] shortForm = new byte[1 + size];
@@ -486,7 +486,7 @@ namespace Ixvazo
 
 		public byte[] GetEncodedPoint(bool compressed)
 		{
-			return this.EncodePublicPoint(compressed);
+			return this.EncodePoint(compressed);
 		}
 
 		public byte[] EncodePoint(bool compressed)
@@ -500,7 +500,7 @@ namespace Ixvazo
 		/// </summary>
 		public void ReadEncodedPoint(byte[] point)
 		{
-			if (!this.IsShortWeierstrass())
+			if (!this.IsWeierstrassCurve())
 			{
 				this.rawPublicKey = point;
 				return;
@@ -509,7 +509,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(280, "Invalid encoded point.");
 			}
-			int size = this.GetCoordinateSize();
+			int size = this.GetKeySize();
 			if (point[0] == 4 && point.Length == 1 + size * 2)
 			{
 				this.publicX = new byte[size];
@@ -544,17 +544,17 @@ namespace Ixvazo
 
 		public void SetEncodedPoint(byte[] point)
 		{
-			this.ReadEncodedPoint(point);
+			this.SetPublicKey(point);
 		}
 
 		public void ImportPublicPoint(byte[] point)
 		{
-			this.ReadEncodedPoint(point);
+			this.SetPublicKey(point);
 		}
 
 		public void DecodePoint(byte[] point)
 		{
-			this.ReadEncodedPoint(point);
+			this.SetPublicKey(point);
 		}
 
 		public void SetPublicKey(byte[] point)
@@ -600,16 +600,16 @@ namespace Ixvazo
 		/// </summary>
 		public bool IsValid(bool checkPrivate)
 		{
-			int size = this.GetCoordinateSize();
+			int size = this.GetKeySize();
 			if (size == 0)
 			{
 				return false;
 			}
 			try
 			{
-				if (this.IsShortWeierstrass())
+				if (this.IsWeierstrassCurve())
 				{
-					if (!this.HasPublicValue())
+					if (!this.HasPublicKey())
 					{
 						return false;
 					}
@@ -638,7 +638,7 @@ namespace Ixvazo
 					return true;
 				}
 				int publicSize = this.curveId == CurveEd448 ? 57 : size;
-				if (!this.HasPublicValue() || this.rawPublicKey.Length != publicSize)
+				if (!this.HasPublicKey() || this.rawPublicKey.Length != publicSize)
 				{
 					return false;
 				}
@@ -662,7 +662,7 @@ namespace Ixvazo
 		/// <summary>Derives rawPublicKey from rawPrivateKey for Edwards and Montgomery keys.</summary>
 		public void DerivePublicKey()
 		{
-			if (this.IsShortWeierstrass())
+			if (this.IsWeierstrassCurve())
 			{
 				throw new PgpException(280, "Cannot compute the public key of this curve.");
 			}
@@ -681,9 +681,9 @@ namespace Ixvazo
 		/// <summary>Fills in a missing public key from the private key.</summary>
 		public void Initialize()
 		{
-			if (!this.IsShortWeierstrass() && IsEmpty(this.rawPublicKey) && !IsEmpty(this.rawPrivateKey))
+			if (!this.IsWeierstrassCurve() && IsEmpty(this.rawPublicKey) && !IsEmpty(this.rawPrivateKey))
 			{
-				this.DerivePublicKey();
+				this.ComputePublicKey();
 			}
 		}
 
@@ -698,19 +698,19 @@ namespace Ixvazo
 		{
 			CertificateKey key = new CertificateKey();
 			key.curveId = curveId;
-			if (key.IsShortWeierstrass())
+			if (key.IsWeierstrassCurve())
 			{
 				using (ECDiffieHellman generator = ECDiffieHellman.Create(GetNamedCurve(curveId)))
 				{
 					ECParameters parameters = generator.ExportParameters(true);
-					int size = key.GetCoordinateSize();
-					key.publicX = FitToSize(parameters.Q.X, size);
-					key.publicY = FitToSize(parameters.Q.Y, size);
-					key.privateScalar = FitToSize(parameters.D, size);
+					int size = key.GetKeySize();
+					key.publicX = PadLeft(parameters.Q.X, size);
+					key.publicY = PadLeft(parameters.Q.Y, size);
+					key.privateScalar = PadLeft(parameters.D, size);
 				}
 				return key;
 			}
-			int length = GetCoordinateSize(curveId);
+			int length = GetFieldSize(curveId);
 			if (length == 0)
 			{
 				throw new PgpException(280, "Unsupported curve.");
@@ -718,7 +718,7 @@ namespace Ixvazo
 			byte[] secret = new byte[length];
 			RandomNumberGenerator.Fill(secret);
 			key.rawPrivateKey = secret;
-			key.DerivePublicKey();
+			key.ComputePublicKey();
 			return key;
 		}
 
@@ -814,7 +814,7 @@ namespace Ixvazo
 
 		private static byte[] ToBytes(Numeric value, int size)
 		{
-			return FitToSize(value.IsZero ? new byte[] { 0 } : value.ToByteArray(true, true), size);
+			return PadLeft(value.IsZero ? new byte[] { 0 } : value.ToByteArray(true, true), size);
 		}
 
 		private static Numeric Mod(Numeric value, Numeric modulus)

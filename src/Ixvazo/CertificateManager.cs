@@ -73,7 +73,7 @@ namespace Ixvazo {
         
         private string csp = "Microsoft Base Cryptographic Provider v1.0";
         
-        private byte[] storeData = StringHelper.GetLatin1Bytes("MY");
+        private byte[] storeData = StringHelper.GetBytes("MY");
         
         private byte[] exportedCert = SecurityProvider.EmptyBytes;
         
@@ -116,7 +116,7 @@ namespace Ixvazo {
         }
         
         private string DecodeText(byte[] data) {
-            return StringHelper.GetLatin1String(StringHelper.EncodeByCode(8, data));
+            return StringHelper.GetString(StringHelper.Encode(8, data));
         }
         
         internal ObjectList GetCertificateChain() {
@@ -155,7 +155,7 @@ namespace Ixvazo {
         /// the caller's array are not read from here.
         /// </summary>
         internal void SetCertificateData(byte[] data, int offset, int length) {
-            this.storeData = StringHelper.CopyBytes(data, offset, length);
+            this.storeData = StringHelper.CopyRange(data, offset, length);
         }
         
         internal byte[] GetCertificateBytes() {
@@ -274,7 +274,7 @@ namespace Ixvazo {
         /// exactly as stored.
         /// </summary>
         internal string GetCertificateOutputFormat() {
-            if (StringHelper.EqualsIgnoringCase(this.certificateOutputFormat, "OpenSSHPublicKey")) {
+            if (StringHelper.EqualsIgnoreCase(this.certificateOutputFormat, "OpenSSHPublicKey")) {
                 return "OpenSSH";
             }
             return this.certificateOutputFormat;
@@ -308,7 +308,7 @@ namespace Ixvazo {
                 if (property.IsValueless()) {
                     return this.GetCsp();
                 }
-                this.SetCsp(property.GetValue());
+                this.SetCsp(property.GetRawValue());
             }
             else if (property.IsNamed("CertKeyType")) {
                 if (property.IsValueless()) {
@@ -342,7 +342,7 @@ namespace Ixvazo {
                 if (property.IsValueless()) {
                     return this.certComment;
                 }
-                this.certComment = property.GetValue();
+                this.certComment = property.GetRawValue();
             }
             else if (property.IsNamed("ImportCertAction")) {
                 if (property.IsValueless()) {
@@ -354,13 +354,13 @@ namespace Ixvazo {
                 if (property.IsValueless()) {
                     return this.GetSyncLock();
                 }
-                this.ParseLong(property.GetValue());
+                this.ParseLong(property.GetRawValue());
             }
             else if (property.IsNamed("CertPublicKeyAlgorithm")) {
                 if (property.IsValueless()) {
                     return this.GetPublicKeyAlgorithm();
                 }
-                this.SetPublicKeyAlgorithm(property.GetValue());
+                this.SetPublicKeyAlgorithm(property.GetRawValue());
             }
             else if (property.IsNamed("ReplaceKey")) {
                 if (property.IsValueless()) {
@@ -429,7 +429,7 @@ namespace Ixvazo {
                     bool writable = this.certificate.IsWritable();
                     try {
                         this.certificate.SetWritable(true);
-                        this.certificate.SetKeyUsageName(property.GetValue());
+                        this.certificate.SetKeyUsageName(property.GetRawValue());
                     }
                     finally {
                         this.certificate.SetWritable(writable);
@@ -458,7 +458,7 @@ namespace Ixvazo {
                     bool writable = this.certificate.IsWritable();
                     try {
                         this.certificate.SetWritable(true);
-                        this.certificate.SetSubjectAltNames(property.GetValue());
+                        this.certificate.SetSubjectAltNames(property.GetRawValue());
                     }
                     finally {
                         this.certificate.SetWritable(writable);
@@ -467,7 +467,7 @@ namespace Ixvazo {
                 else {
                     // An empty value becomes null, which removes the pending extension rather than
                     // storing an empty encoding.
-                    byte[] altNames = (StringHelper.IsEmptyOrNull(property.GetValue()) ? null : CertificateEncoding.ParseSubjectAltNames(property.GetValue()).GetEncoded());
+                    byte[] altNames = (StringHelper.IsEmpty(property.GetRawValue()) ? null : CertificateEncoding.ParseSubjectAltNames(property.GetRawValue()).GetEncoded());
                     this.SetCustomExtension("2.5.29.17", altNames);
                 }
             }
@@ -479,14 +479,14 @@ namespace Ixvazo {
                     bool writable = this.certificate.IsWritable();
                     try {
                         this.certificate.SetWritable(true);
-                        this.certificate.SetExtKeyUsage(property.GetValue());
+                        this.certificate.SetExtKeyUsage(property.GetRawValue());
                     }
                     finally {
                         this.certificate.SetWritable(writable);
                     }
                 }
                 else {
-                    byte[] keyUsage = (StringHelper.IsEmptyOrNull(property.GetValue()) ? null : CertificateEncoding.ParseKeyUsage(property.GetValue()));
+                    byte[] keyUsage = (StringHelper.IsEmpty(property.GetRawValue()) ? null : CertificateEncoding.ParseKeyUsage(property.GetRawValue()));
                     this.SetCustomExtension("2.5.29.37", keyUsage);
                 }
             }
@@ -496,15 +496,15 @@ namespace Ixvazo {
             else if (property.IsNamed("ExportedCert")) {
                 // The exported bytes are converted first when StringHelper.IsBinary reports them,
                 // so the result is readable text whether or not the export was encoded.
-                return StringHelper.GetAsciiString(((StringHelper.IsBinary(this.exportedCert) ? StringHelper.EncodeByCode(8, this.exportedCert) : this.exportedCert)));
+                return StringHelper.ToText(((StringHelper.IsBinaryEncoding(this.exportedCert) ? StringHelper.Encode(8, this.exportedCert) : this.exportedCert)));
             }
             else if ((property.IsNamed("SavedCert") && property.IsValueless())) {
-                return StringHelper.GetAsciiString(((StringHelper.IsBinary(this.exportedCert) ? StringHelper.EncodeByCode(8, this.exportedCert) : this.exportedCert)));
+                return StringHelper.ToText(((StringHelper.IsBinaryEncoding(this.exportedCert) ? StringHelper.Encode(8, this.exportedCert) : this.exportedCert)));
             }
             else if (property.IsNamed("JWKAlgorithm")) {
                 if (property.IsValueless()) {
                     if ((this.certificate != null)) {
-                        return ((string)(DictionaryHelper.GetValue(this.certificate.GetAttributes(), ((object)("JWK_2_alg")))));
+                        return ((string)(DictionaryHelper.Get(this.certificate.GetAttributes(), ((object)("JWK_2_alg")))));
                     }
                     return "";
                 }
@@ -518,7 +518,7 @@ namespace Ixvazo {
             else if (property.IsNamed("JWKKeyId")) {
                 if (property.IsValueless()) {
                     if ((this.certificate != null)) {
-                        return ((string)(DictionaryHelper.GetValue(this.certificate.GetAttributes(), ((object)("JWK_2_kid")))));
+                        return ((string)(DictionaryHelper.Get(this.certificate.GetAttributes(), ((object)("JWK_2_kid")))));
                     }
                     return "";
                 }
@@ -530,7 +530,7 @@ namespace Ixvazo {
             else if (property.IsNamed("JWKKeyOps")) {
                 if (property.IsValueless()) {
                     if ((this.certificate != null)) {
-                        return ((string)(DictionaryHelper.GetValue(this.certificate.GetAttributes(), ((object)("JWK_1_key_ops")))));
+                        return ((string)(DictionaryHelper.Get(this.certificate.GetAttributes(), ((object)("JWK_1_key_ops")))));
                     }
                     return "";
                 }
@@ -542,7 +542,7 @@ namespace Ixvazo {
             else if (property.IsNamed("JWKUse")) {
                 if (property.IsValueless()) {
                     if ((this.certificate != null)) {
-                        return ((string)(DictionaryHelper.GetValue(this.certificate.GetAttributes(), ((object)("JWK_2_use")))));
+                        return ((string)(DictionaryHelper.Get(this.certificate.GetAttributes(), ((object)("JWK_2_use")))));
                     }
                     return "";
                 }
@@ -581,7 +581,7 @@ namespace Ixvazo {
                     CertificateEncoding.LoadPemKey(key, property.GetRawValue());
                 }
                 catch (Exception ex) {
-                    throw new PgpException(202, ("Invalid key: " + PgpException.GetExceptionMessage(ex)));
+                    throw new PgpException(202, ("Invalid key: " + PgpException.GetMessage(ex)));
                 }
                 // A key without its private part cannot sign a request, so it is rejected before
                 // anything in the store changes.
@@ -658,11 +658,11 @@ namespace Ixvazo {
                 }
                 RecordedData extension = ((RecordedData)(this.customExtensions.Get(property.GetIndex())));
                 if (property.IsValueless()) {
-                    return StringHelper.ToLowerHex(extension.GetData());
+                    return StringHelper.ToHex(extension.GetData());
                 }
                 // The value is given as text and turned into bytes by StringHelper.DecodeHex; reads
                 // use the matching StringHelper.ToLowerHex.
-                extension.SetData(StringHelper.DecodeHex(property.GetRawValue()));
+                extension.SetData(StringHelper.HexToBytes(property.GetRawValue()));
             }
             else if ((property.IsNamed("X509Algorithm") && property.IsValueless())) {
                 if ((this.certificate != null)) {
@@ -695,7 +695,7 @@ namespace Ixvazo {
             }
             string format = this.GetCertificateOutputFormat();
             Hashtable options = new Hashtable();
-            if (StringHelper.EqualsIgnoringCase("JWK", format)) {
+            if (StringHelper.EqualsIgnoreCase("JWK", format)) {
                 DictionaryHelper.SetValue(options, ((object)("CertAttrs")), ((object)(this.certificate.GetAttributes())));
             }
             if ((this.certComment.Length > 0)) {
@@ -704,7 +704,7 @@ namespace Ixvazo {
             try {
                 // P7B returns the certificate chain blob directly, without going through
                 // ExportKey.
-                if (StringHelper.EqualsIgnoringCase("P7B", format)) {
+                if (StringHelper.EqualsIgnoreCase("P7B", format)) {
                     this.exportedCert = this.certificate.GetChainBlob();
                 }
                 else {
@@ -721,7 +721,7 @@ namespace Ixvazo {
                 throw ex;
             }
             // An empty file name means the caller only wants the bytes in exportedCert.
-            if (StringHelper.IsEmptyOrNull(fileName)) {
+            if (StringHelper.IsEmpty(fileName)) {
                 return;
             }
             FileOutputStream stream = null;
@@ -787,12 +787,12 @@ namespace Ixvazo {
                     }
                     else {
                         if ((this.storeType == 2)) {
-                            FileOutputStream stream = new FileOutputStream(StringHelper.GetUtf8String(this.storeData));
+                            FileOutputStream stream = new FileOutputStream(StringHelper.DecodeUtf8(this.storeData));
                             stream.kG(created);
                             stream.ou();
                         }
                         else {
-                            this.storeData = StringHelper.CopyArray(created);
+                            this.storeData = StringHelper.Copy(created);
                         }
                     }
                 }
@@ -859,10 +859,10 @@ namespace Ixvazo {
         internal void ImportCertificate(string data, string certPassword, string subject) {
             // The password is always masked in the log; the data and subject are logged as given.
             this.LogInfo("Parsing the input certificate. (data: " + data + ", password: " + MaskSecret(certPassword) + ", subject: " + subject + ")");
-            this.LogCertificateData(StringHelper.EncodeUtf8(data), "Input certificate");
+            this.LogCertificateData(StringHelper.ToByteArray(data), "Input certificate");
             CertificateStore2 source = new CertificateStore2();
             try {
-                source.LoadWithPassword(StringHelper.EncodeUtf8(data), certPassword);
+                source.LoadWithPassword(StringHelper.ToByteArray(data), certPassword);
                 source.SelectBySubject(subject);
             }
             finally {
@@ -1023,12 +1023,12 @@ namespace Ixvazo {
             // the key is requested and the format is PFX or PKCS12; every other case goes to the
             // generic encoder.
             if ((source.HasPkcs12Entry() && includeKey) 
-                        && (StringHelper.EqualsIgnoringCase("PFX", format) || StringHelper.EqualsIgnoringCase("PKCS12", format))) {
+                        && (StringHelper.EqualsIgnoreCase("PFX", format) || StringHelper.EqualsIgnoreCase("PKCS12", format))) {
                 this.exportedCert = this.ExportPfx(exportPassword);
             }
             else {
                 Hashtable options = new Hashtable();
-                if (StringHelper.EqualsIgnoringCase("JWK", format)) {
+                if (StringHelper.EqualsIgnoreCase("JWK", format)) {
                     if (this.jwkExportX5c) {
                         CertificateManager2[] chain = this.certificate.GetChainFromStore();
                         // x5c is built by hand as a JSON array of quoted encoded certificates,
@@ -1040,7 +1040,7 @@ namespace Ixvazo {
                                 if ((i > 0)) {
                                     x5c = (x5c + ", ");
                                 }
-                                string encoded = StringHelper.GetAsciiString(StringHelper.ToBase64Bytes(chain[i].GetRawCertBytes(), false));
+                                string encoded = StringHelper.ToText(StringHelper.EncodeBase64(chain[i].GetRawCertBytes(), false));
                                 x5c = (x5c + ("\"" + (encoded + "\"")));
                             }
                             x5c = (x5c + "]");
@@ -1048,12 +1048,12 @@ namespace Ixvazo {
                         }
                     }
                     string attributeLog = "";
-                    System.Collections.IEnumerator keys = DictionaryHelper.EnumerateKeys(this.certificate.GetAttributes());
+                    System.Collections.IEnumerator keys = DictionaryHelper.GetKeys(this.certificate.GetAttributes());
                     while (keys.MoveNext()) {
                         // Attribute keys have a six character prefix ahead of the name, so
                         // "JWK_2_alg" is logged as "alg".
                         string attributeName = ((string)(keys.Current)).Substring(6);
-                        attributeLog = (attributeLog + ("\n\t" + (attributeName + (": " + DictionaryHelper.GetValue(this.certificate.GetAttributes(), keys.Current)))));
+                        attributeLog = (attributeLog + ("\n\t" + (attributeName + (": " + DictionaryHelper.Get(this.certificate.GetAttributes(), keys.Current)))));
                     }
                     if ((attributeLog.Length > 0)) {
                         this.LogInfo(attributeLog);
@@ -1064,7 +1064,7 @@ namespace Ixvazo {
                     this.LogInfo(("\n\tComment: " + this.certComment));
                     DictionaryHelper.SetValue(options, ((object)("Comment")), ((object)(this.certComment)));
                 }
-                if ((StringHelper.EqualsIgnoringCase("PFX", format) || StringHelper.EqualsIgnoringCase("PKCS12", format))) {
+                if ((StringHelper.EqualsIgnoreCase("PFX", format) || StringHelper.EqualsIgnoreCase("PKCS12", format))) {
                     DictionaryHelper.SetValue(options, ((object)("FakeCertSubject")), ((object)(this.certificate.GetSubjectNameText())));
                 }
                 this.exportedCert = CertificateEncoding.ExportKey(source, format, includeKey, exportPassword, options);
@@ -1074,30 +1074,30 @@ namespace Ixvazo {
             // Only P7B and PFX/PKCS12 are re-encoded; any other format is kept as the encoder
             // produced it.
             if (this.encodeExportedCert) {
-                if (((StringHelper.EqualsIgnoringCase(format, "P7B") 
-                            || (StringHelper.EqualsIgnoringCase(format, "PKCS12") 
-                            || StringHelper.EqualsIgnoringCase(format, "PFX"))))) {
+                if (((StringHelper.EqualsIgnoreCase(format, "P7B") 
+                            || (StringHelper.EqualsIgnoreCase(format, "PKCS12") 
+                            || StringHelper.EqualsIgnoreCase(format, "PFX"))))) {
                     this.LogInfo("Encoding the exported certificate data in Base64 format.");
                 }
-                if (StringHelper.EqualsIgnoringCase(format, "P7B")) {
+                if (StringHelper.EqualsIgnoreCase(format, "P7B")) {
                     // P7B output is wrapped with the "PKCS7" label; PFX output is converted with
                     // StringHelper.a.
-                    this.exportedCert = StringHelper.EncodeArmored(this.exportedCert, "PKCS7");
+                    this.exportedCert = StringHelper.PemEncode(this.exportedCert, "PKCS7");
                 }
                 else {
-                    if ((StringHelper.EqualsIgnoringCase(format, "PFX") || StringHelper.EqualsIgnoringCase(format, "PKCS12"))) {
+                    if ((StringHelper.EqualsIgnoreCase(format, "PFX") || StringHelper.EqualsIgnoreCase(format, "PKCS12"))) {
                         this.exportedCert = StringHelper.EncodeBase64(this.exportedCert);
                     }
                 }
             }
             try {
-                if ((!StringHelper.IsEmptyOrNull(fileName))) {
+                if ((!StringHelper.IsEmpty(fileName))) {
                     this.LogInfo(("Writing exported certificate data to file: " + (fileName + ".")));
                     File.WriteAllBytes(fileName, this.exportedCert);
                 }
             }
             catch (Exception ex) {
-                string message = ("Cannot export certificate: " + PgpException.GetExceptionMessage(ex));
+                string message = ("Cannot export certificate: " + PgpException.GetMessage(ex));
                 throw new PgpException(288, message);
             }
         }
@@ -1109,7 +1109,7 @@ namespace Ixvazo {
         internal void GenerateKey(string keyName) {
             this.keyStore.Reset();
             try {
-                string algorithm = StringHelper.IsEmptyOrNull(this.publicKeyAlgorithm) ? "RSA" : this.publicKeyAlgorithm;
+                string algorithm = StringHelper.IsEmpty(this.publicKeyAlgorithm) ? "RSA" : this.publicKeyAlgorithm;
                 // A CSP name containing "DSS" forces DSA whatever algorithm is set; an empty
                 // algorithm falls back to RSA.
                 KeyContainer key = CertificateEncoding.CreateKeyFromAlgorithm((this.csp.Contains("DSS") ? "DSA" : algorithm), this.keyLength);
@@ -1117,7 +1117,7 @@ namespace Ixvazo {
                 this.keyStore.AddKeyEntry(key);
             }
             catch (Exception ex) {
-                throw new PgpException(202, ("Key creation failed: " + PgpException.GetExceptionMessage(ex)));
+                throw new PgpException(202, ("Key creation failed: " + PgpException.GetMessage(ex)));
             }
         }
         
@@ -1152,7 +1152,7 @@ namespace Ixvazo {
                     }
                     extensions.WriteBuffer(entry);
                 }
-                if ((!StringHelper.IsEmptyOrNull(this.requestSubjectAltNames))) {
+                if ((!StringHelper.IsEmpty(this.requestSubjectAltNames))) {
                     GeneralNameList altNames = CertificateEncoding.ParseSubjectAltNames(this.requestSubjectAltNames);
                     BerCodec entry = new BerCodec();
                     entry.SetSequenceTag();
@@ -1178,7 +1178,7 @@ namespace Ixvazo {
                     }
                     extensions.WriteBuffer(entry);
                 }
-                if ((!StringHelper.IsEmptyOrNull(this.requestExtendedKeyUsage))) {
+                if ((!StringHelper.IsEmpty(this.requestExtendedKeyUsage))) {
                     BerCodec entry = new BerCodec();
                     entry.SetSequenceTag();
                     entry.WriteObjectId("2.5.29.37");
@@ -1202,16 +1202,16 @@ namespace Ixvazo {
                 if ((key != null)) {
                     this.LogInfo("Using private key specified by the CSRKey setting.");
                 }
-                if (((key == null) && (!StringHelper.IsEmptyOrNull(keyName)))) {
+                if (((key == null) && (!StringHelper.IsEmpty(keyName)))) {
                     key = this.keyStore.GetKeyByAlias(keyName);
                 }
                 // With no CSRKey and no stored key named keyName, a new key is made here and never
                 // kept, so the private key for the request cannot be got back through this class.
                 if ((key == null)) {
-                    string algorithm = StringHelper.IsEmptyOrNull(this.publicKeyAlgorithm) ? "RSA" : this.publicKeyAlgorithm;
+                    string algorithm = StringHelper.IsEmpty(this.publicKeyAlgorithm) ? "RSA" : this.publicKeyAlgorithm;
                     key = CertificateEncoding.CreateKeyFromAlgorithm((this.csp.Contains("DSS") ? "DSA" : algorithm), this.keyLength);
                 }
-                return StringHelper.GetAsciiString(StringHelper.EncodeArmored(CertificateEncoding.CreateCertificateRequest(key, subject, this.signatureAlgorithm, attributes).GetEncoded(), "CERTIFICATE REQUEST"));
+                return StringHelper.ToText(StringHelper.PemEncode(CertificateEncoding.CreateCertificateRequest(key, subject, this.signatureAlgorithm, attributes).GetEncoded(), "CERTIFICATE REQUEST"));
             }
             catch (Exception ex) {
                 throw new PgpException(ex, 285, ex.Message);
@@ -1228,18 +1228,18 @@ namespace Ixvazo {
             IMessageSession session = this.certificate.GetStore();
             try {
                 signed = session.CreateSignedCertificate(csr, serialNumber, this.validityOffset, this.validityTime, this.signatureAlgorithm);
-                if ((!StringHelper.IsEmptyOrNull(signed))) {
+                if ((!StringHelper.IsEmpty(signed))) {
                     return signed;
                 }
             }
             catch (Exception ex) {
-                this.LogInfo(("CSR signing via Windows API failed: " + PgpException.GetExceptionMessage(ex)));
+                this.LogInfo(("CSR signing via Windows API failed: " + PgpException.GetMessage(ex)));
             }
             try {
                 signed = CertificateEncoding.SignCertificateRequest(csr, serialNumber, this.validityOffset, this.validityTime, this.certificate, this.signatureAlgorithm);
             }
             catch (Exception ex) {
-                throw new PgpException(202, ("CSR signing failed: " + PgpException.GetExceptionMessage(ex)));
+                throw new PgpException(202, ("CSR signing failed: " + PgpException.GetMessage(ex)));
             }
             return signed;
         }
@@ -1256,7 +1256,7 @@ namespace Ixvazo {
         /// </summary>
         internal void ImportSignedCsr(byte[] data, string keyName) {
             IMessageSession session = this.OpenCertificateStore();
-            if (ByteBuffer2.StartsWith(data, StringHelper.GetAsciiBytes("-----BEGIN PKCS7-----"))) {
+            if (ByteBuffer2.StartsWith(data, StringHelper.FromHexString("-----BEGIN PKCS7-----"))) {
                 this.LogInfo("Decoding signed CSR from PKCS#7 format.");
                 Pkcs7CertificateStore pkcs7 = new Pkcs7CertificateStore();
                 pkcs7.OpenStore(12, data, "");
@@ -1297,7 +1297,7 @@ namespace Ixvazo {
         private void ResetFields() {
             this.SetCertificate(null);
             this.storeType = 0;
-            this.storeData = StringHelper.GetLatin1Bytes("MY");
+            this.storeData = StringHelper.GetBytes("MY");
             this.password = "";
             this.issuerName = "";
             this.GetLength(Convert.ToString(System.DateTime.Now.Ticks));
@@ -1314,7 +1314,7 @@ namespace Ixvazo {
         }
         
         private string NormalizeList(string value) {
-            return StringHelper.JoinItems(StringHelper.SplitOnAny(value, ",", true, false), ",");
+            return StringHelper.Join(StringHelper.Split(value, ",", true, false), ",");
         }
         
         /// <summary>
@@ -1328,7 +1328,7 @@ namespace Ixvazo {
             if ((this.storeType == 20)) {
                 Pkcs11TokenManager tokens = new Pkcs11TokenManager(null, new object());
                 try {
-                    tokens.ScanAllSlots(StringHelper.GetUtf8String(this.storeData), this.password);
+                    tokens.ScanAllSlots(StringHelper.DecodeUtf8(this.storeData), this.password);
                     ObjectList keys = tokens.GetKeyList();
                     for (int i = 0; (i < keys.GetCount()); i = (i + 1)) {
                         CertificateManager2 entry = ((CertificateManager2)(keys.Get(i)));
@@ -1472,13 +1472,13 @@ namespace Ixvazo {
             if ((this.logLevel < 3)) {
                 return;
             }
-            if (File.Exists(StringHelper.GetUtf8String(data))) {
-                data = CertificateEncoding.ReadFileBytes2(StringHelper.GetUtf8String(data));
+            if (File.Exists(StringHelper.DecodeUtf8(data))) {
+                data = CertificateEncoding.ReadFileBytes2(StringHelper.DecodeUtf8(data));
             }
-            if (StringHelper.IsBinary(data)) {
-                data = StringHelper.EncodeByCode(1, data);
+            if (StringHelper.IsBinaryEncoding(data)) {
+                data = StringHelper.Encode(1, data);
             }
-            this.LogMessage(3, (label + (": \n" + StringHelper.GetAsciiString(data))), "Certificate Store");
+            this.LogMessage(3, (label + (": \n" + StringHelper.ToText(data))), "Certificate Store");
         }
         
         public void LogInfo(string message) {

@@ -40,7 +40,7 @@ namespace Ixvazo
 		private byte[] keyData = PlatformInfo.EmptyBytes;
 		public const int PersistOff = 0;
 		public const int PersistOn = 1;
-		private byte[] certData = StringHelper.GetLatin1Bytes("MY");
+		private byte[] certData = StringHelper.GetBytes("MY");
 		private String alias="";
 		private SessionSettings certificate;
 		private ObjectList extensions;
@@ -101,15 +101,15 @@ namespace Ixvazo
 		}
 
 		public CertificateManager2(int c, String f, String n, String o) :
-			    this(c,StringHelper.EncodeUtf8(f),n,o,PlatformInfo.EmptyBytes) {
+			    this(c,StringHelper.ToByteArray(f),n,o,PlatformInfo.EmptyBytes) {
 		}
 
 		public CertificateManager2(int c, String f, String n, String o, String s) :
-			    this(c,StringHelper.EncodeUtf8(f),n,o,PlatformInfo.EmptyBytes,s) {
+			    this(c,StringHelper.ToByteArray(f),n,o,PlatformInfo.EmptyBytes,s) {
 		}
 
 		public CertificateManager2(int c, String f, String n, byte[] o) :
-			    this(c,StringHelper.EncodeUtf8(f),n,"",o) {
+			    this(c,StringHelper.ToByteArray(f),n,"",o) {
 		}
 
 		public CertificateManager2(int c, byte[] f, String n, byte[] o) :
@@ -121,17 +121,17 @@ namespace Ixvazo
 		}
 
 		public CertificateManager2(String c) :
-			    this(8,StringHelper.EncodeUtf8(c),"","*",PlatformInfo.EmptyBytes) {
+			    this(8,StringHelper.ToByteArray(c),"","*",PlatformInfo.EmptyBytes) {
 		}
 
 		private void ApplyConfig(String c, bool f) {
 			configText = c;
-			if (StringHelper.IsEmptyOrNull(c))  return;
-			String[] z = StringHelper.SplitOnAny(c,"\n",true,false);
+			if (StringHelper.IsEmpty(c))  return;
+			String[] z = StringHelper.Split(c,"\n",true,false);
 			for (int n=0; n < z.Length; n++) {
 				String s = z[n];
 				if (s.EndsWith("\r",StringComparison.Ordinal))
-					s = StringHelper.SubstringBetween(s,0,s.Length-1);
+					s = StringHelper.Substring(s,0,s.Length-1);
 				ConfigProperty t = new ConfigProperty(s);
 				if (t.IsNamed("PersistPFXKey"))
 					persistPfxKey = t.GetBooleanValue();
@@ -155,10 +155,10 @@ namespace Ixvazo
 
 		private void LoadCertificate(int c, byte[] f, String n, String o, byte[] s) {
 			storeType = c;
-			certData = StringHelper.CopyArray(f);
+			certData = StringHelper.Copy(f);
 			storePassword = n;
 			keyAlias = o;
-			keyData = StringHelper.CopyArray(s);
+			keyData = StringHelper.Copy(s);
 			alias = n;
 			CreateStore();
 			if (thumbprint != null && thumbprint.Length > 0)
@@ -252,14 +252,14 @@ namespace Ixvazo
 			if (loaded)
 				throw new PgpException(290,"This field cannot be set if a "+
 				    "certificate is already loaded.");
-			certData = StringHelper.CopyArray(c);
+			certData = StringHelper.Copy(c);
 		}
 
 		public void SetCertDataRange(byte[] c, int f, int n) {
 			if (loaded)
 				throw new PgpException(290,"This field cannot be set if a "+
 				    "certificate is already loaded.");
-			certData = StringHelper.CopyBytes(c,f,n);
+			certData = StringHelper.CopyRange(c,f,n);
 		}
 
 		public void SetStorePassword(String c) { 
@@ -286,7 +286,7 @@ namespace Ixvazo
 			if (loaded)
 				throw new PgpException(290,"This field cannot be set if a "+
 				    "certificate is already loaded.");
-			keyData = StringHelper.CopyArray(c);
+			keyData = StringHelper.Copy(c);
 			certificate = store.FindBySubjectKey(keyAlias,c);
 			loaded = true;
 		}
@@ -295,7 +295,7 @@ namespace Ixvazo
 			if (loaded)
 				throw new PgpException(290,"This field cannot be set if a "+
 				    "certificate is already loaded.");
-			keyData = StringHelper.CopyBytes(c,f,n);
+			keyData = StringHelper.CopyRange(c,f,n);
 			certificate = store.FindBySubjectKey(keyAlias,c);
 			loaded = true;
 		}
@@ -329,22 +329,22 @@ namespace Ixvazo
 				ObjectList own = exportStore.GetAllCertificates();
 				for (int s = 0; s < own.GetCount(); s++) {
 					byte[] der = ((CertificateWrapper)own.Get(s)).Structure.Certificate.GetEncoded();
-					pem += StringHelper.GetAsciiString(StringHelper.EncodeArmored(der, "CERTIFICATE"));
+					pem += StringHelper.ToText(StringHelper.PemEncode(der, "CERTIFICATE"));
 				}
-				if (!StringHelper.IsEmptyOrNull(c)) {
+				if (!StringHelper.IsEmpty(c)) {
 					CertificateStore2 extra = new CertificateStore2();
 					extra.LoadFromString(c);
 					ObjectList more = extra.GetAllCertificates();
 					for (int z = 0; z < more.GetCount(); z++) {
 						byte[] der = ((CertificateWrapper)more.Get(z)).Structure.Certificate.GetEncoded();
-						pem += StringHelper.GetAsciiString(StringHelper.EncodeArmored(der, "CERTIFICATE"));
+						pem += StringHelper.ToText(StringHelper.PemEncode(der, "CERTIFICATE"));
 					}
 				}
 				CertificateEncoding.AppendIssuerChain(this, pem, chain);
 				return (CertificateManager2[])chain.ToArray(typeof(CertificateManager2));
 			} catch (Exception e) {
 				throw new PgpException(274,"Unable to retrieve certificate chain: "+
-				    PgpException.GetExceptionMessage(e));
+				    PgpException.GetMessage(e));
 			}
 		}
 
@@ -354,7 +354,7 @@ namespace Ixvazo
 				return store.GetChain(certificate.GetPort());
 			} catch (Exception c) {
 				throw new PgpException(274,"Unable to retrieve certificate chain: "+
-				    PgpException.GetExceptionMessage(c));
+				    PgpException.GetMessage(c));
 			}
 		}
 
@@ -380,7 +380,7 @@ namespace Ixvazo
 				if (storeType == 13 || storeType == 10)
 					keyData = c;
 				else if (c.Length != 0)
-					keyData = StringHelper.EncodeArmored(c, "CERTIFICATE");
+					keyData = StringHelper.PemEncode(c, "CERTIFICATE");
 			}
 			return keyData;
 		}
@@ -409,15 +409,15 @@ namespace Ixvazo
 			if (certificate.IsSecure()||f == null || f.Length == 0) {
 				if (c)
 				n = GetPrivateKeyPemText();
-				if (StringHelper.IsEmptyOrNull(n))
+				if (StringHelper.IsEmpty(n))
 					n = GetPrivateKeyXmlText();
 			}
 			else {
 				n = "<X509Data><X509Certificate>";
-				n += StringHelper.GetLatin1String(StringHelper.EncodeBase64(f,0,f.Length,true,72));
+				n += StringHelper.GetString(StringHelper.EncodeBase64(f,0,f.Length,true,72));
 				n += "</X509Certificate></X509Data>";
 			}
-			return StringHelper.GetLatin1Bytes(n);
+			return StringHelper.GetBytes(n);
 		}
 
 		public byte[] GetPemExport(bool c) {
@@ -425,7 +425,7 @@ namespace Ixvazo
 			KeyContainer n = new KeyContainer();
 			CertificateEncoding.LoadPemKey(n,f);
 			n.Properties = GetAttributes();
-			return StringHelper.GetAsciiBytes(CertificateEncoding.ExportJwk(n,c));
+			return StringHelper.FromHexString(CertificateEncoding.ExportJwk(n,c));
 		}
 
 		public byte[] ExportPem() {
@@ -513,7 +513,7 @@ namespace Ixvazo
 						return;
 					}
 				}
-				extensions.Add(new RecordedData(c,StringHelper.CopyArray(f),false));
+				extensions.Add(new RecordedData(c,StringHelper.Copy(f),false));
 			}
 		}
 
@@ -540,7 +540,7 @@ namespace Ixvazo
 						BerCodec v = y;
 						for (int u = 0; u < v.GetChildCount();
 						    					u++)
-				c.Add(StringHelper.GetLatin1String(v.GetChild(u).ReadBytesAt(0)));
+				c.Add(StringHelper.GetString(v.GetChild(u).ReadBytesAt(0)));
 					    }
 					}
 				}
@@ -606,7 +606,7 @@ namespace Ixvazo
 
 		public String FormatDistinguishedName() {
 			String z = certificate.GetAuthData();
-			if (StringHelper.IsEmptyOrNull(z) || !z.Contains(","))
+			if (StringHelper.IsEmpty(z) || !z.Contains(","))
 				return z;
 			bool c = false;
 			StringBuilder n = new StringBuilder();
@@ -637,11 +637,11 @@ namespace Ixvazo
 			StringBuilder t  = new StringBuilder();
 			for (int u = f.GetCount()-1; u >= 0; u--) {
 				String v = f.Get(u).ToString().Trim();
-				if (!StringHelper.IsEmptyOrNull(v)) {
+				if (!StringHelper.IsEmpty(v)) {
 					if (v.StartsWith("S=",StringComparison.Ordinal))
-						v = "ST="+StringHelper.SubstringStartingAt(v,2);
+						v = "ST="+StringHelper.Substring(v,2);
 					else if (v.StartsWith("E=",StringComparison.Ordinal))
-						v = "emailAddress="+StringHelper.SubstringStartingAt(v,2);
+						v = "emailAddress="+StringHelper.Substring(v,2);
 					t.Append(v);
 					if (u > 0)
 						t.Append(",");
@@ -772,7 +772,7 @@ namespace Ixvazo
 				return 0;
 			Asn1BitString n = new Asn1BitString();
 			n.DecodeComplete(c);
-			return StringHelper.ReadIntBigEndian(n.content,0,n.content.Length)&255;
+			return StringHelper.ToInt32(n.content,0,n.content.Length)&255;
 		}
 
 		public void SetKeyUsageFlags(int c) {
@@ -824,11 +824,11 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 		}
 
 		public byte[] GetRsaModulus() {
-			return GetRsaPrivateKey().PublicExponent().ToSignedBytes();
+			return GetRsaPrivateKey().PublicExponent().ToByteArray();
 		}
 
 		public byte[] GetRsaExponent() {
-			return GetRsaPrivateKey().Modulus().ToSignedBytes();
+			return GetRsaPrivateKey().Modulus().ToByteArray();
 		}
 		
 		public IntPtr GetNativeHandle() {
@@ -848,7 +848,7 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 				ByteBuffer4 n = new ByteBuffer4();
 				Certificate o = GetPublicKey();
 				if (o == null && GetPrivateKeyRaw().Length>0) {
-				    CertificateManager2 other = new CertificateManager2(StringHelper.GetAsciiBytes(GetPrivateKeyRaw()));
+				    CertificateManager2 other = new CertificateManager2(StringHelper.FromHexString(GetPrivateKeyRaw()));
 				    o = other.GetPublicKey();
 				}
 				if (o != null) {
@@ -856,22 +856,22 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 						IItemProvider p = (IItemProvider)o;
 						if (p == null && GetPrivateKeyRaw().Length>0) {
 						    CertificateManager2 other = new 
-						    CertificateManager2(StringHelper.GetAsciiBytes(GetPrivateKeyRaw()));
+						    CertificateManager2(StringHelper.FromHexString(GetPrivateKeyRaw()));
 						    p = (IItemProvider)other.GetPublicKey();
 						 }
 						if (p != null) {
 							n.AppendString("ssh-rsa");
-							n.AppendPrefixed(p.PublicExponent().ToSignedBytes());
-							n.AppendPrefixed(p.Modulus().ToSignedBytes());
+							n.AppendPrefixed(p.PublicExponent().ToByteArray());
+							n.AppendPrefixed(p.Modulus().ToByteArray());
 						}
 					} else if (GetKeyAlgorithmId() == 2) {
 						IContainer p = (IContainer)o;
 						if (p != null) {
 							n.AppendString("");
-							n.AppendPrefixed(p.Parameters().Prime().ToSignedBytes());
-							n.AppendPrefixed(p.Parameters().Subprime().ToSignedBytes());
-							n.AppendPrefixed(p.Parameters().Generator().ToSignedBytes());
-							n.AppendPrefixed(p.PublicValue().ToSignedBytes());
+							n.AppendPrefixed(p.Parameters().Prime().ToByteArray());
+							n.AppendPrefixed(p.Parameters().Subprime().ToByteArray());
+							n.AppendPrefixed(p.Parameters().Generator().ToByteArray());
+							n.AppendPrefixed(p.PublicValue().ToByteArray());
 						}
 					} else if (GetKeyAlgorithmId() == 3) {
 						IExtendedSource p = (IExtendedSource)o;
@@ -879,15 +879,15 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 							CertificateKey z = new CertificateKey();
 							z.curveId = EcKey.CurveIdFromParameters(
 								p.GetCurveParameters());
-							z.publicX = CertificateKey.FitToSize(EcKey.ToByteArray(
-						    p.GetPoint().AffineX()), z.GetCoordinateSize());
-							z.publicY = CertificateKey.FitToSize(EcKey.ToByteArray(
-						    p.GetPoint().AffineY()), z.GetCoordinateSize());
+							z.publicX = CertificateKey.PadLeft(EcKey.ToByteArray(
+						    p.GetPoint().AffineX()), z.GetKeySize());
+							z.publicY = CertificateKey.PadLeft(EcKey.ToByteArray(
+						    p.GetPoint().AffineY()), z.GetKeySize());
 							String aa = EcKey.CurveNameFromId(
 							    z.curveId);
 							n.AppendString("ecdsa-sha2-"+aa);
 							n.AppendString(aa);
-							n.AppendPrefixed(z.EncodePublicPoint(false));
+							n.AppendPrefixed(z.EncodePoint(false));
 						}
 					} else if (GetKeyAlgorithmId() == 4) {
 						EdPublicKey p = (EdPublicKey)o;
@@ -907,13 +907,13 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 				if (n.GetLength() > 0 ) {
 					byte[] z = n.ToArray();
 					int d;
-					if (StringHelper.EqualsIgnoringCase(c,"SHA1"))
+					if (StringHelper.EqualsIgnoreCase(c,"SHA1"))
 						d = 7;
-					else if (StringHelper.EqualsIgnoringCase(c,"SHA256"))
+					else if (StringHelper.EqualsIgnoreCase(c,"SHA256"))
 						d = 15;
 					else
 						d = 6;
-				    byte[] s = StringHelper.EncodeByCode(8,StringHelper.EncodeByCode(d,z));
+				    byte[] s = StringHelper.Encode(8,StringHelper.Encode(d,z));
 				    int y = 0;
 				    while (y < s.Length) {
 				    	f +=((char)s[y++]).ToString();
@@ -969,7 +969,7 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 				    c[n] > 122)
 				    return c;
 			}
-			return StringHelper.DecodeBase64(c);
+			return StringHelper.DecodeBase64Bytes(c);
 		}
 		
 		public void SetUseInternalApi(bool c) {

@@ -47,7 +47,7 @@ namespace Ixvazo
             // The password is kept for later use by AddCertificate and AddGeneratedCertificate,
             // which open the PKCS#12 bytes they build with it.
             CertPass = password;
-            string storeName = StringHelper.GetUtf8String(storeBytes);
+            string storeName = StringHelper.DecodeUtf8(storeBytes);
             // Location 0 selects the current user store; every other value, negative ones
             // included, selects the local machine store.
             objStore = new X509Store(storeName, location == 0 ? StoreLocation.CurrentUser : StoreLocation.LocalMachine);
@@ -114,7 +114,7 @@ namespace Ixvazo
             // Subject and raw bytes are remembered so that ExportPfx and CreateSignedCertificate
             // can find the same certificate again later.
             CertName = subjectname;
-            CertBytes = StringHelper.CopyArray(certificate);
+            CertBytes = StringHelper.Copy(certificate);
             string hash = null;
             if (!(thumbprint is null) && thumbprint.Length > 0)
             {
@@ -173,7 +173,7 @@ namespace Ixvazo
                 {
                     foundCert = cert;
                 }
-                else if (StringHelper.ArraysEqual(CertificateEncoding.NormalizePrivateKeyBytes(certificate), cert.Export(X509ContentType.Cert)))
+                else if (StringHelper.BytesEqual(CertificateEncoding.NormalizePrivateKeyBytes(certificate), cert.Export(X509ContentType.Cert)))
                 {
                     foundCert = cert;
                 }
@@ -188,7 +188,7 @@ namespace Ixvazo
             // The generic setters hold certificate fields. For example, UserName gets the start of
             // validity, Password gets the end of validity, Port gets the display name and Resource
             // gets the subject in reversed order.
-            X509Cert.SetPayload(StringHelper.CopyArray(foundCert.RawData));
+            X509Cert.SetPayload(StringHelper.Copy(foundCert.RawData));
             X509Cert.SetUserName(FormatNotBefore(foundCert));
             X509Cert.SetPassword(FormatNotAfter(foundCert));
             X509Cert.SetCertificateStore(GetExtensions(foundCert));
@@ -336,14 +336,14 @@ namespace Ixvazo
                     // The RSA fields follow the PKCS#1 RSAPrivateKey order with version 0. The
                     // optional multi-prime field is suppressed by turning off its header.
                     rsaKey.Version!.Value = 0;
-                    rsaKey.Modulus!.content = new BigIntegerValue(1, rSAParameters.Modulus).ToSignedBytes();
-                    rsaKey.PublicExponent!.content = new BigIntegerValue(1, rSAParameters.Exponent).ToSignedBytes();
-                    rsaKey.PrivateExponent!.content = new BigIntegerValue(1, rSAParameters.D).ToSignedBytes();
-                    rsaKey.Prime1!.content = new BigIntegerValue(1, rSAParameters.P).ToSignedBytes();
-                    rsaKey.Prime2!.content = new BigIntegerValue(1, rSAParameters.Q).ToSignedBytes();
-                    rsaKey.Exponent1!.content = new BigIntegerValue(1, rSAParameters.DP).ToSignedBytes();
-                    rsaKey.Exponent2!.content = new BigIntegerValue(1, rSAParameters.DQ).ToSignedBytes();
-                    rsaKey.Coefficient!.content = new BigIntegerValue(1, rSAParameters.InverseQ).ToSignedBytes();
+                    rsaKey.Modulus!.content = new BigIntegerValue(1, rSAParameters.Modulus).ToByteArray();
+                    rsaKey.PublicExponent!.content = new BigIntegerValue(1, rSAParameters.Exponent).ToByteArray();
+                    rsaKey.PrivateExponent!.content = new BigIntegerValue(1, rSAParameters.D).ToByteArray();
+                    rsaKey.Prime1!.content = new BigIntegerValue(1, rSAParameters.P).ToByteArray();
+                    rsaKey.Prime2!.content = new BigIntegerValue(1, rSAParameters.Q).ToByteArray();
+                    rsaKey.Exponent1!.content = new BigIntegerValue(1, rSAParameters.DP).ToByteArray();
+                    rsaKey.Exponent2!.content = new BigIntegerValue(1, rSAParameters.DQ).ToByteArray();
+                    rsaKey.Coefficient!.content = new BigIntegerValue(1, rSAParameters.InverseQ).ToByteArray();
                     rsaKey.OtherPrimeInfos!.includeHeader = false;
                     PrivateKeyInfo keyInfo = new ();
                     keyInfo.Version!.Value = 0;
@@ -352,7 +352,7 @@ namespace Ixvazo
                     keyInfo.PrivateKeyAlgorithm!.Algorithm!.Value = "1.2.840.113549.1.1.1";
                     keyInfo.PrivateKey!.content = rsaKey.GetEncoded();
                     keyInfo.Attributes!.includeHeader = false;
-                    return StringHelper.GetLatin1String(StringHelper.EncodeArmored(keyInfo.GetEncoded(), "PRIVATE KEY"));
+                    return StringHelper.GetString(StringHelper.PemEncode(keyInfo.GetEncoded(), "PRIVATE KEY"));
                 }
                 if (foundCert.PrivateKey is DSA)
                 {
@@ -360,11 +360,11 @@ namespace Ixvazo
                     // different implementation throws InvalidCastException here.
                     DSAParameters dSAParameters = ((DSACryptoServiceProvider)foundCert.PrivateKey).ExportParameters(includePrivateParameters: true);
                     IntegerTriple dsaParams = new ();
-                    dsaParams.First!.content = new BigIntegerValue(1, dSAParameters.P).ToSignedBytes();
-                    dsaParams.Second!.content = new BigIntegerValue(1, dSAParameters.Q).ToSignedBytes();
-                    dsaParams.Third!.content = new BigIntegerValue(1, dSAParameters.G).ToSignedBytes();
+                    dsaParams.First!.content = new BigIntegerValue(1, dSAParameters.P).ToByteArray();
+                    dsaParams.Second!.content = new BigIntegerValue(1, dSAParameters.Q).ToByteArray();
+                    dsaParams.Third!.content = new BigIntegerValue(1, dSAParameters.G).ToByteArray();
                     IntegerValue privateValue = new ();
-                    privateValue.content = new BigIntegerValue(1, dSAParameters.X).ToSignedBytes();
+                    privateValue.content = new BigIntegerValue(1, dSAParameters.X).ToByteArray();
                     // For DSA, the domain parameters p, q and g go in the algorithm identifier and
                     // only the private value x goes in the key octet string.
                     PrivateKeyInfo dsaKeyInfo = new () { Version = { Value = 0 }, PrivateKeyAlgorithm = { Algorithm = { Value = "1.2.840.10040.4.1" } } };
@@ -372,7 +372,7 @@ namespace Ixvazo
                     dsaKeyInfo.PrivateKeyAlgorithm!.Parameters = dsaParams;
                     dsaKeyInfo.PrivateKey!.content = privateValue.GetEncoded();
                     dsaKeyInfo.Attributes!.includeHeader = false;
-                    return StringHelper.GetLatin1String(StringHelper.EncodeArmored(dsaKeyInfo.GetEncoded(), "PRIVATE KEY"));
+                    return StringHelper.GetString(StringHelper.PemEncode(dsaKeyInfo.GetEncoded(), "PRIVATE KEY"));
                 }
             }
             // An empty string means either that no certificate matched or that its key is neither
@@ -448,7 +448,7 @@ namespace Ixvazo
                 {
                     foundCert = cert;
                 }
-                else if (StringHelper.ArraysEqual(certificate, cert.PublicKey.EncodedKeyValue.RawData))
+                else if (StringHelper.BytesEqual(certificate, cert.PublicKey.EncodedKeyValue.RawData))
                 {
                     foundCert = cert;
                 }
@@ -463,7 +463,7 @@ namespace Ixvazo
                     byte[] bitString = new byte[publicKey.Length + 1];
                     Array.Copy(publicKey, 0, bitString, 1, publicKey.Length);
                     SubjectPublicKeyInfo rsaKeyInfo = new () { Algorithm = { Algorithm = { Value = "1.2.840.113549.1.1.1" } }, PublicKeyBits = { content = bitString } };
-                    return StringHelper.GetLatin1String(StringHelper.EncodeArmored(rsaKeyInfo.GetEncoded(), "PUBLIC KEY"));
+                    return StringHelper.GetString(StringHelper.PemEncode(rsaKeyInfo.GetEncoded(), "PUBLIC KEY"));
                 }
                 if (foundCert.PublicKey.Oid.Value.Equals("1.2.840.10040.4.1"))
                 {
@@ -477,7 +477,7 @@ namespace Ixvazo
                     Array.Copy(dsaPublicKey, 0, dsaBitString, 1, dsaPublicKey.Length);
                     SubjectPublicKeyInfo dsaKeyInfo = new () { Algorithm = { Algorithm = { Value = "1.2.840.10040.4.1" }, Parameters = { includeHeader = true, expectedTag = 48 } }, PublicKeyBits = { content = dsaBitString } };
                     dsaKeyInfo.Algorithm!.Parameters = dsaParameters;
-                    return StringHelper.GetLatin1String(StringHelper.EncodeArmored(dsaKeyInfo.GetEncoded(), "PUBLIC KEY"));
+                    return StringHelper.GetString(StringHelper.PemEncode(dsaKeyInfo.GetEncoded(), "PUBLIC KEY"));
                 }
             }
             return "";
@@ -554,7 +554,7 @@ namespace Ixvazo
             {
                 // The certificate count is read once before the loop, and each certificate is
                 // converted to PEM before it is handed to CertificateManager2.
-                byte[] pem = StringHelper.EncodeArmored(objStore.Certificates[i].RawData, "CERTIFICATE");
+                byte[] pem = StringHelper.PemEncode(objStore.Certificates[i].RawData, "CERTIFICATE");
                 CertificateManager2 entry = new (pem);
                 manager.WriteExtendedEntry(pem, entry.GetSubjectNameText(), entry.GetCommonName(), entry.GetSerialNumber(), entry.HasPrivateKey());
             }
@@ -617,7 +617,7 @@ namespace Ixvazo
                 {
                     foundCert = cert;
                 }
-                else if (StringHelper.ArraysEqual(certificate, cert.PublicKey.EncodedKeyValue.RawData))
+                else if (StringHelper.BytesEqual(certificate, cert.PublicKey.EncodedKeyValue.RawData))
                 {
                     foundCert = cert;
                 }
@@ -692,7 +692,7 @@ namespace Ixvazo
             }
             if (foundCert != null)
             {
-                byte[] pem = StringHelper.EncodeArmored(foundCert.RawData, "CERTIFICATE");
+                byte[] pem = StringHelper.PemEncode(foundCert.RawData, "CERTIFICATE");
                 CertificateManager2 value = new (pem);
                 chain.Add(value);
                 AddIssuerChain(foundCert, chain);
@@ -720,7 +720,7 @@ namespace Ixvazo
             CertificateManager manager = new CertificateManager((object)null, new object());
             // User stores are searched before machine stores. The lists are split on CRLF, and the
             // user and machine lists come from two separate calls.
-            string[] storeNames = StringHelper.SplitOnAny(manager.ThrowUnsupportedList(), "\r\n", true, false);
+            string[] storeNames = StringHelper.Split(manager.ThrowUnsupportedList(), "\r\n", true, false);
             foreach (string storeName in storeNames)
             {
                 X509Store x509Store = new (storeName, StoreLocation.CurrentUser);
@@ -731,7 +731,7 @@ namespace Ixvazo
                     X509Certificate2 cert = enumInstance.Current;
                     if (issuer.Equals(cert.Subject))
                     {
-                        byte[] issuerPem = StringHelper.EncodeArmored(cert.RawData, "CERTIFICATE");
+                        byte[] issuerPem = StringHelper.PemEncode(cert.RawData, "CERTIFICATE");
                         // The store is closed before the signature check. If the check fails, the
                         // loop carries on enumerating a store that is already closed and closes it
                         // again afterwards.
@@ -750,7 +750,7 @@ namespace Ixvazo
                 }
                 x509Store.Close();
             }
-            storeNames = StringHelper.SplitOnAny(manager.ThrowUnsupportedDelete(), "\r\n", true, false);
+            storeNames = StringHelper.Split(manager.ThrowUnsupportedDelete(), "\r\n", true, false);
             foreach (string machineStoreName in storeNames)
             {
                 X509Store x509Store2 = new (machineStoreName, StoreLocation.LocalMachine);
@@ -761,7 +761,7 @@ namespace Ixvazo
                     X509Certificate2 cert2 = enumInstance2.Current;
                     if (issuer.Equals(cert2.Subject))
                     {
-                        byte[] issuerPem2 = StringHelper.EncodeArmored(cert2.RawData, "CERTIFICATE");
+                        byte[] issuerPem2 = StringHelper.PemEncode(cert2.RawData, "CERTIFICATE");
                         x509Store2.Close();
                         if (CertificateEncoding.VerifyCertificateSignature(objCert.RawData, issuerPem2))
                         {
@@ -884,7 +884,7 @@ namespace Ixvazo
             version.Value = 2;
             SignedCertificateBody certBody = new ();
             certBody.TbsCertificate!.Version!.Value = version;
-            certBody.TbsCertificate.SerialNumber!.content = new BigIntegerValue(1, StringHelper.ToBigEndian32(serialNumber)).ToSignedBytes();
+            certBody.TbsCertificate.SerialNumber!.content = new BigIntegerValue(1, StringHelper.ToBigEndian32(serialNumber)).ToByteArray();
             certBody.TbsCertificate.Signature!.Algorithm!.Value = CertificateEncoding.GetSignatureOid(signatureAlgorithm);
             // The issuer is the subject of the certificate last found (Resource, in reversed RDN
             // order), so FindCertificate must run before this method.
@@ -963,7 +963,7 @@ namespace Ixvazo
                 SystemUtils.CopyElements(signature, 0, paddedSignature, 1, signature.Length);
                 certBody.SignatureValue!.content = paddedSignature;
             }
-            return StringHelper.GetLatin1String(StringHelper.EncodeArmored(certBody.GetEncoded(), "CERTIFICATE"));
+            return StringHelper.GetString(StringHelper.PemEncode(certBody.GetEncoded(), "CERTIFICATE"));
         }
         /// <summary>
         /// Create a new certificate entry in the store from a certificate blob and private key name
@@ -993,7 +993,7 @@ namespace Ixvazo
             X509Certificate2 x509Certificate = new (StringHelper.DecodePem(objCert, "CERTIFICATE"));
             // The public key check is skipped when keyProv fails the StringHelper.IsEmptyOrNull
             // test.
-            if (!StringHelper.IsEmptyOrNull(keyProv) && !StringHelper.ArraysEqual((x509Certificate.PublicKey.Key as RSACryptoServiceProvider)!.ExportCspBlob(includePrivateParameters: false), rSACryptoServiceProvider.ExportCspBlob(includePrivateParameters: false)))
+            if (!StringHelper.IsEmpty(keyProv) && !StringHelper.BytesEqual((x509Certificate.PublicKey.Key as RSACryptoServiceProvider)!.ExportCspBlob(includePrivateParameters: false), rSACryptoServiceProvider.ExportCspBlob(includePrivateParameters: false)))
             {
                 throw new PgpException(282, "The public key doesn't match!");
             }
@@ -1010,7 +1010,7 @@ namespace Ixvazo
         /// </summary>
         private static byte[]? ToUnsignedBytes(BigIntegerValue value)
         {
-            return value?.ToSignedBytes();
+            return value?.ToByteArray();
         }
         /// <summary>
         /// Return an empty attribute table

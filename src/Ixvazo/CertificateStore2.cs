@@ -78,7 +78,7 @@ namespace Ixvazo {
                         pkcs12.PrimaryCertificate = new CertificateWrapper((CertificateChoice)pkcs12.Certificates.Get(pkcs12Index));
                         // The private key is reloaded only when the matched certificate has a
                         // local key id; otherwise PrivateKey keeps whatever key was loaded before.
-                        if (!StringHelper.IsEmptyOrNull((System.String)pkcs12.CertificateLocalKeyIds.Get(pkcs12Index))) {
+                        if (!StringHelper.IsEmpty((System.String)pkcs12.CertificateLocalKeyIds.Get(pkcs12Index))) {
                             CertificateEncoding.LoadPemKey(pkcs12.PrivateKey, pkcs12.GetAttributeValue((System.String)pkcs12.CertificateLocalKeyIds.Get(pkcs12Index)));
                         }
                     }
@@ -376,11 +376,11 @@ namespace Ixvazo {
             subjectFilter = "";
             loadedData = SecurityProvider.EmptyBytes;
             encodedText = "";
-            descriptionBuffer.ClearContent();
+            descriptionBuffer.Clear();
             selectedIndex = -1;
         }
         public void LoadFromString(System.String text) {
-            Load(StringHelper.EncodeUtf8(text));
+            Load(StringHelper.ToByteArray(text));
         }
 
         /// <summary>
@@ -401,7 +401,7 @@ namespace Ixvazo {
             if (isText[0]) {
                 // For text input the original text is kept, and loadedData holds the bytes decoded
                 // from it rather than the raw input.
-                encodedText = StringHelper.GetUtf8String(data);
+                encodedText = StringHelper.DecodeUtf8(data);
                 loadedData = CertificateEncoding.ReadFileBytes2(encodedText);
             }
             else {
@@ -499,7 +499,7 @@ namespace Ixvazo {
         /// Gibt die Beschreibung der geladenen Daten zurück
         /// </summary>
         public System.String GetDescription() {
-            return descriptionBuffer.ToText();
+            return descriptionBuffer.GetText();
         }
         /// <summary>
         /// A PKCS12 store with no certificate key match may still have private keys; this loads the

@@ -136,7 +136,7 @@ namespace Ixvazo {
 			try {
 				// The stored bytes are turned into text using the receiver's current encoding
 				// name. Changing that encoding changes what this returns for the same bytes.
-				return TextEncoder.Decode(((MimeAttachment)receiver.GetMessageParts()[index]).GetHeaderString(), receiver.GetEncodingName());
+				return TextEncoder.GetString(((MimeAttachment)receiver.GetMessageParts()[index]).GetHeaderString(), receiver.GetEncodingName());
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -162,7 +162,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetAttributeBytesRange(int index, byte[] data, int offset, int length) {
 			try {
-				((MimeAttachment)receiver.GetMessageParts()[index]).SetContent(StringHelper.CopyBytes(data, offset, length));
+				((MimeAttachment)receiver.GetMessageParts()[index]).SetContent(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -175,7 +175,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetAttributeBase64(int index, String value) {
 			try {
-				((MimeAttachment)receiver.GetMessageParts()[index]).SetContent(StringHelper.GetLatin1Bytes(value));
+				((MimeAttachment)receiver.GetMessageParts()[index]).SetContent(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -342,7 +342,7 @@ namespace Ixvazo {
 
 		public String GetOptionText(int index) {
 			try {
-				return TextEncoder.Decode(((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).GetStoreName(), receiver.GetEncodingName());
+				return TextEncoder.GetString(((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).GetStoreName(), receiver.GetEncodingName());
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -363,7 +363,7 @@ namespace Ixvazo {
 
 		public void SetOptionDataRange(int index, byte[] data, int offset, int length) {
 			try {
-				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetStoreName(StringHelper.CopyBytes(data, offset, length));
+				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetStoreName(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -372,7 +372,7 @@ namespace Ixvazo {
 
 		public void SetOptionTag(int index, String value) {
 			try {
-				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetStoreName(StringHelper.GetLatin1Bytes(value));
+				((CertificateTrustInfo)receiver.GetReceivedMessages()[index]).SetStoreName(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -601,7 +601,7 @@ namespace Ixvazo {
 
 		public void SetPrimaryBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetRecordFile().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				receiver.GetRecordFile().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -610,7 +610,7 @@ namespace Ixvazo {
 
 		public void SetPrimaryText(String value) {
 			try {
-				receiver.GetRecordFile().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetRecordFile().SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -698,7 +698,7 @@ namespace Ixvazo {
 
 		public void SetPrimaryRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetRecordFile().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				receiver.GetRecordFile().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -707,7 +707,7 @@ namespace Ixvazo {
 
 		public void SetPrimaryRawText(String value) {
 			try {
-				receiver.GetRecordFile().SetCertData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetRecordFile().SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1109,7 +1109,7 @@ namespace Ixvazo {
 
 		public void SetArchiveBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.OpenRecordFile().SetData(StringHelper.CopyBytes(data, offset, length));
+				receiver.OpenRecordFile().SetData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1118,7 +1118,7 @@ namespace Ixvazo {
 
 		public void SetArchiveText(String value) {
 			try {
-				receiver.OpenRecordFile().SetData(StringHelper.GetLatin1Bytes(value));
+				receiver.OpenRecordFile().SetData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1169,7 +1169,7 @@ namespace Ixvazo {
 		}
 
 		public String ArchiveComment() {
-			return receiver.OpenRecordFile().GetFileName();
+			return receiver.OpenRecordFile().GetName();
 		}
 
 		public void SetArchiveComment(String value) {
@@ -1474,7 +1474,7 @@ namespace Ixvazo {
 
 		public void SetDefaultBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetReceipt().SetData(StringHelper.CopyBytes(data, offset, length));
+				receiver.GetReceipt().SetData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1483,7 +1483,7 @@ namespace Ixvazo {
 
 		public void SetDefaultSecretText(String value) {
 			try {
-				receiver.GetReceipt().SetData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetReceipt().SetData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1575,7 +1575,7 @@ namespace Ixvazo {
 
 		public void SetDefaultRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.SetRequestBytes(StringHelper.CopyBytes(data, offset, length));
+				receiver.SetRequestBytes(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1588,7 +1588,7 @@ namespace Ixvazo {
 		/// </summary>
 		public void SetDefaultRawText(String value) {
 			try {
-				receiver.SetRequestBytes(TextEncoder.Encode(value, receiver.GetEncodingName()));
+				receiver.SetRequestBytes(TextEncoder.GetBytes(value, receiver.GetEncodingName()));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1786,7 +1786,7 @@ namespace Ixvazo {
 
 		public void SetMainBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetDelay().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				receiver.GetDelay().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1795,7 +1795,7 @@ namespace Ixvazo {
 
 		public void SetMainText(String value) {
 			try {
-				receiver.GetDelay().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetDelay().SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1883,7 +1883,7 @@ namespace Ixvazo {
 
 		public void SetMainRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetDelay().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				receiver.GetDelay().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -1892,7 +1892,7 @@ namespace Ixvazo {
 
 		public void SetMainRawText(String value) {
 			try {
-				receiver.GetDelay().SetCertData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetDelay().SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2354,7 +2354,7 @@ namespace Ixvazo {
 
 		public void SetSecondaryBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetSignerCert().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				receiver.GetSignerCert().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2363,7 +2363,7 @@ namespace Ixvazo {
 
 		public void SetSecondaryText(String value) {
 			try {
-				receiver.GetSignerCert().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetSignerCert().SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2451,7 +2451,7 @@ namespace Ixvazo {
 
 		public void SetSecondaryRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetSignerCert().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				receiver.GetSignerCert().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2460,7 +2460,7 @@ namespace Ixvazo {
 
 		public void SetSecondaryRawText(String value) {
 			try {
-				receiver.GetSignerCert().SetCertData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetSignerCert().SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2918,7 +2918,7 @@ namespace Ixvazo {
 
 		public void SetTertiaryBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetRolloverCert().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				receiver.GetRolloverCert().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -2927,7 +2927,7 @@ namespace Ixvazo {
 
 		public void SetTertiaryText(String value) {
 			try {
-				receiver.GetRolloverCert().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetRolloverCert().SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3015,7 +3015,7 @@ namespace Ixvazo {
 
 		public void SetTertiaryRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.GetRolloverCert().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				receiver.GetRolloverCert().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3024,7 +3024,7 @@ namespace Ixvazo {
 
 		public void SetTertiaryRawText(String value) {
 			try {
-				receiver.GetRolloverCert().SetCertData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetRolloverCert().SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3482,7 +3482,7 @@ namespace Ixvazo {
 
 		public void SetQuaternaryBytesRange(byte[] data, int offset, int length) {
 			try {
-				receiver.StartTimeoutClock().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				receiver.StartTimeoutClock().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3491,7 +3491,7 @@ namespace Ixvazo {
 
 		public void SetQuaternaryText(String value) {
 			try {
-				receiver.StartTimeoutClock().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				receiver.StartTimeoutClock().SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3579,7 +3579,7 @@ namespace Ixvazo {
 
 		public void SetQuaternaryRawRange(byte[] data, int offset, int length) {
 			try {
-				receiver.StartTimeoutClock().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				receiver.StartTimeoutClock().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);
@@ -3588,7 +3588,7 @@ namespace Ixvazo {
 
 		public void SetQuaternaryRawText(String value) {
 			try {
-				receiver.StartTimeoutClock().SetCertData(StringHelper.GetLatin1Bytes(value));
+				receiver.StartTimeoutClock().SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex) {
 				throw new CryptoException(ex);

@@ -95,7 +95,7 @@ namespace Ixvazo
     /// 
     /// The name of the certificate store.
     /// 
-    private byte[] storeName = StringHelper.GetLatin1Bytes("MY");
+    private byte[] storeName = StringHelper.GetBytes("MY");
     /// 
     /// The password for the certificate store.
     /// 
@@ -113,7 +113,7 @@ namespace Ixvazo
       // empty until LoadCertificateInfo fills it.
       if (bAddDefaults)
       {
-        certificateContentId.SetContent(CertificateExchange.CreateRequestId() + ".p7b");
+        certificateContentId.SetText(CertificateExchange.CreateRequestId() + ".p7b");
       }
     }
     /// 
@@ -121,14 +121,14 @@ namespace Ixvazo
     /// 
     public string GetIssuerName()
     {
-      return issuerName.ToText();
+      return issuerName.GetText();
     }
     /// 
     /// Gets the serial number of the certificate.
     /// 
     public string GetSerialNumber()
     {
-      return serialNumber.ToText();
+      return serialNumber.GetText();
     }
     /// 
     /// Gets the contents of the certificate.
@@ -142,21 +142,21 @@ namespace Ixvazo
     /// 
     public string GetCertificateContentId()
     {
-      return certificateContentId.ToText();
+      return certificateContentId.GetText();
     }
     /// 
     /// Gets the RespondByDate of the certificate.
     /// 
     public string GetRespondByDate()
     {
-      return respondByDate.ToText();
+      return respondByDate.GetText();
     }
     /// 
     /// Gets the ResponseURL of the certificate.
     /// 
     public string GetResponseUrl()
     {
-      return responseUrl.ToText();
+      return responseUrl.GetText();
     }
     /// 
     /// Gets the CertUsage of the certificate.
@@ -177,7 +177,7 @@ namespace Ixvazo
     /// 
     public string GetReasonForRejection()
     {
-      return reasonForRejection.ToText();
+      return reasonForRejection.GetText();
     }
     ////
     /// Indicates whether the certificate is accepted.
@@ -220,14 +220,14 @@ namespace Ixvazo
     /// 
     public void SetIssuerName(string issuer)
     {
-      issuerName.SetContent(issuer);
+      issuerName.SetText(issuer);
     }
     /// 
     /// Sets the serial number of the certificate.
     /// 
     public void SetSerialNumber(string serial)
     {
-      serialNumber.SetContent(serial);
+      serialNumber.SetText(serial);
     }
     /// 
     /// Selects the certificate matching the serial number and issuer from P7B data
@@ -271,7 +271,7 @@ namespace Ixvazo
           // After a successful write the store points at the written certificate file instead of
           // the P7B data.
           storeType = 8;
-          storeName = StringHelper.GetLatin1Bytes(certFile);
+          storeName = StringHelper.GetBytes(certFile);
           certSubject = "*";
           break;
         }
@@ -288,21 +288,21 @@ namespace Ixvazo
     /// 
     public void SetCertificateContentId(string contentId)
     {
-      certificateContentId.SetContent(contentId);
+      certificateContentId.SetText(contentId);
     }
     /// 
     /// Sets the RespondByDate of the certificate.
     /// 
     public void SetRespondByDate(string date)
     {
-      respondByDate.SetContent(date);
+      respondByDate.SetText(date);
     }
     /// 
     /// Sets the ResponseURL of the certificate.
     /// 
     public void SetResponseUrl(string url)
     {
-      responseUrl.SetContent(url);
+      responseUrl.SetText(url);
     }
     /// 
     /// Sets the CertUsage of the certificate.
@@ -323,7 +323,7 @@ namespace Ixvazo
     /// 
     public void SetReasonForRejection(string reason)
     {
-      reasonForRejection.SetContent(reason);
+      reasonForRejection.SetText(reason);
     }
     /// 
     /// Sets up the certificate OpStatus as accepted or not accepted.
@@ -362,7 +362,7 @@ namespace Ixvazo
     /// 
     public void SetStoreNameSegment(byte[] buffer, int offset, int length)
     {
-      storeName = StringHelper.CopyBytes(buffer, offset, length);
+      storeName = StringHelper.CopyRange(buffer, offset, length);
     }
     /// 
     /// Sets the password for the certificate store.
@@ -388,20 +388,20 @@ namespace Ixvazo
 
       xmlcert.AppendText("  <TrustRequest>\r\n");
       xmlcert.AppendText(BuildCertUsageXml());
-      xmlcert.AppendText("    <RespondByDate>" + respondByDate.ToText() + "</RespondByDate>\r\n");
-      xmlcert.AppendText("    <ResponseURL>" + responseUrl.ToText() + "</ResponseURL>\r\n");
+      xmlcert.AppendText("    <RespondByDate>" + respondByDate.GetText() + "</RespondByDate>\r\n");
+      xmlcert.AppendText("    <ResponseURL>" + responseUrl.GetText() + "</ResponseURL>\r\n");
       xmlcert.AppendText("    <EndEntity>\r\n");
       xmlcert.AppendText("      <CertificateIdentifier>\r\n");
-      xmlcert.AppendText("        <ds:X509IssuerName>" + issuerName.ToText() + "</ds:X509IssuerName>\r\n");
-      xmlcert.AppendText("        <ds:X509SerialNumber>" + serialNumber.ToText() + "</ds:X509SerialNumber>\r\n");
+      xmlcert.AppendText("        <ds:X509IssuerName>" + issuerName.GetText() + "</ds:X509IssuerName>\r\n");
+      xmlcert.AppendText("        <ds:X509SerialNumber>" + serialNumber.GetText() + "</ds:X509SerialNumber>\r\n");
       xmlcert.AppendText("      </CertificateIdentifier>\r\n");
       xmlcert.AppendText("      <CertificateContentID>\r\n");
-      xmlcert.AppendText("        " + certificateContentId.ToText() + "\r\n");
+      xmlcert.AppendText("        " + certificateContentId.GetText() + "\r\n");
       xmlcert.AppendText("      </CertificateContentID>\r\n");
       xmlcert.AppendText("    </EndEntity>\r\n");
       xmlcert.AppendText("  </TrustRequest>\r\n");
 
-      return xmlcert.GetString();
+      return xmlcert.ToText();
     }
     /// 
     /// Creates a XML TrustResponse for sending a certificate.
@@ -414,12 +414,12 @@ namespace Ixvazo
       xmlcert.AppendText("  <TrustResponse>\r\n");
       xmlcert.AppendText(BuildCertStatusXml());
       xmlcert.AppendText("    <CertificateReference>\r\n");
-      xmlcert.AppendText("      <ds:X509IssuerName>" + issuerName.ToText() + "</ds:X509IssuerName>\r\n");
-      xmlcert.AppendText("      <ds:X509SerialNumber>" + serialNumber.ToText() + "</ds:X509SerialNumber>\r\n");
+      xmlcert.AppendText("      <ds:X509IssuerName>" + issuerName.GetText() + "</ds:X509IssuerName>\r\n");
+      xmlcert.AppendText("      <ds:X509SerialNumber>" + serialNumber.GetText() + "</ds:X509SerialNumber>\r\n");
       xmlcert.AppendText("    </CertificateReference>\r\n");
       xmlcert.AppendText("  </TrustResponse>\r\n");
 
-      return xmlcert.GetString();
+      return xmlcert.ToText();
     }
     /// 
     /// Takes a TrustRequest and parses it to save its details. 
@@ -472,7 +472,7 @@ namespace Ixvazo
         usageXml.AppendText("    <CertUsage>digitalSignature</CertUsage>\r\n");
       }
 
-      return usageXml.GetString();
+      return usageXml.ToText();
     }
     private string BuildCertStatusXml()
     {
@@ -491,13 +491,13 @@ namespace Ixvazo
       {
         statusXml.AppendText("    <CertStatus>Rejected</CertStatus>\r\n");
         // ReasonForRejection is emitted only for a rejection that has a reason.
-        if (reasonForRejection.ByteCount() > 0)
+        if (reasonForRejection.GetLength() > 0)
         {
-          statusXml.AppendText("    <ReasonForRejection>" + reasonForRejection.ToText() + "</ReasonForRejection>\r\n");
+          statusXml.AppendText("    <ReasonForRejection>" + reasonForRejection.GetText() + "</ReasonForRejection>\r\n");
         }
       }
 
-      return statusXml.GetString();
+      return statusXml.ToText();
     }
     private void ReadCertUsage(XmlStreamParser parser)
     {
@@ -513,22 +513,22 @@ namespace Ixvazo
         for (int i = 0; i < nodeCount; i++)
         {
           XmlNode node = (XmlNode)parser.GetChildNodes().Get(i);
-          if (StringHelper.EqualsIgnoringCase(node.GetLocalName(), "CertUsage"))
+          if (StringHelper.EqualsIgnoreCase(node.GetLocalName(), "CertUsage"))
           {
             string val = node.GetAnnotation();
-            if (StringHelper.EqualsIgnoringCase(val, "tlsClient"))
+            if (StringHelper.EqualsIgnoreCase(val, "tlsClient"))
             {
               certUsage |= UsageTlsClient;
             }
-            else if (StringHelper.EqualsIgnoringCase(val, "tlsServer"))
+            else if (StringHelper.EqualsIgnoreCase(val, "tlsServer"))
             {
               certUsage |= UsageTlsServer;
             }
-            else if (StringHelper.EqualsIgnoringCase(val, "keyEncipherment"))
+            else if (StringHelper.EqualsIgnoreCase(val, "keyEncipherment"))
             {
               certUsage |= UsageKeyEncipherment;
             }
-            else if (StringHelper.EqualsIgnoringCase(val, "digitalSignature"))
+            else if (StringHelper.EqualsIgnoreCase(val, "digitalSignature"))
             {
               certUsage |= UsageDigitalSignature;
             }
@@ -543,11 +543,11 @@ namespace Ixvazo
       parser.ReadTextInto("/TrustResponse/CertStatus", val);
       // Any status other than Accepted or Rejected, including a missing one, is read as pending.
       certStatus = StatusPending;
-      if (val.EqualToIgnoreCase("Accepted"))
+      if (val.EqualsIgnoreCase("Accepted"))
       {
         certStatus = StatusAccepted;
       }
-      else if (val.EqualToIgnoreCase("Rejected"))
+      else if (val.EqualsIgnoreCase("Rejected"))
       {
         certStatus = StatusRejected;
       }
@@ -559,19 +559,19 @@ namespace Ixvazo
         CertificateManager2 xCert = new CertificateManager2(storeType, storeName, PKCS12File, certSubject);
 
         certificateData = xCert.GetChainBlob();
-        issuerName.SetContent(normalizeNames ? NormalizeDistinguishedName(xCert.GetCommonName()) : xCert.GetCommonName());
-        serialNumber.SetContent(HexToDecimal(xCert.GetSerialNumber()));
+        issuerName.SetText(normalizeNames ? NormalizeDistinguishedName(xCert.GetCommonName()) : xCert.GetCommonName());
+        serialNumber.SetText(HexToDecimal(xCert.GetSerialNumber()));
       }
       catch (Exception ex)
       {
-        throw new PgpException(508, "Failed to initialize certificate information: " + PgpException.GetExceptionMessage(ex));
+        throw new PgpException(508, "Failed to initialize certificate information: " + PgpException.GetMessage(ex));
       }
 
       // A content ID left empty by the constructor is filled with a new request ID that has no
       // ".p7b" suffix.
-      if (certificateContentId.ByteCount() == 0)
+      if (certificateContentId.GetLength() == 0)
       {
-        certificateContentId.SetContent(CertificateExchange.CreateRequestId());
+        certificateContentId.SetText(CertificateExchange.CreateRequestId());
       }
     }
     private void LoadCertificateReference(bool normalizeNames)
@@ -582,36 +582,36 @@ namespace Ixvazo
 
         // Values that are already set, for example by ParseTrustRequest, are kept; the store is
         // opened only for the missing ones and at most once.
-        if (issuerName.ByteCount() == 0)
+        if (issuerName.GetLength() == 0)
         {
           xCert = new CertificateManager2(storeType, storeName, PKCS12File, certSubject);
-          issuerName.SetContent(normalizeNames ? NormalizeDistinguishedName(xCert.GetCommonName()) : xCert.GetCommonName());
+          issuerName.SetText(normalizeNames ? NormalizeDistinguishedName(xCert.GetCommonName()) : xCert.GetCommonName());
         }
 
-        if (serialNumber.ByteCount() == 0)
+        if (serialNumber.GetLength() == 0)
         {
           if (xCert == null)
           {
             xCert = new CertificateManager2(storeType, storeName, PKCS12File, certSubject);
           }
-          serialNumber.SetContent(HexToDecimal(xCert.GetSerialNumber()));
+          serialNumber.SetText(HexToDecimal(xCert.GetSerialNumber()));
         }
       }
       catch (Exception ex)
       {
-        throw new PgpException(508, "Failed to initialize certificate information: " + PgpException.GetExceptionMessage(ex));
+        throw new PgpException(508, "Failed to initialize certificate information: " + PgpException.GetMessage(ex));
       }
 
-      if (certificateContentId.ByteCount() == 0)
+      if (certificateContentId.GetLength() == 0)
       {
-        certificateContentId.SetContent(CertificateExchange.CreateRequestId());
+        certificateContentId.SetText(CertificateExchange.CreateRequestId());
       }
     }
     private string NormalizeDistinguishedName(string name)
     {
       // Parts that do not split into exactly one key and one value are dropped, but their comma is
       // still written.
-      string[] keyValues = StringHelper.SplitOnAny(name, ",", true, false);
+      string[] keyValues = StringHelper.Split(name, ",", true, false);
       TextBuffer2 normalized = new TextBuffer2();
 
       for (int i = 0; i < keyValues.Length; i++)
@@ -621,7 +621,7 @@ namespace Ixvazo
           normalized.AppendText(",");
         }
 
-        string[] keyValue = StringHelper.SplitOnAny(keyValues[i], "=", true, false);
+        string[] keyValue = StringHelper.Split(keyValues[i], "=", true, false);
         if (keyValue.Length == 2)
         {
           // E, S and T become EMAIL, ST and TITLE; other keys keep their original case and
@@ -649,7 +649,7 @@ namespace Ixvazo
         }
       }
 
-      return normalized.GetString();
+      return normalized.ToText();
     }
     public static string HexToDecimal(string hex)
     {
@@ -674,11 +674,11 @@ namespace Ixvazo
         byte[] DPf = new byte[1];
         while (hex.Length > 0)
         {
-          string byteHex = StringHelper.SubstringStartingAt(hex, hex.Length - 2);
-          hex = StringHelper.SubstringBetween(hex, 0, hex.Length - 2);
+          string byteHex = StringHelper.Substring(hex, hex.Length - 2);
+          hex = StringHelper.Substring(hex, 0, hex.Length - 2);
 
           DPf[0] = (byte)StringHelper.ParseLeadingHex(byteHex);
-          Mtz.AddBytes(DPf);
+          Mtz.Append(DPf);
         }
 
         DPf = new byte[Mtz.GetLength() + 1];
@@ -687,7 +687,7 @@ namespace Ixvazo
         DPf[0] = 0;
         for (int i = 1; i < DPf.Length; i++)
         {
-          DPf[i] = Mtz.GetByteAt(Mtz.GetLength() - i);
+          DPf[i] = Mtz.GetByte(Mtz.GetLength() - i);
         }
 
         BigIntegerValue bigint = new BigIntegerValue(DPf);
@@ -715,14 +715,14 @@ namespace Ixvazo
         second = "0" + second;
       } // while
 
-      return StringHelper.EqualsIgnoringCase(first, second);
+      return StringHelper.EqualsIgnoreCase(first, second);
     }
     private bool DistinguishedNamesMatch(string first, string second)
     {
       // Attributes are matched as sets in any order; each value must match exactly and the names
       // may use the short or long form. A part with no "=" throws.
-      string[] atList2 = StringHelper.SplitOnAny(first, ",", true, false);
-      string[] atList1 = StringHelper.SplitOnAny(second, ",", true, false);
+      string[] atList2 = StringHelper.Split(first, ",", true, false);
+      string[] atList1 = StringHelper.Split(second, ",", true, false);
       if (atList1.Length != atList2.Length)
       {
         return false;
@@ -734,14 +734,14 @@ namespace Ixvazo
       string[] xAtV2 = new string[atList2.Length];
       for (int i = 0; i < atList1.Length; i++)
       {
-        string[] xAt = StringHelper.SplitOnAny(atList1[i], "=", true, false);
+        string[] xAt = StringHelper.Split(atList1[i], "=", true, false);
         xAtN1[i] = xAt[0];
         xAtV1[i] = xAt[1];
       }
 
       for (int i = 0; i < atList2.Length; i++)
       {
-        string[] xAt = StringHelper.SplitOnAny(atList2[i], "=", true, false);
+        string[] xAt = StringHelper.Split(atList2[i], "=", true, false);
         xAtN2[i] = xAt[0];
         xAtV2[i] = xAt[1];
       }
@@ -855,7 +855,7 @@ namespace Ixvazo
 
       // Without readable certificate data, an issuer and serial together are enough to identify
       // the certificate.
-      return issuerName.ByteCount() > 0 && serialNumber.ByteCount() > 0;
+      return issuerName.GetLength() > 0 && serialNumber.GetLength() > 0;
     }
     public override object Clone()
     {
@@ -864,16 +864,16 @@ namespace Ixvazo
         // The parameterless constructor creates a new content ID, but it is overwritten at once
         // with the copied one. certificateData is not copied.
         CertificateTrustInfo otherObj = new CertificateTrustInfo();
-        otherObj.issuerName.SetContent(issuerName.ToText());
-        otherObj.serialNumber.SetContent(serialNumber.ToText());
-        otherObj.certificateContentId.SetContent(certificateContentId.ToText());
-        otherObj.respondByDate.SetContent(respondByDate.ToText());
-        otherObj.responseUrl.SetContent(responseUrl.ToText());
-        otherObj.reasonForRejection.SetContent(reasonForRejection.ToText());
+        otherObj.issuerName.SetText(issuerName.GetText());
+        otherObj.serialNumber.SetText(serialNumber.GetText());
+        otherObj.certificateContentId.SetText(certificateContentId.GetText());
+        otherObj.respondByDate.SetText(respondByDate.GetText());
+        otherObj.responseUrl.SetText(responseUrl.GetText());
+        otherObj.reasonForRejection.SetText(reasonForRejection.GetText());
         otherObj.certUsage = certUsage;
         otherObj.certStatus = certStatus;
         otherObj.storeType = storeType;
-        otherObj.storeName = StringHelper.CopyArray(storeName);
+        otherObj.storeName = StringHelper.Copy(storeName);
         otherObj.PKCS12File = PKCS12File;
         otherObj.certSubject = certSubject;
 

@@ -19,7 +19,7 @@ namespace Ixvazo
         public int Reset()
         {
             cipher.Reset();
-            authenticator.Reset();
+            authenticator.Restart();
             this.state = 0;
             processedLength = 0L;
             encrypting = true;
@@ -78,7 +78,7 @@ namespace Ixvazo
             tag = e;
             tagBits = f;
             cipher.Reset();
-            authenticator.Reset();
+            authenticator.Restart();
             processedLength = 0L;
             this.state = 0;
         }
@@ -219,7 +219,7 @@ namespace Ixvazo
                 }
                 // On decrypt the plaintext is already computed but is thrown away when the tag
                 // check fails. The comparison is delegated to StringHelper.ArraysEqual.
-                if (!StringHelper.ArraysEqual(f, authenticator.GetTag()))
+                if (!StringHelper.BytesEqual(f, authenticator.GetTag()))
                 {
                     throw new PgpException(2001, "Failed to decrypt: invalid cipher/tag.");
                 }

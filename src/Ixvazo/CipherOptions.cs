@@ -109,7 +109,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				cipher.SetSalt(TextEncoder.Encode(value, cipher.GetEncodingName()));
+				cipher.SetSalt(TextEncoder.GetBytes(value, cipher.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -150,7 +150,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				cipher.SetIv(TextEncoder.Encode(value, cipher.GetEncodingName()));
+				cipher.SetIv(TextEncoder.GetBytes(value, cipher.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -194,7 +194,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				cipher.SetKey(TextEncoder.Encode(value, cipher.GetEncodingName()));
+				cipher.SetKey(TextEncoder.GetBytes(value, cipher.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{

@@ -222,28 +222,28 @@ namespace Ixvazo
 
 		public byte[] GetIv()
 		{
-			if (ivSource.ByteCount() > 0)
+			if (ivSource.GetLength() > 0)
 			{
-				return ivSource.ToByteArray();
+				return ivSource.GetBytes();
 			}
-			return ivActual.ToByteArray();
+			return ivActual.GetBytes();
 		}
 
 		public void SetIv(byte[] c)
 		{
 			ClearProcessingState();
-			ivSource.SetContent(c);
+			ivSource.SetBytes(c);
 		}
 
 		public byte[] GetLastError()
 		{
-			return key.ToByteArray();
+			return key.GetBytes();
 		}
 
 		public void SetKey(byte[] c)
 		{
 			ClearProcessingState();
-			key.SetContent(c);
+			key.SetBytes(c);
 		}
 
 		public int ThrowPendingErrors()
@@ -345,40 +345,40 @@ namespace Ixvazo
 
 		public byte[] GetSalt()
 		{
-			return inputData.ToByteArray();
+			return inputData.GetBytes();
 		}
 
 		public void SetSalt(byte[] c)
 		{
 			ClearProcessingState();
-			inputData.SetContent(c);
+			inputData.SetBytes(c);
 		}
 
 		public byte[] GetCipherOutput()
 		{
-			return outputData.ToByteArray();
+			return outputData.GetBytes();
 		}
 
 		public string GetInputFileName()
 		{
-			return inputFileName.ToText();
+			return inputFileName.GetText();
 		}
 
 		public void SetInputFileName(string c)
 		{
 			ClearProcessingState();
-			inputFileName.SetContent(c);
+			inputFileName.SetText(c);
 		}
 
 		public string GetOutputFileName()
 		{
-			return outputFileName.ToText();
+			return outputFileName.GetText();
 		}
 
 		public void SetOutputFileName(string c)
 		{
 			ClearProcessingState();
-			outputFileName.SetContent(c);
+			outputFileName.SetText(c);
 		}
 
 		public void SetAlgorithm(int c)
@@ -443,12 +443,12 @@ namespace Ixvazo
 
 		public void SetKeyPasswordString(string c)
 		{
-			keyPassword.SetContent(c);
+			keyPassword.SetText(c);
 		}
 
 		public string GetKeyPasswordString()
 		{
-			return keyPassword.ToText();
+			return keyPassword.GetText();
 		}
 
 		public void SetCipherVariant(int c)
@@ -520,56 +520,56 @@ namespace Ixvazo
 
 		public void SetKeyPasswordAlgorithm(string c)
 		{
-			keyPasswordAlgorithm.SetContent(c);
+			keyPasswordAlgorithm.SetText(c);
 		}
 
 		public virtual void SetAuthTagBytes(byte[] c)
 		{
-			authTag.SetContent(c);
+			authTag.SetBytes(c);
 		}
 
 		public virtual byte[] GetAuthTagBytes()
 		{
-			return authTag.ToByteArray();
+			return authTag.GetBytes();
 		}
 
 		public void SetAuthTagString(string c)
 		{
-			authTag.ClearContent();
+			authTag.Clear();
 			XmlSignatureHelper.DecodeHex(c, authTag);
 		}
 
 		public string GetAuthTagString()
 		{
-			if (authTagHex.ByteCount() <= 0 && authTag.ByteCount() > 0)
+			if (authTagHex.GetLength() <= 0 && authTag.GetLength() > 0)
 			{
-				XmlSignatureHelper.EncodeHashBytes(authTag.ToByteArray(), authTag.ByteCount(), authTagHex);
+				XmlSignatureHelper.EncodeHashBytes(authTag.GetBytes(), authTag.GetLength(), authTagHex);
 			}
-			return authTagHex.ToText();
+			return authTagHex.GetText();
 		}
 
 		public void SetAdditionalAuthDataString(string c)
 		{
-			additionalAuthDataHex.SetContent(c);
+			additionalAuthDataHex.SetText(c);
 		}
 
 		public string GetAdditionalAuthDataString()
 		{
-			if (additionalAuthDataHex.ByteCount() <= 0 && additionalAuthData.ByteCount() > 0)
+			if (additionalAuthDataHex.GetLength() <= 0 && additionalAuthData.GetLength() > 0)
 			{
-				XmlSignatureHelper.EncodeHashBytes(additionalAuthData.ToByteArray(), additionalAuthData.ByteCount(), additionalAuthDataHex);
+				XmlSignatureHelper.EncodeHashBytes(additionalAuthData.GetBytes(), additionalAuthData.GetLength(), additionalAuthDataHex);
 			}
-			return additionalAuthDataHex.ToText();
+			return additionalAuthDataHex.GetText();
 		}
 
 		public void SetAdditionalAuthData(byte[] c)
 		{
-			additionalAuthData.SetContent(c);
+			additionalAuthData.SetBytes(c);
 		}
 
 		public byte[] GetAdditionalAuthData()
 		{
-			return additionalAuthData.ToByteArray();
+			return additionalAuthData.GetBytes();
 		}
 
 		public bool GetChaChaAead()
@@ -707,9 +707,9 @@ namespace Ixvazo
 			{
 				if (c.IsValueless())
 				{
-					return keyPasswordAlgorithm.ToText();
+					return keyPasswordAlgorithm.GetText();
 				}
-				SetKeyPasswordAlgorithm(c.GetValue());
+				SetKeyPasswordAlgorithm(c.GetRawValue());
 			}
 			else if (c.IsNamed("UseFIPSCompliantAPI"))
 			{
@@ -735,9 +735,9 @@ namespace Ixvazo
 			{
 				if (c.IsValueless())
 				{
-					return keyPasswordSalt.ToText();
+					return keyPasswordSalt.GetText();
 				}
-				keyPasswordSalt.SetContent(c.GetValue());
+				keyPasswordSalt.SetText(c.GetRawValue());
 			}
 			else if (c.IsNamed("DigestPasswordIterations") || c.IsNamed("KeyPasswordIterations"))
 			{
@@ -753,7 +753,7 @@ namespace Ixvazo
 				{
 					return GetAdditionalAuthDataString();
 				}
-				SetAdditionalAuthDataString(c.GetValue());
+				SetAdditionalAuthDataString(c.GetRawValue());
 			}
 			else if (c.IsNamed("AuthTag"))
 			{
@@ -761,7 +761,7 @@ namespace Ixvazo
 				{
 					return GetAuthTagString();
 				}
-				SetAuthTagString(c.GetValue());
+				SetAuthTagString(c.GetRawValue());
 			}
 			else if (c.IsNamed("AuthTagLength"))
 			{
@@ -845,22 +845,22 @@ namespace Ixvazo
 		protected internal virtual void ResetDefaults()
 		{
 			ClearProcessingState();
-			inputData.ClearContent();
-			outputData.ClearContent();
-			inputFileName.ClearContent();
-			outputFileName.ClearContent();
-			outputBuffer.ClearContent();
-			pendingInput.ClearContent();
-			key.ClearContent();
-			ivSource.ClearContent();
-			ivActual.ClearContent();
-			lastGcmKey.ClearContent();
-			keyPassword.ClearContent();
-			keyPasswordSalt.ClearContent();
-			additionalAuthData.ClearContent();
-			authTag.ClearContent();
-			additionalAuthDataHex.ClearContent();
-			authTagHex.ClearContent();
+			inputData.Clear();
+			outputData.Clear();
+			inputFileName.Clear();
+			outputFileName.Clear();
+			outputBuffer.Clear();
+			pendingInput.Clear();
+			key.Clear();
+			ivSource.Clear();
+			ivActual.Clear();
+			lastGcmKey.Clear();
+			keyPassword.Clear();
+			keyPasswordSalt.Clear();
+			additionalAuthData.Clear();
+			authTag.Clear();
+			additionalAuthDataHex.Clear();
+			authTagHex.Clear();
 			CloseStreams();
 			totalBytes = 0L;
 			processedBytes = 0L;
@@ -968,7 +968,7 @@ namespace Ixvazo
 		private void OpenStreams()
 		{
 			totalBytes = (processedBytes = 0L);
-			if (outputSink == null && outputFileName.ByteCount() > 0 && !overwriteOutput && XmlSignatureHelper.ParseBoolean(outputFileName.ToText()))
+			if (outputSink == null && outputFileName.GetLength() > 0 && !overwriteOutput && XmlSignatureHelper.ParseBoolean(outputFileName.GetText()))
 			{
 				throw new PgpException(111, "OutputFile already exists and Overwrite is False.");
 			}
@@ -977,21 +977,21 @@ namespace Ixvazo
 			if (inputSource == null)
 			{
 				closeInputWhenDone = true;
-				if (inputFileName.ByteCount() > 0)
+				if (inputFileName.GetLength() > 0)
 				{
 					fromInputFile = true;
 					try
 					{
-						inputSource = new FileInputStream(inputFileName.ToText());
+						inputSource = new FileInputStream(inputFileName.GetText());
 					}
 					catch (FileNotFoundException ex)
 					{
-						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
+						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetMessage(ex));
 					}
 				}
 				else
 				{
-					inputSource = new ByteArrayDataSource(inputData.ToByteArray());
+					inputSource = new ByteArrayDataSource(inputData.GetBytes());
 				}
 			}
 			else
@@ -1002,7 +1002,7 @@ namespace Ixvazo
 			{
 				if (fromInputFile)
 				{
-					totalBytes = XmlSignatureHelper.ParseLongValue(inputFileName.ToText());
+					totalBytes = XmlSignatureHelper.ParseLongValue(inputFileName.GetText());
 				}
 				else
 				{
@@ -1016,16 +1016,16 @@ namespace Ixvazo
 			if (outputSink == null)
 			{
 				closeOutputWhenDone = true;
-				if (outputFileName.ByteCount() > 0)
+				if (outputFileName.GetLength() > 0)
 				{
 					try
 					{
-						outputSink = new FileOutputStream(outputFileName.ToText());
+						outputSink = new FileOutputStream(outputFileName.GetText());
 						return;
 					}
 					catch (FileNotFoundException ex2)
 					{
-						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex2));
+						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetMessage(ex2));
 					}
 				}
 				outputSink = new MemoryOutputStream();
@@ -1049,7 +1049,7 @@ namespace Ixvazo
 				{
 					if (outputSink is MemoryOutputStream)
 					{
-						outputData.SetContent(((MemoryOutputStream)outputSink).ToArray());
+						outputData.SetBytes(((MemoryOutputStream)outputSink).ToArray());
 					}
 					outputSink.ou();
 					outputSink = null;
@@ -1127,21 +1127,21 @@ namespace Ixvazo
 			{
 				int derivedKeyLength = GetSyncLock() / 8;
 				int derivedIvLength = ComputeIvLength(GetBlockSize());
-				if (keyPassword.ByteCount() > 0)
+				if (keyPassword.GetLength() > 0)
 				{
 					byte[] derivedKey = new byte[derivedKeyLength];
 					byte[] derivedIv = new byte[derivedIvLength];
 					ValidateKeyPasswordAlgorithm();
 					TextBuffer fVk = new TextBuffer();
-					fVk.SetContent(keyPasswordAlgorithm.ToText());
-					fVk.ReplaceAll("-", "");
-					fVk.ReplaceAll("_", "");
-					fVk.ToUpper();
+					fVk.SetText(keyPasswordAlgorithm.GetText());
+					fVk.Replace("-", "");
+					fVk.Replace("_", "");
+					fVk.ToUpperCase();
 					int iterations = 0;
 					if (digestIterations == -1)
 					{
 						iterations = 10;
-						if (fVk.IndexOfText("HMAC") >= 0)
+						if (fVk.IndexOf("HMAC") >= 0)
 						{
 							iterations = 10000;
 						}
@@ -1151,32 +1151,32 @@ namespace Ixvazo
 						iterations = digestIterations;
 					}
 					TextBuffer fVk2 = new TextBuffer();
-					if (keyPasswordSalt.ByteCount() >= 2 && XmlSignatureHelper.IsAlphanumeric(keyPasswordSalt.GetCharAt(0)) && XmlSignatureHelper.IsAlphanumeric(keyPasswordSalt.GetCharAt(1)))
+					if (keyPasswordSalt.GetLength() >= 2 && XmlSignatureHelper.IsAlphanumeric(keyPasswordSalt.GetCharAt(0)) && XmlSignatureHelper.IsAlphanumeric(keyPasswordSalt.GetCharAt(1)))
 					{
-						fVk2.SetContent(StringHelper.DecodeByCode(8, keyPasswordSalt.ToByteArray()));
+						fVk2.SetBytes(StringHelper.DecodeText(8, keyPasswordSalt.GetBytes()));
 					}
 					Pbkdf1Deriver lE = new Pbkdf1Deriver();
-					if (fVk2.ByteCount() > 0)
+					if (fVk2.GetLength() > 0)
 					{
-						lE.SetSalt(fVk2.ToByteArray());
+						lE.SetSalt(fVk2.GetBytes());
 					}
-					lE.SetHashName(fVk.ToText());
-					lE.SetPassword(keyPassword.ToText());
+					lE.SetHashName(fVk.GetText());
+					lE.SetPassword(keyPassword.GetText());
 					lE.DeriveIterated(iterations, derivedKey, derivedIv);
-					ivSource.SetContent(derivedIv, derivedIvLength);
-					key.SetContent(derivedKey, derivedKeyLength);
+					ivSource.Assign(derivedIv, derivedIvLength);
+					key.Assign(derivedKey, derivedKeyLength);
 				}
-				if (isGcm && c && ivActual.EqualTo(ivSource.ToByteArray(), ivSource.ByteCount()) && lastGcmKey.EqualTo(key.ToByteArray(), key.ByteCount()))
+				if (isGcm && c && ivActual.Equal(ivSource.GetBytes(), ivSource.GetLength()) && lastGcmKey.Equal(key.GetBytes(), key.GetLength()))
 				{
 					throw new PgpException(129, "Cannot reuse IV for AES GCM encryption.");
 				}
-				if (key.ByteCount() <= 0)
+				if (key.GetLength() <= 0)
 				{
 					throw new PgpException(102, "No Key specified.");
 				}
-				CryptoUtilities.SetKey(cipher, key.ToByteArray());
-				ivActual.SetContent(ivSource);
-				if (algorithm != 6 && IsReady() != 1 && IsReady() != 9 && ivActual.ByteCount() <= 0)
+				CryptoUtilities.SetKey(cipher, key.GetBytes());
+				ivActual.Assign(ivSource);
+				if (algorithm != 6 && IsReady() != 1 && IsReady() != 9 && ivActual.GetLength() <= 0)
 				{
 					if (!c)
 					{
@@ -1184,44 +1184,44 @@ namespace Ixvazo
 					}
 					XmlSignatureHelper.AppendInt(ivActual, derivedIvLength);
 				}
-				if (ivActual.ByteCount() > 0)
+				if (ivActual.GetLength() > 0)
 				{
 					if (isAead)
 					{
-						if (!((AeadAlgorithm)cipher).TrySetIv(ivActual.ToByteArray()))
+						if (!((AeadAlgorithm)cipher).TrySetIv(ivActual.GetBytes()))
 						{
 							throw new PgpException(123, "Specified IV is not a valid size for this algorithm.");
 						}
 					}
 					else
 					{
-						cipher.IV = ivActual.ToByteArray();
+						cipher.IV = ivActual.GetBytes();
 					}
 				}
 				ApplyFeedbackSize();
 				if (isAead)
 				{
-					if (additionalAuthDataHex.ByteCount() > 0)
+					if (additionalAuthDataHex.GetLength() > 0)
 					{
-						if (!XmlSignatureHelper.IsHexString(additionalAuthDataHex.ToText()))
+						if (!XmlSignatureHelper.IsHexString(additionalAuthDataHex.GetText()))
 						{
 							throw new PgpException(127, "AdditionalAuthData must be hex encoded.");
 						}
-						additionalAuthData.ClearContent();
-						XmlSignatureHelper.DecodeHex(additionalAuthDataHex.ToText(), additionalAuthData);
+						additionalAuthData.Clear();
+						XmlSignatureHelper.DecodeHex(additionalAuthDataHex.GetText(), additionalAuthData);
 					}
-					((AeadAlgorithm)cipher).SetAssociatedData(additionalAuthData.ToByteArray());
+					((AeadAlgorithm)cipher).SetAssociatedData(additionalAuthData.GetBytes());
 					if (!c)
 					{
-						if (authTag.ByteCount() > 0)
+						if (authTag.GetLength() > 0)
 						{
 							try
 							{
-								((AeadAlgorithm)cipher).SetTag(authTag.ToByteArray());
+								((AeadAlgorithm)cipher).SetTag(authTag.GetBytes());
 							}
 							catch (CryptoException2 ex2)
 							{
-								throw new PgpException(125, PgpException.GetExceptionMessage(ex2));
+								throw new PgpException(125, PgpException.GetMessage(ex2));
 							}
 						}
 						else if (!includeAuthTag && authTagLength > 0)
@@ -1231,7 +1231,7 @@ namespace Ixvazo
 					}
 					else if (isGcm)
 					{
-						lastGcmKey.SetContent(key.ToText());
+						lastGcmKey.SetText(key.GetText());
 					}
 					if (authTagLength >= 0)
 					{
@@ -1241,7 +1241,7 @@ namespace Ixvazo
 						}
 						catch (CryptoException2 ex3)
 						{
-							throw new PgpException(125, PgpException.GetExceptionMessage(ex3));
+							throw new PgpException(125, PgpException.GetMessage(ex3));
 						}
 					}
 				}
@@ -1292,7 +1292,7 @@ namespace Ixvazo
 			bool isGcm = IsGcmMode();
 			bool isStreamCipher = IsStreamCipher();
 			bool isAead = GetAeadKind() != 2;
-			outputBuffer.ClearContent();
+			outputBuffer.Clear();
 			if (processingState == 2 || processingState == 3)
 			{
 				if (processingState != ((!encrypt) ? 3 : 2))
@@ -1316,47 +1316,47 @@ namespace Ixvazo
 				{
 					if (processingState == 0)
 					{
-						ivSource.ClearContent();
+						ivSource.Clear();
 						processingState = 1;
 					}
-					while (ivSource.ByteCount() < ivSize && ivBytesRead < length)
+					while (ivSource.GetLength() < ivSize && ivBytesRead < length)
 					{
-						ivSource.AddByte(data[ivBytesRead++]);
+						ivSource.Append(data[ivBytesRead++]);
 					}
-					if (ivSource.ByteCount() < ivSize)
+					if (ivSource.GetLength() < ivSize)
 					{
 						return SecurityProvider.EmptyBytes2;
 					}
 					length -= ivBytesRead;
 					byte[] payload = new byte[length];
-					DictionaryHelper.CopyArray(data, ivBytesRead, payload, 0, length);
+					DictionaryHelper.Copy(data, ivBytesRead, payload, 0, length);
 					data = payload;
 				}
 				InitializeCipher(encrypt);
-				pendingInput.ClearContent();
+				pendingInput.Clear();
 				if (includeIv & encrypt)
 				{
-					outputBuffer.AppendBytes(ivActual.ToByteArray(), ivActual.ByteCount());
+					outputBuffer.AppendBytes(ivActual.GetBytes(), ivActual.GetLength());
 				}
 				processingState = ((!encrypt) ? 3 : 2);
 			}
-			pendingInput.AddBytes(data, length);
+			pendingInput.AppendBytes(data, length);
 			if (isGcm && !encrypt && includeAuthTag)
 			{
-				chunkLength = ((pendingInput.ByteCount() - tagLength) / unitLength - 1) * unitLength;
+				chunkLength = ((pendingInput.GetLength() - tagLength) / unitLength - 1) * unitLength;
 			}
 			else if (isAead && !encrypt && includeAuthTag)
 			{
-				chunkLength = ((pendingInput.ByteCount() - authTagLength / 8) / unitLength - 1) * unitLength;
+				chunkLength = ((pendingInput.GetLength() - authTagLength / 8) / unitLength - 1) * unitLength;
 			}
 			else if (isStreamCipher || (IsReady() == 8 && IsWindowsPlatform() == 2))
 			{
 				// Stream ciphers pass every buffered byte through; there is no block to hold back.
-				chunkLength = pendingInput.ByteCount();
+				chunkLength = pendingInput.GetLength();
 			}
 			else
 			{
-				chunkLength = (pendingInput.ByteCount() / unitLength - 1) * unitLength;
+				chunkLength = (pendingInput.GetLength() / unitLength - 1) * unitLength;
 			}
 			if (chunkLength > 0)
 			{
@@ -1364,17 +1364,17 @@ namespace Ixvazo
 				{
 					byte[] transformed = new byte[chunkLength];
 					bytesWritten = transform.TransformBlock(pendingInput.GetBytes(), 0, chunkLength, transformed, 0);
-					outputBuffer.AddBytes(transformed, bytesWritten);
+					outputBuffer.AppendBytes(transformed, bytesWritten);
 				}
 				catch (Exception ex)
 				{
-					throw new PgpException(105, PgpException.GetExceptionMessage(ex));
+					throw new PgpException(105, PgpException.GetMessage(ex));
 				}
-				pendingInput.RemoveFirst(chunkLength);
+				pendingInput.SetCurrent(chunkLength);
 			}
 			if (isFinal)
 			{
-				chunkLength = pendingInput.ByteCount();
+				chunkLength = pendingInput.GetLength();
 				if (isAead && !encrypt && includeAuthTag)
 				{
 					if (chunkLength < tagLength)
@@ -1387,7 +1387,7 @@ namespace Ixvazo
 				try
 				{
 					byte[] transformed = transform.TransformFinalBlock(pendingInput.GetBytes(), 0, chunkLength);
-					outputBuffer.AddBytes(transformed, transformed.Length);
+					outputBuffer.AppendBytes(transformed, transformed.Length);
 				}
 				catch (Exception ex2)
 				{
@@ -1396,18 +1396,18 @@ namespace Ixvazo
 					{
 						throw new PgpException(128, "Invalid cipher text.");
 					}
-					throw new PgpException(errorCode, PgpException.GetExceptionMessage(ex2));
+					throw new PgpException(errorCode, PgpException.GetMessage(ex2));
 				}
 				ClearProcessingState();
 				if (isAead & encrypt)
 				{
-					authTag.ClearContent();
+					authTag.Clear();
 					byte[] tag = ((ICryptoStream)transform).GetTag();
 					if (includeAuthTag)
 					{
 						outputBuffer.AddBytes(tag);
 					}
-					authTag.SetContent(tag, tag.Length);
+					authTag.Assign(tag, tag.Length);
 				}
 			}
 			return outputBuffer.GetBytes();
@@ -1428,17 +1428,17 @@ namespace Ixvazo
 					{
 						if (useArmor)
 						{
-							fVk.ClearContent();
+							fVk.Clear();
 							if (c)
 							{
 								byte[] encrypted = Transform(c, buffer, bytesRead, false);
 								XmlSignatureHelper.EncodeHashBytes(encrypted, encrypted.Length, fVk);
-								outputSink.bJ(fVk.ToByteArray(), 0, fVk.ByteCount());
+								outputSink.bJ(fVk.GetBytes(), 0, fVk.GetLength());
 							}
 							else
 							{
 								XmlSignatureHelper.EncodeBase64Range(buffer, 0, bytesRead, fVk);
-								outputSink.kG(Transform(c, fVk.ToByteArray(), fVk.ByteCount(), false));
+								outputSink.kG(Transform(c, fVk.GetBytes(), fVk.GetLength(), false));
 							}
 						}
 						else
@@ -1459,18 +1459,18 @@ namespace Ixvazo
 				buffer = Transform(c, SecurityProvider.EmptyBytes2, 0, true);
 				if (useArmor & c)
 				{
-					fVk.ClearContent();
+					fVk.Clear();
 					XmlSignatureHelper.EncodeHashBytes(buffer, buffer.Length, fVk);
 				}
 				else
 				{
-					fVk.SetContent(buffer);
+					fVk.SetBytes(buffer);
 				}
-				outputSink.bJ(fVk.ToByteArray(), 0, fVk.ByteCount());
+				outputSink.bJ(fVk.GetBytes(), 0, fVk.GetLength());
 			}
 			catch (IOException ex)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetMessage(ex));
 			}
 			finally
 			{
@@ -1555,13 +1555,13 @@ namespace Ixvazo
 		private void ValidateKeyPasswordAlgorithm()
 		{
 			TextBuffer fVk = new TextBuffer();
-			fVk.SetContent(keyPasswordAlgorithm.ToText());
-			fVk.TrimLeadingWhiteSpace();
-			if (fVk.IndexOfText("hmac") == 0 && (fVk.IndexOfText("ripemd160") >= 0 || fVk.IndexOfText("sha1") >= 0 || fVk.IndexOfText("md5") >= 0 || fVk.IndexOfText("sha224") >= 0 || fVk.IndexOfText("sha256") >= 0 || fVk.IndexOfText("sha384") >= 0 || fVk.IndexOfText("sha512") >= 0))
+			fVk.SetText(keyPasswordAlgorithm.GetText());
+			fVk.TrimStart();
+			if (fVk.IndexOf("hmac") == 0 && (fVk.IndexOf("ripemd160") >= 0 || fVk.IndexOf("sha1") >= 0 || fVk.IndexOf("md5") >= 0 || fVk.IndexOf("sha224") >= 0 || fVk.IndexOf("sha256") >= 0 || fVk.IndexOf("sha384") >= 0 || fVk.IndexOf("sha512") >= 0))
 			{
 				return;
 			}
-			if (!fVk.EqualTo("sha1") && !fVk.EqualTo("md5") && !fVk.EqualTo("md2"))
+			if (!fVk.Equal("sha1") && !fVk.Equal("md5") && !fVk.Equal("md2"))
 			{
 				throw new PgpException(101, "Invalid KeyPasswordAlgorithm.");
 			}
@@ -1645,8 +1645,8 @@ namespace Ixvazo
 				throw new PgpException(107, "Block size is not valid for this algorithm.");
 			}
 			int c2 = ComputeIvLength(c);
-			ivSource.Resize(c2);
-			ivActual.Resize(c2);
+			ivSource.SetLength(c2);
+			ivActual.SetLength(c2);
 			SetFeedbackSize(c);
 		}
 
@@ -1674,13 +1674,13 @@ namespace Ixvazo
 				{
 					throw new PgpException(501, "CTS and OFB are not supported in FIPS compliant mode.");
 				}
-				if (keyPassword.ByteCount() > 0 && !keyPasswordAlgorithm.EqualToIgnoreCase("HMAC-SHA1") && !keyPasswordAlgorithm.EqualToIgnoreCase("HMAC-SHA256") && !keyPasswordAlgorithm.EqualToIgnoreCase("HMAC-SHA384") && !keyPasswordAlgorithm.EqualToIgnoreCase("HMAC-SHA512") && !keyPasswordAlgorithm.EqualToIgnoreCase("SHA1"))
+				if (keyPassword.GetLength() > 0 && !keyPasswordAlgorithm.EqualsIgnoreCase("HMAC-SHA1") && !keyPasswordAlgorithm.EqualsIgnoreCase("HMAC-SHA256") && !keyPasswordAlgorithm.EqualsIgnoreCase("HMAC-SHA384") && !keyPasswordAlgorithm.EqualsIgnoreCase("HMAC-SHA512") && !keyPasswordAlgorithm.EqualsIgnoreCase("SHA1"))
 				{
 					TextBuffer fVk = new TextBuffer();
-					fVk.AddFormatted("The KeyPasswordAlgorithm %s is not supported in FIPS compliant mode. The supported KeyPasswordAlgorithm values are: ", keyPasswordAlgorithm.ToText());
+					fVk.AppendFormat("The KeyPasswordAlgorithm %s is not supported in FIPS compliant mode. The supported KeyPasswordAlgorithm values are: ", keyPasswordAlgorithm.GetText());
 					fVk.Add("SHA1, ");
 					fVk.Add("HMAC-SHA1, HMAC-SHA256, HMAC-SHA384, and HMAC-SHA512.");
-					throw new PgpException(501, fVk.ToText());
+					throw new PgpException(501, fVk.GetText());
 				}
 			}
 		}

@@ -339,7 +339,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				cipher.SetSalt(TextEncoder.Encode(strText, cipher.GetEncodingName()));
+				cipher.SetSalt(TextEncoder.GetBytes(strText, cipher.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -383,7 +383,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				cipher.SetIv(TextEncoder.Encode(strText, cipher.GetEncodingName()));
+				cipher.SetIv(TextEncoder.GetBytes(strText, cipher.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -431,7 +431,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				cipher.SetKey(TextEncoder.Encode(strText, cipher.GetEncodingName()));
+				cipher.SetKey(TextEncoder.GetBytes(strText, cipher.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{

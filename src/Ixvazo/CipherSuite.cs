@@ -143,8 +143,8 @@ namespace Ixvazo
         internal static CipherSuite EcdhRsaAes256GcmSha384;
         internal static string LookupName(int suiteId)
         {
-            string result = (string)DictionaryHelper.GetValue((IDictionary)suiteNames, (object)suiteId);
-            if (StringHelper.IsEmptyOrNull(result))
+            string result = (string)DictionaryHelper.Get((IDictionary)suiteNames, (object)suiteId);
+            if (StringHelper.IsEmpty(result))
             {
                 result = "Unknown (" + suiteId.ToString() + ")";
             }
@@ -1100,7 +1100,7 @@ namespace Ixvazo
             }
             for (int index = 0; index < defaultSuites.GetCount(); index++)
             {
-                if (StringHelper.EqualsIgnoringCase(((CipherSuite)defaultSuites.Get(index)).name, suiteName))
+                if (StringHelper.EqualsIgnoreCase(((CipherSuite)defaultSuites.Get(index)).name, suiteName))
                 {
                     return ((CipherSuite)defaultSuites.Get(index)).id;
                 }
@@ -1173,7 +1173,7 @@ namespace Ixvazo
         }
         public static CipherSuite CreateSuite(int suiteId, bool useAlternateProvider)
         {
-            CipherSuite template = (CipherSuite)DictionaryHelper.GetValue((IDictionary)suitesById, (object)suiteId);
+            CipherSuite template = (CipherSuite)DictionaryHelper.Get((IDictionary)suitesById, (object)suiteId);
             if (template != null)
             {
                 return template.CloneInitialized(useAlternateProvider);
@@ -1209,7 +1209,7 @@ namespace Ixvazo
             }
             for (int index = 0; index < suiteIds.Length; index++)
             {
-                CipherSuite suite = (CipherSuite)DictionaryHelper.GetValue((IDictionary)suitesById, (object)suiteIds[index]);
+                CipherSuite suite = (CipherSuite)DictionaryHelper.Get((IDictionary)suitesById, (object)suiteIds[index]);
                 if (suite != null && ((allowWeak || !suite.IsWeak()) && (matchAll || suite.ContainsSuiteName(filter))))
                 {
                     if (suite.IsAnonymous() && !restrictAnonymous)
@@ -1301,7 +1301,7 @@ namespace Ixvazo
                         break;
                     }
             }
-            if (StringHelper.IsEmptyOrNull(macName))
+            if (StringHelper.IsEmpty(macName))
             {
                 return null;
             }
@@ -1379,17 +1379,17 @@ namespace Ixvazo
                     hmac = CreateMacForHash(hash);
                     CryptoUtilities.SetHmacKey(hmac, secret);
                     ByteBuffer2 input = new ByteBuffer2(previous);
-                    input.AddBytes(seed);
-                    input.AddByte((byte)(counter & 0xFF));
-                    byte[] block = hmac.ComputeHash(input.CopyContents());
-                    output.AddBytes(block);
+                    input.Append(seed);
+                    input.Append((byte)(counter & 0xFF));
+                    byte[] block = hmac.ComputeHash(input.ToByteArray());
+                    output.Append(block);
                     if (output.GetLength() >= length)
                     {
                         break;
                     }
                     previous = block;
                 }
-                return output.CopyRange(0, length);
+                return output.Slice(0, length);
             }
             catch (Exception ex)
             {

@@ -1939,12 +1939,12 @@ namespace Ixvazo
 		/// </summary>
 		public string GetValidationCertNotAfter()
 		{
-			return viewRequest.GetPeerCertificate().GetNotAfter();
+			return viewRequest.GetRemoteCertificate().GetNotAfter();
 		}
 
 		public byte[] GetValidationCertPublicBytes()
 		{
-			return viewRequest.GetPeerCertificate().GetPublicBytes();
+			return viewRequest.GetRemoteCertificate().GetPublicBytes();
 		}
 
 		/// <summary>
@@ -1954,7 +1954,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetPeerCertificate().SetKeyData(((null == value) ? null : (byte[])(value).Clone()));
+				viewRequest.GetRemoteCertificate().SetKeyData(((null == value) ? null : (byte[])(value).Clone()));
 			}
 			catch (PgpException e)
 			{
@@ -1969,7 +1969,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetPeerCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
+				viewRequest.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException e)
 			{
@@ -1981,7 +1981,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
+				viewRequest.GetRemoteCertificate().SetKeyData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException e)
 			{
@@ -1991,19 +1991,19 @@ namespace Ixvazo
 
 		public string GetValidationCertNotBefore()
 		{
-			return viewRequest.GetPeerCertificate().GetNotBefore();
+			return viewRequest.GetRemoteCertificate().GetNotBefore();
 		}
 
 		public string GetValidationCertExtKeyUsage()
 		{
-			return viewRequest.GetPeerCertificate().GetExtKeyUsage();
+			return viewRequest.GetRemoteCertificate().GetExtKeyUsage();
 		}
 
 		public void SetValidationCertExtKeyUsage(string value)
 		{
 			try
 			{
-				viewRequest.GetPeerCertificate().SetExtKeyUsage(value);
+				viewRequest.GetRemoteCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException e)
 			{
@@ -2013,44 +2013,44 @@ namespace Ixvazo
 
 		public string GetValidationCertMd5Fingerprint()
 		{
-			return viewRequest.GetPeerCertificate().GetMd5Fingerprint();
+			return viewRequest.GetRemoteCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetValidationCertCommonName()
 		{
-			return viewRequest.GetPeerCertificate().GetCommonName();
+			return viewRequest.GetRemoteCertificate().GetCommonName();
 		}
 
 		public string GetValidationCertPrivateKeyExport()
 		{
-			return viewRequest.GetPeerCertificate().GetPrivateKeyExport();
+			return viewRequest.GetRemoteCertificate().GetPrivateKeyExport();
 		}
 
 		public bool GetValidationCertHasPrivateKey()
 		{
-			return viewRequest.GetPeerCertificate().HasPrivateKey();
+			return viewRequest.GetRemoteCertificate().HasPrivateKey();
 		}
 
 		public string GetValidationCertPrivateKeyInfo()
 		{
-			return viewRequest.GetPeerCertificate().GetPrivateKeyInfo();
+			return viewRequest.GetRemoteCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetValidationCertPrivateKeyExportXml()
 		{
-			return viewRequest.GetPeerCertificate().GetPrivateKeyExportXml();
+			return viewRequest.GetRemoteCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetValidationCertKeyAlgorithmName()
 		{
-			return viewRequest.GetPeerCertificate().GetKeyAlgorithmName();
+			return viewRequest.GetRemoteCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetValidationCertStorePasswordIfOpen(string value)
 		{
 			try
 			{
-				viewRequest.GetPeerCertificate().SetStorePasswordIfOpen(value);
+				viewRequest.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException e)
 			{
@@ -2060,22 +2060,22 @@ namespace Ixvazo
 
 		public int GetValidationCertVersion()
 		{
-			return viewRequest.GetPeerCertificate().GetVersion();
+			return viewRequest.GetRemoteCertificate().GetVersion();
 		}
 
 		public string GetValidationCertSerialNumber()
 		{
-			return viewRequest.GetPeerCertificate().GetSerialNumber();
+			return viewRequest.GetRemoteCertificate().GetSerialNumber();
 		}
 
 		public string GetValidationCertSignature()
 		{
-			return viewRequest.GetPeerCertificate().GetSignature();
+			return viewRequest.GetRemoteCertificate().GetSignature();
 		}
 
 		public byte[] GetValidationCertData()
 		{
-			return viewRequest.GetPeerCertificate().GetCertData();
+			return viewRequest.GetRemoteCertificate().GetCertData();
 		}
 
 		/// <summary>
@@ -2085,7 +2085,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetPeerCertificate().SetCertData(((null == value) ? null : (byte[])(value).Clone()));
+				viewRequest.GetRemoteCertificate().SetCertData(((null == value) ? null : (byte[])(value).Clone()));
 			}
 			catch (PgpException e)
 			{
@@ -2097,7 +2097,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetPeerCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
+				viewRequest.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException e)
 			{
@@ -2109,7 +2109,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
+				viewRequest.GetRemoteCertificate().SetCertData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException e)
 			{
@@ -2119,14 +2119,14 @@ namespace Ixvazo
 
 		public string GetValidationCertStorePassword()
 		{
-			return viewRequest.GetPeerCertificate().GetStorePassword();
+			return viewRequest.GetRemoteCertificate().GetStorePassword();
 		}
 
 		public void SetValidationCertStorePassword(string value)
 		{
 			try
 			{
-				viewRequest.GetPeerCertificate().SetStorePassword(value);
+				viewRequest.GetRemoteCertificate().SetStorePassword(value);
 			}
 			catch (PgpException e)
 			{
@@ -2136,7 +2136,7 @@ namespace Ixvazo
 
 		public int GetValidationCertStoreTypeCode()
 		{
-			return viewRequest.GetPeerCertificate().GetStoreType();
+			return viewRequest.GetRemoteCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -2187,7 +2187,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				viewRequest.GetPeerCertificate().SetStoreType(value);
+				viewRequest.GetRemoteCertificate().SetStoreType(value);
 			}
 			catch (PgpException e)
 			{
@@ -2295,14 +2295,14 @@ namespace Ixvazo
 
 		public string GetValidationCertSubjectNameText()
 		{
-			return viewRequest.GetPeerCertificate().GetSubjectNameText();
+			return viewRequest.GetRemoteCertificate().GetSubjectNameText();
 		}
 
 		public void SetValidationCertKeyAlias(string value)
 		{
 			try
 			{
-				viewRequest.GetPeerCertificate().SetKeyAlias(value);
+				viewRequest.GetRemoteCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException e)
 			{
@@ -2312,34 +2312,34 @@ namespace Ixvazo
 
 		public string GetValidationCertSubjectAltNames()
 		{
-			return viewRequest.GetPeerCertificate().GetSubjectAltNames();
+			return viewRequest.GetRemoteCertificate().GetSubjectAltNames();
 		}
 
 		public string GetValidationCertSubjectKeyHash()
 		{
-			return viewRequest.GetPeerCertificate().GetSubjectKeyHash();
+			return viewRequest.GetRemoteCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetValidationCertSubjectText()
 		{
-			return viewRequest.GetPeerCertificate().GetSubjectText();
+			return viewRequest.GetRemoteCertificate().GetSubjectText();
 		}
 
 		public string GetValidationCertIssuerHash()
 		{
-			return viewRequest.GetPeerCertificate().GetIssuerHash();
+			return viewRequest.GetRemoteCertificate().GetIssuerHash();
 		}
 
 		public string GetValidationCertKeyUsageName()
 		{
-			return viewRequest.GetPeerCertificate().GetKeyUsageName();
+			return viewRequest.GetRemoteCertificate().GetKeyUsageName();
 		}
 
 		public void SetValidationCertKeyUsageName(string value)
 		{
 			try
 			{
-				viewRequest.GetPeerCertificate().SetKeyUsageName(value);
+				viewRequest.GetRemoteCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException e)
 			{
@@ -2349,14 +2349,14 @@ namespace Ixvazo
 
 		public int GetValidationCertKeyUsageFlags()
 		{
-			return viewRequest.GetPeerCertificate().GetKeyUsageFlags();
+			return viewRequest.GetRemoteCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetValidationCertKeyUsageFlags(int value)
 		{
 			try
 			{
-				viewRequest.GetPeerCertificate().SetKeyUsageFlags(value);
+				viewRequest.GetRemoteCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException e)
 			{
@@ -2366,7 +2366,7 @@ namespace Ixvazo
 
 		public string GetValidationCertSignatureAlgorithm()
 		{
-			return viewRequest.GetPeerCertificate().GetSignatureAlgorithm();
+			return viewRequest.GetRemoteCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>

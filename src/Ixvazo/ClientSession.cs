@@ -4209,12 +4209,12 @@ namespace Ixvazo
     /// </summary>
     public string GetPeerKeyValue()
     {
-      return connection.GetPeerCertificate().GetNotAfter();
+      return connection.GetRemoteCertificate().GetNotAfter();
     }
 
     public byte[] GetPeerKeyBytes()
     {
-      return connection.GetPeerCertificate().GetPublicBytes();
+      return connection.GetRemoteCertificate().GetPublicBytes();
     }
 
     /// <summary>
@@ -4225,7 +4225,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetPeerCertificate().SetKeyData(value != null ? ((byte[])value.Clone()) : null);
+        connection.GetRemoteCertificate().SetKeyData(value != null ? ((byte[])value.Clone()) : null);
       }
       catch (PgpException ex)
       {
@@ -4240,7 +4240,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetPeerCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
+        connection.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -4253,7 +4253,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
+        connection.GetRemoteCertificate().SetKeyData(StringHelper.ToBytes(value));
       }
       catch (PgpException ex)
       {
@@ -4263,12 +4263,12 @@ namespace Ixvazo
 
     public string GetPeerKeyString()
     {
-      return connection.GetPeerCertificate().GetNotBefore();
+      return connection.GetRemoteCertificate().GetNotBefore();
     }
 
     public string GetPeerKeyFormat()
     {
-      return connection.GetPeerCertificate().GetExtKeyUsage();
+      return connection.GetRemoteCertificate().GetExtKeyUsage();
     }
 
     public void SetPeerKeyFormat(
@@ -4276,7 +4276,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetPeerCertificate().SetExtKeyUsage(value);
+        connection.GetRemoteCertificate().SetExtKeyUsage(value);
       }
       catch (PgpException ex)
       {
@@ -4286,37 +4286,37 @@ namespace Ixvazo
 
     public string GetPeerKeyPassword()
     {
-      return connection.GetPeerCertificate().GetMd5Fingerprint();
+      return connection.GetRemoteCertificate().GetMd5Fingerprint();
     }
 
     public string GetPeerKeyAlias()
     {
-      return connection.GetPeerCertificate().GetCommonName();
+      return connection.GetRemoteCertificate().GetCommonName();
     }
 
     public string GetPeerKeyHash()
     {
-      return connection.GetPeerCertificate().GetPrivateKeyExport();
+      return connection.GetRemoteCertificate().GetPrivateKeyExport();
     }
 
     public bool IsPeerKeyEncrypted()
     {
-      return connection.GetPeerCertificate().HasPrivateKey();
+      return connection.GetRemoteCertificate().HasPrivateKey();
     }
 
     public string GetPeerKeyIssuer()
     {
-      return connection.GetPeerCertificate().GetPrivateKeyInfo();
+      return connection.GetRemoteCertificate().GetPrivateKeyInfo();
     }
 
     public string GetPeerKeySubject()
     {
-      return connection.GetPeerCertificate().GetPrivateKeyExportXml();
+      return connection.GetRemoteCertificate().GetPrivateKeyExportXml();
     }
 
     public string GetPeerKeyThumbprint()
     {
-      return connection.GetPeerCertificate().GetKeyAlgorithmName();
+      return connection.GetRemoteCertificate().GetKeyAlgorithmName();
     }
 
     public void SetPeerKeyThumbprint(
@@ -4324,7 +4324,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetPeerCertificate().SetStorePasswordIfOpen(value);
+        connection.GetRemoteCertificate().SetStorePasswordIfOpen(value);
       }
       catch (PgpException ex)
       {
@@ -4334,22 +4334,22 @@ namespace Ixvazo
 
     public int GetPeerKeyVersion()
     {
-      return connection.GetPeerCertificate().GetVersion();
+      return connection.GetRemoteCertificate().GetVersion();
     }
 
     public string GetPeerKeyFingerprint()
     {
-      return connection.GetPeerCertificate().GetSerialNumber();
+      return connection.GetRemoteCertificate().GetSerialNumber();
     }
 
     public string GetPeerKeyFriendlyName()
     {
-      return connection.GetPeerCertificate().GetSignature();
+      return connection.GetRemoteCertificate().GetSignature();
     }
 
     public byte[] GetPeerKeyRawData()
     {
-      return connection.GetPeerCertificate().GetCertData();
+      return connection.GetRemoteCertificate().GetCertData();
     }
 
     public void SetPeerKeyRawData(
@@ -4357,7 +4357,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetPeerCertificate().SetCertData(value != null ? ((byte[])value.Clone()) : null);
+        connection.GetRemoteCertificate().SetCertData(value != null ? ((byte[])value.Clone()) : null);
       }
       catch (PgpException ex)
       {
@@ -4372,7 +4372,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetPeerCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
+        connection.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -4385,7 +4385,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
+        connection.GetRemoteCertificate().SetCertData(StringHelper.ToBytes(value));
       }
       catch (PgpException ex)
       {
@@ -4395,7 +4395,7 @@ namespace Ixvazo
 
     public string GetPeerKeyPath()
     {
-      return connection.GetPeerCertificate().GetStorePassword();
+      return connection.GetRemoteCertificate().GetStorePassword();
     }
 
     public void SetPeerKeyPath(
@@ -4403,7 +4403,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetPeerCertificate().SetStorePassword(
+        connection.GetRemoteCertificate().SetStorePassword(
           value);
       }
       catch (PgpException ex)
@@ -4414,7 +4414,7 @@ namespace Ixvazo
 
     public int GetPeerKeyType()
     {
-      return connection.GetPeerCertificate().GetStoreType();
+      return connection.GetRemoteCertificate().GetStoreType();
     }
 
     /// <summary>
@@ -4491,7 +4491,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetPeerCertificate().SetStoreType(value);
+        connection.GetRemoteCertificate().SetStoreType(value);
       }
       catch (PgpException ex)
       {
@@ -4597,7 +4597,7 @@ namespace Ixvazo
 
     public string GetPeerKeyContainer()
     {
-      return connection.GetPeerCertificate().GetSubjectNameText();
+      return connection.GetRemoteCertificate().GetSubjectNameText();
     }
 
     public void SetPeerKeyContainer(
@@ -4605,7 +4605,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetPeerCertificate().SetKeyAlias(value);
+        connection.GetRemoteCertificate().SetKeyAlias(value);
       }
       catch (PgpException ex)
       {
@@ -4615,27 +4615,27 @@ namespace Ixvazo
 
     public string GetPeerKeyUsage()
     {
-      return connection.GetPeerCertificate().GetSubjectAltNames();
+      return connection.GetRemoteCertificate().GetSubjectAltNames();
     }
 
     public string GetPeerKeyExpiry()
     {
-      return connection.GetPeerCertificate().GetSubjectKeyHash();
+      return connection.GetRemoteCertificate().GetSubjectKeyHash();
     }
 
     public string GetPeerKeyIssuerName()
     {
-      return connection.GetPeerCertificate().GetSubjectText();
+      return connection.GetRemoteCertificate().GetSubjectText();
     }
 
     public string GetPeerKeyValidity()
     {
-      return connection.GetPeerCertificate().GetIssuerHash();
+      return connection.GetRemoteCertificate().GetIssuerHash();
     }
 
     public string GetPeerKeyStatus()
     {
-      return connection.GetPeerCertificate().GetKeyUsageName();
+      return connection.GetRemoteCertificate().GetKeyUsageName();
     }
 
     public void SetPeerKeyStatus(
@@ -4643,7 +4643,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetPeerCertificate().SetKeyUsageName(value);
+        connection.GetRemoteCertificate().SetKeyUsageName(value);
       }
       catch (PgpException ex)
       {
@@ -4653,7 +4653,7 @@ namespace Ixvazo
 
     public int GetPeerKeyLength()
     {
-      return connection.GetPeerCertificate().GetKeyUsageFlags();
+      return connection.GetRemoteCertificate().GetKeyUsageFlags();
     }
 
     public void SetPeerKeyLength(
@@ -4661,7 +4661,7 @@ namespace Ixvazo
     {
       try
       {
-        connection.GetPeerCertificate().SetKeyUsageFlags(value);
+        connection.GetRemoteCertificate().SetKeyUsageFlags(value);
       }
       catch (PgpException ex)
       {
@@ -4671,7 +4671,7 @@ namespace Ixvazo
 
     public string GetPeerKeyAlgorithm()
     {
-      return connection.GetPeerCertificate().GetSignatureAlgorithm();
+      return connection.GetRemoteCertificate().GetSignatureAlgorithm();
     }
 
     /// <summary>

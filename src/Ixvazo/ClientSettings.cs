@@ -1610,18 +1610,18 @@ namespace Ixvazo
 		/// </summary>
 		public string GetCaCertificateName()
 		{
-			return serviceClient.GetPeerCertificate().GetNotAfter();
+			return serviceClient.GetRemoteCertificate().GetNotAfter();
 		}
 		
 		public byte[] GetCaCertificateData()
 		{
-			return serviceClient.GetPeerCertificate().GetPublicBytes();
+			return serviceClient.GetRemoteCertificate().GetPublicBytes();
 		}
 		
 		public void SetCaCertificateData(byte[] value)
 		{
 			try {
-				serviceClient.GetPeerCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
+				serviceClient.GetRemoteCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1629,7 +1629,7 @@ namespace Ixvazo
 		public void SetCaCertificateData(byte[] buffer, int offset, int length)
 		{
 			try {
-				serviceClient.GetPeerCertificate().SetKeyData(StringHelper.Slice(buffer, offset, length));
+				serviceClient.GetRemoteCertificate().SetKeyData(StringHelper.Slice(buffer, offset, length));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1637,96 +1637,96 @@ namespace Ixvazo
 		public void SetCaCertificateDataFromString(string value)
 		{
 			try {
-				serviceClient.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
+				serviceClient.GetRemoteCertificate().SetKeyData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetCaCertificatePath()
 		{
-			return serviceClient.GetPeerCertificate().GetNotBefore();
+			return serviceClient.GetRemoteCertificate().GetNotBefore();
 		}
 		
 		public string GetCaCertificatePassword()
 		{
-			return serviceClient.GetPeerCertificate().GetExtKeyUsage();
+			return serviceClient.GetRemoteCertificate().GetExtKeyUsage();
 		}
 		
 		public void SetCaCertificatePath(string value)
 		{
 			try {
-				serviceClient.GetPeerCertificate().SetExtKeyUsage(value);
+				serviceClient.GetRemoteCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetCaCertificateSubject()
 		{
-			return serviceClient.GetPeerCertificate().GetMd5Fingerprint();
+			return serviceClient.GetRemoteCertificate().GetMd5Fingerprint();
 		}
 		
 		public string GetCaCertificateIssuer()
 		{
-			return serviceClient.GetPeerCertificate().GetCommonName();
+			return serviceClient.GetRemoteCertificate().GetCommonName();
 		}
 		
 		public string GetCaCertificateFingerprint()
 		{
-			return serviceClient.GetPeerCertificate().GetPrivateKeyExport();
+			return serviceClient.GetRemoteCertificate().GetPrivateKeyExport();
 		}
 		
 		public bool HasCaCertificatePrivateKey()
 		{
-			return serviceClient.GetPeerCertificate().HasPrivateKey();
+			return serviceClient.GetRemoteCertificate().HasPrivateKey();
 		}
 		
 		public string GetCaCertificateNotBefore()
 		{
-			return serviceClient.GetPeerCertificate().GetPrivateKeyInfo();
+			return serviceClient.GetRemoteCertificate().GetPrivateKeyInfo();
 		}
 		
 		public string GetCaCertificateNotAfter()
 		{
-			return serviceClient.GetPeerCertificate().GetPrivateKeyExportXml();
+			return serviceClient.GetRemoteCertificate().GetPrivateKeyExportXml();
 		}
 		
 		public string GetCaCertificateSerialNumber()
 		{
-			return serviceClient.GetPeerCertificate().GetKeyAlgorithmName();
+			return serviceClient.GetRemoteCertificate().GetKeyAlgorithmName();
 		}
 		
 		public void SetCaCertificateSubject(string value)
 		{
 			try {
-				serviceClient.GetPeerCertificate().SetStorePasswordIfOpen(value);
+				serviceClient.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public int GetCaCertificateKeyLength()
 		{
-			return serviceClient.GetPeerCertificate().GetVersion();
+			return serviceClient.GetRemoteCertificate().GetVersion();
 		}
 		
 		public string GetCaCertificateProvider()
 		{
-			return serviceClient.GetPeerCertificate().GetSerialNumber();
+			return serviceClient.GetRemoteCertificate().GetSerialNumber();
 		}
 		
 		public string GetCaCertificateKeyAlgorithm()
 		{
-			return serviceClient.GetPeerCertificate().GetSignature();
+			return serviceClient.GetRemoteCertificate().GetSignature();
 		}
 		
 		public byte[] GetCaCertificatePublicKey()
 		{
-			return serviceClient.GetPeerCertificate().GetCertData();
+			return serviceClient.GetRemoteCertificate().GetCertData();
 		}
 		
 		public void SetCaCertificatePassword(byte[] value)
 		{
 			try {
-				serviceClient.GetPeerCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
+				serviceClient.GetRemoteCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1734,7 +1734,7 @@ namespace Ixvazo
 		public void SetCaCertificatePassword(byte[] buffer, int offset, int length)
 		{
 			try {
-				serviceClient.GetPeerCertificate().SetCertData(StringHelper.Slice(buffer, offset, length));
+				serviceClient.GetRemoteCertificate().SetCertData(StringHelper.Slice(buffer, offset, length));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1742,27 +1742,27 @@ namespace Ixvazo
 		public void SetCaCertificatePassword(string value)
 		{
 			try {
-				serviceClient.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
+				serviceClient.GetRemoteCertificate().SetCertData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetCaCertificateAlias()
 		{
-			return serviceClient.GetPeerCertificate().GetStorePassword();
+			return serviceClient.GetRemoteCertificate().GetStorePassword();
 		}
 		
 		public void SetCaCertificateAlias(string value)
 		{
 			try {
-				serviceClient.GetPeerCertificate().SetStorePassword(value);
+				serviceClient.GetRemoteCertificate().SetStorePassword(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public int GetCaCertificateStoreType()
 		{
-			return serviceClient.GetPeerCertificate().GetStoreType();
+			return serviceClient.GetRemoteCertificate().GetStoreType();
 		}
 		
 		/// <summary>
@@ -1831,7 +1831,7 @@ namespace Ixvazo
 		public void SetCaCertificateStoreType(int value)
 		{
 			try {
-				serviceClient.GetPeerCertificate().SetStoreType(value);
+				serviceClient.GetRemoteCertificate().SetStoreType(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
@@ -1922,66 +1922,66 @@ namespace Ixvazo
 		
 		public string GetCaCertificateStoreName()
 		{
-			return serviceClient.GetPeerCertificate().GetSubjectNameText();
+			return serviceClient.GetRemoteCertificate().GetSubjectNameText();
 		}
 		
 		public void SetCaCertificateStoreName(string value)
 		{
 			try {
-				serviceClient.GetPeerCertificate().SetKeyAlias(value);
+				serviceClient.GetRemoteCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetCaCertificateUsage()
 		{
-			return serviceClient.GetPeerCertificate().GetSubjectAltNames();
+			return serviceClient.GetRemoteCertificate().GetSubjectAltNames();
 		}
 		
 		public string GetCaCertificateFriendlyName()
 		{
-			return serviceClient.GetPeerCertificate().GetSubjectKeyHash();
+			return serviceClient.GetRemoteCertificate().GetSubjectKeyHash();
 		}
 		
 		public string GetCaCertificateOwner()
 		{
-			return serviceClient.GetPeerCertificate().GetSubjectText();
+			return serviceClient.GetRemoteCertificate().GetSubjectText();
 		}
 		
 		public string GetCaCertificateVersion()
 		{
-			return serviceClient.GetPeerCertificate().GetIssuerHash();
+			return serviceClient.GetRemoteCertificate().GetIssuerHash();
 		}
 		
 		public string GetCaCertificateKeyUsage()
 		{
-			return serviceClient.GetPeerCertificate().GetKeyUsageName();
+			return serviceClient.GetRemoteCertificate().GetKeyUsageName();
 		}
 		
 		public void SetCaCertificateOwner(string value)
 		{
 			try {
-				serviceClient.GetPeerCertificate().SetKeyUsageName(value);
+				serviceClient.GetRemoteCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public int GetCaCertificateFlags()
 		{
-			return serviceClient.GetPeerCertificate().GetKeyUsageFlags();
+			return serviceClient.GetRemoteCertificate().GetKeyUsageFlags();
 		}
 		
 		public void SetCaCertificateFlags(int value)
 		{
 			try {
-				serviceClient.GetPeerCertificate().SetKeyUsageFlags(value);
+				serviceClient.GetRemoteCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex) { throw new CryptoException(ex); }
 		}
 		
 		public string GetCaCertificateExtensions()
 		{
-			return serviceClient.GetPeerCertificate().GetSignatureAlgorithm();
+			return serviceClient.GetRemoteCertificate().GetSignatureAlgorithm();
 		}
 		
 		/// <summary>

@@ -24,56 +24,56 @@ internal sealed class ClientSettings2 : ICloneable
 	/// </summary>
 	public void Reset()
 	{
-		username.ClearContent();
-		password.ClearContent();
-		source.ClearContent();
-		realm.ClearContent();
+		username.Clear();
+		password.Clear();
+		source.Clear();
+		realm.Clear();
 		authMechanism = 0;
-		serviceName.ClearContent();
-		domain.ClearContent();
-		token.ClearContent();
-		database.ClearContent();
-		locale.ClearContent();
+		serviceName.Clear();
+		domain.Clear();
+		token.Clear();
+		database.Clear();
+		locale.Clear();
 	}
 
 	public string GetUsername()
 	{
-		return username.ToText();
+		return username.GetText();
 	}
 
 	public void SetUsername(string value)
 	{
-		username.SetContent(value);
+		username.SetText(value);
 	}
 
 	public string GetPassword()
 	{
-		return password.ToText();
+		return password.GetText();
 	}
 
 	public void SetPassword(string value)
 	{
-		password.SetContent(value);
+		password.SetText(value);
 	}
 
 	public string GetSource()
 	{
-		return source.ToText();
+		return source.GetText();
 	}
 
 	public void SetSource(string value)
 	{
-		source.SetContent(value);
+		source.SetText(value);
 	}
 
 	public string GetRealm()
 	{
-		return realm.ToText();
+		return realm.GetText();
 	}
 
 	public void SetRealm(string value)
 	{
-		realm.SetContent(value);
+		realm.SetText(value);
 	}
 
 	public int GetAuthMechanism()
@@ -94,52 +94,52 @@ internal sealed class ClientSettings2 : ICloneable
 
 	public string GetServiceName()
 	{
-		return serviceName.ToText();
+		return serviceName.GetText();
 	}
 
 	public void SetServiceName(string value)
 	{
-		serviceName.SetContent(value);
+		serviceName.SetText(value);
 	}
 
 	public string GetDomain()
 	{
-		return domain.ToText();
+		return domain.GetText();
 	}
 
 	public void SetDomain(string value)
 	{
-		domain.SetContent(value);
+		domain.SetText(value);
 	}
 
 	public string GetToken()
 	{
-		return token.ToText();
+		return token.GetText();
 	}
 
 	public void SetToken(string value)
 	{
-		token.SetContent(value);
+		token.SetText(value);
 	}
 
 	public string GetDatabase()
 	{
-		return database.ToText();
+		return database.GetText();
 	}
 
 	public void SetDatabase(string value)
 	{
-		database.SetContent(value);
+		database.SetText(value);
 	}
 
 	public string GetLocale()
 	{
-		return locale.ToText();
+		return locale.GetText();
 	}
 
 	public void SetLocale(string value)
 	{
-		locale.SetContent(value);
+		locale.SetText(value);
 	}
 
 	/// <summary>

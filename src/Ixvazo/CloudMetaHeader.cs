@@ -25,7 +25,7 @@ namespace Ixvazo
 
 		public string GetMetaValue()
 		{
-			return metaValue.ToText();
+			return metaValue.GetText();
 		}
 
 		/// <summary>
@@ -33,36 +33,36 @@ namespace Ixvazo
 		/// </summary>
 		public void ParseMetaHeader(string name)
 		{
-			metaValue.SetContent(name);
-			if (metaValue.HasPrefix("x-amz-meta-"))
+			metaValue.SetText(name);
+			if (metaValue.StartsWith("x-amz-meta-"))
 			{
 				// 11 is the length of "x-amz-meta-". The return keeps the second prefix check from
 				// running on what is left.
-				metaValue.RemoveFirst(11);
+				metaValue.RemoveStart(11);
 				return;
 			}
-			if (metaValue.HasPrefix("x-goog-meta-"))
+			if (metaValue.StartsWith("x-goog-meta-"))
 			{
 				// 12 is the length of "x-goog-meta-".
-				metaValue.RemoveFirst(12);
+				metaValue.RemoveStart(12);
 			}
 		}
 
 		public string GetContentType()
 		{
-			return contentType.ToText();
+			return contentType.GetText();
 		}
 
 		public void SetContentType(string value)
 		{
-			contentType.SetContent(value);
+			contentType.SetText(value);
 		}
 
 		public object Clone()
 		{
 			CloudMetaHeader copy = (CloudMetaHeader)this.MemberwiseClone();
-			copy.metaValue = new TextBuffer(metaValue.ToText());
-			copy.contentType = new TextBuffer(contentType.ToText());
+			copy.metaValue = new TextBuffer(metaValue.GetText());
+			copy.contentType = new TextBuffer(contentType.GetText());
 			return copy;
 		}
 	}

@@ -187,7 +187,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((CertificateManager2)processor.GetRecipients()[index]).GetPublicBytes(), processor.GetEncodingName());
+				return TextEncoder.GetString(((CertificateManager2)processor.GetRecipients()[index]).GetPublicBytes(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -214,7 +214,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetRecipients()[index]).SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				((CertificateManager2)processor.GetRecipients()[index]).SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -226,7 +226,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetRecipients()[index]).SetKeyData(StringHelper.GetLatin1Bytes(text));
+				((CertificateManager2)processor.GetRecipients()[index]).SetKeyData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -330,7 +330,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((CertificateManager2)processor.GetRecipients()[index]).GetCertData(), processor.GetEncodingName());
+				return TextEncoder.GetString(((CertificateManager2)processor.GetRecipients()[index]).GetCertData(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -354,7 +354,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetRecipients()[index]).SetCertData(StringHelper.CopyBytes(data, offset, length));
+				((CertificateManager2)processor.GetRecipients()[index]).SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -366,7 +366,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetRecipients()[index]).SetCertData(StringHelper.GetLatin1Bytes(text));
+				((CertificateManager2)processor.GetRecipients()[index]).SetCertData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -539,7 +539,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				processor.SetRandomKeyBytes(StringHelper.CopyBytes(data, offset, length));
+				processor.SetRandomKeyBytes(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -554,7 +554,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				processor.SetRandomKeyBytes(TextEncoder.Encode(text, processor.GetEncodingName()));
+				processor.SetRandomKeyBytes(TextEncoder.GetBytes(text, processor.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -741,7 +741,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				processor.SetKeyBytes(StringHelper.CopyBytes(data, offset, length));
+				processor.SetKeyBytes(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -753,7 +753,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				processor.SetKeyBytes(TextEncoder.Encode(text, processor.GetEncodingName()));
+				processor.SetKeyBytes(TextEncoder.GetBytes(text, processor.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -884,7 +884,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((CertificateManager2)processor.GetCertificates()[index]).GetPublicBytes(), processor.GetEncodingName());
+				return TextEncoder.GetString(((CertificateManager2)processor.GetCertificates()[index]).GetPublicBytes(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -908,7 +908,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetCertificates()[index]).SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				((CertificateManager2)processor.GetCertificates()[index]).SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -920,7 +920,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetCertificates()[index]).SetKeyData(StringHelper.GetLatin1Bytes(text));
+				((CertificateManager2)processor.GetCertificates()[index]).SetKeyData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1021,7 +1021,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((CertificateManager2)processor.GetCertificates()[index]).GetCertData(), processor.GetEncodingName());
+				return TextEncoder.GetString(((CertificateManager2)processor.GetCertificates()[index]).GetCertData(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -1045,7 +1045,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetCertificates()[index]).SetCertData(StringHelper.CopyBytes(data, offset, length));
+				((CertificateManager2)processor.GetCertificates()[index]).SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1057,7 +1057,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetCertificates()[index]).SetCertData(StringHelper.GetLatin1Bytes(text));
+				((CertificateManager2)processor.GetCertificates()[index]).SetCertData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1273,7 +1273,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((CertificateManager2)processor.GetSignerInfos()[index]).GetPublicBytes(), processor.GetEncodingName());
+				return TextEncoder.GetString(((CertificateManager2)processor.GetSignerInfos()[index]).GetPublicBytes(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -1297,7 +1297,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetSignerInfos()[index]).SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				((CertificateManager2)processor.GetSignerInfos()[index]).SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1309,7 +1309,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetSignerInfos()[index]).SetKeyData(StringHelper.GetLatin1Bytes(text));
+				((CertificateManager2)processor.GetSignerInfos()[index]).SetKeyData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1410,7 +1410,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((CertificateManager2)processor.GetSignerInfos()[index]).GetCertData(), processor.GetEncodingName());
+				return TextEncoder.GetString(((CertificateManager2)processor.GetSignerInfos()[index]).GetCertData(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -1434,7 +1434,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetSignerInfos()[index]).SetCertData(StringHelper.CopyBytes(data, offset, length));
+				((CertificateManager2)processor.GetSignerInfos()[index]).SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1446,7 +1446,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)processor.GetSignerInfos()[index]).SetCertData(StringHelper.GetLatin1Bytes(text));
+				((CertificateManager2)processor.GetSignerInfos()[index]).SetCertData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{

@@ -260,7 +260,7 @@ namespace Ixvazo
             if (property.IsNamed("CSP"))
             {
                 if (IsReady()) throw new PgpException(ErrorCodes.ErrorCode204, "Getting the CSP is not available when not using the Crypto API.");
-                if (!property.IsValueless()) { ParseIntLenient(property.GetValue()); return ""; }
+                if (!property.IsValueless()) { ParseIntLenient(property.GetRawValue()); return ""; }
                 return GetCspName();
             }
             if (property.IsNamed("UseInternalSecurityAPI"))
@@ -409,7 +409,7 @@ namespace Ixvazo
 
         public void ParseLong(string name)
         {
-            digestAlgorithm = AlgorithmOidMap.NameToOid(StringHelper.EmptyIfNull(name.ToUpper(CultureInfo.InvariantCulture)));
+            digestAlgorithm = AlgorithmOidMap.NameToOid(StringHelper.NormalizePath(name.ToUpper(CultureInfo.InvariantCulture)));
         }
 
         public string GetDigestAlgorithm()
@@ -510,9 +510,9 @@ namespace Ixvazo
         public void SetOutputFormat(string value)
         {
             value = value.Trim();
-            if (StringHelper.EqualsIgnoringCase(value, "SMIME")) { outputFormat = 0; return; }
-            if (StringHelper.EqualsIgnoringCase(value, "PEM")) { outputFormat = 1; return; }
-            if (StringHelper.EqualsIgnoringCase(value, "DER")) { outputFormat = 2; return; }
+            if (StringHelper.EqualsIgnoreCase(value, "SMIME")) { outputFormat = 0; return; }
+            if (StringHelper.EqualsIgnoreCase(value, "PEM")) { outputFormat = 1; return; }
+            if (StringHelper.EqualsIgnoreCase(value, "DER")) { outputFormat = 2; return; }
             throw new PgpException(ErrorCodes.ErrorCode220, "invalid format,  it should be in the format of 'SMIME', 'PEM' or 'DER' ");
         }
 
@@ -579,9 +579,9 @@ namespace Ixvazo
             {
                 eventSink.RaiseDetailEvent(level, message, category);
             }
-            if (logLevel >= level && !StringHelper.IsEmptyOrNull(logDirectory))
+            if (logLevel >= level && !StringHelper.IsEmpty(logDirectory))
             {
-                byte[] line = StringHelper.EncodeUtf8(TextBuffer.Sprintf("[%s] [%d] [%s] %s\r\n", new object[]
+                byte[] line = StringHelper.ToByteArray(TextBuffer.Sprintf("[%s] [%d] [%s] %s\r\n", new object[]
                 {
                     SyndicationDate.FormatDefaultNow(),
                     level,
@@ -609,7 +609,7 @@ namespace Ixvazo
 
         private void AppendLogFile(string suffix, byte[] data, int offset, int count)
         {
-            if (StringHelper.IsEmptyOrNull(logDirectory))
+            if (StringHelper.IsEmpty(logDirectory))
             {
                 return;
             }
@@ -623,7 +623,7 @@ namespace Ixvazo
             }
             catch (System.Exception ex)
             {
-                string message = "Unable to write log file " + logFilePath + ": " + PgpException.GetExceptionMessage(ex);
+                string message = "Unable to write log file " + logFilePath + ": " + PgpException.GetMessage(ex);
                 WriteTokenCode(304, message);
                 return;
             }
@@ -644,29 +644,29 @@ namespace Ixvazo
 
         private void OpenLogFile()
         {
-            if (StringHelper.IsEmptyOrNull(logDirectory))
+            if (StringHelper.IsEmpty(logDirectory))
             {
                 return;
             }
             string directory = "";
             try
             {
-                directory = new FilePath(logDirectory).FullPathStrict();
+                directory = new FilePath(logDirectory).GetAbsolutePath();
                 if (!directory.EndsWith(FilePath.DirSeparatorChar.ToString() ?? "", System.StringComparison.Ordinal))
                 {
                     directory += FilePath.DirSeparatorChar.ToString();
                 }
                 FilePath folder = new FilePath(directory);
-                folder.EnsureDirectories();
+                folder.CreateDirectories();
             }
             catch (System.Exception ex)
             {
-                string message = "Cannot create log directory \"" + directory + "\": " + PgpException.GetExceptionMessage(ex);
+                string message = "Cannot create log directory \"" + directory + "\": " + PgpException.GetMessage(ex);
                 throw new PgpException(306, message);
             }
             string path = logFileName;
             string format = "yyyy-MM-dd-HH-mm-ss-fff";
-            if (StringHelper.IsEmptyOrNull(path))
+            if (StringHelper.IsEmpty(path))
             {
                 path = SyndicationDate.FormatNow(format);
             }
@@ -676,14 +676,14 @@ namespace Ixvazo
                 FilePath file = new FilePath(path + ".log");
                 try
                 {
-                    if (file.PathExists() || !file.CreateFileIfAbsent())
+                    if (file.Exists() || !file.CreateNewFile())
                     {
                         int suffix = 2;
                         bool created = false;
                         while (suffix <= 2000)
                         {
                             file = new FilePath(path + "-" + suffix.ToString() + ".log");
-                            if (!file.PathExists() && file.CreateFileIfAbsent())
+                            if (!file.Exists() && file.CreateNewFile())
                             {
                                 created = true;
                                 break;
@@ -700,7 +700,7 @@ namespace Ixvazo
                 }
                 catch (IOException ex)
                 {
-                    string message = "Cannot create log file in directory \"" + directory + "\": " + PgpException.GetExceptionMessage(ex);
+                    string message = "Cannot create log file in directory \"" + directory + "\": " + PgpException.GetMessage(ex);
                     throw new PgpException(306, message);
                 }
             }
@@ -853,12 +853,12 @@ namespace Ixvazo
             Report(1, "Using format: " + GetOutputFormat(), "INFO");
             if (includeHeaders && format == 0)
             {
-                target.kG(StringHelper.GetAsciiBytes(headers));
+                target.kG(StringHelper.FromHexString(headers));
                 outputMessageHeaders = "";
             }
             else if (format == 1)
             {
-                target.kG(StringHelper.GetAsciiBytes("-----BEGIN CMS-----\r\n"));
+                target.kG(StringHelper.FromHexString("-----BEGIN CMS-----\r\n"));
             }
             int count = 0;
             byte[] buffer = new byte[SecurityProvider.FlagWide];
@@ -868,7 +868,7 @@ namespace Ixvazo
             }
             if (format == 1)
             {
-                target.kG(StringHelper.GetAsciiBytes("\r\n-----END CMS-----\r\n"));
+                target.kG(StringHelper.FromHexString("\r\n-----END CMS-----\r\n"));
             }
         }
 
@@ -897,7 +897,7 @@ namespace Ixvazo
             }
             catch (System.IO.IOException ex)
             {
-                throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream(" + PgpException.GetExceptionMessage(ex, true) + ").");
+                throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream(" + PgpException.Describe(ex, true) + ").");
             }
         }
 
@@ -948,7 +948,7 @@ namespace Ixvazo
             }
             catch (System.IO.IOException ex)
             {
-                throw new PgpException(ErrorCodes.ErrorCode220, "Unable to sign stream(" + PgpException.GetExceptionMessage(ex, true) + ").");
+                throw new PgpException(ErrorCodes.ErrorCode220, "Unable to sign stream(" + PgpException.Describe(ex, true) + ").");
             }
         }
 
@@ -1004,7 +1004,7 @@ namespace Ixvazo
             }
             catch (System.IO.IOException ex)
             {
-                throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.GetExceptionMessage(ex, true) + ").");
+                throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.Describe(ex, true) + ").");
             }
         }
 
@@ -1072,9 +1072,9 @@ namespace Ixvazo
                     {
                         code = ErrorCodes.ErrorCode196;
                     }
-                    throw new PgpException(code, "Unable to verify signature: " + PgpException.GetExceptionMessage(ex));
+                    throw new PgpException(code, "Unable to verify signature: " + PgpException.GetMessage(ex));
                 }
-                throw new PgpException(ErrorCodes.ErrorCode196, "Unable to verify signature: " + PgpException.GetExceptionMessage(ex));
+                throw new PgpException(ErrorCodes.ErrorCode196, "Unable to verify signature: " + PgpException.GetMessage(ex));
             }
             finally
             {
@@ -1150,7 +1150,7 @@ namespace Ixvazo
 
         protected internal void PrepareStreams()
         {
-            if (outputStream == null && outputFileName.Length > 0 && !overwriteOutput && new FilePath(outputFileName).PathExists())
+            if (outputStream == null && outputFileName.Length > 0 && !overwriteOutput && new FilePath(outputFileName).Exists())
             {
                 throw new PgpException(10289, "OutputFile already exists and Overwrite is False.");
             }
@@ -1229,7 +1229,7 @@ namespace Ixvazo
             }
             catch (IOException ex)
             {
-                throw new PgpException(0, "Error writing data (" + PgpException.GetExceptionMessage(ex, true) + ").");
+                throw new PgpException(0, "Error writing data (" + PgpException.Describe(ex, true) + ").");
             }
         }
 
@@ -1260,19 +1260,19 @@ namespace Ixvazo
                 if (count > 0)
                 {
                     ByteBuffer2 buffer = new ByteBuffer2(head, 0, count);
-                    int end = buffer.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
-                    if (end >= 0 && SmimeMessageFilter.IsValidHeaderBlock(buffer.CopyRange(0, end), true))
+                    int end = buffer.IndexOf(SecurityProvider.DoubleCrLfBytes);
+                    if (end >= 0 && SmimeMessageFilter.IsValidHeaderBlock(buffer.Slice(0, end), true))
                     {
                         result = true;
                     }
-                    reader.Unread(buffer.CopyContents());
+                    reader.Unread(buffer.ToByteArray());
                 }
                 activeInput = reader;
                 return result;
             }
             catch (IOException ex)
             {
-                throw new PgpException(0, "Error reading data:" + PgpException.GetExceptionMessage(ex));
+                throw new PgpException(0, "Error reading data:" + PgpException.GetMessage(ex));
             }
         }
 
@@ -1311,7 +1311,7 @@ namespace Ixvazo
             }
             catch (IOException ex)
             {
-                throw new PgpException(0, "Error reading data:" + PgpException.GetExceptionMessage(ex));
+                throw new PgpException(0, "Error reading data:" + PgpException.GetMessage(ex));
             }
         }
 
@@ -1343,15 +1343,15 @@ namespace Ixvazo
                 case 3:
                     {
                         string[] contentType = null;
-                        if (detached && inputStream == null && !StringHelper.IsEmptyOrNull(inputFileName))
+                        if (detached && inputStream == null && !StringHelper.IsEmpty(inputFileName))
                         {
                             contentType = MimePart2.LookupExtensionType(inputFileName);
                         }
-                        if (detached && (contentType != null || !StringHelper.IsEmptyOrNull(inputContentTransferEncoding) || inputMessageHeaders.Contains("Content-Transfer-Encoding")))
+                        if (detached && (contentType != null || !StringHelper.IsEmpty(inputContentTransferEncoding) || inputMessageHeaders.Contains("Content-Transfer-Encoding")))
                         {
                             preserveTransferEncoding = true;
                         }
-                        if (StringHelper.IsEmptyOrNull(inputMessageHeaders))
+                        if (StringHelper.IsEmpty(inputMessageHeaders))
                         {
                             headers.Add(new TextAccumulator("Content-Type", (contentType == null) ? "text/plain; charset=\"iso-8859-1\"" : contentType[0]));
                             headers.Add(new TextAccumulator("Content-Transfer-Encoding", (contentType == null) ? "7bit" : contentType[1]));

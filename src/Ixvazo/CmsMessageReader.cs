@@ -169,7 +169,7 @@ namespace Ixvazo
                     // serial is turned into upper-case text.
                     byte[] keyId = ((RecipientInfo)
                         enveloped.RecipientInfos.GetChild(index)).SubjectKeyId.content;
-                    string serial = StringHelper.ToLowerHex(((RecipientInfo)
+                    string serial = StringHelper.ToHex(((RecipientInfo)
                         enveloped.RecipientInfos.GetChild(index)).IssuerAndSerial.SerialNumber.content).ToUpper(System.Globalization
                         .CultureInfo.InvariantCulture);
                     ObjectList names = ((RecipientInfo)
@@ -187,20 +187,20 @@ namespace Ixvazo
                             // any other tag goes through the default decoding.
                             if (attribute.AttributeValue.expectedTag == 30)
                             {
-                                value = StringHelper.GetCharsetString(attribute.AttributeValue.content, "UTF-16BE");
+                                value = StringHelper.Decode(attribute.AttributeValue.content, "UTF-16BE");
                             }
                             else if (attribute.AttributeValue.expectedTag == 12)
                             {
-                                value = StringHelper.GetUtf8String(attribute.AttributeValue.content);
+                                value = StringHelper.DecodeUtf8(attribute.AttributeValue.content);
                             }
                             else
                             {
-                                value = StringHelper.GetLatin1String(attribute.AttributeValue.content);
+                                value = StringHelper.GetString(attribute.AttributeValue.content);
                             }
 
-                            if (DictionaryHelper.GetValue(oidNames, type) != null)
+                            if (DictionaryHelper.Get(oidNames, type) != null)
                             {
-                                type = (string)DictionaryHelper.GetValue(oidNames, type);
+                                type = (string)DictionaryHelper.Get(oidNames, type);
                             }
 
                             // Each attribute is put in front of what is already there, so the
@@ -225,7 +225,7 @@ namespace Ixvazo
                         algorithm = SmimeMessageFilter.MapAlgorithmOid(enveloped.EncryptedContent.EncryptionAlgorithm.Algorithm.Value, keyBits);
                     }
 
-                    this.keyWriter.WriteBlockEntry(issuer, serial, StringHelper.ToLowerHex(keyId).ToUpper(System.Globalization
+                    this.keyWriter.WriteBlockEntry(issuer, serial, StringHelper.ToHex(keyId).ToUpper(System.Globalization
                         .CultureInfo.InvariantCulture), algorithm);
                 }
             }
@@ -235,7 +235,7 @@ namespace Ixvazo
                 // the original code is kept only in the message text.
                 string failureReason =
                     "Unable to decrypt message: get recipient info - " +
-                    PgpException.GetExceptionMessage(ex);
+                    PgpException.GetMessage(ex);
                 if (ex is PgpException)
                 {
                     failureReason += " (Code " +

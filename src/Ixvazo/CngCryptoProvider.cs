@@ -75,7 +75,7 @@ namespace Ixvazo
             {
                 return new AesCngAlgorithm();
             }
-            if (StringHelper.EqualsIgnoringCase(name, "aes-gcm") && SecurityProvider.IsWindowsPlatform())
+            if (StringHelper.EqualsIgnoreCase(name, "aes-gcm") && SecurityProvider.IsWindowsPlatform())
             {
                 return new NonceCipher();
             }

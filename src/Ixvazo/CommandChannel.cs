@@ -217,7 +217,7 @@ namespace Ixvazo
       // The separator is appended only once. For example, with a line feed separator, "ls" becomes
       // "ls\n" and "ls\n" stays as it is. Text for which StringHelper.IsEmptyOrNull holds is stored
       // unchanged, so clearing the command stores no separator.
-      if (!StringHelper.IsEmptyOrNull(text) && !text.EndsWith(lineEnding, System.StringComparison.Ordinal))
+      if (!StringHelper.IsEmpty(text) && !text.EndsWith(lineEnding, System.StringComparison.Ordinal))
       {
         text += lineEnding;
       }
@@ -282,7 +282,7 @@ namespace Ixvazo
       this.closeConfirmed = true;
 
       // Releases the channel handle.
-      DictionaryHelper.NotifyAll(ChannelHandle);
+      DictionaryHelper.Commit(ChannelHandle);
 
       // Called last, because Reset clears ChannelHandle and Connection, which the lines above
       // still use.

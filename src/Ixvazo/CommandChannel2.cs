@@ -127,7 +127,7 @@ namespace Ixvazo
 				}
 				text.AppendText(opcode.ToString() + "=" + modes.ReadInt32().ToString());
 			}
-			return text.GetString();
+			return text.ToText();
 		}
 
 		/// <summary>
@@ -220,7 +220,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException e)
 				{
-					System.String message = "Could not send std in to executing command: " + PgpException.GetExceptionMessage(e);
+					System.String message = "Could not send std in to executing command: " + PgpException.GetMessage(e);
 					throw new PgpException(e, 305, message);
 				}
 			}
@@ -266,7 +266,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException e)
 			{
-				throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(e));
+				throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetMessage(e));
 			}
 			finally
 			{
@@ -323,7 +323,7 @@ namespace Ixvazo
 				{
 					return GetActiveThread();
 				}
-				SetEol(property.GetValue());
+				SetEol(property.GetRawValue());
 			}
 			else if (property.IsNamed("TerminalModes"))
 			{
@@ -331,15 +331,15 @@ namespace Ixvazo
 				{
 					return IsReady();
 				}
-				SetTerminalModes(property.GetValue());
+				SetTerminalModes(property.GetRawValue());
 			}
 			else if (property.IsNamed("EncodedTerminalModes"))
 			{
 				if (property.IsValueless())
 				{
-					return StringHelper.GetLatin1String(EncodedTerminalModes);
+					return StringHelper.GetString(EncodedTerminalModes);
 				}
-				EncodedTerminalModes = StringHelper.GetLatin1Bytes(property.GetValue());
+				EncodedTerminalModes = StringHelper.GetBytes(property.GetRawValue());
 			}
 			else if (property.IsNamed("TerminalWidth"))
 			{
@@ -367,7 +367,7 @@ namespace Ixvazo
 			}
 			else if (property.IsNamed("StdInFile") && !property.IsValueless())
 			{
-				ParseLong(property.GetValue());
+				ParseLong(property.GetRawValue());
 			}
 			else if (property.IsNamed("DisconnectOnChannelClose"))
 			{
@@ -397,7 +397,7 @@ namespace Ixvazo
 
 		protected internal static System.String NullString = "\0";
 
-		protected internal static byte[] NullBytes = StringHelper.GetLatin1Bytes(NullString);
+		protected internal static byte[] NullBytes = StringHelper.GetBytes(NullString);
 
 		protected internal System.String CommandEol = "\n";
 
@@ -431,7 +431,7 @@ namespace Ixvazo
 			if ((System.Object) channel == (System.Object) Channel)
 			{
 				IsClosed = true;
-				DictionaryHelper.NotifyAll(SyncLock);
+				DictionaryHelper.Commit(SyncLock);
 				if (DisconnectOnChannelClose)
 				{
 					Disconnect2();
@@ -456,7 +456,7 @@ namespace Ixvazo
 					}
 					catch (System.IO.IOException e)
 					{
-						WriteTokenCode(304, "Could not write to StdOutStream: " + PgpException.GetExceptionMessage(e));
+						WriteTokenCode(304, "Could not write to StdOutStream: " + PgpException.GetMessage(e));
 						StdOutStream = null;
 					}
 				}
@@ -487,7 +487,7 @@ namespace Ixvazo
 						}
 						catch (System.IO.IOException e)
 						{
-							WriteTokenCode(304, "Could not write to StdErrStream: " + PgpException.GetExceptionMessage(e));
+							WriteTokenCode(304, "Could not write to StdErrStream: " + PgpException.GetMessage(e));
 							StdErrStream = null;
 						}
 					}
@@ -576,7 +576,7 @@ namespace Ixvazo
 			{
 				if (inEscape)
 				{
-					sequence.AddByte(data[i]);
+					sequence.Append(data[i]);
 					if (IsSequenceComplete(data[i]))
 					{
 						segmentStart = (i + 1);
@@ -586,7 +586,7 @@ namespace Ixvazo
 				}
 				if (data[i] == Escape)
 				{
-					output.AppendBetween(data, segmentStart, i);
+					output.Append(data, segmentStart, i);
 					// Starts collecting a new sequence from the Esc byte. The Esc byte itself is
 					// never added to sequence.
 					ResetSequence(true);
@@ -597,10 +597,10 @@ namespace Ixvazo
 			// and stay in sequence for the next call.
 			if (!inEscape)
 			{
-				output.AppendBetween(data, segmentStart, data.Length);
+				output.Append(data, segmentStart, data.Length);
 			}
 
-			return output.CopyContents();
+			return output.ToByteArray();
 		}
 
 		/// <summary> check if contents of stream have a valid </summary>
@@ -614,7 +614,7 @@ namespace Ixvazo
 			// A character-set designation ends with the designator byte after the parenthesis.
 			if (sequence.GetLength() == 2)
 			{
-				byte first = sequence.CopyContents()[0];
+				byte first = sequence.ToByteArray()[0];
 				if (first == ((byte) (40)) || first == ((byte) (41)))
 				{
 					HandleSequence(first == ((byte) (40)) ? "Font Set G0" : "Font Set G1");
@@ -900,7 +900,7 @@ namespace Ixvazo
 			}
 			// A recognised final byte with no matching pattern still ends the sequence.
 			if (tmp.Length == 0)
-				tmp = "Unknown Escape sequence '" + sequence.GetText() + "'";
+				tmp = "Unknown Escape sequence '" + sequence.ToText() + "'";
 
 			HandleSequence(tmp);
 			return true;
@@ -912,11 +912,11 @@ namespace Ixvazo
 		/// </summary>
 		private bool IsCsiSequence()
 		{
-			byte[] arg = sequence.CopyContents();
+			byte[] arg = sequence.ToByteArray();
 			if (arg[0] != ((byte) '['))
 				return false;
-			var text = StringHelper.GetLatin1String(arg, 1, arg.Length - 1);
-			var parameters = StringHelper.SplitBySeparator(text, ";");
+			var text = StringHelper.ToText(arg, 1, arg.Length - 1);
+			var parameters = StringHelper.Split(text, ";");
 			if (parameters.Length == 0)
 				return false;
 			return true;
@@ -934,11 +934,11 @@ namespace Ixvazo
 			if (sequence.GetLength() != str.Length)
 				return false;
 
-			byte[] arg = sequence.CopyContents();
+			byte[] arg = sequence.ToByteArray();
 
-			byte[] toTrigger = StringHelper.GetAsciiBytes(str);
+			byte[] toTrigger = StringHelper.FromHexString(str);
 
-			return StringHelper.ArraysEqual(arg, toTrigger);
+			return StringHelper.BytesEqual(arg, toTrigger);
 		}
 
 		/// <summary>
@@ -947,7 +947,7 @@ namespace Ixvazo
 		/// </summary>
 		private void ResetSequence(bool escaping)
 		{
-			sequence.ClearContent();
+			sequence.Clear();
 			inEscape = escaping;
 			inQuote = false;
 		}

@@ -120,7 +120,7 @@ namespace Ixvazo
 		
 		public string K()
 		{
-			return GetName();
+			return GetValue();
 		}
 
 		public string GetValue()
@@ -135,7 +135,7 @@ namespace Ixvazo
 
 		public void P(string text)
 		{
-			SetName(text);
+			SetValue(text);
 		}
 
 		public bool Y()
@@ -213,7 +213,7 @@ namespace Ixvazo
 			{
 				throw Hl7Utilities.MissingComponentError(GetEffectiveValue(), index);
 			}
-			return base.GetAt(index).GetName();
+			return base.GetAt(index).GetValue();
 		}
 		
 		/// <summary>
@@ -226,7 +226,7 @@ namespace Ixvazo
 			{
 				throw Hl7Utilities.MissingComponentError(GetEffectiveValue(), index);
 			}
-			GetOrCreateChild(index).SetName(text);
+			GetOrCreateChild(index).SetValue(text);
 		}
 		
 		/// <summary>
@@ -368,9 +368,9 @@ namespace Ixvazo
 		{
 			if (HasChildren() && GetChild(currentIndex) != null)
 			{
-				return GetChild(currentIndex).GetName();
+				return GetChild(currentIndex).GetValue();
 			}
-			return GetName();
+			return GetValue();
 		}
 		
 		public string GetCurrentSchemaType()
@@ -456,7 +456,7 @@ namespace Ixvazo
 			{
 				if (!IsOptional() || !this.IsEmpty())
 				{
-					EnvelopeBase.WriteElementValue((SimpleElement) schema, GetName(), delimiters, output);
+					EnvelopeBase.WriteElementValue((SimpleElement) schema, GetValue(), delimiters, output);
 				}
 				return ;
 			}
@@ -480,7 +480,7 @@ namespace Ixvazo
 				ValidateChildren(segment, position, writer);
 				return ;
 			}
-			Segment3.ValidateSimpleElement(segment, writer, (SimpleElement) schema, GetName(), position, 0);
+			Segment3.ValidateSimpleElement(segment, writer, (SimpleElement) schema, GetValue(), position, 0);
 		}
 		
 		/// <summary>

@@ -364,7 +364,7 @@ namespace Ixvazo
 				{
 					return xsdLoopIdentifier;
 				}
-				xsdLoopIdentifier = property.GetValue();
+				xsdLoopIdentifier = property.GetRawValue();
 			}
 			else if (property.IsNamed("XsdRootElement"))
 			{
@@ -372,7 +372,7 @@ namespace Ixvazo
 				{
 					return xsdRootElement;
 				}
-				xsdRootElement = property.GetValue();
+				xsdRootElement = property.GetRawValue();
 			}
 			else if (property.IsNamed("ISA11IsRepetitionSeparator"))
 			{
@@ -408,7 +408,7 @@ namespace Ixvazo
 				{
 					return schemaVersion;
 				}
-				schemaVersion = property.GetValue();
+				schemaVersion = property.GetRawValue();
 			}
 			else if (property.IsNamed("SchemaType"))
 			{
@@ -416,7 +416,7 @@ namespace Ixvazo
 				{
 					return schemaType;
 				}
-				schemaType = property.GetValue();
+				schemaType = property.GetRawValue();
 			}
 			else if (property.IsNamed("SchemaDictionaryFile"))
 			{
@@ -424,11 +424,11 @@ namespace Ixvazo
 				{
 					return schemaDictionaryFile;
 				}
-				schemaDictionaryFile = property.GetValue();
+				schemaDictionaryFile = property.GetRawValue();
 			}
 			else if (property.IsNamed("AddSchemaFilename") && !property.IsValueless())
 			{
-				schemaSet.RecordSegmentKey(property.GetValue());
+				schemaSet.RecordSegmentKey(property.GetRawValue());
 			}
 			else if (property.IsNamed("UseXMLComments"))
 			{
@@ -442,7 +442,7 @@ namespace Ixvazo
 				}
 				// The exact text "2" stores 2. Any other text is read as a boolean and stored as 1
 				// or 0.
-				if (property.GetValue().Trim().Equals(2.ToString() + ""))
+				if (property.GetRawValue().Trim().Equals(2.ToString() + ""))
 				{
 					this.SetUseXmlComments(property.GetIntValue());
 				}
@@ -466,7 +466,7 @@ namespace Ixvazo
 					// Returns the number, not the word it was set with. "Warn" reads back as "1".
 					return (GetErrorLevel().ToString() + "");
 				}
-				this.ParseErrorLevel(property.GetValue());
+				this.ParseErrorLevel(property.GetRawValue());
 			}
 			else if (property.IsNamed("EDIStandard"))
 			{
@@ -501,7 +501,7 @@ namespace Ixvazo
 				{
 					return (this.GetActiveThread() + "");
 				}
-				SetJsonPrefix(property.GetValue());
+				SetJsonPrefix(property.GetRawValue());
 			}
 			else
 			{
@@ -635,7 +635,7 @@ namespace Ixvazo
 		/// </summary>
 		internal char ReadChar(ConfigProperty property, bool allowEmpty)
 		{
-			string value = property.GetValue();
+			string value = property.GetRawValue();
 			if (value.Length == 1)
 				return value[0];
 			if (allowEmpty && value.Length == 0)

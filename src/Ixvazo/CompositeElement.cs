@@ -333,7 +333,7 @@ namespace Ixvazo
 			{
 				throw Hl7Utilities.MissingComponentError(GetRepetitionValue(), index);
 			}
-			return GetComponentAt(index).GetName();
+			return GetComponentAt(index).GetValue();
 		}
 		
 		/// <summary>
@@ -346,7 +346,7 @@ namespace Ixvazo
 			{
 				throw Hl7Utilities.MissingComponentError(GetRepetitionValue(), index);
 			}
-			GetOrCreateComponent(index).SetName(text);
+			GetOrCreateComponent(index).SetValue(text);
 		}
 		
 		public void SetComponentValueByName(string componentName, string text)
@@ -356,7 +356,7 @@ namespace Ixvazo
 			{
 				throw Hl7Utilities.MissingComponentError(GetRepetitionValue(), componentIndex);
 			}
-			GetOrCreateComponent(index).SetName(text);
+			GetOrCreateComponent(index).SetValue(text);
 		}
 		
 		public string GetComponentData(int index, int subIndex)
@@ -584,7 +584,7 @@ namespace Ixvazo
 		{
 			if (IsComposite() && GetComponentAt(componentIndex) != null)
 			{
-				return GetComponentAt(componentIndex).GetName();
+				return GetComponentAt(componentIndex).GetValue();
 			}
 			return GetCurrentSeparator();
 		}
@@ -943,7 +943,7 @@ namespace Ixvazo
 			if (components != null && components.GetCount() <= 0 && !Hl7Utilities.IsNullOrEmpty(GetCurrentSeparator()))
 			{
 				Component2 component = new Component2();
-				component.SetName(GetCurrentSeparator());
+				component.SetValue(GetCurrentSeparator());
 				components.Add(component);
 			}
 			return components;
@@ -972,7 +972,7 @@ namespace Ixvazo
 				if (components.GetCount() <= 0 && !Hl7Utilities.IsNullOrEmpty(repetitionValues[i]))
 				{
 					Component2 component = new Component2();
-					component.SetName(repetitionValues[i]);
+					component.SetValue(repetitionValues[i]);
 					component.SetSchemaAndChildren(first);
 					components.Add(component);
 				}

@@ -43,19 +43,19 @@ internal sealed class CompressedDataPacket : PacketStream {
 
   public byte[] GetData() {
     this.EnsureParsed();
-    return data.ToByteArray();
+    return data.GetBytes();
   }
 
   public int GetBody() {
     this.EnsureParsed();
-    return data.ByteCount();
+    return data.GetLength();
   }
 
   /// <summary>
   /// Appends to the stored body rather than replacing it, and marks the packet for re-encoding.
   /// </summary>
   public void ReadChunk(byte[] c, int f) {
-    data.SetContent(c, f);
+    data.Assign(c, f);
     this.MarkNeedsEncode();
   }
 
@@ -101,7 +101,7 @@ internal sealed class CompressedDataPacket : PacketStream {
       byte[] n = new byte[65536];
       // Reads in 64 KiB chunks until the stream returns 0 or less.
       while ((i = f.Read(n, 0, n.Length)) > 0) {
-        c.AddBytes(n, i);
+        c.Append(n, i);
       }
     } catch (System.IO.IOException t) {
       throw new PgpException((System.Exception)t, 132, "Decompress data failed.");
@@ -240,10 +240,10 @@ internal sealed class CompressedDataPacket : PacketStream {
     Packet.WriteOctets(c, algorithm, 1);
     if (!GetTag()) {
       // A non-streaming packet with no data is rejected with error 131.
-      if (data.ByteCount() <= 0) {
+      if (data.GetLength() <= 0) {
         throw new PgpException(131, PgpCryptoHelper.GetErrorDescription(131));
       }
-      c.AddBytes(data.ToByteArray(), data.ByteCount());
+      c.Append(data.GetBytes(), data.GetLength());
     }
   }
 
@@ -251,7 +251,7 @@ internal sealed class CompressedDataPacket : PacketStream {
     algorithm = (byte)this.ReadOctets(1);
     // Any earlier data is cleared; everything after the algorithm octet becomes the body (-1 means
     // read to the end).
-    data.ClearContent();
+    data.Clear();
     this.CopyOctets(data, -1);
   }
 
@@ -266,12 +266,12 @@ internal sealed class CompressedDataPacket : PacketStream {
       textBuffer.Add("[Dynamic Data]");
       if (this.IsNewFormat()) {
         textBuffer.Add(", len = ");
-        textBuffer.AddInt(base.GetBody());
+        textBuffer.Append(base.GetBody());
       }
     } else {
       PgpCryptoHelper.AppendHexEncoded(this.GetData(), this.GetBody(), textBuffer);
     }
-    return textBuffer.ToText();
+    return textBuffer.GetText();
   }
 }
 }

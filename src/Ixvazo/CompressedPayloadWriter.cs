@@ -45,7 +45,7 @@ internal sealed class CompressedPayloadWriter : ByteStream2 {
   }
 
   public override void Write(string c) {
-    this.WriteBytes(StringHelper.GetLatin1Bytes(c));
+    this.WriteBytes(StringHelper.GetBytes(c));
   }
 
   public override void WriteByte(long c) {

@@ -253,7 +253,7 @@ namespace Ixvazo {
 			}
 			pendingInput = null;
 			headerDecoder = null;
-			capturedOutput.ClearContent ();
+			capturedOutput.Clear ();
 			capturing = false;
 		}
 
@@ -268,7 +268,7 @@ namespace Ixvazo {
 		private void EmitCompressed (byte[] data) {
 			if (data != null && data.Length != 0) {
 				if (capturing) {
-					capturedOutput.AddBytes (data);
+					capturedOutput.Append (data);
 				}
 				if (bufferWriter != null) {
 					bufferWriter.WriteBytes (data);
@@ -286,7 +286,7 @@ namespace Ixvazo {
 				SystemUtils.CopyElements (data, offset, copy, 0, count);
 
 				if (capturing) {
-					capturedOutput.AddBytes (copy);
+					capturedOutput.Append (copy);
 				}
 				if (bufferWriter != null) {
 					bufferWriter.AppendBytes (copy);
@@ -301,7 +301,7 @@ namespace Ixvazo {
 		}
 
 		public byte[] GetActiveThread () {
-			return capturedOutput.CopyContents ();
+			return capturedOutput.ToByteArray ();
 		}
 
 		/// <summary>
@@ -311,7 +311,7 @@ namespace Ixvazo {
 		public void GetDelay () {
 			try {
 				capturing = true;
-				capturedOutput.ClearContent ();
+				capturedOutput.Clear ();
 				Finish (true);
 			} finally {
 				capturing = false;
@@ -324,7 +324,7 @@ namespace Ixvazo {
 		public void ProcessPending () {
 			try {
 				capturing = true;
-				capturedOutput.ClearContent ();
+				capturedOutput.Clear ();
 				GetLastError ();
 			} finally {
 				capturing = false;

@@ -35,8 +35,8 @@ namespace Ixvazo
                 Body = { Value = envelope },
                 ContentType = { Value = "1.2.840.113549.1.9.16.1.9" }
             }.Encode();
-            headerBytes = StringHelper.CopyBytes(encoded.Bytes, 0, encoded.PrefixLength);
-            trailerBytes = StringHelper.CopyBytes(encoded.Bytes, encoded.PrefixLength, encoded.Bytes.Length - encoded.PrefixLength);
+            headerBytes = StringHelper.CopyRange(encoded.Bytes, 0, encoded.PrefixLength);
+            trailerBytes = StringHelper.CopyRange(encoded.Bytes, encoded.PrefixLength, encoded.Bytes.Length - encoded.PrefixLength);
             deflater = new ZlibDeflater();
         }
 
@@ -100,7 +100,7 @@ namespace Ixvazo
             switch (state)
             {
                 case 0:
-                    buffer = StringHelper.CopyArray(headerBytes);
+                    buffer = StringHelper.Copy(headerBytes);
                     bufferLength = buffer.Length;
                     if (contentName.Length > 0)
                     {
@@ -112,7 +112,7 @@ namespace Ixvazo
                 case 1:
                     {
                         state = 2;
-                        byte[] compressed = deflater.Compress(StringHelper.GetLatin1Bytes(contentName));
+                        byte[] compressed = deflater.Compress(StringHelper.GetBytes(contentName));
                         if (compressed.Length == 0)
                         {
                             break;
@@ -148,7 +148,7 @@ namespace Ixvazo
                         return;
                     }
                 case 3:
-                    buffer = StringHelper.CopyArray(trailerBytes);
+                    buffer = StringHelper.Copy(trailerBytes);
                     bufferLength = buffer.Length;
                     state = 4;
                     return;

@@ -311,7 +311,7 @@ namespace Ixvazo
 			{
 				// Only nByteCount bytes from nOffset are forwarded. For example, offset 2 with
 				// count 3 on a 10-byte array passes bytes 2 to 4.
-				byte[] bytes = StringHelper.CopyBytes(aBytes, nOffset, nByteCount);
+				byte[] bytes = StringHelper.CopyRange(aBytes, nOffset, nByteCount);
 				m_impl.SetInputData(bytes);
 			}
 			catch (PgpException e)
@@ -326,7 +326,7 @@ namespace Ixvazo
 			{
 				// The text is encoded with the implementation's current encoding name, so changing
 				// the encoding after this call does not re-encode data already set.
-				m_impl.SetInputData(TextEncoder.Encode(value, m_impl.GetEncodingName()));
+				m_impl.SetInputData(TextEncoder.GetBytes(value, m_impl.GetEncodingName()));
 			}
 			catch (PgpException e)
 			{
@@ -350,7 +350,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				byte[] bytes = StringHelper.CopyBytes(aBytes, nOffset, nByteCount);
+				byte[] bytes = StringHelper.CopyRange(aBytes, nOffset, nByteCount);
 				m_impl.SetInputBuffer(bytes);
 			}
 			catch (PgpException e)
@@ -363,7 +363,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				m_impl.SetInputBuffer(TextEncoder.Encode(value, m_impl.GetEncodingName()));
+				m_impl.SetInputBuffer(TextEncoder.GetBytes(value, m_impl.GetEncodingName()));
 			}
 			catch (PgpException e)
 			{

@@ -31,10 +31,10 @@ namespace Ixvazo
                 }
                 else
                 {
-                    this.name = StringHelper.SubstringBetween(text, 0, position).Trim();
+                    this.name = StringHelper.Substring(text, 0, position).Trim();
                     if (position < (text.Length - 1))
                     {
-                        this.value = StringHelper.SubstringStartingAt(text, position + 1).Trim();
+                        this.value = StringHelper.Substring(text, position + 1).Trim();
                     }
                     if (this.value.StartsWith("\"", StringComparison.Ordinal))
                     {
@@ -43,7 +43,7 @@ namespace Ixvazo
                         {
                             valueEnd--;
                         }
-                        this.value = StringHelper.SubstringBetween(this.value, 1, valueEnd);
+                        this.value = StringHelper.Substring(this.value, 1, valueEnd);
                         if (unescape)
                         {
                             TextBuffer2 builder = new TextBuffer2();
@@ -74,7 +74,7 @@ namespace Ixvazo
                                     builder.AppendChar(this.value[i]);
                                 }
                             }
-                            this.value = builder.GetString();
+                            this.value = builder.ToText();
                         }
                     }
                 }
@@ -88,15 +88,15 @@ namespace Ixvazo
                     }
                     if (bracketEnd != position)
                     {
-                        this.indexText = StringHelper.SubstringBetween(this.name, position + 1, bracketEnd).Trim();
+                        this.indexText = StringHelper.Substring(this.name, position + 1, bracketEnd).Trim();
                     }
-                    this.name = StringHelper.SubstringBetween(this.name, 0, position) + ((bracketEnd == this.name.Length) ? "" : StringHelper.SubstringStartingAt(this.name, bracketEnd + 1));
+                    this.name = StringHelper.Substring(this.name, 0, position) + ((bracketEnd == this.name.Length) ? "" : StringHelper.Substring(this.name, bracketEnd + 1));
                 }
             }
         }
 
         public bool IsNamed(string propertyName) => 
-            StringHelper.EqualsIgnoringCase(this.name, propertyName);
+            StringHelper.EqualsIgnoreCase(this.name, propertyName);
 
         public int GetIntValue()
         {
@@ -113,7 +113,7 @@ namespace Ixvazo
             {
                 if (normalized.StartsWith("0x", StringComparison.Ordinal))
                 {
-                    return StringHelper.ParseLeadingHex(StringHelper.SubstringStartingAt(normalized, 2));
+                    return StringHelper.ParseLeadingHex(StringHelper.Substring(normalized, 2));
                 }
                 return int.Parse(normalized);
             }
@@ -150,7 +150,7 @@ namespace Ixvazo
             {
                 if (normalized.StartsWith("0x", StringComparison.Ordinal))
                 {
-                    return StringHelper.ParseHexInt64(StringHelper.SubstringStartingAt(normalized, 2));
+                    return StringHelper.ParseHexInt64(StringHelper.Substring(normalized, 2));
                 }
                 return long.Parse(normalized);
             }

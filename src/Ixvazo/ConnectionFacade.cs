@@ -767,7 +767,7 @@ namespace Ixvazo {
     /// </summary>
     public void SetContentSegment(byte[] data, int offset, int length) {
       try {
-        client.WriteRecordedData(StringHelper.CopyBytes(data, offset, length));
+        client.WriteRecordedData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -780,7 +780,7 @@ namespace Ixvazo {
     /// </summary>
     public void SetContentText(string value) {
       try {
-        client.WriteRecordedData(TextEncoder.Encode(value, client.GetEncodingName()));
+        client.WriteRecordedData(TextEncoder.GetBytes(value, client.GetEncodingName()));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1572,7 +1572,7 @@ namespace Ixvazo {
     /// </summary>
     public void SetPublicKeyRange(byte[] data, int offset, int length) {
       try {
-        client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+        client.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1581,7 +1581,7 @@ namespace Ixvazo {
 
     public void SetPublicKeyText(string value) {
       try {
-        client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+        client.GetTrustedCertificate().SetKeyData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1669,7 +1669,7 @@ namespace Ixvazo {
 
     public void SetKeyRawRange(byte[] data, int offset, int length) {
       try {
-        client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+        client.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -1678,7 +1678,7 @@ namespace Ixvazo {
 
     public void SetKeyRawText(string value) {
       try {
-        client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+        client.GetTrustedCertificate().SetCertData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2043,7 +2043,7 @@ namespace Ixvazo {
 
     public void SetServerCertKeyDataRange(byte[] data, int offset, int length) {
       try {
-        client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+        client.GetServerCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2052,7 +2052,7 @@ namespace Ixvazo {
 
     public void SetServerCertKeyDataText(string value) {
       try {
-        client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+        client.GetServerCertificate().SetKeyData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2140,7 +2140,7 @@ namespace Ixvazo {
 
     public void SetServerCertDataRange(byte[] data, int offset, int length) {
       try {
-        client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+        client.GetServerCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2149,7 +2149,7 @@ namespace Ixvazo {
 
     public void SetServerCertDataText(string value) {
       try {
-        client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+        client.GetServerCertificate().SetCertData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2396,11 +2396,11 @@ namespace Ixvazo {
     }
 
     public string GetSecondaryCertNotAfter() {
-      return client.GetPeerCertificate().GetNotAfter();
+      return client.GetRemoteCertificate().GetNotAfter();
     }
 
     public byte[] GetSecondaryCertPublicBytes() {
-      return client.GetPeerCertificate().GetPublicBytes();
+      return client.GetRemoteCertificate().GetPublicBytes();
     }
 
     /// <summary>
@@ -2409,7 +2409,7 @@ namespace Ixvazo {
     /// </summary>
     public void SetSecondaryCertKeyData(byte[] value) {
       try {
-        client.GetPeerCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
+        client.GetRemoteCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2418,7 +2418,7 @@ namespace Ixvazo {
 
     public void SetSecondaryCertKeyDataRange(byte[] data, int offset, int length) {
       try {
-        client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+        client.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2427,7 +2427,7 @@ namespace Ixvazo {
 
     public void SetSecondaryCertKeyDataText(string value) {
       try {
-        client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+        client.GetRemoteCertificate().SetKeyData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2435,16 +2435,16 @@ namespace Ixvazo {
     }
 
     public string GetSecondaryCertNotBefore() {
-      return client.GetPeerCertificate().GetNotBefore();
+      return client.GetRemoteCertificate().GetNotBefore();
     }
 
     public string GetSecondaryCertExtKeyUsage() {
-      return client.GetPeerCertificate().GetExtKeyUsage();
+      return client.GetRemoteCertificate().GetExtKeyUsage();
     }
 
     public void SetSecondaryCertExtKeyUsage(string value) {
       try {
-        client.GetPeerCertificate().SetExtKeyUsage(value);
+        client.GetRemoteCertificate().SetExtKeyUsage(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2452,36 +2452,36 @@ namespace Ixvazo {
     }
 
     public string GetSecondaryCertMd5Fingerprint() {
-      return client.GetPeerCertificate().GetMd5Fingerprint();
+      return client.GetRemoteCertificate().GetMd5Fingerprint();
     }
 
     public string GetSecondaryCertCommonName() {
-      return client.GetPeerCertificate().GetCommonName();
+      return client.GetRemoteCertificate().GetCommonName();
     }
 
     public string GetSecondaryCertPrivateKeyExport() {
-      return client.GetPeerCertificate().GetPrivateKeyExport();
+      return client.GetRemoteCertificate().GetPrivateKeyExport();
     }
 
     public bool SecondaryCertHasPrivateKey() {
-      return client.GetPeerCertificate().HasPrivateKey();
+      return client.GetRemoteCertificate().HasPrivateKey();
     }
 
     public string GetSecondaryCertPrivateKeyInfo() {
-      return client.GetPeerCertificate().GetPrivateKeyInfo();
+      return client.GetRemoteCertificate().GetPrivateKeyInfo();
     }
 
     public string GetSecondaryCertPrivateKeyExportXml() {
-      return client.GetPeerCertificate().GetPrivateKeyExportXml();
+      return client.GetRemoteCertificate().GetPrivateKeyExportXml();
     }
 
     public string GetSecondaryCertKeyAlgorithmName() {
-      return client.GetPeerCertificate().GetKeyAlgorithmName();
+      return client.GetRemoteCertificate().GetKeyAlgorithmName();
     }
 
     public void SetSecondaryCertStorePasswordIfOpen(string value) {
       try {
-        client.GetPeerCertificate().SetStorePasswordIfOpen(value);
+        client.GetRemoteCertificate().SetStorePasswordIfOpen(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2489,24 +2489,24 @@ namespace Ixvazo {
     }
 
     public int GetSecondaryCertVersion() {
-      return client.GetPeerCertificate().GetVersion();
+      return client.GetRemoteCertificate().GetVersion();
     }
 
     public string GetSecondaryCertSerialNumber() {
-      return client.GetPeerCertificate().GetSerialNumber();
+      return client.GetRemoteCertificate().GetSerialNumber();
     }
 
     public string GetSecondaryCertSignature() {
-      return client.GetPeerCertificate().GetSignature();
+      return client.GetRemoteCertificate().GetSignature();
     }
 
     public byte[] GetSecondaryCertData() {
-      return client.GetPeerCertificate().GetCertData();
+      return client.GetRemoteCertificate().GetCertData();
     }
 
     public void SetSecondaryCertData(byte[] value) {
       try {
-        client.GetPeerCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
+        client.GetRemoteCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2515,7 +2515,7 @@ namespace Ixvazo {
 
     public void SetSecondaryCertDataRange(byte[] data, int offset, int length) {
       try {
-        client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+        client.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2524,7 +2524,7 @@ namespace Ixvazo {
 
     public void SetSecondaryCertDataText(string value) {
       try {
-        client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+        client.GetRemoteCertificate().SetCertData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2532,12 +2532,12 @@ namespace Ixvazo {
     }
 
     public string GetSecondaryCertStorePassword() {
-      return client.GetPeerCertificate().GetStorePassword();
+      return client.GetRemoteCertificate().GetStorePassword();
     }
 
     public void SetSecondaryCertStorePassword(string value) {
       try {
-        client.GetPeerCertificate().SetStorePassword(value);
+        client.GetRemoteCertificate().SetStorePassword(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2545,7 +2545,7 @@ namespace Ixvazo {
     }
 
     public int GetSecondaryCertStoreType() {
-      return client.GetPeerCertificate().GetStoreType();
+      return client.GetRemoteCertificate().GetStoreType();
     }
 
     /// <summary>
@@ -2614,7 +2614,7 @@ namespace Ixvazo {
 
     public void SetSecondaryCertStoreType(int value) {
       try {
-        client.GetPeerCertificate().SetStoreType(value);
+        client.GetRemoteCertificate().SetStoreType(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2712,12 +2712,12 @@ namespace Ixvazo {
     }
 
     public string GetSecondaryCertSubjectNameText() {
-      return client.GetPeerCertificate().GetSubjectNameText();
+      return client.GetRemoteCertificate().GetSubjectNameText();
     }
 
     public void SetSecondaryCertKeyAlias(string value) {
       try {
-        client.GetPeerCertificate().SetKeyAlias(value);
+        client.GetRemoteCertificate().SetKeyAlias(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2725,28 +2725,28 @@ namespace Ixvazo {
     }
 
     public string GetSecondaryCertSubjectAltNames() {
-      return client.GetPeerCertificate().GetSubjectAltNames();
+      return client.GetRemoteCertificate().GetSubjectAltNames();
     }
 
     public string GetSecondaryCertSubjectKeyHash() {
-      return client.GetPeerCertificate().GetSubjectKeyHash();
+      return client.GetRemoteCertificate().GetSubjectKeyHash();
     }
 
     public string GetSecondaryCertSubjectText() {
-      return client.GetPeerCertificate().GetSubjectText();
+      return client.GetRemoteCertificate().GetSubjectText();
     }
 
     public string GetSecondaryCertIssuerHash() {
-      return client.GetPeerCertificate().GetIssuerHash();
+      return client.GetRemoteCertificate().GetIssuerHash();
     }
 
     public string GetSecondaryCertKeyUsageName() {
-      return client.GetPeerCertificate().GetKeyUsageName();
+      return client.GetRemoteCertificate().GetKeyUsageName();
     }
 
     public void SetSecondaryCertKeyUsageName(string value) {
       try {
-        client.GetPeerCertificate().SetKeyUsageName(value);
+        client.GetRemoteCertificate().SetKeyUsageName(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2754,12 +2754,12 @@ namespace Ixvazo {
     }
 
     public int GetSecondaryCertKeyUsageFlags() {
-      return client.GetPeerCertificate().GetKeyUsageFlags();
+      return client.GetRemoteCertificate().GetKeyUsageFlags();
     }
 
     public void SetSecondaryCertKeyUsageFlags(int value) {
       try {
-        client.GetPeerCertificate().SetKeyUsageFlags(value);
+        client.GetRemoteCertificate().SetKeyUsageFlags(value);
       }
       catch (PgpException ex) {
         throw new CryptoException(ex);
@@ -2767,7 +2767,7 @@ namespace Ixvazo {
     }
 
     public string GetSecondaryCertSignatureAlgorithm() {
-      return client.GetPeerCertificate().GetSignatureAlgorithm();
+      return client.GetRemoteCertificate().GetSignatureAlgorithm();
     }
 
     /// <summary>

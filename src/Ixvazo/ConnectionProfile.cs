@@ -1517,7 +1517,7 @@ namespace Ixvazo
         {
             try
             {
-                client.SetResourceData(StringHelper.CopyBytes(buffer, offset, length));
+                client.SetResourceData(StringHelper.CopyRange(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -1533,7 +1533,7 @@ namespace Ixvazo
         {
             try
             {
-                client.SetResourceData(TextEncoder.Encode(value, client.GetEncodingName()));
+                client.SetResourceData(TextEncoder.GetBytes(value, client.GetEncodingName()));
             }
             catch (PgpException e)
             {
@@ -1979,7 +1979,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(buffer, offset, length));
+                client.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -1991,7 +1991,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                client.GetTrustedCertificate().SetKeyData(StringHelper.GetBytes(value));
             }
             catch (PgpException e)
             {
@@ -2113,7 +2113,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(buffer, offset, length));
+                client.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -2125,7 +2125,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                client.GetTrustedCertificate().SetCertData(StringHelper.GetBytes(value));
             }
             catch (PgpException e)
             {
@@ -2574,7 +2574,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(buffer, offset, length));
+                client.GetServerCertificate().SetKeyData(StringHelper.CopyRange(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -2586,7 +2586,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                client.GetServerCertificate().SetKeyData(StringHelper.GetBytes(value));
             }
             catch (PgpException e)
             {
@@ -2699,7 +2699,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(buffer, offset, length));
+                client.GetServerCertificate().SetCertData(StringHelper.CopyRange(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -2711,7 +2711,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                client.GetServerCertificate().SetCertData(StringHelper.GetBytes(value));
             }
             catch (PgpException e)
             {
@@ -3003,19 +3003,19 @@ namespace Ixvazo
         /// </summary>
         public string GetExtraCertNotAfter()
         {
-            return client.GetPeerCertificate().GetNotAfter();
+            return client.GetRemoteCertificate().GetNotAfter();
         }
 
         public byte[] GetExtraCertPublicBytes()
         {
-            return client.GetPeerCertificate().GetPublicBytes();
+            return client.GetRemoteCertificate().GetPublicBytes();
         }
 
         public void SetExtraCertKeyData(byte[] value)
         {
             try
             {
-                client.GetPeerCertificate().SetKeyData((value != null) ? (byte[])value.Clone() : null);
+                client.GetRemoteCertificate().SetKeyData((value != null) ? (byte[])value.Clone() : null);
             }
             catch (PgpException e)
             {
@@ -3027,7 +3027,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(buffer, offset, length));
+                client.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -3039,7 +3039,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                client.GetRemoteCertificate().SetKeyData(StringHelper.GetBytes(value));
             }
             catch (PgpException e)
             {
@@ -3049,19 +3049,19 @@ namespace Ixvazo
 
         public string GetExtraCertNotBefore()
         {
-            return client.GetPeerCertificate().GetNotBefore();
+            return client.GetRemoteCertificate().GetNotBefore();
         }
 
         public string GetExtraCertExtKeyUsage()
         {
-            return client.GetPeerCertificate().GetExtKeyUsage();
+            return client.GetRemoteCertificate().GetExtKeyUsage();
         }
 
         public void SetExtraCertExtKeyUsage(string value)
         {
             try
             {
-                client.GetPeerCertificate().SetExtKeyUsage(value);
+                client.GetRemoteCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException e)
             {
@@ -3071,44 +3071,44 @@ namespace Ixvazo
 
         public string GetExtraCertFingerprint()
         {
-            return client.GetPeerCertificate().GetMd5Fingerprint();
+            return client.GetRemoteCertificate().GetMd5Fingerprint();
         }
 
         public string GetExtraCertCommonName()
         {
-            return client.GetPeerCertificate().GetCommonName();
+            return client.GetRemoteCertificate().GetCommonName();
         }
 
         public string GetExtraCertPrivateKeyExport()
         {
-            return client.GetPeerCertificate().GetPrivateKeyExport();
+            return client.GetRemoteCertificate().GetPrivateKeyExport();
         }
 
         public bool HasExtraCertPrivateKey()
         {
-            return client.GetPeerCertificate().HasPrivateKey();
+            return client.GetRemoteCertificate().HasPrivateKey();
         }
 
         public string GetExtraCertPrivateKeyInfo()
         {
-            return client.GetPeerCertificate().GetPrivateKeyInfo();
+            return client.GetRemoteCertificate().GetPrivateKeyInfo();
         }
 
         public string GetExtraCertPrivateKeyXml()
         {
-            return client.GetPeerCertificate().GetPrivateKeyExportXml();
+            return client.GetRemoteCertificate().GetPrivateKeyExportXml();
         }
 
         public string GetExtraCertKeyAlgorithm()
         {
-            return client.GetPeerCertificate().GetKeyAlgorithmName();
+            return client.GetRemoteCertificate().GetKeyAlgorithmName();
         }
 
         public void SetExtraCertStorePasswordIfOpen(string value)
         {
             try
             {
-                client.GetPeerCertificate().SetStorePasswordIfOpen(value);
+                client.GetRemoteCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException e)
             {
@@ -3118,29 +3118,29 @@ namespace Ixvazo
 
         public int GetExtraCertVersion()
         {
-            return client.GetPeerCertificate().GetVersion();
+            return client.GetRemoteCertificate().GetVersion();
         }
 
         public string GetExtraCertSerialNumber()
         {
-            return client.GetPeerCertificate().GetSerialNumber();
+            return client.GetRemoteCertificate().GetSerialNumber();
         }
 
         public string GetExtraCertSignature()
         {
-            return client.GetPeerCertificate().GetSignature();
+            return client.GetRemoteCertificate().GetSignature();
         }
 
         public byte[] GetExtraCertData()
         {
-            return client.GetPeerCertificate().GetCertData();
+            return client.GetRemoteCertificate().GetCertData();
         }
 
         public void SetExtraCertData(byte[] value)
         {
             try
             {
-                client.GetPeerCertificate().SetCertData((value != null) ? (byte[])value.Clone() : null);
+                client.GetRemoteCertificate().SetCertData((value != null) ? (byte[])value.Clone() : null);
             }
             catch (PgpException e)
             {
@@ -3152,7 +3152,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(buffer, offset, length));
+                client.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(buffer, offset, length));
             }
             catch (PgpException e)
             {
@@ -3164,7 +3164,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                client.GetRemoteCertificate().SetCertData(StringHelper.GetBytes(value));
             }
             catch (PgpException e)
             {
@@ -3174,14 +3174,14 @@ namespace Ixvazo
 
         public string GetExtraCertStorePassword()
         {
-            return client.GetPeerCertificate().GetStorePassword();
+            return client.GetRemoteCertificate().GetStorePassword();
         }
 
         public void SetExtraCertStorePassword(string value)
         {
             try
             {
-                client.GetPeerCertificate().SetStorePassword(value);
+                client.GetRemoteCertificate().SetStorePassword(value);
             }
             catch (PgpException e)
             {
@@ -3191,7 +3191,7 @@ namespace Ixvazo
 
         public int GetExtraCertStoreTypeValue()
         {
-            return client.GetPeerCertificate().GetStoreType();
+            return client.GetRemoteCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -3266,7 +3266,7 @@ namespace Ixvazo
         {
             try
             {
-                client.GetPeerCertificate().SetStoreType(value);
+                client.GetRemoteCertificate().SetStoreType(value);
             }
             catch (PgpException e)
             {
@@ -3371,14 +3371,14 @@ namespace Ixvazo
 
         public string GetExtraCertSubjectName()
         {
-            return client.GetPeerCertificate().GetSubjectNameText();
+            return client.GetRemoteCertificate().GetSubjectNameText();
         }
 
         public void SetExtraCertKeyAlias(string value)
         {
             try
             {
-                client.GetPeerCertificate().SetKeyAlias(value);
+                client.GetRemoteCertificate().SetKeyAlias(value);
             }
             catch (PgpException e)
             {
@@ -3388,34 +3388,34 @@ namespace Ixvazo
 
         public string GetExtraCertSubjectAltNames()
         {
-            return client.GetPeerCertificate().GetSubjectAltNames();
+            return client.GetRemoteCertificate().GetSubjectAltNames();
         }
 
         public string GetExtraCertSubjectKeyHash()
         {
-            return client.GetPeerCertificate().GetSubjectKeyHash();
+            return client.GetRemoteCertificate().GetSubjectKeyHash();
         }
 
         public string GetExtraCertSubjectText()
         {
-            return client.GetPeerCertificate().GetSubjectText();
+            return client.GetRemoteCertificate().GetSubjectText();
         }
 
         public string GetExtraCertIssuerHash()
         {
-            return client.GetPeerCertificate().GetIssuerHash();
+            return client.GetRemoteCertificate().GetIssuerHash();
         }
 
         public string GetExtraCertKeyUsageName()
         {
-            return client.GetPeerCertificate().GetKeyUsageName();
+            return client.GetRemoteCertificate().GetKeyUsageName();
         }
 
         public void SetExtraCertKeyUsageName(string value)
         {
             try
             {
-                client.GetPeerCertificate().SetKeyUsageName(value);
+                client.GetRemoteCertificate().SetKeyUsageName(value);
             }
             catch (PgpException e)
             {
@@ -3425,14 +3425,14 @@ namespace Ixvazo
 
         public int GetExtraCertKeyUsageFlags()
         {
-            return client.GetPeerCertificate().GetKeyUsageFlags();
+            return client.GetRemoteCertificate().GetKeyUsageFlags();
         }
 
         public void SetExtraCertKeyUsageFlags(int value)
         {
             try
             {
-                client.GetPeerCertificate().SetKeyUsageFlags(value);
+                client.GetRemoteCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException e)
             {
@@ -3442,7 +3442,7 @@ namespace Ixvazo
 
         public string GetExtraCertSignatureAlgorithm()
         {
-            return client.GetPeerCertificate().GetSignatureAlgorithm();
+            return client.GetRemoteCertificate().GetSignatureAlgorithm();
         }
 
         /// <summary>

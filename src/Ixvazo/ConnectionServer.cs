@@ -270,7 +270,7 @@ internal class ConnectionServer : ListenerBase
                 return "" + this.GetSslProvider();
             }
 
-            base.SetSslProvider(property.GetValue());
+            base.SetSslProvider(property.GetRawValue());
         }
         else if (property.IsNamed("SSLCipherStrength"))
         {
@@ -302,7 +302,7 @@ internal class ConnectionServer : ListenerBase
                     return connection.IsPlatformSecurityEnabled();
                 }
 
-                connection.SetName(property.GetValue());
+                connection.SetName(property.GetRawValue());
             }
             else
             {
@@ -366,7 +366,7 @@ internal class ConnectionServer : ListenerBase
                 return GetAllowedClients();
             }
 
-            this.SetAllowedClients(property.GetValue());
+            this.SetAllowedClients(property.GetRawValue());
         }
         else if (property.IsNamed("DefaultIdleTimeout"))
         {

@@ -21,39 +21,39 @@ namespace Ixvazo
 		{
 			// Rank resets to -1, so 0 stays a usable rank.
 			rank = -1L;
-			name.ClearContent();
-			email.ClearContent();
-			phone.ClearContent();
+			name.Clear();
+			email.Clear();
+			phone.Clear();
 		}
 
 		public string Name()
 		{
-			return name.ToText();
+			return name.GetText();
 		}
 
 		public void SetName(string value)
 		{
-			name.SetContent(value);
+			name.SetText(value);
 		}
 
 		public string Email()
 		{
-			return email.ToText();
+			return email.GetText();
 		}
 
 		public void SetEmail(string value)
 		{
-			email.SetContent(value);
+			email.SetText(value);
 		}
 
 		public string Phone()
 		{
-			return phone.ToText();
+			return phone.GetText();
 		}
 
 		public void SetPhone(string value)
 		{
-			phone.SetContent(value);
+			phone.SetText(value);
 		}
 
 		public long Rank()

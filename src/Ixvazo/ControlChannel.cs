@@ -58,7 +58,7 @@ namespace Ixvazo
 			else
 			{
 				// Prefixes the payload with its 4-byte length, so 10 bytes go out as 14.
-				data = StringHelper.ConcatArrays(StringHelper.ToBigEndian32(length), data);
+				data = StringHelper.Concat(StringHelper.ToBigEndian32(length), data);
 				length += 4;
 				string host = owner.ChannelRemoteHost();
 				int port = owner.ChannelRemotePort();
@@ -124,12 +124,12 @@ namespace Ixvazo
 			}
 			else
 			{
-				buffer = (ByteBuffer2)DictionaryHelper.GetValue(buffers, key);
+				buffer = (ByteBuffer2)DictionaryHelper.Get(buffers, key);
 			}
-			buffer.AddBytes(data);
+			buffer.Append(data);
 			// Reads the first four buffered bytes as the declared payload length; a message counts
 			// as complete once the buffer holds the prefix and that many bytes.
-			int size = StringHelper.ReadIntBigEndian(buffer.CopyContents(), 0, 4);
+			int size = StringHelper.ToInt32(buffer.ToByteArray(), 0, 4);
 			// A negative or oversized length cannot be framed, so the whole buffer for this
 			// endpoint is discarded rather than kept growing.
 			if ((size < 0) || (size > int.MaxValue - 4))
@@ -142,7 +142,7 @@ namespace Ixvazo
 				owner.ReceiveReply(buffer.SliceFrom(4), host, port);
 				// Drops the 4-byte prefix plus payload, e.g. size 10 removes 14 bytes, leaving any
 				// following message at the front.
-				buffer.RemoveBetween(0, size + 4);
+				buffer.Remove(0, size + 4);
 			}
 		}
 

@@ -783,7 +783,7 @@ namespace Ixvazo
 			{
 				// The text is turned into bytes using the processor's current encoding name.
 				// Changing that encoding before this call changes the stored bytes.
-				processor.SetEncodedBytes(TextEncoder.Encode(value, processor.GetEncodingName()));
+				processor.SetEncodedBytes(TextEncoder.GetBytes(value, processor.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{

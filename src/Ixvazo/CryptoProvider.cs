@@ -114,12 +114,12 @@ namespace Ixvazo
                 String name = (String)provider;
                 // The null and empty checks are unreachable for a null reference, because null
                 // never passes the String type test above.
-                if (name == null || name.Length == 0 || StringHelper.EqualsIgnoringCase(name, DefaultCryptoProvider.DefaultProviderName))
+                if (name == null || name.Length == 0 || StringHelper.EqualsIgnoreCase(name, DefaultCryptoProvider.DefaultProviderName))
                 {
                     currentProvider = new DefaultCryptoProvider();
                     return;
                 }
-                if (StringHelper.EqualsIgnoringCase(name, FipsCryptoProvider.FipsProviderName))
+                if (StringHelper.EqualsIgnoreCase(name, FipsCryptoProvider.FipsProviderName))
                 {
                     currentProvider = new FipsCryptoProvider();
                     return;
@@ -132,7 +132,7 @@ namespace Ixvazo
                 }
                 catch (Exception ex)
                 {
-                    throw new PgpException(ex, 202, "Could not set default crypto provider: " + PgpException.GetExceptionMessage(ex));
+                    throw new PgpException(ex, 202, "Could not set default crypto provider: " + PgpException.GetMessage(ex));
                 }
             }
         }

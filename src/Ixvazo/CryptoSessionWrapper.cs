@@ -210,7 +210,7 @@ namespace Ixvazo
             try {
                 // Decoding uses the receiver's current encoding name. Changing that name later
                 // changes how the same stored bytes come back as text.
-                return TextEncoder.Decode(((AttachmentPart) this.receiver.IsPlatformSecurityEnabled()[index]).GetContentTypeParams(), this.receiver.GetEncodingName());
+                return TextEncoder.GetString(((AttachmentPart) this.receiver.IsPlatformSecurityEnabled()[index]).GetContentTypeParams(), this.receiver.GetEncodingName());
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1806,7 +1806,7 @@ namespace Ixvazo
                 // The text is encoded with the receiver's current encoding name. Set the encoding
                 // first if it matters, because changing it later does not re-encode a payload that
                 // is already stored.
-                this.receiver.SetRequestBody(TextEncoder.Encode(text, this.receiver.GetEncodingName()));
+                this.receiver.SetRequestBody(TextEncoder.GetBytes(text, this.receiver.GetEncodingName()));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }

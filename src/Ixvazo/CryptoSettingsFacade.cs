@@ -1111,7 +1111,7 @@ namespace Ixvazo {
         /// </summary>
         public System.String GetAttachmentDecoded(int index) {
             try {
-                return TextEncoder.Decode(((EdiMessage) this.session.GetUsePlatformHttpClient()[index]).GetData(), this.session.GetEncodingName());
+                return TextEncoder.GetString(((EdiMessage) this.session.GetUsePlatformHttpClient()[index]).GetData(), this.session.GetEncodingName());
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2384,7 +2384,7 @@ namespace Ixvazo {
         /// </summary>
         public System.String GetBlobDecoded(int index) {
             try {
-                return TextEncoder.Decode(((CertificateManager2) this.session.GetRequestRecordingText()[index]).GetPublicBytes(), this.session.GetEncodingName());
+                return TextEncoder.GetString(((CertificateManager2) this.session.GetRequestRecordingText()[index]).GetPublicBytes(), this.session.GetEncodingName());
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -2501,7 +2501,7 @@ namespace Ixvazo {
         /// </summary>
         public System.String GetBlobRawText(int index) {
             try {
-                return TextEncoder.Decode(((CertificateManager2) this.session.GetRequestRecordingText()[index]).GetCertData(), this.session.GetEncodingName());
+                return TextEncoder.GetString(((CertificateManager2) this.session.GetRequestRecordingText()[index]).GetCertData(), this.session.GetEncodingName());
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4766,16 +4766,16 @@ namespace Ixvazo {
         /// on what GetPeerCertificate returns (the certificate the server presented).
         /// </summary>
         public System.String GetRootText() {
-            return this.session.GetPeerCertificate().GetNotAfter();
+            return this.session.GetRemoteCertificate().GetNotAfter();
         }
         
         public byte[] GetRootBytes() {
-            return this.session.GetPeerCertificate().GetPublicBytes();
+            return this.session.GetRemoteCertificate().GetPublicBytes();
         }
         
         public void SetRootBytes(byte[] value) {
             try {
-                this.session.GetPeerCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
+                this.session.GetRemoteCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4784,7 +4784,7 @@ namespace Ixvazo {
         
         public void SetRootSegment(byte[] value, int offset, int length) {
             try {
-                this.session.GetPeerCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
+                this.session.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4793,7 +4793,7 @@ namespace Ixvazo {
         
         public void SetRootEncoded(System.String value) {
             try {
-                this.session.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
+                this.session.GetRemoteCertificate().SetKeyData(StringHelper.ToBytes(value));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4801,16 +4801,16 @@ namespace Ixvazo {
         }
         
         public System.String GetRootString() {
-            return this.session.GetPeerCertificate().GetNotBefore();
+            return this.session.GetRemoteCertificate().GetNotBefore();
         }
         
         public System.String GetRootDecoded() {
-            return this.session.GetPeerCertificate().GetExtKeyUsage();
+            return this.session.GetRemoteCertificate().GetExtKeyUsage();
         }
         
         public void SetRootDecodedText(System.String value) {
             try {
-                this.session.GetPeerCertificate().SetExtKeyUsage(value);
+                this.session.GetRemoteCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4818,36 +4818,36 @@ namespace Ixvazo {
         }
         
         public System.String GetRootEncodingName() {
-            return this.session.GetPeerCertificate().GetMd5Fingerprint();
+            return this.session.GetRemoteCertificate().GetMd5Fingerprint();
         }
         
         public System.String GetRootContentType() {
-            return this.session.GetPeerCertificate().GetCommonName();
+            return this.session.GetRemoteCertificate().GetCommonName();
         }
         
         public System.String GetRootMimeType() {
-            return this.session.GetPeerCertificate().GetPrivateKeyExport();
+            return this.session.GetRemoteCertificate().GetPrivateKeyExport();
         }
         
         public System.Boolean IsRootCompressed() {
-            return this.session.GetPeerCertificate().HasPrivateKey();
+            return this.session.GetRemoteCertificate().HasPrivateKey();
         }
         
         public System.String GetRootCharset() {
-            return this.session.GetPeerCertificate().GetPrivateKeyInfo();
+            return this.session.GetRemoteCertificate().GetPrivateKeyInfo();
         }
         
         public System.String GetRootEncoding() {
-            return this.session.GetPeerCertificate().GetPrivateKeyExportXml();
+            return this.session.GetRemoteCertificate().GetPrivateKeyExportXml();
         }
         
         public System.String GetRootHashName() {
-            return this.session.GetPeerCertificate().GetKeyAlgorithmName();
+            return this.session.GetRemoteCertificate().GetKeyAlgorithmName();
         }
         
         public void SetRootHashName(System.String value) {
             try {
-                this.session.GetPeerCertificate().SetStorePasswordIfOpen(value);
+                this.session.GetRemoteCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4855,24 +4855,24 @@ namespace Ixvazo {
         }
         
         public int GetRootIterationCount() {
-            return this.session.GetPeerCertificate().GetVersion();
+            return this.session.GetRemoteCertificate().GetVersion();
         }
         
         public System.String GetRootSaltText() {
-            return this.session.GetPeerCertificate().GetSerialNumber();
+            return this.session.GetRemoteCertificate().GetSerialNumber();
         }
         
         public System.String GetRootSaltFormat() {
-            return this.session.GetPeerCertificate().GetSignature();
+            return this.session.GetRemoteCertificate().GetSignature();
         }
         
         public byte[] GetRootRawKey() {
-            return this.session.GetPeerCertificate().GetCertData();
+            return this.session.GetRemoteCertificate().GetCertData();
         }
         
         public void SetRootRawKey(byte[] value) {
             try {
-                this.session.GetPeerCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
+                this.session.GetRemoteCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4881,7 +4881,7 @@ namespace Ixvazo {
         
         public void SetRootRawKeySegment(byte[] value, int offset, int length) {
             try {
-                this.session.GetPeerCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
+                this.session.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4890,7 +4890,7 @@ namespace Ixvazo {
         
         public void SetRootRawKeyText(System.String value) {
             try {
-                this.session.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
+                this.session.GetRemoteCertificate().SetCertData(StringHelper.ToBytes(value));
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4898,12 +4898,12 @@ namespace Ixvazo {
         }
         
         public System.String GetRootKeyFormat() {
-            return this.session.GetPeerCertificate().GetStorePassword();
+            return this.session.GetRemoteCertificate().GetStorePassword();
         }
         
         public void SetRootKeyFormatText(System.String value) {
             try {
-                this.session.GetPeerCertificate().SetStorePassword(value);
+                this.session.GetRemoteCertificate().SetStorePassword(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -4911,7 +4911,7 @@ namespace Ixvazo {
         }
         
         public int GetRootKeyStoreKind() {
-            return this.session.GetPeerCertificate().GetStoreType();
+            return this.session.GetRemoteCertificate().GetStoreType();
         }
         
         /// <summary>
@@ -5004,7 +5004,7 @@ namespace Ixvazo {
         
         public void SetRootKeyStoreKind(int value) {
             try {
-                this.session.GetPeerCertificate().SetStoreType(value);
+                this.session.GetRemoteCertificate().SetStoreType(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -5122,12 +5122,12 @@ namespace Ixvazo {
         }
         
         public System.String GetRootKeyStoreFormat() {
-            return this.session.GetPeerCertificate().GetSubjectNameText();
+            return this.session.GetRemoteCertificate().GetSubjectNameText();
         }
         
         public void SetRootKeyStoreFormat(System.String value) {
             try {
-                this.session.GetPeerCertificate().SetKeyAlias(value);
+                this.session.GetRemoteCertificate().SetKeyAlias(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -5135,28 +5135,28 @@ namespace Ixvazo {
         }
         
         public System.String GetRootKeyStorePath() {
-            return this.session.GetPeerCertificate().GetSubjectAltNames();
+            return this.session.GetRemoteCertificate().GetSubjectAltNames();
         }
         
         public System.String GetRootKeyStoreId() {
-            return this.session.GetPeerCertificate().GetSubjectKeyHash();
+            return this.session.GetRemoteCertificate().GetSubjectKeyHash();
         }
         
         public System.String GetRootKeyStoreAlias() {
-            return this.session.GetPeerCertificate().GetSubjectText();
+            return this.session.GetRemoteCertificate().GetSubjectText();
         }
         
         public System.String GetRootKeyStoreSubject() {
-            return this.session.GetPeerCertificate().GetIssuerHash();
+            return this.session.GetRemoteCertificate().GetIssuerHash();
         }
         
         public System.String GetRootKeyStoreIssuer() {
-            return this.session.GetPeerCertificate().GetKeyUsageName();
+            return this.session.GetRemoteCertificate().GetKeyUsageName();
         }
         
         public void SetRootKeyStoreIssuer(System.String value) {
             try {
-                this.session.GetPeerCertificate().SetKeyUsageName(value);
+                this.session.GetRemoteCertificate().SetKeyUsageName(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -5164,12 +5164,12 @@ namespace Ixvazo {
         }
         
         public int GetRootKeyStoreSerial() {
-            return this.session.GetPeerCertificate().GetKeyUsageFlags();
+            return this.session.GetRemoteCertificate().GetKeyUsageFlags();
         }
         
         public void SetRootKeyStoreSerial(int value) {
             try {
-                this.session.GetPeerCertificate().SetKeyUsageFlags(value);
+                this.session.GetRemoteCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -5177,7 +5177,7 @@ namespace Ixvazo {
         }
         
         public System.String GetRootKeyStoreThumbprint() {
-            return this.session.GetPeerCertificate().GetSignatureAlgorithm();
+            return this.session.GetRemoteCertificate().GetSignatureAlgorithm();
         }
         
         /// <summary>

@@ -214,12 +214,12 @@ namespace Ixvazo
     /// </summary>
     internal static int GetHashSizeByName(string name)
     {
-      if(StringHelper.EqualsIgnoringCase(name, "sha1")) return 160;
-      if(StringHelper.EqualsIgnoringCase(name, "sha256") || StringHelper.EqualsIgnoringCase(name, "sha-256")) return 256;
-      if(StringHelper.EqualsIgnoringCase(name, "sha224") || StringHelper.EqualsIgnoringCase(name, "sha-224")) return 224;
-      if(StringHelper.EqualsIgnoringCase(name, "sha384") || StringHelper.EqualsIgnoringCase(name, "sha-384")) return 384;
-      if(StringHelper.EqualsIgnoringCase(name, "sha512") || StringHelper.EqualsIgnoringCase(name, "sha-512")) return 512;
-      if(StringHelper.EqualsIgnoringCase(name, "md5")) return 128;
+      if(StringHelper.EqualsIgnoreCase(name, "sha1")) return 160;
+      if(StringHelper.EqualsIgnoreCase(name, "sha256") || StringHelper.EqualsIgnoreCase(name, "sha-256")) return 256;
+      if(StringHelper.EqualsIgnoreCase(name, "sha224") || StringHelper.EqualsIgnoreCase(name, "sha-224")) return 224;
+      if(StringHelper.EqualsIgnoreCase(name, "sha384") || StringHelper.EqualsIgnoreCase(name, "sha-384")) return 384;
+      if(StringHelper.EqualsIgnoreCase(name, "sha512") || StringHelper.EqualsIgnoreCase(name, "sha-512")) return 512;
+      if(StringHelper.EqualsIgnoreCase(name, "md5")) return 128;
       return -1;
     }
 
@@ -484,7 +484,7 @@ namespace Ixvazo
         CertificateKey certificateKey = (CertificateKey)key;
         // An EdDSA key signs the whole message rather than a digest, so no hash is computed on
         // this path.
-        if(certificateKey.IsEdDsaCurve() && StringHelper.IsEmptyOrNull(hashAlgorithm))
+        if(certificateKey.IsEdwardsCurve() && StringHelper.IsEmpty(hashAlgorithm))
         {
           CngEcdsa edDsa = (CngEcdsa)CreateAsymmetricAlgorithm("EdDSA");
           edDsa.SetCngMode(false);
@@ -577,7 +577,7 @@ namespace Ixvazo
       {
         CertificateKey certificateKey = (CertificateKey)key;
         CngEcdsa ecdsa;
-        if(certificateKey.IsEdDsaCurve())
+        if(certificateKey.IsEdwardsCurve())
         {
           ecdsa = (CngEcdsa)CreateAsymmetricAlgorithm("EdDSA");
         }
@@ -610,7 +610,7 @@ namespace Ixvazo
         if(key is CertificateKey)
         {
           CertificateKey certificateKey = (CertificateKey)key;
-          if(certificateKey.IsEdDsaCurve() && StringHelper.IsEmptyOrNull(hashAlgorithm))
+          if(certificateKey.IsEdwardsCurve() && StringHelper.IsEmpty(hashAlgorithm))
           {
             CngEcdsa edDsa = (CngEcdsa)CreateAsymmetricAlgorithm("EdDSA");
             edDsa.SetCngMode(false);
@@ -680,7 +680,7 @@ namespace Ixvazo
         else if(key is CertificateKey)
         {
           CertificateKey certificateKey = (CertificateKey)key;
-          CngEcdsa ecdsa = (CngEcdsa)CreateAsymmetricAlgorithm(certificateKey.IsEdDsaCurve() ? "EdDSA" : "ECDSA");
+          CngEcdsa ecdsa = (CngEcdsa)CreateAsymmetricAlgorithm(certificateKey.IsEdwardsCurve() ? "EdDSA" : "ECDSA");
           ecdsa.ImportParameters(certificateKey);
           return ecdsa.VerifyHash(hash, signature);
         }
@@ -791,7 +791,7 @@ namespace Ixvazo
     internal static byte[] DeriveKeyFromHex(
       int iterations, string prfName, string password, byte[] salt, int keyLength)
     {
-      return DeriveKeyCore(iterations, prfName, StringHelper.EncodeUtf8(password), salt, keyLength);
+      return DeriveKeyCore(iterations, prfName, StringHelper.ToByteArray(password), salt, keyLength);
     }
 
     internal static byte[] DeriveKeyBytes(
@@ -833,7 +833,7 @@ namespace Ixvazo
         return ecdh.DeriveSharedSecret(publicKey, 99, null, null, null);
       }
 
-      return CngEcdsa.ComputeSharedSecret(privateKey.IsShortWeierstrass() ? privateKey.privateScalar : privateKey.rawPrivateKey, publicKey, false);
+      return CngEcdsa.ComputeSharedSecret(privateKey.IsWeierstrassCurve() ? privateKey.privateScalar : privateKey.rawPrivateKey, publicKey, false);
     }
 
     internal static object CreateEcdhKey(int curveId)
@@ -846,7 +846,7 @@ namespace Ixvazo
 
     internal static byte[] GetTrimmedBytes(BigIntegerValue value)
     {
-      return TrimLeadingZero(value.ToSignedBytes());
+      return TrimLeadingZero(value.ToByteArray());
     }
 
     internal static byte[] TrimLeadingZero(byte[] bytes)
@@ -864,7 +864,7 @@ namespace Ixvazo
 
     internal static byte[] GetPaddedBytes(BigIntegerValue value)
     {
-      return AddLeadingZero(value.ToSignedBytes());
+      return AddLeadingZero(value.ToByteArray());
     }
 
     internal static byte[] AddLeadingZero(byte[] bytes)
@@ -1099,12 +1099,12 @@ namespace Ixvazo
       BigIntegerValue lower, BigIntegerValue upper, BigIntegerValue value, BigIntegerValue modulus)
     {
       BigIntegerValue remainder, two;
-      remainder = value.GreatestCommonDivisor(modulus);
-      two = BigIntegerValue.FromLong(2);
+      remainder = value.Gcd(modulus);
+      two = BigIntegerValue.ValueOf(2);
       // A nonzero remainder is accepted only when it lies inside [lower, upper].
       if (!remainder.Equals(BigIntegerValue.One))
       {
-        if (lower.CompareWith(remainder) <= 0 && remainder.CompareWith(upper) <= 0)
+        if (lower.CompareTo(remainder) <= 0 && remainder.CompareTo(upper) <= 0)
         {
           return remainder;
         }
@@ -1113,14 +1113,14 @@ namespace Ixvazo
           return null;
         }
       }
-      else if(modulus.IsBitSet(0))
+      else if(modulus.TestBit(0))
       {
         return FindRootInRange(
-          lower, upper, BigIntegerValue.One.Minus(value).Times(modulus).Modulo(two).Plus(value), modulus.Times(two));
+          lower, upper, BigIntegerValue.One.Subtract(value).Multiply(modulus).Mod(two).Add(value), modulus.Multiply(two));
       }
 
-      lower = value.Minus(lower).Modulo(modulus).Plus(lower);
-      if(lower.CompareWith(upper) == 1)
+      lower = value.Subtract(lower).Mod(modulus).Add(lower);
+      if(lower.CompareTo(upper) == 1)
       {
         return null;
       }
@@ -1132,7 +1132,7 @@ namespace Ixvazo
         while(lower != null)
         {
           candidate = lower;
-          if(candidate.IsLikelyPrime(20)) return candidate;
+          if(candidate.IsProbablePrime(20)) return candidate;
           lower = search.Next();
         }
 
@@ -1168,16 +1168,16 @@ namespace Ixvazo
 
         // A random start inside [lower, upper] is drawn, with draws above the range rejected, and
         // the search runs from there over a window capped at upper.
-        BigIntegerValue range = upper.Minus(lower);
+        BigIntegerValue range = upper.Subtract(lower);
         do
         {
-          result = new BigIntegerValue(range.GetBitLength(), random);
+          result = new BigIntegerValue(range.BitLength(), random);
         }
-        while(result.CompareWith(range) > 0);
+        while(result.CompareTo(range) > 0);
 
-        result = result.Plus(lower);
-        BigIntegerValue limit = result.Plus(modulus.Times(BigIntegerValue.FromLong(upper.GetBitLength())));
-        if(limit.CompareWith(upper) > 0) limit = upper;
+        result = result.Add(lower);
+        BigIntegerValue limit = result.Add(modulus.Multiply(BigIntegerValue.ValueOf(upper.BitLength())));
+        if(limit.CompareTo(upper) > 0) limit = upper;
         result = FindRootInRange(result, limit, value, modulus);
       }
       while(result == null);

@@ -69,7 +69,7 @@ namespace Ixvazo
 		{
 			CertificateKey probe = new CertificateKey();
 			probe.curveId = curveId;
-			if (!probe.IsShortWeierstrass())
+			if (!probe.IsWeierstrassCurve())
 			{
 				return null;
 			}

@@ -13,34 +13,34 @@ internal sealed class CustomHeader : AtomBase {
 	
 	public CustomHeader(string name, string value)
 	{
-		this.name.SetContent(name);
-		this.value.SetContent(value);
+		this.name.SetText(name);
+		this.value.SetText(value);
 		this.valueType = 2;
 	}
 	
 	public CustomHeader(string name, string value, int valueType)
 	{
-		this.name.SetContent(name);
-		this.value.SetContent(value);
+		this.name.SetText(name);
+		this.value.SetText(value);
 		this.valueType = valueType;
 	}
 	
 	public string Name() {
-	return this.name.ToText();
+	return this.name.GetText();
 	}
 	
 	public void Name(string name)
 	{
-		this.name.SetContent(name);
+		this.name.SetText(name);
 	}
 	
 	public string Value() {
-	return this.value.ToText();
+	return this.value.GetText();
 	}
 	
 	public void Value(string value)
 	{
-		this.value.SetContent(value);
+		this.value.SetText(value);
 	}
 	
 	public int ValueType() {
@@ -54,8 +54,8 @@ internal sealed class CustomHeader : AtomBase {
 
 	public void Reset()
 	{
-		this.name.ClearContent();
-		this.value.ClearContent();
+		this.name.Clear();
+		this.value.Clear();
 		this.valueType = 2;
 	}
 
@@ -69,7 +69,7 @@ internal sealed class CustomHeader : AtomBase {
 		if (other is CustomHeader)
 		{
 			CustomHeader header = (CustomHeader) other;
-			return ((header.name.EqualTo(this.name.ToByteArray()) && header.value.EqualTo(this.value.ToByteArray())) && (header.valueType == this.valueType));
+			return ((header.name.EqualTo(this.name.GetBytes()) && header.value.EqualTo(this.value.GetBytes())) && (header.valueType == this.valueType));
 		}
 		return base.Equals(other);
 	}

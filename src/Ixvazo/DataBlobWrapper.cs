@@ -165,7 +165,7 @@ namespace Ixvazo
 		{
 				try
 				{
-					receiver.IsReady().SetContent(StringHelper.CopyBytes(value, offset, length));
+					receiver.IsReady().SetContent(StringHelper.CopyRange(value, offset, length));
 				}
 				catch (PgpException exception)
 			{
@@ -177,7 +177,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.IsReady().SetContent(StringHelper.GetLatin1Bytes(text));
+				receiver.IsReady().SetContent(StringHelper.GetBytes(text));
 			}
 			catch (PgpException exception)
 			{
@@ -323,7 +323,7 @@ namespace Ixvazo
 		{
 			try
 			{		
-				receiver.SetPgpOutput(StringHelper.CopyBytes(value, offset, length));
+				receiver.SetPgpOutput(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException exception)
 			{
@@ -339,7 +339,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.SetPgpOutput(TextEncoder.Encode(text, receiver.GetEncodingName()));
+				receiver.SetPgpOutput(TextEncoder.GetBytes(text, receiver.GetEncodingName()));
 			}
 			catch (PgpException exception)
 			{
@@ -391,7 +391,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.SetRequestBody(StringHelper.CopyBytes(value, offset, length));
+				receiver.SetRequestBody(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException exception)
 			{
@@ -403,7 +403,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.SetRequestBody(TextEncoder.Encode(text, receiver.GetEncodingName()));
+				receiver.SetRequestBody(TextEncoder.GetBytes(text, receiver.GetEncodingName()));
 			}
 			catch (PgpException exception)
 			{
@@ -478,7 +478,7 @@ namespace Ixvazo
 		{
 				try
 				{
-					receiver.SetPgpBytes(StringHelper.CopyBytes(value, offset, length));
+					receiver.SetPgpBytes(StringHelper.CopyRange(value, offset, length));
 				}
 				catch (PgpException exception)
 				{
@@ -490,7 +490,7 @@ namespace Ixvazo
 		{
 				try
 				{
-					receiver.SetPgpBytes(TextEncoder.Encode(text, receiver.GetEncodingName()));
+					receiver.SetPgpBytes(TextEncoder.GetBytes(text, receiver.GetEncodingName()));
 				}
 				catch (PgpException exception)
 				{

@@ -82,15 +82,15 @@ namespace Ixvazo
         public void Initialize(NamespaceWriter writer, ByteBuffer3 key, string algorithm)
         {
             externalDecryptor = writer;
-            resultBuffer.ClearContent();
+            resultBuffer.Clear();
             if (writer != null)
             {
                 SetContext(((XmlCryptoUtilities)writer).GetContext());
             }
 
-            Algorithm.SetContent(algorithm);
-            ivBuffer.ClearContent();
-            debugBuffer.ClearContent();
+            Algorithm.SetText(algorithm);
+            ivBuffer.Clear();
+            debugBuffer.Clear();
             ParseLong("Starting to decrypt data.");
             ParseLong(FormatOne("Algorithm: {0}.", algorithm));
             state = StateWaitingForIv;
@@ -98,12 +98,12 @@ namespace Ixvazo
             {
                 aesCipher = new PlainSegmentCollection(null, new object());
                 int keySize = 128;
-                if (ContainsText(Algorithm.ToText(), Aes192Name))
+                if (ContainsText(Algorithm.GetText(), Aes192Name))
                 {
                     keySize = 192;
                 }
 
-                if (ContainsText(Algorithm.ToText(), Aes256Name))
+                if (ContainsText(Algorithm.GetText(), Aes256Name))
                 {
                     keySize = 256;
                 }
@@ -122,7 +122,7 @@ namespace Ixvazo
                 return;
             }
 
-            if (XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), DesName))
+            if (XmlCryptoUtilities.CompareOrdinal(Algorithm.GetText(), DesName))
             {
                 desCipher = new IndexedSegmentCollection(null, new object());
                 desCipher.SetKey(key.GetBytes());
@@ -143,10 +143,10 @@ namespace Ixvazo
         public void DecodeAndProcess(string text)
         {
             AuthEncodingStream decoder = new AuthEncodingStream(null, SyncLock);
-            decoder.SetEncoded(StringHelper.GetLatin1Bytes(text));
-            decoder.SetFormat(1);
-            decoder.DecodeData();
-            inputBuffer.AddBytes(decoder.GetDecodedBytes());
+            decoder.LoadEncoded(StringHelper.GetBytes(text));
+            decoder.SetMode(1);
+            decoder.DecodeAll();
+            inputBuffer.AddBytes(decoder.GetDecoded());
             ProcessPending(false);
         }
 
@@ -170,7 +170,7 @@ namespace Ixvazo
                 aesCipher.SetOutputSink(output);
                 aesCipher.DecryptStream();
             }
-            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), DesName))
+            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.GetText(), DesName))
             {
                 desCipher.SetIv(iv);
                 desCipher.SetInputSource(input);
@@ -193,7 +193,7 @@ namespace Ixvazo
         {
             ProcessPending(true);
             ParseLong("Decrypting finished.");
-            NotifyError(FormatOne("Decrypt result: {0}", debugBuffer.ToText()));
+            NotifyError(FormatOne("Decrypt result: {0}", debugBuffer.GetText()));
         }
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace Ixvazo
         /// <returns>The decrypted data.</returns>
         public string IsWindowsPlatform()
         {
-            return resultBuffer.GetText();
+            return resultBuffer.ToText();
         }
 
         /// <summary>
@@ -211,25 +211,25 @@ namespace Ixvazo
         /// <returns>The decrypted data.</returns>
         public byte[] GetResultBytes()
         {
-            return resultBuffer.CopyContents();
+            return resultBuffer.ToByteArray();
         }
 
         private void ProcessPending(bool isFinal)
         {
-            int count = inputBuffer.ByteCount();
+            int count = inputBuffer.GetLength();
             ByteBuffer3 pending = new ByteBuffer3();
             pending.AppendBytes(inputBuffer.GetBytes(), count);
             EnsureSlotValue(inputBuffer, count);
             if (state == StateWaitingForIv)
             {
-                int ivCount = ((pending.ByteCount() <= blockSize - ivBuffer.ByteCount()) ? pending.ByteCount() : (blockSize - ivBuffer.ByteCount()));
+                int ivCount = ((pending.GetLength() <= blockSize - ivBuffer.GetLength()) ? pending.GetLength() : (blockSize - ivBuffer.GetLength()));
                 if (ivCount > 0)
                 {
-                    ivBuffer.AddBytes(pending.GetBytes(), ivCount);
+                    ivBuffer.AppendBytes(pending.GetBytes(), ivCount);
                     EnsureSlotValue(pending, ivCount);
                 }
 
-                if (ivBuffer.ByteCount() != blockSize)
+                if (ivBuffer.GetLength() != blockSize)
                 {
                     return;
                 }
@@ -250,7 +250,7 @@ namespace Ixvazo
             {
                 aesCipher.SetIv(iv);
             }
-            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), DesName))
+            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.GetText(), DesName))
             {
                 desCipher.SetIv(iv);
             }
@@ -267,7 +267,7 @@ namespace Ixvazo
             {
                 decrypted = aesCipher.DecryptBytes(data, isFinal);
             }
-            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), DesName))
+            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.GetText(), DesName))
             {
                 decrypted = desCipher.DecryptBytes(data, isFinal);
             }
@@ -281,11 +281,11 @@ namespace Ixvazo
                 LogDebugData(decrypted);
                 if (externalDecryptor != null)
                 {
-                    externalDecryptor.WriteDefault(0, StringHelper.GetLatin1String(decrypted));
+                    externalDecryptor.WriteDefault(0, StringHelper.GetString(decrypted));
                 }
                 else
                 {
-                    resultBuffer.AddBytes(decrypted);
+                    resultBuffer.Append(decrypted);
                 }
             }
         }
@@ -294,7 +294,7 @@ namespace Ixvazo
         {
             if (GetContext() != null && GetContext().GetLogLevel() == 3)
             {
-                debugBuffer.Add(StringHelper.GetLatin1String(data));
+                debugBuffer.Add(StringHelper.GetString(data));
             }
         }
     }

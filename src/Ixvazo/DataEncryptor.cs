@@ -58,10 +58,10 @@ namespace Ixvazo
         {
             TextBuffer iv = new TextBuffer();
             externalEncryptor = writer;
-            Algorithm.SetContent(algorithm);
+            Algorithm.SetText(algorithm);
             CreateIv(algorithm, iv);
-            resultBuffer.ClearContent();
-            debugBuffer.ClearContent();
+            resultBuffer.Clear();
+            debugBuffer.Clear();
             if (writer != null)
             {
                 SetContext(((XmlCryptoUtilities)writer).GetContext());
@@ -73,19 +73,19 @@ namespace Ixvazo
             {
                 aesCipher = new PlainSegmentCollection(null, new object());
                 int keySize = 128;
-                if (ContainsText(Algorithm.ToText(), Aes192Name))
+                if (ContainsText(Algorithm.GetText(), Aes192Name))
                 {
                     keySize = 192;
                 }
 
-                if (ContainsText(Algorithm.ToText(), Aes256Name))
+                if (ContainsText(Algorithm.GetText(), Aes256Name))
                 {
                     keySize = 256;
                 }
 
                 aesCipher.SetKeySize(keySize);
                 aesCipher.SetKey(key.GetBytes());
-                aesCipher.SetIv(iv.ToByteArray());
+                aesCipher.SetIv(iv.GetBytes());
                 if (PopDepth())
                 {
                     aesCipher.SetIncludeAuthTag(true);
@@ -93,20 +93,20 @@ namespace Ixvazo
                     aesCipher.SetCipherMode(6);
                 }
             }
-            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), DesName))
+            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.GetText(), DesName))
             {
                 desCipher = new IndexedSegmentCollection(null, new object());
                 desCipher.SetKey(key.GetBytes());
-                desCipher.SetIv(iv.ToByteArray());
+                desCipher.SetIv(iv.GetBytes());
             }
             else
             {
                 tripleDesCipher = new Key192Cipher(null, new object());
                 tripleDesCipher.SetKey(key.GetBytes());
-                tripleDesCipher.SetIv(iv.ToByteArray());
+                tripleDesCipher.SetIv(iv.GetBytes());
             }
 
-            pendingBytes.AppendBytes(iv.ToByteArray(), iv.ByteCount());
+            pendingBytes.AppendBytes(iv.GetBytes(), iv.GetLength());
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace Ixvazo
         /// <param name="text">The text to be encrypted.</param>
         public void GetLength(string text)
         {
-            EncryptChunk(StringHelper.GetLatin1Bytes(text), false);
+            EncryptChunk(StringHelper.GetBytes(text), false);
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace Ixvazo
                 aesCipher.SetOutputSink(output);
                 aesCipher.EncryptStream();
             }
-            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), DesName))
+            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.GetText(), DesName))
             {
                 if (writeIv)
                 {
@@ -177,8 +177,8 @@ namespace Ixvazo
         {
             EncryptChunk(SecurityProvider.EmptyBytes, true);
             ParseLong("Encrypting finished.");
-            NotifyError(FormatOne("Encrypt result: {0}", debugBuffer.ToText()));
-            debugBuffer.ClearContent();
+            NotifyError(FormatOne("Encrypt result: {0}", debugBuffer.GetText()));
+            debugBuffer.Clear();
         }
 
         /// <summary>
@@ -190,12 +190,12 @@ namespace Ixvazo
         public string GetEncryptedOutput()
         {
             AuthEncodingStream encoder = new AuthEncodingStream(null, SyncLock);
-            encoder.SetFormat(1);
-            encoder.SetEncoded(resultBuffer.ToByteArray());
-            encoder.DecodeData();
-            encoder.EncodeData();
-            resultBuffer.SetContent(encoder.GetEncodedBytes());
-            return resultBuffer.ToText();
+            encoder.SetMode(1);
+            encoder.LoadEncoded(resultBuffer.GetBytes());
+            encoder.DecodeAll();
+            encoder.EncodeAll();
+            resultBuffer.SetBytes(encoder.GetEncoded());
+            return resultBuffer.GetText();
         }
 
         private void EncryptChunk(byte[] data, bool isFinal)
@@ -205,7 +205,7 @@ namespace Ixvazo
             {
                 encrypted = aesCipher.EncryptBytes(data, isFinal);
             }
-            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.ToText(), DesName))
+            else if (XmlCryptoUtilities.CompareOrdinal(Algorithm.GetText(), DesName))
             {
                 encrypted = desCipher.EncryptBytes(data, isFinal);
             }
@@ -217,25 +217,25 @@ namespace Ixvazo
             if (encrypted.Length != 0)
             {
                 pendingBytes.AddBytes(encrypted);
-                int count = pendingBytes.ByteCount() / 3 * 3;
+                int count = pendingBytes.GetLength() / 3 * 3;
                 TextBuffer encoded = new TextBuffer();
                 ByteBuffer3 chunk = new ByteBuffer3();
                 if (isFinal)
                 {
-                    count = pendingBytes.ByteCount();
+                    count = pendingBytes.GetLength();
                 }
 
                 chunk.AppendBytes(pendingBytes.GetBytes(), count);
-                encoded.SetContent(StringHelper.GetAsciiString(StringHelper.ToBase64Bytes(chunk.GetBytes(), false)));
+                encoded.SetText(StringHelper.ToText(StringHelper.EncodeBase64(chunk.GetBytes(), false)));
                 EnsureSlotValue(pendingBytes, count);
-                LogDebugText(encoded.ToText());
+                LogDebugText(encoded.GetText());
                 if (externalEncryptor != null)
                 {
-                    externalEncryptor.WriteDefault(0, encoded.ToText());
+                    externalEncryptor.WriteDefault(0, encoded.GetText());
                 }
                 else
                 {
-                    resultBuffer.Add(encoded.ToText());
+                    resultBuffer.Add(encoded.GetText());
                 }
             }
         }
@@ -267,7 +267,7 @@ namespace Ixvazo
             }
 
             ivLength /= 8;
-            iv.ClearContent();
+            iv.Clear();
             XmlSignatureHelper.AppendInt(iv, ivLength);
         }
     }

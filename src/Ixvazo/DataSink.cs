@@ -27,7 +27,7 @@ internal sealed class DataSink : TarArchive {
 
   protected internal override void RaiseProgress(byte[] data, string entryName, long processedBytes, int percent) {
     if (Target != null) {
-      Target.AddBytes(data);
+      Target.Append(data);
     }
   }
 }

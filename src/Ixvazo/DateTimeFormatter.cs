@@ -214,12 +214,12 @@ namespace Ixvazo
             int hour12 = 0;
             int offset = 0;
             TextBuffer patternBuffer = new TextBuffer();
-            patternBuffer.SetContent(pattern);
-            for (int i = 0; i < patternBuffer.ByteCount(); i++)
+            patternBuffer.SetText(pattern);
+            for (int i = 0; i < patternBuffer.GetLength(); i++)
             {
                 int count = 1;
                 char symbol = patternBuffer.GetCharAt(i);
-                while (((i + 1) < patternBuffer.ByteCount()) && (patternBuffer.GetCharAt(i + 1) == symbol))
+                while (((i + 1) < patternBuffer.GetLength()) && (patternBuffer.GetCharAt(i + 1) == symbol))
                 {
                     i++;
                     count++;
@@ -308,12 +308,12 @@ namespace Ixvazo
                         offset = this.utcOffsetHours;
                         if (offset < 0)
                         {
-                            output.AddChar('-');
+                            output.Append('-');
                             offset = -offset;
                         }
                         else
                         {
-                            output.AddChar('+');
+                            output.Append('+');
                         }
                         this.AppendPadded(output, offset, LimitWidth(count, 2), '0', false);
                         if (count <= 2)
@@ -328,21 +328,21 @@ namespace Ixvazo
                         continue;
 
                     case '\'':
-                        for (i++; i < patternBuffer.ByteCount(); i++)
+                        for (i++; i < patternBuffer.GetLength(); i++)
                         {
                             symbol = patternBuffer.GetCharAt(i);
                             if (symbol == '\'')
                             {
                                 break;
                             }
-                            output.AddChar(symbol);
+                            output.Append(symbol);
                         }
                         continue;
 
                     default:
                         while (count-- > 0)
                         {
-                            output.AddChar(symbol);
+                            output.Append(symbol);
                         }
                         continue;
                 }
@@ -357,33 +357,33 @@ namespace Ixvazo
             bool hasOffset = false;
             TextBuffer patternBuffer = new TextBuffer();
             TextBuffer textBuffer = new TextBuffer();
-            patternBuffer.SetContent(pattern);
-            textBuffer.SetContent(text);
+            patternBuffer.SetText(pattern);
+            textBuffer.SetText(text);
             TextBuffer field = new TextBuffer();
             int index = 0;
             int shift = 0;
-            for (int i = 0; i < patternBuffer.ByteCount(); i++)
+            for (int i = 0; i < patternBuffer.GetLength(); i++)
             {
                 int count = 1;
                 int position = i + shift;
                 char symbol = patternBuffer.GetCharAt(i);
-                while (((i + 1) < patternBuffer.ByteCount()) && (patternBuffer.GetCharAt(i + 1) == symbol))
+                while (((i + 1) < patternBuffer.GetLength()) && (patternBuffer.GetCharAt(i + 1) == symbol))
                 {
                     i++;
                     count++;
                 }
-                field.AppendFirstChars(textBuffer.GetTextFrom(position), count);
+                field.AppendFirstChars(textBuffer.Substring(position), count);
                 switch (symbol)
                 {
                     case 'Y':
                     case 'y':
                         if (count > 2)
                         {
-                            this.year = field.ParseInt32();
+                            this.year = field.ToInt();
                         }
                         else
                         {
-                            this.year = field.ParseInt32() + 0x7d0;
+                            this.year = field.ToInt() + 0x7d0;
                         }
                         continue;
 
@@ -391,11 +391,11 @@ namespace Ixvazo
                         switch (count)
                         {
                             case 1:
-                                this.month = field.ParseInt32();
+                                this.month = field.ToInt();
                                 continue;
 
                             case 2:
-                                this.month = field.ParseInt32();
+                                this.month = field.ToInt();
                                 if ((field.GetCharAt(1) >= '0') && (field.GetCharAt(1) <= '9'))
                                 {
                                     continue;
@@ -406,7 +406,7 @@ namespace Ixvazo
                             case 3:
                                 for (index = 0; index < 12; index++)
                                 {
-                                    if (field.EqualToIgnoreCase(ShortMonthNames[index]))
+                                    if (field.EqualsIgnoreCase(ShortMonthNames[index]))
                                     {
                                         this.month = index + 1;
                                         break;
@@ -419,10 +419,10 @@ namespace Ixvazo
                                 throw new PgpException(0x2a4, "Invalid date.");
 
                             default:
-                                field.SetContent(textBuffer.GetTextFrom(position));
+                                field.SetText(textBuffer.Substring(position));
                                 for (index = 0; index < 12; index++)
                                 {
-                                    if (field.HasPrefix(MonthNames[index]))
+                                    if (field.StartsWith(MonthNames[index]))
                                     {
                                         this.month = index + 1;
                                         shift += this.GetTextLength(MonthNames[index]) - count;
@@ -440,11 +440,11 @@ namespace Ixvazo
                         switch (count)
                         {
                             case 1:
-                                this.day = field.ParseInt32();
+                                this.day = field.ToInt();
                                 continue;
 
                             case 2:
-                                this.day = field.ParseInt32();
+                                this.day = field.ToInt();
                                 if ((field.GetCharAt(1) >= '0') && (field.GetCharAt(1) <= '9'))
                                 {
                                     continue;
@@ -460,7 +460,7 @@ namespace Ixvazo
                             case 2:
                                 for (index = 0; index < 7; index++)
                                 {
-                                    if (field.EqualToIgnoreCase(MinDayNames[index]))
+                                    if (field.EqualsIgnoreCase(MinDayNames[index]))
                                     {
                                         this.dayOfWeek = index;
                                         break;
@@ -475,7 +475,7 @@ namespace Ixvazo
                             case 3:
                                 for (index = 0; index < 7; index++)
                                 {
-                                    if (field.EqualToIgnoreCase(ShortDayNames[index]))
+                                    if (field.EqualsIgnoreCase(ShortDayNames[index]))
                                     {
                                         this.dayOfWeek = index;
                                         break;
@@ -488,10 +488,10 @@ namespace Ixvazo
                                 throw new PgpException(0x2a4, "Invalid date.");
 
                             default:
-                                field.SetContent(textBuffer.GetTextFrom(position));
+                                field.SetText(textBuffer.Substring(position));
                                 for (index = 0; index < 7; index++)
                                 {
-                                    if (field.HasPrefix(DayNames[index]))
+                                    if (field.StartsWith(DayNames[index]))
                                     {
                                         this.dayOfWeek = index;
                                         shift += this.GetTextLength(DayNames[index]) - count;
@@ -506,17 +506,17 @@ namespace Ixvazo
                         }
 
                     case 'h':
-                        this.hour = field.ParseInt32();
+                        this.hour = field.ToInt();
                         continue;
 
                     case 'A':
-                        if (field.EqualToIgnoreCase("A") || field.EqualToIgnoreCase("AM"))
+                        if (field.EqualsIgnoreCase("A") || field.EqualsIgnoreCase("AM"))
                         {
                             this.isAm = true;
                         }
                         else
                         {
-                            if (!field.EqualToIgnoreCase("P") && !field.EqualToIgnoreCase("PM"))
+                            if (!field.EqualsIgnoreCase("P") && !field.EqualsIgnoreCase("PM"))
                             {
                                 throw new PgpException(0x2a4, "Invalid date.");
                             }
@@ -529,40 +529,40 @@ namespace Ixvazo
                         continue;
 
                     case 'H':
-                        this.hour = field.ParseInt32();
+                        this.hour = field.ToInt();
                         continue;
 
                     case 'm':
-                        this.minute = field.ParseInt32();
+                        this.minute = field.ToInt();
                         continue;
 
                     case 's':
-                        this.second = field.ParseInt32();
+                        this.second = field.ToInt();
                         continue;
 
                     case 'x':
-                        this.millisecond = field.ParseInt32();
+                        this.millisecond = field.ToInt();
                         hasMillisecond = true;
                         continue;
 
                     case 'G':
-                        if (field.HasSuffix("00"))
+                        if (field.EndsWith("00"))
                         {
-                            field.Resize(field.ByteCount() - 2);
+                            field.SetLength(field.GetLength() - 2);
                         }
-                        if (field.ParseInt32() > 0x18)
+                        if (field.ToInt() > 0x18)
                         {
                             throw new PgpException(0x2a4, "Invalid date.");
                         }
-                        this.utcOffsetHours = field.ParseInt32();
+                        this.utcOffsetHours = field.ToInt();
                         hasOffset = true;
                         continue;
 
                     case 'Z':
-                        field.SetContent(textBuffer.GetTextFrom(position));
+                        field.SetText(textBuffer.Substring(position));
                         for (index = 0; index < 0x19; index++)
                         {
-                            if (field.HasPrefix(ZoneNames[index]))
+                            if (field.StartsWith(ZoneNames[index]))
                             {
                                 this.utcOffsetHours = index - 12;
                                 hasOffset = true;
@@ -616,16 +616,16 @@ namespace Ixvazo
                 output.Add("-");
                 value = -value;
             }
-            digits.AddInt(value);
-            for (int j = 0; j < (width - digits.ByteCount()); j++)
+            digits.Append(value);
+            for (int j = 0; j < (width - digits.GetLength()); j++)
             {
-                output.AddChar(padding);
+                output.Append(padding);
             }
-            if (truncate && (width < digits.ByteCount()))
+            if (truncate && (width < digits.GetLength()))
             {
-                digits.RemoveStart(digits.ByteCount() - width);
+                digits.RemoveStart(digits.GetLength() - width);
             }
-            return output.Add(digits.ToText());
+            return output.Add(digits.GetText());
         }
 
         public DateTime ToLocalDateTime()
@@ -643,7 +643,7 @@ namespace Ixvazo
 
         public int CompareFirstChars(string first, string second, int length)
         {
-            if (!StringHelper.SubstringBetween(first, 0, length).Equals(StringHelper.SubstringBetween(second, 0, length)))
+            if (!StringHelper.Substring(first, 0, length).Equals(StringHelper.Substring(second, 0, length)))
             {
                 return 1;
             }

@@ -107,7 +107,7 @@ namespace Ixvazo
 		}
 		public override void SetOtherHeaders(System.String headers)
 		{
-			otherHeaders = StringHelper.NormalizeLineBreaks(headers);
+			otherHeaders = StringHelper.NormalizeHeaders(headers);
 		}
 		internal void ApplyConfig(System.String headers)
 		{
@@ -159,7 +159,7 @@ namespace Ixvazo
 		}
 		public override void SetUserName(System.String value)
 		{
-			userName = StringHelper.EmptyIfNull(value);
+			userName = StringHelper.NormalizePath(value);
 		}
 		public override System.String GetPassword()
 		{
@@ -167,7 +167,7 @@ namespace Ixvazo
 		}
 		public override void SetPassword(System.String value)
 		{
-			password = StringHelper.EmptyIfNull(value);
+			password = StringHelper.NormalizePath(value);
 		}
 		public override System.String GetFileName()
 		{
@@ -177,7 +177,7 @@ namespace Ixvazo
 		{
 			lock (SyncLock)
 			{
-				requestUrl = StringHelper.EmptyIfNull(value);
+				requestUrl = StringHelper.NormalizePath(value);
 			}
 		}
 		public override void SetUploadAttachment(ByteStream2 stream)
@@ -218,7 +218,7 @@ namespace Ixvazo
 			// Reverses the encoding above: "Second-600" gives 600, "Infinite" gives -1, and
 			// anything else gives 0.
 			if (lockTimeout.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("second-",System.StringComparison.Ordinal))
-				return (int) System.Int64.Parse(StringHelper.SubstringStartingAt(lockTimeout, "second-".Length));
+				return (int) System.Int64.Parse(StringHelper.Substring(lockTimeout, "second-".Length));
 			else if (lockTimeout.ToLower(System.Globalization.CultureInfo.InvariantCulture).Equals("infinite"))
 				return - 1;
 			return 0;
@@ -277,7 +277,7 @@ namespace Ixvazo
 			{
 				// Not caught
 			}
-			return declarations.GetString();
+			return declarations.ToText();
 		}
 		
 		public DavNamedProperty GetProperty(int index)
@@ -311,7 +311,7 @@ namespace Ixvazo
 			// Shrinks by truncation or grows with empty properties, so the count afterwards is
 			// exactly the value passed in.
 			if (count <= properties.GetCount())
-				properties.Resize(count);
+				properties.SetCount(count);
 			else
 			{
 				for (int index = properties.GetCount(); index < count; index++)
@@ -398,7 +398,7 @@ namespace Ixvazo
 		public int FindPropertyIndex(System.String name)
 		{
 			for (int index = 0; index < properties.GetCount(); index++)
-				if (StringHelper.EqualsIgnoringCase(name, GetProperty(index).GetName()))
+				if (StringHelper.EqualsIgnoreCase(name, GetProperty(index).GetName()))
 					return index;
 			return - 1;
 		}
@@ -411,7 +411,7 @@ namespace Ixvazo
 				{
 					// Each slot is checked in turn, so this finds the first property with an
 					// empty name and an empty value.
-					if (!StringHelper.EqualsIgnoringCase("", GetProperty(index).GetName()))
+					if (!StringHelper.EqualsIgnoreCase("", GetProperty(index).GetName()))
 						continue;
 					if (GetProperty(index).GetOwner().Equals(""))
 					{
@@ -491,9 +491,9 @@ namespace Ixvazo
 			ResetRequest();
 			SetUrl(url);
 			SetMethodOverride("LOCK");
-			base.SetOtherHeaders(headers.GetString());
+			base.SetOtherHeaders(headers.ToText());
 			if (lockToken.Length == 0)
-				SetPostData(StringHelper.GetAsciiBytes(BuildLockBody()));
+				SetPostData(StringHelper.FromHexString(BuildLockBody()));
 			try
 			{
 				StartRequest(HttpRequestClient.RequestPost);
@@ -509,7 +509,7 @@ namespace Ixvazo
 			if (GetStatusCode(GetStatusLine()).Equals("200") || GetStatusCode(GetStatusLine()).Equals("201"))
 			{
 				XmlStreamParser parser = new XmlStreamParser(null, SyncLock);
-				parser.Parse(ByteEncoding.GetString(GetResponseBytes()), true);
+				parser.Parse(ByteEncoding.Decode(GetResponseBytes()), true);
 				if (parser.HasNode("/prop/lockdiscovery/activelock/locktype/[1]"))
 				{
 					parser.ExpectXPath("/prop/lockdiscovery/activelock/locktype/[1]");
@@ -561,7 +561,7 @@ namespace Ixvazo
 			if (lockToken.Length > 0)
 				headers.AppendText("Lock-Token: <").AppendText(lockToken).AppendText(">\r\n");
 			ResetRequest();
-			base.SetOtherHeaders(headers.GetString());
+			base.SetOtherHeaders(headers.ToText());
 			SetUrl(url);
 			SetMethodOverride("UNLOCK");
 			try
@@ -579,7 +579,7 @@ namespace Ixvazo
 		public void MakeCollection(System.String url)
 		{
 			ResetRequest();
-			base.SetOtherHeaders(CreateRequestBuilder().GetString());
+			base.SetOtherHeaders(CreateRequestBuilder().ToText());
 			SetUrl(url);
 			SetMethodOverride("MKCOL");
 			try
@@ -606,7 +606,7 @@ namespace Ixvazo
 				// The file name is passed to the base only for this request and cleared afterwards
 				// so later requests do not write to it.
 				base.SetFileName(requestUrl);
-				base.SetOtherHeaders(CreateRequestBuilder().GetString());
+				base.SetOtherHeaders(CreateRequestBuilder().ToText());
 				SetUrl(url);
 				StartRequest(1);
 			}
@@ -621,7 +621,7 @@ namespace Ixvazo
 		{
 			ResetRequest();
 			SetPostData(data);
-			base.SetOtherHeaders(CreateRequestBuilder().GetString());
+			base.SetOtherHeaders(CreateRequestBuilder().ToText());
 			try
 			{
 				base.Post(url);
@@ -640,7 +640,7 @@ namespace Ixvazo
 			{
 				ResetRequest();
 				SetLocalPath(requestUrl);
-				base.SetOtherHeaders(CreateRequestBuilder().GetString());
+				base.SetOtherHeaders(CreateRequestBuilder().ToText());
 				base.Put(url);
 			}
 			finally
@@ -672,7 +672,7 @@ namespace Ixvazo
 		public void Delete2(System.String url)
 		{
 			ResetRequest();
-			base.SetOtherHeaders(CreateRequestBuilder().GetString());
+			base.SetOtherHeaders(CreateRequestBuilder().ToText());
 			SetUrl(url);
 			SetMethodOverride("DELETE");
 			try
@@ -732,7 +732,7 @@ namespace Ixvazo
 				for (int index = 0; index < queriedPropertyNames.Count(); index++)
 					builder.AppendText("<").AppendText(queriedPropertyNames.ItemAsText(index)).AppendText("/>");
 				builder.AppendText("</" + prefix + PropFindElement + ">");
-				body = builder.GetString();
+				body = builder.ToText();
 			}
 			SendPropRequest(url, "PROPFIND", body);
 			// Left unchanged if the request throws, because no finally block resets it.
@@ -763,13 +763,13 @@ namespace Ixvazo
 			if (lockToken.Length > 0)
 				headers.AppendText("If: (<").AppendText(lockToken).AppendText(">)\r\n");
 			if (pendingBody.Length > 0)
-				SetPostData(StringHelper.GetAsciiBytes(pendingBody));
+				SetPostData(StringHelper.FromHexString(pendingBody));
 			// The post data set above is not cleared here, because the reset keeps only connection
 			// settings.
 			ResetRequest();
 			SetMethodOverride(method);
 			SetUrl(source);
-			base.SetOtherHeaders(headers.GetString());
+			base.SetOtherHeaders(headers.ToText());
 			try
 			{
 				StartRequest(HttpRequestClient.RequestPost);
@@ -804,7 +804,7 @@ namespace Ixvazo
 			}
 			body.AppendText("<" + prefix + OwnerElement + ">").AppendText("<" + prefix + HrefElement + ">").AppendText(lockOwner).AppendText("</" + prefix + HrefElement + ">").AppendText("</" + prefix + OwnerElement + ">");
 			body.AppendText("</" + prefix + LockInfoElement + ">");
-			return body.GetString();
+			return body.ToText();
 		}
 		
 		internal System.String GetNamespacePrefix()
@@ -839,7 +839,7 @@ namespace Ixvazo
 				body.AppendText("</" + prefix + PropElement + ">");
 			}
 			body.AppendText("</" + prefix + PropFindElement + ">");
-			return body.GetString();
+			return body.ToText();
 		}
 		private System.String GetPrefixForNamespace(System.String namespaceUri)
 		{
@@ -880,24 +880,24 @@ namespace Ixvazo
 			if (hasOperation == false)
 				throw new PgpException(477, "PatchProperties cannot be performed when no property operations are specified.");
 			body.AppendText("</" + prefix + PropertyUpdateElement + ">");
-			return body.GetString();
+			return body.ToText();
 		}
 		internal void SendPropRequest(System.String url, System.String method, System.String body)
 		{
 			ResetRequest();
 			TextBuffer2 headers = CreateRequestBuilder();
 			AppendDepthHeader(headers);
-			base.SetOtherHeaders(headers.GetString());
+			base.SetOtherHeaders(headers.ToText());
 			SetContentType("text/xml; charset=\"utf-8\"");
 			SetMethodOverride(method);
 			SetUrl(url);
-			SetPostData(StringHelper.GetAsciiBytes(body));
+			SetPostData(StringHelper.FromHexString(body));
 			// Turns on streaming of the response body into the multi-status parser for this
 			// request only.
 			parseMode = 1;
 			// Earlier properties and namespaces are cleared so that the parsed response fills them
 			// again.
-			properties.Resize(0);
+			properties.SetCount(0);
 			namespaces.Clear();
 			multiStatusParser.CloseOpenElement();
 			try
@@ -956,7 +956,7 @@ namespace Ixvazo
 					{
 						try
 						{
-							System.String text = StringHelper.GetUtf8String(data);
+							System.String text = StringHelper.DecodeUtf8(data);
 							multiStatusParser.WriteText(text);
 						}
 						catch (PgpException error)

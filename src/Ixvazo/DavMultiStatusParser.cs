@@ -68,7 +68,7 @@ namespace Ixvazo
 				{
 					this.responseXml.AppendByte(c);
 				}
-				base.WriteText(StringHelper.SubstringBetween(text, i, i + 1));
+				base.WriteText(StringHelper.Substring(text, i, i + 1));
 			}
 		}
 		
@@ -104,7 +104,7 @@ namespace Ixvazo
 				}
 			}
 			this.elementAttributes = (ObjectList)this.attributeList.Clone();
-			return result.GetString();
+			return result.ToText();
 		}
 
 		public override void OnStartTag(String namespaceUri, String localName, String qualifiedName, bool isEmpty)
@@ -136,7 +136,7 @@ namespace Ixvazo
 						this.client.GetDelay();
 						this.responseXml = new ByteBuffer2();
 						this.href = new TextBuffer2();
-						this.responseXml.Add("<").Add(qualifiedName).Add(this.BuildNamespaceAttributes()).Add(">");
+						this.responseXml.Append("<").Append(qualifiedName).Append(this.BuildNamespaceAttributes()).Append(">");
 					}
 					else
 					{
@@ -237,7 +237,7 @@ namespace Ixvazo
 					this.parseState = 1;
 					if (!this.client.isListing)
 					{
-						this.client.OnNamedAction(this.href.GetString(), this.responseXml.ToText());
+						this.client.OnNamedAction(this.href.ToText(), this.responseXml.ToText());
 					}
 					this.href = null;
 					this.responseXml = null;
@@ -247,17 +247,17 @@ namespace Ixvazo
 					this.parseState = StateResponse;
 					if (this.client.isListing)
 					{
-						this.client.AddResource(this.href.GetString(), this.displayName.GetString(), this.contentLanguage.GetString(), this.contentLength.GetString(), this.contentType.GetString(), this.lastModified.GetString(), this.isCollection);
+						this.client.AddResource(this.href.ToText(), this.displayName.ToText(), this.contentLanguage.ToText(), this.contentLength.ToText(), this.contentType.ToText(), this.lastModified.ToText(), this.isCollection);
 					}
 					else
 					{
 						try
 						{
-							String statusCode = this.ParseStatusCode(this.status.GetString());
-							String statusMessage = this.ParseStatusMessage(this.status.GetString());
+							String statusCode = this.ParseStatusCode(this.status.ToText());
+							String statusMessage = this.ParseStatusMessage(this.status.ToText());
 							if (!statusCode.Equals("200") && this.responseDescription.Length > 0)
 							{
-								statusMessage = statusMessage + ": " + this.responseDescription.GetString();
+								statusMessage = statusMessage + ": " + this.responseDescription.ToText();
 							}
 							if (this.propertyStartIndex > -1 && this.status.Length > 0)
 							{
@@ -327,7 +327,7 @@ namespace Ixvazo
 										DavNamedProperty property = this.client.GetProperty(count);
 										property.SetName(localName);
 										property.SetNamespaceUri(namespaceUri);
-										property.SetOwner((this.currentText == null ? "" : this.currentText.GetString()));
+										property.SetOwner((this.currentText == null ? "" : this.currentText.ToText()));
 									}
 								}
 								else
@@ -346,16 +346,16 @@ namespace Ixvazo
 										attributes += attribute.GetPrefix() + ":" + attribute.GetLocalName() + "=\"" + attribute.GetValue() + "\"";
 									}
 									this.elementAttributes.Clear();
-									String prefix = (qualifiedName.IndexOf(":", StringComparison.Ordinal) >= 0 ? StringHelper.SubstringBetween(qualifiedName, 0, qualifiedName.IndexOf(":", StringComparison.Ordinal)) : "");
+									String prefix = (qualifiedName.IndexOf(":", StringComparison.Ordinal) >= 0 ? StringHelper.Substring(qualifiedName, 0, qualifiedName.IndexOf(":", StringComparison.Ordinal)) : "");
 									property.SetToken(attributes);
 									property.SetName(localName);
 									property.SetNamespaceUri(this.FindNamespaceUri(prefix));
-									String xml = this.propertyXml.GetString();
+									String xml = this.propertyXml.ToText();
 									int start = xml.IndexOf(">", StringComparison.Ordinal) + 1;
 									int end = xml.LastIndexOf("<", StringComparison.Ordinal);
 									if (start > 0 && end > start)
 									{
-										property.SetOwner(StringHelper.SubstringBetween(xml, start, end));
+										property.SetOwner(StringHelper.Substring(xml, start, end));
 									}
 									this.propertyXml = null;
 								}
@@ -403,7 +403,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					char c = (char) int.Parse(StringHelper.SubstringStartingAt(entityName, 1));
+					char c = (char) int.Parse(StringHelper.Substring(entityName, 1));
 					output.AppendChar(c);
 				}
 				catch(System.Exception)
@@ -434,8 +434,8 @@ namespace Ixvazo
 			PathQuery tokenizer = new PathQuery(statusLine);
 			try
 			{
-				tokenizer.ReadNextToken();
-				return tokenizer.ReadNextToken();
+				tokenizer.NextToken();
+				return tokenizer.NextToken();
 			}
 			catch(System.Exception)
 			{
@@ -448,12 +448,12 @@ namespace Ixvazo
 			PathQuery tokenizer = new PathQuery(statusLine);
 			try
 			{
-				tokenizer.ReadNextToken();
-				String code = tokenizer.ReadNextToken();
+				tokenizer.NextToken();
+				String code = tokenizer.NextToken();
 				int start = statusLine.IndexOf(code, StringComparison.Ordinal) + code.Length + 1;
 				if (start < statusLine.Length)
 				{
-					return StringHelper.SubstringStartingAt(statusLine, start);
+					return StringHelper.Substring(statusLine, start);
 				}
 				return "OK";
 			}
@@ -564,8 +564,8 @@ namespace Ixvazo
             this.protocol = "";
             this.maxFrameSize = 131072;
             this.incomingFrame.Reset();
-            this.receiveBuffer.ClearContent();
-            this.pendingOutput.ClearContent();
+            this.receiveBuffer.Clear();
+            this.pendingOutput.Clear();
             this.isSending = false;
             this.closeStatusCode = 1000;
             this.closeStatusDescription = WebSocketFrame.GetCloseReason(1000);
@@ -812,7 +812,7 @@ namespace Ixvazo
                 throw new PgpException(1117, "Action impossible while not connected.");
             }
             this.bytesSent = 0;
-            byte[] data = StringHelper.EncodeUtf8(text);
+            byte[] data = StringHelper.ToByteArray(text);
             this.SendFrame(new WebSocketFrame(13, 1, true, data, 0, data.Length, this.maxFrameSize));
             this.bytesSent = data.Length;
         }
@@ -852,7 +852,7 @@ namespace Ixvazo
             {
                 if (property.IsValueless())
                 {
-                    return StringHelper.GetLatin1String(this.GetResponseBytes());
+                    return StringHelper.GetString(this.GetResponseBytes());
                 }
             }
             else if (property.IsNamed("MaxFrameSize"))
@@ -877,7 +877,7 @@ namespace Ixvazo
                 {
                     return this.disconnectStatusDescription;
                 }
-                this.disconnectStatusDescription = property.GetValue();
+                this.disconnectStatusDescription = property.GetRawValue();
             }
             else if (property.IsNamed("BufferMessage"))
             {
@@ -950,10 +950,10 @@ namespace Ixvazo
                     case 0:
                         if (this.ResponseState == 3)
                         {
-                            this.receiveBuffer.AddBytes(data);
+                            this.receiveBuffer.Append(data);
                             if (endOfLine)
                             {
-                                this.receiveBuffer.AddBytes(SecurityProvider.CrLfBytes);
+                                this.receiveBuffer.Append(SecurityProvider.CrLfBytes);
                             }
                         }
                         else
@@ -963,12 +963,12 @@ namespace Ixvazo
                         break;
                     case 1:
                     case 2:
-                        this.receiveBuffer.AddBytes(data);
+                        this.receiveBuffer.Append(data);
                         int consumed = 0;
                         do
                         {
-                            consumed = this.incomingFrame.Decode(this.receiveBuffer.CopyContents(), 0);
-                            this.receiveBuffer.RemoveBetween(0, consumed);
+                            consumed = this.incomingFrame.Decode(this.receiveBuffer.ToByteArray(), 0);
+                            this.receiveBuffer.Remove(0, consumed);
                             if (!this.incomingFrame.IsComplete() && !this.incomingFrame.HasData())
                             {
                                 break;
@@ -1045,7 +1045,7 @@ namespace Ixvazo
                                         }
                                         else
                                         {
-                                            this.pongPayload = StringHelper.CopyArray(payload);
+                                            this.pongPayload = StringHelper.Copy(payload);
                                         }
                                         int frameOpcode = this.incomingFrame.GetOpcode();
                                         bool isFinal = this.incomingFrame.IsComplete();
@@ -1131,7 +1131,7 @@ namespace Ixvazo
             }
             catch (System.IO.IOException ex)
             {
-                throw new PgpException(305, "Cannot read from stream: " + PgpException.GetExceptionMessage(ex));
+                throw new PgpException(305, "Cannot read from stream: " + PgpException.GetMessage(ex));
             }
             finally
             {
@@ -1158,15 +1158,15 @@ namespace Ixvazo
         {
             if (data != null && length > 0)
             {
-                this.pendingOutput.AddBytes(StringHelper.CopyBytes(data, offset, length));
+                this.pendingOutput.Append(StringHelper.CopyRange(data, offset, length));
             }
-            if (this.pendingOutput.ByteCount() > 0)
+            if (this.pendingOutput.GetLength() > 0)
             {
                 try
                 {
-                    byte[] pending = this.pendingOutput.ToByteArray();
+                    byte[] pending = this.pendingOutput.GetBytes();
                     base.SendRaw(pending, 0, pending.Length);
-                    this.pendingOutput.ClearContent();
+                    this.pendingOutput.Clear();
                 }
                 catch (PgpException ex)
                 {
@@ -1205,8 +1205,8 @@ namespace Ixvazo
             {
                 return false;
             }
-            byte[] expected = StringHelper.GetLatin1Bytes(this.handshakeKey + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11");
-            expected = StringHelper.EncodeByCode(7, expected);
+            byte[] expected = StringHelper.GetBytes(this.handshakeKey + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11");
+            expected = StringHelper.Encode(7, expected);
             header = HeaderBlock.FindHeader(RequestHeaders, "Sec-WebSocket-Accept");
             if (header == null)
             {
@@ -1235,7 +1235,7 @@ namespace Ixvazo
             {
                 return;
             }
-            if (this.pendingOutput.ByteCount() > 0)
+            if (this.pendingOutput.GetLength() > 0)
             {
                 ((ExpectSession)this).StartTimeoutClock();
                 while (!this.IsSecurelyConnected())
@@ -1267,7 +1267,7 @@ namespace Ixvazo
                     catch (System.Exception ex)
                     {
                         this.SetConnected(false, false);
-                        String message = "Error sending packet: " + PgpException.GetExceptionMessage(ex);
+                        String message = "Error sending packet: " + PgpException.GetMessage(ex);
                         throw new PgpException(ex, 4001, message);
                     }
                 }
@@ -1282,7 +1282,7 @@ namespace Ixvazo
                         catch (System.Exception ex)
                         {
                             this.SetConnected(false, false);
-                            String message = "Error sending packet: " + PgpException.GetExceptionMessage(ex);
+                            String message = "Error sending packet: " + PgpException.GetMessage(ex);
                             throw new PgpException(ex, 4001, message);
                         }
                     }
@@ -1358,7 +1358,7 @@ namespace Ixvazo
             }
             lock (SyncLock)
             {
-                if (this.pendingOutput != null && this.pendingOutput.ByteCount() > 0)
+                if (this.pendingOutput != null && this.pendingOutput.GetLength() > 0)
                 {
                     try
                     {

@@ -162,7 +162,7 @@ namespace Ixvazo
 							}
 							// Runs after every dispatch, including when nothing was pending, while
 							// the lock is still held.
-							DictionaryHelper.NotifyAll(this.syncLock);
+							DictionaryHelper.Commit(this.syncLock);
 					}
 			}
 

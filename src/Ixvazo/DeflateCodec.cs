@@ -73,9 +73,9 @@ namespace Ixvazo
 			// for the next call.
 			while ((bytesRead = ReadDecompressed(chunk, 0, chunk.Length)) > 0)
 			{
-				buffer.AppendBetween(chunk, 0, bytesRead);
+				buffer.Append(chunk, 0, bytesRead);
 			}
-			return buffer.CopyContents();
+			return buffer.ToByteArray();
 		}
 
 		public void FeedDecompressor(byte[] b, int c, int d)
@@ -84,7 +84,7 @@ namespace Ixvazo
 			{
 				if (inputBuffer == null)
 				{
-					inputBuffer = new ByteBufferStream(StringHelper.CopyBytes(b, c, d));
+					inputBuffer = new ByteBufferStream(StringHelper.CopyRange(b, c, d));
 					inflater = new ZlibInflateStream(inputBuffer);
 					inflater.SetFinalFlush(true);
 					inflater.SetStopOnEmpty(true);

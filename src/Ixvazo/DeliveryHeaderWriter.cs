@@ -51,18 +51,18 @@ internal sealed class DeliveryHeaderWriter : RnifHeaderBase {
 		this.WritePartner("messageSenderIdentification", text, senderDomain, senderBusinessId, senderLocationId);
 		WriteNestedElement(text, "messageTrackingID", "InstanceIdentifier", trackingId, 1);
 		WriteEndTagLine(text, "DeliveryHeader", 0);
-		return text.ToText();
+		return text.GetText();
 	}
 
 	/* Utility method to append the partner identification */
 	private void WritePartner(string tag, TextBuffer text, TextBuffer domain, TextBuffer businessId, TextBuffer locationId) {
 		WriteStartTagLine(text, tag, 1, true);
 		WriteStartTagLine(text, "PartnerIdentification", 2, true);
-		if (domain.ByteCount() > 0) {
-			WriteNestedElementBody(text, "domain", "FreeFormText", this.messageId.ToText(), domain, 3);
+		if (domain.GetLength() > 0) {
+			WriteNestedElementBody(text, "domain", "FreeFormText", this.messageId.GetText(), domain, 3);
 		}
 		WriteElementFromBuffer(text, "GlobalBusinessIdentifier", businessId, 3);
-		if (locationId.ByteCount() > 0) {
+		if (locationId.GetLength() > 0) {
 			WriteNestedElement(text, "locationID", "Value", locationId, 3);
 		}
 		WriteEndTagLine(text, "PartnerIdentification", 2);
@@ -77,11 +77,11 @@ internal sealed class DeliveryHeaderWriter : RnifHeaderBase {
 		ReadField(secureTransport, "/DeliveryHeader/isSecureTransportRequired/AffirmationIndicator", true);
 		ReadFieldRequiring(messageDateTime, "/DeliveryHeader/messageDateTime/DateTimeStamp", "../..", true);
 		this.ReadPartner("messageReceiverIdentification", this.receiverDomain, receiverBusinessId, receiverLocationId);
-		if (!this.receiverDomain.EqualToIgnoreCase("DUNS")) {
+		if (!this.receiverDomain.EqualsIgnoreCase("DUNS")) {
 			throw new PgpException(3008, "Unknown value for message receiver domain.");
 		}
 		this.ReadPartner("messageSenderIdentification", senderDomain, senderBusinessId, senderLocationId);
-		if (!senderDomain.EqualToIgnoreCase("DUNS")) {
+		if (!senderDomain.EqualsIgnoreCase("DUNS")) {
 			throw new PgpException(3008, "Unknown value for message sender domain.");
 		}
 		ReadField(trackingId, "/DeliveryHeader/messageTrackingID/InstanceIdentifier", true);
@@ -93,7 +93,7 @@ internal sealed class DeliveryHeaderWriter : RnifHeaderBase {
 		if (TryReadField("domain", false)) {
 			ReadFieldRequiring(domain, "FreeFormText/", "../..", true);
 		} else {
-			domain.SetContent("DUNS");
+			domain.SetText("DUNS");
 		}
 		ReadFieldRequiring(businessId, "GlobalBusinessIdentifier", "..", true);
 		if (TryReadField("locationID", false)) {
@@ -106,7 +106,7 @@ internal sealed class DeliveryHeaderWriter : RnifHeaderBase {
 	 * Returns the unique message identifier.
 	 */
 	public string GetMessageDomain() {
-		return messageId.ToText();
+		return messageId.GetText();
 	}
 
 	/*
@@ -120,56 +120,56 @@ internal sealed class DeliveryHeaderWriter : RnifHeaderBase {
 	 * Returns the message date/time stamp.
 	 */
 	public string GetTreatEntityAsText() {
-		return messageDateTime.ToText();
+		return messageDateTime.GetText();
 	}
 
 	/*
 	 * Returns the business identifier of the message receiver.
 	 */
 	public string IsPlatformSecurityEnabled() {
-		return receiverBusinessId.ToText();
+		return receiverBusinessId.GetText();
 	}
 
 	/*
 	 * Returns the message receiver's domain.
 	 */
 	public string GetReceiverIdentification() {
-		return this.receiverDomain.ToText();
+		return this.receiverDomain.GetText();
 	}
 
 	/*
 	 * Returns the message receiver's location id.
 	 */
 	public string IsWindowsPlatform() {
-		return receiverLocationId.ToText();
+		return receiverLocationId.GetText();
 	}
 
 	/*
 	 * Returns the message sender's business identifier.
 	 */
 	public string GetCharsetModeValue() {
-		return senderBusinessId.ToText();
+		return senderBusinessId.GetText();
 	}
 
 	/*
 	 * Returns the message sender's domain.
 	 */
 	public string IsBuffering() {
-		return senderDomain.ToText();
+		return senderDomain.GetText();
 	}
 
 	/*
 	 * Returns the value of the locationID provided by the message sender.
 	 */
 	public string IsLegacyPlatformSecurity() {
-		return senderLocationId.ToText();
+		return senderLocationId.GetText();
 	}
 
 	/*
 	 * Returns the unique identifier for the actual payload being transmitted.
 	 */
 	public string IsReady() {
-		return trackingId.ToText();
+		return trackingId.GetText();
 	}
 
 	/*

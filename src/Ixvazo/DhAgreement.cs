@@ -107,7 +107,7 @@ namespace Ixvazo
         /// </summary>
         public byte[] GetGeneratorBytes()
         {
-            return this.Generator.ToSignedBytes();
+            return this.Generator.ToByteArray();
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace Ixvazo
         /// </summary>
         public byte[] GetPrimeBytes()
         {
-            return Prime.ToSignedBytes();
+            return Prime.ToByteArray();
         }
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace Ixvazo
             PrivateExponent = e;
             // SetOwnPublicValue is abstract, so which field receives the local public value
             // depends on the subclass.
-            this.SetOwnPublicValue(this.Generator.PowerMod(PrivateExponent, Prime));
+            this.SetOwnPublicValue(this.Generator.ModPow(PrivateExponent, Prime));
         }
 
         /// <summary>
@@ -185,8 +185,8 @@ namespace Ixvazo
         {
             // Both values are compared as unsigned integers, so the bounds test does not depend on
             // the sign handling of BigIntegerValue.
-            System.Numerics.BigInteger v = ToUnsignedInteger(y.ToSignedBytes());
-            System.Numerics.BigInteger m = ToUnsignedInteger(p.ToSignedBytes());
+            System.Numerics.BigInteger v = ToUnsignedInteger(y.ToByteArray());
+            System.Numerics.BigInteger m = ToUnsignedInteger(p.ToByteArray());
             // Rejects 0, 1, p-1 and anything at or above p. For p = 23 only 2..21 pass. This runs
             // before every shared-secret computation in both subclasses.
             if (v <= System.Numerics.BigInteger.One || v >= m - System.Numerics.BigInteger.One)
@@ -271,7 +271,7 @@ namespace Ixvazo
             {
                 ComputeSharedSecret();
             }
-            return SharedSecret.ToSignedBytes();
+            return SharedSecret.ToByteArray();
         }
 
         public virtual byte[] GetPaddedSharedSecret()
@@ -392,7 +392,7 @@ namespace Ixvazo
             public override byte[] GetPublicBytes()
             {
                 // Direct layout: PublicValue is the local value and PeerValue is the remote one.
-                return this.PublicValue.ToSignedBytes();
+                return this.PublicValue.ToByteArray();
             }
 
             /// <summary>
@@ -419,7 +419,7 @@ namespace Ixvazo
                 // Validates the remote value against the prime before it is combined with the
                 // private exponent.
                 CheckPeerValue(PeerValue, Prime);
-                SharedSecret = PeerValue.PowerMod(PrivateExponent, Prime);
+                SharedSecret = PeerValue.ModPow(PrivateExponent, Prime);
             }
         }
 
@@ -435,7 +435,7 @@ namespace Ixvazo
             {
                 // Swapped layout: the two fields trade roles, so PeerValue holds the local public
                 // value here.
-                return PeerValue.ToSignedBytes();
+                return PeerValue.ToByteArray();
             }
 
             /// <summary>
@@ -464,7 +464,7 @@ namespace Ixvazo
             {
                 // The check targets PublicValue because it holds the remote value in this layout.
                 CheckPeerValue(this.PublicValue, Prime);
-                SharedSecret = this.PublicValue.PowerMod(PrivateExponent, Prime);
+                SharedSecret = this.PublicValue.ModPow(PrivateExponent, Prime);
             }
         }
     }

@@ -62,7 +62,7 @@ namespace Ixvazo
 
 		public static IEnumerator GetKeyEnumerator(IDictionary dictionary)
 		{
-			return EnumerateKeys(dictionary);
+			return GetKeys(dictionary);
 		}
 
 		public static IEnumerator GetKeys(IDictionary dictionary)
@@ -93,7 +93,7 @@ namespace Ixvazo
 
 		public static int Count(ICollection collection)
 		{
-			return ElementCount(collection);
+			return GetCount(collection);
 		}
 
 		/// <summary>
@@ -112,7 +112,7 @@ namespace Ixvazo
 
 		public static void CopyBytes(Array source, int sourceIndex, Array destination, int destinationIndex, int count)
 		{
-			CopyArray(source, sourceIndex, destination, destinationIndex, count);
+			Copy(source, sourceIndex, destination, destinationIndex, count);
 		}
 
 		/// <summary>
@@ -129,7 +129,7 @@ namespace Ixvazo
 
 		public static void PulseAll(object monitor)
 		{
-			NotifyAll(monitor);
+			Commit(monitor);
 		}
 
 		public static void Commit(object monitor)
@@ -178,7 +178,7 @@ namespace Ixvazo
 
 		public static Thread GetCurrentThread()
 		{
-			return RunningThread();
+			return CurrentThread();
 		}
 		/// <summary>
 		/// Text reader over the stream in the named charset (UTF-8 when the name is empty).

@@ -35,16 +35,16 @@ namespace Ixvazo {
                 throw new CryptoException(1003, "Cannot open Diffie Hellman algorithm provider.");
 
             try {
-                byte[] primeBytes = prime.ToSignedBytes();
+                byte[] primeBytes = prime.ToByteArray();
                 // Rounds the prime length to the nearest multiple of 8 bytes, rounding a remainder
                 // of 4 or more up. Examples: 128 gives 128, 131 gives 128, 132 gives 136. Every
                 // field is padded to this width because the blob layout needs equal-length fields.
                 int keyLength = primeBytes.Length - primeBytes.Length % 8 + (primeBytes.Length % 8 < 4 ? 0 : 8);
-                byte[] peerPublicBytes = CryptoUtilities.PadToLength(keyLength, peerPublicValue.ToSignedBytes());
-                byte[] publicBytes = CryptoUtilities.PadToLength(keyLength, publicValue.ToSignedBytes());
-                byte[] privateBytes = CryptoUtilities.PadToLength(keyLength, privateValue.ToSignedBytes());
+                byte[] peerPublicBytes = CryptoUtilities.PadToLength(keyLength, peerPublicValue.ToByteArray());
+                byte[] publicBytes = CryptoUtilities.PadToLength(keyLength, publicValue.ToByteArray());
+                byte[] privateBytes = CryptoUtilities.PadToLength(keyLength, privateValue.ToByteArray());
                 primeBytes = CryptoUtilities.PadToLength(keyLength, primeBytes);
-                byte[] generatorBytes = CryptoUtilities.PadToLength(keyLength, generator.ToSignedBytes());
+                byte[] generatorBytes = CryptoUtilities.PadToLength(keyLength, generator.ToByteArray());
                 // Sized for the larger private blob (header plus four fields). The public blob
                 // uses only the first three fields.
                 blob = new byte[8 + keyLength * 4];

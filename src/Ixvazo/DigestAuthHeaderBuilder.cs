@@ -16,37 +16,37 @@ encoder=new AuthEncodingStream(null,new object());
 encoder.SetUpperHex(false);
 }
 private static string DecodeString(int mode,string value,string charset){
-byte[] bytes=StringHelper.GetCharsetBytes(value,charset);
+byte[] bytes=StringHelper.GetBytes(value,charset);
 return DecodeToString(mode,bytes,charset);
 }
 private static string DecodeToString(int mode,byte[] data,string charset){
 data=Decode(mode,data);
-return StringHelper.GetCharsetString(data,charset);
+return StringHelper.Decode(data,charset);
 }
 private static byte[] Decode(int mode,byte[] data){
 // The shared encoder is stateful, so every use locks it for the whole mode-set, feed and read
 // sequence.
 lock(encoder){
-encoder.SetFormat(mode);
-encoder.SetEncoded(data);
-encoder.DecodeData();
-return encoder.GetDecodedBytes();
+encoder.SetMode(mode);
+encoder.LoadEncoded(data);
+encoder.DecodeAll();
+return encoder.GetDecoded();
 }
 }
 private static string EncodeToString(int mode,byte[] data,string charset){
-data=Encode(mode,data);
-return StringHelper.GetCharsetString(data,charset);
+data=Digest(mode,data);
+return StringHelper.Decode(data,charset);
 }
 private static byte[] Encode(int mode,byte[] data){
 lock(encoder){
-encoder.SetFormat(mode);
-encoder.SetDecoded(data);
-encoder.EncodeData();
-return encoder.GetEncodedBytes();
+encoder.SetMode(mode);
+encoder.SetInput(data);
+encoder.EncodeAll();
+return encoder.GetEncoded();
 }
 }
 private static byte[] ToHex(byte[] data){
-return Encode(8,data);
+return Digest(8,data);
 }
 private static byte[] Digest(int mode,byte[] data){
 return Encode(mode,data);
@@ -133,18 +133,18 @@ qop="auth";
 if(qop.Length > 0 && !cnonce.StartsWith(PresetCnoncePrefix,StringComparison.Ordinal)){
 ByteBuffer2 seed=new ByteBuffer2();
 seed.SetCharset(charset);
-seed.Add(qop);
-seed.Add(algorithm);
-seed.Add(realm);
-seed.Add(nonce);
-seed.Add(opaque);
+seed.Append(qop);
+seed.Append(algorithm);
+seed.Append(realm);
+seed.Append(nonce);
+seed.Append(opaque);
 seed.AppendNumber(SystemUtils.GetUnixTimeMillis());
 byte[] salt=new byte[16];
 using(RandomNumberGenerator rng=RandomNumberGenerator.Create()){
 rng.GetBytes(salt);
 }
-seed.AddBytes(salt);
-this.SetCnonce(EncodeToString(1,Digest(6,seed.CopyContents()),charset));
+seed.Append(salt);
+this.SetCnonce(EncodeToString(1,Digest(6,seed.ToByteArray()),charset));
 }
 }else if(this.step == 2){
 rspAuth=MimeParameter.GetParameterValue(parameters,"rspauth");
@@ -155,11 +155,11 @@ public override string BuildHeader(string user,string password,string authorizat
 string clientNonce=cnonce;
 if(clientNonce.StartsWith(PresetCnoncePrefix,StringComparison.Ordinal)){
 // The "*" marker is stripped before use.
-clientNonce=StringHelper.SubstringStartingAt(clientNonce,1);
+clientNonce=StringHelper.Substring(clientNonce,1);
 }
 // The nonce count is written as 8 hex digits, e.g. 1 becomes "00000001", and is incremented on
 // every call.
-byte[] nc=Encode(8,StringHelper.ToBigEndianBytes(this.nonceCount++,4));
+byte[] nc=Digest(8,StringHelper.ToBigEndian(this.nonceCount++,4));
 int hashMode=-1;
 // Any algorithm other than MD5 leaves hashMode at -1.
 if(algorithm.ToUpper(CultureInfo.InvariantCulture).StartsWith("MD5",StringComparison.Ordinal)){
@@ -167,63 +167,63 @@ hashMode=6;
 }
 ByteBuffer2 buffer=new ByteBuffer2();
 buffer.SetCharset(charset);
-buffer.Add(user);
-buffer.AddBytes(Separator);
-buffer.Add(realm);
-buffer.AddBytes(Separator);
-buffer.Add(password);
+buffer.Append(user);
+buffer.Append(Separator);
+buffer.Append(realm);
+buffer.Append(Separator);
+buffer.Append(password);
 // For md5-sess, A1 becomes H(user:realm:password):nonce:cnonce[:authzid], with the inner hash kept
 // as raw bytes rather than hex.
-if(StringHelper.EqualsIgnoringCase(algorithm,"md5-sess")){
-buffer.SetContent(Digest(hashMode,buffer.CopyContents()));
-buffer.AddBytes(Separator);
-buffer.Add(nonce);
-buffer.AddBytes(Separator);
-buffer.Add(clientNonce);
+if(StringHelper.EqualsIgnoreCase(algorithm,"md5-sess")){
+buffer.Load(Digest(hashMode,buffer.ToByteArray()));
+buffer.Append(Separator);
+buffer.Append(nonce);
+buffer.Append(Separator);
+buffer.Append(clientNonce);
 if(authorizationId != null && authorizationId.Length > 0){
-buffer.AddBytes(Separator);
-buffer.Add(authorizationId);
+buffer.Append(Separator);
+buffer.Append(authorizationId);
 }
 }
-byte[] a1=buffer.CopyContents();
+byte[] a1=buffer.ToByteArray();
 // N starts a new buffer for A2 = command:digest-uri[:entity hash]; the entity hash is included
 // only for integrity or confidentiality qop.
 buffer.SetContent(authCommand);
-buffer.AddBytes(Separator);
-buffer.Add(digestUri);
-if(StringHelper.EqualsIgnoringCase(qop,"auth-int") || StringHelper.EqualsIgnoringCase(qop,"auth-conf")){
-buffer.AddBytes(Separator);
-buffer.Add(entityHash);
+buffer.Append(Separator);
+buffer.Append(digestUri);
+if(StringHelper.EqualsIgnoreCase(qop,"auth-int") || StringHelper.EqualsIgnoreCase(qop,"auth-conf")){
+buffer.Append(Separator);
+buffer.Append(entityHash);
 }
-byte[] a2=buffer.CopyContents();
+byte[] a2=buffer.ToByteArray();
 // Computes the response as hex(H(hex(H(A1)):nonce:nc:cnonce:qop:hex(H(A2)))).
-buffer.SetContent(ToHex(Digest(hashMode,a1)));
-buffer.AddBytes(Separator);
-buffer.Add(nonce);
-buffer.AddBytes(Separator);
-buffer.AddBytes(nc);
-buffer.AddBytes(Separator);
-buffer.Add(clientNonce);
-buffer.AddBytes(Separator);
-buffer.Add(qop);
-buffer.AddBytes(Separator);
-buffer.AddBytes(ToHex(Digest(hashMode,a2)));
-byte[] response=ToHex(Digest(hashMode,buffer.CopyContents()));
+buffer.Load(ToHex(Digest(hashMode,a1)));
+buffer.Append(Separator);
+buffer.Append(nonce);
+buffer.Append(Separator);
+buffer.Append(nc);
+buffer.Append(Separator);
+buffer.Append(clientNonce);
+buffer.Append(Separator);
+buffer.Append(qop);
+buffer.Append(Separator);
+buffer.Append(ToHex(Digest(hashMode,a2)));
+byte[] response=ToHex(Digest(hashMode,buffer.ToByteArray()));
 buffer.SetContent("username=\"" + user + "\"");
-buffer.Add(",realm=\"" + realm + "\"");
-buffer.Add(",nonce=\"" + nonce + "\"");
-buffer.Add(",cnonce=\"" + clientNonce + "\"");
-buffer.Add(",nc=").AddBytes(nc);
+buffer.Append(",realm=\"" + realm + "\"");
+buffer.Append(",nonce=\"" + nonce + "\"");
+buffer.Append(",cnonce=\"" + clientNonce + "\"");
+buffer.Append(",nc=").Append(nc);
 if(qop.Length > 0){
-buffer.Add(",qop=" + qop);
+buffer.Append(",qop=" + qop);
 }
 if(digestUri.Length > 0){
-buffer.Add(",digest-uri=\"" + digestUri + "\"");
+buffer.Append(",digest-uri=\"" + digestUri + "\"");
 }
-buffer.Add(",response=").AddBytes(response);
-buffer.Add(",charset=" + charset);
+buffer.Append(",response=").Append(response);
+buffer.Append(",charset=" + charset);
 if(base.version != -1){
-buffer.SetContent(Encode(base.version,buffer.CopyContents()));
+buffer.Load(Digest(base.version,buffer.ToByteArray()));
 }
 return buffer.ToText();
 }

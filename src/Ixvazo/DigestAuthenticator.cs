@@ -212,7 +212,7 @@ namespace Ixvazo
 					// sent or hashed.
 					if (propCnonce.StartsWith("*", System.StringComparison.Ordinal))
 					{
-							propCnonce = StringHelper.SubstringStartingAt(propCnonce, 1);
+							propCnonce = StringHelper.Substring(propCnonce, 1);
 					}
 					// calculate A1, A2 & response
 					string a1 = "";
@@ -230,11 +230,11 @@ namespace Ixvazo
 							}
 					}
 					string a2 = this.method + ":" + this.digestUri;
-					if (StringHelper.EqualsIgnoringCase(this.qop, "auth-int"))
+					if (StringHelper.EqualsIgnoreCase(this.qop, "auth-int"))
 					{
 							// With auth-int, A2 also covers the hash of the request body; an empty
 							// body still adds a hash.
-							a2 = a2 + ":" + Digest(algorithmCode, StringHelper.GetLatin1String(this.entityBody));
+							a2 = a2 + ":" + Digest(algorithmCode, StringHelper.GetString(this.entityBody));
 					}
 					string response = this.nonce + ":";
 					if (this.qop.Length > 0)
@@ -242,7 +242,7 @@ namespace Ixvazo
 							// Uses the current count without incrementing;
 							// BuildAuthorizationHeader increments before calling this, so both use
 							// the same nc value.
-							string nc = StringHelper.GetLatin1String(StringHelper.EncodeByCode(HexEncodingCode, StringHelper.ToBigEndian(this.nonceCount, 4)));
+							string nc = StringHelper.GetString(StringHelper.Encode(HexEncodingCode, StringHelper.ToBigEndian(this.nonceCount, 4)));
 							response = response + nc + ":" + propCnonce + ":" + this.qop + ":";
 					}
 					response += Digest(algorithmCode, a2);
@@ -280,12 +280,12 @@ namespace Ixvazo
 					extraBuffer.AppendText(", nonce=\"" + this.nonce + "\"");
 					// The counter is pre-incremented so each header carries a new nc; it is
 					// written as 4 bytes hex-encoded, giving eight hex digits.
-					byte[] nc = StringHelper.EncodeByCode(HexEncodingCode, StringHelper.ToBigEndian(++this.nonceCount, 4));
-					extraBuffer.AppendText(", nc=" + StringHelper.GetLatin1String(nc));
+					byte[] nc = StringHelper.Encode(HexEncodingCode, StringHelper.ToBigEndian(++this.nonceCount, 4));
+					extraBuffer.AppendText(", nc=" + StringHelper.GetString(nc));
 					string propCnonce = this.cnonce;
 					if (propCnonce.StartsWith("*", System.StringComparison.Ordinal))
 					{
-							propCnonce = StringHelper.SubstringStartingAt(propCnonce, 1);
+							propCnonce = StringHelper.Substring(propCnonce, 1);
 					}
 					// cnonce and nc are sent even when qop is empty, though the response then
 					// leaves them out of the hash.
@@ -297,7 +297,7 @@ namespace Ixvazo
 					{
 							extraBuffer.AppendText(", opaque=\"" + this.opaque + "\"");
 					}
-					return extraBuffer.GetString();
+					return extraBuffer.ToText();
 			}
 
 		/// <summary>
@@ -360,7 +360,7 @@ namespace Ixvazo
 									end--;
 							}
 					}
-					return StringHelper.SubstringBetween(original, start, end);
+					return StringHelper.Substring(original, start, end);
 			}
 
 		/// <summary>
@@ -371,10 +371,10 @@ namespace Ixvazo
 		/// <returns> encoded representation of digested results </returns>
 		private static string Digest(int algorithmCode, string msg)
 			{
-					byte[] digest = StringHelper.GetLatin1Bytes(msg);
-					digest = StringHelper.EncodeByCode(algorithmCode, digest);
-					digest = StringHelper.EncodeByCode(HexEncodingCode, digest);
-					return StringHelper.GetLatin1String(digest);
+					byte[] digest = StringHelper.GetBytes(msg);
+					digest = StringHelper.Encode(algorithmCode, digest);
+					digest = StringHelper.Encode(HexEncodingCode, digest);
+					return StringHelper.GetString(digest);
 			}
 
 		/// <summary>

@@ -46,7 +46,7 @@ namespace Ixvazo {
             }
 
             string msg = "\r\n==============================================================\r\n";
-            byte[] bytes = StringHelper.GetLatin1Bytes(msg);
+            byte[] bytes = StringHelper.GetBytes(msg);
 
             // At the start of the request (mode 0) or of the response (mode 1), a separator is
             // written when the recording already holds something. Other modes write nothing.
@@ -78,7 +78,7 @@ namespace Ixvazo {
         /// data are not used.
         /// </summary>
         public override void ForwardTriple(int index, string message, string data) {
-            client.WriteRecordedData(StringHelper.GetLatin1Bytes(message + "\r\n"));
+            client.WriteRecordedData(StringHelper.GetBytes(message + "\r\n"));
         }
 
         protected internal override void ResetTransferState() {
@@ -176,21 +176,21 @@ namespace Ixvazo {
 
             for (index = 0; index < groups.GetCount(); index++) {
                 RequestContext group = (RequestContext)groups.Get(index);
-                check.SetContent(group.GetViewName());
-                if (check.ByteCount() == 0) {
+                check.SetText(group.GetViewName());
+                if (check.GetLength() == 0) {
                     // Each entry is checked for owner login, default login and group name in that
                     // order, and the first empty one stops the whole run. Groups earlier in the
                     // list have already been added on the server by then.
                     throw new PgpException(909, "The OwnerLogin provided is invalid.");
                 }
 
-                check.SetContent(group.GetListName());
-                if (check.ByteCount() == 0) {
+                check.SetText(group.GetListName());
+                if (check.GetLength() == 0) {
                     throw new PgpException(909, "The DefaultLogin provided is invalid.");
                 }
 
-                check.SetContent(group.GetFolderPath());
-                if (check.ByteCount() == 0) {
+                check.SetText(group.GetFolderPath());
+                if (check.GetLength() == 0) {
                     throw new PgpException(909, "The group name provided is invalid.");
                 }
 
@@ -205,14 +205,14 @@ namespace Ixvazo {
                 SetXmlResponse("description", group.GetListItemId());
 
                 try {
-                    base.ParseLong(UserGroupServicePath.ToText());
+                    base.ParseLong(UserGroupServicePath.GetText());
                 } catch (PgpException se) {
                     TextBuffer message = new TextBuffer();
                     message.Add("Index: ");
-                    message.AddInt(index);
+                    message.Append(index);
                     message.Add(", Error: ");
                     message.Add(se.Message);
-                    throw new PgpException(909, message.ToText());
+                    throw new PgpException(909, message.GetText());
                 }
             }
 
@@ -233,16 +233,16 @@ namespace Ixvazo {
                 SetXmlResponse("groupName", group.GetFolderPath());
 
                 try {
-                    base.ParseLong(UserGroupServicePath.ToText());
+                    base.ParseLong(UserGroupServicePath.GetText());
                 } catch (PgpException se) {
                     TextBuffer message = new TextBuffer();
                     message.Add("Index: ");
-                    message.AddInt(index);
+                    message.Append(index);
                     message.Add(", Error: ");
                     // This message is built from se.N() instead of se.Message, which the other
                     // loops in this class use.
                     message.Add(se.GetErrorMessage());
-                    throw new PgpException(909, message.ToText());
+                    throw new PgpException(909, message.GetText());
                 }
             }
 
@@ -260,18 +260,18 @@ namespace Ixvazo {
                 SetXmlResponse("roleName", role.GetGroupName());
                 SetXmlResponse("description", role.GetTitle());
                 TextBuffer mask = new TextBuffer();
-                mask.AddNumber(role.GetMask());
-                SetXmlResponse("permissionMask", mask.ToText());
+                mask.Append(role.GetMask());
+                SetXmlResponse("permissionMask", mask.GetText());
 
                 try {
-                    base.ParseLong(UserGroupServicePath.ToText());
+                    base.ParseLong(UserGroupServicePath.GetText());
                 } catch (PgpException se) {
                     TextBuffer message = new TextBuffer();
                     message.Add("Index: ");
-                    message.AddInt(index);
+                    message.Append(index);
                     message.Add(", Error: ");
                     message.Add(se.Message);
-                    throw new PgpException(909, message.ToText());
+                    throw new PgpException(909, message.GetText());
                 }
             }
 
@@ -355,11 +355,11 @@ namespace Ixvazo {
                 case 12: {
                     // For position 12, an empty custom template stops the request before anything
                     // is sent.
-                    if (customWebTemplate.ByteCount() <= 0) {
+                    if (customWebTemplate.GetLength() <= 0) {
                         throw new PgpException(909, "If CustomSite is specified, the custom site template must be set using the CustomWebTemplate configuration");
                     }
 
-                    SetXmlResponse("WebTemplate", customWebTemplate.ToText());
+                    SetXmlResponse("WebTemplate", customWebTemplate.GetText());
                     break;
                 }
             }
@@ -369,7 +369,7 @@ namespace Ixvazo {
             SetXmlResponse("OwnerEmail", site.GetDisplayName());
             SetXmlResponse("PortalUrl", "");
             SetXmlResponse("PortalName", "");
-            base.ParseLong(AdminServicePath.ToText());
+            base.ParseLong(AdminServicePath.GetText());
         }
 
         public void SetTerminalModes(string groupName) {
@@ -402,8 +402,8 @@ namespace Ixvazo {
             SetXmlResponse("groupName", groupName);
             // The user collection is passed through AddXmlParameter rather than SetXmlResponse,
             // which suggests this parameter is sent as raw XML markup and not as plain text.
-            AddXmlParameter("usersInfoXml", usersXml.ToText());
-            base.ParseLong(UserGroupServicePath.ToText());
+            AddXmlParameter("usersInfoXml", usersXml.GetText());
+            base.ParseLong(UserGroupServicePath.GetText());
         }
 
         public void SetUserName2(string roleName) {
@@ -432,8 +432,8 @@ namespace Ixvazo {
             base.IsPlatformSecurityEnabled();
             BuildSoapAction("AddUserCollectionToRole", "directory/", response);
             SetXmlResponse("roleName", roleName);
-            AddXmlParameter("usersInfoXml", usersXml.ToText());
-            base.ParseLong(UserGroupServicePath.ToText());
+            AddXmlParameter("usersInfoXml", usersXml.GetText());
+            base.ParseLong(UserGroupServicePath.GetText());
         }
 
         public void Head(string groupName) {
@@ -442,7 +442,7 @@ namespace Ixvazo {
             base.IsPlatformSecurityEnabled();
             BuildSoapAction("RemoveGroup", "directory/", response);
             SetXmlResponse("groupName", groupName);
-            base.ParseLong(UserGroupServicePath.ToText());
+            base.ParseLong(UserGroupServicePath.GetText());
         }
 
         public void AddParameter(string roleName, string groupName) {
@@ -452,7 +452,7 @@ namespace Ixvazo {
             BuildSoapAction("RemoveGroupFromRole", "directory/", response);
             SetXmlResponse("roleName", roleName);
             SetXmlResponse("groupName", groupName);
-            base.ParseLong(UserGroupServicePath.ToText());
+            base.ParseLong(UserGroupServicePath.GetText());
         }
 
         public void ParseIntLenient(string roleName) {
@@ -461,7 +461,7 @@ namespace Ixvazo {
             base.IsPlatformSecurityEnabled();
             BuildSoapAction("RemoveRole", "directory/", response);
             SetXmlResponse("roleName", roleName);
-            base.ParseLong(UserGroupServicePath.ToText());
+            base.ParseLong(UserGroupServicePath.GetText());
         }
 
         public void SetMethodName(string url) {
@@ -470,7 +470,7 @@ namespace Ixvazo {
             base.IsPlatformSecurityEnabled();
             BuildSoapHeaders("DeleteSite", response);
             SetXmlResponse("Url", url);
-            base.ParseLong(AdminServicePath.ToText());
+            base.ParseLong(AdminServicePath.GetText());
         }
 
         public void ParseLong(string userLoginName) {
@@ -482,7 +482,7 @@ namespace Ixvazo {
             base.IsPlatformSecurityEnabled();
             BuildSoapAction(methodName, "directory/", response);
             SetXmlResponse("userLoginName", userLoginName);
-            base.ParseLong(UserGroupServicePath.ToText());
+            base.ParseLong(UserGroupServicePath.GetText());
         }
 
         public void AddHeader(string groupName, string userLoginName) {
@@ -492,7 +492,7 @@ namespace Ixvazo {
             BuildSoapAction("RemoveUserFromGroup", "directory/", response);
             SetXmlResponse("groupName", groupName);
             SetXmlResponse("userLoginName", userLoginName);
-            base.ParseLong(UserGroupServicePath.ToText());
+            base.ParseLong(UserGroupServicePath.GetText());
         }
 
         public void RemoveUserFromRole(string roleName, string userLoginName) {
@@ -502,7 +502,7 @@ namespace Ixvazo {
             BuildSoapAction("RemoveUserFromRole", "directory/", response);
             SetXmlResponse("roleName", roleName);
             SetXmlResponse("userLoginName", userLoginName);
-            base.ParseLong(UserGroupServicePath.ToText());
+            base.ParseLong(UserGroupServicePath.GetText());
         }
 
         public void ThrowPendingErrors() {
@@ -519,12 +519,12 @@ namespace Ixvazo {
             // earlier read are already gone.
             groups.Clear();
             BuildSoapAction(methodName, "directory/", response);
-            base.ParseLong(UserGroupServicePath.ToText());
-            path.SetContent(response.ToText());
+            base.ParseLong(UserGroupServicePath.GetText());
+            path.SetText(response.GetText());
             path.Add("/");
             path.Add(methodName);
             path.Add("/Groups");
-            SelectPath(path.ToText());
+            SelectPath(path.GetText());
             // The count is the number of nodes found by the path selected just above. A response
             // with no groups gives 0, so the list stays empty and the listener is not called.
             int count = GetNodeIndex();
@@ -532,18 +532,18 @@ namespace Ixvazo {
             // Each entry is selected by a 1-based position, so the first group is "…/Groups/[1]"
             // and the loop runs up to "[count]".
             for (index = 0; index < count; index++) {
-                path.SetContent(response.ToText());
+                path.SetText(response.GetText());
                 path.Add("/");
                 path.Add(methodName);
                 path.Add("/Groups/[");
-                path.AddInt(index + 1);
+                path.Append(index + 1);
                 path.Add("]");
-                SelectPath(path.ToText());
+                SelectPath(path.GetText());
                 RequestContext entry = new RequestContext();
                 groups.Add(entry);
                 // j() is expected to return the entry that was just added. Its fields are filled
                 // through this reference after Add.
-                RequestContext group = (RequestContext)groups.LastElement();
+                RequestContext group = (RequestContext)groups.GetLast();
                 group.SetWebUrl(SetServerCaKey("ID"));
                 group.SetFolderPath(SetServerCaKey("Name"));
                 group.SetListItemId(SetServerCaKey("Description"));
@@ -561,22 +561,22 @@ namespace Ixvazo {
             base.IsPlatformSecurityEnabled();
             roles.Clear();
             BuildSoapAction("GetRolesAndPermissionsForSite", "directory/", response);
-            base.ParseLong(UserGroupServicePath.ToText());
-            path.SetContent(response.ToText());
+            base.ParseLong(UserGroupServicePath.GetText());
+            path.SetText(response.GetText());
             // Unlike the group and user reads, this path does not repeat the method name.
             path.Add("/Roles/");
-            SelectPath(path.ToText());
+            SelectPath(path.GetText());
             int count = GetNodeIndex();
 
             for (index = 0; index < count; index++) {
-                path.SetContent(response.ToText());
+                path.SetText(response.GetText());
                 path.Add("/Roles/[");
-                path.AddInt(index + 1);
+                path.Append(index + 1);
                 path.Add("]");
-                SelectPath(path.ToText());
+                SelectPath(path.GetText());
                 PermissionMask entry = new PermissionMask();
                 roles.Add(entry);
-                PermissionMask role = (PermissionMask)roles.LastElement();
+                PermissionMask role = (PermissionMask)roles.GetLast();
                 TextBuffer permissions = new TextBuffer();
                 role.SetDescription(SetServerCaKey("ID"));
                 role.SetGroupName(SetServerCaKey("Name"));
@@ -585,11 +585,11 @@ namespace Ixvazo {
                 // other value, including an empty one, gives false.
                 role.SetFullControl(CompareIgnoreCase("True", SetServerCaKey("Hidden")) == 0);
                 role.SetOwnerName(SetServerCaKey("Type"));
-                permissions.SetContent(SetServerCaKey("BasePermissions"));
+                permissions.SetText(SetServerCaKey("BasePermissions"));
                 // A BasePermissions value containing "FullMask" is stored as -1, which has every
                 // bit of the long set. Any other text is converted with E(), so the mask holds all
                 // permissions only in the FullMask case.
-                role.SetMask(permissions.EqualTo("FullMask") ? -1L : permissions.ParseInt64());
+                role.SetMask(permissions.Equal("FullMask") ? -1L : permissions.ToLong());
                 NotifyRole(role.GetTitle(), role.IsFullControl(), role.GetDescription(), role.GetGroupName(), role.GetMask(), role.GetUserLogin());
             }
 
@@ -608,40 +608,40 @@ namespace Ixvazo {
             // The filters are checked in a fixed order: a group filter is used even when a role
             // filter is also set, and only with both empty are all users listed, either from the
             // site (siteType 0) or from the web.
-            if (groupFilter.ByteCount() > 0) {
+            if (groupFilter.GetLength() > 0) {
                 methodName = UsersFromGroupMethod;
                 // This parameter is set before BuildSoapAction is called, while every other
                 // request sets its parameters after that call. Whether it survives into the
                 // request depends on what BuildSoapAction does with parameters that are already
                 // set.
-                SetXmlResponse("groupName", groupFilter.ToText());
-            } else if (roleFilter.ByteCount() > 0) {
+                SetXmlResponse("groupName", groupFilter.GetText());
+            } else if (roleFilter.GetLength() > 0) {
                 methodName = UsersFromRoleMethod;
-                SetXmlResponse("roleName", roleFilter.ToText());
+                SetXmlResponse("roleName", roleFilter.GetText());
             } else {
                 methodName = siteType == 0 ? UsersFromSiteMethod : UsersFromWebMethod;
             }
 
             BuildSoapAction(methodName, "directory/", response);
-            base.ParseLong(UserGroupServicePath.ToText());
-            path.SetContent(response.ToText());
+            base.ParseLong(UserGroupServicePath.GetText());
+            path.SetText(response.GetText());
             path.Add("/");
             path.Add(methodName);
             path.Add("/Users");
-            SelectPath(path.ToText());
+            SelectPath(path.GetText());
             int count = GetNodeIndex();
 
             for (index = 0; index < count; index++) {
-                path.SetContent(response.ToText());
+                path.SetText(response.GetText());
                 path.Add("/");
                 path.Add(methodName);
                 path.Add("/Users/[");
-                path.AddInt(index + 1);
+                path.Append(index + 1);
                 path.Add("]");
-                SelectPath(path.ToText());
+                SelectPath(path.GetText());
                 ListSnapshot entry = new ListSnapshot();
                 users.Add(entry);
-                ListSnapshot user = (ListSnapshot)users.LastElement();
+                ListSnapshot user = (ListSnapshot)users.GetLast();
                 user.SetListTitle(SetServerCaKey("ID"));
                 user.SetListViewUrl(SetServerCaKey("Sid"));
                 user.SetListCreated(SetServerCaKey("Name"));
@@ -680,14 +680,14 @@ namespace Ixvazo {
                 SetXmlResponse("description", group.GetListItemId());
 
                 try {
-                    base.ParseLong(UserGroupServicePath.ToText());
+                    base.ParseLong(UserGroupServicePath.GetText());
                 } catch (PgpException se) {
                     TextBuffer message = new TextBuffer();
                     message.Add("Index: ");
-                    message.AddInt(index);
+                    message.Append(index);
                     message.Add(", Error: ");
                     message.Add(se.Message);
-                    throw new PgpException(909, message.ToText());
+                    throw new PgpException(909, message.GetText());
                 }
             }
 
@@ -710,18 +710,18 @@ namespace Ixvazo {
                 SetXmlResponse("roleName", base.GetLength(role.GetOwnerName()) == 0 ? role.GetGroupName() : role.GetOwnerName());
                 SetXmlResponse("description", role.GetTitle());
                 TextBuffer mask = new TextBuffer();
-                mask.AddNumber(role.GetMask());
-                SetXmlResponse("permissionMask", mask.ToText());
+                mask.Append(role.GetMask());
+                SetXmlResponse("permissionMask", mask.GetText());
 
                 try {
-                    base.ParseLong(UserGroupServicePath.ToText());
+                    base.ParseLong(UserGroupServicePath.GetText());
                 } catch (PgpException se) {
                     TextBuffer message = new TextBuffer();
                     message.Add("Index: ");
-                    message.AddInt(index);
+                    message.Append(index);
                     message.Add(", Error: ");
                     message.Add(se.Message);
-                    throw new PgpException(909, message.ToText());
+                    throw new PgpException(909, message.GetText());
                 }
             }
 
@@ -742,14 +742,14 @@ namespace Ixvazo {
                 SetXmlResponse("userNotes", user.GetListModified());
 
                 try {
-                    base.ParseLong(UserGroupServicePath.ToText());
+                    base.ParseLong(UserGroupServicePath.GetText());
                 } catch (PgpException se) {
                     TextBuffer message = new TextBuffer();
                     message.Add("Index: ");
-                    message.AddInt(index);
+                    message.Append(index);
                     message.Add(", Error: ");
                     message.Add(se.Message);
-                    throw new PgpException(909, message.ToText());
+                    throw new PgpException(909, message.GetText());
                 }
             }
 
@@ -764,21 +764,21 @@ namespace Ixvazo {
             groups.Clear();
             BuildSoapAction("GetGroupCollectionFromUser", "directory/", response);
             SetXmlResponse("userLoginName", userLoginName);
-            base.ParseLong(UserGroupServicePath.ToText());
-            path.SetContent(response.ToText());
+            base.ParseLong(UserGroupServicePath.GetText());
+            path.SetText(response.GetText());
             path.Add("/GetGroupCollectionFromUser/Groups/");
-            SelectPath(path.ToText());
+            SelectPath(path.GetText());
             int count = GetNodeIndex();
 
             for (int index = 0; index < count; index++) {
-                path.SetContent(response.ToText());
+                path.SetText(response.GetText());
                 path.Add("/GetGroupCollectionFromUser/Groups/[");
-                path.AddInt(index + 1);
+                path.Append(index + 1);
                 path.Add("]");
-                SelectPath(path.ToText());
+                SelectPath(path.GetText());
                 RequestContext entry = new RequestContext();
                 groups.Add(entry);
-                RequestContext group = (RequestContext)groups.LastElement();
+                RequestContext group = (RequestContext)groups.GetLast();
                 group.SetWebUrl(SetServerCaKey("ID"));
                 group.SetFolderPath(SetServerCaKey("Name"));
                 group.SetListItemId(SetServerCaKey("Description"));
@@ -798,29 +798,29 @@ namespace Ixvazo {
             roles.Clear();
             BuildSoapAction("GetRoleCollectionFromUser", "directory/", response);
             SetXmlResponse("userLoginName", userLoginName);
-            base.ParseLong(UserGroupServicePath.ToText());
-            path.SetContent(response.ToText());
+            base.ParseLong(UserGroupServicePath.GetText());
+            path.SetText(response.GetText());
             path.Add("/GetRoleCollectionFromUser/Roles/");
-            SelectPath(path.ToText());
+            SelectPath(path.GetText());
             int count = GetNodeIndex();
 
             for (int index = 0; index < count; index++) {
-                path.SetContent(response.ToText());
+                path.SetText(response.GetText());
                 path.Add("/GetRoleCollectionFromUser/Roles/[");
-                path.AddInt(index + 1);
+                path.Append(index + 1);
                 path.Add("]");
-                SelectPath(path.ToText());
+                SelectPath(path.GetText());
                 PermissionMask entry = new PermissionMask();
                 roles.Add(entry);
-                PermissionMask role = (PermissionMask)roles.LastElement();
+                PermissionMask role = (PermissionMask)roles.GetLast();
                 TextBuffer permissions = new TextBuffer();
                 role.SetDescription(SetServerCaKey("ID"));
                 role.SetGroupName(SetServerCaKey("Name"));
                 role.SetTitle(SetServerCaKey("Description"));
                 role.SetFullControl(CompareIgnoreCase("True", SetServerCaKey("Hidden")) == 0);
                 role.SetOwnerName(SetServerCaKey("Type"));
-                permissions.SetContent(SetServerCaKey("BasePermissions"));
-                role.SetMask(permissions.EqualTo("FullMask") ? -1L : permissions.ParseInt64());
+                permissions.SetText(SetServerCaKey("BasePermissions"));
+                role.SetMask(permissions.Equal("FullMask") ? -1L : permissions.ToLong());
                 NotifyRole(role.GetTitle(), role.IsFullControl(), role.GetDescription(), role.GetGroupName(), role.GetMask(), role.GetUserLogin());
             }
 
@@ -835,29 +835,29 @@ namespace Ixvazo {
             roles.Clear();
             BuildSoapAction("GetRoleCollectionFromGroup", "directory/", response);
             SetXmlResponse("groupName", groupName);
-            base.ParseLong(UserGroupServicePath.ToText());
-            path.SetContent(response.ToText());
+            base.ParseLong(UserGroupServicePath.GetText());
+            path.SetText(response.GetText());
             path.Add("/GetRoleCollectionFromGroup/Roles/");
-            SelectPath(path.ToText());
+            SelectPath(path.GetText());
             int count = GetNodeIndex();
 
             for (int index = 0; index < count; index++) {
-                path.SetContent(response.ToText());
+                path.SetText(response.GetText());
                 path.Add("/GetRoleCollectionFromGroup/Roles/[");
-                path.AddInt(index + 1);
+                path.Append(index + 1);
                 path.Add("]");
-                SelectPath(path.ToText());
+                SelectPath(path.GetText());
                 PermissionMask entry = new PermissionMask();
                 roles.Add(entry);
-                PermissionMask role = (PermissionMask)roles.LastElement();
+                PermissionMask role = (PermissionMask)roles.GetLast();
                 TextBuffer permissions = new TextBuffer();
                 role.SetDescription(SetServerCaKey("ID"));
                 role.SetGroupName(SetServerCaKey("Name"));
                 role.SetTitle(SetServerCaKey("Description"));
                 role.SetFullControl(CompareIgnoreCase("True", SetServerCaKey("Hidden")) == 0);
                 role.SetOwnerName(SetServerCaKey("Type"));
-                permissions.SetContent(SetServerCaKey("BasePermissions"));
-                role.SetMask(permissions.EqualTo("FullMask") ? -1L : permissions.ParseInt64());
+                permissions.SetText(SetServerCaKey("BasePermissions"));
+                role.SetMask(permissions.Equal("FullMask") ? -1L : permissions.ToLong());
                 NotifyRole(role.GetTitle(), role.IsFullControl(), role.GetDescription(), role.GetGroupName(), role.GetMask(), role.GetUserLogin());
             }
 
@@ -899,15 +899,15 @@ namespace Ixvazo {
         protected internal override string ApplyConfigProperty(ConfigProperty property) {
             if (property.IsNamed("UserGroup")) {
                 if (property.IsValueless()) {
-                    return groupFilter.ToText();
+                    return groupFilter.GetText();
                 }
-                groupFilter.SetContent(property.GetValue());
+                groupFilter.SetText(property.GetRawValue());
                 return "";
             } else if (property.IsNamed("UserRole")) {
                 if (property.IsValueless()) {
-                    return roleFilter.ToText();
+                    return roleFilter.GetText();
                 }
-                roleFilter.SetContent(property.GetValue());
+                roleFilter.SetText(property.GetRawValue());
                 return "";
             } else {
                 return base.ApplyConfigProperty(property);
@@ -955,8 +955,8 @@ namespace Ixvazo {
 
         public SiteRequestOptions(string key, string third) {
             valid = true;
-            keyText.SetContent(key);
-            thirdValue.SetContent(third);
+            keyText.SetText(key);
+            thirdValue.SetText(third);
             flagged = false;
             sizeLimit = 0;
             allowsOverwrite = false;
@@ -969,9 +969,9 @@ namespace Ixvazo {
 
         public SiteRequestOptions(string key, string third, string second) {
             valid = true;
-            keyText.SetContent(key);
-            thirdValue.SetContent(third);
-            secondValue.SetContent(second);
+            keyText.SetText(key);
+            thirdValue.SetText(third);
+            secondValue.SetText(second);
             flagged = false;
             sizeLimit = 0;
             allowsOverwrite = false;
@@ -984,8 +984,8 @@ namespace Ixvazo {
 
         public SiteRequestOptions(string key, string third, bool overwrite) {
             valid = true;
-            keyText.SetContent(key);
-            thirdValue.SetContent(third);
+            keyText.SetText(key);
+            thirdValue.SetText(third);
             allowsOverwrite = overwrite;
             flagged = false;
             sizeLimit = 0;
@@ -998,9 +998,9 @@ namespace Ixvazo {
 
         public SiteRequestOptions(string key, string third, string second, bool overwrite) {
             valid = true;
-            keyText.SetContent(key);
-            thirdValue.SetContent(third);
-            secondValue.SetContent(second);
+            keyText.SetText(key);
+            thirdValue.SetText(third);
+            secondValue.SetText(second);
             allowsOverwrite = overwrite;
             flagged = false;
             sizeLimit = 0;
@@ -1016,15 +1016,15 @@ namespace Ixvazo {
         }
 
         public string GetFirstValue() {
-            return firstValue.ToText();
+            return firstValue.GetText();
         }
 
         public string GetSecondValue() {
-            return secondValue.ToText();
+            return secondValue.GetText();
         }
 
         public string GetThirdValue() {
-            return thirdValue.ToText();
+            return thirdValue.GetText();
         }
 
         public bool IsFlagged() {
@@ -1036,7 +1036,7 @@ namespace Ixvazo {
         }
 
         public string GetKeyText() {
-            return keyText.ToText();
+            return keyText.GetText();
         }
 
         public bool AllowsOverwrite() {
@@ -1044,7 +1044,7 @@ namespace Ixvazo {
         }
 
         public string GetNoteText() {
-            return noteText.ToText();
+            return noteText.GetText();
         }
 
         public bool IsAdmin() {
@@ -1064,7 +1064,7 @@ namespace Ixvazo {
         }
 
         public string GetExtraText() {
-            return this.extraText.ToText();
+            return this.extraText.GetText();
         }
 
         public bool HasExplicitSiteAdmin() {
@@ -1072,26 +1072,26 @@ namespace Ixvazo {
         }
 
         public string GetCodeText() {
-            return codeText.ToText();
+            return codeText.GetText();
         }
 
         public string GetFooterText() {
-            return this.footerText.ToText();
+            return this.footerText.GetText();
         }
 
         public void SetFirstValue(string value) {
             valid = true;
-            firstValue.SetContent(value);
+            firstValue.SetText(value);
         }
 
         public void SetSecondValue(string value) {
             valid = true;
-            secondValue.SetContent(value);
+            secondValue.SetText(value);
         }
 
         public void SetThirdValue(string value) {
             valid = true;
-            thirdValue.SetContent(value);
+            thirdValue.SetText(value);
         }
 
         public void SetFlagged(bool value) {
@@ -1106,7 +1106,7 @@ namespace Ixvazo {
 
         public void SetKeyText(string value) {
             valid = true;
-            keyText.SetContent(value);
+            keyText.SetText(value);
         }
 
         public void SetAllowsOverwrite(bool value) {
@@ -1118,7 +1118,7 @@ namespace Ixvazo {
             // Any non-empty note marks the options as not valid, and an empty note marks them
             // valid. A null value throws here, in MeasureLength, before anything is stored.
             valid = MeasureLength(value) == 0;
-            noteText.SetContent(value);
+            noteText.SetText(value);
         }
 
         public void SetAdmin(bool value) {
@@ -1148,7 +1148,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetPendingValue(string value) {
             valid = true;
-            pendingValue.SetContent(value);
+            pendingValue.SetText(value);
         }
 
         public void SetRetryCount(int value) {
@@ -1158,17 +1158,17 @@ namespace Ixvazo {
 
         public void SetExtraText(string value) {
             valid = true;
-            this.extraText.SetContent(value);
+            this.extraText.SetText(value);
         }
 
         public void SetCodeText(string value) {
             valid = true;
-            codeText.SetContent(value);
+            codeText.SetText(value);
         }
 
         public void SetFooterText(string value) {
             valid = true;
-            this.footerText.SetContent(value);
+            this.footerText.SetText(value);
         }
 
         public int MeasureLength(string value) {
@@ -1181,15 +1181,15 @@ namespace Ixvazo {
         /// </summary>
         public System.Object Clone() {
             SiteRequestOptions copy = (SiteRequestOptions)this.MemberwiseClone();
-            copy.firstValue = new TextBuffer(firstValue.ToText());
-            copy.secondValue = new TextBuffer(secondValue.ToText());
-            copy.thirdValue = new TextBuffer(thirdValue.ToText());
-            copy.keyText = new TextBuffer(keyText.ToText());
-            copy.pendingValue = new TextBuffer(pendingValue.ToText());
-            copy.noteText = new TextBuffer(noteText.ToText());
-            copy.extraText = new TextBuffer(extraText.ToText());
-            copy.codeText = new TextBuffer(codeText.ToText());
-            copy.footerText = new TextBuffer(footerText.ToText());
+            copy.firstValue = new TextBuffer(firstValue.GetText());
+            copy.secondValue = new TextBuffer(secondValue.GetText());
+            copy.thirdValue = new TextBuffer(thirdValue.GetText());
+            copy.keyText = new TextBuffer(keyText.GetText());
+            copy.pendingValue = new TextBuffer(pendingValue.GetText());
+            copy.noteText = new TextBuffer(noteText.GetText());
+            copy.extraText = new TextBuffer(extraText.GetText());
+            copy.codeText = new TextBuffer(codeText.GetText());
+            copy.footerText = new TextBuffer(footerText.GetText());
             return copy;
         }
     }

@@ -76,9 +76,9 @@ namespace Ixvazo
 			// the last slot; then the window advances by step times the window length.
 			if (this.position == this.sieve.Length)
 			{
-				this.start = this.start.Plus(this.step.Times(BigIntegerValue.FromLong((long)this.sieve.Length)));
+				this.start = this.start.Add(this.step.Multiply(BigIntegerValue.ValueOf((long)this.sieve.Length)));
 				// Returns null once the next window would start beyond end.
-				if (this.start.CompareWith(this.end) > 0)
+				if (this.start.CompareTo(this.end) > 0)
 				{
 					return null;
 				}
@@ -89,8 +89,8 @@ namespace Ixvazo
 			else
 			{
 				this.position++;
-				BigIntegerValue offset = this.step.Times(BigIntegerValue.FromLong((long)(this.position - 1)));
-				return this.start.Plus(offset);
+				BigIntegerValue offset = this.step.Multiply(BigIntegerValue.ValueOf((long)(this.position - 1)));
+				return this.start.Add(offset);
 			}
 		}
 
@@ -101,13 +101,13 @@ namespace Ixvazo
 				throw new CryptoException2("m_Step should not be ZERO.");
 			}
 			// Window size is (end - start) / step + 1 terms, capped at 32768.
-			int size = this.end.Minus(this.start).DividedBy(this.step).Plus(BigIntegerValue.One).ToInt32();
+			int size = this.end.Subtract(this.start).Divide(this.step).Add(BigIntegerValue.One).IntValue();
 			size = ((size < 32768) ? size : 32768);
 			this.sieve = new bool[size];
 			for (int i = 0; i < 3511; i++)
 			{
-				BigIntegerValue inverse = this.step.ModularInverse(BigIntegerValue.FromLong((long)this.primes[i]));
-				this.MarkMultiples(this.sieve, this.primes[i], this.start, this.step, inverse.ToInt32());
+				BigIntegerValue inverse = this.step.ModInverse(BigIntegerValue.ValueOf((long)this.primes[i]));
+				this.MarkMultiples(this.sieve, this.primes[i], this.start, this.step, inverse.IntValue());
 			}
 		}
 
@@ -115,14 +115,14 @@ namespace Ixvazo
 		{
 			if (inverse > 0)
 			{
-				BigIntegerValue remainder = first.Modulo(BigIntegerValue.FromLong((long)prime));
-				int index = (prime - remainder.ToInt32()) * inverse % prime;
+				BigIntegerValue remainder = first.Mod(BigIntegerValue.ValueOf((long)prime));
+				int index = (prime - remainder.IntValue()) * inverse % prime;
 				// For a start value of one 32-bit word, a term equal to the prime itself would be
 				// marked; skipping ahead one prime keeps that prime from being sieved out.
-				if ((first.GetBitLength() + 31) / 32 <= 1)
+				if ((first.BitLength() + 31) / 32 <= 1)
 				{
-					BigIntegerValue offset = increment.Times(BigIntegerValue.FromLong((long)index));
-					if (first.Plus(offset).ToInt32() == prime)
+					BigIntegerValue offset = increment.Multiply(BigIntegerValue.ValueOf((long)index));
+					if (first.Add(offset).IntValue() == prime)
 					{
 						index += prime;
 					}

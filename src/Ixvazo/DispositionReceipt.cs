@@ -33,7 +33,7 @@ namespace Ixvazo
         internal DispositionReceipt(string contentType, byte[] body, bool decode)
         {
             // Decoding is skipped when it is turned off or when there are no headers.
-            if (decode && !StringHelper.IsEmptyOrNull(contentType))
+            if (decode && !StringHelper.IsEmpty(contentType))
             {
                 ObjectList headerList = new ObjectList();
                 HeaderBlock.ParseInto(headerList, contentType);
@@ -73,7 +73,7 @@ namespace Ixvazo
                 ObjectList contentHeaders = new ObjectList();
                 HeaderBlock.ParseInto(contentHeaders, content);
                 string type = SmimeMessage.FormatHeaderCollection(contentHeaders, "Content-Type");
-                ObjectList parameters = MimeParameter.ParseParameters(StringHelper.SubstringStartingAt(type, type.IndexOf(";", StringComparison.Ordinal) + 1));
+                ObjectList parameters = MimeParameter.ParseParameters(StringHelper.Substring(type, type.IndexOf(";", StringComparison.Ordinal) + 1));
                 for (int i = 0; i < parameters.GetCount(); i++)
                 {
                     MimeParameter parameter = (MimeParameter)parameters.Get(i);
@@ -94,7 +94,7 @@ namespace Ixvazo
                 // Only the first text part and the first disposition-notification part are kept.
                 if (mp.GetPart(i).GetMediaType().ToLower(CultureInfo.InvariantCulture).StartsWith("text/", StringComparison.Ordinal))
                 {
-                    textPart = StringHelper.GetLatin1String(mp.GetPart(i).GetData());
+                    textPart = StringHelper.GetString(mp.GetPart(i).GetData());
                     break;
                 }
             }
@@ -102,7 +102,7 @@ namespace Ixvazo
             {
                 if (mp.GetPart(i).GetMediaType().ToLower(CultureInfo.InvariantCulture).Equals("message/disposition-notification"))
                 {
-                    dispositionNotification = StringHelper.GetLatin1String(mp.GetPart(i).GetData());
+                    dispositionNotification = StringHelper.GetString(mp.GetPart(i).GetData());
                     break;
                 }
             }
@@ -124,7 +124,7 @@ namespace Ixvazo
             if (orig.StartsWith("<", StringComparison.Ordinal))
                 origEnd--;
 
-            originalMessageId = StringHelper.SubstringBetween(orig, origStart, origEnd);
+            originalMessageId = StringHelper.Substring(orig, origStart, origEnd);
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace Ixvazo
 
         public void SetDataRange(byte[] buffer, int offset, int length)
         {
-            data = StringHelper.CopyBytes(buffer, offset, length);
+            data = StringHelper.CopyRange(buffer, offset, length);
         }
 
         public string GetDispositionNotification()
@@ -241,7 +241,7 @@ namespace Ixvazo
         private void LoadHeaders()
         {
             headers.Clear();
-            if (StringHelper.IsEmptyOrNull(content))
+            if (StringHelper.IsEmpty(content))
                 return;
             HeaderBlock.ParseInto(headers, content);
         }

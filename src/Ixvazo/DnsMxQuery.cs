@@ -108,7 +108,7 @@ namespace Ixvazo
 			mailExchanger = "";
 			errorText = "";
 			lastQuery = query; // save last query
-			queryBytes = StringHelper.GetLatin1Bytes(query);
+			queryBytes = StringHelper.GetBytes(query);
 			start = query.LastIndexOf('@') + 1;
 			// 12-byte header, name labels plus their length bytes and a terminating zero, then 4
 			// bytes for type and class. For "example.com": 12 + 13 + 4 = 29 = 13 + 11 + 5.
@@ -290,7 +290,7 @@ namespace Ixvazo
 					// pointer and not past the name it refers to.
 					if (next == 0)
 						next = index + 2;
-					index = StringHelper.ReadIntBigEndian(packet, index, 2) & 0x3fff;
+					index = StringHelper.ToInt32(packet, index, 2) & 0x3fff;
 				}
 				else
 				{
@@ -299,7 +299,7 @@ namespace Ixvazo
 						return packet.Length;
 					if (name.Length > 0)
 						name.AppendChar('.');
-					name.AppendText(StringHelper.GetLatin1String(packet, index + 1, labelLength));
+					name.AppendText(StringHelper.ToText(packet, index + 1, labelLength));
 					index += labelLength + 1;
 				}
 			}
@@ -319,7 +319,7 @@ namespace Ixvazo
 			TextBuffer2 queryName = new TextBuffer2();
 			if (packet.Length < 12)
 				return;
-			int id = StringHelper.ReadIntBigEndian(packet, 0, 2);
+			int id = StringHelper.ToInt32(packet, 0, 2);
 			// The low four bits of the fourth byte carry the DNS response code.
 			int responseCode = packet[3] & 0x0f;
 			int offset = 12;
@@ -360,19 +360,19 @@ namespace Ixvazo
 				ParseName(packet, offset, queryName);
 				// Any error reply is still passed on, which clears the pending id and wakes the
 				// waiting caller.
-				OnResponse(id, queryName.GetString(), "", 0, 0, responseCode, errorText, flag);
+				OnResponse(id, queryName.ToText(), "", 0, 0, responseCode, errorText, flag);
 				return ;
 			}
 			{
-				int questionCount = StringHelper.ReadIntBigEndian(packet, 4, 2);
-				int answerCount = StringHelper.ReadIntBigEndian(packet, 6, 2);
-				int authorityCount = StringHelper.ReadIntBigEndian(packet, 8, 2);
-				int additionalCount = StringHelper.ReadIntBigEndian(packet, 10, 2);
+				int questionCount = StringHelper.ToInt32(packet, 4, 2);
+				int answerCount = StringHelper.ToInt32(packet, 6, 2);
+				int authorityCount = StringHelper.ToInt32(packet, 8, 2);
+				int additionalCount = StringHelper.ToInt32(packet, 10, 2);
 				if (answerCount == 0)
 				{
 					errorText = "No mail servers were found.";
 					// No answers is reported with code 0x64, apart from the DNS codes 0 to 5.
-					OnResponse(id, queryName.GetString(), "", 0, 0, 0x64, errorText, flag);
+					OnResponse(id, queryName.ToText(), "", 0, 0, 0x64, errorText, flag);
 					return ;
 				}
 				int i;
@@ -390,13 +390,13 @@ namespace Ixvazo
 					// short packet ends the loop.
 					if (offset + 10 > packet.Length)
 						break;
-					int type = StringHelper.ReadIntBigEndian(packet, offset, 2);
+					int type = StringHelper.ToInt32(packet, offset, 2);
 					offset += 2;
-					int recordClass = StringHelper.ReadIntBigEndian(packet, offset, 2);
+					int recordClass = StringHelper.ToInt32(packet, offset, 2);
 					offset += 2;
-					int ttl = StringHelper.ReadIntBigEndian(packet, offset, 4);
+					int ttl = StringHelper.ToInt32(packet, offset, 4);
 					offset += 4;
-					int dataLength = StringHelper.ReadIntBigEndian(packet, offset, 2);
+					int dataLength = StringHelper.ToInt32(packet, offset, 2);
 					offset += 2;
 					if (offset + dataLength > packet.Length)
 						break;
@@ -404,17 +404,17 @@ namespace Ixvazo
 					// data length.
 					if (type == 15 && recordClass == 1 && dataLength >= 2)
 					{
-						int preference = StringHelper.ReadIntBigEndian(packet, offset, 2);
+						int preference = StringHelper.ToInt32(packet, offset, 2);
 						answerName = new TextBuffer2();
 						ParseName(packet, offset + 2, answerName);
 						// A lower preference is better; on a tie the first record wins.
 						if (preference < bestPreference)
 						{
 							bestPreference = preference;
-							best = answerName.GetString();
+							best = answerName.ToText();
 						}
 						found = true;
-						OnResponse(id, queryName.GetString(), answerName.GetString(), preference, ttl, responseCode, "OK", flag);
+						OnResponse(id, queryName.ToText(), answerName.ToText(), preference, ttl, responseCode, "OK", flag);
 					}
 					offset += dataLength;
 				}
@@ -422,7 +422,7 @@ namespace Ixvazo
 				if (!found)
 				{
 					errorText = "No mail servers were found.";
-					OnResponse(id, queryName.GetString(), "", 0, 0, 0x64, errorText, flag);
+					OnResponse(id, queryName.ToText(), "", 0, 0, 0x64, errorText, flag);
 					return ;
 				}
 				errorText = "OK";
@@ -457,7 +457,7 @@ namespace Ixvazo
 			if (command == pendingRequestId)
 			{
 				pendingRequestId = 0; // return to idle state
-				DictionaryHelper.NotifyAll(SyncLock);
+				DictionaryHelper.Commit(SyncLock);
 			}
 			if (eventSink != null)
 				eventSink.Notify(command, query, result, preference, ttl, errorNumber, description, flag);

@@ -164,7 +164,7 @@ namespace Ixvazo
 			}
 
 			// Store the specified address.
-			if (!StringHelper.IsEmptyOrNull(StringAddress) && StringAddress.ToLower(CultureInfo.InvariantCulture).StartsWith("https://", System.StringComparison.Ordinal))
+			if (!StringHelper.IsEmpty(StringAddress) && StringAddress.ToLower(CultureInfo.InvariantCulture).StartsWith("https://", System.StringComparison.Ordinal))
 			{
 				dnsDoHServer = StringAddress;
 				return;
@@ -197,7 +197,7 @@ namespace Ixvazo
 				String errStr = "Invalid record index (out of range).";
 				throw new PgpException(ErrorRecordIndex, errStr);
 			}
-			return StringHelper.GetLatin1String(((DnsRecord)rs.Get(vIndex)).GetFieldDataByName(vKey));
+			return StringHelper.GetString(((DnsRecord)rs.Get(vIndex)).GetFieldDataByName(vKey));
 		}
 
 		public void SetQueryType(int type)
@@ -414,7 +414,7 @@ namespace Ixvazo
 					WaitTransport();
 				}
 				ClearResults();
-				queryName = StringHelper.EmptyIfNull(name);
+				queryName = StringHelper.NormalizePath(name);
 				// An empty name closes the connection and sends nothing.
 				if (queryName.Length == 0)
 				{
@@ -443,25 +443,25 @@ namespace Ixvazo
 				// This is the 12-byte header: ID high and low, flags with RD in the low bit of the
 				// first flag byte, QDCOUNT = 1, and zero for the other counts.
 				ByteBuffer2 packet = new ByteBuffer2();
-				packet.AddByte((byte)((RequestId & 65280) >> 8));
-				packet.AddByte((byte)(RequestId & 255));
-				packet.AddByte((byte)(dnsRecurse ? 1 : 0));
-				packet.AddByte(0);
-				packet.AddByte(0);
-				packet.AddByte(1);
-				packet.AddByte(0);
-				packet.AddByte(0);
-				packet.AddByte(0);
-				packet.AddByte(0);
-				packet.AddByte(0);
-				packet.AddByte(0);
+				packet.Append((byte)((RequestId & 65280) >> 8));
+				packet.Append((byte)(RequestId & 255));
+				packet.Append((byte)(dnsRecurse ? 1 : 0));
+				packet.Append(0);
+				packet.Append(0);
+				packet.Append(1);
+				packet.Append(0);
+				packet.Append(0);
+				packet.Append(0);
+				packet.Append(0);
+				packet.Append(0);
+				packet.Append(0);
 				// The position is an int, so long names do not wrap it. Each label
 				// length is written as a single byte.
 				int pos = 0;
-				byte[] nameBytes = StringHelper.GetLatin1Bytes(queryName);
+				byte[] nameBytes = StringHelper.GetBytes(queryName);
 				if (useIDNs && !StringHelper.IsAscii(queryName))
 				{
-					nameBytes = StringHelper.GetLatin1Bytes(StringHelper.ToAsciiHostName(queryName));
+					nameBytes = StringHelper.GetBytes(StringHelper.ToAsciiHostName(queryName));
 				}
 				// Splits on '.' (46) and writes each label as a length followed by its bytes. For
 				// example, "a.bc" becomes 1 'a' 2 'b' 'c'. A trailing dot produces no empty label.
@@ -471,8 +471,8 @@ namespace Ixvazo
 					for (; pos < nameBytes.Length && nameBytes[pos] != 46; pos++)
 					{
 					}
-					packet.AddByte((byte)(pos - start));
-					packet.AppendBetween(nameBytes, start, pos);
+					packet.Append((byte)(pos - start));
+					packet.Append(nameBytes, start, pos);
 					if (pos < nameBytes.Length)
 					{
 						pos++;
@@ -480,17 +480,17 @@ namespace Ixvazo
 				}
 				// The root label 0 ends the name. It is followed by QTYPE (high byte 0, so only
 				// types up to 255 fit) and QCLASS IN = 1.
-				packet.AddByte(0);
-				packet.AddByte(0);
-				packet.AddByte((byte)queryCode);
-				packet.AddByte(0);
-				packet.AddByte(1);
+				packet.Append(0);
+				packet.Append(0);
+				packet.Append((byte)queryCode);
+				packet.Append(0);
+				packet.Append(1);
 				// The ID is advanced and kept within 15 bits. For example, 32767 becomes 0.
 				RequestId++;
 				RequestId &= 32767;
 				StartTransportClock();
 				((ExpectSession)ourTcpClient).StartTimeoutClock();
-				SendRequest(packet.CopyContents());
+				SendRequest(packet.ToByteArray());
 				// Waits for a response only when a timeout is set. With a timeout of 0 the call
 				// returns right after sending.
 				if (GetTimeoutSeconds() > 0)
@@ -507,15 +507,15 @@ namespace Ixvazo
 		{
 			// A section name that is not recognized falls back to additional (2).
 			int source = 2;
-			if (StringHelper.EqualsIgnoringCase("additional", section))
+			if (StringHelper.EqualsIgnoreCase("additional", section))
 			{
 				source = 2;
 			}
-			else if (StringHelper.EqualsIgnoringCase("authority", section))
+			else if (StringHelper.EqualsIgnoreCase("authority", section))
 			{
 				source = 1;
 			}
-			else if (StringHelper.EqualsIgnoringCase("answer", section))
+			else if (StringHelper.EqualsIgnoreCase("answer", section))
 			{
 				source = 0;
 			}
@@ -553,7 +553,7 @@ namespace Ixvazo
 			{
 				for (int i = 0; i < 4; i++)
 				{
-					result = StringHelper.wI(parts.ReadNextToken()).ToString() + "." + result;
+					result = StringHelper.wI(parts.NextToken()).ToString() + "." + result;
 				}
 				result += "in-addr.arpa";
 			}
@@ -563,7 +563,7 @@ namespace Ixvazo
 			}
 			if (result.Length == 0)
 			{
-				string[] groups = StringHelper.SplitOnAny(address, ":", true, true);
+				string[] groups = StringHelper.Split(address, ":", true, true);
 				try
 				{
 					int filled = 0;
@@ -666,8 +666,8 @@ namespace Ixvazo
 			for (int i = 0; i < nodes.CountChildren(); i++)
 			{
 				JsonNode item = nodes.GetChildAt(i);
-				int ttl = (int)StringHelper.ParseInt64(item.FindFirstByName("TTL").GetKey());
-				int type = (int)StringHelper.ParseInt64(item.FindFirstByName("type").GetKey());
+				int ttl = (int)StringHelper.ParseLong(item.FindFirstByName("TTL").GetKey());
+				int type = (int)StringHelper.ParseLong(item.FindFirstByName("type").GetKey());
 				DnsRecord record = new DnsRecord(StringHelper.TrimTrailing(item.FindFirstByName("name").GetKey(), new char[] { '.' }), type, ttl, item.FindFirstByName("data").GetKey());
 				if (section.Equals("ANSWERS"))
 					responseSet[0].Add(record);
@@ -693,7 +693,7 @@ namespace Ixvazo
 
 				responseText = "OK";
 				JsonWriter parser = new JsonWriter(this, SyncLock);
-				parser.SetInputText(StringHelper.GetLatin1String(bytesRec));
+				parser.SetInputText(StringHelper.GetString(bytesRec));
 				parser.SetUseMasterThread(true);
 				parser.SetStringProcessingOptions(1);
 				parser.ProcessInput();
@@ -962,7 +962,7 @@ namespace Ixvazo
 				}
 
 				// Wakes threads that are waiting on SyncLock in SendQuery.
-				DictionaryHelper.NotifyAll(SyncLock);
+				DictionaryHelper.Commit(SyncLock);
 			}
 		}
 
@@ -975,7 +975,7 @@ namespace Ixvazo
 
 		private int dnsReadName(ByteBuffer2 packet, int p, ByteBuffer2 rbuf)
 		{
-			rbuf.ClearContent();
+			rbuf.Clear();
 			return (_dnsReadName(packet, p, rbuf));
 		}
 
@@ -985,7 +985,7 @@ namespace Ixvazo
 		/// </summary>
 		private int _dnsReadName(ByteBuffer2 packet, int p, ByteBuffer2 rbuf)
 		{
-			byte[] pd = packet.CopyContents();
+			byte[] pd = packet.ToByteArray();
 			int length = Math.Min(packet.GetLength(), pd.Length);
 			int nameStart = p;
 			int next = -1;
@@ -1026,9 +1026,9 @@ namespace Ixvazo
 				}
 				if (rbuf.GetLength() > 0)
 				{
-					rbuf.AddByte(46);
+					rbuf.Append(46);
 				}
-				rbuf.AppendBetween(pd, p + 1, end);
+				rbuf.Append(pd, p + 1, end);
 				p = end;
 			}
 
@@ -1074,7 +1074,7 @@ namespace Ixvazo
 			if (property.IsNamed("DNSProtocolLog"))
 			{
 				if (property.IsValueless())
-					return ourDebugTracker.GetString();
+					return ourDebugTracker.ToText();
 				else
 					m_eDebug = property.GetBooleanValue();
 			}

@@ -216,7 +216,7 @@ namespace Ixvazo
 			try
 			{
 				// Decodes with the same archive.GetEncodingName() value that AppendText uses to encode.
-				return TextEncoder.Decode(((JarEntry)archive.GetEntries()[index]).GetDataBytes(), archive.GetEncodingName());
+				return TextEncoder.GetString(((JarEntry)archive.GetEntries()[index]).GetDataBytes(), archive.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -240,7 +240,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((JarEntry)archive.GetEntries()[index]).SetDataBytes(StringHelper.CopyBytes(data, offset, length));
+				((JarEntry)archive.GetEntries()[index]).SetDataBytes(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -251,7 +251,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((JarEntry)archive.GetEntries()[index]).SetDataBytes(StringHelper.GetLatin1Bytes(text));
+				((JarEntry)archive.GetEntries()[index]).SetDataBytes(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -289,7 +289,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				archive.WriteRaw(StringHelper.CopyBytes(data, offset, length));
+				archive.WriteRaw(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -301,7 +301,7 @@ namespace Ixvazo
 			try
 			{
 				// Encodes with archive.GetEncodingName(), matching GetDecodedAt.
-				archive.WriteRaw(TextEncoder.Encode(text, archive.GetEncodingName()));
+				archive.WriteRaw(TextEncoder.GetBytes(text, archive.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{

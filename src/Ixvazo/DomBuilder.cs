@@ -99,7 +99,7 @@ namespace Ixvazo
                 return;
             }
             WriteInt(stream, text.Length);
-            byte[] bytes = StringHelper.GetLatin1Bytes(text);
+            byte[] bytes = StringHelper.GetBytes(text);
             stream.bJ(bytes, 0, bytes.Length);
         }
 

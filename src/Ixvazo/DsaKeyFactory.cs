@@ -59,16 +59,16 @@ namespace Ixvazo {
                 // Writes the p, q and g INTEGERs in that order. The algorithm writer wraps them in
                 // a SEQUENCE, which becomes the algorithm parameters.
                 BerCodec group = new BerCodec();
-                group.WriteTaggedBytes(parameters.Prime().ToSignedBytes(), 2);
-                group.WriteTaggedBytes(parameters.Subprime().ToSignedBytes(), 2);
-                group.WriteTaggedBytes(parameters.Generator().ToSignedBytes(), 2);
+                group.WriteTaggedBytes(parameters.Prime().ToByteArray(), 2);
+                group.WriteTaggedBytes(parameters.Subprime().ToByteArray(), 2);
+                group.WriteTaggedBytes(parameters.Generator().ToByteArray(), 2);
                 byte[] groupBytes = group.GetEncodedBytes();
                 BerCodec algorithm = new BerCodec();
                 algorithm.WriteObjectId("1.2.840.10040.4.1");
                 algorithm.WriteTaggedBytes(groupBytes, 48);
                 byte[] algorithmBytes = algorithm.GetEncodedBytes();
                 BerCodec key = new BerCodec();
-                key.WriteTaggedBytes(publicValue.ToSignedBytes(), 2);
+                key.WriteTaggedBytes(publicValue.ToByteArray(), 2);
                 byte[] keyBytes = key.GetEncodedBytes();
                 // Leading zero unused-bits byte for the BIT STRING that holds the INTEGER y.
                 byte[] bitString = new byte[keyBytes.Length + 1];
@@ -113,16 +113,16 @@ namespace Ixvazo {
 
             public byte[] Encode() {
                 BerCodec group = new BerCodec();
-                group.WriteTaggedBytes(parameters.Prime().ToSignedBytes(), 2);
-                group.WriteTaggedBytes(parameters.Subprime().ToSignedBytes(), 2);
-                group.WriteTaggedBytes(parameters.Generator().ToSignedBytes(), 2);
+                group.WriteTaggedBytes(parameters.Prime().ToByteArray(), 2);
+                group.WriteTaggedBytes(parameters.Subprime().ToByteArray(), 2);
+                group.WriteTaggedBytes(parameters.Generator().ToByteArray(), 2);
                 byte[] groupBytes = group.GetEncodedBytes();
                 BerCodec algorithm = new BerCodec();
                 algorithm.WriteObjectId("1.2.840.10040.4.1");
                 algorithm.WriteTaggedBytes(groupBytes, 48);
                 byte[] algorithmBytes = algorithm.GetEncodedBytes();
                 BerCodec key = new BerCodec();
-                key.WriteTaggedBytes(privateValue.ToSignedBytes(), 2);
+                key.WriteTaggedBytes(privateValue.ToByteArray(), 2);
                 byte[] keyBytes = key.GetEncodedBytes();
                 BerCodec result = new BerCodec();
                 // PKCS#8 version 0.

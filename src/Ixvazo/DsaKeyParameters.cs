@@ -26,19 +26,19 @@ namespace Ixvazo
 
 		public DsaKeyParameters(byte[] p, byte[] q, byte[] g, byte[] y) : this()
 		{
-			prime.SetContent(p);
-			subgroup.SetContent(q);
-			generator.SetContent(g);
-			publicKey.SetContent(y);
+			prime.SetBytes(p);
+			subgroup.SetBytes(q);
+			generator.SetBytes(g);
+			publicKey.SetBytes(y);
 		}
 
 		public DsaKeyParameters(byte[] p, byte[] q, byte[] g, byte[] y, byte[] x) : this()
 		{
-			prime.SetContent(p);
-			subgroup.SetContent(q);
-			generator.SetContent(g);
-			publicKey.SetContent(y);
-			privateKey.SetContent(x);
+			prime.SetBytes(p);
+			subgroup.SetBytes(q);
+			generator.SetBytes(g);
+			publicKey.SetBytes(y);
+			privateKey.SetBytes(x);
 		}
 
 		public byte[] GetGenerator()
@@ -132,7 +132,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			publicKeyText.ClearContent();
+			publicKeyText.Clear();
 			// Public keys use the same PEM writer for formats 0 and 2; only private export tells
 			// them apart.
 			if (keyFormat == 0 || keyFormat == 2)
@@ -143,7 +143,7 @@ namespace Ixvazo
 			{
 				WriteKey(false, publicKeyText);
 			}
-			return publicKeyText.ToText();
+			return publicKeyText.GetText();
 		}
 
 		public void ImportPublicKey(string text)
@@ -169,7 +169,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			privateKeyText.ClearContent();
+			privateKeyText.Clear();
 			// For private keys, format 0 writes PKCS1, format 2 writes PKCS8, and any other value
 			// writes XML.
 			if (keyFormat == 0)
@@ -184,7 +184,7 @@ namespace Ixvazo
 			{
 				WriteKey(true, privateKeyText);
 			}
-			return privateKeyText.ToText();
+			return privateKeyText.GetText();
 		}
 
 		public void ImportPrivateKey(string text)
@@ -235,23 +235,23 @@ namespace Ixvazo
 		{
 			// Empty components leave the caller's fields unchanged instead of setting them to
 			// empty arrays.
-			if (prime.ByteCount() > 0)
+			if (prime.GetLength() > 0)
 			{
 				parameters.P = GetPrime();
 			}
-			if (subgroup.ByteCount() > 0)
+			if (subgroup.GetLength() > 0)
 			{
 				parameters.Q = GetSubgroup();
 			}
-			if (generator.ByteCount() > 0)
+			if (generator.GetLength() > 0)
 			{
 				parameters.G = GetGenerator();
 			}
-			if (publicKey.ByteCount() > 0)
+			if (publicKey.GetLength() > 0)
 			{
 				parameters.Y = GetPublicKey();
 			}
-			if (includePrivate && privateKey.ByteCount() > 0)
+			if (includePrivate && privateKey.GetLength() > 0)
 			{
 				parameters.X = GetPrivateKey();
 			}
@@ -260,18 +260,18 @@ namespace Ixvazo
 
 		public void ClearParameters()
 		{
-			prime.ClearContent();
-			subgroup.ClearContent();
-			generator.ClearContent();
-			publicKey.ClearContent();
-			privateKey.ClearContent();
-			publicKeyText.ClearContent();
-			privateKeyText.ClearContent();
+			prime.Clear();
+			subgroup.Clear();
+			generator.Clear();
+			publicKey.Clear();
+			privateKey.Clear();
+			publicKeyText.Clear();
+			privateKeyText.Clear();
 		}
 
 		public bool IsEmpty()
 		{
-			if (prime.ByteCount() <= 0 && subgroup.ByteCount() <= 0 && generator.ByteCount() <= 0 && publicKey.ByteCount() <= 0 && privateKey.ByteCount() <= 0)
+			if (prime.GetLength() <= 0 && subgroup.GetLength() <= 0 && generator.GetLength() <= 0 && publicKey.GetLength() <= 0 && privateKey.GetLength() <= 0)
 			{
 				return true;
 			}
@@ -280,7 +280,7 @@ namespace Ixvazo
 
 		public bool HasNoPrivateKey()
 		{
-			if (IsEmpty() || privateKey.ByteCount() <= 0)
+			if (IsEmpty() || privateKey.GetLength() <= 0)
 			{
 				return true;
 			}
@@ -293,10 +293,10 @@ namespace Ixvazo
 		/// </summary>
 		public void CopyFrom(DsaKeyParameters other)
 		{
-			prime.SetContent(other.prime.ToByteArray(), other.prime.ByteCount());
-			generator.SetContent(other.generator.ToByteArray(), other.generator.ByteCount());
-			subgroup.SetContent(other.subgroup.ToByteArray(), other.subgroup.ByteCount());
-			publicKey.SetContent(other.publicKey.ToByteArray(), other.publicKey.ByteCount());
+			prime.Assign(other.prime.GetBytes(), other.prime.GetLength());
+			generator.Assign(other.generator.GetBytes(), other.generator.GetLength());
+			subgroup.Assign(other.subgroup.GetBytes(), other.subgroup.GetLength());
+			publicKey.Assign(other.publicKey.GetBytes(), other.publicKey.GetLength());
 		}
 
 		public override object Clone()
@@ -304,14 +304,14 @@ namespace Ixvazo
 			// The clone gets its own buffers holding copies of the key parts.
 			DsaKeyParameters c = new DsaKeyParameters();
 			c.CopyFrom(this);
-			c.privateKey.SetContent(privateKey.ToByteArray(), privateKey.ByteCount());
+			c.privateKey.Assign(privateKey.GetBytes(), privateKey.GetLength());
 			c.keyFormat = keyFormat;
 			return c;
 		}
 
 		private byte[] GetBytes(TextBuffer buffer)
 		{
-			return buffer.ToByteArray();
+			return buffer.GetBytes();
 		}
 
 		private void SetParameter(TextBuffer buffer, byte[] value, int offset, int length)
@@ -319,7 +319,7 @@ namespace Ixvazo
 			// A null or non-positive length clears the component rather than failing.
 			if (value == null || length <= 0)
 			{
-				buffer.ClearContent();
+				buffer.Clear();
 				return;
 			}
 			// A range past the end of the array is rejected with code 105.
@@ -327,7 +327,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(105, "DSA key parameters incorrect.");
 			}
-			buffer.SetContent(StringHelper.CopyBytes(value, offset, length));
+			buffer.SetBytes(StringHelper.CopyRange(value, offset, length));
 		}
 
 		private void WritePemKey(bool includePrivate, bool pkcs1, TextBuffer output)
@@ -335,7 +335,7 @@ namespace Ixvazo
 			KeyContainer container = new KeyContainer();
 			ExportParametersTo(ref container.DsaParameters, includePrivate);
 			container.KeyType = 2;
-			output.SetContent(CertificateEncoding.ExportPrivateKey(container, pkcs1 ? "PKCS1" : "PKCS8"));
+			output.SetText(CertificateEncoding.ExportPrivateKey(container, pkcs1 ? "PKCS1" : "PKCS8"));
 		}
 
 		private void ReadPemKey(string text, bool includePrivate)
@@ -358,7 +358,7 @@ namespace Ixvazo
 			}
 			System.Security.Cryptography.DSAParameters param = default(System.Security.Cryptography.DSAParameters);
 			ExportParametersTo(ref param, includePrivate);
-			output.SetContent(CertificateEncoding.DsaToXml(param, includePrivate));
+			output.SetText(CertificateEncoding.DsaToXml(param, includePrivate));
 		}
 
 		public void ReadXmlKey(string text, bool includePrivate)
@@ -379,14 +379,14 @@ namespace Ixvazo
 				strB = "-----BEGIN PRIVATE";
 				strD = "<DSAKeyValue>";
 				TextBuffer buffer = new TextBuffer();
-				buffer.SetContent(text);
+				buffer.SetText(text);
 				// The text is normalized before matching. Private XML also needs an X element in
 				// either case, because a public-only DSAKeyValue would pass the header test.
-				buffer.TrimWhiteSpace();
-				valid = (buffer.HasPrefix(strA) || buffer.HasPrefix(strB));
-				if (!valid && buffer.HasPrefix(strD))
+				buffer.Trim();
+				valid = (buffer.StartsWith(strA) || buffer.StartsWith(strB));
+				if (!valid && buffer.StartsWith(strD))
 				{
-					valid = (buffer.IndexOfText("<X>") > 0 || buffer.IndexOfText("<x>") > 0);
+					valid = (buffer.IndexOf("<X>") > 0 || buffer.IndexOf("<x>") > 0);
 				}
 			}
 			else
@@ -395,9 +395,9 @@ namespace Ixvazo
 				strB = "-----BEGIN PUBLIC";
 				strD = "<DSAKeyValue>";
 				TextBuffer buffer = new TextBuffer();
-				buffer.SetContent(text);
-				buffer.TrimWhiteSpace();
-				valid = (buffer.HasPrefix(strA) || buffer.HasPrefix(strB) || buffer.HasPrefix(strD));
+				buffer.SetText(text);
+				buffer.Trim();
+				valid = (buffer.StartsWith(strA) || buffer.StartsWith(strB) || buffer.StartsWith(strD));
 			}
 			if (!valid)
 			{

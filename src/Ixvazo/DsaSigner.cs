@@ -47,7 +47,7 @@ namespace Ixvazo
 
 		public byte[] GetSyncLock()
 		{
-			return hashValue.ToByteArray();
+			return hashValue.GetBytes();
 		}
 
 		public void SetInputData(byte[] data)
@@ -55,19 +55,19 @@ namespace Ixvazo
 			// Setting a hash directly drops every data input, so PrepareHash signs this hash
 			// rather than re-hashing older input.
 			dataSource = null;
-			inputBytes.ClearContent();
-			inputFile.ClearContent();
-			hashValue.SetContent(data);
+			inputBytes.Clear();
+			inputFile.Clear();
+			hashValue.SetBytes(data);
 		}
 
 		public byte[] GetSignatureData()
 		{
-			return signatureData.ToByteArray();
+			return signatureData.GetBytes();
 		}
 
 		public void SetSignatureData(byte[] data)
 		{
-			signatureData.SetContent(data);
+			signatureData.SetBytes(data);
 		}
 
 		public int GetHashId()
@@ -88,19 +88,19 @@ namespace Ixvazo
 		public void SetInputBytes(byte[] data)
 		{
 			// Setting data clears any stored hash, so PrepareHash recomputes it from this input.
-			hashValue.ClearContent();
-			inputBytes.SetContent(data);
+			hashValue.Clear();
+			inputBytes.SetData(data);
 		}
 
 		public string IsLegacyPlatformSecurity()
 		{
-			return inputFile.ToText();
+			return inputFile.GetText();
 		}
 
 		public void ParseInt(string fileName)
 		{
-			hashValue.ClearContent();
-			inputFile.SetContent(fileName);
+			hashValue.Clear();
+			inputFile.SetText(fileName);
 		}
 
 		public bool GetConvertOutput()
@@ -292,7 +292,7 @@ namespace Ixvazo
 
 		public void SetDataSource(ByteStream2 source)
 		{
-			hashValue.ClearContent();
+			hashValue.Clear();
 			dataSource = source;
 		}
 
@@ -301,10 +301,10 @@ namespace Ixvazo
 			algorithm.Reset();
 			keyParameters.ClearParameters();
 			signerKeyParameters.ClearParameters();
-			hashValue.ClearContent();
-			signatureData.ClearContent();
-			inputBytes.ClearContent();
-			inputFile.ClearContent();
+			hashValue.Clear();
+			signatureData.Clear();
+			inputBytes.Clear();
+			inputFile.Clear();
 			// A caller stream is closed here only when shouldCloseSource was set by the last
 			// OpenDataSource.
 			CloseDataSource();
@@ -377,7 +377,7 @@ namespace Ixvazo
 		{
 			// Any data input makes the hash be recomputed, overwriting hashValue; a directly set
 			// hash is used only when no input is set.
-			if (inputFile.ByteCount() > 0 || inputBytes.ByteCount() > 0 || dataSource != null)
+			if (inputFile.GetLength() > 0 || inputBytes.GetLength() > 0 || dataSource != null)
 			{
 				ComputeHash(hashValue);
 				// With convertOutput on, hashValue holds the encoded text form, and Sign and
@@ -385,12 +385,12 @@ namespace Ixvazo
 				if (convertOutput)
 				{
 					TextBuffer encoded = new TextBuffer();
-					XmlSignatureHelper.EncodeHashBytes(hashValue.ToByteArray(), hashValue.ByteCount(), encoded);
-					hashValue.SetContent(encoded.ToByteArray(), encoded.ByteCount());
+					XmlSignatureHelper.EncodeHashBytes(hashValue.GetBytes(), hashValue.GetLength(), encoded);
+					hashValue.Assign(encoded.GetBytes(), encoded.GetLength());
 					return;
 				}
 			}
-			else if (hashValue.ByteCount() <= 0)
+			else if (hashValue.GetLength() <= 0)
 			{
 				throw new PgpException(113, "Input data or HashValue must be specified.");
 			}
@@ -427,14 +427,14 @@ namespace Ixvazo
 			if (length > hashLength)
 			{
 				TextBuffer message = new TextBuffer();
-				message.SetContent("Incorrect hash size for DSA.  Requires a ");
-				message.AddInt(length * 8);
+				message.SetText("Incorrect hash size for DSA.  Requires a ");
+				message.Append(length * 8);
 				message.Add(" bit or larger hash.");
-				throw new PgpException(106, message.ToText());
+				throw new PgpException(106, message.GetText());
 			}
 			if (length < hashLength)
 			{
-				hash.KeepOnly(0, length);
+				hash.KeepRange(0, length);
 			}
 		}
 
@@ -472,15 +472,15 @@ namespace Ixvazo
 				// Streams opened here from the file or the bytes are always closed afterwards; a
 				// caller stream is closed only if CloseInputStreamAfterProcessing is set.
 				shouldCloseSource = true;
-				if (inputFile.ByteCount() > 0)
+				if (inputFile.GetLength() > 0)
 				{
 					try
 					{
-						dataSource = new FileInputStream(inputFile.ToText());
+						dataSource = new FileInputStream(inputFile.GetText());
 					}
 					catch (FileNotFoundException ex)
 					{
-						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
+						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetMessage(ex));
 					}
 				}
 				else
@@ -548,11 +548,11 @@ namespace Ixvazo
 			}
 			catch (IOException ex)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetMessage(ex));
 			}
 			catch (CryptoException2 e2)
 			{
-				throw new PgpException(106, PgpException.GetExceptionMessage(e2));
+				throw new PgpException(106, PgpException.GetMessage(e2));
 			}
 			finally
 			{
@@ -568,27 +568,27 @@ namespace Ixvazo
 			LoadSigningKey();
 			if (convertOutput)
 			{
-				XmlSignatureHelper.DecodeHex(hashValue.ToText(), hash);
+				XmlSignatureHelper.DecodeHex(hashValue.GetText(), hash);
 			}
 			else
 			{
-				hash.SetContent(hashValue.ToByteArray(), hashValue.ByteCount());
+				hash.Assign(hashValue.GetBytes(), hashValue.GetLength());
 			}
 			// The old signature is cleared before the size check, so a failed Sign leaves no stale
 			// signature.
-			signatureData.ClearContent();
-			CheckHashSize(hash, hash.ByteCount());
+			signatureData.Clear();
+			CheckHashSize(hash, hash.GetLength());
 			try
 			{
 				if (convertOutput)
 				{
 					TextBuffer signature = new TextBuffer();
-					signature.SetContent(algorithm.CreateSignature(hash.ToByteArray(), text, hashSignatureFormat));
-					XmlSignatureHelper.EncodeHashBytes(signature.ToByteArray(), signature.ByteCount(), signatureData);
+					signature.SetBytes(algorithm.CreateSignature(hash.GetBytes(), text, hashSignatureFormat));
+					XmlSignatureHelper.EncodeHashBytes(signature.GetBytes(), signature.GetLength(), signatureData);
 				}
 				else
 				{
-					signatureData.SetContent(algorithm.CreateSignature(hash.ToByteArray(), text, hashSignatureFormat));
+					signatureData.SetBytes(algorithm.CreateSignature(hash.GetBytes(), text, hashSignatureFormat));
 				}
 			}
 			catch (CryptoException2 e)
@@ -605,24 +605,24 @@ namespace Ixvazo
 			LoadVerificationKey();
 			// The key is loaded before the signature is checked, so a missing key is reported
 			// first.
-			if (signatureData.ByteCount() <= 0)
+			if (signatureData.GetLength() <= 0)
 			{
 				throw new PgpException(124, "HashSignature must be specified.");
 			}
 			if (convertOutput)
 			{
-				XmlSignatureHelper.DecodeHex(hashValue.ToText(), hash);
-				XmlSignatureHelper.DecodeHex(signatureData.ToText(), signature);
+				XmlSignatureHelper.DecodeHex(hashValue.GetText(), hash);
+				XmlSignatureHelper.DecodeHex(signatureData.GetText(), signature);
 			}
 			else
 			{
-				hash.SetContent(hashValue.ToByteArray(), hashValue.ByteCount());
-				signature.SetContent(signatureData.ToByteArray(), signatureData.ByteCount());
+				hash.Assign(hashValue.GetBytes(), hashValue.GetLength());
+				signature.Assign(signatureData.GetBytes(), signatureData.GetLength());
 			}
-			CheckHashSize(hash, hash.ByteCount());
+			CheckHashSize(hash, hash.GetLength());
 			try
 			{
-				return algorithm.VerifySignature(hash.ToByteArray(), halg, signature.ToByteArray());
+				return algorithm.VerifySignature(hash.GetBytes(), halg, signature.GetBytes());
 			}
 			catch (CryptoException2 e)
 			{

@@ -234,7 +234,7 @@ namespace Ixvazo {
 		}
 
 		public void SetWsseHeaderPayloadNodesCount(int value) {
-			_WsseHeaderPayloadNodes.Resize(value);
+			_WsseHeaderPayloadNodes.SetCount(value);
 		}
 
 		/// <summary>
@@ -641,7 +641,7 @@ namespace Ixvazo {
 		}
 
 		public void SetMessageBuffer(byte[] value, int startPos, int len) {
-			SetMessageBuffer(StringHelper.CopyBytes(value, startPos, len));
+			SetMessageBuffer(StringHelper.CopyRange(value, startPos, len));
 		}
 
 		/// <summary>
@@ -709,11 +709,11 @@ namespace Ixvazo {
 		/// URIs. Any other value, a URI included, is stored unchanged.
 		/// </summary>
 		public void SetKeyEncryptionAlgorithm(string value) {
-			if (StringHelper.EqualsIgnoringCase(value, "RSA-v1.5")) {
+			if (StringHelper.EqualsIgnoreCase(value, "RSA-v1.5")) {
 				value = "http://www.w3.org/2001/04/xmlenc#rsa-1_5";
-			} else if (StringHelper.EqualsIgnoringCase(value, "RSA-OAEP")) {
+			} else if (StringHelper.EqualsIgnoreCase(value, "RSA-OAEP")) {
 				value = "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p";
-			} else if (StringHelper.EqualsIgnoringCase(value, "RSA-OAEP-XMLENC11")) {
+			} else if (StringHelper.EqualsIgnoreCase(value, "RSA-OAEP-XMLENC11")) {
 				value = "http://www.w3.org/2009/xmlenc11#rsa-oaep";
 			}
 			_keyEncryptionAlgorithm = value;
@@ -751,11 +751,11 @@ namespace Ixvazo {
 		/// nothing is checked. On success the stored async copy of the original is deleted.
 		/// </summary>
 		protected internal void VerifyReceipt(KeyValue2 parameters) {
-			if (StringHelper.IsEmptyOrNull(parameters.GetValue())) {
+			if (StringHelper.IsEmpty(parameters.GetValue())) {
 				return;
 			}
 
-			if (StringHelper.IsEmptyOrNull(parameters.GetKey())) {
+			if (StringHelper.IsEmpty(parameters.GetKey())) {
 				RecordError(1214);
 				throw new PgpException(1214, "RefToMessageId of the receipt is empty.");
 			}
@@ -763,13 +763,13 @@ namespace Ixvazo {
 			// When the original message is not held in memory, it is reloaded from
 			// AsyncReceiptInfoDir as "<RefToMessageId>.msg", and its MessageId is read from the
 			// reloaded XML.
-			if (StringHelper.IsEmptyOrNull(_originalMessageId) || StringHelper.IsEmptyOrNull(_originalMessage)) {
-				if (!StringHelper.IsEmptyOrNull(_asyncReceiptInfoDir)) {
+			if (StringHelper.IsEmpty(_originalMessageId) || StringHelper.IsEmpty(_originalMessage)) {
+				if (!StringHelper.IsEmpty(_asyncReceiptInfoDir)) {
 					string messageId = parameters.GetKey();
-					if (!StringHelper.IsEmptyOrNull(messageId)) {
+					if (!StringHelper.IsEmpty(messageId)) {
 						bool plainName = messageId.Equals(Path.GetFileName(messageId)) && !Path.IsPathRooted(messageId);
 						_originalMessage = plainName ? this.ReadAsyncReceiptInfo(messageId) : "";
-						if (StringHelper.IsEmptyOrNull(_originalMessage)) {
+						if (StringHelper.IsEmpty(_originalMessage)) {
 							Log(0, "Original message was not found in the AsyncReceiptInfoDir: " + ResetRequestKind());
 							RecordError(1214);
 							throw new PgpException(1214, "Original message was not found in the AsyncReceiptInfoDir.");
@@ -786,7 +786,7 @@ namespace Ixvazo {
 					}
 				}
 
-				if (StringHelper.IsEmptyOrNull(_originalMessageId) || StringHelper.IsEmptyOrNull(_originalMessage)) {
+				if (StringHelper.IsEmpty(_originalMessageId) || StringHelper.IsEmpty(_originalMessage)) {
 					RecordError(1214);
 					throw new PgpException(1214, "OriginalSOAPMessage is empty.");
 				}
@@ -966,7 +966,7 @@ namespace Ixvazo {
 				if (property.IsValueless()) {
 					return _filenameProperty ?? "";
 				}
-				_filenameProperty = property.GetValue();
+				_filenameProperty = property.GetRawValue();
 			} else if (property.IsNamed("MessageType")) {
 				if (property.IsValueless()) {
 					return _ReceivedMessageType.ToString();
@@ -1083,7 +1083,7 @@ namespace Ixvazo {
 					if (property.IsValueless()) {
 						return pMP.GetContentId();
 					}
-					pMP.SetContentId(property.GetValue());
+					pMP.SetContentId(property.GetRawValue());
 				}
 			} else if (property.IsNamed("ForceSigningCert")) {
 				if (property.IsValueless()) {
@@ -1156,12 +1156,12 @@ namespace Ixvazo {
 					return "";
 				}
 
-				string signerCACert = property.GetValue();
+				string signerCACert = property.GetRawValue();
 
 				// A leading "+" adds one more CA certificate; any other value replaces the whole
 				// list.
 				if (signerCACert.StartsWith("+", StringComparison.Ordinal)) {
-					_SignerCaCerts.Add(StringHelper.SubstringStartingAt(signerCACert, 1));
+					_SignerCaCerts.Add(StringHelper.Substring(signerCACert, 1));
 				} else {
 					_SignerCaCerts.Clear();
 					_SignerCaCerts.Add(signerCACert);
@@ -1227,9 +1227,9 @@ namespace Ixvazo {
 				ByteStream2 pFile = pMP.GetSecondaryStream();
 
 				try {
-					if (pFile == null && !StringHelper.IsEmptyOrNull(GetTempDir())) {
+					if (pFile == null && !StringHelper.IsEmpty(GetTempDir())) {
 						FilePath directory = new FilePath(_tempDir);
-						directory.EnsureDirectories();
+						directory.CreateDirectories();
 						string fPath = AS2Receiver.GetUniqueFileName(_tempDir, pMP.GetFileName(), "edi.data");
 						pMP.SetContentNameRaw(fPath);
 						pFile = new FileOutputStream(fPath);
@@ -1249,14 +1249,14 @@ namespace Ixvazo {
 
 					// An empty href or a "#..." href refers to the SOAP body; anything else names
 					// a MIME part by Content-ID, with any "cid:" prefix stripped.
-					if (StringHelper.IsEmptyOrNull(href) || href.StartsWith("#", StringComparison.Ordinal)) {
+					if (StringHelper.IsEmpty(href) || href.StartsWith("#", StringComparison.Ordinal)) {
 						byte[] tmpBuf = _OAEP.GetBodyBytes();
 						pFile.kG(tmpBuf);
 					} else {
 						string href2 = href;
 
 						if (href.StartsWith("cid:", StringComparison.Ordinal)) {
-							href2 = StringHelper.SubstringStartingAt(href, 4);
+							href2 = StringHelper.Substring(href, 4);
 						}
 
 						MimePart pHP = _OAEP.FindOrLoadPart(href2);
@@ -1269,12 +1269,12 @@ namespace Ixvazo {
 
 						ByteStream2 pSource = v0.CreateReadStream();
 
-						if (!StringHelper.IsEmptyOrNull(pMP.GetLabel())) {
+						if (!StringHelper.IsEmpty(pMP.GetLabel())) {
 							// A CompressionType of application/gzip also requires a MimeType
 							// property, which gives the type of the unpacked data. Any other
 							// compression type fails with 1220.
-							if (StringHelper.EqualsIgnoringCase(pMP.GetLabel(), "application/gzip")) {
-								if (StringHelper.IsEmptyOrNull(pMP.GetOrigin())) {
+							if (StringHelper.EqualsIgnoreCase(pMP.GetLabel(), "application/gzip")) {
+								if (StringHelper.IsEmpty(pMP.GetOrigin())) {
 									throw new PgpException(1245, "MIME type of the payload is required.");
 								}
 								try {
@@ -1318,14 +1318,14 @@ namespace Ixvazo {
 					// Restores the dirty flag read before the copy, because SetData may change it.
 					pMP.SetDirty(isEDI);
 				} catch (IOException e) {
-					Log(0, "Error writing to stream: " + PgpException.GetExceptionMessage(e));
-					throw new PgpException(774, "Error writing to stream: " + PgpException.GetExceptionMessage(e));
+					Log(0, "Error writing to stream: " + PgpException.GetMessage(e));
+					throw new PgpException(774, "Error writing to stream: " + PgpException.GetMessage(e));
 				} finally {
 					if (ownsFile && pFile != null) {
 						try {
 							pFile.ou();
 						} catch (IOException e) {
-							Log(0, "Error closing stream: " + PgpException.GetExceptionMessage(e));
+							Log(0, "Error closing stream: " + PgpException.GetMessage(e));
 						}
 					}
 				}
@@ -1334,15 +1334,15 @@ namespace Ixvazo {
 			// Here createFile is true, so this step creates the id files that a later ParseRequest
 			// will find. A non-zero result means the file could not be created or already existed.
 			if (_dupMessage) {
-				if (!StringHelper.IsEmptyOrNull(_messageId) && Exists(true, "messageId", _OAEP.GetRootSoapContent()) != 0) {
+				if (!StringHelper.IsEmpty(_messageId) && Exists(true, "messageId", _OAEP.GetRootSoapContent()) != 0) {
 					Log(0, "Creation of message id file failed for: " + _messageId);
 				}
 
-				if (!StringHelper.IsEmptyOrNull(_pullMessageId) && Exists(true, "pullMessageId", _OAEP.GetRootSoapContent()) != 0) {
+				if (!StringHelper.IsEmpty(_pullMessageId) && Exists(true, "pullMessageId", _OAEP.GetRootSoapContent()) != 0) {
 					Log(0, "Creation of message id file failed for: " + _pullMessageId);
 				}
 
-				if (!StringHelper.IsEmptyOrNull(_receiptMessageId) && Exists(true, "receiptMessageId", _OAEP.GetRootSoapContent()) != 0) {
+				if (!StringHelper.IsEmpty(_receiptMessageId) && Exists(true, "receiptMessageId", _OAEP.GetRootSoapContent()) != 0) {
 					Log(0, "Creation of message id file failed for: " + _receiptMessageId);
 				}
 			}
@@ -1353,7 +1353,7 @@ namespace Ixvazo {
 
 					TextBuffer pOutputStream = new TextBuffer();
 					_OAEP.CopySecurityPaths(pOutputStream);
-					CreateReceipt(_messageId, messageDoc, pOutputStream.ToText());
+					CreateReceipt(_messageId, messageDoc, pOutputStream.GetText());
 				}
 			}
 
@@ -1390,9 +1390,9 @@ namespace Ixvazo {
 
 					Log(0, "Receive error: " + errorStr);
 
-					if (StringHelper.IsEmptyOrNull(receiptId) || receiptId.Equals(p2.GetReference()) || _errors.GetCount() == 1) {
+					if (StringHelper.IsEmpty(receiptId) || receiptId.Equals(p2.GetReference()) || _errors.GetCount() == 1) {
 						if (!_allowWarnings || p2.GetSeverity() != 0) {
-							if (!StringHelper.IsEmptyOrNull(errors)) {
+							if (!StringHelper.IsEmpty(errors)) {
 								errors += "\r\n";
 							}
 							errors += errorStr;
@@ -1400,7 +1400,7 @@ namespace Ixvazo {
 					}
 				}
 
-				if (!StringHelper.IsEmptyOrNull(errors)) {
+				if (!StringHelper.IsEmpty(errors)) {
 					throw new PgpException(1213, errors);
 				}
 			}
@@ -1507,7 +1507,7 @@ namespace Ixvazo {
 
 			msg.WriteAttributeString("wsu:Id", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd", Id);
 
-			if (StringHelper.IsEmptyOrNull(_SOAPPrefix)) {
+			if (StringHelper.IsEmpty(_SOAPPrefix)) {
 				SetSoapPrefix("soapenv");
 			}
 
@@ -1556,7 +1556,7 @@ namespace Ixvazo {
 				wi.SetEncryptionCerts(_encryptionCerts);
 			}
 
-			wi.SetUseUsernameToken(!StringHelper.IsEmptyOrNull(GetUser()));
+			wi.SetUseUsernameToken(!StringHelper.IsEmpty(GetUser()));
 
 			wi.SetUsernameValue(GetUser());
 			wi.SetPasswordValue(GetPassword());
@@ -1578,14 +1578,14 @@ namespace Ixvazo {
 				try {
 					BuildUserMessage(msg, wi, refToMessageId);
 				} catch (Exception e) {
-					string exception = "Could not build user message: " + PgpException.GetExceptionMessage(e);
+					string exception = "Could not build user message: " + PgpException.GetMessage(e);
 					Log(0, exception);
 
 					throw new PgpException(1206, exception);
 				}
 			}
 
-			if (!StringHelper.IsEmptyOrNull(receiptContent)) {
+			if (!StringHelper.IsEmpty(receiptContent)) {
 				_receiptMessageId = NewMessageId();
 				_receiptTimestamp = GetTimestamp();
 
@@ -1602,32 +1602,32 @@ namespace Ixvazo {
 				pullRequest.SetBaseStream(output);
 				pullRequest.WriteStartElement(_EBPrefix + ":PullRequest", EbmsNamespace);
 
-				if (!StringHelper.IsEmptyOrNull(_mpc)) {
+				if (!StringHelper.IsEmpty(_mpc)) {
 					pullRequest.WriteAttributeString("mpc", "", _mpc);
 				}
 
-				if (!StringHelper.IsEmptyOrNull(_PullRefToMessageId)) {
+				if (!StringHelper.IsEmpty(_PullRefToMessageId)) {
 					pullRequest.WriteStartElement(_EBPrefix + ":RefToMessageId", EbmsNamespace);
 					pullRequest.WriteString(_PullRefToMessageId);
 					pullRequest.GetAbsoluteTimeout(); // close RefToMessageId element
 				}
 
-				if (!StringHelper.IsEmptyOrNull(_PullConversationId)) {
+				if (!StringHelper.IsEmpty(_PullConversationId)) {
 					pullRequest.WriteStartElement(_EBPrefix + ":ConversationId", EbmsNamespace);
 					pullRequest.WriteString(_PullConversationId);
 					pullRequest.GetAbsoluteTimeout(); // close ConversationId
 				}
 
-				if (!StringHelper.IsEmptyOrNull(_PullAgreementRef)) {
+				if (!StringHelper.IsEmpty(_PullAgreementRef)) {
 					pullRequest.WriteStartElement(_EBPrefix + ":AgreementRef", EbmsNamespace);
 					pullRequest.WriteString(_PullAgreementRef);
 					pullRequest.GetAbsoluteTimeout();
 				}
 
-				if (!StringHelper.IsEmptyOrNull(_PullService)) {
+				if (!StringHelper.IsEmpty(_PullService)) {
 					pullRequest.WriteStartElement(_EBPrefix + ":Service", EbmsNamespace);
 
-					if (!StringHelper.IsEmptyOrNull(_PullServiceType)) {
+					if (!StringHelper.IsEmpty(_PullServiceType)) {
 						pullRequest.WriteAttributeString("type", "", _PullServiceType);
 					}
 
@@ -1635,7 +1635,7 @@ namespace Ixvazo {
 					pullRequest.GetAbsoluteTimeout();
 				}
 
-				if (!StringHelper.IsEmptyOrNull(_PullAction)) {
+				if (!StringHelper.IsEmpty(_PullAction)) {
 					pullRequest.WriteStartElement(_EBPrefix + ":Action", EbmsNamespace);
 					pullRequest.WriteString(_PullAction);
 					pullRequest.GetAbsoluteTimeout();
@@ -1648,7 +1648,7 @@ namespace Ixvazo {
 				_pullMessageId = NewMessageId();
 				_pullTimestamp = GetTimestamp();
 
-				string pullString = StringHelper.GetLatin1String(output.ToArray());
+				string pullString = StringHelper.GetString(output.ToArray());
 				CreateSignalMessage(msg, pullString, _pullMessageId, _pullTimestamp, "", false);
 			}
 
@@ -1668,7 +1668,7 @@ namespace Ixvazo {
 				for (int i = 1; i < _errors.GetCount(); i++) {
 					string rid = ((ErrorDetail) _errors.Get(i)).GetReference();
 
-					if (StringHelper.IsEmptyOrNull(rid) || !rid.Equals(s)) {
+					if (StringHelper.IsEmpty(rid) || !rid.Equals(s)) {
 						s = "";
 						break;
 					}
@@ -1679,7 +1679,7 @@ namespace Ixvazo {
 
 			msg.IsReady();
 
-			string soapMsg = StringHelper.GetUtf8String(msg.StartTimeoutClock());
+			string soapMsg = StringHelper.DecodeUtf8(msg.StartTimeoutClock());
 
 			wi.SetSignedInfo(soapMsg);
 			wi.SetHeaderPayloadId(Id);
@@ -1731,13 +1731,13 @@ namespace Ixvazo {
 				if (_PackageMessageType == 2) {
 					invalidResponse = false;
 				} else if (_PackageMessageType == 1) {
-					invalidResponse = _OAEP.GetRootSoapContent().Length > 0 && !StringHelper.EqualsIgnoringCase(_OAEP.GetRootSoapContent(), "200 OK");
+					invalidResponse = _OAEP.GetRootSoapContent().Length > 0 && !StringHelper.EqualsIgnoreCase(_OAEP.GetRootSoapContent(), "200 OK");
 				}
 
 				if (invalidResponse) {
-					Log(0, "Invalid eb message (Unexpected data). " + PgpException.GetExceptionMessage(e));
+					Log(0, "Invalid eb message (Unexpected data). " + PgpException.GetMessage(e));
 					RecordError(1201);
-					throw new PgpException(1201, "Invalid eb message (Unexpected data). " + PgpException.GetExceptionMessage(e));
+					throw new PgpException(1201, "Invalid eb message (Unexpected data). " + PgpException.GetMessage(e));
 				}
 			}
 
@@ -1794,7 +1794,7 @@ namespace Ixvazo {
 
 				_EBPrefix = messagingDocument.GetTextContent();
 
-				if (StringHelper.IsEmptyOrNull(_EBPrefix)) {
+				if (StringHelper.IsEmpty(_EBPrefix)) {
 					_EBPrefix = EbPrefix;
 				}
 
@@ -1838,26 +1838,26 @@ namespace Ixvazo {
 			// continues.
 			if (_dupMessage) {
 				// Check if the logDir/MessageId file exists, if it does there was already a message received with the same MessageId
-				if (StringHelper.IsEmptyOrNull(GetLogDirectory())) {
+				if (StringHelper.IsEmpty(GetLogDirectory())) {
 					string logText = "LogDirectory must be set if DetectDuplicates is enabled.";
 					Log(0, logText);
 					RecordError(1218);
 					throw new PgpException(1218, logText);
 				}
 
-				if (!StringHelper.IsEmptyOrNull(_messageId) && Exists(false, "messageId", _OAEP.GetRootSoapContent()) == 1) {
+				if (!StringHelper.IsEmpty(_messageId) && Exists(false, "messageId", _OAEP.GetRootSoapContent()) == 1) {
 					_dupMessageChecked = true;
 					string logText = "Duplicate message detected with Id: " + _messageId;
 					Log(0, logText);
 				}
 
-				if (!StringHelper.IsEmptyOrNull(_pullMessageId) && Exists(false, "pullMessageId", _OAEP.GetRootSoapContent()) == 1) {
+				if (!StringHelper.IsEmpty(_pullMessageId) && Exists(false, "pullMessageId", _OAEP.GetRootSoapContent()) == 1) {
 					_dupMessageChecked = true;
 					string logText = "Duplicate message detected with Id: " + _pullMessageId;
 					Log(0, logText);
 				}
 
-				if (!StringHelper.IsEmptyOrNull(_receiptMessageId) && Exists(false, "receiptMessageId", _OAEP.GetRootSoapContent()) == 1) {
+				if (!StringHelper.IsEmpty(_receiptMessageId) && Exists(false, "receiptMessageId", _OAEP.GetRootSoapContent()) == 1) {
 					_dupMessageChecked = true;
 					string logText = "Duplicate message detected with Id: " + _receiptMessageId;
 					Log(0, logText);
@@ -1979,9 +1979,9 @@ namespace Ixvazo {
 			_ReceivedMessageType |= 2;
 
 			// A different mpc in the response is logged, and then adopted rather than rejected.
-			if (!StringHelper.IsEmptyOrNull(_mpc)) {
+			if (!StringHelper.IsEmpty(_mpc)) {
 				string mpcValue = GetAttributeValue(packageNode, "mpc", true);
-				if (!StringHelper.EqualsIgnoringCase(_mpc, mpcValue)) {
+				if (!StringHelper.EqualsIgnoreCase(_mpc, mpcValue)) {
 					string error = "The MPC in the response does not match the MPC in the request: " + "expected: " + _mpc + ", but was: " + mpcValue;
 					Log(0, error);
 					SetMpc(mpcValue);
@@ -2016,7 +2016,7 @@ namespace Ixvazo {
 					_timestamp = GetElementText(childNode, "Timestamp", true);
 					_refToMessageId = GetElementText(childNode, "RefToMessageId", false);
 					Log(2, "\tMessageId: " + _messageId + ", Timestamp: " + _timestamp);
-					if (!StringHelper.IsEmptyOrNull(_refToMessageId)) {
+					if (!StringHelper.IsEmpty(_refToMessageId)) {
 						Log(2, "\tRefToMessageId: " + _refToMessageId);
 					}
 				} else if (childNode.MatchesName("PartyInfo")) {
@@ -2215,7 +2215,7 @@ namespace Ixvazo {
 
 							MimePart _hp = null;
 
-							if (StringHelper.IsEmptyOrNull(href) || href.StartsWith("#", StringComparison.Ordinal)) {
+							if (StringHelper.IsEmpty(href) || href.StartsWith("#", StringComparison.Ordinal)) {
 								_hp = _OAEP.GetCurrentPart();
 							} else if (xvuCopy.GetContentId().StartsWith("cid:", StringComparison.Ordinal)) {
 								_hp = _OAEP.FindOrLoadPart(xvuCopy.GetContentId().Substring(4));
@@ -2230,8 +2230,8 @@ namespace Ixvazo {
 									TextBuffer stringVar = new TextBuffer();
 									_hp.CopyContentTypeTo(stringVar);
 
-									if (stringVar.ByteCount() > 0) {
-										xvuCopy.SetContentType(stringVar.ToText());
+									if (stringVar.GetLength() > 0) {
+										xvuCopy.SetContentType(stringVar.GetText());
 									}
 								}
 
@@ -2242,14 +2242,14 @@ namespace Ixvazo {
 									TextBuffer fVar = new TextBuffer();
 									_hp.CopyFileNameTo(fVar);
 
-									if (lTSVar.ByteCount() <= 0) {
+									if (lTSVar.GetLength() <= 0) {
 										lTSVar = fVar;
 									}
 
-									if (lTSVar.ByteCount() > 0) {
-										xvuCopy.SetFileName(lTSVar.ToText());
-										xvuCopy.SetAnnotation(fVar.ToText());
-										xvuCopy.SetContentNameRaw(fVar.ToText());
+									if (lTSVar.GetLength() > 0) {
+										xvuCopy.SetFileName(lTSVar.GetText());
+										xvuCopy.SetAnnotation(fVar.GetText());
+										xvuCopy.SetContentNameRaw(fVar.GetText());
 									}
 								}
 							}
@@ -2429,27 +2429,27 @@ namespace Ixvazo {
 			xmlDoc.WriteAttributeString("errorCode", "", error.GetErrorCode());
 			xmlDoc.WriteAttributeString("severity", "", FormatSeverity(error.GetSeverity()));
 
-			if (!StringHelper.IsEmptyOrNull(error.GetProtocol())) {
+			if (!StringHelper.IsEmpty(error.GetProtocol())) {
 				xmlDoc.WriteAttributeString("origin", "", error.GetProtocol());
 			}
 
-			if (!StringHelper.IsEmptyOrNull(error.GetCategory())) {
+			if (!StringHelper.IsEmpty(error.GetCategory())) {
 				xmlDoc.WriteAttributeString("category", "", error.GetCategory());
 			}
 
-			if (!StringHelper.IsEmptyOrNull(error.GetReference())) {
+			if (!StringHelper.IsEmpty(error.GetReference())) {
 				xmlDoc.WriteAttributeString("refToMessageInError", "", error.GetReference());
 			}
 
-			if (!StringHelper.IsEmptyOrNull(error.GetShortDescription())) {
+			if (!StringHelper.IsEmpty(error.GetShortDescription())) {
 				xmlDoc.WriteAttributeString("shortDescription", "", error.GetShortDescription());
 			}
 
-			if (!StringHelper.IsEmptyOrNull(error.GetDescription())) {
+			if (!StringHelper.IsEmpty(error.GetDescription())) {
 				xmlDoc.WriteElementString(_EBPrefix + ":Description", EbmsNamespace, error.GetDescription());
 			}
 
-			if (!StringHelper.IsEmptyOrNull(error.GetLocation())) {
+			if (!StringHelper.IsEmpty(error.GetLocation())) {
 				xmlDoc.WriteElementString(_EBPrefix + ":ErrorDetail", EbmsNamespace, error.GetLocation());
 			}
 
@@ -2463,7 +2463,7 @@ namespace Ixvazo {
 		/// addErrors, all queued errors are written and signalContent is ignored.
 		/// </summary>
 		private void CreateSignalMessage(XmlStreamWriter xmlDoc, string signalContent, string signalMessageId, string timestamp, string reftoMessageId, bool addErrors) {
-			if (StringHelper.IsEmptyOrNull(signalContent) && _errors.GetCount() == 0) {
+			if (StringHelper.IsEmpty(signalContent) && _errors.GetCount() == 0) {
 				// do not add signal message element if we don't have errors or signal content
 				return;
 			}
@@ -2474,7 +2474,7 @@ namespace Ixvazo {
 			xmlDoc.WriteElementString(_EBPrefix + ":Timestamp", EbmsNamespace, timestamp);
 			xmlDoc.WriteElementString(_EBPrefix + ":MessageId", EbmsNamespace, signalMessageId);
 
-			if (!StringHelper.IsEmptyOrNull(reftoMessageId)) {
+			if (!StringHelper.IsEmpty(reftoMessageId)) {
 				xmlDoc.WriteElementString(_EBPrefix + ":RefToMessageId", EbmsNamespace, reftoMessageId);
 			}
 
@@ -2504,31 +2504,31 @@ namespace Ixvazo {
 				return;
 			}
 
-			if (_FromPartyId == null || _FromPartyId.GetCount() == 0 || StringHelper.IsEmptyOrNull(_FromPartyId.GetNamespaceUri())) {
+			if (_FromPartyId == null || _FromPartyId.GetCount() == 0 || StringHelper.IsEmpty(_FromPartyId.GetNamespaceUri())) {
 				throw new PgpException(1210, "Id and Role of AS4From are required.");
 			}
 
-			if (_ToPartyId == null || _ToPartyId.GetCount() == 0 || StringHelper.IsEmptyOrNull(_ToPartyId.GetNamespaceUri())) {
+			if (_ToPartyId == null || _ToPartyId.GetCount() == 0 || StringHelper.IsEmpty(_ToPartyId.GetNamespaceUri())) {
 				throw new PgpException(1210, "Id and Role of AS4To are required.");
 			}
 
-			if (StringHelper.IsEmptyOrNull(_Service)) {
+			if (StringHelper.IsEmpty(_Service)) {
 				throw new PgpException(1210, "Service is required.");
 			}
 
-			if (StringHelper.IsEmptyOrNull(_Action)) {
+			if (StringHelper.IsEmpty(_Action)) {
 				throw new PgpException(1210, "ServiceAction is required.");
 			}
 
 			xmlDoc.WriteStartElement(_EBPrefix + ":UserMessage", EbmsNamespace);
 
-			if (!StringHelper.IsEmptyOrNull(_mpc)) {
+			if (!StringHelper.IsEmpty(_mpc)) {
 				xmlDoc.WriteAttributeString("mpc", "", _mpc);
 			}
 
 			// A message id set on purpose is kept. An id that was only carried over from a parsed
 			// message is replaced with a new one.
-			if (StringHelper.IsEmptyOrNull(_messageId) || !_messageIdSet) {
+			if (StringHelper.IsEmpty(_messageId) || !_messageIdSet) {
 				string anId = NewMessageId();
 				UpdateMessageId(anId);
 			}
@@ -2542,7 +2542,7 @@ namespace Ixvazo {
 
 			// Profile 4C1 never writes RefToMessageId and always sends an empty ConversationId.
 			// Other profiles fall back to the message id when ConversationId is empty.
-			if (_Profile != PROF_4C1 && !StringHelper.IsEmptyOrNull(id)) {
+			if (_Profile != PROF_4C1 && !StringHelper.IsEmpty(id)) {
 				xmlDoc.WriteElementString(_EBPrefix + ":RefToMessageId", EbmsNamespace, id);
 			}
 
@@ -2558,7 +2558,7 @@ namespace Ixvazo {
 			for (int i = 0; i < _FromPartyId.GetCount(); i++) {
 				xmlDoc.WriteStartElement(_EBPrefix + ":PartyId", EbmsNamespace);
 
-				if (!StringHelper.IsEmptyOrNull(_FromPartyId.GetValueAt(i))) {
+				if (!StringHelper.IsEmpty(_FromPartyId.GetValueAt(i))) {
 					xmlDoc.WriteAttributeString("type", "", _FromPartyId.GetValueAt(i));
 				}
 
@@ -2574,7 +2574,7 @@ namespace Ixvazo {
 			for (int i = 0; i < _ToPartyId.GetCount(); i++) {
 				xmlDoc.WriteStartElement(_EBPrefix + ":PartyId", EbmsNamespace);
 
-				if (!StringHelper.IsEmptyOrNull(_ToPartyId.GetValueAt(i))) {
+				if (!StringHelper.IsEmpty(_ToPartyId.GetValueAt(i))) {
 					xmlDoc.WriteAttributeString("type", "", _ToPartyId.GetValueAt(i));
 				}
 				xmlDoc.WriteString(_ToPartyId.GetKeyAt(i));
@@ -2590,14 +2590,14 @@ namespace Ixvazo {
 
 			xmlDoc.WriteStartElement(_EBPrefix + ":CollaborationInfo", EbmsNamespace);
 
-			if (!StringHelper.IsEmptyOrNull(_AgreementRef)) {
+			if (!StringHelper.IsEmpty(_AgreementRef)) {
 				xmlDoc.WriteStartElement(_EBPrefix + ":AgreementRef", EbmsNamespace);
 
-				if (!StringHelper.IsEmptyOrNull(_AgreementRefType)) {
+				if (!StringHelper.IsEmpty(_AgreementRefType)) {
 					xmlDoc.WriteAttributeString("type", "", _AgreementRefType);
 				}
 
-				if (!StringHelper.IsEmptyOrNull(_AgreementRefPMode)) {
+				if (!StringHelper.IsEmpty(_AgreementRefPMode)) {
 					xmlDoc.WriteAttributeString("pmode", "", _AgreementRefPMode);
 				}
 
@@ -2607,7 +2607,7 @@ namespace Ixvazo {
 
 			xmlDoc.WriteStartElement(_EBPrefix + ":Service", EbmsNamespace);
 
-			if (!StringHelper.IsEmptyOrNull(_ServiceType)) {
+			if (!StringHelper.IsEmpty(_ServiceType)) {
 				xmlDoc.WriteAttributeString("type", "", _ServiceType);
 			}
 
@@ -2619,7 +2619,7 @@ namespace Ixvazo {
 			if (_Profile == PROF_4C1) {
 				xmlDoc.WriteElementString(_EBPrefix + ":ConversationId", EbmsNamespace, "");
 			} else {
-				xmlDoc.WriteElementString(_EBPrefix + ":ConversationId", EbmsNamespace, StringHelper.IsEmptyOrNull(_ConversationId) ? _messageId : _ConversationId);
+				xmlDoc.WriteElementString(_EBPrefix + ":ConversationId", EbmsNamespace, StringHelper.IsEmpty(_ConversationId) ? _messageId : _ConversationId);
 			}
 
 			xmlDoc.GetAbsoluteTimeout(); // close CollaborationInfo
@@ -2634,7 +2634,7 @@ namespace Ixvazo {
 
 					xmlDoc.WriteStartElement(_EBPrefix + ":Property", EbmsNamespace);
 					xmlDoc.WriteAttributeString("name", "", xvv.GetName());
-					if (!StringHelper.IsEmptyOrNull(xvv.GetPrefix())) {
+					if (!StringHelper.IsEmpty(xvv.GetPrefix())) {
 						xmlDoc.WriteAttributeString("type", "", xvv.GetPrefix());
 					}
 
@@ -2660,7 +2660,7 @@ namespace Ixvazo {
 
 				if (xvu.IsDirty()) {
 					// The first XML payload without href goes into the SOAP body.
-					if (StringHelper.IsEmptyOrNull(xvu.GetContentId())) {
+					if (StringHelper.IsEmpty(xvu.GetContentId())) {
 						if (!sendMultiMimeWithManifest && optionalEdiDataPayload == null && MimePart.IsTextOrXml(xvu.GetContentType())) {
 							xvu.SetContentId("");
 							optionalEdiDataPayload = xvu;
@@ -2671,7 +2671,7 @@ namespace Ixvazo {
 
 					xmlDoc.WriteStartElement(_EBPrefix + ":PartInfo", EbmsNamespace);
 
-					if (!StringHelper.IsEmptyOrNull(xvu.GetContentId())) {
+					if (!StringHelper.IsEmpty(xvu.GetContentId())) {
 						xmlDoc.WriteAttributeString("href", "", "cid:" + xvu.GetContentId());
 					}
 
@@ -2690,7 +2690,7 @@ namespace Ixvazo {
 						}
 					}
 
-					if (!StringHelper.IsEmptyOrNull(xvu.GetContentType())) {
+					if (!StringHelper.IsEmpty(xvu.GetContentType())) {
 						xvvFLE.Add(new NamedProperty("MimeType", xvu.GetContentType()));
 					}
 
@@ -2708,7 +2708,7 @@ namespace Ixvazo {
 
 					// When the filename property name is set, it is written for every part, even
 					// if the file name is empty.
-					if (!StringHelper.IsEmptyOrNull(_filenameProperty)) {
+					if (!StringHelper.IsEmpty(_filenameProperty)) {
 						xmlDoc.WriteStartElement(_EBPrefix + ":Property", EbmsNamespace);
 						xmlDoc.WriteAttributeString("name", "", _filenameProperty);
 						xmlDoc.WriteString(xvu.GetFileName());
@@ -2739,7 +2739,7 @@ namespace Ixvazo {
 					// A payload given by file name is either opened for compression, in which case
 					// this method owns and closes the stream, or attached directly from the file.
 					// Otherwise its stream or byte data is used.
-					if (!StringHelper.IsEmptyOrNull(xvu.GetContentName())) {
+					if (!StringHelper.IsEmpty(xvu.GetContentName())) {
 						if (xvu.IsPrepared()) {
 							oai2Payload = new MimePart();
 							oai2Payload.SetSource(_tempPath);
@@ -2757,7 +2757,7 @@ namespace Ixvazo {
 							oai2Payload.SetSource(_tempPath);
 							oai2Payload.SetEncodingMode(UpdateDelayClock());
 							string href = xvu.GetContentId();
-							if (StringHelper.IsEmptyOrNull(href)) {
+							if (StringHelper.IsEmpty(href)) {
 								href = WsSecurityUtil.CreateUniqueId();
 							}
 							oai2Payload.SetMimeType(href);
@@ -2788,7 +2788,7 @@ namespace Ixvazo {
 					if (xvu == optionalEdiDataPayload) {
 						ByteBuffer2 byteArrayOutputStream = new ByteBuffer2();
 						oai2Payload.WriteContentTo(byteArrayOutputStream);
-						oai2.SetBodyBytes(byteArrayOutputStream.CopyContents());
+						oai2.SetBodyBytes(byteArrayOutputStream.ToByteArray());
 
 						// The body payload is fully copied into the SOAP body, so its source
 						// stream can be closed right away if this method owns it or
@@ -2877,13 +2877,13 @@ namespace Ixvazo {
 			messageDoc.WriteText(originalMessage);
 
 			// With no security path given, the default WS-Security header location is tried.
-			if (StringHelper.IsEmptyOrNull(securityPath) && messageDoc.HasNode("/Envelope/Header/Security")) {
+			if (StringHelper.IsEmpty(securityPath) && messageDoc.HasNode("/Envelope/Header/Security")) {
 				securityPath = "/Envelope/Header/Security";
 			}
 
 			string sigRefXPath = securityPath + "/Signature/SignedInfo/Reference";
 
-			if (!StringHelper.IsEmptyOrNull(securityPath) && messageDoc.HasNode(sigRefXPath)) {
+			if (!StringHelper.IsEmpty(securityPath) && messageDoc.HasNode(sigRefXPath)) {
 				XmlNode sigRef = messageDoc.ResolvePath(sigRefXPath);
 
 				msg.WriteStartElement(EbbpPrefix + ":NonRepudiationInformation", EbbpSignalsNamespace);
@@ -2929,7 +2929,7 @@ namespace Ixvazo {
 			}
 
 			msg.IsReady(); // close receipt
-			_Receipt.SetValue(StringHelper.GetUtf8String(msg.StartTimeoutClock()));
+			_Receipt.SetValue(StringHelper.DecodeUtf8(msg.StartTimeoutClock()));
 		}
 
 		// Returns 1 if the id file exists, 0 if it was created, 2 otherwise.
@@ -2940,20 +2940,20 @@ namespace Ixvazo {
 				// A single trailing slash or backslash is removed, so that adding the separator
 				// does not double it.
 				if (s_path.EndsWith("\\", StringComparison.Ordinal) || s_path.EndsWith("/", StringComparison.Ordinal)) {
-					s_path = StringHelper.SubstringBetween(s_path, 0, s_path.Length - 1);
+					s_path = StringHelper.Substring(s_path, 0, s_path.Length - 1);
 				}
 
 				TextBuffer2 fileStreamFactory = new TextBuffer2();
 				fileStreamFactory.AppendText(s_path + FilePath.SeparatorString);
 
 				if (WriteTransactionField(fileStreamFactory, prefix)) {
-					FilePath dirPath = new FilePath(fileStreamFactory.GetString());
+					FilePath dirPath = new FilePath(fileStreamFactory.ToText());
 
-					if (dirPath.PathExists()) {
+					if (dirPath.Exists()) {
 						return 1;
 					}
 
-					if (createFile && dirPath.CreateFileIfAbsent()) {
+					if (createFile && dirPath.CreateNewFile()) {
 						ByteStream2 fos = null;
 
 						try {
@@ -2962,7 +2962,7 @@ namespace Ixvazo {
 							if (soapMsg != null && soapMsg.Length > 0) {
 								fos = new FileOutputStream(dirPath);
 
-								fos.kG(StringHelper.EncodeUtf8(dirPath.FileName()));
+								fos.kG(StringHelper.ToByteArray(dirPath.GetName()));
 								fos.hA();
 
 								fos.ou();
@@ -2973,7 +2973,7 @@ namespace Ixvazo {
 								fos.ou();
 							}
 
-							dirPath.DeletePath();
+							dirPath.Delete();
 							return 2;
 						}
 
@@ -2981,7 +2981,7 @@ namespace Ixvazo {
 					}
 				}
 			} catch (Exception e) {
-				Log(2, PgpException.GetExceptionMessage(e));
+				Log(2, PgpException.GetMessage(e));
 			}
 			return 2;
 		}
@@ -3037,20 +3037,20 @@ namespace Ixvazo {
 
 			if (!logPath.Equals(GetLogPath())) {
 				FilePath doc = new FilePath(GetLogPath());
-				string receipt = doc.FileName();
+				string receipt = doc.GetName();
 				FilePath log = new FilePath(logDir);
 				FilePath[] dir = log.ListFilePaths();
 
 				for (int i = 0; i < dir.Length; i++) {
-					string filename = dir[i].FileName();
+					string filename = dir[i].GetName();
 					// The suffix starts at the first dot, so "x.tar.log" keeps ".tar.log". A name
 					// with no dot gives IndexOf -1.
-					string suffix = StringHelper.SubstringStartingAt(filename, filename.IndexOf('.'));
+					string suffix = StringHelper.Substring(filename, filename.IndexOf('.'));
 					FilePath snap = new FilePath(GetLogDirectory(), receipt + suffix);
 
-					if (!snap.FileName().Equals(filename)) {
-						if (snap.PathExists()) {
-							snap.DeletePath();
+					if (!snap.GetName().Equals(filename)) {
+						if (snap.Exists()) {
+							snap.Delete();
 						}
 
 						DictionaryHelper.MoveFile(dir[i], snap);
@@ -3058,7 +3058,7 @@ namespace Ixvazo {
 				}
 
 				if (!GetLogDirectory().Equals(logDir)) {
-					log.DeletePath();
+					log.Delete();
 				}
 			}
 		}
@@ -3100,7 +3100,7 @@ namespace Ixvazo {
 					timestamp = GetElementText(childNode, "Timestamp", true);
 					refMessageId = GetElementText(childNode, "RefToMessageId", false);
 					Log(2, "\tMessageId: " + messageId + ", Timestamp: " + timestamp);
-					if (!StringHelper.IsEmptyOrNull(refMessageId)) {
+					if (!StringHelper.IsEmpty(refMessageId)) {
 						Log(2, "\tRefToMessageId: " + refMessageId);
 					}
 				} else if (childNode.MatchesName("Error")) {
@@ -3117,7 +3117,7 @@ namespace Ixvazo {
 
 					string id_ = GetAttributeValue(childNode, "refToMessageInError", false);
 
-					if (!StringHelper.IsEmptyOrNull(id_)) {
+					if (!StringHelper.IsEmpty(id_)) {
 						error.SetReference(id_);
 					}
 
@@ -3186,21 +3186,21 @@ namespace Ixvazo {
 		/// failures throw 1215.
 		/// </summary>
 		private void WriteAsyncReceiptInfo(string fileName, string content) {
-			if (StringHelper.IsEmptyOrNull(_asyncReceiptInfoDir)) {
+			if (StringHelper.IsEmpty(_asyncReceiptInfoDir)) {
 				return;
 			}
 
 			FilePath directory = new FilePath(_asyncReceiptInfoDir);
-			if (!directory.IsExistingDirectory()) {
-				directory.EnsureDirectories();
+			if (!directory.IsDirectory()) {
+				directory.CreateDirectories();
 			}
 
-			FilePath file = new FilePath(directory.FullPathStrict(), fileName);
+			FilePath file = new FilePath(directory.GetAbsolutePath(), fileName);
 			FileOutputStream output = null;
 
 			try {
 				output = new FileOutputStream(file, false);
-				output.kG(StringHelper.EncodeUtf8(content));
+				output.kG(StringHelper.ToByteArray(content));
 				output.hA();
 				output.ou();
 			} catch (FileNotFoundException) {
@@ -3222,16 +3222,16 @@ namespace Ixvazo {
 		/// Returns "" when the directory or the file is missing. Read failures throw 1216.
 		/// </summary>
 		private string ReadAsyncReceiptFile(string fileName) {
-			if (StringHelper.IsEmptyOrNull(_asyncReceiptInfoDir)) {
+			if (StringHelper.IsEmpty(_asyncReceiptInfoDir)) {
 				return "";
 			}
 
 			FilePath directory = new FilePath(_asyncReceiptInfoDir);
-			if (!directory.IsExistingDirectory()) {
+			if (!directory.IsDirectory()) {
 				return "";
 			}
 
-			FilePath file = new FilePath(directory.FullPathStrict(), fileName);
+			FilePath file = new FilePath(directory.GetAbsolutePath(), fileName);
 			if (!file.IsFile()) {
 				return "";
 			}
@@ -3248,10 +3248,10 @@ namespace Ixvazo {
 					if (read <= 0) {
 						break;
 					}
-					content.AddBytes(buffer, read);
+					content.Append(buffer, read);
 				}
 
-				return content.ToText();
+				return content.GetText();
 			} catch (FileNotFoundException) {
 				Log(0, "Error reading data from AsyncReceiptInfoDir (File not found).");
 				throw new PgpException(1216, "Error reading data from AsyncReceiptInfoDir (File not found).");
@@ -3274,21 +3274,21 @@ namespace Ixvazo {
 		private void RemoveAsyncReceiptInfo(string messageId) {
 			string fileName = messageId + ".msg";
 
-			if (StringHelper.IsEmptyOrNull(_asyncReceiptInfoDir)) {
+			if (StringHelper.IsEmpty(_asyncReceiptInfoDir)) {
 				return;
 			}
 
 			FilePath directory = new FilePath(_asyncReceiptInfoDir);
-			if (!directory.IsExistingDirectory()) {
+			if (!directory.IsDirectory()) {
 				return;
 			}
 
-			FilePath file = new FilePath(directory.FullPathStrict(), fileName);
+			FilePath file = new FilePath(directory.GetAbsolutePath(), fileName);
 			if (!file.IsFile()) {
 				return;
 			}
 
-			file.DeletePath();
+			file.Delete();
 		}
 
 		protected internal void RemoveSentErrors() {
@@ -3305,7 +3305,7 @@ namespace Ixvazo {
 		/// UserMessage.
 		/// </summary>
 		protected internal void SaveAsyncReceiptInfo(string message) {
-			if (!StringHelper.IsEmptyOrNull(ResetRequestKind())) {
+			if (!StringHelper.IsEmpty(ResetRequestKind())) {
 				XmlStreamParser doc = new XmlStreamParser(null, new object());
 				doc.SetBuildDom(true);
 				doc.WriteText(message);
@@ -3434,7 +3434,7 @@ namespace Ixvazo {
 
 		public void OnData(string eventType, byte[] message) {
 			if (_writeDebug) {
-				WriteTokenPair(eventType, StringHelper.ToLowerHex(message));
+				WriteTokenPair(eventType, StringHelper.ToHex(message));
 			}
 		}
 
@@ -3485,7 +3485,7 @@ namespace Ixvazo {
 		public virtual bool WriteTransactionField(TextBuffer2 buffer, string name) {
 			string idValue;
 
-			if (StringHelper.EqualsIgnoringCase(name, "AS4From")) {
+			if (StringHelper.EqualsIgnoreCase(name, "AS4From")) {
 				if (_FromPartyId.GetCount() > 0) {
 					string partyId = _FromPartyId.GetKeyAt(0);
 					partyId = partyId.Replace(":", "_");
@@ -3497,21 +3497,21 @@ namespace Ixvazo {
 			}
 
 			idValue = null;
-			if (StringHelper.EqualsIgnoringCase(name, "MessageId")) {
+			if (StringHelper.EqualsIgnoreCase(name, "MessageId")) {
 				// If no message id exists yet, one is created here. That is a side effect of
 				// naming the file.
-				if (StringHelper.IsEmptyOrNull(_messageId)) {
+				if (StringHelper.IsEmpty(_messageId)) {
 					_messageId = NewMessageId();
 				}
 
 				idValue = _messageId;
 			}
 
-			if (StringHelper.EqualsIgnoringCase(name, "receiptMessageId")) {
+			if (StringHelper.EqualsIgnoreCase(name, "receiptMessageId")) {
 				idValue = _receiptMessageId;
 			}
 
-			if (!StringHelper.IsEmptyOrNull(idValue)) {
+			if (!StringHelper.IsEmpty(idValue)) {
 				int ws1 = 0;
 				if (idValue.Length > 0 && idValue[0] == '<') {
 					ws1++;
@@ -3524,7 +3524,7 @@ namespace Ixvazo {
 					ws2--;
 				}
 
-				idValue = StringHelper.SubstringBetween(idValue, ws1, ws2);
+				idValue = StringHelper.Substring(idValue, ws1, ws2);
 				buffer.AppendText("{" + ProfileStore.GetLength(idValue) + "}");
 				return true;
 			}

@@ -27,7 +27,7 @@ namespace Ixvazo {
             this.coefficientA = coefficientA;
             this.coefficientB = coefficientB;
             if (seed != null)
-                this.seed = StringHelper.CopyArray(seed);
+                this.seed = StringHelper.Copy(seed);
         }
 
         public ICounter2 Field() => field;
@@ -36,7 +36,7 @@ namespace Ixvazo {
 
         public BigIntegerValue CoefficientB() => coefficientB;
 
-        public byte[] Seed() => (seed != null) ? StringHelper.CopyArray(seed) : null;
+        public byte[] Seed() => (seed != null) ? StringHelper.Copy(seed) : null;
 
         public override bool Equals(object obj) {
             if (obj == null)
@@ -59,9 +59,9 @@ namespace Ixvazo {
         private static void ValidateCoefficient(ICounter2 field, BigIntegerValue coefficient, string name) {
             if (field is PrimeField) {
                 // Requires p to compare greater than the coefficient, where 1 means greater.
-                if (((PrimeField)field).Characteristic().CompareWith(coefficient) != 1)
+                if (((PrimeField)field).Characteristic().CompareTo(coefficient) != 1)
                     throw new ArgumentException(name + " is too large");
-                else if (coefficient.GetSign() < 0)
+                else if (coefficient.Signum() < 0)
                     throw new ArgumentException(name + " is negative");
             }
         }

@@ -18,7 +18,7 @@ namespace Ixvazo {
             if (order == null)
                 throw new NullReferenceException("N is null");
             // F() is taken as the sign, where 1 means positive.
-            if (order.GetSign() != 1)
+            if (order.Signum() != 1)
                 throw new ArgumentException("N is not positive");
             if (cofactor <= 0)
                 throw new ArgumentException("H is not positive");

@@ -199,7 +199,7 @@ namespace Ixvazo
 			{
 				return null;
 			}
-			return value.ToSignedBytes();
+			return value.ToByteArray();
 		}
 	}
 }

@@ -49,7 +49,7 @@ namespace Ixvazo
 		{
 			CertificateKey key = new CertificateKey();
 			key.curveId = this.version;
-			return key.IsShortWeierstrass();
+			return key.IsWeierstrassCurve();
 		}
 
 		/// <summary>True when the key holds no private scalar (the public point may be present).</summary>
@@ -106,9 +106,9 @@ namespace Ixvazo
 		public void LoadKeyParams(CertificateKey key, bool includePrivate)
 		{
 			this.version = key.curveId;
-			this.publicX = Copy(key.IsShortWeierstrass() ? key.publicX : key.rawPublicKey);
-			this.publicY = key.IsShortWeierstrass() ? Copy(key.publicY) : null;
-			this.privateD = includePrivate ? Copy(key.IsShortWeierstrass() ? key.privateScalar : key.rawPrivateKey) : null;
+			this.publicX = Copy(key.IsWeierstrassCurve() ? key.publicX : key.rawPublicKey);
+			this.publicY = key.IsWeierstrassCurve() ? Copy(key.publicY) : null;
+			this.privateD = includePrivate ? Copy(key.IsWeierstrassCurve() ? key.privateScalar : key.rawPrivateKey) : null;
 		}
 
 		/// <summary>
@@ -119,7 +119,7 @@ namespace Ixvazo
 		{
 			key = new CertificateKey();
 			key.curveId = this.version;
-			if (!key.IsShortWeierstrass())
+			if (!key.IsWeierstrassCurve())
 			{
 				key.rawPublicKey = Copy(this.publicX);
 				key.rawPrivateKey = includePrivate ? Copy(this.privateD) : null;

@@ -51,17 +51,17 @@ namespace Ixvazo
 		public byte[] Encode()
 		{
 			CertificateKey key = new CertificateKey();
-			key.SetCurveFromOid(this.curveName);
-			key.privateScalar = CertificateKey.FitToSize(this.PrivateValue.ToSignedBytes(), key.GetCoordinateSize());
-			key.publicX = CertificateKey.FitToSize(this.PublicX.ToSignedBytes(), key.GetCoordinateSize());
-			key.publicY = CertificateKey.FitToSize(this.PublicY.ToSignedBytes(), key.GetCoordinateSize());
+			key.SetAlgorithm(this.curveName);
+			key.privateScalar = CertificateKey.PadLeft(this.PrivateValue.ToByteArray(), key.GetKeySize());
+			key.publicX = CertificateKey.PadLeft(this.PublicX.ToByteArray(), key.GetKeySize());
+			key.publicY = CertificateKey.PadLeft(this.PublicY.ToByteArray(), key.GetKeySize());
 			AsnWriter inner = new AsnWriter(AsnEncodingRules.DER);
 			inner.PushSequence();
 			inner.WriteInteger(1);
 			inner.WriteOctetString(key.privateScalar);
 			Asn1Tag publicTag = new Asn1Tag(TagClass.ContextSpecific, 1, true);
 			inner.PushSequence(publicTag);
-			inner.WriteBitString(key.EncodePublicPoint(false));
+			inner.WriteBitString(key.EncodePoint(false));
 			inner.PopSequence(publicTag);
 			inner.PopSequence();
 			AsnWriter writer = new AsnWriter(AsnEncodingRules.DER);

@@ -43,10 +43,10 @@ namespace Ixvazo
 		public byte[] Encode()
 		{
 			CertificateKey key = new CertificateKey();
-			key.SetCurveFromOid(this.curveName);
-			key.publicX = CertificateKey.FitToSize(this.point.AffineX().ToSignedBytes(), key.GetCoordinateSize());
-			key.publicY = CertificateKey.FitToSize(this.point.AffineY().ToSignedBytes(), key.GetCoordinateSize());
-			byte[] publicKeyValue = key.EncodePublicPoint(false);
+			key.SetAlgorithm(this.curveName);
+			key.publicX = CertificateKey.PadLeft(this.point.AffineX().ToByteArray(), key.GetKeySize());
+			key.publicY = CertificateKey.PadLeft(this.point.AffineY().ToByteArray(), key.GetKeySize());
+			byte[] publicKeyValue = key.EncodePoint(false);
 			AsnWriter writer = new AsnWriter(AsnEncodingRules.DER);
 			writer.PushSequence();
 			writer.PushSequence();

@@ -63,17 +63,17 @@ namespace Ixvazo
 			}
 
 			// Ensures every optional KDF and HMAC input starts out empty rather than unset.
-			appendSecret.ClearContent();
-			prependSecret.ClearContent();
-			hmacKey.ClearContent();
-			tlsSeed.ClearContent();
-			tlsLabel.ClearContent();
-			concatAlgorithmId.ClearContent();
-			concatPartyUInfo.ClearContent();
-			concatPartyVInfo.ClearContent();
-			concatSuppPubInfo.ClearContent();
-			concatSuppPrivInfo.ClearContent();
-			concatHashAlgorithm.ClearContent();
+			appendSecret.Clear();
+			prependSecret.Clear();
+			hmacKey.Clear();
+			tlsSeed.Clear();
+			tlsLabel.Clear();
+			concatAlgorithmId.Clear();
+			concatPartyUInfo.Clear();
+			concatPartyVInfo.Clear();
+			concatSuppPubInfo.Clear();
+			concatSuppPrivInfo.Clear();
+			concatHashAlgorithm.Clear();
 
 			signatureFormat = 0;
 			encryptionKeySize = 256;
@@ -94,7 +94,7 @@ namespace Ixvazo
 
 		public byte[] GetHashValue()
 		{
-			return hashValue.ToByteArray();
+			return hashValue.GetBytes();
 		}
 
 		public void SetHashValue(byte[] value)
@@ -102,29 +102,29 @@ namespace Ixvazo
 			// Clears every input source so that PrepareHash uses this hash instead of recomputing
 			// one from stale input.
 			inputStream = null;
-			inputData.ClearContent();
-			inputFile.ClearContent();
-			hashValue.SetContent(value);
+			inputData.Clear();
+			inputFile.Clear();
+			hashValue.SetBytes(value);
 		}
 
 		public byte[] GetSignatureValue()
 		{
-			return signatureValue.ToByteArray();
+			return signatureValue.GetBytes();
 		}
 
 		public void SetSignatureValue(byte[] value)
 		{
-			signatureValue.SetContent(value);
+			signatureValue.SetBytes(value);
 		}
 
 		public byte[] GetOutputData()
 		{
-			return outputData.ToByteArray();
+			return outputData.GetBytes();
 		}
 
 		public void SetOutputData(byte[] value)
 		{
-			outputData.SetContent(value);
+			outputData.SetBytes(value);
 		}
 
 		public int GetHashAlgorithmId()
@@ -149,12 +149,12 @@ namespace Ixvazo
 
 		public string GetKdfName()
 		{
-			return kdfName.ToText();
+			return kdfName.GetText();
 		}
 
 		public void ParseInt(string value)
 		{
-			kdfName.SetContent(value);
+			kdfName.SetText(value);
 		}
 
 		public int GetPointFormat()
@@ -179,41 +179,41 @@ namespace Ixvazo
 
 		public byte[] IsReady()
 		{
-			return inputData.ToByteArray();
+			return inputData.GetBytes();
 		}
 
 		public void SetInputData(byte[] value)
 		{
 			// Drops any previous hash so that the next sign or verify hashes this data instead of
 			// reusing an old digest.
-			hashValue.ClearContent();
-			inputData.SetContent(value);
+			hashValue.Clear();
+			inputData.SetBytes(value);
 		}
 
 		public byte[] GetMemoryOutput()
 		{
-			return memoryOutput.ToByteArray();
+			return memoryOutput.GetBytes();
 		}
 
 		public string GetInputFilePath()
 		{
-			return inputFile.ToText();
+			return inputFile.GetText();
 		}
 
 		public void SetInputFilePath(string value)
 		{
-			hashValue.ClearContent();
-			inputFile.SetContent(value);
+			hashValue.Clear();
+			inputFile.SetText(value);
 		}
 
 		public string GetCharsetModeValue()
 		{
-			return outputFile.ToText();
+			return outputFile.GetText();
 		}
 
 		public void SetOutputFilePath(string value)
 		{
-			outputFile.SetContent(value);
+			outputFile.SetText(value);
 		}
 
 		public bool GetSyncLock()
@@ -228,12 +228,12 @@ namespace Ixvazo
 
 		public void SetDerivedSecret(byte[] value)
 		{
-			derivedSecret.SetContent(value);
+			derivedSecret.SetBytes(value);
 		}
 
 		public byte[] GetDerivedSecret()
 		{
-			return derivedSecret.ToByteArray();
+			return derivedSecret.GetBytes();
 		}
 
 		public void ApplyKeySize(int value)
@@ -275,25 +275,25 @@ namespace Ixvazo
 		{
 			TextBuffer encoded = new TextBuffer();
 
-			XmlSignatureHelper.EncodeHashBytes(hmacKey.ToByteArray(), hmacKey.ByteCount(), encoded);
+			XmlSignatureHelper.EncodeHashBytes(hmacKey.GetBytes(), hmacKey.GetLength(), encoded);
 			
-			return encoded.ToText();
+			return encoded.GetText();
 		}
 
 		public void ImportKeyBlob(string value)
 		{
 			TextBuffer blob = new TextBuffer();
-			blob.SetContent(value);
+			blob.SetText(value);
 			// Uses the same hex test as DecodeText. A value that does not look like hex leaves the
 			// current adapter key untouched, and the parameters below are re-read from that
 			// existing key.
-			if (blob.ByteCount() >= 2 && XmlSignatureHelper.IsAlphanumeric(blob.GetCharAt(0)) && XmlSignatureHelper.IsAlphanumeric(blob.GetCharAt(1)))
+			if (blob.GetLength() >= 2 && XmlSignatureHelper.IsAlphanumeric(blob.GetCharAt(0)) && XmlSignatureHelper.IsAlphanumeric(blob.GetCharAt(1)))
 			{
-				blob.ClearContent();
+				blob.Clear();
 				XmlSignatureHelper.DecodeHex(value, blob);
 
 				adapter.ResetKey();
-				adapter.ImportKey(blob.ToByteArray());
+				adapter.ImportKey(blob.GetBytes());
 			}
 
 			try
@@ -320,9 +320,9 @@ namespace Ixvazo
 
 		public string ExportKeyBlob(bool privateKey, bool keyAgreement)
 		{
-			keyBlob.SetContent(adapter.ExportKeyBlob(privateKey, keyAgreement));
-			XmlSignatureHelper.EncodeHashBytes(keyBlob.ToByteArray(), keyBlob.ByteCount(), keyBlob);
-			return keyBlob.ToText();
+			keyBlob.SetBytes(adapter.ExportKeyBlob(privateKey, keyAgreement));
+			XmlSignatureHelper.EncodeHashBytes(keyBlob.GetBytes(), keyBlob.GetLength(), keyBlob);
+			return keyBlob.GetText();
 		}
 
 		public void SetTlsSeed(string value)
@@ -332,7 +332,7 @@ namespace Ixvazo
 
 		public int GetKeySizeBits()
 		{
-			int bytes = CertificateKey.GetCoordinateSize(GetKeySize());
+			int bytes = CertificateKey.GetFieldSize(GetKeySize());
 			// P-521 keys are 66 bytes, and 66 * 8 = 528 overshoots the real size. Multiplying the
 			// byte length by 8 would give 528 instead of 521, because 521 is not a multiple of 8,
 			// so that id is special-cased.
@@ -346,7 +346,7 @@ namespace Ixvazo
 
 		public void SetConcatAlgorithmId(byte[] value)
 		{
-			concatAlgorithmId.SetContent(value);
+			concatAlgorithmId.SetBytes(value);
 		}
 
 		public void SetConcatAlgorithmIdText(string value)
@@ -356,12 +356,12 @@ namespace Ixvazo
 
 		public byte[] GetConcatAlgorithmId()
 		{
-			return concatAlgorithmId.ToByteArray();
+			return concatAlgorithmId.GetBytes();
 		}
 
 		public void SetConcatPartyUInfo(byte[] value)
 		{
-			concatPartyUInfo.SetContent(value);
+			concatPartyUInfo.SetBytes(value);
 		}
 
 		public void SetConcatPartyUInfoText(string value)
@@ -371,12 +371,12 @@ namespace Ixvazo
 
 		public byte[] GetConcatPartyUInfo()
 		{
-			return concatPartyUInfo.ToByteArray();
+			return concatPartyUInfo.GetBytes();
 		}
 
 		public void SetConcatPartyVInfo(byte[] value)
 		{
-			concatPartyVInfo.SetContent(value);
+			concatPartyVInfo.SetBytes(value);
 		}
 
 		public void SetConcatPartyVInfoText(string value)
@@ -386,12 +386,12 @@ namespace Ixvazo
 
 		public byte[] GetConcatPartyVInfo()
 		{
-			return concatPartyVInfo.ToByteArray();
+			return concatPartyVInfo.GetBytes();
 		}
 
 		public void SetConcatSuppPubInfo(byte[] value)
 		{
-			concatSuppPubInfo.SetContent(value);
+			concatSuppPubInfo.SetBytes(value);
 		}
 
 		public void SetConcatSuppPubInfoText(string value)
@@ -401,12 +401,12 @@ namespace Ixvazo
 
 		public byte[] GetConcatSuppPubInfo()
 		{
-			return concatSuppPubInfo.ToByteArray();
+			return concatSuppPubInfo.GetBytes();
 		}
 
 		public void SetConcatSuppPrivInfo(byte[] value)
 		{
-			concatSuppPrivInfo.SetContent(value);
+			concatSuppPrivInfo.SetBytes(value);
 		}
 
 		public void SetConcatSuppPrivInfoText(string value)
@@ -416,7 +416,7 @@ namespace Ixvazo
 
 		public byte[] GetConcatSuppPrivInfo()
 		{
-			return concatSuppPrivInfo.ToByteArray();
+			return concatSuppPrivInfo.GetBytes();
 		}
 
 		public void SetKdfOptionalInfoText(string value)
@@ -433,7 +433,7 @@ namespace Ixvazo
 		{
 			TextBuffer context = new TextBuffer();
 			DecodeText(value, context);
-			adapter.SetEdDsaContext(context.ToByteArray());
+			adapter.SetEdDsaContext(context.GetBytes());
 		}
 
 		public void SetPrehashed(bool value)
@@ -606,7 +606,7 @@ namespace Ixvazo
 																													return System.String.Empty;
 																												}
 
-																												SetEdDsaContext(property.GetValue());
+																												SetEdDsaContext(property.GetRawValue());
 																												return System.String.Empty;
 																											}
 
@@ -637,11 +637,11 @@ namespace Ixvazo
 																									return System.String.Empty;
 																								}
 
-																								SetHmacOptionalInfoText(property.GetValue());
+																								SetHmacOptionalInfoText(property.GetRawValue());
 																								return System.String.Empty;
 																							}
 
-																							SetKdfOptionalInfoText(property.GetValue());
+																							SetKdfOptionalInfoText(property.GetRawValue());
 																							return System.String.Empty;
 																						}
 
@@ -669,30 +669,30 @@ namespace Ixvazo
 
 																				if (property.IsValueless())
 																				{
-																					return concatHashAlgorithm.ToText();
+																					return concatHashAlgorithm.GetText();
 																				}
 
-																				concatHashAlgorithm.SetContent(property.GetValue());
+																				concatHashAlgorithm.SetText(property.GetRawValue());
 																				return System.String.Empty;
 																			}
 
-																			SetConcatSuppPrivInfoText(property.GetValue());
+																			SetConcatSuppPrivInfoText(property.GetRawValue());
 																			return System.String.Empty;
 																		}
 
-																		SetConcatSuppPubInfoText(property.GetValue());
+																		SetConcatSuppPubInfoText(property.GetRawValue());
 																		return System.String.Empty;
 																	}
 
-																	SetConcatPartyVInfoText(property.GetValue());
+																	SetConcatPartyVInfoText(property.GetRawValue());
 																	return System.String.Empty;
 																}
 
-																SetConcatPartyUInfoText(property.GetValue());
+																SetConcatPartyUInfoText(property.GetRawValue());
 																return System.String.Empty;
 															}
 
-															SetConcatAlgorithmIdText(property.GetValue());
+															SetConcatAlgorithmIdText(property.GetRawValue());
 															return System.String.Empty;
 														}
 
@@ -725,7 +725,7 @@ namespace Ixvazo
 														return ExportKeyBlob(false, true) ?? System.String.Empty;
 													}
 
-													ImportKeyBlob(property.GetValue());
+													ImportKeyBlob(property.GetRawValue());
 													return System.String.Empty;
 												}
 
@@ -734,11 +734,11 @@ namespace Ixvazo
 													return ExportKeyBlob(false, false) ?? System.String.Empty;
 												}
 
-												ImportKeyBlob(property.GetValue());
+												ImportKeyBlob(property.GetRawValue());
 												return System.String.Empty;
 											}
 
-											SetTlsSeed(property.GetValue());
+											SetTlsSeed(property.GetRawValue());
 											return System.String.Empty;
 										}
 
@@ -747,34 +747,34 @@ namespace Ixvazo
 											return GetHmacKey() ?? System.String.Empty;
 										}
 
-										SetHmacKey(property.GetValue());
+										SetHmacKey(property.GetRawValue());
 										return System.String.Empty;
 									}
 
 									if (property.IsValueless())
 									{
-										return tlsLabel.ToText() ?? System.String.Empty;
+										return tlsLabel.GetText() ?? System.String.Empty;
 									}
 
-									tlsLabel.SetContent(property.GetRawValue());
+									tlsLabel.SetText(property.GetRawValue());
 									return System.String.Empty;
 								}
 
 								if (property.IsValueless())
 								{
-									return appendSecret.ToText() ?? System.String.Empty;
+									return appendSecret.GetText() ?? System.String.Empty;
 								}
 
-								appendSecret.SetContent(property.GetRawValue());
+								appendSecret.SetText(property.GetRawValue());
 								return System.String.Empty;
 							}
 
 							if (property.IsValueless())
 							{
-								return prependSecret.ToText() ?? System.String.Empty;
+								return prependSecret.GetText() ?? System.String.Empty;
 							}
 
-							prependSecret.SetContent(property.GetRawValue());
+							prependSecret.SetText(property.GetRawValue());
 							return System.String.Empty;
 						}
 
@@ -891,12 +891,12 @@ namespace Ixvazo
 				// prepend, append and HMAC values.
 				if (operationMode == 13)
 				{
-					result = adapter.EncryptWithParams(parameters, concatHashAlgorithm.ToText(), concatAlgorithmId.ToByteArray(), concatPartyUInfo.ToByteArray(), concatPartyVInfo.ToByteArray(), concatSuppPubInfo.ToByteArray(), concatSuppPrivInfo.ToByteArray());
+					result = adapter.EncryptWithParams(parameters, concatHashAlgorithm.GetText(), concatAlgorithmId.GetBytes(), concatPartyUInfo.GetBytes(), concatPartyVInfo.GetBytes(), concatSuppPubInfo.GetBytes(), concatSuppPrivInfo.GetBytes());
 				}
 				else
 				{
 					// Mode 12 reuses the prepend and append slots for the TLS label and seed.
-					result = adapter.EncryptWithKeyMode(parameters, operationMode, ((operationMode == 12) ? tlsLabel.ToByteArray() : prependSecret.ToByteArray()), ((operationMode == 12) ? tlsSeed.ToByteArray() : appendSecret.ToByteArray()), hmacKey.ToByteArray());
+					result = adapter.EncryptWithKeyMode(parameters, operationMode, ((operationMode == 12) ? tlsLabel.GetBytes() : prependSecret.GetBytes()), ((operationMode == 12) ? tlsSeed.GetBytes() : appendSecret.GetBytes()), hmacKey.GetBytes());
 				}
 			}
 			catch (CryptoException2 ex)
@@ -904,18 +904,18 @@ namespace Ixvazo
 				throw new PgpException(ex);
 			}
 
-			outputData.SetContent(result);
+			outputData.SetBytes(result);
 
 			// The encoded form replaces the raw bytes in outputData in place.
 			if (outputEncoded)
 			{
-				XmlSignatureHelper.EncodeHashBytes(outputData.ToByteArray(), outputData.ByteCount(), outputData);
+				XmlSignatureHelper.EncodeHashBytes(outputData.GetBytes(), outputData.GetLength(), outputData);
 			}
 		}
 
 		public void SetInputStream(ByteStream2 value)
 		{
-			hashValue.ClearContent();
+			hashValue.Clear();
 			inputStream = value;
 		}
 
@@ -943,13 +943,13 @@ namespace Ixvazo
 			signerKey.ResetKey();
 			recipientKey.ResetKey();
 
-			hashValue.ClearContent();
-			signatureValue.ClearContent();
-			outputData.ClearContent();
-			inputData.ClearContent();
-			inputFile.ClearContent();
-			outputFile.ClearContent();
-			derivedSecret.ClearContent();
+			hashValue.Clear();
+			signatureValue.Clear();
+			outputData.Clear();
+			inputData.Clear();
+			inputFile.Clear();
+			outputFile.Clear();
+			derivedSecret.Clear();
 
 			// Prehashing is reset together with the keys, so a new operation starts in the default
 			// EdDSA mode.
@@ -961,7 +961,7 @@ namespace Ixvazo
 
 			derivationMode = 0;
 			kdfCounterSize = 2;
-			kdfName.SetContent(Kdf2Name);
+			kdfName.SetText(Kdf2Name);
 			pointFormat = 2;
 			operationMode = 1;
 			hashAlgorithmId = 2;
@@ -1071,16 +1071,16 @@ namespace Ixvazo
 		{
 			// Any input source takes priority and recomputes hashValue, overwriting a caller-set
 			// hash. The stored hash is used only when no input source is set.
-			if ((inputFile.ByteCount() > 0 || inputData.ByteCount() > 0 || inputStream != null))
+			if ((inputFile.GetLength() > 0 || inputData.GetLength() > 0 || inputStream != null))
 			{
 				HashInput(hashValue);
 
 				if (outputEncoded)
 				{
-					XmlSignatureHelper.EncodeHashBytes(hashValue.ToByteArray(), hashValue.ByteCount(), hashValue);
+					XmlSignatureHelper.EncodeHashBytes(hashValue.GetBytes(), hashValue.GetLength(), hashValue);
 				}
 			}
-			else if (hashValue.ByteCount() <= 0)
+			else if (hashValue.GetLength() <= 0)
 			{
 				throw new PgpException(113, "Input data or HashValue must be specified.");
 			}
@@ -1093,7 +1093,7 @@ namespace Ixvazo
 
 			// The overwrite check applies only when this object will create the output file
 			// itself. A caller-supplied stream is never checked.
-			if ((outputStream == null && outputFile.ByteCount() > 0 && !(overwrite) && XmlSignatureHelper.ParseBoolean(outputFile.ToText())))
+			if ((outputStream == null && outputFile.GetLength() > 0 && !(overwrite) && XmlSignatureHelper.ParseBoolean(outputFile.GetText())))
 			{
 				throw new PgpException(111, "OutputFile already exists and Overwrite is False.");
 			}
@@ -1109,21 +1109,21 @@ namespace Ixvazo
 				// are closed only when the matching AfterProcessing flag is set.
 				closeInput = true;
 
-				if (inputFile.ByteCount() > 0)
+				if (inputFile.GetLength() > 0)
 				{
 					fromFile = true;
 					try
 					{
-						inputStream = new FileInputStream(inputFile.ToText());
+						inputStream = new FileInputStream(inputFile.GetText());
 					}
 					catch (FileNotFoundException ex)
 					{
-						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
+						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetMessage(ex));
 					}
 				}
 				else
 				{
-					inputStream = new ByteArrayDataSource(inputData.ToByteArray());
+					inputStream = new ByteArrayDataSource(inputData.GetBytes());
 				}
 			}
 			else
@@ -1135,7 +1135,7 @@ namespace Ixvazo
 			{
 				if (fromFile)
 				{
-					totalBytes = XmlSignatureHelper.ParseLongValue(inputFile.ToText());
+					totalBytes = XmlSignatureHelper.ParseLongValue(inputFile.GetText());
 				}
 				else
 				{
@@ -1153,15 +1153,15 @@ namespace Ixvazo
 			{
 				closeOutput = true;
 
-				if (outputFile.ByteCount() > 0)
+				if (outputFile.GetLength() > 0)
 				{
 					try
 					{
-						outputStream = new FileOutputStream(outputFile.ToText());
+						outputStream = new FileOutputStream(outputFile.GetText());
 					}
 					catch (FileNotFoundException ex)
 					{
-						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
+						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetMessage(ex));
 					}
 				}
 				else
@@ -1191,7 +1191,7 @@ namespace Ixvazo
 					{
 						// The in-memory result has to be captured before the stream is closed and
 						// dropped. Otherwise it would be lost.
-						memoryOutput.SetContent(((MemoryOutputStream)outputStream).ToArray());
+						memoryOutput.SetBytes(((MemoryOutputStream)outputStream).ToArray());
 					}
 
 					outputStream.ou();
@@ -1239,11 +1239,11 @@ namespace Ixvazo
 			}
 			catch (IOException ex)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetMessage(ex));
 			}
 			catch (CryptoException2 ex)
 			{
-				throw new PgpException(106, PgpException.GetExceptionMessage(ex));
+				throw new PgpException(106, PgpException.GetMessage(ex));
 			}
 			finally
 			{
@@ -1257,7 +1257,7 @@ namespace Ixvazo
 		{
 			TextBuffer hash;
 			hash = new TextBuffer();
-			signatureValue.ClearContent();
+			signatureValue.Clear();
 			adapter.SetCofactorMode(signatureFormat);
 
 			if (outputEncoded)
@@ -1265,16 +1265,16 @@ namespace Ixvazo
 				// With encoding on, PrepareHash left hashValue as hex, so it is decoded back to
 				// raw digest bytes before signing. A hash set directly by the caller must then
 				// also be hex.
-				XmlSignatureHelper.DecodeHex(hashValue.ToText(), hash);
+				XmlSignatureHelper.DecodeHex(hashValue.GetText(), hash);
 			}
 			else
 			{
-				hash.SetContent(hashValue.ToByteArray(), hashValue.ByteCount());
+				hash.Assign(hashValue.GetBytes(), hashValue.GetLength());
 			}
 
 			try
 			{
-				signatureValue.SetContent(adapter.SignHash(hash.ToByteArray()));
+				signatureValue.SetBytes(adapter.SignHash(hash.GetBytes()));
 			}
 			catch (CryptoException2 ex)
 			{
@@ -1283,7 +1283,7 @@ namespace Ixvazo
 
 			if (outputEncoded)
 			{
-				XmlSignatureHelper.EncodeHashBytes(signatureValue.ToByteArray(), signatureValue.ByteCount(), signatureValue);
+				XmlSignatureHelper.EncodeHashBytes(signatureValue.GetBytes(), signatureValue.GetLength(), signatureValue);
 			}
 		}
 
@@ -1293,7 +1293,7 @@ namespace Ixvazo
 			hash = new TextBuffer();
 			signature = new TextBuffer();
 
-			if (signatureValue.ByteCount() <= 0)
+			if (signatureValue.GetLength() <= 0)
 			{
 				throw new PgpException(124, "HashSignature must be specified.");
 			}
@@ -1302,18 +1302,18 @@ namespace Ixvazo
 			// both raw when it is off.
 			if (outputEncoded)
 			{
-				XmlSignatureHelper.DecodeHex(hashValue.ToText(), hash);
-				XmlSignatureHelper.DecodeHex(signatureValue.ToText(), signature);
+				XmlSignatureHelper.DecodeHex(hashValue.GetText(), hash);
+				XmlSignatureHelper.DecodeHex(signatureValue.GetText(), signature);
 			}
 			else
 			{
-				hash.SetContent(hashValue.ToByteArray(), hashValue.ByteCount());
-				signature.SetContent(signatureValue.ToByteArray(), signatureValue.ByteCount());
+				hash.Assign(hashValue.GetBytes(), hashValue.GetLength());
+				signature.Assign(signatureValue.GetBytes(), signatureValue.GetLength());
 			}
 
 			try
 			{
-				return adapter.VerifyHash(hash.ToByteArray(), signature.ToByteArray());
+				return adapter.VerifyHash(hash.GetBytes(), signature.GetBytes());
 			}
 			catch (CryptoException2 ex)
 			{
@@ -1323,7 +1323,7 @@ namespace Ixvazo
 
 		private void SignInputData()
 		{
-			signatureValue.ClearContent();
+			signatureValue.Clear();
 
 			TextBuffer data = new TextBuffer();
 
@@ -1334,11 +1334,11 @@ namespace Ixvazo
 			{
 				// Encoding is applied inside the try block, so the finally block still closes the
 				// streams on failure.
-				signatureValue.SetContent(adapter.SignData(data.ToByteArray()));
+				signatureValue.SetBytes(adapter.SignData(data.GetBytes()));
 
 				if (outputEncoded)
 				{
-					XmlSignatureHelper.EncodeHashBytes(signatureValue.ToByteArray(), signatureValue.ByteCount(), signatureValue);
+					XmlSignatureHelper.EncodeHashBytes(signatureValue.GetBytes(), signatureValue.GetLength(), signatureValue);
 				}
 			}
 			catch (CryptoException2 ex)
@@ -1360,18 +1360,18 @@ namespace Ixvazo
 			// loaded it once.
 			LoadVerificationKey(false);
 
-			if (signatureValue.ByteCount() <= 0)
+			if (signatureValue.GetLength() <= 0)
 			{
 				throw new PgpException(124, "HashSignature must be specified.");
 			}
 
 			if (outputEncoded)
 			{
-				XmlSignatureHelper.DecodeHex(signatureValue.ToText(), signature);
+				XmlSignatureHelper.DecodeHex(signatureValue.GetText(), signature);
 			}
 			else
 			{
-				signature.SetContent(signatureValue.ToByteArray(), signatureValue.ByteCount());
+				signature.Assign(signatureValue.GetBytes(), signatureValue.GetLength());
 			}
 
 			try
@@ -1380,7 +1380,7 @@ namespace Ixvazo
 				// at once.
 				OpenStreams();
 				XmlSignatureHelper.ReadStreamInto(inputStream, data);
-				return adapter.VerifyData(data.ToByteArray(), signature.ToByteArray());
+				return adapter.VerifyData(data.GetBytes(), signature.GetBytes());
 			}
 			catch (CryptoException2 ex)
 			{
@@ -1395,12 +1395,12 @@ namespace Ixvazo
 		private int GetKdfIndex()
 		{
 			// KDF2 maps to index 1 and KDF1 to 0. Any other name throws.
-			if (kdfName.EqualToIgnoreCase(Kdf2Name))
+			if (kdfName.EqualsIgnoreCase(Kdf2Name))
 			{
 				return 1;
 			}
 
-			if (kdfName.EqualToIgnoreCase(Kdf1Name))
+			if (kdfName.EqualsIgnoreCase(Kdf1Name))
 			{
 				return 0;
 			}
@@ -1426,7 +1426,7 @@ namespace Ixvazo
 				// Configures the ECIES transform before any data is read. The KDF index and the
 				// derived secret are fixed at this point, so changing them mid-stream has no
 				// effect on this run.
-				adapter.ProcessTransform(derivedSecret.ToByteArray(), encryptionKeySize, hmacKeySize, derivationMode, pointFormat, kdfCounterSize, hmacOptionalInfo.ToByteArray(), kdf, kdfOptionalInfo.ToByteArray(), false, encrypt, oldKeyDerivation);
+				adapter.ProcessTransform(derivedSecret.GetBytes(), encryptionKeySize, hmacKeySize, derivationMode, pointFormat, kdfCounterSize, hmacOptionalInfo.GetBytes(), kdf, kdfOptionalInfo.GetBytes(), false, encrypt, oldKeyDerivation);
 				byte[] result, buffer, chunk;
 				int count;
 
@@ -1439,7 +1439,7 @@ namespace Ixvazo
 
 					if (encrypt)
 					{
-						result = adapter.EncryptFinalWithData(block.ToByteArray());
+						result = adapter.EncryptFinalWithData(block.GetBytes());
 						WriteOutput(result, outputEncoded, outputStream);
 					}
 					else
@@ -1448,12 +1448,12 @@ namespace Ixvazo
 						// hex text. It is decoded back to raw bytes before decryption.
 						if (outputEncoded)
 						{
-							decoded.SetContent(block);
-							block.ClearContent();
-							XmlSignatureHelper.DecodeHex(decoded.ToText(), block);
+							decoded.Assign(block);
+							block.Clear();
+							XmlSignatureHelper.DecodeHex(decoded.GetText(), block);
 						}
 
-						result = adapter.DecryptFinalWithData(block.ToByteArray());
+						result = adapter.DecryptFinalWithData(block.GetBytes());
 						// Decrypted plaintext is always written raw, whatever outputEncoded says.
 						// Only ciphertext is hex-encoded.
 						WriteOutput(result, false, outputStream);
@@ -1463,8 +1463,8 @@ namespace Ixvazo
 				{
 					// The buffer is taken from block so the chunk size follows FlagMedium. Only
 					// the first count bytes of each read are meaningful.
-					block.Resize(FlagMedium);
-					buffer = block.ToByteArray();
+					block.SetLength(FlagMedium);
+					buffer = block.GetBytes();
 
 					do
 					{
@@ -1480,10 +1480,10 @@ namespace Ixvazo
 							{
 								if (outputEncoded)
 								{
-									decoded.ClearContent();
+									decoded.Clear();
 									XmlSignatureHelper.EncodeBase64Range(buffer, 0, count, decoded);
-									chunk = decoded.ToByteArray();
-									count = decoded.ByteCount();
+									chunk = decoded.GetBytes();
+									count = decoded.GetLength();
 								}
 								else
 								{
@@ -1513,7 +1513,7 @@ namespace Ixvazo
 			}
 			catch (IOException ex)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetMessage(ex));
 			}
 			catch (CryptoException2 ex)
 			{
@@ -1532,7 +1532,7 @@ namespace Ixvazo
 				TextBuffer encoded = new TextBuffer();
 				XmlSignatureHelper.EncodeHashBytes(data, data.Length, encoded);
 
-				stream.bJ(encoded.ToByteArray(), 0, encoded.ByteCount());
+				stream.bJ(encoded.GetBytes(), 0, encoded.GetLength());
 			}
 			else
 			{
@@ -1643,60 +1643,60 @@ namespace Ixvazo
 		private int GetCurveId(string name)
 		{
 			TextBuffer curveName = new TextBuffer();
-			curveName.SetContent(name);
+			curveName.SetText(name);
 
-			if (curveName.EqualToIgnoreCase(P256CurveName))
+			if (curveName.EqualsIgnoreCase(P256CurveName))
 			{
 				return 0;
 			}
 
-			if (curveName.EqualToIgnoreCase(P384CurveName))
+			if (curveName.EqualsIgnoreCase(P384CurveName))
 			{
 				return 1;
 			}
 
-			if (curveName.EqualToIgnoreCase(P521CurveName))
+			if (curveName.EqualsIgnoreCase(P521CurveName))
 			{
 				return 2;
 			}
 
-			if (curveName.EqualToIgnoreCase(Ed25519CurveName))
+			if (curveName.EqualsIgnoreCase(Ed25519CurveName))
 			{
 				return Ed25519Id;
 			}
 
-			if (curveName.EqualToIgnoreCase(Ed448CurveName))
+			if (curveName.EqualsIgnoreCase(Ed448CurveName))
 			{
 				return Ed448Id;
 			}
 
-			if (curveName.EqualToIgnoreCase(X25519CurveName))
+			if (curveName.EqualsIgnoreCase(X25519CurveName))
 			{
 				return X25519Id;
 			}
 
-			if (curveName.EqualToIgnoreCase(X448CurveName))
+			if (curveName.EqualsIgnoreCase(X448CurveName))
 			{
 				return 6;
 			}
 
-			if (curveName.EqualToIgnoreCase(Secp256k1CurveName))
+			if (curveName.EqualsIgnoreCase(Secp256k1CurveName))
 			{
 				// secp256k1 uses id 10, which has no named constant.
 				return 10;
 			}
 
-			if (curveName.EqualToIgnoreCase(Secp224k1CurveName))
+			if (curveName.EqualsIgnoreCase(Secp224k1CurveName))
 			{
 				return Secp224k1Id;
 			}
 
-			if (curveName.EqualToIgnoreCase(Secp192k1CurveName))
+			if (curveName.EqualsIgnoreCase(Secp192k1CurveName))
 			{
 				return 8;
 			}
 
-			if (curveName.EqualToIgnoreCase(Secp160k1CurveName))
+			if (curveName.EqualsIgnoreCase(Secp160k1CurveName))
 			{
 				return Secp160k1Id;
 			}
@@ -1760,11 +1760,11 @@ namespace Ixvazo
 
 		private void DecodeText(string value, TextBuffer target)
 		{
-			target.SetContent(value);
+			target.SetText(value);
 
-			if (target.ByteCount() >= 2 && XmlSignatureHelper.IsAlphanumeric(target.GetCharAt(0)) && XmlSignatureHelper.IsAlphanumeric(target.GetCharAt(1)))
+			if (target.GetLength() >= 2 && XmlSignatureHelper.IsAlphanumeric(target.GetCharAt(0)) && XmlSignatureHelper.IsAlphanumeric(target.GetCharAt(1)))
 			{
-				target.ClearContent();
+				target.Clear();
 				XmlSignatureHelper.DecodeHex(value, target);
 			}
 		}

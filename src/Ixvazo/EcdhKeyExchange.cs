@@ -11,7 +11,7 @@ CertificateKey peerKey;
 /// Keys for which IsShortWeierstrass() is true encode their point through EncodePublicPoint(false);
 /// any other key returns its raw rawPublicKey bytes.
 /// </summary>
-public override byte[] GetPublicBytes(){if(localKey.IsShortWeierstrass())return localKey.EncodePublicPoint(false);return localKey.rawPublicKey;}
+public override byte[] GetPublicBytes(){if(localKey.IsWeierstrassCurve())return localKey.EncodePoint(false);return localKey.rawPublicKey;}
 
 public override byte[] GetPaddedPublicValue(){return GetPublicBytes();}
 
@@ -43,11 +43,11 @@ public void SetEphemeralKey(CertificateKey e){localKey=e;}
 /// PrimeBitLength follows the received value, e.g. a 65-byte value gives 520; a null peerKey.e
 /// gives 0.
 /// </summary>
-public override void ReceivePeerValue(byte[] e){if(peerKey.IsShortWeierstrass()){peerKey.ReadEncodedPoint(e);PrimeBitLength=peerKey.publicX==null?0:peerKey.publicX.Length*8;return;}
+public override void ReceivePeerValue(byte[] e){if(peerKey.IsWeierstrassCurve()){peerKey.SetPublicKey(e);PrimeBitLength=peerKey.publicX==null?0:peerKey.publicX.Length*8;return;}
 peerKey.rawPublicKey=e;PrimeBitLength=e.Length*8;}
 
 public void ImportPeerKey(CertificateKey e){if(peerKey==null)peerKey=new CertificateKey();
-peerKey.CopyKeyFrom(e,false);PrimeBitLength=peerKey.GetCoordinateSize();
+peerKey.CopyFrom(e,false);PrimeBitLength=peerKey.GetKeySize();
 }
 
 public void SetCurveId(int e){if(peerKey==null)peerKey=new CertificateKey();

@@ -446,7 +446,7 @@ namespace Ixvazo
                 if (property.IsValueless()) {
                     return this.GetEncoding();
                 }
-                this.SetEncoding(property.GetValue());
+                this.SetEncoding(property.GetRawValue());
             } else if (property.IsNamed("CrossFieldValidationEnabled")) {
                 if (property.IsValueless()) {
                     return this.IsCrossFieldValidationEnabled().ToString() ?? "";
@@ -497,7 +497,7 @@ namespace Ixvazo
                     return this.ConvertToXml(property.GetRawValue());
                 }
                 if (property.IsNamed("HasXPath") && !property.IsValueless()) {
-                    return this.ResolvesPath(property.GetValue()).ToString() ?? "";
+                    return this.ResolvesPath(property.GetRawValue()).ToString() ?? "";
                 }
                 // When a value is given, this does nothing here and falls through to the base
                 // handler through the chain below.
@@ -515,7 +515,7 @@ namespace Ixvazo
                     if (property.IsValueless()) {
                         return this.GetIsaDelimiter() ?? "";
                     }
-                    this.SetIsaDelimiter(property.GetValue());
+                    this.SetIsaDelimiter(property.GetRawValue());
                 } else if (property.IsNamed("AllowTrailingSeparator")) {
                     if (property.IsValueless()) {
                         return this.IsTrailingSeparatorAllowed().ToString() ?? "";
@@ -594,7 +594,7 @@ namespace Ixvazo
             } catch (System.IO.IOException ex) {
                 // Only IOException is wrapped as error 303; parser exceptions pass through
                 // unchanged and busy is still cleared.
-                throw new PgpException((System.Exception)ex, 303, "Could not parse EDI file: " + PgpException.GetExceptionMessage((System.Exception)ex));
+                throw new PgpException((System.Exception)ex, 303, "Could not parse EDI file: " + PgpException.GetMessage((System.Exception)ex));
             } finally {
                 this.busy = false;
                 if (sourceTextReader != null) {
@@ -635,7 +635,7 @@ namespace Ixvazo
                     this.ValidatePath("/");
                 }
             } catch (System.IO.IOException ex) {
-                throw new PgpException((System.Exception)ex, 303, PgpException.GetExceptionMessage((System.Exception)ex));
+                throw new PgpException((System.Exception)ex, 303, PgpException.GetMessage((System.Exception)ex));
             } finally {
                 this.busy = false;
             }
@@ -953,23 +953,23 @@ namespace Ixvazo
             if (envelope == null) {
                 return 7;
             }
-            if (envelope.MatchesInterchangeHeader(tag)) {
+            if (envelope.IsInterchangeHeader(tag)) {
                 return 4;
             }
-            if (envelope.MatchesGroupHeader(tag)) {
+            if (envelope.IsGroupHeader(tag)) {
                 return 11;
             }
             // The same check as the one above, so this branch is never reached.
-            if (envelope.MatchesGroupHeader(tag)) {
+            if (envelope.IsGroupHeader(tag)) {
                 return 5;
             }
-            if (envelope.MatchesGroupTrailer(tag)) {
+            if (envelope.IsGroupTrailer(tag)) {
                 return 10;
             }
-            if (envelope.MatchesTransactionHeader(tag)) {
+            if (envelope.IsTransactionHeader(tag)) {
                 return 6;
             }
-            if (envelope.MatchesTransactionTrailer(tag)) {
+            if (envelope.IsTransactionTrailer(tag)) {
                 return 9;
             }
             return 7;
@@ -1123,7 +1123,7 @@ namespace Ixvazo
                 text = envelope.At(segment);
             } catch (PgpException ex) {
                 if (ex.GetErrorCode() == 1011) {
-                    this.Report(10, PgpException.GetExceptionMessage((System.Exception)ex), segment.GetPosition(), segment.GetCachedValue(), "024", "8", "1", segment.GetFieldCount() + 1, segment.GetStartPosition(segment.GetFieldCount() + 1), segment.GetStartOffset(segment.GetFieldCount() + 1));
+                    this.Report(10, PgpException.GetMessage((System.Exception)ex), segment.GetPosition(), segment.GetCachedValue(), "024", "8", "1", segment.GetFieldCount() + 1, segment.GetStartPosition(segment.GetFieldCount() + 1), segment.GetStartOffset(segment.GetFieldCount() + 1));
                 } else {
                     throw ex;
                 }

@@ -22,7 +22,7 @@ namespace Ixvazo
         /// <summary>
         /// Stores the count bytes of value starting at offset, as returned by StringHelper.a.
         /// </summary>
-        public void SetBytesRange(byte[] value, int offset, int count) { this.SetBytes(StringHelper.CopyBytes(value, offset, count)); }
+        public void SetBytesRange(byte[] value, int offset, int count) { this.SetBytes(StringHelper.CopyRange(value, offset, count)); }
 
         public string GetPrefix() { return prefix; }
         public void SetPrefix(string value) { prefix = value; }

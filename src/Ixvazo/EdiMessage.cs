@@ -139,7 +139,7 @@ internal sealed class EdiMessage : AtomBase {
 	 */
 	public void SetDataRange(byte[] newBody, int offset,int length) {
 		this.SetDirty(true);
-		data = StringHelper.CopyBytes(newBody,offset,length);
+		data = StringHelper.CopyRange(newBody,offset,length);
 	}
 
 	/*
@@ -210,7 +210,7 @@ internal sealed class EdiMessage : AtomBase {
 	public void SetContentName(string newName) {
 		this.SetDirty(true);
 		contentName = newName;
-		SetFileName(new FilePath(newName).FileName());
+		SetFileName(new FilePath(newName).GetName());
 	}
 
 	/*
@@ -288,7 +288,7 @@ internal sealed class EdiMessage : AtomBase {
 					newFileName[endOffset - 1] == '\"') {
 				endOffset --;
 			}
-			fileName = StringHelper.SubstringBetween(newFileName,
+			fileName = StringHelper.Substring(newFileName,
 					beginOffset, endOffset);
 		}
 	}
@@ -340,7 +340,7 @@ internal sealed class EdiMessage : AtomBase {
 				Parts.Add(new NamedProperty());
 			}
 		} else if (newSize < Parts.GetCount()) {
-			Parts.Resize(newSize);
+			Parts.SetCount(newSize);
 		}
 	}
 

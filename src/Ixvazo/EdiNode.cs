@@ -84,7 +84,7 @@ namespace Ixvazo
 				return false;
 			}
 			CompositeElement field = element.FindField(c);
-			return field != null && StringHelper.EqualsIgnoringCase(d, field.GetCurrentSeparator());
+			return field != null && StringHelper.EqualsIgnoreCase(d, field.GetCurrentSeparator());
 		}
 		public bool HasFieldValueOrAny(string c, string d)
 		{
@@ -94,11 +94,11 @@ namespace Ixvazo
 				return false;
 			}
 			CompositeElement field = element.FindField(c);
-			return field != null && (d == null || StringHelper.EqualsIgnoringCase(d, field.GetCurrentSeparator()));
+			return field != null && (d == null || StringHelper.EqualsIgnoreCase(d, field.GetCurrentSeparator()));
 		}
 		public virtual bool MatchesName(string c)
 		{
-			return c == null || c.Length == 0 || c.Equals("*") || StringHelper.EqualsIgnoringCase(c, this.GetName()) || StringHelper.EqualsIgnoringCase(c, this.GetValue());
+			return c == null || c.Length == 0 || c.Equals("*") || StringHelper.EqualsIgnoreCase(c, this.GetName()) || StringHelper.EqualsIgnoreCase(c, this.GetValue());
 		}
 		private static bool IsNumeric(string c)
 		{
@@ -142,8 +142,8 @@ namespace Ixvazo
 				if ((num = name.IndexOf("[", StringComparison.Ordinal)) > -1)
 				{
 					num2 = name.IndexOf("]", num, StringComparison.Ordinal);
-					predicate = StringHelper.SubstringBetween(name, num + 1, num2).Trim();
-					name = StringHelper.SubstringBetween(name, 0, num).Trim();
+					predicate = StringHelper.Substring(name, num + 1, num2).Trim();
+					name = StringHelper.Substring(name, 0, num).Trim();
 				}
 				if (name.Length > 0 & d && !this.MatchesName(name))
 				{
@@ -185,7 +185,7 @@ namespace Ixvazo
 						string fieldValue = "";
 						if ((num = predicate.IndexOf("=", 1, StringComparison.Ordinal)) > 1)
 						{
-							fieldName = StringHelper.SubstringBetween(predicate, 1, num).Trim();
+							fieldName = StringHelper.Substring(predicate, 1, num).Trim();
 							num++;
 							num2 = predicate.Length - 1;
 							char quote = predicate[num2];
@@ -204,11 +204,11 @@ namespace Ixvazo
 									num2--;
 								}
 							}
-							fieldValue = StringHelper.SubstringBetween(predicate, num, num2 + 1).Trim();
+							fieldValue = StringHelper.Substring(predicate, num, num2 + 1).Trim();
 						}
 						else
 						{
-							fieldName = StringHelper.SubstringStartingAt(predicate, 1).Trim();
+							fieldName = StringHelper.Substring(predicate, 1).Trim();
 						}
 						if (!d)
 						{
@@ -232,7 +232,7 @@ namespace Ixvazo
 						num2 = 0;
 						if ((num = predicate.IndexOf("-", StringComparison.Ordinal)) > -1)
 						{
-							string offset = StringHelper.SubstringStartingAt(predicate, num + 1).Trim();
+							string offset = StringHelper.Substring(predicate, num + 1).Trim();
 							if (!EdiNode.IsNumeric(offset))
 							{
 								return null;
@@ -259,7 +259,7 @@ namespace Ixvazo
 						string fieldValue = "";
 						if ((num = predicate.IndexOf("=", StringComparison.Ordinal)) > 0)
 						{
-							fieldName = StringHelper.SubstringBetween(predicate, 0, num).Trim();
+							fieldName = StringHelper.Substring(predicate, 0, num).Trim();
 							num++;
 							num2 = predicate.Length - 1;
 							char quote = predicate[num2];
@@ -278,7 +278,7 @@ namespace Ixvazo
 									num2--;
 								}
 							}
-							fieldValue = StringHelper.SubstringBetween(predicate, num, num2 + 1).Trim();
+							fieldValue = StringHelper.Substring(predicate, num, num2 + 1).Trim();
 						}
 						else
 						{
@@ -342,7 +342,7 @@ namespace Ixvazo
 			EdiNode child = this.GetFirstChild();
 			while (child != null)
 			{
-				if (StringHelper.EqualsIgnoringCase(name, child.GetName()))
+				if (StringHelper.EqualsIgnoreCase(name, child.GetName()))
 				{
 					position++;
 				}

@@ -335,7 +335,7 @@ namespace Ixvazo
 				}
 				else if (this.dialect.Ru() == 7)
 				{
-					if (f == this.dialect.CurrentDelimiters().GetSegmentTerminator() || f == '\r' || f == '\n')
+					if (f == this.dialect.GetDelimiters().GetSegmentTerminator() || f == '\r' || f == '\n')
 					{
 						this.EmitBufferedSegment(c);
 						Hl7Utilities.TruncateBuilder(this.headerBuffer, 0);
@@ -354,11 +354,11 @@ namespace Ixvazo
 					// segment terminator.
 					if (this.delimitersKnown)
 					{
-						if (this.dialect.CurrentDelimiters().IsSegmentTerminatorChar(f))
+						if (this.dialect.GetDelimiters().IsSegmentTerminatorChar(f))
 						{
 							Segment3 segment = this.dialect.ParseSegment(c, this.headerBuffer.ToString());
 							this.ProcessSegment(segment);
-							this.elementParser.SetDelimiters(this.dialect.CurrentDelimiters());
+							this.elementParser.SetDelimiters(this.dialect.GetDelimiters());
 							Hl7Utilities.TruncateBuilder(this.headerBuffer, 0);
 							result = true;
 						}
@@ -387,7 +387,7 @@ namespace Ixvazo
 				else if (this.dialect.Ru() == 3)
 				{
 					char previous = (this.headerBuffer.Length < 2) ? '\0' : this.headerBuffer[this.headerBuffer.Length - 2];
-					DelimiterSet delimiters = this.dialect.CurrentDelimiters();
+					DelimiterSet delimiters = this.dialect.GetDelimiters();
 					// For kind 3 a terminator ends the segment only when the buffer is not empty
 					// and the character before it is not the release character, so an escaped
 					// terminator stays part of the data.
@@ -395,7 +395,7 @@ namespace Ixvazo
 					{
 						Segment3 segment2 = this.dialect.ParseSegment(c, this.headerBuffer.ToString());
 						this.ProcessSegment(segment2);
-						this.elementParser.SetDelimiters(this.dialect.CurrentDelimiters());
+						this.elementParser.SetDelimiters(this.dialect.GetDelimiters());
 						Hl7Utilities.TruncateBuilder(this.headerBuffer, 0);
 						result = true;
 					}
@@ -412,12 +412,12 @@ namespace Ixvazo
 						// For kind 5 a carriage return ends the header. An interchange is opened
 						// first unless this segment is itself an interchange opener, so later
 						// closing logic has a matching open.
-						if (!this.inInterchange && !this.dialect.MatchesInterchangeHeader(segment3.GetCachedValue()))
+						if (!this.inInterchange && !this.dialect.IsInterchangeHeader(segment3.GetCachedValue()))
 						{
 							this.OpenInterchange();
 						}
 						this.ProcessSegment(segment3);
-						this.elementParser.SetDelimiters(this.dialect.CurrentDelimiters());
+						this.elementParser.SetDelimiters(this.dialect.GetDelimiters());
 						// The element parser's state is reset as well as its delimiters, because
 						// the header may define new separators.
 						this.elementParser.ResetState();
@@ -477,7 +477,7 @@ namespace Ixvazo
 		{
 			Segment3 segment = this.dialect.ParseSegment(c, this.headerBuffer.ToString());
 			this.ProcessSegment(segment);
-			this.elementParser.SetDelimiters(this.dialect.CurrentDelimiters());
+			this.elementParser.SetDelimiters(this.dialect.GetDelimiters());
 		}
 
 		/// <summary>
@@ -612,15 +612,15 @@ namespace Ixvazo
 			{
 				if (error.GetErrorCode() == 1101 && this.errorSink != null)
 				{
-					this.errorSink.Report(10, PgpException.GetExceptionMessage(error), c.GetPosition(), c.GetCachedValue(), "024", "8", "1", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
+					this.errorSink.Report(10, PgpException.GetMessage(error), c.GetPosition(), c.GetCachedValue(), "024", "8", "1", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
 				}
 				else if (error.GetErrorCode() == 1103 && this.errorSink != null)
 				{
-					this.errorSink.Report(12, PgpException.GetExceptionMessage(error), c.GetPosition(), c.GetCachedValue(), "014", "8", "8", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
+					this.errorSink.Report(12, PgpException.GetMessage(error), c.GetPosition(), c.GetCachedValue(), "014", "8", "8", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
 				}
 				else if (error.GetErrorCode() == 1104 && this.errorSink != null)
 				{
-					this.errorSink.Report(12, PgpException.GetExceptionMessage(error), c.GetPosition(), c.GetCachedValue(), "015", "8", "9", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
+					this.errorSink.Report(12, PgpException.GetMessage(error), c.GetPosition(), c.GetCachedValue(), "015", "8", "9", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
 				}
 				else
 				{
@@ -630,7 +630,7 @@ namespace Ixvazo
 						{
 							if (this.errorSink != null)
 							{
-								this.errorSink.Report(10, PgpException.GetExceptionMessage(error), c.GetPosition(), c.GetCachedValue(), "022", "8", "1", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
+								this.errorSink.Report(10, PgpException.GetMessage(error), c.GetPosition(), c.GetCachedValue(), "022", "8", "1", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
 							}
 							this.WriteSecurityToken(c);
 						}
@@ -642,7 +642,7 @@ namespace Ixvazo
 				}
 			}
 			string text = c.GetCachedValue();
-			if (this.dialect.MatchesInterchangeHeader(text))
+			if (this.dialect.IsInterchangeHeader(text))
 			{
 				// A new interchange opener closes the previous interchange unless the dialect
 				// flags otherwise; group and interchange counters restart for the new envelope.
@@ -656,7 +656,7 @@ namespace Ixvazo
 				this.ResetCounter(1);
 				this.interchangeControlNumber = this.dialect.Ak(c);
 			}
-			else if (this.dialect.MatchesInterchangeTrailer(text))
+			else if (this.dialect.IsInterchangeTrailer(text))
 			{
 				if (this.inTransaction && !this.dialect.bv())
 				{
@@ -679,7 +679,7 @@ namespace Ixvazo
 				// its header sniffed again.
 				this.state = 0;
 			}
-			else if (this.dialect.MatchesGroupHeader(text))
+			else if (this.dialect.IsGroupHeader(text))
 			{
 				this.WriteSecurityCert(c);
 				this.ResetCounter(1);
@@ -700,7 +700,7 @@ namespace Ixvazo
 					{
 						if (this.errorSink != null)
 						{
-							this.errorSink.Report(10, PgpException.GetExceptionMessage(error2), c.GetPosition(), c.GetCachedValue(), "024", "8", "1", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
+							this.errorSink.Report(10, PgpException.GetMessage(error2), c.GetPosition(), c.GetCachedValue(), "024", "8", "1", c.GetFieldCount() + 1, c.GetStartPosition(c.GetFieldCount() + 1), c.GetStartOffset(c.GetFieldCount() + 1));
 						}
 					}
 					else
@@ -709,7 +709,7 @@ namespace Ixvazo
 					}
 				}
 			}
-			else if (this.dialect.MatchesGroupTrailer(text))
+			else if (this.dialect.IsGroupTrailer(text))
 			{
 				if (this.inTransaction && !this.dialect.bv())
 				{
@@ -722,7 +722,7 @@ namespace Ixvazo
 					this.CheckControlNumber(5, c, this.groupControlNumber);
 				}
 			}
-			else if (this.dialect.MatchesTransactionHeader(text))
+			else if (this.dialect.IsTransactionHeader(text))
 			{
 				if (this.inTransaction && !this.dialect.bv())
 				{
@@ -748,7 +748,7 @@ namespace Ixvazo
 				}
 				this.transactionControlNumber = this.dialect.Ap(c);
 			}
-			else if (!this.dialect.MatchesTransactionTrailer(text))
+			else if (!this.dialect.IsTransactionTrailer(text))
 			{
 				// A body segment outside any transaction gets a synthetic transaction header built
 				// from the buffered raw text and processed recursively. That starts a new cursor, so
@@ -758,7 +758,7 @@ namespace Ixvazo
 					Segment3 header = new Segment3(this.input.line, this.input.column);
 					header.SetFieldText(0, this.rawText.ToString());
 					this.dialect.Wd(null, c.GetCachedValue(), header);
-					header.SetCachedValue(this.dialect.TransactionHeaderTagName());
+					header.SetCachedValue(this.dialect.GetTransactionHeaderTag());
 					this.ProcessSegment(header);
 					if (this.cursor != null)
 					{
@@ -907,7 +907,7 @@ namespace Ixvazo
 		{
 			Segment3 segment = new Segment3(this.input.line, this.input.column);
 			this.dialect.AssignTransactionTrailer(null, segment, segment, this.GetCounter(0));
-			segment.SetCachedValue(this.dialect.TransactionTrailerTagName());
+			segment.SetCachedValue(this.dialect.GetTransactionTrailerTag());
 			this.ProcessBuiltSegment(segment);
 		}
 
@@ -915,7 +915,7 @@ namespace Ixvazo
 		{
 			Segment3 segment = new Segment3(this.input.line, this.input.column);
 			this.dialect.AssignInterchangeDefinition(segment);
-			segment.SetCachedValue(this.dialect.InterchangeHeaderTagName());
+			segment.SetCachedValue(this.dialect.GetInterchangeHeaderTag());
 			this.ProcessBuiltSegment(segment);
 		}
 
@@ -924,7 +924,7 @@ namespace Ixvazo
 			Segment3 segment = new Segment3(this.input.line, this.input.column);
 			// Uses the group count, or the transaction count when the interchange had no groups.
 			this.dialect.AssignInterchangeTrailer(segment, segment, (this.GetCounter(2) == 0) ? this.GetCounter(1) : this.GetCounter(2));
-			segment.SetCachedValue(this.dialect.InterchangeTrailerTagName());
+			segment.SetCachedValue(this.dialect.GetInterchangeTrailerTag());
 			this.ProcessBuiltSegment(segment);
 		}
 
@@ -1095,7 +1095,7 @@ namespace Ixvazo
 			// these segments define delimiters.
 			if (this.dialect.Ru() == 5 && (Hl7Utilities.EqualsNullSafe(c, "FHS") || Hl7Utilities.EqualsNullSafe(c, "BHS") || Hl7Utilities.EqualsNullSafe(c, "MSH")))
 			{
-				DelimiterSet delimiters = this.dialect.CurrentDelimiters();
+				DelimiterSet delimiters = this.dialect.GetDelimiters();
 				Hl7Utilities.TruncateBuilder(this.rawText, 0);
 				Hl7Utilities.TruncateBuilder(this.headerBuffer, 0);
 				this.headerBuffer.Append(c);

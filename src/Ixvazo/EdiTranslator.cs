@@ -127,7 +127,7 @@ namespace Ixvazo
 			outputFormat = 1;
 			inputText = "";
 			inputFileName = "";
-			outputText.ClearContent();
+			outputText.Clear();
 			outputFileName = "";
 			inputStream = null;
 			outputStream = null;
@@ -150,7 +150,7 @@ namespace Ixvazo
 			parser.Reset();
 			writer.ResetState();
 			restrictions.Clear();
-			typeDefinitions.ClearContent();
+			typeDefinitions.Clear();
 		}
 		
 		public virtual string InputText()
@@ -175,12 +175,12 @@ namespace Ixvazo
 		
 		public virtual string OutputText()
 		{
-			return outputText.ToText();
+			return outputText.GetText();
 		}
 		
 		public virtual void OutputText(string n)
 		{
-			outputText.SetContent(n);
+			outputText.SetText(n);
 		}
 		
 		public virtual string OutputFileName()
@@ -490,8 +490,8 @@ namespace Ixvazo
 			int ad = rule.IndexOf(":", System.StringComparison.Ordinal);
 			if(ad >= 0)
 			{
-				source[0] = StringHelper.SubstringBetween(rule, 0, ad);
-				target[0] = StringHelper.SubstringStartingAt(rule, ad + 1);
+				source[0] = StringHelper.Substring(rule, 0, ad);
+				target[0] = StringHelper.Substring(rule, ad + 1);
 			}
 			else
 			{
@@ -652,7 +652,7 @@ namespace Ixvazo
 			
 			PrepareTranslation();
 			ConfigureTranslation();
-			outputText.ClearContent();
+			outputText.Clear();
 			busy = true;
 			// An output file opened here is always closed afterwards, even when
 			// CloseStreamAfterTranslate is false.
@@ -721,12 +721,12 @@ namespace Ixvazo
 				WriteSchema(ad, ac);
 				try
 				{
-					ab.kG(StringHelper.GetLatin1Bytes(ad.ToString()));
+					ab.kG(StringHelper.GetBytes(ad.ToString()));
 					ab.hA();
 				}
 				catch(System.Exception ao)
 				{
-					throw new PgpException(304, "Failed to write bytes to output stream (" + PgpException.GetExceptionMessage(ao) + ").");
+					throw new PgpException(304, "Failed to write bytes to output stream (" + PgpException.GetMessage(ao) + ").");
 				}
 			}
 			finally
@@ -798,7 +798,7 @@ namespace Ixvazo
 				byte[] ad = new byte[0];
 				if(Hl7Utilities.IsNullOrEmpty(n) && renamingRulesData.Length > 0)
 				{
-					ad = StringHelper.EncodeUtf8(renamingRulesData);
+					ad = StringHelper.ToByteArray(renamingRulesData);
 				}
 				else
 				{
@@ -839,7 +839,7 @@ namespace Ixvazo
 			}
 			catch(System.Exception aq)
 			{
-				throw new PgpException(305, "Failed to read renaming rules (" + PgpException.GetExceptionMessage(aq) + ").");
+				throw new PgpException(305, "Failed to read renaming rules (" + PgpException.GetMessage(aq) + ").");
 			}
 		}
 		
@@ -886,13 +886,13 @@ namespace Ixvazo
 				{
 					string ap = (string)renameFrom.Get(ao);
 					string aq = (string)renameTo.Get(ao);
-					ab.kG(StringHelper.EncodeUtf8(ap + ":" + aq + "\r\n"));
+					ab.kG(StringHelper.ToByteArray(ap + ":" + aq + "\r\n"));
 					ab.hA();
 				}
 			}
 			catch(System.Exception ar)
 			{
-				throw new PgpException(304, "Failed to save renaming rules (" + PgpException.GetExceptionMessage(ar) + ").");
+				throw new PgpException(304, "Failed to save renaming rules (" + PgpException.GetMessage(ar) + ").");
 			}
 			finally
 			{
@@ -900,7 +900,7 @@ namespace Ixvazo
 				if(Hl7Utilities.IsNullOrEmpty(n))
 				{
 					// Runs in finally, so RenamingRulesData is updated even after a write error.
-					renamingRulesData = StringHelper.GetUtf8String(((MemoryOutputStream)ab).ToArray());
+					renamingRulesData = StringHelper.DecodeUtf8(((MemoryOutputStream)ab).ToArray());
 				}
 				if(ab != null)
 				{
@@ -949,7 +949,7 @@ namespace Ixvazo
 				{
 					return Encoding();
 				}
-				Encoding(n.GetValue());
+				Encoding(n.GetRawValue());
 			}
 			// This is a plain if, not else-if, so after setting Encoding the OutputEncoding test
 			// still runs before returning "".
@@ -959,7 +959,7 @@ namespace Ixvazo
 				{
 					return OutputEncoding();
 				}
-				OutputEncoding(n.GetValue());
+				OutputEncoding(n.GetRawValue());
 			}
 			else if(n.IsNamed("CrossFieldValidationEnabled"))
 			{
@@ -983,7 +983,7 @@ namespace Ixvazo
 				{
 					return renamingRulesData;
 				}
-				renamingRulesData = n.GetValue();
+				renamingRulesData = n.GetRawValue();
 			}
 			else if(n.IsNamed("CloseStreamAfterTranslate"))
 			{
@@ -1007,7 +1007,7 @@ namespace Ixvazo
 				{
 					return interchangeMetaXml;
 				}
-				interchangeMetaXml = n.GetValue();
+				interchangeMetaXml = n.GetRawValue();
 			}
 			else if(n.IsNamed("GSMetaXML"))
 			{
@@ -1015,7 +1015,7 @@ namespace Ixvazo
 				{
 					return groupMetaXml;
 				}
-				groupMetaXml = n.GetValue();
+				groupMetaXml = n.GetRawValue();
 			}
 			else if(n.IsNamed("TXMetaXML"))
 			{
@@ -1023,7 +1023,7 @@ namespace Ixvazo
 				{
 					return transactionMetaXml;
 				}
-				transactionMetaXml = n.GetValue();
+				transactionMetaXml = n.GetRawValue();
 			}
 			else if(n.IsNamed("XsdLoopIdentifier") || n.IsNamed("XsdRootElement") || n.IsNamed("SchemaDictionaryFile") || n.IsNamed("UseXMLComments"))
 			{
@@ -1052,7 +1052,7 @@ namespace Ixvazo
 				{
 					return isaDelimiter + "";
 				}
-				isaDelimiter = n.GetValue();
+				isaDelimiter = n.GetRawValue();
 			}
 			else if(n.IsNamed("AllowTrailingSeparator"))
 			{
@@ -1137,7 +1137,7 @@ namespace Ixvazo
 				{
 					return xmlNamespace;
 				}
-				xmlNamespace = n.GetValue();
+				xmlNamespace = n.GetRawValue();
 			}
 			else if(n.IsNamed("UseSchemaId"))
 			{
@@ -1274,7 +1274,7 @@ namespace Ixvazo
 			}
 			catch(System.IO.IOException ap)
 			{
-				throw new PgpException(ap, 303, PgpException.GetExceptionMessage(ap));
+				throw new PgpException(ap, 303, PgpException.GetMessage(ap));
 			}
 		}
 		
@@ -1298,7 +1298,7 @@ namespace Ixvazo
 			}
 			catch(System.IO.IOException ap)
 			{
-				throw new PgpException(ap, 303, "Could not parse EDI file: " + PgpException.GetExceptionMessage(ap));
+				throw new PgpException(ap, 303, "Could not parse EDI file: " + PgpException.GetMessage(ap));
 			}
 			finally
 			{
@@ -1645,7 +1645,7 @@ namespace Ixvazo
 				if(!customDelimiters)
 				{
 					EnvelopeBase ac = GetValidator();
-					ab.Ay(ac.CurrentDelimiters());
+					ab.Ay(ac.GetDelimiters());
 				}
 			}
 			writer.StartInterchange("");
@@ -1795,7 +1795,7 @@ namespace Ixvazo
 		{
 			bool ac = componentType == 1;
 			declaredTypes.Clear();
-			typeDefinitions.ClearContent();
+			typeDefinitions.Clear();
 			restrictions.Clear();
 			
 			output.Append("<?xml version=\"1.0\"?>\r\n" + 
@@ -1857,7 +1857,7 @@ namespace Ixvazo
 			}
 			if(aq != null)
 			{
-				LoopDefinition av = aq.GetSegmentDefinition(aq.InterchangeTrailerTagName());
+				LoopDefinition av = aq.GetSegmentDefinition(aq.GetInterchangeTrailerTag());
 				// Footer elements are forced optional, appearing at most once, and are emitted
 				// only when IncludeFooters is on.
 				if(av != null && includeFooters)
@@ -1900,7 +1900,7 @@ namespace Ixvazo
 			
 			if(aq != null)
 			{
-				LoopDefinition ba = aq.GetSegmentDefinition(aq.GroupTrailerTagName());
+				LoopDefinition ba = aq.GetSegmentDefinition(aq.GetGroupTrailerTag());
 				if(ba != null && includeFooters)
 				{
 					ad = "      ";
@@ -1914,7 +1914,7 @@ namespace Ixvazo
 			"  </xs:complexType>\r\n");
 			ad = "  ";
 			WriteTransactionSetTypes(output, ad, transactionSets);
-			output.Append(typeDefinitions.ToText());
+			output.Append(typeDefinitions.GetText());
 			for(int bb = 0; bb < restrictions.GetCount(); bb++)
 			{
 				((StringRestriction)restrictions.Get(bb)).WriteSchema(output, ad);
@@ -1992,7 +1992,7 @@ namespace Ixvazo
 			}
 			int ar = transactionSet.ChildCount();
 			// Without footers, the last child is dropped when its tag matches the trailer tag.
-			if(!includeFooters && aq != null && aq.TransactionTrailerTagName().Equals(transactionSet.GetChild(ar - 1).GetTag()))
+			if(!includeFooters && aq != null && aq.GetTransactionTrailerTag().Equals(transactionSet.GetChild(ar - 1).GetTag()))
 			{
 				--ar;
 			}
@@ -2259,8 +2259,8 @@ namespace Ixvazo
 			TransactionSet2 n = (TransactionSet2)ar.Get(ar.GetCount() - 1);
 			EnvelopeBase ab = GetValidator();
 			ab.StoreValidationMode(expandQualifierValues);
-			LoopDefinition ac = ab.GetSegmentDefinition(ab.InterchangeHeaderTagName());
-			LoopDefinition ad = ab.GetSegmentDefinition(ab.GroupHeaderTagName());
+			LoopDefinition ac = ab.GetSegmentDefinition(ab.GetInterchangeHeaderTag());
+			LoopDefinition ad = ab.GetSegmentDefinition(ab.GetGroupHeaderTag());
 			
 			System.Text.StringBuilder ao = new System.Text.StringBuilder();
 			string ap = "  ";
@@ -2366,7 +2366,7 @@ namespace Ixvazo
 			Component2 ap = ao.GetComponentAt(ad);
 			if(ac.Length == 3)
 			{
-				return ap.GetName();
+				return ap.GetValue();
 			}
 			
 			ad = StringHelper.ParseInt32(ac[3]);
@@ -2445,7 +2445,7 @@ namespace Ixvazo
 		
 		private void WriteSampleSegment(System.Text.StringBuilder output, string indent, string indentStep, string newLine, LoopDefinition segment, bool isMeta)
 		{
-			if(!includeFooters && GetValidator().MatchesTransactionTrailer(segment.GetLabel()))
+			if(!includeFooters && GetValidator().IsTransactionTrailer(segment.GetLabel()))
 			{
 				return;
 			}
@@ -2613,7 +2613,7 @@ namespace Ixvazo
 			if(alwaysOutputFunctionalGroup && (openState & 2) != 0)
 			{
 				openState &= ~(1 << 1);
-				RaiseGroupEnd(ab.GroupTrailerTagName(), "", 0, "");
+				RaiseGroupEnd(ab.GetGroupTrailerTag(), "", 0, "");
 				writer.WriteFunctionalGroupMarker(false);
 			}
 			lastSegment = n;
@@ -2665,7 +2665,7 @@ namespace Ixvazo
 			if(alwaysOutputFunctionalGroup && (openState & 2) == 0)
 			{
 				openState |= 1 << 1;
-				RaiseSegmentEnd(ab.GroupHeaderTagName(), "", "");
+				RaiseSegmentEnd(ab.GetGroupHeaderTag(), "", "");
 				writer.WriteFunctionalGroupMarker(true);
 			}
 			lastSegment = n;
@@ -2681,7 +2681,7 @@ namespace Ixvazo
 					if(ao.GetComponentCount() >= 4)
 					{
 						Component2 ap = ao.GetComponentAt(3);
-						writer.SetUnhAgency(ap.GetName());
+						writer.SetUnhAgency(ap.GetValue());
 					}
 				}
 			}
@@ -2770,7 +2770,7 @@ namespace Ixvazo
 			{
 				// With no output stream, the bytes are decoded with the writer's encoding and
 				// appended to OutputText.
-				outputText.Add(StringHelper.GetCharsetString(n, writer.GetEncoding()));
+				outputText.Add(StringHelper.Decode(n, writer.GetEncoding()));
 			}
 		}
 		

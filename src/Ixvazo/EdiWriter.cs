@@ -156,8 +156,8 @@ namespace Ixvazo
         {
             // Pulls the pending bytes of a still-open memory stream before returning, so the
             // result includes output not yet closed.
-            if (outputStream != null && outputStream is MemoryOutputStream) { outputBytes.SetContent(((MemoryOutputStream)outputStream).ToArray()); }
-            return outputBytes.ToByteArray();
+            if (outputStream != null && outputStream is MemoryOutputStream) { outputBytes.SetBytes(((MemoryOutputStream)outputStream).ToArray()); }
+            return outputBytes.GetBytes();
         }
         public bool IsCloseStreamAfterInterchange() { return closeStreamAfterInterchange; }
         public void SetCloseStreamAfterInterchange(bool value) { closeStreamAfterInterchange = value; }
@@ -465,7 +465,7 @@ namespace Ixvazo
             if (currentSegment != null) { CloseSegment(); } // close the current segment.
 
             // Pops a loop from a stack of open loops
-            string loopId = (string)openLoops.LastElement();
+            string loopId = (string)openLoops.GetLast();
             // Removes the top entry read just above, keeping the list a stack.
             openLoops.RemoveIndex(openLoops.GetCount() - 1);
             if (GetStandard() == FormatXml && this.CompareOrdinal(loopId, "*") != 0) // XML
@@ -611,14 +611,14 @@ namespace Ixvazo
             else if (property.IsNamed("IncludeUNA")) { if (property.IsValueless() == true) { return IsAutoNewline().ToString() ?? ""; } else { SetAutoNewline(property.GetBooleanValue()); } }
             else if (property.IsNamed("EdifactSyntaxVersion")) { if (property.IsValueless() == true) { return this.GetSyntaxVersion().ToString() ?? ""; } else { SetSyntaxVersion(property.GetIntValue()); } }
             else if (property.IsNamed("SegmentSuffix")) { if (property.IsValueless() == true) { return this.GetNewlineMode().ToString() ?? ""; } else { SetNewlineMode(property.GetIntValue()); } }
-            else if (property.IsNamed("encoding")) { if (property.IsValueless() == true) { return this.GetEncoding(); } else { this.SetEncoding(property.GetValue()); } }
+            else if (property.IsNamed("encoding")) { if (property.IsValueless() == true) { return this.GetEncoding(); } else { this.SetEncoding(property.GetRawValue()); } }
             else if (property.IsNamed("CloseStreamAfterInterchange")) { if (property.IsValueless() == true) { return IsCloseStreamAfterInterchange().ToString() ?? ""; } else { this.SetCloseStreamAfterInterchange(property.GetBooleanValue()); } }
             else if (property.IsNamed("CrossFieldValidationEnabled")) { if (property.IsValueless() == true) { return this.IsCrossFieldValidationEnabled().ToString() ?? ""; } else { SetCrossFieldValidation(property.GetBooleanValue()); } }
             else if (property.IsNamed("FieldDatatypeValidationEnabled")) { if (property.IsValueless() == true) { return this.IsFieldDatatypeValidationEnabled().ToString() ?? ""; } else { SetFieldDatatypeValidation(property.GetBooleanValue()); } }
             else if (property.IsNamed("TransactionOnly")) { if (property.IsValueless() == true) { return IsTransactionOnly().ToString() ?? ""; } else { SetTransactionOnly(property.GetBooleanValue()); } }
             else if (property.IsNamed("IncludeEmptyElements")) { if (property.IsValueless() == true) { return this.IsIncludeEmptyElements().ToString() ?? ""; } else { this.SetIncludeEmptyElements(property.GetBooleanValue()); } }
             else if (property.IsNamed("ExpandQualifierValues")) { if (property.IsValueless() == true) { return IsExpandQualifierValues().ToString() ?? ""; } else { SetExpandQualifierValues(property.GetBooleanValue()); } }
-            else if (property.IsNamed("UNH2ControllingAgency")) { if (property.IsValueless() == true) { return this.GetUnhAgency(); } else { this.SetUnhAgency(property.GetValue()); } }
+            else if (property.IsNamed("UNH2ControllingAgency")) { if (property.IsValueless() == true) { return this.GetUnhAgency(); } else { this.SetUnhAgency(property.GetRawValue()); } }
             else { return base.ApplyConfigProperty(property); }
             return "";
         }
@@ -667,18 +667,18 @@ namespace Ixvazo
                             {
                                 Component2 component = list.GetAt(index);
                                 bool nested = component.HasChildren();
-                                this.WriteComponentString(nested ? "" : component.GetName());
+                                this.WriteComponentString(nested ? "" : component.GetValue());
                                 if (nested)
                                 {
                                     // A nested component with no children is written as one
                                     // sub-component with its own text.
-                                    if (component.GetChildCount() <= 0) { WriteRepetitionString(component.GetName()); }
+                                    if (component.GetChildCount() <= 0) { WriteRepetitionString(component.GetValue()); }
                                     else
                                     {
                                         for (int subIndex = 0; subIndex < ((ComponentList)component).GetCount(); subIndex++)
                                         {
                                             Component2 child = ((ComponentList)component).GetAt(subIndex);
-                                            WriteRepetitionString(child.GetName());
+                                            WriteRepetitionString(child.GetValue());
                                         }
                                     }
                                 }
@@ -698,16 +698,16 @@ namespace Ixvazo
                         {
                             Component2 component = list.GetAt(index);
                             bool nested = component.HasChildren();
-                            this.WriteComponentString(nested ? "" : component.GetName());
+                            this.WriteComponentString(nested ? "" : component.GetValue());
                             if (nested)
                             {
-                                if (component.GetChildCount() <= 0) { WriteRepetitionString(component.GetName()); }
+                                if (component.GetChildCount() <= 0) { WriteRepetitionString(component.GetValue()); }
                                 else
                                 {
                                     for (int subIndex = 0; subIndex < ((ComponentList)component).GetCount(); subIndex++)
                                     {
                                         Component2 child = ((ComponentList)component).GetAt(subIndex);
-                                        WriteRepetitionString(child.GetName());
+                                        WriteRepetitionString(child.GetValue());
                                     }
                                 }
                             }
@@ -749,7 +749,7 @@ namespace Ixvazo
             transactionSchema = null;
             openLoops = null;
             filePath = ""; // reset the filename in case it is reused
-            outputBytes.ClearContent();
+            outputBytes.Clear();
             SetElementIndex(0);
             this.ResetDocumentState();
             if (outputStream != null)
@@ -856,7 +856,7 @@ namespace Ixvazo
                     }
                     catch (System.IO.FileNotFoundException exception)
                     {
-                        PgpException error = new PgpException(IoErrorCode, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(exception)); throw error;
+                        PgpException error = new PgpException(IoErrorCode, "An I/O exception has occurred: " + PgpException.GetMessage(exception)); throw error;
                     }
                 }
                 else if (noOutputStream == false)
@@ -882,7 +882,7 @@ namespace Ixvazo
                     {
                         // Memory output is saved before the stream is closed so GetOutputBytes can
                         // still return it.
-                        if (outputStream is MemoryOutputStream) { outputBytes.SetContent(((MemoryOutputStream)outputStream).ToArray()); }
+                        if (outputStream is MemoryOutputStream) { outputBytes.SetBytes(((MemoryOutputStream)outputStream).ToArray()); }
                         outputStream.ou(); outputStream = null;
                     }
                 }
@@ -960,7 +960,7 @@ namespace Ixvazo
                         }
                         currentSegment.WriteSegment(this.OpenRecordFile(), headerFlag, this.IsIncludeEmptyElements(), text);
                     }
-                    byte[] data = StringHelper.GetCharsetBytes(text.ToString(), this.GetEncoding());
+                    byte[] data = StringHelper.GetBytes(text.ToString(), this.GetEncoding());
                     if (outputStream != null) { outputStream.kG(data); }
                     // The listener gets the bytes after they reach the stream.
                     OnBytesWritten(data); // raise the event late so people can change the segment.
@@ -1009,7 +1009,7 @@ namespace Ixvazo
         }
         private void WriteText(string text)
         {
-            byte[] input = StringHelper.GetCharsetBytes(text, this.GetEncoding());
+            byte[] input = StringHelper.GetBytes(text, this.GetEncoding());
             WriteBytes(input, 0, input.Length);
         }
         private void WriteBytes(byte[] data, int offset, int count)
@@ -1038,9 +1038,9 @@ namespace Ixvazo
         // output segment suffix
         {
             byte[] suffix;
-            if (newlineMode == 1) { suffix = StringHelper.GetCharsetBytes("\r", this.GetEncoding()); }
-            else if (newlineMode == 2) { suffix = StringHelper.GetCharsetBytes("\n", this.GetEncoding()); }
-            else if (newlineMode != 0) { suffix = StringHelper.GetCharsetBytes("\r\n", this.GetEncoding()); }
+            if (newlineMode == 1) { suffix = StringHelper.GetBytes("\r", this.GetEncoding()); }
+            else if (newlineMode == 2) { suffix = StringHelper.GetBytes("\n", this.GetEncoding()); }
+            else if (newlineMode != 0) { suffix = StringHelper.GetBytes("\r\n", this.GetEncoding()); }
             else { return; }
             if (outputStream != null) { outputStream.kG(suffix); }
 

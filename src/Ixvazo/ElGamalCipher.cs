@@ -74,13 +74,13 @@ namespace Ixvazo
             // The modulus must be present and nonzero, and the generator and public value must be
             // present. The private value is optional, and without it the instance can only
             // encrypt.
-            if (c.Modulus == null || (d = new BigIntegerValue(1, c.Modulus)).ToInt32() == 0 || c.Generator == null || c.PublicValue == null)
+            if (c.Modulus == null || (d = new BigIntegerValue(1, c.Modulus)).IntValue() == 0 || c.Generator == null || c.PublicValue == null)
                 throw new CryptoException2("Specified ElGamal parameters are invalid.");
-            if (checkKeySizes && !CryptoUtilities.IsValidKeySize(LegalKeySizesValue, d.GetBitLength()))
+            if (checkKeySizes && !CryptoUtilities.IsValidKeySize(LegalKeySizesValue, d.BitLength()))
                 CryptoUtilities.ThrowInvalidKeySize(LegalKeySizesValue);
             // The key size is taken from the modulus bit length, so importing can change
             // KeySizeValue even when sizes are not checked.
-            KeySizeValue = d.GetBitLength();
+            KeySizeValue = d.BitLength();
             modulus = d;
             generator = new BigIntegerValue(1, c.Generator);
             if (c.PublicValue != null)
@@ -112,12 +112,12 @@ namespace Ixvazo
                 throw new CryptoException2("Cannot decrypt without a private key.");
             // num is the modulus length in bytes, rounded up. For example, a 1024-bit modulus
             // gives 128.
-            int modulusLength = (modulus.GetBitLength() + 7) / 8;
+            int modulusLength = (modulus.BitLength() + 7) / 8;
             BigIntegerValue gamma = new BigIntegerValue(1, c[0]);
             BigIntegerValue delta = new BigIntegerValue(1, c[1]);
             // This recovers the padded block as delta * gamma^(p-1-x) mod p, which equals delta /
             // gamma^x by Fermat's little theorem.
-            byte[] padded = gamma.PowerMod(modulus.Minus(BigIntegerValue.One).Minus(privateValue), modulus).Times(delta).Modulo(modulus).ToSignedBytes();
+            byte[] padded = gamma.ModPow(modulus.Subtract(BigIntegerValue.One).Subtract(privateValue), modulus).Multiply(delta).Mod(modulus).ToByteArray();
             if (padded.Length > modulusLength)
                 throw new CryptoException2("Invalid cipher text length.");
             // The integer form drops the leading zero byte, so array[0] is the block type byte,
@@ -145,7 +145,7 @@ namespace Ixvazo
                 throw new ArgumentNullException("rgb");
             if (generator == null)
                 throw new CryptoException2("ElGamal parameters not set.");
-            int modulusLength = (modulus.GetBitLength() + 7) / 8;
+            int modulusLength = (modulus.BitLength() + 7) / 8;
             // Eleven bytes are reserved: two for the header, at least eight for the padding and
             // one for the separator. With 128 bytes, messages can be at most 117 bytes.
             if (c.Length > modulusLength - 11)
@@ -165,14 +165,14 @@ namespace Ixvazo
             // The ephemeral exponent is drawn from KeySizeValue-1 random bytes, and one redraw is
             // made if it exceeds p-1.
             BigIntegerValue ephemeral = new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(KeySizeValue - 1));
-            if (ephemeral.CompareWith(modulus.Minus(BigIntegerValue.One)) > 0)
+            if (ephemeral.CompareTo(modulus.Subtract(BigIntegerValue.One)) > 0)
                 ephemeral = new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(KeySizeValue - 1));
             byte[][] ciphertext = new byte[][] {
-                generator.PowerMod(ephemeral, modulus).ToSignedBytes(),
+                generator.ModPow(ephemeral, modulus).ToByteArray(),
                 null
             };
-            BigIntegerValue shared = publicValue.PowerMod(ephemeral, modulus);
-            ciphertext[1] = message.Times(shared).Modulo(modulus).ToSignedBytes();
+            BigIntegerValue shared = publicValue.ModPow(ephemeral, modulus);
+            ciphertext[1] = message.Multiply(shared).Mod(modulus).ToByteArray();
             return ciphertext;
         }
 
@@ -201,14 +201,14 @@ namespace Ixvazo
             // The loop retries until g^2 and g^q are both different from 1 mod p.
             do {
                 generator = new BigIntegerValue(KeySizeValue / 2, random);
-                check1 = generator.PowerMod(new BigIntegerValue(2, random), modulus);
-                check2 = generator.PowerMod(subgroup, modulus);
-            } while (check1.ToInt32() == 1 || check2.ToInt32() == 1);
+                check1 = generator.ModPow(new BigIntegerValue(2, random), modulus);
+                check2 = generator.ModPow(subgroup, modulus);
+            } while (check1.IntValue() == 1 || check2.IntValue() == 1);
             // The private value is redrawn until it is less than p-1.
             do
                 privateValue = new BigIntegerValue(KeySizeValue, random);
-            while (privateValue.CompareWith(modulus.Minus(BigIntegerValue.One)) >= 0);
-            publicValue = generator.PowerMod(privateValue, modulus);
+            while (privateValue.CompareTo(modulus.Subtract(BigIntegerValue.One)) >= 0);
+            publicValue = generator.ModPow(privateValue, modulus);
         }
 
         /// <summary>

@@ -27,37 +27,37 @@ namespace Ixvazo
 		/// </summary>
 		public ElementDefinition2(string name, string reference, int depth, string type, string nodeName)
 		{
-			elementName.SetContent(name);
-			elementRef.SetContent(reference);
+			elementName.SetText(name);
+			elementRef.SetText(reference);
 			maxDepth = depth;
-			elementType.SetContent(type);
-			elementNodeName.SetContent(nodeName);
+			elementType.SetText(type);
+			elementNodeName.SetText(nodeName);
 		}
 
 		public void ResetDefinition()
 		{
-			elementName.ClearContent();
-			elementRef.ClearContent();
-			elementInfo.ClearContent();
+			elementName.Clear();
+			elementRef.Clear();
+			elementInfo.Clear();
 			maxDepth = -1;
-			elementType.ClearContent();
-			elementNodeName.ClearContent();
+			elementType.Clear();
+			elementNodeName.Clear();
 		}
 
 
 		public string GetElementName()
 		{
-			return elementName.ToText();
+			return elementName.GetText();
 		}
 
 		public string GetElementRef()
 		{
-			return elementRef.ToText();
+			return elementRef.GetText();
 		}
 
 		public string GetElementInfo()
 		{
-			return elementInfo.ToText();
+			return elementInfo.GetText();
 		}
 
 		public int GetMaxDepth()
@@ -67,27 +67,27 @@ namespace Ixvazo
 
 		public string GetElementType()
 		{
-			return elementType.ToText();
+			return elementType.GetText();
 		}
 
 		public string GetElementNodeName()
 		{
-			return elementNodeName.ToText();
+			return elementNodeName.GetText();
 		}
 
 		public void SetElementName(string value)
 		{
-			elementName.SetContent(value);
+			elementName.SetText(value);
 		}
 
 		public void SetElementRef(string value)
 		{
-			elementRef.SetContent(value);
+			elementRef.SetText(value);
 		}
 
 		public void SetElementInfo(string value)
 		{
-			elementInfo.SetContent(value);
+			elementInfo.SetText(value);
 		}
 
 		public void SetMaxDepth(int value)
@@ -97,12 +97,12 @@ namespace Ixvazo
 
 		public void SetElementType(string value)
 		{
-			elementType.SetContent(value);
+			elementType.SetText(value);
 		}
 
 		public void SetElementNodeName(string value)
 		{
-			elementNodeName.SetContent(value);
+			elementNodeName.SetText(value);
 		}
 
 		/// <summary>
@@ -111,11 +111,11 @@ namespace Ixvazo
 		public object Clone()
 		{
 			ElementDefinition2 copy = (ElementDefinition2)this.MemberwiseClone();
-			copy.elementName = new TextBuffer(elementName.ToText());
-			copy.elementRef = new TextBuffer(elementRef.ToText());
-			copy.elementInfo = new TextBuffer(elementInfo.ToText());
-			copy.elementType = new TextBuffer(elementType.ToText());
-			copy.elementNodeName = new TextBuffer(elementNodeName.ToText());
+			copy.elementName = new TextBuffer(elementName.GetText());
+			copy.elementRef = new TextBuffer(elementRef.GetText());
+			copy.elementInfo = new TextBuffer(elementInfo.GetText());
+			copy.elementType = new TextBuffer(elementType.GetText());
+			copy.elementNodeName = new TextBuffer(elementNodeName.GetText());
 			return copy;
 		}
 	}

@@ -387,14 +387,14 @@ namespace Ixvazo
 			if (rInterchangeDelims.IsDelimiterChar(rCh))
 			{
 				Component2 tempField = new Component2();
-				tempField.SetName(strBuilder.ToString());
+				tempField.SetValue(strBuilder.ToString());
 				currentContainer.AddComponent(tempField);
 
 				if (rInterchangeDelims.IsComponentSeparatorChar(rCh))
 				{
 					// The component is cleared again before the sub component step adds the buffer
 					// contents under it.
-					tempField.SetName("");
+					tempField.SetValue("");
 					doFieldSubComponent(rCh);
 				}
 				else if (rInterchangeDelims.IsTerminatorOrSeparator(rCh))
@@ -418,7 +418,7 @@ namespace Ixvazo
 			if (rInterchangeDelims.IsDelimiterChar(rCh))
 			{
 				Component2 tempField = new Component2();
-				tempField.SetName(strBuilder.ToString());
+				tempField.SetValue(strBuilder.ToString());
 				currentContainer.AddComponentToLastField(tempField);
 
 				if (rInterchangeDelims.IsSeparatorChar(rCh))

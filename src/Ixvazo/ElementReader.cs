@@ -64,7 +64,7 @@ namespace Ixvazo
 		{
 			if (stateStack.GetCount() > 0)
 			{
-				stateStack.Resize(stateStack.GetCount() - 1);
+				stateStack.SetCount(stateStack.GetCount() - 1);
 			}
 		}
 
@@ -75,7 +75,7 @@ namespace Ixvazo
 				return null;
 			}
 			SchemaNode2 node = (SchemaNode2)nodeStack.Get(nodeStack.GetCount() - 1);
-			nodeStack.Resize(nodeStack.GetCount() - 1);
+			nodeStack.SetCount(nodeStack.GetCount() - 1);
 			return node;
 		}
 
@@ -126,7 +126,7 @@ namespace Ixvazo
 				else if (attribute.MatchesName("maxOccurs"))
 				{
 					string value = attribute.GetValue();
-					if (StringHelper.EqualsIgnoringCase(value, "unbounded"))
+					if (StringHelper.EqualsIgnoreCase(value, "unbounded"))
 					{
 						current.SetMaxOccurs(-1);
 					}

@@ -54,12 +54,12 @@ namespace Ixvazo
 			{
 				int length = text.Length;
 				for (int i = 0; i < length; i += 2)
-					arguments.Add(StringHelper.SubstringBetween(text, i, i + 2));
+					arguments.Add(StringHelper.Substring(text, i, i + 2));
 			}
 			else
 			{
-				text = StringHelper.SubstringBetween(text, 1, text.Length);
-				string[] parts = StringHelper.SplitBySeparator(text, ",");
+				text = StringHelper.Substring(text, 1, text.Length);
+				string[] parts = StringHelper.Split(text, ",");
 				for (int i = 0; i < parts.Length; i++)
 					arguments.Add(parts[i].Trim());
 			}

@@ -96,7 +96,7 @@ namespace Ixvazo
             inEncryptedKey = false;
             inEncryptedData = false;
             inCipherValue = false;
-            decryptedXml.ClearContent();
+            decryptedXml.Clear();
             ParseLong("Starting to decrypt EncryptedData content.");
             WriteFromSources();
             ParseLong("EncryptedData content decrypted.");
@@ -105,9 +105,9 @@ namespace Ixvazo
 
         private void LogDecryptedXml()
         {
-            decryptedXml.ClearContent();
+            decryptedXml.Clear();
             NotifyError("Decrypted XML:");
-            NotifyError(decryptedXml.ToText());
+            NotifyError(decryptedXml.GetText());
         }
 
         /// <summary>
@@ -180,29 +180,29 @@ namespace Ixvazo
         private void StartDecryption()
         {
             TextBuffer id = new TextBuffer();
-            id.SetContent(FindAttributeValue("Id"));
-            EncryptedDataInfo data = FindEncryptedData(id.ToText());
-            EncryptedDataInfo encryptedKey = FindEncryptedKey(data.Id.ToText());
-            string text = CipherUriToAlgorithmName(data.Algorithm.ToText());
+            id.SetText(FindAttributeValue("Id"));
+            EncryptedDataInfo data = FindEncryptedData(id.GetText());
+            EncryptedDataInfo encryptedKey = FindEncryptedKey(data.Id.GetText());
+            string text = CipherUriToAlgorithmName(data.Algorithm.GetText());
             TextBuffer digest = new TextBuffer();
             if (encryptedKey != null)
             {
-                MapDigestUriToName(encryptedKey.DigestMethod.ToText(), digest);
+                MapDigestUriToName(encryptedKey.DigestMethod.GetText(), digest);
             }
 
             ParseLong(FormatOne("Algorithm: {0}", text));
-            ParseLong(FormatOne("DigestMethod Algorithm: {0}", digest.ToText()));
+            ParseLong(FormatOne("DigestMethod Algorithm: {0}", digest.GetText()));
             handler.SetDefaultNamespace(text);
             if (encryptedKey != null)
             {
-                handler.SetRecipient(encryptedKey.KeyInfo.KeyName.ToText());
+                handler.SetRecipient(encryptedKey.KeyInfo.KeyName.GetText());
             }
-            else if (data.KeyInfo.KeyName.ByteCount() > 0)
+            else if (data.KeyInfo.KeyName.GetLength() > 0)
             {
-                handler.SetRecipient(data.KeyInfo.KeyName.ToText());
+                handler.SetRecipient(data.KeyInfo.KeyName.GetText());
             }
 
-            handler.ReadKeyEntry(data.Id.ToText(), ElementTypeToIndex(data.EncryptionType.ToText()), data.MimeType.ToText());
+            handler.ReadKeyEntry(data.Id.GetText(), ElementTypeToIndex(data.EncryptionType.GetText()), data.MimeType.GetText());
             if (encryptedKey == null)
             {
                 decryptor.Initialize(this, symmetricKey, text);
@@ -212,9 +212,9 @@ namespace Ixvazo
             ByteBuffer3 sessionKey = new ByteBuffer3();
             ByteBuffer3 encryptedKeyBytes = new ByteBuffer3();
             bool useOaep = false;
-            encryptedKeyBytes.AddLatin1Text(encryptedKey.CipherValue.ToText());
-            encryptedKeyBytes.DecodeBase64();
-            if (((SecurityProvider)this).CompareOrdinal(RsaOaepMgf1pUri, encryptedKey.Algorithm.ToText()) == 0 || ((SecurityProvider)this).CompareOrdinal(RsaOaepUri, encryptedKey.Algorithm.ToText()) == 0)
+            encryptedKeyBytes.AddText(encryptedKey.CipherValue.GetText());
+            encryptedKeyBytes.Decode();
+            if (((SecurityProvider)this).CompareOrdinal(RsaOaepMgf1pUri, encryptedKey.Algorithm.GetText()) == 0 || ((SecurityProvider)this).CompareOrdinal(RsaOaepUri, encryptedKey.Algorithm.GetText()) == 0)
             {
                 ParseLong("Using OAEP.");
                 useOaep = true;
@@ -226,28 +226,28 @@ namespace Ixvazo
             if (useOaep)
             {
                 TextBuffer mgf = new TextBuffer();
-                MapMgfUriToName(encryptedKey.MgfAlgorithm.ToText(), mgf);
-                if (mgf.ByteCount() == 0)
+                MapMgfUriToName(encryptedKey.MgfAlgorithm.GetText(), mgf);
+                if (mgf.GetLength() == 0)
                 {
                     MapMgfUriToName(Mgf1Sha1Uri, mgf);
                 }
 
-                rsa.SetMgf1HashAlgorithm(mgf.ToText());
-                if (encryptedKey.OaepParams.ByteCount() > 0)
+                rsa.SetMgf1HashAlgorithm(mgf.GetText());
+                if (encryptedKey.OaepParams.GetLength() > 0)
                 {
                     TextBuffer oaepParams = new TextBuffer();
                     TextBuffer label = new TextBuffer();
-                    oaepParams.Add(encryptedKey.OaepParams.ToText());
+                    oaepParams.Add(encryptedKey.OaepParams.GetText());
                     oaepParams.DecodeBase64();
-                    XmlSignatureHelper.EncodeHashBytes(oaepParams.ToByteArray(), oaepParams.ByteCount(), label);
-                    rsa.SetOaepLabel(label.ToText());
+                    XmlSignatureHelper.EncodeHashBytes(oaepParams.GetBytes(), oaepParams.GetLength(), label);
+                    rsa.SetOaepLabel(label.GetText());
                 }
             }
 
             rsa.SetDataBuffer(encryptedKeyBytes.GetBytes());
-            if (digest.ByteCount() > 0)
+            if (digest.GetLength() > 0)
             {
-                rsa.SetHashAlgorithmId(((XmlCryptoUtilities)this).DigestNameToIndex(digest.ToText()));
+                rsa.SetHashAlgorithmId(((XmlCryptoUtilities)this).DigestNameToIndex(digest.GetText()));
             }
             else
             {
@@ -256,7 +256,7 @@ namespace Ixvazo
 
             rsa.SetKeyCertificate(certificate);
             rsa.EncryptData();
-            sessionKey.SetContent(rsa.GetResultData());
+            sessionKey.SetData(rsa.GetResultData());
             ParseLong("SymmetricKey decrypted.");
             decryptor.Initialize(this, sessionKey, text);
         }
@@ -276,7 +276,7 @@ namespace Ixvazo
             for (int i = 0; i < encryptedDataList.GetCount(); i++)
             {
                 EncryptedDataInfo data = (EncryptedDataInfo)encryptedDataList.Get(i);
-                if (GetLength(id) > 0 && ((SecurityProvider)this).CompareOrdinal(id, data.Id.ToText()) == 0)
+                if (GetLength(id) > 0 && ((SecurityProvider)this).CompareOrdinal(id, data.Id.GetText()) == 0)
                 {
                     dataIndex = i;
                     return data;

@@ -78,15 +78,15 @@ namespace Ixvazo
         /// </summary>
         public override void CloseOpenElement()
         {
-            Id.ClearContent();
-            Algorithm.ClearContent();
-            DigestMethod.ClearContent();
-            EncryptionType.ClearContent();
-            CipherValue.ClearContent();
-            CarriedData.ClearContent();
+            Id.Clear();
+            Algorithm.Clear();
+            DigestMethod.Clear();
+            EncryptionType.Clear();
+            CipherValue.Clear();
+            CarriedData.Clear();
             KeyInfo.CloseOpenElement();
-            MgfAlgorithm.ClearContent();
-            OaepParams.ClearContent();
+            MgfAlgorithm.Clear();
+            OaepParams.Clear();
             ReferenceUris.Clear();
             IsEncryptedKey = false;
         }
@@ -102,33 +102,33 @@ namespace Ixvazo
             TextBuffer pathFormat = new TextBuffer();
             if (isEncryptedKey)
             {
-                pathFormat.SetContent("/EncryptedKey{0}");
+                pathFormat.SetText("/EncryptedKey{0}");
             }
             else
             {
-                pathFormat.SetContent("/EncryptedData{0}");
+                pathFormat.SetText("/EncryptedData{0}");
             }
 
             XmlStreamParser parser = new XmlStreamParser(null, new object());
             parser.SetBuildDom(true);
             parser.WriteRaw(xml);
-            ReadAttributeInto(parser, FormatOne(pathFormat.ToText(), ""), "Id", Id);
-            ReadAttributeInto(parser, FormatOne(pathFormat.ToText(), ""), "Type", EncryptionType);
+            ReadAttributeInto(parser, FormatOne(pathFormat.GetText(), ""), "Id", Id);
+            ReadAttributeInto(parser, FormatOne(pathFormat.GetText(), ""), "Type", EncryptionType);
             if (!isEncryptedKey)
             {
-                ReadAttributeInto(parser, FormatOne(pathFormat.ToText(), ""), "MimeType", MimeType);
+                ReadAttributeInto(parser, FormatOne(pathFormat.GetText(), ""), "MimeType", MimeType);
             }
 
-            ReadAttributeInto(parser, FormatOne(pathFormat.ToText(), "/EncryptionMethod"), "Algorithm", Algorithm);
+            ReadAttributeInto(parser, FormatOne(pathFormat.GetText(), "/EncryptionMethod"), "Algorithm", Algorithm);
             if (isEncryptedKey)
             {
-                ReadAttributeInto(parser, FormatOne(pathFormat.ToText(), "/EncryptionMethod/DigestMethod"), "Algorithm", DigestMethod);
-                ReadAttributeInto(parser, FormatOne(pathFormat.ToText(), "/EncryptionMethod/MGF"), "Algorithm", MgfAlgorithm);
-                ReadContentInto(parser, FormatOne(pathFormat.ToText(), "/EncryptionMethod/OAEPparams"), OaepParams);
+                ReadAttributeInto(parser, FormatOne(pathFormat.GetText(), "/EncryptionMethod/DigestMethod"), "Algorithm", DigestMethod);
+                ReadAttributeInto(parser, FormatOne(pathFormat.GetText(), "/EncryptionMethod/MGF"), "Algorithm", MgfAlgorithm);
+                ReadContentInto(parser, FormatOne(pathFormat.GetText(), "/EncryptionMethod/OAEPparams"), OaepParams);
             }
 
-            KeyInfo.ParseKeyInfo(null, parser, xml, FormatOne(pathFormat.ToText(), ""), null, false);
-            ReadContentInto(parser, FormatOne(pathFormat.ToText(), "/CipherData/CipherValue"), CipherValue);
+            KeyInfo.ParseKeyInfo(null, parser, xml, FormatOne(pathFormat.GetText(), ""), null, false);
+            ReadContentInto(parser, FormatOne(pathFormat.GetText(), "/CipherData/CipherValue"), CipherValue);
             if (isEncryptedKey && parser.HasNode("/EncryptedKey/ReferenceList/DataReference"))
             {
                 parser.ExpectXPath("/EncryptedKey/ReferenceList");
@@ -137,14 +137,14 @@ namespace Ixvazo
                 {
                     TextBuffer uri = new TextBuffer();
                     ReadAttributeInto(parser, FormatWithValue("/EncryptedKey/ReferenceList/[{0}]", i + 1), "URI", uri);
-                    if (uri.ByteCount() > 0)
+                    if (uri.GetLength() > 0)
                     {
                         if (uri.GetCharAt(0) == '#')
                         {
-                            uri.RemoveFirst(1);
+                            uri.RemoveStart(1);
                         }
 
-                        ReferenceUris.PushString(uri.ToText());
+                        ReferenceUris.PushString(uri.GetText());
                     }
                 }
             }
@@ -159,89 +159,89 @@ namespace Ixvazo
             TextBuffer elementName = new TextBuffer();
             if (IsEncryptedKey)
             {
-                elementName.SetContent("EncryptedKey");
+                elementName.SetText("EncryptedKey");
             }
             else
             {
-                elementName.SetContent("EncryptedData");
+                elementName.SetText("EncryptedData");
             }
 
             TextBuffer idAttribute = new TextBuffer();
-            if (Id.ByteCount() > 0)
+            if (Id.GetLength() > 0)
             {
-                idAttribute.SetContent(FormatOne("Id=\"{0}\" ", Id.ToText()));
+                idAttribute.SetText(FormatOne("Id=\"{0}\" ", Id.GetText()));
             }
 
             TextBuffer typeAttribute = new TextBuffer();
-            if (EncryptionType.ByteCount() > 0)
+            if (EncryptionType.GetLength() > 0)
             {
-                typeAttribute.SetContent(FormatOne("Type=\"{0}\"", EncryptionType.ToText()));
+                typeAttribute.SetText(FormatOne("Type=\"{0}\"", EncryptionType.GetText()));
             }
 
-            output.Add(FormatTwo("<{0} {1}", elementName.ToText(), idAttribute.ToText()));
-            if (typeAttribute.ByteCount() == 0)
+            output.Add(FormatTwo("<{0} {1}", elementName.GetText(), idAttribute.GetText()));
+            if (typeAttribute.GetLength() == 0)
             {
                 output.Add(FormatOne("xmlns='{0}'", XmlEncNamespace));
             }
             else
             {
-                output.Add(FormatTwo("xmlns='{0}' {1}", XmlEncNamespace, typeAttribute.ToText()));
+                output.Add(FormatTwo("xmlns='{0}' {1}", XmlEncNamespace, typeAttribute.GetText()));
             }
 
-            if (!IsEncryptedKey && MimeType.ByteCount() > 0)
+            if (!IsEncryptedKey && MimeType.GetLength() > 0)
             {
-                output.Add(FormatOne(" MimeType=\"{0}\"", MimeType.ToText()));
+                output.Add(FormatOne(" MimeType=\"{0}\"", MimeType.GetText()));
             }
 
             output.Add(" >");
-            if (Algorithm.ByteCount() > 0)
+            if (Algorithm.GetLength() > 0)
             {
                 if (IsEncryptedKey)
                 {
                     TextBuffer algorithm = new TextBuffer();
-                    algorithm.SetContent(Algorithm.ToText());
-                    if (XmlCryptoUtilities.CompareOrdinal(algorithm.ToText(), RsaOaepMgf1pUri))
+                    algorithm.SetText(Algorithm.GetText());
+                    if (XmlCryptoUtilities.CompareOrdinal(algorithm.GetText(), RsaOaepMgf1pUri))
                     {
-                        if (XmlCryptoUtilities.CompareOrdinal(DigestMethod.ToText(), Sha384DigestUri) || XmlCryptoUtilities.CompareOrdinal(DigestMethod.ToText(), "http://www.w3.org/2001/04/xmlenc#sha512"))
+                        if (XmlCryptoUtilities.CompareOrdinal(DigestMethod.GetText(), Sha384DigestUri) || XmlCryptoUtilities.CompareOrdinal(DigestMethod.GetText(), "http://www.w3.org/2001/04/xmlenc#sha512"))
                         {
-                            algorithm.SetContent(RsaOaepUri);
+                            algorithm.SetText(RsaOaepUri);
                         }
 
-                        if (MgfAlgorithm.ByteCount() > 0 && !XmlCryptoUtilities.CompareOrdinal(MgfAlgorithm.ToText(), Mgf1Sha1Uri))
+                        if (MgfAlgorithm.GetLength() > 0 && !XmlCryptoUtilities.CompareOrdinal(MgfAlgorithm.GetText(), Mgf1Sha1Uri))
                         {
-                            algorithm.SetContent(RsaOaepUri);
+                            algorithm.SetText(RsaOaepUri);
                         }
                     }
 
-                    output.Add(FormatOne("<EncryptionMethod Algorithm=\"{0}\">", algorithm.ToText()));
-                    if (DigestMethod.ByteCount() > 0 && !XmlCryptoUtilities.CompareOrdinal(DigestMethod.ToText(), Sha1DigestUri))
+                    output.Add(FormatOne("<EncryptionMethod Algorithm=\"{0}\">", algorithm.GetText()));
+                    if (DigestMethod.GetLength() > 0 && !XmlCryptoUtilities.CompareOrdinal(DigestMethod.GetText(), Sha1DigestUri))
                     {
-                        output.Add(FormatTwo("<ds:DigestMethod xmlns:ds=\"{0}\" Algorithm=\"{1}\"/>", "http://www.w3.org/2000/09/xmldsig#", DigestMethod.ToText()));
+                        output.Add(FormatTwo("<ds:DigestMethod xmlns:ds=\"{0}\" Algorithm=\"{1}\"/>", "http://www.w3.org/2000/09/xmldsig#", DigestMethod.GetText()));
                     }
 
-                    if (MgfAlgorithm.ByteCount() > 0 && !XmlCryptoUtilities.CompareOrdinal(MgfAlgorithm.ToText(), Mgf1Sha1Uri))
+                    if (MgfAlgorithm.GetLength() > 0 && !XmlCryptoUtilities.CompareOrdinal(MgfAlgorithm.GetText(), Mgf1Sha1Uri))
                     {
                         TextBuffer mgf = new TextBuffer();
-                        mgf.SetContent(FormatTwo("<xenc11:MGF xmlns:xenc11=\"{0}\" Algorithm=\"{1}\"/>", XmlEnc11Namespace, MgfAlgorithm.ToText()));
-                        output.Add(mgf.ToText());
+                        mgf.SetText(FormatTwo("<xenc11:MGF xmlns:xenc11=\"{0}\" Algorithm=\"{1}\"/>", XmlEnc11Namespace, MgfAlgorithm.GetText()));
+                        output.Add(mgf.GetText());
                     }
 
-                    if (OaepParams.ByteCount() > 0)
+                    if (OaepParams.GetLength() > 0)
                     {
-                        output.Add(FormatOne("<OAEPparams>{0}</OAEPparams>", OaepParams.ToText()));
+                        output.Add(FormatOne("<OAEPparams>{0}</OAEPparams>", OaepParams.GetText()));
                     }
 
                     output.Add("</EncryptionMethod>");
                 }
                 else
                 {
-                    output.Add(FormatOne("<EncryptionMethod Algorithm='{0}'/>", Algorithm.ToText()));
+                    output.Add(FormatOne("<EncryptionMethod Algorithm='{0}'/>", Algorithm.GetText()));
                 }
             }
 
             TextBuffer keyInfo = new TextBuffer();
             KeyInfo.WriteKeyInfo(keyInfo, true);
-            output.Add(keyInfo.ToText());
+            output.Add(keyInfo.GetText());
             output.Add("<CipherData><CipherValue>");
         }
 
@@ -254,11 +254,11 @@ namespace Ixvazo
             TextBuffer elementName = new TextBuffer();
             if (IsEncryptedKey)
             {
-                elementName.SetContent("EncryptedKey");
+                elementName.SetText("EncryptedKey");
             }
             else
             {
-                elementName.SetContent("EncryptedData");
+                elementName.SetText("EncryptedData");
             }
 
             output.Add("</CipherValue></CipherData>");
@@ -273,7 +273,7 @@ namespace Ixvazo
                 output.Add("</ReferenceList>");
             }
 
-            output.Add(FormatOne("</{0}>", elementName.ToText()));
+            output.Add(FormatOne("</{0}>", elementName.GetText()));
         }
 
         /// <summary>
@@ -283,7 +283,7 @@ namespace Ixvazo
         public void WriteTo(TextBuffer output)
         {
             WriteOpeningTag(output);
-            output.Add(CipherValue.ToText());
+            output.Add(CipherValue.GetText());
             WriteClosingTags(output);
         }
 
@@ -294,30 +294,30 @@ namespace Ixvazo
         public object Clone()
         {
             EncryptedDataInfo copy = new EncryptedDataInfo();
-            copy.Id.SetContent(Id.ToText());
-            copy.Algorithm.SetContent(Algorithm.ToText());
-            copy.DigestMethod.SetContent(DigestMethod.ToText());
-            copy.MgfAlgorithm.SetContent(MgfAlgorithm.ToText());
-            copy.OaepParams.SetContent(OaepParams.ToText());
-            copy.EncryptionType.SetContent(EncryptionType.ToText());
-            copy.MimeType.SetContent(MimeType.ToText());
-            copy.CipherValue.SetContent(CipherValue.ToText());
+            copy.Id.SetText(Id.GetText());
+            copy.Algorithm.SetText(Algorithm.GetText());
+            copy.DigestMethod.SetText(DigestMethod.GetText());
+            copy.MgfAlgorithm.SetText(MgfAlgorithm.GetText());
+            copy.OaepParams.SetText(OaepParams.GetText());
+            copy.EncryptionType.SetText(EncryptionType.GetText());
+            copy.MimeType.SetText(MimeType.GetText());
+            copy.CipherValue.SetText(CipherValue.GetText());
             for (int i = 0; i < ReferenceUris.Count(); i++)
             {
                 copy.ReferenceUris.PushString(ReferenceUris.ItemAsText(i));
             }
 
-            copy.CarriedData.SetContent(CarriedData.ToText());
+            copy.CarriedData.SetText(CarriedData.GetText());
             copy.IsEncryptedKey = IsEncryptedKey;
-            copy.KeyInfo.KeyId.SetContent(KeyInfo.KeyId.ToText());
-            copy.KeyInfo.KeyName.SetContent(KeyInfo.KeyName.ToText());
-            copy.KeyInfo.KeyValue.SetContent(KeyInfo.KeyValue.ToText());
-            copy.KeyInfo.X509Data.SetContent(KeyInfo.X509Data.ToText());
-            copy.KeyInfo.RetrievalType.SetContent(KeyInfo.RetrievalType.ToText());
-            copy.KeyInfo.RetrievalUri.SetContent(KeyInfo.RetrievalUri.ToText());
-            copy.KeyInfo.Transforms.SetContent(KeyInfo.Transforms.ToText());
-            copy.KeyInfo.CachedKeyInfo.SetContent(KeyInfo.CachedKeyInfo.ToText());
-            copy.KeyInfo.ExtraXml.SetContent(KeyInfo.ExtraXml.ToText());
+            copy.KeyInfo.KeyId.SetText(KeyInfo.KeyId.GetText());
+            copy.KeyInfo.KeyName.SetText(KeyInfo.KeyName.GetText());
+            copy.KeyInfo.KeyValue.SetText(KeyInfo.KeyValue.GetText());
+            copy.KeyInfo.X509Data.SetText(KeyInfo.X509Data.GetText());
+            copy.KeyInfo.RetrievalType.SetText(KeyInfo.RetrievalType.GetText());
+            copy.KeyInfo.RetrievalUri.SetText(KeyInfo.RetrievalUri.GetText());
+            copy.KeyInfo.Transforms.SetText(KeyInfo.Transforms.GetText());
+            copy.KeyInfo.CachedKeyInfo.SetText(KeyInfo.CachedKeyInfo.GetText());
+            copy.KeyInfo.ExtraXml.SetText(KeyInfo.ExtraXml.GetText());
             copy.KeyInfo.IsValid = KeyInfo.IsValid;
             return copy;
         }

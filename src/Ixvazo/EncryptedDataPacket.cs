@@ -26,13 +26,13 @@ namespace Ixvazo
 		public byte[] GetBody()
 		{
 			this.EnsureParsed();
-			return encryptedData.ToByteArray();
+			return encryptedData.GetBytes();
 		}
 
 		public int GetBodyLength()
 		{
 			this.EnsureParsed();
-			return encryptedData.ByteCount();
+			return encryptedData.GetLength();
 		}
 
 		public void InitDecryption(byte[] key, int keyOffset, int algorithm)
@@ -66,18 +66,18 @@ namespace Ixvazo
 				TextBuffer check = new TextBuffer();
 				byte[] decrypted = new byte[length];
 				cryptoTransform.TransformBlock(header, 0, length, decrypted, 0);
-				check.SetContent(decrypted);
+				check.SetBytes(decrypted);
 				if (check.GetCharAt(prefixLength-3) != check.GetCharAt(prefixLength-1) || check.GetCharAt(prefixLength-4) != check.GetCharAt(prefixLength-2))
 				{
 					throw new PgpException(130, "The key is invalid.");
 				}
-				cryptoTransform = cipher.CreateDecryptor(key, StringHelper.CopyBytes(header, 2, blockSize));
-				prefixData.SetContent(header, length);
+				cryptoTransform = cipher.CreateDecryptor(key, StringHelper.CopyRange(header, 2, blockSize));
+				prefixData.Assign(header, length);
 				prefixData.RemoveStart(prefixLength);	/* Strip the preambule and the check bytes */
 				if (this.IsNewFormat())
 				{
-					pendingData.SetContent(prefixData);
-					prefixData.ClearContent();
+					pendingData.Assign(prefixData);
+					prefixData.Clear();
 				}
 			}
 			catch (System.Exception ex)
@@ -91,7 +91,7 @@ namespace Ixvazo
 			try
 			{
 				InitDecryption(key, keyOffset, algorithm);
-				output.SetContent(cryptoTransform.TransformFinalBlock(((Packet)this).GetBody(), blockSize+2, ((Packet)this).GetBodyLength()-blockSize-2));
+				output.SetBytes(cryptoTransform.TransformFinalBlock(((Packet)this).GetBody(), blockSize+2, ((Packet)this).GetBodyLength()-blockSize-2));
 			}
 			catch (System.Exception ex)
 			{
@@ -109,12 +109,12 @@ namespace Ixvazo
 				blockSize = PgpCryptoHelper.GetKeySize(cipher)/8;
 				TextBuffer prefix = new TextBuffer();
 				PgpCryptoHelper.AppendFingerprintAlgorithm(prefix, blockSize+2);
-				prefix.SetCharAt(prefix.ByteCount()-1, prefix.GetCharAt(prefix.ByteCount()-3));
-				prefix.SetCharAt(prefix.ByteCount()-2, prefix.GetCharAt(prefix.ByteCount()-4));
-				prefixData.SetContent(prefix);
+				prefix.SetCharAt(prefix.GetLength()-1, prefix.GetCharAt(prefix.GetLength()-3));
+				prefix.SetCharAt(prefix.GetLength()-2, prefix.GetCharAt(prefix.GetLength()-4));
+				prefixData.Assign(prefix);
 				cryptoTransform = cipher.CreateEncryptor(key, (new byte[blockSize]));
-				encryptedData.SetContent(cryptoTransform.TransformFinalBlock(prefixData.ToByteArray(), 0, prefixData.ByteCount()));
-				cryptoTransform = cipher.CreateEncryptor(key, StringHelper.CopyBytes(encryptedData.ToByteArray(), 2, blockSize));
+				encryptedData.SetBytes(cryptoTransform.TransformFinalBlock(prefixData.GetBytes(), 0, prefixData.GetLength()));
+				cryptoTransform = cipher.CreateEncryptor(key, StringHelper.CopyRange(encryptedData.GetBytes(), 2, blockSize));
 			}
 			catch (System.Exception ex)
 			{
@@ -127,7 +127,7 @@ namespace Ixvazo
 			try
 			{
 				InitEncryption(key, keyOffset, algorithm);
-				encryptedData.AddBytes(cryptoTransform.TransformFinalBlock(data, 0, length));
+				encryptedData.Append(cryptoTransform.TransformFinalBlock(data, 0, length));
 			}
 			catch (System.Exception ex)
 			{
@@ -149,24 +149,24 @@ namespace Ixvazo
 			}
 			if (read > 0)
 			{
-				pendingData.AddBytes(chunk, read);
+				pendingData.Append(chunk, read);
 			}
-			if (pendingData.ByteCount() > 0)
+			if (pendingData.GetLength() > 0)
 			{
 				try
 				{
-					int blockBytes = pendingData.ByteCount()/blockSize*blockSize;
+					int blockBytes = pendingData.GetLength()/blockSize*blockSize;
 					TextBuffer plain = new TextBuffer();
 					if (lastChunk && blockBytes + base.bufferCount < 131072)
 					{
-						plain.SetContent(cryptoTransform.TransformFinalBlock(pendingData.ToByteArray(), 0, pendingData.ByteCount()));
-						pendingData.ClearContent();
-						PgpCryptoHelper.TransformBytes(plain.ToByteArray(), 0, buffer, base.bufferCount, plain.ByteCount());
-						base.bufferCount += plain.ByteCount();
+						plain.SetBytes(cryptoTransform.TransformFinalBlock(pendingData.GetBytes(), 0, pendingData.GetLength()));
+						pendingData.Clear();
+						PgpCryptoHelper.TransformBytes(plain.GetBytes(), 0, buffer, base.bufferCount, plain.GetLength());
+						base.bufferCount += plain.GetLength();
 					}
 					else
 					{
-						cryptoTransform.TransformBlock(pendingData.ToByteArray(), 0, blockBytes, buffer, base.bufferCount);
+						cryptoTransform.TransformBlock(pendingData.GetBytes(), 0, blockBytes, buffer, base.bufferCount);
 						pendingData.RemoveStart(blockBytes);
 						base.bufferCount += blockBytes;
 					}
@@ -180,9 +180,9 @@ namespace Ixvazo
 
 		protected internal override void FlushBuffer()
 		{
-			if (prefixData.ByteCount() > 0)
+			if (prefixData.GetLength() > 0)
 			{
-				prefixData.ClearContent();
+				prefixData.Clear();
 			}
 			int blockBytes = base.bufferCount/blockSize*blockSize;
 			if (blockBytes > 0)
@@ -210,29 +210,29 @@ namespace Ixvazo
 				TextBuffer plain = new TextBuffer();
 				if (base.bufferCount > 0)
 				{
-					plain.AddBytes(buffer, base.bufferCount);
+					plain.Append(buffer, base.bufferCount);
 				}
-				encrypted.SetContent(cryptoTransform.TransformFinalBlock(plain.ToByteArray(), 0, plain.ByteCount()));
+				encrypted.SetBytes(cryptoTransform.TransformFinalBlock(plain.GetBytes(), 0, plain.GetLength()));
 			}
 			catch (System.Exception ex)
 			{
 				throw new PgpException(ex, 123, PgpCryptoHelper.GetErrorDescription(123));
 			}
-			WritePayload(encrypted.ToByteArray(), encrypted.ByteCount());
+			WritePayload(encrypted.GetBytes(), encrypted.GetLength());
 		}
 
 		protected internal override void WriteBody(TextBuffer output)
 		{
-			if (!GetTag() && encryptedData.ByteCount() <= 0)
+			if (!GetTag() && encryptedData.GetLength() <= 0)
 			{
 				throw new PgpException(113, PgpCryptoHelper.GetErrorDescription(113));
 			}
-			output.AddBytes(encryptedData.ToByteArray(), encryptedData.ByteCount());
+			output.Append(encryptedData.GetBytes(), encryptedData.GetLength());
 		}
 
 		protected internal override void ReadBody()
 		{
-			encryptedData.ClearContent();
+			encryptedData.Clear();
 			CopyOctets(encryptedData, -1);
 		}
 
@@ -246,14 +246,14 @@ namespace Ixvazo
 				if (this.IsNewFormat())
 				{
 					textBuffer.Add(", len = ");
-					textBuffer.AddInt(base.GetBody());
+					textBuffer.Append(base.GetBody());
 				}
 			}
 			else
 			{
 				PgpCryptoHelper.AppendHexEncoded(((Packet)this).GetBody(), ((Packet)this).GetBodyLength(), textBuffer);
 			}
-			return textBuffer.ToText();
+			return textBuffer.GetText();
 		}
 	}
 }

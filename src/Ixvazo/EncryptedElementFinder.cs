@@ -51,8 +51,8 @@ namespace Ixvazo
         public void FindEncryptedElements(ValueStack dataElements, ValueStack keyElements)
         {
             ParseLong("Finding all <EncryptedData> and <EncryptedKey> elements.");
-            dataBuffer.ClearContent();
-            keyBuffer.ClearContent();
+            dataBuffer.Clear();
+            keyBuffer.Clear();
             encryptedDataElements.Clear();
             encryptedKeyElements.Clear();
             inEncryptedData = false;
@@ -91,15 +91,15 @@ namespace Ixvazo
         /// <param name="qualifiedName">The element qualified name.</param>
         protected internal override void DispatchDefault(int eventType, string text, string namespaceUri, string localName, string qualifiedName)
         {
-            SeekAndProcess(StringHelper.EncodeUtf8(text).Length, 0);
+            SeekAndProcess(StringHelper.ToByteArray(text).Length, 0);
             if (eventType == 2)
             {
                 if (IsMatch(localName, "EncryptedData", XmlEncNamespace))
                 {
                     inEncryptedData = false;
                     dataBuffer.Add(text);
-                    encryptedDataElements.PushString(dataBuffer.ToText());
-                    dataBuffer.ClearContent();
+                    encryptedDataElements.PushString(dataBuffer.GetText());
+                    dataBuffer.Clear();
                     return;
                 }
 
@@ -107,8 +107,8 @@ namespace Ixvazo
                 {
                     inEncryptedKey = false;
                     keyBuffer.Add(text);
-                    encryptedKeyElements.PushString(keyBuffer.ToText());
-                    keyBuffer.ClearContent();
+                    encryptedKeyElements.PushString(keyBuffer.GetText());
+                    keyBuffer.Clear();
                     if (inEncryptedData)
                     {
                         dataBuffer.Add(text);

@@ -56,7 +56,7 @@ namespace Ixvazo
                 pubkeyInfo[i] = new SignedCertificateBody();
                 pubkeyInfo[i].DecodeComplete(((CertificateManager2)chain.Get(i)).GetRawCertBytes());
 
-                if (StringHelper.EqualsIgnoringCase(pubkeyInfo[i].TbsCertificate.SubjectPublicKeyInfo.Algorithm.Oid.objectId, "1.2.840.10040.4.1"))
+                if (StringHelper.EqualsIgnoreCase(pubkeyInfo[i].TbsCertificate.SubjectPublicKeyInfo.Algorithm.Oid.objectId, "1.2.840.10040.4.1"))
                 {
                     throw new PgpException(ErrorCodes.ErrorCode199,
                         "The encryption certificate is a DSA certificate and cannot be used for encryption. Please specify an RSA certificate.");
@@ -96,8 +96,8 @@ namespace Ixvazo
                 if (pubkeyInfo[i].TbsCertificate.SubjectPublicKeyInfo.Algorithm.Oid.objectId.Equals("1.2.840.10045.2.1"))
                 {
                     CertificateKey _temp = new CertificateKey();
-                    _temp.SetCurveFromOid(((Asn1ObjectId)pubkeyInfo[i].TbsCertificate.SubjectPublicKeyInfo.Algorithm.Parameters).objectId);
-                    _temp.ReadEncodedPoint(pubkey[i].content);
+                    _temp.SetAlgorithm(((Asn1ObjectId)pubkeyInfo[i].TbsCertificate.SubjectPublicKeyInfo.Algorithm.Parameters).objectId);
+                    _temp.SetPublicKey(pubkey[i].content);
                     pubk = _temp;
                 }
                 else
@@ -112,18 +112,18 @@ namespace Ixvazo
                 // Wrap the key with cypher.
                 try
                 {
-                    if (useOAEP && !StringHelper.IsEmptyOrNull(oaepParams))
+                    if (useOAEP && !StringHelper.IsEmpty(oaepParams))
                     {
                         Log(pg, 2, "OAEPParams: " + oaepParams, "ENCRYPT");
-                        param = StringHelper.DecodeByCode(8, StringHelper.GetLatin1Bytes(oaepParams));
+                        param = StringHelper.DecodeText(8, StringHelper.GetBytes(oaepParams));
                     }
 
-                    if (StringHelper.IsEmptyOrNull(oaepDigestAlg))
+                    if (StringHelper.IsEmpty(oaepDigestAlg))
                     {
                         oaepDigestAlg = "sha1";
                     }
 
-                    if (StringHelper.IsEmptyOrNull(mgf1DigestAlg))
+                    if (StringHelper.IsEmpty(mgf1DigestAlg))
                     {
                         mgf1DigestAlg = oaepDigestAlg;
                     }
@@ -177,7 +177,7 @@ namespace Ixvazo
                     // mask generation algorithm
                     oaepParameters.TaggedValue1 = new MaskGenAlgorithmIdentifier();
 
-                    if (StringHelper.IsEmptyOrNull(mgf1DigestAlg))
+                    if (StringHelper.IsEmpty(mgf1DigestAlg))
                     {
                         mgf1DigestAlg = oaepDigestAlg;
                     }
@@ -229,8 +229,8 @@ namespace Ixvazo
             EnvelopedDataDecryptor.LogRecipients(pg, econtent, "ENCRYPT");
 
             EncodedPart tebs = cie.Encode();
-            this.header = StringHelper.CopyBytes(tebs.Bytes, 0, tebs.PrefixLength);
-            this.trailer = StringHelper.CopyBytes(tebs.Bytes, tebs.PrefixLength, tebs.Bytes.Length - tebs.PrefixLength);
+            this.header = StringHelper.CopyRange(tebs.Bytes, 0, tebs.PrefixLength);
+            this.trailer = StringHelper.CopyRange(tebs.Bytes, tebs.PrefixLength, tebs.Bytes.Length - tebs.PrefixLength);
 
             SymmetricAlgorithm alg = null;
 
@@ -330,14 +330,14 @@ namespace Ixvazo
                     return;
                 case StatePrologue:
                     // send the ASN.1 header.
-                    buffer = StringHelper.CopyArray(header);
+                    buffer = StringHelper.Copy(header);
                     length = buffer.Length;
                     this.state = StateContent;
 
                     // the prologue is encrypted ahead of the stream.
                     if (prologue.Length > 0)
                     {
-                        leftover = StringHelper.GetLatin1Bytes(prologue);
+                        leftover = StringHelper.GetBytes(prologue);
                     }
                     break;
                 case StateContent:
@@ -353,7 +353,7 @@ namespace Ixvazo
                         int overlap = length % encryptor.InputBlockSize;
                         int reserve = overlap == 0 ? encryptor.InputBlockSize : overlap;
                         length -= reserve;
-                        leftover = StringHelper.CopyBytes(bigBox, length, reserve);
+                        leftover = StringHelper.CopyRange(bigBox, length, reserve);
                         if (length == 0)
                             break;
                         byte[] processBuffer = new byte[length];
@@ -363,7 +363,7 @@ namespace Ixvazo
                         }
                         catch (Exception e)
                         {
-                            throw new EncodingException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetExceptionMessage(e));
+                            throw new EncodingException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetMessage(e));
                         }
                         buffer = new byte[length + LengthHeaderRoom];
                         int header = EncodeLength(buffer, length);
@@ -387,7 +387,7 @@ namespace Ixvazo
                     }
                     break;
                 case StateTrailer:
-                    buffer = StringHelper.CopyArray(trailer);
+                    buffer = StringHelper.Copy(trailer);
                     length = buffer.Length;
                     this.state = StateDone;
                     Log(logger, 1, "Encryption complete", "INFO");

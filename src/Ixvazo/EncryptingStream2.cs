@@ -57,7 +57,7 @@ output.kG(transform.TransformFinalBlock(buffer,0,count));
 }
 }catch(System.Exception ex){
 // Any transform failure is rethrown as code 2801.
-throw new PgpException(2801,"Error Encrypting data: " + PgpException.GetExceptionMessage(ex));
+throw new PgpException(2801,"Error Encrypting data: " + PgpException.GetMessage(ex));
 }
 count=0;
 }

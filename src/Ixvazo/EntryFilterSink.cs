@@ -38,8 +38,8 @@ internal sealed class EntryFilterSink : ListingForwarder, IStreamSender, IDataWr
 		if ((base.Target != null) && !this.bucketManager.Deleting)
 		{
 			TextBuffer prefix = new TextBuffer();
-			prefix.SetContent(this.bucketManager.GetNamePrefix());
-			if (prefix.EqualTo(fileName))
+			prefix.SetText(this.bucketManager.GetNamePrefix());
+			if (prefix.Equal(fileName))
 			{
 				return;
 			}
@@ -49,12 +49,12 @@ internal sealed class EntryFilterSink : ListingForwarder, IStreamSender, IDataWr
 			bool isFolder = action.Equals("folder");
 			if (isFolder && fileName.EndsWith("/", System.StringComparison.Ordinal))
 			{
-				fileName = StringHelper.SubstringBetween(fileName, 0, fileName.Length - 1);
+				fileName = StringHelper.Substring(fileName, 0, fileName.Length - 1);
 			}
 
-			if ((prefix.ByteCount() > 0) && fileName.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
+			if ((prefix.GetLength() > 0) && fileName.StartsWith(prefix.GetText(), System.StringComparison.Ordinal))
 			{
-				fileName = StringHelper.SubstringStartingAt(fileName, prefix.ByteCount());
+				fileName = StringHelper.Substring(fileName, prefix.GetLength());
 			}
 
 			// Upload times are given as Unix time and turned into text; 0 gives an empty string.

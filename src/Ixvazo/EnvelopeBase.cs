@@ -147,7 +147,7 @@ namespace Ixvazo
 
 		public bool IsInterchangeStart(string name)
 		{
-			return MatchesInterchangeHeader(name);
+			return IsInterchangeHeader(name);
 		}
 
 		public bool MatchesGroupHeader(string name)
@@ -162,7 +162,7 @@ namespace Ixvazo
 
 		public bool IsGroupStart(string name)
 		{
-			return MatchesGroupHeader(name);
+			return IsGroupHeader(name);
 		}
 
 		public bool MatchesTransactionHeader(string name)
@@ -177,7 +177,7 @@ namespace Ixvazo
 
 		public bool IsTransactionStart(string name)
 		{
-			return MatchesTransactionHeader(name);
+			return IsTransactionHeader(name);
 		}
 
 		public bool MatchesTransactionTrailer(string name)
@@ -192,7 +192,7 @@ namespace Ixvazo
 
 		public bool IsTransactionEnd(string name)
 		{
-			return MatchesTransactionTrailer(name);
+			return IsTransactionTrailer(name);
 		}
 
 		public bool MatchesGroupTrailer(string name)
@@ -207,7 +207,7 @@ namespace Ixvazo
 
 		public bool IsGroupEnd(string name)
 		{
-			return MatchesGroupTrailer(name);
+			return IsGroupTrailer(name);
 		}
 
 		public bool MatchesInterchangeTrailer(string name)
@@ -222,7 +222,7 @@ namespace Ixvazo
 
 		public bool IsInterchangeEnd(string name)
 		{
-			return MatchesInterchangeTrailer(name);
+			return IsInterchangeTrailer(name);
 		}
 
 		/// <summary>
@@ -245,7 +245,7 @@ namespace Ixvazo
 
 		public bool P()
 		{
-			return IsStrictValidation();
+			return GetValidationMode();
 		}
 
 		public bool GetValidationMode()
@@ -1036,8 +1036,8 @@ namespace Ixvazo
 
 		public virtual void AssignTxeLoop(TransactionSet2 transactionSet, Segment3 header, Segment3 trailer, int count)
 		{
-			LoopDefinition definition = transactionSet == null ? null : transactionSet.FindLoop(TransactionTrailerTagName());
-			FillTrailer(definition != null ? definition : GetSegmentDefinition(TransactionTrailerTagName()), TransactionTrailerTagName(), trailer, count, header == null ? null : Ap(header));
+			LoopDefinition definition = transactionSet == null ? null : transactionSet.FindLoop(GetTransactionTrailerTag());
+			FillTrailer(definition != null ? definition : GetSegmentDefinition(GetTransactionTrailerTag()), GetTransactionTrailerTag(), trailer, count, header == null ? null : Ap(header));
 		}
 
 		private void FillTrailer(LoopDefinition definition, string tag, Segment3 trailer, int count, string controlNumber)
@@ -1068,7 +1068,7 @@ namespace Ixvazo
 
 		public virtual void ApplyBtsDefinition(Segment3 header, Segment3 trailer, int count)
 		{
-			FillTrailer(GetSegmentDefinition(GroupTrailerTagName()), GroupTrailerTagName(), trailer, count, header == null ? null : At(header));
+			FillTrailer(GetSegmentDefinition(GetGroupTrailerTag()), GetGroupTrailerTag(), trailer, count, header == null ? null : At(header));
 		}
 
 		/// <summary>
@@ -1104,7 +1104,7 @@ namespace Ixvazo
 
 		public virtual void AssignIxeLoop(Segment3 header, Segment3 trailer, int count)
 		{
-			FillTrailer(GetSegmentDefinition(InterchangeTrailerTagName()), InterchangeTrailerTagName(), trailer, count, header == null ? null : Ak(header));
+			FillTrailer(GetSegmentDefinition(GetInterchangeTrailerTag()), GetInterchangeTrailerTag(), trailer, count, header == null ? null : Ak(header));
 		}
 
 		/// <summary>

@@ -167,13 +167,13 @@ namespace Ixvazo
             {
                 if (detectionBuffer != null)
                 {
-                    detectionBuffer.AppendBetween(data, offset, offset + count);
+                    detectionBuffer.Append(data, offset, offset + count);
                     if (detectionBuffer.GetLength() < DetectionLength)
                     {
                         return 0;
                     }
 
-                    data = detectionBuffer.CopyContents();
+                    data = detectionBuffer.ToByteArray();
                     offset = 0;
                     count = data.Length;
                     detectionBuffer = null;
@@ -247,14 +247,14 @@ namespace Ixvazo
                 {
                     CertificateManager2 configured = new CertificateManager2(7, recipientCert, "", "*");
                     certIssuer = configured.GetCommonName();
-                    certSerial = StringHelper.DecodeHex(configured.GetSerialNumber());
+                    certSerial = StringHelper.HexToBytes(configured.GetSerialNumber());
                     certKeyId = configured.GetSubjectKeyId();
                 }
                 else if (alternateRecipientCert != null && alternateRecipientCert.Length > 0)
                 {
                     CertificateManager2 configured = new CertificateManager2(6, alternateRecipientCert, "", "*");
                     certIssuer = configured.GetCommonName();
-                    certSerial = StringHelper.DecodeHex(configured.GetSerialNumber());
+                    certSerial = StringHelper.HexToBytes(configured.GetSerialNumber());
                     certKeyId = configured.GetSubjectKeyId();
                 }
                 else
@@ -266,7 +266,7 @@ namespace Ixvazo
                         CertificateManager2 candidate = (CertificateManager2)certificates.Get(i);
                         if (noSerials)
                         {
-                            noSerials = StringHelper.IsEmptyOrNull(candidate.GetSerialNumber());
+                            noSerials = StringHelper.IsEmpty(candidate.GetSerialNumber());
                         }
 
                         if (noKeyIds)
@@ -341,8 +341,8 @@ namespace Ixvazo
                     RecipientInfo info = (RecipientInfo)envelopedData.RecipientInfos.GetChild(j);
                     byte[] rawSerial = info.IssuerAndSerial.SerialNumber.content;
                     byte[] keyId = info.SubjectKeyId.content;
-                    byte[] serial = new BigIntegerValue(1, rawSerial).ToSignedBytes();
-                    string serialHex = StringHelper.ToLowerHex(serial).ToUpper(CultureInfo.InvariantCulture);
+                    byte[] serial = new BigIntegerValue(1, rawSerial).ToByteArray();
+                    string serialHex = StringHelper.ToHex(serial).ToUpper(CultureInfo.InvariantCulture);
                     string issuer = CertificateEncoding.ToDistinguishedName(info.IssuerAndSerial.IssuerName.Rdns);
                     string[] matchedIssuer = new string[1] { "" };
                     bool serialMatched = false;
@@ -374,13 +374,13 @@ namespace Ixvazo
                             certificateMatched = true;
                             recipientIndex = j;
                             certIssuer = ((CertificateManager2)certificates.Get(certificateIndex)).GetCommonName();
-                            certSerial = StringHelper.DecodeHex(((CertificateManager2)certificates.Get(certificateIndex)).GetSerialNumber());
+                            certSerial = StringHelper.HexToBytes(((CertificateManager2)certificates.Get(certificateIndex)).GetSerialNumber());
                         }
                     }
 
                     if (blockWriter != null)
                     {
-                        blockWriter.WriteBlockEntry((matchedIssuer[0].Length > 0) ? matchedIssuer[0] : issuer, serialHex, StringHelper.ToLowerHex(keyId).ToUpper(CultureInfo.InvariantCulture), contentAlgorithmOid);
+                        blockWriter.WriteBlockEntry((matchedIssuer[0].Length > 0) ? matchedIssuer[0] : issuer, serialHex, StringHelper.ToHex(keyId).ToUpper(CultureInfo.InvariantCulture), contentAlgorithmOid);
                     }
 
                     if (!certificateMatched && !serialMatched && !keyIdMatched)
@@ -391,11 +391,11 @@ namespace Ixvazo
                             certificateMatched = true;
                             recipientIndex = j;
                             certIssuer = ((CertificateManager2)certificates.Get(certificateIndex)).GetCommonName();
-                            certSerial = StringHelper.DecodeHex(((CertificateManager2)certificates.Get(certificateIndex)).GetSerialNumber());
+                            certSerial = StringHelper.HexToBytes(((CertificateManager2)certificates.Get(certificateIndex)).GetSerialNumber());
                         }
                     }
 
-                    if (StringHelper.IsEmptyOrNull(matchedIssuer[0]))
+                    if (StringHelper.IsEmpty(matchedIssuer[0]))
                     {
                         issuerMatched = IssuerMatches(certIssuer, ((RecipientInfo)envelopedData.RecipientInfos.GetChild(j)).IssuerAndSerial);
                         if (issuerMatched)
@@ -432,9 +432,9 @@ namespace Ixvazo
 
                 Log(logger, 1, "DECRYPT", "RecipientInfo " + recipientIndex + " Matched");
                 Log(logger, 1, "DECRYPT", "Matched Issuer      : " + CertificateEncoding.NormalizeDistinguishedName(certIssuer));
-                Log(logger, 1, "DECRYPT", "Matched SerialNumber: " + StringHelper.ToLowerHex(certSerial));
+                Log(logger, 1, "DECRYPT", "Matched SerialNumber: " + StringHelper.ToHex(certSerial));
                 Log(logger, 1, "DECRYPT", "Encryption algorithm: " + contentAlgorithmOid + " (" + CertificateEncoding.OidToName(contentAlgorithmOid) + ")");
-                Log(logger, 3, "DECRYPT", "EncryptedKey        : (" + recipient.EncryptedKey.content.Length + " bytes) " + StringHelper.ToLowerHex(recipient.EncryptedKey.content));
+                Log(logger, 3, "DECRYPT", "EncryptedKey        : (" + recipient.EncryptedKey.content.Length + " bytes) " + StringHelper.ToHex(recipient.EncryptedKey.content));
                 byte[] ciphertext = recipient.EncryptedKey.content;
                 CertificateManager2 certificate = (CertificateManager2)certificates.Get(certificateIndex);
                 byte[] secretKey = null;
@@ -547,7 +547,7 @@ namespace Ixvazo
             }
             catch (Exception exception)
             {
-                string message = "Unable to decrypt message: " + PgpException.GetExceptionMessage(exception);
+                string message = "Unable to decrypt message: " + PgpException.GetMessage(exception);
                 if (exception is PgpException)
                 {
                     message = message + " (Code " + ((PgpException)exception).GetErrorCode() + ")";
@@ -565,15 +565,15 @@ namespace Ixvazo
                 return -1;
             }
 
-            byte[] bytes = new BigIntegerValue(1, issAndSerial.SerialNumber.content).ToSignedBytes();
+            byte[] bytes = new BigIntegerValue(1, issAndSerial.SerialNumber.content).ToByteArray();
             for (int i = 0; i < ids.GetCount(); i++)
             {
                 CertificateManager2 certificate = (CertificateManager2)ids.Get(i);
                 string serial = certificate.GetSerialNumber();
                 serial = ((serial.Length % 2 == 1) ? ("0" + serial) : serial);
-                if (!StringHelper.IsEmptyOrNull(serial))
+                if (!StringHelper.IsEmpty(serial))
                 {
-                    byte[] serialBytes = StringHelper.DecodeHex(serial);
+                    byte[] serialBytes = StringHelper.HexToBytes(serial);
                     if (CertificateEncoding.AreIntegerBytesEqual(bytes, serialBytes) && IssuerMatches(certificate.GetCommonName(), issAndSerial))
                     {
                         result = i;
@@ -608,16 +608,16 @@ namespace Ixvazo
                 Log(logger, 2, logHeader, "CMSVersion      : " + info.Version.Value);
                 if (info.SubjectKeyId.content.Length != 0)
                 {
-                    Log(logger, 2, logHeader, "SubjectKeyIdentifier   : " + StringHelper.ToLowerHex(info.SubjectKeyId.content));
+                    Log(logger, 2, logHeader, "SubjectKeyIdentifier   : " + StringHelper.ToHex(info.SubjectKeyId.content));
                 }
                 else
                 {
                     Log(logger, 2, logHeader, "Issuer          : " + CertificateEncoding.ToDistinguishedName(info.IssuerAndSerial.IssuerName.Rdns));
-                    Log(logger, 2, logHeader, "SerialNumber    : " + StringHelper.ToLowerHex(info.IssuerAndSerial.SerialNumber.content));
+                    Log(logger, 2, logHeader, "SerialNumber    : " + StringHelper.ToHex(info.IssuerAndSerial.SerialNumber.content));
                 }
 
                 Log(logger, 2, logHeader, "KeyEncryptionAlg: " + info.KeyEncryptionAlgorithm.Algorithm.objectId + " (" + CertificateEncoding.OidToName(info.KeyEncryptionAlgorithm.Algorithm.objectId) + ")");
-                Log(logger, 3, logHeader, "EncryptedKey    : (" + info.EncryptedKey.content.Length + " bytes) " + StringHelper.ToLowerHex(info.EncryptedKey.content));
+                Log(logger, 3, logHeader, "EncryptedKey    : (" + info.EncryptedKey.content.Length + " bytes) " + StringHelper.ToHex(info.EncryptedKey.content));
                 Log(logger, 2, logHeader, "-----END RecipientInfo " + i + "-----");
             }
 
@@ -634,7 +634,7 @@ namespace Ixvazo
 
             if (detectBase64 && detectionBuffer != null && detectionBuffer.GetLength() > 0)
             {
-                byte[] detected = detectionBuffer.CopyContents();
+                byte[] detected = detectionBuffer.ToByteArray();
                 detectionBuffer = null;
                 ProcessInput(detected, 0, detected.Length);
             }
@@ -667,22 +667,22 @@ namespace Ixvazo
 
         private void DecryptBlocks(byte[] array, int offset, int count)
         {
-            blockBuffer.ClearContent();
-            blockBuffer.AppendBetween(pendingBlock, 0, pendingBlockLength);
-            blockBuffer.AppendBetween(array, offset, offset + count);
+            blockBuffer.Clear();
+            blockBuffer.Append(pendingBlock, 0, pendingBlockLength);
+            blockBuffer.Append(array, offset, offset + count);
             pendingBlockLength = blockBuffer.GetLength() % decryptor.InputBlockSize;
             pendingBlockLength = ((pendingBlockLength > 0) ? pendingBlockLength : decryptor.InputBlockSize);
             int length = blockBuffer.GetLength() - pendingBlockLength;
-            SystemUtils.CopyElements(blockBuffer.CopyContents(), length, pendingBlock, 0, pendingBlockLength);
+            SystemUtils.CopyElements(blockBuffer.ToByteArray(), length, pendingBlock, 0, pendingBlockLength);
             byte[] output = new byte[length];
             int written = 0;
             try
             {
-                written = decryptor.TransformBlock(blockBuffer.CopyContents(), 0, length, output, 0);
+                written = decryptor.TransformBlock(blockBuffer.ToByteArray(), 0, length, output, 0);
             }
             catch (Exception ex)
             {
-                throw new EncodingException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetExceptionMessage(ex));
+                throw new EncodingException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetMessage(ex));
             }
 
             writer.ProcessEncryptedData(output, 0, written, false);

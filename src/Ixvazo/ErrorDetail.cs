@@ -172,8 +172,8 @@ internal sealed class ErrorDetail : AtomBase {
 
 	public override string ToString() {
 		return "errorCode: "+this.GetErrorCode()+", severity: "+EbmsComponent.FormatSeverity(this.GetSeverity())
-				+ (StringHelper.IsEmptyOrNull(this.GetShortDescription()) ? "":", ShortDescription: "+this.GetShortDescription())
-				+ (StringHelper.IsEmptyOrNull(this.GetDescription()) ? "":", Description: "+this.GetDescription());
+				+ (StringHelper.IsEmpty(this.GetShortDescription()) ? "":", ShortDescription: "+this.GetShortDescription())
+				+ (StringHelper.IsEmpty(this.GetDescription()) ? "":", Description: "+this.GetDescription());
 	}
 }
 

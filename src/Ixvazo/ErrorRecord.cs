@@ -27,7 +27,7 @@ namespace Ixvazo
 
             if (level == 3)
             {
-                byte[] reasonBytes = StringHelper.EncodeUtf8((reasonCode == 0) ? "" : OdetteMessages.GetAbortText(reasonCode, reasonText));
+                byte[] reasonBytes = StringHelper.ToByteArray((reasonCode == 0) ? "" : OdetteMessages.GetAbortText(reasonCode, reasonText));
                 buffer.WriteString("F");
                 buffer.WriteString(code);
                 buffer.WriteFixedNumber(reasonBytes.Length, 3, "ESID reson");

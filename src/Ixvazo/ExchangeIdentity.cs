@@ -25,51 +25,51 @@ namespace Ixvazo
 		public ExchangeIdentity(string first, string second, string third, string fourth)
 		{
 
-			firstPart.SetContent(first);
-			secondPart.SetContent(second);
-			thirdPart.SetContent(third);
-			fourthPart.SetContent(fourth);
+			firstPart.SetText(first);
+			secondPart.SetText(second);
+			thirdPart.SetText(third);
+			fourthPart.SetText(fourth);
 		}
 
 
 		public string GetFirstPart()
 		{
-			return firstPart.ToText();
+			return firstPart.GetText();
 		}
 
 		public void SetFirstPart(string value)
 		{
-			firstPart.SetContent(value);
+			firstPart.SetText(value);
 		}
 
 		public string GetSecondPart()
 		{
-			return secondPart.ToText();
+			return secondPart.GetText();
 		}
 
 		public void SetSecondPart(string value)
 		{
-			secondPart.SetContent(value);
+			secondPart.SetText(value);
 		}
 
 		public string GetThirdPart()
 		{
-			return thirdPart.ToText();
+			return thirdPart.GetText();
 		}
 
 		public void SetThirdPart(string value)
 		{
-			thirdPart.SetContent(value);
+			thirdPart.SetText(value);
 		}
 
 		public string GetFourthPart()
 		{
-			return fourthPart.ToText();
+			return fourthPart.GetText();
 		}
 
 		public void SetFourthPart(string value)
 		{
-			fourthPart.SetContent(value);
+			fourthPart.SetText(value);
 		}
 
 		/// <summary>

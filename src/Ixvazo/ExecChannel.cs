@@ -126,12 +126,12 @@ namespace Ixvazo
                 }
                 catch (System.IO.IOException ex)
                 {
-                  throw new PgpException(305, "Could not send std in to executing command: " + PgpException.GetExceptionMessage((Exception)ex));
+                  throw new PgpException(305, "Could not send std in to executing command: " + PgpException.GetMessage((Exception)ex));
                 }
               }
 
               // Opens the input file, when it is set.
-              if (!StringHelper.IsEmptyOrNull(GetStdinPath()))
+              if (!StringHelper.IsEmpty(GetStdinPath()))
               {
                 try
                 {
@@ -143,7 +143,7 @@ namespace Ixvazo
                 }
                 catch (System.Exception ex)
                 {
-                  throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
+                  throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetMessage(ex));
                 }
               }
 
@@ -248,7 +248,7 @@ namespace Ixvazo
         }
         catch (System.IO.IOException ex)
         {
-          throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage((Exception)ex));
+          throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetMessage((Exception)ex));
         }
 
         // Closes the input file.
@@ -327,7 +327,7 @@ namespace Ixvazo
       }
 
       // Releases the channel handle.
-      DictionaryHelper.NotifyAll(ChannelHandle);
+      DictionaryHelper.Commit(ChannelHandle);
 
       // Resets all the internal variables of the channel instance.
       ((SessionChannel)this).Reset();

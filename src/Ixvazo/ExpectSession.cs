@@ -284,7 +284,7 @@ namespace Ixvazo{
                 {
                     // Any value other than "on", ignoring case, turns memory recording off and
                     // drops the recorded bytes.
-                    if (StringHelper.eqIgnoreCase(st.GetValue(),"on"))
+                    if (StringHelper.eqIgnoreCase(st.GetRawValue(),"on"))
                     {
                         RecordingBuffer = new ByteBuffer2();
                     }

@@ -73,7 +73,7 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 				// Rejects entry paths that resolve outside the base folder, such as ones
 				// containing "..".
 				EnsureWithinBase(((ArchiveBase)this.archive).GetBaseDirectory(), g);
-				if(!new FilePath(g).PathExists() && !new FilePath(g).EnsureDirectories()){
+				if(!new FilePath(g).Exists() && !new FilePath(g).CreateDirectories()){
 					this.archive.ThrowError(113, "Failed to create necessary directories.");
 				}
 			}
@@ -161,7 +161,7 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 					}
 				}
 				if(targetFile != null){
-					targetFile.DeletePath();
+					targetFile.Delete();
 				}
 				throw new EntryAbortException("User aborted.");
 			}
@@ -194,7 +194,7 @@ sealed class ExtractCallback:IStreamSink, IByteStore{
 					long f=d.GetLastModifiedTime();
 					if(f != 0){
 						f=TimeConverter.ToUnixMillis(f);
-						if(!targetFile.TrySetLastWriteTime(f)){
+						if(!targetFile.SetLastModified(f)){
 							this.archive.ReportFileIssue("Unable to set file date.", 128, b, d.GetFilePath());
 						}
 					}

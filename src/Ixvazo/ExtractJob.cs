@@ -100,9 +100,9 @@ namespace Ixvazo
                         skipped++;
                         continue;
                     }
-                    FileEntryState file = (FileEntryState)reader.FileItems.Get(fileIndex).Clone();
+                    FileEntryState file = (FileEntryState)reader.FileItems.GetItem(fileIndex).Clone();
                     writer.fileList.Add(file);
-                    newFolder.FileIndices.Add(writer.fileList.ElementCount() - 1);
+                    newFolder.FileIndices.AddItem(writer.fileList.GetCount() - 1);
                     if ((options).IsUpdated(fileIndex))
                     {
                         updated++;
@@ -211,9 +211,9 @@ namespace Ixvazo
 
         private void AddFiles()
         {
-            for (int i = 0; i < reader.FileItems.ElementCount(); i++)
+            for (int i = 0; i < reader.FileItems.GetCount(); i++)
             {
-                FileEntryState entry = reader.FileItems.Get(i);
+                FileEntryState entry = reader.FileItems.GetItem(i);
                 // Entries with data were already handled with their block; only entries without
                 // data, such as directories, are added here.
                 if (entry.IsPending() || !(options).IsSelected(i))

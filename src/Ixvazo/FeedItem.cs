@@ -51,7 +51,7 @@ builder.AppendText(" xmlns=\"" + ns.GetValue() + "\"");
 }
 }
 builder.AppendText(">" + parser.GetRange(node.depth,node.offset) + "</item>");
-xml=builder.GetString();
+xml=builder.ToText();
 }
 /// <summary>
 /// Returns the cached XML, re-rendering first if any setter has marked the item dirty.
@@ -60,7 +60,7 @@ public string GetElementName(){
 if(isDirty){
 TextBuffer2 buffer=new TextBuffer2();
 this.WriteTo(buffer);
-xml=buffer.GetString();
+xml=buffer.ToText();
 }
 return xml;
 }

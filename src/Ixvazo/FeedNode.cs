@@ -37,7 +37,7 @@ for(XmlNode child=current.GetFirstChild(); child != null; child=child.GetNextSib
 buffer.AppendText(parser.GetRange(child.depth,child.offset));
 }
 }
-content=buffer.GetString();
+content=buffer.ToText();
 }
 public const int ModeEscaped=0;
 public const int ModeRaw=1;
@@ -57,7 +57,7 @@ return count.ToString() ?? "";
 /// Missing child gives "", but a missing attribute on an existing child gives null.
 /// </summary>
 public string LookupValue(string path){
-string[] parts=StringHelper.SplitBySeparator(path,"@");
+string[] parts=StringHelper.Split(path,"@");
 FeedNode node=FindChild(parts[0]);
 if(node == null){
 return "";
@@ -71,7 +71,7 @@ return node.GetText();
 /// Creates the child on demand, so setting any path always adds or updates exactly one node.
 /// </summary>
 public void SetValue(string path,string value){
-string[] parts=StringHelper.SplitBySeparator(path,"@");
+string[] parts=StringHelper.Split(path,"@");
 FeedNode node=FindChild(parts[0]);
 if(node == null){
 node=new FeedNode(parts[0],"");
@@ -130,7 +130,7 @@ if(child.GetElementName().Equals(name)){
 return child;
 }
 if(name.StartsWith(child.GetElementName(),StringComparison.Ordinal) && name.EndsWith("]",StringComparison.Ordinal)){
-return GetChild(i + int.Parse(StringHelper.SubstringBetween(name,name.IndexOf("[",StringComparison.Ordinal) + 1,name.Length - 1)));
+return GetChild(i + int.Parse(StringHelper.Substring(name,name.IndexOf("[",StringComparison.Ordinal) + 1,name.Length - 1)));
 }
 }
 return null;
@@ -176,7 +176,7 @@ buffer.AppendText("</" + elementName + ">\r\n");
 public string Render(){
 TextBuffer2 buffer=new TextBuffer2();
 this.WriteContent(buffer);
-return buffer.GetString();
+return buffer.ToText();
 }
 /// <summary>
 /// Mode 0 escapes the text; the parent's mode is pushed onto every child before it is written, so
@@ -254,7 +254,7 @@ continue;
 }
 buffer.AppendChar(ch);
 }
-return buffer.GetString();
+return buffer.ToText();
 }
 private string elementName="";
 private string content="";

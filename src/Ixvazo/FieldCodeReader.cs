@@ -30,12 +30,12 @@ namespace Ixvazo
 
 		public override void OnStartTag(string nsUri, string localName, string qualifiedName, bool isEmpty)
 		{
-			if (StringHelper.EqualsIgnoringCase(localName, "Field"))
+			if (StringHelper.EqualsIgnoreCase(localName, "Field"))
 			{
 				codes = new ObjectList();
 				fieldName = GetAttribute("Name");
 			}
-			else if (StringHelper.EqualsIgnoringCase(localName, "Value"))
+			else if (StringHelper.EqualsIgnoreCase(localName, "Value"))
 			{
 				// Depends on a Field tag opening first. A Value outside a Field has a null list.
 				codes.Add(GetAttribute("Code"));
@@ -44,7 +44,7 @@ namespace Ixvazo
 
 		public override void OnEndTag(string nsUri, string localName, string qualifiedName, bool isEmpty)
 		{
-			if (StringHelper.EqualsIgnoringCase(localName, "Field"))
+			if (StringHelper.EqualsIgnoreCase(localName, "Field"))
 			{
 				// A repeated field name replaces the earlier list in the document.
 				document.AddNodeList(fieldName, codes);

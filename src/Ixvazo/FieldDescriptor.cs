@@ -28,31 +28,31 @@ internal sealed class FieldDescriptor : ICloneable
 	/// </summary>
 	public FieldDescriptor(string name, string value, bool readOnly, long size, string description)
 	{
-		this.name.SetContent(name);
-		this.value.SetContent(value);
+		this.name.SetText(name);
+		this.value.SetText(value);
 		this.readOnly = readOnly;
 		this.size = size;
-		this.description.SetContent(description);
+		this.description.SetText(description);
 	}
 
 	public string GetName()
 	{
-		return name.ToText();
+		return name.GetText();
 	}
 
 	public void SetName(string text)
 	{
-		name.SetContent(text);
+		name.SetText(text);
 	}
 
 	public string GetValue()
 	{
-		return value.ToText();
+		return value.GetText();
 	}
 
 	public void SetValue(string text)
 	{
-		value.SetContent(text);
+		value.SetText(text);
 	}
 
 	public long GetSize()
@@ -77,12 +77,12 @@ internal sealed class FieldDescriptor : ICloneable
 
 	public string GetDescription()
 	{
-		return description.ToText();
+		return description.GetText();
 	}
 
 	public void SetDescription(string text)
 	{
-		description.SetContent(text);
+		description.SetText(text);
 	}
 
 	/// <summary>
@@ -91,9 +91,9 @@ internal sealed class FieldDescriptor : ICloneable
 	public object Clone()
 	{
 		FieldDescriptor copy = (FieldDescriptor)MemberwiseClone();
-		copy.name = new TextBuffer(name.ToByteArray());
-		copy.value = new TextBuffer(value.ToByteArray());
-		copy.description = new TextBuffer(description.ToByteArray());
+		copy.name = new TextBuffer(name.GetBytes());
+		copy.value = new TextBuffer(value.GetBytes());
+		copy.description = new TextBuffer(description.GetBytes());
 		return copy;
 	}
 }

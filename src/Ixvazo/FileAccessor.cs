@@ -46,7 +46,7 @@ internal sealed class FileAccessor
     }
     internal FileAccessor(FilePath file, string mode)
     {
-        this.Open(file.FullPathStrict(), mode);
+        this.Open(file.GetAbsolutePath(), mode);
     }
     internal FileAccessor(string path, string mode)
     {
@@ -129,9 +129,9 @@ internal sealed class FileAccessor
             {
                 break;
             }
-            line.AddByte((byte)current);
+            line.Append((byte)current);
         }
-        return StringHelper.GetLatin1String(line.CopyContents());
+        return StringHelper.GetString(line.ToByteArray());
     }
     public byte ReadRequiredByte()
     {

@@ -97,7 +97,7 @@ namespace Ixvazo
             }
 
             var file = new FilePath(GetFileName());
-            if (file.PathExists())
+            if (file.Exists())
             {
                 return file.SizeInBytes;
             }
@@ -371,10 +371,10 @@ namespace Ixvazo
 
                 if (!archiveFileName.Equals(""))
                 {
-                    string archiveCanonicalPath = new FilePath(archiveFileName).FullPathStrict();
+                    string archiveCanonicalPath = new FilePath(archiveFileName).GetAbsolutePath();
                     // A stream source has no path, so the empty string here never matches the
                     // archive path and the self-compression check is skipped.
-                    string sourceCanonicalPath = @in == null ? new FilePath(localFileName).FullPathStrict() : "";
+                    string sourceCanonicalPath = @in == null ? new FilePath(localFileName).GetAbsolutePath() : "";
                     if (archiveCanonicalPath.Equals(sourceCanonicalPath))
                     {
                         ThrowError(112, "File cannot be compressed to itself.");
@@ -438,7 +438,7 @@ namespace Ixvazo
                 // writer's default.
                 if (sourceStream == null)
                 {
-                    gzipOut.SetModificationTime(new FilePath(localFileName).LastWriteMillis());
+                    gzipOut.SetModificationTime(new FilePath(localFileName).LastModified());
                 }
 
                 gzipOut.SetLevel(compressionLevel);
@@ -481,7 +481,7 @@ namespace Ixvazo
                 // with no delete leaves abortRequested set.
                 if (abortRequested && deleteOnAbort)
                 {
-                    new FilePath(archiveFileName).DeletePath();
+                    new FilePath(archiveFileName).Delete();
                     abortRequested = false;
                 }
 
@@ -687,7 +687,7 @@ namespace Ixvazo
                 {
                     if (!prefixPath.Equals(""))
                     {
-                        new FilePath(prefixPath).EnsureDirectories();
+                        new FilePath(prefixPath).CreateDirectories();
                     }
 
                     string filename = prefixPath.Length > 0 ? prefixPath + localFileName : localFileName;
@@ -820,7 +820,7 @@ namespace Ixvazo
 
                         // The stored name is replaced by a derived one only when
                         // SuggestCompressedName is on.
-                        if (StringHelper.IsEmptyOrNull(compressedName) && suggestCompressedName)
+                        if (StringHelper.IsEmpty(compressedName) && suggestCompressedName)
                         {
                             compressedName = GetBackupName();
                         }
@@ -1048,8 +1048,8 @@ namespace Ixvazo
 
                 if (!archiveFileName.Equals(""))
                 {
-                    string archiveCanonicalPath = new FilePath(archiveFileName).FullPathStrict();
-                    string sourceCanonicalPath = @in == null ? new FilePath(localFileName).FullPathStrict() : "";
+                    string archiveCanonicalPath = new FilePath(archiveFileName).GetAbsolutePath();
+                    string sourceCanonicalPath = @in == null ? new FilePath(localFileName).GetAbsolutePath() : "";
                     if (archiveCanonicalPath.Equals(sourceCanonicalPath))
                     {
                         ThrowError(112, "File cannot be compressed to itself.");
@@ -1075,7 +1075,7 @@ namespace Ixvazo
                 operationState = 2;
 
                 var archiveFile = new FilePath(archiveFileName);
-                var archiveExisted = archiveFile.PathExists();
+                var archiveExisted = archiveFile.Exists();
                 var archiveLength = archiveExisted ? archiveFile.SizeInBytes : 0L;
 
                 // Opened in append mode, so earlier members stay and the new one follows them.
@@ -1098,7 +1098,7 @@ namespace Ixvazo
 
                 if (sourceStream == null)
                 {
-                    gzipOut.SetModificationTime(new FilePath(localFileName).LastWriteMillis());
+                    gzipOut.SetModificationTime(new FilePath(localFileName).LastModified());
                 }
 
                 gzipOut.SetLevel(compressionLevel);
@@ -1140,7 +1140,7 @@ namespace Ixvazo
                     }
                     else
                     {
-                        new FilePath(archiveFileName).DeletePath();
+                        new FilePath(archiveFileName).Delete();
                     }
 
                     abortRequested = false;

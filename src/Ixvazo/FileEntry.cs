@@ -114,7 +114,7 @@ namespace Ixvazo {
         /// <returns>
         /// The link target.</returns>
         public string GetLinkTarget() {
-            if (!(StringHelper.IsEmptyOrNull(linkTarget))) {
+            if (!(StringHelper.IsEmpty(linkTarget))) {
                 return linkTarget;
             }
             else

@@ -279,7 +279,7 @@ namespace Ixvazo
             }
             if (ContainsIgnoreCase(result, "%GUID%"))
             {
-                result = ReplaceIgnoreCase(result, "%GUID%", StringHelper.NewGuidString().Replace("-", "").ToUpper(System.Globalization.CultureInfo.InvariantCulture));
+                result = ReplaceIgnoreCase(result, "%GUID%", StringHelper.NewUniqueId().Replace("-", "").ToUpper(System.Globalization.CultureInfo.InvariantCulture));
             }
             string prefix = "%VirtualFileDate:";
             if (ContainsIgnoreCase(result, prefix))
@@ -289,9 +289,9 @@ namespace Ixvazo
                 int valueEnd = result.IndexOf("%", valueStart, StringComparison.Ordinal);
                 if (valueEnd > valueStart && start >= 0)
                 {
-                    string format = StringHelper.SubstringBetween(result, valueStart, valueEnd);
+                    string format = StringHelper.Substring(result, valueStart, valueEnd);
                     string formatted = FormatDate(fileDate, fileTime, format);
-                    result = StringHelper.SubstringBetween(result, 0, start) + formatted + StringHelper.SubstringStartingAt(result, valueEnd + 1);
+                    result = StringHelper.Substring(result, 0, start) + formatted + StringHelper.Substring(result, valueEnd + 1);
                 }
             }
             return result;
@@ -327,7 +327,7 @@ namespace Ixvazo
             {
                 if (found > next)
                 {
-                    _ = builder.Append(StringHelper.SubstringBetween(text, next, found));
+                    _ = builder.Append(StringHelper.Substring(text, next, found));
                 }
                 _ = builder.Append(replacement);
                 next = found + token.Length;
@@ -335,7 +335,7 @@ namespace Ixvazo
             }
             if (next > 0 && next < text.Length)
             {
-                _ = builder.Append(StringHelper.SubstringStartingAt(text, next));
+                _ = builder.Append(StringHelper.Substring(text, next));
             }
             return builder.ToString();
         }
@@ -346,25 +346,25 @@ namespace Ixvazo
             {
                 string text = null;
                 text = date.Format(SyndicationDate.CompactFormat);
-                fileDate = StringHelper.SubstringBetween(text, 0, 8);
-                fileTime = StringHelper.SubstringStartingAt(text, 8);
+                fileDate = StringHelper.Substring(text, 0, 8);
+                fileTime = StringHelper.Substring(text, 8);
                 return;
             }
             string shortText = date.Format("yyMMddHHmmss");
-            fileDate = StringHelper.SubstringBetween(shortText, 0, 6);
-            fileTime = StringHelper.SubstringStartingAt(shortText, 6);
+            fileDate = StringHelper.Substring(shortText, 0, 6);
+            fileTime = StringHelper.Substring(shortText, 6);
         }
 
         public void ParseDateString(string value, int level)
         {
             if (level >= 2)
             {
-                fileDate = StringHelper.SubstringBetween(value, 0, 8);
-                fileTime = StringHelper.SubstringStartingAt(value, 8);
+                fileDate = StringHelper.Substring(value, 0, 8);
+                fileTime = StringHelper.Substring(value, 8);
                 return;
             }
-            fileDate = StringHelper.SubstringBetween(value, 0, 6);
-            fileTime = StringHelper.SubstringStartingAt(value, 6);
+            fileDate = StringHelper.Substring(value, 0, 6);
+            fileTime = StringHelper.Substring(value, 6);
         }
 
         public void InitCrypto()
@@ -376,7 +376,7 @@ namespace Ixvazo
             }
             catch (Exception ex)
             {
-                throw new PgpException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetExceptionMessage(ex));
+                throw new PgpException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetMessage(ex));
             }
         }
 
@@ -430,33 +430,33 @@ namespace Ixvazo
         public void ReadFromBytes(byte[] data, int offset, int level)
         {
             Reset();
-            virtualFileName = StringHelper.GetLatin1String(data, offset + 1, 26).Trim();
+            virtualFileName = StringHelper.ToText(data, offset + 1, 26).Trim();
             if (level < 2)
             {
-                fileDate = StringHelper.GetLatin1String(data, offset + 36, 6);
-                fileTime = StringHelper.GetLatin1String(data, offset + 42, 6);
+                fileDate = StringHelper.ToText(data, offset + 36, 6);
+                fileTime = StringHelper.ToText(data, offset + 42, 6);
             }
             else
             {
-                fileDate = StringHelper.GetLatin1String(data, offset + 30, 8);
-                fileTime = StringHelper.GetLatin1String(data, offset + 38, 10);
+                fileDate = StringHelper.ToText(data, offset + 30, 8);
+                fileTime = StringHelper.ToText(data, offset + 38, 10);
             }
-            userData = StringHelper.GetLatin1String(data, offset + 48, 8).Trim();
-            destination = StringHelper.GetLatin1String(data, offset + 56, 25).Trim();
-            originator = StringHelper.GetLatin1String(data, offset + 81, 25).Trim();
-            fileFormat = StringHelper.GetLatin1String(data, offset + 106, 1);
-            maxRecordSize = int.Parse(StringHelper.GetLatin1String(data, offset + 107, 5));
+            userData = StringHelper.ToText(data, offset + 48, 8).Trim();
+            destination = StringHelper.ToText(data, offset + 56, 25).Trim();
+            originator = StringHelper.ToText(data, offset + 81, 25).Trim();
+            fileFormat = StringHelper.ToText(data, offset + 106, 1);
+            maxRecordSize = int.Parse(StringHelper.ToText(data, offset + 107, 5));
             if (level == 3)
             {
-                fileSize = int.Parse(StringHelper.GetLatin1String(data, offset + 112, 13));
-                originalFileSize = int.Parse(StringHelper.GetLatin1String(data, offset + 125, 13));
-                restartPosition = int.Parse(StringHelper.GetLatin1String(data, offset + 138, 17));
-                securityLevel = int.Parse(StringHelper.GetLatin1String(data, offset + 155, 2));
-                digestCode = int.Parse(StringHelper.GetLatin1String(data, offset + 157, 2));
-                compressionAlgorithm = int.Parse(StringHelper.GetLatin1String(data, offset + 159, 1));
-                envelopingFormat = int.Parse(StringHelper.GetLatin1String(data, offset + 160, 1));
-                signedEerpRequest = StringHelper.GetLatin1String(data, offset + 161, 1);
-                int descriptionLength = int.Parse(StringHelper.GetLatin1String(data, offset + 162, 3));
+                fileSize = int.Parse(StringHelper.ToText(data, offset + 112, 13));
+                originalFileSize = int.Parse(StringHelper.ToText(data, offset + 125, 13));
+                restartPosition = int.Parse(StringHelper.ToText(data, offset + 138, 17));
+                securityLevel = int.Parse(StringHelper.ToText(data, offset + 155, 2));
+                digestCode = int.Parse(StringHelper.ToText(data, offset + 157, 2));
+                compressionAlgorithm = int.Parse(StringHelper.ToText(data, offset + 159, 1));
+                envelopingFormat = int.Parse(StringHelper.ToText(data, offset + 160, 1));
+                signedEerpRequest = StringHelper.ToText(data, offset + 161, 1);
+                int descriptionLength = int.Parse(StringHelper.ToText(data, offset + 162, 3));
                 if (descriptionLength < 0 || offset + 165 < 0 || offset + 165 > data.Length - descriptionLength)
                 {
                     throw new PgpException(0, "Packet too short.");
@@ -465,8 +465,8 @@ namespace Ixvazo
             }
             else
             {
-                fileSize = int.Parse(StringHelper.GetLatin1String(data, offset + 112, 7));
-                restartPosition = int.Parse(StringHelper.GetLatin1String(data, offset + 119, 9));
+                fileSize = int.Parse(StringHelper.ToText(data, offset + 112, 7));
+                restartPosition = int.Parse(StringHelper.ToText(data, offset + 119, 9));
             }
         }
 
@@ -501,7 +501,7 @@ namespace Ixvazo
                 buffer.WriteFixedNumber(compressionAlgorithm, 1, "File compression algorithm");
                 buffer.WriteFixedNumber(envelopingFormat, 1, "File enveloping format.");
                 buffer.WriteFixedString(signedEerpRequest, 1, "Signed EERP request.");
-                byte[] descriptionBytes = StringHelper.EncodeUtf8(description);
+                byte[] descriptionBytes = StringHelper.ToByteArray(description);
                 buffer.WriteFixedNumber(descriptionBytes.Length, 3, "Virtual File Description Length");
                 buffer.WriteBytes(descriptionBytes);
             }

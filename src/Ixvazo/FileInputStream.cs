@@ -9,7 +9,7 @@ internal sealed class FileInputStream : ByteStream2
   /// Opens by the path's FullPathOrGiven() name for shared read; any failure is rethrown as
   /// IOException.
   /// </summary>
-  internal FileInputStream(FilePath file) : this(file.FullPathOrGiven())
+  internal FileInputStream(FilePath file) : this(file.GetPath())
   {
   }
   

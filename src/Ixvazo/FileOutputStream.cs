@@ -9,11 +9,11 @@ internal sealed class FileOutputStream : ByteStream2
   /// This overload uses FullPathStrict() for the name and truncates, unlike the append overload
   /// which uses FullPathOrGiven().
   /// </summary>
-  internal FileOutputStream(FilePath file) : this(file.FullPathStrict(), false)
+  internal FileOutputStream(FilePath file) : this(file.GetAbsolutePath(), false)
   {
   }
 
-  internal FileOutputStream(FilePath file, bool append) : this(file.FullPathOrGiven(), append)
+  internal FileOutputStream(FilePath file, bool append) : this(file.GetPath(), append)
   {
   }
 

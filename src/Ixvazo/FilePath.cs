@@ -115,7 +115,7 @@ namespace Ixvazo
 
 		internal string GetFileName()
 		{
-			return FileName();
+			return GetName();
 		}
 
 		internal bool PathExists()
@@ -124,7 +124,7 @@ namespace Ixvazo
 			{
 				// FileInfo.Exists is false for a directory, so the directory check is needed too.
 				fileInfo.Refresh();
-				return fileInfo.Exists || IsExistingDirectory();
+				return fileInfo.Exists || IsDirectory();
 			}
 			return false;
 		}
@@ -140,7 +140,7 @@ namespace Ixvazo
 		/// </summary>
 		internal bool DeletePath()
 		{
-			if (!PathExists())
+			if (!Exists())
 			{
 				return false;
 			}
@@ -148,7 +148,7 @@ namespace Ixvazo
 			{
 				// Directory.Delete without the recursive flag fails on a non-empty directory, which
 				// ends up as false.
-				if (IsExistingDirectory())
+				if (IsDirectory())
 				{
 					Directory.Delete(fileInfo.FullName);
 				}
@@ -206,7 +206,7 @@ namespace Ixvazo
 
 		private FileSystemInfo Entry()
 		{
-			if (IsExistingDirectory())
+			if (IsDirectory())
 			{
 				return new DirectoryInfo(fileInfo.FullName);
 			}
@@ -218,7 +218,7 @@ namespace Ixvazo
 		/// </summary>
 		internal long LastWriteMillis()
 		{
-			if (!PathExists())
+			if (!Exists())
 			{
 				return 0;
 			}
@@ -232,7 +232,7 @@ namespace Ixvazo
 
 		internal long GetLastWriteTime()
 		{
-			return LastWriteMillis();
+			return LastModified();
 		}
 
 		/// <summary>
@@ -240,7 +240,7 @@ namespace Ixvazo
 		/// </summary>
 		internal long CreationMillis()
 		{
-			if (!PathExists())
+			if (!Exists())
 			{
 				return 0;
 			}
@@ -257,7 +257,7 @@ namespace Ixvazo
 		/// </summary>
 		internal long LastAccessMillis()
 		{
-			if (!PathExists())
+			if (!Exists())
 			{
 				return 0;
 			}
@@ -288,7 +288,7 @@ namespace Ixvazo
 
 		internal bool SetLastWriteTime(long time)
 		{
-			return TrySetLastWriteTime(time);
+			return SetLastModified(time);
 		}
 
 		internal bool SetLastModified(long time)
@@ -369,7 +369,7 @@ namespace Ixvazo
 
 		internal static FilePath CreateTemp(string prefix, string suffix)
 		{
-			return NewTempFile(prefix, suffix);
+			return CreateTempFile(prefix, suffix);
 		}
 
 		/// <summary>
@@ -377,7 +377,7 @@ namespace Ixvazo
 		/// </summary>
 		internal static FilePath WithRandomName(string prefix, string suffix, FilePath directory)
 		{
-			string path = directory.FullPathStrict();
+			string path = directory.GetAbsolutePath();
 			// Adds a separator only when one is missing, so "dir" and "dir/" give the same result.
 			if (!path.EndsWith(new string(Path.DirectorySeparatorChar, 1), StringComparison.Ordinal))
 			{
@@ -416,12 +416,12 @@ namespace Ixvazo
 
 		internal static FilePath CreateTemp(string directory)
 		{
-			return TempPathIn(directory);
+			return CreateTempFile(directory);
 		}
 
 		internal static FilePath FromPath(string directory)
 		{
-			return TempPathIn(directory);
+			return CreateTempFile(directory);
 		}
 
 		/// <summary>
@@ -505,13 +505,13 @@ namespace Ixvazo
 			try
 			{
 				// Moved by path, so this object keeps naming the old path afterwards.
-				if (IsExistingDirectory())
+				if (IsDirectory())
 				{
-					Directory.Move(fileInfo.FullName, target.FullPathStrict());
+					Directory.Move(fileInfo.FullName, target.GetAbsolutePath());
 				}
 				else
 				{
-					File.Move(fileInfo.FullName, target.FullPathStrict());
+					File.Move(fileInfo.FullName, target.GetAbsolutePath());
 				}
 			}
 			catch (Exception)
@@ -541,7 +541,7 @@ namespace Ixvazo
 
 		internal string GetCanonicalPath()
 		{
-			return FullPathStrict();
+			return GetAbsolutePath();
 		}
 
 		internal string GetAbsolutePath()
@@ -551,7 +551,7 @@ namespace Ixvazo
 
 		internal FilePath GetAbsoluteFile()
 		{
-			return new FilePath(FullPathStrict());
+			return new FilePath(GetAbsolutePath());
 		}
 
 		internal FilePath DK()
@@ -578,7 +578,7 @@ namespace Ixvazo
 
 		internal string GetFullPath()
 		{
-			return FullPathOrGiven();
+			return GetPath();
 		}
 
 		internal bool IsExistingDirectory()
@@ -601,7 +601,7 @@ namespace Ixvazo
 		/// </summary>
 		internal bool IsHidden()
 		{
-			if (fileInfo == null || !PathExists())
+			if (fileInfo == null || !Exists())
 			{
 				return false;
 			}
@@ -613,7 +613,7 @@ namespace Ixvazo
 		/// </summary>
 		internal bool CanWrite()
 		{
-			if (fileInfo == null || !PathExists())
+			if (fileInfo == null || !Exists())
 			{
 				return true;
 			}
@@ -632,7 +632,7 @@ namespace Ixvazo
 
 		internal bool MakeDirectories()
 		{
-			return EnsureDirectories();
+			return CreateDirectories();
 		}
 
 		internal bool EnsureDirectories(bool asDirectory)
@@ -697,7 +697,7 @@ namespace Ixvazo
 		/// </summary>
 		internal FilePath[] ListFilePaths()
 		{
-			string[] names = ListNames();
+			string[] names = List();
 			if (names == null)
 			{
 				return null;
@@ -705,7 +705,7 @@ namespace Ixvazo
 			FilePath[] files = new FilePath[names.Length];
 			for (int i = 0; i < names.Length; i++)
 			{
-				files[i] = new FilePath(FullPathStrict(), names[i]);
+				files[i] = new FilePath(GetAbsolutePath(), names[i]);
 			}
 			return files;
 		}

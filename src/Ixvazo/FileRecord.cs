@@ -68,13 +68,13 @@ namespace Ixvazo
             string stamp = FileHeader.ParseHeaderDate(value, level);
             if (level >= 2)
             {
-                fileDate = StringHelper.SubstringBetween(stamp, 0, 8);
-                fileTime = StringHelper.SubstringStartingAt(stamp, 8);
+                fileDate = StringHelper.Substring(stamp, 0, 8);
+                fileTime = StringHelper.Substring(stamp, 8);
             }
             else
             {
-                fileDate = StringHelper.SubstringBetween(stamp, 0, 6);
-                fileTime = StringHelper.SubstringStartingAt(stamp, 6);
+                fileDate = StringHelper.Substring(stamp, 0, 6);
+                fileTime = StringHelper.Substring(stamp, 6);
             }
         }
 
@@ -92,7 +92,7 @@ namespace Ixvazo
             {
                 data = new byte[0];
             }
-            data = StringHelper.Base64Decode(value);
+            data = StringHelper.DecodeBase64(value);
         }
 
         public void SetExtraData(byte[] value) => extraData = value;
@@ -103,7 +103,7 @@ namespace Ixvazo
             {
                 extraData = new byte[0];
             }
-            extraData = StringHelper.Base64Decode(value);
+            extraData = StringHelper.DecodeBase64(value);
         }
 
         public void SetCreator(string value) => creator = value;
@@ -157,29 +157,29 @@ namespace Ixvazo
         public void ReadFromBytes(byte[] bytes, int offset, int level)
         {
             Clear();
-            virtualFileName = StringHelper.GetLatin1String(bytes, offset + 1, 26).Trim();
+            virtualFileName = StringHelper.ToText(bytes, offset + 1, 26).Trim();
             if (level < 2)
             {
-                fileDate = StringHelper.GetLatin1String(bytes, offset + 36, 6);
-                fileTime = StringHelper.GetLatin1String(bytes, offset + 42, 6);
+                fileDate = StringHelper.ToText(bytes, offset + 36, 6);
+                fileTime = StringHelper.ToText(bytes, offset + 42, 6);
             }
             else
             {
-                fileDate = StringHelper.GetLatin1String(bytes, offset + 30, 8);
-                fileTime = StringHelper.GetLatin1String(bytes, offset + 38, 10);
+                fileDate = StringHelper.ToText(bytes, offset + 30, 8);
+                fileTime = StringHelper.ToText(bytes, offset + 38, 10);
             }
-            userData = StringHelper.GetLatin1String(bytes, offset + 48, 8).Trim();
-            destination = StringHelper.GetLatin1String(bytes, offset + 56, 25).Trim();
-            originator = StringHelper.GetLatin1String(bytes, offset + 81, 25).Trim();
+            userData = StringHelper.ToText(bytes, offset + 48, 8).Trim();
+            destination = StringHelper.ToText(bytes, offset + 56, 25).Trim();
+            originator = StringHelper.ToText(bytes, offset + 81, 25).Trim();
             if (level == 3 && bytes[offset + 107] != 0)
             {
                 int dataLength = PacketBuffer.JoinBytes(bytes[offset + 106], bytes[offset + 107]);
                 CheckRange(bytes, offset + 108, dataLength + 2);
-                data = StringHelper.CopyBytes(bytes, offset + 108, dataLength);
+                data = StringHelper.CopyRange(bytes, offset + 108, dataLength);
                 int index = offset + 108 + dataLength;
                 int extraLength = PacketBuffer.JoinBytes(bytes[index], bytes[index + 1]);
                 CheckRange(bytes, index + 2, extraLength);
-                extraData = StringHelper.CopyBytes(bytes, index + 2, extraLength);
+                extraData = StringHelper.CopyRange(bytes, index + 2, extraLength);
             }
         }
 
@@ -194,26 +194,26 @@ namespace Ixvazo
         public void ReadExtended(byte[] bytes, int offset, int level)
         {
             Clear();
-            virtualFileName = StringHelper.GetLatin1String(bytes, offset + 1, 26).Trim();
-            fileDate = StringHelper.GetLatin1String(bytes, offset + 33, 8);
-            fileTime = StringHelper.GetLatin1String(bytes, offset + 41, 10);
-            destination = StringHelper.GetLatin1String(bytes, offset + 51, 25).Trim();
-            originator = StringHelper.GetLatin1String(bytes, offset + 76, 25).Trim();
-            creator = StringHelper.GetLatin1String(bytes, offset + 101, 25).Trim();
-            reasonCode = int.Parse(StringHelper.GetLatin1String(bytes, offset + 126, 2));
-            int textLength = int.Parse(StringHelper.GetLatin1String(bytes, offset + 128, 3));
+            virtualFileName = StringHelper.ToText(bytes, offset + 1, 26).Trim();
+            fileDate = StringHelper.ToText(bytes, offset + 33, 8);
+            fileTime = StringHelper.ToText(bytes, offset + 41, 10);
+            destination = StringHelper.ToText(bytes, offset + 51, 25).Trim();
+            originator = StringHelper.ToText(bytes, offset + 76, 25).Trim();
+            creator = StringHelper.ToText(bytes, offset + 101, 25).Trim();
+            reasonCode = int.Parse(StringHelper.ToText(bytes, offset + 126, 2));
+            int textLength = int.Parse(StringHelper.ToText(bytes, offset + 128, 3));
             CheckRange(bytes, offset + 131, textLength);
-            reasonText = StringHelper.GetLatin1String(bytes, offset + 131, textLength);
+            reasonText = StringHelper.ToText(bytes, offset + 131, textLength);
             if (level == 3 && bytes[offset + 131 + textLength + 1] != 0)
             {
                 int index = offset + 131 + textLength;
                 int dataLength = PacketBuffer.JoinBytes(bytes[index], bytes[index + 1]);
                 CheckRange(bytes, index + 2, dataLength + 2);
-                data = StringHelper.CopyBytes(bytes, index + 2, dataLength);
+                data = StringHelper.CopyRange(bytes, index + 2, dataLength);
                 index = index + 2 + dataLength;
                 int extraLength = PacketBuffer.JoinBytes(bytes[index], bytes[index + 1]);
                 CheckRange(bytes, index + 2, extraLength);
-                extraData = StringHelper.CopyBytes(bytes, index + 2, extraLength);
+                extraData = StringHelper.CopyRange(bytes, index + 2, extraLength);
             }
         }
 
@@ -304,7 +304,7 @@ namespace Ixvazo
             {
                 reasonText = "";
             }
-            byte[] reasonBytes = StringHelper.EncodeUtf8(reasonText);
+            byte[] reasonBytes = StringHelper.ToByteArray(reasonText);
             buffer.WriteString("N");
             buffer.WriteFixedString(virtualFileName, 26, "Virtual File Name");
             if (level >= 2)

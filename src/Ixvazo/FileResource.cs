@@ -178,7 +178,7 @@ namespace Ixvazo
 
 		internal string RR()
 		{
-			return MimeType();
+			return GetMimeType();
 		}
 
 		internal string GetMimeType()
@@ -278,7 +278,7 @@ namespace Ixvazo
 
 		internal string ic()
 		{
-			return ParentIds();
+			return GetParentIds();
 		}
 
 		internal string GetParentIds()

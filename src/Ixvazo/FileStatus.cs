@@ -53,12 +53,12 @@ namespace Ixvazo
 			replication = 0;
 			length = 0L;
 			fileType = 0;
-			group.ClearContent();
-			pathSuffix.ClearContent();
-			owner.ClearContent();
-			fullPath.ClearContent();
-			permission.ClearContent();
-			symlink.ClearContent();
+			group.Clear();
+			pathSuffix.Clear();
+			owner.Clear();
+			fullPath.Clear();
+			permission.Clear();
+			symlink.Clear();
 		} // Reset
 
 		#region +++ Attribute Accessors +++
@@ -95,12 +95,12 @@ namespace Ixvazo
 
 		public string GetGroup()
 		{
-			return group.ToText();
+			return group.GetText();
 		}
 
 		public void SetGroup(string val)
 		{
-			group.SetContent(val);
+			group.SetText(val);
 		}
 
 		public long GetModificationTime()
@@ -115,32 +115,32 @@ namespace Ixvazo
 
 		public string GetPathSuffix()
 		{
-			return pathSuffix.ToText();
+			return pathSuffix.GetText();
 		}
 
 		public void SetPathSuffix(string name)
 		{
-			pathSuffix.SetContent(name);
+			pathSuffix.SetText(name);
 		}
 
 		public string GetOwner()
 		{
-			return owner.ToText();
+			return owner.GetText();
 		}
 
 		public void SetOwner(string val)
 		{
-			owner.SetContent(val);
+			owner.SetText(val);
 		}
 
 		public string GetFullPath()
 		{
-			return fullPath.ToText();
+			return fullPath.GetText();
 		}
 
 		public void SetFullPath(string val)
 		{
-			fullPath.SetContent(val);
+			fullPath.SetText(val);
 		}
 
 		/// <summary>
@@ -151,23 +151,23 @@ namespace Ixvazo
 		{
 			// With no suffix, the full path is left unchanged. This keeps the path set by
 			// FetchFileStatus.
-			if (pathSuffix.ByteCount() == 0)
+			if (pathSuffix.GetLength() == 0)
 			{
 				return;
 			}
 
-			fullPath.SetContent(val);
-			fullPath.Add(pathSuffix.ToText());
+			fullPath.SetText(val);
+			fullPath.Add(pathSuffix.GetText());
 		}
 
 		public string GetPermission()
 		{
-			return permission.ToText();
+			return permission.GetText();
 		}
 
 		public void SetPermission(string val)
 		{
-			permission.SetContent(val);
+			permission.SetText(val);
 		}
 
 		public int GetReplication()
@@ -192,12 +192,12 @@ namespace Ixvazo
 
 		public string GetSymlink()
 		{
-			return symlink.ToText();
+			return symlink.GetText();
 		}
 
 		public void SetSymlink(string val)
 		{
-			symlink.SetContent(val);
+			symlink.SetText(val);
 		}
 
 		/// <summary>

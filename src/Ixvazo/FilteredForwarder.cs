@@ -44,10 +44,10 @@ internal abstract class FilteredForwarder<TIdentity, TOptions, TEnvelope> : List
 			TextBuffer prefix = new TextBuffer();
 			// The client's prefix is read through GetEncodingType. Calling this before SetFilter
 			// throws, because s3Client is null.
-			prefix.SetContent(s3Client.GetEncodingType());
+			prefix.SetText(s3Client.GetEncodingType());
 			// The entry equal to the listed prefix itself is the folder being listed, so it is
 			// skipped.
-			if (prefix.EqualTo(key))
+			if (prefix.Equal(key))
 			{
 				return;
 			}
@@ -57,12 +57,12 @@ internal abstract class FilteredForwarder<TIdentity, TOptions, TEnvelope> : List
 			bool isFolder = key.EndsWith("/", System.StringComparison.Ordinal);
 			if (isFolder)
 			{
-				key = StringHelper.SubstringBetween(key, 0, key.Length - 1);
+				key = StringHelper.Substring(key, 0, key.Length - 1);
 			}
 
-			if ((prefix.ByteCount() > 0) && key.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
+			if ((prefix.GetLength() > 0) && key.StartsWith(prefix.GetText(), System.StringComparison.Ordinal))
 			{
-				key = StringHelper.SubstringStartingAt(key, prefix.ByteCount());
+				key = StringHelper.Substring(key, prefix.GetLength());
 			}
 
 			base.Target.AddRemoteItem(key, isFolder, size, lastModified, "");
@@ -78,8 +78,8 @@ internal abstract class FilteredForwarder<TIdentity, TOptions, TEnvelope> : List
 		if (base.Target != null)
 		{
 			TextBuffer prefix = new TextBuffer();
-			prefix.SetContent(s3Client.GetEncodingType());
-			if (prefix.EqualTo(folder))
+			prefix.SetText(s3Client.GetEncodingType());
+			if (prefix.Equal(folder))
 			{
 				return;
 			}
@@ -87,12 +87,12 @@ internal abstract class FilteredForwarder<TIdentity, TOptions, TEnvelope> : List
 			bool isFolder = folder.EndsWith("/", System.StringComparison.Ordinal);
 			if (isFolder)
 			{
-				folder = StringHelper.SubstringBetween(folder, 0, folder.Length - 1);
+				folder = StringHelper.Substring(folder, 0, folder.Length - 1);
 			}
 
-			if ((prefix.ByteCount() > 0) && folder.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
+			if ((prefix.GetLength() > 0) && folder.StartsWith(prefix.GetText(), System.StringComparison.Ordinal))
 			{
-				folder = StringHelper.SubstringStartingAt(folder, prefix.ByteCount());
+				folder = StringHelper.Substring(folder, prefix.GetLength());
 			}
 
 			base.Target.AddRemoteItem(folder, isFolder, 0L, "", "");

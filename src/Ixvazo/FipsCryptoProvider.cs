@@ -218,7 +218,7 @@ namespace Ixvazo
             }
             // Matched with StringHelper.EqualsIgnoringCase on the original name rather than the
             // lowercased one.
-            if (StringHelper.EqualsIgnoringCase(name, "aes-gcm") && SecurityProvider.IsWindowsPlatform())
+            if (StringHelper.EqualsIgnoreCase(name, "aes-gcm") && SecurityProvider.IsWindowsPlatform())
             {
                 return new NonceCipher();
             }

@@ -40,7 +40,7 @@ sealed class FolderCodec{
 		if (this.defaultInStream != null) {
 			IntList j=GetSourceCoders();
 			if(j.GetCount() > 0){
-				this.coders.GetMethod(j.Get(0)).SetInStream(0, this.defaultInStream);
+				this.coders.GetMethod(j.GetAt(0)).SetInStream(0, this.defaultInStream);
 			}
 		}
 		// The first unbound output goes to the caller's stream; later unbound outputs get extra
@@ -142,11 +142,11 @@ sealed class FolderCodec{
 	private IntList GetNextCoders(IntList c) {
 		IntList localFUm1 = new IntList();
 		for (int i = 0; i < c.GetCount(); i++) {
-			int j = c.Get(i);
+			int j = c.GetAt(i);
 			IntList localFUm2 = GetOutputCoders(j);
 			for (int k = 0; k < localFUm2.GetCount(); k++) {
-				if (!localFUm1.Contains(localFUm2.Get(k))) {
-					localFUm1.Add(localFUm2.Get(k));
+				if (!localFUm1.Contains(localFUm2.GetAt(k))) {
+					localFUm1.AddItem(localFUm2.GetAt(k));
 				}
 			}
 		}
@@ -156,7 +156,7 @@ sealed class FolderCodec{
 		IntList localFUm = new IntList();
 		for (int i = 0; i < this.coders.GetCount(); i++) {
 			if (GetInputCoders(i).GetCount() == 0) {
-				localFUm.Add(i);
+				localFUm.AddItem(i);
 			}
 		}
 		return localFUm;
@@ -165,7 +165,7 @@ sealed class FolderCodec{
 		IntList localFUm = new IntList();
 		for (int i = 0; i < this.coders.GetCount(); i++) {
 			if (GetOutputCoders(i).GetCount() == 0) {
-				localFUm.Add(i);
+				localFUm.AddItem(i);
 			}
 		}
 		return localFUm;
@@ -174,7 +174,7 @@ sealed class FolderCodec{
 		IntList localFUm = new IntList();
 		for (int i = 0; i < this.bindings.GetCount(); i++) {
 			if (this.bindings.GetCodec(i).InCoder == c) {
-				localFUm.Add(this.bindings.GetCodec(i).OutCoder);
+				localFUm.AddItem(this.bindings.GetCodec(i).OutCoder);
 			}
 		}
 		return localFUm;
@@ -183,7 +183,7 @@ sealed class FolderCodec{
 		IntList localFUm = new IntList();
 		for (int i = 0; i < this.bindings.GetCount(); i++) {
 			if (this.bindings.GetCodec(i).OutCoder == c) {
-				localFUm.Add(this.bindings.GetCodec(i).InCoder);
+				localFUm.AddItem(this.bindings.GetCodec(i).InCoder);
 			}
 		}
 		return localFUm;
@@ -194,7 +194,7 @@ sealed class FolderCodec{
 	/// </summary>
 	private void ExecuteCoders(){
 		for (int i = 0; i < this.order.GetCount(); i++) {
-			CoderBase localFoS = this.coders.GetMethod(this.order.Get(i));
+			CoderBase localFoS = this.coders.GetMethod(this.order.GetAt(i));
 			localFoS.Execute();
 			localFoS.ValidateOutputs();
 			long l1 = 0L;
@@ -234,7 +234,7 @@ sealed class FolderCodec{
 		if (localFUm.GetCount() != 1) {
 			throw new PgpException("Destination coder is not unique.");
 		}
-		this.coders.GetMethod(localFUm.Get(0)).SetOutStream(0, c);
+		this.coders.GetMethod(localFUm.GetAt(0)).SetOutStream(0, c);
 	}
 	/// <summary>
 	/// Packed streams are taken in folder order across the inputs of all source coders, so the
@@ -244,10 +244,10 @@ sealed class FolderCodec{
 		IntList localFUm = GetSourceCoders();
 		int i = 0;
 		for (int j = 0; j < localFUm.GetCount(); j++) {
-			CoderBase k = this.coders.GetMethod(localFUm.Get(j));
+			CoderBase k = this.coders.GetMethod(localFUm.GetAt(j));
 			CoderInfo m = k.GetInfo();
 			for (int n = 0; n < m.NumInStreams; n++) {
-				PackedStreamInfo localFUD = d.Get(c.PackedStreams.Get(i));
+				PackedStreamInfo localFUD = d.Get(c.PackedStreams.GetAt(i));
 			    i++;
 			    BindingInStream localFjm = new BindingInStream(e, localFUD.Offset, localFUD.Size);
 			    k.SetInStream(n, localFjm);
@@ -287,7 +287,7 @@ sealed class FolderCodec{
 	private void ApplyUnpackSizes(UInt64List c) {
 		int i = 0;
 		for (int j = 0; j < this.order.GetCount(); j++) {
-			CoderBase k=this.coders.GetMethod(this.order.Get(j));
+			CoderBase k=this.coders.GetMethod(this.order.GetAt(j));
 			for (int n = 0; n < k.GetInfo().NumOutStreams; n++){
 				if (i >= c.GetCount()){
 					throw new PgpException("unpacked size invalid");

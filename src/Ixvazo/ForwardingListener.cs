@@ -64,13 +64,13 @@ namespace Ixvazo
             {
                 if (property.IsValueless())
                     return GetProjectId();
-                SetProjectId(property.GetValue());
+                SetProjectId(property.GetRawValue());
             }
             else if (property.IsNamed("OAuthAuthorization"))
             {
                 if (property.IsValueless())
                     return GetRecordFile();
-                SetRecordFile(property.GetValue());
+                SetRecordFile(property.GetRawValue());
             }
             else
             {

@@ -140,7 +140,7 @@ namespace Ixvazo
                             {
                                 // A short read is trimmed so that the buffer length gives the
                                 // exact number of prefetched bytes.
-                                buffer = StringHelper.CopyBytes(buffer, 0, count);
+                                buffer = StringHelper.CopyRange(buffer, 0, count);
                             }
 
                             state = Body;

@@ -1370,11 +1370,11 @@ namespace Ixvazo
 		/// GetPeerCertificate. Setters for the peer slot change that object in place.
 		/// </summary>
 		public string GetPeerCertNotAfter() {
-			return ftp.GetPeerCertificate().GetNotAfter();
+			return ftp.GetRemoteCertificate().GetNotAfter();
 		}
 
 		public byte[] GetPeerCertPublicBytes() {
-			return ftp.GetPeerCertificate().GetPublicBytes();
+			return ftp.GetRemoteCertificate().GetPublicBytes();
 		}
 
 		/// <summary>
@@ -1382,7 +1382,7 @@ namespace Ixvazo
 		/// </summary>
 		public void SetPeerCertKeyData(byte[] value) {
 			try {
-				ftp.GetPeerCertificate().SetKeyData((byte[]) ((value != null) ? value.Clone() : null));
+				ftp.GetRemoteCertificate().SetKeyData((byte[]) ((value != null) ? value.Clone() : null));
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1390,7 +1390,7 @@ namespace Ixvazo
 
 		public void SetPeerCertKeyData(byte[] data, int start, int end) {
 			try {
-				ftp.GetPeerCertificate().SetKeyData(StringHelper.CopyOfRange(data, start, end));
+				ftp.GetRemoteCertificate().SetKeyData(StringHelper.CopyOfRange(data, start, end));
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1398,83 +1398,83 @@ namespace Ixvazo
 
 		public void SetPeerCertKeyData(string value) {
 			try {
-				ftp.GetPeerCertificate().SetKeyData(StringHelper.HexToBytes(value));
+				ftp.GetRemoteCertificate().SetKeyData(StringHelper.HexToBytes(value));
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetPeerCertNotBefore() {
-			return ftp.GetPeerCertificate().GetNotBefore();
+			return ftp.GetRemoteCertificate().GetNotBefore();
 		}
 
 		public string GetPeerCertExtKeyUsage() {
-			return ftp.GetPeerCertificate().GetExtKeyUsage();
+			return ftp.GetRemoteCertificate().GetExtKeyUsage();
 		}
 
 		public void SetPeerCertExtKeyUsage(string value) {
 			try {
-				ftp.GetPeerCertificate().SetExtKeyUsage(value);
+				ftp.GetRemoteCertificate().SetExtKeyUsage(value);
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetPeerCertMd5Fingerprint() {
-			return ftp.GetPeerCertificate().GetMd5Fingerprint();
+			return ftp.GetRemoteCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetPeerCertCommonName() {
-			return ftp.GetPeerCertificate().GetCommonName();
+			return ftp.GetRemoteCertificate().GetCommonName();
 		}
 
 		public string GetPeerCertPrivateKeyExport() {
-			return ftp.GetPeerCertificate().GetPrivateKeyExport();
+			return ftp.GetRemoteCertificate().GetPrivateKeyExport();
 		}
 
 		public bool HasPeerCertPrivateKey() {
-			return ftp.GetPeerCertificate().HasPrivateKey();
+			return ftp.GetRemoteCertificate().HasPrivateKey();
 		}
 
 		public string GetPeerCertPrivateKeyInfo() {
-			return ftp.GetPeerCertificate().GetPrivateKeyInfo();
+			return ftp.GetRemoteCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetPeerCertPrivateKeyExportXml() {
-			return ftp.GetPeerCertificate().GetPrivateKeyExportXml();
+			return ftp.GetRemoteCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetPeerCertKeyAlgorithmName() {
-			return ftp.GetPeerCertificate().GetKeyAlgorithmName();
+			return ftp.GetRemoteCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetPeerCertStorePasswordIfOpen(string value) {
 			try {
-				ftp.GetPeerCertificate().SetStorePasswordIfOpen(value);
+				ftp.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public int GetPeerCertVersion() {
-			return ftp.GetPeerCertificate().GetVersion();
+			return ftp.GetRemoteCertificate().GetVersion();
 		}
 
 		public string GetPeerCertSerialNumber() {
-			return ftp.GetPeerCertificate().GetSerialNumber();
+			return ftp.GetRemoteCertificate().GetSerialNumber();
 		}
 
 		public string GetPeerCertSignature() {
-			return ftp.GetPeerCertificate().GetSignature();
+			return ftp.GetRemoteCertificate().GetSignature();
 		}
 
 		public byte[] GetPeerCertData() {
-			return ftp.GetPeerCertificate().GetCertData();
+			return ftp.GetRemoteCertificate().GetCertData();
 		}
 
 		public void SetPeerCertData(byte[] value) {
 			try {
-				ftp.GetPeerCertificate().SetCertData((byte[]) ((value != null) ? value.Clone() : null));
+				ftp.GetRemoteCertificate().SetCertData((byte[]) ((value != null) ? value.Clone() : null));
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1482,7 +1482,7 @@ namespace Ixvazo
 
 		public void SetPeerCertData(byte[] data, int start, int end) {
 			try {
-				ftp.GetPeerCertificate().SetCertData(StringHelper.CopyOfRange(data, start, end));
+				ftp.GetRemoteCertificate().SetCertData(StringHelper.CopyOfRange(data, start, end));
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1490,26 +1490,26 @@ namespace Ixvazo
 
 		public void SetPeerCertData(string value) {
 			try {
-				ftp.GetPeerCertificate().SetCertData(StringHelper.HexToBytes(value));
+				ftp.GetRemoteCertificate().SetCertData(StringHelper.HexToBytes(value));
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetPeerCertStorePassword() {
-			return ftp.GetPeerCertificate().GetStorePassword();
+			return ftp.GetRemoteCertificate().GetStorePassword();
 		}
 
 		public void SetPeerCertStorePassword(string value) {
 			try {
-				ftp.GetPeerCertificate().SetStorePassword(value);
+				ftp.GetRemoteCertificate().SetStorePassword(value);
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public int GetPeerCertStoreType() {
-			return ftp.GetPeerCertificate().GetStoreType();
+			return ftp.GetRemoteCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -1577,7 +1577,7 @@ namespace Ixvazo
 
 		public void SetPeerCertStoreType(int value) {
 			try {
-				ftp.GetPeerCertificate().SetStoreType(value);
+				ftp.GetRemoteCertificate().SetStoreType(value);
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1673,59 +1673,59 @@ namespace Ixvazo
 		}
 
 		public string GetPeerCertSubjectNameText() {
-			return ftp.GetPeerCertificate().GetSubjectNameText();
+			return ftp.GetRemoteCertificate().GetSubjectNameText();
 		}
 
 		public void SetPeerCertKeyAlias(string value) {
 			try {
-				ftp.GetPeerCertificate().SetKeyAlias(value);
+				ftp.GetRemoteCertificate().SetKeyAlias(value);
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetPeerCertSubjectAltNames() {
-			return ftp.GetPeerCertificate().GetSubjectAltNames();
+			return ftp.GetRemoteCertificate().GetSubjectAltNames();
 		}
 
 		public string GetPeerCertSubjectKeyHash() {
-			return ftp.GetPeerCertificate().GetSubjectKeyHash();
+			return ftp.GetRemoteCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetPeerCertSubjectText() {
-			return ftp.GetPeerCertificate().GetSubjectText();
+			return ftp.GetRemoteCertificate().GetSubjectText();
 		}
 
 		public string GetPeerCertIssuerHash() {
-			return ftp.GetPeerCertificate().GetIssuerHash();
+			return ftp.GetRemoteCertificate().GetIssuerHash();
 		}
 
 		public string GetPeerCertKeyUsageName() {
-			return ftp.GetPeerCertificate().GetKeyUsageName();
+			return ftp.GetRemoteCertificate().GetKeyUsageName();
 		}
 
 		public void SetPeerCertKeyUsageName(string value) {
 			try {
-				ftp.GetPeerCertificate().SetKeyUsageName(value);
+				ftp.GetRemoteCertificate().SetKeyUsageName(value);
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public int GetPeerCertKeyUsageFlags() {
-			return ftp.GetPeerCertificate().GetKeyUsageFlags();
+			return ftp.GetRemoteCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetPeerCertKeyUsageFlags(int value) {
 			try {
-				ftp.GetPeerCertificate().SetKeyUsageFlags(value);
+				ftp.GetRemoteCertificate().SetKeyUsageFlags(value);
 			} catch(PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetPeerCertSignatureAlgorithm() {
-			return ftp.GetPeerCertificate().GetSignatureAlgorithm();
+			return ftp.GetRemoteCertificate().GetSignatureAlgorithm();
 		}
 
 		public int GetConnectionMode() {

@@ -256,13 +256,13 @@ namespace Ixvazo {
         }
 
         private string DecodeUrlPart(string text) {
-            if (StringHelper.IsEmptyOrNull(text)) {
+            if (StringHelper.IsEmpty(text)) {
                 return "";
             }
             TextBuffer buffer = new TextBuffer();
-            buffer.SetContent(text);
-            buffer.DecodeUrl();
-            return buffer.ToText();
+            buffer.SetText(text);
+            buffer.UrlDecode();
+            return buffer.GetText();
         }
 
         // Parses the Url for component values.
@@ -281,11 +281,11 @@ namespace Ixvazo {
             try {
                 url = url.Trim();
                 if (url.StartsWith("ftp://", StringComparison.Ordinal)) { // parse only FTP URIs
-                    url = StringHelper.SubstringStartingAt(url, "ftp://".Length);
+                    url = StringHelper.Substring(url, "ftp://".Length);
                     port = FtpPort;
                 }
                 else if (url.StartsWith("ftps://", StringComparison.Ordinal)) {
-                    url = StringHelper.SubstringStartingAt(url, "ftps://".Length);
+                    url = StringHelper.Substring(url, "ftps://".Length);
                     useSsl = true;
                     port = FtpsPort;
                 }
@@ -294,9 +294,9 @@ namespace Ixvazo {
                 }
                 if (url.Contains("@")) {
                     index = url.IndexOf("@", StringComparison.Ordinal);
-                    string credentials = StringHelper.SubstringBetween(url, 0, index);
-                    url = StringHelper.SubstringStartingAt(url, index + 1).Trim();
-                    string[] parts = StringHelper.SplitBySeparator(credentials, ":");
+                    string credentials = StringHelper.Substring(url, 0, index);
+                    url = StringHelper.Substring(url, index + 1).Trim();
+                    string[] parts = StringHelper.Split(credentials, ":");
                     if (parts.Length != 2 && parts.Length != 1) {
                         return false;
                     }
@@ -307,18 +307,18 @@ namespace Ixvazo {
                 if (index < 0) {
                     index = url.Length;
                 }
-                string hostPart = StringHelper.SubstringBetween(url, 0, index);
-                url = StringHelper.SubstringStartingAt(url, index);
+                string hostPart = StringHelper.Substring(url, 0, index);
+                url = StringHelper.Substring(url, index);
                 index = hostPart.LastIndexOf(":", StringComparison.Ordinal);
                 bracketIndex = hostPart.LastIndexOf("]", StringComparison.Ordinal);
                 if (index > 0 && index > bracketIndex) {
-                    string portText = StringHelper.SubstringStartingAt(hostPart, index + 1);
-                    hostPart = StringHelper.SubstringBetween(hostPart, 0, index);
+                    string portText = StringHelper.Substring(hostPart, index + 1);
+                    hostPart = StringHelper.Substring(hostPart, 0, index);
                     port = int.Parse(portText);
                 }
                 hostPart = hostPart.Trim();
                 if (hostPart.StartsWith("[", StringComparison.Ordinal) && hostPart.EndsWith("]", StringComparison.Ordinal)) {
-                    host = StringHelper.SubstringBetween(hostPart, 1, hostPart.Length - 1);
+                    host = StringHelper.Substring(hostPart, 1, hostPart.Length - 1);
                     isIPv6 = true;
                 }
                 else {
@@ -327,23 +327,23 @@ namespace Ixvazo {
                 }
                 if (url.Contains(";")) {
                     index = url.LastIndexOf(";", StringComparison.Ordinal);
-                    typeCode = StringHelper.SubstringStartingAt(url, index + 1).Trim();
-                    url = StringHelper.SubstringBetween(url, 0, index).Trim();
+                    typeCode = StringHelper.Substring(url, index + 1).Trim();
+                    url = StringHelper.Substring(url, 0, index).Trim();
                     if (typeCode.StartsWith("type", StringComparison.Ordinal)) {
-                        typeCode = StringHelper.SubstringStartingAt(typeCode, 4).Trim();
+                        typeCode = StringHelper.Substring(typeCode, 4).Trim();
                     }
                     else {
                         return false;
                     }
                     if (typeCode.StartsWith("=", StringComparison.Ordinal)) {
-                        typeCode = StringHelper.SubstringStartingAt(typeCode, 1).Trim();
+                        typeCode = StringHelper.Substring(typeCode, 1).Trim();
                     }
                     else {
                         return false;
                     }
                     index = typeCode.IndexOf("+", StringComparison.Ordinal);
                     if (index >= 0) {
-                        typeCode = StringHelper.SubstringBetween(typeCode, 0, index);
+                        typeCode = StringHelper.Substring(typeCode, 0, index);
                     }
                     typeCode = typeCode.ToLower(CultureInfo.InvariantCulture);
                 }
@@ -351,11 +351,11 @@ namespace Ixvazo {
                 index = url.LastIndexOf("/", StringComparison.Ordinal);
                 if (index == 0) {
                     directory = "/";
-                    file = StringHelper.SubstringStartingAt(url, 1);
+                    file = StringHelper.Substring(url, 1);
                 }
                 else if (index > 0) {
-                    directory = StringHelper.SubstringBetween(url, 0, index);
-                    file = StringHelper.SubstringStartingAt(url, index + 1);
+                    directory = StringHelper.Substring(url, 0, index);
+                    file = StringHelper.Substring(url, index + 1);
                 }
             }
             catch (Exception) {
@@ -365,10 +365,10 @@ namespace Ixvazo {
             SetUseIPv6(isIPv6);
             this.SetConnectionModeEnabled(useSsl);
 
-            if (!StringHelper.IsEmptyOrNull(DecodeUrlPart(user))) { // don't allow empty
+            if (!StringHelper.IsEmpty(DecodeUrlPart(user))) { // don't allow empty
                 this.SetUserName(DecodeUrlPart(user));
             }
-            if (!StringHelper.IsEmptyOrNull(DecodeUrlPart(pass))) { // don't allow empty
+            if (!StringHelper.IsEmpty(DecodeUrlPart(pass))) { // don't allow empty
                 SetPassword(DecodeUrlPart(pass));
             }
             base.SetRemoteHost(DecodeUrlPart(host));
@@ -446,24 +446,24 @@ namespace Ixvazo {
 
         // ============================= P U B L I C  M E T H O D S  ============================
         public override void Reset() {
-            PerformAction(ActionReset);
+            StartAction(ActionReset);
         }
 
         public void GetSynchronizeEvents() {
-            PerformAction(ActionAbort);
+            StartAction(ActionAbort);
         }
 
         public void GetLocalPath() {
-            PerformAction(ActionAppend);
+            StartAction(ActionAppend);
         }
 
         public void DeleteFile(string file) {
             this.SetRemoteFile(file);
-            PerformAction(ActionDelete);
+            StartAction(ActionDelete);
         }
 
         public void GetAbsoluteTimeout() {
-            PerformAction(ActionDownload);
+            StartAction(ActionDownload);
         }
 
         public override void Interrupt() {
@@ -471,42 +471,42 @@ namespace Ixvazo {
         }
 
         public void GetActiveThread() {
-            PerformAction(ActionListNames);
+            StartAction(ActionListNames);
         }
 
         public void ListDirectory() {
-            PerformAction(ActionListDirectory);
+            StartAction(ActionListDirectory);
         }
 
         public void IsLegacyPlatformSecurity() {
-            PerformAction(ActionLogoff);
+            StartAction(ActionLogoff);
         }
 
         public void Connect() {
-            PerformAction(ActionConnect);
+            StartAction(ActionConnect);
         }
 
         public void MakeDirectory(string directory) {
             this.SetRemoteFile(directory);
-            PerformAction(ActionMakeDirectory);
+            StartAction(ActionMakeDirectory);
         }
 
         public void RemoveDirectory(string directory) {
             this.SetRemoteFile(directory);
-            PerformAction(ActionRemoveDirectory);
+            StartAction(ActionRemoveDirectory);
         }
 
         public void GetLength(string newName) {
             this.renameTarget = newName;
-            PerformAction(ActionRename);
+            StartAction(ActionRename);
         }
 
         public void UploadUnique() {
-            PerformAction(ActionStoreUnique);
+            StartAction(ActionStoreUnique);
         }
 
         public void UploadFile() {
-            PerformAction(ActionUpload);
+            StartAction(ActionUpload);
         }
 
         public void SetLocalStream2(ByteStream2 stream) {
@@ -580,7 +580,7 @@ namespace Ixvazo {
                 if (property.IsValueless()) {
                     return activeModePortAddress ?? "";
                 }
-                activeModePortAddress = property.GetValue();
+                activeModePortAddress = property.GetRawValue();
             }
             else if (property.IsNamed("MaxDirEntries")) {
                 if (property.IsValueless()) {
@@ -602,9 +602,9 @@ namespace Ixvazo {
             }
             else if (property.IsNamed("IgnorableErrors")) {
                 if (property.IsValueless()) {
-                    return StringHelper.JoinItems(ignorableErrors, ",");
+                    return StringHelper.Join(ignorableErrors, ",");
                 }
-                ignorableErrors = StringHelper.SplitBySeparator(property.GetValue(), ",");
+                ignorableErrors = StringHelper.Split(property.GetRawValue(), ",");
             }
             else if (property.IsNamed("IgnoreDISSLHandshakeErrors")) {
                 if (property.IsValueless()) {
@@ -672,19 +672,19 @@ namespace Ixvazo {
                     }
                     return dirEntryFormat.GetSource();
                 }
-                dirEntryFormat = new FileMetadata(property.GetValue());
+                dirEntryFormat = new FileMetadata(property.GetRawValue());
             }
             else if (property.IsNamed("DirEntryPattern")) {
                 if (property.IsValueless()) {
                     return this.GetDirEntryPattern();
                 }
-                this.SetDirEntryPattern(property.GetValue());
+                this.SetDirEntryPattern(property.GetRawValue());
             }
             else if (property.IsNamed("IgnoreEntries")) {
                 if (property.IsValueless()) {
-                    return StringHelper.JoinItems(ignoreEntries, ",");
+                    return StringHelper.Join(ignoreEntries, ",");
                 }
-                ignoreEntries = StringHelper.SplitOnAny(property.GetValue(), ",", true, false);
+                ignoreEntries = StringHelper.Split(property.GetRawValue(), ",", true, false);
             }
             else if (property.IsNamed("CheckTotalEntry")) {
                 if (property.IsValueless()) {
@@ -717,7 +717,7 @@ namespace Ixvazo {
                 if (property.IsValueless()) {
                     return fileTimeFormat;
                 }
-                fileTimeFormat = property.GetValue();
+                fileTimeFormat = property.GetRawValue();
             }
             else if (property.IsNamed("UseModeZ")) {
                 if (property.IsValueless()) {
@@ -798,7 +798,7 @@ namespace Ixvazo {
                 if (property.IsValueless()) {
                     return activeModeIp ?? "";
                 }
-                activeModeIp = property.GetValue();
+                activeModeIp = property.GetRawValue();
             }
             else if (property.IsNamed("DILocalPort")) {
                 if (property.IsValueless()) {
@@ -810,7 +810,7 @@ namespace Ixvazo {
                 if (property.IsValueless()) {
                     return virtualHostName;
                 }
-                virtualHostName = property.GetValue();
+                virtualHostName = property.GetRawValue();
             }
             else if (property.IsNamed("AutoSelectDataIP")) {
                 if (property.IsValueless()) {
@@ -822,7 +822,7 @@ namespace Ixvazo {
                 autoSelectDataIp = property.GetBooleanValue();
             }
             else if (property.IsNamed("RawDirListData") && property.IsValueless()) {
-                return StringHelper.ToLowerHex(rawDirListData);
+                return StringHelper.ToHex(rawDirListData);
             }
             else if (property.IsNamed("ApplyFileMaskLocally")) {
                 if (property.IsValueless()) {
@@ -965,7 +965,7 @@ namespace Ixvazo {
             }
             else {
                 int separator = pattern.IndexOf("|", StringComparison.Ordinal);
-                string[] indexes = StringHelper.Tokenize(StringHelper.SubstringBetween(pattern, 0, separator), ",", true);
+                string[] indexes = StringHelper.Tokenize(StringHelper.Substring(pattern, 0, separator), ",", true);
                 nameIndex = int.Parse(indexes[0]);
                 sizeIndex = int.Parse(indexes[1]);
                 dateIndex = int.Parse(indexes[2]);
@@ -975,7 +975,7 @@ namespace Ixvazo {
                 if (dirSpec.Length > 1) {
                     dirValue = dirSpec[1];
                 }
-                dirEntryMatcher = new PatternMatcher(StringHelper.SubstringStartingAt(pattern, separator + 1), 5);
+                dirEntryMatcher = new PatternMatcher(StringHelper.Substring(pattern, separator + 1), 5);
             }
             this.dirEntryPattern = pattern;
         }
@@ -1108,9 +1108,9 @@ namespace Ixvazo {
                         if (!dataChannel.IsConnected()) {
                             dataChannel.ApplyMode(0);
                         }
-                        string replyCode = StringHelper.SubstringBetween(ResponseText, 0, 3);
+                        string replyCode = StringHelper.Substring(ResponseText, 0, 3);
                         object[] ignored = ignorableErrors;
-                        if (StringHelper.ContainsValue(ignored, replyCode)) {
+                        if (StringHelper.Contains(ignored, replyCode)) {
                             throwOnError = false;
                         }
                         if (throwOnError) {
@@ -1170,7 +1170,7 @@ namespace Ixvazo {
             }
             this.workingDirectory = directory;
             if (IsConnected()) {
-                PerformAction(ActionChangeDirectory);
+                StartAction(ActionChangeDirectory);
             }
         }
 
@@ -1192,7 +1192,7 @@ namespace Ixvazo {
                     }
                     end++;
                 }
-                this.workingDirectory = StringHelper.SubstringBetween(ResponseText, start, end);
+                this.workingDirectory = StringHelper.Substring(ResponseText, start, end);
             }
             return this.workingDirectory;
         }
@@ -1209,12 +1209,12 @@ namespace Ixvazo {
             int milliseconds = 0;
             int dot = value.IndexOf('.');
             if (dot > 0) {
-                string fraction = StringHelper.SubstringStartingAt(value, dot + 1);
+                string fraction = StringHelper.Substring(value, dot + 1);
                 try {
-                    milliseconds = (int)StringHelper.ParseInt64(fraction);
+                    milliseconds = (int)StringHelper.ParseLong(fraction);
                 }
                 catch (Exception) { }
-                value = StringHelper.SubstringBetween(value, 0, dot);
+                value = StringHelper.Substring(value, 0, dot);
             }
             DateTime time = new DateTime(int.Parse(value.Substring(0, 4)), int.Parse(value.Substring(4, 2)), int.Parse(value.Substring(6, 2)),
                 int.Parse(value.Substring(8, 2)), int.Parse(value.Substring(10, 2)), int.Parse(value.Substring(12)), milliseconds);
@@ -1231,8 +1231,8 @@ namespace Ixvazo {
         }
 
         public string FetchModifiedDate() {
-            PerformAction(ActionModifiedTime);
-            string value = StringHelper.SubstringStartingAt(ResponseText, 4);
+            StartAction(ActionModifiedTime);
+            string value = StringHelper.Substring(ResponseText, 4);
             if (fileTimeFormat != null && fileTimeFormat.Length > 0) {
                 return FormatModifiedDate(value);
             }
@@ -1249,8 +1249,8 @@ namespace Ixvazo {
         }
 
         public long FetchFileSize() {
-            PerformAction(ActionSize);
-            return long.Parse(StringHelper.SubstringStartingAt(ResponseText, 4));
+            StartAction(ActionSize);
+            return long.Parse(StringHelper.Substring(ResponseText, 4));
         }
 
         // ------------------------ P A S S I V E   M O D E ---------------------------
@@ -1266,10 +1266,10 @@ namespace Ixvazo {
         public void SetTransferType(int type) {
             if (IsConnected()) {
                 if (type == 1) {
-                    PerformAction(ActionAsciiType);
+                    StartAction(ActionAsciiType);
                 }
                 else if (type == 2) {
-                    PerformAction(ActionBinaryType);
+                    StartAction(ActionBinaryType);
                 }
             }
             transferType = type;
@@ -1282,7 +1282,7 @@ namespace Ixvazo {
         // Changes the transfer mode to compressed or stream.
         public void SetModeZ(bool value) {
             if (IsConnected()) {
-                PerformAction(value ? ActionModeZ : ActionModeStream);
+                StartAction(value ? ActionModeZ : ActionModeStream);
             }
             useModeZ = value;
         }
@@ -1294,7 +1294,7 @@ namespace Ixvazo {
         public void SetCompressionLevel(int level) {
             compressionLevel = level;
             if (IsConnected()) {
-                PerformAction(ActionCompressionLevel);
+                StartAction(ActionCompressionLevel);
             }
         }
 
@@ -1315,9 +1315,9 @@ namespace Ixvazo {
         // Names the data channel record file after the session record file and the data port.
         private void SetDataRecordFile(int port, string address, bool extended) {
             if (GetRecordFile().Length > 0) {
-                if (!StringHelper.IsEmptyOrNull(address)) {
+                if (!StringHelper.IsEmpty(address)) {
                     if (extended) {
-                        string[] parts = StringHelper.SplitOnAny(address, "|", true, true);
+                        string[] parts = StringHelper.Split(address, "|", true, true);
                         if (parts.Length < 4) {
                             return;
                         }
@@ -1346,7 +1346,7 @@ namespace Ixvazo {
                 }
                 int dot = GetRecordFile().LastIndexOf(".", StringComparison.Ordinal);
                 if (dot > 0) {
-                    dataChannel.SetRecordFile(StringHelper.SubstringBetween(GetRecordFile(), 0, dot) + "_" + port + "_" + SystemUtils.GetUnixTimeMillis() + StringHelper.SubstringStartingAt(GetRecordFile(), dot));
+                    dataChannel.SetRecordFile(StringHelper.Substring(GetRecordFile(), 0, dot) + "_" + port + "_" + SystemUtils.GetUnixTimeMillis() + StringHelper.Substring(GetRecordFile(), dot));
                 }
                 else {
                     dataChannel.SetRecordFile(GetRecordFile() + "_" + port + "_" + SystemUtils.GetUnixTimeMillis());
@@ -1371,7 +1371,7 @@ namespace Ixvazo {
                 dataChannel.SetSslProviderName(this.GetSslProviderName());
                 dataChannel.SetSslCipherStrength(GetSslCipherStrength());
                 dataChannel.SetSslEnabledProtocols(this.GetSslEnabledProtocols());
-                dataChannel.SetTrustedCertificate(this.GetPeerCertificate());
+                dataChannel.SetTrustedCertificate(this.GetRemoteCertificate());
                 dataChannel.SetAcceptAnyServerCert(GetAcceptAnyServerCert());
                 dataChannel.SetServerCertificate(GetServerCertificate());
                 dataChannel.CopyCertChainSettings(this);
@@ -1393,7 +1393,7 @@ namespace Ixvazo {
                 extendedPassive = extendedPort = true;
                 dataChannel.SetUseIPv6(true);
             }
-            if (!StringHelper.IsEmptyOrNull(localHost)) {
+            if (!StringHelper.IsEmpty(localHost)) {
                 dataChannel.SetLocalHost(this.GetLocalHost());
             }
             dataChannel.ConfigureDecoder(useModeZ, compressionLevel);
@@ -1439,13 +1439,13 @@ namespace Ixvazo {
                                 end--;
                             }
                         }
-                        string reply = StringHelper.SubstringBetween(ResponseText, start, end);
+                        string reply = StringHelper.Substring(ResponseText, start, end);
                         int port = 0;
                         string host = "";
                         if (extendedPassive) { // EPSV.
 
                             // Get the port number from the EPSV response.
-                            string[] parts = StringHelper.SplitOnAny(reply, "|", true, true);
+                            string[] parts = StringHelper.Split(reply, "|", true, true);
                             if (parts.Length < 4) {
                                 string message = "FTP protocol error: invalid server response to EPSV command.";
                                 throw new PgpException(141, message);
@@ -1460,7 +1460,7 @@ namespace Ixvazo {
                                 port = int.Parse(parts[3]);
                             }
                             catch (FormatException ex) {
-                                string message = "FTP protocol error: cannot parse port (" + PgpException.GetExceptionMessage(ex) + ").";
+                                string message = "FTP protocol error: cannot parse port (" + PgpException.GetMessage(ex) + ").";
                                 throw new PgpException(141, message);
                             }
                         }
@@ -1478,7 +1478,7 @@ namespace Ixvazo {
                                 }
                             }
                             catch (FormatException ex) {
-                                string message = "FTP protocol error: cannot parse port (" + PgpException.GetExceptionMessage(ex) + ").";
+                                string message = "FTP protocol error: cannot parse port (" + PgpException.GetMessage(ex) + ").";
                                 throw new PgpException(141, message);
                             }
                             // Forming PASV host
@@ -1525,14 +1525,14 @@ namespace Ixvazo {
                     string address = activeModePortAddress;
                     if (address == null || address.Length == 0) {
                         int localPort = dataChannel.GetLocalPort();
-                        string localHost = StringHelper.IsEmptyOrNull(activeModeIp) ? dataChannel.GetLocalHost() : activeModeIp;
+                        string localHost = StringHelper.IsEmpty(activeModeIp) ? dataChannel.GetLocalHost() : activeModeIp;
                         if (extendedPort) {
                             int family = 1;
                             if (GetUseIPv6()) {
                                 family = 2;
                                 int scope = localHost.IndexOf("%", StringComparison.Ordinal);
                                 if (scope > -1) {
-                                    localHost = StringHelper.SubstringBetween(localHost, 0, scope);
+                                    localHost = StringHelper.Substring(localHost, 0, scope);
                                 }
                             }
                             address = "|" + family + "|" + localHost + "|" + localPort + "|";
@@ -1562,7 +1562,7 @@ namespace Ixvazo {
                 base.WaitForTimeout(milliseconds);
             }
             finally {
-                if (DictionaryHelper.RunningThread() == ActiveThread && !deferredEvents.IsIdle()) {
+                if (DictionaryHelper.CurrentThread() == ActiveThread && !deferredEvents.IsIdle()) {
                     deferredEvents.Execute();
                 }
             }
@@ -1571,11 +1571,11 @@ namespace Ixvazo {
         private void WaitForSynchronizedEvents() {
             // wait until the deferred event has been fired before continuing.
             lock (SyncLock) {
-                DictionaryHelper.NotifyAll(SyncLock);
+                DictionaryHelper.Commit(SyncLock);
                 while (!deferredEvents.IsIdle()) {
-                    DictionaryHelper.TimedWait(SyncLock, 20);
+                    DictionaryHelper.Wait(SyncLock, 20);
                 }
-                DictionaryHelper.NotifyAll(SyncLock);
+                DictionaryHelper.Commit(SyncLock);
             }
         }
 
@@ -1616,7 +1616,7 @@ namespace Ixvazo {
                     SendFtpCommand("AUTH", useAuthSsl ? "SSL" : "TLS");
                     StartSslDefault();
                     if (!useAuthSsl) {
-                        if (!StringHelper.IsEmptyOrNull(this.virtualHostName)) {
+                        if (!StringHelper.IsEmpty(this.virtualHostName)) {
                             SendFtpCommand("HOST", this.virtualHostName);
                             hostSent = true;
                         }
@@ -1636,7 +1636,7 @@ namespace Ixvazo {
             if (!greetingRead) {
                 this.ReadResponse(false);
             }
-            if (!hostSent && !StringHelper.IsEmptyOrNull(this.virtualHostName)) {
+            if (!hostSent && !StringHelper.IsEmpty(this.virtualHostName)) {
                 SendFtpCommand("HOST", this.virtualHostName);
             }
         }
@@ -1657,7 +1657,7 @@ namespace Ixvazo {
                     if (user.Length == 0) { // parse out user name
                         int at = userName.IndexOf("@", StringComparison.Ordinal);
                         if (at > -1) {
-                            user = StringHelper.SubstringBetween(userName, 0, at);
+                            user = StringHelper.Substring(userName, 0, at);
                         }
                         else {
                             user = userName;
@@ -1711,11 +1711,11 @@ namespace Ixvazo {
         // Sends a custom command to the server.
         public void SetCustomCommand(string command) {
             customCommand = command != null ? command : "";
-            PerformAction(ActionCustomCommand);
+            StartAction(ActionCustomCommand);
         }
 
         internal override void RaiseInterrupt() {
-            PerformAction(ActionInterrupt);
+            StartAction(ActionInterrupt);
         }
 
         // Returns TRUE when nothing is being processed and ready to accept request.
@@ -1765,7 +1765,7 @@ namespace Ixvazo {
                             abortSent = true;
                         }
                         catch (PgpException ex) {
-                            WriteTokenCode(141, "Failed to send ABOR command: " + PgpException.GetExceptionMessage(ex));
+                            WriteTokenCode(141, "Failed to send ABOR command: " + PgpException.GetMessage(ex));
                             action = ActionInterrupt;
                         }
                     }
@@ -1774,13 +1774,13 @@ namespace Ixvazo {
                         dataChannel.SetConnected(false, false);
                     }
                     if (waitForCompletion) {
-                        DictionaryHelper.NotifyAll(SyncLock);
+                        DictionaryHelper.Commit(SyncLock);
                         SyndicationDate deadline = new SyndicationDate().AddMilliseconds(TimeoutSeconds > 0 ? TimeoutSeconds * TimeoutInMilliseconds : 10000);
                         while (this.currentAction != 0) {
                             if (deadline.CompareTo2(SyndicationDate.CreateNow()) < 0) {
                                 throw new PgpException(201, "Timeout.");
                             }
-                            DictionaryHelper.TimedWait(SyncLock, 20);
+                            DictionaryHelper.Wait(SyncLock, 20);
                         }
                     }
                     if (abortSent) {
@@ -1803,7 +1803,7 @@ namespace Ixvazo {
 
             // Autoconnect to FTP server.
             if (!IsConnected() && action != ActionConnect && action != ActionLogoff) {
-                PerformAction(ActionConnect);
+                StartAction(ActionConnect);
             }
             this.currentAction = action;
             uploadStream = null;
@@ -1821,7 +1821,7 @@ namespace Ixvazo {
             }
             catch (FormatException ex) {
                 this.currentAction = 0;
-                string message = "Invalid StartByte: " + PgpException.GetExceptionMessage(ex);
+                string message = "Invalid StartByte: " + PgpException.GetMessage(ex);
                 throw new PgpException(202, message);
             }
             dataChannel.SetPosition(startOffset);
@@ -1894,17 +1894,17 @@ namespace Ixvazo {
                             break;
 
                         case ActionDownload:
-                            if (!overwrite && localFile != null && localFile.PathExists() && !appendToLocalFile) {
+                            if (!overwrite && localFile != null && localFile.Exists() && !appendToLocalFile) {
                                 throw new PgpException(148, "LocalFile already exists and Overwrite is False.");
                             }
                             if (this.remoteFile == null || this.remoteFile.Length == 0) {
                                 throw new PgpException(146, "Please specify a remote file for download.");
                             }
                             if (localFile != null) {
-                                if (startOffset > 0 && !localFile.PathExists()) {
+                                if (startOffset > 0 && !localFile.Exists()) {
                                     throw new PgpException(145, "Local file does not exist and StartByte > 0");
                                 }
-                                if (appendToLocalFile && !localFile.PathExists()) {
+                                if (appendToLocalFile && !localFile.Exists()) {
                                     throw new PgpException(145, "Local file does not exist and AppendToLocalFile=True");
                                 }
                                 downloadStream = new BufferedStream(new FileOutputStream(localFile, startOffset > 0 || appendToLocalFile));
@@ -1918,7 +1918,7 @@ namespace Ixvazo {
                             if (calculatePercentDone) {
                                 try {
                                     SendFtpCommand("SIZE", this.remoteFile);
-                                    ProgressTrackers[1].Total = long.Parse(StringHelper.SubstringStartingAt(ResponseText, 4));
+                                    ProgressTrackers[1].Total = long.Parse(StringHelper.Substring(ResponseText, 4));
                                 }
                                 catch (PgpException) {
                                 }
@@ -2002,7 +2002,7 @@ namespace Ixvazo {
                             if (useMlst && !useMlsd) {
                                 SendFtpCommand("MLST", applyFileMaskLocally ? "" : this.remoteFile);
                                 if (multilineResponse.Length > 3 && multilineResponse[0] == ' ') {
-                                    ParseListLine(StringHelper.SubstringBetween(multilineResponse, 1, multilineResponse.Length - "\r\n".Length), 6);
+                                    ParseListLine(StringHelper.Substring(multilineResponse, 1, multilineResponse.Length - "\r\n".Length), 6);
                                 }
                             }
                             else {
@@ -2020,7 +2020,7 @@ namespace Ixvazo {
                             if (useMlst && !useMlsd) {
                                 SendFtpCommand("MLST", applyFileMaskLocally ? "" : this.remoteFile);
                                 if (multilineResponse.Length > 3 && multilineResponse[0] == ' ') {
-                                    ParseListLine(StringHelper.SubstringBetween(multilineResponse, 1, multilineResponse.Length - "\r\n".Length), 6);
+                                    ParseListLine(StringHelper.Substring(multilineResponse, 1, multilineResponse.Length - "\r\n".Length), 6);
                                 }
                             }
                             else {
@@ -2083,14 +2083,14 @@ namespace Ixvazo {
                 }
             }
             catch (System.IO.IOException ex) {
-                string message = "Could not open LocalFile: " + PgpException.GetExceptionMessage(ex);
+                string message = "Could not open LocalFile: " + PgpException.GetMessage(ex);
                 error = new PgpException(303, message);
             }
             catch (PgpException ex) {
                 error = new PgpException(ex);
             }
             catch (Exception ex) {
-                string message = "Unknown error: " + PgpException.GetExceptionMessage(ex);
+                string message = "Unknown error: " + PgpException.GetMessage(ex);
                 error = new PgpException(ex, 0, message);
             }
 
@@ -2137,34 +2137,34 @@ namespace Ixvazo {
                     if (action == ActionDownload && localFile != null && preserveFileTime) {
                         SendFtpCommand("MDTM", this.remoteFile);
 
-                        string value = StringHelper.SubstringStartingAt(ResponseText, 4);
+                        string value = StringHelper.Substring(ResponseText, 4);
                         int dot = value.IndexOf(".", StringComparison.Ordinal);
                         int milliseconds = 0;
                         if (dot > 0) {
-                            milliseconds = int.Parse(StringHelper.SubstringStartingAt(value, dot + 1));
-                            value = StringHelper.SubstringBetween(value, 0, dot);
+                            milliseconds = int.Parse(StringHelper.Substring(value, dot + 1));
+                            value = StringHelper.Substring(value, 0, dot);
                         }
 
                         if (value.Length == 14) {
                             DateTime time = DateTime.ParseExact(value, "yyyyMMddHHmmss", null);
-                            localFile.TrySetLastWriteTime((long)(time.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalMilliseconds + milliseconds));
+                            localFile.SetLastModified((long)(time.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalMilliseconds + milliseconds));
                         }
                     }
 
                     if (action == ActionUpload && localFile != null && preserveFileTime) {
-                        SyndicationDate fileTime = new SyndicationDate(localFile.LastWriteMillis());
+                        SyndicationDate fileTime = new SyndicationDate(localFile.LastModified());
                         string formatted = fileTime.FormatUtc("");
                         this.SendFtpCommand("MFMT", formatted + " " + this.remoteFile, true, true);
                     }
                 }
                 catch (Exception ex) {
-                    WriteTokenCode(142, "Failed to preserve file time. Error: " + PgpException.GetExceptionMessage(ex));
+                    WriteTokenCode(142, "Failed to preserve file time. Error: " + PgpException.GetMessage(ex));
                 }
             }
 
             if (error != null) {
                 if (action == ActionDownload && localFile != null && localFile.SizeInBytes == 0) {
-                    localFile.DeletePath();
+                    localFile.Delete();
                 }
                 if (error.GetErrorCode() == SecurityProvider.ProcessingError) {
                     string message = IsConnected() ? "Interrupted." : "Timeout.";
@@ -2255,15 +2255,15 @@ namespace Ixvazo {
                     do {
                         separator = rest.IndexOf(";", StringComparison.Ordinal);
                         if (separator < 0 || rest[0] == ' ') {
-                            name = StringHelper.SubstringStartingAt(rest, 1);
+                            name = StringHelper.Substring(rest, 1);
                             break;
                         }
-                        string fact = StringHelper.SubstringBetween(rest, 0, separator);
-                        rest = StringHelper.SubstringStartingAt(rest, separator + 1);
+                        string fact = StringHelper.Substring(rest, 0, separator);
+                        rest = StringHelper.Substring(rest, separator + 1);
                         int equals = fact.IndexOf("=", StringComparison.Ordinal);
                         if (equals > 0) {
-                            string key = StringHelper.SubstringBetween(fact, 0, equals);
-                            string value = StringHelper.SubstringStartingAt(fact, equals + 1);
+                            string key = StringHelper.Substring(fact, 0, equals);
+                            string value = StringHelper.Substring(fact, equals + 1);
                             key = key.ToLower(CultureInfo.InvariantCulture);
                             value = value.ToLower(CultureInfo.InvariantCulture);
                             // get the DirEntry type
@@ -2291,7 +2291,7 @@ namespace Ixvazo {
                             if (sizeIndex != -1) {
                                 string sizeText = match.GetGroup(sizeIndex);
                                 if (sizeText != null && sizeText.Length > 0) {
-                                    size = long.Parse(PatternMatcher.ReplaceAll(sizeText, ",", ""));
+                                    size = long.Parse(PatternMatcher.Replace(sizeText, ",", ""));
                                 }
                             }
                             if (dateIndex != -1) {
@@ -2311,16 +2311,16 @@ namespace Ixvazo {
                             name = dirEntryFormat.GetFileName();
                         }
                         else if ((match = unixListMatcher.Match(line)).HasMatch()) {
-                            isDirectory = StringHelper.EqualsIgnoringCase(match.GetGroup(1), "d");
+                            isDirectory = StringHelper.EqualsIgnoreCase(match.GetGroup(1), "d");
                             size = long.Parse(match.GetGroup(2));
                             modified = match.GetGroup(3);
                             name = match.GetGroup(4);
                         }
                         else if ((match = dosListMatcher.Match(line)).HasMatch()) {
                             modified = match.GetGroup(1);
-                            isDirectory = StringHelper.EqualsIgnoringCase(match.GetGroup(2), "<DIR>");
+                            isDirectory = StringHelper.EqualsIgnoreCase(match.GetGroup(2), "<DIR>");
                             if (!isDirectory) {
-                                size = long.Parse(PatternMatcher.ReplaceAll(match.GetGroup(2), ",", ""));
+                                size = long.Parse(PatternMatcher.Replace(match.GetGroup(2), ",", ""));
                             }
                             name = match.GetGroup(3);
                         }
@@ -2328,7 +2328,7 @@ namespace Ixvazo {
                             name = match.GetGroup(3);
                             string sizeText = match.GetGroup(1);
                             if (sizeText != null && sizeText.Length > 0) {
-                                size = long.Parse(PatternMatcher.ReplaceAll(sizeText, ",", ""));
+                                size = long.Parse(PatternMatcher.Replace(sizeText, ",", ""));
                             }
                             modified = match.GetGroup(2);
                             isDirectory = false;
@@ -2354,7 +2354,7 @@ namespace Ixvazo {
         }
 
         public override void ForwardLimit(int value) {
-            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
+            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.CurrentThread() != ActiveThread) {
                 // Only synchronize events if invoked from another thread.
                 deferredEvents.ScheduleGb(value);
                 WaitForSynchronizedEvents();
@@ -2366,7 +2366,7 @@ namespace Ixvazo {
         }
 
         public override void OnDataBlock(int index, long position, byte[] data) {
-            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
+            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.CurrentThread() != ActiveThread) {
                 // Only synchronize events if invoked from another thread.
                 deferredEvents.ScheduleWrite(index, position, data);
                 WaitForSynchronizedEvents();
@@ -2378,7 +2378,7 @@ namespace Ixvazo {
         }
 
         public override void ForwardCount(int value) {
-            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
+            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.CurrentThread() != ActiveThread) {
                 // Only synchronize events if invoked from another thread.
                 deferredEvents.ScheduleFlush(value);
                 WaitForSynchronizedEvents();
@@ -2403,7 +2403,7 @@ namespace Ixvazo {
 
         // Stores a directory entry and forwards it to the notifier.
         public void AddDirEntry(string line, string name, bool isDirectory, long size, string modified) {
-            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
+            if (synchronizeDiEvents && ActiveThread != null && DictionaryHelper.CurrentThread() != ActiveThread) {
                 // Only synchronize events if invoked from another thread.
                 deferredEvents.ScheduleSend(line, name, isDirectory, size, modified);
                 WaitForSynchronizedEvents();

@@ -45,17 +45,17 @@ namespace Ixvazo {
 			// Reads up to 500 non-zero bytes. Running out of input (-1) or reaching the limit
 			// throws, so names and comments are capped at 500 bytes.
 			while ((value = BaseStream.ReadByte ()) > 0 && count++ < 500) {
-				bytes.AddByte ((byte) (value & 255));
+				bytes.Append ((byte) (value & 255));
 			}
 			// The terminating zero is counted only when one was read.
 			Position += count + ((value > 0) ? 0 : 1);
 			if (value == -1 || count == 500) {
 				throw new PgpException (102, "File name unreadable.");
 			}
-			if (!StringHelper.IsEmptyOrNull (encoding)) {
-				return StringHelper.GetCharsetString (bytes.CopyContents (), encoding);
+			if (!StringHelper.IsEmpty (encoding)) {
+				return StringHelper.Decode (bytes.ToByteArray (), encoding);
 			}
-			return StringHelper.GetLatin1String (bytes.CopyContents ());
+			return StringHelper.GetString (bytes.ToByteArray ());
 		}
 
 		public bool HasMoreData () {

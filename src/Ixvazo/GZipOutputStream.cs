@@ -67,12 +67,12 @@ namespace Ixvazo {
 			if (fileName.Length > 0) {
 				// Name and comment are zero-terminated, so an embedded zero byte would end the
 				// field early.
-				byte[] encodedName = StringHelper.IsEmptyOrNull (charset) ? StringHelper.GetLatin1Bytes (fileName) : StringHelper.GetCharsetBytes (fileName, charset);
+				byte[] encodedName = StringHelper.IsEmpty (charset) ? StringHelper.GetBytes (fileName) : StringHelper.GetBytes (fileName, charset);
 				output.WriteStreamBuffer (encodedName, 0, encodedName.Length);
 				output.SetStreamMode (0);
 			}
 			if (comment.Length > 0) {
-				byte[] encodedComment = StringHelper.IsEmptyOrNull (charset) ? StringHelper.GetLatin1Bytes (comment) : StringHelper.GetCharsetBytes (comment, charset);
+				byte[] encodedComment = StringHelper.IsEmpty (charset) ? StringHelper.GetBytes (comment) : StringHelper.GetBytes (comment, charset);
 				output.WriteStreamBuffer (encodedComment, 0, encodedComment.Length);
 				output.SetStreamMode (0);
 			}

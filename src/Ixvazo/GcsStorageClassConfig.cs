@@ -76,14 +76,14 @@ namespace Ixvazo
 				if (config.IsValueless())
 					return GetSyncLock();
 				else
-					ApplyConfig(config.GetValue());
+					ApplyConfig(config.GetRawValue());
 			}
 			else if (config.IsNamed("SecretKey"))
 			{
 				if (config.IsValueless())
 					return GetSecretAccessKey();
 				else
-					SetSecretAccessKey(config.GetValue());
+					SetSecretAccessKey(config.GetRawValue());
 			}
 			else if (config.IsNamed("StorageClass"))
 			{
@@ -111,13 +111,13 @@ namespace Ixvazo
 		/// </summary>
 		private int GetStorageClass()
 		{
-			if (StorageClass.EqualTo(MultiRegionalName))
+			if (StorageClass.Equal(MultiRegionalName))
 				return StorageClassMultiRegional;
-			if (StorageClass.EqualTo(RegionalName))
+			if (StorageClass.Equal(RegionalName))
 				return StorageClassRegional;
-			if (StorageClass.EqualTo(NearlineName))
+			if (StorageClass.Equal(NearlineName))
 				return StorageClassNearline;
-			if (StorageClass.EqualTo(ColdlineName))
+			if (StorageClass.Equal(ColdlineName))
 				return StorageClassColdline;
 			return StorageClassStandard;
 		} // GetStorageClass
@@ -132,23 +132,23 @@ namespace Ixvazo
 			{
 				
 				case StorageClassMultiRegional: 
-					StorageClass.SetContent(MultiRegionalName);
+					StorageClass.SetText(MultiRegionalName);
 					break;
 				
 				case StorageClassRegional: 
-					StorageClass.SetContent(RegionalName);
+					StorageClass.SetText(RegionalName);
 					break;
 				
 				case StorageClassNearline: 
-					StorageClass.SetContent(NearlineName);
+					StorageClass.SetText(NearlineName);
 					break;
 				
 				case StorageClassColdline:
-					StorageClass.SetContent(ColdlineName);
+					StorageClass.SetText(ColdlineName);
 					break;
 				
 				default: 
-					StorageClass.ClearContent();
+					StorageClass.Clear();
 					break;
 				
 			}

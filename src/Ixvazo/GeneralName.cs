@@ -28,11 +28,11 @@ namespace Ixvazo
 			case 1:
 			case 2:
 			case 6:
-				encoder.WriteRaw(StringHelper.GetLatin1Bytes(Value));
+				encoder.WriteRaw(StringHelper.GetBytes(Value));
 				break;
 			case 7:
 			{
-				string[] parts = StringHelper.SplitBySeparator(Value, ".");
+				string[] parts = StringHelper.Split(Value, ".");
 				if (parts.Length != 4)
 				{
 					throw new PgpException(Value + " not supported");
@@ -117,7 +117,7 @@ namespace Ixvazo
 			}
 			else if (tagNumber <= 2 || tagNumber == 6)
 			{
-				Value = StringHelper.GetLatin1String(element.content);
+				Value = StringHelper.GetString(element.content);
 			}
 			else
 			{

@@ -264,7 +264,7 @@ namespace Ixvazo
 
 		public void SetRequestSegment(byte[] inBytes, int OffsetBytes, int LengthBytes)
 		{
-			this.SetRequestBody(StringHelper.CopyBytes(inBytes, OffsetBytes, LengthBytes));
+			this.SetRequestBody(StringHelper.CopyRange(inBytes, OffsetBytes, LengthBytes));
 		}
 
 		public void SetRequestBody(byte[] bytes)
@@ -363,7 +363,7 @@ namespace Ixvazo
 
 		public bool WriteTransactionField(TextBuffer2 arg1, string arg2)
 		{
-			if (StringHelper.EqualsIgnoringCase(arg2, "TransactionId"))
+			if (StringHelper.EqualsIgnoreCase(arg2, "TransactionId"))
 			{
 				arg1.AppendText(TransactionId);
 			}
@@ -568,7 +568,7 @@ namespace Ixvazo
 					found = true;
 				}
 			}
-			return StringHelper.SubstringBetween(value, startIdx, endIdx);
+			return StringHelper.Substring(value, startIdx, endIdx);
 		}
 
 		/// <summary>
@@ -703,19 +703,19 @@ namespace Ixvazo
 				byte[] partData = mimeDocument.GetPart(index).GetData();
 				if (!text.Equals("input-data"))
 				{
-					headers.Add(new EdiPartyInfo(text, StringHelper.GetLatin1String(partData)));
+					headers.Add(new EdiPartyInfo(text, StringHelper.GetString(partData)));
 				}
 				if (text.Equals("from"))
 				{
-					FromId = StringHelper.GetLatin1String(partData);
+					FromId = StringHelper.GetString(partData);
 				}
 				if (text.Equals("to"))
 				{
-					ToId = StringHelper.GetLatin1String(partData);
+					ToId = StringHelper.GetString(partData);
 				}
 				if (text.Equals("input-format"))
 				{
-					ediFile.SetContentType(StringHelper.GetLatin1String(partData));
+					ediFile.SetContentType(StringHelper.GetString(partData));
 				}
 				if (text.Equals("input-data"))
 				{
@@ -726,7 +726,7 @@ namespace Ixvazo
 				}
 				if (text.Equals("version"))
 				{
-					Version = StringHelper.GetLatin1String(partData);
+					Version = StringHelper.GetString(partData);
 				}
 				if (text.Equals("receipt-disposition-to"))
 				{
@@ -736,7 +736,7 @@ namespace Ixvazo
 					{
 						Version = "1.6";
 					}
-					ReceiptTo = StringHelper.GetLatin1String(partData);
+					ReceiptTo = StringHelper.GetString(partData);
 				}
 				if (text.Equals("receipt-report-type"))
 				{
@@ -744,11 +744,11 @@ namespace Ixvazo
 					{
 						Version = "1.6";
 					}
-					ReceiptReportType = StringHelper.GetLatin1String(partData);
+					ReceiptReportType = StringHelper.GetString(partData);
 				}
 				if (text.Equals("receipt-security-selection"))
 				{
-					this.receiptSecuritySelection = StringHelper.GetLatin1String(partData);
+					this.receiptSecuritySelection = StringHelper.GetString(partData);
 				}
 				// This runs after every part, so an unsupported receipt-security-selection fails
 				// as soon as it has been read.
@@ -828,7 +828,7 @@ namespace Ixvazo
 				}
 				try
 				{
-					string content = StringHelper.GetAsciiString(pgp.GetContent());
+					string content = StringHelper.ToText(pgp.GetContent());
 					// Armor is recognised only with exact CRLF line endings on both the begin and
 					// end markers.
 					if (content.StartsWith("-----BEGIN PGP MESSAGE-----\r\n", System.StringComparison.Ordinal) && content.EndsWith("\r\n-----END PGP MESSAGE-----\r\n", System.StringComparison.Ordinal))
@@ -844,8 +844,8 @@ namespace Ixvazo
 							// new content. For example, headers ending at index 120 give a body
 							// starting at index 124.
 							int headerEnd = content.IndexOf("\r\n\r\n", System.StringComparison.Ordinal);
-							pgp.ParseLong(StringHelper.SubstringBetween(content, 0, headerEnd));
-							pgp.SetContent(StringHelper.GetAsciiBytes(StringHelper.SubstringStartingAt(content, headerEnd + 4)));
+							pgp.ParseLong(StringHelper.Substring(content, 0, headerEnd));
+							pgp.SetContent(StringHelper.FromHexString(StringHelper.Substring(content, headerEnd + 4)));
 							continue;
 						}
 					}
@@ -877,7 +877,7 @@ namespace Ixvazo
 			// payload becomes ErrorText and is not stored as EDI data.
 			if (ediFile.GetContentType().ToLower(CultureInfo.InvariantCulture).Equals("error"))
 			{
-				ErrorText = StringHelper.GetLatin1String(inputData);
+				ErrorText = StringHelper.GetString(inputData);
 				if (!wasEncrypted && !wasSigned)
 				{
 					// Unsecured error text keeps its part headers, which are separated from the
@@ -949,7 +949,7 @@ namespace Ixvazo
 						}
 						catch (IOException innerException)
 						{
-							throw new PgpException(751, PgpException.GetExceptionMessage(innerException));
+							throw new PgpException(751, PgpException.GetMessage(innerException));
 						}
 					}
 					finally
@@ -972,7 +972,7 @@ namespace Ixvazo
 			}
 			catch (PgpException ex)
 			{
-				this.logErrorsOnly(PgpException.GetExceptionMessage(ex));
+				this.logErrorsOnly(PgpException.GetMessage(ex));
 				gISBProcessorException = ex;
 			}
 			if (gISBProcessorException != null)
@@ -1031,7 +1031,7 @@ namespace Ixvazo
 			string text = "<html>\r\n";
 			text += this.BuildReceiptFields();
 			text += "</html>\r\n";
-			ResponseBytes = StringHelper.GetLatin1Bytes(text);
+			ResponseBytes = StringHelper.GetBytes(text);
 		}
 
 		public void BuildAckReceipt()
@@ -1058,12 +1058,12 @@ namespace Ixvazo
 			text += "</TITLE></HEAD> <BODY><P>\r\n\r\n";
 			text += this.BuildReceiptFields();
 			text += "\r\n</P> </BODY></HTML>\r\n";
-			htmlPart.SetData(StringHelper.GetLatin1Bytes(text));
+			htmlPart.SetData(StringHelper.GetBytes(text));
 			mimeDocument.GetParts().Clear();
 			mimeDocument.GetParts().AddItem(htmlPart);
 			MimePart2 textPart = new MimePart2();
 			textPart.ParseContentType("text/plain");
-			textPart.SetData(StringHelper.GetLatin1Bytes(this.BuildReceiptFields()));
+			textPart.SetData(StringHelper.GetBytes(this.BuildReceiptFields()));
 			mimeDocument.GetParts().AddItem(textPart);
 			mimeDocument.SetContentType("multipart/report");
 			mimeDocument.SetContentEncoding("report-type=gisb-acknowledgement-receipt");
@@ -1132,10 +1132,10 @@ namespace Ixvazo
 				TextAccumulator contentTypeHeader = HeaderBlock.FindHeader(fle, "content-type");
 				if (contentTypeHeader != null)
 				{
-					ByteBuffer2 buffer = new ByteBuffer2().Add(contentTypeHeader.GetPrefix() + ": " + contentTypeHeader.GetContent());
-					buffer.AddBytes(SecurityProvider.CrLfBytes).AddBytes(SecurityProvider.CrLfBytes);
-					buffer.AddBytes(ResponseBytes);
-					ResponseBytes = buffer.CopyContents();
+					ByteBuffer2 buffer = new ByteBuffer2().Append(contentTypeHeader.GetPrefix() + ": " + contentTypeHeader.GetContent());
+					buffer.Append(SecurityProvider.CrLfBytes).Append(SecurityProvider.CrLfBytes);
+					buffer.Append(ResponseBytes);
+					ResponseBytes = buffer.ToByteArray();
 					contentTypeHeader.SetContent("text/plain");
 					ResponseText = HeaderBlock.Serialize(fle);
 				}
@@ -1174,7 +1174,7 @@ namespace Ixvazo
 						}
 						else
 						{
-							ex = new PgpException(801, PgpException.GetExceptionMessage(arg));
+							ex = new PgpException(801, PgpException.GetMessage(arg));
 						}
 					}
 				}
@@ -1197,7 +1197,7 @@ namespace Ixvazo
 				{
 					return timeCFormat;
 				}
-				timeCFormat = property.GetValue();
+				timeCFormat = property.GetRawValue();
 			}
 			else if (property.IsNamed("TimeCQualifier"))
 			{
@@ -1205,7 +1205,7 @@ namespace Ixvazo
 				{
 					return timeCQualifier;
 				}
-				timeCQualifier = property.GetValue();
+				timeCQualifier = property.GetRawValue();
 			}
 			else if (property.IsNamed("LogFilename"))
 			{
@@ -1213,7 +1213,7 @@ namespace Ixvazo
 				{
 					return GetLogFilePath();
 				}
-				SetLogFilePath(property.GetValue());
+				SetLogFilePath(property.GetRawValue());
 			}
 			else if (property.IsNamed("ContentTypeInPayload"))
 			{

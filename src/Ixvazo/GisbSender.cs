@@ -160,17 +160,17 @@ namespace Ixvazo
             else if (property.IsNamed("Password"))
             {
                 if (property.IsValueless()) return GetPassword();
-                this.SetPassword(property.GetValue());
+                this.SetPassword(property.GetRawValue());
             }
             else if (property.IsNamed("User"))
             {
                 if (property.IsValueless()) return GetUserName();
-                this.SetUserName(property.GetValue());
+                this.SetUserName(property.GetRawValue());
             }
             else if (property.IsNamed("LogFilename"))
             {
                 if (property.IsValueless()) return GetLogFilename();
-                SetLogFilename(property.GetValue());
+                SetLogFilename(property.GetRawValue());
             }
             else if (property.IsNamed("ContentTypeInReceiptPayload"))
             {
@@ -561,7 +561,7 @@ namespace Ixvazo
                         logger.WriteBytes(".log", SentHeaderBytes);
                     }
                     if (requestCapture != null)
-                        requestCapture.AddBytes(SentHeaderBytes);
+                        requestCapture.Append(SentHeaderBytes);
                 }
                 catch (Exception)
                 { }
@@ -606,9 +606,9 @@ namespace Ixvazo
         {
             if (responseCapture != null)
             {
-                responseCapture.AddBytes(pData);
+                responseCapture.Append(pData);
                 if (eof)
-                    responseCapture.AddBytes(GetRawSocketData());
+                    responseCapture.Append(GetRawSocketData());
             }
             if (!extractResponse && HasLogOption(LogStatus))
             {
@@ -628,7 +628,7 @@ namespace Ixvazo
         public override void OnBytesWritten(int statusCode, byte[] pData)
         {
             if (requestCapture != null)
-                requestCapture.AddBytes(pData);
+                requestCapture.Append(pData);
             if (HasLogOption(LogStatus))
             {
                 try
@@ -692,7 +692,7 @@ namespace Ixvazo
         public int FindRequestHeader(string s)
         {
             for (int i = 0; i < customHeaderNames.GetCount(); i++)
-                if (StringHelper.EqualsIgnoringCase(s, (string)customHeaderNames.Get(i)))
+                if (StringHelper.EqualsIgnoreCase(s, (string)customHeaderNames.Get(i)))
                     return i;
             return -1;
         }
@@ -716,7 +716,7 @@ namespace Ixvazo
 
         public bool WriteTransactionField(TextBuffer2 pkt, string HeaderField)
         {
-            if (StringHelper.EqualsIgnoringCase(HeaderField, "TransactionId"))
+            if (StringHelper.EqualsIgnoreCase(HeaderField, "TransactionId"))
                 pkt.AppendText(transactionId);
             else
                 return false;
@@ -782,14 +782,14 @@ namespace Ixvazo
                     lobjStrmRd = new FileInputStream(ediDocument.GetEncodingName());
 
                 while ((bytesRead = lobjStrmRd.qk(hlByte)) > 0)
-                    oData.AppendBetween(hlByte, 0, bytesRead);
+                    oData.Append(hlByte, 0, bytesRead);
 
-                ediDocument.SetContent(oData.CopyContents());
+                ediDocument.SetContent(oData.ToByteArray());
                 // The stream is closed when it was opened here from the file name.
                 if (ediDocument.GetInputSource() == null || closeStreamAfterTransfer)
                     lobjStrmRd.ou();
             }
-            catch (IOException e) { throw new PgpException(751, PgpException.GetExceptionMessage(e)); }
+            catch (IOException e) { throw new PgpException(751, PgpException.GetMessage(e)); }
         }
 
         void AddFormField(string key, string value)
@@ -863,7 +863,7 @@ namespace Ixvazo
             for (int i = 0; i < lhIdx; i++)
             {
                 string name = "Content-Disposition: form-data; name=\"" + (string)partNames.Get(i) + "\"\r\n";
-                byte[] lkB = StringHelper.GetLatin1Bytes((string)partValues.Get(i));
+                byte[] lkB = StringHelper.GetBytes((string)partValues.Get(i));
                 MimePart2 pb = new MimePart2(name, 0, lkB);
                 mpm.GetParts().AddItem(pb);
             }
@@ -898,7 +898,7 @@ namespace Ixvazo
             for (int i = 0; i < lhIdx; i++)
             {
                 string name = "Content-Disposition: form-data; name=\"" + (string)partNames.Get(i) + "\"\r\n";
-                byte[] lkB = StringHelper.GetLatin1Bytes((string)partValues.Get(i));
+                byte[] lkB = StringHelper.GetBytes((string)partValues.Get(i));
                 MimePart2 pb = new MimePart2(name, 0, lkB);
                 mpm.GetParts().AddItem(pb);
             }
@@ -976,7 +976,7 @@ namespace Ixvazo
             int pos2 = sTemp.IndexOf("*", pos, StringComparison.Ordinal);
             if (pos2 == -1)
                 return "";
-            return StringHelper.SubstringBetween(s, pos + 1 + key.ToLower(CultureInfo.InvariantCulture).Length, pos2);
+            return StringHelper.Substring(s, pos + 1 + key.ToLower(CultureInfo.InvariantCulture).Length, pos2);
         }
 
         /// <summary>
@@ -991,7 +991,7 @@ namespace Ixvazo
             if (contentTypeInReceiptPayload)
             {
                 ByteBuffer2 variant = new ByteBuffer2(payloadBytes);
-                int pos = variant.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
+                int pos = variant.IndexOf(SecurityProvider.DoubleCrLfBytes);
                 while (pos > 0)
                 {
                     string headerLine = variant.GetText(0, pos);
@@ -1016,7 +1016,7 @@ namespace Ixvazo
                     }
 
                     variant = new ByteBuffer2(variant.SliceFrom(pos + SecurityProvider.DoubleCrLfBytes.Length));
-                    pos = variant.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
+                    pos = variant.IndexOf(SecurityProvider.DoubleCrLfBytes);
                 }
             }
 
@@ -1058,11 +1058,11 @@ namespace Ixvazo
 
             // Status fields are read from the body before the content headers are put back in
             // front of it.
-            string payField = StringHelper.GetLatin1String(payloadBytes);
+            string payField = StringHelper.GetString(payloadBytes);
 
             // After this the payload holds the headers followed by the body, and that is what
             // GetPayloadBytes returns.
-            byte[] hlend = new ByteBuffer2().AddBytes(StringHelper.GetLatin1Bytes(CE)).AddBytes(payloadBytes).CopyContents();
+            byte[] hlend = new ByteBuffer2().Append(StringHelper.GetBytes(CE)).Append(payloadBytes).ToByteArray();
             payloadBytes = hlend;
 
             requestStatus = GetParameterValue(payField, "request-status");
@@ -1096,7 +1096,7 @@ namespace Ixvazo
                     // Log this response
                     receiptContentType = this.GetResponseHeaders();
                     payloadBytes = this.GetResponseBytes();
-                    if ((!StringHelper.IsEmptyOrNull(receiptContentType)) || (payloadBytes != null && payloadBytes.Length != 0))
+                    if ((!StringHelper.IsEmpty(receiptContentType)) || (payloadBytes != null && payloadBytes.Length != 0))
                     {
                         if (HasLogOption(LogReceipt))
                         {
@@ -1150,13 +1150,13 @@ namespace Ixvazo
             }
             catch (Exception e)
             {
-                errorLog = errorLog + "[GISBSender] ERROR: " + PgpException.GetExceptionMessage(e) + "\r\n";
+                errorLog = errorLog + "[GISBSender] ERROR: " + PgpException.GetMessage(e) + "\r\n";
 
                 if (HasLogOption(LogStatus))
-                    logger.WriteText(".log", "\r\n\r\nFAILURE: " + PgpException.GetExceptionMessage(e) + "\r\n");
+                    logger.WriteText(".log", "\r\n\r\nFAILURE: " + PgpException.GetMessage(e) + "\r\n");
                 if (HasLogOption(LogErrors))
-                    logger.WriteText(".err", "FAILURE: " + PgpException.GetExceptionMessage(e) + "\r\n");
-                throw new PgpException(1224, PgpException.GetExceptionMessage(e));
+                    logger.WriteText(".err", "FAILURE: " + PgpException.GetMessage(e) + "\r\n");
+                throw new PgpException(1224, PgpException.GetMessage(e));
             }
             finally
             {
@@ -1184,7 +1184,7 @@ namespace Ixvazo
                 int bytesRead = input.qk(buffer);
                 while (bytesRead > 0)
                 {
-                    fileData.AppendBetween(buffer, 0, bytesRead);
+                    fileData.Append(buffer, 0, bytesRead);
                     bytesRead = input.qk(buffer);
                 }
             }
@@ -1194,7 +1194,7 @@ namespace Ixvazo
             }
             catch (Exception e)
             {
-                throw new PgpException(305, "Failed to process Receipt file (" + PgpException.GetExceptionMessage(e) + ").");
+                throw new PgpException(305, "Failed to process Receipt file (" + PgpException.GetMessage(e) + ").");
             }
             finally
             {
@@ -1210,10 +1210,10 @@ namespace Ixvazo
                 }
             }
 
-            int separator = fileData.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
+            int separator = fileData.IndexOf(SecurityProvider.DoubleCrLfBytes);
             if (separator >= 0)
             {
-                receiptContentType = StringHelper.GetAsciiString(fileData.CopyRange(0, separator));
+                receiptContentType = StringHelper.ToText(fileData.Slice(0, separator));
                 payloadBytes = fileData.SliceFrom(separator + SecurityProvider.DoubleCrLfBytes.Length);
                 return;
             }

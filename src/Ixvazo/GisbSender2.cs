@@ -594,7 +594,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetCharsetModeValue().SetContent(Ixvazo.StringHelper.CopyBytes(data, offset, length));
+				sender.GetCharsetModeValue().SetContent(Ixvazo.StringHelper.CopyRange(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -607,7 +607,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetCharsetModeValue().SetContent(Ixvazo.StringHelper.GetLatin1Bytes(text));
+				sender.GetCharsetModeValue().SetContent(Ixvazo.StringHelper.GetBytes(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1126,7 +1126,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.SetPgpOutput(Ixvazo.StringHelper.CopyBytes(data, offset, length));
+				sender.SetPgpOutput(Ixvazo.StringHelper.CopyRange(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1141,7 +1141,7 @@ namespace Ixvazo {
 			{
 				// The text is encoded with the sender's current encoding name. Changing that
 				// encoding before this call changes the bytes produced from the same text.
-				sender.SetPgpOutput(Ixvazo.TextEncoder.Encode(text, sender.GetEncodingName()));
+				sender.SetPgpOutput(Ixvazo.TextEncoder.GetBytes(text, sender.GetEncodingName()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1249,7 +1249,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.SetPgpSignedData(Ixvazo.StringHelper.CopyBytes(data, offset, length));
+				sender.SetPgpSignedData(Ixvazo.StringHelper.CopyRange(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1264,7 +1264,7 @@ namespace Ixvazo {
 			{
 				// The encoding comes from the sender at the time of the call, as in
 				// SetSignatureText.
-				sender.SetPgpSignedData(Ixvazo.TextEncoder.Encode(text, sender.GetEncodingName()));
+				sender.SetPgpSignedData(Ixvazo.TextEncoder.GetBytes(text, sender.GetEncodingName()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1456,7 +1456,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetTrustedCertificate().SetKeyData(Ixvazo.StringHelper.CopyBytes(data, offset, length));
+				sender.GetTrustedCertificate().SetKeyData(Ixvazo.StringHelper.CopyRange(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1469,7 +1469,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetTrustedCertificate().SetKeyData(Ixvazo.StringHelper.GetLatin1Bytes(text));
+				sender.GetTrustedCertificate().SetKeyData(Ixvazo.StringHelper.GetBytes(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1586,7 +1586,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetTrustedCertificate().SetCertData(Ixvazo.StringHelper.CopyBytes(data, offset, length));
+				sender.GetTrustedCertificate().SetCertData(Ixvazo.StringHelper.CopyRange(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -1599,7 +1599,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetTrustedCertificate().SetCertData(Ixvazo.StringHelper.GetLatin1Bytes(text));
+				sender.GetTrustedCertificate().SetCertData(Ixvazo.StringHelper.GetBytes(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2057,7 +2057,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetServerCertificate().SetKeyData(Ixvazo.StringHelper.CopyBytes(data, offset, length));
+				sender.GetServerCertificate().SetKeyData(Ixvazo.StringHelper.CopyRange(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2070,7 +2070,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetServerCertificate().SetKeyData(Ixvazo.StringHelper.GetLatin1Bytes(text));
+				sender.GetServerCertificate().SetKeyData(Ixvazo.StringHelper.GetBytes(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2187,7 +2187,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetServerCertificate().SetCertData(Ixvazo.StringHelper.CopyBytes(data, offset, length));
+				sender.GetServerCertificate().SetCertData(Ixvazo.StringHelper.CopyRange(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2200,7 +2200,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetServerCertificate().SetCertData(Ixvazo.StringHelper.GetLatin1Bytes(text));
+				sender.GetServerCertificate().SetCertData(Ixvazo.StringHelper.GetBytes(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2500,12 +2500,12 @@ namespace Ixvazo {
 		/// </summary>
 		public string GetDecryptionCertData()
 		{
-			return sender.GetPeerCertificate().GetNotAfter();
+			return sender.GetRemoteCertificate().GetNotAfter();
 		}
 		
 		public byte[] GetDecryptionCertBytes()
 		{
-			return sender.GetPeerCertificate().GetPublicBytes();
+			return sender.GetRemoteCertificate().GetPublicBytes();
 		}
 		
 		public void SetDecryptionCertBytes(byte[] data)
@@ -2513,7 +2513,7 @@ namespace Ixvazo {
 			try
 			{
 				// The array is cloned before storing. Null stays null.
-				sender.GetPeerCertificate().SetKeyData((data == null ? null : (byte[]) data.Clone()));
+				sender.GetRemoteCertificate().SetKeyData((data == null ? null : (byte[]) data.Clone()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2526,7 +2526,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetKeyData(Ixvazo.StringHelper.CopyBytes(data, offset, length));
+				sender.GetRemoteCertificate().SetKeyData(Ixvazo.StringHelper.CopyRange(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2539,7 +2539,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetKeyData(Ixvazo.StringHelper.GetLatin1Bytes(text));
+				sender.GetRemoteCertificate().SetKeyData(Ixvazo.StringHelper.GetBytes(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2550,19 +2550,19 @@ namespace Ixvazo {
 		
 		public string GetDecryptionCertPassword()
 		{
-			return sender.GetPeerCertificate().GetNotBefore();
+			return sender.GetRemoteCertificate().GetNotBefore();
 		}
 		
 		public string GetDecryptionCertAlias()
 		{
-			return sender.GetPeerCertificate().GetExtKeyUsage();
+			return sender.GetRemoteCertificate().GetExtKeyUsage();
 		}
 		
 		public void SetDecryptionCertAlias(string value)
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetExtKeyUsage(value);
+				sender.GetRemoteCertificate().SetExtKeyUsage(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2573,44 +2573,44 @@ namespace Ixvazo {
 		
 		public string GetDecryptionCertStorePassword()
 		{
-			return sender.GetPeerCertificate().GetMd5Fingerprint();
+			return sender.GetRemoteCertificate().GetMd5Fingerprint();
 		}
 		
 		public string GetDecryptionCertStoreLocation()
 		{
-			return sender.GetPeerCertificate().GetCommonName();
+			return sender.GetRemoteCertificate().GetCommonName();
 		}
 		
 		public string GetDecryptionCertSubject()
 		{
-			return sender.GetPeerCertificate().GetPrivateKeyExport();
+			return sender.GetRemoteCertificate().GetPrivateKeyExport();
 		}
 		
 		public bool IsDecryptionCertLoaded()
 		{
-			return sender.GetPeerCertificate().HasPrivateKey();
+			return sender.GetRemoteCertificate().HasPrivateKey();
 		}
 		
 		public string GetDecryptionCertThumbprint()
 		{
-			return sender.GetPeerCertificate().GetPrivateKeyInfo();
+			return sender.GetRemoteCertificate().GetPrivateKeyInfo();
 		}
 		
 		public string GetDecryptionCertIssuer()
 		{
-			return sender.GetPeerCertificate().GetPrivateKeyExportXml();
+			return sender.GetRemoteCertificate().GetPrivateKeyExportXml();
 		}
 		
 		public string GetDecryptionCertSerial()
 		{
-			return sender.GetPeerCertificate().GetKeyAlgorithmName();
+			return sender.GetRemoteCertificate().GetKeyAlgorithmName();
 		}
 		
 		public void SetDecryptionCertPath(string value)
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetStorePasswordIfOpen(value);
+				sender.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2621,29 +2621,29 @@ namespace Ixvazo {
 		
 		public int GetDecryptionCertFlags()
 		{
-			return sender.GetPeerCertificate().GetVersion();
+			return sender.GetRemoteCertificate().GetVersion();
 		}
 		
 		public string GetDecryptionCertProvider()
 		{
-			return sender.GetPeerCertificate().GetSerialNumber();
+			return sender.GetRemoteCertificate().GetSerialNumber();
 		}
 		
 		public string GetDecryptionCertKeyName()
 		{
-			return sender.GetPeerCertificate().GetSignature();
+			return sender.GetRemoteCertificate().GetSignature();
 		}
 		
 		public byte[] GetDecryptionCertKeyBytes()
 		{
-			return sender.GetPeerCertificate().GetCertData();
+			return sender.GetRemoteCertificate().GetCertData();
 		}
 		
 		public void SetDecryptionCertKeyBytes(byte[] data)
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetCertData((data == null ? null : (byte[]) data.Clone()));
+				sender.GetRemoteCertificate().SetCertData((data == null ? null : (byte[]) data.Clone()));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2656,7 +2656,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetCertData(Ixvazo.StringHelper.CopyBytes(data, offset, length));
+				sender.GetRemoteCertificate().SetCertData(Ixvazo.StringHelper.CopyRange(data, offset, length));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2669,7 +2669,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetCertData(Ixvazo.StringHelper.GetLatin1Bytes(text));
+				sender.GetRemoteCertificate().SetCertData(Ixvazo.StringHelper.GetBytes(text));
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2680,14 +2680,14 @@ namespace Ixvazo {
 		
 		public string GetDecryptionCertContainer()
 		{
-			return sender.GetPeerCertificate().GetStorePassword();
+			return sender.GetRemoteCertificate().GetStorePassword();
 		}
 		
 		public void SetDecryptionCertContainer(string value)
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetStorePassword(value);
+				sender.GetRemoteCertificate().SetStorePassword(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2698,7 +2698,7 @@ namespace Ixvazo {
 		
 		public int GetDecryptionCertType()
 		{
-			return sender.GetPeerCertificate().GetStoreType();
+			return sender.GetRemoteCertificate().GetStoreType();
 		}
 		
 		/// <summary>
@@ -2777,7 +2777,7 @@ namespace Ixvazo {
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetStoreType(value);
+				sender.GetRemoteCertificate().SetStoreType(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2886,14 +2886,14 @@ namespace Ixvazo {
 		
 		public string GetDecryptionCertFileName()
 		{
-			return sender.GetPeerCertificate().GetSubjectNameText();
+			return sender.GetRemoteCertificate().GetSubjectNameText();
 		}
 		
 		public void SetDecryptionCertFileName(string value)
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetKeyAlias(value);
+				sender.GetRemoteCertificate().SetKeyAlias(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2904,34 +2904,34 @@ namespace Ixvazo {
 		
 		public string GetDecryptionCertDescription()
 		{
-			return sender.GetPeerCertificate().GetSubjectAltNames();
+			return sender.GetRemoteCertificate().GetSubjectAltNames();
 		}
 		
 		public string GetDecryptionCertOwner()
 		{
-			return sender.GetPeerCertificate().GetSubjectKeyHash();
+			return sender.GetRemoteCertificate().GetSubjectKeyHash();
 		}
 		
 		public string GetDecryptionCertPublisher()
 		{
-			return sender.GetPeerCertificate().GetSubjectText();
+			return sender.GetRemoteCertificate().GetSubjectText();
 		}
 		
 		public string GetDecryptionCertIdentifier()
 		{
-			return sender.GetPeerCertificate().GetIssuerHash();
+			return sender.GetRemoteCertificate().GetIssuerHash();
 		}
 		
 		public string GetDecryptionCertAuthority()
 		{
-			return sender.GetPeerCertificate().GetKeyUsageName();
+			return sender.GetRemoteCertificate().GetKeyUsageName();
 		}
 		
 		public void SetDecryptionCertAuthority(string value)
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetKeyUsageName(value);
+				sender.GetRemoteCertificate().SetKeyUsageName(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2942,14 +2942,14 @@ namespace Ixvazo {
 		
 		public int GetDecryptionCertValidity()
 		{
-			return sender.GetPeerCertificate().GetKeyUsageFlags();
+			return sender.GetRemoteCertificate().GetKeyUsageFlags();
 		}
 		
 		public void SetDecryptionCertValidity(int value)
 		{
 			try
 			{
-				sender.GetPeerCertificate().SetKeyUsageFlags(value);
+				sender.GetRemoteCertificate().SetKeyUsageFlags(value);
 			}
 			catch (Ixvazo.PgpException ex)
 			{
@@ -2960,7 +2960,7 @@ namespace Ixvazo {
 		
 		public string GetDecryptionCertUsage()
 		{
-			return sender.GetPeerCertificate().GetSignatureAlgorithm();
+			return sender.GetRemoteCertificate().GetSignatureAlgorithm();
 		}
 		
 		public string GetCharacterSet()

@@ -152,26 +152,26 @@ namespace Ixvazo
             about.Clear();
             changes.Clear();
             searchResources.Clear();
-            changesPageToken.ClearContent();
-            searchPageToken.ClearContent();
-            docsExportFormat.SetContent("docx");
-            drawingsExportFormat.SetContent("png");
-            sheetsExportFormat.SetContent("xlsx");
-            slidesExportFormat.SetContent("pptx");
-            hostName.SetContent("https://www.googleapis.com");
-            startPageToken.ClearContent();
+            changesPageToken.Clear();
+            searchPageToken.Clear();
+            docsExportFormat.SetText("docx");
+            drawingsExportFormat.SetText("png");
+            sheetsExportFormat.SetText("xlsx");
+            slidesExportFormat.SetText("pptx");
+            hostName.SetText("https://www.googleapis.com");
+            startPageToken.Clear();
             permissions.Clear();
-            permissionsPageToken.ClearContent();
+            permissionsPageToken.Clear();
             extraQueryClauses.Clear();
             resources.Clear();
-            uploadData.ClearContent();
-            resourcesPageToken.ClearContent();
-            resumeUrl.ClearContent();
-            sharedDriveId.ClearContent();
+            uploadData.Clear();
+            resourcesPageToken.Clear();
+            resumeUrl.Clear();
+            sharedDriveId.Clear();
             sharedDrives.Clear();
-            sharedDrivesPageToken.ClearContent();
-            clientCreatedTime.ClearContent();
-            clientModifiedTime.ClearContent();
+            sharedDrivesPageToken.Clear();
+            clientCreatedTime.Clear();
+            clientModifiedTime.Clear();
         }
 
         public AboutInfo IsWindowsPlatform()
@@ -181,7 +181,7 @@ namespace Ixvazo
 
         public string GetState()
         {
-            return changesPageToken.ToText();
+            return changesPageToken.GetText();
         }
 
         public void SetEncoding(string value)
@@ -191,17 +191,17 @@ namespace Ixvazo
                 this.SetFilesPageToken("");
             }
 
-            changesPageToken.SetContent(value);
+            changesPageToken.SetText(value);
         }
 
         public string GetSyncLock()
         {
-            return searchPageToken.ToText();
+            return searchPageToken.GetText();
         }
 
         public void SetSearchPageToken(string value)
         {
-            searchPageToken.SetContent(value);
+            searchPageToken.SetText(value);
         }
 
         public ObjectList CleanSession()
@@ -291,7 +291,7 @@ namespace Ixvazo
 
         public string GetActiveThread()
         {
-            return startPageToken.ToText();
+            return startPageToken.GetText();
         }
 
         public void SetFilesPageToken(string value)
@@ -301,17 +301,17 @@ namespace Ixvazo
                 SetEncoding("");
             }
 
-            startPageToken.SetContent(value);
+            startPageToken.SetText(value);
         }
 
         public string OpenRecordFile()
         {
-            return permissionsPageToken.ToText();
+            return permissionsPageToken.GetText();
         }
 
         public void SetPermissionsPageToken(string value)
         {
-            permissionsPageToken.SetContent(value);
+            permissionsPageToken.SetText(value);
         }
 
         public ObjectList GetPermissions()
@@ -331,17 +331,17 @@ namespace Ixvazo
 
         public void SetUploadBytes(byte[] value)
         {
-            uploadData.SetContent(value);
+            uploadData.SetData(value);
         }
 
         public string GetDrivePageToken()
         {
-            return resourcesPageToken.ToText();
+            return resourcesPageToken.GetText();
         }
 
         public void SetRangeSpec(string value)
         {
-            resourcesPageToken.SetContent(value);
+            resourcesPageToken.SetText(value);
         }
 
         public ObjectList GetResources()
@@ -351,32 +351,32 @@ namespace Ixvazo
 
         public string GetResumeUrl()
         {
-            return resumeUrl.ToText();
+            return resumeUrl.GetText();
         }
 
         public void PassThrough(string value)
         {
-            resumeUrl.SetContent(value);
+            resumeUrl.SetText(value);
         }
 
         public string GetSharedDriveId()
         {
-            return sharedDriveId.ToText();
+            return sharedDriveId.GetText();
         }
 
         public void SetSharedDriveId(string value)
         {
-            sharedDriveId.SetContent(value);
+            sharedDriveId.SetText(value);
         }
 
         public string GetSharedDrivesPageToken()
         {
-            return sharedDrivesPageToken.ToText();
+            return sharedDrivesPageToken.GetText();
         }
 
         public void SetSharedDrivesPageToken(string value)
         {
-            sharedDrivesPageToken.SetContent(value);
+            sharedDrivesPageToken.SetText(value);
         }
 
         public ObjectList GetSharedDrives()
@@ -396,46 +396,46 @@ namespace Ixvazo
             {
                 if (property.IsValueless())
                 {
-                    return clientCreatedTime.ToText();
+                    return clientCreatedTime.GetText();
                 }
 
-                clientCreatedTime.SetContent(property.GetValue());
+                clientCreatedTime.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("ClientModifiedTime"))
             {
                 if (property.IsValueless())
                 {
-                    return clientModifiedTime.ToText();
+                    return clientModifiedTime.GetText();
                 }
 
-                clientModifiedTime.SetContent(property.GetValue());
+                clientModifiedTime.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("DocsExportFormat"))
             {
                 if (property.IsValueless())
                 {
-                    return docsExportFormat.ToText();
+                    return docsExportFormat.GetText();
                 }
 
-                docsExportFormat.SetContent(property.GetValue());
+                docsExportFormat.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("DrawingsExportFormat"))
             {
                 if (property.IsValueless())
                 {
-                    return drawingsExportFormat.ToText();
+                    return drawingsExportFormat.GetText();
                 }
 
-                drawingsExportFormat.SetContent(property.GetValue());
+                drawingsExportFormat.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("HostName"))
             {
                 if (property.IsValueless())
                 {
-                    return hostName.ToText();
+                    return hostName.GetText();
                 }
 
-                hostName.SetContent(property.GetValue());
+                hostName.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("IconLink") && property.IsValueless())
             {
@@ -528,7 +528,7 @@ namespace Ixvazo
 
                 TextBuffer fileName = new TextBuffer();
                 BuildNormalizedFileName((FileResource) resources.Get(index), fileName);
-                return fileName.ToText();
+                return fileName.GetText();
             }
             else if (property.IsNamed("ResourceKey") && property.IsValueless())
             {
@@ -551,25 +551,25 @@ namespace Ixvazo
                     return GetSharedDriveId();
                 }
 
-                SetSharedDriveId(property.GetValue());
+                SetSharedDriveId(property.GetRawValue());
             }
             else if (property.IsNamed("SheetsExportFormat"))
             {
                 if (property.IsValueless())
                 {
-                    return sheetsExportFormat.ToText();
+                    return sheetsExportFormat.GetText();
                 }
 
-                sheetsExportFormat.SetContent(property.GetValue());
+                sheetsExportFormat.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("SlidesExportFormat"))
             {
                 if (property.IsValueless())
                 {
-                    return slidesExportFormat.ToText();
+                    return slidesExportFormat.GetText();
                 }
 
-                slidesExportFormat.SetContent(property.GetValue());
+                slidesExportFormat.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("TransferOwnership"))
             {
@@ -659,9 +659,9 @@ namespace Ixvazo
             CheckNotEmpty(newName, "Must specify a new name when calling this method.");
             TextBuffer path = new TextBuffer();
             ValueStack parents = new ValueStack();
-            path.SetContent("/drive/v3/files");
-            path.AddChar('/');
-            path.AddUrlEncoded(resourceId);
+            path.SetText("/drive/v3/files");
+            path.Append('/');
+            path.AppendEncoded(resourceId);
             path.Add("/copy");
             ParseValues(parentIds, ",", parents);
             AddResponseHeader("supportsAllDrives", "true");
@@ -669,9 +669,9 @@ namespace Ixvazo
             SetupSession.WriteStartObject();
             base.WriteElement("name", newName);
             this.WriteOptionalChildList("parents", parents, 2);
-            WriteElementIfPresent("modifiedTime", clientModifiedTime.ToText(), 2);
+            WriteElementIfPresent("modifiedTime", clientModifiedTime.GetText(), 2);
             SetupSession.WriteEndObject();
-            SendRequest(path.ToText(), 2, SetupSession.GetOutputText());
+            SendRequest(path.GetText(), 2, SetupSession.GetOutputText());
             this.ApplyConfig(wN);
             return base.IsLegacyPlatformSecurity();
         }
@@ -688,15 +688,15 @@ namespace Ixvazo
             base.WriteElement("name", name);
             base.WriteElement("mimeType", FolderMimeType);
             this.WriteOptionalChildList("parents", parents, 2);
-            WriteElementIfPresent("createdTime", clientCreatedTime.ToText(), 2);
-            WriteElementIfPresent("modifiedTime", clientModifiedTime.ToText(), 2);
+            WriteElementIfPresent("createdTime", clientCreatedTime.GetText(), 2);
+            WriteElementIfPresent("modifiedTime", clientModifiedTime.GetText(), 2);
             if (includeFolderProperties && resources.GetCount() > 0)
             {
                 FileResource source = (FileResource) resources.Get(0);
-                WriteElementIfPresent("createdTime", clientCreatedTime.ByteCount() > 0 ? "" : source.CreatedTime(), 2);
-                WriteElementIfPresent("description", source.Description(), 2);
-                WriteElementIfPresent("modifiedTime", clientModifiedTime.ByteCount() > 0 ? "" : source.ModifiedTime(), 2);
-                WriteElementIfPresent("starred", source.Starred() ? "true" : "", 4);
+                WriteElementIfPresent("createdTime", clientCreatedTime.GetLength() > 0 ? "" : source.GetCreatedTime(), 2);
+                WriteElementIfPresent("description", source.GetDescription(), 2);
+                WriteElementIfPresent("modifiedTime", clientModifiedTime.GetLength() > 0 ? "" : source.GetModifiedTime(), 2);
+                WriteElementIfPresent("starred", source.IsStarred() ? "true" : "", 4);
             }
 
             SetupSession.WriteEndObject();
@@ -724,21 +724,21 @@ namespace Ixvazo
         {
             this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
             TextBuffer path = new TextBuffer();
-            path.SetContent("/drive/v3/files");
-            path.AddChar('/');
-            path.AddUrlEncoded(resourceId);
+            path.SetText("/drive/v3/files");
+            path.Append('/');
+            path.AppendEncoded(resourceId);
             AddResponseHeader("supportsAllDrives", "true");
-            SendRequest(path.ToText(), 6, "");
+            SendRequest(path.GetText(), 6, "");
         }
 
         public void DeleteSharedDrive(string driveId)
         {
             this.CheckNotEmptyOrThrow(driveId, "Must specify a shared drive Id when calling this method.", true);
             TextBuffer path = new TextBuffer();
-            path.SetContent("/drive/v3/drives");
-            path.AddChar('/');
-            path.AddUrlEncoded(driveId);
-            SendRequest(path.ToText(), 6, "");
+            path.SetText("/drive/v3/drives");
+            path.Append('/');
+            path.AppendEncoded(driveId);
+            SendRequest(path.GetText(), 6, "");
         }
 
         public void CompareOrdinal(string resourceId, string exportMimeType)
@@ -746,51 +746,51 @@ namespace Ixvazo
             this.CheckNotEmptyOrThrow(resourceId, "Must specify a resource Id when calling this method.", true);
             FileResource file = new FileResource();
             this.LoadFile(resourceId, "*", file);
-            if (file.ResourceType() == 1)
+            if (file.GetResourceType() == 1)
             {
                 throw new PgpException(TransferBase.IsFolderError, "The specified resource is a folder and cannot be downloaded.");
             }
 
             TextBuffer mimeType = new TextBuffer();
             TextBuffer extension = new TextBuffer();
-            mimeType.SetContent(exportMimeType);
-            if (mimeType.ByteCount() == 0)
+            mimeType.SetText(exportMimeType);
+            if (mimeType.GetLength() == 0)
             {
-                mimeType.SetContent(file.MimeType());
+                mimeType.SetText(file.GetMimeType());
                 ResolveExportFormat(mimeType, extension);
             }
 
-            if (mimeType.ByteCount() > 0)
+            if (mimeType.GetLength() > 0)
             {
-                if (LocalPath2.Length() > 0 && extension.ByteCount() > 0)
+                if (LocalPath2.Length() > 0 && extension.GetLength() > 0)
                 {
                     TextBuffer localPath = new TextBuffer();
                     TextBuffer expectedExtension = new TextBuffer();
-                    localPath.SetContent(LocalPath2.GetValue());
-                    expectedExtension.SetContent(extension);
-                    localPath.ToUpper();
-                    expectedExtension.ToUpper();
-                    if (!localPath.HasSuffix(expectedExtension.ToText()))
+                    localPath.SetText(LocalPath2.GetValue());
+                    expectedExtension.Assign(extension);
+                    localPath.ToUpperCase();
+                    expectedExtension.ToUpperCase();
+                    if (!localPath.EndsWith(expectedExtension.GetText()))
                     {
-                        LocalPath2.Append(extension.ToText());
+                        LocalPath2.Append(extension.GetText());
                         ProcessItem(LocalPath2);
                     }
                 }
 
-                ExportFile(resourceId, mimeType.ToText());
+                ExportFile(resourceId, mimeType.GetText());
             }
             else
             {
-                DownloadMedia(resourceId, file.Size());
+                DownloadMedia(resourceId, file.GetSize());
             }
         }
 
         public void EmptyTrash()
         {
             TextBuffer path = new TextBuffer();
-            path.SetContent("/drive/v3/files");
+            path.SetText("/drive/v3/files");
             path.Add("/trash");
-            SendRequest(path.ToText(), 6, "");
+            SendRequest(path.GetText(), 6, "");
         }
 
         public void FetchAbout()
@@ -846,11 +846,11 @@ namespace Ixvazo
         public void FetchStartPageToken()
         {
             TextBuffer path = new TextBuffer();
-            path.SetContent("/drive/v3/changes");
+            path.SetText("/drive/v3/changes");
             path.Add("/startPageToken");
             AddResponseHeader("supportsAllDrives", "true");
-            AddResponseHeaderIfSet(DriveIdParam, sharedDriveId.ToText());
-            SendRequest(path.ToText(), 1, "");
+            AddResponseHeaderIfSet(DriveIdParam, sharedDriveId.GetText());
+            SendRequest(path.GetText(), 1, "");
             this.ApplyConfig("/json/startPageToken");
             this.SetFilesPageToken(base.IsLegacyPlatformSecurity());
         }
@@ -861,11 +861,11 @@ namespace Ixvazo
             this.CheckNotEmptyOrThrow(permissionId, "Must specify a permission Id when calling this method.", true);
             TextBuffer path = new TextBuffer();
             PermissionResource permission = new PermissionResource();
-            path.SetContent("/drive/v3/files");
-            path.AddChar('/');
-            path.AddUrlEncoded(resourceId);
+            path.SetText("/drive/v3/files");
+            path.Append('/');
+            path.AppendEncoded(resourceId);
             path.Add("/permissions/");
-            path.AddUrlEncoded(permissionId);
+            path.AppendEncoded(permissionId);
             AddResponseHeader("supportsAllDrives", "true");
             if (includeAllFields)
             {
@@ -873,7 +873,7 @@ namespace Ixvazo
             }
 
             AddResponseHeaderIf(useDomainAdminAccess, "useDomainAdminAccess", "true");
-            SendRequest(path.ToText(), 1, "");
+            SendRequest(path.GetText(), 1, "");
             ReadPermission("/json", permission);
             permissions.Clear();
             SetPermissionsPageToken("");
@@ -901,7 +901,7 @@ namespace Ixvazo
                 {
                     FileResource file = (FileResource) loaded.Get(index);
                     resources.Add(file);
-                    ForwardNormalizedName(file.Id(), file.Name(), file.GetParentIds(), file.Description(), file.ResourceType(), file.GetMimeType(), file.CreatedTime(), file.ModifiedTime(), file.Size(), file.Trashed());
+                    ForwardNormalizedName(file.GetId(), file.GetName(), file.GetParentIds(), file.GetDescription(), file.GetResourceType(), file.GetMimeType(), file.GetCreatedTime(), file.GetModifiedTime(), file.GetSize(), file.IsTrashed());
                 }
             }
             finally
@@ -915,16 +915,16 @@ namespace Ixvazo
             this.CheckNotEmptyOrThrow(driveId, "Must specify a shared drive Id when calling this method.", true);
             TextBuffer path = new TextBuffer();
             SharedDriveResource drive = new SharedDriveResource();
-            path.SetContent("/drive/v3/drives");
-            path.AddChar('/');
-            path.AddUrlEncoded(driveId);
+            path.SetText("/drive/v3/drives");
+            path.Append('/');
+            path.AppendEncoded(driveId);
             if (includeAllFields)
             {
                 AddResponseHeader("fields", "*");
             }
 
             AddResponseHeaderIf(useDomainAdminAccess, "useDomainAdminAccess", "true");
-            SendRequest(path.ToText(), 1, "");
+            SendRequest(path.GetText(), 1, "");
             ReadSharedDrive("/json", drive);
             sharedDrives.Clear();
             this.SetSharedDrivesPageToken("");
@@ -934,20 +934,20 @@ namespace Ixvazo
 
         public void ResumeUpload()
         {
-            CheckNotEmpty(resumeUrl.ToText(), "ResumeURL must be set before calling this method.");
+            CheckNotEmpty(resumeUrl.GetText(), "ResumeURL must be set before calling this method.");
             int savedFollowRedirects = this.GetFollowRedirects();
             TextBuffer savedHeaders = new TextBuffer();
             TextBuffer headers = new TextBuffer();
-            savedHeaders.SetContent(GetOtherHeaders());
+            savedHeaders.SetText(GetOtherHeaders());
             headers.Add("Content-Length: 0\r\n");
             headers.Add("Content-Range: bytes */*\r\n");
             SetFollowRedirects(0);
-            this.SetOtherHeaders(headers.ToText());
+            this.SetOtherHeaders(headers.GetText());
 
             try
             {
                 absoluteUrlRequest = true;
-                SendRequest(resumeUrl.ToText(), 5, "");
+                SendRequest(resumeUrl.GetText(), 5, "");
             }
             catch (PgpException)
             {
@@ -959,29 +959,29 @@ namespace Ixvazo
             finally
             {
                 SetFollowRedirects(savedFollowRedirects);
-                this.SetOtherHeaders(savedHeaders.ToText());
+                this.SetOtherHeaders(savedHeaders.GetText());
                 absoluteUrlRequest = false;
             }
         }
 
         public void ListChanges()
         {
-            if (changesPageToken.ByteCount() == 0 && startPageToken.ByteCount() == 0)
+            if (changesPageToken.GetLength() == 0 && startPageToken.GetLength() == 0)
             {
                 FetchStartPageToken();
             }
 
-            AddResponseHeader("pageToken", changesPageToken.ByteCount() > 0 ? changesPageToken.ToText() : startPageToken.ToText());
+            AddResponseHeader("pageToken", changesPageToken.GetLength() > 0 ? changesPageToken.GetText() : startPageToken.GetText());
             AddResponseHeader("supportsAllDrives", "true");
             if (includeItemsFromAllDrives)
             {
                 AddResponseHeader(GoogleDriveClient.IncludeItemsFromAllDrivesParam, "true");
-                AddResponseHeaderIfSet(DriveIdParam, sharedDriveId.ToText());
+                AddResponseHeaderIfSet(DriveIdParam, sharedDriveId.GetText());
             }
 
             AddResponseIntHeaderIf(!(maxResults == -1), "pageSize", maxResults);
             SendRequest("/drive/v3/changes", 1, "");
-            if (!AccumulatePages || changesPageToken.ByteCount() == 0)
+            if (!AccumulatePages || changesPageToken.GetLength() == 0)
             {
                 changes.Clear();
             }
@@ -1014,12 +1014,12 @@ namespace Ixvazo
                     query.Add(" or ");
                 }
 
-                query.AddChar('\'');
+                query.Append('\'');
                 query.Add(ids.ItemAsText(index));
                 query.Add("' in parents");
             }
 
-            AddHeader(ResponseHeaders, "q", query.ToText(), true);
+            AddHeader(ResponseHeaders, "q", query.GetText(), true);
             ListResourcesInternal(true);
         }
 
@@ -1032,7 +1032,7 @@ namespace Ixvazo
                 verboseLogging = true;
                 GetEncodeUrl();
                 this.LoadFile(resourceId, "parents", file);
-                this.LoadFileList(file.ParentIds());
+                this.LoadFileList(file.GetParentIds());
             }
             finally
             {
@@ -1044,9 +1044,9 @@ namespace Ixvazo
         {
             this.CheckNotEmptyOrThrow(resourceId, "Must specify a file, folder, or shared drive Id when calling this method.", true);
             TextBuffer path = new TextBuffer();
-            path.SetContent("/drive/v3/files");
-            path.AddChar('/');
-            path.AddUrlEncoded(resourceId);
+            path.SetText("/drive/v3/files");
+            path.Append('/');
+            path.AppendEncoded(resourceId);
             path.Add("/permissions");
             AddResponseHeader("supportsAllDrives", "true");
             if (includeAllFields)
@@ -1054,11 +1054,11 @@ namespace Ixvazo
                 AddResponseHeader("fields", "*");
             }
 
-            AddResponseHeaderIfSet("pageToken", permissionsPageToken.ToText());
+            AddResponseHeaderIfSet("pageToken", permissionsPageToken.GetText());
             AddResponseIntHeaderIf(!(maxPermissionResults == -1), "pageSize", maxPermissionResults);
             AddResponseHeaderIf(useDomainAdminAccess, "useDomainAdminAccess", "true");
-            SendRequest(path.ToText(), 1, "");
-            if (!AccumulatePages || permissionsPageToken.ByteCount() == 0)
+            SendRequest(path.GetText(), 1, "");
+            if (!AccumulatePages || permissionsPageToken.GetLength() == 0)
             {
                 permissions.Clear();
             }
@@ -1079,11 +1079,11 @@ namespace Ixvazo
                 AddResponseHeader("fields", "*");
             }
 
-            AddResponseHeaderIfSet("pageToken", sharedDrivesPageToken.ToText());
+            AddResponseHeaderIfSet("pageToken", sharedDrivesPageToken.GetText());
             AddResponseIntHeaderIf(!(this.maxSharedDriveResults == -1), "pageSize", this.maxSharedDriveResults);
             AddResponseHeaderIf(useDomainAdminAccess, "useDomainAdminAccess", "true");
             SendRequest("/drive/v3/drives", 1, "");
-            if (!AccumulatePages || sharedDrivesPageToken.ByteCount() == 0)
+            if (!AccumulatePages || sharedDrivesPageToken.GetLength() == 0)
             {
                 sharedDrives.Clear();
             }
@@ -1101,7 +1101,7 @@ namespace Ixvazo
                 verboseLogging = true;
                 GetEncodeUrl();
                 this.LoadFile(resourceId, "parents", file);
-                UpdateParents(resourceId, file.ParentIds(), parentIds);
+                UpdateParents(resourceId, file.GetParentIds(), parentIds);
             }
             finally
             {
@@ -1148,15 +1148,15 @@ namespace Ixvazo
             }
 
             TextBuffer path = new TextBuffer();
-            path.SetContent("/drive/v3");
+            path.SetText("/drive/v3");
             if (requestPath[0] != '/')
             {
-                path.AddChar('/');
+                path.Append('/');
             }
 
             path.Add(requestPath);
             StartTransferInternal(false, -1, false);
-            SendRequestInternal(path.ToText(), action, body, false);
+            SendRequestInternal(path.GetText(), action, body, false);
             FinishTransfer(uploadData, false);
             if (GetAbsoluteTimeout())
             {
@@ -1170,11 +1170,11 @@ namespace Ixvazo
         {
             this.CheckNotEmptyOrThrow(driveId, "Must specify a shared drive Id when calling this method.", true);
             TextBuffer path = new TextBuffer();
-            path.SetContent("/drive/v3/drives");
-            path.AddChar('/');
-            path.AddUrlEncoded(driveId);
+            path.SetText("/drive/v3/drives");
+            path.Append('/');
+            path.AppendEncoded(driveId);
             path.Add(hidden ? "/hide" : "/unhide");
-            SendRequest(path.ToText(), 2, "");
+            SendRequest(path.GetText(), 2, "");
         }
 
         public void TrashFile(string resourceId)
@@ -1199,11 +1199,11 @@ namespace Ixvazo
                 {
                     verboseLogging = false;
                     TextBuffer message = new TextBuffer();
-                    message.SetContent("The following error occurred while processing the Permission item at index ");
-                    message.AddInt(index);
+                    message.SetText("The following error occurred while processing the Permission item at index ");
+                    message.Append(index);
                     message.Add(": ");
-                    message.Add(PgpException.GetExceptionMessage(error));
-                    throw new PgpException(PgpException.GetExceptionCode(error), message.ToText());
+                    message.Add(PgpException.GetMessage(error));
+                    throw new PgpException(PgpException.GetExceptionCode(error), message.GetText());
                 }
             }
 
@@ -1217,10 +1217,10 @@ namespace Ixvazo
             if (file == null)
             {
                 TextBuffer message = new TextBuffer();
-                message.SetContent("Could not find an item in the Resource");
+                message.SetText("Could not find an item in the Resource");
                 message.Add("s collection property");
                 message.Add(" with the specified resource Id.");
-                throw new PgpException(604, message.ToText());
+                throw new PgpException(604, message.GetText());
             }
 
             this.UploadResource("", "", file, true);
@@ -1250,9 +1250,9 @@ namespace Ixvazo
             }
 
             TextBuffer path = new TextBuffer();
-            path.SetContent("/drive/v3/drives");
-            path.AddChar('/');
-            path.AddUrlEncoded(driveId);
+            path.SetText("/drive/v3/drives");
+            path.Append('/');
+            path.AppendEncoded(driveId);
             AddResponseHeaderIf(useDomainAdminAccess, "useDomainAdminAccess", "true");
             this.UpdateDelayClock();
             SetupSession.WriteStartObject();
@@ -1286,7 +1286,7 @@ namespace Ixvazo
             }
 
             SetupSession.WriteEndObject();
-            SendRequest(path.ToText(), 7, SetupSession.GetOutputText());
+            SendRequest(path.GetText(), 7, SetupSession.GetOutputText());
         }
 
         public void UpdatePermissionRole(string driveId, string permissionId, int role)
@@ -1328,14 +1328,14 @@ namespace Ixvazo
             }
 
             TextBuffer path = new TextBuffer();
-            path.SetContent("/drive/v3/files");
-            path.AddChar('/');
-            path.AddUrlEncoded(resourceId);
+            path.SetText("/drive/v3/files");
+            path.Append('/');
+            path.AppendEncoded(resourceId);
             path.Add("/permissions");
             if (operation >= 2)
             {
-                path.AddChar('/');
-                path.AddUrlEncoded(permission.GetId());
+                path.Append('/');
+                path.AppendEncoded(permission.GetId());
             }
 
             AddResponseHeader("supportsAllDrives", "true");
@@ -1348,11 +1348,11 @@ namespace Ixvazo
                 TextBuffer text = new TextBuffer();
                 SetupSession.WriteStartObject();
                 WriteRoleName(permission.GetRole(), text);
-                base.WriteElement("role", text.ToText());
+                base.WriteElement("role", text.GetText());
                 if (operation == 1)
                 {
                     this.WriteGranteeType(permission.GetGranteeType(), text);
-                    base.WriteElement(wB, text.ToText());
+                    base.WriteElement(wB, text.GetText());
                     if (permission.GetGranteeType() <= 1)
                     {
                         base.WriteElement("emailAddress", permission.GetEmail());
@@ -1372,7 +1372,7 @@ namespace Ixvazo
             }
 
             action = operation == 2 ? 7 : operation == 1 ? 2 : 6;
-            SendRequest(path.ToText(), action, SetupSession.GetOutputText());
+            SendRequest(path.GetText(), action, SetupSession.GetOutputText());
             permission.SetKind(0);
             if (operation == 1)
             {
@@ -1390,34 +1390,34 @@ namespace Ixvazo
             WriteElementIfPresent("mimeType", mimeType, 2);
             if (file != null)
             {
-                if (file.ResourceType() != 1)
+                if (file.GetResourceType() != 1)
                 {
-                    WriteBoolean("copyRequiresWriterPermission", file.CopyRequiresWriterPermission());
+                    WriteBoolean("copyRequiresWriterPermission", file.IsCopyRequiresWriterPermission());
                 }
 
-                WriteElementIfPresent("description", file.Description(), 2);
-                WriteElementIfPresent("modifiedTime", clientModifiedTime.ByteCount() > 0 ? "" : file.ModifiedTime(), 2);
-                WriteBoolean("starred", file.Starred());
+                WriteElementIfPresent("description", file.GetDescription(), 2);
+                WriteElementIfPresent("modifiedTime", clientModifiedTime.GetLength() > 0 ? "" : file.GetModifiedTime(), 2);
+                WriteBoolean("starred", file.IsStarred());
                 if (!update)
                 {
                     ValueStack parents = new ValueStack();
-                    WriteElementIfPresent("createdTime", clientCreatedTime.ByteCount() > 0 ? "" : file.CreatedTime(), 2);
-                    ParseValues(file.ParentIds(), ListSeparator, parents);
+                    WriteElementIfPresent("createdTime", clientCreatedTime.GetLength() > 0 ? "" : file.GetCreatedTime(), 2);
+                    ParseValues(file.GetParentIds(), ListSeparator, parents);
                     this.WriteOptionalChildList("parents", parents, 2);
                 }
 
                 if (update)
                 {
-                    WriteBoolean("trashed", file.Trashed());
+                    WriteBoolean("trashed", file.IsTrashed());
                 }
             }
 
             if (!update)
             {
-                WriteElementIfPresent("createdTime", clientCreatedTime.ToText(), 2);
+                WriteElementIfPresent("createdTime", clientCreatedTime.GetText(), 2);
             }
 
-            WriteElementIfPresent("modifiedTime", clientModifiedTime.ToText(), 2);
+            WriteElementIfPresent("modifiedTime", clientModifiedTime.GetText(), 2);
             SetupSession.WriteEndObject();
         }
 
@@ -1426,35 +1426,35 @@ namespace Ixvazo
             TextBuffer path = new TextBuffer();
             TextBuffer rangeHeaders = new TextBuffer();
             TextBuffer savedHeaders = new TextBuffer();
-            savedHeaders.SetContent(this.GetOtherHeaders());
+            savedHeaders.SetText(this.GetOtherHeaders());
             try
             {
-                path.SetContent("/drive/v3/files");
-                path.AddChar('/');
-                path.AddUrlEncoded(resourceId);
+                path.SetText("/drive/v3/files");
+                path.Append('/');
+                path.AppendEncoded(resourceId);
                 AddResponseHeader(GoogleDriveClient.AltParam, "media");
                 AddResponseHeader(GoogleDriveClient.SupportsAllDrivesParam, "true");
                 ResumeIfNeeded(true);
                 if (StartByte > 0L)
                 {
-                    rangeHeaders.SetContent(this.GetOtherHeaders());
-                    if (rangeHeaders.ByteCount() > 0 && !rangeHeaders.HasSuffix("\r\n"))
+                    rangeHeaders.SetText(this.GetOtherHeaders());
+                    if (rangeHeaders.GetLength() > 0 && !rangeHeaders.EndsWith("\r\n"))
                     {
                         rangeHeaders.Add("\r\n");
                     }
 
                     rangeHeaders.Add("Range: bytes=");
-                    rangeHeaders.AddNumber(StartByte);
+                    rangeHeaders.Append(StartByte);
                     rangeHeaders.Add("-\r\n");
-                    this.SetOtherHeaders(rangeHeaders.ToText());
+                    this.SetOtherHeaders(rangeHeaders.GetText());
                 }
 
                 this.StartDownloadFrom(true, size);
-                SendRequestInternal(path.ToText(), 1, "", false);
+                SendRequestInternal(path.GetText(), 1, "", false);
             }
             finally
             {
-                this.SetOtherHeaders(savedHeaders.ToText());
+                this.SetOtherHeaders(savedHeaders.GetText());
                 GetPath();
             }
 
@@ -1467,19 +1467,19 @@ namespace Ixvazo
             TextBuffer path = new TextBuffer();
             try
             {
-                path.SetContent("/drive/v3/files");
-                path.AddChar('/');
-                path.AddUrlEncoded(resourceId);
+                path.SetText("/drive/v3/files");
+                path.Append('/');
+                path.AppendEncoded(resourceId);
                 path.Add("/export");
                 this.AddResponseHeader("mimeType", mimeType);
                 this.AddResponseHeader(GoogleDriveClient.SupportsAllDrivesParam, "true");
                 ((TransferBase) this).AddRequestHeader("Range", "bytes=0-");
                 ((TransferBase) this).AddRequestHeader("Accept-Encoding", "identity");
                 this.exportInProgress = true;
-                this.SendRequestInternal(path.ToText(), 3, "", false);
+                this.SendRequestInternal(path.GetText(), 3, "", false);
                 this.exportInProgress = false;
                 this.StartDownloadFrom(false, ((SecurityProvider) this).ParseLong(this.GetHeaderValue("Content-Length")));
-                this.SendRequestInternal(path.ToText(), 1, "", false);
+                this.SendRequestInternal(path.GetText(), 1, "", false);
             }
             finally
             {
@@ -1498,7 +1498,7 @@ namespace Ixvazo
             for (int index = 0; index < resources.GetCount(); index++)
             {
                 FileResource file = (FileResource) resources.Get(index);
-                if (((SecurityProvider) this).CompareOrdinal(resourceId, file.Id()) == 0)
+                if (((SecurityProvider) this).CompareOrdinal(resourceId, file.GetId()) == 0)
                 {
                     return file;
                 }
@@ -1523,25 +1523,25 @@ namespace Ixvazo
             {
                 case GoogleDriveClient.ScopeAllDrives:
                     {
-                        target.SetContent("allDrives");
+                        target.SetText("allDrives");
                         return;
                     }
 
                 case GoogleDriveClient.ScopeDrive:
                     {
-                        target.SetContent("drive");
+                        target.SetText("drive");
                         return;
                     }
 
                 case GoogleDriveClient.ScopeDomain:
                     {
-                        target.SetContent("domain");
+                        target.SetText("domain");
                         return;
                     }
 
                 default:
                     {
-                        target.SetContent("user");
+                        target.SetText("user");
                         return;
                     }
             }
@@ -1551,22 +1551,22 @@ namespace Ixvazo
         {
             TextBuffer mimeType = new TextBuffer();
             TextBuffer extension = new TextBuffer();
-            fileName.SetContent(file.Name());
-            mimeType.SetContent(file.MimeType());
-            if (fileName.ByteCount() > 0 && mimeType.ByteCount() > 0)
+            fileName.SetText(file.GetName());
+            mimeType.SetText(file.GetMimeType());
+            if (fileName.GetLength() > 0 && mimeType.GetLength() > 0)
             {
                 ResolveExportFormat(mimeType, extension);
-                if (mimeType.ByteCount() > 0 && extension.ByteCount() > 0)
+                if (mimeType.GetLength() > 0 && extension.GetLength() > 0)
                 {
                     TextBuffer currentName = new TextBuffer();
                     TextBuffer expectedExtension = new TextBuffer();
-                    currentName.SetContent(fileName);
-                    expectedExtension.SetContent(extension);
-                    currentName.ToUpper();
-                    expectedExtension.ToUpper();
-                    if (!currentName.HasSuffix(expectedExtension.ToText()))
+                    currentName.Assign(fileName);
+                    expectedExtension.Assign(extension);
+                    currentName.ToUpperCase();
+                    expectedExtension.ToUpperCase();
+                    if (!currentName.EndsWith(expectedExtension.GetText()))
                     {
-                        fileName.Add(extension.ToText());
+                        fileName.Add(extension.GetText());
                     }
                 }
             }
@@ -1608,37 +1608,37 @@ namespace Ixvazo
             {
                 case GoogleDriveClient.RoleOrganizer:
                     {
-                        target.SetContent("organizer");
+                        target.SetText("organizer");
                         return;
                     }
 
                 case GoogleDriveClient.RoleFileOrganizer:
                     {
-                        target.SetContent("fileOrganizer");
+                        target.SetText("fileOrganizer");
                         return;
                     }
 
                 case GoogleDriveClient.RoleOwner:
                     {
-                        target.SetContent("owner");
+                        target.SetText("owner");
                         return;
                     }
 
                 case GoogleDriveClient.RoleWriter:
                     {
-                        target.SetContent("writer");
+                        target.SetText("writer");
                         return;
                     }
 
                 case GoogleDriveClient.RoleCommenter:
                     {
-                        target.SetContent("commenter");
+                        target.SetText("commenter");
                         return;
                     }
 
                 default:
                     {
-                        target.SetContent("reader");
+                        target.SetText("reader");
                         return;
                     }
             }
@@ -1665,25 +1665,25 @@ namespace Ixvazo
             {
                 case GoogleDriveClient.GranteeAnyone:
                     {
-                        target.SetContent("anyone");
+                        target.SetText("anyone");
                         return;
                     }
 
                 case GoogleDriveClient.GranteeDomain:
                     {
-                        target.SetContent("domain");
+                        target.SetText("domain");
                         return;
                     }
 
                 case GoogleDriveClient.GranteeGroup:
                     {
-                        target.SetContent("group");
+                        target.SetText("group");
                         return;
                     }
 
                 default:
                     {
-                        target.SetContent("user");
+                        target.SetText("user");
                         return;
                     }
             }
@@ -1706,18 +1706,18 @@ namespace Ixvazo
         private void LoadFile(string resourceId, string fields, FileResource file)
         {
             TextBuffer path = new TextBuffer();
-            path.SetContent("/drive/v3/files");
-            path.AddChar('/');
-            path.AddUrlEncoded(resourceId);
+            path.SetText("/drive/v3/files");
+            path.Append('/');
+            path.AppendEncoded(resourceId);
             AddResponseHeaderIfSet("fields", fields);
             this.AddResponseHeader("supportsAllDrives", "true");
-            this.SendRequest(path.ToText(), 1, "");
+            this.SendRequest(path.GetText(), 1, "");
             this.ReadFile("/json", file);
         }
 
         private void ListResourcesInternal(bool search)
         {
-            if (listResourcesScope == 2 && sharedDriveId.ByteCount() == 0)
+            if (listResourcesScope == 2 && sharedDriveId.GetLength() == 0)
             {
                 throw new PgpException(604, "SharedDrive must be set to a valid shared drive Id when ListResourcesScope is set to 2.");
             }
@@ -1725,16 +1725,16 @@ namespace Ixvazo
             TextBuffer corpora = new TextBuffer();
             AddResponseHeader("supportsAllDrives", "true");
             WriteCorpora(listResourcesScope, corpora);
-            AddResponseHeader("corpora", corpora.ToText());
+            AddResponseHeader("corpora", corpora.GetText());
             if (includeAllFields)
             {
                 AddResponseHeader("fields", "*");
             }
 
-            AddResponseHeaderIfSet("pageToken", search ? searchPageToken.ToText() : resourcesPageToken.ToText());
+            AddResponseHeaderIfSet("pageToken", search ? searchPageToken.GetText() : resourcesPageToken.GetText());
             AddResponseIntHeaderIf(!(maxResults == -1), "pageSize", maxResults);
             AddResponseHeaderIf(listResourcesScope >= 2 || includeItemsFromAllDrives, GoogleDriveClient.IncludeItemsFromAllDrivesParam, "true");
-            AddResponseHeaderIf(listResourcesScope == 2, DriveIdParam, sharedDriveId.ToText());
+            AddResponseHeaderIf(listResourcesScope == 2, DriveIdParam, sharedDriveId.GetText());
             if (this.listResourcesMode == 1)
             {
                 AddHeader(ResponseHeaders, GoogleDriveClient.QueryParam, "mimeType != 'application/vnd.google-apps.folder'", true);
@@ -1749,13 +1749,13 @@ namespace Ixvazo
 
             SendRequest("/drive/v3/files", 1, "");
             bool searchCleared = false;
-            if (search && (!AccumulatePages || searchPageToken.ByteCount() == 0))
+            if (search && (!AccumulatePages || searchPageToken.GetLength() == 0))
             {
                 searchResources.Clear();
                 searchCleared = true;
             }
 
-            if (!searchCleared && (!AccumulatePages || resourcesPageToken.ByteCount() == 0))
+            if (!searchCleared && (!AccumulatePages || resourcesPageToken.GetLength() == 0))
             {
                 resources.Clear();
             }
@@ -1779,43 +1779,43 @@ namespace Ixvazo
             TextBuffer addList = new TextBuffer();
             ParseValueString(removeIds, GoogleDriveClient.ListSeparator, removeList);
             ParseValueString(addIds, GoogleDriveClient.ListSeparator, addList);
-            if (removeList.ByteCount() == 0 && addList.ByteCount() == 0)
+            if (removeList.GetLength() == 0 && addList.GetLength() == 0)
             {
                 return;
             }
 
             TextBuffer path = new TextBuffer();
-            path.SetContent(GoogleDriveClient.FilesPath);
-            path.AddChar('/');
-            path.AddUrlEncoded(resourceId);
+            path.SetText(GoogleDriveClient.FilesPath);
+            path.Append('/');
+            path.AppendEncoded(resourceId);
             AddResponseHeader("supportsAllDrives", "true");
             AddResponseHeader("fields", "id,parents");
-            AddResponseHeaderIfSet("removeParents", removeList.ToText());
-            AddResponseHeaderIfSet("addParents", addList.ToText());
+            AddResponseHeaderIfSet("removeParents", removeList.GetText());
+            AddResponseHeaderIfSet("addParents", addList.GetText());
             UpdateDelayClock();
-            if (clientModifiedTime.ByteCount() > 0)
+            if (clientModifiedTime.GetLength() > 0)
             {
                 SetupSession.WriteStartObject();
-                WriteElementIfPresent("modifiedTime", clientModifiedTime.ToText(), 2);
+                WriteElementIfPresent("modifiedTime", clientModifiedTime.GetText(), 2);
                 SetupSession.WriteEndObject();
             }
 
-            SendRequest(path.ToText(), 7, SetupSession.GetOutputText());
+            SendRequest(path.GetText(), 7, SetupSession.GetOutputText());
         }
 
         private void ReadChanges()
         {
             TextBuffer path = new TextBuffer();
-            path.SetContent(GoogleDriveClient.JsonChangesPath);
-            ApplyConfig(path.ToText());
+            path.SetText(GoogleDriveClient.JsonChangesPath);
+            ApplyConfig(path.GetText());
             for (int count = StartTimeoutClock(), index = 0; index < count; index++)
             {
                 ChangeResource change = new ChangeResource();
-                path.SetContent(GoogleDriveClient.JsonChangesPath);
+                path.SetText(GoogleDriveClient.JsonChangesPath);
                 path.Add("/[");
-                path.AddInt(index + 1);
-                path.AddChar(']');
-                ReadChange(path.ToText(), change);
+                path.Append(index + 1);
+                path.Append(']');
+                ReadChange(path.GetText(), change);
                 changes.Add(change);
                 OnSessionOpened(change.GetFileId(), change.GetTime(), change.IsRemoved(), change.GetDriveId(), change.GetChangeType());
             }
@@ -1852,16 +1852,16 @@ namespace Ixvazo
         private void ReadPermissions()
         {
             TextBuffer path = new TextBuffer();
-            path.SetContent(GoogleDriveClient.JsonPermissionsPath);
-            ApplyConfig(path.ToText());
+            path.SetText(GoogleDriveClient.JsonPermissionsPath);
+            ApplyConfig(path.GetText());
             for (int count = StartTimeoutClock(), index = 0; index < count; index++)
             {
                 PermissionResource permission = new PermissionResource();
-                path.SetContent(GoogleDriveClient.JsonPermissionsPath);
+                path.SetText(GoogleDriveClient.JsonPermissionsPath);
                 path.Add("/[");
-                path.AddInt(index + 1);
-                path.AddChar(']');
-                ReadPermission(path.ToText(), permission);
+                path.Append(index + 1);
+                path.Append(']');
+                ReadPermission(path.GetText(), permission);
                 permissions.Add(permission);
                 OnTransferStarted(permission.GetId(), permission.GetRole(), permission.GetGranteeType(), permission.GetEmail(), permission.GetDomain(), permission.IsAllowFileDiscovery());
             }
@@ -1904,16 +1904,16 @@ namespace Ixvazo
         private void ReadFiles(bool search)
         {
             TextBuffer path = new TextBuffer();
-            path.SetContent(GoogleDriveClient.JsonFilesPath);
-            ApplyConfig(path.ToText());
+            path.SetText(GoogleDriveClient.JsonFilesPath);
+            ApplyConfig(path.GetText());
             for (int count = StartTimeoutClock(), index = 0; index < count; index++)
             {
                 FileResource file = new FileResource();
-                path.SetContent(GoogleDriveClient.JsonFilesPath);
+                path.SetText(GoogleDriveClient.JsonFilesPath);
                 path.Add("/[");
-                path.AddInt(index + 1);
-                path.AddChar(']');
-                ReadFile(path.ToText(), file);
+                path.Append(index + 1);
+                path.Append(']');
+                ReadFile(path.GetText(), file);
                 if (search)
                 {
                     searchResources.Add(file);
@@ -1923,7 +1923,7 @@ namespace Ixvazo
                     resources.Add(file);
                 }
 
-                ForwardNormalizedName(file.Id(), file.Name(), file.GetParentIds(), file.Description(), file.ResourceType(), file.GetMimeType(), file.CreatedTime(), file.ModifiedTime(), file.Size(), file.Trashed());
+                ForwardNormalizedName(file.GetId(), file.GetName(), file.GetParentIds(), file.GetDescription(), file.GetResourceType(), file.GetMimeType(), file.GetCreatedTime(), file.GetModifiedTime(), file.GetSize(), file.IsTrashed());
             }
         }
 
@@ -1931,17 +1931,17 @@ namespace Ixvazo
         {
             if (ExistsAt(path, "/copyRequiresWriterPermission"))
             {
-                file.AssignCopyRequiresWriterPermission(!GetResponseState());
+                file.SetCopyRequiresWriterPermission(!GetResponseState());
             }
 
             if (ExistsAt(path, "/createdTime"))
             {
-                file.AssignCreatedTime(base.IsLegacyPlatformSecurity());
+                file.SetCreatedTime(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/description"))
             {
-                file.AssignDescription(base.IsLegacyPlatformSecurity());
+                file.SetDescription(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/fullFileExtension"))
@@ -1966,20 +1966,20 @@ namespace Ixvazo
 
             if (ExistsAt(path, "/mimeType"))
             {
-                file.AssignMimeType(base.IsLegacyPlatformSecurity());
+                file.SetMimeType(base.IsLegacyPlatformSecurity());
                 FileResource target = file;
-                int kind = ((SecurityProvider) this).CompareOrdinal(file.MimeType(), FolderMimeType) == 0 ? 1 : 0;
+                int kind = ((SecurityProvider) this).CompareOrdinal(file.GetMimeType(), FolderMimeType) == 0 ? 1 : 0;
                 target.SetResourceType(kind);
             }
 
             if (ExistsAt(path, "/modifiedTime"))
             {
-                file.AssignModifiedTime(base.IsLegacyPlatformSecurity());
+                file.SetModifiedTime(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/name"))
             {
-                file.AssignName(base.IsLegacyPlatformSecurity());
+                file.SetName(base.IsLegacyPlatformSecurity());
             }
 
             if (ExistsAt(path, "/originalFilename"))
@@ -2000,17 +2000,17 @@ namespace Ixvazo
             if (ExistsAt(path, "/parents"))
             {
                 TextBuffer parentsPath = new TextBuffer();
-                parentsPath.SetContent(path);
+                parentsPath.SetText(path);
                 parentsPath.Add("/parents");
                 ValueStack parentIds = new ValueStack();
                 for (int count = this.StartTimeoutClock(), index = 1; index <= count; index++)
                 {
-                    this.SetIndexedPath(parentsPath.ToText(), index);
+                    this.SetIndexedPath(parentsPath.GetText(), index);
                     parentIds.PushString(base.IsLegacyPlatformSecurity());
                 }
 
                 JoinValues(parentIds, GoogleDriveClient.ListSeparator, parentsPath);
-                file.SetParentIds(parentsPath.ToText());
+                file.SetParentIds(parentsPath.GetText());
             }
 
             if (ExistsAt(path, "/driveId"))
@@ -2030,12 +2030,12 @@ namespace Ixvazo
 
             if (ExistsAt(path, "/starred"))
             {
-                file.AssignStarred(GetResponseState());
+                file.SetStarred(GetResponseState());
             }
 
             if (ExistsAt(path, "/trashed"))
             {
-                file.AssignTrashed(GetResponseState());
+                file.SetTrashed(GetResponseState());
             }
 
             if (ExistsAt(path, "/viewedByMe"))
@@ -2052,16 +2052,16 @@ namespace Ixvazo
         private void ReadSharedDrives()
         {
             TextBuffer path = new TextBuffer();
-            path.SetContent(GoogleDriveClient.JsonDrivesPath);
-            ApplyConfig(path.ToText());
+            path.SetText(GoogleDriveClient.JsonDrivesPath);
+            ApplyConfig(path.GetText());
             for (int count = StartTimeoutClock(), index = 0; index < count; index++)
             {
                 SharedDriveResource drive = new SharedDriveResource();
-                path.SetContent(GoogleDriveClient.JsonDrivesPath);
+                path.SetText(GoogleDriveClient.JsonDrivesPath);
                 path.Add("/[");
-                path.AddInt(index + 1);
-                path.AddChar(']');
-                ReadSharedDrive(path.ToText(), drive);
+                path.Append(index + 1);
+                path.Append(']');
+                ReadSharedDrive(path.GetText(), drive);
                 sharedDrives.Add(drive);
                 OnFileListed(drive.GetId(), drive.GetName(), drive.GetCreatedTime(), drive.IsHidden(), drive.GetCapabilities(), drive.GetRestrictions());
             }
@@ -2072,95 +2072,95 @@ namespace Ixvazo
             if (ExistsAt(path, "/capabilities"))
             {
                 TextBuffer capabilitiesPath = new TextBuffer();
-                capabilitiesPath.SetContent(path);
+                capabilitiesPath.SetText(path);
                 capabilitiesPath.Add("/capabilities");
                 int capabilities = 0;
-                if (ExistsAt(capabilitiesPath.ToText(), "/canAddChildren") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canAddChildren") && GetResponseState())
                 {
                     capabilities |= GoogleDriveClient.CapabilityCanAddChildren;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canChangeCopyRequiresWriterPermissionRestriction") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canChangeCopyRequiresWriterPermissionRestriction") && GetResponseState())
                 {
                     capabilities |= GoogleDriveClient.CapabilityCanChangeCopyRequiresWriterRestriction;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canChangeDomainUsersOnlyRestriction") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canChangeDomainUsersOnlyRestriction") && GetResponseState())
                 {
                     capabilities |= GoogleDriveClient.CapabilityCanChangeDomainUsersOnlyRestriction;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canChangeDriveBackground") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canChangeDriveBackground") && GetResponseState())
                 {
                     capabilities |= GoogleDriveClient.CapabilityCanChangeDriveBackground;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canChangeDriveMembersOnlyRestriction") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canChangeDriveMembersOnlyRestriction") && GetResponseState())
                 {
                     capabilities |= CapabilityCanChangeDriveMembersOnlyRestriction;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canComment") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canComment") && GetResponseState())
                 {
                     capabilities |= CapabilityCanComment;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canCopy") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canCopy") && GetResponseState())
                 {
                     capabilities |= CapabilityCanCopy;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canDeleteChildren") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canDeleteChildren") && GetResponseState())
                 {
                     capabilities |= CapabilityCanDeleteChildren;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canDeleteDrive") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canDeleteDrive") && GetResponseState())
                 {
                     capabilities |= CapabilityCanDeleteDrive;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canDownload") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canDownload") && GetResponseState())
                 {
                     capabilities |= CapabilityCanDownload;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canEdit") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canEdit") && GetResponseState())
                 {
                     capabilities |= CapabilityCanEdit;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canListChildren") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canListChildren") && GetResponseState())
                 {
                     capabilities |= CapabilityCanListChildren;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canManageMembers") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canManageMembers") && GetResponseState())
                 {
                     capabilities |= CapabilityCanManageMembers;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canReadRevisions") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canReadRevisions") && GetResponseState())
                 {
                     capabilities |= GoogleDriveClient.CapabilityCanReadRevisions;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canRename") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canRename") && GetResponseState())
                 {
                     capabilities |= GoogleDriveClient.CapabilityCanRename;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canRenameDrive") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canRenameDrive") && GetResponseState())
                 {
                     capabilities |= CapabilityCanRenameDrive;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canShare") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canShare") && GetResponseState())
                 {
                     capabilities |= GoogleDriveClient.CapabilityCanShare;
                 }
 
-                if (ExistsAt(capabilitiesPath.ToText(), "/canTrashChildren") && GetResponseState())
+                if (ExistsAt(capabilitiesPath.GetText(), "/canTrashChildren") && GetResponseState())
                 {
                     capabilities |= GoogleDriveClient.CapabilityCanTrashChildren;
                 }
@@ -2191,25 +2191,25 @@ namespace Ixvazo
             if (ExistsAt(path, "/restrictions"))
             {
                 TextBuffer restrictionsPath = new TextBuffer();
-                restrictionsPath.SetContent(path);
+                restrictionsPath.SetText(path);
                 restrictionsPath.Add("/restrictions");
                 int restrictions = 0;
-                if (ExistsAt(restrictionsPath.ToText(), "/adminManagedRestrictions") && GetResponseState())
+                if (ExistsAt(restrictionsPath.GetText(), "/adminManagedRestrictions") && GetResponseState())
                 {
                     restrictions |= GoogleDriveClient.RestrictionAdminManaged;
                 }
 
-                if (ExistsAt(restrictionsPath.ToText(), "/copyRequiresWriterPermission") && GetResponseState())
+                if (ExistsAt(restrictionsPath.GetText(), "/copyRequiresWriterPermission") && GetResponseState())
                 {
                     restrictions |= GoogleDriveClient.RestrictionCopyRequiresWriter;
                 }
 
-                if (ExistsAt(restrictionsPath.ToText(), "/domainUsersOnly") && GetResponseState())
+                if (ExistsAt(restrictionsPath.GetText(), "/domainUsersOnly") && GetResponseState())
                 {
                     restrictions |= GoogleDriveClient.RestrictionDomainUsersOnly;
                 }
 
-                if (ExistsAt(restrictionsPath.ToText(), "/driveMembersOnly") && GetResponseState())
+                if (ExistsAt(restrictionsPath.GetText(), "/driveMembersOnly") && GetResponseState())
                 {
                     restrictions |= GoogleDriveClient.RestrictionDriveMembersOnly;
                 }
@@ -2222,17 +2222,17 @@ namespace Ixvazo
         {
             TextBuffer range = new TextBuffer();
             TextBuffer status = new TextBuffer();
-            status.SetContent(GetStatusLine());
-            if (status.IndexOfText("308") > 0)
+            status.SetText(GetStatusLine());
+            if (status.IndexOf("308") > 0)
             {
-                range.SetContent(GetHeaderValue("Range"));
-                if (range.ByteCount() > 0)
+                range.SetText(GetHeaderValue("Range"));
+                if (range.GetLength() > 0)
                 {
-                    int dash = range.IndexOfText("-");
+                    int dash = range.IndexOf("-");
                     if (dash > 0)
                     {
-                        range.RemoveFirst(dash + 1);
-                        StartByte = range.ParseInt64() + 1;
+                        range.RemoveStart(dash + 1);
+                        StartByte = range.ToLong() + 1;
                         return 0;
                     }
                 }
@@ -2246,9 +2246,9 @@ namespace Ixvazo
             TextBuffer path = new TextBuffer();
             TextBuffer headers = new TextBuffer();
             TextBuffer savedHeaders = new TextBuffer();
-            savedHeaders.SetContent(this.GetOtherHeaders());
-            headers.SetContent(this.GetOtherHeaders());
-            if (headers.ByteCount() > 0 && !headers.HasSuffix("\r\n"))
+            savedHeaders.SetText(this.GetOtherHeaders());
+            headers.SetText(this.GetOtherHeaders());
+            if (headers.GetLength() > 0 && !headers.EndsWith("\r\n"))
             {
                 headers.Add("\r\n");
             }
@@ -2257,7 +2257,7 @@ namespace Ixvazo
             {
                 headers.Add(GoogleDriveClient.UploadContentLengthHeader);
                 headers.Add(": ");
-                headers.AddNumber(length);
+                headers.Append(length);
                 headers.Add("\r\n");
             }
 
@@ -2269,27 +2269,27 @@ namespace Ixvazo
                 headers.Add("\r\n");
             }
 
-            path.SetContent(GoogleDriveClient.UploadFilesPath);
+            path.SetText(GoogleDriveClient.UploadFilesPath);
             if (((SecurityProvider) this).GetLength(resourceId) > 0)
             {
-                path.AddChar('/');
-                path.AddUrlEncoded(resourceId);
+                path.Append('/');
+                path.AppendEncoded(resourceId);
             }
 
             this.AddResponseHeader(GoogleDriveClient.SupportsAllDrivesParam, "true");
             this.AddResponseHeader("uploadType", "resumable");
-            this.SetOtherHeaders(headers.ToText());
+            this.SetOtherHeaders(headers.GetText());
             try
             {
-                this.SendRequestInternal(path.ToText(), ((SecurityProvider) this).GetLength(resourceId) == 0 ? 2 : 7, this.SetupSession.GetOutputText(), false);
+                this.SendRequestInternal(path.GetText(), ((SecurityProvider) this).GetLength(resourceId) == 0 ? 2 : 7, this.SetupSession.GetOutputText(), false);
             }
             finally
             {
-                this.SetOtherHeaders(savedHeaders.ToText());
+                this.SetOtherHeaders(savedHeaders.GetText());
             }
 
-            resumeUrl.SetContent(this.GetHeaderValue(TransferBase.LocationHeader));
-            if (resumeUrl.ByteCount() == 0)
+            resumeUrl.SetText(this.GetHeaderValue(TransferBase.LocationHeader));
+            if (resumeUrl.GetLength() == 0)
             {
                 throw new PgpException(TransferBase.ServerError, "Failed to create upload session.");
             }
@@ -2297,7 +2297,7 @@ namespace Ixvazo
 
         private void UploadResource(string fileName, string mimeType, FileResource file, bool update)
         {
-            if (this.AllowTransferEventOnly && this.StartByte > 0L && this.resumeUrl.ByteCount() == 0)
+            if (this.AllowTransferEventOnly && this.StartByte > 0L && this.resumeUrl.GetLength() == 0)
             {
                 throw new PgpException(TransferBase.ResumeError, "ResumeURL must be set before attempting to resume an upload.");
             }
@@ -2311,9 +2311,9 @@ namespace Ixvazo
                 if (this.HasEncryptionInput())
                 {
                     this.GetTempPathFile(tempFile);
-                    this.EncryptOrDecrypt(tempFile.ToText(), true, this.uploadData, this.downloadTarget);
+                    this.EncryptOrDecrypt(tempFile.GetText(), true, this.uploadData, this.downloadTarget);
                     usesTempFile = true;
-                    length = this.GetRemoteFileSize(tempFile.ToText());
+                    length = this.GetRemoteFileSize(tempFile.GetText());
                 }
             }
 
@@ -2322,13 +2322,13 @@ namespace Ixvazo
             int savedFollowRedirects = this.GetFollowRedirects();
             try
             {
-                savedContentType.SetContent(this.GetContentType());
-                savedHeaders.SetContent(this.GetOtherHeaders());
+                savedContentType.SetText(this.GetContentType());
+                savedHeaders.SetText(this.GetOtherHeaders());
                 this.GetEncodeUrl();
                 this.verboseLogging = true;
                 if (update)
                 {
-                    WriteFileMetadata(file.Name(), length > 0 ? file.MimeType() : "", file, true);
+                    WriteFileMetadata(file.GetName(), length > 0 ? file.GetMimeType() : "", file, true);
                 }
                 else
                 {
@@ -2338,11 +2338,11 @@ namespace Ixvazo
                 if (length == 0)
                 {
                     TextBuffer path = new TextBuffer();
-                    path.SetContent(GoogleDriveClient.FilesPath);
+                    path.SetText(GoogleDriveClient.FilesPath);
                     if (update)
                     {
-                        path.AddChar('/');
-                        path.AddUrlEncoded(file.Id());
+                        path.Append('/');
+                        path.AppendEncoded(file.GetId());
                     }
                     else
                     {
@@ -2350,34 +2350,34 @@ namespace Ixvazo
                     }
 
                     this.AddResponseHeader(GoogleDriveClient.SupportsAllDrivesParam, "true");
-                    this.SendRequest(path.ToText(), update ? 7 : 2, this.SetupSession.GetOutputText());
+                    this.SendRequest(path.GetText(), update ? 7 : 2, this.SetupSession.GetOutputText());
                     return;
                 }
 
                 if (!this.AllowTransferEventOnly || this.StartByte <= 0L)
                 {
-                    this.CreateUploadSession(length, mimeType, update ? file.Id() : "");
+                    this.CreateUploadSession(length, mimeType, update ? file.GetId() : "");
                 }
 
                 this.SetContentType(mimeType);
                 if (this.AllowTransferEventOnly)
                 {
                     this.SetFollowRedirects(0);
-                    ProcessTransfer(length, uploadData, tempFile.ToText());
+                    ProcessTransfer(length, uploadData, tempFile.GetText());
                     return;
                 }
 
-                SendUploadContent(length, tempFile.ToText());
+                SendUploadContent(length, tempFile.GetText());
             }
             finally
             {
                 if (usesTempFile)
                 {
-                    this.DeleteLocalFile(tempFile.ToText());
+                    this.DeleteLocalFile(tempFile.GetText());
                 }
 
-                this.SetContentType(savedContentType.ToText());
-                this.SetOtherHeaders(savedHeaders.ToText());
+                this.SetContentType(savedContentType.GetText());
+                this.SetOtherHeaders(savedHeaders.GetText());
                 this.SetFollowRedirects(savedFollowRedirects);
                 this.verboseLogging = false;
                 ResetAfterTransfer();
@@ -2387,189 +2387,189 @@ namespace Ixvazo
         private void SetTrashed(string resourceId, bool trashed)
         {
             TextBuffer path = new TextBuffer();
-            path.SetContent(GoogleDriveClient.FilesPath);
-            path.AddChar('/');
-            path.AddUrlEncoded(resourceId);
+            path.SetText(GoogleDriveClient.FilesPath);
+            path.Append('/');
+            path.AppendEncoded(resourceId);
             AddResponseHeader(GoogleDriveClient.SupportsAllDrivesParam, "true");
             AddResponseHeader("fields", "id,trashed");
             UpdateDelayClock();
             SetupSession.WriteStartObject();
             WriteBoolean("trashed", trashed);
             SetupSession.WriteEndObject();
-            SendRequest(path.ToText(), 7, SetupSession.GetOutputText());
+            SendRequest(path.GetText(), 7, SetupSession.GetOutputText());
         }
 
         private void ResolveExportFormat(TextBuffer mimeType, TextBuffer extension)
         {
             TextBuffer format = new TextBuffer();
-            if (mimeType.EqualTo(GoogleDriveClient.DocumentMimeType))
+            if (mimeType.Equal(GoogleDriveClient.DocumentMimeType))
             {
-                format.SetContent(docsExportFormat.ToText());
-                if (format.IndexOfChar('.') == 0)
+                format.SetText(docsExportFormat.GetText());
+                if (format.IndexOf('.') == 0)
                 {
-                    format.RemoveFirst(1);
+                    format.RemoveStart(1);
                 }
 
                 int comma;
-                if ((comma = format.IndexOfChar(',')) != -1)
+                if ((comma = format.IndexOf(',')) != -1)
                 {
-                    mimeType.SetContent(format.GetTextFrom(comma + 1));
-                    format.KeepOnly(0, comma);
+                    mimeType.SetText(format.Substring(comma + 1));
+                    format.KeepRange(0, comma);
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "docx") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "docx") == 0)
                 {
-                    mimeType.SetContent("application/vnd.openxmlformats-officedocument.wordprocessingml.document");
+                    mimeType.SetText("application/vnd.openxmlformats-officedocument.wordprocessingml.document");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "epub") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "epub") == 0)
                 {
-                    mimeType.SetContent("application/epub+zip");
+                    mimeType.SetText("application/epub+zip");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "htm") == 0 || this.CompareIgnoreCase(format.ToText(), "html") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "htm") == 0 || this.CompareIgnoreCase(format.GetText(), "html") == 0)
                 {
-                    mimeType.SetContent("text/html");
+                    mimeType.SetText("text/html");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "odt") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "odt") == 0)
                 {
-                    mimeType.SetContent("application/vnd.oasis.opendocument.text");
+                    mimeType.SetText("application/vnd.oasis.opendocument.text");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "pdf") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "pdf") == 0)
                 {
-                    mimeType.SetContent("application/pdf");
+                    mimeType.SetText("application/pdf");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "rtf") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "rtf") == 0)
                 {
-                    mimeType.SetContent("application/rtf");
+                    mimeType.SetText("application/rtf");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "txt") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "txt") == 0)
                 {
-                    mimeType.SetContent("text/plain");
+                    mimeType.SetText("text/plain");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "zip") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "zip") == 0)
                 {
-                    mimeType.SetContent("application/zip");
+                    mimeType.SetText("application/zip");
                 }
                 else
                 {
                     throw new PgpException(202, "Invalid value set for DocsExportFormat setting.");
                 }
             }
-            else if (mimeType.EqualTo("application/vnd.google-apps.drawing"))
+            else if (mimeType.Equal("application/vnd.google-apps.drawing"))
             {
-                format.SetContent(this.drawingsExportFormat.ToText());
-                if (format.IndexOfChar('.') == 0)
+                format.SetText(this.drawingsExportFormat.GetText());
+                if (format.IndexOf('.') == 0)
                 {
-                    format.RemoveFirst(1);
+                    format.RemoveStart(1);
                 }
 
                 int comma;
-                if ((comma = format.IndexOfChar(',')) != -1)
+                if ((comma = format.IndexOf(',')) != -1)
                 {
-                    mimeType.SetContent(format.GetTextFrom(comma + 1));
-                    format.KeepOnly(0, comma);
+                    mimeType.SetText(format.Substring(comma + 1));
+                    format.KeepRange(0, comma);
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "jpg") == 0 || this.CompareIgnoreCase(format.ToText(), "jpeg") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "jpg") == 0 || this.CompareIgnoreCase(format.GetText(), "jpeg") == 0)
                 {
-                    mimeType.SetContent("image/jpeg");
+                    mimeType.SetText("image/jpeg");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "pdf") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "pdf") == 0)
                 {
-                    mimeType.SetContent("application/pdf");
+                    mimeType.SetText("application/pdf");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "png") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "png") == 0)
                 {
-                    mimeType.SetContent("image/png");
+                    mimeType.SetText("image/png");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "svg") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "svg") == 0)
                 {
-                    mimeType.SetContent("");
+                    mimeType.SetText("");
                 }
                 else
                 {
                     throw new PgpException(202, "Invalid value set for DrawingsExportFormat setting.");
                 }
             }
-            else if (mimeType.EqualTo(GoogleDriveClient.FormMimeType))
+            else if (mimeType.Equal(GoogleDriveClient.FormMimeType))
             {
-                mimeType.SetContent("application/zip");
-                format.SetContent("zip");
+                mimeType.SetText("application/zip");
+                format.SetText("zip");
             }
-            else if (mimeType.EqualTo("application/vnd.google-apps.script"))
+            else if (mimeType.Equal("application/vnd.google-apps.script"))
             {
-                mimeType.SetContent("application/vnd.google-apps.script+json");
-                format.SetContent("json");
+                mimeType.SetText("application/vnd.google-apps.script+json");
+                format.SetText("json");
             }
-            else if (mimeType.EqualTo("application/vnd.google-apps.spreadsheet"))
+            else if (mimeType.Equal("application/vnd.google-apps.spreadsheet"))
             {
-                format.SetContent(this.sheetsExportFormat.ToText());
-                if (format.IndexOfChar('.') == 0)
+                format.SetText(this.sheetsExportFormat.GetText());
+                if (format.IndexOf('.') == 0)
                 {
-                    format.RemoveFirst(1);
+                    format.RemoveStart(1);
                 }
 
                 int comma;
-                if ((comma = format.IndexOfChar(',')) != -1)
+                if ((comma = format.IndexOf(',')) != -1)
                 {
-                    mimeType.SetContent(format.GetTextFrom(comma + 1));
-                    format.KeepOnly(0, comma);
+                    mimeType.SetText(format.Substring(comma + 1));
+                    format.KeepRange(0, comma);
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "csv") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "csv") == 0)
                 {
-                    mimeType.SetContent("text/csv");
+                    mimeType.SetText("text/csv");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "ods") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "ods") == 0)
                 {
-                    mimeType.SetContent("application/vnd.oasis.opendocument.spreadsheet");
+                    mimeType.SetText("application/vnd.oasis.opendocument.spreadsheet");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "pdf") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "pdf") == 0)
                 {
-                    mimeType.SetContent("application/pdf");
+                    mimeType.SetText("application/pdf");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "tsv") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "tsv") == 0)
                 {
-                    mimeType.SetContent("text/tab-separated-values");
+                    mimeType.SetText("text/tab-separated-values");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "xlsx") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "xlsx") == 0)
                 {
-                    mimeType.SetContent("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
+                    mimeType.SetText("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "zip") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "zip") == 0)
                 {
-                    mimeType.SetContent("application/zip");
+                    mimeType.SetText("application/zip");
                 }
                 else
                 {
                     throw new PgpException(202, "Invalid value set for SheetsExportFormat setting.");
                 }
             }
-            else if (mimeType.EqualTo("application/vnd.google-apps.presentation"))
+            else if (mimeType.Equal("application/vnd.google-apps.presentation"))
             {
-                format.SetContent(this.slidesExportFormat.ToText());
-                if (format.IndexOfChar('.') == 0)
+                format.SetText(this.slidesExportFormat.GetText());
+                if (format.IndexOf('.') == 0)
                 {
-                    format.RemoveFirst(1);
+                    format.RemoveStart(1);
                 }
 
                 int comma;
-                if ((comma = format.IndexOfChar(',')) != -1)
+                if ((comma = format.IndexOf(',')) != -1)
                 {
-                    mimeType.SetContent(format.GetTextFrom(comma + 1));
-                    format.KeepOnly(0, comma);
+                    mimeType.SetText(format.Substring(comma + 1));
+                    format.KeepRange(0, comma);
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "odp") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "odp") == 0)
                 {
-                    mimeType.SetContent("application/vnd.oasis.opendocument.presentation");
+                    mimeType.SetText("application/vnd.oasis.opendocument.presentation");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "pdf") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "pdf") == 0)
                 {
-                    mimeType.SetContent("application/pdf");
+                    mimeType.SetText("application/pdf");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "pptx") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "pptx") == 0)
                 {
-                    mimeType.SetContent("application/vnd.openxmlformats-officedocument.presentationml.presentation");
+                    mimeType.SetText("application/vnd.openxmlformats-officedocument.presentationml.presentation");
                 }
-                else if (this.CompareIgnoreCase(format.ToText(), "txt") == 0)
+                else if (this.CompareIgnoreCase(format.GetText(), "txt") == 0)
                 {
-                    mimeType.SetContent("text/plain");
+                    mimeType.SetText("text/plain");
                 }
                 else
                 {
@@ -2578,14 +2578,14 @@ namespace Ixvazo
             }
             else
             {
-                mimeType.ClearContent();
-                extension.ClearContent();
+                mimeType.Clear();
+                extension.Clear();
             }
 
-            if (format.ByteCount() > 0)
+            if (format.GetLength() > 0)
             {
-                extension.SetContent(".");
-                extension.Add(format.ToText());
+                extension.SetText(".");
+                extension.Add(format.GetText());
             }
         }
 
@@ -2593,7 +2593,7 @@ namespace Ixvazo
         {
             this.SetContentRangeHeaders(length, 0L, length - 1L, length);
             bool inMemory = this.TryDeleteRemote(tempFile);
-            if (inMemory && this.uploadData.ByteCount() == 0)
+            if (inMemory && this.uploadData.GetLength() == 0)
             {
                 return;
             }
@@ -2604,11 +2604,11 @@ namespace Ixvazo
                 this.absoluteUrlRequest = true;
                 if (inMemory)
                 {
-                    SendBytes(this.resumeUrl.ToText(), 5, this.uploadData.GetBytes(), this.uploadData.ByteCount(), true);
+                    SendBytes(this.resumeUrl.GetText(), 5, this.uploadData.GetBytes(), this.uploadData.GetLength(), true);
                     return;
                 }
 
-                this.SendRequest(resumeUrl.ToText(), 5, "");
+                this.SendRequest(resumeUrl.GetText(), 5, "");
             }
             finally
             {
@@ -2619,10 +2619,10 @@ namespace Ixvazo
         protected internal override void OnChunkTransferred(ByteBuffer3 chunk, long total)
         {
             this.absoluteUrlRequest = true;
-            this.SetContentRangeHeaders(chunk.ByteCount(), this.StartByte, this.StartByte + chunk.ByteCount() - 1L, total);
+            this.SetContentRangeHeaders(chunk.GetLength(), this.StartByte, this.StartByte + chunk.GetLength() - 1L, total);
             try
             {
-                this.SendBytes(this.resumeUrl.ToText(), 5, chunk.GetBytes(), chunk.ByteCount(), true);
+                this.SendBytes(this.resumeUrl.GetText(), 5, chunk.GetBytes(), chunk.GetLength(), true);
                 this.StartByte = total;
             }
             catch (PgpException)
@@ -2638,16 +2638,16 @@ namespace Ixvazo
         private void SetContentRangeHeaders(long contentLength, long first, long last, long total)
         {
             TextBuffer headers = new TextBuffer();
-            headers.SetContent("Content-Length: ");
-            headers.AddNumber(contentLength);
+            headers.SetText("Content-Length: ");
+            headers.Append(contentLength);
             headers.Add("\r\nContent-Range: bytes ");
-            headers.AddNumber(first);
-            headers.AddChar('-');
-            headers.AddNumber(last);
-            headers.AddChar('/');
-            headers.AddNumber(total);
+            headers.Append(first);
+            headers.Append('-');
+            headers.Append(last);
+            headers.Append('/');
+            headers.Append(total);
             headers.Add("\r\n");
-            this.SetOtherHeaders(headers.ToText());
+            this.SetOtherHeaders(headers.GetText());
         }
 
         private void MergeQueryClauses()
@@ -2658,23 +2658,23 @@ namespace Ixvazo
                 SortKey parameter = (SortKey) this.ResponseHeaders.Get(index);
                 if (((SecurityProvider) this).CompareOrdinal(parameter.GetKeyPart(), GoogleDriveClient.QueryParam) == 0)
                 {
-                    if (query.ByteCount() > 0)
+                    if (query.GetLength() > 0)
                     {
                         query.Add(" and ");
                     }
 
-                    query.AddChar('(');
+                    query.Append('(');
                     query.Add(parameter.GetValuePart());
-                    query.AddChar(')');
+                    query.Append(')');
                     this.ResponseHeaders.RemoveIndex(index);
                 }
             }
 
             int queryIndex = -1;
-            if (query.ByteCount() > 0)
+            if (query.GetLength() > 0)
             {
                 queryIndex = this.ResponseHeaders.GetCount();
-                this.AddResponseHeader(GoogleDriveClient.QueryParam, query.ToText());
+                this.AddResponseHeader(GoogleDriveClient.QueryParam, query.GetText());
             }
 
             for (int index = 0; index < this.extraQueryClauses.GetCount(); index++)
@@ -2691,12 +2691,12 @@ namespace Ixvazo
 
                         SortKey existing = (SortKey) this.ResponseHeaders.Get(queryIndex);
                         TextBuffer merged = new TextBuffer();
-                        merged.AddChar('(');
+                        merged.Append('(');
                         merged.Add(existing.GetValuePart());
                         merged.Add(") and (");
                         merged.Add(clause.GetValuePart());
-                        merged.AddChar(')');
-                        existing.SetValuePart(merged.ToText());
+                        merged.Append(')');
+                        existing.SetValuePart(merged.GetText());
                         continue;
                     }
 
@@ -2711,35 +2711,35 @@ namespace Ixvazo
         {
             if (!this.absoluteUrlRequest)
             {
-                url.SetContent(this.hostName.ToText());
-                if (url.HasSuffix("/"))
+                url.SetText(this.hostName.GetText());
+                if (url.EndsWith("/"))
                 {
-                    url.KeepOnly(0, url.ByteCount() - 1);
+                    url.KeepRange(0, url.GetLength() - 1);
                 }
             }
             else
             {
-                url.ClearContent();
+                url.Clear();
             }
 
             url.Add(path);
-            url.TrimWhiteSpace();
+            url.Trim();
             this.MergeQueryClauses();
-            int queryStart = url.IndexOfChar('?');
+            int queryStart = url.IndexOf('?');
             if (queryStart > -1)
             {
                 ValueStack pairs = new ValueStack();
-                this.ParseValues(url.GetTextFrom(queryStart + 1), "&", pairs);
-                url.KeepOnly(0, queryStart);
+                this.ParseValues(url.Substring(queryStart + 1), "&", pairs);
+                url.KeepRange(0, queryStart);
                 TextBuffer name = new TextBuffer();
                 TextBuffer value = new TextBuffer();
                 for (int index = 0; index < pairs.Count(); index++)
                 {
-                    name.SetContent(pairs.ItemAsText(index));
-                    int separator = name.IndexOfChar('=');
+                    name.SetText(pairs.ItemAsText(index));
+                    int separator = name.IndexOf('=');
                     if (separator < 0)
                     {
-                        value.ClearContent();
+                        value.Clear();
                     }
                     else
                     {
@@ -2748,21 +2748,21 @@ namespace Ixvazo
                             continue;
                         }
 
-                        value.SetContent(name.GetTextFrom(separator + 1));
-                        name.KeepOnly(0, separator);
+                        value.SetText(name.Substring(separator + 1));
+                        name.KeepRange(0, separator);
                     }
 
-                    this.AddResponseHeader(name.ToText(), value.ToText());
+                    this.AddResponseHeader(name.GetText(), value.GetText());
                 }
             }
 
             for (int index = 0; index < this.ResponseHeaders.GetCount(); index++)
             {
                 SortKey parameter = (SortKey) this.ResponseHeaders.Get(index);
-                url.AddChar(index > 0 ? '&' : '?');
-                url.AddUrlEncoded(parameter.GetKeyPart());
-                url.AddChar('=');
-                url.AddUrlEncoded(parameter.GetValuePart());
+                url.Append(index > 0 ? '&' : '?');
+                url.AppendEncoded(parameter.GetKeyPart());
+                url.Append('=');
+                url.AppendEncoded(parameter.GetValuePart());
             }
         }
 
@@ -2777,7 +2777,7 @@ namespace Ixvazo
             try
             {
                 this.BuildRequestUrl(path, url);
-                base.SetUrl(url.ToText());
+                base.SetUrl(url.GetText());
                 this.SetPostDataRange(data, 0, length);
                 this.ExecuteRequest(action, flag);
             }
@@ -2808,22 +2808,22 @@ namespace Ixvazo
             this.GetPostDataAfterNegotiate();
             try
             {
-                this.Session.SetInputText(body.ToText());
+                this.Session.SetInputText(body.GetText());
                 this.Session.ProcessInput();
                 this.Session.SetFilterPath("/json/error/message");
-                message.SetContent(this.Session.GetErrorMessage());
+                message.SetText(this.Session.GetErrorMessage());
             }
             catch (System.Exception)
             {
-                message.SetContent("Unable to parse the response error from the received data.");
+                message.SetText("Unable to parse the response error from the received data.");
             }
 
-            if (message.ContainsText("Invalid Credentials") || message.ContainsText("Login Required"))
+            if (message.Contains("Invalid Credentials") || message.Contains("Login Required"))
             {
-                throw new PgpException(603, message.ToText());
+                throw new PgpException(603, message.GetText());
             }
 
-            throw new PgpException(TransferBase.ServerError, message.ToText());
+            throw new PgpException(TransferBase.ServerError, message.GetText());
         }
 
         public void OnSessionOpened(string fileId, string time, bool removed, string driveId, int changeType)

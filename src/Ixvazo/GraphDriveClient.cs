@@ -333,37 +333,37 @@ namespace Ixvazo {
         if (property.IsValueless()) {
           return clientCreatedTime.GetText();
         }
-        clientCreatedTime.SetText(property.GetValue());
+        clientCreatedTime.SetText(property.GetRawValue());
       } else if (property.IsNamed("ClientModifiedTime")) {
         if (property.IsValueless()) {
           return clientModifiedTime.GetText();
         }
-        clientModifiedTime.SetText(property.GetValue());
+        clientModifiedTime.SetText(property.GetRawValue());
       } else if (property.IsNamed("CopyStatusUrl")) {
         if (property.IsValueless()) {
           return copyStatusUrl.GetText();
         }
-        copyStatusUrl.SetText(property.GetValue());
+        copyStatusUrl.SetText(property.GetRawValue());
       } else if (property.IsNamed("CopyToDrive")) {
         if (property.IsValueless()) {
           return copyToDrive.GetText();
         }
-        copyToDrive.SetText(property.GetValue());
+        copyToDrive.SetText(property.GetRawValue());
       } else if (property.IsNamed("CreateLinkScope")) {
         if (property.IsValueless()) {
           return GetCharsetModeValue();
         }
-        SetEncryptionIV(property.GetValue());
+        SetEncryptionIV(property.GetRawValue());
       } else if (property.IsNamed("Endpoint")) {
         if (property.IsValueless()) {
           return UpdateDelayClock();
         }
-        SetEndpoint(property.GetValue());
+        SetEndpoint(property.GetRawValue());
       } else if (property.IsNamed("GroupId")) {
         if (property.IsValueless()) {
           return groupId.GetText();
         }
-        groupId.SetText(property.GetValue());
+        groupId.SetText(property.GetRawValue());
       } else if (property.IsNamed("ListDrivesScope")) {
         if (property.IsValueless()) {
           return GetPostDataAfterNegotiate().ToString();
@@ -383,7 +383,7 @@ namespace Ixvazo {
         if (property.IsValueless()) {
           return relativePath.GetText();
         }
-        relativePath.SetText(property.GetValue());
+        relativePath.SetText(property.GetRawValue());
       } else if (property.IsNamed("RenameIfExists")) {
         if (property.IsValueless()) {
           return IsRenameIfExists() ? "True" : "False";
@@ -407,7 +407,7 @@ namespace Ixvazo {
         if (property.IsValueless()) {
           return siteId.GetText();
         }
-        siteId.SetText(property.GetValue());
+        siteId.SetText(property.GetRawValue());
       } else if (property.IsNamed("SubSites") && property.IsValueless()) {
         TextBuffer subSites = new TextBuffer();
         ListSubSites(subSites);
@@ -416,7 +416,7 @@ namespace Ixvazo {
         if (property.IsValueless()) {
           return uploadExpDate.GetText();
         }
-        uploadExpDate.SetText(property.GetValue());
+        uploadExpDate.SetText(property.GetRawValue());
       } else if (property.IsNamed("UsersGroups") && property.IsValueless()) {
         TextBuffer groups = new TextBuffer();
         ListUserGroups(groups);

@@ -13,25 +13,25 @@ internal abstract class HmacBase : KeyedHashAlgorithm {
 
 	public static HashAlgorithm Create (string c)
         {
-		if (StringHelper.EqualsIgnoringCase (c, "HMACSHA1")) {
+		if (StringHelper.EqualsIgnoreCase (c, "HMACSHA1")) {
 			return new HmacSha1 ();
 			}
-        if (StringHelper.EqualsIgnoringCase (c, "HMACMD5")) {
+        if (StringHelper.EqualsIgnoreCase (c, "HMACMD5")) {
             return new HmacMd5 ();
             }
-        if (StringHelper.EqualsIgnoringCase (c, "HMACSHA224")) {
+        if (StringHelper.EqualsIgnoreCase (c, "HMACSHA224")) {
 			return new HmacSha224 ();
 			}
-		if (StringHelper.EqualsIgnoringCase (c, "HMACSHA256")) {
+		if (StringHelper.EqualsIgnoreCase (c, "HMACSHA256")) {
 			return new HmacSha256 ();
 			}
-		if (StringHelper.EqualsIgnoringCase (c, "HMACSHA384")) {
+		if (StringHelper.EqualsIgnoreCase (c, "HMACSHA384")) {
 			return new HmacSha384 ();
 			}
-		if (StringHelper.EqualsIgnoringCase (c, "HMACSHA512")) {
+		if (StringHelper.EqualsIgnoreCase (c, "HMACSHA512")) {
 			return new HmacSha512 ();
 			}
-		if (StringHelper.EqualsIgnoringCase (c, "HMACRIPEMD160")) {
+		if (StringHelper.EqualsIgnoreCase (c, "HMACRIPEMD160")) {
 			return new HmacRipemd160 ();
 			}
 		throw new CryptoException2 ("Keyed hash algorithm " + c + " is not supported.");
@@ -77,25 +77,25 @@ internal abstract class HmacBase : KeyedHashAlgorithm {
 	/// </summary>
 	public void SetBlockSize (string c)
         {
-        if (StringHelper.EqualsIgnoringCase (c, "SHA1")) {
+        if (StringHelper.EqualsIgnoreCase (c, "SHA1")) {
 			this.blockSize = 64;
 			}
-		else if (StringHelper.EqualsIgnoringCase (c, "SHA224")) {
+		else if (StringHelper.EqualsIgnoreCase (c, "SHA224")) {
 			this.blockSize = 64;
 			}
-		else if (StringHelper.EqualsIgnoringCase (c, "SHA256")) {
+		else if (StringHelper.EqualsIgnoreCase (c, "SHA256")) {
 			this.blockSize = 64;
 			}
-		else if (StringHelper.EqualsIgnoringCase (c, "SHA384")) {
+		else if (StringHelper.EqualsIgnoreCase (c, "SHA384")) {
 			this.blockSize = 128;
 			}
-		else if (StringHelper.EqualsIgnoringCase (c, "SHA512")) {
+		else if (StringHelper.EqualsIgnoreCase (c, "SHA512")) {
 			this.blockSize = 128;
 			}
-		else if (StringHelper.EqualsIgnoringCase (c, "MD5")) {
+		else if (StringHelper.EqualsIgnoreCase (c, "MD5")) {
 			this.blockSize = 64;
 			}
-		else if (StringHelper.EqualsIgnoringCase (c, "RIPEMD160")) {
+		else if (StringHelper.EqualsIgnoreCase (c, "RIPEMD160")) {
 			this.blockSize = 64;
 			}
 		else {

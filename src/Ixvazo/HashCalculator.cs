@@ -63,12 +63,12 @@ namespace Ixvazo
 
 		public string GetFilePath()
 		{
-			return inputFile.ToText();
+			return inputFile.GetText();
 		}
 
 		public void SetFilePath(string path)
 		{
-			inputFile.SetContent(path);
+			inputFile.SetText(path);
 		}
 
 		public new byte[] GetSyncLock()
@@ -79,7 +79,7 @@ namespace Ixvazo
 		/// <summary>Sets the input bytes to hash.</summary>
 		public void SetHashValue(byte[] data)
 		{
-			inputBytes.SetContent(data);
+			inputBytes.SetData(data);
 		}
 
 		public new byte[] IsLegacyPlatformSecurity()
@@ -90,7 +90,7 @@ namespace Ixvazo
 		/// <summary>Sets the HMAC key (ignored by the plain hashes).</summary>
 		public void SetKey(byte[] value)
 		{
-			key.SetContent(value);
+			key.SetData(value);
 		}
 
 		public void SetInputSource(ByteStream2 source)
@@ -100,7 +100,7 @@ namespace Ixvazo
 
 		public byte[] GetFinalResult()
 		{
-			return result.ToByteArray();
+			return result.GetBytes();
 		}
 
 		public void ResetHash()
@@ -109,10 +109,10 @@ namespace Ixvazo
 			rawOutput = true;
 			closeInputStreamAfterProcessing = true;
 			dataSource = null;
-			inputFile.ClearContent();
-			inputBytes.ClearContent();
-			key.ClearContent();
-			result.ClearContent();
+			inputFile.Clear();
+			inputBytes.Clear();
+			key.Clear();
+			result.Clear();
 			running = null;
 		}
 
@@ -144,7 +144,7 @@ namespace Ixvazo
 			{
 				if (source == null)
 				{
-					source = inputFile.ByteCount() > 0 ? new FileInputStream(inputFile.ToText()) : new ByteArrayDataSource(inputBytes.GetBytes());
+					source = inputFile.GetLength() > 0 ? new FileInputStream(inputFile.GetText()) : new ByteArrayDataSource(inputBytes.GetBytes());
 				}
 				try
 				{
@@ -165,11 +165,11 @@ namespace Ixvazo
 			}
 			catch (IOException ex)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetMessage(ex));
 			}
 			catch (CryptoException2 e)
 			{
-				throw new PgpException(106, PgpException.GetExceptionMessage(e));
+				throw new PgpException(106, PgpException.GetMessage(e));
 			}
 			finally
 			{
@@ -210,11 +210,11 @@ namespace Ixvazo
 				running.TransformFinalBlock(data, 0, data.Length);
 				SetResult(running.Hash);
 				running = null;
-				return result.ToByteArray();
+				return result.GetBytes();
 			}
 			catch (CryptoException2 e)
 			{
-				throw new PgpException(106, PgpException.GetExceptionMessage(e));
+				throw new PgpException(106, PgpException.GetMessage(e));
 			}
 		}
 
@@ -237,13 +237,13 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 e)
 			{
-				throw new PgpException(106, PgpException.GetExceptionMessage(e));
+				throw new PgpException(106, PgpException.GetMessage(e));
 			}
 		}
 
 		private void SetResult(byte[] digest)
 		{
-			result.SetContent(rawOutput ? StringHelper.EncodeByCode(StringHelper.CodeHex, digest, false) : digest);
+			result.SetBytes(rawOutput ? StringHelper.EncodeByCode(StringHelper.CodeHex, digest, false) : digest);
 		}
 
 		private void ReportBytes(long count)

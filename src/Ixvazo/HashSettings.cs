@@ -50,23 +50,23 @@ namespace Ixvazo
 			this.algorithmIndex = 0;
 			this.sizeBytes = 0L;
 			this.priority = 0;
-			this.name.ClearContent();
-			this.value.ClearContent();
-			this.salt.ClearContent();
-			this.label.ClearContent();
-			this.key.ClearContent();
-			this.tag.ClearContent();
-			this.notes.ClearContent();
-			this.path.ClearContent();
-			this.source.ClearContent();
-			this.digest.ClearContent();
-			this.prefix.ClearContent();
-			this.suffix.ClearContent();
-			this.checksumText.ClearContent();
-			this.hash.ClearContent();
-			this.primary.ClearContent();
-			this.secondary.ClearContent();
-			this.tertiary.ClearContent();
+			this.name.Clear();
+			this.value.Clear();
+			this.salt.Clear();
+			this.label.Clear();
+			this.key.Clear();
+			this.tag.Clear();
+			this.notes.Clear();
+			this.path.Clear();
+			this.source.Clear();
+			this.digest.Clear();
+			this.prefix.Clear();
+			this.suffix.Clear();
+			this.checksumText.Clear();
+			this.hash.Clear();
+			this.primary.Clear();
+			this.secondary.Clear();
+			this.tertiary.Clear();
 		}
 		public int GetVersion()
 		{
@@ -78,35 +78,35 @@ namespace Ixvazo
 		}
 		public string GetName()
 		{
-			return this.name.ToText();
+			return this.name.GetText();
 		}
 		public void SetName(string b)
 		{
-			this.name.SetContent(b);
+			this.name.SetText(b);
 		}
 		public string GetValue()
 		{
-			return this.value.ToText();
+			return this.value.GetText();
 		}
 		public void SetValue(string b)
 		{
-			this.value.SetContent(b);
+			this.value.SetText(b);
 		}
 		public string GetSalt()
 		{
-			return this.salt.ToText();
+			return this.salt.GetText();
 		}
 		public void SetSalt(string b)
 		{
-			this.salt.SetContent(b);
+			this.salt.SetText(b);
 		}
 		public string GetLabel()
 		{
-			return this.label.ToText();
+			return this.label.GetText();
 		}
 		public void SetLabel(string b)
 		{
-			this.label.SetContent(b);
+			this.label.SetText(b);
 		}
 		public bool IsEnabled()
 		{
@@ -118,27 +118,27 @@ namespace Ixvazo
 		}
 		public string GetKey()
 		{
-			return this.key.ToText();
+			return this.key.GetText();
 		}
 		public void SetKey(string b)
 		{
-			this.key.SetContent(b);
+			this.key.SetText(b);
 		}
 		public string GetTag()
 		{
-			return this.tag.ToText();
+			return this.tag.GetText();
 		}
 		public void SetTag(string b)
 		{
-			this.tag.SetContent(b);
+			this.tag.SetText(b);
 		}
 		public string GetNotes()
 		{
-			return this.notes.ToText();
+			return this.notes.GetText();
 		}
 		public void SetNotes(string b)
 		{
-			this.notes.SetContent(b);
+			this.notes.SetText(b);
 		}
 		/// <summary>
 		/// Index 0 returns primary, 1 returns salt and 2 returns secondary. The empty string is
@@ -150,11 +150,11 @@ namespace Ixvazo
 			switch (this.algorithmIndex)
 			{
 			case 0:
-				return this.primary.ToText();
+				return this.primary.GetText();
 			case 1:
-				return this.salt.ToText();
+				return this.salt.GetText();
 			case 2:
-				return this.secondary.ToText();
+				return this.secondary.GetText();
 			default:
 				return "";
 			}
@@ -175,75 +175,75 @@ namespace Ixvazo
 		}
 		public string GetPath()
 		{
-			return this.path.ToText();
+			return this.path.GetText();
 		}
 		public void SetPath(string b)
 		{
-			this.path.SetContent(b);
+			this.path.SetText(b);
 		}
 		public string GetSource()
 		{
-			return this.source.ToText();
+			return this.source.GetText();
 		}
 		public void SetSource(string b)
 		{
-			this.source.SetContent(b);
+			this.source.SetText(b);
 		}
 		public string GetDigest()
 		{
-			return this.digest.ToText();
+			return this.digest.GetText();
 		}
 		public void SetDigest(string b)
 		{
-			this.digest.SetContent(b);
+			this.digest.SetText(b);
 		}
 		public string GetPrefix()
 		{
-			return this.prefix.ToText();
+			return this.prefix.GetText();
 		}
 		public void SetPrefix(string b)
 		{
-			this.prefix.SetContent(b);
+			this.prefix.SetText(b);
 		}
 		public string GetSuffix()
 		{
-			return this.suffix.ToText();
+			return this.suffix.GetText();
 		}
 		public void SetSuffix(string b)
 		{
-			this.suffix.SetContent(b);
+			this.suffix.SetText(b);
 		}
 		public string GetChecksumText()
 		{
-			return this.checksumText.ToText();
+			return this.checksumText.GetText();
 		}
 		public void SetChecksumText(string b)
 		{
-			this.checksumText.SetContent(b);
+			this.checksumText.SetText(b);
 		}
 		public string GetHash()
 		{
-			return this.hash.ToText();
+			return this.hash.GetText();
 		}
 		public void SetHash(string b)
 		{
-			this.hash.SetContent(b);
+			this.hash.SetText(b);
 		}
 		public string GetPrimary()
 		{
-			return this.primary.ToText();
+			return this.primary.GetText();
 		}
 		public void SetPrimary(string b)
 		{
-			this.primary.SetContent(b);
+			this.primary.SetText(b);
 		}
 		public string GetSecondary()
 		{
-			return this.secondary.ToText();
+			return this.secondary.GetText();
 		}
 		public void SetSecondary(string b)
 		{
-			this.secondary.SetContent(b);
+			this.secondary.SetText(b);
 		}
 		public long GetSizeBytes()
 		{
@@ -263,11 +263,11 @@ namespace Ixvazo
 		}
 		public string GetTertiary()
 		{
-			return this.tertiary.ToText();
+			return this.tertiary.GetText();
 		}
 		public void SetTertiary(string b)
 		{
-			this.tertiary.SetContent(b);
+			this.tertiary.SetText(b);
 		}
 		/// <summary>
 		/// This is a shallow copy, so the clone shares its TextBuffer objects with the original.

@@ -401,7 +401,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				byte[] bytes = StringHelper.CopyBytes(aBytes, nOffset, nByteCount);
+				byte[] bytes = StringHelper.CopyRange(aBytes, nOffset, nByteCount);
 				m_impl.SetHashValue(bytes);
 			}
 			catch (PgpException e)
@@ -414,7 +414,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				m_impl.SetHashValue(TextEncoder.Encode(value, m_impl.GetEncodingName()));
+				m_impl.SetHashValue(TextEncoder.GetBytes(value, m_impl.GetEncodingName()));
 			}
 			catch (PgpException e)
 			{
@@ -447,7 +447,7 @@ namespace Ixvazo
 			{
 				// Only nByteCount bytes from nOffset are forwarded. For example, offset 0 with
 				// count 4 passes the first four bytes.
-				byte[] bytes = StringHelper.CopyBytes(aBytes, nOffset, nByteCount);
+				byte[] bytes = StringHelper.CopyRange(aBytes, nOffset, nByteCount);
 				m_impl.SetKey(bytes);
 			}
 			catch (PgpException e)
@@ -462,7 +462,7 @@ namespace Ixvazo
 			{
 				// The text is encoded with the implementation's encoding name at the time of this
 				// call.
-				m_impl.SetKey(TextEncoder.Encode(value, m_impl.GetEncodingName()));
+				m_impl.SetKey(TextEncoder.GetBytes(value, m_impl.GetEncodingName()));
 			}
 			catch (PgpException e)
 			{

@@ -126,7 +126,7 @@ namespace Ixvazo {
 			int a;
 	
 			if(value == null || value.Length == 0 || IsWhitespace(value[0])) {
-				return StringHelper.SubstringStartingAt(value, 0);
+				return StringHelper.Substring(value, 0);
 			}
 			a = value.IndexOf(": ", StringComparison.Ordinal);
 			if(a != -1) {    // there is normal whitespace after :
@@ -193,7 +193,7 @@ namespace Ixvazo {
 						rawHeader += rawData.Substring(start);
 						break;
 					}
-					rawHeader += StringHelper.SubstringBetween(rawData, a, pos);
+					rawHeader += StringHelper.Substring(rawData, a, pos);
 					a = pos + 2;
 					if(a == rawData.Length || !IsWhitespace(rawData[a])) {
 						break;
@@ -231,7 +231,7 @@ namespace Ixvazo {
 				value = rawHeader.Substring(i).Trim();
 
 				if(name.Length == 0 && nameValues.GetCount() > 0) {
-					((TextAccumulator)nameValues.LastElement()).AppendWord(value);
+					((TextAccumulator)nameValues.GetLast()).AppendWord(value);
 				} else {
 					nameValues.AddItem(new TextAccumulator(name, value));
 				}
@@ -359,7 +359,7 @@ namespace Ixvazo {
 					unfolded += headers.Substring(p);
 					p = headers.Length;
 				} else {
-					unfolded += StringHelper.SubstringBetween(headers, p, q);
+					unfolded += StringHelper.Substring(headers, p, q);
 					p = q + 2;
 					// check for a space or tab
 					if(p < headers.Length && !IsWhitespace(headers[p])) {

@@ -20,8 +20,8 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public HeaderEntry(System.String theName,System.String theValue)
 		{
-			name.SetContent(theName);
-			value.SetContent(theValue);
+			name.SetText(theName);
+			value.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -30,7 +30,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetName()
 		{
-			return name.ToText();
+			return name.GetText();
 		}
 		
 		/// <summary>
@@ -39,7 +39,7 @@ namespace Ixvazo
 		/// <param name="theName">The string.</param>
 		public void SetName(System.String theName)
 		{
-			name.SetContent(theName);
+			name.SetText(theName);
 		}
 		
 		/// <summary>
@@ -48,7 +48,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetValue()
 		{
-			return value.ToText();
+			return value.GetText();
 		}
 		
 		/// <summary>
@@ -57,7 +57,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetValue(System.String theValue)
 		{
-			value.SetContent(theValue);
+			value.SetText(theValue);
 		}
 		
 		/// <summary>

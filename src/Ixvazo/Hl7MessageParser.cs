@@ -270,7 +270,7 @@ namespace Ixvazo
 				throw new PgpException(1102, "Invalid segment: Missing elements in MSH or MSH too short.");
 			}
 			var delimiters = new DelimiterSet();
-			delimiters.CopyFrom(this.CurrentDelimiters());
+			delimiters.CopyFrom(this.GetDelimiters());
 			delimiters.SetSegmentTerminator('\r');
 			// HL7 headers declare their own delimiters: the char after the three-letter tag is the
 			// field separator, and the next four are the encoding chars.
@@ -279,7 +279,7 @@ namespace Ixvazo
 			delimiters.SetRepetitionSeparator(text[5]);
 			delimiters.SetReleaseCharacter(text[6]);
 			delimiters.SetComponentSeparator(text[7]);
-			var tag = StringHelper.SubstringBetween(text, 0, 3);
+			var tag = StringHelper.Substring(text, 0, 3);
 			// Only the first header of the input is kept; IsFileMessage relies on it.
 			if (firstTag.Length <= 0)
 			{
@@ -294,7 +294,7 @@ namespace Ixvazo
 			tag += delimiters.GetElementSeparator();
 			// The rest of the text from index 8, the first field after the encoding chars,
 			// follows.
-			tag += StringHelper.SubstringStartingAt(text, 8);
+			tag += StringHelper.Substring(text, 8);
 			headerParser.ProcessText(source, tag);
 			// Flush ends the last pending value so the final field is in the segment.
 			headerParser.Flush();

@@ -111,7 +111,7 @@ namespace Ixvazo
 			if (culture == null)
 			{
 				// With no culture the comparison is delegated to StringHelper.EqualsIgnoringCase.
-				return StringHelper.EqualsIgnoringCase(first, second);
+				return StringHelper.EqualsIgnoreCase(first, second);
 			}
 			return (culture.CompareInfo.Compare(first, second, System.Globalization.CompareOptions.IgnoreCase) == 0);
 		}
@@ -332,14 +332,14 @@ namespace Ixvazo
 				if (text[index] == delimiter)
 				{
 					// Adjacent delimiters give empty tokens: "a||b" splits into "a", "", "b".
-					parts.Add(StringHelper.SubstringBetween(text, start, index));
+					parts.Add(StringHelper.Substring(text, start, index));
 					start = index + 1;
 				}
 			}
 			// A trailing delimiter adds no final empty token: "a|b|" gives two tokens.
 			if (start < length)
 			{
-				parts.Add(StringHelper.SubstringBetween(text, start, length));
+				parts.Add(StringHelper.Substring(text, start, length));
 			}
 			return (string[]) parts.ToArray(typeof(string));
 		}
@@ -417,7 +417,7 @@ namespace Ixvazo
 			int count = 0;
 			var name = key;
 			// The table maps each key to the next counter to use for it.
-			object stored = DictionaryHelper.GetValue(contents, key);
+			object stored = DictionaryHelper.Get(contents, key);
 			if (stored != null)
 			{
 				count = (int) stored;
@@ -455,7 +455,7 @@ namespace Ixvazo
 		public static string ReadAllText(string path)
 		{
 			var file = new FilePath(path);
-			return file.DirectoryName();
+			return file.GetParent();
 		}
 		
 		/// <summary>
@@ -718,7 +718,7 @@ namespace Ixvazo
 		public static bool HasValidContent(string path)
 		{
 			var file = new FilePath(path);
-			return file.PathExists();
+			return file.Exists();
 		}
 		
 		/// <summary>
@@ -751,13 +751,13 @@ namespace Ixvazo
 			var position = 0;
 			// Passes repeat until one removes nothing, so mixed runs like "\r\n \t" are all
 			// skipped.
-			while (position != buffer.ByteCount())
+			while (position != buffer.GetLength())
 			{
-				position = buffer.ByteCount();
-				buffer.RemoveTrailing(' ');
-				buffer.RemoveTrailing('\t');
-				buffer.RemoveTrailing('\r');
-				buffer.RemoveTrailing('\n');
+				position = buffer.GetLength();
+				buffer.TrimEnd(' ');
+				buffer.TrimEnd('\t');
+				buffer.TrimEnd('\r');
+				buffer.TrimEnd('\n');
 			}
 		}
 		
@@ -817,7 +817,7 @@ namespace Ixvazo
 			{
 				// Any failure is rethrown as code 1000; the finally below still closes both
 				// streams.
-				throw new PgpException(1000, PgpException.GetExceptionMessage(exception));
+				throw new PgpException(1000, PgpException.GetMessage(exception));
 			}
 			finally
 			{
@@ -861,14 +861,14 @@ namespace Ixvazo
 				output = new FileOutputStream(fileName);
 				// The header line and its CRLF are written only when StringHelper.IsEmptyOrNull
 				// does not hold for the header.
-				if (!(StringHelper.IsEmptyOrNull(header)))
+				if (!(StringHelper.IsEmpty(header)))
 				{
-					output.WriteBytes(StringHelper.GetLatin1Bytes(header));
+					output.WriteBytes(StringHelper.GetBytes(header));
 					output.WriteBytes(PlatformInfo.CrLfBytes);
 				}
 				// The length is the byte count of content, not a char count; a blank line then
 				// separates it from the body.
-				output.WriteBytes(StringHelper.GetLatin1Bytes("Content-Length: " + content.Length));
+				output.WriteBytes(StringHelper.GetBytes("Content-Length: " + content.Length));
 				output.WriteBytes(PlatformInfo.DoubleCrLfBytes);
 				// Empty content writes only the header lines.
 				if (content.Length > 0)

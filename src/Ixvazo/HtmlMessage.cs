@@ -119,7 +119,7 @@ namespace Ixvazo
 		}
 		public void ApplyConfig(string n)
 		{
-			tempFilePath = StringHelper.EmptyIfNull(n);
+			tempFilePath = StringHelper.NormalizePath(n);
 		}
 		public string GetSynchronizeEvents()
 		{
@@ -148,7 +148,7 @@ namespace Ixvazo
 			{
 				if (ShouldUseTempFile())
 				{
-					TempFile = FilePath.TempPathIn(tempFilePath);
+					TempFile = FilePath.CreateTempFile(tempFilePath);
 					try
 					{
 						n = new BufferedStream(new FileOutputStream(TempFile));
@@ -167,7 +167,7 @@ namespace Ixvazo
 				int ac = 1 + images.GetCount() + attachments.GetCount() + linkedFiles.GetCount();
 				if (ac == 1 && htmlText.Length == 0)
 				{
-					base.SetMessageText(plainText.GetString());
+					base.SetMessageText(plainText.ToText());
 					SetExtraHeadersRaw(GetExtraHeaders());
 				}
 				else
@@ -185,10 +185,10 @@ namespace Ixvazo
 						aa.GetParts().Add(new MimePart2());
 						aa.SetCharsetMode(((SecurityProvider)this).GetCharsetModeValue());
 						aa.SetContentType("multipart/alternative");
-						aa.SetPartRawBytes(IdleAction, Configuration.EncodeString(plainText.GetString()));
+						aa.SetPartRawBytes(IdleAction, Configuration.GetBytes(plainText.ToText()));
 						aa.SetPartContentType(IdleAction, "text/plain");
 						aa.SetPartEncodingCode(IdleAction, messageTextEncoding);
-						aa.SetPartRawBytes(SendAction, Configuration.EncodeString(htmlText.GetString()));
+						aa.SetPartRawBytes(SendAction, Configuration.GetBytes(htmlText.ToText()));
 						aa.SetPartEncodingCode(SendAction, messageTextEncoding);
 						aa.SetPartContentType(SendAction, "text/html");
 						string af = Configuration.GetCharset();
@@ -211,7 +211,7 @@ namespace Ixvazo
 							base.SetMessageText("\r\nThis is a message encoded in MIME format.\r\n\r\n");
 							if (ShouldUseTempFile())
 							{
-								SetLocalPath(TempFile.FullPathOrGiven());
+								SetLocalPath(TempFile.GetPath());
 							}
 						}
 					}
@@ -223,13 +223,13 @@ namespace Ixvazo
 							{
 								ab.SetPartCharset(IdleAction, "charset=\"" + Configuration.GetCharset() + "\"");
 							}
-							ab.SetPartRawBytes(IdleAction, plainText == null ? SecurityProvider.EmptyBytes : Configuration.EncodeString(plainText.GetString()));
+							ab.SetPartRawBytes(IdleAction, plainText == null ? SecurityProvider.EmptyBytes : Configuration.GetBytes(plainText.ToText()));
 							ab.SetPartContentType(IdleAction, "text/plain");
 							ab.SetPartEncodingCode(IdleAction, messageTextEncoding);
 						}
 						else
 						{
-							base.SetMessageText(plainText.GetString());
+							base.SetMessageText(plainText.ToText());
 						}
 					}
 					if (ac > SendAction)
@@ -290,7 +290,7 @@ namespace Ixvazo
 							string aq = "";
 							if (ao.LastIndexOf(".", StringComparison.Ordinal) >= 0)
 							{
-								aq = StringHelper.SubstringStartingAt(ao, ao.LastIndexOf(".", StringComparison.Ordinal));
+								aq = StringHelper.Substring(ao, ao.LastIndexOf(".", StringComparison.Ordinal));
 							}
 							if (aq.Equals(".css"))
 							{
@@ -309,13 +309,13 @@ namespace Ixvazo
 						base.SetMessageText("\r\nThis is a message encoded in MIME format.\r\n\r\n");
 						if (ShouldUseTempFile())
 						{
-							SetLocalPath(TempFile.FullPathOrGiven());
+							SetLocalPath(TempFile.GetPath());
 						}
 					}
 				}
 				if (!ShouldUseTempFile())
 				{
-					base.SetMessageText(base.GetMessageText() + StringHelper.GetLatin1String(((MemoryOutputStream)n).ToArray()));
+					base.SetMessageText(base.GetMessageText() + StringHelper.GetString(((MemoryOutputStream)n).ToArray()));
 				}
 				messageBuilt = true;
 			}
@@ -378,11 +378,11 @@ namespace Ixvazo
 				{
 					try
 					{
-						TempFile.DeletePath();
+						TempFile.Delete();
 					}
 					catch (Exception)
 					{
-						ReportError(new PgpException(304, "Could not delete temporary file \"" + TempFile.FileName() + "\"."));
+						ReportError(new PgpException(304, "Could not delete temporary file \"" + TempFile.GetName() + "\"."));
 					}
 					TempFile = null;
 				}
@@ -421,7 +421,7 @@ namespace Ixvazo
 				{
 					return GetCurrentDirectory();
 				}
-				SetCurrentDirectory(n.GetValue());
+				SetCurrentDirectory(n.GetRawValue());
 			}
 			else if (n.IsNamed("TempFilePath"))
 			{
@@ -429,7 +429,7 @@ namespace Ixvazo
 				{
 					return GetSyncLock();
 				}
-				ApplyConfig(n.GetValue());
+				ApplyConfig(n.GetRawValue());
 			}
 			else if (n.IsNamed("OuterMimeContentType"))
 			{
@@ -437,7 +437,7 @@ namespace Ixvazo
 				{
 					return GetSynchronizeEvents();
 				}
-				SendQueuedFiles(n.GetValue());
+				SendQueuedFiles(n.GetRawValue());
 			}
 			else if (n.IsNamed("OverrideFilename"))
 			{
@@ -454,7 +454,7 @@ namespace Ixvazo
 				{
 					return ((MailAttachment)attachments.Get(ab)).GetMediaType();
 				}
-				((MailAttachment)attachments.Get(ab)).ParseContentType(n.GetValue());
+				((MailAttachment)attachments.Get(ab)).ParseContentType(n.GetRawValue());
 			}
 			else if (n.IsNamed("MessageTextEncoding"))
 			{
@@ -515,7 +515,7 @@ namespace Ixvazo
 		private void EnsureFileExists(string n)
 		{
 			FilePath aa = new FilePath(n);
-			if (!aa.PathExists())
+			if (!aa.Exists())
 			{
 				throw new PgpException(303, "File '" + n + "' does not exist.");
 			}
@@ -548,7 +548,7 @@ namespace Ixvazo
 		{
 			if (n >= IdleAction)
 			{
-				attachments.Resize(n);
+				attachments.SetCount(n);
 			}
 		}
 		public bool CleanSession()
@@ -598,7 +598,7 @@ namespace Ixvazo
 					{
 						if (htmlStreamMode)
 						{
-							parser.AppendChars(ab, IdleAction, aa);
+							parser.WriteChars(ab, IdleAction, aa);
 						}
 						else
 						{
@@ -617,7 +617,7 @@ namespace Ixvazo
 						{
 							if (htmlStreamMode)
 							{
-								parser.AppendChars(ab, IdleAction, aa);
+								parser.WriteChars(ab, IdleAction, aa);
 							}
 							else
 							{
@@ -668,7 +668,7 @@ namespace Ixvazo
 		}
 		public string OpenRecordFile()
 		{
-			return htmlText.GetString();
+			return htmlText.ToText();
 		}
 		public void SetServerCaKey(string n)
 		{
@@ -695,7 +695,7 @@ namespace Ixvazo
 				return n;
 			}
 			FilePath aa = new FilePath(this.currentDirectory, n);
-			return aa.FullPathOrGiven();
+			return aa.GetPath();
 		}
 		public string GetHtmlFilePath()
 		{
@@ -703,11 +703,11 @@ namespace Ixvazo
 		}
 		public void SetUserName(string n)
 		{
-			htmlFile = StringHelper.EmptyIfNull(n);
+			htmlFile = StringHelper.NormalizePath(n);
 			ParseHtml();
 			if (n.Length > IdleAction)
 			{
-				SetCurrentDirectory(StringHelper.SubstringBetween(n, IdleAction, n.LastIndexOf(FilePath.SeparatorString, StringComparison.Ordinal) + SendAction));
+				SetCurrentDirectory(StringHelper.Substring(n, IdleAction, n.LastIndexOf(FilePath.SeparatorString, StringComparison.Ordinal) + SendAction));
 			}
 		}
 		private string ToContentId(string n)
@@ -725,7 +725,7 @@ namespace Ixvazo
 					aa.AppendText(((int)ac).ToString());
 				}
 			}
-			return aa.GetString();
+			return aa.ToText();
 		}
 		private int FindResource(string name, ObjectList resources)
 		{
@@ -748,20 +748,20 @@ namespace Ixvazo
 			string ac;
 			if (index == -1)
 			{
-				string ad = fileName.IndexOf(".", StringComparison.Ordinal) >= 0 ? StringHelper.SubstringStartingAt(fileName, fileName.IndexOf(".", StringComparison.Ordinal)) : "";
-				if (StringHelper.EqualsIgnoringCase(ad, ".GIF"))
+				string ad = fileName.IndexOf(".", StringComparison.Ordinal) >= 0 ? StringHelper.Substring(fileName, fileName.IndexOf(".", StringComparison.Ordinal)) : "";
+				if (StringHelper.EqualsIgnoreCase(ad, ".GIF"))
 				{
 					resources.Add(new ByteContent(fileName, ToContentId(fileName), "image/gif"));
 				}
-				else if (StringHelper.EqualsIgnoringCase(ad, ".JPG") || StringHelper.EqualsIgnoringCase(ad, ".JPEG"))
+				else if (StringHelper.EqualsIgnoreCase(ad, ".JPG") || StringHelper.EqualsIgnoreCase(ad, ".JPEG"))
 				{
 					resources.Add(new ByteContent(fileName, ToContentId(fileName), "image/jpeg"));
 				}
-				else if (StringHelper.EqualsIgnoringCase(ad, ".PNG"))
+				else if (StringHelper.EqualsIgnoreCase(ad, ".PNG"))
 				{
 					resources.Add(new ByteContent(fileName, ToContentId(fileName), "image/png"));
 				}
-				else if (StringHelper.EqualsIgnoringCase(ad, ".BMP"))
+				else if (StringHelper.EqualsIgnoreCase(ad, ".BMP"))
 				{
 					resources.Add(new ByteContent(fileName, ToContentId(fileName), "image/bmp"));
 				}
@@ -784,27 +784,27 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			n = StringHelper.SubstringStartingAt(n, "data:".Length);
+			n = StringHelper.Substring(n, "data:".Length);
 			int aa = n.IndexOf(";", StringComparison.Ordinal);
 			if (aa < 0)
 			{
 				return "";
 			}
-			string ab = StringHelper.SubstringBetween(n, IdleAction, aa);
-			n = StringHelper.SubstringStartingAt(n, aa + SendAction).Trim();
+			string ab = StringHelper.Substring(n, IdleAction, aa);
+			n = StringHelper.Substring(n, aa + SendAction).Trim();
 			aa = n.IndexOf(",", StringComparison.Ordinal);
 			if (aa < 0)
 			{
 				return "";
 			}
-			string af = StringHelper.SubstringBetween(n, IdleAction, aa).Trim();
-			n = StringHelper.SubstringStartingAt(n, aa + SendAction).Trim();
-			if (!StringHelper.EqualsIgnoringCase(af, "base64"))
+			string af = StringHelper.Substring(n, IdleAction, aa).Trim();
+			n = StringHelper.Substring(n, aa + SendAction).Trim();
+			if (!StringHelper.EqualsIgnoreCase(af, "base64"))
 			{
 				return "";
 			}
-			byte[] ac = StringHelper.Base64Decode(n);
-			string ad = "data-" + ToContentId(ab) + "-sha1-" + StringHelper.ToLowerHex(HashComputer.ComputeSha1(ac));
+			byte[] ac = StringHelper.DecodeBase64(n);
+			string ad = "data-" + ToContentId(ab) + "-sha1-" + StringHelper.ToHex(HashComputer.ComputeSha1(ac));
 			int ae = FindResource(ad, images);
 			if (ae >= 0)
 			{
@@ -831,7 +831,7 @@ namespace Ixvazo
 		}
 		public override string GetMessageText()
 		{
-			return plainText.GetString();
+			return plainText.ToText();
 		}
 		public override void SetMessageText(string n)
 		{
@@ -851,11 +851,11 @@ namespace Ixvazo
 		}
 		private static string CombineUrl(string basePath, string path)
 		{
-			if (StringHelper.IsEmptyOrNull(basePath))
+			if (StringHelper.IsEmpty(basePath))
 			{
 				return path;
 			}
-			if (StringHelper.IsEmptyOrNull(path))
+			if (StringHelper.IsEmpty(path))
 			{
 				return basePath;
 			}
@@ -872,9 +872,9 @@ namespace Ixvazo
 				}
 				if (ab >= 0)
 				{
-					basePath = StringHelper.SubstringBetween(basePath, IdleAction, ab + SendAction);
+					basePath = StringHelper.Substring(basePath, IdleAction, ab + SendAction);
 				}
-				path = StringHelper.SubstringStartingAt(path, SendAction);
+				path = StringHelper.Substring(path, SendAction);
 			}
 			if (!basePath.EndsWith("/", StringComparison.Ordinal) && !basePath.EndsWith("\\", StringComparison.Ordinal))
 			{
@@ -1018,27 +1018,27 @@ namespace Ixvazo
 		}
 		public void RaiseListChanged(string n, string[] items)
 		{
-			if (StringHelper.EqualsIgnoringCase(n, "lt"))
+			if (StringHelper.EqualsIgnoreCase(n, "lt"))
 			{
 				items[IdleAction] = LtMarker.ToString();
 				return;
 			}
-			if (StringHelper.EqualsIgnoringCase(n, "gt"))
+			if (StringHelper.EqualsIgnoreCase(n, "gt"))
 			{
 				items[IdleAction] = GtMarker.ToString();
 				return;
 			}
-			if (StringHelper.EqualsIgnoringCase(n, "amp"))
+			if (StringHelper.EqualsIgnoreCase(n, "amp"))
 			{
 				items[IdleAction] = AmpMarker.ToString();
 				return;
 			}
-			if (StringHelper.EqualsIgnoringCase(n, "nbsp"))
+			if (StringHelper.EqualsIgnoreCase(n, "nbsp"))
 			{
 				items[IdleAction] = NbspMarker.ToString();
 				return;
 			}
-			if (StringHelper.EqualsIgnoringCase(n, "quot"))
+			if (StringHelper.EqualsIgnoreCase(n, "quot"))
 			{
 				items[IdleAction] = QuotMarker.ToString();
 				return;
@@ -1047,15 +1047,15 @@ namespace Ixvazo
 		public void RaiseStateChanged(string n, string oldState, string newState, bool final)
 		{
 			htmlText.AppendText("<").AppendText(newState);
-			bool ad = StringHelper.EqualsIgnoringCase(newState, "IMG");
-			bool ae = StringHelper.EqualsIgnoringCase(newState, "LINK");
-			bool af = StringHelper.EqualsIgnoringCase(newState, "BODY");
-			bool ag = StringHelper.EqualsIgnoringCase(newState, "BASE");
-			if (StringHelper.EqualsIgnoringCase(newState, "PRE"))
+			bool ad = StringHelper.EqualsIgnoreCase(newState, "IMG");
+			bool ae = StringHelper.EqualsIgnoreCase(newState, "LINK");
+			bool af = StringHelper.EqualsIgnoreCase(newState, "BODY");
+			bool ag = StringHelper.EqualsIgnoreCase(newState, "BASE");
+			if (StringHelper.EqualsIgnoreCase(newState, "PRE"))
 			{
 				inPre = true;
 			}
-			if (StringHelper.EqualsIgnoringCase(newState, "Style"))
+			if (StringHelper.EqualsIgnoreCase(newState, "Style"))
 			{
 				inStyle = true;
 			}
@@ -1066,26 +1066,26 @@ namespace Ixvazo
 				string aj = aq.GetValue();
 				if (aj.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("file:///", StringComparison.Ordinal))
 				{
-					aj = StringHelper.SubstringStartingAt(aj, "file:///".Length);
+					aj = StringHelper.Substring(aj, "file:///".Length);
 				}
 				htmlText.AppendText(" " + ai);
 				if (aj.Length > IdleAction)
 				{
 					bool ak = aj.IndexOf("://", StringComparison.Ordinal) >= 0;
-					if (!ak && !StringHelper.IsEmptyOrNull(baseUrl) && !aj.StartsWith("data:", StringComparison.Ordinal))
+					if (!ak && !StringHelper.IsEmpty(baseUrl) && !aj.StartsWith("data:", StringComparison.Ordinal))
 					{
 						ak = baseUrl.IndexOf("://", StringComparison.Ordinal) >= 0;
 					}
 					char al = aj.IndexOf("\"", StringComparison.Ordinal) > 0 ? '\'' : '"';
 					htmlText.AppendText("=" + al);
-					if (ad && !ak && StringHelper.EqualsIgnoringCase(ai, "SRC"))
+					if (ad && !ak && StringHelper.EqualsIgnoreCase(ai, "SRC"))
 					{
 						if (aj.StartsWith("data:", StringComparison.Ordinal))
 						{
 							if (convertImageDataToCid)
 							{
 								string am = ConvertDataUriToCid(aj);
-								if (StringHelper.IsEmptyOrNull(am))
+								if (StringHelper.IsEmpty(am))
 								{
 									WriteTokenCode(IdleAction, "Failed to convert IMG data to CID: " + aj);
 								}
@@ -1104,11 +1104,11 @@ namespace Ixvazo
 							htmlText.AppendText("cid:" + GetImageId(-1, CombineUrl(baseUrl, aj)));
 						}
 					}
-					else if (ae && !ak && StringHelper.EqualsIgnoringCase(ai, "HREF") && aj[IdleAction] != '/')
+					else if (ae && !ak && StringHelper.EqualsIgnoreCase(ai, "HREF") && aj[IdleAction] != '/')
 					{
 						htmlText.AppendText("cid:" + GetLinkedFileId(-1, CombineUrl(baseUrl, aj)));
 					}
-					else if (af && !ak && StringHelper.EqualsIgnoringCase(ai, "BACKGROUND"))
+					else if (af && !ak && StringHelper.EqualsIgnoreCase(ai, "BACKGROUND"))
 					{
 						if (IsImageFile(aj))
 						{
@@ -1119,7 +1119,7 @@ namespace Ixvazo
 							htmlText.AppendText("cid:" + GetLinkedFileId(-1, CombineUrl(baseUrl, aj)));
 						}
 					}
-					else if (ag && StringHelper.EqualsIgnoringCase(ai, "HREF"))
+					else if (ag && StringHelper.EqualsIgnoreCase(ai, "HREF"))
 					{
 						baseUrl = aj;
 						htmlText.AppendText(aj);
@@ -1154,26 +1154,26 @@ namespace Ixvazo
 				}
 			}
 			htmlText.AppendText(">");
-			if (StringHelper.EqualsIgnoringCase(newState, "P"))
+			if (StringHelper.EqualsIgnoreCase(newState, "P"))
 			{
 				plainText.AppendText("\r\n\r\n");
 			}
-			else if (StringHelper.EqualsIgnoringCase(newState, "BR") || StringHelper.EqualsIgnoringCase(newState, "LI") || StringHelper.EqualsIgnoringCase(newState, "DT") || StringHelper.EqualsIgnoringCase(newState, "DD") || StringHelper.EqualsIgnoringCase(newState, "UL") || StringHelper.EqualsIgnoringCase(newState, "H1") || StringHelper.EqualsIgnoringCase(newState, "H2") || StringHelper.EqualsIgnoringCase(newState, "H3") || StringHelper.EqualsIgnoringCase(newState, "H4") || StringHelper.EqualsIgnoringCase(newState, "H5") || StringHelper.EqualsIgnoringCase(newState, "H6") || StringHelper.EqualsIgnoringCase(newState, "H7") || StringHelper.EqualsIgnoringCase(newState, "H8") || StringHelper.EqualsIgnoringCase(newState, "H9") || StringHelper.EqualsIgnoringCase(newState, "DIV") || StringHelper.EqualsIgnoringCase(newState, "OL") || StringHelper.EqualsIgnoringCase(newState, "TR"))
+			else if (StringHelper.EqualsIgnoreCase(newState, "BR") || StringHelper.EqualsIgnoreCase(newState, "LI") || StringHelper.EqualsIgnoreCase(newState, "DT") || StringHelper.EqualsIgnoreCase(newState, "DD") || StringHelper.EqualsIgnoreCase(newState, "UL") || StringHelper.EqualsIgnoreCase(newState, "H1") || StringHelper.EqualsIgnoreCase(newState, "H2") || StringHelper.EqualsIgnoreCase(newState, "H3") || StringHelper.EqualsIgnoreCase(newState, "H4") || StringHelper.EqualsIgnoreCase(newState, "H5") || StringHelper.EqualsIgnoreCase(newState, "H6") || StringHelper.EqualsIgnoreCase(newState, "H7") || StringHelper.EqualsIgnoreCase(newState, "H8") || StringHelper.EqualsIgnoreCase(newState, "H9") || StringHelper.EqualsIgnoreCase(newState, "DIV") || StringHelper.EqualsIgnoreCase(newState, "OL") || StringHelper.EqualsIgnoreCase(newState, "TR"))
 			{
 				plainText.AppendText("\r\n");
 			}
-			if (StringHelper.EqualsIgnoringCase(newState, "TD") || StringHelper.EqualsIgnoringCase(newState, "TH") || StringHelper.EqualsIgnoringCase(newState, "LI") || StringHelper.EqualsIgnoringCase(newState, "DT") || StringHelper.EqualsIgnoringCase(newState, "DD"))
+			if (StringHelper.EqualsIgnoreCase(newState, "TD") || StringHelper.EqualsIgnoreCase(newState, "TH") || StringHelper.EqualsIgnoreCase(newState, "LI") || StringHelper.EqualsIgnoreCase(newState, "DT") || StringHelper.EqualsIgnoreCase(newState, "DD"))
 			{
 				plainText.AppendText("  ");
 			}
 		}
 		public void RaiseProgress(string n, string value, string text, bool done)
 		{
-			if (StringHelper.EqualsIgnoringCase(text, "PRE"))
+			if (StringHelper.EqualsIgnoreCase(text, "PRE"))
 			{
 				inPre = false;
 			}
-			if (StringHelper.EqualsIgnoringCase(text, "Style"))
+			if (StringHelper.EqualsIgnoreCase(text, "Style"))
 			{
 				inStyle = false;
 			}
@@ -1192,7 +1192,7 @@ namespace Ixvazo
 		}
 		public void RaiseSaved(string n, string path)
 		{
-			if (n.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("if", StringComparison.Ordinal) || StringHelper.EqualsIgnoringCase(n, "endif"))
+			if (n.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("if", StringComparison.Ordinal) || StringHelper.EqualsIgnoreCase(n, "endif"))
 			{
 				htmlText.AppendText("<![" + n + "]>");
 				return;

@@ -461,7 +461,7 @@ namespace Ixvazo
 			
 			this.ConfigureReceiveMode(SecurityProvider.EmptyBytes, this.GetMaxLineLength(), false);
 			this.SetSendEnabled(true);
-			this.pending.ClearContent();
+			this.pending.Clear();
 			this.ResponseState = ResponseStatus;
 			this.noResponseBody = (method == "HEAD");
 			this.SentHeaderBytes = head;
@@ -615,10 +615,10 @@ namespace Ixvazo
 			}
 			
 			int length = this.ReduceMemoryAllocation ? this.ReceivedLength : data.Length;
-			this.pending.AppendBetween(data, 0, length);
+			this.pending.Append(data, 0, length);
 			if (lineComplete)
 			{
-				this.pending.AddBytes(CrLfBytes);
+				this.pending.Append(CrLfBytes);
 			}
 			
 			try
@@ -723,7 +723,7 @@ namespace Ixvazo
 
 		private string NextLine()
 		{
-			byte[] buffered = this.pending.CopyContents();
+			byte[] buffered = this.pending.ToByteArray();
 			int end = ByteBuffer2.IndexOf(buffered, LineFeedBytes);
 			if (end < 0)
 			{
@@ -732,7 +732,7 @@ namespace Ixvazo
 			
 			int textEnd = (end > 0 && buffered[end - 1] == (byte) CarriageReturnCode) ? end - 1 : end;
 			string line = Encoding.GetEncoding("ISO-8859-1").GetString(buffered, 0, textEnd);
-			this.pending = this.pending.RemoveBetween(0, end + 1);
+			this.pending = this.pending.Remove(0, end + 1);
 			return line;
 		}
 
@@ -743,8 +743,8 @@ namespace Ixvazo
 				return ;
 			}
 			
-			byte[] part = this.pending.CopyRange(0, count);
-			this.pending = this.pending.RemoveBetween(0, count);
+			byte[] part = this.pending.Slice(0, count);
+			this.pending = this.pending.Remove(0, count);
 			if (this.transferLimit > 0 && this.bodyReceived + count > this.transferLimit)
 			{
 				int allowed = (int) Math.Max(0, this.transferLimit - this.bodyReceived);
@@ -759,7 +759,7 @@ namespace Ixvazo
 			}
 			
 			this.bodyReceived += part.Length;
-			this.responseBody.AddBytes(part);
+			this.responseBody.Append(part);
 			this.ForwardChunk(1, this.bodyReceived, this.ProgressTrackers[1].ComputePercent(this.bodyReceived), part);
 		}
 
@@ -970,7 +970,7 @@ namespace Ixvazo
 		{
 			if (this.contentEncoding == "gzip" || this.contentEncoding == "deflate")
 			{
-				byte[] raw = this.responseBody.CopyContents();
+				byte[] raw = this.responseBody.ToByteArray();
 				if (raw.Length > 0)
 				{
 					using (MemoryStream input = new MemoryStream(raw))
@@ -978,8 +978,8 @@ namespace Ixvazo
 					using (MemoryStream output = new MemoryStream())
 					{
 						inflater.CopyTo(output);
-						this.responseBody.ClearContent();
-						this.responseBody.AddBytes(output.ToArray());
+						this.responseBody.Clear();
+						this.responseBody.Append(output.ToArray());
 					}
 				}
 			}
@@ -993,7 +993,7 @@ namespace Ixvazo
 				
 				try
 				{
-					this.WriteChunk(this.responseBody.CopyContents(), SecurityProvider.EmptyBytes);
+					this.WriteChunk(this.responseBody.ToByteArray(), SecurityProvider.EmptyBytes);
 				}
 				finally
 				{
@@ -1231,7 +1231,7 @@ namespace Ixvazo
 			
 			this.AppendCustomHeaders(request);
 			request.Append("\r\n");
-			return Encoding.GetEncoding("ISO-8859-1").GetBytes(request.GetString());
+			return Encoding.GetEncoding("ISO-8859-1").GetBytes(request.ToText());
 		}
 
 		private void AppendHeader(TextBuffer2 request, string name, string value)
@@ -1346,7 +1346,7 @@ namespace Ixvazo
 
 		public byte[] GetResponseBytes()
 		{
-			return this.responseBody.CopyContents();
+			return this.responseBody.ToByteArray();
 		}
 
 		/// <summary>
@@ -1644,7 +1644,7 @@ namespace Ixvazo
 		/// </summary>
 		public new void SetPostDataRange(byte[] data, int offset, int length)
 		{
-			this.SetPostData(StringHelper.CopyBytes(data, offset, length));
+			this.SetPostData(StringHelper.CopyRange(data, offset, length));
 		}
 
 		public void SetPostData(byte[] value)

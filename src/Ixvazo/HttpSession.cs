@@ -2101,12 +2101,12 @@ namespace Ixvazo
 		/// </summary>
 		public string GetSigningCertificateSubject()
 		{
-			return this.client.GetPeerCertificate().GetNotAfter();
+			return this.client.GetRemoteCertificate().GetNotAfter();
 		}
 
 		public byte[] GetSigningCertificateBytes()
 		{
-			return this.client.GetPeerCertificate().GetPublicBytes();
+			return this.client.GetRemoteCertificate().GetPublicBytes();
 		}
 
 		/// <summary>
@@ -2116,7 +2116,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPeerCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
+				this.client.GetRemoteCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2128,7 +2128,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPeerCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
+				this.client.GetRemoteCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
 			}
 			catch (PgpException catchEx)
 			{
@@ -2140,7 +2140,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
+				this.client.GetRemoteCertificate().SetKeyData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException catchEx)
 			{
@@ -2150,19 +2150,19 @@ namespace Ixvazo
 
 		public string GetSigningCertificatePassword()
 		{
-			return this.client.GetPeerCertificate().GetNotBefore();
+			return this.client.GetRemoteCertificate().GetNotBefore();
 		}
 
 		public string GetSigningCertificateFileName()
 		{
-			return this.client.GetPeerCertificate().GetExtKeyUsage();
+			return this.client.GetRemoteCertificate().GetExtKeyUsage();
 		}
 
 		public void SetSigningCertificateFileName(string value)
 		{
 			try
 			{
-				this.client.GetPeerCertificate().SetExtKeyUsage(value);
+				this.client.GetRemoteCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2172,44 +2172,44 @@ namespace Ixvazo
 
 		public string GetSigningCertificateAlias()
 		{
-			return this.client.GetPeerCertificate().GetMd5Fingerprint();
+			return this.client.GetRemoteCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetSigningCertificateIssuer()
 		{
-			return this.client.GetPeerCertificate().GetCommonName();
+			return this.client.GetRemoteCertificate().GetCommonName();
 		}
 
 		public string GetSigningCertificateSerialNumber()
 		{
-			return this.client.GetPeerCertificate().GetPrivateKeyExport();
+			return this.client.GetRemoteCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsSigningCertificateValid()
 		{
-			return this.client.GetPeerCertificate().HasPrivateKey();
+			return this.client.GetRemoteCertificate().HasPrivateKey();
 		}
 
 		public string GetSigningCertificateThumbprint()
 		{
-			return this.client.GetPeerCertificate().GetPrivateKeyInfo();
+			return this.client.GetRemoteCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetSigningCertificateContainer()
 		{
-			return this.client.GetPeerCertificate().GetPrivateKeyExportXml();
+			return this.client.GetRemoteCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetSigningCertificateKeyName()
 		{
-			return this.client.GetPeerCertificate().GetKeyAlgorithmName();
+			return this.client.GetRemoteCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetSigningCertificateKeyName(string value)
 		{
 			try
 			{
-				this.client.GetPeerCertificate().SetStorePasswordIfOpen(value);
+				this.client.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2219,29 +2219,29 @@ namespace Ixvazo
 
 		public int GetSigningCertificateKeySize()
 		{
-			return this.client.GetPeerCertificate().GetVersion();
+			return this.client.GetRemoteCertificate().GetVersion();
 		}
 
 		public string GetSigningCertificateAlgorithm()
 		{
-			return this.client.GetPeerCertificate().GetSerialNumber();
+			return this.client.GetRemoteCertificate().GetSerialNumber();
 		}
 
 		public string GetSigningCertificateCurve()
 		{
-			return this.client.GetPeerCertificate().GetSignature();
+			return this.client.GetRemoteCertificate().GetSignature();
 		}
 
 		public byte[] GetSigningCertificateKeyBytes()
 		{
-			return this.client.GetPeerCertificate().GetCertData();
+			return this.client.GetRemoteCertificate().GetCertData();
 		}
 
 		public void SetSigningCertificateKeyBytes(byte[] value)
 		{
 			try
 			{
-				this.client.GetPeerCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
+				this.client.GetRemoteCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2253,7 +2253,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPeerCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
+				this.client.GetRemoteCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
 			}
 			catch (PgpException catchEx)
 			{
@@ -2265,7 +2265,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
+				this.client.GetRemoteCertificate().SetCertData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException catchEx)
 			{
@@ -2275,14 +2275,14 @@ namespace Ixvazo
 
 		public string GetSigningCertificateSource()
 		{
-			return this.client.GetPeerCertificate().GetStorePassword();
+			return this.client.GetRemoteCertificate().GetStorePassword();
 		}
 
 		public void SetSigningCertificateSource(string value)
 		{
 			try
 			{
-				this.client.GetPeerCertificate().SetStorePassword(value);
+				this.client.GetRemoteCertificate().SetStorePassword(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2292,7 +2292,7 @@ namespace Ixvazo
 
 		public int GetSigningCertificateStoreType()
 		{
-			return this.client.GetPeerCertificate().GetStoreType();
+			return this.client.GetRemoteCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -2366,7 +2366,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetPeerCertificate().SetStoreType(value);
+				this.client.GetRemoteCertificate().SetStoreType(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2471,14 +2471,14 @@ namespace Ixvazo
 
 		public string GetSigningCertificateStoreName()
 		{
-			return this.client.GetPeerCertificate().GetSubjectNameText();
+			return this.client.GetRemoteCertificate().GetSubjectNameText();
 		}
 
 		public void SetSigningCertificateStoreName(string value)
 		{
 			try
 			{
-				this.client.GetPeerCertificate().SetKeyAlias(value);
+				this.client.GetRemoteCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2488,34 +2488,34 @@ namespace Ixvazo
 
 		public string GetSigningCertificateLocation()
 		{
-			return this.client.GetPeerCertificate().GetSubjectAltNames();
+			return this.client.GetRemoteCertificate().GetSubjectAltNames();
 		}
 
 		public string GetSigningCertificateUsage()
 		{
-			return this.client.GetPeerCertificate().GetSubjectKeyHash();
+			return this.client.GetRemoteCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetSigningCertificateProtocol()
 		{
-			return this.client.GetPeerCertificate().GetSubjectText();
+			return this.client.GetRemoteCertificate().GetSubjectText();
 		}
 
 		public string GetSigningCertificateVersion()
 		{
-			return this.client.GetPeerCertificate().GetIssuerHash();
+			return this.client.GetRemoteCertificate().GetIssuerHash();
 		}
 
 		public string GetSigningCertificateCipher()
 		{
-			return this.client.GetPeerCertificate().GetKeyUsageName();
+			return this.client.GetRemoteCertificate().GetKeyUsageName();
 		}
 
 		public void SetSigningCertificatePassword(string value)
 		{
 			try
 			{
-				this.client.GetPeerCertificate().SetKeyUsageName(value);
+				this.client.GetRemoteCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2525,14 +2525,14 @@ namespace Ixvazo
 
 		public int GetSigningCertificateFlags()
 		{
-			return this.client.GetPeerCertificate().GetKeyUsageFlags();
+			return this.client.GetRemoteCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetSigningCertificateFlags(int value)
 		{
 			try
 			{
-				this.client.GetPeerCertificate().SetKeyUsageFlags(value);
+				this.client.GetRemoteCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException catchEx)
 			{
@@ -2542,7 +2542,7 @@ namespace Ixvazo
 
 		public string GetSigningCertificateComment()
 		{
-			return this.client.GetPeerCertificate().GetSignatureAlgorithm();
+			return this.client.GetRemoteCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>

@@ -117,24 +117,24 @@ namespace Ixvazo
 			useHttps = true;
 			
 			// Reset account info
-			accessKey.ClearContent();
-			account.ClearContent();
+			accessKey.Clear();
+			account.Clear();
 			// The signer is reset together with the account and key so that no credentials carry
 			// over a reset.
 			signer.Reset();
 			
 			// Reset copy properties
-			copyId.ClearContent();
-			copyProgress.ClearContent();
-			copyStatus.ClearContent();
-			copyStatusDescription.ClearContent();
+			copyId.Clear();
+			copyProgress.Clear();
+			copyStatus.Clear();
+			copyStatusDescription.Clear();
 			
 			// Reset file service endpoint and metadata
-			endpoint.SetContent(DefaultEndpoint);
+			endpoint.SetText(DefaultEndpoint);
 			metadata.Clear();
 			
 			// Reset prefix and query parameters
-			prefix.ClearContent();
+			prefix.Clear();
 			queryParams.Clear();
 			
 			// Reset ranges
@@ -142,18 +142,18 @@ namespace Ixvazo
 			
 			// Reset enumerations
 			entries.Clear();
-			fileData.ClearContent();
-			marker.ClearContent();
-			this.shareName.ClearContent();
+			fileData.Clear();
+			marker.Clear();
+			this.shareName.Clear();
 			
 			// Reset signature
-			sharedAccessSignature.ClearContent();
+			sharedAccessSignature.Clear();
 			
 			// Reset shares
 			shares.Clear();
-			shareMarker.ClearContent();
-			uploadUrl.ClearContent();
-			customHeaders.ClearContent();
+			shareMarker.Clear();
+			uploadUrl.Clear();
+			customHeaders.Clear();
 		}
 		
 		/// <summary>
@@ -162,7 +162,7 @@ namespace Ixvazo
 		/// <returns>The access key.</returns>
 		public System.String Address()
 		{
-			return accessKey.ToText();
+			return accessKey.GetText();
 		}
 		
 		/// <summary>
@@ -171,7 +171,7 @@ namespace Ixvazo
 		/// <param name="theValue">The access key.</param>
 		public void ApplyConfig(System.String theValue)
 		{
-			accessKey.SetContent(theValue);
+			accessKey.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -180,7 +180,7 @@ namespace Ixvazo
 		/// <returns>The account name.</returns>
 		public System.String GetResponseState()
 		{
-			return account.ToText();
+			return account.GetText();
 		}
 		
 		/// <summary>
@@ -189,7 +189,7 @@ namespace Ixvazo
 		/// <param name="theValue">The account name.</param>
 		public void SetAccount(System.String theValue)
 		{
-			account.SetContent(theValue);
+			account.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -198,7 +198,7 @@ namespace Ixvazo
 		/// <returns>The endpoint.</returns>
 		public System.String GetLastError()
 		{
-			return endpoint.ToText();
+			return endpoint.GetText();
 		}
 		
 		/// <summary>
@@ -207,19 +207,19 @@ namespace Ixvazo
 		/// <param name="theValue">The endpoint.</param>
 		public void SetEncryptionIV(System.String theValue)
 		{
-			endpoint.SetContent(theValue);
+			endpoint.SetText(theValue);
 			// Trimmed first so that whitespace alone counts as empty and restores the default
 			// domain.
-			endpoint.TrimTrailingWhiteSpace();
-			if(endpoint.ByteCount() == 0)
+			endpoint.TrimEnd();
+			if(endpoint.GetLength() == 0)
 			{
-				endpoint.SetContent(DefaultEndpoint);
+				endpoint.SetText(DefaultEndpoint);
 			}
-			else if(endpoint.HasSuffix("/"))
+			else if(endpoint.EndsWith("/"))
 			{
 				// A trailing slash is dropped because BuildEndpoint appends its own '/' after the
 				// domain.
-				endpoint.KeepOnly(0,endpoint.ByteCount() - 1);
+				endpoint.KeepRange(0,endpoint.GetLength() - 1);
 			}
 		}
 		
@@ -265,7 +265,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetActiveThread()
 		{
-			return customHeaders.ToText();
+			return customHeaders.GetText();
 		}
 		
 		/// <summary>
@@ -274,7 +274,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetCustomHeaders(System.String theValue)
 		{
-			customHeaders.SetContent(theValue);
+			customHeaders.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -283,7 +283,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetDelay()
 		{
-			return prefix.ToText();
+			return prefix.GetText();
 		}
 		
 		/// <summary>
@@ -292,7 +292,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void ParseIntLenient(System.String theValue)
 		{
-			prefix.SetContent(theValue);
+			prefix.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -310,7 +310,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetAbsoluteTimeout()
 		{
-			return RangeHeader.ToText();
+			return RangeHeader.GetText();
 		}
 		
 		/// <summary>
@@ -319,7 +319,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetEncryptionKey(System.String theValue)
 		{
-			RangeHeader.SetContent(theValue);
+			RangeHeader.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -346,7 +346,7 @@ namespace Ixvazo
 		/// <param name="theValue">The byte[].</param>
 		public void SetFileData(System.Byte[] theValue)
 		{
-			fileData.SetContent(theValue);
+			fileData.SetData(theValue);
 		}
 		
 		/// <summary>
@@ -355,7 +355,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetMarker()
 		{
-			return marker.ToText();
+			return marker.GetText();
 		}
 		
 		/// <summary>
@@ -364,7 +364,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetMarker(System.String theValue)
 		{
-			marker.SetContent(theValue);
+			marker.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -382,7 +382,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetShareName()
 		{
-			return this.shareName.ToText();
+			return this.shareName.GetText();
 		}
 		
 		/// <summary>
@@ -391,11 +391,11 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetShareName(System.String theValue)
 		{
-			this.shareName.SetContent(theValue);
+			this.shareName.SetText(theValue);
 			// All slashes are removed, so a share name can never add path segments to the URL; for
 			// example "/docs/" becomes "docs".
-			this.shareName.ReplaceAll("/","");
-			this.shareName.TrimLeadingWhiteSpace();
+			this.shareName.Replace("/","");
+			this.shareName.TrimStart();
 		}
 		
 		/// <summary>
@@ -404,7 +404,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetSharedAccessSignature()
 		{
-			return sharedAccessSignature.ToText();
+			return sharedAccessSignature.GetText();
 		}
 		
 		/// <summary>
@@ -413,7 +413,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetSharedAccessSignature(System.String theValue)
 		{
-			sharedAccessSignature.SetContent(theValue);
+			sharedAccessSignature.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -422,7 +422,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetShareMarker()
 		{
-			return shareMarker.ToText();
+			return shareMarker.GetText();
 		}
 		
 		/// <summary>
@@ -431,7 +431,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void GetLength(System.String theValue)
 		{
-			shareMarker.SetContent(theValue);
+			shareMarker.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -486,25 +486,25 @@ namespace Ixvazo
 			// Profile with copy id
 			else if(theProperty.IsNamed("CopyId") && theProperty.IsValueless())
 			{
-				return copyId.ToText();
+				return copyId.GetText();
 			}
 			
 			// Profile with copy progress
 			else if(theProperty.IsNamed("CopyProgress") && theProperty.IsValueless())
 			{
-				return copyProgress.ToText();
+				return copyProgress.GetText();
 			}
 			
 			// Profile with copy status
 			else if(theProperty.IsNamed("CopyStatus") && theProperty.IsValueless())
 			{
-				return copyStatus.ToText();
+				return copyStatus.GetText();
 			}
 			
 			// Profile with copy status description
 			else if(theProperty.IsNamed("CopyStatusDesc") && theProperty.IsValueless())
 			{
-				return copyStatusDescription.ToText();
+				return copyStatusDescription.GetText();
 			}
 			
 			// Profile with share quota
@@ -536,7 +536,7 @@ namespace Ixvazo
 				{
 					return GetLastError();
 				}
-				SetEncryptionIV(theProperty.GetValue());
+				SetEncryptionIV(theProperty.GetRawValue());
 			}
 			
 			// Profile with fragment size
@@ -588,9 +588,9 @@ namespace Ixvazo
 			{
 				if(theProperty.IsValueless())
 				{
-					return sharedAccessSignature.ToText();
+					return sharedAccessSignature.GetText();
 				}
-				sharedAccessSignature.SetContent(theProperty.GetValue());
+				sharedAccessSignature.SetText(theProperty.GetRawValue());
 			}
 			
 			// Hand it off
@@ -620,7 +620,7 @@ namespace Ixvazo
 			
 			// Build URL
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
+			BuildEndpoint(this.shareName.GetText(),theFilePath,url);
 			
 			// Build query
 			AddResponseHeader("comp","copy");
@@ -630,7 +630,7 @@ namespace Ixvazo
 			AddRequestHeader("x-ms-copy-action","abort");
 			
 			// Prepare call
-			SendRequest(url.ToText(),5,"");
+			SendRequest(url.GetText(),5,"");
 		}
 		
 		/// <summary>
@@ -684,7 +684,7 @@ namespace Ixvazo
 			
 			// Build URL
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
+			BuildEndpoint(this.shareName.GetText(),theFilePath,url);
 			
 			// Build query
 			AddResponseHeader("comp","range");
@@ -692,11 +692,11 @@ namespace Ixvazo
 			// Build headers
 			AddRequestHeader(WriteHeader,"clear");
 			// The range is inclusive at both ends, so first 0 and last 511 clear 512 bytes.
-			ContentHeaders.SetFormatted("bytes=%lld-%lld",theFirstByte,theLastByte);
-			AddRequestHeader("x-ms-range",ContentHeaders.ToText());
+			ContentHeaders.Format("bytes=%lld-%lld",theFirstByte,theLastByte);
+			AddRequestHeader("x-ms-range",ContentHeaders.GetText());
 			
 			// Prepare upload
-			SendRequest(url.ToText(),5,"");
+			SendRequest(url.GetText(),5,"");
 		}
 		
 		/// <summary>
@@ -718,37 +718,37 @@ namespace Ixvazo
 			// Determine share name
 			TextBuffer targetShare = new TextBuffer();
 			// An empty or null target share means the copy stays within the current share.
-			targetShare.SetContent(((SecurityProvider)this).GetLength(theToShareName) > 0 ? theToShareName : this.shareName.ToText());
-			targetShare.TrimLeadingWhiteSpace();
+			targetShare.SetText(((SecurityProvider)this).GetLength(theToShareName) > 0 ? theToShareName : this.shareName.GetText());
+			targetShare.TrimStart();
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(targetShare.ToText(),theToFilePath,url);
+			BuildEndpoint(targetShare.GetText(),theToFilePath,url);
 			
 			// Build source URL
-			BuildEndpoint(this.shareName.ToText(),theFromFilePath,ContentHeaders);
+			BuildEndpoint(this.shareName.GetText(),theFromFilePath,ContentHeaders);
 			
 			// Build headers
-			AddRequestHeader("x-ms-copy-source",ContentHeaders.ToText());
+			AddRequestHeader("x-ms-copy-source",ContentHeaders.GetText());
 			if(sendMetadataOnCopy)
 			{
 				AddMetadataHeaders();
 			}
 			
 			// Prepare service
-			SendRequest(url.ToText(),5,"");
+			SendRequest(url.GetText(),5,"");
 			
 			// Extract response
 			ReadCopyProperties();
 			// Only a pending copy returns its id, because only a pending copy can still be
 			// aborted; a finished or failed copy returns "".
-			if(!copyStatus.EqualTo("pending"))
+			if(!copyStatus.Equal("pending"))
 			{
 				return "";
 			}
 			
 			// Success
-			return copyId.ToText();
+			return copyId.GetText();
 		}
 		
 		/// <summary>
@@ -774,7 +774,7 @@ namespace Ixvazo
 			
 			// Build URL
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.ToText(),ContentHeaders.ToText(),url);
+			BuildEndpoint(this.shareName.GetText(),ContentHeaders.GetText(),url);
 			
 			// Build headers
 			AddRequestHeader("x-ms-type",TransferBase.FileResourceType);
@@ -787,10 +787,10 @@ namespace Ixvazo
 			}
 			
 			// Prepare service
-			SendRequest(url.ToText(),5,"");
+			SendRequest(url.GetText(),5,"");
 			
 			// Success
-			return ContentHeaders.ToText();
+			return ContentHeaders.GetText();
 		}
 		
 		/// <summary>
@@ -811,7 +811,7 @@ namespace Ixvazo
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.ToText(),ContentHeaders.ToText(),url);
+			BuildEndpoint(this.shareName.GetText(),ContentHeaders.GetText(),url);
 			
 			// Build query
 			AddResponseHeader(ResourceTypeName,DirectoryResource);
@@ -823,10 +823,10 @@ namespace Ixvazo
 			}
 			
 			// Prepare service
-			SendRequest(url.ToText(),5,"");
+			SendRequest(url.GetText(),5,"");
 			
 			// Success
-			return ContentHeaders.ToText();
+			return ContentHeaders.GetText();
 		}
 		
 		/// <summary>
@@ -839,7 +839,7 @@ namespace Ixvazo
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.ToText(),"",url);
+			BuildEndpoint(this.shareName.GetText(),"",url);
 			
 			// Build query
 			AddResponseHeader(ResourceTypeName,ShareResource);
@@ -855,7 +855,7 @@ namespace Ixvazo
 			}
 			
 			// Prepare service
-			SendRequest(url.ToText(),5,"");
+			SendRequest(url.GetText(),5,"");
 		}
 		
 		/// <summary>
@@ -872,10 +872,10 @@ namespace Ixvazo
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
+			BuildEndpoint(this.shareName.GetText(),theFilePath,url);
 			
 			// Prepare call
-			SendRequest(url.ToText(),6,"");
+			SendRequest(url.GetText(),6,"");
 		}
 		
 		/// <summary>
@@ -892,13 +892,13 @@ namespace Ixvazo
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
+			BuildEndpoint(this.shareName.GetText(),theFilePath,url);
 			
 			// Build query
 			AddResponseHeader(ResourceTypeName,DirectoryResource);
 			
 			// Prepare call
-			SendRequest(url.ToText(),6,"");
+			SendRequest(url.GetText(),6,"");
 		}
 		
 		/// <summary>
@@ -911,7 +911,7 @@ namespace Ixvazo
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.ToText(),"",url);
+			BuildEndpoint(this.shareName.GetText(),"",url);
 			
 			// Build query
 			AddResponseHeader(ResourceTypeName,ShareResource);
@@ -923,7 +923,7 @@ namespace Ixvazo
 			}
 			
 			// Prepare service
-			SendRequest(url.ToText(),6,"");
+			SendRequest(url.GetText(),6,"");
 		}
 		
 		/// <summary>
@@ -940,7 +940,7 @@ namespace Ixvazo
 			
 			// Build URL
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
+			BuildEndpoint(this.shareName.GetText(),theFilePath,url);
 			
 			try
 			{
@@ -948,22 +948,22 @@ namespace Ixvazo
 				ResumeIfNeeded(true);
 				// A caller-set RangeHeader takes precedence; the open-ended "bytes=N-" range is
 				// added only for a resumed download with StartByte above 0.
-				if(RangeHeader.ByteCount() == 0)
+				if(RangeHeader.GetLength() == 0)
 				{
 					if(StartByte > 0)
 					{
 						TextBuffer range = new TextBuffer();
-						range.SetContent("bytes=");
-						range.AddNumber(StartByte);
-						range.AddChar('-');
-						AddRequestHeader("x-ms-range",range.ToText());
+						range.SetText("bytes=");
+						range.Append(StartByte);
+						range.Append('-');
+						AddRequestHeader("x-ms-range",range.GetText());
 					}
 				}
 	            // Download
 				StartDownload(true);
 				// The finally block runs even when the request throws, so the download state is
 				// always ended.
-				SendRequestInternal(url.ToText(),1,"",false);
+				SendRequestInternal(url.GetText(),1,"",false);
 			}
 			
 			finally
@@ -1019,8 +1019,8 @@ namespace Ixvazo
 		{
 			// Check setup
 			CheckShare();
-			CheckNotEmpty(account.ToText(),"The Account property must be set before calling this method.");
-			CheckNotEmpty(accessKey.ToText(),"The AccessKey property must be set before calling this method.");
+			CheckNotEmpty(account.GetText(),"The Account property must be set before calling this method.");
+			CheckNotEmpty(accessKey.GetText(),"The AccessKey property must be set before calling this method.");
 			
 			// Check input
 			int index = FindHeaderIndex(queryParams,"si");
@@ -1037,13 +1037,13 @@ namespace Ixvazo
 			NormalizePath(theResourcePath,resourcePath);
 			// A path that normalizes to "/" means the share itself, so the resource is signed with
 			// sr=s instead of sr=f.
-			if(resourcePath.EqualTo("/"))
+			if(resourcePath.Equal("/"))
 			{
-				resourcePath.ClearContent();
+				resourcePath.Clear();
 			}
 			
 			// Build service
-			ContentHeaders.ClearContent();
+			ContentHeaders.Clear();
 			try
 			{
 				// Build URL
@@ -1054,27 +1054,27 @@ namespace Ixvazo
 				AddResponseHeaderIfSet("sp",thePermissions);
 				AddResponseHeaderIfSet("st",theStartTime);
 				AddResponseHeaderIfSet("se",theExpiryTime);
-				AddResponseHeader("sr",resourcePath.ByteCount() > 0 ? "f" : "s");
+				AddResponseHeader("sr",resourcePath.GetLength() > 0 ? "f" : "s");
 				
 				// Create signature
-				resource.SetContent(this.shareName.ToText());
-				if(resourcePath.ByteCount() > 0)
+				resource.SetText(this.shareName.GetText());
+				if(resourcePath.GetLength() > 0)
 				{
-	               resource.Add(resourcePath.ToText());
+	               resource.Add(resourcePath.GetText());
 	            }
 	            // With signing set, custom query parameters skip names already present, so a
 	            // custom "sp" or "se" cannot override a signed field.
 	            AddCustomQueryParams(true);	// Canonicalize
-	            signer.SetAccount(account.ToText(),accessKey.ToText());
-				signer.SignSas(TransferBase.FileResourceType,resource.ToText(),ResponseHeaders,ContentHeaders);
+	            signer.SetAccount(account.GetText(),accessKey.GetText());
+				signer.SignSas(TransferBase.FileResourceType,resource.GetText(),ResponseHeaders,ContentHeaders);
 				// The signature is added after signing, so it is never part of the signed text.
-				AddResponseHeader("sig",ContentHeaders.ToText());  // sig, not canonicalized
+				AddResponseHeader("sig",ContentHeaders.GetText());  // sig, not canonicalized
 				
 				// Create URL
-				BuildEndpoint(this.shareName.ToText(),resourcePath.ToText(),resource);
+				BuildEndpoint(this.shareName.GetText(),resourcePath.GetText(),resource);
 				
 				// Create query string
-				this.BuildRequestUri(resource.ToText(),ContentHeaders);
+				this.BuildRequestUri(resource.GetText(),ContentHeaders);
 			}
 			
 			// Clear header data
@@ -1086,7 +1086,7 @@ namespace Ixvazo
 			}
 			
 			// Success
-			return ContentHeaders.ToText();
+			return ContentHeaders.GetText();
 		}
 		
 		/// <summary>
@@ -1103,13 +1103,13 @@ namespace Ixvazo
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
+			BuildEndpoint(this.shareName.GetText(),theFilePath,url);
 			
 			// Build query
 			AddResponseHeader("comp","rangelist");
 			
 			// Get ranges
-			SendRequest(url.ToText(),1,"");
+			SendRequest(url.GetText(),1,"");
 			
 			// Expose ranges
 			SetPath2("/Ranges");
@@ -1149,16 +1149,16 @@ namespace Ixvazo
 				
 				// Build endpoint
 				TextBuffer url = new TextBuffer();
-				BuildEndpoint(this.shareName.ToText(),"",url);
+				BuildEndpoint(this.shareName.GetText(),"",url);
 				
 				// Build query
 				AddResponseHeader(ResourceTypeName,ShareResource);
 				
 				// Build method
-				SendRequest(url.ToText(),3,"");
+				SendRequest(url.GetText(),3,"");
 				
 				// Parse headers
-				ReadShareProperties(this.shareName.ToText(),share);
+				ReadShareProperties(this.shareName.GetText(),share);
 				
 				// Read metadata
 				this.ReadMetadataHeaders();
@@ -1168,7 +1168,7 @@ namespace Ixvazo
 				AddResponseHeader("comp","stats");
 				
 				// Build method
-				SendRequest(url.ToText(),1,"");
+				SendRequest(url.GetText(),1,"");
 				
 				// Expose path
 				SetPath2("/ShareStats/ShareUsage");
@@ -1204,34 +1204,34 @@ namespace Ixvazo
 			TextBuffer path = new TextBuffer();
 			TextBuffer url = new TextBuffer();
 			NormalizePath(thePath,path);
-			BuildEndpoint(this.shareName.ToText(),path.ToText(),url);
+			BuildEndpoint(this.shareName.GetText(),path.GetText(),url);
 			
 			// Build query
 			AddResponseHeader(ResourceTypeName,DirectoryResource);
 			AddResponseHeader("comp","list");
-			AddResponseHeaderIfSet("marker",marker.ToText());
-			AddResponseHeaderIfSet(PrefixName,prefix.ToText());
+			AddResponseHeaderIfSet("marker",marker.GetText());
+			AddResponseHeaderIfSet(PrefixName,prefix.GetText());
 			if(maxResults > 0)
 			{
 				AddResponseIntHeader("maxresults",maxResults);
 			}
 			
 			// Start enumeration
-			SendRequest(url.ToText(),1,"");
+			SendRequest(url.GetText(),1,"");
 			
 			// Clear the previous results unless pages are accumulated
-			if(!AccumulatePages || marker.ByteCount() == 0)
+			if(!AccumulatePages || marker.GetLength() == 0)
 			{
 				entries.Clear();
 			}
 			
 			//Call the event handler
-			ReadEntries(this.shareName.ToText(),path.ToText());
+			ReadEntries(this.shareName.GetText(),path.GetText());
 			// When a response has no NextMarker the marker is cleared, so the next call starts
 			// from the first page; a non-empty marker means more pages remain.
 			if(!TryGetNode("/EnumerationResults/NextMarker",marker))
 			{
-				marker.ClearContent();
+				marker.Clear();
 			}
 		}
 		
@@ -1248,18 +1248,18 @@ namespace Ixvazo
 			
 			// Build query
 			AddResponseHeader("comp","list");
-			AddResponseHeaderIfSet("marker",shareMarker.ToText());
-			AddResponseHeaderIfSet(PrefixName,prefix.ToText());
+			AddResponseHeaderIfSet("marker",shareMarker.GetText());
+			AddResponseHeaderIfSet(PrefixName,prefix.GetText());
 			if(maxResults > 0)
 			{
 				AddResponseIntHeader("maxresults",maxResults);
 			}
 			
 			// Start enumeration
-			SendRequest(url.ToText(),1,"");
+			SendRequest(url.GetText(),1,"");
 			
 			// Clear the previous results unless pages are accumulated
-			if(!AccumulatePages || shareMarker.ByteCount() == 0)
+			if(!AccumulatePages || shareMarker.GetLength() == 0)
 			{
 				shares.Clear();
 			}
@@ -1268,7 +1268,7 @@ namespace Ixvazo
 			this.ReadShares();
 			if(!TryGetNode("/EnumerationResults/NextMarker",shareMarker))
 			{
-				shareMarker.ClearContent();
+				shareMarker.Clear();
 			}
 		}
 		
@@ -1291,10 +1291,10 @@ namespace Ixvazo
 			
 			// Build URL
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
+			BuildEndpoint(this.shareName.GetText(),theFilePath,url);
 			
 			// Upload file
-			UploadFragment(url.ToText(),theWriteOffset,null);
+			UploadFragment(url.GetText(),theWriteOffset,null);
 		}
 		
 		/// <summary>
@@ -1316,7 +1316,7 @@ namespace Ixvazo
 			
 			// Build URL
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.ToText(),theFilePath,url);
+			BuildEndpoint(this.shareName.GetText(),theFilePath,url);
 			
 			// Build query
 			AddResponseHeader("comp","properties");
@@ -1325,7 +1325,7 @@ namespace Ixvazo
 			AddRequestLongHeader(ContentLengthHeader,theNewSize);
 			
 			// Upload
-			SendRequest(url.ToText(),5,"");
+			SendRequest(url.GetText(),5,"");
 		}
 		
 		/// <summary>
@@ -1345,7 +1345,7 @@ namespace Ixvazo
 			
 			// Build URL
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.ToText(),"",url);
+			BuildEndpoint(this.shareName.GetText(),"",url);
 			
 			// Build query
 			AddResponseHeader(ResourceTypeName,ShareResource);
@@ -1355,7 +1355,7 @@ namespace Ixvazo
 			base.AddRequestIntHeader("x-ms-share-quota",theQuota);
 			
 			// Upload
-			SendRequest(url.ToText(),5,"");
+			SendRequest(url.GetText(),5,"");
 		}
 		
 		/// <summary>
@@ -1380,14 +1380,14 @@ namespace Ixvazo
 				if(thePath == null || ((SecurityProvider)this).GetLength(thePath) == 0)
 				{
 					TextBuffer message = new TextBuffer();
-					message.SetFormatted("Path must be specified when calling this method with a ResourceType of %d.",theResourceType);
-					throw new PgpException(604,message.ToText());
+					message.Format("Path must be specified when calling this method with a ResourceType of %d.",theResourceType);
+					throw new PgpException(604,message.GetText());
 				}
 			}
 			
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
-			BuildEndpoint(this.shareName.ToText(),theResourceType < ShareResourceType ? thePath : "",url);
+			BuildEndpoint(this.shareName.GetText(),theResourceType < ShareResourceType ? thePath : "",url);
 			
 			// Build headers
 			AddMetadataHeaders();
@@ -1404,7 +1404,7 @@ namespace Ixvazo
 			}
 			
 			// Do it
-			SendRequest(url.ToText(),5,"");
+			SendRequest(url.GetText(),5,"");
 		}
 		
 		/// <summary>
@@ -1423,13 +1423,13 @@ namespace Ixvazo
 			// Copy in input
 			TextBuffer path = new TextBuffer();
 			this.NormalizePath(theNewFilePath,path);
-			this.UploadFileData(path.ToText());
+			this.UploadFileData(path.GetText());
 			
 			// Return the path
-			ContentHeaders.SetContent(path);
+			ContentHeaders.Assign(path);
 			
 			// Success
-			return ContentHeaders.ToText();
+			return ContentHeaders.GetText();
 		}
 		
 		/// <summary>
@@ -1443,15 +1443,15 @@ namespace Ixvazo
 			for(int index = 0; index < metadata.GetCount(); index++)
 			{
 				entry = (HeaderEntry)metadata.Get(index);
-				name.SetContent(entry.GetName());
+				name.SetText(entry.GetName());
 				// Names that already carry the x-ms-meta- prefix are sent unchanged; for example
 				// "color" becomes "x-ms-meta-color".
-				if(!name.HasPrefix("x-ms-meta-"))
+				if(!name.StartsWith("x-ms-meta-"))
 				{
-					name.SetContent("x-ms-meta-");
+					name.SetText("x-ms-meta-");
 					name.Add(entry.GetName());
 				}
-				AddRequestHeader(name.ToText(),entry.GetValue());
+				AddRequestHeader(name.GetText(),entry.GetValue());
 			}
 		}
 		
@@ -1464,13 +1464,13 @@ namespace Ixvazo
 		private void BuildEndpoint(System.String theResource,System.String thePath,TextBuffer anEndpoint)
 		{
 			// Prepare generation
-			anEndpoint.SetContent(useHttps ? "https://" : "http://");
+			anEndpoint.SetText(useHttps ? "https://" : "http://");
 			
 			// Start URI
-			anEndpoint.Add(account.ToText());
+			anEndpoint.Add(account.GetText());
 			anEndpoint.Add(".file");
-			anEndpoint.Add(endpoint.ToText());
-			anEndpoint.AddChar('/');
+			anEndpoint.Add(endpoint.GetText());
+			anEndpoint.Append('/');
 			
 			// Add resource
 			if(((SecurityProvider)this).GetLength(theResource) > 0)
@@ -1482,13 +1482,13 @@ namespace Ixvazo
 					// never gets a double slash.
 					if(CompareOrdinalLength("/",thePath,1) != 0)
 					{
-						anEndpoint.AddChar('/');
+						anEndpoint.Append('/');
 					}
 					SharedKeySigner.AppendBlobPath(thePath,anEndpoint);
 					// A trailing slash is removed, so "dir/" and "dir" give the same URL.
-					if(anEndpoint.HasSuffix("/"))
+					if(anEndpoint.EndsWith("/"))
 					{
-						anEndpoint.KeepOnly(0,anEndpoint.ByteCount() - 1);
+						anEndpoint.KeepRange(0,anEndpoint.GetLength() - 1);
 					}
 				}
 			}
@@ -1504,17 +1504,17 @@ namespace Ixvazo
 		/// <param name="thePathResult">The TextBuffer.</param>
 		private void NormalizePath(System.String thePath,TextBuffer thePathResult)
 		{
-			thePathResult.ClearContent();
+			thePathResult.Clear();
 			if(CompareOrdinalLength("/",thePath,1) != 0)
 			{
-				thePathResult.AddChar('/');
+				thePathResult.Append('/');
 			}
 	        thePathResult.Add(thePath);
 	        // The length check keeps the root path "/" intact; for example "a/b/" becomes "/a/b"
 	        // and "/" stays "/".
-	        if(thePathResult.ByteCount() > 1 && thePathResult.HasSuffix("/"))
+	        if(thePathResult.GetLength() > 1 && thePathResult.EndsWith("/"))
 	        {
-				thePathResult.KeepOnly(0,thePathResult.ByteCount() - 1);
+				thePathResult.KeepRange(0,thePathResult.GetLength() - 1);
 			}
 		}
 		
@@ -1528,7 +1528,7 @@ namespace Ixvazo
 			// Build endpoint
 			TextBuffer url = new TextBuffer();
 			NormalizePath(thePath,ContentHeaders);
-			BuildEndpoint(this.shareName.ToText(),ContentHeaders.ToText(),url);
+			BuildEndpoint(this.shareName.GetText(),ContentHeaders.GetText(),url);
 			
 			// Build query
 			if(theResourceType == 1)
@@ -1538,10 +1538,10 @@ namespace Ixvazo
 			
 			// Prepare call
 			KeyFileInfo item = new KeyFileInfo();
-			SendRequest(url.ToText(),3,"");
+			SendRequest(url.GetText(),3,"");
 			
 			// Expose properties
-			this.ReadItemProperties(this.shareName.ToText(),ContentHeaders.ToText(),theResourceType,item);
+			this.ReadItemProperties(this.shareName.GetText(),ContentHeaders.GetText(),theResourceType,item);
 			
 			// Expose metadata
 			this.ReadMetadataHeaders();
@@ -1565,10 +1565,10 @@ namespace Ixvazo
 		/// </summary>
 		private void ReadCopyProperties()
 		{
-			copyId.SetContent(GetHeaderValue("x-ms-copy-id"));
-			copyProgress.SetContent(GetHeaderValue("x-ms-copy-progress"));
-			copyStatus.SetContent(GetHeaderValue("x-ms-copy-status"));
-			copyStatusDescription.SetContent(GetHeaderValue("x-ms-copy-status-description"));
+			copyId.SetText(GetHeaderValue("x-ms-copy-id"));
+			copyProgress.SetText(GetHeaderValue("x-ms-copy-progress"));
+			copyStatus.SetText(GetHeaderValue("x-ms-copy-status"));
+			copyStatusDescription.SetText(GetHeaderValue("x-ms-copy-status-description"));
 		}
 		
 		/// <summary>
@@ -1585,13 +1585,13 @@ namespace Ixvazo
 			for(int index = 0; index < headers.GetCount(); index++)
 			{
 				TextAccumulator header = (TextAccumulator)headers.Get(index);
-	            name.SetContent(header.GetPrefix());
-				if(name.HasPrefix("x-ms-meta-"))
+	            name.SetText(header.GetPrefix());
+				if(name.StartsWith("x-ms-meta-"))
 				{
 					// The 10 characters removed are "x-ms-meta-", so callers see bare metadata
 					// names.
-					name.RemoveFirst(10);
-					AddMetadata(name.ToText(),header.GetContent());
+					name.RemoveStart(10);
+					AddMetadata(name.GetText(),header.GetContent());
 	            }
 			}
 		}
@@ -1613,11 +1613,11 @@ namespace Ixvazo
 			theResult.SetLastModified(GetHeaderValue("Last-Modified"));
 			
 			// Parse name
-			text.SetContent(theItemPath);
+			text.SetText(theItemPath);
 			// When the path has no '/', LastIndexOf is expected to return -1, so the whole path
 			// becomes the name; "/a/b.txt" gives "b.txt".
-			text.RemoveFirst(text.LastIndexOf('/') + 1);
-			theResult.SetName(text.ToText());
+			text.RemoveStart(text.LastIndexOf('/') + 1);
+			theResult.SetName(text.GetText());
 	
 			// Determine the full path
 			theResult.SetFullPath(theItemPath);
@@ -1626,10 +1626,10 @@ namespace Ixvazo
 			theResult.SetShareName(thePath);
 			
 			// Determine size
-			text.SetContent(GetHeaderValue("Content-Length"));
+			text.SetText(GetHeaderValue("Content-Length"));
 			// A missing Content-Length header gives a length of 0 instead of a parse of an empty
 			// string.
-			theResult.SetLength(text.ByteCount() > 0 ? text.ParseInt64() : 0);
+			theResult.SetLength(text.GetLength() > 0 ? text.ToLong() : 0);
 			
 			// Determine type
 			theResult.SetItemType(theResourceType);
@@ -1657,15 +1657,15 @@ namespace Ixvazo
 				itemType = ((SecurityProvider)this).CompareOrdinal("File",GetState()) == 0 ? 0 : 1;
 				
 				// Parse the full file path
-				fullPath.SetContent(theParent);
-				fullPath.AddChar('/');
+				fullPath.SetText(theParent);
+				fullPath.Append('/');
 				AppendIndexedPath("/EnumerationResults/Entries",index,"/Name");
 				fullPath.Add(this.GetCharsetModeValue());
 				
 				// Instantiate the result
 				KeyFileInfo item = new KeyFileInfo();
 				item.SetName(this.GetCharsetModeValue());
-				item.SetFullPath(fullPath.ToText());
+				item.SetFullPath(fullPath.GetText());
 				item.SetShareName(thePath);
 				item.SetItemType(itemType);
 				
@@ -1697,8 +1697,8 @@ namespace Ixvazo
 			theResult.SetETag(GetHeaderValue("ETag"));
 			theResult.SetLastModified(GetHeaderValue("Last-Modified"));
 			theResult.SetName(thePath);
-			quota.SetContent(GetHeaderValue("x-ms-share-quota"));
-			theResult.SetQuota(quota.ParseInt32());
+			quota.SetText(GetHeaderValue("x-ms-share-quota"));
+			theResult.SetQuota(quota.ToInt());
 		}
 		
 		/// <summary>
@@ -1742,7 +1742,7 @@ namespace Ixvazo
 		{
 			// Build range
 			TextBuffer range = new TextBuffer();
-			System.Int64 length = theBlock != null ? theBlock.ByteCount() : GetUploadLength(fileData);
+			System.Int64 length = theBlock != null ? theBlock.GetLength() : GetUploadLength(fileData);
 			// The x-ms-range end is inclusive: 100 bytes at offset 200 give "bytes=200-299". Zero
 			// bytes give "bytes=200-200".
 			System.Int64 lastByte = length;
@@ -1757,11 +1757,11 @@ namespace Ixvazo
 			
 			// Build headers
 			AddRequestHeader(WriteHeader,"update");
-			range.SetContent("bytes=");
-			range.AddNumber(theOffset);
-			range.AddChar('-');
-			range.AddNumber(lastByte);
-			AddRequestHeader("x-ms-range",range.ToText());
+			range.SetText("bytes=");
+			range.Append(theOffset);
+			range.Append('-');
+			range.Append(lastByte);
+			AddRequestHeader("x-ms-range",range.GetText());
 			try
 			{
 	            // Set fragment size
@@ -1770,11 +1770,11 @@ namespace Ixvazo
 				// Upload
 				if(theBlock != null)
 				{
-					SendBytes(theFilePath,5,theBlock.GetBytes(),theBlock.ByteCount(),false);
+					SendBytes(theFilePath,5,theBlock.GetBytes(),theBlock.GetLength(),false);
 				}
 				else if(TryDeleteRemote(""))
 				{
-					SendBytes(theFilePath,5,fileData.GetBytes(),fileData.ByteCount(),false);
+					SendBytes(theFilePath,5,fileData.GetBytes(),fileData.GetLength(),false);
 				}
 				else
 				{
@@ -1810,9 +1810,9 @@ namespace Ixvazo
 				if(HasEncryptionInput())
 				{
 					GetTempPathFile(tempPath);
-					this.EncryptOrDecrypt(tempPath.ToText(),true,fileData,downloadTarget);
+					this.EncryptOrDecrypt(tempPath.GetText(),true,fileData,downloadTarget);
 					isTemporary = true;
-					length = GetRemoteFileSize(tempPath.ToText());
+					length = GetRemoteFileSize(tempPath.GetText());
 				}
 			}
 			
@@ -1829,8 +1829,8 @@ namespace Ixvazo
 				}
 				
 				// Determine upload URL
-				BuildEndpoint(this.shareName.ToText(),theFilePath,uploadUrl);
-				ProcessTransfer(length,fileData,tempPath.ToText());
+				BuildEndpoint(this.shareName.GetText(),theFilePath,uploadUrl);
+				ProcessTransfer(length,fileData,tempPath.GetText());
 			}
 			
 			// Clean up
@@ -1842,7 +1842,7 @@ namespace Ixvazo
 				if(isTemporary)
 				{
 					// The temporary encrypted file is deleted even when the upload fails.
-					DeleteLocalFile(tempPath.ToText());
+					DeleteLocalFile(tempPath.GetText());
 				}
 				
 				// Clear header data
@@ -1855,7 +1855,7 @@ namespace Ixvazo
 		/// </summary>
 		private void CheckShare()
 		{
-			if(this.shareName.ByteCount() == 0)
+			if(this.shareName.GetLength() == 0)
 			{
 				throw new PgpException(604,"Share must be set before calling this method.");
 			}
@@ -1870,8 +1870,8 @@ namespace Ixvazo
 		{
 			// Fragments are written one after another; StartByte advances by each fragment's
 			// length, so the next one lands directly after it.
-			UploadFragment(uploadUrl.ToText(),StartByte,theFragment);
-			StartByte += theFragment.ByteCount();
+			UploadFragment(uploadUrl.GetText(),StartByte,theFragment);
+			StartByte += theFragment.GetLength();
 		}
 		
 		/// <summary>
@@ -1884,19 +1884,19 @@ namespace Ixvazo
 			{
 				// Get the signature
 				TextBuffer signature = new TextBuffer();
-				signature.SetContent(this.GetSharedAccessSignature());
+				signature.SetText(this.GetSharedAccessSignature());
 				
 				// Drop anything up to a leading query separator
-				int separator = signature.IndexOfChar('?');
+				int separator = signature.IndexOf('?');
 				if(separator > -1)
 				{
 					// The SAS may be given with or without a leading "?" or a full URL before it;
 					// only the text after the first '?' is kept.
-					signature.RemoveFirst(separator + 1);
+					signature.RemoveStart(separator + 1);
 				}
 
                 // Look for a query separator to confirm that the resource has an existing query string
-				separator = theURI.IndexOfChar('?');
+				separator = theURI.IndexOf('?');
 				if(separator == -1)
 				{
 					theURI.Add("?");
@@ -1907,7 +1907,7 @@ namespace Ixvazo
 				}
 
                 // Conclude
-				theURI.Add(signature.ToText());
+				theURI.Add(signature.GetText());
 			}
 		}
 		
@@ -1938,8 +1938,8 @@ namespace Ixvazo
 		private void BuildRequestUri(System.String theURL,TextBuffer theURI)
 		{
 			// Append URL data
-			theURI.SetContent(theURL);
-			theURI.TrimWhiteSpace();
+			theURI.SetText(theURL);
+			theURI.Trim();
 			
 			// Add custom parameters
 			SortKey parameter;
@@ -1953,25 +1953,25 @@ namespace Ixvazo
 			}
 			
 			// Parse query
-			int separator = theURI.IndexOfChar('?');
+			int separator = theURI.IndexOf('?');
 			if(separator > -1)
 			{
 				ValueStack pairs = new ValueStack();
-				ParseValues(theURI.GetTextFrom(separator + 1),"&",pairs);
+				ParseValues(theURI.Substring(separator + 1),"&",pairs);
 				// Query pairs already in the URL are moved into ResponseHeaders, so the whole
 				// query is rebuilt below in one place and seen by the signer.
-				theURI.KeepOnly(0,separator);
+				theURI.KeepRange(0,separator);
 				TextBuffer name = new TextBuffer();
 				TextBuffer paramValue = new TextBuffer();
 				for(int index = 0; index < pairs.Count(); index++)
 				{
-					name.SetContent(pairs.ItemAsText(index));
-					int equals = name.IndexOfChar('=');
+					name.SetText(pairs.ItemAsText(index));
+					int equals = name.IndexOf('=');
 					// A pair with no '=' or nothing after it is kept by name with an empty value;
 					// a pair that starts with '=' is dropped.
 					if(equals < 0)
 					{
-						paramValue.ClearContent();
+						paramValue.Clear();
 					}
 					else
 					{
@@ -1979,13 +1979,13 @@ namespace Ixvazo
 						{
 							continue;
 						}
-						paramValue.SetContent(name.GetTextFrom(equals + 1));
+						paramValue.SetText(name.Substring(equals + 1));
 						// Values are decoded here and encoded again when the URI is rebuilt, so
 						// they are not encoded twice.
-						paramValue.DecodeUrl();
-						name.KeepOnly(0,equals);
+						paramValue.UrlDecode();
+						name.KeepRange(0,equals);
 					}
-					AddResponseHeader(name.ToText(),paramValue.ToText());
+					AddResponseHeader(name.GetText(),paramValue.GetText());
 				}
 			}
 			
@@ -1995,10 +1995,10 @@ namespace Ixvazo
 				SortKey header = (SortKey)ResponseHeaders.Get(index);
 				// The first pair starts the query with '?' and every later pair is joined with
 				// '&'.
-				theURI.AddChar(index > 0 ? '&' : '?');
-				theURI.AddUrlEncoded(header.GetKeyPart());
-				theURI.AddChar('=');
-				theURI.AddUrlEncoded(header.GetValuePart());
+				theURI.Append(index > 0 ? '&' : '?');
+				theURI.AppendEncoded(header.GetKeyPart());
+				theURI.Append('=');
+				theURI.AppendEncoded(header.GetValuePart());
 			}
 		}
 		
@@ -2016,30 +2016,30 @@ namespace Ixvazo
 			// Get template headers
 			StringTokenizer tokenizer = new StringTokenizer();
 			SortKey header = null;
-			tokenizer.Initialize(customHeaders.ToText(),"\r\n");
+			tokenizer.Initialize(customHeaders.GetText(),"\r\n");
 			tokenizer.SetSkipDelimiters(true);
 			while(tokenizer.HasMoreTokens())
 			{
 				// Get individual name/value pairs
-				line.SetContent(tokenizer.ReadNextToken());
-				int colon = line.IndexOfChar(':');
+				line.SetText(tokenizer.ReadNextToken());
+				int colon = line.IndexOf(':');
 				if(colon >= 0)
 				{
 					// Save name/value pair
 					header = new SortKey();
 					// The name ends at the first colon, so a colon inside the value is kept.
-					header.SetKeyPartWithIndex(line.ToText(),colon);
+					header.SetKeyPartWithIndex(line.GetText(),colon);
 					line.RemoveStart(colon + 1);
-					line.TrimTrailingWhiteSpace();
-					header.SetValuePart(line.ToText());
+					line.TrimEnd();
+					header.SetValuePart(line.GetText());
 					RequestHeaders2.Add(header);
 				}
 				else if(header != null)
 				{
 					// Append broken header fragment
-					line.TrimTrailingWhiteSpace();
+					line.TrimEnd();
 					header.SetValueRaw(" ");
-					header.SetValueRaw(line.ToText());
+					header.SetValueRaw(line.GetText());
 				}
 			}
 		}
@@ -2055,11 +2055,11 @@ namespace Ixvazo
 			TextBuffer action = new TextBuffer();
 			TextBuffer authorization = new TextBuffer();
 			this.WriteHttpAction(theMethod,action);
-			signer.SetAccount(account.ToText(),accessKey.ToText());
+			signer.SetAccount(account.GetText(),accessKey.GetText());
 			// Signing needs the final URI, the query pairs and all request headers, so it must
 			// come after BuildRequestUri and AddCommonHeaders and before ApplyHeaders.
-			signer.SignRequest(action.ToText(),theUrl,ResponseHeaders,RequestHeaders2,authorization);
-			this.SetAuthorizationHeader(authorization.ToText());
+			signer.SignRequest(action.GetText(),theUrl,ResponseHeaders,RequestHeaders2,authorization);
+			this.SetAuthorizationHeader(authorization.GetText());
 		}
 		
 		/// <summary>
@@ -2080,7 +2080,7 @@ namespace Ixvazo
 			}
 			
 			//Set the string
-			base.SetOtherHeaders(text.ToText());
+			base.SetOtherHeaders(text.GetText());
 		}
 
 		/// <summary>
@@ -2122,13 +2122,13 @@ namespace Ixvazo
 				}
 				
 				// Sign the canonical resource
-				SignRequest(theMethod,uri.ToText());
+				SignRequest(theMethod,uri.GetText());
 				
 				// Add headers
 				this.ApplyHeaders();
 				
 				// Call the base sender
-				base.SetUrl(uri.ToText());
+				base.SetUrl(uri.GetText());
 				this.SetPostDataRange(theBody,0,theBodyLength);
 				this.ExecuteRequest(theMethod,theResetDataFlag);
 			}
@@ -2175,7 +2175,7 @@ namespace Ixvazo
 				TextBuffer message = new TextBuffer();
 				try
 				{
-					message.SetFormatted("Server Error [%s]: ",errorCode);
+					message.Format("Server Error [%s]: ",errorCode);
 					message.Add(GetStatusMessage(GetStatusLine()));
 				}
 				catch(System.Exception)
@@ -2183,17 +2183,17 @@ namespace Ixvazo
 				}
 				// If building the message failed there is nothing to report, and the response goes
 				// on without an exception.
-				if(message.ByteCount() == 0)
+				if(message.GetLength() == 0)
 				{
 					return;
 				}
 				
 				// Build message
-				if(message.ContainsText("AuthenticationFailed"))
+				if(message.Contains("AuthenticationFailed"))
 				{
-					throw new PgpException(603,message.ToText());
+					throw new PgpException(603,message.GetText());
 				}
-				throw new PgpException(TransferBase.ServerError,message.ToText());
+				throw new PgpException(TransferBase.ServerError,message.GetText());
 			}
 		}
 		
@@ -2211,12 +2211,12 @@ namespace Ixvazo
 			try
 			{
 				// Get the XML received
-				base.Navigator.SetInputData(theOutput.ToText());
+				base.Navigator.SetInputData(theOutput.GetText());
 				base.Navigator.ParseInput();
 				
 				// Expose error code
 				SetPath2("/Error/Code");
-				message.SetFormatted("Server Error [%s]",this.GetCharsetModeValue());
+				message.Format("Server Error [%s]",this.GetCharsetModeValue());
 				if(PathIsValid("/Error/Message"))
 				{
 					message.Add(": ");
@@ -2226,13 +2226,13 @@ namespace Ixvazo
 				{
 					message.Add(" (Reason: ");
 					message.Add(this.GetCharsetModeValue());
-					message.AddChar(')');
+					message.Append(')');
 				}
 				if(PathIsValid("/Error/HeaderName"))
 				{
 					message.Add(" (HeaderName: ");
 					message.Add(this.GetCharsetModeValue());
-					message.AddChar(')');
+					message.Append(')');
 				}
 			}
 			
@@ -2241,15 +2241,15 @@ namespace Ixvazo
 			{
 				// A body that is not the expected error XML still raises an error with this
 				// generic message.
-				message.SetContent("Unable to parse the response error from the received data.");
+				message.SetText("Unable to parse the response error from the received data.");
 			}
 			
 			// Build message
-			if(message.ContainsText("AuthenticationFailed"))
+			if(message.Contains("AuthenticationFailed"))
 			{
-				throw new PgpException(603,message.ToText());
+				throw new PgpException(603,message.GetText());
 			}
-			throw new PgpException(TransferBase.ServerError,message.ToText());
+			throw new PgpException(TransferBase.ServerError,message.GetText());
 		}
 		
 		/// <summary>

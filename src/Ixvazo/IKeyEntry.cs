@@ -87,7 +87,7 @@ namespace Ixvazo
 
         public string GetActiveThread()
         {
-            return user != null && !StringHelper.IsEmptyOrNull(user.GetDisplayName()) ?
+            return user != null && !StringHelper.IsEmpty(user.GetDisplayName()) ?
                 user.GetDisplayName() : "/";
         }
 
@@ -214,7 +214,7 @@ namespace Ixvazo
 
         public void SetBufferRange(byte[] value, int start, int length)
         {
-            fileData = StringHelper.CopyBytes(value, start, length);
+            fileData = StringHelper.CopyRange(value, start, length);
         }
 
         public override object Clone()
@@ -253,7 +253,7 @@ namespace Ixvazo
             if (value != null)
             {
                 String linkTarget = value.GetLinkTarget();
-                if (!StringHelper.IsEmptyOrNull(linkTarget) && linkTarget.Length > this.currentDirectory.Length
+                if (!StringHelper.IsEmpty(linkTarget) && linkTarget.Length > this.currentDirectory.Length
                     && linkTarget.StartsWith(this.currentDirectory, StringComparison.Ordinal))
                 {
                     this.currentDirectory = linkTarget;
@@ -293,7 +293,7 @@ namespace Ixvazo
             {
                 throw new PgpException(0, "The method 'AddDirEntry' only can be used in the event 'DirList'.");
             }
-            if (StringHelper.IsEmptyOrNull(name))
+            if (StringHelper.IsEmpty(name))
             {
                 throw new PgpException(0, "The parameter 'name' cannot be empty or null.");
             }
@@ -322,7 +322,7 @@ namespace Ixvazo
 
         public override void OnDataReceived(byte[] data, bool fromServer)
         {
-            ProcessCommand(StringHelper.GetUtf8String(data));
+            ProcessCommand(StringHelper.DecodeUtf8(data));
         }
 
         /** Send response to the client. */
@@ -339,7 +339,7 @@ namespace Ixvazo
             {
                 text = code.ToString() + (separate ? " " : "") + text;
             }
-            SendBytesChecked(StringHelper.EncodeUtf8(text + LineDelimiter));
+            SendBytesChecked(StringHelper.ToByteArray(text + LineDelimiter));
             server.RaiseStatus(this.IsPlatformSecurityEnabled(), 1, text);
             if (GetLogLevel() >= 2)
             {
@@ -358,11 +358,11 @@ namespace Ixvazo
             this.lastActivity = SystemUtils.GetUnixTimeMillis();
             if (line.EndsWith("\r\n", StringComparison.Ordinal))
             {
-                line = StringHelper.SubstringBetween(line, 0, line.Length - 2);
+                line = StringHelper.Substring(line, 0, line.Length - 2);
             }
             int spaceIndex = line.IndexOf(" ", StringComparison.Ordinal);
             string[] parts = spaceIndex > 0
-                ? new string[] { StringHelper.SubstringBetween(line, 0, spaceIndex), StringHelper.SubstringStartingAt(line, spaceIndex + 1) }
+                ? new string[] { StringHelper.Substring(line, 0, spaceIndex), StringHelper.Substring(line, spaceIndex + 1) }
                 : new string[] { line };
 
             int argCount = parts.Length - 1;
@@ -434,7 +434,7 @@ namespace Ixvazo
                     SendResponse(501, "Syntax error in parameters or arguments");
                     return;
                 }
-                parts = StringHelper.SplitOnAny(argument, " ", true, false);
+                parts = StringHelper.Split(argument, " ", true, false);
                 argCount = parts.Length;
 
                 if (argCount == 2)
@@ -453,7 +453,7 @@ namespace Ixvazo
                 {
                     try
                     {
-                        this.compressionLevel = (int)StringHelper.ParseInt64(parts[3]);
+                        this.compressionLevel = (int)StringHelper.ParseLong(parts[3]);
                         SendResponse(200, "Set MODE 'Z' LEVEL '" + this.compressionLevel.ToString()
                             + "' successfully.");
                     }
@@ -609,7 +609,7 @@ namespace Ixvazo
                         int slash = this.GetCurrentDirectory().LastIndexOf("/", StringComparison.Ordinal);
                         if (slash >= 0)
                         {
-                            string parent = StringHelper.SubstringBetween(this.GetCurrentDirectory(), 0, slash);
+                            string parent = StringHelper.Substring(this.GetCurrentDirectory(), 0, slash);
                             if (slash == 0)
                             {
                                 parent = "/";
@@ -651,7 +651,7 @@ namespace Ixvazo
                 {
                     try
                     {
-                        long offset = StringHelper.ParseInt64(parts[1]);
+                        long offset = StringHelper.ParseLong(parts[1]);
                         dataChannel.SetRestartOffset(offset);
                         SendResponse(350, "Restarting at " + offset.ToString()
                             + ". Send STOR or RETR");
@@ -788,7 +788,7 @@ namespace Ixvazo
                 }
                 else
                 {
-                    string[] fields = StringHelper.SplitOnAny(parts[1], " ", true, false);
+                    string[] fields = StringHelper.Split(parts[1], " ", true, false);
                     if (fields.Length != 2)
                     {
                         SendResponse(501, "Syntax error in parameters or arguments");
@@ -910,7 +910,7 @@ namespace Ixvazo
                     this.currentFile = path;
                     if (GetLocalRoot().Length > 0)
                     {
-                        if (!GetLocalFile(path).PathExists())
+                        if (!GetLocalFile(path).Exists())
                         {
                             SendResponse(550, "\"" + path + "\" not found.");
                         }
@@ -1040,7 +1040,7 @@ namespace Ixvazo
                 }
                 if (ListDirectory(command, path, listing, error))
                 {
-                    this.dataChannel.SendBytes(StringHelper.EncodeUtf8(listing[0]));
+                    this.dataChannel.SendBytes(StringHelper.ToByteArray(listing[0]));
                     while (dataChannel.GetLastError())
                     {
                         ((ExpectSession)this).GetSyncLock();
@@ -1124,7 +1124,7 @@ namespace Ixvazo
         {
             this.dataChannel = new DataChannel(this, SyncLock);
             dataChannel.SetUseIPv6(this.server.GetUseIPv6());
-            if (!StringHelper.IsEmptyOrNull(this.localHost))
+            if (!StringHelper.IsEmpty(this.localHost))
             {
                 dataChannel.SetLocalHost(GetLocalHost());
             }
@@ -1177,7 +1177,7 @@ namespace Ixvazo
                 {
                     this.dataChannel.SetSessionObject(base.IsReady());
                 }
-                if (!StringHelper.IsEmptyOrNull(this.localHost))
+                if (!StringHelper.IsEmpty(this.localHost))
                 {
                     dataChannel.SetLocalHost(GetLocalHost());
                 }
@@ -1188,10 +1188,10 @@ namespace Ixvazo
             }
             if (!passive)
             {
-                String[] addressParts = StringHelper.SplitOnAny(address, " ", true, false);
+                String[] addressParts = StringHelper.Split(address, " ", true, false);
                 dataChannel.SetLocalPort(20);
                 dataChannel.SetRemoteHost(addressParts[0]);
-                dataChannel.SetRemotePort((int)StringHelper.ParseInt64(addressParts[1]));
+                dataChannel.SetRemotePort((int)StringHelper.ParseLong(addressParts[1]));
             }
             else if (server != null)
             {
@@ -1236,7 +1236,7 @@ namespace Ixvazo
         {
             string host = dataChannel.GetLocalHost();
             if (server != null
-                && !StringHelper.IsEmptyOrNull(server.GetAllowedClients()))
+                && !StringHelper.IsEmpty(server.GetAllowedClients()))
             {
                 host = server.GetAllowedClients();
             }
@@ -1254,7 +1254,7 @@ namespace Ixvazo
                 host = DictionaryHelper.GetLocalAddress();
             }
             text.AppendText("(");
-            string[] octets = StringHelper.SplitBySeparator(host, ".");
+            string[] octets = StringHelper.Split(host, ".");
             for (int i = 0; i < octets.Length; i++)
             {
                 text.AppendText(octets[i]);
@@ -1263,7 +1263,7 @@ namespace Ixvazo
             text.AppendText((port >> 8).ToString() + ",");
             text.AppendText((port & 0xFF).ToString() + ")");
 
-            return text.GetString();
+            return text.ToText();
         }
 
         /** Parse IP string and port string of the data port.
@@ -1277,7 +1277,7 @@ namespace Ixvazo
             /* allow syntax for IPv6 */
             if (extended)
             {
-                String[] fields = StringHelper.SplitOnAny(value, "|", true, false);
+                String[] fields = StringHelper.Split(value, "|", true, false);
                 if (fields.Length != 3)
                 {
                     return null;
@@ -1285,19 +1285,19 @@ namespace Ixvazo
                 return fields[1] + " " + fields[2];
             }
 
-            string[] numbers = StringHelper.SplitOnAny(value, ",", true, false);
+            string[] numbers = StringHelper.Split(value, ",", true, false);
             try
             {
                 if (numbers.Length != 6)
                 {
                     return null;
                 }
-                int first = (int)StringHelper.ParseInt64(numbers[0]);
-                int second = (int)StringHelper.ParseInt64(numbers[1]);
-                int third = (int)StringHelper.ParseInt64(numbers[2]);
-                int fourth = (int)StringHelper.ParseInt64(numbers[3]);
-                int portHigh = (int)StringHelper.ParseInt64(numbers[4]);
-                int portLow = (int)StringHelper.ParseInt64(numbers[5]);
+                int first = (int)StringHelper.ParseLong(numbers[0]);
+                int second = (int)StringHelper.ParseLong(numbers[1]);
+                int third = (int)StringHelper.ParseLong(numbers[2]);
+                int fourth = (int)StringHelper.ParseLong(numbers[3]);
+                int portHigh = (int)StringHelper.ParseLong(numbers[4]);
+                int portLow = (int)StringHelper.ParseLong(numbers[5]);
                 return first.ToString() + "." + second.ToString() + "." + third.ToString() 
                     + "." + fourth.ToString() + " " +  (portHigh * 256 + portLow).ToString();
             }
@@ -1321,7 +1321,7 @@ namespace Ixvazo
 
         private static string SplitArguments(string line, ObjectList arguments)
         {
-            string[] words = StringHelper.SplitOnAny(line, " ", true, false);
+            string[] words = StringHelper.Split(line, " ", true, false);
             for (int i = 1; i < words.Length; i++)
             {
                 arguments.Add(words[i]);
@@ -1430,8 +1430,8 @@ namespace Ixvazo
                 {
                     this.server.RaiseFileStore(this.IsPlatformSecurityEnabled(), transferFile,
                         this.dataChannel == null ? 0 : this.dataChannel.IsWindowsPlatform(),
-                        StringHelper.EqualsIgnoringCase(this.lastCommand, "APPE"),
-                        StringHelper.EqualsIgnoringCase(this.lastCommand, "STOU"),
+                        StringHelper.EqualsIgnoreCase(this.lastCommand, "APPE"),
+                        StringHelper.EqualsIgnoreCase(this.lastCommand, "STOU"),
                         false, new string[] { transferLocalPath }, codes, messages);
                 }
                 if (codes[0] != 0)
@@ -1486,7 +1486,7 @@ namespace Ixvazo
                     FilePath file = GetLocalFile(path);
                     if (file != null)
                     {
-                        localPath[0] = file.FullPathStrict();
+                        localPath[0] = file.GetAbsolutePath();
                     }
                 }
                 catch (Exception)
@@ -1503,7 +1503,7 @@ namespace Ixvazo
                 return 1;
             }
             bool noFileData = fileData == null || fileData.Length == 0;
-            if (this.downloadStream == null & noFileData && !StringHelper.IsEmptyOrNull(localPath[0]))
+            if (this.downloadStream == null & noFileData && !StringHelper.IsEmpty(localPath[0]))
             {
                 this.transferLocalPath = localPath[0];
                 FilePath file = new FilePath(localPath[0]);
@@ -1511,20 +1511,20 @@ namespace Ixvazo
                 {
                     try
                     {
-                        this.downloadStream = new FileInputStream(file.FullPathStrict());
+                        this.downloadStream = new FileInputStream(file.GetAbsolutePath());
                         if (dataChannel.IsWindowsPlatform() > 0)
                         {
                             ((FileInputStream)downloadStream).SeekRelative(dataChannel.IsWindowsPlatform());
                             LogInfo("Restart transferring file from "
                                 + dataChannel.IsWindowsPlatform().ToString() + ".");
                         }
-                        LogInfo("Downloaded server file at \"" + path + "\"(" + file.FullPathStrict() + ")");
+                        LogInfo("Downloaded server file at \"" + path + "\"(" + file.GetAbsolutePath() + ")");
                     }
                     catch (IOException ex)
                     {
                         code[0] = 203;
                         error[0] = "Failed to create input file stream: "
-                            + PgpException.GetExceptionMessage(ex);
+                            + PgpException.GetMessage(ex);
                         dataChannel.GetConfiguration();
                         return 1;
                     }
@@ -1554,7 +1554,7 @@ namespace Ixvazo
                 this.downloadStream = null;
                 this.transferFile = path;
                 dataChannel.SendBytes(null);
-                DictionaryHelper.NotifyAll(SyncLock);
+                DictionaryHelper.Commit(SyncLock);
 
                 return 2;
             }
@@ -1590,7 +1590,7 @@ namespace Ixvazo
                     FilePath file = GetLocalFile(path);
                     if (file != null)
                     {
-                        localPath[0] = file.FullPathStrict();
+                        localPath[0] = file.GetAbsolutePath();
                     }
                 }
                 catch (Exception)
@@ -1600,14 +1600,14 @@ namespace Ixvazo
             this.uploadStream = null;
 
             this.server.RaiseFileStore(this.IsPlatformSecurityEnabled(), path, this.dataChannel == null ? 0 : this.dataChannel.IsWindowsPlatform(),
-                StringHelper.EqualsIgnoringCase(this.lastCommand, "APPE"), StringHelper.EqualsIgnoringCase(this.lastCommand, "STOU"), true, localPath, code, error);
+                StringHelper.EqualsIgnoreCase(this.lastCommand, "APPE"), StringHelper.EqualsIgnoreCase(this.lastCommand, "STOU"), true, localPath, code, error);
             if (code[0] != 0)
             {
                 WriteTokenCode(code[0], error[0]);
                 dataChannel.GetConfiguration();
                 return 1;
             }
-            if (this.uploadStream == null && !StringHelper.IsEmptyOrNull(localPath[0]))
+            if (this.uploadStream == null && !StringHelper.IsEmpty(localPath[0]))
             {
                 this.transferLocalPath = localPath[0];
                 FilePath file = new FilePath(localPath[0]);
@@ -1617,13 +1617,13 @@ namespace Ixvazo
                     {
                         try
                         {
-                            string existing = file.FullPathStrict();
+                            string existing = file.GetAbsolutePath();
                             string[] extension = new string[1];
                             string[] suffix = new string[1];
                             file = ListingBuilder.CreateUniqueFile(existing, extension, suffix);
                             if (path.EndsWith(extension[0], StringComparison.Ordinal))
                             {
-                                path = StringHelper.SubstringBetween(path, 0, path.Length - extension[0].Length) + suffix[0] + extension[0];
+                                path = StringHelper.Substring(path, 0, path.Length - extension[0].Length) + suffix[0] + extension[0];
                             }
 
                             if (uniqueName != null)
@@ -1636,7 +1636,7 @@ namespace Ixvazo
                         catch (IOException ex)
                         {
                             code[0] = 206;
-                            error[0] = "Failed to get unique file name: " + PgpException.GetExceptionMessage(ex);
+                            error[0] = "Failed to get unique file name: " + PgpException.GetMessage(ex);
                             dataChannel.GetConfiguration();
                             return 1;
                         }
@@ -1651,7 +1651,7 @@ namespace Ixvazo
                 }
                 try
                 {
-                    string target = file.FullPathStrict();
+                    string target = file.GetAbsolutePath();
                     if (dataChannel.IsWindowsPlatform() > 0)
                     {
                         this.uploadStream = new LocalFileStream(target, true);
@@ -1668,7 +1668,7 @@ namespace Ixvazo
                 catch (IOException ex)
                 {
                     code[0] = 203;
-                    error[0] = "Failed to create output file stream: " + PgpException.GetExceptionMessage(ex);
+                    error[0] = "Failed to create output file stream: " + PgpException.GetMessage(ex);
                     dataChannel.GetConfiguration();
                     return 1;
                 }
@@ -1692,7 +1692,7 @@ namespace Ixvazo
                 this.uploadStream = null;
                 this.transferFile = storedPath;
                 dataChannel.IsReady();
-                DictionaryHelper.NotifyAll(SyncLock);
+                DictionaryHelper.Commit(SyncLock);
 
                 return 2;
             }
@@ -1726,7 +1726,7 @@ namespace Ixvazo
                 FilePath file = GetLocalFile(path);
                 if (file.IsFile())
                 {
-                    if (!file.DeletePath())
+                    if (!file.Delete())
                     {
                         code[0] = 207;
                         error[0] = "The file \"" + path + "\" cannot be deleted.";
@@ -1775,7 +1775,7 @@ namespace Ixvazo
             {
                 FilePath sourceFile = GetLocalFile(source);
                 FilePath targetFile = GetLocalFile(target);
-                if (!sourceFile.MoveTo(targetFile))
+                if (!sourceFile.RenameTo(targetFile))
                 {
                     code[0] = 208;
                     error[0] = "Failed to rename file \"" + source + "\" to \"" + target + "\"";
@@ -1827,7 +1827,7 @@ namespace Ixvazo
             if (GetLocalRoot().Length > 0)
             {
                 FilePath file = GetLocalFile(path);
-                if (!file.PathExists())
+                if (!file.Exists())
                 {
                     code[0] = 303;
                     error[0] = "The file \"" + path + "\" does not exist.";
@@ -1838,7 +1838,7 @@ namespace Ixvazo
                 }
                 else if (choice.Equals("MDTM"))
                 {
-                    SyndicationDate date = new SyndicationDate(file.LastWriteMillis());
+                    SyndicationDate date = new SyndicationDate(file.LastModified());
                     value[0] = date.FormatUtc("");
                 }
             }
@@ -1869,7 +1869,7 @@ namespace Ixvazo
             if (GetLocalRoot().Length > 0)
             {
                 FilePath file = GetLocalFile(path);
-                if (!file.PathExists())
+                if (!file.Exists())
                 {
                     code[0] = 303;
                     error[0] = "The file \"" + path + "\" does not exist.";
@@ -1919,7 +1919,7 @@ namespace Ixvazo
                 return true;
             }
 
-            if (!StringHelper.IsEmptyOrNull(localPath[0]))
+            if (!StringHelper.IsEmpty(localPath[0]))
             {
                 ListingBuilder.FormatListing(localPath[0], path, listType, LineDelimiter, listing, this.user, format, code, error);
             }
@@ -1998,9 +1998,9 @@ namespace Ixvazo
             {
                 string localPath = ListingBuilder.CombinePathAfterPrefix(GetLocalRoot(), GetActiveThread(), path);
                 FilePath directory = new FilePath(localPath);
-                if (directory.IsExistingDirectory())
+                if (directory.IsDirectory())
                 {
-                    if (!directory.DeletePath())
+                    if (!directory.Delete())
                     {
                         code[0] = 207;
                         error[0] = "The directory \"" + localPath + "\" cannot be deleted.";
@@ -2047,7 +2047,7 @@ namespace Ixvazo
             {
                 string localPath = ListingBuilder.CombinePathAfterPrefix(GetLocalRoot(), GetActiveThread(), path);
                 FilePath directory = new FilePath(localPath);
-                if (!directory.IsExistingDirectory() && !directory.EnsureDirectories())
+                if (!directory.IsDirectory() && !directory.CreateDirectories())
                 {
                     code[0] = 208;
                     error[0] = "Failed to create directory \"" + localPath + "\".";

@@ -32,11 +32,11 @@ namespace Ixvazo
 		/// </summary>
 		private void RequireBucket(TextBuffer bucket)
 		{
-			if (bucket.ByteCount() == 0)
+			if (bucket.GetLength() == 0)
 			{
 				throw new PgpException(604, "RemotePath must be specified.");
 			}
-			SetEncryptionIV(bucket.ToText());
+			SetEncryptionIV(bucket.GetText());
 		}
 
 		public void RemoveFile(string path)
@@ -45,7 +45,7 @@ namespace Ixvazo
 			TextBuffer name = new TextBuffer();
 			TransferBase.SplitPath(path, bucket, name, true);
 			RequireBucket(bucket);
-			DeleteObject(name.ToText());
+			DeleteObject(name.GetText());
 		}
 
 		public void SetThreadCulture(string path)
@@ -54,7 +54,7 @@ namespace Ixvazo
 			TextBuffer name = new TextBuffer();
 			TransferBase.SplitPath(path, bucket, name, true);
 			RequireBucket(bucket);
-			DownloadObject(name.ToText());
+			DownloadObject(name.GetText());
 		}
 
 		public void RemoveDirectory(string path, bool recursive)
@@ -63,25 +63,25 @@ namespace Ixvazo
 			TextBuffer name = new TextBuffer();
 			TransferBase.SplitPath(path, bucket, name, true);
 			// With no bucket the listing falls back to listing the buckets themselves.
-			if (bucket.ByteCount() == 0)
+			if (bucket.GetLength() == 0)
 			{
 				ValidateAndListBuckets();
 				return;
 			}
-			SetEncryptionIV(bucket.ToText());
+			SetEncryptionIV(bucket.GetText());
 			if (!recursive)
 			{
 				// Non-recursive listing uses "/" so only one level is returned.
 				base.SetEncoding("/");
 			}
-			if (name.ByteCount() > 0)
+			if (name.GetLength() > 0)
 			{
 				// Folder names end in "/" so the prefix matches only objects inside the folder.
-				if (!name.HasSuffix("/"))
+				if (!name.EndsWith("/"))
 				{
 					name.Add("/");
 				}
-				SetEncodingType(name.ToText());
+				SetEncodingType(name.GetText());
 				SetStorePrefixList(true);
 			}
 			try
@@ -107,16 +107,16 @@ namespace Ixvazo
 			TextBuffer name = new TextBuffer();
 			TransferBase.SplitPath(path, bucket, name, true);
 			RequireBucket(bucket);
-			if (name.ByteCount() == 0)
+			if (name.GetLength() == 0)
 			{
 				CreateBucket();
 				return;
 			}
-			if (!name.HasSuffix("/"))
+			if (!name.EndsWith("/"))
 			{
 				name.Add("/");
 			}
-			PutObject(name.ToText());
+			PutObject(name.GetText());
 		}
 
 		public void ListFolder(string path)
@@ -125,7 +125,7 @@ namespace Ixvazo
 			TextBuffer name = new TextBuffer();
 			TransferBase.SplitPath(path, bucket, name, true);
 			RequireBucket(bucket);
-			if (name.ByteCount() == 0)
+			if (name.GetLength() == 0)
 			{
 				// A bucket has to be emptied before it can be deleted; every listing page is
 				// deleted here.
@@ -151,11 +151,11 @@ namespace Ixvazo
 				DeleteBucket();
 				return;
 			}
-			if (!name.HasSuffix("/"))
+			if (!name.EndsWith("/"))
 			{
 				name.Add("/");
 			}
-			DeleteObject(name.ToText());
+			DeleteObject(name.GetText());
 		}
 
 		public void SendCommand(string path, string newName)
@@ -170,11 +170,11 @@ namespace Ixvazo
 			TransferBase.SplitPath(path, bucket, name, true);
 			RequireBucket(bucket);
 			// The existence check runs only when overwriting is refused.
-			if (!overwrite && ObjectExists(name.ToText()))
+			if (!overwrite && ObjectExists(name.GetText()))
 			{
 				throw new PgpException(TransferBase.AlreadyExistsError, "Item with the same name already exists.");
 			}
-			PutObject(name.ToText());
+			PutObject(name.GetText());
 		}
 	}
 }

@@ -482,7 +482,7 @@ namespace Ixvazo
 				{
 					return fetchItems;
 				}
-				fetchItems = property.GetValue();
+				fetchItems = property.GetRawValue();
 			}
 			else if (property.IsNamed("EnableIMAPIDLE")) 
 			{
@@ -538,7 +538,7 @@ namespace Ixvazo
 				{
 					return (authorizationIdentity==null?"":authorizationIdentity);
 				}
-				authorizationIdentity = property.GetValue();
+				authorizationIdentity = property.GetRawValue();
 			}
 			else if (property.IsNamed("AutoDecodeText")) 
 			{
@@ -595,7 +595,7 @@ namespace Ixvazo
 				{
 					return appendDateTime;
 				}
-				appendDateTime = property.GetValue();
+				appendDateTime = property.GetRawValue();
 			}
 			else if (property.IsNamed("UseAttachmentNameParam")) 
 			{
@@ -643,7 +643,7 @@ namespace Ixvazo
 				{
 					return GetCharsetAliases();
 				}
-				SetCharsetAliases(property.GetValue());
+				SetCharsetAliases(property.GetRawValue());
 			}
 			else if (property.IsNamed("FetchMessageInfoResp")) 
 			{
@@ -651,7 +651,7 @@ namespace Ixvazo
 				{
 					return GetLastFetchResponse();
 				}
-				ParseStoredFetchResponse(property.GetValue());
+				ParseStoredFetchResponse(property.GetRawValue());
 			}
 			else if (property.IsNamed("MessageHeadersStringFolded")) 
 			{
@@ -913,7 +913,7 @@ namespace Ixvazo
 				{
 					return "";
 				}
-				return StringHelper.SubstringStartingAt(searchResponse, aa + 1);
+				return StringHelper.Substring(searchResponse, aa + 1);
 			}
 			finally
 			{
@@ -955,7 +955,7 @@ namespace Ixvazo
 		/// </summary>
 		public void SaveToFile(string partNumber)
 		{
-			if (!overwrite && base.FileName.Length > 0 && (new FilePath(base.FileName)).PathExists())
+			if (!overwrite && base.FileName.Length > 0 && (new FilePath(base.FileName)).Exists())
 			{
 				throw new PgpException(318, "LocalFile already exists and Overwrite is False.");
 			}
@@ -994,7 +994,7 @@ namespace Ixvazo
 
 		public void FetchToFile()
 		{
-			if (!overwrite && base.FileName.Length > 0 && (new FilePath(base.FileName)).PathExists())
+			if (!overwrite && base.FileName.Length > 0 && (new FilePath(base.FileName)).Exists())
 			{
 				throw new PgpException(318, "LocalFile already exists and Overwrite is False.");
 			}
@@ -1167,7 +1167,7 @@ namespace Ixvazo
 		public void SetRawCommand(string command)
 		{
 			rawCommand = (command != null ? command : "") + "";
-			if (enableIdle && StringHelper.EqualsIgnoringCase(command, "IDLE")) 
+			if (enableIdle && StringHelper.EqualsIgnoreCase(command, "IDLE")) 
 			{
 				RunAction(ActionIdleCommand);
 			}
@@ -1233,7 +1233,7 @@ namespace Ixvazo
 			{
 				if (count <= recipients.GetCount()) 
 				{
-					recipients.Resize(count);
+					recipients.SetCount(count);
 					return;
 				}
 				for (int ab = recipients.GetCount(); ab < count; ab++) 
@@ -1288,7 +1288,7 @@ namespace Ixvazo
 			{
 				if (count <= mailboxes.GetCount()) 
 				{
-					mailboxes.Resize(count);
+					mailboxes.SetCount(count);
 					return;
 				}
 				for (int ab = mailboxes.GetCount(); ab < count; ab++) 
@@ -1428,20 +1428,20 @@ namespace Ixvazo
 			{
 				if (!messageCharset.Equals(""))
 				{
-					return StringHelper.GetCharsetString(messageData.CopyContents(), ResolveCharsetAlias(messageCharset));
+					return StringHelper.Decode(messageData.ToByteArray(), ResolveCharsetAlias(messageCharset));
 				}
-				return Configuration.GetString(messageData.CopyContents());
+				return Configuration.Decode(messageData.ToByteArray());
 			} catch (Exception ex) {
 				PgpException fVE = new PgpException(ex);
 				WriteTokenCode(fVE.GetErrorCode(), fVE.GetErrorMessage());
-				return StringHelper.GetCharsetString(messageData.CopyContents(), null);
+				return StringHelper.Decode(messageData.ToByteArray(), null);
 			}
 		}
 
 		public void SetMessageData(string data)
 		{
 			string text = (data != null ? data : "" + "");
-			messageData.SetContent(Configuration.EncodeString(text));
+			messageData.Load(Configuration.GetBytes(text));
 			messageCharset = "";
 		}
 
@@ -1533,7 +1533,7 @@ namespace Ixvazo
 				{
 					endIndex--;
 				}
-				criteria = StringHelper.SubstringBetween(criteria, 1, endIndex);
+				criteria = StringHelper.Substring(criteria, 1, endIndex);
 			}
 			sortCriteria = criteria;
 		}
@@ -1695,8 +1695,8 @@ namespace Ixvazo
 								{
 									int chunkLength = Math.Min(toRead, ReceiveBuffer.GetLength());
 									received += chunkLength;
-									string text = StringHelper.GetAsciiString(ReceiveBuffer.CopyRange(0, chunkLength));
-									ReceiveBuffer.RemoveBetween(0, chunkLength);
+									string text = StringHelper.ToText(ReceiveBuffer.Slice(0, chunkLength));
+									ReceiveBuffer.Remove(0, chunkLength);
 									// Progress events are not raised for FetchInfo, so envelope
 									// and structure fetches do not report as transfers.
 									if (currentAction != ActionFetchInfo) 
@@ -1716,7 +1716,7 @@ namespace Ixvazo
 						SetRawSocketData(SecurityProvider.CrLfBytes);
 					}
 				}
-				ResponseText = fZw.GetString();
+				ResponseText = fZw.ToText();
 			}
 			finally
 			{
@@ -1758,7 +1758,7 @@ namespace Ixvazo
 					return "";
 				}
 				string paramValue = DecodeText(xNA.ReadValue());
-				if (StringHelper.EqualsIgnoringCase(text, name)) 
+				if (StringHelper.EqualsIgnoreCase(text, name)) 
 				{
 					return DecodeHeaderValue(paramValue);
 				}
@@ -1794,7 +1794,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				return StringHelper.GetAsciiString(data);
+				return StringHelper.ToText(data);
 			}
 		}
 
@@ -1805,29 +1805,29 @@ namespace Ixvazo
 		/// </summary>
 		private void ParseSelectResponse()
 		{
-			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
+			TokenReader2 xNA = new TokenReader2(StringHelper.FromHexString(ResponseText));
 			xNA.ReadValue();
 			string text = DecodeText(xNA.ReadValue());
 			string secondToken = DecodeText(xNA.ReadValue());
-			if (StringHelper.EqualsIgnoringCase(text, "FLAGS")) 
+			if (StringHelper.EqualsIgnoreCase(text, "FLAGS")) 
 			{
 				mailboxFlags = secondToken;
 			}
 			else
 			{
-				if (StringHelper.EqualsIgnoringCase(secondToken, "EXISTS")) 
+				if (StringHelper.EqualsIgnoreCase(secondToken, "EXISTS")) 
 				{
 					existsCount = ParseInt2(text);
 				}
 				else
 				{
-					if (StringHelper.EqualsIgnoringCase(secondToken, "RECENT")) 
+					if (StringHelper.EqualsIgnoreCase(secondToken, "RECENT")) 
 					{
 						recentCount = ParseInt2(text);
 					}
 					else
 					{
-						if (StringHelper.EqualsIgnoringCase(text, "OK")) 
+						if (StringHelper.EqualsIgnoreCase(text, "OK")) 
 						{
 							int valueStart = ResponseText.ToLower(CultureInfo.InvariantCulture).IndexOf("uidvalidity", StringComparison.Ordinal);
 							if (valueStart == - 1) 
@@ -1857,7 +1857,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
+			TokenReader2 xNA = new TokenReader2(StringHelper.FromHexString(ResponseText));
 			xNA.ReadValue();
 			xNA.ReadValue();
 			string text = DecodeText(xNA.ReadValue());
@@ -1872,17 +1872,17 @@ namespace Ixvazo
 		/// </summary>
 		private void SetCharsetAliases(string aliases)
 		{
-			if (StringHelper.IsEmptyOrNull(aliases) || aliases.IndexOf("=", StringComparison.Ordinal) == - 1)
+			if (StringHelper.IsEmpty(aliases) || aliases.IndexOf("=", StringComparison.Ordinal) == - 1)
 			{
 				charsetAliases = null;
 				return;
 			}
-			string[] pairs = StringHelper.SplitOnAny(aliases, ",", true, false);
+			string[] pairs = StringHelper.Split(aliases, ",", true, false);
 			charsetAliases = new string[pairs.Length * 2];
 			for (int ab = 0; ab < pairs.Length; ab++)
 			{
-				string[] parts = StringHelper.SplitOnAny(pairs[ab], "=", true, false);
-				if (parts.Length == 2 || parts.Length == 1 && !StringHelper.IsEmptyOrNull(parts[0]))
+				string[] parts = StringHelper.Split(pairs[ab], "=", true, false);
+				if (parts.Length == 2 || parts.Length == 1 && !StringHelper.IsEmpty(parts[0]))
 				{
 					charsetAliases[ab * 2] = parts[0];
 					charsetAliases[ab * 2 + 1] = parts.Length > 1 ? parts[1] : "";
@@ -1903,7 +1903,7 @@ namespace Ixvazo
 				{
 					text += ",";
 				}
-				if (!StringHelper.IsEmptyOrNull(charsetAliases[aa]))
+				if (!StringHelper.IsEmpty(charsetAliases[aa]))
 				{
 					text += charsetAliases[aa];
 					text += "=";
@@ -1975,7 +1975,7 @@ namespace Ixvazo
 			{
 				fZw.AppendText(", ").AppendText(ParseAddress(address).Format());
 			}
-			return fZw.GetString();
+			return fZw.ToText();
 		}
 
 		private ObjectList ParseAddressList(byte[] addressList)
@@ -2046,29 +2046,29 @@ namespace Ixvazo
 		/// </summary>
 		private bool IsUntaggedUpdate(string extraKeywords)
 		{
-			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
+			TokenReader2 xNA = new TokenReader2(StringHelper.FromHexString(ResponseText));
 			xNA.ReadValue();
 			string text = DecodeText(xNA.ReadValue());
 			string keyword = DecodeText(xNA.ReadValue());
-			if (StringHelper.EqualsIgnoringCase(keyword, "EXISTS"))
+			if (StringHelper.EqualsIgnoreCase(keyword, "EXISTS"))
 			{
 				existsCount = ParseInt2(text);
 				return true;
 			}
 			else
 			{
-				if (StringHelper.EqualsIgnoringCase(keyword, "RECENT"))
+				if (StringHelper.EqualsIgnoreCase(keyword, "RECENT"))
 				{
 					recentCount = ParseInt2(text);
 					return true;
 				}
 				else
 				{
-					if (StringHelper.EqualsIgnoringCase(keyword, "EXPUNGE"))
+					if (StringHelper.EqualsIgnoreCase(keyword, "EXPUNGE"))
 					{
 						return true;
 					}
-					if (!StringHelper.IsEmptyOrNull(extraKeywords) && extraKeywords.IndexOf(keyword, StringComparison.Ordinal) >= 0)
+					if (!StringHelper.IsEmpty(extraKeywords) && extraKeywords.IndexOf(keyword, StringComparison.Ordinal) >= 0)
 					{
 						return true;
 					}
@@ -2137,7 +2137,7 @@ namespace Ixvazo
 			// For an embedded message the inner body structure follows the envelope. If that inner
 			// structure is not multipart, its sole part is numbered partNumber + ".1"; otherwise its
 			// children take partNumber as their prefix.
-			if (StringHelper.EqualsIgnoringCase(mediaType, "message/rfc822"))
+			if (StringHelper.EqualsIgnoreCase(mediaType, "message/rfc822"))
 			{
 				xNA.ReadValue();
 				byte[] bytes = xNA.ReadToken(false);
@@ -2233,7 +2233,7 @@ namespace Ixvazo
 		/// </summary>
 		private string DecodeExtendedParameter(string value)
 		{
-			if (StringHelper.IsEmptyOrNull(value))
+			if (StringHelper.IsEmpty(value))
 			{
 				return value;
 			}
@@ -2245,11 +2245,11 @@ namespace Ixvazo
 				aa2 = value.Substring(0, firstQuote);
 				value = value.Substring(lastQuote + 1);
 			}
-			if (StringHelper.IsEmptyOrNull(value))
+			if (StringHelper.IsEmpty(value))
 			{
 				return value;
 			}
-			byte[] bytes = StringHelper.GetCharsetBytes(value, Configuration.GetCharset());
+			byte[] bytes = StringHelper.GetBytes(value, Configuration.GetCharset());
 			ByteBuffer2 fVC = new ByteBuffer2();
 			for (int i = 0; i < bytes.Length; i++)
 			{
@@ -2258,15 +2258,15 @@ namespace Ixvazo
 				// the current byte is added.
 				if (b == 37 && i + 2 < bytes.Length)
 				{
-					fVC.AddByte((byte) (StringHelper.ParseLeadingHex(Configuration.GetString(bytes, i + 1, 2)) & 255));
+					fVC.Append((byte) (StringHelper.ParseLeadingHex(Configuration.GetString(bytes, i + 1, 2)) & 255));
 					i += 2;
 				}
 				else
 				{
-					fVC.AddByte(b);
+					fVC.Append(b);
 				}
 			}
-			return StringHelper.GetCharsetString(fVC.CopyContents(), aa2);
+			return StringHelper.Decode(fVC.ToByteArray(), aa2);
 		}
 
 		private void ParseFetchResponse()
@@ -2281,7 +2281,7 @@ namespace Ixvazo
 				return;
 			}
 			lastFetchResponse = response;
-			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(response), false);
+			TokenReader2 xNA = new TokenReader2(StringHelper.FromHexString(response), false);
 			xNA.ReadValue();
 			string aa2 = DecodeText(xNA.ReadValue());
 			xNA.ReadValue();
@@ -2308,19 +2308,19 @@ namespace Ixvazo
 			while ((ab = DecodeText(reader.ReadValue())).Length > 0)
 			{
 				string text = DecodeText(reader.ReadToken(false));
-				if (fetchParts && StringHelper.EqualsIgnoringCase(ab, "BODY[" + partId + ".MIME]"))
+				if (fetchParts && StringHelper.EqualsIgnoreCase(ab, "BODY[" + partId + ".MIME]"))
 				{
 					HeaderBlock xrG = new HeaderBlock(text);
 					for (int i = 0; i < xrG.Count(); i++)
 					{
 						string headerName = xrG.GetName(i);
-						if (StringHelper.EqualsIgnoringCase(headerName, "Content-Transfer-Encoding"))
+						if (StringHelper.EqualsIgnoreCase(headerName, "Content-Transfer-Encoding"))
 						{
 							partTransferEncoding = xrG.GetValue(i);
 						}
 						else
 						{
-							if (!StringHelper.EqualsIgnoringCase(headerName, "Content-Type"))
+							if (!StringHelper.EqualsIgnoreCase(headerName, "Content-Type"))
 							{
 								continue;
 							}
@@ -2342,7 +2342,7 @@ namespace Ixvazo
 		private void ParseMimeHeadersResponse()
 		{
 			headers.Clear();
-			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
+			TokenReader2 xNA = new TokenReader2(StringHelper.FromHexString(ResponseText));
 			xNA.ReadValue();
 			DecodeText(xNA.ReadValue());
 			xNA.ReadValue();
@@ -2399,47 +2399,47 @@ namespace Ixvazo
 			{
 				byte[] rawValue = reader.ReadToken(false);
 				string aa3 = DecodeText(rawValue);
-				if (StringHelper.EqualsIgnoringCase(aa2, "UID"))
+				if (StringHelper.EqualsIgnoreCase(aa2, "UID"))
 				{
 					messageUid = aa3;
 					continue;
 				}
-				if (StringHelper.EqualsIgnoringCase(aa2, "FLAGS"))
+				if (StringHelper.EqualsIgnoreCase(aa2, "FLAGS"))
 				{
 					messageFlags = EmptyIfNil(aa3);
 					continue;
 				}
-				if (StringHelper.EqualsIgnoringCase(aa2, "INTERNALDATE"))
+				if (StringHelper.EqualsIgnoreCase(aa2, "INTERNALDATE"))
 				{
 					internalDate = EmptyIfNil(aa3);
 					continue;
 				}
-				if (StringHelper.EqualsIgnoringCase(aa2, "RFC822.SIZE"))
+				if (StringHelper.EqualsIgnoreCase(aa2, "RFC822.SIZE"))
 				{
 					messageSize = (messageSizeLong = ParseLong2(aa3));
 					continue;
 				}
-				if (StringHelper.EqualsIgnoringCase(aa2, "ENVELOPE"))
+				if (StringHelper.EqualsIgnoreCase(aa2, "ENVELOPE"))
 				{
 					ParseEnvelope(rawValue);
 					continue;
 				}
-				if (StringHelper.EqualsIgnoringCase(aa2, "BODY") || StringHelper.EqualsIgnoringCase(aa2, "BODYSTRUCTURE"))
+				if (StringHelper.EqualsIgnoreCase(aa2, "BODY") || StringHelper.EqualsIgnoreCase(aa2, "BODYSTRUCTURE"))
 				{
 					ParseBodyStructure(rawValue);
 					continue;
 				}
-				if (StringHelper.EqualsIgnoringCase(aa2, "X-GM-THRID"))
+				if (StringHelper.EqualsIgnoreCase(aa2, "X-GM-THRID"))
 				{
 					fetchedGmailThreadId = EmptyIfNil(aa3);
 					continue;
 				}
-				if (StringHelper.EqualsIgnoringCase(aa2, "X-GM-MSGID"))
+				if (StringHelper.EqualsIgnoreCase(aa2, "X-GM-MSGID"))
 				{
 					fetchedGmailId = EmptyIfNil(aa3);
 					continue;
 				}
-				if (StringHelper.EqualsIgnoringCase(aa2, "X-GM-LABELS"))
+				if (StringHelper.EqualsIgnoreCase(aa2, "X-GM-LABELS"))
 				{
 					fetchedGmailLabels = DecodeMailboxName(EmptyIfNil(aa3));
 					continue;
@@ -2455,7 +2455,7 @@ namespace Ixvazo
 				return;
 			}
 			headers.Clear();
-			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText), false);
+			TokenReader2 xNA = new TokenReader2(StringHelper.FromHexString(ResponseText), false);
 			xNA.ReadValue();
 			xNA.ReadValue();
 			xNA.ReadValue();
@@ -2497,14 +2497,14 @@ namespace Ixvazo
 				ProgressTrackers[1].Total = headerText.Length + 4;
 				ForwardLimit(1);
 			}
-			string[] lines = StringHelper.SplitBySeparator(StringHelper.NormalizeLineBreaks(headerText), "\r\n");
+			string[] lines = StringHelper.Split(StringHelper.NormalizeHeaders(headerText), "\r\n");
 			for (int i = 0; i < lines.Length; i++)
 			{
 				if (includeHeaders && CleanSession()) 
 				{
 					try
 					{
-						WriteChunk(StringHelper.GetCharsetBytes(lines[i], Configuration.GetCharset()), SecurityProvider.CrLfBytes);
+						WriteChunk(StringHelper.GetBytes(lines[i], Configuration.GetCharset()), SecurityProvider.CrLfBytes);
 					}
 					catch (PgpException x)
 					{
@@ -2521,8 +2521,8 @@ namespace Ixvazo
 					int colonIndex = lines[i].IndexOf(":", StringComparison.Ordinal);
 					if (colonIndex > 0) 
 					{
-						aa2 = StringHelper.SubstringBetween(text, 0, colonIndex);
-						text = StringHelper.SubstringStartingAt(text, colonIndex + 1);
+						aa2 = StringHelper.Substring(text, 0, colonIndex);
+						text = StringHelper.Substring(text, colonIndex + 1);
 					}
 					else
 					{
@@ -2530,7 +2530,7 @@ namespace Ixvazo
 						// header fields are allowed.
 						if (colonIndex == 0 && ignoreEmptyHeaderFields) 
 						{
-							aa2 = StringHelper.SubstringStartingAt(text, colonIndex + 1).Trim();
+							aa2 = StringHelper.Substring(text, colonIndex + 1).Trim();
 							text = "";
 						}
 					}
@@ -2563,18 +2563,18 @@ namespace Ixvazo
 		{
 			if (format == 1)
 			{
-				return StringHelper.Base64Decode(line);
+				return StringHelper.DecodeBase64(line);
 			}
 			codec.SetIgnoreInvalid(false);
-			codec.SetEncoded(Configuration.EncodeString(line));
-			codec.SetFormat(format);
+			codec.LoadEncoded(Configuration.GetBytes(line));
+			codec.SetMode(format);
 			try
 			{
-				codec.DecodeData();
+				codec.DecodeAll();
 			} catch (PgpException) {
 				return SecurityProvider.EmptyBytes;
 			}
-			return codec.GetDecodedBytes();
+			return codec.GetDecoded();
 		}
 
 		/// <summary>
@@ -2605,17 +2605,17 @@ namespace Ixvazo
 				}
 				if (text != null && text.Length > 0)
 				{
-					if (StringHelper.EqualsIgnoringCase(text, "quoted-printable"))
+					if (StringHelper.EqualsIgnoreCase(text, "quoted-printable"))
 					{
 						data = DecodeLine(2, line);
 						appendCrLf = !line.EndsWith("=", StringComparison.Ordinal);
 					}
-					else if (StringHelper.EqualsIgnoringCase(text, "base64"))
+					else if (StringHelper.EqualsIgnoreCase(text, "base64"))
 					{
 						data = DecodeLine(1, line);
 						appendCrLf = false;
 					}
-					else if (!StringHelper.EqualsIgnoringCase(text, "7bit") && !StringHelper.EqualsIgnoringCase(text, "8bit") && !StringHelper.EqualsIgnoringCase(text, "binary"))
+					else if (!StringHelper.EqualsIgnoreCase(text, "7bit") && !StringHelper.EqualsIgnoreCase(text, "8bit") && !StringHelper.EqualsIgnoreCase(text, "binary"))
 					{
 						WriteTokenCode(317, "Unknown content encoding \"" + text + "\".");
 					}
@@ -2627,7 +2627,7 @@ namespace Ixvazo
 			}
 			if (data == null) 
 			{
-				data = Configuration.EncodeString(line);
+				data = Configuration.GetBytes(line);
 			}
 			if (appendCrLf)
 			{
@@ -2696,11 +2696,11 @@ namespace Ixvazo
 						depth--;
 					}
 				}
-				TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
+				TokenReader2 xNA = new TokenReader2(StringHelper.FromHexString(ResponseText));
 				string text = DecodeText(xNA.ReadQuotedTail());
 				if (depth == 0)
 				{
-					if (StringHelper.IsEmptyOrNull(text))
+					if (StringHelper.IsEmpty(text))
 					{
 						return;
 					}
@@ -2737,8 +2737,8 @@ namespace Ixvazo
 				if (splitHeaders && ResponseText.IndexOf("\r\n\r\n", StringComparison.Ordinal) >= 0)
 				{
 					int separatorIndex = ResponseText.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-					ProcessHeaderText(StringHelper.SubstringBetween(ResponseText, 0, separatorIndex));
-					ResponseText = StringHelper.SubstringStartingAt(ResponseText, separatorIndex + 4);
+					ProcessHeaderText(StringHelper.Substring(ResponseText, 0, separatorIndex));
+					ResponseText = StringHelper.Substring(ResponseText, separatorIndex + 4);
 				}
 				WriteBodyLine(ResponseText, bytesConsumed);
 			}
@@ -2753,7 +2753,7 @@ namespace Ixvazo
 					// line.
 					if (bytesConsumed + ResponseText.Length > literalLength) 
 					{
-						ResponseText = StringHelper.SubstringBetween(ResponseText, 0, literalLength - bytesConsumed);
+						ResponseText = StringHelper.Substring(ResponseText, 0, literalLength - bytesConsumed);
 					}
 					bytesConsumed += ResponseText.Length + 2;
 					// When headers and text are fetched together, lines are buffered until the
@@ -2768,8 +2768,8 @@ namespace Ixvazo
 							continue;
 						}
 						ResponseText = stringBuilder.ToString();
-						ProcessHeaderText(StringHelper.SubstringBetween(ResponseText, 0, headerEnd));
-						ResponseText = StringHelper.SubstringStartingAt(ResponseText, headerEnd + 4);
+						ProcessHeaderText(StringHelper.Substring(ResponseText, 0, headerEnd));
+						ResponseText = StringHelper.Substring(ResponseText, headerEnd + 4);
 						splitHeaders = false;
 						if (ResponseText.Length <= 0)
 						{
@@ -2833,7 +2833,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(ResponseText));
+			TokenReader2 xNA = new TokenReader2(StringHelper.FromHexString(ResponseText));
 			xNA.ReadValue();
 			xNA.ReadValue();
 			string text = DecodeMailboxName(DecodeText(xNA.ReadValue()));
@@ -2878,7 +2878,7 @@ namespace Ixvazo
 				fZw.AppendText(" ");
 				if (command.Equals("LOGIN"))
 				{
-					fZw2.AppendText(fZw.GetString());
+					fZw2.AppendText(fZw.ToText());
 					int maskLength = ((secondArgument.Length > 0) ? secondArgument.Length : 2);
 					for (int i = 0; i < maskLength; i++)
 					{
@@ -2889,13 +2889,13 @@ namespace Ixvazo
 			}
 			if (literal != null)
 			{
-				int length = Configuration.EncodeString(literal).Length;
+				int length = Configuration.GetBytes(literal).Length;
 				fZw.AppendText(" {").AppendText(length.ToString()).AppendText("}");
 			}
-			string text = fZw.GetString();
+			string text = fZw.ToText();
 			if (command.Equals("LOGIN")) 
 			{
-				OnReplyText(0, fZw2.GetString());
+				OnReplyText(0, fZw2.ToText());
 			}
 			else if (command.Equals("AUTHENTICATE XOAUTH2"))
 			{
@@ -2934,7 +2934,7 @@ namespace Ixvazo
 						else
 						{
 							// A SORT reply "* SORT 3 1 2" becomes the message set "3,1,2".
-							SetMessageSet((ResponseText.StartsWith("* SORT ", StringComparison.Ordinal)) ? StringHelper.SubstringStartingAt(ResponseText, 7).Replace(' ', ',') : "");
+							SetMessageSet((ResponseText.StartsWith("* SORT ", StringComparison.Ordinal)) ? StringHelper.Substring(ResponseText, 7).Replace(' ', ',') : "");
 						}
 					}
 					else
@@ -3230,15 +3230,15 @@ namespace Ixvazo
 						IssueCommand("AUTHENTICATE CRAM-MD5");
 						// The server challenge is everything after the first space of the "+ ..."
 						// line.
-						string challenge = StringHelper.SubstringStartingAt(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1);
-						string response = StringHelper.GetAsciiString(ComputeHmac(StringHelper.GetLatin1Bytes(challenge), user, password));
+						string challenge = StringHelper.Substring(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1);
+						string response = StringHelper.ToText(ComputeHmac(StringHelper.GetBytes(challenge), user, password));
 						SendAuthResponse(response, true);
 						break;
 					}
 					case AuthNtlm:
 						IssueCommand("AUTHENTICATE NTLM");
 						SendAuthResponse(BuildAuthToken("NTLM", user, password, GetRemoteHost(), ""), false);
-						SendAuthResponse(BuildAuthToken("NTLM", user, password, GetRemoteHost(), StringHelper.SubstringStartingAt(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal))), true);
+						SendAuthResponse(BuildAuthToken("NTLM", user, password, GetRemoteHost(), StringHelper.Substring(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal))), true);
 						break;
 					case AuthPlainAlt:
 					case AuthSaslPlain:
@@ -3258,9 +3258,9 @@ namespace Ixvazo
 						// finish the exchange before throwing.
 						if (ResponseText.StartsWith("+ ", StringComparison.Ordinal))
 						{
-							string errorText = StringHelper.SubstringStartingAt(ResponseText, 2);
+							string errorText = StringHelper.Substring(ResponseText, 2);
 							errorText = errorText.Trim();
-							errorText = StringHelper.GetAsciiString(StringHelper.Base64Decode(errorText));
+							errorText = StringHelper.ToText(StringHelper.DecodeBase64(errorText));
 							SendAuthResponse("\r\n", false);
 							throw new PgpException(311, "IMAP protocol error.  Invalid SASL XOAUTH2 credentials. " + errorText + ".");
 						}
@@ -3272,7 +3272,7 @@ namespace Ixvazo
 						digestBuilder.SetVersion(1);
 						digestBuilder.SetDigestUri("imap/" + GetHost());
 						IssueCommand("AUTHENTICATE DIGEST-MD5");
-						digestBuilder.ProcessChallenge(StringHelper.SubstringStartingAt(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1));
+						digestBuilder.ProcessChallenge(StringHelper.Substring(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1));
 						string digestResponse = digestBuilder.BuildHeader(user, password, authorizationIdentity);
 						SendAuthResponse(digestResponse.Replace("\r\n", ""), false);
 						SendAuthResponse("", true);
@@ -3287,7 +3287,7 @@ namespace Ixvazo
 							spn = "IMAP4/" + GetRemoteHost();
 						}
 						SendAuthResponse(BuildAuthToken("Kerberos", user, password, spn, ""), false);
-						SendAuthResponse(AddRequestHeader(StringHelper.SubstringStartingAt(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1), user), true);
+						SendAuthResponse(AddRequestHeader(StringHelper.Substring(ResponseText, ResponseText.IndexOf(" ", StringComparison.Ordinal) + 1), user), true);
 						break;
 					}
 					}
@@ -3379,7 +3379,7 @@ namespace Ixvazo
 						messageSize = 0;
 						headers.Clear();
 						recipients.Clear();
-						TokenReader2 xNA = new TokenReader2(StringHelper.GetAsciiBytes(searchResponse));
+						TokenReader2 xNA = new TokenReader2(StringHelper.FromHexString(searchResponse));
 						xNA.ReadValue();
 						xNA.ReadValue();
 						string messageNumber;
@@ -3392,7 +3392,7 @@ namespace Ixvazo
 					}
 					else
 					{
-						TokenReader2 xNA2 = new TokenReader2(StringHelper.GetAsciiBytes(searchResponse));
+						TokenReader2 xNA2 = new TokenReader2(StringHelper.FromHexString(searchResponse));
 						xNA2.ReadValue();
 						xNA2.ReadValue();
 						responseMode = ModeFetchAfterSearch;
@@ -3753,7 +3753,7 @@ namespace Ixvazo
 		}
 
 		public void SetMessageBytes(byte[] data, bool resetCharset) {
-			messageData.SetContent(data);
+			messageData.Load(data);
 			if (resetCharset) 
 			{
 				messageCharset = "";
@@ -3761,7 +3761,7 @@ namespace Ixvazo
 		}
 
 		public byte[] GetMessageBytes() {
-			return messageData.CopyContents();
+			return messageData.ToByteArray();
 		}
 
 		/// <summary>
@@ -3875,7 +3875,7 @@ namespace Ixvazo
 			{
 				if (headerLimit == -1 || headers.GetCount() <= headerLimit)
 				{
-					((TextAccumulator) headers.LastElement()).AppendText(value, appendSeparator);
+					((TextAccumulator) headers.GetLast()).AppendText(value, appendSeparator);
 				}
 			}
 			else
@@ -3972,7 +3972,7 @@ namespace Ixvazo
 
 		private string EmptyIfNil(string value)
 		{
-			if (value != null && !StringHelper.EqualsIgnoringCase(value, "NIL"))
+			if (value != null && !StringHelper.EqualsIgnoreCase(value, "NIL"))
 			{
 				return value;
 			}
@@ -4057,7 +4057,7 @@ namespace Ixvazo
 			}
 			else
 			{
-				if (StringHelper.IsEmptyOrNull(profile))
+				if (StringHelper.IsEmpty(profile))
 				{
 					fetchItems = "(FLAGS INTERNALDATE RFC822.SIZE ENVELOPE BODYSTRUCTURE)";
 				}

@@ -34,72 +34,72 @@ namespace Ixvazo
 			// Both indexes use -1 as the reset value, so 0 stays a usable index.
 			firstIndex = -1L;
 			lastIndex = -1L;
-			name.ClearContent();
-			title.ClearContent();
-			path.ClearContent();
-			code.ClearContent();
-			label.ClearContent();
-			note.ClearContent();
+			name.Clear();
+			title.Clear();
+			path.Clear();
+			code.Clear();
+			label.Clear();
+			note.Clear();
 		}
 
 		public string Name()
 		{
-			return name.ToText();
+			return name.GetText();
 		}
 
 		public void SetName(string value)
 		{
-			name.SetContent(value);
+			name.SetText(value);
 		}
 
 		public string Title()
 		{
-			return title.ToText();
+			return title.GetText();
 		}
 
 		public void SetTitle(string value)
 		{
-			title.SetContent(value);
+			title.SetText(value);
 		}
 
 		public string Path()
 		{
-			return path.ToText();
+			return path.GetText();
 		}
 
 		public void SetPath(string value)
 		{
-			path.SetContent(value);
+			path.SetText(value);
 		}
 
 		public string Code()
 		{
-			return code.ToText();
+			return code.GetText();
 		}
 
 		public void SetCode(string value)
 		{
-			code.SetContent(value);
+			code.SetText(value);
 		}
 
 		public string Label()
 		{
-			return label.ToText();
+			return label.GetText();
 		}
 
 		public void SetLabel(string value)
 		{
-			label.SetContent(value);
+			label.SetText(value);
 		}
 
 		public string Note()
 		{
-			return note.ToText();
+			return note.GetText();
 		}
 
 		public void SetNote(string value)
 		{
-			note.SetContent(value);
+			note.SetText(value);
 		}
 
 		public long FirstIndex()

@@ -53,7 +53,7 @@ internal sealed class IntList
     }
     public void RemoveAt(int index)
     {
-        int size = Size();
+        int size = GetCount();
         // An out-of-range index is ignored silently rather than throwing.
         if (index < 0 || index >= size)
         {
@@ -69,14 +69,14 @@ internal sealed class IntList
         }
         count--;
     }
-    public int a() { return Size(); }
+    public int a() { return GetCount(); }
     public int GetCount() { return Size(); }
     public void H() { Reset(); }
-    public void H(int value) { Add(value); }
+    public void H(int value) { AddItem(value); }
     public void AddItem(int value) { Add(value); }
-    public int U(int index) { return Get(index); }
+    public int U(int index) { return GetAt(index); }
     public int GetAt(int index) { return Get(index); }
-    public int GetInt(int index) { return Get(index); }
+    public int GetInt(int index) { return GetAt(index); }
     public bool D() { return count == 0; }
     public bool IsEmpty() { return D(); }
     /// <summary>Whether the value is in the list.</summary>
@@ -100,7 +100,7 @@ internal sealed class IntList
         }
         for (int i = 0; i < other.count; i++)
         {
-            Add(other.items[i]);
+            AddItem(other.items[i]);
         }
     }
 }

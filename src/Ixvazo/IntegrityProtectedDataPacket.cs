@@ -34,13 +34,13 @@ namespace Ixvazo
 		public byte[] EnsureParsed()
 		{
 			base.EnsureParsed();
-			return encryptedData.ToByteArray();
+			return encryptedData.GetBytes();
 		}
 
 		public int OutputLength()
 		{
 			base.EnsureParsed();
-			return encryptedData.ByteCount();
+			return encryptedData.GetLength();
 		}
 
 		public override int GetPacketTag()
@@ -92,19 +92,19 @@ namespace Ixvazo
 				}
 				byte[] decrypted = new byte[length];
 				cryptoTransform.TransformBlock(header, 0, length, decrypted, 0);
-				check.SetContent(decrypted);
+				check.SetBytes(decrypted);
 				if (check.GetCharAt(prefixLength-3) != check.GetCharAt(prefixLength-1) || check.GetCharAt(prefixLength-4) != check.GetCharAt(prefixLength-2))
 				{
 					throw new PgpException(130, "The key is invalid.");
 				}
 				hashAlgorithm = PgpCryptoHelper.CreateHashAlgorithm(2);
-				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, check.ToByteArray(), prefixLength);
-				prefixData.SetContent(check);
+				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, check.GetBytes(), prefixLength);
+				prefixData.Assign(check);
 				prefixData.RemoveStart(prefixLength);	/* Strip the preambule and the check bytes */
 				if (IsNewFormat())
 				{
-					decryptedData.SetContent(prefixData);
-					prefixData.ClearContent();
+					decryptedData.Assign(prefixData);
+					prefixData.Clear();
 				}
 			}
 			catch (System.Exception ex)
@@ -118,14 +118,14 @@ namespace Ixvazo
 			try
 			{
 				InitDecryption(key, keyOffset, algorithm);
-				int offset = prefixData.ByteCount()+blockSize+2;
-				output.SetContent(prefixData);
-				output.AddBytes(cryptoTransform.TransformFinalBlock(EnsureParsed(), offset, OutputLength()-offset));
+				int offset = prefixData.GetLength()+blockSize+2;
+				output.Assign(prefixData);
+				output.Append(cryptoTransform.TransformFinalBlock(EnsureParsed(), offset, OutputLength()-offset));
 				// The 2-byte marker and the 20-byte hash are left out here; VerifyIntegrity hashes
 				// the marker.
-				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, output.ToByteArray(), output.ByteCount()-22);
-				decryptedData.SetContent(output.CopyBytesFrom(output.ByteCount()-22), 22);
-				output.Resize(output.ByteCount()-22);
+				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, output.GetBytes(), output.GetLength()-22);
+				decryptedData.Assign(output.GetBytesFrom(output.GetLength()-22), 22);
+				output.SetLength(output.GetLength()-22);
 			}
 			catch (System.Exception ex)
 			{
@@ -143,9 +143,9 @@ namespace Ixvazo
 				blockSize = PgpCryptoHelper.GetKeySize(cipher)/8;
 				TextBuffer prefix = new TextBuffer();
 				PgpCryptoHelper.AppendFingerprintAlgorithm(prefix, blockSize+2);
-				prefix.SetCharAt(prefix.ByteCount()-1, prefix.GetCharAt(prefix.ByteCount()-3));
-				prefix.SetCharAt(prefix.ByteCount()-2, prefix.GetCharAt(prefix.ByteCount()-4));
-				prefixData.SetContent(prefix);
+				prefix.SetCharAt(prefix.GetLength()-1, prefix.GetCharAt(prefix.GetLength()-3));
+				prefix.SetCharAt(prefix.GetLength()-2, prefix.GetCharAt(prefix.GetLength()-4));
+				prefixData.Assign(prefix);
 				cryptoTransform = cipher.CreateEncryptor(key, (new byte[blockSize]));
 				hashAlgorithm = PgpCryptoHelper.CreateHashAlgorithm(2);
 			}
@@ -160,18 +160,18 @@ namespace Ixvazo
 			try
 			{
 				this.InitEncryption(key, keyOffset, algorithm);
-				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, prefixData.ToByteArray(), prefixData.ByteCount());
+				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, prefixData.GetBytes(), prefixData.GetLength());
 				PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, data, length);
 				byte []mdcHeader = new byte[2];
 				mdcHeader[0] = 211; /* Static MDC Packet Header */
 				mdcHeader[1] = 20;  /* Static 20 bytes length */
 				PgpCryptoHelper.HashFinalize(hashAlgorithm, mdcHeader, 2);
 				TextBuffer plain = new TextBuffer();
-				plain.AddBytes(prefixData.ToByteArray(), prefixData.ByteCount());
-				plain.AddBytes(data, length);
-				plain.AddBytes(mdcHeader, 2);
+				plain.Append(prefixData.GetBytes(), prefixData.GetLength());
+				plain.Append(data, length);
+				plain.Append(mdcHeader, 2);
 				PgpCryptoHelper.AppendHashDigest(hashAlgorithm, plain);
-				encryptedData.SetContent(cryptoTransform.TransformFinalBlock(plain.ToByteArray(), 0, plain.ByteCount()));
+				encryptedData.SetBytes(cryptoTransform.TransformFinalBlock(plain.GetBytes(), 0, plain.GetLength()));
 			}
 			catch (System.Exception ex)
 			{
@@ -182,11 +182,11 @@ namespace Ixvazo
 		public void VerifyIntegrity()
 		{
 			bool modified = true;
-			if (decryptedData.ByteCount() == 22 && decryptedData.GetCharAt(0) == 211 && decryptedData.GetCharAt(1) == 20)
+			if (decryptedData.GetLength() == 22 && decryptedData.GetCharAt(0) == 211 && decryptedData.GetCharAt(1) == 20)
 			{
 				try
 				{
-					PgpCryptoHelper.HashFinalize(hashAlgorithm, decryptedData.ToByteArray(), decryptedData.ByteCount()-20);
+					PgpCryptoHelper.HashFinalize(hashAlgorithm, decryptedData.GetBytes(), decryptedData.GetLength()-20);
 				}
 				catch (System.Exception ex)
 				{
@@ -195,23 +195,23 @@ namespace Ixvazo
 				decryptedData.RemoveStart(2);
 				TextBuffer digest = new TextBuffer();
 				PgpCryptoHelper.AppendHashDigest(hashAlgorithm, digest);
-				modified = !digest.EqualTo(decryptedData.ToByteArray(), decryptedData.ByteCount());
+				modified = !digest.Equal(decryptedData.GetBytes(), decryptedData.GetLength());
 			}
 			if (modified)
 			{
 				throw new PgpException(123, "The decrypted data was modified.");
 			}
-			decryptedData.ClearContent();
+			decryptedData.Clear();
 		}
 
 		protected internal override void WriteBody(TextBuffer output)
 		{
 			Packet.WriteOctets(output, version, 1);
-			if (!GetTag() && encryptedData.ByteCount() <= 0)
+			if (!GetTag() && encryptedData.GetLength() <= 0)
 			{
 				throw new PgpException(113, PgpCryptoHelper.GetErrorDescription(113));
 			}
-			output.AddBytes(encryptedData.ToByteArray(), encryptedData.ByteCount());
+			output.Append(encryptedData.GetBytes(), encryptedData.GetLength());
 		}
 
 		protected internal override void ReadBody()
@@ -219,15 +219,15 @@ namespace Ixvazo
 			version = ReadOctets(1);
 			if (version == 1)
 			{
-				encryptedData.ClearContent();
+				encryptedData.Clear();
 				CopyOctets(encryptedData, -1);
 				return;
 			}
 			TextBuffer message = new TextBuffer();
-			message.SetContent("Do not support version ");
-			message.AddInt(version);
+			message.SetText("Do not support version ");
+			message.Append(version);
 			message.Add(" symmetrically encrypted integrity protected data packet.");
-			throw new PgpException(108, message.ToText());
+			throw new PgpException(108, message.GetText());
 		}
 
 		protected internal override void FillBuffer()
@@ -256,14 +256,14 @@ namespace Ixvazo
 						int blockBytes = pendingCount/blockSize*blockSize;
 						if (lastChunk && blockBytes + bufferCount < 131072)
 						{
-							decryptedData.AddBytes(cryptoTransform.TransformFinalBlock(pendingBuffer, 0, pendingCount));
+							decryptedData.Append(cryptoTransform.TransformFinalBlock(pendingBuffer, 0, pendingCount));
 							pendingCount=0;
 						}
 						else
 						{
 							byte[] plain = new byte[blockBytes];
 							cryptoTransform.TransformBlock(pendingBuffer, 0, blockBytes, plain, 0);
-							decryptedData.AddBytes(plain, blockBytes);
+							decryptedData.Append(plain, blockBytes);
 							if(blockBytes < pendingCount)
 							{
 								PgpCryptoHelper.TransformBytes(pendingBuffer, blockBytes, pendingBuffer, 0, pendingCount-blockBytes);
@@ -280,20 +280,20 @@ namespace Ixvazo
 						throw new PgpException(ex, 130, PgpCryptoHelper.GetErrorDescription(130));
 					}
 				}
-			} while (!lastChunk && (decryptedData.ByteCount() <= 22 && read > 0));
-			if (decryptedData.ByteCount() > 22)
+			} while (!lastChunk && (decryptedData.GetLength() <= 22 && read > 0));
+			if (decryptedData.GetLength() > 22)
 			{
-				PgpCryptoHelper.TransformBytes(decryptedData.ToByteArray(), 0, buffer, bufferCount, decryptedData.ByteCount()-22);
-				bufferCount+=decryptedData.ByteCount()-22;
+				PgpCryptoHelper.TransformBytes(decryptedData.GetBytes(), 0, buffer, bufferCount, decryptedData.GetLength()-22);
+				bufferCount+=decryptedData.GetLength()-22;
 				try
 				{
-					PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, decryptedData.ToByteArray(), decryptedData.ByteCount()-22);
+					PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, decryptedData.GetBytes(), decryptedData.GetLength()-22);
 				}
 				catch (CryptoException2 ex)
 				{
 					throw new PgpException(ex, 130, PgpCryptoHelper.GetErrorDescription(130));
 				}
-				decryptedData.RemoveStart(decryptedData.ByteCount()-22);
+				decryptedData.RemoveStart(decryptedData.GetLength()-22);
 			}
 		}
 
@@ -303,13 +303,13 @@ namespace Ixvazo
 			byte[] data = buffer;
 			int length = bufferCount;
 			/* If the data has been buffered and flushed then add these buffers to the message digest */
-			if (prefixData.ByteCount() > 0)
+			if (prefixData.GetLength() > 0)
 			{
-				combined.AddBytes(prefixData.ToByteArray(), prefixData.ByteCount());
-				prefixData.ClearContent();
-				combined.AddBytes(buffer, bufferCount);
-				data = combined.ToByteArray();
-				length = combined.ByteCount();
+				combined.Append(prefixData.GetBytes(), prefixData.GetLength());
+				prefixData.Clear();
+				combined.Append(buffer, bufferCount);
+				data = combined.GetBytes();
+				length = combined.GetLength();
 			}
 			int blockBytes = length/blockSize*blockSize;
 			if (blockBytes > 0)
@@ -338,7 +338,7 @@ namespace Ixvazo
 				TextBuffer plain = new TextBuffer();
 				if (bufferCount > 0)
 				{
-					plain.AddBytes(buffer, bufferCount);
+					plain.Append(buffer, bufferCount);
 					PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, buffer, bufferCount);
 				}
 				byte []mdcHeader = new byte[2];
@@ -346,22 +346,22 @@ namespace Ixvazo
 				mdcHeader[1] = 20;  /* Static 20 bytes length */
 				PgpCryptoHelper.HashFinalize(hashAlgorithm, mdcHeader, 2);
 				/* Finalize the hashing */
-				plain.AddBytes(mdcHeader, 2);
+				plain.Append(mdcHeader, 2);
 				PgpCryptoHelper.AppendHashDigest(hashAlgorithm, plain);
-				encrypted.SetContent(cryptoTransform.TransformFinalBlock(plain.ToByteArray(), 0, plain.ByteCount()));
+				encrypted.SetBytes(cryptoTransform.TransformFinalBlock(plain.GetBytes(), 0, plain.GetLength()));
 			}
 			catch (System.Exception ex)
 			{
 				throw new PgpException(ex, 123, PgpCryptoHelper.GetErrorDescription(123));
 			}
-			WritePayload(encrypted.ToByteArray(), encrypted.ByteCount());
+			WritePayload(encrypted.GetBytes(), encrypted.GetLength());
 		}
 
 		public override string ToString()
 		{
 			base.ToString();
 			textBuffer.Add("\r\n\tVersion: ");
-			textBuffer.AddInt(IsNeedingDecode());
+			textBuffer.Append(IsNeedingDecode());
 			textBuffer.Add("\r\n\tEncrypted Data: ");
 			if (this.IsNewFormat() || this.GetTag())
 			{
@@ -369,14 +369,14 @@ namespace Ixvazo
 				if (this.IsNewFormat())
 				{
 					textBuffer.Add(", len = ");
-					textBuffer.AddInt(GetBody());
+					textBuffer.Append(GetBody());
 				}
 			}
 			else
 			{
 				PgpCryptoHelper.AppendHexEncoded(EnsureParsed(), OutputLength(), textBuffer);
 			}
-			return textBuffer.ToText();
+			return textBuffer.GetText();
 		}
 	}
 }

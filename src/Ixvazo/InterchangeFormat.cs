@@ -108,8 +108,8 @@ namespace Ixvazo
 					string part = rest;
 					if (part.Length > key.GetMaxLength())
 					{
-						part = StringHelper.SubstringBetween(part, 0, key.GetMaxLength());
-						rest = StringHelper.SubstringStartingAt(rest, key.GetMaxLength());
+						part = StringHelper.Substring(part, 0, key.GetMaxLength());
+						rest = StringHelper.Substring(rest, key.GetMaxLength());
 					}
 					else
 					{
@@ -218,11 +218,11 @@ namespace Ixvazo
 				}
 				if (start >= 0 && text.Length >= start + 3 + 2)
 				{
-					controlNumber = StringHelper.SubstringBetween(text, start + 3, start + 3 + 2);
+					controlNumber = StringHelper.Substring(text, start + 3, start + 3 + 2);
 					SetMessageType(controlNumber);
 					if (text.Length >= start + 33)
 					{
-						controlNumber = StringHelper.SubstringBetween(text, start + 28, start + 28 + 5);
+						controlNumber = StringHelper.Substring(text, start + 28, start + 28 + 5);
 					}
 					else
 					{

@@ -30,7 +30,7 @@ namespace Ixvazo
 
 		public byte[] GetFingerprint()
 		{
-			return fingerprint.ToByteArray();
+			return fingerprint.GetBytes();
 		}
 
 		/// <summary>
@@ -38,24 +38,24 @@ namespace Ixvazo
 		/// </summary>
 		public new int GetBodyLength()
 		{
-			return fingerprint.ByteCount();
+			return fingerprint.GetLength();
 		}
 
 		public void SetFingerprint(byte[] value, int length)
 		{
-			fingerprint.SetContent(value, length);
+			fingerprint.Assign(value, length);
 		}
 
 		protected internal override void WriteBody(TextBuffer output)
 		{
-			output.AddChar((char)(version & 0xFF));
-			output.AddBytes(fingerprint.ToByteArray(), fingerprint.ByteCount());
+			output.Append((char)(version & 0xFF));
+			output.Append(fingerprint.GetBytes(), fingerprint.GetLength());
 		}
 
 		protected internal override void ReadBody()
 		{
 			version = ReadOctets(1);
-			fingerprint.ClearContent();
+			fingerprint.Clear();
 			CopyOctets(fingerprint, -1);
 		}
 
@@ -63,10 +63,10 @@ namespace Ixvazo
 		{
 			base.ToString();
 			textBuffer.Add("\r\n\t\t\tVersion: ");
-			textBuffer.AddInt(version);
+			textBuffer.Append(version);
 			textBuffer.Add("\r\n\t\t\tIssuer Fingerprint: ");
 			PgpCryptoHelper.AppendHexEncoded(GetFingerprint(), GetBodyLength(), textBuffer);
-			return textBuffer.ToText();
+			return textBuffer.GetText();
 		}
 	}
 }

@@ -302,7 +302,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((TarEntry)archive.GetEntries()[index]).GetDataBytes(), archive.GetEncodingName());
+				return TextEncoder.GetString(((TarEntry)archive.GetEntries()[index]).GetDataBytes(), archive.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -474,7 +474,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				archive.LoadFromBytes(TextEncoder.Encode(strText, archive.GetEncodingName()));
+				archive.LoadFromBytes(TextEncoder.GetBytes(strText, archive.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{

@@ -103,71 +103,71 @@ internal sealed class JoseEngine : SecurityProvider {
 		this.encryptor = new JwsEventForwarder(owner, config);
 		this.signer = new JweEventForwarder(owner, config);
 		this.ClearAll();
-		this.audienceDelimiter.SetContent(";");
+		this.audienceDelimiter.SetText(";");
 		this.validateClaimTime = false;
 	}
 
 	public string Audience() {
-	return this.audience.ToText();
+	return this.audience.GetText();
 	}
 	
 	public void Audience(string value)
 	{
-		this.audience.SetContent(value);
+		this.audience.SetText(value);
 	}
 	
 	public string IsWindowsPlatform() {
-	return this.expiration.ToText();
+	return this.expiration.GetText();
 	}
 	
 	public void Expiration(string value)
 	{
-		this.expiration.SetContent(value);
+		this.expiration.SetText(value);
 	}
 
 	public string IssuedAt() {
-	return this.issuedAt.ToText();
+	return this.issuedAt.GetText();
 	}
 	
 	public void IssuedAt(string value)
 	{
-		this.issuedAt.SetContent(value);
+		this.issuedAt.SetText(value);
 	}
 
 	public string GetSyncLock() {
-	return this.issuer.ToText();
+	return this.issuer.GetText();
 	}
 	
 	public void SetEncoding(string value)
 	{
-		this.issuer.SetContent(value);
+		this.issuer.SetText(value);
 	}
 	
 	public string TokenId() {
-	return this.tokenId.ToText();
+	return this.tokenId.GetText();
 	}
 	
 	public void TokenId(string value)
 	{
-		this.tokenId.SetContent(value);
+		this.tokenId.SetText(value);
 	}
 	
 	public string IsPlatformSecurityEnabled() {
-	return this.notBefore.ToText();
+	return this.notBefore.GetText();
 	}
 	
 	public void ApplyConfig(string value)
 	{
-		this.notBefore.SetContent(value);
+		this.notBefore.SetText(value);
 	}
 	
 	public string GetConfiguration() {
-	return this.subject.ToText();
+	return this.subject.GetText();
 	}
 
 	public void GetLength(string value)
 	{
-		this.subject.SetContent(value);
+		this.subject.SetText(value);
 	}
 
 	public int IsReady() {
@@ -231,12 +231,12 @@ internal sealed class JoseEngine : SecurityProvider {
 	}
 	
 	public string EncodedToken() {
-	return this.encodedToken.ToText();
+	return this.encodedToken.GetText();
 	}
 
 	public void EncodedToken(string value)
 	{
-		this.encodedToken.SetContent(value);
+		this.encodedToken.SetText(value);
 	}
 	
 	public void SigningKey(CertificateManager2 value)
@@ -301,17 +301,17 @@ internal sealed class JoseEngine : SecurityProvider {
 		{
 			if (property.IsValueless())
 			{
-				return this.audienceDelimiter.ToText();
+				return this.audienceDelimiter.GetText();
 			}
-			this.audienceDelimiter.SetContent(property.GetRawValue());
+			this.audienceDelimiter.SetText(property.GetRawValue());
 		}
 		else if (property.IsNamed("InputMessage"))
 		{
 			if (property.IsValueless())
 			{
-				return this.inputMessage.ToText();
+				return this.inputMessage.GetText();
 			}
-			this.inputMessage.SetContent(property.GetRawValue());
+			this.inputMessage.SetText(property.GetRawValue());
 		}
 		else if (property.IsNamed("OutputMessage") && property.IsValueless())
 		{
@@ -382,16 +382,16 @@ internal sealed class JoseEngine : SecurityProvider {
 
 	private void ClearAll()
 	{
-		this.audience.ClearContent();
-		this.expiration.ClearContent();
-		this.issuedAt.ClearContent();
-		this.issuer.ClearContent();
-		this.tokenId.ClearContent();
-		this.notBefore.ClearContent();
-		this.subject.ClearContent();
-		this.inputMessage.ClearContent();
-		this.outputMessage.ClearContent();
-		this.encodedToken.ClearContent();
+		this.audience.Clear();
+		this.expiration.Clear();
+		this.issuedAt.Clear();
+		this.issuer.Clear();
+		this.tokenId.Clear();
+		this.notBefore.Clear();
+		this.subject.Clear();
+		this.inputMessage.Clear();
+		this.outputMessage.Clear();
+		this.encodedToken.Clear();
 		this.claims.Clear();
 		this.parameters.Clear();
 		this.encryptor.ResetState();
@@ -401,9 +401,9 @@ internal sealed class JoseEngine : SecurityProvider {
 
 	private void BuildPayload(TextBuffer payload)
 	{
-		if (this.inputMessage.ByteCount() > 0)
+		if (this.inputMessage.GetLength() > 0)
 		{
-			payload.SetContent(this.inputMessage.ToByteArray());
+			payload.SetBytes(this.inputMessage.GetBytes());
 		}
 		else
 		{
@@ -413,20 +413,20 @@ internal sealed class JoseEngine : SecurityProvider {
 
 	private string GetInputToken()
 	{
-		if (this.inputMessage.ByteCount() > 0)
+		if (this.inputMessage.GetLength() > 0)
 		{
-			return this.inputMessage.ToText();
+			return this.inputMessage.GetText();
 		}
-		return this.encodedToken.ToText();
+		return this.encodedToken.GetText();
 	}
 
 	private string GetOutputMessage()
 	{
-		if (this.outputMessage.ByteCount() <= 0)
+		if (this.outputMessage.GetLength() <= 0)
 		{
-			return this.encodedToken.ToText();
+			return this.encodedToken.GetText();
 		}
-		return this.outputMessage.ToText();
+		return this.outputMessage.GetText();
 	}
 
 	private void EncryptToken()
@@ -439,10 +439,10 @@ internal sealed class JoseEngine : SecurityProvider {
 		this.encryptor.SetCertificate(this.verificationKey);
 		TextBuffer payload = new TextBuffer();
 		this.BuildPayload(payload);
-		this.encryptor.SetInputBytes(payload.ToByteArray());
+		this.encryptor.SetInputBytes(payload.GetBytes());
 		this.encryptor.Encrypt();
-		this.encodedToken.SetContent(this.encryptor.GetOutputBytes());
-		this.outputMessage.ClearContent();
+		this.encodedToken.SetBytes(this.encryptor.GetOutputBytes());
+		this.outputMessage.Clear();
 	}
 
 	private void DecryptToken()
@@ -453,10 +453,10 @@ internal sealed class JoseEngine : SecurityProvider {
 			throw new PgpException(SecurityProvider.ProcessingError, "EncodedJWT must be set before attempting this operation.");
 		}
 		this.encryptor.SetCertificate(this.signingKey);
-		this.encryptor.SetInputBytes(StringHelper.GetLatin1Bytes(token));
+		this.encryptor.SetInputBytes(StringHelper.GetBytes(token));
 		this.encryptor.Decrypt();
-		this.outputMessage.SetContent(this.encryptor.GetOutputBytes());
-		this.ReadClaims(this.outputMessage.ToText());
+		this.outputMessage.SetBytes(this.encryptor.GetOutputBytes());
+		this.ReadClaims(this.outputMessage.GetText());
 		this.CopyParameters(this.encryptor.GetHeaders());
 		this.isEncrypted = true;
 	}
@@ -471,10 +471,10 @@ internal sealed class JoseEngine : SecurityProvider {
 		TextBuffer payload = new TextBuffer();
 		this.signer.SetCertificate(this.signingKey);
 		this.BuildPayload(payload);
-		this.signer.SetPayload(payload.ToByteArray());
+		this.signer.SetPayload(payload.GetBytes());
 		this.signer.SignToStream();
-		this.encodedToken.SetContent(this.signer.GetSignatureBytes());
-		this.outputMessage.ClearContent();
+		this.encodedToken.SetBytes(this.signer.GetSignatureBytes());
+		this.outputMessage.Clear();
 	}
 
 	private void VerifyToken()
@@ -485,10 +485,10 @@ internal sealed class JoseEngine : SecurityProvider {
 			throw new PgpException(SecurityProvider.ProcessingError, "EncodedJWT must be set before attempting this operation.");
 		}
 		this.signer.SetCertificate(this.encryptionKey);
-		this.signer.SetPayload(StringHelper.GetLatin1Bytes(token));
+		this.signer.SetPayload(StringHelper.GetBytes(token));
 		this.signer.VerifyFromStream();
-		this.outputMessage.SetContent(this.signer.GetSignatureBytes());
-		this.ReadClaims(this.outputMessage.ToText());
+		this.outputMessage.SetBytes(this.signer.GetSignatureBytes());
+		this.ReadClaims(this.outputMessage.GetText());
 		this.CopyParameters(this.signer.GetCustomHeaders());
 		this.isEncrypted = false;
 	}
@@ -503,19 +503,19 @@ internal sealed class JoseEngine : SecurityProvider {
 		this.isEncrypted = this.IsEncryptedToken(token);
 		if (this.isEncrypted)
 		{
-			this.encryptor.SetInputBytes(StringHelper.GetLatin1Bytes(token));
+			this.encryptor.SetInputBytes(StringHelper.GetBytes(token));
 			this.encryptor.ParseHeader();
 			this.CopyParameters(this.encryptor.GetHeaders());
-			this.outputMessage.SetContent(this.encryptor.GetOutputBytes());
+			this.outputMessage.SetBytes(this.encryptor.GetOutputBytes());
 		}
 		else
 		{
-			this.signer.SetPayload(StringHelper.GetLatin1Bytes(token));
+			this.signer.SetPayload(StringHelper.GetBytes(token));
 			this.signer.ReadFromStream();
 			this.CopyParameters(this.signer.GetCustomHeaders());
-			this.outputMessage.SetContent(this.signer.GetSignatureBytes());
+			this.outputMessage.SetBytes(this.signer.GetSignatureBytes());
 		}
-		this.ReadClaims(this.outputMessage.ToText());
+		this.ReadClaims(this.outputMessage.GetText());
 	}
 
 	private void StoreClaim(string name, string value, int type)
@@ -541,10 +541,10 @@ internal sealed class JoseEngine : SecurityProvider {
 	{
 		JsonWriter writer = new JsonWriter(this, this);
 		writer.WriteStartObject();
-		if (this.audience.ByteCount() > 0)
+		if (this.audience.GetLength() > 0)
 		{
 			StringTokenizer tokenizer = new StringTokenizer();
-			tokenizer.Initialize(this.audience.ToText(), this.audienceDelimiter.ToText());
+			tokenizer.Initialize(this.audience.GetText(), this.audienceDelimiter.GetText());
 			tokenizer.SetSkipDelimiters(true);
 			writer.WritePropertyName("aud");
 			writer.WriteStartArray();
@@ -554,29 +554,29 @@ internal sealed class JoseEngine : SecurityProvider {
 			}
 			writer.WriteEndArray();
 		}
-		if (this.expiration.ByteCount() > 0)
+		if (this.expiration.GetLength() > 0)
 		{
-			writer.WritePropertyWithValue("exp", this.expiration.ToText(), 3);
+			writer.WritePropertyWithValue("exp", this.expiration.GetText(), 3);
 		}
-		if (this.issuedAt.ByteCount() > 0)
+		if (this.issuedAt.GetLength() > 0)
 		{
-			writer.WritePropertyWithValue("iat", this.issuedAt.ToText(), 3);
+			writer.WritePropertyWithValue("iat", this.issuedAt.GetText(), 3);
 		}
-		if (this.notBefore.ByteCount() > 0)
+		if (this.notBefore.GetLength() > 0)
 		{
-			writer.WritePropertyWithValue("nbf", this.notBefore.ToText(), 3);
+			writer.WritePropertyWithValue("nbf", this.notBefore.GetText(), 3);
 		}
-		if (this.issuer.ByteCount() > 0)
+		if (this.issuer.GetLength() > 0)
 		{
-			writer.WritePropertyWithValue("iss", this.issuer.ToText(), 2);
+			writer.WritePropertyWithValue("iss", this.issuer.GetText(), 2);
 		}
-		if (this.tokenId.ByteCount() > 0)
+		if (this.tokenId.GetLength() > 0)
 		{
-			writer.WritePropertyWithValue("jti", this.tokenId.ToText(), 2);
+			writer.WritePropertyWithValue("jti", this.tokenId.GetText(), 2);
 		}
-		if (this.subject.ByteCount() > 0)
+		if (this.subject.GetLength() > 0)
 		{
-			writer.WritePropertyWithValue("sub", this.subject.ToText(), 2);
+			writer.WritePropertyWithValue("sub", this.subject.GetText(), 2);
 		}
 		for (int i = 0; i < this.claims.GetCount(); i++)
 		{
@@ -584,7 +584,7 @@ internal sealed class JoseEngine : SecurityProvider {
 			writer.WritePropertyWithValue(header.Name(), header.Value(), header.ValueType());
 		}
 		writer.WriteEndObject();
-		output.SetContent(writer.GetOutputText());
+		output.SetText(writer.GetOutputText());
 	}
 
 	private void ReadClaims(string json)
@@ -599,35 +599,35 @@ internal sealed class JoseEngine : SecurityProvider {
 		reader.SetUseMasterThread(true);
 		reader.SetStringProcessingOptions(1);
 		reader.SetShowXText(true);
-		try { reader.ProcessInput(); } catch (PgpException error) { TextBuffer message = new TextBuffer(); message.SetContent("Failed to parse claims: "); message.Add(error.GetErrorMessage()); throw new PgpException(302, message.ToText()); } 
-		claimPath.SetContent("/json/[1]");
-		found = reader.IsKnownName(claimPath.ToText());
+		try { reader.ProcessInput(); } catch (PgpException error) { TextBuffer message = new TextBuffer(); message.SetText("Failed to parse claims: "); message.Add(error.GetErrorMessage()); throw new PgpException(302, message.GetText()); } 
+		claimPath.SetText("/json/[1]");
+		found = reader.IsKnownName(claimPath.GetText());
 		TextBuffer claimName = new TextBuffer();
 		while (found)
 		{
 			string value = reader.GetErrorMessage();
 			int type = reader.OpenRecordFile();
-			claimName.SetContent(reader.GetAbsoluteTimeout());
-			this.StoreClaim(claimName.ToText(), value, type);
-			if (claimName.EqualTo("iss"))
+			claimName.SetText(reader.GetAbsoluteTimeout());
+			this.StoreClaim(claimName.GetText(), value, type);
+			if (claimName.Equal("iss"))
 			{
 				this.RelayNamedEntry("iss", value, type);
-				this.issuer.SetContent(value);
+				this.issuer.SetText(value);
 			}
-			else if (claimName.EqualTo("sub"))
+			else if (claimName.Equal("sub"))
 			{
 				this.RelayNamedEntry("sub", value, type);
-				this.subject.SetContent(value);
+				this.subject.SetText(value);
 			}
-			else if (claimName.EqualTo("aud"))
+			else if (claimName.Equal("aud"))
 			{
-				claimPath.SetContent(reader.GetFilterPath());
-				this.audience.ClearContent();
+				claimPath.SetText(reader.GetFilterPath());
+				this.audience.Clear();
 				try
 				{
 					if (type == 2)
 					{
-						this.audience.SetContent(value);
+						this.audience.SetText(value);
 					}
 					else
 					{
@@ -635,53 +635,53 @@ internal sealed class JoseEngine : SecurityProvider {
 						int item = 1;
 						while (found)
 						{
-							if (this.audience.ByteCount() > 0)
+							if (this.audience.GetLength() > 0)
 							{
-								this.audience.Add(this.audienceDelimiter.ToText());
+								this.audience.Add(this.audienceDelimiter.GetText());
 							}
 							this.audience.Add(reader.GetErrorMessage());
-							itemPath.SetContent("../[");
-							itemPath.AddInt(item = item + 1);
-							itemPath.AddChar(']');
-							found = reader.IsKnownName(itemPath.ToText());
+							itemPath.SetText("../[");
+							itemPath.Append(item = item + 1);
+							itemPath.Append(']');
+							found = reader.IsKnownName(itemPath.GetText());
 						}
 					}
-					this.RelayNamedEntry("aud", this.audience.ToText(), 2);
+					this.RelayNamedEntry("aud", this.audience.GetText(), 2);
 				}
 				finally
 				{
-					reader.SetFilterPath(claimPath.ToText());
+					reader.SetFilterPath(claimPath.GetText());
 				}
 			}
-			else if (claimName.EqualTo("exp"))
+			else if (claimName.Equal("exp"))
 			{
 				this.RelayNamedEntry("exp", value, type);
-				this.expiration.SetContent(value);
+				this.expiration.SetText(value);
 			}
-			else if (claimName.EqualTo("nbf"))
+			else if (claimName.Equal("nbf"))
 			{
 				this.RelayNamedEntry("nbf", value, type);
-				this.notBefore.SetContent(value);
+				this.notBefore.SetText(value);
 			}
-			else if (claimName.EqualTo("iat"))
+			else if (claimName.Equal("iat"))
 			{
 				this.RelayNamedEntry("iat", value, type);
-				this.issuedAt.SetContent(value);
+				this.issuedAt.SetText(value);
 			}
-			else if (claimName.EqualTo("jti"))
+			else if (claimName.Equal("jti"))
 			{
 				this.RelayNamedEntry("jti", value, type);
-				this.tokenId.SetContent(value);
+				this.tokenId.SetText(value);
 			}
 			else
 			{
-				this.RelayNamedEntry(claimName.ToText(), value, type);
+				this.RelayNamedEntry(claimName.GetText(), value, type);
 			}
 			index++;
-			claimPath.SetContent("../[");
-			claimPath.AddInt(index);
-			claimPath.AddChar(']');
-			found = reader.IsKnownName(claimPath.ToText());
+			claimPath.SetText("../[");
+			claimPath.Append(index);
+			claimPath.Append(']');
+			found = reader.IsKnownName(claimPath.GetText());
 		}
 		if (this.validateClaimTime && this.CheckClaimTime() != 0)
 		{
@@ -704,13 +704,13 @@ internal sealed class JoseEngine : SecurityProvider {
 	{
 		long expires = 0L;
 		long notBefore = 0L;
-		if (this.expiration.ByteCount() > 0)
+		if (this.expiration.GetLength() > 0)
 		{
-			expires = long.Parse(this.expiration.ToText());
+			expires = long.Parse(this.expiration.GetText());
 		}
-		if (this.notBefore.ByteCount() > 0)
+		if (this.notBefore.GetLength() > 0)
 		{
-			notBefore = long.Parse(this.notBefore.ToText());
+			notBefore = long.Parse(this.notBefore.GetText());
 		}
 		if ((expires <= 0L) && (notBefore <= 0L))
 		{

@@ -258,7 +258,7 @@ namespace Ixvazo
         public void SetPrimarySegment(byte[] password, int offset, int length)
         {
             try {
-                engine.SigningKey().SetKeyData(StringHelper.CopyBytes(password, offset, length));
+                engine.SigningKey().SetKeyData(StringHelper.CopyRange(password, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -270,7 +270,7 @@ namespace Ixvazo
         public void SetPrimaryText(string password)
         {
             try {
-                engine.SigningKey().SetKeyData(StringHelper.GetLatin1Bytes(password));
+                engine.SigningKey().SetKeyData(StringHelper.GetBytes(password));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -371,7 +371,7 @@ namespace Ixvazo
         public void SetPrimaryRawSegment(byte[] data, int offset, int length)
         {
             try {
-                engine.SigningKey().SetCertData(StringHelper.CopyBytes(data, offset, length));
+                engine.SigningKey().SetCertData(StringHelper.CopyRange(data, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -380,7 +380,7 @@ namespace Ixvazo
         public void SetPrimaryRawText(string charset)
         {
             try {
-                engine.SigningKey().SetCertData(StringHelper.GetLatin1Bytes(charset));
+                engine.SigningKey().SetCertData(StringHelper.GetBytes(charset));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1177,7 +1177,7 @@ namespace Ixvazo
         public void SetSecretSegment(byte[] value, int offset, int length)
         {
             try {
-                engine.Payload(StringHelper.CopyBytes(value, offset, length));
+                engine.Payload(StringHelper.CopyRange(value, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1190,7 +1190,7 @@ namespace Ixvazo
         public void SetSecretFromText(string valueStr)
         {
             try {
-                engine.Payload(TextEncoder.Encode(valueStr, engine.GetEncodingName()));
+                engine.Payload(TextEncoder.GetBytes(valueStr, engine.GetEncodingName()));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1345,7 +1345,7 @@ namespace Ixvazo
         public void SetSecondarySegment(byte[] password, int offset, int length)
         {
             try {
-                engine.VerificationKey().SetKeyData(StringHelper.CopyBytes(password, offset, length));
+                engine.VerificationKey().SetKeyData(StringHelper.CopyRange(password, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1354,7 +1354,7 @@ namespace Ixvazo
         public void SetSecondaryText(string password)
         {
             try {
-                engine.VerificationKey().SetKeyData(StringHelper.GetLatin1Bytes(password));
+                engine.VerificationKey().SetKeyData(StringHelper.GetBytes(password));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1455,7 +1455,7 @@ namespace Ixvazo
         public void SetSecondaryRawSegment(byte[] data, int offset, int length)
         {
             try {
-                engine.VerificationKey().SetCertData(StringHelper.CopyBytes(data, offset, length));
+                engine.VerificationKey().SetCertData(StringHelper.CopyRange(data, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1464,7 +1464,7 @@ namespace Ixvazo
         public void SetSecondaryRawText(string charset)
         {
             try {
-                engine.VerificationKey().SetCertData(StringHelper.GetLatin1Bytes(charset));
+                engine.VerificationKey().SetCertData(StringHelper.GetBytes(charset));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1845,7 +1845,7 @@ namespace Ixvazo
         public void SetTertiarySegment(byte[] password, int offset, int length)
         {
             try {
-                engine.EncryptionKey().SetKeyData(StringHelper.CopyBytes(password, offset, length));
+                engine.EncryptionKey().SetKeyData(StringHelper.CopyRange(password, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1854,7 +1854,7 @@ namespace Ixvazo
         public void SetTertiaryText(string password)
         {
             try {
-                engine.EncryptionKey().SetKeyData(StringHelper.GetLatin1Bytes(password));
+                engine.EncryptionKey().SetKeyData(StringHelper.GetBytes(password));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1955,7 +1955,7 @@ namespace Ixvazo
         public void SetTertiaryRawSegment(byte[] data, int offset, int length)
         {
             try {
-                engine.EncryptionKey().SetCertData(StringHelper.CopyBytes(data, offset, length));
+                engine.EncryptionKey().SetCertData(StringHelper.CopyRange(data, offset, length));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }
@@ -1964,7 +1964,7 @@ namespace Ixvazo
         public void SetTertiaryRawText(string charset)
         {
             try {
-                engine.EncryptionKey().SetCertData(StringHelper.GetLatin1Bytes(charset));
+                engine.EncryptionKey().SetCertData(StringHelper.GetBytes(charset));
             } catch (PgpException je) {
                 throw new CryptoException(je);
             }

@@ -120,7 +120,7 @@ internal sealed class JsonDocument:ExpectSession
 		input = new System.Text.StringBuilder();
 		RootNode = null;
 		CurrentNode = null;
-		delimiterBuffer.ClearContent();
+		delimiterBuffer.Clear();
 		SetEncoding("utf-8");
 	}
 	public void IsLegacyPlatformSecurity()
@@ -450,7 +450,7 @@ internal sealed class JsonDocument:ExpectSession
 			if (absolute) {
 				node = RootNode;
 			}
-			if (segments.HasTokenLeft() && node != null) {
+			if (segments.HasMoreTokens() && node != null) {
 				node = node.ResolveSegments(segments, absolute, strictPaths);
 			}
 		}
@@ -490,7 +490,7 @@ internal sealed class JsonDocument:ExpectSession
 		if (trimWhitespace && CurrentNode.Key.Length <= 0 && CurrentNode.BaseIndex >= CurrentNode.Index) {
 			return Slice(input, CurrentNode.BaseIndex, CurrentNode.Slot);
 		}
-		return CurrentNode.Key.GetString();
+		return CurrentNode.Key.ToText();
 	}
 	public PathStack GetContextStack()
 	{
@@ -620,18 +620,18 @@ internal sealed class JsonDocument:ExpectSession
 			// Whitespace is skipped only before the first delimiter character. Once matching has
 			// begun, every character must match recordStart in order or parsing fails. The partial
 			// match is kept in delimiterBuffer across feeds.
-			if (delimiterBuffer.ByteCount() == 0 && charClass == 1) {
+			if (delimiterBuffer.GetLength() == 0 && charClass == 1) {
 				return;
 			}
-			if (delimiterBuffer.ByteCount() < recordStart.Length) {
-				if (c == recordStart[delimiterBuffer.ByteCount()]) {
-					delimiterBuffer.AddChar(c);
+			if (delimiterBuffer.GetLength() < recordStart.Length) {
+				if (c == recordStart[delimiterBuffer.GetLength()]) {
+					delimiterBuffer.Append(c);
 				} else {
 					throw new PgpException(0x2818, "Invalid record start delimiter found.");
 				}
 			}
-			if (delimiterBuffer.ByteCount() == recordStart.Length) {
-				delimiterBuffer.ClearContent();
+			if (delimiterBuffer.GetLength() == recordStart.Length) {
+				delimiterBuffer.Clear();
 				state  = 1;
 				// An empty recordStart consumes nothing, so the character that brought us here is
 				// pushed back for the value state.
@@ -841,9 +841,9 @@ internal sealed class JsonDocument:ExpectSession
 			if ((charClass & 5) > 0) {
 				string literal = CurrentToken();
 				int type = 0;
-				if (StringHelper.EqualsIgnoringCase(literal, "true") || StringHelper.EqualsIgnoringCase(literal, "false")) {
+				if (StringHelper.EqualsIgnoreCase(literal, "true") || StringHelper.EqualsIgnoreCase(literal, "false")) {
 					type = 4;
-				} else if (StringHelper.EqualsIgnoringCase(literal, "null")) {
+				} else if (StringHelper.EqualsIgnoreCase(literal, "null")) {
 					type = 5;
 				} else {
 					throw new PgpException(0x2818, "Invalid JSON markup.");
@@ -868,17 +868,17 @@ internal sealed class JsonDocument:ExpectSession
 			// Matches recordEnd one character at a time, possibly across feeds, and raises the
 			// end-of-record event once it is complete. After that, the first character that is not
 			// whitespace begins the next record and is re-read from the record-start state.
-			if (delimiterBuffer.ByteCount() < recordEnd.Length) {
-				if (c == recordEnd[delimiterBuffer.ByteCount()]) {
-					delimiterBuffer.AddChar(c);
+			if (delimiterBuffer.GetLength() < recordEnd.Length) {
+				if (c == recordEnd[delimiterBuffer.GetLength()]) {
+					delimiterBuffer.Append(c);
 				} else {
 					throw new PgpException(0x2818, "Invalid record end delimiter found.");
 				}
-				if (delimiterBuffer.ByteCount() == recordEnd.Length) {
+				if (delimiterBuffer.GetLength() == recordEnd.Length) {
 					RaiseEndRecord();
 				}
 			} else if (charClass  != 1) {
-				delimiterBuffer.ClearContent();
+				delimiterBuffer.Clear();
 				atRecordStart = true;
 				position --;
 				if (wrapped && c == ')') {
@@ -1171,7 +1171,7 @@ internal sealed class JsonDocument:ExpectSession
 		if (CurrentNode == null) {
 			throw new PgpException(202, "No element is selected by XPath.");
 		}
-		if (StringHelper.IsEmptyOrNull(name)) {
+		if (StringHelper.IsEmpty(name)) {
 			throw new PgpException(0x2818, "Name cannot be null or empty.");
 		}
 		if (where == 0 || where == 1) {
@@ -1228,7 +1228,7 @@ internal sealed class JsonDocument:ExpectSession
 			// Each child is followed by a comma, so the last one is cut. Empty containers have
 			// none to cut.
 			if (node.CountChildren() > 0) {
-				output.KeepOnly(0, output.ByteCount() - 1);
+				output.KeepRange(0, output.GetLength() - 1);
 			}
 			if (indent != null) {
 				output.Add("\r\n" + indent);
@@ -1242,7 +1242,7 @@ internal sealed class JsonDocument:ExpectSession
 				output.Add(",");
 			}
 			if (node.CountChildren() > 0) {
-				output.KeepOnly(0, output.ByteCount() - 1);
+				output.KeepRange(0, output.GetLength() - 1);
 			}
 			if (indent != null) {
 				output.Add("\r\n" + indent);
@@ -1297,7 +1297,7 @@ internal sealed class JsonDocument:ExpectSession
 		case 0:
 		case 1:
 		case 6:
-			if (!StringHelper.IsEmptyOrNull(value)) {
+			if (!StringHelper.IsEmpty(value)) {
 				JsonDocument parser = new JsonDocument(null, new object());
 				parser.SetDomMode(true);
 				try {
@@ -1661,15 +1661,15 @@ internal sealed class JsonDocument:ExpectSession
 	{
 		System.Text.StringBuilder result = new System.Text.StringBuilder();
 		TextBuffer buffer = new TextBuffer();
-		buffer.SetContent(number);
-		buffer.TrimTrailingWhiteSpace();
-		if (buffer.ByteCount() == 0) {
-			return buffer.ToText();
+		buffer.SetText(number);
+		buffer.TrimEnd();
+		if (buffer.GetLength() == 0) {
+			return buffer.GetText();
 		}
 		bool negative = false;
 		bool allZero = true;
 		int index = 0;
-		while (index < buffer.ByteCount() && allZero) {
+		while (index < buffer.GetLength() && allZero) {
 			char c = buffer.GetCharAt(index);
 			if (c == '-') {
 				negative = true;
@@ -1697,7 +1697,7 @@ internal sealed class JsonDocument:ExpectSession
 		if (negative) {
 			result.Append('-');
 		}
-		result.Append(buffer.GetTextFrom(index));
+		result.Append(buffer.Substring(index));
 		return result.ToString();
 	}
 	public static string EscapeJson(string text)

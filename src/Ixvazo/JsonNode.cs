@@ -297,7 +297,7 @@ namespace Ixvazo
 			// segments remain, so the walk goes one level per call and stops with null at the
 			// first miss.
 			JsonNode node = null;
-			string segment = query.ReadNextToken();
+			string segment = query.NextToken();
 			if (segment.Equals("."))
 			{
 				node = this;
@@ -353,7 +353,7 @@ namespace Ixvazo
 						// with nothing after it gives an offset of 0.
 						if ((position = index.IndexOf('-')) > -1)
 						{
-							string offset = StringHelper.SubstringStartingAt(index, position + 1).Trim();
+							string offset = StringHelper.Substring(index, position + 1).Trim();
 							if (isNumber(offset))
 								skip = parseNumber(offset);
 							else
@@ -397,7 +397,7 @@ namespace Ixvazo
 
 			// The remaining segments are resolved from the found node as children, never with self
 			// matching.
-			if (query.HasTokenLeft() && node != null)
+			if (query.HasMoreTokens() && node != null)
 				return node.ResolveSegments(query, false, zeroBased);
 
 			return node;
@@ -453,7 +453,7 @@ namespace Ixvazo
 						int ordinal;
 						if ((position = index.IndexOf("-", StringComparison.Ordinal)) > -1)
 						{
-							string offset = StringHelper.SubstringStartingAt(index, position + 1).Trim();
+							string offset = StringHelper.Substring(index, position + 1).Trim();
 							if (isNumber(offset))
 								skip = parseNumber(offset);
 							else
@@ -506,7 +506,7 @@ namespace Ixvazo
 			if (compareName.Length == 0 || compareName.Equals("*"))
 				return true;
 
-			return StringHelper.EqualsIgnoringCase(name, compareName);
+			return StringHelper.EqualsIgnoreCase(name, compareName);
 		}
 
 		/// <summary>
@@ -543,13 +543,13 @@ namespace Ixvazo
 						int close = segment.IndexOf("]", i, StringComparison.Ordinal);
 						if (close > i)
 						{
-							predicate[0] = StringHelper.SubstringBetween(segment, i + 1, close);
+							predicate[0] = StringHelper.Substring(segment, i + 1, close);
 							break;
 						}
 					}
 					buffer.AppendChar(ch);
 				}
-				return buffer.GetString();
+				return buffer.ToText();
 			}
 
 			if (segment.Contains("["))
@@ -558,8 +558,8 @@ namespace Ixvazo
 				int close = segment.IndexOf("]", open, StringComparison.Ordinal);
 				if (close > open)
 				{
-					predicate[0] = StringHelper.SubstringBetween(segment, open + 1, close);
-					return StringHelper.SubstringBetween(segment, 0, open);
+					predicate[0] = StringHelper.Substring(segment, open + 1, close);
+					return StringHelper.Substring(segment, 0, open);
 				}
 				return segment;
 			}
@@ -810,7 +810,7 @@ namespace Ixvazo
 		/// </summary>
 		public string GetKey()
 		{
-			return Key.GetString();
+			return Key.ToText();
 		}
 
 		/// <summary>

@@ -85,7 +85,7 @@ namespace Ixvazo
 					this.document = new JsonDocument(this, this.SyncLock);
 					// UTF-8 is the default character set used when reading input and encoding
 					// output.
-					this.Configuration.SetCharsetName("UTF-8");
+					this.Configuration.SetCharset("UTF-8");
 
 					// A PgpException from the initial reset is swallowed so construction does not
 					// fail.
@@ -196,7 +196,7 @@ namespace Ixvazo
 
 		public void ThrowIfUnsupported(string value)
 			{
-					if (!(StringHelper.IsEmptyOrNull(value)))
+					if (!(StringHelper.IsEmpty(value)))
 					{
 							throw new PgpException(PlatformUnavailableError, "Not yet implemented.");
 					}
@@ -249,7 +249,7 @@ namespace Ixvazo
 
 		public void PassThrough(string value)
 			{
-					if (!(StringHelper.IsEmptyOrNull(value)))
+					if (!(StringHelper.IsEmpty(value)))
 					{
 							throw new PgpException(PlatformUnavailableError, "Not yet implemented.");
 					}
@@ -354,7 +354,7 @@ namespace Ixvazo
 							}
 							catch (System.IO.IOException ex)
 							{
-									throw new PgpException(305, "Can't read file \"" + this.inputFile + "\": " + PgpException.GetExceptionMessage(ex));
+									throw new PgpException(305, "Can't read file \"" + this.inputFile + "\": " + PgpException.GetMessage(ex));
 							}
 							finally
 							{
@@ -410,7 +410,7 @@ namespace Ixvazo
 							}
 							catch (System.IO.IOException ex)
 							{
-									throw new PgpException(304, PgpException.GetExceptionMessage(ex));
+									throw new PgpException(304, PgpException.GetMessage(ex));
 							}
 					}
 			}
@@ -1037,7 +1037,7 @@ namespace Ixvazo
 							}
 							catch (System.IO.IOException ex)
 							{
-									throw new PgpException(305, "Cannot write file \"" + this.outputFile + "\": " + PgpException.GetExceptionMessage(ex));
+									throw new PgpException(305, "Cannot write file \"" + this.outputFile + "\": " + PgpException.GetMessage(ex));
 							}
 					}
 					else
@@ -1058,11 +1058,11 @@ namespace Ixvazo
 					{
 							try
 							{
-									this.outputStream.kG(StringHelper.GetCharsetBytes(text, this.Configuration.GetCharset()));
+									this.outputStream.kG(StringHelper.GetBytes(text, this.Configuration.GetCharset()));
 							}
 							catch (System.IO.IOException ex)
 							{
-									throw new PgpException(305, "Cannot write file \"" + this.outputFile + "\": " + PgpException.GetExceptionMessage(ex));
+									throw new PgpException(305, "Cannot write file \"" + this.outputFile + "\": " + PgpException.GetMessage(ex));
 							}
 					}
 					else
@@ -1102,7 +1102,7 @@ namespace Ixvazo
 
 					if (flushError != null)
 					{
-							throw new PgpException(304, PgpException.GetExceptionMessage(flushError));
+							throw new PgpException(304, PgpException.GetMessage(flushError));
 					}
 			}
 	}

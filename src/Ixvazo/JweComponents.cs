@@ -16,10 +16,10 @@ namespace Ixvazo
 		internal void ClearComponents()
 		{
 			Header = new JweHeader();
-			EncryptedKey.ClearContent();
-			InitVector.ClearContent();
-			CipherText.ClearContent();
-			AuthTag.ClearContent();
+			EncryptedKey.Clear();
+			InitVector.Clear();
+			CipherText.Clear();
+			AuthTag.Clear();
 		}
 	}
 }

@@ -23,11 +23,11 @@ namespace Ixvazo
 			}
 			try
 			{
-				if (jwe.InitVector.ByteCount() <= 0)
+				if (jwe.InitVector.GetLength() <= 0)
 				{
 					XmlSignatureHelper.AppendInt(jwe.InitVector, header.IsGcmEnc() ? 12 : 16);
 				}
-				byte[] iv = jwe.InitVector.ToByteArray();
+				byte[] iv = jwe.InitVector.GetBytes();
 				if (header.IsGcmEnc())
 				{
 					byte[] cipherText = new byte[payload.Length];
@@ -36,8 +36,8 @@ namespace Ixvazo
 					{
 						gcm.Encrypt(iv, payload, cipherText, tag, aad);
 					}
-					jwe.CipherText.SetContent(cipherText);
-					jwe.AuthTag.SetContent(tag);
+					jwe.CipherText.SetBytes(cipherText);
+					jwe.AuthTag.SetBytes(tag);
 				}
 				else if (header.IsCbcEnc())
 				{
@@ -48,8 +48,8 @@ namespace Ixvazo
 						aes.Key = Slice(key, half, half);
 						cipherText = aes.EncryptCbc(payload, iv, PaddingMode.PKCS7);
 					}
-					jwe.CipherText.SetContent(cipherText);
-					jwe.AuthTag.SetContent(ComputeCbcTag(header, Slice(key, 0, half), aad, iv, cipherText));
+					jwe.CipherText.SetBytes(cipherText);
+					jwe.AuthTag.SetBytes(ComputeCbcTag(header, Slice(key, 0, half), aad, iv, cipherText));
 				}
 				else
 				{
@@ -66,9 +66,9 @@ namespace Ixvazo
 		{
 			JweHeader header = jwe.Header;
 			byte[] aad = GetAad(header);
-			byte[] iv = jwe.InitVector.ToByteArray();
-			byte[] cipherText = jwe.CipherText.ToByteArray();
-			byte[] tag = jwe.AuthTag.ToByteArray();
+			byte[] iv = jwe.InitVector.GetBytes();
+			byte[] cipherText = jwe.CipherText.GetBytes();
+			byte[] tag = jwe.AuthTag.GetBytes();
 			byte[] plainText;
 			try
 			{
@@ -110,12 +110,12 @@ namespace Ixvazo
 		{
 			TextBuffer encoded = new TextBuffer();
 			header.AppendEncodedHeader(encoded);
-			return encoded.ToByteArray();
+			return encoded.GetBytes();
 		}
 
 		private static bool IsDeflate(JweHeader header)
 		{
-			return StringHelper.EqualsIgnoringCase(header.GetX5c(), "DEF");
+			return StringHelper.EqualsIgnoreCase(header.GetX5c(), "DEF");
 		}
 
 		/// <summary>HMAC over AAD || IV || ciphertext || AAD bit length, cut to its first half.</summary>

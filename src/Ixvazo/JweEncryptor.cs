@@ -74,42 +74,42 @@ namespace Ixvazo
 
 		public void SetInputBytes(byte[] value)
 		{
-			inputData.SetContent(value);
+			inputData.SetBytes(value);
 		}
 
 		public byte[] GetInputBytes()
 		{
-			return inputData.ToByteArray();
+			return inputData.GetBytes();
 		}
 
 		public string GetInputPath()
 		{
-			return inputPath.ToText();
+			return inputPath.GetText();
 		}
 
 		public void SetInputPath(string value)
 		{
-			inputPath.SetContent(value);
+			inputPath.SetText(value);
 		}
 
 		public string GetOutputPath()
 		{
-			return outputPath.ToText();
+			return outputPath.GetText();
 		}
 
 		public void SetOutputPath(string value)
 		{
-			outputPath.SetContent(value);
+			outputPath.SetText(value);
 		}
 
 		public byte[] GetOutputBytes()
 		{
-			return outputData.ToByteArray();
+			return outputData.GetBytes();
 		}
 
 		public string GetOutputText()
 		{
-			return outputData.ToText();
+			return outputData.GetText();
 		}
 
 		public string GetHeaderValue()
@@ -173,12 +173,12 @@ namespace Ixvazo
 
 		public string GetConfiguration()
 		{
-			return keyPassword.ToText();
+			return keyPassword.GetText();
 		}
 
 		public void SetKeyPassword(string value)
 		{
-			keyPassword.SetContent(value);
+			keyPassword.SetText(value);
 		}
 
 		public byte[] GetKeyBytes()
@@ -188,7 +188,7 @@ namespace Ixvazo
 
 		public void SetKeyBytes(byte[] value)
 		{
-			keyBytes.SetContent(value);
+			keyBytes.SetData(value);
 		}
 
 		public bool IsOverwrite()
@@ -233,7 +233,7 @@ namespace Ixvazo
 
 		public void SetEncryptedKey(byte[] value)
 		{
-			components.InitVector.SetContent(value);
+			components.InitVector.SetBytes(value);
 		}
 
 		public void SetDirectKeyMode(bool value)
@@ -391,12 +391,12 @@ namespace Ixvazo
 		private void ResetFields()
 		{
 			components.ClearComponents();
-			inputData.ClearContent();
-			outputData.ClearContent();
-			inputPath.ClearContent();
-			outputPath.ClearContent();
-			keyBytes.ClearContent();
-			keyPassword.ClearContent();
+			inputData.Clear();
+			outputData.Clear();
+			inputPath.Clear();
+			outputPath.Clear();
+			keyBytes.Clear();
+			keyPassword.Clear();
 			headers.Clear();
 			overwrite = false;
 			closeInput = false;
@@ -408,7 +408,7 @@ namespace Ixvazo
 
 		private void OpenStreams()
 		{
-			if (outputStream == null && outputPath.ByteCount() > 0 && !overwrite && XmlSignatureHelper.ParseBoolean(outputPath.ToText()))
+			if (outputStream == null && outputPath.GetLength() > 0 && !overwrite && XmlSignatureHelper.ParseBoolean(outputPath.GetText()))
 			{
 				throw new PgpException(107, "OutputFile already exists and Overwrite is False.");
 			}
@@ -416,20 +416,20 @@ namespace Ixvazo
 			if (inputStream == null)
 			{
 				closeInput = true;
-				if (inputPath.ByteCount() > 0)
+				if (inputPath.GetLength() > 0)
 				{
 					try
 					{
-						inputStream = new FileInputStream(inputPath.ToText());
+						inputStream = new FileInputStream(inputPath.GetText());
 					}
 					catch (FileNotFoundException ex)
 					{
-						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(ex));
+						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetMessage(ex));
 					}
 				}
 				else
 				{
-					inputStream = new ByteArrayDataSource(inputData.ToByteArray());
+					inputStream = new ByteArrayDataSource(inputData.GetBytes());
 				}
 			}
 			else
@@ -439,15 +439,15 @@ namespace Ixvazo
 			if (outputStream == null)
 			{
 				closeOutput = true;
-				if (outputPath.ByteCount() > 0)
+				if (outputPath.GetLength() > 0)
 				{
 					try
 					{
-						outputStream = new FileOutputStream(outputPath.ToText());
+						outputStream = new FileOutputStream(outputPath.GetText());
 					}
 					catch (FileNotFoundException outputEx)
 					{
-						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(outputEx));
+						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetMessage(outputEx));
 					}
 				}
 				else
@@ -474,7 +474,7 @@ namespace Ixvazo
 				{
 					if (outputStream is MemoryOutputStream)
 					{
-						outputData.SetContent(((MemoryOutputStream)outputStream).ToArray());
+						outputData.SetBytes(((MemoryOutputStream)outputStream).ToArray());
 					}
 					outputStream.ou();
 					outputStream = null;
@@ -490,7 +490,7 @@ namespace Ixvazo
 		{
 			if (directKeyMode)
 			{
-				if (keyBytes.ByteCount() <= 0)
+				if (keyBytes.GetLength() <= 0)
 				{
 					throw new PgpException(109, "Key must be set.");
 				}
@@ -504,11 +504,11 @@ namespace Ixvazo
 						throw new PgpException(110, "Certificate (or RecipientCert) must be set for the selected algorithm.");
 					}
 				}
-				if ((components.Header.GetTag() || components.Header.IsAesGcmKwAlg() || components.Header.IsAesKwAlg()) && keyBytes.ByteCount() <= 0)
+				if ((components.Header.GetTag() || components.Header.IsAesGcmKwAlg() || components.Header.IsAesKwAlg()) && keyBytes.GetLength() <= 0)
 				{
 					throw new PgpException(109, "Key must be set for the selected algorithm.");
 				}
-				if (components.Header.IsPbes2Alg() && keyPassword.ByteCount() <= 0)
+				if (components.Header.IsPbes2Alg() && keyPassword.GetLength() <= 0)
 				{
 					throw new PgpException(108, "KeyPassword must be set for the selected algorithm.");
 				}
@@ -518,7 +518,7 @@ namespace Ixvazo
 			{
 				EncryptPayload(components);
 				WriteSerialized(components);
-				components.InitVector.ClearContent();
+				components.InitVector.Clear();
 			}
 			finally
 			{
@@ -533,7 +533,7 @@ namespace Ixvazo
 			{
 				TextBuffer serialized = new TextBuffer();
 				JwsUtil.CopyStream(inputStream, serialized);
-				ParseSerialized(serialized.ToText(), components);
+				ParseSerialized(serialized.GetText(), components);
 				DecryptPayload(components);
 			}
 			finally
@@ -549,7 +549,7 @@ namespace Ixvazo
 			{
 				TextBuffer serialized = new TextBuffer();
 				JwsUtil.CopyStream(inputStream, serialized);
-				ParseSerialized(serialized.ToText(), components);
+				ParseSerialized(serialized.GetText(), components);
 			}
 			finally
 			{
@@ -566,22 +566,22 @@ namespace Ixvazo
 			{
 				ByteBuffer3 key = new ByteBuffer3();
 				XmlSignatureHelper.ConvertEncoding(keyBytes, keyEncoding, key);
-				EncryptDirect(key.GetBytes(), payload.ToByteArray(), jwe);
+				EncryptDirect(key.GetBytes(), payload.GetBytes(), jwe);
 			}
 			else if (jwe.Header.IsRsaAlg())
 			{
-				EncryptRsa(certificate, payload.ToByteArray(), jwe);
+				EncryptRsa(certificate, payload.GetBytes(), jwe);
 			}
 			else if (jwe.Header.IsAesKwAlg() || jwe.Header.IsAesGcmKwAlg())
 			{
 				ByteBuffer3 key = new ByteBuffer3();
 				XmlSignatureHelper.ConvertEncoding(keyBytes, keyEncoding, key);
-				EncryptAesKw(key.GetBytes(), payload.ToByteArray(), jwe);
+				EncryptAesKw(key.GetBytes(), payload.GetBytes(), jwe);
 			}
 			else if (jwe.Header.IsPbes2Alg())
 			{
 				jwe.Header.SetPbes2Count(pbes2Count);
-				EncryptPbes2(keyPassword.ToText(), pbes2SaltLength, payload.ToByteArray(), jwe);
+				EncryptPbes2(keyPassword.GetText(), pbes2SaltLength, payload.GetBytes(), jwe);
 			}
 			else
 			{
@@ -589,7 +589,7 @@ namespace Ixvazo
 				{
 					throw new PgpException(104, "Unsupported EncryptionAlgorithm.");
 				}
-				EncryptEcdh(certificate, payload.ToByteArray(), jwe);
+				EncryptEcdh(certificate, payload.GetBytes(), jwe);
 			}
 		}
 
@@ -625,7 +625,7 @@ namespace Ixvazo
 			}
 			else if (jwe.Header.IsPbes2Alg())
 			{
-				plainText = DecryptPbes2(keyPassword.ToText(), jwe);
+				plainText = DecryptPbes2(keyPassword.GetText(), jwe);
 				pbes2Count = jwe.Header.GetContentType();
 			}
 			else
@@ -655,22 +655,22 @@ namespace Ixvazo
 			if (serializationMethod == 0)
 			{
 				jwe.Header.AppendEncodedHeader(serialized);
-				serialized.AddChar('.');
-				if (jwe.EncryptedKey.ByteCount() > 0)
+				serialized.Append('.');
+				if (jwe.EncryptedKey.GetLength() > 0)
 				{
-					XmlSignatureHelper.DecompressBytes(jwe.EncryptedKey.ToByteArray(), 0, jwe.EncryptedKey.ByteCount(), serialized);
+					XmlSignatureHelper.DecompressBytes(jwe.EncryptedKey.GetBytes(), 0, jwe.EncryptedKey.GetLength(), serialized);
 				}
-				serialized.AddChar('.');
-				if (jwe.InitVector.ByteCount() > 0)
+				serialized.Append('.');
+				if (jwe.InitVector.GetLength() > 0)
 				{
-					XmlSignatureHelper.DecompressBytes(jwe.InitVector.ToByteArray(), 0, jwe.InitVector.ByteCount(), serialized);
+					XmlSignatureHelper.DecompressBytes(jwe.InitVector.GetBytes(), 0, jwe.InitVector.GetLength(), serialized);
 				}
-				serialized.AddChar('.');
-				XmlSignatureHelper.DecompressBytes(jwe.CipherText.ToByteArray(), 0, jwe.CipherText.ByteCount(), serialized);
-				serialized.AddChar('.');
-				if (jwe.AuthTag.ByteCount() > 0)
+				serialized.Append('.');
+				XmlSignatureHelper.DecompressBytes(jwe.CipherText.GetBytes(), 0, jwe.CipherText.GetLength(), serialized);
+				serialized.Append('.');
+				if (jwe.AuthTag.GetLength() > 0)
 				{
-					XmlSignatureHelper.DecompressBytes(jwe.AuthTag.ToByteArray(), 0, jwe.AuthTag.ByteCount(), serialized);
+					XmlSignatureHelper.DecompressBytes(jwe.AuthTag.GetBytes(), 0, jwe.AuthTag.GetLength(), serialized);
 				}
 			}
 			else
@@ -679,7 +679,7 @@ namespace Ixvazo
 			}
 			try
 			{
-				outputStream.bJ(serialized.ToByteArray(), 0, serialized.ByteCount());
+				outputStream.bJ(serialized.GetBytes(), 0, serialized.GetLength());
 			}
 			catch (IOException ex)
 			{
@@ -699,13 +699,13 @@ namespace Ixvazo
 			{
 				serializationMethod = 0;
 				ParseProtectedHeader(parts.ItemAsText(0), jwe.Header);
-				jwe.EncryptedKey.ClearContent();
+				jwe.EncryptedKey.Clear();
 				XmlSignatureHelper.DecodeBase64UrlString(parts.ItemAsText(1), jwe.EncryptedKey);
-				jwe.InitVector.ClearContent();
+				jwe.InitVector.Clear();
 				XmlSignatureHelper.DecodeBase64UrlString(parts.ItemAsText(2), jwe.InitVector);
-				jwe.CipherText.ClearContent();
+				jwe.CipherText.Clear();
 				XmlSignatureHelper.DecodeBase64UrlString(parts.ItemAsText(3), jwe.CipherText);
-				jwe.AuthTag.ClearContent();
+				jwe.AuthTag.Clear();
 				XmlSignatureHelper.DecodeBase64UrlString(parts.ItemAsText(4), jwe.AuthTag);
 			}
 			else
@@ -741,22 +741,22 @@ namespace Ixvazo
 			TextBuffer path = new TextBuffer();
 			TextBuffer bytes = new TextBuffer();
 			JsonWriter json = new JsonWriter(null, new object());
-			json.SetInputText(decoded.ToText());
+			json.SetInputText(decoded.GetText());
 			json.SetUseMasterThread(true);
 			json.SetStringProcessingOptions(1);
 			json.SetShowXText(true);
 			json.ProcessInput();
-			path.SetContent("/json/[1]");
-			bool found = json.IsKnownName(path.ToText());
+			path.SetText("/json/[1]");
+			bool found = json.IsKnownName(path.GetText());
 			while (found)
 			{
 				TextBuffer name = new TextBuffer();
-				name.SetContent(json.GetAbsoluteTimeout());
+				name.SetText(json.GetAbsoluteTimeout());
 				string value = json.GetErrorMessage();
 				int type = json.OpenRecordFile();
-				JwsHeader2.AddHeader(headers, name.ToText(), value, type);
-				LogParameter(name.ToText(), value, type);
-				if (name.EqualTo("alg"))
+				JwsHeader2.AddHeader(headers, name.GetText(), value, type);
+				LogParameter(name.GetText(), value, type);
+				if (name.Equal("alg"))
 				{
 					header.SetKeyAlgName(value);
 					if (header.IsUnknownKeyAlg())
@@ -764,10 +764,10 @@ namespace Ixvazo
 						TextBuffer message = new TextBuffer();
 						message.Add("Unsupported JWE key encryption algorithm ");
 						message.Add(value);
-						throw new PgpException(104, message.ToText());
+						throw new PgpException(104, message.GetText());
 					}
 				}
-				else if (name.EqualTo("enc"))
+				else if (name.Equal("enc"))
 				{
 					header.SetEncAlgName(value);
 					if (header.IsUnknownEnc())
@@ -775,100 +775,100 @@ namespace Ixvazo
 						TextBuffer message = new TextBuffer();
 						message.Add("Unsupported JWE ContentEncryptionAlgorithm.");
 						message.Add(value);
-						throw new PgpException(103, message.ToText());
+						throw new PgpException(103, message.GetText());
 					}
 				}
-				else if (name.EqualTo("zip"))
+				else if (name.Equal("zip"))
 				{
 					header.SetContentType(value);
 				}
-				else if (name.EqualTo("cty"))
+				else if (name.Equal("cty"))
 				{
 					((JwsHeader2)header).SetContentType(value);
 				}
-				else if (name.EqualTo("crit"))
+				else if (name.Equal("crit"))
 				{
 					header.SetCritical(value);
 				}
-				else if (name.EqualTo("jwk"))
+				else if (name.Equal("jwk"))
 				{
 					header.SetJwk(value);
 				}
-				else if (name.EqualTo("jku"))
+				else if (name.Equal("jku"))
 				{
 					header.SetJku(value);
 				}
-				else if (name.EqualTo("kid"))
+				else if (name.Equal("kid"))
 				{
 					header.SetKeyId(value);
 				}
-				else if (name.EqualTo("typ"))
+				else if (name.Equal("typ"))
 				{
 					header.SetHeaderType(value);
 				}
-				else if (name.EqualTo("x5c"))
+				else if (name.Equal("x5c"))
 				{
 					((JwsHeader2)header).SetX5c(value);
 				}
-				else if (name.EqualTo("x5t"))
+				else if (name.Equal("x5t"))
 				{
 					header.SetX5t(value);
 				}
-				else if (name.EqualTo("x5t#S256"))
+				else if (name.Equal("x5t#S256"))
 				{
 					header.SetX5tS256(value);
 				}
-				else if (name.EqualTo("x5u"))
+				else if (name.Equal("x5u"))
 				{
 					((JwsHeader2)header).SetX5u(value);
 				}
-				else if (name.EqualTo("p2s"))
+				else if (name.Equal("p2s"))
 				{
-					bytes.ClearContent();
+					bytes.Clear();
 					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
-					header.SetSalt(bytes.ToByteArray());
+					header.SetSalt(bytes.GetBytes());
 				}
-				else if (name.EqualTo("p2c"))
+				else if (name.Equal("p2c"))
 				{
 					header.SetPbes2Count(int.Parse(value));
 				}
-				else if (name.EqualTo("iv"))
+				else if (name.Equal("iv"))
 				{
-					bytes.ClearContent();
+					bytes.Clear();
 					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
-					header.SetIv(bytes.ToByteArray());
+					header.SetIv(bytes.GetBytes());
 				}
-				else if (name.EqualTo("tag"))
+				else if (name.Equal("tag"))
 				{
-					bytes.ClearContent();
+					bytes.Clear();
 					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
-					header.SetTag(bytes.ToByteArray());
+					header.SetTag(bytes.GetBytes());
 				}
-				else if (name.EqualTo("apu"))
+				else if (name.Equal("apu"))
 				{
-					bytes.ClearContent();
+					bytes.Clear();
 					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
-					header.SetApuBytes(bytes.ToByteArray());
+					header.SetApuBytes(bytes.GetBytes());
 				}
-				else if (name.EqualTo("apv"))
+				else if (name.Equal("apv"))
 				{
-					bytes.ClearContent();
+					bytes.Clear();
 					XmlSignatureHelper.DecodeBase64UrlString(value, bytes);
-					header.SetApvBytes(bytes.ToByteArray());
+					header.SetApvBytes(bytes.GetBytes());
 				}
-				else if (name.EqualTo("epk"))
+				else if (name.Equal("epk"))
 				{
 					header.ReadEphemeralKey(json);
 				}
 				else
 				{
-					header.AddHeaderEntry(name.ToText(), value, type);
+					header.AddHeaderEntry(name.GetText(), value, type);
 				}
 				index++;
-				path.SetContent("../[");
-				path.AddInt(index);
-				path.AddChar(']');
-				found = json.IsKnownName(path.ToText());
+				path.SetText("../[");
+				path.Append(index);
+				path.Append(']');
+				found = json.IsKnownName(path.GetText());
 			}
 			LogMessage(((JwsHeader2)header).GetKeyId(), header.GetKeyAlgName());
 		}
@@ -889,12 +889,12 @@ namespace Ixvazo
 		private int CompressionFromName(string name)
 		{
 			TextBuffer buffer = new TextBuffer();
-			buffer.SetContent(name);
-			if (buffer.ByteCount() <= 0)
+			buffer.SetText(name);
+			if (buffer.GetLength() <= 0)
 			{
 				return 0;
 			}
-			if (buffer.EqualTo("DEF"))
+			if (buffer.Equal("DEF"))
 			{
 				return 1;
 			}
@@ -938,11 +938,11 @@ namespace Ixvazo
 			RsaOperation rsa = new RsaOperation(null, new object());
 			rsa.SetRecipientCertificate(cert);
 			ConfigureRsa(rsa, jwe.Header.GetKeyId());
-			rsa.SetDataBuffer(contentKey.ToByteArray());
+			rsa.SetDataBuffer(contentKey.GetBytes());
 			rsa.DecryptData();
-			jwe.EncryptedKey.SetContent(rsa.GetResultData());
+			jwe.EncryptedKey.SetBytes(rsa.GetResultData());
 			JweContentCipher cipher = new JweContentCipher();
-			cipher.EncryptContent(contentKey.ToByteArray(), payload, jwe);
+			cipher.EncryptContent(contentKey.GetBytes(), payload, jwe);
 		}
 
 		private static byte[] DecryptRsa(CertificateManager2 cert, JweComponents jwe)
@@ -952,11 +952,11 @@ namespace Ixvazo
 			RsaOperation rsa = new RsaOperation(null, new object());
 			rsa.SetKeyCertificate(cert);
 			ConfigureRsa(rsa, algorithm);
-			rsa.SetDataBuffer(jwe.EncryptedKey.ToByteArray());
+			rsa.SetDataBuffer(jwe.EncryptedKey.GetBytes());
 			try
 			{
 				rsa.EncryptData();
-				contentKey.SetContent(rsa.GetResultData());
+				contentKey.SetBytes(rsa.GetResultData());
 			}
 			catch (PgpException ex)
 			{
@@ -965,12 +965,12 @@ namespace Ixvazo
 					throw ex;
 				}
 			}
-			if (algorithm == 0 && contentKey.ByteCount() == 0)
+			if (algorithm == 0 && contentKey.GetLength() == 0)
 			{
 				XmlSignatureHelper.AppendInt(contentKey, jwe.Header.GetKeyLength());
 			}
 			JweContentCipher cipher = new JweContentCipher();
-			return cipher.DecryptContent(contentKey.ToByteArray(), jwe);
+			return cipher.DecryptContent(contentKey.GetBytes(), jwe);
 		}
 
 		private static void DeriveConcatKdf(EcKeyPair privateKey, EcKeyPair publicKey, JweComponents jwe, TextBuffer result)
@@ -982,29 +982,29 @@ namespace Ixvazo
 			{
 			case 7:
 				keyLength = jwe.Header.GetKeyLength();
-				algorithmId.SetContent(jwe.Header.GetX5u());
+				algorithmId.SetText(jwe.Header.GetX5u());
 				break;
 			case 8:
 				keyLength = 16;
-				algorithmId.SetContent(jwe.Header.GetKeyAlgName());
+				algorithmId.SetText(jwe.Header.GetKeyAlgName());
 				break;
 			case 9:
 				keyLength = 24;
-				algorithmId.SetContent(jwe.Header.GetKeyAlgName());
+				algorithmId.SetText(jwe.Header.GetKeyAlgName());
 				break;
 			case 10:
 				keyLength = 32;
-				algorithmId.SetContent(jwe.Header.GetKeyAlgName());
+				algorithmId.SetText(jwe.Header.GetKeyAlgName());
 				break;
 			default:
-				algorithmId.SetContent(jwe.Header.GetKeyAlgName());
+				algorithmId.SetText(jwe.Header.GetKeyAlgName());
 				break;
 			}
 			ByteBuffer3 algorithmInfo = new ByteBuffer3();
 			byte[] lengthBytes = new byte[4];
-			WriteUInt32((uint)algorithmId.ByteCount(), lengthBytes, 0);
+			WriteUInt32((uint)algorithmId.GetLength(), lengthBytes, 0);
 			algorithmInfo.AddBytes(lengthBytes);
-			algorithmInfo.AddBytes(algorithmId.ToByteArray(), algorithmId.ByteCount());
+			algorithmInfo.AppendBytes(algorithmId.GetBytes(), algorithmId.GetLength());
 			byte[] partyU = jwe.Header.GetApuBytes();
 			byte[] partyV = jwe.Header.GetApvBytes();
 			ByteBuffer3 partyUInfo = new ByteBuffer3();
@@ -1029,7 +1029,7 @@ namespace Ixvazo
 			ecc.SetRecipientKeyParams(publicKey);
 			ecc.ComputeKeyEncryption();
 			byte[] derived = ecc.GetOutputData();
-			result.SetContent(derived, keyLength);
+			result.Assign(derived, keyLength);
 		}
 
 		private static EcKeyPair LoadEcKey(CertificateManager2 cert, bool publicOnly)
@@ -1063,29 +1063,29 @@ namespace Ixvazo
 			TextBuffer contentKey = new TextBuffer();
 			if (jwe.Header.GetKeyId() == 7)
 			{
-				contentKey.SetContent(sharedKey);
-				jwe.EncryptedKey.ClearContent();
+				contentKey.Assign(sharedKey);
+				jwe.EncryptedKey.Clear();
 			}
 			else
 			{
 				TextBuffer wrapKey = new TextBuffer();
 				XmlSignatureHelper.AppendInt(contentKey, jwe.Header.GetKeyLength());
-				wrapKey.SetContent(sharedKey);
+				wrapKey.Assign(sharedKey);
 				AesKeyWrap keyWrap = new AesKeyWrap();
 				byte[] wrapped;
 				try
 				{
-					wrapped = keyWrap.Wrap(wrapKey.ToByteArray(), contentKey.ToByteArray(), 0, contentKey.ByteCount());
+					wrapped = keyWrap.Wrap(wrapKey.GetBytes(), contentKey.GetBytes(), 0, contentKey.GetLength());
 				}
 				catch (Exception ex)
 				{
 					throw new PgpException(ex, 114, "Error encrypting: Failed to wrap AES key");
 				}
-				jwe.EncryptedKey.SetContent(wrapped);
+				jwe.EncryptedKey.SetBytes(wrapped);
 			}
 			jwe.Header.SetEphemeralKey(ephemeralPublic);
 			JweContentCipher cipher = new JweContentCipher();
-			cipher.EncryptContent(contentKey.ToByteArray(), payload, jwe);
+			cipher.EncryptContent(contentKey.GetBytes(), payload, jwe);
 		}
 
 		private static byte[] DecryptEcdh(CertificateManager2 cert, JweComponents jwe)
@@ -1105,14 +1105,14 @@ namespace Ixvazo
 			TextBuffer contentKey = new TextBuffer();
 			if (jwe.Header.GetKeyId() == 7)
 			{
-				contentKey.SetContent(sharedKey);
+				contentKey.Assign(sharedKey);
 			}
 			else
 			{
 				AesKeyWrap keyWrap = new AesKeyWrap();
 				try
 				{
-					contentKey.SetContent(keyWrap.Unwrap(sharedKey.ToByteArray(), jwe.EncryptedKey.ToByteArray(), 0, jwe.EncryptedKey.ByteCount()));
+					contentKey.SetBytes(keyWrap.Unwrap(sharedKey.GetBytes(), jwe.EncryptedKey.GetBytes(), 0, jwe.EncryptedKey.GetLength()));
 				}
 				catch (Exception ex)
 				{
@@ -1120,7 +1120,7 @@ namespace Ixvazo
 				}
 			}
 			JweContentCipher cipher = new JweContentCipher();
-			return cipher.DecryptContent(contentKey.ToByteArray(), jwe);
+			return cipher.DecryptContent(contentKey.GetBytes(), jwe);
 		}
 
 		private static void EncryptDirect(byte[] key, byte[] payload, JweComponents jwe)
@@ -1147,21 +1147,21 @@ namespace Ixvazo
 				PlainSegmentCollection gcm = new PlainSegmentCollection(null, new object());
 				gcm.SetCipherMode(6);
 				gcm.SetKey(key);
-				gcm.SetIv(iv.ToByteArray());
+				gcm.SetIv(iv.GetBytes());
 				gcm.SetAdditionalAuthData(null);
 				gcm.SetAuthTagLength(128);
-				gcm.SetSalt(contentKey.ToByteArray());
+				gcm.SetSalt(contentKey.GetBytes());
 				gcm.EncryptStream();
-				jwe.Header.SetIv(iv.ToByteArray());
+				jwe.Header.SetIv(iv.GetBytes());
 				jwe.Header.SetTag(gcm.GetAuthTagBytes());
-				jwe.EncryptedKey.SetContent(gcm.GetCipherOutput());
+				jwe.EncryptedKey.SetBytes(gcm.GetCipherOutput());
 			}
 			else
 			{
 				AesKeyWrap keyWrap = new AesKeyWrap();
 				try
 				{
-					jwe.EncryptedKey.SetContent(keyWrap.Wrap(key, contentKey.ToByteArray(), 0, contentKey.ByteCount()));
+					jwe.EncryptedKey.SetBytes(keyWrap.Wrap(key, contentKey.GetBytes(), 0, contentKey.GetLength()));
 				}
 				catch (Exception ex)
 				{
@@ -1169,7 +1169,7 @@ namespace Ixvazo
 				}
 			}
 			JweContentCipher cipher = new JweContentCipher();
-			cipher.EncryptContent(contentKey.ToByteArray(), payload, jwe);
+			cipher.EncryptContent(contentKey.GetBytes(), payload, jwe);
 		}
 
 		private static byte[] DecryptAesKw(byte[] key, JweComponents jwe)
@@ -1195,18 +1195,18 @@ namespace Ixvazo
 				gcm.SetAuthTagBytes(tag);
 				gcm.SetAdditionalAuthData(null);
 				gcm.SetAuthTagLength(128);
-				gcm.SetSalt(jwe.EncryptedKey.ToByteArray());
+				gcm.SetSalt(jwe.EncryptedKey.GetBytes());
 				try
 				{
 					gcm.DecryptStream();
-					contentKey.SetContent(gcm.GetCipherOutput());
+					contentKey.SetBytes(gcm.GetCipherOutput());
 				}
 				catch (PgpException ex)
 				{
 					TextBuffer message = new TextBuffer();
 					message.Add("Error decrypting: ");
-					message.Add(PgpException.GetExceptionMessage(ex));
-					throw new PgpException(115, message.ToText());
+					message.Add(PgpException.GetMessage(ex));
+					throw new PgpException(115, message.GetText());
 				}
 			}
 			else
@@ -1214,7 +1214,7 @@ namespace Ixvazo
 				AesKeyWrap keyWrap = new AesKeyWrap();
 				try
 				{
-					contentKey.SetContent(keyWrap.Unwrap(key, jwe.EncryptedKey.ToByteArray(), 0, jwe.EncryptedKey.ByteCount()));
+					contentKey.SetBytes(keyWrap.Unwrap(key, jwe.EncryptedKey.GetBytes(), 0, jwe.EncryptedKey.GetLength()));
 				}
 				catch (Exception unwrapEx)
 				{
@@ -1222,7 +1222,7 @@ namespace Ixvazo
 				}
 			}
 			JweContentCipher cipher = new JweContentCipher();
-			return cipher.DecryptContent(contentKey.ToByteArray(), jwe);
+			return cipher.DecryptContent(contentKey.GetBytes(), jwe);
 		}
 
 		private static void CheckKeySize(byte[] key, JweComponents jwe)
@@ -1253,20 +1253,20 @@ namespace Ixvazo
 			TextBuffer derivedKey = new TextBuffer();
 			TextBuffer contentKey = new TextBuffer();
 			XmlSignatureHelper.AppendInt(salt, saltLength);
-			DerivePbes2Key(password, salt.ToByteArray(), jwe.Header.GetContentType(), jwe, derivedKey);
-			jwe.Header.SetSalt(salt.ToByteArray());
+			DerivePbes2Key(password, salt.GetBytes(), jwe.Header.GetContentType(), jwe, derivedKey);
+			jwe.Header.SetSalt(salt.GetBytes());
 			XmlSignatureHelper.AppendInt(contentKey, jwe.Header.GetKeyLength());
 			AesKeyWrap keyWrap = new AesKeyWrap();
 			try
 			{
-				jwe.EncryptedKey.SetContent(keyWrap.Wrap(derivedKey.ToByteArray(), contentKey.ToByteArray(), 0, contentKey.ByteCount()));
+				jwe.EncryptedKey.SetBytes(keyWrap.Wrap(derivedKey.GetBytes(), contentKey.GetBytes(), 0, contentKey.GetLength()));
 			}
 			catch (Exception ex)
 			{
 				throw new PgpException(ex, 114, "Error encrypting: Failed to wrap key with AESKeyWrap.");
 			}
 			JweContentCipher cipher = new JweContentCipher();
-			cipher.EncryptContent(contentKey.ToByteArray(), payload, jwe);
+			cipher.EncryptContent(contentKey.GetBytes(), payload, jwe);
 		}
 
 		private static byte[] DecryptPbes2(string password, JweComponents jwe)
@@ -1287,7 +1287,7 @@ namespace Ixvazo
 			AesKeyWrap keyWrap = new AesKeyWrap();
 			try
 			{
-				contentKey = keyWrap.Unwrap(derivedKey.ToByteArray(), jwe.EncryptedKey.ToByteArray(), 0, jwe.EncryptedKey.ByteCount());
+				contentKey = keyWrap.Unwrap(derivedKey.GetBytes(), jwe.EncryptedKey.GetBytes(), 0, jwe.EncryptedKey.GetLength());
 			}
 			catch (Exception ex)
 			{
@@ -1301,9 +1301,9 @@ namespace Ixvazo
 		{
 			TextBuffer fullSalt = new TextBuffer();
 			string algorithmName = jwe.Header.GetKeyAlgName();
-			fullSalt.AddBytes(StringHelper.EncodeUtf8(algorithmName));
-			fullSalt.AddByte((byte)0);
-			fullSalt.AddBytes(salt, salt.Length);
+			fullSalt.Append(StringHelper.ToByteArray(algorithmName));
+			fullSalt.Append((byte)0);
+			fullSalt.Append(salt, salt.Length);
 			int algorithm = jwe.Header.GetKeyId();
 			string hmacName;
 			int keyBits;
@@ -1324,7 +1324,7 @@ namespace Ixvazo
 			}
 			try
 			{
-				result.SetContent(CryptoUtilities.DeriveKeyFromHex(iterations, hmacName, password, fullSalt.ToByteArray(), keyBits / 8));
+				result.SetBytes(CryptoUtilities.DeriveKeyFromHex(iterations, hmacName, password, fullSalt.GetBytes(), keyBits / 8));
 			}
 			catch (CryptoException2 ex)
 			{

@@ -73,34 +73,34 @@ public void SetKeyAlgName(string c) {
 keyAlgIndex = ParseKeyAlg(c);
 }
 public void SetContentType(string c) {
-compression.SetContent(c);
+compression.SetText(c);
 }
 public string GetX5c() {
-return compression.ToText();
+return compression.GetText();
 }
 public void SetApu(string c) {
 LoadPartyInfo(c, partyUInfo);
 }
 public void SetApuBytes(byte[] c) {
-partyUInfo.SetContent(c);
+partyUInfo.SetBytes(c);
 }
 public byte[] GetApuBytes() {
-return partyUInfo.ToByteArray();
+return partyUInfo.GetBytes();
 }
 public string GetIv() {
-return partyUInfo.ToText();
+return partyUInfo.GetText();
 }
 public void SetApv(string c) {
 LoadPartyInfo(c, partyVInfo);
 }
 public void SetApvBytes(byte[] c) {
-partyVInfo.SetContent(c);
+partyVInfo.SetBytes(c);
 }
 public byte[] GetApvBytes() {
-return partyVInfo.ToByteArray();
+return partyVInfo.GetBytes();
 }
 public string GetApv() {
-return partyVInfo.ToText();
+return partyVInfo.GetText();
 }
 public void ReadEphemeralKey(JsonWriter c) {
 ReadEcKey(c, ephemeralKey);
@@ -115,7 +115,7 @@ public EcKeyPair GetEphemeralKey() {
 return ephemeralKey;
 }
 public void SetSalt(byte[] c) {
-salt.SetContent(c);
+salt.SetData(c);
 }
 public byte[] GetSalt() {
 return salt.GetBytes();
@@ -140,11 +140,11 @@ return FormatEncAlg(encAlgIndex);
 }
 public override void Reset() {
 base.Reset();
-compression.ClearContent();
-partyUInfo.ClearContent();
-partyVInfo.ClearContent();
+compression.Clear();
+partyUInfo.Clear();
+partyVInfo.Clear();
 ephemeralKey.ResetKey();
-salt.ClearContent();
+salt.Clear();
 this.pbes2Count = 0;
 keyAlgIndex = 0;
 encAlgIndex = 0;
@@ -211,36 +211,36 @@ protected internal override void WriteAlgorithmFields(ObjectList c) {
 TextBuffer d = new TextBuffer();
 JwsHeader2.AddHeader(c, "alg", GetKeyAlgName(), 2);
 string i = this.GetX5u();
-if (!StringHelper.IsEmptyOrNull(i)) {
+if (!StringHelper.IsEmpty(i)) {
 JwsHeader2.AddHeader(c, "enc", i, 2);
 }
-if (compression.ByteCount() > 0) {
-JwsHeader2.AddHeader(c, "zip", compression.ToText(), 2);
+if (compression.GetLength() > 0) {
+JwsHeader2.AddHeader(c, "zip", compression.GetText(), 2);
 }
 if (! ephemeralKey.IsKeyEmpty()) {
-d.ClearContent();
+d.Clear();
 this.WriteEphemeralKey(d);
-JwsHeader2.AddHeader(c, "epk", d.ToText(), 0);
+JwsHeader2.AddHeader(c, "epk", d.GetText(), 0);
 }
-if (partyUInfo.ByteCount() > 0) {
-d.ClearContent();
-XmlSignatureHelper.DecompressBytes(partyUInfo.ToByteArray(), 0, partyUInfo.ByteCount(), d);
-JwsHeader2.AddHeader(c, "apu", d.ToText(), 2);
+if (partyUInfo.GetLength() > 0) {
+d.Clear();
+XmlSignatureHelper.DecompressBytes(partyUInfo.GetBytes(), 0, partyUInfo.GetLength(), d);
+JwsHeader2.AddHeader(c, "apu", d.GetText(), 2);
 }
-if (partyVInfo.ByteCount() > 0) {
-d.ClearContent();
-XmlSignatureHelper.DecompressBytes(partyVInfo.ToByteArray(), 0, partyVInfo.ByteCount(), d);
-JwsHeader2.AddHeader(c, "apv", d.ToText(), 2);
+if (partyVInfo.GetLength() > 0) {
+d.Clear();
+XmlSignatureHelper.DecompressBytes(partyVInfo.GetBytes(), 0, partyVInfo.GetLength(), d);
+JwsHeader2.AddHeader(c, "apv", d.GetText(), 2);
 }
 if (this.pbes2Count > 0) {
-d.ClearContent();
-d.AddInt(this.pbes2Count);
-JwsHeader2.AddHeader(c, "p2c", d.ToText(), 3);
+d.Clear();
+d.Append(this.pbes2Count);
+JwsHeader2.AddHeader(c, "p2c", d.GetText(), 3);
 }
-if (salt.ByteCount() > 0) {
-d.ClearContent();
-XmlSignatureHelper.DecompressBytes(salt.GetBytes(), 0, salt.ByteCount(), d);
-JwsHeader2.AddHeader(c, "p2s", d.ToText(), 2);
+if (salt.GetLength() > 0) {
+d.Clear();
+XmlSignatureHelper.DecompressBytes(salt.GetBytes(), 0, salt.GetLength(), d);
+JwsHeader2.AddHeader(c, "p2s", d.GetText(), 2);
 }
 }
 public override object Clone() {
@@ -271,16 +271,16 @@ o.WritePropertyWithValue("crv", n, 2);
 TextBuffer s = new TextBuffer();
 byte[] z = c.GetPublicX();
 XmlSignatureHelper.DecompressBytes(z, 0, z.Length, s);
-o.WritePropertyWithValue("x", s.ToText(), 2);
+o.WritePropertyWithValue("x", s.GetText(), 2);
 byte[] aa = c.GetPublicY();
-s.ClearContent();
+s.Clear();
 XmlSignatureHelper.DecompressBytes(aa, 0, aa.Length, s);
-o.WritePropertyWithValue("y", s.ToText(), 2);
+o.WritePropertyWithValue("y", s.GetText(), 2);
 if (!c.IsPublicKeyMissing()) {
 byte[] ab = c.GetPrivateD();
-s.ClearContent();
+s.Clear();
 XmlSignatureHelper.DecompressBytes(ab, 0, ab.Length, s);
-o.WritePropertyWithValue("d", s.ToText(), 2);
+o.WritePropertyWithValue("d", s.GetText(), 2);
 }
 o.WriteEndObject();
 d.Add(o.GetOutputText());
@@ -296,117 +296,117 @@ ReadEcKey(i, d);
 }
 public static void ReadEcKey(JsonWriter c, EcKeyPair d) {
 TextBuffer i = new TextBuffer();
-i.SetContent(c.GetFilterPath());
+i.SetText(c.GetFilterPath());
 bool n;
 TextBuffer o = new TextBuffer();
 TextBuffer s = new TextBuffer();
 int z = 1;
 TextBuffer aa = new TextBuffer();
 TextBuffer ab = new TextBuffer();
-s.SetContent("[1]");
-n = c.IsKnownName(s.ToText());
+s.SetText("[1]");
+n = c.IsKnownName(s.GetText());
 while (n) {
 z ++ ;
-aa.SetContent(c.GetAbsoluteTimeout());
-ab.SetContent(c.GetErrorMessage());
-if (aa.EqualTo("kty")) {
-if (ab.EqualTo("EC")) {
+aa.SetText(c.GetAbsoluteTimeout());
+ab.SetText(c.GetErrorMessage());
+if (aa.Equal("kty")) {
+if (ab.Equal("EC")) {
 }
 else {
 break;
 }
 }
-else 	if (aa.EqualTo("crv")) {
-if (ab.EqualTo("P-256")) {
+else 	if (aa.Equal("crv")) {
+if (ab.Equal("P-256")) {
 d.SetVersion(0);
 }
-else 	if (ab.EqualTo("P-384")) {
+else 	if (ab.Equal("P-384")) {
 d.SetVersion(1);
 }
-else 	if (ab.EqualTo("P-521")) {
+else 	if (ab.Equal("P-521")) {
 d.SetVersion(2);
 }
-else 	if (ab.EqualTo("secp256k1")) {
+else 	if (ab.Equal("secp256k1")) {
 d.SetVersion(10);
 }
 }
-else 	if (aa.EqualTo("x")) {
-o.ClearContent();
-XmlSignatureHelper.CompressString(ab.ToText(), o);
-d.SetPublicXRange(o.ToByteArray(), 0, o.ByteCount());
+else 	if (aa.Equal("x")) {
+o.Clear();
+XmlSignatureHelper.CompressString(ab.GetText(), o);
+d.SetPublicXRange(o.GetBytes(), 0, o.GetLength());
 }
-else 	if (aa.EqualTo("y")) {
-o.ClearContent();
-XmlSignatureHelper.CompressString(ab.ToText(), o);
-d.SetPublicYRange(o.ToByteArray(), 0, o.ByteCount());
+else 	if (aa.Equal("y")) {
+o.Clear();
+XmlSignatureHelper.CompressString(ab.GetText(), o);
+d.SetPublicYRange(o.GetBytes(), 0, o.GetLength());
 }
-else 	if (aa.EqualTo("d")) {
-o.ClearContent();
-XmlSignatureHelper.CompressString(ab.ToText(), o);
-d.SetPrivateDRange(o.ToByteArray(), 0, o.ByteCount());
+else 	if (aa.Equal("d")) {
+o.Clear();
+XmlSignatureHelper.CompressString(ab.GetText(), o);
+d.SetPrivateDRange(o.GetBytes(), 0, o.GetLength());
 }
 
-s.SetContent("../[");
-s.AddInt(z);
-s.AddChar(']');
-n = c.IsKnownName(s.ToText());
+s.SetText("../[");
+s.Append(z);
+s.Append(']');
+n = c.IsKnownName(s.GetText());
 }
-c.SetFilterPath(i.ToText());
-ab.ClearContent();
-o.ClearContent();
+c.SetFilterPath(i.GetText());
+ab.Clear();
+o.Clear();
 }
 private static int ParseKeyAlg(string c) {
 TextBuffer d = new TextBuffer();
-d.SetContent(c);
-if (d.EqualTo("RSA1_5")) {
+d.SetText(c);
+if (d.Equal("RSA1_5")) {
 return 0;
 }
-if (d.EqualTo("RSA-OAEP")) {
+if (d.Equal("RSA-OAEP")) {
 return 1;
 }
-if (d.EqualTo("RSA-OAEP-256")) {
+if (d.Equal("RSA-OAEP-256")) {
 return 2;
 }
-if (d.EqualTo("A128KW")) {
+if (d.Equal("A128KW")) {
 return 3;
 }
-if (d.EqualTo("A192KW")) {
+if (d.Equal("A192KW")) {
 return 4;
 }
-if (d.EqualTo("A256KW")) {
+if (d.Equal("A256KW")) {
 return 5;
 }
-if (d.EqualTo("dir")) {
+if (d.Equal("dir")) {
 return 6;
 }
-if (d.EqualTo("ECDH-ES")) {
+if (d.Equal("ECDH-ES")) {
 return 7;
 }
-if (d.EqualTo("ECDH-ES+A128KW")) {
+if (d.Equal("ECDH-ES+A128KW")) {
 return 8;
 }
-if (d.EqualTo("ECDH-ES+A192KW")) {
+if (d.Equal("ECDH-ES+A192KW")) {
 return 9;
 }
-if (d.EqualTo("ECDH-ES+A256KW")) {
+if (d.Equal("ECDH-ES+A256KW")) {
 return 10;
 }
-if (d.EqualTo("A128GCMKW")) {
+if (d.Equal("A128GCMKW")) {
 return 11;
 }
-if (d.EqualTo("A192GCMKW")) {
+if (d.Equal("A192GCMKW")) {
 return 12;
 }
-if (d.EqualTo("A256GCMKW")) {
+if (d.Equal("A256GCMKW")) {
 return 13;
 }
-if (d.EqualTo("")) {
+if (d.Equal("")) {
 return 14;
 }
-if (d.EqualTo("")) {
+if (d.Equal("")) {
 return 15;
 }
-if (d.EqualTo("")) {
+if (d.Equal("")) {
 return 16;
 }
 return  - 1;
@@ -453,23 +453,23 @@ return "";
 }
 private static int ParseEncAlg(string c) {
 TextBuffer d = new TextBuffer();
-d.SetContent(c);
-if (d.EqualTo("A128CBC-HS256")) {
+d.SetText(c);
+if (d.Equal("A128CBC-HS256")) {
 return 0;
 }
-if (d.EqualTo("A192CBC-HS384")) {
+if (d.Equal("A192CBC-HS384")) {
 return 1;
 }
-if (d.EqualTo("A256CBC-HS512")) {
+if (d.Equal("A256CBC-HS512")) {
 return 2;
 }
-if (d.EqualTo("A128GCM")) {
+if (d.Equal("A128GCM")) {
 return 3;
 }
-if (d.EqualTo("A192GCM")) {
+if (d.Equal("A192GCM")) {
 return 4;
 }
-if (d.EqualTo("A256GCM")) {
+if (d.Equal("A256GCM")) {
 return 5;
 }
 return  - 1;
@@ -493,12 +493,12 @@ return "";
 }
 }
 private static void LoadPartyInfo(string c, TextBuffer d) {
-d.SetContent(c);
-if (d.HasPrefix("[b64]") || d.HasPrefix("[B64]")) {
+d.SetText(c);
+if (d.StartsWith("[b64]") || d.StartsWith("[B64]")) {
 TextBuffer i = new TextBuffer();
-i.SetContent(d.GetTextFrom(5));
-d.ClearContent();
-XmlSignatureHelper.CompressString(i.ToText(), d);
+i.SetText(d.Substring(5));
+d.Clear();
+XmlSignatureHelper.CompressString(i.GetText(), d);
 }
 }
 }

@@ -16,8 +16,8 @@ namespace Ixvazo
 		public void Reset()
 		{
 			this.Header.Reset();
-			this.PrimaryBuffer.ClearContent();
-			this.SecondaryBuffer.ClearContent();
+			this.PrimaryBuffer.Clear();
+			this.SecondaryBuffer.Clear();
 		}
 	}
 }

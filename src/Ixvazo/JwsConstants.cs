@@ -99,73 +99,73 @@ namespace Ixvazo
 
         public void SetContentType(string value)
         {
-            contentType.SetContent(value);
+            contentType.SetText(value);
         }
         public string GetContentType()
         {
-            return contentType.ToText();
+            return contentType.GetText();
         }
 
         public void SetCritical(string value)
         {
-            critical.SetContent(value);
+            critical.SetText(value);
         }
         public string GetCritical()
         {
-            return critical.ToText();
+            return critical.GetText();
         }
         public void SetJwk(string value)
         {
-            jwk.SetContent(value);
+            jwk.SetText(value);
         }
         public string GetJwk()
         {
-            return jwk.ToText();
+            return jwk.GetText();
         }
 
         public void SetJku(string value)
         {
-            jku.SetContent(value);
+            jku.SetText(value);
         }
         public string GetJku()
         {
-            return jku.ToText();
+            return jku.GetText();
         }
 
         public void SetKeyId(string value)
         {
-            keyId.SetContent(value);
+            keyId.SetText(value);
         }
         public string GetKeyId()
         {
-            return keyId.ToText();
+            return keyId.GetText();
         }
 
         public void SetHeaderType(string value)
         {
-            headerType.SetContent(value);
+            headerType.SetText(value);
         }
         public string GetHeaderType()
         {
-            return headerType.ToText();
+            return headerType.GetText();
         }
 
         public void SetX5c(string value)
         {
-            x5c.SetContent(value);
+            x5c.SetText(value);
         }
         public string GetX5c()
         {
-            return x5c.ToText();
+            return x5c.GetText();
         }
 
         public void SetX5t(string value)
         {
-            x5t.SetContent(value);
+            x5t.SetText(value);
         }
         public string GetX5t()
         {
-            return x5t.ToText();
+            return x5t.GetText();
         }
         public void SetX5tAndCopy(string value)
         {
@@ -174,7 +174,7 @@ namespace Ixvazo
 
         public void SetX5tS256(string value)
         {
-            x5tS256.SetContent(value);
+            x5tS256.SetText(value);
         }
         public void SetX5tS256AndCopy(string value)
         {
@@ -182,42 +182,42 @@ namespace Ixvazo
         }
         public string GetX5tS256()
         {
-            return x5tS256.ToText();
+            return x5tS256.GetText();
         }
         public void SetX5u(string value)
         {
-            x5u.SetContent(value);
+            x5u.SetText(value);
         }
         public string GetX5u()
         {
-            return x5u.ToText();
+            return x5u.GetText();
         }
 
         public void SetIv(byte[] value)
         {
-            iv.SetContent(value);
+            iv.SetBytes(value);
         }
         public byte[] GetIv()
         {
-            return iv.ToByteArray();
+            return iv.GetBytes();
         }
 
         public void SetTag(byte[] value)
         {
-            tag.SetContent(value);
+            tag.SetBytes(value);
         }
         public byte[] GetTag()
         {
-            return tag.ToByteArray();
+            return tag.GetBytes();
         }
 
         public void SetRawHeader(string value)
         {
-            rawHeader.SetContent(value);
+            rawHeader.SetText(value);
         }
         public string GetRawHeader()
         {
-            return rawHeader.ToText();
+            return rawHeader.GetText();
         }
 
         public ValueStack GetX5cChain()
@@ -297,68 +297,68 @@ namespace Ixvazo
         {
             TextBuffer result = new TextBuffer();
 
-            if (this.rawHeader.ByteCount() > 0)
+            if (this.rawHeader.GetLength() > 0)
             {
-                XmlSignatureHelper.CompressString(this.rawHeader.ToText(), result);
-                return result.ToText();
+                XmlSignatureHelper.CompressString(this.rawHeader.GetText(), result);
+                return result.GetText();
             }
 
             ObjectList fields = new ObjectList();
             WriteAlgorithmFields(fields);
 
 
-            if (this.headerType.ByteCount() > 0)
+            if (this.headerType.GetLength() > 0)
             {
-                AddHeader(fields, "typ", this.headerType.ToText(), 2);
+                AddHeader(fields, "typ", this.headerType.GetText(), 2);
             }
-            if (this.contentType.ByteCount() > 0)
+            if (this.contentType.GetLength() > 0)
             {
-                AddHeader(fields, "cty", this.contentType.ToText(), 2);
+                AddHeader(fields, "cty", this.contentType.GetText(), 2);
             }
-            if (this.critical.ByteCount() > 0)
+            if (this.critical.GetLength() > 0)
             {
-                AddHeader(fields, "crit", this.critical.ToText(), 1);
+                AddHeader(fields, "crit", this.critical.GetText(), 1);
             }
-            if (this.keyId.ByteCount() > 0)
+            if (this.keyId.GetLength() > 0)
             {
-                AddHeader(fields, "kid", this.keyId.ToText(), 2);
+                AddHeader(fields, "kid", this.keyId.GetText(), 2);
             }
-            if (this.jku.ByteCount() > 0)
+            if (this.jku.GetLength() > 0)
             {
-                AddHeader(fields, "jku", this.jku.ToText(), 2);
+                AddHeader(fields, "jku", this.jku.GetText(), 2);
             }
-            if (this.jwk.ByteCount() > 0)
+            if (this.jwk.GetLength() > 0)
             {
-                AddHeader(fields, "jwk", this.jwk.ToText(), 2);
+                AddHeader(fields, "jwk", this.jwk.GetText(), 2);
             }
-            if (this.x5u.ByteCount() > 0)
+            if (this.x5u.GetLength() > 0)
             {
-                AddHeader(fields, "x5u", this.x5u.ToText(), 2);
+                AddHeader(fields, "x5u", this.x5u.GetText(), 2);
             }
-            if (this.x5t.ByteCount() > 0)
+            if (this.x5t.GetLength() > 0)
             {
-                AddHeader(fields, "x5t", this.x5t.ToText(), 2);
+                AddHeader(fields, "x5t", this.x5t.GetText(), 2);
             }
-            if (this.x5tS256.ByteCount() > 0)
+            if (this.x5tS256.GetLength() > 0)
             {
-                AddHeader(fields, "x5t#S256", this.x5tS256.ToText(), 2);
+                AddHeader(fields, "x5t#S256", this.x5tS256.GetText(), 2);
             }
-            if (this.x5c.ByteCount() > 0)
+            if (this.x5c.GetLength() > 0)
             {
-                AddHeader(fields, "x5c", this.x5c.ToText(), 1);
+                AddHeader(fields, "x5c", this.x5c.GetText(), 1);
             }
 
-            if (this.iv.ByteCount() > 0)
+            if (this.iv.GetLength() > 0)
             {
                 TextBuffer encodedIv = new TextBuffer();
-                XmlSignatureHelper.DecompressBytes(this.iv.ToByteArray(), 0, this.iv.ByteCount(), encodedIv);
-                AddHeader(fields, "iv", encodedIv.ToText(), 2);
+                XmlSignatureHelper.DecompressBytes(this.iv.GetBytes(), 0, this.iv.GetLength(), encodedIv);
+                AddHeader(fields, "iv", encodedIv.GetText(), 2);
             }
-            if (this.tag.ByteCount() > 0)
+            if (this.tag.GetLength() > 0)
             {
                 TextBuffer encodedTag = new TextBuffer();
-                XmlSignatureHelper.DecompressBytes(this.tag.ToByteArray(), 0, this.tag.ByteCount(), encodedTag);
-                AddHeader(fields, "tag", encodedTag.ToText(), 2);
+                XmlSignatureHelper.DecompressBytes(this.tag.GetBytes(), 0, this.tag.GetLength(), encodedTag);
+                AddHeader(fields, "tag", encodedTag.GetText(), 2);
             }
 
             for (int i = 0; i < headerEntries.GetCount(); i++)
@@ -377,17 +377,17 @@ namespace Ixvazo
 
             json.WriteEndObject();
 
-            result.SetContent(json.GetOutputText());
+            result.SetText(json.GetOutputText());
 
-            return result.ToText();
+            return result.GetText();
 
         }
 
         public void AppendEncodedHeader(TextBuffer output)
         {
-            if (this.rawHeader.ByteCount() > 0)
+            if (this.rawHeader.GetLength() > 0)
             {
-                output.AppendFirstChars(this.rawHeader.ToText(), this.rawHeader.ByteCount());
+                output.AppendFirstChars(this.rawHeader.GetText(), this.rawHeader.GetLength());
             }
             else
             {
@@ -406,7 +406,7 @@ namespace Ixvazo
 
             int i = 1;
 
-            originalPath.SetContent(json.GetFilterPath());
+            originalPath.SetText(json.GetFilterPath());
 
             json.SetFilterPath("/json/x5c");
             bool gettingOn = json.IsKnownName("/json/x5c/[1]");
@@ -415,19 +415,19 @@ namespace Ixvazo
 
             while (gettingOn)
             {
-                pem.SetContent(s);
-                pem.AddChar('\n');
+                pem.SetText(s);
+                pem.Append('\n');
                 pem.Add(json.GetErrorMessage());
-                pem.AddChar('\n');
+                pem.Append('\n');
                 pem.Add(e);
 
-                this.x5cChain.PushString(pem.ToText());
+                this.x5cChain.PushString(pem.GetText());
 
-                path.SetContent("../[");
-                path.AddInt(i = i + 1);
-                path.AddChar(']');
+                path.SetText("../[");
+                path.Append(i = i + 1);
+                path.Append(']');
 
-                gettingOn = json.IsKnownName(path.ToText());
+                gettingOn = json.IsKnownName(path.GetText());
             }
 
             if (validateChain && this.x5cChain.Count() > 0)
@@ -435,7 +435,7 @@ namespace Ixvazo
                 VerifyCertificateChain(new CertificateManager2(7, this.x5cChain.ItemAsText(0), "", "*"), this.x5cChain, this.customHeaders, securityFlags);
             }
 
-            json.SetFilterPath(originalPath.ToText());
+            json.SetFilterPath(originalPath.GetText());
         }
 
         public static void AddHeader(ObjectList list, string name, string value, int valueType)
@@ -456,26 +456,26 @@ namespace Ixvazo
 
             TextBuffer v = new TextBuffer();
 
-            output.AddChar('[');
+            output.Append('[');
 
             for (int i = 0; i < certificates.Count(); i++)
             {
                 if (i > 0)
                 {
-                    output.AddChar(',');
+                    output.Append(',');
                 }
 
-                output.AddChar('"');
-                v.SetContent(certificates.ItemAsText(i));
-                v.ReplaceAll("-----BEGIN CERTIFICATE-----", "");
-                v.ReplaceAll("-----END CERTIFICATE-----", "");
-                v.ReplaceAll("\r\n", "");
-                v.TrimWhiteSpace();
-                output.Add(v.ToText());
+                output.Append('"');
+                v.SetText(certificates.ItemAsText(i));
+                v.Replace("-----BEGIN CERTIFICATE-----", "");
+                v.Replace("-----END CERTIFICATE-----", "");
+                v.Replace("\r\n", "");
+                v.Trim();
+                output.Add(v.GetText());
 
-                output.AddChar('"');
+                output.Append('"');
             }
-            output.AddChar(']');
+            output.Append(']');
         }
 
         public static void VerifyCertificateChain(CertificateManager2 certificate, ValueStack chain, ObjectList trusted, int flags)
@@ -510,7 +510,7 @@ namespace Ixvazo
             if (status != 0)
             {
                 string b = CertificateEncoding.BuildChainStatusMessage(status);
-                throw new PgpException(401, "Failed to verify the certificate chain" + (StringHelper.IsEmptyOrNull(b) ? "." : ": " + b));
+                throw new PgpException(401, "Failed to verify the certificate chain" + (StringHelper.IsEmpty(b) ? "." : ": " + b));
             }
 
             // Now check expiration.
@@ -532,19 +532,19 @@ namespace Ixvazo
         private void ClearFields()
         {
 
-            contentType.ClearContent();
-            critical.ClearContent();
-            jwk.ClearContent();
-            jku.ClearContent();
-            keyId.ClearContent();
-            headerType.ClearContent();
-            x5c.ClearContent();
-            x5t.ClearContent();
-            x5tS256.ClearContent();
-            x5u.ClearContent();
-            iv.ClearContent();
-            tag.ClearContent();
-            rawHeader.ClearContent();
+            contentType.Clear();
+            critical.Clear();
+            jwk.Clear();
+            jku.Clear();
+            keyId.Clear();
+            headerType.Clear();
+            x5c.Clear();
+            x5t.Clear();
+            x5tS256.Clear();
+            x5u.Clear();
+            iv.Clear();
+            tag.Clear();
+            rawHeader.Clear();
             headerEntries.Clear();
             x5cChain.Clear();
             requiredNames.Clear();
@@ -556,9 +556,9 @@ namespace Ixvazo
         private void SetBase64UrlFromHex(string hex, TextBuffer target)
         {
             TextBuffer v = new TextBuffer();
-            target.ClearContent();
+            target.Clear();
             XmlSignatureHelper.DecodeHex(hex, v);
-            XmlSignatureHelper.DecompressBytes(v.ToByteArray(), 0, v.ByteCount(), target);
+            XmlSignatureHelper.DecompressBytes(v.GetBytes(), 0, v.GetLength(), target);
         }
 
     }
@@ -590,12 +590,12 @@ namespace Ixvazo
             {
                 while ((bytesRead = a.qk(buffer)) > 0)
                 {
-                    b.AddBytes(buffer, bytesRead);
+                    b.Append(buffer, bytesRead);
                 }
             }
             catch (System.IO.IOException e)
             {
-                throw new PgpException(113, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(e));
+                throw new PgpException(113, "An I/O exception has occurred: " + PgpException.GetMessage(e));
             }
         }
 

@@ -51,7 +51,7 @@ public override void Reset() {
 base.Reset();
 algorithm = 0;
 flags = 0;
-certificateChainPath.ClearContent();
+certificateChainPath.Clear();
 }
 public bool GetJku() {
 return algorithm == 0 || algorithm == 1 || algorithm == 2;
@@ -69,10 +69,10 @@ public bool GetX5c() {
 return algorithm ==  - 1;
 }
 public void SetContentType(string f) {
-certificateChainPath.SetContent(f);
+certificateChainPath.SetText(f);
 }
 public string GetCertificateThumbprint() {
-return certificateChainPath.ToText();
+return certificateChainPath.GetText();
 }
 public void SetFlags(int f) {
 flags = f;
@@ -97,15 +97,15 @@ JwsHeader2.AddHeader(f, "alg", this.GetAlgName(), 2);
 if (this.GetX5t() != 0) {
 if (this.GetKeyId() || IsRsaFamily()) {
 if (this.IncludesThumbprintFlag() || IncludesX5cFlag() || this.IncludesX5cChainFlag()) {
-if (base.certificateReference.IsSelfSigned() || StringHelper.IsEmptyOrNull(base.certificateReference.GetCommonName())) {
+if (base.certificateReference.IsSelfSigned() || StringHelper.IsEmpty(base.certificateReference.GetCommonName())) {
 throw new PgpException(205, "Certificate must be set to an X.509 certificate for the specified IncludeCertificateFormat.");
 }
 }
 ClearX5cChain();
 ObjectList n = new ObjectList();
-CertificateEncoding.AppendIssuerChain(base.certificateReference, certificateChainPath.ToText(), n);
+CertificateEncoding.AppendIssuerChain(base.certificateReference, certificateChainPath.GetText(), n);
 for (int o = 0; o < n.GetCount(); o ++ ) {
-this.AddX5cEntry(StringHelper.GetLatin1String(((CertificateManager2)n.Get(o)).GetKeyBytes()));
+this.AddX5cEntry(StringHelper.GetString(((CertificateManager2)n.Get(o)).GetKeyBytes()));
 }
 }
 }
@@ -114,7 +114,7 @@ if (this.IncludesThumbprintFlag()) {
 if (IsRsaFamily() || this.GetKeyId()) {
 TextBuffer u = new TextBuffer();
 JwsHeader2.WriteCertificateArray(i, u);
-base.SetX5c(u.ToText());
+base.SetX5c(u.GetText());
 }
 }
 if (IncludesX5cFlag()) {
@@ -134,47 +134,47 @@ return MemberwiseClone();
 }
 private static int ParseAlg(string f) {
 TextBuffer i = new TextBuffer();
-i.SetContent(f);
-if (i.EqualTo("HS256")) {
+i.SetText(f);
+if (i.Equal("HS256")) {
 return 0;
 }
-if (i.EqualTo(AlgHs384Name)) {
+if (i.Equal(AlgHs384Name)) {
 return 1;
 }
-if (i.EqualTo("HS512")) {
+if (i.Equal("HS512")) {
 return 2;
 }
-if (i.EqualTo("RS256")) {
+if (i.Equal("RS256")) {
 return 3;
 }
-if (i.EqualTo("RS384")) {
+if (i.Equal("RS384")) {
 return 4;
 }
-if (i.EqualTo("RS512")) {
+if (i.Equal("RS512")) {
 return 5;
 }
-if (i.EqualTo(AlgEs256Name)) {
+if (i.Equal(AlgEs256Name)) {
 return 6;
 }
-if (i.EqualTo("ES384")) {
+if (i.Equal("ES384")) {
 return 7;
 }
-if (i.EqualTo(AlgEs512Name)) {
+if (i.Equal(AlgEs512Name)) {
 return 8;
 }
-if (i.EqualTo("PS256")) {
+if (i.Equal("PS256")) {
 return 9;
 }
-if (i.EqualTo("PS384")) {
+if (i.Equal("PS384")) {
 return 10;
 }
-if (i.EqualTo("PS512")) {
+if (i.Equal("PS512")) {
 return AlgPs512;
 }
-if (i.EqualTo("none")) {
+if (i.Equal("none")) {
 return 12;
 }
-if (i.EqualTo("ES256K")) {
+if (i.Equal("ES256K")) {
 return AlgEs256K;
 }
 return  - 1;

@@ -62,42 +62,42 @@ namespace Ixvazo
 
             validateCertChain = true;
 
-            allowedAlgorithms.ClearContent();
+            allowedAlgorithms.Clear();
 
         }
 
         public void SetPayload(byte[] value)
         {
-            data.SetContent(value);
+            data.SetBytes(value);
         }
         public byte[] GetLastError()
         {
-            return data.ToByteArray();
+            return data.GetBytes();
         }
         public string GetInputFileName()
         {
-            return inputFile.ToText();
+            return inputFile.GetText();
         }
 
         public void ParseIntLenient(string value)
         {
-            inputFile.SetContent(value);
+            inputFile.SetText(value);
         }
         public string GetOutputFileName()
         {
-            return outputFile.ToText();
+            return outputFile.GetText();
         }
         public void SetOutputFileName(string value)
         {
-            outputFile.SetContent(value);
+            outputFile.SetText(value);
         }
         public byte[] GetSignatureBytes()
         {
-            return serialized.ToByteArray();
+            return serialized.GetBytes();
         }
         public string GetSignatureText()
         {
-            return serialized.ToText();
+            return serialized.GetText();
         }
         public string GetKeyId()
         {
@@ -142,7 +142,7 @@ namespace Ixvazo
         }
         public void SetKeyBytes(byte[] value)
         {
-            key.SetContent(value);
+            key.SetData(value);
         }
         public bool GetOverwrite()
         {
@@ -259,9 +259,9 @@ namespace Ixvazo
             {
                 if (property.IsValueless())
                 {
-                    return allowedAlgorithms.ToText();
+                    return allowedAlgorithms.GetText();
                 }
-                allowedAlgorithms.SetContent(property.GetValue());
+                allowedAlgorithms.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("ValidateCertChain"))
             {
@@ -312,7 +312,7 @@ namespace Ixvazo
                 }
                 else if (!property.IsValueless() && property.IsNamed("AddRootCertificate"))
                 {
-                    this.AddRootCertificate(property.GetValue());
+                    this.AddRootCertificate(property.GetRawValue());
                 }
                 else if (property.IsNamed("IssuerCerts"))
                 {
@@ -320,7 +320,7 @@ namespace Ixvazo
                     {
                         return this.GetIssuerCerts();
                     }
-                    this.SetIssuerCerts(property.GetValue());
+                    this.SetIssuerCerts(property.GetRawValue());
                 }
                 else if (property.IsNamed("IncludeCertificateFormat"))
                 {
@@ -342,13 +342,13 @@ namespace Ixvazo
 
         private void ClearState()
         {
-            data.ClearContent();
-            serialized.ClearContent();
-            inputFile.ClearContent();
-            outputFile.ClearContent();
+            data.Clear();
+            serialized.Clear();
+            inputFile.Clear();
+            outputFile.Clear();
 
             state.Reset();
-            key.ClearContent();
+            key.Clear();
 
             customHeaders.Clear();
 
@@ -363,7 +363,7 @@ namespace Ixvazo
         private void OpenStreams()
         {
 
-            if (outputStream == null && outputFile.ByteCount() > 0 && !overwrite && XmlSignatureHelper.ParseBoolean(outputFile.ToText()))
+            if (outputStream == null && outputFile.GetLength() > 0 && !overwrite && XmlSignatureHelper.ParseBoolean(outputFile.GetText()))
             {
                 throw new PgpException(207, "OutputFile already exists and Overwrite is False.");
             }
@@ -373,20 +373,20 @@ namespace Ixvazo
             if (inputStream == null) // Source stream setting.
             {
                 closeInput = true;
-                if (inputFile.ByteCount() > 0)
+                if (inputFile.GetLength() > 0)
                 {
                     try
                     {
-                        inputStream = new FileInputStream(inputFile.ToText());
+                        inputStream = new FileInputStream(inputFile.GetText());
                     }
                     catch (System.IO.FileNotFoundException e)
                     {
-                        throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(e));
+                        throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetMessage(e));
                     }
                 }
                 else
                 {
-                    inputStream = new ByteArrayDataSource(data.ToByteArray());
+                    inputStream = new ByteArrayDataSource(data.GetBytes());
                 }
             }
             else
@@ -397,15 +397,15 @@ namespace Ixvazo
             if (outputStream == null) // Destination stream setting.
             {
                 closeOutput = true;
-                if (outputFile.ByteCount() > 0)
+                if (outputFile.GetLength() > 0)
                 {
                     try
                     {
-                        outputStream = new FileOutputStream(outputFile.ToText());
+                        outputStream = new FileOutputStream(outputFile.GetText());
                     }
                     catch (System.IO.FileNotFoundException f)
                     {
-                        throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(f));
+                        throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetMessage(f));
                     }
                 }
                 else
@@ -435,7 +435,7 @@ namespace Ixvazo
                 {
                     if (outputStream is MemoryOutputStream)
                     {
-                        serialized.SetContent(((MemoryOutputStream)outputStream).ToArray());
+                        serialized.SetBytes(((MemoryOutputStream)outputStream).ToArray());
                     }
 
                     outputStream.ou();
@@ -454,7 +454,7 @@ namespace Ixvazo
 
             try
             {
-                state.PrimaryBuffer.ClearContent();
+                state.PrimaryBuffer.Clear();
                 JwsUtil.CopyStream(inputStream, state.PrimaryBuffer); // Read the payload.
                 PrepareSignature(state);
 
@@ -474,7 +474,7 @@ namespace Ixvazo
             {
                 TextBuffer input = new TextBuffer();
                 JwsUtil.CopyStream(inputStream, input);
-                this.ParseSerialization(input.ToText(), state);
+                this.ParseSerialization(input.GetText(), state);
                 ValidateSignature(state);
 
                 WritePayload();
@@ -493,7 +493,7 @@ namespace Ixvazo
             {
                 TextBuffer input = new TextBuffer();
                 JwsUtil.CopyStream(inputStream, input);
-                this.ParseSerialization(input.ToText(), state);
+                this.ParseSerialization(input.GetText(), state);
                 WritePayload();
 
             }
@@ -511,7 +511,7 @@ namespace Ixvazo
 
             if (target.Header.GetJku()) // Symmetric key.
             {
-                if (key.ByteCount() <= 0)
+                if (key.GetLength() <= 0)
                 {
                     throw new PgpException(203, "Key must be specified.");
                 }
@@ -556,10 +556,10 @@ namespace Ixvazo
             if (this.strictValidation)
             {
                 bool allowed = target.Header.GetX5u() == this.algorithm;
-                if (!allowed && this.allowedAlgorithms.ByteCount() > 0)
+                if (!allowed && this.allowedAlgorithms.GetLength() > 0)
                 {
                     ValueStack names = new ValueStack();
-                    string[] parts = StringHelper.SplitBySeparator(this.allowedAlgorithms.ToText(), ",");
+                    string[] parts = StringHelper.Split(this.allowedAlgorithms.GetText(), ",");
                     for (int i = 0; i < parts.Length; i++)
                     {
                         names.PushString(parts[i]);
@@ -573,7 +573,7 @@ namespace Ixvazo
             }
             if (target.Header.GetJku()) // Symmetric key.
             {
-                if (this.key.ByteCount() <= 0)
+                if (this.key.GetLength() <= 0)
                 {
                     throw new PgpException(203, "Key must be specified.");
                 }
@@ -625,10 +625,10 @@ namespace Ixvazo
             {
                 target.Header.AppendEncodedHeader(output);
 
-                output.AddChar('.');
-                XmlSignatureHelper.DecompressBytes(target.PrimaryBuffer.ToByteArray(), 0, target.PrimaryBuffer.ByteCount(), output); // Payload
-                output.AddChar('.');
-                XmlSignatureHelper.DecompressBytes(target.SecondaryBuffer.ToByteArray(), 0, target.SecondaryBuffer.ByteCount(), output); // Signature
+                output.Append('.');
+                XmlSignatureHelper.DecompressBytes(target.PrimaryBuffer.GetBytes(), 0, target.PrimaryBuffer.GetLength(), output); // Payload
+                output.Append('.');
+                XmlSignatureHelper.DecompressBytes(target.SecondaryBuffer.GetBytes(), 0, target.SecondaryBuffer.GetLength(), output); // Signature
             }
             else if (this.serializationType == 2 || this.serializationType == 1) // JSON or flattened JSON.
             {
@@ -638,20 +638,20 @@ namespace Ixvazo
 
                 target.Header.AppendEncodedHeader(protectedHeader);
 
-                XmlSignatureHelper.DecompressBytes(target.SecondaryBuffer.ToByteArray(), 0, target.SecondaryBuffer.ByteCount(), signature);
-                XmlSignatureHelper.DecompressBytes(target.PrimaryBuffer.ToByteArray(), 0, target.PrimaryBuffer.ByteCount(), payload);
+                XmlSignatureHelper.DecompressBytes(target.SecondaryBuffer.GetBytes(), 0, target.SecondaryBuffer.GetLength(), signature);
+                XmlSignatureHelper.DecompressBytes(target.PrimaryBuffer.GetBytes(), 0, target.PrimaryBuffer.GetLength(), payload);
 
                 JsonWriter json = new JsonWriter(null, new object());
                 json.WriteStartObject(); // "{"
-                json.WritePropertyWithValue("payload", payload.ToText(), 2);
+                json.WritePropertyWithValue("payload", payload.GetText(), 2);
 
                 if (this.serializationType == 1) // JSON serialization with a signatures array.
                 {
                     JsonWriter signatures = new JsonWriter(null, new object());
                     signatures.WriteStartArray(); // "["
                     signatures.WriteStartObject(); // "{"
-                    signatures.WritePropertyWithValue("protected", protectedHeader.ToText(), 2);
-                    signatures.WritePropertyWithValue("signature", signature.ToText(), 2);
+                    signatures.WritePropertyWithValue("protected", protectedHeader.GetText(), 2);
+                    signatures.WritePropertyWithValue("signature", signature.GetText(), 2);
                     signatures.WriteEndObject(); // "}"
                     signatures.WriteEndArray(); // "]"
 
@@ -659,8 +659,8 @@ namespace Ixvazo
                 }
                 else // Flattened JSON serialization.
                 {
-                    json.WritePropertyWithValue("protected", protectedHeader.ToText(), 2);
-                    json.WritePropertyWithValue("signature", signature.ToText(), 2);
+                    json.WritePropertyWithValue("protected", protectedHeader.GetText(), 2);
+                    json.WritePropertyWithValue("signature", signature.GetText(), 2);
                 }
 
                 json.WriteEndObject(); // "}"
@@ -674,7 +674,7 @@ namespace Ixvazo
 
             try
             {
-                outputStream.bJ(output.ToByteArray(), 0, output.ByteCount());
+                outputStream.bJ(output.GetBytes(), 0, output.GetLength());
             }
             catch (System.IO.IOException ex)
             {
@@ -697,11 +697,11 @@ namespace Ixvazo
             {
                 this.serializationType = 0;
                 this.ParseProtectedHeader(segments.ItemAsText(0), target.Header);
-                target.PrimaryBuffer.ClearContent();
+                target.PrimaryBuffer.Clear();
                 XmlSignatureHelper.DecodeBase64UrlString(segments.ItemAsText(1), target.PrimaryBuffer);
                 if (segments.Count() == 3)
                 {
-                    target.SecondaryBuffer.ClearContent();
+                    target.SecondaryBuffer.Clear();
                     XmlSignatureHelper.DecodeBase64UrlString(segments.ItemAsText(2), target.SecondaryBuffer);
                 }
             }
@@ -728,10 +728,10 @@ namespace Ixvazo
                 {
                     this.serializationType = (flattened ? 2 : 1);
                     json.SetFilterPath("/json/payload");
-                    target.PrimaryBuffer.ClearContent();
+                    target.PrimaryBuffer.Clear();
                     XmlSignatureHelper.CompressString(json.GetErrorMessage(), target.PrimaryBuffer);
                     json.SetFilterPath(flattened ? "/json/signature" : "/json/signatures/[1]/signature");
-                    target.SecondaryBuffer.ClearContent();
+                    target.SecondaryBuffer.Clear();
                     XmlSignatureHelper.CompressString(json.GetErrorMessage(), target.SecondaryBuffer);
                     if (json.IsKnownName(flattened ? "/json/protected" : "/json/signatures/[1]/protected"))
                     {
@@ -763,7 +763,7 @@ namespace Ixvazo
 
             JsonWriter json = new JsonWriter(null, new object());
 
-            json.SetInputText(buf.ToText());
+            json.SetInputText(buf.GetText());
             json.SetUseMasterThread(true);
             json.SetStringProcessingOptions(3);
             json.SetShowXText(true);
@@ -771,21 +771,21 @@ namespace Ixvazo
 
             count = 1;
             TextBuffer temp = new TextBuffer();
-            temp.SetContent("/json/[1]");
+            temp.SetText("/json/[1]");
 
-            eof = json.IsKnownName(temp.ToText());
+            eof = json.IsKnownName(temp.GetText());
             while (eof)
             {
                 TextBuffer name = new TextBuffer();
-                name.SetContent(json.GetAbsoluteTimeout()); // JSON key.
+                name.SetText(json.GetAbsoluteTimeout()); // JSON key.
 
                 s = json.GetErrorMessage();
                 int value_type = json.OpenRecordFile();
 
-                JwsHeader2.AddHeader(this.customHeaders, name.ToText(), s, value_type);
-                NotifyHeader(name.ToText(), s, value_type);
+                JwsHeader2.AddHeader(this.customHeaders, name.GetText(), s, value_type);
+                NotifyHeader(name.GetText(), s, value_type);
 
-                if (name.EqualTo("alg"))
+                if (name.Equal("alg"))
                 {
                     header.SetAlgName(s);
                     if (header.GetX5c())
@@ -793,35 +793,35 @@ namespace Ixvazo
                         TextBuffer message = new TextBuffer();
                         message.Add("Unsupported algorithm ");
                         message.Add(s);
-                        throw new PgpException(206, message.ToText());
+                        throw new PgpException(206, message.GetText());
                     }
 
                 }
-                else if (name.EqualTo("cty"))
+                else if (name.Equal("cty"))
                 {
                     ((JwsHeader2)header).SetContentType(s);
                 }
-                else if (name.EqualTo("crit"))
+                else if (name.Equal("crit"))
                 {
                     header.SetCritical(s);
                 }
-                else if (name.EqualTo("jwk"))
+                else if (name.Equal("jwk"))
                 {
                     header.SetJwk(s);
                 }
-                else if (name.EqualTo("jku"))
+                else if (name.Equal("jku"))
                 {
                     header.SetJku(s);
                 }
-                else if (name.EqualTo("kid"))
+                else if (name.Equal("kid"))
                 {
                     header.SetKeyId(s);
                 }
-                else if (name.EqualTo("typ"))
+                else if (name.Equal("typ"))
                 {
                     header.SetHeaderType(s);
                 }
-                else if (name.EqualTo("x5c"))
+                else if (name.Equal("x5c"))
                 {
                     header.ReadX5c(json, this.validateCertChain, this.securityFlags);
                     ((JwsHeader2)header).SetX5c(s);
@@ -833,29 +833,29 @@ namespace Ixvazo
                         this.certificate = new CertificateManager2(7, first, "", "*");
                     }
                 }
-                else if (name.EqualTo("x5t"))
+                else if (name.Equal("x5t"))
                 {
                     header.SetX5t(s);
                 }
-                else if (name.EqualTo("x5t#S256"))
+                else if (name.Equal("x5t#S256"))
                 {
                     header.SetX5tS256(s);
                 }
-                else if (name.EqualTo("x5u"))
+                else if (name.Equal("x5u"))
                 {
                     header.SetX5u(s);
                 }
                 else // Other JOSE header parameters.
                 {
-                    header.AddHeaderEntry(name.ToText(), s, value_type);
+                    header.AddHeaderEntry(name.GetText(), s, value_type);
                 }
 
                 count++;
-                temp.SetContent("../[");
-                temp.AddInt(count);
-                temp.AddChar(']');
+                temp.SetText("../[");
+                temp.Append(count);
+                temp.Append(']');
 
-                eof = json.IsKnownName(temp.ToText()); // Next JSON pair.
+                eof = json.IsKnownName(temp.GetText()); // Next JSON pair.
             }
 
             this.NotifyPayload(((JwsHeader2)header).GetKeyId(), header.GetAlgName());
@@ -867,7 +867,7 @@ namespace Ixvazo
         {
             try
             {
-                outputStream.bJ(state.PrimaryBuffer.ToByteArray(), 0, state.PrimaryBuffer.ByteCount());
+                outputStream.bJ(state.PrimaryBuffer.GetBytes(), 0, state.PrimaryBuffer.GetLength());
 
             }
             catch (System.IO.IOException ex)
@@ -895,8 +895,8 @@ namespace Ixvazo
         {
             source.Header.AppendEncodedHeader(output);
 
-            output.AddChar('.');
-            XmlSignatureHelper.DecompressBytes(source.PrimaryBuffer.ToByteArray(), 0, source.PrimaryBuffer.ByteCount(), output);
+            output.Append('.');
+            XmlSignatureHelper.DecompressBytes(source.PrimaryBuffer.GetBytes(), 0, source.PrimaryBuffer.GetLength(), output);
         }
 
         private static byte[] ComputeHmac(JweScratchState source, byte[] secret) // Returns the signature.
@@ -923,7 +923,7 @@ namespace Ixvazo
             hash.SetRawOutput(false);
             hash.SetKey(secret);
 
-            return hash.TransformData(input.ToByteArray(), true);
+            return hash.TransformData(input.GetBytes(), true);
         }
 
         private static void SignHmac(byte[] secret, JweScratchState target)
@@ -948,14 +948,14 @@ namespace Ixvazo
             {
                 TextBuffer message = new TextBuffer();
                 message.Add("The Key length must be at least ");
-                message.AddInt(bits);
+                message.Append(bits);
                 message.Add(" bits.");
-                throw new PgpException(204, message.ToText());
+                throw new PgpException(204, message.GetText());
             }
 
             byte[] signature = ComputeHmac(target, secret);
 
-            target.SecondaryBuffer.SetContent(signature); // Into the signature value.
+            target.SecondaryBuffer.SetBytes(signature); // Into the signature value.
 
         }
 
@@ -1030,11 +1030,11 @@ namespace Ixvazo
 
             JwsProcessor.ConfigureRsa(rsa, target.Header.GetX5u());
 
-            rsa.SetDataBuffer(input.ToByteArray());
+            rsa.SetDataBuffer(input.GetBytes());
 
             rsa.Sign();
 
-            target.SecondaryBuffer.SetContent(rsa.GetSignature()); // Into the signature value.
+            target.SecondaryBuffer.SetBytes(rsa.GetSignature()); // Into the signature value.
         }
 
         static bool VerifyRsa(CertificateManager2 signer, JweScratchState target)
@@ -1052,9 +1052,9 @@ namespace Ixvazo
 
             JwsProcessor.ConfigureRsa(rsa, target.Header.GetX5u());
 
-            rsa.SetDataBuffer(input.ToByteArray());
+            rsa.SetDataBuffer(input.GetBytes());
 
-            rsa.SetSignature(target.SecondaryBuffer.ToByteArray()); // Signature value to verify.
+            rsa.SetSignature(target.SecondaryBuffer.GetBytes()); // Signature value to verify.
 
             return rsa.Verify();
         }
@@ -1122,12 +1122,12 @@ namespace Ixvazo
 
 
             ecc.SetKeyParams(keyPair); // Private key.
-            ecc.SetInputData(input.ToByteArray());
+            ecc.SetInputData(input.GetBytes());
 
             ecc.ComputeSignature();
 
 
-            target.SecondaryBuffer.SetContent(ecc.GetSignatureValue()); // Into the signature value.
+            target.SecondaryBuffer.SetBytes(ecc.GetSignatureValue()); // Into the signature value.
         }
 
         private static bool VerifyEcc(EcKeyPair keyPair, JweScratchState target)
@@ -1145,8 +1145,8 @@ namespace Ixvazo
 
             ecc.SetSignerKeyParams(keyPair);
 
-            ecc.SetInputData(input.ToByteArray());
-            ecc.SetSignatureValue(target.SecondaryBuffer.ToByteArray()); // Signature value to verify.
+            ecc.SetInputData(input.GetBytes());
+            ecc.SetSignatureValue(target.SecondaryBuffer.GetBytes()); // Signature value to verify.
 
             return ecc.VerifySignature();
         }

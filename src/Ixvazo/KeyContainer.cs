@@ -299,16 +299,16 @@ namespace Ixvazo
 					BigIntegerValue q = new BigIntegerValue(1, keyParameters.Q);
 					if (keyParameters.DP == null)
 					{
-						keyParameters.DP = d.Modulo(p.Minus(BigIntegerValue.One)).ToSignedBytes();
+						keyParameters.DP = d.Mod(p.Subtract(BigIntegerValue.One)).ToByteArray();
 					}
 					if (keyParameters.DQ == null)
 					{
-						keyParameters.DQ = d.Modulo(q.Minus(BigIntegerValue.One)).ToSignedBytes();
+						keyParameters.DQ = d.Mod(q.Subtract(BigIntegerValue.One)).ToByteArray();
 					}
 					if (keyParameters.InverseQ == null)
 					{
 						// InverseQ is q^-1 mod p, as RSAParameters expects.
-						keyParameters.InverseQ = q.ModularInverse(p).ToSignedBytes();
+						keyParameters.InverseQ = q.ModInverse(p).ToByteArray();
 					}
 				}
 				return keyParameters;
@@ -342,7 +342,7 @@ namespace Ixvazo
 				BigIntegerValue p = new BigIntegerValue(1, keyParameters.P);
 				BigIntegerValue x = new BigIntegerValue(1, keyParameters.X);
 				// Y = G^X mod P.
-				keyParameters.Y = g.PowerMod(x, p).ToSignedBytes();
+				keyParameters.Y = g.ModPow(x, p).ToByteArray();
 			}
 			return keyParameters;
 		}

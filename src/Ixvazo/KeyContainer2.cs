@@ -158,7 +158,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((IKeyEntry) ((ConnectionServer) host).OpenRecordFile()[key]).SetBuffer(StringHelper.CopyBytes(value, offset, length));
+				((IKeyEntry) ((ConnectionServer) host).OpenRecordFile()[key]).SetBuffer(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException exception)
 			{
@@ -170,7 +170,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((IKeyEntry) ((ConnectionServer) host).OpenRecordFile()[key]).SetBuffer(StringHelper.GetLatin1Bytes(text));
+				((IKeyEntry) ((ConnectionServer) host).OpenRecordFile()[key]).SetBuffer(StringHelper.GetBytes(text));
 			}
 			catch (PgpException exception)
 			{
@@ -494,7 +494,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				host.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
+				host.GetServerCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException exception)
 			{
@@ -506,7 +506,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				host.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
+				host.GetServerCertificate().SetKeyData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException exception)
 			{
@@ -619,7 +619,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				host.GetServerCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
+				host.GetServerCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException exception)
 			{
@@ -631,7 +631,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				host.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
+				host.GetServerCertificate().SetCertData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException exception)
 			{

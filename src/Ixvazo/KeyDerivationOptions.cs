@@ -269,7 +269,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				derivation.SetPassword(TextEncoder.Encode(value, derivation.GetEncodingName()));
+				derivation.SetPassword(TextEncoder.GetBytes(value, derivation.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -310,7 +310,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				derivation.SetSalt(TextEncoder.Encode(value, derivation.GetEncodingName()));
+				derivation.SetSalt(TextEncoder.GetBytes(value, derivation.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{

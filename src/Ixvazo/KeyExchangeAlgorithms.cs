@@ -538,8 +538,8 @@ namespace Ixvazo
 		{
 			BerCodec writer = new BerCodec();
 			writer.WriteObjectId(mechanismOid);
-			byte[] digest = StringHelper.EncodeByCode(1, writer.GetEncodedBytes());
-			return string.Concat("gss-", group, "-", hash, "-", StringHelper.GetLatin1String(digest));
+			byte[] digest = StringHelper.Encode(1, writer.GetEncodedBytes());
+			return string.Concat("gss-", group, "-", hash, "-", StringHelper.GetString(digest));
 		}
 		/// <summary>
 		/// Splits a comma-separated list through StringHelper.Tokenize with true, then filters it as compression

@@ -23,13 +23,13 @@ namespace Ixvazo
 		{
 			length = 0;
 			itemType = 0;
-			contentMd5.ClearContent();
-			contentType.ClearContent();
-			eTag.ClearContent();
-			lastModified.ClearContent();
-			name.ClearContent();
-			fullPath.ClearContent();
-			shareName.ClearContent();
+			contentMd5.Clear();
+			contentType.Clear();
+			eTag.Clear();
+			lastModified.Clear();
+			name.Clear();
+			fullPath.Clear();
+			shareName.Clear();
 		}
 		
 		/// <summary>
@@ -38,7 +38,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetContentMd5()
 		{
-			return contentMd5.ToText();
+			return contentMd5.GetText();
 		}
 		
 		/// <summary>
@@ -47,7 +47,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetContentMd5(System.String theValue)
 		{
-			contentMd5.SetContent(theValue);
+			contentMd5.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -56,7 +56,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetContentType()
 		{
-			return contentType.ToText();
+			return contentType.GetText();
 		}
 		
 		/// <summary>
@@ -65,7 +65,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetContentType(System.String theValue)
 		{
-			contentType.SetContent(theValue);
+			contentType.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -74,7 +74,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetETag()
 		{
-			return eTag.ToText();
+			return eTag.GetText();
 		}
 		
 		/// <summary>
@@ -83,7 +83,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetETag(System.String theValue)
 		{
-			eTag.SetContent(theValue);
+			eTag.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -92,7 +92,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetLastModified()
 		{
-			return lastModified.ToText();
+			return lastModified.GetText();
 		}
 		
 		/// <summary>
@@ -101,7 +101,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetLastModified(System.String theValue)
 		{
-			lastModified.SetContent(theValue);
+			lastModified.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -110,7 +110,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetName()
 		{
-			return name.ToText();
+			return name.GetText();
 		}
 		
 		/// <summary>
@@ -119,7 +119,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetName(System.String theValue)
 		{
-			name.SetContent(theValue);
+			name.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -128,7 +128,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetFullPath()
 		{
-			return fullPath.ToText();
+			return fullPath.GetText();
 		}
 		
 		/// <summary>
@@ -137,7 +137,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetFullPath(System.String theValue)
 		{
-			fullPath.SetContent(theValue);
+			fullPath.SetText(theValue);
 		}
 		
 		/// <summary>
@@ -146,7 +146,7 @@ namespace Ixvazo
 		/// <returns>The string.</returns>
 		public System.String GetShareName()
 		{
-			return shareName.ToText();
+			return shareName.GetText();
 		}
 		
 		/// <summary>
@@ -155,7 +155,7 @@ namespace Ixvazo
 		/// <param name="theValue">The string.</param>
 		public void SetShareName(System.String theValue)
 		{
-			shareName.SetContent(theValue);
+			shareName.SetText(theValue);
 		}
 		
 		/// <summary>

@@ -73,15 +73,15 @@ namespace Ixvazo
         /// </summary>
         public override void CloseOpenElement()
         {
-            KeyId.ClearContent();
-            KeyName.ClearContent();
-            KeyValue.ClearContent();
-            X509Data.ClearContent();
-            RetrievalType.ClearContent();
-            RetrievalUri.ClearContent();
-            Transforms.ClearContent();
-            CachedKeyInfo.ClearContent();
-            ExtraXml.ClearContent();
+            KeyId.Clear();
+            KeyName.Clear();
+            KeyValue.Clear();
+            X509Data.Clear();
+            RetrievalType.Clear();
+            RetrievalUri.Clear();
+            Transforms.Clear();
+            CachedKeyInfo.Clear();
+            ExtraXml.Clear();
             Certificates.Clear();
             IsValid = false;
         }
@@ -112,9 +112,9 @@ namespace Ixvazo
             ReadAttributeInto(parser, FormatTwo("{0}{1}", parentPath, "/KeyInfo/RetrievalMethod"), "Type", RetrievalType);
             ReadValueInto(parser, FormatTwo("{0}{1}", parentPath, "/KeyInfo/X509Data"), X509Data);
             ReadValueInto(parser, FormatTwo("{0}{1}", parentPath, "/KeyInfo/KeyValue"), KeyValue);
-            if (X509Data.ByteCount() > 0)
+            if (X509Data.GetLength() > 0)
             {
-                X509Data.SetContent(FormatOne("<X509Data>{0}</X509Data>", X509Data.ToText()));
+                X509Data.SetText(FormatOne("<X509Data>{0}</X509Data>", X509Data.GetText()));
             }
 
             Certificates.Clear();
@@ -141,41 +141,41 @@ namespace Ixvazo
             }
 
             TextBuffer path2 = new TextBuffer();
-            path2.SetContent(FormatTwo("{0}{1}", parentPath, "/KeyInfo/RetrievalMethod/Transforms"));
-            int path2Length = path2.ByteCount();
+            path2.SetText(FormatTwo("{0}{1}", parentPath, "/KeyInfo/RetrievalMethod/Transforms"));
+            int path2Length = path2.GetLength();
             for (int i = 0; i < nums; i++)
             {
-                path2.Resize(path2Length);
+                path2.SetLength(path2Length);
                 path2.Add(FormatWithValue("/[{0}]", i + 1));
-                parser.ExpectXPath(path2.ToText());
+                parser.ExpectXPath(path2.GetText());
                 string algorithm = parser.FindAttributeValue("Algorithm");
                 TextBuffer transform = new TextBuffer();
                 MapC14nNameToUri(algorithm, transform);
-                if (Transforms.ByteCount() > 0)
+                if (Transforms.GetLength() > 0)
                 {
                     Transforms.Add(",");
                 }
 
-                Transforms.Add(transform.ToText());
+                Transforms.Add(transform.GetText());
             }
 
             if (certificate != null)
             {
-                if (X509Data.ByteCount() > 0 || KeyValue.ByteCount() > 0)
+                if (X509Data.GetLength() > 0 || KeyValue.GetLength() > 0)
                 {
                     TextBuffer keyData = new TextBuffer();
-                    if (X509Data.ByteCount() > 0)
+                    if (X509Data.GetLength() > 0)
                     {
-                        keyData.Add(X509Data.ToText());
+                        keyData.Add(X509Data.GetText());
                     }
                     else
                     {
-                        keyData.Add(KeyValue.ToText());
+                        keyData.Add(KeyValue.GetText());
                     }
 
                     try
                     {
-                        certificate.SetCertData(StringHelper.GetLatin1Bytes(keyData.ToText()));
+                        certificate.SetCertData(StringHelper.GetBytes(keyData.GetText()));
                         certificate.SetStoreType(17);
                         certificate.SetKeyAlias("*");
                     }
@@ -183,7 +183,7 @@ namespace Ixvazo
                     {
                         if (errorSink != null)
                         {
-                            errorSink.WriteTokenCode(611, "Failed to parse certificate: " + PgpException.GetExceptionMessage(ex));
+                            errorSink.WriteTokenCode(611, "Failed to parse certificate: " + PgpException.GetMessage(ex));
                         }
 
                         IsValid = false;
@@ -211,12 +211,12 @@ namespace Ixvazo
         /// <param name="clearCache">Whether to clear the cached raw XML.</param>
         public void WriteKeyInfo(TextBuffer output, bool clearCache)
         {
-            if (CachedKeyInfo.ByteCount() > 0)
+            if (CachedKeyInfo.GetLength() > 0)
             {
-                output.SetContent(CachedKeyInfo);
+                output.Assign(CachedKeyInfo);
                 if (clearCache)
                 {
-                    CachedKeyInfo.ClearContent();
+                    CachedKeyInfo.Clear();
                 }
 
                 return;
@@ -225,43 +225,43 @@ namespace Ixvazo
             TextBuffer openTag = new TextBuffer();
             TextBuffer closeTag = new TextBuffer();
             TextBuffer content = new TextBuffer();
-            if (KeyId.ByteCount() > 0)
+            if (KeyId.GetLength() > 0)
             {
-                content.Add(FormatTwo("<KeyInfo xmlns=\"{0}\" Id=\"{1}\">", "http://www.w3.org/2000/09/xmldsig#", KeyId.ToText()));
+                content.Add(FormatTwo("<KeyInfo xmlns=\"{0}\" Id=\"{1}\">", "http://www.w3.org/2000/09/xmldsig#", KeyId.GetText()));
             }
             else
             {
                 openTag.Add(FormatOne("<KeyInfo xmlns=\"{0}\">", "http://www.w3.org/2000/09/xmldsig#"));
             }
 
-            if (KeyName.ByteCount() > 0)
+            if (KeyName.GetLength() > 0)
             {
-                content.Add(FormatOne("<KeyName>{0}</KeyName>", KeyName.ToText()));
+                content.Add(FormatOne("<KeyName>{0}</KeyName>", KeyName.GetText()));
             }
 
-            if (KeyValue.ByteCount() > 0)
+            if (KeyValue.GetLength() > 0)
             {
-                content.Add(FormatOne("<KeyValue>{0}</KeyValue>", KeyValue.ToText()));
+                content.Add(FormatOne("<KeyValue>{0}</KeyValue>", KeyValue.GetText()));
             }
 
-            if (RetrievalUri.ByteCount() > 0 || RetrievalType.ByteCount() > 0 || Transforms.ByteCount() > 0)
+            if (RetrievalUri.GetLength() > 0 || RetrievalType.GetLength() > 0 || Transforms.GetLength() > 0)
             {
                 content.Add("<RetrievalMethod");
-                if (RetrievalUri.ByteCount() > 0)
+                if (RetrievalUri.GetLength() > 0)
                 {
-                    content.Add(FormatOne(" URI=\"{0}\"", RetrievalUri.ToText()));
+                    content.Add(FormatOne(" URI=\"{0}\"", RetrievalUri.GetText()));
                 }
 
-                if (RetrievalType.ByteCount() > 0)
+                if (RetrievalType.GetLength() > 0)
                 {
-                    content.Add(FormatOne(" Type=\"{0}\"", RetrievalType.ToText()));
+                    content.Add(FormatOne(" Type=\"{0}\"", RetrievalType.GetText()));
                 }
 
-                if (Transforms.ByteCount() > 0)
+                if (Transforms.GetLength() > 0)
                 {
                     content.Add(">");
                     ValueStack transformNames = new ValueStack();
-                    WriteNonEmptyTokens(Transforms.ToText(), ",", transformNames);
+                    WriteNonEmptyTokens(Transforms.GetText(), ",", transformNames);
                     if (transformNames.Count() > 0)
                     {
                         content.Add("<Transforms>");
@@ -269,7 +269,7 @@ namespace Ixvazo
                         {
                             TextBuffer transformUri = new TextBuffer();
                             MapC14nNameToUri(transformNames.ItemAsText(i), transformUri);
-                            content.Add(FormatOne("<Transform Algorithm=\"{0}\"></Transform>", transformUri.ToText()));
+                            content.Add(FormatOne("<Transform Algorithm=\"{0}\"></Transform>", transformUri.GetText()));
                         }
 
                         content.Add("</Transforms>");
@@ -283,22 +283,22 @@ namespace Ixvazo
                 }
             }
 
-            if (X509Data.ByteCount() > 0)
+            if (X509Data.GetLength() > 0)
             {
-                content.Add(X509Data.ToText());
+                content.Add(X509Data.GetText());
             }
 
-            if (ExtraXml.ByteCount() > 0)
+            if (ExtraXml.GetLength() > 0)
             {
-                content.Add(ExtraXml.ToText());
+                content.Add(ExtraXml.GetText());
             }
 
             closeTag.Add("</KeyInfo>");
-            if (content.ByteCount() > 0)
+            if (content.GetLength() > 0)
             {
-                output.Add(openTag.ToText());
-                output.Add(content.ToText());
-                output.Add(closeTag.ToText());
+                output.Add(openTag.GetText());
+                output.Add(content.GetText());
+                output.Add(closeTag.GetText());
             }
         }
     }

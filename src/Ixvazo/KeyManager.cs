@@ -79,7 +79,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.SetChallengeToken(StringHelper.CopyBytes(data, offset, length));
+				engine.SetChallengeToken(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -90,7 +90,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.SetChallengeToken(TextEncoder.Encode(text, engine.GetEncodingName()));
+				engine.SetChallengeToken(TextEncoder.GetBytes(text, engine.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -327,7 +327,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.GetCharsetModeValue().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				engine.GetCharsetModeValue().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -342,7 +342,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.GetCharsetModeValue().SetKeyData(StringHelper.GetLatin1Bytes(text));
+				engine.GetCharsetModeValue().SetKeyData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -442,7 +442,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.GetCharsetModeValue().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				engine.GetCharsetModeValue().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -453,7 +453,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				engine.GetCharsetModeValue().SetCertData(StringHelper.GetLatin1Bytes(text));
+				engine.GetCharsetModeValue().SetCertData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{

@@ -747,7 +747,7 @@ namespace Ixvazo
             {
                 // Entry bytes are decoded with the manager's encoding name; changing that setting
                 // changes the text returned for the same bytes.
-                return TextEncoder.Decode(((RecordedData) certificateManager.GetCertificateChain()[index]).GetData(), certificateManager.GetEncodingName());
+                return TextEncoder.GetString(((RecordedData) certificateManager.GetCertificateChain()[index]).GetData(), certificateManager.GetEncodingName());
             }
             catch (PgpException ex)
             {
@@ -790,7 +790,7 @@ namespace Ixvazo
             {
                 // Encoded with the manager's encoding name, the same one GetKeyTextAt decodes
                 // with.
-                certificateManager.LoadCertificateData(TextEncoder.Encode(text, certificateManager.GetEncodingName()));
+                certificateManager.LoadCertificateData(TextEncoder.GetBytes(text, certificateManager.GetEncodingName()));
             }
             catch (PgpException ex)
             {

@@ -301,7 +301,7 @@ public void SetDataText(string text) {
 try {
 // The text is encoded with the server's current encoding name, so the resulting bytes depend on
 // the encoding that is set when this call runs.
-server.SetPayload(TextEncoder.Encode(text, server.GetEncodingName()));
+server.SetPayload(TextEncoder.GetBytes(text, server.GetEncodingName()));
 }
 catch(PgpException ex) {
 throw new CryptoException(ex);

@@ -150,7 +150,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((MllpServerConnection)server.OpenRecordFile()[connectionId]).SetInputData(StringHelper.CopyBytes(data, offset, length));
+				((MllpServerConnection)server.OpenRecordFile()[connectionId]).SetInputData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -165,7 +165,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((MllpServerConnection)server.OpenRecordFile()[connectionId]).SetInputData(StringHelper.GetLatin1Bytes(text));
+				((MllpServerConnection)server.OpenRecordFile()[connectionId]).SetInputData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -570,7 +570,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				server.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				server.GetServerCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -582,7 +582,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				server.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
+				server.GetServerCertificate().SetKeyData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -699,7 +699,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				server.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				server.GetServerCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -711,7 +711,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				server.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
+				server.GetServerCertificate().SetCertData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{

@@ -59,7 +59,7 @@ internal sealed class KeyValue2 : AtomBase {
 	 * Returns whether the object is empty.
 	 */
 	public bool IsEmpty() {
-		return StringHelper.IsEmptyOrNull(value) && StringHelper.IsEmptyOrNull(key);
+		return StringHelper.IsEmpty(value) && StringHelper.IsEmpty(key);
 	}
 }
 

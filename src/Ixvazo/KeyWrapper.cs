@@ -775,7 +775,7 @@ internal class KeyWrapper : IOffsetReader, IDisposable
         {
             // Encoded with the operation's current encoding name. Changing that encoding after
             // this call does not re-encode the stored bytes.
-            operation.SetSignature(TextEncoder.Encode(text, operation.GetEncodingName()));
+            operation.SetSignature(TextEncoder.GetBytes(text, operation.GetEncodingName()));
         }
         catch (PgpException ex)
         {
@@ -820,7 +820,7 @@ internal class KeyWrapper : IOffsetReader, IDisposable
     {
         try
         {
-            operation.SetHashValue(TextEncoder.Encode(text, operation.GetEncodingName()));
+            operation.SetHashValue(TextEncoder.GetBytes(text, operation.GetEncodingName()));
         }
         catch (PgpException ex)
         {
@@ -885,7 +885,7 @@ internal class KeyWrapper : IOffsetReader, IDisposable
     {
         try
         {
-            operation.SetDataBuffer(TextEncoder.Encode(text, operation.GetEncodingName()));
+            operation.SetDataBuffer(TextEncoder.GetBytes(text, operation.GetEncodingName()));
         }
         catch (PgpException ex)
         {

@@ -21,7 +21,7 @@ namespace Ixvazo
 		{
 			id = -1;
 			rank = 0;
-			label.ClearContent();
+			label.Clear();
 		}
 
 		/// <summary>
@@ -30,13 +30,13 @@ namespace Ixvazo
 		/// </summary>
 		public void ApplyTo(TextBuffer target)
 		{
-			target.ClearContent();
-			target.AppendFirstCharsBase64(label.ToText(), label.ByteCount());
+			target.Clear();
+			target.AppendFirstCharsBase64(label.GetText(), label.GetLength());
 		}
 
-		public string GetLabel() => label.ToText();
+		public string GetLabel() => label.GetText();
 
-		public void SetLabel(string value) => label.SetContent(value);
+		public void SetLabel(string value) => label.SetText(value);
 
 		public int GetId() => id;
 

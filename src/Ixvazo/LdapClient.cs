@@ -141,7 +141,7 @@ namespace Ixvazo {
 				// Decodes the stored bytes with the connection's current encoding name. Changing
 				// that encoding changes what this method returns for bytes that were already
 				// stored.
-				return TextEncoder.Decode(((DirectoryAttribute)connection.GetAttributes()[c]).GetValueBytes(), connection.GetEncodingName());
+				return TextEncoder.GetString(((DirectoryAttribute)connection.GetAttributes()[c]).GetValueBytes(), connection.GetEncodingName());
 			} catch (PgpException e) {
 				throw new CryptoException(e);
 			}
@@ -1403,118 +1403,118 @@ namespace Ixvazo {
 		/// NullReferenceException without wrapping.
 		/// </summary>
 		public string GetPeerKeyText() {
-			return connection.GetPeerCertificate().GetNotAfter();
+			return connection.GetRemoteCertificate().GetNotAfter();
 		}
 		public byte[] GetPeerKeyBytes() {
-			return connection.GetPeerCertificate().GetPublicBytes();
+			return connection.GetRemoteCertificate().GetPublicBytes();
 		}
 		public void SetPeerKeyBytes(byte[] c) {
 			try {
-				connection.GetPeerCertificate().SetKeyData((c != null ? (byte[])c.Clone() : null));
+				connection.GetRemoteCertificate().SetKeyData((c != null ? (byte[])c.Clone() : null));
 			} catch (PgpException i) {
 				throw new CryptoException(i);
 			}
 		}
 		public void SetPeerKeySegment(byte[] c, int d, int e) {
 			try {
-				connection.GetPeerCertificate().SetKeyData(StringHelper.CopyRange(c, d, e));
+				connection.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(c, d, e));
 			} catch (PgpException i) {
 				throw new CryptoException(i);
 			}
 		}
 		public void SetPeerKeyTextValue(string c) {
 			try {
-				connection.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(c));
+				connection.GetRemoteCertificate().SetKeyData(StringHelper.ToBytes(c));
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
 		}
 		public string GetPeerKeyAlias() {
-			return connection.GetPeerCertificate().GetNotBefore();
+			return connection.GetRemoteCertificate().GetNotBefore();
 		}
 		public string GetPeerKeyStoreName() {
-			return connection.GetPeerCertificate().GetExtKeyUsage();
+			return connection.GetRemoteCertificate().GetExtKeyUsage();
 		}
 		public void SetPeerKeyStoreName(string c) {
 			try {
-				connection.GetPeerCertificate().SetExtKeyUsage(c);
+				connection.GetRemoteCertificate().SetExtKeyUsage(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
 		}
 		public string GetPeerKeySubject() {
-			return connection.GetPeerCertificate().GetMd5Fingerprint();
+			return connection.GetRemoteCertificate().GetMd5Fingerprint();
 		}
 		public string GetPeerKeyThumbprint() {
-			return connection.GetPeerCertificate().GetCommonName();
+			return connection.GetRemoteCertificate().GetCommonName();
 		}
 		public string GetPeerKeyIssuer() {
-			return connection.GetPeerCertificate().GetPrivateKeyExport();
+			return connection.GetRemoteCertificate().GetPrivateKeyExport();
 		}
 		public bool IsPeerKeyPresent() {
-			return connection.GetPeerCertificate().HasPrivateKey();
+			return connection.GetRemoteCertificate().HasPrivateKey();
 		}
 		public string GetPeerKeySerial() {
-			return connection.GetPeerCertificate().GetPrivateKeyInfo();
+			return connection.GetRemoteCertificate().GetPrivateKeyInfo();
 		}
 		public string GetPeerKeyPath() {
-			return connection.GetPeerCertificate().GetPrivateKeyExportXml();
+			return connection.GetRemoteCertificate().GetPrivateKeyExportXml();
 		}
 		public string GetPeerKeyFriendlyName() {
-			return connection.GetPeerCertificate().GetKeyAlgorithmName();
+			return connection.GetRemoteCertificate().GetKeyAlgorithmName();
 		}
 		public void SetPeerKeyAlias(string c) {
 			try {
-				connection.GetPeerCertificate().SetStorePasswordIfOpen(c);
+				connection.GetRemoteCertificate().SetStorePasswordIfOpen(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
 		}
 		public int GetPeerKeyFlags() {
-			return connection.GetPeerCertificate().GetVersion();
+			return connection.GetRemoteCertificate().GetVersion();
 		}
 		public string GetPeerKeyProvider() {
-			return connection.GetPeerCertificate().GetSerialNumber();
+			return connection.GetRemoteCertificate().GetSerialNumber();
 		}
 		public string GetPeerKeyContainer() {
-			return connection.GetPeerCertificate().GetSignature();
+			return connection.GetRemoteCertificate().GetSignature();
 		}
 		public byte[] GetPeerKeyRaw() {
-			return connection.GetPeerCertificate().GetCertData();
+			return connection.GetRemoteCertificate().GetCertData();
 		}
 		public void SetPeerKeyRawBytes(byte[] c) {
 			try {
-				connection.GetPeerCertificate().SetCertData((c != null ? (byte[])c.Clone() : null));
+				connection.GetRemoteCertificate().SetCertData((c != null ? (byte[])c.Clone() : null));
 			} catch (PgpException i) {
 				throw new CryptoException(i);
 			}
 		}
 		public void SetPeerKeyRawSegment(byte[] c, int d, int e) {
 			try {
-				connection.GetPeerCertificate().SetCertData(StringHelper.CopyRange(c, d, e));
+				connection.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(c, d, e));
 			} catch (PgpException i) {
 				throw new CryptoException(i);
 			}
 		}
 		public void SetPeerKeyRawText(string c) {
 			try {
-				connection.GetPeerCertificate().SetCertData(StringHelper.ToBytes(c));
+				connection.GetRemoteCertificate().SetCertData(StringHelper.ToBytes(c));
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
 		}
 		public string GetPeerKeyName() {
-			return connection.GetPeerCertificate().GetStorePassword();
+			return connection.GetRemoteCertificate().GetStorePassword();
 		}
 		public void SetPeerKeyName(string c) {
 			try {
-				connection.GetPeerCertificate().SetStorePassword(c);
+				connection.GetRemoteCertificate().SetStorePassword(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
 		}
 		public int GetPeerKeyFormat() {
-			return connection.GetPeerCertificate().GetStoreType();
+			return connection.GetRemoteCertificate().GetStoreType();
 		}
 		public string GetPeerKeyFormatName() {
 			try {
@@ -1577,7 +1577,7 @@ namespace Ixvazo {
 		}
 		public void SetPeerKeyFormatCode(int c) {
 			try {
-				connection.GetPeerCertificate().SetStoreType(c);
+				connection.GetRemoteCertificate().SetStoreType(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
@@ -1667,49 +1667,49 @@ namespace Ixvazo {
 			}
 		}
 		public string GetPeerKeyUsage() {
-			return connection.GetPeerCertificate().GetSubjectNameText();
+			return connection.GetRemoteCertificate().GetSubjectNameText();
 		}
 		public void SetPeerKeyUsage(string c) {
 			try {
-				connection.GetPeerCertificate().SetKeyAlias(c);
+				connection.GetRemoteCertificate().SetKeyAlias(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
 		}
 		public string GetPeerKeyComment() {
-			return connection.GetPeerCertificate().GetSubjectAltNames();
+			return connection.GetRemoteCertificate().GetSubjectAltNames();
 		}
 		public string GetPeerKeyAuthority() {
-			return connection.GetPeerCertificate().GetSubjectKeyHash();
+			return connection.GetRemoteCertificate().GetSubjectKeyHash();
 		}
 		public string GetPeerKeyHash() {
-			return connection.GetPeerCertificate().GetSubjectText();
+			return connection.GetRemoteCertificate().GetSubjectText();
 		}
 		public string GetPeerKeyAlgorithm() {
-			return connection.GetPeerCertificate().GetIssuerHash();
+			return connection.GetRemoteCertificate().GetIssuerHash();
 		}
 		public string GetPeerKeyCurve() {
-			return connection.GetPeerCertificate().GetKeyUsageName();
+			return connection.GetRemoteCertificate().GetKeyUsageName();
 		}
 		public void SetPeerKeyCurve(string c) {
 			try {
-				connection.GetPeerCertificate().SetKeyUsageName(c);
+				connection.GetRemoteCertificate().SetKeyUsageName(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
 		}
 		public int GetPeerKeyLength() {
-			return connection.GetPeerCertificate().GetKeyUsageFlags();
+			return connection.GetRemoteCertificate().GetKeyUsageFlags();
 		}
 		public void SetPeerKeyLength(int c) {
 			try {
-				connection.GetPeerCertificate().SetKeyUsageFlags(c);
+				connection.GetRemoteCertificate().SetKeyUsageFlags(c);
 			} catch (PgpException d) {
 				throw new CryptoException(d);
 			}
 		}
 		public string GetPeerKeyOwner() {
-			return connection.GetPeerCertificate().GetSignatureAlgorithm();
+			return connection.GetRemoteCertificate().GetSignatureAlgorithm();
 		}
 		public int GetReferralChaseCode() {
 			return connection.GetConnectionMode();

@@ -278,7 +278,7 @@ namespace Ixvazo
 		}
 		public void SendExtended (string requestName, byte[] requestValue)
 		{
-			extendedName = StringHelper.GetAsciiBytes (requestName);
+			extendedName = StringHelper.FromHexString (requestName);
 			extendedValue = requestValue;
 			BeginAction (ActionExtended);
 		}
@@ -430,7 +430,7 @@ namespace Ixvazo
 					attributes.Clear ();
 					// Uses as the base DN everything after the first comma of the group DN. For
 					// example, "CN=G,OU=X,DC=d" gives "OU=X,DC=d".
-					dn = StringHelper.SubstringStartingAt ((string)ac.Get (af), ((string)ac.Get (af)).IndexOf ("," , StringComparison.Ordinal) + 1);
+					dn = StringHelper.Substring ((string)ac.Get (af), ((string)ac.Get (af)).IndexOf ("," , StringComparison.Ordinal) + 1);
 					searchFilter = "(&(objectclass=group)(distinguishedName=" + EscapeFilterValue ((string)ac.Get (af)) + "))";
 					BeginAction (ActionSearch);
 					FireGroupListed (GetAttributeValue ("name"), GetAttributeValue ("description"), GetAttributeValue ("distinguishedName"));
@@ -505,7 +505,7 @@ namespace Ixvazo
 				// block puts the base DN back.
 				dn = "CN=" + EscapeDnValue (userName) + "," + ad;
 				attributes.Clear ();
-				if (!StringHelper.IsEmptyOrNull (oldPassword)) {
+				if (!StringHelper.IsEmpty (oldPassword)) {
 					DirectoryAttribute ag = new DirectoryAttribute ("unicodePwd");
 					string ah = "\"" + oldPassword + "\"";
 					ag.SetBytes (Encoding.Unicode.GetBytes (ah));
@@ -517,7 +517,7 @@ namespace Ixvazo
 				ae.SetBytes (Encoding.Unicode.GetBytes (af));
 				// A replace (2) is used when no old password is given; otherwise an add (0) is
 				// paired with the delete above.
-				ae.SetModOp (StringHelper.IsEmptyOrNull (oldPassword) ? 2 : 0);
+				ae.SetModOp (StringHelper.IsEmpty (oldPassword) ? 2 : 0);
 				attributes.Add ((object)ae);
 				BeginAction (ActionChangePassword);
 			} finally {
@@ -596,19 +596,19 @@ namespace Ixvazo
 				if (property.IsValueless ()) {
 					return groupsFilter;
 				} else {
-					groupsFilter = property.GetValue ();
+					groupsFilter = property.GetRawValue ();
 				}
 			} else if (property.IsNamed ("ListGroupMembersFilter")) {
 				if (property.IsValueless ()) {
 					return groupMembersFilter;
 				} else {
-					groupMembersFilter = property.GetValue ();
+					groupMembersFilter = property.GetRawValue ();
 				}
 			} else if (property.IsNamed ("ListComputersFilter")) {
 				if (property.IsValueless ()) {
 					return computersFilter;
 				} else {
-					computersFilter = property.GetValue ();
+					computersFilter = property.GetRawValue ();
 				}
 			} else if (property.IsNamed ("UsersDN")) {
 				if (property.IsValueless ()) {
@@ -771,7 +771,7 @@ namespace Ixvazo
 					if (!IsConnected () && action != ActionBind && action != ActionUnbind) {
 						// A nested bind runs and clears currentAction before this action claims
 						// the slot.
-						PerformAction (ActionBind);
+						BeginAction (ActionBind);
 					}
 					currentAction = action;
 				}
@@ -890,7 +890,7 @@ namespace Ixvazo
 				break;
 			}
 			if (ac != null) {
-				saslToken = StringHelper.DecodeBase64 (StringHelper.GetAsciiBytes (ac));
+				saslToken = StringHelper.DecodeBase64Bytes (StringHelper.FromHexString (ac));
 			} else {
 				saslToken = null;
 			}
@@ -909,8 +909,8 @@ namespace Ixvazo
 		private void BuildAndSendRequest (int action, ReadState waitState)
 		{
 			TextBuffer ac = new TextBuffer ();
-			responseControlOids.Resize (0);
-			responseControlValues.Resize (0);
+			responseControlOids.SetCount (0);
+			responseControlValues.SetCount (0);
 			BerCodec ad = new BerCodec ();
 			BerCodec ae = new BerCodec ();
 			BerCodec af = new BerCodec ();
@@ -1085,7 +1085,7 @@ namespace Ixvazo
 			// Bind and password-change packets are not hex-dumped to the trace, because they carry
 			// passwords.
 			bool carriesCredentials = action == ActionBind || currentAction == ActionChangePassword;
-			FirePacketTrace (0, ac.ToText (), carriesCredentials ? "[credentials hidden]" : HexDump (al));
+			FirePacketTrace (0, ac.GetText (), carriesCredentials ? "[credentials hidden]" : HexDump (al));
 			if (action == ActionUnbind || waitState == null) {
 				return;
 			}
@@ -1138,9 +1138,9 @@ namespace Ixvazo
 					ag++;
 					af++;
 				}
-				ab.AppendText ("  ").AppendText (ac.GetString ());
+				ab.AppendText ("  ").AppendText (ac.ToText ());
 			}
-			return ab.GetString ();
+			return ab.ToText ();
 		}
 		private string ResultCodeName (int code)
 		{
@@ -1229,10 +1229,10 @@ namespace Ixvazo
 		private string FormatBytes (byte[] data)
 		{
 			AuthEncodingStream ab = new AuthEncodingStream (null, new object());
-			ab.SetDecoded (data);
-			ab.SetFormat (8);
-			ab.EncodeData ();
-			return StringHelper.GetAsciiString (ab.GetEncodedBytes ());
+			ab.SetInput (data);
+			ab.SetMode (8);
+			ab.EncodeAll ();
+			return StringHelper.ToText (ab.GetEncoded ());
 		}
 		private void TraceOperation (string operationName, int id, TextBuffer trace)
 		{
@@ -1240,11 +1240,11 @@ namespace Ixvazo
 		}
 		private void TraceField (string fieldName, string value, TextBuffer trace)
 		{
-			if (StringHelper.IsEmptyOrNull (fieldName) && StringHelper.IsEmptyOrNull (value)) {
+			if (StringHelper.IsEmpty (fieldName) && StringHelper.IsEmpty (value)) {
 				return;
-			} else if (StringHelper.IsEmptyOrNull (fieldName) && !StringHelper.IsEmptyOrNull (value)) {
+			} else if (StringHelper.IsEmpty (fieldName) && !StringHelper.IsEmpty (value)) {
 				trace.Add (" \"" + value + "\"");
-			} else if (!StringHelper.IsEmptyOrNull (fieldName) && StringHelper.IsEmptyOrNull (value)) {
+			} else if (!StringHelper.IsEmpty (fieldName) && StringHelper.IsEmpty (value)) {
 				trace.Add (" " + fieldName);
 			} else {
 				trace.Add (" " + fieldName + "=\"" + value + "\"");
@@ -1401,7 +1401,7 @@ namespace Ixvazo
 			if (count < 0) {
 				throw new PgpException (202, "Invalid LDAPAttributeCount.");
 			}
-			attributes.Resize (count);
+			attributes.SetCount (count);
 		}
 		public void AddAttribute (DirectoryAttribute attribute)
 		{
@@ -1490,7 +1490,7 @@ namespace Ixvazo
 			if (protocolVersion >= 3) {
 				return "UTF-8";
 			}
-			return ByteEncoding.GetCharsetName ();
+			return ByteEncoding.GetCharset ();
 		}
 		public int GetResultCode ()
 		{
@@ -1568,18 +1568,18 @@ namespace Ixvazo
 		{
 			PathQuery ad = new PathQuery (text);
 			AuthEncodingStream ae = new AuthEncodingStream (null, SyncLock);
-			ae.SetFormat (8);
-			oids.Resize (0);
-			values.Resize (0);
-			while (ad.HasTokenLeft ()) {
-				string af = ad.ReadNextToken ();
+			ae.SetMode (8);
+			oids.SetCount (0);
+			values.SetCount (0);
+			while (ad.HasMoreTokens ()) {
+				string af = ad.NextToken ();
 				byte[] ag = SecurityProvider.EmptyBytes;
-				if (ad.HasTokenLeft ()) {
-					ae.SetEncoded (StringHelper.GetAsciiBytes (ad.ReadNextToken ()));
-					ae.Process (1);
-					ag = ae.GetDecodedBytes ();
+				if (ad.HasMoreTokens ()) {
+					ae.LoadEncoded (StringHelper.FromHexString (ad.NextToken ()));
+					ae.Encode (1);
+					ag = ae.GetDecoded ();
 				}
-				oids.AddItem ((object)StringHelper.GetAsciiBytes (af));
+				oids.AddItem ((object)StringHelper.FromHexString (af));
 				values.AddItem ((object)ag);
 			}
 		}
@@ -1590,17 +1590,17 @@ namespace Ixvazo
 		{
 			TextBuffer2 ac = new TextBuffer2 ();
 			AuthEncodingStream ad = new AuthEncodingStream (null, SyncLock);
-			ad.SetFormat (8);
+			ad.SetMode (8);
 			for (int ae = 0; ae < oids.GetCount(); ae++) {
-				ad.SetDecoded ((byte[])values.Get (ae));
-				ad.Process (2);
-				ac.AppendText (StringHelper.GetAsciiString ((byte[])oids.Get (ae)));
+				ad.SetInput ((byte[])values.Get (ae));
+				ad.Encode (2);
+				ac.AppendText (StringHelper.ToText ((byte[])oids.Get (ae)));
 				ac.AppendChar (' ');
-				byte[] af = ad.GetEncodedBytes ();
-				string ag = ((af.Length != 0)) ? StringHelper.GetAsciiString (af) : "-";
+				byte[] af = ad.GetEncoded ();
+				string ag = ((af.Length != 0)) ? StringHelper.ToText (af) : "-";
 				ac.AppendText (ag);
 			}
-			return ac.GetString ();
+			return ac.ToText ();
 		}
 		public string GetSortControls ()
 		{
@@ -1613,28 +1613,28 @@ namespace Ixvazo
 		public void SetSortAttributes (string sortKeys)
 		{
 			sortControl = new BerCodec ();
-			sortAttributes = StringHelper.EmptyIfNull (sortKeys);
+			sortAttributes = StringHelper.NormalizePath (sortKeys);
 			if (sortAttributes.Length == 0) {
 				return;
 			}
-			PathQuery ab = new PathQuery (StringHelper.EmptyIfNull (sortAttributes));
+			PathQuery ab = new PathQuery (StringHelper.NormalizePath (sortAttributes));
 			BerCodec ac = new BerCodec ();
-			while (ab.HasTokenLeft ()) {
+			while (ab.HasMoreTokens ()) {
 				string ad = null;
-				string ae = ab.ReadNextToken ();
+				string ae = ab.NextToken ();
 				bool af = ae.StartsWith ("-", StringComparison.Ordinal);
 				if (af) {
-					ae = StringHelper.SubstringStartingAt (ae, 1);
+					ae = StringHelper.Substring (ae, 1);
 				}
 				int ag = ae.IndexOf ("/", StringComparison.Ordinal);
 				if (ag != -1) {
-					ad = StringHelper.SubstringStartingAt (ae, ag + 1);
-					ae = StringHelper.SubstringBetween (ae, 0, ag);
+					ad = StringHelper.Substring (ae, ag + 1);
+					ae = StringHelper.Substring (ae, 0, ag);
 				}
 				BerCodec ah = new BerCodec ();
-				ah.WriteOctetString (ByteEncoding.EncodeString (ae));
+				ah.WriteOctetString (ByteEncoding.GetBytes (ae));
 				if (ad != null) {
-					ah.WriteTaggedBytes (ByteEncoding.EncodeString (ad), ContextTag0);
+					ah.WriteTaggedBytes (ByteEncoding.GetBytes (ad), ContextTag0);
 				}
 				ah.WriteBoolWithTag (af, ContextTag1);
 				ah.SetSequenceTag ();
@@ -1842,17 +1842,17 @@ namespace Ixvazo
 		public string DecodeText (byte[] data)
 		{
 			if (protocolVersion >= 3) {
-				return StringHelper.GetUtf8String (data);
+				return StringHelper.DecodeUtf8 (data);
 			} else {
-				return StringHelper.GetLatin1String (data);
+				return StringHelper.GetString (data);
 			}
 		}
 		public byte[] EncodeText (string text)
 		{
 			if (protocolVersion >= 3) {
-				return StringHelper.EncodeUtf8 (text);
+				return StringHelper.ToByteArray (text);
 			} else {
-				return StringHelper.GetLatin1Bytes (text);
+				return StringHelper.GetBytes (text);
 			}
 		}
 		public bool IsFriendlyGuid ()
@@ -2042,7 +2042,7 @@ namespace Ixvazo
 							extendedValue = al;
 							extendedName = al;
 						} else {
-							FireExtendedResponse (af, matchedDn, resultCode, errorMessage, ByteEncoding.GetString (extendedName), extendedValue);
+							FireExtendedResponse (af, matchedDn, resultCode, errorMessage, ByteEncoding.Decode (extendedName), extendedValue);
 						}
 						if (State2 != null) {
 							State2.SetEnabled (true);
@@ -2113,7 +2113,7 @@ namespace Ixvazo
 					case 110:
 						break;
 					}
-					FirePacketTrace (1, ah.ToText (), HexDump (ac.data));
+					FirePacketTrace (1, ah.GetText (), HexDump (ac.data));
 				}
 			} catch (PgpException ao) {
 				ReportError (ao);
@@ -2205,8 +2205,8 @@ namespace Ixvazo
 				eventSink.OnSearchEntry (computerName, operatingSystem, lastLogon, logonCount, computerDn);
 			}
 		}
-		private static byte[] PagedResultsOid = StringHelper.GetAsciiBytes ("1.2.840.113556.1.4.319");
-		private static byte[] SortRequestOid = StringHelper.GetAsciiBytes ("1.2.840.113556.1.4.473");
-		private static byte[] StartTlsOid = StringHelper.GetAsciiBytes ("1.3.6.1.4.1.1466.20037");
+		private static byte[] PagedResultsOid = StringHelper.FromHexString ("1.2.840.113556.1.4.319");
+		private static byte[] SortRequestOid = StringHelper.FromHexString ("1.2.840.113556.1.4.473");
+		private static byte[] StartTlsOid = StringHelper.FromHexString ("1.3.6.1.4.1.1466.20037");
 		}
 }

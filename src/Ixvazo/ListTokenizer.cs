@@ -64,7 +64,7 @@ namespace Ixvazo
 					result.AppendText(entry.Format());
 				}
 			}
-			return result.GetString();
+			return result.ToText();
 		}
 		/// <summary>The value (address) of the current entry.</summary>
 		private string value = "";

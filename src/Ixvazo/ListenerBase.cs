@@ -118,9 +118,9 @@ namespace Ixvazo
             var dnAttrs = index >= 0;
             if (dnAttrs)
             {
-                matchType = StringHelper.SubstringBetween(attrType, 0, index);
+                matchType = StringHelper.Substring(attrType, 0, index);
                 // Adding 4 skips the four characters ":dn:".
-                dnType = StringHelper.SubstringStartingAt(attrType, index + 4);
+                dnType = StringHelper.Substring(attrType, index + 4);
             }
             else
             {
@@ -129,8 +129,8 @@ namespace Ixvazo
                 index = attrType.IndexOf(":", StringComparison.Ordinal);
                 if (index > -1)
                 {
-                    matchType = StringHelper.SubstringBetween(attrType, 0, index);
-                    dnType = StringHelper.SubstringStartingAt(attrType, index + 1);
+                    matchType = StringHelper.Substring(attrType, 0, index);
+                    dnType = StringHelper.Substring(attrType, index + 1);
                 }
                 else
                 {
@@ -141,15 +141,15 @@ namespace Ixvazo
             // Empty parts are left out, so only the parts that are present get encoded.
             if (dnType.Length > 0)
             {
-                attrDesc.WriteTaggedBytes(StringHelper.GetAsciiBytes(dnType), FilterParser.TagAny);
+                attrDesc.WriteTaggedBytes(StringHelper.FromHexString(dnType), FilterParser.TagAny);
             }
 
             if (matchType.Length > 0)
             {
-                attrDesc.WriteTaggedBytes(StringHelper.GetAsciiBytes(matchType), TagFinal);
+                attrDesc.WriteTaggedBytes(StringHelper.FromHexString(matchType), TagFinal);
             }
 
-            attrDesc.WriteTaggedBytes(StringHelper.GetAsciiBytes(assertionValue), 131); // match value
+            attrDesc.WriteTaggedBytes(StringHelper.FromHexString(assertionValue), 131); // match value
 
             // The dnAttributes flag is always written, and is true only when ":dn" appeared.
             attrDesc.WriteBoolWithTag(dnAttrs, 132); // dnattrs
@@ -200,15 +200,15 @@ namespace Ixvazo
                     case Colon:
                         // The attribute text runs from start up to, but not including, the ':'
                         // before '='.
-                        var attrType = StringHelper.GetLatin1String(expression, start, position - 1 - start);
+                        var attrType = StringHelper.ToText(expression, start, position - 1 - start);
                         // The assertion value takes the rest of the input. It is then cut at the
                         // first ')' found after its first character.
-                        var assertionValue = StringHelper.GetLatin1String(expression, position + 1, expression.Length - (position + 1));
+                        var assertionValue = StringHelper.ToText(expression, position + 1, expression.Length - (position + 1));
 
                         // Strip off any matching ')' suffix for convenience
                         if (assertionValue.IndexOf(")", StringComparison.Ordinal) > 0)
                         {
-                            assertionValue = StringHelper.SubstringBetween(assertionValue, 0, assertionValue.IndexOf(")", StringComparison.Ordinal));
+                            assertionValue = StringHelper.Substring(assertionValue, 0, assertionValue.IndexOf(")", StringComparison.Ordinal));
                         }
 
                         value(attrDesc, attrType, assertionValue);
@@ -353,7 +353,7 @@ namespace Ixvazo
             {
                 // Every failure, including reading past the end of the array, is reported as error
                 // 335.
-                string message = "Error in filter: " + PgpException.GetExceptionMessage(e);
+                string message = "Error in filter: " + PgpException.GetMessage(e);
                 throw new PgpException(335, message);
             }
         }
@@ -417,7 +417,7 @@ namespace Ixvazo
             }
             catch (Exception e)
             {
-                string message = "Error in filter: " + PgpException.GetExceptionMessage(e);
+                string message = "Error in filter: " + PgpException.GetMessage(e);
                 throw new PgpException(335, message);
             }
         }
@@ -474,7 +474,7 @@ namespace Ixvazo
         /// or SetBytes clears it.
         /// </summary>
         public DirectoryAttribute(string p_name, string p_t, int p_opr)
-            :this(p_name, StringHelper.GetLatin1Bytes(p_t), p_opr)
+            :this(p_name, StringHelper.GetBytes(p_t), p_opr)
         {
             this.stringSource=p_t;
         }
@@ -552,7 +552,7 @@ namespace Ixvazo
 
         public void SetBytes(byte[] p_b, int p_offset, int p_len)
         {
-            this.SetBytes(StringHelper.CopyBytes(p_b, p_offset, p_len));
+            this.SetBytes(StringHelper.CopyRange(p_b, p_offset, p_len));
         }
 
         public void SetContext(LdapConnection p_lgs)
@@ -572,7 +572,7 @@ namespace Ixvazo
             try
             {
                 if (this.connection != null &&
-                    !StringHelper.IsEmptyOrNull(this.name) &&
+                    !StringHelper.IsEmpty(this.name) &&
                     p_b != null &&
                     p_b.Length != 0)
                 {
@@ -629,7 +629,7 @@ namespace Ixvazo
             try
             {
                 if (this.connection != null &&
-                    !StringHelper.IsEmptyOrNull(this.name) &&
+                    !StringHelper.IsEmpty(this.name) &&
                     p_b != null &&
                     p_b.Length != 0)
                 {
@@ -641,7 +641,7 @@ namespace Ixvazo
                     else if (this.connection.IsFriendlySid() &&
                              this.name.EndsWith("Sid", StringComparison.Ordinal))
                     {
-                        var l_tokens = StringHelper.SplitOnAny(this.connection.DecodeText(p_b), "-", true, true);
+                        var l_tokens = StringHelper.Split(this.connection.DecodeText(p_b), "-", true, true);
                         // Needs "S" and at least seven numbers: version, count and five
                         // sub-authorities. Extra tokens are ignored.
                         if (l_tokens != null && l_tokens.Length >= 8 && l_tokens[0].Equals("S"))
@@ -867,7 +867,7 @@ namespace Ixvazo
                 }
 
                 this.localHost=p_host;
-                this.Transport.SetLocalHost(StringHelper.EmptyIfNull(p_host));
+                this.Transport.SetLocalHost(StringHelper.NormalizePath(p_host));
             }
         }
 
@@ -918,7 +918,7 @@ namespace Ixvazo
 
         protected internal virtual string GetSyncLock()
         {
-            return DictionaryHelper.LocalHostName();
+            return DictionaryHelper.GetLocalHostName();
         }
 
         /// <summary>
@@ -1106,7 +1106,7 @@ namespace Ixvazo
                     string message="Could not create server socket";
                     if (l_ex!=null)
                     {
-                        message=message+": "+PgpException.GetExceptionMessage(l_ex);
+                        message=message+": "+PgpException.GetMessage(l_ex);
                     }
                     else
                     {
@@ -1128,7 +1128,7 @@ namespace Ixvazo
                 catch (Exception e)
                 {
                     this.serverSocket=null;
-                    string message="Could not configure server socket: "+PgpException.GetExceptionMessage(e);
+                    string message="Could not configure server socket: "+PgpException.GetMessage(e);
                     throw new PgpException(e is SocketException ? PgpException.GetExceptionCode(e) : 0, message);
                 }
 
@@ -1156,7 +1156,7 @@ namespace Ixvazo
                     catch (Exception e)
                     {
                         int l_ex2=PgpException.GetExceptionCode(e);
-                        string l_message="Could not bind server socket: "+PgpException.GetExceptionMessage(e);
+                        string l_message="Could not bind server socket: "+PgpException.GetMessage(e);
                         // Without a port specification there is no other port to try, so the first
                         // bind failure is thrown.
                         if (this.portSpec==null || this.portSpec.Length==0 ||
@@ -1311,7 +1311,7 @@ namespace Ixvazo
                 }
 
                 // wake up all sleeping wait calls
-                DictionaryHelper.NotifyAll(this.SyncLock);
+                DictionaryHelper.Commit(this.SyncLock);
 
                 // Before returning, the caller may want to wait
                 // until all threads in the server are finished.
@@ -1322,7 +1322,7 @@ namespace Ixvazo
                     while (this.listenerThread != null)
                     {
                         // wait for the server thread to finish
-                        DictionaryHelper.TimedWait(this.SyncLock, 20);
+                        DictionaryHelper.Wait(this.SyncLock, 20);
                     }
                 }
             }
@@ -1399,7 +1399,7 @@ namespace Ixvazo
                                 // server stopping
                                 this.serverSocket=null;
                                 this.listenerThread=null;
-                                DictionaryHelper.NotifyAll(this.SyncLock);
+                                DictionaryHelper.Commit(this.SyncLock);
                                 return;
                             }
                         }
@@ -1419,7 +1419,7 @@ namespace Ixvazo
                             catch (Exception)
                             {
                             }
-                            string message="Listening error: "+PgpException.GetExceptionMessage(e);
+                            string message="Listening error: "+PgpException.GetMessage(e);
                             this.WriteTokenCode(0, message);
                             this.SetLastException(e);
                         }
@@ -1434,14 +1434,14 @@ namespace Ixvazo
                 }
                 catch (Exception e)
                 {
-                    this.WriteTokenCode(0, PgpException.GetExceptionMessage(e));
+                    this.WriteTokenCode(0, PgpException.GetMessage(e));
                 }
             }
 
             lock (this.SyncLock)
             {
                 this.serverSocket = null;
-                DictionaryHelper.NotifyAll(this.SyncLock);
+                DictionaryHelper.Commit(this.SyncLock);
             }
 
             // This is set last, which releases the wait in CloseListener.

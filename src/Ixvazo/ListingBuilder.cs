@@ -110,14 +110,14 @@ namespace Ixvazo {
         public static string CombinePathAfterPrefix(string directory, string curDir, string path) {
             if (curDir.Length > 0 &&  path.StartsWith(curDir,
                                                        StringComparison.Ordinal)) {
-                path = StringHelper.SubstringStartingAt(path, curDir.Length).Trim();
+                path = StringHelper.Substring(path, curDir.Length).Trim();
                 if (path.StartsWith("/", StringComparison.Ordinal) ||
                         path.StartsWith("\\", StringComparison.Ordinal)) {
                     if (path.Length == 1) {
                         path = "";
                     }
                     else
-                        path = StringHelper.SubstringStartingAt(path, 1);
+                        path = StringHelper.Substring(path, 1);
                 }
             }
             else {
@@ -125,7 +125,7 @@ namespace Ixvazo {
             }
 
             FilePath ff = new FilePath(directory);
-            directory = ff.FullPathOrGiven();
+            directory = ff.GetPath();
 
             return Path.Combine(directory, path);
         }
@@ -146,11 +146,11 @@ namespace Ixvazo {
                 return false;
             }
 
-            if (StringHelper.IsEmptyOrNull(dir)) {
+            if (StringHelper.IsEmpty(dir)) {
                 return true;
             }
 
-            return (new FilePath(CombinePathAfterPrefix(dir, curDir, path))).IsExistingDirectory();
+            return (new FilePath(CombinePathAfterPrefix(dir, curDir, path))).IsDirectory();
         }
 
         /// <summary>
@@ -183,7 +183,7 @@ namespace Ixvazo {
 
             // process the "/./" , "/../" strings
 
-            var dirs = StringHelper.SplitOnAny(path, "/", true, false);
+            var dirs = StringHelper.Split(path, "/", true, false);
             bool found = false;
             int i;
             for (i = 0; i < dirs.Length; i++) {
@@ -218,9 +218,9 @@ namespace Ixvazo {
                     bb.AppendText("/");
                 }
             }
-            var resultPath = bb.GetString();
+            var resultPath = bb.ToText();
             if (!path.EndsWith("/", StringComparison.Ordinal)) {
-                resultPath = StringHelper.SubstringBetween(resultPath, 0, resultPath.Length - 1);
+                resultPath = StringHelper.Substring(resultPath, 0, resultPath.Length - 1);
             }
             return resultPath;
         }
@@ -253,10 +253,10 @@ namespace Ixvazo {
             try {
                 var date = SyndicationDate.ParseDateWithFormats(timeval, new string[] {
                         "yyyyMMddHHmmss", "yyyyMMddHHmmss.fff"}, false);
-                f.TrySetLastWriteTime(ToUnixMilliseconds(date));
+                f.SetLastModified(ToUnixMilliseconds(date));
             }
             catch (Exception e) {
-                errmsg[0] = PgpException.GetExceptionMessage(e);
+                errmsg[0] = PgpException.GetMessage(e);
                 return false;
             }
 
@@ -296,14 +296,14 @@ namespace Ixvazo {
             string filter = "";
             if (ls >= 0) {
                 if (command.Equals("LIST") || command.Equals("MLSD")) {
-                    string dirPath = StringHelper.SubstringBetween(curDir, 0, ls);
-                    string curPath = StringHelper.SubstringBetween(path, 0, path.Length -
+                    string dirPath = StringHelper.Substring(curDir, 0, ls);
+                    string curPath = StringHelper.Substring(path, 0, path.Length -
                                            (curDir.Length - dirPath.Length));
-                    string sName = StringHelper.SubstringStartingAt(curDir, ls + 1);
+                    string sName = StringHelper.Substring(curDir, ls + 1);
                     if (sName.Contains("*") || sName.Contains("?") ||
                             (sName.IndexOf("[", System.StringComparison.Ordinal) >= 0 &&
                              sName.IndexOf("]", System.StringComparison.Ordinal) > sName.IndexOf("[", System.StringComparison.Ordinal))) {
-                        if (!((new FilePath(path)).PathExists()) && (new FilePath(curPath)).PathExists()) {
+                        if (!((new FilePath(path)).Exists()) && (new FilePath(curPath)).Exists()) {
                             path = curPath;
                             curDir = dirPath;
                             filter = sName;
@@ -320,7 +320,7 @@ namespace Ixvazo {
 
             var dir = new FilePath(path);
 
-            if (!dir.PathExists()) {
+            if (!dir.Exists()) {
                 errcode[0] = 303;
                 errmsg[0] = "The directory \"" + path + "\" does not exist.";
                 return;
@@ -335,11 +335,11 @@ namespace Ixvazo {
 
             var buffer = new TextBuffer2();
             if (command.Equals("MLST")) {
-                var tf1 = new SyndicationDate(dir.LastWriteMillis());
+                var tf1 = new SyndicationDate(dir.LastModified());
                 string tf = tf1.FormatUtc("");
                 buffer.AppendText("250-Listing " + curDir + eol);
 
-                if (dir.IsExistingDirectory()) {
+                if (dir.IsDirectory()) {
                     buffer.AppendText(" type=dir" +
                                   ";modify=" + tf +
                                   "; " + curDir + eol);
@@ -352,7 +352,7 @@ namespace Ixvazo {
                 }
                 buffer.AppendText("250 End");
 
-                result[0] = buffer.GetString();
+                result[0] = buffer.ToText();
                 return;
             }
 
@@ -360,17 +360,17 @@ namespace Ixvazo {
 
             if (command.Equals("NLST")) {
                 for (int i = 0; i < files.Length; i++) {
-                    buffer.AppendText(files[i].FileName());
+                    buffer.AppendText(files[i].GetName());
                     buffer.AppendText(eol);
                 }
 
-                result[0] = buffer.GetString();
+                result[0] = buffer.ToText();
                 return;
             }
 
             if (command.Equals("MLSD")) {
                 for (int i = 0; i < files.Length; i++) {
-                    if (filter.Length > 0 &&  !WildcardMatcher.Matches(files[i].FileName(), filter)) {
+                    if (filter.Length > 0 &&  !WildcardMatcher.Matches(files[i].GetName(), filter)) {
                         continue;
                     }
 
@@ -383,13 +383,13 @@ namespace Ixvazo {
                         buffer.AppendText("dir;");
                     }
                     buffer.AppendText("modify=");
-                    var tf2 = new SyndicationDate(files[i].LastWriteMillis());
+                    var tf2 = new SyndicationDate(files[i].LastModified());
                     buffer.AppendText(tf2.FormatUtc(""));
-                    buffer.AppendText("; " + files[i].FileName());
+                    buffer.AppendText("; " + files[i].GetName());
                     buffer.AppendText(eol);
                 }
 
-                result[0] = buffer.GetString();
+                result[0] = buffer.ToText();
                 return;
             }
 
@@ -405,7 +405,7 @@ namespace Ixvazo {
                 var lines = new TextBuffer();
                 int i = 0;
                 for (; i < files.Length; i++) {
-                    if (filter.Length > 0 &&  !WildcardMatcher.Matches(files[i].FileName(), filter)) {
+                    if (filter.Length > 0 &&  !WildcardMatcher.Matches(files[i].GetName(), filter)) {
                         continue;
                     }
 
@@ -414,12 +414,12 @@ namespace Ixvazo {
 
                     filesize.Add(((files[i].IsFile() ? files[i].SizeInBytes : 0L).ToString()));
                     string format = "MMM dd  yyyy";
-                    if (SystemUtils.GetUnixTimeMillis() - files[i].LastWriteMillis() < usTime) {
+                    if (SystemUtils.GetUnixTimeMillis() - files[i].LastModified() < usTime) {
                         format = "MMM dd HH:mm";
                     }
-                    var tf4 = new SyndicationDate(files[i].LastWriteMillis());
+                    var tf4 = new SyndicationDate(files[i].LastModified());
                     lastModified.Add( tf4.FormatUtc(format));
-                    curputFilename.Add( files[i].FileName());
+                    curputFilename.Add( files[i].GetName());
                 }
 
                 int widthOwner = GetMaxWidth(strOwners);
@@ -428,12 +428,12 @@ namespace Ixvazo {
                                    "s %" + widthGroup + "s %20s %s %s" +
                                     eol;
                 for (i = 0; i < strPrivileges.GetCount(); i++) {
-                    lines.AddFormatted(pattern, new object[] { strPrivileges.Get(i),
+                    lines.AppendFormat(pattern, new object[] { strPrivileges.Get(i),
                             strOwners.Get(i), strGroups.Get(i), filesize.Get(i),
                             lastModified.Get(i), curputFilename.Get(i) });
                 }
 
-                result[0] = lines.ToText();
+                result[0] = lines.GetText();
                 return;
             }
         }
@@ -472,7 +472,7 @@ namespace Ixvazo {
             string filter = "";
             if (ls >= 0) {
                 if (command.Equals("LIST") || command.Equals("MLSD")) {
-                    string sName = StringHelper.SubstringStartingAt(curDir, ls + 1);
+                    string sName = StringHelper.Substring(curDir, ls + 1);
                     if (sName.Contains("*") || sName.Contains("?") ||
                             (sName.IndexOf("[", System.StringComparison.Ordinal) >= 0 &&
                              sName.IndexOf("]", System.StringComparison.Ordinal) > sName.IndexOf("[", System.StringComparison.Ordinal))) {
@@ -486,7 +486,7 @@ namespace Ixvazo {
             if (command.Equals("MLST")) {
                 string path = curDir;
                 if (ls >= 0) {
-                    path = StringHelper.SubstringStartingAt(path, ls + 1);
+                    path = StringHelper.Substring(path, ls + 1);
                 }
 
                 for (int i = 0; i < info.GetCount(); i += SIZE) {
@@ -509,7 +509,7 @@ namespace Ixvazo {
                                     "; " + curDir + eol);
                         }
                         buffer.AppendText("250 End");
-                        return buffer.GetString();
+                        return buffer.ToText();
                     }
                 }
 
@@ -523,7 +523,7 @@ namespace Ixvazo {
                     buffer.AppendText(eol);
                 }
 
-                return buffer.GetString();
+                return buffer.ToText();
             }
 
             if (command.Equals("MLSD")) {
@@ -549,7 +549,7 @@ namespace Ixvazo {
                     buffer.AppendText("; " + name + eol);
                 }
 
-                return buffer.GetString();
+                return buffer.ToText();
             }
 
             if (command.Equals("LIST")) {
@@ -569,7 +569,7 @@ namespace Ixvazo {
                     string tf = (string)info.Get(i + 2);
                     string strIsFile = (string)info.Get(i + 3);
                     bool isFile = "true".Equals(strIsFile.ToLower(System.Globalization.CultureInfo.InvariantCulture));
-                    int attr = (int)StringHelper.ParseInt64((string)info.Get(i + 4));
+                    int attr = (int)StringHelper.ParseLong((string)info.Get(i + 4));
                     string version4Attributes = (string)info.Get(i + 5);
 
                     // check attributes
@@ -627,12 +627,12 @@ namespace Ixvazo {
                                   "s %" + widthOwner + "s %" + widthGroup +
                                   "s %20s %s %s" + eol;
                 for (int i = 0; i < privilege.GetCount(); i++) {
-                    lines.AddFormatted(pattern, new object[] { privilege.Get(i),
+                    lines.AppendFormat(pattern, new object[] { privilege.Get(i),
                             nlink.Get(i), owner.Get(i), group.Get(i),
                             filesize.Get(i), lastModified.Get(i), curputFilename.Get(i) });
                 }
 
-                return lines.ToText();
+                return lines.GetText();
             }
 
             return "";
@@ -659,12 +659,12 @@ namespace Ixvazo {
             string fext = "";
             int i = path.LastIndexOf(".", System.StringComparison.Ordinal);
             if (i > 0) {
-                fbase = StringHelper.SubstringBetween(path, 0, i);
-                fext = StringHelper.SubstringStartingAt(path, i);
+                fbase = StringHelper.Substring(path, 0, i);
+                fext = StringHelper.Substring(path, i);
             }
 
             int index = 0;
-            while ((new FilePath(fbase + index + fext)).PathExists()) {
+            while ((new FilePath(fbase + index + fext)).Exists()) {
                 ++index;
             }
 
@@ -728,11 +728,11 @@ namespace Ixvazo {
         private static void ParseEntryAttributes(string attributes, char[] fileType,
                                       int[] nlink, string[] owner,
                                       string[] group, string[] linkName) {
-            string[] items = StringHelper.SplitOnAny(attributes, ";", true, false);
+            string[] items = StringHelper.Split(attributes, ";", true, false);
             bool hasLink = false;
             bool hasType = false;
             for (int i = 0; i < items.Length; i++) {
-                string[] pair = StringHelper.SplitOnAny(items[i], "=", true, false);
+                string[] pair = StringHelper.Split(items[i], "=", true, false);
                 if (pair.Length == 2 && pair[1].Length > 0) {
                     string key = pair[0].ToLower(System.Globalization.CultureInfo.InvariantCulture);
                     if (key.Equals("filetype")) {
@@ -743,7 +743,7 @@ namespace Ixvazo {
                     }
                     else if (key.Equals("nlink")) {
                         try {
-                            nlink[0] = (int)StringHelper.ParseInt64(pair[1]);
+                            nlink[0] = (int)StringHelper.ParseLong(pair[1]);
                         }
                         catch (Exception) {
                             // keep the default link count

@@ -76,16 +76,16 @@ namespace Ixvazo
 		public void Reset2()
 		{
 			this.localFileName.SetText("");
-			this.listName.SetContent("");
-			this.query.SetContent("");
-			this.positionNext.SetContent("");
-			this.scope.SetContent("");
-			this.rawEntry.SetContent("");
-			this.rowLimit.SetContent("");
-			this.subfolder.SetContent("");
-			this.queryOptions.SetContent("");
+			this.listName.SetText("");
+			this.query.SetText("");
+			this.positionNext.SetText("");
+			this.scope.SetText("");
+			this.rawEntry.SetText("");
+			this.rowLimit.SetText("");
+			this.subfolder.SetText("");
+			this.queryOptions.SetText("");
 			this.rows.Clear();
-			this.viewId.SetContent("");
+			this.viewId.SetText("");
 			this.returnItems = true;
 			this.moderate = false;
 			this.expandRecurrence = false;
@@ -127,19 +127,19 @@ namespace Ixvazo
 				this.CopyFileToSink(attachmentName, ae);
 			}
 
-			ad.SetContent(attachmentName);
+			ad.SetText(attachmentName);
 			if (ad.LastIndexOf('/') >= 0)
 			{
-				ad.RemoveFirst(ad.LastIndexOf('/') + 1);
+				ad.RemoveStart(ad.LastIndexOf('/') + 1);
 			}
 
 			this.BuildSoapHeaders("AddAttachment", ac);
-			this.SetXmlResponse("listName", this.listName.ToText());
+			this.SetXmlResponse("listName", this.listName.GetText());
 			this.SetXmlResponse("listItemID", itemId);
-			this.SetXmlResponse("fileName", ad.ToText());
-			this.AddBase64Parameter("attachment", ae.GetBytes(), ae.ByteCount());
+			this.SetXmlResponse("fileName", ad.GetText());
+			this.AddBase64Parameter("attachment", ae.GetBytes(), ae.GetLength());
 			ae = null;
-			this.ExecuteRequestInternal(this.ListsServicePath.ToText(), true);
+			this.ExecuteRequestInternal(this.ListsServicePath.GetText(), true);
 		}
 
 		/// <summary>
@@ -164,10 +164,10 @@ namespace Ixvazo
 			this.IsPlatformSecurityEnabled();
 			this.EnsureListName();
 			this.BuildSoapHeaders("DeleteAttachment", ac);
-			this.SetXmlResponse("listName", this.listName.ToText());
+			this.SetXmlResponse("listName", this.listName.GetText());
 			this.SetXmlResponse("listItemID", itemId);
 			this.SetXmlResponse("url", attachmentUrl);
-			this.ParseLong(this.ListsServicePath.ToText());
+			this.ParseLong(this.ListsServicePath.GetText());
 		}
 
 		/// <summary>
@@ -195,26 +195,26 @@ namespace Ixvazo
 			this.EnsureListName();
 
 			this.BuildSoapHeaders("GetAttachmentCollection", ab);
-			this.SetXmlResponse("listName", this.listName.ToText());
+			this.SetXmlResponse("listName", this.listName.GetText());
 			this.SetXmlResponse("listItemID", itemId);
-			this.ParseLong(this.ListsServicePath.ToText());
+			this.ParseLong(this.ListsServicePath.GetText());
 
-			ac.SetContent(ab.ToText());
+			ac.SetText(ab.GetText());
 			ac.Add("/Attachments");
-			SelectPath(ac.ToText());
+			SelectPath(ac.GetText());
 			ad = GetNodeIndex();
 			for (ae = 0; ae < ad; ++ae)
 			{
 				TextBuffer af = new TextBuffer();
 				TextBuffer ag = new TextBuffer();
 
-				af.SetContent(ac.ToText());
+				af.SetText(ac.GetText());
 				af.Add("/[");
-				af.AddInt(ae + 1);
+				af.Append(ae + 1);
 				af.Add("]");
-				SelectPath(af.ToText());
+				SelectPath(af.GetText());
 				DecodePath(GetBodyContent(), ag);
-				ReportAttachment(ag.ToText());
+				ReportAttachment(ag.GetText());
 			}
 			((SecurityProvider)this).ThrowPendingErrors();
 		}
@@ -238,28 +238,28 @@ namespace Ixvazo
 			this.SetXmlResponse("strlistID", listId);
 			this.SetXmlResponse("strlistItemID", itemId);
 			this.SetXmlResponse("strFieldName", fieldName);
-			this.ParseLong(this.ListsServicePath.ToText());
+			this.ParseLong(this.ListsServicePath.GetText());
 
 			if (this.parseResponse)
 			{
-				ae.SetContent(ad.ToText());
+				ae.SetText(ad.GetText());
 				ae.Add("/Versions/");
-				SelectPath(ae.ToText());
+				SelectPath(ae.GetText());
 				af = GetNodeIndex();
 				for (ag = 0; ag < af; ++ag)
 				{
-					ae.SetContent(ad.ToText());
+					ae.SetText(ad.GetText());
 					ae.Add("/Versions/Version[");
-					ae.AddInt(ag + 1);
+					ae.Append(ag + 1);
 					ae.Add("]");
-					SelectPath(ae.ToText());
+					SelectPath(ae.GetText());
 
 					ListItemRow ah = new ListItemRow();
 
 					this.rows.Add(ah);
 					ListItemRow wa;
 
-					wa = (ListItemRow)this.rows.LastElement();
+					wa = (ListItemRow)this.rows.GetLast();
 					for (int ai = 0; ai < GetElementCount(); ++ai)
 					{
 						string aj = GetItemName(ai);
@@ -268,9 +268,9 @@ namespace Ixvazo
 						wa.SetValue(this.GetItemValue(ai));
 					}
 
-					this.rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
+					this.rawEntry.SetText(((SoapClientCall)this).GetCharsetModeValue());
 					ReportRow(ag, null, null, null);
-					this.rawEntry.ClearContent();
+					this.rawEntry.Clear();
 				}
 			}
 
@@ -292,44 +292,44 @@ namespace Ixvazo
 			this.EnsureListName();
 
 			this.BuildSoapHeaders("GetListItems", aa);
-			this.SetXmlResponse("listName", this.listName.ToText());
-			this.SetXmlResponse("viewName", this.viewId.ToText());
-			this.AddXmlParameter("query", this.query.ToText());
-			if (this.positionNext.ByteCount() == 0)
+			this.SetXmlResponse("listName", this.listName.GetText());
+			this.SetXmlResponse("viewName", this.viewId.GetText());
+			this.AddXmlParameter("query", this.query.GetText());
+			if (this.positionNext.GetLength() == 0)
 			{
 				this.rows.Clear();
 			}
 			this.AppendViewFields(ab, this.useRawTagNames);
-			this.AddXmlParameter("viewFields", this.includeFieldsWithViewId ? ab.ToText() : this.viewId.ByteCount() > 0 ? "" : ab.ToText());
-			this.SetXmlResponse("rowLimit", this.rowLimit.ToText());
-			ac.SetContent("<QueryOptions>");
-			if (this.queryOptions.ByteCount() > 0)
+			this.AddXmlParameter("viewFields", this.includeFieldsWithViewId ? ab.GetText() : this.viewId.GetLength() > 0 ? "" : ab.GetText());
+			this.SetXmlResponse("rowLimit", this.rowLimit.GetText());
+			ac.SetText("<QueryOptions>");
+			if (this.queryOptions.GetLength() > 0)
 			{
-				ac.Add(this.queryOptions.ToText());
+				ac.Add(this.queryOptions.GetText());
 			}
 			else
 			{
-				if (this.subfolder.ByteCount() > 0)
+				if (this.subfolder.GetLength() > 0)
 				{
 					ac.Add("<Folder>");
-					ac.Add(this.subfolder.ToText());
+					ac.Add(this.subfolder.GetText());
 					ac.Add("</Folder>");
 				}
 				if (this.expandRecurrence)
 				{
 					ac.Add("<ExpandRecurrence>TRUE</ExpandRecurrence>");
 				}
-				if (this.positionNext.ByteCount() > 0)
+				if (this.positionNext.GetLength() > 0)
 				{
 					ac.Add("<Paging ListItemCollectionPositionNext=\"");
-					ac.AppendXmlAttributeValue(this.positionNext.ToText());
+					ac.AppendXmlAttributeValue(this.positionNext.GetText());
 					ac.Add("\" />");
-					this.positionNext.ClearContent();
+					this.positionNext.Clear();
 				}
-				if (this.scope.ByteCount() > 0)
+				if (this.scope.GetLength() > 0)
 				{
 					ac.Add("<ViewAttributes Scope=\"");
-					ac.Add(this.scope.ToText());
+					ac.Add(this.scope.GetText());
 					ac.Add("\" />");
 				}
 				ac.Add("<DateInUtc>");
@@ -337,31 +337,31 @@ namespace Ixvazo
 				ac.Add("</DateInUtc>");
 			}
 			ac.Add("</QueryOptions>");
-			this.AddXmlParameter("queryOptions", ac.ToText());
+			this.AddXmlParameter("queryOptions", ac.GetText());
 			this.SetXmlResponse("webID", "");
-			this.ParseLong(this.ListsServicePath.ToText());
+			this.ParseLong(this.ListsServicePath.GetText());
 
 			if (this.parseResponse)
 			{
-				ab.SetContent(aa.ToText());
+				ab.SetText(aa.GetText());
 				ab.Add("/listitems/rs:data/");
-				SelectPath(ab.ToText());
-				this.positionNext.SetContent(this.SetServerCaKey("ListItemCollectionPositionNext"));
+				SelectPath(ab.GetText());
+				this.positionNext.SetText(this.SetServerCaKey("ListItemCollectionPositionNext"));
 				ad = GetNodeIndex();
 				for (ae = 0; ae < ad; ++ae)
 				{
-					ab.SetContent(aa.ToText());
+					ab.SetText(aa.GetText());
 					ab.Add("/listitems/rs:data/[");
-					ab.AddInt(ae + 1);
+					ab.Append(ae + 1);
 					ab.Add("]");
-					SelectPath(ab.ToText());
+					SelectPath(ab.GetText());
 
 					ListItemRow af = new ListItemRow();
 
 					this.rows.Add(af);
 					ListItemRow wa;
 
-					wa = (ListItemRow)this.rows.LastElement();
+					wa = (ListItemRow)this.rows.GetLast();
 					for (int ag = 0; ag < GetElementCount(); ++ag)
 					{
 						string ah = GetItemName(ag);
@@ -369,9 +369,9 @@ namespace Ixvazo
 						if (!this.useRawTagNames)
 						{
 							TextBuffer aj = new TextBuffer();
-							aj.SetContent(ah);
+							aj.SetText(ah);
 							this.DecodeColumnNames(aj, ai);
-							ah = ai.ToText();
+							ah = ai.GetText();
 						}
 						if (this.IsFieldIncluded(ah, this.includeUnspecifiedFields))
 						{
@@ -381,9 +381,9 @@ namespace Ixvazo
 						}
 					}
 
-					this.rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
+					this.rawEntry.SetText(((SoapClientCall)this).GetCharsetModeValue());
 					ReportRow(ae, this.SetServerCaKey("ows_ID"), this.SetServerCaKey("ows_Title"), this.SetServerCaKey("ows_Created"));
-					this.rawEntry.ClearContent();
+					this.rawEntry.Clear();
 				}
 			}
 
@@ -461,20 +461,20 @@ namespace Ixvazo
 			int ae;
 			int af;
 
-			ac.SetContent(urlPath);
+			ac.SetText(urlPath);
 			ae = ac.LastIndexOf("/");
 			af = ac.LastIndexOf("//");
 			if (ae < 0 || af < 0 || (af + 1) == ae)
 			{
-				result.SetContent(urlPath);
+				result.SetText(urlPath);
 				return;
 			}
 
-			ad.SetContent(ac.GetTextFrom(ae + 1));
-			ac.KeepOnly(0, ae);
-			DecodePath(ac.ToText(), result);
+			ad.SetText(ac.Substring(ae + 1));
+			ac.KeepRange(0, ae);
+			DecodePath(ac.GetText(), result);
 			result.Add("/");
-			result.AddUrlEncoded(ad.ToText());
+			result.AppendEncoded(ad.GetText());
 		}
 
 		/// <summary>
@@ -483,7 +483,7 @@ namespace Ixvazo
 		/// <exception cref="PgpException">  Exception thrown if ListName not given. </exception>
 		private void EnsureListName()
 		{
-			if (this.listName.ByteCount() == 0)
+			if (this.listName.GetLength() == 0)
 			{
 				throw new PgpException(903, "No ListName has been specified.");
 			}
@@ -506,16 +506,16 @@ namespace Ixvazo
 
 			if (this.continueOnError)
 			{
-				ab.SetContent("<Batch OnError=\"Continue\"");
+				ab.SetText("<Batch OnError=\"Continue\"");
 			}
 			else
 			{
-				ab.SetContent("<Batch OnError=\"Return\"");
+				ab.SetText("<Batch OnError=\"Return\"");
 			}
-			if (this.subfolder.ByteCount() > 0)
+			if (this.subfolder.GetLength() > 0)
 			{
 				ab.Add(" RootFolder=\"");
-				ab.Add(this.subfolder.ToText());
+				ab.Add(this.subfolder.GetText());
 				ab.Add("\"");
 			}
 			if (this.dateInUtc)
@@ -528,7 +528,7 @@ namespace Ixvazo
 			while (ah < ag)
 			{
 				ab.Add("<Method ID=\"");
-				ab.AddInt(ah);
+				ab.Append(ah);
 				ab.Add("\" Cmd=\"");
 				if (this.moderate)
 				{
@@ -550,10 +550,10 @@ namespace Ixvazo
 					wa.SetRowIndex(aj);
 					if (((SecurityProvider)this).GetLength(wa.GetTypeName()) == 0)
 					{
-						ac.SetContent(wa.GetName());
+						ac.SetText(wa.GetName());
 						this.EncodeColumnNames(ac, ad);
 						ab.Add("<Field Name=\"");
-						ab.Add(ad.ToText());
+						ab.Add(ad.GetText());
 						ab.Add("\">");
 						if (this.escapeXml)
 						{
@@ -577,35 +577,35 @@ namespace Ixvazo
 			ab.Add("</Batch>");
 
 			this.BuildSoapHeaders("UpdateListItems", ae);
-			this.SetXmlResponse("listName", this.listName.ToText());
-			this.AddXmlParameter("updates", ab.ToText());
-			this.ParseLong(this.ListsServicePath.ToText());
+			this.SetXmlResponse("listName", this.listName.GetText());
+			this.AddXmlParameter("updates", ab.GetText());
+			this.ParseLong(this.ListsServicePath.GetText());
 			this.AddParameter("UpdateListItems", "");
 
 			if (this.returnItems)
 			{
-				af.SetContent(ae.ToText());
+				af.SetText(ae.GetText());
 				af.Add("/Results/");
-				SelectPath(af.ToText());
+				SelectPath(af.GetText());
 				this.rows.Clear();
 				ag = GetNodeIndex();
 				ah = 0;
 				while (ah < ag)
 				{
-					af.SetContent(ae.ToText());
+					af.SetText(ae.GetText());
 					af.Add("/Results/[");
-					af.AddInt(ah + 1);
+					af.Append(ah + 1);
 					af.Add("]/z:row");
-					if (this.HasXPath(af.ToText()))
+					if (this.HasXPath(af.GetText()))
 					{
-						SelectPath(af.ToText());
+						SelectPath(af.GetText());
 
 						ListItemRow wa = new ListItemRow();
 
 						this.rows.Add(wa);
 						ListItemRow row;
 
-						row = (ListItemRow)this.rows.LastElement();
+						row = (ListItemRow)this.rows.GetLast();
 						for (aj = 0; aj < GetElementCount(); ++aj)
 						{
 							row.AddRow();
@@ -613,9 +613,9 @@ namespace Ixvazo
 							row.SetValue(this.GetItemValue(aj));
 						}
 
-						this.rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
+						this.rawEntry.SetText(((SoapClientCall)this).GetCharsetModeValue());
 						ReportRow(ah, this.SetServerCaKey("ows_ID"), this.SetServerCaKey("ows_Title"), this.SetServerCaKey("ows_Created"));
-						this.rawEntry.ClearContent();
+						this.rawEntry.Clear();
 					}
 					++ah;
 				}
@@ -647,7 +647,7 @@ namespace Ixvazo
 		/// <returns>Value of property ListName.</returns>
 		public string GetListName()
 		{
-			return this.listName.ToText();
+			return this.listName.GetText();
 		}
 
 		/// <summary>
@@ -656,7 +656,7 @@ namespace Ixvazo
 		/// <returns>Value of property ListItemCollectionPositionNext.</returns>
 		public string GetPositionNext()
 		{
-			return this.positionNext.ToText();
+			return this.positionNext.GetText();
 		}
 
 		/// <summary>
@@ -665,7 +665,7 @@ namespace Ixvazo
 		/// <returns>Value of property Query.</returns>
 		public string GetQuery()
 		{
-			return this.query.ToText();
+			return this.query.GetText();
 		}
 
 		/// <summary>
@@ -674,7 +674,7 @@ namespace Ixvazo
 		/// <param name="value">New value of property ListName.</param>
 		public void SetListName(string value)
 		{
-			this.listName.SetContent(value);
+			this.listName.SetText(value);
 		}
 
 		/// <summary>
@@ -683,7 +683,7 @@ namespace Ixvazo
 		/// <param name="value">New value of property ListItemCollectionPositionNext.</param>
 		public void SetPositionNext(string value)
 		{
-			this.positionNext.SetContent(value);
+			this.positionNext.SetText(value);
 		}
 
 		/// <summary>
@@ -692,7 +692,7 @@ namespace Ixvazo
 		/// <param name="value">New value of property Query.</param>
 		public void SetQuery(string value)
 		{
-			this.query.SetContent(value);
+			this.query.SetText(value);
 		}
 
 		/// <summary>
@@ -747,25 +747,25 @@ namespace Ixvazo
 			{
 				if (property.IsValueless())
 				{
-					return this.rowLimit.ToText();
+					return this.rowLimit.GetText();
 				}
-				this.rowLimit.SetContent(property.GetRawValue());
+				this.rowLimit.SetText(property.GetRawValue());
 			}
 			else if (property.IsNamed("RawEntry"))
 			{
 				if (property.IsValueless())
 				{
-					return this.rawEntry.ToText();
+					return this.rawEntry.GetText();
 				}
-				this.rawEntry.SetContent(property.GetRawValue());
+				this.rawEntry.SetText(property.GetRawValue());
 			}
 			else if (property.IsNamed("Subfolder"))
 			{
 				if (property.IsValueless())
 				{
-					return this.subfolder.ToText();
+					return this.subfolder.GetText();
 				}
-				this.subfolder.SetContent(property.GetRawValue());
+				this.subfolder.SetText(property.GetRawValue());
 			}
 			else if (property.IsNamed("ExpandRecurrence"))
 			{
@@ -787,25 +787,25 @@ namespace Ixvazo
 			{
 				if (property.IsValueless())
 				{
-					return this.scope.ToText();
+					return this.scope.GetText();
 				}
-				this.scope.SetContent(property.GetRawValue());
+				this.scope.SetText(property.GetRawValue());
 			}
 			else if (property.IsNamed("QueryOptions"))
 			{
 				if (property.IsValueless())
 				{
-					return this.queryOptions.ToText();
+					return this.queryOptions.GetText();
 				}
-				this.queryOptions.SetContent(property.GetRawValue());
+				this.queryOptions.SetText(property.GetRawValue());
 			}
 			else if (property.IsNamed("ViewId"))
 			{
 				if (property.IsValueless())
 				{
-					return this.viewId.ToText();
+					return this.viewId.GetText();
 				}
-				this.viewId.SetContent(property.GetRawValue());
+				this.viewId.SetText(property.GetRawValue());
 			}
 			else if (property.IsNamed("ReturnItems"))
 			{

@@ -95,7 +95,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			byte[] bytes = StringHelper.GetLatin1Bytes(d);
+			byte[] bytes = StringHelper.GetBytes(d);
 			this.AppendToFile(c, bytes, 0, bytes.Length);
 			this.NotifyListener(c, bytes, 0, bytes.Length, true);
 		}
@@ -123,17 +123,17 @@ namespace Ixvazo
 			string text = this.directory;
 			try
 			{
-				text = new FilePath(text).FullPathStrict();
+				text = new FilePath(text).GetAbsolutePath();
 				if (!text.EndsWith(FilePath.DirSeparatorChar.ToString() ?? "", StringComparison.Ordinal))
 				{
 					text += FilePath.DirSeparatorChar.ToString();
 				}
 				FilePath directoryPath = new FilePath(text);
-				directoryPath.EnsureDirectories();
+				directoryPath.CreateDirectories();
 			}
 			catch (Exception exception)
 			{
-				string message = "Cannot create log directory \"" + text + "\": " + PgpException.GetExceptionMessage(exception);
+				string message = "Cannot create log directory \"" + text + "\": " + PgpException.GetMessage(exception);
 				throw new PgpException(701, message);
 			}
 			string fileName = this.fileNamePattern;
@@ -148,14 +148,14 @@ namespace Ixvazo
 				FilePath logFile = new FilePath(fileName + ".log");
 				try
 				{
-					if (logFile.PathExists() || !logFile.CreateFileIfAbsent())
+					if (logFile.Exists() || !logFile.CreateNewFile())
 					{
 						int suffix = 2;
 						bool created = false;
 						while (suffix <= 2000)
 						{
 							logFile = new FilePath(fileName + "-" + suffix + ".log");
-							if (!logFile.PathExists() && logFile.CreateFileIfAbsent())
+							if (!logFile.Exists() && logFile.CreateNewFile())
 							{
 								created = true;
 								break;
@@ -172,7 +172,7 @@ namespace Ixvazo
 				}
 				catch (IOException exception2)
 				{
-					string message3 = "Cannot create log file in directory \"" + text + "\": " + PgpException.GetExceptionMessage(exception2);
+					string message3 = "Cannot create log file in directory \"" + text + "\": " + PgpException.GetMessage(exception2);
 					throw new PgpException(701, message3);
 				}
 			}
@@ -181,7 +181,7 @@ namespace Ixvazo
 			{
 				try
 				{
-					new FilePath(this.path + ".log").DeletePath();
+					new FilePath(this.path + ".log").Delete();
 				}
 				catch (Exception)
 				{
@@ -231,19 +231,19 @@ namespace Ixvazo
 					if (ch == '%')
 					{
 						inVariable = false;
-						string text = variable.GetString();
+						string text = variable.ToText();
 						variable.SetLength(0);
-						if (StringHelper.EqualsIgnoringCase(text, "Timestamp"))
+						if (StringHelper.EqualsIgnoreCase(text, "Timestamp"))
 						{
 							builder.AppendText(LogWriter.GetTimestamp());
 						}
-						else if (StringHelper.EqualsIgnoringCase(text, "Date"))
+						else if (StringHelper.EqualsIgnoreCase(text, "Date"))
 						{
 							builder.AppendText(SyndicationDate.FormatNow("yyyy-MM-dd"));
 						}
 						else if (text.ToLower(CultureInfo.InvariantCulture).StartsWith("date:", StringComparison.Ordinal))
 						{
-							string format = StringHelper.SubstringStartingAt(text, 5);
+							string format = StringHelper.Substring(text, 5);
 							builder.AppendText(SyndicationDate.FormatNow(format));
 						}
 						else if (!c.WriteTransactionField(builder, text))
@@ -272,15 +272,15 @@ namespace Ixvazo
 			}
 			if (variable.Length > 0)
 			{
-				builder.AppendText(variable.GetString());
+				builder.AppendText(variable.ToText());
 			}
-			return builder.GetString();
+			return builder.ToText();
 		}
 		private string ToChannelName(string c)
 		{
 			if (c[0] == '.')
 			{
-				return StringHelper.SubstringStartingAt(c, 1).ToUpper(CultureInfo.InvariantCulture);
+				return StringHelper.Substring(c, 1).ToUpper(CultureInfo.InvariantCulture);
 			}
 			return c.ToUpper(CultureInfo.InvariantCulture);
 		}
@@ -298,7 +298,7 @@ namespace Ixvazo
 			}
 			catch (Exception exception)
 			{
-				string message = "Unable to write log file " + this.path + ": " + PgpException.GetExceptionMessage(exception);
+				string message = "Unable to write log file " + this.path + ": " + PgpException.GetMessage(exception);
 				throw new PgpException(701, message);
 			}
 			finally

@@ -561,7 +561,7 @@ namespace Ixvazo
 		private static int NewNonce()
 		{
 			byte[] random = CryptoUtilities.GenerateRandomBytes(4);
-			return StringHelper.ReadIntBigEndian(random, 0, 4) & 0x7FFFFFFF;
+			return StringHelper.ToInt32(random, 0, 4) & 0x7FFFFFFF;
 		}
 
 		// ---- DER ----
@@ -665,7 +665,7 @@ namespace Ixvazo
 			BerCodec parameters = (info == null) ? null : Field(info, 2);
 			if (parameters != null)
 			{
-				iterations = StringHelper.ReadIntBigEndian(parameters.ReadRawValue(), 0, 4);
+				iterations = StringHelper.ToInt32(parameters.ReadRawValue(), 0, 4);
 			}
 			Pbkdf2Generator pbkdf2 = new Pbkdf2Generator(Encoding.UTF8.GetBytes(password), Encoding.UTF8.GetBytes(salt), iterations);
 			byte[] key = pbkdf2.DeriveKey(etype == EtypeAes256 ? 32 : 16);
@@ -732,8 +732,8 @@ namespace Ixvazo
 		/// <summary>Confounder and plain text in AES-CBC with ciphertext stealing, then HMAC-SHA1-96.</summary>
 		private static byte[] Encrypt(byte[] key, int usage, byte[] plain)
 		{
-			byte[] data = StringHelper.ConcatArrays(CryptoUtilities.GenerateRandomBytes(16), plain);
-			return StringHelper.ConcatArrays(AesCts(UsageKey(key, usage, 0xAA), data, true), Mac96(key, usage, 0x55, data));
+			byte[] data = StringHelper.Concat(CryptoUtilities.GenerateRandomBytes(16), plain);
+			return StringHelper.Concat(AesCts(UsageKey(key, usage, 0xAA), data, true), Mac96(key, usage, 0x55, data));
 		}
 
 		private static byte[] Decrypt(byte[] key, int usage, byte[] cipher)
@@ -742,17 +742,17 @@ namespace Ixvazo
 			{
 				throw new PgpException(ErrorIntegrity, "Integrity check on decrypted field failed.");
 			}
-			byte[] data = AesCts(UsageKey(key, usage, 0xAA), StringHelper.CopyBytes(cipher, 0, cipher.Length - 12), false);
+			byte[] data = AesCts(UsageKey(key, usage, 0xAA), StringHelper.CopyRange(cipher, 0, cipher.Length - 12), false);
 			if (!CryptographicOperations.FixedTimeEquals(Mac96(key, usage, 0x55, data), new ReadOnlySpan<byte>(cipher, cipher.Length - 12, 12)))
 			{
 				throw new PgpException(ErrorIntegrity, "Integrity check on decrypted field failed.");
 			}
-			return StringHelper.CopyBytes(data, 16, data.Length - 16);
+			return StringHelper.CopyRange(data, 16, data.Length - 16);
 		}
 
 		private static byte[] Mac96(byte[] key, int usage, int kind, byte[] data)
 		{
-			return StringHelper.CopyBytes(CryptoUtilities.ComputeHmac("hmacsha1", UsageKey(key, usage, kind), data), 0, 12);
+			return StringHelper.CopyRange(CryptoUtilities.ComputeHmac("hmacsha1", UsageKey(key, usage, kind), data), 0, 12);
 		}
 
 		/// <summary>AES-CBC with a zero IV and the last two blocks swapped (CBC-CS3), the project's CTS mode.</summary>

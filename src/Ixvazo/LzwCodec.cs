@@ -527,7 +527,7 @@ namespace Ixvazo
         private byte[] GetDefaultManifest()
         {
             // Written as the manifest body only when no manifest text or file is set.
-            return StringHelper.GetLatin1Bytes("Manifest-Version: 1.0\n\n");
+            return StringHelper.GetBytes("Manifest-Version: 1.0\n\n");
         }
 
         public string GetManifest()

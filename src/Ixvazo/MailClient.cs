@@ -437,7 +437,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetState().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+                    client.GetState().SetKeyData(StringHelper.CopyRange(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -449,7 +449,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetState().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                    client.GetState().SetKeyData(StringHelper.GetBytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -562,7 +562,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetState().SetCertData(StringHelper.CopyBytes(data, offset, length));
+                    client.GetState().SetCertData(StringHelper.CopyRange(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -574,7 +574,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetState().SetCertData(StringHelper.GetLatin1Bytes(value));
+                    client.GetState().SetCertData(StringHelper.GetBytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -1241,7 +1241,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.SetMessageBytes(StringHelper.CopyBytes(data, offset, length));
+                    client.SetMessageBytes(StringHelper.CopyRange(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -1257,7 +1257,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.SetMessageBytes(TextEncoder.Encode(value, client.GetEncodingName()));
+                    client.SetMessageBytes(TextEncoder.GetBytes(value, client.GetEncodingName()));
                 }
                 catch (PgpException ex)
                 {
@@ -1889,7 +1889,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+                    client.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -1901,7 +1901,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                    client.GetTrustedCertificate().SetKeyData(StringHelper.GetBytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -2014,7 +2014,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+                    client.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -2026,7 +2026,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                    client.GetTrustedCertificate().SetCertData(StringHelper.GetBytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -2381,7 +2381,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+                    client.GetServerCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -2393,7 +2393,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                    client.GetServerCertificate().SetKeyData(StringHelper.GetBytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -2506,7 +2506,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+                    client.GetServerCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -2518,7 +2518,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                    client.GetServerCertificate().SetCertData(StringHelper.GetBytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -2742,19 +2742,19 @@ namespace Ixvazo
             /// </summary>
             public String GetSslCertNotAfter()
             {
-                return client.GetPeerCertificate().GetNotAfter();
+                return client.GetRemoteCertificate().GetNotAfter();
             }
             
             public byte[] GetSslCertPublicBytes()
             {
-                return client.GetPeerCertificate().GetPublicBytes();
+                return client.GetRemoteCertificate().GetPublicBytes();
             }
             
             public void SetSslCertKeyData(byte[] value)
             {
                 try
                 {
-                    client.GetPeerCertificate().SetKeyData((byte[]) (value == null ? null : value.Clone()));
+                    client.GetRemoteCertificate().SetKeyData((byte[]) (value == null ? null : value.Clone()));
                 }
                 catch (PgpException ex)
                 {
@@ -2766,7 +2766,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+                    client.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -2778,7 +2778,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                    client.GetRemoteCertificate().SetKeyData(StringHelper.GetBytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -2788,19 +2788,19 @@ namespace Ixvazo
             
             public String GetSslCertNotBefore()
             {
-                return client.GetPeerCertificate().GetNotBefore();
+                return client.GetRemoteCertificate().GetNotBefore();
             }
             
             public String GetSslCertExtKeyUsage()
             {
-                return client.GetPeerCertificate().GetExtKeyUsage();
+                return client.GetRemoteCertificate().GetExtKeyUsage();
             }
             
             public void SetSslCertExtKeyUsage(String value)
             {
                 try
                 {
-                    client.GetPeerCertificate().SetExtKeyUsage(value);
+                    client.GetRemoteCertificate().SetExtKeyUsage(value);
                 }
                 catch (PgpException ex)
                 {
@@ -2810,44 +2810,44 @@ namespace Ixvazo
             
             public String GetSslCertFingerprint()
             {
-                return client.GetPeerCertificate().GetMd5Fingerprint();
+                return client.GetRemoteCertificate().GetMd5Fingerprint();
             }
             
             public String GetSslCertCommonName()
             {
-                return client.GetPeerCertificate().GetCommonName();
+                return client.GetRemoteCertificate().GetCommonName();
             }
             
             public String GetSslCertPrivateKeyExport()
             {
-                return client.GetPeerCertificate().GetPrivateKeyExport();
+                return client.GetRemoteCertificate().GetPrivateKeyExport();
             }
             
             public bool GetSslCertHasPrivateKey()
             {
-                return client.GetPeerCertificate().HasPrivateKey();
+                return client.GetRemoteCertificate().HasPrivateKey();
             }
             
             public String GetSslCertPrivateKeyInfo()
             {
-                return client.GetPeerCertificate().GetPrivateKeyInfo();
+                return client.GetRemoteCertificate().GetPrivateKeyInfo();
             }
             
             public String GetSslCertPrivateKeyExportXml()
             {
-                return client.GetPeerCertificate().GetPrivateKeyExportXml();
+                return client.GetRemoteCertificate().GetPrivateKeyExportXml();
             }
             
             public String GetSslCertKeyAlgorithm()
             {
-                return client.GetPeerCertificate().GetKeyAlgorithmName();
+                return client.GetRemoteCertificate().GetKeyAlgorithmName();
             }
             
             public void SetSslCertStorePasswordIfOpen(String value)
             {
                 try
                 {
-                    client.GetPeerCertificate().SetStorePasswordIfOpen(value);
+                    client.GetRemoteCertificate().SetStorePasswordIfOpen(value);
                 }
                 catch (PgpException ex)
                 {
@@ -2857,29 +2857,29 @@ namespace Ixvazo
             
             public int GetSslCertVersion()
             {
-                return client.GetPeerCertificate().GetVersion();
+                return client.GetRemoteCertificate().GetVersion();
             }
             
             public String GetSslCertSerialNumber()
             {
-                return client.GetPeerCertificate().GetSerialNumber();
+                return client.GetRemoteCertificate().GetSerialNumber();
             }
             
             public String GetSslCertSignature()
             {
-                return client.GetPeerCertificate().GetSignature();
+                return client.GetRemoteCertificate().GetSignature();
             }
             
             public byte[] GetSslCertData()
             {
-                return client.GetPeerCertificate().GetCertData();
+                return client.GetRemoteCertificate().GetCertData();
             }
             
             public void SetSslCertData(byte[] value)
             {
                 try
                 {
-                    client.GetPeerCertificate().SetCertData((byte[]) (value == null ? null : value.Clone()));
+                    client.GetRemoteCertificate().SetCertData((byte[]) (value == null ? null : value.Clone()));
                 }
                 catch (PgpException ex)
                 {
@@ -2891,7 +2891,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+                    client.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
                 }
                 catch (PgpException ex)
                 {
@@ -2903,7 +2903,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                    client.GetRemoteCertificate().SetCertData(StringHelper.GetBytes(value));
                 }
                 catch (PgpException ex)
                 {
@@ -2913,14 +2913,14 @@ namespace Ixvazo
             
             public String GetSslCertStorePassword()
             {
-                return client.GetPeerCertificate().GetStorePassword();
+                return client.GetRemoteCertificate().GetStorePassword();
             }
             
             public void SetSslCertStorePassword(String value)
             {
                 try
                 {
-                    client.GetPeerCertificate().SetStorePassword(value);
+                    client.GetRemoteCertificate().SetStorePassword(value);
                 }
                 catch (PgpException ex)
                 {
@@ -2930,7 +2930,7 @@ namespace Ixvazo
             
             public int GetSslCertStoreType()
             {
-                return client.GetPeerCertificate().GetStoreType();
+                return client.GetRemoteCertificate().GetStoreType();
             }
             
             public String GetSslCertStoreTypeName()
@@ -2977,7 +2977,7 @@ namespace Ixvazo
             {
                 try
                 {
-                    client.GetPeerCertificate().SetStoreType(value);
+                    client.GetRemoteCertificate().SetStoreType(value);
                 }
                 catch (PgpException ex)
                 {
@@ -3030,14 +3030,14 @@ namespace Ixvazo
             
             public String GetSslCertSubjectName()
             {
-                return client.GetPeerCertificate().GetSubjectNameText();
+                return client.GetRemoteCertificate().GetSubjectNameText();
             }
             
             public void SetSslCertKeyAlias(String value)
             {
                 try
                 {
-                    client.GetPeerCertificate().SetKeyAlias(value);
+                    client.GetRemoteCertificate().SetKeyAlias(value);
                 }
                 catch (PgpException ex)
                 {
@@ -3047,34 +3047,34 @@ namespace Ixvazo
             
             public String GetSslCertSubjectAltNames()
             {
-                return client.GetPeerCertificate().GetSubjectAltNames();
+                return client.GetRemoteCertificate().GetSubjectAltNames();
             }
             
             public String GetSslCertSubjectKeyHash()
             {
-                return client.GetPeerCertificate().GetSubjectKeyHash();
+                return client.GetRemoteCertificate().GetSubjectKeyHash();
             }
             
             public String GetSslCertSubjectText()
             {
-                return client.GetPeerCertificate().GetSubjectText();
+                return client.GetRemoteCertificate().GetSubjectText();
             }
             
             public String GetSslCertIssuerHash()
             {
-                return client.GetPeerCertificate().GetIssuerHash();
+                return client.GetRemoteCertificate().GetIssuerHash();
             }
             
             public String GetSslCertKeyUsageName()
             {
-                return client.GetPeerCertificate().GetKeyUsageName();
+                return client.GetRemoteCertificate().GetKeyUsageName();
             }
             
             public void SetSslCertKeyUsageName(String value)
             {
                 try
                 {
-                    client.GetPeerCertificate().SetKeyUsageName(value);
+                    client.GetRemoteCertificate().SetKeyUsageName(value);
                 }
                 catch (PgpException ex)
                 {
@@ -3084,14 +3084,14 @@ namespace Ixvazo
             
             public int GetSslCertKeyUsageFlags()
             {
-                return client.GetPeerCertificate().GetKeyUsageFlags();
+                return client.GetRemoteCertificate().GetKeyUsageFlags();
             }
             
             public void SetSslCertKeyUsageFlags(int value)
             {
                 try
                 {
-                    client.GetPeerCertificate().SetKeyUsageFlags(value);
+                    client.GetRemoteCertificate().SetKeyUsageFlags(value);
                 }
                 catch (PgpException ex)
                 {
@@ -3101,7 +3101,7 @@ namespace Ixvazo
             
             public String GetSslCertSignatureAlgorithm()
             {
-                return client.GetPeerCertificate().GetSignatureAlgorithm();
+                return client.GetRemoteCertificate().GetSignatureAlgorithm();
             }
             
             public int GetSslStartMode()

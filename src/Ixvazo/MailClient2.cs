@@ -1208,7 +1208,7 @@ namespace Ixvazo
 			{
 				// The text is encoded with the engine's current encoding name, so changing that
 				// name first changes the stored bytes.
-				m_oEngine.SetMessageBytes(TextEncoder.Encode(p_strPrivateKey, m_oEngine.GetEncodingName()));
+				m_oEngine.SetMessageBytes(TextEncoder.GetBytes(p_strPrivateKey, m_oEngine.GetEncodingName()));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2157,7 +2157,7 @@ namespace Ixvazo
 			{
 				// The stored bytes are decoded with the engine's current encoding name. A
 				// different name gives different text for the same bytes.
-				return TextEncoder.Decode(((CertificateManager2)m_oEngine.AttachCurrentThread()[index]).GetPublicBytes(), m_oEngine.GetEncodingName());
+				return TextEncoder.GetString(((CertificateManager2)m_oEngine.AttachCurrentThread()[index]).GetPublicBytes(), m_oEngine.GetEncodingName());
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -2276,7 +2276,7 @@ namespace Ixvazo
 			
 			try
 			{
-				return TextEncoder.Decode(((CertificateManager2)m_oEngine.AttachCurrentThread()[index]).GetCertData(), m_oEngine.GetEncodingName());
+				return TextEncoder.GetString(((CertificateManager2)m_oEngine.AttachCurrentThread()[index]).GetCertData(), m_oEngine.GetEncodingName());
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -3517,12 +3517,12 @@ namespace Ixvazo
 		public string GetReplyBody()
 		{
 			// GetPeerCertificate returns the object that every Reply getter and setter uses.
-			return m_oEngine.GetPeerCertificate().GetNotAfter();
+			return m_oEngine.GetRemoteCertificate().GetNotAfter();
 		}
 
 		public byte[] GetReplyBytes()
 		{
-			return m_oEngine.GetPeerCertificate().GetPublicBytes();
+			return m_oEngine.GetRemoteCertificate().GetPublicBytes();
 		}
 
 		public void SetReplyBytes(byte[] p_rgbValue)
@@ -3530,7 +3530,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPeerCertificate().SetKeyData((((System.Array)p_rgbValue) != null) ? ((byte[])((System.Array)p_rgbValue).Clone()) : null);
+				m_oEngine.GetRemoteCertificate().SetKeyData((((System.Array)p_rgbValue) != null) ? ((byte[])((System.Array)p_rgbValue).Clone()) : null);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -3539,7 +3539,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPeerCertificate().SetKeyData(StringHelper.SubArray(p_rgbData, p_cbLen, p_cbStartPos));
+				m_oEngine.GetRemoteCertificate().SetKeyData(StringHelper.SubArray(p_rgbData, p_cbLen, p_cbStartPos));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -3548,18 +3548,18 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPeerCertificate().SetKeyData(StringHelper.HexToBytes(p_sHex));
+				m_oEngine.GetRemoteCertificate().SetKeyData(StringHelper.HexToBytes(p_sHex));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetReplyIndicator()
 		{
-			return m_oEngine.GetPeerCertificate().GetNotBefore();
+			return m_oEngine.GetRemoteCertificate().GetNotBefore();
 		}
 
 		public string GetReplyName()
 		{
-			return m_oEngine.GetPeerCertificate().GetExtKeyUsage();
+			return m_oEngine.GetRemoteCertificate().GetExtKeyUsage();
 		}
 
 		public void SetReplyNameValue(string p_sValue)
@@ -3567,43 +3567,43 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPeerCertificate().SetExtKeyUsage(p_sValue);
+				m_oEngine.GetRemoteCertificate().SetExtKeyUsage(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetReplyFilePath()
 		{
-			return m_oEngine.GetPeerCertificate().GetMd5Fingerprint();
+			return m_oEngine.GetRemoteCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetReplyContainer()
 		{
-			return m_oEngine.GetPeerCertificate().GetCommonName();
+			return m_oEngine.GetRemoteCertificate().GetCommonName();
 		}
 
 		public string GetReplyType()
 		{
-			return m_oEngine.GetPeerCertificate().GetPrivateKeyExport();
+			return m_oEngine.GetRemoteCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsReplyEncrypted()
 		{
-			return m_oEngine.GetPeerCertificate().HasPrivateKey();
+			return m_oEngine.GetRemoteCertificate().HasPrivateKey();
 		}
 
 		public string GetReplyProvider()
 		{
-			return m_oEngine.GetPeerCertificate().GetPrivateKeyInfo();
+			return m_oEngine.GetRemoteCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetReplyStorePath()
 		{
-			return m_oEngine.GetPeerCertificate().GetPrivateKeyExportXml();
+			return m_oEngine.GetRemoteCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetReplyStoreAlias()
 		{
-			return m_oEngine.GetPeerCertificate().GetKeyAlgorithmName();
+			return m_oEngine.GetRemoteCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetReplyPath(string p_sValue)
@@ -3611,28 +3611,28 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPeerCertificate().SetStorePasswordIfOpen(p_sValue);
+				m_oEngine.GetRemoteCertificate().SetStorePasswordIfOpen(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public int GetReplyBits()
 		{
-			return m_oEngine.GetPeerCertificate().GetVersion();
+			return m_oEngine.GetRemoteCertificate().GetVersion();
 		}
 
 		public string GetReplyLength()
 		{
-			return m_oEngine.GetPeerCertificate().GetSerialNumber();
+			return m_oEngine.GetRemoteCertificate().GetSerialNumber();
 		}
 
 		public string GetReplyEncoding()
 		{
-			return m_oEngine.GetPeerCertificate().GetSignature();
+			return m_oEngine.GetRemoteCertificate().GetSignature();
 		}
 
 		public byte[] GetReplyRaw()
 		{
-			return m_oEngine.GetPeerCertificate().GetCertData();
+			return m_oEngine.GetRemoteCertificate().GetCertData();
 		}
 
 		public void SetReplyRawValue(byte[] p_rgbValue)
@@ -3640,7 +3640,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPeerCertificate().SetCertData((((System.Array)p_rgbValue) != null) ? ((byte[])((System.Array)p_rgbValue).Clone()) : null);
+				m_oEngine.GetRemoteCertificate().SetCertData((((System.Array)p_rgbValue) != null) ? ((byte[])((System.Array)p_rgbValue).Clone()) : null);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -3649,7 +3649,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPeerCertificate().SetCertData(StringHelper.SubArray(p_rgbData, p_cbLen, p_cbStartPos));
+				m_oEngine.GetRemoteCertificate().SetCertData(StringHelper.SubArray(p_rgbData, p_cbLen, p_cbStartPos));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -3658,13 +3658,13 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPeerCertificate().SetCertData(StringHelper.HexToBytes(p_sHex));
+				m_oEngine.GetRemoteCertificate().SetCertData(StringHelper.HexToBytes(p_sHex));
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetReplyHost()
 		{
-			return m_oEngine.GetPeerCertificate().GetStorePassword();
+			return m_oEngine.GetRemoteCertificate().GetStorePassword();
 		}
 
 		public void SetReplyHost(string p_sValue)
@@ -3672,13 +3672,13 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPeerCertificate().SetStorePassword(p_sValue);
+				m_oEngine.GetRemoteCertificate().SetStorePassword(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public int GetReplyKind()
 		{
-			return m_oEngine.GetPeerCertificate().GetStoreType();
+			return m_oEngine.GetRemoteCertificate().GetStoreType();
 		}
 
 		public string GetReplyKindName()
@@ -3772,7 +3772,7 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPeerCertificate().SetStoreType(p_iValue);
+				m_oEngine.GetRemoteCertificate().SetStoreType(p_iValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
@@ -3891,7 +3891,7 @@ namespace Ixvazo
 
 		public string GetReplyLocalAddress()
 		{
-			return m_oEngine.GetPeerCertificate().GetSubjectNameText();
+			return m_oEngine.GetRemoteCertificate().GetSubjectNameText();
 		}
 
 		public void SetReplyStorePath(string p_sValue)
@@ -3899,33 +3899,33 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPeerCertificate().SetKeyAlias(p_sValue);
+				m_oEngine.GetRemoteCertificate().SetKeyAlias(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetReplyStoreName()
 		{
-			return m_oEngine.GetPeerCertificate().GetSubjectAltNames();
+			return m_oEngine.GetRemoteCertificate().GetSubjectAltNames();
 		}
 
 		public string GetReplyStoreUser()
 		{
-			return m_oEngine.GetPeerCertificate().GetSubjectKeyHash();
+			return m_oEngine.GetRemoteCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetReplyStoreDomain()
 		{
-			return m_oEngine.GetPeerCertificate().GetSubjectText();
+			return m_oEngine.GetRemoteCertificate().GetSubjectText();
 		}
 
 		public string GetReplyStoreHost()
 		{
-			return m_oEngine.GetPeerCertificate().GetIssuerHash();
+			return m_oEngine.GetRemoteCertificate().GetIssuerHash();
 		}
 
 		public string GetReplyStorePort()
 		{
-			return m_oEngine.GetPeerCertificate().GetKeyUsageName();
+			return m_oEngine.GetRemoteCertificate().GetKeyUsageName();
 		}
 
 		public void SetReplyStoreSecret(string p_sValue)
@@ -3933,13 +3933,13 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPeerCertificate().SetKeyUsageName(p_sValue);
+				m_oEngine.GetRemoteCertificate().SetKeyUsageName(p_sValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public int GetReplyStoreTimeout()
 		{
-			return m_oEngine.GetPeerCertificate().GetKeyUsageFlags();
+			return m_oEngine.GetRemoteCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetReplyStoreTimeout(int p_iValue)
@@ -3947,13 +3947,13 @@ namespace Ixvazo
 			
 			try
 			{
-				m_oEngine.GetPeerCertificate().SetKeyUsageFlags(p_iValue);
+				m_oEngine.GetRemoteCertificate().SetKeyUsageFlags(p_iValue);
 			} catch (PgpException vE) { throw new CryptoException(vE); }
 		}
 
 		public string GetReplyStoreFolder()
 		{
-			return m_oEngine.GetPeerCertificate().GetSignatureAlgorithm();
+			return m_oEngine.GetRemoteCertificate().GetSignatureAlgorithm();
 		}
 
 		public int GetFormatKind()

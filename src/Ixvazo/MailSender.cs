@@ -196,7 +196,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					this.SetHello(target.GetValue());
+					this.SetHello(target.GetRawValue());
 				}
 			}
 			else if (target.IsNamed("StopOnBccErrors"))
@@ -273,7 +273,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					this.authorizationIdentity = target.GetValue();
+					this.authorizationIdentity = target.GetRawValue();
 				}
 			}
 			else if (target.IsNamed("MessageIdAlgorithm"))
@@ -284,7 +284,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					this.messageIdAlgorithm = target.GetValue();
+					this.messageIdAlgorithm = target.GetRawValue();
 				}
 			}
 			else if (target.IsNamed("SendRSET"))

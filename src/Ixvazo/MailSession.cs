@@ -564,7 +564,7 @@ namespace Ixvazo
         public void SetSigningKeyDataRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetSynchronizeEvents().SetKeyData(StringHelper.CopyBytes(data, srcIndex, length));
+                client.GetSynchronizeEvents().SetKeyData(StringHelper.CopyRange(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -574,7 +574,7 @@ namespace Ixvazo
         public void SetSigningKeyDataText(string text)
         {
             try {
-                client.GetSynchronizeEvents().SetKeyData(StringHelper.GetLatin1Bytes(text));
+                client.GetSynchronizeEvents().SetKeyData(StringHelper.GetBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -692,7 +692,7 @@ namespace Ixvazo
         public void SetSigningKeyRawRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetSynchronizeEvents().SetCertData(StringHelper.CopyBytes(data, srcIndex, length));
+                client.GetSynchronizeEvents().SetCertData(StringHelper.CopyRange(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -702,7 +702,7 @@ namespace Ixvazo
         public void SetSigningKeyRawText(string text)
         {
             try {
-                client.GetSynchronizeEvents().SetCertData(StringHelper.GetLatin1Bytes(text));
+                client.GetSynchronizeEvents().SetCertData(StringHelper.GetBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1313,7 +1313,7 @@ namespace Ixvazo
         public string GetCertificateText(int index)
         {
             try {
-                return TextEncoder.Decode(((ByteContent)client.GetDelay()[index]).GetBytes(), client.GetEncodingName());
+                return TextEncoder.GetString(((ByteContent)client.GetDelay()[index]).GetBytes(), client.GetEncodingName());
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1340,7 +1340,7 @@ namespace Ixvazo
         public void SetCertificateDataRange(int index, byte[] value, int srcIndex, int length)
         {
             try {
-                ((ByteContent)client.GetDelay()[index]).SetBytes(StringHelper.CopyBytes(value, srcIndex, length));
+                ((ByteContent)client.GetDelay()[index]).SetBytes(StringHelper.CopyRange(value, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1350,7 +1350,7 @@ namespace Ixvazo
         public void SetCertificateText(int index, string value)
         {
             try {
-                ((ByteContent)client.GetDelay()[index]).SetBytes(StringHelper.GetLatin1Bytes(value));
+                ((ByteContent)client.GetDelay()[index]).SetBytes(StringHelper.GetBytes(value));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2130,7 +2130,7 @@ namespace Ixvazo
         public void SetVerificationKeyDataRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, srcIndex, length));
+                client.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2140,7 +2140,7 @@ namespace Ixvazo
         public void SetVerificationKeyDataText(string text)
         {
             try {
-                client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
+                client.GetTrustedCertificate().SetKeyData(StringHelper.GetBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2258,7 +2258,7 @@ namespace Ixvazo
         public void SetVerificationKeyRawRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, srcIndex, length));
+                client.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2268,7 +2268,7 @@ namespace Ixvazo
         public void SetVerificationKeyRawText(string text)
         {
             try {
-                client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
+                client.GetTrustedCertificate().SetCertData(StringHelper.GetBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2672,7 +2672,7 @@ namespace Ixvazo
         public void SetDecryptionKeyDataRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, srcIndex, length));
+                client.GetServerCertificate().SetKeyData(StringHelper.CopyRange(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2682,7 +2682,7 @@ namespace Ixvazo
         public void SetDecryptionKeyDataText(string text)
         {
             try {
-                client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
+                client.GetServerCertificate().SetKeyData(StringHelper.GetBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2800,7 +2800,7 @@ namespace Ixvazo
         public void SetDecryptionKeyRawRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, srcIndex, length));
+                client.GetServerCertificate().SetCertData(StringHelper.CopyRange(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -2810,7 +2810,7 @@ namespace Ixvazo
         public void SetDecryptionKeyRawText(string text)
         {
             try {
-                client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
+                client.GetServerCertificate().SetCertData(StringHelper.GetBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3103,20 +3103,20 @@ namespace Ixvazo
         /// </summary>
         public string GetCertificateKeyText()
         {
-            return client.GetPeerCertificate().GetNotAfter();
+            return client.GetRemoteCertificate().GetNotAfter();
         }
 
 
         public byte[] GetCertificateKeyBytes()
         {
-            return client.GetPeerCertificate().GetPublicBytes();
+            return client.GetRemoteCertificate().GetPublicBytes();
         }
 
 
         public void SetCertificateKeyData(byte[] data)
         {
             try {
-                client.GetPeerCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
+                client.GetRemoteCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3126,7 +3126,7 @@ namespace Ixvazo
         public void SetCertificateKeyDataRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, srcIndex, length));
+                client.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3136,7 +3136,7 @@ namespace Ixvazo
         public void SetCertificateKeyDataText(string text)
         {
             try {
-                client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
+                client.GetRemoteCertificate().SetKeyData(StringHelper.GetBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3145,20 +3145,20 @@ namespace Ixvazo
 
         public string GetCertificateKeyFingerprint()
         {
-            return client.GetPeerCertificate().GetNotBefore();
+            return client.GetRemoteCertificate().GetNotBefore();
         }
 
 
         public string GetCertificateKeyName()
         {
-            return client.GetPeerCertificate().GetExtKeyUsage();
+            return client.GetRemoteCertificate().GetExtKeyUsage();
         }
 
 
         public void SetCertificateKeyAlias(string value)
         {
             try {
-                client.GetPeerCertificate().SetExtKeyUsage(value);
+                client.GetRemoteCertificate().SetExtKeyUsage(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3167,50 +3167,50 @@ namespace Ixvazo
 
         public string GetCertificateKeyIssuer()
         {
-            return client.GetPeerCertificate().GetMd5Fingerprint();
+            return client.GetRemoteCertificate().GetMd5Fingerprint();
         }
 
 
         public string GetCertificateKeyPath()
         {
-            return client.GetPeerCertificate().GetCommonName();
+            return client.GetRemoteCertificate().GetCommonName();
         }
 
 
         public string GetCertificateKeyFormat()
         {
-            return client.GetPeerCertificate().GetPrivateKeyExport();
+            return client.GetRemoteCertificate().GetPrivateKeyExport();
         }
 
 
         public bool IsCertificateKeyExportable()
         {
-            return client.GetPeerCertificate().HasPrivateKey();
+            return client.GetRemoteCertificate().HasPrivateKey();
         }
 
 
         public string GetCertificateKeyContainer()
         {
-            return client.GetPeerCertificate().GetPrivateKeyInfo();
+            return client.GetRemoteCertificate().GetPrivateKeyInfo();
         }
 
 
         public string GetCertificateKeySerial()
         {
-            return client.GetPeerCertificate().GetPrivateKeyExportXml();
+            return client.GetRemoteCertificate().GetPrivateKeyExportXml();
         }
 
 
         public string GetCertificateKeySubject()
         {
-            return client.GetPeerCertificate().GetKeyAlgorithmName();
+            return client.GetRemoteCertificate().GetKeyAlgorithmName();
         }
 
 
         public void SetCertificateKeyIssuer(string value)
         {
             try {
-                client.GetPeerCertificate().SetStorePasswordIfOpen(value);
+                client.GetRemoteCertificate().SetStorePasswordIfOpen(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3219,32 +3219,32 @@ namespace Ixvazo
 
         public int GetCertificateKeyBits()
         {
-            return client.GetPeerCertificate().GetVersion();
+            return client.GetRemoteCertificate().GetVersion();
         }
 
 
         public string GetCertificateKeyUsage()
         {
-            return client.GetPeerCertificate().GetSerialNumber();
+            return client.GetRemoteCertificate().GetSerialNumber();
         }
 
 
         public string GetCertificateKeyThumbprint()
         {
-            return client.GetPeerCertificate().GetSignature();
+            return client.GetRemoteCertificate().GetSignature();
         }
 
 
         public byte[] GetCertificateKeyRaw()
         {
-            return client.GetPeerCertificate().GetCertData();
+            return client.GetRemoteCertificate().GetCertData();
         }
 
 
         public void SetCertificateKeyRaw(byte[] data)
         {
             try {
-                client.GetPeerCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
+                client.GetRemoteCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3254,7 +3254,7 @@ namespace Ixvazo
         public void SetCertificateKeyRawRange(byte[] data, int srcIndex, int length)
         {
             try {
-                client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, srcIndex, length));
+                client.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(data, srcIndex, length));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3264,7 +3264,7 @@ namespace Ixvazo
         public void SetCertificateKeyRawText(string text)
         {
             try {
-                client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
+                client.GetRemoteCertificate().SetCertData(StringHelper.GetBytes(text));
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3273,14 +3273,14 @@ namespace Ixvazo
 
         public string GetCertificateKeyCommonName()
         {
-            return client.GetPeerCertificate().GetStorePassword();
+            return client.GetRemoteCertificate().GetStorePassword();
         }
 
 
         public void SetCertificateKeyCommonName(string value)
         {
             try {
-                client.GetPeerCertificate().SetStorePassword(value);
+                client.GetRemoteCertificate().SetStorePassword(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3289,7 +3289,7 @@ namespace Ixvazo
 
         public int GetCertificateKeyFormatType()
         {
-            return client.GetPeerCertificate().GetStoreType();
+            return client.GetRemoteCertificate().GetStoreType();
         }
 
 
@@ -3361,7 +3361,7 @@ namespace Ixvazo
         public void SetCertificateKeyFormatType(int val)
         {
             try {
-                client.GetPeerCertificate().SetStoreType(val);
+                client.GetRemoteCertificate().SetStoreType(val);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3458,14 +3458,14 @@ namespace Ixvazo
 
         public string GetCertificateKeyLocation()
         {
-            return client.GetPeerCertificate().GetSubjectNameText();
+            return client.GetRemoteCertificate().GetSubjectNameText();
         }
 
 
         public void SetCertificateKeyLocation(string value)
         {
             try {
-                client.GetPeerCertificate().SetKeyAlias(value);
+                client.GetRemoteCertificate().SetKeyAlias(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3474,38 +3474,38 @@ namespace Ixvazo
 
         public string GetCertificateKeyKind()
         {
-            return client.GetPeerCertificate().GetSubjectAltNames();
+            return client.GetRemoteCertificate().GetSubjectAltNames();
         }
 
 
         public string GetCertificateKeyHash()
         {
-            return client.GetPeerCertificate().GetSubjectKeyHash();
+            return client.GetRemoteCertificate().GetSubjectKeyHash();
         }
 
 
         public string GetCertificateKeyFriendlyName()
         {
-            return client.GetPeerCertificate().GetSubjectText();
+            return client.GetRemoteCertificate().GetSubjectText();
         }
 
 
         public string GetCertificateKeyProvider()
         {
-            return client.GetPeerCertificate().GetIssuerHash();
+            return client.GetRemoteCertificate().GetIssuerHash();
         }
 
 
         public string GetCertificateKeyVendor()
         {
-            return client.GetPeerCertificate().GetKeyUsageName();
+            return client.GetRemoteCertificate().GetKeyUsageName();
         }
 
 
         public void SetCertificateKeyVendor(string value)
         {
             try {
-                client.GetPeerCertificate().SetKeyUsageName(value);
+                client.GetRemoteCertificate().SetKeyUsageName(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3514,14 +3514,14 @@ namespace Ixvazo
 
         public int GetCertificateKeyStrength()
         {
-            return client.GetPeerCertificate().GetKeyUsageFlags();
+            return client.GetRemoteCertificate().GetKeyUsageFlags();
         }
 
 
         public void SetCertificateKeyStrength(int value)
         {
             try {
-                client.GetPeerCertificate().SetKeyUsageFlags(value);
+                client.GetRemoteCertificate().SetKeyUsageFlags(value);
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -3530,7 +3530,7 @@ namespace Ixvazo
 
         public string GetCertificateKeyDescription()
         {
-            return client.GetPeerCertificate().GetSignatureAlgorithm();
+            return client.GetRemoteCertificate().GetSignatureAlgorithm();
         }
 
 

@@ -173,7 +173,7 @@ namespace Ixvazo
         {
             try
             {
-                this.controller.GetSyncLock().AddKeyBytes(StringHelper.CopyBytes(data, offset, count));
+                this.controller.GetSyncLock().AddKeyBytes(StringHelper.CopyRange(data, offset, count));
             }
             catch(PgpException ex)
             {
@@ -189,7 +189,7 @@ namespace Ixvazo
         {
             try
             {
-                this.controller.GetSyncLock().AddKeyBytes(StringHelper.GetLatin1Bytes(text));
+                this.controller.GetSyncLock().AddKeyBytes(StringHelper.GetBytes(text));
             }
             catch(PgpException ex)
             {

@@ -28,37 +28,37 @@ namespace Ixvazo
 		public MessageEnvelope(int versionValue, string receiver, string control, long sequenceValue, string sender, string type, string date)
 		{
 			this.version = versionValue;
-			receiverId.SetContent(receiver);
-			controlNumber.SetContent(control);
+			receiverId.SetText(receiver);
+			controlNumber.SetText(control);
 			this.sequence = sequenceValue;
-			senderId.SetContent(sender);
-			typeText.SetContent(type);
-			dateText.SetContent(date);
+			senderId.SetText(sender);
+			typeText.SetText(type);
+			dateText.SetText(date);
 		}
 
 		public string GetSenderId()
 		{
-			return senderId.ToText();
+			return senderId.GetText();
 		}
 
 		public string GetReceiverId()
 		{
-			return receiverId.ToText();
+			return receiverId.GetText();
 		}
 
 		public string GetControlNumber()
 		{
-			return controlNumber.ToText();
+			return controlNumber.GetText();
 		}
 
 		public string GetDateText()
 		{
-			return dateText.ToText();
+			return dateText.GetText();
 		}
 
 		public string GetTypeText()
 		{
-			return typeText.ToText();
+			return typeText.GetText();
 		}
 
 		public int GetVersion()
@@ -73,27 +73,27 @@ namespace Ixvazo
 
 		public void SetSenderId(string value)
 		{
-			senderId.SetContent(value);
+			senderId.SetText(value);
 		}
 
 		public void SetReceiverId(string value)
 		{
-			receiverId.SetContent(value);
+			receiverId.SetText(value);
 		}
 
 		public void SetControlNumber(string value)
 		{
-			controlNumber.SetContent(value);
+			controlNumber.SetText(value);
 		}
 
 		public void SetDateText(string value)
 		{
-			dateText.SetContent(value);
+			dateText.SetText(value);
 		}
 
 		public void SetTypeText(string value)
 		{
-			typeText.SetContent(value);
+			typeText.SetText(value);
 		}
 
 		public void SetVersion(int value)
@@ -113,15 +113,15 @@ namespace Ixvazo
 		{
 			MessageEnvelope copy = (MessageEnvelope)this.MemberwiseClone();
 			copy.senderId = new TextBuffer();
-			copy.senderId.SetContent(senderId.ToText());
+			copy.senderId.SetText(senderId.GetText());
 			copy.receiverId = new TextBuffer();
-			copy.receiverId.SetContent(receiverId.ToText());
+			copy.receiverId.SetText(receiverId.GetText());
 			copy.controlNumber = new TextBuffer();
-			copy.controlNumber.SetContent(controlNumber.ToText());
+			copy.controlNumber.SetText(controlNumber.GetText());
 			copy.dateText = new TextBuffer();
-			copy.dateText.SetContent(dateText.ToText());
+			copy.dateText.SetText(dateText.GetText());
 			copy.typeText = new TextBuffer();
-			copy.typeText.SetContent(typeText.ToText());
+			copy.typeText.SetText(typeText.GetText());
 			return copy;
 		}
 	}

@@ -39,7 +39,7 @@ namespace Ixvazo
                 message = ((!message.EndsWith("\r\n", StringComparison.Ordinal)) ? (message + "\r\n\r\n") : (message + "\r\n"));
             }
 
-            byte[] header = StringHelper.GetLatin1Bytes(message);
+            byte[] header = StringHelper.GetBytes(message);
             UpdateDigest(header);
             SystemUtils.CopyElements(header, 0, buffer, 0, header.Length);
             length = header.Length;
@@ -62,7 +62,7 @@ namespace Ixvazo
         {
             if (digest != null)
             {
-                return StringHelper.ToBase64Bytes(digest, false);
+                return StringHelper.EncodeBase64(digest, false);
             }
 
             return null;
@@ -111,7 +111,7 @@ namespace Ixvazo
                 }
 
                 int chunk = Math.Min(count - total, length - position);
-                DictionaryHelper.CopyArray(buffer, position, array, index + total, chunk);
+                DictionaryHelper.Copy(buffer, position, array, index + total, chunk);
                 total += chunk;
                 position += chunk;
             }
@@ -178,7 +178,7 @@ namespace Ixvazo
             }
             catch (Exception ex)
             {
-                throw new PgpException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetExceptionMessage(ex));
+                throw new PgpException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetMessage(ex));
             }
         }
 
@@ -214,14 +214,14 @@ namespace Ixvazo
                     text.AppendText("<AsyncMDNVerificationData>\n");
                     text.AppendText("<OriginalContentMIC>" + GetMic() + "</OriginalContentMIC>\n");
                     text.AppendText("<OriginalMDNOptions>" + mdnOptions + "</OriginalMDNOptions>\n");
-                    if (!StringHelper.IsEmptyOrNull(customData))
+                    if (!StringHelper.IsEmpty(customData))
                     {
                         text.AppendText("<CustomData>" + customData + "</CustomData>\n");
                     }
 
                     text.AppendText("</AsyncMDNVerificationData>\n");
                     FilePath path = new FilePath(mdnFileName, mdnDirectory);
-                    byte[] bytes = StringHelper.GetLatin1Bytes(text.GetString());
+                    byte[] bytes = StringHelper.GetBytes(text.ToText());
                     FileOutputStream output = null;
                     try
                     {
@@ -230,7 +230,7 @@ namespace Ixvazo
                     }
                     catch (IOException ex)
                     {
-                        throw new PgpException(ex, ErrorCodes.ErrorCode614, PgpException.GetExceptionMessage(ex));
+                        throw new PgpException(ex, ErrorCodes.ErrorCode614, PgpException.GetMessage(ex));
                     }
                     finally
                     {
@@ -254,7 +254,7 @@ namespace Ixvazo
             string text = "";
             if (digest != null)
             {
-                text += StringHelper.GetLatin1String(GetDigestBytes());
+                text += StringHelper.GetString(GetDigestBytes());
                 if (digestAlgorithm == 2)
                 {
                     text += ", md5\r\n";

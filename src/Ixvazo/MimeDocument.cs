@@ -150,7 +150,7 @@ internal class MimeDocument : ExpectSession
 	{
 		if (listener is IBlobWriter) { this.listener = (IBlobWriter) listener; }
 		
-		this.Reset();
+		this.IsWindowsPlatform();
 	}
 
 	/// <summary>
@@ -244,7 +244,7 @@ internal class MimeDocument : ExpectSession
 			}
 			else
 			{
-				this.SetTempFilePath(property.GetValue());
+				this.SetTempFilePath(property.GetRawValue());
 			}
 		}
 		else
@@ -1115,7 +1115,7 @@ internal class MimeDocument : ExpectSession
 					if (ByteBuffer2.StartsWith(headerData,SecurityProvider.CrLfBytes))
 					{
 						ByteBuffer2 trimmed = new ByteBuffer2();
-						trimmed.AppendRange(headerData,2,headerData.Length - 2);
+						trimmed.WriteRange(headerData,2,headerData.Length - 2);
 						trimmed.Append(SecurityProvider.CrLfBytes);
 						partStart += 2L;
 						this.headerBytes = trimmed.ToArray();

@@ -55,13 +55,13 @@ namespace Ixvazo
         public MimePart()
         {
             SelectTransform(SignatureModeContentOnly);
-            attachmentTransformText.SetContent(ContentOnlyTransformUri);
-            hashAlgorithmText.SetContent("sha256");
+            attachmentTransformText.SetText(ContentOnlyTransformUri);
+            hashAlgorithmText.SetText("sha256");
         }
 
         public MimePart(string boundary) : this()
         {
-            boundaryText.SetContent(boundary);
+            boundaryText.SetText(boundary);
         }
 
         public MimePart(string boundary, string contentType) : this(boundary)
@@ -71,7 +71,7 @@ namespace Ixvazo
 
         public MimePart(string boundary, string contentType, string id) : this(boundary, contentType)
         {
-            partIdText.SetContent(id);
+            partIdText.SetText(id);
         }
 
         /// <summary>
@@ -85,14 +85,14 @@ namespace Ixvazo
                 return;
             }
             sourceSet = true;
-            sourcePathText.SetContent(path);
-            if (boundaryText.ByteCount() > 0)
+            sourcePathText.SetText(path);
+            if (boundaryText.GetLength() > 0)
             {
                 currentStream = new ChannelStreams(boundaryText.ToString());
-                currentStream.SetSourcePath(sourcePathText.ToText());
+                currentStream.SetSourcePath(sourcePathText.GetText());
                 return;
             }
-            currentStream = new ChannelStreams(sourcePathText.ToText(), "");
+            currentStream = new ChannelStreams(sourcePathText.GetText(), "");
         }
 
         public ByteStream2 GetOutputStream()
@@ -112,84 +112,84 @@ namespace Ixvazo
 
         public void CopyDescriptionTo(TextBuffer target)
         {
-            target.SetContent(descriptionText);
+            target.Assign(descriptionText);
         }
 
         public void SetDescription(string value)
         {
-            descriptionText.SetContent(value);
+            descriptionText.SetText(value);
         }
 
         public void CopyDispositionTo(TextBuffer target)
         {
-            target.SetContent(dispositionText);
+            target.Assign(dispositionText);
         }
 
         public string GetDisposition()
         {
-            return dispositionText.ToText();
+            return dispositionText.GetText();
         }
 
         public void SetDisposition(string value)
         {
-            dispositionText.SetContent(value);
+            dispositionText.SetText(value);
         }
 
         public void CopyLocationTo(TextBuffer target)
         {
-            target.SetContent(locationText);
+            target.Assign(locationText);
         }
 
         public string GetLocation()
         {
-            return locationText.ToText();
+            return locationText.GetText();
         }
 
         public void SetLocation(string value)
         {
-            locationText.SetContent(value);
+            locationText.SetText(value);
         }
 
         public void CopyIdTo(TextBuffer target)
         {
-            target.SetContent(contentIdText);
+            target.Assign(contentIdText);
         }
 
         public string GetMimeType()
         {
-            return contentIdText.ToText();
+            return contentIdText.GetText();
         }
 
         public void SetMimeType(string value)
         {
-            contentIdText.SetContent(value);
+            contentIdText.SetText(value);
         }
 
         public void CopyContentTypeTo(TextBuffer target)
         {
-            target.SetContent(contentTypeText);
+            target.Assign(contentTypeText);
         }
 
         public string GetContentType()
         {
-            return contentTypeText.ToText();
+            return contentTypeText.GetText();
         }
 
         public void SetContentType(string value)
         {
-            contentTypeText.SetContent(value);
+            contentTypeText.SetText(value);
             // Clears the cached header block so that it is regenerated with the new content type.
-            headerText.ClearContent();
+            headerText.Clear();
         }
 
         public void SetBoundary(string value)
         {
-            boundaryText.SetContent(value);
+            boundaryText.SetText(value);
         }
 
         public string GetBoundary()
         {
-            return boundaryText.ToText();
+            return boundaryText.GetText();
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace Ixvazo
         {
             ByteBuffer2 streamBuffer = new ByteBuffer2();
             WriteContentTo(streamBuffer);
-            return streamBuffer.CopyContents();
+            return streamBuffer.ToByteArray();
         }
 
         public void WriteBytes(byte[] data)
@@ -238,12 +238,12 @@ namespace Ixvazo
 
         public void SetContentId(string value)
         {
-            partIdText.SetContent(value);
+            partIdText.SetText(value);
         }
 
         public string GetContentId()
         {
-            return partIdText.ToText();
+            return partIdText.GetText();
         }
 
         public void AppendBytes(byte[] data, int offset, int count)
@@ -257,11 +257,11 @@ namespace Ixvazo
         /// </summary>
         public bool IsMimeTypeMatch(string id)
         {
-            if (StringHelper.IsEmptyOrNull(id))
+            if (StringHelper.IsEmpty(id))
             {
                 return true;
             }
-            string current = contentIdText.ToText();
+            string current = contentIdText.GetText();
             if (!current.StartsWith("<", StringComparison.Ordinal))
             {
                 current = "<" + current + ">";
@@ -270,7 +270,7 @@ namespace Ixvazo
             {
                 id = "<" + id + ">";
             }
-            return StringHelper.EqualsIgnoringCase(current, id);
+            return StringHelper.EqualsIgnoreCase(current, id);
         }
 
         /// <summary>
@@ -281,54 +281,54 @@ namespace Ixvazo
         {
             TextBuffer description = new TextBuffer();
             CopyDescriptionTo(description);
-            description.SetContent(HeaderBlock.Unfold(description.ToText()));
-            if (description.ByteCount() > 0)
+            description.SetText(HeaderBlock.Unfold(description.GetText()));
+            if (description.GetLength() > 0)
             {
                 output.Add("Content-Description: ");
-                output.AddBytes(description.ToByteArray());
-                output.AddBytes(PlatformInfo.CrLfBytes);
+                output.Append(description.GetBytes());
+                output.Append(PlatformInfo.CrLfBytes);
             }
             TextBuffer disposition = new TextBuffer();
             CopyDispositionTo(disposition);
-            if (disposition.ByteCount() > 0)
+            if (disposition.GetLength() > 0)
             {
                 output.Add("Content-Disposition: ");
-                output.AddBytes(disposition.ToByteArray());
-                output.AddBytes(PlatformInfo.CrLfBytes);
+                output.Append(disposition.GetBytes());
+                output.Append(PlatformInfo.CrLfBytes);
             }
             TextBuffer contentId = new TextBuffer();
             CopyIdTo(contentId);
-            if (contentId.ByteCount() > 0)
+            if (contentId.GetLength() > 0)
             {
                 // Brackets are added only when neither is already present.
-                if (!contentId.HasPrefix("<") && !contentId.HasSuffix(">"))
+                if (!contentId.StartsWith("<") && !contentId.EndsWith(">"))
                 {
                     TextBuffer contentId2 = new TextBuffer();
                     contentId2.Add("<");
-                    contentId2.Add(contentId.ToText());
+                    contentId2.Add(contentId.GetText());
                     contentId2.Add(">");
-                    contentId.SetContent(contentId2);
+                    contentId.Assign(contentId2);
                 }
                 output.Add("Content-ID: ");
-                output.AddBytes(contentId.ToByteArray());
-                output.AddBytes(PlatformInfo.CrLfBytes);
+                output.Append(contentId.GetBytes());
+                output.Append(PlatformInfo.CrLfBytes);
             }
             TextBuffer contentLocation = new TextBuffer();
             CopyLocationTo(contentLocation);
-            if (contentLocation.ByteCount() > 0)
+            if (contentLocation.GetLength() > 0)
             {
-                contentLocation.SetContent(HeaderBlock.Unfold(contentLocation.ToText()));
+                contentLocation.SetText(HeaderBlock.Unfold(contentLocation.GetText()));
                 output.Add("Content-Location: ");
-                output.AddBytes(contentLocation.ToByteArray());
-                output.AddBytes(PlatformInfo.CrLfBytes);
+                output.Append(contentLocation.GetBytes());
+                output.Append(PlatformInfo.CrLfBytes);
             }
             TextBuffer contentType = new TextBuffer();
             CopyContentTypeTo(contentType);
-            if (contentType.ByteCount() > 0)
+            if (contentType.GetLength() > 0)
             {
                 output.Add("Content-Type: ");
-                output.AddBytes(contentType.ToByteArray());
-                output.AddBytes(PlatformInfo.CrLfBytes);
+                output.Append(contentType.GetBytes());
+                output.Append(PlatformInfo.CrLfBytes);
             }
         }
 
@@ -344,17 +344,17 @@ namespace Ixvazo
 
         public void SetHashAlgorithm(string value)
         {
-            hashAlgorithmText.SetContent(value);
+            hashAlgorithmText.SetText(value);
         }
 
         public void SetSignatureTransform(string value)
         {
-            signatureTransformText.SetContent(value);
+            signatureTransformText.SetText(value);
         }
 
         public string GetSignatureTransform()
         {
-            return signatureTransformText.ToText();
+            return signatureTransformText.GetText();
         }
 
         /// <summary>
@@ -362,11 +362,11 @@ namespace Ixvazo
         /// </summary>
         public int GetTransformIndex()
         {
-            if (signatureTransformText.EqualTo(SignatureTransformUri))
+            if (signatureTransformText.Equal(SignatureTransformUri))
             {
                 return SignatureModeContentOnly;
             }
-            if (signatureTransformText.EqualTo(CompleteSignatureTransformUri))
+            if (signatureTransformText.Equal(CompleteSignatureTransformUri))
             {
                 return SignatureModeComplete;
             }
@@ -381,20 +381,20 @@ namespace Ixvazo
             switch (mode)
             {
             case SignatureModeContentOnly:
-                signatureTransformText.SetContent(SignatureTransformUri);
+                signatureTransformText.SetText(SignatureTransformUri);
                 return;
             case SignatureModeComplete:
-                signatureTransformText.SetContent(CompleteSignatureTransformUri);
+                signatureTransformText.SetText(CompleteSignatureTransformUri);
                 return;
             default:
-                signatureTransformText.SetContent(SignatureTransformUri);
+                signatureTransformText.SetText(SignatureTransformUri);
                 return;
             }
         }
 
         public void SetAttachmentTransform(string value)
         {
-            attachmentTransformText.SetContent(value);
+            attachmentTransformText.SetText(value);
         }
 
         /// <summary>
@@ -415,17 +415,17 @@ namespace Ixvazo
             }
             input = stream.CreateReadStream();
             stream.Rewind();
-            if (IsTextOrXml(contentTypeText.ToText()))
+            if (IsTextOrXml(contentTypeText.GetText()))
             {
                 WsSecurityUtil.CopyStreamTo(input, buffer);
-                string canonical = WsSecurityUtil.CanonicalizeXmlDefault(buffer.GetText(), "", "http://www.w3.org/2001/10/xml-exc-c14n#", "");
-                stream.Write3(StringHelper.GetLatin1Bytes(canonical));
+                string canonical = WsSecurityUtil.CanonicalizeXmlDefault(buffer.ToText(), "", "http://www.w3.org/2001/10/xml-exc-c14n#", "");
+                stream.Write3(StringHelper.GetBytes(canonical));
                 stream.Rewind();
                 input = stream.CreateReadStream();
             }
             else
             {
-                contentTypeText.EqualTo("text/plain");
+                contentTypeText.Equal("text/plain");
             }
             return input;
         }
@@ -447,20 +447,20 @@ namespace Ixvazo
             HashAlgorithm algorithm2 = null;
             try
             {
-                algorithm = CryptoUtilities.CreateHashAlgorithm(hashAlgorithmText.ToText());
+                algorithm = CryptoUtilities.CreateHashAlgorithm(hashAlgorithmText.GetText());
                 // The buffer is filled only for text/xml and application/xml, so the second digest
                 // exists only for those types.
                 if (buffer.GetLength() > 0)
                 {
-                    algorithm2 = CryptoUtilities.CreateHashAlgorithm(hashAlgorithmText.ToText());
+                    algorithm2 = CryptoUtilities.CreateHashAlgorithm(hashAlgorithmText.GetText());
                 }
                 // The Complete transform also covers the part headers and their terminating blank
                 // line, not just the content.
-                if (signatureTransformText.EqualTo(CompleteSignatureTransformUri))
+                if (signatureTransformText.Equal(CompleteSignatureTransformUri))
                 {
                     TextBuffer mime = new TextBuffer();
                     WriteHeaders(mime);
-                    byte[] headerBytes = mime.ToByteArray();
+                    byte[] headerBytes = mime.GetBytes();
                     byte[] separatorBytes = SecurityProvider.DoubleCrLfBytes;
                     algorithm.TransformBlock(headerBytes, 0, headerBytes.Length, null, 0);
                     algorithm.TransformBlock(separatorBytes, 0, separatorBytes.Length, null, 0);
@@ -490,7 +490,7 @@ namespace Ixvazo
                 algorithm.TransformFinalBlock(new byte[0], 0, 0);
                 if (algorithm2 != null)
                 {
-                    byte[] canonicalBytes = buffer.CopyContents();
+                    byte[] canonicalBytes = buffer.ToByteArray();
                     algorithm2.TransformFinalBlock(canonicalBytes, 0, canonicalBytes.Length);
                 }
             }
@@ -498,10 +498,10 @@ namespace Ixvazo
             {
                 return false;
             }
-            digest.SetContent(CryptoUtilities.GetHashValue(algorithm));
+            digest.SetBytes(CryptoUtilities.GetHashValue(algorithm));
             if (algorithm2 != null && canonicalDigest != null)
             {
-                canonicalDigest.SetContent(CryptoUtilities.GetHashValue(algorithm2));
+                canonicalDigest.SetBytes(CryptoUtilities.GetHashValue(algorithm2));
             }
             return true;
         }
@@ -512,35 +512,35 @@ namespace Ixvazo
         /// </summary>
         public void LoadFromPart(MimePart2 part)
         {
-            contentTypeText.SetContent(part.GetMediaType());
-            contentIdText.SetContent(part.GetContentId());
-            dispositionText.SetContent(part.GetDisposition());
+            contentTypeText.SetText(part.GetMediaType());
+            contentIdText.SetText(part.GetContentId());
+            dispositionText.SetText(part.GetDisposition());
             for (int i = 0; i < part.GetHeaders().GetCount(); i++)
             {
                 TextAccumulator header = (TextAccumulator)part.GetHeaders().Get(i);
                 if (header.GetPrefix().Equals("Content-Location"))
                 {
-                    locationText.SetContent(header.GetContent());
+                    locationText.SetText(header.GetContent());
                 }
                 else if (header.GetPrefix().Equals("Content-Description"))
                 {
-                    descriptionText.SetContent(header.GetContent());
+                    descriptionText.SetText(header.GetContent());
                 }
             }
-            transferEncodingText.SetContent(part.GetContentTypeParams());
+            transferEncodingText.SetText(part.GetContentTypeParams());
             encodingMode = part.GetEncodingIndex();
-            contentNameText.SetContent(part.GetFieldName());
-            fileNameText.SetContent(part.GetFileName());
+            contentNameText.SetText(part.GetFieldName());
+            fileNameText.SetText(part.GetFileName());
         }
 
         public void CopyTransferEncodingTo(TextBuffer target)
         {
-            target.SetContent(transferEncodingText);
+            target.Assign(transferEncodingText);
         }
 
         public string GetTransferEncoding()
         {
-            return transferEncodingText.ToText();
+            return transferEncodingText.GetText();
         }
 
         public void SetEncodingMode(int mode)
@@ -560,7 +560,7 @@ namespace Ixvazo
         {
             if (currentStream == null)
             {
-                currentStream = new ChannelStreams(sourcePathText.ToText(), "");
+                currentStream = new ChannelStreams(sourcePathText.GetText(), "");
             }
             return currentStream;
         }
@@ -582,14 +582,14 @@ namespace Ixvazo
         {
             ByteBuffer2 streamBuffer = new ByteBuffer2();
             WsSecurityUtil.CopyStreamTo(GetInputStream(), streamBuffer);
-            currentStream.Write3(streamBuffer.CopyContents());
+            currentStream.Write3(streamBuffer.ToByteArray());
         }
 
         private ChannelStreams GetCipherStream()
         {
             if (cipherStream == null)
             {
-                cipherStream = new ChannelStreams(sourcePathText.ToText(), "");
+                cipherStream = new ChannelStreams(sourcePathText.GetText(), "");
             }
             return cipherStream;
         }
@@ -624,8 +624,8 @@ namespace Ixvazo
             encoder.SetOutputStream(stream2);
             if (encodingMode == 2)
             {
-                encoder.SetFormat(1);
-                encoder.EncodeData();
+                encoder.SetMode(1);
+                encoder.EncodeAll();
                 return;
             }
             byte[] chunk = new byte[4096];
@@ -655,8 +655,8 @@ namespace Ixvazo
             encoder.SetOutputStream(stream2);
             if (encodingMode == 2)
             {
-                encoder.SetFormat(1);
-                encoder.DecodeData();
+                encoder.SetMode(1);
+                encoder.DecodeAll();
                 return;
             }
             byte[] chunk = new byte[4096];
@@ -678,29 +678,29 @@ namespace Ixvazo
         /// </summary>
         private void BuildDisposition()
         {
-            if (contentNameText.ByteCount() > 0 || fileNameText.ByteCount() > 0)
+            if (contentNameText.GetLength() > 0 || fileNameText.GetLength() > 0)
             {
-                dispositionText.SetContent("attachment");
-                if (contentNameText.ByteCount() > 0)
+                dispositionText.SetText("attachment");
+                if (contentNameText.GetLength() > 0)
                 {
                     if (quoteNames)
                     {
-                        dispositionText.Add("; name=\"" + contentNameText.ToText() + "\"");
+                        dispositionText.Add("; name=\"" + contentNameText.GetText() + "\"");
                     }
                     else
                     {
-                        dispositionText.Add("; name=" + contentNameText.ToText());
+                        dispositionText.Add("; name=" + contentNameText.GetText());
                     }
                 }
-                if (fileNameText.ByteCount() > 0)
+                if (fileNameText.GetLength() > 0)
                 {
                     if (quoteNames)
                     {
-                        dispositionText.Add("; filename=\"" + fileNameText.ToText() + "\"");
+                        dispositionText.Add("; filename=\"" + fileNameText.GetText() + "\"");
                     }
                     else
                     {
-                        dispositionText.Add("; filename=" + fileNameText.ToText());
+                        dispositionText.Add("; filename=" + fileNameText.GetText());
                     }
                 }
             }
@@ -713,23 +713,23 @@ namespace Ixvazo
         /// </summary>
         private void BuildEncodedHeaders()
         {
-            if (headerText.ByteCount() == 0)
+            if (headerText.GetLength() == 0)
             {
                 BuildDisposition();
                 WriteHeaders(headerText);
-                headerText.AddBytes(StringHelper.GetLatin1Bytes("Content-Transfer-Encoding: "));
+                headerText.Append(StringHelper.GetBytes("Content-Transfer-Encoding: "));
                 // Mode 2 must match the base64 path in EncodeToTransferStream, or the declared
                 // encoding would not describe the bytes that follow.
                 if (encodingMode == 2)
                 {
-                    headerText.AddBytes(StringHelper.GetLatin1Bytes("base64"));
+                    headerText.Append(StringHelper.GetBytes("base64"));
                 }
                 else
                 {
-                    headerText.AddBytes(StringHelper.GetLatin1Bytes("binary"));
+                    headerText.Append(StringHelper.GetBytes("binary"));
                 }
-                headerText.AddBytes(PlatformInfo.CrLfBytes);
-                headerText.AddBytes(PlatformInfo.CrLfBytes);
+                headerText.Append(PlatformInfo.CrLfBytes);
+                headerText.Append(PlatformInfo.CrLfBytes);
             }
         }
 
@@ -737,7 +737,7 @@ namespace Ixvazo
         {
             if (encodedStream == null)
             {
-                encodedStream = new ChannelStreams(sourcePathText.ToText(), "");
+                encodedStream = new ChannelStreams(sourcePathText.GetText(), "");
             }
             // Encoding happens only while the encoded stream is empty, so repeated calls reuse the
             // earlier result.
@@ -755,7 +755,7 @@ namespace Ixvazo
         public void WriteEncodedTo(ByteStream2 output)
         {
             BuildEncodedHeaders();
-            output.kG(headerText.ToByteArray());
+            output.kG(headerText.GetBytes());
             ChannelStreams encoded = GetEncodedStream(true);
             byte[] chunk = new byte[4096];
             encoded.Rewind();
@@ -781,15 +781,15 @@ namespace Ixvazo
         public int ReadByte()
         {
             BuildEncodedHeaders();
-            if (readPosition >= 0L && readPosition < headerText.ByteCount())
+            if (readPosition >= 0L && readPosition < headerText.GetLength())
             {
-                byte ch = headerText.ToByteArray()[(int)readPosition];
+                byte ch = headerText.GetBytes()[(int)readPosition];
                 readPosition += 1L;
                 return ch;
             }
             // This equality holds only once, because readPosition keeps growing, so the content
             // stream is never reopened mid-read.
-            if (readPosition == headerText.ByteCount())
+            if (readPosition == headerText.GetLength())
             {
                 ChannelStreams temp = GetEncodedStream(true);
                 temp.Rewind();
@@ -819,7 +819,7 @@ namespace Ixvazo
             }
             cipherStream = currentStream;
             cipherStream.Rewind();
-            ChannelStreams completedocStream = new ChannelStreams(sourcePathText.ToText(), "");
+            ChannelStreams completedocStream = new ChannelStreams(sourcePathText.GetText(), "");
             try
             {
                 WsSecurityUtil.EncryptStream(cipherStream.CreateReadStream(), completedocStream.CreateWriteStream(), algorithm, key);
@@ -831,7 +831,7 @@ namespace Ixvazo
                 completedocStream.DiscardBuffer();
                 throw new PgpException(exception);
             }
-            if (attachmentTransformText.EqualTo(CompleteTransformUri))
+            if (attachmentTransformText.Equal(CompleteTransformUri))
             {
                 completedocStream.Rewind();
                 try
@@ -853,7 +853,7 @@ namespace Ixvazo
                         // stream then becomes the current one, and the earlier encoded stream is
                         // put back, so the encoded state of this part is left as it was.
                         ChannelStreams temp = encodedStream;
-                        encodedStream = new ChannelStreams(sourcePathText.ToText(), "");
+                        encodedStream = new ChannelStreams(sourcePathText.GetText(), "");
                         SoapSecurityMessage.ReadPartContent(this, conreader, digest);
                         currentStream = encodedStream;
                         encodedStream = temp;
@@ -964,7 +964,7 @@ namespace Ixvazo
 
         public override string ToString()
         {
-            return contentIdText.ToText() + ":" + contentTypeText.ToText();
+            return contentIdText.GetText() + ":" + contentTypeText.GetText();
         }
 
         /// <summary>
@@ -989,37 +989,37 @@ namespace Ixvazo
 
         public void CopyContentNameTo(TextBuffer target)
         {
-            target.SetContent(contentNameText);
+            target.Assign(contentNameText);
         }
 
         public string GetContentName()
         {
-            return contentNameText.ToText();
+            return contentNameText.GetText();
         }
 
         public void SetContentName(string value)
         {
-            contentNameText.SetContent(value);
+            contentNameText.SetText(value);
         }
 
         public void CopyFileNameTo(TextBuffer target)
         {
-            target.SetContent(fileNameText);
+            target.Assign(fileNameText);
         }
 
         public string GetFileName()
         {
-            return fileNameText.ToText();
+            return fileNameText.GetText();
         }
 
         public void SetFileName(string value)
         {
-            fileNameText.SetContent(value);
+            fileNameText.SetText(value);
         }
 
         public static bool IsTextOrXml(string mediaType)
         {
-            return StringHelper.EqualsIgnoringCase(mediaType, "text/xml") || StringHelper.EqualsIgnoringCase(mediaType, "application/xml");
+            return StringHelper.EqualsIgnoreCase(mediaType, "text/xml") || StringHelper.EqualsIgnoreCase(mediaType, "application/xml");
         }
 
         public bool IsRetained()

@@ -195,8 +195,8 @@ namespace Ixvazo
 			// disposition and no parameters are parsed.
 			if (idx > 0)
 			{
-				Disposition = StringHelper.SubstringBetween(c, 0, idx);
-				ParseDispositionParams(StringHelper.SubstringStartingAt(c, idx + 1));
+				Disposition = StringHelper.Substring(c, 0, idx);
+				ParseDispositionParams(StringHelper.Substring(c, idx + 1));
 			}
 			else
 			{
@@ -282,7 +282,7 @@ namespace Ixvazo
 				}
 			}
 
-			return sb.GetString();
+			return sb.ToText();
 		}
 
 		/// <summary> Returns the Content-Disposition parameters, including name and filename.</summary>
@@ -309,8 +309,8 @@ namespace Ixvazo
 			// type.
 			if (idx > 0)
 			{
-				MediaType = StringHelper.SubstringBetween(c, 0, idx);
-				ParseContentTypeParams(StringHelper.SubstringStartingAt(c, idx + 1));
+				MediaType = StringHelper.Substring(c, 0, idx);
+				ParseContentTypeParams(StringHelper.Substring(c, idx + 1));
 			}
 			else
 			{
@@ -383,14 +383,14 @@ namespace Ixvazo
 			EncodingIndex = -1;
 			// The x- aliases map to uuencode before the table is searched, because the table
 			// spells it only "uuencode".
-			if (StringHelper.EqualsIgnoringCase("x-uuencode", c) || StringHelper.EqualsIgnoringCase("x-uue", c))
+			if (StringHelper.EqualsIgnoreCase("x-uuencode", c) || StringHelper.EqualsIgnoreCase("x-uue", c))
 			{
 				EncodingIndex = EncodingUuencode;
 				return;
 			}
 			for (int i = 0; i < transferEncodingNames.Length; i++)
 			{
-				if (StringHelper.EqualsIgnoringCase(transferEncodingNames[i], c))
+				if (StringHelper.EqualsIgnoreCase(transferEncodingNames[i], c))
 				{
 					EncodingIndex = i;
 					return;
@@ -420,9 +420,9 @@ namespace Ixvazo
 				try
 				{
 					string ext =
-						StringHelper.SubstringStartingAt(value, pos + 1).ToLower(System.Globalization.CultureInfo.InvariantCulture);
+						StringHelper.Substring(value, pos + 1).ToLower(System.Globalization.CultureInfo.InvariantCulture);
 					string[] ct;
-					if ((ct = (string[])DictionaryHelper.GetValue(extensionTypes, ext)) != null)
+					if ((ct = (string[])DictionaryHelper.Get(extensionTypes, ext)) != null)
 					{
 						this.ParseContentType(ct[0]);
 						ParseTransferEncoding(ct[1]);
@@ -564,7 +564,7 @@ namespace Ixvazo
 			// and file name, and the part is sent as a base64 attachment.
 			if (d || (TransferEncodingName.Length == 0 && MediaType.Length == 0))
 			{
-				string fn = new FilePath(c).FileName();
+				string fn = new FilePath(c).GetName();
 				SetEncodingIndex(EncodingBase64);
 				SetFieldName(fn);
 				this.ParseDisposition("attachment");
@@ -580,7 +580,7 @@ namespace Ixvazo
 
 		public void SetDataRange(byte[] c, int d, int f)
 		{
-			SetData(StringHelper.CopyBytes(c, d, f));
+			SetData(StringHelper.CopyRange(c, d, f));
 		}
 
 		public void SetData(byte[] c)
@@ -641,7 +641,7 @@ namespace Ixvazo
 			{
 				document.WritePart(this, replaceCurrent);
 				IsEncoded = true;
-				if (StringHelper.IsEmptyOrNull(Charset))
+				if (StringHelper.IsEmpty(Charset))
 					Charset = document.GetEncodingName();
 				document = null; // Processed
 				EncodedStart = 0L;
@@ -701,7 +701,7 @@ namespace Ixvazo
 			catch (System.IO.IOException e)
 			{
 				// A write failure is rethrown with error code 304.
-				throw new PgpException(304, "Cannot write to file: " + PgpException.GetExceptionMessage(e));
+				throw new PgpException(304, "Cannot write to file: " + PgpException.GetMessage(e));
 			}
 		}
 
@@ -736,7 +736,7 @@ namespace Ixvazo
 					s.AppendText("; ");
 				s.AppendText(ContentTypeParams);
 			}
-			return s.GetString();
+			return s.ToText();
 		}
 
 		/// <summary>For 
@@ -761,7 +761,7 @@ namespace Ixvazo
 					buf.AppendText("; ");
 				buf.AppendText(DispositionParams);
 			}
-			return buf.GetString();
+			return buf.ToText();
 		}
 
 		/// <summary>For 
@@ -833,7 +833,7 @@ namespace Ixvazo
 		{
 			// The charset is detected from the body only when none is set and detection is turned
 			// on; an empty body returns the empty charset.
-			if (StringHelper.IsEmptyOrNull(Charset) && GetContentType())
+			if (StringHelper.IsEmpty(Charset) && GetContentType())
 			{
 				byte[] body = GetData();
 				if (body != null && body.Length != 0)
@@ -853,13 +853,13 @@ namespace Ixvazo
 		/// in the second element for the extension of the given file name.</summary>
 		public static string[] LookupExtensionType(string c)
 		{
-			if (StringHelper.IsEmptyOrNull(c))
+			if (StringHelper.IsEmpty(c))
 				return null;
 			// With no '.', pos is -1 and the whole name is used as the key. The key is not
 			// lower-cased here, unlike ApplyFileName.
 			int pos = c.LastIndexOf(".", System.StringComparison.Ordinal);
-			string ext = StringHelper.SubstringStartingAt(c, pos + 1);
-			return (string[])DictionaryHelper.GetValue(extensionTypes, ext);
+			string ext = StringHelper.Substring(c, pos + 1);
+			return (string[])DictionaryHelper.Get(extensionTypes, ext);
 		}
 	}
 }

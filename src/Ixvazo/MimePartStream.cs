@@ -78,7 +78,7 @@ namespace Ixvazo
             bool renamed = false;
 
             String fileName = GetFileNameParameter(SmimeMessage.FormatHeaderCollection(headers, "Content-Disposition"));
-            anon_or_orig = StringHelper.IsEmptyOrNull(fileName);
+            anon_or_orig = StringHelper.IsEmpty(fileName);
 
             // Step 2: If the filenameMode says MIME body (2), then process the MIME headers at the
             // root to pull out the filename. If the filenameMode is say EDIINT (1), this entire call
@@ -92,12 +92,12 @@ namespace Ixvazo
                         fileName = GetFileNameParameter(SmimeMessage.FormatHeaderCollection(headers,
                             "Content-Type"));
 
-                        if (StringHelper.IsEmptyOrNull(fileName))
+                        if (StringHelper.IsEmpty(fileName))
                         {
                             fileName = GetHeaderParameter(SmimeMessage.FormatHeaderCollection(headers, "Content-Type"), "name");
                         }
 
-                        anon_or_orig = StringHelper.IsEmptyOrNull(fileName);
+                        anon_or_orig = StringHelper.IsEmpty(fileName);
                     }
                     catch (Exception)
                     {
@@ -110,7 +110,7 @@ namespace Ixvazo
             // process the MIME headers to pull out the filename.
             if (anon_or_orig)
             {
-                if (!StringHelper.IsEmptyOrNull(inmesageID))
+                if (!StringHelper.IsEmpty(inmesageID))
                 {
                     if (filenameMode == 1 || filenameMode == -1)
                     {
@@ -122,13 +122,13 @@ namespace Ixvazo
                             fileName = GetFileNameParameter(SmimeMessage.FormatHeaderCollection(max_parent_headers,
                                 "Content-Disposition"));
 
-                            if (StringHelper.IsEmptyOrNull(fileName))
+                            if (StringHelper.IsEmpty(fileName))
                             {
                                 fileName =
                                     GetHeaderParameter(SmimeMessage.FormatHeaderCollection(max_parent_headers, "Content-Type"), "name");
                             }
 
-                            anon_or_orig = StringHelper.IsEmptyOrNull(fileName);
+                            anon_or_orig = StringHelper.IsEmpty(fileName);
                         }
                         catch (Exception)
                         {
@@ -148,7 +148,7 @@ namespace Ixvazo
             if (tdir.Length != 0)
             {
                 FilePath tdirDir = new FilePath(tdir);
-                tdirDir.EnsureDirectories();
+                tdirDir.CreateDirectories();
             }
 
             // If we didn't get a file name, lets make one up!
@@ -185,8 +185,8 @@ namespace Ixvazo
                 if ((index = fileName.IndexOf(".", StringComparison.Ordinal)) !=
                     -1)
                 {
-                    fnameBase = Path.Combine(tdir, StringHelper.SubstringBetween(fileName, 0, index));
-                    ext = StringHelper.SubstringStartingAt(fileName, index);
+                    fnameBase = Path.Combine(tdir, StringHelper.Substring(fileName, 0, index));
+                    ext = StringHelper.Substring(fileName, index);
                 }
                 else
                 {
@@ -231,7 +231,7 @@ namespace Ixvazo
                 }
                 catch (Exception e)
                 {
-                    throw new PgpException(304, PgpException.GetExceptionMessage(e));
+                    throw new PgpException(304, PgpException.GetMessage(e));
                 }
             }
             else
@@ -254,11 +254,11 @@ namespace Ixvazo
                 try { output.Close(); } catch (IOException) {}
                 try
                 {
-                    if (!StringHelper.IsEmptyOrNull(uniquePath))
+                    if (!StringHelper.IsEmpty(uniquePath))
                     {
                         FilePath toDel = new FilePath(uniquePath);
-                        if (toDel.PathExists())
-                            toDel.DeletePath();
+                        if (toDel.Exists())
+                            toDel.Delete();
                     }
                 }
                 catch (Exception)
@@ -375,7 +375,7 @@ namespace Ixvazo
             int semi = str.IndexOf(";", StringComparison.Ordinal);
             if (semi > 0)
             {
-                str = StringHelper.SubstringStartingAt(str, semi + 1);
+                str = StringHelper.Substring(str, semi + 1);
             }
             return MimeParameter.GetParameterValue(MimeParameter.ParseParameters(str), attribute);
         }
@@ -384,13 +384,13 @@ namespace Ixvazo
         {
             String tname = nameBase + ext;
             FilePath df = new FilePath(tname);
-            if (!df.PathExists() && df.CreateFileIfAbsent())
+            if (!df.Exists() && df.CreateNewFile())
                 return tname;
             for (int i = 1; i <= int.MaxValue; ++i)
             {
                 tname = nameBase + "-duplicate-" + i + ext;
                 df = new FilePath(tname);
-                if (!df.PathExists() && df.CreateFileIfAbsent())
+                if (!df.Exists() && df.CreateNewFile())
                     break;
             }
             return tname;
@@ -399,22 +399,22 @@ namespace Ixvazo
         private String SanitizeFileName(String os)
         {
             TextBuffer gfb = new TextBuffer();
-            gfb.SetContent(os);
+            gfb.SetText(os);
             int lastBackSlash = gfb.LastIndexOf('\\');
             int lastSlash = gfb.LastIndexOf('/');
             int lastPath = lastBackSlash > lastSlash ? lastBackSlash : lastSlash;
             if (lastPath >= 0)
             {
-                gfb.RemoveFirst(lastPath + 1);
+                gfb.RemoveStart(lastPath + 1);
             }
-            gfb.ReplaceAll("?", "");
-            gfb.ReplaceAll("<", "");
-            gfb.ReplaceAll(">", "");
-            gfb.ReplaceAll(":", "");
-            gfb.ReplaceAll("*", "");
-            gfb.ReplaceAll("|", "");
-            gfb.ReplaceAll("\"", "");
-            return gfb.ToText();
+            gfb.Replace("?", "");
+            gfb.Replace("<", "");
+            gfb.Replace(">", "");
+            gfb.Replace(":", "");
+            gfb.Replace("*", "");
+            gfb.Replace("|", "");
+            gfb.Replace("\"", "");
+            return gfb.GetText();
         }
 
 

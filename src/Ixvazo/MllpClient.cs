@@ -80,7 +80,7 @@ namespace Ixvazo
         }
         public void SetOutputData(byte[] data)
         {
-            outputData.SetContent(data);
+            outputData.SetData(data);
         }
         public string GetDataStream()
         {
@@ -204,7 +204,7 @@ namespace Ixvazo
             nakCharText = "0x15";
             outputStream = null;
             outputFile = "";
-            outputData.ClearContent();
+            outputData.Clear();
             receiveState = 0;
             receivedCount = -1;
             receiveTimeout = 0;
@@ -241,7 +241,7 @@ namespace Ixvazo
                 ((ExpectSession)this).StartTimeoutClock();
                 // Drops any partial acknowledgement bytes carried over from earlier reads so that
                 // they are not joined to the reply to this message.
-                pendingFrame.ClearContent();
+                pendingFrame.Clear();
                 LogInfo("Beginning outgoing data transfer.");
                 // The start block goes out alone, before the payload. The payload source is the
                 // input stream first, then the input file, then InputData.
@@ -334,16 +334,16 @@ namespace Ixvazo
                     // Bytes before the start block are reported and discarded. If no start block
                     // is present, the rest of the read is dropped.
                     if (start != offset) {
-                        byte[] skipped = start < 0 ? StringHelper.CopyBytes(data, offset, data.Length - offset) : StringHelper.CopyBytes(data, offset, start - offset);
-                        WriteTokenCode(671, "Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.ToLowerHex(skipped) + ").");
-                        LogInfo("Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.ToLowerHex(skipped) + ").");
+                        byte[] skipped = start < 0 ? StringHelper.CopyRange(data, offset, data.Length - offset) : StringHelper.CopyRange(data, offset, start - offset);
+                        WriteTokenCode(671, "Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.ToHex(skipped) + ").");
+                        LogInfo("Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.ToHex(skipped) + ").");
                         if (start < 0) {
                             return;
                         }
                     }
                     LogVerbose("Received a start block character.");
                     receivedCount = 0;
-                    outputData.ClearContent();
+                    outputData.Clear();
                     // The offset stays on the start block because state 1 needs it as the first
                     // byte of a possible four-byte ACK or NAK frame.
                     offset = start;
@@ -353,27 +353,27 @@ namespace Ixvazo
                     // At least four bytes are needed to compare against an acknowledgement frame.
                     // Shorter tails are buffered in pendingFrame until a later read completes
                     // them; for example, reads of 2 and then 3 bytes give 5 bytes to test.
-                    if (pendingFrame.ByteCount() + data.Length - offset < 4) {
-                        pendingFrame.AddBytes(StringHelper.CopyBytes(data, offset, data.Length - offset));
+                    if (pendingFrame.GetLength() + data.Length - offset < 4) {
+                        pendingFrame.AddBytes(StringHelper.CopyRange(data, offset, data.Length - offset));
                         offset = data.Length;
                     } else {
-                        if (pendingFrame.ByteCount() > 0) {
-                            pendingFrame.AddBytes(StringHelper.CopyBytes(data, offset, data.Length - offset));
+                        if (pendingFrame.GetLength() > 0) {
+                            pendingFrame.AddBytes(StringHelper.CopyRange(data, offset, data.Length - offset));
                             // The buffered bytes and the new read are merged into one array, and
                             // parsing continues in that array from offset 0.
                             data = pendingFrame.GetBytes();
-                            pendingFrame.ClearContent();
+                            pendingFrame.Clear();
                             offset = 0;
                         }
-                        byte[] frame = StringHelper.CopyBytes(data, offset, 4);
+                        byte[] frame = StringHelper.CopyRange(data, offset, 4);
                         // An ACK or NAK frame is consumed whole and parsing returns to state 0.
                         // These frames, and not data messages, end the wait in the send method.
-                        if (StringHelper.ArraysEqual(frame, GetAckFrame())) {
+                        if (StringHelper.BytesEqual(frame, GetAckFrame())) {
                             ackReceived = true;
                             receiveState = 0;
                             OnCommitResult(true);
                             offset += 4;
-                        } else if (StringHelper.ArraysEqual(frame, GetNakFrame())) {
+                        } else if (StringHelper.BytesEqual(frame, GetNakFrame())) {
                             nakReceived = true;
                             receiveState = 0;
                             OnCommitResult(false);
@@ -395,7 +395,7 @@ namespace Ixvazo
                     {
                         int end = IndexOfByte(data, endBlockChar, offset);
                         int length = end < 0 ? data.Length - offset : end - offset;
-                        byte[] chunk = StringHelper.CopyBytes(data, offset, length);
+                        byte[] chunk = StringHelper.CopyRange(data, offset, length);
                         // The running total includes every chunk so far. For example, chunks of
                         // 100 and then 40 bytes report counts of 100 and then 140.
                         receivedCount += length;

@@ -166,10 +166,10 @@ namespace Ixvazo
         {
             base.WaitForTimeout(timeout);
             if (Address() > 0) {
-                System.Collections.IEnumerator keys = DictionaryHelper.EnumerateKeys((System.Collections.IDictionary)this.OpenRecordFile());
+                System.Collections.IEnumerator keys = DictionaryHelper.GetKeys((System.Collections.IDictionary)this.OpenRecordFile());
                 while (keys.MoveNext()) {
                     string connectionId = (string)keys.Current;
-                    MllpServerConnection connection = (MllpServerConnection)DictionaryHelper.GetValue((System.Collections.IDictionary)this.OpenRecordFile(), (object)connectionId);
+                    MllpServerConnection connection = (MllpServerConnection)DictionaryHelper.Get((System.Collections.IDictionary)this.OpenRecordFile(), (object)connectionId);
                     // A non-positive deadline means that connection has no incoming message in
                     // progress.
                     if (connection.GetLocalPath() > 0L && SystemUtils.GetUnixTimeMillis() > connection.GetLocalPath()) {

@@ -46,7 +46,7 @@ namespace Ixvazo
                 System.Threading.Monitor.Enter(syncRoot, ref lockTaken);
                 // Partial acknowledgement bytes from earlier reads are discarded so that they
                 // cannot be merged with this reply.
-                pendingFrame.ClearContent();
+                pendingFrame.Clear();
                 server.LogInfo(base.GetLocalPath(), "Beginning outgoing data transfer.");
                 SendBytesChecked(new byte[] { server.GetCharsetModeValue() });
                 if (GetInputStream() != null) {
@@ -121,16 +121,16 @@ namespace Ixvazo
                 case 0:
                     int start = IndexOfByte(data, server.GetCharsetModeValue(), offset);
                     if (start != offset) {
-                        byte[] skipped = start < 0 ? StringHelper.CopyBytes(data, offset, data.Length - offset) : StringHelper.CopyBytes(data, offset, start - offset);
-                        server.NotifyError(base.GetLocalPath(), 671, "Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.ToLowerHex(skipped) + ").");
-                        server.LogInfo(base.GetLocalPath(), "Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.ToLowerHex(skipped) + ").");
+                        byte[] skipped = start < 0 ? StringHelper.CopyRange(data, offset, data.Length - offset) : StringHelper.CopyRange(data, offset, start - offset);
+                        server.NotifyError(base.GetLocalPath(), 671, "Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.ToHex(skipped) + ").");
+                        server.LogInfo(base.GetLocalPath(), "Data received prior to receiving a start block character; ignoring... (HexEncoded Data: " + StringHelper.ToHex(skipped) + ").");
                         if (start < 0) {
                             return;
                         }
                     }
                     server.LogVerbose(base.GetLocalPath(), "Received a start block character.");
                     receivedCount = 0L;
-                    outputData.ClearContent();
+                    outputData.Clear();
                     // The offset stays on the start block so that state 1 can compare the full
                     // four-byte frame.
                     offset = start;
@@ -139,23 +139,23 @@ namespace Ixvazo
                 case 1:
                     // Fewer than four bytes cannot be classified yet, so they are held in
                     // pendingFrame until a later read arrives.
-                    if (pendingFrame.ByteCount() + data.Length - offset < 4) {
-                        pendingFrame.AddBytes(StringHelper.CopyBytes(data, offset, data.Length - offset));
+                    if (pendingFrame.GetLength() + data.Length - offset < 4) {
+                        pendingFrame.AddBytes(StringHelper.CopyRange(data, offset, data.Length - offset));
                         offset = data.Length;
                     } else {
-                        if (pendingFrame.ByteCount() > 0) {
-                            pendingFrame.AddBytes(StringHelper.CopyBytes(data, offset, data.Length - offset));
+                        if (pendingFrame.GetLength() > 0) {
+                            pendingFrame.AddBytes(StringHelper.CopyRange(data, offset, data.Length - offset));
                             data = pendingFrame.GetBytes();
-                            pendingFrame.ClearContent();
+                            pendingFrame.Clear();
                             offset = 0;
                         }
-                        byte[] frame = StringHelper.CopyBytes(data, offset, 4);
-                        if (StringHelper.ArraysEqual(frame, GetAckFrame())) {
+                        byte[] frame = StringHelper.CopyRange(data, offset, 4);
+                        if (StringHelper.BytesEqual(frame, GetAckFrame())) {
                             ackReceived = true;
                             receiveState = 0;
                             server.NotifyCommitResult(base.GetLocalPath(), true);
                             offset += 4;
-                        } else if (StringHelper.ArraysEqual(frame, GetNakFrame())) {
+                        } else if (StringHelper.BytesEqual(frame, GetNakFrame())) {
                             nakReceived = true;
                             receiveState = 0;
                             server.NotifyCommitResult(base.GetLocalPath(), false);
@@ -176,7 +176,7 @@ namespace Ixvazo
                     {
                         int end = IndexOfByte(data, server.GetSharePort(), offset);
                         int length = end < 0 ? data.Length - offset : end - offset;
-                        byte[] chunk = StringHelper.CopyBytes(data, offset, length);
+                        byte[] chunk = StringHelper.CopyRange(data, offset, length);
                         receivedCount += length;
                         server.LogVerbose(base.GetLocalPath(), "Received " + length.ToString() + " bytes of data.");
                         server.NotifyDataChunk(base.GetLocalPath(), receivedCount, chunk);
@@ -317,7 +317,7 @@ namespace Ixvazo
         }
         public void SetOutputData(byte[] data)
         {
-            outputData.SetContent(data);
+            outputData.SetData(data);
         }
         public string GetDelay()
         {
@@ -345,7 +345,7 @@ namespace Ixvazo
         /// </summary>
         public void SetInputDataRange(byte[] data, int offset, int length)
         {
-            inputData = StringHelper.CopyBytes(data, offset, length);
+            inputData = StringHelper.CopyRange(data, offset, length);
         }
         public void SetInputData(byte[] data)
         {

@@ -674,7 +674,7 @@ namespace Ixvazo {
             } else if(property.IsNamed("SendCustomPacket")) {
                 if(!property.IsValueless()) {
                     // The value is decoded to bytes and sent as a complete packet with no checks.
-                    MqttPacket ad = new MqttPacket(StringHelper.DecodeHex(property.GetValue()));
+                    MqttPacket ad = new MqttPacket(StringHelper.HexToBytes(property.GetRawValue()));
                     SendPacket(ad);
                 } // if
             } else if(property.IsNamed("OutgoingPacketId") && property.IsValueless()) {
@@ -913,14 +913,14 @@ namespace Ixvazo {
             clientState = StateDisconnected;
             // Drops any partial packet so bytes from an old connection are not parsed on the next
             // one.
-            receiveBuffer.ClearContent();
+            receiveBuffer.Clear();
 
             lastReceiveTime = 0;
             lastSendTime = 0;
             pingSentTime = 0;
             rtorlelixAllowed = false;
 
-            sendBuffer.ClearContent();
+            sendBuffer.Clear();
             commandState = CommandIdle;
         }
 
@@ -980,13 +980,13 @@ namespace Ixvazo {
         }
 
         public void Publish(string topic, int qos, string message) {
-            PublishRaw(topic, qos, StringHelper.EncodeUtf8(message));
+            PublishRaw(topic, qos, StringHelper.ToByteArray(message));
         }
 
         public void PublishRaw(string topic, int qos, byte[] payload) {
             // An empty topic is allowed only when a topic alias property is set, since the alias
             // then stands in for the name.
-            if(!StringHelper.IsEmptyOrNull(topic) || outgoingPropNames.IndexOf("TopicAlias") < 0) {
+            if(!StringHelper.IsEmpty(topic) || outgoingPropNames.IndexOf("TopicAlias") < 0) {
                 ValidateTopicName(topic);
             } // if
 
@@ -1015,7 +1015,7 @@ namespace Ixvazo {
                 // Every outgoing QoS 1 or 2 message is saved whatever its state.
                 for(int ae = 0; ae < outgoingMessages.GetCount(); ae++) {
                     PublishPacket af = (PublishPacket)outgoingMessages.Get(ae);
-                    aa.Add("" + (MessageStates[af.GetStateCode()]) + '|' + StringHelper.ToLowerHex(af.Encode()) + "\r\n");
+                    aa.Add("" + (MessageStates[af.GetStateCode()]) + '|' + StringHelper.ToHex(af.Encode()) + "\r\n");
                 } // for
 
                 if(incomingMessages.GetCount() > 0) {
@@ -1031,7 +1031,7 @@ namespace Ixvazo {
                     // Incoming QoS 1 messages are acknowledged and removed at once, so only QoS 2
                     // messages awaiting PUBREL are saved.
                     if(((MqttPacket)ah).GetQualityOfService() != 1) {
-                        aa.Add("" + (MessageStates[ah.GetStateCode()]) + '|' + StringHelper.ToLowerHex(ah.Encode()) + "\r\n");
+                        aa.Add("" + (MessageStates[ah.GetStateCode()]) + '|' + StringHelper.ToHex(ah.Encode()) + "\r\n");
                     } // if
                 } // for
             } // lock
@@ -1045,10 +1045,10 @@ namespace Ixvazo {
                 try {
                     ai = new FileOutputStream(sessionStateFile);
 
-                    ai.kG(aa.ToByteArray());
+                    ai.kG(aa.GetBytes());
                     ai.hA();
                 } catch(System.IO.IOException aj) {
-                    throw new PgpException(305, "Failed to save session data to file '" + sessionStateFile + "': " + PgpException.GetExceptionMessage(aj));
+                    throw new PgpException(305, "Failed to save session data to file '" + sessionStateFile + "': " + PgpException.GetMessage(aj));
                 } finally {
                     if(ai != null) {
                         try {
@@ -1061,7 +1061,7 @@ namespace Ixvazo {
 
             LogNotice("Successfully saved session data.", CategorySession);
 
-            return aa.ToText();
+            return aa.GetText();
         }
 
         /// <summary>
@@ -1081,9 +1081,9 @@ namespace Ixvazo {
                     byte[] ad = new byte[ac.op()];
                     ac.Read(ad, 0, ad.Length);
 
-                    sessionData = StringHelper.GetAsciiString(ad);
+                    sessionData = StringHelper.ToText(ad);
                 } catch(System.IO.IOException ae) {
-                    throw new PgpException(305, "Failed to restore session data from file '" + sessionStateFile + "': " + PgpException.GetExceptionMessage(ae));
+                    throw new PgpException(305, "Failed to restore session data from file '" + sessionStateFile + "': " + PgpException.GetMessage(ae));
                 } finally {
                     if(ac != null) {
                         try {
@@ -1099,13 +1099,13 @@ namespace Ixvazo {
             PublishPacket ab = null;
 
             try {
-                String[] af = StringHelper.SplitBySeparator(sessionData, "\r\n");
+                String[] af = StringHelper.Split(sessionData, "\r\n");
 
                 for(int ag = 0; ag < af.Length; ag++) {
                     // Blank lines, including the separator SaveSession writes, are skipped.
                     if(af[ag].Trim().Length == 0) continue;
 
-                    String[] al = StringHelper.SplitBySeparator(af[ag], "|");
+                    String[] al = StringHelper.Split(af[ag], "|");
                     if(al.Length < 2) {
                         throw new PgpException(504, "The state data entry is malformed.");
                     } // if
@@ -1118,7 +1118,7 @@ namespace Ixvazo {
                         throw new PgpException(504, "The message state is invalid.");
                     } // if
 
-                    ab = (PublishPacket)(MqttPacket.ReadPacket(new ByteBuffer2(StringHelper.DecodeHex(am))));
+                    ab = (PublishPacket)(MqttPacket.ReadPacket(new ByteBuffer2(StringHelper.HexToBytes(am))));
                     if(ab == null) {
                         throw new PgpException(504, "The message data is malformed.");
                     } // if
@@ -1165,7 +1165,7 @@ namespace Ixvazo {
         public override void OnDataReceived(byte[] data, bool lineComplete) {
             // Incoming bytes are appended first because packets may arrive split or several at a
             // time.
-            receiveBuffer.AddBytes(data);
+            receiveBuffer.Append(data);
 
             MqttPacket ac = null;
 
@@ -1237,7 +1237,7 @@ namespace Ixvazo {
         public void DeliverMessage(int packetId, string topic, int qos, byte[] payload, bool isRetained, bool isDuplicate) {
             // Callbacks on a thread other than the active one are queued and the caller waits;
             // only the active thread calls the host directly.
-            if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
+            if (ActiveThread != null && DictionaryHelper.CurrentThread() != ActiveThread) {
                 pendingOperation.SetPublish(packetId, topic, qos, payload, isRetained, isDuplicate);
                 WaitForEvents();
             } else {
@@ -1248,7 +1248,7 @@ namespace Ixvazo {
         }
 
         public void NotifyTopicEvent(string topicFilter, int qos, int reasonCode) {
-            if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
+            if (ActiveThread != null && DictionaryHelper.CurrentThread() != ActiveThread) {
                 pendingOperation.SetFilter(topicFilter, qos, reasonCode);
                 WaitForEvents();
             } else {
@@ -1259,7 +1259,7 @@ namespace Ixvazo {
         }
 
         public void NotifyTopicStatus(string topicFilter, int reasonCode) {
-            if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
+            if (ActiveThread != null && DictionaryHelper.CurrentThread() != ActiveThread) {
                 pendingOperation.SetName(topicFilter, reasonCode);
                 WaitForEvents();
             } else {
@@ -1270,7 +1270,7 @@ namespace Ixvazo {
         }
 
         public void NotifyAcknowledged(int packetId, int direction, int index, int reasonCode) {
-            if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
+            if (ActiveThread != null && DictionaryHelper.CurrentThread() != ActiveThread) {
                 pendingOperation.SetQuad(packetId, direction, index, reasonCode);
                 WaitForEvents();
             } else {
@@ -1281,7 +1281,7 @@ namespace Ixvazo {
         }
 
         public void NotifyDelivery(int packetId, string topic, int qos, byte[] payload, bool isRetained, bool isDuplicate) {
-            if (ActiveThread != null && DictionaryHelper.RunningThread() != ActiveThread) {
+            if (ActiveThread != null && DictionaryHelper.CurrentThread() != ActiveThread) {
                 pendingOperation.SetRetainedPublish(packetId, topic, qos, payload, isRetained, isDuplicate);
                 WaitForEvents();
             } else {
@@ -1296,9 +1296,9 @@ namespace Ixvazo {
         /// recorded.
         /// </summary>
         protected internal override void WaitForEvents() {
-            DictionaryHelper.NotifyAll(SyncLock);
+            DictionaryHelper.Commit(SyncLock);
             while (LastError == null && !pendingOperation.IsIdle()) {
-                DictionaryHelper.TimedWait(SyncLock, 20);
+                DictionaryHelper.Wait(SyncLock, 20);
             } // while
         }
 
@@ -1322,7 +1322,7 @@ namespace Ixvazo {
             } finally {
                 // Queued callbacks run here, on the active thread, even when the transport step
                 // failed.
-                if (DictionaryHelper.RunningThread() == ActiveThread) {
+                if (DictionaryHelper.CurrentThread() == ActiveThread) {
                     pendingOperation.Execute();
                 }
             } // try
@@ -1556,7 +1556,7 @@ namespace Ixvazo {
                     // Error 135 with some bytes written means a partial send; the rest is kept in
                     // sendBuffer and sent later instead of failing.
                     if(ad.GetErrorCode() == 135 && (GetTransportPendingCount()) > 0) {
-                        sendBuffer.AppendBetween(packet.Encode(), GetTransportPendingCount(), packet.Encode().Length);
+                        sendBuffer.Append(packet.Encode(), GetTransportPendingCount(), packet.Encode().Length);
 
                         LogInfo("TCP would block. " + (GetTransportPendingCount()) + " out of " + (packet.Encode().Length) + " bytes sent successfully.");
                         commandState = CommandBlocked;
@@ -1904,7 +1904,7 @@ namespace Ixvazo {
 
                     // Wakes threads waiting on SyncLock so blocked requests see the updated queues
                     // and state.
-                    DictionaryHelper.NotifyAll(SyncLock);
+                    DictionaryHelper.Commit(SyncLock);
                 } catch(PgpException bn) {
                     SetTransportError(bn);
                 } // try
@@ -1922,10 +1922,10 @@ namespace Ixvazo {
                 throw new PgpException(135, "Operation would block.");
             } // if
 
-            byte[] aa = sendBuffer.CopyContents();
+            byte[] aa = sendBuffer.ToByteArray();
             // The buffer is emptied before sending; a partial send puts back only the unsent
             // bytes.
-            sendBuffer.ClearContent();
+            sendBuffer.Clear();
 
             try {
                 SendTransportBytes(aa);
@@ -1933,7 +1933,7 @@ namespace Ixvazo {
                 LogInfo("Successfully sent all " + (aa.Length) + " leftover bytes.");
             } catch(PgpException ac) {
                 if(ac.GetErrorCode() == 135) {
-                    sendBuffer.AppendBetween(aa, GetTransportPendingCount(), aa.Length);
+                    sendBuffer.Append(aa, GetTransportPendingCount(), aa.Length);
 
                     LogInfo("Successfully sent " + (GetTransportPendingCount()) + " leftover bytes; " + (sendBuffer.GetLength()) + " bytes still remain.");
 
@@ -2010,7 +2010,7 @@ namespace Ixvazo {
                 try {
                     clientState = StateDisconnected;
                     pingSentTime = 0;
-                    sendBuffer.ClearContent();
+                    sendBuffer.Clear();
 
                     LogNotice("Starting rtorlelixion...", CategoryRtorlelix);
 
@@ -2018,8 +2018,8 @@ namespace Ixvazo {
 
                     LogNotice("Successfully rtorlelixed.", CategoryRtorlelix);
                 } catch(Exception aa) {
-                    WriteTokenCode(0, "Error while rtorlelixing: " + (PgpException.GetExceptionMessage(aa)));
-                    LogNotice("Failed to rtorlelix: " + (PgpException.GetExceptionMessage(aa)), CategoryRtorlelix);
+                    WriteTokenCode(0, "Error while rtorlelixing: " + (PgpException.GetMessage(aa)));
+                    LogNotice("Failed to rtorlelix: " + (PgpException.GetMessage(aa)), CategoryRtorlelix);
 
                     long ab = SystemUtils.GetUnixTimeMillis() + RtorlelixDelay * 1000L;
                     while(SystemUtils.GetUnixTimeMillis() < ab) {
@@ -2167,14 +2167,14 @@ namespace Ixvazo {
                 // setter.
                 ad.SetQualityOfService(subscriptionIdentifier);
 
-                String[] ae = StringHelper.SplitOnAny(topicNlArray, ",", true, false);
-                String[] af = StringHelper.SplitOnAny(topicRapArray, ",", true, false);
-                String[] ag = StringHelper.SplitOnAny(topicRhArray, ",", true, false);
+                String[] ae = StringHelper.Split(topicNlArray, ",", true, false);
+                String[] af = StringHelper.Split(topicRapArray, ",", true, false);
+                String[] ag = StringHelper.Split(topicRhArray, ",", true, false);
 
                 if (ae.Length == 0 && af.Length == 0 && ag.Length == 0) {
                     return ad;
                 }
-                String[] ah = StringHelper.SplitBySeparator(topics, topicDelimiter);
+                String[] ah = StringHelper.Split(topics, topicDelimiter);
                 byte[] ai = new byte[ah.Length];
 
                 for (int aj = 0; aj < ah.Length; aj++) {
@@ -2192,7 +2192,7 @@ namespace Ixvazo {
                     }
                     if (ag.Length != 0) {
                         int am = aj < ag.Length ? aj : ag.Length - 1;
-                        int an = (int)StringHelper.ParseInt64(ag[am]);
+                        int an = (int)StringHelper.ParseLong(ag[am]);
                         // Bits 4 and 5 hold the retain handling value 0 to 2.
                         ai[aj] |= (byte)((an & 0x03) << 4);
                     }
@@ -2248,7 +2248,7 @@ namespace Ixvazo {
                 ac[ab++] = ad;
             } while(value > 0 && ab < 4);
 
-            return StringHelper.CopyBytes(ac, 0, ab);
+            return StringHelper.CopyRange(ac, 0, ab);
         }
 
         private static void WriteLengthPrefixed(ByteBuffer4 buffer, byte[] data) {
@@ -2271,143 +2271,143 @@ namespace Ixvazo {
                 String af = names.ItemAsText(ae);
                 String ag = values.ItemAsText(ae);
 
-                if (StringHelper.EqualsIgnoringCase(af, PropPayloadFormatIndicator)) {
+                if (StringHelper.EqualsIgnoreCase(af, PropPayloadFormatIndicator)) {
                     // -1 means unset, and such numeric properties are left out.
                     if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdPayloadFormatIndicator);
                         ad.AppendByte((byte)(values.ItemAsInt(ae) & 0xFF));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropMessageExpInterval)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropMessageExpInterval)) {
                     if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdMessageExpInterval);
                         ad.AppendInt32(values.ItemAsInt(ae));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropContentType)) {
-                    if (!StringHelper.IsEmptyOrNull(ag)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropContentType)) {
+                    if (!StringHelper.IsEmpty(ag)) {
                         ad.AppendByteInt(PropIdContentType);
-                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
+                        WriteLengthPrefixed(ad, StringHelper.ToByteArray(ag));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropResponseTopic)) {
-                    if (!StringHelper.IsEmptyOrNull(ag)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropResponseTopic)) {
+                    if (!StringHelper.IsEmpty(ag)) {
                         ad.AppendByteInt(PropIdResponseTopic);
-                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
+                        WriteLengthPrefixed(ad, StringHelper.ToByteArray(ag));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropCorrelationData)) {
-                    if (!StringHelper.IsEmptyOrNull(ag)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropCorrelationData)) {
+                    if (!StringHelper.IsEmpty(ag)) {
                         ad.AppendByteInt(PropIdCorrelationData);
                         // Correlation and authentication data are kept as encoded text and decoded
                         // to raw bytes here.
-                        WriteLengthPrefixed(ad, StringHelper.DecodeHex(ag));
+                        WriteLengthPrefixed(ad, StringHelper.HexToBytes(ag));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropSubscriptionIdentifier)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropSubscriptionIdentifier)) {
                     if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdSubscriptionIdentifier);
                         ad.AppendBytes(EncodeVariableInt(values.ItemAsInt(ae)));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropSessionExpInterval)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropSessionExpInterval)) {
                     if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdSessionExpInterval);
                         ad.AppendInt32(values.ItemAsInt(ae));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropAssignedClientIdentifier)) {
-                    if (!StringHelper.IsEmptyOrNull(ag)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropAssignedClientIdentifier)) {
+                    if (!StringHelper.IsEmpty(ag)) {
                         ad.AppendByteInt(PropIdAssignedClientIdentifier);
-                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
+                        WriteLengthPrefixed(ad, StringHelper.ToByteArray(ag));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropServerKeepAliveValue)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropServerKeepAliveValue)) {
                     if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdServerKeepAlive);
                         ad.AppendInt16((short)(values.ItemAsInt(ae) & 0xFFFF));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropAuthenticationMethod)) {
-                    if (!StringHelper.IsEmptyOrNull(ag)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropAuthenticationMethod)) {
+                    if (!StringHelper.IsEmpty(ag)) {
                         ad.AppendByteInt(PropIdAuthenticationMethod);
-                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
+                        WriteLengthPrefixed(ad, StringHelper.ToByteArray(ag));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropAuthenticationData)) {
-                    if (!StringHelper.IsEmptyOrNull(ag)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropAuthenticationData)) {
+                    if (!StringHelper.IsEmpty(ag)) {
                         ad.AppendByteInt(PropIdAuthenticationData);
-                        WriteLengthPrefixed(ad, StringHelper.DecodeHex(ag));
+                        WriteLengthPrefixed(ad, StringHelper.HexToBytes(ag));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropRequestProblemInformation)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropRequestProblemInformation)) {
                     ad.AppendByteInt(PropIdRequestProblemInformation);
                     // Flag properties are always written; only the text TRUE, compared by
                     // EqualsIgnoringCase, gives 1.
-                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
-                } else if (StringHelper.EqualsIgnoringCase(af, PropWillDelayInterval)) {
+                    ad.AppendByteInt(StringHelper.EqualsIgnoreCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
+                } else if (StringHelper.EqualsIgnoreCase(af, PropWillDelayInterval)) {
                     if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdWillDelayInterval);
                         ad.AppendInt32(values.ItemAsInt(ae));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropRequestResponseInformation)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropRequestResponseInformation)) {
                     ad.AppendByteInt(PropIdRequestResponseInformation);
-                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
-                } else if (StringHelper.EqualsIgnoringCase(af, PropResponseInfo)) {
-                    if (!StringHelper.IsEmptyOrNull(ag)) {
+                    ad.AppendByteInt(StringHelper.EqualsIgnoreCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
+                } else if (StringHelper.EqualsIgnoreCase(af, PropResponseInfo)) {
+                    if (!StringHelper.IsEmpty(ag)) {
                         ad.AppendByteInt(PropIdResponseInformation);
-                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
+                        WriteLengthPrefixed(ad, StringHelper.ToByteArray(ag));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropServerReferenceText)) {
-                    if (!StringHelper.IsEmptyOrNull(ag)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropServerReferenceText)) {
+                    if (!StringHelper.IsEmpty(ag)) {
                         ad.AppendByteInt(PropIdServerReference);
-                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
+                        WriteLengthPrefixed(ad, StringHelper.ToByteArray(ag));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropReasonStringText)) {
-                    if (!StringHelper.IsEmptyOrNull(ag)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropReasonStringText)) {
+                    if (!StringHelper.IsEmpty(ag)) {
                         ad.AppendByteInt(PropIdReasonString);
-                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ag));
+                        WriteLengthPrefixed(ad, StringHelper.ToByteArray(ag));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropReceiveMaximumValue)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropReceiveMaximumValue)) {
                     if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdReceiveMaximum);
                         ad.AppendInt16((short)(values.ItemAsInt(ae) & 0xFFFF));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropClientTopicAliasMaxName)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropClientTopicAliasMaxName)) {
                     if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdTopicAliasMaximum);
                         ad.AppendInt16((short)(values.ItemAsInt(ae) & 0xFFFF));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropTopicAliasName)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropTopicAliasName)) {
                     if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdTopicAlias);
                         ad.AppendInt16((short)(values.ItemAsInt(ae) & 0xFFFF));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropMaximumQoSName)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropMaximumQoSName)) {
                     if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdMaximumQoS);
                         ad.AppendByte((byte)(values.ItemAsInt(ae) & 0xFF));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropRetainAvailableName)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropRetainAvailableName)) {
                     ad.AppendByteInt(PropIdRetainAvailable);
-                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
-                } else if (StringHelper.EqualsIgnoringCase(af, PropUserPropertyName)) {
-                    if(!StringHelper.IsEmptyOrNull(ag)) {
+                    ad.AppendByteInt(StringHelper.EqualsIgnoreCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
+                } else if (StringHelper.EqualsIgnoreCase(af, PropUserPropertyName)) {
+                    if(!StringHelper.IsEmpty(ag)) {
                         ad.AppendByteInt(PropIdUserProperty);
 
                         // A user property value must be one name:value pair; a colon inside either
                         // part makes it invalid.
-                        String[] ah = StringHelper.SplitBySeparator(ag, ":");
+                        String[] ah = StringHelper.Split(ag, ":");
                         if(ah.Length != 2) {
                             throw new PgpException(202, "Invalid User Property value(" + ag + ").");
                         }
 
-                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ah[0]));
-                        WriteLengthPrefixed(ad, StringHelper.EncodeUtf8(ah[1]));
+                        WriteLengthPrefixed(ad, StringHelper.ToByteArray(ah[0]));
+                        WriteLengthPrefixed(ad, StringHelper.ToByteArray(ah[1]));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropMaximumPacketSizeName)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropMaximumPacketSizeName)) {
                     if (values.ItemAsInt(ae) != -1) {
                         ad.AppendByteInt(PropIdMaximumPacketSize);
                         ad.AppendInt32(values.ItemAsInt(ae));
                     }
-                } else if (StringHelper.EqualsIgnoringCase(af, PropWildcardSubAvailableName)) {
+                } else if (StringHelper.EqualsIgnoreCase(af, PropWildcardSubAvailableName)) {
                     ad.AppendByteInt(PropIdWildcardSubscriptionAvailable);
-                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
-                } else if (StringHelper.EqualsIgnoringCase(af, PropSubIdAvailableName)) {
+                    ad.AppendByteInt(StringHelper.EqualsIgnoreCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
+                } else if (StringHelper.EqualsIgnoreCase(af, PropSubIdAvailableName)) {
                     ad.AppendByteInt(PropIdSubscriptionIdentifierAvailable);
-                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
-                } else if (StringHelper.EqualsIgnoringCase(af, PropSharedSubAvailableName)) {
+                    ad.AppendByteInt(StringHelper.EqualsIgnoreCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
+                } else if (StringHelper.EqualsIgnoreCase(af, PropSharedSubAvailableName)) {
                     ad.AppendByteInt(PropIdSharedSubscriptionAvailable);
-                    ad.AppendByteInt(StringHelper.EqualsIgnoringCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
+                    ad.AppendByteInt(StringHelper.EqualsIgnoreCase(values.ItemAsText(ae), "TRUE") ? 1 : 0);
                 } else {
                     throw new PgpException(202, "Unsupported property name(" + af + ").");
                 }
@@ -2438,17 +2438,17 @@ namespace Ixvazo {
                         break;
                     case PropIdContentType:
                         names.PushString(PropContentType);
-                        values.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
+                        values.PushString(StringHelper.DecodeUtf8(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdResponseTopic:
                         names.PushString(PropResponseTopic);
-                        values.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
+                        values.PushString(StringHelper.DecodeUtf8(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdCorrelationData:
                         names.PushString(PropCorrelationData);
                         // Binary values are stored as encoded text so they can be shown and set
                         // back.
-                        values.PushString(StringHelper.ToLowerHex(ReadLengthPrefixed(ad)));
+                        values.PushString(StringHelper.ToHex(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdSubscriptionIdentifier: // variable byte integer, 0x0B
                         names.PushString(PropSubscriptionIdentifier);
@@ -2460,7 +2460,7 @@ namespace Ixvazo {
                         break;
                     case PropIdAssignedClientIdentifier: // string, 0x12
                         names.PushString(PropAssignedClientIdentifier);
-                        values.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
+                        values.PushString(StringHelper.DecodeUtf8(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdServerKeepAlive: // 2 byte int, 0x13
                         names.PushString(PropServerKeepAliveValue);
@@ -2468,11 +2468,11 @@ namespace Ixvazo {
                         break;
                     case PropIdAuthenticationMethod:
                         names.PushString(PropAuthenticationMethod);
-                        values.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
+                        values.PushString(StringHelper.DecodeUtf8(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdAuthenticationData:
                         names.PushString(PropAuthenticationData);
-                        values.PushString(StringHelper.ToLowerHex(ReadLengthPrefixed(ad)));
+                        values.PushString(StringHelper.ToHex(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdRequestProblemInformation: // 1 byte, 0x17
                         names.PushString(PropRequestProblemInformation);
@@ -2488,15 +2488,15 @@ namespace Ixvazo {
                         break;
                     case PropIdResponseInformation:
                         names.PushString(PropResponseInfo);
-                        values.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
+                        values.PushString(StringHelper.DecodeUtf8(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdServerReference:
                         names.PushString(PropServerReferenceText);
-                        values.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
+                        values.PushString(StringHelper.DecodeUtf8(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdReasonString:
                         names.PushString(PropReasonStringText);
-                        values.PushString(StringHelper.GetUtf8String(ReadLengthPrefixed(ad)));
+                        values.PushString(StringHelper.DecodeUtf8(ReadLengthPrefixed(ad)));
                         break;
                     case PropIdReceiveMaximum: // 2 byte int, 0x21
                         names.PushString(PropReceiveMaximumValue);
@@ -2520,8 +2520,8 @@ namespace Ixvazo {
                         break;
                     case PropIdUserProperty: // string pair, 0x26
                         names.PushString(PropUserPropertyName);
-                        String ac2 = StringHelper.GetUtf8String(ReadLengthPrefixed(ad));
-                        String ad2 = StringHelper.GetUtf8String(ReadLengthPrefixed(ad));
+                        String ac2 = StringHelper.DecodeUtf8(ReadLengthPrefixed(ad));
+                        String ad2 = StringHelper.DecodeUtf8(ReadLengthPrefixed(ad));
                         // Stored as name:value, the same form WriteProperties splits apart.
                         values.PushString(ac2 + ':' + ad2);
                         break;
@@ -2561,7 +2561,7 @@ namespace Ixvazo {
             names.Clear();
             values.Clear();
 
-            if (StringHelper.IsEmptyOrNull(json)) {
+            if (StringHelper.IsEmpty(json)) {
                 return;
             } // if
 
@@ -2588,7 +2588,7 @@ namespace Ixvazo {
 
         private void ValidateTopicName(string topic) {
             // The limit counts encoded bytes, not characters.
-            int ab = (StringHelper.EncodeUtf8(topic)).Length;
+            int ab = (StringHelper.ToByteArray(topic)).Length;
             if(ab < 1 || ab > 65535) {
                 throw new PgpException(502, "Topic name must be between '1' and '65535' characters long.");
             } // if
@@ -2860,7 +2860,7 @@ namespace Ixvazo {
 
         private int FindProperty(ValueStack names, string name) {
             for (int ac = 0; ac < names.Count(); ac++) {
-                if (StringHelper.EqualsIgnoringCase(names.ItemAsText(ac), name)) {
+                if (StringHelper.EqualsIgnoreCase(names.ItemAsText(ac), name)) {
                     return ac;
                 }
             } // for
@@ -2978,10 +2978,10 @@ namespace Ixvazo {
             byte[] ad = packet.Encode();
             // The packet type is the high 4 bits of the first byte.
             int ae = ad[0] >> 4 & 15; // Get the left half byte.
-            ac.SetFormatted("[MQTT] %s packet type (%d) %s.\r\n", new object[]{outgoing ? "Outgoing" : "Incoming", ae, MqttPacket.PacketTypeNameOf(ae)});
-            ac.AddHexDump(ad);
+            ac.Format("[MQTT] %s packet type (%d) %s.\r\n", new object[]{outgoing ? "Outgoing" : "Incoming", ae, MqttPacket.PacketTypeNameOf(ae)});
+            ac.AppendHexDump(ad);
 
-            ForwardTriple(3, ac.ToText(), CategoryPacket);
+            ForwardTriple(3, ac.GetText(), CategoryPacket);
         }
 
         private void LogInfo(string message) {

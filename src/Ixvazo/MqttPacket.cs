@@ -141,7 +141,7 @@ internal class MqttPacket : AtomBase
 
    public void WriteString(String text)
    {
-      byte[] bytes = StringHelper.EncodeUtf8(text);
+      byte[] bytes = StringHelper.ToByteArray(text);
       buffer.AppendUInt16(bytes.Length);
       buffer.AppendBytes(bytes);
    }
@@ -177,7 +177,7 @@ internal class MqttPacket : AtomBase
    public String ReadString()
    {
       int length = buffer.ReadInt16();
-      return StringHelper.GetUtf8String(buffer.ReadBytes(length));
+      return StringHelper.DecodeUtf8(buffer.ReadBytes(length));
    }
 
    public int ReadUInt16()
@@ -232,7 +232,7 @@ internal class MqttPacket : AtomBase
       if (source.GetLength() < 2)
          return null;
       // At most five bytes are enough for the type byte and the longest remaining length.
-      byte[] header = (source.GetLength() > 5)? source.CopyRange(0, 5) : source.CopyContents();
+      byte[] header = (source.GetLength() > 5)? source.Slice(0, 5) : source.ToByteArray();
       int[] byteCount = new int[1];
       int length = ParseRemainingLength(header, byteCount);
       if (length == -1)
@@ -244,11 +244,11 @@ internal class MqttPacket : AtomBase
       int type = header[0] >> 4;
       MqttPacket packet = null;
       if (type == 3)
-         packet = new PublishPacket(source.CopyRange(0, total));
+         packet = new PublishPacket(source.Slice(0, total));
       else
-         packet = new MqttPacket(source.CopyRange(0, total));
+         packet = new MqttPacket(source.Slice(0, total));
       // Only a complete packet is removed from the source.
-      source.RemoveBetween(0, total);
+      source.Remove(0, total);
       return packet;
    }
 

@@ -27,7 +27,7 @@ namespace Ixvazo
 			primaryValues.Clear();
 			secondaryKeys.Clear();
 			secondaryValues.Clear();
-			currentName.ClearContent();
+			currentName.Clear();
 			matched = false;
 			// An index of -1 means none is selected.
 			index = -1;
@@ -35,12 +35,12 @@ namespace Ixvazo
 
 		public string GetCurrentName()
 		{
-			return currentName.ToText();
+			return currentName.GetText();
 		}
 
 		public void SetCurrentName(string c)
 		{
-			currentName.SetContent(c);
+			currentName.SetText(c);
 		}
 
 		public bool GetMatched()
@@ -74,13 +74,13 @@ namespace Ixvazo
 		{
 			TextBuffer i = new TextBuffer();
 
-			i.SetContent(f);
+			i.SetText(f);
 
 			for (int n = 0; n < c.Count(); n++)
 			{
-				if (i.EqualTo(c.ItemAsText(n)))
+				if (i.Equal(c.ItemAsText(n)))
 				{
-					g.SetContent(d.ItemAsText(n));
+					g.SetText(d.ItemAsText(n));
 					return true;
 				}
 			}
@@ -90,12 +90,12 @@ namespace Ixvazo
 		public bool TryGetSecondary(string c, TextBuffer d)
 		{
 			TextBuffer f = new TextBuffer();
-			f.SetContent(c);
+			f.SetText(c);
 			for (int g = 0; g < secondaryKeys.Count(); g++)
 			{
-				if (f.EqualTo(secondaryKeys.ItemAsText(g)))
+				if (f.Equal(secondaryKeys.ItemAsText(g)))
 				{
-					d.SetContent(secondaryValues.ItemAsText(g));
+					d.SetText(secondaryValues.ItemAsText(g));
 					return true;
 				}
 			}
@@ -106,25 +106,25 @@ namespace Ixvazo
 		{
 			TextBuffer f = new TextBuffer();
 			TextBuffer g = new TextBuffer();
-			f.SetContent(c);
+			f.SetText(c);
 			// Drops a prefix up to the first colon on both sides before comparing, so "a:x"
 			// matches "b:x".
-			int i = f.IndexOfText(":");
+			int i = f.IndexOf(":");
 			if (i >= 0)
 			{
-				f.RemoveFirst(i + 1);
+				f.RemoveStart(i + 1);
 			}
 			for (int n = 0; n < secondaryKeys.Count(); n++)
 			{
-				g.SetContent(secondaryKeys.ItemAsText(n));
-				i = g.IndexOfText(":");
+				g.SetText(secondaryKeys.ItemAsText(n));
+				i = g.IndexOf(":");
 				if (i >= 0)
 				{
-					g.RemoveFirst(i + 1);
+					g.RemoveStart(i + 1);
 				}
-				if (f.EqualTo(g.ToText()))
+				if (f.Equal(g.GetText()))
 				{
-					d.SetContent(secondaryValues.ItemAsText(n));
+					d.SetText(secondaryValues.ItemAsText(n));
 					return true;
 				}
 			}
@@ -182,7 +182,7 @@ namespace Ixvazo
 		public override string ToString()
 		{
 			TextBuffer c = new TextBuffer();
-			c.SetContent(currentName.ToString());
+			c.SetText(currentName.ToString());
 			c.Add(": ");
 			c.Add(primaryKeys.ToString());
 			return c.ToString();

@@ -18,28 +18,28 @@ namespace Ixvazo
 
 		public NamePair(string first, string last)
 		{
-			firstName.SetContent(first);
-			lastName.SetContent(last);
+			firstName.SetText(first);
+			lastName.SetText(last);
 		}
 
 		public string FirstName()
 		{
-			return firstName.ToText();
+			return firstName.GetText();
 		}
 
 		public void SetFirstName(string value)
 		{
-			firstName.SetContent(value);
+			firstName.SetText(value);
 		}
 
 		public string LastName()
 		{
-			return lastName.ToText();
+			return lastName.GetText();
 		}
 
 		public void SetLastName(string value)
 		{
-			lastName.SetContent(value);
+			lastName.SetText(value);
 		}
 
 		/// <summary>

@@ -19,7 +19,7 @@ namespace Ixvazo
 
 		public void Reset()
 		{
-			pendingName.ClearContent();
+			pendingName.Clear();
 			matchCount = 0;
 			indexedCount = 0;
 			position = -1;
@@ -54,7 +54,7 @@ namespace Ixvazo
 
 		public void SetPendingName(string name)
 		{
-			pendingName.SetContent(name);
+			pendingName.SetText(name);
 		}
 
 		/// <summary>
@@ -65,7 +65,7 @@ namespace Ixvazo
 		{
 			lastNamespace = map;
 			matchCount++;
-			if ((pendingName.ByteCount() > 0) && NameMatches(map, pendingName.ToText()))
+			if ((pendingName.GetLength() > 0) && NameMatches(map, pendingName.GetText()))
 			{
 				indexedCount++;
 			}
@@ -119,15 +119,15 @@ namespace Ixvazo
         private bool NameMatches(NameMap map, string name)
 		{
 			TextBuffer expected = new TextBuffer();
-			expected.SetContent(name);
-			if (expected.EqualTo(map.GetCurrentName()))
+			expected.SetText(name);
+			if (expected.Equal(map.GetCurrentName()))
 				return true;
 			TextBuffer current = new TextBuffer();
 			current.Add(map.GetCurrentName());
 			TextBuffer suffix = new TextBuffer();
 			suffix.Add(":");
-			suffix.Add(expected.ToText());
-			if (suffix.ByteCount() < current.ByteCount() && current.HasSuffix(suffix.ToText()))
+			suffix.Add(expected.GetText());
+			if (suffix.GetLength() < current.GetLength() && current.EndsWith(suffix.GetText()))
 			{
 				return true;
 			}

@@ -64,10 +64,10 @@ namespace Ixvazo
 		public bool IsUsed(string value) /* NSValueExist */
 		{
 			TextBuffer text = new TextBuffer();
-			text.SetContent(value);
+			text.SetText(value);
 			for (int index = 0; index < usedNamespaces.Count(); index++)
 			{
-				if (text.EqualTo(usedNamespaces.ItemAsText(index)))
+				if (text.Equal(usedNamespaces.ItemAsText(index)))
 					return true;
 			}
 
@@ -98,10 +98,10 @@ namespace Ixvazo
 		public void RemoveUsed(string value) /* RemoveNSValueFromUsed */
 		{
 			TextBuffer text = new TextBuffer();
-			text.SetContent(value);
+			text.SetText(value);
 			for (int index = usedNamespaces.Count() - 1; index >= 0; index--)
 			{
-				if (text.EqualTo(usedNamespaces.ItemAsText(index)))
+				if (text.Equal(usedNamespaces.ItemAsText(index)))
 				{
 					usedNamespaces.Discard(index);
 
@@ -126,7 +126,7 @@ namespace Ixvazo
 		public override string ToString()
 		{
 			TextBuffer text = new TextBuffer();
-			text.SetContent("XmlElementId:");
+			text.SetText("XmlElementId:");
 			text.Add((elementId).ToString() ?? "");
 			text.Add(" UsedNS:");
 			text.Add(usedNamespaces.ToString());

@@ -19,19 +19,19 @@ namespace Ixvazo
 		public void Reset()
 		{
 			position = -1;
-			attributeName.ClearContent();
-			attributeValue.ClearContent();
-			expression.ClearContent();
+			attributeName.Clear();
+			attributeValue.Clear();
+			expression.Clear();
 		}
 
 		private void KeepRange(TextBuffer buffer, int start, int end)
 		{
-			buffer.KeepOnly(start, end);
+			buffer.KeepRange(start, end);
 		}
 
 		private void DropLeft(TextBuffer buffer, int count)
 		{
-			buffer.RemoveFirst(count);
+			buffer.RemoveStart(count);
 		}
 
 		/// <summary>
@@ -42,49 +42,49 @@ namespace Ixvazo
 		{
 			Reset();
 			TextBuffer buffer = new TextBuffer();
-			buffer.SetContent(text);
-			if (buffer.HasPrefix("@"))
+			buffer.SetText(text);
+			if (buffer.StartsWith("@"))
 			{
-				return this.ParseAttribute(buffer.ToText());
+				return this.ParseAttribute(buffer.GetText());
 			}
 			else
 			{
 				// Only the first '[' and the first ']' are looked at, so nested or repeated
 				// brackets are not split apart.
-				int open = buffer.IndexOfText("[");
-				int close = buffer.IndexOfText("]");
+				int open = buffer.IndexOf("[");
+				int close = buffer.IndexOf("]");
 				if (open >= 0 && close > open)
 				{
 					TextBuffer condition = new TextBuffer();
-					expression.SetContent(text);
+					expression.SetText(text);
 					KeepRange(expression, 0, open);
-					expression.TrimWhiteSpace();
-					condition.SetContent(text);
+					expression.Trim();
+					condition.SetText(text);
 					KeepRange(condition, open + 1, close);
-					condition.TrimWhiteSpace();
+					condition.Trim();
 					this.DropLeft(buffer, close + 1);
-					buffer.TrimWhiteSpace();
+					buffer.Trim();
 					// Text after "]", as in "a[1]b", is rejected, and the tag name is cleared.
-					if (buffer.ByteCount() > 0)
+					if (buffer.GetLength() > 0)
 					{
-						expression.ClearContent();
+						expression.Clear();
 
 						return 1;
 					}
 
-					if (condition.HasPrefix("@"))
+					if (condition.StartsWith("@"))
 					{
-						return this.ParseAttribute(condition.ToText());
+						return this.ParseAttribute(condition.GetText());
 					}
 					else
 					{
-						return ParseIndex(condition.ToText());
+						return ParseIndex(condition.GetText());
 					}
 				}
 				else if (open < 0 && close < 0)
 				{
-					expression.SetContent(text);
-					expression.TrimWhiteSpace();
+					expression.SetText(text);
+					expression.Trim();
 
 					return 0;
 				}
@@ -106,17 +106,17 @@ namespace Ixvazo
 
 		public bool HasNameAndValue()
 		{
-			return attributeName.ByteCount() > 0 && attributeValue.ByteCount() > 0;
+			return attributeName.GetLength() > 0 && attributeValue.GetLength() > 0;
 		}
 
 		public bool HasExpression()
 		{
-			return expression.ByteCount() > 0;
+			return expression.GetLength() > 0;
 		}
 
 		public string GetExpression()
 		{
-			return expression.ToText();
+			return expression.GetText();
 		}
 
 		public int GetIndex()
@@ -127,7 +127,7 @@ namespace Ixvazo
 		public bool MatchesValue(NameMap map)
 		{
 			TextBuffer value = new TextBuffer();
-			return map.TryGetSecondaryByLocalName(attributeName.ToText(), value) && value.EqualTo(attributeValue.ToText());
+			return map.TryGetSecondaryByLocalName(attributeName.GetText(), value) && value.Equal(attributeValue.GetText());
 		}
 
 		/// <summary>
@@ -136,14 +136,14 @@ namespace Ixvazo
 		/// </summary>
 		public bool MatchesNamespace(NameMap map)
 		{
-			if (expression.EqualTo(map.GetCurrentName()))
+			if (expression.Equal(map.GetCurrentName()))
 				return true;
 			TextBuffer name = new TextBuffer();
 			name.Add(map.GetCurrentName());
 			TextBuffer suffix = new TextBuffer();
 			suffix.Add(":");
-			suffix.Add(expression.ToText());
-			if (suffix.ByteCount() < name.ByteCount() && name.HasSuffix(suffix.ToText()))
+			suffix.Add(expression.GetText());
+			if (suffix.GetLength() < name.GetLength() && name.EndsWith(suffix.GetText()))
 			{
 				return true;
 			}
@@ -154,38 +154,38 @@ namespace Ixvazo
 		private int ParseAttribute(string text)
 		{
 			TextBuffer buffer = new TextBuffer();
-			buffer.SetContent(text);
-			if (buffer.HasPrefix("@"))
+			buffer.SetText(text);
+			if (buffer.StartsWith("@"))
 			{
-				int equals = buffer.IndexOfChar('=');
+				int equals = buffer.IndexOf('=');
 				// Requires at least one character between '@' and '='; "@=v" fails.
 				if (equals > 0)
 				{
-					attributeName.SetContent(buffer.ToText());
-					attributeValue.SetContent(buffer.ToText());
+					attributeName.SetText(buffer.GetText());
+					attributeValue.SetText(buffer.GetText());
 
 					// For "@id='7'", the name keeps characters 1 to 2 and the value starts after
 					// "=", so name is "id" and value is "7".
 					KeepRange(attributeName, 1, equals);
 					this.DropLeft(attributeValue, equals + 1);
-					attributeName.TrimWhiteSpace();
-					attributeValue.TrimWhiteSpace();
+					attributeName.Trim();
+					attributeValue.Trim();
 					// Quotes are stripped only when the same quote character appears at both ends.
-					if (attributeValue.HasPrefix("\"") && attributeValue.HasSuffix("\""))
+					if (attributeValue.StartsWith("\"") && attributeValue.EndsWith("\""))
 					{
-						attributeValue.RemoveTrailing('"');
+						attributeValue.TrimEnd('"');
 					}
-					else if (attributeValue.HasPrefix("'") && attributeValue.HasSuffix("'"))
+					else if (attributeValue.StartsWith("'") && attributeValue.EndsWith("'"))
 					{
-						attributeValue.RemoveTrailing('\'');
+						attributeValue.TrimEnd('\'');
 					}
 
 					return 0;
 				}
 			}
 
-			attributeName.ClearContent();
-			attributeValue.ClearContent();
+			attributeName.Clear();
+			attributeValue.Clear();
 
 			return 1;
 		}
@@ -193,9 +193,9 @@ namespace Ixvazo
 		private int ParseIndex(string text)
 		{
 			TextBuffer buffer = new TextBuffer();
-			buffer.SetContent(text);
+			buffer.SetText(text);
 			// Zero or a negative number is rejected, because positions count from 1.
-			position = buffer.ParseInt32();
+			position = buffer.ToInt();
 			if (position > 0)
 			{
 				return 0;

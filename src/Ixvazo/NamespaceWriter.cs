@@ -23,23 +23,23 @@ namespace Ixvazo
 
         public string GetContext()
         {
-            leftBuffer.ClearContent();
+            leftBuffer.Clear();
             for (int i = 0; i < matchers.GetCount(); i++)
             {
                 PathMatcher cl = (PathMatcher)matchers.Get(i);
 
-                if (leftBuffer.ByteCount() > 0)
+                if (leftBuffer.GetLength() > 0)
                     leftBuffer.Add(",");
 
                 leftBuffer.Add(cl.GetPath());
             }
 
-            return leftBuffer.ToText();
+            return leftBuffer.GetText();
         }
 
         public string GetSyncLock()
         {
-            return matchedPath.ToText();
+            return matchedPath.GetText();
         }
 
         public int GetPosition2()
@@ -77,42 +77,42 @@ namespace Ixvazo
 
         public string SetOutputText(string pattern)
         {
-            leftBuffer.ClearContent();
+            leftBuffer.Clear();
 
             if (scopes.GetCount() > 0)
                 IsPlatformSecurityEnabled().TryGetSecondary(pattern, leftBuffer);
 
-            return leftBuffer.ToText();
+            return leftBuffer.GetText();
         }
 
         public string Parse(string attrName, bool skip_tos)
         {
-            leftBuffer.ClearContent();
+            leftBuffer.Clear();
 
             for (int i = skip_tos ? scopes.GetCount() - 1 : scopes.GetCount() - 2; i >= 0; i--)
             {
                 NameMap g = (NameMap)scopes.Get(i);
 
                 if (g.TryGetPrimary(attrName, leftBuffer))
-                    return leftBuffer.ToText();
+                    return leftBuffer.GetText();
             }
 
-            return leftBuffer.ToText();
+            return leftBuffer.GetText();
         }
 
         public string ResolveNamespaceAt(string attrName, int start_at_top)
         {
-            leftBuffer.ClearContent();
+            leftBuffer.Clear();
 
             for (int i = start_at_top; i >= 0; i--)
             {
                 NameMap g = (NameMap)scopes.Get(i);
 
                 if (g.TryGetPrimary(attrName, leftBuffer))
-                    return leftBuffer.ToText();
+                    return leftBuffer.GetText();
             }
 
-            return leftBuffer.ToText();
+            return leftBuffer.GetText();
         }
 
         public void CollectScopes(ValueStack out_vec)
@@ -130,7 +130,7 @@ namespace Ixvazo
             if (scopes.GetCount() == 0)
                 return null;
 
-            return (NameMap)scopes.LastElement();
+            return (NameMap)scopes.GetLast();
         }
 
         public NameMap GetScopeAt(int nStackLoc)
@@ -147,17 +147,17 @@ namespace Ixvazo
             TextBuffer pszElementPrefix = new TextBuffer();
             TextBuffer szNsUri = new TextBuffer();
             SplitPrefixedName(pszElementName, szNsUri, pszElementPrefix);
-            if (szNsUri.ByteCount() > 0)
+            if (szNsUri.GetLength() > 0)
             {     /* prefix was specified */
-                lookupName.SetContent("xmlns:");    /* default XML prefix */
-                lookupName.Add(szNsUri.ToText());
+                lookupName.SetText("xmlns:");    /* default XML prefix */
+                lookupName.Add(szNsUri.GetText());
             }
             else
             {
-                lookupName.SetContent("xmlns");    /* default XML prefix */
+                lookupName.SetText("xmlns");    /* default XML prefix */
             }
 
-            return pszElementPrefix.EqualTo(attr) && StartsWithValue(Parse(lookupName.ToText(), true), value);
+            return pszElementPrefix.Equal(attr) && StartsWithValue(Parse(lookupName.GetText(), true), value);
         }
 
         public override void CloseTagNode()
@@ -179,11 +179,11 @@ namespace Ixvazo
                 String szUri = psz.GetPrefix();
                 String szLocalName = psz.GetLocalName();
                 String szQBuff = psz.GetValue();
-                pszQName.SetContent(szUri);
-                if (pszQName.ByteCount() > 0)
+                pszQName.SetText(szUri);
+                if (pszQName.GetLength() > 0)
                     pszQName.Add(":");
                 pszQName.Add(szLocalName);
-                szQName.PushString(pszQName.ToText());
+                szQName.PushString(pszQName.GetText());
                 szQValue.PushString(szQBuff);
             }
         }
@@ -215,7 +215,7 @@ namespace Ixvazo
                 ((PathMatcher)matchers.Get(i)).Advance(parent, cl);
             }
 
-            if (matchedPath.ByteCount() > 0)
+            if (matchedPath.GetLength() > 0)
                 return false;
 
             for (int i = 0; i < matchers.GetCount(); i++)
@@ -223,7 +223,7 @@ namespace Ixvazo
                 PathMatcher cli = (PathMatcher)matchers.Get(i);
                 if (cli.Matches(cl))
                 {
-                    matchedPath.SetContent(cli.GetPath());
+                    matchedPath.SetText(cli.GetPath());
                     return true;
                 }
             }
@@ -241,9 +241,9 @@ namespace Ixvazo
                     case 2:
                         return false;
                     case 1:
-                        return matchedPath.ByteCount() > 0;
+                        return matchedPath.GetLength() > 0;
                     case 0:
-                        return matchedPath.ByteCount() == 0;
+                        return matchedPath.GetLength() == 0;
                     default:
                         break;
                 }
@@ -272,7 +272,7 @@ namespace Ixvazo
                     DispatchDefault(nCase, szOutLine, szName, szarg1, szarg2);
 
                 if (IsPlatformSecurityEnabled().GetMatched())
-                    matchedPath.ClearContent();
+                    matchedPath.Clear();
                 scopes.RemoveIndex(scopes.GetCount() - 1);
             }
             else

@@ -113,8 +113,8 @@ internal sealed class NamespacedPairs : AtomBase {
 	 * @param newSize The number of names and values.
 	 */
 	public void SetCount(int newSize) {
-		keys.Resize(newSize);
-		values.Resize(newSize);
+		keys.SetCount(newSize);
+		values.SetCount(newSize);
 	}
 
 	/*

@@ -43,14 +43,14 @@ namespace Ixvazo
 		public new string IsNeedingDecode()
 		{
 			base.EnsureParsed();
-			return notationName.ToText();
+			return notationName.GetText();
 		}
 
 		public void SetName(string text)
 		{
-			if (!notationName.EqualTo(text))
+			if (!notationName.Equal(text))
 			{
-				notationName.SetContent(text);
+				notationName.SetText(text);
 				MarkNeedsEncode();
 			}
 		}
@@ -58,14 +58,14 @@ namespace Ixvazo
 		public string GetValue()
 		{
 			base.EnsureParsed();
-			return notationValue.ToText();
+			return notationValue.GetText();
 		}
 
 		public void SetValue(string text)
 		{
-			if (!notationValue.EqualTo(text))
+			if (!notationValue.Equal(text))
 			{
-				notationValue.SetContent(text);
+				notationValue.SetText(text);
 				MarkNeedsEncode();
 			}
 		}
@@ -76,13 +76,13 @@ namespace Ixvazo
 			TextBuffer valueBytes = new TextBuffer();
 			// Both strings are encoded first so their byte lengths, not character counts, go into
 			// the header.
-			Packet.WriteString(nameBytes, notationName.ToText());
-			Packet.WriteString(valueBytes, notationValue.ToText());
+			Packet.WriteString(nameBytes, notationName.GetText());
+			Packet.WriteString(valueBytes, notationValue.GetText());
 			Packet.WriteOctets(output, flags, 4);
-			Packet.WriteOctets(output, nameBytes.ByteCount(), 2);
-			Packet.WriteOctets(output, valueBytes.ByteCount(), 2);
-			output.AddBytes(nameBytes.ToByteArray(), nameBytes.ByteCount());
-			output.AddBytes(valueBytes.ToByteArray(), valueBytes.ByteCount());
+			Packet.WriteOctets(output, nameBytes.GetLength(), 2);
+			Packet.WriteOctets(output, valueBytes.GetLength(), 2);
+			output.Append(nameBytes.GetBytes(), nameBytes.GetLength());
+			output.Append(valueBytes.GetBytes(), valueBytes.GetLength());
 		}
 
 		protected internal override void ReadBody()
@@ -90,9 +90,9 @@ namespace Ixvazo
 			flags = ReadOctets(4);
 			int nameLength = ReadOctets(2);
 			int valueLength = ReadOctets(2);
-			notationName.ClearContent();
+			notationName.Clear();
 			AppendOctets(notationName, nameLength);
-			notationValue.ClearContent();
+			notationValue.Clear();
 			AppendOctets(notationValue, valueLength);
 		}
 
@@ -100,12 +100,12 @@ namespace Ixvazo
 		{
 			base.ToString();
 			textBuffer.Add("\r\n\t\t\tFlags: ");
-			textBuffer.AddInt(EnsureParsed());
+			textBuffer.Append(EnsureParsed());
 			textBuffer.Add("\r\n\t\t\tName: ");
 			textBuffer.Add(IsNeedingDecode());
 			textBuffer.Add("\r\n\t\t\tValue: ");
 			textBuffer.Add(GetValue());
-			return textBuffer.ToText();
+			return textBuffer.GetText();
 		}
 	}
 }

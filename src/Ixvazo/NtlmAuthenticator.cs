@@ -36,20 +36,20 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 
 	public void SetUsername(string value)
 	{
-		this.user.SetContent(value);
+		this.user.SetText(value);
 	}
 
 	public string IsPlatformSecurityEnabled() {
-	return this.user.ToText();
+	return this.user.GetText();
 	}
 
 	public void SetEncoding(string value)
 	{
-		this.password.SetContent(value);
+		this.password.SetText(value);
 	}
 
 	public string IsLegacyPlatformSecurity() {
-	return this.password.ToText();
+	return this.password.GetText();
 	}
 
 	public void SetProtocol(int protocol)
@@ -75,15 +75,15 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 	public byte[] IsReady() {
 	if (this.encodeToken)
 	{
-		this.encodedBuffer.SetContent(StringHelper.ToBase64Bytes(this.responseToken.ToByteArray(), false));
-		return this.encodedBuffer.ToByteArray();
+		this.encodedBuffer.SetBytes(StringHelper.EncodeBase64(this.responseToken.GetBytes(), false));
+		return this.encodedBuffer.GetBytes();
 	}
-	return this.responseToken.ToByteArray();
+	return this.responseToken.GetBytes();
 	}
 
 	public void SetChallengeToken(byte[] token)
 	{
-		this.challengeToken.SetContent(token);
+		this.challengeToken.SetBytes(token);
 		if (this.decodeToken)
 		{
 			this.challengeToken.DecodeBase64();
@@ -93,19 +93,19 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 	public byte[] GetConfiguration() {
 	if (this.encodeToken)
 	{
-		this.encodedBuffer.SetContent(StringHelper.ToBase64Bytes(this.challengeToken.ToByteArray(), false));
-		return this.encodedBuffer.ToByteArray();
+		this.encodedBuffer.SetBytes(StringHelper.EncodeBase64(this.challengeToken.GetBytes(), false));
+		return this.encodedBuffer.GetBytes();
 	}
-	return this.challengeToken.ToByteArray();
+	return this.challengeToken.GetBytes();
 	}
 
 	public byte[] GetSyncLock() {
 	if (this.encodeToken)
 	{
-		this.encodedBuffer.SetContent(StringHelper.ToBase64Bytes(this.initialToken.ToByteArray(), false));
-		return this.encodedBuffer.ToByteArray();
+		this.encodedBuffer.SetBytes(StringHelper.EncodeBase64(this.initialToken.GetBytes(), false));
+		return this.encodedBuffer.GetBytes();
 	}
-	return this.initialToken.ToByteArray();
+	return this.initialToken.GetBytes();
 	}
 
 	public void SetNativeApi(bool enabled)
@@ -137,21 +137,21 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 
 	public void GetLastError()
 	{
-		this.initialToken.SetContent(this.session.GetLoginToken("NTLM", this.user.ToText(), "", this.password.ToText(), "", SecurityProvider.EmptyBytes, ((object) (null))));
+		this.initialToken.SetBytes(this.session.GetLoginToken("NTLM", this.user.GetText(), "", this.password.GetText(), "", SecurityProvider.EmptyBytes, ((object) (null))));
 		this.state = 1;
 	}
 
 	public void ThrowPendingErrors()
 	{
-		if (this.challengeToken.ByteCount() <= 0)
+		if (this.challengeToken.GetLength() <= 0)
 		{
 			throw new PgpException(NtlmAuthenticator.MissingChallengeError, "ChallengeToken must be specified.");
 		}
-		if (((this.user.ByteCount() <= 0) && (this.password.ByteCount() <= 0)) && !this.useNativeApi)
+		if (((this.user.GetLength() <= 0) && (this.password.GetLength() <= 0)) && !this.useNativeApi)
 		{
 			throw new PgpException(NtlmAuthenticator.MissingCredentialsError, "User and password must be specified.");
 		}
-		this.responseToken.SetContent(this.session.GetLoginToken("NTLM", this.user.ToText(), "", this.password.ToText(), "", this.challengeToken.ToByteArray(), ((object) (null))));
+		this.responseToken.SetBytes(this.session.GetLoginToken("NTLM", this.user.GetText(), "", this.password.GetText(), "", this.challengeToken.GetBytes(), ((object) (null))));
 		this.state = 0;
 	}
 
@@ -180,7 +180,7 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 			{
 				return this.session.GetWorkstation();
 			}
-			this.session.SetWorkstation(property.GetValue());
+			this.session.SetWorkstation(property.GetRawValue());
 		}
 		else if (property.IsNamed("EncodeToken"))
 		{
@@ -227,12 +227,12 @@ internal sealed class NtlmAuthenticator : SecurityProvider {
 
 	private void ClearState()
 	{
-		this.user.ClearContent();
-		this.password.ClearContent();
-		this.initialToken.ClearContent();
-		this.challengeToken.ClearContent();
-		this.responseToken.ClearContent();
-		this.encodedBuffer.ClearContent();
+		this.user.Clear();
+		this.password.Clear();
+		this.initialToken.Clear();
+		this.challengeToken.Clear();
+		this.responseToken.Clear();
+		this.encodedBuffer.Clear();
 		this.state = 0;
 	}
 }

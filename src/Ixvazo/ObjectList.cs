@@ -24,7 +24,7 @@ internal class ObjectList : ArrayList
 	else while (size > Count) Add(null);
   }
   internal void SetCount(int size) { Resize(size); }
-  internal void SetSize(int size) { Resize(size); }
+  internal void SetSize(int size) { SetCount(size); }
 
   internal virtual void uo(object item, int index) { Insert(index, item); }
   internal virtual void InsertAt(object item, int index) { Insert(index, item); }
@@ -48,7 +48,7 @@ internal class ObjectList : ArrayList
 	return this[Count - 1];
   }
   internal object GetLast() { return LastElement(); }
-  internal object U() { return LastElement(); }
+  internal object U() { return GetLast(); }
 
   internal bool IsEmpty() { return Count == 0; }
 

@@ -608,26 +608,26 @@ namespace Ixvazo
 		{
 			lock (syncLock)
 			{
-				FilePath tempFile = FilePath.NewTempFile("ipw", "tmp");
+				FilePath tempFile = FilePath.CreateTempFile("ipw", "tmp");
 				if (directory.Length > 0)
 				{
-					FilePath movedFile = new FilePath(System.IO.Path.Combine(directory, tempFile.FileName()));
+					FilePath movedFile = new FilePath(System.IO.Path.Combine(directory, tempFile.GetName()));
 					if (!DictionaryHelper.MoveFile(tempFile, movedFile))
 					{
-						tempFile.DeletePath();
-						throw new PgpException(304, "Failed to create the temporary file \"" + movedFile.FileName() + "\" in the directory \"" + directory + "\".");
+						tempFile.Delete();
+						throw new PgpException(304, "Failed to create the temporary file \"" + movedFile.GetName() + "\" in the directory \"" + directory + "\".");
 					}
 					tempFile = movedFile;
 				}
 				if (fileName.Length > 0)
 				{
-					fileName = new FilePath(fileName).FileName();
-					FilePath namedFile = new FilePath(System.IO.Path.Combine(tempFile.DirectoryName(), fileName));
-					if (directory.Length == 0 && namedFile.PathExists())
+					fileName = new FilePath(fileName).GetName();
+					FilePath namedFile = new FilePath(System.IO.Path.Combine(tempFile.GetParent(), fileName));
+					if (directory.Length == 0 && namedFile.Exists())
 					{
 						try
 						{
-							namedFile.DeletePath();
+							namedFile.Delete();
 						}
 						catch (Exception)
 						{
@@ -635,13 +635,13 @@ namespace Ixvazo
 					}
 					if (!DictionaryHelper.MoveFile(tempFile, namedFile))
 					{
-						tempFile.DeletePath();
-						throw new PgpException(304, "Failed to create the temporary file \"" + namedFile.FileName() + "\" in the directory \"" + directory + "\".");
+						tempFile.Delete();
+						throw new PgpException(304, "Failed to create the temporary file \"" + namedFile.GetName() + "\" in the directory \"" + directory + "\".");
 					}
 					tempFile = namedFile;
 				}
-				string path = tempFile.FullPathOrGiven();
-				tempFile.DeletePath();
+				string path = tempFile.GetPath();
+				tempFile.Delete();
 				return (fileName.Length <= 0) ? (path + SystemUtils.GetUnixTimeMillis()) : path;
 			}
 		}
@@ -670,7 +670,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				new FilePath(path).DeletePath();
+				new FilePath(path).Delete();
 			}
 			catch (Exception)
 			{

@@ -283,7 +283,7 @@ namespace Ixvazo
 		public void SetSynchronizeEvents(bool value)
 		{
 			signNerpCreator = value;
-			IEnumerator enumerator = DictionaryHelper.EnumerateKeys((IDictionary)Connections);
+			IEnumerator enumerator = DictionaryHelper.GetKeys((IDictionary)Connections);
 			while (enumerator.MoveNext())
 			{
 				object current = enumerator.Current;
@@ -338,7 +338,7 @@ namespace Ixvazo
 			{
 				if (encoded)
 				{
-					new FilePath(fileName).DeletePath();
+					new FilePath(fileName).Delete();
 				}
 			}
 		}
@@ -372,7 +372,7 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				string text = PgpException.GetExceptionMessage(ex);
+				string text = PgpException.GetMessage(ex);
 				if (failOnUntrustedCert)
 				{
 					throw new PgpException(690, text);
@@ -406,7 +406,7 @@ namespace Ixvazo
 		{
 			if (property.IsNamed("TempPath"))
 			{
-				if (StringHelper.IsEmptyOrNull(property.GetIndexText()))
+				if (StringHelper.IsEmpty(property.GetIndexText()))
 				{
 					if (property.IsValueless())
 					{
@@ -500,7 +500,7 @@ namespace Ixvazo
 				OftpSession session = (OftpSession)GetConnection(property.GetIndexText());
 				if (session != null)
 				{
-					session.SetTargetStore(property.GetValue());
+					session.SetTargetStore(property.GetRawValue());
 				}
 			}
 			else if (property.IsNamed("CertificateStoreType") && !property.IsValueless())
@@ -516,7 +516,7 @@ namespace Ixvazo
 				OftpSession session = (OftpSession)GetConnection(property.GetIndexText());
 				if (session != null)
 				{
-					session.SetTargetStorePassword(property.GetValue());
+					session.SetTargetStorePassword(property.GetRawValue());
 				}
 			}
 			else if (property.IsNamed("CertificateSubject") && !property.IsValueless())
@@ -524,7 +524,7 @@ namespace Ixvazo
 				OftpSession session = (OftpSession)GetConnection(property.GetIndexText());
 				if (session != null)
 				{
-					session.SetTargetSubject(property.GetValue());
+					session.SetTargetSubject(property.GetRawValue());
 				}
 			}
 			else if (property.IsNamed("RecipientCertificateType"))
@@ -577,7 +577,7 @@ namespace Ixvazo
 				{
 					return virtualFileDateFormat;
 				}
-				virtualFileDateFormat = property.GetValue();
+				virtualFileDateFormat = property.GetRawValue();
 			}
 			else if (property.IsNamed("ReceivedFileDescription") && property.IsValueless())
 			{
@@ -704,7 +704,7 @@ namespace Ixvazo
 					{
 						return session.GetFileDescription();
 					}
-					session.SetFileDescription(property.GetValue());
+					session.SetFileDescription(property.GetRawValue());
 				}
 			}
 			else if (property.IsNamed("ServerSFIDCode"))
@@ -716,7 +716,7 @@ namespace Ixvazo
 					{
 						return session.GetSenderCode();
 					}
-					session.SetSenderCode(property.GetValue());
+					session.SetSenderCode(property.GetRawValue());
 				}
 			}
 			else if (property.IsNamed("ServerSSIDCode"))
@@ -728,7 +728,7 @@ namespace Ixvazo
 					{
 						return session.GetSessionPassword();
 					}
-					session.SetSessionPassword(property.GetValue());
+					session.SetSessionPassword(property.GetRawValue());
 				}
 			}
 			else if (property.IsNamed("ServerPassword"))
@@ -740,7 +740,7 @@ namespace Ixvazo
 					{
 						return session.GetSessionId();
 					}
-					session.SetSessionId(property.GetValue());
+					session.SetSessionId(property.GetRawValue());
 				}
 			}
 			else if (property.IsNamed("SendingFileDateTime"))
@@ -754,7 +754,7 @@ namespace Ixvazo
 						// sets it.
 						return session.ApplyConfig("SendingFileDateTime");
 					}
-					session.ApplyConfig("SendingFileDateTime=" + property.GetValue());
+					session.ApplyConfig("SendingFileDateTime=" + property.GetRawValue());
 				}
 			}
 			else if (property.IsNamed("ReceivedFileDateTime") && property.IsValueless())
@@ -774,12 +774,12 @@ namespace Ixvazo
 				{
 					try
 					{
-						CertificateManager2 certificate = new CertificateManager2(8, property.GetValue(), "", "*");
+						CertificateManager2 certificate = new CertificateManager2(8, property.GetRawValue(), "", "*");
 						ApplyTransferRecord(certificate);
 					}
 					catch (Exception ex)
 					{
-						return PgpException.GetExceptionMessage(ex);
+						return PgpException.GetMessage(ex);
 					}
 					return "";
 				}
@@ -838,17 +838,17 @@ namespace Ixvazo
 					{
 						return exchangeCertSubject;
 					}
-					exchangeCertSubject = property.GetValue();
+					exchangeCertSubject = property.GetRawValue();
 				}
 				else if (property.IsNamed("ReceivedFileNameFormat"))
 				{
-					if (StringHelper.IsEmptyOrNull(property.GetIndexText()))
+					if (StringHelper.IsEmpty(property.GetIndexText()))
 					{
 						if (property.IsValueless())
 						{
 							return receivedFileNameFormat;
 						}
-						receivedFileNameFormat = property.GetValue();
+						receivedFileNameFormat = property.GetRawValue();
 					}
 					else
 					{
@@ -859,7 +859,7 @@ namespace Ixvazo
 							{
 								return session.GetReceiveFileTarget() ?? "";
 							}
-							session.SetReceiveFileTargetName(property.GetValue());
+							session.SetReceiveFileTargetName(property.GetRawValue());
 						}
 					}
 				}
@@ -917,7 +917,7 @@ namespace Ixvazo
 					}
 					if (session != null)
 					{
-						session.SetReceiptText(property.GetValue());
+						session.SetReceiptText(property.GetRawValue());
 					}
 				}
 				else if (property.IsNamed("SecureAuthentication"))
@@ -1011,13 +1011,13 @@ namespace Ixvazo
 		{
 			lock (SyncLock)
 			{
-				IEnumerator enumerator = DictionaryHelper.EnumerateKeys((IDictionary)OpenRecordFile());
+				IEnumerator enumerator = DictionaryHelper.GetKeys((IDictionary)OpenRecordFile());
 				try
 				{
 					while (enumerator.MoveNext())
 					{
 						string key = (string)enumerator.Current;
-						((OftpSession)DictionaryHelper.GetValue((IDictionary)OpenRecordFile(), key)).SetTempPath(tempPath);
+						((OftpSession)DictionaryHelper.Get((IDictionary)OpenRecordFile(), key)).SetTempPath(tempPath);
 					}
 				}
 				catch (Exception)

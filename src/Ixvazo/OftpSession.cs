@@ -769,7 +769,7 @@ internal sealed class OftpSession : SocketConnection {
                         return "V";
                 }
             }
-            ao = property.GetValue();
+            ao = property.GetRawValue();
             if (ao.Equals("U")) {
                 SetRecordFormat(0);
             } else if (ao.Equals("T")) {
@@ -783,7 +783,7 @@ internal sealed class OftpSession : SocketConnection {
             if (property.IsValueless()) {
                 return localSession.GetExchangeFlag();
             }
-            localSession.SetExchangeFlag(property.GetValue());
+            localSession.SetExchangeFlag(property.GetRawValue());
         } else if (property.IsNamed("RestartPosition")) {
             if (property.IsValueless()) {
                 return restartPosition.ToString();
@@ -850,7 +850,7 @@ internal sealed class OftpSession : SocketConnection {
             if (property.IsValueless()) {
                 return sendingFileDateTime;
             }
-            sendingFileDateTime = property.GetValue();
+            sendingFileDateTime = property.GetRawValue();
         } else {
             if (property.IsNamed("ReceivedFileDateTime") && property.IsValueless()) {
                 return incomingHeader.GetFileDate() + incomingHeader.GetFileTime();

@@ -909,7 +909,7 @@ namespace Ixvazo
 							return "V";
 					}
 				}
-				text = property.GetValue();
+				text = property.GetRawValue();
 				if (text.Equals("U"))
 				{
 					this.SetSfidFormat(0);
@@ -933,7 +933,7 @@ namespace Ixvazo
 				{
 					return this.localSession.GetExchangeFlag();
 				}
-				this.localSession.SetExchangeFlag(property.GetValue());
+				this.localSession.SetExchangeFlag(property.GetRawValue());
 			}
 			else if (property.IsNamed("RestartPosition"))
 			{
@@ -1142,7 +1142,7 @@ namespace Ixvazo
 				{
 					return this.virtualFileDateFormat;
 				}
-				this.virtualFileDateFormat = property.GetValue();
+				this.virtualFileDateFormat = property.GetRawValue();
 			}
 			else if (property.IsNamed("ChangeDirection") && property.IsValueless())
 			{
@@ -1219,7 +1219,7 @@ namespace Ixvazo
 				{
 					return this.exchangeCertSubject;
 				}
-				this.exchangeCertSubject = property.GetValue();
+				this.exchangeCertSubject = property.GetRawValue();
 			}
 			else if (property.IsNamed("ReceivedFileDescription") && property.IsValueless())
 			{
@@ -1236,7 +1236,7 @@ namespace Ixvazo
 				{
 					return this.receivedFileNameFormat;
 				}
-				this.receivedFileNameFormat = property.GetValue();
+				this.receivedFileNameFormat = property.GetRawValue();
 			}
 			else if (property.IsNamed("ReceivedFileName") && property.IsValueless())
 			{
@@ -1252,7 +1252,7 @@ namespace Ixvazo
 				{
 					return this.sendingFileDateTime;
 				}
-				this.sendingFileDateTime = property.GetValue();
+				this.sendingFileDateTime = property.GetRawValue();
 			}
 			else if (property.IsNamed("ReceivedFileDateTime") && property.IsValueless())
 			{
@@ -1302,7 +1302,7 @@ namespace Ixvazo
 				}
 				if (this.outgoingReceipt != null)
 				{
-					this.outgoingReceipt.SetReasonText(property.GetValue());
+					this.outgoingReceipt.SetReasonText(property.GetRawValue());
 				}
 			}
 			else if (property.IsNamed("ReceiptHashAlgorithm"))

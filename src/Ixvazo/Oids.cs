@@ -268,22 +268,22 @@ namespace Ixvazo {
         /// </summary>
         public static string GetHashOid(string c)
         {
-            if (StringHelper.EqualsIgnoringCase(c, "md5")) {
+            if (StringHelper.EqualsIgnoreCase(c, "md5")) {
                 return Md5Hash;
             }
-            if (StringHelper.EqualsIgnoringCase(c, "sha1") || StringHelper.EqualsIgnoringCase(c, "sha-1")) {
+            if (StringHelper.EqualsIgnoreCase(c, "sha1") || StringHelper.EqualsIgnoreCase(c, "sha-1")) {
                 return Sha1Hash;
             }
-            if (StringHelper.EqualsIgnoringCase(c, "sha256") || StringHelper.EqualsIgnoringCase(c, "sha-256")) {
+            if (StringHelper.EqualsIgnoreCase(c, "sha256") || StringHelper.EqualsIgnoreCase(c, "sha-256")) {
                 return Sha256Hash;
             }
-            if (StringHelper.EqualsIgnoringCase(c, "sha384") || StringHelper.EqualsIgnoringCase(c, "sha-384")) {
+            if (StringHelper.EqualsIgnoreCase(c, "sha384") || StringHelper.EqualsIgnoreCase(c, "sha-384")) {
                 return Sha384Hash;
             }
-            if (StringHelper.EqualsIgnoringCase(c, "sha512") || StringHelper.EqualsIgnoringCase(c, "sha-512")) {
+            if (StringHelper.EqualsIgnoreCase(c, "sha512") || StringHelper.EqualsIgnoreCase(c, "sha-512")) {
                 return Sha512Hash;
             }
-            if (StringHelper.EqualsIgnoringCase(c, "sha224") || StringHelper.EqualsIgnoringCase(c, "sha-224")) {
+            if (StringHelper.EqualsIgnoreCase(c, "sha224") || StringHelper.EqualsIgnoreCase(c, "sha-224")) {
                 return Sha224Hash;
             }
             throw new PgpException("Unknown hash oid:" + c);
@@ -475,7 +475,7 @@ namespace Ixvazo {
         {
             // The raw set content is kept before the children are parsed, so it is still available
             // after decoding.
-            content = StringHelper.CopyBytes(c, d, contentLength);
+            content = StringHelper.CopyRange(c, d, contentLength);
             return base.DecodeContent(c, d);
         }
 
@@ -596,11 +596,11 @@ namespace Ixvazo {
             int e = d;
             d = Rdns.DecodeFrom(c, d);
             if (RawBytes == null) {
-                RawBytes = StringHelper.CopyBytes(c, e, d - e);
+                RawBytes = StringHelper.CopyRange(c, e, d - e);
             } else {
                 byte[] f = new byte[RawBytes.Length + (d - e)];
-                DictionaryHelper.CopyArray(RawBytes, 0, f, 0, RawBytes.Length);
-                DictionaryHelper.CopyArray(c, e, f, RawBytes.Length, d - e);
+                DictionaryHelper.Copy(RawBytes, 0, f, 0, RawBytes.Length);
+                DictionaryHelper.Copy(c, e, f, RawBytes.Length, d - e);
                 RawBytes = f;
             }
             complete = Rdns.complete;
@@ -634,7 +634,7 @@ namespace Ixvazo {
         protected internal override int DecodeContent(byte[] c, int d)
         {
             if (contentLength > 0) {
-                RawValue = StringHelper.CopyBytes(c, d, contentLength);
+                RawValue = StringHelper.CopyRange(c, d, contentLength);
             }
             return base.DecodeContent(c, d);
         }
@@ -1298,7 +1298,7 @@ namespace Ixvazo {
                         } else {
                             // Without a sink, chunks are joined into content. For example, 10
                             // bytes held plus a 6-byte chunk give a new 16-byte array.
-                            byte[] f = StringHelper.CopyArray(content);
+                            byte[] f = StringHelper.Copy(content);
                             content = new byte[f.Length + contentLength];
                             SystemUtils.CopyElements(f, 0, content, 0, f.Length);
                             SystemUtils.CopyElements(c, e, content, f.Length, contentLength);
@@ -1333,7 +1333,7 @@ namespace Ixvazo {
                         if (Chunks != null) {
                             Chunks.Write(c, k, contentLength);
                         } else {
-                            byte[] n = StringHelper.CopyArray(content);
+                            byte[] n = StringHelper.Copy(content);
                             content = new byte[n.Length + contentLength];
                             SystemUtils.CopyElements(n, 0, content, 0, n.Length);
                             SystemUtils.CopyElements(c, k, content, n.Length, contentLength);
@@ -1348,7 +1348,7 @@ namespace Ixvazo {
                 if (Chunks != null) {
                     Chunks.Write(c, d, contentLength);
                 } else {
-                    content = StringHelper.CopyBytes(c, d, contentLength);
+                    content = StringHelper.CopyRange(c, d, contentLength);
                 }
                 d += contentLength;
             } else if (headerParsed && Chunks != null) {

@@ -191,15 +191,15 @@ namespace Ixvazo
 				mode += "w";
 				this.flags |= OpenFileHandle.FlagWrite;
 			}
-			if ((openFlags & SftpFileAttributes.FxfCreate) == 0 && !path.PathExists())
+			if ((openFlags & SftpFileAttributes.FxfCreate) == 0 && !path.Exists())
 			{
 				return 2;
 			}
-			if ((openFlags & SftpFileAttributes.FxfTruncate) != 0 && path.PathExists())
+			if ((openFlags & SftpFileAttributes.FxfTruncate) != 0 && path.Exists())
 			{
-				path.DeletePath();
+				path.Delete();
 			}
-			if ((openFlags & SftpFileAttributes.FxfExclusive) != 0 && path.PathExists())
+			if ((openFlags & SftpFileAttributes.FxfExclusive) != 0 && path.Exists())
 			{
 				return 11;
 			}
@@ -231,12 +231,12 @@ namespace Ixvazo
 		}
 		private int OpenDirectory(FilePath path, int openFlags)
 		{
-			if (!path.IsExistingDirectory())
+			if (!path.IsDirectory())
 			{
 				return 19;
 			}
 			this.entryIndex = 0;
-			this.entries = path.ListNames();
+			this.entries = path.List();
 			if (this.entries == null)
 			{
 				return 3;
@@ -266,7 +266,7 @@ namespace Ixvazo
 		private string GetFileName(string path)
 		{
 			FilePath file = new FilePath(path);
-			return file.FileName();
+			return file.GetName();
 		}
 	}
 }

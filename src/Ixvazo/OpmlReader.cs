@@ -173,7 +173,7 @@ internal sealed class OpmlReader : ExpectSession
 		}
 		// The parent is reported before its children, so a sink sees outlines in document order
 		// with depth going up by one per level.
-		this.RaiseOutline(depth, text, type, title, url, xmlUrl, htmlUrl, created, description, otherAttributes.GetString());
+		this.RaiseOutline(depth, text, type, title, url, xmlUrl, htmlUrl, created, description, otherAttributes.ToText());
 		for (index = 1; index <= (parser.GetChildNodes()).GetCount(); index++)
 		{
 			parser.ExpectXPath("[" + index.ToString() + "]");

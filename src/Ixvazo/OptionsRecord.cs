@@ -19,14 +19,14 @@ namespace Ixvazo
 			archived = false;
 			level = 0;
 			count = 0;
-			title.ClearContent();
-			summary.ClearContent();
-			notes.ClearContent();
+			title.Clear();
+			summary.Clear();
+			notes.Clear();
 		}
 
-		public string GetTitle() => title.ToText();
+		public string GetTitle() => title.GetText();
 
-		public void SetTitle(string value) => title.SetContent(value);
+		public void SetTitle(string value) => title.SetText(value);
 
 		public bool GetIsEnabled() => isEnabled;
 
@@ -48,13 +48,13 @@ namespace Ixvazo
 
 		public void SetLevel(int value) => level = value;
 
-		public string GetSummary() => summary.ToText();
+		public string GetSummary() => summary.GetText();
 
-		public void SetSummary(string value) => summary.SetContent(value);
+		public void SetSummary(string value) => summary.SetText(value);
 
-		public string GetNotes() => notes.ToText();
+		public string GetNotes() => notes.GetText();
 
-		public void SetNotes(string value) => notes.SetContent(value);
+		public void SetNotes(string value) => notes.SetText(value);
 
 		public int GetCount() => count;
 

@@ -62,10 +62,10 @@ namespace Ixvazo
             {
                 return Data;
             }
-            return StringHelper.CopyBytes(Data, 0, DataLength);
+            return StringHelper.CopyRange(Data, 0, DataLength);
         }
 
-        public byte[] Slice(int start, int end) => StringHelper.CopyBytes(Data, start, end);
+        public byte[] Slice(int start, int end) => StringHelper.CopyRange(Data, start, end);
 
         public int GetPosition() => Position;
 
@@ -101,7 +101,7 @@ namespace Ixvazo
 
         public void WriteString(string text)
         {
-            byte[] bytes = StringHelper.GetLatin1Bytes(text);
+            byte[] bytes = StringHelper.GetBytes(text);
             EnsureCapacity(bytes.Length);
             WriteBytes(bytes);
         }
@@ -171,7 +171,7 @@ namespace Ixvazo
             }
         }
 
-        public void WriteCountedString(string text) => WriteBuffer(StringHelper.GetLatin1Bytes(text));
+        public void WriteCountedString(string text) => WriteBuffer(StringHelper.GetBytes(text));
 
         public void WriteBuffer(byte[] bytes) => WriteLengthPrefixedRange(bytes, 0, bytes.Length);
 
@@ -267,9 +267,9 @@ namespace Ixvazo
 
         public byte[] ReadCountedBytes() => ReadBytes(ReadInt32());
 
-        public string ReadCountedString() => StringHelper.GetLatin1String(ReadCountedBytes());
+        public string ReadCountedString() => StringHelper.GetString(ReadCountedBytes());
 
-        public string ReadRemainingText() => StringHelper.GetAsciiString(Data);
+        public string ReadRemainingText() => StringHelper.ToText(Data);
 
         internal PacketBuffer RemoveRange(int start, int end)
         {

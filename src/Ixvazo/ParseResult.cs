@@ -52,7 +52,7 @@ namespace Ixvazo
 
 		public void I(string value)
 		{
-			SetCharsetName(value);
+			SetCharset(value);
 		}
 
 		public string GetCharsetName()
@@ -67,12 +67,12 @@ namespace Ixvazo
 
 		public string U()
 		{
-			return GetCharsetName();
+			return GetCharset();
 		}
 
 		public string N()
 		{
-			return GetCharsetName();
+			return GetCharset();
 		}
 
 		/// <summary>
@@ -80,12 +80,12 @@ namespace Ixvazo
 		/// </summary>
 		public byte[] EncodeString(string text)
 		{
-			return TextEncoder.Encode(text, charset);
+			return TextEncoder.GetBytes(text, charset);
 		}
 
 		public byte[] EncodeText(string text)
 		{
-			return EncodeString(text);
+			return GetBytes(text);
 		}
 
 		public byte[] GetBytes(string text)
@@ -98,12 +98,12 @@ namespace Ixvazo
 		/// </summary>
 		public string GetString(byte[] data)
 		{
-			return TextEncoder.Decode(data, charset);
+			return TextEncoder.GetString(data, charset);
 		}
 
 		public string D(byte[] data)
 		{
-			return GetString(data);
+			return Decode(data);
 		}
 
 		public string Decode(byte[] data)
@@ -127,7 +127,7 @@ namespace Ixvazo
 
 		public void X(string value)
 		{
-			SetCharsetName(value);
+			SetCharset(value);
 		}
 
 		/// <summary>
@@ -135,7 +135,7 @@ namespace Ixvazo
 		/// </summary>
 		public string DecodeHeaders(byte[] data)
 		{
-			return DecodeWords(GetString(data));
+			return DecodeWords(Decode(data));
 		}
 
 		public string DecodeValue(string value)
@@ -167,7 +167,7 @@ namespace Ixvazo
 					{
 						bytes = DecodeQuoted(data.Replace('_', ' '));
 					}
-					return TextEncoder.Decode(bytes, match.Groups[1].Value);
+					return TextEncoder.GetString(bytes, match.Groups[1].Value);
 				}
 				catch (Exception)
 				{
@@ -234,7 +234,7 @@ namespace Ixvazo
 				while (end < value.Length)
 				{
 					int next = end + (char.IsHighSurrogate(value[end]) && end + 1 < value.Length ? 2 : 1);
-					if (next - from > 1 && EncodeString(value.Substring(from, next - from)).Length > maxData)
+					if (next - from > 1 && GetBytes(value.Substring(from, next - from)).Length > maxData)
 					{
 						break;
 					}
@@ -244,7 +244,7 @@ namespace Ixvazo
 				{
 					words.Append(' ');
 				}
-				words.Append(start).Append(Convert.ToBase64String(EncodeString(value.Substring(from, end - from)))).Append("?=");
+				words.Append(start).Append(Convert.ToBase64String(GetBytes(value.Substring(from, end - from)))).Append("?=");
 				from = end;
 			}
 			return FoldHeader(name + words, maxLength);

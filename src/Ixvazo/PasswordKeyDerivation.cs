@@ -88,22 +88,22 @@ namespace Ixvazo
 
 		public byte[] IsLegacyPlatformSecurity()
 		{
-			return password.ToByteArray();
+			return password.GetBytes();
 		}
 
 		public void SetPassword(byte[] c)
 		{
-			password.SetContent(c);
+			password.SetBytes(c);
 		}
 
 		public void SetSalt(byte[] c)
 		{
-			salt.SetContent(c);
+			salt.SetBytes(c);
 		}
 
 		public byte[] GetSalt()
 		{
-			return salt.ToByteArray();
+			return salt.GetBytes();
 		}
 
 		/// <summary>
@@ -115,10 +115,10 @@ namespace Ixvazo
 			if (derived)
 			{
 				TextBuffer c = new TextBuffer();
-				XmlSignatureHelper.EncodeHashBytes(derivedKey.ToByteArray(), derivedKey.ByteCount(), c);
-				return c.ToByteArray();
+				XmlSignatureHelper.EncodeHashBytes(derivedKey.GetBytes(), derivedKey.GetLength(), c);
+				return c.GetBytes();
 			}
-			return derivedKey.ToByteArray();
+			return derivedKey.GetBytes();
 		}
 
 		public bool IsDerived()
@@ -158,13 +158,13 @@ namespace Ixvazo
 					Pbkdf2KeyDerivation c = new Pbkdf2KeyDerivation();
 					// For PBKDF2, keyLength goes through unchanged, while the PBKDF1 branch passes
 					// bytes.
-					derivedKey.SetContent(c.ComputeDerivedKey(CryptoUtilities.CreateKeyedHashAlgorithm(GetHashAlgorithmName(hashAlgorithm)), password.ToByteArray(), salt.ToByteArray(), iterationCount, keyLength));
+					derivedKey.SetBytes(c.ComputeDerivedKey(CryptoUtilities.CreateKeyedHashAlgorithm(GetHashAlgorithmName(hashAlgorithm)), password.GetBytes(), salt.GetBytes(), iterationCount, keyLength));
 				}
 				else
 				{
 					// PBKDF1 takes the password as text and the length in bytes; 1024 bits becomes
 					// 128 bytes.
-					derivedKey.SetContent(Pbkdf1Deriver.DeriveKeyCore(iterationCount, GetHashAlgorithmName(hashAlgorithm), password.ToText(), salt.ToByteArray(), keyLength / 8, false));
+					derivedKey.SetBytes(Pbkdf1Deriver.DeriveKeyCore(iterationCount, GetHashAlgorithmName(hashAlgorithm), password.GetText(), salt.GetBytes(), keyLength / 8, false));
 				}
 			}
 			catch (CryptoException2 f)
@@ -195,16 +195,16 @@ namespace Ixvazo
 
 		protected internal void ClearBuffers()
 		{
-			password.ClearContent();
-			salt.ClearContent();
-			derivedKey.ClearContent();
+			password.Clear();
+			salt.Clear();
+			derivedKey.Clear();
 			derived = false;
 		}
 
 		private void ValidateSettings()
 		{
 			// An empty password is only accepted when AllowEmptyPassword is set.
-			if (!allowEmptyPassword && password.ByteCount() <= 0)
+			if (!allowEmptyPassword && password.GetLength() <= 0)
 			{
 				throw new PgpException(116, "No password specified.");
 			}

@@ -27,7 +27,7 @@ namespace Ixvazo
 		public void Reset()
 		{
 			this.mode = ModeAttribute;
-			path.ClearContent();
+			path.Clear();
 			selector.Reset();
 			selectors.Clear();
 			matchStates.Clear();
@@ -35,7 +35,7 @@ namespace Ixvazo
 
 		public string GetPath()
 		{
-			return path.ToText();
+			return path.GetText();
 		}
 
 		/// <summary>
@@ -46,16 +46,16 @@ namespace Ixvazo
 		{
 			Reset();
 			TextBuffer trimmed = new TextBuffer();
-			trimmed.SetContent(value);
-			trimmed.TrimWhiteSpace();
-			path.SetContent(value);
+			trimmed.SetText(value);
+			trimmed.Trim();
+			path.SetText(value);
 			int result = 0;
 			// An empty path or a bare "/" matches every element.
-			if ((trimmed.ByteCount() == 0) || (trimmed.EqualTo("/")))
+			if ((trimmed.GetLength() == 0) || (trimmed.Equal("/")))
 			{
 				this.mode = ModeAll;
 			}
-			else if (trimmed.HasPrefix("@"))
+			else if (trimmed.StartsWith("@"))
 			{
 				result = selector.Parse(value);
 				if (0 == result)
@@ -63,20 +63,20 @@ namespace Ixvazo
 					this.mode = ModeAttribute;
 				}
 			}
-			else if (trimmed.HasPrefix("/"))
+			else if (trimmed.StartsWith("/"))
 			{
 				TextBuffer part = new TextBuffer();
 				StringTokenizer tokenizer = new StringTokenizer();
 				tokenizer.Initialize(value, "/");
 				while (tokenizer.HasMoreTokens())
 				{
-					part.SetContent(tokenizer.NextToken());
-					part.TrimWhiteSpace();
+					part.SetText(tokenizer.NextToken());
+					part.Trim();
 					// Empty segments are skipped, so "//a" and "/a/" parse like "/a".
-					if (part.ByteCount() > 0)
+					if (part.GetLength() > 0)
 					{
 						NamespaceSelector step = new NamespaceSelector();
-						result = step.Parse(part.ToText());
+						result = step.Parse(part.GetText());
 						if (0 != result)
 						{
 							return result;
@@ -132,7 +132,7 @@ namespace Ixvazo
 					return false;
 				}
 
-				NamespaceMatchState state = (NamespaceMatchState) matchStates.LastElement();
+				NamespaceMatchState state = (NamespaceMatchState) matchStates.GetLast();
 				if (state.GetLastNamespace() == null)
 				{
 					if (state.GetPosition() >= selectors.GetCount())

@@ -97,7 +97,7 @@ namespace Ixvazo
 			return nextPosition < length;
 		}
 		internal bool HasMoreTokens() { return HasTokenLeft(); }
-		internal bool HasTokens() { return HasTokenLeft(); }
+		internal bool HasTokens() { return HasMoreTokens(); }
 
 		/// <summary>Next token; throws when none is left.</summary>
 		internal string ReadNextToken()

@@ -92,8 +92,8 @@ namespace Ixvazo
 		public static void ExpandRange(string key, ObjectList indices)
 		{
 			int idxLoc = key.IndexOf(':');
-			string group = StringHelper.SubstringBetween(key, 0, idxLoc); //--Lower end is up to and before the idxLoc
-			string indexString = StringHelper.SubstringStartingAt(key, idxLoc + 1); //--Upper end.
+			string group = StringHelper.Substring(key, 0, idxLoc); //--Lower end is up to and before the idxLoc
+			string indexString = StringHelper.Substring(key, idxLoc + 1); //--Upper end.
 			if (group.Length != indexString.Length)
 			{
 				return;

@@ -91,13 +91,13 @@ namespace Ixvazo
             // CryptoUtilities.DeriveKeyBytes instead of this hash chain.
             if (algorithm.ToLower(CultureInfo.InvariantCulture).IndexOf("hmac", StringComparison.Ordinal) >= 0)
             {
-                return CryptoUtilities.DeriveKeyBytes(iterations, algorithm, StringHelper.GetLatin1Bytes(password), salt, keySize);
+                return CryptoUtilities.DeriveKeyBytes(iterations, algorithm, StringHelper.GetBytes(password), salt, keySize);
             }
             HashAlgorithm hashAlgorithm = CryptoUtilities.CreateHashAlgorithm(algorithm);
             byte[] passwordBytes = Pbkdf1Deriver.Empty;
             if (password != null && password.Length > 0)
             {
-                passwordBytes = StringHelper.GetLatin1Bytes(password);
+                passwordBytes = StringHelper.GetBytes(password);
             }
             if (salt == null)
             {

@@ -104,7 +104,7 @@ namespace Ixvazo
                 ComputeBlock(b, c, d, e, i, blocks, destinationIndex);
                 destinationIndex += hashLength;
             }
-            DictionaryHelper.CopyArray(blocks, 0, derivedKey, 0, f);
+            DictionaryHelper.Copy(blocks, 0, derivedKey, 0, f);
             return derivedKey;
         }
 
@@ -114,7 +114,7 @@ namespace Ixvazo
             // first block uses salt || 00 00 00 01.
             f++;
             byte[] u = new byte[d.Length + 4];
-            DictionaryHelper.CopyArray(d, 0, u, 0, d.Length);
+            DictionaryHelper.Copy(d, 0, u, 0, d.Length);
             u[d.Length] = (byte)((f & 4278190080L) >> 24);
             u[d.Length + 1] = (byte)((f & 16711680L) >> 16);
             u[d.Length + 2] = (byte)((f & 65280L) >> 8);
@@ -131,7 +131,7 @@ namespace Ixvazo
                 u = CryptoUtilities.GetHashValue(b);
                 XorInto(result, u);
             }
-            DictionaryHelper.CopyArray(result, 0, i, n, result.Length);
+            DictionaryHelper.Copy(result, 0, i, n, result.Length);
         }
 
         private static void XorInto(byte[] b, byte[] c)

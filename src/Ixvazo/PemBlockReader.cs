@@ -25,15 +25,15 @@ namespace Ixvazo
         /// </summary>
         public byte[] TakeDecodedBlock()
         {
-            if (inBody && !ByteBuffer2.AreEqual(buffer.CopyContents(), EndMarker))
+            if (inBody && !ByteBuffer2.AreEqual(buffer.ToByteArray(), EndMarker))
             {
                 throw new PgpException(10000, "Invalid PEM data.");
             }
 
             if (lookingForHeader && !inBody && buffer.GetLength() > 0)
             {
-                byte[] pending = buffer.CopyContents();
-                buffer.ClearContent();
+                byte[] pending = buffer.ToByteArray();
+                buffer.Clear();
                 lookingForHeader = inBody = false;
                 return pending;
             }
@@ -51,8 +51,8 @@ namespace Ixvazo
                 // the marker is split across chunks.
                 int take = BeginMarker.Length - buffer.GetLength();
                 if (count < take) { take = count; }
-                buffer.AppendBetween(data, offset, offset + take);
-                if (ByteBuffer2.StartsWith(BeginMarker, buffer.CopyContents()))
+                buffer.Append(data, offset, offset + take);
+                if (ByteBuffer2.StartsWith(BeginMarker, buffer.ToByteArray()))
                 {
                     //Found a match
                     if (buffer.GetLength() == BeginMarker.Length)
@@ -60,7 +60,7 @@ namespace Ixvazo
                         //We found the PEM header
                         inBody = true;
                         lookingForHeader = false;
-                        buffer.ClearContent();
+                        buffer.Clear();
                         offset += take;
                         count -= take;
                         outputBuffer = data;
@@ -91,14 +91,14 @@ namespace Ixvazo
                     else
                     {
                         //there was more data for us to continue looking
-                        buffer.AppendBetween(data, offset + take, offset + count);
-                        outputBuffer = buffer.CopyContents();
+                        buffer.Append(data, offset + take, offset + count);
+                        outputBuffer = buffer.ToByteArray();
                         outputOffset = 0;
                         outputLength = (outputBuffer.Length);
                         hasOutput = true;
                     }
                 }
-                buffer.ClearContent();
+                buffer.Clear();
             }
             if (inBody)
             {
@@ -107,7 +107,7 @@ namespace Ixvazo
                 if (buffer.GetLength() > 0)
                 {
                     //we definitely have a footer.  look for the last n-chars to make sure
-                    buffer.AppendBetween(data, offset, (offset + count));
+                    buffer.Append(data, offset, (offset + count));
                     if (buffer.GetLength() > EndMarker.Length)
                     {
                         //we may have had a partial footer formed with spaces or something, so
@@ -134,7 +134,7 @@ namespace Ixvazo
                 {
                     if (data[position] == '-')
                     {
-                        buffer.AppendBetween(data, position, offset + count);
+                        buffer.Append(data, position, offset + count);
                         if (buffer.GetLength() > EndMarker.Length)
                         {
                             //we may have had a partial footer formed with spaces or something, so
@@ -163,7 +163,7 @@ namespace Ixvazo
         }
         private bool lookingForHeader = true;
         private ByteBuffer2 buffer = new ByteBuffer2();
-        public static byte[] BeginMarker = StringHelper.GetAsciiBytes("-----BEGIN CMS-----");
-        public static byte[] EndMarker = StringHelper.GetAsciiBytes("-----END CMS-----");
+        public static byte[] BeginMarker = StringHelper.FromHexString("-----BEGIN CMS-----");
+        public static byte[] EndMarker = StringHelper.FromHexString("-----END CMS-----");
     }
 }

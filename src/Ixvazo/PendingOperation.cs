@@ -113,7 +113,7 @@ internal sealed class PendingOperation
                client.NotifyDelivery(id, topic, this.extraInt, payload, retain, isEnabled);
                break;
          }
-         DictionaryHelper.NotifyAll(syncLock);
+         DictionaryHelper.Commit(syncLock);
       }
    }
 

@@ -128,7 +128,7 @@ namespace Ixvazo
 		/// <returns>The title.</returns>
 		public string GetTitle()
 		{
-			return this.title.ToText();
+			return this.title.GetText();
 		}
 
 		/// <summary>
@@ -137,7 +137,7 @@ namespace Ixvazo
 		/// <returns>The description.</returns>
 		public string GetDescription()
 		{
-			return this.description.ToText();
+			return this.description.GetText();
 		}
 
 		/// <summary>
@@ -146,7 +146,7 @@ namespace Ixvazo
 		/// <returns>The group name.</returns>
 		public string GetGroupName()
 		{
-			return this.groupName.ToText();
+			return this.groupName.GetText();
 		}
 
 		/// <summary>
@@ -155,7 +155,7 @@ namespace Ixvazo
 		/// <returns>The user login.</returns>
 		public string GetUserLogin()
 		{
-			return this.userLogin.ToText();
+			return this.userLogin.GetText();
 		}
 
 		/// <summary>
@@ -164,7 +164,7 @@ namespace Ixvazo
 		/// <returns>The owner name.</returns>
 		public string GetOwnerName()
 		{
-			return this.ownerName.ToText();
+			return this.ownerName.GetText();
 		}
 
 		/// <summary>
@@ -191,7 +191,7 @@ namespace Ixvazo
 		/// <param name="c">The title.</param>
 		public void SetTitle(string c)
 		{
-			this.title.SetContent(c);
+			this.title.SetText(c);
 		}
 
 		/// <summary>
@@ -200,7 +200,7 @@ namespace Ixvazo
 		/// <param name="c">The description.</param>
 		public void SetDescription(string c)
 		{
-			this.description.SetContent(c);
+			this.description.SetText(c);
 		}
 
 		/// <summary>
@@ -209,7 +209,7 @@ namespace Ixvazo
 		/// <param name="c">The group name.</param>
 		public void SetGroupName(string c)
 		{
-			this.groupName.SetContent(c);
+			this.groupName.SetText(c);
 		}
 
 		/// <summary>
@@ -218,7 +218,7 @@ namespace Ixvazo
 		/// <param name="c">The user login.</param>
 		public void SetUserLogin(string c)
 		{
-			this.userLogin.SetContent(c);
+			this.userLogin.SetText(c);
 		}
 
 		/// <summary>
@@ -227,7 +227,7 @@ namespace Ixvazo
 		/// <param name="c">The owner name.</param>
 		public void SetOwnerName(string c)
 		{
-			this.ownerName.SetContent(c);
+			this.ownerName.SetText(c);
 		}
 
 		/// <summary>

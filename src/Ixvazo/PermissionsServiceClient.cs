@@ -53,24 +53,24 @@ namespace Ixvazo
 			this.BuildSoapAction("GetPermissionCollection", "directory/", ac);
 			this.SetXmlResponse("objectName", objectName);
 			this.SetXmlResponse("objectType", objectType);
-			this.ParseLong(this.PermissionsServicePath.ToText());
+			this.ParseLong(this.PermissionsServicePath.GetText());
 
-			ad.SetContent(ac.ToText());
+			ad.SetText(ac.GetText());
 			ad.Add("/GetPermissionCollection/Permissions");
-			SelectPath(ad.ToText());
+			SelectPath(ad.GetText());
 			for (int aj = this.GetNodeIndex(), ak = 0; ak < aj; ++ak)
 			{
-				ae.ClearContent();
-				af.ClearContent();
+				ae.Clear();
+				af.Clear();
 				ag = 0;
 				ah = false;
 				ai = false;
 
-				ad.SetContent(ac.ToText());
+				ad.SetText(ac.GetText());
 				ad.Add("/GetPermissionCollection/Permissions/[");
-				ad.AddInt(ak + 1);
+				ad.Append(ak + 1);
 				ad.Add("]");
-				SelectPath(ad.ToText());
+				SelectPath(ad.GetText());
 				ae.Add(this.SetServerCaKey("MemberID"));
 				af.Add(this.SetServerCaKey("UserLogin"));
 
@@ -78,12 +78,12 @@ namespace Ixvazo
 
 				ah = this.GetResponseBool("MemberIsUser");
 				ai = this.GetResponseBool("MemberGlobal");
-				if (af.ByteCount() == 0)
+				if (af.GetLength() == 0)
 				{
 					af.Add(this.SetServerCaKey("GroupName"));
 				}
 
-				this.ReportPermission(ae.ToText(), ag, ah, ai, af.ToText());
+				this.ReportPermission(ae.GetText(), ag, ah, ai, af.GetText());
 			}
 
 			((SecurityProvider)this).ThrowPendingErrors();

@@ -94,7 +94,7 @@ namespace Ixvazo
 
 		public string GetOutput()
 		{
-			return keyringFiles.ToText();
+			return keyringFiles.GetText();
 		}
 
 		/// <summary>
@@ -110,16 +110,16 @@ namespace Ixvazo
 		public void LoadKeyring(string c)
 		{
 			keyring.ClearKeys();
-			if (PgpCryptoHelper.IsNullOrEmptyText(c) && publicKeyringFile.EqualTo("pubring.gpg") && secretKeyringFile.EqualTo("secring.gpg"))
+			if (PgpCryptoHelper.IsNullOrEmptyText(c) && publicKeyringFile.Equal("pubring.gpg") && secretKeyringFile.Equal("secring.gpg"))
 			{
 				SetCurrentKey((PgpKeyManager) null);
 			}
 			else
 			{
-				keyring.LoadKeyFiles(c, publicKeyringFile.ToText(), secretKeyringFile.ToText());
+				keyring.LoadKeyFiles(c, publicKeyringFile.GetText(), secretKeyringFile.GetText());
 				SetCurrentKey(keyring.FindKey("*"));
 			}
-			keyringFiles.SetContent(c);
+			keyringFiles.SetText(c);
 		}
 		/// <summary>
 		/// Reset the keyrings. This function is used to reset a context for another cryptographic
@@ -133,7 +133,7 @@ namespace Ixvazo
 		public void LoadKeyringData(byte[] c, int f, byte[] n, int p)
 		{
 			keyring.ClearKeys();
-			keyringFiles.ClearContent();
+			keyringFiles.Clear();
 			if (f == 0 && p == 0)
 			{
 				SetCurrentKey((PgpKeyManager) null);
@@ -328,49 +328,49 @@ namespace Ixvazo
 				{
 					if (c.IsValueless())
 					{
-						return signatureHashAlgorithm.ToText();
+						return signatureHashAlgorithm.GetText();
 					}
-					signatureHashAlgorithm.SetContent(c.GetValue());
+					signatureHashAlgorithm.SetText(c.GetRawValue());
 				}
 				else if (c.IsNamed("KeyEncryptionAlgorithm"))
 				{
 					if (c.IsValueless())
 					{
-						return keyEncryptionAlgorithm.ToText();
+						return keyEncryptionAlgorithm.GetText();
 					}
-					keyEncryptionAlgorithm.SetContent(c.GetValue());
+					keyEncryptionAlgorithm.SetText(c.GetRawValue());
 				}
 				else if (c.IsNamed("PublicKeyAlgorithm"))
 				{
 					if (c.IsValueless())
 					{
-						return publicKeyAlgorithm.ToText();
+						return publicKeyAlgorithm.GetText();
 					}
-					publicKeyAlgorithm.SetContent(c.GetValue());
+					publicKeyAlgorithm.SetText(c.GetRawValue());
 				}
 				else if (c.IsNamed("SubKeyAlgorithm"))
 				{
 					if (c.IsValueless())
 					{
-						return subkeyAlgorithm.ToText();
+						return subkeyAlgorithm.GetText();
 					}
-					subkeyAlgorithm.SetContent(c.GetValue());
+					subkeyAlgorithm.SetText(c.GetRawValue());
 				}
 				else if (c.IsNamed("Curve"))
 				{
 					if (c.IsValueless())
 					{
-						return curve.ToText();
+						return curve.GetText();
 					}
-					curve.SetContent(c.GetValue());
+					curve.SetText(c.GetRawValue());
 				}
 				else if (c.IsNamed("SubkeyCurve"))
 				{
 					if (c.IsValueless())
 					{
-						return subkeyCurve.ToText();
+						return subkeyCurve.GetText();
 					}
-					subkeyCurve.SetContent(c.GetValue());
+					subkeyCurve.SetText(c.GetRawValue());
 				}
 				else if (c.IsNamed("KeyValidityTime"))
 				{
@@ -386,7 +386,7 @@ namespace Ixvazo
 					{
 						TextBuffer n = new TextBuffer();
 						DumpRawKeyData(n);
-						return n.ToText();
+						return n.GetText();
 					}
 					if (c.IsNamed("ImportAllKeys"))
 					{
@@ -400,17 +400,17 @@ namespace Ixvazo
 					{
 						if (c.IsValueless())
 						{
-							return publicKeyringFile.ToText();
+							return publicKeyringFile.GetText();
 						}
-						publicKeyringFile.SetContent(c.GetValue());
+						publicKeyringFile.SetText(c.GetRawValue());
 					}
 					else if (c.IsNamed("SecretKeyringFile"))
 					{
 						if (c.IsValueless())
 						{
-							return secretKeyringFile.ToText();
+							return secretKeyringFile.GetText();
 						}
-						secretKeyringFile.SetContent(c.GetValue());
+						secretKeyringFile.SetText(c.GetRawValue());
 					}
 					else if (c.IsNamed("VersionHeader"))
 					{
@@ -418,7 +418,7 @@ namespace Ixvazo
 						{
 							return PgpCryptoHelper.GetProductInfo();
 						}
-						PgpCryptoHelper.SetProductInfo(c.GetValue());
+						PgpCryptoHelper.SetProductInfo(c.GetRawValue());
 					}
 					else if (c.IsNamed("KeyIdLength"))
 					{
@@ -434,19 +434,19 @@ namespace Ixvazo
 						{
 							TextBuffer p = new TextBuffer();
 							GetSyncLock().WriteOwnerTrust(p);
-							return PgpCryptoHelper.DescribeSubpacketValues(11, p.ToByteArray());
+							return PgpCryptoHelper.DescribeSubpacketValues(11, p.GetBytes());
 						}
 						if (c.IsNamed("KeyPreferredHashAlgorithms") && c.IsValueless())
 						{
 							TextBuffer aa = new TextBuffer();
 							GetSyncLock().WriteRevocation(aa);
-							return PgpCryptoHelper.DescribeSubpacketValues(21, aa.ToByteArray());
+							return PgpCryptoHelper.DescribeSubpacketValues(21, aa.GetBytes());
 						}
 						if (c.IsNamed("KeyPreferredCompressionAlgorithms") && c.IsValueless())
 						{
 							TextBuffer ab = new TextBuffer();
 							GetSyncLock().WriteExpiration(ab);
-							return PgpCryptoHelper.DescribeSubpacketValues(22, ab.ToByteArray());
+							return PgpCryptoHelper.DescribeSubpacketValues(22, ab.GetBytes());
 						}
 						if (c.IsNamed("LogLevel"))
 						{
@@ -460,27 +460,27 @@ namespace Ixvazo
 						{
 							if (c.IsValueless())
 							{
-								return StringHelper.GetLatin1String(StringHelper.EncodeByCode(8, PgpCryptoHelper.GetSymmetricPreferences()));
+								return StringHelper.GetString(StringHelper.Encode(8, PgpCryptoHelper.GetSymmetricPreferences()));
 							}
-							byte[] an = StringHelper.DecodeByCode(8, StringHelper.GetLatin1Bytes(c.GetValue()));
+							byte[] an = StringHelper.DecodeText(8, StringHelper.GetBytes(c.GetRawValue()));
 							PgpCryptoHelper.SetSymmetricPreferences(an, an.Length);
 						}
 						else if (c.IsNamed("PreferredHashAlgorithms"))
 						{
 							if (c.IsValueless())
 							{
-								return StringHelper.GetLatin1String(StringHelper.EncodeByCode(8, PgpCryptoHelper.GetHashPreferences()));
+								return StringHelper.GetString(StringHelper.Encode(8, PgpCryptoHelper.GetHashPreferences()));
 							}
-							byte[] ao = StringHelper.DecodeByCode(8, StringHelper.GetLatin1Bytes(c.GetValue()));
+							byte[] ao = StringHelper.DecodeText(8, StringHelper.GetBytes(c.GetRawValue()));
 							PgpCryptoHelper.SetHashPreferences(ao, ao.Length);
 						}
 						else if (c.IsNamed("PreferredCompressionAlgorithms"))
 						{
 							if (c.IsValueless())
 							{
-								return StringHelper.GetLatin1String(StringHelper.EncodeByCode(8, PgpCryptoHelper.GetCompressionPreferences()));
+								return StringHelper.GetString(StringHelper.Encode(8, PgpCryptoHelper.GetCompressionPreferences()));
 							}
-							byte[] ap = StringHelper.DecodeByCode(8, StringHelper.GetLatin1Bytes(c.GetValue()));
+							byte[] ap = StringHelper.DecodeText(8, StringHelper.GetBytes(c.GetRawValue()));
 							PgpCryptoHelper.SetCompressionPreferences(ap, ap.Length);
 						}
 						else if (c.IsNamed("AutoSelectDSASignatureHashAlgorithm") || c.IsNamed("EnsureValidDSASignatureHashAlgorithm"))
@@ -535,7 +535,7 @@ namespace Ixvazo
 								{
 									return GetSyncLock().GetIssuerText();
 								}
-								revocationReason.SetContent(c.GetValue());
+								revocationReason.SetText(c.GetRawValue());
 							}
 							else if (c.IsNamed("UseFipsCompliantAlgorithms"))
 							{
@@ -544,9 +544,9 @@ namespace Ixvazo
 									return PgpCryptoHelper.IsFipsMode().ToString() ?? "";
 								}
 								PgpCryptoHelper.SetFipsMode(c.GetBooleanValue());
-								if (PgpCryptoHelper.IsFipsMode() && keyEncryptionAlgorithm.EqualToIgnoreCase("CAST5"))
+								if (PgpCryptoHelper.IsFipsMode() && keyEncryptionAlgorithm.EqualsIgnoreCase("CAST5"))
 								{
-									keyEncryptionAlgorithm.SetContent("AES128");
+									keyEncryptionAlgorithm.SetText("AES128");
 								}
 							}
 							else if (c.IsNamed("ContinueOnInvalidKey"))
@@ -686,7 +686,7 @@ namespace Ixvazo
 
 		private string ListKeysCore()
 		{
-			output.ClearContent();
+			output.Clear();
 			ProcessKeyUserId("Listing keys from current keyring");
 			TextBuffer c = new TextBuffer();
 			TextBuffer f = new TextBuffer();
@@ -695,30 +695,30 @@ namespace Ixvazo
 			for (int aa = 0; aa < p.GetCount(); aa++)
 			{
 				PgpKeyManager ab = (PgpKeyManager) p.Get(aa);
-				c.ClearContent();
-				f.ClearContent();
-				n.ClearContent();
+				c.Clear();
+				f.Clear();
+				n.Clear();
 				ab.WriteFingerprint(c);
 				ab.WriteSecretKey(f);
 				ab.WritePrimary(n);
-				ReportKeyFound(c.ToText(), f.ToText(), n.ToText(), ab.HasSecretKey(), ab.GetUserIdsText(), ab.GetUserIdCount(), ab.GetArmoredPublicKey());
+				ReportKeyFound(c.GetText(), f.GetText(), n.GetText(), ab.HasSecretKey(), ab.GetUserIdsText(), ab.GetUserIdCount(), ab.GetArmoredPublicKey());
 				ApplyKeyFlags(ab, true, true);
 			}
 			ProcessKeyUserId("Finished key listing");
-			return output.ToText();
+			return output.GetText();
 		}
 
 		private void SaveKeyringCore(string c)
 		{
-			keyring.SaveKeyring(c, publicKeyringFile.ToText(), secretKeyringFile.ToText());
+			keyring.SaveKeyring(c, publicKeyringFile.GetText(), secretKeyringFile.GetText());
 		}
 
 		private void ImportKeyFileCore(string c, string f)
 		{
 			TextBuffer n = new TextBuffer();
-			n.SetContent(f);
-			keyring.ImportKeyFile(c, publicKeyringFile.ToText(), secretKeyringFile.ToText(), n, importAllKeys);
-			SetCurrentKey(keyring.FindKey(n.ToText()));
+			n.SetText(f);
+			keyring.ImportKeyFile(c, publicKeyringFile.GetText(), secretKeyringFile.GetText(), n, importAllKeys);
+			SetCurrentKey(keyring.FindKey(n.GetText()));
 			if (currentKey != null)
 			{
 				ProcessKeyFingerprint("Current key:");
@@ -729,9 +729,9 @@ namespace Ixvazo
 		private void ImportKeyDataCore(byte[] c, int f, string n)
 		{
 			TextBuffer p = new TextBuffer();
-			p.SetContent(n);
+			p.SetText(n);
 			keyring.ImportKeyData(c, f, p, importAllKeys);
-			SetCurrentKey(keyring.FindKey(p.ToText()));
+			SetCurrentKey(keyring.FindKey(p.GetText()));
 			if (currentKey != null)
 			{
 				ProcessKeyFingerprint("Current key:");
@@ -757,38 +757,38 @@ namespace Ixvazo
 		{
 			TextBuffer n = new TextBuffer();
 			ProcessKeyUserId("Starting to create key");
-			n.SetContent(signatureHashAlgorithm);
+			n.Assign(signatureHashAlgorithm);
 			if (autoSelectHash)
 			{
 				int aa = 160;
-				byte ab = PgpCryptoHelper.ParsePublicKeyAlgorithm(publicKeyAlgorithm.ToText());
+				byte ab = PgpCryptoHelper.ParsePublicKeyAlgorithm(publicKeyAlgorithm.GetText());
 				if (ab == FunctionAddSubkey || ab == 22)
 				{
-					aa = PgpCryptoHelper.GetEcdsaBitLength(PgpCryptoHelper.ValidateCurveForAlgorithm(ab, curve.ToText()));
+					aa = PgpCryptoHelper.GetEcdsaBitLength(PgpCryptoHelper.ValidateCurveForAlgorithm(ab, curve.GetText()));
 				}
 				else if (publicKeyLength >= 2048)
 				{
 					aa = 256;
 				}
-				n.SetContent(PgpCryptoHelper.GetHashAlgorithmName(PgpCryptoHelper.SelectHashAlgorithm(publicKeyAlgorithm.ToText(), aa, PgpCryptoHelper.ParseHashAlgorithmId(n.ToText()))));
-				if (!n.EqualToIgnoreCase(signatureHashAlgorithm.ToText()))
+				n.SetText(PgpCryptoHelper.GetHashAlgorithmName(PgpCryptoHelper.SelectHashAlgorithm(publicKeyAlgorithm.GetText(), aa, PgpCryptoHelper.ParseHashAlgorithmId(n.GetText()))));
+				if (!n.EqualsIgnoreCase(signatureHashAlgorithm.GetText()))
 				{
 					TextBuffer ac = new TextBuffer();
-					ac.SetContent("Auto change signature hash algorithm to \"");
-					ac.Add(n.ToText());
+					ac.SetText("Auto change signature hash algorithm to \"");
+					ac.Add(n.GetText());
 					ac.Add("\"");
-					ProcessKeyUserId(ac.ToText());
+					ProcessKeyUserId(ac.GetText());
 				}
 			}
-			PgpKeyManager p = keyring.CreateKey(c, f, publicKeyLength, subkeyLength > 0 ? subkeyLength : publicKeyLength, keyUsage, n.ToText(), keyEncryptionAlgorithm.ToText(), publicKeyAlgorithm.ToText(), curve.ToText(), subkeyAlgorithm.ToText(), subkeyCurve.ToText(), subkeyUsage, PgpCryptoHelper.DaysToSeconds(keyValidityDays), createRsaSubkeyForEncrypt, allowEmptyPassword);
+			PgpKeyManager p = keyring.CreateKey(c, f, publicKeyLength, subkeyLength > 0 ? subkeyLength : publicKeyLength, keyUsage, n.GetText(), keyEncryptionAlgorithm.GetText(), publicKeyAlgorithm.GetText(), curve.GetText(), subkeyAlgorithm.GetText(), subkeyCurve.GetText(), subkeyUsage, PgpCryptoHelper.DaysToSeconds(keyValidityDays), createRsaSubkeyForEncrypt, allowEmptyPassword);
 			SetCurrentKey(p);
 		}
 
 		private void AddSubkeyCore()
 		{
 			TextBuffer c = new TextBuffer();
-			c.SetContent("Adding subkey to current key.");
-			ProcessKeyUserId(c.ToText());
+			c.SetText("Adding subkey to current key.");
+			ProcessKeyUserId(c.GetText());
 			if (currentKey == null)
 			{
 				throw new PgpException(114, "The key is empty.");
@@ -798,16 +798,16 @@ namespace Ixvazo
 				throw new PgpException(114, "The secret key is not available in the current key.");
 			}
 			byte f = SelectSignatureHash(c);
-			currentKey.AddSubkey(subkeyAlgorithm.ToText(), subkeyCurve.ToText(), subkeyLength > 0 ? subkeyLength : publicKeyLength, subkeyUsage, PgpCryptoHelper.DaysToSeconds(keyValidityDays), f);
+			currentKey.AddSubkey(subkeyAlgorithm.GetText(), subkeyCurve.GetText(), subkeyLength > 0 ? subkeyLength : publicKeyLength, subkeyUsage, PgpCryptoHelper.DaysToSeconds(keyValidityDays), f);
 		}
 
 		private void AddUserIdCore(string c)
 		{
 			TextBuffer f = new TextBuffer();
-			f.SetContent("Adding user id \"");
+			f.SetText("Adding user id \"");
 			f.Add(c);
 			f.Add("\" to current key");
-			ProcessKeyUserId(f.ToText());
+			ProcessKeyUserId(f.GetText());
 			if (currentKey == null)
 			{
 				throw new PgpException(114, "The key is empty.");
@@ -830,12 +830,12 @@ namespace Ixvazo
 		private void ExportSecretKeyCore(string c, bool f)
 		{
 			TextBuffer n = new TextBuffer();
-			n.SetContent("Exporting current secret key to \"");
+			n.SetText("Exporting current secret key to \"");
 			n.Add(c);
 			n.Add("\" ");
 			n.Add(f ? "with" : "without");
 			n.Add(" ASCII armor");
-			ProcessKeyUserId(n.ToText());
+			ProcessKeyUserId(n.GetText());
 			if (currentKey == null)
 			{
 				throw new PgpException(114, "The key is empty.");
@@ -852,8 +852,8 @@ namespace Ixvazo
 			{
 				TextBuffer aa = new TextBuffer();
 				ProcessKeyFingerprint("Starting ASCII armor encoding");
-				ArmoredStream.EncodeBlock(aa, p.ToByteArray(), p.ByteCount(), 2);
-				p.SetContent(aa);
+				ArmoredStream.EncodeBlock(aa, p.GetBytes(), p.GetLength(), 2);
+				p.Assign(aa);
 				ProcessKeyFingerprint("Finished ASCII armor encoding");
 			}
 			WriteToFile(c, p);
@@ -863,20 +863,20 @@ namespace Ixvazo
 		private void SignUserIdCore(string c, string f)
 		{
 			TextBuffer n = new TextBuffer();
-			n.SetContent("Signing user id \"");
+			n.SetText("Signing user id \"");
 			n.Add(c);
 			n.Add("\" of current key by key \"");
 			n.Add(f);
 			n.Add("\"");
-			ProcessKeyUserId(n.ToText());
+			ProcessKeyUserId(n.GetText());
 			if (currentKey == null)
 			{
 				throw new PgpException(114, "The key is empty.");
 			}
 			byte p = SelectSignatureHash(n);
 			TextBuffer ab = new TextBuffer();
-			ab.SetContent(c);
-			if (!ab.EqualTo("*") && !currentKey.HasKeyId(c))
+			ab.SetText(c);
+			if (!ab.Equal("*") && !currentKey.HasKeyId(c))
 			{
 				throw new PgpException(114, "The UserId does not exist in the current key.");
 			}
@@ -930,12 +930,12 @@ namespace Ixvazo
 		private void ExportPublicKeyCore(string c, bool f)
 		{
 			TextBuffer n = new TextBuffer();
-			n.SetContent("Exporting current public key to \"");
+			n.SetText("Exporting current public key to \"");
 			n.Add(c);
 			n.Add("\" ");
 			n.Add(f ? "with" : "without");
 			n.Add(" ASCII armor");
-			ProcessKeyUserId(n.ToText());
+			ProcessKeyUserId(n.GetText());
 			if (currentKey == null || !currentKey.HasPublicKey() && !currentKey.HasSecretKey())
 			{
 				throw new PgpException(114, "The key is empty.");
@@ -948,8 +948,8 @@ namespace Ixvazo
 			{
 				TextBuffer aa = new TextBuffer();
 				ProcessKeyFingerprint("Starting ASCII armor encoding");
-				ArmoredStream.EncodeBlock(aa, p.ToByteArray(), p.ByteCount(), 1);
-				p.SetContent(aa);
+				ArmoredStream.EncodeBlock(aa, p.GetBytes(), p.GetLength(), 1);
+				p.Assign(aa);
 				ProcessKeyFingerprint("Finished ASCII armor encoding");
 			}
 			WriteToFile(c, p);
@@ -963,12 +963,12 @@ namespace Ixvazo
 			{
 				throw new PgpException(114, "The key is empty.");
 			}
-			output.ClearContent();
+			output.Clear();
 			ProcessKeyFingerprint("Current key:");
 			ApplyKeyFlags(currentKey, true, true);
 			currentKey.RefreshSignatures();
 			ProcessKeyUserId("Finished signature listing");
-			return output.ToText();
+			return output.GetText();
 		}
 
 		private string ListSubkeysCore()
@@ -978,12 +978,12 @@ namespace Ixvazo
 			{
 				throw new PgpException(114, "The key is empty.");
 			}
-			output.ClearContent();
+			output.Clear();
 			ProcessKeyFingerprint("Current key:");
 			ApplyKeyFlags(currentKey, true, true);
 			currentKey.RefreshUserIds();
 			ProcessKeyUserId("Finished subkey listing");
-			return output.ToText();
+			return output.GetText();
 		}
 
 		private string VerifyPassphraseCore(string c)
@@ -1003,11 +1003,11 @@ namespace Ixvazo
 		private string RevokeKeyCore(string c)
 		{
 			TextBuffer f = new TextBuffer();
-			f.SetContent("Revoking key \"");
+			f.SetText("Revoking key \"");
 			f.Add(c);
 			f.Add("\" by current key");
-			ProcessKeyUserId(f.ToText());
-			revocationOutput.ClearContent();
+			ProcessKeyUserId(f.GetText());
+			revocationOutput.Clear();
 			if (currentKey == null)
 			{
 				throw new PgpException(114, "The key is empty.");
@@ -1018,23 +1018,23 @@ namespace Ixvazo
 			}
 			byte n = SelectSignatureHash(f);
 			TextBuffer p = new TextBuffer();
-			p.SetContent(c);
-			if (p.ByteCount() <= 0 || p.EqualTo("*"))
+			p.SetText(c);
+			if (p.GetLength() <= 0 || p.Equal("*"))
 			{
 				currentKey.WriteSecretKey(p);
-				f.SetContent("Use key id \"");
-				f.Add(p.ToText());
+				f.SetText("Use key id \"");
+				f.Add(p.GetText());
 				f.Add("\"");
-				ProcessKeyFingerprint(f.ToText());
+				ProcessKeyFingerprint(f.GetText());
 			}
 			PgpKeyManager aa = null;
-			if (currentKey.HasUserId(p.ToText()))
+			if (currentKey.HasUserId(p.GetText()))
 			{
 				aa = currentKey;
 			}
 			else
 			{
-				aa = FindKey(p.ToText());
+				aa = FindKey(p.GetText());
 			}
 			if (aa == null)
 			{
@@ -1042,23 +1042,23 @@ namespace Ixvazo
 			}
 			ProcessKeyFingerprint("Current key:");
 			ApplyKeyFlags(currentKey, true, true);
-			aa.CertifyKey(currentKey, p.ToText(), n, revocationCode, revocationReason.ToText(), keySelectionMethod);
+			aa.CertifyKey(currentKey, p.GetText(), n, revocationCode, revocationReason.GetText(), keySelectionMethod);
 			ProcessKeyFingerprint("Revoked key:");
 			ApplyKeyFlags(aa, true, true);
 			ProcessKeyUserId("The key is revoked");
 			TextBuffer ab = new TextBuffer();
-			aa.WriteRevocationCert(p.ToText(), ab);
-			ArmoredStream.EncodeBlock(revocationOutput, ab.ToByteArray(), ab.ByteCount(), 1);
-			return revocationOutput.ToText();
+			aa.WriteRevocationCert(p.GetText(), ab);
+			ArmoredStream.EncodeBlock(revocationOutput, ab.GetBytes(), ab.GetLength(), 1);
+			return revocationOutput.GetText();
 		}
 
 		private void AddRevokerCore(string c)
 		{
 			TextBuffer f = new TextBuffer();
-			f.SetContent("Adding revoker \"");
+			f.SetText("Adding revoker \"");
 			f.Add(c);
 			f.Add("\" to current key");
-			ProcessKeyUserId(f.ToText());
+			ProcessKeyUserId(f.GetText());
 			if (currentKey == null)
 			{
 				throw new PgpException(114, "The key is empty.");
@@ -1089,25 +1089,25 @@ namespace Ixvazo
 		{
 			ProcessKeyUserId("Resetting");
 			SetCurrentKey((PgpKeyManager) null);
-			keyringFiles.ClearContent();
+			keyringFiles.Clear();
 			keyring.ClearKeys();
-			output.ClearContent();
-			revocationOutput.ClearContent();
+			output.Clear();
+			revocationOutput.Clear();
 			ProcessKeyUserId("Finished reset");
 		}
 
 		private void InitializeDefaults()
 		{
-			signatureHashAlgorithm.SetContent("SHA256");
-			keyEncryptionAlgorithm.SetContent("CAST5");
-			publicKeyAlgorithm.SetContent("RSA");
-			subkeyAlgorithm.ClearContent();
-			curve.ClearContent();
-			keyringFiles.ClearContent();
-			output.ClearContent();
-			revocationOutput.ClearContent();
-			publicKeyringFile.SetContent("pubring.gpg");
-			secretKeyringFile.SetContent("secring.gpg");
+			signatureHashAlgorithm.SetText("SHA256");
+			keyEncryptionAlgorithm.SetText("CAST5");
+			publicKeyAlgorithm.SetText("RSA");
+			subkeyAlgorithm.Clear();
+			curve.Clear();
+			keyringFiles.Clear();
+			output.Clear();
+			revocationOutput.Clear();
+			publicKeyringFile.SetText("pubring.gpg");
+			secretKeyringFile.SetText("secring.gpg");
 			publicKeyLength = 1024;
 			subkeyLength = 0;
 			keyUsage = FunctionVerifyPassphrase;
@@ -1120,30 +1120,30 @@ namespace Ixvazo
 			allowEmptyPassword = false;
 			passphraseOption = false;
 			revocationCode = 0;
-			revocationReason.ClearContent();
+			revocationReason.Clear();
 		}
 
 		private byte SelectSignatureHash(TextBuffer c)
 		{
-			byte f = PgpCryptoHelper.ParseHashAlgorithmId(signatureHashAlgorithm.ToText());
+			byte f = PgpCryptoHelper.ParseHashAlgorithmId(signatureHashAlgorithm.GetText());
 			if (autoSelectHash)
 			{
 				byte n = PgpCryptoHelper.SelectHashAlgorithm(currentKey.GetUserIdsText(), currentKey.GetSubkeyCount(), f);
 				if (n != f)
 				{
 					f = n;
-					c.SetContent("Auto change signature hash algorithm to \"");
+					c.SetText("Auto change signature hash algorithm to \"");
 					c.Add(PgpCryptoHelper.GetHashAlgorithmName(f));
 					c.Add("\"");
-					ProcessKeyUserId(c.ToText());
+					ProcessKeyUserId(c.GetText());
 				}
 			}
 			if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredHashAlgorithms, 7, f))
 			{
-				c.SetContent("Unsupported hash: ");
+				c.SetText("Unsupported hash: ");
 				c.Add(PgpCryptoHelper.GetHashAlgorithmName(f));
 				c.Add(".");
-				throw new PgpException(126, c.ToText());
+				throw new PgpException(126, c.GetText());
 			}
 			return f;
 		}
@@ -1170,7 +1170,7 @@ namespace Ixvazo
 				output.SetFirstChars(c.ItemAsText(f), c.ItemLength(f));
 				if (f < c.Count() - 1)
 				{
-					output.AddChar('\t');
+					output.Append('\t');
 				}
 			}
 			output.Add("\r\n");
@@ -1182,7 +1182,7 @@ namespace Ixvazo
 			try
 			{
 				n = new FileOutputStream(c);
-				n.bJ(f.ToByteArray(), 0, f.ByteCount());
+				n.bJ(f.GetBytes(), 0, f.GetLength());
 				return;
 			}
 			catch (System.IO.IOException p)
@@ -1212,10 +1212,10 @@ namespace Ixvazo
 		public override void ProcessUserIdData(string c)
 		{
 			TextBuffer f = new TextBuffer();
-			f.SetContent("Changing current key to \"");
+			f.SetText("Changing current key to \"");
 			f.Add(c);
 			f.Add("\"");
-			ProcessKeyUserId(f.ToText());
+			ProcessKeyUserId(f.GetText());
 			PgpKeyManager n = keyring.FindKey(c);
 			if (n == null)
 			{
@@ -1271,7 +1271,7 @@ namespace Ixvazo
 			{
 				TextBuffer f = new TextBuffer();
 				Packet.WritePackets(f, c, (logLevel >= 3));
-				NotifyMessage(f.ToText());
+				NotifyMessage(f.GetText());
 			}
 		}
 
@@ -1296,7 +1296,7 @@ namespace Ixvazo
 			TextBuffer af = new TextBuffer();
 			ValueStack ag = new ValueStack();
 			TextBuffer ah = new TextBuffer();
-			ah.SetContent("Found signature info. User id is \"");
+			ah.SetText("Found signature info. User id is \"");
 			ah.Add(userId);
 			ah.Add("\", issuer key id is \"");
 			ah.Add(issuerKeyId);
@@ -1340,12 +1340,12 @@ namespace Ixvazo
 					break;
 			}
 			ah.Add("\"");
-			ProcessKeyFingerprint(ah.ToText());
-			af.SetContent(issuerKeyId);
+			ProcessKeyFingerprint(ah.GetText());
+			af.SetText(issuerKeyId);
 			PgpCryptoHelper.TrimBufferToLimit(af);
-			NotifySignatureInfo(userId, af.ToText(), issuerUserId, algorithm, curveName, hashAlgorithm, creationTime, signatureClass, validity);
+			NotifySignatureInfo(userId, af.GetText(), issuerUserId, algorithm, curveName, hashAlgorithm, creationTime, signatureClass, validity);
 			ag.PushString(userId);
-			ag.PushString(af.ToText());
+			ag.PushString(af.GetText());
 			ag.PushString(issuerUserId);
 			ag.PushString(algorithm);
 			ag.PushString(curveName);
@@ -1361,7 +1361,7 @@ namespace Ixvazo
 			TextBuffer ad = new TextBuffer();
 			ValueStack ae = new ValueStack();
 			TextBuffer af = new TextBuffer();
-			af.SetContent("Found a key.  User id is \"");
+			af.SetText("Found a key.  User id is \"");
 			af.Add(userId);
 			af.Add("\", key id is \"");
 			af.Add(keyId);
@@ -1372,16 +1372,16 @@ namespace Ixvazo
 			af.Add(" secret key, public key algorithm is \"");
 			af.Add(algorithm);
 			af.Add("\", key length is \"");
-			af.AddInt(keyLength);
+			af.Append(keyLength);
 			af.Add("\", curve is \"");
 			af.Add(curveName);
 			af.Add("\"");
-			ProcessKeyFingerprint(af.ToText());
-			ad.SetContent(keyId);
+			ProcessKeyFingerprint(af.GetText());
+			ad.SetText(keyId);
 			PgpCryptoHelper.TrimBufferToLimit(ad);
-			NotifyKeyFound(userId, ad.ToText(), fingerprint, hasSecretKey, algorithm, keyLength, curveName);
+			NotifyKeyFound(userId, ad.GetText(), fingerprint, hasSecretKey, algorithm, keyLength, curveName);
 			ae.PushString(userId);
-			ae.PushString(ad.ToText());
+			ae.PushString(ad.GetText());
 			ae.PushString(fingerprint);
 			ae.PushString(hasSecretKey ? "True" : "False");
 			ae.PushString(algorithm);
@@ -1394,15 +1394,15 @@ namespace Ixvazo
 		{
 			TextBuffer p = new TextBuffer();
 			TextBuffer aa = new TextBuffer();
-			aa.SetContent("Trying passphrase for key(");
+			aa.SetText("Trying passphrase for key(");
 			aa.Add(c);
 			aa.Add(", id=");
 			aa.Add(f);
 			aa.Add(")");
-			ProcessKeyFingerprint(aa.ToText());
-			p.SetContent(f);
+			ProcessKeyFingerprint(aa.GetText());
+			p.SetText(f);
 			PgpCryptoHelper.TrimBufferToLimit(p);
-			NotifyPassphraseRequest(c, p.ToText(), n);
+			NotifyPassphraseRequest(c, p.GetText(), n);
 		}
 
 		public void ReportSubkeyFound(string keyId, string fingerprint, string algorithm, int keyLength, string curveName, int keyFlags, string usage, string creationTime, string expirationTime, bool revoked)
@@ -1410,18 +1410,18 @@ namespace Ixvazo
 			TextBuffer ag = new TextBuffer();
 			ValueStack ah = new ValueStack();
 			TextBuffer ai = new TextBuffer();
-			ai.SetContent("Found a subkey. Key id is \"");
+			ai.SetText("Found a subkey. Key id is \"");
 			ai.Add(keyId);
 			ai.Add("\", fingerprint is \"");
 			ai.Add(fingerprint);
 			ai.Add("\", public key algorithm is \"");
 			ai.Add(algorithm);
 			ai.Add("\", key length is \"");
-			ai.AddInt(keyLength);
+			ai.Append(keyLength);
 			ai.Add("\", curve is \"");
 			ai.Add(curveName);
 			ai.Add("\", key flags is \"");
-			ai.AddInt(keyFlags);
+			ai.Append(keyFlags);
 			ai.Add("\", key usage is \"");
 			ai.Add(usage);
 			ai.Add("\", creation time is \"");
@@ -1431,11 +1431,11 @@ namespace Ixvazo
 			ai.Add("\", revoked is \"");
 			ai.Add(revoked ? "True" : "False");
 			ai.Add("\"");
-			ProcessKeyFingerprint(ai.ToText());
-			ag.SetContent(keyId);
+			ProcessKeyFingerprint(ai.GetText());
+			ag.SetText(keyId);
 			PgpCryptoHelper.TrimBufferToLimit(ag);
-			NotifySubkeyFound(ag.ToText(), fingerprint, algorithm, keyLength, curveName, keyFlags, usage, creationTime, expirationTime, revoked);
-			ah.PushString(ag.ToText());
+			NotifySubkeyFound(ag.GetText(), fingerprint, algorithm, keyLength, curveName, keyFlags, usage, creationTime, expirationTime, revoked);
+			ah.PushString(ag.GetText());
 			ah.PushString(fingerprint);
 			ah.PushString(algorithm);
 			ah.PushInt(keyLength);
@@ -1450,11 +1450,11 @@ namespace Ixvazo
 		public void ReportError(int c, string f)
 		{
 			TextBuffer n = new TextBuffer();
-			n.SetContent("Error[");
-			n.AddInt(c);
+			n.SetText("Error[");
+			n.Append(c);
 			n.Add("]: ");
 			n.Add(f);
-			ProcessKeyUserId(n.ToText());
+			ProcessKeyUserId(n.GetText());
 			WriteTokenCode(c, f);
 		}
 

@@ -73,15 +73,15 @@ namespace Ixvazo
 				14908182, 6633453, 6925851, 15721184, 7380471, 16175372, 16402682, 8127489,
 				4389423, 12891860, 13119266, 5137369, 13704398, 5722165, 6015427, 14517560
 			};
-			productInfo.SetContent("IPWorks OpenPGP 2020");
+			productInfo.SetText("IPWorks OpenPGP 2020");
 		}
 
 		public static string GetProductInfo() {
-            return productInfo.ToText();
+            return productInfo.GetText();
 		}
 
 		public static void SetProductInfo(string b) {
-            productInfo.SetContent(b);
+            productInfo.SetText(b);
 		}
 
 		/// <summary>
@@ -89,52 +89,52 @@ namespace Ixvazo
 		/// therefore brings the defaults back on the next read.
 		/// </summary>
 		public static byte[] GetSymmetricPreferences() {
-			if (symmetricPreferences.ByteCount() <= 0)
+			if (symmetricPreferences.GetLength() <= 0)
 			{
-				symmetricPreferences.SetContent(PgpConstants.PreferredSymmetricCiphers, 8);
+				symmetricPreferences.Assign(PgpConstants.PreferredSymmetricCiphers, 8);
 			}
-			return symmetricPreferences.ToByteArray();
+			return symmetricPreferences.GetBytes();
 		}
 
 		public static int GetSymmetricPreferenceCount() {
 			GetSymmetricPreferences();
-			return symmetricPreferences.ByteCount();
+			return symmetricPreferences.GetLength();
 		}
 
 		public static void SetSymmetricPreferences(byte[] b, int c) {
-			symmetricPreferences.SetContent(b, c);
+			symmetricPreferences.Assign(b, c);
 		}
 
 		public static byte[] GetHashPreferences() {
-			if (hashPreferences.ByteCount() <= 0) {
-				hashPreferences.SetContent(PgpConstants.PreferredHashAlgorithms, 7);
+			if (hashPreferences.GetLength() <= 0) {
+				hashPreferences.Assign(PgpConstants.PreferredHashAlgorithms, 7);
 			}
-			return hashPreferences.ToByteArray();
+			return hashPreferences.GetBytes();
 		}
 
 		public static int GetHashPreferenceCount(){
 			GetHashPreferences();
-			return hashPreferences.ByteCount();
+			return hashPreferences.GetLength();
 		}
 
 		public static void SetHashPreferences(byte[] b, int c) {
-			hashPreferences.SetContent(b, c);
+			hashPreferences.Assign(b, c);
 		}
 
 		public static byte[] GetCompressionPreferences() {
-			if (compressionPreferences.ByteCount() <= 0) {
-				compressionPreferences.SetContent(PgpConstants.PreferredCompressionAlgorithms, 4);
+			if (compressionPreferences.GetLength() <= 0) {
+				compressionPreferences.Assign(PgpConstants.PreferredCompressionAlgorithms, 4);
 			}
-			return compressionPreferences.ToByteArray();
+			return compressionPreferences.GetBytes();
 		}
 
 		public static int GetCompressionPreferenceCount() {
 			GetCompressionPreferences();
-			return compressionPreferences.ByteCount();
+			return compressionPreferences.GetLength();
 		}
 
 		public static void SetCompressionPreferences(byte[] b, int c) {
-			compressionPreferences.SetContent(b, c);
+			compressionPreferences.Assign(b, c);
 		}
 
 		public static bool IsFipsMode() {
@@ -159,9 +159,9 @@ namespace Ixvazo
 		/// </summary>
 		public static string TruncateUserIdentity(string b) {
 			TextBuffer buffer = new TextBuffer();
-			buffer.SetContent(b);
+			buffer.SetText(b);
 			TrimBufferToLimit(buffer);
-			return buffer.ToText();
+			return buffer.GetText();
 		}
 
 		public static void TrimBufferToLimit(TextBuffer b) {
@@ -169,8 +169,8 @@ namespace Ixvazo
 			// text survives. The leading characters are the ones removed: a 16-character input
 			// keeps its last 8.
 			int limit = paddingBlockFactor * 2;
-			if (b.ByteCount() > limit) {
-				b.RemoveStart(b.ByteCount() - limit);
+			if (b.GetLength() > limit) {
+				b.RemoveStart(b.GetLength() - limit);
 			}
 		}
 
@@ -211,7 +211,7 @@ namespace Ixvazo
 		}
 
 		public static void AppendHashDigest(HashAlgorithm b, TextBuffer c) {
-			c.AddBytes(CryptoUtilities.GetHashValue(b));
+			c.Append(CryptoUtilities.GetHashValue(b));
 		}
 
 		public static HashAlgorithm CreateHashAlgorithm(int b) {
@@ -264,8 +264,8 @@ namespace Ixvazo
 		/// </summary>
 		public static bool VerifySignature(object b, byte[] c, int d, byte[] e, int f, byte[] g, int i, string n) {
 			TextBuffer buffer = new TextBuffer();
-			buffer.AddBytes(c, d);
-			buffer.AddBytes(e, f);
+			buffer.Append(c, d);
+			buffer.Append(e, f);
 			if (b is ElGamalParameters) {
 				throw new PgpException(134, "Could not create asymmetric algorithm: \"ElGamal\" signature not supported.");
 			}
@@ -279,23 +279,23 @@ namespace Ixvazo
 				}
 				if (dSAParameters.Q.Length < i) {
 					i = dSAParameters.Q.Length;
-					g = StringHelper.CopyBytes(g, 0, i);
+					g = StringHelper.CopyRange(g, 0, i);
 				}
 				// The buffer is reset here so that r and s can be re-added with padding. This
 				// assumes B() empties the buffer, as it does in CombinePath.
-				buffer.ClearContent();
+				buffer.Clear();
 				// Pads r to i bytes before appending it. For example, with a 32-byte Q and a
 				// 31-byte r, one zero byte is written first.
-				while (checked(d + buffer.ByteCount()) < i) {
-					buffer.AddChar('\0');
+				while (checked(d + buffer.GetLength()) < i) {
+					buffer.Append('\0');
 				}
-				buffer.AddBytes(c, d);
+				buffer.Append(c, d);
 				// Pads s so that the total reaches 2 * i bytes. This keeps s right-aligned in the
 				// second half however long r was.
-				while (checked(f + buffer.ByteCount()) < checked(i * 2)) {
-					buffer.AddChar('\0');
+				while (checked(f + buffer.GetLength()) < checked(i * 2)) {
+					buffer.Append('\0');
 				}
-				buffer.AddBytes(e, f);
+				buffer.Append(e, f);
 			} else if (b is CertificateKey) {
 				CertificateKey certificateKey = (CertificateKey)b;
 				// The minimum digest length is the curve's bit length divided by 8. P-521 maps to
@@ -304,25 +304,25 @@ namespace Ixvazo
 				if (minDigestLength > i) {
 					throw new PgpException(120, "Incorrect hash size for ECDSA.  Requires a " + (minDigestLength * 8).ToString() + " bit or larger hash.");
 				}
-				buffer.ClearContent();
+				buffer.Clear();
 				// Each signature half is padded to the width that certificateKey.S() reports, not
 				// to the digest length.
-				int coordinateSize = certificateKey.GetCoordinateSize();
-				while (checked(d + buffer.ByteCount()) < coordinateSize) {
-					buffer.AddChar('\0');
+				int coordinateSize = certificateKey.GetKeySize();
+				while (checked(d + buffer.GetLength()) < coordinateSize) {
+					buffer.Append('\0');
 				}
-				buffer.AddBytes(c, d);
-				while (checked(f + buffer.ByteCount()) < checked(coordinateSize * 2)) {
-					buffer.AddChar('\0');
+				buffer.Append(c, d);
+				while (checked(f + buffer.GetLength()) < checked(coordinateSize * 2)) {
+					buffer.Append('\0');
 				}
-				buffer.AddBytes(e, f);
+				buffer.Append(e, f);
 				// When a() is true, the key signs the whole message rather than a digest. The
 				// joined bytes then go to VerifyData with no hash name.
-				if (certificateKey.IsEdDsaCurve()) {
-					return CryptoUtilities.VerifyData(b, buffer.ToByteArray(), g, "");
+				if (certificateKey.IsEdwardsCurve()) {
+					return CryptoUtilities.VerifyData(b, buffer.GetBytes(), g, "");
 				}
 			}
-			return CryptoUtilities.VerifyDigest(b, buffer.ToByteArray(), g, n);
+			return CryptoUtilities.VerifyDigest(b, buffer.GetBytes(), g, n);
 		}
 
 		/// <summary>
@@ -337,15 +337,15 @@ namespace Ixvazo
 				System.Security.Cryptography.DSAParameters dSAParameters = (System.Security.Cryptography.DSAParameters)b;
 				if (dSAParameters.Q.Length > d) {
 					TextBuffer buffer = new TextBuffer();
-					buffer.SetContent("Incorrect hash size for DSA.  Requires a ");
-					buffer.AddInt(dSAParameters.Q.Length * 8);
+					buffer.SetText("Incorrect hash size for DSA.  Requires a ");
+					buffer.Append(dSAParameters.Q.Length * 8);
 					buffer.Add(" bit or larger hash.");
-					throw new PgpException(120, buffer.ToText());
+					throw new PgpException(120, buffer.GetText());
 				}
 				// A DSA digest longer than Q is cut to Q's length. A shorter one was already
 				// rejected above.
 				if (dSAParameters.Q.Length < d) {
-					c = StringHelper.CopyBytes(c, 0, dSAParameters.Q.Length);
+					c = StringHelper.CopyRange(c, 0, dSAParameters.Q.Length);
 					d = dSAParameters.Q.Length;
 				}
 			} else if (b is CertificateKey) {
@@ -358,16 +358,16 @@ namespace Ixvazo
 				}
 				// ECDSA truncation applies only to keys where a() is false. Keys that sign the
 				// whole message keep their full input.
-				if (!certificateKey.IsEdDsaCurve() && minDigestLength < d) {
-					c = StringHelper.CopyBytes(c, 0, minDigestLength);
+				if (!certificateKey.IsEdwardsCurve() && minDigestLength < d) {
+					c = StringHelper.CopyRange(c, 0, minDigestLength);
 					d = minDigestLength;
 				}
-				if (certificateKey.IsEdDsaCurve()) {
-					f.AddBytes(CryptoUtilities.SignData(b, c, ""));
+				if (certificateKey.IsEdwardsCurve()) {
+					f.Append(CryptoUtilities.SignData(b, c, ""));
 					return;
 				}
 			}
-			f.AddBytes(CryptoUtilities.SignDigest(b, c, e));
+			f.Append(CryptoUtilities.SignDigest(b, c, e));
 		}
 
 		/// <summary>
@@ -509,10 +509,10 @@ namespace Ixvazo
 					}
 				default: {
 						TextBuffer buffer = new TextBuffer();
-						buffer.SetContent("Unsupported public key algorithm: ");
-						buffer.AddInt(b);
+						buffer.SetText("Unsupported public key algorithm: ");
+						buffer.Append(b);
 						buffer.Add(".");
-						throw new PgpException(109, buffer.ToText());
+						throw new PgpException(109, buffer.GetText());
 					}
 				}
 			}
@@ -524,7 +524,7 @@ namespace Ixvazo
 		}
 
 		public static void AppendFingerprintAlgorithm(TextBuffer b, int c) {
-			b.AddBytes(CryptoUtilities.GenerateRandomBytes(c));
+			b.Append(CryptoUtilities.GenerateRandomBytes(c));
 		}
 
 		/// <summary>
@@ -535,7 +535,7 @@ namespace Ixvazo
 			if (b[0] != 64) {
 				throw new PgpException(109, "Unsupported EdDSA point format.");
 			}
-			return StringHelper.CopyBytes(b, 1, checked(b.Length - 1));
+			return StringHelper.CopyRange(b, 1, checked(b.Length - 1));
 		}
 
 		/// <summary>
@@ -563,8 +563,8 @@ namespace Ixvazo
 				checksum = checked(checksum + (b[i] & 0xFF));
 				checksum %= 65536;
 			}
-			d.AddByte((byte)((checksum & 0xFF00) >> 8));
-			d.AddByte((byte)(checksum & 0xFF));
+			d.Append((byte)((checksum & 0xFF00) >> 8));
+			d.Append((byte)(checksum & 0xFF));
 		}
 
 		public static bool MatchesUserIdPattern(string b) {
@@ -621,15 +621,15 @@ namespace Ixvazo
 		/// </summary>
 		public static void ResolveFilePath(string b, string c, TextBuffer d) {
 			if (IsNullOrEmptyText(b)) {
-				d.SetContent(c);
+				d.SetText(c);
 			} else if (IsFilePath(b)) {
 				if (IsAbsolutePath(c)) {
-					d.SetContent(c);
+					d.SetText(c);
 				} else {
 					CombinePath(b, c, d);
 				}
 			} else {
-				d.SetContent(b);
+				d.SetText(b);
 			}
 		}
 
@@ -639,28 +639,28 @@ namespace Ixvazo
 		/// </summary>
 		public static bool IsAbsolutePath(string b) {
 			TextBuffer buffer = new TextBuffer();
-			buffer.SetContent(b);
-			if (buffer.ByteCount() == 0) {
+			buffer.SetText(b);
+			if (buffer.GetLength() == 0) {
 				return false;
 			}
-			if (buffer.HasPrefix("\\")) {
+			if (buffer.StartsWith("\\")) {
 				return true;
 			}
-			if (buffer.HasPrefix("/")) {
+			if (buffer.StartsWith("/")) {
 				return true;
 			}
-			if (buffer.IndexOfChar(':') == 1) {
+			if (buffer.IndexOf(':') == 1) {
 				return true;
 			}
 			return false;
 		}
 
 		public static bool IsFilePath(string b) {
-			return new FilePath(b).IsExistingDirectory();
+			return new FilePath(b).IsDirectory();
 		}
 
 		public static bool IsValidPathFormat(string b) {
-			return new FilePath(b).PathExists();
+			return new FilePath(b).Exists();
 		}
 
 		public static void DeleteFileIfExists(string b) {
@@ -670,16 +670,16 @@ namespace Ixvazo
 		}
 
 		public static void AppendTrailingSeparator(string b, TextBuffer c) {
-			c.SetContent(b);
+			c.SetText(b);
 			// A separator is added only to non-empty text that does not already end in a slash or
 			// backslash. Joining with "" therefore yields the bare name.
-			if (c.ByteCount() != 0 && !c.HasSuffix("\\") && !c.HasSuffix("/")) {
-				c.AddChar(pathSeparator);
+			if (c.GetLength() != 0 && !c.EndsWith("\\") && !c.EndsWith("/")) {
+				c.Append(pathSeparator);
 			}
 		}
 
 		public static void CombinePath(string b, string c, TextBuffer d) {
-			d.ClearContent();
+			d.Clear();
 			AppendTrailingSeparator(b, d);
 			d.Add(c);
 		}
@@ -694,12 +694,12 @@ namespace Ixvazo
 				// Reads in 4096-byte chunks until the stream reports no bytes.
 				while ((bytesRead = inputStream.qk(chunk)) > 0)
 				{
-					c.AddBytes(chunk, bytesRead);
+					c.Append(chunk, bytesRead);
 				}
 			}
 			catch (IOException ex)
 			{
-				throw new PgpException(115, "Read key file error: " + PgpException.GetExceptionMessage(ex));
+				throw new PgpException(115, "Read key file error: " + PgpException.GetMessage(ex));
 			}
 			finally
 			{
@@ -730,11 +730,11 @@ namespace Ixvazo
 		/// kept.
 		/// </summary>
 		public static void TrimLineEndings(TextBuffer b) {
-			while (b.HasPrefix("\r") || b.HasPrefix("\n")) {
+			while (b.StartsWith("\r") || b.StartsWith("\n")) {
 				b.RemoveStart(1);
 			}
-			while (b.HasSuffix("\r") || b.HasSuffix("\n")) {
-				b.KeepOnly(0, checked(b.ByteCount() - 1));
+			while (b.EndsWith("\r") || b.EndsWith("\n")) {
+				b.KeepRange(0, checked(b.GetLength() - 1));
 			}
 		}
 
@@ -748,12 +748,12 @@ namespace Ixvazo
 				char c2 = (char)b[index];
 				if (c2 == '\n') {
 					if (index == 0) {
-						d.AddChar('\r');
+						d.Append('\r');
 					} else if (b[index - 1] != 13) {
-						d.AddChar('\r');
+						d.Append('\r');
 					}
 				}
-				d.AddChar(c2);
+				d.Append(c2);
 				checked {
 					index++;
 				}
@@ -761,7 +761,7 @@ namespace Ixvazo
 		}
 
 		public static void DearmorBuffer(TextBuffer b, TextBuffer c) {
-			DearmorLines(b.ToByteArray(), b.ByteCount(), true, c, null);
+			DearmorLines(b.GetBytes(), b.GetLength(), true, c, null);
 		}
 
 		/// <summary>
@@ -775,13 +775,13 @@ namespace Ixvazo
 			byte[] segment = null;
 			// The carried text must be joined first, or a line split across two calls would be
 			// trimmed as two separate lines.
-			if (f != null && f.ByteCount() > 0) {
+			if (f != null && f.GetLength() > 0) {
 				segment = new byte[c];
 				Buffer.BlockCopy(b, 0, segment, 0, c);
-				c += f.ByteCount();
+				c += f.GetLength();
 				b = new byte[c];
-				Buffer.BlockCopy(f.ToByteArray(), 0, b, 0, f.ByteCount());
-				Buffer.BlockCopy(segment, 0, b, f.ByteCount(), segment.Length);
+				Buffer.BlockCopy(f.GetBytes(), 0, b, 0, f.GetLength());
+				Buffer.BlockCopy(segment, 0, b, f.GetLength(), segment.Length);
 			}
 			for (int i = 0; i < c; i = checked(i + 1)) {
 				char c2 = (char)b[i];
@@ -791,9 +791,9 @@ namespace Ixvazo
 					if (lineEnd > lineStart) {
 						segment = new byte[checked(lineEnd - lineStart)];
 						Buffer.BlockCopy(b, lineStart, segment, 0, segment.Length);
-						e.AddBytes(segment);
+						e.Append(segment);
 					}
-					e.AddChar(c2);
+					e.Append(c2);
 					lineStart = checked(i + 1);
 				} else {
 					switch (c2) {
@@ -819,12 +819,12 @@ namespace Ixvazo
 							break;
 						}
 					}
-					e.AddBytes(segment, checked(lastIndex + 1));
+					e.Append(segment, checked(lastIndex + 1));
 				} else if (f != null) {
-					f.SetContent(segment);
+					f.SetBytes(segment);
 				}
 			} else if (f != null) {
-				f.ClearContent();
+				f.Clear();
 			}
 		}
 
@@ -888,8 +888,8 @@ namespace Ixvazo
 
 		public static void AppendLongBigEndian(TextBuffer b, long c, int d) {
 			byte[] bytes = new byte[d];
-			StringHelper.WriteBigEndian(c, bytes, 0, d);
-			b.AddBytes(bytes);
+			StringHelper.PutBytes(c, bytes, 0, d);
+			b.Append(bytes);
 		}
 
 		public static int ReadPackedInteger(byte[] b, int c, int d) {
@@ -901,12 +901,12 @@ namespace Ixvazo
 		}
 
 		public static void AppendStringBytes(TextBuffer b, string c) {
-			b.AddBytes(StringHelper.EncodeUtf8(c));
+			b.Append(StringHelper.ToByteArray(c));
 		}
 
 		public static void AppendFileName(string b, TextBuffer c) {
 			string fileName = Path.GetFileName(b);
-			c.SetContent(fileName);
+			c.SetText(fileName);
 		}
 
 		public static bool IsBitSet(byte b, int c) {
@@ -914,7 +914,7 @@ namespace Ixvazo
 		}
 
 		public static void TransformBytes(byte[] b, int c, byte[] d, int e, int f) {
-			DictionaryHelper.CopyArray(b, c, d, e, f);
+			DictionaryHelper.Copy(b, c, d, e, f);
 		}
 
 		public static int MinimumOf(int b, int c) {
@@ -925,20 +925,20 @@ namespace Ixvazo
 		}
 
 		public static void ConvertTextEncoding(TextBuffer b, string c, string d) {
-			if (b.ByteCount() <= 0) {
+			if (b.GetLength() <= 0) {
 				return;
 			}
-			if (StringHelper.IsEmptyOrNull(c)) {
+			if (StringHelper.IsEmpty(c)) {
 				c = StringHelper.GetDefaultEncoding().WebName;
 			}
-			if (StringHelper.IsEmptyOrNull(d)) {
+			if (StringHelper.IsEmpty(d)) {
 				d = StringHelper.GetDefaultEncoding().WebName;
 			}
-			if (StringHelper.EqualsIgnoringCase(c, d)) {
+			if (StringHelper.EqualsIgnoreCase(c, d)) {
 				return;
 			}
-			string s = StringHelper.GetCharsetString(b.ToByteArray(), c);
-			b.SetContent(StringHelper.GetCharsetBytes(s, d));
+			string s = StringHelper.Decode(b.GetBytes(), c);
+			b.SetBytes(StringHelper.GetBytes(s, d));
 		}
 
 		public static int GetSymmetricKeySizeBits(int b) {
@@ -990,22 +990,22 @@ namespace Ixvazo
 		}
 
 		public static int GetCurveIdFromOid(byte[] b) {
-			if (StringHelper.ArraysEqual(PgpConstants.P256CurveOid, b)) {
+			if (StringHelper.BytesEqual(PgpConstants.P256CurveOid, b)) {
 				return 0;
 			}
-			if (StringHelper.ArraysEqual(PgpConstants.P384CurveOid, b)) {
+			if (StringHelper.BytesEqual(PgpConstants.P384CurveOid, b)) {
 				return 1;
 			}
-			if (StringHelper.ArraysEqual(PgpConstants.P521CurveOid, b)) {
+			if (StringHelper.BytesEqual(PgpConstants.P521CurveOid, b)) {
 				return 2;
 			}
-			if (StringHelper.ArraysEqual(PgpConstants.Ed25519CurveOid, b)) {
+			if (StringHelper.BytesEqual(PgpConstants.Ed25519CurveOid, b)) {
 				return 3;
 			}
-			if (StringHelper.ArraysEqual(PgpConstants.Curve25519CurveOid, b)) {
+			if (StringHelper.BytesEqual(PgpConstants.Curve25519CurveOid, b)) {
 				return 5;
 			}
-			if (StringHelper.ArraysEqual(PgpConstants.Secp256k1CurveOid, b)) {
+			if (StringHelper.BytesEqual(PgpConstants.Secp256k1CurveOid, b)) {
 				return 10;
 			}
 			return -1;
@@ -1027,10 +1027,10 @@ namespace Ixvazo
 				return PgpConstants.Secp256k1CurveOid;
 			default: {
 					TextBuffer buffer = new TextBuffer();
-					buffer.SetContent("Unknown ecc algorithm: ");
-					buffer.AddInt(b);
+					buffer.SetText("Unknown ecc algorithm: ");
+					buffer.Append(b);
 					buffer.Add(".");
-					throw new PgpException(144, buffer.ToText());
+					throw new PgpException(144, buffer.GetText());
 				}
 			}
 		}
@@ -1049,10 +1049,10 @@ namespace Ixvazo
 				return 256;
 			default: {
 					TextBuffer buffer = new TextBuffer();
-					buffer.SetContent("Unknown algorithm: ");
-					buffer.AddInt(b);
+					buffer.SetText("Unknown algorithm: ");
+					buffer.Append(b);
 					buffer.Add(".");
-					throw new PgpException(144, buffer.ToText());
+					throw new PgpException(144, buffer.GetText());
 				}
 			}
 		}
@@ -1200,27 +1200,27 @@ namespace Ixvazo
 				return PgpConstants.PreferredHashAlgorithms[0];
 			}
 			TextBuffer buffer = new TextBuffer();
-			buffer.SetContent(b);
-			buffer.ToUpper();
-			if (buffer.EqualTo("MD5")) {
+			buffer.SetText(b);
+			buffer.ToUpperCase();
+			if (buffer.Equal("MD5")) {
 				return 1;
 			}
-			if (buffer.EqualTo("SHA1")) {
+			if (buffer.Equal("SHA1")) {
 				return 2;
 			}
-			if (buffer.EqualTo("RIPEMD160")) {
+			if (buffer.Equal("RIPEMD160")) {
 				return 3;
 			}
-			if (buffer.EqualTo("SHA256")) {
+			if (buffer.Equal("SHA256")) {
 				return 8;
 			}
-			if (buffer.EqualTo("SHA384")) {
+			if (buffer.Equal("SHA384")) {
 				return 9;
 			}
-			if (buffer.EqualTo("SHA512")) {
+			if (buffer.Equal("SHA512")) {
 				return 10;
 			}
-			if (buffer.EqualTo("SHA224")) {
+			if (buffer.Equal("SHA224")) {
 				return 11;
 			}
 			throw new PgpException(126, "Unknown hash: " + b + ".");
@@ -1241,33 +1241,33 @@ namespace Ixvazo
 				return 1;
 			}
 			TextBuffer buffer = new TextBuffer();
-			buffer.SetContent(b);
-			buffer.ToUpper();
-			if (buffer.EqualTo("RSA")) {
+			buffer.SetText(b);
+			buffer.ToUpperCase();
+			if (buffer.Equal("RSA")) {
 				return 1;
 			}
-			if (buffer.EqualTo("RSA-LEGACY")) {
+			if (buffer.Equal("RSA-LEGACY")) {
 				return byte.MaxValue;
 			}
-			if (buffer.EqualTo("RSA ENCRYPT-ONLY")) {
+			if (buffer.Equal("RSA ENCRYPT-ONLY")) {
 				return 2;
 			}
-			if (buffer.EqualTo("RSA SIGN-ONLY")) {
+			if (buffer.Equal("RSA SIGN-ONLY")) {
 				return 3;
 			}
-			if (buffer.EqualTo("ELGAMAL")) {
+			if (buffer.Equal("ELGAMAL")) {
 				return 16;
 			}
-			if (buffer.EqualTo("DSA")) {
+			if (buffer.Equal("DSA")) {
 				return 17;
 			}
-			if (buffer.EqualTo("ECDH")) {
+			if (buffer.Equal("ECDH")) {
 				return 18;
 			}
-			if (buffer.EqualTo("ECDSA")) {
+			if (buffer.Equal("ECDSA")) {
 				return 19;
 			}
-			if (buffer.EqualTo("EDDSA")) {
+			if (buffer.Equal("EDDSA")) {
 				return 22;
 			}
 			throw new PgpException(109, "Unknown public-key algorithm: " + b + ".");
@@ -1306,12 +1306,12 @@ namespace Ixvazo
 			// Passing 0 as the flags makes the check depend on the algorithm id alone.
 			if (!AreSubkeyOptionsCompatible(algorithm, 0, canEncrypt, canSign || canAuthenticate)) {
 				TextBuffer buffer = new TextBuffer();
-				buffer.SetFormatted("Provided subkey options are incompatible: Usage - 0x%02X, Algorithm - %s", new object[]
+				buffer.Format("Provided subkey options are incompatible: Usage - 0x%02X, Algorithm - %s", new object[]
 				{
 					d,
 					c
 				});
-				throw new PgpException(144, buffer.ToText());
+				throw new PgpException(144, buffer.GetText());
 			}
 			return algorithm;
 		}
@@ -1418,12 +1418,12 @@ namespace Ixvazo
 			}
 			if (curveId == -1) {
 				TextBuffer buffer = new TextBuffer();
-				buffer.SetFormatted("Provided subkey options are incompatible: Algorithm - %s, Curve - %s", new object[]
+				buffer.Format("Provided subkey options are incompatible: Algorithm - %s, Curve - %s", new object[]
 				{
 					d,
 					e
 				});
-				throw new PgpException(144, buffer.ToText());
+				throw new PgpException(144, buffer.GetText());
 			}
 			return curveId;
 		}
@@ -1463,12 +1463,12 @@ namespace Ixvazo
 				break;
 			}
 			TextBuffer buffer = new TextBuffer();
-			buffer.SetContent("The curve '");
+			buffer.SetText("The curve '");
 			buffer.Add(c);
 			buffer.Add("' is unsupported for PublicKeyAlgorithm '");
 			buffer.Add(GetPublicKeyAlgorithmName(b));
 			buffer.Add("'.");
-			throw new PgpException(144, buffer.ToText());
+			throw new PgpException(144, buffer.GetText());
 		}
 
 		/// <summary>
@@ -1476,24 +1476,24 @@ namespace Ixvazo
 		/// </summary>
 		public static int ParseCurveName(string b) {
 			TextBuffer buffer = new TextBuffer();
-			buffer.SetContent(b);
-			buffer.TrimLeadingWhiteSpace();
-			if (buffer.EqualTo("secp256r1")) {
+			buffer.SetText(b);
+			buffer.TrimStart();
+			if (buffer.Equal("secp256r1")) {
 				return 0;
 			}
-			if (buffer.EqualTo("secp384r1")) {
+			if (buffer.Equal("secp384r1")) {
 				return 1;
 			}
-			if (buffer.EqualTo("secp521r1")) {
+			if (buffer.Equal("secp521r1")) {
 				return 2;
 			}
-			if (buffer.EqualTo("ed25519")) {
+			if (buffer.Equal("ed25519")) {
 				return 3;
 			}
-			if (buffer.EqualTo("curve25519")) {
+			if (buffer.Equal("curve25519")) {
 				return 5;
 			}
-			if (buffer.EqualTo("secp256k1")) {
+			if (buffer.Equal("secp256k1")) {
 				return 10;
 			}
 			return -1;
@@ -1526,33 +1526,33 @@ namespace Ixvazo
 				return PgpConstants.PreferredSymmetricCiphers[0];
 			}
 			TextBuffer buffer = new TextBuffer();
-			buffer.SetContent(b);
-			buffer.ToUpper();
-			if (buffer.EqualTo("PLAINTEXT")) {
+			buffer.SetText(b);
+			buffer.ToUpperCase();
+			if (buffer.Equal("PLAINTEXT")) {
 				return 0;
 			}
-			if (buffer.EqualTo("IDEA")) {
+			if (buffer.Equal("IDEA")) {
 				return 1;
 			}
-			if (buffer.EqualTo("TRIPLEDES") || buffer.EqualTo("3DES")) {
+			if (buffer.Equal("TRIPLEDES") || buffer.Equal("3DES")) {
 				return 2;
 			}
-			if (buffer.EqualTo("CAST5") || buffer.EqualTo("CAST")) {
+			if (buffer.Equal("CAST5") || buffer.Equal("CAST")) {
 				return 3;
 			}
-			if (buffer.EqualTo("BLOWFISH")) {
+			if (buffer.Equal("BLOWFISH")) {
 				return 4;
 			}
-			if (buffer.EqualTo("AES128")) {
+			if (buffer.Equal("AES128")) {
 				return 7;
 			}
-			if (buffer.EqualTo("AES192")) {
+			if (buffer.Equal("AES192")) {
 				return 8;
 			}
-			if (buffer.EqualTo("AES256")) {
+			if (buffer.Equal("AES256")) {
 				return 9;
 			}
-			if (buffer.EqualTo("TWOFISH")) {
+			if (buffer.Equal("TWOFISH")) {
 				return 10;
 			}
 			throw new PgpException(109, "Unknown symmetric algorithm: " + b + ".");
@@ -1573,11 +1573,11 @@ namespace Ixvazo
 		}
 
 		public static void AppendHexEncoded(byte[] b, int c, TextBuffer d) {
-			d.Add(StringHelper.GetLatin1String(StringHelper.EncodeByCode(8, b, true)));
+			d.Add(StringHelper.GetString(StringHelper.EncodeByCode(8, b, true)));
 		}
 
 		public static void AppendBase64Decoded(string b, TextBuffer c) {
-			c.AddBytes(StringHelper.DecodeByCode(8, StringHelper.GetLatin1Bytes(b)));
+			c.Append(StringHelper.DecodeText(8, StringHelper.GetBytes(b)));
 		}
 
 		public static string DescribeLiteralFormat(int b) {
@@ -1600,7 +1600,7 @@ namespace Ixvazo
 		/// something was added to the buffer, so existing content is left intact.
 		/// </summary>
 		public static void AppendKeyUsageFlags(int b, TextBuffer c) {
-			int startLength = c.ByteCount();
+			int startLength = c.GetLength();
 			if ((b & 1) != 0) {
 				c.Add("Certifying other Certificates, ");
 			}
@@ -1619,8 +1619,8 @@ namespace Ixvazo
 			if ((b & 0x80) != 0) {
 				c.Add("Group Key, ");
 			}
-			if (c.ByteCount() > startLength) {
-				c.KeepOnly(0, checked(c.ByteCount() - 2));
+			if (c.GetLength() > startLength) {
+				c.KeepRange(0, checked(c.GetLength() - 2));
 			}
 		}
 
@@ -1699,18 +1699,18 @@ namespace Ixvazo
 				return PgpConstants.PreferredCompressionAlgorithms[0];
 			}
 			TextBuffer buffer = new TextBuffer();
-			buffer.SetContent(b);
-			buffer.ToUpper();
-			if (buffer.EqualTo("NONE") || buffer.EqualTo("UNCOMPRESSED")) {
+			buffer.SetText(b);
+			buffer.ToUpperCase();
+			if (buffer.Equal("NONE") || buffer.Equal("UNCOMPRESSED")) {
 				return 0;
 			}
-			if (buffer.EqualTo("ZIP")) {
+			if (buffer.Equal("ZIP")) {
 				return 1;
 			}
-			if (buffer.EqualTo("ZLIB")) {
+			if (buffer.Equal("ZLIB")) {
 				return 2;
 			}
-			if (buffer.EqualTo("BZIP2")) {
+			if (buffer.Equal("BZIP2")) {
 				return 3;
 			}
 			throw new PgpException(109, "Unknown compression algorithm: " + b + ".");
@@ -1791,7 +1791,7 @@ namespace Ixvazo
 			default:
 				return "";
 			}
-			return buffer.ToText();
+			return buffer.GetText();
 		}
 	}
 }

@@ -18,7 +18,7 @@ internal class PgpException : Exception
 	this.text = message;
 	this.code = code;
   }
-  public PgpException(Exception cause) : this(cause, GetExceptionCode(cause), GetExceptionMessage(cause)) { }
+  public PgpException(Exception cause) : this(cause, GetExceptionCode(cause), GetMessage(cause)) { }
   public PgpException(Exception cause, string message) : this(cause, GetExceptionCode(cause), message) { }
   public PgpException(Exception cause, int code, string message) : base(message, cause)
   {
@@ -41,12 +41,12 @@ internal class PgpException : Exception
   /// </summary>
   internal static string GetExceptionMessage(Exception error, bool withCauses)
   {
-	string message = GetExceptionMessage(error);
+	string message = GetMessage(error);
 	if (withCauses && error != null)
 	{
 	  for (Exception cause = error.InnerException; cause != null; cause = cause.InnerException)
 	  {
-		message += ": " + GetExceptionMessage(cause);
+		message += ": " + GetMessage(cause);
 	  }
 	}
 	return message;
@@ -65,11 +65,11 @@ internal class PgpException : Exception
   }
 
   internal static string GetMessage(Exception error) { return GetExceptionMessage(error); }
-  internal static string Describe(Exception error) { return GetExceptionMessage(error); }
+  internal static string Describe(Exception error) { return GetMessage(error); }
   internal static string Describe(Exception error, bool withCauses) { return GetExceptionMessage(error, withCauses); }
-  internal static string DescribeError(Exception error) { return GetExceptionMessage(error); }
-  internal static string FormatMessage(Exception error) { return GetExceptionMessage(error); }
-  internal static string GetDesc(Exception error) { return GetExceptionMessage(error); }
+  internal static string DescribeError(Exception error) { return GetMessage(error); }
+  internal static string FormatMessage(Exception error) { return GetMessage(error); }
+  internal static string GetDesc(Exception error) { return GetMessage(error); }
 
   internal string N() { return text; }
   internal string GetMessage() { return text; }

@@ -66,7 +66,7 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
       selfSignature.WritePreferredSymmetricAlgorithms(c);
       return;
     }
-    c.AddBytes(PgpConstants.PreferredSymmetricCiphers, 8);
+    c.Append(PgpConstants.PreferredSymmetricCiphers, 8);
   }
 
   public void WriteKeyMaterial(TextBuffer c) {
@@ -74,7 +74,7 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
       selfSignature.WritePreferredHashAlgorithms(c);
       return;
     }
-    c.AddBytes(PgpConstants.PreferredHashAlgorithms, 7);
+    c.Append(PgpConstants.PreferredHashAlgorithms, 7);
   }
 
   public void WriteKeyFlags(TextBuffer c) {
@@ -82,7 +82,7 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
       selfSignature.WritePreferredCompressionAlgorithms(c);
       return;
     }
-    c.AddBytes(PgpConstants.PreferredCompressionAlgorithms, 4);
+    c.Append(PgpConstants.PreferredCompressionAlgorithms, 4);
   }
 
   public int GetKeyAlgorithm() {
@@ -125,7 +125,7 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
     f.SetBody(((Packet)c).GetBody(), c.GetBodyLength());
     signatures.Add((object)f);
     // Only the low 8 bits of the trust value are kept.
-    signatureTrust.AddByte((byte)(d & 255));
+    signatureTrust.Append((byte)(d & 255));
     servers.PushString("");
   }
 
@@ -213,23 +213,23 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
   }
 
   public int GetKeyFlagAt(int c) {
-    if (c < 0 || c >= signatureTrust.ByteCount()) {
+    if (c < 0 || c >= signatureTrust.GetLength()) {
       throw new PgpException(508, "Invalid index, should not happen!");
     }
-    return signatureTrust.ToByteArray()[c];
+    return signatureTrust.GetBytes()[c];
   }
 
   public void SetKeyFlagAt(int c, int d) {
-    if (c < 0 || c >= signatureTrust.ByteCount()) {
+    if (c < 0 || c >= signatureTrust.GetLength()) {
       throw new PgpException(508, "Invalid index, should not happen!");
     }
     signatureTrust.SetByteAt(c, (byte)(d & 255));
   }
 
   public string GetSignatureHex(int c) {
-    hexBuffer.ClearContent();
+    hexBuffer.Clear();
     PgpCryptoHelper.AppendHexEncoded(this.GetSignature(c).GetIssuerKeyId(), 8, hexBuffer);
-    return hexBuffer.ToText();
+    return hexBuffer.GetText();
   }
 
   public string GetPreferredServer(int c) {
@@ -295,11 +295,11 @@ internal sealed class PgpKey : AtomBase, System.ICloneable {
       f.SetBody(((Packet)i).GetBody(), i.GetBodyLength());
       c.signatures.Add((object)f);
     }
-    c.signatureTrust.SetContent(signatureTrust.ToByteArray(), signatureTrust.ByteCount());
+    c.signatureTrust.Assign(signatureTrust.GetBytes(), signatureTrust.GetLength());
     for (int n = 0; n < servers.Count(); n++) {
       c.servers.PushSubstring(servers.ItemAsText(n), servers.ItemLength(n));
     }
-    c.hexBuffer.SetContent(hexBuffer.ToByteArray(), hexBuffer.ByteCount());
+    c.hexBuffer.Assign(hexBuffer.GetBytes(), hexBuffer.GetLength());
     return c;
   }
 }

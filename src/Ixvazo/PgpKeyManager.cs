@@ -58,7 +58,7 @@ namespace Ixvazo
         /// </summary>
         public void LoadFromFiles(string directory, string publicRing, string secretRing, string userId)
         {
-            this.defaultUserId.SetContent(userId);
+            this.defaultUserId.SetText(userId);
             this.CreateKeyring();
             // Files are checked before they are read, so a missing ring file fails before any key
             // is loaded.
@@ -73,7 +73,7 @@ namespace Ixvazo
 
         public void LoadFromBytes(byte[] data, int length, string userId)
         {
-            this.defaultUserId.SetContent(userId);
+            this.defaultUserId.SetText(userId);
             this.CreateKeyring();
             this.AddKeyringBytes(data, length);
             PgpKeyManager found = this.FindKeyById(userId);
@@ -89,7 +89,7 @@ namespace Ixvazo
         /// </summary>
         public void LoadFromByteArrays(byte[] publicData, int publicLength, byte[] secretData, int secretLength, string userId)
         {
-            this.defaultUserId.SetContent(userId);
+            this.defaultUserId.SetText(userId);
             this.CreateKeyring();
             this.AddKeyringByteArrays(publicData, publicLength, secretData, secretLength);
             PgpKeyManager found = this.FindKeyById(userId);
@@ -102,7 +102,7 @@ namespace Ixvazo
 
         public string GetDefaultUserId()
         {
-            return this.defaultUserId.ToText();
+            return this.defaultUserId.GetText();
         }
 
         public string GetArmoredPublicKey()
@@ -118,7 +118,7 @@ namespace Ixvazo
         {
             TextBuffer buffer = new TextBuffer();
             this.WritePublicKey(buffer);
-            return buffer.ToText();
+            return buffer.GetText();
         }
 
         public void WritePublicKey(TextBuffer output)
@@ -134,7 +134,7 @@ namespace Ixvazo
         {
             TextBuffer buffer = new TextBuffer();
             this.WriteSubkeys(buffer);
-            return buffer.ToText();
+            return buffer.GetText();
         }
 
         public void WriteSubkeys(TextBuffer output)
@@ -150,7 +150,7 @@ namespace Ixvazo
         {
             TextBuffer buffer = new TextBuffer();
             this.WritePrimary(buffer);
-            return buffer.ToText();
+            return buffer.GetText();
         }
 
         public void WritePrimary(TextBuffer output)
@@ -166,7 +166,7 @@ namespace Ixvazo
         {
             TextBuffer buffer = new TextBuffer();
             this.WriteSecretKey(buffer);
-            return buffer.ToText();
+            return buffer.GetText();
         }
 
         /// <summary>
@@ -182,17 +182,17 @@ namespace Ixvazo
             TextBuffer buffer = new TextBuffer();
             this.SelectKey(true).WriteKeyFingerprint(buffer);
             PgpCryptoHelper.TrimBufferToLimit(buffer);
-            output.SetFirstChars(buffer.ToText(), buffer.ByteCount());
+            output.SetFirstChars(buffer.GetText(), buffer.GetLength());
         }
 
         public string GetKeyIdText()
         {
-            return this.passphrase.ToText();
+            return this.passphrase.GetText();
         }
 
         public void SetKeyId(string value)
         {
-            this.passphrase.SetContent(value);
+            this.passphrase.SetText(value);
             return;
         }
 
@@ -200,7 +200,7 @@ namespace Ixvazo
         {
             TextBuffer buffer = new TextBuffer();
             this.WriteSignatures(buffer);
-            return buffer.ToText();
+            return buffer.GetText();
         }
 
         public void WriteSignatures(TextBuffer output)
@@ -258,7 +258,7 @@ namespace Ixvazo
         {
             TextBuffer buffer = new TextBuffer();
             this.WriteTrust(buffer);
-            return buffer.ToText();
+            return buffer.GetText();
         }
 
         public void WriteTrust(TextBuffer output)
@@ -301,7 +301,7 @@ namespace Ixvazo
         {
             TextBuffer buffer = new TextBuffer();
             this.WriteFingerprint(buffer);
-            return buffer.ToText();
+            return buffer.GetText();
         }
 
         public void WriteFingerprint(TextBuffer output)
@@ -327,7 +327,7 @@ namespace Ixvazo
             }
             if (this.keyring != null)
             {
-                this.defaultUserId.SetContent(userId);
+                this.defaultUserId.SetText(userId);
                 PgpKeyManager found = this.FindKeyById(userId);
                 if (found == null)
                 {
@@ -341,7 +341,7 @@ namespace Ixvazo
         {
             TextBuffer buffer = new TextBuffer();
             this.WriteSigner(buffer);
-            return buffer.ToText();
+            return buffer.GetText();
         }
 
         public void WriteSigner(TextBuffer output)
@@ -354,14 +354,14 @@ namespace Ixvazo
             }
             TextBuffer buffer = new TextBuffer();
             TransferableKey.ExportKey(this.GetPublicKeyRing(), buffer);
-            ArmoredStream.EncodeBlock(output, buffer.ToByteArray(), buffer.ByteCount(), 1);
+            ArmoredStream.EncodeBlock(output, buffer.GetBytes(), buffer.GetLength(), 1);
         }
 
         public string GetRevokerText()
         {
             TextBuffer buffer = new TextBuffer();
             this.WriteRevoker(buffer);
-            return buffer.ToText();
+            return buffer.GetText();
         }
 
         /// <summary>
@@ -376,14 +376,14 @@ namespace Ixvazo
             }
             TextBuffer buffer = new TextBuffer();
             TransferableKey.ExportKey(this.GetSecretKeyRing(), buffer);
-            ArmoredStream.EncodeBlock(output, buffer.ToByteArray(), buffer.ByteCount(), 2);
+            ArmoredStream.EncodeBlock(output, buffer.GetBytes(), buffer.GetLength(), 2);
         }
 
         public byte[] GetKeyBytes()
         {
             TextBuffer buffer = new TextBuffer();
             this.WriteKeyBytes(buffer);
-            return buffer.ToByteArray();
+            return buffer.GetBytes();
         }
 
         /// <summary>
@@ -428,9 +428,9 @@ namespace Ixvazo
             {
                 return;
             }
-            this.defaultUserId.SetContent("*");
+            this.defaultUserId.SetText("*");
             this.CreateKeyring();
-            this.AddKeyringBytes(StringHelper.CopyBytes(data, offset, length), length);
+            this.AddKeyringBytes(StringHelper.CopyRange(data, offset, length), length);
             PgpKeyManager found = this.FindKeyById("*");
             if (found == null)
             {
@@ -463,7 +463,7 @@ namespace Ixvazo
         {
             TextBuffer buffer = new TextBuffer();
             this.WritePassphrase(buffer);
-            return buffer.ToText();
+            return buffer.GetText();
         }
 
         public void WritePassphrase(TextBuffer output)
@@ -488,7 +488,7 @@ namespace Ixvazo
         {
             TextBuffer buffer = new TextBuffer();
             this.WriteIssuer(buffer);
-            return buffer.ToText();
+            return buffer.GetText();
         }
 
         public void WriteIssuer(TextBuffer output)
@@ -516,8 +516,8 @@ namespace Ixvazo
             this.keyring = null;
             this.monitor = null;
             this.passphraseProvider = null;
-            this.passphrase.ClearContent();
-            this.description.ClearContent();
+            this.passphrase.Clear();
+            this.description.Clear();
         }
 
         /// <summary>
@@ -551,7 +551,7 @@ namespace Ixvazo
             }
             TextBuffer secret = new TextBuffer();
             this.WriteSecretSnapshot(secret);
-            this.GetSecretKeyRing().SignData(hash, signatureType, secret.ToText(), signature, this.ResolveUserId(userIdMode), userIdMode, detached);
+            this.GetSecretKeyRing().SignData(hash, signatureType, secret.GetText(), signature, this.ResolveUserId(userIdMode), userIdMode, detached);
         }
 
         /// <summary>
@@ -598,7 +598,7 @@ namespace Ixvazo
             }
             TextBuffer secret = new TextBuffer();
             this.WriteSecretSnapshot(secret);
-            this.GetSecretKeyRing().DecryptSecretKey(packet, secret.ToText());
+            this.GetSecretKeyRing().DecryptSecretKey(packet, secret.GetText());
         }
 
         /// <summary>
@@ -635,11 +635,11 @@ namespace Ixvazo
             string muserId = this.ResolveUserId(userIdMode);
             if (this.HasPublicKey())
             {
-                this.GetPublicKeyRing().CertifyUserIds(issuer.GetSecretKeyRing(), secret.ToText(), level, userId, muserId, userIdMode);
+                this.GetPublicKeyRing().CertifyUserIds(issuer.GetSecretKeyRing(), secret.GetText(), level, userId, muserId, userIdMode);
             }
             if (this.HasSecretKey())
             {
-                this.GetSecretKeyRing().CertifyUserIds(issuer.GetSecretKeyRing(), secret.ToText(), level, userId, muserId, userIdMode);
+                this.GetSecretKeyRing().CertifyUserIds(issuer.GetSecretKeyRing(), secret.GetText(), level, userId, muserId, userIdMode);
                 // A secret-only key gets a public ring copied from the certified secret ring, so
                 // later exports include the new certification.
                 if (!this.HasPublicKey())
@@ -670,13 +670,13 @@ namespace Ixvazo
             {
                 PgpSubkey subkey = (PgpSubkey)subkeys.Get(i);
                 long creationTime = subkey.GetSubkeyCreationTime();
-                created.ClearContent();
-                expires.ClearContent();
-                usage.ClearContent();
+                created.Clear();
+                expires.Clear();
+                usage.Clear();
                 PgpCryptoHelper.AppendKeyUsageFlags(subkey.GetKeyVersion(), usage);
                 PgpCryptoHelper.AppendFormattedDateTime(creationTime, "dd-MMM-yyyy HH:mm:ss", created);
                 PgpCryptoHelper.AppendFormattedTime(subkey.GetKeyId(), creationTime, expires);
-                this.monitor.WriteKeyDetails(subkey.GetKeyText(), subkey.GetKeyHex(), PgpCryptoHelper.GetPublicKeyAlgorithmName(subkey.GetKeyBits()), subkey.GetKeyIdLength(), subkey.GetCurveName(), subkey.GetKeyVersion(), usage.ToText(), created.ToText(), expires.ToText(), subkey.HasEncryptionFlag());
+                this.monitor.WriteKeyDetails(subkey.GetKeyText(), subkey.GetKeyHex(), PgpCryptoHelper.GetPublicKeyAlgorithmName(subkey.GetKeyBits()), subkey.GetKeyIdLength(), subkey.GetCurveName(), subkey.GetKeyVersion(), usage.GetText(), created.GetText(), expires.GetText(), subkey.HasEncryptionFlag());
             }
         }
 
@@ -699,8 +699,8 @@ namespace Ixvazo
             ObjectList revocations = key.GetRevocations();
             for (int i = 0; i < revocations.GetCount(); i++)
             {
-                fingerprint.ClearContent();
-                keyIdText.ClearContent();
+                fingerprint.Clear();
+                keyIdText.Clear();
                 PgpRevocation revocation = (PgpRevocation)revocations.Get(i);
                 PgpKeyManager signer = this.monitor.FindKey(revocation.GetHex());
                 if (signer == null && this.keyring != null)
@@ -711,14 +711,14 @@ namespace Ixvazo
                 // instead of a key id.
                 if (signer == null)
                 {
-                    keyIdText.SetContent(revocation.GetHex());
+                    keyIdText.SetText(revocation.GetHex());
                     revocation.SetState(3);
                 }
                 else
                 {
                     signer.WriteFingerprint(fingerprint);
                     signer.WritePrimary(keyIdText);
-                    signerText.SetContent(signer.GetArmoredPublicKey());
+                    signerText.SetText(signer.GetArmoredPublicKey());
                     // States 2 and 4 are kept as they are; any other state is rechecked against
                     // the signer's public ring and set to 2 when valid, otherwise 1.
                     if ((revocation.GetState() != 2) && (revocation.GetState() != 4))
@@ -736,10 +736,10 @@ namespace Ixvazo
                 }
                 // fingerprint is rewritten with this key's fingerprint after the signer's was
                 // appended, and this combined text is what the monitor receives.
-                date.ClearContent();
+                date.Clear();
                 PgpCryptoHelper.AppendFormattedDateTime(revocation.GetRevocationTime(), "dd-MMM-yyyy HH:mm:ss", date);
                 this.WriteFingerprint(fingerprint);
-                this.monitor.WriteSignatureDetails(fingerprint.ToText(), keyIdText.ToText(), fingerprint.ToText(), PgpCryptoHelper.GetPublicKeyAlgorithmName(revocation.GetVersion()), signerText.ToText(), PgpCryptoHelper.GetHashAlgorithmName(revocation.GetAlgorithm()), date.ToText(), revocation.GetSignatureType(), revocation.GetState());
+                this.monitor.WriteSignatureDetails(fingerprint.GetText(), keyIdText.GetText(), fingerprint.GetText(), PgpCryptoHelper.GetPublicKeyAlgorithmName(revocation.GetVersion()), signerText.GetText(), PgpCryptoHelper.GetHashAlgorithmName(revocation.GetAlgorithm()), date.GetText(), revocation.GetSignatureType(), revocation.GetState());
             }
             ObjectList userIds = key.GetUserIds();
             for (int i = 0; i < userIds.GetCount(); i++)
@@ -749,13 +749,13 @@ namespace Ixvazo
                 // The self certification is reported with signature type 19 and state 2.
                 if (userIdKey.IsInitialized())
                 {
-                    keyIdText.ClearContent();
+                    keyIdText.Clear();
                     this.WriteSecretKey(keyIdText);
-                    fingerprint.ClearContent();
+                    fingerprint.Clear();
                     this.WriteFingerprint(fingerprint);
-                    date.ClearContent();
+                    date.Clear();
                     PgpCryptoHelper.AppendFormattedDateTime(userIdKey.GetCreationTime(), "dd-MMM-yyyy HH:mm:ss", date);
-                    this.monitor.WriteSignatureDetails(userIdText, keyIdText.ToText(), fingerprint.ToText(), PgpCryptoHelper.GetPublicKeyAlgorithmName(userIdKey.GetVersion()), key.GetKeyIdHex(), PgpCryptoHelper.GetHashAlgorithmName(userIdKey.GetAlgorithmCode()), date.ToText(), 19, 2);
+                    this.monitor.WriteSignatureDetails(userIdText, keyIdText.GetText(), fingerprint.GetText(), PgpCryptoHelper.GetPublicKeyAlgorithmName(userIdKey.GetVersion()), key.GetKeyIdHex(), PgpCryptoHelper.GetHashAlgorithmName(userIdKey.GetAlgorithmCode()), date.GetText(), 19, 2);
                 }
                 for (int i1 = 0; i1 < userIdKey.GetSignatureCount(); i1++)
                 {
@@ -784,15 +784,15 @@ namespace Ixvazo
                             {
                                 userIdKey.SetKeyFlagAt(i1, 1);
                             }
-                            signerText.SetContent(signer.GetArmoredPublicKey());
-                            fingerprint.ClearContent();
+                            signerText.SetText(signer.GetArmoredPublicKey());
+                            fingerprint.Clear();
                             signer.WriteFingerprint(fingerprint);
-                            userIdKey.SetPreferredServer(i1, fingerprint.ToText());
+                            userIdKey.SetPreferredServer(i1, fingerprint.GetText());
                         }
                     }
-                    date.ClearContent();
+                    date.Clear();
                     PgpCryptoHelper.AppendFormattedDateTime(userIdKey.GetSignatureTime(i1), "dd-MMM-yyyy HH:mm:ss", date);
-                    this.monitor.WriteSignatureDetails(userIdText, userIdKey.GetSignatureHex(i1), userIdKey.GetPreferredServer(i1), PgpCryptoHelper.GetPublicKeyAlgorithmName(userIdKey.GetSignatureVersion(i1)), signerText.ToText(), PgpCryptoHelper.GetHashAlgorithmName(userIdKey.GetSignatureAlgorithm(i1)), date.ToText(), userIdKey.GetSignatureType(i1), userIdKey.GetKeyFlagAt(i1));
+                    this.monitor.WriteSignatureDetails(userIdText, userIdKey.GetSignatureHex(i1), userIdKey.GetPreferredServer(i1), PgpCryptoHelper.GetPublicKeyAlgorithmName(userIdKey.GetSignatureVersion(i1)), signerText.GetText(), PgpCryptoHelper.GetHashAlgorithmName(userIdKey.GetSignatureAlgorithm(i1)), date.GetText(), userIdKey.GetSignatureType(i1), userIdKey.GetKeyFlagAt(i1));
                 }
             }
         }
@@ -811,7 +811,7 @@ namespace Ixvazo
             }
             TextBuffer secret = new TextBuffer();
             this.WriteSecretSnapshot(secret);
-            this.GetSecretKeyRing().CreateSubkey(secret.ToText(), algorithm, curveName, keyBits, usageFlags, expiration, hashAlgorithm, this.publicKey);
+            this.GetSecretKeyRing().CreateSubkey(secret.GetText(), algorithm, curveName, keyBits, usageFlags, expiration, hashAlgorithm, this.publicKey);
             if (!this.HasPublicKey())
             {
                 TransferableKey publicRing = new TransferableKey();
@@ -828,20 +828,20 @@ namespace Ixvazo
         {
             TextBuffer message = new TextBuffer();
             this.RebindAll();
-            message.SetContent("Changing expiration time to \"");
+            message.SetText("Changing expiration time to \"");
             message.AppendNumber((long)seconds);
             message.Add(" sec\"");
-            this.NotifyProgress(message.ToText());
+            this.NotifyProgress(message.GetText());
             if (!this.HasSecretKey())
             {
                 throw new PgpException(114, "The secret key is not available in the current key.");
             }
             TextBuffer secret = new TextBuffer();
             this.WriteSecretSnapshot(secret);
-            this.GetSecretKeyRing().SetKeyExpiration(this.GetSecretKeyRing(), secret.ToText(), seconds);
+            this.GetSecretKeyRing().SetKeyExpiration(this.GetSecretKeyRing(), secret.GetText(), seconds);
             if (this.HasPublicKey())
             {
-                this.GetPublicKeyRing().SetKeyExpiration(this.GetSecretKeyRing(), secret.ToText(), seconds);
+                this.GetPublicKeyRing().SetKeyExpiration(this.GetSecretKeyRing(), secret.GetText(), seconds);
             }
             else
             {
@@ -870,10 +870,10 @@ namespace Ixvazo
             }
             TextBuffer secret = new TextBuffer();
             this.WriteSecretSnapshot(secret);
-            this.GetSecretKeyRing().SignUserId(this.GetSecretKeyRing(), secret.ToText(), trust, userId);
+            this.GetSecretKeyRing().SignUserId(this.GetSecretKeyRing(), secret.GetText(), trust, userId);
             if (this.HasPublicKey())
             {
-                this.GetPublicKeyRing().SignUserId(this.GetSecretKeyRing(), secret.ToText(), trust, userId);
+                this.GetPublicKeyRing().SignUserId(this.GetSecretKeyRing(), secret.GetText(), trust, userId);
                 return;
             }
             TransferableKey publicRing = new TransferableKey();
@@ -895,17 +895,17 @@ namespace Ixvazo
             {
                 throw new PgpException(114, "The secret key is not available in the current key.");
             }
-            if (this.GetSecretKeyRing().IsRevoker(revokerFingerprint.ToText()))
+            if (this.GetSecretKeyRing().IsRevoker(revokerFingerprint.GetText()))
             {
                 throw new PgpException(114, "This key has already been designated as a revoker");
             }
             TextBuffer secret = new TextBuffer();
             string fingerPrint = this.ResolveUserId(userIdMode);
             this.WriteSecretSnapshot(secret);
-            this.GetSecretKeyRing().AddRevoker(this.GetSecretKeyRing(), secret.ToText(), hashAlgorithm, revokerFingerprint.ToText(), sensitive, fingerPrint, userIdMode);
+            this.GetSecretKeyRing().AddRevoker(this.GetSecretKeyRing(), secret.GetText(), hashAlgorithm, revokerFingerprint.GetText(), sensitive, fingerPrint, userIdMode);
             if (this.HasPublicKey())
             {
-                this.GetPublicKeyRing().AddRevoker(this.GetSecretKeyRing(), secret.ToText(), hashAlgorithm, revokerFingerprint.ToText(), sensitive, fingerPrint, userIdMode);
+                this.GetPublicKeyRing().AddRevoker(this.GetSecretKeyRing(), secret.GetText(), hashAlgorithm, revokerFingerprint.GetText(), sensitive, fingerPrint, userIdMode);
                 return;
             }
             TransferableKey publicRing = new TransferableKey();
@@ -950,11 +950,11 @@ namespace Ixvazo
             string muserId = this.ResolveUserId(userIdMode);
             if (this.HasPublicKey())
             {
-                this.GetPublicKeyRing().RevokeKey(issuer.GetSecretKeyRing(), secret.ToText(), userId, hashAlgorithm, reasonCode, reasonText, muserId, userIdMode);
+                this.GetPublicKeyRing().RevokeKey(issuer.GetSecretKeyRing(), secret.GetText(), userId, hashAlgorithm, reasonCode, reasonText, muserId, userIdMode);
             }
             if (this.HasSecretKey())
             {
-                this.GetSecretKeyRing().RevokeKey(issuer.GetSecretKeyRing(), secret.ToText(), userId, hashAlgorithm, reasonCode, reasonText, muserId, userIdMode);
+                this.GetSecretKeyRing().RevokeKey(issuer.GetSecretKeyRing(), secret.GetText(), userId, hashAlgorithm, reasonCode, reasonText, muserId, userIdMode);
                 if (!this.HasPublicKey())
                 {
                     TransferableKey publicRing = new TransferableKey();
@@ -990,7 +990,7 @@ namespace Ixvazo
             }
             TextBuffer secret = new TextBuffer();
             this.WriteSecretSnapshot(secret);
-            this.GetSecretKeyRing().ChangePassword(secret.ToText(), newPassphrase, protect);
+            this.GetSecretKeyRing().ChangePassword(secret.GetText(), newPassphrase, protect);
             this.NotifyProgress("The passphrase is changed");
         }
 
@@ -1005,25 +1005,25 @@ namespace Ixvazo
             this.RebindAll();
             if (this.passphraseProvider != null)
             {
-                output.SetContent(this.GetKeyIdText());
+                output.SetText(this.GetKeyIdText());
                 // One-element array so the provider can replace the passphrase in place; element 0
                 // is read back after the call.
-                string[] strArray = new string[]{output.ToText()};
+                string[] strArray = new string[]{output.GetText()};
                 TextBuffer fingerprint = new TextBuffer();
                 TextBuffer keyIdText = new TextBuffer();
                 this.WriteFingerprint(fingerprint);
                 this.WriteSecretKey(keyIdText);
-                this.passphraseProvider.ReadSubpackets(fingerprint.ToText(), keyIdText.ToText(), strArray);
+                this.passphraseProvider.ReadSubpackets(fingerprint.GetText(), keyIdText.GetText(), strArray);
                 // The secret password is set before the caller uses the ring, so every signing,
                 // certifying or passphrase change after WriteSecretSnapshot works with this value.
                 this.GetSecretKeyRing().SetSecretPassword(strArray[0]);
                 // output already holds the stored passphrase from the first append, so the
                 // provider's value is appended after it rather than replacing it.
-                output.SetContent(strArray[0]);
+                output.SetText(strArray[0]);
                 return;
             }
             this.GetSecretKeyRing().SetSecretPassword(this.GetKeyIdText());
-            output.SetContent(this.GetKeyIdText());
+            output.SetText(this.GetKeyIdText());
         }
 
         /// <summary>
@@ -1260,7 +1260,7 @@ namespace Ixvazo
         /// </summary>
         public string Describe(bool verbose, bool includePublic, bool includeSecret)
         {
-            this.description.ClearContent();
+            this.description.Clear();
             this.description.Add("[KeyId: ");
             this.WriteSecretKey(this.description);
             this.description.Add("]\r\n");
@@ -1292,7 +1292,7 @@ namespace Ixvazo
                     this.description.Add(">No Public Key\r\n");
                 }
             }
-            return (this.description.ToText());
+            return (this.description.GetText());
         }
 
         public override string ToString()
@@ -1310,7 +1310,7 @@ namespace Ixvazo
             // The public ring must exist before CopyTo below, which fills it.
             key.publicKey = new TransferableKey();
             key.secretKey = TransferableKey.CreateSecretKey(userId, passphrase, keyBits, keyAlgorithm, symmetricAlgorithm, hashAlgorithm, subkeyBits, subkeyAlgorithm, curve, subkeyCurve, usageFlags, expiration, includeSubkey, exportable);
-            key.passphrase.SetContent(passphrase);
+            key.passphrase.SetText(passphrase);
             key.secretKey.CopyTo(key.publicKey);
             return key;
         }

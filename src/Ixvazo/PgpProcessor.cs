@@ -131,19 +131,19 @@ namespace Ixvazo
 		}
 		public string GetCompressionAlgorithm()
 		{
-			if (compressionAlgorithm.ByteCount() > 0)
+			if (compressionAlgorithm.GetLength() > 0)
 			{
-				return compressionAlgorithm.ToText();
+				return compressionAlgorithm.GetText();
 			}
 			return GetDefaultCompressionAlgorithm();
 		}
 		public string GetDefaultCompressionAlgorithm()
 		{
-			return defaultCompressionAlgorithm.ToText();
+			return defaultCompressionAlgorithm.GetText();
 		}
 		public void SetDefaultCompressionAlgorithm(string value)
 		{
-			defaultCompressionAlgorithm.SetContent(value);
+			defaultCompressionAlgorithm.SetText(value);
 		}
 		public bool IsPlatformSecurityEnabled()
 		{
@@ -155,27 +155,27 @@ namespace Ixvazo
 		}
 		public string GetPassphrase()
 		{
-			return passphrase.ToText();
+			return passphrase.GetText();
 		}
 		public void SetPassphrase(string value)
 		{
-			passphrase.SetContent(value);
+			passphrase.SetText(value);
 		}
 		public string IsWindowsPlatform()
 		{
-			if (encryptionAlgorithm.ByteCount() > 0)
+			if (encryptionAlgorithm.GetLength() > 0)
 			{
-				return encryptionAlgorithm.ToText();
+				return encryptionAlgorithm.GetText();
 			}
 			return GetDefaultEncryptionAlgorithm();
 		}
 		public string GetDefaultEncryptionAlgorithm()
 		{
-			return defaultEncryptionAlgorithm.ToText();
+			return defaultEncryptionAlgorithm.GetText();
 		}
 		public void SetDefaultEncryptionAlgorithm(string value)
 		{
-			defaultEncryptionAlgorithm.SetContent(value);
+			defaultEncryptionAlgorithm.SetText(value);
 		}
 		public bool IsOverwrite()
 		{
@@ -260,59 +260,59 @@ namespace Ixvazo
 		}
 		public byte[] GetInputMessage()
 		{
-			return inputMessage.ToByteArray();
+			return inputMessage.GetBytes();
 		}
 		public void SetInputMessage(byte[] value)
 		{
-			inputMessage.SetContent(value);
+			inputMessage.SetBytes(value);
 		}
 		public byte[] GetOutputMessage()
 		{
-			return outputMessage.ToByteArray();
+			return outputMessage.GetBytes();
 		}
 		public void SetOutputMessage(byte[] value)
 		{
-			outputMessage.SetContent(value);
+			outputMessage.SetBytes(value);
 		}
 		public string GetTempFilePath()
 		{
-			return inputFile.ToText();
+			return inputFile.GetText();
 		}
 		public void SetTempFilePath(string value)
 		{
-			inputFile.SetContent(value);
+			inputFile.SetText(value);
 		}
 		public string GetOutputFilePath()
 		{
-			return outputFile.ToText();
+			return outputFile.GetText();
 		}
 		public void SetOutputFilePath(string value)
 		{
-			outputFile.SetContent(value);
+			outputFile.SetText(value);
 		}
 		public string GetDefaultHashAlgorithm()
 		{
-			return defaultHashAlgorithm.ToText();
+			return defaultHashAlgorithm.GetText();
 		}
 		public void SetDefaultHashAlgorithm(string value)
 		{
-			defaultHashAlgorithm.SetContent(value);
+			defaultHashAlgorithm.SetText(value);
 		}
 		public string GetSigningHashAlgorithm()
 		{
-			if (signingHashAlgorithm.ByteCount() > 0)
+			if (signingHashAlgorithm.GetLength() > 0)
 			{
-				return signingHashAlgorithm.ToText();
+				return signingHashAlgorithm.GetText();
 			}
 			return GetDefaultHashAlgorithm();
 		}
 		public void SetDetachedSignatureData(string value)
 		{
-			detachedSignatureData.SetContent(value);
-			if (detachedSignatureData.ByteCount() >= 2 && PgpCryptoHelper.IsAlphanumeric(detachedSignatureData.GetCharAt(0))
-				&& PgpCryptoHelper.IsAlphanumeric(detachedSignatureData.GetCharAt(1)) && !PgpCryptoHelper.IsValidPathFormat(detachedSignatureData.ToText()))
+			detachedSignatureData.SetText(value);
+			if (detachedSignatureData.GetLength() >= 2 && PgpCryptoHelper.IsAlphanumeric(detachedSignatureData.GetCharAt(0))
+				&& PgpCryptoHelper.IsAlphanumeric(detachedSignatureData.GetCharAt(1)) && !PgpCryptoHelper.IsValidPathFormat(detachedSignatureData.GetText()))
 			{
-				detachedSignatureData.ClearContent();
+				detachedSignatureData.Clear();
 				PgpCryptoHelper.AppendBase64Decoded(value, detachedSignatureData);
 			}
 		}
@@ -372,7 +372,7 @@ namespace Ixvazo
 		{
 			if (property.IsNamed("DetachedSignatureData") && !property.IsValueless())
 			{
-				SetDetachedSignatureData(property.GetValue());
+				SetDetachedSignatureData(property.GetRawValue());
 			}
 			else if (property.IsNamed("VersionHeader"))
 			{
@@ -380,7 +380,7 @@ namespace Ixvazo
 				{
 					return PgpCryptoHelper.GetProductInfo();
 				}
-				PgpCryptoHelper.SetProductInfo(property.GetValue());
+				PgpCryptoHelper.SetProductInfo(property.GetRawValue());
 			}
 			else if (property.IsNamed("KeyIdLength"))
 			{
@@ -424,7 +424,7 @@ namespace Ixvazo
 				{
 					return GetPassphrase();
 				}
-				SetPassphrase(property.GetValue());
+				SetPassphrase(property.GetRawValue());
 			}
 			else if (property.IsNamed("LogLevel"))
 			{
@@ -457,17 +457,17 @@ namespace Ixvazo
 			{
 				if (property.IsValueless())
 				{
-					return publicKeyringFile.ToText();
+					return publicKeyringFile.GetText();
 				}
-				publicKeyringFile.SetContent(property.GetValue());
+				publicKeyringFile.SetText(property.GetRawValue());
 			}
 			else if (property.IsNamed("SecretKeyringFile"))
 			{
 				if (property.IsValueless())
 				{
-					return secretKeyringFile.ToText();
+					return secretKeyringFile.GetText();
 				}
-				secretKeyringFile.SetContent(property.GetValue());
+				secretKeyringFile.SetText(property.GetRawValue());
 			}
 			else if (property.IsNamed("AutoSelectDSASignatureHashAlgorithm") || property.IsNamed("EnsureValidDSASignatureHashAlgorithm"))
 			{
@@ -482,9 +482,9 @@ namespace Ixvazo
 			{
 				if (property.IsValueless())
 				{
-					return pgpZipDir.ToText();
+					return pgpZipDir.GetText();
 				}
-				pgpZipDir.SetContent(property.GetValue());
+				pgpZipDir.SetText(property.GetRawValue());
 			}
 			else if (property.IsNamed("ReadFromProgressEvent"))
 			{
@@ -606,10 +606,10 @@ namespace Ixvazo
 			{
 				if (property.IsValueless())
 				{
-					string value = fileName.ToText();
+					string value = fileName.GetText();
 					return value == null ? "" : value;
 				}
-				fileName.SetContent(property.GetValue());
+				fileName.SetText(property.GetRawValue());
 			}
 			else if (property.IsNamed("KeySelectionMethod"))
 			{
@@ -824,22 +824,22 @@ namespace Ixvazo
 			state = StateIdle;
 			detached = false;
 			clearSigned = false;
-			defaultHashAlgorithm.SetContent("SHA256");
-			passphrase.ClearContent();
-			defaultEncryptionAlgorithm.SetContent("AES128");
-			defaultCompressionAlgorithm.SetContent("zip");
-			inputMessage.ClearContent();
-			outputMessage.ClearContent();
-			inputFile.ClearContent();
-			outputFile.ClearContent();
-			publicKeyringFile.SetContent("pubring.gpg");
-			secretKeyringFile.SetContent("secring.gpg");
-			signingHashAlgorithm.ClearContent();
-			encryptionAlgorithm.ClearContent();
-			compressionAlgorithm.ClearContent();
-			pgpZipDir.ClearContent();
+			defaultHashAlgorithm.SetText("SHA256");
+			passphrase.Clear();
+			defaultEncryptionAlgorithm.SetText("AES128");
+			defaultCompressionAlgorithm.SetText("zip");
+			inputMessage.Clear();
+			outputMessage.Clear();
+			inputFile.Clear();
+			outputFile.Clear();
+			publicKeyringFile.SetText("pubring.gpg");
+			secretKeyringFile.SetText("secring.gpg");
+			signingHashAlgorithm.Clear();
+			encryptionAlgorithm.Clear();
+			compressionAlgorithm.Clear();
+			pgpZipDir.Clear();
 			pgpZip.Reset();
-			fileName.ClearContent();
+			fileName.Clear();
 			armored = false;
 			overwrite = false;
 			recipientKeys.Clear();
@@ -874,38 +874,38 @@ namespace Ixvazo
 			totalBytes = processedBytes = 0L;
 			pendingProgressBytes = 0L;
 			readFinished = false;
-			if (!writeToProgressEvent && outputStream == null && outputFile.ByteCount() > 0 && !overwrite && PgpCryptoHelper.IsValidPathFormat(outputFile.ToText()))
+			if (!writeToProgressEvent && outputStream == null && outputFile.GetLength() > 0 && !overwrite && PgpCryptoHelper.IsValidPathFormat(outputFile.GetText()))
 			{
 				throw new PgpException(135, "OutputFile already exists and Overwrite is False.");
 			}
-			if (pgpZipDir.ByteCount() > 0)
+			if (pgpZipDir.GetLength() > 0)
 			{
 				if (state == StateEncrypt || state == StateSign || state == StateSignAndEncrypt)
 				{
-					if (inputFile.ByteCount() > 0 && !overwrite && PgpCryptoHelper.IsValidPathFormat(inputFile.ToText()))
+					if (inputFile.GetLength() > 0 && !overwrite && PgpCryptoHelper.IsValidPathFormat(inputFile.GetText()))
 					{
 						throw new PgpException(135, "PGPZip temp file already exists and Overwrite is False.");
 					}
 					pgpZip.Reset();
 					pgpZip.SetStreamEnabled(overwrite);
-					message.SetContent("Starting to compress PGPZip files \"");
-					message.Add(pgpZipDir.ToText());
+					message.SetText("Starting to compress PGPZip files \"");
+					message.Add(pgpZipDir.GetText());
 					message.Add("\" to ");
-					if (inputFile.ByteCount() > 0)
+					if (inputFile.GetLength() > 0)
 					{
-						pgpZip.SetArchiveFile(inputFile.ToText());
+						pgpZip.SetArchiveFile(inputFile.GetText());
 						message.Add("\"");
-						message.Add(inputFile.ToText());
+						message.Add(inputFile.GetText());
 						message.Add("\"");
 					}
 					else
 					{
-						inputMessage.ClearContent();
+						inputMessage.Clear();
 						pgpZip.SetTarget(inputMessage);
 						message.Add("memory");
 					}
-					LogInfo(message.ToText());
-					pgpZip.ProcessPatterns(pgpZipDir.ToText());
+					LogInfo(message.GetText());
+					pgpZip.ProcessPatterns(pgpZipDir.GetText());
 					pgpZip.ValidateEntries();
 					LogInfo("Finished compressing PGPZip files");
 				}
@@ -919,23 +919,23 @@ namespace Ixvazo
 			}
 			else if (inputStream == null)
 			{
-				if (inputFile.ByteCount() > 0)
+				if (inputFile.GetLength() > 0)
 				{
 					try
 					{
-						LogInfo("Starting to read data from \"" + inputFile.ToText() + "\"");
-						inputStream = new FileInputStream(inputFile.ToText());
+						LogInfo("Starting to read data from \"" + inputFile.GetText() + "\"");
+						inputStream = new FileInputStream(inputFile.GetText());
 					}
 					catch (System.IO.FileNotFoundException ex)
 					{
-						string text = "An I/O exception has occurred: " + PgpException.GetExceptionMessage((System.Exception)ex);
+						string text = "An I/O exception has occurred: " + PgpException.GetMessage((System.Exception)ex);
 						throw new PgpException(115, text);
 					}
 				}
 				else
 				{
 					LogVerbose("Starting to read data from InputMessage property");
-					inputStream = new ByteArrayDataSource(inputMessage.ToByteArray());
+					inputStream = new ByteArrayDataSource(inputMessage.GetBytes());
 				}
 				ownsInputStream = true;
 			}
@@ -962,16 +962,16 @@ namespace Ixvazo
 			{
 				if (outputStream == null)
 				{
-					if (outputFile.ByteCount() > 0)
+					if (outputFile.GetLength() > 0)
 					{
 						try
 						{
-							LogInfo("Starting to write data to \"" + outputFile.ToText() + "\"");
-							outputStream = new FileOutputStream(outputFile.ToText());
+							LogInfo("Starting to write data to \"" + outputFile.GetText() + "\"");
+							outputStream = new FileOutputStream(outputFile.GetText());
 						}
 						catch (System.IO.FileNotFoundException ex)
 						{
-							string text = "An I/O exception has occurred: " + PgpException.GetExceptionMessage((System.Exception)ex);
+							string text = "An I/O exception has occurred: " + PgpException.GetMessage((System.Exception)ex);
 							throw new PgpException(116, text);
 						}
 					}
@@ -990,23 +990,23 @@ namespace Ixvazo
 		private void CloseStreams(bool failed)
 		{
 			TextBuffer message = new TextBuffer();
-			if (inputFile.ByteCount() > 0)
+			if (inputFile.GetLength() > 0)
 			{
-				message.SetContent("Finished reading data from file \"");
-				message.Add(inputFile.ToText());
+				message.SetText("Finished reading data from file \"");
+				message.Add(inputFile.GetText());
 				message.Add("\"");
-				LogInfo(message.ToText());
+				LogInfo(message.GetText());
 			}
 			else
 			{
 				LogVerbose("Finished reading data");
 			}
-			if (outputFile.ByteCount() > 0)
+			if (outputFile.GetLength() > 0)
 			{
-				message.SetContent("Finished writing data to file \"");
-				message.Add(outputFile.ToText());
+				message.SetText("Finished writing data to file \"");
+				message.Add(outputFile.GetText());
 				message.Add("\"");
-				LogInfo(message.ToText());
+				LogInfo(message.GetText());
 			}
 			else
 			{
@@ -1025,14 +1025,14 @@ namespace Ixvazo
 					LogDebug("Closing output stream");
 					if (outputStream is MemoryOutputStream)
 					{
-						outputMessage.SetContent(((MemoryOutputStream)outputStream).ToArray());
+						outputMessage.SetBytes(((MemoryOutputStream)outputStream).ToArray());
 					}
 					outputStream.ou();
 					try
 					{
-						if (deleteOutputOnError & failed && !writeToProgressEvent && outputStream is FileOutputStream && outputFile.ByteCount() > 0)
+						if (deleteOutputOnError & failed && !writeToProgressEvent && outputStream is FileOutputStream && outputFile.GetLength() > 0)
 						{
-							PgpCryptoHelper.DeleteFileIfExists(outputFile.ToText());
+							PgpCryptoHelper.DeleteFileIfExists(outputFile.GetText());
 						}
 					}
 					catch (System.Exception)
@@ -1045,28 +1045,28 @@ namespace Ixvazo
 			{
 				throw new PgpException(116, "Error writing data.");
 			}
-			if (pgpZipDir.ByteCount() > 0)
+			if (pgpZipDir.GetLength() > 0)
 			{
 				if (state == StateDecrypt || state == StateVerify || state == StateDecryptAndVerify)
 				{
 					pgpZip.Reset();
 					pgpZip.SetStreamEnabled(overwrite);
-					pgpZip.SetBaseDirectory(pgpZipDir.ToText());
-					message.SetContent("Starting to extract PGPZip files from ");
-					if (outputFile.ByteCount() > 0)
+					pgpZip.SetBaseDirectory(pgpZipDir.GetText());
+					message.SetText("Starting to extract PGPZip files from ");
+					if (outputFile.GetLength() > 0)
 					{
-						pgpZip.SetArchiveFile(outputFile.ToText());
+						pgpZip.SetArchiveFile(outputFile.GetText());
 						message.Add("\"");
-						message.Add(outputFile.ToText());
+						message.Add(outputFile.GetText());
 						message.Add("\"");
 					}
 					else
 					{
-						pgpZip.LoadFromBytes(outputMessage.ToByteArray());
+						pgpZip.LoadFromBytes(outputMessage.GetBytes());
 						message.Add("memory");
 					}
 					message.Add(" to \"");
-					message.Add(pgpZipDir.ToText());
+					message.Add(pgpZipDir.GetText());
 					message.Add("\"");
 					bool opened = false;
 					try
@@ -1079,7 +1079,7 @@ namespace Ixvazo
 					}
 					if (opened)
 					{
-						LogInfo(message.ToText());
+						LogInfo(message.GetText());
 						pgpZip.Test();
 						LogInfo("Finished extracting PGPZip files");
 					}
@@ -1088,9 +1088,9 @@ namespace Ixvazo
 		}
 		private void SelectAlgorithms()
 		{
-			signingHashAlgorithm.SetContent(defaultHashAlgorithm);
-			compressionAlgorithm.SetContent(defaultCompressionAlgorithm);
-			encryptionAlgorithm.SetContent(defaultEncryptionAlgorithm);
+			signingHashAlgorithm.Assign(defaultHashAlgorithm);
+			compressionAlgorithm.Assign(defaultCompressionAlgorithm);
+			encryptionAlgorithm.Assign(defaultEncryptionAlgorithm);
 			TextBuffer buffer = new TextBuffer();
 			byte compression = PgpCryptoHelper.ParseCompressionAlgorithm(GetDefaultCompressionAlgorithm());
 			bool sign = state == StateSign || state == StateSignAndEncrypt;
@@ -1114,13 +1114,13 @@ namespace Ixvazo
 							found = true;
 							if (autoHash)
 							{
-								buffer.ClearContent();
+								buffer.Clear();
 								key.WriteRevocation(buffer);
 								hashId = (byte)buffer.GetCharAt(0);
 							}
 							if (!encrypt && autoCompression)
 							{
-								buffer.ClearContent();
+								buffer.Clear();
 								key.WriteExpiration(buffer);
 								compression = (byte)buffer.GetCharAt(0);
 							}
@@ -1136,11 +1136,11 @@ namespace Ixvazo
 					}
 					if ((autoSelectDsaHash || autoHash) & found)
 					{
-						signingHashAlgorithm.SetContent(PgpCryptoHelper.GetHashAlgorithmName(hashId));
-						buffer.SetContent("Automatically selected signature hash algorithm: \"");
-						buffer.Add(signingHashAlgorithm.ToText());
+						signingHashAlgorithm.SetText(PgpCryptoHelper.GetHashAlgorithmName(hashId));
+						buffer.SetText("Automatically selected signature hash algorithm: \"");
+						buffer.Add(signingHashAlgorithm.GetText());
 						buffer.Add("\"");
-						LogInfo(buffer.ToText());
+						LogInfo(buffer.GetText());
 					}
 				}
 			}
@@ -1155,13 +1155,13 @@ namespace Ixvazo
 					{
 						if (autoEncryption)
 						{
-							buffer.ClearContent();
+							buffer.Clear();
 							key.WriteOwnerTrust(buffer);
 							cipher = (byte)buffer.GetCharAt(0);
 						}
 						if (autoCompression)
 						{
-							buffer.ClearContent();
+							buffer.Clear();
 							key.WriteExpiration(buffer);
 							compression = (byte)buffer.GetCharAt(0);
 						}
@@ -1173,20 +1173,20 @@ namespace Ixvazo
 				}
 				if (autoEncryption)
 				{
-					encryptionAlgorithm.SetContent(PgpCryptoHelper.GetSymmetricAlgorithmName(cipher));
-					buffer.SetContent("Automatically selected encryption algorithm: \"");
-					buffer.Add(encryptionAlgorithm.ToText());
+					encryptionAlgorithm.SetText(PgpCryptoHelper.GetSymmetricAlgorithmName(cipher));
+					buffer.SetText("Automatically selected encryption algorithm: \"");
+					buffer.Add(encryptionAlgorithm.GetText());
 					buffer.Add("\"");
-					LogInfo(buffer.ToText());
+					LogInfo(buffer.GetText());
 				}
 			}
 			if (autoCompression)
 			{
-				compressionAlgorithm.SetContent(PgpCryptoHelper.GetCompressionAlgorithmName(compression));
-				buffer.SetContent("Automatically selected compression method: \"");
-				buffer.Add(compressionAlgorithm.ToText());
+				compressionAlgorithm.SetText(PgpCryptoHelper.GetCompressionAlgorithmName(compression));
+				buffer.SetText("Automatically selected compression method: \"");
+				buffer.Add(compressionAlgorithm.GetText());
 				buffer.Add("\"");
-				LogInfo(buffer.ToText());
+				LogInfo(buffer.GetText());
 			}
 		}
 		private void DecodeStreaming()
@@ -1195,25 +1195,25 @@ namespace Ixvazo
 			bool clearSignedMessage = false;
 			ArmoredStream armor = new ArmoredStream();
 			headers.Clear();
-			if (detachedSignatureData != null && detachedSignatureData.ByteCount() > 0)
+			if (detachedSignatureData != null && detachedSignatureData.GetLength() > 0)
 			{
 				if (state == StateVerify || state == StateDecryptAndVerify)
 				{
 					detachedSignature = true;
 					LogInfo("Detached signature specified.");
-					if (PgpCryptoHelper.IsValidPathFormat(detachedSignatureData.ToText()))
+					if (PgpCryptoHelper.IsValidPathFormat(detachedSignatureData.GetText()))
 					{
 						TextBuffer fileData = new TextBuffer();
-						fileData.SetContent("Read deatched signature data from: \"");
-						fileData.SetFirstChars(detachedSignatureData.ToText(), detachedSignatureData.ByteCount());
+						fileData.SetText("Read deatched signature data from: \"");
+						fileData.SetFirstChars(detachedSignatureData.GetText(), detachedSignatureData.GetLength());
 						fileData.Add("\"");
-						LogInfo(fileData.ToText());
-						fileData.ClearContent();
-						PgpCryptoHelper.ReadFileInto(detachedSignatureData.ToText(), fileData);
-						detachedSignatureData.SetContent(fileData);
+						LogInfo(fileData.GetText());
+						fileData.Clear();
+						PgpCryptoHelper.ReadFileInto(detachedSignatureData.GetText(), fileData);
+						detachedSignatureData.Assign(fileData);
 					}
 					LogVerbose("Checking if detached signature is ASCII armored or not");
-					if (PgpCryptoHelper.IsOneOctetLength(detachedSignatureData.ToByteArray()[0]))
+					if (PgpCryptoHelper.IsOneOctetLength(detachedSignatureData.GetBytes()[0]))
 					{
 						LogVerbose("Detached signature is ASCII armored, starting to decode");
 						armor.DecodeLines(detachedSignatureData, false);
@@ -1227,9 +1227,9 @@ namespace Ixvazo
 					else
 					{
 						LogVerbose("Detached signature is not ASCII armored");
-						VerifyDetachedSignature(detachedSignatureData.ToByteArray(), detachedSignatureData.ByteCount());
+						VerifyDetachedSignature(detachedSignatureData.GetBytes(), detachedSignatureData.GetLength());
 					}
-					detachedSignatureData.ClearContent();
+					detachedSignatureData.Clear();
 				}
 			}
 			if (!detachedSignature)
@@ -1255,8 +1255,8 @@ namespace Ixvazo
 				for (int i = 0; i < count; i++)
 				{
 					TextBuffer header = new TextBuffer();
-					header.SetContent(armor.HeaderValue(i));
-					if (header.IndexOfText("PGP Command Line") >= 0)
+					header.SetText(armor.HeaderValue(i));
+					if (header.IndexOf("PGP Command Line") >= 0)
 					{
 						recursiveDecode = true;
 						LogVerbose("Found special version header, will recursive decode the message.");
@@ -1349,9 +1349,9 @@ namespace Ixvazo
 							if (packet.GetTag() == 1)
 							{
 								PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
-								keyId.ClearContent();
+								keyId.Clear();
 								PgpCryptoHelper.AppendHexEncoded(sessionPacket.EnsureParsed(), 8, keyId);
-								OnRecipientInfo(keyId.ToText(), PgpCryptoHelper.GetPublicKeyAlgorithmName(sessionPacket.GetPublicKeyAlgorithm()));
+								OnRecipientInfo(keyId.GetText(), PgpCryptoHelper.GetPublicKeyAlgorithmName(sessionPacket.GetPublicKeyAlgorithm()));
 							}
 							else if (packet.GetTag() == 9 || packet.GetTag() == 18)
 							{
@@ -1397,7 +1397,7 @@ namespace Ixvazo
 											{
 												for (int i = 0; i < 7; i++)
 												{
-													keyring.Buffer.AddByte(PgpConstants.PreferredHashAlgorithms[i]);
+													keyring.Buffer.Append(PgpConstants.PreferredHashAlgorithms[i]);
 													System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm((int)PgpConstants.PreferredHashAlgorithms[i]);
 													keyring.Keys.Add((object)hash);
 												}
@@ -1423,7 +1423,7 @@ namespace Ixvazo
 							{
 								throw new PgpException(ex, 116, "Error writing data.");
 							}
-							fileName.SetContent(literal.GetFileName());
+							fileName.SetText(literal.GetFileName());
 							LogInfo("Finished outputting message");
 							for (int i = 0; i < pendingSignatures.GetCount(); i++)
 							{
@@ -1442,7 +1442,7 @@ namespace Ixvazo
 								{
 									int hashId = ((SignaturePacket)packet).IsNeedingDecode();
 									pendingSignatures.Add((object)packet);
-									keyring.Buffer.AddByte((byte)(hashId & 255));
+									keyring.Buffer.Append((byte)(hashId & 255));
 									System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm(hashId);
 									keyring.Keys.Add((object)hash);
 								}
@@ -1475,7 +1475,7 @@ namespace Ixvazo
 						{
 							keyring.Mode++;
 							OnePassSignaturePacket onePass = (OnePassSignaturePacket)packet;
-							keyring.Buffer.AddByte((byte)(onePass.GetBodyLength() & 255));
+							keyring.Buffer.Append((byte)(onePass.GetBodyLength() & 255));
 							System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm(onePass.GetBodyLength());
 							keyring.Keys.Add((object)hash);
 						}
@@ -1494,21 +1494,21 @@ namespace Ixvazo
 			TextBuffer sessionKey = new TextBuffer();
 			byte algorithm = 0;
 			int index = 0;
-			while (sessionKey.ByteCount() <= 0 && index < packets.GetCount())
+			while (sessionKey.GetLength() <= 0 && index < packets.GetCount())
 			{
 				Packet packet = (Packet)packets.Get(index);
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
-					keyId.ClearContent();
+					keyId.Clear();
 					PgpCryptoHelper.AppendHexEncoded(sessionPacket.EnsureParsed(), 8, keyId);
 					PgpKeyManager key = null;
-					key = FindDecryptionKey(keyId.ToText(), false);
+					key = FindDecryptionKey(keyId.GetText(), false);
 					if (key != null)
 					{
 						key.SetPassphraseProvider(this);
 						key.SignWithInfo(sessionPacket);
-						sessionKey.SetContent(sessionPacket.GetTag(), sessionPacket.MarkClean());
+						sessionKey.Assign(sessionPacket.GetTag(), sessionPacket.MarkClean());
 						algorithm = sessionPacket.MarkNeedsDecode();
 					}
 				}
@@ -1521,40 +1521,40 @@ namespace Ixvazo
 				index++;
 			}
 			TextBuffer message = new TextBuffer();
-			message.SetContent("Symmetric algorithm is: ");
+			message.SetText("Symmetric algorithm is: ");
 			message.Add(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithm));
-			LogInfo(message.ToText());
+			LogInfo(message.GetText());
 			index = 0;
-			while (sessionKey.ByteCount() <= 0 && index < packets.GetCount())
+			while (sessionKey.GetLength() <= 0 && index < packets.GetCount())
 			{
 				Packet packet = (Packet)packets.Get(index);
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
-					keyId.ClearContent();
+					keyId.Clear();
 					PgpCryptoHelper.AppendHexEncoded(sessionPacket.EnsureParsed(), 8, keyId);
 					PgpKeyManager key = null;
-					key = FindDecryptionKey(keyId.ToText(), true);
+					key = FindDecryptionKey(keyId.GetText(), true);
 					if (key != null)
 					{
 						key.SetPassphraseProvider(this);
 						key.SignWithInfo(sessionPacket);
-						sessionKey.SetContent(sessionPacket.GetTag(), sessionPacket.MarkClean());
+						sessionKey.Assign(sessionPacket.GetTag(), sessionPacket.MarkClean());
 					}
 				}
 				index++;
 			}
-			if (sessionKey.ByteCount() <= 0)
+			if (sessionKey.GetLength() <= 0)
 			{
 				throw new PgpException(130, "The required decryption key was not specified.");
 			}
 			if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredSymmetricCiphers, 8, algorithm))
 			{
 				TextBuffer error = new TextBuffer();
-				error.SetContent("Unsupported symmetric algorithm: ");
+				error.SetText("Unsupported symmetric algorithm: ");
 				error.Add(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithm));
 				error.Add(".");
-				throw new PgpException(125, error.ToText());
+				throw new PgpException(125, error.GetText());
 			}
 			LogVerbose("Decrypted packets:");
 			if (encryptedPacket.GetTag() == 9)
@@ -1564,13 +1564,13 @@ namespace Ixvazo
 					throw new PgpException(146, "Found data that is not encrypted with Symmetrically Encrypted Integrity Protected Data packet.");
 				}
 				EncryptedDataPacket dataPacket = (EncryptedDataPacket)encryptedPacket;
-				dataPacket.InitDecryption(sessionKey.ToByteArray(), sessionKey.ByteCount(), algorithm);
+				dataPacket.InitDecryption(sessionKey.GetBytes(), sessionKey.GetLength(), algorithm);
 				ReadPackets((IReadCounter)dataPacket, listRecipientsOnly, decrypt, verify, keyring);
 			}
 			else if (encryptedPacket.GetTag() == 18)
 			{
 				IntegrityProtectedDataPacket protectedPacket = (IntegrityProtectedDataPacket)encryptedPacket;
-				protectedPacket.InitDecryption(sessionKey.ToByteArray(), sessionKey.ByteCount(), algorithm);
+				protectedPacket.InitDecryption(sessionKey.GetBytes(), sessionKey.GetLength(), algorithm);
 				ReadPackets((IReadCounter)protectedPacket, listRecipientsOnly, decrypt, verify, keyring);
 				protectedPacket.VerifyIntegrity();
 			}
@@ -1580,10 +1580,10 @@ namespace Ixvazo
 		{
 			TextBuffer message = new TextBuffer();
 			TextBuffer hashNames = new TextBuffer();
-			hashNames.SetContent(armor.GetHashes());
+			hashNames.SetText(armor.GetHashes());
 			ObjectList hashes = new ObjectList();
 			TextBuffer hashIds = new TextBuffer();
-			if (hashNames.ByteCount() > 0)
+			if (hashNames.GetLength() > 0)
 			{
 				int end = 0;
 				int begin = 0;
@@ -1591,22 +1591,22 @@ namespace Ixvazo
 				do
 				{
 					begin = end;
-					end = hashNames.IndexOfText(",", begin);
-					end = ((end >= 0) ? end : hashNames.ByteCount());
-					hashName.AppendFirstChars(hashNames.GetTextFrom(begin), end - begin);
-					hashName.TrimTrailingWhiteSpace();
-					hashIds.AddByte(PgpCryptoHelper.ParseHashAlgorithmId(hashName.ToText()));
-					System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm((int)PgpCryptoHelper.ParseHashAlgorithmId(hashName.ToText()));
+					end = hashNames.IndexOfFrom(",", begin);
+					end = ((end >= 0) ? end : hashNames.GetLength());
+					hashName.AppendFirstChars(hashNames.Substring(begin), end - begin);
+					hashName.TrimEnd();
+					hashIds.Append(PgpCryptoHelper.ParseHashAlgorithmId(hashName.GetText()));
+					System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm((int)PgpCryptoHelper.ParseHashAlgorithmId(hashName.GetText()));
 					hashes.Add((object)hash);
 					end++;
 				}
-				while (end <= hashNames.ByteCount());
+				while (end <= hashNames.GetLength());
 			}
 			else
 			{
 				for (int i = 0; i < 7; i++)
 				{
-					hashIds.AddByte(PgpConstants.PreferredHashAlgorithms[i]);
+					hashIds.Append(PgpConstants.PreferredHashAlgorithms[i]);
 					System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm((int)PgpConstants.PreferredHashAlgorithms[i]);
 					hashes.Add((object)hash);
 				}
@@ -1622,11 +1622,11 @@ namespace Ixvazo
 					read = armor.ReadBytes(buffer, 131072, true);
 					if (read > 0)
 					{
-						canonical.ClearContent();
+						canonical.Clear();
 						PgpCryptoHelper.DearmorLines(buffer, read, false, canonical, pending);
 						for (int i = 0; i < hashes.GetCount(); i++)
 						{
-							PgpCryptoHelper.HashUpdateRange((System.Security.Cryptography.HashAlgorithm)hashes.Get(i), canonical.ToByteArray(), 0, canonical.ByteCount());
+							PgpCryptoHelper.HashUpdateRange((System.Security.Cryptography.HashAlgorithm)hashes.Get(i), canonical.GetBytes(), 0, canonical.GetLength());
 						}
 						outputStream.bJ(buffer, 0, read);
 					}
@@ -1634,11 +1634,11 @@ namespace Ixvazo
 					{
 						TextBuffer tail = new TextBuffer();
 						PgpCryptoHelper.DearmorBuffer(pending, tail);
-						if (tail.ByteCount() > 0)
+						if (tail.GetLength() > 0)
 						{
 							for (int i = 0; i < hashes.GetCount(); i++)
 							{
-								PgpCryptoHelper.HashUpdateFromStart((System.Security.Cryptography.HashAlgorithm)hashes.Get(i), tail.ToByteArray(), tail.ByteCount());
+								PgpCryptoHelper.HashUpdateFromStart((System.Security.Cryptography.HashAlgorithm)hashes.Get(i), tail.GetBytes(), tail.GetLength());
 							}
 						}
 					}
@@ -1659,15 +1659,15 @@ namespace Ixvazo
 				read = armor.ReadBytes(buffer, 131072, false);
 				if (read > 0)
 				{
-					signatureData.AddBytes(buffer, read);
+					signatureData.Append(buffer, read);
 				}
 			}
 			while (read >= 0);
 			ObjectList packets = new ObjectList();
-			PacketStream2.ReadPackets(packets, signatureData.ToByteArray(), signatureData.ByteCount());
-			message.SetContent("Packets in clear signature: count = ");
-			message.AddInt(packets.GetCount());
-			LogVerbose(message.ToText());
+			PacketStream2.ReadPackets(packets, signatureData.GetBytes(), signatureData.GetLength());
+			message.SetText("Packets in clear signature: count = ");
+			message.Append(packets.GetCount());
+			LogVerbose(message.GetText());
 			LogPackets(packets);
 			for (int i = 0; i < packets.GetCount(); i++)
 			{
@@ -1683,15 +1683,15 @@ namespace Ixvazo
 		{
 			TextBuffer keyId = new TextBuffer();
 			PgpCryptoHelper.AppendHexEncoded(signature.GetIssuerKeyId(), 8, keyId);
-			OnSignatureInfo(keyId.ToText(), PgpCryptoHelper.GetHashAlgorithmName(signature.IsNeedingDecode()), PgpCryptoHelper.GetPublicKeyAlgorithmName(signature.GetBody()));
+			OnSignatureInfo(keyId.GetText(), PgpCryptoHelper.GetHashAlgorithmName(signature.IsNeedingDecode()), PgpCryptoHelper.GetPublicKeyAlgorithmName(signature.GetBody()));
 			int result = SignatureKeyNotFound;
 			PgpKeyManager key = null;
-			key = FindVerificationKey(keyId.ToText());
+			key = FindVerificationKey(keyId.GetText());
 			if (key != null)
 			{
-				bool valid = key.VerifySignature(signature, keyId.ToText(), hash);
+				bool valid = key.VerifySignature(signature, keyId.GetText(), hash);
 				result = (valid ? SignatureValid : SignatureInvalid);
-				if (valid && key.GetPublicKeyRing().IsKeyExpired(keyId.ToText()))
+				if (valid && key.GetPublicKeyRing().IsKeyExpired(keyId.GetText()))
 				{
 					result = SignatureValidKeyFlagged;
 				}
@@ -1707,16 +1707,16 @@ namespace Ixvazo
 					throw new PgpException(119, "The signature could not be verified.");
 				}
 			}
-			OnSignatureResult(keyId.ToText(), result);
+			OnSignatureResult(keyId.GetText(), result);
 		}
 		private void VerifyDetachedSignature(byte[] data, int length)
 		{
 			ObjectList packets = new ObjectList();
 			TextBuffer message = new TextBuffer();
 			PacketStream2.ReadPackets(packets, data, length);
-			message.SetContent("Packets in detached signature: count = ");
-			message.AddInt(packets.GetCount());
-			LogVerbose(message.ToText());
+			message.SetText("Packets in detached signature: count = ");
+			message.Append(packets.GetCount());
+			LogVerbose(message.GetText());
 			LogPackets(packets);
 			ObjectList hashes = new ObjectList();
 			for (int i = 0; i < packets.GetCount(); i++)
@@ -1753,7 +1753,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException ex)
 			{
-				string text = "An I/O exception has occurred: " + PgpException.GetExceptionMessage((System.Exception)ex);
+				string text = "An I/O exception has occurred: " + PgpException.GetMessage((System.Exception)ex);
 				throw new PgpException(115, text);
 			}
 			catch (CryptoException2 ex)
@@ -1776,46 +1776,46 @@ namespace Ixvazo
 		{
 			TextBuffer data = new TextBuffer();
 			bool detachedSignature = false;
-			if (detachedSignatureData != null && detachedSignatureData.ByteCount() > 0)
+			if (detachedSignatureData != null && detachedSignatureData.GetLength() > 0)
 			{
 				if (state == StateVerify || state == StateDecryptAndVerify)
 				{
 					detachedSignature = true;
 					LogInfo("Detached signature specified, starting to verify detached signature");
-					if (PgpCryptoHelper.IsValidPathFormat(detachedSignatureData.ToText()))
+					if (PgpCryptoHelper.IsValidPathFormat(detachedSignatureData.GetText()))
 					{
 						TextBuffer fileData = new TextBuffer();
-						fileData.SetContent("Read deatched signature data from: \"");
-						fileData.SetFirstChars(detachedSignatureData.ToText(), detachedSignatureData.ByteCount());
+						fileData.SetText("Read deatched signature data from: \"");
+						fileData.SetFirstChars(detachedSignatureData.GetText(), detachedSignatureData.GetLength());
 						fileData.Add("\"");
-						LogInfo(fileData.ToText());
-						fileData.ClearContent();
-						PgpCryptoHelper.ReadFileInto(detachedSignatureData.ToText(), fileData);
-						detachedSignatureData.SetContent(fileData);
+						LogInfo(fileData.GetText());
+						fileData.Clear();
+						PgpCryptoHelper.ReadFileInto(detachedSignatureData.GetText(), fileData);
+						detachedSignatureData.Assign(fileData);
 					}
-					data.SetContent(detachedSignatureData);
-					detachedSignatureData.ClearContent();
+					data.Assign(detachedSignatureData);
+					detachedSignatureData.Clear();
 				}
 			}
 			if (!detachedSignature)
 			{
 				ReadAll(inputStream, data);
-				if (!allowEmptyInput && data.ByteCount() <= 0)
+				if (!allowEmptyInput && data.GetLength() <= 0)
 				{
 					throw new PgpException(141, PgpCryptoHelper.GetErrorDescription(141));
 				}
 			}
-			if (data.ByteCount() <= 0)
+			if (data.GetLength() <= 0)
 			{
 				return;
 			}
 			headers.Clear();
-			if (PgpCryptoHelper.IsOneOctetLength(data.ToByteArray()[0]))
+			if (PgpCryptoHelper.IsOneOctetLength(data.GetBytes()[0]))
 			{
 				ArmoredStream armor = new ArmoredStream();
 				LogInfo("Message is ASCII armored, starting to decode ASCII armor");
 				armor.DecodeLines(data, false);
-				data.SetContent(armor.GetPayloadBytes(), armor.GetPayloadLength());
+				data.Assign(armor.GetPayloadBytes(), armor.GetPayloadLength());
 				for (int i = 0; i < armor.HeaderCount(); i++)
 				{
 					string key = armor.HeaderKey(i);
@@ -1843,8 +1843,8 @@ namespace Ixvazo
 					for (int i = 0; i < count; i++)
 					{
 						TextBuffer header = new TextBuffer();
-						header.SetContent(armor.HeaderValue(i));
-						if (header.IndexOfText("PGP Command Line") >= 0)
+						header.SetText(armor.HeaderValue(i));
+						if (header.IndexOf("PGP Command Line") >= 0)
 						{
 							recursiveDecode = true;
 							LogVerbose("Found special Version header, will recursive decode the message.");
@@ -1855,10 +1855,10 @@ namespace Ixvazo
 			}
 			else if (detachedSignature)
 			{
-				VerifyDetachedSignature(data.ToByteArray(), data.ByteCount());
+				VerifyDetachedSignature(data.GetBytes(), data.GetLength());
 			}
 			ObjectList packets = new ObjectList();
-			PacketStream2.ReadPackets(packets, data.ToByteArray(), data.ByteCount());
+			PacketStream2.ReadPackets(packets, data.GetBytes(), data.GetLength());
 			LogInfo("Starting to decode packets");
 			LogPackets(packets);
 			ProcessPackets(packets, state == StateListRecipients, state == StateDecrypt || state == StateDecryptAndVerify, state == StateVerify || state == StateDecryptAndVerify);
@@ -2020,10 +2020,10 @@ namespace Ixvazo
 							TextBuffer decompressed = new TextBuffer();
 							LogInfo("Starting to decompress message");
 							((CompressedDataPacket)packet).Decompress(decompressed);
-							PacketStream2.ReadPackets(decompressedPackets, decompressed.ToByteArray(), decompressed.ByteCount());
-							message.SetContent("Decompressed packets: count = ");
-							message.AddInt(decompressedPackets.GetCount());
-							LogVerbose(message.ToText());
+							PacketStream2.ReadPackets(decompressedPackets, decompressed.GetBytes(), decompressed.GetLength());
+							message.SetText("Decompressed packets: count = ");
+							message.Append(decompressedPackets.GetCount());
+							LogVerbose(message.GetText());
 							LogPackets(decompressedPackets);
 							packets.RemoveIndex(i);
 							for (int j = 0; j < decompressedPackets.GetCount(); j++)
@@ -2068,7 +2068,7 @@ namespace Ixvazo
 								{
 									throw new PgpException(ex, 116, "Error writing data.");
 								}
-								fileName.SetContent(literal.GetFileName());
+								fileName.SetText(literal.GetFileName());
 								LogInfo("Finished outputing message");
 							}
 						}
@@ -2078,9 +2078,9 @@ namespace Ixvazo
 		}
 		private void VerifyWithHashes(SignaturePacket signature, TextBuffer hashIds, ObjectList hashes)
 		{
-			for (int i = 0; i <= hashIds.ByteCount(); i++)
+			for (int i = 0; i <= hashIds.GetLength(); i++)
 			{
-				if (i >= hashIds.ByteCount())
+				if (i >= hashIds.GetLength())
 				{
 					throw new PgpException(119, "Cannot find hash value.");
 				}
@@ -2112,7 +2112,7 @@ namespace Ixvazo
 			PgpCryptoHelper.AppendStringBytes(text, cleartext);
 			try
 			{
-				outputStream.bJ(text.ToByteArray(), 0, text.ByteCount());
+				outputStream.bJ(text.GetBytes(), 0, text.GetLength());
 			}
 			catch (System.IO.IOException ex)
 			{
@@ -2120,14 +2120,14 @@ namespace Ixvazo
 			}
 			ObjectList packets = new ObjectList();
 			PacketStream2.ReadPackets(packets, data, length);
-			message.SetContent("Packets in clear signature: count = ");
-			message.AddInt(packets.GetCount());
-			LogVerbose(message.ToText());
+			message.SetText("Packets in clear signature: count = ");
+			message.Append(packets.GetCount());
+			LogVerbose(message.GetText());
 			LogPackets(packets);
 			TextBuffer canonical = new TextBuffer();
 			LiteralDataPacket literal = new LiteralDataPacket();
 			PgpCryptoHelper.DearmorBuffer(text, canonical);
-			literal.ReadChunk(canonical.ToByteArray(), canonical.ByteCount());
+			literal.ReadChunk(canonical.GetBytes(), canonical.GetLength());
 			literal.SetFormat(116);
 			for (int i = 0; i < packets.GetCount(); i++)
 			{
@@ -2148,9 +2148,9 @@ namespace Ixvazo
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
-					keyId.ClearContent();
+					keyId.Clear();
 					PgpCryptoHelper.AppendHexEncoded(sessionPacket.EnsureParsed(), 8, keyId);
-					OnRecipientInfo(keyId.ToText(), PgpCryptoHelper.GetPublicKeyAlgorithmName(sessionPacket.GetPublicKeyAlgorithm()));
+					OnRecipientInfo(keyId.GetText(), PgpCryptoHelper.GetPublicKeyAlgorithmName(sessionPacket.GetPublicKeyAlgorithm()));
 				}
 			}
 			if (listRecipientsOnly)
@@ -2160,21 +2160,21 @@ namespace Ixvazo
 			TextBuffer sessionKey = new TextBuffer();
 			byte algorithm = 0;
 			int index = start;
-			while (sessionKey.ByteCount() <= 0 && index < end)
+			while (sessionKey.GetLength() <= 0 && index < end)
 			{
 				Packet packet = (Packet)packets.Get(index);
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
-					keyId.ClearContent();
+					keyId.Clear();
 					PgpCryptoHelper.AppendHexEncoded(sessionPacket.EnsureParsed(), 8, keyId);
 					PgpKeyManager key = null;
-					key = FindDecryptionKey(keyId.ToText(), false);
+					key = FindDecryptionKey(keyId.GetText(), false);
 					if (key != null)
 					{
 						key.SetPassphraseProvider(this);
 						key.SignWithInfo(sessionPacket);
-						sessionKey.SetContent(sessionPacket.GetTag(), sessionPacket.MarkClean());
+						sessionKey.Assign(sessionPacket.GetTag(), sessionPacket.MarkClean());
 						algorithm = sessionPacket.MarkNeedsDecode();
 					}
 				}
@@ -2187,47 +2187,47 @@ namespace Ixvazo
 				index++;
 			}
 			TextBuffer message = new TextBuffer();
-			message.SetContent("Symmetric algorithm is: ");
+			message.SetText("Symmetric algorithm is: ");
 			message.Add(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithm));
-			LogInfo(message.ToText());
+			LogInfo(message.GetText());
 			index = start;
-			while (sessionKey.ByteCount() <= 0 && index < end)
+			while (sessionKey.GetLength() <= 0 && index < end)
 			{
 				Packet packet = (Packet)packets.Get(index);
 				if (packet.GetTag() == 1)
 				{
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = (PublicKeyEncryptedSessionKeyPacket)packet;
-					keyId.ClearContent();
+					keyId.Clear();
 					PgpCryptoHelper.AppendHexEncoded(sessionPacket.EnsureParsed(), 8, keyId);
 					PgpKeyManager key = null;
-					key = FindDecryptionKey(keyId.ToText(), true);
+					key = FindDecryptionKey(keyId.GetText(), true);
 					if (key != null)
 					{
 						key.SetPassphraseProvider(this);
 						key.SignWithInfo(sessionPacket);
-						sessionKey.SetContent(sessionPacket.GetTag(), sessionPacket.MarkClean());
+						sessionKey.Assign(sessionPacket.GetTag(), sessionPacket.MarkClean());
 					}
 				}
 				index++;
 			}
-			if (sessionKey.ByteCount() <= 0)
+			if (sessionKey.GetLength() <= 0)
 			{
 				throw new PgpException(130, "The required decryption key was not specified.");
 			}
 			if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredSymmetricCiphers, 8, algorithm))
 			{
 				TextBuffer error = new TextBuffer();
-				error.SetContent("Unsupported symmetric algorithm: ");
+				error.SetText("Unsupported symmetric algorithm: ");
 				error.Add(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithm));
 				error.Add(".");
-				throw new PgpException(125, error.ToText());
+				throw new PgpException(125, error.GetText());
 			}
 			LogVerbose("Decrypted packets:");
 			TextBuffer decrypted = new TextBuffer();
 			for (int i = start; i < end; i++)
 			{
 				Packet packet = (Packet)packets.Get(i);
-				decrypted.ClearContent();
+				decrypted.Clear();
 				if (packet.GetTag() == 9)
 				{
 					if (requireIntegrityProtected)
@@ -2235,17 +2235,17 @@ namespace Ixvazo
 						throw new PgpException(146, "Found data that is not encrypted with Symmetrically Encrypted Integrity Protected Data packet.");
 					}
 					EncryptedDataPacket dataPacket = (EncryptedDataPacket)packet;
-					dataPacket.DecryptInto(sessionKey.ToByteArray(), sessionKey.ByteCount(), algorithm, decrypted);
+					dataPacket.DecryptInto(sessionKey.GetBytes(), sessionKey.GetLength(), algorithm, decrypted);
 				}
 				else if (packet.GetTag() == 18)
 				{
 					IntegrityProtectedDataPacket protectedPacket = (IntegrityProtectedDataPacket)packet;
-					protectedPacket.DecryptInto(sessionKey.ToByteArray(), sessionKey.ByteCount(), (int)algorithm, decrypted);
+					protectedPacket.DecryptInto(sessionKey.GetBytes(), sessionKey.GetLength(), (int)algorithm, decrypted);
 					protectedPacket.VerifyIntegrity();
 				}
-				if (decrypted.ByteCount() > 0)
+				if (decrypted.GetLength() > 0)
 				{
-					PacketStream2.ReadPackets(output, decrypted.ToByteArray(), decrypted.ByteCount());
+					PacketStream2.ReadPackets(output, decrypted.GetBytes(), decrypted.GetLength());
 				}
 			}
 			messageDecrypted = true;
@@ -2283,9 +2283,9 @@ namespace Ixvazo
 			CompressedDataPacket compressedPacket = new CompressedDataPacket();
 			if (encrypt)
 			{
-				message.SetContent("Starting to encrypt, encryption algorithm is ");
+				message.SetText("Starting to encrypt, encryption algorithm is ");
 				message.Add(IsWindowsPlatform());
-				LogInfo(message.ToText());
+				LogInfo(message.GetText());
 				if (useIntegrityProtection)
 				{
 					protectedPacket.SetOutputSink(writer);
@@ -2301,9 +2301,9 @@ namespace Ixvazo
 			}
 			if (compress)
 			{
-				message.SetContent("Starting to compress, compression algorithm is ");
+				message.SetText("Starting to compress, compression algorithm is ");
 				message.Add(GetCompressionAlgorithm());
-				LogInfo(message.ToText());
+				LogInfo(message.GetText());
 				compressedPacket.SetOutputSink(writer);
 				compressedPacket.EnsureAvailable(compressionLevel);
 				compressedPacket.SetAlgorithm(PgpCryptoHelper.ParseCompressionAlgorithm(GetCompressionAlgorithm()));
@@ -2314,17 +2314,17 @@ namespace Ixvazo
 			System.Security.Cryptography.HashAlgorithm hashAlgorithm = null;
 			if (sign)
 			{
-				message.SetContent("Starting one pass signature, signing algorithm is ");
+				message.SetText("Starting one pass signature, signing algorithm is ");
 				message.Add(GetSigningHashAlgorithm());
-				LogInfo(message.ToText());
+				LogInfo(message.GetText());
 				byte hashId = PgpCryptoHelper.ParseHashAlgorithmId(GetSigningHashAlgorithm());
 				if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredHashAlgorithms, 7, hashId))
 				{
 					TextBuffer error = new TextBuffer();
-					error.SetContent("Unsupported signing algorithm: ");
+					error.SetText("Unsupported signing algorithm: ");
 					error.Add(GetSigningHashAlgorithm());
 					error.Add(".");
-					throw new PgpException(126, error.ToText());
+					throw new PgpException(126, error.GetText());
 				}
 				TextBuffer encoded = new TextBuffer();
 				ObjectList onePassPackets = new ObjectList();
@@ -2332,18 +2332,18 @@ namespace Ixvazo
 				CreateSignaturePackets(hashAlgorithm, keys, onePassPackets, true, false);
 				LogPackets(onePassPackets);
 				PacketStream2.WritePackets(onePassPackets, encoded);
-				writer.Write(encoded.ToByteArray(), encoded.ByteCount());
+				writer.Write(encoded.GetBytes(), encoded.GetLength());
 			}
 			LogInfo("Starting to write PGPLiteralDataPacket");
 			LiteralDataPacket literal = new LiteralDataPacket();
-			if (fileName.ByteCount() > 0)
+			if (fileName.GetLength() > 0)
 			{
-				literal.SetFileName(fileName.ToText());
+				literal.SetFileName(fileName.GetText());
 			}
-			else if (inputFile.ByteCount() > 0)
+			else if (inputFile.GetLength() > 0)
 			{
-				PgpCryptoHelper.AppendFileName(inputFile.ToText(), fileName);
-				literal.SetFileName(fileName.ToText());
+				PgpCryptoHelper.AppendFileName(inputFile.GetText(), fileName);
+				literal.SetFileName(fileName.GetText());
 			}
 			literal.SetOutputSink(writer);
 			LogPacket(literal);
@@ -2358,7 +2358,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException ex)
 				{
-					string text = "An I/O exception has occurred: " + PgpException.GetExceptionMessage((System.Exception)ex);
+					string text = "An I/O exception has occurred: " + PgpException.GetMessage((System.Exception)ex);
 					throw new PgpException(115, text);
 				}
 				if (read > 0)
@@ -2391,15 +2391,15 @@ namespace Ixvazo
 			LogInfo("Finished writing PGPLiteralDataPacket");
 			if (sign)
 			{
-				message.SetContent("Starting signing, signing algorithm is ");
+				message.SetText("Starting signing, signing algorithm is ");
 				message.Add(GetSigningHashAlgorithm());
-				LogInfo(message.ToText());
+				LogInfo(message.GetText());
 				TextBuffer encoded = new TextBuffer();
 				ObjectList signatures = new ObjectList();
 				CreateSignaturePackets(hashAlgorithm, keys, signatures, false, true);
 				LogPackets(signatures);
 				PacketStream2.WritePackets(signatures, encoded);
-				writer.Write(encoded.ToByteArray(), encoded.ByteCount());
+				writer.Write(encoded.GetBytes(), encoded.GetLength());
 				LogInfo("Finished signing");
 			}
 			writer.Close(true);
@@ -2420,10 +2420,10 @@ namespace Ixvazo
 				if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredSymmetricCiphers, 8, algorithm))
 				{
 					TextBuffer error = new TextBuffer();
-					error.SetContent("Unsupported symmetric algorithm: ");
+					error.SetText("Unsupported symmetric algorithm: ");
 					error.Add(IsWindowsPlatform());
 					error.Add(".");
-					throw new PgpException(125, error.ToText());
+					throw new PgpException(125, error.GetText());
 				}
 				TextBuffer sessionKey = new TextBuffer();
 				ObjectList packets = new ObjectList();
@@ -2431,14 +2431,14 @@ namespace Ixvazo
 				LogPackets(packets);
 				TextBuffer encoded = new TextBuffer();
 				PacketStream2.WritePackets(packets, encoded);
-				writer.Write(encoded.ToByteArray(), encoded.ByteCount());
+				writer.Write(encoded.GetBytes(), encoded.GetLength());
 				if (useIntegrityProtection)
 				{
-					((IntegrityProtectedDataPacket)cipher).InitEncryption(sessionKey.ToByteArray(), sessionKey.ByteCount(), algorithm);
+					((IntegrityProtectedDataPacket)cipher).InitEncryption(sessionKey.GetBytes(), sessionKey.GetLength(), algorithm);
 				}
 				else
 				{
-					((EncryptedDataPacket)cipher).InitEncryption(sessionKey.ToByteArray(), sessionKey.ByteCount(), algorithm);
+					((EncryptedDataPacket)cipher).InitEncryption(sessionKey.GetBytes(), sessionKey.GetLength(), algorithm);
 				}
 			}
 		}
@@ -2448,10 +2448,10 @@ namespace Ixvazo
 			if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredHashAlgorithms, 7, hashId))
 			{
 				TextBuffer error = new TextBuffer();
-				error.SetContent("Unsupported signing algorithm: ");
+				error.SetText("Unsupported signing algorithm: ");
 				error.Add(GetSigningHashAlgorithm());
 				error.Add(".");
-				throw new PgpException(126, error.ToText());
+				throw new PgpException(126, error.GetText());
 			}
 			ArmoredStream armor = new ArmoredStream();
 			CopyHeaders(armor);
@@ -2474,7 +2474,7 @@ namespace Ixvazo
 				}
 				catch (System.IO.IOException ex)
 				{
-					string text = "An I/O exception has occurred: " + PgpException.GetExceptionMessage((System.Exception)ex);
+					string text = "An I/O exception has occurred: " + PgpException.GetMessage((System.Exception)ex);
 					throw new PgpException(115, text);
 				}
 				if (read > 0)
@@ -2486,11 +2486,11 @@ namespace Ixvazo
 					armor.WriteBytes(buffer, read, true);
 					try
 					{
-						canonical.ClearContent();
-						lines.ClearContent();
+						canonical.Clear();
+						lines.Clear();
 						PgpCryptoHelper.AppendWithCrLf(buffer, read, lines);
-						PgpCryptoHelper.DearmorLines(lines.ToByteArray(), lines.ByteCount(), false, canonical, pending);
-						PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, canonical.ToByteArray(), canonical.ByteCount());
+						PgpCryptoHelper.DearmorLines(lines.GetBytes(), lines.GetLength(), false, canonical, pending);
+						PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, canonical.GetBytes(), canonical.GetLength());
 					}
 					catch (CryptoException2 ex)
 					{
@@ -2500,14 +2500,14 @@ namespace Ixvazo
 				else
 				{
 					TextBuffer tail = new TextBuffer();
-					lines.ClearContent();
-					PgpCryptoHelper.AppendWithCrLf(pending.ToByteArray(), pending.ByteCount(), lines);
+					lines.Clear();
+					PgpCryptoHelper.AppendWithCrLf(pending.GetBytes(), pending.GetLength(), lines);
 					PgpCryptoHelper.DearmorBuffer(lines, tail);
-					if (tail.ByteCount() > 0)
+					if (tail.GetLength() > 0)
 					{
 						try
 						{
-							PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, tail.ToByteArray(), tail.ByteCount());
+							PgpCryptoHelper.HashUpdateFromStart(hashAlgorithm, tail.GetBytes(), tail.GetLength());
 						}
 						catch (CryptoException2 ex)
 						{
@@ -2524,16 +2524,16 @@ namespace Ixvazo
 			}
 			LogInfo("Finished writing message");
 			TextBuffer message = new TextBuffer();
-			message.SetContent("Starting signing, signing algorithm is ");
+			message.SetText("Starting signing, signing algorithm is ");
 			message.Add(GetSigningHashAlgorithm());
-			LogInfo(message.ToText());
+			LogInfo(message.GetText());
 			ObjectList keys = signingKeys;
 			ObjectList signatures = new ObjectList();
 			CreateSignaturePackets(hashAlgorithm, keys, signatures, false, true);
 			LogInfo("Finished signing");
 			TextBuffer encoded = new TextBuffer();
 			PacketStream2.WritePackets(signatures, encoded);
-			armor.Write(encoded.ToByteArray(), encoded.ByteCount());
+			armor.Write(encoded.GetBytes(), encoded.GetLength());
 			armor.Close(true);
 		}
 		private void CreateSignaturePackets(System.Security.Cryptography.HashAlgorithm hash, ObjectList keys, ObjectList output, bool onePass, bool signatures)
@@ -2610,28 +2610,28 @@ namespace Ixvazo
 				TextBuffer data = new TextBuffer();
 				LogInfo("Starting to build PGPLiteralDataPacket");
 				ReadAll(inputStream, data);
-				if (!allowEmptyInput && data.ByteCount() <= 0)
+				if (!allowEmptyInput && data.GetLength() <= 0)
 				{
 					throw new PgpException(141, PgpCryptoHelper.GetErrorDescription(141));
 				}
-				if (fileName.ByteCount() > 0)
+				if (fileName.GetLength() > 0)
 				{
-					literal.SetFileName(fileName.ToText());
+					literal.SetFileName(fileName.GetText());
 				}
-				else if (inputFile.ByteCount() > 0)
+				else if (inputFile.GetLength() > 0)
 				{
-					PgpCryptoHelper.AppendFileName(inputFile.ToText(), fileName);
-					literal.SetFileName(fileName.ToText());
+					PgpCryptoHelper.AppendFileName(inputFile.GetText(), fileName);
+					literal.SetFileName(fileName.GetText());
 				}
-				literal.ReadChunk(data.ToByteArray(), data.ByteCount());
+				literal.ReadChunk(data.GetBytes(), data.GetLength());
 				LogPacket(literal);
 				LogInfo("Finished building PGPLiteralDataPacket");
 				TextBuffer message = new TextBuffer();
 				if (sign)
 				{
-					message.SetContent("Starting signing, signing algorithm is ");
+					message.SetText("Starting signing, signing algorithm is ");
 					message.Add(GetSigningHashAlgorithm());
-					LogInfo(message.ToText());
+					LogInfo(message.GetText());
 					packets.Clear();
 					SignLiteral(literal, packets);
 					LogPackets(packets);
@@ -2643,15 +2643,15 @@ namespace Ixvazo
 				}
 				if (compress)
 				{
-					message.SetContent("Starting to compress, compression algorithm is ");
+					message.SetText("Starting to compress, compression algorithm is ");
 					message.Add(GetCompressionAlgorithm());
-					LogInfo(message.ToText());
+					LogInfo(message.GetText());
 					CompressedDataPacket compressedPacket = new CompressedDataPacket();
 					TextBuffer encoded = new TextBuffer();
 					compressedPacket.EnsureAvailable(compressionLevel);
 					compressedPacket.SetAlgorithm(PgpCryptoHelper.ParseCompressionAlgorithm(GetCompressionAlgorithm()));
 					PacketStream2.WritePackets(packets, encoded);
-					compressedPacket.Compress(encoded.ToByteArray(), encoded.ByteCount());
+					compressedPacket.Compress(encoded.GetBytes(), encoded.GetLength());
 					packets.Clear();
 					packets.Add((object)compressedPacket);
 					LogPackets(packets);
@@ -2659,9 +2659,9 @@ namespace Ixvazo
 				}
 				if (encrypt)
 				{
-					message.SetContent("Starting to encrypt, encryption algorithm is ");
+					message.SetText("Starting to encrypt, encryption algorithm is ");
 					message.Add(IsWindowsPlatform());
-					LogInfo(message.ToText());
+					LogInfo(message.GetText());
 					EncryptPackets(packets);
 					LogPackets(packets);
 					LogInfo("Finished encrypting data");
@@ -2678,20 +2678,20 @@ namespace Ixvazo
 				CopyHeaders(armor);
 				armor.SetWrapHeaders(splitHeaders);
 				armor.SetKind(detached ? 5 : 0);
-				armor.SetPayload(output.ToByteArray(), output.ByteCount());
-				output.ClearContent();
+				armor.SetPayload(output.GetBytes(), output.GetLength());
+				output.Clear();
 				armor.WriteBlock(output);
 			}
 			try
 			{
-				outputStream.bJ(output.ToByteArray(), 0, output.ByteCount());
+				outputStream.bJ(output.GetBytes(), 0, output.GetLength());
 			}
 			catch (System.IO.IOException ex)
 			{
 				TextBuffer error = new TextBuffer();
-				error.SetContent("An I/O exception has occurred: ");
-				error.Add(PgpException.GetExceptionMessage((System.Exception)ex));
-				throw new PgpException(116, error.ToText());
+				error.SetText("An I/O exception has occurred: ");
+				error.Add(PgpException.GetMessage((System.Exception)ex));
+				throw new PgpException(116, error.GetText());
 			}
 			LogInfo("Finished writing output");
 		}
@@ -2717,10 +2717,10 @@ namespace Ixvazo
 			if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredHashAlgorithms, 7, hashId))
 			{
 				TextBuffer error = new TextBuffer();
-				error.SetContent("Unsupported signing algorithm: ");
+				error.SetText("Unsupported signing algorithm: ");
 				error.Add(GetSigningHashAlgorithm());
 				error.Add(".");
-				throw new PgpException(126, error.ToText());
+				throw new PgpException(126, error.GetText());
 			}
 			ObjectList keys = signingKeys;
 			int count = 0;
@@ -2731,14 +2731,14 @@ namespace Ixvazo
 				if (((PgpKeyManager)keys.Get(i)).HasSecretKey())
 				{
 					System.Security.Cryptography.HashAlgorithm hash = PgpCryptoHelper.CreateHashAlgorithm((int)hashId);
-					enabled.AddByte((byte)1);
+					enabled.Append((byte)1);
 					hashes.Add((object)hash);
 					count++;
 				}
 				else
 				{
 					hashes.Add((object)null);
-					enabled.AddByte((byte)0);
+					enabled.Append((byte)0);
 				}
 			}
 			if (count == 0)
@@ -2772,7 +2772,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException ex)
 			{
-				string text = "An I/O exception has occurred: " + PgpException.GetExceptionMessage((System.Exception)ex);
+				string text = "An I/O exception has occurred: " + PgpException.GetMessage((System.Exception)ex);
 				throw new PgpException(115, text);
 			}
 			catch (CryptoException2 ex)
@@ -2798,13 +2798,13 @@ namespace Ixvazo
 			TextBuffer lines = new TextBuffer();
 			LiteralDataPacket literal = new LiteralDataPacket();
 			ReadAll(inputStream, data);
-			PgpCryptoHelper.AppendWithCrLf(data.ToByteArray(), data.ByteCount(), lines);
+			PgpCryptoHelper.AppendWithCrLf(data.GetBytes(), data.GetLength(), lines);
 			PgpCryptoHelper.DearmorBuffer(lines, canonical);
-			if (!allowEmptyInput && canonical.ByteCount() <= 0)
+			if (!allowEmptyInput && canonical.GetLength() <= 0)
 			{
 				throw new PgpException(141, PgpCryptoHelper.GetErrorDescription(141));
 			}
-			literal.ReadChunk(canonical.ToByteArray(), canonical.ByteCount());
+			literal.ReadChunk(canonical.GetBytes(), canonical.GetLength());
 			literal.SetFormat(116);
 			ObjectList signatures = new ObjectList();
 			ObjectList packets = new ObjectList();
@@ -2822,23 +2822,23 @@ namespace Ixvazo
 			TextBuffer output = new TextBuffer();
 			CopyHeaders(armor);
 			armor.SetKind(6);
-			PgpCryptoHelper.AppendEncodedBytes(cleartext, data.ToByteArray(), 0, data.ByteCount());
-			armor.SetCleartext(cleartext.ToText());
+			PgpCryptoHelper.AppendEncodedBytes(cleartext, data.GetBytes(), 0, data.GetLength());
+			armor.SetCleartext(cleartext.GetText());
 			armor.SetHashes(GetSigningHashAlgorithm());
-			lines.ClearContent();
+			lines.Clear();
 			PacketStream2.WritePackets(signatures, lines);
-			armor.SetPayload(lines.ToByteArray(), lines.ByteCount());
+			armor.SetPayload(lines.GetBytes(), lines.GetLength());
 			armor.WriteBlock(output);
 			try
 			{
-				outputStream.bJ(output.ToByteArray(), 0, output.ByteCount());
+				outputStream.bJ(output.GetBytes(), 0, output.GetLength());
 			}
 			catch (System.IO.IOException ex)
 			{
 				TextBuffer error = new TextBuffer();
-				error.SetContent("An I/O exception has occurred: ");
-				error.Add(PgpException.GetExceptionMessage((System.Exception)ex));
-				throw new PgpException(ex, 116, error.ToText());
+				error.SetText("An I/O exception has occurred: ");
+				error.Add(PgpException.GetMessage((System.Exception)ex));
+				throw new PgpException(ex, 116, error.GetText());
 			}
 		}
 		private void SignLiteral(LiteralDataPacket literal, ObjectList output)
@@ -2847,10 +2847,10 @@ namespace Ixvazo
 			if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredHashAlgorithms, 7, hashId))
 			{
 				TextBuffer error = new TextBuffer();
-				error.SetContent("Unsupported signing algorithm: ");
+				error.SetText("Unsupported signing algorithm: ");
 				error.Add(GetSigningHashAlgorithm());
 				error.Add(".");
-				throw new PgpException(126, error.ToText());
+				throw new PgpException(126, error.GetText());
 			}
 			ObjectList keys = signingKeys;
 			int count = 0;
@@ -2904,10 +2904,10 @@ namespace Ixvazo
 				if (!PgpCryptoHelper.ContainsByte(PgpConstants.PreferredSymmetricCiphers, 8, algorithm))
 				{
 					TextBuffer error = new TextBuffer();
-					error.SetContent("Unsupported symmetric algorithm: ");
+					error.SetText("Unsupported symmetric algorithm: ");
 					error.Add(IsWindowsPlatform());
 					error.Add(".");
-					throw new PgpException(125, error.ToText());
+					throw new PgpException(125, error.GetText());
 				}
 				TextBuffer plain = new TextBuffer();
 				PacketStream2.WritePackets(packets, plain);
@@ -2917,13 +2917,13 @@ namespace Ixvazo
 				if (useIntegrityProtection)
 				{
 					IntegrityProtectedDataPacket protectedPacket = new IntegrityProtectedDataPacket();
-					protectedPacket.EncryptAndAppend(sessionKey.ToByteArray(), sessionKey.ByteCount(), algorithm, plain.ToByteArray(), plain.ByteCount());
+					protectedPacket.EncryptAndAppend(sessionKey.GetBytes(), sessionKey.GetLength(), algorithm, plain.GetBytes(), plain.GetLength());
 					packets.Add((object)protectedPacket);
 				}
 				else
 				{
 					EncryptedDataPacket encryptedPacket = new EncryptedDataPacket();
-					encryptedPacket.EncryptAndAppend(sessionKey.ToByteArray(), sessionKey.ByteCount(), (int)algorithm, plain.ToByteArray(), plain.ByteCount());
+					encryptedPacket.EncryptAndAppend(sessionKey.GetBytes(), sessionKey.GetLength(), (int)algorithm, plain.GetBytes(), plain.GetLength());
 					packets.Add((object)encryptedPacket);
 				}
 			}
@@ -2940,7 +2940,7 @@ namespace Ixvazo
 				return;
 			}
 			int keyLength = PgpCryptoHelper.GetSymmetricKeySizeBits(algorithm) / 8;
-			sessionKey.ClearContent();
+			sessionKey.Clear();
 			PgpCryptoHelper.AppendFingerprintAlgorithm(sessionKey, keyLength);
 			ObjectList keys = recipientKeys;
 			int count = 0;
@@ -2952,7 +2952,7 @@ namespace Ixvazo
 					count++;
 					PublicKeyEncryptedSessionKeyPacket sessionPacket = new PublicKeyEncryptedSessionKeyPacket();
 					sessionPacket.SetSymmetricAlgorithm(algorithm);
-					sessionPacket.SetSessionKey(sessionKey.ToByteArray(), sessionKey.ByteCount());
+					sessionPacket.SetSessionKey(sessionKey.GetBytes(), sessionKey.GetLength());
 					key.EncryptWithInfo(sessionPacket, keySelectionMethod);
 					output.Add((object)sessionPacket);
 				}
@@ -2977,8 +2977,8 @@ namespace Ixvazo
 			for (int i = 0; i < keys.GetCount(); i++)
 			{
 				PgpKeyManager key = (PgpKeyManager)keys.Get(i);
-				userId.SetContent(key.GetDefaultUserId());
-				if (userId.EqualTo("*"))
+				userId.SetText(key.GetDefaultUserId());
+				if (userId.Equal("*"))
 				{
 					key = key.FindUserIdKey(keyId);
 					if (key != null && key.GetPublicKeyRing() != null)
@@ -3008,8 +3008,8 @@ namespace Ixvazo
 			for (int i = 0; i < keys.GetCount(); i++)
 			{
 				PgpKeyManager key = (PgpKeyManager)keys.Get(i);
-				userId.SetContent(key.GetDefaultUserId());
-				if (userId.EqualTo("*"))
+				userId.SetText(key.GetDefaultUserId());
+				if (userId.Equal("*"))
 				{
 					key = key.FindUserIdKey(keyId);
 					if (key != null && key.HasSecretKey())
@@ -3047,7 +3047,7 @@ namespace Ixvazo
 			{
 				TextBuffer text = new TextBuffer();
 				Packet.WritePackets(text, packets, logLevel >= 3);
-				NotifyMessage(text.ToText());
+				NotifyMessage(text.GetText());
 			}
 		}
 		private void LogPacket(Packet packet)
@@ -3111,8 +3111,8 @@ namespace Ixvazo
 			bool[] done = new bool[] { readFinished };
 			int percent = UpdateProgress(0L);
 			NotifyProgress(processedBytes, percent, 1, done);
-			target.SetContent(inputMessage);
-			inputMessage.ClearContent();
+			target.Assign(inputMessage);
+			inputMessage.Clear();
 		}
 		public void ReportWriteProgress(TextBuffer data)
 		{
@@ -3120,12 +3120,12 @@ namespace Ixvazo
 			{
 				throw new PgpException(508, "WriteToProgressEvent is false, should not happen");
 			}
-			outputMessage.AddBytes(data.ToByteArray(), data.ByteCount());
-			bool[] done = new bool[] { data.ByteCount() <= 0 };
+			outputMessage.Append(data.GetBytes(), data.GetLength());
+			bool[] done = new bool[] { data.GetLength() <= 0 };
 			int percent = UpdateProgress(0L);
-			if (ThrottleProgress((long)outputMessage.ByteCount(), processedBytes, percent, 2, done))
+			if (ThrottleProgress((long)outputMessage.GetLength(), processedBytes, percent, 2, done))
 			{
-				outputMessage.ClearContent();
+				outputMessage.Clear();
 			}
 		}
 		private static void ReadAll(ByteStream2 source, TextBuffer target)
@@ -3136,12 +3136,12 @@ namespace Ixvazo
 			{
 				while ((read = source.qk(buffer)) > 0)
 				{
-					target.AddBytes(buffer, read);
+					target.Append(buffer, read);
 				}
 			}
 			catch (System.IO.IOException ex)
 			{
-				string text = "An I/O exception has occurred: " + PgpException.GetExceptionMessage((System.Exception)ex);
+				string text = "An I/O exception has occurred: " + PgpException.GetMessage((System.Exception)ex);
 				throw new PgpException(115, text);
 			}
 		}
@@ -3149,51 +3149,51 @@ namespace Ixvazo
 		{
 			TextBuffer id = new TextBuffer();
 			TextBuffer message = new TextBuffer();
-			message.SetContent("Trying passphrase for key(");
+			message.SetText("Trying passphrase for key(");
 			message.Add(userId);
 			message.Add(", id=");
 			message.Add(keyId);
 			message.Add(")");
-			LogVerbose(message.ToText());
-			id.SetContent(keyId);
+			LogVerbose(message.GetText());
+			id.SetText(keyId);
 			PgpCryptoHelper.TrimBufferToLimit(id);
-			RequestPassphrase(userId, id.ToText(), passphrases);
+			RequestPassphrase(userId, id.GetText(), passphrases);
 		}
 		public void OnRecipientInfo(string keyId, string publicKeyAlgorithm)
 		{
 			TextBuffer id = new TextBuffer();
 			TextBuffer message = new TextBuffer();
-			message.SetContent("Found recipient info. Key id is \"");
+			message.SetText("Found recipient info. Key id is \"");
 			message.Add(keyId);
 			message.Add("\", public key algorithm is \"");
 			message.Add(publicKeyAlgorithm);
 			message.Add("\"");
-			LogVerbose(message.ToText());
-			id.SetContent(keyId);
+			LogVerbose(message.GetText());
+			id.SetText(keyId);
 			PgpCryptoHelper.TrimBufferToLimit(id);
-			OnRecipientKey(id.ToText(), publicKeyAlgorithm);
+			OnRecipientKey(id.GetText(), publicKeyAlgorithm);
 		}
 		public void OnSignatureInfo(string keyId, string hashAlgorithm, string publicKeyAlgorithm)
 		{
 			TextBuffer id = new TextBuffer();
 			TextBuffer message = new TextBuffer();
-			message.SetContent("Found signature info. Key id is \"");
+			message.SetText("Found signature info. Key id is \"");
 			message.Add(keyId);
 			message.Add("\", signing algorithm is \"");
 			message.Add(hashAlgorithm);
 			message.Add("\", public key algorithm is \"");
 			message.Add(publicKeyAlgorithm);
 			message.Add("\"");
-			LogVerbose(message.ToText());
-			id.SetContent(keyId);
+			LogVerbose(message.GetText());
+			id.SetText(keyId);
 			PgpCryptoHelper.TrimBufferToLimit(id);
-			OnSignatureKey(id.ToText(), hashAlgorithm, publicKeyAlgorithm);
+			OnSignatureKey(id.GetText(), hashAlgorithm, publicKeyAlgorithm);
 		}
 		public void OnSignatureResult(string keyId, int result)
 		{
 			TextBuffer id = new TextBuffer();
 			TextBuffer message = new TextBuffer();
-			message.SetContent("The signature of key(id=");
+			message.SetText("The signature of key(id=");
 			message.Add(keyId);
 			message.Add(") ");
 			switch (result)
@@ -3209,19 +3209,19 @@ namespace Ixvazo
 					message.Add("required key could not be found");
 					break;
 			}
-			LogVerbose(message.ToText());
-			id.SetContent(keyId);
+			LogVerbose(message.GetText());
+			id.SetText(keyId);
 			PgpCryptoHelper.TrimBufferToLimit(id);
-			OnSignatureStatus(id.ToText(), result);
+			OnSignatureStatus(id.GetText(), result);
 		}
 		public void OnError(int code, string description)
 		{
 			TextBuffer message = new TextBuffer();
-			message.SetContent("Error[");
-			message.AddInt(code);
+			message.SetText("Error[");
+			message.Append(code);
 			message.Add("]: ");
 			message.Add(description);
-			LogInfo(message.ToText());
+			LogInfo(message.GetText());
 			WriteTokenCode(code, description);
 		}
 		private bool ThrottleProgress(long count, long processed, int percent, int kind, bool[] done)

@@ -79,11 +79,11 @@ internal sealed class PgpRevocation : AtomBase, System.ICloneable {
   }
 
   public string GetSignatureText() {
-    fingerprintBuffer.ClearContent();
+    fingerprintBuffer.Clear();
     TextBuffer c = new TextBuffer();
-    c.SetContent(signature.GetRevocationKeyFingerprint());
-    PgpCryptoHelper.AppendHexEncoded(c.ToByteArray(), c.ByteCount(), fingerprintBuffer);
-    return fingerprintBuffer.ToText();
+    c.SetBytes(signature.GetRevocationKeyFingerprint());
+    PgpCryptoHelper.AppendHexEncoded(c.GetBytes(), c.GetLength(), fingerprintBuffer);
+    return fingerprintBuffer.GetText();
   }
 
   public int GetState() {
@@ -95,9 +95,9 @@ internal sealed class PgpRevocation : AtomBase, System.ICloneable {
   }
 
   public string GetHex() {
-    keyIdBuffer.ClearContent();
+    keyIdBuffer.Clear();
     PgpCryptoHelper.AppendHexEncoded(signature.GetIssuerKeyId(), 8, keyIdBuffer);
-    return keyIdBuffer.ToText();
+    return keyIdBuffer.GetText();
   }
 
   /// <summary>
@@ -125,7 +125,7 @@ internal sealed class PgpRevocation : AtomBase, System.ICloneable {
       c.WriteKeyId(d);
       // Only a revocation issued by c itself is verified; any other issuer sets state 0, and
       // verification may be tried again later.
-      if (d.EqualTo(signature.GetIssuerKeyId(), 8)) {
+      if (d.Equal(signature.GetIssuerKeyId(), 8)) {
         if (!signature.VerifyPacket(c, key)) {
           throw new PgpException(119, "Revocation signature is not valid!");
         }

@@ -79,11 +79,11 @@ internal sealed class PgpSubkey : AtomBase, System.ICloneable {
   }
 
   public string GetKeyText() {
-    keyIdBuffer.ClearContent();
+    keyIdBuffer.Clear();
     TextBuffer c = new TextBuffer();
     keyPacket.WriteKeyId(c);
-    PgpCryptoHelper.AppendHexEncoded(c.ToByteArray(), c.ByteCount(), keyIdBuffer);
-    return keyIdBuffer.ToText();
+    PgpCryptoHelper.AppendHexEncoded(c.GetBytes(), c.GetLength(), keyIdBuffer);
+    return keyIdBuffer.GetText();
   }
 
   public void WriteKeyPacket(TextBuffer c) {
@@ -91,11 +91,11 @@ internal sealed class PgpSubkey : AtomBase, System.ICloneable {
   }
 
   public string GetKeyHex() {
-    fingerprintBuffer.ClearContent();
+    fingerprintBuffer.Clear();
     TextBuffer c = new TextBuffer();
     keyPacket.ComputeFingerprint(c);
-    PgpCryptoHelper.AppendHexEncoded(c.ToByteArray(), c.ByteCount(), fingerprintBuffer);
-    return fingerprintBuffer.ToText();
+    PgpCryptoHelper.AppendHexEncoded(c.GetBytes(), c.GetLength(), fingerprintBuffer);
+    return fingerprintBuffer.GetText();
   }
 
   public string GetCurveName() {
@@ -137,7 +137,7 @@ internal sealed class PgpSubkey : AtomBase, System.ICloneable {
       }
       for (int f = 0; f < signatures.GetCount(); f++) {
         SignaturePacket i = (SignaturePacket)signatures.Get(f);
-        if (d.EqualTo(i.GetIssuerKeyId(), 8) && !i.VerifyPacket(c, keyPacket)) {
+        if (d.Equal(i.GetIssuerKeyId(), 8) && !i.VerifyPacket(c, keyPacket)) {
           throw new PgpException(119, "Subkey signature is not valid!");
         }
       }

@@ -53,8 +53,8 @@ namespace Ixvazo {
                 if (lineEnd < 0) {
                     throw new PgpException(202, "Invalid PKCS#11 certificate store: PKCS#11 Cryptoki library missed.");
                 }
-                string libPath = StringHelper.SubstringBetween(uri, 0, lineEnd);
-                BerCodec root = new BerCodec(CertificateEncoding.ReadPemPayload(StringHelper.SubstringBetween(uri, lineEnd + 1, uri.Length), "SECURITY KEY"));
+                string libPath = StringHelper.Substring(uri, 0, lineEnd);
+                BerCodec root = new BerCodec(CertificateEncoding.ReadPemPayload(StringHelper.Substring(uri, lineEnd + 1, uri.Length), "SECURITY KEY"));
                 root.ParseChildren();
                 // The field order below is fixed, and Serialize writes it back in the same order, so both
                 // methods must change together.
@@ -71,18 +71,18 @@ namespace Ixvazo {
                 DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyTokenManufacturerId, root.GetChild(6).ReadRawValue());
                 DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyTokenModel, root.GetChild(7).ReadRawValue());
                 DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeySerialNumber, root.GetChild(8).ReadRawValue());
-                string pubKeyPem = StringHelper.GetAsciiString(root.GetChild(9).ReadRawValue());
+                string pubKeyPem = StringHelper.ToText(root.GetChild(9).ReadRawValue());
                 DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyPublicKeyPem, ((object)pubKeyPem));
                 DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyKeyId, root.GetChild(10).ReadRawValue());
-                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyCertName, ((object)StringHelper.GetUtf8String(root.GetChild(11).ReadRawValue())));
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyCertName, ((object)StringHelper.DecodeUtf8(root.GetChild(11).ReadRawValue())));
                 // Handles are stored as decimal text and come back as ulong; Serialize writes them out
                 // again through ToString.
-                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyPrivateKeyHandle, ((ulong)StringHelper.ParseInt64(StringHelper.GetAsciiString(root.GetChild(12).ReadRawValue()))));
-                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyPublicKeyHandle, ((ulong)StringHelper.ParseInt64(StringHelper.GetAsciiString(root.GetChild(13).ReadRawValue()))));
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyPrivateKeyHandle, ((ulong)StringHelper.ParseLong(StringHelper.ToText(root.GetChild(12).ReadRawValue()))));
+                DictionaryHelper.SetValue(this.Attributes, Pkcs11Store.KeyPublicKeyHandle, ((ulong)StringHelper.ParseLong(StringHelper.ToText(root.GetChild(13).ReadRawValue()))));
                 // A certificate PEM gives both the certificate and its key, while any other PEM is
                 // loaded as a bare public key.
                 if (pubKeyPem.StartsWith("-----BEGIN CERTIFICATE-----", System.StringComparison.Ordinal)) {
-                    this.Certificate = new CertificateWrapper(StringHelper.DecodePem(StringHelper.GetAsciiBytes(pubKeyPem), "CERTIFICATE"));
+                    this.Certificate = new CertificateWrapper(StringHelper.DecodePem(StringHelper.FromHexString(pubKeyPem), "CERTIFICATE"));
                     this.Store = this.Certificate.KeyStore;
                 } else {
                     this.Store = new KeyContainer();
@@ -92,7 +92,7 @@ namespace Ixvazo {
                 // there too.
                 this.Store.Properties = this.Attributes;
             } catch (Exception ex) {
-                throw new PgpException(202, "Failed to parse PKCS11 certificate: " + PgpException.GetExceptionMessage(ex));
+                throw new PgpException(202, "Failed to parse PKCS11 certificate: " + PgpException.GetMessage(ex));
             }
         }
 
@@ -101,23 +101,23 @@ namespace Ixvazo {
         /// type Parse stored, or the casts throw.
         /// </summary>
         public string Serialize(string pwd) {
-            string libPath = (string)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyDllPath);
+            string libPath = (string)DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeyDllPath);
             BerCodec root = new BerCodec();
             root.BeginSequence();
-            root.WriteInteger(((int)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeySlotId)));
-            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeySlotDescription)));
-            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyManufacturerId)));
-            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyHardwareVersion)));
-            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyFirmwareVersion)));
-            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyTokenLabel)));
-            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyTokenManufacturerId)));
-            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyTokenModel)));
-            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeySerialNumber)));
-            root.WriteOctetString(StringHelper.EncodeUtf8(((string)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyPublicKeyPem))));
-            root.WriteOctetString(((byte[])DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyKeyId)));
-            root.WriteOctetString(StringHelper.EncodeUtf8(((string)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyCertName))));
-            root.WriteOctetString(StringHelper.EncodeUtf8(((ulong)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyPrivateKeyHandle)).ToString()));
-            root.WriteOctetString(StringHelper.EncodeUtf8(((ulong)DictionaryHelper.GetValue(this.Attributes, Pkcs11Store.KeyPublicKeyHandle)).ToString()));
+            root.WriteInteger(((int)DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeySlotId)));
+            root.WriteOctetString(((byte[])DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeySlotDescription)));
+            root.WriteOctetString(((byte[])DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeyManufacturerId)));
+            root.WriteOctetString(((byte[])DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeyHardwareVersion)));
+            root.WriteOctetString(((byte[])DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeyFirmwareVersion)));
+            root.WriteOctetString(((byte[])DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeyTokenLabel)));
+            root.WriteOctetString(((byte[])DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeyTokenManufacturerId)));
+            root.WriteOctetString(((byte[])DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeyTokenModel)));
+            root.WriteOctetString(((byte[])DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeySerialNumber)));
+            root.WriteOctetString(StringHelper.ToByteArray(((string)DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeyPublicKeyPem))));
+            root.WriteOctetString(((byte[])DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeyKeyId)));
+            root.WriteOctetString(StringHelper.ToByteArray(((string)DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeyCertName))));
+            root.WriteOctetString(StringHelper.ToByteArray(((ulong)DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeyPrivateKeyHandle)).ToString()));
+            root.WriteOctetString(StringHelper.ToByteArray(((ulong)DictionaryHelper.Get(this.Attributes, Pkcs11Store.KeyPublicKeyHandle)).ToString()));
             root.EndSequence();
             return libPath + "\n-----BEGIN SECURITY KEY-----\n" +
                 StringHelper.ToBase64(root.GetEncodedBytes()) +

@@ -498,17 +498,17 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		{
 			if (f.IsValueless())
 			{
-				return StringHelper.ToLowerHex(algorithmParameter);
+				return StringHelper.ToHex(algorithmParameter);
 			}
-			algorithmParameter = StringHelper.DecodeHex(f.GetRawValue());
+			algorithmParameter = StringHelper.HexToBytes(f.GetRawValue());
 		}
 		else if (f.IsNamed("KeyId"))
 		{
 			if (f.IsValueless())
 			{
-				return StringHelper.ToLowerHex(keyId);
+				return StringHelper.ToHex(keyId);
 			}
-			keyId = StringHelper.DecodeHex(f.GetRawValue());
+			keyId = StringHelper.HexToBytes(f.GetRawValue());
 		}
 		else if (f.IsNamed("KeyLength"))
 		{
@@ -629,12 +629,12 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 				{
 				}
 				SlotInfoStruct slotInfo = (SlotInfoStruct)Marshal.PtrToStructure(slotInfoPtr, typeof(SlotInfoStruct));
-				string desc = StringHelper.TrimTrailing(StringHelper.GetAsciiString(slotInfo.slotDescription), new char[1] { ' ' });
-				string manufacturerId = StringHelper.TrimTrailing(StringHelper.GetAsciiString(slotInfo.slotManufacturerId), new char[1] { ' ' });
+				string desc = StringHelper.TrimTrailing(StringHelper.ToText(slotInfo.slotDescription), new char[1] { ' ' });
+				string manufacturerId = StringHelper.TrimTrailing(StringHelper.ToText(slotInfo.slotManufacturerId), new char[1] { ' ' });
 				long tokenFlags = (long)slotInfo.slotFlags;
-				string tokenLabel = ((tokenInfo.label == null) ? "" : StringHelper.TrimTrailing(StringHelper.GetAsciiString(tokenInfo.label), new char[1] { ' ' }));
-				string tokenModel = ((tokenInfo.model == null) ? "" : StringHelper.TrimTrailing(StringHelper.GetAsciiString(tokenInfo.model), new char[1] { ' ' }));
-				string tokenSerial = ((tokenInfo.serialNumber == null) ? "" : StringHelper.TrimTrailing(StringHelper.GetAsciiString(tokenInfo.serialNumber), new char[1] { ' ' }));
+				string tokenLabel = ((tokenInfo.label == null) ? "" : StringHelper.TrimTrailing(StringHelper.ToText(tokenInfo.label), new char[1] { ' ' }));
+				string tokenModel = ((tokenInfo.model == null) ? "" : StringHelper.TrimTrailing(StringHelper.ToText(tokenInfo.model), new char[1] { ' ' }));
+				string tokenSerial = ((tokenInfo.serialNumber == null) ? "" : StringHelper.TrimTrailing(StringHelper.ToText(tokenInfo.serialNumber), new char[1] { ' ' }));
 				// Bit value 2 of slotFlags (FlagRemovableDevice in this class) is what gets
 				// reported as hasToken.
 				bool hasToken = (tokenFlags & 2) != 0;
@@ -710,7 +710,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 					}
 					// Passing -1 as the index tells the callback that secret keys have no entry in
 					// keys.
-					NotifyKeyFound(id, StringHelper.GetAsciiString(label), value, SecretKeyLabel, keyType, -1);
+					NotifyKeyFound(id, StringHelper.ToText(label), value, SecretKeyLabel, keyType, -1);
 				}
 				finally
 				{
@@ -753,7 +753,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 					Marshal.Copy(values[2].attributeValue, id, 0, id.Length);
 					byte[] label = new byte[values[3].attributeValueLength];
 					Marshal.Copy(values[3].attributeValue, label, 0, label.Length);
-					string certName = StringHelper.GetAsciiString(label);
+					string certName = StringHelper.ToText(label);
 					string text = GetKeyPem(id);
 					Hashtable table = new Hashtable();
 					DictionaryHelper.SetValue(table, "PKCS11_PUBLIC_KEY_PEM", text);
@@ -765,7 +765,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 					DictionaryHelper.SetValue(table, "PKCS11_PUBLIC_KEY_HANDLE", publicHandles[k]);
 					CertificateManager2 key = new CertificateManager2(20, BuildCertificateInfo(table), userPin, "*");
 					keys.Add(key);
-					NotifyKeyFound(id, certName, StringHelper.GetAsciiBytes(text), "PublicKey", keyType, keys.Count - 1);
+					NotifyKeyFound(id, certName, StringHelper.FromHexString(text), "PublicKey", keyType, keys.Count - 1);
 				}
 				finally
 				{
@@ -884,8 +884,8 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		IntPtr slotInfoPtr = IntPtr.Zero;
 		try
 		{
-			SetDllPath((string)DictionaryHelper.GetValue(f, "PKCS11_DLL_PATH"));
-			IntToString((int)DictionaryHelper.GetValue(f, "PKCS11_SLOT_ID"));
+			SetDllPath((string)DictionaryHelper.Get(f, "PKCS11_DLL_PATH"));
+			IntToString((int)DictionaryHelper.Get(f, "PKCS11_SLOT_ID"));
 			Login(pin);
 			slotInfoPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(SlotInfoStruct)));
 			CheckResult(getSlotInfoFunc(slotId, slotInfoPtr), "C_GetSlotInfo");
@@ -900,16 +900,16 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			{
 			}
 			// Descriptions and IDs are compared as raw fixed-width byte arrays, padding included.
-			if (!StringHelper.ArraysEqual(slotInfo.slotDescription, (byte[])DictionaryHelper.GetValue(f, "PKCS11_SLOT_DESC")) || !StringHelper.ArraysEqual(slotInfo.slotManufacturerId, (byte[])DictionaryHelper.GetValue(f, "PKCS11_MANUFACTURER_ID")) || !StringHelper.ArraysEqual(new byte[2] { slotInfo.slotHardwareVersion.major[0], slotInfo.slotHardwareVersion.minor[0] }, (byte[])DictionaryHelper.GetValue(f, "PKCS11_HARDWARE_VERSION")) || !StringHelper.ArraysEqual(new byte[2] { slotInfo.slotFirmwareVersion.major[0], slotInfo.slotFirmwareVersion.minor[0] }, (byte[])DictionaryHelper.GetValue(f, "PKCS11_FIRMWARE_VERSION")))
+			if (!StringHelper.BytesEqual(slotInfo.slotDescription, (byte[])DictionaryHelper.Get(f, "PKCS11_SLOT_DESC")) || !StringHelper.BytesEqual(slotInfo.slotManufacturerId, (byte[])DictionaryHelper.Get(f, "PKCS11_MANUFACTURER_ID")) || !StringHelper.BytesEqual(new byte[2] { slotInfo.slotHardwareVersion.major[0], slotInfo.slotHardwareVersion.minor[0] }, (byte[])DictionaryHelper.Get(f, "PKCS11_HARDWARE_VERSION")) || !StringHelper.BytesEqual(new byte[2] { slotInfo.slotFirmwareVersion.major[0], slotInfo.slotFirmwareVersion.minor[0] }, (byte[])DictionaryHelper.Get(f, "PKCS11_FIRMWARE_VERSION")))
 			{
 				throw new PgpException(202, "Slot is not consistent");
 			}
-			if (!StringHelper.ArraysEqual(tokenInfo.label, (byte[])DictionaryHelper.GetValue(f, "PKCS11_TOKEN_LABEL")) || !StringHelper.ArraysEqual(tokenInfo.manufacturerId, (byte[])DictionaryHelper.GetValue(f, "PKCS11_TOKEN_MANUFACTURER_ID")) || !StringHelper.ArraysEqual(tokenInfo.model, (byte[])DictionaryHelper.GetValue(f, "PKCS11_TOKEN_MODEL")) || !StringHelper.ArraysEqual(tokenInfo.serialNumber, (byte[])DictionaryHelper.GetValue(f, "PKCS11_SERIAL_NUMBER")))
+			if (!StringHelper.BytesEqual(tokenInfo.label, (byte[])DictionaryHelper.Get(f, "PKCS11_TOKEN_LABEL")) || !StringHelper.BytesEqual(tokenInfo.manufacturerId, (byte[])DictionaryHelper.Get(f, "PKCS11_TOKEN_MANUFACTURER_ID")) || !StringHelper.BytesEqual(tokenInfo.model, (byte[])DictionaryHelper.Get(f, "PKCS11_TOKEN_MODEL")) || !StringHelper.BytesEqual(tokenInfo.serialNumber, (byte[])DictionaryHelper.Get(f, "PKCS11_SERIAL_NUMBER")))
 			{
 				throw new PgpException(202, "Token is not consistent");
 			}
-			byte[] id = (byte[])DictionaryHelper.GetValue(f, "PKCS11_KEY_ID");
-			string storedPem = (string)DictionaryHelper.GetValue(f, "PKCS11_PUBLIC_KEY_PEM");
+			byte[] id = (byte[])DictionaryHelper.Get(f, "PKCS11_KEY_ID");
+			string storedPem = (string)DictionaryHelper.Get(f, "PKCS11_PUBLIC_KEY_PEM");
 			string text = GetKeyPem(id);
 			// A different PEM means the same CKA_ID now refers to another key, so the stored
 			// reference is rejected.
@@ -938,7 +938,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		}
 		catch (Exception ex)
 		{
-			throw new PgpException(202, "Failed to load certificate: " + PgpException.GetExceptionMessage(ex));
+			throw new PgpException(202, "Failed to load certificate: " + PgpException.GetMessage(ex));
 		}
 		finally
 		{
@@ -1559,12 +1559,12 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			throw new PgpException(202, "Invalid key index");
 		}
 		CertificateManager2 certificate = (CertificateManager2)keys.Get(f);
-		ulong value = (ulong)DictionaryHelper.GetValue(certificate.GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
+		ulong value = (ulong)DictionaryHelper.Get(certificate.GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
 		if (value > 0)
 		{
 			DestroyObject((long)value);
 		}
-		value = (ulong)DictionaryHelper.GetValue(certificate.GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
+		value = (ulong)DictionaryHelper.Get(certificate.GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
 		if (value > 0)
 		{
 			DestroyObject((long)value);
@@ -1580,7 +1580,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		{
 			throw new PgpException(202, "Invalid certificate index");
 		}
-		ulong value = (ulong)DictionaryHelper.GetValue(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
+		ulong value = (ulong)DictionaryHelper.Get(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
 		if (value > 0)
 		{
 			DestroyObject((long)value);
@@ -1703,7 +1703,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 	private void InitializeLibrary()
 	{
 		IsLegacyPlatformSecurity();
-		if (StringHelper.IsEmptyOrNull(dllPath))
+		if (StringHelper.IsEmpty(dllPath))
 		{
 			return;
 		}
@@ -1916,7 +1916,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 
 	private void EnsureDllPath()
 	{
-		if (StringHelper.IsEmptyOrNull(dllPath))
+		if (StringHelper.IsEmpty(dllPath))
 		{
 			throw new PgpException(202, "Please set DllPath first.");
 		}
@@ -2426,7 +2426,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 					values = GetAttributeValues(handles[0], attributeTypes);
 					byte[] certificate = new byte[values[0].attributeValueLength];
 					Marshal.Copy(values[0].attributeValue, certificate, 0, certificate.Length);
-					return StringHelper.GetAsciiString(StringHelper.EncodeArmored(certificate, "CERTIFICATE"));
+					return StringHelper.ToText(StringHelper.PemEncode(certificate, "CERTIFICATE"));
 				}
 				finally
 				{
@@ -2550,13 +2550,13 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 				}
 				else
 				{
-					key.SetCurveFromOid(reader.ReadObjectIdString());
+					key.SetAlgorithm(reader.ReadObjectIdString());
 				}
 				data = new byte[values[1].attributeValueLength];
 				Marshal.Copy(values[1].attributeValue, data, 0, data.Length);
 				reader = new BerCodec(data);
 				reader.ParseChildren();
-				key.ReadEncodedPoint(reader.ReadRawValue());
+				key.SetPublicKey(reader.ReadRawValue());
 				return CertificateEncoding.EcPublicKeyPem(key, true);
 			}
 			finally
@@ -2640,7 +2640,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			return "";
 		}
 		string text = GetCertificatePem(f);
-		if (!StringHelper.IsEmptyOrNull(text))
+		if (!StringHelper.IsEmpty(text))
 		{
 			return text;
 		}
@@ -2670,7 +2670,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		{
 			throw new PgpException(202, "CurrentKey is out of the Certificate's boundary");
 		}
-		ulong handle = (ulong)DictionaryHelper.GetValue(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
+		ulong handle = (ulong)DictionaryHelper.Get(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
 		if (handle == 0)
 		{
 			throw new PgpException(202, "No private key is available for the current key");
@@ -2684,7 +2684,7 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 		{
 			throw new PgpException(202, "CurrentKey is out of the Certificate's boundary");
 		}
-		ulong handle = (ulong)DictionaryHelper.GetValue(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
+		ulong handle = (ulong)DictionaryHelper.Get(((CertificateManager2)keys.Get(f)).GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
 		if (handle == 0)
 		{
 			throw new PgpException(202, "No public key is available for the current key");
@@ -2703,12 +2703,12 @@ internal sealed class Pkcs11TokenManager : ExpectSession
 			throw new PgpException(202, "CurrentKey is out of the Certificate's boundary");
 		}
 		CertificateManager2 certificate = (CertificateManager2)keys.Get(f);
-		ulong handle = (ulong)DictionaryHelper.GetValue(certificate.GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
+		ulong handle = (ulong)DictionaryHelper.Get(certificate.GetAttributes(), "PKCS11_PRIVATE_KEY_HANDLE");
 		if (handle > 0)
 		{
 			return handle;
 		}
-		return (ulong)DictionaryHelper.GetValue(certificate.GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
+		return (ulong)DictionaryHelper.Get(certificate.GetAttributes(), "PKCS11_PUBLIC_KEY_HANDLE");
 	}
 
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]

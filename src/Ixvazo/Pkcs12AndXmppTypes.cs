@@ -58,8 +58,8 @@ namespace Ixvazo
             int index = jid.IndexOf("/", StringComparison.Ordinal);
             if (index >= 0)
             {
-                this.Resource = StringHelper.SubstringStartingAt(jid, index + 1);
-                Node = StringHelper.SubstringBetween(jid, 0, index);
+                this.Resource = StringHelper.Substring(jid, index + 1);
+                Node = StringHelper.Substring(jid, 0, index);
             }
             else
             {
@@ -74,8 +74,8 @@ namespace Ixvazo
             index = Node.IndexOf("@", StringComparison.Ordinal);
             if (index >= 0)
             {
-                this.Domain = StringHelper.SubstringStartingAt(Node, index + 1);
-                Node = StringHelper.SubstringBetween(Node, 0, index);
+                this.Domain = StringHelper.Substring(Node, index + 1);
+                Node = StringHelper.Substring(Node, 0, index);
             }
             else
             {
@@ -140,12 +140,12 @@ namespace Ixvazo
                 // Equality compares only the bare form, so two addresses that differ only in
                 // resource are equal. GetHashCode stays identity-based, so equal instances may
                 // hash differently.
-                return StringHelper.EqualsIgnoringCase(BareJid, ((Jid)oObj).BareJid);
+                return StringHelper.EqualsIgnoreCase(BareJid, ((Jid)oObj).BareJid);
             }
 
             if (oObj is string)
             {
-                return StringHelper.EqualsIgnoringCase(BareJid, (string)oObj);
+                return StringHelper.EqualsIgnoreCase(BareJid, (string)oObj);
             }
 
             return false;
@@ -196,7 +196,7 @@ namespace Ixvazo
                 // Text is fed to the base parser one character at a time, and pending errors are
                 // thrown after each one. A malformed stream therefore fails at the first offending
                 // character, and rawText stays in step with the parser.
-                base.WriteText(StringHelper.SubstringBetween(text, i, i + 1));
+                base.WriteText(StringHelper.Substring(text, i, i + 1));
                 ThrowPendingErrors();
             }
         }
@@ -215,7 +215,7 @@ namespace Ixvazo
 
         private string TakeRawText()
         {
-            string result = rawText.GetString();
+            string result = rawText.ToText();
             rawText.SetLength(0);
             return result;
         }
@@ -229,7 +229,7 @@ namespace Ixvazo
                     // Depth 0 is the stream root. Its open tag must be "stream" in the streams
                     // namespace. Otherwise the error is recorded, but the handler is still called
                     // with the text read so far.
-                    if (!StringHelper.EqualsIgnoringCase(tagName, "stream") || !StringHelper.EqualsIgnoringCase(Xmlns, "http://etherx.jabber.org/streams"))
+                    if (!StringHelper.EqualsIgnoreCase(tagName, "stream") || !StringHelper.EqualsIgnoreCase(Xmlns, "http://etherx.jabber.org/streams"))
                     {
                         string t = "XML data is invalid: expected \"stream\" open tag but found \"" + tagName + "\".";
                         SetLastException(new PgpException(603, t));
@@ -254,7 +254,7 @@ namespace Ixvazo
                 depth--;
                 if (depth == 0)
                 {
-                    if (!StringHelper.EqualsIgnoringCase(tagName, "stream") || !StringHelper.EqualsIgnoringCase(Xmlns, "http://etherx.jabber.org/streams"))
+                    if (!StringHelper.EqualsIgnoreCase(tagName, "stream") || !StringHelper.EqualsIgnoreCase(Xmlns, "http://etherx.jabber.org/streams"))
                     {
                         string t = "XML data is invalid: expected \"stream\" close tag but found \"" + tagName + "\".";
                         SetLastException(new PgpException(603, t));
@@ -326,7 +326,7 @@ namespace Ixvazo
                     throw new PgpException(new System.IO.IOException("FileName resolves to a location outside of LocalPath."));
                 }
 
-                if (!overwrite && new FilePath(localPath + FileName).PathExists())
+                if (!overwrite && new FilePath(localPath + FileName).Exists())
                 {
                     throw new PgpException(613, "LocalFile exists and Overwrite is set to False.");
                 }
@@ -709,7 +709,7 @@ namespace Ixvazo
 
         public void SetPayload(byte[] value)
         {
-            payload = StringHelper.CopyArray(value);
+            payload = StringHelper.Copy(value);
         }
 
         public string GetUserName()
@@ -897,9 +897,9 @@ namespace Ixvazo
             int result = 0;
             // The open-tag name is always written as given, even when escapeNames is on. A name
             // that needs escaping would then make the open and close tags differ.
-            AddChar('<');
+            Append('<');
             Add(tagName);
-            AddChar('>');
+            Append('>');
             if (newLine)
             {
                 Add("\r\n");
@@ -928,7 +928,7 @@ namespace Ixvazo
         public int WriteEmptyTag(string tagName)
         {
             int result = 0;
-            AddChar('<');
+            Append('<');
             if (escapeNames)
             {
                 AppendXmlAttributeValue(tagName);
@@ -952,7 +952,7 @@ namespace Ixvazo
                 return 0;
             }
 
-            AddChar('<');
+            Append('<');
             if (escapeNames)
             {
                 AppendXmlAttributeValue(tagName);
@@ -962,7 +962,7 @@ namespace Ixvazo
                 Add(tagName);
             }
 
-            AddChar('>');
+            Append('>');
             if (escapeNames)
             {
                 AppendXmlAttributeValue(tagData);
@@ -988,17 +988,17 @@ namespace Ixvazo
 
         public int WriteElement(TextBuffer tagName, string tagData, bool forceWrite)
         {
-            return WriteElement(tagName.ToText(), tagData, forceWrite);
+            return WriteElement(tagName.GetText(), tagData, forceWrite);
         }
 
         public int WriteElement(TextBuffer tagName, TextBuffer tagData, bool forceWrite)
         {
-            return WriteElement(tagName.ToText(), tagData.ToText(), forceWrite);
+            return WriteElement(tagName.GetText(), tagData.GetText(), forceWrite);
         }
 
         public int WriteElement(string tagName, TextBuffer tagData, bool forceWrite)
         {
-            return WriteElement(tagName, tagData.ToText(), forceWrite);
+            return WriteElement(tagName, tagData.GetText(), forceWrite);
         }
 
         public int WriteElement(string tagName, int tagData, bool forceWrite)
@@ -1018,7 +1018,7 @@ namespace Ixvazo
 
         public int WriteElement(TextBuffer tagName, int tagData, bool forceWrite)
         {
-            return WriteElement(tagName.ToText(), tagData, forceWrite);
+            return WriteElement(tagName.GetText(), tagData, forceWrite);
         }
 
         public int WriteElement(string tagName, string tagData)

@@ -108,9 +108,9 @@ namespace Ixvazo
                 }
             }
             ByteBuffer2 fvc = new ByteBuffer2();
-            fvc.AddBytes(saltBlock);
-            fvc.AddBytes(passwordBlock);
-            byte[] input = fvc.CopyContents();
+            fvc.Append(saltBlock);
+            fvc.Append(passwordBlock);
+            byte[] input = fvc.ToByteArray();
             // Each round yields one digest. For example, 24 bytes with MD5's 16-byte digest take 2
             // rounds.
             int roundCount = (int)Math.Ceiling((double)count / (double)digestLength);
@@ -144,14 +144,14 @@ namespace Ixvazo
                         carry >>= 8;
                     }
                 }
-                byte[] previous = StringHelper.CopyArray(sourceArray);
+                byte[] previous = StringHelper.Copy(sourceArray);
                 sourceArray = new byte[previous.Length + digest.Length];
                 Array.Copy(previous, 0, sourceArray, 0, previous.Length);
                 Array.Copy(digest, 0, sourceArray, previous.Length, digest.Length);
             }
             ByteBuffer2 fvc2 = new ByteBuffer2();
-            fvc2.AddBytes(sourceArray);
-            return fvc2.CopyRange(0, count);
+            fvc2.Append(sourceArray);
+            return fvc2.Slice(0, count);
         }
 
         /// <summary>

@@ -33,8 +33,8 @@ namespace Ixvazo {
             }
             // Input that fails the StringHelper.IsBinary check is first converted with
             // StringHelper.DecodeByCode, so both binary and text-encoded stores are accepted.
-            if (!StringHelper.IsBinary(data)) {
-                data = StringHelper.DecodeByCode(1, data);
+            if (!StringHelper.IsBinaryEncoding(data)) {
+                data = StringHelper.DecodeText(1, data);
             }
             password = storePassword;
             EncryptedContentWithParams pfx = new EncryptedContentWithParams();
@@ -67,7 +67,7 @@ namespace Ixvazo {
             }
             //Den ersten passenden privaten Schlüssel verwenden.
             for (System.Int32 keyIndex = 0; keyIndex < CertificateLocalKeyIds.GetCount(); keyIndex++) {
-                if (!StringHelper.IsEmptyOrNull(GetAttributeValue((System.String)CertificateLocalKeyIds.Get(keyIndex)))) {
+                if (!StringHelper.IsEmpty(GetAttributeValue((System.String)CertificateLocalKeyIds.Get(keyIndex)))) {
                     PrivateKey = new KeyContainer();
                     CertificateEncoding.LoadPemKey(PrivateKey, GetAttributeValue((System.String)CertificateLocalKeyIds.Get(keyIndex)));
                     return;
@@ -114,7 +114,7 @@ namespace Ixvazo {
                     this.KeyFriendlyNames.Add(friendlyName);
                     // Keys are stored as PEM text with a "PRIVATE KEY" header and loaded later
                     // through LoadPemKey.
-                    PrivateKeys.Add(StringHelper.GetAsciiString(StringHelper.EncodeArmored(DecryptShroudedKey((ShroudedKeyBag)bag.Content.Value), "PRIVATE KEY")));
+                    PrivateKeys.Add(StringHelper.ToText(StringHelper.PemEncode(DecryptShroudedKey((ShroudedKeyBag)bag.Content.Value), "PRIVATE KEY")));
                 }
             }
         }
@@ -134,14 +134,14 @@ namespace Ixvazo {
                     // friendly name only as a BMPString (tag 30); any other encoding yields an
                     // empty string.
                     if (attributeOid.Equals("1.2.840.113549.1.9.21") && value.expectedTag == 4) {
-                        return StringHelper.ReadIntBigEndian(valueBytes, 0, valueBytes.Length) + "";
+                        return StringHelper.ToInt32(valueBytes, 0, valueBytes.Length) + "";
                     }
                     else if (attributeOid.Equals("1.2.840.113549.1.9.20") && value.expectedTag == 30) {
-                        System.String text = StringHelper.GetCharsetString(valueBytes, "UTF-16BE");
+                        System.String text = StringHelper.Decode(valueBytes, "UTF-16BE");
                         // Trailing NUL characters are removed from the UTF-16BE text so that names
                         // end without padding.
                         while (text.Length > 0 && text[text.Length - 1] == '\u0000') {
-                            text = StringHelper.SubstringBetween(text, 0, text.Length - 1);
+                            text = StringHelper.Substring(text, 0, text.Length - 1);
                         }
                         return text;
                     }
@@ -341,37 +341,37 @@ namespace Ixvazo {
             keyAlgorithmOid = keyInfo.PrivateKeyAlgorithm.Oid.Value;
             /*RSA*/
             if ("1.2.840.113549.1.1.1".Equals(keyAlgorithmOid)) {
-                byte[] rsaKey = StringHelper.CopyArray(keyInfo.PrivateKey.content);
+                byte[] rsaKey = StringHelper.Copy(keyInfo.PrivateKey.content);
                 keyInfo = new PrivateKeyInfo();
                 // RSA keys are rebuilt with version 0 and the algorithm OID only, so the original
                 // algorithm parameters are dropped.
                 keyInfo.Version.Value = (0);
                 keyInfo.PrivateKeyAlgorithm.Oid.Value = keyAlgorithmOid;
                 keyInfo.PrivateKey.content = rsaKey;
-                return StringHelper.CopyArray(keyInfo.GetEncoded());
+                return StringHelper.Copy(keyInfo.GetEncoded());
             }
             /*DSA*/
             if ("1.2.840.10040.4.1".Equals(keyAlgorithmOid)) {
-                byte[] dsaKey = StringHelper.CopyArray(keyInfo.PrivateKey.content);
+                byte[] dsaKey = StringHelper.Copy(keyInfo.PrivateKey.content);
                 PrivateKeyInfo dsaInfo = new PrivateKeyInfo();
                 dsaInfo.Version.Value = (0);
                 // For DSA and EC the algorithm identifier is kept because it carries the domain
                 // parameters or the curve.
                 dsaInfo.PrivateKeyAlgorithm = keyInfo.PrivateKeyAlgorithm;/* Die Keyalgorithmus-Informationen müssen beibehalten werden.*/
                 dsaInfo.PrivateKey.content=dsaKey;
-                return StringHelper.CopyArray(dsaInfo.GetEncoded());
+                return StringHelper.Copy(dsaInfo.GetEncoded());
             }
             /*ECDSA*/
             if ("1.2.840.10045.2.1".Equals(keyAlgorithmOid)) {
-                byte[] ecKey = StringHelper.CopyArray(keyInfo.PrivateKey.content);
+                byte[] ecKey = StringHelper.Copy(keyInfo.PrivateKey.content);
                 PrivateKeyInfo ecInfo = new PrivateKeyInfo();
                 ecInfo.Version.Value = (0);
                 ecInfo.PrivateKeyAlgorithm = keyInfo.PrivateKeyAlgorithm;
                 ecInfo.PrivateKey.content=ecKey;
-                return StringHelper.CopyArray(ecInfo.GetEncoded());
+                return StringHelper.Copy(ecInfo.GetEncoded());
             }
             if ("1.3.101.112".Equals(keyAlgorithmOid) || "1.3.101.113".Equals(keyAlgorithmOid)) { /* EdDSA */
-                byte[] edKeyBytes = StringHelper.CopyArray(keyInfo.PrivateKey.content);
+                byte[] edKeyBytes = StringHelper.Copy(keyInfo.PrivateKey.content);
                 PrivateKeyInfo edInfo = new PrivateKeyInfo();
                 // Version 1 is used because the key info carries the public key in trailing bytes.
                 edInfo.Version.Value = 1;
@@ -381,17 +381,17 @@ namespace Ixvazo {
                 // context tag 0x81.
                 if (keyInfo.trailingBytes == null || keyInfo.trailingBytes.Length == 0) {
                     CertificateKey edKey = new CertificateKey();
-                    edKey.SetCurveFromOid(keyInfo.PrivateKeyAlgorithm.Oid.Value);
+                    edKey.SetAlgorithm(keyInfo.PrivateKeyAlgorithm.Oid.Value);
                     BerCodec reader = new BerCodec(edKeyBytes);
                     edKey.rawPrivateKey = reader.ReadRawValue();
-                    edKey.DerivePublicKey();
+                    edKey.ComputePublicKey();
 
                     BerCodec writer = new BerCodec();
                     writer.WriteBytesWithTag(edKey.rawPublicKey, 0x81);
                     keyInfo.trailingBytes = writer.GetEncodedBytes();
                 }
                 edInfo.trailingBytes = keyInfo.trailingBytes;
-                return StringHelper.CopyArray(edInfo.GetEncoded());
+                return StringHelper.Copy(edInfo.GetEncoded());
             }
             // Key algorithms other than these return null, and the PEM conversion then gets null.
             return null;

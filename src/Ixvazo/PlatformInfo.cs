@@ -29,7 +29,7 @@ namespace Ixvazo
         public static byte[] DoubleCrLfBytes = new byte[] { 13, 10, 13, 10 };
         public const string BackslashString = @"\";
         public static string NewLineText = GetNewLine();
-        public static byte[] NewLineBytes = StringHelper.GetLatin1Bytes(NewLineText);
+        public static byte[] NewLineBytes = StringHelper.GetBytes(NewLineText);
         public static string PlatformName = GetPlatformTag();
 
         public static int GetVersion() => 

@@ -11,7 +11,7 @@ namespace Ixvazo
     {
         public Poly1305Authenticator()
         {
-            Reset();
+            Restart();
         }
         public void Reset()
         {

@@ -154,7 +154,7 @@ internal class Pop3Session : FileTransfer
 			{
 				return authorizationIdentity ?? "";
 			}
-			authorizationIdentity = property.GetValue();
+			authorizationIdentity = property.GetRawValue();
 		}
 		else if (property.IsNamed("AutoDecodeHeaders"))
 		{
@@ -391,17 +391,17 @@ internal class Pop3Session : FileTransfer
 		// STAT replies look like "+OK 2 320". The search starts at index 5, after "+OK ", to find
 		// the space between the two numbers, giving a count of 2 and a size of 320.
 		int separator = base.ResponseText.IndexOf(' ', 5);
-		string text = StringHelper.SubstringBetween(base.ResponseText, 4, separator);
+		string text = StringHelper.Substring(base.ResponseText, 4, separator);
 		messageCount = int.Parse(text);
 		
-		text = StringHelper.SubstringStartingAt(base.ResponseText, separator + 1);
+		text = StringHelper.Substring(base.ResponseText, separator + 1);
 		mailboxSize = long.Parse(text);
 	}
 	
 	internal override void ResetSession()
 	{
 		base.ResetSession();
-		Configuration.SetCharsetName(charset);
+		Configuration.SetCharset(charset);
 	}
 	
 	/// <summary>
@@ -416,7 +416,7 @@ internal class Pop3Session : FileTransfer
 			MimeParameter parameter = (MimeParameter) parameters.Get(i);
 			if (parameter.MatchesName("charset"))
 			{
-				Configuration.SetCharsetName(parameter.GetValue());
+				Configuration.SetCharset(parameter.GetValue());
 			}
 		}
 	}
@@ -485,9 +485,9 @@ internal class Pop3Session : FileTransfer
 							ExecuteCommand("AUTH CRAM-MD5");
 							// The server challenge is the text after the first space in the "+ "
 							// reply.
-							string challenge = StringHelper.SubstringStartingAt(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1);
-							byte[] digest = this.ComputeHmac(StringHelper.GetLatin1Bytes(challenge), userName, password);
-							ExecuteCommand(StringHelper.GetLatin1String(digest));
+							string challenge = StringHelper.Substring(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1);
+							byte[] digest = this.ComputeHmac(StringHelper.GetBytes(challenge), userName, password);
+							ExecuteCommand(StringHelper.GetString(digest));
 							break;
 						}
 						case 2:
@@ -496,7 +496,7 @@ internal class Pop3Session : FileTransfer
 							ExecuteCommand(this.BuildAuthToken("NTLM", userName, password, this.GetRemoteHost(), ""));
 							// The second NTLM message is built from the server's challenge, taken
 							// from the reply to the first message.
-							ExecuteCommand(this.BuildAuthToken("NTLM", userName, password, this.GetRemoteHost(), StringHelper.SubstringStartingAt(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1)));
+							ExecuteCommand(this.BuildAuthToken("NTLM", userName, password, this.GetRemoteHost(), StringHelper.Substring(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1)));
 							break;
 						}
 						case 3:
@@ -517,7 +517,7 @@ internal class Pop3Session : FileTransfer
 							digestBuilder.SetVersion(1);
 							digestBuilder.SetDigestUri("pop/" + this.GetHost());
 							ExecuteCommand("AUTH DIGEST-MD5");
-							digestBuilder.ProcessChallenge(StringHelper.SubstringStartingAt(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1));
+							digestBuilder.ProcessChallenge(StringHelper.Substring(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1));
 							string response = digestBuilder.BuildHeader(userName, password, authorizationIdentity);
 							ExecuteCommand(response.Replace("\r\n",""));
 							break;
@@ -531,7 +531,7 @@ internal class Pop3Session : FileTransfer
 							}
 							ExecuteCommand("AUTH GSSAPI");
 							ExecuteCommand(this.BuildAuthToken("Kerberos", userName, password, servicePrincipal, ""));
-							ExecuteCommand(this.AddRequestHeader(StringHelper.SubstringStartingAt(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1), userName));
+							ExecuteCommand(this.AddRequestHeader(StringHelper.Substring(base.ResponseText, base.ResponseText.IndexOf(" ",StringComparison.Ordinal) + 1), userName));
 							break;
 						}
 						case 7:
@@ -560,9 +560,9 @@ internal class Pop3Session : FileTransfer
 							// Server response is a failure message.
 							if (base.ResponseText.StartsWith("+ ",StringComparison.Ordinal))
 							{
-								string reason = StringHelper.SubstringStartingAt(base.ResponseText,2);
+								string reason = StringHelper.Substring(base.ResponseText,2);
 								reason = reason.Trim();
-								reason = StringHelper.GetAsciiString(StringHelper.Base64Decode(reason));
+								reason = StringHelper.ToText(StringHelper.DecodeBase64(reason));
 								ExecuteCommand("\r\n");
 								throw new PgpException(ProtocolError, "POP protocol error.  Invalid SASL XOAUTH2 credentials. " + reason + ".");
 							}
@@ -805,7 +805,7 @@ internal class Pop3Session : FileTransfer
 		{
 			// The APOP timestamp is everything from the first "<" onward. When the greeting has no
 			// "<", it stays null and APOP sign-in throws TimestampError.
-			apopTimestamp = StringHelper.SubstringStartingAt(base.ResponseText, start);
+			apopTimestamp = StringHelper.Substring(base.ResponseText, start);
 		}
 	}
 
@@ -875,7 +875,7 @@ internal class Pop3Session : FileTransfer
 	{
 		if (index>=0)
 		{
-			recipients.Resize(index);
+			recipients.SetCount(index);
 		}
 	}
 	
@@ -942,8 +942,8 @@ internal class Pop3Session : FileTransfer
 			// Only get if not already retrieved from server.
 			try
 			{
-				this.PerformAction(ActionApop);
-				uniqueId = StringHelper.SubstringStartingAt(base.ResponseText, base.ResponseText.IndexOf(' ',4) + 1);				
+				this.IntToString(ActionApop);
+				uniqueId = StringHelper.Substring(base.ResponseText, base.ResponseText.IndexOf(' ',4) + 1);				
 			}
 			catch (Exception ex)
 			{
@@ -969,7 +969,7 @@ internal class Pop3Session : FileTransfer
 	{
 		try
 		{
-			this.PerformAction(ActionRetrieveRaw);
+			this.IntToString(ActionRetrieveRaw);
 		}
 		catch (Exception ex)
 		{
@@ -1020,8 +1020,8 @@ internal class Pop3Session : FileTransfer
 		{
 			try
 			{
-				this.PerformAction(ActionAuthenticate);
-				messageSize = int.Parse(StringHelper.SubstringStartingAt(base.ResponseText, base.ResponseText.IndexOf(' ',4) + 1));
+				this.IntToString(ActionAuthenticate);
+				messageSize = int.Parse(StringHelper.Substring(base.ResponseText, base.ResponseText.IndexOf(' ',4) + 1));
 			}
 			catch (Exception ex)
 			{
@@ -1071,7 +1071,7 @@ internal class Pop3Session : FileTransfer
 	public void SendRawCommand(string command)
 	{
 		rawCommand = ((command != null)) ? command : "";
-		this.PerformAction(ActionRaw);
+		this.IntToString(ActionRaw);
 	}
 	
 	/**
@@ -1100,7 +1100,7 @@ internal class Pop3Session : FileTransfer
 			{
 				// When the buffer cannot be decoded with its charset, the other conversion is used
 				// instead of failing.
-				return messageBuffer.GetText();
+				return messageBuffer.ToText();
 			}
 			catch (PgpException)
 			{
@@ -1140,7 +1140,7 @@ internal class Pop3Session : FileTransfer
 		{
 			messageBuffer = new ByteBuffer2();
 		}
-		messageBuffer.SetContent(data);
+		messageBuffer.Load(data);
 	}
 	
 	/**
@@ -1150,7 +1150,7 @@ internal class Pop3Session : FileTransfer
 	{
 		if (messageBuffer != null)
 		{
-			return messageBuffer.CopyContents(); 
+			return messageBuffer.ToByteArray(); 
 		}
 		return SecurityProvider.EmptyBytes;
 	}
@@ -1297,7 +1297,7 @@ internal class Pop3Session : FileTransfer
 					}
 					if ( messageBuffer !=null && populateMessageText )
 					{
-						messageBuffer.Append(data).AddBytes( ( lineEnd ) ? SecurityProvider.CrLfBytes : SecurityProvider.EmptyBytes );
+						messageBuffer.Append(data).Append( ( lineEnd ) ? SecurityProvider.CrLfBytes : SecurityProvider.EmptyBytes );
 					}
 				}
 				
@@ -1319,7 +1319,7 @@ internal class Pop3Session : FileTransfer
 					{
 						ProgressTrackers[1].Total -= data.Length + GetRawSocketData().Length;
 					}
-					string line = StringHelper.GetAsciiString(data);
+					string line = StringHelper.ToText(data);
 					string name = HeaderBlock.ExtractName(line);
 					string value = HeaderBlock.ExtractValue(line);
 					string rawValue=value;
@@ -1330,11 +1330,11 @@ internal class Pop3Session : FileTransfer
 					this.SendFormatted(name, value, rawValue);
 					if (name.Length > 0)
 					{
-						if (StringHelper.EqualsIgnoringCase(name, ToHeaderName))
+						if (StringHelper.EqualsIgnoreCase(name, ToHeaderName))
 						{
 							ListTokenizer.ReplaceEntries(recipients, value, 0);
 						}
-						else if (StringHelper.EqualsIgnoringCase(name, CcHeaderName))
+						else if (StringHelper.EqualsIgnoreCase(name, CcHeaderName))
 						{
 							ListTokenizer.ReplaceEntries(recipients, value, 1);
 						}
@@ -1344,11 +1344,11 @@ internal class Pop3Session : FileTransfer
 						try
 						{
 							TextAccumulator header = (TextAccumulator)headers.Get(lastHeaderIndex);
-							if (StringHelper.EqualsIgnoringCase(ToHeaderName, header.GetPrefix()))
+							if (StringHelper.EqualsIgnoreCase(ToHeaderName, header.GetPrefix()))
 							{
 								ListTokenizer.ReplaceEntries(recipients, header.GetContent(), 0);
 							}
-							else if (StringHelper.EqualsIgnoringCase(CcHeaderName, header.GetPrefix()))
+							else if (StringHelper.EqualsIgnoreCase(CcHeaderName, header.GetPrefix()))
 							{
 								ListTokenizer.ReplaceEntries(recipients, header.GetContent(), 1);
 							}
@@ -1364,7 +1364,7 @@ internal class Pop3Session : FileTransfer
 					{
 						lastHeaderName = name;
 					}
-					if (StringHelper.EqualsIgnoringCase(lastHeaderName, "Content-Type"))
+					if (StringHelper.EqualsIgnoreCase(lastHeaderName, "Content-Type"))
 					{
 						SetCharsetFromContentType(value);
 						if ( messageBuffer !=null )
@@ -1392,7 +1392,7 @@ internal class Pop3Session : FileTransfer
 							this.ForwardCount(1);
 							
 							receiveState = ReceiveNone;
-							DictionaryHelper.NotifyAll(SyncLock);
+							DictionaryHelper.Commit(SyncLock);
 							break;
 						}
 					}
@@ -1423,13 +1423,13 @@ internal class Pop3Session : FileTransfer
 				}
 				if ( messageBuffer != null  &&  populateMessageText )
 				{
-					messageBuffer.Append(data).AddBytes( ( lineEnd ) ? SecurityProvider.CrLfBytes : SecurityProvider.EmptyBytes );
+					messageBuffer.Append(data).Append( ( lineEnd ) ? SecurityProvider.CrLfBytes : SecurityProvider.EmptyBytes );
 				}
 				
 				// Decode the content transfer encoding.
 				if ( Configuration.GetCharset().Length > 0)
 				{
-					data = StringHelper.GetLatin1Bytes(Configuration.GetString(data));
+					data = StringHelper.GetBytes(Configuration.Decode(data));
 				}
 	
 				this.NotifyData(1, bytesReceived, data, lineEnd);
@@ -1437,35 +1437,35 @@ internal class Pop3Session : FileTransfer
 			}
 			case ReceiveList:
 			{
-				string line = Configuration.GetString(data);
+				string line = Configuration.Decode(data);
 				int separator = line.IndexOf(' ');
 				try
 				{
-					int messageNumber = int.Parse(StringHelper.SubstringBetween(line, 0, separator));
-					int size = int.Parse(StringHelper.SubstringStartingAt(line, separator + 1));
+					int messageNumber = int.Parse(StringHelper.Substring(line, 0, separator));
+					int size = int.Parse(StringHelper.Substring(line, separator + 1));
 					this.NotifyCode(messageNumber, size);
 				}
 				catch (Exception)
 				{
 					receiveState = ReceiveNone;
-					DictionaryHelper.NotifyAll(SyncLock);
+					DictionaryHelper.Commit(SyncLock);
 				}
 				break;
 			}
 			case ReceiveUidl:
 			{
-				string line = Configuration.GetString(data);
+				string line = Configuration.Decode(data);
 				int separator = line.IndexOf(' ');
 				try
 				{
-					int messageNumber = int.Parse(StringHelper.SubstringBetween(line, 0, separator));
-					string id = StringHelper.SubstringStartingAt(line, separator + 1);
+					int messageNumber = int.Parse(StringHelper.Substring(line, 0, separator));
+					string id = StringHelper.Substring(line, separator + 1);
 					this.NotifyStatus(messageNumber, id);
 				}
 				catch (Exception)
 				{
 					receiveState = ReceiveNone;
-					DictionaryHelper.NotifyAll(SyncLock);
+					DictionaryHelper.Commit(SyncLock);
 				}
 				break;
 			}
@@ -1546,7 +1546,7 @@ internal class Pop3Session : FileTransfer
 			// Adjacent encoded words are joined with no space, as RFC 2047 requires.
 			if (maxHeaders == -1  ||  headers.GetCount() <= maxHeaders)
 			{
-				TextAccumulator header = (TextAccumulator)headers.LastElement();
+				TextAccumulator header = (TextAccumulator)headers.GetLast();
 				rawValue = rawValue.Trim();
 				if( autoDecodeHeaders  &&  lastRawValue.EndsWith("?=",StringComparison.Ordinal)  &&  rawValue.StartsWith("=?", StringComparison.Ordinal))
 				{
@@ -1572,8 +1572,8 @@ internal class Pop3Session : FileTransfer
 
 
 	// Private variables and constants
-	protected internal static byte[] PlusSignBytes = (StringHelper.GetAsciiBytes("+"));
-	protected internal static byte[] StlsCommandBytes = (StringHelper.GetAsciiBytes("STLS\r\n"));
+	protected internal static byte[] PlusSignBytes = (StringHelper.FromHexString("+"));
+	protected internal static byte[] StlsCommandBytes = (StringHelper.FromHexString("STLS\r\n"));
 }
 
 }

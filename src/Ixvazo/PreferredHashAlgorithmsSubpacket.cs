@@ -21,7 +21,7 @@ namespace Ixvazo
 				textBuffer.Add(", ");
 				textBuffer.Add(PgpCryptoHelper.GetHashAlgorithmName(algorithms[i]));
 			}
-			return textBuffer.ToText();
+			return textBuffer.GetText();
 		}
 	}
 }

@@ -21,7 +21,7 @@ namespace Ixvazo
 				textBuffer.Add(", ");
 				textBuffer.Add(PgpCryptoHelper.GetSymmetricAlgorithmName(algorithms[i]));
 			}
-			return textBuffer.ToText();
+			return textBuffer.GetText();
 		}
 	}
 }

@@ -10,13 +10,13 @@ namespace Ixvazo {
         public PrimeField(BigIntegerValue prime) {
             if (prime == null)
                 throw new NullReferenceException("P is null");
-            if (prime.GetSign() != 1)
+            if (prime.Signum() != 1)
                 throw new ArgumentException("P is not positive");
 
             this.prime = prime;
         }
 
-        public int BitLength() => prime.GetBitLength();
+        public int BitLength() => prime.BitLength();
 
         public BigIntegerValue Characteristic() => prime;
 

@@ -92,7 +92,7 @@ namespace Ixvazo
 			// buffer.
 			if (offset < end && end <= data.Length)
 			{
-				trailingBytes = StringHelper.CopyBytes(data, offset, end - offset);
+				trailingBytes = StringHelper.CopyRange(data, offset, end - offset);
 				offset = end;
 			}
 			offset = SkipEndOfContents(data, offset);

@@ -25,7 +25,7 @@ namespace Ixvazo
         }
         public void SetAlias(string value)
         {
-            this.alias = StringHelper.EmptyIfNull(value);
+            this.alias = StringHelper.NormalizePath(value);
             if (this.alias.Equals("*"))
             {
                 this.alias = "";
@@ -35,7 +35,7 @@ namespace Ixvazo
         {
             this.password = storePassword;
             this.storeType = type;
-            this.storeBytes = StringHelper.CopyArray(data);
+            this.storeBytes = StringHelper.Copy(data);
             this.LoadStore(type, data);
         }
         public virtual void CloseStore()
@@ -43,13 +43,13 @@ namespace Ixvazo
         }
         private void LoadStore(int type, byte[] data)
         {
-            string text = StringHelper.GetUtf8String(data);
+            string text = StringHelper.DecodeUtf8(data);
             if (type == 6 || type == 8 || type == 13 || type == 14 || type == 16 || type == 18 || type == 21)
             {
                 data = CertificateEncoding.ReadFileBytes(text);
-                text = StringHelper.GetLatin1String(data);
+                text = StringHelper.GetString(data);
             }
-            if (StringHelper.IsEmptyOrNull(text)) {
+            if (StringHelper.IsEmpty(text)) {
                 return;
             }
             bool raw = type == 18 || type == 19 || type == 16 || type == 17 || type == 14 || type == 15 || type == 21 || type == 22;
@@ -100,16 +100,16 @@ namespace Ixvazo
                             keyKind = "PUBLIC";
                         }
                     }
-                    if (label != null && StringHelper.EqualsIgnoringCase(label, "CERTIFICATE")) {
+                    if (label != null && StringHelper.EqualsIgnoreCase(label, "CERTIFICATE")) {
                         CertificateBag certificateBag = new CertificateBag();
-                        certificateBag.Certificate = PrivateKeyStore.ParseCertificate(CertificateEncoding.EnsureLeadingZero(StringHelper.GetLatin1Bytes(body)));
+                        certificateBag.Certificate = PrivateKeyStore.ParseCertificate(CertificateEncoding.EnsureLeadingZero(StringHelper.GetBytes(body)));
                         certificateBag.LocalKeyId = PrivateKeyStore.GetDisplayName(certificateBag.Certificate);
                         this.certificates.Add(certificateBag);
                     }
                     else
                     {
-                        if (StringHelper.EqualsIgnoringCase(keyKind, "PUBLIC")) {
-                            this.publicKeyBytes = StringHelper.GetLatin1Bytes(block);
+                        if (StringHelper.EqualsIgnoreCase(keyKind, "PUBLIC")) {
+                            this.publicKeyBytes = StringHelper.GetBytes(block);
                         }
                         this.privateKey = PrivateKeyStore.DecodeKeyText(body, this.password, keyHeaders, keyKind, keyFormat, this.alias);
                     }
@@ -135,7 +135,7 @@ namespace Ixvazo
                     if (match.HasMatch())
                     {
                         text = match.GetGroup(6);
-                        data = StringHelper.EncodeUtf8(text);
+                        data = StringHelper.ToByteArray(text);
                     }
                     this.publicKeyBytes = data;
                     this.privateKey = PrivateKeyStore.DecodeKey(data, "", "", "PUBLIC", "SSH2 PUBLIC", this.alias);
@@ -170,7 +170,7 @@ namespace Ixvazo
                     this.attributes = jsonKey.Properties;
                     if (!jsonKey.IsComplete())
                     {
-                        this.publicKeyBytes = StringHelper.DecodePem(StringHelper.GetAsciiBytes(CertificateEncoding.ExportPkcs8(jsonKey)), "PUBLIC KEY");
+                        this.publicKeyBytes = StringHelper.DecodePem(StringHelper.FromHexString(CertificateEncoding.ExportPkcs8(jsonKey)), "PUBLIC KEY");
                     }
                     this.privateKey = CertificateEncoding.CreateKeyObject(jsonKey, this.alias);
                 }
@@ -254,7 +254,7 @@ namespace Ixvazo
             CertificateEncoding.LoadFromAsn1Key(container, key);
             try
             {
-                choice.Certificate = CertificateEncoding.CreateCertificate(container, "CN=pem_key_" + StringHelper.NewGuidString(), 1, 0, 365, (CertificateManager2)null, (ObjectList)null, "SHA1");
+                choice.Certificate = CertificateEncoding.CreateCertificate(container, "CN=pem_key_" + StringHelper.NewUniqueId(), 1, 0, 365, (CertificateManager2)null, (ObjectList)null, "SHA1");
             }
             catch (CryptoException2 ex)
             {
@@ -279,7 +279,7 @@ namespace Ixvazo
                 if (certificateNode != null)
                 {
                     CertificateBag certificateBag = new CertificateBag();
-                    certificateBag.Certificate = PrivateKeyStore.ParseCertificate(StringHelper.Base64Decode(certificateNode.GetAnnotation()));
+                    certificateBag.Certificate = PrivateKeyStore.ParseCertificate(StringHelper.DecodeBase64(certificateNode.GetAnnotation()));
                     certificateBag.LocalKeyId = PrivateKeyStore.GetDisplayName(certificateBag.Certificate);
                     certificateList.Add(certificateBag);
                 }
@@ -291,17 +291,17 @@ namespace Ixvazo
                 for (int i = 0; i < node.CountChildren(); i++) {
                     XmlNode child = node.ChildAt(i);
                     if (child.MatchesName("Modulus")) {
-                        rsaKey.RsaParameters.Modulus = StringHelper.Base64Decode(child.GetAnnotation());
+                        rsaKey.RsaParameters.Modulus = StringHelper.DecodeBase64(child.GetAnnotation());
                     } else if (child.MatchesName("Exponent")) {
-                        rsaKey.RsaParameters.Exponent = StringHelper.Base64Decode(child.GetAnnotation());
+                        rsaKey.RsaParameters.Exponent = StringHelper.DecodeBase64(child.GetAnnotation());
                     } else if (child.MatchesName("D")) {
-                        rsaKey.RsaParameters.D = StringHelper.Base64Decode(child.GetAnnotation());
+                        rsaKey.RsaParameters.D = StringHelper.DecodeBase64(child.GetAnnotation());
                     } else if (child.MatchesName("P")) {
-                        rsaKey.RsaParameters.P = StringHelper.Base64Decode(child.GetAnnotation());
+                        rsaKey.RsaParameters.P = StringHelper.DecodeBase64(child.GetAnnotation());
                     } else if (child.MatchesName("Q")) {
-                        rsaKey.RsaParameters.Q = StringHelper.Base64Decode(child.GetAnnotation());
+                        rsaKey.RsaParameters.Q = StringHelper.DecodeBase64(child.GetAnnotation());
                     } else if (child.MatchesName("InverseQ")) {
-                        rsaKey.RsaParameters.InverseQ = StringHelper.Base64Decode(child.GetAnnotation());
+                        rsaKey.RsaParameters.InverseQ = StringHelper.DecodeBase64(child.GetAnnotation());
                     }
                 }
                 keys.Add(CertificateEncoding.CreateKeyObject(rsaKey, keyAlias));
@@ -314,15 +314,15 @@ namespace Ixvazo
                     XmlNode child = node.ChildAt(i);
                     if (child.MatchesName("P"))
                     {
-                        dsaKey.DsaParameters.P = StringHelper.Base64Decode(child.GetAnnotation());
+                        dsaKey.DsaParameters.P = StringHelper.DecodeBase64(child.GetAnnotation());
                     } else if (child.MatchesName("Q")) {
-                        dsaKey.DsaParameters.Q = StringHelper.Base64Decode(child.GetAnnotation());
+                        dsaKey.DsaParameters.Q = StringHelper.DecodeBase64(child.GetAnnotation());
                     } else if (child.MatchesName("G")) {
-                        dsaKey.DsaParameters.G = StringHelper.Base64Decode(child.GetAnnotation());
+                        dsaKey.DsaParameters.G = StringHelper.DecodeBase64(child.GetAnnotation());
                     } else if (child.MatchesName("Y")) {
-                        dsaKey.DsaParameters.Y = StringHelper.Base64Decode(child.GetAnnotation());
+                        dsaKey.DsaParameters.Y = StringHelper.DecodeBase64(child.GetAnnotation());
                     } else if (child.MatchesName("X")) {
-                        dsaKey.DsaParameters.X = StringHelper.Base64Decode(child.GetAnnotation());
+                        dsaKey.DsaParameters.X = StringHelper.DecodeBase64(child.GetAnnotation());
                     }
                 }
                 keys.Add(CertificateEncoding.CreateKeyObject(dsaKey, keyAlias));
@@ -334,13 +334,13 @@ namespace Ixvazo
         }
         private static AsymmetricKeyBase DecodeKeyText(string body, string keyPassword, string headers, string kind, string format, string keyAlias)
         {
-            return PrivateKeyStore.DecodeKey(StringHelper.GetLatin1Bytes(body), keyPassword, headers, kind, format, keyAlias);
+            return PrivateKeyStore.DecodeKey(StringHelper.GetBytes(body), keyPassword, headers, kind, format, keyAlias);
         }
         private static AsymmetricKeyBase DecodeKey(byte[] data, string keyPassword, string headers, string kind, string format, string keyAlias)
         {
             byte[] iv = null;
             string cipherName = null;
-            bool isPrivate = kind != null && StringHelper.EqualsIgnoringCase(kind, "PRIVATE");
+            bool isPrivate = kind != null && StringHelper.EqualsIgnoreCase(kind, "PRIVATE");
             AsymmetricKeyBase key = null;
             KeyContainer container = new KeyContainer();
             if (headers != null && headers.Length > 0) {
@@ -381,17 +381,17 @@ namespace Ixvazo
                     pos++;
                     name = name.Trim();
                     value = value.Trim();
-                    if (StringHelper.EqualsIgnoringCase(name, "DEK-Info")) {
+                    if (StringHelper.EqualsIgnoreCase(name, "DEK-Info")) {
                         string[] parts = StringHelper.Tokenize(value, ",", true);
                         cipherName = parts[0];
-                        iv = StringHelper.DecodeByCode(8, StringHelper.GetLatin1Bytes(parts[1]));
+                        iv = StringHelper.DecodeText(8, StringHelper.GetBytes(parts[1]));
                     }
                 }
             }
-            if (StringHelper.EqualsIgnoringCase(format, "SSH2 ENCRYPTED PRIVATE")) {
+            if (StringHelper.EqualsIgnoreCase(format, "SSH2 ENCRYPTED PRIVATE")) {
                 CertificateEncoding.LoadSshEncryptedKey(container, data, keyPassword);
                 key = CertificateEncoding.CreateKeyObject(container, keyAlias);
-            } else if (StringHelper.EqualsIgnoringCase(format, "SSH2 PUBLIC"))
+            } else if (StringHelper.EqualsIgnoreCase(format, "SSH2 PUBLIC"))
             {
                 CertificateEncoding.LoadSshPublicKeyBlob(container, data);
                 key = CertificateEncoding.CreateKeyObject(container, keyAlias);
@@ -399,27 +399,27 @@ namespace Ixvazo
             else if (isPrivate)
             {
                 data = CertificateEncoding.EnsureLeadingZero(data);
-                if (cipherName == null && iv == null && (StringHelper.EqualsIgnoringCase(format, "ENCRYPTED PRIVATE") || StringHelper.EqualsIgnoringCase(format, "PRIVATE")))
+                if (cipherName == null && iv == null && (StringHelper.EqualsIgnoreCase(format, "ENCRYPTED PRIVATE") || StringHelper.EqualsIgnoreCase(format, "PRIVATE")))
                 {
-                    CertificateEncoding.DecodePkcs8PrivateKey(container, data, false, StringHelper.EqualsIgnoringCase(format, "ENCRYPTED PRIVATE"), keyPassword);
+                    CertificateEncoding.DecodePkcs8PrivateKey(container, data, false, StringHelper.EqualsIgnoreCase(format, "ENCRYPTED PRIVATE"), keyPassword);
                     key = CertificateEncoding.CreateKeyObject(container, keyAlias);
                 }
-                else if (StringHelper.EqualsIgnoringCase(format, "OPENSSH PRIVATE"))
+                else if (StringHelper.EqualsIgnoreCase(format, "OPENSSH PRIVATE"))
                 {
                     key = PrivateKeyStore.LoadOpenSshKey(data, keyPassword, keyAlias);
                 }
                 else {
                     data = CertificateEncoding.DecryptPemBlock(data, keyPassword, cipherName, iv, false);
                     int keyType = 0;
-                    if (StringHelper.EqualsIgnoringCase(format, "RSA PRIVATE"))
+                    if (StringHelper.EqualsIgnoreCase(format, "RSA PRIVATE"))
                     {
                         keyType = 1;
                     }
-                    else if (StringHelper.EqualsIgnoringCase(format, "DSA PRIVATE"))
+                    else if (StringHelper.EqualsIgnoreCase(format, "DSA PRIVATE"))
                     {
                         keyType = 2;
                     }
-                    else if (StringHelper.EqualsIgnoringCase(format, "EC PRIVATE"))
+                    else if (StringHelper.EqualsIgnoreCase(format, "EC PRIVATE"))
                     {
                         keyType = 3;
                     }
@@ -437,21 +437,21 @@ namespace Ixvazo
             else
             {
                 string pem = "";
-                if (StringHelper.EqualsIgnoringCase(format, "RSA PUBLIC"))
+                if (StringHelper.EqualsIgnoreCase(format, "RSA PUBLIC"))
                 {
-                    pem = StringHelper.GetLatin1String(StringHelper.EncodeArmored(data, "RSA PUBLIC KEY"));
+                    pem = StringHelper.GetString(StringHelper.PemEncode(data, "RSA PUBLIC KEY"));
                 }
-                else if (StringHelper.EqualsIgnoringCase(format, "DSA PUBLIC"))
+                else if (StringHelper.EqualsIgnoreCase(format, "DSA PUBLIC"))
                 {
-                    pem = StringHelper.GetLatin1String(StringHelper.EncodeArmored(data, "DSA PUBLIC KEY"));
+                    pem = StringHelper.GetString(StringHelper.PemEncode(data, "DSA PUBLIC KEY"));
                 }
-                else if (StringHelper.EqualsIgnoringCase(format, "EC PUBLIC"))
+                else if (StringHelper.EqualsIgnoreCase(format, "EC PUBLIC"))
                 {
-                    pem = StringHelper.GetLatin1String(StringHelper.EncodeArmored(data, "EC PUBLIC KEY"));
+                    pem = StringHelper.GetString(StringHelper.PemEncode(data, "EC PUBLIC KEY"));
                 }
-                else if (StringHelper.EqualsIgnoringCase(format, "PUBLIC"))
+                else if (StringHelper.EqualsIgnoreCase(format, "PUBLIC"))
                 {
-                    pem = StringHelper.GetLatin1String(StringHelper.EncodeArmored(data, "PUBLIC KEY"));
+                    pem = StringHelper.GetString(StringHelper.PemEncode(data, "PUBLIC KEY"));
                 }
                 CertificateEncoding.LoadPublicPem(container, pem);
                 key = CertificateEncoding.CreateKeyObject(container, keyAlias);
@@ -473,7 +473,7 @@ namespace Ixvazo
             {
                 throw new CryptoException2("OpenSSH formatted keys are not supported in FIPS compliance mode.");
             }
-            if (StringHelper.EqualsIgnoringCase(kdfName, "bcrypt"))
+            if (StringHelper.EqualsIgnoreCase(kdfName, "bcrypt"))
             {
                 byte[] output = new byte[48];
                 byte[] result = new byte[32];
@@ -484,11 +484,11 @@ namespace Ixvazo
                 int outputLength = remaining;
                 HashAlgorithm sha512 = CryptoUtilities.CreateHashAlgorithm("sha512");
                 sha512.Initialize();
-                byte[] passBytes = StringHelper.GetLatin1Bytes(passphrase);
+                byte[] passBytes = StringHelper.GetBytes(passphrase);
                 sha512.TransformFinalBlock(passBytes, 0, passBytes.Length);
                 byte[] passHash = CryptoUtilities.GetHashValue(sha512);
                 byte[] countSalt = new byte[salt.Length + 4];
-                DictionaryHelper.CopyArray(salt, 0, countSalt, 0, salt.Length);
+                DictionaryHelper.Copy(salt, 0, countSalt, 0, salt.Length);
                 int count = 1;
                 while (remaining > 0)
                 {
@@ -548,16 +548,16 @@ namespace Ixvazo
             {
                 rounds = 16;
             }
-            if (StringHelper.IsEmptyOrNull(passphrase))
+            if (StringHelper.IsEmpty(passphrase))
             {
                 cipherName = "none";
                 kdfName = "none";
             }
-            else if (StringHelper.IsEmptyOrNull(cipherName))
+            else if (StringHelper.IsEmpty(cipherName))
             {
                 cipherName = "aes256-cbc";
             }
-            else if (!StringHelper.EqualsIgnoringCase(cipherName, "aes256-cbc")) {
+            else if (!StringHelper.EqualsIgnoreCase(cipherName, "aes256-cbc")) {
                 throw new PgpException(283, "Cannot encode certificate: unsupported encryption algorithm " + cipherName);
             }
             byte[] aesKey = new byte[32];
@@ -568,7 +568,7 @@ namespace Ixvazo
             output.AppendString(cipherName);
             output.AppendString(kdfName);
             try {
-                if (StringHelper.EqualsIgnoringCase(kdfName, "bcrypt")) {
+                if (StringHelper.EqualsIgnoreCase(kdfName, "bcrypt")) {
                     byte[] salt = new byte[16];
                     CryptoUtilities.FillRandomBytes(salt);
                     PrivateKeyStore.DeriveBcryptKeys(passphrase, kdfName, salt, rounds, aesKey, aesIv);
@@ -576,7 +576,7 @@ namespace Ixvazo
                     kdfOptions.AppendPrefixed(salt);
                     kdfOptions.AppendInt32(rounds);
                     output.AppendPrefixed(kdfOptions.ToArray());
-                } else if (StringHelper.EqualsIgnoringCase(kdfName, "none")) {
+                } else if (StringHelper.EqualsIgnoreCase(kdfName, "none")) {
                     output.AppendString("");
                 }
                 output.AppendInt32(1);
@@ -591,31 +591,31 @@ namespace Ixvazo
                 if (keyType == 1) {
                     RsaKey rsa = (RsaKey)key;
                     publicBlob.AppendString("ssh-rsa");
-                    publicBlob.AppendPrefixed(rsa.PublicExponent.ToSignedBytes());
-                    publicBlob.AppendPrefixed(rsa.Modulus.ToSignedBytes());
+                    publicBlob.AppendPrefixed(rsa.PublicExponent.ToByteArray());
+                    publicBlob.AppendPrefixed(rsa.Modulus.ToByteArray());
                     output.AppendPrefixed(publicBlob.ToArray());
                     privateBlob.AppendString("ssh-rsa");
-                    privateBlob.AppendPrefixed(rsa.Modulus.ToSignedBytes());
-                    privateBlob.AppendPrefixed(rsa.PublicExponent.ToSignedBytes());
-                    privateBlob.AppendPrefixed(rsa.PrivateExponent.ToSignedBytes());
-                    privateBlob.AppendPrefixed(rsa.Coefficient.ToSignedBytes());
-                    privateBlob.AppendPrefixed(rsa.Prime1.ToSignedBytes());
-                    privateBlob.AppendPrefixed(rsa.Prime2.ToSignedBytes());
+                    privateBlob.AppendPrefixed(rsa.Modulus.ToByteArray());
+                    privateBlob.AppendPrefixed(rsa.PublicExponent.ToByteArray());
+                    privateBlob.AppendPrefixed(rsa.PrivateExponent.ToByteArray());
+                    privateBlob.AppendPrefixed(rsa.Coefficient.ToByteArray());
+                    privateBlob.AppendPrefixed(rsa.Prime1.ToByteArray());
+                    privateBlob.AppendPrefixed(rsa.Prime2.ToByteArray());
                 }
                 else if (keyType == 2) {
                     publicBlob.AppendString("");
                     DsaKey dsa = (DsaKey)key;
-                    publicBlob.AppendPrefixed(dsa.Prime.ToSignedBytes());
-                    publicBlob.AppendPrefixed(dsa.Subprime.ToSignedBytes());
-                    publicBlob.AppendPrefixed(dsa.Generator.ToSignedBytes());
-                    publicBlob.AppendPrefixed(dsa.PublicValue.ToSignedBytes());
+                    publicBlob.AppendPrefixed(dsa.Prime.ToByteArray());
+                    publicBlob.AppendPrefixed(dsa.Subprime.ToByteArray());
+                    publicBlob.AppendPrefixed(dsa.Generator.ToByteArray());
+                    publicBlob.AppendPrefixed(dsa.PublicValue.ToByteArray());
                     output.AppendPrefixed(publicBlob.ToArray());
                     privateBlob.AppendString("");
-                    privateBlob.AppendPrefixed(dsa.Prime.ToSignedBytes());
-                    privateBlob.AppendPrefixed(dsa.Subprime.ToSignedBytes());
-                    privateBlob.AppendPrefixed(dsa.Generator.ToSignedBytes());
-                    privateBlob.AppendPrefixed(dsa.PublicValue.ToSignedBytes());
-                    privateBlob.AppendPrefixed(dsa.PrivateValue.ToSignedBytes());
+                    privateBlob.AppendPrefixed(dsa.Prime.ToByteArray());
+                    privateBlob.AppendPrefixed(dsa.Subprime.ToByteArray());
+                    privateBlob.AppendPrefixed(dsa.Generator.ToByteArray());
+                    privateBlob.AppendPrefixed(dsa.PublicValue.ToByteArray());
+                    privateBlob.AppendPrefixed(dsa.PrivateValue.ToByteArray());
                 } else if (keyType == 3) {
                     EcKey ec = (EcKey)key;
                     int curveId = ec.CurveId;
@@ -638,15 +638,15 @@ namespace Ixvazo
                     }
                     CertificateKey point = new CertificateKey();
                     point.curveId = curveId;
-                    point.publicX = CertificateKey.FitToSize(ec.PublicX.ToSignedBytes(), point.GetCoordinateSize());
-                    point.publicY = CertificateKey.FitToSize(ec.PublicY.ToSignedBytes(), point.GetCoordinateSize());
-                    byte[] encodedPoint = point.EncodePublicPoint(false);
+                    point.publicX = CertificateKey.PadLeft(ec.PublicX.ToByteArray(), point.GetKeySize());
+                    point.publicY = CertificateKey.PadLeft(ec.PublicY.ToByteArray(), point.GetKeySize());
+                    byte[] encodedPoint = point.EncodePoint(false);
                     publicBlob.AppendString(curveName);
                     publicBlob.AppendPrefixed(encodedPoint);
                     output.AppendPrefixed(publicBlob.ToArray());
                     privateBlob.AppendString(curveName);
                     privateBlob.AppendPrefixed(encodedPoint);
-                    privateBlob.AppendPrefixed(ec.PrivateValue.ToSignedBytes());
+                    privateBlob.AppendPrefixed(ec.PrivateValue.ToByteArray());
                 } else if (keyType == 4) {
                     EdDsaKey ed = (EdDsaKey)key;
                     byte[] publicData = ((EdPublicKey)ed.GetPublicKey()).GetData();
@@ -676,7 +676,7 @@ namespace Ixvazo
                 }
                 privateBlob.AppendBytes(padding);
                 byte[] encrypted = privateBlob.ToArray();
-                if (StringHelper.EqualsIgnoringCase(cipherName, "aes256-cbc"))
+                if (StringHelper.EqualsIgnoreCase(cipherName, "aes256-cbc"))
                 {
                     SymmetricAlgorithm aes = CryptoUtilities.CreateSymmetricAlgorithm("aes");
                     CryptoUtilities.SetCipherMode(aes, CipherMode.CBC);
@@ -688,14 +688,14 @@ namespace Ixvazo
                     }
                     catch (Exception ex)
                     {
-                        throw new PgpException(283, PgpException.GetExceptionMessage(ex));
+                        throw new PgpException(283, PgpException.GetMessage(ex));
                     }
                 }
                 output.AppendPrefixed(encrypted);
             }
             catch (CryptoException2 ex)
             {
-                throw new PgpException(271, "Failed to encode OpenSSH private key: " + PgpException.GetExceptionMessage(ex));
+                throw new PgpException(271, "Failed to encode OpenSSH private key: " + PgpException.GetMessage(ex));
             }
             return output.ToArray();
         }
@@ -764,7 +764,7 @@ namespace Ixvazo
                     break;
                 }
 
-                if (StringHelper.EqualsIgnoringCase(displayName, subject) || StringHelper.EqualsIgnoringCase(CertificateEncoding.NormalizeDistinguishedName(displayName), CertificateEncoding.NormalizeDistinguishedName(subject)))
+                if (StringHelper.EqualsIgnoreCase(displayName, subject) || StringHelper.EqualsIgnoreCase(CertificateEncoding.NormalizeDistinguishedName(displayName), CertificateEncoding.NormalizeDistinguishedName(subject)))
                 {
                     match = bag;
                     break;
@@ -775,7 +775,7 @@ namespace Ixvazo
                     match = bag;
                 }
 
-                if (StringHelper.ArraysEqual(keyId, this.GetRawBytes(bag.Certificate)))
+                if (StringHelper.BytesEqual(keyId, this.GetRawBytes(bag.Certificate)))
                 {
                     match = bag;
                 }
@@ -801,7 +801,7 @@ namespace Ixvazo
                     info.SetRealm("EdDSA");
                 }
                 byte[] keyData = SecurityProvider.EmptyBytes;
-                if (!CertificateEncoding.PemRegex.Match(StringHelper.GetAsciiString(this.publicKeyBytes)).HasMatch())
+                if (!CertificateEncoding.PemRegex.Match(StringHelper.ToText(this.publicKeyBytes)).HasMatch())
                 {
                     keyData = CertificateEncoding.EnsureLeadingZero(this.publicKeyBytes);
                 }
@@ -860,7 +860,7 @@ namespace Ixvazo
         }
         protected internal byte[] GetRawBytes(CertificateChoice cert)
         {
-            return StringHelper.CopyArray(cert.IsIncludeHeader());
+            return StringHelper.Copy(cert.IsIncludeHeader());
         }
         protected internal string GetNotBefore(CertificateChoice cert)
         {
@@ -903,7 +903,7 @@ namespace Ixvazo
         protected internal string GetFingerprint(CertificateChoice cert)
         {
             byte[] serial = cert.Certificate.TbsCertificate.SerialNumber.content;
-            string hex = new BigIntegerValue(1, serial).ToRadixString(16).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+            string hex = new BigIntegerValue(1, serial).ToString(16).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
             for (int i = hex.Length; i < serial.Length * 2; i++)
             {
                 hex = "0" + hex;
@@ -970,7 +970,7 @@ namespace Ixvazo
                 {
                     match = bag;
                 }
-                if (StringHelper.ArraysEqual(keyId, this.GetRawBytes(bag.Certificate)))
+                if (StringHelper.BytesEqual(keyId, this.GetRawBytes(bag.Certificate)))
                 {
                     match = bag;
                 }
@@ -1002,7 +1002,7 @@ namespace Ixvazo
                 {
                     match = bag;
                 }
-                if (StringHelper.ArraysEqual(keyId, this.GetRawBytes(bag.Certificate)))
+                if (StringHelper.BytesEqual(keyId, this.GetRawBytes(bag.Certificate)))
                 {
                     match = bag;
                 }
@@ -1020,7 +1020,7 @@ namespace Ixvazo
             {
                 encoded = publicKey.Encode();
             }
-            return StringHelper.GetLatin1String(StringHelper.EncodeArmored(encoded, "PUBLIC KEY"));
+            return StringHelper.GetString(StringHelper.PemEncode(encoded, "PUBLIC KEY"));
         }
         public virtual string GetPrivateKeyXml(string subject)
         {
@@ -1038,7 +1038,7 @@ namespace Ixvazo
                 {
                     encoded = key.Encode();
                 }
-                return StringHelper.GetLatin1String(StringHelper.EncodeArmored(encoded, "PRIVATE KEY"));
+                return StringHelper.GetString(StringHelper.PemEncode(encoded, "PRIVATE KEY"));
             }
             catch (Exception)
             {
@@ -1051,7 +1051,7 @@ namespace Ixvazo
             {
                 if (this.storeType == 20)
                 {
-                    return (ulong)DictionaryHelper.GetValue(this.attributes, "PKCS11_PRIVATE_KEY_HANDLE") != 0UL;
+                    return (ulong)DictionaryHelper.Get(this.attributes, "PKCS11_PRIVATE_KEY_HANDLE") != 0UL;
                 }
                 return this.privateKey != null && this.privateKey.GetPrivateKey() != null;
             }
@@ -1095,7 +1095,7 @@ namespace Ixvazo
             }
             if (found != null)
             {
-                chain.Add(new CertificateManager2(StringHelper.EncodeArmored(this.GetRawBytes(found), "CERTIFICATE")));
+                chain.Add(new CertificateManager2(StringHelper.PemEncode(this.GetRawBytes(found), "CERTIFICATE")));
                 this.BuildChain(found, chain);
             }
             return (CertificateManager2[])chain.ToArray(typeof(CertificateManager2));
@@ -1114,7 +1114,7 @@ namespace Ixvazo
                 string candidate = PrivateKeyStore.GetDisplayName(bag.Certificate);
                 if (issuer.Equals(candidate))
                 {
-                    CertificateManager2 issuerCertificate = new CertificateManager2(StringHelper.EncodeArmored(this.GetRawBytes(bag.Certificate), "CERTIFICATE"));
+                    CertificateManager2 issuerCertificate = new CertificateManager2(StringHelper.PemEncode(this.GetRawBytes(bag.Certificate), "CERTIFICATE"));
                     try
                     {
                         if (CertificateEncoding.VerifyCertificate(cert.Certificate, issuerCertificate))
@@ -1135,7 +1135,7 @@ namespace Ixvazo
             for (int i = 0; i < this.certificates.GetCount(); i++)
             {
                 CertificateChoice cert = ((CertificateBag)this.certificates.Get(i)).Certificate;
-                manager.WriteExtendedEntry(StringHelper.EncodeArmored(this.GetRawBytes(cert), "CERTIFICATE"), PrivateKeyStore.GetDisplayName(cert), this.GetIssuerName(cert), this.GetFingerprint(cert), false);
+                manager.WriteExtendedEntry(StringHelper.PemEncode(this.GetRawBytes(cert), "CERTIFICATE"), PrivateKeyStore.GetDisplayName(cert), this.GetIssuerName(cert), this.GetFingerprint(cert), false);
             }
         }
         public virtual void AddGeneratedCertificate(string subject, int keyType, int serialNumber, int validityDays, CertificateManager2 issuer, SessionSettings settings, ObjectList extensions, string algorithm, int flags, string keyPassword, string keyAlias)

@@ -50,7 +50,7 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				throw new PgpException(ex, 618, "Unable to load profile " + path + ": " + PgpException.GetExceptionMessage(ex));
+				throw new PgpException(ex, 618, "Unable to load profile " + path + ": " + PgpException.GetMessage(ex));
 			}
 			settings.Clear();
 			foreach (string raw in lines)
@@ -136,7 +136,7 @@ namespace Ixvazo
 		private string GetPath(string name)
 		{
 			string value = GetSetting(name);
-			return StringHelper.IsEmptyOrNull(value) ? null : Path.Combine(directory, value);
+			return StringHelper.IsEmpty(value) ? null : Path.Combine(directory, value);
 		}
 
 		/// <summary>

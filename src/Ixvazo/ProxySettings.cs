@@ -358,7 +358,7 @@ namespace Ixvazo
 		/// </summary>
 		public void SetPassword(string value)
 		{
-			password = StringHelper.EmptyIfNull(value);
+			password = StringHelper.NormalizePath(value);
 			this.UpdateAuthorizationHeader();
 		}
 
@@ -392,7 +392,7 @@ namespace Ixvazo
 		/// </summary>
 		public void SetUserName(string value)
 		{
-			userName = StringHelper.EmptyIfNull(value);
+			userName = StringHelper.NormalizePath(value);
 			this.UpdateAuthorizationHeader();
 		}
 
@@ -571,7 +571,7 @@ namespace Ixvazo
 									// like "*.lan".
 									while (pattern.Length > 0 && pattern[0] == '*')
 									{
-										pattern = StringHelper.SubstringStartingAt(pattern, 1);
+										pattern = StringHelper.Substring(pattern, 1);
 									}
 									// Trailing stars match the rest of the host, so "intra*"
 									// accepts "intranet".
@@ -584,7 +584,7 @@ namespace Ixvazo
 									// host, and only its first occurrence is used; no later
 									// occurrence is tried if the rest then fails.
 									int nextStarIndex = pattern.IndexOf("*", StringComparison.Ordinal);
-									string text = ((nextStarIndex < 0) ? pattern : StringHelper.SubstringBetween(pattern, 0, nextStarIndex));
+									string text = ((nextStarIndex < 0) ? pattern : StringHelper.Substring(pattern, 0, nextStarIndex));
 									int literalIndex = remaining.IndexOf(text, StringComparison.Ordinal);
 									// If the literal text after a star never occurs in the host,
 									// the entry cannot match.
@@ -592,7 +592,7 @@ namespace Ixvazo
 									{
 										break;
 									}
-									remaining = StringHelper.SubstringStartingAt(remaining, literalIndex);
+									remaining = StringHelper.Substring(remaining, literalIndex);
 									continue;
 								}
 								int starIndex = pattern.IndexOf("*", StringComparison.Ordinal);
@@ -605,12 +605,12 @@ namespace Ixvazo
 								}
 								// The literal text before the next star must match the start of
 								// the host.
-								if (!StringHelper.SubstringBetween(remaining, 0, starIndex).Equals(StringHelper.SubstringBetween(pattern, 0, starIndex)))
+								if (!StringHelper.Substring(remaining, 0, starIndex).Equals(StringHelper.Substring(pattern, 0, starIndex)))
 								{
 									break;
 								}
-								remaining = StringHelper.SubstringStartingAt(remaining, starIndex);
-								pattern = StringHelper.SubstringStartingAt(pattern, starIndex);
+								remaining = StringHelper.Substring(remaining, starIndex);
+								pattern = StringHelper.Substring(pattern, starIndex);
 							}
 							if (matched) return true;
 						}

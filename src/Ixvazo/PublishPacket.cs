@@ -135,7 +135,7 @@ internal sealed class PublishPacket : MqttPacket
          index = propertyNames.IndexOfFrom("SubscriptionIdentifier", ++index);
       }
       if (result.EndsWith(",", StringComparison.Ordinal))
-         result = StringHelper.SubstringBetween(result, 0, result.Length - 1);
+         result = StringHelper.Substring(result, 0, result.Length - 1);
       return result;
    }
 
@@ -154,11 +154,11 @@ internal sealed class PublishPacket : MqttPacket
       values.Clear();
       for (int i = 0; i < propertyNames.Count(); ++i)
       {
-         if (StringHelper.EqualsIgnoringCase(propertyNames.ItemAsText(i), "UserProperty"))
+         if (StringHelper.EqualsIgnoreCase(propertyNames.ItemAsText(i), "UserProperty"))
          {
             // User properties are stored as "name:value"; a value without a colon gives an empty
             // value.
-            String[] parts = StringHelper.SplitOnAny(propertyValues.ItemAsText(i), ":", true, false);
+            String[] parts = StringHelper.Split(propertyValues.ItemAsText(i), ":", true, false);
             names.PushString((parts.Length > 0)? parts[0] : "");
             values.PushString((parts.Length > 1)? parts[1] : "");
          }
@@ -222,7 +222,7 @@ internal sealed class PublishPacket : MqttPacket
       // checked.
       for (int i = propertyNames.Count() - 1; i >= 0; --i)
       {
-         if (StringHelper.EqualsIgnoringCase(propertyNames.ItemAsText(i), "UserProperty"))
+         if (StringHelper.EqualsIgnoreCase(propertyNames.ItemAsText(i), "UserProperty"))
          {
             propertyNames.Discard(i);
             propertyValues.Discard(i);

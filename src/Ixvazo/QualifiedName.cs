@@ -63,9 +63,9 @@ namespace Ixvazo
 		/// <returns>True if <b>aValue</b> equals the qualified value, the local name or the URI.</returns>
 		public bool Matches(string aValue)
 		{
-			return StringHelper.EqualsIgnoringCase(QualifiedValue, aValue)
-				|| StringHelper.EqualsIgnoringCase(LocalName, aValue)
-				|| StringHelper.EqualsIgnoringCase(aValue, BuildUri());
+			return StringHelper.EqualsIgnoreCase(QualifiedValue, aValue)
+				|| StringHelper.EqualsIgnoreCase(LocalName, aValue)
+				|| StringHelper.EqualsIgnoreCase(aValue, BuildUri());
 		}
 
 		/// <summary>Builds the URI of this name from the namespace URI and the local name.</summary>

@@ -23,9 +23,9 @@ namespace Ixvazo
 
 		public QualifierSet(string first, string second, string third)
 		{
-			firstQualifier.SetContent(first);
-			this.secondQualifier.SetContent(second);
-			thirdQualifier.SetContent(third);
+			firstQualifier.SetText(first);
+			this.secondQualifier.SetText(second);
+			thirdQualifier.SetText(third);
 		}
 
 		/// <summary>
@@ -33,51 +33,51 @@ namespace Ixvazo
 		/// </summary>
 		public void ResetQualifiers()
 		{
-			firstQualifier.ClearContent();
-			this.secondQualifier.ClearContent();
-			thirdQualifier.ClearContent();
-			fourthQualifier.ClearContent();
+			firstQualifier.Clear();
+			this.secondQualifier.Clear();
+			thirdQualifier.Clear();
+			fourthQualifier.Clear();
 		}
 
 
 		public string GetFirstQualifier()
 		{
-			return firstQualifier.ToText();
+			return firstQualifier.GetText();
 		}
 
 		public string GetSecondQualifier()
 		{
-			return this.secondQualifier.ToText();
+			return this.secondQualifier.GetText();
 		}
 
 		public string GetThirdQualifier()
 		{
-			return thirdQualifier.ToText();
+			return thirdQualifier.GetText();
 		}
 
 		public string GetFourthQualifier()
 		{
-			return fourthQualifier.ToText();
+			return fourthQualifier.GetText();
 		}
 
 		public void SetFirstQualifier(string value)
 		{
-			firstQualifier.SetContent(value);
+			firstQualifier.SetText(value);
 		}
 
 		public void SetSecondQualifier(string value)
 		{
-			this.secondQualifier.SetContent(value);
+			this.secondQualifier.SetText(value);
 		}
 
 		public void SetThirdQualifier(string value)
 		{
-			thirdQualifier.SetContent(value);
+			thirdQualifier.SetText(value);
 		}
 
 		public void SetFourthQualifier(string value)
 		{
-			fourthQualifier.SetContent(value);
+			fourthQualifier.SetText(value);
 		}
 
 		/// <summary>

@@ -79,7 +79,7 @@ namespace Ixvazo
 			{
 				// Adds the 2-byte length prefix that DNS over TCP requires. For example, a 29-byte
 				// query is sent as 31 bytes.
-				data = StringHelper.ConcatArrays(StringHelper.ToBigEndianBytes(length, 2), data);
+				data = StringHelper.Concat(StringHelper.ToBigEndian(length, 2), data);
 				length += 2;
 				tcpClient.WaitForTimeout(0);
 				if (tcpClient.IsConnected())
@@ -195,20 +195,20 @@ namespace Ixvazo
 			}
 			else
 			{
-				readBuffer = (ByteBuffer2)DictionaryHelper.GetValue(readBuffers, socketKey);
+				readBuffer = (ByteBuffer2)DictionaryHelper.Get(readBuffers, socketKey);
 			}
 
-			readBuffer.AddBytes(data);
+			readBuffer.Append(data);
 
 			if (tcpClient != null)
 			{
-				int msglen = StringHelper.ReadIntBigEndian(readBuffer.CopyContents(), 0, 2);
+				int msglen = StringHelper.ToInt32(readBuffer.ToByteArray(), 0, 2);
 				// Dispatches only once the prefix plus msglen bytes are buffered. The payload
 				// after the 2-byte prefix goes out, and the consumed frame is removed.
 				if (readBuffer.GetLength() >= msglen + 2)
 				{
 					dnsClient.OnDataReceived(readBuffer.SliceFrom(2), host, port);
-					readBuffer.RemoveBetween(0, msglen + 2);
+					readBuffer.Remove(0, msglen + 2);
 					try
 					{
 						tcpClient.SetConnected(false, false);
@@ -219,14 +219,14 @@ namespace Ixvazo
 			}
 			else if (httpClient != null)
 			{
-				dnsClient.OnDataReceived(readBuffer.CopyContents(), host, port);
+				dnsClient.OnDataReceived(readBuffer.ToByteArray(), host, port);
 				try
 				{
 					httpClient.SetConnected(false, false);
 				}
 				catch (PgpException)
 				{ }
-				readBuffer.ClearContent();
+				readBuffer.Clear();
 			}
 		}
 		public void NotifyMessage(int code, String text)

@@ -49,7 +49,7 @@ internal sealed partial class RandomAccessFile
 
   internal RandomAccessFile(FilePath file, string mode)
   {
-	reinitFileStream(file.FullPathStrict(), mode);
+	reinitFileStream(file.GetAbsolutePath(), mode);
   }
 
   internal RandomAccessFile(string name, string mode)

@@ -18,7 +18,7 @@ namespace Ixvazo
 				textBuffer.Add(", ");
 				textBuffer.Add(PgpCryptoHelper.GetCompressionAlgorithmName(algorithms[index]));
 			}
-			return textBuffer.ToText();
+			return textBuffer.GetText();
 		}
 	}
 }

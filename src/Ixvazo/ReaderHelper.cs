@@ -128,8 +128,8 @@ namespace Ixvazo
             string prefix = "";
             if (colon > 0)
             {
-                prefix = StringHelper.SubstringBetween(qualifiedName, 0, colon);
-                localName = StringHelper.SubstringStartingAt(qualifiedName, colon + 1);
+                prefix = StringHelper.Substring(qualifiedName, 0, colon);
+                localName = StringHelper.Substring(qualifiedName, colon + 1);
             }
             RegisterNamespace(prefix, namespaceUri);
             return new QualifiedName(prefix, localName, namespaceUri, qualifiedName);
@@ -151,7 +151,7 @@ namespace Ixvazo
         private int ReadInt(ByteStream2 stream)
         {
             stream.Read(intBuffer, 0, IntSize);
-            return StringHelper.ReadIntBigEndian(intBuffer, 0, IntSize);
+            return StringHelper.ToInt32(intBuffer, 0, IntSize);
         }
 
         private byte[] intBuffer = new byte[IntSize];

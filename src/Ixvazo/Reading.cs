@@ -25,8 +25,8 @@ namespace Ixvazo
 			timestamp = -1L;
 			code = -1;
 			offset = 0L;
-			label.ClearContent();
-			unit.ClearContent();
+			label.Clear();
+			unit.Clear();
 		}
 
 		public long Timestamp()
@@ -41,12 +41,12 @@ namespace Ixvazo
 
 		public string Label()
 		{
-			return label.ToText();
+			return label.GetText();
 		}
 
 		public void SetLabel(string value)
 		{
-			label.SetContent(value);
+			label.SetText(value);
 		}
 
 		public int Code()
@@ -61,12 +61,12 @@ namespace Ixvazo
 
 		public string Unit()
 		{
-			return unit.ToText();
+			return unit.GetText();
 		}
 
 		public void SetUnit(string value)
 		{
-			unit.SetContent(value);
+			unit.SetText(value);
 		}
 
 		public long Offset()

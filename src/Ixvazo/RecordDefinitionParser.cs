@@ -244,13 +244,13 @@ namespace Ixvazo {
             while (true) {
                 String i = d;
                 c.ExpectToken(c.ReadToken(), ":");
-                if (StringHelper.EqualsIgnoringCase(i, "ID")) {
+                if (StringHelper.EqualsIgnoreCase(i, "ID")) {
                     f.SetTag(c.ReadRequiredToken("segment tag"));
-                } else if (StringHelper.EqualsIgnoringCase(i, "MIN")) {
+                } else if (StringHelper.EqualsIgnoreCase(i, "MIN")) {
                     f.SetMinOccurs(Hl7Utilities.ParseInt(c.ReadRequiredToken("min occurs")));
-                } else if (StringHelper.EqualsIgnoringCase(i, "MAX")) {
+                } else if (StringHelper.EqualsIgnoreCase(i, "MAX")) {
                     f.SetMaxOccurs(Hl7Utilities.ParseInt(c.ReadRequiredToken("max occurs")));
-                } else if (StringHelper.EqualsIgnoringCase(i, "LEVEL")) {
+                } else if (StringHelper.EqualsIgnoreCase(i, "LEVEL")) {
                     // The LEVEL value is a bracketed list that becomes the children of this node.
                     ReadSegmentLevel(c, f);
                 } else {
@@ -288,7 +288,7 @@ namespace Ixvazo {
             SchemaContext i = new SchemaContext();
             // Sets the context level, name and value from the file name before the content is
             // read.
-            ParseFileName(i, d.FileName());
+            ParseFileName(i, d.GetName());
 
             // Scans for "from X" until X starts with "records". That token names the definitions
             // file, which is read from the same directory with ".py" appended.
@@ -305,7 +305,7 @@ namespace Ixvazo {
                     }
                 }
             }
-            FilePath o = new FilePath(d.DirectoryName(), f + ".py");
+            FilePath o = new FilePath(d.GetParent(), f + ".py");
             i.SetContextLookup(ReadDefinitionsFromStream(o));
 
             // Skips ahead to "structure = [" and reads one root node. An optional trailing comma

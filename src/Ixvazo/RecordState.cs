@@ -27,79 +27,79 @@ namespace Ixvazo
 			timestamp = -1L;
 			isDeleted = false;
 			weight = 0;
-			name.ClearContent();
-			description.ClearContent();
-			category.ClearContent();
-			tag.ClearContent();
-			owner.ClearContent();
-			source.ClearContent();
-			target.ClearContent();
-			note.ClearContent();
-			alias.ClearContent();
-			label.ClearContent();
-			extra.ClearContent();
-			comment.ClearContent();
-			code.ClearContent();
-			reference.ClearContent();
-			version.ClearContent();
-			signature.ClearContent();
+			name.Clear();
+			description.Clear();
+			category.Clear();
+			tag.Clear();
+			owner.Clear();
+			source.Clear();
+			target.Clear();
+			note.Clear();
+			alias.Clear();
+			label.Clear();
+			extra.Clear();
+			comment.Clear();
+			code.Clear();
+			reference.Clear();
+			version.Clear();
+			signature.Clear();
 		}
 
-		public string GetName() => name.ToText();
+		public string GetName() => name.GetText();
 
-		public void SetName(string value) => name.SetContent(value);
+		public void SetName(string value) => name.SetText(value);
 
-		public string GetDescription() => description.ToText();
+		public string GetDescription() => description.GetText();
 
-		public void SetDescription(string value) => description.SetContent(value);
+		public void SetDescription(string value) => description.SetText(value);
 
 		public bool GetIsActive() => isActive;
 
 		public void SetIsActive(bool value) => isActive = value;
 
-		public string GetCategory() => category.ToText();
+		public string GetCategory() => category.GetText();
 
-		public void SetCategory(string value) => category.SetContent(value);
+		public void SetCategory(string value) => category.SetText(value);
 
-		public string GetTag() => tag.ToText();
+		public string GetTag() => tag.GetText();
 
-		public void SetTag(string value) => tag.SetContent(value);
+		public void SetTag(string value) => tag.SetText(value);
 
-		public string GetOwner() => owner.ToText();
+		public string GetOwner() => owner.GetText();
 
-		public void SetOwner(string value) => owner.SetContent(value);
+		public void SetOwner(string value) => owner.SetText(value);
 
-		public string GetSource() => source.ToText();
+		public string GetSource() => source.GetText();
 
-		public void SetSource(string value) => source.SetContent(value);
+		public void SetSource(string value) => source.SetText(value);
 
-		public string GetTarget() => target.ToText();
+		public string GetTarget() => target.GetText();
 
-		public void SetTarget(string value) => target.SetContent(value);
+		public void SetTarget(string value) => target.SetText(value);
 
-		public string GetNote() => note.ToText();
+		public string GetNote() => note.GetText();
 
-		public void SetNote(string value) => note.SetContent(value);
+		public void SetNote(string value) => note.SetText(value);
 
 		public long GetLength() => length;
 
 		public void SetLength(long value) => length = value;
 
-		public string GetAlias() => alias.ToText();
+		public string GetAlias() => alias.GetText();
 
-		public void SetAlias(string value) => alias.SetContent(value);
+		public void SetAlias(string value) => alias.SetText(value);
 
-		public string GetLabel() => label.ToText();
+		public string GetLabel() => label.GetText();
 
-		public void SetLabel(string value) => label.SetContent(value);
+		public void SetLabel(string value) => label.SetText(value);
 
-		public string GetExtra() => extra.ToText();
+		public string GetExtra() => extra.GetText();
 
-		public void SetExtra(string value) => extra.SetContent(value);
+		public void SetExtra(string value) => extra.SetText(value);
 
-		public string GetComment() => comment.ToText();
+		public string GetComment() => comment.GetText();
 
-		public void SetComment(string value) => comment.SetContent(value);
+		public void SetComment(string value) => comment.SetText(value);
 
 		public bool GetIsLocked() => isLocked;
 
@@ -117,29 +117,29 @@ namespace Ixvazo
 
 		public void SetIndex(int value) => index = value;
 
-		public string GetCode() => code.ToText();
+		public string GetCode() => code.GetText();
 
-		public void SetCode(string value) => code.SetContent(value);
+		public void SetCode(string value) => code.SetText(value);
 
-		public string GetReference() => reference.ToText();
+		public string GetReference() => reference.GetText();
 
-		public void SetReference(string value) => reference.SetContent(value);
+		public void SetReference(string value) => reference.SetText(value);
 
 		public long GetTimestamp() => timestamp;
 
 		public void SetTimestamp(long value) => timestamp = value;
 
-		public string GetVersion() => version.ToText();
+		public string GetVersion() => version.GetText();
 
-		public void SetVersion(string value) => version.SetContent(value);
+		public void SetVersion(string value) => version.SetText(value);
 
 		public bool GetIsDeleted() => isDeleted;
 
 		public void SetIsDeleted(bool value) => isDeleted = value;
 
-		public string GetSignature() => signature.ToText();
+		public string GetSignature() => signature.GetText();
 
-		public void SetSignature(string value) => signature.SetContent(value);
+		public void SetSignature(string value) => signature.SetText(value);
 
 		public int GetWeight() => weight;
 

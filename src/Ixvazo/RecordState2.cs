@@ -37,11 +37,11 @@ namespace Ixvazo
 			checksum = 0L;
 			mode = 0;
 			counter = 0L;
-			firstText.ClearContent();
-			secondText.ClearContent();
-			thirdText.ClearContent();
-			plainText.ClearContent();
-			fourthText.ClearContent();
+			firstText.Clear();
+			secondText.Clear();
+			thirdText.Clear();
+			plainText.Clear();
+			fourthText.Clear();
 		}
 		public long GetTimestamp()
 		{
@@ -53,43 +53,43 @@ namespace Ixvazo
 		}
 		public string GetFirstText()
 		{
-			return firstText.ToText();
+			return firstText.GetText();
 		}
 		public void SetFirstText(string value)
 		{
-			firstText.SetContent(value);
+			firstText.SetText(value);
 		}
 		public string GetSecondText()
 		{
-			return secondText.ToText();
+			return secondText.GetText();
 		}
 		public void SetSecondText(string value)
 		{
-			secondText.SetContent(value);
+			secondText.SetText(value);
 		}
 		public string GetThirdText()
 		{
-			return thirdText.ToText();
+			return thirdText.GetText();
 		}
 		public void SetThirdText(string value)
 		{
-			thirdText.SetContent(value);
+			thirdText.SetText(value);
 		}
 		public string GetPlainText()
 		{
-			return plainText.ToText();
+			return plainText.GetText();
 		}
 		public void SetPlainText(string value)
 		{
-			plainText.SetContent(value);
+			plainText.SetText(value);
 		}
 		public string GetFourthText()
 		{
-			return fourthText.ToText();
+			return fourthText.GetText();
 		}
 		public void SetFourthText(string value)
 		{
-			fourthText.SetContent(value);
+			fourthText.SetText(value);
 		}
 		public long GetLength()
 		{

@@ -44,28 +44,28 @@ namespace Ixvazo
 				pRef = ( SignatureReference ) this.pSInfo.references.Get( i );
 				if( !pRef.IsDigestChecked() )
 				{
-					tempDigest1.SetContent( digestList.ItemAsText( i ) );
-					if( !tempDigest1.EqualTo( pRef.GetDigestValue() ) )
+					tempDigest1.SetText( digestList.ItemAsText( i ) );
+					if( !tempDigest1.Equal( pRef.GetDigestValue() ) )
 					{
 						TextBuffer errorMsg = new TextBuffer();
 						if( this.GetLength( pRef.GetDigestValue() ) == 0 )
 						{
-							errorMsg.SetContent( "Cannot find XMLElement \"{1}\" with URI \"{0}\"." );
-							errorMsg.ReplaceAll( "{0}", pRef.GetReferenceType() );
-							errorMsg.ReplaceAll( "{1}", pRef.GetUri() );
+							errorMsg.SetText( "Cannot find XMLElement \"{1}\" with URI \"{0}\"." );
+							errorMsg.Replace( "{0}", pRef.GetReferenceType() );
+							errorMsg.Replace( "{1}", pRef.GetUri() );
 						}
 						else
 						{
-							errorMsg.SetContent( "Failed to match digest value for the reference with URI \"{0}\": Expected \"{1}\" but was \"{2}\"." );
-							errorMsg.ReplaceAll( "{0}", pRef.GetReferenceType() );
-							errorMsg.ReplaceAll( "{1}", tempDigest1.ToText() );
-							errorMsg.ReplaceAll( "{2}", pRef.GetDigestValue() );
+							errorMsg.SetText( "Failed to match digest value for the reference with URI \"{0}\": Expected \"{1}\" but was \"{2}\"." );
+							errorMsg.Replace( "{0}", pRef.GetReferenceType() );
+							errorMsg.Replace( "{1}", tempDigest1.GetText() );
+							errorMsg.Replace( "{2}", pRef.GetDigestValue() );
 						}
 
 						NotifyInfo( this.FormatWithValue( "Error matching digest {0} value:", i ) );
-						NotifyInfo( errorMsg.ToText() );
+						NotifyInfo( errorMsg.GetText() );
 
-						throw new PgpException( 603, errorMsg.ToText() );
+						throw new PgpException( 603, errorMsg.GetText() );
 					}
 				}
 			}
@@ -94,13 +94,13 @@ namespace Ixvazo
 			for( int i = 0; i < this.pSInfo.references.GetCount(); i++ )
 			{
 				pRef = ( SignatureReference ) this.pSInfo.references.Get( i );
-				if( !pRef.IsDigestChecked() && tempDigest2.EqualTo( pRef.GetDigestValue() ) )
+				if( !pRef.IsDigestChecked() && tempDigest2.Equal( pRef.GetDigestValue() ) )
 				{
 					TextBuffer errorMsg = new TextBuffer();
-					errorMsg.SetContent( "Failed to calculate digest value: Cannot find XMLElement \"{1}\" with URI \"{0}\"." );
-					errorMsg.ReplaceAll( "{0}", pRef.GetReferenceType() );
-					errorMsg.ReplaceAll( "{1}", pRef.GetUri() );
-					throw new PgpException( 603, errorMsg.ToText() );
+					errorMsg.SetText( "Failed to calculate digest value: Cannot find XMLElement \"{1}\" with URI \"{0}\"." );
+					errorMsg.Replace( "{0}", pRef.GetReferenceType() );
+					errorMsg.Replace( "{1}", pRef.GetUri() );
+					throw new PgpException( 603, errorMsg.GetText() );
 				}
 			}
 			return;
@@ -108,7 +108,7 @@ namespace Ixvazo
 
 		protected internal override void DispatchDefault( int aEventFlag, string strXML, string strName, string strUri, string pAttributes )
 		{
-			SeekAndProcess( StringHelper.EncodeUtf8( strXML ).Length, 0 );
+			SeekAndProcess( StringHelper.ToByteArray( strXML ).Length, 0 );
 
 
 			// Feed the normalized text to every reference.

@@ -62,7 +62,7 @@ namespace Ixvazo
             }
             catch (Exception ex)
             {
-                throw new CryptoException2("Could not create instance of " + kind + " \"" + algorithmName + "\": " + PgpException.GetExceptionMessage(ex));
+                throw new CryptoException2("Could not create instance of " + kind + " \"" + algorithmName + "\": " + PgpException.GetMessage(ex));
             }
         }
 

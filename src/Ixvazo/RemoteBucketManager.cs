@@ -26,11 +26,11 @@ internal sealed class RemoteBucketManager : B2ApiClient
 
 	public string FormatTimestamp(long timestamp)
 	{
-		timestampBuffer.ClearContent();
+		timestampBuffer.Clear();
 		// A timestamp of 0 gives an empty string.
 		if (timestamp == 0L)
 		{
-			return timestampBuffer.ToText();
+			return timestampBuffer.GetText();
 		}
 
 		try
@@ -44,7 +44,7 @@ internal sealed class RemoteBucketManager : B2ApiClient
 			timestampBuffer.SetNumber(timestamp);
 		}
 
-		return timestampBuffer.ToText();
+		return timestampBuffer.GetText();
 	}
 
 	/// <summary>
@@ -52,18 +52,18 @@ internal sealed class RemoteBucketManager : B2ApiClient
 	/// </summary>
 	private string NormalizePath(string path)
 	{
-		pathBuffer.SetContent(path);
-		if (pathBuffer.HasPrefix("/"))
+		pathBuffer.SetText(path);
+		if (pathBuffer.StartsWith("/"))
 		{
-			pathBuffer.RemoveFirst(1);
+			pathBuffer.RemoveStart(1);
 		}
 
-		if (pathBuffer.HasSuffix("/"))
+		if (pathBuffer.EndsWith("/"))
 		{
-			pathBuffer.KeepOnly(0, pathBuffer.ByteCount() - 1);
+			pathBuffer.KeepRange(0, pathBuffer.GetLength() - 1);
 		}
 
-		return pathBuffer.ToText();
+		return pathBuffer.GetText();
 	}
 
 	private void CacheBucket(string name, string id)
@@ -104,7 +104,7 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		int index = bucketNames.IndexOf(name);
 		if (index > -1)
 		{
-			id.SetContent(bucketIds.ItemAsText(index));
+			id.SetText(bucketIds.ItemAsText(index));
 			return true;
 		}
 
@@ -118,14 +118,14 @@ internal sealed class RemoteBucketManager : B2ApiClient
 	private void ResolveBucketId(string path, TextBuffer id)
 	{
 		TextBuffer normalized = new TextBuffer();
-		normalized.SetContent(this.NormalizePath(path));
+		normalized.SetText(this.NormalizePath(path));
 		// The whole normalized path is the cache key, but the fallback matches on its first
 		// segment only.
-		if (!TryGetCachedBucketId(normalized.ToText(), id))
+		if (!TryGetCachedBucketId(normalized.GetText(), id))
 		{
 			TextBuffer bucketName = new TextBuffer();
 			TextBuffer rest = new TextBuffer();
-			TransferBase.SplitPath(normalized.ToText(), bucketName, rest, true);
+			TransferBase.SplitPath(normalized.GetText(), bucketName, rest, true);
 			this.ListBuckets();
 			bool found = false;
 			for (int i = 0; i < this.GetBuckets().GetCount(); i++)
@@ -133,9 +133,9 @@ internal sealed class RemoteBucketManager : B2ApiClient
 				Contact bucket = (Contact)this.GetBuckets().Get(i);
 				// Phone() holds the bucket name and Name() holds its id.
 				CacheBucket(bucket.Phone(), bucket.Name());
-				if (bucketName.EqualTo(bucket.Phone()))
+				if (bucketName.Equal(bucket.Phone()))
 				{
-					id.SetContent(bucket.Name());
+					id.SetText(bucket.Name());
 					found = true;
 					break;
 				}
@@ -143,11 +143,11 @@ internal sealed class RemoteBucketManager : B2ApiClient
 
 			if (!found)
 			{
-				id.ClearContent();
+				id.Clear();
 				TextBuffer message = new TextBuffer();
-				message.SetContent("Bucket not found: ");
-				message.Add(bucketName.ToText());
-				throw new PgpException(604, message.ToText());
+				message.SetText("Bucket not found: ");
+				message.Add(bucketName.GetText());
+				throw new PgpException(604, message.GetText());
 			}
 		}
 	}
@@ -159,8 +159,8 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		path = this.NormalizePath(path);
 		TransferBase.SplitPath(path, bucket, name, true);
 		// id may be the same buffer as the input path; after this call it holds the bucket id.
-		this.ResolveBucketId(bucket.ToText(), bucket);
-		CompareIgnoreCase(bucket.ToText(), name.ToText());
+		this.ResolveBucketId(bucket.GetText(), bucket);
+		CompareIgnoreCase(bucket.GetText(), name.GetText());
 	}
 
 	public void GetLength(string path)
@@ -169,7 +169,7 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		TextBuffer name = new TextBuffer();
 		path = this.NormalizePath(path);
 		TransferBase.SplitPath(path, bucket, name, true);
-		DownloadFileByName(bucket.ToText(), name.ToText());
+		DownloadFileByName(bucket.GetText(), name.GetText());
 	}
 
 	public void RemoveTree(string path, bool recursive)
@@ -179,7 +179,7 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		path = this.NormalizePath(path);
 		TransferBase.SplitPath(path, bucket, prefix, true);
 		// With no bucket, the call only lists buckets.
-		if (bucket.ByteCount() == 0)
+		if (bucket.GetLength() == 0)
 		{
 			this.ListBuckets();
 			return;
@@ -189,7 +189,7 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		{
 			// Deleting hides the bucket listing made during resolution from the sink.
 			Deleting = true;
-			this.ResolveBucketId(bucket.ToText(), bucket);
+			this.ResolveBucketId(bucket.GetText(), bucket);
 		}
 		finally
 		{
@@ -201,22 +201,22 @@ internal sealed class RemoteBucketManager : B2ApiClient
 			SetDelimiter("/");
 		}
 
-		if (prefix.ByteCount() > 0)
+		if (prefix.GetLength() > 0)
 		{
 			// A trailing slash is added, so prefix "a" does not also match "ab/".
-			if (!prefix.HasSuffix("/"))
+			if (!prefix.EndsWith("/"))
 			{
 				prefix.Add("/");
 			}
 
-			this.SetNamePrefix(prefix.ToText());
+			this.SetNamePrefix(prefix.GetText());
 		}
 
 		try
 		{
 			do
 			{
-				ListFileNames2(bucket.ToText());
+				ListFileNames2(bucket.GetText());
 			} while (((SecurityProvider)this).GetLength(this.GetStartFileName()) > 0);
 		}
 		finally
@@ -233,21 +233,21 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		TextBuffer name = new TextBuffer();
 		path = this.NormalizePath(path);
 		TransferBase.SplitPath(path, bucket, name, true);
-		if (name.ByteCount() == 0)
+		if (name.GetLength() == 0)
 		{
 			// An empty name creates the bucket and caches its id right away.
-			string bucketId = CreateBucket(bucket.ToText(), "");
-			CacheBucket(bucket.ToText(), bucketId);
+			string bucketId = CreateBucket(bucket.GetText(), "");
+			CacheBucket(bucket.GetText(), bucketId);
 			return;
 		}
 
-		if (!name.HasSuffix("/"))
+		if (!name.EndsWith("/"))
 		{
 			name.Add("/");
 		}
 
-		this.ResolveBucketId(bucket.ToText(), bucket);
-		UploadFile(bucket.ToText(), name.ToText());
+		this.ResolveBucketId(bucket.GetText(), bucket);
+		UploadFile(bucket.GetText(), name.GetText());
 	}
 
 	public void SetRawHeaders(string path)
@@ -256,12 +256,12 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		TextBuffer name = new TextBuffer();
 		path = this.NormalizePath(path);
 		TransferBase.SplitPath(path, bucket, name, true);
-		this.ResolveBucketId(bucket.ToText(), bucket);
-		if (name.ByteCount() == 0)
+		this.ResolveBucketId(bucket.GetText(), bucket);
+		if (name.GetLength() == 0)
 		{
 			do
 			{
-				ListFileVersions2(bucket.ToText());
+				ListFileVersions2(bucket.GetText());
 			} while (((SecurityProvider)this).GetLength(GetNextFileName()) > 0);
 			BookRecord version = null;
 			// Working from the last version back, unfinished large files (action "start") are
@@ -279,17 +279,17 @@ internal sealed class RemoteBucketManager : B2ApiClient
 				}
 			}
 
-			DeleteBucket(bucket.ToText());
-			ForgetBucket(bucket.ToText());
+			DeleteBucket(bucket.GetText());
+			ForgetBucket(bucket.GetText());
 			return;
 		}
 
-		if (!name.HasSuffix("/"))
+		if (!name.EndsWith("/"))
 		{
 			name.Add("/");
 		}
 
-		CompareIgnoreCase(bucket.ToText(), name.ToText());
+		CompareIgnoreCase(bucket.GetText(), name.GetText());
 	}
 
 	public void CreateEntry(string path, bool overwrite)
@@ -299,13 +299,13 @@ internal sealed class RemoteBucketManager : B2ApiClient
 		path = this.NormalizePath(path);
 		TransferBase.SplitPath(path, bucket, name, true);
 		// The existence check uses the bucket name, before it is resolved to an id.
-		if (!overwrite && FileExists(bucket.ToText(), name.ToText()))
+		if (!overwrite && FileExists(bucket.GetText(), name.GetText()))
 		{
 			throw new PgpException(AlreadyExistsError, "Item with the same name already exists.");
 		}
 
-		this.ResolveBucketId(bucket.ToText(), bucket);
-		UploadFile(bucket.ToText(), name.ToText());
+		this.ResolveBucketId(bucket.GetText(), bucket);
+		UploadFile(bucket.GetText(), name.GetText());
 	}
 }
 }

@@ -49,8 +49,8 @@ internal sealed class RemoteEntryManager : BoxApiClient
 			cachedPath = new TextBuffer();
 			for (i = 0; i < entryPaths.Count(); i++)
 			{
-				cachedPath.SetContent(entryPaths.ItemAsText(i));
-				if (cachedPath.HasPrefix(path))
+				cachedPath.SetText(entryPaths.ItemAsText(i));
+				if (cachedPath.StartsWith(path))
 				{
 					entryPaths.Discard(i);
 					entryIds.Discard(i);
@@ -79,7 +79,7 @@ internal sealed class RemoteEntryManager : BoxApiClient
 		int index = entryPaths.IndexOf(path);
 		if (index > -1)
 		{
-			id.SetContent(entryIds.ItemAsText(index));
+			id.SetText(entryIds.ItemAsText(index));
 		}
 	}
 
@@ -96,31 +96,31 @@ internal sealed class RemoteEntryManager : BoxApiClient
 		}
 
 		LookupCachedId(path, id);
-		if (id.ByteCount() == 0)
+		if (id.GetLength() == 0)
 		{
 			TextBuffer parent = new TextBuffer();
 			TextBuffer name = new TextBuffer();
 			TextBuffer candidate = new TextBuffer();
 			TransferBase.SplitPath(path, parent, name, false);
-			this.ResolveEntryId(parent.ToText(), id, false);
-			if (id.ByteCount() > 0)
+			this.ResolveEntryId(parent.GetText(), id, false);
+			if (id.GetLength() > 0)
 			{
 				bool found = false;
 				do
 				{
-					ListResources(id.ToText());
+					ListResources(id.GetText());
 					for (int i = 0; i < GetPostDataAfterNegotiate().GetCount(); i++)
 					{
 						ContactRecord entry = (ContactRecord)GetPostDataAfterNegotiate().Get(i);
 						// A candidate path is built as parent plus "/" plus the child name, for
 						// example "/docs" and "a.txt" give "/docs/a.txt".
-						candidate.SetContent(parent.ToText());
-						candidate.AddChar('/');
+						candidate.SetText(parent.GetText());
+						candidate.Append('/');
 						candidate.Add(entry.GetFax());
-						CacheEntry(candidate.ToText(), entry.GetZip());
-						if (candidate.EqualTo(path))
+						CacheEntry(candidate.GetText(), entry.GetZip());
+						if (candidate.Equal(path))
 						{
-							id.SetContent(entry.GetZip());
+							id.SetText(entry.GetZip());
 							found = true;
 							break;
 						}
@@ -131,11 +131,11 @@ internal sealed class RemoteEntryManager : BoxApiClient
 				SetRangeSpec("");
 				if (!found)
 				{
-					id.ClearContent();
+					id.Clear();
 					TextBuffer message = new TextBuffer();
-					message.SetContent("File not found: ");
+					message.SetText("File not found: ");
 					message.Add(path);
-					throw new PgpException(604, message.ToText());
+					throw new PgpException(604, message.GetText());
 				}
 			}
 		}
@@ -145,9 +145,9 @@ internal sealed class RemoteEntryManager : BoxApiClient
 	{
 		TextBuffer id = new TextBuffer();
 		this.ResolveEntryId(path, id, false);
-		if (id.ByteCount() > 0)
+		if (id.GetLength() > 0)
 		{
-			DeleteResource(id.ToText());
+			DeleteResource(id.GetText());
 			this.RemoveCachedEntry(path, false);
 		}
 	}
@@ -156,9 +156,9 @@ internal sealed class RemoteEntryManager : BoxApiClient
 	{
 		TextBuffer id = new TextBuffer();
 		this.ResolveEntryId(path, id, false);
-		if (id.ByteCount() > 0)
+		if (id.GetLength() > 0)
 		{
-			DownloadFile(id.ToText());
+			DownloadFile(id.GetText());
 		}
 	}
 
@@ -179,7 +179,7 @@ internal sealed class RemoteEntryManager : BoxApiClient
 			}
 		}
 
-		return id.ByteCount() > 0;
+		return id.GetLength() > 0;
 	}
 
 	public void SetThreadCulture(string path)
@@ -196,11 +196,11 @@ internal sealed class RemoteEntryManager : BoxApiClient
 			Deleting = false;
 		}
 
-		if (id.ByteCount() > 0)
+		if (id.GetLength() > 0)
 		{
 			do
 			{
-				ListResources(id.ToText());
+				ListResources(id.GetText());
 			} while (((SecurityProvider)this).GetLength(this.UpdateDelayClock()) > 0);
 		}
 	}
@@ -209,17 +209,17 @@ internal sealed class RemoteEntryManager : BoxApiClient
 	{
 		TextBuffer id = new TextBuffer();
 		this.ResolveEntryId(path, id, false);
-		if (id.ByteCount() > 0)
+		if (id.GetLength() > 0)
 		{
 			string response;
 			ContactRecord entry = new ContactRecord();
 			TextBuffer copiedPath = new TextBuffer();
-			response = CreateFolder(destination, id.ToText());
+			response = CreateFolder(destination, id.GetText());
 			this.FetchResource(response, entry);
-			copiedPath.SetContent(path);
-			copiedPath.AddChar('/');
+			copiedPath.SetText(path);
+			copiedPath.Append('/');
 			copiedPath.Add(entry.GetFax());
-			CacheEntry(copiedPath.ToText(), entry.GetZip());
+			CacheEntry(copiedPath.GetText(), entry.GetZip());
 		}
 	}
 
@@ -227,9 +227,9 @@ internal sealed class RemoteEntryManager : BoxApiClient
 	{
 		TextBuffer id = new TextBuffer();
 		this.ResolveEntryId(path, id, false);
-		if (id.ByteCount() > 0)
+		if (id.GetLength() > 0)
 		{
-			DeleteResource(id.ToText());
+			DeleteResource(id.GetText());
 			// Children are dropped from the cache too, so stale ids for them are never reused.
 			this.RemoveCachedEntry(path, true);
 		}
@@ -239,12 +239,12 @@ internal sealed class RemoteEntryManager : BoxApiClient
 	{
 		TextBuffer id = new TextBuffer();
 		this.ResolveEntryId(path, id, false);
-		if (id.ByteCount() > 0)
+		if (id.GetLength() > 0)
 		{
 			ContactRecord entry = new ContactRecord();
 			TextBuffer parent = new TextBuffer();
 			TextBuffer name = new TextBuffer();
-			this.FetchResource(id.ToText(), entry);
+			this.FetchResource(id.GetText(), entry);
 			entry.SetFax(newName);
 			GetPostDataAfterNegotiate().Clear();
 			GetPostDataAfterNegotiate().Add((object)entry);
@@ -253,9 +253,9 @@ internal sealed class RemoteEntryManager : BoxApiClient
 			// cached under the same id.
 			this.RemoveCachedEntry(path, true);
 			TransferBase.SplitPath(path, parent, name, false);
-			parent.AddChar('/');
+			parent.Append('/');
 			parent.Add(entry.GetFax());
-			CacheEntry(parent.ToText(), entry.GetZip());
+			CacheEntry(parent.GetText(), entry.GetZip());
 		}
 	}
 
@@ -263,15 +263,15 @@ internal sealed class RemoteEntryManager : BoxApiClient
 	{
 		TextBuffer id = new TextBuffer();
 		this.ResolveEntryId(path, id, false);
-		if (id.ByteCount() > 0)
+		if (id.GetLength() > 0)
 		{
 			string newId;
 			TextBuffer newPath = new TextBuffer();
-			newId = CompareIgnoreCase(name, id.ToText());
-			newPath.SetContent(path);
+			newId = CompareIgnoreCase(name, id.GetText());
+			newPath.SetText(path);
 			newPath.Add("/");
 			newPath.Add(name);
-			CacheEntry(newPath.ToText(), newId);
+			CacheEntry(newPath.GetText(), newId);
 		}
 	}
 
@@ -279,13 +279,13 @@ internal sealed class RemoteEntryManager : BoxApiClient
 	{
 		TextBuffer id = new TextBuffer();
 		this.ResolveEntryId(path, id, false);
-		if (id.ByteCount() > 0)
+		if (id.GetLength() > 0)
 		{
 			ContactRecord entry = new ContactRecord();
-			this.FetchResource(id.ToText(), entry);
+			this.FetchResource(id.GetText(), entry);
 			GetPostDataAfterNegotiate().Clear();
 			GetPostDataAfterNegotiate().Add((object)entry);
-			UpdateResource(id.ToText());
+			UpdateResource(id.GetText());
 		}
 	}
 }

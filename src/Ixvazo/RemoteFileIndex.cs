@@ -37,7 +37,7 @@ namespace Ixvazo
 			paths.Clear();
 			FileResource root = new FileResource();
 			FetchFileFields("root", "id", root);
-			ids.PushString(root.Id());
+			ids.PushString(root.GetId());
 			paths.PushString("/");
 		}
 
@@ -61,10 +61,10 @@ namespace Ixvazo
 				// same slot.
 				for (int i = 0; i < paths.Count(); i++)
 				{
-					buffer.SetContent(paths.ItemAsText(i));
+					buffer.SetText(paths.ItemAsText(i));
 					// Recursive removal drops every cached path that matches the given path, not
 					// only the exact entry.
-					if (buffer.HasPrefix(path))
+					if (buffer.StartsWith(path))
 					{
 						paths.Discard(i);
 						ids.Discard(i);
@@ -91,7 +91,7 @@ namespace Ixvazo
 			int index = paths.IndexOf(path);
 			if (index > -1)
 			{
-				id.SetContent(ids.ItemAsText(index));
+				id.SetText(ids.ItemAsText(index));
 			}
 		}
 
@@ -107,7 +107,7 @@ namespace Ixvazo
 				ResetCache();
 			}
 			LookupCachedId(path, id);
-			if (id.ByteCount() == 0)
+			if (id.GetLength() == 0)
 			{
 				TextBuffer parent = new TextBuffer();
 				TextBuffer name = new TextBuffer();
@@ -115,17 +115,17 @@ namespace Ixvazo
 				TransferBase.SplitPath(path, parent, name, false);
 				// On the way back up, the parent's id is in id; an empty id here means the parent
 				// could not be resolved either.
-				ResolveId(parent.ToText(), id, false);
-				if (id.ByteCount() > 0)
+				ResolveId(parent.GetText(), id, false);
+				if (id.GetLength() > 0)
 				{
 					TextBuffer query = new TextBuffer();
 					// Old clauses are cleared first so the query only asks for children of this
 					// one parent.
 					GetExtraQueryClauses().Clear();
-					query.AddChar('\'');
-					query.Add(id.ToText());
+					query.Append('\'');
+					query.Add(id.GetText());
 					query.Add("' in parents");
-					AddExtraQuery("q", query.ToText());
+					AddExtraQuery("q", query.GetText());
 					bool found = false;
 					do
 					{
@@ -135,15 +135,15 @@ namespace Ixvazo
 						for (int i = 0; i < GetResources().GetCount(); i++)
 						{
 							FileResource item = (FileResource)(GetResources().Get(i));
-							childPath.SetContent(parent.ToText());
-							childPath.AddChar('/');
-							childPath.Add(item.Name());
-							AddCacheEntry(childPath.ToText(), item.Id());
+							childPath.SetText(parent.GetText());
+							childPath.Append('/');
+							childPath.Add(item.GetName());
+							AddCacheEntry(childPath.GetText(), item.GetId());
 							// The break leaves only the inner loop; paging continues while a page
 							// token remains.
-							if (childPath.EqualTo(path))
+							if (childPath.Equal(path))
 							{
-								id.SetContent(item.Id());
+								id.SetText(item.GetId());
 								found = true;
 								break;
 							}
@@ -154,12 +154,12 @@ namespace Ixvazo
 					{
 						// The buffer is emptied before throwing so callers never see a parent id
 						// as the result.
-						id.ClearContent();
+						id.Clear();
 						TextBuffer message = new TextBuffer();
-						message.SetContent("File not found: ");
+						message.SetText("File not found: ");
 						message.Add(path);
 						resolveMissing = true;
-						throw new PgpException(604, message.ToText());
+						throw new PgpException(604, message.GetText());
 					}
 				}
 			}
@@ -169,9 +169,9 @@ namespace Ixvazo
 		{
 			TextBuffer id = new TextBuffer();
 			ResolveId(path, id, false);
-			if (id.ByteCount() > 0)
+			if (id.GetLength() > 0)
 			{
-				DeleteFile(id.ToText());
+				DeleteFile(id.GetText());
 				RemoveCacheEntry(path, false);
 			}
 		}
@@ -180,9 +180,9 @@ namespace Ixvazo
 		{
 			TextBuffer id = new TextBuffer();
 			ResolveId(path, id, false);
-			if (id.ByteCount() > 0)
+			if (id.GetLength() > 0)
 			{
-				base.CompareOrdinal(id.ToText(), "");
+				base.CompareOrdinal(id.GetText(), "");
 			}
 		}
 
@@ -201,7 +201,7 @@ namespace Ixvazo
 					throw;
 				}
 			}
-			return id.ByteCount() > 0;
+			return id.GetLength() > 0;
 		}
 
 		public void SyncBatch(string path)
@@ -218,14 +218,14 @@ namespace Ixvazo
 			{
 				isBatching = false;
 			}
-			if (id.ByteCount() > 0)
+			if (id.GetLength() > 0)
 			{
 				TextBuffer query = new TextBuffer();
 				GetExtraQueryClauses().Clear();
-				query.AddChar('\'');
-				query.Add(id.ToText());
+				query.Append('\'');
+				query.Add(id.GetText());
 				query.Add("' in parents");
-				AddExtraQuery("q", query.ToText());
+				AddExtraQuery("q", query.GetText());
 				// Lists every page of the folder's children until no page token is left.
 				do
 				{
@@ -239,17 +239,17 @@ namespace Ixvazo
 		{
 			TextBuffer id = new TextBuffer();
 			ResolveId(path, id, false);
-			if (id.ByteCount() > 0)
+			if (id.GetLength() > 0)
 			{
 				string newId;
 				FileResource item = new FileResource();
 				TextBuffer childPath = new TextBuffer();
-				newId = WriteElement(destination, id.ToText());
+				newId = WriteElement(destination, id.GetText());
 				FetchFileFields(newId, "*", item);
-				childPath.SetContent(path);
-				childPath.AddChar('/');
-				childPath.Add(item.Name());
-				AddCacheEntry(childPath.ToText(), item.Id());
+				childPath.SetText(path);
+				childPath.Append('/');
+				childPath.Add(item.GetName());
+				AddCacheEntry(childPath.GetText(), item.GetId());
 			}
 		}
 
@@ -257,9 +257,9 @@ namespace Ixvazo
 		{
 			TextBuffer id = new TextBuffer();
 			ResolveId(path, id, false);
-			if (id.ByteCount() > 0)
+			if (id.GetLength() > 0)
 			{
-				DeleteFile(id.ToText());
+				DeleteFile(id.GetText());
 				// Deleting a folder also drops the cached entries matched by the recursive
 				// removal.
 				RemoveCacheEntry(path, true);
@@ -270,23 +270,23 @@ namespace Ixvazo
 		{
 			TextBuffer id = new TextBuffer();
 			ResolveId(path, id, false);
-			if (id.ByteCount() > 0)
+			if (id.GetLength() > 0)
 			{
 				FileResource item = new FileResource();
 				TextBuffer parent = new TextBuffer();
 				TextBuffer name = new TextBuffer();
-				FetchFileFields(id.ToText(), "*", item);
-				item.AssignName(newName);
+				FetchFileFields(id.GetText(), "*", item);
+				item.SetName(newName);
 				GetResources().Clear();
 				GetResources().Add(item);
-				RefreshResource(item.Id());
+				RefreshResource(item.GetId());
 				// The old cache entry is removed before the renamed one is added, since
 				// AddCacheEntry ignores existing paths.
 				RemoveCacheEntry(path, false);
 				TransferBase.SplitPath(path, parent, name, false);
-				parent.AddChar('/');
-				parent.Add(item.Name());
-				AddCacheEntry(parent.ToText(), item.Id());
+				parent.Append('/');
+				parent.Add(item.GetName());
+				AddCacheEntry(parent.GetText(), item.GetId());
 			}
 		}
 
@@ -294,22 +294,22 @@ namespace Ixvazo
 		{
 			TextBuffer id = new TextBuffer();
 			ResolveId(path, id, false);
-			if (id.ByteCount() > 0)
+			if (id.GetLength() > 0)
 			{
 				string newId;
 				FileResource source = new FileResource();
 				FileResource copy = new FileResource();
 				TextBuffer childPath = new TextBuffer();
 				GetResources().Clear();
-				source.SetParentIds(id.ToText());
+				source.SetParentIds(id.GetText());
 				GetResources().Add(source);
 				newId = base.UploadFile(destination, "");
 				GetResources().Clear();
 				FetchFileFields(newId, "*", copy);
-				childPath.SetContent(path);
-				childPath.AddChar('/');
-				childPath.Add(copy.Name());
-				AddCacheEntry(childPath.ToText(), copy.Id());
+				childPath.SetText(path);
+				childPath.Append('/');
+				childPath.Add(copy.GetName());
+				AddCacheEntry(childPath.GetText(), copy.GetId());
 			}
 		}
 	}

@@ -37,12 +37,12 @@ internal sealed class RemoteFileManager : BlobClient
 
 	private void SelectContainer(TextBuffer container)
 	{
-		if (container.ByteCount() == 0)
+		if (container.GetLength() == 0)
 		{
 			throw new PgpException(604, "RemotePath must be specified.");
 		}
 
-		SetContainer(container.ToText());
+		SetContainer(container.GetText());
 	}
 
 	public void SetRecordFile(string path)
@@ -51,12 +51,12 @@ internal sealed class RemoteFileManager : BlobClient
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, container, name, true);
 		SelectContainer(container);
-		if (name.ByteCount() == 0)
+		if (name.GetLength() == 0)
 		{
 			throw new PgpException(604, "Invalid file name.");
 		}
 
-		WriteIntAttribute(name.ToText(), 0);
+		WriteIntAttribute(name.GetText(), 0);
 	}
 
 	public void DeleteFile(string path)
@@ -65,12 +65,12 @@ internal sealed class RemoteFileManager : BlobClient
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, container, name, true);
 		SelectContainer(container);
-		if (name.ByteCount() == 0)
+		if (name.GetLength() == 0)
 		{
 			throw new PgpException(604, "Invalid file name.");
 		}
 
-		DownloadBlob(name.ToText());
+		DownloadBlob(name.GetText());
 	}
 
 	public void ListTree(string path, bool recursive)
@@ -79,7 +79,7 @@ internal sealed class RemoteFileManager : BlobClient
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, container, name, true);
 		// With no container, containers are listed page by page until the marker is empty.
-		if (container.ByteCount() == 0)
+		if (container.GetLength() == 0)
 		{
 			do
 			{
@@ -88,22 +88,22 @@ internal sealed class RemoteFileManager : BlobClient
 			return;
 		}
 
-		SetContainer(container.ToText());
+		SetContainer(container.GetText());
 		if (!recursive)
 		{
 			// A "/" delimiter limits the listing to one level.
 			SetRangeSpec("/");
 		}
 
-		if (name.ByteCount() > 0)
+		if (name.GetLength() > 0)
 		{
-			if (!name.HasSuffix("/"))
+			if (!name.EndsWith("/"))
 			{
 				// A trailing slash is added, so prefix "dir" does not also match "dir2".
 				name.Add("/");
 			}
 
-			SetPrefix(name.ToText());
+			SetPrefix(name.GetText());
 			SetStorePrefixList(true);
 		}
 
@@ -130,18 +130,18 @@ internal sealed class RemoteFileManager : BlobClient
 		SelectContainer(container);
 		// An empty name creates the container itself. Otherwise a zero-length blob whose name ends
 		// in "/" stands in for a folder.
-		if (name.ByteCount() == 0)
+		if (name.GetLength() == 0)
 		{
 			CreateContainer();
 			return;
 		}
 
-		if (!name.HasSuffix("/"))
+		if (!name.EndsWith("/"))
 		{
 			name.Add("/");
 		}
 
-		CreateBlob(name.ToText(), 0, -1L);
+		CreateBlob(name.GetText(), 0, -1L);
 	}
 
 	public void SetEncryptionIV(string path)
@@ -151,13 +151,13 @@ internal sealed class RemoteFileManager : BlobClient
 		TransferBase.SplitPath(path, container, name, true);
 		SelectContainer(container);
 		// An empty name deletes the whole container.
-		if (name.ByteCount() == 0)
+		if (name.GetLength() == 0)
 		{
 			DeleteContainer();
 			return;
 		}
 
-		if (!name.HasSuffix("/"))
+		if (!name.EndsWith("/"))
 		{
 			name.Add("/");
 		}
@@ -166,7 +166,7 @@ internal sealed class RemoteFileManager : BlobClient
 		Probing = true;
 		try
 		{
-			SetPrefix(name.ToText());
+			SetPrefix(name.GetText());
 			do
 			{
 				ListBlobs();
@@ -184,13 +184,13 @@ internal sealed class RemoteFileManager : BlobClient
 			blobName = ((RecordState)AttachCurrentThread().Get(i)).GetReference();
 			// Every blob under the prefix is handled first, and the folder marker blob itself
 			// last.
-			if (!name.EqualTo(blobName))
+			if (!name.Equal(blobName))
 			{
 				WriteIntAttribute(blobName, 0);
 			}
 		}
 
-		WriteIntAttribute(name.ToText(), 0);
+		WriteIntAttribute(name.GetText(), 0);
 	}
 
 	public void Head(string path)
@@ -199,19 +199,19 @@ internal sealed class RemoteFileManager : BlobClient
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, container, name, true);
 		SelectContainer(container);
-		if (name.ByteCount() == 0)
+		if (name.GetLength() == 0)
 		{
 			// Blobs need a container, so an upload to the account root is rejected.
 			throw new PgpException(604, "Cannot upload files to the root of an AzureBlob account.");
 		}
 
 		// The existence check is only made when overwriting is off.
-		if (!Overwrite && this.BlobExists(name.ToText()))
+		if (!Overwrite && this.BlobExists(name.GetText()))
 		{
 			throw new PgpException(AlreadyExistsError, "Item with the same name already exists.");
 		}
 
-		CreateBlob(name.ToText(), 0, -1L);
+		CreateBlob(name.GetText(), 0, -1L);
 	}
 }
 }

@@ -34,12 +34,12 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 
 	private void SelectShare(TextBuffer share)
 	{
-		if (share.ByteCount() == 0)
+		if (share.GetLength() == 0)
 		{
 			throw new PgpException(604, "RemotePath must be specified.");
 		}
 
-		base.SetShareName(share.ToText());
+		base.SetShareName(share.GetText());
 	}
 
 	public void SetAuthorizationString(string path)
@@ -48,12 +48,12 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, share, name, true);
 		SelectShare(share);
-		if (name.ByteCount() == 0)
+		if (name.GetLength() == 0)
 		{
 			throw new PgpException(604, "Invalid file name.");
 		}
 
-		DeleteFile(name.ToText());
+		DeleteFile(name.GetText());
 	}
 
 	public void SetThreadCulture(string path)
@@ -62,12 +62,12 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, share, name, true);
 		SelectShare(share);
-		if (name.ByteCount() == 0)
+		if (name.GetLength() == 0)
 		{
 			throw new PgpException(604, "Invalid file name.");
 		}
 
-		this.DownloadFile(name.ToText());
+		this.DownloadFile(name.GetText());
 	}
 
 	public void ApplyConfig(string path)
@@ -76,7 +76,7 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, share, name, true);
 		// With no share, shares are listed page by page until the marker is empty.
-		if (share.ByteCount() == 0)
+		if (share.GetLength() == 0)
 		{
 			do
 			{
@@ -85,10 +85,10 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 			return;
 		}
 
-		base.SetShareName(share.ToText());
+		base.SetShareName(share.GetText());
 		do
 		{
-			this.ListDirectory(name.ToText());
+			this.ListDirectory(name.GetText());
 		} while (((SecurityProvider)this).GetLength(this.GetMarker()) > 0);
 	}
 
@@ -99,13 +99,13 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		TransferBase.SplitPath(path, share, name, true);
 		SelectShare(share);
 		// An empty name acts on the share itself.
-		if (name.ByteCount() == 0)
+		if (name.GetLength() == 0)
 		{
 			CreateShare();
 			return;
 		}
 
-		this.SetServerCaKey(name.ToText());
+		this.SetServerCaKey(name.GetText());
 	}
 
 	public void SetEncryptionIV(string path)
@@ -114,13 +114,13 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, share, name, true);
 		SelectShare(share);
-		if (name.ByteCount() == 0)
+		if (name.GetLength() == 0)
 		{
 			DeleteShare();
 			return;
 		}
 
-		this.PassThrough(name.ToText());
+		this.PassThrough(name.GetText());
 	}
 
 	public void UploadFile(string path)
@@ -129,17 +129,17 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 		TextBuffer name = new TextBuffer();
 		TransferBase.SplitPath(path, share, name, true);
 		SelectShare(share);
-		if (name.ByteCount() == 0)
+		if (name.GetLength() == 0)
 		{
 			throw new PgpException(604, "Cannot upload files to the root of an AzureFile account.");
 		}
 
 		// An existing file is deleted first when Overwrite is on; otherwise the upload is refused.
-		if (FileExists(name.ToText()))
+		if (FileExists(name.GetText()))
 		{
 			if (Overwrite)
 			{
-				DeleteFile(name.ToText());
+				DeleteFile(name.GetText());
 			}
 			else
 			{
@@ -147,7 +147,7 @@ internal sealed class RemoteFolderManager : IFileShareOperations
 			}
 		}
 
-		base.UploadFile(name.ToText());
+		base.UploadFile(name.GetText());
 	}
 }
 }

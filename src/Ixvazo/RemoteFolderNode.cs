@@ -26,7 +26,7 @@ internal abstract class RemoteFolderNode : TransferBase
 	{
 		this.UpdateDelayClock();
 		GetPostDataAfterNegotiate();
-		valueBuffer.ClearContent();
+		valueBuffer.Clear();
 	}
 
 	public ObjectList GetLocalPath()
@@ -134,7 +134,7 @@ internal abstract class RemoteFolderNode : TransferBase
 
 			// Setting XPath moves the Session cursor, and every later read of XText, XElement and
 			// the child lists is taken from that path.
-			this.ApplyConfig(property.GetValue());
+			this.ApplyConfig(property.GetRawValue());
 		}
 		else if (property.IsNamed("XSubTree"))
 		{
@@ -164,8 +164,8 @@ internal abstract class RemoteFolderNode : TransferBase
 	/// </summary>
 	protected internal bool GetAbsoluteTimeout()
 	{
-		valueBuffer.SetContent(GetReturnedContentType());
-		return valueBuffer.ContainsText("application/json");
+		valueBuffer.SetText(GetReturnedContentType());
+		return valueBuffer.Contains("application/json");
 	}
 
 	protected internal override void HandleResponseBody(TextBuffer body)
@@ -173,12 +173,12 @@ internal abstract class RemoteFolderNode : TransferBase
 		// The parser is reset before the body is checked, so an empty body leaves no stale data
 		// from an earlier response.
 		GetPostDataAfterNegotiate();
-		if (body.ByteCount() == 0)
+		if (body.GetLength() == 0)
 		{
 			return;
 		}
 
-		Session.SetInputText(body.ToText());
+		Session.SetInputText(body.GetText());
 		Session.ProcessInput();
 		// After parsing, the cursor starts at the document root "/json".
 		Session.SetFilterPath("/json");
@@ -294,14 +294,14 @@ internal abstract class RemoteFolderNode : TransferBase
 
 	internal int GetIntValue()
 	{
-		valueBuffer.SetContent(this.IsLegacyPlatformSecurity());
-		return valueBuffer.ParseInt32();
+		valueBuffer.SetText(this.IsLegacyPlatformSecurity());
+		return valueBuffer.ToInt();
 	}
 
 	internal long GetLongValue()
 	{
-		valueBuffer.SetContent(this.IsLegacyPlatformSecurity());
-		return valueBuffer.ParseInt64();
+		valueBuffer.SetText(this.IsLegacyPlatformSecurity());
+		return valueBuffer.ToLong();
 	}
 
 	internal bool IsNull()
@@ -349,7 +349,7 @@ internal abstract class RemoteFolderNode : TransferBase
 			return false;
 		}
 
-		value.SetContent(Session.GetErrorMessage());
+		value.SetText(Session.GetErrorMessage());
 		Session.SetFilterPath(previousPath);
 		return true;
 	}

@@ -29,9 +29,9 @@ internal sealed class RemoteScanSink : ListingForwarder, IChannelReader, IDataWr
 		if ((base.Target != null) && !this.source.Probing)
 		{
 			TextBuffer prefix = new TextBuffer();
-			prefix.SetContent(this.source.GetPrefix());
+			prefix.SetText(this.source.GetPrefix());
 			// The prefix entry itself is the listed folder, so it is skipped.
-			if (prefix.EqualTo(name))
+			if (prefix.Equal(name))
 			{
 				return;
 			}
@@ -40,12 +40,12 @@ internal sealed class RemoteScanSink : ListingForwarder, IChannelReader, IDataWr
 			bool isFolder = name.EndsWith("/", System.StringComparison.Ordinal);
 			if (isFolder)
 			{
-				name = StringHelper.SubstringBetween(name, 0, name.Length - 1);
+				name = StringHelper.Substring(name, 0, name.Length - 1);
 			}
 
-			if ((prefix.ByteCount() > 0) && name.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
+			if ((prefix.GetLength() > 0) && name.StartsWith(prefix.GetText(), System.StringComparison.Ordinal))
 			{
-				name = StringHelper.SubstringStartingAt(name, prefix.ByteCount());
+				name = StringHelper.Substring(name, prefix.GetLength());
 			}
 
 			base.Target.AddRemoteItem(name, isFolder, size, lastModified, "");
@@ -74,8 +74,8 @@ internal sealed class RemoteScanSink : ListingForwarder, IChannelReader, IDataWr
 		if ((base.Target != null) && !this.source.Probing)
 		{
 			TextBuffer prefix = new TextBuffer();
-			prefix.SetContent(this.source.GetPrefix());
-			if (prefix.EqualTo(name))
+			prefix.SetText(this.source.GetPrefix());
+			if (prefix.Equal(name))
 			{
 				return;
 			}
@@ -83,12 +83,12 @@ internal sealed class RemoteScanSink : ListingForwarder, IChannelReader, IDataWr
 			bool isFolder = name.EndsWith("/", System.StringComparison.Ordinal);
 			if (isFolder)
 			{
-				name = StringHelper.SubstringBetween(name, 0, name.Length - 1);
+				name = StringHelper.Substring(name, 0, name.Length - 1);
 			}
 
-			if ((prefix.ByteCount() > 0) && name.StartsWith(prefix.ToText(), System.StringComparison.Ordinal))
+			if ((prefix.GetLength() > 0) && name.StartsWith(prefix.GetText(), System.StringComparison.Ordinal))
 			{
-				name = StringHelper.SubstringStartingAt(name, prefix.ByteCount());
+				name = StringHelper.Substring(name, prefix.GetLength());
 			}
 
 			base.Target.AddRemoteItem(name, isFolder, 0L, "", "");

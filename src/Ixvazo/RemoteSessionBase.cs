@@ -52,15 +52,15 @@ internal class RemoteSessionBase : RemoteFolderNode
 		queryParams.Clear();
 		resources.Clear();
 		sharedLinks.Clear();
-		resourceData.ClearContent();
-		resourceMarker.ClearContent();
-		sessionRoot.ClearContent();
-		teamMemberId.ClearContent();
-		searchCategories.ClearContent();
-		searchExtensions.ClearContent();
-		searchMarker.ClearContent();
-		searchPath.ClearContent();
-		uploadSessionId.ClearContent();
+		resourceData.Clear();
+		resourceMarker.Clear();
+		sessionRoot.Clear();
+		teamMemberId.Clear();
+		searchCategories.Clear();
+		searchExtensions.Clear();
+		searchMarker.Clear();
+		searchPath.Clear();
+		uploadSessionId.Clear();
 		apiArg = "";
 		contentKind = ContentFile;
 		searchStatus = 0;
@@ -77,8 +77,8 @@ internal class RemoteSessionBase : RemoteFolderNode
 	public RemoteAccount GetAccountInfo() { return account; }
 
 	/// <summary>Namespace id sent as Dropbox-API-Path-Root; empty uses the user's home namespace.</summary>
-	public string GetSessionRoot() { return sessionRoot.ToText(); }
-	public void SetSessionRoot(string value) { sessionRoot.SetContent(value); }
+	public string GetSessionRoot() { return sessionRoot.GetText(); }
+	public void SetSessionRoot(string value) { sessionRoot.SetText(value); }
 
 	/// <summary>What DownloadFile fetches: 0 the file content, 1 a thumbnail, 2 a preview.</summary>
 	public int GetContentKind() { return contentKind; }
@@ -91,28 +91,28 @@ internal class RemoteSessionBase : RemoteFolderNode
 	}
 
 	/// <summary>Team member id sent as Dropbox-API-Select-User, for team tokens.</summary>
-	public string GetTeamMemberId() { return teamMemberId.ToText(); }
-	public void SetTeamMemberId(string value) { teamMemberId.SetContent(value); }
+	public string GetTeamMemberId() { return teamMemberId.GetText(); }
+	public void SetTeamMemberId(string value) { teamMemberId.SetText(value); }
 
 	public ObjectList GetQueryParams() { return queryParams; }
 	public void AddQueryParam(string name, string value) { AddHeader(queryParams, name, value, false); }
 
 	/// <summary>Data uploaded when no local file or stream is set, and downloaded data when neither is set.</summary>
 	public byte[] GetResourceData() { return resourceData.GetBytes(); }
-	public void SetResourceData(byte[] value) { resourceData.SetContent(value); }
+	public void SetResourceData(byte[] value) { resourceData.SetData(value); }
 
 	/// <summary>Listing cursor; empty once the last page of ListResources has been read.</summary>
-	public string GetResourceMarker() { return resourceMarker.ToText(); }
-	public void SetResourceMarker(string value) { resourceMarker.SetContent(value); }
+	public string GetResourceMarker() { return resourceMarker.GetText(); }
+	public void SetResourceMarker(string value) { resourceMarker.SetText(value); }
 
 	public ObjectList GetResources() { return resources; }
 
 	/// <summary>Comma-separated search file categories (image, document, pdf, ...).</summary>
-	public string GetSearchCategories() { return searchCategories.ToText(); }
-	public void SetSearchCategories(string value) { searchCategories.SetContent(value); }
+	public string GetSearchCategories() { return searchCategories.GetText(); }
+	public void SetSearchCategories(string value) { searchCategories.SetText(value); }
 	/// <summary>Comma-separated file extensions the search is limited to.</summary>
-	public string GetSearchExtensions() { return searchExtensions.ToText(); }
-	public void SetSearchExtensions(string value) { searchExtensions.SetContent(value); }
+	public string GetSearchExtensions() { return searchExtensions.GetText(); }
+	public void SetSearchExtensions(string value) { searchExtensions.SetText(value); }
 	/// <summary>0 searches active files, 1 deleted ones.</summary>
 	public int GetSearchStatus() { return searchStatus; }
 	public void SetSearchStatus(int value)
@@ -123,19 +123,19 @@ internal class RemoteSessionBase : RemoteFolderNode
 		searchStatus = value;
 	}
 	/// <summary>Search cursor; empty once the last page of results has been read.</summary>
-	public string GetSearchMarker() { return searchMarker.ToText(); }
-	public void SetSearchMarker(string value) { searchMarker.SetContent(value); }
+	public string GetSearchMarker() { return searchMarker.GetText(); }
+	public void SetSearchMarker(string value) { searchMarker.SetText(value); }
 	public bool IsSearchNameOnly() { return searchNameOnly; }
 	public void SetSearchNameOnly(bool value) { searchNameOnly = value; }
 	/// <summary>Folder the search is limited to; empty searches everywhere.</summary>
-	public string GetSearchPath() { return searchPath.ToText(); }
-	public void SetSearchPath(string value) { searchPath.SetContent(value); }
+	public string GetSearchPath() { return searchPath.GetText(); }
+	public void SetSearchPath(string value) { searchPath.SetText(value); }
 
 	public ObjectList GetSharedLinks() { return sharedLinks; }
 
 	/// <summary>Upload session of the last UploadFile that did not finish; with StartByte it resumes that upload.</summary>
-	public string GetUploadSessionId() { return uploadSessionId.ToText(); }
-	public void SetUploadSessionId(string value) { uploadSessionId.SetContent(value); }
+	public string GetUploadSessionId() { return uploadSessionId.GetText(); }
+	public void SetUploadSessionId(string value) { uploadSessionId.SetText(value); }
 
 	public string CopyResource(string fromPath, string toPath)
 	{
@@ -218,17 +218,17 @@ internal class RemoteSessionBase : RemoteFolderNode
 			}
 		}
 		TextBuffer savedHeaders = new TextBuffer();
-		savedHeaders.SetContent(GetOtherHeaders());
+		savedHeaders.SetText(GetOtherHeaders());
 		try {
 			ResumeIfNeeded(isContent);
 			if (StartByte > 0L) {
 				TextBuffer headers = new TextBuffer();
-				headers.SetContent(savedHeaders.ToText());
-				if (headers.ByteCount() > 0 && !headers.HasSuffix("\r\n")) {
+				headers.SetText(savedHeaders.GetText());
+				if (headers.GetLength() > 0 && !headers.EndsWith("\r\n")) {
 					headers.Add("\r\n");
 				}
 				headers.Add("Range: bytes=" + StartByte + "-\r\n");
-				SetOtherHeaders(headers.ToText());
+				SetOtherHeaders(headers.GetText());
 			}
 			apiArg = SetupSession.GetOutputText();
 			// Content endpoints take no request body, so no content type is sent.
@@ -237,7 +237,7 @@ internal class RemoteSessionBase : RemoteFolderNode
 			SendRequestInternal(ContentUrl + endpoint, MethodPost, "", false);
 		}
 		finally {
-			SetOtherHeaders(savedHeaders.ToText());
+			SetOtherHeaders(savedHeaders.GetText());
 			SetContentType("application/json");
 			GetPath();
 		}
@@ -304,7 +304,7 @@ internal class RemoteSessionBase : RemoteFolderNode
 	public void ListChanges(string path)
 	{
 		BeginJson();
-		if (resourceMarker.ByteCount() == 0) {
+		if (resourceMarker.GetLength() == 0) {
 			WriteElement("path", RootPath(path));
 			WriteBoolean("recursive", true);
 			WriteBoolean("include_deleted", true);
@@ -312,12 +312,12 @@ internal class RemoteSessionBase : RemoteFolderNode
 			resources.Clear();
 		}
 		else {
-			WriteElement("cursor", resourceMarker.ToText());
+			WriteElement("cursor", resourceMarker.GetText());
 			CallJson("files/list_folder/continue");
 			resources.Clear();
 			ParseEntries("/json/entries");
 		}
-		resourceMarker.SetContent(ReadText("/json/cursor"));
+		resourceMarker.SetText(ReadText("/json/cursor"));
 	}
 
 	/// <summary>
@@ -326,10 +326,10 @@ internal class RemoteSessionBase : RemoteFolderNode
 	/// </summary>
 	public void ListResources(string path)
 	{
-		bool continuing = resourceMarker.ByteCount() > 0;
+		bool continuing = resourceMarker.GetLength() > 0;
 		BeginJson();
 		if (continuing) {
-			WriteElement("cursor", resourceMarker.ToText());
+			WriteElement("cursor", resourceMarker.GetText());
 			CallJson("files/list_folder/continue");
 		}
 		else {
@@ -340,7 +340,7 @@ internal class RemoteSessionBase : RemoteFolderNode
 			resources.Clear();
 		}
 		ParseEntries("/json/entries");
-		resourceMarker.SetContent(ReadBool("/json/has_more") ? ReadText("/json/cursor") : "");
+		resourceMarker.SetText(ReadBool("/json/has_more") ? ReadText("/json/cursor") : "");
 	}
 
 	public void ListRevisions(string path)
@@ -385,10 +385,10 @@ internal class RemoteSessionBase : RemoteFolderNode
 	/// </summary>
 	public void Search(string query)
 	{
-		bool continuing = searchMarker.ByteCount() > 0;
+		bool continuing = searchMarker.GetLength() > 0;
 		BeginJson();
 		if (continuing) {
-			WriteElement("cursor", searchMarker.ToText());
+			WriteElement("cursor", searchMarker.GetText());
 			CallJson("files/search/continue_v2");
 		}
 		else {
@@ -397,13 +397,13 @@ internal class RemoteSessionBase : RemoteFolderNode
 			WriteElement("query", query);
 			SetupSession.WritePropertyName("options");
 			SetupSession.WriteStartObject();
-			WriteElementIfPresent("path", searchPath.ToText(), 2);
+			WriteElementIfPresent("path", searchPath.GetText(), 2);
 			WriteElement("file_status", searchStatus == 0 ? "active" : "deleted");
 			WriteBoolean("filename_only", searchNameOnly);
-			ParseValues(searchExtensions.ToText(), ",", values);
+			ParseValues(searchExtensions.GetText(), ",", values);
 			WriteOptionalChildList("file_extensions", values, 2);
 			values.Clear();
-			ParseValues(searchCategories.ToText(), ",", values);
+			ParseValues(searchCategories.GetText(), ",", values);
 			WriteOptionalChildList("file_categories", values, 2);
 			SetupSession.WriteEndObject();
 			CallJson("files/search_v2");
@@ -418,7 +418,7 @@ internal class RemoteSessionBase : RemoteFolderNode
 			resources.Add(entry);
 			ReportResource(entry);
 		}
-		searchMarker.SetContent(ReadBool("/json/has_more") ? ReadText("/json/cursor") : "");
+		searchMarker.SetText(ReadBool("/json/has_more") ? ReadText("/json/cursor") : "");
 	}
 
 	/// <summary>
@@ -453,11 +453,11 @@ internal class RemoteSessionBase : RemoteFolderNode
 	public string UploadFile(string path)
 	{
 		CheckNotEmpty(path, "Path must be specified when calling this method.");
-		if (StartByte > 0L && uploadSessionId.ByteCount() == 0) {
+		if (StartByte > 0L && uploadSessionId.GetLength() == 0) {
 			throw new PgpException(TransferBase.ResumeError, "UploadSessionId must be set before attempting to resume an upload.");
 		}
 		if (StartByte == 0L) {
-			uploadSessionId.ClearContent();
+			uploadSessionId.Clear();
 		}
 		GetRequestUrl();
 		TextBuffer tempFile = new TextBuffer();
@@ -466,12 +466,12 @@ internal class RemoteSessionBase : RemoteFolderNode
 		try {
 			if (HasEncryptionInput()) {
 				GetTempPathFile(tempFile);
-				EncryptOrDecrypt(tempFile.ToText(), true, resourceData, downloadTarget);
+				EncryptOrDecrypt(tempFile.GetText(), true, resourceData, downloadTarget);
 				encrypted = true;
-				length = GetRemoteFileSize(tempFile.ToText());
+				length = GetRemoteFileSize(tempFile.GetText());
 			}
-			ProcessTransfer(length, resourceData, tempFile.ToText());
-			if (uploadSessionId.ByteCount() == 0) {
+			ProcessTransfer(length, resourceData, tempFile.GetText());
+			if (uploadSessionId.GetLength() == 0) {
 				// An empty upload sends no fragment, so its session is opened here.
 				OnChunkTransferred(new ByteBuffer3(), 0L);
 			}
@@ -484,12 +484,12 @@ internal class RemoteSessionBase : RemoteFolderNode
 			SetupSession.WriteEndObject();
 			SetupSession.WriteEndObject();
 			SendContent("files/upload_session/finish", new byte[0], 0, true);
-			uploadSessionId.ClearContent();
+			uploadSessionId.Clear();
 			return ReadText("/json/id");
 		}
 		finally {
 			if (encrypted) {
-				DeleteLocalFile(tempFile.ToText());
+				DeleteLocalFile(tempFile.GetText());
 			}
 			SetContentType("application/json");
 			ResetAfterTransfer();
@@ -502,10 +502,10 @@ internal class RemoteSessionBase : RemoteFolderNode
 	/// </summary>
 	public bool WaitForChanges(int timeout)
 	{
-		CheckNotEmpty(resourceMarker.ToText(), "ResourceMarker must be set by ListChanges before calling this method.");
+		CheckNotEmpty(resourceMarker.GetText(), "ResourceMarker must be set by ListChanges before calling this method.");
 		string authorization = GetAuthorization();
 		BeginJson();
-		WriteElement("cursor", resourceMarker.ToText());
+		WriteElement("cursor", resourceMarker.GetText());
 		WriteInt("timeout", timeout);
 		SetupSession.WriteEndObject();
 		try {
@@ -521,25 +521,25 @@ internal class RemoteSessionBase : RemoteFolderNode
 
 	protected internal override void OnChunkTransferred(ByteBuffer3 chunk, long totalLength)
 	{
-		bool start = uploadSessionId.ByteCount() == 0;
+		bool start = uploadSessionId.GetLength() == 0;
 		BeginJson();
 		if (!start) {
 			WriteCursor(StartByte);
 		}
 		SetupSession.WriteEndObject();
-		SendContent(start ? "files/upload_session/start" : "files/upload_session/append_v2", chunk.GetBytes(), chunk.ByteCount(), start);
+		SendContent(start ? "files/upload_session/start" : "files/upload_session/append_v2", chunk.GetBytes(), chunk.GetLength(), start);
 		if (start) {
-			uploadSessionId.SetContent(ReadText("/json/session_id"));
+			uploadSessionId.SetText(ReadText("/json/session_id"));
 		}
 		// Advanced only after the fragment was accepted, so a failed upload resumes at it.
-		StartByte += chunk.ByteCount();
+		StartByte += chunk.GetLength();
 	}
 
 	private void WriteCursor(long offset)
 	{
 		SetupSession.WritePropertyName("cursor");
 		SetupSession.WriteStartObject();
-		WriteElement("session_id", uploadSessionId.ToText());
+		WriteElement("session_id", uploadSessionId.GetText());
 		WriteLong("offset", offset);
 		SetupSession.WriteEndObject();
 	}
@@ -659,31 +659,31 @@ internal class RemoteSessionBase : RemoteFolderNode
 		}
 		string savedHeaders = GetOtherHeaders();
 		TextBuffer headers = new TextBuffer();
-		headers.SetContent(savedHeaders);
-		if (headers.ByteCount() > 0 && !headers.HasSuffix("\r\n")) {
+		headers.SetText(savedHeaders);
+		if (headers.GetLength() > 0 && !headers.EndsWith("\r\n")) {
 			headers.Add("\r\n");
 		}
 		if (apiArg.Length > 0) {
 			headers.Add("Dropbox-API-Arg: " + apiArg + "\r\n");
 		}
-		if (sessionRoot.ByteCount() > 0) {
-			headers.Add("Dropbox-API-Path-Root: {\".tag\": \"namespace_id\", \"namespace_id\": \"" + sessionRoot.ToText() + "\"}\r\n");
+		if (sessionRoot.GetLength() > 0) {
+			headers.Add("Dropbox-API-Path-Root: {\".tag\": \"namespace_id\", \"namespace_id\": \"" + sessionRoot.GetText() + "\"}\r\n");
 		}
-		if (teamMemberId.ByteCount() > 0) {
-			headers.Add("Dropbox-API-Select-User: " + teamMemberId.ToText() + "\r\n");
+		if (teamMemberId.GetLength() > 0) {
+			headers.Add("Dropbox-API-Select-User: " + teamMemberId.GetText() + "\r\n");
 		}
 		TextBuffer requestUrl = new TextBuffer();
-		requestUrl.SetContent(url);
+		requestUrl.SetText(url);
 		for (int i = 0; i < queryParams.Count; i++) {
 			SortKey param = (SortKey)queryParams[i];
-			requestUrl.AddChar(i == 0 ? '?' : '&');
-			requestUrl.AddUrlEncoded(param.GetKeyPart());
-			requestUrl.AddChar('=');
-			requestUrl.AddUrlEncoded(param.GetValuePart());
+			requestUrl.Append(i == 0 ? '?' : '&');
+			requestUrl.AppendEncoded(param.GetKeyPart());
+			requestUrl.Append('=');
+			requestUrl.AppendEncoded(param.GetValuePart());
 		}
 		try {
-			SetOtherHeaders(headers.ToText());
-			SetUrl(requestUrl.ToText());
+			SetOtherHeaders(headers.GetText());
+			SetUrl(requestUrl.GetText());
 			SetPostDataRange(data, 0, length);
 			ExecuteRequest(method, parse);
 		}
@@ -707,17 +707,17 @@ internal class RemoteSessionBase : RemoteFolderNode
 		TextBuffer message = new TextBuffer();
 		GetPostDataAfterNegotiate();
 		try {
-			Session.SetInputText(response.ToText());
+			Session.SetInputText(response.GetText());
 			Session.ProcessInput();
-			message.SetContent("Server Error: " + ReadText("/json/error_summary"));
+			message.SetText("Server Error: " + ReadText("/json/error_summary"));
 		}
 		catch (Exception) {
-			message.SetContent("Server Error: " + response.ToText());
+			message.SetText("Server Error: " + response.GetText());
 		}
-		if (message.ContainsText("invalid_access_token") || message.ContainsText("expired_access_token") || message.ContainsText("missing_scope")) {
-			throw new PgpException(603, message.ToText());
+		if (message.Contains("invalid_access_token") || message.Contains("expired_access_token") || message.Contains("missing_scope")) {
+			throw new PgpException(603, message.GetText());
 		}
-		throw new PgpException(TransferBase.ServerError, message.ToText());
+		throw new PgpException(TransferBase.ServerError, message.GetText());
 	}
 }
 

@@ -77,12 +77,12 @@ namespace Ixvazo
 		public void Relink(string path, string newName)
 		{
 			TextBuffer target = new TextBuffer();
-			target.SetContent(path);
+			target.SetText(path);
 			// Keeps everything up to and including the last '/', e.g. "/a/b.txt" with "c.txt"
 			// gives "/a/c.txt"; a path with no '/' is replaced whole.
-			target.KeepOnly(0, target.LastIndexOf('/') + 1);
+			target.KeepRange(0, target.LastIndexOf('/') + 1);
 			target.Add(newName);
-			MoveResource(path, target.ToText());
+			MoveResource(path, target.GetText());
 		}
 
 		public void Open(string path)

@@ -27,7 +27,7 @@ namespace Ixvazo
 		/// <returns>The list name.</returns>
 		public string GetListName()
 		{
-			return this.listName.ToText();
+			return this.listName.GetText();
 		}
 
 		/// <summary>
@@ -36,7 +36,7 @@ namespace Ixvazo
 		/// <returns>The list item id.</returns>
 		public string GetListItemId()
 		{
-			return this.listItemId.ToText();
+			return this.listItemId.GetText();
 		}
 
 		/// <summary>
@@ -45,7 +45,7 @@ namespace Ixvazo
 		/// <returns>The web URL.</returns>
 		public string GetWebUrl()
 		{
-			return this.webUrl.ToText();
+			return this.webUrl.GetText();
 		}
 
 		/// <summary>
@@ -54,7 +54,7 @@ namespace Ixvazo
 		/// <returns>The folder path.</returns>
 		public string GetFolderPath()
 		{
-			return this.folderPath.ToText();
+			return this.folderPath.GetText();
 		}
 
 		/// <summary>
@@ -63,7 +63,7 @@ namespace Ixvazo
 		/// <returns>The view name.</returns>
 		public string GetViewName()
 		{
-			return this.viewName.ToText();
+			return this.viewName.GetText();
 		}
 
 		/// <summary>
@@ -72,7 +72,7 @@ namespace Ixvazo
 		/// <returns>The query text.</returns>
 		public string GetQueryText()
 		{
-			return this.queryText.ToText();
+			return this.queryText.GetText();
 		}
 
 		/// <summary>
@@ -90,7 +90,7 @@ namespace Ixvazo
 		/// <param name="b">The list name.</param>
 		public void SetListName(string b)
 		{
-			this.listName.SetContent(b);
+			this.listName.SetText(b);
 		}
 
 		/// <summary>
@@ -99,7 +99,7 @@ namespace Ixvazo
 		/// <param name="b">The list item id.</param>
 		public void SetListItemId(string b)
 		{
-			this.listItemId.SetContent(b);
+			this.listItemId.SetText(b);
 		}
 
 		/// <summary>
@@ -108,7 +108,7 @@ namespace Ixvazo
 		/// <param name="b">The web URL.</param>
 		public void SetWebUrl(string b)
 		{
-			this.webUrl.SetContent(b);
+			this.webUrl.SetText(b);
 		}
 
 		/// <summary>
@@ -117,7 +117,7 @@ namespace Ixvazo
 		/// <param name="b">The folder path.</param>
 		public void SetFolderPath(string b)
 		{
-			this.folderPath.SetContent(b);
+			this.folderPath.SetText(b);
 		}
 
 		/// <summary>
@@ -126,7 +126,7 @@ namespace Ixvazo
 		/// <param name="b">The view name.</param>
 		public void SetViewName(string b)
 		{
-			this.viewName.SetContent(b);
+			this.viewName.SetText(b);
 		}
 
 		/// <summary>
@@ -135,7 +135,7 @@ namespace Ixvazo
 		/// <param name="b">The query text.</param>
 		public void SetQueryText(string b)
 		{
-			this.queryText.SetContent(b);
+			this.queryText.SetText(b);
 		}
 
 		/// <summary>

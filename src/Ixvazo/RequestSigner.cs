@@ -213,11 +213,11 @@ namespace Ixvazo
 				if (presign)
 				{
 					SetValue(query, queryPrefix + "Signature", signature);
-					output.SetContent(signature);
+					output.SetText(signature);
 				}
 				else
 				{
-					output.SetContent(algorithm + " Credential=" + accessKey + "/" + scope + ", SignedHeaders=" + signedHeaders + ", Signature=" + signature);
+					output.SetText(algorithm + " Credential=" + accessKey + "/" + scope + ", SignedHeaders=" + signedHeaders + ", Signature=" + signature);
 				}
 			}
 		}
@@ -290,7 +290,7 @@ namespace Ixvazo
 				{
 					signature = Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(lastStringToSign)));
 				}
-				output.SetContent((awsNames ? "AWS " : "GOOG1 ") + accessKey + ":" + signature);
+				output.SetText((awsNames ? "AWS " : "GOOG1 ") + accessKey + ":" + signature);
 			}
 		}
 
@@ -361,7 +361,7 @@ namespace Ixvazo
 		/// <summary>Writes the lower-case hex SHA-256 of the buffer's bytes to the hash buffer.</summary>
 		public static void Sha256Hex(TextBuffer text, TextBuffer hash)
 		{
-			hash.SetContent(Hex(Sha256(text.ToByteArray())));
+			hash.SetText(Hex(Sha256(text.GetBytes())));
 		}
 
 		private DateTime GetTime()
@@ -455,8 +455,8 @@ namespace Ixvazo
 		private static string Escape(string text)
 		{
 			TextBuffer escaped = new TextBuffer();
-			escaped.AddUrlEncoded(text ?? "");
-			return escaped.ToText();
+			escaped.AppendEncoded(text ?? "");
+			return escaped.GetText();
 		}
 
 		private static string CollapseSpaces(string value)

@@ -73,18 +73,18 @@ namespace Ixvazo
 		public new byte[] GetBodyLength()
 		{
 			base.EnsureParsed();
-			return fingerprint.ToByteArray();
+			return fingerprint.GetBytes();
 		}
 
 		public int GetFingerprintLength()
 		{
 			base.EnsureParsed();
-			return fingerprint.ByteCount();
+			return fingerprint.GetLength();
 		}
 
 		public void SetFingerprint(byte[] value, int length)
 		{
-			fingerprint.SetContent(value, length);
+			fingerprint.Assign(value, length);
 			MarkNeedsEncode();
 		}
 
@@ -92,14 +92,14 @@ namespace Ixvazo
 		{
 			Packet.WriteOctets(output, revocationClass, 1);
 			Packet.WriteOctets(output, publicKeyAlgorithm, 1);
-			output.AddBytes(fingerprint.ToByteArray(), fingerprint.ByteCount());
+			output.Append(fingerprint.GetBytes(), fingerprint.GetLength());
 		}
 
 		protected internal override void ReadBody()
 		{
 			revocationClass = ReadOctets(1);
 			publicKeyAlgorithm = ReadOctets(1);
-			fingerprint.ClearContent();
+			fingerprint.Clear();
 			// Reading always takes exactly 20 fingerprint bytes, whatever the length that was set.
 			CopyOctets(fingerprint, 20);
 		}
@@ -108,12 +108,12 @@ namespace Ixvazo
 		{
 			base.ToString();
 			textBuffer.Add("\r\n\t\t\tClass: ");
-			textBuffer.AddInt(EnsureParsed());
+			textBuffer.Append(EnsureParsed());
 			textBuffer.Add("\r\n\t\t\tPublic-key Algorithm: ");
 			textBuffer.Add(PgpCryptoHelper.GetPublicKeyAlgorithmName(GetPublicKeyAlgorithm()));
 			textBuffer.Add("\r\n\t\t\tFingerprint: ");
 			PgpCryptoHelper.AppendHexEncoded(GetBodyLength(), GetFingerprintLength(), textBuffer);
-			return textBuffer.ToText();
+			return textBuffer.GetText();
 		}
 	}
 }

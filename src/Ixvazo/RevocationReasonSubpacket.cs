@@ -40,14 +40,14 @@ namespace Ixvazo
 		public new string GetBodyLength()
 		{
 			EnsureParsed();
-			return reasonText.ToText();
+			return reasonText.GetText();
 		}
 
 		public void SetReasonText(string text)
 		{
-			if (!reasonText.EqualTo(text))
+			if (!reasonText.Equal(text))
 			{
-				reasonText.SetContent(text);
+				reasonText.SetText(text);
 				MarkNeedsEncode();
 			}
 		}
@@ -55,13 +55,13 @@ namespace Ixvazo
 		protected internal override void WriteBody(TextBuffer output)
 		{
 			Packet.WriteOctets(output, reasonCode, 1);
-			Packet.WriteString(output, reasonText.ToText());
+			Packet.WriteString(output, reasonText.GetText());
 		}
 
 		protected internal override void ReadBody()
 		{
 			reasonCode = ReadOctets(1);
-			reasonText.ClearContent();
+			reasonText.Clear();
 			AppendOctets(reasonText, -1);
 		}
 
@@ -69,10 +69,10 @@ namespace Ixvazo
 		{
 			base.ToString();
 			textBuffer.Add("\r\n\t\t\tCode: ");
-			textBuffer.AddInt(GetBody());
+			textBuffer.Append(GetBody());
 			textBuffer.Add("\r\n\t\t\tReason: ");
 			textBuffer.Add(GetBodyLength());
-			return textBuffer.ToText();
+			return textBuffer.GetText();
 		}
 	}
 }

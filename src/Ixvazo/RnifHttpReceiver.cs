@@ -538,11 +538,11 @@ namespace Ixvazo
 				{
 					return(message.GetOutputFolder());
 				}
-				message.SetOutputFolder(property.GetValue());
+				message.SetOutputFolder(property.GetRawValue());
 			}
 			else if(property.IsNamed("MessageDigest")&&property.IsValueless())
 			{
-				return(StringHelper.GetLatin1String(messageDigest));
+				return(StringHelper.GetString(messageDigest));
 			}
 			else if(property.IsNamed("SignatureAlgorithm"))
 			{
@@ -550,7 +550,7 @@ namespace Ixvazo
 				{
 					return(GetRecordFile());
 				}
-				message.SetDigestAlgorithm(property.GetValue());
+				message.SetDigestAlgorithm(property.GetRawValue());
 			}
 			else if(property.IsNamed("NormalizeCRLF"))
 			{
@@ -588,7 +588,7 @@ namespace Ixvazo
 			{
 				if(property.IsValueless())
 				{
-					return(StringHelper.GetLatin1String(payload.GetContentBytes()));
+					return(StringHelper.GetString(payload.GetContentBytes()));
 				}
 			}
 			else if(property.IsNamed("HTTPStatusCode"))
@@ -606,7 +606,7 @@ namespace Ixvazo
 				{
 					return(message.GetServiceHeaderSchema());
 				}
-				message.SetServiceHeaderSchema(property.GetValue());
+				message.SetServiceHeaderSchema(property.GetRawValue());
 			}
 			else if(property.IsNamed("FromPartnerClassificationCode"))
 			{
@@ -614,7 +614,7 @@ namespace Ixvazo
 				{
 					return(message.GetServiceStatus());
 				}
-				message.SetServiceHeaderLocation(property.GetValue());
+				message.SetServiceHeaderLocation(property.GetRawValue());
 			}
 			else if(property.IsNamed("ToPartnerClassificationCode"))
 			{
@@ -622,7 +622,7 @@ namespace Ixvazo
 				{
 					return(message.GetServiceHeaderName());
 				}
-				message.SetServiceHeaderRoleValue(property.GetValue());
+				message.SetServiceHeaderRoleValue(property.GetRawValue());
 			}
 			else if(property.IsNamed("TransactionCode"))
 			{
@@ -630,7 +630,7 @@ namespace Ixvazo
 				{
 					return(message.GetServiceHeaderRole());
 				}
-				message.SetServiceHeaderSourceValue(property.GetValue());
+				message.SetServiceHeaderSourceValue(property.GetRawValue());
 			}
 			else if(property.IsNamed("TransactionId"))
 			{
@@ -638,7 +638,7 @@ namespace Ixvazo
 				{
 					return(message.GetServiceHeaderSource());
 				}
-				message.SetServiceHeaderCode(property.GetValue());
+				message.SetServiceHeaderCode(property.GetRawValue());
 			}
 			else if(property.IsNamed("ExpectedVersion"))
 			{
@@ -726,13 +726,13 @@ namespace Ixvazo
 				int read=0;
 				while((read=stream.Read(chunk,0,chunk.Length))>0)
 				{
-					buffer.AppendBetween(chunk,0,read);
+					buffer.Append(chunk,0,read);
 				}
-				SetRequestBody(buffer.CopyContents());
+				SetRequestBody(buffer.ToByteArray());
 			}
 			catch(System.IO.IOException ex)
 			{
-				throw new PgpException(751,PgpException.GetExceptionMessage(ex));
+				throw new PgpException(751,PgpException.GetMessage(ex));
 			}
 		}
 		/// <summary>
@@ -876,7 +876,7 @@ namespace Ixvazo
 				throw new PgpException(PlatformUnavailableError,"This method is unavailable for version 1.1.");
 			}
 			message.BuildMessage();
-			if(StringHelper.IsEmptyOrNull(responseFile))
+			if(StringHelper.IsEmpty(responseFile))
 			{
 				throw new PgpException(721,"There is no HTTP environment in which to send a response.");
 			}

@@ -333,7 +333,7 @@ namespace Ixvazo
 			responseCertificate=value;
 		}
 		public void SetCredentialsCertificate(CertificateManager2 value) { SetResponseCertificate(value); }
-		public CertificateManager2 GetSslServerCertificate() { return GetPeerCertificate(); }
+		public CertificateManager2 GetSslServerCertificate() { return GetRemoteCertificate(); }
 		public void SetSignerCertificate(CertificateManager2 value)
 		{
 			if(value!=null&&!value.HasPrivateKey())
@@ -370,11 +370,11 @@ namespace Ixvazo
 		/// </summary>
 		public string GetRequestBodyText()
 		{
-			return(StringHelper.GetLatin1String(message.GetRawMessage()));
+			return(StringHelper.GetString(message.GetRawMessage()));
 		}
 		public void SetRequestBodyText(string value)
 		{
-			message.SetRawMessage(StringHelper.GetLatin1Bytes(value));
+			message.SetRawMessage(StringHelper.GetBytes(value));
 		}
 		public void SetDeliveryHeaderId(string value)
 		{
@@ -536,7 +536,7 @@ namespace Ixvazo
 		{
 			if(property.IsNamed("MessageDigest")&&property.IsValueless())
 			{
-				return(StringHelper.GetLatin1String(message.GetSignedContent()));
+				return(StringHelper.GetString(message.GetSignedContent()));
 			}
 			else if(property.IsNamed("PrependMessageWithCRLF"))
 			{
@@ -571,7 +571,7 @@ namespace Ixvazo
 				{
 					return(message.GetServiceHeaderIdentifier()??"");
 				}
-				message.SetDeliveryHeaderSender(property.GetValue());
+				message.SetDeliveryHeaderSender(property.GetRawValue());
 			}
 			else if(property.IsNamed("RequestHeaders"))
 			{
@@ -584,7 +584,7 @@ namespace Ixvazo
 			{
 				if(property.IsValueless())
 				{
-					return(StringHelper.GetLatin1String(message.GetRawMessage()));
+					return(StringHelper.GetString(message.GetRawMessage()));
 				}
 			}
 			else if(property.IsNamed("AuthScheme"))
@@ -601,7 +601,7 @@ namespace Ixvazo
 				{
 					return(GetPassword());
 				}
-				this.SetPassword(property.GetValue());
+				this.SetPassword(property.GetRawValue());
 			}
 			else if(property.IsNamed("User"))
 			{
@@ -609,7 +609,7 @@ namespace Ixvazo
 				{
 					return(GetUserName());
 				}
-				this.SetUserName(property.GetValue());
+				this.SetUserName(property.GetRawValue());
 			}
 			else if(property.IsNamed("ApplyBase64Encoding"))
 			{
@@ -625,7 +625,7 @@ namespace Ixvazo
 				{
 					return(message.GetServiceHeaderSchema());
 				}
-				message.SetServiceHeaderSchema(property.GetValue());
+				message.SetServiceHeaderSchema(property.GetRawValue());
 			}
 			else if(property.IsNamed("FromPartnerClassificationCode"))
 			{
@@ -633,7 +633,7 @@ namespace Ixvazo
 				{
 					return(message.GetServiceStatus());
 				}
-				message.SetServiceHeaderLocation(property.GetValue());
+				message.SetServiceHeaderLocation(property.GetRawValue());
 			}
 			else if(property.IsNamed("ToPartnerClassificationCode"))
 			{
@@ -641,7 +641,7 @@ namespace Ixvazo
 				{
 					return(message.GetServiceHeaderName());
 				}
-				message.SetServiceHeaderRoleValue(property.GetValue());
+				message.SetServiceHeaderRoleValue(property.GetRawValue());
 			}
 			else if(property.IsNamed("TimeToAcknowledgeAcceptance"))
 			{
@@ -649,7 +649,7 @@ namespace Ixvazo
 				{
 					return(message.GetServiceHeaderCode());
 				}
-				message.SetServiceHeaderSummary(property.GetValue());
+				message.SetServiceHeaderSummary(property.GetRawValue());
 			}
 			else if(property.IsNamed("TimeToAcknowledgeReceipt"))
 			{
@@ -657,7 +657,7 @@ namespace Ixvazo
 				{
 					return(message.GetServiceHeaderLocation());
 				}
-				message.SetServiceHeaderIdentifier(property.GetValue());
+				message.SetServiceHeaderIdentifier(property.GetRawValue());
 			}
 			else if(property.IsNamed("TimeToPerform"))
 			{
@@ -665,7 +665,7 @@ namespace Ixvazo
 				{
 					return(message.GetServiceHeaderVersion());
 				}
-				message.SetServiceHeaderHeading(property.GetValue());
+				message.SetServiceHeaderHeading(property.GetRawValue());
 			}
 			else if(property.IsNamed("TransactionCode"))
 			{
@@ -673,7 +673,7 @@ namespace Ixvazo
 				{
 					return(message.GetServiceHeaderRole());
 				}
-				message.SetServiceHeaderSourceValue(property.GetValue());
+				message.SetServiceHeaderSourceValue(property.GetRawValue());
 			}
 			else if(property.IsNamed("TransactionId"))
 			{
@@ -681,7 +681,7 @@ namespace Ixvazo
 				{
 					return(message.GetServiceHeaderSource());
 				}
-				message.SetServiceHeaderCode(property.GetValue());
+				message.SetServiceHeaderCode(property.GetRawValue());
 			}
 			else if(property.IsNamed("AllowDifferentContentType"))
 			{
@@ -776,7 +776,7 @@ namespace Ixvazo
 			{
 				text.AppendText(headerNames.Get(index)?.ToString()+": "+headerValues.Get(index)?.ToString()+"\r\n");
 			}
-			return(text.GetString());
+			return(text.ToText());
 		}
 		/// <summary>
 		/// Order matters. The signer and version headers are set before BuildMessage, and the built
@@ -878,7 +878,7 @@ namespace Ixvazo
 		}
 		private bool IsPostingToFile()
 		{
-			return(!StringHelper.IsEmptyOrNull(postToFile));
+			return(!StringHelper.IsEmpty(postToFile));
 		}
 		public override void OnConnectionStateChanged(int code,string text)
 		{

@@ -472,7 +472,7 @@ namespace Ixvazo
 
     public void SetPreambleSource(string n) {
 	// An input that the helper check rejects is ignored, and the current preamble stays unchanged.
-	if (!StringHelper.IsEmptyOrNull(n)) {
+	if (!StringHelper.IsEmpty(n)) {
 	    preamble.Parse(n, true);
 	}
     }
@@ -486,7 +486,7 @@ namespace Ixvazo
     }
 
     public void SetDeliveryHeaderSource(string n) {
-	if (!StringHelper.IsEmptyOrNull(n)) {
+	if (!StringHelper.IsEmpty(n)) {
 	    deliveryHeader.Parse(n, true);
 	}
     }
@@ -591,7 +591,7 @@ namespace Ixvazo
     }
 
     public void SetServiceHeaderFile(string n) {
-	if (!StringHelper.IsEmptyOrNull(n)) {
+	if (!StringHelper.IsEmpty(n)) {
 	    serviceHeader.Parse(n, true);
 	}
     }
@@ -780,7 +780,7 @@ namespace Ixvazo
 	{
 	    AttachmentPart attachment = (AttachmentPart)attachments.Get(i);
 	    string contentId = attachment.GetContentType();
-	    if (StringHelper.IsEmptyOrNull(contentId))
+	    if (StringHelper.IsEmpty(contentId))
 	    {
 		contentId = this.MakeContentId("service-attachment" + i);
 		attachment.SetContentType(contentId);
@@ -789,7 +789,7 @@ namespace Ixvazo
 	MimePart2 preamblePart = new MimePart2("Content-Type: application/XML\r\nContent-Location: RN-Preamble\r\nContent-Description: RosettaNet-Preamble-Header\r\nContent-ID: " + this.MakeContentId("preamble"), 3, ((RnifHeaderBase)preamble).GetTreatEntityAsText());
 	MimePart2 deliveryHeaderPart = new MimePart2("Content-Type: application/XML\r\nContent-Location: RN-Delivery-Header\r\nContent-Description: RosettaNet-Delivery-Header\r\nContent-ID: " + this.MakeContentId("delivery-header"), 3, ((RnifHeaderBase)deliveryHeader).GetTreatEntityAsText());
 	MimePart2 serviceHeaderPart = new MimePart2("Content-Type: application/XML\r\nContent-Location: RN-Service-Header\r\nContent-Description: RosettaNet-Service-Header\r\nContent-ID: " + serviceHeaderId, 3, serviceHeader.GetTreatEntityAsText());
-	MimePart2 serviceContentPart = new MimePart2("Content-Type: application/XML; charset=utf-8\r\nContent-Location: RN-Service-Content\r\nContent-Description: RosettaNet-Service-Content\r\nContent-ID: " + serviceContentId, 3, StringHelper.EncodeUtf8(payloadName));
+	MimePart2 serviceContentPart = new MimePart2("Content-Type: application/XML; charset=utf-8\r\nContent-Location: RN-Service-Content\r\nContent-Description: RosettaNet-Service-Content\r\nContent-ID: " + serviceContentId, 3, StringHelper.ToByteArray(payloadName));
 	// The preamble and the delivery header always stay as parts 0 and 1 of the message, outside
 	// any encryption. The parser reads them at those indexes.
 	message.GetParts().AddItem((object)preamblePart);
@@ -893,7 +893,7 @@ namespace Ixvazo
     private void ParseRnif20Envelope(bool n) {
 	httpBody.IsLegacyPlatformSecurity();
 	string contentType = httpBody.GetContentType();
-	if (n && !StringHelper.EqualsIgnoringCase(contentType, "multipart/related"))
+	if (n && !StringHelper.EqualsIgnoreCase(contentType, "multipart/related"))
 	{
 	    throw new PgpException(3005, "Unable to parse response: Invalid MIME content type header.");
 	}
@@ -905,7 +905,7 @@ namespace Ixvazo
 	}
 	// A signed body is unwrapped one level: its inner part becomes the new HTTP body, so the
 	// message entity below is taken from the content that was signed.
-	if(StringHelper.EqualsIgnoringCase(httpBody.GetPart(0).GetMediaType(), "multipart/signed")) {
+	if(StringHelper.EqualsIgnoreCase(httpBody.GetPart(0).GetMediaType(), "multipart/signed")) {
 	    if(verifyContentType && contentEncoding.IndexOf("multipart/signed",System.StringComparison.Ordinal) < 0)
 	    {
 		throw new PgpException(3005, "Unable to parse response: Invalid MIME content type header.");
@@ -927,12 +927,12 @@ namespace Ixvazo
 	// delivery header from part 1; the payload starts at part 2.
 	if (n)
 	{
-	    if (!StringHelper.EqualsIgnoringCase(contentType, "multipart/related"))
+	    if (!StringHelper.EqualsIgnoreCase(contentType, "multipart/related"))
 	    {
 		throw new PgpException(3005, "Unable to parse response: Invalid MIME content type header.");
 	    }
-	    preamble.Parse(StringHelper.GetUtf8String(messageEntity.GetPart(0).GetData()), false);
-	    deliveryHeader.Parse(StringHelper.GetUtf8String(messageEntity.GetPart(1).GetData()), false);
+	    preamble.Parse(StringHelper.DecodeUtf8(messageEntity.GetPart(0).GetData()), false);
+	    deliveryHeader.Parse(StringHelper.DecodeUtf8(messageEntity.GetPart(1).GetData()), false);
 	}
     }
 
@@ -945,7 +945,7 @@ namespace Ixvazo
 	string contentType = payloadEntity.GetPart(partIndex).GetMediaType();
 	// The signature is checked only when the HTTP body is multipart/signed. If a signature was
 	// required and the body is not signed, parsing fails.
-	if(StringHelper.EqualsIgnoringCase(httpBody.GetContentType(),"multipart/signed")) {
+	if(StringHelper.EqualsIgnoreCase(httpBody.GetContentType(),"multipart/signed")) {
 	    smime.SignDataWithOptions(false,true,false,signatureExpected);
 	}
 	else if(signatureExpected) {
@@ -955,17 +955,17 @@ namespace Ixvazo
 	bool headerFound = false;
 	// A plain XML part here is an unencrypted service header. It is rejected when encryption was
 	// required, and the index moves on to the next part.
-	if(StringHelper.EqualsIgnoringCase(contentType,"application/XML")) {
+	if(StringHelper.EqualsIgnoreCase(contentType,"application/XML")) {
 	    if(encryptionExpected) {
 		throw new PgpException(1240, "Encryption was expected, and an unencrypted message was received.");
 	    }
-	    serviceHeaderText = StringHelper.GetUtf8String(payloadEntity.GetPart(partIndex++).GetData());
+	    serviceHeaderText = StringHelper.DecodeUtf8(payloadEntity.GetPart(partIndex++).GetData());
 	    contentType = payloadEntity.GetPart(partIndex).GetMediaType();
 	    headerFound = true;
 	}
 	// An encrypted part is decrypted into a new entity, and part indexes restart at 0 inside it.
 	// If the service header was already found outside, the first decrypted part is the content.
-	if(StringHelper.EqualsIgnoringCase(contentType,"application/pkcs7-mime")) {
+	if(StringHelper.EqualsIgnoreCase(contentType,"application/pkcs7-mime")) {
 	    smime.SetInputHeaderText(messageEntity.GetPart(partIndex).GetHeaderString());
 	    ByteArrayDataSource source = new ByteArrayDataSource(messageEntity.GetPart(partIndex).GetData());
 	    MemoryOutputStream output = new MemoryOutputStream();
@@ -978,23 +978,23 @@ namespace Ixvazo
 	    payloadEntity.IsLegacyPlatformSecurity();
 	    partIndex = 0;
 	    if(!headerFound) {
-		serviceHeaderText = StringHelper.GetUtf8String(payloadEntity.GetPart(partIndex++).GetData());
+		serviceHeaderText = StringHelper.DecodeUtf8(payloadEntity.GetPart(partIndex++).GetData());
 		contentType = payloadEntity.GetPart(partIndex).GetMediaType();
 	    }
 	    else {
 		contentType = payloadEntity.GetPart(partIndex).GetMediaType();
 	    }
-	    if(!StringHelper.EqualsIgnoringCase(contentType,"application/XML")) {
+	    if(!StringHelper.EqualsIgnoreCase(contentType,"application/XML")) {
 		string message = "Cannot find service header. The expected content type is: application/XML  but was: " + contentType;
 		throw new PgpException(3003, message);
 	    }
 	}
 	// Whatever path was taken, the part at partIndex must be XML service content, or parsing
 	// fails.
-	if(!StringHelper.EqualsIgnoringCase(contentType,"application/XML")) {
+	if(!StringHelper.EqualsIgnoreCase(contentType,"application/XML")) {
 	    throw new PgpException(3005, "Unable to parse response: Invalid MIME content type header.");
 	}
-	SetPayloadName(StringHelper.GetUtf8String(payloadEntity.GetPart(partIndex++).GetData()));
+	SetPayloadName(StringHelper.DecodeUtf8(payloadEntity.GetPart(partIndex++).GetData()));
 	try {
 	    // The attachment source stays set only while the service header is parsed. The finally
 	    // block clears it even when parsing throws, so the entity is not held afterwards.
@@ -1012,13 +1012,13 @@ namespace Ixvazo
 	// Layout of the binary object: a 4-byte value that must match the fixed marker, a 4-byte
 	// content length, the content, a 4-byte signature length, then the signature. With content 100
 	// and signature 50, the array must hold at least 8 + 100 + 4 + 50 = 162 bytes.
-	if (rawMessage == null || rawMessage.Length < 4 || StringHelper.ReadIntBigEndian(rawMessage, 0) != 65792) {
+	if (rawMessage == null || rawMessage.Length < 4 || StringHelper.ReadInt32BigEndian(rawMessage, 0) != 65792) {
 	    throw new PgpException(3009, "Invalid version number.");
 	}
 	if (rawMessage.Length < 8) {
 	    throw new PgpException(3010, "Unable get content length: Bad RosettaNet Object format.");
 	}
-	int contentLength = StringHelper.ReadIntBigEndian(rawMessage, 4);
+	int contentLength = StringHelper.ReadInt32BigEndian(rawMessage, 4);
 	// The content starts at offset 8, so the array must hold contentLength + 8 bytes; for a
 	// content length of 100 that is 108.
 	if (rawMessage.Length < contentLength + 8) {
@@ -1032,25 +1032,25 @@ namespace Ixvazo
 	    throw new PgpException(3005, "Cannot find mime header: Invalid MIME.");
 	}
 	MimeDocument document = new MimeDocument((string)null, SyncLock);
-	document.SetCurrentName(StringHelper.SubstringBetween(text, 0, headerEnd));
-	document.SetBody(StringHelper.GetCharsetBytes(StringHelper.SubstringStartingAt(text, headerEnd + 4), ByteEncoding.GetCharset()));
+	document.SetCurrentName(StringHelper.Substring(text, 0, headerEnd));
+	document.SetBody(StringHelper.GetBytes(StringHelper.Substring(text, headerEnd + 4), ByteEncoding.GetCharset()));
 	document.IsLegacyPlatformSecurity();
-	preamble.Parse(ByteEncoding.GetString(document.GetPart(0).GetData()), false);
-	serviceHeader.Parse(ByteEncoding.GetString(document.GetPart(1).GetData()), false);
-	SetPayloadName(ByteEncoding.GetString(document.GetPart(2).GetData()));
+	preamble.Parse(ByteEncoding.Decode(document.GetPart(0).GetData()), false);
+	serviceHeader.Parse(ByteEncoding.Decode(document.GetPart(1).GetData()), false);
+	SetPayloadName(ByteEncoding.Decode(document.GetPart(2).GetData()));
 	// The signature length field sits right after the content, at offset contentLength + 8, and
 	// needs 4 more bytes.
 	if (rawMessage.Length < contentLength + 12) {
 	    throw new PgpException(3010, "Unable get signature length: Bad RosettaNet Object format.");
 	}
-	int signatureLength = StringHelper.ReadIntBigEndian(rawMessage, contentLength + 8);
+	int signatureLength = StringHelper.ReadInt32BigEndian(rawMessage, contentLength + 8);
 	if (rawMessage.Length < signatureLength + contentLength + 12) {
 	    throw new PgpException(3010, "Invalid signature length: Bad RosettaNet Object format.");
 	}
 	// A zero signature length means the message is unsigned, so verification is skipped and
 	// signedContent keeps whatever value it held before.
 	if (signatureLength > 0) {
-	    smime.VerifyDetached(StringHelper.CopyBytes(rawMessage, 8, contentLength), StringHelper.CopyBytes(rawMessage, contentLength + 12, signatureLength));
+	    smime.VerifyDetached(StringHelper.CopyRange(rawMessage, 8, contentLength), StringHelper.CopyRange(rawMessage, contentLength + 12, signatureLength));
 	    signedContent = smime.GetResultData();
 	}
     }
@@ -1063,7 +1063,7 @@ namespace Ixvazo
 	    MimeDocument document = new MimeDocument((string)null, SyncLock);
 	    MimePart2 preamblePart = new MimePart2("Content-Type: Application/XML; RNSubType=\"preamble-header\"\r\nContent-Description: Preamble of business message", 3, ((RnifHeaderBase)preamble).GetTreatEntityAsText());
 	    MimePart2 serviceHeaderPart = new MimePart2("Content-Type: Application/XML; RNSubType=\"service-header\"\r\nContent-Description: Service headr of business message", 3, serviceHeader.GetTreatEntityAsText());
-	    MimePart2 serviceContentPart = new MimePart2("Content-Type: Application/XML; RNSubType=\"service-content\"\r\nContent-Description: Service content of business message", 3, StringHelper.EncodeUtf8(payloadName));
+	    MimePart2 serviceContentPart = new MimePart2("Content-Type: Application/XML; RNSubType=\"service-content\"\r\nContent-Description: Service content of business message", 3, StringHelper.ToByteArray(payloadName));
 	    document.GetParts().AddItem((object)preamblePart);
 	    document.GetParts().AddItem((object)serviceHeaderPart);
 	    document.GetParts().AddItem((object)serviceContentPart);
@@ -1074,18 +1074,18 @@ namespace Ixvazo
 	    // The length field counts the header text plus the body, matching the two writes that
 	    // follow. The parser reads this value back as contentLength.
 	    buffer.AppendByte(document.GetCurrentName().Length + document.GetBody().Length, 4);
-	    buffer.Add(document.GetCurrentName());
-	    buffer.AddBytes(document.GetBody());
+	    buffer.Append(document.GetCurrentName());
+	    buffer.Append(document.GetBody());
 	    if (GetSignerCertificate() != null)
 	    {
 		ByteBuffer2 signedBuffer = new ByteBuffer2();
-		signedBuffer.Add(document.GetCurrentName());
-		signedBuffer.AddBytes(document.GetBody());
+		signedBuffer.Append(document.GetCurrentName());
+		signedBuffer.Append(document.GetBody());
 		// The signature covers exactly the same header and body bytes that were written as
 		// content, which is what the parser passes to detached verification.
-		byte[] signature = smime.EncryptData(signedBuffer.CopyContents());
+		byte[] signature = smime.EncryptData(signedBuffer.ToByteArray());
 		buffer.AppendByte(signature.Length, 4);
-		buffer.AddBytes(signature);
+		buffer.Append(signature);
 	    }
 	    else
 	    {
@@ -1093,7 +1093,7 @@ namespace Ixvazo
 		// knows there is no signature.
 		buffer.AppendByte(0, 4);
 	    }
-	    rawMessage = buffer.CopyContents();
+	    rawMessage = buffer.ToByteArray();
     }
     /// <summary>
     /// A valueless property returns the current flag as text; a valued one sets it. Names that

@@ -56,11 +56,11 @@ namespace Ixvazo
                 for (; markerLength > indexText.Length; indexText = "0" + indexText)
                 {
                 }
-                fileName = StringHelper.SubstringBetween(fileName, 0, markerIndex) + indexText + StringHelper.SubstringStartingAt(fileName, markerIndex + markerLength);
+                fileName = StringHelper.Substring(fileName, 0, markerIndex) + indexText + StringHelper.Substring(fileName, markerIndex + markerLength);
                 fileIndex++;
             }
 
-            exists = new FilePath(fileName).PathExists();
+            exists = new FilePath(fileName).Exists();
             // The index has already gone up for a pattern, so this check only fires for a plain
             // file name. A missing first file in a series fails when it is opened instead.
             if (fileIndex == 0 && !exists)

@@ -61,12 +61,12 @@ namespace Ixvazo
                 for (; markerLength > indexText.Length; indexText = "0" + indexText)
                 {
                 }
-                fileName = StringHelper.SubstringBetween(fileName, 0, markerIndex) + indexText + StringHelper.SubstringStartingAt(fileName, markerIndex + markerLength);
+                fileName = StringHelper.Substring(fileName, 0, markerIndex) + indexText + StringHelper.Substring(fileName, markerIndex + markerLength);
                 // The index goes up only after the name is built, so the first file uses 0 and
                 // GetWriteIndex returns the count of files opened.
                 fileIndex++;
             }
-            exists = new FilePath(fileName).PathExists();
+            exists = new FilePath(fileName).Exists();
             // The check runs before the stream is created, so an existing file fails with code 8
             // and is never truncated.
             if (!overwrite & exists)

@@ -59,15 +59,15 @@ namespace Ixvazo
 					{
 						if (this.Exponent1 == null)
 						{
-							this.Exponent1 = this.PrivateExponent.Modulo(this.Prime1.Minus(BigIntegerValue.One));
+							this.Exponent1 = this.PrivateExponent.Mod(this.Prime1.Subtract(BigIntegerValue.One));
 						}
 						if (this.Exponent2 == null)
 						{
-							this.Exponent2 = this.PrivateExponent.Modulo(this.Prime2.Minus(BigIntegerValue.One));
+							this.Exponent2 = this.PrivateExponent.Mod(this.Prime2.Subtract(BigIntegerValue.One));
 						}
 						if (this.Coefficient == null)
 						{
-							this.Coefficient = this.Prime2.ModularInverse(this.Prime1);
+							this.Coefficient = this.Prime2.ModInverse(this.Prime1);
 						}
 						this.PrivateKey = factory.CreatePrivateKey(new RsaCrtPrivateKeySpec(this.Modulus, this.PublicExponent, this.PrivateExponent, this.Prime1, this.Prime2, this.Exponent1, this.Exponent2, this.Coefficient));
 					}

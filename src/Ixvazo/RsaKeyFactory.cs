@@ -53,8 +53,8 @@ namespace Ixvazo {
                 byte[] algorithmBytes = algorithm.GetEncodedBytes();
                 BerCodec key = new BerCodec();
                 // Tag 2 is INTEGER, giving the sequence of modulus and public exponent.
-                key.WriteTaggedBytes(modulus.ToSignedBytes(), 2);
-                key.WriteTaggedBytes(publicExponent.ToSignedBytes(), 2);
+                key.WriteTaggedBytes(modulus.ToByteArray(), 2);
+                key.WriteTaggedBytes(publicExponent.ToByteArray(), 2);
                 key.SetSequenceTag();
                 byte[] keyBytes = key.GetEncodedBytes();
                 // A BIT STRING needs a leading unused-bits byte. It is 0 here because the key is
@@ -161,14 +161,14 @@ namespace Ixvazo {
                 // RSAPrivateKey version 0, followed by the fields in the order the structure
                 // fixes.
                 key.WriteInteger(0);
-                key.WriteTaggedBytes(modulus.ToSignedBytes(), 2);
-                key.WriteTaggedBytes(privateExponent.ToSignedBytes(), 2);
-                key.WriteTaggedBytes(publicExponent.ToSignedBytes(), 2);
-                key.WriteTaggedBytes(prime1.ToSignedBytes(), 2);
-                key.WriteTaggedBytes(prime2.ToSignedBytes(), 2);
-                key.WriteTaggedBytes(exponent1.ToSignedBytes(), 2);
-                key.WriteTaggedBytes(exponent2.ToSignedBytes(), 2);
-                key.WriteTaggedBytes(coefficient.ToSignedBytes(), 2);
+                key.WriteTaggedBytes(modulus.ToByteArray(), 2);
+                key.WriteTaggedBytes(privateExponent.ToByteArray(), 2);
+                key.WriteTaggedBytes(publicExponent.ToByteArray(), 2);
+                key.WriteTaggedBytes(prime1.ToByteArray(), 2);
+                key.WriteTaggedBytes(prime2.ToByteArray(), 2);
+                key.WriteTaggedBytes(exponent1.ToByteArray(), 2);
+                key.WriteTaggedBytes(exponent2.ToByteArray(), 2);
+                key.WriteTaggedBytes(coefficient.ToByteArray(), 2);
                 key.SetSequenceTag();
                 byte[] keyBytes = key.GetEncodedBytes();
                 BerCodec result = new BerCodec();

@@ -27,8 +27,8 @@ namespace Ixvazo
 
 		public RsaKeyParameters(byte[] c, byte[] d) : this()
 		{
-			modulus.SetContent(c);
-			exponent.SetContent(d);
+			modulus.SetBytes(c);
+			exponent.SetBytes(d);
 		}
 
 		/// <summary>
@@ -36,12 +36,12 @@ namespace Ixvazo
 		/// </summary>
 		public RsaKeyParameters(byte[] c, byte[] d, byte[] f, byte[] i, byte[] n, byte[] o) : this()
 		{
-			modulus.SetContent(c);
-			privateExponent.SetContent(d);
-			prime1.SetContent(f);
-			prime2.SetContent(i);
-			exponent1.SetContent(n);
-			exponent2.SetContent(o);
+			modulus.SetBytes(c);
+			privateExponent.SetBytes(d);
+			prime1.SetBytes(f);
+			prime2.SetBytes(i);
+			exponent1.SetBytes(n);
+			exponent2.SetBytes(o);
 		}
 
 		public byte[] GetExponent()
@@ -180,7 +180,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			publicKeyText.ClearContent();
+			publicKeyText.Clear();
 			if (keyFormat == 0)
 			{
 				WriteEncodedKey(false, true, publicKeyText);
@@ -193,7 +193,7 @@ namespace Ixvazo
 			{
 				WriteKey(false, publicKeyText);
 			}
-			return publicKeyText.ToText();
+			return publicKeyText.GetText();
 		}
 
 		public void ImportPublicKey(string c)
@@ -221,7 +221,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			privateKeyText.ClearContent();
+			privateKeyText.Clear();
 			if (keyFormat == 0)
 			{
 				WriteEncodedKey(true, true, privateKeyText);
@@ -234,7 +234,7 @@ namespace Ixvazo
 			{
 				WriteKey(true, privateKeyText);
 			}
-			return privateKeyText.ToText();
+			return privateKeyText.GetText();
 		}
 
 		public void ImportPrivateKey(string c)
@@ -287,37 +287,37 @@ namespace Ixvazo
 		{
 			// Empty parts leave the matching RSAParameters fields untouched, so whatever the
 			// caller set there remains.
-			if (exponent.ByteCount() > 0)
+			if (exponent.GetLength() > 0)
 			{
 				c.Exponent = GetExponent();
 			}
-			if (modulus.ByteCount() > 0)
+			if (modulus.GetLength() > 0)
 			{
 				c.Modulus = GetModulus();
 			}
 			if (d)
 			{
-				if (privateExponent.ByteCount() > 0)
+				if (privateExponent.GetLength() > 0)
 				{
 					c.D = GetPrivateExponent();
 				}
-				if (prime1.ByteCount() > 0)
+				if (prime1.GetLength() > 0)
 				{
 					c.P = GetPrime1();
 				}
-				if (prime2.ByteCount() > 0)
+				if (prime2.GetLength() > 0)
 				{
 					c.Q = GetPrime2();
 				}
-				if (exponent1.ByteCount() > 0)
+				if (exponent1.GetLength() > 0)
 				{
 					c.DP = GetExponent1();
 				}
-				if (exponent2.ByteCount() > 0)
+				if (exponent2.GetLength() > 0)
 				{
 					c.DQ = GetExponent2();
 				}
-				if (coefficient.ByteCount() > 0)
+				if (coefficient.GetLength() > 0)
 				{
 					c.InverseQ = GetCoefficient();
 				}
@@ -327,21 +327,21 @@ namespace Ixvazo
 
 		public void Clear()
 		{
-			exponent.ClearContent();
-			modulus.ClearContent();
-			prime1.ClearContent();
-			prime2.ClearContent();
-			exponent1.ClearContent();
-			exponent2.ClearContent();
-			coefficient.ClearContent();
-			privateExponent.ClearContent();
-			publicKeyText.ClearContent();
-			privateKeyText.ClearContent();
+			exponent.Clear();
+			modulus.Clear();
+			prime1.Clear();
+			prime2.Clear();
+			exponent1.Clear();
+			exponent2.Clear();
+			coefficient.Clear();
+			privateExponent.Clear();
+			publicKeyText.Clear();
+			privateKeyText.Clear();
 		}
 
 		public bool IsEmpty()
 		{
-			if ((modulus.ByteCount() <= 0) && (exponent.ByteCount() <= 0) && (prime1.ByteCount() <= 0) && (prime2.ByteCount() <= 0) && (exponent1.ByteCount() <= 0) && (exponent2.ByteCount() <= 0) && (coefficient.ByteCount() <= 0) && (privateExponent.ByteCount() <= 0))
+			if ((modulus.GetLength() <= 0) && (exponent.GetLength() <= 0) && (prime1.GetLength() <= 0) && (prime2.GetLength() <= 0) && (exponent1.GetLength() <= 0) && (exponent2.GetLength() <= 0) && (coefficient.GetLength() <= 0) && (privateExponent.GetLength() <= 0))
 			{
 				return true;
 			}
@@ -352,8 +352,8 @@ namespace Ixvazo
 		{
 			if (!IsEmpty())
 			{
-				if ((privateExponent.ByteCount() > 0) ||
-				    ((prime1.ByteCount() > 0) && (prime2.ByteCount() > 0) && (exponent1.ByteCount() > 0) && (exponent2.ByteCount() > 0)))
+				if ((privateExponent.GetLength() > 0) ||
+				    ((prime1.GetLength() > 0) && (prime2.GetLength() > 0) && (exponent1.GetLength() > 0) && (exponent2.GetLength() > 0)))
 				{
 					return false;
 				}
@@ -363,24 +363,24 @@ namespace Ixvazo
 
 		public void CopyPublicFrom(RsaKeyParameters c)
 		{
-			modulus.SetContent(c.modulus.ToByteArray(), c.modulus.ByteCount());
-			exponent.SetContent(c.exponent.ToByteArray(), c.exponent.ByteCount());
+			modulus.Assign(c.modulus.GetBytes(), c.modulus.GetLength());
+			exponent.Assign(c.exponent.GetBytes(), c.exponent.GetLength());
 		}
 
 		public void CopyFrom(RsaKeyParameters c)
 		{
-			privateExponent.SetContent(c.privateExponent);
-			prime1.SetContent(c.prime1);
-			prime2.SetContent(c.prime2);
-			exponent1.SetContent(c.exponent1);
-			exponent2.SetContent(c.exponent2);
-			coefficient.SetContent(c.coefficient);
+			privateExponent.Assign(c.privateExponent);
+			prime1.Assign(c.prime1);
+			prime2.Assign(c.prime2);
+			exponent1.Assign(c.exponent1);
+			exponent2.Assign(c.exponent2);
+			coefficient.Assign(c.coefficient);
 			CopyPublicFrom(c);
 		}
 
 		private byte[] ReadValue(TextBuffer c)
 		{
-			return c.ToByteArray();
+			return c.GetBytes();
 		}
 
 		/// <summary>
@@ -391,14 +391,14 @@ namespace Ixvazo
 		{
 			if ((d == null) || (i <= 0))
 			{
-				c.ClearContent();
+				c.Clear();
 				return;
 			}
 			if (f + i > d.Length)
 			{
 				throw new PgpException(105, "RSA key parameters incorrect.");
 			}
-			c.SetContent(StringHelper.CopyBytes(d, f, i));
+			c.SetBytes(StringHelper.CopyRange(d, f, i));
 		}
 
 		private void WriteEncodedKey(bool c, bool d, TextBuffer f)
@@ -407,7 +407,7 @@ namespace Ixvazo
 			// The private fields are filled only when c is true.
 			FillParameters(ref i.RsaParameters, c);
 			i.KeyType = 1;
-			f.SetContent(CertificateEncoding.ExportPrivateKey(i, d ? "PKCS1" : "PKCS8"));
+			f.SetText(CertificateEncoding.ExportPrivateKey(i, d ? "PKCS1" : "PKCS8"));
 		}
 
 		private void ReadEncodedKey(string c, bool d)
@@ -429,7 +429,7 @@ namespace Ixvazo
 			}
 			System.Security.Cryptography.RSAParameters f = new System.Security.Cryptography.RSAParameters();
 			FillParameters(ref f, c);
-			d.SetContent(CertificateEncoding.RsaToXml(f, c));
+			d.SetText(CertificateEncoding.RsaToXml(f, c));
 		}
 
 		public void LoadKeyFromXml(string c, bool d)
@@ -443,19 +443,19 @@ namespace Ixvazo
 			bool f = false;
 			string i, n, o;
 			TextBuffer p = new TextBuffer();
-			p.SetContent(c);
+			p.SetText(c);
 			// Only the key text's markers are checked here; full parsing happens afterwards.
-			p.TrimWhiteSpace();
+			p.Trim();
 			if (d)
 			{
 				i = "-----BEGIN RSA PRIVATE";
 				n = "-----BEGIN PRIVATE";
 				o = "<RSAKeyValue>";
-				f = p.HasPrefix(i) || p.HasPrefix(n);
-				if (!f && p.HasPrefix(o))
+				f = p.StartsWith(i) || p.StartsWith(n);
+				if (!f && p.StartsWith(o))
 				{
 					// XML counts as private only if it holds a D element, in either case.
-					f = (p.IndexOfText("<D>") > 0) || (p.IndexOfText("<d>") > 0);
+					f = (p.IndexOf("<D>") > 0) || (p.IndexOf("<d>") > 0);
 				}
 			}
 			else
@@ -463,7 +463,7 @@ namespace Ixvazo
 				i = "-----BEGIN RSA";
 				n = "-----BEGIN PUBLIC";
 				o = "<RSAKeyValue>";
-				f = p.HasPrefix(i) || p.HasPrefix(n) || p.HasPrefix(o);
+				f = p.StartsWith(i) || p.StartsWith(n) || p.StartsWith(o);
 			}
 			if (!f)
 			{

@@ -62,12 +62,12 @@ namespace Ixvazo
 			ResetState();
 
 			// Set after ResetState because ResetState does not touch the MGF1 hash.
-			mgf1HashAlgorithm.SetContent("SHA256");
+			mgf1HashAlgorithm.SetText("SHA256");
 		}
 
 		public byte[] GetSyncLock()
 		{
-			return hashValue.ToByteArray();
+			return hashValue.GetBytes();
 		}
 
 		/// <summary>
@@ -77,19 +77,19 @@ namespace Ixvazo
 		public void SetHashValue(byte[] c)
 		{
 			InputStream = null;
-			dataBuffer.ClearContent();
-			inputFile.ClearContent();
-			hashValue.SetContent(c);
+			dataBuffer.Clear();
+			inputFile.Clear();
+			hashValue.SetBytes(c);
 		}
 
 		public byte[] GetSignature()
 		{
-			return signature.ToByteArray();
+			return signature.GetBytes();
 		}
 
 		public void SetSignature(byte[] c)
 		{
-			signature.SetContent(c);
+			signature.SetBytes(c);
 		}
 
 		public int GetHashAlgorithmId()
@@ -131,34 +131,34 @@ namespace Ixvazo
 		{
 			// Setting any input source clears a stored hash value; PrepareHash would recompute it
 			// from input anyway.
-			hashValue.ClearContent();
-			dataBuffer.SetContent(c);
+			hashValue.Clear();
+			dataBuffer.SetData(c);
 		}
 
 		public byte[] GetResultData()
 		{
-			return outputData.ToByteArray();
+			return outputData.GetBytes();
 		}
 
 		public string GetInputFile()
 		{
-			return inputFile.ToText();
+			return inputFile.GetText();
 		}
 
 		public void SetInputFile(string c)
 		{
-			hashValue.ClearContent();
-			inputFile.SetContent(c);
+			hashValue.Clear();
+			inputFile.SetText(c);
 		}
 
 		public string GetOutputFile()
 		{
-			return outputFile.ToText();
+			return outputFile.GetText();
 		}
 
 		public void SetOutputFile(string c)
 		{
-			outputFile.SetContent(c);
+			outputFile.SetText(c);
 		}
 
 		public bool GetOverwriteOutput()
@@ -183,22 +183,22 @@ namespace Ixvazo
 
 		public string GetMgf1HashAlgorithm()
 		{
-			return mgf1HashAlgorithm.ToText();
+			return mgf1HashAlgorithm.GetText();
 		}
 
 		public void SetMgf1HashAlgorithm(string c)
 		{
-			mgf1HashAlgorithm.SetContent(c);
+			mgf1HashAlgorithm.SetText(c);
 		}
 
 		public string GetOaepLabel()
 		{
-			return oaepLabel.ToText();
+			return oaepLabel.GetText();
 		}
 
 		public void SetOaepLabel(string c)
 		{
-			oaepLabel.SetContent(c);
+			oaepLabel.SetText(c);
 		}
 
 		public void SetKeyCertificate(CertificateManager2 c)
@@ -361,7 +361,7 @@ namespace Ixvazo
 						var res8 = GetMgf1HashAlgorithm() + "";
 						return res8 ?? "";
 					}
-					SetMgf1HashAlgorithm(c.GetValue());
+					SetMgf1HashAlgorithm(c.GetRawValue());
 				}
 				else if (c.IsNamed("OAEPparams"))
 				{
@@ -370,7 +370,7 @@ namespace Ixvazo
 						var res9 = GetOaepLabel() + "";
 						return res9 ?? "";
 					}
-					SetOaepLabel(c.GetValue());
+					SetOaepLabel(c.GetRawValue());
 				}
 				else if (c.IsNamed("CheckDigestInfo"))
 				{
@@ -422,9 +422,9 @@ namespace Ixvazo
 			TextBuffer p = new TextBuffer();
 			// The OAEP label is hex text and is used only with OAEP; when empty, an empty label is
 			// passed.
-			if (useOaep && (oaepLabel.ByteCount() > 0))
+			if (useOaep && (oaepLabel.GetLength() > 0))
 			{
-				XmlSignatureHelper.DecodeHex(oaepLabel.ToText(), p);
+				XmlSignatureHelper.DecodeHex(oaepLabel.GetText(), p);
 			}
 			LoadPrimaryKey();
 			OpenStreams();
@@ -435,16 +435,16 @@ namespace Ixvazo
 				// step.
 				if (hexEncoding)
 				{
-					XmlSignatureHelper.DecodeHex(c.ToText(), f);
-					c.SetContent(f.ToByteArray(), f.ByteCount());
-					f.ClearContent();
+					XmlSignatureHelper.DecodeHex(c.GetText(), f);
+					c.Assign(f.GetBytes(), f.GetLength());
+					f.Clear();
 				}
-				f.AddBytes(rsa.DecryptData(c.ToByteArray(), useOaep, p.ToByteArray(), n, mgf1HashAlgorithm.ToText()));
-				outputStream.kG(f.ToByteArray());
+				f.Append(rsa.DecryptData(c.GetBytes(), useOaep, p.GetBytes(), n, mgf1HashAlgorithm.GetText()));
+				outputStream.kG(f.GetBytes());
 			}
 			catch (System.IO.IOException o)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(o));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetMessage(o));
 			}
 			catch (CryptoException2 ab)
 			{
@@ -468,27 +468,27 @@ namespace Ixvazo
 			TextBuffer f = new TextBuffer();
 			string n = XmlSignatureHelper.GetHashAlgorithmName(hashAlgorithm);
 			TextBuffer p = new TextBuffer();
-			if (useOaep && (oaepLabel.ByteCount() > 0))
+			if (useOaep && (oaepLabel.GetLength() > 0))
 			{
-				XmlSignatureHelper.DecodeHex(oaepLabel.ToText(), p);
+				XmlSignatureHelper.DecodeHex(oaepLabel.GetText(), p);
 			}
 			LoadRecipientOrSignerKey(true);
 			OpenStreams();
 			try
 			{
 				ReadInput(c);
-				f.AddBytes(rsa.EncryptData(c.ToByteArray(), useOaep, p.ToByteArray(), n, mgf1HashAlgorithm.ToText()));
+				f.Append(rsa.EncryptData(c.GetBytes(), useOaep, p.GetBytes(), n, mgf1HashAlgorithm.GetText()));
 				if (hexEncoding)
 				{
-					c.SetContent(f.ToByteArray(), f.ByteCount());
-					f.ClearContent();
-					XmlSignatureHelper.EncodeHashBytes(c.ToByteArray(), c.ByteCount(), f);
+					c.Assign(f.GetBytes(), f.GetLength());
+					f.Clear();
+					XmlSignatureHelper.EncodeHashBytes(c.GetBytes(), c.GetLength(), f);
 				}
-				outputStream.kG(f.ToByteArray());
+				outputStream.kG(f.GetBytes());
 			}
 			catch (System.IO.IOException o)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(o));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetMessage(o));
 			}
 			catch (CryptoException2 ab)
 			{
@@ -514,7 +514,7 @@ namespace Ixvazo
 
 		public void SetInputStream(ByteStream2 c)
 		{
-			hashValue.ClearContent();
+			hashValue.Clear();
 			InputStream = c;
 		}
 
@@ -527,16 +527,16 @@ namespace Ixvazo
 		{
 			// Clearing the wrapper's keys makes sure no earlier key survives a reset.
 			rsa.GenerateKey();
-			ResultBuffer.ClearContent();
+			ResultBuffer.Clear();
 			primaryKey.Clear();
 			recipientKey.Clear();
 			signerKey.Clear();
-			hashValue.ClearContent();
-			signature.ClearContent();
-			dataBuffer.ClearContent();
-			outputData.ClearContent();
-			inputFile.ClearContent();
-			outputFile.ClearContent();
+			hashValue.Clear();
+			signature.Clear();
+			dataBuffer.Clear();
+			outputData.Clear();
+			inputFile.Clear();
+			outputFile.Clear();
 			CloseStreams();
 			// Hash selector 2 is the default after every reset.
 			hashAlgorithm = 2;
@@ -629,7 +629,7 @@ namespace Ixvazo
 		{
 			// Any data source takes precedence over a preset hash value; without either one, this
 			// throws 113.
-			if ((inputFile.ByteCount() > 0) || (dataBuffer.ByteCount() > 0) || (InputStream != null))
+			if ((inputFile.GetLength() > 0) || (dataBuffer.GetLength() > 0) || (InputStream != null))
 			{
 				ComputeHash(hashValue);
 				// In hex mode, the hash is stored as hex text, because SignHash and VerifyHash
@@ -637,11 +637,11 @@ namespace Ixvazo
 				if (hexEncoding)
 				{
 					TextBuffer c = new TextBuffer();
-					XmlSignatureHelper.EncodeHashBytes(hashValue.ToByteArray(), hashValue.ByteCount(), c);
-					hashValue.SetContent(c.ToByteArray(), c.ByteCount());
+					XmlSignatureHelper.EncodeHashBytes(hashValue.GetBytes(), hashValue.GetLength(), c);
+					hashValue.Assign(c.GetBytes(), c.GetLength());
 				}
 			}
-			else if (hashValue.ByteCount() <= 0)
+			else if (hashValue.GetLength() <= 0)
 			{
 				throw new PgpException(113, "Input data or HashValue must be specified.");
 			}
@@ -668,7 +668,7 @@ namespace Ixvazo
 			totalBytes = processedBytes = 0L;
 			// The existing-file check is skipped when a caller stream is given or Overwrite is
 			// set.
-			if ((outputStream == null) && (outputFile.ByteCount() > 0) && (!overwrite) && XmlSignatureHelper.ParseBoolean(outputFile.ToText()))
+			if ((outputStream == null) && (outputFile.GetLength() > 0) && (!overwrite) && XmlSignatureHelper.ParseBoolean(outputFile.GetText()))
 			{
 				throw new PgpException(111, "OutputFile already exists and Overwrite is False.");
 			}
@@ -678,15 +678,15 @@ namespace Ixvazo
 			if (InputStream == null)
 			{
 				closeInput = true;
-				if (inputFile.ByteCount() > 0)
+				if (inputFile.GetLength() > 0)
 				{
 					try
 					{
-						InputStream = new FileInputStream(inputFile.ToText());
+						InputStream = new FileInputStream(inputFile.GetText());
 					}
 					catch (System.IO.FileNotFoundException i)
 					{
-						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(i));
+						throw new PgpException(305, "An I/O exception has occurred: " + PgpException.GetMessage(i));
 					}
 				}
 				else
@@ -711,15 +711,15 @@ namespace Ixvazo
 			if (outputStream == null)
 			{
 				closeOutput = true;
-				if (outputFile.ByteCount() > 0)
+				if (outputFile.GetLength() > 0)
 				{
 					try
 					{
-						outputStream = new FileOutputStream(outputFile.ToText());
+						outputStream = new FileOutputStream(outputFile.GetText());
 					}
 					catch (System.IO.FileNotFoundException i2)
 					{
-						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(i2));
+						throw new PgpException(306, "An I/O exception has occurred: " + PgpException.GetMessage(i2));
 					}
 				}
 				else
@@ -748,7 +748,7 @@ namespace Ixvazo
 					// dropped.
 					if (outputStream is MemoryOutputStream)
 					{
-						outputData.SetContent(((MemoryOutputStream)outputStream).ToArray());
+						outputData.SetBytes(((MemoryOutputStream)outputStream).ToArray());
 					}
 					outputStream.ou();
 					outputStream = null;
@@ -784,11 +784,11 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException aa)
 			{
-				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage(aa));
+				throw new PgpException(104, "An I/O exception has occurred: " + PgpException.GetMessage(aa));
 			}
 			catch (CryptoException2 ab)
 			{
-				throw new PgpException(106, PgpException.GetExceptionMessage(ab));
+				throw new PgpException(106, PgpException.GetMessage(ab));
 			}
 			finally
 			{
@@ -800,20 +800,20 @@ namespace Ixvazo
 		{
 			string c = XmlSignatureHelper.GetHashAlgorithmName(hashAlgorithm);
 			LoadPrimaryKey();
-			signature.ClearContent();
+			signature.Clear();
 			try
 			{
 				if (hexEncoding)
 				{
 					TextBuffer f = new TextBuffer();
 					TextBuffer n = new TextBuffer();
-					XmlSignatureHelper.DecodeHex(hashValue.ToText(), n);
-					f.SetContent(rsa.SignValue(n.ToByteArray(), c, usePss, saltLength));
-					XmlSignatureHelper.EncodeHashBytes(f.ToByteArray(), f.ByteCount(), signature);
+					XmlSignatureHelper.DecodeHex(hashValue.GetText(), n);
+					f.SetBytes(rsa.SignValue(n.GetBytes(), c, usePss, saltLength));
+					XmlSignatureHelper.EncodeHashBytes(f.GetBytes(), f.GetLength(), signature);
 				}
 				else
 				{
-					signature.SetContent(rsa.SignValue(hashValue.ToByteArray(), c, usePss, saltLength));
+					signature.SetBytes(rsa.SignValue(hashValue.GetBytes(), c, usePss, saltLength));
 				}
 			}
 			catch (CryptoException2 p)
@@ -828,23 +828,23 @@ namespace Ixvazo
 			TextBuffer f = new TextBuffer();
 			TextBuffer n = new TextBuffer();
 			LoadRecipientOrSignerKey(false);
-			if (signature.ByteCount() <= 0)
+			if (signature.GetLength() <= 0)
 			{
 				throw new PgpException(124, "HashSignature must be specified.");
 			}
 			if (hexEncoding)
 			{
-				XmlSignatureHelper.DecodeHex(signature.ToText(), n);
-				XmlSignatureHelper.DecodeHex(hashValue.ToText(), f);
+				XmlSignatureHelper.DecodeHex(signature.GetText(), n);
+				XmlSignatureHelper.DecodeHex(hashValue.GetText(), f);
 			}
 			else
 			{
-				f.SetContent(hashValue.ToByteArray(), hashValue.ByteCount());
-				n.SetContent(signature.ToByteArray(), signature.ByteCount());
+				f.Assign(hashValue.GetBytes(), hashValue.GetLength());
+				n.Assign(signature.GetBytes(), signature.GetLength());
 			}
 			try
 			{
-				return rsa.VerifyValue(f.ToByteArray(), c, n.ToByteArray(), usePss, saltLength, checkDigestInfo);
+				return rsa.VerifyValue(f.GetBytes(), c, n.GetBytes(), usePss, saltLength, checkDigestInfo);
 			}
 			catch (CryptoException2 t)
 			{
@@ -861,7 +861,7 @@ namespace Ixvazo
 				n = InputStream.qk(f);
 				if (n > 0)
 				{
-					c.AddBytes(f, n);
+					c.Append(f, n);
 				}
 			}
 			while (n > 0);

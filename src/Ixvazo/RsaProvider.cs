@@ -23,11 +23,11 @@ namespace Ixvazo
             if (m_modulus == null || m_exponent == null)
                 throw new CryptoException2("RSA parameters not set (public key data missing).");
             BigIntegerValue m1 = new BigIntegerValue(1, rgb);
-            byte[] ret = CryptoUtilities.GetTrimmedBytes(m1.PowerMod(m_exponent, m_modulus));
+            byte[] ret = CryptoUtilities.GetTrimmedBytes(m1.ModPow(m_exponent, m_modulus));
             if (ret.Length < (KeySizeValue / 8))
             {
                 byte[] ret2 = new byte[(KeySizeValue / 8)];
-                DictionaryHelper.CopyArray(ret, 0, ret2, ret2.Length - ret.Length, ret.Length);
+                DictionaryHelper.Copy(ret, 0, ret2, ret2.Length - ret.Length, ret.Length);
                 ret = ret2;
             }
             return ret;
@@ -49,16 +49,16 @@ namespace Ixvazo
             if (m_dp != null && m_dq != null && m_p != null && m_q != null && m_inverseQ != null)
             {
                 // Compute the result using the Chinese Remainder Theorem.
-                BigIntegerValue m1 = c.PowerMod(m_dp, m_p);
-                BigIntegerValue m2 = c.PowerMod(m_dq, m_q);
-                BigIntegerValue h = m1.Minus(m2).Times(m_inverseQ).Modulo(m_p);
-                BigIntegerValue m = m_q.Times(h);
-                decryptedData = m2.Plus(m).ToSignedBytes();
+                BigIntegerValue m1 = c.ModPow(m_dp, m_p);
+                BigIntegerValue m2 = c.ModPow(m_dq, m_q);
+                BigIntegerValue h = m1.Subtract(m2).Multiply(m_inverseQ).Mod(m_p);
+                BigIntegerValue m = m_q.Multiply(h);
+                decryptedData = m2.Add(m).ToByteArray();
             }
             else if (m_privateExponent != null && m_modulus != null)
             {
                 // Compute the result directly.
-                decryptedData = c.PowerMod(m_privateExponent, m_modulus).ToSignedBytes();
+                decryptedData = c.ModPow(m_privateExponent, m_modulus).ToByteArray();
             }
             else
             {
@@ -94,7 +94,7 @@ namespace Ixvazo
             }
 
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
+            int keyLength = (m_modulus.BitLength() + 7) / 8;
 
             // see rfc 2437 section 9.1.1.2, step 1.b (NOTE: public key operations SKIP step a and b)
             if (keyLength < (2 * hLen + 2))
@@ -113,7 +113,7 @@ namespace Ixvazo
 
             // initialize the random number generator that MGF1 uses
             HashCounterDeriver gen = new HashCounterDeriver();
-            if (!StringHelper.IsEmptyOrNull(mgf1HashAlg))
+            if (!StringHelper.IsEmpty(mgf1HashAlg))
             {
                 try
                 {
@@ -222,7 +222,7 @@ namespace Ixvazo
                 throw new CryptoException2("RSA parameters not set.");
 
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
+            int keyLength = (m_modulus.BitLength() + 7) / 8;
             if (keyLength < 11)
                 throw new CryptoException2("RSA key too short to decrypt message.");
             byte[] encodedData = DecryptKeyData(rgb);
@@ -290,7 +290,7 @@ namespace Ixvazo
             }
 
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
+            int keyLength = (m_modulus.BitLength() + 7) / 8;
 
             // see rfc 2437 section 9.1.1.2, step 1.b (NOTE: public key operations SKIP step a and b)
             if (rgb.Length > (keyLength - (2 * hLen) - 2))
@@ -353,7 +353,7 @@ namespace Ixvazo
 
             // initialize the random number generator that MGF1 uses
             HashCounterDeriver gen = new HashCounterDeriver();
-            if (!StringHelper.IsEmptyOrNull(mgf1HashAlg))
+            if (!StringHelper.IsEmpty(mgf1HashAlg))
             {
                 try
                 {
@@ -401,7 +401,7 @@ namespace Ixvazo
             if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
+            int keyLength = (m_modulus.BitLength() + 7) / 8;
             if (rgb.Length > keyLength - 11)
                 throw new CryptoException2("Message too long.");
             byte[] encodedData = new byte[keyLength];
@@ -453,7 +453,7 @@ namespace Ixvazo
                 generateKeyPair();	// create a new random pair
             }
             RSAParameters param = new RSAParameters();
-            param.Modulus = m_modulus.ToSignedBytes();
+            param.Modulus = m_modulus.ToByteArray();
             param.Exponent = CryptoUtilities.GetTrimmedBytes(m_exponent);
             if (includePrivateParameters)
             {
@@ -496,12 +496,12 @@ namespace Ixvazo
                     throw new CryptoException2("Invalid RSA paramete: D cannot be zero.");
             }
 
-            if ((m_fOAEP) && (!CryptoUtilities.IsValidKeySize(LegalKeySizesValue, n.GetBitLength())))
+            if ((m_fOAEP) && (!CryptoUtilities.IsValidKeySize(LegalKeySizesValue, n.BitLength())))
             {
                 CryptoUtilities.ThrowInvalidKeySize(LegalKeySizesValue);
             }
 
-            KeySizeValue = n.GetBitLength();
+            KeySizeValue = n.BitLength();
             m_modulus = n;
             m_exponent = e;
             m_privateExponent = d;
@@ -519,15 +519,15 @@ namespace Ixvazo
             if (parameters.DP != null && parameters.DP.Length != 0)
                 m_dp = new BigIntegerValue(1, parameters.DP);
             else if ((m_privateExponent != null) && (m_p != null))
-				this.m_dp = m_privateExponent.Modulo(m_p.Minus(BigIntegerValue.One));
+				this.m_dp = m_privateExponent.Mod(m_p.Subtract(BigIntegerValue.One));
 			if ((parameters.DQ != null) && (parameters.DQ.Length != 0))
 				this.m_dq = new BigIntegerValue(1, parameters.DQ);
 			else if ((m_privateExponent != null) && (m_q != null))
-				this.m_dq = m_privateExponent.Modulo(m_q.Minus(BigIntegerValue.One));
+				this.m_dq = m_privateExponent.Mod(m_q.Subtract(BigIntegerValue.One));
 			if ((parameters.InverseQ != null) && (parameters.InverseQ.Length != 0))
 				this.m_inverseQ = new BigIntegerValue(1, parameters.InverseQ);
 			else if ((m_p != null) && (m_q != null))
-				this.m_inverseQ = m_q.ModularInverse(m_p);
+				this.m_inverseQ = m_q.ModInverse(m_p);
 		}
 
         /// <summary>Signs a hash code with the private key.</summary>
@@ -540,7 +540,7 @@ namespace Ixvazo
             if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
 
-            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
+            int keyLength = (m_modulus.BitLength() + 7) / 8;
             if (keyLength < (rgbOID.Length + rgbHash.Length + 11))
                 throw new CryptoException2("RSA key too short to sign message.");
             byte[] DER = new byte[keyLength];
@@ -589,9 +589,9 @@ namespace Ixvazo
             if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
 
-            byte[] encodedMessage = encodeEmsaPss(hash, halg, mgf1HashAlg, m_modulus.GetBitLength() - 1, saltLength);
+            byte[] encodedMessage = encodeEmsaPss(hash, halg, mgf1HashAlg, m_modulus.BitLength() - 1, saltLength);
             byte[] signature = DecryptKeyData(encodedMessage);
-            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
+            int keyLength = (m_modulus.BitLength() + 7) / 8;
             return correctLength(signature, keyLength);
         }
 
@@ -638,7 +638,7 @@ namespace Ixvazo
                 db[i] ^= dbMask[i];
             }
 
-            int topBits = (m_modulus.GetBitLength() - 1) & 7;
+            int topBits = (m_modulus.BitLength() - 1) & 7;
             if (topBits > 0)
                 db[0] &= (byte)(0xFF >> (8 - topBits));
 
@@ -882,7 +882,7 @@ namespace Ixvazo
                 throw new CryptoException2("RSA parameters not set.");
 
             // calculate the length of the key modulus, in bytes, rounded up to a whole number
-            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
+            int keyLength = (m_modulus.BitLength() + 7) / 8;
 
             // check the length of the signature is equal to the length of the modulus
             if (rgbSignature.Length != keyLength)
@@ -891,7 +891,7 @@ namespace Ixvazo
             byte[] decryptedSignature = EncryptKeyData(rgbSignature);
 
             // emBits = modBits - 1
-            return verifyEmsaPss(hash, correctLength(decryptedSignature, keyLength), halg, mgf1HashAlg, m_modulus.GetBitLength() - 1, saltLength);
+            return verifyEmsaPss(hash, correctLength(decryptedSignature, keyLength), halg, mgf1HashAlg, m_modulus.BitLength() - 1, saltLength);
         }
 
         // From PKCS#1 v2.1 section 9.1.2 EMSA-PSS verification operation
@@ -907,7 +907,7 @@ namespace Ixvazo
             if (em[em.Length - 1] != 0xBC)
                 return false;
 
-            int topBits = (m_modulus.GetBitLength() - 1) & 7;
+            int topBits = (m_modulus.BitLength() - 1) & 7;
             if ((em[0] & (0xFF << topBits)) != 0)
                 return false;
 
@@ -978,7 +978,7 @@ namespace Ixvazo
             if (m_modulus == null)
                 throw new CryptoException2("RSA parameters not set.");
 
-            int keyLength = (m_modulus.GetBitLength() + 7) / 8;
+            int keyLength = (m_modulus.BitLength() + 7) / 8;
             if (keyLength < (rgbOID.Length + rgbHash.Length + 11))
                 throw new CryptoException2("RSA key too short to decrypt message.");
 
@@ -1105,34 +1105,34 @@ namespace Ixvazo
         {
             m_exponent = new BigIntegerValue("65537");
             PlaceholderDigest random = new PlaceholderDigest();
-            BigIntegerValue two = BigIntegerValue.FromLong(2L);
-            BigIntegerValue lower = BigIntegerValue.FromLong(182L).Shift(KeySizeValue / 2 - 8);
-            BigIntegerValue upper = two.Power(KeySizeValue / 2).Minus(BigIntegerValue.One);
+            BigIntegerValue two = BigIntegerValue.ValueOf(2L);
+            BigIntegerValue lower = BigIntegerValue.ValueOf(182L).ShiftLeft(KeySizeValue / 2 - 8);
+            BigIntegerValue upper = two.Pow(KeySizeValue / 2).Subtract(BigIntegerValue.One);
             m_p = CryptoUtilities.ModularSqrt(lower, upper, BigIntegerValue.Zero, BigIntegerValue.One, random);
             BigIntegerValue pMinus1, qMinus1, phi;
             while (true)
             {
                 m_q = new BigIntegerValue(KeySizeValue / 2, 100, random);
-                if (m_p.CompareWith(m_q) < 0)
+                if (m_p.CompareTo(m_q) < 0)
                 {
                     BigIntegerValue swap = m_p;
                     m_p = m_q;
                     m_q = swap;
                 }
-                m_modulus = m_p.Times(m_q);
-                if (m_modulus.GetBitLength() == KeySizeValue)
+                m_modulus = m_p.Multiply(m_q);
+                if (m_modulus.BitLength() == KeySizeValue)
                 {
-                    pMinus1 = m_p.Minus(BigIntegerValue.One);
-                    qMinus1 = m_q.Minus(BigIntegerValue.One);
-                    phi = pMinus1.Times(qMinus1);
-                    if (m_exponent.GreatestCommonDivisor(phi).Equals(BigIntegerValue.One))
+                    pMinus1 = m_p.Subtract(BigIntegerValue.One);
+                    qMinus1 = m_q.Subtract(BigIntegerValue.One);
+                    phi = pMinus1.Multiply(qMinus1);
+                    if (m_exponent.Gcd(phi).Equals(BigIntegerValue.One))
                         break;
                 }
             }
-            m_privateExponent = m_exponent.ModularInverse(phi);
-            m_dp = m_exponent.ModularInverse(pMinus1);
-            m_dq = m_exponent.ModularInverse(qMinus1);
-            m_inverseQ = m_q.ModularInverse(m_p);
+            m_privateExponent = m_exponent.ModInverse(phi);
+            m_dp = m_exponent.ModInverse(pMinus1);
+            m_dq = m_exponent.ModInverse(qMinus1);
+            m_inverseQ = m_q.ModInverse(m_p);
         }
 
         /// <summary>Generates a new random key pair.</summary>
@@ -1145,25 +1145,25 @@ namespace Ixvazo
                 m_p = new BigIntegerValue(KeySizeValue / 2, 100, random);
                 m_q = new BigIntegerValue(KeySizeValue / 2, 100, random);
                 BigIntegerValue pMinus1, qMinus1, phi;
-                if (m_p.CompareWith(m_q) < 0)
+                if (m_p.CompareTo(m_q) < 0)
                 {
                     BigIntegerValue swap = m_p;
                     m_p = m_q;
                     m_q = swap;
                 }
-                m_modulus = m_p.Times(m_q);
-                if (m_modulus.GetBitLength() == KeySizeValue)
+                m_modulus = m_p.Multiply(m_q);
+                if (m_modulus.BitLength() == KeySizeValue)
                 {
-                    pMinus1 = m_p.Minus(BigIntegerValue.One);
-                    qMinus1 = m_q.Minus(BigIntegerValue.One);
-                    phi = pMinus1.Times(qMinus1);
-                    if (m_exponent.GreatestCommonDivisor(phi).Equals(BigIntegerValue.One))
+                    pMinus1 = m_p.Subtract(BigIntegerValue.One);
+                    qMinus1 = m_q.Subtract(BigIntegerValue.One);
+                    phi = pMinus1.Multiply(qMinus1);
+                    if (m_exponent.Gcd(phi).Equals(BigIntegerValue.One))
                     {
-                        m_privateExponent = m_exponent.ModularInverse(phi);
-                        m_dp = m_exponent.ModularInverse(pMinus1);
-                        m_dq = m_exponent.ModularInverse(qMinus1);
-                        m_inverseQ = m_q.ModularInverse(m_p);
-                        if ((m_privateExponent.GetBitLength() + 7) / 8 == KeySizeValue / 8)
+                        m_privateExponent = m_exponent.ModInverse(phi);
+                        m_dp = m_exponent.ModInverse(pMinus1);
+                        m_dq = m_exponent.ModInverse(qMinus1);
+                        m_inverseQ = m_q.ModInverse(m_p);
+                        if ((m_privateExponent.BitLength() + 7) / 8 == KeySizeValue / 8)
                             break;
                     }
                 }

@@ -221,7 +221,7 @@ namespace Ixvazo {
             }
 			SetTransferLimit(0);
 			parser = new XmlStreamParser(this, context);
-            ByteEncoding.SetCharsetName("UTF-8");
+            ByteEncoding.SetCharset("UTF-8");
 			
 			opmlReader = new OpmlReader(this, context);
 
@@ -261,7 +261,7 @@ namespace Ixvazo {
 		//=========================================================================
         public void ApplyConfig(string text) {
             // Store the content as an array of bytes rather than a string
-            content = StringHelper.GetLatin1Bytes(text);
+            content = StringHelper.GetBytes(text);
 			ParseContent();
         }
 	
@@ -276,10 +276,10 @@ namespace Ixvazo {
 				try {
 					RenderFeed();
 				} catch(PgpException error) {
-					content = StringHelper.GetLatin1Bytes(error.GetErrorMessage());
+					content = StringHelper.GetBytes(error.GetErrorMessage());
 				}
 			}
-            return ByteEncoding.GetString(content);
+            return ByteEncoding.Decode(content);
         }
 
 		/// <summary>
@@ -481,14 +481,14 @@ namespace Ixvazo {
                     return xmlProlog;
                 else
                 {
-                    xmlProlog = property.GetValue();
+                    xmlProlog = property.GetRawValue();
                     changed = true;
                 }
             }
             else if ( property.IsNamed("ItemAdditionalData") && !property.IsValueless()) {
                 int i = property.GetIndex();
                 if (i >= 0 && i < items.GetCount())
-                    ((FeedItem)items.Get(i)).SetTrailer(property.GetValue());
+                    ((FeedItem)items.Get(i)).SetTrailer(property.GetRawValue());
             }
             else if ( property.IsNamed("CheckContentType")) {
                 if (property.IsValueless())
@@ -632,7 +632,7 @@ namespace Ixvazo {
 		public void GetLength(string url) {
             Get(url);
 
-            content = StringHelper.CopyArray(GetResponseBytes());
+            content = StringHelper.Copy(GetResponseBytes());
 		}
 	
 		//=========================================================================
@@ -642,10 +642,10 @@ namespace Ixvazo {
 		/// <param name="url">Address to send the RSS to.</param>
 		//=========================================================================
 		public override void Put(string url) {
-			SetPostData(ByteEncoding.EncodeString(GetPostDataAfterNegotiate()));
+			SetPostData(ByteEncoding.GetBytes(GetPostDataAfterNegotiate()));
             base.Put(url);
 
-            content = StringHelper.CopyArray(GetResponseBytes());
+            content = StringHelper.Copy(GetResponseBytes());
         }
 
 		//=========================================================================
@@ -658,7 +658,7 @@ namespace Ixvazo {
 			GetLength(url);
 		
 			// Atom feeds are not supported.
-			if(checkContentType && StringHelper.EqualsIgnoringCase(GetReturnedContentType(), "application/atom+xml")) {
+			if(checkContentType && StringHelper.EqualsIgnoreCase(GetReturnedContentType(), "application/atom+xml")) {
 				throw new PgpException(UnsupportedVersionCode, "Cannot parse Atom data.");
 			}
 		
@@ -842,7 +842,7 @@ namespace Ixvazo {
 				var chunk = new byte[SecurityProvider.FlagSmallest];
 				var read = 0;
 				while((read = stream.Read(chunk, 0, chunk.Length)) > 0) {
-					data.AppendBetween(chunk, 0, read);
+					data.Append(chunk, 0, read);
 				}
 			} catch(System.IO.IOException) {
 				throw new PgpException(305, "Can't read file \"" + file + "\".");
@@ -852,7 +852,7 @@ namespace Ixvazo {
 					catch(System.IO.IOException) { }
 				}
 			}
-			content = data.CopyContents();
+			content = data.ToByteArray();
 			ParseContent();
 		}
 	
@@ -866,7 +866,7 @@ namespace Ixvazo {
 			ByteStream2 stream = null;
 			try {
 				stream = (ByteStream2)(System.IO.Stream)new BufferedStream(new FileOutputStream(file));
-				stream.kG(ByteEncoding.EncodeString(GetPostDataAfterNegotiate()));
+				stream.kG(ByteEncoding.GetBytes(GetPostDataAfterNegotiate()));
 			} catch(System.IO.IOException) {
 				throw new PgpException(304, "Can't write to file \"" + file +"\".");
 			} finally {
@@ -885,7 +885,7 @@ namespace Ixvazo {
 		/// <returns>Channel or item tag group.</returns>
 		//=========================================================================
 		private FeedNode ResolveNode(string path) {
-			if(StringHelper.EqualsIgnoringCase(path, "channel")) {
+			if(StringHelper.EqualsIgnoreCase(path, "channel")) {
 				return channel;
 			} else if(!path.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("item", System.StringComparison.Ordinal)) {
 				throw new PgpException(ErrorInvalidProperty, "Invalid property name (" + path + ").");
@@ -902,7 +902,7 @@ namespace Ixvazo {
 			}
 		
 			if(n > -1) {
-				n = Int32.Parse(StringHelper.SubstringBetween(path, 5, n));
+				n = Int32.Parse(StringHelper.Substring(path, 5, n));
 				n = n - 1; // item[1] is index 0
 			} else {
 				throw new PgpException(232, "Invalid array index.");
@@ -977,7 +977,7 @@ namespace Ixvazo {
 			result.AppendText("");
 
 	        // storing the rendered text as the content.
-            content = StringHelper.GetLatin1Bytes(result.GetString());
+            content = StringHelper.GetBytes(result.ToText());
 
 			changed = false;
 		}
@@ -989,23 +989,23 @@ namespace Ixvazo {
 		//=========================================================================
 		private void ParseContent() {
 			// preliminary scan to pick up any encoding info
-			var buffer = ByteEncoding.GetString(content);
+			var buffer = ByteEncoding.Decode(content);
 	    	int prologStart = buffer.IndexOf("<?xml", StringComparison.Ordinal);
 	    	int i = buffer.IndexOf("encoding=\"", StringComparison.Ordinal);
 	    	i = (i > 0) ? i + 10 : i;
 	    	if(prologStart >= 0 && i > 0 && i < buffer.IndexOf(">", prologStart, StringComparison.Ordinal)) {
-		    	string encoding = StringHelper.SubstringBetween(buffer, i, buffer.IndexOf("\"", i, StringComparison.Ordinal));
-		    	ByteEncoding.SetCharsetName(encoding);
-		    	buffer = ByteEncoding.GetString(content);
+		    	string encoding = StringHelper.Substring(buffer, i, buffer.IndexOf("\"", i, StringComparison.Ordinal));
+		    	ByteEncoding.SetCharset(encoding);
+		    	buffer = ByteEncoding.Decode(content);
 			}
             // keep the content across the reset
-            var saved = StringHelper.CopyArray(content);
+            var saved = StringHelper.Copy(content);
 	    	Reset();
 	    	content = saved;
         
 			if(buffer != null && buffer.Length > 0) {
 				if (buffer.StartsWith(RssFeed.ContentPrefix, System.StringComparison.Ordinal))
-					buffer = StringHelper.SubstringStartingAt(buffer, RssFeed.ContentPrefix.Length);
+					buffer = StringHelper.Substring(buffer, RssFeed.ContentPrefix.Length);
 				parser.WriteRaw(buffer);
 				version = 3; // default to RSS 2.0
 		
@@ -1039,14 +1039,14 @@ namespace Ixvazo {
 				FeedNode listed = null;
 
 				// Process Tag
-				if(StringHelper.EqualsIgnoringCase(name, "channel")) {
+				if(StringHelper.EqualsIgnoreCase(name, "channel")) {
 					channel.LoadFrom(parser, part, false);
 					BuildTree(channel, part);
-				} else if(StringHelper.EqualsIgnoringCase(name, "image")) {
+				} else if(StringHelper.EqualsIgnoreCase(name, "image")) {
 					BuildTree(channel, part);
-				} else if(StringHelper.EqualsIgnoringCase(name, "textInput")) {
+				} else if(StringHelper.EqualsIgnoreCase(name, "textInput")) {
 					BuildTree(channel, part);
-				} else if(StringHelper.EqualsIgnoringCase(name, "item")) {
+				} else if(StringHelper.EqualsIgnoreCase(name, "item")) {
 			    	listed = new FeedItem(parser, part, false);
 					if(maxItems == -1 || items.GetCount() < maxItems) {
 			    	    items.Add(listed);

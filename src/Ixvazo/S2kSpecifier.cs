@@ -27,7 +27,7 @@ namespace Ixvazo
             specifierType = IteratedSaltedType;
             hashAlgorithm = 0x02;
             encodedCount = 0x60;
-            salt.ClearContent();
+            salt.Clear();
             PgpCryptoHelper.AppendFingerprintAlgorithm(salt, 0x08);
         }
 
@@ -52,7 +52,7 @@ namespace Ixvazo
             if (specifierType >= 0x01)
             {
                 length += 0x08;
-                salt.SetContent(StringHelper.CopyBytes(data, offset, 0x08), 0x08);
+                salt.Assign(StringHelper.CopyRange(data, offset, 0x08), 0x08);
                 offset += 0x08;
             }
             // Only iterated and salted carries a trailing count byte.
@@ -69,13 +69,13 @@ namespace Ixvazo
         /// </summary>
         public void Write(TextBuffer output)
         {
-            output.AddByte((byte)(specifierType & 0xFF));
+            output.Append((byte)(specifierType & 0xFF));
             if (specifierType >= 0x00)
-                output.AddByte((byte)(hashAlgorithm & 0xFF));
+                output.Append((byte)(hashAlgorithm & 0xFF));
             if (specifierType >= 0x01)
-                output.AddBytes(salt.ToByteArray(), salt.ByteCount());
+                output.Append(salt.GetBytes(), salt.GetLength());
             if (specifierType == IteratedSaltedType)
-                output.AddByte((byte)(encodedCount & 0xFF));
+                output.Append((byte)(encodedCount & 0xFF));
         }
 
         /// <summary>
@@ -85,19 +85,19 @@ namespace Ixvazo
         {
             TextBuffer saltedPassphrase = new TextBuffer();
             if (specifierType >= 0x01)
-                saltedPassphrase.SetContent(salt);
+                saltedPassphrase.Assign(salt);
             PgpCryptoHelper.AppendStringBytes(saltedPassphrase, passphrase);
             TextBuffer digest = new TextBuffer();
             // Each further pass is prefixed with one more zero byte, so successive digests differ
             // and can be concatenated.
             int preloadCount = 0x00;
-            while (digest.ByteCount() * 0x08 < keyBits)
+            while (digest.GetLength() * 0x08 < keyBits)
             {
                 HashAlgorithm hash;
                 byte[] preload = new byte[preloadCount];
                 hash = PgpCryptoHelper.CreateHashAlgorithm(hashAlgorithm);
                 PgpCryptoHelper.HashUpdateFromStart(hash, preload, preloadCount);
-                PgpCryptoHelper.HashUpdateFromStart(hash, saltedPassphrase.ToByteArray(), saltedPassphrase.ByteCount());
+                PgpCryptoHelper.HashUpdateFromStart(hash, saltedPassphrase.GetBytes(), saltedPassphrase.GetLength());
                 if (specifierType == IteratedSaltedType)
                 {
                     // Addition binds tighter than shift: (16 + low nibble) << (high nibble + 6).
@@ -105,13 +105,13 @@ namespace Ixvazo
                     int remaining = 0x10 + (encodedCount & 0x0F) << (encodedCount >> 0x04) + 0x06;
                     // The first full copy of salt plus passphrase has already been hashed, so it
                     // counts toward the total.
-                    remaining -= saltedPassphrase.ByteCount();
+                    remaining -= saltedPassphrase.GetLength();
                     while (remaining > 0x00)
                     {
                         // The last copy is cut short so that exactly the coded byte count is
                         // hashed.
-                        PgpCryptoHelper.HashUpdateRange(hash, saltedPassphrase.ToByteArray(), 0x00, saltedPassphrase.ByteCount() > remaining ? remaining : saltedPassphrase.ByteCount());
-                        remaining -= saltedPassphrase.ByteCount();
+                        PgpCryptoHelper.HashUpdateRange(hash, saltedPassphrase.GetBytes(), 0x00, saltedPassphrase.GetLength() > remaining ? remaining : saltedPassphrase.GetLength());
+                        remaining -= saltedPassphrase.GetLength();
                     }
                 }
                 PgpCryptoHelper.HashFinalize(hash, PlatformInfo.EmptyBytes, 0x00);
@@ -119,7 +119,7 @@ namespace Ixvazo
                 preloadCount++;
             }
             // Rounds bits up to whole bytes and drops any digest bytes beyond the key length.
-            output.AddBytes(digest.ToByteArray(), (keyBits + 0x07) / 0x08);
+            output.Append(digest.GetBytes(), (keyBits + 0x07) / 0x08);
         }
 
         /// <summary>
@@ -127,8 +127,8 @@ namespace Ixvazo
         /// </summary>
         public override string ToString()
         {
-            description.ClearContent();
-            description.SetContent("Type: ");
+            description.Clear();
+            description.SetText("Type: ");
             if (specifierType == 0x00)
                 description.Add("Simple S2K");
             else if (specifierType == 0x01)
@@ -145,17 +145,17 @@ namespace Ixvazo
             if (specifierType >= 0x01)
             {
                 description.Add(", Salt: ");
-                PgpCryptoHelper.AppendHexEncoded(salt.ToByteArray(), salt.ByteCount(), description);
+                PgpCryptoHelper.AppendHexEncoded(salt.GetBytes(), salt.GetLength(), description);
             }
             if (specifierType == IteratedSaltedType)
             {
                 description.Add(", Count: ");
-                description.AddInt(encodedCount);
+                description.Append(encodedCount);
                 description.Add(", real is: ");
                 // Shows the expanded byte count using the same formula as DeriveKey.
-                description.AddInt(0x10 + (encodedCount & 0x0F) << (encodedCount >> 0x04) + 0x06);
+                description.Append(0x10 + (encodedCount & 0x0F) << (encodedCount >> 0x04) + 0x06);
             }
-            return description.ToText();
+            return description.GetText();
         }
     }
 }

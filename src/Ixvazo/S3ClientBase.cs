@@ -319,64 +319,64 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		GetPartItems ().Clear ();
 		SetRegion (GetDefaultRegion ());
 
-		accessKey.ClearContent ();
-		accessPolicy.ClearContent ();
-		multipartUploadId.ClearContent ();
-		awsProfile.ClearContent ();
-		awsProfileDir.ClearContent ();
+		accessKey.Clear ();
+		accessPolicy.Clear ();
+		multipartUploadId.Clear ();
+		awsProfile.Clear ();
+		awsProfileDir.Clear ();
 		signer.ClearProfile ();
-		PayloadHash.ClearContent ();
-		BucketName.ClearContent ();
-		contentDisposition.ClearContent ();
-		contentRange.ClearContent ();
-		contentType.ClearContent ();
-		copyPartRange.ClearContent ();
-		CustomHttpMethod.ClearContent ();
-		etag.ClearContent ();
-		authorization.ClearContent ();
+		PayloadHash.Clear ();
+		BucketName.Clear ();
+		contentDisposition.Clear ();
+		contentRange.Clear ();
+		contentType.Clear ();
+		copyPartRange.Clear ();
+		CustomHttpMethod.Clear ();
+		etag.Clear ();
+		authorization.Clear ();
 		hashCalculator.ResetHash ();
-		ifMatch.ClearContent ();
-		ContentBuffer.ClearContent ();
-		delimiter.ClearContent ();
-		listMarker.ClearContent ();
-		prefix.ClearContent ();
-		oracleNamespace.ClearContent ();
-		partNumberMarker.ClearContent ();
-		multipartObjectName.ClearContent ();
-		productToken.ClearContent ();
-		projectId.ClearContent ();
-		RangeHeader.ClearContent ();
-		responseCacheControl.ClearContent ();
-		responseContentDisposition.ClearContent ();
-		responseContentEncoding.ClearContent ();
-		responseContentLanguage.ClearContent ();
-		responseContentType.ClearContent ();
-		responseExpires.ClearContent ();
-		secretKey.ClearContent ();
-		sessionToken.ClearContent ();
-		StorageClass.ClearContent ();
-		uploadId.ClearContent ();
-		userToken.ClearContent ();
-		versionId.ClearContent ();
-		versionIdMarker.ClearContent ();
-		assumeRoleArn.ClearContent ();
-		assumeRoleSessionName.ClearContent ();
-		signingAccessKey.ClearContent ();
-		signingSecretKey.ClearContent ();
-		signingSessionToken.ClearContent ();
+		ifMatch.Clear ();
+		ContentBuffer.Clear ();
+		delimiter.Clear ();
+		listMarker.Clear ();
+		prefix.Clear ();
+		oracleNamespace.Clear ();
+		partNumberMarker.Clear ();
+		multipartObjectName.Clear ();
+		productToken.Clear ();
+		projectId.Clear ();
+		RangeHeader.Clear ();
+		responseCacheControl.Clear ();
+		responseContentDisposition.Clear ();
+		responseContentEncoding.Clear ();
+		responseContentLanguage.Clear ();
+		responseContentType.Clear ();
+		responseExpires.Clear ();
+		secretKey.Clear ();
+		sessionToken.Clear ();
+		StorageClass.Clear ();
+		uploadId.Clear ();
+		userToken.Clear ();
+		versionId.Clear ();
+		versionIdMarker.Clear ();
+		assumeRoleArn.Clear ();
+		assumeRoleSessionName.Clear ();
+		signingAccessKey.Clear ();
+		signingSecretKey.Clear ();
+		signingSessionToken.Clear ();
 
 		InitializeSubresourceNames ();
 		ConfigureSigner ();
 	}
 
 	public string GetSyncLock () {
-		return accessKey.ToText ();
+		return accessKey.GetText ();
 	}
 
 	public void ApplyConfig (string value) {
-		accessKey.SetContent (value);
-		accessKey.TrimTrailingWhiteSpace ();
-		signingAccessKey.SetContent (accessKey);
+		accessKey.SetText (value);
+		accessKey.TrimEnd ();
+		signingAccessKey.Assign (accessKey);
 	}
 
 	public int GetSynchronizeEvents () {
@@ -388,65 +388,65 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public string GetRecordFile () {
-		return authorization.ToText ();
+		return authorization.GetText ();
 	}
 
 	public void SetRecordFile (string value) {
-		authorization.SetContent (value);
+		authorization.SetText (value);
 	}
 
 	public string IsPlatformSecurityEnabled () {
-		return awsProfile.ToText ();
+		return awsProfile.GetText ();
 	}
 
 	public void SetAwsProfile (string value) {
 		ClearProfile ();
 		LoadProfile (value);
-		awsProfile.SetContent (value);
+		awsProfile.SetText (value);
 	}
 
 	public string GetPostDataAfterNegotiate () {
-		return awsProfileDir.ToText ();
+		return awsProfileDir.GetText ();
 	}
 
 	public void ParseIntLenient (string value) {
 		ClearProfile ();
-		awsProfileDir.SetContent (value);
+		awsProfileDir.SetText (value);
 	}
 
 	public string IsWindowsPlatform () {
-		return BucketName.ToText ();
+		return BucketName.GetText ();
 	}
 
 	public void SetEncryptionIV (string value) {
 		if (value == null || ((SecurityProvider)this).GetLength (value) == 0) {
-			BucketName.SetContent ("");
+			BucketName.SetText ("");
 		}
 		else if (enforceBucketNameRestrictions) {
 			TextBuffer name = new TextBuffer ();
-			name.SetContent (value);
+			name.SetText (value);
 
-			if (name.IndexOfText (".-") >= 0 || name.IndexOfText ("-.") >= 0) {
+			if (name.IndexOf (".-") >= 0 || name.IndexOf ("-.") >= 0) {
 				throw new PgpException (604, "Bucket names cannot contain dashes next to periods.");
 			}
-			if (name.HasSuffix ("-")) {
+			if (name.EndsWith ("-")) {
 				throw new PgpException (604, "Bucket names should not end with a dash.");
 			}
-			if (name.ByteCount () > 63 || name.ByteCount () < 3) {
+			if (name.GetLength () > 63 || name.GetLength () < 3) {
 				throw new PgpException (604, "Bucket names should be between 3 and 63 characters long.");
 			}
-			if (name.IndexOfChar ('_') >= 0) {
+			if (name.IndexOf ('_') >= 0) {
 				WriteTokenCode (604, "Bucket names should not contain underscores.");
 			}
-			if (name.IndexOfText ("..") >= 0) {
+			if (name.IndexOf ("..") >= 0) {
 				throw new PgpException (604, "Bucket names should not contain two adjacent periods.");
 			}
-			if (name.IndexOfChar (' ') >= 0) {
+			if (name.IndexOf (' ') >= 0) {
 				throw new PgpException (604, "Bucket names should not contain spaces.");
 			}
 
 			char ch;
-			for (int i = 0; i < name.ByteCount (); i++) {
+			for (int i = 0; i < name.GetLength (); i++) {
 				ch = name.GetCharAt (i);
 				if (ch >= 'A' && ch <= 'Z') {
 					throw new PgpException (604, "Bucket names should not contain upper-case characters.");
@@ -460,20 +460,20 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			if (ch == '_' || ch == '-' || ch == '.') {
 				throw new PgpException (604, "Bucket names must start with a letter or number.");
 			}
-			if (LooksLikeIpAddress (name.ToText ())) {
+			if (LooksLikeIpAddress (name.GetText ())) {
 				throw new PgpException (604, "Bucket names must not be formatted as an IP address (eg: 192.168.5.4).");
 			}
 			if (serviceProvider == 2) {
-				if (name.HasPrefix ("goog")) {
+				if (name.StartsWith ("goog")) {
 					throw new PgpException (604, "Bucket names must not begin with the \"goog\" prefix.");
 				}
-				if (name.ContainsText ("google")) {
+				if (name.Contains ("google")) {
 					throw new PgpException (604, "Bucket names must not contain \"google\" or close misspellings (eg: \"g00gle\").");
 				}
 			}
 		}
 
-		BucketName.SetContent (value);
+		BucketName.SetText (value);
 	}
 
 	public ObjectList CleanSession () {
@@ -481,31 +481,31 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public string GetAbsoluteTimeout () {
-		return contentDisposition.ToText ();
+		return contentDisposition.GetText ();
 	}
 
 	public void Head (string value) {
-		contentDisposition.SetContent (value);
+		contentDisposition.SetText (value);
 	}
 
 	public string GetConfiguration () {
-		return contentType.ToText ();
+		return contentType.GetText ();
 	}
 
 	public void SetThreadCulture (string value) {
-		contentType.SetContent (value);
+		contentType.SetText (value);
 	}
 
 	public string GetDelay () {
 		if (!ServiceProviderLocked || serviceProvider != CustomProvider) {
 			return GetBaseEndpoint ();
 		}
-		return CustomUrl.ToText ();
+		return CustomUrl.GetText ();
 	}
 
 	public void SetUrl2 (string value) {
-		CustomUrl.SetContent (value);
-		CustomUrl.TrimWhiteSpace ();
+		CustomUrl.SetText (value);
+		CustomUrl.Trim ();
 		CustomUrl.TrimEnd ('/');
 
 		int index = CustomUrl.IndexOfIgnoreCase (RegionPlaceholder);
@@ -527,9 +527,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		TextBuffer url = new TextBuffer ();
 		RequireBucket ();
-		ComposeUrl (BucketName.ToText (), "", false, url);
+		ComposeUrl (BucketName.GetText (), "", false, url);
 		AddResponseHeader (AccelerateParam, "");
-		SendRequest (url.ToText (), 1, "");
+		SendRequest (url.GetText (), 1, "");
 
 		if (PathIsValid ("/AccelerateConfiguration/Status") && ((SecurityProvider)this).CompareOrdinal ("Enabled", GetCharsetModeValue ()) == 0) {
 			useTransferAcceleration = UseVirtualHosting = true;
@@ -548,11 +548,11 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer body = new TextBuffer ();
 
-		ComposeUrl (BucketName.ToText (), "", false, url);
+		ComposeUrl (BucketName.GetText (), "", false, url);
 		AddResponseHeader (AccelerateParam, "");
-		body.SetFormatted ("<AccelerateConfiguration xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\"><Status>%s</Status></AccelerateConfiguration>",
+		body.Format ("<AccelerateConfiguration xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\"><Status>%s</Status></AccelerateConfiguration>",
 			new object[] { enable ? "Enabled" : "Suspended" });
-		SendRequest (url.ToText (), 5, body.ToText ());
+		SendRequest (url.GetText (), 5, body.GetText ());
 
 		useTransferAcceleration = enable;
 		if (useTransferAcceleration) {
@@ -584,49 +584,49 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public void WriteRecordedData (byte[] value) {
-		ContentBuffer.SetContent (value);
+		ContentBuffer.SetData (value);
 	}
 
 	public string GetDelimiter () {
-		return delimiter.ToText ();
+		return delimiter.GetText ();
 	}
 
 	public void SetEncoding (string value) {
-		delimiter.SetContent (value);
+		delimiter.SetText (value);
 	}
 
 	public string GetListMarker () {
-		return listMarker.ToText ();
+		return listMarker.GetText ();
 	}
 
 	public void PassThrough (string value) {
-		listMarker.SetContent (value);
+		listMarker.SetText (value);
 	}
 
 	public string GetEncodingType () {
-		return prefix.ToText ();
+		return prefix.GetText ();
 	}
 
 	public void SetEncodingType (string value) {
-		prefix.SetContent (value);
+		prefix.SetText (value);
 	}
 
 	public string GetOracleNamespace () {
-		return oracleNamespace.ToText ();
+		return oracleNamespace.GetText ();
 	}
 
 	public void SetOracleNamespace (string value) {
-		oracleNamespace.SetContent (value);
-		oracleNamespace.TrimWhiteSpace ();
+		oracleNamespace.SetText (value);
+		oracleNamespace.Trim ();
 		UpdateBaseEndpoint ();
 	}
 
 	public string GetRawHeaders () {
-		return rawHeaders.ToText ();
+		return rawHeaders.GetText ();
 	}
 
 	public void SetRawHeaders (string value) {
-		rawHeaders.SetContent (value);
+		rawHeaders.SetText (value);
 	}
 
 	public ObjectList GetPartList () {
@@ -634,19 +634,19 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public string GetPartNumberMarker () {
-		return partNumberMarker.ToText ();
+		return partNumberMarker.GetText ();
 	}
 
 	public void SetPartNumberMarker (string value) {
-		partNumberMarker.SetContent (value);
+		partNumberMarker.SetText (value);
 	}
 
 	public string GetProjectId () {
-		return projectId.ToText ();
+		return projectId.GetText ();
 	}
 
 	public void SetProjectId (string value) {
-		projectId.SetContent (value);
+		projectId.SetText (value);
 	}
 
 	public ObjectList GetQueryParams () {
@@ -654,40 +654,40 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public string GetObjectKey () {
-		return RangeHeader.ToText ();
+		return RangeHeader.GetText ();
 	}
 
 	public void SetObjectKey (string value) {
-		RangeHeader.SetContent (value);
+		RangeHeader.SetText (value);
 	}
 
 	public string GetRegion () {
-		return Region.ToText ();
+		return Region.GetText ();
 	}
 
 	public virtual void SetRegion (string value) {
-		Region.SetContent (value);
-		Region.TrimLeadingWhiteSpace ();
+		Region.SetText (value);
+		Region.TrimStart ();
 
-		if (Region.ByteCount () == 0) {
-			Region.SetContent (GetDefaultRegion ());
+		if (Region.GetLength () == 0) {
+			Region.SetText (GetDefaultRegion ());
 		}
-		else if (serviceProvider == 0 && Region.EqualTo ("eu")) {
-			Region.SetContent ("eu-west-1");
+		else if (serviceProvider == 0 && Region.Equal ("eu")) {
+			Region.SetText ("eu-west-1");
 		}
 
 		UpdateBaseEndpoint ();
 	}
 
 	public string GetResumableUploadState () {
-		if (partNumber <= 0 || multipartUploadId.ByteCount () == 0) {
+		if (partNumber <= 0 || multipartUploadId.GetLength () == 0) {
 			return "";
 		}
 
-		ContentHeaders.SetContent (multipartUploadId);
+		ContentHeaders.Assign (multipartUploadId);
 		ContentHeaders.Add ("<#[|]#>");
-		ContentHeaders.AddInt (partNumber);
-		return ContentHeaders.ToText ();
+		ContentHeaders.Append (partNumber);
+		return ContentHeaders.GetText ();
 	}
 
 	public void SetResumableUploadState (string value) {
@@ -698,7 +698,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			throw new PgpException (202, "Invalid ResumableUploadState value.");
 		}
 
-		multipartUploadId.SetContent (parts.ItemAsText (0));
+		multipartUploadId.SetText (parts.ItemAsText (0));
 		partNumber = parts.ItemAsInt (1);
 
 		if (partNumber <= 0) {
@@ -707,26 +707,26 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public string GetBaseEndpoint () {
-		return BaseEndpoint.ToText ();
+		return BaseEndpoint.GetText ();
 	}
 
 	public void SetBaseEndpoint (string value) {
-		BaseEndpoint.SetContent (value);
-		BaseEndpoint.TrimWhiteSpace ();
+		BaseEndpoint.SetText (value);
+		BaseEndpoint.Trim ();
 
-		if (BaseEndpoint.HasSuffix ("/")) {
-			BaseEndpoint.KeepOnly (0, BaseEndpoint.ByteCount () - 1);
+		if (BaseEndpoint.EndsWith ("/")) {
+			BaseEndpoint.KeepRange (0, BaseEndpoint.GetLength () - 1);
 		}
 	}
 
 	public string GetSecretAccessKey () {
-		return secretKey.ToText ();
+		return secretKey.GetText ();
 	}
 
 	public void SetSecretAccessKey (string value) {
-		secretKey.SetContent (value);
-		secretKey.TrimTrailingWhiteSpace ();
-		signingSecretKey.SetContent (secretKey);
+		secretKey.SetText (value);
+		secretKey.TrimEnd ();
+		signingSecretKey.Assign (secretKey);
 	}
 
 	public long GetSimpleUploadLimit () {
@@ -788,23 +788,23 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public string GetVersionId () {
-		return versionId.ToText ();
+		return versionId.GetText ();
 	}
 
 	public void SetVersionId (string value) {
-		versionId.SetContent (value);
+		versionId.SetText (value);
 	}
 
 	public string GetVersionIdMarker () {
-		return versionIdMarker.ToText ();
+		return versionIdMarker.GetText ();
 	}
 
 	public void SetVersionIdMarker (string value) {
-		versionIdMarker.SetContent (value);
+		versionIdMarker.SetText (value);
 	}
 
 	public bool IsVersioningEnabled () {
-		if (BucketName.ByteCount () == 0) {
+		if (BucketName.GetLength () == 0) {
 			return false;
 		}
 
@@ -814,9 +814,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		try {
 			TextBuffer url = new TextBuffer ();
-			ComposeUrl (BucketName.ToText (), "", false, url);
+			ComposeUrl (BucketName.GetText (), "", false, url);
 			AddResponseHeader (VersioningParam, "");
-			SendRequest (url.ToText (), 1, "");
+			SendRequest (url.GetText (), 1, "");
 			return PathIsValid ("/VersioningConfiguration/Status") && ((SecurityProvider)this).CompareOrdinal ("Enabled", GetCharsetModeValue ()) == 0;
 		}
 		catch (Exception) {
@@ -831,15 +831,15 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer body = new TextBuffer ();
 
-		ComposeUrl (BucketName.ToText (), "", false, url);
+		ComposeUrl (BucketName.GetText (), "", false, url);
 		AddResponseHeader (VersioningParam, "");
-		body.SetFormatted ("<VersioningConfiguration xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\"><Status>%s</Status></VersioningConfiguration>",
+		body.Format ("<VersioningConfiguration xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\"><Status>%s</Status></VersioningConfiguration>",
 			new object[] { enable ? "Enabled" : "Suspended" });
-		SendRequest (url.ToText (), 5, body.ToText ());
+		SendRequest (url.GetText (), 5, body.GetText ());
 	}
 
 	public string GetEtag () {
-		return etag.ToText ();
+		return etag.GetText ();
 	}
 
 	public override void Reset () {
@@ -851,7 +851,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		LocalPath2.Clear ();
 		metadataEntries.Clear ();
 		queryParams.Clear ();
-		rawHeaders.ClearContent ();
+		rawHeaders.Clear ();
 		((HttpRequestClient)this).CleanSession ();
 	}
 
@@ -860,13 +860,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			if (property.IsValueless ()) {
 				return IsPlatformSecurityEnabled ();
 			}
-			SetAwsProfile (property.GetValue ());
+			SetAwsProfile (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("AWSProfileDir")) {
 			if (property.IsValueless ()) {
-				return awsProfileDir.ToText ();
+				return awsProfileDir.GetText ();
 			}
-			ParseIntLenient (property.GetValue ());
+			ParseIntLenient (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("AutoDetectSigningRegion")) {
 			if (property.IsValueless ()) {
@@ -878,28 +878,28 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			if (property.IsValueless ()) {
 				return GetAbsoluteTimeout ();
 			}
-			Head (property.GetValue ());
+			Head (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("ContentRange") && property.IsValueless ()) {
-			return contentRange.ToText ();
+			return contentRange.GetText ();
 		}
 		else if (property.IsNamed ("ContentType")) {
 			if (property.IsValueless ()) {
 				return GetConfiguration ();
 			}
-			SetThreadCulture (property.GetValue ());
+			SetThreadCulture (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("CopyPartRange")) {
 			if (property.IsValueless ()) {
-				return copyPartRange.ToText () ?? "";
+				return copyPartRange.GetText () ?? "";
 			}
-			copyPartRange.SetContent (property.GetValue ());
+			copyPartRange.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("CustomHTTPMethod")) {
 			if (property.IsValueless ()) {
-				return CustomHttpMethod.ToText ();
+				return CustomHttpMethod.GetText ();
 			}
-			CustomHttpMethod.SetContent (property.GetValue ());
+			CustomHttpMethod.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("EnableTransferAcceleration")) {
 			if (property.IsValueless ()) {
@@ -914,7 +914,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			enforceBucketNameRestrictions = property.GetBooleanValue ();
 		}
 		else if (property.IsNamed ("ETag") && property.IsValueless ()) {
-			return etag.ToText ();
+			return etag.GetText ();
 		}
 		else if (property.IsNamed ("ForceDeleteNonEmptyBuckets")) {
 			if (property.IsValueless ()) {
@@ -930,9 +930,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("IfMatch")) {
 			if (property.IsValueless ()) {
-				return ifMatch.ToText ();
+				return ifMatch.GetText ();
 			}
-			ifMatch.SetContent (property.GetValue ());
+			ifMatch.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("IncludeContentMD5")) {
 			if (property.IsValueless ()) {
@@ -974,7 +974,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			if (property.IsValueless ()) {
 				return GetOracleNamespace ();
 			}
-			SetOracleNamespace (property.GetValue ());
+			SetOracleNamespace (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("PrefixCount") && property.IsValueless ()) {
 			return prefixList.Count ().ToString ();
@@ -987,57 +987,57 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("ProductToken")) {
 			if (property.IsValueless ()) {
-				return productToken.ToText ();
+				return productToken.GetText ();
 			}
-			productToken.SetContent (property.GetValue ());
+			productToken.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("Region")) {
 			if (property.IsValueless ()) {
 				return GetRegion ();
 			}
-			SetRegion (property.GetValue ());
+			SetRegion (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("ResponseCacheControl")) {
 			if (property.IsValueless ()) {
-				return responseCacheControl.ToText ();
+				return responseCacheControl.GetText ();
 			}
-			responseCacheControl.SetContent (property.GetValue ());
+			responseCacheControl.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("ResponseContentDisposition")) {
 			if (property.IsValueless ()) {
-				return responseContentDisposition.ToText ();
+				return responseContentDisposition.GetText ();
 			}
-			responseContentDisposition.SetContent (property.GetValue ());
+			responseContentDisposition.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("ResponseContentEncoding")) {
 			if (property.IsValueless ()) {
-				return responseContentEncoding.ToText ();
+				return responseContentEncoding.GetText ();
 			}
-			responseContentEncoding.SetContent (property.GetValue ());
+			responseContentEncoding.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("ResponseContentLanguage")) {
 			if (property.IsValueless ()) {
-				return responseContentLanguage.ToText ();
+				return responseContentLanguage.GetText ();
 			}
-			responseContentLanguage.SetContent (property.GetValue ());
+			responseContentLanguage.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("ResponseContentType")) {
 			if (property.IsValueless ()) {
-				return responseContentType.ToText ();
+				return responseContentType.GetText ();
 			}
-			responseContentType.SetContent (property.GetValue ());
+			responseContentType.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("ResponseExpires")) {
 			if (property.IsValueless ()) {
-				return responseExpires.ToText ();
+				return responseExpires.GetText ();
 			}
-			responseExpires.SetContent (property.GetValue ());
+			responseExpires.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("ResumableUploadState")) {
 			if (property.IsValueless ()) {
 				return GetResumableUploadState ();
 			}
-			SetResumableUploadState (property.GetValue ());
+			SetResumableUploadState (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("SendObjectACLs")) {
 			if (property.IsValueless ()) {
@@ -1047,15 +1047,15 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("SessionToken")) {
 			if (property.IsValueless ()) {
-				return sessionToken.ToText ();
+				return sessionToken.GetText ();
 			}
-			sessionToken.SetContent (property.GetValue ());
+			sessionToken.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("SignatureVersion")) {
 			if (property.IsValueless ()) {
-				return signatureVersion.ToText ();
+				return signatureVersion.GetText ();
 			}
-			signatureVersion.SetContent (property.GetValue ());
+			signatureVersion.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("SignCustomRequest")) {
 			if (property.IsValueless ()) {
@@ -1077,9 +1077,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("StorageClass")) {
 			if (property.IsValueless ()) {
-				return StorageClass.ToText ();
+				return StorageClass.GetText ();
 			}
-			StorageClass.SetContent (property.GetValue ());
+			StorageClass.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("StorePrefixList")) {
 			if (property.IsValueless ()) {
@@ -1091,7 +1091,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			if (property.IsValueless ()) {
 				return GetDelay ();
 			}
-			SetUrl2 (property.GetValue ());
+			SetUrl2 (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("UseEC2RoleCreds") || property.IsNamed ("UseEC2RoleCredentials")) {
 			if (property.IsValueless ()) {
@@ -1143,9 +1143,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("UserToken")) {
 			if (property.IsValueless ()) {
-				return userToken.ToText ();
+				return userToken.GetText ();
 			}
-			userToken.SetContent (property.GetValue ());
+			userToken.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("UseTransferAcceleration")) {
 			if (property.IsValueless ()) {
@@ -1167,21 +1167,21 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 		else if (property.IsNamed ("AccessPolicyBody")) {
 			if (property.IsValueless ()) {
-				return accessPolicy.ToText ();
+				return accessPolicy.GetText ();
 			}
-			accessPolicy.SetContent (property.GetValue ());
+			accessPolicy.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("AssumeRoleARN")) {
 			if (property.IsValueless ()) {
-				return assumeRoleArn.ToText ();
+				return assumeRoleArn.GetText ();
 			}
-			assumeRoleArn.SetContent (property.GetValue ());
+			assumeRoleArn.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("AssumeRoleSessionName")) {
 			if (property.IsValueless ()) {
-				return assumeRoleSessionName.ToText ();
+				return assumeRoleSessionName.GetText ();
 			}
-			assumeRoleSessionName.SetContent (property.GetValue ());
+			assumeRoleSessionName.SetText (property.GetRawValue ());
 		}
 		else if (property.IsNamed ("AssumeRoleDuration")) {
 			if (property.IsValueless ()) {
@@ -1202,9 +1202,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		CheckNotEmpty (id, "UploadId must be specified when calling this method.");
 
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.ToText (), objectName, url);
+		ComposeUrl (BucketName.GetText (), objectName, url);
 		AddResponseHeader (UploadIdParam, id);
-		SendRequest (url.ToText (), 6, "");
+		SendRequest (url.GetText (), 6, "");
 	}
 
 	public void AddMetadata (string name, string value) {
@@ -1224,10 +1224,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		RequireBucket ();
 
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.ToText (), "", false, url);
+		ComposeUrl (BucketName.GetText (), "", false, url);
 
 		try {
-			SendRequest (url.ToText (), 3, "");
+			SendRequest (url.GetText (), 3, "");
 			return true;
 		}
 		catch (PgpException ex) {
@@ -1243,10 +1243,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		TextBuffer url = new TextBuffer ();
 		AddHeader (queryParams, "object-lock", "", false);
-		ComposeUrl (BucketName.ToText (), "", false, url);
+		ComposeUrl (BucketName.GetText (), "", false, url);
 
 		try {
-			SendRequest (url.ToText (), 1, "");
+			SendRequest (url.GetText (), 1, "");
 		}
 		catch (PgpException) {
 		}
@@ -1259,7 +1259,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		if (Navigator.HasNode ("/ObjectLockConfiguration/ObjectLockEnabled")) {
 			Navigator.ParseIntLenient ("/ObjectLockConfiguration/ObjectLockEnabled");
-			return StringHelper.EqualsIgnoringCase (Navigator.GetDomText (), "Enabled");
+			return StringHelper.EqualsIgnoreCase (Navigator.GetDomText (), "Enabled");
 		}
 
 		return false;
@@ -1276,30 +1276,30 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			GetEncodeUrl ();
 
 			ObjectList parts = new ObjectList ();
-			ContentHeaders.ClearContent ();
+			ContentHeaders.Clear ();
 
 			do {
 				ListPartsPage (objectName, id, -1, false, parts, ContentHeaders);
-			} while (ContentHeaders.ByteCount () > 0);
+			} while (ContentHeaders.GetLength () > 0);
 
 			TextBuffer url = new TextBuffer ();
 			TextBuffer body = new TextBuffer ();
 
-			ComposeUrl (BucketName.ToText (), objectName, url);
+			ComposeUrl (BucketName.GetText (), objectName, url);
 			AddResponseHeader (UploadIdParam, id);
 
-			body.SetContent ("<CompleteMultipartUpload>");
+			body.SetText ("<CompleteMultipartUpload>");
 			for (int i = 0; i < parts.GetCount (); i++) {
 				TPart part = (TPart)parts.Get (i);
-				body.AddFormatted ("<Part><PartNumber>%d</PartNumber><ETag>%s</ETag></Part>", new object[] { part.GetVersion (), part.GetSenderId () });
+				body.AppendFormat ("<Part><PartNumber>%d</PartNumber><ETag>%s</ETag></Part>", new object[] { part.GetVersion (), part.GetSenderId () });
 			}
 			body.Add ("</CompleteMultipartUpload>");
 
-			SendRequest (url.ToText (), 2, body.ToText ());
+			SendRequest (url.GetText (), 2, body.GetText ());
 			CheckErrorResponse ();
 
 			Navigator.ParseIntLenient ("/CompleteMultipartUploadResult/ETag");
-			etag.SetContent (Navigator.GetDomText ());
+			etag.SetText (Navigator.GetDomText ());
 		}
 		finally {
 			verboseLogging = false;
@@ -1321,7 +1321,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer body = new XmlWriter ();
 
-		ComposeUrl (BucketName.ToText (), objectName, url);
+		ComposeUrl (BucketName.GetText (), objectName, url);
 		AddResponseHeader ("compose", "");
 
 		if (serviceProvider == 2) {
@@ -1334,19 +1334,19 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			AddUploadHeaders ();
 		}
 
-		body.SetContent ("<ComposeRequest>");
+		body.SetText ("<ComposeRequest>");
 		for (int i = 0; i < GetObjectItems ().GetCount (); i++) {
 			TObject item = (TObject)GetObjectItems ().Get (i);
 			if (serviceProvider == 2) {
-				body.AddFormatted ("<Component><Name>%s</Name></Component>", new object[] { item.GetSecondLabel () });
+				body.AppendFormat ("<Component><Name>%s</Name></Component>", new object[] { item.GetSecondLabel () });
 			}
 			else {
-				body.AddFormatted ("<Component><Key>%s</Key></Component>", new object[] { item.GetSecondLabel () });
+				body.AppendFormat ("<Component><Key>%s</Key></Component>", new object[] { item.GetSecondLabel () });
 			}
 		}
 		body.Add ("</ComposeRequest>");
 
-		SendRequest (url.ToText (), 5, body.ToText ());
+		SendRequest (url.GetText (), 5, body.GetText ());
 	}
 
 	public void CopyObject (string sourceObject, string destBucket, string destObject) {
@@ -1354,7 +1354,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		CheckNotEmptyOrThrow (destObject, "DestObjectName must be specified when calling this method.", true);
 
 		if (((SecurityProvider)this).GetLength (destBucket) == 0) {
-			destBucket = BucketName.ToText ();
+			destBucket = BucketName.GetText ();
 		}
 
 		TextBuffer url = new TextBuffer ();
@@ -1362,18 +1362,18 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		ComposeUrl (destBucket, destObject, url);
 
-		source.SetContent ("/");
-		source.AddUrlEncoded (BucketName.ToText ());
-		source.AddChar ('/');
-		source.AddUrlEncoded (sourceObject);
+		source.SetText ("/");
+		source.AppendEncoded (BucketName.GetText ());
+		source.Append ('/');
+		source.AppendEncoded (sourceObject);
 
-		if (versionId.ByteCount () > 0) {
+		if (versionId.GetLength () > 0) {
 			if (serviceProvider != 2) {
 				source.Add ("?versionId=");
-				source.AddUrlEncoded (versionId.ToText ());
+				source.AppendEncoded (versionId.GetText ());
 			}
 			else {
-				AddRequestHeader ("x-goog-copy-source-generation", versionId.ToText ());
+				AddRequestHeader ("x-goog-copy-source-generation", versionId.GetText ());
 			}
 		}
 
@@ -1381,10 +1381,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			AddAclHeader ();
 		}
 
-		AddRequestHeader ("x-amz-copy-source", source.ToText ());
+		AddRequestHeader ("x-amz-copy-source", source.GetText ());
 
-		if (StorageClass.ByteCount () > 0 && serviceProvider != 7) {
-			AddRequestHeader ("x-amz-storage-class", StorageClass.ToText ());
+		if (StorageClass.GetLength () > 0 && serviceProvider != 7) {
+			AddRequestHeader ("x-amz-storage-class", StorageClass.GetText ());
 		}
 
 		if (metadataEntries.GetCount () > 0) {
@@ -1396,7 +1396,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			AddRequestHeader ("x-amz-server-side-encryption", "AES256");
 		}
 
-		SendRequest (url.ToText (), 5, "");
+		SendRequest (url.GetText (), 5, "");
 		CheckErrorResponse ();
 	}
 
@@ -1417,24 +1417,24 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		AddResponseIntHeader ("partNumber", partNum);
 		AddResponseHeader (UploadIdParam, destUploadId);
 
-		source.SetContent ("/");
-		source.AddUrlEncoded (BucketName.ToText ());
-		source.AddChar ('/');
-		source.AddUrlEncoded (sourceObject);
+		source.SetText ("/");
+		source.AppendEncoded (BucketName.GetText ());
+		source.Append ('/');
+		source.AppendEncoded (sourceObject);
 
-		AddRequestHeader ("x-amz-copy-source", source.ToText ());
+		AddRequestHeader ("x-amz-copy-source", source.GetText ());
 
-		if (copyPartRange.ByteCount () > 0) {
-			source.SetContent ("bytes=");
-			source.Add (copyPartRange.ToText ());
-			AddRequestHeader (CopySourceRangeHeader, source.ToText ());
+		if (copyPartRange.GetLength () > 0) {
+			source.SetText ("bytes=");
+			source.Add (copyPartRange.GetText ());
+			AddRequestHeader (CopySourceRangeHeader, source.GetText ());
 		}
 
 		if (metadataEntries.GetCount () > 0) {
 			AddRequestHeader ("x-amz-metadata-directive", "REPLACE");
 		}
 
-		SendRequest (url.ToText (), 5, "");
+		SendRequest (url.GetText (), 5, "");
 	}
 
 	public void CreateBucket () {
@@ -1443,30 +1443,30 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer body = new TextBuffer ();
 
-		ComposeUrl (BucketName.ToText (), "", false, url);
+		ComposeUrl (BucketName.GetText (), "", false, url);
 
 		AddAclHeader ();
 
 		if (serviceProvider == 7) {
-			if (StorageClass.ByteCount () > 0) {
-				ContentHeaders.SetContent (Region.ToText ());
+			if (StorageClass.GetLength () > 0) {
+				ContentHeaders.SetText (Region.GetText ());
 
 				int index = -1;
 				if ((index = ContentHeaders.LastIndexOf ('.')) >= 0) {
-					ContentHeaders.RemoveFirst (index + 1);
+					ContentHeaders.RemoveStart (index + 1);
 				}
 
-				ContentHeaders.AddChar ('-');
-				ContentHeaders.Add (StorageClass.ToText ());
+				ContentHeaders.Append ('-');
+				ContentHeaders.Add (StorageClass.GetText ());
 
-				body.SetFormatted (CreateBucketConfigurationFormat, new object[] { ContentHeaders.ToText () });
+				body.Format (CreateBucketConfigurationFormat, new object[] { ContentHeaders.GetText () });
 			}
 		}
-		else if (serviceProvider != 1 && Region.ByteCount () > 0 && !Region.EqualTo (GetDefaultRegion ())) {
-			body.SetFormatted (CreateBucketConfigurationFormat, new object[] { Region.ToText () });
+		else if (serviceProvider != 1 && Region.GetLength () > 0 && !Region.Equal (GetDefaultRegion ())) {
+			body.Format (CreateBucketConfigurationFormat, new object[] { Region.GetText () });
 		}
 
-		SendRequest (url.ToText (), 5, body.ToText ());
+		SendRequest (url.GetText (), 5, body.GetText ());
 	}
 
 	public void PutObject (string objectName) {
@@ -1483,21 +1483,21 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.ToText (), objectName, url);
+		ComposeUrl (BucketName.GetText (), objectName, url);
 
-		base.SetContentType (contentType.ToText ());
+		base.SetContentType (contentType.GetText ());
 		AddUploadHeaders ();
 
 		if (sendObjectAcls && serviceProvider != 4) {
 			AddAclHeader ();
 		}
 
-		if (StorageClass.ByteCount () > 0 && serviceProvider != 7) {
-			AddRequestHeader ("x-amz-storage-class", StorageClass.ToText ());
+		if (StorageClass.GetLength () > 0 && serviceProvider != 7) {
+			AddRequestHeader ("x-amz-storage-class", StorageClass.GetText ());
 		}
 
-		UploadPartContent (url.ToText (), 5, IncludeObjectMd5);
-		etag.SetContent (GetHeaderValue ("ETag"));
+		UploadPartContent (url.GetText (), 5, IncludeObjectMd5);
+		etag.SetText (GetHeaderValue ("ETag"));
 	}
 
 	public void MoveObject (string sourceObject, string destBucket, string destObject) {
@@ -1509,13 +1509,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		RequireBucket ();
 
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.ToText (), "", false, url);
+		ComposeUrl (BucketName.GetText (), "", false, url);
 
 		if (serviceProvider == 3 && ForceDeleteNonEmptyBuckets) {
 			AddResponseHeader ("force_delete", "true");
 		}
 
-		SendRequest (url.ToText (), 6, "");
+		SendRequest (url.GetText (), 6, "");
 	}
 
 	public void DeleteObject (string objectName) {
@@ -1523,9 +1523,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		CheckNotEmptyOrThrow (objectName, "ObjectName must be specified when calling this method", true);
 
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.ToText (), objectName, url);
-		AddResponseHeaderIfSet (GetVersionParamName (), versionId.ToText ());
-		SendRequest (url.ToText (), 6, "");
+		ComposeUrl (BucketName.GetText (), objectName, url);
+		AddResponseHeaderIfSet (GetVersionParamName (), versionId.GetText ());
+		SendRequest (url.GetText (), 6, "");
 	}
 
 	public bool SupportsVirtualHosting () {
@@ -1548,9 +1548,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			AddHeader (queryParams, "delete", "", false);
 
 			TextBuffer url = new TextBuffer ();
-			ComposeUrl (BucketName.ToText (), "", url);
-			AddRequestHeaderIfValid ("Content-Disposition", contentDisposition.ToText ());
-			base.SetContentType (contentType.ToText ());
+			ComposeUrl (BucketName.GetText (), "", url);
+			AddRequestHeaderIfValid ("Content-Disposition", contentDisposition.GetText ());
+			base.SetContentType (contentType.GetText ());
 
 			TextBuffer body = new TextBuffer ();
 			body.Add ("<?xml version=\"1.0\" encoding=\"UTF-8\"?><Delete>");
@@ -1561,9 +1561,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 			body.Add ("<Quiet>true</Quiet></Delete>");
 
-			LogRequestInfo ("DeleteObjects request data: " + body.ToText (), "RequestBody");
+			LogRequestInfo ("DeleteObjects request data: " + body.GetText (), "RequestBody");
 
-			SendRequest (url.ToText (), 2, body.ToText ());
+			SendRequest (url.GetText (), 2, body.GetText ());
 		}
 		finally {
 			includeContentMd5 = savedIncludeContentMd5;
@@ -1583,25 +1583,25 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		if (serviceProvider != 7) {
 			TextBuffer url = new TextBuffer ();
 
-			ComposeUrl (BucketName.ToText (), "", url);
+			ComposeUrl (BucketName.GetText (), "", url);
 			AddResponseHeader ("location", "");
-			SendRequest (url.ToText (), 1, "");
+			SendRequest (url.GetText (), 1, "");
 			SetPath2 (serviceProvider != 5 ? "/LocationConstraint" : "/CreateBucketConfiguration/LocationConstraint");
-			ContentHeaders.SetContent (GetCharsetModeValue ());
-			ContentHeaders.TrimLeadingWhiteSpace ();
+			ContentHeaders.SetText (GetCharsetModeValue ());
+			ContentHeaders.TrimStart ();
 
-			if (serviceProvider == 0 && ContentHeaders.ByteCount () == 0) {
-				ContentHeaders.SetContent (DefaultRegion);
+			if (serviceProvider == 0 && ContentHeaders.GetLength () == 0) {
+				ContentHeaders.SetText (DefaultRegion);
 			}
 
 			if (serviceProvider == 9) {
-				if (ContentHeaders.ByteCount () == 0) {
+				if (ContentHeaders.GetLength () == 0) {
 					throw new PgpException (TransferBase.ServerError, "NoSuchBucket: The specified bucket does not exist.");
 				}
-				ContentHeaders.SetContent (Region.ToText ());
+				ContentHeaders.SetText (Region.GetText ());
 			}
 
-			return ContentHeaders.ToText ();
+			return ContentHeaders.GetText ();
 		}
 
 		AddResponseHeader ("extended", "");
@@ -1610,11 +1610,11 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		for (int count = base.Address (), i = 1; i <= count; i++) {
 			AppendIndexedPath ("/ListAllMyBucketsResult/Buckets", i, "/Name");
-			if (BucketName.EqualTo (GetCharsetModeValue ())) {
+			if (BucketName.Equal (GetCharsetModeValue ())) {
 				AppendIndexedPath ("/ListAllMyBucketsResult/Buckets", i, "/LocationConstraint");
-				ContentHeaders.SetContent (GetCharsetModeValue ());
-				ContentHeaders.KeepOnly (0, ContentHeaders.LastIndexOf ('-'));
-				return ContentHeaders.ToText ();
+				ContentHeaders.SetText (GetCharsetModeValue ());
+				ContentHeaders.KeepRange (0, ContentHeaders.LastIndexOf ('-'));
+				return ContentHeaders.GetText ();
 			}
 		}
 
@@ -1627,37 +1627,37 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		RequireBucket ();
 		CheckNotEmptyOrThrow (objectName, "ObjectName must be specified when calling this method", true);
-		ContentHeaders.ClearContent ();
+		ContentHeaders.Clear ();
 
 		TextBuffer url = new TextBuffer ();
 
-		ComposeUrl (BucketName.ToText (), objectName, url);
+		ComposeUrl (BucketName.GetText (), objectName, url);
 
 		try {
 			TextBuffer region = new TextBuffer ();
 
-			AddResponseHeaderIfSet (GetVersionParamName (), versionId.ToText ());
-			AddResponseHeaderIfSet ("response-cache-control", responseCacheControl.ToText ());
-			AddResponseHeaderIfSet ("response-content-disposition", responseContentDisposition.ToText ());
-			AddResponseHeaderIfSet ("response-content-encoding", responseContentEncoding.ToText ());
-			AddResponseHeaderIfSet ("response-content-language", responseContentLanguage.ToText ());
-			AddResponseHeaderIfSet ("response-content-type", responseContentType.ToText ());
-			AddResponseHeaderIfSet ("response-expires", responseExpires.ToText ());
+			AddResponseHeaderIfSet (GetVersionParamName (), versionId.GetText ());
+			AddResponseHeaderIfSet ("response-cache-control", responseCacheControl.GetText ());
+			AddResponseHeaderIfSet ("response-content-disposition", responseContentDisposition.GetText ());
+			AddResponseHeaderIfSet ("response-content-encoding", responseContentEncoding.GetText ());
+			AddResponseHeaderIfSet ("response-content-language", responseContentLanguage.GetText ());
+			AddResponseHeaderIfSet ("response-content-type", responseContentType.GetText ());
+			AddResponseHeaderIfSet ("response-expires", responseExpires.GetText ());
 
 			AddQueryParams (true);
-			DetectSigningRegion (url.ToText (), region);
+			DetectSigningRegion (url.GetText (), region);
 
 			ConfigureSigner ();
 			signer.SetExpires (expires);
-			signer.SignV4 (true, "GET", region.ToText (), url.ToText (), ResponseHeaders, RequestHeaders2, "UNSIGNED-PAYLOAD", ContentHeaders);
+			signer.SignV4 (true, "GET", region.GetText (), url.GetText (), ResponseHeaders, RequestHeaders2, "UNSIGNED-PAYLOAD", ContentHeaders);
 
-			BuildResourcePath (url.ToText (), ContentHeaders);
+			BuildResourcePath (url.GetText (), ContentHeaders);
 		}
 		finally {
 			ResetAfterTransfer ();
 		}
 
-		return ContentHeaders.ToText ();
+		return ContentHeaders.GetText ();
 	}
 
 	public void DownloadObject (string objectName) {
@@ -1667,17 +1667,17 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer range = new TextBuffer ();
 
-		ComposeUrl (BucketName.ToText (), objectName, url);
-		AddResponseHeaderIfSet (GetVersionParamName (), versionId.ToText ());
-		AddRequestHeaderIfValid ("If-Match", ifMatch.ToText ());
+		ComposeUrl (BucketName.GetText (), objectName, url);
+		AddResponseHeaderIfSet (GetVersionParamName (), versionId.GetText ());
+		AddRequestHeaderIfValid ("If-Match", ifMatch.GetText ());
 
 		BuildRangeHeader (range);
-		AddRequestHeaderIfValid ("Range", range.ToText ());
+		AddRequestHeaderIfValid ("Range", range.GetText ());
 
 		try {
 			ResumeIfNeeded (true);
 			StartDownload (true);
-			SendRequestInternal (url.ToText (), 1, "", false);
+			SendRequestInternal (url.GetText (), 1, "", false);
 		}
 		finally {
 			GetPath ();
@@ -1685,13 +1685,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		FinishTransfer (ContentBuffer, true);
 
-		etag.SetContent (GetHeaderValue ("ETag"));
-		contentRange.SetContent (GetHeaderValue ("Content-Range"));
+		etag.SetText (GetHeaderValue ("ETag"));
+		contentRange.SetText (GetHeaderValue ("Content-Range"));
 
-		if (contentRange.ByteCount () > 0) {
-			int index = contentRange.IndexOfText ("bytes ");
+		if (contentRange.GetLength () > 0) {
+			int index = contentRange.IndexOf ("bytes ");
 			if (index >= 0) {
-				contentRange.RemoveFirst (index + 6);
+				contentRange.RemoveStart (index + 6);
 			}
 		}
 	}
@@ -1701,14 +1701,14 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		CheckNotEmptyOrThrow (objectName, "ObjectName must be specified when calling this method", true);
 
 		TObject item = NewObjectEntry ();
-		LoadObjectHeaders (objectName, versionId.ToText (), item);
+		LoadObjectHeaders (objectName, versionId.GetText (), item);
 
 		GetObjectItems ().Clear ();
 		GetObjectItems ().Add (item);
 
 		metadataEntries.Clear ();
 		ParseMetadataHeaders ();
-		NotifyObjectInfo (BucketName.ToText (), item.GetSecondLabel (), item.GetFirstLabel (), item.GetSizeLimit (), item.GetKeyValue (), item.GetFourthLabel (),
+		NotifyObjectInfo (BucketName.GetText (), item.GetSecondLabel (), item.GetFirstLabel (), item.GetSizeLimit (), item.GetKeyValue (), item.GetFourthLabel (),
 			item.GetThirdLabel (), item.GetSixthLabel (), item.GetSeventhLabel (), item.GetIsDefault (), item.GetIsEnabled ());
 
 		for (int i = 0; i < metadataEntries.GetCount (); i++) {
@@ -1722,12 +1722,12 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		CheckNotEmptyOrThrow (objectName, "ObjectName must be specified when calling this method", true);
 
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.ToText (), objectName, url);
+		ComposeUrl (BucketName.GetText (), objectName, url);
 
 		try {
 			AddResponseHeader ("torrent", "");
 			StartDownload (false);
-			SendRequest (url.ToText (), 1, "");
+			SendRequest (url.GetText (), 1, "");
 		}
 		finally {
 			GetPath ();
@@ -1739,23 +1739,23 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public void ValidateAndListBuckets () {
-		if (serviceProvider == CustomProvider && CustomUrl.ByteCount () == 0) {
+		if (serviceProvider == CustomProvider && CustomUrl.GetLength () == 0) {
 			throw new PgpException (202, "The URL config must be set when the custom service provider is selected.");
 		}
-		if (serviceProvider == 8 && oracleNamespace.ByteCount () == 0) {
+		if (serviceProvider == 8 && oracleNamespace.GetLength () == 0) {
 			throw new PgpException (202, "OracleNamespace must be set before any requests can be made.");
 		}
 
 		TextBuffer url = new TextBuffer ();
 
 		if (serviceProvider == 10) {
-			url.SetContent ("service.cos.myqcloud.com");
+			url.SetText ("service.cos.myqcloud.com");
 		}
 		else {
-			url.SetContent (GetBaseEndpoint ());
+			url.SetText (GetBaseEndpoint ());
 		}
 
-		SendRequest (url.ToText (), 1, "");
+		SendRequest (url.GetText (), 1, "");
 
 		GetBucketItems ().Clear ();
 		ParseBucketList ();
@@ -1788,7 +1788,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	public void SendObjectRequest (string httpMethod, string objectName, string body) {
-		if (BucketName.ByteCount () == 0 && ((SecurityProvider)this).GetLength (objectName) > 0) {
+		if (BucketName.GetLength () == 0 && ((SecurityProvider)this).GetLength (objectName) > 0) {
 			throw new PgpException (202, "The Bucket property must be set if ObjectName is non-empty.");
 		}
 
@@ -1807,20 +1807,20 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 
 		try {
-			if (BucketName.ByteCount () == 0) {
-				url.SetContent (GetBaseEndpoint ());
+			if (BucketName.GetLength () == 0) {
+				url.SetText (GetBaseEndpoint ());
 			}
 			else {
-				ComposeUrl (BucketName.ToText (), objectName, url);
+				ComposeUrl (BucketName.GetText (), objectName, url);
 			}
 
 			if (((SecurityProvider)this).GetLength (objectName) > 0) {
-				AddResponseHeaderIfSet (GetVersionParamName (), versionId.ToText ());
+				AddResponseHeaderIfSet (GetVersionParamName (), versionId.GetText ());
 			}
 
-			AddRequestHeaderIfValid ("Content-Disposition", contentDisposition.ToText ());
+			AddRequestHeaderIfValid ("Content-Disposition", contentDisposition.GetText ());
 
-			base.SetContentType (contentType.ToText ());
+			base.SetContentType (contentType.GetText ());
 
 			if (SignCustomRequest) {
 				if (includeContentMd5) {
@@ -1832,7 +1832,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			}
 
 			StartTransferInternal (true, -1, false);
-			SendRequest (url.ToText (), action, body);
+			SendRequest (url.GetText (), action, body);
 		}
 		finally {
 			useAnonymousAuthentication = false;
@@ -1841,13 +1841,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		FinishTransfer (ContentBuffer, true);
 
-		etag.SetContent (GetHeaderValue ("ETag"));
-		contentRange.SetContent (GetHeaderValue ("Content-Range"));
+		etag.SetText (GetHeaderValue ("ETag"));
+		contentRange.SetText (GetHeaderValue ("Content-Range"));
 
-		if (contentRange.ByteCount () > 0) {
-			int index = contentRange.IndexOfText ("bytes ");
+		if (contentRange.GetLength () > 0) {
+			int index = contentRange.IndexOf ("bytes ");
 			if (index >= 0) {
-				contentRange.RemoveFirst (index + 6);
+				contentRange.RemoveStart (index + 6);
 			}
 		}
 
@@ -1867,10 +1867,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		TextBuffer url = new TextBuffer ();
 
-		ComposeUrl (BucketName.ToText (), objectName, url);
+		ComposeUrl (BucketName.GetText (), objectName, url);
 
 		AddResponseHeader (UploadsParam, "");
-		base.SetContentType (contentType.ToText ());
+		base.SetContentType (contentType.GetText ());
 
 		AddUploadHeaders ();
 
@@ -1878,16 +1878,16 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			AddAclHeader ();
 		}
 
-		if (StorageClass.ByteCount () > 0 && serviceProvider != 7) {
-			AddRequestHeader ("x-amz-storage-class", StorageClass.ToText ());
+		if (StorageClass.GetLength () > 0 && serviceProvider != 7) {
+			AddRequestHeader ("x-amz-storage-class", StorageClass.GetText ());
 		}
 
-		SendRequest (url.ToText (), 2, "");
+		SendRequest (url.GetText (), 2, "");
 		SetPath2 ("/InitiateMultipartUploadResult/UploadId");
 
-		uploadId.SetContent (GetCharsetModeValue ());
+		uploadId.SetText (GetCharsetModeValue ());
 
-		return uploadId.ToText ();
+		return uploadId.GetText ();
 	}
 
 	public void PutBucketAcl () {
@@ -1896,17 +1896,17 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer body = new TextBuffer ();
 
-		ComposeUrl (BucketName.ToText (), "", url);
+		ComposeUrl (BucketName.GetText (), "", url);
 		AddResponseHeader ("acl", "");
 
-		if (accessPolicy.ByteCount () > 0) {
-			body.SetContent (accessPolicy.ToText ());
+		if (accessPolicy.GetLength () > 0) {
+			body.SetText (accessPolicy.GetText ());
 		}
 		else {
 			AddAclHeader ();
 		}
 
-		SendRequest (url.ToText (), 5, body.ToText ());
+		SendRequest (url.GetText (), 5, body.GetText ());
 	}
 
 	public void PutObjectAcl (string objectName) {
@@ -1917,19 +1917,19 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		TextBuffer url = new TextBuffer ();
 		TextBuffer body = new TextBuffer ();
 
-		ComposeUrl (BucketName.ToText (), objectName, url);
+		ComposeUrl (BucketName.GetText (), objectName, url);
 
-		AddResponseHeaderIfSet (GetVersionParamName (), versionId.ToText ());
+		AddResponseHeaderIfSet (GetVersionParamName (), versionId.GetText ());
 		AddResponseHeader ("acl", "");
 
-		if (accessPolicy.ByteCount () > 0) {
-			body.SetContent (accessPolicy.ToText ());
+		if (accessPolicy.GetLength () > 0) {
+			body.SetText (accessPolicy.GetText ());
 		}
 		else {
 			AddAclHeader ();
 		}
 
-		SendRequest (url.ToText (), 5, body.ToText ());
+		SendRequest (url.GetText (), 5, body.GetText ());
 	}
 
 	public void UploadPart (string objectName, int partNum, string id) {
@@ -1945,12 +1945,12 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		TextBuffer url = new TextBuffer ();
 
-		ComposeUrl (BucketName.ToText (), objectName, url);
+		ComposeUrl (BucketName.GetText (), objectName, url);
 
 		AddResponseIntHeader ("partNumber", partNum);
 		AddResponseHeader (UploadIdParam, id);
 
-		UploadPartContent (url.ToText (), 5, includePartMd5);
+		UploadPartContent (url.GetText (), 5, includePartMd5);
 	}
 
 	public int GetServiceProvider () {
@@ -1974,11 +1974,11 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		partNumber = 0;
 		StartByte = 0;
 
-		multipartUploadId.ClearContent ();
-		listMarker.ClearContent ();
-		partNumberMarker.ClearContent ();
-		StorageClass.ClearContent ();
-		versionIdMarker.ClearContent ();
+		multipartUploadId.Clear ();
+		listMarker.Clear ();
+		partNumberMarker.Clear ();
+		StorageClass.Clear ();
+		versionIdMarker.Clear ();
 
 		UseLegacyListObjects = UsesLegacyListing ();
 
@@ -1992,16 +1992,16 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	public void DetectServiceProvider (string url) {
 		TextBuffer host = new TextBuffer ();
 
-		host.SetContent (url);
-		host.TrimLeadingWhiteSpace ();
-		host.TrimWhiteSpace ();
+		host.SetText (url);
+		host.TrimStart ();
+		host.Trim ();
 
-		if (host.HasSuffix ("/")) {
-			host.KeepOnly (0, host.ByteCount () - 1);
+		if (host.EndsWith ("/")) {
+			host.KeepRange (0, host.GetLength () - 1);
 		}
 
 		for (int i = 0; i < 11; i++) {
-			if (host.HasSuffix (GetEndpointSuffix (i))) {
+			if (host.EndsWith (GetEndpointSuffix (i))) {
 				SetServiceProvider (i);
 				return;
 			}
@@ -2119,8 +2119,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 	private void RejectProvider (int provider) {
 		if (serviceProvider == provider) {
-			ContentHeaders.SetFormatted ("This method is not supported by the %s provider.", new object[] { GetProviderName (provider) });
-			throw new PgpException (601, ContentHeaders.ToText ());
+			ContentHeaders.Format ("This method is not supported by the %s provider.", new object[] { GetProviderName (provider) });
+			throw new PgpException (601, ContentHeaders.GetText ());
 		}
 	}
 
@@ -2160,8 +2160,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	private void AddUploadHeaders () {
-		if (contentDisposition.ByteCount () > 0) {
-			AddRequestHeader ("Content-Disposition", contentDisposition.ToText ());
+		if (contentDisposition.GetLength () > 0) {
+			AddRequestHeader ("Content-Disposition", contentDisposition.GetText ());
 		}
 
 		AddMetadataHeaders ();
@@ -2177,10 +2177,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		for (int i = 0; i < metadataEntries.GetCount (); i++) {
 			CloudMetaHeader header = (CloudMetaHeader)metadataEntries.Get (i);
 
-			name.SetContent ("x-amz-meta-");
+			name.SetText ("x-amz-meta-");
 			name.Add (header.GetMetaValue ());
 
-			AddRequestHeader (name.ToText (), header.GetContentType ());
+			AddRequestHeader (name.GetText (), header.GetContentType ());
 		}
 	}
 
@@ -2189,10 +2189,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	private void ComposeUrl (string bucket, string objectName, bool accelerate, TextBuffer url) {
-		if (serviceProvider == CustomProvider && CustomUrl.ByteCount () == 0) {
+		if (serviceProvider == CustomProvider && CustomUrl.GetLength () == 0) {
 			throw new PgpException (202, "The URL config must be set when the custom service provider is selected.");
 		}
-		if (serviceProvider == 8 && oracleNamespace.ByteCount () == 0) {
+		if (serviceProvider == 8 && oracleNamespace.GetLength () == 0) {
 			throw new PgpException (202, "OracleNamespace must be set before any requests can be made.");
 		}
 
@@ -2201,87 +2201,87 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 
 		TextBuffer endpoint = new TextBuffer ();
-		endpoint.SetContent (GetBaseEndpoint ());
+		endpoint.SetText (GetBaseEndpoint ());
 
 		if (UsesVirtualHostStyle ()) {
 			TextBuffer host = new TextBuffer ();
-			int start = endpoint.IndexOfText ("://") + 3;
+			int start = endpoint.IndexOf ("://") + 3;
 			host.Add (bucket);
-			host.AddChar ('.');
-			if (serviceProvider == 0 & accelerate && BucketName.ByteCount () > 0 && BucketName.EqualTo (bucket)) {
-				host.TrimLeadingWhiteSpace ();
+			host.Append ('.');
+			if (serviceProvider == 0 & accelerate && BucketName.GetLength () > 0 && BucketName.Equal (bucket)) {
+				host.TrimStart ();
 				host.Add (AccelerateEndpoint);
 			}
 			else {
-				host.Add (endpoint.GetTextFrom (start));
+				host.Add (endpoint.Substring (start));
 			}
-			endpoint.KeepOnly (0, start);
-			endpoint.Add (host.ToText ());
+			endpoint.KeepRange (0, start);
+			endpoint.Add (host.GetText ());
 		}
 		else {
-			if (!endpoint.HasSuffix ("/")) {
-				endpoint.AddChar ('/');
+			if (!endpoint.EndsWith ("/")) {
+				endpoint.Append ('/');
 			}
-			endpoint.AddUrlEncoded (bucket);
+			endpoint.AppendEncoded (bucket);
 		}
 
-		if (!endpoint.HasSuffix ("/")) {
-			endpoint.AddChar ('/');
+		if (!endpoint.EndsWith ("/")) {
+			endpoint.Append ('/');
 		}
 
-		url.SetContent (endpoint.ToText ());
+		url.SetText (endpoint.GetText ());
 
 		if (((SecurityProvider)this).GetLength (objectName) > 0) {
 			if (serviceProvider == 5 || serviceProvider == 10 || serviceProvider == 1 || !encodeSlashInObjectName) {
 				TextBuffer encoded = new TextBuffer ();
-				encoded.AddUrlEncoded (objectName);
-				encoded.ReplaceAll ("%2F", "/");
-				url.AddBytes (encoded.ToByteArray ());
+				encoded.AppendEncoded (objectName);
+				encoded.Replace ("%2F", "/");
+				url.Append (encoded.GetBytes ());
 				return;
 			}
-			url.AddUrlEncoded (objectName);
+			url.AppendEncoded (objectName);
 		}
 	}
 
 	private void UpdateBaseEndpoint () {
 		TextBuffer endpoint = new TextBuffer ();
 
-		if (CustomUrl.ByteCount () > 0) {
+		if (CustomUrl.GetLength () > 0) {
 			int start = 0;
 
 			if (ServiceProviderLocked) {
-				start = CustomUrl.IndexOfText ("://");
+				start = CustomUrl.IndexOf ("://");
 				if (start >= 0) {
 					start += 3;
 				}
 
-				endpoint.SetContent (UseHttps ? "https://" : "http://");
+				endpoint.SetText (UseHttps ? "https://" : "http://");
 			}
 
-			endpoint.Add (CustomUrl.GetTextFrom (start));
-			endpoint.ReplaceAll (RegionPlaceholder, Region.ToText ());
+			endpoint.Add (CustomUrl.Substring (start));
+			endpoint.Replace (RegionPlaceholder, Region.GetText ());
 
-			SetBaseEndpoint (endpoint.ToText ());
+			SetBaseEndpoint (endpoint.GetText ());
 			return;
 		}
 
-		endpoint.SetFormatted ("http%s://%s%s%s%s",
-			new object[] { UseHttps ? "s" : "", serviceProvider == 8 ? oracleNamespace.ToText () : "", GetEndpointPrefix (),
-			serviceProvider != 2 ? Region.ByteCount () > 0 ? Region.ToText () : GetDefaultRegion () : "",
+		endpoint.Format ("http%s://%s%s%s%s",
+			new object[] { UseHttps ? "s" : "", serviceProvider == 8 ? oracleNamespace.GetText () : "", GetEndpointPrefix (),
+			serviceProvider != 2 ? Region.GetLength () > 0 ? Region.GetText () : GetDefaultRegion () : "",
 			GetEndpointSuffix (serviceProvider) });
 
-		if (serviceProvider == 0 && Region.HasPrefix ("cn-")) {
+		if (serviceProvider == 0 && Region.StartsWith ("cn-")) {
 			endpoint.Add (".cn");
 		}
 
-		SetBaseEndpoint (endpoint.ToText ());
+		SetBaseEndpoint (endpoint.GetText ());
 	}
 
 	private void LoadObjectHeaders (string objectName, string version, TObject item) {
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.ToText (), objectName, url);
+		ComposeUrl (BucketName.GetText (), objectName, url);
 		AddResponseHeaderIfSet (GetVersionParamName (), version);
-		SendRequest (url.ToText (), 3, "");
+		SendRequest (url.GetText (), 3, "");
 		ParseObjectHeaders (objectName, version, item);
 	}
 
@@ -2320,11 +2320,11 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		SeekUploadStream (position);
 
 		if (encode) {
-			output.SetContent (StringHelper.GetAsciiString (StringHelper.ToBase64Bytes (hashCalculator.GetFinalResult (), false)));
+			output.SetText (StringHelper.ToText (StringHelper.EncodeBase64 (hashCalculator.GetFinalResult (), false)));
 		}
 		else {
-			output.SetContent (hashCalculator.GetFinalResult ());
-			output.TrimLeadingWhiteSpace ();
+			output.SetBytes (hashCalculator.GetFinalResult ());
+			output.TrimStart ();
 		}
 
 		hashCalculator.ResetHash ();
@@ -2349,7 +2349,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		try {
 			if (data != null) {
-				hash = hashAlgorithm.ComputeHash (data.GetBytes (), 0, data.ByteCount ());
+				hash = hashAlgorithm.ComputeHash (data.GetBytes (), 0, data.GetLength ());
 			}
 			else if (filePath.Length > 0) {
 				stream = new FileInputStream (filePath);
@@ -2365,7 +2365,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 				hash = hashAlgorithm.ComputeHash ((System.IO.Stream)stream);
 			}
 			else {
-				hash = hashAlgorithm.ComputeHash (ContentBuffer.GetBytes (), 0, ContentBuffer.ByteCount ());
+				hash = hashAlgorithm.ComputeHash (ContentBuffer.GetBytes (), 0, ContentBuffer.GetLength ());
 			}
 		}
 		catch (Exception ex) {
@@ -2382,13 +2382,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		}
 
 		if (encode) {
-			output.SetContent (StringHelper.GetAsciiString (StringHelper.ToBase64Bytes (hash, false)));
+			output.SetText (StringHelper.ToText (StringHelper.EncodeBase64 (hash, false)));
 			return;
 		}
 
-		output.ClearContent ();
+		output.Clear ();
 		output.AppendHex (hash);
-		output.TrimLeadingWhiteSpace ();
+		output.TrimStart ();
 	}
 
 	private string GetHashAlgorithmName (int algorithm) {
@@ -2548,16 +2548,16 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 	private void ListItems (int mode) {
 		TextBuffer url = new TextBuffer ();
-		bool continuing = lastListMode == mode && (mode == 2 && versionIdMarker.ByteCount () > 0 || listMarker.ByteCount () > 0);
+		bool continuing = lastListMode == mode && (mode == 2 && versionIdMarker.GetLength () > 0 || listMarker.GetLength () > 0);
 
-		ComposeUrl (BucketName.ToText (), "", url);
-		AddResponseHeaderIfSet ("delimiter", delimiter.ToText ());
-		AddResponseHeaderIfSet (TransferBase.PrefixName, prefix.ToText ());
+		ComposeUrl (BucketName.GetText (), "", url);
+		AddResponseHeaderIfSet ("delimiter", delimiter.GetText ());
+		AddResponseHeaderIfSet (TransferBase.PrefixName, prefix.GetText ());
 
 		switch (mode) {
 		case 0:
 			if (continuing) {
-				AddResponseHeader (UseLegacyListObjects ? "marker" : "continuation-token", listMarker.ToText ());
+				AddResponseHeader (UseLegacyListObjects ? "marker" : "continuation-token", listMarker.GetText ());
 			}
 			if (!UseLegacyListObjects) {
 				AddResponseHeader ("fetch-owner", "true");
@@ -2570,14 +2570,14 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		case 1:
 			if (continuing) {
 				ValueStack markers = new ValueStack ();
-				ParseValues (listMarker.ToText (), "<#[|]#>", markers);
+				ParseValues (listMarker.GetText (), "<#[|]#>", markers);
 
 				if (markers.Count () > 1) {
 					AddResponseHeader ("key-marker", markers.ItemAsText (0));
 					AddResponseHeader (UploadIdMarkerParam, markers.ItemAsText (1));
 				}
 				else {
-					AddResponseHeader ("key-marker", listMarker.ToText ());
+					AddResponseHeader ("key-marker", listMarker.GetText ());
 				}
 			}
 
@@ -2588,14 +2588,14 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		case 2:
 			if (continuing) {
 				ValueStack markers = new ValueStack ();
-				ParseValues (versionIdMarker.ToText (), "<#[|]#>", markers);
+				ParseValues (versionIdMarker.GetText (), "<#[|]#>", markers);
 
 				if (markers.Count () > 1) {
 					AddResponseHeader (serviceProvider != 2 ? "key-marker" : "marker", markers.ItemAsText (0));
 					AddResponseHeader (serviceProvider != 2 ? VersionIdMarkerParam : "generation-marker", markers.ItemAsText (1));
 				}
 				else {
-					AddResponseHeader (serviceProvider != 2 ? "key-marker" : "marker", versionIdMarker.ToText ());
+					AddResponseHeader (serviceProvider != 2 ? "key-marker" : "marker", versionIdMarker.GetText ());
 				}
 			}
 
@@ -2604,7 +2604,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			break;
 		}
 
-		SendRequest (url.ToText (), 1, "");
+		SendRequest (url.GetText (), 1, "");
 
 		if (!AccumulatePages || lastListMode != mode || !continuing) {
 			GetObjectItems ().Clear ();
@@ -2621,23 +2621,23 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			if (PathIsValid ("/ListBucketResult/IsTruncated") && IsTrue ()) {
 				if (UseLegacyListObjects) {
 					if (PathIsValid ("/ListBucketResult/NextMarker")) {
-						listMarker.SetContent (GetCharsetModeValue ());
+						listMarker.SetText (GetCharsetModeValue ());
 					}
 					else if (GetObjectItems ().GetCount () > 0) {
 						TObject last = (TObject)GetObjectItems ().Get (GetObjectItems ().GetCount () - 1);
-						listMarker.SetContent (last.GetSecondLabel ());
+						listMarker.SetText (last.GetSecondLabel ());
 					}
 					else {
-						listMarker.ClearContent ();
+						listMarker.Clear ();
 					}
 				}
 				else {
 					SetPath2 ("/ListBucketResult/NextContinuationToken");
-					listMarker.SetContent (GetCharsetModeValue ());
+					listMarker.SetText (GetCharsetModeValue ());
 				}
 			}
 			else {
-				listMarker.ClearContent ();
+				listMarker.Clear ();
 			}
 			break;
 
@@ -2645,13 +2645,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			ParseObjectList ("/ListMultipartUploadsResult", false);
 			if (PathIsValid ("/ListMultipartUploadsResult/IsTruncated") && IsTrue ()) {
 				SetPath2 ("/ListMultipartUploadsResult/NextKeyMarker");
-				listMarker.SetContent (GetCharsetModeValue ());
+				listMarker.SetText (GetCharsetModeValue ());
 				listMarker.Add ("<#[|]#>");
 				SetPath2 ("/ListMultipartUploadsResult/NextUploadIdMarker");
 				listMarker.Add (GetCharsetModeValue ());
 			}
 			else {
-				listMarker.ClearContent ();
+				listMarker.Clear ();
 			}
 			break;
 
@@ -2659,13 +2659,13 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			ParseObjectList (serviceProvider != 2 ? "/ListVersionsResult" : "/ListBucketResult", true);
 			if (PathIsValid (serviceProvider != 2 ? "/ListVersionsResult/IsTruncated" : "/ListBucketResult/IsTruncated") && IsTrue ()) {
 				SetPath2 (serviceProvider != 2 ? "/ListVersionsResult/NextKeyMarker" : "/ListBucketResult/NextMarker");
-				versionIdMarker.SetContent (GetCharsetModeValue ());
+				versionIdMarker.SetText (GetCharsetModeValue ());
 				versionIdMarker.Add ("<#[|]#>");
 				SetPath2 (serviceProvider != 2 ? "/ListVersionsResult/NextVersionIdMarker" : "/ListBucketResult/NextGenerationMarker");
 				versionIdMarker.Add (GetCharsetModeValue ());
 			}
 			else {
-				versionIdMarker.ClearContent ();
+				versionIdMarker.Clear ();
 			}
 			break;
 		}
@@ -2675,14 +2675,14 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 	private void ListPartsPage (string objectName, string id, int max, bool notify, ObjectList parts, TextBuffer marker) {
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.ToText (), objectName, url);
+		ComposeUrl (BucketName.GetText (), objectName, url);
 
 		AddResponseHeader (UploadIdParam, id);
 		AddResponseIntHeaderIf (max > 0, "max-parts", max);
-		AddResponseHeaderIfSet ("part-number-marker", marker.ToText ());
-		SendRequest (url.ToText (), 1, "");
+		AddResponseHeaderIfSet ("part-number-marker", marker.GetText ());
+		SendRequest (url.GetText (), 1, "");
 
-		if (marker.ByteCount () == 0) {
+		if (marker.GetLength () == 0) {
 			parts.Clear ();
 		}
 
@@ -2691,16 +2691,16 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		if (!PathIsValid ("/ListPartsResult/IsTruncated") ||
 			!IsTrue () ||
 			!TryGetNode ("/ListPartsResult/NextPartNumberMarker", marker)) {
-			marker.ClearContent ();
+			marker.Clear ();
 		}
 	}
 
 	private void LoadProfile (string profile) {
-		if (((SecurityProvider)this).GetLength (signer.GetProfileRoleArn ()) > 0 && sessionToken.ByteCount () > 0) {
+		if (((SecurityProvider)this).GetLength (signer.GetProfileRoleArn ()) > 0 && sessionToken.GetLength () > 0) {
 			return;
 		}
 
-		signer.LoadProfile (profile, awsProfileDir.ToText ());
+		signer.LoadProfile (profile, awsProfileDir.GetText ());
 
 		profileLoaded = ((SecurityProvider)this).GetLength (signer.GetProfileAccessKey ()) > 0;
 
@@ -2709,14 +2709,14 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			SetSecretAccessKey (signer.GetProfileSecretKey ());
 
 			if (((SecurityProvider)this).GetLength (signer.GetProfileSessionToken ()) > 0) {
-				sessionToken.SetContent (signer.GetProfileSessionToken ());
-				signingSessionToken.SetContent (sessionToken);
+				sessionToken.SetText (signer.GetProfileSessionToken ());
+				signingSessionToken.Assign (sessionToken);
 			}
 
 			if (((SecurityProvider)this).GetLength (signer.GetProfileRoleArn ()) > 0) {
-				assumeRoleArn.SetContent (signer.GetProfileRoleArn ());
+				assumeRoleArn.SetText (signer.GetProfileRoleArn ());
 
-				if (assumeRoleSessionName.ByteCount () == 0) {
+				if (assumeRoleSessionName.GetLength () == 0) {
 					assumeRoleSessionName.SetNumber (SystemUtils.GetUnixTimeMillis ());
 				}
 			}
@@ -2728,7 +2728,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	private void ClearProfile () {
-		sessionToken.ClearContent ();
+		sessionToken.Clear ();
 		signer.ClearProfile ();
 	}
 
@@ -2755,22 +2755,22 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			long now = SystemUtils.GetUnixTimeMillis ();
 			if (now > tokenExpiration) {
 				newTokenExpiration[0] = 0;
-				token.ClearContent ();
+				token.Clear ();
 				try {
-					text.SetContent ("X-aws-ec2-metadata-token-ttl-seconds: ");
-					text.AddNumber (tokenDuration);
+					text.SetText ("X-aws-ec2-metadata-token-ttl-seconds: ");
+					text.Append (tokenDuration);
 
-					client.SetOtherHeaders (text.ToText ());
+					client.SetOtherHeaders (text.GetText ());
 					client.Put ("");
 
-					token.SetContent (client.GetResponseBytes ());
+					token.SetBytes (client.GetResponseBytes ());
 
 					newTokenExpiration[0] = now + (tokenDuration - 60) * 1000;
 				}
 				catch (Exception ex) {
-					text.SetContent ("Failed to retrieve session token from EC2 instance: ");
-					text.Add (PgpException.GetExceptionMessage (ex));
-					throw new PgpException (202, text.ToText ());
+					text.SetText ("Failed to retrieve session token from EC2 instance: ");
+					text.Add (PgpException.GetMessage (ex));
+					throw new PgpException (202, text.GetText ());
 				}
 			}
 		}
@@ -2779,31 +2779,31 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			client.Reset ();
 
 			if (version == 2) {
-				text.SetContent ("X-aws-ec2-metadata-token:");
-				text.Add (token.ToText ());
-				client.SetOtherHeaders (text.ToText ());
+				text.SetText ("X-aws-ec2-metadata-token:");
+				text.Add (token.GetText ());
+				client.SetOtherHeaders (text.GetText ());
 			}
 
 			json.SetDomMode (true);
 			json.SetParseOptions (3);
 
-			text.SetContent ("http://169.254.169.254/latest/meta-data/iam/security-credentials/");
-			client.Get (text.ToText ());
+			text.SetText ("http://169.254.169.254/latest/meta-data/iam/security-credentials/");
+			client.Get (text.GetText ());
 
-			text.AddBytes (client.GetResponseBytes ());
-			client.Get (text.ToText ());
+			text.Append (client.GetResponseBytes ());
+			client.Get (text.GetText ());
 
-			text.SetContent (client.GetResponseBytes ());
-			json.FeedText (text.ToText ());
+			text.SetBytes (client.GetResponseBytes ());
+			json.FeedText (text.GetText ());
 
 			json.SelectPathOrThrow ("/json/AccessKeyId");
-			accessKeyId.SetContent (json.GetCurrentRawText ());
+			accessKeyId.SetText (json.GetCurrentRawText ());
 
 			json.SelectPathOrThrow ("/json/SecretAccessKey");
-			secretAccessKey.SetContent (json.GetCurrentRawText ());
+			secretAccessKey.SetText (json.GetCurrentRawText ());
 
 			json.SelectPathOrThrow ("/json/Token");
-			securityToken.SetContent (json.GetCurrentRawText ());
+			securityToken.SetText (json.GetCurrentRawText ());
 
 			json.SelectPathOrThrow ("/json/Expiration");
 			DateTime expires = SyndicationDate.ParseDateWithFormats (json.GetCurrentRawText (),
@@ -2811,9 +2811,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			expiration[0] = new SyndicationDate (expires).GetUtcUnixMilliseconds () - 60000;
 		}
 		catch (Exception ex) {
-			text.SetContent ("Failed to retrieve temporary security credentials from EC2 instance: ");
-			text.Add (PgpException.GetExceptionMessage (ex));
-			throw new PgpException (202, text.ToText ());
+			text.SetText ("Failed to retrieve temporary security credentials from EC2 instance: ");
+			text.Add (PgpException.GetMessage (ex));
+			throw new PgpException (202, text.GetText ());
 		}
 	}
 
@@ -2825,7 +2825,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		try {
 			string relativeUri = Environment.GetEnvironmentVariable ("AWS_CONTAINER_CREDENTIALS_RELATIVE_URI");
-			if (StringHelper.IsEmptyOrNull (relativeUri)) {
+			if (StringHelper.IsEmpty (relativeUri)) {
 				throw new PgpException ("Environment variable \"AWS_CONTAINER_CREDENTIALS_RELATIVE_URI\" is not available");
 			}
 
@@ -2839,33 +2839,33 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			json.SetDomMode (true);
 			json.SetParseOptions (3);
 
-			url.SetContent ((string)null);
+			url.SetText ((string)null);
 			url.Add (relativeUri);
-			log.SetFormatted ("Get url: %s\r\n", new object[] { url.ToText () });
+			log.Format ("Get url: %s\r\n", new object[] { url.GetText () });
 
-			client.Get (url.ToText ());
+			client.Get (url.GetText ());
 			log.Add (client.GetResponseHeaders ());
 			log.Add ("\r\n");
 
-			url.SetContent (client.GetResponseBytes ());
+			url.SetBytes (client.GetResponseBytes ());
 
-			LogRequestInfo (log.ToText (), "Info");
+			LogRequestInfo (log.GetText (), "Info");
 
-			json.FeedText (url.ToText ());
+			json.FeedText (url.GetText ());
 
 			json.SelectPathOrThrow ("/json/AccessKeyId");
-			accessKey.SetContent (json.GetCurrentRawText ());
+			accessKey.SetText (json.GetCurrentRawText ());
 
 			json.SelectPathOrThrow ("/json/SecretAccessKey");
-			secretKey.SetContent (json.GetCurrentRawText ());
+			secretKey.SetText (json.GetCurrentRawText ());
 
 			json.SelectPathOrThrow ("/json/Token");
-			sessionToken.SetContent (json.GetCurrentRawText ());
+			sessionToken.SetText (json.GetCurrentRawText ());
 		}
 		catch (Exception ex) {
-			url.SetContent ("Failed to retrieve temporary security credentials from ECS container: ");
-			url.Add (PgpException.GetExceptionMessage (ex));
-			throw new PgpException (202, url.ToText ());
+			url.SetText ("Failed to retrieve temporary security credentials from ECS container: ");
+			url.Add (PgpException.GetMessage (ex));
+			throw new PgpException (202, url.GetText ());
 		}
 
 		LogRequestInfo ("Retrieve temporary security credentials successfully", "Info");
@@ -2873,9 +2873,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 	public void AssumeRole () {
 		TextBuffer message = new TextBuffer ();
-		message.SetFormatted ("AssumeRole: AssumeRoleARN=%s,AssumeRoleSessionName=%s,AssumeRoleDuration=%d",
-			new object[] { assumeRoleArn.ToText (), assumeRoleSessionName.ToText (), assumeRoleDuration });
-		LogRequestInfo (message.ToText (), "Info");
+		message.Format ("AssumeRole: AssumeRoleARN=%s,AssumeRoleSessionName=%s,AssumeRoleDuration=%d",
+			new object[] { assumeRoleArn.GetText (), assumeRoleSessionName.GetText (), assumeRoleDuration });
+		LogRequestInfo (message.GetText (), "Info");
 
 		if (assumeRoleExpiration > 0) {
 			if (assumeRoleExpiration > SystemUtils.GetUnixTimeMillis ()) {
@@ -2909,37 +2909,37 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		AddHeader (queryItems, "Version", "2011-06-15", false);
 		AddHeader (queryItems, "Action", "AssumeRole", false);
-		AddHeader (queryItems, "RoleSessionName", assumeRoleSessionName.ToText (), false);
-		AddHeader (queryItems, "RoleArn", assumeRoleArn.ToText (), false);
+		AddHeader (queryItems, "RoleSessionName", assumeRoleSessionName.GetText (), false);
+		AddHeader (queryItems, "RoleArn", assumeRoleArn.GetText (), false);
 		AddResponseIntHeaderIf (assumeRoleDuration > 0, "DurationSeconds", assumeRoleDuration);
 
 		if (assumeRoleDuration > 0) {
 			TextBuffer duration = new TextBuffer ();
-			duration.AddInt (assumeRoleDuration);
-			AddHeader (queryItems, "DurationSeconds", duration.ToText (), false);
+			duration.Append (assumeRoleDuration);
+			AddHeader (queryItems, "DurationSeconds", duration.GetText (), false);
 		}
 
 		for (int i = 0; i < queryItems.GetCount (); i++) {
 			SortKey item = (SortKey)queryItems.Get (i);
 
-			url.AddChar (i > 0 ? '&' : '?');
-			url.AddUrlEncoded (item.GetKeyPart ());
+			url.Append (i > 0 ? '&' : '?');
+			url.AppendEncoded (item.GetKeyPart ());
 
-			url.AddChar ('=');
-			url.AddUrlEncoded (item.GetValuePart ());
+			url.Append ('=');
+			url.AppendEncoded (item.GetValuePart ());
 		}
 
-		if (signingSessionToken.ByteCount () > 0 && serviceProvider != 2) {
-			AddHeader (headers, "x-amz-security-token", signingSessionToken.ToText (), false);
+		if (signingSessionToken.GetLength () > 0 && serviceProvider != 2) {
+			AddHeader (headers, "x-amz-security-token", signingSessionToken.GetText (), false);
 		}
 
-		AddHeader (headers, "x-amz-content-sha256", payloadHash.ToText (), false);
+		AddHeader (headers, "x-amz-content-sha256", payloadHash.GetText (), false);
 
 		ConfigureSigner ();
-		signer.SetCredentials (signingAccessKey.ToText (), signingSecretKey.ToText (), "sts");
-		signer.SignV4 (false, "GET", DefaultRegion, url.ToText (), queryItems, headers, payloadHash.ToText (), signature);
+		signer.SetCredentials (signingAccessKey.GetText (), signingSecretKey.GetText (), "sts");
+		signer.SignV4 (false, "GET", DefaultRegion, url.GetText (), queryItems, headers, payloadHash.GetText (), signature);
 
-		client.SetAuthorizationHeader (signature.ToText ());
+		client.SetAuthorizationHeader (signature.GetText ());
 
 		for (int i = 0; i < headers.GetCount (); i++) {
 			SortKey header = (SortKey)headers.Get (i);
@@ -2954,34 +2954,34 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			}
 		}
 
-		client.SetOtherHeaders (headerText.ToText ());
-		client.SetUrl (url.ToText ());
+		client.SetOtherHeaders (headerText.GetText ());
+		client.SetUrl (url.GetText ());
 
 		client.SetPostData (SecurityProvider.EmptyBytes);
 		client.StartRequest (1);
 
 		byte[] response = client.GetResponseBytes ();
 		if (ByteBuffer2.StartsWith (response, TransferBase.UtfByteOrderMark)) {
-			responseText.SetContent (Configuration.GetString (response, TransferBase.UtfByteOrderMark.Length, response.Length - TransferBase.UtfByteOrderMark.Length));
+			responseText.SetText (Configuration.GetString (response, TransferBase.UtfByteOrderMark.Length, response.Length - TransferBase.UtfByteOrderMark.Length));
 		}
 		else {
-			responseText.SetContent (Configuration.GetString (response));
+			responseText.SetText (Configuration.Decode (response));
 		}
 
-		message.SetContent ("AssumeRole: receive response \n");
+		message.SetText ("AssumeRole: receive response \n");
 
-		LogRequestInfo (message.ToText (), "Info");
+		LogRequestInfo (message.GetText (), "Info");
 
-		parser.WriteText (responseText.ToText ());
+		parser.WriteText (responseText.GetText ());
 
 		parser.ExpectXPath ("/AssumeRoleResponse/AssumeRoleResult/Credentials/AccessKeyId");
-		accessKey.SetContent (parser.GetDomText ());
+		accessKey.SetText (parser.GetDomText ());
 
 		parser.ExpectXPath ("/AssumeRoleResponse/AssumeRoleResult/Credentials/SecretAccessKey");
-		secretKey.SetContent (parser.GetDomText ());
+		secretKey.SetText (parser.GetDomText ());
 
 		parser.ExpectXPath ("/AssumeRoleResponse/AssumeRoleResult/Credentials/SessionToken");
-		sessionToken.SetContent (parser.GetDomText ());
+		sessionToken.SetText (parser.GetDomText ());
 
 		parser.ExpectXPath ("/AssumeRoleResponse/AssumeRoleResult/Credentials/Expiration");
 		DateTime expires = SyndicationDate.ParseDateWithFormats (parser.GetDomText (),
@@ -3001,9 +3001,9 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		for (int count = base.Address (), i = 1; i <= count; i++) {
 			TBucket bucket = NewBucketEntry ();
 
-			path.SetFormatted ("/ListAllMyBucketsResult/Buckets/[%d]", new object[] { i });
+			path.Format ("/ListAllMyBucketsResult/Buckets/[%d]", new object[] { i });
 
-			ParseBucketEntry (path.ToText (), ownerId, ownerName, bucket);
+			ParseBucketEntry (path.GetText (), ownerId, ownerName, bucket);
 
 			GetBucketItems ().Add (bucket);
 			NotifyBucketAdded (bucket.GetFirstPart (), bucket.GetSecondPart (), bucket.GetThirdPart (), bucket.GetFourthPart ());
@@ -3043,22 +3043,22 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		SetPath2 (root);
 
 		for (int count = base.Address (), i = 1; i <= count; i++) {
-			path.SetFormatted ("%s/[%d]", new object[] { root, i });
-			SetPath2 (path.ToText ());
+			path.Format ("%s/[%d]", new object[] { root, i });
+			SetPath2 (path.GetText ());
 
-			if (PathExists (path.ToText (), "/Key")) {
+			if (PathExists (path.GetText (), "/Key")) {
 				TObject item = NewObjectEntry ();
-				ParseObjectEntry (path.ToText (), item);
+				ParseObjectEntry (path.GetText (), item);
 				GetObjectItems ().Add (item);
 
-				NotifyObjectInfo (BucketName.ToText (), item.GetSecondLabel (), item.GetFirstLabel (), item.GetSizeLimit (), item.GetKeyValue (), item.GetFourthLabel (),
+				NotifyObjectInfo (BucketName.GetText (), item.GetSecondLabel (), item.GetFirstLabel (), item.GetSizeLimit (), item.GetKeyValue (), item.GetFourthLabel (),
 					item.GetThirdLabel (), item.GetSixthLabel (), item.GetSeventhLabel (), item.GetIsDefault (), item.GetIsEnabled ());
 				IsContentLengthZero ();
 			}
 			else if (includePrefixes && ((SecurityProvider)this).CompareOrdinal ("CommonPrefixes", GetState ()) == 0) {
 				for (int prefixCount = base.Address (), j = 1; j <= prefixCount; j++) {
-					AppendIndex (path.ToText (), j);
-					NotifyPrefixFound (BucketName.ToText (), GetCharsetModeValue ());
+					AppendIndex (path.GetText (), j);
+					NotifyPrefixFound (BucketName.GetText (), GetCharsetModeValue ());
 
 					if (storePrefixList) {
 						prefixList.PushString (GetCharsetModeValue ());
@@ -3153,12 +3153,12 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		SetPath2 ("/ListPartsResult");
 
 		for (int count = base.Address (), i = 1; i <= count; i++) {
-			path.SetFormatted ("/ListPartsResult/[%d]", new object[] { i });
-			SetPath2 (path.ToText ());
+			path.Format ("/ListPartsResult/[%d]", new object[] { i });
+			SetPath2 (path.GetText ());
 
 			if (((SecurityProvider)this).CompareOrdinal ("Part", GetState ()) == 0) {
 				TPart part = NewPartEntry ();
-				ParsePartEntry (path.ToText (), key, ownerId, ownerName, part);
+				ParsePartEntry (path.GetText (), key, ownerId, ownerName, part);
 				parts.Add (part);
 
 				if (notify) {
@@ -3200,8 +3200,8 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			verboseLogging = true;
 			GetEncodeUrl ();
 
-			if (!(multipartUploadId.ByteCount () > 0)) {
-				multipartUploadId.SetContent (InitiateMultipartUpload (objectName));
+			if (!(multipartUploadId.GetLength () > 0)) {
+				multipartUploadId.SetText (InitiateMultipartUpload (objectName));
 				partNumber = 1;
 			}
 
@@ -3209,27 +3209,27 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 				if (length > 0 || downloadTarget != null) {
 					if (HasEncryptionInput ()) {
 						GetTempPathFile (tempFile);
-						EncryptOrDecrypt (tempFile.ToText (), true, ContentBuffer, downloadTarget);
+						EncryptOrDecrypt (tempFile.GetText (), true, ContentBuffer, downloadTarget);
 						encrypted = true;
-						length = GetRemoteFileSize (tempFile.ToText ());
+						length = GetRemoteFileSize (tempFile.GetText ());
 					}
 				}
-				multipartObjectName.SetContent (objectName);
-				ProcessTransfer (length, ContentBuffer, tempFile.ToText ());
+				multipartObjectName.SetText (objectName);
+				ProcessTransfer (length, ContentBuffer, tempFile.GetText ());
 			}
 
-			CompleteMultipartUpload (objectName, multipartUploadId.ToText ());
+			CompleteMultipartUpload (objectName, multipartUploadId.GetText ());
 
 			StartByte = 0;
 			partNumber = 0;
-			multipartUploadId.ClearContent ();
+			multipartUploadId.Clear ();
 		}
 		finally {
 			verboseLogging = false;
-			multipartObjectName.ClearContent ();
+			multipartObjectName.Clear ();
 
 			if (encrypted) {
-				DeleteLocalFile (tempFile.ToText ());
+				DeleteLocalFile (tempFile.GetText ());
 			}
 
 			ResetAfterTransfer ();
@@ -3246,10 +3246,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		if (length > 0 || downloadTarget != null) {
 			if (HasEncryptionInput ()) {
 				GetTempPathFile (tempFile);
-				EncryptOrDecrypt (tempFile.ToText (), true, ContentBuffer, downloadTarget);
+				EncryptOrDecrypt (tempFile.GetText (), true, ContentBuffer, downloadTarget);
 
 				encrypted = true;
-				length = GetRemoteFileSize (tempFile.ToText ());
+				length = GetRemoteFileSize (tempFile.GetText ());
 			}
 		}
 
@@ -3258,14 +3258,14 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 			if (includeMd5) {
 				TextBuffer md5 = new TextBuffer ();
-				ComputeHash (7, tempFile.ToText (), null, true, md5);
-				AddRequestHeader ("Content-MD5", md5.ToText ());
+				ComputeHash (7, tempFile.GetText (), null, true, md5);
+				AddRequestHeader ("Content-MD5", md5.GetText ());
 			}
 
-			ComputeHash (2, tempFile.ToText (), null, false, PayloadHash);
+			ComputeHash (2, tempFile.GetText (), null, false, PayloadHash);
 
-			if (TryDeleteRemote (tempFile.ToText ())) {
-				SendBytes (url, action, ContentBuffer.GetBytes (), ContentBuffer.ByteCount (), true);
+			if (TryDeleteRemote (tempFile.GetText ())) {
+				SendBytes (url, action, ContentBuffer.GetBytes (), ContentBuffer.GetLength (), true);
 				return;
 			}
 
@@ -3275,7 +3275,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			GetRequestRecordingText ();
 
 			if (encrypted) {
-				DeleteLocalFile (tempFile.ToText ());
+				DeleteLocalFile (tempFile.GetText ());
 			}
 
 			verboseLogging = false;
@@ -3284,7 +3284,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	protected internal void RequireBucket () {
-		if (BucketName.ByteCount () == 0) {
+		if (BucketName.GetLength () == 0) {
 			throw new PgpException (604, "Bucket must be set before attempting this action.");
 		}
 	}
@@ -3292,22 +3292,22 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	protected internal override void OnChunkTransferred (ByteBuffer3 chunk, long offset) {
 		try {
 			TextBuffer url = new TextBuffer ();
-			ComposeUrl (BucketName.ToText (), multipartObjectName.ToText (), url);
+			ComposeUrl (BucketName.GetText (), multipartObjectName.GetText (), url);
 
 			AddResponseIntHeader ("partNumber", partNumber);
-			AddResponseHeader (UploadIdParam, multipartUploadId.ToText ());
+			AddResponseHeader (UploadIdParam, multipartUploadId.GetText ());
 
 			if (IncludeObjectMd5) {
 				TextBuffer md5 = new TextBuffer ();
 				ComputeHash (7, "", chunk, true, md5);
-				AddRequestHeader ("Content-MD5", md5.ToText ());
+				AddRequestHeader ("Content-MD5", md5.GetText ());
 			}
 
 			ComputeHash (2, "", chunk, false, PayloadHash);
 
-			SendBytes (url.ToText (), 5, chunk.GetBytes (), chunk.ByteCount (), true);
+			SendBytes (url.GetText (), 5, chunk.GetBytes (), chunk.GetLength (), true);
 
-			StartByte += chunk.ByteCount ();
+			StartByte += chunk.GetLength ();
 			partNumber++;
 		}
 		finally {
@@ -3329,36 +3329,36 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		CheckNotEmptyOrThrow (objectName, "ObjectName must be specified when calling this method", true);
 
 		TextBuffer url = new TextBuffer ();
-		ComposeUrl (BucketName.ToText (), objectName, url);
+		ComposeUrl (BucketName.GetText (), objectName, url);
 
 		ResumeIfNeeded (true);
 		RequestHeaders2.Clear ();
 		ResponseHeaders.Clear ();
 
-		if (RangeHeader.ByteCount () == 0 && StartByte > 0) {
+		if (RangeHeader.GetLength () == 0 && StartByte > 0) {
 			TextBuffer range = new TextBuffer ();
-			range.SetContent ("bytes=");
+			range.SetText ("bytes=");
 
-			range.AddNumber (StartByte);
-			range.AddChar ('-');
-			AddRequestHeader ("Range", range.ToText ());
+			range.Append (StartByte);
+			range.Append ('-');
+			AddRequestHeader ("Range", range.GetText ());
 		}
 
-		if (ifMatch.ByteCount () > 0) {
-			AddRequestHeader ("If-Match", ifMatch.ToText ());
+		if (ifMatch.GetLength () > 0) {
+			AddRequestHeader ("If-Match", ifMatch.GetText ());
 		}
 
-		SetRangeSpec (RangeHeader.ToText ());
+		SetRangeSpec (RangeHeader.GetText ());
 		StartDownload (true);
 
 		TextBuffer resource = new TextBuffer ();
-		BuildResourcePath (url.ToText (), resource);
+		BuildResourcePath (url.GetText (), resource);
 
 		AddPayloadHeaders (SecurityProvider.EmptyBytes, 0);
 		PrepareHeaders ();
-		SignRequest (1, resource.ToText ());
+		SignRequest (1, resource.GetText ());
 		ApplyRequestHeaders ();
-		SetUrl (resource.ToText ());
+		SetUrl (resource.GetText ());
 
 		SetPostDataRange (SecurityProvider.EmptyBytes, 0, 0);
 		ParseLong ("GET");
@@ -3369,7 +3369,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		string requestText = GetRequestText ("GET");
 		LogRequestInfo (TransformHeadersForLog (requestText), "Info");
-		SendWithFlags (Configuration.EncodeString (requestText), 1);
+		SendWithFlags (Configuration.GetBytes (requestText), 1);
 
 		// Line mode, so the status line can be read here before the body.
 		ConfigureReceiveMode (new byte[] { 13, 10 }, 0, true);
@@ -3402,33 +3402,33 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	private void BuildResourcePath (string resource, TextBuffer path) {
-		path.SetContent (resource);
-		path.TrimWhiteSpace ();
+		path.SetText (resource);
+		path.Trim ();
 
-		int queryStart = path.IndexOfChar ('?');
+		int queryStart = path.IndexOf ('?');
 		if (queryStart > -1) {
 			ValueStack pairs = new ValueStack ();
-			ParseValues (path.GetTextFrom (queryStart + 1), "&", pairs);
-			path.KeepOnly (0, queryStart);
+			ParseValues (path.Substring (queryStart + 1), "&", pairs);
+			path.KeepRange (0, queryStart);
 
 			TextBuffer name = new TextBuffer ();
 			TextBuffer value = new TextBuffer ();
 
 			for (int i = 0; i < pairs.Count (); i++) {
-				name.SetContent (pairs.ItemAsText (i));
-				int equals = name.IndexOfChar ('=');
-				if (equals < 0 || equals >= name.ByteCount () - 1) {
-					value.ClearContent ();
+				name.SetText (pairs.ItemAsText (i));
+				int equals = name.IndexOf ('=');
+				if (equals < 0 || equals >= name.GetLength () - 1) {
+					value.Clear ();
 				}
 				else {
 					if (equals <= 0) {
 						continue;
 					}
-					value.SetContent (name.GetTextFrom (equals + 1));
-					name.KeepOnly (0, equals);
+					value.SetText (name.Substring (equals + 1));
+					name.KeepRange (0, equals);
 				}
 
-				AddResponseHeader (name.ToText (), value.ToText ());
+				AddResponseHeader (name.GetText (), value.GetText ());
 			}
 		}
 
@@ -3437,21 +3437,21 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			if (index > -1) {
 				SortKey param = (SortKey)ResponseHeaders.Get (index);
 				TextBuffer decoded = new TextBuffer ();
-				decoded.SetContent (param.GetValuePart ());
-				decoded.ReplaceAll ("%7E", "~");
-				param.SetValuePart (decoded.ToText ());
+				decoded.SetText (param.GetValuePart ());
+				decoded.Replace ("%7E", "~");
+				param.SetValuePart (decoded.GetText ());
 			}
 		}
 
 		for (int i = 0; i < ResponseHeaders.GetCount (); i++) {
 			SortKey param = (SortKey)ResponseHeaders.Get (i);
 
-			path.AddChar (i > 0 ? '&' : '?');
-			path.AddUrlEncoded (param.GetKeyPart ());
+			path.Append (i > 0 ? '&' : '?');
+			path.AppendEncoded (param.GetKeyPart ());
 
 			if (SubresourceNames.IndexOf (param.GetKeyPart ()) < 0) {
-				path.AddChar ('=');
-				path.AddUrlEncoded (param.GetValuePart ());
+				path.Append ('=');
+				path.AppendEncoded (param.GetValuePart ());
 			}
 		}
 	}
@@ -3462,23 +3462,23 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			buffer.AppendBytes (data, length);
 
 			ComputeHash (7, "", buffer, true, ContentHeaders);
-			AddRequestHeader ("Content-MD5", ContentHeaders.ToText ());
+			AddRequestHeader ("Content-MD5", ContentHeaders.GetText ());
 		}
 
-		if (PayloadHash.ByteCount () == 0) {
+		if (PayloadHash.GetLength () == 0) {
 			TextBuffer text = new TextBuffer ();
-			text.SetContent (data, length);
+			text.Assign (data, length);
 			RequestSigner.Sha256Hex (text, PayloadHash);
 		}
 
-		AddRequestHeader ("x-amz-content-sha256", PayloadHash.ToText ());
+		AddRequestHeader ("x-amz-content-sha256", PayloadHash.GetText ());
 	}
 
 	private void PrepareHeaders () {
 		TextBuffer line = new TextBuffer ();
 
-		if (awsProfile.ByteCount () > 0) {
-			LoadProfile (awsProfile.ToText ());
+		if (awsProfile.GetLength () > 0) {
+			LoadProfile (awsProfile.GetText ());
 		}
 
 		if (useEc2RoleCredentials && serviceProvider == 0 && !profileLoaded) {
@@ -3489,57 +3489,57 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			FetchEcsCredentials ();
 		}
 
-		if (assumeRoleArn.ByteCount () > 0 && assumeRoleSessionName.ByteCount () > 0 && serviceProvider == 0) {
+		if (assumeRoleArn.GetLength () > 0 && assumeRoleSessionName.GetLength () > 0 && serviceProvider == 0) {
 			AssumeRole ();
 		}
 
 		AddRequestHeader ("x-amz-s3-version", S3ApiVersion);
 
-		if (userToken.ByteCount () > 0 && serviceProvider == 0) {
-			line.SetFormatted ("{UserToken}%s", new object[] { userToken.ToText () });
-			AddRequestHeader ("x-amz-security-token", line.ToText ());
+		if (userToken.GetLength () > 0 && serviceProvider == 0) {
+			line.Format ("{UserToken}%s", new object[] { userToken.GetText () });
+			AddRequestHeader ("x-amz-security-token", line.GetText ());
 		}
 
-		if (productToken.ByteCount () > 0 && serviceProvider == 0) {
-			line.SetFormatted ("{ProductToken}%s", new object[] { productToken.ToText () });
-			AddRequestHeader ("x-amz-security-token", line.ToText ());
+		if (productToken.GetLength () > 0 && serviceProvider == 0) {
+			line.Format ("{ProductToken}%s", new object[] { productToken.GetText () });
+			AddRequestHeader ("x-amz-security-token", line.GetText ());
 		}
 
-		if (sessionToken.ByteCount () > 0 && serviceProvider != 2) {
-			AddRequestHeader ("x-amz-security-token", sessionToken.ToText ());
+		if (sessionToken.GetLength () > 0 && serviceProvider != 2) {
+			AddRequestHeader ("x-amz-security-token", sessionToken.GetText ());
 		}
 
 		StringTokenizer tokens = new StringTokenizer ();
 		SortKey header = null;
 
-		tokens.Initialize (rawHeaders.ToText (), "\r\n");
+		tokens.Initialize (rawHeaders.GetText (), "\r\n");
 		tokens.SetSkipDelimiters (true);
 
 		while (tokens.HasMoreTokens ()) {
-			line.SetContent (tokens.ReadNextToken ());
+			line.SetText (tokens.ReadNextToken ());
 
-			int colon = line.IndexOfChar (':');
+			int colon = line.IndexOf (':');
 			if (colon >= 0) {
 				header = new SortKey ();
 
-				header.SetKeyPartWithIndex (line.ToText (), colon);
+				header.SetKeyPartWithIndex (line.GetText (), colon);
 
 				line.RemoveStart (colon + 1);
-				line.TrimTrailingWhiteSpace ();
+				line.TrimEnd ();
 
-				header.SetValuePart (line.ToText ());
+				header.SetValuePart (line.GetText ());
 
 				RequestHeaders2.Add (header);
 			}
 			else if (header != null) {
-				line.TrimTrailingWhiteSpace ();
+				line.TrimEnd ();
 
 				header.SetValueRaw (" ");
-				header.SetValueRaw (line.ToText ());
+				header.SetValueRaw (line.GetText ());
 			}
 		}
 
-		if (serviceProvider == 2 && authorization.ByteCount () > 0 && projectId.ByteCount () > 0) {
+		if (serviceProvider == 2 && authorization.GetLength () > 0 && projectId.GetLength () > 0) {
 			for (int i = 0; i < RequestHeaders2.GetCount (); i++) {
 				header = (SortKey)RequestHeaders2.Get (i);
 
@@ -3549,123 +3549,123 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	}
 
 	private void DetectSigningRegion (string url, TextBuffer region) {
-		if (!autoDetectSigningRegion && Region.ByteCount () > 0) {
-			region.SetContent (Region.ToText ());
+		if (!autoDetectSigningRegion && Region.GetLength () > 0) {
+			region.SetText (Region.GetText ());
 			return;
 		}
 
 		TextBuffer host = new TextBuffer ();
 
-		if (serviceProvider == 2 || serviceProvider == CustomProvider && CustomUrl.ContainsText (RegionPlaceholder)) {
-			region.SetContent (Region.ToText ());
+		if (serviceProvider == 2 || serviceProvider == CustomProvider && CustomUrl.Contains (RegionPlaceholder)) {
+			region.SetText (Region.GetText ());
 			return;
 		}
 
-		host.SetContent (url);
-		host.TrimLeadingWhiteSpace ();
+		host.SetText (url);
+		host.TrimStart ();
 
-		int index = host.IndexOfText ("://");
+		int index = host.IndexOf ("://");
 		if (index >= 0) {
-			host.RemoveFirst (index + 3);
+			host.RemoveStart (index + 3);
 		}
 
-		region.ClearContent ();
+		region.Clear ();
 
-		if (host.ContainsText (AccelerateEndpoint)) {
-			region.SetContent (Region.ByteCount () > 0 ? Region.ToText () : DefaultRegion);
+		if (host.Contains (AccelerateEndpoint)) {
+			region.SetText (Region.GetLength () > 0 ? Region.GetText () : DefaultRegion);
 			return;
 		}
 
-		if (host.ContainsText ("s3.amazonaws.com") || host.ContainsText ("s3.wasabisys.com")) {
-			region.SetContent (GetDefaultRegion ());
+		if (host.Contains ("s3.amazonaws.com") || host.Contains ("s3.wasabisys.com")) {
+			region.SetText (GetDefaultRegion ());
 			return;
 		}
 
-		if (UsesVirtualHostStyle () && BucketName.ByteCount () > 0) {
-			int bucketIndex = host.IndexOfText (BucketName.ToText ());
+		if (UsesVirtualHostStyle () && BucketName.GetLength () > 0) {
+			int bucketIndex = host.IndexOf (BucketName.GetText ());
 
 			index = bucketIndex;
-			if (bucketIndex >= 0 && host.GetCharAt (index + BucketName.ByteCount ()) == '.') {
-				host.RemoveFirst (index + BucketName.ByteCount () + 1);
+			if (bucketIndex >= 0 && host.GetCharAt (index + BucketName.GetLength ()) == '.') {
+				host.RemoveStart (index + BucketName.GetLength () + 1);
 			}
 		}
 
 		if (serviceProvider == 0) {
 			TextBuffer hostOnly = new TextBuffer ();
-			hostOnly.SetContent (host);
-			index = hostOnly.IndexOfText ("/");
+			hostOnly.Assign (host);
+			index = hostOnly.IndexOf ("/");
 			if (index > 0) {
-				hostOnly.KeepOnly (0, index);
+				hostOnly.KeepRange (0, index);
 			}
 
-			if ((index = hostOnly.IndexOfText ("s3.dualstack.")) >= 0) {
-				host.RemoveFirst (index + 13);
+			if ((index = hostOnly.IndexOf ("s3.dualstack.")) >= 0) {
+				host.RemoveStart (index + 13);
 			}
-			else if ((index = hostOnly.IndexOfText ("s3-accesspoint.")) >= 0) {
-				host.RemoveFirst (index + 15);
+			else if ((index = hostOnly.IndexOf ("s3-accesspoint.")) >= 0) {
+				host.RemoveStart (index + 15);
 			}
-			else if ((index = hostOnly.IndexOfText ("s3-website-")) >= 0) {
-				host.RemoveFirst (index + 11);
+			else if ((index = hostOnly.IndexOf ("s3-website-")) >= 0) {
+				host.RemoveStart (index + 11);
 			}
-			else if ((index = hostOnly.IndexOfText ("s3-website.")) >= 0) {
-				host.RemoveFirst (index + 11);
+			else if ((index = hostOnly.IndexOf ("s3-website.")) >= 0) {
+				host.RemoveStart (index + 11);
 			}
-			else if ((index = hostOnly.IndexOfText ("s3-fips-")) >= 0) {
-				host.RemoveFirst (index + 8);
+			else if ((index = hostOnly.IndexOf ("s3-fips-")) >= 0) {
+				host.RemoveStart (index + 8);
 			}
-			else if ((index = hostOnly.IndexOfText ("s3-fips.")) >= 0) {
-				host.RemoveFirst (index + 8);
+			else if ((index = hostOnly.IndexOf ("s3-fips.")) >= 0) {
+				host.RemoveStart (index + 8);
 			}
-			else if ((index = hostOnly.IndexOfText ("s3-")) >= 0) {
-				host.RemoveFirst (index + 3);
+			else if ((index = hostOnly.IndexOf ("s3-")) >= 0) {
+				host.RemoveStart (index + 3);
 			}
 		}
 
 		if (((SecurityProvider)this).GetLength (GetEndpointPrefix ()) > 0) {
-			if ((index = host.IndexOfText (GetEndpointPrefix ())) >= 0) {
-				host.RemoveFirst (index + ((SecurityProvider)this).GetLength (GetEndpointPrefix ()));
+			if ((index = host.IndexOf (GetEndpointPrefix ())) >= 0) {
+				host.RemoveStart (index + ((SecurityProvider)this).GetLength (GetEndpointPrefix ()));
 			}
 		}
 
 		bool found = false;
 		if (((SecurityProvider)this).GetLength (GetEndpointSuffix (serviceProvider)) > 0) {
-			if ((index = host.IndexOfText (GetEndpointSuffix (serviceProvider))) > 0) {
-				host.KeepOnly (0, index);
-				region.SetContent (host.ToText ());
+			if ((index = host.IndexOf (GetEndpointSuffix (serviceProvider))) > 0) {
+				host.KeepRange (0, index);
+				region.SetText (host.GetText ());
 
-				if (serviceProvider == 0 && region.EqualTo ("external-1")) {
-					region.SetContent (DefaultRegion);
+				if (serviceProvider == 0 && region.Equal ("external-1")) {
+					region.SetText (DefaultRegion);
 				}
 				found = true;
 			}
 		}
 
 		if (!found) {
-			if ((index = host.IndexOfText ("s3.")) >= 0) {
-				host.RemoveFirst (index + 3);
+			if ((index = host.IndexOf ("s3.")) >= 0) {
+				host.RemoveStart (index + 3);
 			}
 
-			int dot = host.IndexOfChar ('.');
+			int dot = host.IndexOf ('.');
 			index = dot;
 			if (dot >= 0 && index != host.LastIndexOf ('.')) {
-				host.KeepOnly (0, index);
-				region.SetContent (host.ToText ());
+				host.KeepRange (0, index);
+				region.SetText (host.GetText ());
 			}
 		}
 
-		if (region.ByteCount () == 0) {
-			region.SetContent (Region.ByteCount () > 0 ? Region.ToText () : GetDefaultRegion ());
+		if (region.GetLength () == 0) {
+			region.SetText (Region.GetLength () > 0 ? Region.GetText () : GetDefaultRegion ());
 		}
 
-		if (region.ByteCount () == 0) {
+		if (region.GetLength () == 0) {
 			throw new PgpException (202, "Unable to detect region string to use for signature calculation; please set the Region property.");
 		}
 	}
 
 	private void SignRequest (int action, string resource) {
-		if (serviceProvider == 2 && authorization.ByteCount () > 0 && projectId.ByteCount () > 0) {
-			AddRequestHeader ("x-goog-project-id", projectId.ToText ());
-			SetAuthorizationHeader (authorization.ToText ());
+		if (serviceProvider == 2 && authorization.GetLength () > 0 && projectId.GetLength () > 0) {
+			AddRequestHeader ("x-goog-project-id", projectId.GetText ());
+			SetAuthorizationHeader (authorization.GetText ());
 			return;
 		}
 
@@ -3682,14 +3682,14 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 		ConfigureSigner ();
 
-		if (signatureVersion.EqualTo ("2")) {
-			signer.SignV2 (method.ToText (), resource, base.GetContentType (), ResponseHeaders, RequestHeaders2, signature);
-			SetAuthorizationHeader (signature.ToText ());
+		if (signatureVersion.Equal ("2")) {
+			signer.SignV2 (method.GetText (), resource, base.GetContentType (), ResponseHeaders, RequestHeaders2, signature);
+			SetAuthorizationHeader (signature.GetText ());
 			return;
 		}
 
-		signer.SignV4 (false, method.ToText (), region.ToText (), resource, ResponseHeaders, RequestHeaders2, PayloadHash.ToText (), signature);
-		SetAuthorizationHeader (signature.ToText ());
+		signer.SignV4 (false, method.GetText (), region.GetText (), resource, ResponseHeaders, RequestHeaders2, PayloadHash.GetText (), signature);
+		SetAuthorizationHeader (signature.GetText ());
 	}
 
 	private void ApplyRequestHeaders () {
@@ -3705,7 +3705,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			text.Add ("\r\n");
 		}
 
-		base.SetOtherHeaders (text.ToText ());
+		base.SetOtherHeaders (text.GetText ());
 	}
 
 	protected internal override void SendBytes (string resource, int action, byte[] data, int length,
@@ -3724,11 +3724,11 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 
 			PrepareHeaders ();
 
-			SignRequest (action, path.ToText ());
+			SignRequest (action, path.GetText ());
 
 			ApplyRequestHeaders ();
 
-			base.SetUrl (path.ToText ());
+			base.SetUrl (path.GetText ());
 
 			if (length > 0) {
 				SetDataStream (new ByteArrayDataSource (data, 0, length));
@@ -3752,7 +3752,7 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 	protected internal override void ResetAfterTransfer () {
 		base.ResetAfterTransfer ();
 
-		PayloadHash.ClearContent ();
+		PayloadHash.Clear ();
 		sendContentMd5 = false;
 
 		SetAuthorizationHeader ("");
@@ -3767,10 +3767,10 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 		InitializeNavigator ();
 
 		try {
-			Navigator.SetInputData (body.ToText ());
+			Navigator.SetInputData (body.GetText ());
 			Navigator.ParseInput ();
 			SetPath2 ("/Error/Code");
-			message.SetContent (GetCharsetModeValue ());
+			message.SetText (GetCharsetModeValue ());
 
 			if (PathIsValid ("/Error/Message")) {
 				message.Add (": ");
@@ -3779,31 +3779,31 @@ internal abstract class S3ClientBase<TBucket, TObject, TPart>: XmlNavigatorBase
 			if (PathIsValid ("/Error/Details")) {
 				message.Add (" (Details: ");
 				message.Add (GetCharsetModeValue ());
-				message.AddChar (')');
+				message.Append (')');
 			}
 			if (PathIsValid ("/Error/Endpoint")) {
-				message.AddFormatted (" (Endpoint: %s)", new object[] { GetCharsetModeValue () });
+				message.AppendFormat (" (Endpoint: %s)", new object[] { GetCharsetModeValue () });
 			}
 		}
 		catch (Exception) {
-			message.SetContent (body.ToByteArray ());
+			message.SetBytes (body.GetBytes ());
 		}
 
-		throw new PgpException (TransferBase.ServerError, message.ToText ());
+		throw new PgpException (TransferBase.ServerError, message.GetText ());
 	}
 
 	private void CheckErrorResponse () {
 		if (NodeExists ("/Error/Code")) {
-			ContentHeaders.ClearContent ();
+			ContentHeaders.Clear ();
 			ReadResponseText (ContentHeaders);
-			ContentHeaders.TrimTrailingWhiteSpace ();
+			ContentHeaders.TrimEnd ();
 			HandleErrorBody (ContentHeaders);
 		}
 	}
 
 	protected internal string TransformHeadersForLog (string text) {
-		if (accessKey.ByteCount () > 0 && IsTransportEncrypted ()) {
-			return text.Replace (accessKey.ToText (), "******");
+		if (accessKey.GetLength () > 0 && IsTransportEncrypted ()) {
+			return text.Replace (accessKey.GetText (), "******");
 		}
 
 		return text;

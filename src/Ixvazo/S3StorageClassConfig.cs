@@ -110,27 +110,27 @@ namespace Ixvazo
 		/// </summary>
 		private int GetStorageClassCode()
 		{
-			if (StorageClass.EqualTo("REDUCED_REDUNDANCY"))
+			if (StorageClass.Equal("REDUCED_REDUNDANCY"))
 			{
 				return 2;
 			}
-			if (StorageClass.EqualTo("STANDARD_IA"))
+			if (StorageClass.Equal("STANDARD_IA"))
 			{
 				return 3;
 			}
-			if (StorageClass.EqualTo("ONEZONE_IA"))
+			if (StorageClass.Equal("ONEZONE_IA"))
 			{
 				return 4;
 			}
-			if (StorageClass.EqualTo("INTELLIGENT_TIERING"))
+			if (StorageClass.Equal("INTELLIGENT_TIERING"))
 			{
 				return 5;
 			}
-			if (StorageClass.EqualTo("GLACIER"))
+			if (StorageClass.Equal("GLACIER"))
 			{
 				return 6;
 			}
-			if (StorageClass.EqualTo("DEEP_ARCHIVE"))
+			if (StorageClass.Equal("DEEP_ARCHIVE"))
 			{
 				return 7;
 			}
@@ -146,25 +146,25 @@ namespace Ixvazo
 			switch (code)
 			{
 			case 2:
-				StorageClass.SetContent("REDUCED_REDUNDANCY");
+				StorageClass.SetText("REDUCED_REDUNDANCY");
 				break;
 			case 3:
-				StorageClass.SetContent("STANDARD_IA");
+				StorageClass.SetText("STANDARD_IA");
 				break;
 			case 4:
-				StorageClass.SetContent("ONEZONE_IA");
+				StorageClass.SetText("ONEZONE_IA");
 				break;
 			case 5:
-				StorageClass.SetContent("INTELLIGENT_TIERING");
+				StorageClass.SetText("INTELLIGENT_TIERING");
 				break;
 			case 6:
-				StorageClass.SetContent("GLACIER");
+				StorageClass.SetText("GLACIER");
 				break;
 			case 7:
-				StorageClass.SetContent("DEEP_ARCHIVE");
+				StorageClass.SetText("DEEP_ARCHIVE");
 				break;
 			default:
-				StorageClass.ClearContent();
+				StorageClass.Clear();
 				break;
 			}
 		}

@@ -1338,7 +1338,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCertKeyData(byte[] value, int offset, int length) {
       try {
-         client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
+         client.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1347,7 +1347,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCertKeyData(string value) {
       try {
-         client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+         client.GetTrustedCertificate().SetKeyData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1435,7 +1435,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCertData(byte[] value, int offset, int length) {
       try {
-         client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
+         client.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1444,7 +1444,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetSslCertData(string value) {
       try {
-         client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+         client.GetTrustedCertificate().SetCertData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1901,7 +1901,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetServerCertKeyData(byte[] value, int offset, int length) {
       try {
-         client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
+         client.GetServerCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1910,7 +1910,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetServerCertKeyData(string value) {
       try {
-         client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+         client.GetServerCertificate().SetKeyData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -1998,7 +1998,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetServerCertData(byte[] value, int offset, int length) {
       try {
-         client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
+         client.GetServerCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2007,7 +2007,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetServerCertData(string value) {
       try {
-         client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+         client.GetServerCertificate().SetCertData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2352,16 +2352,16 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetStoredCertNotAfter() {
-      return client.GetPeerCertificate().GetNotAfter();
+      return client.GetRemoteCertificate().GetNotAfter();
    }
 
    public byte[] GetStoredCertPublicBytes() {
-      return client.GetPeerCertificate().GetPublicBytes();
+      return client.GetRemoteCertificate().GetPublicBytes();
    }
 
    public void SetStoredCertKeyData(byte[] value) {
       try {
-         client.GetPeerCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
+         client.GetRemoteCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2370,7 +2370,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetStoredCertKeyData(byte[] value, int offset, int length) {
       try {
-         client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
+         client.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2379,7 +2379,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetStoredCertKeyData(string value) {
       try {
-         client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+         client.GetRemoteCertificate().SetKeyData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2387,16 +2387,16 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetStoredCertNotBefore() {
-      return client.GetPeerCertificate().GetNotBefore();
+      return client.GetRemoteCertificate().GetNotBefore();
    }
 
    public string GetStoredCertExtKeyUsage() {
-      return client.GetPeerCertificate().GetExtKeyUsage();
+      return client.GetRemoteCertificate().GetExtKeyUsage();
    }
 
    public void SetStoredCertExtKeyUsage(string value) {
       try {
-         client.GetPeerCertificate().SetExtKeyUsage(value);
+         client.GetRemoteCertificate().SetExtKeyUsage(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2404,36 +2404,36 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetStoredCertMd5Fingerprint() {
-      return client.GetPeerCertificate().GetMd5Fingerprint();
+      return client.GetRemoteCertificate().GetMd5Fingerprint();
    }
 
    public string GetStoredCertCommonName() {
-      return client.GetPeerCertificate().GetCommonName();
+      return client.GetRemoteCertificate().GetCommonName();
    }
 
    public string GetStoredCertPrivateKeyExport() {
-      return client.GetPeerCertificate().GetPrivateKeyExport();
+      return client.GetRemoteCertificate().GetPrivateKeyExport();
    }
 
    public bool HasStoredCertPrivateKey() {
-      return client.GetPeerCertificate().HasPrivateKey();
+      return client.GetRemoteCertificate().HasPrivateKey();
    }
 
    public string GetStoredCertPrivateKeyInfo() {
-      return client.GetPeerCertificate().GetPrivateKeyInfo();
+      return client.GetRemoteCertificate().GetPrivateKeyInfo();
    }
 
    public string GetStoredCertPrivateKeyExportXml() {
-      return client.GetPeerCertificate().GetPrivateKeyExportXml();
+      return client.GetRemoteCertificate().GetPrivateKeyExportXml();
    }
 
    public string GetStoredCertKeyAlgorithmName() {
-      return client.GetPeerCertificate().GetKeyAlgorithmName();
+      return client.GetRemoteCertificate().GetKeyAlgorithmName();
    }
 
    public void SetStoredCertStorePasswordIfOpen(string value) {
       try {
-         client.GetPeerCertificate().SetStorePasswordIfOpen(value);
+         client.GetRemoteCertificate().SetStorePasswordIfOpen(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2441,24 +2441,24 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public int GetStoredCertVersion() {
-      return client.GetPeerCertificate().GetVersion();
+      return client.GetRemoteCertificate().GetVersion();
    }
 
    public string GetStoredCertSerialNumber() {
-      return client.GetPeerCertificate().GetSerialNumber();
+      return client.GetRemoteCertificate().GetSerialNumber();
    }
 
    public string GetStoredCertSignature() {
-      return client.GetPeerCertificate().GetSignature();
+      return client.GetRemoteCertificate().GetSignature();
    }
 
    public byte[] GetStoredCertData() {
-      return client.GetPeerCertificate().GetCertData();
+      return client.GetRemoteCertificate().GetCertData();
    }
 
    public void SetStoredCertData(byte[] value) {
       try {
-         client.GetPeerCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
+         client.GetRemoteCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2467,7 +2467,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetStoredCertData(byte[] value, int offset, int length) {
       try {
-         client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
+         client.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2476,7 +2476,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetStoredCertData(string value) {
       try {
-         client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+         client.GetRemoteCertificate().SetCertData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2484,12 +2484,12 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetStoredCertStorePassword() {
-      return client.GetPeerCertificate().GetStorePassword();
+      return client.GetRemoteCertificate().GetStorePassword();
    }
 
    public void SetStoredCertStorePassword(string value) {
       try {
-         client.GetPeerCertificate().SetStorePassword(value);
+         client.GetRemoteCertificate().SetStorePassword(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2497,7 +2497,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public int GetStoredCertStoreType() {
-      return client.GetPeerCertificate().GetStoreType();
+      return client.GetRemoteCertificate().GetStoreType();
    }
 
    /// <summary>
@@ -2615,7 +2615,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
 
    public void SetStoredCertStoreType(int value) {
       try {
-         client.GetPeerCertificate().SetStoreType(value);
+         client.GetRemoteCertificate().SetStoreType(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2762,12 +2762,12 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetStoredCertSubjectNameText() {
-      return client.GetPeerCertificate().GetSubjectNameText();
+      return client.GetRemoteCertificate().GetSubjectNameText();
    }
 
    public void SetStoredCertKeyAlias(string value) {
       try {
-         client.GetPeerCertificate().SetKeyAlias(value);
+         client.GetRemoteCertificate().SetKeyAlias(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2775,28 +2775,28 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetStoredCertSubjectAltNames() {
-      return client.GetPeerCertificate().GetSubjectAltNames();
+      return client.GetRemoteCertificate().GetSubjectAltNames();
    }
 
    public string GetStoredCertSubjectKeyHash() {
-      return client.GetPeerCertificate().GetSubjectKeyHash();
+      return client.GetRemoteCertificate().GetSubjectKeyHash();
    }
 
    public string GetStoredCertSubjectText() {
-      return client.GetPeerCertificate().GetSubjectText();
+      return client.GetRemoteCertificate().GetSubjectText();
    }
 
    public string GetStoredCertIssuerHash() {
-      return client.GetPeerCertificate().GetIssuerHash();
+      return client.GetRemoteCertificate().GetIssuerHash();
    }
 
    public string GetStoredCertKeyUsageName() {
-      return client.GetPeerCertificate().GetKeyUsageName();
+      return client.GetRemoteCertificate().GetKeyUsageName();
    }
 
    public void SetStoredCertKeyUsageName(string value) {
       try {
-         client.GetPeerCertificate().SetKeyUsageName(value);
+         client.GetRemoteCertificate().SetKeyUsageName(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2804,12 +2804,12 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public int GetStoredCertKeyUsageFlags() {
-      return client.GetPeerCertificate().GetKeyUsageFlags();
+      return client.GetRemoteCertificate().GetKeyUsageFlags();
    }
 
    public void SetStoredCertKeyUsageFlags(int value) {
       try {
-         client.GetPeerCertificate().SetKeyUsageFlags(value);
+         client.GetRemoteCertificate().SetKeyUsageFlags(value);
       }
       catch (PgpException ex) {
          throw new CryptoException(ex);
@@ -2817,7 +2817,7 @@ internal class SE : IItemSender, IBaseWriter2, System.IDisposable {
    }
 
    public string GetStoredCertSignatureAlgorithm() {
-      return client.GetPeerCertificate().GetSignatureAlgorithm();
+      return client.GetRemoteCertificate().GetSignatureAlgorithm();
    }
 
    public string GetStatusLine() {

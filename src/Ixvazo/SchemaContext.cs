@@ -63,7 +63,7 @@ namespace Ixvazo
 		/// </summary>
 		public SegmentDefinition2 FindContextEntry(string name)
 		{
-			return (SegmentDefinition2)DictionaryHelper.GetValue(contextLookup, name);
+			return (SegmentDefinition2)DictionaryHelper.Get(contextLookup, name);
 		}
 	}
 

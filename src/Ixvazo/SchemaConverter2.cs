@@ -109,7 +109,7 @@ namespace Ixvazo
             z.SetMinOccurs(this.ReadMinOccurs(f));
             z.SetMaxOccurs(this.ReadMaxOccurs(f));
             String aa = this.GetNotes(f);
-            if (!StringHelper.IsEmptyOrNull(aa)) {
+            if (!StringHelper.IsEmpty(aa)) {
                 z.SetQualifier(aa);
             }
         }
@@ -283,7 +283,7 @@ namespace Ixvazo
             n.SetMinOccurs(this.ReadMinOccurs(c));
             n.SetMaxOccurs(this.ReadMaxOccurs(c));
             String v = this.GetNotes(c); // Append any notes
-            if (!StringHelper.IsEmptyOrNull(v)) {
+            if (!StringHelper.IsEmpty(v)) {
                 n.SetNote(v);
             }
             return n;
@@ -315,7 +315,7 @@ namespace Ixvazo
             v.SetMinOccurs(this.ReadMinOccurs(c));
             v.SetMaxOccurs(this.ReadMaxOccurs(c));
             String z = this.GetNotes(c); // Append the 'Notes' if any
-            if (!StringHelper.IsEmptyOrNull(z)) {
+            if (!StringHelper.IsEmpty(z)) {
                 v.SetNote(z);
             }
             return v;
@@ -421,7 +421,7 @@ namespace Ixvazo
             int f = c.IndexOf('_');
             if (f > 0)
             {
-                return StringHelper.SubstringBetween(c, 0, f);
+                return StringHelper.Substring(c, 0, f);
             }
             return c;
         }
@@ -459,7 +459,7 @@ namespace Ixvazo
             string f = "";
             // A configured root name selects that element directly; any failure is reported as
             // error 207.
-            if (StringHelper.EqualsIgnoringCase(this.rootElementName, "") == false)
+            if (StringHelper.EqualsIgnoreCase(this.rootElementName, "") == false)
             {
                 try
                 {
@@ -498,11 +498,11 @@ namespace Ixvazo
                     // character, cut at the next '_' after its first position. For example, with
                     // marker "X12", "X12_850_Loop0000" gives "850".
                     int v = n.IndexOf(u, StringComparison.Ordinal);
-                    String z = StringHelper.SubstringStartingAt(n, v + u.Length + 1);
+                    String z = StringHelper.Substring(n, v + u.Length + 1);
                     v = z.IndexOf('_');
                     if (v > 0)
                     { // If there is one, it's probably 'Loop0000' or 'Loop1234'
-                        z = StringHelper.SubstringBetween(z, 0, v);
+                        z = StringHelper.Substring(z, 0, v);
                     }
                     c.SetDocType(z);
                 }

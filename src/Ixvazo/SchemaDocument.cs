@@ -58,7 +58,7 @@ namespace Ixvazo
 
 		public SchemaNode2 FindNamedNode(string name)
 		{
-			return (SchemaNode2)DictionaryHelper.GetValue(namedNodes, name);
+			return (SchemaNode2)DictionaryHelper.Get(namedNodes, name);
 		}
 
 		public void AddTypedNode(SchemaNode2 node)
@@ -68,7 +68,7 @@ namespace Ixvazo
 
 		public SchemaNode2 FindTypedNode(string name)
 		{
-			return (SchemaNode2)DictionaryHelper.GetValue(typedNodes, name);
+			return (SchemaNode2)DictionaryHelper.Get(typedNodes, name);
 		}
 
 		public void AddNodeList(string name, ObjectList list)
@@ -78,7 +78,7 @@ namespace Ixvazo
 
 		public ObjectList FindNodeList(string name)
 		{
-			return (ObjectList)DictionaryHelper.GetValue(nodeLists, name);
+			return (ObjectList)DictionaryHelper.Get(nodeLists, name);
 		}
 
 		public ObjectList GetRootNodes()

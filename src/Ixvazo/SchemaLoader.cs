@@ -55,14 +55,14 @@ namespace Ixvazo
 		public TransactionSet2[] BuildSchemas(SefFile file)
 		{
 			Hashtable sets = file.GetElements();
-			TransactionSet2[] schemas = new TransactionSet2[DictionaryHelper.ElementCount(sets)];
+			TransactionSet2[] schemas = new TransactionSet2[DictionaryHelper.GetCount(sets)];
 			names.Clear();
 			int i = 0;
-			IEnumerator enumeration = DictionaryHelper.EnumerateKeys(sets);
+			IEnumerator enumeration = DictionaryHelper.GetKeys(sets);
 			while (enumeration.MoveNext())
 			{
 				string key = (string) enumeration.Current;
-				TransactionSet set = (TransactionSet) DictionaryHelper.GetValue(sets, key);
+				TransactionSet set = (TransactionSet) DictionaryHelper.Get(sets, key);
 				schemas[i++] = BuildSchema(set, file);
 			}
 			if (schemas.Length == 0)
@@ -262,7 +262,7 @@ namespace Ixvazo
 				// With form type 1, only the first two characters of each argument are used as the
 				// element number.
 				if (file.GetFormType() == 1)
-					argument = StringHelper.SubstringBetween(argument, 0, 2);
+					argument = StringHelper.Substring(argument, 0, 2);
 				validator.AddSubject(Hl7Utilities.AppendTwoDigitCode(tag, Hl7Utilities.ParseInt(argument)));
 			}
 			return validator;

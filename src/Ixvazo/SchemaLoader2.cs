@@ -158,7 +158,7 @@ internal sealed class SchemaLoader2 : AtomBase
 			x = s + "-" + c;
 			x = x.ToUpper(CultureInfo.InvariantCulture);
 
-			s = StringHelper.SubstringBetween(s, 0, 5);
+			s = StringHelper.Substring(s, 0, 5);
 		}
 				
 		s = s + "-" + c;
@@ -372,7 +372,7 @@ internal sealed class SchemaLoader2 : AtomBase
 	{
 		string r = name.Replace("\\", "/");
 		int i = r.LastIndexOf('/') + 1;
-		r = StringHelper.SubstringStartingAt(r, i);
+		r = StringHelper.Substring(r, i);
 		r = r.Replace("_", "-");
         r = r.ToUpper(CultureInfo.InvariantCulture);
         fileKeys.Add(r);
@@ -423,7 +423,7 @@ internal sealed class SchemaLoader2 : AtomBase
             {
                 t = edifactName;
                 if (t.Length > 5)
-                    t = StringHelper.SubstringBetween(t, 0, 5);
+                    t = StringHelper.Substring(t, 0, 5);
 
                 t = t + "-" + tradacomsName;
             }

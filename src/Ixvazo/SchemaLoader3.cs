@@ -109,7 +109,7 @@ namespace Ixvazo
 				// With no path, the segment file is looked for in the current directory. The
 				// RSSBus_-prefixed name is tried first, for example RSSBus_850.json before
 				// 850.json.
-				string text = (d == null) ? "./" : (new FilePath(d).DirectoryName() + "/");
+				string text = (d == null) ? "./" : (new FilePath(d).GetParent() + "/");
 				string segmentPath = text + "RSSBus_" + root + ".json";
 				if (!Hl7Utilities.HasValidContent(segmentPath))
 				{
@@ -205,7 +205,7 @@ namespace Ixvazo
 				{
 					string qualifierName = value;
 					qualifierName = qualifierName.Trim();
-					SegmentData qualifier = (SegmentData)DictionaryHelper.GetValue(d, qualifierName);
+					SegmentData qualifier = (SegmentData)DictionaryHelper.Get(d, qualifierName);
 					if (qualifier == null)
 					{
 						throw new PgpException(1044, "Invalid schema: Cannot find Qualifier \"" + qualifierName + "\".");
@@ -256,12 +256,12 @@ namespace Ixvazo
 			{
 				try
 				{
-					d = new FilePath(d).FullPathOrGiven();
+					d = new FilePath(d).GetPath();
 					o = new FileInputStream(d);
 				}
 				catch (System.IO.IOException u)
 				{
-					throw new PgpException(1000, "Could not parse file: " + PgpException.GetExceptionMessage(u));
+					throw new PgpException(1000, "Could not parse file: " + PgpException.GetMessage(u));
 				}
 				openedHere = true;
 			}
@@ -278,7 +278,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException u2)
 			{
-				throw new PgpException(1000, "Could not parse file: " + PgpException.GetExceptionMessage(u2));
+				throw new PgpException(1000, "Could not parse file: " + PgpException.GetMessage(u2));
 			}
 			finally
 			{
@@ -423,7 +423,7 @@ namespace Ixvazo
 				else if (text.Equals("max"))
 				{
 					string maxText = value.Replace("\"", "");
-					if (StringHelper.EqualsIgnoringCase(maxText, "unbounded"))
+					if (StringHelper.EqualsIgnoreCase(maxText, "unbounded"))
 					{
 						definition.SetMaxOccurs(999999);
 					}
@@ -476,7 +476,7 @@ namespace Ixvazo
 			// both load, and the last write wins.
 			if (SchemaLoader3.segmentCache.ContainsKey(c))
 			{
-				return (Hashtable)DictionaryHelper.GetValue(SchemaLoader3.segmentCache, c);
+				return (Hashtable)DictionaryHelper.Get(SchemaLoader3.segmentCache, c);
 			}
 			Hashtable hashtable = SchemaLoader3.LoadSegments(c);
 			lock (SchemaLoader3.segmentCache)
@@ -514,7 +514,7 @@ namespace Ixvazo
 			rule.SetValType(SchemaLoader3.RuleType(text[0]));
 			for (int i = 1; i < text.Length; i += 2)
 			{
-				rule.AddSubject(d + StringHelper.SubstringBetween(text, i, i + 2));
+				rule.AddSubject(d + StringHelper.Substring(text, i, i + 2));
 			}
 			return rule;
 		}

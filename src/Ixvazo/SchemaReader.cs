@@ -51,15 +51,15 @@ namespace Ixvazo
 		/// </summary>
 		private void LoadInclude(string href)
 		{
-			FilePath file = new FilePath(new FilePath(schemaPath).DirectoryName(), href);
+			FilePath file = new FilePath(new FilePath(schemaPath).GetParent(), href);
 			string lowerHref = Hl7Utilities.ToLowerCase(href);
 			if (lowerHref.EndsWith(".segment", System.StringComparison.Ordinal))
 			{
-				elementReader.ApplyConfig(file.FullPathOrGiven());
+				elementReader.ApplyConfig(file.GetPath());
 			}
 			else if (lowerHref.EndsWith(".codelist", System.StringComparison.Ordinal))
 			{
-				fieldCodeReader.GetLength(file.FullPathOrGiven());
+				fieldCodeReader.GetLength(file.GetPath());
 			}
 		}
 
@@ -74,7 +74,7 @@ namespace Ixvazo
 				throw Hl7Utilities.SchemaValidationError("Schema file is missing required information in the <Meta> element.");
 			}
 
-			if (StringHelper.EqualsIgnoringCase(agency, "X12"))
+			if (StringHelper.EqualsIgnoreCase(agency, "X12"))
 			{
 				document.SetDepth(0);
 				int number = Hl7Utilities.ParseInt(release);
@@ -118,7 +118,7 @@ namespace Ixvazo
 				else if (attribute.MatchesName("maxOccurs"))
 				{
 					string value = attribute.GetValue();
-					if (StringHelper.EqualsIgnoringCase(value, "unbounded"))
+					if (StringHelper.EqualsIgnoreCase(value, "unbounded"))
 					{
 						currentNode.SetMaxOccurs(-1);
 					}
@@ -153,7 +153,7 @@ namespace Ixvazo
 
 			if (node != null)
 			{
-				nodeStack.Resize(nodeStack.GetCount() - 1);
+				nodeStack.SetCount(nodeStack.GetCount() - 1);
 			}
 
 			return node;
@@ -166,7 +166,7 @@ namespace Ixvazo
 		public override void OnStartTag(string nsUri, string localName, string qualifiedName, bool isEmpty)
 		{
 			text = "";
-			if (StringHelper.EqualsIgnoringCase(localName, "Include"))
+			if (StringHelper.EqualsIgnoreCase(localName, "Include"))
 			{
 				LoadInclude(GetAttribute("href"));
 			}
@@ -175,7 +175,7 @@ namespace Ixvazo
 
 				// A segment is added to its parent straight away. A group is added only when it
 				// closes, so it is placed after its children have been read.
-				if (StringHelper.EqualsIgnoringCase(localName, "Segment"))
+				if (StringHelper.EqualsIgnoreCase(localName, "Segment"))
 				{
 					currentNode = new SchemaNode2();
 
@@ -192,7 +192,7 @@ namespace Ixvazo
 					ReadNodeAttributes();
 
 				}
-				else if (StringHelper.EqualsIgnoringCase(localName, "Group"))
+				else if (StringHelper.EqualsIgnoreCase(localName, "Group"))
 				{
 					this.groupDepth++;
 					currentNode = new SchemaNode2();
@@ -203,7 +203,7 @@ namespace Ixvazo
 
 
 			}
-			else if (StringHelper.EqualsIgnoringCase(localName, "Group"))
+			else if (StringHelper.EqualsIgnoreCase(localName, "Group"))
 			{
 				string groupName = Hl7Utilities.ToLowerCase(GetAttribute("name"));
 

@@ -251,7 +251,7 @@ namespace Ixvazo
 			// A wildcard or folder upload targets the parent folder, since each file carries its
 			// own name in its C header.
 			if (!download && source == null) {
-				if (HasWildcard(localPath) || new FilePath(localPath).IsExistingDirectory()) {
+				if (HasWildcard(localPath) || new FilePath(localPath).IsDirectory()) {
 					remotePath = EnsureTrailingSeparator(GetParent(remotePath), '/');
 				}
 			}
@@ -431,7 +431,7 @@ namespace Ixvazo
 							}
 							// An empty reply means a bare acknowledgement or a closing channel;
 							// the entry is finished without a header.
-							if (StringHelper.IsEmptyOrNull(reply))
+							if (StringHelper.IsEmpty(reply))
 							{
 								goto case 5;
 							}
@@ -464,11 +464,11 @@ namespace Ixvazo
 							// 1700000001.
 							if (reply.StartsWith("T", System.StringComparison.Ordinal))
 							{
-								PathQuery tokens = new PathQuery(StringHelper.SubstringStartingAt(reply, 1), " ", false);
+								PathQuery tokens = new PathQuery(StringHelper.Substring(reply, 1), " ", false);
 								modifiedTime = 0;
 								accessedTime = 0;
-								while (tokens.HasTokenLeft()) {
-									string token = tokens.ReadNextToken();
+								while (tokens.HasMoreTokens()) {
+									string token = tokens.NextToken();
 									if (token.Trim().Length != 0) {
 										try	{
 											if (modifiedTime == 0) {
@@ -505,11 +505,11 @@ namespace Ixvazo
 							// a.txt" gives mode "0644", size 1200, name "a.txt".
 							string header = reply.Trim();
 							int space = header.IndexOf(' ');
-							string mode = StringHelper.SubstringBetween(header, 1, space);
-							string rest = StringHelper.SubstringStartingAt(header, space + 1);
+							string mode = StringHelper.Substring(header, 1, space);
+							string rest = StringHelper.Substring(header, space + 1);
 							space = rest.IndexOf(' ');
-							long size = StringHelper.ParseInt64(StringHelper.SubstringBetween(rest, 0, space), 10);
-							string entryName = StringHelper.SubstringStartingAt(rest, space + 1);
+							long size = StringHelper.ParseInt64(StringHelper.Substring(rest, 0, space), 10);
+							string entryName = StringHelper.Substring(rest, space + 1);
 
 							// Names with separators or equal to "." or ".." are rejected so an
 							// entry cannot leave the target folder.
@@ -524,7 +524,7 @@ namespace Ixvazo
 								directoryPermissions = mode;
 								Connection.WriteFullList(ChannelTag, 1, localFile, "", remoteFile, new string[] { mode});
 								FilePath directory = new FilePath(localFile);
-								directory.EnsureDirectories();
+								directory.CreateDirectories();
 								Send(ackBytes);
 								State = 0;
 								goto case 0;
@@ -539,7 +539,7 @@ namespace Ixvazo
 								// appended.
 								if (!multiple) {
 									localFile = localPath;
-									isDirectory = new FilePath(localFile).IsExistingDirectory();
+									isDirectory = new FilePath(localFile).IsDirectory();
 									}
 								if (multiple | isDirectory) {
 									localFile = BuildPath(localPath, directoryStack, localSeparator) + currentName;
@@ -550,7 +550,7 @@ namespace Ixvazo
 								filePermissions = mode;
 
 							} else {
-								throw new PgpException(1103, "SCP protocol error. " + StringHelper.SubstringStartingAt(reply, 1));
+								throw new PgpException(1103, "SCP protocol error. " + StringHelper.Substring(reply, 1));
 							}
 
 							if (Connection.IsPlatformSecurityEnabled()) {
@@ -568,7 +568,7 @@ namespace Ixvazo
 								FilePath target = new FilePath(localFile);
 								// With overwrite off an existing file is refused; multi-file
 								// copies report, send an error byte back and skip the entry.
-								if (!overwrite && target.PathExists()) {
+								if (!overwrite && target.Exists()) {
 									string message = "Cannot download file: LocalFile exists and Overwrite is set to false.";
 									if (multiple) {
 										Connection.NotifyMessage(ChannelTag, 1102, message);
@@ -587,7 +587,7 @@ namespace Ixvazo
 								}
 								catch (System.IO.IOException ex)
 								{
-									string message = "Cannot create file: " + PgpException.GetExceptionMessage(ex);
+									string message = "Cannot create file: " + PgpException.GetMessage(ex);
 									if (multiple) {
 										Connection.NotifyMessage(ChannelTag, 306, message);
 									} else {
@@ -761,7 +761,7 @@ namespace Ixvazo
 						baseDirectory = GetParent(localPath);
 						pattern = GetFileName(localPath);
 						} else
-					if (new FilePath(localPath).IsExistingDirectory()) {
+					if (new FilePath(localPath).IsDirectory()) {
 						multiple = true;
 						baseDirectory = localPath;
 						}
@@ -804,10 +804,10 @@ namespace Ixvazo
 								string[] permissions = new string[] { directoryPermissions };
 								Connection.WriteFullList(ChannelTag, 0, entry.Command, "", entry.WorkingDirectory, permissions);
 								line = "D" + permissions[0] + " 0 " + QuoteName(entry.Description) + PlatformInfo.LineFeedString;
-								Send(StringHelper.GetAsciiBytes(line));
+								Send(StringHelper.FromHexString(line));
 								} else {
 								line = "E" + PlatformInfo.LineFeedString;
-								Send(StringHelper.GetAsciiBytes(line));
+								Send(StringHelper.FromHexString(line));
 								Connection.WriteFullPair(ChannelTag, 0, entry.Command, "", entry.WorkingDirectory);
 								}
 							State = 5;
@@ -824,9 +824,9 @@ namespace Ixvazo
 							// header is sent.
 							if (this.preserveTimes) {
 								string times = "T" + modifiedTime.ToString() + " 0 " + accessedTime.ToString() + " 0\n";
-								Send(StringHelper.GetAsciiBytes(times));
+								Send(StringHelper.FromHexString(times));
 								string timesReply = ReadReply(false);
-								if (!StringHelper.IsEmptyOrNull(timesReply)) {
+								if (!StringHelper.IsEmpty(timesReply)) {
 									throw new PgpException(1103, "SCP protocol error. " + timesReply + ".");
 									}
 								};
@@ -834,10 +834,10 @@ namespace Ixvazo
 
 						string header = "C" + modes[0] + " " + entry.Position.ToString() + " " + QuoteName(entry.WorkingDirectory) + PlatformInfo.LineFeedString;
 
-						Send(StringHelper.GetAsciiBytes(header));
+						Send(StringHelper.FromHexString(header));
 
 						string headerReply = ReadReply(false);
-						if (!StringHelper.IsEmptyOrNull(headerReply)) {
+						if (!StringHelper.IsEmpty(headerReply)) {
 							throw new PgpException(1103, "SCP protocol error. " + headerReply + ".");
 							}
 
@@ -890,7 +890,7 @@ namespace Ixvazo
 
 								transferred += count;
 
-								data = StringHelper.CopyBytes(data, 0, count);
+								data = StringHelper.CopyRange(data, 0, count);
 
 								int percent;
 								// Zero-length files give -1 to show no percentage can be computed.
@@ -990,12 +990,12 @@ namespace Ixvazo
 				folder = new FilePath(directory).GetAbsoluteFile();
 				}
 			catch (System.IO.IOException ex) {
-				string message = "Cannot open LocalFile: " + PgpException.GetExceptionMessage(ex);
+				string message = "Cannot open LocalFile: " + PgpException.GetMessage(ex);
 				Connection.NotifyMessage(ChannelTag, 303, message);
 				return;
 				}
 
-			var children = folder.ListNames();
+			var children = folder.List();
 			if (children == null) {
 				return;
 				}
@@ -1007,7 +1007,7 @@ namespace Ixvazo
 
 				try {
 					FilePath child = new FilePath(childPath);
-					if (child.IsExistingDirectory()) {
+					if (child.IsDirectory()) {
 						if (this.recursive) {
 							ChannelRequest entry = new ChannelRequest();
 							entry.Command = childPath;
@@ -1046,7 +1046,7 @@ namespace Ixvazo
 		/// </summary>
 		private void QueueFile(string path, string target) {
 			FilePath file = new FilePath(path);
-			if (!file.PathExists()) {
+			if (!file.Exists()) {
 				Connection.NotifyMessage(ChannelTag, 305, "Could not open file \"" + path + "\".");
 				return;
 			}
@@ -1056,7 +1056,7 @@ namespace Ixvazo
 				stream = new FileInputStream(path);
 				}
 			catch (System.IO.IOException ex) {
-				string message = "Cannot open LocalFile: " + PgpException.GetExceptionMessage(ex);
+				string message = "Cannot open LocalFile: " + PgpException.GetMessage(ex);
 				Connection.NotifyMessage(ChannelTag, 303, message);
 				return;
 				}
@@ -1076,10 +1076,10 @@ namespace Ixvazo
 		/// </summary>
 		private void SendError(string message) {
 			ByteBuffer2 buffer = new ByteBuffer2();
-			buffer.AddByte(1);
-			buffer.Add(message);
-			buffer.AddBytes(PlatformInfo.LineFeedBytes);
-			Send(buffer.CopyContents());
+			buffer.Append(1);
+			buffer.Append(message);
+			buffer.Append(PlatformInfo.LineFeedBytes);
+			Send(buffer.ToByteArray());
 			}
 
 		/// <summary>
@@ -1096,24 +1096,24 @@ namespace Ixvazo
 
 					if (replyBuffer.GetLength() > 0) {
 						int end = -1;
-						if (replyBuffer.GetByteAt(0) == 0) {
-							replyBuffer.RemoveBetween(0, 1);
+						if (replyBuffer.GetByte(0) == 0) {
+							replyBuffer.Remove(0, 1);
 							break;
 						}
 
-						if (replyBuffer.GetByteAt(0) == 1 || replyBuffer.GetByteAt(0) == 2) {
-							end = replyBuffer.IndexOfBytes(PlatformInfo.LineFeedBytes);
+						if (replyBuffer.GetByte(0) == 1 || replyBuffer.GetByte(0) == 2) {
+							end = replyBuffer.IndexOf(PlatformInfo.LineFeedBytes);
 							if (end > 0) {
-								string message = StringHelper.GetAsciiString(replyBuffer.CopyRange(1, end));
-								int code = (replyBuffer.GetByteAt(0) == 1 ? 1104 /* SSH_FX_NO_SUCH_FILE */ : 1103);
-								replyBuffer.RemoveBetween(0, end + 1);
+								string message = StringHelper.ToText(replyBuffer.Slice(1, end));
+								int code = (replyBuffer.GetByte(0) == 1 ? 1104 /* SSH_FX_NO_SUCH_FILE */ : 1103);
+								replyBuffer.Remove(0, end + 1);
 								throw new PgpException(code, message);
 							}
 						} else {
-							end = replyBuffer.IndexOfBytes(PlatformInfo.LineFeedBytes);
+							end = replyBuffer.IndexOf(PlatformInfo.LineFeedBytes);
 							if (end > 0) {
-								line = StringHelper.GetAsciiString(replyBuffer.CopyRange(0, end));
-								replyBuffer.RemoveBetween(0, end + 1);
+								line = StringHelper.ToText(replyBuffer.Slice(0, end));
+								replyBuffer.Remove(0, end + 1);
 								break;
 							}
 						}
@@ -1138,22 +1138,22 @@ namespace Ixvazo
 			if (replyBuffer.GetLength() > 0) {
 				int end = -1;
 
-				if (replyBuffer.GetByteAt(0) == 0) {
-					replyBuffer.RemoveBetween(0, 1);
+				if (replyBuffer.GetByte(0) == 0) {
+					replyBuffer.Remove(0, 1);
 					return;
 				} else
-				if (replyBuffer.GetByteAt(0) == 1 || replyBuffer.GetByteAt(0) == 2) {
-					end = replyBuffer.IndexOfBytes(PlatformInfo.LineFeedBytes);
+				if (replyBuffer.GetByte(0) == 1 || replyBuffer.GetByte(0) == 2) {
+					end = replyBuffer.IndexOf(PlatformInfo.LineFeedBytes);
 					if (end > 0) {
-						string message = StringHelper.GetAsciiString(replyBuffer.CopyRange(1, end));
-						int code = (replyBuffer.GetByteAt(0) == 1 ? 1104 /* SSH_FX_NO_SUCH_FILE */ : 1103);
-						replyBuffer.RemoveBetween(0, end + 1);
+						string message = StringHelper.ToText(replyBuffer.Slice(1, end));
+						int code = (replyBuffer.GetByte(0) == 1 ? 1104 /* SSH_FX_NO_SUCH_FILE */ : 1103);
+						replyBuffer.Remove(0, end + 1);
 						throw new PgpException(code, message);
 					}
 				} else {
-					end = replyBuffer.IndexOfBytes(PlatformInfo.LineFeedBytes);
+					end = replyBuffer.IndexOf(PlatformInfo.LineFeedBytes);
 					if (end > 0) {
-						replyBuffer.RemoveBetween(0, end + 1);
+						replyBuffer.Remove(0, end + 1);
 						}
 					}
 				}
@@ -1165,9 +1165,9 @@ namespace Ixvazo
 				// file does not exist, in whole seconds.
 				modifiedTime = accessedTime = 0;
 				if (this.preserveTimes) {
-					if (new FilePath(path).PathExists()) {
+					if (new FilePath(path).Exists()) {
 						FilePath file = new FilePath(path);
-						modifiedTime = (int)(file.LastWriteMillis() / 1000L);
+						modifiedTime = (int)(file.LastModified() / 1000L);
 						accessedTime = modifiedTime;
 						return;
 					}
@@ -1180,7 +1180,7 @@ namespace Ixvazo
 					if (this.preserveTimes)
 					{
 						long modified = ((long)modifiedTime) * 1000L;
-						new FilePath(path).TrySetLastWriteTime(modified);
+						new FilePath(path).SetLastModified(modified);
 					}
 				} catch (System.Exception) {
 					Connection.NotifyMessage(ChannelTag, 1105, "Failed to set the file time.(file:" + path + ")");
@@ -1208,7 +1208,7 @@ namespace Ixvazo
 							output.bJ(buf, 0, count);
 						}
 
-					buf = StringHelper.CopyBytes(buf, 0, count);
+					buf = StringHelper.CopyRange(buf, 0, count);
 
 					int percent = fileSize != 0 ? (int)((((double)transferred) / ((double)fileSize)) * 100.0) : -1;
 					Connection.NotifyFileData(ChannelTag, 1, localFile, currentName, remoteFile, transferred, percent, buf);
@@ -1217,14 +1217,14 @@ namespace Ixvazo
 						receiving = false;
 					}
 				} catch (System.IO.IOException ex) {
-					string message = "Cannot write LocalFile: " + PgpException.GetExceptionMessage(ex);
+					string message = "Cannot write LocalFile: " + PgpException.GetMessage(ex);
 					Connection.NotifyMessage(ChannelTag, 304, message);
 					Error = new PgpException(304, message);
 					receiving = false;
 				}
 			} else {
 				if (buf.Length != 0)
-					replyBuffer.AddBytes(buf);
+					replyBuffer.Append(buf);
 			}
 			return;
 		}
@@ -1254,7 +1254,7 @@ namespace Ixvazo
 		/// </summary>
 		private static string EnsureTrailingSeparator(string path, char separator)
 		{
-			if (StringHelper.IsEmptyOrNull(path))
+			if (StringHelper.IsEmpty(path))
 			{
 				return "";
 			}
@@ -1273,7 +1273,7 @@ namespace Ixvazo
 		/// </summary>
 		private static string QuoteName(string name)
 		{
-			if (StringHelper.IsEmptyOrNull(name))
+			if (StringHelper.IsEmpty(name))
 			{
 				return name;
 			}
@@ -1330,7 +1330,7 @@ namespace Ixvazo
 			int index = LastSeparatorIndex(path);
 			if (index == 0)
 			{
-				return StringHelper.SubstringBetween(path, 0, 1);
+				return StringHelper.Substring(path, 0, 1);
 			}
 
 			if (index == -1)
@@ -1339,10 +1339,10 @@ namespace Ixvazo
 			}
 			if (index > 1 && path[index - 1] == ':')
 			{
-				return StringHelper.SubstringBetween(path, 0, index + 1);
+				return StringHelper.Substring(path, 0, index + 1);
 			}
 
-			return StringHelper.SubstringBetween(path, 0, index);
+			return StringHelper.Substring(path, 0, index);
 		}
 
 		private static string GetFileName(string path)
@@ -1353,7 +1353,7 @@ namespace Ixvazo
 				return path;
 			}
 
-			return StringHelper.SubstringStartingAt(path, index + 1);
+			return StringHelper.Substring(path, index + 1);
 		}
 	}
 }

@@ -102,7 +102,7 @@ namespace Ixvazo
 					    RequestService (base.Channel, "exec", this.OutputText);
 					    GetRecordFile ();
 
-					    if (!StringHelper.IsEmptyOrNull (PendingStdIn))
+					    if (!StringHelper.IsEmpty (PendingStdIn))
 					        ParseLong (PendingStdIn);
 
 					    base.Channel.SendEof();
@@ -112,9 +112,9 @@ namespace Ixvazo
 					}
 					    catch (Exception ex)
 					{
-					    string message = "Error executing command: " + PgpException.GetExceptionMessage(ex);
+					    string message = "Error executing command: " + PgpException.GetMessage(ex);
 					    if (ex is PgpException && ((PgpException)ex).GetErrorCode () == SecurityProvider.ProcessingError)
-					        message = PgpException.GetExceptionMessage (ex);
+					        message = PgpException.GetMessage (ex);
 
 					    SetLastException(new PgpException(ex, ErrorChannelRequest, message));
 					}

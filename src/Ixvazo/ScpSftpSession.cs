@@ -126,11 +126,11 @@ namespace Ixvazo {
 		}
 
 		public byte[] GetCharsetModeValue() {
-			return secondaryBuffer.CopyContents();
+			return secondaryBuffer.ToByteArray();
 		}
 
 		public byte[] GetLastError() {
-			return primaryBuffer.CopyContents();
+			return primaryBuffer.ToByteArray();
 		}
 
 		public void RunCommand(string command) {
@@ -306,14 +306,14 @@ namespace Ixvazo {
 		protected internal override string ApplyConfigProperty(ConfigProperty property) {
 			if (property.IsNamed("ShellPrompt")) {
 				if (property.IsValueless()) {
-					return StringHelper.GetLatin1String(shellChannel.GetRemoteChannelId());
+					return StringHelper.GetString(shellChannel.GetRemoteChannelId());
 				}
-				shellChannel.Send(StringHelper.GetLatin1Bytes(property.GetValue()));
+				shellChannel.Send(StringHelper.GetBytes(property.GetRawValue()));
 			} else if (property.IsNamed("ShellPromptExpression")) {
 				if (property.IsValueless()) {
 					return shellChannel.GetRemoteWindow();
 				}
-				shellChannel.SetTriggerText(property.GetValue());
+				shellChannel.SetTriggerText(property.GetRawValue());
 			} else if (property.IsNamed("UseTerminal")) {
 				if (property.IsValueless()) {
 					return shellChannel.GetBufferLimit().ToString() ?? "";
@@ -326,24 +326,24 @@ namespace Ixvazo {
 				shellChannel.SetTermType(property.GetRawValue());
 			} else if (property.IsNamed("ExtraUserPrompt")) {
 				if (property.IsValueless()) {
-					return StringHelper.GetLatin1String(shellChannel.GetPromptPattern());
+					return StringHelper.GetString(shellChannel.GetPromptPattern());
 				}
-				shellChannel.SetStdin(StringHelper.GetLatin1Bytes(property.GetValue()));
+				shellChannel.SetStdin(StringHelper.GetBytes(property.GetRawValue()));
 			} else if (property.IsNamed("ExtraUser")) {
 				if (property.IsValueless()) {
-					return StringHelper.GetLatin1String(shellChannel.GetFrameSize());
+					return StringHelper.GetString(shellChannel.GetFrameSize());
 				}
-				shellChannel.SetPromptReply(StringHelper.GetLatin1Bytes(property.GetValue()));
+				shellChannel.SetPromptReply(StringHelper.GetBytes(property.GetRawValue()));
 			} else if (property.IsNamed("ExtraPasswordPrompt")) {
 				if (property.IsValueless()) {
-					return StringHelper.GetLatin1String(shellChannel.GetInitialWindow());
+					return StringHelper.GetString(shellChannel.GetInitialWindow());
 				}
-				shellChannel.SetPasswordPattern(StringHelper.GetLatin1Bytes(property.GetValue()));
+				shellChannel.SetPasswordPattern(StringHelper.GetBytes(property.GetRawValue()));
 			} else if (property.IsNamed("ExtraPassword")) {
 				if (property.IsValueless()) {
-					return StringHelper.GetLatin1String(shellChannel.GetPasswordReply());
+					return StringHelper.GetString(shellChannel.GetPasswordReply());
 				}
-				shellChannel.SetPasswordReply(StringHelper.GetLatin1Bytes(property.GetValue()));
+				shellChannel.SetPasswordReply(StringHelper.GetBytes(property.GetRawValue()));
 			} else if (property.IsNamed("UpdateTerminalSize") && property.IsValueless()) {
 				if (shellChannel.GetBufferLimit()) {
 					if (!((SessionChannel)shellChannel).GetWindowAvailable()) {
@@ -368,7 +368,7 @@ namespace Ixvazo {
 				if (property.IsValueless()) {
 					return channel.Reset();
 				}
-				channel.SetLineEnding(property.GetValue());
+				channel.SetLineEnding(property.GetRawValue());
 			} else if (property.IsNamed("TerminalModes")) {
 				if (property.IsValueless()) {
 					// The stored terminal modes are read as pairs of one opcode byte and one
@@ -383,12 +383,12 @@ namespace Ixvazo {
 						}
 						text.AppendText(mode.ToString() + "=" + modes.ReadInt32().ToString());
 					}
-					return text.GetString();
+					return text.ToText();
 				}
 				// An opcode of 0 stops parsing early, since it would end the list; a zero
 				// terminator is always appended. A malformed pair makes byte.Parse or int.Parse
 				// throw.
-				string[] pairs = StringHelper.Tokenize(property.GetValue(), ",", true);
+				string[] pairs = StringHelper.Tokenize(property.GetRawValue(), ",", true);
 				ByteBuffer4 encoded = new ByteBuffer4();
 				for (int index=0; index<pairs.Length; index++) {
 					string[] parts = StringHelper.Tokenize(pairs[index], "=", true);
@@ -403,9 +403,9 @@ namespace Ixvazo {
 				shellChannel.SetInitialText(encoded.ToArray());
 			} else if (property.IsNamed("EncodedTerminalModes")) {
 				if (property.IsValueless()) {
-					return StringHelper.GetLatin1String(shellChannel.GetLocalWindow());
+					return StringHelper.GetString(shellChannel.GetLocalWindow());
 				}
-				shellChannel.SetInitialText(StringHelper.GetLatin1Bytes(property.GetValue()));
+				shellChannel.SetInitialText(StringHelper.GetBytes(property.GetRawValue()));
 			} else if (property.IsNamed("TerminalWidth")) {
 				if (property.IsValueless()) {
 					return shellChannel.GetColumns().ToString() ?? "";
@@ -423,7 +423,7 @@ namespace Ixvazo {
 				shellChannel.SetWantReply(property.GetBooleanValue());
 			} else if (property.IsNamed("StdInFile") && !property.IsValueless()) {
 				CommandChannel channel = (channelType == ChannelShell) ? (CommandChannel)shellChannel : (CommandChannel)execChannel;
-				channel.SetStdinPath(property.GetValue());
+				channel.SetStdinPath(property.GetRawValue());
 			} else if (property.IsNamed("CommandHasExited") && property.IsValueless()) {
 				return ((CommandChannel)execChannel).IsRunning().ToString() ?? "";
 			} else if (property.IsNamed("CloseStdIn")) {
@@ -445,7 +445,7 @@ namespace Ixvazo {
 				if (property.IsValueless()) {
 					return scpCommand.IsRunning();
 				}
-				scpCommand.SetDirectoryPermissions(property.GetValue());
+				scpCommand.SetDirectoryPermissions(property.GetRawValue());
 			} else if (property.IsNamed("IgnoreWarning")) {
 				if (property.IsValueless()) {
 					return scpCommand.GetContinueOnError().ToString() ?? "";
@@ -516,7 +516,7 @@ namespace Ixvazo {
 				if (property.IsValueless()) {
 					return sftpChannel.GetRemoteDirectory();
 				}
-				sftpChannel.SetRemoteDirectory(property.GetValue());
+				sftpChannel.SetRemoteDirectory(property.GetRawValue());
 			} else if (property.IsNamed("LocalEOL")) {
 				if (property.IsValueless()) {
 					return sftpChannel.GetState() ?? "";
@@ -539,9 +539,9 @@ namespace Ixvazo {
 				sftpChannel.SetParallelism(property.GetIntValue());
 			} else if (property.IsNamed("IgnoreEntries")) {
 				if (property.IsValueless()) {
-					return StringHelper.JoinItems(ignoredEntries, ",");
+					return StringHelper.Join(ignoredEntries, ",");
 				}
-				ignoredEntries = StringHelper.SplitOnAny(property.GetValue(), ",", true, false);
+				ignoredEntries = StringHelper.Split(property.GetRawValue(), ",", true, false);
 			} else if (property.IsNamed("NegotiatedProtocolVersion") && property.IsValueless()) {
 				return sftpChannel.GetNegotiatedVersion().ToString() ?? "";
 			} else if (property.IsNamed("AllowBackslashInName")) {
@@ -550,7 +550,7 @@ namespace Ixvazo {
 				}
 				sftpChannel.SetWindowsPaths(property.GetBooleanValue());
 			} else if (property.IsNamed("ReadLink") && !property.IsValueless()) {
-				return sftpChannel.ReadSymbolicLink(property.GetValue(),false);
+				return sftpChannel.ReadSymbolicLink(property.GetRawValue(),false);
 			} else if (property.IsNamed("MaxOutstandingPackets")) {
 				if (property.IsValueless()) {
 					return sftpChannel.GetPipelineDepth().ToString() ?? "";
@@ -616,21 +616,21 @@ namespace Ixvazo {
 			} else if (property.IsNamed("Append") && property.IsValueless()) {
 				AppendFile();
 			} else if (property.IsNamed("CreateFile") && !property.IsValueless()) {
-				CreateFile(property.GetValue());
+				CreateFile(property.GetRawValue());
 			} else if (property.IsNamed("DeleteFile") && !property.IsValueless()) {
-				DeleteFile(property.GetValue());
+				DeleteFile(property.GetRawValue());
 			} else if (property.IsNamed("Download") && property.IsValueless()) {
 				DownloadFile();
 			} else if (property.IsNamed("Execute") && !property.IsValueless()) {
-				ExecuteScript(property.GetValue());
+				ExecuteScript(property.GetRawValue());
 			} else if (property.IsNamed("ListDirectory") && property.IsValueless()) {
 				ListDirectory();
 			} else if (property.IsNamed("MakeDirectory") && !property.IsValueless()) {
-				MakeDirectory(property.GetValue());
+				MakeDirectory(property.GetRawValue());
 			} else if (property.IsNamed("RemoveDirectory") && !property.IsValueless()) {
-				RemoveDirectory(property.GetValue());
+				RemoveDirectory(property.GetRawValue());
 			} else if (property.IsNamed("RenameFile") && !property.IsValueless()) {
-				RenameFile(property.GetValue());
+				RenameFile(property.GetRawValue());
 			} else if (property.IsNamed("UpdateFileAttributes") && property.IsValueless()) {
 				UpdateFileAttributes();
 			} else if (property.IsNamed("Upload") && property.IsValueless()) {
@@ -689,11 +689,11 @@ namespace Ixvazo {
 			if (channelType == ChannelScp) {
 				// SCP validation problems are reported to the listener with 1101 and the call
 				// returns, whereas SFTP throws 1107; callers must handle both forms.
-				if (scpCommand.GetSendableSize() == null && StringHelper.IsEmptyOrNull(scpCommand.GetLocalPath())) {
+				if (scpCommand.GetSendableSize() == null && StringHelper.IsEmpty(scpCommand.GetLocalPath())) {
 					WriteTokenCode(1101, "You must set LocalFile or DownloadStream before attempting to download.");
 					return;
 				}
-				if (StringHelper.IsEmptyOrNull(scpCommand.TakeData()) && StringHelper.IsEmptyOrNull(scpCommand.HasData())) {
+				if (StringHelper.IsEmpty(scpCommand.TakeData()) && StringHelper.IsEmpty(scpCommand.HasData())) {
 					WriteTokenCode(1101, "You must set RemoteFile or RemotePath before attempting a download or upload.");
 					return;
 				}
@@ -701,7 +701,7 @@ namespace Ixvazo {
 				return;
 			}
 			if (channelType == ChannelSftp) {
-				if (StringHelper.IsEmptyOrNull(sftpChannel.GetLocalWindow())) {
+				if (StringHelper.IsEmpty(sftpChannel.GetLocalWindow())) {
 					string message = "You must set RemoteFile before attempting a download or upload.";
 					throw new PgpException(1107, message);
 				}
@@ -712,18 +712,18 @@ namespace Ixvazo {
 		public string DownloadFileText() {
 			AssertChannelType(ChannelScp, ChannelSftp);
 			if (channelType == ChannelScp) {
-				if (scpCommand.GetSendableSize() == null && StringHelper.IsEmptyOrNull(scpCommand.GetLocalPath())) {
+				if (scpCommand.GetSendableSize() == null && StringHelper.IsEmpty(scpCommand.GetLocalPath())) {
 					WriteTokenCode(1101, "You must set LocalFile or DownloadStream before attempting to download.");
 					return "";
 				}
-				if (StringHelper.IsEmptyOrNull(scpCommand.TakeData()) && StringHelper.IsEmptyOrNull(scpCommand.HasData())) {
+				if (StringHelper.IsEmpty(scpCommand.TakeData()) && StringHelper.IsEmpty(scpCommand.HasData())) {
 					WriteTokenCode(1101, "You must set RemoteFile or RemotePath before attempting a download or upload.");
 					return "";
 				}
 				return RunOperation(OpScpDownloadResult, null);
 			}
 			if (channelType == ChannelSftp) {
-				if (StringHelper.IsEmptyOrNull(sftpChannel.GetLocalWindow())) {
+				if (StringHelper.IsEmpty(sftpChannel.GetLocalWindow())) {
 					String message = "You must set RemoteFile before attempting a download or upload.";
 					throw new PgpException(1107, message);
 				}
@@ -810,11 +810,11 @@ namespace Ixvazo {
 		public void UploadFile() {
 			AssertChannelType(ChannelScp, ChannelSftp);
 			if (channelType == ChannelScp) {
-				if (StringHelper.IsEmptyOrNull(scpCommand.TakeData()) && StringHelper.IsEmptyOrNull(scpCommand.HasData())) {
+				if (StringHelper.IsEmpty(scpCommand.TakeData()) && StringHelper.IsEmpty(scpCommand.HasData())) {
 					WriteTokenCode(1101, "You must set RemoteFile or RemotePath before attempting a download or upload.");
 					return;
 				}
-				if (scpCommand.GetSource() == null && StringHelper.IsEmptyOrNull(scpCommand.GetLocalPath())) {
+				if (scpCommand.GetSource() == null && StringHelper.IsEmpty(scpCommand.GetLocalPath())) {
 					WriteTokenCode(1101, "You must set LocalFile or DownloadStream before attempting to download.");
 					return;
 				}
@@ -822,7 +822,7 @@ namespace Ixvazo {
 				return;
 			}
 			if (channelType == ChannelSftp) {
-				if (StringHelper.IsEmptyOrNull(sftpChannel.GetLocalWindow())) {
+				if (StringHelper.IsEmpty(sftpChannel.GetLocalWindow())) {
 					String message = "You must set RemoteFile before attempting a download or upload.";
 					throw new PgpException(1107, message);
 				}
@@ -833,18 +833,18 @@ namespace Ixvazo {
 		public string UploadFileText() {
 			AssertChannelType(ChannelScp, ChannelSftp);
 			if (channelType == ChannelScp) {
-				if (StringHelper.IsEmptyOrNull(scpCommand.TakeData()) && StringHelper.IsEmptyOrNull(scpCommand.HasData())) {
+				if (StringHelper.IsEmpty(scpCommand.TakeData()) && StringHelper.IsEmpty(scpCommand.HasData())) {
 					WriteTokenCode(1101, "You must set RemoteFile or RemotePath before attempting a download or upload.");
 					return "";
 				}
-				if (scpCommand.GetSource() == null && StringHelper.IsEmptyOrNull(scpCommand.GetLocalPath())) {
+				if (scpCommand.GetSource() == null && StringHelper.IsEmpty(scpCommand.GetLocalPath())) {
 					WriteTokenCode(1101, "You must set LocalFile or DownloadStream before attempting to download.");
 					return "";
 				}
 				return RunOperation(OpScpUploadResult, null);
 			}
 			if (channelType == ChannelSftp) {
-				if (StringHelper.IsEmptyOrNull(sftpChannel.GetLocalWindow())) {
+				if (StringHelper.IsEmpty(sftpChannel.GetLocalWindow())) {
 					String message = "You must set RemoteFile before attempting a download or upload.";
 					throw new PgpException(1107, message);
 				}
@@ -866,7 +866,7 @@ namespace Ixvazo {
 		public void ExecuteScript(string command) {
 			AssertChannelType(ChannelShell, ChannelExec);
 			// An empty command is ignored without error.
-			if (StringHelper.IsEmptyOrNull(command)) {
+			if (StringHelper.IsEmpty(command)) {
 				return;
 			}
 			if (channelType == ChannelShell) {
@@ -879,7 +879,7 @@ namespace Ixvazo {
 
 		public string ExecuteCommandOutput(string command) {
 			AssertChannelType(ChannelShell, ChannelExec);
-			if (StringHelper.IsEmptyOrNull(command)) {
+			if (StringHelper.IsEmpty(command)) {
 				return "";
 			}
 			if (channelType == ChannelShell) {
@@ -1125,7 +1125,7 @@ namespace Ixvazo {
 				// An operation is tracked only when it has an owning channel and returned a
 				// non-empty id; fire-and-forget shell, exec and SCP calls leave owner null and are
 				// never entered, so they cannot be canceled through CancelOperation.
-				if (owner != null && !StringHelper.IsEmptyOrNull(result)) {
+				if (owner != null && !StringHelper.IsEmpty(result)) {
 					ScpTransferEntry entry = new ScpTransferEntry(result, owner);
 					DictionaryHelper.SetValue(operations, result, entry);
 				}
@@ -1134,7 +1134,7 @@ namespace Ixvazo {
 		}
 
 		public void CancelOperation(string operationId) {
-			ScpTransferEntry entry = (ScpTransferEntry)DictionaryHelper.GetValue(operations, operationId);
+			ScpTransferEntry entry = (ScpTransferEntry)DictionaryHelper.Get(operations, operationId);
 			if (entry != null) {
 				// SFTP requests share one channel, so they are canceled by id on that channel; any
 				// other owner is a channel of its own and is failed outright with CanceledCode.
@@ -1216,7 +1216,7 @@ namespace Ixvazo {
 						return;
 					}
 					scpInterrupted = true;
-					DictionaryHelper.NotifyAll(SyncLock);
+					DictionaryHelper.Commit(SyncLock);
 				}
 				((ExpectSession)this).GetSyncLock();
 			} else if (channelType == ChannelSftp) {
@@ -1228,7 +1228,7 @@ namespace Ixvazo {
 						return;
 					}
 					sftpInterrupted = true;
-					DictionaryHelper.NotifyAll(SyncLock);
+					DictionaryHelper.Commit(SyncLock);
 				}
 				RaiseInterrupt();
 			} else {
@@ -1249,10 +1249,10 @@ namespace Ixvazo {
 			}
 			Hashtable openChannels = GetChannels();
 			ObjectList closedChannels = new ObjectList();
-			IEnumerator keys = DictionaryHelper.EnumerateKeys(base.channels);
+			IEnumerator keys = DictionaryHelper.GetKeys(base.channels);
 			while (keys.MoveNext()) {
 				string key = (string) keys.Current;
-				SessionChannel channel = (SessionChannel)DictionaryHelper.GetValue(openChannels, key);
+				SessionChannel channel = (SessionChannel)DictionaryHelper.Get(openChannels, key);
 				if (error != null && channel != null) {
 					channel.SetError(error.GetErrorCode(), error.GetErrorMessage());
 				}
@@ -1289,10 +1289,10 @@ namespace Ixvazo {
 		}
 
 		public override void DisposeManaged(bool disposing) {
-			if (DictionaryHelper.ElementCount(operations) > 0) {
+			if (DictionaryHelper.GetCount(operations) > 0) {
 				// Cancellation is requested for every id first, then the session is pumped until
 				// the table empties.
-				IEnumerator ids = DictionaryHelper.EnumerateKeys(operations);
+				IEnumerator ids = DictionaryHelper.GetKeys(operations);
 				while (ids.MoveNext()) {
 					string id = (string) ids.Current;
 					CancelOperation(id);
@@ -1300,7 +1300,7 @@ namespace Ixvazo {
 				// Disposal waits until every tracked operation has reported completion, since each
 				// completion callback removes its id from the table; an operation that never
 				// reports back keeps this loop running.
-				while (DictionaryHelper.ElementCount(operations) > 0) {
+				while (DictionaryHelper.GetCount(operations) > 0) {
 					PauseBriefly();
 				}
 			}
@@ -1337,7 +1337,7 @@ namespace Ixvazo {
 		/// </summary>
 		private SessionChannel CreateChannel(int type) {
 			int id = nextChannelId;
-			while (DictionaryHelper.GetValue(base.channels, id + "") != null) {
+			while (DictionaryHelper.Get(base.channels, id + "") != null) {
 				id = (id + 1) % GetMaxChannelCount();
 				if (id == nextChannelId) {
 					throw new PgpException(1020, "No channels available.");

@@ -363,7 +363,7 @@ namespace Ixvazo
 			{
 			    if (property.IsValueless() == true)
 			    return m_directoryPermission;
-			m_directoryPermission = property.GetValue ();
+			m_directoryPermission = property.GetRawValue ();
 			}
 			else
 			    if (property.IsNamed("IgnoreWarning"))
@@ -410,9 +410,9 @@ namespace Ixvazo
 			    if (m_interrupted)
 			    return;
 				m_interrupted = true;
-			    if (ReferenceEquals(((ExpectSession)this).GetActiveThread(), DictionaryHelper.RunningThread()))
+			    if (ReferenceEquals(((ExpectSession)this).GetActiveThread(), DictionaryHelper.CurrentThread()))
 			        return;
-			    DictionaryHelper.NotifyAll(SyncLock);
+			    DictionaryHelper.Commit(SyncLock);
 			}
 
 			while (IsTransferring())
@@ -539,13 +539,13 @@ namespace Ixvazo
 		    }
 		        catch (IOException ex)
 		    {
-		        String message = "Cannot open LocalFile: " + PgpException.GetExceptionMessage(ex);
+		        String message = "Cannot open LocalFile: " + PgpException.GetMessage(ex);
 		        ReportFailure(303, message, localDir, "", remoteDir);
 		        return;
 		    }
 
 
-		    fileList = localDirFile.ListNames();
+		    fileList = localDirFile.List();
 		    if (fileList == null)
 		        return;
 		    for (int i = 0; i < fileList.Length; i++)
@@ -559,7 +559,7 @@ namespace Ixvazo
 		        try
 		        {
 		            FilePath localFile = new FilePath(localFileName);
-					if (localFile.IsExistingDirectory())
+					if (localFile.IsDirectory())
 					{
 					    if (m_doRecursively)
 					    {
@@ -569,12 +569,12 @@ namespace Ixvazo
 
 
 					        string scpD = "D" + permissionResult[0] + " 0 " + fileName + "\n";
-					        WriteChannelDataBlocking(m_sessionChannel, StringHelper.GetAsciiBytes(scpD));
+					        WriteChannelDataBlocking(m_sessionChannel, StringHelper.FromHexString(scpD));
 
 					        UploadDirectory(pattern, localFileName, remoteFileName);
 
 					        string scpE = "E\n";
-					        WriteChannelDataBlocking(m_sessionChannel, StringHelper.GetAsciiBytes(scpE));
+					        WriteChannelDataBlocking(m_sessionChannel, StringHelper.FromHexString(scpE));
 
 					        NotifyFileEvent(0, localFileName, "", remoteFileName);
 						}
@@ -599,7 +599,7 @@ namespace Ixvazo
 		private void UploadFile(string localFile, string remoteFile)
 		{
 		    FilePath file = new FilePath(localFile);
-		    if (!file.PathExists())
+		    if (!file.Exists())
 		        throw new PgpException(305, "Could not open file \"" + localFile + "\".");
 
 
@@ -610,7 +610,7 @@ namespace Ixvazo
 		    }
 		        catch (IOException ex)
 		    {
-		        String Message = "Cannot open LocalFile: " + PgpException.GetExceptionMessage(ex);
+		        String Message = "Cannot open LocalFile: " + PgpException.GetMessage(ex);
 		        throw new PgpException(303, Message);
 		    }
 
@@ -640,7 +640,7 @@ namespace Ixvazo
 		    if (m_doPreserveFileTime == true)
 		    {
 		        string scpTime = "T" + m_time_m.ToString() + " 0 " + m_time_a.ToString() + " 0\n";
-		        WriteChannelDataBlocking(m_sessionChannel, StringHelper.GetAsciiBytes(scpTime));
+		        WriteChannelDataBlocking(m_sessionChannel, StringHelper.FromHexString(scpTime));
 
 		        string errorResult = ReadResponse();
 
@@ -652,7 +652,7 @@ namespace Ixvazo
 
 
 		    String command = "C" + permissionResult[0] + " " + filesize.ToString() + " " + remoteName + "\n";
-		    WriteChannelDataBlocking(m_sessionChannel, StringHelper.GetAsciiBytes(command));
+		    WriteChannelDataBlocking(m_sessionChannel, StringHelper.FromHexString(command));
 
 		    String errorResult2 = ReadResponse();
 
@@ -693,7 +693,7 @@ namespace Ixvazo
 				if ((readlen % 262144) == 0)
 					((ExpectSession)this).GetSyncLock();
 
-		        byte[] bytesTransferred = StringHelper.CopyBytes(s, 0, writelen);
+		        byte[] bytesTransferred = StringHelper.CopyRange(s, 0, writelen);
 
    				int percentComplete = -1;
    				if (filesize != 0) {
@@ -713,7 +713,7 @@ namespace Ixvazo
 			}
 			    catch (IOException ex)
 		    {
-		        String Message = "Cannot read file: " + PgpException.GetExceptionMessage(ex);
+		        String Message = "Cannot read file: " + PgpException.GetMessage(ex);
 		        throw new PgpException(305, Message);
 		    }
 			    catch (PgpException ex)
@@ -757,7 +757,7 @@ namespace Ixvazo
 							}
 							catch (IOException ex)
 							{
-								String Message = "Cannot read file: " + PgpException.GetExceptionMessage(ex);
+								String Message = "Cannot read file: " + PgpException.GetMessage(ex);
 								throw new PgpException(305, Message);
 							}
 
@@ -796,7 +796,7 @@ namespace Ixvazo
 			            else
 			            {
 			                FilePath file = new FilePath(targetDir);
-			                if (file.IsExistingDirectory())
+			                if (file.IsDirectory())
 			                {
 			                    isFileMode = true;
 			                    localSource = targetDir;
@@ -891,14 +891,14 @@ namespace Ixvazo
 
 				        if (token.StartsWith ("T", System.StringComparison.Ordinal))
 				        {
-				            PathQuery result = new PathQuery(StringHelper.SubstringStartingAt(token, STATE_DOWNLOAD), " ", false);
+				            PathQuery result = new PathQuery(StringHelper.Substring(token, STATE_DOWNLOAD), " ", false);
 
 				            m_time_a = 0;
 				            m_time_m = 0;
 
-				            while (result.HasTokenLeft())
+				            while (result.HasMoreTokens())
 				            {
-				                string r =  result.ReadNextToken();
+				                string r =  result.NextToken();
 				                if (r.Trim().Length == 0)
 				                    continue;
 
@@ -931,13 +931,13 @@ namespace Ixvazo
 				            string line = token.Trim();
 				            int spaceIndex = line.IndexOf(' ');
 
-				            string permission = StringHelper.SubstringBetween(line, 1, spaceIndex);
-				            string rest = StringHelper.SubstringStartingAt(line, spaceIndex + 1);
+				            string permission = StringHelper.Substring(line, 1, spaceIndex);
+				            string rest = StringHelper.Substring(line, spaceIndex + 1);
 
 				            spaceIndex = rest.IndexOf(' ');
-				            Int64 filesize = StringHelper.ParseInt64(StringHelper.SubstringBetween(rest, 0, spaceIndex), 10);
+				            Int64 filesize = StringHelper.ParseInt64(StringHelper.Substring(rest, 0, spaceIndex), 10);
 
-				            string filename = StringHelper.SubstringStartingAt(rest, spaceIndex + 1);
+				            string filename = StringHelper.Substring(rest, spaceIndex + 1);
 
 				            if ((token.StartsWith ("D", System.StringComparison.Ordinal) || token.StartsWith ("C", System.StringComparison.Ordinal))
 				                && !IsPlainFileName(filename))
@@ -958,7 +958,7 @@ namespace Ixvazo
 				                NotifyFileStart(1, m_targetFilename, "", m_transferredRemoteDir, new []{permission});
 
 				                FilePath dir = new FilePath(m_targetFilename);
-				                dir.EnsureDirectories();
+				                dir.CreateDirectories();
 				                WriteChannelDataBlocking(m_sessionChannel, ZeroByte);
 
 				                continue;
@@ -972,7 +972,7 @@ namespace Ixvazo
 				                if (!overWriteForce)
 				                {
 				                    m_targetFilename = targetDir;
-				                    isDirectory = (new FilePath(m_targetFilename)).IsExistingDirectory();
+				                    isDirectory = (new FilePath(m_targetFilename)).IsDirectory();
 				                }
 
 				                if (overWriteForce | isDirectory)
@@ -987,7 +987,7 @@ namespace Ixvazo
 				            }
 				            else
 				            {
-				                String Message = "SCP protocol error. " + StringHelper.SubstringStartingAt(token, STATE_DOWNLOAD);
+				                String Message = "SCP protocol error. " + StringHelper.Substring(token, STATE_DOWNLOAD);
 				                HandleError(new PgpException(ErrorProtocol, Message), "", "", "", false);
 				                continue;
 				            }
@@ -1000,7 +1000,7 @@ namespace Ixvazo
 				            if (m_oos == null)
 				            {
 				                FilePath file = new FilePath(m_targetFilename);
-				                if (!m_isOverwrite && file.PathExists())
+				                if (!m_isOverwrite && file.Exists())
 				                {
 				                    String Message = "Cannot download file: LocalFile exists and Overwrite is set to false.";
 				                    HandleError(new PgpException(ErrorFileExists, Message), m_targetFilename,
@@ -1015,7 +1015,7 @@ namespace Ixvazo
 				                }
 				                    catch (IOException ex)
 				                {
-				                    String Message = "Cannot create file: " + PgpException.GetExceptionMessage(ex);
+				                    String Message = "Cannot create file: " + PgpException.GetMessage(ex);
 				                    HandleError(new PgpException(306, Message), "", "", "", overWriteForce);
 				                    SendError(Message);
 				                    continue;
@@ -1124,11 +1124,11 @@ namespace Ixvazo
 		{
 			ByteBuffer2 buffer = new ByteBuffer2();
 
-			buffer.AddByte(STATE_DOWNLOAD);
-			buffer.Add(message);
-			buffer.AddBytes(SecurityProvider.LineFeedBytes);
+			buffer.Append(STATE_DOWNLOAD);
+			buffer.Append(message);
+			buffer.Append(SecurityProvider.LineFeedBytes);
 
-			WriteChannelDataBlocking(m_sessionChannel, buffer.CopyContents());
+			WriteChannelDataBlocking(m_sessionChannel, buffer.ToByteArray());
 		}
 
 		private string ReadResponse()
@@ -1149,30 +1149,30 @@ namespace Ixvazo
 		            if (m_msgBuffer.GetLength() > 0)
 		            {
 		                int end = -1;
-		                if (m_msgBuffer.GetByteAt(0) == 0)
+		                if (m_msgBuffer.GetByte(0) == 0)
 		                {
-		                    m_msgBuffer.RemoveBetween(0, 1);
+		                    m_msgBuffer.Remove(0, 1);
 		                    break;
 		                }
-		                else if (m_msgBuffer.GetByteAt(0) == 1 || m_msgBuffer.GetByteAt(0) == 2)
+		                else if (m_msgBuffer.GetByte(0) == 1 || m_msgBuffer.GetByte(0) == 2)
 		                {
-		                    end = m_msgBuffer.IndexOfBytes(SecurityProvider.LineFeedBytes);
+		                    end = m_msgBuffer.IndexOf(SecurityProvider.LineFeedBytes);
 		                    if (end > 0)
 		                    {
-		                        string message = StringHelper.GetAsciiString(m_msgBuffer.CopyRange(1, end));
-		                        int code = m_msgBuffer.GetByteAt(0) == 1 ? ErrorRemote : ErrorProtocol;
+		                        string message = StringHelper.ToText(m_msgBuffer.Slice(1, end));
+		                        int code = m_msgBuffer.GetByte(0) == 1 ? ErrorRemote : ErrorProtocol;
 
-		                        m_msgBuffer.RemoveBetween(0, end + 1);
+		                        m_msgBuffer.Remove(0, end + 1);
 		                        throw new PgpException(code, message);
 		                    }
 		                }
 		                else
 		                {
-		                    end = m_msgBuffer.IndexOfBytes(SecurityProvider.LineFeedBytes);
+		                    end = m_msgBuffer.IndexOf(SecurityProvider.LineFeedBytes);
 		                    if (end > 0)
 		                    {
-		                        result = StringHelper.GetAsciiString(m_msgBuffer.CopyRange(0, end));
-		                        m_msgBuffer.RemoveBetween(0, end + 1);
+		                        result = StringHelper.ToText(m_msgBuffer.Slice(0, end));
+		                        m_msgBuffer.Remove(0, end + 1);
 		                        break;
 		                    }
 		                }
@@ -1200,29 +1200,29 @@ namespace Ixvazo
 			if (m_msgBuffer.GetLength() > 0)
 			{
 				int end = -1;
-				if (m_msgBuffer.GetByteAt (0) == 0)
+				if (m_msgBuffer.GetByte (0) == 0)
 				{
-				    m_msgBuffer.RemoveBetween (0, 1);
+				    m_msgBuffer.Remove (0, 1);
 				    return;
 				}
-				else if (m_msgBuffer.GetByteAt(0) == 1 || m_msgBuffer.GetByteAt (0) == 2)
+				else if (m_msgBuffer.GetByte(0) == 1 || m_msgBuffer.GetByte (0) == 2)
 				{
-				    end = m_msgBuffer.IndexOfBytes (SecurityProvider.LineFeedBytes);
+				    end = m_msgBuffer.IndexOf (SecurityProvider.LineFeedBytes);
 				    if (end > 0)
 				    {
-					        string message = StringHelper.GetAsciiString (m_msgBuffer.CopyRange (1, end));
-					        int code = m_msgBuffer.GetByteAt (0) == 1 ? ErrorRemote : ErrorProtocol;
+					        string message = StringHelper.ToText (m_msgBuffer.Slice (1, end));
+					        int code = m_msgBuffer.GetByte (0) == 1 ? ErrorRemote : ErrorProtocol;
 
-				        m_msgBuffer.RemoveBetween(0, end + 1);
+				        m_msgBuffer.Remove(0, end + 1);
 				        throw new PgpException(code, message);
 				    }
 				}
 				else
 				{
-				    end = m_msgBuffer.IndexOfBytes (SecurityProvider.LineFeedBytes);
+				    end = m_msgBuffer.IndexOf (SecurityProvider.LineFeedBytes);
 				    if (end > 0)
 				    {
-				        m_msgBuffer.RemoveBetween (0, end + 1);
+				        m_msgBuffer.Remove (0, end + 1);
 				    }
 				}
 			}
@@ -1268,10 +1268,10 @@ namespace Ixvazo
 
 		        if (m_doPreserveFileTime == true)
 		        {
-		            if ((new FilePath(path)).PathExists ())
+		            if ((new FilePath(path)).Exists ())
 		            {
 					    FilePath f = new FilePath (path);
-		                m_time_m = (int) (f.LastWriteMillis ()/1000);
+		                m_time_m = (int) (f.LastModified ()/1000);
 		                m_time_a = m_time_m;
 		            }
 		            else
@@ -1288,7 +1288,7 @@ namespace Ixvazo
 			        if (m_doPreserveFileTime == true)
 			        {
 			            long realDate = ((long) m_time_m) * 1000L;
-			            new FilePath (path).TrySetLastWriteTime (realDate);
+			            new FilePath (path).SetLastModified (realDate);
 			        }
 				}
 				    catch (Exception)
@@ -1312,7 +1312,7 @@ namespace Ixvazo
 		            if (m_oos != null)
 		                m_oos.bJ(buf, 0, length);
 
-		            byte []bytesTransferred = StringHelper.CopyBytes(buf, 0, length);
+		            byte []bytesTransferred = StringHelper.CopyRange(buf, 0, length);
 
 		            int percentComplete = -1;
 		            if (m_transferredFileSize != 0)
@@ -1331,7 +1331,7 @@ namespace Ixvazo
 		        }
 		            catch (IOException ex)
 		        {
-		            String Message = "Cannot write LocalFile: " + PgpException.GetExceptionMessage(ex);
+		            String Message = "Cannot write LocalFile: " + PgpException.GetMessage(ex);
 		            LastError = new PgpException(304, Message);
 		            m_bTransferring = false;
 		        }
@@ -1339,7 +1339,7 @@ namespace Ixvazo
 		    else
 		    {
 		        if (buf.Length > 0)
-		            m_msgBuffer.AddBytes(buf);
+		            m_msgBuffer.Append(buf);
 		    }
 		}
 
@@ -1417,13 +1417,13 @@ namespace Ixvazo
 		{
 		    int len = LastSeparatorIndex(str);
 		    if (len == 0)
-		        return StringHelper.SubstringBetween(str, 0, 1);
+		        return StringHelper.Substring(str, 0, 1);
 		    if (len == -1)
 		        return "";
 		    if (len > 1 && str[len - 1] == ':')
-		        return StringHelper.SubstringBetween(str, 0, len + 1);
+		        return StringHelper.Substring(str, 0, len + 1);
 
-		    return StringHelper.SubstringBetween(str, 0, len);
+		    return StringHelper.Substring(str, 0, len);
 		}
 
 		private static string ExtractFileName(String str)
@@ -1431,7 +1431,7 @@ namespace Ixvazo
 		    int len = LastSeparatorIndex(str);
 		    if (len == -1)
 		        return str;
-		    return StringHelper.SubstringStartingAt(str, len + 1);
+		    return StringHelper.Substring(str, len + 1);
 		}
 
 

@@ -71,17 +71,17 @@ namespace Ixvazo {
         /// </summary>
         public byte[] IsNeedingDecode() {
             ((Packet)this).EnsureParsed();
-            return this.rsaD.ToByteArray();
+            return this.rsaD.GetBytes();
         }
         /// <summary>
         /// Length of d. A value above zero is taken as proof that decoded RSA material is present.
         /// </summary>
         public int ResetBuffer() {
             ((Packet)this).EnsureParsed();
-            return this.rsaD.ByteCount();
+            return this.rsaD.GetLength();
         }
         public void SetDValue(byte[] data, int length) {
-            this.rsaD.SetContent(data, length);
+            this.rsaD.Assign(data, length);
             base.MarkNeedsEncode();
         }
         /// <summary>
@@ -89,17 +89,17 @@ namespace Ixvazo {
         /// </summary>
         public byte[] GetKeyBits() {
             ((Packet)this).EnsureParsed();
-            return this.rsaU.ToByteArray();
+            return this.rsaU.GetBytes();
         }
         /// <summary>
         /// Length of u.
         /// </summary>
         public int GetPrime() {
             ((Packet)this).EnsureParsed();
-            return this.rsaU.ByteCount();
+            return this.rsaU.GetLength();
         }
         public void SetSubprime(byte[] data, int length) {
-            this.rsaU.SetContent(data, length);
+            this.rsaU.Assign(data, length);
             base.MarkNeedsEncode();
         }
         /// <summary>
@@ -107,17 +107,17 @@ namespace Ixvazo {
         /// </summary>
         public byte[] MarkNeedsEncode() {
             ((Packet)this).EnsureParsed();
-            return this.privateX.ToByteArray();
+            return this.privateX.GetBytes();
         }
         /// <summary>
         /// Length of x.
         /// </summary>
         public int IsSubpacket() {
             ((Packet)this).EnsureParsed();
-            return this.privateX.ByteCount();
+            return this.privateX.GetLength();
         }
         public void SetPublicValue(byte[] data, int length) {
-            this.privateX.SetContent(data, length);
+            this.privateX.Assign(data, length);
             base.MarkNeedsEncode();
         }
         /// <summary>
@@ -125,17 +125,17 @@ namespace Ixvazo {
         /// </summary>
         public byte[] GetSecretScalar() {
             ((Packet)this).EnsureParsed();
-            return this.secretScalar.ToByteArray();
+            return this.secretScalar.GetBytes();
         }
         /// <summary>
         /// Length of the secret scalar.
         /// </summary>
         public int IsDirty() {
             ((Packet)this).EnsureParsed();
-            return this.secretScalar.ByteCount();
+            return this.secretScalar.GetLength();
         }
         public void SetExponent(byte[] data, int length) {
-            this.secretScalar.SetContent(data, length);
+            this.secretScalar.Assign(data, length);
             base.MarkNeedsEncode();
         }
         /// <summary>
@@ -202,8 +202,8 @@ namespace Ixvazo {
                 // For this kind of key, the scalar is copied and passed through StringHelper.Wipe
                 // before going into rawPrivateKey, the same steps FromKeyParameters applies in the
                 // other direction.
-                if (ecdsa.IsCurveX25519()) {
-                    ecdsa.rawPrivateKey=StringHelper.CopyArray(this.GetSecretScalar());
+                if (ecdsa.IsX25519()) {
+                    ecdsa.rawPrivateKey=StringHelper.Copy(this.GetSecretScalar());
                     StringHelper.Wipe(ecdsa.rawPrivateKey);
                 } else {
                     ecdsa.privateScalar=this.GetSecretScalar();
@@ -224,9 +224,9 @@ namespace Ixvazo {
             }
             default:
                 TextBuffer message=new TextBuffer();
-                message.SetContent("Unsupport public-key algorithms: ");
+                message.SetText("Unsupport public-key algorithms: ");
                 message.Add(PgpCryptoHelper.GetPublicKeyAlgorithmName(this.GetBodyLength()));
-                throw new PgpException(109, message.ToText());
+                throw new PgpException(109, message.GetText());
             }
         }
         /// <summary>
@@ -244,7 +244,7 @@ namespace Ixvazo {
                 this.SetPrime(rsa.P, rsa.P.Length);
                 base.SetSubprime(rsa.Q, rsa.Q.Length);
                 this.ComputeCoefficient(this.prime, this.subprime, coefficient);
-                this.SetSubprime(coefficient.ToByteArray(), coefficient.ByteCount());
+                this.SetSubprime(coefficient.GetBytes(), coefficient.GetLength());
                 this.SetAlgorithm(1);
             } else if (parameters is System.Security.Cryptography.DSAParameters) {
                 System.Security.Cryptography.DSAParameters dsa=(System.Security.Cryptography.DSAParameters)parameters;
@@ -258,13 +258,13 @@ namespace Ixvazo {
                 CertificateKey ecKey=(CertificateKey)parameters;
                 // The EdDSA check comes before the ECDSA check, so a key for which a() is true is
                 // always stored as 22, whatever N() returns.
-                if (ecKey.IsEdDsaCurve()) {
+                if (ecKey.IsEdwardsCurve()) {
                     //PKA.EDDSA
                     this.SetExponent(ecKey.rawPrivateKey, ecKey.rawPrivateKey.Length);
                     this.SetAlgorithm(22);
-                } else if (ecKey.IsCurveX25519()) {
+                } else if (ecKey.IsX25519()) {
                     //PKA.ECDSA
-                    byte[] scalar=StringHelper.CopyArray(ecKey.rawPrivateKey);
+                    byte[] scalar=StringHelper.Copy(ecKey.rawPrivateKey);
                     StringHelper.Wipe(scalar);
                     this.SetExponent(scalar, scalar.Length);
                     this.SetAlgorithm(18);
@@ -275,9 +275,9 @@ namespace Ixvazo {
                 }
             } else {
                 TextBuffer message=new TextBuffer();
-                message.SetContent("Unsupport public-key algorithms: ");
+                message.SetText("Unsupport public-key algorithms: ");
                 message.Add(PgpCryptoHelper.GetPublicKeyAlgorithmName(this.GetBodyLength()));
-                throw new PgpException(109, message.ToText());
+                throw new PgpException(109, message.GetText());
             }
         }
         /// <summary>
@@ -329,7 +329,7 @@ namespace Ixvazo {
                             Packet.WriteMpi(plain, base.GetPosition(), this.GetSubprimeLength());
                             Packet.WriteMpi(plain, base.GetPrime(), this.MarkNeedsDecode());
                             this.ComputeCoefficient(this.subprime, this.prime, coefficient);
-                            Packet.WriteMpi(plain, coefficient.ToByteArray(), coefficient.ByteCount());
+                            Packet.WriteMpi(plain, coefficient.GetBytes(), coefficient.GetLength());
                         }
                         break;
                     }
@@ -352,19 +352,19 @@ namespace Ixvazo {
                     }
                     default:
                         TextBuffer message=new TextBuffer();
-                        message.SetContent("Unsupport public-key algorithms: ");
+                        message.SetText("Unsupport public-key algorithms: ");
                         message.Add(PgpCryptoHelper.GetPublicKeyAlgorithmName(this.GetBodyLength()));
-                        throw new PgpException(109, message.ToText());
+                        throw new PgpException(109, message.GetText());
                     }
                     System.Security.Cryptography.HashAlgorithm hash;
                     // Usage 254 appends a 20-byte hash of the plaintext; every other usage appends
                     // a 2-byte sum. DecryptSecretData tells them apart by the same usage value.
                     if (this.GetExpirationDays()==254) {
                         hash=PgpCryptoHelper.CreateHashAlgorithm(2);
-                        PgpCryptoHelper.HashFinalize(hash, plain.ToByteArray(), plain.ByteCount());
+                        PgpCryptoHelper.HashFinalize(hash, plain.GetBytes(), plain.GetLength());
                         PgpCryptoHelper.AppendHashDigest(hash, plain);
                     } else {
-                        PgpCryptoHelper.AppendChecksum16(plain.ToByteArray(), plain.ByteCount(), plain);
+                        PgpCryptoHelper.AppendChecksum16(plain.GetBytes(), plain.GetLength(), plain);
                     }
                     if (this.GetExpirationDays()!=0) {
                         System.Security.Cryptography.SymmetricAlgorithm cipher=PgpCryptoHelper.CreateSymmetricAlgorithm(this.GetModulusLength());
@@ -377,7 +377,7 @@ namespace Ixvazo {
                             TextBuffer passphraseBytes=new TextBuffer();
                             PgpCryptoHelper.AppendStringBytes(passphraseBytes, passphrase);
                             System.Security.Cryptography.HashAlgorithm keyHash=PgpCryptoHelper.CreateHashAlgorithm(1);
-                            PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.ToByteArray(), passphraseBytes.ByteCount());
+                            PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.GetBytes(), passphraseBytes.GetLength());
                             PgpCryptoHelper.AppendHashDigest(keyHash, key);
                         }
                         PgpCryptoHelper.SetCipherMode(cipher, System.Security.Cryptography.CipherMode.CFB);
@@ -387,17 +387,17 @@ namespace Ixvazo {
                         // ciphertext so that decryption can read it back from the front.
                         PgpCryptoHelper.AppendFingerprintAlgorithm(iv, PgpCryptoHelper.GetKeySize(cipher)/8);
                         System.Security.Cryptography.ICryptoTransform encryptor=null;
-                        encryptor=cipher.CreateEncryptor(key.ToByteArray(), iv.ToByteArray());
+                        encryptor=cipher.CreateEncryptor(key.GetBytes(), iv.GetBytes());
                         TextBuffer encrypted=new TextBuffer();
-                        encrypted.SetContent(encryptor.TransformFinalBlock(plain.ToByteArray(), 0, plain.ByteCount()));
-                        plain.ClearContent();
-                        plain.AddBytes(iv.ToByteArray(), iv.ByteCount());
-                        plain.AddBytes(encrypted.ToByteArray(), encrypted.ByteCount());
+                        encrypted.SetBytes(encryptor.TransformFinalBlock(plain.GetBytes(), 0, plain.GetLength()));
+                        plain.Clear();
+                        plain.Append(iv.GetBytes(), iv.GetLength());
+                        plain.Append(encrypted.GetBytes(), encrypted.GetLength());
                     }
-                    this.secretData.SetContent(plain.ToByteArray(), plain.ByteCount());
+                    this.secretData.Assign(plain.GetBytes(), plain.GetLength());
                     base.MarkNeedsEncode();
                 } catch (System.Exception ex) {
-                    throw new PgpException(ex, 123, PgpCryptoHelper.FormatErrorMessage(123, PgpException.GetExceptionMessage(ex)));
+                    throw new PgpException(ex, 123, PgpCryptoHelper.FormatErrorMessage(123, PgpException.GetMessage(ex)));
                 }
             }
         }
@@ -408,7 +408,7 @@ namespace Ixvazo {
         /// </summary>
         public void DecryptSecretData(string passphrase) {
             this.ValidateVersion(this.EnsureParsed());
-            if (this.secretData.ByteCount()<=0) {
+            if (this.secretData.GetLength()<=0) {
                 throw new PgpException(508, "No secret key data, should not happen!");
             }
             if (PgpCryptoHelper.IsNullOrEmptyText(passphrase)&&this.GetExpirationDays()!=0) {
@@ -423,8 +423,8 @@ namespace Ixvazo {
                     if (this.GetExpirationDays()==0) {
                         // Unencrypted data still ends in a 2-byte checksum, so data shorter than 2
                         // bytes fails here and is reported as error 122.
-                        plain.SetContent(this.secretData.ToByteArray(), this.secretData.ByteCount()-2);
-                        check.SetContent(this.secretData.CopyBytesFrom(this.secretData.ByteCount()-2), 2);
+                        plain.Assign(this.secretData.GetBytes(), this.secretData.GetLength()-2);
+                        check.Assign(this.secretData.GetBytesFrom(this.secretData.GetLength()-2), 2);
                     } else {
                         System.Security.Cryptography.SymmetricAlgorithm cipher=PgpCryptoHelper.CreateSymmetricAlgorithm(this.GetModulusLength());
                         TextBuffer key=new TextBuffer();
@@ -434,7 +434,7 @@ namespace Ixvazo {
                             TextBuffer passphraseBytes=new TextBuffer();
                             PgpCryptoHelper.AppendStringBytes(passphraseBytes, passphrase);
                             System.Security.Cryptography.HashAlgorithm keyHash=PgpCryptoHelper.CreateHashAlgorithm(1);
-                            PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.ToByteArray(), passphraseBytes.ByteCount());
+                            PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.GetBytes(), passphraseBytes.GetLength());
                             PgpCryptoHelper.AppendHashDigest(keyHash, key);
                         }
                         PgpCryptoHelper.SetCipherMode(cipher, System.Security.Cryptography.CipherMode.CFB);
@@ -442,31 +442,31 @@ namespace Ixvazo {
                         // The first block-sized run of bytes is the IV; the rest is ciphertext.
                         // For example, with an 8-byte block and 100 stored bytes, 92 bytes are
                         // decrypted.
-                        System.Security.Cryptography.ICryptoTransform decryptor=cipher.CreateDecryptor(key.ToByteArray(), StringHelper.CopyBytes(this.secretData.ToByteArray(), 0, PgpCryptoHelper.GetKeySize(cipher)/8));
-                        plain.SetContent(decryptor.TransformFinalBlock(this.secretData.ToByteArray(), PgpCryptoHelper.GetKeySize(cipher)/8, this.secretData.ByteCount()-PgpCryptoHelper.GetKeySize(cipher)/8));
+                        System.Security.Cryptography.ICryptoTransform decryptor=cipher.CreateDecryptor(key.GetBytes(), StringHelper.CopyRange(this.secretData.GetBytes(), 0, PgpCryptoHelper.GetKeySize(cipher)/8));
+                        plain.SetBytes(decryptor.TransformFinalBlock(this.secretData.GetBytes(), PgpCryptoHelper.GetKeySize(cipher)/8, this.secretData.GetLength()-PgpCryptoHelper.GetKeySize(cipher)/8));
                         // The check length follows the usage: 20 bytes for 254, 2 for anything
                         // else. Those bytes are split off the tail of the plaintext before it is
                         // verified.
-                        check.SetContent(plain.CopyBytesFrom(plain.ByteCount()-(this.GetExpirationDays()==254?20:2)), this.GetExpirationDays()==254?20:2);
-                        plain.Resize(plain.ByteCount()-check.ByteCount());
+                        check.Assign(plain.GetBytesFrom(plain.GetLength()-(this.GetExpirationDays()==254?20:2)), this.GetExpirationDays()==254?20:2);
+                        plain.SetLength(plain.GetLength()-check.GetLength());
                     }
-                    if (check.ByteCount()==2) {
+                    if (check.GetLength()==2) {
                         TextBuffer checksum=new TextBuffer();
-                        PgpCryptoHelper.AppendChecksum16(plain.ToByteArray(), plain.ByteCount(), checksum);
-                        if (!check.EqualTo(checksum.ToByteArray(), checksum.ByteCount())) {
+                        PgpCryptoHelper.AppendChecksum16(plain.GetBytes(), plain.GetLength(), checksum);
+                        if (!check.Equal(checksum.GetBytes(), checksum.GetLength())) {
                             throw new PgpException(122, PgpCryptoHelper.GetErrorDescription(122));
                         }
                     } else {
                         System.Security.Cryptography.HashAlgorithm hash=PgpCryptoHelper.CreateHashAlgorithm(2);
-                        PgpCryptoHelper.HashFinalize(hash, plain.ToByteArray(), plain.ByteCount());
+                        PgpCryptoHelper.HashFinalize(hash, plain.GetBytes(), plain.GetLength());
                         TextBuffer digest=new TextBuffer();
                         PgpCryptoHelper.AppendHashDigest(hash, digest);
-                        if (!digest.EqualTo(check.ToByteArray(), check.ByteCount())) {
+                        if (!digest.Equal(check.GetBytes(), check.GetLength())) {
                             throw new PgpException(122, PgpCryptoHelper.GetErrorDescription(122));
                         }
                     }
                     Packet reader=new Packet();
-                    reader.SetBody(plain.ToByteArray(), plain.ByteCount());
+                    reader.SetBody(plain.GetBytes(), plain.GetLength());
                     switch (this.GetBodyLength()) {
                     case 1:
                     case 2:
@@ -474,10 +474,10 @@ namespace Ixvazo {
                         //RSA_PUBLIC_ENCRYPT_OR_SIGN
                         //RSA_PUBLIC_ENCRYPT
                         //RSA_PUBLIC_SIGN
-                        this.rsaD.ClearContent();
-                        this.prime.ClearContent();
-                        this.subprime.ClearContent();
-                        this.rsaU.ClearContent();
+                        this.rsaD.Clear();
+                        this.prime.Clear();
+                        this.subprime.Clear();
+                        this.rsaU.Clear();
                         reader.ReadMpi(this.rsaD);
                         reader.ReadMpi(this.prime);
                         reader.ReadMpi(this.subprime);
@@ -486,13 +486,13 @@ namespace Ixvazo {
                     }
                     case 16: {
                         //PKA.ELGAMAL_ENCRYPT_OR_SIGN || PKA.ELGAMAL
-                        this.privateX.ClearContent();
+                        this.privateX.Clear();
                         reader.ReadMpi(this.privateX);
                         break;
                     }
                     case 17: {
                         //PKA.DSA
-                        this.privateX.ClearContent();
+                        this.privateX.Clear();
                         reader.ReadMpi(this.privateX);
                         break;
                     }
@@ -500,15 +500,15 @@ namespace Ixvazo {
                     case 19:
                     case 22: {
                         //PKA.ECDSA || PKA.ECDH || PKA.EDDSA
-                        this.secretScalar.ClearContent();
+                        this.secretScalar.Clear();
                         reader.ReadMpi(this.secretScalar);
                         break;
                     }
                     default:
                         TextBuffer message=new TextBuffer();
-                        message.SetContent("Unsupport public-key algorithms: ");
+                        message.SetText("Unsupport public-key algorithms: ");
                         message.Add(PgpCryptoHelper.GetPublicKeyAlgorithmName(this.GetBodyLength()));
-                        throw new PgpException(109, message.ToText());
+                        throw new PgpException(109, message.GetText());
                     }
                 } catch (System.Exception ex) {
                     throw new PgpException(ex, 122, PgpCryptoHelper.GetErrorDescription(122));
@@ -531,13 +531,13 @@ namespace Ixvazo {
                 TextBuffer iv=new TextBuffer();
                 TextBuffer body=new TextBuffer();
                 TextBuffer checksum=new TextBuffer();
-                iv.SetContent(this.secretData.ToByteArray(), PgpCryptoHelper.GetKeySize(cipher)/8);
+                iv.Assign(this.secretData.GetBytes(), PgpCryptoHelper.GetKeySize(cipher)/8);
                 // The layout is IV, then the four MPIs, then a 2-byte checksum, so the body is the
                 // total length minus the IV length minus 2.
-                body.SetContent(this.secretData.CopyBytesFrom(iv.ByteCount()), this.secretData.ByteCount()-iv.ByteCount()-2);
-                checksum.SetContent(this.secretData.CopyBytesFrom(iv.ByteCount()+body.ByteCount()), 2);
+                body.Assign(this.secretData.GetBytesFrom(iv.GetLength()), this.secretData.GetLength()-iv.GetLength()-2);
+                checksum.Assign(this.secretData.GetBytesFrom(iv.GetLength()+body.GetLength()), 2);
                 Packet reader=new Packet();
-                reader.SetBody(body.ToByteArray(), body.ByteCount());
+                reader.SetBody(body.GetBytes(), body.GetLength());
                 TextBuffer d=new TextBuffer();
                 TextBuffer p=new TextBuffer();
                 TextBuffer q=new TextBuffer();
@@ -551,58 +551,58 @@ namespace Ixvazo {
                 TextBuffer passphraseBytes=new TextBuffer();
                 PgpCryptoHelper.AppendStringBytes(passphraseBytes, passphrase);
                 System.Security.Cryptography.HashAlgorithm keyHash=PgpCryptoHelper.CreateHashAlgorithm(1);
-                PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.ToByteArray(), passphraseBytes.ByteCount());
+                PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.GetBytes(), passphraseBytes.GetLength());
                 PgpCryptoHelper.AppendHashDigest(keyHash, key);
                 PgpCryptoHelper.SetCipherMode(cipher, System.Security.Cryptography.CipherMode.CFB);
                 PgpCryptoHelper.SetPaddingMode(cipher, System.Security.Cryptography.PaddingMode.None);
-                PgpCryptoHelper.SetKeyBytes(cipher, key.ToByteArray(), key.ByteCount());
-                PgpCryptoHelper.SetInitializationVector(cipher, iv.ToByteArray(), iv.ByteCount());
+                PgpCryptoHelper.SetKeyBytes(cipher, key.GetBytes(), key.GetLength());
+                PgpCryptoHelper.SetInitializationVector(cipher, iv.GetBytes(), iv.GetLength());
                 System.Security.Cryptography.ICryptoTransform decryptor=null;
                 decryptor=cipher.CreateDecryptor();
-                decrypted.ClearContent();
-                decrypted.SetContent(decryptor.TransformFinalBlock(d.ToByteArray(), 0, d.ByteCount()));
+                decrypted.Clear();
+                decrypted.SetBytes(decryptor.TransformFinalBlock(d.GetBytes(), 0, d.GetLength()));
                 // The next IV must be taken from d's ciphertext before SetContent replaces d with
                 // plaintext. Reversing these two lines would chain from plaintext instead.
-                PgpCryptoHelper.SetInitializationVector(cipher, d.CopyBytesFrom(d.ByteCount()-iv.ByteCount()), iv.ByteCount());
-                d.SetContent(decrypted);
+                PgpCryptoHelper.SetInitializationVector(cipher, d.GetBytesFrom(d.GetLength()-iv.GetLength()), iv.GetLength());
+                d.Assign(decrypted);
                 decryptor=cipher.CreateDecryptor();
-                decrypted.ClearContent();
-                decrypted.SetContent(decryptor.TransformFinalBlock(p.ToByteArray(), 0, p.ByteCount()));
-                PgpCryptoHelper.SetInitializationVector(cipher, p.CopyBytesFrom(p.ByteCount()-iv.ByteCount()), iv.ByteCount());
-                p.SetContent(decrypted);
+                decrypted.Clear();
+                decrypted.SetBytes(decryptor.TransformFinalBlock(p.GetBytes(), 0, p.GetLength()));
+                PgpCryptoHelper.SetInitializationVector(cipher, p.GetBytesFrom(p.GetLength()-iv.GetLength()), iv.GetLength());
+                p.Assign(decrypted);
                 decryptor=cipher.CreateDecryptor();
-                decrypted.ClearContent();
-                decrypted.SetContent(decryptor.TransformFinalBlock(q.ToByteArray(), 0, q.ByteCount()));
-                PgpCryptoHelper.SetInitializationVector(cipher, q.CopyBytesFrom(q.ByteCount()-iv.ByteCount()), iv.ByteCount());
-                q.SetContent(decrypted);
+                decrypted.Clear();
+                decrypted.SetBytes(decryptor.TransformFinalBlock(q.GetBytes(), 0, q.GetLength()));
+                PgpCryptoHelper.SetInitializationVector(cipher, q.GetBytesFrom(q.GetLength()-iv.GetLength()), iv.GetLength());
+                q.Assign(decrypted);
                 decryptor=cipher.CreateDecryptor();
-                decrypted.ClearContent();
-                decrypted.SetContent(decryptor.TransformFinalBlock(u.ToByteArray(), 0, u.ByteCount()));
-                u.SetContent(decrypted);
-                body.ClearContent();
-                Packet.WriteMpi(body, d.ToByteArray(), d.ByteCount());
-                Packet.WriteMpi(body, p.ToByteArray(), p.ByteCount());
-                Packet.WriteMpi(body, q.ToByteArray(), q.ByteCount());
-                Packet.WriteMpi(body, u.ToByteArray(), u.ByteCount());
+                decrypted.Clear();
+                decrypted.SetBytes(decryptor.TransformFinalBlock(u.GetBytes(), 0, u.GetLength()));
+                u.Assign(decrypted);
+                body.Clear();
+                Packet.WriteMpi(body, d.GetBytes(), d.GetLength());
+                Packet.WriteMpi(body, p.GetBytes(), p.GetLength());
+                Packet.WriteMpi(body, q.GetBytes(), q.GetLength());
+                Packet.WriteMpi(body, u.GetBytes(), u.GetLength());
                 TextBuffer computed=new TextBuffer();
-                PgpCryptoHelper.AppendChecksum16(body.ToByteArray(), body.ByteCount(), computed);
+                PgpCryptoHelper.AppendChecksum16(body.GetBytes(), body.GetLength(), computed);
                 // A checksum mismatch is accepted when d has a length that is not a multiple of 8
                 // and an encrypt-decrypt round trip with d works. In that case only d is kept, and
                 // p, q and u are cleared.
-                if (!checksum.EqualTo(computed.ToByteArray(), computed.ByteCount())) {
+                if (!checksum.Equal(computed.GetBytes(), computed.GetLength())) {
                     //Check if really error, some private key length is less than 256.
-                    if (d.ByteCount()%8!=0&&this.IsPrivateExponentValid(d.ToByteArray())) {
-                        p.ClearContent();
-                        q.ClearContent();
-                        u.ClearContent();
+                    if (d.GetLength()%8!=0&&this.IsPrivateExponentValid(d.GetBytes())) {
+                        p.Clear();
+                        q.Clear();
+                        u.Clear();
                     } else {
                         throw new PgpException(122, PgpCryptoHelper.GetErrorDescription(122));
                     }
                 }
-                this.prime.SetContent(p);
-                this.subprime.SetContent(q);
-                this.rsaU.SetContent(u);
-                this.rsaD.SetContent(d);
+                this.prime.Assign(p);
+                this.subprime.Assign(q);
+                this.rsaU.Assign(u);
+                this.rsaD.Assign(d);
             } catch (System.Exception ex) {
                 throw new PgpException(ex, 122, PgpCryptoHelper.GetErrorDescription(122));
             }
@@ -619,8 +619,8 @@ namespace Ixvazo {
                     D=privateExponent, Exponent=base.ResetBuffer(), Modulus=this.GetModulus()
                 });
                 TextBuffer sample=new TextBuffer();
-                sample.SetContent("Hello Kitty");
-                byte[] encrypted=rsa.EncryptPkcs1(sample.ToByteArray());
+                sample.SetText("Hello Kitty");
+                byte[] encrypted=rsa.EncryptPkcs1(sample.GetBytes());
                 byte[] decrypted=rsa.DecryptPkcs1(encrypted);
                 return sample.EqualTo(decrypted);
             } catch (CryptoException2) {
@@ -642,52 +642,52 @@ namespace Ixvazo {
                 TextBuffer passphraseBytes=new TextBuffer();
                 PgpCryptoHelper.AppendStringBytes(passphraseBytes, passphrase);
                 System.Security.Cryptography.HashAlgorithm keyHash=PgpCryptoHelper.CreateHashAlgorithm(1);
-                PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.ToByteArray(), passphraseBytes.ByteCount());
+                PgpCryptoHelper.HashFinalize(keyHash, passphraseBytes.GetBytes(), passphraseBytes.GetLength());
                 PgpCryptoHelper.AppendHashDigest(keyHash, key);
                 TextBuffer iv=new TextBuffer();
                 System.Security.Cryptography.SymmetricAlgorithm cipher=PgpCryptoHelper.CreateSymmetricAlgorithm(this.GetModulusLength());
                 PgpCryptoHelper.AppendFingerprintAlgorithm(iv, PgpCryptoHelper.GetKeySize(cipher)/8);
                 PgpCryptoHelper.SetCipherMode(cipher, System.Security.Cryptography.CipherMode.CFB);
                 PgpCryptoHelper.SetPaddingMode(cipher, System.Security.Cryptography.PaddingMode.None);
-                PgpCryptoHelper.SetKeyBytes(cipher, key.ToByteArray(), key.ByteCount());
-                PgpCryptoHelper.SetInitializationVector(cipher, iv.ToByteArray(), iv.ByteCount());
+                PgpCryptoHelper.SetKeyBytes(cipher, key.GetBytes(), key.GetLength());
+                PgpCryptoHelper.SetInitializationVector(cipher, iv.GetBytes(), iv.GetLength());
                 System.Security.Cryptography.ICryptoTransform encryptor=null;
                 TextBuffer encryptedD=new TextBuffer();
                 encryptor=cipher.CreateEncryptor();
-                encryptedD.SetContent(encryptor.TransformFinalBlock(this.IsNeedingDecode(), 0, this.ResetBuffer()));
+                encryptedD.SetBytes(encryptor.TransformFinalBlock(this.IsNeedingDecode(), 0, this.ResetBuffer()));
                 // Each value's IV is the last block-sized bytes of the previous ciphertext,
                 // matching the chaining that DecryptV3SecretData reverses.
-                PgpCryptoHelper.SetInitializationVector(cipher, encryptedD.CopyBytesFrom(encryptedD.ByteCount()-iv.ByteCount()), iv.ByteCount());
+                PgpCryptoHelper.SetInitializationVector(cipher, encryptedD.GetBytesFrom(encryptedD.GetLength()-iv.GetLength()), iv.GetLength());
                 TextBuffer encryptedP=new TextBuffer();
                 encryptor=cipher.CreateEncryptor();
-                encryptedP.SetContent(encryptor.TransformFinalBlock(base.GetPrime(), 0, this.MarkNeedsDecode()));
-                PgpCryptoHelper.SetInitializationVector(cipher, encryptedP.CopyBytesFrom(encryptedP.ByteCount()-iv.ByteCount()), iv.ByteCount());
+                encryptedP.SetBytes(encryptor.TransformFinalBlock(base.GetPrime(), 0, this.MarkNeedsDecode()));
+                PgpCryptoHelper.SetInitializationVector(cipher, encryptedP.GetBytesFrom(encryptedP.GetLength()-iv.GetLength()), iv.GetLength());
                 TextBuffer encryptedQ=new TextBuffer();
                 encryptor=cipher.CreateEncryptor();
-                encryptedQ.SetContent(encryptor.TransformFinalBlock(base.GetPosition(), 0, this.GetSubprimeLength()));
-                PgpCryptoHelper.SetInitializationVector(cipher, encryptedQ.CopyBytesFrom(encryptedQ.ByteCount()-iv.ByteCount()), iv.ByteCount());
+                encryptedQ.SetBytes(encryptor.TransformFinalBlock(base.GetPosition(), 0, this.GetSubprimeLength()));
+                PgpCryptoHelper.SetInitializationVector(cipher, encryptedQ.GetBytesFrom(encryptedQ.GetLength()-iv.GetLength()), iv.GetLength());
                 TextBuffer encryptedU=new TextBuffer();
                 encryptor=cipher.CreateEncryptor();
-                encryptedU.SetContent(encryptor.TransformFinalBlock(this.GetKeyBits(), 0, this.GetPrime()));
-                this.secretData.ClearContent();
-                this.secretData.AddBytes(iv.ToByteArray(), iv.ByteCount());
+                encryptedU.SetBytes(encryptor.TransformFinalBlock(this.GetKeyBits(), 0, this.GetPrime()));
+                this.secretData.Clear();
+                this.secretData.Append(iv.GetBytes(), iv.GetLength());
                 // Bit-length prefixes are written from the plaintext values, because only the
                 // value bytes are encrypted.
                 Packet.WriteBitLength(this.secretData, this.IsNeedingDecode(), this.ResetBuffer());
-                this.secretData.AddBytes(encryptedD.ToByteArray(), encryptedD.ByteCount());
+                this.secretData.Append(encryptedD.GetBytes(), encryptedD.GetLength());
                 Packet.WriteBitLength(this.secretData, base.GetPrime(), this.MarkNeedsDecode());
-                this.secretData.AddBytes(encryptedP.ToByteArray(), encryptedP.ByteCount());
+                this.secretData.Append(encryptedP.GetBytes(), encryptedP.GetLength());
                 Packet.WriteBitLength(this.secretData, base.GetPosition(), this.GetSubprimeLength());
-                this.secretData.AddBytes(encryptedQ.ToByteArray(), encryptedQ.ByteCount());
+                this.secretData.Append(encryptedQ.GetBytes(), encryptedQ.GetLength());
                 Packet.WriteBitLength(this.secretData, this.GetKeyBits(), this.GetPrime());
-                this.secretData.AddBytes(encryptedU.ToByteArray(), encryptedU.ByteCount());
+                this.secretData.Append(encryptedU.GetBytes(), encryptedU.GetLength());
                 TextBuffer plain=new TextBuffer();
                 Packet.WriteMpi(plain, this.IsNeedingDecode(), this.ResetBuffer());
                 Packet.WriteMpi(plain, base.GetPrime(), this.MarkNeedsDecode());
                 Packet.WriteMpi(plain, base.GetPosition(), this.GetSubprimeLength());
                 Packet.WriteMpi(plain, this.GetKeyBits(), this.GetPrime());
                 // The checksum covers the plaintext MPIs, prefixes included, not the ciphertext.
-                PgpCryptoHelper.AppendChecksum16(plain.ToByteArray(), plain.ByteCount(), this.secretData);
+                PgpCryptoHelper.AppendChecksum16(plain.GetBytes(), plain.GetLength(), this.secretData);
                 base.MarkNeedsEncode();
             } catch (System.Exception ex) {
                 throw new PgpException(ex, 123, PgpCryptoHelper.GetErrorDescription(123));
@@ -699,26 +699,26 @@ namespace Ixvazo {
         private void ValidateVersion(int version) {
             if (version!=3&&version!=4) {
                 TextBuffer message=new TextBuffer();
-                message.SetContent("Do not support version ");
-                message.AddInt(version);
+                message.SetText("Do not support version ");
+                message.Append(version);
                 message.Add(" secret key or secret-subkey packet");
-                throw new PgpException(108, message.ToText());
+                throw new PgpException(108, message.GetText());
             }
         }
         /// <summary>
         /// Compares p and q as unsigned big-endian integers.
         /// </summary>
         private bool IsPrimeLessThanSubprime() {
-            BigIntegerValue primeValue=new BigIntegerValue(1, this.prime.ToByteArray());
-            BigIntegerValue subprimeValue=new BigIntegerValue(1, this.subprime.ToByteArray());
-            return primeValue.CompareWith(subprimeValue)<0;
+            BigIntegerValue primeValue=new BigIntegerValue(1, this.prime.GetBytes());
+            BigIntegerValue subprimeValue=new BigIntegerValue(1, this.subprime.GetBytes());
+            return primeValue.CompareTo(subprimeValue)<0;
         }
         /// <summary>
         /// Writes value's inverse modulo the second argument into result, as computed by
         /// BigIntegerValue.a.
         /// </summary>
         private void ComputeCoefficient(TextBuffer value, TextBuffer modulus, TextBuffer result) {
-            result.SetContent(PgpCryptoHelper.ExportPublicKey(new BigIntegerValue(1, value.ToByteArray()).ModularInverse(new BigIntegerValue(1, modulus.ToByteArray()))));
+            result.SetBytes(PgpCryptoHelper.ExportPublicKey(new BigIntegerValue(1, value.GetBytes()).ModInverse(new BigIntegerValue(1, modulus.GetBytes()))));
         }
         /// <summary>
         /// Writes the usage octet; for 254 or 255 it also writes the algorithm octet and the S2K
@@ -728,7 +728,7 @@ namespace Ixvazo {
         /// </summary>
         protected internal override void WriteBody(TextBuffer buffer) {
             base.WriteBody(buffer);
-            this.bodyStart=buffer.ByteCount();
+            this.bodyStart=buffer.GetLength();
             if (this.s2kUsage==0) {
                 Packet.WriteOctets(buffer, this.s2kUsage, 1);
             } else if (this.s2kUsage==254||this.s2kUsage==255) {
@@ -738,10 +738,10 @@ namespace Ixvazo {
             } else {
                 Packet.WriteOctets(buffer, this.symmetricAlgorithm, 1);
             }
-            if (this.secretData.ByteCount()<=0) {
+            if (this.secretData.GetLength()<=0) {
                 throw new PgpException(113, PgpCryptoHelper.GetErrorDescription(113));
             }
-            buffer.AddBytes(this.secretData.ToByteArray(), this.secretData.ByteCount());
+            buffer.Append(this.secretData.GetBytes(), this.secretData.GetLength());
         }
         /// <summary>
         /// Mirrors WriteBody. A usage octet other than 0, 254 or 255 is taken as the symmetric
@@ -760,13 +760,13 @@ namespace Ixvazo {
             } else {
                 this.symmetricAlgorithm=this.s2kUsage;
             }
-            this.secretData.ClearContent();
+            this.secretData.Clear();
             this.CopyOctets(this.secretData, -1);
         }
         public override string ToString() {
             base.ToString();
             this.textBuffer.Add("\r\n\tS2K Usage: ");
-            this.textBuffer.AddInt(this.GetExpirationDays());
+            this.textBuffer.Append(this.GetExpirationDays());
             this.textBuffer.Add("\r\n\tSecret-Key Encryption: ");
             if (this.GetExpirationDays()==0) {
                 this.textBuffer.Add("Unencrypted");
@@ -821,9 +821,9 @@ namespace Ixvazo {
             } else {
                 //Encrypted Data
                 this.textBuffer.Add("\r\n\t[Encrypted Data] len: ");
-                this.textBuffer.AddInt(this.secretData.ByteCount());
+                this.textBuffer.Append(this.secretData.GetLength());
             }
-            return this.textBuffer.ToText();
+            return this.textBuffer.GetText();
         }
     }
 }

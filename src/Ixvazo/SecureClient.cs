@@ -786,7 +786,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.SetPostData(StringHelper.CopyBytes(data, offset, length));
+			httpClient.SetPostData(StringHelper.CopyRange(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -801,7 +801,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.SetPostData(TextEncoder.Encode(value, httpClient.GetEncodingName()));
+			httpClient.SetPostData(TextEncoder.GetBytes(value, httpClient.GetEncodingName()));
 		}
 		catch (PgpException ex)
 		{
@@ -1286,7 +1286,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+			httpClient.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -1299,7 +1299,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 			// The string is converted with StringHelper.GetLatin1Bytes before it is stored as key
 			// data.
-			httpClient.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+			httpClient.GetTrustedCertificate().SetKeyData(StringHelper.GetBytes(value));
 		}
 		catch (PgpException ex)
 		{
@@ -1395,7 +1395,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+			httpClient.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -1406,7 +1406,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+			httpClient.GetTrustedCertificate().SetCertData(StringHelper.GetBytes(value));
 		}
 		catch (PgpException ex)
 		{
@@ -1811,7 +1811,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+			httpClient.GetServerCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -1822,7 +1822,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+			httpClient.GetServerCertificate().SetKeyData(StringHelper.GetBytes(value));
 		}
 		catch (PgpException ex)
 		{
@@ -1918,7 +1918,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+			httpClient.GetServerCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -1929,7 +1929,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+			httpClient.GetServerCertificate().SetCertData(StringHelper.GetBytes(value));
 		}
 		catch (PgpException ex)
 		{
@@ -2192,17 +2192,17 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	/// </summary>
 	public string GetEncryptionKeyText()
 		{
-		return httpClient.GetPeerCertificate().GetNotAfter();
+		return httpClient.GetRemoteCertificate().GetNotAfter();
 	}
 	public byte[] GetEncryptionKeyBytes()
 		{
-		return httpClient.GetPeerCertificate().GetPublicBytes();
+		return httpClient.GetRemoteCertificate().GetPublicBytes();
 	}
 	public void SetEncryptionKeyBytes(byte[] value)
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetKeyData((value != null ? (byte[])value.Clone() : null));
+			httpClient.GetRemoteCertificate().SetKeyData((value != null ? (byte[])value.Clone() : null));
 		}
 		catch (PgpException ex)
 		{
@@ -2213,7 +2213,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+			httpClient.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -2224,7 +2224,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+			httpClient.GetRemoteCertificate().SetKeyData(StringHelper.GetBytes(value));
 		}
 		catch (PgpException ex)
 		{
@@ -2233,17 +2233,17 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetEncryptionKeyFingerprint()
 		{
-		return httpClient.GetPeerCertificate().GetNotBefore();
+		return httpClient.GetRemoteCertificate().GetNotBefore();
 	}
 	public string GetEncryptionKeyComment()
 		{
-		return httpClient.GetPeerCertificate().GetExtKeyUsage();
+		return httpClient.GetRemoteCertificate().GetExtKeyUsage();
 	}
 	public void SetEncryptionKeyComment(string value)
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetExtKeyUsage(value);
+			httpClient.GetRemoteCertificate().SetExtKeyUsage(value);
 		}
 		catch (PgpException ex)
 		{
@@ -2252,37 +2252,37 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetEncryptionKeyFile()
 		{
-		return httpClient.GetPeerCertificate().GetMd5Fingerprint();
+		return httpClient.GetRemoteCertificate().GetMd5Fingerprint();
 	}
 	public string GetEncryptionKeyAlgorithm()
 		{
-		return httpClient.GetPeerCertificate().GetCommonName();
+		return httpClient.GetRemoteCertificate().GetCommonName();
 	}
 	public string GetEncryptionKeyFormat()
 		{
-		return httpClient.GetPeerCertificate().GetPrivateKeyExport();
+		return httpClient.GetRemoteCertificate().GetPrivateKeyExport();
 	}
 	public bool IsEncryptionKeyEncrypted()
 		{
-		return httpClient.GetPeerCertificate().HasPrivateKey();
+		return httpClient.GetRemoteCertificate().HasPrivateKey();
 	}
 	public string GetEncryptionKeyAlias()
 		{
-		return httpClient.GetPeerCertificate().GetPrivateKeyInfo();
+		return httpClient.GetRemoteCertificate().GetPrivateKeyInfo();
 	}
 	public string GetEncryptionKeyOwner()
 		{
-		return httpClient.GetPeerCertificate().GetPrivateKeyExportXml();
+		return httpClient.GetRemoteCertificate().GetPrivateKeyExportXml();
 	}
 	public string GetEncryptionKeyPassword()
 		{
-		return httpClient.GetPeerCertificate().GetKeyAlgorithmName();
+		return httpClient.GetRemoteCertificate().GetKeyAlgorithmName();
 	}
 	public void SetEncryptionKeyPassword(string value)
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetStorePasswordIfOpen(value);
+			httpClient.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 		}
 		catch (PgpException ex)
 		{
@@ -2291,25 +2291,25 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public int GetEncryptionKeyBits()
 		{
-		return httpClient.GetPeerCertificate().GetVersion();
+		return httpClient.GetRemoteCertificate().GetVersion();
 	}
 	public string GetEncryptionKeyCurve()
 		{
-		return httpClient.GetPeerCertificate().GetSerialNumber();
+		return httpClient.GetRemoteCertificate().GetSerialNumber();
 	}
 	public string GetEncryptionKeyCheck()
 		{
-		return httpClient.GetPeerCertificate().GetSignature();
+		return httpClient.GetRemoteCertificate().GetSignature();
 	}
 	public byte[] GetEncryptionKeyData()
 		{
-		return httpClient.GetPeerCertificate().GetCertData();
+		return httpClient.GetRemoteCertificate().GetCertData();
 	}
 	public void SetEncryptionKeyDataBytes(byte[] value)
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetCertData((value != null ? (byte[])value.Clone() : null));
+			httpClient.GetRemoteCertificate().SetCertData((value != null ? (byte[])value.Clone() : null));
 		}
 		catch (PgpException ex)
 		{
@@ -2320,7 +2320,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+			httpClient.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
 		}
 		catch (PgpException ex)
 		{
@@ -2331,7 +2331,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+			httpClient.GetRemoteCertificate().SetCertData(StringHelper.GetBytes(value));
 		}
 		catch (PgpException ex)
 		{
@@ -2340,13 +2340,13 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetEncryptionKeyTag()
 		{
-		return httpClient.GetPeerCertificate().GetStorePassword();
+		return httpClient.GetRemoteCertificate().GetStorePassword();
 	}
 	public void SetEncryptionKeyTag(string value)
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetStorePassword(value);
+			httpClient.GetRemoteCertificate().SetStorePassword(value);
 		}
 		catch (PgpException ex)
 		{
@@ -2355,7 +2355,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public int GetEncryptionKeyKind()
 		{
-		return httpClient.GetPeerCertificate().GetStoreType();
+		return httpClient.GetRemoteCertificate().GetStoreType();
 	}
 	public string GetEncryptionKeyKindName()
 		{
@@ -2425,7 +2425,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetStoreType(value);
+			httpClient.GetRemoteCertificate().SetStoreType(value);
 		}
 		catch (PgpException ex)
 		{
@@ -2525,13 +2525,13 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetEncryptionKeyLabel()
 		{
-		return httpClient.GetPeerCertificate().GetSubjectNameText();
+		return httpClient.GetRemoteCertificate().GetSubjectNameText();
 	}
 	public void SetEncryptionKeyLabel(string value)
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetKeyAlias(value);
+			httpClient.GetRemoteCertificate().SetKeyAlias(value);
 		}
 		catch (PgpException ex)
 		{
@@ -2540,29 +2540,29 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetEncryptionKeyTitle()
 		{
-		return httpClient.GetPeerCertificate().GetSubjectAltNames();
+		return httpClient.GetRemoteCertificate().GetSubjectAltNames();
 	}
 	public string GetEncryptionKeyNote()
 		{
-		return httpClient.GetPeerCertificate().GetSubjectKeyHash();
+		return httpClient.GetRemoteCertificate().GetSubjectKeyHash();
 	}
 	public string GetEncryptionKeyDigest()
 		{
-		return httpClient.GetPeerCertificate().GetSubjectText();
+		return httpClient.GetRemoteCertificate().GetSubjectText();
 	}
 	public string GetEncryptionKeyHash()
 		{
-		return httpClient.GetPeerCertificate().GetIssuerHash();
+		return httpClient.GetRemoteCertificate().GetIssuerHash();
 	}
 	public string GetEncryptionKeyToken()
 		{
-		return httpClient.GetPeerCertificate().GetKeyUsageName();
+		return httpClient.GetRemoteCertificate().GetKeyUsageName();
 	}
 	public void SetEncryptionKeyToken(string value)
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetKeyUsageName(value);
+			httpClient.GetRemoteCertificate().SetKeyUsageName(value);
 		}
 		catch (PgpException ex)
 		{
@@ -2571,13 +2571,13 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public int GetEncryptionKeyLength()
 		{
-		return httpClient.GetPeerCertificate().GetKeyUsageFlags();
+		return httpClient.GetRemoteCertificate().GetKeyUsageFlags();
 	}
 	public void SetEncryptionKeyLength(int value)
 		{
 		try
 		{
-			httpClient.GetPeerCertificate().SetKeyUsageFlags(value);
+			httpClient.GetRemoteCertificate().SetKeyUsageFlags(value);
 		}
 		catch (PgpException ex)
 		{
@@ -2586,7 +2586,7 @@ internal class SecureClient : IEntrySink, IBaseWriter2, IDisposable
 	}
 	public string GetEncryptionKeyNonce()
 		{
-		return httpClient.GetPeerCertificate().GetSignatureAlgorithm();
+		return httpClient.GetRemoteCertificate().GetSignatureAlgorithm();
 	}
 	public string GetEncodingName()
 		{

@@ -355,7 +355,7 @@ namespace Ixvazo
         {
             try
             {
-                return TextEncoder.Decode(((PublishPacket)this.client.IncomingMessages()[index]).ExtractPayload(), this.client.GetEncodingName());
+                return TextEncoder.GetString(((PublishPacket)this.client.IncomingMessages()[index]).ExtractPayload(), this.client.GetEncodingName());
             }
             catch (PgpException ex)
             {
@@ -488,7 +488,7 @@ namespace Ixvazo
         {
             try
             {
-                return TextEncoder.Decode(((PublishPacket)this.client.GetOutgoingMessages()[index]).ExtractPayload(), this.client.GetEncodingName());
+                return TextEncoder.GetString(((PublishPacket)this.client.GetOutgoingMessages()[index]).ExtractPayload(), this.client.GetEncodingName());
             }
             catch (PgpException ex)
             {
@@ -749,7 +749,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+                this.client.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -764,7 +764,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                this.client.GetTrustedCertificate().SetKeyData(StringHelper.GetBytes(value));
             }
             catch (PgpException ex)
             {
@@ -864,7 +864,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+                this.client.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -875,7 +875,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                this.client.GetTrustedCertificate().SetCertData(StringHelper.GetBytes(value));
             }
             catch (PgpException ex)
             {
@@ -1281,7 +1281,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+                this.client.GetServerCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1292,7 +1292,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                this.client.GetServerCertificate().SetKeyData(StringHelper.GetBytes(value));
             }
             catch (PgpException ex)
             {
@@ -1388,7 +1388,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+                this.client.GetServerCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1399,7 +1399,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                this.client.GetServerCertificate().SetCertData(StringHelper.GetBytes(value));
             }
             catch (PgpException ex)
             {
@@ -1688,17 +1688,17 @@ namespace Ixvazo
         /// </summary>
         public string GetClientKeyText()
         {
-            return this.client.GetPeerCertificate().GetNotAfter();
+            return this.client.GetRemoteCertificate().GetNotAfter();
         }
         public byte[] GetClientKeyData()
         {
-            return this.client.GetPeerCertificate().GetPublicBytes();
+            return this.client.GetRemoteCertificate().GetPublicBytes();
         }
         public void SetClientKeyData(byte[] value)
         {
             try
             {
-                this.client.GetPeerCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
+                this.client.GetRemoteCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -1709,7 +1709,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+                this.client.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1720,7 +1720,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                this.client.GetRemoteCertificate().SetKeyData(StringHelper.GetBytes(value));
             }
             catch (PgpException ex)
             {
@@ -1729,17 +1729,17 @@ namespace Ixvazo
         }
         public string GetClientKeyFormat()
         {
-            return this.client.GetPeerCertificate().GetNotBefore();
+            return this.client.GetRemoteCertificate().GetNotBefore();
         }
         public string GetClientKeyAlgorithm()
         {
-            return this.client.GetPeerCertificate().GetExtKeyUsage();
+            return this.client.GetRemoteCertificate().GetExtKeyUsage();
         }
         public void SetClientKeyPassword(string value)
         {
             try
             {
-                this.client.GetPeerCertificate().SetExtKeyUsage(value);
+                this.client.GetRemoteCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException ex)
             {
@@ -1748,37 +1748,37 @@ namespace Ixvazo
         }
         public string GetClientKeyComment()
         {
-            return this.client.GetPeerCertificate().GetMd5Fingerprint();
+            return this.client.GetRemoteCertificate().GetMd5Fingerprint();
         }
         public string GetClientKeyFingerprint()
         {
-            return this.client.GetPeerCertificate().GetCommonName();
+            return this.client.GetRemoteCertificate().GetCommonName();
         }
         public string GetClientKeySubject()
         {
-            return this.client.GetPeerCertificate().GetPrivateKeyExport();
+            return this.client.GetRemoteCertificate().GetPrivateKeyExport();
         }
         public bool IsClientKeyPrivate()
         {
-            return this.client.GetPeerCertificate().HasPrivateKey();
+            return this.client.GetRemoteCertificate().HasPrivateKey();
         }
         public string GetClientKeyUsage()
         {
-            return this.client.GetPeerCertificate().GetPrivateKeyInfo();
+            return this.client.GetRemoteCertificate().GetPrivateKeyInfo();
         }
         public string GetClientKeyIdentifier()
         {
-            return this.client.GetPeerCertificate().GetPrivateKeyExportXml();
+            return this.client.GetRemoteCertificate().GetPrivateKeyExportXml();
         }
         public string GetClientKeyPath()
         {
-            return this.client.GetPeerCertificate().GetKeyAlgorithmName();
+            return this.client.GetRemoteCertificate().GetKeyAlgorithmName();
         }
         public void SetClientKeyAlias(string value)
         {
             try
             {
-                this.client.GetPeerCertificate().SetStorePasswordIfOpen(value);
+                this.client.GetRemoteCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex)
             {
@@ -1787,25 +1787,25 @@ namespace Ixvazo
         }
         public int GetClientKeyLength()
         {
-            return this.client.GetPeerCertificate().GetVersion();
+            return this.client.GetRemoteCertificate().GetVersion();
         }
         public string GetClientKeyEncoding()
         {
-            return this.client.GetPeerCertificate().GetSerialNumber();
+            return this.client.GetRemoteCertificate().GetSerialNumber();
         }
         public string GetClientKeyHint()
         {
-            return this.client.GetPeerCertificate().GetSignature();
+            return this.client.GetRemoteCertificate().GetSignature();
         }
         public byte[] GetClientKeyBlob()
         {
-            return this.client.GetPeerCertificate().GetCertData();
+            return this.client.GetRemoteCertificate().GetCertData();
         }
         public void SetClientKeyBlob(byte[] value)
         {
             try
             {
-                this.client.GetPeerCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
+                this.client.GetRemoteCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -1816,7 +1816,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+                this.client.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1827,7 +1827,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                this.client.GetRemoteCertificate().SetCertData(StringHelper.GetBytes(value));
             }
             catch (PgpException ex)
             {
@@ -1836,13 +1836,13 @@ namespace Ixvazo
         }
         public string GetClientKeyName()
         {
-            return this.client.GetPeerCertificate().GetStorePassword();
+            return this.client.GetRemoteCertificate().GetStorePassword();
         }
         public void SetClientKeyName(string value)
         {
             try
             {
-                this.client.GetPeerCertificate().SetStorePassword(value);
+                this.client.GetRemoteCertificate().SetStorePassword(value);
             }
             catch (PgpException ex)
             {
@@ -1851,7 +1851,7 @@ namespace Ixvazo
         }
         public int GetClientKeyStoreType()
         {
-            return this.client.GetPeerCertificate().GetStoreType();
+            return this.client.GetRemoteCertificate().GetStoreType();
         }
         /// <summary>
         /// This uses the same code table as the other two store type switches.
@@ -1924,7 +1924,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetPeerCertificate().SetStoreType(value);
+                this.client.GetRemoteCertificate().SetStoreType(value);
             }
             catch (PgpException ex)
             {
@@ -2024,13 +2024,13 @@ namespace Ixvazo
         }
         public string GetClientKeyStoreFileName()
         {
-            return this.client.GetPeerCertificate().GetSubjectNameText();
+            return this.client.GetRemoteCertificate().GetSubjectNameText();
         }
         public void SetClientKeyStoreFileName(string value)
         {
             try
             {
-                this.client.GetPeerCertificate().SetKeyAlias(value);
+                this.client.GetRemoteCertificate().SetKeyAlias(value);
             }
             catch (PgpException ex)
             {
@@ -2039,29 +2039,29 @@ namespace Ixvazo
         }
         public string GetClientKeyStorePath()
         {
-            return this.client.GetPeerCertificate().GetSubjectAltNames();
+            return this.client.GetRemoteCertificate().GetSubjectAltNames();
         }
         public string GetClientKeyStoreOwner()
         {
-            return this.client.GetPeerCertificate().GetSubjectKeyHash();
+            return this.client.GetRemoteCertificate().GetSubjectKeyHash();
         }
         public string GetClientKeyStoreCommonName()
         {
-            return this.client.GetPeerCertificate().GetSubjectText();
+            return this.client.GetRemoteCertificate().GetSubjectText();
         }
         public string GetClientKeyStoreIssuer()
         {
-            return this.client.GetPeerCertificate().GetIssuerHash();
+            return this.client.GetRemoteCertificate().GetIssuerHash();
         }
         public string GetClientKeyStoreSubject()
         {
-            return this.client.GetPeerCertificate().GetKeyUsageName();
+            return this.client.GetRemoteCertificate().GetKeyUsageName();
         }
         public void SetClientKeyStoreSubject(string value)
         {
             try
             {
-                this.client.GetPeerCertificate().SetKeyUsageName(value);
+                this.client.GetRemoteCertificate().SetKeyUsageName(value);
             }
             catch (PgpException ex)
             {
@@ -2070,13 +2070,13 @@ namespace Ixvazo
         }
         public int GetClientKeyStoreKeyLength()
         {
-            return this.client.GetPeerCertificate().GetKeyUsageFlags();
+            return this.client.GetRemoteCertificate().GetKeyUsageFlags();
         }
         public void SetClientKeyStoreKeyLength(int value)
         {
             try
             {
-                this.client.GetPeerCertificate().SetKeyUsageFlags(value);
+                this.client.GetRemoteCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException ex)
             {
@@ -2085,7 +2085,7 @@ namespace Ixvazo
         }
         public string GetClientKeyStoreHash()
         {
-            return this.client.GetPeerCertificate().GetSignatureAlgorithm();
+            return this.client.GetRemoteCertificate().GetSignatureAlgorithm();
         }
         /// <summary>
         /// The max packet size accessors read and write the client's timeout in seconds, which the

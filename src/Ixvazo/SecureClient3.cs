@@ -283,7 +283,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetConfiguration().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+                this.session.GetConfiguration().SetKeyData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -298,7 +298,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetConfiguration().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                this.session.GetConfiguration().SetKeyData(StringHelper.GetBytes(value));
             }
             catch (PgpException inner)
             {
@@ -421,7 +421,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetConfiguration().SetCertData(StringHelper.CopyBytes(data, offset, length));
+                this.session.GetConfiguration().SetCertData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -433,7 +433,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetConfiguration().SetCertData(StringHelper.GetLatin1Bytes(value));
+                this.session.GetConfiguration().SetCertData(StringHelper.GetBytes(value));
             }
             catch (PgpException inner)
             {
@@ -1393,7 +1393,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetRecipientCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+                this.session.GetRecipientCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -1405,7 +1405,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetRecipientCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                this.session.GetRecipientCertificate().SetKeyData(StringHelper.GetBytes(value));
             }
             catch (PgpException inner)
             {
@@ -1518,7 +1518,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetRecipientCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+                this.session.GetRecipientCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -1530,7 +1530,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetRecipientCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                this.session.GetRecipientCertificate().SetCertData(StringHelper.GetBytes(value));
             }
             catch (PgpException inner)
             {
@@ -2127,7 +2127,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+                this.session.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -2139,7 +2139,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                this.session.GetTrustedCertificate().SetKeyData(StringHelper.GetBytes(value));
             }
             catch (PgpException inner)
             {
@@ -2252,7 +2252,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+                this.session.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -2264,7 +2264,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                this.session.GetTrustedCertificate().SetCertData(StringHelper.GetBytes(value));
             }
             catch (PgpException inner)
             {
@@ -2734,7 +2734,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+                this.session.GetServerCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -2746,7 +2746,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                this.session.GetServerCertificate().SetKeyData(StringHelper.GetBytes(value));
             }
             catch (PgpException inner)
             {
@@ -2859,7 +2859,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+                this.session.GetServerCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -2871,7 +2871,7 @@ namespace Ixvazo
         {
             try
             {
-                this.session.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                this.session.GetServerCertificate().SetCertData(StringHelper.GetBytes(value));
             }
             catch (PgpException inner)
             {
@@ -3298,7 +3298,7 @@ namespace Ixvazo
         {
             try
             {
-                return TextEncoder.Decode(((CertificateManager2)this.session.GetCertificateStore()[index]).GetPublicBytes(), this.session.GetEncodingName());
+                return TextEncoder.GetString(((CertificateManager2)this.session.GetCertificateStore()[index]).GetPublicBytes(), this.session.GetEncodingName());
             }
             catch (PgpException inner)
             {
@@ -3326,7 +3326,7 @@ namespace Ixvazo
         {
             try
             {
-                ((CertificateManager2)this.session.GetCertificateStore()[index]).SetKeyData(StringHelper.CopyBytes(data, offset, length));
+                ((CertificateManager2)this.session.GetCertificateStore()[index]).SetKeyData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -3338,7 +3338,7 @@ namespace Ixvazo
         {
             try
             {
-                ((CertificateManager2)this.session.GetCertificateStore()[index]).SetKeyData(StringHelper.GetLatin1Bytes(value));
+                ((CertificateManager2)this.session.GetCertificateStore()[index]).SetKeyData(StringHelper.GetBytes(value));
             }
             catch (PgpException inner)
             {
@@ -3442,7 +3442,7 @@ namespace Ixvazo
         {
             try
             {
-                return TextEncoder.Decode(((CertificateManager2)session.GetCertificateStore()[index]).GetCertData(), session.GetEncodingName());
+                return TextEncoder.GetString(((CertificateManager2)session.GetCertificateStore()[index]).GetCertData(), session.GetEncodingName());
             }
             catch (PgpException inner)
             {
@@ -3470,7 +3470,7 @@ namespace Ixvazo
         {
             try
             {
-                ((CertificateManager2)session.GetCertificateStore()[index]).SetCertData(StringHelper.CopyBytes(data, offset, length));
+                ((CertificateManager2)session.GetCertificateStore()[index]).SetCertData(StringHelper.CopyRange(data, offset, length));
             }
             catch (PgpException inner)
             {
@@ -3482,7 +3482,7 @@ namespace Ixvazo
         {
             try
             {
-                ((CertificateManager2)session.GetCertificateStore()[index]).SetCertData(StringHelper.GetLatin1Bytes(value));
+                ((CertificateManager2)session.GetCertificateStore()[index]).SetCertData(StringHelper.GetBytes(value));
             }
             catch (PgpException inner)
             {

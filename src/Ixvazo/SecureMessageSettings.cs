@@ -203,7 +203,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((MimeAttachment)receiver.GetEncodeUrl()[index]).GetHeaderString(),receiver.GetEncodingName());
+				return TextEncoder.GetString(((MimeAttachment)receiver.GetEncodeUrl()[index]).GetHeaderString(),receiver.GetEncodingName());
 			}
 
 
@@ -233,7 +233,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((MimeAttachment)receiver.GetEncodeUrl()[index]).SetContent(StringHelper.CopyBytes(data,offset,length));
+				((MimeAttachment)receiver.GetEncodeUrl()[index]).SetContent(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -248,7 +248,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((MimeAttachment)receiver.GetEncodeUrl()[index]).SetContent(StringHelper.GetLatin1Bytes(value));
+				((MimeAttachment)receiver.GetEncodeUrl()[index]).SetContent(StringHelper.GetBytes(value));
 			}
 
 
@@ -545,7 +545,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((As2Sender)receiver).IsPlatformSecurityEnabled().SetData(StringHelper.CopyBytes(data,offset,length));
+				((As2Sender)receiver).IsPlatformSecurityEnabled().SetData(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -560,7 +560,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((As2Sender)receiver).IsPlatformSecurityEnabled().SetData(StringHelper.GetLatin1Bytes(value));
+				((As2Sender)receiver).IsPlatformSecurityEnabled().SetData(StringHelper.GetBytes(value));
 			}
 
 
@@ -636,7 +636,7 @@ namespace Ixvazo
 
 		public string GetSignerKeyId()
 		{
-			return ((As2Sender)receiver).IsPlatformSecurityEnabled().GetFileName();
+			return ((As2Sender)receiver).IsPlatformSecurityEnabled().GetName();
 		}
 
 
@@ -1082,7 +1082,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.ResetRequestKind().SetData(StringHelper.CopyBytes(data,offset,length));
+				receiver.ResetRequestKind().SetData(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -1097,7 +1097,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.ResetRequestKind().SetData(StringHelper.GetLatin1Bytes(value));
+				receiver.ResetRequestKind().SetData(StringHelper.GetBytes(value));
 			}
 
 
@@ -1478,7 +1478,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetReceiptSignerCertificate().SetKeyData(StringHelper.CopyBytes(data,offset,length));
+				receiver.GetReceiptSignerCertificate().SetKeyData(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -1493,7 +1493,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetReceiptSignerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetReceiptSignerCertificate().SetKeyData(StringHelper.GetBytes(value));
 			}
 
 
@@ -1631,7 +1631,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetReceiptSignerCertificate().SetCertData(StringHelper.CopyBytes(data,offset,length));
+				receiver.GetReceiptSignerCertificate().SetCertData(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -1646,7 +1646,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetReceiptSignerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetReceiptSignerCertificate().SetCertData(StringHelper.GetBytes(value));
 			}
 
 
@@ -2044,7 +2044,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((CertificateManager2)receiver.IsIdle()[index]).GetPublicBytes(),receiver.GetEncodingName());
+				return TextEncoder.GetString(((CertificateManager2)receiver.IsIdle()[index]).GetPublicBytes(),receiver.GetEncodingName());
 			}
 
 
@@ -2074,7 +2074,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)receiver.IsIdle()[index]).SetKeyData(StringHelper.CopyBytes(data,offset,length));
+				((CertificateManager2)receiver.IsIdle()[index]).SetKeyData(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -2089,7 +2089,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)receiver.IsIdle()[index]).SetKeyData(StringHelper.GetLatin1Bytes(value));
+				((CertificateManager2)receiver.IsIdle()[index]).SetKeyData(StringHelper.GetBytes(value));
 			}
 
 
@@ -2212,7 +2212,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((CertificateManager2)receiver.IsIdle()[index]).GetCertData(),receiver.GetEncodingName());
+				return TextEncoder.GetString(((CertificateManager2)receiver.IsIdle()[index]).GetCertData(),receiver.GetEncodingName());
 			}
 
 
@@ -2242,7 +2242,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)receiver.IsIdle()[index]).SetCertData(StringHelper.CopyBytes(data,offset,length));
+				((CertificateManager2)receiver.IsIdle()[index]).SetCertData(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -2257,7 +2257,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)receiver.IsIdle()[index]).SetCertData(StringHelper.GetLatin1Bytes(value));
+				((CertificateManager2)receiver.IsIdle()[index]).SetCertData(StringHelper.GetBytes(value));
 			}
 
 
@@ -2668,7 +2668,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetHost().SetKeyData(StringHelper.CopyBytes(data,offset,length));
+				receiver.GetHost().SetKeyData(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -2683,7 +2683,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetHost().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetHost().SetKeyData(StringHelper.GetBytes(value));
 			}
 
 
@@ -2821,7 +2821,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetHost().SetCertData(StringHelper.CopyBytes(data,offset,length));
+				receiver.GetHost().SetCertData(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -2836,7 +2836,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetHost().SetCertData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetHost().SetCertData(StringHelper.GetBytes(value));
 			}
 
 
@@ -3327,7 +3327,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetTransport().SetKeyData(StringHelper.CopyBytes(data,offset,length));
+				receiver.GetTransport().SetKeyData(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -3342,7 +3342,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetTransport().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetTransport().SetKeyData(StringHelper.GetBytes(value));
 			}
 
 
@@ -3480,7 +3480,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetTransport().SetCertData(StringHelper.CopyBytes(data,offset,length));
+				receiver.GetTransport().SetCertData(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -3495,7 +3495,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetTransport().SetCertData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetTransport().SetCertData(StringHelper.GetBytes(value));
 			}
 
 
@@ -3986,7 +3986,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetFallback().SetKeyData(StringHelper.CopyBytes(data,offset,length));
+				receiver.GetFallback().SetKeyData(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -4001,7 +4001,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetFallback().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetFallback().SetKeyData(StringHelper.GetBytes(value));
 			}
 
 
@@ -4139,7 +4139,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetFallback().SetCertData(StringHelper.CopyBytes(data,offset,length));
+				receiver.GetFallback().SetCertData(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -4154,7 +4154,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetFallback().SetCertData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetFallback().SetCertData(StringHelper.GetBytes(value));
 			}
 
 
@@ -4466,13 +4466,13 @@ namespace Ixvazo
 
 		public string GetSmimeSignerKeyEntryName()
 		{
-			return receiver.GetPeerCertificate().GetNotAfter();
+			return receiver.GetRemoteCertificate().GetNotAfter();
 		}
 
 
 		public byte[] GetSmimeSignerKeyEntryRawData()
 		{
-			return receiver.GetPeerCertificate().GetPublicBytes();
+			return receiver.GetRemoteCertificate().GetPublicBytes();
 		}
 
 
@@ -4480,7 +4480,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetKeyData(data!=null?(byte[])data.Clone():null);
+				receiver.GetRemoteCertificate().SetKeyData(data!=null?(byte[])data.Clone():null);
 			}
 
 
@@ -4495,7 +4495,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data,offset,length));
+				receiver.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -4510,7 +4510,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetRemoteCertificate().SetKeyData(StringHelper.GetBytes(value));
 			}
 
 
@@ -4523,13 +4523,13 @@ namespace Ixvazo
 
 		public string GetSmimeSignerKeyEntryPath()
 		{
-			return receiver.GetPeerCertificate().GetNotBefore();
+			return receiver.GetRemoteCertificate().GetNotBefore();
 		}
 
 
 		public string GetSmimeSignerKeyEntryPassword()
 		{
-			return receiver.GetPeerCertificate().GetExtKeyUsage();
+			return receiver.GetRemoteCertificate().GetExtKeyUsage();
 		}
 
 
@@ -4537,7 +4537,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetExtKeyUsage(value);
+				receiver.GetRemoteCertificate().SetExtKeyUsage(value);
 			}
 
 
@@ -4550,43 +4550,43 @@ namespace Ixvazo
 
 		public string GetSmimeSignerKeyEntryAlgorithmName()
 		{
-			return receiver.GetPeerCertificate().GetMd5Fingerprint();
+			return receiver.GetRemoteCertificate().GetMd5Fingerprint();
 		}
 
 
 		public string GetSmimeSignerKeyEntryIdentifierName()
 		{
-			return receiver.GetPeerCertificate().GetCommonName();
+			return receiver.GetRemoteCertificate().GetCommonName();
 		}
 
 
 		public string GetSmimeSignerKeyEntryDescriptionText()
 		{
-			return receiver.GetPeerCertificate().GetPrivateKeyExport();
+			return receiver.GetRemoteCertificate().GetPrivateKeyExport();
 		}
 
 
 		public bool IsSmimeSignerKeyEntryEnabled()
 		{
-			return receiver.GetPeerCertificate().HasPrivateKey();
+			return receiver.GetRemoteCertificate().HasPrivateKey();
 		}
 
 
 		public string GetSmimeSignerKeyEntryOwnerName()
 		{
-			return receiver.GetPeerCertificate().GetPrivateKeyInfo();
+			return receiver.GetRemoteCertificate().GetPrivateKeyInfo();
 		}
 
 
 		public string GetSmimeSignerKeyEntryTypeName()
 		{
-			return receiver.GetPeerCertificate().GetPrivateKeyExportXml();
+			return receiver.GetRemoteCertificate().GetPrivateKeyExportXml();
 		}
 
 
 		public string GetSmimeSignerKeyEntryFlagsName()
 		{
-			return receiver.GetPeerCertificate().GetKeyAlgorithmName();
+			return receiver.GetRemoteCertificate().GetKeyAlgorithmName();
 		}
 
 
@@ -4594,7 +4594,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetStorePasswordIfOpen(value);
+				receiver.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 			}
 
 
@@ -4607,25 +4607,25 @@ namespace Ixvazo
 
 		public int GetSmimeSignerKeyEntryLengthName()
 		{
-			return receiver.GetPeerCertificate().GetVersion();
+			return receiver.GetRemoteCertificate().GetVersion();
 		}
 
 
 		public string GetSmimeSignerKeyEntryAliasName()
 		{
-			return receiver.GetPeerCertificate().GetSerialNumber();
+			return receiver.GetRemoteCertificate().GetSerialNumber();
 		}
 
 
 		public string GetSmimeSignerKeyEntrySourceName()
 		{
-			return receiver.GetPeerCertificate().GetSignature();
+			return receiver.GetRemoteCertificate().GetSignature();
 		}
 
 
 		public byte[] GetSmimeSignerKeyEntryFingerprintName()
 		{
-			return receiver.GetPeerCertificate().GetCertData();
+			return receiver.GetRemoteCertificate().GetCertData();
 		}
 
 
@@ -4633,7 +4633,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetCertData(data!=null?(byte[])data.Clone():null);
+				receiver.GetRemoteCertificate().SetCertData(data!=null?(byte[])data.Clone():null);
 			}
 
 
@@ -4648,7 +4648,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data,offset,length));
+				receiver.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(data,offset,length));
 			}
 
 
@@ -4663,7 +4663,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+				receiver.GetRemoteCertificate().SetCertData(StringHelper.GetBytes(value));
 			}
 
 
@@ -4676,7 +4676,7 @@ namespace Ixvazo
 
 		public string GetSmimeSignerKeyEntryThumbprintName()
 		{
-			return receiver.GetPeerCertificate().GetStorePassword();
+			return receiver.GetRemoteCertificate().GetStorePassword();
 		}
 
 
@@ -4684,7 +4684,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetStorePassword(value);
+				receiver.GetRemoteCertificate().SetStorePassword(value);
 			}
 
 
@@ -4697,7 +4697,7 @@ namespace Ixvazo
 
 		public int GetSmimeSignerKeyEntryFormatName2()
 		{
-			return receiver.GetPeerCertificate().GetStoreType();
+			return receiver.GetRemoteCertificate().GetStoreType();
 		}
 
 
@@ -4774,7 +4774,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetStoreType(value);
+				receiver.GetRemoteCertificate().SetStoreType(value);
 			}
 
 
@@ -4882,7 +4882,7 @@ namespace Ixvazo
 
 		public string GetSmimeSignerKeyEntryIssuerName()
 		{
-			return receiver.GetPeerCertificate().GetSubjectNameText();
+			return receiver.GetRemoteCertificate().GetSubjectNameText();
 		}
 
 
@@ -4890,7 +4890,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetKeyAlias(value);
+				receiver.GetRemoteCertificate().SetKeyAlias(value);
 			}
 
 
@@ -4903,31 +4903,31 @@ namespace Ixvazo
 
 		public string GetSmimeSignerKeyEntrySubjectName()
 		{
-			return receiver.GetPeerCertificate().GetSubjectAltNames();
+			return receiver.GetRemoteCertificate().GetSubjectAltNames();
 		}
 
 
 		public string GetSmimeSignerKeyEntrySerialName()
 		{
-			return receiver.GetPeerCertificate().GetSubjectKeyHash();
+			return receiver.GetRemoteCertificate().GetSubjectKeyHash();
 		}
 
 
 		public string GetSmimeSignerKeyEntryProviderName()
 		{
-			return receiver.GetPeerCertificate().GetSubjectText();
+			return receiver.GetRemoteCertificate().GetSubjectText();
 		}
 
 
 		public string GetSmimeSignerKeyEntryContainerName()
 		{
-			return receiver.GetPeerCertificate().GetIssuerHash();
+			return receiver.GetRemoteCertificate().GetIssuerHash();
 		}
 
 
 		public string GetSmimeSignerKeyEntryStoreName()
 		{
-			return receiver.GetPeerCertificate().GetKeyUsageName();
+			return receiver.GetRemoteCertificate().GetKeyUsageName();
 		}
 
 
@@ -4935,7 +4935,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetKeyUsageName(value);
+				receiver.GetRemoteCertificate().SetKeyUsageName(value);
 			}
 
 
@@ -4948,7 +4948,7 @@ namespace Ixvazo
 
 		public int GetSmimeSignerKeyEntryTimeoutName()
 		{
-			return receiver.GetPeerCertificate().GetKeyUsageFlags();
+			return receiver.GetRemoteCertificate().GetKeyUsageFlags();
 		}
 
 
@@ -4956,7 +4956,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				receiver.GetPeerCertificate().SetKeyUsageFlags(value);
+				receiver.GetRemoteCertificate().SetKeyUsageFlags(value);
 			}
 
 
@@ -4969,7 +4969,7 @@ namespace Ixvazo
 
 		public string GetSmimeSignerKeyEntryUsageName()
 		{
-			return receiver.GetPeerCertificate().GetSignatureAlgorithm();
+			return receiver.GetRemoteCertificate().GetSignatureAlgorithm();
 		}
 
 

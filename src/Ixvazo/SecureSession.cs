@@ -137,7 +137,7 @@ namespace Ixvazo
 			{
 				// The offset and count are handed to StringHelper.a together with the array, and
 				// its result is what gets sent.
-				client.SendBytesChecked(StringHelper.CopyBytes(data, offset, count));
+				client.SendBytesChecked(StringHelper.CopyRange(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -150,7 +150,7 @@ namespace Ixvazo
 			{
 				// The text is encoded with the client's current encoding name, so changing that
 				// name changes the bytes sent.
-				client.SendBytesChecked(TextEncoder.Encode(text, client.GetEncodingName()));
+				client.SendBytesChecked(TextEncoder.GetBytes(text, client.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -176,7 +176,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.SetRawSocketData(StringHelper.CopyBytes(data, offset, count));
+				client.SetRawSocketData(StringHelper.CopyRange(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -187,7 +187,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.SetRawSocketData(TextEncoder.Encode(text, client.GetEncodingName()));
+				client.SetRawSocketData(TextEncoder.GetBytes(text, client.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -636,7 +636,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, count));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -649,7 +649,7 @@ namespace Ixvazo
 			{
 				// Text input is converted by StringHelper.GetLatin1Bytes rather than
 				// TextEncoder.Encode, so the client's encoding name is not used here.
-				client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -745,7 +745,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, count));
+				client.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -756,7 +756,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
+				client.GetTrustedCertificate().SetCertData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1085,7 +1085,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, count));
+				client.GetServerCertificate().SetKeyData(StringHelper.CopyRange(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -1096,7 +1096,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
+				client.GetServerCertificate().SetKeyData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1192,7 +1192,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, count));
+				client.GetServerCertificate().SetCertData(StringHelper.CopyRange(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -1203,7 +1203,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
+				client.GetServerCertificate().SetCertData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1410,11 +1410,11 @@ namespace Ixvazo
 		{
 			// The third store is reached through client.GetPeerCertificate(). It has no Load or
 			// Clear methods here, so it can only be changed through the setters in this group.
-			return client.GetPeerCertificate().GetNotAfter();
+			return client.GetRemoteCertificate().GetNotAfter();
 		}
 		public byte[] ThirdKeyStoreFileBytes()
 		{
-			return client.GetPeerCertificate().GetPublicBytes();
+			return client.GetRemoteCertificate().GetPublicBytes();
 		}
 		public void ThirdKeyStoreSetFileBytes(byte[] data)
 		{
@@ -1422,7 +1422,7 @@ namespace Ixvazo
 			{
 				// The buffer is cloned, so later changes by the caller do not affect the stored
 				// data. Null is passed through unchanged.
-				client.GetPeerCertificate().SetKeyData((data == null)? null: (byte[])data.Clone());
+				client.GetRemoteCertificate().SetKeyData((data == null)? null: (byte[])data.Clone());
 			}
 			catch (PgpException ex)
 			{
@@ -1433,7 +1433,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, count));
+				client.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -1444,7 +1444,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
+				client.GetRemoteCertificate().SetKeyData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1453,17 +1453,17 @@ namespace Ixvazo
 		}
 		public string ThirdKeyStorePassphrase()
 		{
-			return client.GetPeerCertificate().GetNotBefore();
+			return client.GetRemoteCertificate().GetNotBefore();
 		}
 		public string ThirdKeyStoreSubject()
 		{
-			return client.GetPeerCertificate().GetExtKeyUsage();
+			return client.GetRemoteCertificate().GetExtKeyUsage();
 		}
 		public void ThirdKeyStoreSetSubject(string value)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetExtKeyUsage(value);
+				client.GetRemoteCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1472,37 +1472,37 @@ namespace Ixvazo
 		}
 		public string ThirdKeyStoreAlias()
 		{
-			return client.GetPeerCertificate().GetMd5Fingerprint();
+			return client.GetRemoteCertificate().GetMd5Fingerprint();
 		}
 		public string ThirdKeyStoreIssuer()
 		{
-			return client.GetPeerCertificate().GetCommonName();
+			return client.GetRemoteCertificate().GetCommonName();
 		}
 		public string ThirdKeyStoreThumbprint()
 		{
-			return client.GetPeerCertificate().GetPrivateKeyExport();
+			return client.GetRemoteCertificate().GetPrivateKeyExport();
 		}
 		public bool ThirdKeyStoreHasPrivateKey()
 		{
-			return client.GetPeerCertificate().HasPrivateKey();
+			return client.GetRemoteCertificate().HasPrivateKey();
 		}
 		public string ThirdKeyStoreSerialNumber()
 		{
-			return client.GetPeerCertificate().GetPrivateKeyInfo();
+			return client.GetRemoteCertificate().GetPrivateKeyInfo();
 		}
 		public string ThirdKeyStoreFriendlyName()
 		{
-			return client.GetPeerCertificate().GetPrivateKeyExportXml();
+			return client.GetRemoteCertificate().GetPrivateKeyExportXml();
 		}
 		public string ThirdKeyStoreContainer()
 		{
-			return client.GetPeerCertificate().GetKeyAlgorithmName();
+			return client.GetRemoteCertificate().GetKeyAlgorithmName();
 		}
 		public void ThirdKeyStoreSetContainer(string value)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetStorePasswordIfOpen(value);
+				client.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1511,25 +1511,25 @@ namespace Ixvazo
 		}
 		public int ThirdKeyStoreBitLength()
 		{
-			return client.GetPeerCertificate().GetVersion();
+			return client.GetRemoteCertificate().GetVersion();
 		}
 		public string ThirdKeyStoreAlgorithm()
 		{
-			return client.GetPeerCertificate().GetSerialNumber();
+			return client.GetRemoteCertificate().GetSerialNumber();
 		}
 		public string ThirdKeyStorePublicInfo()
 		{
-			return client.GetPeerCertificate().GetSignature();
+			return client.GetRemoteCertificate().GetSignature();
 		}
 		public byte[] ThirdKeyStoreRawData()
 		{
-			return client.GetPeerCertificate().GetCertData();
+			return client.GetRemoteCertificate().GetCertData();
 		}
 		public void ThirdKeyStoreSetRawData(byte[] data)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetCertData((data == null)? null: (byte[])data.Clone());
+				client.GetRemoteCertificate().SetCertData((data == null)? null: (byte[])data.Clone());
 			}
 			catch (PgpException ex)
 			{
@@ -1540,7 +1540,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, count));
+				client.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(data, offset, count));
 			}
 			catch (PgpException ex)
 			{
@@ -1551,7 +1551,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
+				client.GetRemoteCertificate().SetCertData(StringHelper.GetBytes(text));
 			}
 			catch (PgpException ex)
 			{
@@ -1560,13 +1560,13 @@ namespace Ixvazo
 		}
 		public string ThirdKeyStoreDescription()
 		{
-			return client.GetPeerCertificate().GetStorePassword();
+			return client.GetRemoteCertificate().GetStorePassword();
 		}
 		public void ThirdKeyStoreSetDescription(string value)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetStorePassword(value);
+				client.GetRemoteCertificate().SetStorePassword(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1575,7 +1575,7 @@ namespace Ixvazo
 		}
 		public int ThirdKeyStoreFormat()
 		{
-			return client.GetPeerCertificate().GetStoreType();
+			return client.GetRemoteCertificate().GetStoreType();
 		}
 		public string ThirdKeyStoreFormatName()
 		{
@@ -1621,7 +1621,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				client.GetPeerCertificate().SetStoreType(value);
+				client.GetRemoteCertificate().SetStoreType(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1672,13 +1672,13 @@ namespace Ixvazo
 		}
 		public string ThirdKeyStoreLocation()
 		{
-			return client.GetPeerCertificate().GetSubjectNameText();
+			return client.GetRemoteCertificate().GetSubjectNameText();
 		}
 		public void ThirdKeyStoreSetLocation(string value)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyAlias(value);
+				client.GetRemoteCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1687,29 +1687,29 @@ namespace Ixvazo
 		}
 		public string ThirdKeyStoreUsage()
 		{
-			return client.GetPeerCertificate().GetSubjectAltNames();
+			return client.GetRemoteCertificate().GetSubjectAltNames();
 		}
 		public string ThirdKeyStoreNotBefore()
 		{
-			return client.GetPeerCertificate().GetSubjectKeyHash();
+			return client.GetRemoteCertificate().GetSubjectKeyHash();
 		}
 		public string ThirdKeyStoreNotAfter()
 		{
-			return client.GetPeerCertificate().GetSubjectText();
+			return client.GetRemoteCertificate().GetSubjectText();
 		}
 		public string ThirdKeyStoreDigest()
 		{
-			return client.GetPeerCertificate().GetIssuerHash();
+			return client.GetRemoteCertificate().GetIssuerHash();
 		}
 		public string ThirdKeyStoreSignature()
 		{
-			return client.GetPeerCertificate().GetKeyUsageName();
+			return client.GetRemoteCertificate().GetKeyUsageName();
 		}
 		public void ThirdKeyStoreSetSignature(string value)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyUsageName(value);
+				client.GetRemoteCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1718,13 +1718,13 @@ namespace Ixvazo
 		}
 		public int ThirdKeyStoreKeySize()
 		{
-			return client.GetPeerCertificate().GetKeyUsageFlags();
+			return client.GetRemoteCertificate().GetKeyUsageFlags();
 		}
 		public void ThirdKeyStoreSetKeySize(int value)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyUsageFlags(value);
+				client.GetRemoteCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex)
 			{
@@ -1733,7 +1733,7 @@ namespace Ixvazo
 		}
 		public string ThirdKeyStoreEncoding()
 		{
-			return client.GetPeerCertificate().GetSignatureAlgorithm();
+			return client.GetRemoteCertificate().GetSignatureAlgorithm();
 		}
 		public int GetStatus()
 		{

@@ -993,7 +993,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((SshClient2)sftp).GetDataStream().SetKeyData(StringHelper.CopyBytes(value, offset, length));
+				((SshClient2)sftp).GetDataStream().SetKeyData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1005,7 +1005,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((SshClient2)sftp).GetDataStream().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				((SshClient2)sftp).GetDataStream().SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -1118,7 +1118,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((SshClient2)sftp).GetDataStream().SetCertData(StringHelper.CopyBytes(value, offset, length));
+				((SshClient2)sftp).GetDataStream().SetCertData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1130,7 +1130,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((SshClient2)sftp).GetDataStream().SetCertData(StringHelper.GetLatin1Bytes(value));
+				((SshClient2)sftp).GetDataStream().SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -1854,7 +1854,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.GetSshClientCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
+				sftp.GetSshClientCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1866,7 +1866,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.GetSshClientCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				sftp.GetSshClientCertificate().SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -1979,7 +1979,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.GetSshClientCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
+				sftp.GetSshClientCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1991,7 +1991,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				sftp.GetSshClientCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+				sftp.GetSshClientCertificate().SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{

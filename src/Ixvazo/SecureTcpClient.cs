@@ -358,8 +358,8 @@ namespace Ixvazo {
    		this.deferred = new DeferredOperation(this);
    		this.Transport = new TcpSocketClient(this, socket, owner);
    		if (socket != null) {
-   			this.remoteHost = DictionaryHelper.RemoteAddressOf(socket);
-   			this.remotePort = DictionaryHelper.RemotePortOf(socket);
+   			this.remoteHost = DictionaryHelper.GetRemoteAddress(socket);
+   			this.remotePort = DictionaryHelper.GetRemotePort(socket);
    		}
    	}
    	
@@ -564,7 +564,7 @@ namespace Ixvazo {
    			if (property.IsValueless()) {
    				return this.GetLocalHost();
    			} else {
-   				this.SetLocalHost(property.GetValue());
+   				this.SetLocalHost(property.GetRawValue());
    			}
    		} else if (property.IsNamed("LocalPort")) {
    			if (property.IsValueless()) {
@@ -574,9 +574,9 @@ namespace Ixvazo {
    			}
    		} else if (property.IsNamed("FirewallData")) {
    			if (property.IsValueless()) {
-   				return StringHelper.GetLatin1String(this.GetFirewallData());
+   				return StringHelper.GetString(this.GetFirewallData());
    			} else {
-   				this.SetFirewallData(StringHelper.GetLatin1Bytes(property.GetRawValue()));
+   				this.SetFirewallData(StringHelper.GetBytes(property.GetRawValue()));
    			}
    		} else if (property.IsNamed("FirewallListener")) {
    			if (property.IsValueless()) {
@@ -638,7 +638,7 @@ namespace Ixvazo {
    			} else {
    				// The value "2" is passed through as an IP version number. Any other value is read
    				// as a true or false switch.
-   				string version = property.GetValue().Trim();
+   				string version = property.GetRawValue().Trim();
    				if (version.Equals(2.ToString() ?? "")) {
    					this.SetLocalPortShared(property.GetIntValue());
    				} else {
@@ -717,19 +717,19 @@ namespace Ixvazo {
    			if (property.IsValueless()) {
    				return this.tls12SignatureAlgorithms;
    			} else {
-   				this.tls12SignatureAlgorithms = TlsConnection.ValidateTls12SignatureAlgorithms(property.GetValue());
+   				this.tls12SignatureAlgorithms = TlsConnection.ValidateTls12SignatureAlgorithms(property.GetRawValue());
    			}
    		} else if (property.IsNamed("ALPNExtension")) {
    			if (property.IsValueless()) {
    				return this.alpnExtension;
    			} else {
-   				this.alpnExtension = property.GetValue();
+   				this.alpnExtension = property.GetRawValue();
    			}
    		} else if (property.IsNamed("SSLExtensions")) {
    			if (property.IsValueless()) {
-   				return StringHelper.ToLowerHex(this.sslExtensions) ?? "";
+   				return StringHelper.ToHex(this.sslExtensions) ?? "";
    			} else {
-   				this.sslExtensions = StringHelper.DecodeHex(property.GetValue());
+   				this.sslExtensions = StringHelper.HexToBytes(property.GetRawValue());
    			}
    		} else if (property.IsNamed("AllowWeakDHKeys")) {
    			if (property.IsValueless()) {
@@ -759,7 +759,7 @@ namespace Ixvazo {
    			if (property.IsValueless()) {
    				return this.GetSslProvider() ?? "";
    			} else {
-   				this.SetSslProvider(property.GetValue());
+   				this.SetSslProvider(property.GetRawValue());
    			}
    		} else if (property.IsNamed("SSLCipherStrength")) {
    			if (property.IsValueless()) {
@@ -831,7 +831,7 @@ namespace Ixvazo {
    			if (property.IsValueless()) {
    				return this.firewall.GetHost();
    			} else {
-   				this.firewall.SetHost(property.GetValue());
+   				this.firewall.SetHost(property.GetRawValue());
    			}
    		} else if (property.IsNamed("FirewallPort")) {
    			if (this.firewall == null) {
@@ -851,7 +851,7 @@ namespace Ixvazo {
    			if (property.IsValueless()) {
    				return this.firewall.GetUser();
    			} else {
-   				this.firewall.SetUser(property.GetValue());
+   				this.firewall.SetUser(property.GetRawValue());
    			}
    		} else if (property.IsNamed("FirewallPassword")) {
    			if (this.firewall == null) {
@@ -861,7 +861,7 @@ namespace Ixvazo {
    			if (property.IsValueless()) {
    				return this.firewall.GetPassword();
    			} else {
-   				this.firewall.SetPassword(property.GetValue());
+   				this.firewall.SetPassword(property.GetRawValue());
    			}
    		} else if (property.IsNamed("FirewallAuthorization")) {
    			if (this.firewall == null) {
@@ -871,7 +871,7 @@ namespace Ixvazo {
    			if (property.IsValueless()) {
    				return this.firewall.GetAuthorization();
    			} else {
-   				this.firewall.SetAuthorization(property.GetValue());
+   				this.firewall.SetAuthorization(property.GetRawValue());
    			}
    		} else if (property.IsNamed("CloseStreamAfterTransfer")) {
    			if (property.IsValueless()) {
@@ -889,7 +889,7 @@ namespace Ixvazo {
    			if (property.IsValueless()) {
    				return this.kerberosSpn;
    			} else {
-   				this.kerberosSpn = property.GetValue();
+   				this.kerberosSpn = property.GetRawValue();
    			}
    		} else if (property.IsNamed("TCPKeepAlive")) {
    			if (property.IsValueless()) {
@@ -939,7 +939,7 @@ namespace Ixvazo {
    			if (property.IsValueless()) {
    				return this.kerberosKdc;
    			} else {
-   				this.kerberosKdc = property.GetValue();
+   				this.kerberosKdc = property.GetRawValue();
    			}
    		} else if ((property.IsNamed("KerberosLog") || property.IsNamed("NegotiateLog")) && property.IsValueless()) {
    			if (this.authSession != null) {
@@ -949,7 +949,7 @@ namespace Ixvazo {
    			if (property.IsValueless()) {
    				return this.httpErrorEncoding;
    			} else {
-   				this.httpErrorEncoding = property.GetValue();
+   				this.httpErrorEncoding = property.GetRawValue();
    			}
    		} else if (property.IsNamed("ConnectionTimeout")) {
    			if (property.IsValueless()) {
@@ -967,25 +967,25 @@ namespace Ixvazo {
    			if (property.IsValueless()) {
    				return this.tls13SignatureAlgorithms;
    			} else {
-   				this.tls13SignatureAlgorithms = TlsConnection.ValidateTls13SignatureAlgorithms(property.GetValue());
+   				this.tls13SignatureAlgorithms = TlsConnection.ValidateTls13SignatureAlgorithms(property.GetRawValue());
    			}
    		} else if (property.IsNamed("TLS13KeyShareGroups")) {
    			if (property.IsValueless()) {
    				return this.tls13KeyShareGroups;
    			} else {
-   				this.tls13KeyShareGroups = TlsConnection.ValidateSupportedGroups(property.GetValue(), true);
+   				this.tls13KeyShareGroups = TlsConnection.ValidateSupportedGroups(property.GetRawValue(), true);
    			}
    		} else if (property.IsNamed("TLS13SupportedGroups")) {
    			if (property.IsValueless()) {
    				return this.tls13SupportedGroups;
    			} else {
-   				this.tls13SupportedGroups = TlsConnection.ValidateSupportedGroups(property.GetValue(), true);
+   				this.tls13SupportedGroups = TlsConnection.ValidateSupportedGroups(property.GetRawValue(), true);
    			}
    		} else if (property.IsNamed("TLS12SupportedGroups")) {
    			if (property.IsValueless()) {
    				return this.tls12SupportedGroups;
    			} else {
-   				this.tls12SupportedGroups = TlsConnection.ValidateSupportedGroups(property.GetValue(), false);
+   				this.tls12SupportedGroups = TlsConnection.ValidateSupportedGroups(property.GetRawValue(), false);
    			}
    		} else if (property.IsNamed("LogSSLPackets")) {
    			if (property.IsValueless()) {
@@ -1054,7 +1054,7 @@ namespace Ixvazo {
    						return "";
    					}
    					
-   					return (string) DictionaryHelper.GetValue((System.Collections.IDictionary) negotiated, (object) property.GetName());
+   					return (string) DictionaryHelper.Get((System.Collections.IDictionary) negotiated, (object) property.GetName());
    				}
    			}
    			
@@ -1204,7 +1204,7 @@ namespace Ixvazo {
    		} finally {
    			// Only the active thread flushes the transport and runs queued callbacks. Pending
    			// errors are raised after the callbacks have run.
-   			if ((object) DictionaryHelper.RunningThread() == (object) ActiveThread) {
+   			if ((object) DictionaryHelper.CurrentThread() == (object) ActiveThread) {
    				lock (base.SyncLock) {
    					this.Transport.Flush();
    				}
@@ -1221,11 +1221,11 @@ namespace Ixvazo {
    		int remaining = this.GetTimeoutSeconds() * TimeoutInMilliseconds;
    		while (remaining > 0 && (this.IsConnected() || this.firewall != null && this.firewall.IsConnected())) {
    			lock (base.SyncLock) {
-   				DictionaryHelper.TimedWait(base.SyncLock, 20);
+   				DictionaryHelper.Wait(base.SyncLock, 20);
    			}
    			
    			remaining -= 20;
-   			if ((object) DictionaryHelper.RunningThread() == (object) ActiveThread) {
+   			if ((object) DictionaryHelper.CurrentThread() == (object) ActiveThread) {
    				lock (base.SyncLock) {
    					this.Transport.Flush();
    				}
@@ -1421,7 +1421,7 @@ namespace Ixvazo {
    	}
    	public CertificateManager2 rC() { return this.GetTrustedCertificate(); }
    	public void UF(CertificateManager2 certificate) { this.SetTrustedCertificate(certificate); }
-   	public CertificateManager2 rh() { return this.GetPeerCertificate(); }
+   	public CertificateManager2 rh() { return this.GetRemoteCertificate(); }
    	public CertificateManager2 GetRemoteCertificate() { return this.GetPeerCertificate(); }
    	public CertificateManager2 GetSslCertificate() { return this.GetTrustedCertificate(); }
    	public void SetSslCertificate(CertificateManager2 certificate) { this.SetTrustedCertificate(certificate); }
@@ -1456,7 +1456,7 @@ namespace Ixvazo {
    	
    	public void SetSslProviderName(string name) {
    		lock (base.SyncLock) {
-   			this.SslProviderName = StringHelper.EmptyIfNull(name);
+   			this.SslProviderName = StringHelper.NormalizePath(name);
    		}
    	}
    	public string GetSslProviderName() {
@@ -1469,12 +1469,12 @@ namespace Ixvazo {
    	/// </summary>
    	public void SetSslProvider(string provider) {
    		lock (base.SyncLock) {
-   			if (StringHelper.EqualsIgnoringCase(provider, "Internal")) {
+   			if (StringHelper.EqualsIgnoreCase(provider, "Internal")) {
    				SecurityProvider.PlatformSecurityApiEnabled = false;
    				return ;
    			}
    			
-   			if (StringHelper.EqualsIgnoringCase(provider, "InternalThisInstance")) {
+   			if (StringHelper.EqualsIgnoreCase(provider, "InternalThisInstance")) {
    				base.SetFlagBit(true);
    				return ;
    			}
@@ -1593,7 +1593,7 @@ namespace Ixvazo {
    		this.receiveCount = count;
    		this.receiveEncoding = encoding;
    		this.receivedText = null;
-   		this.lineBuffer.ClearContent();
+   		this.lineBuffer.Clear();
    		this.lineBuffer.SetCharset(ByteEncoding.GetCharset());
    		this.SetSendEnabled(true);
    		while (this.receivedText == null) {
@@ -1612,7 +1612,7 @@ namespace Ixvazo {
    		this.SendBytesChecked(data);
    	}
    	public void SendLine(string line) {
-   		this.SendBytesChecked(ByteEncoding.EncodeString(line + "\r\n"));
+   		this.SendBytesChecked(ByteEncoding.GetBytes(line + "\r\n"));
    	}
    	public virtual FirewallSettings GetProxySettings() {
    		return this.firewall;
@@ -1672,7 +1672,7 @@ namespace Ixvazo {
    		lock (base.SyncLock) {
    			if (this.connectionState == 0 || this.connectionState == 3) {
    				this.localHost = host;
-   				this.Transport.SetLocalHost(StringHelper.EmptyIfNull(host));
+   				this.Transport.SetLocalHost(StringHelper.NormalizePath(host));
    				return ;
    			}
    			
@@ -1706,7 +1706,7 @@ namespace Ixvazo {
    	public virtual void SetRemoteHost(string host) {
    		lock (base.SyncLock) {
    			if (this.connectionState == 0 || this.connectionState == 3) {
-   				this.remoteHost = StringHelper.EmptyIfNull(host);
+   				this.remoteHost = StringHelper.NormalizePath(host);
    				return ;
    			}
    			
@@ -1850,7 +1850,7 @@ namespace Ixvazo {
    				this.negotiatedProtocol = "";
    				this.connectionState = 1;
    				this.proxyStage = 0;
-   				this.lineBuffer.ClearContent();
+   				this.lineBuffer.Clear();
    				this.SetLastException(null);
    				this.Transport.SetAutoProcess(true);
    			} else {
@@ -1938,7 +1938,7 @@ namespace Ixvazo {
    	}
    	public void SetRawSocketData(byte[] data) {
    		lock (base.SyncLock) {
-   			this.rawSocketData = StringHelper.CopyArray(data);
+   			this.rawSocketData = StringHelper.Copy(data);
    			if (this.connectionState == 2) {
    				this.Transport.SetDelimiter(this.rawSocketData);
    			}
@@ -1959,7 +1959,7 @@ namespace Ixvazo {
    		}
    	}
    	public void SetPostDataRange(byte[] data, int offset, int length) {
-   		this.SetRawSocketData(StringHelper.CopyBytes(data, offset, length));
+   		this.SetRawSocketData(StringHelper.CopyRange(data, offset, length));
    	}
    	public byte[] GetRawSocketData() {
    		return this.rawSocketData;
@@ -1970,7 +1970,7 @@ namespace Ixvazo {
    			this.fileBytesSent = 0;
    			this.ConnectFromStreamInternal((ByteStream2) (System.IO.Stream) new DecodingStream((System.IO.Stream) (ByteStream2) new FileInputStream(fileName)), true);
    		} catch (System.IO.IOException error) {
-   			string message = "Could not open file: " + PgpException.GetExceptionMessage((System.Exception) error);
+   			string message = "Could not open file: " + PgpException.GetMessage((System.Exception) error);
    			throw new PgpException(303, message);
    		}
    	}
@@ -2016,7 +2016,7 @@ namespace Ixvazo {
    			
    			return ;
    		} catch (System.IO.IOException error) {
-   			throw new PgpException(305, "Cannot read from stream: " + PgpException.GetExceptionMessage((System.Exception) error));
+   			throw new PgpException(305, "Cannot read from stream: " + PgpException.GetMessage((System.Exception) error));
    		} finally {
    			try {
    				if (closeStream && stream != null) {
@@ -2270,7 +2270,7 @@ namespace Ixvazo {
    	/// </summary>
    	private string GetUserAgentHeader() {
    		string agent = this.firewall.GetSessionTag();
-   		if (!StringHelper.IsEmptyOrNull(agent)) {
+   		if (!StringHelper.IsEmpty(agent)) {
    			return "User-Agent: " + agent + "\r\n";
    		}
    		
@@ -2288,7 +2288,7 @@ namespace Ixvazo {
    		}
    		
    		request += GetUserAgentHeader();
-   		this.SendProxyBytes(StringHelper.GetLatin1Bytes(request.ToString()));
+   		this.SendProxyBytes(StringHelper.GetBytes(request.ToString()));
    		if (this.firewallData.Length != 0) {
    			this.SendProxyBytes(this.firewallData);
    		}
@@ -2304,16 +2304,16 @@ namespace Ixvazo {
    		int length = data.Length;
    		if (this.statusLine == null) {
    			if (lineComplete) {
-   				this.responseBuffer.AppendBetween(data, 0, data.Length);
+   				this.responseBuffer.Append(data, 0, data.Length);
    				int lineLength = this.responseBuffer.GetLength();
    				// Byte 13 is CR. The line is split on LF only, so a CRLF line keeps its CR until
    				// it is removed here.
-   				if (this.responseBuffer.GetByteAt(lineLength - 1) == 13) {
+   				if (this.responseBuffer.GetByte(lineLength - 1) == 13) {
    					lineLength--;
    					length--;
    				}
    				
-   				this.statusLine = this.responseBuffer.CopyRange(0, lineLength);
+   				this.statusLine = this.responseBuffer.Slice(0, lineLength);
    			} else {
    				this.responseBuffer.Append(data);
    			}
@@ -2325,10 +2325,10 @@ namespace Ixvazo {
    					if (this.statusLine[9] == 50) {
    						this.OnTunnelEstablished();
    					} else {
-   						throw new PgpException(118, "Firewall error. " + StringHelper.GetCharsetString(this.statusLine, this.httpErrorEncoding) + ".");
+   						throw new PgpException(118, "Firewall error. " + StringHelper.Decode(this.statusLine, this.httpErrorEncoding) + ".");
    					}
    				} catch (System.Exception) {
-   					throw new PgpException(118, "Firewall error. " + StringHelper.GetCharsetString(this.statusLine, this.httpErrorEncoding) + ".");
+   					throw new PgpException(118, "Firewall error. " + StringHelper.Decode(this.statusLine, this.httpErrorEncoding) + ".");
    				}
    			}
    		}
@@ -2336,7 +2336,7 @@ namespace Ixvazo {
    		if (length == data.Length) {
    			this.OnRawReceived(data);
    		} else {
-   			this.OnRawReceived(StringHelper.CopyBytes(data, 0, length));
+   			this.OnRawReceived(StringHelper.CopyRange(data, 0, length));
    		}
    	}
    	/// <summary>
@@ -2368,12 +2368,12 @@ namespace Ixvazo {
    		if (this.authSession == null) {
    			this.authSession = new AuthSession(false, this.useSystemSspi, this.extendedProtection);
    			this.authSession.SetUseNtlmV2(this.GetUseNtlmV2());
-   			this.authSession.SetPeerCertificate(this.GetPeerCertificate());
+   			this.authSession.SetPeerCertificate(this.GetRemoteCertificate());
    		}
    		
    		try {
    			this.authSession.SetNoLmResponse(this.noLmResponse);
-   			byte[] challenge = StringHelper.DecodeBase64(StringHelper.GetAsciiBytes(challengeText));
+   			byte[] challenge = StringHelper.DecodeBase64Bytes(StringHelper.FromHexString(challengeText));
    			byte[] token = this.authSession.GetLoginToken(scheme, user, this.domain, password, host, challenge, this.GetChannelBinding());
    			if (token == null) {
    				return "";
@@ -2381,9 +2381,9 @@ namespace Ixvazo {
    			
    			// Line breaks are removed from the Base64 text because the token has to fit on one
    			// header line.
-   			return StringHelper.GetAsciiString(StringHelper.EncodeBase64(token)).Replace("\r\n", "");
+   			return StringHelper.ToText(StringHelper.EncodeBase64(token)).Replace("\r\n", "");
    		} catch (System.Exception error) {
-   			throw new PgpException(0, PgpException.GetExceptionMessage(error));
+   			throw new PgpException(0, PgpException.GetMessage(error));
    		}
    	}
    	internal string ProcessAuthChallenge(string challengeText, int flags, bool[] completed) {
@@ -2392,10 +2392,10 @@ namespace Ixvazo {
    		}
    		
    		try {
-   			byte[] challenge = StringHelper.DecodeBase64(StringHelper.GetAsciiBytes(challengeText));
-   			return StringHelper.GetAsciiString(StringHelper.EncodeBase64(this.authSession.AnswerChallenge(challenge, flags, completed)));
+   			byte[] challenge = StringHelper.DecodeBase64Bytes(StringHelper.FromHexString(challengeText));
+   			return StringHelper.ToText(StringHelper.EncodeBase64(this.authSession.AnswerChallenge(challenge, flags, completed)));
    		} catch (System.Exception error) {
-   			throw new PgpException(0, PgpException.GetExceptionMessage(error));
+   			throw new PgpException(0, PgpException.GetMessage(error));
    		}
    	}
    	internal string WrapAuthData(byte[] data, int flags, bool encrypt) {
@@ -2404,9 +2404,9 @@ namespace Ixvazo {
    		}
    		
    		try {
-   			return StringHelper.GetAsciiString(StringHelper.EncodeBase64(this.authSession.Wrap(data, flags, encrypt))).Replace("\r\n", "");
+   			return StringHelper.ToText(StringHelper.EncodeBase64(this.authSession.Wrap(data, flags, encrypt))).Replace("\r\n", "");
    		} catch (System.Exception error) {
-   			throw new PgpException(0, PgpException.GetExceptionMessage(error));
+   			throw new PgpException(0, PgpException.GetMessage(error));
    		}
    	}
    	/// <summary>
@@ -2420,7 +2420,7 @@ namespace Ixvazo {
    		
    		bool[] completed = new bool[1];
    		this.ProcessAuthChallenge(challengeText, 0, completed);
-   		byte[] userBytes = StringHelper.GetLatin1Bytes(user);
+   		byte[] userBytes = StringHelper.GetBytes(user);
    		byte[] message = new byte[4 + userBytes.Length];
    		message[0] = 1;
    		SystemUtils.CopyElements(userBytes, 0, message, 4, userBytes.Length);
@@ -2437,7 +2437,7 @@ namespace Ixvazo {
    		string token = this.BuildAuthToken(this.GetNegotiateSchemeName(), this.firewall.GetUser(), this.firewall.GetPassword(), this.GetRemoteHost(), "");
    		this.ForwardTriple(2, this.GetDataStream(), "Info");
    		string request = "CONNECT " + this.remoteHost + ":" + this.remotePort.ToString() + " HTTP/1.0\r\nProxy-Authorization: " + this.GetNegotiateSchemeName() + " " + token + "\r\nProxy-Connection: Keep-Alive\r\n" + this.GetUserAgentHeader() + "\r\n";
-   		this.SendProxyBytes(StringHelper.GetLatin1Bytes(request.ToString()));
+   		this.SendProxyBytes(StringHelper.GetBytes(request.ToString()));
    		if (this.firewallData.Length != 0) {
    			this.SendProxyBytes(this.firewallData);
    		}
@@ -2446,7 +2446,7 @@ namespace Ixvazo {
    	}
    	private void SendDigestConnect() {
    		string request = "CONNECT " + this.remoteHost + ":" + this.remotePort.ToString() + " HTTP/1.0\r\nHost: " + this.remoteHost + ":" + this.remotePort.ToString() + "\r\nContent-Length: 0\r\nProxy-Connection: Keep-Alive\r\nPragma: no-cache\r\n" + this.GetUserAgentHeader() + "\r\n";
-   		this.SendProxyBytes(StringHelper.GetLatin1Bytes(request.ToString()));
+   		this.SendProxyBytes(StringHelper.GetBytes(request.ToString()));
    		if (this.firewallData.Length != 0) {
    			this.SendProxyBytes(this.firewallData);
    		}
@@ -2475,11 +2475,11 @@ namespace Ixvazo {
    		int stage = this.proxyStage;
    		switch (stage) {
    		case 1:
-   			line = this.lineBuffer.GetText();
+   			line = this.lineBuffer.ToText();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
    			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
-   			statusCode = StringHelper.SubstringBetween(line, (firstSpace + 1), secondSpace);
-   			reason = StringHelper.SubstringStartingAt(line, (secondSpace + 1));
+   			statusCode = StringHelper.Substring(line, (firstSpace + 1), secondSpace);
+   			reason = StringHelper.Substring(line, (secondSpace + 1));
    			status = int.Parse(statusCode.Trim());
    			switch (status) {
    			case 401:
@@ -2497,7 +2497,7 @@ namespace Ixvazo {
    				break;
    			}
    			
-   			this.lineBuffer.ClearContent();
+   			this.lineBuffer.Clear();
    			if (statusCode[0] == '2') {
    				this.proxyStage = 6;
    				this.Transport.SetEchoEnabled(this.savedSingleLineMode);
@@ -2508,7 +2508,7 @@ namespace Ixvazo {
    			}
    			break;
    		case 2:
-   			line = this.lineBuffer.GetText();
+   			line = this.lineBuffer.ToText();
    			// The blank line ends the headers. The body is then read raw, or as chunks when
    			// Transfer-Encoding is chunked.
    			if (line.Length == 0) {
@@ -2529,15 +2529,15 @@ namespace Ixvazo {
    			
    			string headerName = HeaderBlock.ExtractName(line);
    			string headerValue = HeaderBlock.ExtractValue(line);
-   			if (StringHelper.EqualsIgnoringCase(headerName, "Content-Length")) {
+   			if (StringHelper.EqualsIgnoreCase(headerName, "Content-Length")) {
    				this.contentLength = int.Parse(headerValue.Trim());
    				this.bytesRead = 0;
    				this.chunked = false;
-   			} else if (StringHelper.EqualsIgnoringCase(headerName, "Proxy-Authenticate")) {
+   			} else if (StringHelper.EqualsIgnoreCase(headerName, "Proxy-Authenticate")) {
    				if (headerValue.ToLower(System.Globalization.CultureInfo.InvariantCulture).Trim().StartsWith("digest", System.StringComparison.Ordinal)) {
    					this.digestAuth.ParseChallenge(headerValue);
    				}
-   			} else if (StringHelper.EqualsIgnoringCase(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.EqualsIgnoringCase(headerValue, "Chunked")) {
+   			} else if (StringHelper.EqualsIgnoreCase(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.EqualsIgnoreCase(headerValue, "Chunked")) {
    				this.chunked = true;
    			}
    			break;
@@ -2545,7 +2545,7 @@ namespace Ixvazo {
    			try {
    				// Chunk sizes are hexadecimal, so "1a" means 26 bytes. A size of 0 ends the body
    				// and moves straight to sending credentials.
-   				this.contentLength = int.Parse(this.lineBuffer.GetText().Trim(), System.Globalization.NumberStyles.HexNumber);
+   				this.contentLength = int.Parse(this.lineBuffer.ToText().Trim(), System.Globalization.NumberStyles.HexNumber);
    				this.bytesRead = 0;
    				if (this.contentLength == 0) {
    					this.Transport.SetEchoEnabled(false);
@@ -2555,7 +2555,7 @@ namespace Ixvazo {
    					this.proxyStage = 3;
    				}
    			} catch (System.Exception error) {
-   				throw new PgpException(118, "Failed to parse trunked length: " + PgpException.GetExceptionMessage(error));
+   				throw new PgpException(118, "Failed to parse trunked length: " + PgpException.GetMessage(error));
    			}
    			
    			break;
@@ -2581,19 +2581,19 @@ namespace Ixvazo {
    			this.SendDigestAuthorization();
    			break;
    		case 5:
-   			line = this.lineBuffer.GetText();
+   			line = this.lineBuffer.ToText();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
    			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
-   			statusCode = StringHelper.SubstringBetween(line, (firstSpace + 1), secondSpace);
-   			reason = StringHelper.SubstringStartingAt(line, (secondSpace + 1));
+   			statusCode = StringHelper.Substring(line, (firstSpace + 1), secondSpace);
+   			reason = StringHelper.Substring(line, (secondSpace + 1));
    			if (statusCode[0] != '2') {
    				this.ChangtorleLixionState(false, false);
-   				this.WriteTokenCode(118, this.responseBuffer.GetText());
+   				this.WriteTokenCode(118, this.responseBuffer.ToText());
    				string failure = "Firewall error after digest authentication. Expected a status code beginning with 2 but got: " + statusCode + " " + reason;
    				throw new PgpException(118, failure);
    			}
    			
-   			this.lineBuffer.ClearContent();
+   			this.lineBuffer.Clear();
    			this.proxyStage = 6;
    			this.Transport.SetEchoEnabled(this.savedSingleLineMode);
    			this.Transport.SetDelimiter(this.savedDelimiter);
@@ -2601,7 +2601,7 @@ namespace Ixvazo {
    			break;
    		}
    		
-   		this.lineBuffer.ClearContent();
+   		this.lineBuffer.Clear();
    	}
    	private void SendDigestAuthorization() {
    		this.digestAuth.SetCredentials(this.firewall.GetUser(), this.firewall.GetPassword());
@@ -2610,7 +2610,7 @@ namespace Ixvazo {
    		this.digestAuth.SetRequestInfo("CONNECT", this.firewall.GetBypassList(), SecurityProvider.EmptyBytes);
    		string authorization = this.digestAuth.BuildAuthorizationHeader();
    		string request = "CONNECT " + this.GetRemoteHost() + ":" + this.GetRemotePort().ToString() + " HTTP/1.0\r\nContent-Length: 0\r\nProxy-Connection: Keep-Alive\r\nPragma: no-cache\r\nProxy-Authorization: " + authorization + "\r\n" + this.GetUserAgentHeader() + "\r\n";
-   		this.SendProxyBytes(StringHelper.GetLatin1Bytes(request));
+   		this.SendProxyBytes(StringHelper.GetBytes(request));
    		this.proxyStage = 5;
    	}
    	/// <summary>
@@ -2636,11 +2636,11 @@ namespace Ixvazo {
    		default:
    			return ;
    		case 1:
-   			line = this.lineBuffer.GetText();
+   			line = this.lineBuffer.ToText();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
    			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
-   			statusCode = StringHelper.SubstringBetween(line, (firstSpace + 1), secondSpace);
-   			reason = StringHelper.SubstringStartingAt(line, (secondSpace + 1));
+   			statusCode = StringHelper.Substring(line, (firstSpace + 1), secondSpace);
+   			reason = StringHelper.Substring(line, (secondSpace + 1));
    			status = int.Parse(statusCode.Trim());
    			switch (status) {
    			case 401:
@@ -2656,24 +2656,24 @@ namespace Ixvazo {
    				break;
    			}
    			
-   			this.lineBuffer.ClearContent();
+   			this.lineBuffer.Clear();
    			this.proxyStage = ((statusCode[0] == '2')?5:2);
    			break;
    		case 2:
-   			line = this.lineBuffer.GetText();
+   			line = this.lineBuffer.ToText();
    			headerName = HeaderBlock.ExtractName(line);
    			headerValue = HeaderBlock.ExtractValue(line);
-   			if (StringHelper.EqualsIgnoringCase(headerName, "Content-Length")) {
+   			if (StringHelper.EqualsIgnoreCase(headerName, "Content-Length")) {
    				this.contentLength = int.Parse(headerValue.Trim());
    				this.bytesRead = 0;
-   			} else if (StringHelper.EqualsIgnoringCase(headerName, "Proxy-Authenticate")) {
+   			} else if (StringHelper.EqualsIgnoreCase(headerName, "Proxy-Authenticate")) {
    				string scheme = this.GetNegotiateSchemeName();
    				// The header value is "<scheme> <token>". Only the token, starting after the
    				// scheme name and a space, is kept for BuildAuthToken.
    				if (headerValue.Length > scheme.Length + 1) {
-   					this.responseBuffer.SetContent(StringHelper.SubstringStartingAt(headerValue, (scheme.Length + 1)));
+   					this.responseBuffer.SetContent(StringHelper.Substring(headerValue, (scheme.Length + 1)));
    				}
-   			} else if (StringHelper.EqualsIgnoringCase(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.EqualsIgnoringCase(headerValue, "Chunked")) {
+   			} else if (StringHelper.EqualsIgnoreCase(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.EqualsIgnoreCase(headerValue, "Chunked")) {
    				this.chunked = true;
    			}
    			
@@ -2687,7 +2687,7 @@ namespace Ixvazo {
    				}
    			}
    			
-   			this.lineBuffer.ClearContent();
+   			this.lineBuffer.Clear();
    			// With no body to read, the challenge is answered at once instead of waiting for data
    			// that never comes.
    			if (this.proxyStage == 3 && this.contentLength == 0) {
@@ -2700,33 +2700,33 @@ namespace Ixvazo {
    			break;
    		case 6:
    			if (this.lineBuffer.GetLength() > 0) {
-   				this.contentLength = int.Parse(this.lineBuffer.GetText().Trim(), System.Globalization.NumberStyles.HexNumber);
+   				this.contentLength = int.Parse(this.lineBuffer.ToText().Trim(), System.Globalization.NumberStyles.HexNumber);
    				this.bytesRead = 0;
    				this.proxyStage = 3;
    				this.Transport.SetDelimiter(SecurityProvider.EmptyBytes);
    				this.Transport.SetEchoEnabled(false);
    			}
    			
-   			this.lineBuffer.ClearContent();
+   			this.lineBuffer.Clear();
    			break;
    		case 4:
-   			line = this.lineBuffer.GetText();
+   			line = this.lineBuffer.ToText();
    			firstSpace = line.IndexOf(" ", System.StringComparison.Ordinal);
    			secondSpace = line.IndexOf(" ", (firstSpace + 1), System.StringComparison.Ordinal);
-   			statusCode = StringHelper.SubstringBetween(line, (firstSpace + 1), secondSpace);
-   			reason = StringHelper.SubstringStartingAt(line, (secondSpace + 1));
+   			statusCode = StringHelper.Substring(line, (firstSpace + 1), secondSpace);
+   			reason = StringHelper.Substring(line, (secondSpace + 1));
    			if (statusCode[0] != '2') {
    				this.ChangtorleLixionState(false, false);
-   				this.WriteTokenCode(118, this.responseBuffer.GetText());
+   				this.WriteTokenCode(118, this.responseBuffer.ToText());
    				string failure = "Firewall error after NTLM authentication. Expected a status code beginning with 2 but got: " + statusCode + " " + reason;
    				throw new PgpException(118, failure);
    			}
    			
-   			this.lineBuffer.ClearContent();
+   			this.lineBuffer.Clear();
    			this.proxyStage = 5;
    			break;
    		case 5:
-   			this.lineBuffer.ClearContent();
+   			this.lineBuffer.Clear();
    			// Tunnel setup is held back until the blank line ending the final headers, so no proxy
    			// header reaches the caller as data.
    			if (lineComplete && data.Length == 0) {
@@ -2743,16 +2743,16 @@ namespace Ixvazo {
    	/// </summary>
    	private void ContinueNegotiateAuthorization() {
    		this.bytesRead += this.lineBuffer.GetLength();
-   		this.lineBuffer.ClearContent();
+   		this.lineBuffer.Clear();
    		if (this.bytesRead >= this.contentLength) {
    			this.Transport.SetDelimiter(SecurityProvider.CrLfBytes);
    			this.Transport.SetEchoEnabled(true);
    			if (this.chunked && this.contentLength > 0) {
    				this.proxyStage = 6;
    			} else {
-   				string token = this.BuildAuthToken(this.GetNegotiateSchemeName(), this.firewall.GetUser(), this.firewall.GetPassword(), this.GetRemoteHost(), this.responseBuffer.GetText());
+   				string token = this.BuildAuthToken(this.GetNegotiateSchemeName(), this.firewall.GetUser(), this.firewall.GetPassword(), this.GetRemoteHost(), this.responseBuffer.ToText());
    				string request = "CONNECT " + this.GetRemoteHost() + ":" + this.GetRemotePort().ToString() + " HTTP/1.0\r\nProxy-Authorization: " + this.GetNegotiateSchemeName() + " " + token + "\r\nProxy-Connection: Keep-Alive\r\n" + this.GetUserAgentHeader() + "\r\n";
-   				this.SendProxyBytes(StringHelper.GetLatin1Bytes(request));
+   				this.SendProxyBytes(StringHelper.GetBytes(request));
    				this.chunked = false;
    				// The counters are cleared so the headers of the final reply start from a known
    				// state.
@@ -2776,7 +2776,7 @@ namespace Ixvazo {
    			}
    		}
    		
-   		byte[] user = StringHelper.GetLatin1Bytes(this.firewall.GetUser());
+   		byte[] user = StringHelper.GetBytes(this.firewall.GetUser());
    		// The layout is version 4, command 1 (connect), a 2-byte big-endian port, 4 address bytes,
    		// the user id, and a terminating zero. That makes 9 fixed bytes around the user id.
    		byte[] request = new byte[user.Length + 9];
@@ -2810,8 +2810,8 @@ namespace Ixvazo {
    		}
    	}
    	private void SendSocks4aRequest() {
-   		byte[] user = StringHelper.GetLatin1Bytes(this.firewall.GetUser());
-   		byte[] host = StringHelper.GetLatin1Bytes(this.remoteHost);
+   		byte[] user = StringHelper.GetBytes(this.firewall.GetUser());
+   		byte[] host = StringHelper.GetBytes(this.remoteHost);
    		int hostLength = host.Length;
    		byte[] request = new byte[8 + user.Length + 1 + hostLength + 1];
    		request[0] = 4;
@@ -2844,8 +2844,8 @@ namespace Ixvazo {
    	/// values up to 255 bytes fit the length field.
    	/// </summary>
    	private void SendSocks5Credentials() {
-   		byte[] user = StringHelper.GetLatin1Bytes(this.firewall.GetUser());
-   		byte[] password = StringHelper.GetLatin1Bytes(this.firewall.GetPassword());
+   		byte[] user = StringHelper.GetBytes(this.firewall.GetUser());
+   		byte[] password = StringHelper.GetBytes(this.firewall.GetPassword());
    		byte[] request = new byte[3 + user.Length + password.Length];
    		request[0] = 1;
    		request[1] = (byte) user.Length;
@@ -2859,14 +2859,14 @@ namespace Ixvazo {
    		byte[] address = new byte[5];
    		address[0] = 1;
    		int index = 1;
-   		while (parts.HasTokenLeft()) {
+   		while (parts.HasMoreTokens()) {
    			try {
    				if (index > 4) {
    					index = 6;
    					break;
    				}
    				
-   				address[index++] = (byte) int.Parse(parts.ReadNextToken().Trim());
+   				address[index++] = (byte) int.Parse(parts.NextToken().Trim());
    			} catch (System.FormatException) {
    				index = 6;
    			}
@@ -2881,7 +2881,7 @@ namespace Ixvazo {
    			address = new byte[hostLength + 2];
    			address[0] = 3;
    			address[1] = hostLength;
-   			SystemUtils.CopyElements(StringHelper.GetLatin1Bytes(host), 0, address, 2, hostLength);
+   			SystemUtils.CopyElements(StringHelper.GetBytes(host), 0, address, 2, hostLength);
    		}
    		
    		return address;
@@ -2990,7 +2990,7 @@ namespace Ixvazo {
    				// For a domain, every byte except the last two is the name, and the last two are
    				// the port.
    				portIndex = data.Length - 2;
-   				this.socksAddress = StringHelper.GetLatin1String(data, 0, portIndex);
+   				this.socksAddress = StringHelper.ToText(data, 0, portIndex);
    			} else {
    				portIndex = 0;
    				// IPv6 appends the 15 remaining address bytes, with ":" between them but not after
@@ -3119,13 +3119,13 @@ namespace Ixvazo {
    				switch (this.firewall.GetFirewallType()) {
    				case 1:
    					this.Transport.SetDelimiter(SecurityProvider.LineFeedBytes);
-   					this.responseBuffer.ClearContent();
+   					this.responseBuffer.Clear();
    					this.statusLine = null;
    					this.SendHttpConnect();
    					break;
    				case 8:
    					this.Transport.SetEchoEnabled(true);
-   					this.responseBuffer.ClearContent();
+   					this.responseBuffer.Clear();
    					this.statusLine = null;
    					this.digestAuth.ResetAll();
    					this.SendDigestConnect();
@@ -3133,7 +3133,7 @@ namespace Ixvazo {
    				case 4:
    				case 5:
    					this.Transport.SetEchoEnabled(true);
-   					this.responseBuffer.ClearContent();
+   					this.responseBuffer.Clear();
    					this.statusLine = null;
    					this.SendNegotiattorleLix();
    					break;
@@ -3184,21 +3184,21 @@ namespace Ixvazo {
    			if (this.receivedText == null) {
    				// With ReduceMemoryAllocation on, only the first ReceivedLength bytes of the
    				// buffer are valid.
-   				this.lineBuffer.AppendRange(data, 0, this.ReduceMemoryAllocation?this.ReceivedLength:data.Length);
+   				this.lineBuffer.WriteRange(data, 0, this.ReduceMemoryAllocation?this.ReceivedLength:data.Length);
    				// A receive finishes on a complete line, or once receiveCount bytes are buffered
    				// when a count was requested.
    				if (lineComplete || (this.receiveCount > 0 && this.lineBuffer.GetLength() >= this.receiveCount)) {
    					if (this.receiveEncoding == null) {
    						this.receivedText = this.lineBuffer.ToText();
    					} else {
-   						this.receivedText = StringHelper.GetCharsetString(this.lineBuffer.CopyContents(), this.receiveEncoding);
+   						this.receivedText = StringHelper.Decode(this.lineBuffer.ToByteArray(), this.receiveEncoding);
    					}
    					
-   					this.lineBuffer.ClearContent();
+   					this.lineBuffer.Clear();
    					// Receiving is paused and the lock is signalled so that the waiting Log loop
    					// wakes up and returns the text.
    					this.SetSendEnabled(false);
-   					DictionaryHelper.NotifyAll(base.SyncLock);
+   					DictionaryHelper.Commit(base.SyncLock);
    				}
    			} else {
    				try {
@@ -3226,7 +3226,7 @@ namespace Ixvazo {
    				// every 100 ms until the connect completes, the socket is replaced, or a
    				// disconnect starts.
    				while (socket == this.Transport.GetSocket() && this.connectionState != 3) {
-   					DictionaryHelper.TimedWait(base.SyncLock, 100);
+   					DictionaryHelper.Wait(base.SyncLock, 100);
    					if (this.connectionState == 2) {
    						this.OnSocketData(data, lineComplete);
    						break;
@@ -3358,7 +3358,7 @@ namespace Ixvazo {
    				connection.SetProtocolFlags(this.SslEnabledProtocols);
    				// As client, the server name is the remote host unless a proxy principal is set.
    				// As server, it is the local host.
-   				connection.SetServerName(this.sslClientMode?((StringHelper.IsEmptyOrNull(this.proxyPrincipal))?this.GetRemoteHost():this.proxyPrincipal):this.GetLocalHost());
+   				connection.SetServerName(this.sslClientMode?((StringHelper.IsEmpty(this.proxyPrincipal))?this.GetRemoteHost():this.proxyPrincipal):this.GetLocalHost());
    				connection.SetAllowSessionResumption(this.reuseSslSession);
    				connection.SetKeepReadingCertificates(internalProvider?this.includeCertChainInternal:this.includeCertChain);
    				connection.SetPeerHostPattern(this.SslAlgorithmList);
@@ -3398,7 +3398,7 @@ namespace Ixvazo {
    	/// each name must map to a known suite id, or error 202 is raised.
    	/// </summary>
    	public static void ValidateCipherSuites(bool internalProvider, string suiteList) {
-   		if (StringHelper.EqualsIgnoringCase(suiteList.Trim(), "*")) {
+   		if (StringHelper.EqualsIgnoreCase(suiteList.Trim(), "*")) {
    			return ;
    		}
    		
@@ -3469,7 +3469,7 @@ namespace Ixvazo {
    				this.RestoreReceiveSettings();
    				this.ReportConnectionResult(null);
    				this.Transport.SetAutoProcess(this.sendEnabled);
-   				DictionaryHelper.NotifyAll(base.SyncLock);
+   				DictionaryHelper.Commit(base.SyncLock);
    			}
    		} catch (System.Exception error) {
    			this.SetLastException(error);
@@ -3485,9 +3485,9 @@ namespace Ixvazo {
    	/// an error is recorded.
    	/// </summary>
    	protected internal virtual void WaitForEvents() {
-   		DictionaryHelper.NotifyAll(base.SyncLock);
+   		DictionaryHelper.Commit(base.SyncLock);
    		while (((SecurityProvider) this).LastError == null && !this.deferred.IsIdle()) {
-   			DictionaryHelper.TimedWait(base.SyncLock, 20);
+   			DictionaryHelper.Wait(base.SyncLock, 20);
    		}
    	}
    	/// <summary>
@@ -3499,23 +3499,23 @@ namespace Ixvazo {
    		this.delivering = true;
    		try {
    			if (data != null && length > 0) {
-   				this.chunkBuffer.AppendBetween(data, offset, offset + length);
+   				this.chunkBuffer.Append(data, offset, offset + length);
    			}
    			
    			// The extra length check stops the loop when the buffer is empty and the chunk size is
    			// 0.
    			while (this.chunkBuffer.GetLength() >= this.receiveChunkSize && this.chunkBuffer.GetLength() > 0) {
    				if (this.receiveChunkSize > 0) {
-   					byte[] chunk = this.chunkBuffer.CopyRange(0, this.receiveChunkSize);
-   					this.chunkBuffer = this.chunkBuffer.RemoveBetween(0, this.receiveChunkSize);
+   					byte[] chunk = this.chunkBuffer.Slice(0, this.receiveChunkSize);
+   					this.chunkBuffer = this.chunkBuffer.Remove(0, this.receiveChunkSize);
    					if (this.ReduceMemoryAllocation) {
    						this.ReceivedLength = chunk.Length;
    					}
    					
    					this.OnDataReceived(chunk, false);
    				} else {
-   					data = this.chunkBuffer.CopyContents();
-   					this.chunkBuffer.ClearContent();
+   					data = this.chunkBuffer.ToByteArray();
+   					this.chunkBuffer.Clear();
    					if (this.ReduceMemoryAllocation) {
    						this.ReceivedLength = data.Length;
    					}
@@ -3549,7 +3549,7 @@ namespace Ixvazo {
    	public virtual void ForwardMessage(string message) {
    		// Calls from a thread other than the active one are queued and run later on the active
    		// thread. The caller waits until the queue drains or an error is recorded.
-   		if (base.ActiveThread != null && (object) DictionaryHelper.RunningThread() != (object) base.ActiveThread) {
+   		if (base.ActiveThread != null && (object) DictionaryHelper.CurrentThread() != (object) base.ActiveThread) {
    			this.deferred.QueueMe(message);
    			this.WaitForEvents();
    		} else if (this.baseWriter != null) {
@@ -3565,7 +3565,7 @@ namespace Ixvazo {
    	/// accepts it. The sink sees the result last and may still change it.
    	/// </summary>
    	public virtual void ForwardBlob(byte[] certificate, string subject, string issuer, string status, bool[] accept) {
-   		if (base.ActiveThread != null && (object) DictionaryHelper.RunningThread() != (object) base.ActiveThread) {
+   		if (base.ActiveThread != null && (object) DictionaryHelper.CurrentThread() != (object) base.ActiveThread) {
    			this.deferred.QueueFile(certificate, subject, issuer, status, accept);
    			this.WaitForEvents();
    		} else {
@@ -3576,7 +3576,7 @@ namespace Ixvazo {
    			} else if (trusted != null) {
    				byte[] trustedKey = trusted.GetKeyBytes();
    				if (!accept[0] && trustedKey.Length != 0) {
-   					if (StringHelper.ArraysEqual(trustedKey, TlsUtilities.WildcardLabel)) {
+   					if (StringHelper.BytesEqual(trustedKey, TlsUtilities.WildcardLabel)) {
    						accept[0] = true;
    					} else {
    						accept[0] = StringHelper.BytesEqual(trustedKey, received.GetKeyBytes());
@@ -3587,7 +3587,7 @@ namespace Ixvazo {
    			if (!accept[0] && this.caCertificate != null) {
    				byte[] caKey = this.caCertificate.GetKeyBytes();
    				if (caKey.Length != 0) {
-   					if (StringHelper.ArraysEqual(caKey, TlsUtilities.WildcardLabel)) {
+   					if (StringHelper.BytesEqual(caKey, TlsUtilities.WildcardLabel)) {
    						accept[0] = true;
    					} else {
    						accept[0] = StringHelper.BytesEqual(caKey, received.GetKeyBytes());
@@ -3606,7 +3606,7 @@ namespace Ixvazo {
    	/// stored for reuse. On failure, the connection is closed.
    	/// </summary>
    	public virtual void OnSslHandshakeDone(PgpException error) {
-   		if (base.ActiveThread != null && (object) DictionaryHelper.RunningThread() != (object) base.ActiveThread) {
+   		if (base.ActiveThread != null && (object) DictionaryHelper.CurrentThread() != (object) base.ActiveThread) {
    			this.deferred.QueueKo(error);
    			this.WaitForEvents();
    		} else {
@@ -3648,7 +3648,7 @@ namespace Ixvazo {
    	/// queue and reports at once.
    	/// </summary>
    	internal void OnSslComplete(PgpException error, object session, object context) {
-   		if (base.ActiveThread != null && (object) DictionaryHelper.RunningThread() != (object) base.ActiveThread) {
+   		if (base.ActiveThread != null && (object) DictionaryHelper.CurrentThread() != (object) base.ActiveThread) {
    			this.deferred.QueueJ(error, session, context);
    			this.WaitForEvents();
    		} else {
@@ -3708,7 +3708,7 @@ namespace Ixvazo {
    	/// Otherwise it runs on the calling thread.
    	/// </summary>
    	public void FirtorleLixionStatus(string message, PgpException error) {
-   		if (this.synchronizeStatusEvent && base.ActiveThread != null && (object) DictionaryHelper.RunningThread() != (object) base.ActiveThread) {
+   		if (this.synchronizeStatusEvent && base.ActiveThread != null && (object) DictionaryHelper.CurrentThread() != (object) base.ActiveThread) {
    			this.deferred.QueueZ(message, error);
    			this.WaitForEvents();
    		} else if (error == null) {
@@ -3718,7 +3718,7 @@ namespace Ixvazo {
    		}
    	}
    	public void ReportConnectionResult(PgpException error) {
-   		if (base.ActiveThread != null && (object) DictionaryHelper.RunningThread() != (object) base.ActiveThread) {
+   		if (base.ActiveThread != null && (object) DictionaryHelper.CurrentThread() != (object) base.ActiveThread) {
    			this.deferred.QueueMk(error);
    			this.WaitForEvents();
    		} else {
@@ -3744,7 +3744,7 @@ namespace Ixvazo {
    	/// disconnected.
    	/// </summary>
    	public void ReportDisconnection(PgpException error) {
-   		if (base.ActiveThread != null && (object) DictionaryHelper.RunningThread() != (object) base.ActiveThread) {
+   		if (base.ActiveThread != null && (object) DictionaryHelper.CurrentThread() != (object) base.ActiveThread) {
    			this.deferred.QueueMp(error);
    			this.WaitForEvents();
    		} else {

@@ -136,7 +136,7 @@ namespace Ixvazo
       {
         // Decoding uses the sender's current encoding name, so changing that encoding changes how
         // stored bytes read back as text.
-        return TextEncoder.Decode(((MimeAttachment) sender.GetMessageParts()[index]).GetHeaderString(), sender.GetEncodingName());
+        return TextEncoder.GetString(((MimeAttachment) sender.GetMessageParts()[index]).GetHeaderString(), sender.GetEncodingName());
       }
       catch (PgpException ex)
       {
@@ -1034,7 +1034,7 @@ namespace Ixvazo
     }
     public string GetText19()
     {
-      return ((AS2Receiver) sender).OpenRecordFile().GetFileName();
+      return ((AS2Receiver) sender).OpenRecordFile().GetName();
     }
     public void SetText20(string value)
     {
@@ -1630,7 +1630,7 @@ namespace Ixvazo
     {
       try
       {
-        sender.SetRequestBytes(TextEncoder.Encode(value, sender.GetEncodingName()));
+        sender.SetRequestBytes(TextEncoder.GetBytes(value, sender.GetEncodingName()));
       }
       catch (PgpException ex)
       {

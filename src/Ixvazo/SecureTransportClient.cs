@@ -429,7 +429,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetState().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				core.GetState().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -444,7 +444,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetState().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				core.GetState().SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -564,7 +564,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetState().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				core.GetState().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -576,7 +576,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetState().SetCertData(StringHelper.GetLatin1Bytes(value));
+				core.GetState().SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -1643,7 +1643,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetRecordFile().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				core.GetRecordFile().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1655,7 +1655,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetRecordFile().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				core.GetRecordFile().SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -1768,7 +1768,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetRecordFile().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				core.GetRecordFile().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -1780,7 +1780,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetRecordFile().SetCertData(StringHelper.GetLatin1Bytes(value));
+				core.GetRecordFile().SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -2089,7 +2089,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((CertificateManager2)core.AttachCurrentThread()[index]).GetPublicBytes(), core.GetEncodingName());
+				return TextEncoder.GetString(((CertificateManager2)core.AttachCurrentThread()[index]).GetPublicBytes(), core.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -2116,7 +2116,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)core.AttachCurrentThread()[index]).SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				((CertificateManager2)core.AttachCurrentThread()[index]).SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -2128,7 +2128,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)core.AttachCurrentThread()[index]).SetKeyData(StringHelper.GetLatin1Bytes(value));
+				((CertificateManager2)core.AttachCurrentThread()[index]).SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -2232,7 +2232,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((CertificateManager2)core.AttachCurrentThread()[index]).GetCertData(), core.GetEncodingName());
+				return TextEncoder.GetString(((CertificateManager2)core.AttachCurrentThread()[index]).GetCertData(), core.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -2256,7 +2256,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)core.AttachCurrentThread()[index]).SetCertData(StringHelper.CopyBytes(data, offset, length));
+				((CertificateManager2)core.AttachCurrentThread()[index]).SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -2268,7 +2268,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				((CertificateManager2)core.AttachCurrentThread()[index]).SetCertData(StringHelper.GetLatin1Bytes(value));
+				((CertificateManager2)core.AttachCurrentThread()[index]).SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -2567,7 +2567,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				core.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -2579,7 +2579,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				core.GetTrustedCertificate().SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -2692,7 +2692,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				core.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -2704,7 +2704,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+				core.GetTrustedCertificate().SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -3139,7 +3139,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				core.GetServerCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -3151,7 +3151,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				core.GetServerCertificate().SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -3264,7 +3264,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				core.GetServerCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -3276,7 +3276,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+				core.GetServerCertificate().SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -3586,19 +3586,19 @@ namespace Ixvazo
 		/// </summary>
 		public string GetRootPeerKeyText()
 		{
-			return core.GetPeerCertificate().GetNotAfter();
+			return core.GetRemoteCertificate().GetNotAfter();
 		}
 
 		public byte[] GetRootPeerKeyData()
 		{
-			return core.GetPeerCertificate().GetPublicBytes();
+			return core.GetRemoteCertificate().GetPublicBytes();
 		}
 
 		public void SetRootPeerKeyDataValue(byte[] value)
 		{
 			try
 			{
-				core.GetPeerCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
+				core.GetRemoteCertificate().SetKeyData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex)
 			{
@@ -3610,7 +3610,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				core.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -3622,7 +3622,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				core.GetRemoteCertificate().SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -3632,19 +3632,19 @@ namespace Ixvazo
 
 		public string GetRootPeerKeyDataLabel()
 		{
-			return core.GetPeerCertificate().GetNotBefore();
+			return core.GetRemoteCertificate().GetNotBefore();
 		}
 
 		public string GetRootPeerKeyDataName()
 		{
-			return core.GetPeerCertificate().GetExtKeyUsage();
+			return core.GetRemoteCertificate().GetExtKeyUsage();
 		}
 
 		public void SetRootPeerKeyDataName(string value)
 		{
 			try
 			{
-				core.GetPeerCertificate().SetExtKeyUsage(value);
+				core.GetRemoteCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3654,44 +3654,44 @@ namespace Ixvazo
 
 		public string GetRootPeerKeyDataType()
 		{
-			return core.GetPeerCertificate().GetMd5Fingerprint();
+			return core.GetRemoteCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetRootPeerKeyDataHost()
 		{
-			return core.GetPeerCertificate().GetCommonName();
+			return core.GetRemoteCertificate().GetCommonName();
 		}
 
 		public string GetRootPeerKeyDataUser()
 		{
-			return core.GetPeerCertificate().GetPrivateKeyExport();
+			return core.GetRemoteCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsRootPeerKeyDataFlag()
 		{
-			return core.GetPeerCertificate().HasPrivateKey();
+			return core.GetRemoteCertificate().HasPrivateKey();
 		}
 
 		public string GetRootPeerKeyDataSubject()
 		{
-			return core.GetPeerCertificate().GetPrivateKeyInfo();
+			return core.GetRemoteCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetRootPeerKeyDataIssuer()
 		{
-			return core.GetPeerCertificate().GetPrivateKeyExportXml();
+			return core.GetRemoteCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetRootPeerKeyDataSerial()
 		{
-			return core.GetPeerCertificate().GetKeyAlgorithmName();
+			return core.GetRemoteCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetRootPeerKeyDataSerial(string value)
 		{
 			try
 			{
-				core.GetPeerCertificate().SetStorePasswordIfOpen(value);
+				core.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3701,29 +3701,29 @@ namespace Ixvazo
 
 		public int GetRootPeerKeyDataStatus()
 		{
-			return core.GetPeerCertificate().GetVersion();
+			return core.GetRemoteCertificate().GetVersion();
 		}
 
 		public string GetRootPeerKeyDataAlgorithm()
 		{
-			return core.GetPeerCertificate().GetSerialNumber();
+			return core.GetRemoteCertificate().GetSerialNumber();
 		}
 
 		public string GetRootPeerKeyDataKeyId()
 		{
-			return core.GetPeerCertificate().GetSignature();
+			return core.GetRemoteCertificate().GetSignature();
 		}
 
 		public byte[] GetRootPeerKeyDataBytes()
 		{
-			return core.GetPeerCertificate().GetCertData();
+			return core.GetRemoteCertificate().GetCertData();
 		}
 
 		public void SetRootPeerKeyDataBytesValue(byte[] value)
 		{
 			try
 			{
-				core.GetPeerCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
+				core.GetRemoteCertificate().SetCertData(value != null ? (byte[])value.Clone() : null);
 			}
 			catch (PgpException ex)
 			{
@@ -3735,7 +3735,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				core.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -3747,7 +3747,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+				core.GetRemoteCertificate().SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -3757,14 +3757,14 @@ namespace Ixvazo
 
 		public string GetRootPeerKeyDataLabelValue()
 		{
-			return core.GetPeerCertificate().GetStorePassword();
+			return core.GetRemoteCertificate().GetStorePassword();
 		}
 
 		public void SetRootPeerKeyDataLabelValueText(string value)
 		{
 			try
 			{
-				core.GetPeerCertificate().SetStorePassword(value);
+				core.GetRemoteCertificate().SetStorePassword(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3774,7 +3774,7 @@ namespace Ixvazo
 
 		public int GetRootPeerKeyDataStoreType()
 		{
-			return core.GetPeerCertificate().GetStoreType();
+			return core.GetRemoteCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -3849,7 +3849,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				core.GetPeerCertificate().SetStoreType(value);
+				core.GetRemoteCertificate().SetStoreType(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3954,14 +3954,14 @@ namespace Ixvazo
 
 		public string GetRootPeerKeyDataStoreLocation()
 		{
-			return core.GetPeerCertificate().GetSubjectNameText();
+			return core.GetRemoteCertificate().GetSubjectNameText();
 		}
 
 		public void SetRootPeerKeyDataStoreLocation(string value)
 		{
 			try
 			{
-				core.GetPeerCertificate().SetKeyAlias(value);
+				core.GetRemoteCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3971,34 +3971,34 @@ namespace Ixvazo
 
 		public string GetRootPeerKeyDataStorePath()
 		{
-			return core.GetPeerCertificate().GetSubjectAltNames();
+			return core.GetRemoteCertificate().GetSubjectAltNames();
 		}
 
 		public string GetRootPeerKeyDataStoreOwner()
 		{
-			return core.GetPeerCertificate().GetSubjectKeyHash();
+			return core.GetRemoteCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetRootPeerKeyDataStoreAlias()
 		{
-			return core.GetPeerCertificate().GetSubjectText();
+			return core.GetRemoteCertificate().GetSubjectText();
 		}
 
 		public string GetRootPeerKeyDataStoreProvider()
 		{
-			return core.GetPeerCertificate().GetIssuerHash();
+			return core.GetRemoteCertificate().GetIssuerHash();
 		}
 
 		public string GetRootPeerKeyDataStoreScope()
 		{
-			return core.GetPeerCertificate().GetKeyUsageName();
+			return core.GetRemoteCertificate().GetKeyUsageName();
 		}
 
 		public void SetRootPeerKeyDataStoreScope(string value)
 		{
 			try
 			{
-				core.GetPeerCertificate().SetKeyUsageName(value);
+				core.GetRemoteCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -4008,14 +4008,14 @@ namespace Ixvazo
 
 		public int GetRootPeerKeyDataStoreCount()
 		{
-			return core.GetPeerCertificate().GetKeyUsageFlags();
+			return core.GetRemoteCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetRootPeerKeyDataStoreCount(int value)
 		{
 			try
 			{
-				core.GetPeerCertificate().SetKeyUsageFlags(value);
+				core.GetRemoteCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex)
 			{
@@ -4025,7 +4025,7 @@ namespace Ixvazo
 
 		public string GetRootPeerKeyDataStoreHandle()
 		{
-			return core.GetPeerCertificate().GetSignatureAlgorithm();
+			return core.GetRemoteCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>

@@ -92,7 +92,7 @@ namespace Ixvazo
             CrLfBytes = new byte[] { CarriageReturnCode, LineFeedCode };
             DoubleCrLfBytes = new byte[] { CarriageReturnCode, LineFeedCode, CarriageReturnCode, LineFeedCode };
             NewLineString = "\r\n";
-            NewLineBytes = StringHelper.GetLatin1Bytes(NewLineString);
+            NewLineBytes = StringHelper.GetBytes(NewLineString);
             BackslashString = "\\";
         }
 
@@ -115,7 +115,7 @@ namespace Ixvazo
 
         public virtual void SetEncoding(string encoding)
         {
-            this.Configuration.SetCharsetName(encoding);
+            this.Configuration.SetCharset(encoding);
         }
 
         public object GetSyncLock()
@@ -276,7 +276,7 @@ namespace Ixvazo
                 {
                     start--;
                 }
-                return int.Parse(StringHelper.SubstringBetween(text, start, end));
+                return int.Parse(StringHelper.Substring(text, start, end));
             }
             catch (Exception)
             {
@@ -314,7 +314,7 @@ namespace Ixvazo
             this.CompareOrdinal(first.ToLower(CultureInfo.InvariantCulture), second.ToLower(CultureInfo.InvariantCulture));
 
         public virtual string GetEncodingName() => 
-            this.Configuration.GetCharsetName();
+            this.Configuration.GetCharset();
 
         public long ParseLong(string text)
         {
@@ -345,7 +345,7 @@ namespace Ixvazo
                 {
                     start--;
                 }
-                return long.Parse(StringHelper.SubstringBetween(text, start, end));
+                return long.Parse(StringHelper.Substring(text, start, end));
             }
             catch (Exception)
             {
@@ -357,14 +357,14 @@ namespace Ixvazo
         {
             int length = Math.Min(first.Length, maxLength);
             int otherLength = Math.Min(second.Length, maxLength);
-            return this.CompareOrdinal(StringHelper.SubstringBetween(first.ToLower(CultureInfo.InvariantCulture), 0, length), StringHelper.SubstringBetween(second.ToLower(CultureInfo.InvariantCulture), 0, otherLength));
+            return this.CompareOrdinal(StringHelper.Substring(first.ToLower(CultureInfo.InvariantCulture), 0, length), StringHelper.Substring(second.ToLower(CultureInfo.InvariantCulture), 0, otherLength));
         }
 
         public virtual int CompareOrdinalLength(string first, string second, int maxLength)
         {
             int length = Math.Min(first.Length, maxLength);
             int otherLength = Math.Min(second.Length, maxLength);
-            return this.CompareOrdinal(StringHelper.SubstringBetween(first, 0, length), StringHelper.SubstringBetween(second, 0, otherLength));
+            return this.CompareOrdinal(StringHelper.Substring(first, 0, length), StringHelper.Substring(second, 0, otherLength));
         }
 
         public virtual void ReportError(PgpException error)
@@ -418,7 +418,7 @@ namespace Ixvazo
                 {
                     return CryptoProvider.GetProvider().ProviderName();
                 }
-                CryptoProvider.SetProvider(property.GetValue());
+                CryptoProvider.SetProvider(property.GetRawValue());
             }
             else if (property.IsNamed("charset") || property.IsNamed("encoding"))
             {

@@ -130,7 +130,7 @@ namespace Ixvazo
 
         public TransactionSet FindElement(string key)
         {
-            return (TransactionSet)DictionaryHelper.GetValue(sets, key);
+            return (TransactionSet)DictionaryHelper.Get(sets, key);
         }
 
         public void AddField(Segment segment)
@@ -140,7 +140,7 @@ namespace Ixvazo
 
         public Segment FindField(string key)
         {
-            return (Segment)DictionaryHelper.GetValue(fields, key);
+            return (Segment)DictionaryHelper.Get(fields, key);
         }
 
         public void AddSet(ElementSet set)
@@ -150,7 +150,7 @@ namespace Ixvazo
 
         public ElementSet FindSet(string key)
         {
-            return (ElementSet)DictionaryHelper.GetValue(composites, key);
+            return (ElementSet)DictionaryHelper.Get(composites, key);
         }
 
         public void AddElementInfo(ElementInfo info)
@@ -160,7 +160,7 @@ namespace Ixvazo
 
         public ElementInfo FindElementInfo(string key)
         {
-            return (ElementInfo)DictionaryHelper.GetValue(elements, key);
+            return (ElementInfo)DictionaryHelper.Get(elements, key);
         }
 
         public void AddSegment(Segment2 segment)
@@ -170,7 +170,7 @@ namespace Ixvazo
 
         public Segment2 FindSegment(string key)
         {
-            return (Segment2)DictionaryHelper.GetValue(segments, key);
+            return (Segment2)DictionaryHelper.Get(segments, key);
         }
 
         public void AddRule(SefRecord record)

@@ -76,7 +76,7 @@ namespace Ixvazo
             }
             catch (System.Exception ex)
             {
-                throw new PgpException(1000, "Error while parsing SEF file at line " + lineNumber + ": " + PgpException.GetExceptionMessage(ex));
+                throw new PgpException(1000, "Error while parsing SEF file at line " + lineNumber + ": " + PgpException.GetMessage(ex));
             }
             finally
             {
@@ -99,7 +99,7 @@ namespace Ixvazo
             {
                 end = line.Length;
             }
-            string header = StringHelper.SubstringBetween(line, 1, end).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+            string header = StringHelper.Substring(line, 1, end).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
             if (header.Equals("INI"))
                 return 0;
             else if (header.Equals("SETS"))
@@ -182,7 +182,7 @@ namespace Ixvazo
         /// </summary>
         private void ParseIni(string line)
         {
-            string[] parts = StringHelper.SplitOnAny(line, ",", true, true);
+            string[] parts = StringHelper.Split(line, ",", true, true);
             this.sefFile.SetTitle(parts[0].Trim());
             this.sefFile.SetFormType(parts[3].Trim());
             this.sefFile.ParseName(parts[2].Trim());

@@ -383,7 +383,7 @@ namespace Ixvazo {
 						var comp = repeats.GetAt(repeats.GetCount() - 1);
 						System.Text.StringBuilder builder = new System.Text.StringBuilder();
 						comp.WriteTo(delims, true, builder);
-						comp.SetName(builder.ToString());
+						comp.SetValue(builder.ToString());
 					}
 				}
 			}
@@ -563,7 +563,7 @@ namespace Ixvazo {
 					if (comp.IsComposite())
 						ValidateComposite(t, obs, (SchemaGroup)comp, j + 1, (ComponentList)comp2);
 					else
-						ValidateSimpleElement(t, obs, (SimpleElement)comp, comp2.GetName(), elIndex, j + 1);
+						ValidateSimpleElement(t, obs, (SimpleElement)comp, comp2.GetValue(), elIndex, j + 1);
 				}
 				else
 				{

@@ -216,7 +216,7 @@ namespace Ixvazo
 				return false;
 			}
 
-			return StringHelper.EqualsIgnoringCase(expected, actual);
+			return StringHelper.EqualsIgnoreCase(expected, actual);
 		}
 
 		/// <summary>
@@ -269,7 +269,7 @@ namespace Ixvazo
 			{
 				ThrowPrematureEnd(tExpected);
 			}
-			if (StringHelper.EqualsIgnoringCase(t, tExpected) == false)
+			if (StringHelper.EqualsIgnoreCase(t, tExpected) == false)
 			{
 				ThrowExpected(tExpected, t);
 			}

@@ -536,7 +536,7 @@ namespace Ixvazo
 				{
 					return IsWindowsPlatform();
 				}
-				m_remoteRootDir = request.GetValue();
+				m_remoteRootDir = request.GetRawValue();
 			}
 			else if ( request.IsNamed( "RemoteRootDir" ) )
 			{
@@ -550,7 +550,7 @@ namespace Ixvazo
 					{
 						return connection.GetUser().GetDisplayName();
 					}
-					connection.GetUser().SetDisplayName(request.GetValue());
+					connection.GetUser().SetDisplayName(request.GetRawValue());
 				}
 			}
 			else if (request.IsNamed("AllowActiveMode"))
@@ -589,7 +589,7 @@ namespace Ixvazo
 				{
 					return IsPlatformSecurityEnabled();
 				}
-				ApplyConfig(request.GetValue());
+				ApplyConfig(request.GetRawValue());
 			}
 			else if (request.IsNamed("ConnectionBacklog"))
 			{
@@ -621,7 +621,7 @@ namespace Ixvazo
 				{
 					return GetLastError();
 				}
-				ParseIntLenient(request.GetValue());
+				ParseIntLenient(request.GetRawValue());
 			}
 			else if (request.IsNamed("PassiveModeAddress"))
 			{
@@ -629,7 +629,7 @@ namespace Ixvazo
 				{
 					return GetAllowedClients();
 				}
-				SetPassiveAddress(request.GetValue());
+				SetPassiveAddress(request.GetRawValue());
 			}
 			else
 			{

@@ -175,7 +175,7 @@ namespace Ixvazo
             }
             WriteEndTagLine(f, "ProcessControl", 1);
             WriteEndTagLine(f, "ServiceHeader", 0);
-            return f.ToText();
+            return f.GetText();
         }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace Ixvazo
                 WriteElementFromBuffer(f, "InstanceIdentifier", actionInstanceId, depth);
                 // The version is optional, so an empty actionVersion produces no VersionIdentifier
                 // element.
-                if (actionVersion.ByteCount() > 0)
+                if (actionVersion.GetLength() > 0)
                 {
                     WriteElementFromBuffer(f, "VersionIdentifier", actionVersion, depth);
                 }
@@ -246,7 +246,7 @@ namespace Ixvazo
                 WriteStartTagLine(f, "ActionIdentity", depth++, true);
                 WriteElementFromBuffer(f, "GlobalBusinessActionCode", responseActionCode, depth);
                 WriteElementFromBuffer(f, "InstanceIdentifier", responseInstanceId, depth);
-                if (responseVersion.ByteCount() > 0)
+                if (responseVersion.GetLength() > 0)
                 {
                     WriteElementFromBuffer(f, "VersionIdentifier", responseVersion, depth);
                 }
@@ -275,18 +275,18 @@ namespace Ixvazo
             WriteEndTagLine(f, "PartnerRoute", depth = depth - 1);
             // PerformanceControlRequest is written only if at least one duration is non-empty, and
             // each duration element is written only if its own value is non-empty.
-            if (acknowledgeAcceptanceDuration.ByteCount() > 0 || acknowledgeReceiptDuration.ByteCount() > 0 || performDuration.ByteCount() > 0)
+            if (acknowledgeAcceptanceDuration.GetLength() > 0 || acknowledgeReceiptDuration.GetLength() > 0 || performDuration.GetLength() > 0)
             {
                 WriteStartTagLine(f, "PerformanceControlRequest", depth++, true);
-                if (acknowledgeAcceptanceDuration.ByteCount() > 0)
+                if (acknowledgeAcceptanceDuration.GetLength() > 0)
                 {
                    WriteNestedElement(f, "timeToAcknowledgeAcceptance", "TimeDuration", acknowledgeAcceptanceDuration, depth);
                 }
-                if (acknowledgeReceiptDuration.ByteCount() > 0)
+                if (acknowledgeReceiptDuration.GetLength() > 0)
                 {
                     WriteNestedElement(f, "timeToAcknowledgeReceipt", "TimeDuration", acknowledgeReceiptDuration, depth);
                 }
-                if (performDuration.ByteCount() > 0)
+                if (performDuration.GetLength() > 0)
                 {
                     WriteNestedElement(f, "timeToPerform", "TimeDuration", performDuration, depth);
                 }
@@ -327,11 +327,11 @@ namespace Ixvazo
                 WriteStartTagLine(f, "ActionControl", 5, true);
                 WriteStartTagLine(f, "ActionIdentity", 6, true);
                 WriteElementFromBuffer(f, "GlobalBusinessActionCode", responseActionCode, 7);
-                if (responseMessageStandard.ByteCount() > 0)
+                if (responseMessageStandard.GetLength() > 0)
                 {
-                    WriteNestedElementBody(f, "messageStandard", "FreeFormText", freeFormTextAttribute.ToText(), responseMessageStandard, 7);
+                    WriteNestedElementBody(f, "messageStandard", "FreeFormText", freeFormTextAttribute.GetText(), responseMessageStandard, 7);
                 }
-                if (responseVersion.ByteCount() > 0)
+                if (responseVersion.GetLength() > 0)
                 {
                     WriteNestedElement(f, "standardVersion", "VersionIdentifier", responseVersion, 7);
                 }
@@ -348,22 +348,22 @@ namespace Ixvazo
                 // The header string fills the description element, and it is left out when empty.
                 // The parser stores this element through SetContentId2, and stores the URI through
                 // SetContentType.
-                buffer.SetContent(attachment.GetHeaderString());
-                if (buffer.ByteCount() > 0)
+                buffer.SetText(attachment.GetHeaderString());
+                if (buffer.GetLength() > 0)
                 {
-                    WriteNestedElementBody(f, "description", "FreeFormText", freeFormTextAttribute.ToText(), buffer, 6);
+                    WriteNestedElementBody(f, "description", "FreeFormText", freeFormTextAttribute.GetText(), buffer, 6);
                 }
                 // GetFileName2 supplies the MIME type qualifier. On parse, mimeType is stored back
                 // with SetFileName2.
-                buffer.SetContent(attachment.GetFileName2());
+                buffer.SetText(attachment.GetFileName2());
                 WriteElementFromBuffer(f, "GlobalMimeTypeQualifierCode", buffer, 6);
-                buffer.SetContent(attachment.GetContentType());
+                buffer.SetText(attachment.GetContentType());
                 // The URI always gets a "cid:" prefix, added only if the content type lacks it.
                 // For example, "a@b" becomes "cid:a@b". The parser later removes four characters,
                 // which is the length of "cid:".
-                if (!buffer.HasPrefix("cid:"))
+                if (!buffer.StartsWith("cid:"))
                 {
-                   buffer.SetContent("cid:");
+                   buffer.SetText("cid:");
                    buffer.Add(attachment.GetContentType());
                 }
                 WriteElementFromBuffer(f, "UniversalResourceIdentifier", buffer, 6);
@@ -372,19 +372,19 @@ namespace Ixvazo
             // This records how many attachments were rendered, so BeforeRender can detect a change
             // in the list. The same value is written as numberOfAttachments.
             renderedAttachmentCount = attachments.GetCount();
-            buffer.SetContent("");
-            buffer.AddInt(renderedAttachmentCount);
+            buffer.SetText("");
+            buffer.Append(renderedAttachmentCount);
             WriteNestedElement(f, "numberOfAttachments", "CountableAmount", buffer, 5);
             WriteStartTagLine(f, "ServiceContentControl", 5, true);
             if (hasAction)
             {
                 WriteStartTagLine(f, "ActionIdentity", 6, true);
                 WriteElementFromBuffer(f, "GlobalBusinessActionCode", actionCode, 7);
-                if (actionMessageStandard.ByteCount() > 0)
+                if (actionMessageStandard.GetLength() > 0)
                 {
-                    WriteNestedElementBody(f, "messageStandard", "FreeFormText", freeFormTextAttribute.ToText(), actionMessageStandard, 7);
+                    WriteNestedElementBody(f, "messageStandard", "FreeFormText", freeFormTextAttribute.GetText(), actionMessageStandard, 7);
                 }
-                if (actionVersion.ByteCount() > 0)
+                if (actionVersion.GetLength() > 0)
                 {
                     WriteNestedElement(f, "standardVersion", "VersionIdentifier", actionVersion, 7);
                 }
@@ -410,7 +410,7 @@ namespace Ixvazo
                 case 0: this.WriteElementValue(f, "GlobalUsageCode", "Test", 2); break;
                 case 1: this.WriteElementValue(f, "GlobalUsageCode", "Production", 2); break;
             }
-            if (payloadBindingId.ByteCount() > 0)
+            if (payloadBindingId.GetLength() > 0)
             {
                 WriteNestedElement(f, "partnerDefinedPIPPayloadBindingId", "ProprietaryReferenceIdentifier", payloadBindingId, 2);
             }
@@ -436,12 +436,12 @@ namespace Ixvazo
             WriteStartTagLine(f, "PartnerIdentification", 3, true);
             // An empty domain leaves the element out. ParseHeaderV2 then fills in "DUNS" when
             // reading it back.
-            if (domain.ByteCount() > 0)
+            if (domain.GetLength() > 0)
             {
-                WriteNestedElementBody(f, "domain", "FreeFormText", freeFormTextAttribute.ToText(), domain, 4);
+                WriteNestedElementBody(f, "domain", "FreeFormText", freeFormTextAttribute.GetText(), domain, 4);
             }
             WriteElementFromBuffer(f, "GlobalBusinessIdentifier", this.initiatingPartnerId, 4);
-            if (locationId.ByteCount() > 0)
+            if (locationId.GetLength() > 0)
             {
                 WriteNestedElement(f, "locationID", "Value", locationId, 4);
             }
@@ -593,7 +593,7 @@ namespace Ixvazo
                 ReadFieldRequiring(mimeType, "GlobalMimeTypeQualifierCode", "..", true);
                 ReadFieldRequiring(resourceId, "UniversalResourceIdentifier", "../..", true);
                 // Removes the 4-character "cid:" prefix that is added on output.
-                resourceId.RemoveFirst(4);
+                resourceId.RemoveStart(4);
                 AttachmentPart attachment = null;
                 if (attachmentSource != null)
                 {
@@ -608,13 +608,13 @@ namespace Ixvazo
                         string contentId = attachment.GetContentId();
                         if (contentId.StartsWith("<", StringComparison.Ordinal))
                         {
-                            contentId = StringHelper.SubstringStartingAt(contentId, 1);
+                            contentId = StringHelper.Substring(contentId, 1);
                         }
                         if (contentId.EndsWith(">", StringComparison.Ordinal))
                         {
-                            contentId = StringHelper.SubstringBetween(contentId, 0, contentId.Length - 1);
+                            contentId = StringHelper.Substring(contentId, 0, contentId.Length - 1);
                         }
-                        found = resourceId.EqualTo(contentId);
+                        found = resourceId.Equal(contentId);
                     }
                     // This is also thrown when the start index is past the last part, because then
                     // no part is examined.
@@ -630,15 +630,15 @@ namespace Ixvazo
                     // Without a source, a bare part is built from the header values alone, and it
                     // has no content.
                     attachment = new AttachmentPart();
-                    attachment.SetFileName2(mimeType.ToText());
+                    attachment.SetFileName2(mimeType.GetText());
                 }
-                attachment.SetContentType(resourceId.ToText());
-                attachment.SetContentId2(description.ToText());
+                attachment.SetContentType(resourceId.GetText());
+                attachment.SetContentId2(description.GetText());
                 attachments.AddItem(attachment);
             }
             var countBuffer = new TextBuffer();
             ReadFieldRequiring(countBuffer, "numberOfAttachments/CountableAmount", "../..", true);
-            int count = countBuffer.ParseInt32();
+            int count = countBuffer.ToInt();
             // The declared count must equal the number of Attachment elements parsed; otherwise
             // code 3008 is thrown. Keeping renderedAttachmentCount in sync stops the next
             // BeforeRender from marking the content stale.
@@ -680,11 +680,11 @@ namespace Ixvazo
             TextBuffer usageBuffer = new TextBuffer();
             ReadFieldRequiring(usageBuffer, "../../GlobalUsageCode", "..", true);
             // The check appears to ignore case, so "Test" and "TEST" both map to 0.
-            if (usageBuffer.EqualToIgnoreCase("test"))
+            if (usageBuffer.EqualsIgnoreCase("test"))
             {
                 usageCode = 0;
             }
-            else if (usageBuffer.EqualToIgnoreCase("production"))
+            else if (usageBuffer.EqualsIgnoreCase("production"))
             {
                 usageCode = 1;
             }
@@ -710,7 +710,7 @@ namespace Ixvazo
                     TextBuffer value = new TextBuffer();
                     ReadField(classification, "QualityOfServiceClassificationCode", true);
                     ReadFieldRequiring(value, "../Value", "../..", true);
-                    qualityOfService.AddItem(new NameValuePair(classification.ToText(), value.ToText()));
+                    qualityOfService.AddItem(new NameValuePair(classification.GetText(), value.GetText()));
                 }
                 TryReadField("..", true);
             }
@@ -733,7 +733,7 @@ namespace Ixvazo
             else
             {
                 // A missing domain defaults to "DUNS", the same value GetContext sets.
-                domain.SetContent("DUNS");
+                domain.SetText("DUNS");
             }
             if (knownPartner || this.HasNode("GlobalBusinessIdentifier"))
             {
@@ -752,27 +752,27 @@ namespace Ixvazo
 
         public string GetOutputText()
         {
-            return actionInstanceId.ToText();
+            return actionInstanceId.GetText();
         }
 
         public string IsPlatformSecurityEnabled()
         {
-            return activityId.ToText();
+            return activityId.GetText();
         }
 
         public string GetFreeFormText()
         {
-            return freeFormTextAttribute.ToText();
+            return freeFormTextAttribute.GetText();
         }
 
         public string IsWindowsPlatform()
         {
-            return this.fromRole.ToText();
+            return this.fromRole.GetText();
         }
 
         public string IsBuffering()
         {
-            return fromService.ToText();
+            return fromService.GetText();
         }
 
         public bool GetIgnoreBadAttributePrefixes()
@@ -787,32 +787,32 @@ namespace Ixvazo
 
         public string GetCharCount()
         {
-            return responseActionCode.ToText();
+            return responseActionCode.GetText();
         }
 
         public string WriteFromSources()
         {
-            return responseMessageStandard.ToText();
+            return responseMessageStandard.GetText();
         }
 
         public string GetResponseVersion()
         {
-            return responseVersion.ToText();
+            return responseVersion.GetText();
         }
 
         public string GetResponseInstanceId()
         {
-            return responseInstanceId.ToText();
+            return responseInstanceId.GetText();
         }
 
         public string GetToRole()
         {
-            return toRole.ToText();
+            return toRole.GetText();
         }
 
         public string GetToService()
         {
-            return toService.ToText();
+            return toService.GetText();
         }
 
         public bool HasAction()
@@ -822,17 +822,17 @@ namespace Ixvazo
 
         public string GetActionCode()
         {
-            return actionCode.ToText();
+            return actionCode.GetText();
         }
 
         public string GetActionMessageStandard()
         {
-            return actionMessageStandard.ToText();
+            return actionMessageStandard.GetText();
         }
 
         public string GetActionVersion()
         {
-            return actionVersion.ToText();
+            return actionVersion.GetText();
         }
 
         public bool HasSignal()
@@ -842,12 +842,12 @@ namespace Ixvazo
 
         public string GetSignalCode()
         {
-            return signalCode.ToText();
+            return signalCode.GetText();
         }
 
         public string GetSignalVersion()
         {
-            return signalVersion.ToText();
+            return signalVersion.GetText();
         }
 
         public int GetUsageCode()
@@ -857,27 +857,27 @@ namespace Ixvazo
 
         public string GetPayloadBindingId()
         {
-            return payloadBindingId.ToText();
+            return payloadBindingId.GetText();
         }
 
         public string GetPipCode()
         {
-            return pipCode.ToText();
+            return pipCode.GetText();
         }
 
         public string GetPipInstanceId()
         {
-            return pipInstanceId.ToText();
+            return pipInstanceId.GetText();
         }
 
         public string GetPipVersion()
         {
-            return pipVersion.ToText();
+            return pipVersion.GetText();
         }
 
         public string GetProcessCode()
         {
-            return this.processCode.ToText();
+            return this.processCode.GetText();
         }
 
         public ObjectList GetQualityOfService()
@@ -892,22 +892,22 @@ namespace Ixvazo
 
         public string GetDomain()
         {
-            return domain.ToText();
+            return domain.GetText();
         }
 
         public string GetInitiatingPartnerId()
         {
-            return this.initiatingPartnerId.ToText();
+            return this.initiatingPartnerId.GetText();
         }
 
         public string GetLocationId()
         {
-            return locationId.ToText();
+            return locationId.GetText();
         }
 
         public string GetResourceLocator()
         {
-            return this.resourceLocator.ToText();
+            return this.resourceLocator.GetText();
         }
 
         public ObjectList GetAttachments()
@@ -917,47 +917,47 @@ namespace Ixvazo
 
         public string GetFromPartnerId()
         {
-            return fromPartnerId.ToText();
+            return fromPartnerId.GetText();
         }
 
         public string GetFromPartnerClassification()
         {
-            return fromPartnerClassification.ToText();
+            return fromPartnerClassification.GetText();
         }
 
         public string GetToPartnerId()
         {
-            return toPartnerId.ToText();
+            return toPartnerId.GetText();
         }
 
         public string GetToPartnerClassification()
         {
-            return toPartnerClassification.ToText();
+            return toPartnerClassification.GetText();
         }
 
         public string GetTransactionCode()
         {
-            return transactionCode.ToText();
+            return transactionCode.GetText();
         }
 
         public string GetTransactionInstanceId()
         {
-            return transactionInstanceId.ToText();
+            return transactionInstanceId.GetText();
         }
 
         public string GetAcknowledgeAcceptanceDuration()
         {
-            return acknowledgeAcceptanceDuration.ToText();
+            return acknowledgeAcceptanceDuration.GetText();
         }
 
         public string GetAcknowledgeReceiptDuration()
         {
-            return acknowledgeReceiptDuration.ToText();
+            return acknowledgeReceiptDuration.GetText();
         }
 
         public string GetPerformDuration()
         {
-            return performDuration.ToText();
+            return performDuration.GetText();
         }
 
         public void SetActionInstanceId(string value)

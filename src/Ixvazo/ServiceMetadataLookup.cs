@@ -75,7 +75,7 @@ namespace Ixvazo
 			: base(owner, syncLock)
 		{
 			encoder = new AuthEncodingStream(null, syncLock);
-			encoder.SetFormat(3);
+			encoder.SetMode(3);
 			encoder.SetPadding(true);
 			if (owner is IContactWriter)
 			{
@@ -128,7 +128,7 @@ namespace Ixvazo
 		}
 		public void SetProcessCount(int value)
 		{
-			processes.Resize(value);
+			processes.SetCount(value);
 		}
 		public int GetSelectedIndex()
 		{
@@ -195,11 +195,11 @@ namespace Ixvazo
 		{
 			signature = value;
 		}
-		public CertificateManager2 GetAgentCertificate() { return GetPeerCertificate(); }
+		public CertificateManager2 GetAgentCertificate() { return GetRemoteCertificate(); }
 
 		public void CompareOrdinal(string documentIdentifier, string documentScheme)
 		{
-			if (StringHelper.IsEmptyOrNull(documentIdentifier) || StringHelper.IsEmptyOrNull(documentScheme))
+			if (StringHelper.IsEmpty(documentIdentifier) || StringHelper.IsEmpty(documentScheme))
 			{
 				throw new PgpException("documentId and documentScheme are required.");
 			}
@@ -209,7 +209,7 @@ namespace Ixvazo
 		{
 			string url = BuildServiceUrl(null, null);
 			Get(url);
-			string response = StringHelper.GetLatin1String(GetResponseBytes());
+			string response = StringHelper.GetString(GetResponseBytes());
 			ParseServiceGroup(response);
 		}
 		public void ResetLookup()
@@ -231,7 +231,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					responseText = property.GetValue();
+					responseText = property.GetRawValue();
 				}
 			}
 			else
@@ -284,7 +284,7 @@ namespace Ixvazo
 		}
 		private string BuildServiceUrl(string documentIdentifier, string documentScheme)
 		{
-			if (StringHelper.IsEmptyOrNull(participantId) || StringHelper.IsEmptyOrNull(participantScheme) || StringHelper.IsEmptyOrNull(smlDomain))
+			if (StringHelper.IsEmpty(participantId) || StringHelper.IsEmpty(participantScheme) || StringHelper.IsEmpty(smlDomain))
 			{
 				throw new PgpException("participantId, participantScheme, smlDomain are required.");
 			}
@@ -296,8 +296,8 @@ namespace Ixvazo
 				{
 					url = "http://b-";
 					byte[] hash;
-					hash = CryptoUtilities.ComputeHashOf("MD5", StringHelper.GetLatin1Bytes(Hl7Utilities.ToLowerCase(participantId)));
-					url += StringHelper.GetLatin1String(AuthEncodingStream.HexEncode(hash, false));
+					hash = CryptoUtilities.ComputeHashOf("MD5", StringHelper.GetBytes(Hl7Utilities.ToLowerCase(participantId)));
+					url += StringHelper.GetString(AuthEncodingStream.HexEncode(hash, false));
 					url = url + "." + participantScheme;
 					url = url + "." + smlDomain;
 				}
@@ -308,7 +308,7 @@ namespace Ixvazo
 				}
 				url += EncodeIdentifier(participantScheme + "::" + participantId);
 
-				if (!StringHelper.IsEmptyOrNull(documentIdentifier) && !StringHelper.IsEmptyOrNull(documentScheme))
+				if (!StringHelper.IsEmpty(documentIdentifier) && !StringHelper.IsEmpty(documentScheme))
 				{
 					url += "/services";
 					url = url + "/" + EncodeIdentifier(documentScheme + "::" + documentIdentifier);
@@ -318,7 +318,7 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				throw new PgpException(ex, PgpException.GetExceptionMessage(ex));
+				throw new PgpException(ex, PgpException.GetMessage(ex));
 			}
 		}
 		private void LookupDocument(string documentIdentifier, string documentScheme)
@@ -328,10 +328,10 @@ namespace Ixvazo
 		private void LoadMetadata(string url)
 		{
 			string xml = responseText;
-			if (StringHelper.IsEmptyOrNull(xml))
+			if (StringHelper.IsEmpty(xml))
 			{
 				Get(url);
-				xml = StringHelper.GetLatin1String(GetResponseBytes());
+				xml = StringHelper.GetString(GetResponseBytes());
 			}
 			ParseMetadata(xml);
 		}
@@ -396,16 +396,16 @@ namespace Ixvazo
 						parser.ExpectXPath(endpointPath);
 						endpoint.SetQualifier(parser.GetAttributeValue("transportProfile", true));
 						string address = GetNodeText(parser, endpointPath + "/EndpointURI");
-						if (StringHelper.IsEmptyOrNull(address))
+						if (StringHelper.IsEmpty(address))
 						{
 							address = GetNodeText(parser, endpointPath + "/EndpointReference/Address");
 						}
 						endpoint.SetIdentifier(address);
-						endpoint.SetEnabled(StringHelper.EqualsIgnoringCase(GetNodeText(parser, endpointPath + "/RequireBusinessLevelSignature"), "true"));
+						endpoint.SetEnabled(StringHelper.EqualsIgnoreCase(GetNodeText(parser, endpointPath + "/RequireBusinessLevelSignature"), "true"));
 						endpoint.SetSuffix(GetNodeText(parser, endpointPath + "/MinimumAuthenticationLevel"));
 						endpoint.SetDelimiter(GetNodeText(parser, endpointPath + "/ServiceActivationDate"));
 						endpoint.SetVersion(GetNodeText(parser, endpointPath + "/ServiceExpirationDate"));
-						endpoint.SetBytes(StringHelper.Base64Decode(GetNodeText(parser, endpointPath + "/Certificate")));
+						endpoint.SetBytes(StringHelper.DecodeBase64(GetNodeText(parser, endpointPath + "/Certificate")));
 						endpoint.SetTerminator(GetNodeText(parser, endpointPath + "/ServiceDescription"));
 						endpoint.SetLabel(GetNodeText(parser, endpointPath + "/TechnicalContactUrl"));
 						endpoint.SetAgency(GetNodeText(parser, endpointPath + "/TechnicalInformationUrl"));
@@ -443,7 +443,7 @@ namespace Ixvazo
 		{
 			parser.ExpectXPath("/ServiceMetadata/Redirect");
 			string href = parser.GetAttributeValue("href", true);
-			if (StringHelper.IsEmptyOrNull(href))
+			if (StringHelper.IsEmpty(href))
 			{
 				throw new PgpException("Redirect href can't be null or empty.");
 			}
@@ -466,7 +466,7 @@ namespace Ixvazo
 			{
 				parser.ExpectXPath(referencePath + "[" + i.ToString() + "]");
 				string href = parser.GetAttributeValue("href", true);
-				if (StringHelper.IsEmptyOrNull(href))
+				if (StringHelper.IsEmpty(href))
 				{
 					continue;
 				}
@@ -475,15 +475,15 @@ namespace Ixvazo
 				{
 					continue;
 				}
-				string reference = StringHelper.SubstringStartingAt(href, index + 10);
+				string reference = StringHelper.Substring(href, index + 10);
 				reference = DecodeIdentifier(reference);
 				index = reference.IndexOf("::", StringComparison.Ordinal);
 				if (index <= -1 || reference.Length <= index + 2)
 				{
 					continue;
 				}
-				string scheme = StringHelper.SubstringBetween(reference, 0, index);
-				string identifier = StringHelper.SubstringStartingAt(reference, index + 2);
+				string scheme = StringHelper.Substring(reference, 0, index);
+				string identifier = StringHelper.Substring(reference, index + 2);
 				ContentInfo2 documentReference = new ContentInfo2();
 				documentReference.SetIdentifier(identifier);
 				documentReference.SetDomain(scheme);
@@ -522,15 +522,15 @@ namespace Ixvazo
 		}
 		private string EncodeIdentifier(string value)
 		{
-			encoder.SetDecoded(StringHelper.GetLatin1Bytes(value));
-			encoder.EncodeData();
-			return StringHelper.GetLatin1String(encoder.GetEncodedBytes());
+			encoder.SetInput(StringHelper.GetBytes(value));
+			encoder.EncodeAll();
+			return StringHelper.GetString(encoder.GetEncoded());
 		}
 		private string DecodeIdentifier(string value)
 		{
-			encoder.SetEncoded(StringHelper.GetLatin1Bytes(value));
-			encoder.DecodeData();
-			return StringHelper.GetLatin1String(encoder.GetDecodedBytes());
+			encoder.LoadEncoded(StringHelper.GetBytes(value));
+			encoder.DecodeAll();
+			return StringHelper.GetString(encoder.GetDecoded());
 		}
 	}
 }

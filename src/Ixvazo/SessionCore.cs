@@ -95,7 +95,7 @@ namespace Ixvazo
 		protected internal override void OnChannelOpenRequest(string channelName, string channelType, byte[] payload, bool[] accepted)
 		{
 			requestHosts = null;
-			if (StringHelper.EqualsIgnoringCase(channelType, "forwarded-tcpip") || StringHelper.EqualsIgnoringCase(channelType, "direct-tcpip"))
+			if (StringHelper.EqualsIgnoreCase(channelType, "forwarded-tcpip") || StringHelper.EqualsIgnoreCase(channelType, "direct-tcpip"))
 			{
 				ByteBuffer4 data = new ByteBuffer4(payload);
 				requestHosts = new string[2];

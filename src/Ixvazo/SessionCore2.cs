@@ -70,7 +70,7 @@ namespace Ixvazo
 
         public string GetOutputData()
         {
-            return StringHelper.GetUtf8String(writer.StartTimeoutClock());
+            return StringHelper.DecodeUtf8(writer.StartTimeoutClock());
         }
 
         public void SetOutputData(string value)
@@ -141,7 +141,7 @@ namespace Ixvazo
 
         public void SetValueText(string value)
         {
-            if (StringHelper.IsEmptyOrNull(value))
+            if (StringHelper.IsEmpty(value))
             {
                 return;
             }
@@ -180,7 +180,7 @@ namespace Ixvazo
 
         public void SetDomText(string value)
         {
-            if (StringHelper.IsEmptyOrNull(value))
+            if (StringHelper.IsEmpty(value))
             {
                 return;
             }
@@ -194,7 +194,7 @@ namespace Ixvazo
 
         public void SetLocalName(string value)
         {
-            if (StringHelper.IsEmptyOrNull(value))
+            if (StringHelper.IsEmpty(value))
             {
                 return;
             }
@@ -208,7 +208,7 @@ namespace Ixvazo
 
         public void SetTextContent(string value)
         {
-            if (StringHelper.IsEmptyOrNull(value))
+            if (StringHelper.IsEmpty(value))
             {
                 return;
             }
@@ -277,7 +277,7 @@ namespace Ixvazo
                 }
                 catch (IOException ex)
                 {
-                    throw new PgpException(305, "Can't read file \"" + inputFile + "\": " + PgpException.GetExceptionMessage(ex));
+                    throw new PgpException(305, "Can't read file \"" + inputFile + "\": " + PgpException.GetMessage(ex));
                 }
                 finally
                 {
@@ -474,7 +474,7 @@ namespace Ixvazo
                 {
                     return "";
                 }
-                parser.SetFromRole(property.GetValue());
+                parser.SetFromRole(property.GetRawValue());
             }
             else if (property.IsNamed("PreserveWhitespace"))
             {
@@ -486,7 +486,7 @@ namespace Ixvazo
             }
             else if (property.IsNamed("HasXPath") && !property.IsValueless())
             {
-                return parser.HasNode(property.GetValue()).ToString() ?? "";
+                return parser.HasNode(property.GetRawValue()).ToString() ?? "";
             }
             else if (property.IsNamed("AllowLeadingDigit"))
             {
@@ -530,7 +530,7 @@ namespace Ixvazo
                 {
                     return writer.GetQuoteChar().ToString() ?? "";
                 }
-                writer.SetQuoteChar(property.GetValue()[0]);
+                writer.SetQuoteChar(property.GetRawValue()[0]);
             }
             else if (property.IsNamed("EOL"))
             {
@@ -538,7 +538,7 @@ namespace Ixvazo
                 {
                     return writer.AttachCurrentThread() ?? "";
                 }
-                writer.SetNewLine(property.GetValue());
+                writer.SetNewLine(property.GetRawValue());
             }
             else if (property.IsNamed("IncludeXMLDeclaration"))
             {
@@ -554,7 +554,7 @@ namespace Ixvazo
                 {
                     return writer.GetRecordFile() ?? "";
                 }
-                writer.SetRecordFile(property.GetValue());
+                writer.SetRecordFile(property.GetRawValue());
             }
             else if (property.IsNamed("ExtraSpaceChars"))
             {
@@ -562,7 +562,7 @@ namespace Ixvazo
                 {
                     return parser.GetExtraStartChars() ?? "";
                 }
-                parser.SetExtraStartChars(property.GetValue());
+                parser.SetExtraStartChars(property.GetRawValue());
             }
             else if (property.IsNamed("ExtraNameChars"))
             {
@@ -570,7 +570,7 @@ namespace Ixvazo
                 {
                     return parser.GetExtraNameChars() ?? "";
                 }
-                parser.SetExtraNameChars(property.GetValue());
+                parser.SetExtraNameChars(property.GetRawValue());
             }
             else if (property.IsNamed("Offset"))
             {
@@ -629,7 +629,7 @@ namespace Ixvazo
                 if (this.GetLength(outputFile) > 0)
                 {
                     FilePath file = new FilePath(outputFile);
-                    if (!overwrite && file.PathExists())
+                    if (!overwrite && file.Exists())
                     {
                         throw new PgpException(304, "OutputFile already exists and Overwrite is False.");
                     }
@@ -639,7 +639,7 @@ namespace Ixvazo
                 writer.SetCloseStream(closeOutputStream);
                 if (!declaration.IsEmpty() && includeXmlDeclaration)
                 {
-                    writer.WriteStartDocument(declaration.GetVersion(), !StringHelper.IsEmptyOrNull(declaration.GetEncoding()), declaration.GetStandalone());
+                    writer.WriteStartDocument(declaration.GetVersion(), !StringHelper.IsEmpty(declaration.GetEncoding()), declaration.GetStandalone());
                 }
                 writerReady = true;
             }

@@ -421,7 +421,7 @@ namespace Ixvazo {
 
             try
             {
-                client.SetInputData(TextEncoder.Encode(text, client.GetEncodingName()));
+                client.SetInputData(TextEncoder.GetBytes(text, client.GetEncodingName()));
             }
             catch (PgpException e)
             {

@@ -56,7 +56,7 @@ namespace Ixvazo
 
         public string GetUserData() => userData;
 
-        public int GetSendReceiveCode() => StringHelper.EqualsIgnoringCase(sendReceiveMode, "B") ? 0 : StringHelper.EqualsIgnoringCase(sendReceiveMode, "S") ? 1 : StringHelper.EqualsIgnoringCase(sendReceiveMode, "R") ? 2 : 0;
+        public int GetSendReceiveCode() => StringHelper.EqualsIgnoreCase(sendReceiveMode, "B") ? 0 : StringHelper.EqualsIgnoreCase(sendReceiveMode, "S") ? 1 : StringHelper.EqualsIgnoreCase(sendReceiveMode, "R") ? 2 : 0;
 
         public int GetBufferSize() => bufferSize;
 
@@ -137,7 +137,7 @@ namespace Ixvazo
 
         public void SetSecureFlagFromBool(bool value) => secureFlag = ToYesNo(value);
 
-        private bool IsYes(string value) => StringHelper.EqualsIgnoringCase(value, "Y");
+        private bool IsYes(string value) => StringHelper.EqualsIgnoreCase(value, "Y");
 
         private string ToYesNo(bool value) => value ? "Y" : "N";
 
@@ -146,21 +146,21 @@ namespace Ixvazo
         public void ReadFrom(byte[] data, int offset)
         {
             Reset();
-            protocolLevel = int.Parse(StringHelper.GetLatin1String(data, offset + 1, 1));
-            remoteSsidCode = StringHelper.GetLatin1String(data, offset + 2, 25).Trim();
-            remotePassword = StringHelper.GetLatin1String(data, offset + 27, 8).Trim();
-            bufferSize = int.Parse(StringHelper.GetLatin1String(data, offset + 35, 5));
-            sendReceiveMode = StringHelper.GetLatin1String(data, offset + 40, 1).Trim();
-            holdFlag = StringHelper.GetLatin1String(data, offset + 41, 1).Trim();
-            exchangeFlag = StringHelper.GetLatin1String(data, offset + 42, 1).Trim();
-            specialLogicFlag = StringHelper.GetLatin1String(data, offset + 43, 1).Trim();
-            credit = int.Parse(StringHelper.GetLatin1String(data, offset + 44, 3));
+            protocolLevel = int.Parse(StringHelper.ToText(data, offset + 1, 1));
+            remoteSsidCode = StringHelper.ToText(data, offset + 2, 25).Trim();
+            remotePassword = StringHelper.ToText(data, offset + 27, 8).Trim();
+            bufferSize = int.Parse(StringHelper.ToText(data, offset + 35, 5));
+            sendReceiveMode = StringHelper.ToText(data, offset + 40, 1).Trim();
+            holdFlag = StringHelper.ToText(data, offset + 41, 1).Trim();
+            exchangeFlag = StringHelper.ToText(data, offset + 42, 1).Trim();
+            specialLogicFlag = StringHelper.ToText(data, offset + 43, 1).Trim();
+            credit = int.Parse(StringHelper.ToText(data, offset + 44, 3));
             if (protocolLevel >= 5)
             {
-                secureFlag = StringHelper.GetLatin1String(data, offset + 47, 1).Trim();
+                secureFlag = StringHelper.ToText(data, offset + 47, 1).Trim();
             }
-            userData = StringHelper.GetLatin1String(data, offset + 52, 8).Trim();
-            terminator = StringHelper.CopyBytes(data, offset + 60, 1);
+            userData = StringHelper.ToText(data, offset + 52, 8).Trim();
+            terminator = StringHelper.CopyRange(data, offset + 60, 1);
         }
 
         public void WriteTo(PacketBuffer buffer)
@@ -188,8 +188,8 @@ namespace Ixvazo
             buffer.WriteBytes(terminator);
         }
 
-        public bool AllowsSend() => StringHelper.EqualsIgnoringCase(sendReceiveMode, "B") || StringHelper.EqualsIgnoringCase(sendReceiveMode, "S");
+        public bool AllowsSend() => StringHelper.EqualsIgnoreCase(sendReceiveMode, "B") || StringHelper.EqualsIgnoreCase(sendReceiveMode, "S");
 
-        public bool AllowsReceive() => StringHelper.EqualsIgnoringCase(sendReceiveMode, "B") || StringHelper.EqualsIgnoringCase(sendReceiveMode, "R");
+        public bool AllowsReceive() => StringHelper.EqualsIgnoreCase(sendReceiveMode, "B") || StringHelper.EqualsIgnoreCase(sendReceiveMode, "R");
     }
 }

@@ -3169,19 +3169,19 @@ namespace Ixvazo
 		/// </summary>
 		public string GetSslPeerCertNotAfter()
 		{
-			return this.connection.GetPeerCertificate().GetNotAfter();
+			return this.connection.GetRemoteCertificate().GetNotAfter();
 		}
 
 		public byte[] GetSslPeerCertEncoded()
 		{
-			return this.connection.GetPeerCertificate().GetPublicBytes();
+			return this.connection.GetRemoteCertificate().GetPublicBytes();
 		}
 
 		public void SetSslPeerCertEncoded(byte[] value)
 		{
 			try
 			{
-				this.connection.GetPeerCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
+				this.connection.GetRemoteCertificate().SetKeyData(value != null ? (byte[]) value.Clone() : null);
 			}
 			catch (PgpException ex)
 			{
@@ -3193,7 +3193,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.connection.GetPeerCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
+				this.connection.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -3205,7 +3205,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.connection.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
+				this.connection.GetRemoteCertificate().SetKeyData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -3215,19 +3215,19 @@ namespace Ixvazo
 
 		public string GetSslPeerCertNotBefore()
 		{
-			return this.connection.GetPeerCertificate().GetNotBefore();
+			return this.connection.GetRemoteCertificate().GetNotBefore();
 		}
 
 		public string GetSslPeerCertExtKeyUsage()
 		{
-			return this.connection.GetPeerCertificate().GetExtKeyUsage();
+			return this.connection.GetRemoteCertificate().GetExtKeyUsage();
 		}
 
 		public void SetSslPeerCertExtKeyUsage(string value)
 		{
 			try
 			{
-				this.connection.GetPeerCertificate().SetExtKeyUsage(value);
+				this.connection.GetRemoteCertificate().SetExtKeyUsage(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3237,44 +3237,44 @@ namespace Ixvazo
 
 		public string GetSslPeerCertFingerprint()
 		{
-			return this.connection.GetPeerCertificate().GetMd5Fingerprint();
+			return this.connection.GetRemoteCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetSslPeerCertCommonName()
 		{
-			return this.connection.GetPeerCertificate().GetCommonName();
+			return this.connection.GetRemoteCertificate().GetCommonName();
 		}
 
 		public string GetSslPeerCertPrivateKey()
 		{
-			return this.connection.GetPeerCertificate().GetPrivateKeyExport();
+			return this.connection.GetRemoteCertificate().GetPrivateKeyExport();
 		}
 
 		public bool GetSslPeerCertPrivateKeyAvailable()
 		{
-			return this.connection.GetPeerCertificate().HasPrivateKey();
+			return this.connection.GetRemoteCertificate().HasPrivateKey();
 		}
 
 		public string GetSslPeerCertPrivateKeyInfo()
 		{
-			return this.connection.GetPeerCertificate().GetPrivateKeyInfo();
+			return this.connection.GetRemoteCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetSslPeerCertPrivateKeyXml()
 		{
-			return this.connection.GetPeerCertificate().GetPrivateKeyExportXml();
+			return this.connection.GetRemoteCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetSslPeerCertKeyAlgorithm()
 		{
-			return this.connection.GetPeerCertificate().GetKeyAlgorithmName();
+			return this.connection.GetRemoteCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetSslPeerCertKeyAlgorithm(string value)
 		{
 			try
 			{
-				this.connection.GetPeerCertificate().SetStorePasswordIfOpen(value);
+				this.connection.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3284,29 +3284,29 @@ namespace Ixvazo
 
 		public int GetSslPeerCertVersion()
 		{
-			return this.connection.GetPeerCertificate().GetVersion();
+			return this.connection.GetRemoteCertificate().GetVersion();
 		}
 
 		public string GetSslPeerCertSerialNumber()
 		{
-			return this.connection.GetPeerCertificate().GetSerialNumber();
+			return this.connection.GetRemoteCertificate().GetSerialNumber();
 		}
 
 		public string GetSslPeerCertSignature()
 		{
-			return this.connection.GetPeerCertificate().GetSignature();
+			return this.connection.GetRemoteCertificate().GetSignature();
 		}
 
 		public byte[] GetSslPeerCertStoreBlob()
 		{
-			return this.connection.GetPeerCertificate().GetCertData();
+			return this.connection.GetRemoteCertificate().GetCertData();
 		}
 
 		public void SetSslPeerCertStoreBlob(byte[] value)
 		{
 			try
 			{
-				this.connection.GetPeerCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
+				this.connection.GetRemoteCertificate().SetCertData(value != null ? (byte[]) value.Clone() : null);
 			}
 			catch (PgpException ex)
 			{
@@ -3318,7 +3318,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.connection.GetPeerCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
+				this.connection.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -3330,7 +3330,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.connection.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
+				this.connection.GetRemoteCertificate().SetCertData(StringHelper.ToBytes(value));
 			}
 			catch (PgpException ex)
 			{
@@ -3340,14 +3340,14 @@ namespace Ixvazo
 
 		public string GetSslPeerCertStorePassword()
 		{
-			return this.connection.GetPeerCertificate().GetStorePassword();
+			return this.connection.GetRemoteCertificate().GetStorePassword();
 		}
 
 		public void SetSslPeerCertStorePassword(string value)
 		{
 			try
 			{
-				this.connection.GetPeerCertificate().SetStorePassword(value);
+				this.connection.GetRemoteCertificate().SetStorePassword(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3357,7 +3357,7 @@ namespace Ixvazo
 
 		public int GetSslPeerCertStoreType()
 		{
-			return this.connection.GetPeerCertificate().GetStoreType();
+			return this.connection.GetRemoteCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -3431,7 +3431,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.connection.GetPeerCertificate().SetStoreType(value);
+				this.connection.GetRemoteCertificate().SetStoreType(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3537,14 +3537,14 @@ namespace Ixvazo
 
 		public string GetSslPeerCertSubject()
 		{
-			return this.connection.GetPeerCertificate().GetSubjectNameText();
+			return this.connection.GetRemoteCertificate().GetSubjectNameText();
 		}
 
 		public void SetSslPeerCertSubject(string value)
 		{
 			try
 			{
-				this.connection.GetPeerCertificate().SetKeyAlias(value);
+				this.connection.GetRemoteCertificate().SetKeyAlias(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3554,34 +3554,34 @@ namespace Ixvazo
 
 		public string GetSslPeerCertSubjectAltNames()
 		{
-			return this.connection.GetPeerCertificate().GetSubjectAltNames();
+			return this.connection.GetRemoteCertificate().GetSubjectAltNames();
 		}
 
 		public string GetSslPeerCertSubjectKeyHash()
 		{
-			return this.connection.GetPeerCertificate().GetSubjectKeyHash();
+			return this.connection.GetRemoteCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetSslPeerCertSubjectText()
 		{
-			return this.connection.GetPeerCertificate().GetSubjectText();
+			return this.connection.GetRemoteCertificate().GetSubjectText();
 		}
 
 		public string GetSslPeerCertIssuerHash()
 		{
-			return this.connection.GetPeerCertificate().GetIssuerHash();
+			return this.connection.GetRemoteCertificate().GetIssuerHash();
 		}
 
 		public string GetSslPeerCertUsage()
 		{
-			return this.connection.GetPeerCertificate().GetKeyUsageName();
+			return this.connection.GetRemoteCertificate().GetKeyUsageName();
 		}
 
 		public void SetSslPeerCertUsage(string value)
 		{
 			try
 			{
-				this.connection.GetPeerCertificate().SetKeyUsageName(value);
+				this.connection.GetRemoteCertificate().SetKeyUsageName(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3591,14 +3591,14 @@ namespace Ixvazo
 
 		public int GetSslPeerCertUsageFlags()
 		{
-			return this.connection.GetPeerCertificate().GetKeyUsageFlags();
+			return this.connection.GetRemoteCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetSslPeerCertUsageFlags(int value)
 		{
 			try
 			{
-				this.connection.GetPeerCertificate().SetKeyUsageFlags(value);
+				this.connection.GetRemoteCertificate().SetKeyUsageFlags(value);
 			}
 			catch (PgpException ex)
 			{
@@ -3608,7 +3608,7 @@ namespace Ixvazo
 
 		public string GetSslPeerCertSignatureAlgorithm()
 		{
-			return this.connection.GetPeerCertificate().GetSignatureAlgorithm();
+			return this.connection.GetRemoteCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>

@@ -357,7 +357,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetCertKeyData(byte[] b, int c, int d) {
             try {
-                engine.GetSigningCertificate().SetKeyData(StringHelper.CopyBytes(b, c, d));
+                engine.GetSigningCertificate().SetKeyData(StringHelper.CopyRange(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
@@ -367,7 +367,7 @@ namespace Ixvazo {
         /// </summary>
         public void SetCertKeyData(string b) {
             try {
-                engine.GetSigningCertificate().SetKeyData(StringHelper.GetLatin1Bytes(b));
+                engine.GetSigningCertificate().SetKeyData(StringHelper.GetBytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -449,14 +449,14 @@ namespace Ixvazo {
         }
         public void SetCertData(byte[] b, int c, int d) {
             try {
-                engine.GetSigningCertificate().SetCertData(StringHelper.CopyBytes(b, c, d));
+                engine.GetSigningCertificate().SetCertData(StringHelper.CopyRange(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertData(string b) {
             try {
-                engine.GetSigningCertificate().SetCertData(StringHelper.GetLatin1Bytes(b));
+                engine.GetSigningCertificate().SetCertData(StringHelper.GetBytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -1188,14 +1188,14 @@ namespace Ixvazo {
         }
         public void SetCertKeyDataSecondary(byte[] b, int c, int d) {
             try {
-                engine.GetTokenCertificate().SetKeyData(StringHelper.CopyBytes(b, c, d));
+                engine.GetTokenCertificate().SetKeyData(StringHelper.CopyRange(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertKeyDataSecondary(string b) {
             try {
-                engine.GetTokenCertificate().SetKeyData(StringHelper.GetLatin1Bytes(b));
+                engine.GetTokenCertificate().SetKeyData(StringHelper.GetBytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -1262,14 +1262,14 @@ namespace Ixvazo {
         }
         public void SetCertDataSecondary(byte[] b, int c, int d) {
             try {
-                engine.GetTokenCertificate().SetCertData(StringHelper.CopyBytes(b, c, d));
+                engine.GetTokenCertificate().SetCertData(StringHelper.CopyRange(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertDataSecondary(string b) {
             try {
-                engine.GetTokenCertificate().SetCertData(StringHelper.GetLatin1Bytes(b));
+                engine.GetTokenCertificate().SetCertData(StringHelper.GetBytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -1624,14 +1624,14 @@ namespace Ixvazo {
         }
         public void SetCertKeyDataTertiary(byte[] b, int c, int d) {
             try {
-                engine.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(b, c, d));
+                engine.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertKeyDataTertiary(string b) {
             try {
-                engine.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(b));
+                engine.GetTrustedCertificate().SetKeyData(StringHelper.GetBytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -1698,14 +1698,14 @@ namespace Ixvazo {
         }
         public void SetCertDataTertiary(byte[] b, int c, int d) {
             try {
-                engine.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(b, c, d));
+                engine.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertDataTertiary(string b) {
             try {
-                engine.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(b));
+                engine.GetTrustedCertificate().SetCertData(StringHelper.GetBytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -2060,14 +2060,14 @@ namespace Ixvazo {
         }
         public void SetCertKeyDataQuaternary(byte[] b, int c, int d) {
             try {
-                engine.hd().SetKeyData(StringHelper.CopyBytes(b, c, d));
+                engine.hd().SetKeyData(StringHelper.CopyRange(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertKeyDataQuaternary(string b) {
             try {
-                engine.hd().SetKeyData(StringHelper.GetLatin1Bytes(b));
+                engine.hd().SetKeyData(StringHelper.GetBytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -2134,14 +2134,14 @@ namespace Ixvazo {
         }
         public void SetCertDataQuaternary(byte[] b, int c, int d) {
             try {
-                engine.hd().SetCertData(StringHelper.CopyBytes(b, c, d));
+                engine.hd().SetCertData(StringHelper.CopyRange(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertDataQuaternary(string b) {
             try {
-                engine.hd().SetCertData(StringHelper.GetLatin1Bytes(b));
+                engine.hd().SetCertData(StringHelper.GetBytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -2416,118 +2416,118 @@ namespace Ixvazo {
         /// the engine returns for this slot.
         /// </summary>
         public string GetCertNotAfterQuinary() {
-            return engine.GetPeerCertificate().GetNotAfter();
+            return engine.GetRemoteCertificate().GetNotAfter();
         }
         public byte[] GetCertPublicBytesQuinary() {
-            return engine.GetPeerCertificate().GetPublicBytes();
+            return engine.GetRemoteCertificate().GetPublicBytes();
         }
         public void SetCertKeyDataQuinary(byte[] b) {
             try {
-                engine.GetPeerCertificate().SetKeyData(b != null ? ((byte[])b.Clone()) : null);
+                engine.GetRemoteCertificate().SetKeyData(b != null ? ((byte[])b.Clone()) : null);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public void SetCertKeyDataQuinary(byte[] b, int c, int d) {
             try {
-                engine.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(b, c, d));
+                engine.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertKeyDataQuinary(string b) {
             try {
-                engine.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(b));
+                engine.GetRemoteCertificate().SetKeyData(StringHelper.GetBytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertNotBeforeQuinary() {
-            return engine.GetPeerCertificate().GetNotBefore();
+            return engine.GetRemoteCertificate().GetNotBefore();
         }
         public string GetCertExtKeyUsageQuinary() {
-            return engine.GetPeerCertificate().GetExtKeyUsage();
+            return engine.GetRemoteCertificate().GetExtKeyUsage();
         }
         public void SetCertExtKeyUsageQuinary(string b) {
             try {
-                engine.GetPeerCertificate().SetExtKeyUsage(b);
+                engine.GetRemoteCertificate().SetExtKeyUsage(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertMd5FingerprintQuinary() {
-            return engine.GetPeerCertificate().GetMd5Fingerprint();
+            return engine.GetRemoteCertificate().GetMd5Fingerprint();
         }
         public string GetCertCommonNameQuinary() {
-            return engine.GetPeerCertificate().GetCommonName();
+            return engine.GetRemoteCertificate().GetCommonName();
         }
         public string GetCertPrivateKeyExportQuinary() {
-            return engine.GetPeerCertificate().GetPrivateKeyExport();
+            return engine.GetRemoteCertificate().GetPrivateKeyExport();
         }
         public bool CertHasPrivateKeyQuinary() {
-            return engine.GetPeerCertificate().HasPrivateKey();
+            return engine.GetRemoteCertificate().HasPrivateKey();
         }
         public string GetCertPrivateKeyInfoQuinary() {
-            return engine.GetPeerCertificate().GetPrivateKeyInfo();
+            return engine.GetRemoteCertificate().GetPrivateKeyInfo();
         }
         public string GetCertPrivateKeyExportXmlQuinary() {
-            return engine.GetPeerCertificate().GetPrivateKeyExportXml();
+            return engine.GetRemoteCertificate().GetPrivateKeyExportXml();
         }
         public string GetCertKeyAlgorithmNameQuinary() {
-            return engine.GetPeerCertificate().GetKeyAlgorithmName();
+            return engine.GetRemoteCertificate().GetKeyAlgorithmName();
         }
         public void SetCertStorePasswordIfOpenQuinary(string b) {
             try {
-                engine.GetPeerCertificate().SetStorePasswordIfOpen(b);
+                engine.GetRemoteCertificate().SetStorePasswordIfOpen(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public int GetCertVersionQuinary() {
-            return engine.GetPeerCertificate().GetVersion();
+            return engine.GetRemoteCertificate().GetVersion();
         }
         public string GetCertSerialNumberQuinary() {
-            return engine.GetPeerCertificate().GetSerialNumber();
+            return engine.GetRemoteCertificate().GetSerialNumber();
         }
         public string GetCertSignatureQuinary() {
-            return engine.GetPeerCertificate().GetSignature();
+            return engine.GetRemoteCertificate().GetSignature();
         }
         public byte[] GetCertDataQuinary() {
-            return engine.GetPeerCertificate().GetCertData();
+            return engine.GetRemoteCertificate().GetCertData();
         }
         public void SetCertDataQuinary(byte[] b) {
             try {
-                engine.GetPeerCertificate().SetCertData(b != null ? ((byte[])b.Clone()) : null);
+                engine.GetRemoteCertificate().SetCertData(b != null ? ((byte[])b.Clone()) : null);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public void SetCertDataQuinary(byte[] b, int c, int d) {
             try {
-                engine.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(b, c, d));
+                engine.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(b, c, d));
             } catch (PgpException e) {
                 throw new CryptoException(e);
             }
         }
         public void SetCertDataQuinary(string b) {
             try {
-                engine.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(b));
+                engine.GetRemoteCertificate().SetCertData(StringHelper.GetBytes(b));
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertStorePasswordQuinary() {
-            return engine.GetPeerCertificate().GetStorePassword();
+            return engine.GetRemoteCertificate().GetStorePassword();
         }
         public void SetCertStorePasswordQuinary(string b) {
             try {
-                engine.GetPeerCertificate().SetStorePassword(b);
+                engine.GetRemoteCertificate().SetStorePassword(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public int GetKeyStoreTypeQuinary() {
-            return engine.GetPeerCertificate().GetStoreType();
+            return engine.GetRemoteCertificate().GetStoreType();
         }
         /// <summary>
         /// Same code table as GetKeyStoreTypeName, read from the fifth slot.
@@ -2618,7 +2618,7 @@ namespace Ixvazo {
         }
         public void SetKeyStoreTypeQuinary(int b) {
             try {
-                engine.GetPeerCertificate().SetStoreType(b);
+                engine.GetRemoteCertificate().SetStoreType(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
@@ -2737,49 +2737,49 @@ namespace Ixvazo {
             }
         }
         public string GetCertSubjectNameTextQuinary() {
-            return engine.GetPeerCertificate().GetSubjectNameText();
+            return engine.GetRemoteCertificate().GetSubjectNameText();
         }
         public void SetCertKeyAliasQuinary(string b) {
             try {
-                engine.GetPeerCertificate().SetKeyAlias(b);
+                engine.GetRemoteCertificate().SetKeyAlias(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertSubjectAltNamesQuinary() {
-            return engine.GetPeerCertificate().GetSubjectAltNames();
+            return engine.GetRemoteCertificate().GetSubjectAltNames();
         }
         public string GetCertSubjectKeyHashQuinary() {
-            return engine.GetPeerCertificate().GetSubjectKeyHash();
+            return engine.GetRemoteCertificate().GetSubjectKeyHash();
         }
         public string GetCertSubjectTextQuinary() {
-            return engine.GetPeerCertificate().GetSubjectText();
+            return engine.GetRemoteCertificate().GetSubjectText();
         }
         public string GetCertIssuerHashQuinary() {
-            return engine.GetPeerCertificate().GetIssuerHash();
+            return engine.GetRemoteCertificate().GetIssuerHash();
         }
         public string GetCertKeyUsageNameQuinary() {
-            return engine.GetPeerCertificate().GetKeyUsageName();
+            return engine.GetRemoteCertificate().GetKeyUsageName();
         }
         public void SetCertKeyUsageNameQuinary(string b) {
             try {
-                engine.GetPeerCertificate().SetKeyUsageName(b);
+                engine.GetRemoteCertificate().SetKeyUsageName(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public int GetCertKeyUsageFlagsQuinary() {
-            return engine.GetPeerCertificate().GetKeyUsageFlags();
+            return engine.GetRemoteCertificate().GetKeyUsageFlags();
         }
         public void SetCertKeyUsageFlagsQuinary(int b) {
             try {
-                engine.GetPeerCertificate().SetKeyUsageFlags(b);
+                engine.GetRemoteCertificate().SetKeyUsageFlags(b);
             } catch (PgpException c) {
                 throw new CryptoException(c);
             }
         }
         public string GetCertSignatureAlgorithmQuinary() {
-            return engine.GetPeerCertificate().GetSignatureAlgorithm();
+            return engine.GetRemoteCertificate().GetSignatureAlgorithm();
         }
         public string GetDocumentText() {
             return engine.GetDocumentText();

@@ -53,7 +53,7 @@ namespace Ixvazo
             bool packHeader = false;
             // Compression only pays off with more than one entry; encryption always packs the
             // header.
-            if (compressHeader && fileList.ElementCount() > 1)
+            if (compressHeader && fileList.GetCount() > 1)
             {
                 packHeader = true;
             }
@@ -155,7 +155,7 @@ namespace Ixvazo
 
         public void AddEntry(FileEntryState entry)
         {
-            int index = fileList.ElementCount();
+            int index = fileList.GetCount();
             fileList.Add(entry);
             // Entries without data are only listed; those with data each get their own block.
             if (!entry.IsPending())
@@ -163,7 +163,7 @@ namespace Ixvazo
                 return;
             }
             Folder folder = new Folder();
-            folder.FileIndices.Add(index);
+            folder.FileIndices.AddItem(index);
             CoderFactory.ConfigureCoders(entry, callback, folder);
             BlockReadStream source = new BlockReadStream(folder, fileList, callback);
             try
@@ -293,7 +293,7 @@ namespace Ixvazo
             folder.HasCrc = true;
             folder.Crc = ComputeCrc(data, 0, data.Length);
             folders.Add(folder);
-            folder.FileIndices.Add(0);
+            folder.FileIndices.AddItem(0);
             packSizes.AddRange(folder.Streams);
             return;
         }
@@ -365,8 +365,8 @@ namespace Ixvazo
         private static int ComputeCrc(byte[] buffer, int offset, int count)
         {
             Crc32Calculator crc = new Crc32Calculator();
-            crc.Add(buffer, (uint)offset, (uint)count);
-            return ((int)crc.GetChecksum());
+            crc.Update(buffer, (uint)offset, (uint)count);
+            return ((int)crc.GetValue());
         }
 
         /// <summary>
@@ -375,7 +375,7 @@ namespace Ixvazo
         /// </summary>
         private long WriteHeader(FileItemList files, FolderList folders, StreamList packSizes)
         {
-            if (files.ElementCount() == 0)
+            if (files.GetCount() == 0)
             {
                 return (0);
             }
@@ -394,33 +394,33 @@ namespace Ixvazo
                 UInt64List sizes = new UInt64List();
                 BoolList digestDefined = new BoolList();
                 IntList digests = new IntList();
-                for (int i = 0; i < files.ElementCount(); i++)
+                for (int i = 0; i < files.GetCount(); i++)
                 {
-                    FileEntryState file = files.Get(i);
+                    FileEntryState file = files.GetItem(i);
                     if (file.IsPending())
                     {
                         sizes.Add(file.Size);
                         digestDefined.Add(file.IsLocked);
-                        digests.Add(file.Attributes);
+                        digests.AddItem(file.Attributes);
                     }
                 }
                 this.WriteSubStreamsInfo(files, folders, digestDefined, digests);
                 WriteByte(0);
             }
             // Never true here, because an empty list returned earlier.
-            if (files.ElementCount() == 0)
+            if (files.GetCount() == 0)
             {
                 WriteByte(0);
                 return (result);
             }
             WriteByte(5);
-            WriteNumber(files.ElementCount());
+            WriteNumber(files.GetCount());
             BoolList hasStream = new BoolList();
             int streamCount = 0;
             int index;
-            for (index = 0; index < files.ElementCount(); index++)
+            for (index = 0; index < files.GetCount(); index++)
             {
-                if (files.Get(index).IsPending())
+                if (files.GetItem(index).IsPending())
                 {
                     hasStream.Add(false);
                     continue;
@@ -435,9 +435,9 @@ namespace Ixvazo
                 this.WriteBoolVector(hasStream);
                 BoolList emptyFile = new BoolList();
                 int emptyFileCount = 0;
-                for (int i = 0; i < files.ElementCount(); i++)
+                for (int i = 0; i < files.GetCount(); i++)
                 {
-                    FileEntryState file = files.Get(i);
+                    FileEntryState file = files.GetItem(i);
                     if (file.IsPending())
                     {
                         continue;
@@ -457,9 +457,9 @@ namespace Ixvazo
                 }
             }
             long namesSize = 0;
-            for (int i = 0; i < files.ElementCount(); i++)
+            for (int i = 0; i < files.GetCount(); i++)
             {
-                String name = files.Get(i).Name;
+                String name = files.GetItem(i).Name;
                 // UTF-16 names with a terminator: "ab" takes (2+1)*2 = 6 bytes; one more byte is
                 // counted for the external flag written just before them.
                 namesSize += (name.Length + 1) * 2;
@@ -470,9 +470,9 @@ namespace Ixvazo
                 WriteByte(17);
                 WriteNumber(namesSize);
                 WriteByte(0);
-                for (int i = 0; i < files.ElementCount(); i++)
+                for (int i = 0; i < files.GetCount(); i++)
                 {
-                    String name = files.Get(i).Name + "\x0";
+                    String name = files.GetItem(i).Name + "\x0";
                     byte[] nameBytes = null;
                     nameBytes = System.Text.Encoding.Unicode.GetBytes(name);
                     if (nameBytes != null)
@@ -482,9 +482,9 @@ namespace Ixvazo
                 }
             }
             UInt64List times = new UInt64List();
-            for (int i = 0; i < files.ElementCount(); i++)
+            for (int i = 0; i < files.GetCount(); i++)
             {
-                FileEntryState file = files.Get(i);
+                FileEntryState file = files.GetItem(i);
                 if (file.Start != 0)
                 {
                     times.Add(FileEntryState.FromEpochMillis(file.Start));
@@ -495,9 +495,9 @@ namespace Ixvazo
             WriteTimes(times, 20);
             BoolList attributeDefined = new BoolList();
             int attributeCount = 0;
-            for (int i = 0; i < files.ElementCount(); i++)
+            for (int i = 0; i < files.GetCount(); i++)
             {
-                bool defined = files.Get(i).IsActive;
+                bool defined = files.GetItem(i).IsActive;
                 attributeDefined.Add(defined);
                 if (defined)
                 {
@@ -507,9 +507,9 @@ namespace Ixvazo
             if (attributeCount > 0)
             {
                 WriteVectorHeader(attributeDefined, attributeCount, 21, 4);
-                for (int i = 0; i < files.ElementCount(); i++)
+                for (int i = 0; i < files.GetCount(); i++)
                 {
-                    FileEntryState file = files.Get(i);
+                    FileEntryState file = files.GetItem(i);
                     if (file.IsActive)
                     {
                         WriteUInt32(file.Index);
@@ -550,7 +550,7 @@ namespace Ixvazo
                     // the block size.
                     if (j != folder.FileIndices.GetCount() - 1)
                     {
-                        FileEntryState file = files.Get(folder.FileIndices.GetAt(j));
+                        FileEntryState file = files.GetItem(folder.FileIndices.GetAt(j));
                         if (first)
                         {
                             WriteByte(9);
@@ -578,7 +578,7 @@ namespace Ixvazo
                 while (k < streams)
                 {
                     defined.Add(digestDefined.Get(digestIndex));
-                    values.Add(digests.GetAt(digestIndex));
+                    values.AddItem(digests.GetAt(digestIndex));
                     k++;
                     digestIndex++;
                 }
@@ -619,7 +619,7 @@ namespace Ixvazo
             {
                 Folder folder = folders.Get(i);
                 defined.Add(folder.HasCrc);
-                digests.Add(folder.Crc);
+                digests.AddItem(folder.Crc);
             }
             WriteDigests(defined, digests);
             WriteByte(0);

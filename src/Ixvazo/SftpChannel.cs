@@ -138,9 +138,9 @@ namespace Ixvazo
             this.packetBuffer = new byte[bufferSize];
         }
         public void ProcessInput(byte[] value) { this.localNewline = value; }
-        public void SetRemoteEncoding(string value) { this.localNewline = StringHelper.GetLatin1Bytes(value); }
+        public void SetRemoteEncoding(string value) { this.localNewline = StringHelper.GetBytes(value); }
         public void SetNewlineSequenceBytes(byte[] value) { this.remoteNewline = value; }
-        public void SetNewlineSequence(string value) { this.remoteNewline = StringHelper.GetLatin1Bytes(value); }
+        public void SetNewlineSequence(string value) { this.remoteNewline = StringHelper.GetBytes(value); }
         public void SetResumeOffset(long value) { this.resumeOffset = value; }
         public void SetRemoteDirectory(string value) { this.remoteDirectory = value; }
         public void SetCurrentFileName(string value) { this.remoteFileName = value; this.cachedFileInfo = null; }
@@ -172,8 +172,8 @@ namespace Ixvazo
         public bool GetRemoteChannelId() { return this.followSymbolicLinks; }
         public bool HasData() { return this.canonicalizePaths; }
         public bool GetRemoteWindow() { return this.ignoreCase; }
-        public string GetState() { return StringHelper.GetLatin1String(this.localNewline); }
-        public string GetNewlineSequence() { return StringHelper.GetLatin1String(this.remoteNewline); }
+        public string GetState() { return StringHelper.GetString(this.localNewline); }
+        public string GetNewlineSequence() { return StringHelper.GetString(this.remoteNewline); }
         public string GetIncludePattern() { return this.includePattern; }
         public string GetDateFormat() { return this.dateFormat; }
         public string GetSubsystemCommand() { return this.subsystemCommand; }
@@ -242,7 +242,7 @@ namespace Ixvazo
         }
         private byte[] GetCachedHandle(string path, bool forRead)
         {
-            Chunk entry = (Chunk)DictionaryHelper.GetValue(this.handleCache, (path + forRead.ToString()));
+            Chunk entry = (Chunk)DictionaryHelper.Get(this.handleCache, (path + forRead.ToString()));
             if (entry == null) return null;
 
             entry.Length = SystemUtils.GetUnixTimeMillis() + this.handleCacheLifetime;
@@ -256,11 +256,11 @@ namespace Ixvazo
             ObjectList expired = new ObjectList();
             do
             {
-                IEnumerator keys = DictionaryHelper.EnumerateKeys(this.handleCache);
+                IEnumerator keys = DictionaryHelper.GetKeys(this.handleCache);
                 while (keys.MoveNext())
                 {
                     string key = (string)keys.Current;
-                    Chunk entry = (Chunk)DictionaryHelper.GetValue(this.handleCache, key);
+                    Chunk entry = (Chunk)DictionaryHelper.Get(this.handleCache, key);
 
                     if (SystemUtils.GetUnixTimeMillis() + margin > entry.Length)
                     {
@@ -314,7 +314,7 @@ namespace Ixvazo
                     remaining -= count;
                     if (this.lengthBytesRead >= 4)
                     {
-                        this.packetLength = StringHelper.ReadIntBigEndian(this.lengthBuffer, 0);
+                        this.packetLength = StringHelper.ReadInt32BigEndian(this.lengthBuffer, 0);
                         if (this.packetLength < 0) throw new PgpException(1105, "Received invalid SFTP packet length " + this.packetLength.ToString() + ".");
 
                         this.packetBytesRead = 0;
@@ -450,7 +450,7 @@ namespace Ixvazo
             lock (this.syncLock)
             {
                 if (this.pumping)
-                { DictionaryHelper.TimedWait(this.syncLock, 20); return; }
+                { DictionaryHelper.Wait(this.syncLock, 20); return; }
                 else
                 { this.pumping = true; }
             }
@@ -570,7 +570,7 @@ namespace Ixvazo
             }
             finally { this.pumping = false; }
 
-            if (completed == false) { lock (this.syncLock) { DictionaryHelper.TimedWait(this.syncLock, 20); } }
+            if (completed == false) { lock (this.syncLock) { DictionaryHelper.Wait(this.syncLock, 20); } }
         }
 
         public void WriteFileBlocking(string directory, string fileName, long offset, int length, byte[] buffer)
@@ -630,7 +630,7 @@ namespace Ixvazo
             if (path == null || path.Length == 0) path = ".";
 
             // building full path
-            if (StringHelper.IsEmptyOrNull(this.remoteDirectory) == false) path = SftpHelper.CombineRemotePath(this.windowsPaths, this.remoteDirectory, path);
+            if (StringHelper.IsEmpty(this.remoteDirectory) == false) path = SftpHelper.CombineRemotePath(this.windowsPaths, this.remoteDirectory, path);
 
             if (this.GetSession() != null && this.GetSession().IsConnected() && this.canonicalizePaths) path = this.ResolvePath(this.EnsureTrailingSlash(path));
 
@@ -730,7 +730,7 @@ namespace Ixvazo
 
             if (request.Flags == 11)
             {
-                if (StringHelper.IsEmptyOrNull(request.Label) == false)
+                if (StringHelper.IsEmpty(request.Label) == false)
                 {
                     int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                     string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
@@ -799,7 +799,7 @@ namespace Ixvazo
 
                 int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                 string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
-                if (StringHelper.IsEmptyOrNull(request.Label) == false)
+                if (StringHelper.IsEmpty(request.Label) == false)
                     this.writer.WriteFullFooter(request.Label, errorCode, errorText, request.OutputPath, request.InputPath);
 
                 request.Flags = 99; this.RemoveRequest(request);
@@ -868,7 +868,7 @@ namespace Ixvazo
 
                 int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                 string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
-                if (StringHelper.IsEmptyOrNull(request.Label) == false)
+                if (StringHelper.IsEmpty(request.Label) == false)
                     this.writer.WriteFullValue(request.Label, errorCode, errorText, request.OutputPath, request.InputPath, request.Extension);
 
                 request.Flags = 99; this.RemoveRequest(request);
@@ -1107,7 +1107,7 @@ namespace Ixvazo
 
             if (request.Flags == 11)
             {
-                if (StringHelper.IsEmptyOrNull(request.Label) == false)
+                if (StringHelper.IsEmpty(request.Label) == false)
                 {
                     int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                     string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
@@ -1142,7 +1142,7 @@ namespace Ixvazo
                         if (request.Tag.StartsWith(KeyExchangeAlgorithms.PathSeparator, System.StringComparison.Ordinal)) basePath = "/";
                         else basePath = request.InputPath;
 
-                        string[] segments = StringHelper.SplitBySeparator(request.Tag, KeyExchangeAlgorithms.PathSeparator);
+                        string[] segments = StringHelper.Split(request.Tag, KeyExchangeAlgorithms.PathSeparator);
                         request.Tag = basePath;
 
                         for (int i = 0; i < segments.Length; i++) request.Settings.Add(segments[i]);
@@ -1225,7 +1225,7 @@ namespace Ixvazo
 
             if (request.Flags == 11)
             {
-                if (StringHelper.IsEmptyOrNull(request.Label) == false) {
+                if (StringHelper.IsEmpty(request.Label) == false) {
                     int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                     string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
                     this.writer.WriteFullTitle(request.Label, errorCode, errorText, request.InputPath);
@@ -1293,7 +1293,7 @@ namespace Ixvazo
 
             if (request.Flags == 11)
             {
-                if (StringHelper.IsEmptyOrNull(request.Label) == false)
+                if (StringHelper.IsEmpty(request.Label) == false)
                 {
                     int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                     string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
@@ -1396,7 +1396,7 @@ namespace Ixvazo
                                 bool matches = request.OutputPath == null || request.OutputPath.Length == 0;
                                 if (matches == false)
                                 {
-                                    if (StringHelper.IsEmptyOrNull(request.Password) == false)
+                                    if (StringHelper.IsEmpty(request.Password) == false)
                                     {
                                         string[] masks = StringHelper.Tokenize(request.OutputPath, request.Password, true);
                                         for (int j = 0; j < masks.Length && matches == false; j++)
@@ -1458,7 +1458,7 @@ namespace Ixvazo
                 string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
                 this.writer.WriteFullPair(request.Label, 1, "", request.OutputPath, request.InputPath);
 
-                if (StringHelper.IsEmptyOrNull(request.Label) == false)
+                if (StringHelper.IsEmpty(request.Label) == false)
                     this.writer.WriteFullTag(request.Label, errorCode, errorText, request.InputPath);
 
                 request.Flags = 99;
@@ -1872,13 +1872,13 @@ namespace Ixvazo
                             else if (request.Name.Length > 0)
                             {
                                 FilePath localFile = new FilePath(request.Name);
-                                if (request.HasHeader == false && localFile.PathExists() == true && request.EndOffset == 0)
+                                if (request.HasHeader == false && localFile.Exists() == true && request.EndOffset == 0)
                                 {
                                     string existsMessage = "Cannot download file: LocalFile exists and Overwrite is set to false.";
                                     throw new PgpException(1108, existsMessage);
                                 }
 
-                                if (request.EndOffset > 0 && localFile.PathExists() == false)
+                                if (request.EndOffset > 0 && localFile.Exists() == false)
                                 {
                                     string missingMessage = "Cannot download file: LocalFile does not exist and StartByte > 0";
                                     throw new PgpException(1107, missingMessage);
@@ -1886,7 +1886,7 @@ namespace Ixvazo
 
                                 try
                                 { request.InputStream = new FileOutputStream(request.Name, !request.HasHeader || request.EndOffset > 0); }
-                                catch (System.IO.IOException ioError) { string createMessage = "Cannot create file: " + PgpException.GetExceptionMessage(ioError); throw new PgpException(306, createMessage); }
+                                catch (System.IO.IOException ioError) { string createMessage = "Cannot create file: " + PgpException.GetMessage(ioError); throw new PgpException(306, createMessage); }
                             }
                         }
                         catch (PgpException openError)
@@ -2001,7 +2001,7 @@ namespace Ixvazo
 
                             if (request.StartOffset > 0 && (data.Length + request.BlockCount) > request.StartOffset)
                             {
-                                data = StringHelper.CopyBytes(data, 0, (int)(request.StartOffset - request.BlockCount));
+                                data = StringHelper.CopyRange(data, 0, (int)(request.StartOffset - request.BlockCount));
                                 limitReached = true;
                             }
 
@@ -2079,7 +2079,7 @@ namespace Ixvazo
                 {
                     FilePath partialFile = new FilePath(request.Name);
 
-                    partialFile.DeletePath();
+                    partialFile.Delete();
                 }
 
                 this.writer.WriteFullPair(request.Label, 1, request.Name, request.OutputPath, request.InputPath);
@@ -2087,7 +2087,7 @@ namespace Ixvazo
                 if (request.HasFooter && request.BlockTable != null)
                     this.SetLocalFileTimes(request.Name, request.BlockTable.createTime, request.BlockTable.accessTime, request.BlockTable.modifyTime);
 
-                if (StringHelper.IsEmptyOrNull(request.Label) == false)
+                if (StringHelper.IsEmpty(request.Label) == false)
                 {
                     int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                     string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
@@ -2346,7 +2346,7 @@ namespace Ixvazo
 
                 this.writer.WriteFullPair(request.Label, 1, request.Name, request.OutputPath, request.InputPath);
 
-                if (StringHelper.IsEmptyOrNull(request.Label) == false)
+                if (StringHelper.IsEmpty(request.Label) == false)
                 {
                     int errorCode = request.Checksummer == null ? 0 : request.Checksummer.GetErrorCode();
                     string errorText = request.Checksummer == null ? "" : request.Checksummer.GetErrorMessage();
@@ -2388,7 +2388,7 @@ namespace Ixvazo
             packet = SftpHelper.CreateTypedPacket((byte)2);
             packet.AppendInt32(this.serverModeVersion);
 
-            if (this.serverModeVersion > 3) { packet.AppendString("newline"); packet.AppendString(StringHelper.GetAsciiString(this.remoteNewline)); }
+            if (this.serverModeVersion > 3) { packet.AppendString("newline"); packet.AppendString(StringHelper.ToText(this.remoteNewline)); }
 
             this.SendRequest(packet);
         }
@@ -2804,7 +2804,7 @@ namespace Ixvazo
 
         private string EnsureTrailingSlash(string path)
         {
-            if (StringHelper.IsEmptyOrNull(path) == false && path.EndsWith("/", System.StringComparison.Ordinal) == false) return (path + "/");
+            if (StringHelper.IsEmpty(path) == false && path.EndsWith("/", System.StringComparison.Ordinal) == false) return (path + "/");
             else return path;
         }
         private string ResolvePath(string path)
@@ -2905,14 +2905,14 @@ namespace Ixvazo
 
                 FilePath localFile = new FilePath(request.Name);
 
-                attributes.SetCreateTime(localFile.LastWriteMillis());
-                attributes.SetSize(localFile.LastAccessMillis());
-                attributes.SetModifyTime(localFile.CreationMillis());
+                attributes.SetCreateTime(localFile.LastModified());
+                attributes.SetSize(localFile.GetLastAccessTime());
+                attributes.SetModifyTime(localFile.GetCreationTime());
 
                 attributes.WriteAttributes(packet, this.negotiatedVersion);
             }
             catch (Exception ex)
-            { this.writer.WriteTokenCode(1100, "Failed to set remote file times. (" + PgpException.GetExceptionMessage(ex) + ")"); }
+            { this.writer.WriteTokenCode(1100, "Failed to set remote file times. (" + PgpException.GetMessage(ex) + ")"); }
 
             return packet;
         }
@@ -2920,9 +2920,9 @@ namespace Ixvazo
         {
             // setting its attributes
             FilePath localFile = new FilePath(path);
-            if (modifiedTime > 0) { try { localFile.TrySetLastWriteTime(modifiedTime); }  catch (Exception) { this.writer.WriteTokenCode(1100, "Failed to set last modified time. (file: " + path + ")"); } }
-            if (accessedTime > 0) { try { localFile.TrySetLastAccessTime(accessedTime); }  catch (Exception) { this.writer.WriteTokenCode(1100, "Failed to set last accessed time. (file: " + path + ")"); } }
-            if (creationTime > 0) { try { localFile.TrySetCreationTime(creationTime); }  catch (Exception) { this.writer.WriteTokenCode(1100, "Failed to set creation time. (file: " + path + ")"); } }
+            if (modifiedTime > 0) { try { localFile.SetLastModified(modifiedTime); }  catch (Exception) { this.writer.WriteTokenCode(1100, "Failed to set last modified time. (file: " + path + ")"); } }
+            if (accessedTime > 0) { try { localFile.SetLastAccessTime(accessedTime); }  catch (Exception) { this.writer.WriteTokenCode(1100, "Failed to set last accessed time. (file: " + path + ")"); } }
+            if (creationTime > 0) { try { localFile.SetCreationTime(creationTime); }  catch (Exception) { this.writer.WriteTokenCode(1100, "Failed to set creation time. (file: " + path + ")"); } }
         }
 
         private int SendRequest(ByteBuffer4 packet)
@@ -2945,7 +2945,7 @@ namespace Ixvazo
             {
                 if (this.isClient == true) { if (this.GetSession() as ScpSftpSession != null) ((ScpSftpSession)this.GetSession()).LogDiagnostics(packet, true); else ((SftpClient)this.GetSession()).LogPacket(packet, true); }
                 else if (this.indexWriter != null) this.indexWriter.WriteIndexFlag(packet, true);
-                lock (this.syncLock) { DictionaryHelper.NotifyAll(this.syncLock); }
+                lock (this.syncLock) { DictionaryHelper.Commit(this.syncLock); }
             }
         }
         private void CheckResponse(ByteBuffer4 packet, int expectedType, int acceptedStatus, int requestId, string operation)
@@ -3075,7 +3075,7 @@ namespace Ixvazo
             // send subsystem request
             try
             {
-                if (!StringHelper.IsEmptyOrNull(this.subsystemCommand)) client.RequestService(this, "exec", this.subsystemCommand);
+                if (!StringHelper.IsEmpty(this.subsystemCommand)) client.RequestService(this, "exec", this.subsystemCommand);
                 else client.RequestService(this, "subsystem", "sftp");
             }
             catch (PgpException) { client.LogInfo("Request for sftp subsystem failed; attempting fallback."); client.RequestService(this, "shell", null); }
@@ -3108,7 +3108,7 @@ namespace Ixvazo
                     // new line convention
                     if (extensionName.Equals("newline"))
                     {
-                        this.remoteNewline = StringHelper.GetLatin1Bytes(extensionData);
+                        this.remoteNewline = StringHelper.GetBytes(extensionData);
                         break;
                     }
                 }

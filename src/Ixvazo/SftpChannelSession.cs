@@ -111,7 +111,7 @@ namespace Ixvazo {
 				resultData = SecurityProvider.EmptyBytes;
 				return;
 			}
-			resultData = StringHelper.CopyBytes(data, off, len);
+			resultData = StringHelper.CopyRange(data, off, len);
 		}
 
 		public string[] GetState() {
@@ -133,11 +133,11 @@ namespace Ixvazo {
 			if (defaultDirectory.Length > 0) {
 				FilePath file = new FilePath(defaultDirectory);
 				try {
-					defaultDirectory = file.FullPathStrict();
+					defaultDirectory = file.GetAbsolutePath();
 					if (defaultDirectory.EndsWith("\\", StringComparison.Ordinal)
 							|| defaultDirectory.EndsWith("/", StringComparison.Ordinal)) {
 						if (defaultDirectory.Length > 1) {
-							defaultDirectory = StringHelper.SubstringBetween(defaultDirectory, 0,
+							defaultDirectory = StringHelper.Substring(defaultDirectory, 0,
 									defaultDirectory.Length - 1);
 						}
 					}
@@ -260,7 +260,7 @@ namespace Ixvazo {
 
 				lock (SyncLock) {
 					waitEmptyIO = false;
-					DictionaryHelper.NotifyAll(SyncLock);
+					DictionaryHelper.Commit(SyncLock);
 				}
 			}
 		}
@@ -726,7 +726,7 @@ namespace Ixvazo {
 						return;
 					}
 					fileObj = filehandle.GetBasePath();
-					if (StringHelper.IsEmptyOrNull(fileObj)) {
+					if (StringHelper.IsEmpty(fileObj)) {
 						SendError(id, 8);
 						return;
 					}
@@ -736,11 +736,11 @@ namespace Ixvazo {
 					fileObj = ResolveLocalPath(type);
 					FilePath f = new FilePath(fileObj);
 
-					if (f.IsExistingDirectory()) {
+					if (f.IsDirectory()) {
 						SendError(id, 24);
 						return;
 					}
-					if (!f.PathExists()) {
+					if (!f.Exists()) {
 						SendError(id, 10);
 						return;
 					}
@@ -750,7 +750,7 @@ namespace Ixvazo {
 				if (hashByHandle) {
 					filename = "md5";
 				} else {
-					string[] arr_algo = StringHelper.SplitBySeparator(buffer.ReadString(), ",");
+					string[] arr_algo = StringHelper.Split(buffer.ReadString(), ",");
 					for (int i = 0; i < arr_algo.Length; i++) {
 						if ("sha256,sha224,sha384,sha512,sha1,md5".IndexOf(arr_algo[i], StringComparison.Ordinal) >= 0) {
 							filename = arr_algo[i];
@@ -786,34 +786,34 @@ namespace Ixvazo {
 					}
 					int l1 = range < 2048L ? (int) range : 2048;
 					try {
-						checksum.AddBytes(SftpHelper.ComputeFileHash(fileObj, 0L, l1, filename));
+						checksum.Append(SftpHelper.ComputeFileHash(fileObj, 0L, l1, filename));
 					} catch (Exception) {
 						SendError(id, 4);
 						return;
 					}
-					if (hash.Equals(checksum.GetText())) {
+					if (hash.Equals(checksum.ToText())) {
 						try {
-							checksum.SetContent(SftpHelper.ComputeFileHash(fileObj, offset, size, filename));
+							checksum.Load(SftpHelper.ComputeFileHash(fileObj, offset, size, filename));
 						} catch (Exception) {
 							SendError(id, 4);
 							return;
 						}
 					} else {
-						checksum.ClearContent();
+						checksum.Clear();
 					}
 					response = InitializePacket(201);
 					response.AppendInt32(id);
 					response.AppendString("md5-hash");
-					response.AppendString(checksum.GetText());
+					response.AppendString(checksum.ToText());
 				} else {
 					int block_size = buffer.ReadInt32();
 					try {
 						int l = block_size == 0 ? 1 : (int) ((size + block_size - 1L) / block_size);
 						for (int i = 0; i < l; i++) {
 							if (i == l - 1) {
-								checksum.AddBytes(SftpHelper.ComputeFileHash(fileObj, offset + (long) i * block_size, size - (long) i * block_size, filename));
+								checksum.Append(SftpHelper.ComputeFileHash(fileObj, offset + (long) i * block_size, size - (long) i * block_size, filename));
 							} else {
-								checksum.AddBytes(SftpHelper.ComputeFileHash(fileObj, offset + (long) i * block_size, block_size, filename));
+								checksum.Append(SftpHelper.ComputeFileHash(fileObj, offset + (long) i * block_size, block_size, filename));
 							}
 						}
 					} catch (Exception) {
@@ -823,7 +823,7 @@ namespace Ixvazo {
 					response = InitializePacket(201);
 					response.AppendInt32(id);
 					response.AppendString(filename);
-					response.AppendBytes(checksum.CopyContents());
+					response.AppendBytes(checksum.ToByteArray());
 				}
 			} else {
 				SendError(id, 8);
@@ -833,18 +833,18 @@ namespace Ixvazo {
 		}
 
 		protected internal override SshChannel CreateChannelInstance(SshSessionBase session, string p, string s) {
-			if (StringHelper.IsEmptyOrNull(BoundPath)) {
+			if (StringHelper.IsEmpty(BoundPath)) {
 				return base.CreateChannelInstance(session, p, s);
 			}
 			SftpChannel channel = new SftpChannel(session, p, s);
 			channel.SetReadChunkSize(DefaultBufferSize);
 			channel.RestoreWindow(maxVersion);
-			channel.SetNewlineSequenceBytes(StringHelper.GetAsciiBytes(handler.AttachCurrentThread()));
+			channel.SetNewlineSequenceBytes(StringHelper.FromHexString(handler.AttachCurrentThread()));
 			return channel;
 		}
 
 		protected internal override void OnChannelClosed(SshChannel clientsocket) {
-			if (StringHelper.EqualsIgnoringCase(BoundPath, clientsocket.GetChannelName())) {
+			if (StringHelper.EqualsIgnoreCase(BoundPath, clientsocket.GetChannelName())) {
 				BoundPath = "";
 			}
 			base.OnChannelClosed(clientsocket);
@@ -880,7 +880,7 @@ namespace Ixvazo {
 					bufferIndex += rlen;
 					recvlen -= rlen;
 					if (bufferIndex >= LengthSize) {
-						bufferSize = StringHelper.ReadIntBigEndian(headerBuffer, 0);
+						bufferSize = StringHelper.ReadInt32BigEndian(headerBuffer, 0);
 						if (bufferSize > bufferRawPacket.Length) {
 							bufferRawPacket = new byte[bufferSize];
 						}
@@ -919,14 +919,14 @@ namespace Ixvazo {
 		}
 
 		protected internal OpenFileHandle FindHandle(string handle) {
-			return (OpenFileHandle) DictionaryHelper.GetValue(openHandles, handle);
+			return (OpenFileHandle) DictionaryHelper.Get(openHandles, handle);
 		}
 
 		public bool CloseHandleByName(string path) {
-			IEnumerator iterator = DictionaryHelper.EnumerateKeys(openHandles);
+			IEnumerator iterator = DictionaryHelper.GetKeys(openHandles);
 			while (iterator.MoveNext()) {
 				object id = iterator.Current;
-				OpenFileHandle handle = (OpenFileHandle) DictionaryHelper.GetValue(openHandles, id);
+				OpenFileHandle handle = (OpenFileHandle) DictionaryHelper.Get(openHandles, id);
 				if (handle.GetBasePath().Equals(path)) {
 					try {
 						handle.Close();
@@ -946,11 +946,11 @@ namespace Ixvazo {
 
 		private void CloseAllHandle() {
 			lock (SyncLock) {
-				IEnumerator iterator = DictionaryHelper.EnumerateKeys(openHandles);
+				IEnumerator iterator = DictionaryHelper.GetKeys(openHandles);
 				try {
 					while (iterator.MoveNext()) {
 						string id = (string) iterator.Current;
-						((OpenFileHandle) DictionaryHelper.GetValue(openHandles, id)).Close();
+						((OpenFileHandle) DictionaryHelper.Get(openHandles, id)).Close();
 					}
 				} catch (Exception) {
 				}
@@ -1084,7 +1084,7 @@ namespace Ixvazo {
 					dir.EnsureDirectories(true);
 					WriteIndexKey(path, false, t, responseValue);
 				} catch (Exception e) {
-					string message = "Could not create directory \"" + path + "\": " + PgpException.GetExceptionMessage(e);
+					string message = "Could not create directory \"" + path + "\": " + PgpException.GetMessage(e);
 					responseValue[0] = 2;
 					WriteTokenCode(2002, message);
 				}
@@ -1101,7 +1101,7 @@ namespace Ixvazo {
 			if (UpdateDelayClock()) {
 				try {
 					FilePath dir = new FilePath(ResolveLocalPath(path));
-					if (!dir.DeletePath()) {
+					if (!dir.Delete()) {
 						responseValue[0] = 22;
 					}
 				} catch (PgpException e) {
@@ -1144,7 +1144,7 @@ namespace Ixvazo {
 				ApplyConfig(e.GetErrorMessage());
 				WriteTokenCode(e.GetErrorCode(), e.GetErrorMessage());
 			} catch (Exception e) {
-				string message = "Could not get directory listing: " + PgpException.GetExceptionMessage(e);
+				string message = "Could not get directory listing: " + PgpException.GetMessage(e);
 				responseValue[0] = 4;
 				ApplyConfig(message);
 				WriteTokenCode(-1, message);
@@ -1181,10 +1181,10 @@ namespace Ixvazo {
 				if (UpdateDelayClock()) {
 					string localPath = ResolveLocalPath(path);
 					fh.SetBasePath(localPath);
-					existed = new FilePath(localPath).PathExists();
+					existed = new FilePath(localPath).Exists();
 					responseValue[0] = fh.Execute(access, mode, t, negotiatedVersion);
 					if (responseValue[0] == 0) {
-						if (StringHelper.IsEmptyOrNull(handleName[0])) {
+						if (StringHelper.IsEmpty(handleName[0])) {
 							handleName[0] = GetNextFileHandle();
 						}
 						fh.SetHandle(handleName[0]);
@@ -1194,7 +1194,7 @@ namespace Ixvazo {
 				}
 				NotifyOpenFile(GetLastError(), GetPendingMessage(), path, access, mode, t, handleName, false, responseValue);
 				if (responseValue[0] == 0) {
-					if (!StringHelper.IsEmptyOrNull(handleName[0])) {
+					if (!StringHelper.IsEmpty(handleName[0])) {
 						RegisterFileHandle(fh, handleName[0]);
 					} else {
 						RegisterFileHandle(fh);
@@ -1206,7 +1206,7 @@ namespace Ixvazo {
 				ApplyConfig(e.GetErrorMessage());
 				WriteTokenCode(e.GetErrorCode(), e.GetErrorMessage());
 			} catch (Exception e) {
-				string message = "Could not open file: " + PgpException.GetExceptionMessage(e);
+				string message = "Could not open file: " + PgpException.GetMessage(e);
 				ApplyConfig(message);
 				responseValue[0] = 4;
 				WriteTokenCode(-1, message);
@@ -1215,8 +1215,8 @@ namespace Ixvazo {
 					try {
 						fh.Close();
 						FilePath file = new FilePath(fh.GetBasePath());
-						if (!existed && file.PathExists()) {
-							file.DeletePath();
+						if (!existed && file.Exists()) {
+							file.Delete();
 						}
 					} catch (Exception) {
 					}
@@ -1261,10 +1261,10 @@ namespace Ixvazo {
 						if (l == 0) {
 							responseValue[0] = 1;
 						} else {
-							resultData = l == stringBase.Length ? stringBase : StringHelper.CopyBytes(stringBase, 0, l);
+							resultData = l == stringBase.Length ? stringBase : StringHelper.CopyRange(stringBase, 0, l);
 						}
 					} catch (IOException e) {
-						string message = "Can't read from file \"" + fh.GetRelativePath() + "\": " + PgpException.GetExceptionMessage(e);
+						string message = "Can't read from file \"" + fh.GetRelativePath() + "\": " + PgpException.GetMessage(e);
 						WriteTokenCode(305, message);
 						responseValue[0] = 4;
 						ApplyConfig(message);
@@ -1300,7 +1300,7 @@ namespace Ixvazo {
 					try {
 						fh.WriteAt(stringBase, offset);
 					} catch (IOException e) {
-						string message = "Can't write to file \"" + fh.GetRelativePath() + "\": " + PgpException.GetExceptionMessage(e);
+						string message = "Can't write to file \"" + fh.GetRelativePath() + "\": " + PgpException.GetMessage(e);
 						WriteTokenCode(304, message);
 						responseValue[0] = 4;
 						ApplyConfig(message);
@@ -1322,7 +1322,7 @@ namespace Ixvazo {
 					string oldLocal = ResolveLocalPath(oldname);
 					string newLocal = ResolveLocalPath(newname);
 					FilePath source = new FilePath(oldLocal);
-					if (!source.MoveTo(new FilePath(newLocal))) {
+					if (!source.RenameTo(new FilePath(newLocal))) {
 						responseValue[0] = 4;
 						ApplyConfig("Cannot rename file \"" + oldname + "\" to \"" + newname + "\".");
 					}
@@ -1344,8 +1344,8 @@ namespace Ixvazo {
 				try {
 					string localPath = ResolveLocalPath(path);
 					FilePath file = new FilePath(localPath);
-					if (!file.DeletePath()) {
-						if (allowOpenFileDelete && CloseHandleByName(localPath) && file.DeletePath()) {
+					if (!file.Delete()) {
+						if (allowOpenFileDelete && CloseHandleByName(localPath) && file.Delete()) {
 							responseValue[0] = 0;
 						} else {
 							responseValue[0] = 4;

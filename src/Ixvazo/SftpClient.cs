@@ -728,7 +728,7 @@ namespace Ixvazo
 				{
 					return fileTimeFormat;
 				}
-				fileTimeFormat = property.GetValue();
+				fileTimeFormat = property.GetRawValue();
 			}
 			else if (property.IsNamed("TransferMode"))
 			{
@@ -792,7 +792,7 @@ namespace Ixvazo
 				{
 					return remotePath;
 				}
-				ResetRemotePathValue(property.GetValue());
+				ResetRemotePathValue(property.GetRawValue());
 			}
 			else if (property.IsNamed("LocalEOL"))
 			{
@@ -800,7 +800,7 @@ namespace Ixvazo
 				{
 					return GetLocalEol();
 				}
-				SetLocalEol(property.GetValue());
+				SetLocalEol(property.GetRawValue());
 			}
 			else if (property.IsNamed("ServerEOL"))
 			{
@@ -808,7 +808,7 @@ namespace Ixvazo
 				{
 					return GetServerEol();
 				}
-				SetServerEol(property.GetValue());
+				SetServerEol(property.GetRawValue());
 			}
 			else if (property.IsNamed("RealTimeUpload"))
 			{
@@ -840,7 +840,7 @@ namespace Ixvazo
 				{
 					return StringHelper.Join(ignoredEntries, ",");
 				}
-				ignoredEntries = StringHelper.Split(property.GetValue(), ",", true, false);
+				ignoredEntries = StringHelper.Split(property.GetRawValue(), ",", true, false);
 			}
 			else if (property.IsNamed("SimultaneousTransferLimit"))
 			{
@@ -876,11 +876,11 @@ namespace Ixvazo
 				{
 					if (property.IsNamed("ReadLink") && !property.IsValueless())
 					{
-						return ReadLink(property.GetValue());
+						return ReadLink(property.GetRawValue());
 					}
 					if (property.IsNamed("SendSFTPPacket") && !property.IsValueless())
 					{
-						return SendRawPacket(property.GetValue());
+						return SendRawPacket(property.GetRawValue());
 					}
 					if (property.IsNamed("AsyncTransfer"))
 					{
@@ -1022,7 +1022,7 @@ namespace Ixvazo
 								{
 									return sftpServerExec;
 								}
-								sftpServerExec = property.GetValue();
+								sftpServerExec = property.GetRawValue();
 							}
 							else if (property.IsNamed("UseFxpStat"))
 							{

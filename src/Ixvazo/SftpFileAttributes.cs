@@ -379,7 +379,7 @@ namespace Ixvazo
 		}
 		public string GetPermissionString()
 		{
-			byte[] text = StringHelper.GetAsciiBytes("-rwxrwxrwx");
+			byte[] text = StringHelper.FromHexString("-rwxrwxrwx");
 			if (this.isVersion2 || this.GetVersion() == 2)
 			{
 				text[0] = (byte)'d';
@@ -399,7 +399,7 @@ namespace Ixvazo
 				bit /= 2;
 				position++;
 			}
-			return StringHelper.GetAsciiString(text);
+			return StringHelper.ToText(text);
 		}
 		public int GetFlags()
 		{
@@ -575,7 +575,7 @@ namespace Ixvazo
 		}
 		public void SetPermissionsOctal(string value)
 		{
-			if (StringHelper.IsEmptyOrNull(value))
+			if (StringHelper.IsEmpty(value))
 			{
 				this.permissionBits = 0;
 				return;

@@ -331,7 +331,7 @@ namespace Ixvazo
             String resolved = path;
             if (IsRootedPath(resolved))
             {
-                resolved = StringHelper.SubstringStartingAt(resolved, 1);
+                resolved = StringHelper.Substring(resolved, 1);
             }
 
             // A bare drive root such as "C:" gets a trailing slash, so the join gives "C:/x" and
@@ -344,11 +344,11 @@ namespace Ixvazo
             FilePath file = new FilePath(rootPath, resolved);
             try
             {
-                resolved = file.FullPathStrict();
+                resolved = file.GetAbsolutePath();
             }
             catch (IOException e)
             {
-                String message = "Could not get canonical path for\"" + path + "\": " + PgpException.GetExceptionMessage(e);
+                String message = "Could not get canonical path for\"" + path + "\": " + PgpException.GetMessage(e);
                 throw new PgpException(FTP_ERROR, message);
             }
             // The check runs on the canonical form, so ".." segments are already resolved when
@@ -392,7 +392,7 @@ namespace Ixvazo
         public static bool IsExistingDirectory(String path)
         {
             FilePath file = new FilePath(path);
-            return file.PathExists() && file.IsExistingDirectory();
+            return file.Exists() && file.IsDirectory();
         }
 
         /// <summary>
@@ -406,7 +406,7 @@ namespace Ixvazo
             {
                 if (stripRoot)
                 {
-                    path = StringHelper.SubstringStartingAt(path, 1);
+                    path = StringHelper.Substring(path, 1);
                 }
                 else
                 {
@@ -416,7 +416,7 @@ namespace Ixvazo
 
             if (basePath.EndsWith("/", StringComparison.Ordinal) || basePath.EndsWith("\\", StringComparison.Ordinal))
             {
-                basePath = StringHelper.SubstringBetween(basePath, 0, basePath.Length - 1);
+                basePath = StringHelper.Substring(basePath, 0, basePath.Length - 1);
             }
 
             return basePath + "/" + path;
@@ -446,20 +446,20 @@ namespace Ixvazo
             FilePath file = new FilePath(path);
             try
             {
-                String canonicalPath = file.FullPathStrict();
+                String canonicalPath = file.GetAbsolutePath();
                 if (canonicalPath.Length == rootPath.Length)
                 {
                     return "/";
                 }
                 else
                 {
-                    canonicalPath = StringHelper.SubstringStartingAt(canonicalPath, rootPath.Length);
+                    canonicalPath = StringHelper.Substring(canonicalPath, rootPath.Length);
                     return canonicalPath.Replace("\\", "/");
                 }
             }
             catch (IOException e)
             {
-                String message = "Could not get canonical path for\"" + path + "\": " + PgpException.GetExceptionMessage(e);
+                String message = "Could not get canonical path for\"" + path + "\": " + PgpException.GetMessage(e);
                 throw new PgpException(FTP_ERROR, message);
             }
         }
@@ -471,7 +471,7 @@ namespace Ixvazo
         /// </summary>
         internal static String NormalizePath(String path)
         {
-            String[] segments = StringHelper.SplitOnAny(path, "/\\", false, false);
+            String[] segments = StringHelper.Split(path, "/\\", false, false);
             for (var i = 0; i < segments.Length; i++)
             {
                 if (segments[i].Equals("."))
@@ -515,7 +515,7 @@ namespace Ixvazo
             }
             else
             {
-                return stringBuffer.GetString();
+                return stringBuffer.ToText();
             }
         }
 
@@ -604,12 +604,12 @@ namespace Ixvazo
         /// </summary>
         internal static bool PopulateAttributes(FilePath file, SftpFileAttributes attributes, int version, bool flag)
         {
-            if (!file.PathExists())
+            if (!file.Exists())
             {
                 return false;
             }
             var permissions = 0;
-            if (file.IsExistingDirectory())
+            if (file.IsDirectory())
             {
                 attributes.SetVersion(2);
                 permissions = DefaultDirectoryMode;
@@ -638,7 +638,7 @@ namespace Ixvazo
                 attributes.SetAccessTime(file.SizeInBytes);
             }
             attributes.SetPermissions(permissions);
-            long lastModified = file.LastWriteMillis();
+            long lastModified = file.LastModified();
             // The millisecond remainder is scaled to nanoseconds, so 1234 ms gives 234 * 1000000 =
             // 234000000. The same value is stored in every nanos field.
             var nanos = (int)((lastModified % 1000L) * 1000000L);
@@ -659,7 +659,7 @@ namespace Ixvazo
         {
             FilePath file = new FilePath(path);
             long time = attributes.GetCreateTime() + attributes.GetCreateNanos() / 1000000;
-            file.TrySetLastWriteTime(time);
+            file.SetLastModified(time);
         }
 
         /// <summary>
@@ -669,7 +669,7 @@ namespace Ixvazo
         /// </summary>
         public static void ApplyAttributeString(SftpFileAttributes attributes, String text)
         {
-            String[] entries = StringHelper.SplitOnAny(text, ";", true, false);
+            String[] entries = StringHelper.Split(text, ";", true, false);
             for (var i = 0; i < entries.Length; i++)
             {
                 ConfigProperty property = new ConfigProperty(entries[i]);
@@ -723,7 +723,7 @@ namespace Ixvazo
             stringBuffer.AppendText("TextHint").AppendText("=").AppendText(attributes.GetExtensionFlags().ToString()).AppendText(";");
             stringBuffer.AppendText("LinkCount").AppendText("=").AppendText(attributes.GetExtraNumber().ToString()).AppendText(";");
             stringBuffer.AppendText("UntranslatedName").AppendText("=").AppendText(attributes.GetExtraValue());
-            return stringBuffer.GetString();
+            return stringBuffer.ToText();
         }
 
         /// <summary>
@@ -837,7 +837,7 @@ namespace Ixvazo
                 {
                     basePath = basePath + "/";
                 }
-                return new TextBuffer2().AppendText(basePath).AppendText(path).GetString();
+                return new TextBuffer2().AppendText(basePath).AppendText(path).ToText();
             }
             return DictionaryHelper.CombinePath(basePath, path).Replace("\\", KeyExchangeAlgorithms.PathSeparator);
         }
@@ -848,7 +848,7 @@ namespace Ixvazo
         /// </summary>
         public static bool BytesDiffer(byte[] first, byte[] second)
         {
-            return (((first != null) && (first.Length != 0)) && ((second != null) && (second.Length != 0))) && (!(StringHelper.ArraysEqual(first, second)));
+            return (((first != null) && (first.Length != 0)) && ((second != null) && (second.Length != 0))) && (!(StringHelper.BytesEqual(first, second)));
         }
 
         /// <summary>
@@ -925,20 +925,20 @@ namespace Ixvazo
                 {
                     for (var k = 0; k < replacement.Length; k++)
                     {
-                        buffer.AddByte(replacement[k]);
+                        buffer.Append(replacement[k]);
                     }
                     growth += replacement.Length - search.Length;
                     position += search.Length;
                 }
                 else
                 {
-                    buffer.AddByte(data[position]);
+                    buffer.Append(data[position]);
                     position++;
                 }
             }
 
             byte[] result = new byte[(length + growth)];
-            SystemUtils.CopyElements(buffer.CopyContents(), 0, result, 0, result.Length);
+            SystemUtils.CopyElements(buffer.ToByteArray(), 0, result, 0, result.Length);
             return result;
         }
 
@@ -963,7 +963,7 @@ namespace Ixvazo
             }
 
             // Fast path: a value above the tail's value is appended without scanning.
-            if (((ByteBuffer4)queue.LastElement()).ReadInt32At(1) < priority)
+            if (((ByteBuffer4)queue.GetLast()).ReadInt32At(1) < priority)
             {
                 queue.Add(packet);
                 return;

@@ -117,7 +117,7 @@ namespace Ixvazo
 				{
 					return this.AttachCurrentThread() + "";
 				}
-				this.SetRecordFile(property.GetValue());
+				this.SetRecordFile(property.GetRawValue());
 			}
 			else if (property.IsNamed("LongName"))
 			{
@@ -129,7 +129,7 @@ namespace Ixvazo
 					{
 						return connection.ThrowPendingErrors();
 					}
-					connection.SetPendingName(property.GetValue());
+					connection.SetPendingName(property.GetRawValue());
 				}
 			}
 			else if (property.IsNamed("DirListBufferSize"))
@@ -155,7 +155,7 @@ namespace Ixvazo
 					{
 						return connection.GetErrorText();
 					}
-					connection.SetErrorText(property.GetValue());
+					connection.SetErrorText(property.GetRawValue());
 				}
 			}
 			else if (property.IsNamed("RestrictUserToHomeDir"))
@@ -181,7 +181,7 @@ namespace Ixvazo
 					{
 						return connection.StartTimeoutClock();
 					}
-					connection.SetBasePath(property.GetValue());
+					connection.SetBasePath(property.GetRawValue());
 				}
 			}
 			else if (property.IsNamed("ResolveOwnerAndGroup"))
@@ -274,7 +274,7 @@ namespace Ixvazo
 		public override void NotifyKeyReceived(string connectionId, string channelId, string channelType, byte[] data, bool[] accept)
 		{
 			this.OpenSessionChannel(connectionId, "Received open channel request for " + channelType + " service.");
-			if (StringHelper.EqualsIgnoringCase(channelType, "session"))
+			if (StringHelper.EqualsIgnoreCase(channelType, "session"))
 			{
 				accept[0] = true;
 				return;
@@ -287,7 +287,7 @@ namespace Ixvazo
 		}
 		public override void NotifyCertificateRequest(string connectionId, string channelId, string requestType, byte[] data, bool[] accept)
 		{
-			if (StringHelper.EqualsIgnoringCase(requestType, "subsystem"))
+			if (StringHelper.EqualsIgnoreCase(requestType, "subsystem"))
 			{
 				ByteBuffer4 buffer = new ByteBuffer4(data);
 				buffer.ReadByte();
@@ -297,7 +297,7 @@ namespace Ixvazo
 				string subsystem = buffer.ReadString();
 				SftpChannelSession connection = this.FindConnection(connectionId);
 				this.OpenSessionChannel(connectionId, "Received channel request for subsystem " + subsystem + ".");
-				if (StringHelper.EqualsIgnoringCase(subsystem, "sftp"))
+				if (StringHelper.EqualsIgnoreCase(subsystem, "sftp"))
 				{
 					if (connection.IsWindowsPlatform().Length == 0)
 					{
@@ -317,7 +317,7 @@ namespace Ixvazo
 		public override void NotifyKeyboardPrompt(string connectionId, string service, bool[] accept)
 		{
 			this.OpenSessionChannel(connectionId, "Received request for service " + service + ".");
-			if (StringHelper.EqualsIgnoringCase(service, "ssh-userauth"))
+			if (StringHelper.EqualsIgnoreCase(service, "ssh-userauth"))
 			{
 				accept[0] = true;
 				return;

@@ -22,7 +22,7 @@ this.HashValue=new byte[DigestLength];for(i=0;i<DigestLength;++i)this.HashValue[
 protected override void HashCore(byte[]array,int offset,int count){int chunk;if(!SecurityProvider.WeakAlgorithmsAllowed)throw new PgpException(702,"SHA1 is deprecated.");if(array==null)throw new ArgumentNullException ("data");
 // The bit count is kept across two 32-bit words. A wrap of the low word carries into the high one.
 // If the high word also wraps, the message has passed 2^64 bits and input stops.
-while(count>0){chunk=Math.Min(count,64-this.bufferCount);DictionaryHelper.CopyArray(array,offset,this.buffer,this.bufferCount,chunk);offset+=chunk;count-=chunk;this.bufferCount+=chunk;uint low=this.bitCountLow+(uint)(chunk*8);if(low<this.bitCountLow){this.bitCountHigh++;if(this.bitCountHigh==0U)break;}
+while(count>0){chunk=Math.Min(count,64-this.bufferCount);DictionaryHelper.Copy(array,offset,this.buffer,this.bufferCount,chunk);offset+=chunk;count-=chunk;this.bufferCount+=chunk;uint low=this.bitCountLow+(uint)(chunk*8);if(low<this.bitCountLow){this.bitCountHigh++;if(this.bitCountHigh==0U)break;}
 // A full 64-byte buffer is compressed at once, so bufferCount stays below 64 between calls.
 this.bitCountLow=low;if(this.bufferCount==64)ProcessBlock();}}
 private void ProcessBlock(){int i;uint temp;for(i=0;i<16;++i){this.schedule[i]=(uint)(((this.buffer[i*4]<<24)&0xFF000000)|

@@ -2506,19 +2506,19 @@ namespace Ixvazo
         /// </summary>
         public string GetSigningKeyPath()
         {
-            return this.client.GetPeerCertificate().GetNotAfter();
+            return this.client.GetRemoteCertificate().GetNotAfter();
         }
 
         public byte[] GetSigningKeyBlob()
         {
-            return this.client.GetPeerCertificate().GetPublicBytes();
+            return this.client.GetRemoteCertificate().GetPublicBytes();
         }
 
         public void SetSigningKeyBlob(byte[] data)
         {
             try
             {
-                this.client.GetPeerCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
+                this.client.GetRemoteCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -2530,7 +2530,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetPeerCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
+                this.client.GetRemoteCertificate().SetKeyData(StringHelper.CopyOfRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2542,7 +2542,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(text));
+                this.client.GetRemoteCertificate().SetKeyData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -2552,19 +2552,19 @@ namespace Ixvazo
 
         public string GetSigningKeyPassword()
         {
-            return this.client.GetPeerCertificate().GetNotBefore();
+            return this.client.GetRemoteCertificate().GetNotBefore();
         }
 
         public string GetSigningKeyAlias()
         {
-            return this.client.GetPeerCertificate().GetExtKeyUsage();
+            return this.client.GetRemoteCertificate().GetExtKeyUsage();
         }
 
         public void SetSigningKeyAlias(string value)
         {
             try
             {
-                this.client.GetPeerCertificate().SetExtKeyUsage(value);
+                this.client.GetRemoteCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException ex)
             {
@@ -2574,44 +2574,44 @@ namespace Ixvazo
 
         public string GetSigningKeyIssuer()
         {
-            return this.client.GetPeerCertificate().GetMd5Fingerprint();
+            return this.client.GetRemoteCertificate().GetMd5Fingerprint();
         }
 
         public string GetSigningKeyThumbprint()
         {
-            return this.client.GetPeerCertificate().GetCommonName();
+            return this.client.GetRemoteCertificate().GetCommonName();
         }
 
         public string GetSigningKeySerial()
         {
-            return this.client.GetPeerCertificate().GetPrivateKeyExport();
+            return this.client.GetRemoteCertificate().GetPrivateKeyExport();
         }
 
         public bool IsSigningKeyValid()
         {
-            return this.client.GetPeerCertificate().HasPrivateKey();
+            return this.client.GetRemoteCertificate().HasPrivateKey();
         }
 
         public string GetSigningKeyExpiry()
         {
-            return this.client.GetPeerCertificate().GetPrivateKeyInfo();
+            return this.client.GetRemoteCertificate().GetPrivateKeyInfo();
         }
 
         public string GetSigningKeyHash()
         {
-            return this.client.GetPeerCertificate().GetPrivateKeyExportXml();
+            return this.client.GetRemoteCertificate().GetPrivateKeyExportXml();
         }
 
         public string GetSigningKeyFriendlyName()
         {
-            return this.client.GetPeerCertificate().GetKeyAlgorithmName();
+            return this.client.GetRemoteCertificate().GetKeyAlgorithmName();
         }
 
         public void SetSigningKeyPath(string value)
         {
             try
             {
-                this.client.GetPeerCertificate().SetStorePasswordIfOpen(value);
+                this.client.GetRemoteCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex)
             {
@@ -2621,29 +2621,29 @@ namespace Ixvazo
 
         public int GetSigningKeyLength()
         {
-            return this.client.GetPeerCertificate().GetVersion();
+            return this.client.GetRemoteCertificate().GetVersion();
         }
 
         public string GetSigningKeyAlgorithm()
         {
-            return this.client.GetPeerCertificate().GetSerialNumber();
+            return this.client.GetRemoteCertificate().GetSerialNumber();
         }
 
         public string GetSigningKeySignature()
         {
-            return this.client.GetPeerCertificate().GetSignature();
+            return this.client.GetRemoteCertificate().GetSignature();
         }
 
         public byte[] GetSigningKeyPublicBlob()
         {
-            return this.client.GetPeerCertificate().GetCertData();
+            return this.client.GetRemoteCertificate().GetCertData();
         }
 
         public void SetSigningKeyPublicBlob(byte[] data)
         {
             try
             {
-                this.client.GetPeerCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
+                this.client.GetRemoteCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -2658,7 +2658,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetPeerCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
+                this.client.GetRemoteCertificate().SetCertData(StringHelper.CopyOfRange(data, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2670,7 +2670,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetPeerCertificate().SetCertData(StringHelper.ToBytes(text));
+                this.client.GetRemoteCertificate().SetCertData(StringHelper.ToBytes(text));
             }
             catch (PgpException ex)
             {
@@ -2680,14 +2680,14 @@ namespace Ixvazo
 
         public string GetSigningKeyStoreName()
         {
-            return this.client.GetPeerCertificate().GetStorePassword();
+            return this.client.GetRemoteCertificate().GetStorePassword();
         }
 
         public void SetSigningKeyStoreName(string value)
         {
             try
             {
-                this.client.GetPeerCertificate().SetStorePassword(value);
+                this.client.GetRemoteCertificate().SetStorePassword(value);
             }
             catch (PgpException ex)
             {
@@ -2697,7 +2697,7 @@ namespace Ixvazo
 
         public int GetSigningKeyFormat()
         {
-            return this.client.GetPeerCertificate().GetStoreType();
+            return this.client.GetRemoteCertificate().GetStoreType();
         }
 
         /// <summary>
@@ -2772,7 +2772,7 @@ namespace Ixvazo
         {
             try
             {
-                this.client.GetPeerCertificate().SetStoreType(value);
+                this.client.GetRemoteCertificate().SetStoreType(value);
             }
             catch (PgpException ex)
             {
@@ -2877,14 +2877,14 @@ namespace Ixvazo
 
         public string GetSigningKeyProvider()
         {
-            return this.client.GetPeerCertificate().GetSubjectNameText();
+            return this.client.GetRemoteCertificate().GetSubjectNameText();
         }
 
         public void SetSigningKeyProvider(string value)
         {
             try
             {
-                this.client.GetPeerCertificate().SetKeyAlias(value);
+                this.client.GetRemoteCertificate().SetKeyAlias(value);
             }
             catch (PgpException ex)
             {
@@ -2894,34 +2894,34 @@ namespace Ixvazo
 
         public string GetSigningKeyIssuerName()
         {
-            return this.client.GetPeerCertificate().GetSubjectAltNames();
+            return this.client.GetRemoteCertificate().GetSubjectAltNames();
         }
 
         public string GetSigningKeySubjectName()
         {
-            return this.client.GetPeerCertificate().GetSubjectKeyHash();
+            return this.client.GetRemoteCertificate().GetSubjectKeyHash();
         }
 
         public string GetSigningKeyContainer()
         {
-            return this.client.GetPeerCertificate().GetSubjectText();
+            return this.client.GetRemoteCertificate().GetSubjectText();
         }
 
         public string GetSigningKeyContext()
         {
-            return this.client.GetPeerCertificate().GetIssuerHash();
+            return this.client.GetRemoteCertificate().GetIssuerHash();
         }
 
         public string GetSigningKeyProfile()
         {
-            return this.client.GetPeerCertificate().GetKeyUsageName();
+            return this.client.GetRemoteCertificate().GetKeyUsageName();
         }
 
         public void SetSigningKeyProfile(string value)
         {
             try
             {
-                this.client.GetPeerCertificate().SetKeyUsageName(value);
+                this.client.GetRemoteCertificate().SetKeyUsageName(value);
             }
             catch (PgpException ex)
             {
@@ -2931,14 +2931,14 @@ namespace Ixvazo
 
         public int GetSigningKeyVersion()
         {
-            return this.client.GetPeerCertificate().GetKeyUsageFlags();
+            return this.client.GetRemoteCertificate().GetKeyUsageFlags();
         }
 
         public void SetSigningKeyVersion(int value)
         {
             try
             {
-                this.client.GetPeerCertificate().SetKeyUsageFlags(value);
+                this.client.GetRemoteCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException ex)
             {
@@ -2948,7 +2948,7 @@ namespace Ixvazo
 
         public string GetSigningKeySource()
         {
-            return this.client.GetPeerCertificate().GetSignatureAlgorithm();
+            return this.client.GetRemoteCertificate().GetSignatureAlgorithm();
         }
 
         /// <summary>

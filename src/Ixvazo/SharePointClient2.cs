@@ -84,13 +84,13 @@ namespace Ixvazo
 		/// <summary>Site URL.</summary>
 		public new string GetSyncLock()
 		{
-			return SiteUrl.ToText();
+			return SiteUrl.GetText();
 		}
 
 		public new void HasChildPath(string value)
 		{
-			SiteUrl.SetContent(value ?? "");
-			if (SiteUrl.ByteCount() > 0 && !SiteUrl.ToText().EndsWith("/", StringComparison.Ordinal))
+			SiteUrl.SetText(value ?? "");
+			if (SiteUrl.GetLength() > 0 && !SiteUrl.GetText().EndsWith("/", StringComparison.Ordinal))
 			{
 				SiteUrl.Add("/");
 			}
@@ -119,7 +119,7 @@ namespace Ixvazo
 			SetMethodName(method);
 			SetEncoding(ServiceNamespace + ns);
 			base.SetSoapAction(ServiceNamespace + ns + method);
-			resultPath.SetContent("/Envelope/Body/" + method + "Response/" + method + "Result");
+			resultPath.SetText("/Envelope/Body/" + method + "Response/" + method + "Result");
 		}
 
 		/// <summary>Adds a parameter whose value is text.</summary>
@@ -127,7 +127,7 @@ namespace Ixvazo
 		{
 			TextBuffer escaped = new TextBuffer();
 			escaped.AppendXmlText(value);
-			AddParameter(name, escaped.ToText());
+			AddParameter(name, escaped.GetText());
 		}
 
 		/// <summary>Adds a parameter whose value is XML.</summary>
@@ -168,7 +168,7 @@ namespace Ixvazo
 		/// <summary>Sets the request URL; a relative one is taken from the site URL.</summary>
 		protected internal void SetRequestUrl(string url)
 		{
-			SetUrl(url.IndexOf("://", StringComparison.Ordinal) > 0 ? url : SiteUrl.ToText() + url.TrimStart('/'));
+			SetUrl(url.IndexOf("://", StringComparison.Ordinal) > 0 ? url : SiteUrl.GetText() + url.TrimStart('/'));
 		}
 
 		/// <summary>Value of an attribute of the selected response element, or "".</summary>
@@ -185,7 +185,7 @@ namespace Ixvazo
 		public bool GetResponseBool(string name)
 		{
 			string value = SetServerCaKey(name);
-			return StringHelper.EqualsIgnoringCase(value, "true") || value == "1";
+			return StringHelper.EqualsIgnoreCase(value, "true") || value == "1";
 		}
 
 		/// <summary>Value of an output parameter of the last response.</summary>
@@ -243,8 +243,8 @@ namespace Ixvazo
 			SetAuthScheme(HttpRequestClient.AuthNone);
 			SetRequestUrl("_vti_bin/Authentication.asmx");
 			GetLocalPath();
-			SelectPath(resultPath.ToText() + "/ErrorCode");
-			if (!StringHelper.EqualsIgnoringCase(GetBodyContent(), "NoError"))
+			SelectPath(resultPath.GetText() + "/ErrorCode");
+			if (!StringHelper.EqualsIgnoreCase(GetBodyContent(), "NoError"))
 			{
 				throw new PgpException(SoapClientCall.ErrorSoapFault, "Login failed: " + GetBodyContent());
 			}
@@ -260,7 +260,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			Uri site = new Uri(SiteUrl.ToText());
+			Uri site = new Uri(SiteUrl.GetText());
 			TextBuffer envelope = new TextBuffer();
 			envelope.Add("<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\" xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\"><s:Header>");
 			envelope.Add("<a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue</a:Action><a:ReplyTo><a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address></a:ReplyTo>");
@@ -272,7 +272,7 @@ namespace Ixvazo
 			envelope.AppendXmlText(site.Scheme + "://" + site.Authority + "/");
 			envelope.Add("</a:Address></a:EndpointReference></wsp:AppliesTo><t:KeyType>http://schemas.xmlsoap.org/ws/2005/05/identity/NoProofKey</t:KeyType><t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue</t:RequestType><t:TokenType>urn:oasis:names:tc:SAML:1.0:assertion</t:TokenType></t:RequestSecurityToken></s:Body></s:Envelope>");
 			SetAuthScheme(HttpRequestClient.AuthNone);
-			PostRaw("https://login.microsoftonline.com/extSTS.srf", "application/soap+xml; charset=utf-8", envelope.ToText());
+			PostRaw("https://login.microsoftonline.com/extSTS.srf", "application/soap+xml; charset=utf-8", envelope.GetText());
 			LoadRequest();
 			string tokenPath = "/Envelope/Body/RequestSecurityTokenResponse/RequestedSecurityToken/BinarySecurityToken";
 			if (!HasXPath(tokenPath))
@@ -329,13 +329,13 @@ namespace Ixvazo
 		/// fields are wanted. Unless raw, the names are encoded as SharePoint column names.</summary>
 		protected internal void AppendViewFields(TextBuffer target, bool raw)
 		{
-			target.ClearContent();
-			if (includedFields.ByteCount() == 0)
+			target.Clear();
+			if (includedFields.GetLength() == 0)
 			{
 				return;
 			}
 			target.Add("<ViewFields>");
-			foreach (string field in includedFields.ToText().Split(','))
+			foreach (string field in includedFields.GetText().Split(','))
 			{
 				TextBuffer name = new TextBuffer(field.Trim());
 				TextBuffer column = new TextBuffer();
@@ -348,7 +348,7 @@ namespace Ixvazo
 					EncodeColumnNames(name, column);
 				}
 				target.Add("<FieldRef Name=\"");
-				target.AppendXmlAttributeValue(column.ToText());
+				target.AppendXmlAttributeValue(column.GetText());
 				target.Add("\" />");
 			}
 			target.Add("</ViewFields>");
@@ -358,13 +358,13 @@ namespace Ixvazo
 		/// when unnamed fields are wanted too.</summary>
 		protected internal bool IsFieldIncluded(string name, bool includeUnspecified)
 		{
-			if (includeUnspecified || includedFields.ByteCount() == 0)
+			if (includeUnspecified || includedFields.GetLength() == 0)
 			{
 				return true;
 			}
-			foreach (string field in includedFields.ToText().Split(','))
+			foreach (string field in includedFields.GetText().Split(','))
 			{
-				if (StringHelper.EqualsIgnoringCase(field.Trim(), name))
+				if (StringHelper.EqualsIgnoreCase(field.Trim(), name))
 				{
 					return true;
 				}
@@ -376,8 +376,8 @@ namespace Ixvazo
 		/// become _xHHHH_.</summary>
 		protected internal void EncodeColumnNames(TextBuffer name, TextBuffer column)
 		{
-			string text = name.ToText();
-			column.ClearContent();
+			string text = name.GetText();
+			column.Clear();
 			for (int i = 0; i < text.Length; i++)
 			{
 				char c = text[i];
@@ -397,12 +397,12 @@ namespace Ixvazo
 		/// and decodes _xHHHH_ sequences.</summary>
 		protected internal void DecodeColumnNames(TextBuffer column, TextBuffer name)
 		{
-			string text = column.ToText();
+			string text = column.GetText();
 			if (text.StartsWith("ows_", StringComparison.Ordinal))
 			{
 				text = text.Substring(4);
 			}
-			name.ClearContent();
+			name.Clear();
 			for (int i = 0; i < text.Length; i++)
 			{
 				int code;

@@ -1932,12 +1932,12 @@ namespace Ixvazo
 		 /// </summary>
 		 public string GetPeerCertNotAfter()
 		 {
-			 return engine.GetPeerCertificate().GetNotAfter();
+			 return engine.GetRemoteCertificate().GetNotAfter();
 		 }
 
 		 public byte[] GetPeerCertPublicBytes()
 		 {
-			 return engine.GetPeerCertificate().GetPublicBytes();
+			 return engine.GetRemoteCertificate().GetPublicBytes();
 		 }
 
 		 /// <summary>
@@ -1947,7 +1947,7 @@ namespace Ixvazo
 		 {
 			 try
 			 {
-				 engine.GetPeerCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
+				 engine.GetRemoteCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
 			 }
 			 catch (PgpException e)
 			 {
@@ -1959,7 +1959,7 @@ namespace Ixvazo
 		 {
 			 try
 			 {
-				 engine.GetPeerCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
+				 engine.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
 			 }
 			 catch (PgpException e)
 			 {
@@ -1971,7 +1971,7 @@ namespace Ixvazo
 		 {
 			 try
 			 {
-				 engine.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
+				 engine.GetRemoteCertificate().SetKeyData(StringHelper.ToBytes(value));
 			 }
 			 catch (PgpException e)
 			 {
@@ -1981,19 +1981,19 @@ namespace Ixvazo
 
 		 public string GetPeerCertNotBefore()
 		 {
-			 return engine.GetPeerCertificate().GetNotBefore();
+			 return engine.GetRemoteCertificate().GetNotBefore();
 		 }
 
 		 public string GetPeerCertExtKeyUsage()
 		 {
-			 return engine.GetPeerCertificate().GetExtKeyUsage();
+			 return engine.GetRemoteCertificate().GetExtKeyUsage();
 		 }
 
 		 public void SetPeerCertExtKeyUsage(string value)
 		 {
 			 try
 			 {
-				 engine.GetPeerCertificate().SetExtKeyUsage(value);
+				 engine.GetRemoteCertificate().SetExtKeyUsage(value);
 			 }
 			 catch (PgpException e)
 			 {
@@ -2003,44 +2003,44 @@ namespace Ixvazo
 
 		 public string GetPeerCertMd5Fingerprint()
 		 {
-			 return engine.GetPeerCertificate().GetMd5Fingerprint();
+			 return engine.GetRemoteCertificate().GetMd5Fingerprint();
 		 }
 
 		 public string GetPeerCertCommonName()
 		 {
-			 return engine.GetPeerCertificate().GetCommonName();
+			 return engine.GetRemoteCertificate().GetCommonName();
 		 }
 
 		 public string GetPeerCertPrivateKeyExport()
 		 {
-			 return engine.GetPeerCertificate().GetPrivateKeyExport();
+			 return engine.GetRemoteCertificate().GetPrivateKeyExport();
 		 }
 
 		 public bool PeerCertHasPrivateKey()
 		 {
-			 return engine.GetPeerCertificate().HasPrivateKey();
+			 return engine.GetRemoteCertificate().HasPrivateKey();
 		 }
 
 		 public string GetPeerCertPrivateKeyInfo()
 		 {
-			 return engine.GetPeerCertificate().GetPrivateKeyInfo();
+			 return engine.GetRemoteCertificate().GetPrivateKeyInfo();
 		 }
 
 		 public string GetPeerCertPrivateKeyExportXml()
 		 {
-			 return engine.GetPeerCertificate().GetPrivateKeyExportXml();
+			 return engine.GetRemoteCertificate().GetPrivateKeyExportXml();
 		 }
 
 		 public string GetPeerCertKeyAlgorithmName()
 		 {
-			 return engine.GetPeerCertificate().GetKeyAlgorithmName();
+			 return engine.GetRemoteCertificate().GetKeyAlgorithmName();
 		 }
 
 		 public void SetPeerCertStorePasswordIfOpen(string value)
 		 {
 			 try
 			 {
-				 engine.GetPeerCertificate().SetStorePasswordIfOpen(value);
+				 engine.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 			 }
 			 catch (PgpException e)
 			 {
@@ -2050,29 +2050,29 @@ namespace Ixvazo
 
 		 public int GetPeerCertVersion()
 		 {
-			 return engine.GetPeerCertificate().GetVersion();
+			 return engine.GetRemoteCertificate().GetVersion();
 		 }
 
 		 public string GetPeerCertSerialNumber()
 		 {
-			 return engine.GetPeerCertificate().GetSerialNumber();
+			 return engine.GetRemoteCertificate().GetSerialNumber();
 		 }
 
 		 public string GetPeerCertSignature()
 		 {
-			 return engine.GetPeerCertificate().GetSignature();
+			 return engine.GetRemoteCertificate().GetSignature();
 		 }
 
 		 public byte[] GetPeerCertData()
 		 {
-			 return engine.GetPeerCertificate().GetCertData();
+			 return engine.GetRemoteCertificate().GetCertData();
 		 }
 
 		 public void SetPeerCertData(byte[] value)
 		 {
 			 try
 			 {
-				 engine.GetPeerCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
+				 engine.GetRemoteCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
 			 }
 			 catch (PgpException e)
 			 {
@@ -2084,7 +2084,7 @@ namespace Ixvazo
 		 {
 			 try
 			 {
-				 engine.GetPeerCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
+				 engine.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
 			 }
 			 catch (PgpException e)
 			 {
@@ -2096,7 +2096,7 @@ namespace Ixvazo
 		 {
 			 try
 			 {
-				 engine.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
+				 engine.GetRemoteCertificate().SetCertData(StringHelper.ToBytes(value));
 			 }
 			 catch (PgpException e)
 			 {
@@ -2106,14 +2106,14 @@ namespace Ixvazo
 
 		 public string GetPeerCertStorePassword()
 		 {
-			 return engine.GetPeerCertificate().GetStorePassword();
+			 return engine.GetRemoteCertificate().GetStorePassword();
 		 }
 
 		 public void SetPeerCertStorePassword(string value)
 		 {
 			 try
 			 {
-				 engine.GetPeerCertificate().SetStorePassword(value);
+				 engine.GetRemoteCertificate().SetStorePassword(value);
 			 }
 			 catch (PgpException e)
 			 {
@@ -2123,7 +2123,7 @@ namespace Ixvazo
 
 		 public int GetPeerCertStoreType()
 		 {
-			 return engine.GetPeerCertificate().GetStoreType();
+			 return engine.GetRemoteCertificate().GetStoreType();
 		 }
 
 		 /// <summary>
@@ -2198,7 +2198,7 @@ namespace Ixvazo
 		 {
 			 try
 			 {
-				 engine.GetPeerCertificate().SetStoreType(value);
+				 engine.GetRemoteCertificate().SetStoreType(value);
 			 }
 			 catch (PgpException e)
 			 {
@@ -2300,14 +2300,14 @@ namespace Ixvazo
 
 		 public string GetPeerCertSubjectNameText()
 		 {
-			 return engine.GetPeerCertificate().GetSubjectNameText();
+			 return engine.GetRemoteCertificate().GetSubjectNameText();
 		 }
 
 		 public void SetPeerCertKeyAlias(string value)
 		 {
 			 try
 			 {
-				 engine.GetPeerCertificate().SetKeyAlias(value);
+				 engine.GetRemoteCertificate().SetKeyAlias(value);
 			 }
 			 catch (PgpException e)
 			 {
@@ -2317,34 +2317,34 @@ namespace Ixvazo
 
 		 public string GetPeerCertSubjectAltNames()
 		 {
-			 return engine.GetPeerCertificate().GetSubjectAltNames();
+			 return engine.GetRemoteCertificate().GetSubjectAltNames();
 		 }
 
 		 public string GetPeerCertSubjectKeyHash()
 		 {
-			 return engine.GetPeerCertificate().GetSubjectKeyHash();
+			 return engine.GetRemoteCertificate().GetSubjectKeyHash();
 		 }
 
 		 public string GetPeerCertSubjectText()
 		 {
-			 return engine.GetPeerCertificate().GetSubjectText();
+			 return engine.GetRemoteCertificate().GetSubjectText();
 		 }
 
 		 public string GetPeerCertIssuerHash()
 		 {
-			 return engine.GetPeerCertificate().GetIssuerHash();
+			 return engine.GetRemoteCertificate().GetIssuerHash();
 		 }
 
 		 public string GetPeerCertKeyUsageName()
 		 {
-			 return engine.GetPeerCertificate().GetKeyUsageName();
+			 return engine.GetRemoteCertificate().GetKeyUsageName();
 		 }
 
 		 public void SetPeerCertKeyUsageName(string value)
 		 {
 			 try
 			 {
-				 engine.GetPeerCertificate().SetKeyUsageName(value);
+				 engine.GetRemoteCertificate().SetKeyUsageName(value);
 			 }
 			 catch (PgpException e)
 			 {
@@ -2354,14 +2354,14 @@ namespace Ixvazo
 
 		 public int GetPeerCertKeyUsageFlags()
 		 {
-			 return engine.GetPeerCertificate().GetKeyUsageFlags();
+			 return engine.GetRemoteCertificate().GetKeyUsageFlags();
 		 }
 
 		 public void SetPeerCertKeyUsageFlags(int value)
 		 {
 			 try
 			 {
-				 engine.GetPeerCertificate().SetKeyUsageFlags(value);
+				 engine.GetRemoteCertificate().SetKeyUsageFlags(value);
 			 }
 			 catch (PgpException e)
 			 {
@@ -2371,7 +2371,7 @@ namespace Ixvazo
 
 		 public string GetPeerCertSignatureAlgorithm()
 		 {
-			 return engine.GetPeerCertificate().GetSignatureAlgorithm();
+			 return engine.GetRemoteCertificate().GetSignatureAlgorithm();
 		 }
 
 		 /// <summary>

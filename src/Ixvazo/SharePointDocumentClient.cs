@@ -103,19 +103,19 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
     string GetLibrary()
     {
-            return library.ToText();
+            return library.GetText();
     }
 
     string GetResolvedLibraryName()
     {
-            if (resolvedLibrary.ByteCount() == 0)
+            if (resolvedLibrary.GetLength() == 0)
             {
-                    ResolveLibraryName(library.ToText(), resolvedLibrary);
-                    if (resolvedLibrary.ByteCount() == 0)
-                            resolvedLibrary.SetContent(library.ToText());
+                    ResolveLibraryName(library.GetText(), resolvedLibrary);
+                    if (resolvedLibrary.GetLength() == 0)
+                            resolvedLibrary.SetText(library.GetText());
             }
 
-            return resolvedLibrary.ToText();
+            return resolvedLibrary.GetText();
     }
 
     public void ApplyConfig(string fileName)
@@ -135,42 +135,42 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
     public string AttachCurrentThread()
     {
-        return encryptionKey.ToText();
+        return encryptionKey.GetText();
     }
 
     public void SetSoapAction(string key)
     {
-        encryptionKey.SetContent(key);
+        encryptionKey.SetText(key);
     }
 
     public string IsLegacyPlatformSecurity()
     {
-        return encryptionIv.ToText();
+        return encryptionIv.GetText();
     }
 
     public void HasChildPath(string iv)
     {
-        encryptionIv.SetContent(iv);
+        encryptionIv.SetText(iv);
     }
 
     public string GetAbsoluteTimeout()
     {
-        return keyPassword.ToText();
+        return keyPassword.GetText();
     }
 
     public void SetKeyPassword(string password)
     {
-        keyPassword.SetContent(password);
+        keyPassword.SetText(password);
     }
 
     public string UpdateDelayClock()
     {
-        return tempPath.ToText();
+        return tempPath.GetText();
     }
 
     public void ParseIntLenient(string path)
     {
-        tempPath.SetContent(path);
+        tempPath.SetText(path);
     }
 
 
@@ -186,24 +186,24 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
     public void SetPagingId(string value)
     {
-            pagingId.SetContent(value);
+            pagingId.SetText(value);
 
             //
             // This is a page request. But there is no more pages left,
             // directly return.
             //
-            if (pagingId.ByteCount() == 0)
+            if (pagingId.GetLength() == 0)
             {
                     // An empty paging id clears the paging query, so the next listing starts again
                     // from the first page instead of reusing a stale position.
-                    pagingQuery.ClearContent();
+                    pagingQuery.Clear();
                     return;
             }
 
             //
             // Now, modify the URL using the new paging id given.
             //
-            if (pagingQuery.ByteCount() > 0)
+            if (pagingQuery.GetLength() > 0)
             {
                     // Get rid of the old p_ID param (if any)
                     TextBuffer remainder = new TextBuffer();
@@ -214,17 +214,17 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     // "80" is appended, then "&x=1" is re-added, giving "Paged=TRUE&p_ID=80&x=1".
                     // If "p_ID=" is absent, IndexOfText presumably returns -1, so idEndPos is 4 and
                     // the first four characters are kept.
-                    idEndPos = pagingQuery.IndexOfText("p_ID=") + 5;
-                    remainder.SetContent(pagingQuery.ToText());
-                    pagingQuery.KeepOnly(0, idEndPos);
+                    idEndPos = pagingQuery.IndexOf("p_ID=") + 5;
+                    remainder.SetText(pagingQuery.GetText());
+                    pagingQuery.KeepRange(0, idEndPos);
                     pagingQuery.Add(value);
                     // The tail search starts from the old id's offset in the unmodified copy,
                     // because pagingQuery has already been cut and rewritten at this point.
-                    nextParamPos = remainder.IndexOfText("&", idEndPos);
+                    nextParamPos = remainder.IndexOfFrom("&", idEndPos);
                     if (nextParamPos > 0)
                     {
-                            remainder.RemoveFirst(nextParamPos);
-                            pagingQuery.Add(remainder.ToText());
+                            remainder.RemoveStart(nextParamPos);
+                            pagingQuery.Add(remainder.GetText());
                     }
                     // Do nothing... p_ID is at end of the list
             }
@@ -240,37 +240,37 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
     public string GetResponseState()
     {
-            return subfolder.ToText();
+            return subfolder.GetText();
     }
 
     public void SetSubfolder(string folder)
     {
-            subfolder.SetContent(folder);
+            subfolder.SetText(folder);
     }
 
     public override void Reset()
     {
             localFile.Clear();
-            documentId.SetContent("");
-            library.SetContent("");
-            rawEntry.SetContent("");
-            subfolder.SetContent("");
-            pagingId.SetContent("");
-            viewScope.SetContent("");
+            documentId.SetText("");
+            library.SetText("");
+            rawEntry.SetText("");
+            subfolder.SetText("");
+            pagingId.SetText("");
+            viewScope.SetText("");
             versions.Clear();
             documentFieldLists.Clear();
             documentFields.Clear();
-            rpcResponse.SetContent("");
-            rpcRequest.SetContent("");
-            requestBuffer.SetContent("");
-            viewName.SetContent("");
-            query.SetContent("");
-            encryptionKey.ClearContent();
-            encryptionIv.ClearContent();
-            keyPassword.ClearContent();
-            tempPath.ClearContent();
-            downloadTempFile.ClearContent();
-            pagingQuery.ClearContent();
+            rpcResponse.SetText("");
+            rpcRequest.SetText("");
+            requestBuffer.SetText("");
+            viewName.SetText("");
+            query.SetText("");
+            encryptionKey.Clear();
+            encryptionIv.Clear();
+            keyPassword.Clear();
+            tempPath.Clear();
+            downloadTempFile.Clear();
+            pagingQuery.Clear();
 
             //
             // attribute lists
@@ -306,7 +306,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             //
             // Filter some special property
             //
-            includedFields.SetContent(
+            includedFields.SetText(
                     "LinkFilename,Created Date,Last Modified,Editor,CheckoutUser,owshiddenversion,FSObjType");
     }
 
@@ -326,17 +326,17 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer status = new TextBuffer();
 
             // The reply is HTML whose values carry HTML character references (e.g. &#34;).
-            body.SetContent(System.Net.WebUtility.HtmlDecode(response));
+            body.SetText(System.Net.WebUtility.HtmlDecode(response));
 
-            status.SetContent(body);
+            status.Assign(body);
             // Offset 11 is the length of "<li>status=". The status code is read from there up to
             // the end of the line. When there is no status line, rpcStatusCode resets to 0, so a
             // value from an earlier call never remains.
-            int statusPos = status.IndexOfText("<li>status=");
+            int statusPos = status.IndexOf("<li>status=");
             if (statusPos > 0)
             {
-                status.KeepOnly(statusPos + 11, status.IndexOfChar('\n', statusPos));
-                rpcStatusCode = status.ParseInt32();
+                status.KeepRange(statusPos + 11, status.IndexOfChar('\n', statusPos));
+                rpcStatusCode = status.ToInt();
             }
             else
                 rpcStatusCode = 0;
@@ -345,11 +345,11 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             // Any "msg=" in the body is treated as a server error. Its text, taken from just after
             // "msg=" (4 chars) to the end of the line, becomes the exception message, so a reply
             // containing one always throws.
-            int messagePos = body.IndexOfText("msg=");
+            int messagePos = body.IndexOf("msg=");
             if (messagePos > 0)
             {
-                    body.KeepOnly(messagePos + 4, body.IndexOfChar('\n', messagePos));
-                    throw new PgpException(909, StringHelper.GetUtf8String(body.ToByteArray()));
+                    body.KeepRange(messagePos + 4, body.IndexOfChar('\n', messagePos));
+                    throw new PgpException(909, StringHelper.DecodeUtf8(body.GetBytes()));
             }
     }
 
@@ -374,12 +374,12 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             // and an IV, are set. The temp file, not the user's file, becomes the upload source.
             if (localFile.Length() > 0 && DataStream == null && isPutCall)
             {
-                    if (keyPassword.ByteCount() > 0 || (encryptionKey.ByteCount() > 0 && encryptionIv.ByteCount() > 0))
+                    if (keyPassword.GetLength() > 0 || (encryptionKey.GetLength() > 0 && encryptionIv.GetLength() > 0))
                     {
                             encrypted = true;
                             CreateTempFile(file);
-                            ProcessEncryptedFile(file.ToText(), true);
-                            SetLocalPath(file.ToText());
+                            ProcessEncryptedFile(file.GetText(), true);
+                            SetLocalPath(file.GetText());
                     }
                     else
                             SetLocalPath(GetLocalPath());
@@ -389,37 +389,37 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             // detached so the request reads only from the encrypted file. Only a put consumes it.
             if (DataStream != null && isPutCall)
             {
-                    if (keyPassword.ByteCount() > 0 || (encryptionKey.ByteCount() > 0 && encryptionIv.ByteCount() > 0))
+                    if (keyPassword.GetLength() > 0 || (encryptionKey.GetLength() > 0 && encryptionIv.GetLength() > 0))
                     {
                             encrypted = true;
                             CreateTempFile(file);
-                            ProcessEncryptedFile(file.ToText(), true, DataStream);
+                            ProcessEncryptedFile(file.GetText(), true, DataStream);
                             SetUploadSource(null);
-                            SetLocalPath(file.ToText());
+                            SetLocalPath(file.GetText());
                     }
             }
 
-            SetPostData(request.ToByteArray());
+            SetPostData(request.GetBytes());
 
             // Check if we have a global URI configuration string
             // available.
-            if (TargetSiteUrl.ByteCount() > 0) {
-                    base.SetRequestUrl(TargetSiteUrl.ToText());
+            if (TargetSiteUrl.GetLength() > 0) {
+                    base.SetRequestUrl(TargetSiteUrl.GetText());
                     ExecuteRequest(2);
             } else {
                     TextBuffer url = new TextBuffer();
-                    url.SetContent(base.SiteUrl.ToText());
+                    url.SetText(base.SiteUrl.GetText());
                     url.Add("_vti_bin/_vti_aut/author.dll");
-                    base.SetRequestUrl(url.ToText());
+                    base.SetRequestUrl(url.GetText());
                     ExecuteRequest(2);
             }
 
             // The encrypted temp file is removed only after the request has run, because the
             // upload reads from it.
             if (encrypted)
-                    GetSoapResponseValue(file.ToText());
+                    GetSoapResponseValue(file.GetText());
 
-            response.SetContent(GetResponseBytes());
+            response.SetBytes(GetResponseBytes());
 
             // The put flag and the upload file are cleared after every RPC, so only the call
             // immediately following HasPath uploads the local file.
@@ -448,9 +448,9 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                             // previous is 0 at index 0, so a bracket at the start of the string is
                             // always escaped.
                             if (previous != '\\')
-                                    result.AddChar('\\');
+                                    result.Append('\\');
                     }
-                    result.AddChar(ch);
+                    result.Append(ch);
             }
     }
     /// <summary>
@@ -459,7 +459,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
     public void HasPath(string remoteName)
     {
             TextBuffer name = new TextBuffer();
-            name.SetContent(remoteName);
+            name.SetText(remoteName);
 
             // The upload stream is detached while the library is resolved, so the SOAP lookup that
             // EnsureLibrary may run does not consume it. The stream is restored even if that
@@ -477,9 +477,9 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             // With no remote name, the last path segment of the local file is used. Whichever
             // separator comes later wins. Example: "C:\docs/a\b.txt" gives "b.txt".
-            if (name.ByteCount() == 0)
+            if (name.GetLength() == 0)
             {
-                    name.SetContent(StartTimeoutClock());
+                    name.SetText(StartTimeoutClock());
                     int backslash = name.LastIndexOf('\\');
                     int slash = name.LastIndexOf('/');
                     if (backslash != -1 && backslash > slash)
@@ -487,7 +487,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     else if (slash != -1)
                             name.RemoveStart(slash + 1);
             }
-            ValidateFileNames(StartTimeoutClock(), name.ToText());
+            ValidateFileNames(StartTimeoutClock(), name.GetText());
 
             // Specifies that this is a put call, needs
             // to be checked in after call.
@@ -495,20 +495,20 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             TextBuffer escaped = new TextBuffer();
 
-            EscapeBrackets(name.ToText(), escaped);
+            EscapeBrackets(name.GetText(), escaped);
 
-            requestBuffer.SetContent("method=put+document%3a5%2e0%2e2%2e6738&service_name=&document=[document_name=");
-            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.SetText("method=put+document%3a5%2e0%2e2%2e6738&service_name=&document=[document_name=");
+            requestBuffer.AppendEncoded(GetResolvedLibraryName());
             requestBuffer.Add("/");
-            requestBuffer.AddUrlEncoded(escaped.ToText());
+            requestBuffer.AppendEncoded(escaped.GetText());
             requestBuffer.Add(";meta_info=[");
-            requestBuffer.AddUrlEncoded(docMetaInfo.ToText());
+            requestBuffer.AppendEncoded(docMetaInfo.GetText());
             requestBuffer.Add("]]&put_option=overwrite&comment=");
-            requestBuffer.AddUrlEncoded(docComment.ToText());
+            requestBuffer.AppendEncoded(docComment.GetText());
             requestBuffer.Add("&keep_checked_out=false\n");
-            rpcRequest.SetContent(requestBuffer.ToText());
+            rpcRequest.SetText(requestBuffer.GetText());
             SendRpcRequest(rpcRequest, rpcResponse);
-            ParseRpcResponse(rpcResponse.ToText());
+            ParseRpcResponse(rpcResponse.GetText());
     }
     /// <summary>
     /// Main entry for create a folder.
@@ -522,17 +522,17 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer escaped = new TextBuffer();
             EscapeBrackets(folderName, escaped);
 
-            requestBuffer.ClearContent();
+            requestBuffer.Clear();
             requestBuffer.Add(
                     "method=create+url-directories%3a5%2e0%2e2%2e6738&urldirs=[[url=");
-            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.AppendEncoded(GetResolvedLibraryName());
             requestBuffer.Add("/");
-            requestBuffer.AddUrlEncoded(escaped.ToText());
+            requestBuffer.AppendEncoded(escaped.GetText());
             requestBuffer.Add(";meta_info=[vti_isbrowsable;BR|true;");
             requestBuffer.Add("vti_isscriptable;BR|true]]]");
-            rpcRequest.SetContent(requestBuffer.ToText());
+            rpcRequest.SetText(requestBuffer.GetText());
             SendRpcRequest(rpcRequest, rpcResponse);
-            ParseRpcResponse(rpcResponse.ToText());
+            ParseRpcResponse(rpcResponse.GetText());
     }
     /// <summary>
     /// Main entry for check in a remote file.
@@ -560,16 +560,16 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer escaped = new TextBuffer();
             EscapeBrackets(fileName, escaped);
 
-            requestBuffer.SetContent(
+            requestBuffer.SetText(
                     "method=checkin+document%3a5%2e0%2e2%2e6738&document_name=");
-            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.AppendEncoded(GetResolvedLibraryName());
             requestBuffer.Add("/");
-            requestBuffer.AddUrlEncoded(escaped.ToText());
+            requestBuffer.AppendEncoded(escaped.GetText());
             requestBuffer.Add("&comment=");
-            requestBuffer.AddUrlEncoded(comment);
+            requestBuffer.AppendEncoded(comment);
             requestBuffer.Add("&keep_checked_out=false\n");
             SendRpcRequest(requestBuffer, rpcResponse);
-            ParseRpcResponse(rpcResponse.ToText());
+            ParseRpcResponse(rpcResponse.GetText());
     }
 
     void CheckInWithSoap(string fileName, string comment, int type)
@@ -579,26 +579,26 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer typeText = new TextBuffer();
             TextBuffer result = new TextBuffer();
 
-            typeText.AddInt(type);
-            pageUrl.SetContent(base.SiteUrl.ToText());
-            pageUrl.AddUrlEncoded(GetResolvedLibraryName());
+            typeText.Append(type);
+            pageUrl.SetText(base.SiteUrl.GetText());
+            pageUrl.AppendEncoded(GetResolvedLibraryName());
             pageUrl.Add("/");
-            pageUrl.AddUrlEncoded(fileName);
+            pageUrl.AppendEncoded(fileName);
             IsPlatformSecurityEnabled();
             BuildSoapHeaders("CheckInFile", resultPath);
-            SetXmlResponse("pageUrl", pageUrl.ToText());
+            SetXmlResponse("pageUrl", pageUrl.GetText());
             SetXmlResponse("comment", comment);
             // A check-in type of -1 means the CheckinType element is omitted and the server
             // default applies.
             if (type != -1)
-                    SetXmlResponse("CheckinType", typeText.ToText());
-            base.ParseLong(ListsServicePath.ToText());
-            SelectPath(resultPath.ToText());
-            result.SetContent(GetBodyContent());
-            result.TrimLeadingWhiteSpace();
+                    SetXmlResponse("CheckinType", typeText.GetText());
+            base.ParseLong(ListsServicePath.GetText());
+            SelectPath(resultPath.GetText());
+            result.SetText(GetBodyContent());
+            result.TrimStart();
             // The body is trimmed and must equal "true". Any other reply, including an empty one,
             // is reported as a failure.
-            if (!result.EqualTo("true"))
+            if (!result.Equal("true"))
                     throw new PgpException(909, "Check in file failed.");
     }
 
@@ -612,20 +612,20 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             if (useSoap)
             {
-                    CheckOutWithSoap(fileName, checkOutToLocal, lastModified.ToText());
+                    CheckOutWithSoap(fileName, checkOutToLocal, lastModified.GetText());
                     return;
             }
 
             TextBuffer escaped = new TextBuffer();
             EscapeBrackets(fileName, escaped);
 
-            requestBuffer.SetContent(
+            requestBuffer.SetText(
                     "method=checkout+document%3a5%2e0%2e2%2e6738&document_name=");
-            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.AppendEncoded(GetResolvedLibraryName());
             requestBuffer.Add("/");
-            requestBuffer.AddUrlEncoded(escaped.ToText());
+            requestBuffer.AppendEncoded(escaped.GetText());
             SendRpcRequest(requestBuffer, rpcResponse);
-            ParseRpcResponse(rpcResponse.ToText());
+            ParseRpcResponse(rpcResponse.GetText());
     }
 
     /// <summary>
@@ -638,20 +638,20 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer resultPath = new TextBuffer();
             TextBuffer result = new TextBuffer();
 
-            pageUrl.SetContent(base.SiteUrl.ToText());
-            pageUrl.AddUrlEncoded(GetResolvedLibraryName());
+            pageUrl.SetText(base.SiteUrl.GetText());
+            pageUrl.AppendEncoded(GetResolvedLibraryName());
             pageUrl.Add("/");
-            pageUrl.AddUrlEncoded(fileName);
+            pageUrl.AppendEncoded(fileName);
             IsPlatformSecurityEnabled();
             BuildSoapHeaders("CheckOutFile", resultPath);
-            SetXmlResponse("pageUrl", pageUrl.ToText());
+            SetXmlResponse("pageUrl", pageUrl.GetText());
             SetXmlResponse("checkoutToLocal", toLocal ? "true" : "false");
             SetXmlResponse("lastmodified", modified);
-            base.ParseLong(ListsServicePath.ToText());
-            SelectPath(resultPath.ToText());
-            result.SetContent(GetBodyContent());
-            result.TrimLeadingWhiteSpace();
-            if (!result.EqualTo("true"))
+            base.ParseLong(ListsServicePath.GetText());
+            SelectPath(resultPath.GetText());
+            result.SetText(GetBodyContent());
+            result.TrimStart();
+            if (!result.Equal("true"))
                 throw new PgpException(909, "Check out file failed.");
     }
 
@@ -668,13 +668,13 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer escaped = new TextBuffer();
             EscapeBrackets(fileName, escaped);
 
-            requestBuffer.SetContent(
+            requestBuffer.SetText(
                     "method=uncheckout+document%3a5%2e0%2e2%2e6738&rlsshortterm=false&document_name=");
-            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.AppendEncoded(GetResolvedLibraryName());
             requestBuffer.Add("/");
-            requestBuffer.AddUrlEncoded(escaped.ToText());
+            requestBuffer.AppendEncoded(escaped.GetText());
             SendRpcRequest(requestBuffer, rpcResponse);
-            ParseRpcResponse(rpcResponse.ToText());
+            ParseRpcResponse(rpcResponse.GetText());
 
 
     }
@@ -692,13 +692,13 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer escaped = new TextBuffer();
             EscapeBrackets(fileName, escaped);
 
-            requestBuffer.SetContent("method=remove+documents%3a5%2e0%2e2%2e6738&url_list=[");
-            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.SetText("method=remove+documents%3a5%2e0%2e2%2e6738&url_list=[");
+            requestBuffer.AppendEncoded(GetResolvedLibraryName());
             requestBuffer.Add("/");
-            requestBuffer.AddUrlEncoded(escaped.ToText());
+            requestBuffer.AppendEncoded(escaped.GetText());
             requestBuffer.Add("]");
             SendRpcRequest(requestBuffer, rpcResponse);
-            ParseRpcResponse(rpcResponse.ToText());
+            ParseRpcResponse(rpcResponse.GetText());
     }
     //**************************************************************************
     // public methods
@@ -739,8 +739,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             TextBuffer headers = new TextBuffer();
             TextBuffer savedHeaders = new TextBuffer();
-            savedHeaders.SetContent(base.GetOtherHeaders());
-            headers.SetContent(savedHeaders.ToText());
+            savedHeaders.SetText(base.GetOtherHeaders());
+            headers.SetText(savedHeaders.GetText());
 
             bool resume = false;
             // Resuming requests everything from resumeOffset to the end. Example: an offset of
@@ -748,14 +748,14 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             // first, so the Range line starts on its own line.
             if (resumeOffset > 0)
             {
-                    headers.SetContent(base.GetOtherHeaders());
-                    if (headers.ByteCount() > 0 && !headers.HasSuffix("\r\n"))
+                    headers.SetText(base.GetOtherHeaders());
+                    if (headers.GetLength() > 0 && !headers.EndsWith("\r\n"))
                             headers.Add("\r\n");
 
                     // Currently we only support from specific offset to
                     // end-of-file, and it is quite enough.
                     headers.Add("Range: bytes=");
-                    headers.AddNumber(resumeOffset);
+                    headers.Append(resumeOffset);
                     headers.Add("-\r\n");
                     resume = true;
             }
@@ -764,7 +764,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             // Any one of password, key or IV switches to decryption. A stream is wrapped in a
             // decrypting stream. A file target is written encrypted to a temp file and decrypted
             // after the transfer.
-            if (keyPassword.ByteCount() > 0 || encryptionIv.ByteCount() > 0 || encryptionKey.ByteCount() > 0)
+            if (keyPassword.GetLength() > 0 || encryptionIv.GetLength() > 0 || encryptionKey.GetLength() > 0)
             {
                     //
                     // set destination
@@ -778,7 +778,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
                     else
                     {
-                            if (downloadTempFile.ByteCount() == 0)
+                            if (downloadTempFile.GetLength() == 0)
                             {
                                     // A resumed encrypted download must append to the same temp
                                     // file as before. A newly created temp file would not hold the
@@ -787,7 +787,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                                             throw new PgpException(914, "DownloadTempFile must be specified when resuming download of an encrypted file.");
                                     CreateTempFile(downloadTempFile);
                             }
-                            base.SetFileName(downloadTempFile.ToText());
+                            base.SetFileName(downloadTempFile.GetText());
                     }
             }
             else if (LocalStream != null)
@@ -795,31 +795,31 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             else if (localFile.Length() > 0)
                     base.SetFileName(GetLocalPath());
 
-            if (versionUrl.ByteCount() == 0)
+            if (versionUrl.GetLength() == 0)
             {
-                    requestBuffer.SetContent(base.SiteUrl.ToText());
+                    requestBuffer.SetText(base.SiteUrl.GetText());
                     // Mode 7 from the base class fetches the file through the download page with
                     // the path as a query argument. Otherwise the file URL is used directly.
                     if (base.GetCharsetModeValue() == 7)
                     {
                         requestBuffer.Add("_layouts/download.aspx?SourceUrl=");
-                        requestBuffer.AddUrlEncoded(GetResolvedLibraryName() + "/" + remoteName);
+                        requestBuffer.AppendEncoded(GetResolvedLibraryName() + "/" + remoteName);
                     }
                     else
                     {
-                    requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+                    requestBuffer.AppendEncoded(GetResolvedLibraryName());
                     requestBuffer.Add("/");
-                    requestBuffer.AddUrlEncoded(remoteName);
+                    requestBuffer.AppendEncoded(remoteName);
                     }
             }
             else
-                    requestBuffer.SetContent(versionUrl);
+                    requestBuffer.Assign(versionUrl);
 
-            SetOtherHeaders(headers.ToText());
+            SetOtherHeaders(headers.GetText());
 
             base.SetSynchronizeEvents(resume);
 
-            base.SetRequestUrl(requestBuffer.ToText());
+            base.SetRequestUrl(requestBuffer.GetText());
             try
             {
                     ExecuteRequest(1);
@@ -827,7 +827,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             finally
             {
                 
-                    SetOtherHeaders(savedHeaders.ToText());
+                    SetOtherHeaders(savedHeaders.GetText());
 
                     base.SetSynchronizeEvents(false);
                     if (LocalStream != null && LocalStream is EncryptingStream2)
@@ -847,16 +847,16 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     base.SetUploadAttachment(null);
             }
 
-            if (versionUrl.ByteCount() > 0)
-                    versionUrl.ClearContent();
+            if (versionUrl.GetLength() > 0)
+                    versionUrl.Clear();
 
             // The temp file is decrypted into the local file and then deleted. It is cleared so
             // the next download creates a fresh one.
-            if (downloadTempFile.ByteCount() > 0)
+            if (downloadTempFile.GetLength() > 0)
             {
-                    ProcessEncryptedFile(downloadTempFile.ToText(), false);
-                    GetSoapResponseValue(downloadTempFile.ToText());
-                    downloadTempFile.ClearContent();
+                    ProcessEncryptedFile(downloadTempFile.GetText(), false);
+                    GetSoapResponseValue(downloadTempFile.GetText());
+                    downloadTempFile.Clear();
             }
     }
 
@@ -872,11 +872,11 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             IsPlatformSecurityEnabled();
             BuildSoapHeaders("GetListItems", resultPath);
             SetXmlResponse("listName", GetLibrary());
-            SetXmlResponse("viewName", viewName.ToText());
+            SetXmlResponse("viewName", viewName.GetText());
             // An explicit query replaces the default. Without one, items are ordered by ID unless
             // IncludeOrderById is false, which keeps paging positions stable.
-            if (query.ByteCount() > 0)
-                    AddXmlParameter("query", query.ToText());
+            if (query.GetLength() > 0)
+                    AddXmlParameter("query", query.GetText());
             else
                     AddXmlParameter("query", includeOrderById ?
                             "<Query><OrderBy><FieldRef Name=\"ID\" /></OrderBy></Query>" : "");
@@ -885,33 +885,33 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             // With a view ID, the view chooses the fields, unless IncludeFieldsWithViewId forces
             // the explicit list.
             AddXmlParameter("viewFields",
-                    includeFieldsWithViewId ? fields.ToText() : (viewName.ByteCount() > 0 ? "" : fields.ToText()));
-            SetXmlResponse("rowLimit", rowLimit.ToText());
+                    includeFieldsWithViewId ? fields.GetText() : (viewName.GetLength() > 0 ? "" : fields.GetText()));
+            SetXmlResponse("rowLimit", rowLimit.GetText());
             BuildQueryOptions(options);
-            AddXmlParameter("queryOptions", options.ToText());
+            AddXmlParameter("queryOptions", options.GetText());
             SetXmlResponse("webID", "");
-            base.ParseLong(ListsServicePath.ToText());
-            path.SetContent(resultPath.ToText());
+            base.ParseLong(ListsServicePath.GetText());
+            path.SetText(resultPath.GetText());
             path.Add("/listitems/rs:data/");
-            SelectPath(path.ToText());
+            SelectPath(path.GetText());
 
             TextBuffer position = new TextBuffer();
 
             // The paging id is reset, then taken from the response's next-position string. When no
             // "Paged=TRUE" appears, the id stays empty, which marks the last page.
-            pagingId.ClearContent();
-            pagingQuery.SetContent(base.SetServerCaKey("ListItemCollectionPositionNext"));
-            position.SetContent(pagingQuery.ToText());
-            if (position.IndexOfText("Paged=TRUE") > -1)
+            pagingId.Clear();
+            pagingQuery.SetText(base.SetServerCaKey("ListItemCollectionPositionNext"));
+            position.SetText(pagingQuery.GetText());
+            if (position.IndexOf("Paged=TRUE") > -1)
             {
                 // Example: "Paged=TRUE&p_ID=57&x=2" gives idStart 16 and the id "57". With no '&'
                 // after it, the id runs to the end of the string.
-                int idStart = position.IndexOfText("p_ID=") + 5;
-                int idEnd = position.IndexOfText("&", idStart);
+                int idStart = position.IndexOf("p_ID=") + 5;
+                int idEnd = position.IndexOfFrom("&", idStart);
 
                 // No other params after the p_ID
-                position.KeepOnly(idStart, idEnd > 0 ? idEnd : position.ByteCount());
-                pagingId.SetContent(position.ToText());
+                position.KeepRange(idStart, idEnd > 0 ? idEnd : position.GetLength());
+                pagingId.SetText(position.GetText());
             }
 
             if (storeDocumentList)
@@ -935,7 +935,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             ValueStack columnNames = new ValueStack();
             ValueStack fieldNames = new ValueStack();
 
-            tokenizer.Initialize(includedFields.ToText(), ",");
+            tokenizer.Initialize(includedFields.GetText(), ",");
             while (tokenizer.HasMoreTokens())
             {
                     string fieldName = tokenizer.NextToken();
@@ -949,9 +949,9 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     if (!storeMetaName)
                     {
                             TextBuffer name = new TextBuffer();
-                            name.SetContent(fieldName);
+                            name.SetText(fieldName);
                             EncodeColumnNames(name, column);
-                            columnNames.PushString(column.ToText());
+                            columnNames.PushString(column.GetText());
                     }
                     else
                             columnNames.PushString(fieldName);
@@ -963,13 +963,13 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             {
                     StringPairList rowFields = new StringPairList();
 
-                    path.SetContent(resultPath.ToText());
+                    path.SetText(resultPath.GetText());
                     path.Add("/listitems/rs:data/[");
-                    path.AddInt(row + 1);
+                    path.Append(row + 1);
                     path.Add("]");
-                    SelectPath(path.ToText());
+                    SelectPath(path.GetText());
 
-                    rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
+                    rawEntry.SetText(((SoapClientCall)this).GetCharsetModeValue());
                     documentFields.Clear();
                     for (int field = 0; field < columnNames.Count(); field++)
                     {
@@ -977,19 +977,19 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                         TextBuffer attribute = new TextBuffer();
                         // Each field is looked up first with the "ows_" prefix and then without
                         // it. A field is recorded only when it has a non-empty value.
-                        attribute.SetContent("ows_");
+                        attribute.SetText("ows_");
                         attribute.Add(columnNames.ItemAsText(field));
-                        ReadFieldValue(attribute.ToText(), value);
-                        if (value.ByteCount() == 0)
+                        ReadFieldValue(attribute.GetText(), value);
+                        if (value.GetLength() == 0)
                         {
                             ReadFieldValue(columnNames.ItemAsText(field), value);
                         }
 
-                        if (value.ByteCount() > 0)
+                        if (value.GetLength() > 0)
                         {
-                            documentFields.AddPair(fieldNames.ItemAsText(field), value.ToText());
+                            documentFields.AddPair(fieldNames.ItemAsText(field), value.GetText());
                             if (storeDocumentList)
-                                rowFields.AddPair(fieldNames.ItemAsText(field), value.ToText());
+                                rowFields.AddPair(fieldNames.ItemAsText(field), value.GetText());
                         }
                     }
 
@@ -1004,7 +1004,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     ReadFieldValue("ows_LinkFilename", fileName);
                     // When there is no link file name, the name-or-title column is used as the
                     // fallback.
-                    if (fileName.ByteCount() == 0)
+                    if (fileName.GetLength() == 0)
                         ReadFieldValue("ows_NameOrTitle", fileName);
                     ReadFieldValue("ows_FileRef", fileRef);
                     ReadFieldValue("ows_Created_x0020_Date", created);
@@ -1014,26 +1014,26 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     ReadFieldValue("ows_owshiddenversion", version);
                     ReadFieldValue("ows_FSObjType", objectType);
 
-                    RaiseDocumentListed(fileName.ToText(), fileRef.ToText(), created.ToText(), modified.ToText(), author.ToText(),
-                        checkedOutBy.ToText(), version.ToText(), CompareIgnoreCase(objectType.ToText(), "1") == 0);
+                    RaiseDocumentListed(fileName.GetText(), fileRef.GetText(), created.GetText(), modified.GetText(), author.GetText(),
+                        checkedOutBy.GetText(), version.GetText(), CompareIgnoreCase(objectType.GetText(), "1") == 0);
 
                     // The raw row entry is valid only during the listing event and is cleared
                     // afterwards.
-                    rawEntry.ClearContent();
+                    rawEntry.Clear();
                     //
                     // The attributes's type is string.
                     if (storeDocumentList)
                     {
                         // The parallel lists all get one entry per row, even when the entry is
                         // empty, so one index addresses the same document in every list.
-                        documentNames.PushString(fileName.ToText());
-                        documentReferences.PushString(fileRef.ToText());
-                        documentCreated.PushString(created.ToText());
-                        documentModified.PushString(modified.ToText());
-                        documentAuthors.PushString(author.ToText());
-                        documentCheckedOutBy.PushString(checkedOutBy.ToText());
-                        documentVersions.PushString(version.ToText());
-                        documentIsFolder.PushString(CompareIgnoreCase(objectType.ToText(), "1") == 0 ? "True" : "False");
+                        documentNames.PushString(fileName.GetText());
+                        documentReferences.PushString(fileRef.GetText());
+                        documentCreated.PushString(created.GetText());
+                        documentModified.PushString(modified.GetText());
+                        documentAuthors.PushString(author.GetText());
+                        documentCheckedOutBy.PushString(checkedOutBy.GetText());
+                        documentVersions.PushString(version.GetText());
+                        documentIsFolder.PushString(CompareIgnoreCase(objectType.GetText(), "1") == 0 ? "True" : "False");
                         documentFieldLists.Add(rowFields);
                     }
             }
@@ -1050,20 +1050,20 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             EscapeBrackets(oldName, escapedOld);
             EscapeBrackets(newName, escapedNew);
 
-            requestBuffer.ClearContent();
+            requestBuffer.Clear();
             requestBuffer.Add(
                     "method=move+document%3a5%2e0%2e2%2e6738&service_name=/&oldUrl=");
-            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.AppendEncoded(GetResolvedLibraryName());
             requestBuffer.Add("/");
-            requestBuffer.AddUrlEncoded(escapedOld.ToText());
+            requestBuffer.AppendEncoded(escapedOld.GetText());
             requestBuffer.Add("&newUrl=");
-            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.AppendEncoded(GetResolvedLibraryName());
             requestBuffer.Add("/");
-            requestBuffer.AddUrlEncoded(escapedNew.ToText());
+            requestBuffer.AppendEncoded(escapedNew.GetText());
             requestBuffer.Add("&url_list=[]&rename_option=findbacklinks&put_option=edit");
-            rpcRequest.SetContent(requestBuffer.ToText());
+            rpcRequest.SetText(requestBuffer.GetText());
             SendRpcRequest(rpcRequest, rpcResponse);
-            ParseRpcResponse(rpcResponse.ToText());
+            ParseRpcResponse(rpcResponse.GetText());
     }
 
     /// <summary>
@@ -1073,28 +1073,28 @@ internal sealed class SharePointDocumentClient : SharePointClient2
     /// </summary>
     private void ReadFieldValue(string attribute, TextBuffer value)
     {
-            value.SetContent(base.SetServerCaKey(attribute));
+            value.SetText(base.SetServerCaKey(attribute));
             TextBuffer separator = new TextBuffer();
 
-            separator.SetContent(";#");
-            int separatorPos = value.IndexOfText(separator.ToText());
+            separator.SetText(";#");
+            int separatorPos = value.IndexOf(separator.GetText());
             if (separatorPos >= 0)
             {
-                    if (separatorPos + separator.ByteCount() == value.ByteCount())
+                    if (separatorPos + separator.GetLength() == value.GetLength())
                     {
-                            value.ClearContent();
+                            value.Clear();
                             return;
                     }
-                    value.RemoveFirst(separatorPos + separator.ByteCount());
+                    value.RemoveStart(separatorPos + separator.GetLength());
             }
     }
 
     private void RewriteBuffer(TextBuffer text)
     {
             TextBuffer temp = new TextBuffer();
-            temp.SetContent(text.ToText());
-            text.ClearContent();
-            text.AppendXmlText(temp.ToText());
+            temp.SetText(text.GetText());
+            text.Clear();
+            text.AppendXmlText(temp.GetText());
     }
 
     private void ValidateFileNames(string localName, string remoteName)
@@ -1115,14 +1115,14 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             OpenRecordFile();
 
             // A library name is required for every document operation.
-            if (library.ByteCount() == 0)
+            if (library.GetLength() == 0)
                     throw new PgpException(SharePointClient2.SessionTimeoutCode, "No Library has been specified.");
 
-            if (resolvedLibrary.ByteCount() == 0)
+            if (resolvedLibrary.GetLength() == 0)
             {
-                    ResolveLibraryName(library.ToText(), resolvedLibrary);
-                    if (resolvedLibrary.ByteCount() == 0)
-                            resolvedLibrary.SetContent(library.ToText());
+                    ResolveLibraryName(library.GetText(), resolvedLibrary);
+                    if (resolvedLibrary.GetLength() == 0)
+                            resolvedLibrary.SetText(library.GetText());
             }
 
             SuppressEvents = false;
@@ -1130,17 +1130,17 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
     public string GetLibraryName()
     {
-            return library.ToText();
+            return library.GetText();
     }
 
     public void PassThrough(string libraryName)
     {
             // Changing the library invalidates the cached resolved name. Setting the same name
             // keeps the cache.
-            if (((SecurityProvider) this).CompareOrdinal(libraryName, library.ToText()) != 0)
+            if (((SecurityProvider) this).CompareOrdinal(libraryName, library.GetText()) != 0)
             {
-                    resolvedLibrary.ClearContent();
-                    library.SetContent(libraryName);
+                    resolvedLibrary.Clear();
+                    library.SetText(libraryName);
             }
     }
 
@@ -1157,10 +1157,10 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             TextBuffer temp = new TextBuffer();
             TextBuffer options = new TextBuffer();
 
-            documentId.SetContent("");
+            documentId.SetText("");
 
             // Get the document id
-            queryText.SetContent("<Query><Where><Eq><FieldRef Name='LinkFilename'/><Value Type='Text'>");
+            queryText.SetText("<Query><Where><Eq><FieldRef Name='LinkFilename'/><Value Type='Text'>");
             queryText.Add(System.Security.SecurityElement.Escape(fileName));
             queryText.Add("</Value></Eq></Where></Query>");
 
@@ -1170,11 +1170,11 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             // Set Input
             SetXmlResponse("listName", GetLibrary());
-            AddXmlParameter("queryOptions", options.ToText());
-            AddXmlParameter("query", queryText.ToText());
+            AddXmlParameter("queryOptions", options.GetText());
+            AddXmlParameter("query", queryText.GetText());
 
             // Call Web Service
-            base.ParseLong(ListsServicePath.ToText());
+            base.ParseLong(ListsServicePath.GetText());
 
             // Get Results
             resultPath.Add("/listitems/rs:data");
@@ -1182,47 +1182,47 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             if (((SecurityProvider) this).CompareOrdinal(base.SetServerCaKey("ItemCount"), "0") != 0)
             {
                 resultPath.Add("/z:row");
-                SelectPath(resultPath.ToText());
-                value.SetContent(base.SetServerCaKey("ows_MetaInfo"));
+                SelectPath(resultPath.GetText());
+                value.SetText(base.SetServerCaKey("ows_MetaInfo"));
 
-                if (value.ByteCount() > 0)
+                if (value.GetLength() > 0)
                 {
                     StringTokenizer tokenizer = new StringTokenizer();
-                    tokenizer.Initialize(value.ToText(), "\r\n");
+                    tokenizer.Initialize(value.GetText(), "\r\n");
                     while (tokenizer.HasMoreTokens())
                     {
-                        temp.SetContent(tokenizer.NextToken());
-                        if (temp.HasPrefix("_dlc_DocId"))
+                        temp.SetText(tokenizer.NextToken());
+                        if (temp.StartsWith("_dlc_DocId"))
                         {
                             // 14 characters are removed from the matching meta line, so the ID is
                             // what follows the field name and its type tag.
-                            temp.RemoveFirst(14);
-                            documentId.SetContent(temp);
+                            temp.RemoveStart(14);
+                            documentId.Assign(temp);
                             break;
                         }
                     }
                     // When the meta info has no document ID entry, the item's unique ID is used
                     // instead.
-                    if (documentId.ByteCount() == 0)
-                        documentId.SetContent(base.SetServerCaKey("ows_UniqueId"));
+                    if (documentId.GetLength() == 0)
+                        documentId.SetText(base.SetServerCaKey("ows_UniqueId"));
                 }
                 else
                 {
                     // Without meta info, the ID is read from the DocIdUrl field. That field is a
                     // comma-separated "url, id" pair, and the second part, trimmed, is the ID.
-                    value.SetContent(base.SetServerCaKey("ows__dlc_DocIdUrl"));
-                    if (value.ByteCount() > 0)
+                    value.SetText(base.SetServerCaKey("ows__dlc_DocIdUrl"));
+                    if (value.GetLength() > 0)
                     {
                         StringTokenizer tokenizer = new StringTokenizer();
                         int part = 0;
-                        tokenizer.Initialize(value.ToText(), ",");
+                        tokenizer.Initialize(value.GetText(), ",");
                         while (tokenizer.HasMoreTokens())
                         {
-                            temp.SetContent(tokenizer.NextToken());
+                            temp.SetText(tokenizer.NextToken());
                             if (part > 0)
                             {
-                                temp.TrimTrailingWhiteSpace();
-                                documentId.SetContent(temp);
+                                temp.TrimEnd();
+                                documentId.Assign(temp);
                                 break;
                             }
                             part++;
@@ -1231,10 +1231,10 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                 }
             }
 
-            if (documentId.ByteCount() == 0)
+            if (documentId.GetLength() == 0)
                 throw new PgpException(909, "Cannot retrieve the Document ID. Please make sure the Document ID Service has been properly configured.");
 
-            return documentId.ToText();
+            return documentId.GetText();
     }
 
     public bool DocumentExists(string fileName)
@@ -1247,7 +1247,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             BuildQueryOptions(options);
 
             // Get the document id
-            queryText.SetContent("<Query><Where><Eq><FieldRef Name='LinkFilename'/><Value Type='Text'>");
+            queryText.SetText("<Query><Where><Eq><FieldRef Name='LinkFilename'/><Value Type='Text'>");
             queryText.Add(System.Security.SecurityElement.Escape(fileName));
             queryText.Add("</Value></Eq></Where></Query>");
 
@@ -1256,13 +1256,13 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             // Set Input
             SetXmlResponse("listName", GetLibrary());
-            AddXmlParameter("query", queryText.ToText());
-            AddXmlParameter("queryOptions", options.ToText());
+            AddXmlParameter("query", queryText.GetText());
+            AddXmlParameter("queryOptions", options.GetText());
 
             // Call Web Service
             try
             {
-                    base.ParseLong(ListsServicePath.ToText());
+                    base.ParseLong(ListsServicePath.GetText());
             }
             catch (PgpException)
             {
@@ -1271,7 +1271,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             // Get Results
             resultPath.Add("/listitems/rs:data");
-            SelectPath(resultPath.ToText());
+            SelectPath(resultPath.GetText());
             if (((SecurityProvider) this).CompareOrdinal(base.SetServerCaKey("ItemCount"), "0") != 0)
                     return true;
 
@@ -1288,26 +1288,26 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             IsPlatformSecurityEnabled();
             BuildSoapHeaders("GetVersions", resultPath);
 
-            filePath.SetContent(GetResolvedLibraryName());
+            filePath.SetText(GetResolvedLibraryName());
             // A slash is added only when the library path does not already end with one.
-            if (!filePath.HasSuffix("/"))
+            if (!filePath.EndsWith("/"))
                     filePath.Add("/");
-            filePath.AddUrlEncoded(fileName);
-            SetXmlResponse("fileName", filePath.ToText());
-            base.ParseLong(base.VersionsServicePath.ToText());
+            filePath.AppendEncoded(fileName);
+            SetXmlResponse("fileName", filePath.GetText());
+            base.ParseLong(base.VersionsServicePath.GetText());
             resultPath.Add("/results");
-            SelectPath(resultPath.ToText());
+            SelectPath(resultPath.GetText());
             // The results node carries three child nodes that are not version entries. Example: 7
             // children give 4 versions.
             int count = GetNodeIndex() - 3;
             for (int index = 0; index < count; index++)
             {
                     ViewParams version = new ViewParams();
-                    itemPath.SetContent(resultPath.ToText());
+                    itemPath.SetText(resultPath.GetText());
                     itemPath.Add("/result[");
-                    itemPath.AddInt(index + 1);
+                    itemPath.Append(index + 1);
                     itemPath.Add("]");
-                    SelectPath(itemPath.ToText());
+                    SelectPath(itemPath.GetText());
 
                     version.SetDefault(base.SetServerCaKey("version"));
                     version.SetUrl(base.SetServerCaKey("url"));
@@ -1339,15 +1339,15 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             EscapeBrackets(documentName, escaped);
 
-            requestBuffer.SetContent("method=getDocsMetaInfo:");
+            requestBuffer.SetText("method=getDocsMetaInfo:");
             requestBuffer.Add("&url_list=[");
-            requestBuffer.Add(escaped.ToText());
+            requestBuffer.Add(escaped.GetText());
             requestBuffer.Add("]");
             requestBuffer.Add("&listHiddenDocs=true&listLinkInfo=true");
             requestBuffer.Add("\n");
-            rpcRequest.SetContent(requestBuffer.ToText());
+            rpcRequest.SetText(requestBuffer.GetText());
             SendRpcRequest(rpcRequest, rpcResponse);
-            ParseRpcResponse(rpcResponse.ToText());
+            ParseRpcResponse(rpcResponse.GetText());
     }
     //******************************************************************
     // Get Doc content
@@ -1361,18 +1361,18 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             
             EscapeBrackets(documentName, escaped);
 
-            requestBuffer.SetContent("method=get document:");
+            requestBuffer.SetText("method=get document:");
             requestBuffer.Add("&service_name=/");
             requestBuffer.Add("&document_name=");
-            requestBuffer.AddUrlEncoded(GetResolvedLibraryName());
+            requestBuffer.AppendEncoded(GetResolvedLibraryName());
             requestBuffer.Add("/");
-            requestBuffer.AddUrlEncoded(escaped.ToText());
+            requestBuffer.AppendEncoded(escaped.GetText());
 
             // To specify to get no field.
             requestBuffer.Add("&get_option=none");
 
             requestBuffer.Add("\n");
-            rpcRequest.SetContent(requestBuffer.ToText());
+            rpcRequest.SetText(requestBuffer.GetText());
             SendRpcRequest(rpcRequest, rpcResponse);
     }
     //******************************************************************
@@ -1398,41 +1398,41 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
             EscapeBrackets(sourceName, escapedSource);
 
-            oldUrl.SetContent(GetResolvedLibraryName());
+            oldUrl.SetText(GetResolvedLibraryName());
             oldUrl.Add("/");
-            oldUrl.AddUrlEncoded(escapedSource.ToText());
+            oldUrl.AppendEncoded(escapedSource.GetText());
 
             // An empty target library means the operation stays within the current library. A
             // named library is resolved only when resolution is on.
             if (targetLibrary == null || targetLibrary.Length == 0)
-                    newUrl.SetContent(GetResolvedLibraryName());
+                    newUrl.SetText(GetResolvedLibraryName());
             else if (!resolveLibraryNames)
-                    newUrl.SetContent(targetLibrary);
+                    newUrl.SetText(targetLibrary);
             else
             {
                     TextBuffer resolved = new TextBuffer();
 
                     ResolveLibraryName(targetLibrary, resolved);
-                    newUrl.SetContent(resolved.ToText());
+                    newUrl.SetText(resolved.GetText());
             }
 
             EscapeBrackets(targetName, escapedTarget);
 
             newUrl.Add("/");
-            newUrl.AddUrlEncoded(escapedTarget.ToText());
+            newUrl.AppendEncoded(escapedTarget.GetText());
 
-            requestBuffer.SetContent(
+            requestBuffer.SetText(
                     "method=move+document%3a5%2e0%2e2%2e6738&service_name=&oldUrl=");
-            requestBuffer.Add(oldUrl.ToText());
+            requestBuffer.Add(oldUrl.GetText());
             requestBuffer.Add("&newUrl=");
-            requestBuffer.Add(newUrl.ToText());
+            requestBuffer.Add(newUrl.GetText());
             // Moving and copying share one RPC method, which docopy tells apart.
             requestBuffer.Add("&url_list=[]&rename_option=findbacklinks&docopy=");
             requestBuffer.Add(copy ? "true" : "false");
             requestBuffer.Add("\n");
-            rpcRequest.SetContent(requestBuffer.ToText());
+            rpcRequest.SetText(requestBuffer.GetText());
             SendRpcRequest(rpcRequest, rpcResponse);
-            ParseRpcResponse(rpcResponse.ToText());
+            ParseRpcResponse(rpcResponse.GetText());
     }
 
     private void ResolveLibraryName(string libraryName, TextBuffer result)
@@ -1447,54 +1447,54 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     TextBuffer rest = new TextBuffer();
 
 
-                    baseName.SetContent(libraryName);
+                    baseName.SetText(libraryName);
                     // Only the part before the first '/' is matched against the list titles. The
                     // subpath is appended to the match afterwards. Example: "Docs/Sub" is matched
                     // on "Docs" and gives the URL folder plus "/Sub".
-                    int slashPos = baseName.IndexOfText("/");
+                    int slashPos = baseName.IndexOf("/");
                     if (slashPos != -1)
                     {
-                            rest.SetContent(libraryName);
-                            baseName.KeepOnly(0, slashPos);
-                            rest.RemoveFirst(slashPos);
+                            rest.SetText(libraryName);
+                            baseName.KeepRange(0, slashPos);
+                            rest.RemoveStart(slashPos);
                     }
 
                     IsPlatformSecurityEnabled();
                     BuildSoapHeaders("GetListCollection", resultPath);
-                    base.ParseLong(ListsServicePath.ToText());
+                    base.ParseLong(ListsServicePath.GetText());
 
-                    path.SetContent(resultPath.ToText());
+                    path.SetText(resultPath.GetText());
                     path.Add("/Lists");
-                    SelectPath(path.ToText());
+                    SelectPath(path.GetText());
 
                     int count = GetNodeIndex();
                     for (int index = 0; index < count; index++)
                     {
-                            path.SetContent(resultPath.ToText());
+                            path.SetText(resultPath.GetText());
 
                             path.Add("/Lists/[");
-                            path.AddInt(index + 1);
+                            path.Append(index + 1);
                             path.Add("]");
-                            SelectPath(path.ToText());
-                            temp.SetContent(base.SetServerCaKey("DefaultViewUrl"));
-                            title.SetContent(base.SetServerCaKey("Title"));
+                            SelectPath(path.GetText());
+                            temp.SetText(base.SetServerCaKey("DefaultViewUrl"));
+                            title.SetText(base.SetServerCaKey("Title"));
                             // The URL folder name is the path segment just before "/Forms/" in the
                             // list's default view URL. Lists without "/Forms/" cannot match.
-                            if (temp.IndexOfText("/Forms/") > 0)
+                            if (temp.IndexOf("/Forms/") > 0)
                             {
-                                    temp.KeepOnly(0, temp.LastIndexOf("/Forms/"));
-                                    temp.RemoveFirst(temp.LastIndexOf("/") + 1);
+                                    temp.KeepRange(0, temp.LastIndexOf("/Forms/"));
+                                    temp.RemoveStart(temp.LastIndexOf("/") + 1);
                             }
                             else
-                                    temp.ClearContent();
+                                    temp.Clear();
 
-                            if (temp.ByteCount() > 0)
+                            if (temp.GetLength() > 0)
                             {
                                     // The requested name may match either the list title or its
                                     // URL folder name. The first list that matches is used.
-                                    if (title.EqualTo(baseName.ToText()) || temp.EqualTo(baseName.ToText()))
+                                    if (title.Equal(baseName.GetText()) || temp.Equal(baseName.GetText()))
                                     {
-                                            result.SetContent(temp.ToText());
+                                            result.SetText(temp.GetText());
                                             break;
                                     }
                             }
@@ -1502,8 +1502,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
                     // With no match, result keeps its earlier contents, and the subpath is still
                     // appended.
-                    if (rest.ByteCount() > 0)
-                            result.Add(rest.ToText());
+                    if (rest.GetLength() > 0)
+                            result.Add(rest.GetText());
 
                     // The transfer limit is reset after the list-collection call.
                     SetTransferLimit(base.IsLegacyPlatformSecurity());
@@ -1514,13 +1514,13 @@ internal sealed class SharePointDocumentClient : SharePointClient2
 
                     // Without resolution, the name is used as it stands, except that characters
                     // outside the range 1 to 128 are dropped.
-                    result.ClearContent();
-                    temp.SetContent(libraryName);
-                    for (int index = 0; index < temp.ByteCount(); index++)
+                    result.Clear();
+                    temp.SetText(libraryName);
+                    for (int index = 0; index < temp.GetLength(); index++)
                     {
                             char ch = temp.GetCharAt(index);
                             if (ch > 0 && ch <= 128)
-                                    result.AddChar(ch);
+                                    result.Append(ch);
                     }
             }
     }
@@ -1558,17 +1558,17 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             cipher.SetKeySize2(this.GetCharsetModeValue());
 
             // A password takes priority over an explicit key and IV.
-            if (keyPassword.ByteCount() > 0)
+            if (keyPassword.GetLength() > 0)
                     cipher.SetKeyPasswordString(GetAbsoluteTimeout());
             else
             {
                     TextBuffer iv = new TextBuffer();
                     TextBuffer key = new TextBuffer();
-                    DecodeKeyBytes(encryptionIv.ToByteArray(), iv);
-                    DecodeKeyBytes(encryptionKey.ToByteArray(), key);
+                    DecodeKeyBytes(encryptionIv.GetBytes(), iv);
+                    DecodeKeyBytes(encryptionKey.GetBytes(), key);
 
-                    cipher.SetIv(iv.ToByteArray());
-                    cipher.SetKey(key.ToByteArray());
+                    cipher.SetIv(iv.GetBytes());
+                    cipher.SetKey(key.GetBytes());
             }
 
             if (encrypt)
@@ -1590,7 +1590,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             try
             {
                     FilePath file = new FilePath(fileName);
-                    file.DeletePath();
+                    file.Delete();
             }
             catch (System.Exception)
             {
@@ -1602,64 +1602,64 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             int status = 0;
             AuthEncodingStream decoder = new AuthEncodingStream(null, new object());
             decoder.SetIgnoreInvalid(false);
-            decoder.SetEncoded(data);
-            decoder.SetFormat(8);
+            decoder.LoadEncoded(data);
+            decoder.SetMode(8);
             try
             {
-                    decoder.DecodeData();
+                    decoder.DecodeAll();
             }
             catch (PgpException)
             {
             // When decoding fails, an empty result is written first, but it is then replaced by
             // whatever the decoder produced.
-            result.SetContent(SecurityProvider.EmptyBytes);
+            result.SetBytes(SecurityProvider.EmptyBytes);
             }
 
-            result.SetContent(decoder.GetDecodedBytes());
+            result.SetBytes(decoder.GetDecoded());
 
             return status;
     }
 
     private void BuildQueryOptions(TextBuffer options)
     {
-            options.SetContent("<QueryOptions>");
-            if (subfolder.ByteCount() > 0)
+            options.SetText("<QueryOptions>");
+            if (subfolder.GetLength() > 0)
             {
                     TextBuffer folder = new TextBuffer();
                     // A subfolder that starts with the unresolved library name has that prefix
                     // replaced by the resolved name, so the folder path matches the server's URL
                     // form.
-                    if (subfolder.HasPrefix(GetLibrary()) && resolveLibraryNames)
+                    if (subfolder.StartsWith(GetLibrary()) && resolveLibraryNames)
                     {
                             TextBuffer rest = new TextBuffer();
 
-                            rest.Add(subfolder.ToText());
-                            rest.RemoveFirst(((SecurityProvider) this).GetLength(GetLibrary()));
+                            rest.Add(subfolder.GetText());
+                            rest.RemoveStart(((SecurityProvider) this).GetLength(GetLibrary()));
 
                             folder.Add(GetResolvedLibraryName());
-                            folder.Add(rest.ToText());
+                            folder.Add(rest.GetText());
                     }
                     else
-                            folder.SetContent(subfolder.ToText());
+                            folder.SetText(subfolder.GetText());
 
                     // The folder text is escaped as XML before it is inserted into the query
                     // options.
                     options.Add("<Folder>");
-                    options.AppendXmlText(folder.ToText());
+                    options.AppendXmlText(folder.GetText());
                     options.Add("</Folder>");
             }
 
-            if (pagingQuery.ByteCount() > 0)
+            if (pagingQuery.GetLength() > 0)
             {
                     options.Add("<Paging ListItemCollectionPositionNext=\"");
-                    options.AppendXmlAttributeValue(pagingQuery.ToText());
+                    options.AppendXmlAttributeValue(pagingQuery.GetText());
                     options.Add("\" />");
             }
 
-            if (viewScope.ByteCount() > 0)
+            if (viewScope.GetLength() > 0)
             {
                 options.Add("<ViewAttributes Scope=\"");
-                    options.Add(viewScope.ToText());
+                    options.Add(viewScope.GetText());
                     options.Add("\" />");
             }
 
@@ -1671,50 +1671,50 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             if (property.IsNamed("RowLimit"))
             {
                     if (property.IsValueless())
-                            return rowLimit.ToText();
-                    rowLimit.SetContent(property.GetRawValue());
+                            return rowLimit.GetText();
+                    rowLimit.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("RawEntry"))
             {
                     if (property.IsValueless())
-                            return rawEntry.ToText();
-                    rawEntry.SetContent(property.GetRawValue());
+                            return rawEntry.GetText();
+                    rawEntry.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("Subfolder"))
             {
                     if (property.IsValueless())
-                            return subfolder.ToText();
-                    subfolder.SetContent(property.GetRawValue());
+                            return subfolder.GetText();
+                    subfolder.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("DocMetaInfo"))
             {
                     if (property.IsValueless())
-                            return docMetaInfo.ToText();
-                    docMetaInfo.SetContent(property.GetRawValue());
+                            return docMetaInfo.GetText();
+                    docMetaInfo.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("DocComment"))
             {
                     if (property.IsValueless())
-                            return docComment.ToText();
-                    docComment.SetContent(property.GetRawValue());
+                            return docComment.GetText();
+                    docComment.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("PagingId"))
             {
                     if (property.IsValueless())
-                            return pagingId.ToText();
+                            return pagingId.GetText();
                     SetPagingId(property.GetRawValue());
             }
             else if (property.IsNamed("Scope"))
             {
                     if (property.IsValueless())
-                            return viewScope.ToText();
-                    viewScope.SetContent(property.GetRawValue());
+                            return viewScope.GetText();
+                    viewScope.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("VersionURL"))
             {
                     if (property.IsValueless())
-                            return versionUrl.ToText();
-                    versionUrl.SetContent(property.GetValue());
+                            return versionUrl.GetText();
+                    versionUrl.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("ResolveLibraryNames"))
             {
@@ -1727,17 +1727,17 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                     if (property.IsValueless())
                     {
                             EnsureLibrary();
-                            return resolvedLibrary.ToText();
+                            return resolvedLibrary.GetText();
                     }
                     // Setting LibraryName stores the resolved name directly, which bypasses lookup
                     // for later calls.
-                    resolvedLibrary.SetContent(property.GetValue());
+                    resolvedLibrary.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("ViewId"))
             {
                     if (property.IsValueless())
-                            return viewName.ToText();
-                    viewName.SetContent(property.GetRawValue());
+                            return viewName.GetText();
+                    viewName.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("UseSOAP"))
             {
@@ -1760,8 +1760,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             else if (property.IsNamed("LastModified"))
             {
                     if (property.IsValueless())
-                            return lastModified.ToText();
-                    lastModified.SetContent(property.GetValue());
+                            return lastModified.GetText();
+                    lastModified.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("StoreDocumentList"))
             {
@@ -1903,27 +1903,27 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             else if (property.IsNamed("Query"))
             {
                     if (property.IsValueless())
-                            return query.ToText();
-                    query.SetContent(property.GetValue());
+                            return query.GetText();
+                    query.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("EncryptionKey"))
             {
                     if (property.IsValueless())
                             return AttachCurrentThread();
-                    SetSoapAction(property.GetValue());
+                    SetSoapAction(property.GetRawValue());
             }
             else if (property.IsNamed("EncryptionIV"))
             {
                     if (property.IsValueless())
                             return IsLegacyPlatformSecurity();
-                    HasChildPath(property.GetValue());
+                    HasChildPath(property.GetRawValue());
             }
 
             else if (property.IsNamed("TempPath"))
             {
                     if (property.IsValueless())
                             return UpdateDelayClock();
-                    ParseIntLenient(property.GetValue());
+                    ParseIntLenient(property.GetRawValue());
             }
 
 
@@ -1936,18 +1936,18 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             else if (property.IsNamed("DownloadTempFile"))
             {
                     if (property.IsValueless())
-                            return downloadTempFile.ToText();
-                    downloadTempFile.SetContent(property.GetValue());
+                            return downloadTempFile.GetText();
+                    downloadTempFile.SetText(property.GetRawValue());
             }
             else if (property.IsNamed("GetDocsMetaInfo"))
             {
                     if (!property.IsValueless())
-                            GetDocsMetaInfo(property.GetValue());
+                            GetDocsMetaInfo(property.GetRawValue());
             }
             else if (property.IsNamed("GetDocument"))
             {
                     if (!property.IsValueless())
-                            GetDocument(property.GetValue());
+                            GetDocument(property.GetRawValue());
             }
             else if (property.IsNamed("IncludeFieldsWithViewId"))
             {
@@ -2075,11 +2075,11 @@ internal sealed class SharePointDocumentClient : SharePointClient2
     /// </summary>
     public void CreateTempFile(TextBuffer path)
     {
-            FilePath file = FilePath.TempPathIn(tempPath.ToText());
+            FilePath file = FilePath.CreateTempFile(tempPath.GetText());
             string name =
-            file.FullPathOrGiven();
-            file.DeletePath();
-            path.SetContent(name);
+            file.GetPath();
+            file.Delete();
+            path.SetText(name);
     }
     //----------------------------------------------------------------------------
 
@@ -2090,14 +2090,14 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             byte[] ivBytes = null;
 
             // An explicit key and IV pair takes priority over password derivation.
-            if (encryptionKey.ByteCount() > 0 && encryptionIv.ByteCount() > 0)
+            if (encryptionKey.GetLength() > 0 && encryptionIv.GetLength() > 0)
             {
-                    DecodeKeyBytes(encryptionKey.ToByteArray(), key);
-                    DecodeKeyBytes(encryptionIv.ToByteArray(), iv);
+                    DecodeKeyBytes(encryptionKey.GetBytes(), key);
+                    DecodeKeyBytes(encryptionIv.GetBytes(), iv);
                     return;
             }
 
-            deriver.SetPassword(keyPassword.ToText());
+            deriver.SetPassword(keyPassword.GetText());
 
 
             // Key and IV sizes in bytes for each algorithm number. Example: algorithm 0 derives a
@@ -2158,8 +2158,8 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             {
                 // The key and IV are derived from the password with 10 iterations.
                 deriver.DeriveSplit(10, keyBytes, ivBytes, false);
-                key.SetContent(keyBytes);
-                iv.SetContent(ivBytes);
+                key.SetBytes(keyBytes);
+                iv.SetBytes(ivBytes);
             }
             catch (System.Exception)
             {
@@ -2186,7 +2186,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                         CryptoUtilities.SetPaddingMode(algorithm, System.Security.Cryptography.PaddingMode.PKCS7);
                         algorithm.FeedbackSize = 128;
 
-                        return algorithm.CreateDecryptor(key.ToByteArray(), iv.ToByteArray());
+                        return algorithm.CreateDecryptor(key.GetBytes(), iv.GetBytes());
                     }
                     else if (encryptionAlgorithm == 8)
                     {
@@ -2195,7 +2195,7 @@ internal sealed class SharePointDocumentClient : SharePointClient2
                         CryptoUtilities.SetPaddingMode(algorithm, System.Security.Cryptography.PaddingMode.PKCS7);
                         algorithm.FeedbackSize = 64;
 
-                        return algorithm.CreateDecryptor(key.ToByteArray(), iv.ToByteArray());
+                        return algorithm.CreateDecryptor(key.GetBytes(), iv.GetBytes());
                     }
                     else
                         throw new PgpException("FIPS does not support this algorithm.");
@@ -2207,29 +2207,29 @@ internal sealed class SharePointDocumentClient : SharePointClient2
             }
 
             if (encryptionAlgorithm == 0)
-                    return new RijndaelModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 16, 128);
+                    return new RijndaelModeTransform(key.GetBytes(), iv.GetBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 16, 128);
             else if (encryptionAlgorithm == 1)
-                return new BlowfishDecryptor(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new BlowfishDecryptor(key.GetBytes(), iv.GetBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
             else if (encryptionAlgorithm == 2)
-                return new Cast5Decryptor(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new Cast5Decryptor(key.GetBytes(), iv.GetBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
             else if (encryptionAlgorithm == 3)
-                return new DesModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new DesModeTransform(key.GetBytes(), iv.GetBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
 
             else if (encryptionAlgorithm == 4)
-                return new IdeaModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new IdeaModeTransform(key.GetBytes(), iv.GetBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
 
             else if (encryptionAlgorithm == 5)
-                return new KeyedModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new KeyedModeTransform(key.GetBytes(), iv.GetBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
 
             else if (encryptionAlgorithm == 6)
-                return new LegacyModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7);
+                return new LegacyModeTransform(key.GetBytes(), iv.GetBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7);
 
             else if (encryptionAlgorithm == 7)
-                return new VariableBlockModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new VariableBlockModeTransform(key.GetBytes(), iv.GetBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
             else if (encryptionAlgorithm == 8)
-                return new TripleDesModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
+                return new TripleDesModeTransform(key.GetBytes(), iv.GetBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 64);
             else if (encryptionAlgorithm == 9)
-                return new Block16ModeTransform(key.ToByteArray(), iv.ToByteArray(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 128);
+                return new Block16ModeTransform(key.GetBytes(), iv.GetBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7, 128);
             else
                 throw new PgpException(2801, "Error when get decryptor.");
     }

@@ -69,7 +69,7 @@ namespace Ixvazo
 
 			regionalSortOrder = 0;
 
-			rawEntry.SetContent("");
+			rawEntry.SetText("");
 
 			fields.Clear();
 
@@ -125,13 +125,13 @@ namespace Ixvazo
 
 			BuildFieldsXml("New", newFields);
 
-			AddXmlParameter("newFields", newFields.ToText());
+			AddXmlParameter("newFields", newFields.GetText());
 
 			SetXmlResponse("contentTypeProperties", "");
 
-			ParseLong(WebsServicePath.ToText());
+			ParseLong(WebsServicePath.GetText());
 
-			SelectPath(rootPath.ToText());
+			SelectPath(rootPath.GetText());
 
 			return GetBodyContent();
 		}
@@ -144,13 +144,13 @@ namespace Ixvazo
 
 			BuildSoapHeaders("ApplyContentTypeToList", rootPath);
 
-			SetXmlResponse("webUrl", TargetSiteUrl.ToText());
+			SetXmlResponse("webUrl", TargetSiteUrl.GetText());
 
 			SetXmlResponse("contentTypeId", contentTypeId);
 
 			SetXmlResponse("listName", listName);
 
-			ParseLong(ListsServicePath.ToText());
+			ParseLong(ListsServicePath.GetText());
 		}
 
 		public void AddList(string listName, int templateId)
@@ -159,15 +159,15 @@ namespace Ixvazo
 			TextBuffer templateText = new TextBuffer();
 			base.IsPlatformSecurityEnabled();
 
-			templateText.AddInt(templateId);
+			templateText.Append(templateId);
 
 			BuildSoapHeaders("AddList", rootPath);
 
 			SetXmlResponse("listName", listName);
 
-			SetXmlResponse("templateID", templateText.ToText());
+			SetXmlResponse("templateID", templateText.GetText());
 
-			ParseLong(ListsServicePath.ToText());
+			ParseLong(ListsServicePath.GetText());
 		}
 
 		public void CompareOrdinalLength(string listName, string description, int templateId)
@@ -178,7 +178,7 @@ namespace Ixvazo
 
 			base.IsPlatformSecurityEnabled();
 
-			templateText.AddInt(templateId);
+			templateText.Append(templateId);
 
 			BuildSoapHeaders("AddList", rootPath);
 
@@ -186,9 +186,9 @@ namespace Ixvazo
 
 			SetXmlResponse("description", description);
 
-			SetXmlResponse("templateID", templateText.ToText());
+			SetXmlResponse("templateID", templateText.GetText());
 
-			ParseLong(ListsServicePath.ToText());
+			ParseLong(ListsServicePath.GetText());
 		}
 
 		public void SetAuthorizationString(string contentTypeId)
@@ -201,7 +201,7 @@ namespace Ixvazo
 
 			SetXmlResponse("contentTypeId", contentTypeId);
 
-			ParseLong(WebsServicePath.ToText());
+			ParseLong(WebsServicePath.GetText());
 		}
 
 		public void AddHeader(string contentTypeId, string listName)
@@ -216,7 +216,7 @@ namespace Ixvazo
 
 			SetXmlResponse("contentTypeId", contentTypeId);
 
-			ParseLong(ListsServicePath.ToText());
+			ParseLong(ListsServicePath.GetText());
 		}
 
 		public void SetSoapAction(string listName)
@@ -228,7 +228,7 @@ namespace Ixvazo
 
 			SetXmlResponse("listName", listName);
 
-			ParseLong(ListsServicePath.ToText());
+			ParseLong(ListsServicePath.GetText());
 		}
 
 		public void SetMethodName(string contentTypeId)
@@ -244,13 +244,13 @@ namespace Ixvazo
 
 			SetXmlResponse("contentTypeId", contentTypeId);
 
-			ParseLong(WebsServicePath.ToText());
+			ParseLong(WebsServicePath.GetText());
 
-			path.SetContent(rootPath.ToText());
+			path.SetText(rootPath.GetText());
 
 			path.Add("/ContentType");
 
-			SelectPath(path.ToText());
+			SelectPath(path.GetText());
 
 			ReportContentType(SetServerCaKey("ID"), SetServerCaKey("Name"), SetServerCaKey("Group"), SetServerCaKey("Description"), SetServerCaKey("Version"));
 
@@ -265,12 +265,12 @@ namespace Ixvazo
 				SiteRequestOptions field = new SiteRequestOptions();
 
 
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/ContentType/Fields/[");
-				path.AddInt(index + 1);
+				path.Append(index + 1);
 				path.Add("]");
 
-				SelectPath(path.ToText());
+				SelectPath(path.GetText());
 
 				field.SetFirstValue(SetServerCaKey("ColName"));
 				field.SetSecondValue(SetServerCaKey("Type"));
@@ -306,13 +306,13 @@ namespace Ixvazo
 
 			SetXmlResponse("contentTypeId", contentTypeId);
 
-			ParseLong(ListsServicePath.ToText());
+			ParseLong(ListsServicePath.GetText());
 
-			path.SetContent(rootPath.ToText());
+			path.SetText(rootPath.GetText());
 
 			path.Add("/ContentType");
 
-			SelectPath(path.ToText());
+			SelectPath(path.GetText());
 
 			ReportContentType(SetServerCaKey("ID"), SetServerCaKey("Name"), SetServerCaKey("Group"), SetServerCaKey("Description"), SetServerCaKey("Version"));
 
@@ -328,12 +328,12 @@ namespace Ixvazo
 				SiteRequestOptions field = new SiteRequestOptions();
 
 
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/ContentType/Fields/[");
-				path.AddInt(index + 1);
+				path.Append(index + 1);
 				path.Add("]");
 
-				SelectPath(path.ToText());
+				SelectPath(path.GetText());
 
 				field.SetFirstValue(SetServerCaKey("ColName"));
 				field.SetSecondValue(SetServerCaKey("Type"));
@@ -380,19 +380,19 @@ namespace Ixvazo
 
 			SetXmlResponse("listName", listName);
 
-			ParseLong(ListsServicePath.ToText());
+			ParseLong(ListsServicePath.GetText());
 
-			path.SetContent(rootPath.ToText());
+			path.SetText(rootPath.GetText());
 
 			path.Add("/List");
 
-			SelectPath(path.ToText());
+			SelectPath(path.GetText());
 
 			listItemCount = PassThrough("ItemCount");
 
 			path.Add("/Fields");
 
-			SelectPath(path.ToText());
+			SelectPath(path.GetText());
 
 			fields.Clear();
 
@@ -403,12 +403,12 @@ namespace Ixvazo
 				SiteRequestOptions field = new SiteRequestOptions();
 
 
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/List/Fields/[");
-				path.AddInt(index + 1);
+				path.Append(index + 1);
 				path.Add("]");
 
-				SelectPath(path.ToText());
+				SelectPath(path.GetText());
 
 				field.SetFirstValue(SetServerCaKey("ColName"));
 				field.SetSecondValue(SetServerCaKey("Type"));
@@ -426,9 +426,9 @@ namespace Ixvazo
 
 				path.Add("/Default");
 
-				if(HasXPath(path.ToText()))
+				if(HasXPath(path.GetText()))
 				{
-					SelectPath(path.ToText());
+					SelectPath(path.GetText());
 
 					field.SetCodeText(((SoapClientCall)this).GetConfiguration());
 				}
@@ -440,54 +440,54 @@ namespace Ixvazo
 
 			rootPath.Add("/List/RegionalSettings");
 
-			if(HasXPath(rootPath.ToText()))
+			if(HasXPath(rootPath.GetText()))
 			{
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/Language");
 
-				if(HasXPath(path.ToText()))
+				if(HasXPath(path.GetText()))
 				{
-					SelectPath(path.ToText());
+					SelectPath(path.GetText());
 
 					regionalLanguage = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
 
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/Locale");
 
-				if(HasXPath(path.ToText()))
+				if(HasXPath(path.GetText()))
 				{
-					SelectPath(path.ToText());
+					SelectPath(path.GetText());
 
 					regionalLocale = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
 
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/CalendarType");
 
-				if(HasXPath(path.ToText()))
+				if(HasXPath(path.GetText()))
 				{
-					SelectPath(path.ToText());
+					SelectPath(path.GetText());
 
 					regionalCalendarType = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
 
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/TimeZone");
 
-				if(HasXPath(path.ToText()))
+				if(HasXPath(path.GetText()))
 				{
-					SelectPath(path.ToText());
+					SelectPath(path.GetText());
 
 					regionalTimeZone = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
 
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/SortOrder");
 
-				if(HasXPath(path.ToText()))
+				if(HasXPath(path.GetText()))
 				{
-					SelectPath(path.ToText());
+					SelectPath(path.GetText());
 
 					regionalSortOrder = ((SecurityProvider)this).ParseIntLenient(GetBodyContent());
 				}
@@ -506,13 +506,13 @@ namespace Ixvazo
 
 			BuildSoapHeaders("GetColumns", rootPath);
 
-			ParseLong(WebsServicePath.ToText());
+			ParseLong(WebsServicePath.GetText());
 
-			path.SetContent(rootPath.ToText());
+			path.SetText(rootPath.GetText());
 
 			path.Add("/Fields");
 
-			SelectPath(path.ToText());
+			SelectPath(path.GetText());
 
 			fields.Clear();
 
@@ -523,12 +523,12 @@ namespace Ixvazo
 				SiteRequestOptions field = new SiteRequestOptions();
 
 
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/Fields/[");
-				path.AddInt(index + 1);
+				path.Append(index + 1);
 				path.Add("]");
 
-				SelectPath(path.ToText());
+				SelectPath(path.GetText());
 
 				field.SetFirstValue(SetServerCaKey("ColName"));
 				field.SetSecondValue(SetServerCaKey("Type"));
@@ -546,9 +546,9 @@ namespace Ixvazo
 
 				path.Add("/Default");
 
-				if(HasXPath(path.ToText()))
+				if(HasXPath(path.GetText()))
 				{
-					SelectPath(path.ToText());
+					SelectPath(path.GetText());
 
 					field.SetCodeText(((SoapClientCall)this).GetConfiguration());
 				}
@@ -571,30 +571,30 @@ namespace Ixvazo
 
 			BuildSoapHeaders("GetContentTypes", rootPath);
 
-			ParseLong(WebsServicePath.ToText());
+			ParseLong(WebsServicePath.GetText());
 
-			path.SetContent(rootPath.ToText());
+			path.SetText(rootPath.GetText());
 
 			path.Add("/ContentTypes");
 
-			SelectPath(path.ToText());
+			SelectPath(path.GetText());
 
 			int count = GetNodeIndex();
 
 			for (int index = 0; index < count; index++)
 			{
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/ContentTypes/ContentType[");
-				path.AddInt(index + 1);
+				path.Append(index + 1);
 				path.Add("]");
 
-				SelectPath(path.ToText());
+				SelectPath(path.GetText());
 
-				rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
+				rawEntry.SetText(((SoapClientCall)this).GetCharsetModeValue());
 
 				ReportContentType(SetServerCaKey("ID"), SetServerCaKey("Name"), SetServerCaKey("Group"), SetServerCaKey("Description"), SetServerCaKey("Version"));
 
-				rawEntry.ClearContent();
+				rawEntry.Clear();
 			}
 
 			ThrowPendingErrors();
@@ -614,30 +614,30 @@ namespace Ixvazo
 
 			SetXmlResponse("contentTypeId", "");
 
-			ParseLong(ListsServicePath.ToText());
+			ParseLong(ListsServicePath.GetText());
 
-			path.SetContent(rootPath.ToText());
+			path.SetText(rootPath.GetText());
 
 			path.Add("/ContentTypes");
 
-			SelectPath(path.ToText());
+			SelectPath(path.GetText());
 
 			int count = GetNodeIndex();
 
 			for (int index = 0; index < count; index++)
 			{
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/ContentTypes/ContentType[");
-				path.AddInt(index + 1);
+				path.Append(index + 1);
 				path.Add("]");
 
-				SelectPath(path.ToText());
+				SelectPath(path.GetText());
 
-				rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
+				rawEntry.SetText(((SoapClientCall)this).GetCharsetModeValue());
 
 				ReportContentType(SetServerCaKey("ID"), SetServerCaKey("Name"), SetServerCaKey("Group"), SetServerCaKey("Description"), SetServerCaKey("Version"));
 
-				rawEntry.ClearContent();
+				rawEntry.Clear();
 			}
 
 			ThrowPendingErrors();
@@ -658,13 +658,13 @@ namespace Ixvazo
 
 			BuildSoapHeaders("GetListCollection", rootPath);
 
-			ParseLong(ListsServicePath.ToText());
+			ParseLong(ListsServicePath.GetText());
 
-			path.SetContent(rootPath.ToText());
+			path.SetText(rootPath.GetText());
 
 			path.Add("/Lists");
 
-			SelectPath(path.ToText());
+			SelectPath(path.GetText());
 
 			int count = GetNodeIndex();
 
@@ -683,32 +683,32 @@ namespace Ixvazo
 
 			for (int index = 0; index < count; index++)
 			{
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/Lists/[");
-				path.AddInt(index + 1);
+				path.Append(index + 1);
 				path.Add("]");
 
-				SelectPath(path.ToText());
+				SelectPath(path.GetText());
 
-				baseType.SetContent(SetServerCaKey("BaseType"));
+				baseType.SetText(SetServerCaKey("BaseType"));
 
-				hidden.SetContent(SetServerCaKey("Hidden"));
+				hidden.SetText(SetServerCaKey("Hidden"));
 
-				if(baseType.EqualTo("1"))
+				if(baseType.Equal("1"))
 				{
-					if(includeHidden || hidden.EqualToIgnoreCase("false"))
+					if(includeHidden || hidden.EqualsIgnoreCase("false"))
 					{
-						rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
+						rawEntry.SetText(((SoapClientCall)this).GetCharsetModeValue());
 
-						libraryName.SetContent(SetServerCaKey("DefaultViewUrl"));
+						libraryName.SetText(SetServerCaKey("DefaultViewUrl"));
 
-						if(libraryName.IndexOfText("/Forms/") > 0)
+						if(libraryName.IndexOf("/Forms/") > 0)
 						{
-							libraryName.KeepOnly(0, libraryName.LastIndexOf("/Forms/"));
-							libraryName.RemoveFirst(libraryName.LastIndexOf("/") + 1);
+							libraryName.KeepRange(0, libraryName.LastIndexOf("/Forms/"));
+							libraryName.RemoveStart(libraryName.LastIndexOf("/") + 1);
 						}
 						else
-							libraryName.ClearContent();
+							libraryName.Clear();
 
 						string title = SetServerCaKey("Title");
 						string description = SetServerCaKey("Description");
@@ -718,9 +718,9 @@ namespace Ixvazo
 
 						ReportLibrary(title, description, created, modified, itemCount);
 
-						rawEntry.ClearContent();
+						rawEntry.Clear();
 
-						libraryName.ClearContent();
+						libraryName.Clear();
 
 						if(storeLibraryList)
 						{
@@ -750,13 +750,13 @@ namespace Ixvazo
 
 			BuildSoapHeaders("GetListCollection", rootPath);
 
-			ParseLong(ListsServicePath.ToText());
+			ParseLong(ListsServicePath.GetText());
 
-			path.SetContent(rootPath.ToText());
+			path.SetText(rootPath.GetText());
 
 			path.Add("/Lists");
 
-			SelectPath(path.ToText());
+			SelectPath(path.GetText());
 
 			int count = GetNodeIndex();
 
@@ -783,16 +783,16 @@ namespace Ixvazo
 
 			for (int index = 0; index < count; index++)
 			{
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/Lists/[");
-				path.AddInt(index + 1);
+				path.Append(index + 1);
 				path.Add("]");
 
-				SelectPath(path.ToText());
+				SelectPath(path.GetText());
 
-				hidden.SetContent(SetServerCaKey("Hidden"));
+				hidden.SetText(SetServerCaKey("Hidden"));
 
-				if(includeHidden || hidden.EqualToIgnoreCase("false"))
+				if(includeHidden || hidden.EqualsIgnoreCase("false"))
 				{
 					string listId = SetServerCaKey("ID");
 					int serverTemplate = PassThrough("ServerTemplate");
@@ -804,11 +804,11 @@ namespace Ixvazo
 					int itemCount = PassThrough("ItemCount");
 					string viewUrl = SetServerCaKey("DefaultViewUrl");
 
-					rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
+					rawEntry.SetText(((SoapClientCall)this).GetCharsetModeValue());
 
 					ReportList(listId, serverTemplate, baseType, title, description, created, modified, itemCount, viewUrl);
 
-					rawEntry.ClearContent();
+					rawEntry.Clear();
 
 					if(storeListsList)
 					{
@@ -838,24 +838,24 @@ namespace Ixvazo
 
 			BuildSoapHeaders("GetWebCollection", rootPath);
 
-			ParseLong(WebsServicePath.ToText());
+			ParseLong(WebsServicePath.GetText());
 
-			path.SetContent(rootPath.ToText());
+			path.SetText(rootPath.GetText());
 
 			path.Add("/Webs");
 
-			SelectPath(path.ToText());
+			SelectPath(path.GetText());
 
 			int count = GetNodeIndex();
 
 			for (int index = 0; index < count; index++)
 			{
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/Webs/[");
-				path.AddInt(index + 1);
+				path.Append(index + 1);
 				path.Add("]");
 
-				SelectPath(path.ToText());
+				SelectPath(path.GetText());
 
 
 				JoinPath(SetServerCaKey("Title"), SetServerCaKey("Url"));
@@ -875,24 +875,24 @@ namespace Ixvazo
 
 			BuildSoapHeaders("GetListTemplates", rootPath);
 
-			ParseLong(WebsServicePath.ToText());
+			ParseLong(WebsServicePath.GetText());
 
-			path.SetContent(rootPath.ToText());
+			path.SetText(rootPath.GetText());
 
 			path.Add("/ListTemplates");
 
-			SelectPath(path.ToText());
+			SelectPath(path.GetText());
 
 			int count = GetNodeIndex();
 
 			for (int index = 0; index < count; index++)
 			{
-				path.SetContent(rootPath.ToText());
+				path.SetText(rootPath.GetText());
 				path.Add("/ListTemplates/[");
-				path.AddInt(index + 1);
+				path.Append(index + 1);
 				path.Add("]");
 
-				SelectPath(path.ToText());
+				SelectPath(path.GetText());
 
 				ReportTemplate(SetServerCaKey("Name"), SetServerCaKey("DisplayName"), SetServerCaKey("Type"), SetServerCaKey("Description"));
 
@@ -917,23 +917,23 @@ namespace Ixvazo
 
 			BuildFieldsXml("New", fieldsXml);
 
-			AddXmlParameter("newFields", fieldsXml.ToText());
+			AddXmlParameter("newFields", fieldsXml.GetText());
 
-			fieldsXml.ClearContent();
+			fieldsXml.Clear();
 
 			BuildFieldsXml("Update", fieldsXml);
 
-			AddXmlParameter("updateFields", fieldsXml.ToText());
+			AddXmlParameter("updateFields", fieldsXml.GetText());
 
-			fieldsXml.ClearContent();
+			fieldsXml.Clear();
 
 			BuildFieldsXml("Delete", fieldsXml);
 
-			AddXmlParameter("deleteFields", fieldsXml.ToText());
+			AddXmlParameter("deleteFields", fieldsXml.GetText());
 
 			SetXmlResponse("listVersion", "");
 
-			ParseLong(ListsServicePath.ToText());
+			ParseLong(ListsServicePath.GetText());
 
 			AddParameter("UpdateList", "NewFields");
 
@@ -956,21 +956,21 @@ namespace Ixvazo
 
 			BuildFieldsXml("New", fieldsXml);
 
-			AddXmlParameter("newFields", fieldsXml.ToText());
+			AddXmlParameter("newFields", fieldsXml.GetText());
 
-			fieldsXml.ClearContent();
+			fieldsXml.Clear();
 
 			BuildFieldsXml("Update", fieldsXml);
 
-			AddXmlParameter("updateFields", fieldsXml.ToText());
+			AddXmlParameter("updateFields", fieldsXml.GetText());
 
-			fieldsXml.ClearContent();
+			fieldsXml.Clear();
 
 			BuildFieldsXml("Delete", fieldsXml);
 
-			AddXmlParameter("deleteFields", fieldsXml.ToText());
+			AddXmlParameter("deleteFields", fieldsXml.GetText());
 
-			ParseLong(WebsServicePath.ToText());
+			ParseLong(WebsServicePath.GetText());
 
 			AddParameter("UpdateColumns", "NewFields");
 
@@ -997,21 +997,21 @@ namespace Ixvazo
 
 			BuildFieldsXml("New", fieldsXml);
 
-			AddXmlParameter("newFields", fieldsXml.ToText());
+			AddXmlParameter("newFields", fieldsXml.GetText());
 
-			fieldsXml.ClearContent();
+			fieldsXml.Clear();
 
 			BuildFieldsXml("Update", fieldsXml);
 
-			AddXmlParameter("updateFields", fieldsXml.ToText());
+			AddXmlParameter("updateFields", fieldsXml.GetText());
 
-			fieldsXml.ClearContent();
+			fieldsXml.Clear();
 
 			BuildFieldsXml("Delete", fieldsXml);
 
-			AddXmlParameter("deleteFields", fieldsXml.ToText());
+			AddXmlParameter("deleteFields", fieldsXml.GetText());
 
-			ParseLong(WebsServicePath.ToText());
+			ParseLong(WebsServicePath.GetText());
 
 			ThrowPendingErrors();
 		}
@@ -1034,23 +1034,23 @@ namespace Ixvazo
 
 			BuildFieldsXml("New", fieldsXml);
 
-			AddXmlParameter("newFields", fieldsXml.ToText());
+			AddXmlParameter("newFields", fieldsXml.GetText());
 
-			fieldsXml.ClearContent();
+			fieldsXml.Clear();
 
 			BuildFieldsXml("Update", fieldsXml);
 
-			AddXmlParameter("updateFields", fieldsXml.ToText());
+			AddXmlParameter("updateFields", fieldsXml.GetText());
 
-			fieldsXml.ClearContent();
+			fieldsXml.Clear();
 
 			BuildFieldsXml("Delete", fieldsXml);
 
-			AddXmlParameter("deleteFields", fieldsXml.ToText());
+			AddXmlParameter("deleteFields", fieldsXml.GetText());
 
 			SetXmlResponse("addToView", addToView ? "true" : "false");
 
-			ParseLong(ListsServicePath.ToText());
+			ParseLong(ListsServicePath.GetText());
 
 			ThrowPendingErrors();
 		}
@@ -1073,7 +1073,7 @@ namespace Ixvazo
 			properties.AppendXmlAttributeValue(propertyValue);
 			properties.Add("\" />");
 
-			AddXmlParameter("listProperties", properties.ToText());
+			AddXmlParameter("listProperties", properties.GetText());
 
 			SetXmlResponse("newFields", "");
 
@@ -1083,12 +1083,12 @@ namespace Ixvazo
 
 			SetXmlResponse("listVersion", "");
 
-			ParseLong(ListsServicePath.ToText());
+			ParseLong(ListsServicePath.GetText());
 		}
 
 		private void BuildFieldsXml(string method, TextBuffer output)
 		{
-			output.SetContent("<Fields>");
+			output.SetText("<Fields>");
 
 			for (int index = 0; index < fields.GetCount(); index++)
 			{
@@ -1101,7 +1101,7 @@ namespace Ixvazo
 						if(CompareIgnoreCase(method, "delete") != 0 || field.GetRetryCount() == 1)
 						{
 							output.Add("<Method ID=\"");
-							output.AddInt(index + 1);
+							output.Append(index + 1);
 							output.Add("\" Cmd=\"");
 							output.Add(method);
 							output.Add("\">");
@@ -1180,36 +1180,36 @@ namespace Ixvazo
 			XmlStreamParser parser = new XmlStreamParser(null,this);
 			TextBuffer path = new TextBuffer();
 
-			path.SetContent("/Field/Customization/ArrayOfProperty");
+			path.SetText("/Field/Customization/ArrayOfProperty");
 
 			parser.SetBuildDom(true);
 
 			parser.WriteText(field.GetNoteText());
 
-			if ((!parser.HasNode(path.ToText())) == true)
+			if ((!parser.HasNode(path.GetText())) == true)
 			{
-				result.ClearContent();
+				result.Clear();
 				return;
 			}
 
-			parser.ExpectXPath(path.ToText());
+			parser.ExpectXPath(path.GetText());
 
 			int count = parser.GetNodeIndex();
 
 			path.Add("/Property");
-			int baseLength = path.ByteCount();
+			int baseLength = path.GetLength();
 
 			int index = 1;
 
 			for (; index < count; index++)
 			{
-				path.Resize(baseLength);
+				path.SetLength(baseLength);
 				path.Add("[");
-				path.AddInt(index);
+				path.Append(index);
 				path.Add("]");
 				path.Add("/Name");
 
-				parser.ExpectXPath(path.ToText());
+				parser.ExpectXPath(path.GetText());
 
 				if (CompareOrdinal(parser.GetContentText(), propertyName) == 0)
 					break;
@@ -1217,15 +1217,15 @@ namespace Ixvazo
 
 			if (index < count)
 			{
-				path.Resize(baseLength);
+				path.SetLength(baseLength);
 				path.Add("[");
-				path.AddInt(index);
+				path.Append(index);
 				path.Add("]");
 				path.Add("/Value");
 
-				parser.ExpectXPath(path.ToText());
+				parser.ExpectXPath(path.GetText());
 
-				result.SetContent(parser.GetContentText());
+				result.SetText(parser.GetContentText());
 			}
 		}
 
@@ -1286,16 +1286,16 @@ namespace Ixvazo
 			if(property.IsNamed("LibraryName"))
 			{
 				if(property.IsValueless())
-					return libraryName.ToText();
+					return libraryName.GetText();
 
-				libraryName.SetContent(property.GetRawValue());
+				libraryName.SetText(property.GetRawValue());
 			}
 			else if(property.IsNamed("RawEntry"))
 			{
 				if(property.IsValueless())
-					return rawEntry.ToText();
+					return rawEntry.GetText();
 
-				rawEntry.SetContent(property.GetRawValue());
+				rawEntry.SetText(property.GetRawValue());
 			}
 			else if(property.IsNamed("IncludeHidden"))
 			{
@@ -1342,7 +1342,7 @@ namespace Ixvazo
 
 					FindCustomizationProperty(column, "SspId", value);
 
-					return value.ToText();
+					return value.GetText();
 				}
 			}
 			else if(property.IsNamed("ListFields.TermSetId"))
@@ -1361,7 +1361,7 @@ namespace Ixvazo
 
 					FindCustomizationProperty(column, "TermSetId", value);
 
-					return value.ToText();
+					return value.GetText();
 				}
 			}
 			else if(property.IsNamed("ListFields.AnchorId"))
@@ -1378,7 +1378,7 @@ namespace Ixvazo
 
 				FindCustomizationProperty(column, "AnchorId", value);
 
-				return value.ToText();
+				return value.GetText();
 			}
 			else if(property.IsNamed("ListItemCount"))
 			{
@@ -1665,27 +1665,27 @@ namespace Ixvazo
 		}
 		public string GetId()
 		{
-			return id.ToText();
+			return id.GetText();
 		}
 		public string GetDisplayName()
 		{
-			return displayName.ToText();
+			return displayName.GetText();
 		}
 		public string GetFieldType()
 		{
-			return fieldType.ToText();
+			return fieldType.GetText();
 		}
 		public string GetGroupName()
 		{
-			return groupName.ToText();
+			return groupName.GetText();
 		}
 		public string GetDescription()
 		{
-			return description.ToText();
+			return description.GetText();
 		}
 		public string GetDefaultValue()
 		{
-			return defaultValue.ToText();
+			return defaultValue.GetText();
 		}
 		public int GetPosition()
 		{
@@ -1693,27 +1693,27 @@ namespace Ixvazo
 		}
 		public void SetId(string value)
 		{
-			id.SetContent(value);
+			id.SetText(value);
 		}
 		public void SetDisplayName(string value)
 		{
-			displayName.SetContent(value);
+			displayName.SetText(value);
 		}
 		public void SetFieldType(string value)
 		{
-			fieldType.SetContent(value);
+			fieldType.SetText(value);
 		}
 		public void SetGroupName(string value)
 		{
-			groupName.SetContent(value);
+			groupName.SetText(value);
 		}
 		public void SetDescription(string value)
 		{
-			description.SetContent(value);
+			description.SetText(value);
 		}
 		public void SetDefaultValue(string value)
 		{
-			defaultValue.SetContent(value);
+			defaultValue.SetText(value);
 		}
 		public void SetPosition(int value)
 		{
@@ -1741,27 +1741,27 @@ namespace Ixvazo
 		}
 		public string GetListName()
 		{
-			return listName.ToText();
+			return listName.GetText();
 		}
 		public string GetListTitle()
 		{
-			return listTitle.ToText();
+			return listTitle.GetText();
 		}
 		public string GetListDescription()
 		{
-			return listDescription.ToText();
+			return listDescription.GetText();
 		}
 		public string GetListCreated()
 		{
-			return listCreated.ToText();
+			return listCreated.GetText();
 		}
 		public string GetListModified()
 		{
-			return listModified.ToText();
+			return listModified.GetText();
 		}
 		public string GetListViewUrl()
 		{
-			return listViewUrl.ToText();
+			return listViewUrl.GetText();
 		}
 		public bool IsReadOnly()
 		{
@@ -1773,27 +1773,27 @@ namespace Ixvazo
 		}
 		public void SetListName(string value)
 		{
-			listName.SetContent(value);
+			listName.SetText(value);
 		}
 		public void SetListTitle(string value)
 		{
-			listTitle.SetContent(value);
+			listTitle.SetText(value);
 		}
 		public void SetListDescription(string value)
 		{
-			listDescription.SetContent(value);
+			listDescription.SetText(value);
 		}
 		public void SetListCreated(string value)
 		{
-			listCreated.SetContent(value);
+			listCreated.SetText(value);
 		}
 		public void SetListModified(string value)
 		{
-			listModified.SetContent(value);
+			listModified.SetText(value);
 		}
 		public void SetListViewUrl(string value)
 		{
-			listViewUrl.SetContent(value);
+			listViewUrl.SetText(value);
 		}
 		public void SetReadOnly(bool value)
 		{

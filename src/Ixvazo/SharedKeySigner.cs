@@ -70,9 +70,9 @@ namespace Ixvazo
 			{
 				if (i > 0)
 				{
-					url.AddChar('/');
+					url.Append('/');
 				}
-				url.AddUrlEncoded(segments[i]);
+				url.AppendEncoded(segments[i]);
 			}
 		}
 
@@ -156,7 +156,7 @@ namespace Ixvazo
 				}
 
 				contentLength = 0;
-				authorization.SetContent("SharedKey " + account + ":" + Sign(text.ToString()));
+				authorization.SetText("SharedKey " + account + ":" + Sign(text.ToString()));
 			}
 		}
 
@@ -201,7 +201,7 @@ namespace Ixvazo
 					text.Append(FindHeader(query, "rscl")).Append('\n');
 					text.Append(FindHeader(query, "rsct"));
 				}
-				signature.SetContent(Sign(text.ToString()));
+				signature.SetText(Sign(text.ToString()));
 			}
 		}
 

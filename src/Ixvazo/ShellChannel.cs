@@ -366,7 +366,7 @@ namespace Ixvazo
       endPattern = PlatformInfo.EmptyBytes;
       termType = "vt100";
       triggerText = "";
-      receiveBuffer.ClearContent();
+      receiveBuffer.Clear();
       base.ResetState();
     }
 
@@ -386,7 +386,7 @@ namespace Ixvazo
       {
         // The terminal must be requested before the shell is started, so that the shell starts
         // with it.
-        session.RequestPseudoTerminal(this, termType, columns, rows, screenEditor, StringHelper.GetLatin1String(initialText));
+        session.RequestPseudoTerminal(this, termType, columns, rows, screenEditor, StringHelper.GetString(initialText));
       }
 
       // Requests the shell.
@@ -407,7 +407,7 @@ namespace Ixvazo
       base.SetRunning(false);
 
       // Clears the receiver buffer.
-      GetState().ClearContent();
+      GetState().Clear();
 
       // Resets the run state.
       State = StateIdle2;
@@ -469,7 +469,7 @@ namespace Ixvazo
           {
             case StateIdle2:
               // Sends the command.
-              if (!StringHelper.IsEmptyOrNull(base.GetState()))
+              if (!StringHelper.IsEmpty(base.GetState()))
               {
                 // The writer name is taken from the session only when Running is set; otherwise
                 // the earlier ChannelTag is kept.
@@ -478,7 +478,7 @@ namespace Ixvazo
                   ChannelTag = this.Connection.GetWriterName();
                 }
 
-                byte[] command = StringHelper.GetLatin1Bytes(base.GetState());
+                byte[] command = StringHelper.GetBytes(base.GetState());
 
                 // Sends a command.
                 this.SendBuffered(command, 0, command.Length);
@@ -605,16 +605,16 @@ namespace Ixvazo
           (triggerText != null && triggerText.Length > 0)))
       {
         // Appends to the buffer.
-        receiveBuffer.AddBytes(data);
+        receiveBuffer.Append(data);
 
         // Prompts are checked before the end pattern, so output that ends with a prompt is
         // answered and never completes the run at the same time.
-        if (MatchesPrompt(receiveBuffer.CopyContents(), promptPattern))
+        if (MatchesPrompt(receiveBuffer.ToByteArray(), promptPattern))
         {
           // Answers the prompt.
           base.Send(AppendLineEnding(promptReply));
         }
-        else if (MatchesPrompt(receiveBuffer.CopyContents(), this.passwordPattern))
+        else if (MatchesPrompt(receiveBuffer.ToByteArray(), this.passwordPattern))
         {
           // Answers the password prompt.
           base.Send(AppendLineEnding(passwordReply));
@@ -623,12 +623,12 @@ namespace Ixvazo
         {
           // The completion flag is set on each chunk and can go back to false when later data no
           // longer matches.
-          base.SetRunning(MatchesPrompt(receiveBuffer.CopyContents(), endPattern) || MatchesPattern(receiveBuffer.CopyContents(), triggerText));
+          base.SetRunning(MatchesPrompt(receiveBuffer.ToByteArray(), endPattern) || MatchesPattern(receiveBuffer.ToByteArray(), triggerText));
         }
 
         // The buffer is trimmed with the chunk just received, so later matches look only at the
         // text received after it.
-        receiveBuffer.SetContent(data);
+        receiveBuffer.Load(data);
       }
     }
 
@@ -684,7 +684,7 @@ namespace Ixvazo
     /// <returns>Reply bytes ending with the line separator.</returns>
     private byte[] AppendLineEnding(byte[] data)
     {
-      string text = StringHelper.GetLatin1String(data);
+      string text = StringHelper.GetString(data);
 
       // For example, with a line feed separator the reply "yes" is sent as "yes\n".
       if (!text.EndsWith(Reset(), System.StringComparison.Ordinal))
@@ -692,7 +692,7 @@ namespace Ixvazo
         text += Reset();
       }
 
-      return StringHelper.GetLatin1Bytes(text);
+      return StringHelper.GetBytes(text);
     }
 
     /// <summary>
@@ -755,7 +755,7 @@ namespace Ixvazo
         // A new matcher is built for every chunk received.
         PatternMatcher matcher = new PatternMatcher(pattern, 2);
 
-        return matcher.IsMatch(StringHelper.GetLatin1String(data));
+        return matcher.IsMatch(StringHelper.GetString(data));
       }
       else
       {

@@ -30,7 +30,7 @@ namespace Ixvazo
 			matched = false;
 			digestIdAttr = false;
 			useExcC14N = true;
-			m_customDomOutputInfo.ClearContent();
+			m_customDomOutputInfo.Clear();
 			appendPosition = 0;
 		}
 
@@ -46,13 +46,13 @@ namespace Ixvazo
 			appendPosition = iAppendPos;
 			digestIdAttr = bDigestIdAttr;
 			useExcC14N = bUseExcC14N;
-			m_customDomOutputInfo.AppendBytes( customDomOutputInfo.GetBytes(), customDomOutputInfo.ByteCount() );
+			m_customDomOutputInfo.AppendBytes( customDomOutputInfo.GetBytes(), customDomOutputInfo.GetLength() );
 
 			this.ApplyConfig( bstrXPath );
 
 			this.SetMode( 2 );
 
-			strXPath.SetContent( bstrXPath );
+			strXPath.SetText( bstrXPath );
 
 			// Just for debug.
 			NotifyInfo( "Starting to append Signature XML element." );
@@ -77,22 +77,22 @@ namespace Ixvazo
 
 		protected internal override void DispatchDefault( int aEventFlag, string strXML, string strName, string strUri, string bAttrList )
 		{
-			SeekAndProcess( StringHelper.EncodeUtf8( strXML ).Length, 0 );
+			SeekAndProcess( StringHelper.ToByteArray( strXML ).Length, 0 );
 
 			if ( !matched )
 			{
-				if ( strXPath.ByteCount() == 0 || strXPath.EqualTo( "/" ) )
+				if ( strXPath.GetLength() == 0 || strXPath.Equal( "/" ) )
 				{
 					if ( aEventFlag == 2 && GetOutputText() == 1 )
 					{
 						matched = true;
 						this.ParseLong( "XPath found, appending signature element." );
 						this.NormalizeSignatureElement();
-						this.ParseLong( this.FormatOne( "Signature element: {0}", signatureInfo.signatureXml.ToText() ) );
+						this.ParseLong( this.FormatOne( "Signature element: {0}", signatureInfo.signatureXml.GetText() ) );
 
 
 						// Append signature element, using new xml data header
-						WriteDefault( 0, signatureInfo.signatureXml.ToText() );
+						WriteDefault( 0, signatureInfo.signatureXml.GetText() );
 					}
 				}
 				else
@@ -102,13 +102,13 @@ namespace Ixvazo
 						matched = true;
 						this.ParseLong( "XPath found, appending signature element." );
 						this.NormalizeSignatureElement();
-						this.ParseLong( this.FormatOne( "Signature element: {0}", signatureInfo.signatureXml.ToText() ) );
+						this.ParseLong( this.FormatOne( "Signature element: {0}", signatureInfo.signatureXml.GetText() ) );
 
 
 						// Concate Signature element befor/after adding node.
 						if ( appendPosition == 0 )
 						{
-							WriteDefault( 0, signatureInfo.signatureXml.ToText() );
+							WriteDefault( 0, signatureInfo.signatureXml.GetText() );
 							base.DispatchDefault( aEventFlag, strXML, strName, strUri, bAttrList );
 							return;
 						}
@@ -117,7 +117,7 @@ namespace Ixvazo
 							if ( appendPosition == 1 )
 							{
 								base.DispatchDefault( aEventFlag, strXML, strName, strUri, bAttrList );
-								WriteDefault( 0, signatureInfo.signatureXml.ToText() );
+								WriteDefault( 0, signatureInfo.signatureXml.GetText() );
 							}
 							return;
 						}
@@ -150,12 +150,12 @@ namespace Ixvazo
 					strNamespaceXML.Add( this.FormatTwo( "{0}=\"{1}\" ", strAttrPrefix, strAttr ) );
 				}
 				strNamespaceXML.Add( ">" );
-				strNamespaceXML.Add( signatureInfo.signatureXml.ToText() );
+				strNamespaceXML.Add( signatureInfo.signatureXml.GetText() );
 				strNamespaceXML.Add( "</doc>" );
 			}
 			else
 			{
-				strNamespaceXML.Add( signatureInfo.signatureXml.ToText() );
+				strNamespaceXML.Add( signatureInfo.signatureXml.GetText() );
 			}
 
 			// Normalize the Signature element
@@ -169,10 +169,10 @@ namespace Ixvazo
 				documentC14n.SetValidateInput( false );
 			}
 			signatureElementNormalizer.SetContext( documentC14n );
-			signatureElementNormalizer.CalculateSignatureValue( strNamespaceXML.ToText(), signatureInfo.canonicalizationMethod.ToText(), digestIdAttr, useExcC14N, signatureInfo.signatureMethod.ToText(),
+			signatureElementNormalizer.CalculateSignatureValue( strNamespaceXML.GetText(), signatureInfo.canonicalizationMethod.GetText(), digestIdAttr, useExcC14N, signatureInfo.signatureMethod.GetText(),
 			                              retXmlDocument, m_customDomOutputInfo, pNormalizeXML );
 
-			signatureInfo.signatureValue.SetContent( pNormalizeXML.ToText() );
+			signatureInfo.signatureValue.SetText( pNormalizeXML.GetText() );
 			signatureInfo.GetSyncLock();
 
 			ProcessWithFlag( 80, 0 );

@@ -26,7 +26,7 @@ namespace Ixvazo
 			NotifyInfo( "Finding all signature elements." );
 
 			// First initialize the signature list.
-			strSignature.ClearContent();
+			strSignature.Clear();
 			SigsList.Clear();
 			bIsSignature = false;
 
@@ -66,15 +66,15 @@ namespace Ixvazo
 			string strUri, 
 			string bAttrList )
 		{
-			SeekAndProcess( StringHelper.EncodeUtf8( strXML ).Length, 0 );
+			SeekAndProcess( StringHelper.ToByteArray( strXML ).Length, 0 );
 
 			if ( aEventFlag == 2 && this.IsMatch( strUri, "Signature", "http://www.w3.org/2000/09/xmldsig#" ) )
 			{
 
 				bIsSignature = false;
 				strSignature.Add( strXML );
-				SigsList.PushString( strSignature.ToText() );
-				strSignature.ClearContent();
+				SigsList.PushString( strSignature.GetText() );
+				strSignature.Clear();
 				return;
 			}
 
@@ -98,10 +98,10 @@ namespace Ixvazo
 
 					this.ParseLong( "Found Signature element, starting to normalize" );
 					BuildAncestorTag( strUri, strAncenstor );
-					strSignature.Add( strAncenstor.ToText() );
+					strSignature.Add( strAncenstor.GetText() );
 					this.ParseLong( "Normalize succeeded." );
 
-					NotifyError( this.FormatOne( "Signature value with ancestor namespace: {0}", strAncenstor.ToText() ) );
+					NotifyError( this.FormatOne( "Signature value with ancestor namespace: {0}", strAncenstor.GetText() ) );
 
 					return;
 				}
@@ -140,10 +140,10 @@ namespace Ixvazo
 			strTemp = new TextBuffer();
 			for( int j = 0; j < strUriList.Count(); j++ )
 			{
-				strTemp.ClearContent();
+				strTemp.Clear();
 				if( pGetParentNameSpaces.TryGetSecondary( strUriList.ItemAsText( j ), strTemp ) )
 				{
-					strNamespaceUriList.PushString( strTemp.ToText() );
+					strNamespaceUriList.PushString( strTemp.GetText() );
 				}
 				else
 				{
@@ -152,10 +152,10 @@ namespace Ixvazo
 			}
 			for( int j = 0; j < strPrefixList.Count(); j++ )
 			{
-				strTemp.ClearContent();
+				strTemp.Clear();
 				if( pGetParentNameSpaces.TryGetPrimary( strPrefixList.ItemAsText( j ), strTemp ) )
 				{
-					strNamespacePrefixList.PushString( strTemp.ToText() );
+					strNamespacePrefixList.PushString( strTemp.GetText() );
 				}
 				else
 				{

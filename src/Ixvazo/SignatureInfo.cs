@@ -123,7 +123,7 @@ namespace Ixvazo
 			return fileName;
 		}
 		internal string GetName() { return GetFileName(); }
-		internal string I() { return GetFileName(); }
+		internal string I() { return GetName(); }
 
 		/// <summary>
 		/// Null or empty input keeps the current name. Surrounding double quotes are stripped.

@@ -146,7 +146,7 @@ namespace Ixvazo
 		public byte[] GetLeftHash()
 		{
 			EnsureParsed();
-			return leftHash.ToByteArray();
+			return leftHash.GetBytes();
 		}
 
 		/// <summary>
@@ -156,12 +156,12 @@ namespace Ixvazo
 		public new int MarkNeedsEncode()
 		{
 			EnsureParsed();
-			return leftHash.ByteCount();
+			return leftHash.GetLength();
 		}
 
 		public void SetLeftHash(byte[] hash, int length)
 		{
-			leftHash.SetContent(hash, length);
+			leftHash.Assign(hash, length);
 			base.MarkNeedsEncode();
 		}
 
@@ -172,13 +172,13 @@ namespace Ixvazo
 		public new byte[] IsSubpacket()
 		{
 			EnsureParsed();
-			return signedData1.ToByteArray();
+			return signedData1.GetBytes();
 		}
 
 		public int GetSignedData1Length()
 		{
 			EnsureParsed();
-			return signedData1.ByteCount();
+			return signedData1.GetLength();
 		}
 
 		/// <summary>
@@ -187,13 +187,13 @@ namespace Ixvazo
 		public new byte[] IsDirty()
 		{
 			EnsureParsed();
-			return signedData2.ToByteArray();
+			return signedData2.GetBytes();
 		}
 
 		public int GetSignedData2Length()
 		{
 			EnsureParsed();
-			return signedData2.ByteCount();
+			return signedData2.GetLength();
 		}
 
 		/// <summary>
@@ -247,14 +247,14 @@ namespace Ixvazo
 		{
 			TextBuffer digest = new TextBuffer();
 			ComputeHash(hash, digest);
-			return VerifyHash(publicKey, digest.ToByteArray(), digest.ByteCount());
+			return VerifyHash(publicKey, digest.GetBytes(), digest.GetLength());
 		}
 
 		public bool VerifyPacket(PublicKeyPacket publicKey, Packet data)
 		{
 			TextBuffer digest = new TextBuffer();
 			ComputeSignedDataHash(publicKey, data, digest);
-			return VerifyHash(publicKey, digest.ToByteArray(), digest.ByteCount());
+			return VerifyHash(publicKey, digest.GetBytes(), digest.GetLength());
 		}
 
 		/// <summary>
@@ -265,7 +265,7 @@ namespace Ixvazo
 		{
 			TextBuffer digest = new TextBuffer();
 			ComputeSignedDataHash(signedKey, data, digest);
-			return VerifyHash(publicKey, digest.ToByteArray(), digest.ByteCount());
+			return VerifyHash(publicKey, digest.GetBytes(), digest.GetLength());
 		}
 
 		public void SignWithHashAlgorithm(SecretKeyPacket secretKey, string passphrase, bool useVersion3, HashAlgorithm hash)
@@ -282,7 +282,7 @@ namespace Ixvazo
 				SetVersion(secretKey.EnsureParsed());
 			}
 			ComputeHash(hash, digest);
-			Sign(secretKey, passphrase, digest.ToByteArray(), digest.ByteCount());
+			Sign(secretKey, passphrase, digest.GetBytes(), digest.GetLength());
 		}
 
 		public void SignPacket(SecretKeyPacket secretKey, string passphrase, Packet data)
@@ -290,7 +290,7 @@ namespace Ixvazo
 			TextBuffer digest = new TextBuffer();
 			SetVersion(secretKey.EnsureParsed());
 			ComputeSignedDataHash(secretKey, data, digest);
-			Sign(secretKey, passphrase, digest.ToByteArray(), digest.ByteCount());
+			Sign(secretKey, passphrase, digest.GetBytes(), digest.GetLength());
 		}
 
 		public void SignSignedData(SecretKeyPacket secretKey, PublicKeyPacket signedKey, string passphrase, Packet data)
@@ -298,7 +298,7 @@ namespace Ixvazo
 			TextBuffer digest = new TextBuffer();
 			SetVersion(secretKey.EnsureParsed());
 			ComputeSignedDataHash(signedKey, data, digest);
-			Sign(secretKey, passphrase, digest.ToByteArray(), digest.ByteCount());
+			Sign(secretKey, passphrase, digest.GetBytes(), digest.GetLength());
 		}
 
 		/// <summary>
@@ -310,7 +310,7 @@ namespace Ixvazo
 		{
 			if (GetVersion() == 3)
 			{
-				return issuerKeyId.ToByteArray();
+				return issuerKeyId.GetBytes();
 			}
 			RawPacketTag16 issuerSubpacket = (RawPacketTag16)FindSubpacket(16);
 			if (issuerSubpacket != null)
@@ -337,7 +337,7 @@ namespace Ixvazo
 			{
 				issuerSubpacket.SetKeyId(keyId, length);
 			}
-			issuerKeyId.SetContent(keyId, length);
+			issuerKeyId.Assign(keyId, length);
 			base.MarkNeedsEncode();
 		}
 
@@ -652,17 +652,17 @@ namespace Ixvazo
 		{
 			if (GetVersion() == 3)
 			{
-				output.AddBytes(PgpConstants.PreferredSymmetricCiphers, 8);
+				output.Append(PgpConstants.PreferredSymmetricCiphers, 8);
 				return;
 			}
 			PreferredSymmetricAlgorithmsSubpacket symmetricSubpacket = (PreferredSymmetricAlgorithmsSubpacket)FindSubpacket(11);
 			if (symmetricSubpacket == null)
 			{
-				output.AddBytes(PgpConstants.PreferredSymmetricCiphers, 8);
+				output.Append(PgpConstants.PreferredSymmetricCiphers, 8);
 			}
 			else
 			{
-				output.AddBytes(symmetricSubpacket.GetBytes(), symmetricSubpacket.IsSubpacket());
+				output.Append(symmetricSubpacket.GetBytes(), symmetricSubpacket.IsSubpacket());
 			}
 		}
 
@@ -670,17 +670,17 @@ namespace Ixvazo
 		{
 			if (GetVersion() == 3)
 			{
-				output.AddBytes(PgpConstants.PreferredHashAlgorithms, 7);
+				output.Append(PgpConstants.PreferredHashAlgorithms, 7);
 				return;
 			}
 			PreferredHashAlgorithmsSubpacket hashSubpacket = (PreferredHashAlgorithmsSubpacket)FindSubpacket(21);
 			if (hashSubpacket == null)
 			{
-				output.AddBytes(PgpConstants.PreferredHashAlgorithms, 7);
+				output.Append(PgpConstants.PreferredHashAlgorithms, 7);
 			}
 			else
 			{
-				output.AddBytes(hashSubpacket.GetBytes(), hashSubpacket.IsSubpacket());
+				output.Append(hashSubpacket.GetBytes(), hashSubpacket.IsSubpacket());
 			}
 		}
 
@@ -688,17 +688,17 @@ namespace Ixvazo
 		{
 			if (GetVersion() == 3)
 			{
-				output.AddBytes(PgpConstants.PreferredCompressionAlgorithms, 4);
+				output.Append(PgpConstants.PreferredCompressionAlgorithms, 4);
 				return;
 			}
 			RawPacketTag22 compressionSubpacket = (RawPacketTag22)FindSubpacket(22);
 			if (compressionSubpacket == null)
 			{
-				output.AddBytes(PgpConstants.PreferredCompressionAlgorithms, 4);
+				output.Append(PgpConstants.PreferredCompressionAlgorithms, 4);
 			}
 			else
 			{
-				output.AddBytes(compressionSubpacket.GetBytes(), compressionSubpacket.IsSubpacket());
+				output.Append(compressionSubpacket.GetBytes(), compressionSubpacket.IsSubpacket());
 			}
 		}
 
@@ -707,10 +707,10 @@ namespace Ixvazo
 			if (value != 3 && value != 4)
 			{
 				TextBuffer message = new TextBuffer();
-				message.SetContent("Do not support version ");
-				message.AddInt(value);
+				message.SetText("Do not support version ");
+				message.Append(value);
 				message.Add("  signature packet");
-				throw new PgpException(108, message.ToText());
+				throw new PgpException(108, message.GetText());
 			}
 		}
 
@@ -775,14 +775,14 @@ namespace Ixvazo
 				// middle. For example, 64 bytes become two 32-byte integers.
 				if (algorithm == 17 || algorithm == 19 || algorithm == 22)
 				{
-					int half = signature.ByteCount() / 2;
-					signedData1.SetContent(signature.ToByteArray(), half);
-					signedData2.SetContent(signature.CopyBytesFrom(half), signature.ByteCount() - half);
+					int half = signature.GetLength() / 2;
+					signedData1.Assign(signature.GetBytes(), half);
+					signedData2.Assign(signature.GetBytesFrom(half), signature.GetLength() - half);
 				}
 				else
 				{
-					signedData1.SetContent(signature.ToByteArray(), signature.ByteCount());
-					signedData2.ClearContent();
+					signedData1.Assign(signature.GetBytes(), signature.GetLength());
+					signedData2.Clear();
 				}
 			}
 			catch (CryptoException2 e)
@@ -793,7 +793,7 @@ namespace Ixvazo
 			// the digest already signed.
 			TextBuffer keyId = new TextBuffer();
 			secretKey.WriteKeyId(keyId);
-			SetIssuerKeyId(keyId.ToByteArray(), keyId.ByteCount());
+			SetIssuerKeyId(keyId.GetBytes(), keyId.GetLength());
 		}
 
 		private void ComputeHash(HashAlgorithm hash, TextBuffer digest)
@@ -823,7 +823,7 @@ namespace Ixvazo
 					Packet.WriteOctets(trailer, GetSignatureType(), 1);
 					Packet.WriteTimestamp(trailer, GetCreationTime());
 				}
-				PgpCryptoHelper.HashFinalize(hash, trailer.ToByteArray(), trailer.ByteCount());
+				PgpCryptoHelper.HashFinalize(hash, trailer.GetBytes(), trailer.GetLength());
 				PgpCryptoHelper.AppendHashDigest(hash, digest);
 			}
 			catch (CryptoException2 e)
@@ -852,9 +852,9 @@ namespace Ixvazo
 					// 0x99 is followed by a 2-byte length, then the key body.
 					value[0] = 153;
 					PgpCryptoHelper.HashUpdateFromStart(hash, value, 1);
-					buffer.ClearContent();
+					buffer.Clear();
 					Packet.WriteOctets(buffer, key.GetBodyLength2(), 2);
-					PgpCryptoHelper.HashUpdateFromStart(hash, buffer.ToByteArray(), buffer.ByteCount());
+					PgpCryptoHelper.HashUpdateFromStart(hash, buffer.GetBytes(), buffer.GetLength());
 					PgpCryptoHelper.HashUpdateFromStart(hash, key.GetBody(), key.GetBodyLength2());
 				}
 				// For user IDs (tag 13), version 4 puts 0xB4 and a 4-byte length in front of the
@@ -871,9 +871,9 @@ namespace Ixvazo
 					if (GetVersion() == 4)
 					{
 						PgpCryptoHelper.HashUpdateFromStart(hash, value, 1);
-						buffer.ClearContent();
+						buffer.Clear();
 						Packet.WriteOctets(buffer, packet.GetBodyLength(), 4);
-						PgpCryptoHelper.HashUpdateFromStart(hash, buffer.ToByteArray(), buffer.ByteCount());
+						PgpCryptoHelper.HashUpdateFromStart(hash, buffer.GetBytes(), buffer.GetLength());
 					}
 					PgpCryptoHelper.HashUpdateFromStart(hash, packet.GetBody(), packet.GetBodyLength());
 				}
@@ -892,9 +892,9 @@ namespace Ixvazo
 						value[0] = 153;
 						PublicKeyPacket subkey = (PublicKeyPacket)packet;
 						PgpCryptoHelper.HashUpdateFromStart(hash, value, 1);
-						buffer.ClearContent();
+						buffer.Clear();
 						Packet.WriteOctets(buffer, subkey.GetBodyLength2(), 2);
-						PgpCryptoHelper.HashUpdateFromStart(hash, buffer.ToByteArray(), buffer.ByteCount());
+						PgpCryptoHelper.HashUpdateFromStart(hash, buffer.GetBytes(), buffer.GetLength());
 						PgpCryptoHelper.HashUpdateFromStart(hash, subkey.GetBody(), subkey.GetBodyLength2());
 					}
 				}
@@ -916,16 +916,16 @@ namespace Ixvazo
 					value[1] = byte.MaxValue;
 					PgpCryptoHelper.HashUpdateFromStart(hash, base.GetBody(), GetPosition());
 					PgpCryptoHelper.HashUpdateFromStart(hash, value, 2);
-					buffer.ClearContent();
+					buffer.Clear();
 					Packet.WriteOctets(buffer, GetPosition(), 4);
 				}
 				else if (GetVersion() == 3)
 				{
-					buffer.ClearContent();
+					buffer.Clear();
 					Packet.WriteOctets(buffer, GetSignatureType(), 1);
 					Packet.WriteTimestamp(buffer, GetCreationTime());
 				}
-				PgpCryptoHelper.HashFinalize(hash, buffer.ToByteArray(), buffer.ByteCount());
+				PgpCryptoHelper.HashFinalize(hash, buffer.GetBytes(), buffer.GetLength());
 				PgpCryptoHelper.AppendHashDigest(hash, digest);
 			}
 			catch (CryptoException2 e)
@@ -970,24 +970,24 @@ namespace Ixvazo
 			if (version == 3)
 			{
 				Packet.WriteTimestamp(output, creationTime);
-				Packet.WriteKeyId(output, issuerKeyId.ToByteArray(), issuerKeyId.ByteCount());
+				Packet.WriteKeyId(output, issuerKeyId.GetBytes(), issuerKeyId.GetLength());
 			}
 			Packet.WriteOctets(output, publicKeyAlgorithm, 1);
 			Packet.WriteOctets(output, hashAlgorithm, 1);
 			if (version == 4)
 			{
 				WriteSubpackets(output, hashedSubpackets);
-				hashedLength = output.ByteCount();
+				hashedLength = output.GetLength();
 				WriteSubpackets(output, unhashedSubpackets);
 			}
-			output.AddBytes(leftHash.ToByteArray(), leftHash.ByteCount());
-			if (signedData1.ByteCount() > 0)
+			output.Append(leftHash.GetBytes(), leftHash.GetLength());
+			if (signedData1.GetLength() > 0)
 			{
-				Packet.WriteMpi(output, signedData1.ToByteArray(), signedData1.ByteCount());
+				Packet.WriteMpi(output, signedData1.GetBytes(), signedData1.GetLength());
 			}
-			if (signedData2.ByteCount() > 0)
+			if (signedData2.GetLength() > 0)
 			{
-				Packet.WriteMpi(output, signedData2.ToByteArray(), signedData2.ByteCount());
+				Packet.WriteMpi(output, signedData2.GetBytes(), signedData2.GetLength());
 			}
 		}
 
@@ -1007,7 +1007,7 @@ namespace Ixvazo
 			if (version == 3)
 			{
 				creationTime = ReadTimestamp();
-				issuerKeyId.ClearContent();
+				issuerKeyId.Clear();
 				ReadKeyId(issuerKeyId);
 			}
 			publicKeyAlgorithm = base.ReadOctets(1);
@@ -1020,14 +1020,14 @@ namespace Ixvazo
 				unhashedSubpackets.Clear();
 				ReadSubpackets(unhashedSubpackets);
 			}
-			leftHash.ClearContent();
+			leftHash.Clear();
 			CopyOctets(leftHash, 2);
-			signedData1.ClearContent();
+			signedData1.Clear();
 			if (HasMoreData())
 			{
 				ReadMpi(signedData1);
 			}
-			signedData2.ClearContent();
+			signedData2.Clear();
 			if (HasMoreData())
 			{
 				ReadMpi(signedData2);
@@ -1079,7 +1079,7 @@ namespace Ixvazo
 				// The top bit of the type byte is the critical flag; the low 7 bits are the tag.
 				Packet subpacket = CreateSubpacket(type & 0x7F, PgpCryptoHelper.IsBitSet(type, 7));
 				length--;
-				subpacket.SetBody(StringHelper.CopyBytes(base.GetBody(), position, length), length);
+				subpacket.SetBody(StringHelper.CopyRange(base.GetBody(), position, length), length);
 				position += length;
 				subpackets.Add(subpacket);
 			}
@@ -1100,33 +1100,33 @@ namespace Ixvazo
 				{
 					throw new PgpException(106, PgpCryptoHelper.GetErrorDescription(106));
 				}
-				body.SetContent(subpacket.GetBody(), subpacket.GetBodyLength());
-				int length = body.ByteCount() + 1;
+				body.Assign(subpacket.GetBody(), subpacket.GetBodyLength());
+				int length = body.GetLength() + 1;
 				if (length > 8383)
 				{
-					buffer.AddByte(byte.MaxValue);
+					buffer.Append(byte.MaxValue);
 					PgpCryptoHelper.AppendLongBigEndian(buffer, length, 4);
 				}
 				else if (length >= 192)
 				{
 					int offset = length - 192;
-					buffer.AddByte((byte)((offset >> 8) + 192));
-					buffer.AddByte((byte)(offset & 0xFF));
+					buffer.Append((byte)((offset >> 8) + 192));
+					buffer.Append((byte)(offset & 0xFF));
 				}
 				else
 				{
-					buffer.AddByte((byte)(length & 0xFF));
+					buffer.Append((byte)(length & 0xFF));
 				}
 				byte type = (byte)(subpacket.GetTag() & 0xFF);
 				if (subpacket.IsCritical())
 				{
 					type = (byte)(type | 0x80u);
 				}
-				buffer.AddByte(type);
-				buffer.AddBytes(body.ToByteArray(), body.ByteCount());
+				buffer.Append(type);
+				buffer.Append(body.GetBytes(), body.GetLength());
 			}
-			Packet.WriteOctets(output, buffer.ByteCount(), 2);
-			output.AddBytes(buffer.ToByteArray(), buffer.ByteCount());
+			Packet.WriteOctets(output, buffer.GetLength(), 2);
+			output.Append(buffer.GetBytes(), buffer.GetLength());
 		}
 
 		private static Packet CreateSubpacket(int tag, bool critical)
@@ -1223,9 +1223,9 @@ namespace Ixvazo
 		{
 			base.ToString();
 			textBuffer.Add("\r\n\tVersion: ");
-			textBuffer.AddInt(GetVersion());
+			textBuffer.Append(GetVersion());
 			textBuffer.Add("\r\n\tSignature Type: ");
-			textBuffer.AddInt(GetSignatureType());
+			textBuffer.Append(GetSignatureType());
 			textBuffer.Add(", ");
 			textBuffer.Add(PgpCryptoHelper.DescribeSignatureType(GetSignatureType()));
 			textBuffer.Add("\r\n\tPublic-key Algorithm: ");
@@ -1256,7 +1256,7 @@ namespace Ixvazo
 				textBuffer.Add("\r\n\tSigned Data2: ");
 				PgpCryptoHelper.AppendHexEncoded(IsDirty(), GetSignedData2Length(), textBuffer);
 			}
-			return textBuffer.ToText();
+			return textBuffer.GetText();
 		}
 	}
 }

@@ -158,7 +158,7 @@ namespace Ixvazo {
         if (property.IsValueless())
           return GetFileName();
 
-        SetFileName(property.GetValue());
+        SetFileName(property.GetRawValue());
       }
       else
         return base.ApplyConfigProperty(property);

@@ -76,11 +76,11 @@ namespace Ixvazo
 		public SignatureReference( string srUri, string srType, string srDigestAlgo, string srDigestVal, string srTransforms )
 		{
 			ResetDefaults();
-			uri.SetContent( srUri );
-			referenceType.SetContent( srType );
-			digestMethod.SetContent( srDigestAlgo );
-			digestValue.SetContent( srDigestVal );
-			transforms.SetContent( srTransforms );
+			uri.SetText( srUri );
+			referenceType.SetText( srType );
+			digestMethod.SetText( srDigestAlgo );
+			digestValue.SetText( srDigestVal );
+			transforms.SetText( srTransforms );
 		}
 
 		public SignatureReference()
@@ -90,12 +90,12 @@ namespace Ixvazo
 
 		public void ResetDefaults()
 		{
-			uri.SetContent( "/" );
-			referenceType.ClearContent();
-			digestMethod.SetContent( "SHA1" );
-			digestValue.ClearContent();
-			transforms.SetContent( "C14N" );
-			inclusivePrefixes.ClearContent();
+			uri.SetText( "/" );
+			referenceType.Clear();
+			digestMethod.SetText( "SHA1" );
+			digestValue.Clear();
+			transforms.SetText( "C14N" );
+			inclusivePrefixes.Clear();
 			digestChecked = false;
 		}
 
@@ -111,34 +111,34 @@ namespace Ixvazo
 
 		public string GetUri()
 		{
-			return ( uri.ToText() );
+			return ( uri.GetText() );
 		}
 
 		public string GetReferenceType()
 		{
-			return ( referenceType.ToText() );
+			return ( referenceType.GetText() );
 		}
 
 		public string GetDigestMethod()
 		{
-			return ( digestMethod.ToText() );
+			return ( digestMethod.GetText() );
 		}
 
 		public string GetDigestValue()
 		{
-			return ( digestValue.ToText() );
+			return ( digestValue.GetText() );
 		}
 
 		public string GetCanonicalMethod()
 		{
 			// Return all comma split algorithm names
-			return ( transforms.ToText() );
+			return ( transforms.GetText() );
 		}
 
 		public string GetTransformData()
 		{
 			// Return all comma split inclusive namespace prefixes
-			return ( inclusivePrefixes.ToText() );
+			return ( inclusivePrefixes.GetText() );
 		}
 
 		public bool IsDigestChecked()
@@ -149,32 +149,32 @@ namespace Ixvazo
 
 		public void SetUri( string s )
 		{
-			uri.SetContent( s );
+			uri.SetText( s );
 		}
 
 		public void SetReferenceType( string s )
 		{
-			referenceType.SetContent( s );
+			referenceType.SetText( s );
 		}
 
 		public void SetDigestMethod( string s )
 		{
-			digestMethod.SetContent( s );
+			digestMethod.SetText( s );
 		}
 
 		public void SetDigestValue( string s )
 		{
-			digestValue.SetContent( s );
+			digestValue.SetText( s );
 		}
 
 		public void SetCanonicalMethod( string s )
 		{
-			transforms.SetContent( s );
+			transforms.SetText( s );
 		}
 
 		public void SetTransformData( string s )
 		{
-			inclusivePrefixes.SetContent( s );
+			inclusivePrefixes.SetText( s );
 		}
 
 		public void SetDigestChecked( bool b )
@@ -184,7 +184,7 @@ namespace Ixvazo
 
 		public object Clone()
 		{
-			SignatureReference s = new SignatureReference( uri.ToText(), referenceType.ToText(), digestMethod.ToText(), digestValue.ToText(), transforms.ToText() );
+			SignatureReference s = new SignatureReference( uri.GetText(), referenceType.GetText(), digestMethod.GetText(), digestValue.GetText(), transforms.GetText() );
 			s.SetTransformData( this.GetTransformData() );
 			return s;
 		}

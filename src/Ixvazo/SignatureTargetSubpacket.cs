@@ -61,7 +61,7 @@ namespace Ixvazo
 		public new byte[] IsNewFormat()
 		{
 			EnsureParsed();
-			return hash.ToByteArray();
+			return hash.GetBytes();
 		}
 
 		/// <summary>
@@ -70,12 +70,12 @@ namespace Ixvazo
 		public new int GetTag()
 		{
 			EnsureParsed();
-			return hash.ByteCount();
+			return hash.GetLength();
 		}
 
 		public void SetHash(byte[] value, int length)
 		{
-			hash.SetContent(value, length);
+			hash.Assign(value, length);
 			MarkNeedsEncode();
 		}
 
@@ -83,14 +83,14 @@ namespace Ixvazo
 		{
 			Packet.WriteOctets(output, publicKeyAlgorithm, 1);
 			Packet.WriteOctets(output, hashAlgorithm, 1);
-			output.AddBytes(hash.ToByteArray(), hash.ByteCount());
+			output.Append(hash.GetBytes(), hash.GetLength());
 		}
 
 		protected internal override void ReadBody()
 		{
 			publicKeyAlgorithm = ReadOctets(1);
 			hashAlgorithm = ReadOctets(1);
-			hash.ClearContent();
+			hash.Clear();
 			CopyOctets(hash, -1);
 		}
 
@@ -103,7 +103,7 @@ namespace Ixvazo
 			base.textBuffer.Add(PgpCryptoHelper.GetHashAlgorithmName(GetBodyLength()));
 			base.textBuffer.Add("\r\n\t\t\tHash: ");
 			PgpCryptoHelper.AppendHexEncoded(IsNewFormat(), GetTag(), base.textBuffer);
-			return base.textBuffer.ToText();
+			return base.textBuffer.GetText();
 		}
 	}
 }

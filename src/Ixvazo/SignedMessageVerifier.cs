@@ -79,7 +79,7 @@ namespace Ixvazo
 
 				if (boundaryName[0] != null && boundaryName[0].Length > 0)
 				{
-					boundary = StringHelper.GetLatin1Bytes("--" + boundaryName[0]);
+					boundary = StringHelper.GetBytes("--" + boundaryName[0]);
 
 					Log(logger, 1, "VERIFY", "Input message boundary: " + boundaryName[0]);
 				}
@@ -88,27 +88,27 @@ namespace Ixvazo
 					micalg[0] = ""; // Force computation of all hash algorithms.
 				}
 
-				if (StringHelper.EqualsIgnoringCase(micalg[0], "sha1") || StringHelper.EqualsIgnoringCase(micalg[0], "sha-1"))
+				if (StringHelper.EqualsIgnoreCase(micalg[0], "sha1") || StringHelper.EqualsIgnoreCase(micalg[0], "sha-1"))
 				{
 					sha1Digest = CryptoUtilities.CreateHashAlgorithm("sha1");
 				}
-				else if (StringHelper.EqualsIgnoringCase(micalg[0], "md5"))
+				else if (StringHelper.EqualsIgnoreCase(micalg[0], "md5"))
 				{
 					md5Digest = CryptoUtilities.CreateHashAlgorithm("md5");
 				}
-				else if (StringHelper.EqualsIgnoringCase(micalg[0], "sha-256") || StringHelper.EqualsIgnoringCase(micalg[0], "sha256"))
+				else if (StringHelper.EqualsIgnoreCase(micalg[0], "sha-256") || StringHelper.EqualsIgnoreCase(micalg[0], "sha256"))
 				{
 					sha256Digest = CryptoUtilities.CreateHashAlgorithm("sha-256");
 				}
-				else if (StringHelper.EqualsIgnoringCase(micalg[0], "sha-384") || StringHelper.EqualsIgnoringCase(micalg[0], "sha384"))
+				else if (StringHelper.EqualsIgnoreCase(micalg[0], "sha-384") || StringHelper.EqualsIgnoreCase(micalg[0], "sha384"))
 				{
 					sha384Digest = CryptoUtilities.CreateHashAlgorithm("sha-384");
 				}
-				else if (StringHelper.EqualsIgnoringCase(micalg[0], "sha-512") || StringHelper.EqualsIgnoringCase(micalg[0], "sha512"))
+				else if (StringHelper.EqualsIgnoreCase(micalg[0], "sha-512") || StringHelper.EqualsIgnoreCase(micalg[0], "sha512"))
 				{
 					sha512Digest = CryptoUtilities.CreateHashAlgorithm("sha-512");
 				}
-				else if (StringHelper.EqualsIgnoringCase(micalg[0], "sha-224") || StringHelper.EqualsIgnoringCase(micalg[0], "sha224"))
+				else if (StringHelper.EqualsIgnoreCase(micalg[0], "sha-224") || StringHelper.EqualsIgnoreCase(micalg[0], "sha224"))
 				{
 					sha224Digest = CryptoUtilities.CreateHashAlgorithm("sha-224");
 				}
@@ -233,34 +233,34 @@ namespace Ixvazo
 
 					if (state == StateBoundary)
 					{
-						mimeBuffer.AppendBetween(data, offset, end);
+						mimeBuffer.Append(data, offset, end);
 						offset = end;
-						position = mimeBuffer.IndexOfBytes(boundary);
+						position = mimeBuffer.IndexOf(boundary);
 						if (position < 0)
 						{
 							return 0;
 						}
-						mimeBuffer.RemoveBetween(0, position + boundary.Length + 2);
+						mimeBuffer.Remove(0, position + boundary.Length + 2);
 						state = StateHeaders;
 					}
 					if (state == StateHeaders)
 					{
-						mimeBuffer.AppendBetween(data, offset, end);
+						mimeBuffer.Append(data, offset, end);
 						offset = end;
-						position = mimeBuffer.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
+						position = mimeBuffer.IndexOf(SecurityProvider.DoubleCrLfBytes);
 						if (position < 0)
 						{
-							if (SmimeMessageFilter.IsValidHeaderBlock(mimeBuffer.CopyContents(), false))
+							if (SmimeMessageFilter.IsValidHeaderBlock(mimeBuffer.ToByteArray(), false))
 							{
 								return 0;
 							}
 							state = StateContent;
 							return 0;
 						}
-						if (SmimeMessageFilter.IsValidHeaderBlock(mimeBuffer.CopyContents(), true) && ByteBuffer2.IndexOf(mimeBuffer.CopyContents(), boundary) >= position)
+						if (SmimeMessageFilter.IsValidHeaderBlock(mimeBuffer.ToByteArray(), true) && ByteBuffer2.IndexOf(mimeBuffer.ToByteArray(), boundary) >= position)
 						{
-							block = mimeBuffer.CopyRange(0, position + SecurityProvider.DoubleCrLfBytes.Length);
-							mimeBuffer.RemoveBetween(0, position + SecurityProvider.DoubleCrLfBytes.Length);
+							block = mimeBuffer.Slice(0, position + SecurityProvider.DoubleCrLfBytes.Length);
+							mimeBuffer.Remove(0, position + SecurityProvider.DoubleCrLfBytes.Length);
 							UpdateDigests(block);
 							contentWriter.ProcessVerifiedData(block, 0, block.Length, false);
 						}
@@ -268,59 +268,59 @@ namespace Ixvazo
 					}
 					if (state == StateContent)
 					{
-						mimeBuffer.AppendBetween(data, offset, end);
+						mimeBuffer.Append(data, offset, end);
 						offset = end;
-						position = mimeBuffer.IndexOfBytes(boundary);
+						position = mimeBuffer.IndexOf(boundary);
 						if (position < 0)
 						{
 							if (mimeBuffer.GetLength() <= boundary.Length + 2)
 							{
 								return 0;
 							}
-							block = mimeBuffer.CopyRange(0, mimeBuffer.GetLength() - (boundary.Length + 2));
+							block = mimeBuffer.Slice(0, mimeBuffer.GetLength() - (boundary.Length + 2));
 							int taken = block.Length;
 							if (normalizeLineEndings)
 							{
 								block = CanonicalizeLineEndings(block);
 							}
 							UpdateDigests(block);
-							mimeBuffer.RemoveBetween(0, taken);
+							mimeBuffer.Remove(0, taken);
 							contentWriter.ProcessVerifiedData(block, 0, block.Length, false);
 							return 0;
 						}
 						if (position > 1)
 						{
-							block = mimeBuffer.CopyRange(0, position - 2);
+							block = mimeBuffer.Slice(0, position - 2);
 							if (normalizeLineEndings)
 							{
 								block = CanonicalizeLineEndings(block);
 							}
 							UpdateDigests(block);
-							mimeBuffer.RemoveBetween(0, position + boundary.Length + 2);
+							mimeBuffer.Remove(0, position + boundary.Length + 2);
 							contentWriter.ProcessVerifiedData(block, 0, block.Length, true);
 						}
 						state = StateSignatureHeaders;
 					}
 					if (state == StateSignatureHeaders)
 					{
-						mimeBuffer.AppendBetween(data, offset, end);
+						mimeBuffer.Append(data, offset, end);
 						offset = end;
-						position = mimeBuffer.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
+						position = mimeBuffer.IndexOf(SecurityProvider.DoubleCrLfBytes);
 						if (position < 0)
 						{
 							return 0;
 						}
-						mimeBuffer.RemoveBetween(0, position + 4);
+						mimeBuffer.Remove(0, position + 4);
 						state = StateSignature;
 					}
 					if (state == StateSignature)
 					{
-						mimeBuffer.AppendBetween(data, offset, end);
+						mimeBuffer.Append(data, offset, end);
 						offset = end;
-						position = mimeBuffer.IndexOfBytes(boundary);
+						position = mimeBuffer.IndexOf(boundary);
 						if (position >= 0)
 						{
-							detachedSignature = mimeBuffer.CopyRange(0, position);
+							detachedSignature = mimeBuffer.Slice(0, position);
 							state = StateDone;
 						}
 					}
@@ -391,7 +391,7 @@ namespace Ixvazo
 
 				if (ex is PgpException && ((PgpException) ex).GetErrorCode() == 304)
 				{
-					throw new ValidationException(ex, 304, PgpException.GetExceptionMessage(ex));
+					throw new ValidationException(ex, 304, PgpException.GetMessage(ex));
 				}
 				throw new ValidationException(ex, ErrorCodes.ErrorCode196, "Signature is not a correct PKCS7 signature.");
 			}
@@ -418,7 +418,7 @@ namespace Ixvazo
 				if (boundary.Length != 0)
 				{
 					// Process end of multipart/signed section.
-					Log(logger, 3, "VERIFY", "Detach message signature:  (" + detachedSignature.Length.ToString() + ") " + StringHelper.ToLowerHex(detachedSignature));
+					Log(logger, 3, "VERIFY", "Detach message signature:  (" + detachedSignature.Length.ToString() + ") " + StringHelper.ToHex(detachedSignature));
 
 					detachedSignature = DecodeSignature(detachedSignature);
 					signature.DecodeComplete(detachedSignature);
@@ -452,7 +452,7 @@ namespace Ixvazo
 					PgpException error = (PgpException) ex;
 					throw new ValidationException(error, error.GetErrorCode(), error.GetErrorMessage());
 				}
-				throw new ValidationException(ex, ErrorCodes.ErrorCode196, PgpException.GetExceptionMessage(ex));
+				throw new ValidationException(ex, ErrorCodes.ErrorCode196, PgpException.GetMessage(ex));
 			}
 		}
 
@@ -479,7 +479,7 @@ namespace Ixvazo
 					PgpException error = (PgpException) ex;
 					throw new ValidationException(error, error.GetErrorCode(), error.GetErrorMessage());
 				}
-				throw new ValidationException(ex, ErrorCodes.ErrorCode196, PgpException.GetExceptionMessage(ex));
+				throw new ValidationException(ex, ErrorCodes.ErrorCode196, PgpException.GetMessage(ex));
 			}
 		}
 
@@ -572,7 +572,7 @@ namespace Ixvazo
 			{
 				SignerInfo info = (SignerInfo) signedData.SignerInfos.GetChild(index);
 				issuer = CertificateEncoding.ToDistinguishedName(info.Sid.IssuerName.Rdns);
-				serial = StringHelper.ToLowerHex(info.Sid.SerialNumber.content);
+				serial = StringHelper.ToHex(info.Sid.SerialNumber.content);
 				keyId = info.SubjectKeyIdentifier.content;
 				PgpException[] error = new PgpException[1];
 
@@ -589,7 +589,7 @@ namespace Ixvazo
 
 				if (blockWriter != null)
 				{
-					blockWriter.WriteBlockBuffer(issuer, serial, StringHelper.ToLowerHex(keyId), publicBytes);
+					blockWriter.WriteBlockBuffer(issuer, serial, StringHelper.ToHex(keyId), publicBytes);
 				}
 			}
 		}
@@ -623,9 +623,9 @@ namespace Ixvazo
 					Log(log, 2, tag, "CMSVersion      : " + extended.CertificateEntry.Version.Value.ToString());
 
 					LogCertificate(log, tag, extended.CertificateEntry.CertificateBody);
-					Log(log, 2, tag, "UnauthAttributes: " + StringHelper.ToLowerHex(extended.CertificateEntry.Extras.content));
+					Log(log, 2, tag, "UnauthAttributes: " + StringHelper.ToHex(extended.CertificateEntry.Extras.content));
 					Log(log, 2, tag, "SignatureAlg    : " + extended.ReservedSlot.Oid.objectId + " (" + CertificateEncoding.GetSignatureAlgorithmName(extended.ReservedSlot.Oid.objectId) + ")");
-					Log(log, 2, tag, "SignatureVal    : (" + extended.Trailer.content.Length.ToString() + " bytes) " + StringHelper.ToLowerHex(extended.Trailer.content));
+					Log(log, 2, tag, "SignatureVal    : (" + extended.Trailer.content.Length.ToString() + " bytes) " + StringHelper.ToHex(extended.Trailer.content));
 				}
 
 				Log(log, 2, tag, "-----END Certificate " + index.ToString() + "-----");
@@ -645,7 +645,7 @@ namespace Ixvazo
 			TbsCertificate tbs = cert.TbsCertificate;
 			Log(log, 2, tag, "Version          : " + ((VersionNumber) tbs.Version.Value).Value.ToString());
 			Log(log, 2, tag, "Issuer           : " + CertificateEncoding.NormalizeDistinguishedName(CertificateEncoding.ToDistinguishedName(tbs.Issuer.Rdns)));
-			Log(log, 2, tag, "SerialNumber     : " + StringHelper.ToLowerHex(tbs.SerialNumber.content));
+			Log(log, 2, tag, "SerialNumber     : " + StringHelper.ToHex(tbs.SerialNumber.content));
 			Log(log, 2, tag, "Subject          : " + CertificateEncoding.ToDistinguishedName(tbs.Subject.Rdns));
 			Log(log, 2, tag, "ValidityFrom     : " + tbs.Validity.First.GetNormalizedTime());
 			Log(log, 2, tag, "ValidityTo       : " + tbs.Validity.Second.GetNormalizedTime());
@@ -653,19 +653,19 @@ namespace Ixvazo
 
 			if (tbs.IssuerUniqueId.IsIncludeHeader())
 			{
-				Log(log, 2, tag, "IssuerUniqueID   : " + StringHelper.ToLowerHex(tbs.IssuerUniqueId.content));
+				Log(log, 2, tag, "IssuerUniqueID   : " + StringHelper.ToHex(tbs.IssuerUniqueId.content));
 			}
 			if (tbs.SubjectUniqueId.IsIncludeHeader())
 			{
-				Log(log, 2, tag, "SubjectUniqueID  : " + StringHelper.ToLowerHex(tbs.SubjectUniqueId.content));
+				Log(log, 2, tag, "SubjectUniqueID  : " + StringHelper.ToHex(tbs.SubjectUniqueId.content));
 			}
 			if (tbs.Extensions.IsIncludeHeader())
 			{
-				Log(log, 2, tag, "Extensions       : " + StringHelper.ToLowerHex(tbs.Extensions.content));
+				Log(log, 2, tag, "Extensions       : " + StringHelper.ToHex(tbs.Extensions.content));
 			}
 
 			Log(log, 2, tag, "SignatureAlg     : " + cert.SignatureAlgorithm.Oid.objectId + " (" + CertificateEncoding.GetSignatureAlgorithmName(cert.SignatureAlgorithm.Oid.objectId) + ")");
-			Log(log, 2, tag, "SignatureVal     : (" + cert.SignatureValue.content.Length.ToString() + " bytes) " + StringHelper.ToLowerHex(cert.SignatureValue.content));
+			Log(log, 2, tag, "SignatureVal     : (" + cert.SignatureValue.content.Length.ToString() + " bytes) " + StringHelper.ToHex(cert.SignatureValue.content));
 		}
 
 		/// <summary>
@@ -688,12 +688,12 @@ namespace Ixvazo
 
 				if (info.SubjectKeyIdentifier.content.Length != 0)
 				{
-					Log(log, 2, tag, "SubjectKeyIdentifier : " + StringHelper.ToLowerHex(info.SubjectKeyIdentifier.content));
+					Log(log, 2, tag, "SubjectKeyIdentifier : " + StringHelper.ToHex(info.SubjectKeyIdentifier.content));
 				}
 				else
 				{
 					Log(log, 2, tag, "Issuer       : " + CertificateEncoding.ToDistinguishedName(info.Sid.IssuerName.Rdns));
-					Log(log, 2, tag, "SerialNumber : " + StringHelper.ToLowerHex(info.Sid.SerialNumber.content));
+					Log(log, 2, tag, "SerialNumber : " + StringHelper.ToHex(info.Sid.SerialNumber.content));
 				}
 
 				Log(log, 2, tag, "DigestAlg    : " + info.DigestAlgorithm.Oid.objectId + " (" + Oids.GetHashName(info.DigestAlgorithm.Oid.objectId) + ")");
@@ -708,11 +708,11 @@ namespace Ixvazo
 						{
 							Asn1OctetString digestValue = new Asn1OctetString();
 							digestValue.DecodeComplete(value.GetEncoded());
-							Log(log, 2, tag, "Signed digest: " + StringHelper.ToLowerHex(digestValue.content));
+							Log(log, 2, tag, "Signed digest: " + StringHelper.ToHex(digestValue.content));
 						}
 						else
 						{
-							Log(log, 2, tag, "SignedAttr " + attrIndex.ToString() + " : (" + attr.AttributeType.objectId + ") " + StringHelper.ToLowerHex(value.GetEncoded()));
+							Log(log, 2, tag, "SignedAttr " + attrIndex.ToString() + " : (" + attr.AttributeType.objectId + ") " + StringHelper.ToHex(value.GetEncoded()));
 						}
 					}
 				}
@@ -725,10 +725,10 @@ namespace Ixvazo
 					Log(log, 2, tag, "PSS maskGenAlgorithm: " + pss.MaskGenAlgorithm.MaskHashAlgorithm.Oid.objectId);
 					Log(log, 2, tag, "PSS saltLength:       " + pss.SaltLength.Value.ToString());
 				}
-				Log(log, 2, tag, "SignatureVal : (" + info.Signature.content.Length.ToString() + " bytes) " + StringHelper.ToLowerHex(info.Signature.content));
+				Log(log, 2, tag, "SignatureVal : (" + info.Signature.content.Length.ToString() + " bytes) " + StringHelper.ToHex(info.Signature.content));
 				if (info.UnsignedAttrs.IsIncludeHeader())
 				{
-					Log(log, 2, tag, "UnsignedAttrs:  (" + info.UnsignedAttrs.content.Length.ToString() + " bytes) " + StringHelper.ToLowerHex(info.UnsignedAttrs.content));
+					Log(log, 2, tag, "UnsignedAttrs:  (" + info.UnsignedAttrs.content.Length.ToString() + " bytes) " + StringHelper.ToHex(info.UnsignedAttrs.content));
 				}
 				Log(log, 2, tag, "-----END SignerInfo " + index.ToString() + "-----");
 			}
@@ -780,7 +780,7 @@ namespace Ixvazo
 
 				// Build the issuer name of the signer certificate.
 
-				string serial = StringHelper.ToLowerHex(info.Sid.SerialNumber.content).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+				string serial = StringHelper.ToHex(info.Sid.SerialNumber.content).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 				byte[] signatureBytes = info.Signature.content;
 				ObjectList rdns = info.Sid.IssuerName.Rdns.Items;
 				string issuer = "";
@@ -795,15 +795,15 @@ namespace Ixvazo
 						string value = "";
 						if (atv.AttributeValue.expectedTag == 30)
 						{ // BMPString
-							value = StringHelper.GetCharsetString(atv.AttributeValue.content, "UTF-16BE");
+							value = StringHelper.Decode(atv.AttributeValue.content, "UTF-16BE");
 						}
 						else if (atv.AttributeValue.expectedTag == 12)
 						{ // UTF-8
-							value = StringHelper.GetUtf8String(atv.AttributeValue.content);
+							value = StringHelper.DecodeUtf8(atv.AttributeValue.content);
 						}
 						else
 						{ // Default to ASCII
-							value = StringHelper.GetLatin1String(atv.AttributeValue.content);
+							value = StringHelper.GetString(atv.AttributeValue.content);
 						}
 
 						if (value.IndexOf(",", System.StringComparison.Ordinal) >= 0)
@@ -839,7 +839,7 @@ namespace Ixvazo
 				if (writer != null)
 				{
 					byte[] certBytes = StringHelper.CertificateToDer(match == null ? SecurityProvider.EmptyBytes : match.GetRawCertBytes()); // Save the matched cert in DER format.
-					writer.WriteBlockBuffer(issuer, serial, StringHelper.ToLowerHex(keyId).ToUpper(System.Globalization.CultureInfo.InvariantCulture), certBytes);
+					writer.WriteBlockBuffer(issuer, serial, StringHelper.ToHex(keyId).ToUpper(System.Globalization.CultureInfo.InvariantCulture), certBytes);
 				}
 
 				if (match == null)
@@ -871,7 +871,7 @@ namespace Ixvazo
 					throw new ValidationException(ErrorCodes.ErrorCode201, "Could not find a certificate matching the signature. The expected certificate's serial number is: " + serial + ".");
 				}
 				Log(logger, 1, "VERIFY", "Matched Issuer      : " + CertificateEncoding.NormalizeDistinguishedName(issuer));
-				Log(logger, 1, "VERIFY", "Matched SerialNumber: " + StringHelper.ToLowerHex(info.Sid.SerialNumber.content));
+				Log(logger, 1, "VERIFY", "Matched SerialNumber: " + StringHelper.ToHex(info.Sid.SerialNumber.content));
 
 				// Collect the certificates that follow the signer certificate in the signature.
 				bool afterSigner = false;
@@ -898,11 +898,11 @@ namespace Ixvazo
 
 					for (int chainIndex = 0; chainIndex < chainCertificates.GetCount(); chainIndex++)
 					{
-						chain.Add(StringHelper.GetAsciiString(((CertificateManager2) chainCertificates.Get(chainIndex)).GetKeyBytes()));
+						chain.Add(StringHelper.ToText(((CertificateManager2) chainCertificates.Get(chainIndex)).GetKeyBytes()));
 					}
 
 					uint chainResult = CertificateEncoding.VerifyServerCertificate(match, chain, "", "", 0, null, null, warning, message);
-					if (writer != null && !StringHelper.IsEmptyOrNull(warning[0]))
+					if (writer != null && !StringHelper.IsEmpty(warning[0]))
 					{
 						writer.WriteTokenCode(280, warning[0]);
 					}
@@ -955,8 +955,8 @@ namespace Ixvazo
 					throw new ValidationException(ErrorCodes.ErrorCode196, "Unsupported hash algorithm: " + digestAlgorithm.Oid.objectId);
 				}
 
-				byte[] computedHash = StringHelper.CopyArray(result.Content);
-				Log(logger, 2, "VERIFY", "Computed hash: " + StringHelper.ToLowerHex(computedHash));
+				byte[] computedHash = StringHelper.Copy(result.Content);
+				Log(logger, 2, "VERIFY", "Computed hash: " + StringHelper.ToHex(computedHash));
 
 				byte[] signedHash = null;
 
@@ -1042,8 +1042,8 @@ namespace Ixvazo
 				if (signerCert.TbsCertificate.SubjectPublicKeyInfo.Algorithm.Oid.objectId.Equals("1.2.840.10045.2.1"))
 				{
 					CertificateKey ecKey = new CertificateKey();
-					ecKey.SetCurveFromOid(((Asn1ObjectId) signerCert.TbsCertificate.SubjectPublicKeyInfo.Algorithm.Parameters).objectId);
-					ecKey.ReadEncodedPoint(publicKey.content);
+					ecKey.SetAlgorithm(((Asn1ObjectId) signerCert.TbsCertificate.SubjectPublicKeyInfo.Algorithm.Parameters).objectId);
+					ecKey.SetPublicKey(publicKey.content);
 					key = ecKey;
 				}
 				else
@@ -1081,7 +1081,7 @@ namespace Ixvazo
 					PgpException error = (PgpException) ex;
 					throw new ValidationException(error, error.GetErrorCode(), error.GetErrorMessage());
 				}
-				throw new ValidationException(ex, ErrorCodes.ErrorCode196, PgpException.GetExceptionMessage(ex));
+				throw new ValidationException(ex, ErrorCodes.ErrorCode196, PgpException.GetMessage(ex));
 			}
 		}
 
@@ -1132,16 +1132,16 @@ namespace Ixvazo
 				if (log != null && log.GetStatus() >= 2 && log.GetEnabled())
 				{
 					TextBuffer text = new TextBuffer();
-					text.SetFormatted("SignerCert issuer: %s, serialNumber: %s\r\n", new object[] {CertificateEncoding.NormalizeDistinguishedName(candidate.GetCommonName()), candidate.GetSerialNumber()});
-					text.AddFormatted("SignerInfo issuer: %s, serialNumber: %s", new object[] {CertificateEncoding.NormalizeDistinguishedName(issuer), serial});
-					Log(log, 2, "VERIFY", text.ToText());
+					text.Format("SignerCert issuer: %s, serialNumber: %s\r\n", new object[] {CertificateEncoding.NormalizeDistinguishedName(candidate.GetCommonName()), candidate.GetSerialNumber()});
+					text.AppendFormat("SignerInfo issuer: %s, serialNumber: %s", new object[] {CertificateEncoding.NormalizeDistinguishedName(issuer), serial});
+					Log(log, 2, "VERIFY", text.GetText());
 				}
 
 				string candidateSerial = candidate.GetSerialNumber();
 				candidateSerial = candidateSerial.Length % 2 == 1 ? "0" + candidateSerial : candidateSerial;
 				if (candidate != null)
 				{
-					if (CertificateEncoding.NormalizeDistinguishedName(candidate.GetCommonName()).Equals(issuer) && CertificateEncoding.AreIntegerBytesEqual(StringHelper.DecodeHex(serial), StringHelper.DecodeHex(candidateSerial)))
+					if (CertificateEncoding.NormalizeDistinguishedName(candidate.GetCommonName()).Equals(issuer) && CertificateEncoding.AreIntegerBytesEqual(StringHelper.HexToBytes(serial), StringHelper.HexToBytes(candidateSerial)))
 					{
 						found = candidate;
 						break;
@@ -1258,7 +1258,7 @@ namespace Ixvazo
 
 				if (logger != null && logger.GetStatus() >= 3)
 				{
-					Log(logger, 3, "VERIFY", "Encapsulated content : " + StringHelper.ToLowerHex(block));
+					Log(logger, 3, "VERIFY", "Encapsulated content : " + StringHelper.ToHex(block));
 				}
 
 				contentWriter.ProcessVerifiedData(block, 0, block.Length, false);
@@ -1295,7 +1295,7 @@ namespace Ixvazo
 						int separator = value.IndexOf(';');
 						if (separator > 0)
 						{
-							ObjectList parameters = MimeParameter.ParseParameters(StringHelper.SubstringStartingAt(value, separator + 1).Trim());
+							ObjectList parameters = MimeParameter.ParseParameters(StringHelper.Substring(value, separator + 1).Trim());
 							if (micalg[0].Length <= 0)
 							{
 								micalg[0] = MimeParameter.GetParameterValue(parameters, "micalg");
@@ -1370,11 +1370,11 @@ namespace Ixvazo
 			{
 				if ((data[index] < 0x2B && data[index] != '\x20' && data[index] != '\x0d' && data[index] != '\x0a' && data[index] != '\x09') || data[index] > 0x7A)
 				{
-					return StringHelper.CopyArray(data);
+					return StringHelper.Copy(data);
 				}
 			}
 
-			return StringHelper.DecodeBase64(data);
+			return StringHelper.DecodeBase64Bytes(data);
 		}
 
 		private void UpdateDigests(byte[] data)
@@ -1447,14 +1447,14 @@ namespace Ixvazo
 
 			ByteBuffer2 buffer = new ByteBuffer2();
 
-			buffer.SetContent(data);
+			buffer.Load(data);
 			buffer.ReplaceAll(SecurityProvider.LineFeedBytes, SecurityProvider.CrLfBytes); // Convert LF to CRLF
 			byte[] doubled = new byte[3];
 			doubled[0] = 13;
 			doubled[1] = 13;
 			doubled[2] = 10;
 			buffer.ReplaceAll(doubled, SecurityProvider.CrLfBytes); // Collapse CR CR LF into CRLF
-			return buffer.CopyContents();
+			return buffer.ToByteArray();
 		}
 
 		private static void Log(IStreamBuffer log, int level, string tag, string message)

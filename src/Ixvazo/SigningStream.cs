@@ -138,7 +138,7 @@ namespace Ixvazo
                 default:
                     return;
                 case StateBoundary:
-                    this.buffer = StringHelper.GetLatin1Bytes(this.boundary + "\r\n");
+                    this.buffer = StringHelper.GetBytes(this.boundary + "\r\n");
                     this.length = this.buffer.Length;
                     this.state = StateBody;
                     break;
@@ -147,20 +147,20 @@ namespace Ixvazo
                     ByteBuffer2 sb = new ByteBuffer2();
 
 
-                    sb.AddBytes(SecurityProvider.CrLfBytes);
-                    sb.Add(this.boundary);
+                    sb.Append(SecurityProvider.CrLfBytes);
+                    sb.Append(this.boundary);
 
-                    sb.AddBytes(SecurityProvider.CrLfBytes);
+                    sb.Append(SecurityProvider.CrLfBytes);
 
-                    sb.Add("Content-Type: application/pkcs7-signature;  \tname=\"smime.p7s\"\r\n");
-                    sb.Add("Content-Disposition: attachment; filename=\"smime.p7s\"\r\n");
+                    sb.Append("Content-Type: application/pkcs7-signature;  \tname=\"smime.p7s\"\r\n");
+                    sb.Append("Content-Disposition: attachment; filename=\"smime.p7s\"\r\n");
                     if (this.binary)
                     {
-                        sb.Add("Content-Transfer-Encoding: binary\r\n\r\n");
+                        sb.Append("Content-Transfer-Encoding: binary\r\n\r\n");
                     }
                     else
                     {
-                        sb.Add("Content-Transfer-Encoding: base64\r\n\r\n");
+                        sb.Append("Content-Transfer-Encoding: base64\r\n\r\n");
                     }
                     byte[] digest = null;
                     if (this.hashAlgorithm != 0)
@@ -169,11 +169,11 @@ namespace Ixvazo
                     }
 
                     byte[] signature = this.Sign(digest);
-                    sb.AddBytes(this.binary ? signature : StringHelper.EncodeBase64(signature, 0, signature.Length, true));
-                    sb.AddBytes(SecurityProvider.DoubleCrLfBytes);
-                    sb.Add(this.boundary + "--");
-                    sb.AddBytes(SecurityProvider.CrLfBytes);
-                    this.buffer = sb.CopyContents();
+                    sb.Append(this.binary ? signature : StringHelper.EncodeBase64(signature, 0, signature.Length, true));
+                    sb.Append(SecurityProvider.DoubleCrLfBytes);
+                    sb.Append(this.boundary + "--");
+                    sb.Append(SecurityProvider.CrLfBytes);
+                    this.buffer = sb.ToByteArray();
                     this.length = this.buffer.Length;
                     this.state = StateDone;
                     Log(this.logger, 1, "Signing complete", "INFO");
@@ -262,7 +262,7 @@ namespace Ixvazo
             {
                 if (!(ex is PgpException))
                 {
-                    throw new PgpException(ex, ErrorCodes.ErrorCode220, "Unable to prepare signature: " + PgpException.GetExceptionMessage(ex));
+                    throw new PgpException(ex, ErrorCodes.ErrorCode220, "Unable to prepare signature: " + PgpException.GetMessage(ex));
                 }
                 else
                 {
@@ -311,21 +311,21 @@ namespace Ixvazo
                 info.SignedAttrs.AddChild(hashAttribute);
 
                 // Add the S/MIME capabilities
-                if (!StringHelper.IsEmptyOrNull(capabilities))
+                if (!StringHelper.IsEmpty(capabilities))
                 {
-                    string[] sca = StringHelper.SplitBySeparator(capabilities, ",");
+                    string[] sca = StringHelper.Split(capabilities, ",");
                     Attribute sca_attributes = new Attribute();
                     sca_attributes.AttributeType.objectId = "1.2.840.113549.1.9.15";
 
                     AlgorithmIdentifierSequence asnV = new AlgorithmIdentifierSequence();
                     for (int i = 0; i < sca.Length; i++)
                     {
-                        string[] sca_fields = StringHelper.SplitBySeparator(sca[i], "-");
+                        string[] sca_fields = StringHelper.Split(sca[i], "-");
                         AlgorithmIdentifier2 attributeValues = new AlgorithmIdentifier2();
                         attributeValues.Oid.objectId = sca_fields[0];
 
                         // Does this attribute have content?
-                        if (sca_fields.Length > 1 && !StringHelper.IsEmptyOrNull(sca_fields[1]))
+                        if (sca_fields.Length > 1 && !StringHelper.IsEmpty(sca_fields[1]))
                         {
                             Asn1Integer content_attribute = new Asn1Integer();
                             content_attribute.Value = int.Parse(sca_fields[1]);

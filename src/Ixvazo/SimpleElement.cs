@@ -123,9 +123,9 @@ namespace Ixvazo
         /// </summary>
         public string GetAttribute(string value)
         {
-            if (this.attributes == null || DictionaryHelper.ElementCount(this.attributes) <= 0)
+            if (this.attributes == null || DictionaryHelper.GetCount(this.attributes) <= 0)
                 return "";
-            return (string)DictionaryHelper.GetValue(this.attributes, value);
+            return (string)DictionaryHelper.Get(this.attributes, value);
         }
 
         public string GetMinOccurs()
@@ -146,7 +146,7 @@ namespace Ixvazo
                 {
                     buffer.AppendText((string)this.values.Get(i)).AppendChar(separator);
                 }
-                return buffer.GetString();
+                return buffer.ToText();
             }
             return "";
         }

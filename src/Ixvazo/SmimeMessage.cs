@@ -314,7 +314,7 @@ namespace Ixvazo {
 				if (property.IsValueless()) {
 					return this.SmimeCapabilities;
 				}
-				SmimeCapabilities = property.GetValue();
+				SmimeCapabilities = property.GetRawValue();
 				return "";
 			}
 			else if (property.IsNamed("SignatureScheme")) {
@@ -371,19 +371,19 @@ namespace Ixvazo {
 			}
 			else if (property.IsNamed("VerifyMessageSignature")) {
 				if (!property.IsValueless()) {
-					string[] parts = StringHelper.Tokenize(property.GetValue(), ",", true);
+					string[] parts = StringHelper.Tokenize(property.GetRawValue(), ",", true);
 					if (parts.Length != 2) {
 						throw new PgpException(0, "Invalid input parameters.");
 					}
-					byte[] signature = StringHelper.Base64Decode(parts[0]);
-					byte[] content = StringHelper.Base64Decode(parts[1]);
+					byte[] signature = StringHelper.DecodeBase64(parts[0]);
+					byte[] content = StringHelper.DecodeBase64(parts[1]);
 					this.VerifyDetached(signature, content);
 					return "";
 				}
 			}
 			else if (property.IsNamed("SignerCertsThumbprint")) {
 				if (!property.IsValueless()) {
-					byte[] signature = StringHelper.Base64Decode(property.GetValue());
+					byte[] signature = StringHelper.DecodeBase64(property.GetRawValue());
 					return this.GetSignerThumbprints(signature);
 				}
 			}
@@ -415,7 +415,7 @@ namespace Ixvazo {
 					throw new PgpException(ErrorCodes.ErrorCode204, "Getting the CSP is not available when not using the Crypto API.");
 				}
 				if (!property.IsValueless()) {
-					this.SetCryptoProviderName(property.GetValue());
+					this.SetCryptoProviderName(property.GetRawValue());
 					return "";
 				}
 				else {
@@ -551,7 +551,7 @@ namespace Ixvazo {
 
 		public void ParseLong(string algorithm) {
 			algorithm = algorithm.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
-			this.EncryptionAlgorithmOid = StringHelper.EmptyIfNull(algorithm);
+			this.EncryptionAlgorithmOid = StringHelper.NormalizePath(algorithm);
 			if (this.EncryptionAlgorithmOid.Equals("RC2CBC40")) {
 				this.KeyBitLength = 40;
 			}
@@ -594,7 +594,7 @@ namespace Ixvazo {
 		}
 
 		public void SetMimeHeaderText(string text) {
-			this.MimeHeaderText = StringHelper.EmptyIfNull(text);
+			this.MimeHeaderText = StringHelper.NormalizePath(text);
 		}
 
 		public string GetMimeHeaderText() {
@@ -735,7 +735,7 @@ namespace Ixvazo {
 
 		public void SetDigestAlgorithmName(string algorithm) {
 			algorithm = algorithm.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
-			this.DigestAlgorithmName = AlgorithmOidMap.NameToOid(StringHelper.EmptyIfNull(algorithm));
+			this.DigestAlgorithmName = AlgorithmOidMap.NameToOid(StringHelper.NormalizePath(algorithm));
 		}
 
 		public string GetExtraParameterOne() {
@@ -764,7 +764,7 @@ namespace Ixvazo {
 
 		public byte[] GetResultData() {
 			try {
-				return StringHelper.ToBase64Bytes(this.ResultData, false);
+				return StringHelper.EncodeBase64(this.ResultData, false);
 			} catch (System.Exception) {
 				return null;
 			}
@@ -1019,7 +1019,7 @@ namespace Ixvazo {
 				ByteStream2 encoded = processor.CreateOutputStream(this.inputStream, true, false, false, IncludeInternalHeaders ? this.MimeHeaderText : "", ApplyBase64Encoding, 0);
 				try {
 					if (this.IncludeHeaders) {
-						this.outputStream.kG(StringHelper.GetLatin1Bytes(processor.GetMimeHeaders()));
+						this.outputStream.kG(StringHelper.GetBytes(processor.GetMimeHeaders()));
 					}
 					else {
 						this.SetResultHeaderText(processor.GetMimeHeaders());
@@ -1030,7 +1030,7 @@ namespace Ixvazo {
 						this.outputStream.bJ(buffer, 0, count);
 					}
 				} catch (System.IO.IOException ex) {
-					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.GetExceptionMessage((System.Exception)ex, true) + ").");
+					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.Describe((System.Exception)ex, true) + ").");
 				}
 			}
 		}
@@ -1060,7 +1060,7 @@ namespace Ixvazo {
 				ByteStream2 encoded = processor.CreateOutputStream(this.inputStream, false, false, true, IncludeInternalHeaders ? this.MimeHeaderText : "", ApplyBase64Encoding, 0);
 				try {
 					if (this.IncludeHeaders) {
-						this.outputStream.kG(StringHelper.GetLatin1Bytes(processor.GetMimeHeaders()));
+						this.outputStream.kG(StringHelper.GetBytes(processor.GetMimeHeaders()));
 					}
 					else {
 						this.SetResultHeaderText(processor.GetMimeHeaders());
@@ -1071,7 +1071,7 @@ namespace Ixvazo {
 						this.outputStream.bJ(buffer, 0, count);
 					}
 				} catch (System.IO.IOException ex) {
-					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.GetExceptionMessage((System.Exception)ex, true) + ").");
+					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.Describe((System.Exception)ex, true) + ").");
 				}
 			}
 		}
@@ -1108,7 +1108,7 @@ namespace Ixvazo {
 				ByteStream2 encoded = processor.CreateOutputStream(this.inputStream, true, false, true, this.MimeHeaderText, this.ApplyBase64Encoding, 0);
 				try {
 					if (this.IncludeHeaders) {
-						this.outputStream.kG(StringHelper.GetLatin1Bytes(processor.GetMimeHeaders()));
+						this.outputStream.kG(StringHelper.GetBytes(processor.GetMimeHeaders()));
 					}
 					else {
 						this.SetResultHeaderText(processor.GetMimeHeaders());
@@ -1119,7 +1119,7 @@ namespace Ixvazo {
 						this.outputStream.bJ(buffer, 0, count);
 					}
 				} catch (System.IO.IOException ex) {
-					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.GetExceptionMessage((System.Exception)ex, true) + ").");
+					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream (" + PgpException.Describe((System.Exception)ex, true) + ").");
 				}
 			}
 		}
@@ -1182,9 +1182,9 @@ namespace Ixvazo {
 						if (code != ErrorCodes.ErrorCode201) {
 							code = ErrorCodes.ErrorCode196;
 						}
-						throw new ValidationException(ex, code, "Unable to verify signature: " + PgpException.GetExceptionMessage(ex));
+						throw new ValidationException(ex, code, "Unable to verify signature: " + PgpException.GetMessage(ex));
 					}
-					throw new ValidationException(ex, ErrorCodes.ErrorCode196, "Unable to verify signature: " + PgpException.GetExceptionMessage(ex));
+					throw new ValidationException(ex, ErrorCodes.ErrorCode196, "Unable to verify signature: " + PgpException.GetMessage(ex));
 				} finally {
 					this.activeVerifier = null;
 				}
@@ -1213,10 +1213,10 @@ namespace Ixvazo {
 					if (code != ErrorCodes.ErrorCode201) {
 						code = ErrorCodes.ErrorCode196;
 					}
-					throw new ValidationException(ex, code, "Unable to verify signature: " + PgpException.GetExceptionMessage(ex));
+					throw new ValidationException(ex, code, "Unable to verify signature: " + PgpException.GetMessage(ex));
 				}
 				else {
-					throw new ValidationException(ex, ErrorCodes.ErrorCode196, "Unable to verify signature: " + PgpException.GetExceptionMessage(ex));
+					throw new ValidationException(ex, ErrorCodes.ErrorCode196, "Unable to verify signature: " + PgpException.GetMessage(ex));
 				}
 			}
 		}
@@ -1245,7 +1245,7 @@ namespace Ixvazo {
 					builder.AppendText(certificate.GetIssuerHash());
 				}
 			}
-			return builder.GetString();
+			return builder.ToText();
 		}
 
 		private ObjectList GetVerificationCertificates() {
@@ -1299,16 +1299,16 @@ namespace Ixvazo {
 				int count = reader.Read(buffer);
 				if (count > 0) {
 					ByteBuffer2 data = new ByteBuffer2(buffer, 0, count);
-					int headerEnd = data.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
-					if (headerEnd >= 0 && SmimeMessageFilter.IsValidHeaderBlock(data.CopyRange(0, headerEnd), true)) {
+					int headerEnd = data.IndexOf(SecurityProvider.DoubleCrLfBytes);
+					if (headerEnd >= 0 && SmimeMessageFilter.IsValidHeaderBlock(data.Slice(0, headerEnd), true)) {
 						found = true;
 					}
-					reader.Unread(data.CopyContents());
+					reader.Unread(data.ToByteArray());
 				}
 				this.inputStream = reader;
 				return found;
 			} catch (System.IO.IOException ex) {
-				throw new PgpException(0, "Error reading data:" + PgpException.GetExceptionMessage((System.Exception)ex));
+				throw new PgpException(0, "Error reading data:" + PgpException.GetMessage((System.Exception)ex));
 			}
 		}
 
@@ -1334,10 +1334,10 @@ namespace Ixvazo {
 						}
 					}
 				}
-				this.SetInputHeaderText(buffer.GetText());
+				this.SetInputHeaderText(buffer.ToText());
 			}
 			catch (System.IO.IOException ex) {
-				throw new PgpException(0, "Error reading data:" + PgpException.GetExceptionMessage((System.Exception)ex));
+				throw new PgpException(0, "Error reading data:" + PgpException.GetMessage((System.Exception)ex));
 			}
 		}
 
@@ -1353,14 +1353,14 @@ namespace Ixvazo {
 				this.GetPipeline().Reset();
 			}
 			if (this.CustomOutputStream == null && this.outputFilePath.Length > 0 && !this.overwriteAllowed) {
-				if (new FilePath(this.outputFilePath).PathExists()) {
+				if (new FilePath(this.outputFilePath).Exists()) {
 					throw new PgpException(10289, "OutputFile already exists and Overwrite is False.");
 				}
 			}
 			this.OwnsInputStream = this.OwnsOutputStream = false;
 			this.inputStream = this.CustomInputStream;
 			if (this.inputStream == null) {
-				if (!StringHelper.IsEmptyOrNull(this.inputFilePath)) {
+				if (!StringHelper.IsEmpty(this.inputFilePath)) {
 					try {
 						this.inputStream = (ByteStream2)(System.IO.Stream)new DecodingStream((System.IO.Stream)(ByteStream2)new FileInputStream(this.inputFilePath));
 					} catch (System.IO.FileNotFoundException ex) {
@@ -1374,7 +1374,7 @@ namespace Ixvazo {
 			}
 			this.outputStream = this.CustomOutputStream;
 			if (this.outputStream == null) {
-				if (!StringHelper.IsEmptyOrNull(this.outputFilePath)) {
+				if (!StringHelper.IsEmpty(this.outputFilePath)) {
 					try {
 						this.outputStream = (ByteStream2)(System.IO.Stream)new BufferedStream((System.IO.Stream)(ByteStream2)new FileOutputStream(this.outputFilePath));
 					} catch (System.IO.FileNotFoundException ex) {
@@ -1413,7 +1413,7 @@ namespace Ixvazo {
 					this.outputStream = null;
 				}
 			} catch (System.IO.IOException ex) {
-				throw new PgpException(0, "Error writing data (" + PgpException.GetExceptionMessage((System.Exception)ex, true) + ").");
+				throw new PgpException(0, "Error writing data (" + PgpException.Describe((System.Exception)ex, true) + ").");
 			}
 		}
 
@@ -1452,7 +1452,7 @@ namespace Ixvazo {
 					this.SetResultHeaderText(processor.GetMimeHeaders());
 					return;
 				} catch (System.IO.IOException ex) {
-					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream(" + PgpException.GetExceptionMessage((System.Exception)ex, true) + ").");
+					throw new PgpException(ErrorCodes.ErrorCode220, "Unable to encrypt stream(" + PgpException.Describe((System.Exception)ex, true) + ").");
 				}
 			} finally {
 				this.CleanupStreams();
@@ -1491,7 +1491,7 @@ namespace Ixvazo {
 				this.SetResultHeaderText(filter.GetCurrentHeaders());
 				this.VerifiedSigner = filter.GetVerifierSigningCertificate();
 				this.VerifiedCertificates = filter.GetSignerCertificateList();
-				this.ResultData = StringHelper.DecodeBase64(filter.GetActiveThread());
+				this.ResultData = StringHelper.DecodeBase64Bytes(filter.GetActiveThread());
 			} finally {
 				this.CleanupStreams();
 			}
@@ -1511,11 +1511,11 @@ namespace Ixvazo {
 
 		private ObjectList ParseHeaderText(string text) {
 			ObjectList headers = new ObjectList();
-			string[] lines = StringHelper.SplitBySeparator(StringHelper.NormalizeLineBreaks(text), "\r\n");
+			string[] lines = StringHelper.Split(StringHelper.NormalizeHeaders(text), "\r\n");
 			for (int index = 0; index < lines.Length; index++) {
 				int colon = lines[index].IndexOf(":",System.StringComparison.Ordinal);
 				if (colon == -1 || lines[index][0] == ' ' || lines[index][0] == '\t') {
-					TextAccumulator last = (TextAccumulator)headers.LastElement();
+					TextAccumulator last = (TextAccumulator)headers.GetLast();
 					last.SetContent(last.GetContent() + "\r\n" + lines[index]);
 				}
 				else {
@@ -1593,11 +1593,11 @@ namespace Ixvazo {
 				case 3:
 				case 4: {
 						string[] types = null;
-						if (SigningEnabled && this.CustomInputStream == null && !StringHelper.IsEmptyOrNull(this.inputFilePath)) {
+						if (SigningEnabled && this.CustomInputStream == null && !StringHelper.IsEmpty(this.inputFilePath)) {
 							types = MimePart2.LookupExtensionType(this.inputFilePath);
 						}
 						if (SigningEnabled) {
-							if (types != null || !StringHelper.IsEmptyOrNull(this.InputContentTransferEncoding) || this.FindHeaderIndex(headers, "Content-Transfer-Encoding") >= 0) {
+							if (types != null || !StringHelper.IsEmpty(this.InputContentTransferEncoding) || this.FindHeaderIndex(headers, "Content-Transfer-Encoding") >= 0) {
 								this.preserveContentEncoding = true;
 							}
 						}
@@ -1613,7 +1613,7 @@ namespace Ixvazo {
 								headers.Add((object)new TextAccumulator("Content-Type", types[0]));
 							}
 						}
-						if (!StringHelper.IsEmptyOrNull(this.InputContentType)) {
+						if (!StringHelper.IsEmpty(this.InputContentType)) {
 							int index = this.FindHeaderIndex(headers, "Content-Type");
 							if (index < 0) {
 								headers.Add((object)new TextAccumulator("Content-Type", InputContentType));
@@ -1622,7 +1622,7 @@ namespace Ixvazo {
 								((TextAccumulator)headers.Get(index)).SetContent(this.InputContentType);
 							}
 						}
-						if (!StringHelper.IsEmptyOrNull(this.InputContentTransferEncoding)) {
+						if (!StringHelper.IsEmpty(this.InputContentTransferEncoding)) {
 							int index = this.FindHeaderIndex(headers, "Content-Transfer-Encoding");
 							if (index < 0) {
 								headers.Add((object)new TextAccumulator("Content-Transfer-Encoding", this.InputContentTransferEncoding));

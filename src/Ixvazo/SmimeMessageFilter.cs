@@ -46,12 +46,12 @@ namespace Ixvazo
         public byte[] IsWindowsPlatform()
         {
             if (digestAlgorithm == 0) { return new byte[0]; }
-            else { return StringHelper.ToBase64Bytes(digest, false); }
+            else { return StringHelper.EncodeBase64(digest, false); }
         }
         public byte[] GetActiveThread()
         {
             if (digestAlgorithm != 0) { return new byte[0]; }
-            else { return StringHelper.ToBase64Bytes(digest, false); }
+            else { return StringHelper.EncodeBase64(digest, false); }
         }
         public void SetDigestAlgorithm(int value) { digestAlgorithm = value; }
         /// <summary>
@@ -255,7 +255,7 @@ namespace Ixvazo
                     // The required-algorithm check runs only after verifier.Finish, because
                     // signatureAlgorithm is known only then. An empty requirement list skips the
                     // check.
-                    if (!StringHelper.IsEmptyOrNull(requiredSignatureAlgorithms)) { CheckRequiredSignatureAlgorithms(); }
+                    if (!StringHelper.IsEmpty(requiredSignatureAlgorithms)) { CheckRequiredSignatureAlgorithms(); }
 
                 }
                 if (decompressAfterVerify)
@@ -285,7 +285,7 @@ namespace Ixvazo
                     }
                     catch (IOException flushError)
                     {
-                        throw new PgpException(304, "Error writing data (" + PgpException.GetExceptionMessage(flushError, true) + ").");
+                        throw new PgpException(304, "Error writing data (" + PgpException.Describe(flushError, true) + ").");
                     }
                 }
             }
@@ -406,7 +406,7 @@ namespace Ixvazo
                     signatureDigestAlgorithm = verifier.GetSignatureAlgorithm();
                     signatureParameters = verifier.GetSigningTime();
 
-                    if (!StringHelper.IsEmptyOrNull(requiredSignatureAlgorithms)) { CheckRequiredSignatureAlgorithms(); }
+                    if (!StringHelper.IsEmpty(requiredSignatureAlgorithms)) { CheckRequiredSignatureAlgorithms(); }
 
                 }
                 if (decompressAfterVerify)
@@ -435,7 +435,7 @@ namespace Ixvazo
                     }
                     catch (IOException flushError)
                     {
-                        throw new PgpException(304, "Error writing data (" + PgpException.GetExceptionMessage(flushError, true) + ").");
+                        throw new PgpException(304, "Error writing data (" + PgpException.Describe(flushError, true) + ").");
                     }
                 }
 
@@ -445,7 +445,7 @@ namespace Ixvazo
 
                 // When the IOException has an empty message, the exception is wrapped without
                 // extra text.
-                if (StringHelper.IsEmptyOrNull(readError.Message))
+                if (StringHelper.IsEmpty(readError.Message))
                 {
                     throw new PgpException(readError, readError.ToString());
                 }
@@ -476,7 +476,7 @@ namespace Ixvazo
                 offset = 0;
                 count = data.Length;
                 if (!decryptedHeadersFound) { return; }//Did not find end of headers
-                if (!StringHelper.IsEmptyOrNull(currentHeaders))
+                if (!StringHelper.IsEmpty(currentHeaders))
                 {
                     LogInfo(logger, 2, "FoundDecryptedHeaders: \r\n-----\r\n" + currentHeaders + "\r\n-----");
                 }
@@ -532,7 +532,7 @@ namespace Ixvazo
                 offset = 0;
                 count = data.Length;
                 if (!decompressedHeadersFound) { return; }//Did not find end of headers
-                if (!StringHelper.IsEmptyOrNull(currentHeaders))
+                if (!StringHelper.IsEmpty(currentHeaders))
                 {
                     LogInfo(logger, 1, "FoundDecompressedHeaders: \r\n-----\r\n" + currentHeaders + "\r\n-----");
                 }
@@ -595,7 +595,7 @@ namespace Ixvazo
                 offset = 0;
                 count = data.Length;
                 if (!verifiedHeadersFound) { return; }//Did not find end of headers
-                if (!StringHelper.IsEmptyOrNull(currentHeaders))
+                if (!StringHelper.IsEmpty(currentHeaders))
                 {
                     LogInfo(logger, 2, "FoundVerifiedHeaders: \r\n-----\r\n" + currentHeaders + "\r\n-----");
                 }
@@ -657,10 +657,10 @@ namespace Ixvazo
                     {
                         // The headers plus a blank line go into the hash once, before the first
                         // content bytes, so the MIC covers the whole MIME entity.
-                        DigestHeaderBytes(StringHelper.GetAsciiBytes(currentHeaders + "\r\n\r\n"));//MIC to be calculated across headers and content; headers only for additional content
+                        DigestHeaderBytes(StringHelper.FromHexString(currentHeaders + "\r\n\r\n"));//MIC to be calculated across headers and content; headers only for additional content
                         micHeadersDigested = true;
                     }
-                    data = StringHelper.CopyBytes(data, offset, count);
+                    data = StringHelper.CopyRange(data, offset, count);
                     offset = 0;
                     count = data.Length;
                     DigestBytes(data, offset, count);
@@ -726,7 +726,7 @@ namespace Ixvazo
             catch (IOException writeError)
             {
 
-                throw new PgpException(304, "Error writing data (" + PgpException.GetExceptionMessage(writeError, true) + ").");
+                throw new PgpException(304, "Error writing data (" + PgpException.Describe(writeError, true) + ").");
 
             }
         }
@@ -745,7 +745,7 @@ namespace Ixvazo
                 catch (IOException closeError)
                 {
 
-                    throw new PgpException(304, "Error writing data (" + PgpException.GetExceptionMessage(closeError, true) + ").");
+                    throw new PgpException(304, "Error writing data (" + PgpException.Describe(closeError, true) + ").");
 
                 }
             }
@@ -797,7 +797,7 @@ namespace Ixvazo
             catch (Exception error)
             {
 
-                throw new PgpException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetExceptionMessage(error));
+                throw new PgpException(ErrorCodes.ErrorCode220, "Unknown crypto error: " + PgpException.GetMessage(error));
 
             }
         }
@@ -844,16 +844,16 @@ namespace Ixvazo
 
             if (!ascii)
             {
-                string decoded = StringHelper.GetUtf8String(data);
-                byte[] encoded = StringHelper.EncodeUtf8(decoded);
+                string decoded = StringHelper.DecodeUtf8(data);
+                byte[] encoded = StringHelper.ToByteArray(decoded);
                 
-                if (StringHelper.ArraysEqual(data, encoded))
+                if (StringHelper.BytesEqual(data, encoded))
                 {
                     return decoded;
                 }
             }
            
-            return StringHelper.GetAsciiString(data);
+            return StringHelper.ToText(data);
         }
         /// <summary>
         /// Buffers input until a blank line ends the header block. It returns the bytes after the
@@ -866,15 +866,15 @@ namespace Ixvazo
             {
                 headerBuffer = new ByteBuffer2();
             }
-            headerBuffer.AppendBetween(data, offset, count);
+            headerBuffer.Append(data, offset, count);
 
-            int headerEnd = headerBuffer.IndexOfBytes(SecurityProvider.DoubleCrLfBytes);
+            int headerEnd = headerBuffer.IndexOf(SecurityProvider.DoubleCrLfBytes);
             byte[] remainder = new byte[0];
             if (headerEnd > 0)
             {
-                if (IsValidHeaderBlock(headerBuffer.CopyRange(0, headerEnd), true))
+                if (IsValidHeaderBlock(headerBuffer.Slice(0, headerEnd), true))
                 {
-                    currentHeaders = DecodeHeaderText(headerBuffer.CopyRange(0, headerEnd));
+                    currentHeaders = DecodeHeaderText(headerBuffer.Slice(0, headerEnd));
 
                     // headerEnd points at the start of CRLFCRLF, so the four separator bytes are
                     // skipped.
@@ -884,15 +884,15 @@ namespace Ixvazo
                 {
                     //We found a \r\n\r\n in the data but it did not appear to be headers.
                     //We'll assume there were no headers and give up looking for them.
-                    remainder = headerBuffer.CopyContents();
+                    remainder = headerBuffer.ToByteArray();
                 }
                 headerBuffer = null;
                 MarkHeadersFound();
             }
-            else if (last || (headerBuffer.GetLength() > 4096 && !IsValidHeaderBlock(headerBuffer.CopyContents(), false)))
+            else if (last || (headerBuffer.GetLength() > 4096 && !IsValidHeaderBlock(headerBuffer.ToByteArray(), false)))
             {
                 //We've waited long enough and not found headers, so there must be none.
-                remainder = headerBuffer.CopyContents();
+                remainder = headerBuffer.ToByteArray();
                 headerBuffer = null;
                 MarkHeadersFound();
             }
@@ -933,7 +933,7 @@ namespace Ixvazo
             {
                 int lineEnd = ByteBuffer2.IndexOf(data, SecurityProvider.CrLfBytes);
                 if (lineEnd < 0) { return false; }
-                data = StringHelper.CopyBytes(data, 0, lineEnd);
+                data = StringHelper.CopyRange(data, 0, lineEnd);
             }
 
             bool ascii = true;
@@ -950,9 +950,9 @@ namespace Ixvazo
 
             if (!ascii)
             {
-                string decoded = StringHelper.GetUtf8String(data);
-                byte[] encoded = StringHelper.EncodeUtf8(decoded);
-                if (StringHelper.ArraysEqual(data, encoded))
+                string decoded = StringHelper.DecodeUtf8(data);
+                byte[] encoded = StringHelper.ToByteArray(decoded);
+                if (StringHelper.BytesEqual(data, encoded))
                 {
                     text = decoded;
                 }
@@ -963,7 +963,7 @@ namespace Ixvazo
             }
             else
             {
-                text = StringHelper.GetAsciiString(data);
+                text = StringHelper.ToText(data);
             }
 
             ObjectList headers = new ObjectList();
@@ -1005,7 +1005,7 @@ namespace Ixvazo
         {
             if (logger != null && logger.GetEnabled())
             {
-                byte[] bytes = StringHelper.GetLatin1Bytes(text);
+                byte[] bytes = StringHelper.GetBytes(text);
                 logger.WriteDatFile(tag, bytes, 0, bytes.Length);
             }
         }
@@ -1023,7 +1023,7 @@ namespace Ixvazo
         {
             // Make sure uses required signatures
 
-            String[] required = StringHelper.SplitBySeparator(requiredSignatureAlgorithms, ",");
+            String[] required = StringHelper.Split(requiredSignatureAlgorithms, ",");
             // An algorithm name that Oids cannot map is skipped. If no name matches the actual
             // signature hash, an error is thrown.
             if (required != null)
@@ -1034,7 +1034,7 @@ namespace Ixvazo
                     String algorithm = required[index];
                     try
                     {
-                        if (StringHelper.EqualsIgnoringCase(Oids.GetHashOid(algorithm), Oids.GetHashOid(signatureAlgorithm)))
+                        if (StringHelper.EqualsIgnoreCase(Oids.GetHashOid(algorithm), Oids.GetHashOid(signatureAlgorithm)))
                         {
                             found = true;
                             break;

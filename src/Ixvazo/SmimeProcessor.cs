@@ -172,9 +172,9 @@ namespace Ixvazo
 		public string GetCipherSpec()
 		{
 			string name = AlgorithmOidMap.OidToName(cipherOid);
-			if (!StringHelper.IsEmptyOrNull(name))
+			if (!StringHelper.IsEmpty(name))
 			{
-				if (StringHelper.EqualsIgnoringCase(name, "AES") || StringHelper.EqualsIgnoringCase(name, "RC2"))
+				if (StringHelper.EqualsIgnoreCase(name, "AES") || StringHelper.EqualsIgnoreCase(name, "RC2"))
 				{
 					name += "CBC" + keyLength;
 				}
@@ -190,7 +190,7 @@ namespace Ixvazo
 		public void ParseIntLenient(string cipher)
 		{
 			cipher = cipher.ToUpper(CultureInfo.InvariantCulture);
-			cipherOid = StringHelper.EmptyIfNull(cipher);
+			cipherOid = StringHelper.NormalizePath(cipher);
 			if (cipherOid.Equals("RC2CBC40"))
 			{
 				keyLength = 40;
@@ -377,7 +377,7 @@ namespace Ixvazo
 		/// </summary>
 		public ByteStream2 CreateOutputStream(ByteStream2 input, bool doEncrypt, bool doCompress, bool doSign, string headers, bool base64, int hashAlgorithm)
 		{
-			if (!StringHelper.IsEmptyOrNull(headers))
+			if (!StringHelper.IsEmpty(headers))
 			{
 				Log(debugLog, 2, "Input headers: " + headers);
 			}
@@ -621,16 +621,16 @@ namespace Ixvazo
 		{
 			byte[] bytes = StringHelper.wN(GetHashCode());
 			AuthEncodingStream encoder = new AuthEncodingStream(null, new object());
-			encoder.SetDecoded(bytes);
+			encoder.SetInput(bytes);
 			try
 			{
-				encoder.SetFormat(1);
-				encoder.Process(2);
+				encoder.SetMode(1);
+				encoder.Encode(2);
 			}
 			catch (PgpException)
 			{
 			}
-			return "boundary" + StringHelper.GetAsciiString(encoder.GetEncodedBytes());
+			return "boundary" + StringHelper.ToText(encoder.GetEncoded());
 		}
 
 		/// <summary>

@@ -103,7 +103,7 @@ namespace Ixvazo
 		/// <value>Text of the SOAP request.</value>
 		public string GetPostDataAfterNegotiate()
 		{
-			return StringHelper.GetUtf8String(GetPostData());
+			return StringHelper.DecodeUtf8(GetPostData());
 		}
 
 		/// <summary>Gets or sets a property of the component, identified by the specified
@@ -363,7 +363,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(202, "SOAPParamCount must be greater than or equal to 0.");
 			}
-			parameters.Resize(OutputParamCount);
+			parameters.SetCount(OutputParamCount);
 		}
 
 		/// <summary>Adds a method parameter to the list of parameters that will be
@@ -442,13 +442,13 @@ namespace Ixvazo
 		public string GetRequestXml()
 		{
 			byte[] resp = GetResponseBytes();
-			return StringHelper.GetUtf8String(resp.Length != 0 ? resp : GetPostData());
+			return StringHelper.DecodeUtf8(resp.Length != 0 ? resp : GetPostData());
 		}
 
 		/// <summary>Sets the text of the SOAP request.</summary>
 		public void SetRequestXml(string newResponse)
 		{
-			SetPostData(newResponse != null ? StringHelper.EncodeUtf8(newResponse) : SecurityProvider.EmptyBytes);
+			SetPostData(newResponse != null ? StringHelper.ToByteArray(newResponse) : SecurityProvider.EmptyBytes);
 		}
 
 		/// <summary>Gets the way parameter values are encoded.</summary>
@@ -661,7 +661,7 @@ namespace Ixvazo
 						break;
 				}
 			}
-			return sbTarget.GetString();
+			return sbTarget.ToText();
 		}
 
 		/// <summary>Executes SOAP calls, sending the SOAP request and receiving the SOAP
@@ -788,7 +788,7 @@ namespace Ixvazo
 			for (int i = 0; i < Address().GetCount(); i++)
 			{
 				XmlNamespace at = (XmlNamespace)Address().Get(i);
-				if (StringHelper.EqualsIgnoringCase(prfx, at.GetValue()))
+				if (StringHelper.EqualsIgnoreCase(prfx, at.GetValue()))
 				{
 					return at.GetPrefix();
 				}
@@ -815,7 +815,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(ErrorNoMethodUri, "No method URI. Please specify a valid MethodURI.");
 			}
-			if (StringHelper.IsEmptyOrNull(GetContentType()))
+			if (StringHelper.IsEmpty(GetContentType()))
 			{
 				SetContentType(GetContentType3());
 			}
@@ -826,13 +826,13 @@ namespace Ixvazo
 			s.SetCharset("UTF-8");
 
 			// Build the SOAP packet
-			s.Add("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-			s.Add("<" + envPrfx + ":Envelope xmlns:" + envPrfx + "=\"" + envUri + "\"");
+			s.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+			s.Append("<" + envPrfx + ":Envelope xmlns:" + envPrfx + "=\"" + envUri + "\"");
 
 			// Add encoding style if there is one
 			if (encodingStyle.Length > 0)
 			{
-				s.Add(" " + envPrfx + ":" + encodingStyleNamespacePrefix + "=\"" + encodingStyle + "\"");
+				s.Append(" " + envPrfx + ":" + encodingStyleNamespacePrefix + "=\"" + encodingStyle + "\"");
 			}
 			// Add other namespaces
 			for (int i = 0; i < parser.GetNamespaceCount(); i++)
@@ -840,40 +840,40 @@ namespace Ixvazo
 				XmlNamespace at = parser.GetNamespaceAt(i);
 				if (!at.MatchesValue(envUri))
 				{
-					s.Add(" xmlns" + (at.GetPrefix().Length > 0 ? ":" + at.GetPrefix() : "") + "=\"" + at.GetValue() + "\"");
+					s.Append(" xmlns" + (at.GetPrefix().Length > 0 ? ":" + at.GetPrefix() : "") + "=\"" + at.GetValue() + "\"");
 				}
 			}
-			s.Add(">");
+			s.Append(">");
 			// Any header items?
 			if (headerXml.Length > 0)
 			{
-				s.Add("<" + envPrfx + ":Header>" + headerXml + "</" + envPrfx + ":Header>");
+				s.Append("<" + envPrfx + ":Header>" + headerXml + "</" + envPrfx + ":Header>");
 			}
-			s.Add("<" + envPrfx + ":Body><");
+			s.Append("<" + envPrfx + ":Body><");
 			// Method namespace gets prefix maybe
 			if (methodNamespacePrefix.Length > 0)
 			{
-				s.Add(methodNamespacePrefix + ":");
+				s.Append(methodNamespacePrefix + ":");
 			}
-			s.Add(methodName);
+			s.Append(methodName);
 			if (methodUri.Length > 0)
 			{
-				s.Add(" xmlns");
+				s.Append(" xmlns");
 				if (methodNamespacePrefix.Length > 0)
 				{
-					s.Add(":" + methodNamespacePrefix);
+					s.Append(":" + methodNamespacePrefix);
 				}
-				s.Add("=\"" + methodUri + "\"");
+				s.Append("=\"" + methodUri + "\"");
 			}
 			if (methodAttributes != null && methodAttributes.Length > 0)
 			{
 				if (!methodAttributes.StartsWith(" ", StringComparison.Ordinal))
 				{
-					s.Add(" ");
+					s.Append(" ");
 				}
-				s.Add(methodAttributes);
+				s.Append(methodAttributes);
 			}
-			s.Add(">");
+			s.Append(">");
 			for (int i = 0; i < parameters.GetCount(); i++)
 			{
 				SoapParameter mp = (SoapParameter)parameters.Get(i);
@@ -897,17 +897,17 @@ namespace Ixvazo
 						}
 						mpTy = " " + mpTy;
 					}
-					s.Add("<" + mpNm + mpTy + ">");
+					s.Append("<" + mpNm + mpTy + ">");
 					int byteLen = mp.GetLength();
 					if (byteLen == 0)
 					{
-						s.Add("");
+						s.Append("");
 					}
 					else if (encodingMode == ParameterEscaped)
 					{
 						string dataValue = mp.GetValue();
 						dataValue = EscapeXml(dataValue, false);
-						s.Add(dataValue);
+						s.Append(dataValue);
 					}
 					else
 					{
@@ -916,26 +916,26 @@ namespace Ixvazo
 						while (byteLeft > 0)
 						{
 							int xferLen = (byteLeft > SecurityProvider.FlagWide) ? SecurityProvider.FlagWide : byteLeft;
-							s.AddBytes(mp.GetChunk(offset, xferLen));
+							s.Append(mp.GetChunk(offset, xferLen));
 							byteLeft -= xferLen;
 							offset += xferLen;
 						}
 					}
-					s.Add("</" + mpNm + ">");
+					s.Append("</" + mpNm + ">");
 				}
 			}
 			// Finish the packet
 			if (methodNamespacePrefix.Length > 0)
 			{
-				s.Add("</" + methodNamespacePrefix + ":");
+				s.Append("</" + methodNamespacePrefix + ":");
 			}
 			else
 			{
-				s.Add("</");
+				s.Append("</");
 			}
-			s.Add(methodName + "></" + envPrfx + ":Body>");
-			s.Add("</" + envPrfx + ":Envelope>");
-			SetPostData(s.CopyContents());
+			s.Append(methodName + "></" + envPrfx + ":Body>");
+			s.Append("</" + envPrfx + ":Envelope>");
+			SetPostData(s.ToByteArray());
 		}
 
 		/// <summary>Loads the response text into the parser.</summary>
@@ -980,7 +980,7 @@ namespace Ixvazo
 					attribs.AppendText(attrib.GetLocalName()).AppendText("=\"").AppendText(attrib.GetValue()).AppendText("\"");
 					firstOnly = false;
 				}
-				parameters.Add(new SoapParameter(parser.GetValueText(), parser.GetDomText(), attribs.GetString()));
+				parameters.Add(new SoapParameter(parser.GetValueText(), parser.GetDomText(), attribs.ToText()));
 			}
 		}
 

@@ -35,7 +35,7 @@ namespace Ixvazo
 		{
 			name = paramName;
 			valueBuffer.SetCharset("UTF-8");
-			valueBuffer.AppendRange(paramValue, 0, byteLen);
+			valueBuffer.WriteRange(paramValue, 0, byteLen);
 		}
 
 		/// <summary>Gets the name of the method parameter.</summary>
@@ -48,13 +48,13 @@ namespace Ixvazo
 		/// <returns>Method-parameter value.</returns>
 		public string GetValue()
 		{
-			return valueBuffer.GetText();
+			return valueBuffer.ToText();
 		}
 
 		/// <summary>Gets a range of the data for the method parameter.</summary>
 		public byte[] GetChunk(int offStart, int byteLen)
 		{
-			return valueBuffer.CopyRange(offStart, offStart + byteLen);
+			return valueBuffer.Slice(offStart, offStart + byteLen);
 		}
 
 		/// <summary>Gets the length of the method parameter.</summary>
@@ -85,7 +85,7 @@ namespace Ixvazo
 		/// an array of bytes.</summary>
 		public void SetBytes(byte[] value)
 		{
-			valueBuffer.SetContent(value);
+			valueBuffer.Load(value);
 		}
 
 		/// <summary>Sets the attributes of the method parameter to the specified value.</summary>

@@ -228,7 +228,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public void SetSignedHeaderCount(int count)
   {
-    this.extraSecurityElements.Resize(count);
+    this.extraSecurityElements.SetCount(count);
   }
   public string GetSignedHeader(int index)
   {
@@ -314,7 +314,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       return;
     }
     algorithm = value.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
-    algorithm = StringHelper.EmptyIfNull(algorithm);
+    algorithm = StringHelper.NormalizePath(algorithm);
     if (algorithm.Equals(AlgorithmAesCbc128) || algorithm.Equals("AES") || algorithm.Equals("2.16.840.1.101.3.4.1.2"))
     {
       algorithm = "http://www.w3.org/2001/04/xmlenc#aes128-cbc";
@@ -409,7 +409,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public string GetMessageHeaders()
   {
-    if (this.messageHeaders.ByteCount() == 0)
+    if (this.messageHeaders.GetLength() == 0)
     {
       this.WriteContentType(this.messageHeaders);
     }
@@ -417,7 +417,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public void SetMessageHeaders(string value)
   {
-    this.messageHeaders.SetContent(value);
+    this.messageHeaders.SetText(value);
   }
   public bool GetUseSignerCert()
   {
@@ -433,7 +433,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public void SetKeyEncryptionUri(string value)
   {
-    if (!StringHelper.EqualsIgnoringCase(value, "http://www.w3.org/2001/04/xmlenc#rsa-1_5") && !StringHelper.EqualsIgnoringCase(value, "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p") && !StringHelper.EqualsIgnoringCase(value, "http://www.w3.org/2009/xmlenc11#rsa-oaep"))
+    if (!StringHelper.EqualsIgnoreCase(value, "http://www.w3.org/2001/04/xmlenc#rsa-1_5") && !StringHelper.EqualsIgnoreCase(value, "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p") && !StringHelper.EqualsIgnoreCase(value, "http://www.w3.org/2009/xmlenc11#rsa-oaep"))
     {
       Fail(ErrorEncrypt, "Invalid KeyEncryptionAlgorithm: " + value);
     }
@@ -507,10 +507,10 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         return "";
       }
-      string cert = config.GetValue();
+      string cert = config.GetRawValue();
       if (cert.StartsWith("+", System.StringComparison.Ordinal))
       {
-        this.signerCaCerts.Add((object) StringHelper.SubstringStartingAt(cert, 1));
+        this.signerCaCerts.Add((object) StringHelper.Substring(cert, 1));
       }
       else
       {
@@ -524,10 +524,10 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         return "";
       }
-      string entry = config.GetValue();
+      string entry = config.GetRawValue();
       int separator = entry.IndexOf("|", System.StringComparison.Ordinal);
-      string keyId = StringHelper.SubstringBetween(entry, 0, separator);
-      string key = StringHelper.SubstringStartingAt(entry, separator + 1);
+      string keyId = StringHelper.Substring(entry, 0, separator);
+      string key = StringHelper.Substring(entry, separator + 1);
       this.debugKeyIds.Add((object) keyId);
       this.debugKeys.Add((object) key);
     }
@@ -773,7 +773,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public string GetBoundaryText()
   {
-    return this.boundary.ToText();
+    return this.boundary.GetText();
   }
   public string lZ()
   {
@@ -797,22 +797,22 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       this.rootPart = null;
     }
     this.leadingBytes = SecurityProvider.EmptyBytes;
-    this.rootSoap.ClearContent();
+    this.rootSoap.Clear();
     this.encoding = DefaultEncoding;
     this.inputStream = null;
     this.partReader = null;
     this.outputStream = null;
-    this.contentType.ClearContent();
-    this.startId.ClearContent();
-    this.boundary.ClearContent();
-    this.headerPayload.ClearContent();
-    this.headerPayloadId.ClearContent();
+    this.contentType.Clear();
+    this.startId.Clear();
+    this.boundary.Clear();
+    this.headerPayload.Clear();
+    this.headerPayloadId.Clear();
     this.encryptHeaderPayload = false;
     this.signHeaderPayload = true;
-    this.bodyPayload.ClearContent();
+    this.bodyPayload.Clear();
     this.encryptBodyPayload = true;
-    this.securityPath.ClearContent();
-    this.usernameTokenPath.ClearContent();
+    this.securityPath.Clear();
+    this.usernameTokenPath.Clear();
     this.encryptedKeyIds.Clear();
     this.encryptedKeyPaths.Clear();
     this.decryptedKeys.Clear();
@@ -831,7 +831,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.usePasswordNonce = true;
     this.wssePrefix = "wsse";
     this.wsuPrefix = "wsu";
-    this.messageHeaders.ClearContent();
+    this.messageHeaders.Clear();
     this.signingTokenFormat = 0;
     this.encryptionTokenFormat = 0;
     SetSoapPrefix(SoapSecurityMessage.DefaultSoapPrefix);
@@ -846,7 +846,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public string GetRootSoapContent()
   {
-    return this.rootSoap.GetText();
+    return this.rootSoap.ToText();
   }
   public ObjectList GetMimePartsAlias()
   {
@@ -862,15 +862,15 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public void LoadRawContent(string value)
   {
-    this.contentType.SetContent(value);
-    this.leadingBytes = this.contentType.ToByteArray();
+    this.contentType.SetText(value);
+    this.leadingBytes = this.contentType.GetBytes();
     MimePart headerPart = null;
     try
     {
       try
       {
         headerPart = new MimePart();
-        headerPart.SetSource(this.partOptions.ToText());
+        headerPart.SetSource(this.partOptions.GetText());
       }
       catch (System.IO.IOException ex)
       {
@@ -879,22 +879,22 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       ReadPartHeaders(headerPart);
       TextBuffer headers = new TextBuffer();
       headerPart.CopyTransferEncodingTo(headers);
-      ObjectList parameters = MimeParameter.ParseParameters(headers.ToText());
+      ObjectList parameters = MimeParameter.ParseParameters(headers.GetText());
       for (int index = 0; index < parameters.GetCount(); index++)
       {
         MimeParameter parameter = (MimeParameter) parameters.Get(index);
         if (parameter.MatchesName("start"))
         {
-          this.startId.SetContent(HeaderBlock.Unfold(parameter.GetValue()));
-          if (this.startId.HasPrefix("<") && this.startId.HasSuffix(">"))
+          this.startId.SetText(HeaderBlock.Unfold(parameter.GetValue()));
+          if (this.startId.StartsWith("<") && this.startId.EndsWith(">"))
           {
-            this.startId.RemoveFirst(1);
-            this.startId.Resize(this.startId.ByteCount() - 1);
+            this.startId.RemoveStart(1);
+            this.startId.SetLength(this.startId.GetLength() - 1);
           }
         }
         else if (parameter.MatchesName("boundary"))
         {
-          this.boundary.SetContent(parameter.GetValue());
+          this.boundary.SetText(parameter.GetValue());
         }
       }
     }
@@ -911,30 +911,30 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     ByteStream2 input = this.inputStream;
     if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetIncoming))
     {
-      input = new TapStream(input, this.logSink, ".in", this.contentType.ToText());
+      input = new TapStream(input, this.logSink, ".in", this.contentType.GetText());
     }
     this.partReader = new BoundaryReader(input, SecurityProvider.DoubleCrLfBytes);
     BoundaryReader reader = this.partReader;
     if (this.leadingBytes.Length == 0)
     {
       ByteBuffer2 firstLine = new ByteBuffer2();
-      firstLine.SetContent(reader.ReadAllBytes());
+      firstLine.Load(reader.ReadAllBytes());
       if (this.skipHeadingEmptyLines)
       {
         while (firstLine.HasPrefix(SecurityProvider.CrLfBytes))
         {
-          firstLine.RemoveBetween(0, 2);
+          firstLine.Remove(0, 2);
         }
       }
-      firstLine.AddBytes(SecurityProvider.CrLfBytes);
-      this.leadingBytes = firstLine.CopyContents();
+      firstLine.Append(SecurityProvider.CrLfBytes);
+      this.leadingBytes = firstLine.ToByteArray();
     }
     this.rootSoap.SetCharset(this.encoding);
     if (this.leadingBytes[0] == 60)
     {
-      this.rootSoap.SetContent(this.leadingBytes);
+      this.rootSoap.Load(this.leadingBytes);
     }
-    else if (this.boundary.ByteCount() == 0)
+    else if (this.boundary.GetLength() == 0)
     {
       reader.SetInlineBoundary(false);
       reader.SetBoundary(SecurityProvider.EmptyBytes);
@@ -948,7 +948,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           {
             break;
           }
-          this.rootSoap.AppendBetween(buffer, 0, read);
+          this.rootSoap.Append(buffer, 0, read);
         }
         catch (System.IO.IOException ex)
         {
@@ -956,14 +956,14 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         }
       }
       this.LogInfo("Read Only one part:");
-      this.LogInfo(this.rootSoap.GetText());
+      this.LogInfo(this.rootSoap.ToText());
     }
     else
     {
       reader.SetInlineBoundary(true);
-      reader.SetBoundary(StringHelper.GetLatin1Bytes("--" + this.boundary.ToText()));
+      reader.SetBoundary(StringHelper.GetBytes("--" + this.boundary.GetText()));
       reader.ReadAllText(base.Configuration);
-      this.rootPart = FindOrLoadPart(this.startId.ToText());
+      this.rootPart = FindOrLoadPart(this.startId.GetText());
       if (this.rootPart == null)
       {
         Fail(ErrorPartNotFound, "Cannot find body part.");
@@ -991,7 +991,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     ParseRootSoap();
     if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetIncomingMessage))
     {
-      this.logSink.WriteBytes(".ieb", this.rootSoap.CopyContents());
+      this.logSink.WriteBytes(".ieb", this.rootSoap.ToByteArray());
     }
   }
   private void ParseRootSoap()
@@ -1002,9 +1002,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       if (this.logLevel >= LogLevelDebug)
       {
-        LogDebug("Loading root soap:" + this.rootSoap.GetText());
+        LogDebug("Loading root soap:" + this.rootSoap.ToText());
       }
-      this.xmlParser.WriteText(this.rootSoap.GetText());
+      this.xmlParser.WriteText(this.rootSoap.ToText());
     }
     catch (Exception ex)
     {
@@ -1012,7 +1012,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     this.xmlParser.ExpectXPath("/Envelope");
     SetSoapPrefix(this.xmlParser.GetTextContent());
-    if (!StringHelper.IsEmptyOrNull(this.soapPrefix))
+    if (!StringHelper.IsEmpty(this.soapPrefix))
     {
       for (int nsIndex = 0; nsIndex < this.xmlParser.GetNamespaceList().GetCount(); nsIndex++)
       {
@@ -1035,32 +1035,32 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       this.xmlParser.ExpectXPath("/Envelope/Header");
       string roleAttribute = this.soapVersion == SoapSecurityMessage.SoapVersion11 ? "actor" : "role";
-      this.securityPath.ClearContent();
-      this.usernameTokenPath.ClearContent();
+      this.securityPath.Clear();
+      this.usernameTokenPath.Clear();
       bool foundSecurity;
       if (this.securityRole.Length > 0)
       {
         string rolePath = "/Envelope/Header/Security[@" + roleAttribute + "=\"" + this.securityRole + "\"]";
         if (this.xmlParser.HasNode(rolePath + "/UsernameToken"))
         {
-          this.usernameTokenPath.SetContent(rolePath);
+          this.usernameTokenPath.SetText(rolePath);
         }
       }
-      if (this.usernameTokenPath.ByteCount() <= 0)
+      if (this.usernameTokenPath.GetLength() <= 0)
       {
         string tokenPath = "/Envelope/Header/Security/UsernameToken";
         if (this.xmlParser.HasNode(tokenPath))
         {
-          this.usernameTokenPath.SetContent(this.xmlParser.ResolvePath(tokenPath).GetParent().GetFullPath());
+          this.usernameTokenPath.SetText(this.xmlParser.ResolvePath(tokenPath).GetParent().GetFullPath());
         }
       }
       foundSecurity = false;
-      if (this.actor.ByteCount() > 0)
+      if (this.actor.GetLength() > 0)
       {
-        string actorPath = "/Envelope/Header/Security[@" + roleAttribute + "=\"" + this.actor.ToText() + "\"]";
+        string actorPath = "/Envelope/Header/Security[@" + roleAttribute + "=\"" + this.actor.GetText() + "\"]";
         if (this.xmlParser.HasNode(actorPath))
         {
-          this.securityPath.SetContent(actorPath);
+          this.securityPath.SetText(actorPath);
         }
       }
       else
@@ -1086,22 +1086,22 @@ internal sealed class SoapSecurityMessage : SecurityProvider
                 if (attribute.MatchesName(roleAttribute))
                 {
                   role = attribute.GetValue();
-                  this.actor.SetContent(role);
+                  this.actor.SetText(role);
                   break;
                 }
               }
-              if (StringHelper.IsEmptyOrNull(role))
+              if (StringHelper.IsEmpty(role))
               {
                 found = true;
                 path = path + "/Security[" + securityCount.ToString() + "]";
-                this.securityPath.SetContent(path);
+                this.securityPath.SetText(path);
               }
-              else if (this.usernameTokenPath.ByteCount() <= 0)
+              else if (this.usernameTokenPath.GetLength() <= 0)
               {
-                path = "/Envelope/Header/Security[@" + roleAttribute + "=\"" + this.actor.ToText() + "\"]";
+                path = "/Envelope/Header/Security[@" + roleAttribute + "=\"" + this.actor.GetText() + "\"]";
                 if (this.xmlParser.HasNode(path))
                 {
-                  this.securityPath.SetContent(path);
+                  this.securityPath.SetText(path);
                 }
               }
             }
@@ -1110,7 +1110,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           {
             if (this.transformHeaderPayload)
             {
-              string canonical = WsSecurityUtil.CanonicalizeXmlOption(this.rootSoap.GetText(), this.xmlParser.GetLastPath(), "http://www.w3.org/2001/10/xml-exc-c14n#", "", true);
+              string canonical = WsSecurityUtil.CanonicalizeXmlOption(this.rootSoap.ToText(), this.xmlParser.GetLastPath(), "http://www.w3.org/2001/10/xml-exc-c14n#", "", true);
               XmlStreamParser headerParser = new XmlStreamParser(null, new object());
               headerParser.SetBuildDom(true);
               headerParser.WriteText(canonical);
@@ -1121,7 +1121,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
             {
               SetSignedInfo(this.xmlParser.GetTextRange(child.line, child.column));
             }
-            this.headerPayloadId.SetContent(WsSecurityUtil.GetNamespacedAttribute(child, "Id", WsuNamespace));
+            this.headerPayloadId.SetText(WsSecurityUtil.GetNamespacedAttribute(child, "Id", WsuNamespace));
           }
           if (found && this.headerPayload.GetLength() > 0)
           {
@@ -1129,7 +1129,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           }
         }
       }
-      if (foundSecurity && this.usernameTokenPath.ByteCount() <= 0 && this.securityPath.ByteCount() <= 0)
+      if (foundSecurity && this.usernameTokenPath.GetLength() <= 0 && this.securityPath.GetLength() <= 0)
       {
         Fail(ErrorInvalidParameter, "Cannot find valid Securty node or UsernameToken.");
       }
@@ -1139,7 +1139,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       this.xmlParser.ExpectXPath("/Envelope/Body");
       if (this.transformBodyPayload)
       {
-        string canonicalBody = WsSecurityUtil.CanonicalizeXmlOption(this.rootSoap.GetText(), this.xmlParser.GetLastPath(), "http://www.w3.org/2001/10/xml-exc-c14n#", "", true);
+        string canonicalBody = WsSecurityUtil.CanonicalizeXmlOption(this.rootSoap.ToText(), this.xmlParser.GetLastPath(), "http://www.w3.org/2001/10/xml-exc-c14n#", "", true);
         XmlStreamParser bodyParser = new XmlStreamParser(null, new object());
         bodyParser.SetBuildDom(true);
         bodyParser.WriteText(canonicalBody);
@@ -1157,7 +1157,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     reader.SetInlineBoundary(false);
     reader.SetBoundary(SecurityProvider.DoubleCrLfBytes);
     reader.SetInlineBoundary(true);
-    reader.SetBoundary(StringHelper.GetLatin1Bytes("--" + partBoundary.ToText()));
+    reader.SetBoundary(StringHelper.GetBytes("--" + partBoundary.GetText()));
     byte[] buffer = new byte[4096];
     byte[] pendingLineEnd = null;
     while (true)
@@ -1222,23 +1222,23 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     if (line.Length == 0 && CanSkipEmptyLine())
     {
       line = reader.ReadAllBytes();
-      if (line.Length != 0 && !ByteBuffer2.StartsWith(line, StringHelper.GetLatin1Bytes("--")) && !ByteBuffer2.StartsWith(line, SecurityProvider.CrLfBytes))
+      if (line.Length != 0 && !ByteBuffer2.StartsWith(line, StringHelper.GetBytes("--")) && !ByteBuffer2.StartsWith(line, SecurityProvider.CrLfBytes))
       {
         ByteBuffer2 prefixed = new ByteBuffer2(SecurityProvider.CrLfBytes);
-        prefixed.AddBytes(line);
-        line = prefixed.CopyContents();
+        prefixed.Append(line);
+        line = prefixed.ToByteArray();
       }
     }
-    if (ByteBuffer2.StartsWith(line, StringHelper.GetLatin1Bytes("--")))
+    if (ByteBuffer2.StartsWith(line, StringHelper.GetBytes("--")))
     {
       return false;
     }
     if (ByteBuffer2.StartsWith(line, SecurityProvider.CrLfBytes))
     {
       ByteBuffer2 header = new ByteBuffer2();
-      header.AppendRange(line, 2, line.Length - 2);
-      header.AddBytes(SecurityProvider.CrLfBytes);
-      this.leadingBytes = header.CopyContents();
+      header.WriteRange(line, 2, line.Length - 2);
+      header.Append(SecurityProvider.CrLfBytes);
+      this.leadingBytes = header.ToByteArray();
     }
     else
     {
@@ -1285,12 +1285,12 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       TextBuffer rawDigest = new TextBuffer();
       if (uri.StartsWith("#", System.StringComparison.Ordinal))
       {
-        string referenceId = StringHelper.SubstringStartingAt(uri, 1);
-        actualDigest = ComputeReferenceDigest(this.rootSoap.GetText(), referenceId, transform, prefixList, digestMethod, envelope.GetPrefix(), envelope.GetNamespaceName());
+        string referenceId = StringHelper.Substring(uri, 1);
+        actualDigest = ComputeReferenceDigest(this.rootSoap.ToText(), referenceId, transform, prefixList, digestMethod, envelope.GetPrefix(), envelope.GetNamespaceName());
       }
       else if (uri.StartsWith("cid:", System.StringComparison.Ordinal))
       {
-        string cid = StringHelper.SubstringStartingAt(uri, 4);
+        string cid = StringHelper.Substring(uri, 4);
         part = FindOrLoadPart(cid);
         if (part == null)
         {
@@ -1298,7 +1298,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         }
         else
         {
-          string digestName = StringHelper.SubstringStartingAt(digestMethod, digestMethod.IndexOf('#') + 1);
+          string digestName = StringHelper.Substring(digestMethod, digestMethod.IndexOf('#') + 1);
           part.SetHashAlgorithm(digestName);
           part.SetSignatureTransform(transform);
           TextBuffer partDigest = new TextBuffer();
@@ -1310,7 +1310,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           {
             FailWith(ErrorIo, ex);
           }
-          actualDigest = StringHelper.ToBase64(partDigest.ToByteArray());
+          actualDigest = StringHelper.ToBase64(partDigest.GetBytes());
         }
       }
       else
@@ -1320,10 +1320,10 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       LogDebug("Verify ref DigestValue=" + expectedDigest);
       LogDebug("Verify ref ActualDigest=" + actualDigest);
       bool matches = expectedDigest.Equals(actualDigest);
-      if (!matches && rawDigest.ByteCount() > 0)
+      if (!matches && rawDigest.GetLength() > 0)
       {
         LogError("ExcC14n digest match failed. Checking digest with no canonicalization.");
-        matches = expectedDigest.Equals(StringHelper.ToBase64(rawDigest.ToByteArray()));
+        matches = expectedDigest.Equals(StringHelper.ToBase64(rawDigest.GetBytes()));
       }
       if (!matches)
       {
@@ -1333,7 +1333,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           LogError("Attachment transform:" + part.GetSignatureTransform());
           TextBuffer headers = new TextBuffer();
           part.WriteHeaders(headers);
-          LogError("Attachment transformed headers:" + headers.ToText());
+          LogError("Attachment transformed headers:" + headers.GetText());
           LogError("Attachment transformed content:");
           try
           {
@@ -1342,7 +1342,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           }
           catch (System.IO.IOException ex)
           {
-            LogError("Not able to read transformed content." + PgpException.GetExceptionMessage(ex));
+            LogError("Not able to read transformed content." + PgpException.GetMessage(ex));
           }
         }
         Fail(ErrorInvalidSignature, "Digest verification failed for: " + uri + ", Expected: " + expectedDigest + ", but was: " + actualDigest);
@@ -1380,11 +1380,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     if (keyInfo != null)
     {
       keyId = WsSecurityUtil.FindNodeAttributeValue(keyInfo, "Reference", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", "URI");
-      if (StringHelper.IsEmptyOrNull(keyId))
+      if (StringHelper.IsEmpty(keyId))
       {
         keyId = WsSecurityUtil.FindNodeAttributeValue(keyInfo, "Reference", "http://docs.oasis-open.org/wss/oasis-wss-wssecurity-secext-1.1.xsd", "URI");
       }
-      if (StringHelper.IsEmptyOrNull(keyId))
+      if (StringHelper.IsEmpty(keyId))
       {
         Fail(ErrorInvalidKey, "Could not find key id for: " + dataId);
       }
@@ -1392,13 +1392,13 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         Fail(ErrorInvalidKey, "Invalid key reference id: " + keyId);
       }
-      keyId = StringHelper.SubstringStartingAt(keyId, 1);
+      keyId = StringHelper.Substring(keyId, 1);
     }
     ByteBuffer3 key = new ByteBuffer3();
     int keyIndex = -1;
     for (int index = 0; index < this.encryptedKeyIds.GetCount(); index++)
     {
-      if (StringHelper.IsEmptyOrNull(keyId) || this.encryptedKeyIds.Get(index).Equals((object) keyId))
+      if (StringHelper.IsEmpty(keyId) || this.encryptedKeyIds.Get(index).Equals((object) keyId))
       {
         if (this.encryptedKeyIds.Get(index).Equals((object) keyId))
         {
@@ -1414,15 +1414,15 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           LogDebug("Algorithm: " + keyAlgorithm);
           string oaepText = WsSecurityUtil.FindSingleNodeText(encryptionMethod, "OAEPparams", "http://www.w3.org/2001/04/xmlenc#");
           TextBuffer oaepParameters = new TextBuffer();
-          if (!StringHelper.IsEmptyOrNull(oaepText))
+          if (!StringHelper.IsEmpty(oaepText))
           {
             LogDebug("OAEPparaams: " + oaepText);
-            oaepParameters.SetContent(StringHelper.ToLowerHex(StringHelper.Base64Decode(oaepText)));
+            oaepParameters.SetText(StringHelper.ToHex(StringHelper.DecodeBase64(oaepText)));
           }
           string mgf = WsSecurityUtil.FindNodeAttributeValue(encryptionMethod, "MGF", "http://www.w3.org/2009/xmlenc11#", "Algorithm");
           if (keyAlgorithm.Equals("http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p") || keyAlgorithm.Equals("http://www.w3.org/2009/xmlenc11#rsa-oaep"))
           {
-            if (StringHelper.IsEmptyOrNull(mgf))
+            if (StringHelper.IsEmpty(mgf))
             {
               mgf = "http://www.w3.org/2009/xmlenc11#mgf1sha1";
             }
@@ -1458,31 +1458,31 @@ internal sealed class SoapSecurityMessage : SecurityProvider
                 {
                   LogDebug("There is only one debug symmetric key, its key id is: " + this.debugKeyIds.Get(0)?.ToString());
                 }
-                key.SetContent(StringHelper.DecodeHex(this.debugKeys.Get(0).ToString()));
+                key.SetData(StringHelper.HexToBytes(this.debugKeys.Get(0).ToString()));
               }
               else
               {
                 LogDebug("Try to find debug symmetric key, by key id: " + keyId);
                 for (int debugIndex = 0; debugIndex < this.debugKeyIds.GetCount(); debugIndex++)
                 {
-                  if (StringHelper.EqualsIgnoringCase(this.debugKeyIds.Get(debugIndex).ToString(), keyId))
+                  if (StringHelper.EqualsIgnoreCase(this.debugKeyIds.Get(debugIndex).ToString(), keyId))
                   {
                     string debugKey = this.debugKeys.Get(debugIndex).ToString();
                     LogDebug("OK, found debug symmetric key: " + debugKey);
-                    key.SetContent(StringHelper.DecodeHex(debugKey));
+                    key.SetData(StringHelper.HexToBytes(debugKey));
                     break;
                   }
                 }
               }
             }
-            if (key.ByteCount() == 0)
+            if (key.GetLength() == 0)
             {
-              WsSecurityUtil.SetSignatureKey(keyCipherValue, keyDigestMethod, GetSigningCert(), mgf, oaepParameters.ToText(), key);
+              WsSecurityUtil.SetSignatureKey(keyCipherValue, keyDigestMethod, GetSigningCert(), mgf, oaepParameters.GetText(), key);
             }
             if (this.logLevel >= LogLevelDebug)
             {
-              LogDebug("decrypted symmetric key:" + StringHelper.ToLowerHex(key.GetBytes()));
-              LogDebug("DebugSymmetricKey=" + keyId + "|" + StringHelper.ToLowerHex(key.GetBytes()));
+              LogDebug("decrypted symmetric key:" + StringHelper.ToHex(key.GetBytes()));
+              LogDebug("DebugSymmetricKey=" + keyId + "|" + StringHelper.ToHex(key.GetBytes()));
             }
             this.decryptedKeys.Set((object) key, index);
           }
@@ -1491,7 +1491,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
             string issuer = WsSecurityUtil.FindSingleNodeText(encryptedKeyNode, "X509IssuerName", "http://www.w3.org/2000/09/xmldsig#");
             string serial = WsSecurityUtil.FindSingleNodeText(encryptedKeyNode, "X509SerialNumber", "http://www.w3.org/2000/09/xmldsig#");
             string message = "Cannot decrypt key. This may indicate the incorrect certificate is specified.";
-            if (!StringHelper.IsEmptyOrNull(issuer))
+            if (!StringHelper.IsEmpty(issuer))
             {
               CertificateManager2 current = GetSigningCert();
               if (!issuer.Equals(current.GetCommonName()))
@@ -1517,7 +1517,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     if (keyIndex < 0)
     {
-      if (StringHelper.IsEmptyOrNull(keyId) && this.decryptedKeys.GetCount() > 0)
+      if (StringHelper.IsEmpty(keyId) && this.decryptedKeys.GetCount() > 0)
       {
         keyIndex = 0;
         key = (ByteBuffer3) this.decryptedKeys.Get(0);
@@ -1530,7 +1530,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     XmlNode cipherData = WsSecurityUtil.FindFirstNode(encryptedData, "CipherData", "http://www.w3.org/2001/04/xmlenc#");
     XmlNode cipherReference = WsSecurityUtil.FindFirstNode(cipherData, "CipherReference", "http://www.w3.org/2001/04/xmlenc#");
     string cipherValue = WsSecurityUtil.FindSingleNodeText(cipherData, "CipherValue", "http://www.w3.org/2001/04/xmlenc#");
-    if (cipherReference == null && StringHelper.IsEmptyOrNull(cipherValue))
+    if (cipherReference == null && StringHelper.IsEmpty(cipherValue))
     {
       Fail(ErrorInvalidMessage, "No CipherReference or CipherValue node found in: " + dataId);
     }
@@ -1541,8 +1541,8 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         Fail(ErrorUnsupportedReference, "Only cid references are supported.");
       }
-      string cid = StringHelper.SubstringStartingAt(uri, 4);
-      if (StringHelper.IsEmptyOrNull(cid))
+      string cid = StringHelper.Substring(uri, 4);
+      if (StringHelper.IsEmpty(cid))
       {
         Fail(ErrorSoapDecode, "Bad format, the cid is empty.");
       }
@@ -1562,29 +1562,29 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         FailWith(ErrorDecrypt, ex);
       }
-      if (!StringHelper.IsEmptyOrNull(mimeType))
+      if (!StringHelper.IsEmpty(mimeType))
       {
         part.SetContentType(mimeType);
       }
     }
     else
     {
-      return StringHelper.GetCharsetString(WsSecurityUtil.EncryptToBytes(cipherValue, algorithm, key), this.encoding);
+      return StringHelper.Decode(WsSecurityUtil.EncryptToBytes(cipherValue, algorithm, key), this.encoding);
     }
     return "";
   }
   private void VerifyUsernameToken()
   {
-    if (this.usernameTokenPath.ByteCount() <= 0)
+    if (this.usernameTokenPath.GetLength() <= 0)
     {
       return;
     }
     string wsseNamespace = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd";
-    XmlNode token = WsSecurityUtil.FindFirstNode(this.xmlParser.ResolvePath(this.usernameTokenPath.ToText()), "UsernameToken", wsseNamespace);
+    XmlNode token = WsSecurityUtil.FindFirstNode(this.xmlParser.ResolvePath(this.usernameTokenPath.GetText()), "UsernameToken", wsseNamespace);
     if (token == null)
     {
       wsseNamespace = "http://docs.oasis-open.org/wss/oasis-wss-wssecurity-secext-1.1.xsd";
-      token = WsSecurityUtil.FindFirstNode(this.xmlParser.ResolvePath(this.usernameTokenPath.ToText()), "UsernameToken", wsseNamespace);
+      token = WsSecurityUtil.FindFirstNode(this.xmlParser.ResolvePath(this.usernameTokenPath.GetText()), "UsernameToken", wsseNamespace);
     }
     if (token == null)
     {
@@ -1601,12 +1601,12 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     if (nonceNode != null)
     {
       string nonceText = WsSecurityUtil.FindSingleNodeText(token, "Nonce", wsseNamespace);
-      if (!StringHelper.IsEmptyOrNull(nonceText))
+      if (!StringHelper.IsEmpty(nonceText))
       {
         string encodingType = WsSecurityUtil.GetAttributeValue(nonceNode, "EncodingType");
-        if (StringHelper.EqualsIgnoringCase(encodingType, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary"))
+        if (StringHelper.EqualsIgnoreCase(encodingType, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary"))
         {
-          nonce = StringHelper.Base64Decode(nonceText);
+          nonce = StringHelper.DecodeBase64(nonceText);
         }
         else
         {
@@ -1620,7 +1620,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     bool[] accepted = new bool[1];
     AuthenticateUser(user, expectedPassword, tokenPasswordType, accepted);
     string failureMessage = "UsernameToken not accepted.";
-    if (StringHelper.EqualsIgnoringCase(tokenPasswordType, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordDigest"))
+    if (StringHelper.EqualsIgnoreCase(tokenPasswordType, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordDigest"))
     {
       string created = WsSecurityUtil.FindSingleNodeText(token, "Created", WsuNamespace);
       TextBuffer digest = new TextBuffer();
@@ -1632,7 +1632,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         Fail(ErrorDigest, "Cannot calculate password digest.");
       }
-      accepted[0] = digest.EqualTo(receivedPassword);
+      accepted[0] = digest.Equal(receivedPassword);
       failureMessage = "Password digest does not match, probably the password is incorrect.";
     }
     if (!accepted[0])
@@ -1672,7 +1672,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           {
             LogDebug("After decrypt:" + child.GetFullPath() + ":" + decrypted);
           }
-          string soap = this.rootSoap.GetText();
+          string soap = this.rootSoap.ToText();
           soap = soap.Replace(this.xmlParser.GetTextRange(start, end), decrypted);
           this.rootSoap.SetContent(soap);
           this.wasDecrypted = true;
@@ -1681,7 +1681,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           decryptedAny = true;
           break;
         }
-        if (!StringHelper.IsEmptyOrNull(DecryptChildren(child.GetFullPath())))
+        if (!StringHelper.IsEmpty(DecryptChildren(child.GetFullPath())))
         {
           this.wasDecrypted = true;
           decryptedThisPass = true;
@@ -1706,7 +1706,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       XmlNode encryptedNode = this.xmlParser.ResolvePath(path);
       LogDebug("Decrypt " + encryptedNode.GetFullPath());
       string decrypted = DecryptData(encryptedNode);
-      string soap = this.rootSoap.GetText().Replace(this.xmlParser.GetTextRange(encryptedNode.line, encryptedNode.column), decrypted);
+      string soap = this.rootSoap.ToText().Replace(this.xmlParser.GetTextRange(encryptedNode.line, encryptedNode.column), decrypted);
       this.rootSoap.SetContent(soap);
       this.wasDecrypted = true;
       ParseRootSoap();
@@ -1714,18 +1714,18 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public void ProcessSecurityHeader()
   {
-    if (this.usernameTokenPath.ByteCount() > 0)
+    if (this.usernameTokenPath.GetLength() > 0)
     {
       VerifyUsernameToken();
     }
-    if (this.securityPath.ByteCount() <= 0)
+    if (this.securityPath.GetLength() <= 0)
     {
       return;
     }
     this.tokenIds.Clear();
     this.tokenValueTypes.Clear();
     this.tokenValues.Clear();
-    ObjectList binaryTokens = WsSecurityUtil.FindNodes(this.xmlParser.ResolvePath(this.securityPath.ToText()), "BinarySecurityToken", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
+    ObjectList binaryTokens = WsSecurityUtil.FindNodes(this.xmlParser.ResolvePath(this.securityPath.GetText()), "BinarySecurityToken", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
     for (int tokenIndex = 0; tokenIndex < binaryTokens.GetCount(); tokenIndex++)
     {
       XmlNode tokenNode = (XmlNode) binaryTokens.Get(tokenIndex);
@@ -1736,16 +1736,16 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.encryptedKeyIds.Clear();
     this.decryptedKeys.Clear();
     this.encryptedKeyPaths.Clear();
-    ObjectList encryptedKeyNodes = WsSecurityUtil.FindNodes(this.xmlParser.ResolvePath(this.securityPath.ToText()), "EncryptedKey", "http://www.w3.org/2001/04/xmlenc#");
+    ObjectList encryptedKeyNodes = WsSecurityUtil.FindNodes(this.xmlParser.ResolvePath(this.securityPath.GetText()), "EncryptedKey", "http://www.w3.org/2001/04/xmlenc#");
     for (int keyIndex = 0; keyIndex < encryptedKeyNodes.GetCount(); keyIndex++)
     {
       XmlNode keyNode = (XmlNode) encryptedKeyNodes.Get(keyIndex);
-      string keyPath = this.securityPath.ToText() + "/EncryptedKey[" + (keyIndex + 1).ToString() + "]";
+      string keyPath = this.securityPath.GetText() + "/EncryptedKey[" + (keyIndex + 1).ToString() + "]";
       this.encryptedKeyPaths.Add((object) keyPath);
       this.encryptedKeyIds.Add((object) WsSecurityUtil.GetAttributeValue(keyNode, "Id"));
       this.decryptedKeys.Add((object) null);
     }
-    if (!StringHelper.IsEmptyOrNull(this.requiredElement))
+    if (!StringHelper.IsEmpty(this.requiredElement))
     {
       if (!this.xmlParser.HasNode(this.requiredElement))
       {
@@ -1754,15 +1754,15 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         int slash = parentPath.LastIndexOf("/", System.StringComparison.Ordinal);
         while (slash == parentPath.Length - 1)
         {
-          parentPath = StringHelper.SubstringBetween(parentPath, 0, slash);
+          parentPath = StringHelper.Substring(parentPath, 0, slash);
           slash = parentPath.LastIndexOf("/", System.StringComparison.Ordinal);
         }
         string container = "";
         if (slash >= 0)
         {
-          container = StringHelper.SubstringBetween(parentPath, 0, slash);
+          container = StringHelper.Substring(parentPath, 0, slash);
         }
-        if (!StringHelper.IsEmptyOrNull(container))
+        if (!StringHelper.IsEmpty(container))
         {
           DecryptAll(container + "/EncryptedData");
           if (!this.xmlParser.HasNode(this.requiredElement))
@@ -1780,12 +1780,12 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     }
     DecryptAll("/Envelope/EncryptedData");
     DecryptAll("/Envelope/Body/EncryptedData");
-    DecryptAll(this.securityPath.ToText() + "/EncryptedData");
+    DecryptAll(this.securityPath.GetText() + "/EncryptedData");
     if (this.logLevel >= LogLevelDebug)
     {
-      this.logSink.WriteBytes(".decrypted", this.rootSoap.CopyContents());
+      this.logSink.WriteBytes(".decrypted", this.rootSoap.ToByteArray());
     }
-    this.xmlParser.ExpectXPath(this.securityPath.ToText());
+    this.xmlParser.ExpectXPath(this.securityPath.GetText());
     this.extraSecurityElements.Clear();
     int signatureCount = 0;
     for (int childIndex = 0; childIndex < this.xmlParser.GetNodeIndex(); childIndex++)
@@ -1794,7 +1794,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       if (child.MatchesName("Signature"))
       {
         signatureCount++;
-        string signaturePath = this.securityPath.ToText() + "/Signature[" + signatureCount.ToString() + "]";
+        string signaturePath = this.securityPath.GetText() + "/Signature[" + signatureCount.ToString() + "]";
         VerifySignature(child, signaturePath);
         this.wasVerified = true;
       }
@@ -1836,7 +1836,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       try
       {
         part = new MimePart();
-        part.SetSource(this.partOptions.ToText());
+        part.SetSource(this.partOptions.GetText());
       }
       catch (System.IO.IOException ex)
       {
@@ -1854,7 +1854,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         FailWith(ErrorIo, ex);
       }
-      if (this.rootPart != null || !part.IsMimeTypeMatch(this.startId.ToText()))
+      if (this.rootPart != null || !part.IsMimeTypeMatch(this.startId.GetText()))
       {
         this.attachments.Add((object) part);
       }
@@ -1867,23 +1867,23 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public string GetHeaderPayloadText()
   {
-    return this.headerPayload.GetText();
+    return this.headerPayload.ToText();
   }
   public void SetSignedInfo(string value)
   {
     this.headerPayload.SetCharset(this.encoding);
     this.headerPayload.SetContent(value);
-    if (!StringHelper.IsEmptyOrNull(value))
+    if (!StringHelper.IsEmpty(value))
     {
       XmlStreamParser parser = new XmlStreamParser(null, new object());
       parser.SetBuildDom(true);
       parser.WriteText(value);
       string id = WsSecurityUtil.GetAttributeValue(parser.ResolvePath("/"), "Id");
-      if (StringHelper.IsEmptyOrNull(id))
+      if (StringHelper.IsEmpty(id))
       {
         id = WsSecurityUtil.GetAttributeValue(parser.ResolvePath("/"), "ID");
       }
-      if (StringHelper.IsEmptyOrNull(id))
+      if (StringHelper.IsEmpty(id))
       {
         id = WsSecurityUtil.GetAttributeValue(parser.ResolvePath("/"), "id");
       }
@@ -1892,11 +1892,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public string GetBodyText()
   {
-    return this.bodyPayload.GetText();
+    return this.bodyPayload.ToText();
   }
   public byte[] GetBodyBytes()
   {
-    return this.bodyPayload.CopyContents();
+    return this.bodyPayload.ToByteArray();
   }
   public void SetBodyText(string value)
   {
@@ -1906,35 +1906,35 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   public void SetBodyBytes(byte[] value)
   {
     this.bodyPayload.SetCharset(this.encoding);
-    this.bodyPayload.SetContent(value);
+    this.bodyPayload.Load(value);
   }
   public void te(TextBuffer result)
   {
-    if (this.securityPath.ByteCount() > 0)
+    if (this.securityPath.GetLength() > 0)
     {
-      this.xmlParser.ExpectXPath(this.securityPath.ToText());
-      result.SetContent(this.xmlParser.GetPrefixText());
+      this.xmlParser.ExpectXPath(this.securityPath.GetText());
+      result.SetText(this.xmlParser.GetPrefixText());
     }
   }
   public void CopySecurityPaths(TextBuffer result)
   {
-    result.SetContent(this.securityPath);
+    result.Assign(this.securityPath);
   }
   public string Ka()
   {
-    return this.partOptions.ToText();
+    return this.partOptions.GetText();
   }
   public void SetBoundaryId(string value)
   {
-    this.partOptions.SetContent(value);
+    this.partOptions.SetText(value);
   }
   public void tR(TextBuffer result)
   {
-    result.SetContent(this.actor);
+    result.Assign(this.actor);
   }
   public void tn(string value)
   {
-    this.actor.SetContent(value);
+    this.actor.SetText(value);
   }
   public ByteStream2 Kp()
   {
@@ -1942,11 +1942,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   public string GetHeaderPayloadId()
   {
-    return this.headerPayloadId.ToText();
+    return this.headerPayloadId.GetText();
   }
   public void SetHeaderPayloadId(string value)
   {
-    this.headerPayloadId.SetContent(value);
+    this.headerPayloadId.SetText(value);
   }
   public string GetSoapPrefix()
   {
@@ -1976,7 +1976,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     result = new TextBuffer();
     mapper = new XmlCryptoUtilities((object) null, new object());
     mapper.MapDigestNameToUri(value.ToUpper(System.Globalization.CultureInfo.InvariantCulture), result);
-    this.digestAlgorithm = result.ToText();
+    this.digestAlgorithm = result.GetText();
   }
   public string GetDigestAlgorithm()
   {
@@ -2031,7 +2031,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     result = new TextBuffer();
     mapper = new XmlCryptoUtilities((object) null, new object());
     mapper.MapDigestNameToUriCompat(value, result);
-    this.signatureAlgorithm = result.ToText();
+    this.signatureAlgorithm = result.GetText();
   }
   public CertificateManager2 GetRecipientCert()
   {
@@ -2055,7 +2055,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     LogDebug("RefDigest, transform=" + transform);
     LogDebug("RefDigest, pref=" + prefixes);
     string transformed = WsSecurityUtil.CanonicalizeXmlDefault(xml, "@Id=" + referenceId, transform, prefixes);
-    if (StringHelper.IsEmptyOrNull(transformed))
+    if (StringHelper.IsEmpty(transformed))
     {
       transformed = WsSecurityUtil.CanonicalizeXmlDefault(xml, "@id=" + referenceId, transform, prefixes);
     }
@@ -2063,7 +2063,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     string digest = null;
     try
     {
-      digest = WsSecurityUtil.ComputeDigest(StringHelper.GetCharsetBytes(transformed, this.encoding), StringHelper.SubstringStartingAt(digestMethod, digestMethod.IndexOf('#') + 1));
+      digest = WsSecurityUtil.ComputeDigest(StringHelper.GetBytes(transformed, this.encoding), StringHelper.Substring(digestMethod, digestMethod.IndexOf('#') + 1));
     }
     catch (CryptoException2 ex)
     {
@@ -2079,9 +2079,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     string transformed = null;
     LogDebug("TransformSignature, path2Signature=" + signaturePath);
     LogDebug("TransformSignature, signMethod=" + signatureMethod);
-    transformed = WsSecurityUtil.CanonicalizeXmlDefault(this.rootSoap.GetText(), signaturePath + "/SignedInfo", transform, prefixes);
+    transformed = WsSecurityUtil.CanonicalizeXmlDefault(this.rootSoap.ToText(), signaturePath + "/SignedInfo", transform, prefixes);
     LogDebug("TransformSignature, tranformedSig=" + transformed);
-    if (StringHelper.IsEmptyOrNull(signatureMethod))
+    if (StringHelper.IsEmpty(signatureMethod))
     {
       return transformed;
     }
@@ -2098,15 +2098,15 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   private static void ComputePasswordDigest(byte[] nonce, string created, string secret, TextBuffer result)
   {
     TextBuffer input = new TextBuffer();
-    input.AddBytes(nonce);
-    input.AddBytes(StringHelper.EncodeUtf8(created));
-    input.AddBytes(StringHelper.EncodeUtf8(secret));
-    result.SetContent(WsSecurityUtil.ComputeDigest(input.ToByteArray(), "SHA1"));
+    input.Append(nonce);
+    input.Append(StringHelper.ToByteArray(created));
+    input.Append(StringHelper.ToByteArray(secret));
+    result.SetText(WsSecurityUtil.ComputeDigest(input.GetBytes(), "SHA1"));
   }
   private void WriteUsernameToken(TextBuffer output)
   {
     output.Add(WsSecurityUtil.ReplaceTokens("<{0}:UsernameToken {1}:Id=\"{2}\">", this.wssePrefix, this.wsuPrefix, WsSecurityUtil.CreateUniqueId()));
-    if (!StringHelper.IsEmptyOrNull(GetUsername()))
+    if (!StringHelper.IsEmpty(GetUsername()))
     {
       output.Add(WsSecurityUtil.ReplaceTokens("<{0}:Username>{1}</{0}:Username>", this.wssePrefix, GetUsername()));
     }
@@ -2130,7 +2130,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         TextBuffer digest = new TextBuffer();
         ComputePasswordDigest(nonce, created, passwordValue, digest);
-        passwordValue = digest.ToText();
+        passwordValue = digest.GetText();
       }
       catch (CryptoException2 ex)
       {
@@ -2142,10 +2142,10 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   }
   private void BuildEnvelope(string securityHeader, string headerContent, string bodyContent, string headerId, string bodyId)
   {
-    ChannelStreams writerTarget = new ChannelStreams(this.partOptions.ToText(), "");
+    ChannelStreams writerTarget = new ChannelStreams(this.partOptions.GetText(), "");
     this.xmlWriter.SetBaseStream(writerTarget.CreateWriteStream());
     this.xmlWriter.WriteStartDocument("1.0", true, false);
-    if (StringHelper.IsEmptyOrNull(this.soapPrefix))
+    if (StringHelper.IsEmpty(this.soapPrefix))
     {
       SetSoapPrefix("soapenv");
     }
@@ -2154,7 +2154,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       mustUnderstand = "1";
     }
-    string securityOpen = StringHelper.IsEmptyOrNull(this.securityRole)
+    string securityOpen = StringHelper.IsEmpty(this.securityRole)
       ? WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\" >", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", WsuNamespace, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand)
       : WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\" {2}:role=\"" + this.securityRole + "\">", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", WsuNamespace, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand);
     string signedSecurityOpen = WsSecurityUtil.ReplaceTokens("<{3}:Security xmlns:{3}=\"{0}\" xmlns:{4}=\"{1}\" {2}:mustUnderstand=\"{5}\">", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd", WsuNamespace, this.soapPrefix, this.wssePrefix, this.wsuPrefix, mustUnderstand);
@@ -2166,33 +2166,33 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     this.xmlWriter.WriteAttributeString("xmlns:ds", "", "http://www.w3.org/2000/09/xmldsig#");
     this.xmlWriter.WriteAttributeString("xmlns:xenc", "", "http://www.w3.org/2001/04/xmlenc#");
     this.xmlWriter.WriteStartElement(this.soapPrefix + ":Header", envelopeNamespace);
-    if (StringHelper.IsEmptyOrNull(headerId))
+    if (StringHelper.IsEmpty(headerId))
     {
       headerId = WsSecurityUtil.CreateUniqueId();
     }
     this.xmlWriter.WriteAttributeString(this.wsuPrefix + ":Id", WsuNamespace, headerId);
-    if (!StringHelper.IsEmptyOrNull(securityHeader))
+    if (!StringHelper.IsEmpty(securityHeader))
     {
       this.xmlWriter.ParseIntLenient(securityHeader);
     }
-    if (!StringHelper.IsEmptyOrNull(headerContent))
+    if (!StringHelper.IsEmpty(headerContent))
     {
       this.xmlWriter.ParseIntLenient(headerContent);
     }
     else if (this.headerPayload.GetLength() > 0)
     {
-      this.xmlWriter.ParseIntLenient(WsSecurityUtil.ExtractXmlSegment(this.headerPayload.GetText(), "/", true));
+      this.xmlWriter.ParseIntLenient(WsSecurityUtil.ExtractXmlSegment(this.headerPayload.ToText(), "/", true));
     }
     this.xmlWriter.GetAbsoluteTimeout();
     this.xmlWriter.WriteStartElement(this.soapPrefix + ":Body", envelopeNamespace);
     bool firstPass = false;
-    if (StringHelper.IsEmptyOrNull(bodyId))
+    if (StringHelper.IsEmpty(bodyId))
     {
       bodyId = WsSecurityUtil.CreateUniqueId();
       firstPass = true;
     }
     CertificateManager2 signingCertificate = GetSigningCertificate();
-    bool hasBodyChildId = !StringHelper.IsEmptyOrNull(this.bodyPayloadChildId);
+    bool hasBodyChildId = !StringHelper.IsEmpty(this.bodyPayloadChildId);
     bool writeBodyId = true;
     if (this.excludeBodyIdForUnsigned)
     {
@@ -2205,18 +2205,18 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       this.xmlWriter.WriteAttributeString(this.wsuPrefix + ":Id", WsuNamespace, bodyId);
     }
-    if (!StringHelper.IsEmptyOrNull(bodyContent))
+    if (!StringHelper.IsEmpty(bodyContent))
     {
       this.xmlWriter.ParseIntLenient(bodyContent);
     }
     else if (this.bodyPayload.GetLength() > 0)
     {
-      this.xmlWriter.ParseIntLenient(WsSecurityUtil.ExtractXmlSegment(this.bodyPayload.GetText(), "/", true));
+      this.xmlWriter.ParseIntLenient(WsSecurityUtil.ExtractXmlSegment(this.bodyPayload.ToText(), "/", true));
     }
     this.xmlWriter.GetAbsoluteTimeout();
     this.xmlWriter.GetAbsoluteTimeout();
     this.xmlWriter.IsReady();
-    this.rootSoap.ClearContent();
+    this.rootSoap.Clear();
     this.rootSoap.SetCharset(this.encoding);
     writerTarget.CopyTo(this.rootSoap);
     writerTarget.DiscardBuffer();
@@ -2224,13 +2224,13 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       this.xmlParser.CloseOpenElement();
       this.xmlParser.SetBuildDom(true);
-      this.xmlParser.WriteRaw(this.rootSoap.GetText());
+      this.xmlParser.WriteRaw(this.rootSoap.ToText());
       LogDebug("WSSE Header:");
       LogDebug(securityHeader);
       string signaturePath = "/Envelope/Header/Security/Signature";
       if (this.xmlParser.HasNode(signaturePath))
       {
-        string signedInfoPrefixes = (StringHelper.IsEmptyOrNull(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + this.soapPrefix + " xsd xsi";
+        string signedInfoPrefixes = (StringHelper.IsEmpty(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + this.soapPrefix + " xsd xsi";
         if (!this.buildInclusiveNamespaces)
         {
           signedInfoPrefixes = "";
@@ -2240,23 +2240,23 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         ByteBuffer2 signedSoap = new ByteBuffer2();
         signedSoap.SetCharset(this.encoding);
         signedSoap.SetContent(this.xmlParser.GetTextRange(0, signatureValueNode.depth));
-        signedSoap.Add(transformedSignature);
-        signedSoap.Add(this.xmlParser.GetTextRange(signatureValueNode.offset, this.rootSoap.GetText().Length));
+        signedSoap.Append(transformedSignature);
+        signedSoap.Append(this.xmlParser.GetTextRange(signatureValueNode.offset, this.rootSoap.ToText().Length));
         this.rootSoap = signedSoap;
         this.xmlParser.CloseOpenElement();
         this.xmlParser.SetBuildDom(true);
-        this.xmlParser.WriteRaw(this.rootSoap.GetText());
+        this.xmlParser.WriteRaw(this.rootSoap.ToText());
       }
       this.LogInfo("Root Soap:");
-      this.LogInfo(this.rootSoap.GetText());
+      this.LogInfo(this.rootSoap.ToText());
       if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetOutgoingMessage))
       {
-        this.logSink.WriteBytes(".oeb", this.rootSoap.CopyContents());
+        this.logSink.WriteBytes(".oeb", this.rootSoap.ToByteArray());
       }
       return;
     }
     LogDebug("Raw soap content:");
-    LogDebug(this.rootSoap.GetText());
+    LogDebug(this.rootSoap.ToText());
     this.tokenIds.Clear();
     this.tokenValueTypes.Clear();
     this.tokenValues.Clear();
@@ -2273,7 +2273,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     if (signingCertificate != null)
     {
       string c14n = "http://www.w3.org/2001/10/xml-exc-c14n#";
-      if (!StringHelper.IsEmptyOrNull(timestamp) && this.signTimestamp)
+      if (!StringHelper.IsEmpty(timestamp) && this.signTimestamp)
       {
         string timestampPrefixes = "xsd xsi";
         if (!this.buildInclusiveNamespaces)
@@ -2294,11 +2294,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
           headerPrefixes = "";
         }
         string headerReferenceId = GetHeaderPayloadId();
-        string headerDigest = ComputeReferenceDigest(this.rootSoap.GetText(), headerReferenceId, c14n, headerPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
+        string headerDigest = ComputeReferenceDigest(this.rootSoap.ToText(), headerReferenceId, c14n, headerPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
         string headerReference = WsSecurityUtil.BuildReferenceElement("#" + headerReferenceId, c14n, headerPrefixes, this.digestAlgorithm, headerDigest);
         references.Add((object) headerReference);
       }
-      string bodyPrefixes = (StringHelper.IsEmptyOrNull(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + "xsd xsi";
+      string bodyPrefixes = (StringHelper.IsEmpty(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + "xsd xsi";
       if (!this.buildInclusiveNamespaces)
       {
         bodyPrefixes = "";
@@ -2308,7 +2308,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         bodyReferenceId = bodyId;
       }
-      string bodyDigest = ComputeReferenceDigest(this.rootSoap.GetText(), bodyReferenceId, c14n, bodyPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
+      string bodyDigest = ComputeReferenceDigest(this.rootSoap.ToText(), bodyReferenceId, c14n, bodyPrefixes, this.digestAlgorithm, this.soapPrefix, envelopeNamespace);
       string bodyReference = WsSecurityUtil.BuildReferenceElement("#" + bodyReferenceId, c14n, bodyPrefixes, this.digestAlgorithm, bodyDigest);
       references.Add((object) bodyReference);
       for (int partIndex = 0; partIndex < this.attachments.GetCount(); partIndex++)
@@ -2318,18 +2318,18 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         {
           TextBuffer partId = new TextBuffer();
           part.CopyIdTo(partId);
-          part.SetHashAlgorithm(StringHelper.SubstringStartingAt(this.digestAlgorithm, this.digestAlgorithm.IndexOf("#", System.StringComparison.Ordinal) + 1));
+          part.SetHashAlgorithm(StringHelper.Substring(this.digestAlgorithm, this.digestAlgorithm.IndexOf("#", System.StringComparison.Ordinal) + 1));
           TextBuffer partDigest = new TextBuffer();
           try
           {
-            part.SetSource(this.partOptions.ToText());
+            part.SetSource(this.partOptions.GetText());
             part.TryComputeHash(partDigest, true, (TextBuffer) null);
           }
           catch (System.IO.IOException ex)
           {
             FailWith(ErrorIo, ex);
           }
-          string partReference = WsSecurityUtil.BuildReferenceElement("cid:" + partId.ToText(), part.GetSignatureTransform(), "", this.digestAlgorithm, StringHelper.ToBase64(partDigest.ToByteArray()));
+          string partReference = WsSecurityUtil.BuildReferenceElement("cid:" + partId.GetText(), part.GetSignatureTransform(), "", this.digestAlgorithm, StringHelper.ToBase64(partDigest.GetBytes()));
           references.Add((object) partReference);
           part.SetEncrypted(true);
         }
@@ -2337,13 +2337,13 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       for (int elementIndex = 0; elementIndex < this.extraSecurityElements.GetCount(); elementIndex++)
       {
         string element = (string) this.extraSecurityElements.Get(elementIndex);
-        if (!StringHelper.IsEmptyOrNull(element))
+        if (!StringHelper.IsEmpty(element))
         {
           XmlStreamParser elementParser = new XmlStreamParser(null, base.SyncLock);
           elementParser.SetBuildDom(true);
           elementParser.WriteText(element);
           string elementId = WsSecurityUtil.GetAttributeValue(elementParser.ResolvePath("/"), "Id");
-          if (StringHelper.IsEmptyOrNull(elementId))
+          if (StringHelper.IsEmpty(elementId))
           {
             elementId = WsSecurityUtil.CreateUniqueId();
             element = WsSecurityUtil.InsertNamespaceDeclaration(element, "/", "Id", WsuNamespace, "wsu", elementId);
@@ -2386,7 +2386,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       }
       string keyInfo = WsSecurityUtil.BuildKeyInfo(GetSigningFormat(), keyInfoId, tokenReferenceId, this.wssePrefix, this.wsuPrefix, signingCertificate, "#" + tokenId, this.normalizeIssuerSubject, this.keyInfoOption);
       string signatureId = WsSecurityUtil.CreateUniqueId();
-      string signaturePrefixes = (StringHelper.IsEmptyOrNull(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + this.soapPrefix + " xsd xsi";
+      string signaturePrefixes = (StringHelper.IsEmpty(this.inclusivePrefixes) ? "" : this.inclusivePrefixes + " ") + this.soapPrefix + " xsd xsi";
       if (!this.buildInclusiveNamespaces)
       {
         signaturePrefixes = "";
@@ -2407,7 +2407,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         WsSecurityUtil.GenerateSymmetricKey(this.encryptionAlgorithm, symmetricKey);
         if (this.logLevel >= LogLevelDebug)
         {
-          LogDebug("Generated symmetric key:" + StringHelper.ToLowerHex(symmetricKey.GetBytes()));
+          LogDebug("Generated symmetric key:" + StringHelper.ToHex(symmetricKey.GetBytes()));
         }
       }
       catch (Exception ex)
@@ -2416,12 +2416,12 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       }
       if (this.GetEncryptHeaderPayload() && this.headerPayload.GetLength() > 0)
       {
-        encryptedHeader = WsSecurityUtil.DecryptToString(StringHelper.GetCharsetBytes(WsSecurityUtil.ExtractXmlSegment(this.headerPayload.GetText(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
+        encryptedHeader = WsSecurityUtil.DecryptToString(StringHelper.GetBytes(WsSecurityUtil.ExtractXmlSegment(this.headerPayload.ToText(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
         encrypted = true;
       }
       if (this.GetEncryptBodyPayload() && this.bodyPayload.GetLength() > 0)
       {
-        encryptedBody = WsSecurityUtil.DecryptToString(StringHelper.GetCharsetBytes(WsSecurityUtil.ExtractXmlSegment(this.bodyPayload.GetText(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
+        encryptedBody = WsSecurityUtil.DecryptToString(StringHelper.GetBytes(WsSecurityUtil.ExtractXmlSegment(this.bodyPayload.ToText(), "/", true), this.encoding), this.encryptionAlgorithm, symmetricKey);
         encrypted = true;
       }
       for (int cryptIndex = 0; cryptIndex < this.attachments.GetCount(); cryptIndex++)
@@ -2444,13 +2444,13 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       {
         string encryptedKeyId = WsSecurityUtil.CreateUniqueId();
         ObjectList dataReferences = new ObjectList();
-        if (!StringHelper.IsEmptyOrNull(encryptedHeader))
+        if (!StringHelper.IsEmpty(encryptedHeader))
         {
           string headerDataId = WsSecurityUtil.CreateUniqueId();
           encryptedHeader = WsSecurityUtil.BuildEncryptedDataElement(headerDataId, this.encryptionAlgorithm, "#" + encryptedKeyId, encryptedHeader, this.wssePrefix);
           dataReferences.Add((object) ("#" + headerDataId));
         }
-        if (!StringHelper.IsEmptyOrNull(encryptedBody))
+        if (!StringHelper.IsEmpty(encryptedBody))
         {
           string bodyDataId = WsSecurityUtil.CreateUniqueId();
           encryptedBody = WsSecurityUtil.BuildEncryptedDataElement(bodyDataId, this.encryptionAlgorithm, "#" + encryptedKeyId, encryptedBody, this.wssePrefix);
@@ -2466,7 +2466,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
             string partDataId = WsSecurityUtil.CreateUniqueId();
             TextBuffer cipherPart = new TextBuffer();
             part.CopyContentTypeTo(cipherPart);
-            string partData = WsSecurityUtil.BuildEncryptedDataAttachment(partDataId, this.encryptionAlgorithm, "#" + encryptedKeyId, cipherPart.ToText(), "cid:" + partId.ToText(), "http://docs.oasis-open.org/wss/oasis-wss-SwAProfile-1.1#Attachment-Ciphertext-Transform", this.wssePrefix);
+            string partData = WsSecurityUtil.BuildEncryptedDataAttachment(partDataId, this.encryptionAlgorithm, "#" + encryptedKeyId, cipherPart.GetText(), "cid:" + partId.GetText(), "http://docs.oasis-open.org/wss/oasis-wss-SwAProfile-1.1#Attachment-Ciphertext-Transform", this.wssePrefix);
             part.SetContentType("application/octet-stream");
             encryptedParts.Add((object) partData);
             dataReferences.Add((object) ("#" + partDataId));
@@ -2475,11 +2475,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         CertificateManager2 recipient = (CertificateManager2) this.recipientCerts.Get(0);
         TextBuffer keyDigest = new TextBuffer();
         new DataEncryptor().MapDigestNameToUri(this.keyDigestAlgorithm, keyDigest);
-        if (keyDigest.ByteCount() == 0)
+        if (keyDigest.GetLength() == 0)
         {
-          keyDigest.SetContent("");
+          keyDigest.SetText("");
         }
-        string cipherKey = WsSecurityUtil.SignToBase64(symmetricKey, this.keyEncryptionAlgorithm, keyDigest.ToText(), this.mgfAlgorithm, recipient, this.oaepParams);
+        string cipherKey = WsSecurityUtil.SignToBase64(symmetricKey, this.keyEncryptionAlgorithm, keyDigest.GetText(), this.mgfAlgorithm, recipient, this.oaepParams);
         string recipientReferenceId = "STR-" + WsSecurityUtil.CreateUniqueId();
         string recipientTokenId = "";
         if (GetEncryptionFormat() == TokenFormatX509)
@@ -2496,37 +2496,37 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         }
         string recipientKeyInfoId = WsSecurityUtil.CreateUniqueId();
         string recipientKeyInfo = WsSecurityUtil.BuildKeyInfo(GetEncryptionFormat(), recipientKeyInfoId, recipientReferenceId, this.wssePrefix, this.wsuPrefix, recipient, "#" + recipientTokenId, this.normalizeIssuerSubject, this.keyInfoOption);
-        string encryptedKey = WsSecurityUtil.BuildEncryptedKey(encryptedKeyId, this.keyEncryptionAlgorithm, keyDigest.ToText(), this.mgfAlgorithm, cipherKey, dataReferences, this.oaepParams, recipientKeyInfo);
+        string encryptedKey = WsSecurityUtil.BuildEncryptedKey(encryptedKeyId, this.keyEncryptionAlgorithm, keyDigest.GetText(), this.mgfAlgorithm, cipherKey, dataReferences, this.oaepParams, recipientKeyInfo);
         encryptedKeys.Add((object) encryptedKey);
       }
     }
     TextBuffer usernameSecurity = new TextBuffer();
-    if (GetUseUsernameToken() || !StringHelper.IsEmptyOrNull(GetUsername()))
+    if (GetUseUsernameToken() || !StringHelper.IsEmpty(GetUsername()))
     {
-      if (StringHelper.IsEmptyOrNull(GetPassword()))
+      if (StringHelper.IsEmpty(GetPassword()))
       {
         Fail(ErrorNoPassword, "Password is empty.");
       }
       TextBuffer token = new TextBuffer();
       WriteUsernameToken(token);
-      if (token.ByteCount() > 0)
+      if (token.GetLength() > 0)
       {
         usernameSecurity.Add(securityOpen);
-        usernameSecurity.Add(token.ToText());
+        usernameSecurity.Add(token.GetText());
         usernameSecurity.Add(securityClose);
       }
     }
     TextBuffer security = new TextBuffer();
     bool hasSecurityContent = false;
     security.Add(signedSecurityOpen);
-    if (!StringHelper.IsEmptyOrNull(timestamp))
+    if (!StringHelper.IsEmpty(timestamp))
     {
       security.Add(timestamp);
     }
     for (int extraIndex = 0; extraIndex < this.extraSecurityElements.GetCount(); extraIndex++)
     {
       string extra = (string) this.extraSecurityElements.Get(extraIndex);
-      if (!StringHelper.IsEmptyOrNull(extra))
+      if (!StringHelper.IsEmpty(extra))
       {
         security.Add(extra);
       }
@@ -2559,7 +2559,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         hasSecurityContent = true;
       }
     }
-    if (!StringHelper.IsEmptyOrNull(signature))
+    if (!StringHelper.IsEmpty(signature))
     {
       if (signingTokenIndex >= 0 && signingTokenIndex < this.tokenIds.GetCount())
       {
@@ -2571,9 +2571,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     security.Add(securityClose);
     if (!hasSecurityContent)
     {
-      security.ClearContent();
+      security.Clear();
     }
-    security.Add(usernameSecurity.ToText());
+    security.Add(usernameSecurity.GetText());
     BuildEnvelope(security.ToString(), encryptedHeader, encryptedBody, headerId, bodyId);
   }
   private void AddBinaryToken(string tokenId, string valueType, CertificateManager2 cert)
@@ -2585,27 +2585,27 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       encoded = CertificateEncoding.BuildCertificateChain(cert);
     }
-    this.tokenValues.Add((object) StringHelper.GetAsciiString(StringHelper.ToBase64Bytes(encoded, false)));
+    this.tokenValues.Add((object) StringHelper.ToText(StringHelper.EncodeBase64(encoded, false)));
   }
   public void WriteContentType(TextBuffer headers)
   {
     if (IsMultipart())
     {
-      this.startId.SetContent(WsSecurityUtil.CreateUniqueId());
-      if (this.boundary.ByteCount() == 0)
+      this.startId.SetText(WsSecurityUtil.CreateUniqueId());
+      if (this.boundary.GetLength() == 0)
       {
-        this.boundary.SetContent("NSMIMEBoundary_" + WsSecurityUtil.CreateUniqueId());
+        this.boundary.SetText("NSMIMEBoundary_" + WsSecurityUtil.CreateUniqueId());
       }
       headers.Add("Content-Type: multipart/related; boundary=\"");
-      headers.Add(this.boundary.ToText());
+      headers.Add(this.boundary.GetText());
       headers.Add("\"; type=\"application/soap+xml\"; start=\"<");
-      headers.Add(this.startId.ToText());
+      headers.Add(this.startId.GetText());
       headers.Add(">\"");
-      this.contentType.SetContent(headers);
+      this.contentType.Assign(headers);
     }
     else
     {
-      headers.SetContent("Content-Type: application/soap+xml; charset=UTF-8");
+      headers.SetText("Content-Type: application/soap+xml; charset=UTF-8");
     }
   }
   private bool IsMultipart()
@@ -2615,55 +2615,55 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   public void WriteMultipartBody()
   {
     this.rootPart = new MimePart();
-    this.rootPart.SetSource(this.partOptions.ToText());
-    this.rootPart.SetMimeType("<" + this.startId.ToText() + ">");
+    this.rootPart.SetSource(this.partOptions.GetText());
+    this.rootPart.SetMimeType("<" + this.startId.GetText() + ">");
     this.rootPart.SetContentType("application/soap+xml; charset=UTF-8");
     this.rootPart.SetEncodingMode(GetRootPartEncoding());
     BuildEnvelope(null, null, null, null, null);
-    this.rootPart.SetContentBytes(this.rootSoap.CopyContents());
-    string separator = "--" + this.boundary.ToText();
+    this.rootPart.SetContentBytes(this.rootSoap.ToByteArray());
+    string separator = "--" + this.boundary.GetText();
     ByteStream2 output = this.outputStream;
     if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetOutgoing))
     {
-      output = (ByteStream2) (System.IO.Stream) new DebugOutputStream(output, this.logSink, ".out", this.contentType.ToText());
+      output = (ByteStream2) (System.IO.Stream) new DebugOutputStream(output, this.logSink, ".out", this.contentType.GetText());
     }
     if (!IsMultipart())
     {
-      output.kG(this.rootSoap.CopyContents());
+      output.kG(this.rootSoap.ToByteArray());
     }
     else
     {
-      output.kG(StringHelper.GetLatin1Bytes(separator));
+      output.kG(StringHelper.GetBytes(separator));
       output.kG(SecurityProvider.CrLfBytes);
-      this.rootPart.SetSource(this.partOptions.ToText());
+      this.rootPart.SetSource(this.partOptions.GetText());
       this.rootPart.WriteEncodedTo(output);
       output.kG(SecurityProvider.CrLfBytes);
       for (int index = 0; index < this.attachments.GetCount(); index++)
       {
         MimePart part = (MimePart) this.attachments.Get(index);
-        output.kG(StringHelper.GetLatin1Bytes(separator));
+        output.kG(StringHelper.GetBytes(separator));
         output.kG(SecurityProvider.CrLfBytes);
-        part.SetSource(this.partOptions.ToText());
+        part.SetSource(this.partOptions.GetText());
         part.WriteEncodedTo(output);
         output.kG(SecurityProvider.CrLfBytes);
       }
-      output.kG(StringHelper.GetLatin1Bytes(separator));
-      output.kG(StringHelper.GetLatin1Bytes("--"));
+      output.kG(StringHelper.GetBytes(separator));
+      output.kG(StringHelper.GetBytes("--"));
       output.kG(SecurityProvider.CrLfBytes);
     }
   }
   public ByteStream2 OpenMultipartStream()
   {
     this.rootPart = new MimePart();
-    this.rootPart.SetSource(this.partOptions.ToText());
-    this.rootPart.SetMimeType("<" + this.startId.ToText() + ">");
+    this.rootPart.SetSource(this.partOptions.GetText());
+    this.rootPart.SetMimeType("<" + this.startId.GetText() + ">");
     this.rootPart.SetContentType("application/soap+xml; charset=UTF-8");
     this.rootPart.SetEncodingMode(GetRootPartEncoding());
     BuildEnvelope(null, null, null, null, null);
-    this.rootPart.SetContentBytes(this.rootSoap.CopyContents());
+    this.rootPart.SetContentBytes(this.rootSoap.ToByteArray());
     if (IsDebugTargetEnabled(SoapSecurityMessage.DebugTargetOutgoing))
     {
-      return new TapStream((ByteStream2) (System.IO.Stream) new MultipartBodyStream(this), this.logSink, ".out", this.contentType.ToText());
+      return new TapStream((ByteStream2) (System.IO.Stream) new MultipartBodyStream(this), this.logSink, ".out", this.contentType.GetText());
     }
     return (ByteStream2) (System.IO.Stream) new MultipartBodyStream(this);
   }
@@ -2821,11 +2821,11 @@ internal sealed class SoapSecurityMessage : SecurityProvider
   public void ReportError(int code, string message)
   {
     TextBuffer text = new TextBuffer();
-    text.SetContent("Error[");
-    text.AddInt(code);
+    text.SetText("Error[");
+    text.Append(code);
     text.Add("]: ");
     text.Add(message);
-    this.LogInfo(text.ToText());
+    this.LogInfo(text.GetText());
     WriteTokenCode(code, message);
   }
   private string GetKeyIdentifier(XmlNode keyInfo)
@@ -2849,9 +2849,9 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         Fail(ErrorKeyEncoding, "KeyIdentifier encoding type not supported:" + encodingType);
       }
       TextBuffer result = new TextBuffer();
-      byte[] decoded = StringHelper.Base64Decode(value);
+      byte[] decoded = StringHelper.DecodeBase64(value);
       XmlSignatureHelper.EncodeHashBytes(decoded, decoded.Length, result);
-      return result.ToText();
+      return result.GetText();
     }
     return identifier;
   }
@@ -2868,13 +2868,13 @@ internal sealed class SoapSecurityMessage : SecurityProvider
     {
       Fail(ErrorKeyResolution, "The key reference URI is not supported: " + uri);
     }
-    if (!StringHelper.IsEmptyOrNull(valueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3".Equals(valueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(valueType))
+    if (!StringHelper.IsEmpty(valueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3".Equals(valueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(valueType))
     {
       Fail(ErrorKeyResolution, "The key reference type is not supported: " + valueType);
     }
     string tokenValue = null;
     string tokenValueType = "";
-    string tokenId = StringHelper.SubstringStartingAt(uri, 1);
+    string tokenId = StringHelper.Substring(uri, 1);
     for (int index = 0; index < this.tokenIds.GetCount(); index++)
     {
       if (this.tokenIds.Get(index).Equals((object) tokenId))
@@ -2884,23 +2884,23 @@ internal sealed class SoapSecurityMessage : SecurityProvider
         break;
       }
     }
-    if (StringHelper.IsEmptyOrNull(tokenValue))
+    if (StringHelper.IsEmpty(tokenValue))
     {
       Fail(ErrorKeyResolution, "Cannot find the binary token for id: " + tokenId);
     }
-    if (!StringHelper.IsEmptyOrNull(tokenValueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3".Equals(tokenValueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(tokenValueType))
+    if (!StringHelper.IsEmpty(tokenValueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3".Equals(tokenValueType) && !"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(tokenValueType))
     {
       Fail(ErrorKeyResolution, "The key reference type is not supported: " + tokenValueType);
     }
-    if (!StringHelper.IsEmptyOrNull(valueType) && !valueType.Equals(tokenValueType))
+    if (!StringHelper.IsEmpty(valueType) && !valueType.Equals(tokenValueType))
     {
       Fail(ErrorKeyResolution, "The binary token value type is not correct, expected:" + valueType + ", but was: " + tokenValueType);
     }
-    if (StringHelper.IsEmptyOrNull(valueType) && StringHelper.IsEmptyOrNull(tokenValueType))
+    if (StringHelper.IsEmpty(valueType) && StringHelper.IsEmpty(tokenValueType))
     {
       Fail(ErrorKeyResolution, "The key reference type is not specified.");
     }
-    byte[] encoded = StringHelper.Base64Decode(tokenValue);
+    byte[] encoded = StringHelper.DecodeBase64(tokenValue);
     if ("http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(valueType))
     {
       return new CertificateManager2(7, CertificateEncoding.GetCertificateChainPem(encoded), "", "*");

@@ -68,7 +68,7 @@ namespace Ixvazo {
         /// Stores a copy of the given range instead of the caller's array.
         /// </summary>
         public void SetData(byte[] value, int offset, int length) {
-            this.SetData(StringHelper.CopyBytes(value, offset, length));
+            this.SetData(StringHelper.CopyRange(value, offset, length));
         }
 
         public string GetLocalAddress() {

@@ -13,16 +13,16 @@ namespace Ixvazo
 		}
 		public SortKey(string b, string c)
 		{
-			this.keyPart.SetContent(b);
-			this.valuePart.SetContent(c);
+			this.keyPart.SetText(b);
+			this.valuePart.SetText(c);
 		}
 		public string GetKeyPart()
 		{
-			return this.keyPart.ToText();
+			return this.keyPart.GetText();
 		}
 		public void SetKeyPart(string b)
 		{
-			this.keyPart.SetContent(b);
+			this.keyPart.SetText(b);
 		}
 		public void SetKeyPartWithIndex(string b, int c)
 		{
@@ -30,15 +30,15 @@ namespace Ixvazo
 		}
 		public void SetKeyPartPair(string b, string c)
 		{
-			this.keyPart.ReplaceAll(b, c);
+			this.keyPart.Replace(b, c);
 		}
 		public string GetValuePart()
 		{
-			return this.valuePart.ToText();
+			return this.valuePart.GetText();
 		}
 		public void SetValuePart(string b)
 		{
-			this.valuePart.SetContent(b);
+			this.valuePart.SetText(b);
 		}
 		/// <summary>
 		/// The buffer goes through B before X, so the result does not depend on what valuePart held
@@ -46,8 +46,8 @@ namespace Ixvazo
 		/// </summary>
 		public void SetValueIndex(int b)
 		{
-			this.valuePart.ClearContent();
-			this.valuePart.AddInt(b);
+			this.valuePart.Clear();
+			this.valuePart.Append(b);
 		}
 		public void SetValueNumber(long b)
 		{
@@ -66,7 +66,7 @@ namespace Ixvazo
 		}
 		internal int CompareKeys(SortKey b, bool c)
 		{
-			return SortKey.CompareParts(this.keyPart.ToText(), this.valuePart.ToText(), b.keyPart.ToText(), b.valuePart.ToText(), c);
+			return SortKey.CompareParts(this.keyPart.GetText(), this.valuePart.GetText(), b.keyPart.GetText(), b.valuePart.GetText(), c);
 		}
 		/// <summary>
 		/// The flag picks CompareIgnoreCase or Compare, and the same choice is used for both parts.

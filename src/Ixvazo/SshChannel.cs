@@ -66,7 +66,7 @@ namespace Ixvazo
             {
                 if (c != null && c.Length != 0)
                 {
-                    this.inputBuffer.AddBytes(c);
+                    this.inputBuffer.Append(c);
                 }
                 // One buffer is reused for every frame, so a receiver must finish with the packet
                 // before OnChannelData returns; the next frame resets it.
@@ -79,15 +79,15 @@ namespace Ixvazo
                 {
                     if (this.frameSize > 0)
                     {
-                        c = this.inputBuffer.CopyRange(0, this.frameSize);
+                        c = this.inputBuffer.Slice(0, this.frameSize);
                         // The buffer is replaced by the slice after the frame rather than trimmed
                         // in place.
-                        this.inputBuffer = this.inputBuffer.RemoveBetween(0, this.frameSize);
+                        this.inputBuffer = this.inputBuffer.Remove(0, this.frameSize);
                     }
                     else
                     {
-                        c = this.inputBuffer.CopyContents();
-                        this.inputBuffer.ClearContent();
+                        c = this.inputBuffer.ToByteArray();
+                        this.inputBuffer.Clear();
                     }
                     // Each frame is written length-prefixed and the read position rewound, so the
                     // session reads it from the start.
@@ -158,7 +158,7 @@ namespace Ixvazo
 
         public void SetData(byte[] c, int d, int i)
         {
-            this.data = StringHelper.CopyBytes(c, d, i);
+            this.data = StringHelper.CopyRange(c, d, i);
         }
 
         public void AppendData(byte[] c, int d, int i)
@@ -173,7 +173,7 @@ namespace Ixvazo
             }
             else
             {
-                this.data = StringHelper.CopyBytes(c, d, i);
+                this.data = StringHelper.CopyRange(c, d, i);
             }
         }
 

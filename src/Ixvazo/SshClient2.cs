@@ -346,13 +346,13 @@ namespace Ixvazo
 			serverCaKey = caKey;
 			string[] ab = GetPublicKeyList();
 			ObjectList ac = new ObjectList();
-			if (!StringHelper.IsEmptyOrNull(caKey))
+			if (!StringHelper.IsEmpty(caKey))
 			{
 				ac.Add("ssh-rsa-cert-v01@openssh.com");
 			}
 			for (int ad = 0; ad < ab.Length; ad++)
 			{
-				if (!StringHelper.EqualsIgnoringCase(ab[ad], "ssh-rsa-cert-v01@openssh.com"))
+				if (!StringHelper.EqualsIgnoreCase(ab[ad], "ssh-rsa-cert-v01@openssh.com"))
 				{
 					ac.Add(ab[ad]);
 				}
@@ -418,8 +418,8 @@ namespace Ixvazo
 				{
 					if (!IsConnected())
 					{
-						WriteTokenCode(PgpException.GetExceptionCode(ex), PgpException.GetExceptionMessage(ex));
-						OnRetryFailed(PgpException.GetExceptionCode(ex), PgpException.GetExceptionMessage(ex), retryCount + 1, ab);
+						WriteTokenCode(PgpException.GetExceptionCode(ex), PgpException.GetMessage(ex));
+						OnRetryFailed(PgpException.GetExceptionCode(ex), PgpException.GetMessage(ex), retryCount + 1, ab);
 					}
 					throw new PgpException(ex);
 				}
@@ -486,7 +486,7 @@ namespace Ixvazo
 			{
 				if (ex != null)
 				{
-					WriteTokenCode(PgpException.GetExceptionCode(ex), PgpException.GetExceptionMessage(ex));
+					WriteTokenCode(PgpException.GetExceptionCode(ex), PgpException.GetMessage(ex));
 					ResetSession();
 				}
 				lock (SyncLock)
@@ -524,7 +524,7 @@ namespace Ixvazo
 				{
 					return acceptedFingerprints;
 				}
-				acceptedFingerprints = property.GetValue();
+				acceptedFingerprints = property.GetRawValue();
 			}
 			else if (property.IsNamed("SSHAcceptServerCAKey"))
 			{
@@ -532,7 +532,7 @@ namespace Ixvazo
 				{
 					return OpenRecordFile();
 				}
-				SetServerCaKey(property.GetValue());
+				SetServerCaKey(property.GetRawValue());
 			}
 			else if (property.IsNamed("DoNotRepeatAuthMethods"))
 			{
@@ -548,7 +548,7 @@ namespace Ixvazo
 				{
 					return this.GetLocalVersion();
 				}
-				this.SetLocalVersion(property.GetValue());
+				this.SetLocalVersion(property.GetRawValue());
 			}
 			else
 			{
@@ -598,10 +598,10 @@ namespace Ixvazo
 				}
 				else if (property.IsNamed("UpdateTerminalSize") && !property.IsValueless())
 				{
-					string[] ad = StringHelper.SplitBySeparator(property.GetValue(), ",");
+					string[] ad = StringHelper.Split(property.GetRawValue(), ",");
 					if (ad.Length == 4)
 					{
-						SendWindowChange(GetChannelById(ad[0]), (int)StringHelper.ParseInt64(ad[1]), (int)StringHelper.ParseInt64(ad[2]), CompareIgnoreCase(ad[3], "true") == 0);
+						SendWindowChange(GetChannelById(ad[0]), (int)StringHelper.ParseLong(ad[1]), (int)StringHelper.ParseLong(ad[2]), CompareIgnoreCase(ad[3], "true") == 0);
 					}
 				}
 				else if (property.IsNamed("SignedSSHCert"))
@@ -610,7 +610,7 @@ namespace Ixvazo
 					{
 						return signedCertificate ?? "";
 					}
-					signedCertificate = property.GetValue();
+					signedCertificate = property.GetRawValue();
 				}
 				else if (property.IsNamed("SSHPubKeyAuthSigAlgorithms"))
 				{
@@ -626,7 +626,7 @@ namespace Ixvazo
 					{
 						return this.passwordPrompt;
 					}
-					this.passwordPrompt = property.GetValue();
+					this.passwordPrompt = property.GetRawValue();
 				}
 				else if (property.IsNamed("AutoRtorlelix"))
 				{
@@ -658,7 +658,7 @@ namespace Ixvazo
 					{
 						return GetFingerprintHashAlgorithm();
 					}
-					PassThrough(property.GetValue());
+					PassThrough(property.GetRawValue());
 				}
 				else if (property.IsNamed("EnablePageantAuth"))
 				{
@@ -786,7 +786,7 @@ namespace Ixvazo
 							ConnectInternal(true);
 							return;
 						}
-						string af = "SSH connection failed: " + PgpException.GetExceptionMessage(ex);
+						string af = "SSH connection failed: " + PgpException.GetMessage(ex);
 						throw new PgpException(ex, 1036, af);
 					}
 				}
@@ -801,13 +801,13 @@ namespace Ixvazo
 					try
 					{
 						System.Collections.Hashtable ag = GetChannels();
-						System.Collections.IEnumerator ah = DictionaryHelper.EnumerateKeys(ag);
+						System.Collections.IEnumerator ah = DictionaryHelper.GetKeys(ag);
 						while (ah.MoveNext())
 						{
 							string aj = (string)ah.Current;
 							try
 							{
-								((SshChannel)DictionaryHelper.GetValue(ag, aj)).SendClose();
+								((SshChannel)DictionaryHelper.Get(ag, aj)).SendClose();
 							}
 							catch (Exception)
 							{
@@ -823,7 +823,7 @@ namespace Ixvazo
 							}
 							if (waitForChannelClose)
 							{
-								while (IsConnected() && DictionaryHelper.ElementCount(ag) > 0)
+								while (IsConnected() && DictionaryHelper.GetCount(ag) > 0)
 								{
 									((ExpectSession)this).GetSyncLock();
 								}
@@ -958,7 +958,7 @@ namespace Ixvazo
 				}
 				catch (Exception ex)
 				{
-					WriteTokenCode(ErrorDiffieHellman, PgpException.GetExceptionMessage(ex));
+					WriteTokenCode(ErrorDiffieHellman, PgpException.GetMessage(ex));
 				}
 				dhSharedSecret = new BigIntegerValue(1, sharedSecret);
 				return;
@@ -990,13 +990,13 @@ namespace Ixvazo
 				}
 				catch (Exception ex)
 				{
-					WriteTokenCode(ErrorDiffieHellman, PgpException.GetExceptionMessage(ex));
+					WriteTokenCode(ErrorDiffieHellman, PgpException.GetMessage(ex));
 				}
 				dhSharedSecret = new BigIntegerValue(1, sharedSecret);
 			}
 			else
 			{
-				dhSharedSecret = dhClientValue.PowerMod(dhPublic, dhPrime);
+				dhSharedSecret = dhClientValue.ModPow(dhPublic, dhPrime);
 			}
 		}
 
@@ -1041,7 +1041,7 @@ namespace Ixvazo
 				PrepareDhGroup();
 				LogInfo("Sending Diffie-Hellman key exchange initialization request.");
 				packet = SshSessionBase.NewPacket(30);
-				packet.AppendPrefixed(GetDhServerValue().ToSignedBytes());
+				packet.AppendPrefixed(GetDhServerValue().ToByteArray());
 				SendPacketDuringKex(packet, true);
 			}
 		}
@@ -1085,14 +1085,14 @@ namespace Ixvazo
 				}
 				ephemeralKey = (CertificateKey)CryptoUtilities.ExportAsymmetricKey(bj, true);
 				byte[] publicPoint = SecurityProvider.EmptyBytes;
-				publicPoint = ((!KeyExchangeName.Equals("curve25519-sha256") && !KeyExchangeName.Equals("curve25519-sha256@libssh.org")) ? ephemeralKey.EncodePublicPoint(false) : ephemeralKey.rawPublicKey);
+				publicPoint = ((!KeyExchangeName.Equals("curve25519-sha256") && !KeyExchangeName.Equals("curve25519-sha256@libssh.org")) ? ephemeralKey.EncodePoint(false) : ephemeralKey.rawPublicKey);
 				SetClientDhBytes(publicPoint);
 				aa.AppendPrefixed(publicPoint);
 				SendPacketDuringKex(aa, true);
 			}
 			catch (CryptoException2 oC2)
 			{
-				throw new PgpException(ErrorDiffieHellman, PgpException.GetExceptionMessage(oC2));
+				throw new PgpException(ErrorDiffieHellman, PgpException.GetMessage(oC2));
 			}
 		}
 
@@ -1100,20 +1100,20 @@ namespace Ixvazo
 		{
 			dhPrime = new BigIntegerValue(1, packet.ReadLengthPrefixed());
 			dhGenerator = new BigIntegerValue(1, packet.ReadLengthPrefixed());
-			int primeBits = dhPrime.GetBitLength();
+			int primeBits = dhPrime.BitLength();
 			try
 			{
 				keyHashAlgorithm = ((!KeyExchangeName.Equals(KeyExchangeAlgorithms.DhGexSha256Name)) ? CryptoUtilities.CreateHashAlgorithm("SHA1") : CryptoUtilities.CreateHashAlgorithm("SHA256"));
 			}
 			catch (CryptoException2 oC2)
 			{
-				string message = "Cannot set diffie-hellman group: " + PgpException.GetExceptionMessage(oC2);
+				string message = "Cannot set diffie-hellman group: " + PgpException.GetMessage(oC2);
 				throw new PgpException(SshSessionBase.ErrorDhGroup, message);
 			}
 			SetDhPublic(new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(primeBits / 8)));
 			LogInfo("Sending Diffie-Hellman group exchange init message. Server selected safe prime with order of " + primeBits + " bits.");
 			packet = SshSessionBase.NewPacket(32);
-			packet.AppendPrefixed(dhServerValue.ToSignedBytes());
+			packet.AppendPrefixed(dhServerValue.ToByteArray());
 			SendPacketDuringKex(packet, true);
 		}
 
@@ -1127,12 +1127,12 @@ namespace Ixvazo
 			string text = "";
 			string commonName = "";
 			CertificateManager2 xBS = null;
-			if (StringHelper.EqualsIgnoringCase(ServerHostKeyName, "ssh-rsa-cert-v01@openssh.com"))
+			if (StringHelper.EqualsIgnoreCase(ServerHostKeyName, "ssh-rsa-cert-v01@openssh.com"))
 			{
 				System.Collections.Hashtable hashtable = ParseCertificate(hostKeyBlob);
-				xBS = new CertificateManager2(10, (byte[])DictionaryHelper.GetValue(hashtable, "HostKey"), "", "");
-				caKey = (byte[])DictionaryHelper.GetValue(hashtable, "CAKey");
-				certificateValid = StringHelper.EqualsIgnoringCase("true", (string)DictionaryHelper.GetValue(hashtable, "Result"));
+				xBS = new CertificateManager2(10, (byte[])DictionaryHelper.Get(hashtable, "HostKey"), "", "");
+				caKey = (byte[])DictionaryHelper.Get(hashtable, "CAKey");
+				certificateValid = StringHelper.EqualsIgnoreCase("true", (string)DictionaryHelper.Get(hashtable, "Result"));
 			}
 			else if (SshSessionBase.IsX509Algorithm(ServerHostKeyName))
 			{
@@ -1160,26 +1160,26 @@ namespace Ixvazo
 				string fingerprint = serverHostKey.GetFingerprint(GetFingerprintHashAlgorithm());
 				if (acceptedFingerprints != null && acceptedFingerprints.Length > 0)
 				{
-					string[] fingerprintList = StringHelper.SplitOnAny(acceptedFingerprints, ",", true, false);
+					string[] fingerprintList = StringHelper.Split(acceptedFingerprints, ",", true, false);
 					if (fingerprintList != null && fingerprintList.Length != 0)
 					{
 						for (int i = 0; !accept[0] && i < fingerprintList.Length; i++)
 						{
-							accept[0] |= StringHelper.EqualsIgnoringCase(fingerprint, fingerprintList[i]);
+							accept[0] |= StringHelper.EqualsIgnoreCase(fingerprint, fingerprintList[i]);
 						}
 						if (!accept[0])
 						{
 							string[] hashAlgorithms = new string[3] { "SHA256", "SHA1", "MD5" };
 							foreach (string hashAlgorithm in hashAlgorithms)
 							{
-								if (StringHelper.EqualsIgnoringCase(hashAlgorithm, GetFingerprintHashAlgorithm()))
+								if (StringHelper.EqualsIgnoreCase(hashAlgorithm, GetFingerprintHashAlgorithm()))
 								{
 									continue;
 								}
 								string otherFingerprint = serverHostKey.GetFingerprint(hashAlgorithm);
 								for (int j = 0; !accept[0] && j < fingerprintList.Length; j++)
 								{
-									accept[0] |= StringHelper.EqualsIgnoringCase(otherFingerprint, fingerprintList[j]);
+									accept[0] |= StringHelper.EqualsIgnoreCase(otherFingerprint, fingerprintList[j]);
 								}
 								if (accept[0])
 								{
@@ -1189,7 +1189,7 @@ namespace Ixvazo
 						}
 					}
 				}
-				if (!accept[0] & certificateValid && caKey.Length != 0 && !StringHelper.IsEmptyOrNull(serverCaKey) && StringHelper.ArraysEqual(caKey, ParseSignedHostKey(serverCaKey, null)))
+				if (!accept[0] & certificateValid && caKey.Length != 0 && !StringHelper.IsEmpty(serverCaKey) && StringHelper.BytesEqual(caKey, ParseSignedHostKey(serverCaKey, null)))
 				{
 					accept[0] = true;
 				}
@@ -1207,7 +1207,7 @@ namespace Ixvazo
 					{
 					}
 					accept[0] = verifyResult == 0;
-					if (!StringHelper.IsEmptyOrNull(statusMessage[0]))
+					if (!StringHelper.IsEmpty(statusMessage[0]))
 					{
 						certificateStatus = statusMessage[0];
 					}
@@ -1279,8 +1279,8 @@ namespace Ixvazo
 			{
 				text = publicKeyAlgorithms + text;
 			}
-			string[] localAlgorithms = StringHelper.SplitOnAny(text, ",", true, true);
-			string[] remoteAlgorithms = ((remoteSigAlgorithms.Length > 0) ? StringHelper.SplitOnAny(remoteSigAlgorithms, ",", true, true) : null);
+			string[] localAlgorithms = StringHelper.Split(text, ",", true, true);
+			string[] remoteAlgorithms = ((remoteSigAlgorithms.Length > 0) ? StringHelper.Split(remoteSigAlgorithms, ",", true, true) : null);
 			for (int i = 0; i < localAlgorithms.Length; i++)
 			{
 				string algorithm = localAlgorithms[i].Trim();
@@ -1289,62 +1289,62 @@ namespace Ixvazo
 					if (remoteAlgorithms != null)
 					{
 						string[] array3;
-						if (StringHelper.ContainsValue(array3 = localAlgorithms, "rsa-sha2-256") && StringHelper.ContainsValue(array3 = remoteAlgorithms, "rsa-sha2-256"))
+						if (StringHelper.Contains(array3 = localAlgorithms, "rsa-sha2-256") && StringHelper.Contains(array3 = remoteAlgorithms, "rsa-sha2-256"))
 						{
 							return "rsa-sha2-256";
 						}
-						if (StringHelper.ContainsValue(array3 = localAlgorithms, "rsa-sha2-512") && StringHelper.ContainsValue(array3 = remoteAlgorithms, "rsa-sha2-512"))
+						if (StringHelper.Contains(array3 = localAlgorithms, "rsa-sha2-512") && StringHelper.Contains(array3 = remoteAlgorithms, "rsa-sha2-512"))
 						{
 							return "rsa-sha2-512";
 						}
 					}
-					if (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(algorithm, "ssh-rsa"))
+					if (StringHelper.IsEmpty(publicKeyAlgorithms) || StringHelper.EqualsIgnoreCase(algorithm, "ssh-rsa"))
 					{
 						return "ssh-rsa";
 					}
-					if (StringHelper.EqualsIgnoringCase(algorithm, "rsa-sha2-256"))
+					if (StringHelper.EqualsIgnoreCase(algorithm, "rsa-sha2-256"))
 					{
 						return "rsa-sha2-256";
 					}
-					if (StringHelper.EqualsIgnoringCase(algorithm, "rsa-sha2-512"))
+					if (StringHelper.EqualsIgnoreCase(algorithm, "rsa-sha2-512"))
 					{
 						return "rsa-sha2-512";
 					}
-					if (StringHelper.EqualsIgnoringCase(algorithm, "rsa-sha2-256-cert-v01@openssh.com"))
+					if (StringHelper.EqualsIgnoreCase(algorithm, "rsa-sha2-256-cert-v01@openssh.com"))
 					{
 						return "rsa-sha2-256-cert-v01@openssh.com";
 					}
-					if (StringHelper.EqualsIgnoringCase(algorithm, "rsa-sha2-512-cert-v01@openssh.com"))
+					if (StringHelper.EqualsIgnoreCase(algorithm, "rsa-sha2-512-cert-v01@openssh.com"))
 					{
 						return "rsa-sha2-512-cert-v01@openssh.com";
 					}
 				}
-				if (GetHostKeyType() == 2 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(algorithm, "ssh-dss")))
+				if (GetHostKeyType() == 2 && (StringHelper.IsEmpty(publicKeyAlgorithms) || StringHelper.EqualsIgnoreCase(algorithm, "ssh-dss")))
 				{
 					return "ssh-dss";
 				}
-				if (GetHostKeyType() == 3 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp256") || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp384") || StringHelper.EqualsIgnoringCase(algorithm, "ecdsa-sha2-nistp521")))
+				if (GetHostKeyType() == 3 && (StringHelper.IsEmpty(publicKeyAlgorithms) || StringHelper.EqualsIgnoreCase(algorithm, "ecdsa-sha2-nistp256") || StringHelper.EqualsIgnoreCase(algorithm, "ecdsa-sha2-nistp384") || StringHelper.EqualsIgnoreCase(algorithm, "ecdsa-sha2-nistp521")))
 				{
 					return new ByteBuffer4(GetPublicKeyBlob(GetSshClientCertificate())).ReadString();
 				}
-				if (GetHostKeyType() == 4 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed448")))
+				if (GetHostKeyType() == 4 && (StringHelper.IsEmpty(publicKeyAlgorithms) || StringHelper.EqualsIgnoreCase(algorithm, "ssh-ed448")))
 				{
 					return "ssh-ed448";
 				}
-				if (GetHostKeyType() == 4 && (StringHelper.IsEmptyOrNull(publicKeyAlgorithms) || StringHelper.EqualsIgnoringCase(algorithm, "ssh-ed25519")))
+				if (GetHostKeyType() == 4 && (StringHelper.IsEmpty(publicKeyAlgorithms) || StringHelper.EqualsIgnoreCase(algorithm, "ssh-ed25519")))
 				{
 					return "ssh-ed25519";
 				}
-				if (GetHostKeyType() == 1 && !GetSshClientCertificate().IsSelfSigned() && StringHelper.EqualsIgnoringCase(algorithm, "x509v3-sign-rsa"))
+				if (GetHostKeyType() == 1 && !GetSshClientCertificate().IsSelfSigned() && StringHelper.EqualsIgnoreCase(algorithm, "x509v3-sign-rsa"))
 				{
 					return "x509v3-sign-rsa";
 				}
-				if (GetHostKeyType() == 2 && !GetSshClientCertificate().IsSelfSigned() && StringHelper.EqualsIgnoringCase(algorithm, "x509v3-sign-dss"))
+				if (GetHostKeyType() == 2 && !GetSshClientCertificate().IsSelfSigned() && StringHelper.EqualsIgnoreCase(algorithm, "x509v3-sign-dss"))
 				{
 					return "x509v3-sign-dss";
 				}
 			}
-			if (StringHelper.IsEmptyOrNull(publicKeyAlgorithms))
+			if (StringHelper.IsEmpty(publicKeyAlgorithms))
 			{
 				string message = "Cannot find a valid client signing algorithm.";
 				throw new PgpException(ErrorAuthentication, message);
@@ -1381,7 +1381,7 @@ namespace Ixvazo
 			bool promptForPassword = false;
 			while (SshSessionBase.GetMessageType(xmt2) != 52)
 			{
-				string[] availableMethods = StringHelper.SplitBySeparator(text, ",");
+				string[] availableMethods = StringHelper.Split(text, ",");
 				string methodName = "Anonymous";
 				xmt = SshSessionBase.NewPacket(50);
 				xmt.AppendNamedString(userName, "UTF-8");
@@ -1407,7 +1407,7 @@ namespace Ixvazo
 					}
 					while (SshSessionBase.GetMessageType(xmt2) != 51);
 				}
-				else if (StringHelper.ContainsValue(array4 = availableMethods, "publickey") && (GetHostKeyType() != 0 || pageantAuthMode == 2 || intPtr != IntPtr.Zero) && !triedMethods[3])
+				else if (StringHelper.Contains(array4 = availableMethods, "publickey") && (GetHostKeyType() != 0 || pageantAuthMode == 2 || intPtr != IntPtr.Zero) && !triedMethods[3])
 				{
 					methodName = "Public key";
 					LogInfo("Attempting public key authentication.");
@@ -1499,7 +1499,7 @@ namespace Ixvazo
 						}
 						if (xAN == null)
 						{
-							if (!StringHelper.IsEmptyOrNull(signedCertificate))
+							if (!StringHelper.IsEmpty(signedCertificate))
 							{
 								string[] signedKeyType = new string[1];
 								blob = ParseSignedHostKey(signedCertificate, signedKeyType);
@@ -1558,8 +1558,8 @@ namespace Ixvazo
 									{
 										ByteBuffer4 xmt4 = new ByteBuffer4();
 										int halfLength = signature.Length / 2;
-										xmt4.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyBytes(signature, 0, halfLength)));
-										xmt4.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyBytes(signature, halfLength, halfLength)));
+										xmt4.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyRange(signature, 0, halfLength)));
+										xmt4.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyRange(signature, halfLength, halfLength)));
 										signature = xmt4.ToArray();
 									}
 									xmt.AppendInt32(signatureAlgorithm.Length + signature.Length + 8);
@@ -1592,7 +1592,7 @@ namespace Ixvazo
 						triedMethods[3] = true;
 					}
 				}
-				else if (SecurityProvider.PlatformSecurityApiEnabled && StringHelper.ContainsValue(array4, "gssapi-with-mic") && GetAbsoluteTimeout() == 5 && !triedMethods[5])
+				else if (SecurityProvider.PlatformSecurityApiEnabled && StringHelper.Contains(array4, "gssapi-with-mic") && GetAbsoluteTimeout() == 5 && !triedMethods[5])
 				{
 					methodName = "GSS-API with MIC";
 					LogInfo("Attempting GSS-API with MIC authentication.");
@@ -1602,7 +1602,7 @@ namespace Ixvazo
 						triedMethods[5] = true;
 					}
 				}
-				else if (StringHelper.ContainsValue(array4, "password") && password != null && password.Length > 0 && !triedMethods[2])
+				else if (StringHelper.Contains(array4, "password") && password != null && password.Length > 0 && !triedMethods[2])
 				{
 					methodName = "Password";
 					LogInfo("Attempting password authentication.");
@@ -1644,7 +1644,7 @@ namespace Ixvazo
 						triedMethods[2] = true;
 					}
 				}
-				else if (StringHelper.ContainsValue(array4, "keyboard-interactive") && !triedMethods[4])
+				else if (StringHelper.Contains(array4, "keyboard-interactive") && !triedMethods[4])
 				{
 					methodName = "Keyboard-Interactive";
 					LogInfo("Attempting keyboard-interactive authentication.");
@@ -1701,18 +1701,18 @@ namespace Ixvazo
 					text = xmt2.ReadString();
 					if (!xmt2.ReadBool())
 					{
-						if ((fallbackKeyboardAuth || tryAllAuthMethods) && StringHelper.ContainsValue(availableMethods, "password") && triedMethods[2] && !promptForPassword)
+						if ((fallbackKeyboardAuth || tryAllAuthMethods) && StringHelper.Contains(availableMethods, "password") && triedMethods[2] && !promptForPassword)
 						{
 							triedMethods[2] = false;
 							promptForPassword = true;
 							continue;
 						}
-						if (fallbackKeyboardAuth && StringHelper.ContainsValue(availableMethods, "keyboard-interactive") && !triedMethods[4])
+						if (fallbackKeyboardAuth && StringHelper.Contains(availableMethods, "keyboard-interactive") && !triedMethods[4])
 						{
 							LogInfo(methodName + " authentication failed. Attemping keyboard-interactive authentication.");
 							continue;
 						}
-						if (tryAllAuthMethods && ((StringHelper.ContainsValue(availableMethods, "password") && !triedMethods[2] && password != null && password.Length > 0) || (StringHelper.ContainsValue(availableMethods, "publickey") && !triedMethods[3] && (GetHostKeyType() != 0 || pageantAuthMode == 2 || intPtr != IntPtr.Zero)) || (StringHelper.ContainsValue(availableMethods, "gssapi-with-mic") && !triedMethods[5] && SecurityProvider.PlatformSecurityApiEnabled && GetAbsoluteTimeout() == 5) || (StringHelper.ContainsValue(availableMethods, "keyboard-interactive") && !triedMethods[4])))
+						if (tryAllAuthMethods && ((StringHelper.Contains(availableMethods, "password") && !triedMethods[2] && password != null && password.Length > 0) || (StringHelper.Contains(availableMethods, "publickey") && !triedMethods[3] && (GetHostKeyType() != 0 || pageantAuthMode == 2 || intPtr != IntPtr.Zero)) || (StringHelper.Contains(availableMethods, "gssapi-with-mic") && !triedMethods[5] && SecurityProvider.PlatformSecurityApiEnabled && GetAbsoluteTimeout() == 5) || (StringHelper.Contains(availableMethods, "keyboard-interactive") && !triedMethods[4])))
 						{
 							LogInfo(methodName + " authentication failed.");
 							continue;
@@ -1721,12 +1721,12 @@ namespace Ixvazo
 						if (methodName.Equals("Public key") && remoteSigAlgorithms.Length > 0)
 						{
 							bool commonAlgorithmFound = false;
-							string[] clientAlgorithms = StringHelper.SplitOnAny(publicKeyAlgorithms, ",", true, true);
-							string[] serverAlgorithms = StringHelper.SplitOnAny(remoteSigAlgorithms, ",", true, true);
+							string[] clientAlgorithms = StringHelper.Split(publicKeyAlgorithms, ",", true, true);
+							string[] serverAlgorithms = StringHelper.Split(remoteSigAlgorithms, ",", true, true);
 							for (int algorithmIndex = 0; algorithmIndex < clientAlgorithms.Length; algorithmIndex++)
 							{
 								string clientAlgorithm = clientAlgorithms[algorithmIndex].Trim();
-								if (StringHelper.ContainsValue(serverAlgorithms, clientAlgorithm))
+								if (StringHelper.Contains(serverAlgorithms, clientAlgorithm))
 								{
 									commonAlgorithmFound = true;
 									break;
@@ -1769,7 +1769,7 @@ namespace Ixvazo
 			xmt.AppendInt32((!inPixels) ? height : 0);
 			xmt.AppendInt32(inPixels ? width : 0);
 			xmt.AppendInt32(inPixels ? height : 0);
-			xmt.AppendPrefixed(StringHelper.GetAsciiBytes(terminalModes));
+			xmt.AppendPrefixed(StringHelper.FromHexString(terminalModes));
 			if (SshSessionBase.GetMessageType(SendAndWait(xmt, new byte[2] { 99, 100 })) == 100)
 			{
 				string message = "Could not open " + terminalType + " terminal for channel [" + channelPacketSize + "].";
@@ -1797,7 +1797,7 @@ namespace Ixvazo
 		protected internal void RequestService(SshChannel channel, string requestType, string argument)
 		{
 			string text = "";
-			if (StringHelper.EqualsIgnoringCase(requestType, "subsystem") && argument != null && argument.Length > 0)
+			if (StringHelper.EqualsIgnoreCase(requestType, "subsystem") && argument != null && argument.Length > 0)
 			{
 				text = text + argument + " ";
 			}
@@ -1847,11 +1847,11 @@ namespace Ixvazo
 		{
 			try
 			{
-				if (StringHelper.IsEmptyOrNull(keyText))
+				if (StringHelper.IsEmpty(keyText))
 				{
 					return SecurityProvider.EmptyBytes;
 				}
-				string[] fields = StringHelper.SplitOnAny(keyText, " ", true, false);
+				string[] fields = StringHelper.Split(keyText, " ", true, false);
 				if (fields.Length != 3)
 				{
 					return SecurityProvider.EmptyBytes;
@@ -1860,7 +1860,7 @@ namespace Ixvazo
 				{
 					keyType[0] = fields[0];
 				}
-				return StringHelper.Base64Decode(fields[1]);
+				return StringHelper.DecodeBase64(fields[1]);
 			}
 			catch (Exception)
 			{
@@ -1963,7 +1963,7 @@ namespace Ixvazo
 						comment[k] = Marshal.ReadByte(zero2, offset + k);
 					}
 					offset += commentLength;
-					StringHelper.GetUtf8String(comment);
+					StringHelper.DecodeUtf8(comment);
 					ByteBuffer4 xmt = new ByteBuffer4(keyBlob);
 					text = xmt.ReadString();
 					CertificateManager2 xBS = new CertificateManager2(99, keyBlob, "", "");
@@ -2173,7 +2173,7 @@ namespace Ixvazo
 			}
 			catch (Exception ex)
 			{
-				LogInfo("Failed to parse signed host key: " + PgpException.GetExceptionMessage(ex));
+				LogInfo("Failed to parse signed host key: " + PgpException.GetMessage(ex));
 				DictionaryHelper.SetValue(hashtable, "Result", "False");
 			}
 			return hashtable;
@@ -2254,7 +2254,7 @@ namespace Ixvazo
 			}
 			compressionEnabled = false;
 			System.Collections.Hashtable generic_8 = GetChannels();
-			System.Collections.IEnumerator enumerator = DictionaryHelper.EnumerateKeys(generic_8);
+			System.Collections.IEnumerator enumerator = DictionaryHelper.GetKeys(generic_8);
 			while (enumerator.MoveNext())
 			{
 				string text = (string)enumerator.Current;

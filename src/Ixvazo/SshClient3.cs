@@ -1152,7 +1152,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.SetUploadBytes(StringHelper.CopyBytes(value, offset, length));
+                _obj.SetUploadBytes(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1168,7 +1168,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.SetUploadBytes(TextEncoder.Encode(value, _obj.GetEncodingName()));
+                _obj.SetUploadBytes(TextEncoder.GetBytes(value, _obj.GetEncodingName()));
             }
             catch (PgpException ex)
             {
@@ -1609,7 +1609,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
+                _obj.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1625,7 +1625,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                _obj.GetTrustedCertificate().SetKeyData(StringHelper.GetBytes(value));
             }
             catch (PgpException ex)
             {
@@ -1743,7 +1743,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
+                _obj.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -1755,7 +1755,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                _obj.GetTrustedCertificate().SetCertData(StringHelper.GetBytes(value));
             }
             catch (PgpException ex)
             {
@@ -2178,7 +2178,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
+                _obj.GetServerCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2190,7 +2190,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                _obj.GetServerCertificate().SetKeyData(StringHelper.GetBytes(value));
             }
             catch (PgpException ex)
             {
@@ -2303,7 +2303,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetServerCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
+                _obj.GetServerCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2315,7 +2315,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                _obj.GetServerCertificate().SetCertData(StringHelper.GetBytes(value));
             }
             catch (PgpException ex)
             {
@@ -2576,19 +2576,19 @@ namespace Ixvazo
         /// </summary>
         public String GetClientCertificateLocation()
         {
-            return _obj.GetPeerCertificate().GetNotAfter();
+            return _obj.GetRemoteCertificate().GetNotAfter();
         }
 
         public byte[] GetClientCertificateData()
         {
-            return _obj.GetPeerCertificate().GetPublicBytes();
+            return _obj.GetRemoteCertificate().GetPublicBytes();
         }
 
         public void SetClientCertificateData(byte[] value)
         {
             try
             {
-                _obj.GetPeerCertificate().SetKeyData((value != null) ? (byte[]) value.Clone() : null);
+                _obj.GetRemoteCertificate().SetKeyData((value != null) ? (byte[]) value.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -2600,7 +2600,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(value, offset, length));
+                _obj.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2612,7 +2612,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+                _obj.GetRemoteCertificate().SetKeyData(StringHelper.GetBytes(value));
             }
             catch (PgpException ex)
             {
@@ -2622,19 +2622,19 @@ namespace Ixvazo
 
         public String GetClientCertificateSerial()
         {
-            return _obj.GetPeerCertificate().GetNotBefore();
+            return _obj.GetRemoteCertificate().GetNotBefore();
         }
 
         public String GetClientCertificateName()
         {
-            return _obj.GetPeerCertificate().GetExtKeyUsage();
+            return _obj.GetRemoteCertificate().GetExtKeyUsage();
         }
 
         public void SetClientCertificateName(String value)
         {
             try
             {
-                _obj.GetPeerCertificate().SetExtKeyUsage(value);
+                _obj.GetRemoteCertificate().SetExtKeyUsage(value);
             }
             catch (PgpException ex)
             {
@@ -2644,44 +2644,44 @@ namespace Ixvazo
 
         public String GetClientCertificateAlgorithm()
         {
-            return _obj.GetPeerCertificate().GetMd5Fingerprint();
+            return _obj.GetRemoteCertificate().GetMd5Fingerprint();
         }
 
         public String GetClientCertificateThumbprint()
         {
-            return _obj.GetPeerCertificate().GetCommonName();
+            return _obj.GetRemoteCertificate().GetCommonName();
         }
 
         public String GetClientCertificateKeyType()
         {
-            return _obj.GetPeerCertificate().GetPrivateKeyExport();
+            return _obj.GetRemoteCertificate().GetPrivateKeyExport();
         }
 
         public bool IsClientCertificateValid()
         {
-            return _obj.GetPeerCertificate().HasPrivateKey();
+            return _obj.GetRemoteCertificate().HasPrivateKey();
         }
 
         public String GetClientCertificateNotBefore()
         {
-            return _obj.GetPeerCertificate().GetPrivateKeyInfo();
+            return _obj.GetRemoteCertificate().GetPrivateKeyInfo();
         }
 
         public String GetClientCertificateNotAfter()
         {
-            return _obj.GetPeerCertificate().GetPrivateKeyExportXml();
+            return _obj.GetRemoteCertificate().GetPrivateKeyExportXml();
         }
 
         public String GetClientCertificatePassword()
         {
-            return _obj.GetPeerCertificate().GetKeyAlgorithmName();
+            return _obj.GetRemoteCertificate().GetKeyAlgorithmName();
         }
 
         public void SetClientCertificatePassword(String value)
         {
             try
             {
-                _obj.GetPeerCertificate().SetStorePasswordIfOpen(value);
+                _obj.GetRemoteCertificate().SetStorePasswordIfOpen(value);
             }
             catch (PgpException ex)
             {
@@ -2691,29 +2691,29 @@ namespace Ixvazo
 
         public int GetClientCertificateFormat()
         {
-            return _obj.GetPeerCertificate().GetVersion();
+            return _obj.GetRemoteCertificate().GetVersion();
         }
 
         public String GetClientCertificateComment()
         {
-            return _obj.GetPeerCertificate().GetSerialNumber();
+            return _obj.GetRemoteCertificate().GetSerialNumber();
         }
 
         public String GetClientCertificateFile()
         {
-            return _obj.GetPeerCertificate().GetSignature();
+            return _obj.GetRemoteCertificate().GetSignature();
         }
 
         public byte[] GetClientCertificatePublicKey()
         {
-            return _obj.GetPeerCertificate().GetCertData();
+            return _obj.GetRemoteCertificate().GetCertData();
         }
 
         public void SetClientCertificatePublicKey(byte[] value)
         {
             try
             {
-                _obj.GetPeerCertificate().SetCertData((value != null) ? (byte[]) value.Clone() : null);
+                _obj.GetRemoteCertificate().SetCertData((value != null) ? (byte[]) value.Clone() : null);
             }
             catch (PgpException ex)
             {
@@ -2725,7 +2725,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(value, offset, length));
+                _obj.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(value, offset, length));
             }
             catch (PgpException ex)
             {
@@ -2737,7 +2737,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+                _obj.GetRemoteCertificate().SetCertData(StringHelper.GetBytes(value));
             }
             catch (PgpException ex)
             {
@@ -2747,14 +2747,14 @@ namespace Ixvazo
 
         public String GetClientCertificateAuthority()
         {
-            return _obj.GetPeerCertificate().GetStorePassword();
+            return _obj.GetRemoteCertificate().GetStorePassword();
         }
 
         public void SetClientCertificateAuthority(String value)
         {
             try
             {
-                _obj.GetPeerCertificate().SetStorePassword(value);
+                _obj.GetRemoteCertificate().SetStorePassword(value);
             }
             catch (PgpException ex)
             {
@@ -2764,7 +2764,7 @@ namespace Ixvazo
 
         public int GetClientCertificateStoreTypeValue()
         {
-            return _obj.GetPeerCertificate().GetStoreType();
+            return _obj.GetRemoteCertificate().GetStoreType();
         }
 
         public String GetClientCertificateStoreType()
@@ -2811,7 +2811,7 @@ namespace Ixvazo
         {
             try
             {
-                _obj.GetPeerCertificate().SetStoreType(value);
+                _obj.GetRemoteCertificate().SetStoreType(value);
             }
             catch (PgpException ex)
             {
@@ -2914,14 +2914,14 @@ namespace Ixvazo
 
         public String GetClientCertificateStoreLocation()
         {
-            return _obj.GetPeerCertificate().GetSubjectNameText();
+            return _obj.GetRemoteCertificate().GetSubjectNameText();
         }
 
         public void SetClientCertificateStoreLocation(String value)
         {
             try
             {
-                _obj.GetPeerCertificate().SetKeyAlias(value);
+                _obj.GetRemoteCertificate().SetKeyAlias(value);
             }
             catch (PgpException ex)
             {
@@ -2931,34 +2931,34 @@ namespace Ixvazo
 
         public String GetClientCertificateStoreName()
         {
-            return _obj.GetPeerCertificate().GetSubjectAltNames();
+            return _obj.GetRemoteCertificate().GetSubjectAltNames();
         }
 
         public String GetClientCertificateStoreThumbprint()
         {
-            return _obj.GetPeerCertificate().GetSubjectKeyHash();
+            return _obj.GetRemoteCertificate().GetSubjectKeyHash();
         }
 
         public String GetClientCertificateStoreSubject()
         {
-            return _obj.GetPeerCertificate().GetSubjectText();
+            return _obj.GetRemoteCertificate().GetSubjectText();
         }
 
         public String GetClientCertificateStoreIssuer()
         {
-            return _obj.GetPeerCertificate().GetIssuerHash();
+            return _obj.GetRemoteCertificate().GetIssuerHash();
         }
 
         public String GetClientCertificateStoreSerial()
         {
-            return _obj.GetPeerCertificate().GetKeyUsageName();
+            return _obj.GetRemoteCertificate().GetKeyUsageName();
         }
 
         public void SetClientCertificateStoreSerial(String value)
         {
             try
             {
-                _obj.GetPeerCertificate().SetKeyUsageName(value);
+                _obj.GetRemoteCertificate().SetKeyUsageName(value);
             }
             catch (PgpException ex)
             {
@@ -2968,14 +2968,14 @@ namespace Ixvazo
 
         public int GetClientCertificateStoreFlags()
         {
-            return _obj.GetPeerCertificate().GetKeyUsageFlags();
+            return _obj.GetRemoteCertificate().GetKeyUsageFlags();
         }
 
         public void SetClientCertificateStoreFlags(int value)
         {
             try
             {
-                _obj.GetPeerCertificate().SetKeyUsageFlags(value);
+                _obj.GetRemoteCertificate().SetKeyUsageFlags(value);
             }
             catch (PgpException ex)
             {
@@ -2985,7 +2985,7 @@ namespace Ixvazo
 
         public String GetClientCertificateStoreKeyName()
         {
-            return _obj.GetPeerCertificate().GetSignatureAlgorithm();
+            return _obj.GetRemoteCertificate().GetSignatureAlgorithm();
         }
 
         /// <summary>

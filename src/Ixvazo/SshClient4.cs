@@ -488,7 +488,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetDataStream().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				this.client.GetDataStream().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException error)
 			{
@@ -499,7 +499,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetDataStream().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				this.client.GetDataStream().SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException error)
 			{
@@ -595,7 +595,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetDataStream().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				this.client.GetDataStream().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException error)
 			{
@@ -606,7 +606,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetDataStream().SetCertData(StringHelper.GetLatin1Bytes(value));
+				this.client.GetDataStream().SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException error)
 			{
@@ -1096,7 +1096,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetSshClientCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				this.client.GetSshClientCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException error)
 			{
@@ -1107,7 +1107,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetSshClientCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				this.client.GetSshClientCertificate().SetKeyData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException error)
 			{
@@ -1203,7 +1203,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetSshClientCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				this.client.GetSshClientCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException error)
 			{
@@ -1214,7 +1214,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.GetSshClientCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+				this.client.GetSshClientCertificate().SetCertData(StringHelper.GetBytes(value));
 			}
 			catch (PgpException error)
 			{
@@ -1580,7 +1580,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.WriteInput(StringHelper.CopyBytes(data, offset, length));
+				this.client.WriteInput(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException error)
 			{
@@ -1595,7 +1595,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.client.WriteInput(TextEncoder.Encode(value, this.client.GetEncodingName()));
+				this.client.WriteInput(TextEncoder.GetBytes(value, this.client.GetEncodingName()));
 			}
 			catch (PgpException error)
 			{

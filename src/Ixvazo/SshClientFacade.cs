@@ -632,7 +632,7 @@ namespace Ixvazo
     {
       try
       {
-        ((SshClient2)transfer).GetDataStream().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+        ((SshClient2)transfer).GetDataStream().SetKeyData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -644,7 +644,7 @@ namespace Ixvazo
     {
       try
       {
-        ((SshClient2)transfer).GetDataStream().SetKeyData(StringHelper.GetLatin1Bytes(value));
+        ((SshClient2)transfer).GetDataStream().SetKeyData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex)
       {
@@ -757,7 +757,7 @@ namespace Ixvazo
     {
       try
       {
-        ((SshClient2)transfer).GetDataStream().SetCertData(StringHelper.CopyBytes(data, offset, length));
+        ((SshClient2)transfer).GetDataStream().SetCertData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -769,7 +769,7 @@ namespace Ixvazo
     {
       try
       {
-        ((SshClient2)transfer).GetDataStream().SetCertData(StringHelper.GetLatin1Bytes(value));
+        ((SshClient2)transfer).GetDataStream().SetCertData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex)
       {
@@ -1503,7 +1503,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.GetSshClientCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+        transfer.GetSshClientCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -1515,7 +1515,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.GetSshClientCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+        transfer.GetSshClientCertificate().SetKeyData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex)
       {
@@ -1628,7 +1628,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.GetSshClientCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+        transfer.GetSshClientCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
       }
       catch (PgpException ex)
       {
@@ -1640,7 +1640,7 @@ namespace Ixvazo
     {
       try
       {
-        transfer.GetSshClientCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+        transfer.GetSshClientCertificate().SetCertData(StringHelper.GetBytes(value));
       }
       catch (PgpException ex)
       {

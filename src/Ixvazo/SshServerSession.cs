@@ -259,7 +259,7 @@ namespace Ixvazo
                 {
                     return this.GetRemoteSshVersion();
                 }
-                this.SetRemoteSshVersion(property.GetValue());
+                this.SetRemoteSshVersion(property.GetRawValue());
             }
             else if ((property.IsNamed("ClientSSHVersion") || property.IsNamed("ClientSSHVersionString")) && property.IsValueless())
             {
@@ -284,27 +284,27 @@ namespace Ixvazo
             else if (property.IsNamed("SSHEncryptionAlgorithms"))
             {
                 if (property.IsValueless()) return GetSynchronizeEvents();
-                this.SetEncryptionAlgorithms(property.GetValue());
+                this.SetEncryptionAlgorithms(property.GetRawValue());
             }
             else if (property.IsNamed("SSHMacAlgorithms"))
             {
                 if (property.IsValueless()) return OpenRecordFile();
-                this.SetMacAlgorithms(property.GetValue());
+                this.SetMacAlgorithms(property.GetRawValue());
             }
             else if (property.IsNamed("SSHCompressionAlgorithms"))
             {
                 if (property.IsValueless()) return GetAllowedClients();
-                this.SetCompressionAlgorithms(property.GetValue());
+                this.SetCompressionAlgorithms(property.GetRawValue());
             }
             else if (property.IsNamed("SSHKeyExchangeAlgorithms"))
             {
                 if (property.IsValueless()) return GetKeyExchangeList();
-                this.SetKeyExchangeAlgorithms(property.GetValue());
+                this.SetKeyExchangeAlgorithms(property.GetRawValue());
             }
             else if (property.IsNamed("SSHPublicKeyAlgorithms"))
             {
                 if (property.IsValueless()) return GetPublicKeyList();
-                this.SetPublicKeyAlgorithms(property.GetValue());
+                this.SetPublicKeyAlgorithms(property.GetRawValue());
             }
             else if (property.IsNamed("GSSAPIMechanisms"))
             {
@@ -314,7 +314,7 @@ namespace Ixvazo
             else if (property.IsNamed("KerberosSPN"))
             {
                 if (property.IsValueless()) return GetKerberosSpn();
-                this.SetKerberosSpn(property.GetValue());
+                this.SetKerberosSpn(property.GetRawValue());
             }
             else if (property.IsNamed("LogDebug"))
             {
@@ -354,7 +354,7 @@ namespace Ixvazo
                 if (bannerConnection != null)
                 {
                     if (property.IsValueless()) return bannerConnection.GetPendingMessage();
-                    bannerConnection.ParseIntLenient(property.GetValue());
+                    bannerConnection.ParseIntLenient(property.GetRawValue());
                 }
             }
             else if (property.IsNamed("KeyboardInteractivePrompts"))
@@ -364,10 +364,10 @@ namespace Ixvazo
                 if (promptConnection != null)
                 {
                     if (property.IsValueless()) return promptConnection.SerializeSessionOptions();
-                    promptConnection.SetEncoding(property.GetValue());
+                    promptConnection.SetEncoding(property.GetRawValue());
                 }
             }
-            else if (property.IsNamed("AcceptData") && !StringHelper.IsEmptyOrNull(property.GetIndexText()))
+            else if (property.IsNamed("AcceptData") && !StringHelper.IsEmpty(property.GetIndexText()))
             {
                 // A channel id that is not known makes GetChannel throw error 1021.
                 if (property.IsValueless()) return GetChannel(property.GetIndexText()).IsFlowEnabled().ToString() ?? "";
@@ -446,8 +446,8 @@ namespace Ixvazo
             {
                 int storeIndex = property.GetIndex();
                 if (storeIndex >= altCertificates.GetCount()) return "";
-                if (property.IsValueless()) return StringHelper.GetAsciiString(((CertificateManager2)altCertificates.Get(storeIndex)).GetCertData());
-                ((CertificateManager2)altCertificates.Get(storeIndex)).SetCertData(StringHelper.GetAsciiBytes(property.GetRawValue()));
+                if (property.IsValueless()) return StringHelper.ToText(((CertificateManager2)altCertificates.Get(storeIndex)).GetCertData());
+                ((CertificateManager2)altCertificates.Get(storeIndex)).SetCertData(StringHelper.FromHexString(property.GetRawValue()));
             }
             else if (property.IsNamed("AltSSHCertStorePassword"))
             {
@@ -1079,9 +1079,9 @@ namespace Ixvazo
             {
                 if (property.IsValueless())
                 {
-                    return StringHelper.GetLatin1String(shellPrompt);
+                    return StringHelper.GetString(shellPrompt);
                 }
-                shellPrompt = StringHelper.GetLatin1Bytes(property.GetValue());
+                shellPrompt = StringHelper.GetBytes(property.GetRawValue());
             }
             else if (property.IsNamed("ShellPromptExpression"))
             {
@@ -1089,7 +1089,7 @@ namespace Ixvazo
                 {
                     return shellPromptExpression;
                 }
-                shellPromptExpression = property.GetValue();
+                shellPromptExpression = property.GetRawValue();
             }
             else if (property.IsNamed("UseTerminal"))
             {
@@ -1111,33 +1111,33 @@ namespace Ixvazo
             {
                 if (property.IsValueless())
                 {
-                    return StringHelper.GetLatin1String(extraUserPrompt);
+                    return StringHelper.GetString(extraUserPrompt);
                 }
-                extraUserPrompt = StringHelper.GetLatin1Bytes(property.GetValue());
+                extraUserPrompt = StringHelper.GetBytes(property.GetRawValue());
             }
             else if (property.IsNamed("ExtraUser"))
             {
                 if (property.IsValueless())
                 {
-                    return StringHelper.GetLatin1String(extraUser);
+                    return StringHelper.GetString(extraUser);
                 }
-                extraUser = StringHelper.GetLatin1Bytes(property.GetValue());
+                extraUser = StringHelper.GetBytes(property.GetRawValue());
             }
             else if (property.IsNamed("ExtraPasswordPrompt"))
             {
                 if (property.IsValueless())
                 {
-                    return StringHelper.GetLatin1String(extraPasswordPrompt);
+                    return StringHelper.GetString(extraPasswordPrompt);
                 }
-                extraPasswordPrompt = StringHelper.GetLatin1Bytes(property.GetValue());
+                extraPasswordPrompt = StringHelper.GetBytes(property.GetRawValue());
             }
             else if (property.IsNamed("ExtraPassword"))
             {
                 if (property.IsValueless())
                 {
-                    return StringHelper.GetLatin1String(extraPassword);
+                    return StringHelper.GetString(extraPassword);
                 }
-                extraPassword = StringHelper.GetLatin1Bytes(property.GetValue());
+                extraPassword = StringHelper.GetBytes(property.GetRawValue());
             }
             else if (property.IsNamed("UpdateTerminalSize") && property.IsValueless())
             {
@@ -1180,7 +1180,7 @@ namespace Ixvazo
                 {
                     base.ResetForRekey();
                     Channel = OpenChannelDefault("session");
-                    if (useTerminal) this.RequestPseudoTerminal(Channel, this.GetSynchronizeEvents(), TerminalWidth, TerminalHeight, UsePixelSize, StringHelper.GetLatin1String(this.EncodedTerminalModes));
+                    if (useTerminal) this.RequestPseudoTerminal(Channel, this.GetSynchronizeEvents(), TerminalWidth, TerminalHeight, UsePixelSize, StringHelper.GetString(this.EncodedTerminalModes));
                     RequestService(Channel, "shell", (string) null);
                     // With neither a prompt nor an expression set, there is nothing to wait for,
                     // so the method returns right after the shell request.
@@ -1210,7 +1210,7 @@ namespace Ixvazo
                         if (!IsConnected()) ConnectTo(((SshSessionBase)this).GetHost(), ((SshSessionBase)this).GetPort());
                         // The output buffer is cleared before the command is sent, so the prompt
                         // match only sees output produced after this command.
-                        outputBuffer.ClearContent();
+                        outputBuffer.Clear();
                         GetDelay();
                         // The command gets the end-of-line sequence appended unless it already
                         // ends with it.
@@ -1219,7 +1219,7 @@ namespace Ixvazo
                             text += GetActiveThread();
                         }
                         OutputText = text;
-                        Channel.Send(StringHelper.GetLatin1Bytes(OutputText));
+                        Channel.Send(StringHelper.GetBytes(OutputText));
                         if (shellPrompt.Length == 0 && (shellPromptExpression == null || shellPromptExpression.Length <= 0)) return;
                         while (!IsClosed)
                         {
@@ -1261,22 +1261,22 @@ namespace Ixvazo
             // prompts are checked before the shell prompt.
             if (shellPrompt.Length != 0 || (shellPromptExpression != null && shellPromptExpression.Length > 0))
             {
-                outputBuffer.AddBytes(data);
-                if (this.MatchesPrompt(outputBuffer.CopyContents(), extraUserPrompt))
+                outputBuffer.Append(data);
+                if (this.MatchesPrompt(outputBuffer.ToByteArray(), extraUserPrompt))
                 {
                     this.SendBytes(AppendEol(extraUser));
                 }
-                else if (this.MatchesPrompt(outputBuffer.CopyContents(), extraPasswordPrompt))
+                else if (this.MatchesPrompt(outputBuffer.ToByteArray(), extraPasswordPrompt))
                 {
                     this.SendBytes(AppendEol(extraPassword));
                 }
                 else
                 {
-                    IsClosed = this.MatchesPrompt(outputBuffer.CopyContents(), shellPrompt) || this.MatchesExpression(outputBuffer.CopyContents(), shellPromptExpression);
+                    IsClosed = this.MatchesPrompt(outputBuffer.ToByteArray(), shellPrompt) || this.MatchesExpression(outputBuffer.ToByteArray(), shellPromptExpression);
                 }
                 // Only this chunk is kept for the next match, so a prompt split across two
                 // packets still matches.
-                outputBuffer.SetContent(data);
+                outputBuffer.Load(data);
             }
         }
 
@@ -1290,12 +1290,12 @@ namespace Ixvazo
         #region Private Methods
         private byte[] AppendEol(byte[] data)
         {
-            string text = StringHelper.GetLatin1String(data);
+            string text = StringHelper.GetString(data);
             if (!text.EndsWith(this.GetActiveThread(), System.StringComparison.Ordinal))
             {
                 text += this.GetActiveThread();
             }
-            return StringHelper.GetLatin1Bytes(text);
+            return StringHelper.GetBytes(text);
         }
 
         private bool MatchesPrompt(byte[] output, byte[] prompt)
@@ -1334,7 +1334,7 @@ namespace Ixvazo
                 // The expression is compiled again on every call, using mode 2.
                 PatternMatcher matcher = new PatternMatcher(expression, 2);
 
-                return matcher.IsMatch(StringHelper.GetLatin1String(output));
+                return matcher.IsMatch(StringHelper.GetString(output));
             }
             return false;
         }

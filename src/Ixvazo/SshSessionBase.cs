@@ -702,12 +702,12 @@ namespace Ixvazo
 				{
 					System.Threading.Monitor.Enter(lockObject, ref lockTaken);
 					// Close the idle channels
-					System.Collections.IEnumerator enumerator = DictionaryHelper.EnumerateKeys((System.Collections.IDictionary) channels);
+					System.Collections.IEnumerator enumerator = DictionaryHelper.GetKeys((System.Collections.IDictionary) channels);
 					ObjectList expired = new ObjectList();
 					long now = SystemUtils.GetUnixTimeMillis();
 					while (enumerator.MoveNext())
 					{
-						SshChannel channel = (SshChannel) DictionaryHelper.GetValue((System.Collections.IDictionary) channels, enumerator.Current);
+						SshChannel channel = (SshChannel) DictionaryHelper.Get((System.Collections.IDictionary) channels, enumerator.Current);
 						if (channel != null && channel.GetExtendedDataMode() > 0 && channel.GetLocalWindow() > 0 && now > channel.GetLocalWindow())
 						{
 							expired.Add(channel);
@@ -767,7 +767,7 @@ namespace Ixvazo
 				}
 				catch (System.Exception e)
 				{
-					WriteTokenCode(PgpException.GetExceptionCode(e), PgpException.GetExceptionMessage(e));
+					WriteTokenCode(PgpException.GetExceptionCode(e), PgpException.GetMessage(e));
 					return;
 				}
 				finally
@@ -785,7 +785,7 @@ namespace Ixvazo
 				if (property.IsValueless())
 					return GetDhPublicHex();
 				else
-					SetDhPublicHex(property.GetValue());
+					SetDhPublicHex(property.GetRawValue());
 			}
 			else if (property.IsNamed("SendLocalKeysAfterRemoteKeys"))
 			{
@@ -806,7 +806,7 @@ namespace Ixvazo
 				if (property.IsValueless())
 					return GetLocalVersion();
 				else
-					this.SetLocalVersion(property.GetValue());
+					this.SetLocalVersion(property.GetRawValue());
 			}
 			else if (property.IsNamed("KeyRenegotiationThreshold"))
 			{
@@ -838,35 +838,35 @@ namespace Ixvazo
 				if (property.IsValueless())
 					return this.GetEncryptionAlgorithms();
 				else
-					ParseEncryptionAlgorithms(property.GetValue());
+					ParseEncryptionAlgorithms(property.GetRawValue());
 			}
 			else if (property.IsNamed("SSHMacAlgorithms"))
 			{
 				if (property.IsValueless())
 					return GetMacAlgorithms();
 				else
-					this.SetMacAlgorithms(property.GetValue());
+					this.SetMacAlgorithms(property.GetRawValue());
 			}
 			else if (property.IsNamed("SSHCompressionAlgorithms"))
 			{
 				if (property.IsValueless())
 					return this.GetCompressionAlgorithms();
 				else
-					this.SetCompressionAlgorithms(property.GetValue());
+					this.SetCompressionAlgorithms(property.GetRawValue());
 			}
 			else if (property.IsNamed("SSHKeyExchangeAlgorithms"))
 			{
 				if (property.IsValueless())
 					return this.GetKeyExchangeAlgorithms();
 				else
-					this.SetKeyExchangeAlgorithms(property.GetValue());
+					this.SetKeyExchangeAlgorithms(property.GetRawValue());
 			}
 			else if (property.IsNamed("SSHPublicKeyAlgorithms"))
 			{
 				if (property.IsValueless())
 					return GetPublicKeyNames();
 				else
-					this.SetPublicKeyAlgorithms(property.GetValue());
+					this.SetPublicKeyAlgorithms(property.GetRawValue());
 			}
 			else if (property.IsNamed("PuttyCompatible"))
 			{
@@ -995,7 +995,7 @@ namespace Ixvazo
 					else
 						this.logLevel = property.GetIntValue();
 				}
-				else if (property.IsNamed("AcceptData") && !StringHelper.IsEmptyOrNull(property.GetIndexText()))
+				else if (property.IsNamed("AcceptData") && !StringHelper.IsEmpty(property.GetIndexText()))
 				{
 					if (property.IsValueless())
 						return GetChannelById(property.GetIndexText()).IsFlowEnabled().ToString() ?? "";
@@ -1245,7 +1245,7 @@ namespace Ixvazo
 					iPadTosend = iPad - iLen - 16;
 					
 					ba = new byte[iPad];
-					StringHelper.WriteBigEndian((long) (iPad - 4 - 16), ba, 0, 4);
+					StringHelper.PutBytes((long) (iPad - 4 - 16), ba, 0, 4);
 					ba[4] = (byte) iPadTosend;
 					
 					if (deflater != null)
@@ -1270,7 +1270,7 @@ namespace Ixvazo
 					iPadTosend = iPad - iLen;
 
 					ba = new byte[iPad + this.outMacLength];
-					StringHelper.WriteBigEndian((long) (iPad - 4), ba, 0, 4);
+					StringHelper.PutBytes((long) (iPad - 4), ba, 0, 4);
 					ba[4] = (byte) iPadTosend;
 					if (deflater != null)
 					{
@@ -1304,7 +1304,7 @@ namespace Ixvazo
 			}
 			catch (System.Exception ex)
 			{
-				string message = "Error encrypting packet: " + PgpException.GetExceptionMessage(ex);
+				string message = "Error encrypting packet: " + PgpException.GetMessage(ex);
 				try
 				{
 					SetConnected(false, false);
@@ -1314,7 +1314,7 @@ namespace Ixvazo
 					lock (SyncLock)
 					{
 						isSendingPacket = false;
-						DictionaryHelper.NotifyAll(SyncLock);
+						DictionaryHelper.Commit(SyncLock);
 					}
 				}
 				throw new PgpException(ex, 1014, message);
@@ -1350,7 +1350,7 @@ namespace Ixvazo
 						{
 							isSendingPacket = false;
 						}
-						string msg = "Error sending packet: " + PgpException.GetExceptionMessage(e);
+						string msg = "Error sending packet: " + PgpException.GetMessage(e);
 						throw new PgpException(e, 1000, msg);
 					}
 				}
@@ -1368,7 +1368,7 @@ namespace Ixvazo
 					throw blockError;
 				}
 
-				DictionaryHelper.NotifyAll(SyncLock);
+				DictionaryHelper.Commit(SyncLock);
 			}
 		}
 		
@@ -1387,7 +1387,7 @@ namespace Ixvazo
 				}
 				base.RaiseInterrupt();
 				isClosing = false;
-				DictionaryHelper.NotifyAll(SyncLock);
+				DictionaryHelper.Commit(SyncLock);
 			}
 		}
 		
@@ -1495,7 +1495,7 @@ namespace Ixvazo
 					alg = "SHA512";
 				}
 				
-				if (aKey.IsEdDsaCurve())
+				if (aKey.IsEdwardsCurve())
 				{
 					alg = null;
 				}
@@ -1503,9 +1503,9 @@ namespace Ixvazo
 				{
 					ByteBuffer4 tmpMsg = new ByteBuffer4(sig);
 					ByteBuffer2 tmpBytes = new ByteBuffer2();
-					tmpBytes.AddBytes(CertificateKey.FitToSize(tmpMsg.ReadLengthPrefixed(), aKey.GetCoordinateSize()));
-					tmpBytes.AddBytes(CertificateKey.FitToSize(tmpMsg.ReadLengthPrefixed(), aKey.GetCoordinateSize()));
-					sig = tmpBytes.CopyContents();
+					tmpBytes.Append(CertificateKey.PadLeft(tmpMsg.ReadLengthPrefixed(), aKey.GetKeySize()));
+					tmpBytes.Append(CertificateKey.PadLeft(tmpMsg.ReadLengthPrefixed(), aKey.GetKeySize()));
+					sig = tmpBytes.ToByteArray();
 				}
 			}
 
@@ -1517,9 +1517,9 @@ namespace Ixvazo
 			if (value == null)
 				return null;
 
-			byte[] val = value.ToSignedBytes();
+			byte[] val = value.ToByteArray();
 			if (val[0] == 0)
-				val = StringHelper.CopyBytes(val, 1, val.Length - 1);
+				val = StringHelper.CopyRange(val, 1, val.Length - 1);
 
 			return val;
 		}
@@ -1695,7 +1695,7 @@ namespace Ixvazo
 					{
 						alg = "SHA512";
 					}
-					else if (aKey.IsEdDsaCurve())
+					else if (aKey.IsEdwardsCurve())
 					{
 						alg = null;
 					}
@@ -1720,12 +1720,12 @@ namespace Ixvazo
 
 				ret = CryptoUtilities.SignData(key, data, alg);
 				
-				if (key is CertificateKey && !((CertificateKey)key).IsEdDsaCurve())
+				if (key is CertificateKey && !((CertificateKey)key).IsEdwardsCurve())
 				{
 					ByteBuffer4 tmpMsg = new ByteBuffer4();
 					int strLen = ret.Length / 2;
-					tmpMsg.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyBytes(ret, 0, strLen)));
-					tmpMsg.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyBytes(ret, strLen, strLen)));
+					tmpMsg.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyRange(ret, 0, strLen)));
+					tmpMsg.AppendPrefixed(CryptoUtilities.AddLeadingZero(StringHelper.CopyRange(ret, strLen, strLen)));
 					ret = tmpMsg.ToArray();
 				}
 				
@@ -1733,7 +1733,7 @@ namespace Ixvazo
 				
 				if (key is System.Security.Cryptography.RSAParameters)
 				{
-					if(!StringHelper.IsEmptyOrNull(algorithm))
+					if(!StringHelper.IsEmpty(algorithm))
 					{
 						c = algorithm;
 					}
@@ -1767,7 +1767,7 @@ namespace Ixvazo
 						c = "ssh-ed448";
 					}
 				}
-				else if (!StringHelper.IsEmptyOrNull(algorithm))
+				else if (!StringHelper.IsEmpty(algorithm))
 				{
 					c = algorithm;
 				}
@@ -1782,7 +1782,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 ose)
 			{
-				string msg = "Cannot sign data: " + PgpException.GetExceptionMessage(ose);
+				string msg = "Cannot sign data: " + PgpException.GetMessage(ose);
 				throw new PgpException(1013, msg);
 			}
 		}
@@ -1946,15 +1946,15 @@ namespace Ixvazo
 			{
 				if (e.GetErrorCode() == 135)
 				{
-					System.Collections.IEnumerator enumerator = DictionaryHelper.EnumerateKeys((System.Collections.IDictionary)channels);
+					System.Collections.IEnumerator enumerator = DictionaryHelper.GetKeys((System.Collections.IDictionary)channels);
 					while (enumerator.MoveNext())
 					{
-						SshChannel bChannel = (SshChannel) DictionaryHelper.GetValue((System.Collections.IDictionary) channels, enumerator.Current);
+						SshChannel bChannel = (SshChannel) DictionaryHelper.Get((System.Collections.IDictionary) channels, enumerator.Current);
 						bChannel.SetPendingCount(bChannel.GetPendingCount() | ChannelFlagWouldBlock);
 					}
 					
 					// Keep the part which has not been sent
-					pendingSend.AppendRange(data, this.GetPendingCount(), length - this.GetPendingCount());
+					pendingSend.WriteRange(data, this.GetPendingCount(), length - this.GetPendingCount());
 				}
 				
 				throw e;
@@ -1996,7 +1996,7 @@ namespace Ixvazo
 				finally
 				{
 					waitingForMessage = false;
-					DictionaryHelper.NotifyAll(SyncLock);
+					DictionaryHelper.Commit(SyncLock);
 				}
 			}
 			return ab;
@@ -2149,24 +2149,24 @@ namespace Ixvazo
 			LogInfo("Preparing algorithm negotiation.");
 
 			// Add RFC 8308 support.
-			string __enableServerSigAlgs = StringHelper.JoinItems(kexAlgorithms, ",") + ((base.GetRecordFile() && advertiseExtInfo) ? ",ext-info-c" : "");
+			string __enableServerSigAlgs = StringHelper.Join(kexAlgorithms, ",") + ((base.GetRecordFile() && advertiseExtInfo) ? ",ext-info-c" : "");
 
 			ByteBuffer4 acS = NewPacket(20); // SSH_MSG_KEXINIT
 			acS.AppendZeros(16); // cookie
 			acS.AppendString(__enableServerSigAlgs);
-			acS.AppendString(StringHelper.JoinItems(hostKeyAlgorithms, ","));
+			acS.AppendString(StringHelper.Join(hostKeyAlgorithms, ","));
 			// client->server
-			acS.AppendString(StringHelper.JoinItems(encryptionAlgorithms, ","));
+			acS.AppendString(StringHelper.Join(encryptionAlgorithms, ","));
 			// server->client
-			acS.AppendString(StringHelper.JoinItems(encryptionAlgorithms, ","));
+			acS.AppendString(StringHelper.Join(encryptionAlgorithms, ","));
 			// client->server
-			acS.AppendString(StringHelper.JoinItems(macAlgorithms, ","));
+			acS.AppendString(StringHelper.Join(macAlgorithms, ","));
 			// server->client
-			acS.AppendString(StringHelper.JoinItems(macAlgorithms, ","));
+			acS.AppendString(StringHelper.Join(macAlgorithms, ","));
 			// client->server
-			acS.AppendString(StringHelper.JoinItems(compressionAlgorithms, ","));
+			acS.AppendString(StringHelper.Join(compressionAlgorithms, ","));
 			// server->client
-			acS.AppendString(StringHelper.JoinItems(compressionAlgorithms, ","));
+			acS.AppendString(StringHelper.Join(compressionAlgorithms, ","));
 			// languages
 			acS.AppendString("");
 			acS.AppendString("");
@@ -2213,7 +2213,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			return dhPublic.ToRadixString(16);
+			return dhPublic.ToString(16);
 		}
 		
 		/// <summary>
@@ -2284,7 +2284,7 @@ namespace Ixvazo
 					}
 					dhPrime = new BigIntegerValue(KeyExchangeAlgorithms.GroupPrimes[index], 16);
 					dhGenerator = new BigIntegerValue("2", 10);
-					bits = dhPrime.GetBitLength();
+					bits = dhPrime.BitLength();
 					try
 					{
 						if (KeyExchangeName.Equals(KeyExchangeAlgorithms.DhGexSha256Name))
@@ -2298,14 +2298,14 @@ namespace Ixvazo
 					}
 					catch (CryptoException2 ose)
 					{
-						string message = "Cannot set diffie-hellman group: " + PgpException.GetExceptionMessage(ose);
+						string message = "Cannot set diffie-hellman group: " + PgpException.GetMessage(ose);
 						throw new PgpException(SshSessionBase.ErrorDhGroup, message);
 					}
 				}
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Cannot generate X: " + PgpException.GetExceptionMessage(ose);
+				string message = "Cannot generate X: " + PgpException.GetMessage(ose);
 				throw new PgpException(1006, message);
 			}
 			this.SetDhPublic(new BigIntegerValue(1, CryptoUtilities.GenerateRandomBytes(bits / 8)));
@@ -2314,7 +2314,7 @@ namespace Ixvazo
 		public void SetDhPublic(BigIntegerValue value)
 		{
 			dhPublic = value;
-			SetClientDhValue(dhGenerator.PowerMod(dhPublic, dhPrime));
+			SetClientDhValue(dhGenerator.ModPow(dhPublic, dhPrime));
 		}
 
 		protected internal virtual void ReadAlgorithmList(ByteBuffer4 packet)
@@ -2323,18 +2323,18 @@ namespace Ixvazo
 			SendRaw(packet.ToArray());
 			packet.ReadBytes(16); // skip cookie
 			
-			string[] serverKEXs = StringHelper.SplitBySeparator(packet.ReadString(), ",");
-			string[] serverHostKeys = StringHelper.SplitBySeparator(packet.ReadString(), ",");
-			string[] serverCryptosC2S = StringHelper.SplitBySeparator(packet.ReadString(), ",");
-			string[] serverCryptosS2C = StringHelper.SplitBySeparator(packet.ReadString(), ",");
-			string[] serverMACsC2S = StringHelper.SplitBySeparator(packet.ReadString(), ",");
-			string[] serverMACsS2C = StringHelper.SplitBySeparator(packet.ReadString(), ",");
-			string[] serverCompressionC2S = StringHelper.SplitBySeparator(packet.ReadString(), ",");
-			string[] serverCompressionS2C = StringHelper.SplitBySeparator(packet.ReadString(), ",");
+			string[] serverKEXs = StringHelper.Split(packet.ReadString(), ",");
+			string[] serverHostKeys = StringHelper.Split(packet.ReadString(), ",");
+			string[] serverCryptosC2S = StringHelper.Split(packet.ReadString(), ",");
+			string[] serverCryptosS2C = StringHelper.Split(packet.ReadString(), ",");
+			string[] serverMACsC2S = StringHelper.Split(packet.ReadString(), ",");
+			string[] serverMACsS2C = StringHelper.Split(packet.ReadString(), ",");
+			string[] serverCompressionC2S = StringHelper.Split(packet.ReadString(), ",");
+			string[] serverCompressionS2C = StringHelper.Split(packet.ReadString(), ",");
 
 			LogAlgorithms(false, serverKEXs, serverHostKeys, serverCryptosC2S, serverMACsC2S, serverCompressionC2S);
 
-			this.extInfoClient = StringHelper.ContainsValue(serverKEXs, "ext-info-c");
+			this.extInfoClient = StringHelper.Contains(serverKEXs, "ext-info-c");
 			
 			KeyExchangeName = NegotiateAlgorithm(kexAlgorithms, serverKEXs, "key exchange");
 			ServerHostKeyName = NegotiateAlgorithm(hostKeyAlgorithms, serverHostKeys, "server host key");
@@ -2365,8 +2365,8 @@ namespace Ixvazo
 
 			// first_kex_packet_follows
 			strictKexRequired = false;
-			if (packet.ReadBool() && (!StringHelper.EqualsIgnoringCase(KeyExchangeName, serverKEXs[0])
-				|| !StringHelper.EqualsIgnoringCase(ServerHostKeyName, serverHostKeys[0])))
+			if (packet.ReadBool() && (!StringHelper.EqualsIgnoreCase(KeyExchangeName, serverKEXs[0])
+				|| !StringHelper.EqualsIgnoreCase(ServerHostKeyName, serverHostKeys[0])))
 				strictKexRequired = true;
 
 			LogInfo("Algorithm negotiation complete.");
@@ -2426,7 +2426,7 @@ namespace Ixvazo
 			int off = version.ToUpper(System.Globalization.CultureInfo.InvariantCulture).IndexOf("SSH-", System.StringComparison.Ordinal);
 			if (off > 0)
 			{
-				return StringHelper.SubstringStartingAt(version, off);
+				return StringHelper.Substring(version, off);
 			}
 			return version;
 		}
@@ -2458,8 +2458,8 @@ namespace Ixvazo
 					BigIntegerValue k;
 					if (base.GetRecordFile())
 					{
-						k = this.dhClientValue.PowerMod(dhPublic, this.dhPrime);
-						this.sharedSecretLength = k.ToSignedBytes().Length;
+						k = this.dhClientValue.ModPow(dhPublic, this.dhPrime);
+						this.sharedSecretLength = k.ToByteArray().Length;
 						if (this.sharedSecretLength % 8 == 7)
 						{
 							throw new PgpException(SshSessionBase.ErrorKeyLength, "key length mod 8 equals 7");
@@ -2467,14 +2467,14 @@ namespace Ixvazo
 					}
 					else
 					{
-						k = this.dhServerValue.PowerMod(dhPublic, this.dhPrime);
-						this.sharedSecretLength = k.ToSignedBytes().Length;
+						k = this.dhServerValue.ModPow(dhPublic, this.dhPrime);
+						this.sharedSecretLength = k.ToByteArray().Length;
 
 						while (this.sharedSecretLength % 8 == 7)
 						{
 							PrepareDhGroup();
-							k = this.dhServerValue.PowerMod(dhPublic, this.dhPrime);
-							this.sharedSecretLength = k.ToSignedBytes().Length;
+							k = this.dhServerValue.ModPow(dhPublic, this.dhPrime);
+							this.sharedSecretLength = k.ToByteArray().Length;
 						}
 					}
 				}
@@ -2496,13 +2496,13 @@ namespace Ixvazo
 				if (!useGroupSizes)
 					msg.AppendInt32(this.kexMaxPacketSize);
 
-				msg.AppendPrefixed(dhPrime.ToSignedBytes());
-				msg.AppendPrefixed(dhGenerator.ToSignedBytes());
-				msg.AppendPrefixed(dhServerValue.ToSignedBytes());
-				msg.AppendPrefixed(dhClientValue.ToSignedBytes());
+				msg.AppendPrefixed(dhPrime.ToByteArray());
+				msg.AppendPrefixed(dhGenerator.ToByteArray());
+				msg.AppendPrefixed(dhServerValue.ToByteArray());
+				msg.AppendPrefixed(dhClientValue.ToByteArray());
 				if (pubKeyValidateOK)
 				{
-					msg.AppendPrefixed(dhSharedSecret.ToSignedBytes());
+					msg.AppendPrefixed(dhSharedSecret.ToByteArray());
 				}
 				else
 				{
@@ -2517,15 +2517,15 @@ namespace Ixvazo
 			{
 				msg.AppendPrefixed(clientEcdhPublic);
 				msg.AppendPrefixed(serverEcdhPublic);
-				msg.AppendPrefixed(dhSharedSecret.ToSignedBytes());
+				msg.AppendPrefixed(dhSharedSecret.ToByteArray());
 			}
 			else
 			{
-				msg.AppendPrefixed(dhServerValue.ToSignedBytes());
-				msg.AppendPrefixed(dhClientValue.ToSignedBytes());
+				msg.AppendPrefixed(dhServerValue.ToByteArray());
+				msg.AppendPrefixed(dhClientValue.ToByteArray());
 				if(pubKeyValidateOK)
 				{
-					msg.AppendPrefixed(dhSharedSecret.ToSignedBytes());
+					msg.AppendPrefixed(dhSharedSecret.ToByteArray());
 				}
 				else
 				{
@@ -2554,7 +2554,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Failed to generate exchange hash: " + PgpException.GetExceptionMessage(ose);
+				string message = "Failed to generate exchange hash: " + PgpException.GetMessage(ose);
 				throw new PgpException(1011, message);
 			}
 
@@ -2611,23 +2611,23 @@ namespace Ixvazo
 				msg.AppendInt32(this.kexAlgorithmStrength);
 				if (!useGroupSizes)
 					msg.AppendInt32(this.kexMaxPacketSize);
-				msg.AppendPrefixed(dhPrime.ToSignedBytes());
-				msg.AppendPrefixed(dhGenerator.ToSignedBytes());
-				msg.AppendPrefixed(dhServerValue.ToSignedBytes());
-				msg.AppendPrefixed(dhClientValue.ToSignedBytes());
-				msg.AppendPrefixed(dhSharedSecret.ToSignedBytes());
+				msg.AppendPrefixed(dhPrime.ToByteArray());
+				msg.AppendPrefixed(dhGenerator.ToByteArray());
+				msg.AppendPrefixed(dhServerValue.ToByteArray());
+				msg.AppendPrefixed(dhClientValue.ToByteArray());
+				msg.AppendPrefixed(dhSharedSecret.ToByteArray());
 			}
 			else if (KeyExchangeAlgorithms.IsEcdh(KeyExchangeName))
 			{
 				msg.AppendPrefixed(clientEcdhPublic);
 				msg.AppendPrefixed(serverEcdhPublic);
-				msg.AppendPrefixed(dhSharedSecret.ToSignedBytes());
+				msg.AppendPrefixed(dhSharedSecret.ToByteArray());
 			}
 			else
 			{
-				msg.AppendPrefixed(dhServerValue.ToSignedBytes());
-				msg.AppendPrefixed(dhClientValue.ToSignedBytes());
-				msg.AppendPrefixed(dhSharedSecret.ToSignedBytes());
+				msg.AppendPrefixed(dhServerValue.ToByteArray());
+				msg.AppendPrefixed(dhClientValue.ToByteArray());
+				msg.AppendPrefixed(dhSharedSecret.ToByteArray());
 			}
 
 			try
@@ -2636,7 +2636,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Failed to generate exchange hash: " + PgpException.GetExceptionMessage(ose);
+				string message = "Failed to generate exchange hash: " + PgpException.GetMessage(ose);
 				throw new PgpException(1011, message);
 			}
 
@@ -2705,7 +2705,7 @@ namespace Ixvazo
 
 				if (hasSharedSecret)
 				{
-					temp = dhSharedSecret.ToSignedBytes();
+					temp = dhSharedSecret.ToByteArray();
 					key_msg.AppendPrefixed(temp);
 				}
 				else
@@ -2768,7 +2768,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Failed to calculate key '" + letter + "': " + PgpException.GetExceptionMessage(ose);
+				string message = "Failed to calculate key '" + letter + "': " + PgpException.GetMessage(ose);
 				throw new PgpException(1012, message);
 			}
 		}
@@ -2788,7 +2788,7 @@ namespace Ixvazo
 			{
 				byte[] result = new byte[length];
 				byte[] key = GetExchangeHash();
-				byte[] K = dhSharedSecret.ToSignedBytes();
+				byte[] K = dhSharedSecret.ToByteArray();
 
 				ByteBuffer4 tmp = new ByteBuffer4();
 				tmp.AppendPrefixed(K);
@@ -2815,7 +2815,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Failed to calculate key '" + letter + "': " + PgpException.GetExceptionMessage(ose);
+				string message = "Failed to calculate key '" + letter + "': " + PgpException.GetMessage(ose);
 				throw new PgpException(1012, message);
 			}
 		}
@@ -2853,7 +2853,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					string[] macGroup = StringHelper.SplitBySeparator(macAlgorithm, "-");
+					string[] macGroup = StringHelper.Split(macAlgorithm, "-");
 					string macName = StringHelper.JoinRange("", macGroup, 0, 2);
 					if (macName.Equals("hmacsha2"))
 					{
@@ -2910,7 +2910,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Error calculating encryption keyset: " + PgpException.GetExceptionMessage(ose);
+				string message = "Error calculating encryption keyset: " + PgpException.GetMessage(ose);
 				throw new PgpException(1006, message);
 			}
 		}
@@ -2962,7 +2962,7 @@ namespace Ixvazo
 
 			if (cipherName.EndsWith("-ctr", System.StringComparison.Ordinal))
 			{
-				cipherName = StringHelper.SubstringBetween(cipherName, 0, cipherName.Length - 4);
+				cipherName = StringHelper.Substring(cipherName, 0, cipherName.Length - 4);
 
 				if (CryptoProvider.GetProvider() is DefaultCryptoProvider)
 				{
@@ -3057,7 +3057,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					string[] macGroup = StringHelper.SplitBySeparator(macAlgorithm, "-"); // Split name
+					string[] macGroup = StringHelper.Split(macAlgorithm, "-"); // Split name
 					string macName = StringHelper.JoinRange("", macGroup, 0, 2);
 					if (macName.Equals("hmacsha2"))
 					{
@@ -3116,7 +3116,7 @@ namespace Ixvazo
 			}
 			catch (CryptoException2 ose)
 			{
-				string message = "Error calculating decryption keyset: " + PgpException.GetExceptionMessage(ose);
+				string message = "Error calculating decryption keyset: " + PgpException.GetMessage(ose);
 				throw new PgpException(1006, message);
 			}
 		}
@@ -3186,12 +3186,12 @@ namespace Ixvazo
 			{
 				System.Security.Cryptography.RSAParameters pk = (System.Security.Cryptography.RSAParameters)key;
 				msg.AppendString("ssh-rsa");
-				msg.AppendPrefixed((new BigIntegerValue(1, pk.Exponent)).ToSignedBytes());
-				msg.AppendPrefixed((new BigIntegerValue(1, pk.Modulus)).ToSignedBytes());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.Exponent)).ToByteArray());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.Modulus)).ToByteArray());
 			}
 			else if (key is CertificateKey)
 			{
-				if (((CertificateKey)key).IsEdDsaCurve())
+				if (((CertificateKey)key).IsEdwardsCurve())
 				{
 					CertificateKey pk = (CertificateKey)key;
 					msg.AppendString(pk.curveId == 3 ? "ssh-ed25519" : "ssh-ed448");
@@ -3203,17 +3203,17 @@ namespace Ixvazo
 					string _n = EcKey.CurveNameFromId(pk.curveId);
 					msg.AppendString("ecdsa-sha2-" + _n);
 					msg.AppendString(_n);
-					msg.AppendPrefixed(pk.EncodePublicPoint(false));
+					msg.AppendPrefixed(pk.EncodePoint(false));
 				}
 			}
 			else
 			{
 				System.Security.Cryptography.DSAParameters pk = (System.Security.Cryptography.DSAParameters)key;
 				msg.AppendString("");
-				msg.AppendPrefixed((new BigIntegerValue(1, pk.P)).ToSignedBytes());
-				msg.AppendPrefixed((new BigIntegerValue(1, pk.Q)).ToSignedBytes());
-				msg.AppendPrefixed((new BigIntegerValue(1, pk.G)).ToSignedBytes());
-				msg.AppendPrefixed((new BigIntegerValue(1, pk.Y)).ToSignedBytes());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.P)).ToByteArray());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.Q)).ToByteArray());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.G)).ToByteArray());
+				msg.AppendPrefixed((new BigIntegerValue(1, pk.Y)).ToByteArray());
 			}
 			return msg.ToArray();
 		}
@@ -3265,12 +3265,12 @@ namespace Ixvazo
 				this.clientCertificate = _cert;
 			}
 
-			if (StringHelper.EqualsIgnoringCase("ssh-rsa", algorithm) ||
-				StringHelper.EqualsIgnoringCase("rsa-sha2-256", algorithm) ||
-				StringHelper.EqualsIgnoringCase("rsa-sha2-512", algorithm) ||
-				StringHelper.EqualsIgnoringCase("rsa-sha2-256-cert-v01@openssh.com", algorithm) ||
-				StringHelper.EqualsIgnoringCase("rsa-sha2-512-cert-v01@openssh.com", algorithm) ||
-				StringHelper.EqualsIgnoringCase("ssh-dss", algorithm) ||
+			if (StringHelper.EqualsIgnoreCase("ssh-rsa", algorithm) ||
+				StringHelper.EqualsIgnoreCase("rsa-sha2-256", algorithm) ||
+				StringHelper.EqualsIgnoreCase("rsa-sha2-512", algorithm) ||
+				StringHelper.EqualsIgnoreCase("rsa-sha2-256-cert-v01@openssh.com", algorithm) ||
+				StringHelper.EqualsIgnoreCase("rsa-sha2-512-cert-v01@openssh.com", algorithm) ||
+				StringHelper.EqualsIgnoreCase("ssh-dss", algorithm) ||
 				GetHostKeyType() == 3 ||
 				GetHostKeyType() == 4)
 			{
@@ -3329,7 +3329,7 @@ namespace Ixvazo
 			message.AppendInt32(channel.GetWindowAvailable());
 			message.AppendInt32(channel.GetInitialWindow());
 
-			if (StringHelper.EqualsIgnoringCase(type, "direct-tcpip") || StringHelper.EqualsIgnoringCase(type, "forwarded-tcpip"))
+			if (StringHelper.EqualsIgnoreCase(type, "direct-tcpip") || StringHelper.EqualsIgnoreCase(type, "forwarded-tcpip"))
 			{
 				message.AppendString((string) arguments[0]);
 				message.AppendInt32((int) arguments[1]);
@@ -3381,7 +3381,7 @@ namespace Ixvazo
 		public virtual SshChannel OpenChannel(string channelType)
 		{
 			int id = this.nextChannelId;
-			while (DictionaryHelper.GetValue((System.Collections.IDictionary)channels, (object)(id.ToString() ?? "")) != null)
+			while (DictionaryHelper.Get((System.Collections.IDictionary)channels, (object)(id.ToString() ?? "")) != null)
 			{
 				id = (id + 1) % GetMaxChannelCount();
 				if (id == this.nextChannelId)
@@ -3402,7 +3402,7 @@ namespace Ixvazo
 		protected internal virtual void HandleChannelOpen(ByteBuffer4 packet)
 		{
 			int id = this.nextChannelId;
-			while (DictionaryHelper.GetValue((System.Collections.IDictionary)channels, (object)(id.ToString() ?? "")) != null)
+			while (DictionaryHelper.Get((System.Collections.IDictionary)channels, (object)(id.ToString() ?? "")) != null)
 			{
 				id = (id + 1) % GetMaxChannelCount();
 				if (id == this.nextChannelId)
@@ -3462,7 +3462,7 @@ namespace Ixvazo
 				string message = "Invalid channel id.";
 				throw new PgpException(1021, message);
 			}
-			return (SshChannel) DictionaryHelper.GetValue((System.Collections.IDictionary)channels, (object)channelId);
+			return (SshChannel) DictionaryHelper.Get((System.Collections.IDictionary)channels, (object)channelId);
 		}
 
 		protected internal SshChannel GetChannelFromMessage(ByteBuffer4 packet, bool consumeWindow)
@@ -3481,7 +3481,7 @@ namespace Ixvazo
 				throw new PgpException(1023, message2);
 			}
 			
-			channel = (SshChannel) DictionaryHelper.GetValue((System.Collections.IDictionary)channels, (object)id_s);
+			channel = (SshChannel) DictionaryHelper.Get((System.Collections.IDictionary)channels, (object)id_s);
 
 			if (consumeWindow)
 			{
@@ -3541,7 +3541,7 @@ namespace Ixvazo
 			string result = this.SelectAlgorithmName(clientList, serverList);
 			if (result == null)
 			{
-				string message = "Could not negotiate " + description + " algorithm. Remote host supports the following algorithms: \"" + StringHelper.JoinItems(serverList, ",") + "\".";
+				string message = "Could not negotiate " + description + " algorithm. Remote host supports the following algorithms: \"" + StringHelper.Join(serverList, ",") + "\".";
 				throw new PgpException(1003, message);
 			}
 
@@ -3555,7 +3555,7 @@ namespace Ixvazo
 			{
 				for (int j = 0; j < serverList.Length; j++)
 				{
-					if (StringHelper.EqualsIgnoringCase(clientList[i], serverList[j]))
+					if (StringHelper.EqualsIgnoreCase(clientList[i], serverList[j]))
 					{
 						return clientList[i];
 					}
@@ -3622,8 +3622,8 @@ namespace Ixvazo
 				{
 					try
 					{
-						byte[] pending = pendingSend.CopyContents();
-						pendingSend.ClearContent();
+						byte[] pending = pendingSend.ToByteArray();
+						pendingSend.Clear();
 
 						SendQueued(pending, pending.Length);
 					}
@@ -3638,9 +3638,9 @@ namespace Ixvazo
 				}
 				else
 				{
-					SendWithFlags(pendingSend.CopyContents(), 1);
+					SendWithFlags(pendingSend.ToByteArray(), 1);
 
-					pendingSend.ClearContent();
+					pendingSend.Clear();
 				}
 			}
 		}
@@ -3661,11 +3661,11 @@ namespace Ixvazo
 				throw e;
 			}
 
-			enumerator = DictionaryHelper.EnumerateKeys((System.Collections.IDictionary)channels);
+			enumerator = DictionaryHelper.GetKeys((System.Collections.IDictionary)channels);
 
 			while (enumerator.MoveNext())
 			{
-				SshChannel channel = (SshChannel) DictionaryHelper.GetValue((System.Collections.IDictionary)channels, enumerator.Current);
+				SshChannel channel = (SshChannel) DictionaryHelper.Get((System.Collections.IDictionary)channels, enumerator.Current);
 				if (reason == ResumeAfterSend)
 					channel.SetPendingCount(channel.GetPendingCount() & ~ChannelFlagWouldBlock);
 				else if (reason == ResumeAfterKeyExchange)
@@ -3755,8 +3755,8 @@ namespace Ixvazo
 					string type = receivedPacket.ReadString();
 					bool reply = receivedPacket.ReadBool();
 					bool[] reply_type = new bool[1];
-					bool keepalive = StringHelper.EqualsIgnoringCase(type, "keepalive@openssh.com");
-					if (puttyCompatible && StringHelper.EqualsIgnoringCase(type, "winadj@putty.projects.tartarus.org")) {
+					bool keepalive = StringHelper.EqualsIgnoreCase(type, "keepalive@openssh.com");
+					if (puttyCompatible && StringHelper.EqualsIgnoreCase(type, "winadj@putty.projects.tartarus.org")) {
 						renegotiationThreshold = 0;
 					} else if (keepalive) {
 						reply_type[0] = true;
@@ -3921,7 +3921,7 @@ namespace Ixvazo
 					int position = receivedPacket.GetPosition();
 					string requestName = receivedPacket.ReadString();
 					bool wantReply = receivedPacket.ReadBool();
-					if (StringHelper.EqualsIgnoringCase(requestName, "keepalive@openssh.com"))
+					if (StringHelper.EqualsIgnoreCase(requestName, "keepalive@openssh.com"))
 					{
 						if (wantReply)
 						{
@@ -3948,7 +3948,7 @@ namespace Ixvazo
 							{
 								string[] algvalslist = StringHelper.Tokenize(remoteSigAlgorithms, ",", true);
 								LogAtLevel(2, "Reading remote enabled public key signature algorithms: \r\n        " +
-									StringHelper.JoinItems(algvalslist, ",\r\n        "));
+									StringHelper.Join(algvalslist, ",\r\n        "));
 							}
 						}
 					}
@@ -3999,8 +3999,8 @@ namespace Ixvazo
 			if (pendingReceive.GetLength() > 0)
 			{
 				// process the data received before compression was turned on
-				OnDataReceived(pendingReceive.CopyContents(), false);
-				pendingReceive.ClearContent();
+				OnDataReceived(pendingReceive.ToByteArray(), false);
+				pendingReceive.Clear();
 			}
 			
 			this.SetSendEnabled(true);
@@ -4015,7 +4015,7 @@ namespace Ixvazo
 			}
 			catch (System.Exception e)
 			{
-				string message2 = "Packet processing failed: " + PgpException.GetExceptionMessage(e);
+				string message2 = "Packet processing failed: " + PgpException.GetMessage(e);
 				throw new PgpException(e, 1015, message2);
 			}
 
@@ -4036,7 +4036,7 @@ namespace Ixvazo
 					}
 					catch (System.Exception e)
 					{
-						string message2 = "Packet decryption failed: " + PgpException.GetExceptionMessage(e);
+						string message2 = "Packet decryption failed: " + PgpException.GetMessage(e);
 						throw new PgpException(1015, message2);
 					}
 				}
@@ -4108,7 +4108,7 @@ namespace Ixvazo
 								continue;
 							}
 							
-							inPacketLength = StringHelper.ReadIntBigEndian(inBuffer, 0) + 4;
+							inPacketLength = StringHelper.ReadInt32BigEndian(inBuffer, 0) + 4;
 							if (debugLogging)
 							{
 								LogDebugText("ETM Header Read(" + inRead.ToString() + ") bytes, Packet Length: " + inPacketLength.ToString());
@@ -4144,7 +4144,7 @@ namespace Ixvazo
 						}
 						else
 						{
-							this.inPacketLength = StringHelper.ReadIntBigEndian(inBuffer, 0) + 4;
+							this.inPacketLength = StringHelper.ReadInt32BigEndian(inBuffer, 0) + 4;
 						}
 
 						if (debugLogging)
@@ -4239,7 +4239,7 @@ namespace Ixvazo
 
 							// Find the payload
 							byte[] total =
-								StringHelper.CopyBytes(inBuffer, PacketHeaderSize, inPacketLength - PacketHeaderSize - (inBuffer[4] & 255) -
+								StringHelper.CopyRange(inBuffer, PacketHeaderSize, inPacketLength - PacketHeaderSize - (inBuffer[4] & 255) -
 									(IsInAead() ? AeadTagSize : 0));
 
 							// Decompress if needed
@@ -4293,7 +4293,7 @@ namespace Ixvazo
 								}
 								while (inflater.AvailableOutput() > 0);
 
-								total = StringHelper.CopyBytes(inflateBuffer, 0, current);
+								total = StringHelper.CopyRange(inflateBuffer, 0, current);
 							}
 
 							this.readState = ReadStateStart;
@@ -4306,13 +4306,13 @@ namespace Ixvazo
 							{
 								receivedPackets.AddItem(packetTmp);
 							}
-							DictionaryHelper.NotifyAll(SyncLock);
+							DictionaryHelper.Commit(SyncLock);
 							if (receivedPackets.GetCount() > 0 && serverCompressionName.Equals("zlib@openssh.com") &&
 								GetMessageType(packetTmp) == 52)
 							{
 								if (len > 0)
 								{
-									pendingReceive.AppendBetween(data, offset, data.Length);
+									pendingReceive.Append(data, offset, data.Length);
 								}
 								this.SetSendEnabled(false);
 								return ;
@@ -4417,16 +4417,16 @@ namespace Ixvazo
 			{
 				string msg = (isLocal ? "Local" : "Remote") + " Algorithms: ";
 
-				msg += "\r\n" + "    Key exchange algorithms: " + "\r\n        " + StringHelper.JoinItems(kexList, ",\r\n        ");
-				msg += "\r\n" + "    Server host key algorithms: " + "\r\n        " + StringHelper.JoinItems(hostKeyList, ",\r\n        ");
-				msg += "\r\n" + "    Encryption algorithms: " + "\r\n        " + StringHelper.JoinItems(encryptionList, ",\r\n        ");
-				msg += "\r\n" + "    MAC algorithms: " + "\r\n        " + StringHelper.JoinItems(macList, ",\r\n        ");
-				msg += "\r\n" + "    Compression algorithms: " + "\r\n        " + StringHelper.JoinItems(compressionList, ",\r\n        ");
+				msg += "\r\n" + "    Key exchange algorithms: " + "\r\n        " + StringHelper.Join(kexList, ",\r\n        ");
+				msg += "\r\n" + "    Server host key algorithms: " + "\r\n        " + StringHelper.Join(hostKeyList, ",\r\n        ");
+				msg += "\r\n" + "    Encryption algorithms: " + "\r\n        " + StringHelper.Join(encryptionList, ",\r\n        ");
+				msg += "\r\n" + "    MAC algorithms: " + "\r\n        " + StringHelper.Join(macList, ",\r\n        ");
+				msg += "\r\n" + "    Compression algorithms: " + "\r\n        " + StringHelper.Join(compressionList, ",\r\n        ");
 				if (isLocal)
 				{
-					string[] clientSigAlgs = StringHelper.SplitBySeparator(publicKeyAlgorithms, ",");
+					string[] clientSigAlgs = StringHelper.Split(publicKeyAlgorithms, ",");
 
-					msg += "\r\n" + "    Public key signature algorithms: " + "\r\n        " + StringHelper.JoinItems(clientSigAlgs, ",\r\n        ");
+					msg += "\r\n" + "    Public key signature algorithms: " + "\r\n        " + StringHelper.Join(clientSigAlgs, ",\r\n        ");
 				}
 				LogAtLevel(2, msg);
 			}
@@ -4613,13 +4613,13 @@ namespace Ixvazo
 			}
 			string blanks = bytes[zs] >= 100 ? "" : bytes[zs] >= 10 ? " " : "  ";
 
-			ff.AddFormatted("[SSH] %s packet type (%d)%s%s.", new object[] { outgoing ? "Outgoing" : "Incoming", bytes[zs], blanks, desc});
+			ff.AppendFormat("[SSH] %s packet type (%d)%s%s.", new object[] { outgoing ? "Outgoing" : "Incoming", bytes[zs], blanks, desc});
 			if (includeData)
 			{
 				ff.Add("\r\n");
 				ff.AppendRange(bytes, zs, bytes.Length - zs);
 			}
-			return ff.ToText();
+			return ff.GetText();
 		}
 		
 		private void LogDebugText(string text)
@@ -4653,7 +4653,7 @@ namespace Ixvazo
 				}
 				buffer.AppendText("\r\n");
 			}
-			return buffer.GetString();
+			return buffer.ToText();
 		}
 		
 		public void LogInfo(string message)
@@ -4691,11 +4691,11 @@ namespace Ixvazo
 		
 		protected internal static bool IsX509Algorithm(string algorithm)
 		{
-			if (StringHelper.IsEmptyOrNull(algorithm))
+			if (StringHelper.IsEmpty(algorithm))
 			{
 				return false;
 			}
-			return StringHelper.EqualsIgnoringCase(algorithm, "x509v3-sign-rsa") || StringHelper.EqualsIgnoringCase(algorithm, "x509v3-sign-dss");
+			return StringHelper.EqualsIgnoreCase(algorithm, "x509v3-sign-rsa") || StringHelper.EqualsIgnoreCase(algorithm, "x509v3-sign-dss");
 		}
 
 		public override void OnDisconnectionComplete(int code, string description)

@@ -147,22 +147,22 @@ else if(f.IsNamed("SSLSecurityFlags")){if(f.IsValueless())return securityFlags.T
 securityFlags=f.GetIntValue();
 }
 else if(f.IsNamed("ALPNExtension")){if(f.IsValueless())return alpnExtension;
-alpnExtension=f.GetValue();
+alpnExtension=f.GetRawValue();
 }
 else if(f.IsNamed("RecvALPNExtension")&&f.IsValueless()){if(connection!=null)return connection.GetNegotiatedProtocol();
 return "";
 }
 else if(f.IsNamed("CACertFilePaths")){if(f.IsValueless())return caCertFilePaths;
-caCertFilePaths=f.GetValue();
+caCertFilePaths=f.GetRawValue();
 }
 else if(f.IsNamed("SSLServerCACerts")){if(f.IsValueless())return serverCaCerts;
-serverCaCerts=f.GetValue();
+serverCaCerts=f.GetRawValue();
 }
 else if(f.IsNamed("SSLCACerts")){if(f.IsValueless())return caCerts;
-caCerts=f.GetValue();
+caCerts=f.GetRawValue();
 }
 else if(f.IsNamed("HostName")){if(f.IsValueless())return hostName;
-hostName=f.GetValue();
+hostName=f.GetRawValue();
 }
 else return base.ApplyConfigProperty(f);
 return "";

@@ -118,7 +118,7 @@ namespace Ixvazo
             {
                 // Text is encoded with the processor's own encoding name, so changing that setting
                 // changes the bytes passed on.
-                processor.SetArchiveData(TextEncoder.Encode(text, processor.GetEncodingName()));
+                processor.SetArchiveData(TextEncoder.GetBytes(text, processor.GetEncodingName()));
             }
             catch (PgpException ex)
             {
@@ -193,7 +193,7 @@ namespace Ixvazo
         {
             try
             {
-                processor.OpenFromBytes(TextEncoder.Encode(text, processor.GetEncodingName()));
+                processor.OpenFromBytes(TextEncoder.GetBytes(text, processor.GetEncodingName()));
             }
             catch (PgpException ex)
             {

@@ -456,7 +456,7 @@ namespace Ixvazo
         }
         public void AppendRange(byte[] data, int offset, int count)
         {
-            buffer.AppendRange(data, offset, count);
+            buffer.WriteRange(data, offset, count);
         }
         public void Commit()
         {

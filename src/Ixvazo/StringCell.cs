@@ -21,7 +21,7 @@ internal sealed class StringCell
     }
     public byte[] GetBytes()
     {
-        return StringHelper.GetAsciiBytes(text);
+        return StringHelper.FromHexString(text);
     }
     public string GetValue()
     {
@@ -29,7 +29,7 @@ internal sealed class StringCell
     }
     public byte[] GetEncodedBytes()
     {
-        return StringHelper.EncodeUtf8(text);
+        return StringHelper.ToByteArray(text);
     }
     public string GetRaw()
     {
@@ -37,7 +37,7 @@ internal sealed class StringCell
     }
     public byte[] GetRawBytes()
     {
-        return StringHelper.GetLatin1Bytes(text);
+        return StringHelper.GetBytes(text);
     }
     /// <summary>
     /// Null is stored as empty text, so Length and Append never see null.
@@ -49,7 +49,7 @@ internal sealed class StringCell
     }
     public int SetBytes(byte[] value)
     {
-        text = StringHelper.GetAsciiString(value);
+        text = StringHelper.ToText(value);
         return 0;
     }
     /// <summary>
@@ -62,7 +62,7 @@ internal sealed class StringCell
     }
     public int AssignBytes(byte[] value)
     {
-        text = StringHelper.GetLatin1String(value);
+        text = StringHelper.GetString(value);
         return 0;
     }
     public int CopyFrom(StringCell other)

@@ -27,12 +27,12 @@ namespace Ixvazo
 
 		internal static bool AreEqual(string a, string b)
 		{
-			return EqualsIgnoringCase(a, b);
+			return EqualsIgnoreCase(a, b);
 		}
 
 		internal static bool eqIgnoreCase(string a, string b)
 		{
-			return EqualsIgnoringCase(a, b);
+			return EqualsIgnoreCase(a, b);
 		}
 
 		internal static bool IsEmptyOrNull(string text)
@@ -42,7 +42,7 @@ namespace Ixvazo
 
 		internal static bool IsNullOrEmpty(string text)
 		{
-			return IsEmptyOrNull(text);
+			return IsEmpty(text);
 		}
 
 		internal static bool IsEmpty(string text)
@@ -52,7 +52,7 @@ namespace Ixvazo
 
 		internal static bool IsBlank(string text)
 		{
-			return IsEmptyOrNull(text);
+			return IsEmpty(text);
 		}
 
 		/// <summary>
@@ -70,12 +70,12 @@ namespace Ixvazo
 
 		internal static string SubstringRange(string text, int start, int end)
 		{
-			return SubstringBetween(text, start, end);
+			return Substring(text, start, end);
 		}
 
 		internal static string Slice(string text, int start, int end)
 		{
-			return SubstringBetween(text, start, end);
+			return Substring(text, start, end);
 		}
 
 		internal static string SubstringStartingAt(string text, int start)
@@ -90,12 +90,12 @@ namespace Ixvazo
 
 		internal static string SubstringFrom(string text, int start)
 		{
-			return SubstringStartingAt(text, start);
+			return Substring(text, start);
 		}
 
 		internal static string SliceFrom(string text, int start)
 		{
-			return SubstringStartingAt(text, start);
+			return Substring(text, start);
 		}
 
 		/// <summary>
@@ -113,7 +113,7 @@ namespace Ixvazo
 
 		internal static string[] SplitBy(string text, string separator)
 		{
-			return SplitBySeparator(text, separator);
+			return Split(text, separator);
 		}
 
 		/// <summary>
@@ -141,7 +141,7 @@ namespace Ixvazo
 
 		internal static string[] Tokenize(string text, string delimiters, bool trim)
 		{
-			return SplitOnAny(text, delimiters, trim, false);
+			return Split(text, delimiters, trim, false);
 		}
 
 		internal static string[] Split(string text, string delimiters, bool trim)
@@ -297,7 +297,7 @@ namespace Ixvazo
 
 		internal static string NullToEmpty(string text)
 		{
-			return EmptyIfNull(text);
+			return NormalizePath(text);
 		}
 
 		internal static string NormalizePath(string text)
@@ -334,7 +334,7 @@ namespace Ixvazo
 
 		internal static string CreateUniqueString()
 		{
-			return NewGuidString();
+			return NewUniqueId();
 		}
 
 		internal static string CombinePath(string first, string second)
@@ -396,7 +396,7 @@ namespace Ixvazo
 		/// </summary>
 		internal static string EncodeTextByCode(int code, string text)
 		{
-			return GetLatin1String(EncodeByCode(code, GetLatin1Bytes(text)));
+			return GetString(Encode(code, GetBytes(text)));
 		}
 
 		internal static string K(int code, string text)
@@ -414,17 +414,17 @@ namespace Ixvazo
 		/// </summary>
 		internal static string DecodeTextByCode(int code, string text)
 		{
-			return GetLatin1String(DecodeByCode(code, GetLatin1Bytes(text)));
+			return GetString(DecodeText(code, GetBytes(text)));
 		}
 
 		internal static byte[] Pad(int code, string text)
 		{
-			return EncodeByCode(code, GetLatin1Bytes(text));
+			return Encode(code, GetBytes(text));
 		}
 
 		internal static string Clean(byte[] data)
 		{
-			return GetAsciiString(data);
+			return ToText(data);
 		}
 	}
 }

@@ -39,27 +39,27 @@ namespace Ixvazo
 
 		internal static byte[] SubArray(byte[] source, int offset, int count)
 		{
-			return CopyBytes(source, offset, count);
+			return CopyRange(source, offset, count);
 		}
 
 		internal static byte[] Slice(byte[] source, int offset, int count)
 		{
-			return CopyBytes(source, offset, count);
+			return CopyRange(source, offset, count);
 		}
 
 		internal static byte[] CopyOfRange(byte[] source, int offset, int count)
 		{
-			return CopyBytes(source, offset, count);
+			return CopyRange(source, offset, count);
 		}
 
 		internal static byte[] CopyPart(byte[] source, int offset, int count)
 		{
-			return CopyBytes(source, offset, count);
+			return CopyRange(source, offset, count);
 		}
 
 		internal static byte[] CloneSubArray(byte[] source, int offset, int count)
 		{
-			return CopyBytes(source, offset, count);
+			return CopyRange(source, offset, count);
 		}
 
 		/// <summary>
@@ -76,12 +76,12 @@ namespace Ixvazo
 
 		internal static byte[] CloneBytes(byte[] source)
 		{
-			return CopyArray(source);
+			return Copy(source);
 		}
 
 		internal static byte[] CopyBytes(byte[] source)
 		{
-			return CopyArray(source);
+			return Copy(source);
 		}
 
 		internal static byte[] Copy(byte[] source)
@@ -149,7 +149,7 @@ namespace Ixvazo
 			{
 				start++;
 			}
-			return CopyBytes(data, start, data.Length - start);
+			return CopyRange(data, start, data.Length - start);
 		}
 
 		// ---- comparisons ------------------------------------------------------------------
@@ -173,7 +173,7 @@ namespace Ixvazo
 
 		internal static bool Da(byte[] first, byte[] second)
 		{
-			return ArraysEqual(first, second);
+			return BytesEqual(first, second);
 		}
 
 		// ---- text to bytes ----------------------------------------------------------------
@@ -192,7 +192,7 @@ namespace Ixvazo
 
 		internal static byte[] ToBytes(string text)
 		{
-			return GetLatin1Bytes(text);
+			return GetBytes(text);
 		}
 
 		internal static byte[] GetBytes(string text)
@@ -202,42 +202,42 @@ namespace Ixvazo
 
 		internal static byte[] StringToBytes(string text)
 		{
-			return GetLatin1Bytes(text);
+			return GetBytes(text);
 		}
 
 		internal static byte[] S2BArray(string text)
 		{
-			return GetLatin1Bytes(text);
+			return GetBytes(text);
 		}
 
 		internal static byte[] Encode(string text)
 		{
-			return GetLatin1Bytes(text);
+			return GetBytes(text);
 		}
 
 		internal static byte[] EncodeBytes(string text)
 		{
-			return GetLatin1Bytes(text);
+			return GetBytes(text);
 		}
 
 		internal static byte[] EncodeDefault(string text)
 		{
-			return GetLatin1Bytes(text);
+			return GetBytes(text);
 		}
 
 		internal static byte[] DecodeBytes(string text)
 		{
-			return GetLatin1Bytes(text);
+			return GetBytes(text);
 		}
 
 		internal static byte[] Decode(string text)
 		{
-			return GetLatin1Bytes(text);
+			return GetBytes(text);
 		}
 
 		internal static byte[] ToUtf8Bytes(string text)
 		{
-			return EncodeUtf8(text);
+			return ToByteArray(text);
 		}
 
 		/// <summary>
@@ -255,17 +255,17 @@ namespace Ixvazo
 
 		internal static byte[] ToAscii(string text)
 		{
-			return GetAsciiBytes(text);
+			return FromHexString(text);
 		}
 
 		internal static byte[] ToAsciiBytes(string text)
 		{
-			return GetAsciiBytes(text);
+			return FromHexString(text);
 		}
 
 		internal static byte[] EscapeNoEOL(string text)
 		{
-			return GetAsciiBytes(text);
+			return FromHexString(text);
 		}
 
 		internal static byte[] FromHexString(string text)
@@ -287,7 +287,7 @@ namespace Ixvazo
 
 		internal static byte[] GetUtf8Bytes(string text)
 		{
-			return EncodeUtf8(text);
+			return ToByteArray(text);
 		}
 
 		internal static byte[] ToByteArray(string text)
@@ -309,12 +309,12 @@ namespace Ixvazo
 
 		internal static byte[] Encode(string text, string charset)
 		{
-			return GetCharsetBytes(text, charset);
+			return GetBytes(text, charset);
 		}
 
 		internal static byte[] ToBytes(string text, string charset)
 		{
-			return GetCharsetBytes(text, charset);
+			return GetBytes(text, charset);
 		}
 
 		internal static byte[] GetBytes(string text, string charset)
@@ -372,27 +372,27 @@ namespace Ixvazo
 
 		internal static string BytesToString(byte[] data)
 		{
-			return GetLatin1String(data);
+			return GetString(data);
 		}
 
 		internal static string Decode(byte[] data)
 		{
-			return GetLatin1String(data);
+			return GetString(data);
 		}
 
 		internal static string BytesToText(byte[] data)
 		{
-			return GetLatin1String(data);
+			return GetString(data);
 		}
 
 		internal static string Bytes2string(byte[] data)
 		{
-			return GetLatin1String(data);
+			return GetString(data);
 		}
 
 		internal static string DecodeDefault(byte[] data)
 		{
-			return GetLatin1String(data);
+			return GetString(data);
 		}
 
 		/// <summary>
@@ -409,12 +409,12 @@ namespace Ixvazo
 
 		internal static string FromBytes(byte[] data)
 		{
-			return GetAsciiString(data);
+			return ToText(data);
 		}
 
 		internal static string DecodeString(byte[] data)
 		{
-			return GetAsciiString(data);
+			return ToText(data);
 		}
 
 		internal static string ToText(byte[] data)
@@ -424,22 +424,22 @@ namespace Ixvazo
 
 		internal static string ToAsciiString(byte[] data)
 		{
-			return GetAsciiString(data);
+			return ToText(data);
 		}
 
 		internal static string ToHexString(byte[] data)
 		{
-			return GetAsciiString(data);
+			return ToText(data);
 		}
 
 		internal static string NormalizeValue(byte[] data)
 		{
-			return GetAsciiString(data);
+			return ToText(data);
 		}
 
 		internal static string wd(byte[] data)
 		{
-			return GetAsciiString(data);
+			return ToText(data);
 		}
 
 		/// <summary>
@@ -473,7 +473,7 @@ namespace Ixvazo
 
 		internal static string GetString(byte[] data, int offset, int count)
 		{
-			return GetLatin1String(data, offset, count);
+			return ToText(data, offset, count);
 		}
 
 		internal static string ToText(byte[] data, int offset, int count)
@@ -483,12 +483,12 @@ namespace Ixvazo
 
 		internal static string DecodeRange(byte[] data, int offset, int count)
 		{
-			return GetLatin1String(data, offset, count);
+			return ToText(data, offset, count);
 		}
 
 		internal static string GetAsciiString(byte[] data, int offset, int count)
 		{
-			return GetLatin1String(data, offset, count);
+			return ToText(data, offset, count);
 		}
 
 		/// <summary>
@@ -522,12 +522,12 @@ namespace Ixvazo
 
 		internal static string DecodeString(byte[] data, string charset)
 		{
-			return GetCharsetString(data, charset);
+			return Decode(data, charset);
 		}
 
 		internal static string FromBytes(byte[] data, string charset)
 		{
-			return GetCharsetString(data, charset);
+			return Decode(data, charset);
 		}
 
 		// ---- hex --------------------------------------------------------------------------
@@ -626,12 +626,12 @@ namespace Ixvazo
 		/// </summary>
 		internal static byte[] a(byte[] data)
 		{
-			return ToBase64Bytes(data, true);
+			return EncodeBase64(data, true);
 		}
 
 		internal static byte[] EncodeBytes(byte[] data)
 		{
-			return ToBase64Bytes(data, true);
+			return EncodeBase64(data, true);
 		}
 
 		internal static byte[] EncodeBase64(byte[] data)
@@ -649,7 +649,7 @@ namespace Ixvazo
 		/// </summary>
 		internal static string Base64Encode(byte[] data, bool lineBreaks)
 		{
-			return GetAsciiString(ToBase64Bytes(data, lineBreaks));
+			return ToText(EncodeBase64(data, lineBreaks));
 		}
 
 		internal static string ToBase64(byte[] data)
@@ -699,7 +699,7 @@ namespace Ixvazo
 
 		internal static byte[] FromBase64(string text)
 		{
-			return Base64Decode(text);
+			return DecodeBase64(text);
 		}
 
 		/// <summary>
@@ -740,7 +740,7 @@ namespace Ixvazo
 			{
 				return null;
 			}
-			return Base64Decode(text.Replace('-', '+').Replace('_', '/'));
+			return DecodeBase64(text.Replace('-', '+').Replace('_', '/'));
 		}
 
 		// ---- PEM --------------------------------------------------------------------------
@@ -800,12 +800,12 @@ namespace Ixvazo
 
 		internal static byte[] EncodePem(byte[] data, string label)
 		{
-			return EncodeArmored(data, label);
+			return PemEncode(data, label);
 		}
 
 		internal static byte[] ToPem(byte[] data, string label)
 		{
-			return EncodeArmored(data, label);
+			return PemEncode(data, label);
 		}
 
 		/// <summary>
@@ -865,7 +865,7 @@ namespace Ixvazo
 				}
 				body.Append(line);
 			}
-			return Base64Decode(body.ToString());
+			return DecodeBase64(body.ToString());
 		}
 
 		// ---- integers and bytes -----------------------------------------------------------
@@ -885,17 +885,17 @@ namespace Ixvazo
 
 		internal static int BytesToInt(byte[] data, int offset, int count)
 		{
-			return ReadIntBigEndian(data, offset, count);
+			return ToInt32(data, offset, count);
 		}
 
 		internal static int ReadInt(byte[] data, int offset, int count)
 		{
-			return ReadIntBigEndian(data, offset, count);
+			return ToInt32(data, offset, count);
 		}
 
 		internal static int ReadNumber(byte[] data, int offset, int count)
 		{
-			return ReadIntBigEndian(data, offset, count);
+			return ToInt32(data, offset, count);
 		}
 
 		internal static int ToInt32(byte[] data, int offset, int count)
@@ -908,7 +908,7 @@ namespace Ixvazo
 		/// </summary>
 		internal static int ReadIntBigEndian(byte[] data, int offset)
 		{
-			return ReadIntBigEndian(data, offset, 4);
+			return ToInt32(data, offset, 4);
 		}
 
 		internal static int ReadInt32BigEndian(byte[] data, int offset)
@@ -921,7 +921,7 @@ namespace Ixvazo
 		/// </summary>
 		internal static int O(byte[] data, int offset, int count)
 		{
-			return ReadIntBigEndian(data, offset, count);
+			return ToInt32(data, offset, count);
 		}
 
 		/// <summary>
@@ -985,13 +985,13 @@ namespace Ixvazo
 		internal static byte[] ToBigEndianBytes(long value, int size)
 		{
 			byte[] result = new byte[size];
-			WriteBigEndian(value, result, 0, size);
+			PutBytes(value, result, 0, size);
 			return result;
 		}
 
 		internal static byte[] m(long value, int size)
 		{
-			return ToBigEndianBytes(value, size);
+			return ToBigEndian(value, size);
 		}
 
 		internal static byte[] ToBigEndian(long value, int size)
@@ -1001,7 +1001,7 @@ namespace Ixvazo
 
 		internal static byte[] LongToBigEndian(long value, int size)
 		{
-			return ToBigEndianBytes(value, size);
+			return ToBigEndian(value, size);
 		}
 
 		/// <summary>
@@ -1029,12 +1029,12 @@ namespace Ixvazo
 		/// </summary>
 		internal static byte[] ToBigEndian32(long value)
 		{
-			return ToBigEndianBytes(value, 4);
+			return ToBigEndian(value, 4);
 		}
 
 		internal static byte[] wN(long value)
 		{
-			return ToBigEndianBytes(value, 4);
+			return ToBigEndian(value, 4);
 		}
 
 		/// <summary>
@@ -1042,7 +1042,7 @@ namespace Ixvazo
 		/// </summary>
 		internal static byte[] ToBigEndian64(long value)
 		{
-			return ToBigEndianBytes(value, 8);
+			return ToBigEndian(value, 8);
 		}
 
 		internal static byte[] EncodeLength(int length)
@@ -1057,7 +1057,7 @@ namespace Ixvazo
 
 		internal static int ToHexString(byte[] data, int offset, int count)
 		{
-			return ReadIntBigEndian(data, offset, count);
+			return ToInt32(data, offset, count);
 		}
 
 		internal static long ReadLongBigEndian(byte[] data, int offset, int count)
@@ -1085,12 +1085,12 @@ namespace Ixvazo
 		/// </summary>
 		internal static string kj(byte[] data, int offset, int count)
 		{
-			return GetLatin1String(data, offset, count);
+			return ToText(data, offset, count);
 		}
 
 		internal static string DR(byte[] data, string charset)
 		{
-			return GetCharsetString(data, charset);
+			return Decode(data, charset);
 		}
 
 		/// <summary>
@@ -1118,7 +1118,7 @@ namespace Ixvazo
 		/// </summary>
 		internal static char CharAt(TextBuffer2 buffer, int index)
 		{
-			return buffer.GetString()[index];
+			return buffer.ToText()[index];
 		}
 
 		/// <summary>
@@ -1175,7 +1175,7 @@ namespace Ixvazo
 		/// </summary>
 		internal static string FormatGuid(byte[] data)
 		{
-			return new Guid(CopyBytes(data, 0, 16)).ToString("D");
+			return new Guid(CopyRange(data, 0, 16)).ToString("D");
 		}
 
 		/// <summary>
@@ -1339,9 +1339,9 @@ namespace Ixvazo
 			{
 				return null;
 			}
-			if (data.Length == 0 || IsBinary(data))
+			if (data.Length == 0 || IsBinaryEncoding(data))
 			{
-				return CopyArray(data);
+				return Copy(data);
 			}
 			string text = Encoding.Latin1.GetString(data);
 			int begin = text.IndexOf("-----BEGIN ", StringComparison.Ordinal);
@@ -1353,7 +1353,7 @@ namespace Ixvazo
 					return DecodePem(data, text.Substring(begin + 11, labelEnd - begin - 11));
 				}
 			}
-			return Base64Decode(text);
+			return DecodeBase64(text);
 		}
 
 		// ---- encodings by code ------------------------------------------------------------
@@ -1407,7 +1407,7 @@ namespace Ixvazo
 				case CodeHex:
 					return HexEncode(data, offset, count, option);
 				case CodeBase64Url:
-					return Encoding.ASCII.GetBytes(ToBase64Url(CopyBytes(data, offset, count)));
+					return Encoding.ASCII.GetBytes(ToBase64Url(CopyRange(data, offset, count)));
 				case CodeSha256:
 					return System.Security.Cryptography.SHA256.HashData(new ReadOnlySpan<byte>(data, offset, count));
 				default:
@@ -1444,12 +1444,12 @@ namespace Ixvazo
 
 		internal static byte[] EncodeWithMode(int code, byte[] data)
 		{
-			return EncodeByCode(code, data);
+			return Encode(code, data);
 		}
 
 		internal static byte[] TrimToLength(int code, byte[] data)
 		{
-			return EncodeByCode(code, data);
+			return Encode(code, data);
 		}
 
 		/// <summary>
@@ -1465,13 +1465,13 @@ namespace Ixvazo
 			switch (code)
 			{
 				case CodeBase64:
-					return Base64Decode(Encoding.Latin1.GetString(data, offset, count));
+					return DecodeBase64(Encoding.Latin1.GetString(data, offset, count));
 				case CodeQuotedPrintable:
 					return QuotedPrintableDecode(data, offset, count);
 				case CodeUrl:
 					return UrlDecode(data, offset, count);
 				case CodeHex:
-					return DecodeHex(Encoding.Latin1.GetString(data, offset, count));
+					return HexToBytes(Encoding.Latin1.GetString(data, offset, count));
 				case CodeBase64Url:
 					return FromBase64Url(Encoding.Latin1.GetString(data, offset, count));
 				default:
@@ -1495,7 +1495,7 @@ namespace Ixvazo
 
 		internal static byte[] PadToLength(int code, byte[] data)
 		{
-			return DecodeByCode(code, data);
+			return DecodeText(code, data);
 		}
 
 		private static byte[] UrlEncode(byte[] data, int offset, int count)

@@ -72,11 +72,11 @@ internal sealed class StringTokenizer : TokenEnumerator
     }
     public void InitializeWithOffsetBytes(string source, int offset, byte[] delims)
     {
-        Initialize(source, StringHelper.GetAsciiString(delims));
+        Initialize(source, StringHelper.ToText(delims));
     }
     public void InitializeWithBytes(string source, byte[] delims)
     {
-        Initialize(source, StringHelper.GetAsciiString(delims));
+        Initialize(source, StringHelper.ToText(delims));
     }
     /// <summary>
     /// Resets tokenizer specifying content and token delimiters
@@ -106,7 +106,7 @@ internal sealed class StringTokenizer : TokenEnumerator
     }
     public string NextTokenUsingBytes(byte[] delims)
     {
-        return NextTokenWithDelims(StringHelper.GetAsciiString(delims));
+        return NextTokenWithDelims(StringHelper.ToText(delims));
     }
     /// <summary>
     /// The largest delimiter lets scanning reject most characters with one compare before searching
@@ -261,9 +261,9 @@ internal sealed class StringTokenizer : TokenEnumerator
         if (!skipDelims)
         {
             currentPosition++;
-            return StringHelper.SubstringBetween(str, start, currentPosition - 1);
+            return StringHelper.Substring(str, start, currentPosition - 1);
         }
-        return StringHelper.SubstringBetween(str, start, currentPosition);
+        return StringHelper.Substring(str, start, currentPosition);
     }
     /// <summary>
     /// retrieves following token but uses specified delimiters instead

@@ -34,7 +34,7 @@ namespace Ixvazo {
 				}
 
 				paramNames.Add(param);
-				paramValues.Add(StringHelper.SubstringBetween(value, 1, vlen - 1));
+				paramValues.Add(StringHelper.Substring(value, 1, vlen - 1));
 			}
 
 			return true;
@@ -81,8 +81,8 @@ namespace Ixvazo {
 		}
 
 		public void SetParamCount(int count) {
-			paramNames.Resize(count);
-			paramValues.Resize(count);
+			paramNames.SetCount(count);
+			paramValues.SetCount(count);
 		}
 	}
 }

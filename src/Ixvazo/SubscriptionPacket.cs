@@ -133,7 +133,7 @@ internal sealed class SubscriptionPacket : MqttPacket
 
    private int[] ParseQosList(String text)
    {
-      String[] parts = StringHelper.SplitOnAny(text, ",", true, false);
+      String[] parts = StringHelper.Split(text, ",", true, false);
       int[] values = new int[parts.Length];
       for (int i = 0; i < values.Length; i++)
       {
@@ -154,10 +154,10 @@ internal sealed class SubscriptionPacket : MqttPacket
       {
          if (position > 0)
          { // Cannot be topic at first pos
-            list.Add(StringHelper.SubstringBetween(topics, 0, position));
-            topics = StringHelper.SubstringStartingAt(topics, position);
+            list.Add(StringHelper.Substring(topics, 0, position));
+            topics = StringHelper.Substring(topics, position);
          }
-         topics = StringHelper.SubstringStartingAt(topics, separator.Length);
+         topics = StringHelper.Substring(topics, separator.Length);
       }
       if (topics.Length > 0)
          list.Add(topics);
@@ -167,7 +167,7 @@ internal sealed class SubscriptionPacket : MqttPacket
    private void ValidateTopicFilter(String filter)
    { // Checks the topic filter (full or part)
       // The length limit applies to the encoded bytes, not to the character count.
-      int length = StringHelper.EncodeUtf8(filter).Length;
+      int length = StringHelper.ToByteArray(filter).Length;
       if ((length < 1) || (length > 65535))
          throw new PgpException(503, "Topic filter must be between '1' and '65535' characters long.");
 

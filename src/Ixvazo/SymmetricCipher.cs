@@ -240,7 +240,7 @@ namespace Ixvazo
 			try
 			{
 				// Only the given slice of value is used as the key.
-				this.engine.SetSalt(StringHelper.CopyBytes(value, offset, length));
+				this.engine.SetSalt(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -253,7 +253,7 @@ namespace Ixvazo
 			try
 			{
 				// The string is turned into bytes by the engine's GetEncodingName() setting.
-				this.engine.SetSalt(TextEncoder.Encode(value, this.engine.GetEncodingName()));
+				this.engine.SetSalt(TextEncoder.GetBytes(value, this.engine.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -282,7 +282,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.SetIv(StringHelper.CopyBytes(value, offset, length));
+				this.engine.SetIv(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -294,7 +294,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.SetIv(TextEncoder.Encode(value, this.engine.GetEncodingName()));
+				this.engine.SetIv(TextEncoder.GetBytes(value, this.engine.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -323,7 +323,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.SetKey(StringHelper.CopyBytes(value, offset, length));
+				this.engine.SetKey(StringHelper.CopyRange(value, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -335,7 +335,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				this.engine.SetKey(TextEncoder.Encode(value, this.engine.GetEncodingName()));
+				this.engine.SetKey(TextEncoder.GetBytes(value, this.engine.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{

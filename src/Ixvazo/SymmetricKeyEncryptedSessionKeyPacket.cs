@@ -51,13 +51,13 @@ namespace Ixvazo
 		public byte[] IsSubpacket()
 		{
 			this.EnsureParsed();
-			return encryptedKey.ToByteArray();
+			return encryptedKey.GetBytes();
 		}
 
 		public int EncryptedKeyLength()
 		{
 			this.EnsureParsed();
-			return encryptedKey.ByteCount();
+			return encryptedKey.GetLength();
 		}
 
 		public void DecryptSessionKey(string passphrase, TextBuffer key)
@@ -71,8 +71,8 @@ namespace Ixvazo
 					System.Security.Cryptography.SymmetricAlgorithm cipher = PgpCryptoHelper.CreateSymmetricAlgorithm((int)algorithm);
 					PgpCryptoHelper.SetCipherMode(cipher, System.Security.Cryptography.CipherMode.CFB);
 					PgpCryptoHelper.SetPaddingMode(cipher, System.Security.Cryptography.PaddingMode.None);
-					System.Security.Cryptography.ICryptoTransform decryptor = cipher.CreateDecryptor(key.ToByteArray(), (new byte[PgpCryptoHelper.GetKeySize(cipher)/8]));
-					key.SetContent(decryptor.TransformFinalBlock(IsSubpacket(), 0, EncryptedKeyLength()));
+					System.Security.Cryptography.ICryptoTransform decryptor = cipher.CreateDecryptor(key.GetBytes(), (new byte[PgpCryptoHelper.GetKeySize(cipher)/8]));
+					key.SetBytes(decryptor.TransformFinalBlock(IsSubpacket(), 0, EncryptedKeyLength()));
 				}
 			}
 			catch (System.Exception ex)
@@ -86,9 +86,9 @@ namespace Ixvazo
 			Packet.WriteOctets(output, version, 1);
 			Packet.WriteOctets(output, ((int)algorithm & 255), 1);
 			Packet.WriteField(output, s2k);
-			if (encryptedKey.ByteCount() >= 0)
+			if (encryptedKey.GetLength() >= 0)
 			{
-				output.AddBytes(encryptedKey.ToByteArray(), encryptedKey.ByteCount());
+				output.Append(encryptedKey.GetBytes(), encryptedKey.GetLength());
 			}
 		}
 
@@ -97,15 +97,15 @@ namespace Ixvazo
 			version = ReadOctets(1);
 			algorithm = (byte)ReadOctets(1);
 			ReadField(s2k);
-			encryptedKey.ClearContent();
+			encryptedKey.Clear();
 			CopyOctets(encryptedKey, -1);
 			if (version != 4)
 			{
 				TextBuffer message = new TextBuffer();
-				message.SetContent("Do not support version ");
-				message.AddInt(version);
+				message.SetText("Do not support version ");
+				message.Append(version);
 				message.Add(" symmetric key encrypted session key packet.");
-				throw new PgpException(108, message.ToText());
+				throw new PgpException(108, message.GetText());
 			}
 		}
 
@@ -113,14 +113,14 @@ namespace Ixvazo
 		{
 			base.ToString();
 			textBuffer.Add("\r\n\tVersion: ");
-			textBuffer.AddInt(this.Version());
+			textBuffer.Append(this.Version());
 			textBuffer.Add("\r\n\tSymmetric Algorithm: ");
 			textBuffer.Add(PgpCryptoHelper.GetSymmetricAlgorithmName(this.Algorithm()));
 			textBuffer.Add("\r\n\tS2K: ");
 			textBuffer.Add(s2k.ToString());
 			textBuffer.Add("\r\n\tEncrypted Session Key: ");
 			PgpCryptoHelper.AppendHexEncoded(this.IsSubpacket(), this.EncryptedKeyLength(), textBuffer);
-			return textBuffer.ToText();
+			return textBuffer.GetText();
 		}
 	}
 }

@@ -426,7 +426,7 @@ namespace Ixvazo {
 			try
 			{
 				if (useHostname) {
-					localIP = DictionaryHelper.LocalHostName();
+					localIP = DictionaryHelper.GetLocalHostName();
 				} else
 				{
 					localIP = GetLocalHost();
@@ -478,10 +478,10 @@ namespace Ixvazo {
 				}
 
 				if (useTcp) {
-					tcpTransport.SendBytes( StringHelper.GetCharsetBytes(syslog, ByteEncoding.GetCharset()), messageDelimiter );
+					tcpTransport.SendBytes( StringHelper.GetBytes(syslog, ByteEncoding.GetCharset()), messageDelimiter );
 				}
 				else {
-					SendData(StringHelper.GetCharsetBytes(syslog, ByteEncoding.GetCharset()));
+					SendData(StringHelper.GetBytes(syslog, ByteEncoding.GetCharset()));
 				}
 			}
 			
@@ -582,7 +582,7 @@ namespace Ixvazo {
 		}
 
 		public override void OnDataReceived(byte[] data, string remoteHost, int remotePort) {
-			string text = StringHelper.GetCharsetString(data, ByteEncoding.GetCharset());
+			string text = StringHelper.Decode(data, ByteEncoding.GetCharset());
 
 			if (data.Length > 5 && (data[2] == 62 && data[3] == 49 || data[3] == 62 && data[4] == 49 || data[4] == 62 && data[5] == 49)) {
 				version = 1;
@@ -603,7 +603,7 @@ namespace Ixvazo {
 					string header = parts[0];
 
 					if (header[0] == '<' && header.EndsWith(">1", StringComparison.Ordinal)) {
-						priority = ((SecurityProvider)this).ParseIntLenient(StringHelper.SubstringStartingAt(header, 1));
+						priority = ((SecurityProvider)this).ParseIntLenient(StringHelper.Substring(header, 1));
 						conforms = true;
 					}
 

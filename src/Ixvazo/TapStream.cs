@@ -78,7 +78,7 @@ namespace Ixvazo
 						headers += "\r\n\r\n";
 					}
 				}
-				byte[] headerBytes = StringHelper.GetLatin1Bytes(headers);
+				byte[] headerBytes = StringHelper.GetBytes(headers);
 				buffer.WriteDatFile(suffix, headerBytes, 0, headerBytes.Length);
 			}
 		}

@@ -151,7 +151,7 @@ namespace Ixvazo
 			{
 				return fileLength;
 			}
-			if ((new FilePath(filePath)).PathExists())
+			if ((new FilePath(filePath)).Exists())
 			{
 				return (new FilePath(filePath)).SizeInBytes;
 			}
@@ -323,7 +323,7 @@ namespace Ixvazo
 		/// </summary>
 		public void SetPermissions(string c)
 		{
-			byte[] b = StringHelper.GetLatin1Bytes(c);
+			byte[] b = StringHelper.GetBytes(c);
 			if (b.Length != 3)
 			{
 				throw new PgpException(129, "Invalid tar permissions format. Must be three digits from 0 to 7.");
@@ -375,7 +375,7 @@ namespace Ixvazo
 			{
 				return c;
 			}
-			return StringHelper.SubstringStartingAt(c, separatorIndex + 1);
+			return StringHelper.Substring(c, separatorIndex + 1);
 		}
 
 		protected internal static int FindSeparatorIndex(string c)
@@ -386,7 +386,7 @@ namespace Ixvazo
 
 		public string GetChecksum()
 		{
-			return StringHelper.GetAsciiString(StringHelper.EncodeByCode(8, checksumBytes));
+			return StringHelper.ToText(StringHelper.Encode(8, checksumBytes));
 		}
 
 		public override object Clone()

@@ -28,10 +28,10 @@ namespace Ixvazo
 			remainingLength = 0;
 			lengthBytesRead = 0;
 			ByteBuffer2 frame = new ByteBuffer2();
-			frame.AddByte((byte)((data.Length >> 8) & 255));
-			frame.AddByte((byte)(data.Length & 255));
-			frame.AddBytes(data);
-			tcpClient.SendBytesChecked(frame.CopyContents());
+			frame.Append((byte)((data.Length >> 8) & 255));
+			frame.Append((byte)(data.Length & 255));
+			frame.Append(data);
+			tcpClient.SendBytesChecked(frame.ToByteArray());
 		}
 		public void NotifyMessage(int code, String text)
 		{
@@ -66,7 +66,7 @@ namespace Ixvazo
 				if (i > 0)
 				{
 					byte[] tmp = new byte[data.Length - i];
-					DictionaryHelper.CopyArray(data, i, tmp, 0, tmp.Length);
+					DictionaryHelper.Copy(data, i, tmp, 0, tmp.Length);
 					data = tmp;
 				}
 				dnsClient.OnDataReceived(data, tcpClient.GetRemoteHost(), tcpClient.GetRemotePort());

@@ -822,7 +822,7 @@ namespace Ixvazo
             try
             {
                 isClosing = true;
-                workerThread = DictionaryHelper.RunningThread();
+                workerThread = DictionaryHelper.CurrentThread();
 
                 Socket current = socket;
 
@@ -889,7 +889,7 @@ namespace Ixvazo
                             // NotifyMessage.
                             if (sent < buffer.Length)
                             {
-                                data = StringHelper.CopyBytes(buffer, offset, sent);
+                                data = StringHelper.CopyRange(buffer, offset, sent);
                             }
                             else
                             {
@@ -1280,7 +1280,7 @@ namespace Ixvazo
                     {
                         // Stops waiting when OnDisconnect is called from the thread doing the
                         // send, which would otherwise wait on itself forever.
-                        if (workerThread == DictionaryHelper.RunningThread())
+                        if (workerThread == DictionaryHelper.CurrentThread())
                             break;
                         ((ExpectSession)channel).GetSyncLock();
                     }
@@ -1348,7 +1348,7 @@ namespace Ixvazo
                 localResolveToken = null;
                 // Wakes the setter thread, which waits until an address is set or LastError is
                 // set.
-                DictionaryHelper.NotifyAll(SyncLock);
+                DictionaryHelper.Commit(SyncLock);
             }
         }
 
@@ -1389,7 +1389,7 @@ namespace Ixvazo
                 }
                 catch (Exception ex) { ((SecurityProvider)channel).LastError = new PgpException(ex); }
                 // Signals completion even on failure so the waiting setter always returns.
-                DictionaryHelper.NotifyAll(SyncLock);
+                DictionaryHelper.Commit(SyncLock);
             }
         }
 
@@ -1472,7 +1472,7 @@ namespace Ixvazo
                         // Polls for up to 1000 microseconds at a time; a socket replaced while
                         // waiting ends the loop at the check above.
                         operationInProgress = socket.Poll(1000, SelectMode.SelectWrite);
-                        DictionaryHelper.TimedWait(SyncLock, 10);
+                        DictionaryHelper.Wait(SyncLock, 10);
                         if (!context.Blocking) channel.WaitForTimeout(1);
                     }
                     catch (Exception) { /** Normal case. target should no longer be the correct socket. */ }
@@ -1485,7 +1485,7 @@ namespace Ixvazo
                 {
                     NotifyConnected();
                 }
-                DictionaryHelper.NotifyAll(SyncLock);
+                DictionaryHelper.Commit(SyncLock);
             }
         }
         private void ComplettorleLix(object token)
@@ -1537,7 +1537,7 @@ namespace Ixvazo
                         OnError(lastError);
                         lastError = null;
                     }
-                    DictionaryHelper.NotifyAll(SyncLock);
+                    DictionaryHelper.Commit(SyncLock);
                 }
             }
             catch { }

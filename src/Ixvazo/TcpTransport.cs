@@ -63,7 +63,7 @@ namespace Ixvazo
 
 		public CertificateManager2 GetCaCertificate() 
 		{
-			return server.GetPeerCertificate();
+			return server.GetRemoteCertificate();
 		}
 
 		public bool IsAuthenticationRequired() 
@@ -109,7 +109,7 @@ namespace Ixvazo
 					syslog.SetLocalPort(server.GetLocalPort());
 				}
 
-				if(StringHelper.IsEmptyOrNull(syslog.GetLocalHost())) 
+				if(StringHelper.IsEmpty(syslog.GetLocalHost())) 
 				{
 					syslog.SetLocalHost(server.GetLocalHost());
 				}
@@ -135,30 +135,30 @@ namespace Ixvazo
 			if(delimiter > 0 && delimiter <= 4) 
 			{
 				sendBuffer.Clear();
-				sendBuffer.AddBytes(data);
+				sendBuffer.Append(data);
 
 				if(delimiter == 1) 
 				{
-					sendBuffer.AddBytes(SecurityProvider.CarriageReturnBytes);
+					sendBuffer.Append(SecurityProvider.CarriageReturnBytes);
 				}
 				else if(delimiter == 2) 
 				{
-					sendBuffer.AddBytes(SecurityProvider.LineFeedBytes);
+					sendBuffer.Append(SecurityProvider.LineFeedBytes);
 				}
 				else if(delimiter == 3) 
 				{
-					sendBuffer.AddBytes(SecurityProvider.CrLfBytes);
+					sendBuffer.Append(SecurityProvider.CrLfBytes);
 				}
 				else if(delimiter == 4) 
 				{
-					sendBuffer.AddBytes(new byte[1]);
+					sendBuffer.Append(new byte[1]);
 				}
 			}
 			else 
 			{
 				sendBuffer.Clear();
-				sendBuffer.AddBytes(StringHelper.GetAsciiBytes(data.Length.ToString() + " "));
-				sendBuffer.AddBytes(data);
+				sendBuffer.Append(StringHelper.FromHexString(data.Length.ToString() + " "));
+				sendBuffer.Append(data);
 			}
 
 			SendBufferedData(sendBuffer.GetBuffer(), sendBuffer.GetLength());
@@ -175,12 +175,12 @@ namespace Ixvazo
 			int remotePort = syslog.GetRemotePort();
 
 			Hashtable connections = server.OpenRecordFile();
-			IEnumerator keys = DictionaryHelper.EnumerateKeys(connections);
+			IEnumerator keys = DictionaryHelper.GetKeys(connections);
 			
 			while(keys.MoveNext()) 
 			{
 				object key = keys.Current;
-				SecureTcpClient connection = (SecureTcpClient)DictionaryHelper.GetValue(connections, key);
+				SecureTcpClient connection = (SecureTcpClient)DictionaryHelper.Get(connections, key);
 
 				if(connection != null && connection.GetRemotePort() == remotePort && connection.GetRemoteHost().Equals(remoteHost)) 
 				{
@@ -240,10 +240,10 @@ namespace Ixvazo
 			}
 			else 
 			{
-				buffer = (ByteBuffer2)DictionaryHelper.GetValue(receiveBuffers, key);
+				buffer = (ByteBuffer2)DictionaryHelper.Get(receiveBuffers, key);
 			}
 
-			buffer.AddBytes(data);
+			buffer.Append(data);
 
 			byte[] bytes = buffer.GetBuffer();
 			int length = buffer.GetLength();
@@ -271,21 +271,21 @@ namespace Ixvazo
 							}
 
 							ForwardCode(-1, "Received invalid log message '" + StringHelper.kj(bytes, 0, length) + "', ignore it.");
-							buffer.ClearContent();
+							buffer.Clear();
 							return;
 						}
 					}
 
 					if(pos < length && length - pos >= messageLength) 
 					{
-						syslog.OnDataReceived(StringHelper.CopyBytes(bytes, pos, messageLength), host, port);
+						syslog.OnDataReceived(StringHelper.CopyRange(bytes, pos, messageLength), host, port);
 						start = pos + messageLength;
 					}
 					else 
 					{
 						if(start > 0) 
 						{
-							buffer.RemoveBetween(0, start);
+							buffer.Remove(0, start);
 						}
 
 						return;
@@ -299,7 +299,7 @@ namespace Ixvazo
 
 					if(end < length && end - start > 0) 
 					{  
-						syslog.OnDataReceived(StringHelper.CopyBytes(bytes, start, end - start), host, port);
+						syslog.OnDataReceived(StringHelper.CopyRange(bytes, start, end - start), host, port);
 
 						if(bytes[end] == 13 && end + 1 < length && bytes[end + 1] == 10) 
 						{
@@ -312,7 +312,7 @@ namespace Ixvazo
 					{
 						if(start > 0) 
 						{
-							buffer.RemoveBetween(0, start);
+							buffer.Remove(0, start);
 						}
 
 						return;
@@ -322,7 +322,7 @@ namespace Ixvazo
 
 			if(start > 0) 
 			{
-				buffer.RemoveBetween(0, start);
+				buffer.Remove(0, start);
 			}
 		}
 

@@ -38,7 +38,7 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 	}
 	private FileAccessor CreateTempFile(FilePath b){
 		try{
-			this.tempFile=FilePath.WithRandomName("sevenzTemp", "tmpfile", b);
+			this.tempFile=FilePath.CreateTempFile("sevenzTemp", "tmpfile", b);
 			return new FileAccessor(this.tempFile, "rw");
 		}catch(IOException d){
 			throw new PgpException(d);
@@ -62,7 +62,7 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 			if(f > 0){
 				e=Math.Min(f, (long)d);
 				if(e > 0){
-					byte[] i=this.memory.CopyRange((int)this.readPosition, (int)(this.readPosition+e));
+					byte[] i=this.memory.Slice((int)this.readPosition, (int)(this.readPosition+e));
 					for(int n=0;n<e;n++){
 						b[c+n] = i[n];
 					}
@@ -87,7 +87,7 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 			}
 		}else{
 			try{
-				memory.AppendBetween(b, c, c+d);
+				memory.Append(b, c, c+d);
 			}catch(Exception){
 				// Any failure to grow the memory buffer is reported as out of memory, with a hint
 				// to set a temp path.
@@ -96,7 +96,7 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 		}
 		this.written=(written+d);
 		// The CRC covers exactly the bytes written, in write order.
-		this.crc.Add(b, (uint)c, (uint)d);
+		this.crc.Update(b, (uint)c, (uint)d);
 	}
 	internal int ReadByte(){
 		int b=-1;
@@ -110,7 +110,7 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 				throw new PgpException(c);
 			}
 		}else if (this.readPosition >= 0 && this.readPosition < this.memory.GetLength()) {
-			b=memory.GetByteAt((int)readPosition) & 255;
+			b=memory.GetByte((int)readPosition) & 255;
 		}else{
 			b=-1;
 		}
@@ -130,10 +130,10 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 				throw new PgpException(c);
 			}
 		}else{
-			this.memory.AddByte((byte)b);
+			this.memory.Append((byte)b);
 		}
 		this.written=(written+1);
-		this.crc.Add((byte)b);
+		this.crc.Update((byte)b);
 	}
 	/// <summary>
 	/// Returns the count written, not the read offset; GetReadPosition2 returns the read offset.
@@ -142,7 +142,7 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 		return this.written;
 	}
 	public int ReadWriteCode() {
-		return (int)this.crc.GetChecksum();
+		return (int)this.crc.GetValue();
 	}
 	/// <summary>
 	/// Deletes the temp file and clears memory. The read offset goes back to 0, while the written
@@ -153,14 +153,14 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 			try{
 				this.file.Close();
 				this.file=null;
-				this.tempFile.DeletePath();
+				this.tempFile.Delete();
 				this.tempFile=null;
 			}catch(IOException b){
 				throw new PgpException(b);
 			}
 		}
 		if (memory != null){
-			memory.ClearContent();
+			memory.Clear();
 		}
 		this.readPosition=0;
 	}
@@ -180,7 +180,7 @@ sealed partial class TempBackedStream:IReadableStream, IWritableStream{
 		if (this.useTempFile){
 			throw new PgpException("Not to support get buffer when it uses temp file.");
 		}
-		return this.memory.CopyContents();
+		return this.memory.ToByteArray();
 	}
 	public byte[] GetMemoryBytes() {
 		if (this.memory != null){

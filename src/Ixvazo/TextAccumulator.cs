@@ -93,7 +93,7 @@ namespace Ixvazo {
         /// <returns>
         /// True if the pattern matches.</returns>
         public bool MatchesPrefix(string pattern) {
-            return StringHelper.EqualsIgnoringCase(pattern, prefix);
+            return StringHelper.EqualsIgnoreCase(pattern, prefix);
         }
     }
 
@@ -167,7 +167,7 @@ namespace Ixvazo {
         }
 
         private static string DecodeExtendedValue(string encoded, string charset, string language) {
-            byte[] bin1 = StringHelper.GetAsciiBytes(encoded);
+            byte[] bin1 = StringHelper.FromHexString(encoded);
             var sb2 = new ByteBuffer2();
             sb2.SetCharset(charset);
             int i = 0;
@@ -179,7 +179,7 @@ namespace Ixvazo {
                 }
                 sb2.AppendByte(ch);
             }
-            return sb2.GetText();
+            return sb2.ToText();
         }
 
         /// <summary>
@@ -257,20 +257,20 @@ namespace Ixvazo {
                 val = e1.GetValue();
                 int i1 = key.IndexOf("*0", System.StringComparison.Ordinal);
                 if (i1 >  0) {
-                    prefix = StringHelper.SubstringBetween(key, 0, i1 + 1);
+                    prefix = StringHelper.Substring(key, 0, i1 + 1);
                     first = e1;
-                    e1.SetName(StringHelper.SubstringBetween(key, 0, i1));
+                    e1.SetName(StringHelper.Substring(key, 0, i1));
                 }
                 if (key.EndsWith("*", System.StringComparison.Ordinal)) {
                     if (i1 < 0) {
-                        e1.SetName(StringHelper.SubstringBetween(key, 0, key.Length - 1));
+                        e1.SetName(StringHelper.Substring(key, 0, key.Length - 1));
                     }
                     int j1 = val.IndexOf('\'', 0);
                     int k1 = val.IndexOf('\'', j1 + 1);
                     if (j1 >  0 && k1 >  j1) {
-                        cs = StringHelper.SubstringBetween(val, 0, j1);
-                        lang = StringHelper.SubstringBetween(val, j1 + 1, k1);
-                        val = StringHelper.SubstringStartingAt(val, k1 + 1);
+                        cs = StringHelper.Substring(val, 0, j1);
+                        lang = StringHelper.Substring(val, j1 + 1, k1);
+                        val = StringHelper.Substring(val, k1 + 1);
                         e1.charset = cs;
                         e1.language = lang;
                     }
@@ -408,7 +408,7 @@ namespace Ixvazo {
         /// <returns>
         /// True if the given key matches the key of this.</returns>
         public bool MatchesName(string key) {
-            return StringHelper.EqualsIgnoringCase(key, name);
+            return StringHelper.EqualsIgnoreCase(key, name);
         }
 
         /// <summary>
@@ -517,9 +517,9 @@ namespace Ixvazo {
         /// <param name="data">The content.</param>
         public void SetBytes(byte[] data) {
             if (StringHelper.IsHexText(data)) {
-                data = StringHelper.DecodeByCode(8, data);
+                data = StringHelper.DecodeText(8, data);
             }
-            content = StringHelper.CopyArray(data);
+            content = StringHelper.Copy(data);
         }
 
         /// <summary>
@@ -530,7 +530,7 @@ namespace Ixvazo {
         /// <param name="length">Length of content inside the byte
         /// array</param>
         public void SetBytesRange(byte[] data, int start, int length) {
-            content = StringHelper.CopyBytes(data, start, length);
+            content = StringHelper.CopyRange(data, start, length);
         }
 
         /// <summary>

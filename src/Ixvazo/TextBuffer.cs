@@ -24,12 +24,12 @@ namespace Ixvazo
 
 		public TextBuffer(string text) : this()
 		{
-			SetContent(text);
+			SetText(text);
 		}
 
 		public TextBuffer(byte[] bytes) : this()
 		{
-			SetContent(bytes);
+			SetBytes(bytes);
 		}
 
 		// ------------------------------------------------------------------ storage
@@ -61,12 +61,12 @@ namespace Ixvazo
 		/// <summary>Number of bytes held.</summary>
 		public int ByteCount() { return length; }
 		public int GetLength() { return ByteCount(); }
-		public int Length() { return ByteCount(); }
+		public int Length() { return GetLength(); }
 
 		/// <summary>Empties the buffer.</summary>
 		public void ClearContent() { length = 0; }
 		public void Clear() { ClearContent(); }
-		public void Reset() { ClearContent(); }
+		public void Reset() { Clear(); }
 
 		/// <summary>Truncates (or zero-extends) the content to the given length.</summary>
 		public void Resize(int newLength)
@@ -86,9 +86,9 @@ namespace Ixvazo
 		/// <summary>The content as text.</summary>
 		public string ToText() { return TextEncoding.GetString(data, 0, length); }
 		public string GetText() { return ToText(); }
-		public string Str() { return ToText(); }
-		public string GetString() { return ToText(); }
-		public override string ToString() { return ToText(); }
+		public string Str() { return GetText(); }
+		public string GetString() { return GetText(); }
+		public override string ToString() { return GetText(); }
 
 		/// <summary>A copy of the content bytes.</summary>
 		public byte[] ToByteArray()
@@ -98,7 +98,7 @@ namespace Ixvazo
 			return copy;
 		}
 		public byte[] GetBytes() { return ToByteArray(); }
-		public byte[] ToArray() { return ToByteArray(); }
+		public byte[] ToArray() { return GetBytes(); }
 
 		/// <summary>A copy of the bytes from the given position to the end.</summary>
 		public byte[] CopyBytesFrom(int position)
@@ -108,7 +108,7 @@ namespace Ixvazo
 			Buffer.BlockCopy(data, position, copy, 0, copy.Length);
 			return copy;
 		}
-		public byte[] BytesFrom(int position) { return CopyBytesFrom(position); }
+		public byte[] BytesFrom(int position) { return GetBytesFrom(position); }
 		public byte[] GetBytesFrom(int position) { return CopyBytesFrom(position); }
 
 		/// <summary>The byte at the index as a character (0 when out of range).</summary>
@@ -141,13 +141,13 @@ namespace Ixvazo
 		}
 		public void m(TextBuffer other)
 		{
-			SetContent(other);
+			Assign(other);
 		}
 		public void SetText(string text) { SetContent(text); }
 		public void SetText(TextBuffer other) { Assign(other); }
-		public void Set(string text) { SetContent(text); }
+		public void Set(string text) { SetText(text); }
 		public void Set(TextBuffer other) { Assign(other); }
-		public void SetString(string text) { SetContent(text); }
+		public void SetString(string text) { SetText(text); }
 
 		/// <summary>Replaces the content with a copy of another buffer.</summary>
 		public void SetContent(TextBuffer other)
@@ -158,31 +158,31 @@ namespace Ixvazo
 				return;
 			}
 			length = 0;
-			AddBytes(other.data, other.length);
+			Append(other.data, other.length);
 		}
-		public void rY(string text) { SetContent(text); }
-		public void rY(byte[] bytes) { SetContent(bytes); }
+		public void rY(string text) { SetText(text); }
+		public void rY(byte[] bytes) { SetBytes(bytes); }
 
 		/// <summary>Replaces the content with the bytes.</summary>
 		public void SetContent(byte[] bytes)
 		{
 			length = 0;
-			AddBytes(bytes);
+			Append(bytes);
 		}
-		public void Assign(byte[] bytes) { SetContent(bytes); }
-		public void Assign(string text) { SetContent(text); }
+		public void Assign(byte[] bytes) { SetBytes(bytes); }
+		public void Assign(string text) { SetText(text); }
 		public void Assign(TextBuffer other) { SetContent(other); }
 		public void SetBytes(byte[] bytes) { SetContent(bytes); }
-		public void Set(byte[] bytes) { SetContent(bytes); }
+		public void Set(byte[] bytes) { SetBytes(bytes); }
 
 		/// <summary>Replaces the content with the first count bytes of the array.</summary>
 		public void SetContent(byte[] bytes, int count)
 		{
 			length = 0;
-			AddBytes(bytes, count);
+			Append(bytes, count);
 		}
 		public void Assign(byte[] bytes, int count) { SetContent(bytes, count); }
-		public void Set(byte[] bytes, int count) { SetContent(bytes, count); }
+		public void Set(byte[] bytes, int count) { Assign(bytes, count); }
 
 		// ------------------------------------------------------------------ appending
 
@@ -190,17 +190,17 @@ namespace Ixvazo
 		public int Add(string text)
 		{
 			byte[] bytes = Encode(text);
-			AddBytes(bytes, bytes.Length);
+			Append(bytes, bytes.Length);
 			return length;
 		}
 		public int Add(TextBuffer other)
 		{
-			if (other != null) AddBytes(other.data, other.length);
+			if (other != null) Append(other.data, other.length);
 			return length;
 		}
 		public int Add(char c)
 		{
-			AddChar(c);
+			Append(c);
 			return length;
 		}
 		public void Append(string text) { Add(text); }
@@ -219,11 +219,11 @@ namespace Ixvazo
 		public void AddChar(char c)
 		{
 			if (c < 0x80)
-				AddByte((byte)c);
+				Append((byte)c);
 			else
 				Add(c.ToString());
 		}
-		public void AppendChar(char c) { AddChar(c); }
+		public void AppendChar(char c) { Append(c); }
 
 		/// <summary>Appends a single byte.</summary>
 		public void AddByte(byte b)
@@ -231,14 +231,14 @@ namespace Ixvazo
 			EnsureCapacity(length + 1);
 			data[length++] = b;
 		}
-		public void AppendByte(byte b) { AddByte(b); }
+		public void AppendByte(byte b) { Append(b); }
 
 		/// <summary>Appends all bytes of the array.</summary>
 		public void AddBytes(byte[] bytes)
 		{
-			if (bytes != null) AddBytes(bytes, bytes.Length);
+			if (bytes != null) Append(bytes, bytes.Length);
 		}
-		public void AppendBytes(byte[] bytes) { AddBytes(bytes); }
+		public void AppendBytes(byte[] bytes) { Append(bytes); }
 
 		/// <summary>Appends the first count bytes of the array.</summary>
 		public void AddBytes(byte[] bytes, int count)
@@ -249,14 +249,14 @@ namespace Ixvazo
 			Buffer.BlockCopy(bytes, 0, data, length, count);
 			length += count;
 		}
-		public void w(byte[] bytes, int count) { AddBytes(bytes, count); }
-		public void AppendData(byte[] bytes, int count) { AddBytes(bytes, count); }
+		public void w(byte[] bytes, int count) { Append(bytes, count); }
+		public void AppendData(byte[] bytes, int count) { Append(bytes, count); }
 
 		/// <summary>Appends the decimal form of the number.</summary>
 		public void AddInt(int value) { Add(value.ToString(CultureInfo.InvariantCulture)); }
-		public void AppendInt(int value) { AddInt(value); }
+		public void AppendInt(int value) { Append(value); }
 		public void AddNumber(long value) { Add(value.ToString(CultureInfo.InvariantCulture)); }
-		public void AppendNumber(long value) { AddNumber(value); }
+		public void AppendNumber(long value) { Append(value); }
 
 		/// <summary>Appends the text URL-encoded (RFC 3986 unreserved characters kept).</summary>
 		public void AddUrlEncoded(string text)
@@ -268,13 +268,13 @@ namespace Ixvazo
 				if ((b >= 'A' && b <= 'Z') || (b >= 'a' && b <= 'z') || (b >= '0' && b <= '9') ||
 					b == '-' || b == '_' || b == '.' || b == '~')
 				{
-					AddByte(b);
+					Append(b);
 				}
 				else
 				{
-					AddByte((byte)'%');
-					AddByte((byte)"0123456789ABCDEF"[b >> 4]);
-					AddByte((byte)"0123456789ABCDEF"[b & 15]);
+					Append((byte)'%');
+					Append((byte)"0123456789ABCDEF"[b >> 4]);
+					Append((byte)"0123456789ABCDEF"[b & 15]);
 				}
 			}
 		}
@@ -285,7 +285,7 @@ namespace Ixvazo
 		public void AppendFormat(string format, params object[] args) { AddFormatted(format, args); }
 
 		/// <summary>Replaces the content with a printf-style formatted text.</summary>
-		public void SetFormatted(string format, params object[] args) { SetContent(Sprintf(format, args)); }
+		public void SetFormatted(string format, params object[] args) { SetText(Sprintf(format, args)); }
 		public void Format(string format, params object[] args) { SetFormatted(format, args); }
 
 		// ------------------------------------------------------------------ removing / slicing
@@ -298,11 +298,11 @@ namespace Ixvazo
 			Buffer.BlockCopy(data, count, data, 0, length - count);
 			length -= count;
 		}
-		public void DropFirst(int count) { RemoveFirst(count); }
+		public void DropFirst(int count) { RemoveStart(count); }
 		public void RemoveStart(int count) { RemoveFirst(count); }
-		public void ra(int count) { RemoveFirst(count); }
-		public void RemoveFront(int count) { RemoveFirst(count); }
-		public void ConsumeBytes(int count) { RemoveFirst(count); }
+		public void ra(int count) { RemoveStart(count); }
+		public void RemoveFront(int count) { RemoveStart(count); }
+		public void ConsumeBytes(int count) { RemoveStart(count); }
 
 		/// <summary>Keeps only the bytes in [start, end).</summary>
 		public void KeepOnly(int start, int end)
@@ -314,17 +314,17 @@ namespace Ixvazo
 				Buffer.BlockCopy(data, start, data, 0, end - start);
 			length = end - start;
 		}
-		public void Keep(int start, int end) { KeepOnly(start, end); }
+		public void Keep(int start, int end) { KeepRange(start, end); }
 		public void KeepRange(int start, int end) { KeepOnly(start, end); }
 
 		/// <summary>Removes leading and trailing white space.</summary>
 		public void TrimWhiteSpace()
 		{
-			TrimTrailingWhiteSpace();
-			TrimLeadingWhiteSpace();
+			TrimEnd();
+			TrimStart();
 		}
 		public void Trim() { TrimWhiteSpace(); }
-		public void Normalize() { TrimWhiteSpace(); }
+		public void Normalize() { Trim(); }
 
 		/// <summary>Removes trailing white space.</summary>
 		public void TrimTrailingWhiteSpace()
@@ -340,7 +340,7 @@ namespace Ixvazo
 			int i = 0;
 			while (i < length && IsSpace(data[i]))
 				i++;
-			RemoveFirst(i);
+			RemoveStart(i);
 		}
 		public void TrimStart() { TrimLeadingWhiteSpace(); }
 
@@ -353,15 +353,15 @@ namespace Ixvazo
 		public void ReplaceAll(string oldText, string newText)
 		{
 			if (string.IsNullOrEmpty(oldText)) return;
-			string text = ToText();
+			string text = GetText();
 			if (text.IndexOf(oldText, StringComparison.Ordinal) < 0) return;
-			SetContent(text.Replace(oldText, newText ?? ""));
+			SetText(text.Replace(oldText, newText ?? ""));
 		}
 		public void Replace(string oldText, string newText) { ReplaceAll(oldText, newText); }
-		public void Replace(string oldText, TextBuffer newText) { ReplaceAll(oldText, newText == null ? "" : newText.ToText()); }
+		public void Replace(string oldText, TextBuffer newText) { ReplaceAll(oldText, newText == null ? "" : newText.GetText()); }
 
 		/// <summary>Converts the content to upper case.</summary>
-		public void ToUpper() { SetContent(ToText().ToUpperInvariant()); }
+		public void ToUpper() { SetText(GetText().ToUpperInvariant()); }
 		public void ToUpperCase() { ToUpper(); }
 
 		// ------------------------------------------------------------------ searching
@@ -369,7 +369,7 @@ namespace Ixvazo
 		/// <summary>Byte position of the text, or -1.</summary>
 		public int IndexOfText(string text) { return IndexOfBytes(Encode(text), 0); }
 		public int IndexOf(string text) { return IndexOfText(text); }
-		public int IndexOf(TextBuffer text) { return text == null ? -1 : IndexOfBytes(text.ToByteArray(), 0); }
+		public int IndexOf(TextBuffer text) { return text == null ? -1 : IndexOfBytes(text.GetBytes(), 0); }
 
 		/// <summary>Byte position of the character, or -1.</summary>
 		public int IndexOfChar(char c) { return IndexOfChar(c, 0); }
@@ -440,24 +440,24 @@ namespace Ixvazo
 		public bool EndsWith(string text) { return HasSuffix(text); }
 
 		/// <summary>True when the content contains the text.</summary>
-		public bool ContainsText(string text) { return IndexOfText(text) >= 0; }
+		public bool ContainsText(string text) { return IndexOf(text) >= 0; }
 		public bool Contains(string text) { return ContainsText(text); }
 		public bool Contains(TextBuffer text) { return IndexOf(text) >= 0; }
 
 		// ------------------------------------------------------------------ comparing
 
 		/// <summary>True when the content equals the text.</summary>
-		public bool EqualTo(string text) { return string.Equals(ToText(), text ?? "", StringComparison.Ordinal); }
-		public bool EqualTo(TextBuffer other) { return other != null && EqualTo(other.data, other.length); }
-		public bool EqualsText(string text) { return EqualTo(text); }
+		public bool EqualTo(string text) { return string.Equals(GetText(), text ?? "", StringComparison.Ordinal); }
+		public bool EqualTo(TextBuffer other) { return other != null && Equal(other.data, other.length); }
+		public bool EqualsText(string text) { return Equal(text); }
 		public bool Equal(string text) { return EqualTo(text); }
 		public bool Equal(byte[] bytes, int count) { return EqualTo(bytes, count); }
-		public bool IsEqualTo(string text) { return EqualTo(text); }
-		public bool IsEqual(string text) { return EqualTo(text); }
+		public bool IsEqualTo(string text) { return Equal(text); }
+		public bool IsEqual(string text) { return Equal(text); }
 		public bool IsEqual(TextBuffer other) { return EqualTo(other); }
 
 		/// <summary>True when the content equals the text, ignoring case.</summary>
-		public bool EqualToIgnoreCase(string text) { return string.Equals(ToText(), text ?? "", StringComparison.OrdinalIgnoreCase); }
+		public bool EqualToIgnoreCase(string text) { return string.Equals(GetText(), text ?? "", StringComparison.OrdinalIgnoreCase); }
 		public bool EqualsIgnoreCase(string text) { return EqualToIgnoreCase(text); }
 
 		/// <summary>True when the content equals the first count bytes of the array.</summary>
@@ -469,7 +469,7 @@ namespace Ixvazo
 				if (data[i] != bytes[i]) return false;
 			return true;
 		}
-		public bool ContentEquals(byte[] bytes, int count) { return EqualTo(bytes, count); }
+		public bool ContentEquals(byte[] bytes, int count) { return Equal(bytes, count); }
 
 		/// <summary>Overwrites the byte at the index (ignored when out of range).</summary>
 		public void SetCharAt(int index, char c)
@@ -602,22 +602,22 @@ namespace Ixvazo
 		public void SetNumber(long value)
 		{
 			length = 0;
-			AddNumber(value);
+			Append(value);
 		}
 		public void SetInt(int value)
 		{
 			length = 0;
-			AddInt(value);
+			Append(value);
 		}
 
 		/// <summary>Appends the decimal form of the number.</summary>
-		public void S(long value) { AddNumber(value); }
+		public void S(long value) { Append(value); }
 
 		/// <summary>The content parsed as an integer (0 when it is not a number).</summary>
 		public int ParseInt32()
 		{
 			int result;
-			return int.TryParse(ToText().Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : 0;
+			return int.TryParse(GetText().Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : 0;
 		}
 		public int ToInt() { return ParseInt32(); }
 
@@ -625,14 +625,14 @@ namespace Ixvazo
 		public long ParseInt64()
 		{
 			long result;
-			return long.TryParse(ToText().Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : 0L;
+			return long.TryParse(GetText().Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : 0L;
 		}
 		public long ToLong() { return ParseInt64(); }
 
 		/// <summary>True when the buffer holds nothing.</summary>
 		public bool a() { return length == 0; }
 		/// <summary>Decodes the Base64 text held into its bytes, in place.</summary>
-		public void DecodeBase64() { SetContent(StringHelper.DecodeByCode(StringHelper.CodeBase64, data, 0, length)); }
+		public void DecodeBase64() { SetBytes(StringHelper.DecodeByCode(StringHelper.CodeBase64, data, 0, length)); }
 
 		/// <summary>Removes trailing occurrences of the character.</summary>
 		public void RemoveTrailing(char c)
@@ -643,15 +643,15 @@ namespace Ixvazo
 		public void TrimEnd(char c) { RemoveTrailing(c); }
 
 		/// <summary>True when the content equals the bytes.</summary>
-		public bool EqualTo(byte[] bytes) { return bytes == null ? length == 0 : EqualTo(bytes, bytes.Length); }
-		public bool rP(TextBuffer other) { return EqualTo(other); }
+		public bool EqualTo(byte[] bytes) { return bytes == null ? length == 0 : Equal(bytes, bytes.Length); }
+		public bool rP(TextBuffer other) { return IsEqual(other); }
 
 		/// <summary>Byte position of the text ignoring case, or -1.</summary>
 		public int IndexOfIgnoreCase(string text)
 		{
 			if (text == null) return -1;
-			int index = ToText().IndexOf(text, StringComparison.OrdinalIgnoreCase);
-			return index < 0 ? -1 : TextEncoding.GetByteCount(ToText().Substring(0, index));
+			int index = GetText().IndexOf(text, StringComparison.OrdinalIgnoreCase);
+			return index < 0 ? -1 : TextEncoding.GetByteCount(GetText().Substring(0, index));
 		}
 
 		/// <summary>Appends the text escaped for an XML attribute value.</summary>
@@ -674,8 +674,8 @@ namespace Ixvazo
 			if (bytes == null) return;
 			for (int i = 0; i < bytes.Length; i++)
 			{
-				AddByte((byte)"0123456789abcdef"[bytes[i] >> 4]);
-				AddByte((byte)"0123456789abcdef"[bytes[i] & 15]);
+				Append((byte)"0123456789abcdef"[bytes[i] >> 4]);
+				Append((byte)"0123456789abcdef"[bytes[i] & 15]);
 			}
 		}
 
@@ -698,7 +698,7 @@ namespace Ixvazo
 				for (int i = 0; i < 16 && line + i < bytes.Length; i++)
 				{
 					byte b = bytes[line + i];
-					AddByte(b >= 0x20 && b < 0x7f ? b : (byte)'.');
+					Append(b >= 0x20 && b < 0x7f ? b : (byte)'.');
 				}
 				Add("\r\n");
 			}
@@ -708,20 +708,20 @@ namespace Ixvazo
 		/// <summary>Decodes %XX escapes and '+' (as space) in place.</summary>
 		public void DecodeUrl()
 		{
-			byte[] source = ToByteArray();
+			byte[] source = GetBytes();
 			length = 0;
 			for (int i = 0; i < source.Length; i++)
 			{
 				byte b = source[i];
 				if (b == '%' && i + 2 < source.Length && IsHex(source[i + 1]) && IsHex(source[i + 2]))
 				{
-					AddByte((byte)(HexValue(source[i + 1]) * 16 + HexValue(source[i + 2])));
+					Append((byte)(HexValue(source[i + 1]) * 16 + HexValue(source[i + 2])));
 					i += 2;
 				}
 				else if (b == '+')
-					AddByte((byte)' ');
+					Append((byte)' ');
 				else
-					AddByte(b);
+					Append(b);
 			}
 		}
 		public void UrlDecode() { DecodeUrl(); }
@@ -739,23 +739,23 @@ namespace Ixvazo
 		}
 
 		/// <summary>Converts the content to lower case.</summary>
-		public void ToLower() { SetContent(ToText().ToLowerInvariant()); }
+		public void ToLower() { SetText(GetText().ToLowerInvariant()); }
 
 		/// <summary>Replaces the content with the UTF-8 decoding of the bytes.</summary>
-		public void DecodeUtf8(byte[] bytes) { SetContent(bytes == null ? "" : TextEncoding.GetString(bytes)); }
+		public void DecodeUtf8(byte[] bytes) { SetText(bytes == null ? "" : TextEncoding.GetString(bytes)); }
 
 		/// <summary>Appends the value as two big-endian bytes.</summary>
 		public void AppendUInt16(int value)
 		{
-			AddByte((byte)(value >> 8));
-			AddByte((byte)value);
+			Append((byte)(value >> 8));
+			Append((byte)value);
 		}
 
 		/// <summary>Appends the value as eight big-endian bytes.</summary>
 		public void AppendInt64(long value)
 		{
 			for (int shift = 56; shift >= 0; shift -= 8)
-				AddByte((byte)(value >> shift));
+				Append((byte)(value >> shift));
 		}
 
 		/// <summary>Appends the Base64 form of the first count bytes.</summary>

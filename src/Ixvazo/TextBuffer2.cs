@@ -57,9 +57,9 @@ namespace Ixvazo
 
 		/// <summary>The text held.</summary>
 		public string GetString() { return text.ToString(); }
-		public string GetText() { return GetString(); }
+		public string GetText() { return ToText(); }
 		public string ToText() { return GetString(); }
-		public override string ToString() { return GetString(); }
+		public override string ToString() { return ToText(); }
 
 		public char this[int index]
 		{

@@ -51,7 +51,7 @@ namespace Ixvazo
 
 		public static byte[] w(string text, string charset)
 		{
-			return Encode(text, charset);
+			return GetBytes(text, charset);
 		}
 
 		public static string Decode(byte[] data, string charset)
@@ -70,7 +70,7 @@ namespace Ixvazo
 
 		public static string X(byte[] data, string charset)
 		{
-			return Decode(data, charset);
+			return GetString(data, charset);
 		}
 	}
 }

@@ -561,7 +561,7 @@ namespace Ixvazo
 			SystemUtils.CopyElements(receivedData, 0, buffer, offset, count);
 			if (count < receivedData.Length)
 			{
-				receivedData = StringHelper.CopyBytes(receivedData, count, receivedData.Length - count);
+				receivedData = StringHelper.CopyRange(receivedData, count, receivedData.Length - count);
 			}
 			else
 			{
@@ -796,7 +796,7 @@ namespace Ixvazo
 				SendRecord(23, activeSession.ProtocolVersion, buffer, offset, chunk);
 				if (mode == 2 && handler != null)
 				{
-					byte[] sent = StringHelper.CopyBytes(buffer, offset, chunk);
+					byte[] sent = StringHelper.CopyRange(buffer, offset, chunk);
 					handler.SendTag(sent);
 				}
 				else if (mode == 3 && handler != null)
@@ -1198,7 +1198,7 @@ namespace Ixvazo
 						}
 						if (nameLength > 0)
 						{
-							negotiatedProtocol += StringHelper.GetAsciiString(message.ReadBytes(nameLength));
+							negotiatedProtocol += StringHelper.ToText(message.ReadBytes(nameLength));
 						}
 						offset += nameLength + 1;
 					}
@@ -1339,7 +1339,7 @@ namespace Ixvazo
 
 		internal byte[] XorSequenceNumber(byte[] iv, long sequence)
 		{
-			byte[] nonce = StringHelper.CopyArray(iv);
+			byte[] nonce = StringHelper.Copy(iv);
 			for (int i = 0; i < 8; i++)
 			{
 				nonce[nonce.Length - i - 1] ^= (byte)((sequence >> i * 8) & 0xFF);
@@ -1424,7 +1424,7 @@ namespace Ixvazo
 						{
 							LogIfVerbose("Data realContentType:" + realContentType.ToString());
 						}
-						plain = StringHelper.CopyBytes(plain, 0, plain.Length - paddingLength - 1);
+						plain = StringHelper.CopyRange(plain, 0, plain.Length - paddingLength - 1);
 						result.AppendByte(realContentType);
 					}
 					else
@@ -1440,7 +1440,7 @@ namespace Ixvazo
 				{
 					if (verboseLogging)
 					{
-						LogIfVerbose("AEAD decrypt failed. (" + PgpException.GetExceptionMessage(e) + ")");
+						LogIfVerbose("AEAD decrypt failed. (" + PgpException.GetMessage(e) + ")");
 					}
 					SendAlert(2, 20);
 					throw new PgpException(286, "AEAD decrypt failed.");
@@ -1585,7 +1585,7 @@ namespace Ixvazo
 				delivered = Deliver(data, offset, length);
 				if (delivered < length)
 				{
-					receivedData = StringHelper.CopyBytes(data, offset + delivered, length - delivered);
+					receivedData = StringHelper.CopyRange(data, offset + delivered, length - delivered);
 				}
 				else
 				{
@@ -1888,13 +1888,13 @@ namespace Ixvazo
 			LogHexDump("context.Tls13_ServerTrafficSecret", serverTrafficSecret);
 			activeSession.HandshakeHash = CipherSuite.ComputePrfDefault(suite.GetHashId(), activeSession.ExportContext, TlsUtilities.ExporterMasterLabel, hash, TlsUtilities.EmptyLabel);
 			LogHexDump("context.Tls13_ExportSecret", activeSession.HandshakeHash);
-			activeSession.ClientVerifyData = CipherSuite.ComputePrf(suite.GetHashId(), clientTrafficSecret, StringHelper.GetAsciiBytes("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
+			activeSession.ClientVerifyData = CipherSuite.ComputePrf(suite.GetHashId(), clientTrafficSecret, StringHelper.FromHexString("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("context.Tls13_ClientTrafficKey", activeSession.ClientVerifyData);
-			activeSession.ServerVerifyData = CipherSuite.ComputePrf(suite.GetHashId(), clientTrafficSecret, StringHelper.GetAsciiBytes("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
+			activeSession.ServerVerifyData = CipherSuite.ComputePrf(suite.GetHashId(), clientTrafficSecret, StringHelper.FromHexString("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("context.Tls13_ClientTrafficIV", activeSession.ServerVerifyData);
-			activeSession.PreMasterSecret = CipherSuite.ComputePrf(suite.GetHashId(), serverTrafficSecret, StringHelper.GetAsciiBytes("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
+			activeSession.PreMasterSecret = CipherSuite.ComputePrf(suite.GetHashId(), serverTrafficSecret, StringHelper.FromHexString("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("context.Tls13_ServerTrafficKey", activeSession.PreMasterSecret);
-			activeSession.KeyBlock = CipherSuite.ComputePrf(suite.GetHashId(), serverTrafficSecret, StringHelper.GetAsciiBytes("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
+			activeSession.KeyBlock = CipherSuite.ComputePrf(suite.GetHashId(), serverTrafficSecret, StringHelper.FromHexString("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("context.Tls13_ServerTrafficIV", activeSession.KeyBlock);
 		}
 
@@ -1948,7 +1948,7 @@ namespace Ixvazo
 				Fail(50, "Cannot find group id in HELLO_RETRY_REQUEST");
 			}
 			bool found = false;
-			string[] names = StringHelper.SplitOnAny(TlsConnection.AllNamedGroups, ",", true, false);
+			string[] names = StringHelper.Split(TlsConnection.AllNamedGroups, ",", true, false);
 			foreach (string name in names)
 			{
 				if (TlsUtilities.GroupId(name) == groupId)
@@ -2069,8 +2069,8 @@ namespace Ixvazo
 					{
 						Fail(50, "Invalid EXT_SUPPORTED_GROUPS");
 					}
-					string[] tls13GroupNames = StringHelper.SplitOnAny(tls13NamedGroups, ",", true, false);
-					string[] ecGroupNames = StringHelper.SplitOnAny(supportedGroups, ",", true, false);
+					string[] tls13GroupNames = StringHelper.Split(tls13NamedGroups, ",", true, false);
+					string[] ecGroupNames = StringHelper.Split(supportedGroups, ",", true, false);
 					for (int j = 0; j < requestedGroups.GetCount(); j++)
 					{
 						int group = (int)requestedGroups.Get(j);
@@ -2146,7 +2146,7 @@ namespace Ixvazo
 					schemeNames += schemeName;
 				}
 			}
-			string certData = StringHelper.GetLatin1String(localCertificate.GetCertData());
+			string certData = StringHelper.GetString(localCertificate.GetCertData());
 			int[] storeType = new int[1] { localCertificate.GetStoreType() };
 			string[] certDataOut = new string[1] { certData };
 			string[] passwords = new string[1] { localCertificate.GetStorePassword() };
@@ -2324,7 +2324,7 @@ namespace Ixvazo
 
 		private static ObjectList GetSignatureSchemes(CertificateManager2 certificate, string algorithms)
 		{
-			string[] names = StringHelper.SplitOnAny(algorithms, ",", true, false);
+			string[] names = StringHelper.Split(algorithms, ",", true, false);
 			int[] schemes = new int[names.Length];
 			for (int i = 0; i < names.Length; i++)
 			{
@@ -2575,13 +2575,13 @@ namespace Ixvazo
 			LogHexDump("Tls13_ClientHandshakeTrafficSecret", clientHandshakeSecret);
 			serverHandshakeSecret = CipherSuite.ComputePrfDefault(suite.GetHashId(), handshakeSecret, TlsUtilities.ServerHandshakeTrafficLabel, helloHash, TlsUtilities.EmptyLabel);
 			LogHexDump("Tls13_ServerHandshakeTrafficSecret", serverHandshakeSecret);
-			byte[] clientKey = CipherSuite.ComputePrf(suite.GetHashId(), clientHandshakeSecret, StringHelper.GetAsciiBytes("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
+			byte[] clientKey = CipherSuite.ComputePrf(suite.GetHashId(), clientHandshakeSecret, StringHelper.FromHexString("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("Tls13_ClientHandshakeKey", clientKey);
-			byte[] clientIv = CipherSuite.ComputePrf(suite.GetHashId(), clientHandshakeSecret, StringHelper.GetAsciiBytes("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
+			byte[] clientIv = CipherSuite.ComputePrf(suite.GetHashId(), clientHandshakeSecret, StringHelper.FromHexString("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("Tls13_ClientHandshakeIV", clientIv);
-			byte[] serverKey = CipherSuite.ComputePrf(suite.GetHashId(), serverHandshakeSecret, StringHelper.GetAsciiBytes("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
+			byte[] serverKey = CipherSuite.ComputePrf(suite.GetHashId(), serverHandshakeSecret, StringHelper.FromHexString("key"), SecurityProvider.EmptyBytes, suite.GetKeyLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("Tls13_ServerHandshakeKey", serverKey);
-			byte[] serverIv = CipherSuite.ComputePrf(suite.GetHashId(), serverHandshakeSecret, StringHelper.GetAsciiBytes("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
+			byte[] serverIv = CipherSuite.ComputePrf(suite.GetHashId(), serverHandshakeSecret, StringHelper.FromHexString("iv"), SecurityProvider.EmptyBytes, suite.GetIvLength(), TlsUtilities.EmptyLabel);
 			LogHexDump("Tls13_ServerHandshakeIV", serverIv);
 			byte[] derivedSecret = CipherSuite.ComputePrfDefault(suite.GetHashId(), handshakeSecret, TlsUtilities.DerivedLabel, emptyHash, TlsUtilities.EmptyLabel);
 			pendingSession.ExportContext = CipherSuite.ComputeHmacOf(suite.GetHashId(), derivedSecret, zeroKey);
@@ -2622,7 +2622,7 @@ namespace Ixvazo
 			length -= 2;
 			pendingSession.ServerRandom = message.ReadBytes(32);
 			LogHexDump("ServerRandom", pendingSession.ServerRandom);
-			if (StringHelper.ArraysEqual(pendingSession.ServerRandom, TlsUtilities.EmptyBytes))
+			if (StringHelper.BytesEqual(pendingSession.ServerRandom, TlsUtilities.EmptyBytes))
 			{
 				if (pendingSession.IsResumed)
 				{
@@ -2712,7 +2712,7 @@ namespace Ixvazo
 							{
 								bool groupFound = false;
 								int requestedGroup = message.ReadInt16();
-								string[] names = StringHelper.SplitOnAny(TlsConnection.AllNamedGroups, ",", true, false);
+								string[] names = StringHelper.Split(TlsConnection.AllNamedGroups, ",", true, false);
 								for (int i = 0; i < names.Length; i++)
 								{
 									if (requestedGroup == TlsUtilities.GroupId(names[i]))
@@ -2867,7 +2867,7 @@ namespace Ixvazo
 						{
 							negotiatedProtocol += ",";
 						}
-						negotiatedProtocol = StringHelper.GetAsciiString(message.ReadBytes(nameLength));
+						negotiatedProtocol = StringHelper.ToText(message.ReadBytes(nameLength));
 						listLength -= nameLength + 1;
 					}
 				}
@@ -3408,7 +3408,7 @@ namespace Ixvazo
 			LogHexDump("label", label);
 			byte[] ourVerify = ComputeVerifyData(activeSession, label, false);
 			LogHexDump("ourVerify", ourVerify);
-			if (!StringHelper.ArraysEqual(ourVerify, theirVerify))
+			if (!StringHelper.BytesEqual(ourVerify, theirVerify))
 			{
 				SendAlert(2, 40);
 				throw new PgpException(286, "Could not verify the Finished message received");
@@ -3729,7 +3729,7 @@ namespace Ixvazo
 				AppendExtension(extensions, 43, versions.ToArray(), 1);
 				ByteBuffer4 groups = new ByteBuffer4();
 				ByteBuffer4 shares = new ByteBuffer4();
-				string[] groupNames = StringHelper.SplitOnAny(tls13NamedGroups, ",", true, false);
+				string[] groupNames = StringHelper.Split(tls13NamedGroups, ",", true, false);
 				keyShares.Clear();
 				offeredGroups.Clear();
 				for (int i = 0; i < groupNames.Length; i++)
@@ -3783,7 +3783,7 @@ namespace Ixvazo
 			}
 			if (IsHostName(serverName))
 			{
-				byte[] hostName = StringHelper.EncodeUtf8(serverName);
+				byte[] hostName = StringHelper.ToByteArray(serverName);
 				extensions.AppendUInt16(0);
 				extensions.AppendUInt16(hostName.Length + 1 + 2 + 2);
 				extensions.AppendUInt16(hostName.Length + 1 + 2);
@@ -3794,7 +3794,7 @@ namespace Ixvazo
 			if (SupportsTls13())
 			{
 				ByteBuffer4 schemes = new ByteBuffer4();
-				string[] schemeNames = StringHelper.SplitOnAny(tls13SignatureAlgorithms, ",", true, false);
+				string[] schemeNames = StringHelper.Split(tls13SignatureAlgorithms, ",", true, false);
 				for (int i = 0; i < schemeNames.Length; i++)
 				{
 					schemes.AppendUInt16(TlsUtilities.SignatureSchemeId(schemeNames[i]));
@@ -3806,7 +3806,7 @@ namespace Ixvazo
 				if (CipherSuite.ContainsEcSuite(offeredCipherSuites))
 				{
 					ByteBuffer4 ecExtension = new ByteBuffer4();
-					string[] groupNames = StringHelper.SplitOnAny(supportedGroups, ",", true, false);
+					string[] groupNames = StringHelper.Split(supportedGroups, ",", true, false);
 					for (int i = 0; i < groupNames.Length; i++)
 					{
 						int groupId = TlsUtilities.GroupId(groupNames[i]);
@@ -3822,7 +3822,7 @@ namespace Ixvazo
 					}
 					AppendExtension(extensions, 11, ecExtension.ToArray(), 1);
 				}
-				if (SupportsTls12() && !StringHelper.IsEmptyOrNull(tls12SignatureAlgorithms))
+				if (SupportsTls12() && !StringHelper.IsEmpty(tls12SignatureAlgorithms))
 				{
 					byte[] algorithms = ParseSignatureAlgorithms(tls12SignatureAlgorithms);
 					if (algorithms.Length != 0)
@@ -3834,9 +3834,9 @@ namespace Ixvazo
 					}
 				}
 			}
-			if (!StringHelper.IsEmptyOrNull(applicationProtocols))
+			if (!StringHelper.IsEmpty(applicationProtocols))
 			{
-				string[] protocols = StringHelper.SplitBySeparator(applicationProtocols, ",");
+				string[] protocols = StringHelper.Split(applicationProtocols, ",");
 				if (protocols.Length != 0)
 				{
 					ByteBuffer4 protocolList = new ByteBuffer4();
@@ -3845,7 +3845,7 @@ namespace Ixvazo
 						if (protocols[i].Length <= 255)
 						{
 							protocolList.AppendByte((byte)(protocols[i].Length & 0xFF));
-							protocolList.AppendBytes(StringHelper.GetAsciiBytes(protocols[i]));
+							protocolList.AppendBytes(StringHelper.FromHexString(protocols[i]));
 						}
 					}
 					byte[] protocolBytes = protocolList.ToArray();
@@ -3987,7 +3987,7 @@ namespace Ixvazo
 			}
 			ByteBuffer4 extensions = new ByteBuffer4();
 			extensions.AppendUInt16(13);
-			string[] schemeNames = StringHelper.SplitOnAny(tls13SignatureAlgorithms, ",", true, false);
+			string[] schemeNames = StringHelper.Split(tls13SignatureAlgorithms, ",", true, false);
 			extensions.AppendUInt16(schemeNames.Length * 2 + 2);
 			extensions.AppendUInt16(schemeNames.Length * 2);
 			for (int i = 0; i < schemeNames.Length; i++)
@@ -4595,7 +4595,7 @@ namespace Ixvazo
 				{
 					pemText += "\r\n";
 				}
-				pemCertificates.Add(StringHelper.GetAsciiString(StringHelper.EncodeArmored((byte[])certificates.Get(i), "CERTIFICATE")));
+				pemCertificates.Add(StringHelper.ToText(StringHelper.PemEncode((byte[])certificates.Get(i), "CERTIFICATE")));
 				pemText += (string)pemCertificates.Get(i);
 			}
 			uint result = CertificateEncoding.VerifyServerCertificate(certificate, pemCertificates, crlPath, certificateStore, validationFlags, (clientMode && (validationFlags & 0x80000000L) == 0L) ? serverName : "", (clientMode && pendingSession.IsTls12()) ? tls12SignatureAlgorithms : "", warnings, errors, checkCrl);
@@ -4603,7 +4603,7 @@ namespace Ixvazo
 			{
 				Log("CRL check OK.");
 			}
-			if (!StringHelper.IsEmptyOrNull(warnings[0]))
+			if (!StringHelper.IsEmpty(warnings[0]))
 			{
 				ReportWarning(280, warnings[0]);
 			}
@@ -4620,7 +4620,7 @@ namespace Ixvazo
 				ReportWarning(280, message);
 			}
 			bool accepted = false;
-			accepted = (clientMode ? ValidateServerCertificate(StringHelper.GetAsciiBytes(pemText), certificate, result, errors[0]) : ValidateClientCertificate(StringHelper.GetAsciiBytes(pemText), certificate, result, errors[0]));
+			accepted = (clientMode ? ValidateServerCertificate(StringHelper.FromHexString(pemText), certificate, result, errors[0]) : ValidateClientCertificate(StringHelper.FromHexString(pemText), certificate, result, errors[0]));
 			if (!accepted)
 			{
 				SendAlert(2, 46);
@@ -4846,11 +4846,11 @@ namespace Ixvazo
 
 		internal static byte[] ParseSignatureAlgorithms(string algorithms)
 		{
-			string[] entries = StringHelper.SplitOnAny(algorithms, ",", true, true);
+			string[] entries = StringHelper.Split(algorithms, ",", true, true);
 			ByteBuffer2 result = new ByteBuffer2();
 			for (int i = 0; i < entries.Length; i++)
 			{
-				string[] parts = StringHelper.SplitOnAny(entries[i], "-", true, true);
+				string[] parts = StringHelper.Split(entries[i], "-", true, true);
 				if (parts.Length != 2)
 				{
 					continue;
@@ -4913,14 +4913,14 @@ namespace Ixvazo
 				}
 				if (hashId >= 0 && signatureId >= 0)
 				{
-					result.AddBytes(new byte[2]
+					result.Append(new byte[2]
 					{
 						(byte)hashId,
 						(byte)signatureId
 					});
 				}
 			}
-			return result.CopyContents();
+			return result.ToByteArray();
 		}
 
 		internal static string GetHashName(int scheme)
@@ -4959,7 +4959,7 @@ namespace Ixvazo
 				}
 				text.AppendText(CipherSuite.LookupName(suites[i]));
 			}
-			return text.GetString();
+			return text.ToText();
 		}
 
 		internal static string DescribeVersion(int version)
@@ -4991,7 +4991,7 @@ namespace Ixvazo
 				}
 				break;
 			}
-			return text.GetString();
+			return text.ToText();
 		}
 
 		internal string DescribeEnabledVersions()
@@ -5018,7 +5018,7 @@ namespace Ixvazo
 			{
 				text.AppendText("SSL3.0");
 			}
-			return text.GetString();
+			return text.ToText();
 		}
 
 		internal void LogIfVerbose(string message)
@@ -5085,71 +5085,71 @@ namespace Ixvazo
 				switch (messageType)
 				{
 				case 1:
-					description.SetContent("Handshake Protocol: Client Hello");
+					description.SetText("Handshake Protocol: Client Hello");
 					break;
 				case 2:
-					description.SetContent("Handshake Protocol: Server Hello");
+					description.SetText("Handshake Protocol: Server Hello");
 					break;
 				case 11:
-					description.SetContent("Handshake Protocol: Certificate");
+					description.SetText("Handshake Protocol: Certificate");
 					break;
 				case 12:
-					description.SetContent("Handshake Protocol: Server Key Exchange");
+					description.SetText("Handshake Protocol: Server Key Exchange");
 					break;
 				case 13:
-					description.SetContent("Handshake Protocol: Certificate Request");
+					description.SetText("Handshake Protocol: Certificate Request");
 					break;
 				case 15:
-					description.SetContent("Handshake Protocol: Certificate Verify");
+					description.SetText("Handshake Protocol: Certificate Verify");
 					break;
 				case 14:
-					description.SetContent("Handshake Protocol: Server Hello Done");
+					description.SetText("Handshake Protocol: Server Hello Done");
 					break;
 				case 16:
-					description.SetContent("Handshake Protocol: Client Key Exchange");
+					description.SetText("Handshake Protocol: Client Key Exchange");
 					break;
 				case 20:
-					description.SetContent("Handshake Protocol: Finished");
+					description.SetText("Handshake Protocol: Finished");
 					break;
 				case 0:
-					description.SetContent("Handshake Protocol: Hello Request");
+					description.SetText("Handshake Protocol: Hello Request");
 					break;
 				case 6:
-					description.SetContent("Handshake Protocol: Hello Retry Request");
+					description.SetText("Handshake Protocol: Hello Retry Request");
 					break;
 				case 4:
-					description.SetContent("Handshake Protocol: New Session Ticket");
+					description.SetText("Handshake Protocol: New Session Ticket");
 					break;
 				case 8:
-					description.SetContent("Handshake Protocol: Encrypted Extensions");
+					description.SetText("Handshake Protocol: Encrypted Extensions");
 					break;
 				default:
-					description.SetFormatted("Handshake Protocol: Unknown (%d)", messageType);
+					description.Format("Handshake Protocol: Unknown (%d)", messageType);
 					break;
 				}
 				break;
 			}
 			case 20:
-				description.SetContent("ChangeCipherSpecProtocol: ChangeCipherSpec");
+				description.SetText("ChangeCipherSpecProtocol: ChangeCipherSpec");
 				break;
 			case 21:
-				description.SetContent("Alert");
+				description.SetText("Alert");
 				break;
 			case 23:
-				description.SetContent("Application Data Protocol: Application Data");
+				description.SetText("Application Data Protocol: Application Data");
 				break;
 			default:
-				description.SetFormatted("Unknown SSL Content Type (%d)", contentType);
+				description.Format("Unknown SSL Content Type (%d)", contentType);
 				break;
 			}
-			output.SetFormatted("[TLS] %s %s (%d bytes)\r\n", outgoing ? "Outgoing" : "Incoming", description.ToText(), (encryptedData.Length != 0) ? encryptedData.Length : rawData.Length);
+			output.Format("[TLS] %s %s (%d bytes)\r\n", outgoing ? "Outgoing" : "Incoming", description.GetText(), (encryptedData.Length != 0) ? encryptedData.Length : rawData.Length);
 			if (encrypted != null)
 			{
-				output.AddHexDump(encryptedData);
-				output.AddFormatted("\r\n-----Decrypted (%d bytes)-----\r\n", rawData.Length);
+				output.AppendHexDump(encryptedData);
+				output.AppendFormat("\r\n-----Decrypted (%d bytes)-----\r\n", rawData.Length);
 			}
-			output.AddHexDump(rawData);
-			Log(output.ToText());
+			output.AppendHexDump(rawData);
+			Log(output.GetText());
 		}
 
 		public static bool IsTls13Group(int group)
@@ -5172,10 +5172,10 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			string[] entries = StringHelper.SplitOnAny(value, ",", true, false);
+			string[] entries = StringHelper.Split(value, ",", true, false);
 			for (int i = 0; i < entries.Length; i++)
 			{
-				string[] parts = StringHelper.SplitOnAny(entries[i], "-", true, false);
+				string[] parts = StringHelper.Split(entries[i], "-", true, false);
 				if (parts.Length != 2)
 				{
 					throw new PgpException(202, "Invalid TLS12SignatureAlgorithms value '" + entries[i] + "'.");
@@ -5201,7 +5201,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			string[] entries = StringHelper.SplitOnAny(value, ",", true, false);
+			string[] entries = StringHelper.Split(value, ",", true, false);
 			foreach (string entry in entries)
 			{
 				if (!"rsa_pss_sha256,rsa_pss_sha384,rsa_pss_sha512,rsa_pkcs1_sha256,rsa_pkcs1_sha384,rsa_pkcs1_sha512,ecdsa_secp256r1_sha256,ecdsa_secp384r1_sha384,ecdsa_secp521r1_sha512,ed25519,ed448".Contains(entry))
@@ -5223,7 +5223,7 @@ namespace Ixvazo
 			{
 				return "";
 			}
-			string[] entries = StringHelper.SplitOnAny(value, ",", true, false);
+			string[] entries = StringHelper.Split(value, ",", true, false);
 			string allowed = (tls13 ? "ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192" : "ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1");
 			foreach (string entry in entries)
 			{

@@ -97,7 +97,7 @@ namespace Ixvazo
 				RSAParameters rsa = this.IsServer ? GetRsaPublicParameters(LocalCertificate) :
 					GetRsaPrivateParameters(PeerCertificate);
 
-				return new BigIntegerValue(1, rsa.Modulus).GetBitLength();
+				return new BigIntegerValue(1, rsa.Modulus).BitLength();
 			} catch (Exception) {
 				return 0;
 			}
@@ -175,35 +175,35 @@ namespace Ixvazo
 			ByteBuffer2 content = new ByteBuffer2();
 			for (int i = 0; i < 64; i++)
 			{
-				content.AddByte(32);
+				content.Append(32);
 			}
 			if (this.IsServer)
 			{
 				if (certificateVerifyHash)
 				{
-					content.AddBytes(TlsUtilities.ClientCertVerifyLabel);
+					content.Append(TlsUtilities.ClientCertVerifyLabel);
 				}
 				else
 				{
-					content.AddBytes(TlsUtilities.ServerCertVerifyLabel);
+					content.Append(TlsUtilities.ServerCertVerifyLabel);
 				}
 			}
 			else if (certificateVerifyHash)
 			{
-				content.AddBytes(TlsUtilities.ServerCertVerifyLabel);
+				content.Append(TlsUtilities.ServerCertVerifyLabel);
 			}
 			else
 			{
-				content.AddBytes(TlsUtilities.ClientCertVerifyLabel);
+				content.Append(TlsUtilities.ClientCertVerifyLabel);
 			}
-			content.AddByte(0);
-			content.AddBytes(handshakeHash);
+			content.Append(0);
+			content.Append(handshakeHash);
 			int scheme = certificateVerifyHash ? PeerSignatureScheme : SignatureScheme;
 			if (scheme == 2055 || scheme == 2056)
 			{
-				return content.CopyContents();
+				return content.ToByteArray();
 			}
-			return CryptoUtilities.CreateHashAlgorithm(TlsUtilities.SignatureHashName(scheme)).ComputeHash(content.CopyContents());
+			return CryptoUtilities.CreateHashAlgorithm(TlsUtilities.SignatureHashName(scheme)).ComputeHash(content.ToByteArray());
 		}
 
 		public byte[] GetFinishedLabel(bool peer)
@@ -271,7 +271,7 @@ namespace Ixvazo
 					try
 					{
 						key = GetRsaPrivateParameters(PeerCertificate);
-						result = new BigIntegerValue(1, key.Modulus).GetBitLength() > 512;
+						result = new BigIntegerValue(1, key.Modulus).BitLength() > 512;
 					}
 					catch (CryptoException2)
 					{
@@ -555,7 +555,7 @@ namespace Ixvazo
 			{
 				return null;
 			}
-			return StripLeadingZero(new BigIntegerValue(1, value.ToSignedBytes()).ToSignedBytes());
+			return StripLeadingZero(new BigIntegerValue(1, value.ToByteArray()).ToByteArray());
 		}
 
 		private bool IsPssScheme(int scheme)

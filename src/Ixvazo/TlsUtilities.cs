@@ -208,34 +208,34 @@ namespace Ixvazo
 		public const int SignatureAnonymousType = 1;
 		public const int SignatureNoneType = 0;
 
-		public static byte[] WildcardLabel = StringHelper.GetLatin1Bytes("*");
-		public static byte[] MasterSecretLabel = StringHelper.GetAsciiBytes("master secret");
-		public static byte[] ClientFinishedLabel = StringHelper.GetAsciiBytes("client finished");
-		public static byte[] ServerFinishedLabel = StringHelper.GetAsciiBytes("server finished");
-		public static byte[] KeyExpansionLabel = StringHelper.GetAsciiBytes("key expansion");
-		public static byte[] ClientWriteKeyLabel = StringHelper.GetAsciiBytes("client write key");
-		public static byte[] ServerWriteKeyLabel = StringHelper.GetAsciiBytes("server write key");
-		public static byte[] IvBlockLabel = StringHelper.GetAsciiBytes("IV block");
-		public static byte[] ClientSenderLabel = StringHelper.GetAsciiBytes("CLNT");
-		public static byte[] ServerSenderLabel = StringHelper.GetAsciiBytes("SRVR");
+		public static byte[] WildcardLabel = StringHelper.GetBytes("*");
+		public static byte[] MasterSecretLabel = StringHelper.FromHexString("master secret");
+		public static byte[] ClientFinishedLabel = StringHelper.FromHexString("client finished");
+		public static byte[] ServerFinishedLabel = StringHelper.FromHexString("server finished");
+		public static byte[] KeyExpansionLabel = StringHelper.FromHexString("key expansion");
+		public static byte[] ClientWriteKeyLabel = StringHelper.FromHexString("client write key");
+		public static byte[] ServerWriteKeyLabel = StringHelper.FromHexString("server write key");
+		public static byte[] IvBlockLabel = StringHelper.FromHexString("IV block");
+		public static byte[] ClientSenderLabel = StringHelper.FromHexString("CLNT");
+		public static byte[] ServerSenderLabel = StringHelper.FromHexString("SRVR");
 		public static uint ReservedZero = 0u;
 		public static uint ErrorCodeFirst = 2148204801u;
 		public static uint ErrorCodeSecond = 2148204809u;
-		public static byte[] ExternalPskBinderLabel = StringHelper.GetAsciiBytes("external psk binder key");
-		public static byte[] ResumptionPskBinderLabel = StringHelper.GetAsciiBytes("resumption psk binder key");
-		public static byte[] ClientEarlyTrafficLabel = StringHelper.GetAsciiBytes("client early traffic secret");
-		public static byte[] EarlyExporterLabel = StringHelper.GetAsciiBytes("early exporter master secret");
-		public static byte[] ExporterMasterLabel = StringHelper.GetAsciiBytes("exporter master secret");
-		public static byte[] ResumptionMasterLabel = StringHelper.GetAsciiBytes("resumption master secret");
-		public static byte[] FinishedLabel = StringHelper.GetAsciiBytes("finished");
-		public static byte[] ServerCertVerifyLabel = StringHelper.GetAsciiBytes("TLS 1.3, server CertificateVerify");
-		public static byte[] ClientCertVerifyLabel = StringHelper.GetAsciiBytes("TLS 1.3, client CertificateVerify");
-		public static byte[] ClientHandshakeTrafficLabel = StringHelper.GetAsciiBytes("c hs traffic");
-		public static byte[] ServerHandshakeTrafficLabel = StringHelper.GetAsciiBytes("s hs traffic");
-		public static byte[] ClientAppTrafficLabel = StringHelper.GetAsciiBytes("c ap traffic");
-		public static byte[] ServerAppTrafficLabel = StringHelper.GetAsciiBytes("s ap traffic");
-		public static byte[] DerivedLabel = StringHelper.GetAsciiBytes("derived");
-		public static byte[] EmptyLabel = StringHelper.GetAsciiBytes("tls13 ");
+		public static byte[] ExternalPskBinderLabel = StringHelper.FromHexString("external psk binder key");
+		public static byte[] ResumptionPskBinderLabel = StringHelper.FromHexString("resumption psk binder key");
+		public static byte[] ClientEarlyTrafficLabel = StringHelper.FromHexString("client early traffic secret");
+		public static byte[] EarlyExporterLabel = StringHelper.FromHexString("early exporter master secret");
+		public static byte[] ExporterMasterLabel = StringHelper.FromHexString("exporter master secret");
+		public static byte[] ResumptionMasterLabel = StringHelper.FromHexString("resumption master secret");
+		public static byte[] FinishedLabel = StringHelper.FromHexString("finished");
+		public static byte[] ServerCertVerifyLabel = StringHelper.FromHexString("TLS 1.3, server CertificateVerify");
+		public static byte[] ClientCertVerifyLabel = StringHelper.FromHexString("TLS 1.3, client CertificateVerify");
+		public static byte[] ClientHandshakeTrafficLabel = StringHelper.FromHexString("c hs traffic");
+		public static byte[] ServerHandshakeTrafficLabel = StringHelper.FromHexString("s hs traffic");
+		public static byte[] ClientAppTrafficLabel = StringHelper.FromHexString("c ap traffic");
+		public static byte[] ServerAppTrafficLabel = StringHelper.FromHexString("s ap traffic");
+		public static byte[] DerivedLabel = StringHelper.FromHexString("derived");
+		public static byte[] EmptyLabel = StringHelper.FromHexString("tls13 ");
 		public static byte[] DowngradeTls13Marker = new byte[] { 68, 79, 87, 78, 71, 82, 68, 1 };
 		public static byte[] DowngradeTls12Marker = new byte[] { 68, 79, 87, 78, 71, 82, 68, 0 };
 		public static byte[] EmptyBytes = new byte[] { 207, 33, 173, 116, 229, 154, 97, 17, 190, 29, 140, 2, 30, 101, 184, 145, 194, 162, 17, 22, 122, 187, 140, 94, 7, 158, 9, 226, 200, 168, 51, 156 };
@@ -522,7 +522,7 @@ namespace Ixvazo
 
 				if (text.StartsWith("cn=", StringComparison.Ordinal))
 				{
-					return WildcardMatcher.MatchesWithCase(hostname, StringHelper.SubstringStartingAt(text, 3), true);
+					return WildcardMatcher.MatchesWithCase(hostname, StringHelper.Substring(text, 3), true);
 				}
 			}
 
@@ -531,7 +531,7 @@ namespace Ixvazo
 		
 		internal static bool IsSubjectAltNameMatch(string dnsValue, string hostname)
 		{
-			if (StringHelper.IsEmptyOrNull(dnsValue) || StringHelper.IsEmptyOrNull(hostname))
+			if (StringHelper.IsEmpty(dnsValue) || StringHelper.IsEmpty(hostname))
 			{
 				return false;
 			}
@@ -539,7 +539,7 @@ namespace Ixvazo
 			for (int i = 0; i < list.GetCount(); i++)
 			{
 				string text = ((string) list.Get(i)).ToLower(System.Globalization.CultureInfo.InvariantCulture);
-				if ((text.StartsWith("dns:", StringComparison.Ordinal) && WildcardMatcher.MatchesWithCase(hostname, StringHelper.SubstringStartingAt(text, 4), true)) || (text.StartsWith("ip:", StringComparison.Ordinal) && WildcardMatcher.MatchesWithCase(hostname, StringHelper.SubstringStartingAt(text, 3), true)))
+				if ((text.StartsWith("dns:", StringComparison.Ordinal) && WildcardMatcher.MatchesWithCase(hostname, StringHelper.Substring(text, 4), true)) || (text.StartsWith("ip:", StringComparison.Ordinal) && WildcardMatcher.MatchesWithCase(hostname, StringHelper.Substring(text, 3), true)))
 				{
 					return true;
 				}
@@ -549,47 +549,47 @@ namespace Ixvazo
 		
 		internal static int SignatureSchemeId(string signatureScheme)
 		{
-			if (StringHelper.EqualsIgnoringCase(signatureScheme, "rsa_pkcs1_sha256"))
+			if (StringHelper.EqualsIgnoreCase(signatureScheme, "rsa_pkcs1_sha256"))
 			{
 				return SignatureRsaPkcs1Sha256;
 			}
-			if (StringHelper.EqualsIgnoringCase(signatureScheme, "rsa_pkcs1_sha384"))
+			if (StringHelper.EqualsIgnoreCase(signatureScheme, "rsa_pkcs1_sha384"))
 			{
 				return SignatureRsaPkcs1Sha384;
 			}
-			if (StringHelper.EqualsIgnoringCase(signatureScheme, "rsa_pkcs1_sha512"))
+			if (StringHelper.EqualsIgnoreCase(signatureScheme, "rsa_pkcs1_sha512"))
 			{
 				return SignatureRsaPkcs1Sha512;
 			}
-			if (StringHelper.EqualsIgnoringCase(signatureScheme, "ecdsa_secp256r1_sha256"))
+			if (StringHelper.EqualsIgnoreCase(signatureScheme, "ecdsa_secp256r1_sha256"))
 			{
 				return SignatureEcdsaSecp256r1Sha256;
 			}
-			if (StringHelper.EqualsIgnoringCase(signatureScheme, "ecdsa_secp384r1_sha384"))
+			if (StringHelper.EqualsIgnoreCase(signatureScheme, "ecdsa_secp384r1_sha384"))
 			{
 				return SignatureEcdsaSecp384r1Sha384;
 			}
-			if (StringHelper.EqualsIgnoringCase(signatureScheme, "ecdsa_secp521r1_sha512"))
+			if (StringHelper.EqualsIgnoreCase(signatureScheme, "ecdsa_secp521r1_sha512"))
 			{
 				return SignatureEcdsaSecp521r1Sha512;
 			}
-			if (StringHelper.EqualsIgnoringCase(signatureScheme, "rsa_pss_sha256"))
+			if (StringHelper.EqualsIgnoreCase(signatureScheme, "rsa_pss_sha256"))
 			{
 				return SignatureRsaPssSha256;
 			}
-			if (StringHelper.EqualsIgnoringCase(signatureScheme, "rsa_pss_sha384"))
+			if (StringHelper.EqualsIgnoreCase(signatureScheme, "rsa_pss_sha384"))
 			{
 				return SignatureRsaPssSha384;
 			}
-			if (StringHelper.EqualsIgnoringCase(signatureScheme, "rsa_pss_sha512"))
+			if (StringHelper.EqualsIgnoreCase(signatureScheme, "rsa_pss_sha512"))
 			{
 				return SignatureRsaPssSha512;
 			}
-			if (StringHelper.EqualsIgnoringCase(signatureScheme, "ed25519"))
+			if (StringHelper.EqualsIgnoreCase(signatureScheme, "ed25519"))
 			{
 				return SignatureEd25519;
 			}
-			if (StringHelper.EqualsIgnoringCase(signatureScheme, "ed448"))
+			if (StringHelper.EqualsIgnoreCase(signatureScheme, "ed448"))
 			{
 				return SignatureEd448;
 			}
@@ -698,43 +698,43 @@ namespace Ixvazo
 		
 		internal static int GroupId(string group)
 		{
-			if (StringHelper.EqualsIgnoringCase(group, "ffdhe_2048"))
+			if (StringHelper.EqualsIgnoreCase(group, "ffdhe_2048"))
 			{
 				return GroupFfdhe2048Id;
 			}
-			if (StringHelper.EqualsIgnoringCase(group, "ffdhe_3072"))
+			if (StringHelper.EqualsIgnoreCase(group, "ffdhe_3072"))
 			{
 				return GroupFfdhe3072Id;
 			}
-			if (StringHelper.EqualsIgnoringCase(group, "ffdhe_4096"))
+			if (StringHelper.EqualsIgnoreCase(group, "ffdhe_4096"))
 			{
 				return GroupFfdhe4096Id;
 			}
-			if (StringHelper.EqualsIgnoringCase(group, "ffdhe_6144"))
+			if (StringHelper.EqualsIgnoreCase(group, "ffdhe_6144"))
 			{
 				return GroupFfdhe6144Id;
 			}
-			if (StringHelper.EqualsIgnoringCase(group, "ffdhe_8192"))
+			if (StringHelper.EqualsIgnoreCase(group, "ffdhe_8192"))
 			{
 				return GroupFfdhe8192Id;
 			}
-			if (StringHelper.EqualsIgnoringCase(group, "ecdhe_secp256r1"))
+			if (StringHelper.EqualsIgnoreCase(group, "ecdhe_secp256r1"))
 			{
 				return 23;
 			}
-			if (StringHelper.EqualsIgnoringCase(group, "ecdhe_secp384r1"))
+			if (StringHelper.EqualsIgnoreCase(group, "ecdhe_secp384r1"))
 			{
 				return 24;
 			}
-			if (StringHelper.EqualsIgnoringCase(group, "ecdhe_secp521r1"))
+			if (StringHelper.EqualsIgnoreCase(group, "ecdhe_secp521r1"))
 			{
 				return 25;
 			}
-			if (StringHelper.EqualsIgnoringCase(group, "ecdhe_x25519"))
+			if (StringHelper.EqualsIgnoreCase(group, "ecdhe_x25519"))
 			{
 				return 29;
 			}
-			if (StringHelper.EqualsIgnoringCase(group, "ecdhe_x448"))
+			if (StringHelper.EqualsIgnoreCase(group, "ecdhe_x448"))
 			{
 				return 30;
 			}

@@ -110,7 +110,7 @@ namespace Ixvazo {
             if (Hl7Utilities.IsNullOrEmpty(token)) {
                 return false;
             }
-            return StringHelper.EqualsIgnoringCase(token, expected);
+            return StringHelper.EqualsIgnoreCase(token, expected);
         }
 
         public bool IsEndOfStream() {
@@ -127,7 +127,7 @@ namespace Ixvazo {
             if (Hl7Utilities.IsNullOrEmpty(token)) {
                 this.ThrowPrematureEnd(expected);
             }
-            if (!StringHelper.EqualsIgnoringCase(token, expected)) {
+            if (!StringHelper.EqualsIgnoreCase(token, expected)) {
                 this.ThrowExpected(expected, token);
             }
         }

@@ -53,7 +53,7 @@ namespace Ixvazo
 		/// </summary>
 		public SegmentDefinition FindSegment(string c)
 		{
-			return (SegmentDefinition)DictionaryHelper.GetValue(this.segmentTable, c);
+			return (SegmentDefinition)DictionaryHelper.Get(this.segmentTable, c);
 		}
 
 		private string release = "";

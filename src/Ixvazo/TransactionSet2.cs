@@ -119,7 +119,7 @@ namespace Ixvazo
 		{
 			if (path.StartsWith("/", System.StringComparison.Ordinal))
 			{
-				return StringHelper.SubstringStartingAt(path, 1);
+				return StringHelper.Substring(path, 1);
 			}
 			else
 			{
@@ -138,8 +138,8 @@ namespace Ixvazo
 			int i = rkeys.IndexOf('/');
 			if (i > 0)
 			{
-				k = StringHelper.SubstringBetween(k, 0, i);
-				rkeys = StringHelper.SubstringStartingAt(rkeys, i + 1);
+				k = StringHelper.Substring(k, 0, i);
+				rkeys = StringHelper.Substring(rkeys, i + 1);
 			}
 			else
 			{

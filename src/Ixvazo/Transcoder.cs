@@ -54,7 +54,7 @@ namespace Ixvazo
 				encoder.SetDecodedFile("");
 				encoder.SetEncodedFile("");
 				encoder.SetFileName("");
-				encoder.SetFormat(0);
+				encoder.SetMode(0);
 				// The permissions default is passed as the text "0755", not as a number.
 				encoder.SetFileMode("0755");
 				encoder.SetOverwrite(false);
@@ -82,13 +82,13 @@ namespace Ixvazo
 		}
 		public byte[] GetOutputBytes()
 		{
-			return encoder.GetDecodedBytes();
+			return encoder.GetDecoded();
 		}
 		public void WriteBytes(byte[] data)
 		{
 			try
 			{
-				encoder.SetDecoded(data);
+				encoder.SetInput(data);
 			}
 			catch (PgpException ex)
 			{
@@ -100,7 +100,7 @@ namespace Ixvazo
 			try
 			{
 				// Only the offset and length slice is passed on, not the whole array.
-				encoder.SetDecoded(StringHelper.CopyBytes(data, offset, length));
+				encoder.SetInput(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -113,7 +113,7 @@ namespace Ixvazo
 			{
 				// The text is turned into bytes with the charset the encoder reports, so changing
 				// that charset changes the bytes written.
-				encoder.SetDecoded(TextEncoder.Encode(text, encoder.GetCharset()));
+				encoder.SetInput(TextEncoder.GetBytes(text, encoder.GetCharset()));
 			}
 			catch (PgpException ex)
 			{
@@ -137,13 +137,13 @@ namespace Ixvazo
 		}
 		public byte[] GetEncodedBytes()
 		{
-			return encoder.GetEncodedBytes();
+			return encoder.GetEncoded();
 		}
 		public void WriteRawBytes(byte[] data)
 		{
 			try
 			{
-				encoder.SetEncoded(data);
+				encoder.LoadEncoded(data);
 			}
 			catch (PgpException ex)
 			{
@@ -154,7 +154,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.SetEncoded(StringHelper.CopyBytes(data, offset, length));
+				encoder.LoadEncoded(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException ex)
 			{
@@ -165,7 +165,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.SetEncoded(TextEncoder.Encode(text, encoder.GetCharset()));
+				encoder.LoadEncoded(TextEncoder.GetBytes(text, encoder.GetCharset()));
 			}
 			catch (PgpException ex)
 			{
@@ -268,7 +268,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.SetFormat(index);
+				encoder.SetMode(index);
 			}
 			catch (PgpException ex)
 			{
@@ -409,7 +409,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.DecodeData();
+				encoder.DecodeAll();
 			}
 			catch (PgpException ex)
 			{
@@ -420,7 +420,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				encoder.EncodeData();
+				encoder.EncodeAll();
 			}
 			catch (PgpException ex)
 			{

@@ -201,16 +201,16 @@ namespace Ixvazo
             // Sets the buffer size for transfers to 1 MB; separate from FragmentSize, which
             // defaults to 10 MB.
             SetRetryValue(1048576);
-            downloadTempFile.ClearContent();
-            encryptionIv.ClearContent();
-            encryptionKey.ClearContent();
-            keyPassword.ClearContent();
+            downloadTempFile.Clear();
+            encryptionIv.Clear();
+            encryptionKey.Clear();
+            keyPassword.Clear();
             LocalPath2.Clear();
             RequestHeaders2.Clear();
             ResponseHeaders.Clear();
-            RangeHeader.ClearContent();
-            ContentHeaders.ClearContent();
-            tempPath.ClearContent();
+            RangeHeader.Clear();
+            ContentHeaders.Clear();
+            tempPath.Clear();
             ApplyConfig("AlwaysFireStartTransfer=True");
             allowTransferEventOnlyFlag = false;
             ((SecurityProvider)this).Configuration.SetCharset("utf-8");
@@ -248,7 +248,7 @@ namespace Ixvazo
         /// <returns>initilization vector</returns>
         public string GetEncryptionIV()
         {
-            return encryptionIv.ToText();
+            return encryptionIv.GetText();
         }
 
         /// <summary>
@@ -257,7 +257,7 @@ namespace Ixvazo
         /// <param name="iv">initilization vector</param>
         public void SetEncryptionIV(string iv)
         {
-            encryptionIv.SetContent(iv);
+            encryptionIv.SetText(iv);
         }
 
         /// <summary>
@@ -266,7 +266,7 @@ namespace Ixvazo
         /// <returns>key</returns>
         public string GetEncryptionKey()
         {
-            return encryptionKey.ToText();
+            return encryptionKey.GetText();
         }
 
         /// <summary>
@@ -275,7 +275,7 @@ namespace Ixvazo
         /// <param name="key">key</param>
         public void SetEncryptionKey(string key)
         {
-            encryptionKey.SetContent(key);
+            encryptionKey.SetText(key);
         }
 
         /// <summary>
@@ -284,7 +284,7 @@ namespace Ixvazo
         /// <returns>password</returns>
         public string GetEncryptionPassword()
         {
-            return keyPassword.ToText();
+            return keyPassword.GetText();
         }
 
         /// <summary>
@@ -293,7 +293,7 @@ namespace Ixvazo
         /// <param name="encryptionPassword">password</param>
         public void SetEncryptionPassword(string encryptionPassword)
         {
-            keyPassword.SetContent(encryptionPassword);
+            keyPassword.SetText(encryptionPassword);
         }
 
         /// <summary>
@@ -507,11 +507,11 @@ namespace Ixvazo
             {
                 if (property.IsValueless())
                 {
-                    return downloadTempFile.ToText();
+                    return downloadTempFile.GetText();
                 }
                 else
                 {
-                    downloadTempFile.SetContent(property.GetValue());
+                    downloadTempFile.SetText(property.GetRawValue());
                 }
             }
             else if (property.IsNamed("EncryptionIV"))
@@ -522,7 +522,7 @@ namespace Ixvazo
                 }
                 else
                 {
-                    SetEncryptionIV(property.GetValue());
+                    SetEncryptionIV(property.GetRawValue());
                 }
             }
             else if (property.IsNamed("EncryptionKey"))
@@ -533,7 +533,7 @@ namespace Ixvazo
                 }
                 else
                 {
-                    SetEncryptionKey(property.GetValue());
+                    SetEncryptionKey(property.GetRawValue());
                 }
             }
             else if (property.IsNamed("FragmentSize"))
@@ -587,7 +587,7 @@ namespace Ixvazo
                 }
                 else if (property.IsValueless())
                 {
-                    return rawRequest.ToText();
+                    return rawRequest.GetText();
                 }
             }
             else if (property.IsNamed("RawResponse") || property.IsNamed("FullResponse"))
@@ -599,18 +599,18 @@ namespace Ixvazo
                 }
                 else if (property.IsValueless())
                 {
-                    return rawResponse.ToText();
+                    return rawResponse.GetText();
                 }
             }
             else if (property.IsNamed("TempPath"))
             {
                 if (property.IsValueless())
                 {
-                    return tempPath.ToText();
+                    return tempPath.GetText();
                 }
                 else
                 {
-                    tempPath.SetContent(property.GetValue());
+                    tempPath.SetText(property.GetRawValue());
                 }
             }
             else if (property.IsNamed("TransferredDataLimit"))
@@ -733,19 +733,19 @@ namespace Ixvazo
         {
             switch (action)
             {
-                case 1: verb.SetContent("GET"); break;
+                case 1: verb.SetText("GET"); break;
 
-                case 2: verb.SetContent("POST"); break;
+                case 2: verb.SetText("POST"); break;
 
-                case 3: verb.SetContent("HEAD"); break;
+                case 3: verb.SetText("HEAD"); break;
 
-                case 5: verb.SetContent("PUT"); break;
+                case 5: verb.SetText("PUT"); break;
 
-                case 6: verb.SetContent("DELETE"); break;
+                case 6: verb.SetText("DELETE"); break;
 
-                case 7: verb.SetContent("PATCH"); break;
+                case 7: verb.SetText("PATCH"); break;
 
-                case 8: verb.SetContent("MOVE"); break;
+                case 8: verb.SetText("MOVE"); break;
 
                 default: throw new PgpException(202, "Invalid HTTP action.");
             }
@@ -780,7 +780,7 @@ namespace Ixvazo
                 }
                 catch (System.IO.IOException e)
                 {
-                    throw new PgpException(612, PgpException.GetExceptionMessage(e));
+                    throw new PgpException(612, PgpException.GetMessage(e));
                 }
             }
         }
@@ -817,7 +817,7 @@ namespace Ixvazo
         /// <returns>true, if there are encryption properties specified</returns>
         protected internal bool HasEncryptionInput()
         {
-            return (keyPassword.ByteCount() > 0 || encryptionIv.ByteCount() > 0 || encryptionKey.ByteCount() > 0);
+            return (keyPassword.GetLength() > 0 || encryptionIv.GetLength() > 0 || encryptionKey.GetLength() > 0);
         }
 
         /// <summary>
@@ -851,7 +851,7 @@ namespace Ixvazo
                     crypto.SetCloseInputAfter(IsWriterOpen());
                     crypto.SetInputSource(inputStream);
                 }
-                else if (data != null && data.ByteCount() > 0)
+                else if (data != null && data.GetLength() > 0)
                 {
                     crypto.SetSalt(data.GetBytes());
                 }
@@ -875,20 +875,20 @@ namespace Ixvazo
 
             // A password takes priority over an explicit key and IV; key and IV are each passed
             // through s before use.
-            if (keyPassword.ByteCount() > 0)
+            if (keyPassword.GetLength() > 0)
             {
-                crypto.SetKeyPasswordString(keyPassword.ToText());
+                crypto.SetKeyPasswordString(keyPassword.GetText());
             }
             else
             {
                 TextBuffer key = new TextBuffer();
                 TextBuffer iv = new TextBuffer();
 
-                DecodeKeyBytes(encryptionIv.ToByteArray(), key);
-                DecodeKeyBytes(encryptionKey.ToByteArray(), iv);
+                DecodeKeyBytes(encryptionIv.GetBytes(), key);
+                DecodeKeyBytes(encryptionKey.GetBytes(), iv);
 
-                crypto.SetIv(key.ToByteArray());
-                crypto.SetKey(iv.ToByteArray());
+                crypto.SetIv(key.GetBytes());
+                crypto.SetKey(iv.GetBytes());
             }
 
             if (encrypt)
@@ -901,7 +901,7 @@ namespace Ixvazo
                 // With no local file, the decrypted bytes are put into the caller's buffer.
                 if (GetLength(GetCharsetModeValue()) == 0)
                 {
-                    data.SetContent(crypto.GetCipherOutput());
+                    data.SetData(crypto.GetCipherOutput());
                 }
             }
         }
@@ -948,7 +948,7 @@ namespace Ixvazo
                         CryptoUtilities.SetCipherMode(a, CipherMode.CBC);
                         CryptoUtilities.SetPaddingMode(a, PaddingMode.PKCS7);
                         a.FeedbackSize = 128;
-                        return a.CreateDecryptor(key.ToByteArray(), iv.ToByteArray());
+                        return a.CreateDecryptor(key.GetBytes(), iv.GetBytes());
                     }
                     else if (encryptionAlgorithm == 8)
                     {
@@ -956,7 +956,7 @@ namespace Ixvazo
                         CryptoUtilities.SetCipherMode(a, CipherMode.CBC);
                         CryptoUtilities.SetPaddingMode(a, PaddingMode.PKCS7);
                         a.FeedbackSize = 64;
-                        return a.CreateDecryptor(key.ToByteArray(), iv.ToByteArray());
+                        return a.CreateDecryptor(key.GetBytes(), iv.GetBytes());
                     }
                     else
                     {
@@ -972,72 +972,72 @@ namespace Ixvazo
             {
                 if (encryptionAlgorithm == 0)
                 {
-                    return new RijndaelModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
+                    return new RijndaelModeTransform(key.GetBytes(), iv.GetBytes(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 16, 128);
                 }
                 else if (encryptionAlgorithm == 1)
                 {
-                    return new BlowfishDecryptor(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
+                    return new BlowfishDecryptor(key.GetBytes(), iv.GetBytes(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 2)
                 {
-                    return new Cast5Decryptor(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
+                    return new Cast5Decryptor(key.GetBytes(), iv.GetBytes(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 3)
                 {
-                    return new DesModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
+                    return new DesModeTransform(key.GetBytes(), iv.GetBytes(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 4)
                 {
-                    return new IdeaModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
+                    return new IdeaModeTransform(key.GetBytes(), iv.GetBytes(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 5)
                 {
-                    return new KeyedModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
+                    return new KeyedModeTransform(key.GetBytes(), iv.GetBytes(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 6)
                 {
-                    return new LegacyModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC, PaddingMode.PKCS7);
+                    return new LegacyModeTransform(key.GetBytes(), iv.GetBytes(), CipherMode.CBC, PaddingMode.PKCS7);
                 }
                 else if (encryptionAlgorithm == 7)
                 {
-                    return new VariableBlockModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
+                    return new VariableBlockModeTransform(key.GetBytes(), iv.GetBytes(), CipherMode.CBC,
                                    PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 8)
                 {
-                    return new TripleDesModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
+                    return new TripleDesModeTransform(key.GetBytes(), iv.GetBytes(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 64);
                 }
                 else if (encryptionAlgorithm == 9)
                 {
-                    return new Block16ModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
+                    return new Block16ModeTransform(key.GetBytes(), iv.GetBytes(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 128);
                 }
                 else if (encryptionAlgorithm == 10)
                 {
-                    return new RijndaelModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
+                    return new RijndaelModeTransform(key.GetBytes(), iv.GetBytes(), CipherMode.CBC,
                                   PaddingMode.PKCS7, 16, 128);
                 }
                 else if (encryptionAlgorithm == 11)
                 {
-                    return new WideBlockDecryptor(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC, PaddingMode.PKCS7, 0);
+                    return new WideBlockDecryptor(key.GetBytes(), iv.GetBytes(), CipherMode.CBC, PaddingMode.PKCS7, 0);
                 }
                 else if (encryptionAlgorithm == 12)
                 {
                     try
                     {
-                        return new Block64ModeTransform(key.ToByteArray(), iv.ToByteArray(), CipherMode.CBC,
+                        return new Block64ModeTransform(key.GetBytes(), iv.GetBytes(), CipherMode.CBC,
                                       PaddingMode.PKCS7, 0, 20, 1);
                     }
                     catch (CryptoException2 e)
                     {
-                        throw new PgpException(2801, PgpException.GetExceptionMessage(e));
+                        throw new PgpException(2801, PgpException.GetMessage(e));
                     }
                 }
                 else
@@ -1060,10 +1060,10 @@ namespace Ixvazo
 
             // When both key and IV are given no password derivation runs. Otherwise key and IV
             // lengths come from the selected algorithm and both are derived from the password.
-            if (encryptionKey.ByteCount() > 0 && encryptionIv.ByteCount() > 0)
+            if (encryptionKey.GetLength() > 0 && encryptionIv.GetLength() > 0)
             {
-                DecodeKeyBytes(encryptionKey.ToByteArray(), key);
-                DecodeKeyBytes(encryptionIv.ToByteArray(), iv);
+                DecodeKeyBytes(encryptionKey.GetBytes(), key);
+                DecodeKeyBytes(encryptionIv.GetBytes(), iv);
 
                 return;
             }
@@ -1075,14 +1075,14 @@ namespace Ixvazo
             keyBytes = new byte[crypto.GetSyncLock() / 8];
             ivBytes = new byte[crypto.ComputeIvLength(crypto.GetBlockSize())];
 
-            x.SetPassword(keyPassword.ToText());
+            x.SetPassword(keyPassword.GetText());
 
             try
             {
                 x.DeriveSplit(10, keyBytes, ivBytes, false);
 
-                key.SetContent(keyBytes);
-                iv.SetContent(ivBytes);
+                key.SetBytes(keyBytes);
+                iv.SetBytes(ivBytes);
             }
             catch (Exception)
             {
@@ -1100,20 +1100,20 @@ namespace Ixvazo
             AuthEncodingStream kdfa = new AuthEncodingStream(null, ((SecurityProvider)this).SyncLock);
 
             kdfa.SetIgnoreInvalid(false);
-            kdfa.SetEncoded(encoded);
-            kdfa.SetFormat(8);
+            kdfa.LoadEncoded(encoded);
+            kdfa.SetMode(8);
 
             // If derivation fails, SecurityProvider.EmptyBytes is written first and then overwritten by kdfa.X().
             try
             {
-                kdfa.DecodeData();
+                kdfa.DecodeAll();
             }
             catch (PgpException)
             {
-                result.SetContent(SecurityProvider.EmptyBytes);
+                result.SetBytes(SecurityProvider.EmptyBytes);
             }
 
-            result.SetContent(kdfa.GetDecodedBytes());
+            result.SetBytes(kdfa.GetDecoded());
         }
 
         /// <summary>
@@ -1127,11 +1127,11 @@ namespace Ixvazo
             {
                 try
                 {
-                    new FilePath(GetCharsetModeValue()).CreateFileIfAbsent();
+                    new FilePath(GetCharsetModeValue()).CreateNewFile();
                 }
                 catch (IOException e)
                 {
-                    throw new PgpException(611, PgpException.GetExceptionMessage(e));
+                    throw new PgpException(611, PgpException.GetMessage(e));
                 }
             }
         }
@@ -1150,7 +1150,7 @@ namespace Ixvazo
             try
             {
                 FilePath f = new FilePath(fileName);
-                f.DeletePath();
+                f.Delete();
             }
             catch (Exception)
             {
@@ -1164,9 +1164,9 @@ namespace Ixvazo
         {
             string f;
 
-            f = FilePath.CreateTempFile(tempPath.ToText()).GetPath();
+            f = FilePath.CreateTempFile(tempPath.GetText()).GetPath();
 
-            fileName.SetContent(f);
+            fileName.SetText(f);
         }
 
         /// <summary>
@@ -1199,9 +1199,9 @@ namespace Ixvazo
             {
                 return new FilePath(GetCharsetModeValue()).SizeInBytes;
             }
-            else if (data.ByteCount() != 0)
+            else if (data.GetLength() != 0)
             {
-                return data.ByteCount();
+                return data.GetLength();
             }
             else
             {
@@ -1214,7 +1214,7 @@ namespace Ixvazo
         /// </summary>
         protected internal void GetRequestUrl()
         {
-            if (LocalPath2.Length() > 0 && !new FilePath(GetCharsetModeValue()).PathExists())
+            if (LocalPath2.Length() > 0 && !new FilePath(GetCharsetModeValue()).Exists())
             {
                 throw new PgpException(611,
                               "Cannot open file \"" + GetCharsetModeValue() + "\" for reading.");
@@ -1228,14 +1228,14 @@ namespace Ixvazo
         {
             if (LocalPath2.Length() > 0)
             {
-                bool fileExists = new FilePath(GetCharsetModeValue()).PathExists();
+                bool fileExists = new FilePath(GetCharsetModeValue()).Exists();
 
                 // Overwrite is refused only for a fresh download of the whole file: no StartByte
                 // and no Range, or a Range starting at "0-", or fps set. Resumed or partial
                 // downloads may write into an existing file.
                 if (!Overwrite & fileExists && StartByte == 0 && ((ignoreRangeForResume ||
-                                                       (RangeHeader.ByteCount() == 0 ||
-                                                        RangeHeader.HasPrefix("0-")))))
+                                                       (RangeHeader.GetLength() == 0 ||
+                                                        RangeHeader.StartsWith("0-")))))
                 {
                     throw new PgpException(608,
                                   "LocalFile exists and Overwrite is " +
@@ -1252,12 +1252,12 @@ namespace Ixvazo
         {
             // The result is cleared first, so it stays empty when neither StartByte nor Range is
             // set.
-            result.ClearContent();
+            result.Clear();
 
-            if (StartByte <= 0 && RangeHeader.ByteCount() > 0)
+            if (StartByte <= 0 && RangeHeader.GetLength() > 0)
             {
-                result.SetContent("bytes=");
-                result.Add(RangeHeader.ToText());
+                result.SetText("bytes=");
+                result.Add(RangeHeader.GetText());
             }
             else if (StartByte > 0)
             {
@@ -1266,9 +1266,9 @@ namespace Ixvazo
                 long startOffset = StartByte;
                 long endOffset = -1;
 
-                if (RangeHeader.ByteCount() > 0)
+                if (RangeHeader.GetLength() > 0)
                 {
-                    int dash = RangeHeader.IndexOfChar('-');
+                    int dash = RangeHeader.IndexOf('-');
 
                     // A dash at index 0 (a suffix range such as "-500") cannot be combined with
                     // StartByte and is rejected like a missing dash.
@@ -1280,14 +1280,14 @@ namespace Ixvazo
                     }
                     else
                     {
-                        result.SetContent(RangeHeader);
-                        result.KeepOnly(0, dash);
-                        startOffset += result.ParseInt64();
+                        result.Assign(RangeHeader);
+                        result.KeepRange(0, dash);
+                        startOffset += result.ToLong();
 
-                        if (RangeHeader.ByteCount() > (dash + 1))
+                        if (RangeHeader.GetLength() > (dash + 1))
                         {
-                            result.SetContent(RangeHeader.GetTextFrom(dash + 1));
-                            endOffset = result.ParseInt64();
+                            result.SetText(RangeHeader.Substring(dash + 1));
+                            endOffset = result.ToLong();
 
                             if (startOffset >= endOffset)
                             {
@@ -1300,13 +1300,13 @@ namespace Ixvazo
                     }
                 }
 
-                result.SetContent("bytes=");
-                result.AddNumber(startOffset);
-                result.AddChar('-');
+                result.SetText("bytes=");
+                result.Append(startOffset);
+                result.Append('-');
 
                 if (endOffset > -1)
                 {
-                    result.AddNumber(endOffset);
+                    result.Append(endOffset);
                 }
             }
         }
@@ -1320,7 +1320,7 @@ namespace Ixvazo
             // Resume is assumed when StartByte is set or a Range not starting at "0-" is set
             // (unless fps). Only then is the existing file opened for continued writing via
             // base.SetAppendMode(true).
-            if (StartByte > 0 || (!ignoreRangeForResume && RangeHeader.ByteCount() > 0 && !RangeHeader.HasPrefix("0-")))
+            if (StartByte > 0 || (!ignoreRangeForResume && RangeHeader.GetLength() > 0 && !RangeHeader.StartsWith("0-")))
             {
                 // Encrypted downloads resume into the temporary file instead of the destination,
                 // since decryption can only run over the whole ciphertext.
@@ -1340,7 +1340,7 @@ namespace Ixvazo
                     }
                     else
                     {
-                        if (downloadTempFile.ByteCount() > 0)
+                        if (downloadTempFile.GetLength() > 0)
                         {
                             base.SetAppendMode(true);
                         }
@@ -1392,9 +1392,9 @@ namespace Ixvazo
                 {
                     // Any resume form needs a caller-given temp file, since a generated name would
                     // not contain the earlier bytes.
-                    if (downloadTempFile.ByteCount() == 0)
+                    if (downloadTempFile.GetLength() == 0)
                     {
-                        if (StartByte > 0 || (!ignoreRangeForResume && RangeHeader.ByteCount() > 0 && !RangeHeader.HasPrefix("0-")))
+                        if (StartByte > 0 || (!ignoreRangeForResume && RangeHeader.GetLength() > 0 && !RangeHeader.StartsWith("0-")))
                         {
                             throw new PgpException(610,
                                           "DownloadTempFile must be specified when " +
@@ -1404,7 +1404,7 @@ namespace Ixvazo
                         GetTempPathFile(downloadTempFile);
                     }
 
-                    SetFileName(downloadTempFile.ToText());
+                    SetFileName(downloadTempFile.GetText());
                 }
             }
             else
@@ -1445,7 +1445,7 @@ namespace Ixvazo
         {
             // When nothing needs decrypting, the data goes to the result buffer unless a file or
             // stream received it. DeleteLocalFileIfEmpty handles the local file case.
-            if (!isDownload || downloadTempFile.ByteCount() == 0)
+            if (!isDownload || downloadTempFile.GetLength() == 0)
             {
                 if (uploadSource == null)
                 {
@@ -1463,11 +1463,11 @@ namespace Ixvazo
 
             // The temporary ciphertext is decrypted into the destination and then deleted, and its
             // name is cleared so a later download generates a new one.
-            if (isDownload && downloadTempFile.ByteCount() > 0)
+            if (isDownload && downloadTempFile.GetLength() > 0)
             {
-                EncryptOrDecrypt(downloadTempFile.ToText(), false, data, null);
-                DeleteLocalFile(downloadTempFile.ToText());
-                downloadTempFile.ClearContent();
+                EncryptOrDecrypt(downloadTempFile.GetText(), false, data, null);
+                DeleteLocalFile(downloadTempFile.GetText());
+                downloadTempFile.Clear();
             }
         }
 
@@ -1511,7 +1511,7 @@ namespace Ixvazo
 
             if (downloadTarget != null | isFile)
             {
-                fragment.SetContent(new byte[size]);
+                fragment.SetData(new byte[size]);
 
                 int remaining = size;
 
@@ -1525,14 +1525,14 @@ namespace Ixvazo
                     }
                     catch (IOException e)
                     {
-                        fragment.ClearContent();
+                        fragment.Clear();
                         if (isFile)
                         {
-                            throw new PgpException(611, "Error when reading file: " + PgpException.GetExceptionMessage(e));
+                            throw new PgpException(611, "Error when reading file: " + PgpException.GetMessage(e));
                         }
 
                         throw new PgpException(612,
-                                        "Error when reading stream: " + PgpException.GetExceptionMessage(e));
+                                        "Error when reading stream: " + PgpException.GetMessage(e));
                     }
                 }
             }
@@ -1540,7 +1540,7 @@ namespace Ixvazo
             {
                 // With no stream and no file, the fragment is taken from the in-memory buffer
                 // starting at StartByte.
-                fragment.SetRange(StringHelper.CopyBytes(data.GetBytes(), (int)StartByte, size), size);
+                fragment.SetRange(StringHelper.CopyRange(data.GetBytes(), (int)StartByte, size), size);
             }
         }
 
@@ -1693,7 +1693,7 @@ namespace Ixvazo
                 catch (Exception e)
                 {
                     throw new PgpException(612,
-                                    "Error when closing stream: " + PgpException.GetExceptionMessage(e));
+                                    "Error when closing stream: " + PgpException.GetMessage(e));
                 }
             }
 
@@ -1707,7 +1707,7 @@ namespace Ixvazo
                 catch (System.IO.IOException e)
                 {
                     throw new PgpException(611,
-                                    "Error when closing file: " + PgpException.GetExceptionMessage(e));
+                                    "Error when closing file: " + PgpException.GetMessage(e));
                 }
             }
         }
@@ -2030,11 +2030,11 @@ namespace Ixvazo
             byte[] data = GetResponseBytes();
             if (ByteBuffer2.StartsWith(data, UtfByteOrderMark))
             {
-                text.SetContent(((SecurityProvider)this).Configuration.GetString(data, UtfByteOrderMark.Length, data.Length - UtfByteOrderMark.Length));
+                text.SetText(((SecurityProvider)this).Configuration.GetString(data, UtfByteOrderMark.Length, data.Length - UtfByteOrderMark.Length));
             }
             else
             {
-                text.SetContent(((SecurityProvider)this).Configuration.GetString(data));
+                text.SetText(((SecurityProvider)this).Configuration.Decode(data));
             }
         }
 
@@ -2044,7 +2044,7 @@ namespace Ixvazo
 
         protected internal void ReadResponseBytes(ByteBuffer3 data)
         {
-            data.SetContent(GetResponseBytes());
+            data.SetData(GetResponseBytes());
         }
 
         /// <summary>
@@ -2086,7 +2086,7 @@ namespace Ixvazo
                 // A failure with a response body is passed to HandleErrorBody, except for codes 301
                 // and 201 (301 is what Ex throws). HEAD failures also call OnRetry. The original
                 // exception is always rethrown.
-                if (error.ByteCount() > 0 && e.GetErrorCode() != 301 && e.GetErrorCode() != 201)
+                if (error.GetLength() > 0 && e.GetErrorCode() != 301 && e.GetErrorCode() != 201)
                 {
                     HandleErrorBody(error);
                     throw e;
@@ -2116,7 +2116,7 @@ namespace Ixvazo
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            output.Add((SentHeaderBytes != null ? StringHelper.GetLatin1String(SentHeaderBytes) : "") + StringHelper.GetLatin1String(GetPostData()));
+            output.Add((SentHeaderBytes != null ? StringHelper.GetString(SentHeaderBytes) : "") + StringHelper.GetString(GetPostData()));
         }
 
         private void AppendRawResponse(TextBuffer output)
@@ -2125,7 +2125,7 @@ namespace Ixvazo
             {
                 throw new PgpException(602, "You must set TransferredRequest to ON first.");
             }
-            output.Add(GetStatusLine() + SecurityProvider.NewLine + GetResponseHeaders() + SecurityProvider.NewLine + StringHelper.GetAsciiString(GetResponseBytes()));
+            output.Add(GetStatusLine() + SecurityProvider.NewLine + GetResponseHeaders() + SecurityProvider.NewLine + StringHelper.ToText(GetResponseBytes()));
         }
 
         protected internal string GetHeaderValue(string name)
@@ -2185,8 +2185,8 @@ namespace Ixvazo
         protected internal void GetEncodeUrl()
         {
             // Clear the RawTransferRequest, RawTransferResponse
-            rawRequest.ClearContent();
-            rawResponse.ClearContent();
+            rawRequest.Clear();
+            rawResponse.Clear();
         }
 
         protected internal void AddRequestHeader(string name, string value)
@@ -2333,12 +2333,12 @@ namespace Ixvazo
 
         protected internal void Id(TextBuffer result)
         {
-            result.SetContent(StringHelper.NewUniqueId());
+            result.SetText(StringHelper.NewUniqueId());
         }
 
         protected internal void JoinValues(ValueStack values, string separator, TextBuffer result)
         {
-            result.ClearContent();
+            result.Clear();
 
             if (values.Count() == 0)
             {
@@ -2380,17 +2380,17 @@ namespace Ixvazo
             TextBuffer list = new TextBuffer();
             while (st.HasMoreTokens())
             {
-                list.SetContent(st.ReadNextToken());
+                list.SetText(st.ReadNextToken());
                 if (trim)
                 {
-                    list.TrimWhiteSpace();
-                    if (!keepEmpty && list.ByteCount() == 0)
+                    list.Trim();
+                    if (!keepEmpty && list.GetLength() == 0)
                         continue;
                 }
 
-                if (allowDuplicates || values.IndexOf(list.ToText()) < 0)
+                if (allowDuplicates || values.IndexOf(list.GetText()) < 0)
                 {
-                    values.PushString(list.ToText());
+                    values.PushString(list.GetText());
                 }
             }
         }
@@ -2418,29 +2418,29 @@ namespace Ixvazo
         {
             // With omitLeadingSlash set, a leading slash is dropped and the last slash found by Ac splits the
             // path; otherwise AU is used and a path with no slash is taken as a bare file name.
-            parentPath.SetContent(filePath);
+            parentPath.SetText(filePath);
 
-            if (omitLeadingSlash && parentPath.HasPrefix("/"))
+            if (omitLeadingSlash && parentPath.StartsWith("/"))
             {
-                parentPath.RemoveFirst(1);
+                parentPath.RemoveStart(1);
             }
 
-            int z = (omitLeadingSlash ? parentPath.IndexOfText("/") : parentPath.LastIndexOf("/"));
+            int z = (omitLeadingSlash ? parentPath.IndexOf("/") : parentPath.LastIndexOf("/"));
 
             if (z > -1)
             {
                 // A trailing slash leaves the name output untouched.
-                if (z < parentPath.ByteCount() - 1)
+                if (z < parentPath.GetLength() - 1)
                 {
-                    fileName.SetContent(parentPath.GetTextFrom(z + 1));
+                    fileName.SetText(parentPath.Substring(z + 1));
                 }
 
-                parentPath.KeepOnly(0, z);
+                parentPath.KeepRange(0, z);
             }
             else if (!omitLeadingSlash)
             {
-                fileName.SetContent(parentPath.ToText());
-                parentPath.SetContent("");
+                fileName.SetText(parentPath.GetText());
+                parentPath.SetText("");
             }
         }
 

@@ -307,7 +307,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				this.client.SetRequestBodyBytes(StringHelper.CopyBytes(data, offset, length));
+				this.client.SetRequestBodyBytes(StringHelper.CopyRange(data, offset, length));
 			}
 			catch (PgpException exc)
 			{
@@ -323,7 +323,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				this.client.SetRequestBodyBytes(TextEncoder.Encode(text, this.client.GetEncodingName()));
+				this.client.SetRequestBodyBytes(TextEncoder.GetBytes(text, this.client.GetEncodingName()));
 			}
 			catch (PgpException exc)
 			{
@@ -2038,7 +2038,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -2054,7 +2054,7 @@ using System.Runtime.CompilerServices;
 			{
 				// The bytes are whatever StringHelper.GetLatin1Bytes produces from the text. They
 				// are not cloned because that array is new and owned by this call.
-				client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.GetBytes(text));
 				
 			}
 			catch (PgpException exc)
@@ -2175,7 +2175,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				client.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -2189,7 +2189,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
+				client.GetTrustedCertificate().SetCertData(StringHelper.GetBytes(text));
 				
 			}
 			catch (PgpException exc)
@@ -2720,7 +2720,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				client.GetServerCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -2734,7 +2734,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
+				client.GetServerCertificate().SetKeyData(StringHelper.GetBytes(text));
 				
 			}
 			catch (PgpException exc)
@@ -2855,7 +2855,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				client.GetServerCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -2869,7 +2869,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
+				client.GetServerCertificate().SetCertData(StringHelper.GetBytes(text));
 				
 			}
 			catch (PgpException exc)
@@ -3219,19 +3219,19 @@ using System.Runtime.CompilerServices;
 		/// </summary>
 		public string GetHostKeyText()
 		{
-			return this.client.GetPeerCertificate().GetNotAfter();
+			return this.client.GetRemoteCertificate().GetNotAfter();
 		}
 
 		public byte[] GetHostKeyBytes()
 		{
-			return this.client.GetPeerCertificate().GetPublicBytes();
+			return this.client.GetRemoteCertificate().GetPublicBytes();
 		}
 
 		public void SetHostKeyBytes(byte[] data)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyData(data != null ? ((byte[]) data.Clone()) : null);
+				client.GetRemoteCertificate().SetKeyData(data != null ? ((byte[]) data.Clone()) : null);
 				
 			}
 			catch (PgpException exc)
@@ -3245,7 +3245,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(data, offset, length));
+				client.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -3259,7 +3259,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(text));
+				client.GetRemoteCertificate().SetKeyData(StringHelper.GetBytes(text));
 				
 			}
 			catch (PgpException exc)
@@ -3271,19 +3271,19 @@ using System.Runtime.CompilerServices;
 
 		public string GetHostKeyHash()
 		{
-			return this.client.GetPeerCertificate().GetNotBefore();
+			return this.client.GetRemoteCertificate().GetNotBefore();
 		}
 
 		public string GetHostKeyFingerprint()
 		{
-			return this.client.GetPeerCertificate().GetExtKeyUsage();
+			return this.client.GetRemoteCertificate().GetExtKeyUsage();
 		}
 
 		public void SetHostKeyFile(string value)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetExtKeyUsage(value);
+				client.GetRemoteCertificate().SetExtKeyUsage(value);
 				
 			}
 			catch (PgpException exc)
@@ -3295,44 +3295,44 @@ using System.Runtime.CompilerServices;
 
 		public string GetHostKeyFormat()
 		{
-			return this.client.GetPeerCertificate().GetMd5Fingerprint();
+			return this.client.GetRemoteCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetHostKeyComment()
 		{
-			return this.client.GetPeerCertificate().GetCommonName();
+			return this.client.GetRemoteCertificate().GetCommonName();
 		}
 
 		public string GetHostKeyAlgorithm()
 		{
-			return this.client.GetPeerCertificate().GetPrivateKeyExport();
+			return this.client.GetRemoteCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsHostKeyValid()
 		{
-			return this.client.GetPeerCertificate().HasPrivateKey();
+			return this.client.GetRemoteCertificate().HasPrivateKey();
 		}
 
 		public string GetHostKeyAlias()
 		{
-			return this.client.GetPeerCertificate().GetPrivateKeyInfo();
+			return this.client.GetRemoteCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetHostKeyLabel()
 		{
-			return this.client.GetPeerCertificate().GetPrivateKeyExportXml();
+			return this.client.GetRemoteCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetHostKeyDigest()
 		{
-			return this.client.GetPeerCertificate().GetKeyAlgorithmName();
+			return this.client.GetRemoteCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetHostKeyDigest(string value)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetStorePasswordIfOpen(value);
+				client.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 				
 			}
 			catch (PgpException exc)
@@ -3344,29 +3344,29 @@ using System.Runtime.CompilerServices;
 
 		public int GetHostKeyLength()
 		{
-			return this.client.GetPeerCertificate().GetVersion();
+			return this.client.GetRemoteCertificate().GetVersion();
 		}
 
 		public string GetHostKeyUsage()
 		{
-			return this.client.GetPeerCertificate().GetSerialNumber();
+			return this.client.GetRemoteCertificate().GetSerialNumber();
 		}
 
 		public string GetHostKeyOwner()
 		{
-			return this.client.GetPeerCertificate().GetSignature();
+			return this.client.GetRemoteCertificate().GetSignature();
 		}
 
 		public byte[] GetHostKeyData()
 		{
-			return this.client.GetPeerCertificate().GetCertData();
+			return this.client.GetRemoteCertificate().GetCertData();
 		}
 
 		public void SetHostKeyData(byte[] data)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetCertData(data != null ? ((byte[]) data.Clone()) : null);
+				client.GetRemoteCertificate().SetCertData(data != null ? ((byte[]) data.Clone()) : null);
 				
 			}
 			catch (PgpException exc)
@@ -3380,7 +3380,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(data, offset, length));
+				client.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
 				
 			}
 			catch (PgpException exc)
@@ -3394,7 +3394,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(text));
+				client.GetRemoteCertificate().SetCertData(StringHelper.GetBytes(text));
 				
 			}
 			catch (PgpException exc)
@@ -3406,14 +3406,14 @@ using System.Runtime.CompilerServices;
 
 		public string GetHostKeyKind()
 		{
-			return this.client.GetPeerCertificate().GetStorePassword();
+			return this.client.GetRemoteCertificate().GetStorePassword();
 		}
 
 		public void SetHostKeyKind(string value)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetStorePassword(value);
+				client.GetRemoteCertificate().SetStorePassword(value);
 				
 			}
 			catch (PgpException exc)
@@ -3425,7 +3425,7 @@ using System.Runtime.CompilerServices;
 
 		public int GetHostKeyKindCode()
 		{
-			return client.GetPeerCertificate().GetStoreType();
+			return client.GetRemoteCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -3523,7 +3523,7 @@ using System.Runtime.CompilerServices;
 		{
 			try
 			{
-				client.GetPeerCertificate().SetStoreType(value);
+				client.GetRemoteCertificate().SetStoreType(value);
 				
 			}
 			catch (PgpException exc)
@@ -3656,14 +3656,14 @@ using System.Runtime.CompilerServices;
 
 		public string GetHostKeySerial()
 		{
-			return this.client.GetPeerCertificate().GetSubjectNameText();
+			return this.client.GetRemoteCertificate().GetSubjectNameText();
 		}
 
 		public void SetHostKeySerial(string value)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyAlias(value);
+				client.GetRemoteCertificate().SetKeyAlias(value);
 				
 			}
 			catch (PgpException exc)
@@ -3675,34 +3675,34 @@ using System.Runtime.CompilerServices;
 
 		public string GetHostKeyNote()
 		{
-			return this.client.GetPeerCertificate().GetSubjectAltNames();
+			return this.client.GetRemoteCertificate().GetSubjectAltNames();
 		}
 
 		public string GetHostKeyTag()
 		{
-			return this.client.GetPeerCertificate().GetSubjectKeyHash();
+			return this.client.GetRemoteCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetHostKeyScope()
 		{
-			return this.client.GetPeerCertificate().GetSubjectText();
+			return this.client.GetRemoteCertificate().GetSubjectText();
 		}
 
 		public string GetHostKeyVersion()
 		{
-			return this.client.GetPeerCertificate().GetIssuerHash();
+			return this.client.GetRemoteCertificate().GetIssuerHash();
 		}
 
 		public string GetHostKeyRevision()
 		{
-			return this.client.GetPeerCertificate().GetKeyUsageName();
+			return this.client.GetRemoteCertificate().GetKeyUsageName();
 		}
 
 		public void SetHostKeyRevision(string value)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyUsageName(value);
+				client.GetRemoteCertificate().SetKeyUsageName(value);
 				
 			}
 			catch (PgpException exc)
@@ -3714,14 +3714,14 @@ using System.Runtime.CompilerServices;
 
 		public int GetHostKeyFlags()
 		{
-			return this.client.GetPeerCertificate().GetKeyUsageFlags();
+			return this.client.GetRemoteCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetHostKeyFlags(int value)
 		{
 			try
 			{
-				client.GetPeerCertificate().SetKeyUsageFlags(value);
+				client.GetRemoteCertificate().SetKeyUsageFlags(value);
 				
 			}
 			catch (PgpException exc)
@@ -3733,7 +3733,7 @@ using System.Runtime.CompilerServices;
 
 		public string GetHostKeyStatus()
 		{
-			return this.client.GetPeerCertificate().GetSignatureAlgorithm();
+			return this.client.GetRemoteCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>

@@ -1750,17 +1750,17 @@ namespace Ixvazo {
 		/// already holds in GetPeerCertificate.
 		/// </summary>
 		public string GetUserKeyString() {
-			return client.GetPeerCertificate().GetNotAfter();
+			return client.GetRemoteCertificate().GetNotAfter();
 		}
 
 		public byte[] GetUserKeyBytes() {
-			return client.GetPeerCertificate().GetPublicBytes();
+			return client.GetRemoteCertificate().GetPublicBytes();
 		}
 
 		public void SetUserKeyBytes(byte[] data) {
 			try {
 				// Cloned before storing so the caller may reuse its buffer.
-				client.GetPeerCertificate().SetKeyData((data == null) ? null : (byte[]) (data.Clone()));
+				client.GetRemoteCertificate().SetKeyData((data == null) ? null : (byte[]) (data.Clone()));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1768,7 +1768,7 @@ namespace Ixvazo {
 
 		public void SetUserKeyBytes(byte[] data, int offset, int length) {
 			try {
-				client.GetPeerCertificate().SetKeyData(StringHelper.SubArray(data, offset, length));
+				client.GetRemoteCertificate().SetKeyData(StringHelper.SubArray(data, offset, length));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1776,83 +1776,83 @@ namespace Ixvazo {
 
 		public void SetUserKeyString(string text) {
 			try {
-				client.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(text));
+				client.GetRemoteCertificate().SetKeyData(StringHelper.ToBytes(text));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetUserKeyPath() {
-			return client.GetPeerCertificate().GetNotBefore();
+			return client.GetRemoteCertificate().GetNotBefore();
 		}
 
 		public string GetUserKeyPassword() {
-			return client.GetPeerCertificate().GetExtKeyUsage();
+			return client.GetRemoteCertificate().GetExtKeyUsage();
 		}
 
 		public void SetUserKeyPassword(string value) {
 			try {
-				client.GetPeerCertificate().SetExtKeyUsage(value);
+				client.GetRemoteCertificate().SetExtKeyUsage(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetUserKeySubject() {
-			return client.GetPeerCertificate().GetMd5Fingerprint();
+			return client.GetRemoteCertificate().GetMd5Fingerprint();
 		}
 
 		public string GetUserKeyIssuer() {
-			return client.GetPeerCertificate().GetCommonName();
+			return client.GetRemoteCertificate().GetCommonName();
 		}
 
 		public string GetUserKeyThumbprint() {
-			return client.GetPeerCertificate().GetPrivateKeyExport();
+			return client.GetRemoteCertificate().GetPrivateKeyExport();
 		}
 
 		public bool IsUserKeyLoaded() {
-			return client.GetPeerCertificate().HasPrivateKey();
+			return client.GetRemoteCertificate().HasPrivateKey();
 		}
 
 		public string GetUserKeyAlgorithm() {
-			return client.GetPeerCertificate().GetPrivateKeyInfo();
+			return client.GetRemoteCertificate().GetPrivateKeyInfo();
 		}
 
 		public string GetUserKeyFingerprint() {
-			return client.GetPeerCertificate().GetPrivateKeyExportXml();
+			return client.GetRemoteCertificate().GetPrivateKeyExportXml();
 		}
 
 		public string GetUserKeyEncoding() {
-			return client.GetPeerCertificate().GetKeyAlgorithmName();
+			return client.GetRemoteCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetUserKeyEncoding(string value) {
 			try {
-				client.GetPeerCertificate().SetStorePasswordIfOpen(value);
+				client.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public int GetUserKeySize() {
-			return client.GetPeerCertificate().GetVersion();
+			return client.GetRemoteCertificate().GetVersion();
 		}
 
 		public string GetUserKeyComment() {
-			return client.GetPeerCertificate().GetSerialNumber();
+			return client.GetRemoteCertificate().GetSerialNumber();
 		}
 
 		public string GetUserKeyOwner() {
-			return client.GetPeerCertificate().GetSignature();
+			return client.GetRemoteCertificate().GetSignature();
 		}
 
 		public byte[] GetUserKeyData() {
-			return client.GetPeerCertificate().GetCertData();
+			return client.GetRemoteCertificate().GetCertData();
 		}
 
 		public void SetUserKeyData(byte[] data) {
 			try {
-				client.GetPeerCertificate().SetCertData((data == null) ? null : (byte[]) (data.Clone()));
+				client.GetRemoteCertificate().SetCertData((data == null) ? null : (byte[]) (data.Clone()));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1860,7 +1860,7 @@ namespace Ixvazo {
 
 		public void SetUserKeyData(byte[] data, int offset, int length) {
 			try {
-				client.GetPeerCertificate().SetCertData(StringHelper.SubArray(data, offset, length));
+				client.GetRemoteCertificate().SetCertData(StringHelper.SubArray(data, offset, length));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1868,26 +1868,26 @@ namespace Ixvazo {
 
 		public void SetUserKeyData(string text) {
 			try {
-				client.GetPeerCertificate().SetCertData(StringHelper.ToBytes(text));
+				client.GetRemoteCertificate().SetCertData(StringHelper.ToBytes(text));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetUserKeyName() {
-			return client.GetPeerCertificate().GetStorePassword();
+			return client.GetRemoteCertificate().GetStorePassword();
 		}
 
 		public void SetUserKeyName(string value) {
 			try {
-				client.GetPeerCertificate().SetStorePassword(value);
+				client.GetRemoteCertificate().SetStorePassword(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public int GetUserKeyFormat() {
-			return client.GetPeerCertificate().GetStoreType();
+			return client.GetRemoteCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -1955,7 +1955,7 @@ namespace Ixvazo {
 
 		public void SetUserKeyFormat(int value) {
 			try {
-				client.GetPeerCertificate().SetStoreType(value);
+				client.GetRemoteCertificate().SetStoreType(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2052,59 +2052,59 @@ namespace Ixvazo {
 		}
 
 		public string GetUserKeyUsage() {
-			return client.GetPeerCertificate().GetSubjectNameText();
+			return client.GetRemoteCertificate().GetSubjectNameText();
 		}
 
 		public void SetUserKeyUsage(string value) {
 			try {
-				client.GetPeerCertificate().SetKeyAlias(value);
+				client.GetRemoteCertificate().SetKeyAlias(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetUserKeyNote() {
-			return client.GetPeerCertificate().GetSubjectAltNames();
+			return client.GetRemoteCertificate().GetSubjectAltNames();
 		}
 
 		public string GetUserKeyAddress() {
-			return client.GetPeerCertificate().GetSubjectKeyHash();
+			return client.GetRemoteCertificate().GetSubjectKeyHash();
 		}
 
 		public string GetUserKeyPrefix() {
-			return client.GetPeerCertificate().GetSubjectText();
+			return client.GetRemoteCertificate().GetSubjectText();
 		}
 
 		public string GetUserKeySuffix() {
-			return client.GetPeerCertificate().GetIssuerHash();
+			return client.GetRemoteCertificate().GetIssuerHash();
 		}
 
 		public string GetUserKeyTitle() {
-			return client.GetPeerCertificate().GetKeyUsageName();
+			return client.GetRemoteCertificate().GetKeyUsageName();
 		}
 
 		public void SetUserKeyTitle(string value) {
 			try {
-				client.GetPeerCertificate().SetKeyUsageName(value);
+				client.GetRemoteCertificate().SetKeyUsageName(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public int GetUserKeyLength() {
-			return client.GetPeerCertificate().GetKeyUsageFlags();
+			return client.GetRemoteCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetUserKeyLength(int value) {
 			try {
-				client.GetPeerCertificate().SetKeyUsageFlags(value);
+				client.GetRemoteCertificate().SetKeyUsageFlags(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 
 		public string GetUserKeyLabel() {
-			return client.GetPeerCertificate().GetSignatureAlgorithm();
+			return client.GetRemoteCertificate().GetSignatureAlgorithm();
 		}
 
 		/// <summary>

@@ -160,7 +160,7 @@ namespace Ixvazo
             }
             this.firewall = new FirewallSettings();
             this.proxy = new ProxySettings();
-            this.Initialize();
+            this.Reset();
         }
 
         /// <summary>
@@ -548,7 +548,7 @@ namespace Ixvazo
                 {
                     return dateFormat.GetText();
                 }
-                dateFormat.SetText(setting.GetValue());
+                dateFormat.SetText(setting.GetRawValue());
                 return "";
             }
             if (setting.IsNamed("EncryptionIV"))
@@ -557,7 +557,7 @@ namespace Ixvazo
                 {
                     return GetEncryptionIv();
                 }
-                SetEncryptionIv(setting.GetValue());
+                SetEncryptionIv(setting.GetRawValue());
                 return "";
             }
             if (setting.IsNamed("EncryptionKey"))
@@ -566,7 +566,7 @@ namespace Ixvazo
                 {
                     return GetEncryptionKey();
                 }
-                SetEncoding(setting.GetValue());
+                SetEncoding(setting.GetRawValue());
                 return "";
             }
             if (setting.IsNamed("IgnoreFileMaskCasing"))

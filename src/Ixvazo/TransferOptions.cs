@@ -51,14 +51,14 @@ namespace Ixvazo
 			isEnabled = false;
 			isDefault = true;
 			sizeLimit = 0L;
-			keyValue.ClearContent();
-			firstLabel.ClearContent();
-			secondLabel.ClearContent();
-			thirdLabel.ClearContent();
-			fourthLabel.ClearContent();
-			fifthLabel.ClearContent();
-			sixthLabel.ClearContent();
-			seventhLabel.ClearContent();
+			keyValue.Clear();
+			firstLabel.Clear();
+			secondLabel.Clear();
+			thirdLabel.Clear();
+			fourthLabel.Clear();
+			fifthLabel.Clear();
+			sixthLabel.Clear();
+			seventhLabel.Clear();
 		}
 
 
@@ -74,22 +74,22 @@ namespace Ixvazo
 
 		public string GetKeyValue()
 		{
-			return keyValue.ToText();
+			return keyValue.GetText();
 		}
 
 		public void SetKeyValue(string value)
 		{
-			keyValue.SetContent(value);
+			keyValue.SetText(value);
 		}
 
 		public string GetFirstLabel()
 		{
-			return firstLabel.ToText();
+			return firstLabel.GetText();
 		}
 
 		public void SetFirstLabel(string value)
 		{
-			firstLabel.SetContent(value);
+			firstLabel.SetText(value);
 		}
 
 		public bool GetIsDefault()
@@ -104,32 +104,32 @@ namespace Ixvazo
 
 		public string GetSecondLabel()
 		{
-			return secondLabel.ToText();
+			return secondLabel.GetText();
 		}
 
 		public void SetSecondLabel(string value)
 		{
-			secondLabel.SetContent(value);
+			secondLabel.SetText(value);
 		}
 
 		public string GetThirdLabel()
 		{
-			return thirdLabel.ToText();
+			return thirdLabel.GetText();
 		}
 
 		public void SetThirdLabel(string value)
 		{
-			thirdLabel.SetContent(value);
+			thirdLabel.SetText(value);
 		}
 
 		public string GetFourthLabel()
 		{
-			return fourthLabel.ToText();
+			return fourthLabel.GetText();
 		}
 
 		public void SetFourthLabel(string value)
 		{
-			fourthLabel.SetContent(value);
+			fourthLabel.SetText(value);
 		}
 
 		public long GetSizeLimit()
@@ -144,32 +144,32 @@ namespace Ixvazo
 
 		public string GetFifthLabel()
 		{
-			return fifthLabel.ToText();
+			return fifthLabel.GetText();
 		}
 
 		public void SetFifthLabel(string value)
 		{
-			fifthLabel.SetContent(value);
+			fifthLabel.SetText(value);
 		}
 
 		public string GetSixthLabel()
 		{
-			return sixthLabel.ToText();
+			return sixthLabel.GetText();
 		}
 
 		public void SetSixthLabel(string value)
 		{
-			sixthLabel.SetContent(value);
+			sixthLabel.SetText(value);
 		}
 
 		public string GetSeventhLabel()
 		{
-			return seventhLabel.ToText();
+			return seventhLabel.GetText();
 		}
 
 		public void SetSeventhLabel(string value)
 		{
-			seventhLabel.SetContent(value);
+			seventhLabel.SetText(value);
 		}
 
 		/// <summary>
@@ -178,14 +178,14 @@ namespace Ixvazo
 		public virtual object Clone()
 		{
 			TransferOptions copy = (TransferOptions)this.MemberwiseClone();
-			copy.keyValue = new TextBuffer(keyValue.ToText());
-			copy.firstLabel = new TextBuffer(firstLabel.ToText());
-			copy.secondLabel = new TextBuffer(secondLabel.ToText());
-			copy.thirdLabel = new TextBuffer(thirdLabel.ToText());
-			copy.fourthLabel = new TextBuffer(fourthLabel.ToText());
-			copy.fifthLabel = new TextBuffer(fifthLabel.ToText());
-			copy.sixthLabel = new TextBuffer(sixthLabel.ToText());
-			copy.seventhLabel = new TextBuffer(seventhLabel.ToText());
+			copy.keyValue = new TextBuffer(keyValue.GetText());
+			copy.firstLabel = new TextBuffer(firstLabel.GetText());
+			copy.secondLabel = new TextBuffer(secondLabel.GetText());
+			copy.thirdLabel = new TextBuffer(thirdLabel.GetText());
+			copy.fourthLabel = new TextBuffer(fourthLabel.GetText());
+			copy.fifthLabel = new TextBuffer(fifthLabel.GetText());
+			copy.sixthLabel = new TextBuffer(sixthLabel.GetText());
+			copy.seventhLabel = new TextBuffer(seventhLabel.GetText());
 			return copy;
 		}
 	}

@@ -287,13 +287,13 @@ namespace Ixvazo
                 // Only a fresh start (StartByte 0) without Overwrite is refused here. A resumed
                 // download with StartByte above zero goes on, and the next check requires the file
                 // to be present.
-                if (!d && localFile.PathExists()
+                if (!d && localFile.Exists()
                     && startByte == (long)0)
                 {
                     string s = "Cannot download file: LocalFile exists and Overwrite is set to false.";
                     throw new PgpException(1108, s);
                 }
-                if (startByte > (long)0 && !localFile.PathExists())
+                if (startByte > (long)0 && !localFile.Exists())
                 {
                     string s = "Cannot download file: LocalFile does not exist and StartByte > 0";
                     throw new PgpException(1107, s);
@@ -308,7 +308,7 @@ namespace Ixvazo
                 }
                 catch (System.IO.IOException exception)
                 {
-                    string s = "Cannot create file: " + PgpException.GetExceptionMessage(exception);
+                    string s = "Cannot create file: " + PgpException.GetMessage(exception);
                     throw new PgpException(306, s);
                 }
             }
@@ -331,7 +331,7 @@ namespace Ixvazo
                 throw new PgpException(1107, s);
             }
             var localFile = new FilePath(c);
-            if (!localFile.PathExists())
+            if (!localFile.Exists())
             {
                 string s = "Cannot upload file: LocalFile does not exist.";
                 throw new PgpException(1107, s);
@@ -343,7 +343,7 @@ namespace Ixvazo
             }
             catch (System.IO.IOException exception)
             {
-                string s = "Cannot open LocalFile: " + PgpException.GetExceptionMessage(exception);
+                string s = "Cannot open LocalFile: " + PgpException.GetMessage(exception);
                 throw new PgpException(303, s);
             }
             // The stream is passed e only when e is positive. A zero value leaves the stream where
@@ -356,7 +356,7 @@ namespace Ixvazo
                 }
                 catch (System.IO.IOException exception)
                 {
-                    string s = "Cannot seek into LocalFile: " + PgpException.GetExceptionMessage(exception);
+                    string s = "Cannot seek into LocalFile: " + PgpException.GetMessage(exception);
                     throw new PgpException(303, s);
                 }
             }

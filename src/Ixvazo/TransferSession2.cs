@@ -136,7 +136,7 @@ namespace Ixvazo
 			TextBuffer url = new TextBuffer();
 			this.ComposeUrl(source, "", url);
 			AddRequestHeader("Destination", destination);
-			this.SendRequest(url.ToText(), 8, "");
+			this.SendRequest(url.GetText(), 8, "");
 		}
 
 		public void WriteOverwrite(string source, string destination)
@@ -157,7 +157,7 @@ namespace Ixvazo
 		{
 			RequireBucket();
 			TextBuffer url = new TextBuffer();
-			this.ComposeUrl(BucketName.ToText(), source, url);
+			this.ComposeUrl(BucketName.GetText(), source, url);
 			AddRequestHeader(DestinationHeader, destination);
 			if (overwriteOnRename)
 			{
@@ -167,7 +167,7 @@ namespace Ixvazo
 			{
 				AddRequestHeader("X-Wasabi-Prefix", "true");
 			}
-			this.SendRequest(url.ToText(), 8, "");
+			this.SendRequest(url.GetText(), 8, "");
 		}
 
 		public override void ReportBits(int first, int second, bool[] bits)

@@ -720,7 +720,7 @@ namespace Ixvazo
 		public void SetContentSegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.WriteRecordedData(StringHelper.CopyBytes(buffer, offset, count));
+				client.WriteRecordedData(StringHelper.CopyRange(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -733,7 +733,7 @@ namespace Ixvazo
 		public void SetContentText(string value)
 		{
 			try {
-				client.WriteRecordedData(TextEncoder.Encode(value, client.GetEncodingName()));
+				client.WriteRecordedData(TextEncoder.GetBytes(value, client.GetEncodingName()));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1372,7 +1372,7 @@ namespace Ixvazo
 		public void SetPrivateKeySegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.GetTrustedCertificate().SetKeyData(StringHelper.CopyBytes(buffer, offset, count));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.CopyRange(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1384,7 +1384,7 @@ namespace Ixvazo
 		public void SetPrivateKeyText(string value)
 		{
 			try {
-				client.GetTrustedCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				client.GetTrustedCertificate().SetKeyData(StringHelper.GetBytes(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1468,7 +1468,7 @@ namespace Ixvazo
 		public void SetPrivateKeyDataSegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.GetTrustedCertificate().SetCertData(StringHelper.CopyBytes(buffer, offset, count));
+				client.GetTrustedCertificate().SetCertData(StringHelper.CopyRange(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1476,7 +1476,7 @@ namespace Ixvazo
 		public void SetPrivateKeyDataText(string value)
 		{
 			try {
-				client.GetTrustedCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+				client.GetTrustedCertificate().SetCertData(StringHelper.GetBytes(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1820,7 +1820,7 @@ namespace Ixvazo
 		public void SetPublicKeySegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.GetServerCertificate().SetKeyData(StringHelper.CopyBytes(buffer, offset, count));
+				client.GetServerCertificate().SetKeyData(StringHelper.CopyRange(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1828,7 +1828,7 @@ namespace Ixvazo
 		public void SetPublicKeyTextValue(string value)
 		{
 			try {
-				client.GetServerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				client.GetServerCertificate().SetKeyData(StringHelper.GetBytes(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1912,7 +1912,7 @@ namespace Ixvazo
 		public void SetPublicKeyDataSegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.GetServerCertificate().SetCertData(StringHelper.CopyBytes(buffer, offset, count));
+				client.GetServerCertificate().SetCertData(StringHelper.CopyRange(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -1920,7 +1920,7 @@ namespace Ixvazo
 		public void SetPublicKeyDataText(string value)
 		{
 			try {
-				client.GetServerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+				client.GetServerCertificate().SetCertData(StringHelper.GetBytes(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2161,16 +2161,16 @@ namespace Ixvazo
 		/// </summary>
 		public string GetCertificateText()
 		{
-			return client.GetPeerCertificate().GetNotAfter();
+			return client.GetRemoteCertificate().GetNotAfter();
 		}
 		public byte[] GetCertificateBytes()
 		{
-			return client.GetPeerCertificate().GetPublicBytes();
+			return client.GetRemoteCertificate().GetPublicBytes();
 		}
 		public void SetCertificateBytesValue(byte[] value)
 		{
 			try {
-				client.GetPeerCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
+				client.GetRemoteCertificate().SetKeyData((value != null) ? ((byte[])value.Clone()) : null);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2178,7 +2178,7 @@ namespace Ixvazo
 		public void SetCertificateSegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.GetPeerCertificate().SetKeyData(StringHelper.CopyBytes(buffer, offset, count));
+				client.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2186,83 +2186,83 @@ namespace Ixvazo
 		public void SetCertificateTextValue(string value)
 		{
 			try {
-				client.GetPeerCertificate().SetKeyData(StringHelper.GetLatin1Bytes(value));
+				client.GetRemoteCertificate().SetKeyData(StringHelper.GetBytes(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetCertificateFormat()
 		{
-			return client.GetPeerCertificate().GetNotBefore();
+			return client.GetRemoteCertificate().GetNotBefore();
 		}
 		public string GetCertificateFile()
 		{
-			return client.GetPeerCertificate().GetExtKeyUsage();
+			return client.GetRemoteCertificate().GetExtKeyUsage();
 		}
 		public void SetCertificateFile(string value)
 		{
 			try {
-				client.GetPeerCertificate().SetExtKeyUsage(value);
+				client.GetRemoteCertificate().SetExtKeyUsage(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetCertificatePassphrase()
 		{
-			return client.GetPeerCertificate().GetMd5Fingerprint();
+			return client.GetRemoteCertificate().GetMd5Fingerprint();
 		}
 		public string GetCertificateComment()
 		{
-			return client.GetPeerCertificate().GetCommonName();
+			return client.GetRemoteCertificate().GetCommonName();
 		}
 		public string GetCertificateAlgorithm()
 		{
-			return client.GetPeerCertificate().GetPrivateKeyExport();
+			return client.GetRemoteCertificate().GetPrivateKeyExport();
 		}
 		public bool GetCertificateIsEncrypted()
 		{
-			return client.GetPeerCertificate().HasPrivateKey();
+			return client.GetRemoteCertificate().HasPrivateKey();
 		}
 		public string GetCertificateCurve()
 		{
-			return client.GetPeerCertificate().GetPrivateKeyInfo();
+			return client.GetRemoteCertificate().GetPrivateKeyInfo();
 		}
 		public string GetCertificateParameters()
 		{
-			return client.GetPeerCertificate().GetPrivateKeyExportXml();
+			return client.GetRemoteCertificate().GetPrivateKeyExportXml();
 		}
 		public string GetCertificatePath()
 		{
-			return client.GetPeerCertificate().GetKeyAlgorithmName();
+			return client.GetRemoteCertificate().GetKeyAlgorithmName();
 		}
 		public void SetCertificatePathValue(string value)
 		{
 			try {
-				client.GetPeerCertificate().SetStorePasswordIfOpen(value);
+				client.GetRemoteCertificate().SetStorePasswordIfOpen(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public int GetCertificateSize()
 		{
-			return client.GetPeerCertificate().GetVersion();
+			return client.GetRemoteCertificate().GetVersion();
 		}
 		public string GetCertificateUsage()
 		{
-			return client.GetPeerCertificate().GetSerialNumber();
+			return client.GetRemoteCertificate().GetSerialNumber();
 		}
 		public string GetCertificateOwner()
 		{
-			return client.GetPeerCertificate().GetSignature();
+			return client.GetRemoteCertificate().GetSignature();
 		}
 		public byte[] GetCertificateData()
 		{
-			return client.GetPeerCertificate().GetCertData();
+			return client.GetRemoteCertificate().GetCertData();
 		}
 		public void SetCertificateDataBytes(byte[] value)
 		{
 			try {
-				client.GetPeerCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
+				client.GetRemoteCertificate().SetCertData((value != null) ? ((byte[])value.Clone()) : null);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2270,7 +2270,7 @@ namespace Ixvazo
 		public void SetCertificateDataSegment(byte[] buffer, int offset, int count)
 		{
 			try {
-				client.GetPeerCertificate().SetCertData(StringHelper.CopyBytes(buffer, offset, count));
+				client.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(buffer, offset, count));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2278,26 +2278,26 @@ namespace Ixvazo
 		public void SetCertificateDataText(string value)
 		{
 			try {
-				client.GetPeerCertificate().SetCertData(StringHelper.GetLatin1Bytes(value));
+				client.GetRemoteCertificate().SetCertData(StringHelper.GetBytes(value));
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetCertificateHash()
 		{
-			return client.GetPeerCertificate().GetStorePassword();
+			return client.GetRemoteCertificate().GetStorePassword();
 		}
 		public void SetCertificateHashValue(string value)
 		{
 			try {
-				client.GetPeerCertificate().SetStorePassword(value);
+				client.GetRemoteCertificate().SetStorePassword(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public int GetCertificateTypeValue()
 		{
-			return client.GetPeerCertificate().GetStoreType();
+			return client.GetRemoteCertificate().GetStoreType();
 		}
 		/// <summary>
 		/// Third copy of the store-type table. Keep its entries in step with the other two.
@@ -2365,7 +2365,7 @@ namespace Ixvazo
 		public void SetCertificateTypeValue(int value)
 		{
 			try {
-				client.GetPeerCertificate().SetStoreType(value);
+				client.GetRemoteCertificate().SetStoreType(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
@@ -2458,59 +2458,59 @@ namespace Ixvazo
 		}
 		public string GetCertificateFingerprint()
 		{
-			return client.GetPeerCertificate().GetSubjectNameText();
+			return client.GetRemoteCertificate().GetSubjectNameText();
 		}
 		public void SetCertificateFingerprint(string value)
 		{
 			try {
-				client.GetPeerCertificate().SetKeyAlias(value);
+				client.GetRemoteCertificate().SetKeyAlias(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetCertificateAlias()
 		{
-			return client.GetPeerCertificate().GetSubjectAltNames();
+			return client.GetRemoteCertificate().GetSubjectAltNames();
 		}
 		public string GetCertificateStore()
 		{
-			return client.GetPeerCertificate().GetSubjectKeyHash();
+			return client.GetRemoteCertificate().GetSubjectKeyHash();
 		}
 		public string GetCertificateSubject()
 		{
-			return client.GetPeerCertificate().GetSubjectText();
+			return client.GetRemoteCertificate().GetSubjectText();
 		}
 		public string GetCertificateIssuer()
 		{
-			return client.GetPeerCertificate().GetIssuerHash();
+			return client.GetRemoteCertificate().GetIssuerHash();
 		}
 		public string GetCertificateSerial()
 		{
-			return client.GetPeerCertificate().GetKeyUsageName();
+			return client.GetRemoteCertificate().GetKeyUsageName();
 		}
 		public void SetCertificateSerialValue(string value)
 		{
 			try {
-				client.GetPeerCertificate().SetKeyUsageName(value);
+				client.GetRemoteCertificate().SetKeyUsageName(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public int GetCertificateExpiry()
 		{
-			return client.GetPeerCertificate().GetKeyUsageFlags();
+			return client.GetRemoteCertificate().GetKeyUsageFlags();
 		}
 		public void SetCertificateExpiryValue(int value)
 		{
 			try {
-				client.GetPeerCertificate().SetKeyUsageFlags(value);
+				client.GetRemoteCertificate().SetKeyUsageFlags(value);
 			} catch (PgpException ex) {
 				throw new CryptoException(ex);
 			}
 		}
 		public string GetCertificatePolicy()
 		{
-			return client.GetPeerCertificate().GetSignatureAlgorithm();
+			return client.GetRemoteCertificate().GetSignatureAlgorithm();
 		}
 		/// <summary>
 		/// The TransferBase cast is used for reading, while SetMaxLength writes through the client

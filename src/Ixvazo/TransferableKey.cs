@@ -126,7 +126,7 @@ namespace Ixvazo
                 return;
             }
             this.primaryKey.ComputeFingerprint(buffer);
-            PgpCryptoHelper.AppendHexEncoded(buffer.ToByteArray(), buffer.ByteCount(), output);
+            PgpCryptoHelper.AppendHexEncoded(buffer.GetBytes(), buffer.GetLength(), output);
         }
 
         public void WriteKeyFingerprint(TextBuffer output)
@@ -135,17 +135,17 @@ namespace Ixvazo
             if (this.IsRevoked())
             {
                 PgpRevocation revocation = (PgpRevocation) (this.revocations.Get(this.FindRevocationIndex()));
-                output.SetContent(revocation.GetHex());
+                output.SetText(revocation.GetHex());
                 return;
             }
             this.primaryKey.WriteKeyId(buffer);
-            PgpCryptoHelper.AppendHexEncoded(buffer.ToByteArray(), buffer.ByteCount(), output);
+            PgpCryptoHelper.AppendHexEncoded(buffer.GetBytes(), buffer.GetLength(), output);
         }
 
         public void WriteSecondarySigners(TextBuffer output)
         {
             this.UpdateUserIdSummary(false);
-            output.SetFirstChars(this.otherUserIdsText.ToText(), this.otherUserIdsText.ByteCount());
+            output.SetFirstChars(this.otherUserIdsText.GetText(), this.otherUserIdsText.GetLength());
         }
 
         public string GetAlgorithmName()
@@ -201,7 +201,7 @@ namespace Ixvazo
         public void WritePrimarySigners(TextBuffer output)
         {
             this.UpdateUserIdSummary(false);
-            output.SetFirstChars(this.primaryUserIdText.ToText(), this.primaryUserIdText.ByteCount());
+            output.SetFirstChars(this.primaryUserIdText.GetText(), this.primaryUserIdText.GetLength());
         }
 
         public void WriteUserIdHeader(TextBuffer output)
@@ -227,13 +227,13 @@ namespace Ixvazo
                 PgpRevocation revocation = (PgpRevocation) (this.revocations.Get(i));
                 if (!revocation.IsRevocationCertificate())
                 {
-                    if (output.ByteCount() > 0)
+                    if (output.GetLength() > 0)
                     {
                         output.Add(", ");
                     }
-                    reason.SetContent(revocation.GetSignatureText());
+                    reason.SetText(revocation.GetSignatureText());
                     PgpCryptoHelper.TrimBufferToLimit(reason);
-                    output.Add(reason.ToText());
+                    output.Add(reason.GetText());
                 }
             }
         }
@@ -254,7 +254,7 @@ namespace Ixvazo
 
         public void WriteRevocationReason(TextBuffer output)
         {
-            output.ClearContent();
+            output.Clear();
             if (!this.HasRevocationKey())
             {
                 return;
@@ -402,9 +402,9 @@ namespace Ixvazo
             catch (CryptoException2 exception)
             {
                 TextBuffer message = new TextBuffer();
-                message.SetContent("Cannot create subkey. ");
-                message.Add(PgpException.GetExceptionMessage(exception));
-                throw new PgpException(124, message.ToText());
+                message.SetText("Cannot create subkey. ");
+                message.Add(PgpException.GetMessage(exception));
+                throw new PgpException(124, message.GetText());
             }
             this.AddSubkey(subkey, secretKey, password, keyFlags, hashAlgorithm, expirationSeconds);
             // The public copy gets the new subkey as well, so the public and secret key rings stay
@@ -456,7 +456,7 @@ namespace Ixvazo
             onePassSignature.SetPublicKeyAlgorithm((int)secretKey.GetBodyLength());
             onePassSignature.SetSignatureType(0);
             secretKey.WriteKeyId(keyIdBuffer);
-            onePassSignature.SetKeyId(keyIdBuffer.ToByteArray(), keyIdBuffer.ByteCount());
+            onePassSignature.SetKeyId(keyIdBuffer.GetBytes(), keyIdBuffer.GetLength());
         }
 
         public void SignData(HashAlgorithm hashAlgorithm, byte hashAlgorithmId, string password, SignaturePacket signature, string keyId, int usage, bool textMode)
@@ -499,7 +499,7 @@ namespace Ixvazo
             }
             TextBuffer keyIdBuffer = new TextBuffer();
             keyPacket.WriteKeyId(keyIdBuffer);
-            sessionKey.SetKeyId(keyIdBuffer.ToByteArray(), keyIdBuffer.ByteCount());
+            sessionKey.SetKeyId(keyIdBuffer.GetBytes(), keyIdBuffer.GetLength());
             sessionKey.SetPublicKeyAlgorithm((int)keyPacket.GetBodyLength());
             TextBuffer fingerprint = new TextBuffer();
             TextBuffer kdfParameters = new TextBuffer();
@@ -507,7 +507,7 @@ namespace Ixvazo
             // wrapping; for any other algorithm both buffers are passed empty.
             if (keyPacket.GetBodyLength() == 18)
             {
-                kdfParameters.SetContent(keyPacket.GetKdfParameters(), keyPacket.GetKdfParametersLength());
+                kdfParameters.Assign(keyPacket.GetKdfParameters(), keyPacket.GetKdfParametersLength());
                 keyPacket.ComputeFingerprint(fingerprint);
             }
             try
@@ -532,7 +532,7 @@ namespace Ixvazo
             // turned into hex for the lookup.
             PgpCryptoHelper.AppendHexEncoded(sessionKey.EnsureParsed(), 8, keyIdBuffer);
             this.CheckNotRevoked((long)0);
-            SecretKeyPacket secretKey = (SecretKeyPacket)this.FindKeyPacket(keyIdBuffer.ToText(), true, false, 99);
+            SecretKeyPacket secretKey = (SecretKeyPacket)this.FindKeyPacket(keyIdBuffer.GetText(), true, false, 99);
             if (secretKey == null)
             {
                 throw new PgpException(128, PgpCryptoHelper.GetErrorDescription(128));
@@ -541,7 +541,7 @@ namespace Ixvazo
             TextBuffer kdfParameters = new TextBuffer();
             if (secretKey.GetBodyLength() == 18)
             {
-                kdfParameters.SetContent(secretKey.GetKdfParameters(), secretKey.GetKdfParametersLength());
+                kdfParameters.Assign(secretKey.GetKdfParameters(), secretKey.GetKdfParametersLength());
                 secretKey.ComputeFingerprint(fingerprint);
             }
             try
@@ -565,10 +565,10 @@ namespace Ixvazo
             int first = 0;
             int last = 0;
             TextBuffer buffer = new TextBuffer();
-            buffer.SetContent(userId);
+            buffer.SetText(userId);
             // The value "*" certifies every user id; any other value must match exactly one
             // existing user id.
-            if (!buffer.EqualTo("*"))
+            if (!buffer.Equal("*"))
             {
                 first = this.FindUserIdIndex(userId);
                 if (first <= -1)
@@ -620,7 +620,7 @@ namespace Ixvazo
             signer.primaryKey.WriteKeyId(keyIdBuffer);
             // The issuer id in the signature must match the signer's primary key id before any
             // cryptographic check is done.
-            if (!keyIdBuffer.EqualTo(signature.GetIssuerKeyId(), keyIdBuffer.ByteCount()))
+            if (!keyIdBuffer.Equal(signature.GetIssuerKeyId(), keyIdBuffer.GetLength()))
             {
                 return false;
             }
@@ -668,7 +668,7 @@ namespace Ixvazo
             {
                 TextBuffer fingerprint = new TextBuffer();
                 signer.WriteFingerprint(fingerprint);
-                if (!this.IsRevoker(fingerprint.ToText()))
+                if (!this.IsRevoker(fingerprint.GetText()))
                 {
                     throw new PgpException(140, "The secret key is not revoker of target key.");
                 }
@@ -775,7 +775,7 @@ namespace Ixvazo
             signature.AddDefaultSubpackets(31);
             signature.SetHashAlgorithm((int)hashAlgorithm);
             signature.ReadOctets((int)secretKey.GetBodyLength());
-            signature.SetRevocationKey(revokerKey.ToByteArray(), revokerKey.ByteCount());
+            signature.SetRevocationKey(revokerKey.GetBytes(), revokerKey.GetLength());
             signature.SetRevocationKeySensitive(sensitive);
             // The designated revoker signature is marked as not exportable.
             signature.SetExportable(false);
@@ -796,8 +796,8 @@ namespace Ixvazo
             for (int i = 0; i < this.revocations.GetCount(); i++)
             {
                 PgpRevocation revocation = (PgpRevocation) (this.revocations.Get(i));
-                buffer.SetContent(revocation.GetSignatureText());
-                if (buffer.EqualToIgnoreCase(fingerprint))
+                buffer.SetText(revocation.GetSignatureText());
+                if (buffer.EqualsIgnoreCase(fingerprint))
                 {
                     return true;
                 }
@@ -903,10 +903,10 @@ namespace Ixvazo
         private PublicKeyPacket FindKeyPacket(string keyId, bool forEncryption, bool forSigning, int usage)
         {
             TextBuffer message = new TextBuffer();
-            message.SetContent(keyId);            
-            if (message.ByteCount() <= 0 || message.EqualTo("*"))
+            message.SetText(keyId);            
+            if (message.GetLength() <= 0 || message.Equal("*"))
             {
-                message.ClearContent();
+                message.Clear();
                 PgpKey firstUserId = (PgpKey) (this.userIds.Get(0));
                 bool pickNewest = usage == 2;
                 bool isSign = pickNewest || usage == 1;
@@ -916,10 +916,10 @@ namespace Ixvazo
                 // subkeys are never tried.
                 if (isSign && primaryExpired)
                 {
-                    message.SetContent(PgpCryptoHelper.GetErrorDescription(128));
+                    message.SetText(PgpCryptoHelper.GetErrorDescription(128));
                     message.Add(" The primary key is expired.");
                     this.AppendExpirationDetails(message);
-                    throw new PgpException(128, message.ToText());
+                    throw new PgpException(128, message.GetText());
                 }
                 if (PgpCryptoHelper.AreSubkeyOptionsCompatible((int)this.primaryKey.GetBodyLength(), firstUserId.HasSecretMaterial() ? firstUserId.GetKeyAlgorithm() : -1, forEncryption, forSigning))
                 {
@@ -943,7 +943,7 @@ namespace Ixvazo
                     // subkey turns out to be usable either.
                     if (keyPacket == null)
                     {
-                        message.SetContent("The primary key is suitable but expired.");
+                        message.SetText("The primary key is suitable but expired.");
                         this.AppendExpirationDetails(message);
                     }
                 }
@@ -956,7 +956,7 @@ namespace Ixvazo
                         {
                             if (isSign && subkey.IsExpired())
                             {
-                                message.SetFormatted("The subkey %s is expired.", new object[]
+                                message.Format("The subkey %s is expired.", new object[]
                                 {
                                     subkey.GetKeyText()
                                 });
@@ -978,7 +978,7 @@ namespace Ixvazo
                 }
                 if (keyPacket == null)
                 {
-                    throw new PgpException(128, PgpCryptoHelper.GetErrorDescription(128) + " " + message.ToText());
+                    throw new PgpException(128, PgpCryptoHelper.GetErrorDescription(128) + " " + message.GetText());
                 }
                 return keyPacket;
             }
@@ -1060,14 +1060,14 @@ namespace Ixvazo
                 backSignature.AddDefaultSubpackets(25);
                 backSignature.ReadOctets((int)subkeySecret.GetBodyLength());
                 backSignature.SetHashAlgorithm((int)hashAlgorithm);
-                buffer.ClearContent();
+                buffer.Clear();
                 subkey.WriteKeyPacket(buffer);
-                backSignature.SetIssuerFingerprint(buffer.ToByteArray(), buffer.ByteCount());
+                backSignature.SetIssuerFingerprint(buffer.GetBytes(), buffer.GetLength());
                 backSignature.SignSignedData(subkeySecret, (PublicKeyPacket) (signingKey), password, (Packet) (subkeySecret));
                 signature.SetEmbeddedSignature(((Packet) (backSignature)).GetBody(), backSignature.GetBodyLength());
-                buffer.ClearContent();
+                buffer.Clear();
                 signingKey.ComputeFingerprint(buffer);
-                signature.SetIssuerFingerprint(buffer.ToByteArray(), buffer.ByteCount());
+                signature.SetIssuerFingerprint(buffer.GetBytes(), buffer.GetLength());
             }
             signature.SignPacket(signingKey, password, subkey.GetKeyPacket());
             subkey.SetKeyData(signature);
@@ -1080,12 +1080,12 @@ namespace Ixvazo
         /// </summary>
         private void UpdateUserIdSummary(bool force)
         {
-            if (!force && this.primaryUserIdText.ByteCount() > 0)
+            if (!force && this.primaryUserIdText.GetLength() > 0)
             {
                 return;
             }
-            this.primaryUserIdText.ClearContent();
-            this.otherUserIdsText.ClearContent();
+            this.primaryUserIdText.Clear();
+            this.otherUserIdsText.Clear();
             if (this.userIds.GetCount() <= 0)
             {
                 return;
@@ -1094,7 +1094,7 @@ namespace Ixvazo
             if (this.userIds.GetCount() == 1)
             {
                 entry = (PgpKey) (this.userIds.Get(0));
-                this.primaryUserIdText.SetContent(entry.GetUserIdText());
+                this.primaryUserIdText.SetText(entry.GetUserIdText());
                 return;
             }
             PgpKey newest = null;
@@ -1110,13 +1110,13 @@ namespace Ixvazo
             {
                 return;
             }
-            this.primaryUserIdText.SetContent(newest.GetUserIdText());
+            this.primaryUserIdText.SetText(newest.GetUserIdText());
             for (int i = 0; i < this.userIds.GetCount(); i++)
             {
                 entry = (PgpKey) (this.userIds.Get(i));
                 if (entry != newest)
                 {
-                    if (this.otherUserIdsText.ByteCount() > 0)
+                    if (this.otherUserIdsText.GetLength() > 0)
                     {
                         this.otherUserIdsText.Add(", ");
                     }
@@ -1132,23 +1132,23 @@ namespace Ixvazo
                 return -1;
             }
             TextBuffer bracketed = new TextBuffer();
-            bracketed.AddChar('<');
+            bracketed.Append('<');
             bracketed.Add(userId);
-            bracketed.AddChar('>');
+            bracketed.Append('>');
             TextBuffer text = new TextBuffer();
-            text.SetContent(userId);
+            text.SetText(userId);
             // Only a value that contains "@" after its first character also matches a user id that
             // holds it inside angle brackets.
-            bool isEmail = text.IndexOfText("@") > 0;
+            bool isEmail = text.IndexOf("@") > 0;
             for (int i = 0; i < this.userIds.GetCount(); i++)
             {
                 PgpKey entry = (PgpKey) (this.userIds.Get(i));
-                text.SetContent(entry.GetUserIdText());
-                if (text.HasPrefix(userId))
+                text.SetText(entry.GetUserIdText());
+                if (text.StartsWith(userId))
                 {
                     return i;
                 }
-                if (isEmail && text.IndexOfText(bracketed.ToText()) > 0)
+                if (isEmail && text.IndexOf(bracketed.GetText()) > 0)
                 {
                     return i;
                 }
@@ -1168,16 +1168,16 @@ namespace Ixvazo
             this.WriteKeyFingerprint(shortKeyId);
             // Index 0 means the primary key matched by full or short id; a subkey returns its
             // position plus one.
-            if (fingerprint.HasSuffix(keyId) || shortKeyId.HasSuffix(keyId))
+            if (fingerprint.EndsWith(keyId) || shortKeyId.EndsWith(keyId))
             {
                 return 0;
             }
             for (int i = 0; i < this.subkeys.GetCount(); i++)
             {
                 PgpSubkey subkey = (PgpSubkey) (this.subkeys.Get(i));
-                fingerprint.SetContent(subkey.GetKeyHex());
-                shortKeyId.SetContent(subkey.GetKeyText());
-                if (fingerprint.HasSuffix(keyId) || shortKeyId.HasSuffix(keyId))
+                fingerprint.SetText(subkey.GetKeyHex());
+                shortKeyId.SetText(subkey.GetKeyText());
+                if (fingerprint.EndsWith(keyId) || shortKeyId.EndsWith(keyId))
                 {
                     return i + 1;
                 }
@@ -1231,7 +1231,7 @@ namespace Ixvazo
             this.primaryKey.WriteKeyId(keyIdBuffer);
             // A signature issued by the primary key becomes the user id's self-signature; any
             // other signature is kept as a third-party certification.
-            if (keyIdBuffer.EqualTo(signature.GetIssuerKeyId(), 8))
+            if (keyIdBuffer.Equal(signature.GetIssuerKeyId(), 8))
             {
                 userIdEntry.SetPrimaryKey(signature, 0);
                 return;
@@ -1245,7 +1245,7 @@ namespace Ixvazo
             this.WriteFingerprint(message);
             long creationTime = this.primaryKey.IsNeedingDecode();
             message.Add(", CreationTime: ");
-            message.AddNumber(creationTime);
+            message.Append(creationTime);
             long expiration = (long)0;
             if (this.primaryKey.EnsureParsed() == 4)
             {
@@ -1256,14 +1256,14 @@ namespace Ixvazo
                 int expireDays = this.primaryKey.GetExpirationDays();
                 expiration = (long) PgpCryptoHelper.DaysToSeconds(expireDays);
                 message.Add(", KeyExpireDays: ");
-                message.AddInt(expireDays);
+                message.Append(expireDays);
             }
             message.Add(", KeyExpirationTime: ");
-            message.AddNumber(expiration);
+            message.Append(expiration);
             message.Add(", Now: ");
-            message.AddNumber(PgpCryptoHelper.GetCurrentTimestamp());
+            message.Append(PgpCryptoHelper.GetCurrentTimestamp());
             message.Add(", Expired at: ");
-            message.AddNumber(creationTime + expiration * (long) 1000);
+            message.Append(creationTime + expiration * (long) 1000);
         }
 
         /// <summary>
@@ -1322,10 +1322,10 @@ namespace Ixvazo
                                     }
                                     else
                                     {
-                                        error.SetContent("Invalid key data. Unexpected packet type.");
+                                        error.SetText("Invalid key data. Unexpected packet type.");
                                         if (!skipInvalid)
                                         {
-                                            throw new PgpException(117, error.ToText());
+                                            throw new PgpException(117, error.GetText());
                                         }
                                     }
                                 }
@@ -1369,10 +1369,10 @@ namespace Ixvazo
                                 {
                                     if (state == 2)
                                     {
-                                        error.SetContent("Invalid key data. Expected User Id packet.");
+                                        error.SetText("Invalid key data. Expected User Id packet.");
                                         if (!skipInvalid)
                                         {
-                                            throw new PgpException(117, error.ToText());
+                                            throw new PgpException(117, error.GetText());
                                         }
                                     }
                                     else
@@ -1438,7 +1438,7 @@ namespace Ixvazo
                     // In skip mode an error drops the current key and moves forward to just before
                     // the next tag 6 or tag 5 packet, so the loop's increment lands on that packet
                     // and state 0 starts a fresh key there.
-                    if (skipInvalid && error.ByteCount() > 0)
+                    if (skipInvalid && error.GetLength() > 0)
                     {
                         index++;
                         while (index < packets.GetCount())
@@ -1456,14 +1456,14 @@ namespace Ixvazo
                         // the loop.
                         if (index != packets.GetCount())
                         {
-                            TransferableKey.ReportLoadFailure(key, error.ToText(), errors);
+                            TransferableKey.ReportLoadFailure(key, error.GetText(), errors);
                             if (key != null)
                             {
                                 key = null;
                             }
                         }
                         state = 0;
-                        error.ClearContent();
+                        error.Clear();
                     }
                 }
             }
@@ -1614,14 +1614,14 @@ namespace Ixvazo
                 {
                 }
             }
-            message.SetContent("Failed to load key. ");
+            message.SetText("Failed to load key. ");
             message.Add(reason);
-            if (keyIdBuffer.ByteCount() > 0)
+            if (keyIdBuffer.GetLength() > 0)
             {
                 message.Add(" Key Id: ");
-                message.SetFirstChars(keyIdBuffer.ToText(), keyIdBuffer.ByteCount());
+                message.SetFirstChars(keyIdBuffer.GetText(), keyIdBuffer.GetLength());
             }
-            errors.PushSubstring(message.ToText(), message.ByteCount());
+            errors.PushSubstring(message.GetText(), message.GetLength());
         }
     }
 }

@@ -251,7 +251,7 @@ namespace Ixvazo
 					throw new PgpException(602, "Transform type must not be empty");
 				}
 				this.MapAlgorithmUriToName(type.GetText(), type);
-				this.ApplyTransformInternal(property.GetValue(), type.GetText(), options.GetText(), namespaces.GetText(), this.leftBuffer);
+				this.ApplyTransformInternal(property.GetRawValue(), type.GetText(), options.GetText(), namespaces.GetText(), this.leftBuffer);
 				return this.leftBuffer.GetText();
 			}
 			if (property.IsNamed("TransformOptions"))
@@ -260,7 +260,7 @@ namespace Ixvazo
 				{
 					return this.rightBuffer.GetText();
 				}
-				this.rightBuffer.SetText(property.GetValue());
+				this.rightBuffer.SetText(property.GetRawValue());
 				return "";
 			}
 			else if (property.IsNamed("LogLevel"))

@@ -114,7 +114,7 @@ namespace Ixvazo
 			}
 			try
 			{
-				if (new FilePath(tlscaData).PathExists())
+				if (new FilePath(tlscaData).Exists())
 				{
 					tlscaData = ReadFileText(tlscaData, tlscaCharacterEncoding);
 				}
@@ -122,11 +122,11 @@ namespace Ixvazo
 				{
 					throw new PgpException(303, "Could not find file '" + tlscaData + "'.");
 				}
-				if (StringHelper.IsEmptyOrNull(tlscaData))
+				if (StringHelper.IsEmpty(tlscaData))
 				{
 					throw new PgpException(0, "The trusted certificates data is empty.");
 				}
-				string prefix = StringHelper.SubstringBetween(tlscaData, 0, 10).ToLower(System.Globalization.CultureInfo.InvariantCulture);
+				string prefix = StringHelper.Substring(tlscaData, 0, 10).ToLower(System.Globalization.CultureInfo.InvariantCulture);
 				if (prefix.StartsWith("http://", StringComparison.Ordinal) || prefix.StartsWith("https://", StringComparison.Ordinal))
 				{
 					tlscaData = DownloadText(tlscaData, tlscaCharacterEncoding, importMode);
@@ -137,7 +137,7 @@ namespace Ixvazo
 			}
 			catch (Exception e)
 			{
-				throw new PgpException(e, 691, "Failed to import trusted certificates : " + PgpException.GetExceptionMessage(e));
+				throw new PgpException(e, 691, "Failed to import trusted certificates : " + PgpException.GetMessage(e));
 			}
 		}
 		public static string EncodeCertificate(string certificate, int certificateType, string keystoreType, string keystorePath, object keystorePassword)
@@ -284,7 +284,7 @@ namespace Ixvazo
 				case 6:
 				case 8:
 				case 13:
-					return new X509Certificate2(StringHelper.GetLatin1String(certificateBinary), password);
+					return new X509Certificate2(StringHelper.GetString(certificateBinary), password);
 				default:
 					return new X509Certificate2(certificateBinary, password);
 			}

@@ -68,10 +68,10 @@ namespace Ixvazo
 		{
 			base.ToString();
 			textBuffer.Add("\r\n\t\t\tLevel: ");
-			textBuffer.AddInt(GetLevel());
+			textBuffer.Append(GetLevel());
 			textBuffer.Add("\r\n\t\t\tAmount: ");
-			textBuffer.AddInt(GetAmount());
-			return textBuffer.ToText();
+			textBuffer.Append(GetAmount());
+			return textBuffer.GetText();
 		}
 	}
 }

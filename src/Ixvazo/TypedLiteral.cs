@@ -21,7 +21,7 @@ internal sealed class TypedLiteral : AtomBase {
 		this.dataType = dataType;
 		this.language = language;
 		this.index = 0;
-		if (StringHelper.IsEmptyOrNull(this.dataType))
+		if (StringHelper.IsEmpty(this.dataType))
 		{
 			this.dataType = "http://www.w3.org/2001/XMLSchema#string";
 		}

@@ -53,9 +53,9 @@ namespace Ixvazo
 		public new string IsNeedingDecode()
 		{
 			CheckValueType(1);
-			buffer.ClearContent();
+			buffer.Clear();
 			PgpCryptoHelper.AppendEncodedBytes(buffer, GetBody(), 0, GetBodyLength());
-			return buffer.ToText();
+			return buffer.GetText();
 		}
 
 		public void SetString(string value)
@@ -63,7 +63,7 @@ namespace Ixvazo
 			TextBuffer encoded = new TextBuffer();
 			CheckValueType(1);
 			PgpCryptoHelper.AppendStringBytes(encoded, value);
-			SetBody(encoded.ToByteArray(), encoded.ByteCount());
+			SetBody(encoded.GetBytes(), encoded.GetLength());
 			MarkClean();
 		}
 
@@ -87,7 +87,7 @@ namespace Ixvazo
 			TextBuffer encoded = new TextBuffer();
 			CheckValueType(2);
 			Packet.WriteTimestamp(encoded, time);
-			SetBody(encoded.ToByteArray(), encoded.ByteCount());
+			SetBody(encoded.GetBytes(), encoded.GetLength());
 			MarkClean();
 		}
 
@@ -105,7 +105,7 @@ namespace Ixvazo
 			// Values at or above 2^31 pass through an int cast, but the 4 bytes written are the
 			// same.
 			Packet.WriteOctets(encoded, (int)seconds, 4);
-			SetBody(encoded.ToByteArray(), encoded.ByteCount());
+			SetBody(encoded.GetBytes(), encoded.GetLength());
 			MarkClean();
 		}
 
@@ -157,9 +157,9 @@ namespace Ixvazo
 		public void SetBool(bool value)
 		{
 			TextBuffer encoded = new TextBuffer();
-			encoded.AddByte(value ? ((byte)1) : ((byte)0));
+			encoded.Append(value ? ((byte)1) : ((byte)0));
 			CheckValueType(5);
-			SetBody(encoded.ToByteArray(), 1);
+			SetBody(encoded.GetBytes(), 1);
 			MarkClean();
 		}
 
@@ -178,7 +178,7 @@ namespace Ixvazo
 			int tabs = indentLevel;
 			while (tabs-- > 0)
 			{
-				textBuffer.AddChar('\t');
+				textBuffer.Append('\t');
 			}
 			switch (valueType)
 			{
@@ -210,7 +210,7 @@ namespace Ixvazo
 					textBuffer.Add("Unknown value type!!!");
 					break;
 			}
-			return textBuffer.ToText();
+			return textBuffer.GetText();
 		}
 	}
 }

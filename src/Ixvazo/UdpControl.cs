@@ -166,14 +166,14 @@ namespace Ixvazo
 			{
 				if (!t.IsValueless())
 				{
-					SetSocket(t.GetValue());
+					SetSocket(t.GetRawValue());
 					return "";
 				}
 				return GetSocket()?.ToString() ?? "";
 			}
 			else if (t.IsNamed("UseIPv6"))
 			{	if (t.IsValueless()) { return useIPv6.ToString() ?? ""; }
-				if (t.GetValue().Trim().Equals(2.ToString() ?? ""))
+				if (t.GetRawValue().Trim().Equals(2.ToString() ?? ""))
 				{
 					useIPv6 = true;
 					ipVersionSetting = 2;
@@ -190,27 +190,27 @@ namespace Ixvazo
 				{
 					return qosTrafficType.ToString() ?? "";
 				}
-				if (StringHelper.EqualsIgnoringCase(t.GetValue(), "BestEffort"))
+				if (StringHelper.EqualsIgnoreCase(t.GetRawValue(), "BestEffort"))
 				{
 					qosTrafficType = 0;
 				}
-				else if (StringHelper.EqualsIgnoringCase(t.GetValue(), "Background"))
+				else if (StringHelper.EqualsIgnoreCase(t.GetRawValue(), "Background"))
 				{
 					qosTrafficType = 1;
 				}
-				else if (StringHelper.EqualsIgnoringCase(t.GetValue(), "ExcellentEffort"))
+				else if (StringHelper.EqualsIgnoreCase(t.GetRawValue(), "ExcellentEffort"))
 				{
 					qosTrafficType = 2;
 				}
-				else if (StringHelper.EqualsIgnoringCase(t.GetValue(), "AudioVideo"))
+				else if (StringHelper.EqualsIgnoreCase(t.GetRawValue(), "AudioVideo"))
 				{
 					qosTrafficType = 3;
 				}
-				else if (StringHelper.EqualsIgnoringCase(t.GetValue(), "Voice"))
+				else if (StringHelper.EqualsIgnoreCase(t.GetRawValue(), "Voice"))
 				{
 					qosTrafficType = 4;
 				}
-				else if (StringHelper.EqualsIgnoringCase(t.GetValue(), "Control"))
+				else if (StringHelper.EqualsIgnoreCase(t.GetRawValue(), "Control"))
 				{
 					qosTrafficType = 5;
 				}
@@ -237,7 +237,7 @@ namespace Ixvazo
 				if (t.IsValueless())
 				{	return GetLocalHost();
 				}
-				SetLocalHost(t.GetValue());
+				SetLocalHost(t.GetRawValue());
 			}
 			else if (t.IsNamed("LocalPort"))
 			{
@@ -302,7 +302,7 @@ namespace Ixvazo
 				}
 				catch (Exception except)
 				{
-					string desc = "Could not set TimetoLive: " + PgpException.GetExceptionMessage(except);
+					string desc = "Could not set TimetoLive: " + PgpException.GetMessage(except);
 					throw new PgpException(700, desc);
 				}
 			}
@@ -330,7 +330,7 @@ namespace Ixvazo
 				}
 				catch (Exception except)
 				{
-					string desc = "Could not set QOSFlags: " + PgpException.GetExceptionMessage(except);
+					string desc = "Could not set QOSFlags: " + PgpException.GetMessage(except);
 					throw new PgpException(700, desc);
 				}
 			}
@@ -717,7 +717,7 @@ namespace Ixvazo
 					OnWritable();
 				}
 				catch{ }
-				DictionaryHelper.NotifyAll(SyncLock);
+				DictionaryHelper.Commit(SyncLock);
 			}
 		}
 		internal virtual void SendData(byte[] t)
@@ -740,7 +740,7 @@ namespace Ixvazo
 					}
 					catch (Exception except)
 					{
-						String desc = "Could not set DontRoute: " + PgpException.GetExceptionMessage(except);
+						String desc = "Could not set DontRoute: " + PgpException.GetMessage(except);
 						throw new PgpException(700, desc);
 					}
 				}
@@ -791,7 +791,7 @@ namespace Ixvazo
 					}
 					catch (Exception except)
 					{
-						String desc = "Could not set InBufferSize: " + PgpException.GetExceptionMessage(except);
+						String desc = "Could not set InBufferSize: " + PgpException.GetMessage(except);
 						throw new PgpException(700, desc);
 					}
 				}
@@ -817,7 +817,7 @@ namespace Ixvazo
 					}
 					catch (Exception except)
 					{
-						string desc = "Could not set OutBufferSize: " + PgpException.GetExceptionMessage(except);
+						string desc = "Could not set OutBufferSize: " + PgpException.GetMessage(except);
 						throw new PgpException(700, desc);
 					}
 				}
@@ -1003,7 +1003,7 @@ namespace Ixvazo
 			lock (SyncLock)
 			{
 				receiveEnabled = t;
-				DictionaryHelper.NotifyAll(SyncLock);
+				DictionaryHelper.Commit(SyncLock);
 			}
 		}
 		public virtual bool GetReceiveEnabled()
@@ -1113,7 +1113,7 @@ namespace Ixvazo
 					Array.Copy(tmp_buf, _data, bw);
 					while (!receiveEnabled)
 					{
-						DictionaryHelper.TimedWait(SyncLock, 100);
+						DictionaryHelper.Wait(SyncLock, 100);
 						if (s != socket) { return; } // Since the lock has been released for a moment test if the control is still active
 					}
 					this.OnDataReceived(bw);

@@ -21,7 +21,7 @@ namespace Ixvazo
 		public string FormatUtcTime(long value)
 		{
 			// One shared buffer is reused, so the returned text is read before the next call.
-			buffer.ClearContent();
+			buffer.Clear();
 			try
 			{
 				formatter.SetFromUnixTime(value);
@@ -32,7 +32,7 @@ namespace Ixvazo
 				// If the time cannot be formatted, the raw number is returned instead.
 				buffer.SetNumber(value);
 			}
-			return buffer.ToText();
+			return buffer.GetText();
 		}
 
 		public void SetThreadCulture(string path)
@@ -82,11 +82,11 @@ namespace Ixvazo
 		public void SetRecordAt(string path, string newName)
 		{
 			TextBuffer target = new TextBuffer();
-			target.SetContent(path);
+			target.SetText(path);
 			// Keeps the parent part up to the last '/', e.g. "/d/x" with "y" gives "/d/y".
-			target.KeepOnly(0, target.LastIndexOf('/') + 1);
+			target.KeepRange(0, target.LastIndexOf('/') + 1);
 			target.Add(newName);
-			RenamePath(path, target.ToText());
+			RenamePath(path, target.GetText());
 		}
 
 		public void GetFileStatus(string path)

@@ -43,7 +43,7 @@ internal sealed class ValueStack
         {
             length = value.Length;
         }
-        items.AddItem(StringHelper.SubstringBetween(value, 0, length));
+        items.AddItem(StringHelper.Substring(value, 0, length));
         return 0;
     }
     public int AppendToTop(string value)
@@ -61,7 +61,7 @@ internal sealed class ValueStack
     }
     public int RemoveItem(int index)
     {
-        items.Resize(index);
+        items.SetCount(index);
         return 0;
     }
     public int InsertString(int index, string value)
@@ -71,7 +71,7 @@ internal sealed class ValueStack
     }
     public int InsertFormatted(int index, TextBuffer value)
     {
-        return InsertString(index, value.ToText());
+        return InsertString(index, value.GetText());
     }
     public int InsertInt(int index, int value)
     {
@@ -84,7 +84,7 @@ internal sealed class ValueStack
     }
     public void Clear()
     {
-        items.Resize(0);
+        items.SetCount(0);
     }
     public int ItemAsInt(int index)
     {

@@ -18,23 +18,23 @@ namespace Ixvazo
         }
         public string GetName()
         {
-            return name.ToText();
+            return name.GetText();
         }
         public string GetDisplayName()
         {
-            return displayName.ToText();
+            return displayName.GetText();
         }
         public new string GetType()
         {
-            return type.ToText();
+            return type.GetText();
         }
         public string GetUrl()
         {
-            return url.ToText();
+            return url.GetText();
         }
         public string GetDefault()
         {
-            return defaultValue.ToText();
+            return defaultValue.GetText();
         }
         public int GetRowLimit()
         {
@@ -42,23 +42,23 @@ namespace Ixvazo
         }
         public void SetName(string value)
         {
-            name.SetContent(value);
+            name.SetText(value);
         }
         public void SetDisplayName(string value)
         {
-            displayName.SetContent(value);
+            displayName.SetText(value);
         }
         public void SetType(string value)
         {
-            type.SetContent(value);
+            type.SetText(value);
         }
         public void SetUrl(string value)
         {
-            url.SetContent(value);
+            url.SetText(value);
         }
         public void SetDefault(string value)
         {
-            defaultValue.SetContent(value);
+            defaultValue.SetText(value);
         }
         public void SetRowLimit(int value)
         {

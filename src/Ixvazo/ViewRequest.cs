@@ -63,59 +63,59 @@ namespace Ixvazo
         }
         public string GetListName()
         {
-            return listName.ToText();
+            return listName.GetText();
         }
         public string GetQuery()
         {
-            return query.ToText();
+            return query.GetText();
         }
         public string GetContentType()
         {
-            return viewName.ToText();
+            return viewName.GetText();
         }
         public string GetOtherHeaders()
         {
-            return viewId.ToText();
+            return viewId.GetText();
         }
         public string GetLogLevel()
         {
-            return viewType.ToText();
+            return viewType.GetText();
         }
         public string RestorePreviousThread()
         {
-            return viewFields.ToText();
+            return viewFields.GetText();
         }
         public string GetTimeoutSeconds()
         {
-            return viewUrl.ToText();
+            return viewUrl.GetText();
         }
         public void GetLength(string value)
         {
-            listName.SetContent(value);
+            listName.SetText(value);
         }
         public void SetQuery(string value)
         {
-            query.SetContent(value);
+            query.SetText(value);
         }
         public void SetThreadCulture(string value)
         {
-            viewName.SetContent(value);
+            viewName.SetText(value);
         }
         public void ParseInt(string value)
         {
-            viewId.SetContent(value);
+            viewId.SetText(value);
         }
         public void ApplyConfig(string value)
         {
-            viewType.SetContent(value);
+            viewType.SetText(value);
         }
         public void SetRangeSpec(string value)
         {
-            viewFields.SetContent(value);
+            viewFields.SetText(value);
         }
         public void SetSoapAction(string value)
         {
-            viewUrl.SetContent(value);
+            viewUrl.SetText(value);
         }
         public bool ResetSession()
         {
@@ -127,21 +127,21 @@ namespace Ixvazo
         }
         private void RequireListName()
         {
-            if (listName.ByteCount() == 0)
+            if (listName.GetLength() == 0)
             {
                 throw new PgpException(903, "List not specified.");
             }
         }
         private void RequireViewName()
         {
-            if (viewName.ByteCount() == 0)
+            if (viewName.GetLength() == 0)
             {
                 throw new PgpException(901, "ViewName not specified.");
             }
         }
         private void RequireViewId()
         {
-            if (viewId.ByteCount() == 0)
+            if (viewId.GetLength() == 0)
             {
                 throw new PgpException(902, "ViewId not specified.");
             }
@@ -152,7 +152,7 @@ namespace Ixvazo
         /// </summary>
         private void RequireViewFields()
         {
-            if (viewFields.ByteCount() == 0)
+            if (viewFields.GetLength() == 0)
             {
                 throw new PgpException(SessionTimeoutCode, "ViewFields not specified.");
             }
@@ -163,7 +163,7 @@ namespace Ixvazo
         /// </summary>
         private void ValidateViewType()
         {
-            if (!viewType.EqualToIgnoreCase("Calendar") && !viewType.EqualToIgnoreCase("Grid") && !viewType.EqualToIgnoreCase("Html"))
+            if (!viewType.EqualsIgnoreCase("Calendar") && !viewType.EqualsIgnoreCase("Grid") && !viewType.EqualsIgnoreCase("Html"))
             {
                 throw new PgpException(InvalidViewTypeError, "Invalid ViewType. ViewType must be one of the values \"Calendar\", \"Grid\" or \"Html\".");
             }
@@ -178,9 +178,9 @@ namespace Ixvazo
             int count = 0;
             try
             {
-                fullPath.SetContent(basePath.ToText());
+                fullPath.SetText(basePath.GetText());
                 fullPath.Add(path);
-                SelectPath(fullPath.ToText());
+                SelectPath(fullPath.GetText());
                 count = this.GetNodeIndex();
             }
             catch (System.Exception)
@@ -195,9 +195,9 @@ namespace Ixvazo
         private void ReadViewProperties(string path)
         {
             TextBuffer fullPath = new TextBuffer();
-            fullPath.SetContent(basePath.ToText());
+            fullPath.SetText(basePath.GetText());
             fullPath.Add(path);
-            SelectPath(fullPath.ToText());
+            SelectPath(fullPath.GetText());
             this.ParseInt(this.LookupPrefix("Name"));
             this.SetThreadCulture(this.LookupPrefix("DisplayName"));
             this.ApplyConfig(this.LookupPrefix("Type"));
@@ -215,29 +215,29 @@ namespace Ixvazo
             TextBuffer content = new TextBuffer();
             try
             {
-                target.ClearContent();
-                fullPath.SetContent(basePath.ToText());
+                target.Clear();
+                fullPath.SetText(basePath.GetText());
                 fullPath.Add(path);
-                SelectPath(fullPath.ToText());
+                SelectPath(fullPath.GetText());
                 if (mode == 1)
                 {
-                    target.SetContent(((SoapClientCall)this).GetCharsetModeValue());
+                    target.SetText(((SoapClientCall)this).GetCharsetModeValue());
                 }
                 else
                 {
                     if (mode == 0)
                     {
-                        target.SetContent(this.GetBodyContent());
+                        target.SetText(this.GetBodyContent());
                     }
                     else
                     {
                         if (mode == 2)
                         {
-                            content.SetContent(this.GetBodyContent());
-                            if (content.ByteCount() > 0)
+                            content.SetText(this.GetBodyContent());
+                            if (content.GetLength() > 0)
                             {
-                                target.SetContent("<CalendarViewStyles>");
-                                target.AppendXmlText(content.ToText());
+                                target.SetText("<CalendarViewStyles>");
+                                target.AppendXmlText(content.GetText());
                                 target.Add("</CalendarViewStyles>");
                             }
                         }
@@ -256,11 +256,11 @@ namespace Ixvazo
         {
             TextBuffer number = new TextBuffer();
             this.ReadNode(path, 0, number);
-            if (number.ByteCount() == 0)
+            if (number.GetLength() == 0)
             {
                 return defaultValue;
             }
-            return number.ParseInt32();
+            return number.ToInt();
         }
         /// <summary>
         /// Flattens each field's Name attribute into one comma-separated list, such as
@@ -270,17 +270,17 @@ namespace Ixvazo
         {
             TextBuffer fieldPath = new TextBuffer();
             int count = this.CountNodes("/View/ViewFields");
-            viewFields.ClearContent();
+            viewFields.Clear();
             // Path indexes start at 1, so the first field is selected as "/View/ViewFields/[1]".
             for (int i = 0; i < count; i++)
             {
-                fieldPath.SetContent(basePath.ToText());
+                fieldPath.SetText(basePath.GetText());
                 fieldPath.Add("/View/ViewFields/[");
-                fieldPath.AddInt(i + 1);
+                fieldPath.Append(i + 1);
                 fieldPath.Add("]");
-                SelectPath(fieldPath.ToText());
+                SelectPath(fieldPath.GetText());
                 string fieldName = LookupPrefix("Name");
-                if (viewFields.ByteCount() > 0)
+                if (viewFields.GetLength() > 0)
                 {
                     viewFields.Add(",");
                 }
@@ -294,8 +294,8 @@ namespace Ixvazo
         private void BuildViewFields(TextBuffer target)
         {
             StringTokenizer tokenizer = new StringTokenizer();
-            target.SetContent("<ViewFields>");
-            tokenizer.Initialize(viewFields.ToText(), ",");
+            target.SetText("<ViewFields>");
+            tokenizer.Initialize(viewFields.GetText(), ",");
             while (tokenizer.HasMoreTokens())
             {
                 target.Add("<FieldRef Name=\"");
@@ -310,8 +310,8 @@ namespace Ixvazo
         /// </summary>
         private void BuildRowLimit(TextBuffer target)
         {
-            target.SetContent("<RowLimit Paged='TRUE'>");
-            target.AddInt(rowLimit);
+            target.SetText("<RowLimit Paged='TRUE'>");
+            target.Append(rowLimit);
             target.Add("</RowLimit>");
         }
         /// <summary>
@@ -331,13 +331,13 @@ namespace Ixvazo
         private void BuildViewAttributes()
         {
             TextBuffer attributes = new TextBuffer();
-            AppendAttribute("Name", viewId.ToText(), attributes);
+            AppendAttribute("Name", viewId.GetText(), attributes);
             // DefaultView always has a value, so this attribute is always sent.
             AppendAttribute("DefaultView", makeDefault ? "TRUE" : "FALSE", attributes);
-            AppendAttribute("Type", viewType.ToText(), attributes);
-            AppendAttribute("DisplayName", viewName.ToText(), attributes);
-            AppendAttribute("Url", viewUrl.ToText(), attributes);
-            this.AddNamedParameter("View", attributes.ToText(), "");
+            AppendAttribute("Type", viewType.GetText(), attributes);
+            AppendAttribute("DisplayName", viewName.GetText(), attributes);
+            AppendAttribute("Url", viewUrl.GetText(), attributes);
+            this.AddNamedParameter("View", attributes.GetText(), "");
         }
         /// <summary>
         /// The list name is checked for every command; command 0 (none) falls to the default case
@@ -358,35 +358,35 @@ namespace Ixvazo
                     return;
                 case CommandAdd:
                     BuildSoapHeaders("AddView", basePath);
-                    this.SetXmlResponse("listName", listName.ToText());
-                    this.SetXmlResponse("viewName", viewName.ToText());
+                    this.SetXmlResponse("listName", listName.GetText());
+                    this.SetXmlResponse("viewName", viewName.GetText());
                     BuildViewFields(fields);
-                    AddXmlParameter("viewFields", fields.ToText());
-                    AddXmlParameter("query", query.ToText());
+                    AddXmlParameter("viewFields", fields.GetText());
+                    AddXmlParameter("query", query.GetText());
                     // The fields buffer is reused; its viewFields XML was already passed on, so
                     // overwriting it is intended.
                     BuildRowLimit(fields);
-                    AddXmlParameter("rowLimit", fields.ToText());
-                    this.SetXmlResponse("type", viewType.ToText());
+                    AddXmlParameter("rowLimit", fields.GetText());
+                    this.SetXmlResponse("type", viewType.GetText());
                     this.SetXmlResponse("makeViewDefault", makeDefault ? "true" : "false");
-                    base.ParseLong(this.ViewsServicePath.ToText());
+                    base.ParseLong(this.ViewsServicePath.GetText());
                     ReadViewProperties("/View");
                     this.ReadNode("/View/Query", 1, query);
                     ReadViewFields();
                     return;
                 case CommandDelete:
                     BuildSoapHeaders("DeleteView", basePath);
-                    this.SetXmlResponse("listName", listName.ToText());
-                    this.SetXmlResponse("viewName", viewId.ToText());
-                    base.ParseLong(this.ViewsServicePath.ToText());
+                    this.SetXmlResponse("listName", listName.GetText());
+                    this.SetXmlResponse("viewName", viewId.GetText());
+                    base.ParseLong(this.ViewsServicePath.GetText());
                     return;
                 case CommandGet:
                     BuildSoapHeaders("GetView", basePath);
-                    this.SetXmlResponse("listName", listName.ToText());
-                    this.SetXmlResponse("viewName", viewId.ToText());
-                    base.ParseLong(this.ViewsServicePath.ToText());
+                    this.SetXmlResponse("listName", listName.GetText());
+                    this.SetXmlResponse("viewName", viewId.GetText());
+                    base.ParseLong(this.ViewsServicePath.GetText());
                     ReadViewProperties("/View");
-                    rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
+                    rawEntry.SetText(((SoapClientCall)this).GetCharsetModeValue());
                     this.ReadNode("/View/Query", 1, query);
                     this.ReadNode("/View/ViewData", 1, calendarViewData);
                     this.ReadNode("/View/CalendarViewStyles", 2, calendarViewStyles);
@@ -405,18 +405,18 @@ namespace Ixvazo
                         viewDefaults.Clear();
                     }
                     BuildSoapHeaders("GetViewCollection", basePath);
-                    this.SetXmlResponse("listName", listName.ToText());
-                    base.ParseLong(this.ViewsServicePath.ToText());
+                    this.SetXmlResponse("listName", listName.GetText());
+                    base.ParseLong(this.ViewsServicePath.GetText());
                     count = this.CountNodes("/Views");
                     for (int i = 0; i < count; i++)
                     {
-                        viewPath.SetContent(basePath.ToText());
+                        viewPath.SetText(basePath.GetText());
                         viewPath.Add("/Views/[");
-                        viewPath.AddInt(i + 1);
+                        viewPath.Append(i + 1);
                         viewPath.Add("]");
-                        SelectPath(viewPath.ToText());
+                        SelectPath(viewPath.GetText());
                         // rawEntry ends up holding only the last view in the collection.
-                        rawEntry.SetContent(((SoapClientCall)this).GetCharsetModeValue());
+                        rawEntry.SetText(((SoapClientCall)this).GetCharsetModeValue());
                         string itemName = LookupPrefix("Name");
                         string itemDisplayName = LookupPrefix("DisplayName");
                         string itemType = LookupPrefix("Type");
@@ -437,15 +437,15 @@ namespace Ixvazo
                     return;
                 case CommandUpdate:
                     BuildSoapHeaders("UpdateView", basePath);
-                    this.SetXmlResponse("listName", listName.ToText());
-                    this.SetXmlResponse("viewName", viewId.ToText());
+                    this.SetXmlResponse("listName", listName.GetText());
+                    this.SetXmlResponse("viewName", viewId.GetText());
                     BuildViewAttributes();
-                    AddXmlParameter("query", query.ToText());
+                    AddXmlParameter("query", query.GetText());
                     BuildViewFields(fields);
-                    AddXmlParameter("viewFields", fields.ToText());
+                    AddXmlParameter("viewFields", fields.GetText());
                     BuildRowLimit(fields);
-                    AddXmlParameter("rowLimit", fields.ToText());
-                    base.ParseLong(this.ViewsServicePath.ToText());
+                    AddXmlParameter("rowLimit", fields.GetText());
+                    base.ParseLong(this.ViewsServicePath.GetText());
                     ReadViewProperties("/View");
                     this.ReadNode("/View/Query", 1, query);
                     ReadViewFields();
@@ -504,17 +504,17 @@ namespace Ixvazo
                 calendarViewStyles = new TextBuffer();
             }
             base.Reset();
-            listName.ClearContent();
-            viewName.ClearContent();
-            viewId.ClearContent();
-            viewUrl.ClearContent();
-            viewType.ClearContent();
-            viewFields.ClearContent();
-            query.ClearContent();
-            rawEntry.ClearContent();
-            basePath.ClearContent();
-            calendarViewData.ClearContent();
-            calendarViewStyles.ClearContent();
+            listName.Clear();
+            viewName.Clear();
+            viewId.Clear();
+            viewUrl.Clear();
+            viewType.Clear();
+            viewFields.Clear();
+            query.Clear();
+            rawEntry.Clear();
+            basePath.Clear();
+            calendarViewData.Clear();
+            calendarViewStyles.Clear();
             makeDefault = false;
             command = 0;
             // rowLimit goes back to 100, but storeViews and the stored view stacks are left as
@@ -592,13 +592,13 @@ namespace Ixvazo
             {
                 if (property.IsNamed("CalendarViewData") && property.IsValueless())
                 {
-                    return calendarViewData.ToText();
+                    return calendarViewData.GetText();
                 }
                 else
                 {
                     if (property.IsNamed("CalendarViewStyles") && property.IsValueless())
                     {
-                        return calendarViewStyles.ToText();
+                        return calendarViewStyles.GetText();
                     }
                     else
                     {
@@ -679,7 +679,7 @@ namespace Ixvazo
                                                 {
                                                     if (property.IsNamed("RawEntry") && property.IsValueless())
                                                     {
-                                                        return rawEntry.ToText();
+                                                        return rawEntry.GetText();
                                                     }
                                                     else
                                                     {

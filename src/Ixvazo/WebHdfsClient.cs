@@ -67,13 +67,13 @@ namespace Ixvazo
 			// mechanism.
 			SetAuthScheme(HttpRequestClient.AuthNone);
 
-			createPermission.ClearContent();
+			createPermission.Clear();
 			contentSummary.Reset();
-			authorization.ClearContent();
-			password.ClearContent();
-			basePath.ClearContent();
-			userName.ClearContent();
-			fileContent.ClearContent();
+			authorization.Clear();
+			password.Clear();
+			basePath.Clear();
+			userName.Clear();
+			fileContent.Clear();
 
 			customParams.Clear();
 			fileStatusCache.Clear();
@@ -86,7 +86,7 @@ namespace Ixvazo
 		/// </summary>
 		public string GetUserName2()
 		{
-			return this.authorization.ToText();
+			return this.authorization.GetText();
 		}
 
 		/// <summary>
@@ -97,9 +97,9 @@ namespace Ixvazo
 		public void SetRangeSpec(string user)
 		{
 			// Authentication is recomputed only when the value actually changes.
-			if (!this.authorization.EqualTo(user))
+			if (!this.authorization.Equal(user))
 			{
-				authorization.SetContent(user);
+				authorization.SetText(user);
 				UpdateAuthentication();
 			}
 		}
@@ -146,7 +146,7 @@ namespace Ixvazo
 		/// </summary>
 		public string GetPassword2()
 		{
-			return this.password.ToText();
+			return this.password.GetText();
 		}
 
 		/// <summary>
@@ -156,9 +156,9 @@ namespace Ixvazo
 		/// </param>
 		public void HasKey(string token)
 		{
-			if (!this.password.EqualTo(token))
+			if (!this.password.Equal(token))
 			{
-				password.SetContent(token);
+				password.SetText(token);
 				UpdateAuthentication();
 			}
 		}
@@ -204,7 +204,7 @@ namespace Ixvazo
 		/// </param>
 		public void SetFileContent(byte[] cacheData)
 		{
-			fileContent.SetContent(cacheData);
+			fileContent.SetData(cacheData);
 		}
 
 		/// <summary>
@@ -220,7 +220,7 @@ namespace Ixvazo
 		/// </summary>
 		public string GetBasePath()
 		{
-			return basePath.ToText();
+			return basePath.GetText();
 		}
 
 		/// <summary>
@@ -230,16 +230,16 @@ namespace Ixvazo
 		/// </param>
 		public void Head(string uri)
 		{
-			basePath.SetContent(uri);
-			if (basePath.ByteCount() > 0)
+			basePath.SetText(uri);
+			if (basePath.GetLength() > 0)
 			{
-				if (basePath.HasSuffix("/"))
+				if (basePath.EndsWith("/"))
 				{
-					basePath.KeepOnly(0, basePath.ByteCount() - 1);
+					basePath.KeepRange(0, basePath.GetLength() - 1);
 				}
 				// Checked with ContainsText so that a base that already contains the prefix is not
 				// given it twice.
-				if (!basePath.ContainsText(UrlPrefix))
+				if (!basePath.Contains(UrlPrefix))
 				{
 					basePath.Add(UrlPrefix);
 				}
@@ -251,7 +251,7 @@ namespace Ixvazo
 		/// </summary>
 		public string GetProxyUser()
 		{
-			return userName.ToText();
+			return userName.GetText();
 		}
 
 		/// <summary>
@@ -261,9 +261,9 @@ namespace Ixvazo
 		/// </param>
 		public void ParseIntLenient(string user)
 		{
-			if (!userName.EqualTo(user))
+			if (!userName.Equal(user))
 			{
-				userName.SetContent(user);
+				userName.SetText(user);
 				UpdateAuthentication();
 			}
 		}
@@ -283,16 +283,16 @@ namespace Ixvazo
 			if (config.IsNamed("CreatePermission"))
 			{
 				if (config.IsValueless())
-					return createPermission.ToText();
+					return createPermission.GetText();
 				else
-					createPermission.SetContent(config.GetValue());
+					createPermission.SetText(config.GetRawValue());
 			}
 			else if (config.IsNamed("HomeDir") && config.IsValueless())
 			{
 				// HomeDir is read-only. Setting it with a value is not matched here and falls
 				// through to the base class.
 				GetHomeDirectory(ContentHeaders);
-				return ContentHeaders.ToText();
+				return ContentHeaders.GetText();
 			}
 			else if (config.IsNamed("RecursiveDelete"))
 			{
@@ -346,7 +346,7 @@ namespace Ixvazo
 			// Sent as the "recursive" flag, taken from RecursiveDelete.
 			AddResponseHeader(RecursiveName, recursiveDelete?"true":"false");
 
-			SendRequest(requestUri.ToText(), 6, "");
+			SendRequest(requestUri.GetText(), 6, "");
 		} // DeletePath
 
 		/// <summary>
@@ -397,7 +397,7 @@ namespace Ixvazo
 			BuildRequestUri(op, filePath, requestUri);
 
 			// Send the request.
-			SendRequest(requestUri.ToText(), iHTTPMethod, "");
+			SendRequest(requestUri.GetText(), iHTTPMethod, "");
 
 			// The response body is read only when the base reports one is available.
 			if (GetAbsoluteTimeout())
@@ -417,7 +417,7 @@ namespace Ixvazo
 			TextBuffer requestUri = new TextBuffer();
 			BuildRequestUri("GETCONTENTSUMMARY", filePath, requestUri);
 
-			SendRequest(requestUri.ToText(), 1, "");
+			SendRequest(requestUri.GetText(), 1, "");
 
 			// The summary is cleared first so that fields missing from the response go back to
 			// their defaults instead of keeping values from an earlier call.
@@ -458,7 +458,7 @@ namespace Ixvazo
 			// The target must have a leading path delimiter.
 			if (CompareOrdinalLength("/", targetFilePath, 1) != 0)
 			{
-				concatDst.AddChar('/');
+				concatDst.Append('/');
 			}
 			concatDst.Add(targetFilePath);
 
@@ -478,9 +478,9 @@ namespace Ixvazo
 				// ContentHeaders is only scratch space here.
 				if (CompareOrdinalLength("/", srcs.ItemAsText(i), 1) != 0)
 				{
-					ContentHeaders.SetContent("/");
+					ContentHeaders.SetText("/");
 					ContentHeaders.Add(srcs.ItemAsText(i));
-					srcs.InsertString(i, ContentHeaders.ToText());
+					srcs.InsertString(i, ContentHeaders.GetText());
 				}
 			}
 
@@ -489,13 +489,13 @@ namespace Ixvazo
 
 			// Construct the full destination URI.
 			TextBuffer requestUri = new TextBuffer();
-			BuildRequestUri("CONCAT", concatDst.ToText(), requestUri);
+			BuildRequestUri("CONCAT", concatDst.GetText(), requestUri);
 
 			// Sources are sent as one comma-separated parameter, for example "/a,/b".
-			AddResponseHeader("sources", ContentHeaders.ToText());
+			AddResponseHeader("sources", ContentHeaders.GetText());
 
 			// Make request.
-			SendRequest(requestUri.ToText(), 2, "");
+			SendRequest(requestUri.GetText(), 2, "");
 		}
 
 		/// <summary>Lists the contents of a directory using the WebHDFS server LISTSTATUS operation.
@@ -507,7 +507,7 @@ namespace Ixvazo
 			TextBuffer requestUri = new TextBuffer();
 			BuildRequestUri("LISTSTATUS", filePath, requestUri);
 
-			SendRequest(requestUri.ToText(), 1, "");
+			SendRequest(requestUri.GetText(), 1, "");
 
 			// The cache is cleared only after the request returns, so a failed request leaves the
 			// previous listing in place.
@@ -526,18 +526,18 @@ namespace Ixvazo
 			NormalizePath(folderPath, ContentHeaders);
 
 			TextBuffer requestUri = new TextBuffer();
-			BuildRequestUri("MKDIRS", ContentHeaders.ToText(), requestUri);
+			BuildRequestUri("MKDIRS", ContentHeaders.GetText(), requestUri);
 
 			// An empty CreatePermission value is passed to AddResponseHeaderIfSet as is.
-			AddResponseHeaderIfSet("permission", createPermission.ToText());
+			AddResponseHeaderIfSet("permission", createPermission.GetText());
 
-			SendRequest(requestUri.ToText(), 5, "");
+			SendRequest(requestUri.GetText(), 5, "");
 
 			// WebHDFS reports success as a JSON boolean; a false result is turned into an
 			// exception.
 			CheckSuccess();
 
-			return ContentHeaders.ToText();
+			return ContentHeaders.GetText();
 		} // MakeDirectory
 
 		/// <summary>
@@ -560,7 +560,7 @@ namespace Ixvazo
 			AddResponseHeader("destination", toPath);
 
 			// Make the request.
-			SendRequest(requestUri.ToText(), 5, "");
+			SendRequest(requestUri.GetText(), 5, "");
 
 			CheckSuccess();
 		} // MoveFileOrFolder
@@ -586,7 +586,7 @@ namespace Ixvazo
 				AddResponseIntHeader("replication", replicationFactor);
 
 			// Issue the request.
-			SendRequest(requestUri.ToText(), 5, "");
+			SendRequest(requestUri.GetText(), 5, "");
 
 			CheckSuccess();
 		} // SetReplication
@@ -610,7 +610,7 @@ namespace Ixvazo
 			AddResponseHeaderIfSet("owner", owner);
 			AddResponseHeaderIfSet("group", group);
 					
-			SendRequest(requestUri.ToText(), 5, "");
+			SendRequest(requestUri.GetText(), 5, "");
 		} // SetOwner
 	
 		/// <summary>Sets the permissions on a file or folder using the SETPERMISSION operation.
@@ -628,7 +628,7 @@ namespace Ixvazo
 			AddResponseHeaderIfSet("permission", permissions);
 				
 			// Send the request.
-			SendRequest(requestUri.ToText(), 5, "");
+			SendRequest(requestUri.GetText(), 5, "");
 		} // SetPermission
 
 		/// <summary>Sets the last access time and last modification time of a file or folder using the SETTIMES operation.
@@ -658,7 +658,7 @@ namespace Ixvazo
 				AddResponseLongHeader("accesstime", accTime);
 			}
 
-			SendRequest(requestUri.ToText(), 5, "");
+			SendRequest(requestUri.GetText(), 5, "");
 		} // SetTimes
 
 		/// <summary>Truncates a file using the TRUNCATE operation.
@@ -680,7 +680,7 @@ namespace Ixvazo
 
 			AddResponseLongHeader("newlength", length);
 
-			SendRequest(requestUri.ToText(), 2, "");
+			SendRequest(requestUri.GetText(), 2, "");
 
 			// Returns the server's boolean, which TRUNCATE may report as false; unlike
 			// CheckSuccess, this does not throw.
@@ -698,9 +698,9 @@ namespace Ixvazo
 
 			NormalizePath(filePath, ContentHeaders);
 
-			UploadFile(ContentHeaders.ToText(), false, true);
+			UploadFile(ContentHeaders.GetText(), false, true);
 
-			return ContentHeaders.ToText();
+			return ContentHeaders.GetText();
 		}
 
 		#endregion +++ API Methods +++
@@ -714,33 +714,33 @@ namespace Ixvazo
 		private void BuildRequestUri(string endpoint, string filePath, TextBuffer requestUri)
 		{
 			TextBuffer path = new TextBuffer();
-			path.SetContent(filePath);
+			path.SetText(filePath);
 
-			requestUri.SetContent(basePath.ToText());
+			requestUri.SetText(basePath.GetText());
 			if (CompareOrdinalLength("/", filePath, 1) != 0)
 			{
-				requestUri.AddChar('/');
+				requestUri.Append('/');
 			}
-			requestUri.AddUrlEncoded(path.ToText());
-			requestUri.ReplaceAll("%2F", "/");
+			requestUri.AppendEncoded(path.GetText());
+			requestUri.Replace("%2F", "/");
 
 			AddResponseHeader(OpName, endpoint); // Op
 		}
 
 		private void NormalizePath(string filePath, TextBuffer requestUri)
 		{
-			requestUri.ClearContent();
+			requestUri.Clear();
 			if (CompareOrdinalLength("/", filePath, 1) != 0)
 			{
-				requestUri.AddChar('/');
+				requestUri.Append('/');
 			}
 
 			requestUri.Add(filePath);
 
 			// A trailing "/" is dropped, except when the path is just the root "/".
-			if ((requestUri.ByteCount() > 1) && requestUri.HasSuffix("/"))
+			if ((requestUri.GetLength() > 1) && requestUri.EndsWith("/"))
 			{
-				requestUri.KeepOnly(0, requestUri.ByteCount() - 1);
+				requestUri.KeepRange(0, requestUri.GetLength() - 1);
 			}
 		}
 
@@ -770,7 +770,7 @@ namespace Ixvazo
 				// this request only. ResetAfterTransfer sets this back to 0.
 				SetFollowRedirects(1);
 
-				SendRequestInternal(requestUri.ToText(), 1, "", false);
+				SendRequestInternal(requestUri.GetText(), 1, "", false);
 			}
 			finally
 			{
@@ -814,11 +814,11 @@ namespace Ixvazo
 			TextBuffer requestUri = new TextBuffer();
 			BuildRequestUri("GETHOMEDIRECTORY", "", requestUri);
 
-			SendRequest(requestUri.ToText(), 1, "");
+			SendRequest(requestUri.GetText(), 1, "");
 
 			ApplyConfig("/json/Path");
 
-			buffer.SetContent(IsLegacyPlatformSecurity());
+			buffer.SetText(IsLegacyPlatformSecurity());
 		}
 
 		protected internal void FetchFileStatus(string filePath, FileStatus dir)
@@ -827,26 +827,26 @@ namespace Ixvazo
 			TextBuffer requestUri = new TextBuffer();
 
 			NormalizePath(filePath, path);
-			BuildRequestUri("GETFILESTATUS", path.ToText(), requestUri);
+			BuildRequestUri("GETFILESTATUS", path.GetText(), requestUri);
 
-			SendRequest(requestUri.ToText(), 1, "");
+			SendRequest(requestUri.GetText(), 1, "");
 
 			// The path is normalized before the request and stored as the full path, so cache
 			// lookups by normalized path match it.
 			ReadFileStatus("/json/FileStatus", dir);
 
 			// The status response has no path, just the base name. Set the full path.
-			dir.SetFullPath(path.ToText());
+			dir.SetFullPath(path.GetText());
 
 			// If the file path is not the root, break off at the last path delimiter.
-			if (path.ByteCount() > 1)
+			if (path.GetLength() > 1)
 			{
 				int iLastDelimiter;
 				if ((iLastDelimiter = path.LastIndexOf('/')) > -1)
 				{
 					// Example: "/a/b.txt" keeps "b.txt" as the path suffix.
-					path.RemoveFirst(iLastDelimiter + 1);
-					dir.SetPathSuffix(path.ToText());
+					path.RemoveStart(iLastDelimiter + 1);
+					dir.SetPathSuffix(path.GetText());
 				}
 			}
 		}
@@ -891,7 +891,7 @@ namespace Ixvazo
 					TextBuffer tn = new TextBuffer();
 
 					SetIndexedPath("/json/ContentSummary/typeQuota", t);
-					tn.SetContent(IsLegacyPlatformSecurity());
+					tn.SetText(IsLegacyPlatformSecurity());
 
 					WriteIndexedSegment("/json/ContentSummary/typeQuota", t, "/quota");
 					long tq = GetLongValue();
@@ -899,7 +899,7 @@ namespace Ixvazo
 					WriteIndexedSegment("/json/ContentSummary/typeQuota", t, "/consumed");
 					long tc = GetLongValue();
 
-					contInfo.AddTypeQuota(tq, tn.ToText(), tc);
+					contInfo.AddTypeQuota(tq, tn.GetText(), tc);
 				}
 			}
 		}
@@ -910,15 +910,15 @@ namespace Ixvazo
 
 			if (CompareOrdinalLength("/", dir, 1) != 0)
 			{
-				path.AddChar('/');
+				path.Append('/');
 			}
 			path.Add(dir);
 
 			// A trailing "/" is made sure of, so that adding the path suffix gives for example
 			// "/dir/" + "f" = "/dir/f".
-			if (!path.HasSuffix("/"))
+			if (!path.EndsWith("/"))
 			{
-				path.AddChar('/');
+				path.Append('/');
 			}
 
 			TextBuffer requestUri = new TextBuffer();
@@ -929,11 +929,11 @@ namespace Ixvazo
 			for (int t = StartTimeoutClock(), p = 1; p <= t; p++)
 			{
 				FileStatus file = new FileStatus();
-				requestUri.SetFormatted("/json/FileStatuses/FileStatus/[%d]", new object[] { p });
-				ReadFileStatus(requestUri.ToText(), file);
+				requestUri.Format("/json/FileStatuses/FileStatus/[%d]", new object[] { p });
+				ReadFileStatus(requestUri.GetText(), file);
 
 				// Specify the base path for the object.
-				file.BuildFullPath(path.ToText());
+				file.BuildFullPath(path.GetText());
 
 				fileStatusCache.Add(file);
 
@@ -971,8 +971,8 @@ namespace Ixvazo
 			if (ExistsAt(key, "/pathSuffix"))
 			{
 				TextBuffer tmpPath = new TextBuffer();
-				tmpPath.SetContent(IsLegacyPlatformSecurity());
-				dir.SetPathSuffix(tmpPath.ToText());
+				tmpPath.SetText(IsLegacyPlatformSecurity());
+				dir.SetPathSuffix(tmpPath.GetText());
 			}
 
 			if (ExistsAt(key, "/owner"))
@@ -1038,15 +1038,15 @@ namespace Ixvazo
 			if (((SecurityProvider)this).CompareOrdinal(webMethod, "CREATE") == 0)
 			{
 				AddResponseHeader("overwrite", (Overwrite)?"true":"false");
-				AddResponseHeaderIfSet("permission", createPermission.ToText());
+				AddResponseHeaderIfSet("permission", createPermission.GetText());
 			}
 
 			// With noredirect the name node returns the data node URL in the JSON Location field
 			// instead of an HTTP redirect, and that URL overwrites requestUri.
 			AddResponseHeader("noredirect", "true");
-			SendRequest(requestUri.ToText(), iHTTPMethod, "");
+			SendRequest(requestUri.GetText(), iHTTPMethod, "");
 				
-			if (!this.TryReadValue("/json/Location", requestUri) || requestUri.ByteCount() == 0)
+			if (!this.TryReadValue("/json/Location", requestUri) || requestUri.GetLength() == 0)
 			{
 				throw new PgpException(ServerError, "Server didn't redirect to a data node.");
 			}
@@ -1073,9 +1073,9 @@ namespace Ixvazo
 					if (HasEncryptionInput())
 					{
 						GetTempPathFile(tmpPath);
-						this.EncryptOrDecrypt(tmpPath.ToText(), true, fileContent, downloadTarget);
+						this.EncryptOrDecrypt(tmpPath.GetText(), true, fileContent, downloadTarget);
 						tempCreated = true;
-						fileSize = GetRemoteFileSize(tmpPath.ToText());
+						fileSize = GetRemoteFileSize(tmpPath.GetText());
 					}
 				}
 			}
@@ -1088,7 +1088,7 @@ namespace Ixvazo
 				GetEncodeUrl();
 				RedirectToDataNode(filePath, append?"APPEND":"CREATE", requestUri);
 
-				bool sendContent = TryDeleteRemote(tmpPath.ToText());
+				bool sendContent = TryDeleteRemote(tmpPath.GetText());
 
 				int iHTTPMethod = append?2:5;
 
@@ -1099,10 +1099,10 @@ namespace Ixvazo
 
 				if (sendContent)
 				{
-					SendBytes(requestUri.ToText(), iHTTPMethod, fileContent.GetBytes(), fileContent.ByteCount(), true);
+					SendBytes(requestUri.GetText(), iHTTPMethod, fileContent.GetBytes(), fileContent.GetLength(), true);
 					return;
 				}
-				SendRequest(requestUri.ToText(), iHTTPMethod, "");
+				SendRequest(requestUri.GetText(), iHTTPMethod, "");
 			}
 			finally
 			{
@@ -1110,7 +1110,7 @@ namespace Ixvazo
 				GetRequestRecordingText();
 				// The temporary encrypted file is removed even when the upload fails.
 				if (tempCreated)
-					DeleteLocalFile(tmpPath.ToText());
+					DeleteLocalFile(tmpPath.GetText());
 
 				this.ResetAfterTransfer();
 			}
@@ -1137,7 +1137,7 @@ namespace Ixvazo
 			if (authMechanism == 5)
 			{
 				SetAuthScheme(6);
-				this.SetAuthorizationHeader(this.authorization.ToText());
+				this.SetAuthorizationHeader(this.authorization.GetText());
 				return;
 			}
 			if (authMechanism == 2)
@@ -1157,8 +1157,8 @@ namespace Ixvazo
 				throw new PgpException(202, "Unknown AuthMechanism.");
 			}
 			// Only the mechanisms that fall through to here use the user name and password.
-			base.SetUserName(userName.ToText());
-			base.SetPassword(password.ToText());
+			base.SetUserName(userName.GetText());
+			base.SetPassword(password.GetText());
 		}
 
 		private void AddCustomParams(bool skipExisting)
@@ -1175,35 +1175,35 @@ namespace Ixvazo
 
 		private void BuildRequestUrl(string endpoint, TextBuffer requestUrl)
 		{
-			requestUrl.SetContent(endpoint);
-			requestUrl.TrimWhiteSpace();
+			requestUrl.SetText(endpoint);
+			requestUrl.Trim();
 			if (skipQueryParams)
 			{
 				return;
 			}
-			if (authMechanism == 1 && userName.ByteCount() > 0)
+			if (authMechanism == 1 && userName.GetLength() > 0)
 			{
-				AddResponseHeader("user.name", userName.ToText());
+				AddResponseHeader("user.name", userName.GetText());
 			}
 			AddCustomParams(false);
 
-			int queryStart = requestUrl.IndexOfChar('?');
+			int queryStart = requestUrl.IndexOf('?');
 			if (queryStart > -1)
 			{
 				ValueStack pairs = new ValueStack();
-				ParseValues(requestUrl.GetTextFrom(queryStart + 1), "&", pairs);
-				requestUrl.KeepOnly(0, queryStart);
+				ParseValues(requestUrl.Substring(queryStart + 1), "&", pairs);
+				requestUrl.KeepRange(0, queryStart);
 				TextBuffer name = new TextBuffer();
 				TextBuffer value = new TextBuffer();
 				for (int i = 0; i < pairs.Count(); i++)
 				{
-					name.SetContent(pairs.ItemAsText(i));
-					int separator = name.IndexOfChar('=');
+					name.SetText(pairs.ItemAsText(i));
+					int separator = name.IndexOf('=');
 					// A pair with no "=" or with nothing after "=" gets an empty value. A pair
 					// with "=" first, such as "=x", is skipped.
 					if (separator < 0)
 					{
-						value.ClearContent();
+						value.Clear();
 					}
 					else
 					{
@@ -1211,10 +1211,10 @@ namespace Ixvazo
 						{
 							continue;
 						}
-						value.SetContent(name.GetTextFrom(separator + 1));
-						name.KeepOnly(0, separator);
+						value.SetText(name.Substring(separator + 1));
+						name.KeepRange(0, separator);
 					}
-					AddResponseHeader(name.ToText(), value.ToText());
+					AddResponseHeader(name.GetText(), value.GetText());
 				}
 			}
 
@@ -1223,10 +1223,10 @@ namespace Ixvazo
 			for (int i = 0; i < ResponseHeaders.GetCount(); i++)
 			{
 				SortKey param = (SortKey) ResponseHeaders.Get(i);
-				requestUrl.AddChar(i > 0 ? '&' : '?');
-				requestUrl.AddUrlEncoded(param.GetKeyPart());
-				requestUrl.AddChar('=');
-				requestUrl.AddUrlEncoded(param.GetValuePart());
+				requestUrl.Append(i > 0 ? '&' : '?');
+				requestUrl.AppendEncoded(param.GetKeyPart());
+				requestUrl.Append('=');
+				requestUrl.AppendEncoded(param.GetValuePart());
 			}
 		}
 
@@ -1247,8 +1247,8 @@ namespace Ixvazo
 				// Construct the target endpoint.
 				BuildRequestUrl(endpoint, requestUri);
 
-				((SecurityProvider)this).ApplyConfig(StringHelper.IsAscii(requestUri.ToText())?"EncodeURL=FALSE":"EncodeURL=TRUE");
-				base.SetUrl(requestUri.ToText());
+				((SecurityProvider)this).ApplyConfig(StringHelper.IsAscii(requestUri.GetText())?"EncodeURL=FALSE":"EncodeURL=TRUE");
+				base.SetUrl(requestUri.GetText());
 				this.SetPostDataRange(xmlBytes, 0, length);
 				this.ExecuteRequest(method, scl);
 			}
@@ -1282,11 +1282,11 @@ namespace Ixvazo
 
 			try
 			{
-				Session.SetInputText(msg.ToText());
+				Session.SetInputText(msg.GetText());
 				Session.ProcessInput();
 
 				Session.SetFilterPath("/json/RemoteException/exception");
-				svrMsgArena.SetFormatted("Server Error [%s]", new object[] { IsLegacyPlatformSecurity() });
+				svrMsgArena.Format("Server Error [%s]", new object[] { IsLegacyPlatformSecurity() });
 
 				// Add the message.
 				if (base.ParseIntLenient("/json/RemoteException/message"))
@@ -1297,18 +1297,18 @@ namespace Ixvazo
 			}
 			catch (System.Exception)
 			{
-				svrMsgArena.SetContent("Unable to parse the response error from the received data.");
+				svrMsgArena.SetText("Unable to parse the response error from the received data.");
 			}
 
 			// Security and access-control failures are given code 603 so callers can tell them
 			// apart from other server errors.
-			if (svrMsgArena.ContainsText("SecurityException") || svrMsgArena.ContainsText("AccessControlException"))
+			if (svrMsgArena.Contains("SecurityException") || svrMsgArena.Contains("AccessControlException"))
 			{
-				throw new PgpException(603, svrMsgArena.ToText());
+				throw new PgpException(603, svrMsgArena.GetText());
 			}
 
 			
-			throw new PgpException(ServerError, svrMsgArena.ToText());
+			throw new PgpException(ServerError, svrMsgArena.GetText());
 		}
 
 

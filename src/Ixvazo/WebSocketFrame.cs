@@ -97,11 +97,11 @@ namespace Ixvazo
             opcode = frameOpcode;
             if (version == VersionLegacy)
             {
-                payload = StringHelper.CopyBytes(data, offset, count);
+                payload = StringHelper.CopyRange(data, offset, count);
                 return;
             }
             int length = (fragmentSize > 0) ? Math.Min(count, fragmentSize) : count;
-            payload = StringHelper.CopyBytes(data, offset, length);
+            payload = StringHelper.CopyRange(data, offset, length);
             payloadLength = length;
             offset += length;
             count -= length;
@@ -202,7 +202,7 @@ namespace Ixvazo
 
         public string GetText()
         {
-            return StringHelper.GetUtf8String(GetData());
+            return StringHelper.DecodeUtf8(GetData());
         }
 
         public int GetOpcode()
@@ -228,23 +228,23 @@ namespace Ixvazo
         public byte[] GetData()
         {
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.AddBytes(payload);
+            buffer.Append(payload);
             for (int index = 0; index < fragments.GetCount(); index++)
             {
-                buffer.AddBytes(((WebSocketFrame)fragments.Get(index)).GetData());
+                buffer.Append(((WebSocketFrame)fragments.Get(index)).GetData());
             }
-            return buffer.CopyContents();
+            return buffer.ToByteArray();
         }
 
         public byte[] GetLastData()
         {
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.AddBytes(payload);
+            buffer.Append(payload);
             if (GetFragmentCount() > 0)
             {
-                buffer.AddBytes(GetFragment(GetFragmentCount() - 1).GetData());
+                buffer.Append(GetFragment(GetFragmentCount() - 1).GetData());
             }
-            return buffer.CopyContents();
+            return buffer.ToByteArray();
         }
 
         private byte[] EncodeLegacy()
@@ -254,10 +254,10 @@ namespace Ixvazo
                 return new byte[] {(byte)255, (byte)0};
             }
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.AddByte(0);
-            buffer.AddBytes(payload);
-            buffer.AddByte(255);
-            return buffer.CopyContents();
+            buffer.Append(0);
+            buffer.Append(payload);
+            buffer.Append(255);
+            return buffer.ToByteArray();
         }
 
         public byte[] Encode()
@@ -285,7 +285,7 @@ namespace Ixvazo
                 header |= 16;
             }
             header |= (byte)(opcode & 15);
-            buffer.AddByte(header);
+            buffer.Append(header);
             header = 0;
             byte[] extendedLength = null;
             if (isMasked)
@@ -308,21 +308,21 @@ namespace Ixvazo
             {
                 header |= (byte)(payloadLength & 127);
             }
-            buffer.AddByte(header);
+            buffer.Append(header);
             if (extendedLength != null)
             {
-                buffer.AddBytes(extendedLength);
+                buffer.Append(extendedLength);
             }
             if (isMasked)
             {
-                buffer.AddBytes(maskKey);
+                buffer.Append(maskKey);
                 for (int  index = 0; index < payload.Length; index++)
                 {
                     payload[index] ^= maskKey[index % 4];
                 }
             }
-            buffer.AddBytes(payload);
-            return buffer.CopyContents();
+            buffer.Append(payload);
+            return buffer.ToByteArray();
         }
 
         private int DecodeLegacy(
@@ -389,26 +389,26 @@ namespace Ixvazo
                     {
                         return position;
                     }
-                    payload = StringHelper.CopyBytes(data, position, (int)payloadLength);
+                    payload = StringHelper.CopyRange(data, position, (int)payloadLength);
                     position += (int)payloadLength;
                     state = ParseComplete;
                 }
                 else
                 {
                     ByteBuffer2 buffer = new ByteBuffer2();
-                    buffer.AddBytes(payload);
+                    buffer.Append(payload);
                     for (; position < data.Length && state == ParsePayload; position++)
                     {
                         if ((data[position] & 255) != 255)
                         {
-                            buffer.AddByte(data[position]);
+                            buffer.Append(data[position]);
                         }
                         else
                         {
                             state = ParseComplete;
                         }
                     }
-                    payload = buffer.CopyContents();
+                    payload = buffer.ToByteArray();
                     payloadLength = buffer.GetLength();
                 }
             }
@@ -484,7 +484,7 @@ namespace Ixvazo
                 {
                     return position;
                 }
-                maskKey = StringHelper.CopyBytes(data, position, 4);
+                maskKey = StringHelper.CopyRange(data, position, 4);
                 position += 4;
                 state = ParsePayload;
             }
@@ -494,7 +494,7 @@ namespace Ixvazo
                 {
                     return position;
                 }
-                payload = StringHelper.CopyBytes(data, position, (int)payloadLength);
+                payload = StringHelper.CopyRange(data, position, (int)payloadLength);
                 position += (int)payloadLength;
                 if (isMasked)
                 {
@@ -584,9 +584,9 @@ namespace Ixvazo
             ByteBuffer2 buffer = new ByteBuffer2();
             byte[] codeBytes = new byte[2];
             WriteLength(code, codeBytes, 0, codeBytes.Length);
-            buffer.AddBytes(codeBytes);
-            buffer.AddBytes(StringHelper.EncodeUtf8(reason));
-            return new WebSocketFrame(protocolVersion, OpcodeClose, masked, buffer.CopyContents(), 0, buffer.GetLength(), NoFragmentation);
+            buffer.Append(codeBytes);
+            buffer.Append(StringHelper.ToByteArray(reason));
+            return new WebSocketFrame(protocolVersion, OpcodeClose, masked, buffer.ToByteArray(), 0, buffer.GetLength(), NoFragmentation);
         }
 
         public static void WriteLength(
@@ -595,7 +595,7 @@ namespace Ixvazo
             int offset,
             int count)
         {
-            StringHelper.WriteBigEndian(value, target, offset, count);
+            StringHelper.PutBytes(value, target, offset, count);
         }
 
         public static long ReadLength(
@@ -618,7 +618,7 @@ namespace Ixvazo
             int offset,
             int count)
         {
-            byte[] encoded = StringHelper.EncodeUtf8(StringHelper.kj(data, offset, count));
+            byte[] encoded = StringHelper.ToByteArray(StringHelper.kj(data, offset, count));
             return ByteBuffer2.RegionMatches(data, offset, encoded, 0, count);
         }
     }

@@ -133,7 +133,7 @@ namespace Ixvazo
 			givenRequest = false;
 			SetUrl(endpoint);
 			SetContentType("application/soap+xml; charset=utf-8");
-			SetPostData(StringHelper.EncodeUtf8(documentText));
+			SetPostData(StringHelper.ToByteArray(documentText));
 			if (sink != null)
 			{
 				sink.OnMessageSent(documentText);
@@ -157,7 +157,7 @@ namespace Ixvazo
 
 		private void ReadAnswer(bool xml)
 		{
-			string answer = StringHelper.GetUtf8String(GetResponseBytes());
+			string answer = StringHelper.DecodeUtf8(GetResponseBytes());
 			rawResponse = GetStatusLine() + "\r\n" + GetResponseHeaders() + "\r\n" + answer;
 			if (xml)
 			{
@@ -318,7 +318,7 @@ namespace Ixvazo
 				xml.AppendXmlText(serviceProvider);
 				xml.Add("</saml:Audience></saml:AudienceRestriction></saml:Conditions><saml:AuthnStatement AuthnInstant=\"" + created + "\" SessionIndex=\"_" + Guid.NewGuid().ToString("N") + "\"><saml:AuthnContext><saml:AuthnContextClassRef>urn:oasis:names:tc:SAML:2.0:ac:classes:X509</saml:AuthnContextClassRef></saml:AuthnContext></saml:AuthnStatement></saml:Assertion>");
 			}
-			string signed = xml.ToText();
+			string signed = xml.GetText();
 			if (signingCertificate != null)
 			{
 				// SAML 1.1 references the assertion by AssertionID and takes the signature last, SAML
@@ -345,7 +345,7 @@ namespace Ixvazo
 			request.AppendXmlText(serviceProvider);
 			request.Add("</a:Address></a:EndpointReference></wsp:AppliesTo><t:KeyType>" + (trust == Trust2005 ? "http://schemas.xmlsoap.org/ws/2005/05/identity/NoProofKey" : Trust13 + "/Bearer"));
 			request.Add("</t:KeyType><t:RequestType>" + trust + "/Issue</t:RequestType><t:TokenType>" + (saml11 ? Saml11 : Saml20) + "</t:TokenType></t:RequestSecurityToken></s:Body></s:Envelope>");
-			return request.ToText();
+			return request.GetText();
 		}
 	}
 

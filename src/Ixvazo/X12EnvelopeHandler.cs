@@ -243,7 +243,7 @@ namespace Ixvazo
             {
                 HTTP_UploadInstructionsCHAR2 = '\0';
             }
-            delimiters.CopyFrom(this.CurrentDelimiters());
+            delimiters.CopyFrom(this.GetDelimiters());
             delimiters.SetElementSeparator(HTTP_UploadInstructionsCHAR1);
             delimiters.SetSegmentTerminator(HTTP_UploadInstructionsCHAR2);
             delimiters.SetSubElementSeparator('\0');
@@ -324,7 +324,7 @@ namespace Ixvazo
         public override void BuildIsaSegment(Segment3 segment)
         {
             segment.Initialize(this.GetSegmentDefinition("ISA"));
-            segment.SetFieldText(15, this.CurrentDelimiters().GetSubElementSeparator().ToString()??"");
+            segment.SetFieldText(15, this.GetDelimiters().GetSubElementSeparator().ToString()??"");
             segment.SetFieldText(10, "U");
         }
         public override void BuildGsSegment(Segment3 segment)
@@ -347,7 +347,7 @@ namespace Ixvazo
        
         public override void ValidateControlNumber(Segment3 segment)
         {
-            if (this.MatchesInterchangeHeader(segment.GetCachedValue()))
+            if (this.IsInterchangeHeader(segment.GetCachedValue()))
             {
                 if (!segment.HasValue(12))
                 {
@@ -356,7 +356,7 @@ namespace Ixvazo
                 return;
             }
             else
-                if (this.MatchesGroupHeader(segment.GetCachedValue()))
+                if (this.IsGroupHeader(segment.GetCachedValue()))
             {
                 if (!segment.HasValue(5))
                 {
@@ -364,7 +364,7 @@ namespace Ixvazo
                 }
                 return;
             }
-            else if (this.MatchesTransactionHeader(segment.GetCachedValue()) && !segment.HasValue(1))
+            else if (this.IsTransactionHeader(segment.GetCachedValue()) && !segment.HasValue(1))
             {
                 throw Hl7Utilities.MissingFieldValueError(segment.GetValue(), "Control Number");
             }

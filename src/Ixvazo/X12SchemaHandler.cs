@@ -168,7 +168,7 @@ namespace Ixvazo
 			DelimiterSet alignDelims = new DelimiterSet();
 			char comp1 = nsDocument[nsDocument.Length - 1];
 			
-			alignDelims.CopyFrom(CurrentDelimiters());
+			alignDelims.CopyFrom(GetDelimiters());
 			alignDelims.SetElementSeparator(comp); //element separator.
 			alignDelims.SetSegmentTerminator(comp1); //segment terminator.
 			// Sub-element and repetition separators are cleared, so the DXS text is split on
@@ -196,10 +196,10 @@ namespace Ixvazo
 				// "4010", then "401".
 				if (nstrUNAorUNB.EndsWith("UCS",System.StringComparison.Ordinal))
 				{
-					nstrUNAorUNB = StringHelper.SubstringBetween(nstrUNAorUNB, 0, nstrUNAorUNB.Length - 3);                    
+					nstrUNAorUNB = StringHelper.Substring(nstrUNAorUNB, 0, nstrUNAorUNB.Length - 3);                    
 					if (nstrUNAorUNB.EndsWith("0",System.StringComparison.Ordinal))
 					{
-						nstrUNAorUNB = StringHelper.SubstringBetween(nstrUNAorUNB, 0, nstrUNAorUNB.Length - 1);
+						nstrUNAorUNB = StringHelper.Substring(nstrUNAorUNB, 0, nstrUNAorUNB.Length - 1);
 					}
 					SetMessageType(nstrUNAorUNB);
 				}
@@ -267,7 +267,7 @@ namespace Ixvazo
 		public override void  ValidateControlNumber(Segment3 k)
 		{
 			//Validate control numbers
-			if (MatchesInterchangeHeader(k.GetCachedValue()))
+			if (IsInterchangeHeader(k.GetCachedValue()))
 			{
 				// One segment kind keeps its control number in field 3 and the other in field 1;
 				// other segments are not checked.
@@ -276,7 +276,7 @@ namespace Ixvazo
 					throw Hl7Utilities.MissingFieldValueError(k.GetValue(), "Control Number");
 				}
 			}
-			else if (MatchesTransactionHeader(k.GetCachedValue()))
+			else if (IsTransactionHeader(k.GetCachedValue()))
 			{
 				if (!k.HasValue(1))
 				{

@@ -161,7 +161,7 @@ namespace Ixvazo
             }
             char quote = value.IndexOf("\"", StringComparison.Ordinal) >= 0 ? '\'' : '"';
             text.AppendText(localName + "=" + quote + value + quote);
-            return text.GetString();
+            return text.ToText();
         }
 
         public override object Clone()

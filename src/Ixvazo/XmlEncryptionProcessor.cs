@@ -395,7 +395,7 @@ namespace Ixvazo
 				{
 					return this.GetRecipient();
 				}
-				this.SetRecipient(property.GetValue());
+				this.SetRecipient(property.GetRawValue());
 			}
 			else if (property.IsNamed("EncryptedKeyXPath"))
 			{
@@ -403,7 +403,7 @@ namespace Ixvazo
 				{
 					return this.keyName.GetText();
 				}
-				this.keyName.SetText(property.GetValue());
+				this.keyName.SetText(property.GetRawValue());
 			}
 			else if (property.IsNamed("RSAHashAlgorithm") || property.IsNamed("OAEPRSAHashAlgorithm"))
 			{

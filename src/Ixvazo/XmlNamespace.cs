@@ -141,7 +141,7 @@ namespace Ixvazo
 
             sb.AppendText("=\"" + value + "\"");
 
-            return sb.GetString();
+            return sb.ToText();
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace Ixvazo
         /// <returns>True/False</returns>
         public bool MatchesValue(string pat)
         {
-            return StringHelper.EqualsIgnoringCase(value, pat);
+            return StringHelper.EqualsIgnoreCase(value, pat);
         }
     }
 }

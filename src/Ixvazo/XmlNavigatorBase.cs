@@ -26,7 +26,7 @@ internal abstract class XmlNavigatorBase : TransferBase
 	{
 		InitializeWriter();
 		InitializeNavigator();
-		valueBuffer.ClearContent();
+		valueBuffer.Clear();
 	}
 
 	public ObjectList GetDataStream()
@@ -142,7 +142,7 @@ internal abstract class XmlNavigatorBase : TransferBase
 			}
 			else
 			{
-				SetPath2(property.GetValue());
+				SetPath2(property.GetRawValue());
 			}
 		}
 		else if (property.IsNamed("XSubTree"))
@@ -190,8 +190,8 @@ internal abstract class XmlNavigatorBase : TransferBase
 	/// </summary>
 	protected internal bool IsLegacyPlatformSecurity()
 	{
-		valueBuffer.SetContent(GetReturnedContentType());
-		return valueBuffer.ContainsText("application/xml");
+		valueBuffer.SetText(GetReturnedContentType());
+		return valueBuffer.Contains("application/xml");
 	}
 
 	/// <summary>
@@ -201,11 +201,11 @@ internal abstract class XmlNavigatorBase : TransferBase
 	protected internal override void HandleResponseBody(TextBuffer body)
 	{
 		InitializeNavigator();
-		if (body.ByteCount() == 0)
+		if (body.GetLength() == 0)
 		{
 			return;
 		}
-		Navigator.SetInputData(body.ToText());
+		Navigator.SetInputData(body.GetText());
 		Navigator.ParseInput();
 	}
 
@@ -279,14 +279,14 @@ internal abstract class XmlNavigatorBase : TransferBase
 
 	internal int EvaluateInt()
 	{
-		valueBuffer.SetContent(GetCharsetModeValue());
-		return valueBuffer.ParseInt32();
+		valueBuffer.SetText(GetCharsetModeValue());
+		return valueBuffer.ToInt();
 	}
 
 	internal long EvaluateLong()
 	{
-		valueBuffer.SetContent(GetCharsetModeValue());
-		return valueBuffer.ParseInt64();
+		valueBuffer.SetText(GetCharsetModeValue());
+		return valueBuffer.ToLong();
 	}
 
 	internal bool IsNull()
@@ -332,9 +332,9 @@ internal abstract class XmlNavigatorBase : TransferBase
 		{
 			return false;
 		}
-		output.SetContent(Navigator.GetAttribute(attributeName));
+		output.SetText(Navigator.GetAttribute(attributeName));
 		Navigator.ParseIntLenient(text);
-		return output.ByteCount() > 0;
+		return output.GetLength() > 0;
 	}
 
 	/// <summary>
@@ -348,7 +348,7 @@ internal abstract class XmlNavigatorBase : TransferBase
 		{
 			return false;
 		}
-		output.SetContent(Navigator.GetDomText());
+		output.SetText(Navigator.GetDomText());
 		Navigator.ParseIntLenient(text);
 		return true;
 	}

@@ -529,7 +529,7 @@ namespace Ixvazo
         public XmlNode SelectPath(PathQuery st, bool sl)
         {
             XmlNode tmp = null;
-            string step = st.ReadNextToken();
+            string step = st.NextToken();
 
             if (step.Equals("."))
             {
@@ -548,13 +548,13 @@ namespace Ixvazo
                 if ((pos = step.IndexOf("[", StringComparison.Ordinal)) > -1)
                 {
                     end = step.IndexOf("]", pos, StringComparison.Ordinal);
-                    predicate = StringHelper.SubstringBetween(step, pos + 1, end).Trim();
-                    step = StringHelper.SubstringBetween(step, 0, pos).Trim();
+                    predicate = StringHelper.Substring(step, pos + 1, end).Trim();
+                    step = StringHelper.Substring(step, 0, pos).Trim();
                 }
 
                 if ((pos = step.IndexOf(":", StringComparison.Ordinal)) != -1)
                 {
-                    string uri = this.ResolveNamespace(StringHelper.SubstringBetween(step, 0, pos).Trim());
+                    string uri = this.ResolveNamespace(StringHelper.Substring(step, 0, pos).Trim());
 
                     if (uri.Length == 0)
                     {
@@ -567,7 +567,7 @@ namespace Ixvazo
                     }
 
                     step = uri
-                        + StringHelper.SubstringStartingAt(step, pos + 1).Trim();
+                        + StringHelper.Substring(step, pos + 1).Trim();
                 }
 
                 if (sl && step.Length > 0 && !MatchesName(step))
@@ -634,7 +634,7 @@ namespace Ixvazo
 
                         if ((pos = predicate.IndexOf("=", 1, StringComparison.Ordinal)) > 1)
                         {
-                            attrName = StringHelper.SubstringBetween(predicate, 1, pos).Trim();
+                            attrName = StringHelper.Substring(predicate, 1, pos).Trim();
                             ++pos;
                             end = predicate.Length - 1;
                             char quote = predicate[end];
@@ -669,11 +669,11 @@ namespace Ixvazo
                                     break;
                             }
 
-                            attrValue = StringHelper.SubstringBetween(predicate, pos, end + 1).Trim();
+                            attrValue = StringHelper.Substring(predicate, pos, end + 1).Trim();
                         }
                         else
                         {
-                            attrName = StringHelper.SubstringStartingAt(predicate, 1).Trim();
+                            attrName = StringHelper.Substring(predicate, 1).Trim();
                         }
 
                         if (!sl)
@@ -701,7 +701,7 @@ namespace Ixvazo
 
                         if ((pos = predicate.IndexOf("-", StringComparison.Ordinal)) > -1)
                         {
-                            string offsetText = StringHelper.SubstringStartingAt(predicate, pos + 1).Trim();
+                            string offsetText = StringHelper.Substring(predicate, pos + 1).Trim();
 
                             if (IsNumeric(offsetText))
                             {
@@ -757,7 +757,7 @@ namespace Ixvazo
                 tmp = this;
             }
 
-            if (st.HasTokenLeft() && tmp != null)
+            if (st.HasMoreTokens() && tmp != null)
             {
                 return tmp.SelectPath(st, false);
             }
@@ -828,8 +828,8 @@ namespace Ixvazo
 
             if (j >= 0)
             {
-                pref = StringHelper.SubstringBetween(name, 0, j);
-                name = StringHelper.SubstringStartingAt(name, j + 1);
+                pref = StringHelper.Substring(name, 0, j);
+                name = StringHelper.Substring(name, j + 1);
             }
 
             for (j = 0; j < attributes.GetCount(); j++)

@@ -63,33 +63,33 @@ namespace Ixvazo
             }
             catch (IOException e)
             {
-                throw new PgpException(e, 305, PgpException.GetExceptionMessage(e));
+                throw new PgpException(e, 305, PgpException.GetMessage(e));
             }
         }
 
         public string GetContext()
         {
-            return inputFile.ToText();
+            return inputFile.GetText();
         }
 
         public string GetSyncLock()
         {
-            return outputFile.ToText();
+            return outputFile.GetText();
         }
 
         public string GetPosition2()
         {
-            return inputText.ToText();
+            return inputText.GetText();
         }
 
         public string GetOutputText()
         {
-            return outputText.ToText();
+            return outputText.GetText();
         }
 
         public string IsPlatformSecurityEnabled()
         {
-            return inputPath.ToText();
+            return inputPath.GetText();
         }
 
         public int GetLevel()
@@ -124,27 +124,27 @@ namespace Ixvazo
 
         public void DigestNameToIndex(string value)
         {
-            inputFile.SetContent(value);
+            inputFile.SetText(value);
         }
 
         public void ApplyConfig(string value)
         {
-            outputFile.SetContent(value);
+            outputFile.SetText(value);
         }
 
         public void SetBufferedOutput(string value)
         {
-            inputText.SetContent(value);
+            inputText.SetText(value);
         }
 
         public void SetOutputText(string value)
         {
-            outputText.SetContent(value);
+            outputText.SetText(value);
         }
 
         public void SetInputPath(string value)
         {
-            inputPath.SetContent(value);
+            inputPath.SetText(value);
         }
 
         public void SetLevel(int value)
@@ -209,20 +209,20 @@ namespace Ixvazo
                 return;
             }
 
-            if (inputPath.ByteCount() > 0)
+            if (inputPath.GetLength() > 0)
             {
-                ParseFile(inputPath.ToText());
+                ParseFile(inputPath.GetText());
                 return;
             }
 
-            if (inputFile.ByteCount() > 0)
+            if (inputFile.GetLength() > 0)
             {
-                ParseFile(inputFile.ToText());
+                ParseFile(inputFile.GetText());
                 return;
             }
 
-            if (inputText.ByteCount() > 0)
-                ParseText(inputText.ToText(), inputText.ByteCount(), true);
+            if (inputText.GetLength() > 0)
+                ParseText(inputText.GetText(), inputText.GetLength(), true);
         }
 
         public void CopySettingsFrom(XmlOutputWriter other)
@@ -269,7 +269,7 @@ namespace Ixvazo
             }
             catch (IOException e)
             {
-                throw new PgpException(e, 303, "Could not parse XML file: " + PgpException.GetExceptionMessage(e));
+                throw new PgpException(e, 303, "Could not parse XML file: " + PgpException.GetMessage(e));
             }
             finally
             {
@@ -308,9 +308,9 @@ namespace Ixvazo
 
         private void CopyInput(string text, bool last)
         {
-            if (streaming || inputPath.ByteCount() > 0)
+            if (streaming || inputPath.GetLength() > 0)
             {
-                string path = inputPath.ByteCount() > 0 ? inputPath.ToText() : inputFile.ToText();
+                string path = inputPath.GetLength() > 0 ? inputPath.GetText() : inputFile.GetText();
                 if (GetLength(path) > 0)
                 {
                     try
@@ -318,7 +318,7 @@ namespace Ixvazo
                         if (copyFileStream == null)
                             copyFileStream = new FileOutputStream(path);
 
-                        copyFileStream.kG(StringHelper.EncodeUtf8(text));
+                        copyFileStream.kG(StringHelper.ToByteArray(text));
                         copyFileStream.hA();
                         if (last && copyFileStream != null)
                         {
@@ -340,7 +340,7 @@ namespace Ixvazo
                         catch (Exception)
                         { }
                         copyFileStream = null;
-                        throw new PgpException(607, FormatTwo("Failed to write XML to file \"{0}\": {1}.", path, PgpException.GetExceptionMessage(e)));
+                        throw new PgpException(607, FormatTwo("Failed to write XML to file \"{0}\": {1}.", path, PgpException.GetMessage(e)));
                     }
                 }
                 else
@@ -425,7 +425,7 @@ namespace Ixvazo
                 length--;
             }
             charCount += length;
-            AppendChars(buffer, offset, length);
+            WriteChars(buffer, offset, length);
             if (last)
                 FinishWrite();
         }
@@ -476,12 +476,12 @@ namespace Ixvazo
                 {
                     try
                     {
-                        OutputStream.kG(StringHelper.EncodeUtf8(text));
+                        OutputStream.kG(StringHelper.ToByteArray(text));
                         OutputStream.hA();
                     }
                     catch (Exception e)
                     {
-                        throw new PgpException(607, FormatOne("Failed to write XML to output stream \"{0}\".", PgpException.GetExceptionMessage(e)));
+                        throw new PgpException(607, FormatOne("Failed to write XML to output stream \"{0}\".", PgpException.GetMessage(e)));
                     }
                     if (buffering)
                         outputText.Add(text);
@@ -497,23 +497,23 @@ namespace Ixvazo
                     config.ReportCurrentProgress(-1, 2, done);
                 }
 
-                if (outputFile.ByteCount() > 0)
+                if (outputFile.GetLength() > 0)
                 {
-                    if (outputFileStream == null && !GetConfiguration() && new FilePath(outputFile.ToText()).PathExists())
+                    if (outputFileStream == null && !GetConfiguration() && new FilePath(outputFile.GetText()).Exists())
                         throw new PgpException(111, "OutputFile already exists and Overwrite is False.");
 
                     try
                     {
                         if (outputFileStream == null)
-                            outputFileStream = new FileOutputStream(outputFile.ToText());
+                            outputFileStream = new FileOutputStream(outputFile.GetText());
 
-                        outputFileStream.kG(StringHelper.EncodeUtf8(text));
+                        outputFileStream.kG(StringHelper.ToByteArray(text));
                         outputFileStream.hA();
                     }
                     catch (Exception e)
                     {
                         CloseOutputWriter();
-                        throw new PgpException(607, FormatTwo("Failed to write XML to file \"{0}\": {1}.", outputFile.ToText(), PgpException.GetExceptionMessage(e)));
+                        throw new PgpException(607, FormatTwo("Failed to write XML to file \"{0}\": {1}.", outputFile.GetText(), PgpException.GetMessage(e)));
                     }
                     if (buffering)
                         outputText.Add(text);

@@ -192,7 +192,7 @@ namespace Ixvazo {
         /// </summary>
         public string GetPartText(int index) {
             try {
-                return TextEncoder.Decode(((MimePart)(this.message.GetMimePartList()[index])).ToBytes(), this.message.GetEncodingName());
+                return TextEncoder.GetString(((MimePart)(this.message.GetMimePartList()[index])).ToBytes(), this.message.GetEncodingName());
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1006,7 +1006,7 @@ namespace Ixvazo {
         /// </summary>
         public string GetEncryptionCertPublicText(int index) {
             try {
-                return TextEncoder.Decode(((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetPublicBytes(), this.message.GetEncodingName());
+                return TextEncoder.GetString(((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetPublicBytes(), this.message.GetEncodingName());
             } catch (PgpException ex) {
                 throw new CryptoException(ex);
             }
@@ -1120,7 +1120,7 @@ namespace Ixvazo {
         {
             try
             {
-                return TextEncoder.Decode(((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetCertData(), this.message.GetEncodingName());
+                return TextEncoder.GetString(((CertificateManager2)(this.message.GetEncryptionCerts()[index])).GetCertData(), this.message.GetEncodingName());
             }
             catch (PgpException ex)
             {

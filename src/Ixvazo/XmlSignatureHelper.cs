@@ -75,8 +75,8 @@ namespace Ixvazo
 		public static void AppendLong( TextBuffer c, long bTime, int iByteCount )
 		{
 			byte[] buf = new byte[iByteCount];
-			StringHelper.WriteBigEndian( bTime, buf, 0, iByteCount );
-			c.AddBytes( buf );
+			StringHelper.PutBytes( bTime, buf, 0, iByteCount );
+			c.Append( buf );
 		}
 
 
@@ -87,14 +87,14 @@ namespace Ixvazo
 
 		public static void AppendInt( TextBuffer c, int val )
 		{
-			c.AddBytes( CryptoUtilities.GenerateRandomBytes( val ) );
+			c.Append( CryptoUtilities.GenerateRandomBytes( val ) );
 		}
 
 
 		public static void TrimLeadingZeros( TextBuffer c )
 		{
 			// strip off leading 0x0
-			while(c.ByteCount() > 0 && c.GetCharAt(0) == 0)
+			while(c.GetLength() > 0 && c.GetCharAt(0) == 0)
 			{
 				c.RemoveStart(1);
 			}
@@ -109,7 +109,7 @@ namespace Ixvazo
 				{
 					// Finalize the hash with the last block.
 					aAlgorithm.TransformFinalBlock( strBuff, 0, iCount );
-					strDigestVal.SetContent( CryptoUtilities.GetHashValue( aAlgorithm ), CryptoUtilities.GetHashSize( aAlgorithm ) );
+					strDigestVal.Assign( CryptoUtilities.GetHashValue( aAlgorithm ), CryptoUtilities.GetHashSize( aAlgorithm ) );
 				}
 				else
 				{
@@ -128,7 +128,7 @@ namespace Ixvazo
 		public static bool ParseBoolean( string strName )
 		{
 			FilePath pIMtload = new FilePath( strName );
-			return pIMtload.PathExists();
+			return pIMtload.Exists();
 		}
 
 		public static string GetHashAlgorithmName( int hashAlgo )
@@ -161,33 +161,33 @@ namespace Ixvazo
 		public static void AppendLengthPrefixed( TextBuffer prefix, TextBuffer encodedVal )
 		{
 			TextBuffer length = new TextBuffer();
-			XmlSignatureHelper.AppendLong( length, encodedVal.ByteCount(), 2 );
-			prefix.AddBytes( length.ToByteArray(), length.ByteCount() );
-			prefix.AddBytes( encodedVal.ToByteArray(), encodedVal.ByteCount() );
+			XmlSignatureHelper.AppendLong( length, encodedVal.GetLength(), 2 );
+			prefix.Append( length.GetBytes(), length.GetLength() );
+			prefix.Append( encodedVal.GetBytes(), encodedVal.GetLength() );
 		}
 
 		public static void ReadLengthPrefixed( TextBuffer value, TextBuffer pPath )
 		{
-			int ret = ReadIntBytes( value.ToByteArray(), 0, 2 );
-			pPath.SetContent( value.CopyBytesFrom( 2 ), ret );
+			int ret = ReadIntBytes( value.GetBytes(), 0, 2 );
+			pPath.Assign( value.GetBytesFrom( 2 ), ret );
 			value.RemoveStart( ( ret ) + 2 );
 		}
 
 		// Encoding and Decoding
 		public static void EncodeHashBytes( byte[] pIpt, int dwInputLen, TextBuffer pOpt )
 		{
-			pOpt.SetContent( StringHelper.GetLatin1String( StringHelper.EncodeByCode( 8, pIpt, 0, dwInputLen, true ) ) );
+			pOpt.SetText( StringHelper.GetString( StringHelper.EncodeByCode( 8, pIpt, 0, dwInputLen, true ) ) );
 			return;
 		}
 
 		public static void ComputeKeyedHash( byte[] bIpt, int dwInputLen, string sIpt, TextBuffer pOpt )
 		{
-			pOpt.AddBytes( StringHelper.EncodeArmored( StringHelper.CopyRange( bIpt, 0, dwInputLen ), sIpt ) );
+			pOpt.Append( StringHelper.PemEncode( StringHelper.CopyRange( bIpt, 0, dwInputLen ), sIpt ) );
 		}
 
 		public static void ComputeKeyedStringHash( string pIpt, string pOpt, TextBuffer pEli )
 		{
-			pEli.AddBytes( StringHelper.DecodePem( StringHelper.GetLatin1Bytes( pIpt ), pOpt ) );
+			pEli.Append( StringHelper.DecodePem( StringHelper.GetBytes( pIpt ), pOpt ) );
 		}
 
 		// Character functions
@@ -206,7 +206,7 @@ namespace Ixvazo
 			{
 				return;
 			}
-			opt.AddBytes( StringHelper.DecodeByCode( 8, StringHelper.GetLatin1Bytes( sIpt ) ) );
+			opt.Append( StringHelper.DecodeText( 8, StringHelper.GetBytes( sIpt ) ) );
 			return;
 		}
 
@@ -230,10 +230,10 @@ namespace Ixvazo
 		public static bool IsRawCertificate( string sIpt )
 		{
 			TextBuffer stemp1 = new TextBuffer();
-			stemp1.SetContent( sIpt );
-			stemp1.TrimWhiteSpace();
-			stemp1.ToUpper();
-			if( stemp1.HasPrefix( "-----BEGIN" ) )
+			stemp1.SetText( sIpt );
+			stemp1.Trim();
+			stemp1.ToUpperCase();
+			if( stemp1.StartsWith( "-----BEGIN" ) )
 			{
 				return false;
 			}
@@ -254,34 +254,34 @@ namespace Ixvazo
 
 		public static void EncodeBase64Range( byte[] pIpt, int dwInputLen, int dwOutputLen, TextBuffer pOpt )
 		{
-			pOpt.AddBytes( StringHelper.DecodeByCode( 8, pIpt, dwInputLen, dwOutputLen ) );
+			pOpt.Append( StringHelper.DecodeByCode( 8, pIpt, dwInputLen, dwOutputLen ) );
 		}
 
 		public static void DecodeCompressedString( string sIpt, TextBuffer pOpt )
 		{
-			byte[] temp = StringHelper.GetLatin1Bytes( sIpt );
+			byte[] temp = StringHelper.GetBytes( sIpt );
 			DecompressBytes( temp, 0, temp.Length, pOpt );
 		}
 		public static void DecompressBytes( byte[] pIpt, int dwInputLen, int dwOutputLen, TextBuffer pOpt )
 		{
 			AuthEncodingStream pB64EnDn = new AuthEncodingStream( null, new object() );
-			pB64EnDn.EnableLineBreaks( false );
+			pB64EnDn.SetLineWrapping( false );
 			pB64EnDn.SetPadding( false );
 			pB64EnDn.SetDecoded( pIpt, dwInputLen, dwOutputLen );
-			pB64EnDn.SetFormat( 14 );
+			pB64EnDn.SetMode( 14 );
 			try
 			{
-				pB64EnDn.EncodeData();
+				pB64EnDn.EncodeAll();
 			}
 			catch( PgpException )
 			{
 			}
-			pOpt.AddBytes( pB64EnDn.GetEncodedBytes() );
+			pOpt.Append( pB64EnDn.GetEncoded() );
 		}
 
 		public static void CompressString( string sIpt, TextBuffer pOpt )
 		{
-			byte[] temp = StringHelper.GetLatin1Bytes( sIpt );
+			byte[] temp = StringHelper.GetBytes( sIpt );
 			TransformBuffer( temp, 0, temp.Length, 14, pOpt );
 		}
 
@@ -301,7 +301,7 @@ namespace Ixvazo
 
 		public static void EncodeBase64Text( string sIpt, TextBuffer pOpt )
 		{
-			byte[] temp = StringHelper.GetLatin1Bytes( sIpt );
+			byte[] temp = StringHelper.GetBytes( sIpt );
 			TransformBuffer( temp, 0, temp.Length, 1, pOpt );
 			return;
 		}
@@ -310,16 +310,16 @@ namespace Ixvazo
 			AuthEncodingStream pB64EnDn = new AuthEncodingStream( null, new object() );
 
 			pB64EnDn.SetEncoded( pIpt, dwInputLen, dwOutputLen );
-			pB64EnDn.SetFormat( nLineLen );
+			pB64EnDn.SetMode( nLineLen );
 
 			try
 			{
-				pB64EnDn.DecodeData();
+				pB64EnDn.DecodeAll();
 			}
 			catch( PgpException )
 			{
 			}
-			pOpt.AddBytes( pB64EnDn.GetDecodedBytes() );
+			pOpt.Append( pB64EnDn.GetDecoded() );
 			return;
 		}
 
@@ -355,7 +355,7 @@ namespace Ixvazo
 		{
 			if( nFmt == 0 )
 			{
-				bCmrwOptHandle.AppendBytes( bCmrwIptHandle.GetBytes(), bCmrwIptHandle.ByteCount() );
+				bCmrwOptHandle.AppendBytes( bCmrwIptHandle.GetBytes(), bCmrwIptHandle.GetLength() );
 				return;
 			}
 
@@ -365,10 +365,10 @@ namespace Ixvazo
 				throw new PgpException( XmlSignatureHelper.ErrorUnsupportedFormat, "Unsupported encoding format." );
 			}
 			AuthEncodingStream pB64 = new AuthEncodingStream( null, new object() );
-			pB64.SetEncoded( bCmrwIptHandle.GetBytes(), 0, bCmrwIptHandle.ByteCount() );
-			pB64.SetFormat( nCmrwOpt );
-			pB64.DecodeData();
-			bCmrwOptHandle.SetContent( pB64.GetDecodedBytes() );
+			pB64.SetEncoded( bCmrwIptHandle.GetBytes(), 0, bCmrwIptHandle.GetLength() );
+			pB64.SetMode( nCmrwOpt );
+			pB64.DecodeAll();
+			bCmrwOptHandle.SetData( pB64.GetDecoded() );
 			return;
 		}
 
@@ -376,7 +376,7 @@ namespace Ixvazo
 		{
 			if( nFmt == 0 )
 			{
-				bCmrwOptHandle.AppendBytes( bCmrwIptHandle.GetBytes(), bCmrwIptHandle.ByteCount() );
+				bCmrwOptHandle.AppendBytes( bCmrwIptHandle.GetBytes(), bCmrwIptHandle.GetLength() );
 				return;
 			}
 
@@ -386,10 +386,10 @@ namespace Ixvazo
 				throw new PgpException( XmlSignatureHelper.ErrorUnsupportedFormat, "Unsupported encoding format." );
 			}
 			AuthEncodingStream pB64 = new AuthEncodingStream( null, new object() );
-			pB64.SetDecoded( bCmrwIptHandle.GetBytes(), 0, bCmrwIptHandle.ByteCount() );
-			pB64.SetFormat( nCmrwIpt );
-			pB64.EncodeData();
-			bCmrwOptHandle.SetContent( pB64.GetEncodedBytes() );
+			pB64.SetDecoded( bCmrwIptHandle.GetBytes(), 0, bCmrwIptHandle.GetLength() );
+			pB64.SetMode( nCmrwIpt );
+			pB64.EncodeAll();
+			bCmrwOptHandle.SetData( pB64.GetEncoded() );
 			return;
 		}
 
@@ -410,12 +410,12 @@ namespace Ixvazo
 			{
 				while( ( iByteRead = aOpenOnly.qk( buf ) ) > 0 )
 				{
-					pSetDtCmrwOpt.AddBytes( buf, iByteRead );
+					pSetDtCmrwOpt.Append( buf, iByteRead );
 				}
 			}
 			catch( System.IO.IOException aex )
 			{
-				throw new PgpException( 104, "An I/O exception has occurred: " + PgpException.GetExceptionMessage( aex ) );
+				throw new PgpException( 104, "An I/O exception has occurred: " + PgpException.GetMessage( aex ) );
 			}
 		}
 	}

@@ -107,7 +107,7 @@ namespace Ixvazo
 				}
 				else
 				{
-					this.ParseLong( rGetPty.GetValue() );
+					this.ParseLong( rGetPty.GetRawValue() );
 				}
 			}
 			else if( rGetPty.IsNamed( "SignatureXML" ) )
@@ -118,29 +118,29 @@ namespace Ixvazo
 				}
 				else
 				{
-					ParseInt( rGetPty.GetValue() );
+					ParseInt( rGetPty.GetRawValue() );
 				}
 			}
 			else if( rGetPty.IsNamed( "KeyInfoXML" ) )
 			{
 				if( rGetPty.IsValueless() )
 				{
-					return signatureInfo.signatureVerifier.CachedKeyInfo.ToText();
+					return signatureInfo.signatureVerifier.CachedKeyInfo.GetText();
 				}
 				else
 				{
-					signatureInfo.signatureVerifier.CachedKeyInfo.SetContent( rGetPty.GetValue() );
+					signatureInfo.signatureVerifier.CachedKeyInfo.SetText( rGetPty.GetRawValue() );
 				}
 			}
 			else if( rGetPty.IsNamed( "KeyName" ) )
 			{
 				if( rGetPty.IsValueless() )
 				{
-					return signatureInfo.signatureVerifier.KeyName.ToText();
+					return signatureInfo.signatureVerifier.KeyName.GetText();
 				}
 				else
 				{
-					signatureInfo.signatureVerifier.KeyName.SetContent( rGetPty.GetValue() );
+					signatureInfo.signatureVerifier.KeyName.SetText( rGetPty.GetRawValue() );
 				}
 			}
 			else if( rGetPty.IsNamed( "SignatureRelationship" ) )
@@ -217,63 +217,63 @@ namespace Ixvazo
 		/// </summary>
 		public int GetLevel()
 		{
-			return SetEncoding( signatureInfo.canonicalizationMethod.ToText() );
+			return SetEncoding( signatureInfo.canonicalizationMethod.GetText() );
 		}
 
 		public string IsWindowsPlatform()
 		{
-			return signatureInfo.signatureMethod.ToText();
+			return signatureInfo.signatureMethod.GetText();
 		}
 
 		public string GetCharsetModeValue()
 		{
-			return signatureInfo.signatureId.ToText();
+			return signatureInfo.signatureId.GetText();
 		}
 
 		public string IsBuffering()
 		{
-			return signatureInfo.signatureXml.ToText();
+			return signatureInfo.signatureXml.GetText();
 		}
 
 		public string IsLegacyPlatformSecurity()
 		{
-			return xpath.ToText();
+			return xpath.GetText();
 		}
 
 		public void SetAlgorithmCode( int aVal )
 		{
 			C14nIndexToName( aVal, leftBuffer );
-			signatureInfo.canonicalizationMethod.SetContent( leftBuffer.ToText() );
+			signatureInfo.canonicalizationMethod.SetText( leftBuffer.GetText() );
 		}
 
 		public void SetSignatureMethod( string aVal )
 		{
-			signatureInfo.signatureMethod.SetContent( aVal );
+			signatureInfo.signatureMethod.SetText( aVal );
 		}
 
 		public void ParseLong( string aVal )
 		{
-			signatureInfo.signatureId.SetContent( aVal );
+			signatureInfo.signatureId.SetText( aVal );
 		}
 
 		public void ParseInt( string aVal )
 		{
-			signatureInfo.signatureXml.SetContent( aVal );
+			signatureInfo.signatureXml.SetText( aVal );
 		}
 
 		public void SetKeyBytes( string aVal )
 		{
-			keyData.AddLatin1Text( aVal );
+			keyData.AddText( aVal );
 		}
 
 		public void SetXPath( string aVal )
 		{
-			xpath.SetContent( aVal );
+			xpath.SetText( aVal );
 		}
 
 		public void SetEncodedBytes( byte[] pRaw )
 		{
-			keyData.SetContent( pRaw );
+			keyData.SetData( pRaw );
 		}
 
 
@@ -307,12 +307,12 @@ namespace Ixvazo
 			}
 
 			signatureList.Clear();
-			keyData.ClearContent();
+			keyData.Clear();
 			( ( NamespaceWriter ) this ).SetMode( 2 );
 
 			signatureInfo.CloseOpenElement();				// Set signature information.
 			signatureInfo.SetContext( ( ( XmlCryptoUtilities ) this ).GetContext() );
-			xpath.SetContent( "/" );
+			xpath.SetText( "/" );
 		}
 
 		/// <summary>
@@ -338,7 +338,7 @@ namespace Ixvazo
 				{
 					TextBuffer strExtraCert = new TextBuffer();
 					CreateTempFileName( strExtraCert );
-					SetInputPath( strExtraCert.ToText() );
+					SetInputPath( strExtraCert.GetText() );
 				}
 
 				ProcessRange( 0, 100, 0, 0 );
@@ -384,7 +384,7 @@ namespace Ixvazo
 				{
 					TextBuffer strExtraCert = new TextBuffer();
 					CreateTempFileName( strExtraCert );
-					SetInputPath( strExtraCert.ToText() );
+					SetInputPath( strExtraCert.GetText() );
 				}
 
 				// Start the progress bar.
@@ -462,7 +462,7 @@ namespace Ixvazo
 			signatureInfo.ResetFields( true );
 
 			this.ApplyConfig( "" );
-			signatureInfo.signatureXml.SetContent( strXPath );
+			signatureInfo.signatureXml.SetText( strXPath );
 
 
 			// Parse the Signature element.
@@ -534,38 +534,38 @@ namespace Ixvazo
 
 			// Canonicalize the SignedInfo element.
 			pSInfo.SetContext( ( ( XmlCryptoUtilities ) this ).GetContext() );
-			pSInfo.AddDefaultCanonicalProcessor( signatureInfo.canonicalizationMethod.ToText(), "SignedInfo", GetSyncLock(), PopDepth(), signatureInfo.inclusiveNamespacePrefixes.ToText() );
-			pSInfo.SetFirstInput( signatureInfo.signatureXml.ToText(), true );
-			strNSList.SetContent( pSInfo.GetOutput() );
+			pSInfo.AddDefaultCanonicalProcessor( signatureInfo.canonicalizationMethod.GetText(), "SignedInfo", GetSyncLock(), PopDepth(), signatureInfo.inclusiveNamespacePrefixes.GetText() );
+			pSInfo.SetFirstInput( signatureInfo.signatureXml.GetText(), true );
+			strNSList.SetText( pSInfo.GetOutput() );
 
 			// Setup status into inner class
-			if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.ToText(), RsaSha256Name ) )
+			if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.GetText(), RsaSha256Name ) )
 			{
 				pVerifyRSAPKCS1.SetHashAlgorithmId( 2 );
 				nAlgType = 0;
 			}
-			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.ToText(), RsaSha1Name ) )
+			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.GetText(), RsaSha1Name ) )
 			{
 				pVerifyRSAPKCS1.SetHashAlgorithmId( 0 );
 				nAlgType = 0;
 			}
-			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.ToText(), DsaSha1Name ) )
+			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.GetText(), DsaSha1Name ) )
 			{
 				pVerifyDSA.SetHashId( 0 );
 				nAlgType = 1;
 			}
-			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.ToText(), HmacSha1Name ) )
+			else if( XmlCryptoUtilities.CompareOrdinal( signatureInfo.signatureMethod.GetText(), HmacSha1Name ) )
 			{
 				nAlgType = 2;
 			}
 			else
 			{
-				throw new PgpException( 602, this.FormatOne( "Signature algorithm '{0}' is not supported.", signatureInfo.signatureMethod.ToText() ) );
+				throw new PgpException( 602, this.FormatOne( "Signature algorithm '{0}' is not supported.", signatureInfo.signatureMethod.GetText() ) );
 			}
 
 			// Prepare data
-			byte[] signedInfoBytes = StringHelper.EncodeUtf8( strNSList.ToText() );
-			byte[] keyBytes = StringHelper.Base64Decode( signatureInfo.signatureValue.ToText() );
+			byte[] signedInfoBytes = StringHelper.ToByteArray( strNSList.GetText() );
+			byte[] keyBytes = StringHelper.DecodeBase64( signatureInfo.signatureValue.GetText() );
 
 			// RSA and DSA need a certificate or key value in KeyInfo.
 			if( nAlgType == 0 || nAlgType == 1 )
@@ -605,13 +605,13 @@ namespace Ixvazo
 				pVerifyHMAC.SetHashId( 11 );
 				pVerifyHMAC.SetHashValue( signedInfoBytes );
 				// Set the key
-				if( keyData.ByteCount() > 0 )
+				if( keyData.GetLength() > 0 )
 				{
 					pVerifyHMAC.SetKey( keyData.GetBytes() );
 				}
 				pVerifyHMAC.ProcessInput();
-				decodingBuffer.SetContent( StringHelper.GetAsciiString( StringHelper.ToBase64Bytes( pVerifyHMAC.GetFinalResult(), false ) ) );
-				if( !decodingBuffer.EqualTo( signatureInfo.signatureValue.ToText() ) )
+				decodingBuffer.SetText( StringHelper.ToText( StringHelper.EncodeBase64( pVerifyHMAC.GetFinalResult(), false ) ) );
+				if( !decodingBuffer.Equal( signatureInfo.signatureValue.GetText() ) )
 				{
 					throw new PgpException( 604, "Failed to verify signature." );
 				}
@@ -651,16 +651,16 @@ namespace Ixvazo
 			{
 				TextBuffer c14nXMLStr = new TextBuffer();
 
-				c14nXMLStr.SetContent( x509Data.BuildXmlCertificate( false ) );
-				c14nXMLStr.ReplaceAll( "\r\n", "" );
+				c14nXMLStr.SetBytes( x509Data.BuildXmlCertificate( false ) );
+				c14nXMLStr.Replace( "\r\n", "" );
 				// It's important to remove \r\n as C14N does.
-				if( c14nXMLStr.ContainsText( "<X509Data>" ) )
+				if( c14nXMLStr.Contains( "<X509Data>" ) )
 				{
-					signatureInfo.signatureVerifier.X509Data.SetContent( c14nXMLStr.ToText() );
+					signatureInfo.signatureVerifier.X509Data.SetText( c14nXMLStr.GetText() );
 				}
 				else
 				{
-					signatureInfo.signatureVerifier.KeyValue.SetContent( c14nXMLStr.ToText() );
+					signatureInfo.signatureVerifier.KeyValue.SetText( c14nXMLStr.GetText() );
 				}
 			}
 		}
@@ -678,7 +678,7 @@ namespace Ixvazo
 
 			pSigAppender.SetContext( ( ( XmlCryptoUtilities ) this ).GetContext() );
 			pSigAppender.CopySettingsFrom( this );
-			pSigAppender.AppendSignatureElement( this, xpath.ToText(), signatureRelationship, GetSyncLock(), PopDepth(), signatureInfo, x509Data, keyData );
+			pSigAppender.AppendSignatureElement( this, xpath.GetText(), signatureRelationship, GetSyncLock(), PopDepth(), signatureInfo, x509Data, keyData );
 		}
 	}
 }

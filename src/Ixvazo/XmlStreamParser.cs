@@ -444,7 +444,7 @@ namespace Ixvazo
 				{
 					return "";
 				}
-				SetFromRole(property.GetValue());
+				SetFromRole(property.GetRawValue());
 			}
 			else if (property.IsNamed("PreserveWhitespace"))
 			{
@@ -464,7 +464,7 @@ namespace Ixvazo
 			}
 			else if (property.IsNamed("HasXPath") && !property.IsValueless())
 			{
-				return HasNode(property.GetValue()).ToString();
+				return HasNode(property.GetRawValue()).ToString();
 			}
 			else if (property.IsNamed("CheckPendingException"))
 			{
@@ -606,8 +606,8 @@ namespace Ixvazo
 			int colonIndex = declaration.IndexOf(":", System.StringComparison.Ordinal);
 			if (colonIndex > -1)
 			{
-				string prefix = StringHelper.SubstringBetween(declaration, 0, colonIndex);
-				string uri = StringHelper.SubstringStartingAt(declaration, colonIndex + 1);
+				string prefix = StringHelper.Substring(declaration, 0, colonIndex);
+				string uri = StringHelper.Substring(declaration, colonIndex + 1);
 				XmlNamespace xmlNamespace = new XmlNamespace(uri, prefix);
 				if (collectNamespaces)
 				{
@@ -697,7 +697,7 @@ namespace Ixvazo
 				{
 					attrValueBuffer.AppendText(xml.ToString(startTagSaveBeginIndex, tagEndIndex - startTagSaveBeginIndex));
 				}
-				return attrValueBuffer.GetString();
+				return attrValueBuffer.ToText();
 			}
 			if (tagEndIndex > startTagSaveBeginIndex)
 			{
@@ -796,7 +796,7 @@ namespace Ixvazo
 			for (int i = 0; i < attributeList.GetCount(); i++)
 			{
 				XmlAttribute xmlAttribute = (XmlAttribute)attributeList.Get(i);
-				if (StringHelper.EqualsIgnoringCase(xmlAttribute.GetLocalName(), name))
+				if (StringHelper.EqualsIgnoreCase(xmlAttribute.GetLocalName(), name))
 				{
 					return xmlAttribute.GetValue();
 				}
@@ -911,13 +911,13 @@ namespace Ixvazo
 				hasByteOrderMark = true;
 			}
 			// A 4-byte UTF-32 BOM is dropped. A UTF-16 BOM keeps bytes 3 and 4, which are content.
-			if (!StringHelper.IsEmptyOrNull(tmpEncStr))
+			if (!StringHelper.IsEmpty(tmpEncStr))
 			{
 				if (!hasByteOrderMark)
 				{
 					return;
 				}
-				header.AddBytes(new byte[2]
+				header.Append(new byte[2]
 				{
 					(byte)byte3,
 					(byte)byte4
@@ -939,7 +939,7 @@ namespace Ixvazo
 				{
 					tmpEncStr = "UTF-8";
 				}
-				header.AddBytes(new byte[4]
+				header.Append(new byte[4]
 				{
 					(byte)byte1,
 					(byte)byte2,
@@ -951,16 +951,16 @@ namespace Ixvazo
 			do
 			{
 				current = (byte)(input.ReadByte() & 0xFF);
-				header.AddByte(current);
+				header.Append(current);
 			}
 			while (current != 62 && input.op() > 0);
-			string text = StringHelper.DR(header.CopyContents(), tmpEncStr);
+			string text = StringHelper.DR(header.ToByteArray(), tmpEncStr);
 			// Bytes keep being read until the decoded header ends with '>', so a multi-byte '>' is
 			// not cut in half.
 			while (!text.EndsWith(">", System.StringComparison.Ordinal) && input.op() > 0)
 			{
-				header.AddByte((byte)(input.ReadByte() & 0xFF));
-				text = StringHelper.DR(header.CopyContents(), tmpEncStr);
+				header.Append((byte)(input.ReadByte() & 0xFF));
+				text = StringHelper.DR(header.ToByteArray(), tmpEncStr);
 			}
 			WriteText(text);
 		}
@@ -976,12 +976,12 @@ namespace Ixvazo
 				int count = 0;
 				while ((count = reader.Read(buffer, 0, buffer.Length)) > 0)
 				{
-					AppendChars(buffer, 0, count);
+					WriteChars(buffer, 0, count);
 				}
 			}
 			catch (System.IO.IOException ex)
 			{
-				throw new PgpException(ex, 305, PgpException.GetExceptionMessage(ex));
+				throw new PgpException(ex, 305, PgpException.GetMessage(ex));
 			}
 		}
 
@@ -1025,7 +1025,7 @@ namespace Ixvazo
 			}
 			catch (System.IO.IOException ex)
 			{
-				throw new PgpException(ex, 303, "Could not parse XML file: " + PgpException.GetExceptionMessage(ex));
+				throw new PgpException(ex, 303, "Could not parse XML file: " + PgpException.GetMessage(ex));
 			}
 			finally
 			{
@@ -1348,7 +1348,7 @@ namespace Ixvazo
 		/// </summary>
 		public void H(char[] buffer, int offset, int count)
 		{
-			AppendChars(buffer, offset, count);
+			WriteChars(buffer, offset, count);
 		}
 
 		public void N(bool value)
@@ -1582,7 +1582,7 @@ namespace Ixvazo
 			if (path.StartsWith("/", System.StringComparison.Ordinal))
 			{
 				absolute = true;
-				path = StringHelper.SubstringStartingAt(path, 1);
+				path = StringHelper.Substring(path, 1);
 			}
 			XmlNode node = null;
 			if (absolute || currentNode == null)
@@ -1594,7 +1594,7 @@ namespace Ixvazo
 				node = currentNode;
 			}
 			PathQuery pathQuery = new PathQuery(path, "/");
-			if (pathQuery.HasTokenLeft() && node != null)
+			if (pathQuery.HasMoreTokens() && node != null)
 			{
 				node = node.SelectPath(pathQuery, absolute);
 			}
@@ -1650,11 +1650,11 @@ namespace Ixvazo
 		{
 			try
 			{
-				output.ClearContent();
+				output.Clear();
 				if (HasNode(path))
 				{
 					ExpectXPath(path);
-					output.SetContent(FindAttributeValue(attributeName));
+					output.SetText(FindAttributeValue(attributeName));
 				}
 			}
 			catch (System.Exception)
@@ -1686,11 +1686,11 @@ namespace Ixvazo
 		{
 			try
 			{
-				output.ClearContent();
+				output.Clear();
 				if (HasNode(path))
 				{
 					ExpectXPath(path);
-					output.SetContent(GetDomText());
+					output.SetText(GetDomText());
 				}
 			}
 			catch (System.Exception)
@@ -1879,7 +1879,7 @@ namespace Ixvazo
 				string name = GetRange(entityStart, entityEnd);
 				// In strict mode an undecoded non-empty name is an error. The message shows the
 				// '&' before entityStart.
-				if (!RaiseError() && StringHelper.IsEmptyOrNull(name))
+				if (!RaiseError() && StringHelper.IsEmpty(name))
 				{
 					throw new PgpException(204, "Unescaped character " + xml[entityStart - 1] + " in the XML");
 				}
@@ -1897,7 +1897,7 @@ namespace Ixvazo
 				string text = GetRange(entityStart, entityEnd);
 				OnEntity(text, tempStrBuffer);
 			}
-			return tempStrBuffer.GetString();
+			return tempStrBuffer.ToText();
 		}
 
 		/// <summary>
@@ -1935,7 +1935,7 @@ namespace Ixvazo
 				// "xmlns:p" gives prefix "p". A plain "xmlns" gives the empty default prefix.
 				if (colonIndex > 0)
 				{
-					text = StringHelper.SubstringStartingAt(worksp, colonIndex + 1);
+					text = StringHelper.Substring(worksp, colonIndex + 1);
 				}
 				string namespaceUri = GetCurrentName();
 				XmlNamespace xmlNamespace = new XmlNamespace(namespaceUri, text);
@@ -1993,7 +1993,7 @@ namespace Ixvazo
 		{
 			// Opening a SCRIPT element, in any case, switches to script mode, where inner markup
 			// is text until its end tag.
-			if (lastElementName.Length == 6 && StringHelper.EqualsIgnoringCase("SCRIPT", lastElementName))
+			if (lastElementName.Length == 6 && StringHelper.EqualsIgnoreCase("SCRIPT", lastElementName))
 			{
 				isCDATASection = true;
 			}
@@ -2043,7 +2043,7 @@ namespace Ixvazo
 		{
 			FlushWorkspace(0);
 			string tag = ((selfClosing ? lastElementName : baseElementAttrIndex.Intern(xml, startTagSaveBeginIndex, tagEndIndex)));
-			if (isCDATASection && StringHelper.EqualsIgnoringCase(tag, "SCRIPT"))
+			if (isCDATASection && StringHelper.EqualsIgnoreCase(tag, "SCRIPT"))
 			{
 				isCDATASection = false;
 			}
@@ -2099,7 +2099,7 @@ namespace Ixvazo
 				{
 					// In nesting mode the end tag must match the innermost open name exactly.
 					// Otherwise ErrorUnbalancedTag is thrown.
-					if (openTagStack.IsEmpty() || !tag.Equals(openTagStack.LastElement()))
+					if (openTagStack.IsEmpty() || !tag.Equals(openTagStack.GetLast()))
 					{
 						throw new PgpException(201, "Unbalanced element tag: " + tag);
 					}
@@ -2153,7 +2153,7 @@ namespace Ixvazo
 			int spaceIndex = target.IndexOf(" ", System.StringComparison.Ordinal);
 			if (spaceIndex > -1)
 			{
-				string input = StringHelper.SubstringStartingAt(target, spaceIndex + 1);
+				string input = StringHelper.Substring(target, spaceIndex + 1);
 				MatchResult matchResult = attributePattern.Match(input);
 				if (matchResult.HasMatch())
 				{
@@ -2161,7 +2161,7 @@ namespace Ixvazo
 					{
 						string name = matchResult.GetGroup(1);
 						string value = matchResult.GetGroup(3);
-						if (StringHelper.EqualsIgnoringCase(name, "encoding"))
+						if (StringHelper.EqualsIgnoreCase(name, "encoding"))
 						{
 							tmpEncStr = value;
 						}
@@ -2255,8 +2255,8 @@ namespace Ixvazo
 			string prefix;
 			if (colonIndex > 0)
 			{
-				localPart = StringHelper.SubstringStartingAt(text, colonIndex + 1);
-				prefix = StringHelper.SubstringBetween(text, 0, colonIndex);
+				localPart = StringHelper.Substring(text, colonIndex + 1);
+				prefix = StringHelper.Substring(text, 0, colonIndex);
 			}
 			else
 			{
@@ -2316,7 +2316,7 @@ namespace Ixvazo
 			int colonIndex = name.IndexOf(':');
 			if (colonIndex > 0)
 			{
-				return StringHelper.SubstringStartingAt(name, colonIndex + 1);
+				return StringHelper.Substring(name, colonIndex + 1);
 			}
 			return name;
 		}
@@ -2374,13 +2374,13 @@ namespace Ixvazo
 			int colonIndex = name.IndexOf(':');
 			if (colonIndex > 0)
 			{
-				prefix = StringHelper.SubstringBetween(name, 0, colonIndex);
+				prefix = StringHelper.Substring(name, 0, colonIndex);
 				// The "xml" prefix is bound without a declaration.
 				if (prefix.Equals("xml"))
 				{
 					namespaceUri = "http://www.w3.org/XML/1998/namespace";
 				}
-				text = StringHelper.SubstringStartingAt(name, colonIndex + 1);
+				text = StringHelper.Substring(name, colonIndex + 1);
 			}
 			if (namespaceUri.Length == 0)
 			{
@@ -3285,7 +3285,7 @@ namespace Ixvazo
 		{
 			if (saxClient != null)
 			{
-				string[] values = new string[1] { buffer.GetString() };
+				string[] values = new string[1] { buffer.ToText() };
 				saxClient.RaiseListChanged(name, values);
 				buffer.SetLength(0);
 				buffer.AppendText(values[0]);

@@ -90,7 +90,7 @@ namespace Ixvazo
 		/// <summary>Retrieves the content of the outstream buffer.</summary>
 		/// <returns>The outstream buffer contents.</returns>
 		public byte[] StartTimeoutClock() {
-			return bytes.CopyContents();
+			return bytes.ToByteArray();
 		}
 
 		/// <summary>Retrieves the XML element nesting count.</summary>
@@ -112,7 +112,7 @@ namespace Ixvazo
 				if (field.IsValueless()) {
 					return "" + GetQuoteChar().ToString();
 				}
-				SetQuoteChar(field.GetValue()[0]);
+				SetQuoteChar(field.GetRawValue()[0]);
 			} else {
 				return base.ApplyConfigProperty(field);
 			}
@@ -125,7 +125,7 @@ namespace Ixvazo
 				closeOutput();
 			} catch (PgpException) {
 			}
-			bytes.ClearContent();
+			bytes.Clear();
 			namespaceStack.Clear();
 			state = 0;
 			depth = 0;
@@ -318,8 +318,8 @@ namespace Ixvazo
 			bool valid = false;
 			int colonIndex = aName.IndexOf(':');
 			if (colonIndex > 0) {
-				out1[0] = StringHelper.SubstringBetween(aName, 0, colonIndex);
-				out2[0] = StringHelper.SubstringStartingAt(aName, colonIndex + 1);
+				out1[0] = StringHelper.Substring(aName, 0, colonIndex);
+				out2[0] = StringHelper.Substring(aName, colonIndex + 1);
 				valid = isValidName(out1[0]);
 				valid = valid && isValidName(out2[0]);
 			} else if (colonIndex < 0) {
@@ -587,7 +587,7 @@ namespace Ixvazo
 			if (aString != null && aString.Length > 0)
 			{
 				string aString2 = aEncode ? escape(aString) : aString;
-				writeBytes(Configuration.EncodeString(aString2));
+				writeBytes(Configuration.GetBytes(aString2));
 			}
 		}
 
@@ -598,7 +598,7 @@ namespace Ixvazo
 			isContentMixed = true;
 			if (outputStream == null)
 			{
-				bytes.AddBytes(aBytes);
+				bytes.Append(aBytes);
 				return;
 			}
 			try {

@@ -2114,12 +2114,12 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     /// </summary>
     public string GetSigningKeyText()
     {
-        return agent.GetPeerCertificate().GetNotAfter();
+        return agent.GetRemoteCertificate().GetNotAfter();
     }
 
     public byte[] GetSigningKeyBytes()
     {
-        return agent.GetPeerCertificate().GetPublicBytes();
+        return agent.GetRemoteCertificate().GetPublicBytes();
     }
 
     public void SetSigningKeyBytes(byte[] data)
@@ -2127,7 +2127,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
         try
         {
             // The caller's array is cloned. Null stays null.
-            agent.GetPeerCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
+            agent.GetRemoteCertificate().SetKeyData(data != null ? (byte[])data.Clone() : null);
         }
         catch (PgpException ex)
         {
@@ -2139,7 +2139,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.GetPeerCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
+            agent.GetRemoteCertificate().SetKeyData(StringHelper.CopyRange(data, offset, length));
         }
         catch (PgpException ex)
         {
@@ -2151,7 +2151,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.GetPeerCertificate().SetKeyData(StringHelper.ToBytes(value));
+            agent.GetRemoteCertificate().SetKeyData(StringHelper.ToBytes(value));
         }
         catch (PgpException ex)
         {
@@ -2161,19 +2161,19 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetSigningKeyPassword()
     {
-        return agent.GetPeerCertificate().GetNotBefore();
+        return agent.GetRemoteCertificate().GetNotBefore();
     }
 
     public string GetSigningKeySubject()
     {
-        return agent.GetPeerCertificate().GetExtKeyUsage();
+        return agent.GetRemoteCertificate().GetExtKeyUsage();
     }
 
     public void SetSigningKeySubject(string value)
     {
         try
         {
-            agent.GetPeerCertificate().SetExtKeyUsage(value);
+            agent.GetRemoteCertificate().SetExtKeyUsage(value);
         }
         catch (PgpException ex)
         {
@@ -2183,44 +2183,44 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetSigningKeyPath()
     {
-        return agent.GetPeerCertificate().GetMd5Fingerprint();
+        return agent.GetRemoteCertificate().GetMd5Fingerprint();
     }
 
     public string GetSigningKeyThumbprint()
     {
-        return agent.GetPeerCertificate().GetCommonName();
+        return agent.GetRemoteCertificate().GetCommonName();
     }
 
     public string GetSigningKeyAlias()
     {
-        return agent.GetPeerCertificate().GetPrivateKeyExport();
+        return agent.GetRemoteCertificate().GetPrivateKeyExport();
     }
 
     public bool IsSigningKeyEnabled()
     {
-        return agent.GetPeerCertificate().HasPrivateKey();
+        return agent.GetRemoteCertificate().HasPrivateKey();
     }
 
     public string GetSigningKeyIssuer()
     {
-        return agent.GetPeerCertificate().GetPrivateKeyInfo();
+        return agent.GetRemoteCertificate().GetPrivateKeyInfo();
     }
 
     public string GetSigningKeyStore()
     {
-        return agent.GetPeerCertificate().GetPrivateKeyExportXml();
+        return agent.GetRemoteCertificate().GetPrivateKeyExportXml();
     }
 
     public string GetSigningKeyFormat()
     {
-        return agent.GetPeerCertificate().GetKeyAlgorithmName();
+        return agent.GetRemoteCertificate().GetKeyAlgorithmName();
     }
 
     public void SetSigningKeyFormat(string value)
     {
         try
         {
-            agent.GetPeerCertificate().SetStorePasswordIfOpen(value);
+            agent.GetRemoteCertificate().SetStorePasswordIfOpen(value);
         }
         catch (PgpException ex)
         {
@@ -2230,29 +2230,29 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public int GetSigningKeyLength()
     {
-        return agent.GetPeerCertificate().GetVersion();
+        return agent.GetRemoteCertificate().GetVersion();
     }
 
     public string GetSigningKeyUsage()
     {
-        return agent.GetPeerCertificate().GetSerialNumber();
+        return agent.GetRemoteCertificate().GetSerialNumber();
     }
 
     public string GetSigningKeyProvider()
     {
-        return agent.GetPeerCertificate().GetSignature();
+        return agent.GetRemoteCertificate().GetSignature();
     }
 
     public byte[] GetSigningKeyData()
     {
-        return agent.GetPeerCertificate().GetCertData();
+        return agent.GetRemoteCertificate().GetCertData();
     }
 
     public void SetSigningKeyDataBytes(byte[] data)
     {
         try
         {
-            agent.GetPeerCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
+            agent.GetRemoteCertificate().SetCertData(data != null ? (byte[])data.Clone() : null);
         }
         catch (PgpException ex)
         {
@@ -2264,7 +2264,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.GetPeerCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
+            agent.GetRemoteCertificate().SetCertData(StringHelper.CopyRange(data, offset, length));
         }
         catch (PgpException ex)
         {
@@ -2276,7 +2276,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.GetPeerCertificate().SetCertData(StringHelper.ToBytes(value));
+            agent.GetRemoteCertificate().SetCertData(StringHelper.ToBytes(value));
         }
         catch (PgpException ex)
         {
@@ -2286,14 +2286,14 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetSigningKeyHex()
     {
-        return agent.GetPeerCertificate().GetStorePassword();
+        return agent.GetRemoteCertificate().GetStorePassword();
     }
 
     public void SetSigningKeyHex(string value)
     {
         try
         {
-            agent.GetPeerCertificate().SetStorePassword(value);
+            agent.GetRemoteCertificate().SetStorePassword(value);
         }
         catch (PgpException ex)
         {
@@ -2303,7 +2303,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public int GetSigningKeyStoreType()
     {
-        return agent.GetPeerCertificate().GetStoreType();
+        return agent.GetRemoteCertificate().GetStoreType();
     }
 
     /// <summary>
@@ -2378,7 +2378,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
     {
         try
         {
-            agent.GetPeerCertificate().SetStoreType(value);
+            agent.GetRemoteCertificate().SetStoreType(value);
         }
         catch (PgpException ex)
         {
@@ -2483,14 +2483,14 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetSigningKeyPassphrase()
     {
-        return agent.GetPeerCertificate().GetSubjectNameText();
+        return agent.GetRemoteCertificate().GetSubjectNameText();
     }
 
     public void SetSigningKeyPassphrase(string value)
     {
         try
         {
-            agent.GetPeerCertificate().SetKeyAlias(value);
+            agent.GetRemoteCertificate().SetKeyAlias(value);
         }
         catch (PgpException ex)
         {
@@ -2500,34 +2500,34 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetSigningKeyAuthor()
     {
-        return agent.GetPeerCertificate().GetSubjectAltNames();
+        return agent.GetRemoteCertificate().GetSubjectAltNames();
     }
 
     public string GetSigningKeyComment()
     {
-        return agent.GetPeerCertificate().GetSubjectKeyHash();
+        return agent.GetRemoteCertificate().GetSubjectKeyHash();
     }
 
     public string GetSigningKeyEncoding()
     {
-        return agent.GetPeerCertificate().GetSubjectText();
+        return agent.GetRemoteCertificate().GetSubjectText();
     }
 
     public string GetSigningKeyCurve()
     {
-        return agent.GetPeerCertificate().GetIssuerHash();
+        return agent.GetRemoteCertificate().GetIssuerHash();
     }
 
     public string GetSigningKeyAlgorithm()
     {
-        return agent.GetPeerCertificate().GetKeyUsageName();
+        return agent.GetRemoteCertificate().GetKeyUsageName();
     }
 
     public void SetSigningKeyAlgorithm(string value)
     {
         try
         {
-            agent.GetPeerCertificate().SetKeyUsageName(value);
+            agent.GetRemoteCertificate().SetKeyUsageName(value);
         }
         catch (PgpException ex)
         {
@@ -2537,14 +2537,14 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public int GetSigningKeySize()
     {
-        return agent.GetPeerCertificate().GetKeyUsageFlags();
+        return agent.GetRemoteCertificate().GetKeyUsageFlags();
     }
 
     public void SetSigningKeySize(int value)
     {
         try
         {
-            agent.GetPeerCertificate().SetKeyUsageFlags(value);
+            agent.GetRemoteCertificate().SetKeyUsageFlags(value);
         }
         catch (PgpException ex)
         {
@@ -2554,7 +2554,7 @@ internal class XmppAgent : IQueryHandler, IBaseWriter2, System.IDisposable
 
     public string GetSigningKeyExpiry()
     {
-        return agent.GetPeerCertificate().GetSignatureAlgorithm();
+        return agent.GetRemoteCertificate().GetSignatureAlgorithm();
     }
 
     /// <summary>

@@ -138,7 +138,7 @@ namespace Ixvazo {
 
         private static string StreamClose = "</stream:stream>";
 
-        private static byte[] StreamCloseBytes = StringHelper.GetLatin1Bytes(StreamClose);
+        private static byte[] StreamCloseBytes = StringHelper.GetBytes(StreamClose);
 
         private static string[] NoExpectedTags = new string[0];
 
@@ -343,7 +343,7 @@ namespace Ixvazo {
             ObjectList result = new ObjectList();
             foreach (string method in requested) {
                 for (int index = 0; index < AllAuthMethods.Length; index++) {
-                    if (StringHelper.EqualsIgnoringCase(method, AllAuthMethods[index])) {
+                    if (StringHelper.EqualsIgnoreCase(method, AllAuthMethods[index])) {
                         result.Add(AllAuthMethods[index]);
                     }
                 }
@@ -381,7 +381,7 @@ namespace Ixvazo {
         }
 
         public NameValuePair2 GetRegistrationField(string name, bool create) {
-            NameValuePair2 field = (NameValuePair2) DictionaryHelper.GetValue(registrationFields, name);
+            NameValuePair2 field = (NameValuePair2) DictionaryHelper.Get(registrationFields, name);
             if (field == null && create) {
                 field = new NameValuePair2(name, "");
                 DictionaryHelper.SetValue(registrationFields, name, field);
@@ -406,9 +406,9 @@ namespace Ixvazo {
             string domain = "";
             if (userDomain.Length > 0) {
                 domain = userDomain;
-            } else if (!StringHelper.EqualsIgnoringCase(domainOverride, GetCharsetModeValue())) {
+            } else if (!StringHelper.EqualsIgnoreCase(domainOverride, GetCharsetModeValue())) {
                 domain = domainOverride;
-            } else if (!StringHelper.EqualsIgnoringCase(serverDomain, GetServerName())) {
+            } else if (!StringHelper.EqualsIgnoreCase(serverDomain, GetServerName())) {
                 domain = serverDomain;
             }
 
@@ -528,7 +528,7 @@ namespace Ixvazo {
             if (authMethods == AllAuthMethods) {
                 return "*";
             }
-            return StringHelper.JoinItems(authMethods, ",");
+            return StringHelper.Join(authMethods, ",");
         }
 
         public void SetAuthMethods(string value) {
@@ -539,7 +539,7 @@ namespace Ixvazo {
         }
 
         public string GetDefaultAuthMethods() {
-            return StringHelper.JoinItems(defaultAuthMethods, ",");
+            return StringHelper.Join(defaultAuthMethods, ",");
         }
 
         public void SetDefaultAuthMethods(string value) {
@@ -552,7 +552,7 @@ namespace Ixvazo {
 
         public void SetServerName(string value) {
             SetRemoteHost(value);
-            if (StringHelper.EqualsIgnoringCase(value, "talk.google.com") || StringHelper.EqualsIgnoringCase(value, "talkx.l.google.com")) {
+            if (StringHelper.EqualsIgnoreCase(value, "talk.google.com") || StringHelper.EqualsIgnoreCase(value, "talkx.l.google.com")) {
                 ApplyConfig("gmail.com");
                 domainFromHost = true;
             } else if (domainFromHost) {
@@ -570,7 +570,7 @@ namespace Ixvazo {
         }
 
         public string GetMessageOtherData() {
-            return messageOther.GetString();
+            return messageOther.ToText();
         }
 
         public void SetMessageOtherData(string value) {
@@ -627,8 +627,8 @@ namespace Ixvazo {
                 htmlText = new TextBuffer2();
                 plainText = new TextBuffer2();
                 htmlParser.WriteText(value);
-                messageHtml = htmlText.GetString();
-                messageText = plainText.GetString();
+                messageHtml = htmlText.ToText();
+                messageText = plainText.ToText();
             } else {
                 messageHtml = value;
             }
@@ -707,12 +707,12 @@ namespace Ixvazo {
                 if (property.IsValueless()) {
                     return GetLocalPath();
                 }
-                SetEncoding(property.GetValue());
+                SetEncoding(property.GetRawValue());
             } else if (property.IsNamed("DefaultAuthMethods")) {
                 if (property.IsValueless()) {
                     return GetDefaultAuthMethods();
                 }
-                SetDefaultAuthMethods(property.GetValue());
+                SetDefaultAuthMethods(property.GetRawValue());
             } else if (property.IsNamed("IgnorePresence")) {
                 if (property.IsValueless()) {
                     return ignorePresence.ToString();
@@ -738,19 +738,19 @@ namespace Ixvazo {
                     if (fireAsMessageCodes.Length <= 0) {
                         return fireAsMessageCodes;
                     }
-                    return StringHelper.SubstringBetween(fireAsMessageCodes, 1, fireAsMessageCodes.Length - 1);
+                    return StringHelper.Substring(fireAsMessageCodes, 1, fireAsMessageCodes.Length - 1);
                 }
-                fireAsMessageCodes = "," + property.GetValue() + ",";
+                fireAsMessageCodes = "," + property.GetRawValue() + ",";
             } else if (property.IsNamed("FacebookAccessToken") || property.IsNamed("AccessToken")) {
                 if (property.IsValueless()) {
                     return accessToken;
                 }
-                accessToken = property.GetValue();
+                accessToken = property.GetRawValue();
             } else if (property.IsNamed("FacebookAppId") || property.IsNamed("ClientId")) {
                 if (property.IsValueless()) {
                     return clientId;
                 }
-                clientId = property.GetValue();
+                clientId = property.GetRawValue();
             } else if (property.IsNamed("EscapeNameAndGroup")) {
                 if (property.IsValueless()) {
                     return escapeNameAndGroup.ToString();
@@ -949,14 +949,14 @@ namespace Ixvazo {
                     passwordField.SetValue(password);
                 }
                 TextBuffer2 fields = new TextBuffer2();
-                IEnumerator keys = DictionaryHelper.EnumerateKeys(registrationFields);
+                IEnumerator keys = DictionaryHelper.GetKeys(registrationFields);
                 while (keys.MoveNext()) {
-                    NameValuePair2 field = (NameValuePair2) DictionaryHelper.GetValue(registrationFields, keys.Current);
+                    NameValuePair2 field = (NameValuePair2) DictionaryHelper.Get(registrationFields, keys.Current);
                     if (field.Value.Length > 0) {
                         fields.AppendText("<" + field.Key + ">" + field.Value + "</" + field.Key + ">");
                     }
                 }
-                string request = "<iq type='set' to='" + GetCharsetModeValue() + "' id='" + NextRequestId() + "'><query xmlns='jabber:iq:register'>" + fields.GetString() + "</query></iq>";
+                string request = "<iq type='set' to='" + GetCharsetModeValue() + "' id='" + NextRequestId() + "'><query xmlns='jabber:iq:register'>" + fields.ToText() + "</query></iq>";
                 try {
                     SendAndExpect(request, "iq", "", false);
                 } finally {
@@ -1014,7 +1014,7 @@ namespace Ixvazo {
             }
             request.AppendText("</query>");
             request.AppendText("</iq>");
-            SendRequest(request.GetString());
+            SendRequest(request.ToText());
         }
 
         public void BindResource() {
@@ -1064,7 +1064,7 @@ namespace Ixvazo {
                 if (deliveryReceipts) {
                     receipt = "<request xmlns='urn:xmpp:receipts'/>";
                 }
-                string message = "<message" + toAttribute + fromAttribute + typeAttribute + " id='" + id + "'>" + thread + subject + body + messageHtml + messageOther.GetString() + receipt + "</message>";
+                string message = "<message" + toAttribute + fromAttribute + typeAttribute + " id='" + id + "'>" + thread + subject + body + messageHtml + messageOther.ToText() + receipt + "</message>";
                 messageThread = "";
                 messageSubject = "";
                 messageHtml = "";
@@ -1109,8 +1109,8 @@ namespace Ixvazo {
             TextBuffer2 groups = new TextBuffer2();
             if (buddy.StatusText.Length > 0) {
                 PathQuery tokens = new PathQuery(buddy.StatusText, ",");
-                while (tokens.HasTokenLeft()) {
-                    string group = tokens.ReadNextToken();
+                while (tokens.HasMoreTokens()) {
+                    string group = tokens.NextToken();
                     if (escapeNameAndGroup) {
                         group = EscapeXml(group);
                     }
@@ -1119,7 +1119,7 @@ namespace Ixvazo {
             }
             string nameAttribute = buddy.DisplayName.Length > 0 ? " name='" + (escapeNameAndGroup ? EscapeXml(buddy.DisplayName) : buddy.DisplayName) + "'" : "";
             string nicknameAttribute = buddy.Group.Length > 0 ? " nickname='" + (escapeNameAndGroup ? EscapeXml(buddy.Group) : buddy.Group) + "'" : "";
-            string request = "<iq from='" + UpdateDelayClock() + "' type='set' id='" + NextRequestId() + "'><query xmlns='jabber:iq:roster'><item jid='" + buddy.Address.BareJid + "'" + nameAttribute + nicknameAttribute + ">" + groups.GetString() + "</item></query></iq>";
+            string request = "<iq from='" + UpdateDelayClock() + "' type='set' id='" + NextRequestId() + "'><query xmlns='jabber:iq:roster'><item jid='" + buddy.Address.BareJid + "'" + nameAttribute + nicknameAttribute + ">" + groups.ToText() + "</item></query></iq>";
             SendRequest(request);
         }
 
@@ -1131,8 +1131,8 @@ namespace Ixvazo {
                 buddy.Address = target;
                 buddy.DisplayName = name;
             }
-            string[] current = StringHelper.SplitBySeparator(buddy.GetStatusText(), ",");
-            string[] added = StringHelper.SplitBySeparator(groups, ",");
+            string[] current = StringHelper.Split(buddy.GetStatusText(), ",");
+            string[] added = StringHelper.Split(groups, ",");
             ObjectList merged = new ObjectList();
             foreach (string group in current) {
                 if (merged.IndexOf(group) < 0) {
@@ -1144,7 +1144,7 @@ namespace Ixvazo {
                     merged.Add(group);
                 }
             }
-            buddy.StatusText = StringHelper.JoinItems((string[]) merged.ToArray(typeof(string)), ",");
+            buddy.StatusText = StringHelper.Join((string[]) merged.ToArray(typeof(string)), ",");
             UpdateRosterItem(buddy);
         }
 
@@ -1158,8 +1158,8 @@ namespace Ixvazo {
                 SendRequest("<iq from ='" + UpdateDelayClock() + "' type='set' id='" + NextRequestId() + "'><query xmlns='jabber:iq:roster'><item jid='" + target.BareJid + "' subscription='remove'/></query></iq>");
                 return;
             }
-            string[] current = StringHelper.SplitBySeparator(buddy.GetStatusText(), ",");
-            string[] removed = StringHelper.SplitBySeparator(groups, ",");
+            string[] current = StringHelper.Split(buddy.GetStatusText(), ",");
+            string[] removed = StringHelper.Split(groups, ",");
             ObjectList remaining = new ObjectList();
             foreach (string group in current) {
                 if (remaining.IndexOf(group) < 0) {
@@ -1169,7 +1169,7 @@ namespace Ixvazo {
             foreach (string group in removed) {
                 remaining.Remove(group);
             }
-            buddy.StatusText = StringHelper.JoinItems((string[]) remaining.ToArray(typeof(string)), ",");
+            buddy.StatusText = StringHelper.Join((string[]) remaining.ToArray(typeof(string)), ",");
             UpdateRosterItem(buddy);
         }
 
@@ -1295,8 +1295,8 @@ namespace Ixvazo {
             waitingForResponse = false;
             streamOpen = false;
             streamHeaderReceived = false;
-            serverAuthMethods.Resize(0);
-            compressionMethods.Resize(0);
+            serverAuthMethods.SetCount(0);
+            compressionMethods.SetCount(0);
         }
 
         private void ParseRegistrationFields() {
@@ -1307,22 +1307,22 @@ namespace Ixvazo {
                 for (int index = 1; index <= count; index++) {
                     stanzaParser.ExpectXPath("/iq/query/[" + index.ToString() + "]");
                     string name = stanzaParser.GetValueText();
-                    if (!StringHelper.EqualsIgnoringCase(name, "instructions") && !IsNode("x", DataFormsNamespace)) {
+                    if (!StringHelper.EqualsIgnoreCase(name, "instructions") && !IsNode("x", DataFormsNamespace)) {
                         DictionaryHelper.SetValue(registrationFields, name, new NameValuePair2(name, stanzaParser.GetDomText()));
                     }
                 }
             } catch (PgpException ex) {
-                throw new PgpException(603, "XML data is invalid: " + PgpException.GetExceptionMessage(ex));
+                throw new PgpException(603, "XML data is invalid: " + PgpException.GetMessage(ex));
             }
         }
 
         private void AuthenticateSasl(string method) {
             OnReplyText(2, "Authenticating using " + method + ".");
-            if (StringHelper.EqualsIgnoringCase(method, "SASL/PLAIN")) {
+            if (StringHelper.EqualsIgnoreCase(method, "SASL/PLAIN")) {
                 PlainAuthHeaderBuilder plain = new PlainAuthHeaderBuilder();
                 string credentials = StringHelper.EncodeTextByCode(1, plain.BuildHeader(StartTimeoutClock(), IsLegacyPlatformSecurity(), authorizationIdentity));
                 SendAndWait("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='PLAIN'>" + credentials + "</auth>", SaslResultTags, SaslResultNamespaces, false);
-            } else if (StringHelper.EqualsIgnoringCase(method, "SASL/DIGEST-MD5")) {
+            } else if (StringHelper.EqualsIgnoreCase(method, "SASL/DIGEST-MD5")) {
                 SendAndExpect("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='DIGEST-MD5'/>", "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
                 DigestAuthHeaderBuilder digest = new DigestAuthHeaderBuilder();
                 digest.SetVersion(1);
@@ -1335,7 +1335,7 @@ namespace Ixvazo {
                     rspAuth = digest.GetRspAuth();
                     SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'/>", SaslResultTags, SaslResultNamespaces, false);
                 }
-            } else if (StringHelper.EqualsIgnoringCase(method, "SASL/NTLM")) {
+            } else if (StringHelper.EqualsIgnoreCase(method, "SASL/NTLM")) {
                 SendAndExpect("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='NTLM'/>", "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
                 while (IsNode("challenge", "urn:ietf:params:xml:ns:xmpp-sasl")) {
                     string challenge = stanzaParser.GetDomText();
@@ -1345,7 +1345,7 @@ namespace Ixvazo {
                     string response = this.BuildAuthToken("NTLM", GetRecordFile(), IsLegacyPlatformSecurity(), GetCharsetModeValue(), challenge);
                     SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + response + "</response>", NtlmResponseTags, NtlmResponseNamespaces, false);
                 }
-            } else if (StringHelper.EqualsIgnoringCase(method, SaslGssapi)) {
+            } else if (StringHelper.EqualsIgnoreCase(method, SaslGssapi)) {
                 string spn = GetKerberosSpn();
                 if (spn == null || spn.Length == 0) {
                     spn = "XMPP/" + GetRemoteHost();
@@ -1359,21 +1359,21 @@ namespace Ixvazo {
                         SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + token + "</response>", GssapiResponseTags, GssapiResponseNamespaces, false);
                     }
                 }
-            } else if (StringHelper.EqualsIgnoringCase(method, SaslFacebook)) {
+            } else if (StringHelper.EqualsIgnoreCase(method, SaslFacebook)) {
                 SendAndExpect("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='X-FACEBOOK-PLATFORM'/>", "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
                 TextBuffer query = new TextBuffer();
-                query.SetContent(StringHelper.K(1, stanzaParser.GetDomText()));
-                query.RemoveTrailing('&');
-                query.AddChar('&');
+                query.SetText(StringHelper.K(1, stanzaParser.GetDomText()));
+                query.TrimEnd('&');
+                query.Append('&');
                 query.Add("access_token=");
                 query.Add(StringHelper.F(3, accessToken));
-                query.AddChar('&');
+                query.Append('&');
                 query.Add("api_key=");
                 query.Add(StringHelper.F(3, clientId));
-                SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + StringHelper.F(1, query.ToText()) + "</response>", SaslResultTags, SaslResultNamespaces, false);
-            } else if (StringHelper.EqualsIgnoringCase(method, SaslMessengerOAuth2)) {
+                SendAndWait("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + StringHelper.F(1, query.GetText()) + "</response>", SaslResultTags, SaslResultNamespaces, false);
+            } else if (StringHelper.EqualsIgnoreCase(method, SaslMessengerOAuth2)) {
                 SendAndWait("<auth xmlns=\"urn:ietf:params:xml:ns:xmpp-sasl\" mechanism=\"X-MESSENGER-OAUTH2\">" + accessToken + "</auth>", SaslResultTags, SaslResultNamespaces, false);
-            } else if (StringHelper.EqualsIgnoringCase(method, SaslExternal)) {
+            } else if (StringHelper.EqualsIgnoreCase(method, SaslExternal)) {
                 SendAndWait("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='EXTERNAL'>" + StringHelper.EncodeTextByCode(1, StartTimeoutClock()) + "</auth>", SaslResultTags, SaslResultNamespaces, false);
             }
             if (IsNode("failure", "urn:ietf:params:xml:ns:xmpp-sasl")) {
@@ -1392,17 +1392,17 @@ namespace Ixvazo {
             for (int methodIndex = 0; methodIndex < authMethods.Length; methodIndex++) {
                 string method = authMethods[methodIndex];
                 for (int serverIndex = 0; serverIndex < serverAuthMethods.GetCount(); serverIndex++) {
-                    if (!StringHelper.EqualsIgnoringCase(method, (string) serverAuthMethods.Get(serverIndex))) {
+                    if (!StringHelper.EqualsIgnoreCase(method, (string) serverAuthMethods.Get(serverIndex))) {
                         continue;
                     }
-                    if (StringHelper.EqualsIgnoringCase(method, SaslDigestMd5) || StringHelper.EqualsIgnoringCase(method, SaslPlain) || StringHelper.EqualsIgnoringCase(method, SaslNtlm) ||
-                        StringHelper.EqualsIgnoringCase(method, SaslGssapi) || StringHelper.EqualsIgnoringCase(method, SaslFacebook) || StringHelper.EqualsIgnoringCase(method, SaslMessengerOAuth2) ||
-                        StringHelper.EqualsIgnoringCase(method, SaslExternal)) {
+                    if (StringHelper.EqualsIgnoreCase(method, SaslDigestMd5) || StringHelper.EqualsIgnoreCase(method, SaslPlain) || StringHelper.EqualsIgnoreCase(method, SaslNtlm) ||
+                        StringHelper.EqualsIgnoreCase(method, SaslGssapi) || StringHelper.EqualsIgnoreCase(method, SaslFacebook) || StringHelper.EqualsIgnoreCase(method, SaslMessengerOAuth2) ||
+                        StringHelper.EqualsIgnoreCase(method, SaslExternal)) {
                         AuthenticateSasl(method);
                         return;
                     }
-                    if (StringHelper.EqualsIgnoringCase(method, AuthIqDigest) || StringHelper.EqualsIgnoringCase(method, AuthIqPlaintext)) {
-                        AuthenticateIq(StringHelper.EqualsIgnoringCase(method, AuthIqDigest), StringHelper.EqualsIgnoringCase(method, AuthIqPlaintext));
+                    if (StringHelper.EqualsIgnoreCase(method, AuthIqDigest) || StringHelper.EqualsIgnoreCase(method, AuthIqPlaintext)) {
+                        AuthenticateIq(StringHelper.EqualsIgnoreCase(method, AuthIqDigest), StringHelper.EqualsIgnoreCase(method, AuthIqPlaintext));
                     }
                     return;
                 }
@@ -1410,9 +1410,9 @@ namespace Ixvazo {
             bool digest = false;
             bool plaintext = false;
             foreach (string method in authMethods) {
-                if (StringHelper.EqualsIgnoringCase(method, AuthIqDigest)) {
+                if (StringHelper.EqualsIgnoreCase(method, AuthIqDigest)) {
                     digest = true;
-                } else if (StringHelper.EqualsIgnoringCase(method, AuthIqPlaintext)) {
+                } else if (StringHelper.EqualsIgnoreCase(method, AuthIqPlaintext)) {
                     plaintext = true;
                 }
             }
@@ -1424,7 +1424,7 @@ namespace Ixvazo {
 
         private void StartCompression() {
             for (int index = 0; index < compressionMethods.GetCount(); index++) {
-                if (StringHelper.EqualsIgnoringCase("zlib", (string) compressionMethods.Get(index))) {
+                if (StringHelper.EqualsIgnoreCase("zlib", (string) compressionMethods.Get(index))) {
                     SendRequest("<compress xmlns='http://jabber.org/protocol/compress'><method>zlib</method></compress>");
                     compressor = new DeflateCodec();
                     ResetState();
@@ -1460,10 +1460,10 @@ namespace Ixvazo {
             stanzaParser.ExpectXPath("/");
             if (IsNode("iq")) {
                 string type = stanzaParser.GetAttribute("type");
-                if (StringHelper.EqualsIgnoringCase(type, "result")) {
+                if (StringHelper.EqualsIgnoreCase(type, "result")) {
                     return;
                 }
-                if (StringHelper.EqualsIgnoringCase(type, "error")) {
+                if (StringHelper.EqualsIgnoreCase(type, "error")) {
                     ThrowIqError();
                 }
             }
@@ -1472,13 +1472,13 @@ namespace Ixvazo {
         private string NextRequestId() {
             requestCounter++;
             byte[] counter = StringHelper.wN(requestCounter);
-            return lastRequestId = StringHelper.GetLatin1String(StringHelper.EncodeByCode(8, counter));
+            return lastRequestId = StringHelper.GetString(StringHelper.Encode(8, counter));
         }
 
         private string NextMessageId() {
             messageCounter++;
             byte[] counter = StringHelper.wN(messageCounter);
-            return lastRequestId = StringHelper.GetLatin1String(StringHelper.EncodeByCode(8, counter));
+            return lastRequestId = StringHelper.GetString(StringHelper.Encode(8, counter));
         }
 
         private void SendAndExpect(string xml, string tag, string ns, bool rtorlelix) {
@@ -1525,9 +1525,9 @@ namespace Ixvazo {
                     OnReplyText(0, xml);
                     base.ResponseText = "";
                     if (compressor != null) {
-                        SendBytesChecked(compressor.Compress(Configuration.EncodeString(xml)));
+                        SendBytesChecked(compressor.Compress(Configuration.GetBytes(xml)));
                     } else {
-                        SendBytesChecked(Configuration.EncodeString(xml));
+                        SendBytesChecked(Configuration.GetBytes(xml));
                     }
                 }
             }
@@ -1588,7 +1588,7 @@ namespace Ixvazo {
                 }
                 error = new PgpException(600, message);
             } catch (PgpException ex) {
-                message = "XML data is invalid: " + PgpException.GetExceptionMessage(ex);
+                message = "XML data is invalid: " + PgpException.GetMessage(ex);
                 error = new PgpException(ex, 603, message);
             }
 
@@ -1673,11 +1673,11 @@ namespace Ixvazo {
             string stanzaFrom = stanzaParser.GetAttribute("from");
             stanzaParser.GetAttribute("to");
             string stanzaType = stanzaParser.GetAttribute("type");
-            if (StringHelper.EqualsIgnoringCase(stanzaType, "error")) {
+            if (StringHelper.EqualsIgnoreCase(stanzaType, "error")) {
                 HandleIqError(false);
                 return;
             }
-            if (StringHelper.EqualsIgnoringCase(stanzaType, "subscribe") && sendSubscriptionResponse) {
+            if (StringHelper.EqualsIgnoreCase(stanzaType, "subscribe") && sendSubscriptionResponse) {
                 bool[] accept = new bool[1];
                 FireSubscriptionRequest(stanzaFrom, accept);
                 if (accept[0]) {
@@ -1693,17 +1693,17 @@ namespace Ixvazo {
             for (int index = 1; index <= count; index++) {
                 stanzaParser.ExpectXPath("[" + index.ToString() + "]");
                 string nodeName = stanzaParser.GetValueText();
-                if (StringHelper.EqualsIgnoringCase(nodeName, "show")) {
+                if (StringHelper.EqualsIgnoreCase(nodeName, "show")) {
                     string nodeValue = stanzaParser.GetDomText();
                     for (int show = 0; show < PresenceShowValues.Length; show++) {
-                        if (StringHelper.EqualsIgnoringCase(nodeValue, PresenceShowValues[show])) {
+                        if (StringHelper.EqualsIgnoreCase(nodeValue, PresenceShowValues[show])) {
                             state = show;
                             if (status.Length == 0) {
                                 status = PresenceDescriptions[show];
                             }
                         }
                     }
-                } else if (StringHelper.EqualsIgnoringCase(nodeName, "status")) {
+                } else if (StringHelper.EqualsIgnoreCase(nodeName, "status")) {
                     status = stanzaParser.GetDomText();
                 }
                 stanzaParser.ExpectXPath("..");
@@ -1722,7 +1722,7 @@ namespace Ixvazo {
             // parse type
             int type = 0;
             for (int index = 0; index < MessageTypeNames.Length; index++) {
-                if (StringHelper.EqualsIgnoringCase(stanzaType, MessageTypeNames[index])) {
+                if (StringHelper.EqualsIgnoreCase(stanzaType, MessageTypeNames[index])) {
                     type = index;
                     break;
                 }
@@ -1750,13 +1750,13 @@ namespace Ixvazo {
                 for (int index = 1; index <= count; index++) {
                     stanzaParser.ExpectXPath("/message/[" + index.ToString() + "]");
                     string nodeName = stanzaParser.GetValueText();
-                    if (StringHelper.EqualsIgnoringCase(nodeName, "body")) {
+                    if (StringHelper.EqualsIgnoreCase(nodeName, "body")) {
                         body = stanzaParser.GetDomText();
-                    } else if (StringHelper.EqualsIgnoringCase(nodeName, "thread")) {
+                    } else if (StringHelper.EqualsIgnoreCase(nodeName, "thread")) {
                         thread = stanzaParser.GetDomText();
-                    } else if (StringHelper.EqualsIgnoringCase(nodeName, "html")) {
+                    } else if (StringHelper.EqualsIgnoreCase(nodeName, "html")) {
                         html = stanzaParser.GetPrefixText();
-                    } else if (StringHelper.EqualsIgnoringCase(nodeName, "subject")) {
+                    } else if (StringHelper.EqualsIgnoreCase(nodeName, "subject")) {
                         subject = stanzaParser.GetDomText();
                     } else if (deliveryReceipts && IsNode("received", "urn:xmpp:receipts")) {
                         deliveryReceiptId = stanzaParser.GetAttribute("id");
@@ -1771,7 +1771,7 @@ namespace Ixvazo {
 
                 lock (SyncLock) {
                     messageXml = base.ResponseText;
-                    FireMessage(stanzaId, stanzaFrom, type, subject, thread, body, html, other.GetString());
+                    FireMessage(stanzaId, stanzaFrom, type, subject, thread, body, html, other.ToText());
                     messageXml = "";
                     deliveryReceiptId = "";
                     messageDelayStamp = "";
@@ -1789,7 +1789,7 @@ namespace Ixvazo {
             if (handled[0]) {
                 return;
             }
-            if (StringHelper.EqualsIgnoringCase(type, "error")) {
+            if (StringHelper.EqualsIgnoreCase(type, "error")) {
                 CloseTransfer(FindTransfer(id, false, -1), from, false, false, false);
                 ThrowIqError();
             }
@@ -1820,13 +1820,13 @@ namespace Ixvazo {
                 }
             } catch (Exception) {
                 // send back an error if we haven't responded to a non-result request
-                if (StringHelper.EqualsIgnoringCase(type, "set") && id.Length > 0) {
+                if (StringHelper.EqualsIgnoreCase(type, "set") && id.Length > 0) {
                     WriteXml("<iq from='" + UpdateDelayClock() + "' to='" + GetCharsetModeValue() + "' id='" + id + "' type='error'/>");
                 }
                 return;
             }
 
-            if (StringHelper.EqualsIgnoringCase(type, "result")) {
+            if (StringHelper.EqualsIgnoreCase(type, "result")) {
                 // request data if file transfer session has been accepted
                 if (!replied) {
                     TransferStream transfer = FindTransfer(id, false, 0);
@@ -1836,7 +1836,7 @@ namespace Ixvazo {
                 }
                 return;
             }
-            if (!replied && StringHelper.EqualsIgnoringCase(type, "set") && id.Length > 0) {
+            if (!replied && StringHelper.EqualsIgnoreCase(type, "set") && id.Length > 0) {
                 WriteXml("<iq from='" + UpdateDelayClock() + "' to='" + GetCharsetModeValue() + "' id='" + id + "' type='result'/>");
             }
         }
@@ -1853,7 +1853,7 @@ namespace Ixvazo {
                         return;
                     }
                     transfer.ContentType = NextRequestId();
-                    string xml = "<iq from='" + UpdateDelayClock() + "' to='" + (to.Length > 0 ? to : GetCharsetModeValue()) + "' id='" + transfer.ContentType + "' type='set'><data xmlns='http://jabber.org/protocol/ibb' sid='" + transfer.Label + "' seq='" + transfer.Sequence.ToString() + "'>" + StringHelper.GetLatin1String(StringHelper.EncodeBase64(buffer, 0, read, false)) + "</data></iq>";
+                    string xml = "<iq from='" + UpdateDelayClock() + "' to='" + (to.Length > 0 ? to : GetCharsetModeValue()) + "' id='" + transfer.ContentType + "' type='set'><data xmlns='http://jabber.org/protocol/ibb' sid='" + transfer.Label + "' seq='" + transfer.Sequence.ToString() + "'>" + StringHelper.GetString(StringHelper.EncodeBase64(buffer, 0, read, false)) + "</data></iq>";
                     transfer.Sequence++;
                     WriteXml(xml);
                 } else {
@@ -1861,7 +1861,7 @@ namespace Ixvazo {
                 }
             } catch (IOException ex) {
                 CloseTransfer(transfer, to, false, true);
-                WriteTokenCode(611, "Read file error: " + PgpException.GetExceptionMessage(ex));
+                WriteTokenCode(611, "Read file error: " + PgpException.GetMessage(ex));
             }
         }
 
@@ -1889,7 +1889,7 @@ namespace Ixvazo {
                 }
             } else if (IsNode("data")) {
                 // decode the incoming data and write to file
-                byte[] data = StringHelper.Base64Decode(stanzaParser.GetDomText());
+                byte[] data = StringHelper.DecodeBase64(stanzaParser.GetDomText());
                 bool[] cancel = new bool[1];
                 FireTransferProgress(transfer.ChunkSize, transfer.Label, transfer.FileName, transfer.BytesTransferred + data.Length, transfer.ComputePercent(transfer.BytesTransferred + data.Length), transfer.OutputStream == null ? data : SecurityProvider.EmptyBytes, cancel);
                 if (cancel[0]) {
@@ -1902,7 +1902,7 @@ namespace Ixvazo {
                 } catch (IOException ex) {
                     SendIqError(id, from, "not-acceptable");
                     CloseTransfer(transfer, from, false, false);
-                    WriteTokenCode(611, "Write file error: " + PgpException.GetExceptionMessage(ex));
+                    WriteTokenCode(611, "Write file error: " + PgpException.GetMessage(ex));
                     return;
                 }
             } else if (IsNode("close")) {
@@ -1975,7 +1975,7 @@ namespace Ixvazo {
             TransferStream transfer = null;
             string xml = "";
 
-            if (StringHelper.EqualsIgnoringCase(type, "set")) {
+            if (StringHelper.EqualsIgnoreCase(type, "set")) {
                 transfer = new TransferStream(1);
                 transfer.Label = stanzaParser.GetAttribute("id");
 
@@ -1990,7 +1990,7 @@ namespace Ixvazo {
                 transfer.FileName = GetBareFileName(stanzaParser.GetAttribute("name"));
                 transfer.LastModified = stanzaParser.GetAttribute("date");
                 transfer.ContentType = id;
-                transfer.Total = StringHelper.ParseInt64(stanzaParser.GetAttribute("size"));
+                transfer.Total = StringHelper.ParseLong(stanzaParser.GetAttribute("size"));
 
                 if (!stanzaParser.SelectNode("/iq/si/feature/x/field")) {
                     WriteTokenCode(611, "XMPP file transfer protocol error: Miss field element.");
@@ -2033,7 +2033,7 @@ namespace Ixvazo {
                     transfers.Add(transfer);
                 }
 
-            } else if (StringHelper.EqualsIgnoringCase(type, "result")) {
+            } else if (StringHelper.EqualsIgnoreCase(type, "result")) {
                 // other side reported that is ready for file transfer
                 transfer = FindTransfer(id, false, 0);
                 if (transfer == null) {
@@ -2072,7 +2072,7 @@ namespace Ixvazo {
 
         // process disco#info
         private void HandleDiscoInfo(string id, string type, string from) {
-            if (StringHelper.EqualsIgnoringCase(type, "get")) {
+            if (StringHelper.EqualsIgnoreCase(type, "get")) {
                 string xml = "<iq type='result' id='" + id + "'" + " to='" + (from.Length > 0 ? from : GetCharsetModeValue()) + "'"
                              + " from='" + UpdateDelayClock() + "'>"
                              + "<query xmlns='http://jabber.org/protocol/disco#info'>"
@@ -2091,15 +2091,15 @@ namespace Ixvazo {
         private void HandleRoster(string type) {
             int count = stanzaParser.GetChildNodes().GetCount();
 
-            if (StringHelper.EqualsIgnoringCase(type, "result")) {
+            if (StringHelper.EqualsIgnoreCase(type, "result")) {
                 roster.Clear();
             }
 
             for (int index = 0; index < count; index++) {
                 ContactInfo buddy = ParseRosterItem(index);
-                if (StringHelper.EqualsIgnoringCase(type, "result")) {
+                if (StringHelper.EqualsIgnoreCase(type, "result")) {
                     roster.Add(buddy);
-                } else if (StringHelper.EqualsIgnoringCase(type, "set")) {
+                } else if (StringHelper.EqualsIgnoreCase(type, "set")) {
                     UpdateRoster(buddy);
                 }
             }
@@ -2121,7 +2121,7 @@ namespace Ixvazo {
             buddy.Group = stanzaParser.GetAttribute("nickname");
             string subscription = stanzaParser.GetAttribute("subscription");
             for (int item = 0; item < SubscriptionNames.Length; item++) {
-                if (StringHelper.EqualsIgnoringCase(subscription, SubscriptionNames[item])) {
+                if (StringHelper.EqualsIgnoreCase(subscription, SubscriptionNames[item])) {
                     buddy.Priority = item;
                 }
             }
@@ -2165,10 +2165,10 @@ namespace Ixvazo {
         }
 
         private string ComputeDigest() {
-            byte[] hash = StringHelper.GetLatin1Bytes(streamId + password);
-            hash = StringHelper.EncodeByCode(7, hash);
-            hash = StringHelper.EncodeByCode(8, hash);
-            return StringHelper.GetLatin1String(hash);
+            byte[] hash = StringHelper.GetBytes(streamId + password);
+            hash = StringHelper.Encode(7, hash);
+            hash = StringHelper.Encode(8, hash);
+            return StringHelper.GetString(hash);
         }
 
         #endregion
@@ -2180,7 +2180,7 @@ namespace Ixvazo {
                 if (compressor != null) {
                     data = compressor.Decompress(data, 0, data.Length);
                 }
-                incomingStream.WriteText(Configuration.GetString(data));
+                incomingStream.WriteText(Configuration.Decode(data));
             } catch (PgpException ex) {
                 SetLastException(ex);
             }
@@ -2224,8 +2224,8 @@ namespace Ixvazo {
             if (waitingForResponse) {
                 if (expectedTags != null && expectedTags.Length != 0 || expectedNamespaces != null && expectedNamespaces.Length != 0) {
                     for (int index = 0; index < expectedNamespaces.Length && !isResult; index++) {
-                        if (StringHelper.EqualsIgnoringCase(tagNamespace, expectedNamespaces[index])) {
-                            isResult = StringHelper.EqualsIgnoringCase(tagName, expectedTags[index]);
+                        if (StringHelper.EqualsIgnoreCase(tagNamespace, expectedNamespaces[index])) {
+                            isResult = StringHelper.EqualsIgnoreCase(tagName, expectedTags[index]);
                         }
                     }
                 } else {
@@ -2233,7 +2233,7 @@ namespace Ixvazo {
                     if (IsNode("iq")) {
                         string id = stanzaParser.GetAttribute("id");
                         string type = stanzaParser.GetAttribute("type");
-                        isResult = StringHelper.EqualsIgnoringCase(id, lastRequestId) && StringHelper.EqualsIgnoringCase(type, "result");
+                        isResult = StringHelper.EqualsIgnoreCase(id, lastRequestId) && StringHelper.EqualsIgnoreCase(type, "result");
                     } else {
                         isResult = true;
                     }
@@ -2241,17 +2241,17 @@ namespace Ixvazo {
             }
             try {
                 // parse incoming stanzas
-                if (StringHelper.EqualsIgnoringCase(tagName, "stream:features")) {
+                if (StringHelper.EqualsIgnoreCase(tagName, "stream:features")) {
                     ParseFeatures();
-                } else if (StringHelper.EqualsIgnoringCase(tagName, "presence")) {
+                } else if (StringHelper.EqualsIgnoreCase(tagName, "presence")) {
                     HandlePresence();
-                } else if (StringHelper.EqualsIgnoringCase(tagName, "message")) {
+                } else if (StringHelper.EqualsIgnoreCase(tagName, "message")) {
                     HandleMessage();
-                } else if (StringHelper.EqualsIgnoringCase(tagName, "iq")) {
+                } else if (StringHelper.EqualsIgnoreCase(tagName, "iq")) {
                     HandleIq();
-                } else if (StringHelper.EqualsIgnoringCase(tagName, "stream:error") && !isResult) {
+                } else if (StringHelper.EqualsIgnoreCase(tagName, "stream:error") && !isResult) {
                     HandleStreamError(false);
-                } else if (StringHelper.EqualsIgnoringCase(rootName, "stream:stream")) {
+                } else if (StringHelper.EqualsIgnoreCase(rootName, "stream:stream")) {
                     string error = "XML data is invalid: encountered unknown root element tag \"" + stanzaParser.GetValueText() + "\".";
                     SetLastException(new PgpException(603, error));
                 }
@@ -2267,7 +2267,7 @@ namespace Ixvazo {
                 expectedNamespaces = null;
                 waitingForResponse = false;
             }
-            DictionaryHelper.NotifyAll(SyncLock);
+            DictionaryHelper.Commit(SyncLock);
         }
 
         #endregion
@@ -2397,7 +2397,7 @@ namespace Ixvazo {
                     default: escaped.AppendChar(ch); break;
                 }
             }
-            return escaped.GetString();
+            return escaped.ToText();
         }
 
         private static string GetBareFileName(string name) {
@@ -2499,22 +2499,22 @@ namespace Ixvazo {
         }
 
         public void RaiseListChanged(string entity, string[] value) {
-            if (StringHelper.EqualsIgnoringCase(entity, "lt")) {
+            if (StringHelper.EqualsIgnoreCase(entity, "lt")) {
                 value[0] = "\u0001";
-            } else if (StringHelper.EqualsIgnoringCase(entity, "gt")) {
+            } else if (StringHelper.EqualsIgnoreCase(entity, "gt")) {
                 value[0] = "\u0002";
-            } else if (StringHelper.EqualsIgnoringCase(entity, "amp")) {
+            } else if (StringHelper.EqualsIgnoreCase(entity, "amp")) {
                 value[0] = "\u0003";
-            } else if (StringHelper.EqualsIgnoringCase(entity, "nbsp")) {
+            } else if (StringHelper.EqualsIgnoreCase(entity, "nbsp")) {
                 value[0] = "\u0004";
-            } else if (StringHelper.EqualsIgnoringCase(entity, "quot")) {
+            } else if (StringHelper.EqualsIgnoreCase(entity, "quot")) {
                 value[0] = "\u0005";
             }
         }
 
         public void RaiseStateChanged(string namespaceUri, string localName, string tagName, bool isEmpty) {
             Append(htmlText, "<" + tagName);
-            if (StringHelper.EqualsIgnoringCase(tagName, "PRE")) {
+            if (StringHelper.EqualsIgnoreCase(tagName, "PRE")) {
                 preformatted = true;
             }
             for (int index = 0; index < htmlParser.attributeList.GetCount(); index++) {
@@ -2540,24 +2540,24 @@ namespace Ixvazo {
                 }
             }
             Append(htmlText, ">");
-            if (StringHelper.EqualsIgnoringCase(tagName, "P")) {
+            if (StringHelper.EqualsIgnoreCase(tagName, "P")) {
                 Append(plainText, "\r\n\r\n");
-            } else if (StringHelper.EqualsIgnoringCase(tagName, "BR") || StringHelper.EqualsIgnoringCase(tagName, "LI") || StringHelper.EqualsIgnoringCase(tagName, "DT") ||
-                       StringHelper.EqualsIgnoringCase(tagName, "DD") || StringHelper.EqualsIgnoringCase(tagName, "UL") || StringHelper.EqualsIgnoringCase(tagName, "H1") ||
-                       StringHelper.EqualsIgnoringCase(tagName, "H2") || StringHelper.EqualsIgnoringCase(tagName, "H3") || StringHelper.EqualsIgnoringCase(tagName, "H4") ||
-                       StringHelper.EqualsIgnoringCase(tagName, "H5") || StringHelper.EqualsIgnoringCase(tagName, "H6") || StringHelper.EqualsIgnoringCase(tagName, "H7") ||
-                       StringHelper.EqualsIgnoringCase(tagName, "H8") || StringHelper.EqualsIgnoringCase(tagName, "H9") || StringHelper.EqualsIgnoringCase(tagName, "DIV") ||
-                       StringHelper.EqualsIgnoringCase(tagName, "OL") || StringHelper.EqualsIgnoringCase(tagName, "TR")) {
+            } else if (StringHelper.EqualsIgnoreCase(tagName, "BR") || StringHelper.EqualsIgnoreCase(tagName, "LI") || StringHelper.EqualsIgnoreCase(tagName, "DT") ||
+                       StringHelper.EqualsIgnoreCase(tagName, "DD") || StringHelper.EqualsIgnoreCase(tagName, "UL") || StringHelper.EqualsIgnoreCase(tagName, "H1") ||
+                       StringHelper.EqualsIgnoreCase(tagName, "H2") || StringHelper.EqualsIgnoreCase(tagName, "H3") || StringHelper.EqualsIgnoreCase(tagName, "H4") ||
+                       StringHelper.EqualsIgnoreCase(tagName, "H5") || StringHelper.EqualsIgnoreCase(tagName, "H6") || StringHelper.EqualsIgnoreCase(tagName, "H7") ||
+                       StringHelper.EqualsIgnoreCase(tagName, "H8") || StringHelper.EqualsIgnoreCase(tagName, "H9") || StringHelper.EqualsIgnoreCase(tagName, "DIV") ||
+                       StringHelper.EqualsIgnoreCase(tagName, "OL") || StringHelper.EqualsIgnoreCase(tagName, "TR")) {
                 Append(plainText, "\r\n");
             }
-            if (StringHelper.EqualsIgnoringCase(tagName, "TD") || StringHelper.EqualsIgnoringCase(tagName, "TH") || StringHelper.EqualsIgnoringCase(tagName, "LI") ||
-                StringHelper.EqualsIgnoringCase(tagName, "DT") || StringHelper.EqualsIgnoringCase(tagName, "DD")) {
+            if (StringHelper.EqualsIgnoreCase(tagName, "TD") || StringHelper.EqualsIgnoreCase(tagName, "TH") || StringHelper.EqualsIgnoreCase(tagName, "LI") ||
+                StringHelper.EqualsIgnoreCase(tagName, "DT") || StringHelper.EqualsIgnoreCase(tagName, "DD")) {
                 Append(plainText, "  ");
             }
         }
 
         public void RaiseProgress(string namespaceUri, string localName, string tagName, bool isEmpty) {
-            if (StringHelper.EqualsIgnoringCase(tagName, "PRE")) {
+            if (StringHelper.EqualsIgnoreCase(tagName, "PRE")) {
                 preformatted = false;
             }
             Append(htmlText, "</" + tagName + ">");

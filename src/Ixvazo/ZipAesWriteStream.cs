@@ -37,7 +37,7 @@ namespace Ixvazo {
 				CryptoUtilities.SetHmacKey(hmac, hmacKey);
 				hmac.Initialize();
 			} catch (Exception e) {
-				throw new IOException(PgpException.GetExceptionMessage(e));
+				throw new IOException(PgpException.GetMessage(e));
 			}
 		}
 
@@ -49,7 +49,7 @@ namespace Ixvazo {
 			try {
 				DeriveKeys(strength, password, data);
 			} catch (Exception e) {
-				throw new IOException(PgpException.GetExceptionMessage(e));
+				throw new IOException(PgpException.GetMessage(e));
 			}
 			// The salt and password verifier come before any encrypted data, and they count toward
 			// the entry size.
@@ -96,7 +96,7 @@ namespace Ixvazo {
 					// For example, 37 bytes gives 32 encrypted now and 5 kept pending.
 					int whole = length - length % AesBlockSize;
 					if (whole > 0) {
-						byte[] block = StringHelper.CopyBytes(data, offset, whole);
+						byte[] block = StringHelper.CopyRange(data, offset, whole);
 						aesEncryptor.Transform(block);
 						// The MAC is fed the encrypted block after encryption.
 						hmac.TransformBlock(block, 0, block.Length, block, 0);
@@ -106,7 +106,7 @@ namespace Ixvazo {
 					pendingCount = length % AesBlockSize;
 				}
 			} catch (Exception e) {
-				throw new IOException(PgpException.GetExceptionMessage(e));
+				throw new IOException(PgpException.GetMessage(e));
 			}
 		}
 
@@ -140,7 +140,7 @@ namespace Ixvazo {
 				bytesWritten += 10;
 				finished = true;
 			} catch (Exception e) {
-				throw new IOException(PgpException.GetExceptionMessage(e));
+				throw new IOException(PgpException.GetMessage(e));
 			}
 		}
 

@@ -953,7 +953,7 @@ try
 {
 if(!emptyEntries.IsEmpty())
 {
-for(int i=0;i<emptyEntries.Size();i++)
+for(int i=0;i<emptyEntries.GetCount();i++)
 {
 if(!abortRequested)
 {

@@ -255,7 +255,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				processor.SetInputMessage(TextEncoder.Encode(value, processor.GetEncodingName()));
+				processor.SetInputMessage(TextEncoder.GetBytes(value, processor.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -340,7 +340,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((PgpKeyManager)processor.GetSigningKeys()[index]).GetKeyBytes(), processor.GetEncodingName());
+				return TextEncoder.GetString(((PgpKeyManager)processor.GetSigningKeys()[index]).GetKeyBytes(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -604,7 +604,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				processor.SetOutputMessage(TextEncoder.Encode(value, processor.GetEncodingName()));
+				processor.SetOutputMessage(TextEncoder.GetBytes(value, processor.GetEncodingName()));
 			}
 			catch (PgpException ex)
 			{
@@ -691,7 +691,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((PgpKeyManager)processor.GetRecipientKeys()[index]).GetKeyBytes(), processor.GetEncodingName());
+				return TextEncoder.GetString(((PgpKeyManager)processor.GetRecipientKeys()[index]).GetKeyBytes(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{
@@ -888,7 +888,7 @@ namespace Ixvazo
 		{
 			try
 			{
-				return TextEncoder.Decode(((PgpKeyManager)processor.GetVerificationKeys()[index]).GetKeyBytes(), processor.GetEncodingName());
+				return TextEncoder.GetString(((PgpKeyManager)processor.GetVerificationKeys()[index]).GetKeyBytes(), processor.GetEncodingName());
 			}
 			catch (PgpException ex)
 			{

@@ -340,9 +340,9 @@ namespace Ixvazo
 			}
 			if (passwordEncoding.Equals(""))
 			{
-				return StringHelper.GetLatin1Bytes(encodedPassword);
+				return StringHelper.GetBytes(encodedPassword);
 			}
-			return StringHelper.GetCharsetBytes(encodedPassword, passwordEncoding);
+			return StringHelper.GetBytes(encodedPassword, passwordEncoding);
 		}
 
 		/// <param name="value"> the crc value </param>

@@ -153,7 +153,7 @@ namespace Ixvazo {
 			if(output.IsStreamOpen() || entry.IsTemporary())
 				flags |= FlagDataDescriptor;
 
-			if(!StringHelper.IsEmptyOrNull(this.encodingName)) {
+			if(!StringHelper.IsEmpty(this.encodingName)) {
 				// Only the names "UTF8" and "UTF-8", in any case, set the UTF-8 name flag.
 				if (this.encodingName.ToUpper(CultureInfo.InvariantCulture).Equals("UTF8") || 
 				    this.encodingName.ToUpper(CultureInfo.InvariantCulture).Equals("UTF-8")) 
@@ -477,9 +477,9 @@ namespace Ixvazo {
 			try {
 				// An empty encoding name selects the default conversion.
 				if (this.encodingName.Equals("")) {
-					return StringHelper.GetLatin1Bytes(text);
+					return StringHelper.GetBytes(text);
 				} else {
-					return StringHelper.GetCharsetBytes(text, this.encodingName);
+					return StringHelper.GetBytes(text, this.encodingName);
 				}
 			} catch (PgpException) {
 				throw new IOException("Invalid encoding " + this.encodingName + ".");

@@ -38,7 +38,7 @@ namespace Ixvazo {
 		private int DrainInto(ByteBuffer2 bufout) {
 			int n = compressor.Encode(outputBuffer, 0, outputBuffer.Length);
 
-			if (n > 0) bufout.AppendBetween(outputBuffer, 0, n);
+			if (n > 0) bufout.Append(outputBuffer, 0, n);
 
 			return n;
 		}
@@ -90,7 +90,7 @@ namespace Ixvazo {
 				len -= n;
 			}
 
-			return bufout.CopyContents();
+			return bufout.ToByteArray();
 		}
   
 
@@ -104,14 +104,14 @@ namespace Ixvazo {
 			if (!headerWritten) {
 				WriteHeader(buf);
 			}
-			buf.AddBytes(FlushCompressor());
+			buf.Append(FlushCompressor());
 			compressor.StartEncoding();
 			while(!compressor.IsFlushed()) {
 				DrainInto(buf);
 			}
 			// The Adler-32 trailer comes last, after every compressed byte.
 			WriteChecksum(buf);
-			return buf.CopyContents();
+			return buf.ToByteArray();
 		}
 
 
@@ -133,8 +133,8 @@ namespace Ixvazo {
 
 			int n = compressor.FlushOutput(outputBuffer, 0, outputBuffer.Length);
 
-			buf.AppendBetween(outputBuffer, 0, n);
-			return buf.CopyContents();
+			buf.Append(outputBuffer, 0, n);
+			return buf.ToByteArray();
 		}
 
 
@@ -143,7 +143,7 @@ namespace Ixvazo {
 		  @param bufout The buffer to write the data to.
 		*/
 		private void WriteHeader(ByteBuffer2 bufout) {
-			bufout.AppendBetween(ZlibHeader, 0, 2);
+			bufout.Append(ZlibHeader, 0, 2);
 		}
 
 
@@ -153,7 +153,7 @@ namespace Ixvazo {
 		*/
 		private void WriteChecksum(ByteBuffer2 bufout) {
 			byte[] tmpbuf=adler.GetChecksumBytes();
-			bufout.AppendBetween(tmpbuf, 0, tmpbuf.Length);
+			bufout.Append(tmpbuf, 0, tmpbuf.Length);
 		}
 	}
 }
