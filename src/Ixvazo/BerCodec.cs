@@ -816,7 +816,7 @@ namespace Ixvazo
 			{
 				throw new PgpException(ErrorDecoding, "Error decoding.");
 			}
-			return ((bytes[0]&0xFF).ToString() + "." + (bytes[1] & 0xFF).ToString() + "." + (bytes[2] & 0xFF).ToString() + "." + (bytes[3] & 0xFF).ToString());
+			return (bytes[0]&0xFF).ToString() + "." + (bytes[1] & 0xFF).ToString() + "." + (bytes[2] & 0xFF).ToString() + "." + (bytes[3] & 0xFF).ToString();
 		}
 
 		/// <summary>
