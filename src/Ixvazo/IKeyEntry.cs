@@ -513,6 +513,10 @@ namespace Ixvazo
                     {
                         SendResponse(451, "Failed to parse address \"" + parts[1] + "\".");
                     }
+                    else if (!address.StartsWith(GetRemoteHostIp() + " ", StringComparison.OrdinalIgnoreCase))
+                    {
+                        SendResponse(501, "Address \"" + parts[1] + "\" is not the client's address.");
+                    }
                     else
                     {
                         this.OpenDataChannel(false, address);
@@ -532,6 +536,10 @@ namespace Ixvazo
                     if (address == null)
                     {
                         SendResponse(451, "Failed to parse address \"" + parts[1] + "\".");
+                    }
+                    else if (!address.StartsWith(GetRemoteHostIp() + " ", StringComparison.OrdinalIgnoreCase))
+                    {
+                        SendResponse(501, "Address \"" + parts[1] + "\" is not the client's address.");
                     }
                     else
                     {

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using Ixvazo;
 using Xunit;
 
@@ -74,6 +76,46 @@ namespace Security.Tests
 				Assert.Equal(new[] { Path.Combine(root, "hello.txt") }, Directory.GetFiles(root));
 				CryptoException error = Assert.Throws<CryptoException>(() => RunJobs(port, "alice", "wrong"));
 				Assert.Contains("530", error.Message);
+			}
+		}
+
+		// Sends one command on the control connection and returns the last line of the reply.
+		static string Command(StreamReader reader, StreamWriter writer, string command)
+		{
+			if (command != null)
+			{
+				writer.Write(command + "\r\n");
+				writer.Flush();
+			}
+			string line = reader.ReadLine();
+			while (line.Length < 4 || line[3] != ' ')
+			{
+				line = reader.ReadLine();
+			}
+			return line;
+		}
+
+		[Fact]
+		public void ServerHostRefusesPortNamingAnotherHost()
+		{
+			string root = Directory.CreateTempSubdirectory().FullName;
+			using (KeyContainer2 server = new KeyContainer2())
+			{
+				server.SetHashName("127.0.0.1");
+				server.SetPassphrase(root);
+				server.AddNamedRecord("alice", "secret", root, "/", 65535);
+				server.SetCacheEnabled(true);
+				using (TcpClient control = new TcpClient("127.0.0.1", server.GetIterationCount()))
+				{
+					StreamReader reader = new StreamReader(control.GetStream());
+					StreamWriter writer = new StreamWriter(control.GetStream());
+					Command(reader, writer, null);
+					Command(reader, writer, "USER alice");
+					Assert.StartsWith("230", Command(reader, writer, "PASS secret"));
+					// 127.0.0.2 is loopback too, but it is not the address the client connected from.
+					Assert.StartsWith("501", Command(reader, writer, "PORT 127,0,0,2,4,1"));
+					Assert.StartsWith("200", Command(reader, writer, "PORT 127,0,0,1,4,1"));
+				}
 			}
 		}
 	}
