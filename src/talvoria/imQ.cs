@@ -491,6 +491,11 @@ namespace talvoria
                     p(451, "Failed to parse address \"" + parts[1] + "\".");
                     return;
                 }
+                if (!address.StartsWith(Bn() + " ", StringComparison.OrdinalIgnoreCase))
+                {
+                    p(501, "Address \"" + parts[1] + "\" is not the client's address.");
+                    return;
+                }
                 OpenDataChannel(false, address);
                 p(200, "Entering Active Mode, PORT command successful.");
                 return;
@@ -506,6 +511,11 @@ namespace talvoria
                 if (address == null)
                 {
                     p(451, "Failed to parse address \"" + parts[1] + "\".");
+                    return;
+                }
+                if (!address.StartsWith(Bn() + " ", StringComparison.OrdinalIgnoreCase))
+                {
+                    p(501, "Address \"" + parts[1] + "\" is not the client's address.");
                     return;
                 }
                 OpenDataChannel(false, address);
