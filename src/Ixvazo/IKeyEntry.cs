@@ -526,7 +526,12 @@ namespace Ixvazo
             }
             else if (command.Equals("EPRT"))
             {
-                if (argCount != 1)
+                if (server != null
+                    && !server.GetSyncLock())
+                {
+                    SendResponse(421, "ActiveMode is disabled. Please enable it.");
+                }
+                else if (argCount != 1)
                 {
                     SendResponse(501, "Syntax error in parameters or arguments");
                 }

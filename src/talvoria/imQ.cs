@@ -502,6 +502,11 @@ namespace talvoria
             }
             else if (command.Equals("EPRT"))
             {
+                if (server != null && !server.c())
+                {
+                    p(421, "ActiveMode is disabled. Please enable it.");
+                    return;
+                }
                 if (argCount != 1)
                 {
                     p(501, "Syntax error in parameters or arguments");

@@ -118,5 +118,29 @@ namespace Security.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void ServerHostRefusesEprtWhenActiveModeIsDisabled()
+		{
+			string root = Directory.CreateTempSubdirectory().FullName;
+			using (KeyContainer2 server = new KeyContainer2())
+			{
+				server.SetHashName("127.0.0.1");
+				server.SetPassphrase(root);
+				server.AddNamedRecord("alice", "secret", root, "/", 65535);
+				server.FindRecordValue("AllowActiveMode=False");
+				server.SetCacheEnabled(true);
+				using (TcpClient control = new TcpClient("127.0.0.1", server.GetIterationCount()))
+				{
+					StreamReader reader = new StreamReader(control.GetStream());
+					StreamWriter writer = new StreamWriter(control.GetStream());
+					Command(reader, writer, null);
+					Command(reader, writer, "USER alice");
+					Assert.StartsWith("230", Command(reader, writer, "PASS secret"));
+					Assert.StartsWith("421", Command(reader, writer, "PORT 127,0,0,1,4,1"));
+					Assert.StartsWith("421", Command(reader, writer, "EPRT |1|127.0.0.1|1025|"));
+				}
+			}
+		}
 	}
 }
