@@ -457,6 +457,11 @@ namespace Ixvazo
 		{
 			LogDebug("Begin registerSocket");
 			String strHost = DictionaryHelper.GetRemoteAddress( sock );
+			// Only the client of the control connection may connect to the data port.
+			if ( !strHost.Equals( m_FTP.GetRemoteHostIp() ) )
+			{
+				return false;
+			}
 			// The session's host name takes the place of the peer IP only when the IP matches the
 			// control connection's IP, the name differs from it, and the session allows it.
 			if ( strHost.Equals( m_FTP.GetRemoteHostIp() ) && ( !strHost.Equals( m_FTP.GetRemoteHost() ) ) && m_FTP.GetForwardOption( ) )

@@ -142,5 +142,46 @@ namespace Security.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void ServerHostSendsPassiveDataOnlyToTheClient()
+		{
+			string root = Directory.CreateTempSubdirectory().FullName;
+			File.WriteAllText(Path.Combine(root, "hello.txt"), "server file");
+			using (KeyContainer2 server = new KeyContainer2())
+			{
+				server.SetHashName("127.0.0.1");
+				server.SetPassphrase(root);
+				server.AddNamedRecord("alice", "secret", root, "/", 65535);
+				server.SetCacheEnabled(true);
+				using (TcpClient control = new TcpClient("127.0.0.1", server.GetIterationCount()))
+				{
+					StreamReader reader = new StreamReader(control.GetStream());
+					StreamWriter writer = new StreamWriter(control.GetStream());
+					Command(reader, writer, null);
+					Command(reader, writer, "USER alice");
+					Assert.StartsWith("230", Command(reader, writer, "PASS secret"));
+					string reply = Command(reader, writer, "EPSV");
+					Assert.StartsWith("229", reply);
+					int port = int.Parse(reply.Substring(reply.IndexOf("|||") + 3).TrimEnd(')', '|'));
+					// Another host (127.0.0.2 is loopback too) connects to the data port first.
+					using (TcpClient other = new TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0)))
+					{
+						other.Connect("127.0.0.1", port);
+						other.ReceiveTimeout = 5000;
+						Command(reader, writer, "TYPE I");
+						writer.Write("RETR hello.txt\r\n");
+						writer.Flush();
+						Assert.Equal("", new StreamReader(other.GetStream()).ReadToEnd());
+					}
+					using (TcpClient data = new TcpClient("127.0.0.1", port))
+					{
+						Assert.Equal("server file", new StreamReader(data.GetStream()).ReadToEnd());
+					}
+					Assert.StartsWith("150", Command(reader, writer, null));
+					Assert.StartsWith("226", Command(reader, writer, null));
+				}
+			}
+		}
 	}
 }
