@@ -210,6 +210,10 @@ return !Ay();
 protected internal override bool Pl(Socket socket) {
 Debug("Begin registerSocket");
 string remoteAddress = RBR.sG(socket);
+//Only the client of the control connection may connect to the data port.
+if(!remoteAddress.Equals(connection.Bn())){
+return false;
+}
 //When use IPV6 and IPV4, different type of socket will have different remote address
 if(remoteAddress.Equals(connection.Bn()) && !remoteAddress.Equals(connection.Bu()) && connection.SS()){
 ku(connection.Bu());
