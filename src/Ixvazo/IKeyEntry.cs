@@ -513,6 +513,10 @@ namespace Ixvazo
                     {
                         SendResponse(451, "Failed to parse address \"" + parts[1] + "\".");
                     }
+                    else if (!address.StartsWith(GetRemoteHostIp() + " ", StringComparison.OrdinalIgnoreCase))
+                    {
+                        SendResponse(501, "Address \"" + parts[1] + "\" is not the client's address.");
+                    }
                     else
                     {
                         this.OpenDataChannel(false, address);
@@ -522,7 +526,12 @@ namespace Ixvazo
             }
             else if (command.Equals("EPRT"))
             {
-                if (argCount != 1)
+                if (server != null
+                    && !server.GetSyncLock())
+                {
+                    SendResponse(421, "ActiveMode is disabled. Please enable it.");
+                }
+                else if (argCount != 1)
                 {
                     SendResponse(501, "Syntax error in parameters or arguments");
                 }
@@ -532,6 +541,10 @@ namespace Ixvazo
                     if (address == null)
                     {
                         SendResponse(451, "Failed to parse address \"" + parts[1] + "\".");
+                    }
+                    else if (!address.StartsWith(GetRemoteHostIp() + " ", StringComparison.OrdinalIgnoreCase))
+                    {
+                        SendResponse(501, "Address \"" + parts[1] + "\" is not the client's address.");
                     }
                     else
                     {

@@ -491,12 +491,22 @@ namespace talvoria
                     p(451, "Failed to parse address \"" + parts[1] + "\".");
                     return;
                 }
+                if (!address.StartsWith(Bn() + " ", StringComparison.OrdinalIgnoreCase))
+                {
+                    p(501, "Address \"" + parts[1] + "\" is not the client's address.");
+                    return;
+                }
                 OpenDataChannel(false, address);
                 p(200, "Entering Active Mode, PORT command successful.");
                 return;
             }
             else if (command.Equals("EPRT"))
             {
+                if (server != null && !server.c())
+                {
+                    p(421, "ActiveMode is disabled. Please enable it.");
+                    return;
+                }
                 if (argCount != 1)
                 {
                     p(501, "Syntax error in parameters or arguments");
@@ -506,6 +516,11 @@ namespace talvoria
                 if (address == null)
                 {
                     p(451, "Failed to parse address \"" + parts[1] + "\".");
+                    return;
+                }
+                if (!address.StartsWith(Bn() + " ", StringComparison.OrdinalIgnoreCase))
+                {
+                    p(501, "Address \"" + parts[1] + "\" is not the client's address.");
                     return;
                 }
                 OpenDataChannel(false, address);
