@@ -296,7 +296,7 @@ namespace Ixvazo
 		}
 		
 		/// <summary>Tests whether the full form of the path lies within the base directory.</summary>
-		private bool IsWithinBaseDirectory(string path)
+		protected internal bool IsWithinBaseDirectory(string path)
 		{
 			try
 			{

@@ -1577,6 +1577,10 @@ namespace Ixvazo
             if (aa.IsDirectory)
             {
                 FilePath ac = new FilePath(baseDirectory + ((TarEntry)base.entries.Get(n)).GetFilePath());
+                if (!IsWithinBaseDirectory(baseDirectory + ((TarEntry)base.entries.Get(n)).GetFilePath()))
+                {
+                    ThrowError(112, "Can't create directory " + baseDirectory + ((TarEntry)base.entries.Get(n)).GetFilePath() + ": the path is outside the base directory.");
+                }
                 ac.MakeDirectories();
                 if (!ac.IsDirectory())
                 {

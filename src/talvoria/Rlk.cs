@@ -1554,6 +1554,10 @@ namespace talvoria
 			if (entry.u)
 			{
 				var targetDir = new RBz(base.W + ((RlV) base.G.v(i)).DN());
+				if (!IsInsideTarget(base.W + ((RlV) base.G.v(i)).DN()))
+				{
+					this.e(112, "Can't create directory " + base.W + ((RlV) base.G.v(i)).DN() + ": the path lies outside the target directory.");
+				}
 				targetDir.bS();
 				if (targetDir.bp() == false)
 				{

@@ -1250,7 +1250,7 @@ namespace talvoria
             return false;
         }
 
-        private bool IsInsideTarget(string path)
+        protected internal bool IsInsideTarget(string path)
         {
             string basePath = new RBz(W.Length == 0 ? "." : W).bb();
             string target = new RBz(path).bb();

@@ -55,6 +55,25 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void DirectoryEntryNamedAboveTheOutputFolderIsNotCreated()
+		{
+			string directory = ArchiveTool.NewDirectory();
+			using (FileStream stream = File.Create(Path.Combine(directory, "a.tar")))
+			using (System.Formats.Tar.TarWriter writer = new System.Formats.Tar.TarWriter(stream))
+			{
+				writer.WriteEntry(new System.Formats.Tar.UstarTarEntry(System.Formats.Tar.TarEntryType.Directory, "../escaped/"));
+			}
+			using (ItemSet tar = new ItemSet())
+			{
+				tar.SetText(Path.Combine(directory, "a.tar"));
+				tar.Rewind();
+				tar.SetValue(Path.Combine(directory, "out"));
+				Assert.Equal(112, Assert.Throws<CryptoException>(() => tar.Attach("*")).GetErrorCode());
+			}
+			Assert.False(Directory.Exists(Path.Combine(directory, "escaped")));
+		}
+
+		[Fact]
 		public void FileNamedTwiceInOneListIsAddedOnce()
 		{
 			string directory = MakeFiles("two\n");
