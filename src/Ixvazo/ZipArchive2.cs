@@ -1530,6 +1530,10 @@ if (((TarEntry2)base.entries.Get(index)).GetFilePath().Length > 0)
 if (writeToFile)
 {
 string directory = base.baseDirectory + ((TarEntry2)base.entries.Get(index)).GetFilePath();
+if (!IsWithinBaseDirectory(directory))
+{
+ThrowError(112, "Can't create directory " + directory + ": the path is outside the base directory.");
+}
 if ((!new FilePath(directory).Exists() && !new FilePath(directory).MakeDirectories()))
 {
 ThrowError(113, "Failed to create necessary directories.");

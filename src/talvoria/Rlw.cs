@@ -1359,6 +1359,9 @@ namespace talvoria {
                     if ((((RDP)base.G.v(index)).DN().Length > 0) && koo) {
                         // this is a subdirectory.
                         string path = base.W + ((RDP)base.G.v(index)).DN();
+                        if (!IsInsideTarget(path)) {
+                            e(112, "Can't create directory " + path + ": the path lies outside the target directory.");
+                        }
                         if (!new RBz(path).w() && !new RBz(path).bS()) {
                             e(113, "Failed to create necessary directories.");
                         }

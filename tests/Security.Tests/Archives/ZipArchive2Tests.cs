@@ -108,6 +108,19 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void DirectoryEntryNamedAboveTheOutputFolderIsNotCreated()
+		{
+			string directory = ArchiveTool.NewDirectory();
+			using (System.IO.Compression.ZipArchive archive = System.IO.Compression.ZipFile.Open(Path.Combine(directory, "up.zip"), System.IO.Compression.ZipArchiveMode.Create))
+			{
+				// 16 is the DOS directory attribute.
+				archive.CreateEntry("../escaped/").ExternalAttributes = 16;
+			}
+			Assert.Equal(112, Assert.Throws<PgpException>(() => Extract(directory, "up.zip", "", "out")).GetErrorCode());
+			Assert.False(Directory.Exists(Path.Combine(directory, "escaped")));
+		}
+
+		[Fact]
 		public void WrongPasswordIsReported()
 		{
 			string directory = ArchiveTool.BigAndSmallFiles(out string text);
