@@ -1108,7 +1108,7 @@ namespace Ixvazo
 			revocationOutput.Clear();
 			publicKeyringFile.SetText("pubring.gpg");
 			secretKeyringFile.SetText("secring.gpg");
-			publicKeyLength = 1024;
+			publicKeyLength = 2048;
 			subkeyLength = 0;
 			keyUsage = FunctionVerifyPassphrase;
 			subkeyUsage = FunctionListSubkeys;

@@ -1039,7 +1039,7 @@ namespace KeyManagement
 			revocationCertificate.Clear();
 			publicKeyringFile.Set("pubring.gpg");
 			secretKeyringFile.Set("secring.gpg");
-			publicKeyLength = 1024;
+			publicKeyLength = 2048;
 			subkeyLength = 0;
 			keyUsage = 15;
 			subkeyUsage = 12;

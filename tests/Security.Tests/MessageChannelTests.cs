@@ -34,5 +34,24 @@ namespace Security.Tests
 				Assert.True(selfSignature.VerifyCertification("Test User <test@example.com>", key));
 			}
 		}
+
+		[Fact]
+		public void KeyCreatedWithDefaultSettingsIs2048Bits()
+		{
+			using (MessageChannel pgp = new MessageChannel())
+			{
+				pgp.SetPair("Test User <test@example.com>", "secret passphrase");
+				string path = Path.Combine(Path.GetTempPath(), "wt-pgp-" + System.Guid.NewGuid().ToString("N") + ".pgp");
+				try
+				{
+					pgp.SetFlag(path, false);
+					Assert.Equal(2048, new PgpPublicKeyRing(File.ReadAllBytes(path)).GetPublicKey().BitStrength);
+				}
+				finally
+				{
+					File.Delete(path);
+				}
+			}
+		}
 	}
 }
