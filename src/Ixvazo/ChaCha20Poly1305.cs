@@ -5,7 +5,8 @@ namespace Ixvazo
     /// <summary>
     /// This is ChaCha20-Poly1305 AEAD. state 0 means not started, 1 means associated data has been
     /// absorbed, and 2 means data is being processed. Each finished segment returns to 0, so the
-    /// next call re-keys from the same key and nonce.
+    /// next call re-keys from the same key and nonce. After an encrypted segment, encrypting again
+    /// needs a new nonce from Configure or Initialize, so the keystream is never used twice.
     /// </summary>
     internal sealed class ChaCha20Poly1305
     {
@@ -30,6 +31,7 @@ namespace Ixvazo
             key = null;
             initialCounter = 0L;
             authenticationDisabled = false;
+            nonceUsed = false;
             return 0;
         }
 
@@ -67,6 +69,7 @@ namespace Ixvazo
             tagBits = g;
             initialCounter = i;
             encrypting = k;
+            nonceUsed = false;
             authenticator.Restart();
         }
 
@@ -81,6 +84,7 @@ namespace Ixvazo
             authenticator.Restart();
             processedLength = 0L;
             this.state = 0;
+            nonceUsed = false;
         }
 
         
@@ -138,6 +142,10 @@ namespace Ixvazo
         {
             if (this.state != 2)
             {
+                if (d && nonceUsed)
+                {
+                    throw new CryptoException2("The nonce has already been used for encryption; set a new nonce.");
+                }
                 InitializeAuthenticator(key, nonce, initialCounter);
                 AuthenticateAssociatedData(associatedData);
             }
@@ -210,6 +218,7 @@ namespace Ixvazo
                 // Only tagBits/8 bytes are copied. A tag array supplied by the caller must be at
                 // least that long.
                 Array.Copy(authenticator.GetTag(), 0, tag, 0, tagBits / 8);
+                nonceUsed = true;
             }
             else
             {
@@ -269,6 +278,8 @@ namespace Ixvazo
         private long initialCounter;
 
         private bool authenticationDisabled;
+
+        private bool nonceUsed;
 
         private ChaCha20Core cipher = new ChaCha20Core();
 

@@ -56,4 +56,22 @@ public class ChaCha20CoreTests
 		core.ProcessBytes(data);
 		Assert.Equal(Expected, Convert.ToHexString(data));
 	}
+
+	[Fact]
+	public void AeadRefusesASecondEncryptionUnderTheSameNonce()
+	{
+		byte[] key = new byte[32];
+		for (int i = 0; i < 32; i++)
+		{
+			key[i] = (byte)(0x80 + i);
+		}
+		byte[] plain = Encoding.ASCII.GetBytes(Text);
+		ChaCha20Poly1305 aead = new ChaCha20Poly1305();
+		aead.Initialize(key, Convert.FromHexString("070000004041424344454647"), Convert.FromHexString("50515253C0C1C2C3C4C5C6C7"), null, 128, 0, true);
+		byte[] first = aead.ProcessSegment(plain, 0, plain.Length);
+		Assert.Equal("D31A8D34648E60DB7B86AFBC53EF7EC2", Convert.ToHexString(first, 0, 16));
+		Assert.Equal("1AE10B594F09E26A7E902ECBD0600691", Convert.ToHexString(aead.GetTag()));
+		// A second segment under the same key and nonce would XOR with the same keystream.
+		Assert.Throws<CryptoException2>(() => aead.ProcessSegment(new byte[plain.Length], 0, plain.Length));
+	}
 }
