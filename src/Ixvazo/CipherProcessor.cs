@@ -1557,6 +1557,7 @@ namespace Ixvazo
 			TextBuffer fVk = new TextBuffer();
 			fVk.SetText(keyPasswordAlgorithm.GetText());
 			fVk.TrimStart();
+			fVk.ToLower();
 			if (fVk.IndexOf("hmac") == 0 && (fVk.IndexOf("ripemd160") >= 0 || fVk.IndexOf("sha1") >= 0 || fVk.IndexOf("md5") >= 0 || fVk.IndexOf("sha224") >= 0 || fVk.IndexOf("sha256") >= 0 || fVk.IndexOf("sha384") >= 0 || fVk.IndexOf("sha512") >= 0))
 			{
 				return;

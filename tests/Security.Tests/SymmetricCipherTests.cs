@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using Ixvazo;
 using Xunit;
 
@@ -20,6 +21,21 @@ namespace Security.Tests
 				aes.SetKey(Convert.FromHexString("6BC1BEE22E409F96E93D7E117393172AAE2D8A571E03AC9C9EB76FAC45AF8E51"));
 				aes.Finish();
 				Assert.Equal("7649ABAC8119B246CEE98E9B12E9197D5086CB9B507219EE95DB113A917678B2", Convert.ToHexString(aes.GetTag()));
+			}
+		}
+
+		[Fact]
+		public void KeyPasswordWithTheDefaultAlgorithmDerivesKeyAndIv()
+		{
+			using (SymmetricCipher aes = new SymmetricCipher())
+			{
+				// SetContextLabel sets the key password. The default KeyPasswordAlgorithm, MD5 over
+				// 10 iterations without salt, is EVP_BytesToKey, so OpenSSL gives the same output.
+				aes.SetContextLabel("password");
+				aes.SetKey(Encoding.ASCII.GetBytes("hello world"));
+				aes.Finish();
+				Assert.Equal("A3CA1DEB8A68A96E47C413B3CD5E3595", Convert.ToHexString(aes.GetIV()));
+				Assert.Equal("BFEDD8796270BBD11B43040622A59510", Convert.ToHexString(aes.GetTag()));
 			}
 		}
 	}
