@@ -830,7 +830,12 @@ namespace Ixvazo
 				}
 				else if (name.Equal("p2c"))
 				{
-					header.SetPbes2Count(int.Parse(value));
+					int count;
+					if (!int.TryParse(value, out count))
+					{
+						throw new PgpException(101, "Invalid p2c header value.");
+					}
+					header.SetPbes2Count(count);
 				}
 				else if (name.Equal("iv"))
 				{
@@ -1275,6 +1280,12 @@ namespace Ixvazo
 			if (iterations <= 0)
 			{
 				throw new PgpException(105, "Error decrypting: The p2c header is not present.");
+			}
+			// p2c comes from the token itself, so it is capped well above the counts that senders use
+			// (RFC 7518 asks for at least 1000) to keep an untrusted header from tying up PBKDF2.
+			if (iterations > 1000000)
+			{
+				throw new PgpException(105, "Error decrypting: The p2c header value is too large.");
 			}
 			byte[] salt = jwe.Header.GetSalt();
 			if (salt == null || salt.Length == 0)

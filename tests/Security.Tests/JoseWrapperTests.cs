@@ -43,5 +43,16 @@ namespace Security.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void JweWithAnIterationCountBeyondIntRangeFailsWithTheComponentError()
+		{
+			string header = Convert.ToBase64String(Encoding.ASCII.GetBytes("{\"p2c\":99999999999,\"alg\":\"PBES2-HS256+A128KW\",\"enc\":\"A128GCM\",\"p2s\":\"AAAAAAAAAAAAAAAAAAAAAA\"}")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+			JweEncryptor jwe = new JweEncryptor(null, new object());
+			jwe.SetKeyPassword("secret");
+			jwe.SetInputBytes(Encoding.ASCII.GetBytes(header + ".AAAA.AAAA.AAAA.AAAA"));
+			PgpException error = Assert.Throws<PgpException>(() => jwe.Decrypt());
+			Assert.Contains("p2c", error.Message);
+		}
 	}
 }
