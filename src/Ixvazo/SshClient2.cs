@@ -1205,6 +1205,7 @@ namespace Ixvazo
 					}
 					catch (Exception)
 					{
+						verifyResult = 275u;
 					}
 					accept[0] = verifyResult == 0;
 					if (!StringHelper.IsEmpty(statusMessage[0]))
