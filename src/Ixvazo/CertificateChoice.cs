@@ -71,6 +71,7 @@ namespace Ixvazo
 				if (this.ReadByte(data, offset) == 160)
 				{
 					ExtendedCertificate = new CertificateCollection();
+					ExtendedCertificate.expectedTag = 160;
 					choiceResolved = true;
 				}
 				else if (this.ReadByte(data, offset) == 48)

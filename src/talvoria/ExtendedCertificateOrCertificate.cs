@@ -68,6 +68,7 @@ namespace talvoria
                 if (base.Gt(data, offset) == 160)
                 {
                     this.ExtendedCertificate = new ExtendedCertificate();
+                    this.ExtendedCertificate.cgg = 160;
                     this.choiceMade = true;
                 }
                 else

@@ -118,6 +118,26 @@ namespace Security.Tests
 			Assert.Equal("2.5.29.19", ((Extension)list.GetChild(1)).ExtensionId.objectId);
 		}
 
+		[Fact]
+		public void ExtendedCertificateUnderContextTagZeroDecodesAndEncodesAgain()
+		{
+			using (RSA key = RSA.Create(2048))
+			{
+				X509Certificate2 certificate = new CertificateRequest("CN=Extended", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+				// ExtendedCertificate (info: version, certificate, attributes; signature algorithm;
+				// signature) as the [0] choice of ExtendedCertificateOrCertificate.
+				Org.BouncyCastle.Asn1.DerSequence info = new Org.BouncyCastle.Asn1.DerSequence(new Org.BouncyCastle.Asn1.DerInteger(0), Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(certificate.RawData), new Org.BouncyCastle.Asn1.DerSet(new Org.BouncyCastle.Asn1.Cms.Attribute(Org.BouncyCastle.Asn1.Pkcs.PkcsObjectIdentifiers.Pkcs9AtFriendlyName, new Org.BouncyCastle.Asn1.DerSet(new Org.BouncyCastle.Asn1.DerBmpString("extended")))));
+				Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier algorithm = new Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier(Org.BouncyCastle.Asn1.Pkcs.PkcsObjectIdentifiers.Sha256WithRsaEncryption, Org.BouncyCastle.Asn1.DerNull.Instance);
+				byte[] data = new Org.BouncyCastle.Asn1.DerTaggedObject(false, 0, new Org.BouncyCastle.Asn1.DerSequence(info, algorithm, new Org.BouncyCastle.Asn1.DerBitString(new byte[] { 1, 2, 3 }))).GetEncoded();
+
+				CertificateChoice choice = new CertificateChoice();
+				choice.DecodeComplete(data);
+				Assert.Null(choice.Certificate);
+				Assert.Equal(certificate.RawData, choice.ExtendedCertificate.CertificateEntry.CertificateBody.GetEncoded());
+				Assert.Equal(data, choice.GetEncoded());
+			}
+		}
+
 		// Store type 3 is a PFX blob; here its key sits in a plain (not shrouded) key bag.
 		[Fact]
 		public void KeyOfAPlainKeyBagIsExportedAsPem()
