@@ -112,7 +112,7 @@ namespace Ixvazo
                   "    Signature Algorithm: {5}\n" +
                     FormatHex(req.Signature.content, "         ", ":", false, AesBlockSize, "\n");
                 info[0] =
-                  tmp.Replace("{0}", csr.GetSignatureAlgorithm())
+                  tmp.Replace("{0}", csr.GetCertificate().GetSessionId())
                     .Replace("{1}", StringHelper.ToInvariantString(req.RequestInfo.Version.Value))
                     .Replace("{2}", csr.GetSubjectNameText())
                     .Replace("{3}", csr.GetKeyAlgorithmName() + " (" + req.RequestInfo.SubjectPublicKeyInfo.Algorithm.Algorithm.Value + ")")
