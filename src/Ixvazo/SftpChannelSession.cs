@@ -881,6 +881,9 @@ namespace Ixvazo {
 					recvlen -= rlen;
 					if (bufferIndex >= LengthSize) {
 						bufferSize = StringHelper.ReadInt32BigEndian(headerBuffer, 0);
+						if (bufferSize < 0 || bufferSize > SftpHelper.IntValue262144) {
+							throw new PgpException(1105, "Received invalid SFTP packet length " + bufferSize.ToString() + ".");
+						}
 						if (bufferSize > bufferRawPacket.Length) {
 							bufferRawPacket = new byte[bufferSize];
 						}

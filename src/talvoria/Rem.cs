@@ -213,7 +213,7 @@ protected internal void ek(byte[]data){eb(data);}
 protected internal void eb(byte[]data)
 {int remaining=data.Length;int offset=0;int chunk=0;while(remaining>0){
 if(readState==0)
-{chunk=System.Math.Min(remaining,4-headerBytesRead);offset+=CopyBytes(data,offset,headerBuffer,headerBytesRead,chunk);headerBytesRead+=chunk;remaining-=chunk;if(headerBytesRead>=4){this.packetLength=RHz.IK(headerBuffer,0);if(this.packetLength>packetBuffer.Length){packetBuffer=new byte[this.packetLength];}packetBytesRead=0;readState=1;}}
+{chunk=System.Math.Min(remaining,4-headerBytesRead);offset+=CopyBytes(data,offset,headerBuffer,headerBytesRead,chunk);headerBytesRead+=chunk;remaining-=chunk;if(headerBytesRead>=4){this.packetLength=RHz.IK(headerBuffer,0);if(this.packetLength<0||this.packetLength>262144)throw new RBi(1105,"Received invalid SFTP packet length "+this.packetLength.ToString()+".");if(this.packetLength>packetBuffer.Length){packetBuffer=new byte[this.packetLength];}packetBytesRead=0;readState=1;}}
 else
 {chunk=System.Math.Min(remaining,this.packetLength-packetBytesRead);offset+=CopyBytes(data,offset,packetBuffer,packetBytesRead,chunk);packetBytesRead+=chunk;remaining-=chunk;if(packetBytesRead==this.packetLength){iTz packet=new iTz(packetBuffer,0,this.packetLength);packet.p();headerBytesRead=0;readState=0;GJ(packet);}}}}
 private void AddHandle(Rex handle)
