@@ -669,6 +669,10 @@ namespace Ixvazo {
 			long pos = buffer.ReadInt64();
 			int len = Math.Min(buffer.ReadInt32(), 131072);
 			int[] responseValue = new int[1];
+			if (len < 0) {
+				SendError(id, 4);
+				return;
+			}
 			byte[] outHandle = new byte[len];
 			int length = ReadIndexBlock(path, pos, len, outHandle, responseValue);
 			if (responseValue[0] == 0) {

@@ -172,7 +172,7 @@ protected internal void ev(iTz packet)
 {int requestId=packet.a();string path=packet.Sn("UTF-8");int access=0;if(protocolVersion>=5)access=packet.a();int flags=packet.a();ReV attributes=new ReV(packet,protocolVersion);
 int[]status=new int[1];string[]handleId=new string[]{""};tl(path,access,flags,attributes,handleId,status);if(status[0]==0){iTz reply=CreatePacket(102);reply.SF(requestId);reply.Sw(handleId[0]);this.SendPacket(reply);}else{SendStatus(requestId,status[0]);}}
 protected internal void ex(iTz packet)
-{int requestId=packet.a();string handleId=packet.JJ();long offset=packet.JB();int length=packet.a();int[]status=new int[1];byte[]buffer=new byte[length];
+{int requestId=packet.a();string handleId=packet.JJ();long offset=packet.JB();int length=System.Math.Min(packet.a(),131072);int[]status=new int[1];if(length<0){SendStatus(requestId,4);return;}byte[]buffer=new byte[length];
 int read=Ab(handleId,offset,length,buffer,status);if(status[0]==0){iTz reply=CreatePacket(103);reply.SF(requestId);reply.R(buffer,0,read);this.SendPacket(reply);}else{SendStatus(requestId,status[0]);}}
 protected internal void eD(iTz packet)
 {int requestId=packet.a();string handleId=packet.JJ();long offset=packet.JB();byte[]data=packet.Jh();int[]status=new int[1];ri(handleId,data,offset,status);SendStatus(requestId,status[0]);}
