@@ -319,6 +319,9 @@ namespace Ixvazo
 			TextBuffer2 queryName = new TextBuffer2();
 			if (packet.Length < 12)
 				return;
+			// Only the configured DNS server's replies are taken.
+			if (remoteAddress == null || !remoteAddress.ToString().Equals(host) || port != GetRemotePort())
+				return;
 			int id = StringHelper.ToInt32(packet, 0, 2);
 			// The low four bits of the fourth byte carry the DNS response code.
 			int responseCode = packet[3] & 0x0f;
