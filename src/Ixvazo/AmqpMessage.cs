@@ -345,6 +345,7 @@ namespace Ixvazo
 #endregion
 #region helper methods
         /// <summary>
+        /// With no session the data is shown as hex, as under a session's defaults.
         /// The charset comes from the Content-Type only when the session's IsDecodeBinaryMessage() is true. Otherwise,
         /// or when Content-Type names no charset, the session's GetBinaryMessageEncoding() setting is used. An
         /// unsupported charset is reported through the session and the text is then decoded with
@@ -353,7 +354,7 @@ namespace Ixvazo
         private string DecodeText(byte[] data)
         {
             string _charset = "";
-            if (this.session.IsDecodeBinaryMessage())
+            if (this.session != null && this.session.IsDecodeBinaryMessage())
             {
                 var _found_charset = false;
                 if (!StringHelper.IsEmpty(GetContentType()))

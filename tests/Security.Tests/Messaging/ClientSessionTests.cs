@@ -76,6 +76,16 @@ namespace Security.Tests
 			Assert.Equal(new byte[] { 0x73, 0, 0, 0, 0x41 }, AmqpValue.CreateChar('A').NextIncomingId());
 		}
 
+		[Fact]
+		public void ABinaryBodyOfAMessageWithoutASessionReadsAsHex()
+		{
+			// Body type 16 is binary, set and read as hex text.
+			AmqpMessage message = new AmqpMessage();
+			message.SetBodyType(16);
+			message.SetBodyValueText("414243");
+			Assert.Equal("414243", message.GetBodyValueText());
+		}
+
 		private static ClientSession Create(string password)
 		{
 			ClientSession session = new ClientSession();
