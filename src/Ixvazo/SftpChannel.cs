@@ -2545,6 +2545,11 @@ namespace Ixvazo
             int length = Math.Min(packet.ReadInt32(), 131072);
 
             int[] status = new int[1];
+            if (length < 0)
+            {
+                this.SendStatus(requestId, 4);
+                return;
+            }
             byte[] data = new byte[length];
 
             int bytesRead = 0;
