@@ -669,6 +669,10 @@ namespace Ixvazo {
 			long pos = buffer.ReadInt64();
 			int len = Math.Min(buffer.ReadInt32(), 131072);
 			int[] responseValue = new int[1];
+			if (len < 0) {
+				SendError(id, 4);
+				return;
+			}
 			byte[] outHandle = new byte[len];
 			int length = ReadIndexBlock(path, pos, len, outHandle, responseValue);
 			if (responseValue[0] == 0) {
@@ -881,6 +885,9 @@ namespace Ixvazo {
 					recvlen -= rlen;
 					if (bufferIndex >= LengthSize) {
 						bufferSize = StringHelper.ReadInt32BigEndian(headerBuffer, 0);
+						if (bufferSize < 0 || bufferSize > SftpHelper.IntValue262144) {
+							throw new PgpException(1105, "Received invalid SFTP packet length " + bufferSize.ToString() + ".");
+						}
 						if (bufferSize > bufferRawPacket.Length) {
 							bufferRawPacket = new byte[bufferSize];
 						}
