@@ -453,6 +453,14 @@ namespace Ixvazo
 							matched.PushInt(i);
 							if (this.IsExclusive())
 							{
+								if (scope == null)
+								{
+									// Pass one dropped this element's scope as unused; put it first so
+									// RemoveShadowedNamespace takes this element as the one declaring it.
+									scope = new NamespaceScope();
+									scope.SetElementId(this.elementCounter);
+									this.scopes.InsertItem(0, scope);
+								}
 								scope.AddUsed(name.GetText());
 								this.RemoveShadowedNamespace(name.GetText(), uri.GetText());
 							}

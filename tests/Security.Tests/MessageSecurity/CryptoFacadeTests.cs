@@ -126,5 +126,17 @@ namespace Security.Tests
 				Verify(SignWithSignedXml(key, certificate, Document, new XmlDsigExcC14NTransform("#default")));
 			}
 		}
+
+		// A PrefixList namespace is put out on the element that declares it even when that
+		// element uses no namespace of its own (item's default namespace here).
+		[Fact]
+		public void ExclusiveC14NPutsOutAPrefixListNamespaceOfAnElementThatUsesNoOther()
+		{
+			using (RSA key = RSA.Create(2048))
+			using (X509Certificate2 certificate = CreateCertificate(key))
+			{
+				Verify(SignWithSignedXml(key, certificate, "<o:order xmlns:o=\"urn:o\"><o:item xmlns=\"urn:d\">book</o:item></o:order>", new XmlDsigExcC14NTransform("#default")));
+			}
+		}
 	}
 }
