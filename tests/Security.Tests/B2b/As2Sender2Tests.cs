@@ -122,5 +122,44 @@ namespace Security.Tests
 				Assert.Equal("MDN Error: Authentication failed.", error.Message);
 			}
 		}
+
+		// A CEM response carries the request ID it answers as an XML attribute; the receiver
+		// reads it back as sent (CEMRequestId), quotes and angle brackets and all.
+		[Fact]
+		public void CemResponseCarriesTheRequestIdAsGiven()
+		{
+			X509Certificate2 senderCert = MakeCertificate("CN=AS2 Sender");
+			X509Certificate2 receiverCert = MakeCertificate("CN=AS2 Receiver");
+			string receiverError = "";
+			string requestId = null;
+			using (B2bHttpHost host = new B2bHttpHost((string headers, byte[] body, out string responseHeaders) =>
+			{
+				using (CertificateStore3 store = new CertificateStore3())
+				{
+					store.CreateCertificateFromBytesPair(3, receiverCert.Export(X509ContentType.Pfx, "pw"), "pw", "*");
+					store.CreateSecondaryBytes(senderCert.RawData);
+					store.SetDefaultKeyText(headers);
+					store.SetDefaultRaw(body);
+					receiverError = null;
+					try
+					{
+						store.SaveHandle();
+					}
+					catch (CryptoException ex)
+					{
+						receiverError = ex.Message;
+					}
+					requestId = store.LookupCertificate("CEMRequestId");
+					responseHeaders = store.DefaultPath();
+					return store.DefaultBytes();
+				}
+			}))
+			using (As2Sender2 sender = MakeSender(host.Url, senderCert, receiverCert))
+			{
+				sender.SendCemResponse("<\"cem 1\"@example.com>");
+				Assert.Null(receiverError);
+				Assert.Equal("<\"cem 1\"@example.com>", requestId);
+			}
+		}
 	}
 }
