@@ -602,8 +602,8 @@ namespace Ixvazo {
             EnsureAtomNamespace();
             for (int i = 0; i < namespaces.Size(); i++) {
                 XmlNamespace declaration = (XmlNamespace) namespaces.Get(i);
-                buffer.Append(" ");
-                if (!declaration.GetPrefix().Equals(AtomCollectionClient.XmlnsPrefix)) {
+                buffer.Append(" xmlns");
+                if (declaration.GetPrefix().Length > 0 && !declaration.GetPrefix().Equals(AtomCollectionClient.XmlnsPrefix)) {
                     buffer.Append(":");
                     buffer.Append(declaration.GetPrefix());
                 }

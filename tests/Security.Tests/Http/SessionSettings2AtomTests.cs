@@ -132,5 +132,20 @@ namespace Security.Tests
 				}
 			}
 		}
+
+		// A loaded feed that is changed is rebuilt (GetPassword) with its namespace declarations.
+		[Fact]
+		public void ChangedFeedIsRebuiltWithItsNamespaces()
+		{
+			using (SessionSettings2 atom = new SessionSettings2())
+			{
+				atom.SetPassword(System.Text.Encoding.UTF8.GetBytes("<feed xmlns=\"http://www.w3.org/2005/Atom\" xmlns:x=\"urn:x\"><title>Test feed</title><entry><title>First post</title><x:tag>a</x:tag></entry></feed>"));
+				atom.SetEntryTitle(0, "Edited post");
+				XElement feed = XDocument.Parse(System.Text.Encoding.UTF8.GetString(atom.GetPassword())).Root;
+				Assert.Equal(Atom + "feed", feed.Name);
+				Assert.Equal("urn:x", feed.GetNamespaceOfPrefix("x").NamespaceName);
+				Assert.Equal("Edited post", feed.Element(Atom + "entry").Element(Atom + "title").Value);
+			}
+		}
 	}
 }
