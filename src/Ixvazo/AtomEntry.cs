@@ -711,7 +711,7 @@ namespace Ixvazo {
 			{
 				var ns = (XmlNamespace) namespaceVector.Get(i);
 				buffer.Append(" xmlns");
-				if (!ns.GetPrefix().Equals("xmlns"))
+				if (ns.GetPrefix().Length > 0 && !ns.GetPrefix().Equals("xmlns"))
 				{
 					buffer.Append(":");
 					buffer.Append(ns.GetPrefix());

@@ -560,8 +560,8 @@ namespace talvoria
 			for (int i = 0; i < this.namespaces.T(); i++)
 			{
 				iNC ns = (iNC)this.namespaces.s(i);
-				buffer.q("");
-				if (!ns.B().Equals(xmlnsPrefix))
+				buffer.q(" xmlns");
+				if (ns.B().Length > 0 && !ns.B().Equals(xmlnsPrefix))
 				{
 					buffer.q(":");
 					buffer.q(ns.B());

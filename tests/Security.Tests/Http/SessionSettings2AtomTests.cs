@@ -133,10 +133,12 @@ namespace Security.Tests
 			}
 		}
 
-		// A loaded feed that is changed is rebuilt (GetPassword) with its namespace declarations.
+		// A loaded feed that is changed is rebuilt (GetPassword) with its namespace declarations, and
+		// an entry posted after it carries them too.
 		[Fact]
 		public void ChangedFeedIsRebuiltWithItsNamespaces()
 		{
+			using (AtomService service = new AtomService())
 			using (SessionSettings2 atom = new SessionSettings2())
 			{
 				atom.SetPassword(System.Text.Encoding.UTF8.GetBytes("<feed xmlns=\"http://www.w3.org/2005/Atom\" xmlns:x=\"urn:x\"><title>Test feed</title><entry><title>First post</title><x:tag>a</x:tag></entry></feed>"));
@@ -145,6 +147,9 @@ namespace Security.Tests
 				Assert.Equal(Atom + "feed", feed.Name);
 				Assert.Equal("urn:x", feed.GetNamespaceOfPrefix("x").NamespaceName);
 				Assert.Equal("Edited post", feed.Element(Atom + "entry").Element(Atom + "title").Value);
+				atom.SetPartBody("Second post");
+				atom.SetCoreGroup(service.Server.Url("/feed"));
+				Assert.Equal("Second post", service.Entries[1].Element(Atom + "title").Value);
 			}
 		}
 	}
