@@ -436,6 +436,7 @@ namespace Ixvazo
             }
             else
             {
+                data = CertificateEncoding.EnsureLeadingZero(data);
                 string pem = "";
                 if (StringHelper.EqualsIgnoreCase(format, "RSA PUBLIC"))
                 {

@@ -35,6 +35,19 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void RequestSummaryShowsVersionAndKeySize()
+		{
+			using (KeyStoreFacade store = new KeyStoreFacade())
+			using (RSA key = RSA.Create(2048))
+			{
+				string csr = new CertificateRequest("CN=Host", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSigningRequestPem();
+				string summary = store.GetKeyValueFor(csr);
+				Assert.Contains("Version: 0 (0x0)", summary);
+				Assert.Contains("Public-Key: (2048 bit)", summary);
+			}
+		}
+
+		[Fact]
 		public void AltNamesPastDirectoryAndOtherNamesAreRead()
 		{
 			using (RSA key = RSA.Create(2048))
