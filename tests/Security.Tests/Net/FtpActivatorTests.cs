@@ -64,12 +64,8 @@ namespace Security.Tests
 		{
 			string root = Directory.CreateTempSubdirectory().FullName;
 			File.WriteAllText(Path.Combine(root, "hello.txt"), "server file");
-			using (KeyContainer2 server = new KeyContainer2())
+			using (KeyContainer2 server = StartServer(root))
 			{
-				server.SetHashName("127.0.0.1");
-				server.SetPassphrase(root);
-				server.AddNamedRecord("alice", "secret", root, "/", 65535);
-				server.SetCacheEnabled(true);
 				int port = server.GetIterationCount();
 
 				Assert.Equal("b.txt:28 hello.txt:11 ", RunJobs(port, "alice", "secret"));
@@ -95,50 +91,44 @@ namespace Security.Tests
 			return line;
 		}
 
-		[Fact]
-		public void ServerHostRefusesPortNamingAnotherHost()
+		// Starts the library's FTP server on loopback with user alice, whose home is root.
+		static KeyContainer2 StartServer(string root)
 		{
-			string root = Directory.CreateTempSubdirectory().FullName;
-			using (KeyContainer2 server = new KeyContainer2())
-			{
-				server.SetHashName("127.0.0.1");
-				server.SetPassphrase(root);
-				server.AddNamedRecord("alice", "secret", root, "/", 65535);
-				server.SetCacheEnabled(true);
-				using (TcpClient control = new TcpClient("127.0.0.1", server.GetIterationCount()))
-				{
-					StreamReader reader = new StreamReader(control.GetStream());
-					StreamWriter writer = new StreamWriter(control.GetStream());
-					Command(reader, writer, null);
-					Command(reader, writer, "USER alice");
-					Assert.StartsWith("230", Command(reader, writer, "PASS secret"));
-					// 127.0.0.2 is loopback too, but it is not the address the client connected from.
-					Assert.StartsWith("501", Command(reader, writer, "PORT 127,0,0,2,4,1"));
-					Assert.StartsWith("200", Command(reader, writer, "PORT 127,0,0,1,4,1"));
-				}
-			}
+			KeyContainer2 server = new KeyContainer2();
+			server.SetHashName("127.0.0.1");
+			server.SetPassphrase(root);
+			server.AddNamedRecord("alice", "secret", root, "/", 65535);
+			server.SetCacheEnabled(true);
+			return server;
+		}
+
+		// Connects to the server as alice and reads the replies up to the login.
+		static TcpClient LogIn(KeyContainer2 server, out StreamReader reader, out StreamWriter writer)
+		{
+			TcpClient control = new TcpClient("127.0.0.1", server.GetIterationCount());
+			reader = new StreamReader(control.GetStream());
+			writer = new StreamWriter(control.GetStream());
+			Command(reader, writer, null);
+			Command(reader, writer, "USER alice");
+			Assert.StartsWith("230", Command(reader, writer, "PASS secret"));
+			return control;
 		}
 
 		[Fact]
-		public void ServerHostRefusesEprtWhenActiveModeIsDisabled()
+		public void ServerHostOpensActiveDataOnlyToTheClientAndWhileAllowed()
 		{
 			string root = Directory.CreateTempSubdirectory().FullName;
-			using (KeyContainer2 server = new KeyContainer2())
+			using (KeyContainer2 server = StartServer(root))
 			{
-				server.SetHashName("127.0.0.1");
-				server.SetPassphrase(root);
-				server.AddNamedRecord("alice", "secret", root, "/", 65535);
-				server.FindRecordValue("AllowActiveMode=False");
-				server.SetCacheEnabled(true);
-				using (TcpClient control = new TcpClient("127.0.0.1", server.GetIterationCount()))
+				using (TcpClient control = LogIn(server, out StreamReader reader, out StreamWriter writer))
 				{
-					StreamReader reader = new StreamReader(control.GetStream());
-					StreamWriter writer = new StreamWriter(control.GetStream());
-					Command(reader, writer, null);
-					Command(reader, writer, "USER alice");
-					Assert.StartsWith("230", Command(reader, writer, "PASS secret"));
+					// 127.0.0.2 is loopback too, but it is not the address the client connected from.
+					Assert.StartsWith("501", Command(reader, writer, "PORT 127,0,0,2,4,1"));
+					server.FindRecordValue("AllowActiveMode=False");
 					Assert.StartsWith("421", Command(reader, writer, "PORT 127,0,0,1,4,1"));
 					Assert.StartsWith("421", Command(reader, writer, "EPRT |1|127.0.0.1|1025|"));
+					server.FindRecordValue("AllowActiveMode=True");
+					Assert.StartsWith("200", Command(reader, writer, "PORT 127,0,0,1,4,1"));
 				}
 			}
 		}
@@ -148,19 +138,10 @@ namespace Security.Tests
 		{
 			string root = Directory.CreateTempSubdirectory().FullName;
 			File.WriteAllText(Path.Combine(root, "hello.txt"), "server file");
-			using (KeyContainer2 server = new KeyContainer2())
+			using (KeyContainer2 server = StartServer(root))
 			{
-				server.SetHashName("127.0.0.1");
-				server.SetPassphrase(root);
-				server.AddNamedRecord("alice", "secret", root, "/", 65535);
-				server.SetCacheEnabled(true);
-				using (TcpClient control = new TcpClient("127.0.0.1", server.GetIterationCount()))
+				using (TcpClient control = LogIn(server, out StreamReader reader, out StreamWriter writer))
 				{
-					StreamReader reader = new StreamReader(control.GetStream());
-					StreamWriter writer = new StreamWriter(control.GetStream());
-					Command(reader, writer, null);
-					Command(reader, writer, "USER alice");
-					Assert.StartsWith("230", Command(reader, writer, "PASS secret"));
 					string reply = Command(reader, writer, "EPSV");
 					Assert.StartsWith("229", reply);
 					int port = int.Parse(reply.Substring(reply.IndexOf("|||") + 3).TrimEnd(')', '|'));
