@@ -372,6 +372,13 @@ namespace talvoria {
 								names.p(name.f());
 							used.q(index);
 							if(IsExclusive()) {
+								if(scope==null) {
+									// Pass one dropped this element's scope as unused; put it first so
+									// RemoveInheritedNamespace takes this element as the one declaring it.
+									scope=new RmY();
+									scope.h(elementCounter);
+									namespaceScopes.GF(0, scope);
+								}
 								scope.D(name.f());
 								RemoveInheritedNamespace(name.f(), uri.f());
 							}
