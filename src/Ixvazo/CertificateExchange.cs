@@ -104,7 +104,7 @@ internal sealed class CertificateExchange {
 		text.AppendText("   xmlns=\"urn:ietf:params:xml:ns:ediintcertificateexchange\"\r\n");
 		text.AppendText("" +
 				"   xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"\r\n");
-		text.AppendText("   requestId=\"" + this.GetRequestId().Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;") + "\">\r\n");
+		text.AppendText("   requestId=\"" + System.Security.SecurityElement.Escape(this.GetRequestId()) + "\">\r\n");
 		text.AppendText("  <TradingPartnerInfo>\r\n");
 		text.AppendText("    <Name qualifier=\"AS2\">" + partnerName.GetText() + "</Name>\r\n");
 		text.AppendText("    <MessageOriginated>\r\n");
@@ -128,7 +128,7 @@ internal sealed class CertificateExchange {
 		text.AppendText("   xmlns=\"urn:ietf:params:xml:ns:ediintcertificateexchange\"\r\n");
 		text.AppendText("" +
 				"   xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"\r\n");
-		text.AppendText("   requestId=\"" + this.GetRequestId().Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;") + "\">\r\n");
+		text.AppendText("   requestId=\"" + System.Security.SecurityElement.Escape(this.GetRequestId()) + "\">\r\n");
 		text.AppendText("  <TradingPartnerInfo>\r\n");
 		text.AppendText("    <Name qualifier=\"AS2\">" + partnerName.GetText() + "</Name>\r\n");
 		text.AppendText("    <MessageOriginated>\r\n");

@@ -462,9 +462,9 @@ namespace Ixvazo
 			{
 				return false;
 			}
-			// The session's host name takes the place of the peer IP only when the IP matches the
-			// control connection's IP, the name differs from it, and the session allows it.
-			if ( strHost.Equals( m_FTP.GetRemoteHostIp() ) && ( !strHost.Equals( m_FTP.GetRemoteHost() ) ) && m_FTP.GetForwardOption( ) )
+			// The session's host name takes the place of the peer IP only when the name differs from
+			// it and the session allows it.
+			if ( ( !strHost.Equals( m_FTP.GetRemoteHost() ) ) && m_FTP.GetForwardOption( ) )
 			{
 				SetRemoteHost( m_FTP.GetRemoteHost() );
 			} else 

@@ -1576,10 +1576,11 @@ namespace Ixvazo
 
             if (aa.IsDirectory)
             {
-                FilePath ac = new FilePath(baseDirectory + ((TarEntry)base.entries.Get(n)).GetFilePath());
-                if (!IsWithinBaseDirectory(baseDirectory + ((TarEntry)base.entries.Get(n)).GetFilePath()))
+                string directory = baseDirectory + ((TarEntry)base.entries.Get(n)).GetFilePath();
+                FilePath ac = new FilePath(directory);
+                if (!IsWithinBaseDirectory(directory))
                 {
-                    ThrowError(112, "Can't create directory " + baseDirectory + ((TarEntry)base.entries.Get(n)).GetFilePath() + ": the path is outside the base directory.");
+                    ThrowError(112, "Can't create directory " + directory + ": the path is outside the base directory.");
                 }
                 ac.MakeDirectories();
                 if (!ac.IsDirectory())

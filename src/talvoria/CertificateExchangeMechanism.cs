@@ -84,7 +84,7 @@ namespace talvoria
 			theRequest.addLine("   xmlns=\"urn:ietf:params:xml:ns:ediintcertificateexchange\"\r\n");
 			theRequest.addLine("");
 			theRequest.addLine("   xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"\r\n");
-			theRequest.addLine("   requestId=\"" + getRequestId().Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;") + "\">\r\n");
+			theRequest.addLine("   requestId=\"" + System.Security.SecurityElement.Escape(getRequestId()) + "\">\r\n");
 			theRequest.addLine("  <TradingPartnerInfo>\r\n");
 			theRequest.addLine("    <Name qualifier=\"AS2\">" + certSenderName.toString() + "</Name>\r\n");
 			theRequest.addLine("    <MessageOriginated>\r\n");
@@ -110,7 +110,7 @@ namespace talvoria
 			theResponse.addLine("   xmlns=\"urn:ietf:params:xml:ns:ediintcertificateexchange\"\r\n");
 			theResponse.addLine("");
 			theResponse.addLine("   xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"\r\n");
-			theResponse.addLine("   requestId=\"" + getRequestId().Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;") + "\">\r\n");
+			theResponse.addLine("   requestId=\"" + System.Security.SecurityElement.Escape(getRequestId()) + "\">\r\n");
 			theResponse.addLine("  <TradingPartnerInfo>\r\n");
 			theResponse.addLine("    <Name qualifier=\"AS2\">" + certSenderName.toString() + "</Name>\r\n");
 			theResponse.addLine("    <MessageOriginated>\r\n");

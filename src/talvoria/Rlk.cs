@@ -1553,10 +1553,11 @@ namespace talvoria
 
 			if (entry.u)
 			{
-				var targetDir = new RBz(base.W + ((RlV) base.G.v(i)).DN());
-				if (!IsInsideTarget(base.W + ((RlV) base.G.v(i)).DN()))
+				string directory = base.W + ((RlV) base.G.v(i)).DN();
+				var targetDir = new RBz(directory);
+				if (!IsInsideTarget(directory))
 				{
-					this.e(112, "Can't create directory " + base.W + ((RlV) base.G.v(i)).DN() + ": the path lies outside the target directory.");
+					this.e(112, "Can't create directory " + directory + ": the path lies outside the target directory.");
 				}
 				targetDir.bS();
 				if (targetDir.bp() == false)

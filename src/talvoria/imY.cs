@@ -215,7 +215,7 @@ if(!remoteAddress.Equals(connection.Bn())){
 return false;
 }
 //When use IPV6 and IPV4, different type of socket will have different remote address
-if(remoteAddress.Equals(connection.Bn()) && !remoteAddress.Equals(connection.Bu()) && connection.SS()){
+if(!remoteAddress.Equals(connection.Bu()) && connection.SS()){
 ku(connection.Bu());
 }else{
 ku(remoteAddress);
