@@ -670,7 +670,7 @@ namespace Ixvazo
             }
             catch (System.Exception ex)
             {
-                errors += ex.Message;
+                return errors + ex.Message;
             }
             try
             {

@@ -685,7 +685,7 @@ namespace talvoria
             }
             catch (Exception e)
             {
-                exceptionMessages = exceptionMessages + e.Message;
+                return exceptionMessages + e.Message;
             }
 
             try
