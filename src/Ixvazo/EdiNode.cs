@@ -283,7 +283,7 @@ namespace Ixvazo
 						else
 						{
 							fieldName = predicate.Trim();
-							fieldValue = "";
+							fieldValue = null;
 						}
 						if (!d)
 						{

@@ -457,7 +457,7 @@ namespace talvoria
 						else
 						{
 							kFN = kTo.Trim();
-							kFV = "";
+							kFV = null;
 						}
 						if (!j)
 						{

@@ -38,6 +38,21 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void FieldPredicateWithoutValueMatchesAnyValue()
+		{
+			using (EdiDocument document = new EdiDocument())
+			{
+				document.Load(EdiEvents.Schema("X12", "004010_810"));
+				document.SetSenderId(DocumentParserTests.Interchange);
+				document.Commit();
+
+				// A predicate that names only a field selects the first segment that has that field.
+				document.SetDocumentName("/IX/FG/TX[1]/IT1Loop/IT1[IT102]");
+				Assert.Equal("2", document.GetItemCode(1));
+			}
+		}
+
+		[Fact]
 		public void SelectedStandardReadsEdifactAndReportsWrongControlNumber()
 		{
 			EdiEvents events;
