@@ -199,10 +199,8 @@ namespace Ixvazo {
                                 if (!IsConnected()) break;
 
                                 if (null != _codec) {
-                                    // The buffer is replaced by the compressed output, so later
-                                    // reads use a buffer whose length is the compressed size.
-                                    temp = _codec.CompressRange(temp, 0, done_bytes);
-                                    SendSegment(temp, 0, temp.Length, 3);
+                                    byte[] compressed = _codec.CompressRange(temp, 0, done_bytes);
+                                    SendSegment(compressed, 0, compressed.Length, 3);
                                 } else {
                                     SendSegment(temp, 0, done_bytes, 3);
                                 }

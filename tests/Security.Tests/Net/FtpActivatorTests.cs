@@ -164,5 +164,46 @@ namespace Security.Tests
 				}
 			}
 		}
+
+		// Counts the upload progress events; each one follows one read of the local file.
+		class UploadCounter : IRetrySender
+		{
+			public int Reads;
+			public void OnRecordStart(string name, int index, string text) { }
+			public void OnFieldValue(string name, string value, bool isNull, long size, string type) { }
+			public void OnBlockStart(int index) { }
+			public void OnTag(int code, string tag) { }
+			public void OnAttributeValue(int index, string value) { }
+			public void OnBinaryData(byte[] data, string name, string type, string text, bool[] flags) { }
+			public void OnTextValue(string text) { }
+			public void OnBlockEnd(int index) { }
+			public void OnRawData(int direction, long offset, int length, byte[] data) { if (direction == 0) Reads++; }
+		}
+
+		[Fact]
+		public void ModeZUploadReadsTheFileInFullBuffers()
+		{
+			string root = Directory.CreateTempSubdirectory().FullName;
+			string upload = Path.Combine(Directory.CreateTempSubdirectory().FullName, "up.txt");
+			// 4096 lines of 64 bytes: four reads of the default 64 KiB buffer.
+			File.WriteAllText(upload, string.Concat(System.Linq.Enumerable.Repeat(new string('x', 62) + "\r\n", 4096)));
+			UploadCounter counter = new UploadCounter();
+			using (KeyContainer2 server = StartServer(root))
+			using (FtpActivator ftp = new FtpActivator(counter))
+			{
+				ftp.SetRemoteHost("127.0.0.1");
+				ftp.SetRemotePort(server.GetIterationCount());
+				ftp.SetUserName("alice");
+				ftp.SetPassword("secret");
+				ftp.ApplyConfig("UseModeZ=True");
+				ftp.Connect();
+				ftp.SetFileName(upload);
+				ftp.SetRemoteFile("up.txt");
+				ftp.UploadFile();
+				ftp.QueryLegacyPlatformSecurity();
+			}
+			Assert.Equal(File.ReadAllText(upload), File.ReadAllText(Path.Combine(root, "up.txt")));
+			Assert.Equal(4, counter.Reads);
+		}
 	}
 }
