@@ -36,5 +36,20 @@ namespace Security.Tests
 				Assert.Equal("100 No records were found.", Query(dns, DnsRecord.TypeA, "missing.security.test", "ADDRESS"));
 			}
 		}
+
+		[Fact]
+		public void BothFieldsOfOneMxRecord()
+		{
+			using (DnsQueryClient dns = new DnsQueryClient(null, new object()))
+			{
+				dns.SetReplyName("127.0.0.1");
+				dns.SetDelay(10053);
+				dns.SetTimeoutSeconds(10);
+				dns.SetQueryType(DnsRecord.TypeMx);
+				dns.Query("security.test");
+				Assert.Equal("10", dns.GetRecordValue(0, "PREFERENCE"));
+				Assert.Equal("mail.security.test", dns.GetRecordValue(0, "EXCHANGE"));
+			}
+		}
 	}
 }
