@@ -51,5 +51,14 @@ namespace Security.Tests
 				Assert.Equal("mail.security.test", dns.GetRecordValue(0, "EXCHANGE"));
 			}
 		}
+
+		[Fact]
+		public void AaaaRecordWithAMappedIpv4Address()
+		{
+			// The rdata of an AAAA answer for ::ffff:192.0.2.1.
+			byte[] answer = new byte[] { 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 255, 255, 192, 0, 2, 1 };
+			DnsRecord record = new DnsRecord(answer, 0, answer.Length, "v4.security.test", 60, DnsRecord.TypeAaaa);
+			Assert.Equal("::FFFF:192.0.2.1", System.Text.Encoding.ASCII.GetString(record.GetFieldDataByName("ADDRESS")));
+		}
 	}
 }
