@@ -36,5 +36,29 @@ namespace Security.Tests
 				Assert.Equal("100 No records were found.", Query(dns, DnsRecord.TypeA, "missing.security.test", "ADDRESS"));
 			}
 		}
+
+		[Fact]
+		public void BothFieldsOfOneMxRecord()
+		{
+			using (DnsQueryClient dns = new DnsQueryClient(null, new object()))
+			{
+				dns.SetReplyName("127.0.0.1");
+				dns.SetDelay(10053);
+				dns.SetTimeoutSeconds(10);
+				dns.SetQueryType(DnsRecord.TypeMx);
+				dns.Query("security.test");
+				Assert.Equal("10", dns.GetRecordValue(0, "PREFERENCE"));
+				Assert.Equal("mail.security.test", dns.GetRecordValue(0, "EXCHANGE"));
+			}
+		}
+
+		[Fact]
+		public void AaaaRecordWithAMappedIpv4Address()
+		{
+			// The rdata of an AAAA answer for ::ffff:192.0.2.1.
+			byte[] answer = new byte[] { 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 255, 255, 192, 0, 2, 1 };
+			DnsRecord record = new DnsRecord(answer, 0, answer.Length, "v4.security.test", 60, DnsRecord.TypeAaaa);
+			Assert.Equal("::FFFF:192.0.2.1", System.Text.Encoding.ASCII.GetString(record.GetFieldDataByName("ADDRESS")));
+		}
 	}
 }
