@@ -562,7 +562,7 @@ namespace Ixvazo
                         field.SetText(textBuffer.Substring(position));
                         for (index = 0; index < 0x19; index++)
                         {
-                            if (field.StartsWith(ZoneNames[index]))
+                            if (ZoneNames[index].Length > 0 && field.StartsWith(ZoneNames[index]))
                             {
                                 this.utcOffsetHours = index - 12;
                                 hasOffset = true;

@@ -761,7 +761,7 @@ namespace talvoria
 						token.q(textWork.Av(textPosition));
 						for (lookup = 0; lookup < 25; lookup++)
 						{
-							if (token.Af(zoneNames[lookup]))
+							if (zoneNames[lookup].Length > 0 && token.Af(zoneNames[lookup]))
 							{
 								offset = lookup - 12;
 								hasOffset = true;
