@@ -372,7 +372,7 @@ namespace Ixvazo
                     i++;
                     count++;
                 }
-                field.AppendFirstChars(textBuffer.Substring(position), count);
+                field.SetFirstChars(textBuffer.Substring(position), count);
                 switch (symbol)
                 {
                     case 'Y':

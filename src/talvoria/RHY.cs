@@ -584,7 +584,7 @@ namespace talvoria
 					position++;
 					count++;
 				}
-				token.X(textWork.Av(textPosition), count);
+				token.B(textWork.Av(textPosition), count);
 
 				// Check formatter position and parse.
 				switch (current)
