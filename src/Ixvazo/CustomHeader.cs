@@ -61,7 +61,10 @@ internal sealed class CustomHeader : AtomBase {
 
 	public override object Clone()
 	{
-		return this.MemberwiseClone();
+		CustomHeader copy = (CustomHeader) this.MemberwiseClone();
+		copy.name = new TextBuffer(this.name.GetBytes());
+		copy.value = new TextBuffer(this.value.GetBytes());
+		return copy;
 	}
 
 	public override bool Equals(object other)

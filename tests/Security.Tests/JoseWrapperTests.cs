@@ -54,5 +54,16 @@ namespace Security.Tests
 			PgpException error = Assert.Throws<PgpException>(() => jwe.Decrypt());
 			Assert.Contains("p2c", error.Message);
 		}
+
+		[Fact]
+		public void ClonedCustomHeaderChangesAloneWhenRenamed()
+		{
+			CustomHeader header = new CustomHeader("kid", "key-1");
+			CustomHeader copy = (CustomHeader)header.Clone();
+			copy.Name("cty");
+			copy.Value("JWT");
+			Assert.Equal("kid", header.Name());
+			Assert.Equal("key-1", header.Value());
+		}
 	}
 }
