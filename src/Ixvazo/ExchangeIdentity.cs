@@ -6,8 +6,8 @@ namespace Ixvazo
     using ICloneable = System.ICloneable;
 
     /// <summary>
-    /// Record of four text parts held in reusable buffers. Clone is a memberwise copy, so a clone
-    /// shares the same buffer objects with its source.
+    /// Record of four text parts held in reusable buffers. A clone gets its own buffers, filled with
+    /// its source's parts.
     /// </summary>
     internal class ExchangeIdentity : ICloneable
 	{
@@ -73,11 +73,16 @@ namespace Ixvazo
 		}
 
 		/// <summary>
-		/// The copy shares the buffers, so setting a part on the clone also changes the original.
+		/// The copy has its own buffers, so setting a part on the clone leaves the original as it is.
 		/// </summary>
 		public object Clone()
 		{
-			return this.MemberwiseClone();
+			ExchangeIdentity copy = (ExchangeIdentity)this.MemberwiseClone();
+			copy.firstPart = new TextBuffer(firstPart.GetText());
+			copy.secondPart = new TextBuffer(secondPart.GetText());
+			copy.thirdPart = new TextBuffer(thirdPart.GetText());
+			copy.fourthPart = new TextBuffer(fourthPart.GetText());
+			return copy;
 		}
 	}
 

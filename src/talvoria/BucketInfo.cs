@@ -55,10 +55,19 @@ namespace talvoria {
 		}
 
 		/// <summary>
-		/// Shallow copy: the clone shares its RBx buffers with this object.
+		/// The clone gets its own RBx buffers, filled with this object's fields.
 		/// </summary>
 		public object Clone() {
-			return MemberwiseClone();
+			BucketInfo copy = (BucketInfo)MemberwiseClone();
+			copy.name = new RBx();
+			copy.name.q(name.f());
+			copy.creationDate = new RBx();
+			copy.creationDate.q(creationDate.f());
+			copy.ownerId = new RBx();
+			copy.ownerId.q(ownerId.f());
+			copy.ownerName = new RBx();
+			copy.ownerName.q(ownerName.f());
+			return copy;
 		}
 	}
 }

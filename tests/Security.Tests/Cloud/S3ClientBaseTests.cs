@@ -57,5 +57,17 @@ namespace Security.Tests
 		{
 			RoundTrip(new TransferSession2(new object(), new object()));
 		}
+
+		[Fact]
+		public void ClonedBucketEntryChangesAlone()
+		{
+			// The parts are the bucket's name, creation date, owner id and owner name.
+			ExchangeIdentity bucket = new ExchangeIdentity("photos", "2024-03-05T12:30:00.000Z", "id-1", "alice");
+			ExchangeIdentity copy = (ExchangeIdentity)bucket.Clone();
+			copy.SetFirstPart("backups");
+			copy.SetFourthPart("bob");
+			Assert.Equal("photos", bucket.GetFirstPart());
+			Assert.Equal("alice", bucket.GetFourthPart());
+		}
 	}
 }
