@@ -201,7 +201,7 @@ namespace Ixvazo
         {
             if (!format.Equals(defaultDateFormat))
             {
-                formattedDate = "";
+                return FormatDate(fileDate, fileTime, format);
             }
             if (formattedDate.Length == 0)
             {

@@ -126,5 +126,15 @@ namespace Security.Tests
 			CryptoException error = Assert.Throws<CryptoException>(() => Session(folder, "wrong", new ClientSink(), new ServerSink { Folder = folder }));
 			Assert.Equal("Invalid client password. (Invalid password)", error.Message);
 		}
+
+		[Fact]
+		public void FileDateInTheDefaultFormatAfterACustomOne()
+		{
+			FileHeader header = new FileHeader();
+			header.SetFileDate("240305");
+			header.SetFileTime("123045");
+			Assert.Equal("2024-03-05", header.GetFormattedDate("yyyy-MM-dd"));
+			Assert.Equal("03/05/2024 12:30:45", header.GetFormattedDate("MM/dd/yyyy HH:mm:ss"));
+		}
 	}
 }
