@@ -355,7 +355,10 @@ namespace Ixvazo
                         length -= reserve;
                         leftover = StringHelper.CopyRange(bigBox, length, reserve);
                         if (length == 0)
+                        {
+                            FillBuffer();
                             break;
+                        }
                         byte[] processBuffer = new byte[length];
                         try
                         {

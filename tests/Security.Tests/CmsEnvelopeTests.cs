@@ -35,6 +35,31 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void ContentShorterThanOneCipherBlockIsEnvelopedWholeWhenReadByteByByte()
+		{
+			byte[] content = Encoding.ASCII.GetBytes("Hi");
+			using (RSA key = RSA.Create(2048))
+			using (X509Certificate2 certificate = new CertificateRequest("CN=Recipient", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+				.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1)))
+			{
+				// The encrypting stream that CmsEnvelope drains in blocks, read here a byte at a time.
+				SmimeProcessor processor = new SmimeProcessor(new object());
+				processor.ParseIntLenient("AESCBC128");
+				processor.SetRecipients(new ObjectList { new CertificateManager2(certificate.RawData) });
+				ByteStream2 output = processor.CreateOutputStream(new ByteStream2(new MemoryStream(content)), true, false, false, "", false, 0);
+				MemoryStream enveloped = new MemoryStream();
+				for (int b; (b = output.ReadByte()) != -1; )
+				{
+					enveloped.WriteByte((byte)b);
+				}
+
+				CmsEnvelopedData reference = new CmsEnvelopedData(enveloped.ToArray());
+				RecipientInformation recipient = Assert.Single(reference.GetRecipientInfos().GetRecipients());
+				Assert.Equal(content, recipient.GetContent(DotNetUtilities.GetRsaKeyPair(key).Private));
+			}
+		}
+
+		[Fact]
 		public void EncapsulatedSignatureAndCompressionReadWithBouncyCastle()
 		{
 			byte[] content = Encoding.ASCII.GetBytes("CMS signed and compressed content");
