@@ -368,9 +368,10 @@ namespace Ixvazo
                     }
                     else
                     {
-                        certificateIndex = findRecipInfoMatch(((RecipientInfo)envelopedData.RecipientInfos.GetChild(j)).IssuerAndSerial, keyId, certificates, matchedIssuer);
-                        if (certificateIndex >= 0)
+                        int match = findRecipInfoMatch(((RecipientInfo)envelopedData.RecipientInfos.GetChild(j)).IssuerAndSerial, keyId, certificates, matchedIssuer);
+                        if (match >= 0)
                         {
+                            certificateIndex = match;
                             certificateMatched = true;
                             recipientIndex = j;
                             certIssuer = ((CertificateManager2)certificates.Get(certificateIndex)).GetCommonName();
@@ -385,9 +386,10 @@ namespace Ixvazo
 
                     if (!certificateMatched && !serialMatched && !keyIdMatched)
                     {
-                        certificateIndex = findRecipInfoMatch(((RecipientInfo)envelopedData.RecipientInfos.GetChild(j)).IssuerAndSerial, keyId, certificates, matchedIssuer);
-                        if (certificateIndex >= 0)
+                        int match = findRecipInfoMatch(((RecipientInfo)envelopedData.RecipientInfos.GetChild(j)).IssuerAndSerial, keyId, certificates, matchedIssuer);
+                        if (match >= 0)
                         {
+                            certificateIndex = match;
                             certificateMatched = true;
                             recipientIndex = j;
                             certIssuer = ((CertificateManager2)certificates.Get(certificateIndex)).GetCommonName();

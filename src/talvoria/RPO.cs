@@ -327,9 +327,10 @@ namespace talvoria
 					}
 					else
 					{
-						certIndex = FindCertificate((((ieN) enveloped.A.J(k)).U), recipientKeyId, (certificates), matchedIssuer);
-						if (certIndex >= 0)
+						int match = FindCertificate((((ieN) enveloped.A.J(k)).U), recipientKeyId, (certificates), matchedIssuer);
+						if (match >= 0)
 						{
+							certIndex = match;
 							isServiceCertMatched = true;
 							found = k;
 							issuer = ((iTs) certificates.s(certIndex)).xO();
@@ -342,9 +343,10 @@ namespace talvoria
 					}
 					if (!isServiceCertMatched && !isMatchedSerialNumber && !isMatchedSecretKey)
 					{
-						certIndex = FindCertificate((((ieN) enveloped.A.J(k)).U), recipientKeyId, (certificates), matchedIssuer);
-						if (certIndex >= 0)
+						int match = FindCertificate((((ieN) enveloped.A.J(k)).U), recipientKeyId, (certificates), matchedIssuer);
+						if (match >= 0)
 						{
+							certIndex = match;
 							isServiceCertMatched = true;
 							found = k;
 							issuer = ((iTs) certificates.s(certIndex)).xO();

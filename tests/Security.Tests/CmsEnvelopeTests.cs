@@ -60,6 +60,44 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void RecipientWithTheConfiguredSerialButAnotherIssuerIsDecryptedWhenNoOtherMatches()
+		{
+			byte[] content = Encoding.ASCII.GetBytes("CMS enveloped content");
+			byte[] serial = { 0x2A, 0x17 };
+			using (RSA key = RSA.Create(2048))
+			using (RSA otherKey = RSA.Create(2048))
+			using (X509Certificate2 issued = new CertificateRequest("CN=Recipient", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+				.Create(new X500DistinguishedName("CN=Recipient"), X509SignatureGenerator.CreateForRSA(key, RSASignaturePadding.Pkcs1), DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1), serial))
+			using (X509Certificate2 certificate = issued.CopyWithPrivateKey(key))
+			using (X509Certificate2 reissued = new CertificateRequest("CN=Recipient", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+				.Create(new X500DistinguishedName("CN=Other Authority"), X509SignatureGenerator.CreateForRSA(key, RSASignaturePadding.Pkcs1), DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1), serial))
+			using (X509Certificate2 other = new CertificateRequest("CN=Other", otherKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+				.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1)))
+			{
+				byte[] enveloped;
+				using (CmsEnvelope cms = new CmsEnvelope())
+				{
+					cms.AddCrlFromBytes(reissued.RawData);
+					cms.AddCrlFromBytes(other.RawData);
+					cms.SetFormatName("DER");
+					cms.SetKeyBytes(content);
+					cms.ProcessStageC();
+					enveloped = cms.GetDigestBytes();
+				}
+				using (CmsEnvelope cms = new CmsEnvelope())
+				{
+					// RecipientCert names the certificate to match: the first recipient has its
+					// serial number under another issuer, the second matches nothing.
+					cms.AddCertEntryLeadingBytes(3, certificate.Export(X509ContentType.Pkcs12, "pw"), "pw", "*");
+					cms.ComputeText("RecipientCert=" + Convert.ToBase64String(certificate.RawData));
+					cms.SetKeyBytes(enveloped);
+					cms.ProcessStageA();
+					Assert.Equal(content, cms.GetDigestBytes());
+				}
+			}
+		}
+
+		[Fact]
 		public void EncapsulatedSignatureAndCompressionReadWithBouncyCastle()
 		{
 			byte[] content = Encoding.ASCII.GetBytes("CMS signed and compressed content");
