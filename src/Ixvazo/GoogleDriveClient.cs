@@ -1931,7 +1931,7 @@ namespace Ixvazo
         {
             if (ExistsAt(path, "/copyRequiresWriterPermission"))
             {
-                file.SetCopyRequiresWriterPermission(!GetResponseState());
+                file.SetCopyRequiresWriterPermission(GetResponseState());
             }
 
             if (ExistsAt(path, "/createdTime"))

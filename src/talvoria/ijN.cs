@@ -1265,7 +1265,7 @@ namespace talvoria {
     }
     void ParseResource(string path, ijx resource) {
       if(L(path, "/copyRequiresWriterPermission"))
-        resource.T(!ic());
+        resource.T(ic());
       if(L(path, "/createdTime"))
         resource.c(J());
       if(L(path, "/description"))

@@ -43,5 +43,19 @@ namespace Security.Tests
 				Assert.Equal(-1, Find(drive, id));
 			}
 		}
+
+		[Fact]
+		public void ListedCopyRequiresWriterPermissionIsKeptAsSent()
+		{
+			using (LoopbackHttpServer server = new LoopbackHttpServer(context => LoopbackHttpServer.Reply(context, 200, "application/json",
+				"{\"kind\": \"drive#fileList\", \"files\": [{\"kind\": \"drive#file\", \"id\": \"f1\", \"name\": \"a.txt\", \"mimeType\": \"text/plain\", \"copyRequiresWriterPermission\": true}]}")))
+			using (SessionSettings3 drive = new SessionSettings3(new CloudPeer()))
+			{
+				drive.Config("HostName=" + server.Url(""));
+				drive.SetAuthorization("Bearer stand-in-token");
+				drive.ListResources();
+				Assert.True(drive.GetResourceCopyRequiresWriterPermission(Find(drive, "f1")));
+			}
+		}
 	}
 }
