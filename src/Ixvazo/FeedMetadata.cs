@@ -521,7 +521,7 @@ namespace Ixvazo {
                 for (int j = 0; j < child.attributes.Size(); j++) {
                     XmlAttribute attribute = (XmlAttribute) child.attributes.ItemAt(j);
                     string attributeName = attribute.GetPrefix().Length > 0 ? attribute.GetPrefix() + ":" + attribute.GetName() : attribute.GetName();
-                    output.Append(" " + attributeName + "=\"" + attribute.GetValue() + "\"");
+                    output.Append(" " + attributeName + "=\"" + EscapeXml(attribute.GetValue(), true) + "\"");
                 }
                 if (child.GetChildCount() == 0 && child.GetAnnotation().Length == 0) {
                     output.Append("/>");

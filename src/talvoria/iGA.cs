@@ -547,7 +547,7 @@ namespace talvoria
 						{
 							iNQ attribute = (iNQ)child.j.v(attributeIndex);
 							string qualifiedName = ((attribute.v().Length <= 0) ? attribute.h() : attribute.v() + ":" + attribute.h());
-							writer.q(" " + qualifiedName + "=\"" + attribute.D() + "\"");
+							writer.q(" " + qualifiedName + "=\"" + EscapeXml(attribute.D(), true) + "\"");
 						}
 						if (child.tL() == 0 && child.aa().Length == 0)
 						{

@@ -152,5 +152,19 @@ namespace Security.Tests
 				Assert.Equal("Second post", service.Entries[1].Element(Atom + "title").Value);
 			}
 		}
+
+		// SetRegion sets the feed's link href; the rebuilt feed carries it as an escaped attribute.
+		[Fact]
+		public void LinkHrefWithAnAmpersandIsWrittenEscaped()
+		{
+			using (SessionSettings2 atom = new SessionSettings2())
+			{
+				atom.SetPassword(System.Text.Encoding.UTF8.GetBytes("<feed xmlns=\"http://www.w3.org/2005/Atom\"><title>Test feed</title><entry><title>First post</title></entry></feed>"));
+				atom.SetRegion("http://example.test/feed?page=2&size=10");
+				atom.SetEntryTitle(0, "Edited post");
+				XElement feed = XDocument.Parse(System.Text.Encoding.UTF8.GetString(atom.GetPassword())).Root;
+				Assert.Equal("http://example.test/feed?page=2&size=10", feed.Element(Atom + "link").Attribute("href").Value);
+			}
+		}
 	}
 }
