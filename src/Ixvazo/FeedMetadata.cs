@@ -542,7 +542,7 @@ namespace Ixvazo {
         private void WriteContent(XmlNode node, ByteBuffer2 output) {
             XmlAttribute typeAttribute = FindAttribute(node.attributes, "type");
             if (typeAttribute == null) {
-                output.Append(node.GetAnnotation());
+                output.Append(EscapeXml(node.GetAnnotation(), false));
                 return;
             }
             int kind = ParseKind(typeAttribute.GetValue());

@@ -575,7 +575,7 @@ namespace talvoria
 		{
 			if (L(node.j, "type") == null)
 			{
-				writer.q(node.aa());
+				writer.q(EscapeXml(node.aa(), false));
 				return;
 			}
 			string typeName = L(node.j, "type").D();

@@ -166,5 +166,18 @@ namespace Security.Tests
 				Assert.Equal("http://example.test/feed?page=2&size=10", feed.Element(Atom + "link").Attribute("href").Value);
 			}
 		}
+
+		// A loaded title without a type attribute keeps its ampersand escaped when the feed is rebuilt.
+		[Fact]
+		public void UntypedTitleWithAnAmpersandIsWrittenEscaped()
+		{
+			using (SessionSettings2 atom = new SessionSettings2())
+			{
+				atom.SetPassword(System.Text.Encoding.UTF8.GetBytes("<feed xmlns=\"http://www.w3.org/2005/Atom\"><title>Tom &amp; Jerry</title><entry><title>First post</title></entry></feed>"));
+				atom.SetEntryTitle(0, "Edited post");
+				XElement feed = XDocument.Parse(System.Text.Encoding.UTF8.GetString(atom.GetPassword())).Root;
+				Assert.Equal("Tom & Jerry", feed.Element(Atom + "title").Value);
+			}
+		}
 	}
 }
