@@ -521,7 +521,7 @@ namespace Ixvazo {
                 for (int j = 0; j < child.attributes.Size(); j++) {
                     XmlAttribute attribute = (XmlAttribute) child.attributes.ItemAt(j);
                     string attributeName = attribute.GetPrefix().Length > 0 ? attribute.GetPrefix() + ":" + attribute.GetName() : attribute.GetName();
-                    output.Append(" " + attributeName + "=\"" + attribute.GetValue() + "\"");
+                    output.Append(" " + attributeName + "=\"" + EscapeXml(attribute.GetValue(), true) + "\"");
                 }
                 if (child.GetChildCount() == 0 && child.GetAnnotation().Length == 0) {
                     output.Append("/>");
@@ -542,7 +542,7 @@ namespace Ixvazo {
         private void WriteContent(XmlNode node, ByteBuffer2 output) {
             XmlAttribute typeAttribute = FindAttribute(node.attributes, "type");
             if (typeAttribute == null) {
-                output.Append(node.GetAnnotation());
+                output.Append(EscapeXml(node.GetAnnotation(), false));
                 return;
             }
             int kind = ParseKind(typeAttribute.GetValue());

@@ -35,6 +35,69 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void ContentShorterThanOneCipherBlockIsEnvelopedWholeWhenReadByteByByte()
+		{
+			byte[] content = Encoding.ASCII.GetBytes("Hi");
+			using (RSA key = RSA.Create(2048))
+			using (X509Certificate2 certificate = new CertificateRequest("CN=Recipient", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+				.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1)))
+			{
+				// The encrypting stream that CmsEnvelope drains in blocks, read here a byte at a time.
+				SmimeProcessor processor = new SmimeProcessor(new object());
+				processor.ParseIntLenient("AESCBC128");
+				processor.SetRecipients(new ObjectList { new CertificateManager2(certificate.RawData) });
+				ByteStream2 output = processor.CreateOutputStream(new ByteStream2(new MemoryStream(content)), true, false, false, "", false, 0);
+				MemoryStream enveloped = new MemoryStream();
+				for (int b; (b = output.ReadByte()) != -1; )
+				{
+					enveloped.WriteByte((byte)b);
+				}
+
+				CmsEnvelopedData reference = new CmsEnvelopedData(enveloped.ToArray());
+				RecipientInformation recipient = Assert.Single(reference.GetRecipientInfos().GetRecipients());
+				Assert.Equal(content, recipient.GetContent(DotNetUtilities.GetRsaKeyPair(key).Private));
+			}
+		}
+
+		[Fact]
+		public void RecipientWithTheConfiguredSerialButAnotherIssuerIsDecryptedWhenNoOtherMatches()
+		{
+			byte[] content = Encoding.ASCII.GetBytes("CMS enveloped content");
+			byte[] serial = { 0x2A, 0x17 };
+			using (RSA key = RSA.Create(2048))
+			using (RSA otherKey = RSA.Create(2048))
+			using (X509Certificate2 issued = new CertificateRequest("CN=Recipient", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+				.Create(new X500DistinguishedName("CN=Recipient"), X509SignatureGenerator.CreateForRSA(key, RSASignaturePadding.Pkcs1), DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1), serial))
+			using (X509Certificate2 certificate = issued.CopyWithPrivateKey(key))
+			using (X509Certificate2 reissued = new CertificateRequest("CN=Recipient", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+				.Create(new X500DistinguishedName("CN=Other Authority"), X509SignatureGenerator.CreateForRSA(key, RSASignaturePadding.Pkcs1), DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1), serial))
+			using (X509Certificate2 other = new CertificateRequest("CN=Other", otherKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+				.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1)))
+			{
+				byte[] enveloped;
+				using (CmsEnvelope cms = new CmsEnvelope())
+				{
+					cms.AddCrlFromBytes(reissued.RawData);
+					cms.AddCrlFromBytes(other.RawData);
+					cms.SetFormatName("DER");
+					cms.SetKeyBytes(content);
+					cms.ProcessStageC();
+					enveloped = cms.GetDigestBytes();
+				}
+				using (CmsEnvelope cms = new CmsEnvelope())
+				{
+					// RecipientCert names the certificate to match: the first recipient has its
+					// serial number under another issuer, the second matches nothing.
+					cms.AddCertEntryLeadingBytes(3, certificate.Export(X509ContentType.Pkcs12, "pw"), "pw", "*");
+					cms.ComputeText("RecipientCert=" + Convert.ToBase64String(certificate.RawData));
+					cms.SetKeyBytes(enveloped);
+					cms.ProcessStageA();
+					Assert.Equal(content, cms.GetDigestBytes());
+				}
+			}
+		}
+
+		[Fact]
 		public void EncapsulatedSignatureAndCompressionReadWithBouncyCastle()
 		{
 			byte[] content = Encoding.ASCII.GetBytes("CMS signed and compressed content");
