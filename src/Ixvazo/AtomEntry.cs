@@ -741,7 +741,7 @@ namespace Ixvazo {
                     {
                         var curAtt = (XmlAttribute)child.attributes.Get(yy);
                         var attName = (curAtt.GetPrefix().Length > 0)?(curAtt.GetPrefix() + ":" + curAtt.GetLocalName()):curAtt.GetLocalName();
-                        buffer.Append(" " + attName + "=\"" + curAtt.GetValue() + "\"");
+                        buffer.Append(" " + attName + "=\"" + escapeElementXml(curAtt.GetValue(), true) + "\"");
                     }
 					
 					if (child.GetChildCount() == 0 && child.GetAnnotation().Length == 0)
@@ -768,10 +768,10 @@ namespace Ixvazo {
 
         private void addValue(XmlNode fragment, ByteBuffer2 buffer)
         {
-            // if no type specified, write the value as it is
+            // if no type specified, write the value as text
             if(FindAttribute(fragment.attributes, "type") == null)
 			{
-				buffer.Append(fragment.GetAnnotation());
+				buffer.Append(escapeElementXml(fragment.GetAnnotation(), false));
 				return ;
 			}
 			var type = FindAttribute(fragment.attributes, "type").GetValue();

@@ -654,7 +654,7 @@ namespace talvoria
                 {
                     iNQ attribute = (iNQ) child.j.v(k);
                     string attributeName = attribute.v().Length > 0 ? attribute.v() + ":" + attribute.h() : attribute.h();
-                    writer.q(" " + attributeName + "=\"" + attribute.D() + "\"");
+                    writer.q(" " + attributeName + "=\"" + EscapeXml(attribute.D(), true) + "\"");
                 }
 
                 if (child.tL() == 0 && child.aa().Length == 0)
@@ -681,7 +681,7 @@ namespace talvoria
         {
             if (this.FindAttribute(node.j, "type") == null)
             {
-                writer.q(node.aa());
+                writer.q(EscapeXml(node.aa(), false));
                 return;
             }
 

@@ -179,5 +179,20 @@ namespace Security.Tests
 				Assert.Equal("Tom & Jerry", feed.Element(Atom + "title").Value);
 			}
 		}
+
+		// A posted entry's title and untyped author name keep their ampersands.
+		[Fact]
+		public void PostedEntryKeepsItsAmpersands()
+		{
+			using (AtomService service = new AtomService())
+			using (SessionSettings2 atom = new SessionSettings2())
+			{
+				atom.SetPartBody("Tom & Jerry");
+				atom.SetPartType("Tom & Jerry");
+				atom.SetCoreGroup(service.Server.Url("/feed"));
+				Assert.Equal("Tom & Jerry", service.Entries[1].Element(Atom + "title").Value);
+				Assert.Equal("Tom & Jerry", service.Entries[1].Element(Atom + "author").Element(Atom + "name").Value);
+			}
+		}
 	}
 }
