@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using nsoftware.Sys.Internal.Public;
 
 namespace Ixvazo
@@ -8,18 +9,18 @@ namespace Ixvazo
         // set algorith object identifier(OID)
         internal static unsafe void SetSignatureAlgorithmOid(byte[] b, ref CERT_INFO c)
         {
-            fixed (byte* ptr = b)
-            {
-                c.SignatureAlgorithm.pszObjId = ptr;
-            }
+            // c keeps the address after this returns, so b stays pinned for good.
+            c.SignatureAlgorithm.pszObjId = (byte*)GCHandle.Alloc(b, GCHandleType.Pinned).AddrOfPinnedObject();
         }
 
         // export public key for provate key container
         internal static unsafe void ExportPublicKeyInfo(int b, IntPtr c, int d, ref CERT_PUBLIC_KEY_INFO e)
         {
-            // The scratch buffer holds b chars, that is 2*b bytes, and is pinned only inside this
-            // block, so the result is copied into e before the block ends.
-            fixed (char* ptr = new char[b])
+            // The scratch buffer holds b chars, that is 2*b bytes. The fields copied into e point
+            // into it, so it stays pinned after this returns.
+            char[] buffer = new char[b];
+            GCHandle.Alloc(buffer, GCHandleType.Pinned);
+            fixed (char* ptr = buffer)
             {
                 CERT_PUBLIC_KEY_INFO* s = (CERT_PUBLIC_KEY_INFO*)ptr;
                 // b is passed by ref, so after this call it holds whatever length the call wrote

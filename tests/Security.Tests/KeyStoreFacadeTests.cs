@@ -151,6 +151,18 @@ namespace Security.Tests
 			}
 		}
 
+		[Fact]
+		public void SignatureAlgorithmOidStaysAtItsArrayAfterACollection()
+		{
+			byte[] oid = Encoding.ASCII.GetBytes("1.2.840.113549.1.1.11\0");
+			nsoftware.Sys.Internal.Public.CERT_INFO info = default;
+			CertificateHelper.SetSignatureAlgorithmOid(oid, ref info);
+			GC.Collect();
+			// pszObjId is the first field of the algorithm identifier.
+			Assert.Equal(System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(oid, 0),
+				System.Runtime.CompilerServices.Unsafe.As<nsoftware.Sys.Internal.Public.CRYPT_ALGORITHM_IDENTIFIER, IntPtr>(ref info.SignatureAlgorithm));
+		}
+
 		// Store type 3 is a PFX blob; here its key sits in a plain (not shrouded) key bag.
 		[Fact]
 		public void KeyOfAPlainKeyBagIsExportedAsPem()
