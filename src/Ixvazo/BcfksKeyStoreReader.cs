@@ -18,6 +18,10 @@ namespace Ixvazo {
         public ObjectList Certificates = new ObjectList();
 
         public ObjectList PrivateKeys = new ObjectList();
+        /// <summary>
+        /// For each certificate, the index of its key in PrivateKeys, or -1 when it has none.
+        /// </summary>
+        public ObjectList CertificateKeyIndexes = new ObjectList();
         public CertificateWrapper FirstCertificate;
         public byte[] rawStoreBytes = SecurityProvider.EmptyBytes;
         public KeyContainer PrimaryKey;
@@ -107,7 +111,8 @@ namespace Ixvazo {
                 StringHelper.DecodeUtf8(entry.GetChild(5).ReadRawValue());
             }
             // Types 1 and 3 hold a private key and its chain; the key is added once and every
-            // certificate in the chain is added, so both lists can differ in length.
+            // certificate in the chain is added, so both lists can differ in length. The key
+            // belongs to the chain's first certificate.
             if (type == 1 || type == 3) {
                 /*privater Schlüssel mit Zertifikatskette*/
                 BerCodec keyData = new BerCodec(entryData);
@@ -119,6 +124,7 @@ namespace Ixvazo {
                     CertificateChoice certificate = new CertificateChoice();
                     certificate.DecodeComplete(keyData.GetChild(1).GetChild(certIndex).GetData());
                     Certificates.Add(certificate);
+                    CertificateKeyIndexes.Add(certIndex == 0 ? PrivateKeys.GetCount() - 1 : -1);
                 }
             }
             else if (type == 0) {
@@ -126,6 +132,7 @@ namespace Ixvazo {
                 CertificateChoice certificate = new CertificateChoice();
                 certificate.DecodeComplete(entryData);
                 Certificates.Add(certificate);
+                CertificateKeyIndexes.Add(-1);
             }
             else if (type == 2 || type == 4) {
                 BerCodec secretData = new BerCodec(entryData);

@@ -105,10 +105,13 @@ namespace Ixvazo {
                     System.Int32 bcfksIndex = CertificateEncoding.FindMatchingCertIndex(bcfks.Certificates, subject);
                     if (bcfksIndex >= 0) {
                         bcfks.FirstCertificate = new CertificateWrapper((CertificateChoice)bcfks.Certificates.Get(bcfksIndex));
-                        // Assumes PrivateKeys and Certificates have the same index for one
-                        // identity; a BCFKS entry holding a chain adds several certificates but
-                        // only one key.
-                        CertificateEncoding.LoadPemKey(bcfks.PrimaryKey, (System.String)bcfks.PrivateKeys.Get(bcfksIndex));
+                        // A BCFKS entry holding a chain adds several certificates but only one
+                        // key, so the key is found by the certificate's key index. A certificate
+                        // without a key keeps whatever key was loaded before.
+                        System.Int32 keyIndex = (System.Int32)bcfks.CertificateKeyIndexes.Get(bcfksIndex);
+                        if (keyIndex >= 0) {
+                            CertificateEncoding.LoadPemKey(bcfks.PrimaryKey, (System.String)bcfks.PrivateKeys.Get(keyIndex));
+                        }
                     }
                 }
             }

@@ -1,8 +1,10 @@
 using System;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Ixvazo;
+using Org.BouncyCastle.Asn1;
 using Xunit;
 
 namespace Security.Tests
@@ -161,6 +163,58 @@ namespace Security.Tests
 			// pszObjId is the first field of the algorithm identifier.
 			Assert.Equal(System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(oid, 0),
 				System.Runtime.CompilerServices.Unsafe.As<nsoftware.Sys.Internal.Public.CRYPT_ALGORITHM_IDENTIFIER, IntPtr>(ref info.SignatureAlgorithm));
+		}
+
+		// Store type 22 is a BCFKS blob. Its second entry's certificate comes third, after the
+		// first entry's chain.
+		[Fact]
+		public void BcfksKeyOfTheEntrySelectedBySubjectIsLoaded()
+		{
+			using (RSA caKey = RSA.Create(2048))
+			using (RSA aKey = RSA.Create(2048))
+			using (RSA bKey = RSA.Create(2048))
+			{
+				DateTimeOffset from = DateTimeOffset.UtcNow.AddDays(-1);
+				DateTimeOffset to = DateTimeOffset.UtcNow.AddDays(1);
+				CertificateRequest caRequest = new CertificateRequest("CN=CA", caKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+				caRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+				X509Certificate2 ca = caRequest.CreateSelfSigned(from, to);
+				X509Certificate2 a = new CertificateRequest("CN=A", aKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).Create(ca, from, to, new byte[] { 2 });
+				X509Certificate2 b = new CertificateRequest("CN=B", bKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(from, to);
+
+				CertificateManager2 manager = new CertificateManager2(22, Bcfks("pw", (aKey, new[] { a, ca }), (bKey, new[] { b })), "pw", "CN=B");
+				using (RSA exported = RSA.Create())
+				{
+					exported.ImportFromPem(manager.GetPrivateKeyPem());
+					Assert.Equal(bKey.ExportParameters(false).Modulus, exported.ExportParameters(false).Modulus);
+				}
+			}
+		}
+
+		// A BCFKS store as Bouncy Castle writes it: PBKDF2 with HMAC-SHA512, AES-CCM, and an
+		// HMAC-SHA512 check over the encrypted store data.
+		private static byte[] Bcfks(string password, params (RSA Key, X509Certificate2[] Chain)[] entries)
+		{
+			DerSequence hmac = new DerSequence(new DerObjectIdentifier("1.2.840.113549.2.11"), DerNull.Instance);
+			DerSequence pbkdf2 = new DerSequence(new DerObjectIdentifier("1.2.840.113549.1.5.12"), new DerSequence(new DerOctetString(new byte[16]), new DerInteger(1024), new DerInteger(32), hmac));
+			byte[] Key(string purpose) => Rfc2898DeriveBytes.Pbkdf2(BcfksKeyStoreReader.ToUtf16Bytes(password).Concat(BcfksKeyStoreReader.ToUtf16Bytes(purpose)).ToArray(), new byte[16], 1024, HashAlgorithmName.SHA512, 32);
+			DerSequence Encrypt(string purpose, byte[] data)
+			{
+				byte[] cipher = new byte[data.Length + 16];
+				using (AesCcm aes = new AesCcm(Key(purpose)))
+				{
+					aes.Encrypt(new byte[12], data, cipher.AsSpan(0, data.Length), cipher.AsSpan(data.Length));
+				}
+				DerSequence ccm = new DerSequence(new DerObjectIdentifier("2.16.840.1.101.3.4.1.47"), new DerSequence(new DerOctetString(new byte[12]), new DerInteger(16)));
+				return new DerSequence(new DerSequence(new DerObjectIdentifier("1.2.840.113549.1.5.13"), new DerSequence(pbkdf2, ccm)), new DerOctetString(cipher));
+			}
+			DerGeneralizedTime now = new DerGeneralizedTime(DateTime.UtcNow);
+			// Each entry is type 1, a private key with its chain.
+			Asn1Encodable[] objects = entries.Select(entry => new DerSequence(new DerInteger(1), new DerUtf8String(entry.Chain[0].Subject), now, now,
+				new DerOctetString(new DerSequence(Encrypt("PRIVATE_KEY_ENCRYPTION", entry.Key.ExportPkcs8PrivateKey()), new DerSequence(entry.Chain.Select(c => Asn1Object.FromByteArray(c.RawData)).ToArray())).GetEncoded()))).ToArray();
+			DerSequence storeData = Encrypt("STORE_ENCRYPTION", new DerSequence(new DerInteger(1), hmac, now, now, new DerSequence(objects)).GetEncoded());
+			byte[] mac = HMACSHA512.HashData(Key("INTEGRITY_CHECK"), storeData.GetEncoded());
+			return new DerSequence(storeData, new DerSequence(hmac, pbkdf2, new DerOctetString(mac))).GetEncoded();
 		}
 
 		// Store type 3 is a PFX blob; here its key sits in a plain (not shrouded) key bag.
