@@ -84,8 +84,9 @@ namespace Ixvazo
 			return ((IDsaAlgorithm)algorithm).CreateSignature(hash, hashAlgorithm);
 		}
 
-		public bool VerifySignature(byte[] hash, string hashAlgorithm, byte[] signature)
+		public bool VerifySignature(byte[] hash, string hashAlgorithm, byte[] signature, int format)
 		{
+			((IDsaAlgorithm)algorithm).SetSignatureFormat(format);
 			return ((IDsaAlgorithm)algorithm).VerifySignature(hash, hashAlgorithm, signature);
 		}
 	}

@@ -622,7 +622,7 @@ namespace Ixvazo
 			CheckHashSize(hash, hash.GetLength());
 			try
 			{
-				return algorithm.VerifySignature(hash.GetBytes(), halg, signature.GetBytes());
+				return algorithm.VerifySignature(hash.GetBytes(), halg, signature.GetBytes(), hashSignatureFormat);
 			}
 			catch (CryptoException2 e)
 			{

@@ -160,11 +160,15 @@ namespace talvoria
            * signature 
            *      The signature to verify.
            *
+           * abHashSig
+           *      The hash signature format.
+           *
            * Return Value:
            *      true if the signature is valid; otherwise, false.
            * */
-          public bool VerifySignatureForData(byte[] signedData,  string hashAlgorithm, byte[] signature)
+          public bool VerifySignatureForData(byte[] signedData,  string hashAlgorithm, byte[] signature, int abHashSig)
           {
+              ((Yj)nativeAlgorithm).D(abHashSig);
               // Provider exceptions pass through; callers wrap them.
               return ((Yj)nativeAlgorithm).e(signedData, hashAlgorithm, signature);
           }

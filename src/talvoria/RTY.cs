@@ -644,7 +644,7 @@ namespace talvoria
 		    AdaptHashValueSize(hash, hash.n());
 		    try
 		    {
-			    return algorithm.VerifySignatureForData(hash.X(),  algoString, signature.X());
+			    return algorithm.VerifySignatureForData(hash.X(),  algoString, signature.X(), hashSignatureFormat);
 		    }
 		    catch(YV e)
 		    {

@@ -38,5 +38,26 @@ namespace Security.Tests
 				Assert.False(dsa.IsKeyValid());
 			}
 		}
+
+		[Fact]
+		public void DerSignatureVerifiesInASessionThatDidNotSign()
+		{
+			byte[] data = Encoding.ASCII.GetBytes("The quick brown fox jumps over the lazy dog");
+			using (CryptoSession signer = new CryptoSession())
+			using (CryptoSession verifier = new CryptoSession())
+			{
+				// Format 1 is a DER sequence instead of r || s.
+				signer.TransformText("HashSignatureFormat=1");
+				signer.ResetEngine();
+				signer.SetSecretBytes(data);
+				signer.ResetKeyState();
+
+				verifier.TransformText("HashSignatureFormat=1");
+				verifier.LoadVerifyComponents(signer.GetSignatureHash(), signer.GetSignatureSalt(), signer.GetSignatureValue(), signer.GetSignatureTag());
+				verifier.SetSecretBytes(data);
+				verifier.AppendBytes(signer.GetPendingBytes());
+				Assert.True(verifier.IsKeyValid());
+			}
+		}
 	}
 }
