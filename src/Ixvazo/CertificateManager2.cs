@@ -824,11 +824,11 @@ throw new PgpException(0,"Private key found with algorithm other than RSA.");
 		}
 
 		public byte[] GetRsaModulus() {
-			return GetRsaPrivateKey().PublicExponent().ToByteArray();
+			return GetRsaPrivateKey().Modulus().ToByteArray();
 		}
 
 		public byte[] GetRsaExponent() {
-			return GetRsaPrivateKey().Modulus().ToByteArray();
+			return GetRsaPrivateKey().PublicExponent().ToByteArray();
 		}
 		
 		public IntPtr GetNativeHandle() {

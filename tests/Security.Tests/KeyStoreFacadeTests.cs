@@ -154,6 +154,14 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void RsaModulusOfALoadedPfxIsTheKeys()
+		{
+			CertificateManager2 manager = new CertificateManager2(3, SmimeTestCertificates.Pfx(SmimeTestCertificates.Bob), SmimeTestCertificates.Password, "*");
+			// The value is signed, so a leading zero byte keeps the top bit clear.
+			Assert.Equal(SmimeTestCertificates.Bob.GetRSAPublicKey().ExportParameters(false).Modulus, manager.GetRsaModulus()[1..]);
+		}
+
+		[Fact]
 		public void SignatureAlgorithmOidStaysAtItsArrayAfterACollection()
 		{
 			byte[] oid = Encoding.ASCII.GetBytes("1.2.840.113549.1.1.11\0");
