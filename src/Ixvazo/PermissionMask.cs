@@ -254,7 +254,13 @@ namespace Ixvazo
 		/// <returns>The cloned object.</returns>
 		public object Clone()
 		{
-			return this.MemberwiseClone();
+			PermissionMask copy = (PermissionMask)this.MemberwiseClone();
+			copy.title = new TextBuffer(this.title.GetText());
+			copy.description = new TextBuffer(this.description.GetText());
+			copy.groupName = new TextBuffer(this.groupName.GetText());
+			copy.userLogin = new TextBuffer(this.userLogin.GetText());
+			copy.ownerName = new TextBuffer(this.ownerName.GetText());
+			return copy;
 		}
 	}
 }

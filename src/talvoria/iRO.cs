@@ -150,7 +150,18 @@ namespace talvoria
         // cloning this object
         public object v()
         {
-            return this.MemberwiseClone();
+            iRO copy = (iRO)this.MemberwiseClone();
+            copy.memberId = new RBx();
+            copy.memberId.q(memberId.f());
+            copy.mask = new RBx();
+            copy.mask.q(mask.f());
+            copy.memberIsUser = new RBx();
+            copy.memberIsUser.q(memberIsUser.f());
+            copy.memberGlobal = new RBx();
+            copy.memberGlobal.q(memberGlobal.f());
+            copy.memberName = new RBx();
+            copy.memberName.q(memberName.f());
+            return copy;
         }
     }
 }

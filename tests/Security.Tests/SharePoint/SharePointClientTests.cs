@@ -102,5 +102,18 @@ namespace Security.Tests
 				directory.RenameItem(group);
 			}
 		}
+
+		[Fact]
+		public void ClonedRoleDefinitionChangesAlone()
+		{
+			PermissionMask role = new PermissionMask();
+			role.SetTitle("Edit items");
+			role.SetOwnerName("Editors role");
+			PermissionMask copy = (PermissionMask)role.Clone();
+			copy.SetTitle("Read items");
+			copy.SetOwnerName("Readers role");
+			Assert.Equal("Edit items", role.GetTitle());
+			Assert.Equal("Editors role", role.GetOwnerName());
+		}
 	}
 }
