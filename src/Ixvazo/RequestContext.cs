@@ -153,7 +153,14 @@ namespace Ixvazo
 		/// <returns>The cloned object.</returns>
 		public object Clone()
 		{
-			return this.MemberwiseClone();
+			RequestContext copy = (RequestContext)this.MemberwiseClone();
+			copy.listName = new TextBuffer(this.listName.GetText());
+			copy.listItemId = new TextBuffer(this.listItemId.GetText());
+			copy.webUrl = new TextBuffer(this.webUrl.GetText());
+			copy.folderPath = new TextBuffer(this.folderPath.GetText());
+			copy.viewName = new TextBuffer(this.viewName.GetText());
+			copy.queryText = new TextBuffer(this.queryText.GetText());
+			return copy;
 		}
 	}
 

@@ -72,7 +72,20 @@ namespace talvoria
         }
         public object s()
         {
-            return MemberwiseClone();
+            iRf copy = (iRf)MemberwiseClone();
+            copy.text1 = new RBx();
+            copy.text1.q(text1.f());
+            copy.text2 = new RBx();
+            copy.text2.q(text2.f());
+            copy.text3 = new RBx();
+            copy.text3.q(text3.f());
+            copy.text4 = new RBx();
+            copy.text4.q(text4.f());
+            copy.text5 = new RBx();
+            copy.text5.q(text5.f());
+            copy.text6 = new RBx();
+            copy.text6.q(text6.f());
+            return copy;
         }
     }
 }

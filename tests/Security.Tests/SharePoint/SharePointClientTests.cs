@@ -115,5 +115,18 @@ namespace Security.Tests
 			Assert.Equal("Edit items", role.GetTitle());
 			Assert.Equal("Editors role", role.GetOwnerName());
 		}
+
+		[Fact]
+		public void ClonedGroupEntryChangesAlone()
+		{
+			RequestContext group = new RequestContext();
+			group.SetListName("Editors");
+			group.SetListItemId("People who edit");
+			RequestContext copy = (RequestContext)group.Clone();
+			copy.SetListName("Owners");
+			copy.SetListItemId("People who own");
+			Assert.Equal("Editors", group.GetListName());
+			Assert.Equal("People who edit", group.GetListItemId());
+		}
 	}
 }
