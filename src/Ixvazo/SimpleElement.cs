@@ -187,8 +187,8 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// Compares only the number of values on each side, not the values themselves, so lists of
-        /// equal length with different entries still count as equal.
+        /// Compares the permitted values one by one, in order, so lists of equal length with
+        /// different entries are not equal.
         /// </summary>
         public override bool IsEqualTo(FieldDefinitionBase other)
         {
@@ -201,7 +201,15 @@ namespace Ixvazo
             ObjectList otherValues = element.values;
             if (typeCode != element.typeCode || this.minLength != element.minLength || maxLength != element.maxLength)
                 return false;
-            return (ownValues != null ? ownValues.GetCount() : 0) == (otherValues != null ? otherValues.GetCount() : 0);
+            int count = ownValues != null ? ownValues.GetCount() : 0;
+            if (count != (otherValues != null ? otherValues.GetCount() : 0))
+                return false;
+            for (int i = 0; i < count; i++)
+            {
+                if (!object.Equals(ownValues.Get(i), otherValues.Get(i)))
+                    return false;
+            }
+            return true;
         }
 
         /// <summary>

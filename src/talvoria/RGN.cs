@@ -169,8 +169,20 @@ namespace talvoria
 			RCi x=p.k;
 			if(this.D==p.D&&this.N==p.N&&t==p.t)
 			{
-				// Only the number of allowed values is compared, not the values themselves.
-				return((r!=null?r.T():0)==(x!=null?x.T():0));
+				// The allowed values are compared one by one, in order.
+				int count=r!=null?r.T():0;
+				if(count!=(x!=null?x.T():0))
+				{
+					return false;
+				}
+				for(int i=0;i<count;i++)
+				{
+					if(!object.Equals(r.s(i),x.s(i)))
+					{
+						return false;
+					}
+				}
+				return true;
 			}
 			else
 			{

@@ -75,5 +75,20 @@ namespace Security.Tests
 			error = Assert.Throws<CryptoException>(() => Translate(text + "ST*810", 3, 1));
 			Assert.Contains("Document contains incomplete segments.", error.Message);
 		}
+
+		[Fact]
+		public void ElementDefinitionsWithOtherCodesDiffer()
+		{
+			SimpleElement invoiceType = new SimpleElement();
+			invoiceType.Reset("BIG07");
+			invoiceType.AddValue("CN");
+			SimpleElement other = new SimpleElement();
+			other.Reset("BIG07");
+			other.AddValue("DI");
+			Assert.False(invoiceType.IsEqualTo(other));
+			other.Reset("BIG07");
+			other.AddValue("CN");
+			Assert.True(invoiceType.IsEqualTo(other));
+		}
 	}
 }
