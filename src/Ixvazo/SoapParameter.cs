@@ -19,7 +19,7 @@ namespace Ixvazo
 			: this(paramName, paramValue, "")
 		{
 		}
-		private readonly ByteBuffer2 valueBuffer = new ByteBuffer2();
+		private ByteBuffer2 valueBuffer = new ByteBuffer2();
 
 		/// <summary>Constructs a <see cref="SoapParameter" /> object with the specified attributes and value.</summary>
 		public SoapParameter(string paramName, string paramValue, string paramAttributes)
@@ -97,7 +97,11 @@ namespace Ixvazo
 		/// <summary>Clones this object.</summary>
 		public override object Clone()
 		{
-			return MemberwiseClone();
+			SoapParameter copy = (SoapParameter)MemberwiseClone();
+			copy.valueBuffer = new ByteBuffer2();
+			copy.valueBuffer.SetCharset("UTF-8");
+			copy.valueBuffer.Load(valueBuffer.ToArray());
+			return copy;
 		}
 	}
 }

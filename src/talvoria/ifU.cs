@@ -1942,7 +1942,11 @@ namespace talvoria
 
         public override object Clone()
         {
-            return MemberwiseClone();
+            ifA copy = (ifA)MemberwiseClone();
+            copy.value = new RBV();
+            copy.value.B("UTF-8");
+            copy.value.I(value.f(0, value.T()));
+            return copy;
         }
     }
 }

@@ -102,5 +102,15 @@ namespace Security.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void ClonedParameterKeepsItsOwnValue()
+		{
+			SoapParameter parameter = new SoapParameter("a", "84");
+			SoapParameter copy = (SoapParameter)parameter.Clone();
+			copy.SetValue("9");
+			Assert.Equal("84", parameter.GetValue());
+			Assert.Equal("9", copy.GetValue());
+		}
 	}
 }
