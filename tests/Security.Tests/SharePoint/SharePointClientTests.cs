@@ -102,5 +102,31 @@ namespace Security.Tests
 				directory.RenameItem(group);
 			}
 		}
+
+		[Fact]
+		public void ClonedRoleDefinitionChangesAlone()
+		{
+			PermissionMask role = new PermissionMask();
+			role.SetTitle("Edit items");
+			role.SetOwnerName("Editors role");
+			PermissionMask copy = (PermissionMask)role.Clone();
+			copy.SetTitle("Read items");
+			copy.SetOwnerName("Readers role");
+			Assert.Equal("Edit items", role.GetTitle());
+			Assert.Equal("Editors role", role.GetOwnerName());
+		}
+
+		[Fact]
+		public void ClonedGroupEntryChangesAlone()
+		{
+			RequestContext group = new RequestContext();
+			group.SetListName("Editors");
+			group.SetListItemId("People who edit");
+			RequestContext copy = (RequestContext)group.Clone();
+			copy.SetListName("Owners");
+			copy.SetListItemId("People who own");
+			Assert.Equal("Editors", group.GetListName());
+			Assert.Equal("People who edit", group.GetListItemId());
+		}
 	}
 }
