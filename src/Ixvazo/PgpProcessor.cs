@@ -2593,7 +2593,7 @@ namespace Ixvazo
 				return;
 			}
 			ObjectList packets = new ObjectList();
-			if (detached)
+			if (sign && detached)
 			{
 				LogInfo("Detached signature selected, encryption and compression will be ignored");
 				CreateDetachedSignatures(packets);
@@ -2677,7 +2677,7 @@ namespace Ixvazo
 				ArmoredStream armor = new ArmoredStream();
 				CopyHeaders(armor);
 				armor.SetWrapHeaders(splitHeaders);
-				armor.SetKind(detached ? 5 : 0);
+				armor.SetKind(sign && detached ? 5 : 0);
 				armor.SetPayload(output.GetBytes(), output.GetLength());
 				output.Clear();
 				armor.WriteBlock(output);

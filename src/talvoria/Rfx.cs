@@ -2860,7 +2860,7 @@ namespace talvoria
 
 			RCi packets = new RCi();
 
-			if (this.detachedSignature)
+			if (sign && this.detachedSignature)
 			{
 				LogInfo("Detached signature selected, encryption and compression will be ignored");
 				CreateDetachedSignatures(packets);
@@ -2955,7 +2955,7 @@ namespace talvoria
 				RfT armor = new RfT();
 				this.CopyHeaders(armor);
 				armor.D(splitHeaders);
-				armor.s(this.detachedSignature ? ArmorSignature : ArmorMessage);
+				armor.s(sign && this.detachedSignature ? ArmorSignature : ArmorMessage);
 				armor.M(result.X(), result.n());
 				result.w();
 				armor.n(result);

@@ -126,5 +126,33 @@ namespace Security.Tests
 				Assert.Equal("Hello OpenPGP", Encoding.ASCII.GetString(pgp.GetIv()));
 			}
 		}
+
+		// The detached flag (SetHidden) concerns signing only: in memory mode Validate still
+		// encrypts, and the result is a message, not a detached signature.
+		[Fact]
+		public void EncryptInMemoryModeIgnoresTheDetachedFlag()
+		{
+			CreateKeys(out byte[] publicKey, out byte[] secretKey);
+			byte[] armored;
+			using (ZipArchive4 pgp = new ZipArchive4())
+			{
+				pgp.ComputeHash("UseMemoryMode=true");
+				pgp.AddDirectoryBytes(publicKey);
+				pgp.SetEncrypted(true);
+				pgp.SetHidden(true);
+				pgp.SetKey(Encoding.ASCII.GetBytes("Hello OpenPGP"));
+				pgp.Validate();
+				armored = pgp.GetIv();
+			}
+			Assert.StartsWith("-----BEGIN PGP MESSAGE-----", Encoding.ASCII.GetString(armored));
+			using (ZipArchive4 pgp = new ZipArchive4())
+			{
+				pgp.AddFileBytes(secretKey);
+				pgp.SetFileSource(0, "pass");
+				pgp.SetKey(armored);
+				pgp.Commit();
+				Assert.Equal("Hello OpenPGP", Encoding.ASCII.GetString(pgp.GetIv()));
+			}
+		}
 	}
 }
