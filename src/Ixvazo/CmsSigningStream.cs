@@ -123,7 +123,7 @@ namespace Ixvazo
 				if (includeCertificates) {
 					SigningStream.AddCertificateChain(chain, certificate, parsed, includeChain);
 				}
-				signedData.SignerInfos.AddChild(SigningStream.CreateSignerInfo(digest, digestAlgorithmId, signedAttributes, parsed, certificate, signerOption, signerOption2, signerMode, ""));
+				signedData.SignerInfos.AddChild(SigningStream.CreateSignerInfo(digest, digestAlgorithmId, signedAttributes, parsed, certificate, signerOption, signerOption2, signerMode, contentType, ""));
 			}
 			if (includeCertificates) {
 				signedData.Certificates = chain;

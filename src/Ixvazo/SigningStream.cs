@@ -236,7 +236,7 @@ namespace Ixvazo
                     CertificateManager2 cert = (CertificateManager2)certs.Get(i);
                     Log(pg, 1, "Signing with certificate \"" + CertificateEncoding.NormalizeDistinguishedName(cert.GetCommonName()) + "\"", "SIGN");
                     SignedCertificateBody issuerAndSerialNumber = ParseCertificate(cert);
-                    SignerInfo signerInfo = CreateSignerInfo(content, messageDigestAlgorithm, signedAttributes, issuerAndSerialNumber, cert, wrapDigestInfo, usePss, sidType, capabilities);
+                    SignerInfo signerInfo = CreateSignerInfo(content, messageDigestAlgorithm, signedAttributes, issuerAndSerialNumber, cert, wrapDigestInfo, usePss, sidType, contentType, capabilities);
 
                     signedData.SignerInfos.AddChild(signerInfo);
                     if (includeCertificates)
@@ -273,7 +273,7 @@ namespace Ixvazo
 
         public static SignerInfo CreateSignerInfo(byte[] content, AlgorithmIdentifier digestAlgorithm, bool signedAttributes,
             SignedCertificateBody issuerAndSerialNumber, CertificateManager2 cert, bool wrapDigestInfo, bool usePss,
-            int sidType, string capabilities)
+            int sidType, string contentType, string capabilities)
         {
             // The SignerInfo, with the version number, IssuerAndSerialNumber, digestAlgorithm,
             // and push on the authenticatedAttributes.
@@ -287,7 +287,7 @@ namespace Ixvazo
                 Attribute contentTypeAttribute = new Attribute();
                 contentTypeAttribute.AttributeType.objectId = "1.2.840.113549.1.9.3";
                 Asn1ObjectId contentTypes = new Asn1ObjectId();
-                contentTypes.objectId = "1.2.840.113549.1.7.1";
+                contentTypes.objectId = contentType;
 
                 contentTypeAttribute.Values.AddChild(contentTypes);
                 info.SignedAttrs.AddChild(contentTypeAttribute);

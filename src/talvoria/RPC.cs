@@ -232,7 +232,7 @@ namespace talvoria
 				{
 					RPk.q(certificateSet, certificate, identifier, includeChain);
 				}
-				signedData.G.B(RPk.D(digest, algorithm, signFlag, identifier, certificate, signerOptionA, signerOptionB, signerMode, ""));
+				signedData.G.B(RPk.D(digest, algorithm, signFlag, identifier, certificate, signerOptionA, signerOptionB, signerMode, contentType, ""));
 			}
 			if (includeCertificates)
 			{

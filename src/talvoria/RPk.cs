@@ -251,7 +251,7 @@ namespace talvoria
 					WriteLog(preferences, 1, "Signing with certificate \"" + iTi.IA(signingCert.xO()) + "\"", "SIGN");
 
 					iez issuerAndSerialNumber = s(signingCert);
-					iUN signerInfo = D(bytesToSign, hashOID, useSignedAttributes, issuerAndSerialNumber, signingCert, signerOption, useRsaPss, signerIdentifierType, attrlist);
+					iUN signerInfo = D(bytesToSign, hashOID, useSignedAttributes, issuerAndSerialNumber, signingCert, signerOption, useRsaPss, signerIdentifierType, oid, attrlist);
 					signedData.G.B(signerInfo);
 
 					if (includeCertificates)
@@ -284,7 +284,7 @@ namespace talvoria
 			}
 		}
 
-		public static iUN D(byte[] bytesToSign, iUV hashOID, bool useSignedAttributes, iez issuerAndSerialNumber, iTs signingCert, bool signerOption, bool useRsaPss, int signerIdentifierType, string attrlist)
+		public static iUN D(byte[] bytesToSign, iUV hashOID, bool useSignedAttributes, iez issuerAndSerialNumber, iTs signingCert, bool signerOption, bool useRsaPss, int signerIdentifierType, string oid, string attrlist)
 		{
 			iUN signerInfo = new iUN();
 			if (useSignedAttributes)
@@ -294,7 +294,7 @@ namespace talvoria
 				iOj signerContentTypeAttribute = new iOj();
 				signerContentTypeAttribute.t.L = "1.2.840.113549.1.9.3";
 				iGk contentTypeValue = new iGk();
-				contentTypeValue.L = "1.2.840.113549.1.7.1";
+				contentTypeValue.L = oid;
 				signerContentTypeAttribute.r.B(contentTypeValue);
 				signerInfo.L.B(signerContentTypeAttribute);
 

@@ -122,6 +122,28 @@ namespace Security.Tests
 			}
 		}
 
+		// ContentTypeOID sets the encapsulated content type; the signed content-type attribute
+		// must carry the same type, which BouncyCastle checks when it verifies.
+		[Fact]
+		public void DetachedSignatureWithAnotherContentTypeVerifiesWithBouncyCastle()
+		{
+			byte[] content = Encoding.ASCII.GetBytes("CMS signed content");
+			using (CmsEnvelope cms = new CmsEnvelope())
+			{
+				cms.AddCertEntryLeadingBytes(3, SmimeTestCertificates.Pfx(SmimeTestCertificates.Bob), SmimeTestCertificates.Password, "*");
+				cms.SetFormatName("DER");
+				cms.SetOptionA(true);
+				cms.ComputeText("ContentTypeOID=1.2.840.113549.1.9.16.1.4");
+				cms.SetKeyBytes(content);
+				cms.ProcessStageG();
+
+				CmsSignedData signed = new CmsSignedData(new CmsProcessableByteArray(content), cms.GetDigestBytes());
+				Assert.Equal("1.2.840.113549.1.9.16.1.4", signed.SignedContentType.Id);
+				SignerInformation signer = Assert.Single(signed.GetSignerInfos().GetSigners());
+				Assert.True(signer.Verify(DotNetUtilities.FromX509Certificate(SmimeTestCertificates.Bob)));
+			}
+		}
+
 		[Fact]
 		public void SignatureWithoutCertificatesVerifiesWithTheSignerCertificateGiven()
 		{
