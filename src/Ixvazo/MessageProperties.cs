@@ -137,7 +137,7 @@ namespace Ixvazo
         //
         public void SetUserId(string value)
         {
-            SetElement(StringHelper.IsNullOrEmpty(value) ? null : AmqpValue.FromString(value), 1);
+            SetElement(StringHelper.IsNullOrEmpty(value) ? null : AmqpValue.FromBinary(StringHelper.StringToBytes(value)), 1);
         }
 
         // Set the destination address.

@@ -2386,7 +2386,7 @@ namespace talvoria
 
 		public void L(System.String value)
 		{
-			U(RHz.Lx(value) ? null : Rxj.nE(value), 1);
+			U(RHz.Lx(value) ? null : Rxj.ns(RHz.Hf(value)), 1);
 		}
 
 		public void e(System.String value)

@@ -36,6 +36,29 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void UserIdIsSentAsBinaryAndReadBack()
+		{
+			// The Header/TrailerTag members set and read the message's user id, which the broker
+			// checks against the logged-in user.
+			string queue = "/queue/security-tests-" + Guid.NewGuid().ToString("N");
+			using (ClientSession session = Create("guest"))
+			{
+				session.SetFetchMode(1);
+				session.SetSessionSetting("127.0.0.1", 10672);
+				session.RemoveSessionEntry("session");
+				session.InsertSessionEntry("session", "sender", queue);
+				session.AddSessionEntry("session", "receiver", queue);
+				session.SetHeaderKeyword("with user id");
+				session.SetHeaderTag("guest");
+				Assert.Equal("guest", session.GetHeaderTag());
+				session.ReleaseSessionEntry("sender");
+				session.DetachSessionEntry("receiver");
+				Assert.Equal("guest", session.GetTrailerTag());
+				session.ResetSession();
+			}
+		}
+
+		[Fact]
 		public void WrongPasswordGetsTheServerError()
 		{
 			using (ClientSession session = Create("wrong"))
