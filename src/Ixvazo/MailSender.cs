@@ -1051,7 +1051,7 @@ namespace Ixvazo
 							this.SendCommand(null);
 							greeted = true;
 							this.SendHello(loclahost);
-							this.SendCommand("");
+							this.SendCommand("STARTTLS");
 							this.StartSslDefault();
 							break;
 						}

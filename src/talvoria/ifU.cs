@@ -1061,7 +1061,7 @@ namespace talvoria
                         o(null);
                         flag = true;
                         SayHello(helloName);
-                        o("");
+                        o("STARTTLS");
                         sP();
                         break;
                     case 1:

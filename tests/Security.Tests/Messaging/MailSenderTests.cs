@@ -31,6 +31,18 @@ namespace Security.Tests
 			Assert.Contains("550 relay not permitted", error.Message);
 		}
 
+		[Fact]
+		public void ExplicitTlsSendsStartTls()
+		{
+			// Connection mode 2 is explicit TLS; the test server offers no TLS and names the command.
+			MailSender sender = Create("alice@localhost");
+			sender.SetConnectionMode(2);
+			sender.SetSubject("starttls");
+			sender.SetMessageText("Not sent.");
+			PgpException error = Assert.Throws<PgpException>(() => sender.Send());
+			Assert.Contains("STARTTLS", error.Message);
+		}
+
 		private static MailSender Create(string to)
 		{
 			MailSender sender = new MailSender(null, new object());
