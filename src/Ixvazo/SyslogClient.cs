@@ -583,15 +583,17 @@ namespace Ixvazo {
 
 		public override void OnDataReceived(byte[] data, string remoteHost, int remotePort) {
 			string text = StringHelper.Decode(data, ByteEncoding.GetCharset());
+			// The received packet's format is kept apart from the version this client sends.
+			int receivedVersion;
 
 			if (data.Length > 5 && (data[2] == 62 && data[3] == 49 || data[3] == 62 && data[4] == 49 || data[4] == 62 && data[5] == 49)) {
-				version = 1;
+				receivedVersion = 1;
 			}
 			else {
-				version = 0;
+				receivedVersion = 0;
 			}
 
-			if (version == 1) {
+			if (receivedVersion == 1) {
 				string[] parts = text.Split(new char[] {' '}, 7);
 
 				if (parts.Length < 7) {

@@ -603,20 +603,22 @@ namespace talvoria
 		public override void EW(byte[] data, String remoteAddress, int remotePort)
 		{
 			String text = RHz.IN(data, base.u.o());
+			// The received packet's format is kept apart from the version this client sends.
+			int receivedVersion;
 			
 			if ((data).Length > 5) {
 				if ((data[2 + 0] == '>') && (data[3 + 0] == '1') ||
 				    (data[3 + 0] == '>') && (data[4 + 0] == '1') ||
 				    (data[4 + 0] == '>') && (data[5 + 0] == '1')) {
-					this.version = 1;
+					receivedVersion = 1;
 				} else {
-					this.version = 0;
+					receivedVersion = 0;
 				}
 			} else {
-				this.version = 0;
+				receivedVersion = 0;
 			}
 			
-			if (version == 1) {
+			if (receivedVersion == 1) {
 				String[] fields = text.Split(new[] {' '}, 7);
 				if ((fields).Length < 7) {
 					V(0, 0, "", "", "", false, data, remoteAddress, remotePort);

@@ -10,11 +10,13 @@ namespace Security.Tests
 		class Sink : IRecordWriter3
 		{
 			public string Received;
+			public string Packet;
 			public ManualResetEventSlim Arrived = new ManualResetEventSlim();
 
 			public void RelayMessageDetails(int facility, string facilityName, int severity, string severityName, string timestamp, string host, string message, bool conforms, byte[] packet, string source, int port)
 			{
 				Received = facilityName + "|" + severityName + "|" + message + "|" + conforms + "|" + source;
+				Packet = System.Text.Encoding.ASCII.GetString(packet);
 				Arrived.Set();
 			}
 			public void RelayStatusChanged(int code, string text) { }
@@ -46,6 +48,34 @@ namespace Security.Tests
 				sender.SendMessage(4, 3, "syslog test message");
 				Assert.True(sink.Arrived.Wait(10000));
 				Assert.Equal("Security/authorization|Error Condition|syslog test message|True|127.0.0.1", sink.Received);
+			}
+		}
+
+		[Fact]
+		public void VersionOneClientKeepsItsFormatAfterReceivingALegacyMessage()
+		{
+			Sink first = new Sink(), second = new Sink();
+			using (SyslogClient client = new SyslogClient(first, new object()))
+			using (SyslogClient peer = new SyslogClient(second, new object()))
+			{
+				client.ApplyConfig("Version=1");
+				client.SetLocalHost("127.0.0.1");
+				client.SetLocalPort(0);
+				client.SetActive(true);
+				peer.SetLocalHost("127.0.0.1");
+				peer.SetLocalPort(0);
+				peer.SetRemoteHost("127.0.0.1");
+				peer.SetRemotePort(client.GetLocalPort());
+				peer.SetActive(true);
+				client.SetRemoteHost("127.0.0.1");
+				client.SetRemotePort(peer.GetLocalPort());
+
+				// The peer sends the legacy format, the client answers in version 1.
+				peer.SendMessage(4, 3, "legacy");
+				Assert.True(first.Arrived.Wait(10000));
+				client.SendMessage(4, 3, "reply");
+				Assert.True(second.Arrived.Wait(10000));
+				Assert.StartsWith("<35>1 ", second.Packet);
 			}
 		}
 	}
