@@ -195,13 +195,13 @@ namespace Ixvazo
 			{
 				return 2;
 			}
-			if ((openFlags & SftpFileAttributes.FxfTruncate) != 0 && path.Exists())
-			{
-				path.Delete();
-			}
 			if ((openFlags & SftpFileAttributes.FxfExclusive) != 0 && path.Exists())
 			{
 				return 11;
+			}
+			if ((openFlags & SftpFileAttributes.FxfTruncate) != 0 && path.Exists())
+			{
+				path.Delete();
 			}
 			if ((openFlags & SftpFileAttributes.FxfAppend) != 0)
 			{

@@ -250,13 +250,13 @@ namespace talvoria
             {
                 return StatusNoSuchFile;
             }
-            if ((flags & OpenTruncate) != 0 && file.w())
-            {
-                file.q();
-            }
             if ((flags & OpenExclusive) != 0 && file.w())
             {
                 return StatusFileAlreadyExists;
+            }
+            if ((flags & OpenTruncate) != 0 && file.w())
+            {
+                file.q();
             }
             if ((flags & OpenAppend) != 0)
             {
