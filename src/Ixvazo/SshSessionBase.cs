@@ -1114,7 +1114,7 @@ namespace Ixvazo
 			// the rest of the data is kept for the next send
 			if (start < data.Length)
 			{
-				ac.SetData(ac.GetData(), start, data.Length - start);
+				ac.SetData(data, start, data.Length - start);
 			}
 		}
 		

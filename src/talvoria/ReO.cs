@@ -756,7 +756,7 @@ internal abstract class ReO : iVw {
 		int sent = channel .I(data.Length, maxPacketSize);
 		f(channel, data, 0, sent);
 		if (sent<data.Length) {
-		channel .o(channel .v(), sent, data.Length-sent);
+		channel .o(data, sent, data.Length-sent);
 		}
 	}
 	}

@@ -26,6 +26,18 @@ namespace Security.Tests
 			}
 		}
 
+		/// <summary>Records the channel data packets instead of writing them to a connection.</summary>
+		class PacketRecorder : SshClient2
+		{
+			public List<byte[]> Sent = new List<byte[]>();
+			public PacketRecorder() : base(null, new object()) { }
+			protected internal override void SendChannelDataPacket(SshChannel channel, byte[] data, int offset, int count)
+			{
+				Sent.Add(data.AsSpan(offset, count).ToArray());
+				channel.ConsumeRemoteWindow(count);
+			}
+		}
+
 		/// <summary>Opens a session channel, starts the service and pumps events until the server closes the channel.</summary>
 		static string Run(SshClient ssh, Listener listener, string service, string argument, string input)
 		{
@@ -76,6 +88,20 @@ namespace Security.Tests
 				ssh.SetOption(SshPeer.Host, SshPeer.Port);
 				Assert.Equal("key " + SshPeer.User + "\n", Run(ssh, listener, "exec", "echo key $(id -un)", null));
 			}
+		}
+
+		[Fact]
+		public void QueuedDataBeyondOnePacketKeepsItsRemainderPending()
+		{
+			// A remote packet size of 148 leaves 100 data bytes per packet (48 are held back).
+			PacketRecorder ssh = new PacketRecorder();
+			SshChannel channel = new SshChannel(ssh, "session", "");
+			channel.SetRemoteLimits(0, 1000, 148);
+			ssh.channels["1"] = channel;
+			byte[] data = Encoding.ASCII.GetBytes(new string('a', 100) + new string('b', 50));
+			ssh.QueueChannelData("1", data);
+			Assert.Equal(data[..100], Assert.Single(ssh.Sent));
+			Assert.Equal(data[100..], channel.GetData());
 		}
 
 		[Fact]
