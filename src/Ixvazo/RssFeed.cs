@@ -974,7 +974,7 @@ namespace Ixvazo {
 
 			// finishing by closing the channel.
 			channel.WriteCloseTag(result);
-			result.AppendText("");
+			result.AppendText("</rss>");
 
 	        // storing the rendered text as the content.
             content = StringHelper.GetBytes(result.ToText());

@@ -67,6 +67,23 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void RendersAnEditedFeedAsWellFormedXml()
+		{
+			Outlines outlines = new Outlines();
+			using (RssFeed rss = new RssFeed(outlines, outlines))
+			{
+				// ApplyConfig parses the feed, SetField edits it and GetPostDataAfterNegotiate renders it again.
+				rss.ApplyConfig(Feed);
+				rss.SetField("title", "Edited news");
+				System.Xml.XmlDocument rendered = new System.Xml.XmlDocument();
+				rendered.LoadXml(rss.GetPostDataAfterNegotiate());
+				Assert.Equal("rss", rendered.DocumentElement.Name);
+				Assert.Equal("Edited news", rendered.SelectSingleNode("/rss/channel/title").InnerText);
+				Assert.Equal(2, rendered.SelectNodes("/rss/channel/item").Count);
+			}
+		}
+
+		[Fact]
 		public void RefusesAtomFeedsAndFilesThatAreNotOpml()
 		{
 			using (LoopbackHttpServer server = new LoopbackHttpServer(context => LoopbackHttpServer.Reply(context, 200, "application/atom+xml", "<feed xmlns=\"http://www.w3.org/2005/Atom\"/>")))
