@@ -944,7 +944,7 @@ namespace Ixvazo {
 			result.AppendText("<rss " + attributes);
 			for(int m = 0; m < documentAttributes.GetCount(); m++) {
 				XmlNamespace attribute = GetAttribute(m);
-				result.AppendText(" ");
+				result.AppendText(" xmlns");
 				if(attribute.GetPrefix().Length > 0) {
 					result.AppendText(":");
 					result.AppendText(attribute.GetPrefix());

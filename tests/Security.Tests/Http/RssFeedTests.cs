@@ -80,6 +80,12 @@ namespace Security.Tests
 				Assert.Equal("rss", rendered.DocumentElement.Name);
 				Assert.Equal("Edited news", rendered.SelectSingleNode("/rss/channel/title").InnerText);
 				Assert.Equal(2, rendered.SelectNodes("/rss/channel/item").Count);
+
+				// The feed's namespace declarations are written back as xmlns attributes of the root.
+				rss.ApplyConfig(Feed.Replace("<rss version=\"2.0\">", "<rss version=\"2.0\" xmlns:dc=\"http://purl.org/dc/elements/1.1/\">"));
+				rss.SetField("title", "Edited news");
+				rendered.LoadXml(rss.GetPostDataAfterNegotiate());
+				Assert.Equal("http://purl.org/dc/elements/1.1/", rendered.DocumentElement.GetAttribute("xmlns:dc"));
 			}
 		}
 
