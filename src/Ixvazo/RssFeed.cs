@@ -620,6 +620,8 @@ namespace Ixvazo {
 				// otherwise no attribute and a tad easier to set
 				node.SetText(value);
 			}
+			// an edited item is rendered again instead of from its cached XML
+			ResolveNode(parts[0]).isDirty = true;
 			changed = true;
 		}
 	

@@ -81,6 +81,11 @@ namespace Security.Tests
 				Assert.Equal("Edited news", rendered.SelectSingleNode("/rss/channel/title").InnerText);
 				Assert.Equal(2, rendered.SelectNodes("/rss/channel/item").Count);
 
+				// An edited item is written with its new value.
+				rss.SetField("item[2]/title", "Edited item");
+				rendered.LoadXml(rss.GetPostDataAfterNegotiate());
+				Assert.Equal("Edited item", rendered.SelectSingleNode("/rss/channel/item[2]/title").InnerText);
+
 				// The feed's namespace declarations are written back as xmlns attributes of the root.
 				rss.ApplyConfig(Feed.Replace("<rss version=\"2.0\">", "<rss version=\"2.0\" xmlns:dc=\"http://purl.org/dc/elements/1.1/\">"));
 				rss.SetField("title", "Edited news");
