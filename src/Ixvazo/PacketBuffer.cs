@@ -231,13 +231,13 @@ namespace Ixvazo
             {
                 end++;
             }
-            if (end > DataLength)
+            if (end >= DataLength)
             {
                 string message = "Could not find null terminator for string.";
                 throw new PgpException(0, message);
             }
             string result = StringHelper.GetUtf8String(Data, Position, end - Position);
-            Position = end;
+            Position = end + 1;
             return result;
         }
 

@@ -136,5 +136,17 @@ namespace Security.Tests
 			Assert.Equal("2024-03-05", header.GetFormattedDate("yyyy-MM-dd"));
 			Assert.Equal("03/05/2024 12:30:45", header.GetFormattedDate("MM/dd/yyyy HH:mm:ss"));
 		}
+
+		[Fact]
+		public void PacketReadsNullTerminatedStringsOneAfterAnother()
+		{
+			PacketBuffer packet = new PacketBuffer(false);
+			packet.SetData(System.Text.Encoding.UTF8.GetBytes("ODETTE\0FTP\0\u0007"));
+			Assert.Equal("ODETTE", packet.ReadString());
+			Assert.Equal("FTP", packet.ReadString());
+			// The last byte has no terminator after it, so it is no string.
+			Assert.Throws<PgpException>(() => packet.ReadString());
+			Assert.Equal(7, packet.ReadByte());
+		}
 	}
 }
