@@ -162,7 +162,7 @@ namespace Ixvazo
 
         public void AddHeaderValue(string name, string value)
         {
-            _family.GetNamespaceList().Add(new XmlNamespace(name, value));
+            _family.GetNamespaceList().Add(new XmlNamespace(value, name));
         }
 
         public int GetHeaderCount()
@@ -180,14 +180,14 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// This writes through SetPrefix, which GetHeaderName reads back. The value set here is
-        /// what GetHeaderName returns.
+        /// This writes through SetValue, which GetHeaderValue reads back. The value set here is
+        /// what GetHeaderValue returns.
         /// </summary>
         public void SetHeaderValue(int index, string value)
         {
             try
             {
-                ((XmlNamespace)_family.GetNamespaceList()[index]).SetPrefix(value);
+                ((XmlNamespace)_family.GetNamespaceList()[index]).SetValue(value);
             }
             catch (PgpException e)
             {
@@ -201,14 +201,14 @@ namespace Ixvazo
         }
 
         /// <summary>
-        /// This writes through SetValue, which GetHeaderValue reads back. The value set here is
-        /// what GetHeaderValue returns.
+        /// This writes through SetPrefix, which GetHeaderName reads back. The value set here is
+        /// what GetHeaderName returns.
         /// </summary>
         public void SetHeaderName(int index, string value)
         {
             try
             {
-                ((XmlNamespace)_family.GetNamespaceList()[index]).SetValue(value);
+                ((XmlNamespace)_family.GetNamespaceList()[index]).SetPrefix(value);
             }
             catch (PgpException e)
             {

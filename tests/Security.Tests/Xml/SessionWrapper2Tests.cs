@@ -60,5 +60,26 @@ namespace Security.Tests
 				File.Delete(path);
 			}
 		}
+
+		[Fact]
+		public void NamespaceNameAndValueReadBackWhatWasSet()
+		{
+			using (SessionWrapper2 xml = new SessionWrapper2())
+			{
+				// The header list holds the document's namespace declarations: name is the prefix,
+				// value the namespace URI.
+				xml.SetName("<order xmlns:p=\"urn:one\"><p:item/></order>");
+				xml.Flush();
+				Assert.Equal("p", xml.GetHeaderName(0));
+				Assert.Equal("urn:one", xml.GetHeaderValue(0));
+				xml.SetHeaderValue(0, "urn:two");
+				xml.SetHeaderName(0, "q");
+				Assert.Equal("q", xml.GetHeaderName(0));
+				Assert.Equal("urn:two", xml.GetHeaderValue(0));
+				xml.AddHeaderValue("r", "urn:three");
+				Assert.Equal("r", xml.GetHeaderName(1));
+				Assert.Equal("urn:three", xml.GetHeaderValue(1));
+			}
+		}
 	}
 }
