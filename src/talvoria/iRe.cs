@@ -1049,7 +1049,7 @@ namespace talvoria
 						{
 							xml.f("<Method ID=\"");
 							xml.o(index + 1);
-							xml.f("");
+							xml.f("\" Cmd=\"");
 							xml.f(command);
 							xml.f("\">");
 							if(!field.o())
