@@ -471,13 +471,12 @@ namespace Ixvazo {
         }
 
         /// <summary>
-        /// Null removes the settings object. IsProxyEnabled and every other proxy getter then
-        /// dereference null until UseNewCertificate or one of the endpoint setters installs a new
-        /// one.
+        /// Null removes the FirewallSettings object. IsProxyEnabled and every other proxy getter
+        /// then dereference null until UseNewCertificate installs a new one.
         /// </summary>
         public void ClearCertificate() {
             try {
-                lookup.SetProxySettings(null);
+                lookup.SetProxySettings((FirewallSettings)null);
             }
             catch (PgpException ex) {
                 throw new CryptoException(ex);
@@ -750,8 +749,8 @@ namespace Ixvazo {
         }
 
         /// <summary>
-        /// Uses the same SetProxySettings slot as ClearCertificate, so both clear the settings
-        /// object the proxy accessors use.
+        /// Clears the ProxySettings slot that the proxy-auth accessors below read through
+        /// GetProxySettings2; ClearCertificate clears the FirewallSettings slot instead.
         /// </summary>
         public void ClearEndpointInfo() {
             try {
@@ -763,8 +762,8 @@ namespace Ixvazo {
         }
 
         /// <summary>
-        /// Installs a ProxySettings in that same slot. The proxy accessors above then operate on
-        /// this object, not on a FirewallSettings.
+        /// Installs a ProxySettings in that same slot. The proxy-auth accessors below then operate
+        /// on this object, not on a FirewallSettings.
         /// </summary>
         public void ResetEndpointInfo() {
             try {
@@ -794,8 +793,8 @@ namespace Ixvazo {
         }
 
         /// <summary>
-        /// Reads from the second settings object, GetProxySettings2, which is separate from the one
-        /// the SetEndpoint* methods replace.
+        /// Reads from the second settings object, GetProxySettings2, which is the one the
+        /// SetEndpoint* methods replace, separate from the FirewallSettings.
         /// </summary>
         public int GetProxyAuthMethod() {
             return lookup.GetProxySettings2().GetSchemeIndex();

@@ -138,6 +138,34 @@ namespace Security.Tests
 			}
 		}
 
+		[Fact]
+		public void ClearedFirewallNoLongerCarriesTheLookup()
+		{
+			System.Net.Sockets.TcpListener closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			closed.Start();
+			int closedPort = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+			closed.Stop();
+			using (Smp smp = new Smp())
+			using (SessionWrapper lookup = new SessionWrapper())
+			{
+				smp.Put("/" + Encode(ParticipantScheme, Participant), "<ServiceGroup xmlns=\"http://busdox.org/serviceMetadata/publishing/1.0/\"/>");
+				lookup.SetPrivateKeyPolicy(smp.Url);
+				lookup.SetHostName(Participant);
+				lookup.SetUserName(ParticipantScheme);
+				// A firewall on a closed port, then ClearCertificate removes it again: the lookup goes
+				// straight to the SMP, and the proxy endpoint set meanwhile stays.
+				lookup.SetProxyType(1);
+				lookup.SetProxyHost("127.0.0.1");
+				lookup.SetProxyPort(closedPort);
+				lookup.SetEndpointInfo("proxy.example.com", 3128);
+				lookup.ClearCertificate();
+				Assert.Equal(3128, lookup.GetProxyAuthPort());
+				lookup.ClearEndpointInfo();
+				lookup.ResetState();
+				Assert.Equal(0, lookup.GetHeaderCount());
+			}
+		}
+
 		// The signed service metadata of one document and process; endpointDetails follow the
 		// endpoint's address.
 		private static string Metadata(string document, string process, string endpointDetails = "")
