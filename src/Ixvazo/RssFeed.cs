@@ -620,6 +620,8 @@ namespace Ixvazo {
 				// otherwise no attribute and a tad easier to set
 				node.SetText(value);
 			}
+			// an edited item is rendered again instead of from its cached XML
+			ResolveNode(parts[0]).isDirty = true;
 			changed = true;
 		}
 	
@@ -944,7 +946,7 @@ namespace Ixvazo {
 			result.AppendText("<rss " + attributes);
 			for(int m = 0; m < documentAttributes.GetCount(); m++) {
 				XmlNamespace attribute = GetAttribute(m);
-				result.AppendText(" ");
+				result.AppendText(" xmlns");
 				if(attribute.GetPrefix().Length > 0) {
 					result.AppendText(":");
 					result.AppendText(attribute.GetPrefix());
@@ -974,7 +976,7 @@ namespace Ixvazo {
 
 			// finishing by closing the channel.
 			channel.WriteCloseTag(result);
-			result.AppendText("");
+			result.AppendText("</rss>");
 
 	        // storing the rendered text as the content.
             content = StringHelper.GetBytes(result.ToText());

@@ -67,6 +67,34 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void RendersAnEditedFeedAsWellFormedXml()
+		{
+			Outlines outlines = new Outlines();
+			using (RssFeed rss = new RssFeed(outlines, outlines))
+			{
+				// ApplyConfig parses the feed, SetField edits it and GetPostDataAfterNegotiate renders it again.
+				rss.ApplyConfig(Feed);
+				rss.SetField("title", "Edited news");
+				System.Xml.XmlDocument rendered = new System.Xml.XmlDocument();
+				rendered.LoadXml(rss.GetPostDataAfterNegotiate());
+				Assert.Equal("rss", rendered.DocumentElement.Name);
+				Assert.Equal("Edited news", rendered.SelectSingleNode("/rss/channel/title").InnerText);
+				Assert.Equal(2, rendered.SelectNodes("/rss/channel/item").Count);
+
+				// An edited item is written with its new value.
+				rss.SetField("item[2]/title", "Edited item");
+				rendered.LoadXml(rss.GetPostDataAfterNegotiate());
+				Assert.Equal("Edited item", rendered.SelectSingleNode("/rss/channel/item[2]/title").InnerText);
+
+				// The feed's namespace declarations are written back as xmlns attributes of the root.
+				rss.ApplyConfig(Feed.Replace("<rss version=\"2.0\">", "<rss version=\"2.0\" xmlns:dc=\"http://purl.org/dc/elements/1.1/\">"));
+				rss.SetField("title", "Edited news");
+				rendered.LoadXml(rss.GetPostDataAfterNegotiate());
+				Assert.Equal("http://purl.org/dc/elements/1.1/", rendered.DocumentElement.GetAttribute("xmlns:dc"));
+			}
+		}
+
+		[Fact]
 		public void RefusesAtomFeedsAndFilesThatAreNotOpml()
 		{
 			using (LoopbackHttpServer server = new LoopbackHttpServer(context => LoopbackHttpServer.Reply(context, 200, "application/atom+xml", "<feed xmlns=\"http://www.w3.org/2005/Atom\"/>")))
