@@ -715,7 +715,7 @@ namespace talvoria
             for (; end < size && buffer[end] != 0; end++)
             {
             }
-            if (end > size)
+            if (end >= size)
             {
                 string message = "Could not find null terminator for string.";
                 throw new RBi(0, message);

@@ -560,7 +560,7 @@ namespace talvoria
             {
                 batch.f("<Method ID=\"");
                 batch.o(method);
-                batch.f("");
+                batch.f("\" Cmd=\"");
                 if (this.moderate == true)
                 {
                     batch.f("Moderate");
