@@ -17,7 +17,9 @@ namespace Security.Tests
 				// receiver links fetch on demand, SetSessionSetting connects, RemoveSessionEntry
 				// opens a session, InsertSessionEntry a sender link and AddSessionEntry a receiver
 				// link; the Header* members edit the outgoing message, ReleaseSessionEntry sends
-				// it, DetachSessionEntry fetches one and the Trailer* members read it.
+				// it, DetachSessionEntry fetches one and the Trailer* members read it. The Header/
+				// TrailerTag members set and read the user id, which the broker checks against the
+				// logged-in user.
 				session.SetFetchMode(1);
 				session.SetSessionSetting("127.0.0.1", 10672);
 				session.RemoveSessionEntry("session");
@@ -26,33 +28,13 @@ namespace Security.Tests
 				session.SetHeaderTypeCode(17);
 				session.SetHeaderKeyword("Hello over AMQP 1.0");
 				session.SetHeaderCategory("group-1");
+				session.SetHeaderTag("guest");
+				Assert.Equal("guest", session.GetHeaderTag());
 				session.ReleaseSessionEntry("sender");
 				session.DetachSessionEntry("receiver");
 				Assert.Equal(17, session.GetTrailerType());
 				Assert.Equal("Hello over AMQP 1.0", session.GetTrailerKeyword());
 				Assert.Equal("group-1", session.GetTrailerCategory());
-				session.ResetSession();
-			}
-		}
-
-		[Fact]
-		public void UserIdIsSentAsBinaryAndReadBack()
-		{
-			// The Header/TrailerTag members set and read the message's user id, which the broker
-			// checks against the logged-in user.
-			string queue = "/queue/security-tests-" + Guid.NewGuid().ToString("N");
-			using (ClientSession session = Create("guest"))
-			{
-				session.SetFetchMode(1);
-				session.SetSessionSetting("127.0.0.1", 10672);
-				session.RemoveSessionEntry("session");
-				session.InsertSessionEntry("session", "sender", queue);
-				session.AddSessionEntry("session", "receiver", queue);
-				session.SetHeaderKeyword("with user id");
-				session.SetHeaderTag("guest");
-				Assert.Equal("guest", session.GetHeaderTag());
-				session.ReleaseSessionEntry("sender");
-				session.DetachSessionEntry("receiver");
 				Assert.Equal("guest", session.GetTrailerTag());
 				session.ResetSession();
 			}

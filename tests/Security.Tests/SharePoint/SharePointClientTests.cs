@@ -104,7 +104,7 @@ namespace Security.Tests
 		}
 
 		[Fact]
-		public void ClonedRoleDefinitionChangesAlone()
+		public void ClonedRoleAndGroupEntriesChangeAlone()
 		{
 			PermissionMask role = new PermissionMask();
 			role.SetTitle("Edit items");
@@ -114,17 +114,13 @@ namespace Security.Tests
 			copy.SetOwnerName("Readers role");
 			Assert.Equal("Edit items", role.GetTitle());
 			Assert.Equal("Editors role", role.GetOwnerName());
-		}
 
-		[Fact]
-		public void ClonedGroupEntryChangesAlone()
-		{
 			RequestContext group = new RequestContext();
 			group.SetListName("Editors");
 			group.SetListItemId("People who edit");
-			RequestContext copy = (RequestContext)group.Clone();
-			copy.SetListName("Owners");
-			copy.SetListItemId("People who own");
+			RequestContext groupCopy = (RequestContext)group.Clone();
+			groupCopy.SetListName("Owners");
+			groupCopy.SetListItemId("People who own");
 			Assert.Equal("Editors", group.GetListName());
 			Assert.Equal("People who edit", group.GetListItemId());
 		}
