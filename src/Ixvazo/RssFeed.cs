@@ -606,7 +606,8 @@ namespace Ixvazo {
 
 			string[] parts = SplitPropertyPath(path);
 			// retrieving the tag for this item
-			FeedNode node = ResolveNode(parts[0]).FindChild(parts[1]);
+			FeedNode owner = ResolveNode(parts[0]);
+			FeedNode node = owner.FindChild(parts[1]);
 
 			// verifying that we have content
 			if(node == null) {
@@ -621,7 +622,7 @@ namespace Ixvazo {
 				node.SetText(value);
 			}
 			// an edited item is rendered again instead of from its cached XML
-			ResolveNode(parts[0]).isDirty = true;
+			owner.isDirty = true;
 			changed = true;
 		}
 	
