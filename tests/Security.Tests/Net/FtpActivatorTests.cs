@@ -166,18 +166,10 @@ namespace Security.Tests
 		}
 
 		// Counts the upload progress events; each one follows one read of the local file.
-		class UploadCounter : IRetrySender
+		class UploadCounter : DataSinkBase
 		{
 			public int Reads;
-			public void OnRecordStart(string name, int index, string text) { }
-			public void OnFieldValue(string name, string value, bool isNull, long size, string type) { }
-			public void OnBlockStart(int index) { }
-			public void OnTag(int code, string tag) { }
-			public void OnAttributeValue(int index, string value) { }
-			public void OnBinaryData(byte[] data, string name, string type, string text, bool[] flags) { }
-			public void OnTextValue(string text) { }
-			public void OnBlockEnd(int index) { }
-			public void OnRawData(int direction, long offset, int length, byte[] data) { if (direction == 0) Reads++; }
+			public override void OnRawData(int direction, long offset, int length, byte[] data) { if (direction == 0) Reads++; }
 		}
 
 		[Fact]
