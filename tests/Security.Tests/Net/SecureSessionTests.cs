@@ -84,5 +84,12 @@ namespace Security.Tests
 			Assert.Throws<CryptoException>(() => Echo(true, sink));
 			Assert.Equal("CN=127.0.0.1", sink.Subject);
 		}
+
+		[Fact]
+		public void AlertCodesMatchTheirNames()
+		{
+			Assert.Equal("CLOSE_NOTIFY", TlsUtilities.AlertName(TlsUtilities.AlertCloseNotifyCode, false));
+			Assert.Equal("INTERNAL_ERROR", TlsUtilities.AlertName(TlsUtilities.AlertInternalErrorCode, false));
+		}
 	}
 }
