@@ -487,7 +487,7 @@ namespace Ixvazo
          */
         public void MapDigestNameToUriCompat(string goo, TextBuffer bar)
         {
-            if (XmlCryptoUtilities.CompareOrdinal(goo, XmlCryptoUtilities.RsaSha1Name))
+            if (XmlCryptoUtilities.CompareOrdinal(goo, XmlCryptoUtilities.Sha1Name))
             {
                 bar.SetText(XmlCryptoUtilities.RsaSha1Uri);
                 return;

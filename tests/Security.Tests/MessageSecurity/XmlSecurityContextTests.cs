@@ -134,5 +134,15 @@ namespace Security.Tests
 			CryptoException error = Assert.Throws<CryptoException>(() => Decode(Encode("wrong", null), null));
 			Assert.Contains("UsernameToken not accepted", error.Message);
 		}
+
+		[Fact]
+		public void Sha1SignatureAlgorithmNameMapsToRsaSha1Uri()
+		{
+			using (XmlSecurityContext soap = new XmlSecurityContext())
+			{
+				soap.SetSignatureAlgorithm("SHA-1");
+				Assert.Equal("http://www.w3.org/2000/09/xmldsig#rsa-sha1", soap.GetSignatureAlgorithm());
+			}
+		}
 	}
 }
