@@ -73,7 +73,8 @@ namespace nsoftware.Sys.Internal.Secur32 {
 			out uint pfContextAttr,
 			out long ptsExpiry);
 		/// <summary>
-		/// Each handle goes in as a two-slot array with its upper half set to zero.
+		/// Each handle goes in as a two-slot array with its upper half set to zero; pNewContext gets the
+		/// first slot of the new context back.
 		/// </summary>
 		internal static unsafe uint InitializeSecurityContext(
 			IntPtr pCredential,
@@ -84,14 +85,15 @@ namespace nsoftware.Sys.Internal.Secur32 {
 			uint TargetDataRep,
 			SecBufferDesc* pInput,
 			uint Reserved2,
-			IntPtr pNewContext,
+			ref IntPtr pNewContext,
 			SecBufferDesc* pOutput,
 			out uint pfContextAttr,
 			out long ptsExpiry) {
 			IntPtr* phContext = stackalloc IntPtr[2];
 			phContext[0] = pContext;
 			phContext[1] = IntPtr.Zero;
-			return InitializeSecurityContext(
+			IntPtr[] phNewContext = new IntPtr[] { pNewContext, IntPtr.Zero };
+			uint status = InitializeSecurityContext(
 			  new IntPtr[] { pCredential, IntPtr.Zero },
 			  pContext != IntPtr.Zero ? (IntPtr)phContext : IntPtr.Zero,
 			  pszTargetName,
@@ -100,10 +102,12 @@ namespace nsoftware.Sys.Internal.Secur32 {
 			  TargetDataRep,
 			  pInput,
 			  Reserved2,
-			  new IntPtr[] { pNewContext, IntPtr.Zero },
+			  phNewContext,
 			  pOutput,
 			  out pfContextAttr,
 			  out ptsExpiry);
+			pNewContext = phNewContext[0];
+			return status;
 		}
 		
 		/// <summary>
