@@ -833,7 +833,7 @@ namespace Ixvazo
 			for (int i = certificates.Size() - 1; i >= 0; i--)
 			{
 				CertificateManager2 certificate = new CertificateManager2(((SignedCertificateBody)certificates.Get(i)).GetEncoded());
-				builder.Append(StringHelper.ToBase64String(certificate.GetKeyBytes()) + "\r\n");
+				builder.Append(StringHelper.GetString(certificate.GetKeyBytes()) + "\r\n");
 			}
 			return builder.ToString();
 		}

@@ -36,7 +36,7 @@ namespace Security.Tests
 		// Password type 1 sends the password as text: the digest type needs the timestamp format
 		// that stays in the hidden-string table. "EnableSendingSoap" writes the bare SOAP
 		// envelope; ResetToFormatTwo encodes.
-		private static string Encode(string password, byte[] signingPfx)
+		private static string Encode(string password, byte[] signingPfx, int tokenFormat = 0)
 		{
 			MemoryOutputStream output = new MemoryOutputStream();
 			using (XmlSecurityContext soap = new XmlSecurityContext())
@@ -52,6 +52,7 @@ namespace Security.Tests
 				soap.SetBodyText(Body);
 				soap.SetOutputStream(output);
 				soap.ApplyConfig("EnableSendingSoap=true");
+				soap.ApplyConfig("SigningSecurityTokenFormat=" + tokenFormat);
 				soap.ResetToFormatTwo();
 			}
 			return Encoding.UTF8.GetString(output.ToArray());
@@ -92,6 +93,9 @@ namespace Security.Tests
 				Assert.True(reference.CheckSignature(certificate, true));
 				Assert.Equal(Body, Decode(message, certificate.RawData));
 				Assert.Throws<CryptoException>(() => Decode(message.Replace("book", "boot"), certificate.RawData));
+				// Format 3 sends the signer as a PKIPath token.
+				message = Encode("secret", certificate.Export(X509ContentType.Pkcs12, "pw"), 3);
+				Assert.Equal(Body, Decode(message, certificate.RawData));
 			}
 		}
 
