@@ -2901,7 +2901,7 @@ internal sealed class SoapSecurityMessage : SecurityProvider
       Fail(ErrorKeyResolution, "The key reference type is not specified.");
     }
     byte[] encoded = StringHelper.DecodeBase64(tokenValue);
-    if ("http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(valueType))
+    if ("http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1".Equals(tokenValueType))
     {
       return new CertificateManager2(7, CertificateEncoding.GetCertificateChainPem(encoded), "", "*");
     }

@@ -93,8 +93,10 @@ namespace Security.Tests
 				Assert.True(reference.CheckSignature(certificate, true));
 				Assert.Equal(Body, Decode(message, certificate.RawData));
 				Assert.Throws<CryptoException>(() => Decode(message.Replace("book", "boot"), certificate.RawData));
-				// Format 3 sends the signer as a PKIPath token.
+				// Format 3 sends the signer as a PKIPath token; a reference without ValueType goes by the token's.
 				message = Encode("secret", certificate.Export(X509ContentType.Pkcs12, "pw"), 3);
+				Assert.Equal(Body, Decode(message, certificate.RawData));
+				message = message.Replace(" ValueType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1\" />", " />");
 				Assert.Equal(Body, Decode(message, certificate.RawData));
 			}
 		}
