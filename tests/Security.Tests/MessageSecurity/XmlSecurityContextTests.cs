@@ -36,7 +36,7 @@ namespace Security.Tests
 		// Password type 1 sends the password as text: the digest type needs the timestamp format
 		// that stays in the hidden-string table. "EnableSendingSoap" writes the bare SOAP
 		// envelope; ResetToFormatTwo encodes.
-		private static string Encode(string password, byte[] signingPfx)
+		private static string Encode(string password, byte[] signingPfx, int tokenFormat = 0)
 		{
 			MemoryOutputStream output = new MemoryOutputStream();
 			using (XmlSecurityContext soap = new XmlSecurityContext())
@@ -52,6 +52,7 @@ namespace Security.Tests
 				soap.SetBodyText(Body);
 				soap.SetOutputStream(output);
 				soap.ApplyConfig("EnableSendingSoap=true");
+				soap.ApplyConfig("SigningSecurityTokenFormat=" + tokenFormat);
 				soap.ResetToFormatTwo();
 			}
 			return Encoding.UTF8.GetString(output.ToArray());
@@ -92,6 +93,11 @@ namespace Security.Tests
 				Assert.True(reference.CheckSignature(certificate, true));
 				Assert.Equal(Body, Decode(message, certificate.RawData));
 				Assert.Throws<CryptoException>(() => Decode(message.Replace("book", "boot"), certificate.RawData));
+				// Format 3 sends the signer as a PKIPath token; a reference without ValueType goes by the token's.
+				message = Encode("secret", certificate.Export(X509ContentType.Pkcs12, "pw"), 3);
+				Assert.Equal(Body, Decode(message, certificate.RawData));
+				message = message.Replace(" ValueType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1\" />", " />");
+				Assert.Equal(Body, Decode(message, certificate.RawData));
 			}
 		}
 
@@ -133,6 +139,16 @@ namespace Security.Tests
 			Assert.Equal(Body, Decode(Encode("secret", null), null));
 			CryptoException error = Assert.Throws<CryptoException>(() => Decode(Encode("wrong", null), null));
 			Assert.Contains("UsernameToken not accepted", error.Message);
+		}
+
+		[Fact]
+		public void Sha1SignatureAlgorithmNameMapsToRsaSha1Uri()
+		{
+			using (XmlSecurityContext soap = new XmlSecurityContext())
+			{
+				soap.SetSignatureAlgorithm("SHA-1");
+				Assert.Equal("http://www.w3.org/2000/09/xmldsig#rsa-sha1", soap.GetSignatureAlgorithm());
+			}
 		}
 	}
 }
