@@ -297,9 +297,12 @@ namespace Ixvazo
 					for(; end < length && bytes[end] != 10 && bytes[end] != 13 && bytes[end] != 0; end++) 
 					{}
 
-					if(end < length && end - start > 0) 
+					if(end < length) 
 					{  
-						syslog.OnDataReceived(StringHelper.CopyRange(bytes, start, end - start), host, port);
+						if(end - start > 0) 
+						{
+							syslog.OnDataReceived(StringHelper.CopyRange(bytes, start, end - start), host, port);
+						}
 
 						if(bytes[end] == 13 && end + 1 < length && bytes[end + 1] == 10) 
 						{

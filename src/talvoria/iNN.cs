@@ -260,8 +260,10 @@ namespace talvoria
                     for (pos = offset; pos < count && bytes[pos] != 10 && bytes[pos] != 13 && bytes[pos] != 0; pos++) {
 						;
 					}
-					if (pos < count && (pos - offset) > 0) {
-						syslog.EW(RHz.D(bytes, offset, pos - offset), host, port);
+					if (pos < count) {
+						if ((pos - offset) > 0) {
+							syslog.EW(RHz.D(bytes, offset, pos - offset), host, port);
+						}
 						if (bytes[pos] == 13 && (pos + 1) < count && bytes[pos + 1] == 10) {
 							pos++;
 						}

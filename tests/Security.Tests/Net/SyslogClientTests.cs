@@ -52,6 +52,25 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void TcpMessageAfterAnEmptyLineIsReceived()
+		{
+			Sink sink = new Sink();
+			using (SyslogClient receiver = new SyslogClient(sink, new object()))
+			using (System.Net.Sockets.TcpClient peer = new System.Net.Sockets.TcpClient())
+			{
+				receiver.SetSynchronizeEvents(true); // UseTCP
+				receiver.SetLocalHost("127.0.0.1");
+				receiver.SetLocalPort(0);
+				receiver.SetActive(true);
+				peer.Connect("127.0.0.1", receiver.GetLocalPort());
+				byte[] data = System.Text.Encoding.ASCII.GetBytes("\r\n<35>after empty line\n");
+				peer.GetStream().Write(data, 0, data.Length);
+				Assert.True(sink.Arrived.Wait(10000));
+				Assert.Equal("<35>after empty line", sink.Packet);
+			}
+		}
+
+		[Fact]
 		public void VersionOneClientKeepsItsFormatAfterReceivingALegacyMessage()
 		{
 			Sink first = new Sink(), second = new Sink();
