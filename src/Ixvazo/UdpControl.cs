@@ -537,7 +537,7 @@ namespace Ixvazo
 					}
 					if(shareLocalPort)
 					{
-						socket.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.IpTimeToLive, 1);
+						socket.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReuseAddress, 1);
 					}
 					if(dontFragment)
 					{
