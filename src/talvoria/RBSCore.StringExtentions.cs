@@ -16,7 +16,7 @@ namespace talvoria
         }
         public static string AppendDomain(string id, string address)
         {
-            if (address.IndexOf("<", StringComparison.Ordinal) > 0)
+            if (address.IndexOf("<", StringComparison.Ordinal) >= 0)
             {
                 int start = address.IndexOf("<", StringComparison.Ordinal) + 1;
                 if (start > 0)
