@@ -731,14 +731,14 @@ namespace talvoria
 			}
 		}
 
-		public void I(string remoteName, string localName)
+		public void I(string localName, string remoteName)
 		{
 			lock (((RHH)this).r)
 			{
 				// Each queued transfer occupies two consecutive entries, which consumers remove
 				// together.
-				transferQueue.Add(localName);
 				transferQueue.Add(remoteName);
+				transferQueue.Add(localName);
 			}
 		}
 
