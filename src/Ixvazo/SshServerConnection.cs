@@ -880,8 +880,7 @@ internal class SshServerConnection : SshSessionBase, System.ICloneable
                 // The allowed list comes from methods[0] after the callbacks, so a callback can
                 // narrow or widen what is accepted.
                 if(!StringHelper.Contains(allowed, method)) {
-					// send user auth fail w/ what is allowed
-					SendAuthFailure(methods, false);
+					// refused; the failure sent after this block tells what is allowed
 				} else if(StringHelper.EqualsIgnoreCase(method, "password")) {
 					hasSignature = packet.ReadBool();
 					string password = null;

@@ -819,13 +819,12 @@ namespace talvoria
                 if (!RHz.It(method, "none"))
                 {
                     // Only methods in the list the host returned in methods[0] are tried; anything
-                    // else is refused with that same list.
+                    // else is refused by the one failure sent after this block, with that same list.
                     string[] allowedMethods = RHz.IJ((methods[0]), ",");
                     bool hasSignature = false;
 
                     if (!RHz.Iy(allowedMethods, method))
                     {
-                        SendAuthFailure(methods, false);
                     }
                     else if (RHz.It(method, "password"))
                     {

@@ -97,6 +97,16 @@ namespace Security.Tests
 					shell.WriteText("hello");
 					Assert.Equal("welcome\r\n$ you said hello\r\n$ ", terminal.Output.ToString());
 				}
+				// Without the "none" probe the first request names no method; the one failure it
+				// gets lists password, which then succeeds.
+				using (ShellChannel2 shell = new ShellChannel2(terminal, terminal))
+				{
+					shell.SetUserName("alice");
+					shell.SetPassword("secret");
+					((SecurityProvider)shell).ApplyConfig("ShellPrompt=$ ");
+					((SecurityProvider)shell).ApplyConfig("UseNone=false");
+					shell.ConnectTo("127.0.0.1", server.GetLocalPort());
+				}
 			}
 		}
 	}
