@@ -913,7 +913,10 @@ namespace Ixvazo
         public void RemoveByName(string xpath)
         {
             XmlNode n = SelectNode(xpath);
-            this.RemoveChild(n);
+            if (n != null)
+            {
+                this.RemoveChild(n);
+            }
         }
 
         /// <summary>

@@ -1777,7 +1777,10 @@ namespace talvoria
 		public void  rg(string query)
 		{
 			iNB result = L(query);
-			rs(result);
+			if (result != null)
+			{
+				rs(result);
+			}
 		}
 		
 		public void  rs(iNB child)

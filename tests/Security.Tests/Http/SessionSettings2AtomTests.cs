@@ -180,6 +180,19 @@ namespace Security.Tests
 			}
 		}
 
+		// Clearing the content removes it, also where the entry has none.
+		[Fact]
+		public void ClearedContentIsRemoved()
+		{
+			using (SessionSettings2 atom = new SessionSettings2())
+			{
+				atom.SetPartFileName("Hello Atom");
+				atom.SetPartFileName("");
+				atom.SetPartFileName("");
+				Assert.Equal("", atom.GetPartFileName());
+			}
+		}
+
 		// A posted entry's title and untyped author name keep their ampersands.
 		[Fact]
 		public void PostedEntryKeepsItsAmpersands()
