@@ -628,8 +628,8 @@ namespace talvoria
             for (int i = 0; i < this.namespaces.T(); i++)
             {
                 iNC ns = (iNC) this.namespaces.s(i);
-                writer.q("");
-                if (!ns.B().Equals("xmlns"))
+                writer.q(" xmlns");
+                if (ns.B().Length > 0 && !ns.B().Equals("xmlns"))
                 {
                     writer.q(":");
                     writer.q(ns.B());
