@@ -691,7 +691,7 @@ namespace Ixvazo
 		}
 		private bool IsControlChar(char c)
 		{
-			int code = c & 255;
+			int code = c;
 			return code == 127 || (code >= 0 && code <= 31);
 		}
 		private bool IsAlreadyDeclared(string prefix, string uri)

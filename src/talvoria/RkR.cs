@@ -571,7 +571,7 @@ namespace talvoria {
 		}
 
 		private bool IsControlChar(char ch) {
-			int code=ch & 0xFF;
+			int code=ch;
 			return code==127 || code >= 0 && code <= 31;
 		}
 

@@ -92,6 +92,17 @@ namespace Security.Tests
 			}
 		}
 
+		// C14N keeps a non-Latin character of an attribute value (U+010A, whose low byte is a line feed).
+		[Fact]
+		public void TransformKeepsANonLatinCharacterOfAnAttributeValue()
+		{
+			using (CryptoFacade xml = new CryptoFacade())
+			{
+				xml.ResolveName("TransformOptions=C14N");
+				Assert.Equal("<a b=\"\u010A\"></a>", xml.ResolveName("Transform=<a b=\"\u010A\"/>"));
+			}
+		}
+
 		[Fact]
 		public void DocumentSignedBySignedXmlVerifiesAndFailsOnceChanged()
 		{
