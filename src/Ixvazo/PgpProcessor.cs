@@ -1985,6 +1985,10 @@ namespace Ixvazo
 								parseState = ParseNone;
 								i--;
 							}
+							else
+							{
+								parseState = ParseNone;
+							}
 						}
 						else if (packet.GetTag() == 2)
 						{
@@ -2006,6 +2010,7 @@ namespace Ixvazo
 							else
 							{
 								OnError(119, "A signature was detected, but not verified.");
+								parseState = ParseNone;
 							}
 						}
 						LogInfo("Finished verifying message");

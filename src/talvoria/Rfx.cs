@@ -2154,6 +2154,10 @@ namespace talvoria
 								state = StateNone;
 								--index;
 							}
+							else
+							{
+								state = StateNone;
+							}
 						}
 						else if (packet.K() == PacketSignature)
 						{
@@ -2176,6 +2180,7 @@ namespace talvoria
 							else
 							{
 								this.z(119, "A signature was detected, but not verified.");
+								state = StateNone;
 							}
 						}
 

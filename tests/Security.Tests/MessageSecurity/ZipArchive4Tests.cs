@@ -125,6 +125,16 @@ namespace Security.Tests
 				pgp.Refresh();
 				Assert.Equal("Hello OpenPGP", Encoding.ASCII.GetString(pgp.GetIv()));
 			}
+			// Decrypting without verifying still writes the signed plaintext.
+			using (ZipArchive4 pgp = new ZipArchive4())
+			{
+				pgp.ComputeHash("UseMemoryMode=true");
+				pgp.AddFileBytes(secretKey);
+				pgp.SetFileSource(0, "pass");
+				pgp.SetKey(armored);
+				pgp.Commit();
+				Assert.Equal("Hello OpenPGP", Encoding.ASCII.GetString(pgp.GetIv()));
+			}
 		}
 
 		// The detached flag (SetHidden) concerns signing only: in memory mode Validate still
