@@ -124,7 +124,7 @@ namespace talvoria
 			}
 			
 			// We're almost to the end of this game...
-			assignBoolean(messageTrackingID_d, "/DeliveryHeader/messageTrackingID/InstanceIdentifier", true);
+			assign(messageTrackingID_d, "/DeliveryHeader/messageTrackingID/InstanceIdentifier", true);
 			
 			return ;
 		}
