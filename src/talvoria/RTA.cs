@@ -286,6 +286,11 @@ namespace talvoria
                 {
                     RTe e = this.R(path);
 
+                    if (e == null)
+                    {
+                        continue;
+                    }
+
                     if (e.c == RTP.y)
                     {
                         ans.r.Add(e);
