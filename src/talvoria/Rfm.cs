@@ -675,7 +675,7 @@ namespace talvoria
 			talvoria.RBx unlockedPassphrase = new talvoria.RBx();
 			this.Jk(unlockedPassphrase);
 			this.oE().o(this.oE(), unlockedPassphrase.f(), seconds);
-			if (!this.yB())
+			if (this.yB())
 			{
 				this.oh().o(this.oE(), unlockedPassphrase.f(), seconds);
 			}
