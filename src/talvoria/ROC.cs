@@ -731,7 +731,7 @@ namespace talvoria
 			}
 		}
 
-		public void I(string localName, string remoteName)
+		public void I(string remoteName, string localName)
 		{
 			lock (((RHH)this).r)
 			{
