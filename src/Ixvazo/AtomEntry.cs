@@ -1360,7 +1360,7 @@ namespace Ixvazo {
         public static System.String NormalizeKey(System.String author, System.String email)
         {
             // 1st, find out if there is an angle bracket we ignore everything before it.
-            if (email.IndexOf('<') > 0)
+            if (email.IndexOf('<') >= 0)
             {
                 var beginning = email.IndexOf('<') + 1;
                 if (beginning > 0)

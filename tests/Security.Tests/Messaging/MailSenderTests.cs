@@ -43,6 +43,15 @@ namespace Security.Tests
 			Assert.Contains("STARTTLS", error.Message);
 		}
 
+		[Fact]
+		public void MessageIdTakesTheDomainOfABracketedSender()
+		{
+			MailSender sender = Create("alice@localhost");
+			sender.SetSender("<bob@example.test>");
+			sender.SetMessageId("id1");
+			Assert.Equal("<id1@example.test>", sender.GetMessageId());
+		}
+
 		private static MailSender Create(string to)
 		{
 			MailSender sender = new MailSender(null, new object());
